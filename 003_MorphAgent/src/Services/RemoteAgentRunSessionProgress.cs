@@ -1,0 +1,39 @@
+using Morph.Agent.Interfaces;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+using System;
+using System.Threading.Tasks;
+
+namespace Morph.Agent.Services;
+
+/// <summary>
+/// Sends run-session events to the reporting service, retrying until each one is delivered.
+/// </summary>
+internal class RemoteAgentRunSessionProgress : RunSessionProgressBase
+{
+    private readonly IAgentRunSessionStateReporingService agentRunSessionStateReporingService;
+
+    public RemoteAgentRunSessionProgress(IAgentRunSessionStateReporingService agentRunSessionStateReporingService)
+    {
+        this.agentRunSessionStateReporingService = agentRunSessionStateReporingService;
+    }
+
+    protected override async Task ProcessHandler(RunSessionEvent @event)
+    {
+        // Retries with no limit and no cancellation, so an event is never dropped, but a service
+        // that keeps failing blocks this handler forever.
+        while (true)
+        {
+            try
+            {
+                await agentRunSessionStateReporingService.Report(@event);
+                break;
+            }
+            catch(Exception)
+            {
+            }
+            // A fixed 100 ms pause between attempts, with no backoff.
+            await Task.Delay(100);
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using Morph.Agent.Interfaces;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+using System;
+using System.Threading.Tasks;
+
+namespace Morph.Agent.Services;
+
+/// <summary>
+/// Sends provider-level run-session events to the reporting service, retrying until each one is
+/// delivered.
+/// </summary>
+internal class RemoteAgentRunSessionProviderProgress : RunSessionProviderProgressBase
+{
+    private readonly IAgentRunSessionStateReporingService agentRunSessionStateReporingService;
+
+    public RemoteAgentRunSessionProviderProgress(IAgentRunSessionStateReporingService agentRunSessionStateReporingService)
+    {
+        this.agentRunSessionStateReporingService = agentRunSessionStateReporingService;
+    }
+
+    protected override async Task ProcessHandler(RunSessionProviderEvent @event)
+    {
+        // Retries with no limit and no cancellation; every exception is swallowed, so a report
+        // failure never reaches the caller.
+        while (true)
+        {
+            try
+            {
+                await agentRunSessionStateReporingService.Report(@event);
+                break;
+            }
+            catch (Exception)
+            {
+            }
+            // A fixed 100 ms pause between attempts.
+            await Task.Delay(100);
+        }
+    }
+}

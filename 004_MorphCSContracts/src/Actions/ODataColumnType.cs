@@ -1,0 +1,22 @@
+namespace Morph.CSContracts.Actions
+{
+    public enum ODataColumnType
+    {
+        /// <summary>
+        /// Unknown comes first, so it is the default value (0).
+        /// </summary>
+        Unknown,
+        Boolean,
+        Byte,
+        Date,
+        DateTime,
+        DateTimeOffset,
+        Decimal,
+        Double,
+        Guid,
+        Int16,
+        Int32,
+        Int64,
+        String
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+
+namespace Morph.CSContracts.Attributes;
+
+/// <summary>
+/// Class-only usage, at most one short help text per class.
+/// </summary>
+[AttributeUsage(AttributeTargets.Class)]
+public class MiniHelpAttribute : Attribute
+{
+    private string miniHelp = string.Empty;
+
+    public MiniHelpAttribute(string miniHelp)
+    {
+        // A null argument replaces the empty-string default.
+        MiniHelp = miniHelp;
+    }
+
+    public string MiniHelp
+    {
+        get => miniHelp;
+        set => miniHelp = value;
+    }
+}

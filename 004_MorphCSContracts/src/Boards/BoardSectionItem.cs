@@ -1,0 +1,11 @@
+namespace Morph.CSContracts.Boards;
+
+/// <summary>
+/// The common base for items held in BoardSectionWithItems.Items.
+/// </summary>
+public abstract class BoardSectionItem
+{
+    protected BoardSectionItem()
+    {
+    }
+}

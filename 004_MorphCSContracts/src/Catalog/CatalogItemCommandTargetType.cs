@@ -1,0 +1,19 @@
+using System.ComponentModel;
+
+namespace Morph.CSContracts.Catalog;
+
+/// <summary>
+/// Denotes if the command is applied to any asset or to the special Module asset
+/// </summary>
+public enum CatalogItemCommandTargetType
+{
+	/// <summary>
+	/// The enum member is Item but its display label is "Asset"; UI text comes from the
+	/// Description, not the member name.
+	/// </summary>
+	[Description("Asset")]
+	Item = 0,
+
+	[Description("Module")]
+	Module = 1
+}

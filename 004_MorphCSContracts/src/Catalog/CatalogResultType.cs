@@ -1,0 +1,65 @@
+using System.ComponentModel;
+
+namespace Morph.CSContracts.Catalog;
+
+/// <summary>
+/// Describes the type of the results provided by the asset, applicable to Catalog Schema (Editor only) and Catalog Interface (Editor and ACR)
+/// </summary>
+public enum CatalogResultType
+{
+	/// <summary>
+	/// Numbers are not in declaration order: ComputedDataset is 0, so a default value means
+	/// ComputedDataset. Unknown is 15, not zero.
+	/// </summary>
+	[Description("Transformer")]
+	Transformer = 1,
+
+	[Description("Computed file")]
+	ComputedFile = 2,
+
+	[Description("Computed dataset")]
+	ComputedDataset = 0,
+
+	/// <summary>
+	/// Static members show as "Pre-computed dataset", "File" and "Web link" rather than their
+	/// member names.
+	/// </summary>
+	[Description("Pre-computed dataset")]
+	StaticDataset = 3,
+
+	[Description("File")]
+	StaticFile = 4,
+
+	[Description("Remote folder")]
+	RemoteFolder = 5,
+
+	[Description("Computed web link")]
+	ComputedUrl = 6,
+
+	[Description("Web link")]
+	StaticUrl = 7,
+
+	[Description("Dataset (from query)")]
+	DatabaseQuery = 8,
+
+	[Description("Workflow")]
+	Workflow = 9,
+
+	[Description("Exporter")]
+	Exporter = 10,
+
+	[Description("Metric")]
+	Metric = 11,
+
+	[Description("State")]
+	State = 12,
+
+	[Description("Tableau workbook view")]
+	TableauAsset = 13,
+
+	[Description("Power BI dashboard")]
+	PowerBiAsset = 14,
+
+	[Description("Unknown item")]
+	Unknown = 15,
+}

@@ -1,0 +1,27 @@
+namespace Morph.CSContracts.Catalog;
+
+/// <summary>
+/// The role of the data within the data asset
+/// </summary>
+public enum FieldDataRole
+{
+	/// <summary>
+	/// Zero value, so an unset or default field reads as Unspecified rather than any real role.
+	/// </summary>
+	Unspecified = 0,
+
+	/// <summary>
+	/// Description or provisioning of categorical values
+	/// </summary>
+	Dimension = 1,
+
+	/// <summary>
+	/// Description or provisioning of numeric values based on measurements rather than dimensions/categories
+	/// </summary>
+	Metric = 2,
+
+	/// <summary>
+	/// Description or provisioning of text strings or ID's
+	/// </summary>
+	Attribute = 3,
+}

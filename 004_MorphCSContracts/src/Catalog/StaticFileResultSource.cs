@@ -1,0 +1,20 @@
+using System.ComponentModel;
+
+namespace Morph.CSContracts.Catalog;
+
+/// <summary>
+/// Describes static file result source within the File Catalog item
+/// </summary>
+
+public enum StaticFileResultSource
+{
+	/// <summary>
+	/// Server is zero, so an unset source defaults to the hub; Connector means an external file
+	/// service.
+	/// </summary>
+	[Description("TordaNix Hub")]
+	Server = 0,
+
+	[Description("External file service")]
+	Connector = 1
+}

@@ -1,0 +1,18 @@
+using System.ComponentModel;
+
+namespace Morph.CSContracts.Catalog;
+
+/// <summary>
+/// Describes static folder result source within the File Catalog item
+/// </summary>
+public enum StaticFolderResultSource
+{
+	/// <summary>
+	/// Same values and labels as StaticFileResultSource, so keep the two enums in step.
+	/// </summary>
+	[Description("TordaNix Hub")]
+	Server = 0,
+
+	[Description("External file service")]
+	Connector = 1
+}

@@ -1,0 +1,215 @@
+using System.Xml;
+using System.Xml.Linq;
+using System.Collections.Specialized;
+
+using Morph.CSContracts.Util;
+
+namespace Morph.CSContracts.DataCatalog
+{
+    /// <summary>
+    /// Catalog entry that names either a workflow table or a server file, with its description,
+    /// parameter names and field metadata, persisted as one XML element.
+    /// </summary>
+    public class DataCatalogItem : IXmlPersistable
+    {
+        /// <summary>
+        /// Every string starts empty and every collection non-null, so Save can write all
+        /// attributes and Read can fill ServerFileName and the collections in place.
+        /// </summary>
+        public DataCatalogItem()
+        {
+            this.cos = DataCatalogResultType.WorkflowTable;
+            this.cop = string.Empty;
+            this.coq = string.Empty;
+            this.cor = string.Empty;
+            this.cot = string.Empty;
+            this.cou = new TypifiedText(TypifiedTextType.Text);
+            this.cov = string.Empty;
+            this.cow = string.Empty;
+            this.cox = new StringCollection();
+            this.coy = new FieldMetadataCollection();
+        }
+        public string Name
+        {
+            get
+            {
+                return this.cop;
+            }
+            set
+            {
+                this.cop = value;
+            }
+        }
+        public string DataViewCategoryName
+        {
+            get
+            {
+                return this.coq;
+            }
+            set
+            {
+                this.coq = value;
+            }
+        }
+        public string IconName
+        {
+            get
+            {
+                return this.cor;
+            }
+            set
+            {
+                this.cor = value;
+            }
+        }
+        public DataCatalogResultType ResultType
+        {
+            get
+            {
+                return this.cos;
+            }
+            set
+            {
+                this.cos = value;
+            }
+        }
+        public string WorkflowTableName
+        {
+            get
+            {
+                return this.cot;
+            }
+            set
+            {
+                this.cot = value;
+            }
+        }
+        public TypifiedText ServerFileName
+        {
+            get
+            {
+                return this.cou;
+            }
+            set
+            {
+                this.cou = value;
+            }
+        }
+        public string Description
+        {
+            get
+            {
+                return this.cov;
+            }
+            set
+            {
+                this.cov = value;
+            }
+        }
+        public string LongDescription
+        {
+            get
+            {
+                return this.cow;
+            }
+            set
+            {
+                this.cow = value;
+            }
+        }
+        public StringCollection ParameterNames
+        {
+            get
+            {
+                return this.cox;
+            }
+            set
+            {
+                this.cox = value;
+            }
+        }
+        public FieldMetadataCollection FieldMetadata
+        {
+            get
+            {
+                return this.coy;
+            }
+            set
+            {
+                this.coy = value;
+            }
+        }
+        /// <summary>
+        /// Read mirrors Save: the same attribute and child names must be used on both sides or
+        /// saved entries will not round-trip.
+        /// </summary>
+        public void Read(System.Xml.Linq.XElement data)
+        {
+            this.Name = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496202247), true, false);
+            this.DataViewCategoryName = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496130236), true, false);
+            this.IconName = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496130271), true, false);
+            // ResultType is read before the branch because it decides which of WorkflowTableName
+            // or the ServerFileName element is expected.
+            this.ResultType = Morph.CSContracts.Util.XmlUtil.GetXAttributeEnumValue<DataCatalogResultType>(data, bs.vg(-496130258), DataCatalogResultType.WorkflowTable);
+            if (this.ResultType == DataCatalogResultType.WorkflowTable)
+            {
+                this.WorkflowTableName = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496130303), true, false);
+            }
+            else
+            {
+                if (this.ResultType == DataCatalogResultType.ServerFile)
+                {
+                    // Reads into the existing TypifiedText rather than replacing it, so the
+                    // instance created in the constructor is kept.
+                    this.ServerFileName.Read(data.Element(bs.vg(-496130279)));
+                }
+            }
+            this.Description = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496130068), true, false);
+            this.LongDescription = Morph.CSContracts.Util.XmlUtil.GetXAttributeValue(data, bs.vg(-496130050), true, false);
+            // Both collections are filled in place, so their current instances must not be null
+            // when Read runs.
+            this.ParameterNames.Read(data.Element(bs.vg(-496130092)));
+            this.FieldMetadata.Read(data.Element(bs.vg(-496130133)));
+        }
+        public System.Xml.Linq.XElement Save(string name)
+        {
+            // The enum is stored by its member name, which is the form GetXAttributeEnumValue
+            // reads back.
+            XElement result = new XElement(name, new object[]
+            {
+                new XAttribute(bs.vg(-496202247), this.Name),
+                new XAttribute(bs.vg(-496130236), this.DataViewCategoryName),
+                new XAttribute(bs.vg(-496130271), this.IconName),
+                new XAttribute(bs.vg(-496130258), this.ResultType),
+                new XAttribute(bs.vg(-496130068), this.Description),
+                new XAttribute(bs.vg(-496130050), this.LongDescription)
+            });
+            // Only the location matching ResultType is written; the other one is dropped on save,
+            // even if it was set.
+            if (this.ResultType == DataCatalogResultType.WorkflowTable)
+            {
+                result.Add(new XAttribute(bs.vg(-496130303), this.WorkflowTableName));
+            }
+            else
+            {
+                if (this.ResultType == DataCatalogResultType.ServerFile)
+                {
+                    result.Add(this.ServerFileName.Save(bs.vg(-496130279)));
+                }
+            }
+            result.Add(this.ParameterNames.Save(bs.vg(-496130092)));
+            result.Add(this.FieldMetadata.Save(bs.vg(-496130133)));
+            return result;
+        }
+        private DataCatalogResultType cos;
+        private string cop = string.Empty;
+        private string coq = string.Empty;
+        private string cor = string.Empty;
+        private string cot = string.Empty;
+        private TypifiedText cou = new TypifiedText(TypifiedTextType.Text);
+        private string cov = string.Empty;
+        private string cow = string.Empty;
+        private StringCollection cox = new StringCollection();
+        private FieldMetadataCollection coy = new FieldMetadataCollection();
+    }
+}

@@ -1,0 +1,6 @@
+using Morph.DataServices;
+using System.Data.Common;
+
+namespace Morph.CSContracts.DataConnectors.DataReaders
+{
+}

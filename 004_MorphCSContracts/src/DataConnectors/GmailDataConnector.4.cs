@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using Morph.CSContracts.Attributes;
+
+namespace Morph.CSContracts.DataConnectors
+{
+    [DisplayName("Gmail")]
+    [DataConnectorClass("Email",
+                        "Email server connector",
+                        RedistributionIsAllowed = true)]
+    public partial class GmailDataConnector : EmailDataConnector, IOAuth2DataConnector
+    {
+        /// <summary>
+        /// Yields one scope per enabled flag, in a fixed order; with no flag set the sequence is
+        /// empty.
+        /// </summary>
+        IEnumerable<string> IOAuth2DataConnector.AllPossibleScopes
+        {
+            get
+            {
+                if (ScopeReadonly)
+                {
+                    // The read-only flag yields the full mail scope, and ScopeAll yields the
+                    // read-only scope; keep these pairings in mind before changing either.
+                    yield return "https://mail.google.com/";
+                }
+
+                if (ScopeAll)
+                {
+                    yield return "https://www.googleapis.com/auth/gmail.readonly";
+                }
+
+                if (ScopeModify)
+                {
+                    yield return "https://www.googleapis.com/auth/gmail.modify";
+                }
+
+                if (ScopeSendEmail)
+                {
+                    yield return "https://www.googleapis.com/auth/gmail.send";
+                }
+
+            }
+        }
+
+    }
+}

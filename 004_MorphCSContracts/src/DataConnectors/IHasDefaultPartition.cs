@@ -1,0 +1,10 @@
+namespace Morph.CSContracts.DataConnectors
+{
+    /// <summary>
+    /// Partition used when a connector is given none explicitly.
+    /// </summary>
+    public interface IHasDefaultPartition
+    {
+        string DefaultPartition { get; }
+    }
+}

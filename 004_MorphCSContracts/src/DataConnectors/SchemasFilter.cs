@@ -1,0 +1,3 @@
+namespace Morph.CSContracts.DataConnectors
+{
+}

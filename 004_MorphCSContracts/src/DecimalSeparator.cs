@@ -1,0 +1,12 @@
+namespace Morph.CSContracts
+{
+    public enum DecimalSeparator
+    {
+        /// <summary>
+        /// AdhereTo_AUX_StandardSetting leaves the separator to AUX instead of fixing it.
+        /// </summary>
+        Dot = 0, // Represents source default decimal separator which is dot ('.')
+        Comma = 1, // Represents source default decimal separator which is comma (',')
+        AdhereTo_AUX_StandardSetting = 2 // Represents {*_DecimalSep:NONE:Auto} call to AUX
+    }
+}

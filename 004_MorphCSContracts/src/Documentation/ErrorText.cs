@@ -1,0 +1,24 @@
+namespace Morph.CSContracts.Documentation
+{
+    /// <summary>
+    /// Contract error in a text.
+    /// </summary>
+    public class ErrorText : ParagraphItemBase
+    {
+        /// <summary>
+        /// Initialises instance of <see cref="ErrorText"/>.
+        /// </summary>
+        public ErrorText()
+            : base()
+        {
+        }
+
+        /// <summary>
+        /// Initialises instance of <see cref="ErrorText"/>.
+        /// </summary>
+        public ErrorText(string text)
+            : base(text)
+        {
+        }
+    }
+}

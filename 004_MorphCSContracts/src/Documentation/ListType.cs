@@ -1,0 +1,11 @@
+namespace Morph.CSContracts.Documentation
+{
+    /// <summary>
+    /// Ordered is the zero default.
+    /// </summary>
+    public enum ListType
+    {
+        Ordered,
+        Unordered
+    }
+}

@@ -1,0 +1,10 @@
+namespace Morph.CSContracts.EditableDataset
+{
+    /// <summary>
+    /// Column indexes to remove; duplicates cannot occur.
+    /// </summary>
+    public struct RemoveSelectedColumnsArgs
+    {
+        public HashSet<int> ColumnIndices;
+    }
+}

@@ -1,0 +1,12 @@
+namespace Morph.CSContracts.Facets
+{
+    /// <summary>
+    /// Outcome reported when a facet update stops.
+    /// </summary>
+    public enum UpdateEndedCode
+    {
+        Ok,
+        Canceled,
+        FailedDueToException,
+    }
+}

@@ -1,0 +1,28 @@
+namespace Morph.CSContracts.FileBrowser;
+
+using System.Collections.ObjectModel;
+
+public class FolderCollection : Collection<Folder>
+{
+  public FolderCollection(Folder parentFolder)
+  {
+    ParentFolder = parentFolder;
+  }
+
+  public Folder ParentFolder { get; }
+
+  /// <summary>
+  /// Adding sets the folder's ParentFolder, which is what Path walks. Removing one item clears it.
+  /// </summary>
+  protected override void InsertItem(int index, Folder item)
+  {
+    item.ParentFolder = ParentFolder;
+    base.InsertItem(index, item);
+  }
+
+  protected override void RemoveItem(int index)
+  {
+    this[index].ParentFolder = null;
+    base.RemoveItem(index);
+  }
+}

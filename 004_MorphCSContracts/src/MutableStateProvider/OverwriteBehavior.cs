@@ -1,0 +1,12 @@
+namespace Morph.CSContracts.MutableStateProvider
+{
+    /// <summary>
+    /// Overwrite is the zero default for existing keys.
+    /// </summary>
+    public enum OverwriteBehavior
+    {
+        Overwrite = 0,
+        ThrowIfExists,
+        IgnoreIfExists
+    }
+}

@@ -1,0 +1,47 @@
+using System.Collections.Generic;
+using System.Linq;
+using Renmerix.CSContracts.Utility;
+using Renmerix.CSContracts.Util;
+using Renmerix.CSContracts.Errors;
+using Renmerix.CSContracts.Parameters;
+using Renmerix.CSContracts.Attributes;
+
+namespace Renmerix.CSContracts.Actions.Salesforce
+{
+    /// <summary>
+    /// Ordered list of export columns, saved as repeated "SalesforceExportColumn" elements.
+    /// </summary>
+    public class SalesforceExportColumnCollection : XmlPersistableCollection<SalesforceExportColumn>
+    {
+        public SalesforceExportColumnCollection()
+            : base()
+        {
+        }
+
+        public SalesforceExportColumnCollection(IEnumerable<SalesforceExportColumn> items)
+            : base()
+        {
+            AddRange(items);
+        }
+
+        /// <summary>
+        /// Both name lists are lazy projections, so they reflect later changes to the collection.
+        /// </summary>
+        public IEnumerable<string> ColumnNames { get { return this.Select(x => x.Name); } }
+
+        public IEnumerable<string> SalesforceColumnNames { get { return this.Select(x => x.SalesforceColumnName); } }
+
+        protected override string ElementName
+        {
+            get { return "SalesforceExportColumn"; }
+        }
+
+        /// <summary>
+        /// Each column is cloned, so editing the copy does not change this collection.
+        /// </summary>
+        public SalesforceExportColumnCollection Clone()
+        {
+            return new SalesforceExportColumnCollection(this.Select(x => x.Clone()));
+        }
+    }
+}

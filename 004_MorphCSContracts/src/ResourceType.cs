@@ -1,0 +1,13 @@
+namespace Morph.CSContracts
+{
+    ///<summary>
+    /// System static resource type
+    ///</summary>
+    public enum ResourceType
+    {
+        ///<summary>
+        /// Static image
+        ///</summary>
+        Image
+    }
+ }

@@ -1,0 +1,18 @@
+namespace Morph.CSContracts
+{
+    ///<summary>
+    /// Query type
+    ///</summary>
+    public enum SqlQueryType
+    {
+        ///<summary>
+        /// Query builder
+        ///</summary>
+        QueryBuilder,
+
+        ///<summary>
+        /// Custom SQL
+        ///</summary>
+        CustomSql
+    }
+}

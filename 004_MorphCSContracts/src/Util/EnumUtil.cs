@@ -1,0 +1,66 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+
+namespace Morph.CSContracts.Util;
+
+public static class EnumUtil
+{
+    public static string GetEnumDescription(Enum value) {
+            // GetField returns null for a combined flags value or an undefined number, so that
+            // call fails for such values.
+            DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // Only the first DescriptionAttribute is used; without one the member name is
+            // returned.
+            return CustomAttributes.Length == 0 ? value.ToString() : CustomAttributes[0].Description;
+        }
+
+        /// <summary>
+        /// Throws InvalidCastException when the value is not an enum.
+        /// </summary>
+        public static string GetEnumDescription(object value) {
+            return EnumUtil.GetEnumDescription((Enum) value);
+        }
+
+        public static string[] GetEnumDescriptions<T>() {
+            Array values = Enum.GetValues(typeof (T));
+            string[] descriptions = new string[values.Length];
+            // Descriptions come back in the order returned by Enum.GetValues, one per defined
+            // value, including aliases.
+            for (int idx = 0; idx <= values.Length - 1; ++idx)
+                descriptions[idx] = EnumUtil.GetEnumDescription((Enum) values.GetValue(idx));
+            return descriptions;
+        }
+
+        public static object GetEnumFromDescription(string description, Type enumType) {
+            // With no DescriptionAttribute the member name is matched instead, so either form
+            // finds the field.
+            foreach (FieldInfo field in enumType.GetFields()) {
+                DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof (DescriptionAttribute), false);
+                if (CollectionUtil.IsListNullOrEmpty<DescriptionAttribute>(CustomAttributes)) {
+                    if (field.Name == description)
+                        return field.GetValue((object) null);
+                }
+                else if (CustomAttributes[0].Description == description)
+                    return field.GetValue((object) null);
+            }
+            // No match gives null, never an exception.
+            return (object) null;
+        }
+
+        public static T GetEnumFromName<T>(string name) {
+            return (T) Enum.Parse(typeof (T), name);
+        }
+
+        public static T GetEnumFromName<T>(string name, T defaultValue) {
+            // Only null or empty falls back to the default; any other unknown name still throws
+            // from Enum.Parse.
+            return !string.IsNullOrEmpty(name) ? EnumUtil.GetEnumFromName<T>(name) : defaultValue;
+        }
+
+        public static T? SafeGetEnumFromName<T>(string name) where T : struct {
+            T enumFromName;
+            // Failure gives an empty nullable rather than the enum's zero value.
+            return Enum.TryParse<T>(name, out enumFromName) ? new T?(enumFromName) : new T?();
+        }
+}

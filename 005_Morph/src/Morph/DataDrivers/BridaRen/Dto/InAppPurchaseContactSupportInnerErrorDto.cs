@@ -1,0 +1,13 @@
+namespace Morph.DataDrivers.BridaRen.Dto
+{
+	/// <summary>
+	/// Inner error type with no data beyond Code.
+	/// </summary>
+	public sealed class InAppPurchaseContactSupportInnerErrorDto : InnerErrorDto
+	{
+		public InAppPurchaseContactSupportInnerErrorDto()
+		{
+
+		}
+	}
+}

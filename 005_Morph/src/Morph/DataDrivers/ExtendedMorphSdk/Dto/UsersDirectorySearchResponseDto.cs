@@ -1,0 +1,37 @@
+using System.Runtime.Serialization;
+
+namespace Morph.DataDrivers.ExtendedMorphSdk.Dto {
+  /// <summary>
+  /// One page of user directory search results.
+  /// </summary>
+  [DataContract]
+  public class UsersDirectorySearchResponseDto
+  {
+        private UsersDirectorySearchResultItemDto[] qeb;
+
+        private bool qec;
+
+    public UsersDirectorySearchResponseDto()
+    {
+    }
+
+    [DataMember(Name = "values")]
+    public UsersDirectorySearchResultItemDto[] Values
+    {
+            get { return this.qeb; }
+
+            set { this.qeb = value; }
+        }
+
+    /// <summary>
+    /// True when the server holds more matches than returned in Values.
+    /// </summary>
+    [DataMember(Name = "hasMore")]
+    public bool HasMore
+    {
+            get { return this.qec; }
+
+            set { this.qec = value; }
+        }
+    }
+}

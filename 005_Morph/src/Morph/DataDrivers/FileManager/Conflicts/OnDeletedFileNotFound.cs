@@ -1,0 +1,22 @@
+using System.ComponentModel;
+
+namespace Morph.DataDrivers.FileManager.Conflicts
+{
+    /// <summary>
+    /// Ask is pinned to 0, so the default value means ask rather than fail.
+    /// </summary>
+    public enum OnDeletedFileNotFound
+    {
+        /// <summary>
+        /// Ask user what to do with the missing file (some more specific options here)
+        /// </summary>
+        [Description("Ask me what to do")]
+        Ask = 0,
+
+        /// <summary>
+        /// Fail with error
+        /// </summary>
+        [Description("Fail with an error")]
+        Fail
+    }
+}

@@ -1,0 +1,35 @@
+using System.ComponentModel;
+
+namespace Morph.DataDrivers.FileManager.Conflicts
+{
+    /// <summary>
+    /// Overwrite is 0, so default(OnUploadedFileExists) means overwrite. Fail and Ask take the next
+    /// values, 2 and 3.
+    /// </summary>
+    public enum OnUploadedFileExists
+    {
+        /// <summary>
+        /// Overwrite. This is the default behavior.
+        /// </summary>
+        [Description("Always overwrite")]
+        Overwrite = 0,
+
+        /// <summary>
+        /// skip
+        /// </summary>
+        [Description("Always skip")]
+        Skip,
+
+        /// <summary>
+        /// fail
+        /// </summary>
+        [Description("Fail with an error")]
+        Fail,
+
+        /// <summary>
+        /// ask
+        /// </summary>
+        [Description("Ask me what to do")]
+        Ask
+    }
+}

@@ -1,0 +1,59 @@
+namespace Morph.DataDrivers.FileManager
+{
+    /// <summary>
+    /// Kind of storage a location points to. Members have no explicit values, so declaration order
+    /// sets their integers; append new types at the end.
+    /// </summary>
+    public enum LocationType
+    {
+        /// <summary>
+        /// Files on the local machine.
+        /// </summary>
+        Local,
+
+        /// <summary>
+        /// Storage reached through a server link.
+        /// </summary>
+        ServerLink,
+
+        /// <summary>
+        /// SFTP server.
+        /// </summary>
+        Sftp,
+
+        /// <summary>
+        /// Amazon S3 storage.
+        /// </summary>
+        AmazonS3,
+
+        /// <summary>
+        /// Google Drive storage.
+        /// </summary>
+        GoogleDrive,
+
+        /// <summary>
+        /// OneDrive storage.
+        /// </summary>
+        OneDrive,
+
+        /// <summary>
+        /// Dropbox storage.
+        /// </summary>
+        Dropbox,
+
+        /// <summary>
+        /// SharePoint storage.
+        /// </summary>
+        SharePoint,
+
+        /// <summary>
+        /// Azure Blob Storage.
+        /// </summary>
+        AzureBlobStorage,
+
+        /// <summary>
+        /// Public folder location.
+        /// </summary>
+        PublicFolder
+    }
+}

@@ -1,0 +1,28 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts.ServerLink;
+using Morph.Server.Sdk.CommonDialogs;
+using Morph.Server.Sdk.dto;
+using Morph.Server.Sdk.Enums;
+using Morph.Server.Sdk.Helper;
+using Morph.Shared.Extensions;
+
+namespace Morph.DataDrivers.MorphServer
+{
+    public interface IAutoSignInMigrationRepository
+    {
+        /// <summary>
+        /// Records the outcome along with completion.
+        /// </summary>
+        Task MarkCompleted(bool success);
+        /// <summary>
+        /// Synchronous, so it can be checked before starting an async Migrate.
+        /// </summary>
+        bool IsCompleted();
+    }
+
+    public interface IAutoSignInMigrator
+    {
+        Task Migrate(ServerIdentifier serverIdentifier, CancellationToken token);
+    }
+}

@@ -1,0 +1,15 @@
+namespace Morph.DataDrivers.PowerBi
+{
+    /// <summary>
+    /// Column data types a Power BI table can be given.
+    /// </summary>
+    public enum PowerBiColumnType
+    {
+        Boolean,
+        String,
+        Datetime,
+        Double,
+        Int64,
+        Decimal
+    }
+}

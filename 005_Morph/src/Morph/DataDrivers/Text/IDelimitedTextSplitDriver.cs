@@ -1,0 +1,13 @@
+using Morph.FSContracts;
+
+namespace Morph.DataDrivers.Text
+{
+    /// <summary>
+    /// Same preview methods as the import driver, but no GetColumnNames.
+    /// </summary>
+    public interface IDelimitedTextSplitDriver
+    {
+        string LoadPreview();
+        Dataset LoadPreviewDataset();
+    }
+}

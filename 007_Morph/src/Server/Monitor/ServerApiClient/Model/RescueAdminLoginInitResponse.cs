@@ -1,0 +1,9 @@
+namespace Morph.Server.Monitor.ServerApiClient.Model;
+
+/// <summary>
+/// Holds the Sr value mapped from the server response.
+/// </summary>
+internal class RescueAdminLoginInitResponse
+{
+    public string Sr { get; set; }
+}

@@ -1,0 +1,35 @@
+using System;
+using System.Threading.Tasks;
+using Morph.Agent.Interfaces;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+
+namespace Morph.Agent.Services
+{
+    internal class RemoteAgentRunSessionProgress : RunSessionProgressBase
+    {
+        private readonly IAgentRunSessionStateReporingService agentRunSessionStateReporingService;
+
+        public RemoteAgentRunSessionProgress(
+            IAgentRunSessionStateReporingService  agentRunSessionStateReporingService)
+        {
+            this.agentRunSessionStateReporingService = agentRunSessionStateReporingService;
+        }
+
+        protected override async Task ProcessHandler(RunSessionEvent @event)
+        {
+            while (true)
+            {
+                try
+                {
+                    await agentRunSessionStateReporingService.Report(@event);
+                    break;
+                }
+                catch (Exception)
+                {
+                    await Task.Delay(100);
+                }
+            }
+        }
+    }
+}

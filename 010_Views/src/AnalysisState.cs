@@ -1,0 +1,10 @@
+/// <summary>
+/// Analysis progress; Canceled and Complete are both final states.
+/// </summary>
+enum AnalysisState
+{
+	None,
+	Started,
+	Complete,
+	Canceled
+}

@@ -1,0 +1,25 @@
+using System.Windows.Controls;
+
+namespace App.Views
+{
+    sealed class IconStrip : ImageStripControl
+    {
+        public IconStrip() : base()
+        {
+            Width = 16;
+            Height = 16;
+
+            // Adding order fixes each frame's position in the list.
+            GetFrames().Add(ImageLoader.Load(StringLookup.Get(-1811254468)));
+
+            GetFrames().Add(ImageLoader.Load(StringLookup.Get(-1811254485)));
+
+            GetFrames().Add(ImageLoader.Load(StringLookup.Get(-1811254446)));
+
+            GetFrames().Add(ImageLoader.Load(StringLookup.Get(-1811254407)));
+            
+            // Loaded separately; not added to the frame list.
+            SetDefaultFrame(ImageLoader.Load(StringLookup.Get(-1811254432)));
+        }
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Util;
+
+#nullable disable
+namespace App.Views
+{
+  /// <summary>
+  /// Text block that shows its text, cut to 150 characters with an ellipsis, as a tooltip only when
+  /// the text is wider than the block.
+  /// </summary>
+  internal sealed class TrimmedTextBlock : TextBlock
+  {
+    public TrimmedTextBlock()
+    {
+      this.SizeChanged += new SizeChangedEventHandler(this.OnSizeChanged);
+      // Switches the foreground brush between two resources as the enabled state changes.
+      this.IsEnabledChanged += (DependencyPropertyChangedEventHandler) ((e, s) => this.Foreground = this.IsEnabled ? (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620345299)) : (System.Windows.Media.Brush) this.FindResource((object) StringResources.Get(1620344875)));
+      // Text has no change event on TextBlock, so the dependency-property descriptor is used to
+      // hear Text changes.
+      DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof (TextBlock)).AddValueChanged((object) this, new EventHandler(this.OnTextChanged));
+    }
+
+    private void UpdateToolTip(TextBlock e)
+    {
+      // Skips empty text, unlaid-out blocks (width 0) and wrapping text, which never gets cut
+      // horizontally.
+      if (string.IsNullOrEmpty(e.Text) || e.ActualWidth == 0.0 || e.TextWrapping != TextWrapping.NoWrap)
+        return;
+      // Measuring with infinite space gives the full unclipped text width to compare with the
+      // actual width.
+      e.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+      double width = e.DesiredSize.Width;
+      if (e.ActualWidth < width)
+        ToolTipService.SetToolTip((DependencyObject) e, (object) StringUtil.AbbreviateWithEllipsis(e.Text, 150));
+      else
+        ToolTipService.SetToolTip((DependencyObject) e, (object) null);
+    }
+
+    private void OnSizeChanged(object e, SizeChangedEventArgs s)
+    {
+      this.UpdateToolTip((TextBlock) this);
+    }
+
+    private void OnTextChanged(object e, EventArgs s)
+    {
+      this.UpdateToolTip((TextBlock) this);
+    }
+  }
+}

@@ -1,0 +1,27 @@
+using System.Windows;
+using Morph.CSContracts;
+using System.Windows.Controls;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Util.Json;
+using System.Windows.Threading;
+using Morph.CSContracts.ObjectModel;
+
+namespace CharInput
+{
+    /// <summary>
+    /// A direction: up or down.
+    /// </summary>
+    internal enum VerticalDirection
+    {
+        /// <summary>
+        /// Up.
+        /// </summary>
+        Up,
+
+        /// <summary>
+        /// Down.
+        /// </summary>
+        Down
+    }
+}

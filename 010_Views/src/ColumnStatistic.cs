@@ -1,0 +1,10 @@
+/// <summary>
+/// Aggregate applied to a column's values.
+/// </summary>
+enum ColumnStatistic
+{
+	Sum,
+	Min,
+	Max,
+	Avg
+}

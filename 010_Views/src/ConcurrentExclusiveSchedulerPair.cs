@@ -1,0 +1,564 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Morph.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Catalog;
+using Morph.CSContracts.Conditions;
+using Morph.CSContracts.FindActions;
+using Morph.CSContracts.Util;
+using Morph.DataDrivers.MorphServer;
+using Morph.Server.Sdk.Client;
+using Morph.Server.Sdk.Model;
+
+internal sealed class ServerTaskService
+{
+    private CancellationTokenSource startCancellation;
+    private CancellationTokenSource getCancellation;
+
+    public ServerTaskService()
+    {
+    }
+
+    public async Task StartTask(Guid taskId, IEnumerable<ParameterNameValue> taskParameters)
+    {
+        // Any start still in flight is cancelled before a new token is made, so only the latest
+        // request keeps a live token; the old source is not disposed.
+        CancelStart();
+        // The busy cursor scope is disposed on every exit path, including a cancelled or failing
+        // server call, so the cursor is always restored.
+        using (BusyCursorScope.Begin())
+        {
+            startCancellation = new CancellationTokenSource();
+            // A cancelled earlier call surfaces as an exception from its own await, not from this
+            // one, because each call reads the token from the field it set itself.
+            IServerConnection connection = await ServerConnections.GetConnectionAsync(startCancellation.Token);
+            StartTaskRequest request = new StartTaskRequest(taskId) { TaskParameters = taskParameters };
+            await ((IMorphServerApiClient)connection.ApiClient).StartTaskAsync(connection.ApiSession, connection.SpaceName, request, startCancellation.Token);
+        }
+    }
+
+    public void CancelStart()
+    {
+        startCancellation?.Cancel();
+    }
+
+    /// <summary>
+    /// Returns null when no server connection is available; otherwise the task name paired with its
+    /// parameter list as the server reported them.
+    /// </summary>
+    public async Task<Tuple<string, List<ParameterBase>>> GetTask(Guid taskId)
+    {
+        // Calling this again cancels the previous lookup, so a caller awaiting the older call
+        // should expect cancellation rather than a result.
+        CancelGet();
+        using (BusyCursorScope.Begin())
+        {
+            getCancellation = new CancellationTokenSource();
+            IServerConnection connection = await ServerConnections.GetConnectionAsync(getCancellation.Token);
+            // A null connection ends the lookup quietly with a null result instead of an
+            // exception, so callers must check for null.
+            if (connection == null)
+            {
+                return null;
+            }
+            SpaceTask task = await ((IMorphServerApiClient)connection.ApiClient).GetTaskAsync(connection.ApiSession, connection.SpaceName, taskId, getCancellation.Token);
+            return new Tuple<string, List<ParameterBase>>(task.TaskName, task.TaskParameters);
+        }
+    }
+
+    public void CancelGet()
+    {
+        getCancellation?.Cancel();
+    }
+}
+
+/// <summary>
+/// Search row with two enum pickers: a mode and a calls type, separated by a label.
+/// </summary>
+internal sealed class CallsIteratesConditionControl : SearchConditionRowBase
+{
+    private EnumComboBox modeComboBox;
+    private EnumComboBox typeComboBox;
+
+    public CallsIteratesConditionControl(ActionSearchConditionBase condition) : base(condition)
+    {
+    }
+
+    public ActionSearchConditionCallsIterates SearchCondition()
+    {
+        // Returns null when the base condition is not a calls-iterates condition, and the load and
+        // save methods below would then throw.
+        return GetCondition() as ActionSearchConditionCallsIterates;
+    }
+
+    protected override void BuildContent()
+    {
+        // The mode picker is fixed at 120 wide and the type picker at 200, each with a 5 margin on
+        // every side.
+        modeComboBox = ControlFactory.CreateEnumComboBox(120d, new Thickness(5d), HorizontalAlignment.Stretch, VerticalAlignment.Center, null);
+        AddElement(modeComboBox);
+        AddLabel(ResourceStrings.ResolveString(548449097));
+        typeComboBox = ControlFactory.CreateEnumComboBox(200d, new Thickness(5d), HorizontalAlignment.Stretch, VerticalAlignment.Center, null);
+        AddElement(typeComboBox);
+    }
+
+    public override void LoadFromCondition()
+    {
+        // Each picker is rebuilt from its enum with the stored value selected.
+        SetMode(SearchCondition().Mode);
+        SetCallsType(SearchCondition().Type);
+    }
+
+    public override void SaveToCondition()
+    {
+        SearchCondition().Mode = GetMode();
+        SearchCondition().Type = GetCallsType();
+    }
+
+    private CallsIteratesMode GetMode()
+    {
+        return modeComboBox.SelectedEnumValue<CallsIteratesMode>();
+    }
+
+    private void SetMode(CallsIteratesMode mode)
+    {
+        modeComboBox.Initialize<CallsIteratesMode>(mode, null);
+    }
+
+    private CallsIteratesType GetCallsType()
+    {
+        return typeComboBox.SelectedEnumValue<CallsIteratesType>();
+    }
+
+    private void SetCallsType(CallsIteratesType type)
+    {
+        typeComboBox.Initialize<CallsIteratesType>(type, null);
+    }
+}
+
+/// <summary>
+/// Base for condition editors; the condition, its token and the item names are all reached through
+/// the owning item control and are null when that is null.
+/// </summary>
+internal abstract class ConditionEditorBase : UserControl
+{
+    private ConditionItemControl context;
+    private EventHandler conditionChanged;
+    private EventHandler validated;
+    private EventHandler reset;
+    private EventHandler refreshed;
+    private ErrorEventHandler errorRaised;
+
+    public ConditionEditorBase(ConditionItemControl context)
+    {
+        SetContext(context);
+    }
+
+    public ConditionItemControl GetContext()
+    {
+        return context;
+    }
+
+    private void SetContext(ConditionItemControl value)
+    {
+        context = value;
+    }
+
+    public IEnumerable<string> GetContextItems()
+    {
+        return GetContext()?.GetItemNames();
+    }
+
+    public virtual void ShowProperties()
+    {
+    }
+
+    public ConditionToken GetConditionToken()
+    {
+        // Null context yields a null token, and a null token yields a null condition, so every
+        // accessor below tolerates a missing context.
+        if (GetContext() == null)
+        {
+            return null;
+        }
+        return GetContext().GetConditionToken();
+    }
+
+    public ConditionBase GetCondition()
+    {
+        if (GetConditionToken() == null)
+        {
+            return null;
+        }
+        return GetConditionToken().Condition;
+    }
+
+    public bool HasWarning()
+    {
+        // A warning counts only when the text is non-empty; a null or empty warning string is
+        // treated as no warning.
+        return GetCondition() != null && !string.IsNullOrEmpty(GetCondition().Warning);
+    }
+
+    /// <summary>
+    /// Always returns a list, empty when the override adds nothing, never null.
+    /// </summary>
+    public StringListEx CollectValidation()
+    {
+        StringListEx errors = new StringListEx();
+        ValidateOverride(errors);
+        return errors;
+    }
+
+    public virtual void MakeReadOnly(bool readOnly)
+    {
+    }
+
+    public virtual void ValidateOverride(StringListEx errors)
+    {
+    }
+
+    /// <summary>
+    /// Null here means the editor has no values of its own.
+    /// </summary>
+    public virtual ConditionValue[] GetValues()
+    {
+        return null;
+    }
+
+    public virtual void SetValues(ConditionValue[] values)
+    {
+    }
+
+    public virtual void ReloadValues()
+    {
+    }
+
+    /// <summary>
+    /// Events are held in private delegates and exposed through add and remove methods; raising
+    /// with no subscribers is a no-op.
+    /// </summary>
+    public void AddConditionChanged(EventHandler handler)
+    {
+        conditionChanged += handler;
+    }
+
+    public void RemoveConditionChanged(EventHandler handler)
+    {
+        conditionChanged -= handler;
+    }
+
+    public void AddValidated(EventHandler handler)
+    {
+        validated += handler;
+    }
+
+    public void RemoveValidated(EventHandler handler)
+    {
+        validated -= handler;
+    }
+
+    public void AddReset(EventHandler handler)
+    {
+        reset += handler;
+    }
+
+    public void RemoveReset(EventHandler handler)
+    {
+        reset -= handler;
+    }
+
+    public void AddRefreshed(EventHandler handler)
+    {
+        refreshed += handler;
+    }
+
+    public void RemoveRefreshed(EventHandler handler)
+    {
+        refreshed -= handler;
+    }
+
+    public void AddErrorRaised(ErrorEventHandler handler)
+    {
+        errorRaised += handler;
+    }
+
+    public void RemoveErrorRaised(ErrorEventHandler handler)
+    {
+        errorRaised -= handler;
+    }
+
+    protected virtual void OnConditionChanged(EventArgs e)
+    {
+        conditionChanged?.Invoke(this, e);
+    }
+
+    protected virtual void OnValidated(EventArgs e)
+    {
+        validated?.Invoke(this, e);
+    }
+
+    protected virtual void OnReset(EventArgs e)
+    {
+        reset?.Invoke(this, e);
+    }
+
+    protected virtual void OnRefreshed(EventArgs e)
+    {
+        refreshed?.Invoke(this, e);
+    }
+
+    protected virtual void OnErrorRaised(ExceptionEventArgs2 e)
+    {
+        errorRaised?.Invoke(this, e);
+    }
+
+    protected virtual void OnErrorRaised(Exception exception, string message)
+    {
+        OnErrorRaised(new ExceptionEventArgs2(exception, message));
+    }
+}
+
+internal static class TextEditHelper
+{
+    /// <summary>
+    /// Inserts a closing counterpart after the caret only for the two recognised quote characters
+    /// and only when the caret is at the end or before a space; false tells the caller to handle
+    /// the key normally.
+    /// </summary>
+    public static bool ApplyQuote(TextBox textBox, string text)
+    {
+        if (HelperUtil.IsOneOf(text, new object[] { ResourceStrings.ResolveString(548513655), ResourceStrings.ResolveString(548609330) }))
+        {
+            int caretIndex = textBox.CaretIndex;
+            // Substring at the caret index is valid up to and including the text length, so a
+            // caret at the end gives an empty rest.
+            string rest = textBox.Text.Substring(caretIndex);
+            if (string.IsNullOrEmpty(rest) || rest.Substring(0, 1) == ResourceStrings.ResolveString(548604189))
+            {
+                string insertion = string.Empty;
+                if (text == ResourceStrings.ResolveString(548513655))
+                {
+                    insertion = ResourceStrings.ResolveString(548513647);
+                }
+                else if (text == ResourceStrings.ResolveString(548609330))
+                {
+                    insertion = ResourceStrings.ResolveString(548513638);
+                }
+                textBox.Text = textBox.Text.Insert(caretIndex, insertion);
+                // Caret lands one past its old position, inside the inserted pair; the caret is
+                // placed assuming that one-character step.
+                textBox.CaretIndex = caretIndex + 1;
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Same rule for the expression editor, but the whole text after the caret must equal the
+    /// separator, not just start with it.
+    /// </summary>
+    public static bool ApplyQuote(Views.ExpressionEditor editor, string text)
+    {
+        if (HelperUtil.IsOneOf(text, new object[] { ResourceStrings.ResolveString(548513655), ResourceStrings.ResolveString(548609330) }))
+        {
+            string after = editor.GetTextAfterCaret();
+            if (string.IsNullOrEmpty(after) || after == ResourceStrings.ResolveString(548604189))
+            {
+                if (text == ResourceStrings.ResolveString(548513655))
+                {
+                    text += ResourceStrings.ResolveString(548627618);
+                }
+                else if (text == ResourceStrings.ResolveString(548609330))
+                {
+                    text += ResourceStrings.ResolveString(548609322);
+                }
+                editor.InsertText(text);
+                // Moving left by one places the caret between the typed character and its appended
+                // partner.
+                editor.SendKey(Key.Left, false, false);
+                return true;
+            }
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Tokens in this set get a separator added on each side that already has neighbouring text,
+    /// unless that side is exactly the separator; at an empty start or end no padding is added.
+    /// </summary>
+    public static bool ApplyPadding(Views.ExpressionEditor editor, string text)
+    {
+        string[] paddedTokens = new string[]
+        {
+            ResourceStrings.ResolveString(548628680),
+            ResourceStrings.ResolveString(548645800),
+            ResourceStrings.ResolveString(548576570),
+            ResourceStrings.ResolveString(548612952),
+            ResourceStrings.ResolveString(548578187),
+            ResourceStrings.ResolveString(548513565),
+            ResourceStrings.ResolveString(548513556),
+            ResourceStrings.ResolveString(548538013),
+            ResourceStrings.ResolveString(548513546),
+            ResourceStrings.ResolveString(548513538),
+            ResourceStrings.ResolveString(548513594),
+            ResourceStrings.ResolveString(548513585),
+            ResourceStrings.ResolveString(548513576)
+        };
+        // Any text outside the set returns false and is left for normal handling.
+        if (paddedTokens.Contains(text))
+        {
+            string before = editor.GetTextBeforeCaret();
+            bool padBefore = !string.IsNullOrEmpty(before) && before != ResourceStrings.ResolveString(548604189);
+            string after = editor.GetTextAfterCaret();
+            bool padAfter = !string.IsNullOrEmpty(after) && after != ResourceStrings.ResolveString(548604189);
+            if (padBefore)
+            {
+                text = ResourceStrings.ResolveString(548604189) + text;
+            }
+            if (padAfter)
+            {
+                text += ResourceStrings.ResolveString(548604189);
+            }
+            editor.InsertText(text);
+            return true;
+        }
+        return false;
+    }
+}
+
+/// <summary>
+/// Row model for one catalog predicate; DisplayText is built on each read from Predicate and Value.
+/// </summary>
+internal sealed class CatalogPredicateViewModel : INotifyPropertyChanged
+{
+    private CatalogStatePredicateType predicate;
+    private string displayName = string.Empty;
+    private string value = string.Empty;
+    private string meaningDisplayName = string.Empty;
+    private string meaningColor = string.Empty;
+    private string meaningKey = string.Empty;
+
+    public CatalogPredicateViewModel()
+    {
+    }
+
+    public event PropertyChangedEventHandler PropertyChanged;
+
+    public string DisplayName
+    {
+        get { return displayName; }
+        // DisplayName raises no change notification, so bindings see only its value at the time
+        // they read it.
+        set { displayName = value; }
+    }
+
+    public string DisplayText
+    {
+        get
+        {
+            string predicateText;
+            switch (Predicate)
+            {
+                case CatalogStatePredicateType.Is:
+                    predicateText = ResourceStrings.ResolveString(548548942);
+                    break;
+                case CatalogStatePredicateType.IsNot:
+                    predicateText = ResourceStrings.ResolveString(548548929);
+                    break;
+                case CatalogStatePredicateType.Contains:
+                    predicateText = ResourceStrings.ResolveString(548660201);
+                    break;
+                case CatalogStatePredicateType.DoesNotContain:
+                    predicateText = ResourceStrings.ResolveString(548548976);
+                    break;
+                case CatalogStatePredicateType.StartsWith:
+                    predicateText = ResourceStrings.ResolveString(548548893);
+                    break;
+                case CatalogStatePredicateType.EndsWith:
+                    predicateText = ResourceStrings.ResolveString(548548875);
+                    break;
+                default:
+                    // Predicates without a mapped label fall back to the enum member name.
+                    predicateText = Predicate.ToString();
+                    break;
+            }
+            return predicateText + ResourceStrings.ResolveString(548548913) + Value + ResourceStrings.ResolveString(548548904);
+        }
+    }
+
+    public CatalogStatePredicateType Predicate
+    {
+        get { return predicate; }
+        set
+        {
+            predicate = value;
+            OnPropertyChanged(ResourceStrings.ResolveString(548548896));
+        }
+    }
+
+    public string Value
+    {
+        get { return value; }
+        set
+        {
+            this.value = value;
+            OnPropertyChanged(ResourceStrings.ResolveString(548617303));
+        }
+    }
+
+    public string MeaningDisplayName
+    {
+        get { return meaningDisplayName; }
+        set
+        {
+            meaningDisplayName = value;
+            OnPropertyChanged(ResourceStrings.ResolveString(548548816));
+        }
+    }
+
+    public string MeaningColor
+    {
+        get { return meaningColor; }
+        set
+        {
+            meaningColor = value;
+            // Changing the colour also notifies a second, dependent property so bindings that
+            // derive from it refresh.
+            OnPropertyChanged(ResourceStrings.ResolveString(548548855));
+            OnPropertyChanged(ResourceStrings.ResolveString(548552120));
+        }
+    }
+
+    public string MeaningKey
+    {
+        get { return meaningKey; }
+        set
+        {
+            meaningKey = value;
+            // The key also notifies the meaning name and the same dependent property, since both
+            // change with it.
+            OnPropertyChanged(ResourceStrings.ResolveString(548548836));
+            OnPropertyChanged(ResourceStrings.ResolveString(548548816));
+            OnPropertyChanged(ResourceStrings.ResolveString(548552120));
+        }
+    }
+
+    private void OnPropertyChanged(PropertyChangedEventArgs e)
+    {
+        PropertyChanged?.Invoke(this, e);
+    }
+
+    private void OnPropertyChanged(string propertyName)
+    {
+        OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Size of diagram elements.
+/// </summary>
+enum DiagramDetail
+{
+	Small, Normal, Large
+}

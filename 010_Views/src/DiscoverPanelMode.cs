@@ -1,0 +1,8 @@
+/// <summary>
+/// Which tab the side panel shows.
+/// </summary>
+enum DiscoverPanelMode
+{
+	Learn,
+	Discover
+}

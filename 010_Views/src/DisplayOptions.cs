@@ -1,0 +1,151 @@
+using System.Xml.Linq;
+using Morph.CSContracts.Util;
+using Morph.CSContracts;
+
+/// <summary>
+/// Display options stored under the ExportReportOptions element. Attribute names differ from the
+/// property names they hold, so reading and writing must use the same pairs.
+/// </summary>
+internal sealed class DisplayOptions
+{
+    private DecimalSeparator numberSeparator;
+
+    private CellBackground gridColor;
+
+    private bool showHeaders = true;
+
+    private bool showTotals;
+
+    private bool highlightTotals;
+
+    private bool showEmptyCells;
+
+    private Language displayLanguage;
+
+    private bool autoFitRows = true;
+
+    private bool autoFitColumns = true;
+
+    public bool GetAutoFitRows()
+    {
+        return autoFitRows;
+    }
+
+    public void SetAutoFitRows(bool value)
+    {
+        autoFitRows = value;
+    }
+
+    public bool GetAutoFitColumns()
+    {
+        return autoFitColumns;
+    }
+
+    public void SetAutoFitColumns(bool value)
+    {
+        autoFitColumns = value;
+    }
+
+    public DecimalSeparator GetNumberSeparator()
+    {
+        return numberSeparator;
+    }
+
+    public void SetNumberSeparator(DecimalSeparator value)
+    {
+        numberSeparator = value;
+    }
+
+    public CellBackground GetGridColor()
+    {
+        return gridColor;
+    }
+
+    public void SetGridColor(CellBackground value)
+    {
+        gridColor = value;
+    }
+
+    public bool GetShowHeaders()
+    {
+        return showHeaders;
+    }
+
+    public void SetShowHeaders(bool value)
+    {
+        showHeaders = value;
+    }
+
+    public bool GetShowTotals()
+    {
+        return showTotals;
+    }
+
+    public void SetShowTotals(bool value)
+    {
+        showTotals = value;
+    }
+
+    public bool GetHighlightTotals()
+    {
+        return highlightTotals;
+    }
+
+    public void SetHighlightTotals(bool value)
+    {
+        highlightTotals = value;
+    }
+
+    public bool GetShowEmptyCells()
+    {
+        return showEmptyCells;
+    }
+
+    public void SetShowEmptyCells(bool value)
+    {
+        showEmptyCells = value;
+    }
+
+    public Language GetDisplayLanguage()
+    {
+        return displayLanguage;
+    }
+
+    public void SetDisplayLanguage(Language value)
+    {
+        displayLanguage = value;
+    }
+
+    /// <summary>
+    /// If the element is missing nothing changes and current values stay; missing attributes take
+    /// the defaults given here.
+    /// </summary>
+    public void ReadFromXml(XElement b)
+    {
+        XElement xElement = b.Element("ExportReportOptions");
+        if (xElement != null)
+        {
+            // Stored as "updateTableOfContents"; renaming it would break saved files.
+            SetAutoFitRows(XmlUtil.GetXAttributeBoolValue(xElement, "updateTableOfContents", true));
+            SetAutoFitColumns(XmlUtil.GetXAttributeBoolValue(xElement, "embedFonts", true));
+            SetNumberSeparator(XmlUtil.GetXAttributeEnumValue(xElement, "decimalSeparator", DecimalSeparator.Point));
+            SetGridColor(XmlUtil.GetXAttributeEnumValue(xElement, "clippingAreaColor", CellBackground.VeryLightGray));
+            SetShowHeaders(XmlUtil.GetXAttributeBoolValue(xElement, "openPdfFileAfterExport", true));
+            SetShowTotals(XmlUtil.GetXAttributeBoolValue(xElement, "replaceHttp", false));
+            SetHighlightTotals(XmlUtil.GetXAttributeBoolValue(xElement, "removeCanDoLines", false));
+            SetShowEmptyCells(XmlUtil.GetXAttributeBoolValue(xElement, "removeRowRepeatedValues", false));
+            SetDisplayLanguage(XmlUtil.GetXAttributeEnumValue(xElement, "language", Language.English));
+        }
+    }
+
+    /// <summary>
+    /// Appends a new element each call, so writing twice to the same parent gives two
+    /// ExportReportOptions elements.
+    /// </summary>
+    public void WriteToXml(XElement b)
+    {
+        XElement xElement = new XElement("ExportReportOptions");
+        b.Add(xElement);
+        xElement.Add(XmlUtil.CreateAttribute("updateTableOfContents", GetAutoFitRows()), XmlUtil.CreateAttribute("embedFonts", GetAutoFitColumns()), XmlUtil.CreateAttribute("decimalSeparator", GetNumberSeparator()), XmlUtil.CreateAttribute("clippingAreaColor", GetGridColor()), XmlUtil.CreateAttribute("openPdfFileAfterExport", GetShowHeaders()), XmlUtil.CreateAttribute("replaceHttp", GetShowTotals()), XmlUtil.CreateAttribute("removeCanDoLines", GetHighlightTotals()), XmlUtil.CreateAttribute("removeRowRepeatedValues", GetShowEmptyCells()), XmlUtil.CreateAttribute("language", GetDisplayLanguage()));
+    }
+}

@@ -1,0 +1,106 @@
+using System;
+using System.Windows;
+using System.Windows.Media;
+
+namespace Editors
+{
+  /// <summary>
+  /// Base window for dialogues: fixed size, centred on the screen and owned by the main window when that is loaded.
+  /// </summary>
+  internal class DialogWindow : Window
+  {
+    public DialogWindow()
+    {
+    }
+
+
+    #region Override methods
+
+    /// <summary>
+    /// Applied after base initialisation so these settings take precedence over values set in
+    /// derived XAML.
+    /// </summary>
+    protected override void OnInitialized( EventArgs e )
+    {
+      base.OnInitialized( e );
+
+      ResizeMode = ResizeMode.NoResize;
+      SizeToContent = SizeToContent.WidthAndHeight;
+      ShowInTaskbar = false;
+      WindowStartupLocation = WindowStartupLocation.CenterScreen;
+      WindowStyle = WindowStyle.SingleBorderWindow;
+
+      UseLayoutRounding = true;
+      Icon = AppActions.GetApplicationIcon();
+      Background = Brushes.White;
+
+      TextOptions.SetTextFormattingMode( this, TextFormattingMode.Display );
+
+      // Owner is set only when the main window is loaded; otherwise the dialogue stays unowned.
+      try
+      {
+        if ( AppActions.GetMainWindow().IsLoaded == true )
+        {
+          Owner = AppActions.GetMainWindow();
+        }
+      }
+      catch ( Exception )
+      {
+        // setting the owner fails when the main window has been loaded once and then closed.
+      }
+
+      this.Loaded += this.Window_Loaded;
+    }
+
+
+    /// <summary>
+    /// Unregistering only happens when the main window is loaded, mirroring the condition under
+    /// which Window_Loaded registered it.
+    /// </summary>
+    protected override void OnClosed( EventArgs e )
+    {
+      if ( AppActions.GetMainWindow() != null && AppActions.GetMainWindow().IsLoaded == true )
+      {
+        AppActions.GetMainWindow().UnregisterMediatorBusyStateChanging();
+      }
+
+      base.OnClosed( e );
+    }
+
+
+    /// <summary>
+    /// Registers on the main window once this dialogue has loaded, paired with the unregister call
+    /// in OnClosed.
+    /// </summary>
+    private void Window_Loaded( object sender, RoutedEventArgs e )
+    {
+      if ( AppActions.GetMainWindow() != null && AppActions.GetMainWindow().IsLoaded == true ) // btw "IsLoaded" is not the same as "Loaded"!
+      {
+        AppActions.GetMainWindow().RegisterMediatorBusyStateChanging();
+      }
+    }
+    #endregion
+
+
+    #region Utility methods
+
+    /// <summary>
+    /// Calls ControlHelpers.AddErrorBehavior with this window as first parameter.
+    /// </summary>
+    /// <typeparam name="T">Control type the ErrorBehavior will be added to.</typeparam>
+    /// <param name="nameOfDataContextContainerProperty">The name of the property in the DataContext that is the source of the binding.</param>
+    /// <param name="namesOfExceptionPaths">Data paths of the exceptions shown in this Control.</param>
+    protected void BindControl<T>( string nameOfDataContextContainerProperty, string[] namesOfExceptionPaths ) where T : System.Windows.Controls.Control
+    {
+      ControlHelpers.AddErrorBehavior<T>( this, nameOfDataContextContainerProperty, namesOfExceptionPaths );
+    }
+
+
+    protected void ReportError( Exception exception )
+    {
+      AppActions.ShowAlert( exception, null );
+    }
+
+    #endregion
+  }
+}

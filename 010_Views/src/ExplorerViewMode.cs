@@ -1,0 +1,8 @@
+/// <summary>
+/// Which explorer tab is active.
+/// </summary>
+enum ExplorerViewMode
+{
+	Boards,
+	Computations
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Table font size choice.
+/// </summary>
+enum FontSizeSetting
+{
+	Small, Medium, Large
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Supplies an untyped cursor over the items.
+/// </summary>
+interface IGetEnumerable
+{
+	IEnumeratorBase GetValidator();
+}

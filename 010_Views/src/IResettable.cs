@@ -1,0 +1,7 @@
+/// <summary>
+/// Implementers rebuild their state when Refresh is called.
+/// </summary>
+interface IResettable
+{
+	void Refresh();
+}

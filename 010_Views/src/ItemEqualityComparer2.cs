@@ -1,0 +1,32 @@
+using System.Collections.Generic;
+
+internal sealed class ItemEqualityComparer2 : IEqualityComparer<ExternalFileReference>
+{
+    public ItemEqualityComparer2()
+    {
+    }
+
+    /// <summary>
+    /// Two null references compare as not equal. A null and a non-null reference are also not
+    /// equal.
+    /// </summary>
+    public bool Equals(ExternalFileReference x, ExternalFileReference y)
+    {
+        if (x == null && y == null)
+        {
+            return false;
+        }
+
+        if (x != null)
+        {
+            return x.IsSameAs(y);
+        }
+
+        return y == null;
+    }
+
+    public int GetHashCode(ExternalFileReference obj)
+    {
+        return obj.GetHashCode();
+    }
+}

@@ -1,0 +1,43 @@
+using System.Collections;
+using System.Collections.Generic;
+using Morph.Controls;
+
+internal sealed class MissableItemComparer : IEqualityComparer<MissableItem>
+{
+    private readonly IEqualityComparer? ValueComparer;
+
+    public MissableItemComparer()
+    {
+    }
+
+    public MissableItemComparer(IEqualityComparer valueComparer)
+    {
+        ValueComparer = valueComparer;
+    }
+
+    /// <summary>
+    /// Two items are never equal when either is null, even if both are null. The value comparer,
+    /// when given, replaces the values' own Equals.
+    /// </summary>
+    public bool Equals(MissableItem? x, MissableItem? y)
+    {
+        if (x == null || y == null)
+        {
+            return false;
+        }
+        if (ValueComparer != null)
+        {
+            return ValueComparer.Equals(x.Value, y.Value);
+        }
+        return x.Value.Equals(y.Value);
+    }
+
+    /// <summary>
+    /// The hash comes from the item rather than its value, so items with equal values may hash
+    /// differently.
+    /// </summary>
+    public int GetHashCode(MissableItem obj)
+    {
+        return obj.GetHashCode();
+    }
+}

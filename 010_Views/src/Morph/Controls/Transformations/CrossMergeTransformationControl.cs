@@ -1,0 +1,179 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Util;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using Views;
+
+namespace Morph.Controls.Transformations
+{
+  internal partial class CrossMergeTransformationControl : ActionEditorBase
+  {
+    public CrossMergeTransformationControl()
+    {
+      this.InitializeComponent();
+    }
+
+    public CrossMergeTransformation CastedTransformation
+    {
+      get
+      {
+        return (CrossMergeTransformation) this.GetAction();
+      }
+    }
+
+    public override void ShowPropertiesOverride()
+    {
+      // Both handlers are detached while the controls are filled from the saved action, so loading
+      // the table list and the radio selection does not run ShowColumns several times against a
+      // half-loaded state; they are attached again just before the one explicit ShowColumns call.
+      this.cboSecondTable.SelectionChanged -= new EventHandler(this.cboSecondTable_SelectionChanged);
+      this.rsMergeAllColumns.SelectionChanged -= new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
+      this.lblPrevalidation1.Text = (string) null;
+      // The warning shows only when the project has a single table and no second table name is
+      // saved yet, meaning no other table is available to merge in.
+      if (this.GetProject().Tables.Count == 1 && string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName))
+        this.lblPrevalidation1.Text = ResourceStrings.Lookup(1419644155);
+      WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation1.Text), (UIElement) this.lblPrevalidation1);
+      ActionBase castedTransformation1 = (ActionBase) this.CastedTransformation;
+      string secondTableName1 = castedTransformation1.SecondTableName;
+      // A saved name with no resolved table means the referenced table is absent from the project,
+      // so the chooser starts a new table entry under that name instead of selecting an existing
+      // one.
+      if (!string.IsNullOrEmpty(secondTableName1) && (object) castedTransformation1.SecondTable == null)
+        this.cboSecondTable.BeginNewTable(this.GetProject().Tables, secondTableName1, castedTransformation1.Table, true, (Table) null);
+      else
+        this.cboSecondTable.LoadTables(this.GetProject().Tables, castedTransformation1.SecondTable, castedTransformation1.Table, (Table) null);
+      this.MergeAllColumns = this.CastedTransformation.MergeAllColumns;
+      this.cboSecondTable.SelectionChanged += new EventHandler(this.cboSecondTable_SelectionChanged);
+      this.rsMergeAllColumns.SelectionChanged += new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
+      this.ShowColumns();
+    }
+
+    public override void SetInitialFocus()
+    {
+      this.cboSecondTable.FocusInput();
+    }
+
+    public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+    {
+      Table secondTable = this.SecondTable;
+      ActionBase castedTransformation = (ActionBase) this.CastedTransformation;
+      if ((object) secondTable != (object) castedTransformation.SecondTable)
+      {
+        propertyChanges.Add(ResourceStrings.Lookup(1419644095), (object) castedTransformation.SecondTable, (object) secondTable);
+        // The name change is recorded only when a table is now selected; clearing the selection
+        // records just the table change.
+        if ((object) this.SecondTable != null)
+          propertyChanges.Add(ResourceStrings.Lookup(1419644237), (object) castedTransformation.SecondTableName, (object) ((ModelObject) this.SecondTable).Name);
+      }
+      if (this.MergeAllColumns != this.CastedTransformation.MergeAllColumns)
+        propertyChanges.Add(ResourceStrings.Lookup(1419644263), (object) this.CastedTransformation.MergeAllColumns, (object) this.MergeAllColumns);
+      // With all columns merged the column list is neither compared nor recorded, and Apply leaves
+      // the stored list untouched, so it survives a switch back to chosen columns.
+      if (this.MergeAllColumns)
+        return;
+      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.Columns, (IEnumerable<string>) this.ctlColumns.GetItems(), (IEqualityComparer<string>) null))
+        propertyChanges.Add(ResourceStrings.Lookup(1419661507), (object) this.CastedTransformation.Columns, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems()));
+    }
+
+    public override void Apply()
+    {
+      ((ActionBase) this.CastedTransformation).SecondTable = this.SecondTable;
+      this.CastedTransformation.MergeAllColumns = this.MergeAllColumns;
+      if (!this.MergeAllColumns)
+        this.CastedTransformation.Columns = new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems());
+    }
+
+    public override bool Validate()
+    {
+      if (!this.cboSecondTable.ValidateSelection(ResourceStrings.Lookup(1419644281), null))
+        return false;
+      Table secondTable = this.SecondTable;
+      // Schema compatibility is checked only once a table is selected; an empty selection has
+      // already been judged by ValidateSelection above.
+      if ((object) secondTable != null && !ValidationHelper.ValidateSchemaCompatibility(this.GetAction(), secondTable, this.cboSecondTable, ResourceStrings.Lookup(1419644174)))
+        return false;
+      return this.MergeAllColumns || this.ctlColumns.Validate();
+    }
+
+    private void ShowColumns()
+    {
+      // Nothing about columns can be shown until a second table is either selected or named in the
+      // saved action.
+      if (string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName) && (object) this.SecondTable == null)
+      {
+        WpfUtil.SetVisibility(false, (UIElement) this.rsMergeAllColumns, (UIElement) this.lblPrevalidation2, (UIElement) this.ctlColumns);
+      }
+      else
+      {
+        WpfUtil.SetVisibility(true, (UIElement) this.rsMergeAllColumns);
+        WpfUtil.SetVisibility(!this.MergeAllColumns, (UIElement) this.ctlColumns);
+        if (!this.MergeAllColumns)
+        {
+          string str;
+          // First warning: the saved name points to a table that neither resolves nor is selected.
+          // Second warning: a table is selected but its output has not been calculated, so its
+          // field names are unknown.
+          if (!string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName) && (object) ((ActionBase) this.CastedTransformation).SecondTable == null && (object) this.SecondTable == null)
+            str = ResourceStrings.Lookup(1419644202);
+          else if ((object) this.SecondTable != null && !MetaDataset.IsCalculated((MetaDataset) this.SecondTable.Output))
+            str = ResourceStrings.Lookup(1419644405);
+          else
+            str = (string) null;
+          this.lblPrevalidation2.Text = str;
+          WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation2.Text), (UIElement) this.lblPrevalidation2);
+          // Field names are offered from the second table only when its output is calculated;
+          // otherwise the picker switches to local mode and keeps the saved names for manual
+          // editing.
+          if ((object) this.SecondTable != null && MetaDataset.IsCalculated((MetaDataset) this.SecondTable.Output))
+          {
+            this.ctlColumns.SetLocalMode(false);
+            this.ctlColumns.Load(((MetaDataset) this.SecondTable.Output).Dataset.FieldNames, this.CastedTransformation.Columns, true);
+          }
+          else
+          {
+            this.ctlColumns.SetLocalMode(true);
+            this.ctlColumns.Load(null, this.CastedTransformation.Columns, true);
+          }
+        }
+      }
+      this.GetContext().RefreshLayout();
+    }
+
+    private void cboSecondTable_SelectionChanged(object sender, EventArgs e)
+    {
+      this.ShowColumns();
+    }
+
+    private void rsMergeAllColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
+    {
+      this.ShowColumns();
+    }
+
+    private Table SecondTable
+    {
+      get
+      {
+        return this.cboSecondTable.GetSelectedTable();
+      }
+    }
+
+    /// <summary>
+    /// Index 0 of the radio list means all columns and index 1 means chosen columns; both the
+    /// getter and the setter depend on that order.
+    /// </summary>
+    private bool MergeAllColumns
+    {
+      get
+      {
+        return this.rsMergeAllColumns.SelectedIndex == 0;
+      }
+      set
+      {
+        this.rsMergeAllColumns.SelectedIndex = value ? 0 : 1;
+      }
+    }
+  }
+}

@@ -1,0 +1,107 @@
+#pragma warning disable 1591
+
+namespace Morph.Controls.Transformations {
+    
+    
+    /// <summary>
+    /// DeriveTableTransformationControl
+    /// </summary>
+    internal partial class DeriveTableTransformationControl : global::Views.ActionEditorBase, global::System.Windows.Markup.IComponentConnector {
+        
+        #pragma warning disable 649
+        internal global::Views.ThemedImageControl lblPrevalidation;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal global::Views.TableChooserViewModel cboSourceTable;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal global::Views.FlatToggleSwitch tsIsConditional;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal System.Windows.Controls.TextBlock tbConditionalMode;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal global::Views.RadioButtonListControl rsConditionalMode;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal global::Views.ExpressionTextBox ctlCondition;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal System.Windows.Controls.TextBlock tbEmptyTable;
+        #pragma warning restore 649
+        
+        #pragma warning disable 649
+        internal global::Views.RadioButtonListControl rsEmptyTable;
+        #pragma warning restore 649
+        
+        private bool _contentLoaded;
+        
+        /// <summary>
+        /// InitializeComponent
+        /// </summary>
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent() {
+            if (_contentLoaded) {
+                return;
+            }
+            _contentLoaded = true;
+            System.Uri resourceLocater = new System.Uri("/Morph.Designer.ND;component/Controls/Transformations/DeriveTableTransformationCo" +
+                    "ntrol.xaml", System.UriKind.Relative);
+            
+            #line 1 "..\..\..\Controls\Transformations\DeriveTableTransformationControl.xaml"
+            System.Windows.Application.LoadComponent(this, resourceLocater);
+            
+            #line default
+            #line hidden
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        internal System.Delegate _CreateDelegate(System.Type delegateType, string handler) {
+            return System.Delegate.CreateDelegate(delegateType, this, handler);
+        }
+        
+        [System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [System.CodeDom.Compiler.GeneratedCodeAttribute("PresentationBuildTasks", "4.0.0.0")]
+        [System.ComponentModel.EditorBrowsableAttribute(System.ComponentModel.EditorBrowsableState.Never)]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target) {
+            switch (connectionId)
+            {
+            case 1:
+            this.lblPrevalidation = ((global::Views.ThemedImageControl)(target));
+            return;
+            case 2:
+            this.cboSourceTable = ((global::Views.TableChooserViewModel)(target));
+            return;
+            case 3:
+            this.tsIsConditional = ((global::Views.FlatToggleSwitch)(target));
+            return;
+            case 4:
+            this.tbConditionalMode = ((System.Windows.Controls.TextBlock)(target));
+            return;
+            case 5:
+            this.rsConditionalMode = ((global::Views.RadioButtonListControl)(target));
+            return;
+            case 6:
+            this.ctlCondition = ((global::Views.ExpressionTextBox)(target));
+            return;
+            case 7:
+            this.tbEmptyTable = ((System.Windows.Controls.TextBlock)(target));
+            return;
+            case 8:
+            this.rsEmptyTable = ((global::Views.RadioButtonListControl)(target));
+            return;
+            }
+            this._contentLoaded = true;
+        }
+    }
+}
+
+#pragma warning restore 1591

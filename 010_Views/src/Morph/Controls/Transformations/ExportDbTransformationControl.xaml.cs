@@ -1,0 +1,548 @@
+using Morph.CSContracts.Util;
+using System;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+
+
+using Morph.CSContracts.Transformations;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.DataConnectors.SqlDialects;
+using Morph.CSContracts;
+using Morph.DataDrivers.Database;
+using Views;
+
+
+
+namespace Morph.Controls.Transformations
+{
+	/// <summary>
+	/// Interaction logic for ExportDbTransformationControl.xaml
+	/// </summary>
+	internal partial class ExportDbTransformationControl : ActionEditorBase
+	{
+		private DbDataConnectorBase _dataConnector;
+
+		public ExportDbTransformationControl ()
+		{
+			InitializeComponent ();
+		}
+
+		public ExportDbTransformation CastedTransformation
+		{
+			get
+			{
+				return (ExportDbTransformation) GetAction ();
+			}
+		}
+
+		public override void ShowPropertiesOverride ()
+		{
+			lblMessage.Message = string.Empty;
+			
+			ArgumentGuard.EnsureValidDataConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
+
+			// Handlers are detached while saved values are loaded, so that filling the controls
+			// does not trigger the reactions meant for user edits. The same applies to the table
+			// name and mapping mode below.
+			ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
+			ctlDataConnector.ShowProperties (ResourceStrings.Lookup (1419644558), GetProject (), CastedTransformation.DataConnectorDefinition.Clone ());
+			ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
+
+			ctlTableName.ValueChanged -= ctlTableName_SelectionChanged;
+			TableName = CastedTransformation.TableName.Clone ();
+			ctlTableName.ValueChanged += ctlTableName_SelectionChanged;
+
+			rsColumnMappingMode.SelectionChanged -= rsColumnMappingMode_SelectionChanged;
+			ColumnMappingMode = CastedTransformation.ColumnMappingMode;
+			rsColumnMappingMode.SelectionChanged += rsColumnMappingMode_SelectionChanged;
+
+			// The mappings control is only populated when custom mapping is already the saved
+			// mode. Otherwise it is populated lazily in rsColumnMappingMode_SelectionChanged.
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			{
+				ctlColumnMappings.ShowProperties (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
+				_areColumnMappingsInitialized = true;
+			}
+			
+			BatchSize						= CastedTransformation.BatchSize;
+			ColumnTypeMismatchOption		= CastedTransformation.ColumnTypeMismatchOption;
+			BatchFailureOption				= CastedTransformation.BatchFailureOption;
+			UseCustomSql 					= CastedTransformation.UseCustomSql;
+			CustomSql 						= CastedTransformation.CustomSql;
+
+			// These run after all fields are loaded, because each one reads ColumnMappingMode,
+			// BatchFailureOption or UseCustomSql from the controls.
+			SetDataConnector ();
+			SetDbTable ();
+			SetVisibilityOfInfoMessages ();
+			SetVisibilityOfControls ();
+		}
+
+		public override void SetInitialFocus ()
+		{
+			ctlDataConnector.SetInitialFocus ();
+		}
+
+		public override void GetPropertyChangesOverride (PropertyChangeList propertyChanges)
+		{
+			if (!DataConnectorDefinition.Equals (CastedTransformation.DataConnectorDefinition))
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419661836), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
+			}
+			if (!TableName.Equals (CastedTransformation.TableName))
+			{
+				propertyChanges.Add (CastedTransformation, ResourceStrings.Lookup (1419650679), CastedTransformation.TableName, TableName);
+			}
+
+			if (ColumnMappingMode != CastedTransformation.ColumnMappingMode)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642231), CastedTransformation.ColumnMappingMode, ColumnMappingMode);
+			}
+
+			// Mappings are only compared in custom mode. In other modes the control may never have
+			// been populated, and Apply leaves the saved mappings untouched.
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping) 
+			{
+				// Compared element by element in order with NamePairComparer. Reordering the same
+				// pairs therefore counts as a change.
+				if (!ctlColumnMappings.GetColumnMappings ().SequenceEqual (CastedTransformation.ColumnMappings, new NamePairComparer ()))
+				{
+					propertyChanges.Add (ResourceStrings.Lookup (1419642127), CastedTransformation.ColumnMappings, ctlColumnMappings.GetColumnMappings ());
+				}
+			}
+
+			if (BatchSize != CastedTransformation.BatchSize)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642146), CastedTransformation.BatchSize, BatchSize);
+			}
+
+			if (ColumnTypeMismatchOption != CastedTransformation.ColumnTypeMismatchOption)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642162), CastedTransformation.ColumnTypeMismatchOption, ColumnTypeMismatchOption);
+			}
+
+			if (BatchFailureOption != CastedTransformation.BatchFailureOption)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642323), CastedTransformation.BatchFailureOption, BatchFailureOption);
+			}
+
+			if (UseCustomSql != CastedTransformation.UseCustomSql)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642346), CastedTransformation.UseCustomSql, UseCustomSql);
+			}
+			if (CustomSql != CastedTransformation.CustomSql)
+			{
+				propertyChanges.Add (ResourceStrings.Lookup (1419642367), CastedTransformation.CustomSql, CustomSql);
+			}
+		}
+
+		public override void Apply ()
+		{
+			CastedTransformation.DataConnectorDefinition 	= DataConnectorDefinition;
+			CastedTransformation.TableName 					= TableName;
+			CastedTransformation.ColumnMappingMode			= ColumnMappingMode;
+			if (CastedTransformation.ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			{
+				CastedTransformation.ColumnMappings 		= ctlColumnMappings.GetColumnMappings ();
+			}
+			CastedTransformation.BatchSize					= BatchSize;
+			CastedTransformation.ColumnTypeMismatchOption   = ColumnTypeMismatchOption;
+			CastedTransformation.BatchFailureOption		  	= BatchFailureOption;
+			CastedTransformation.UseCustomSql     			= UseCustomSql;
+			CastedTransformation.CustomSql  				= CustomSql;
+
+			// Runs after the transformation fields are set. The connector selector applies its own
+			// pending state last.
+			ctlDataConnector.Apply (true, true);
+		}
+
+		public override bool Validate ()
+		{
+			if (!ctlDataConnector.Validate (null))
+			{
+				return false;
+			}
+
+			// Checks run in on-screen order, and the first failure stops validation. The failing
+			// tab is selected before focus or error feedback is given.
+			if (!ctlTableName.TryInsertParameter ("Target table", SelectExportTab))
+			{
+				return false;
+			}
+
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping && !ctlColumnMappings.Validate (SelectExportTab))
+			{
+				return false;
+			}
+
+			// Validate that SQL statement is not empty in the custom SQL mode.
+			if (UseCustomSql && string.IsNullOrWhiteSpace (CustomSql))
+			{
+				SelectCustomSqlTab ();
+				btnEditCustomSql.Focus ();
+				MessageService.ShowError (ResourceStrings.Lookup (1419642255), null);
+				return false;
+			}
+			
+			return true;
+		}
+
+		public override bool UsesDataConnectors
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		public override void Dispose ()
+		{
+			ctlTableName.Dispose ();
+			ctlColumnMappings.Dispose ();
+		}
+
+		private void SelectExportTab ()
+		{
+			tabControl.SelectedItem = tbiExport;
+			// Lets the tab switch render before the caller focuses a control on it.
+			WpfUtil.DoEvents ();
+		}
+
+		private void SelectCustomSqlTab ()
+		{
+			tabControl.SelectedItem = tbiCustomSql;
+			WpfUtil.DoEvents ();
+		}
+
+		private void SetVisibilityOfErrorMessages ()
+		{
+			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Message), lblMessage);
+			GetContext ().RaiseLayoutChanged ();
+		}
+
+		private void SetVisibilityOfInfoMessages ()
+		{
+			// The warning is shown only when failed batches are kept and the current dialect
+			// cannot roll them back. With no resolvable connector the property reports true, so
+			// the warning stays hidden.
+			WpfUtil.SetVisibility ((BatchFailureOption == ExportDbBatchFailureOption.KeepFailedBatch) && !IsKeepFailedBatchesModeCanBeRolledBack, lblMessage3);
+			GetContext ().RaiseLayoutChanged ();
+		}
+
+		private bool _areColumnMappingsInitialized;
+
+		private void SetVisibilityOfControls ()
+		{
+			WpfUtil.SetVisibility (UseCustomSql, txtCustomSql, btnEditCustomSql);
+			WpfUtil.SetVisibility (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping, ctlColumnMappings);
+
+			GetContext ().RaiseLayoutChanged ();
+		}
+
+		private void ctlDataConnector_SelectionChanged (object sender, EventArgs e)
+		{
+			SetDataConnector ();
+			SetVisibilityOfInfoMessages ();
+		}
+
+		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, ConnectorErrorEventArgs e)
+		{
+			lblMessage.Message = "ctlDataConnector_GetSharedDataConnectorsError: " + e.Value;
+			SetVisibilityOfErrorMessages ();
+		}
+
+		private void ctlDataConnector_LayoutChanged (object sender, System.EventArgs e)
+		{
+			GetContext ().RaiseLayoutChanged ();
+		}
+
+
+		private void ctlTableName_SelectionChanged (object sender, EventArgs e)
+		{
+			SetDbTable ();
+		}
+
+		private void ctlTableName_ShowTablesSuccess (object sender, EventArgs e)
+		{
+			lblMessage.Message = string.Empty;
+			SetVisibilityOfErrorMessages ();
+		}
+
+		private void ctlTableName_ShowTablesException (object sender, ExceptionEventArgs e)
+		{
+			lblMessage.ShowError (e.GetException (), null);
+			SetVisibilityOfErrorMessages ();
+		}
+
+		private void ctlColumnMappings_ShowDbColumnsSuccess (object sender, EventArgs e)
+		{
+			lblMessage.Message = string.Empty;
+			SetVisibilityOfErrorMessages ();
+		}
+
+		private void ctlColumnMappings_ShowDbColumnsException (object sender, ExceptionEventArgs e)
+		{
+			lblMessage.ShowError (e.GetException (), null);
+			SetVisibilityOfErrorMessages ();
+		}
+
+		private void chkUseCustomSql_CheckedUnchecked (object sender, RoutedEventArgs e)
+		{
+			SetVisibilityOfControls ();
+		}
+
+		private void btnEditCustomSql_Click (object sender, RoutedEventArgs e)
+		{
+			var newText = ParameterizedTextDialog.EditText (CustomSql, GetProject ());
+			if (newText != null)
+			{
+				// A cancelled dialog returns null and an unchanged text is ignored. Only a real
+				// edit notifies the parent of a change.
+				if (CustomSql != newText)
+				{
+					CustomSql = newText;
+					OnChildChanged (System.EventArgs.Empty);
+				}
+			}
+		}
+
+		private void rsBatchFailureOption_SelectionChanged (object sender, ConnectorErrorEventArgs e)
+		{
+			SetVisibilityOfInfoMessages ();
+		}
+
+		private void rsColumnMappingMode_SelectionChanged (object sender, ConnectorErrorEventArgs e)
+		{
+			SetVisibilityOfControls ();
+			// Pumps pending UI work so the mappings control is laid out and visible before it is
+			// given a connector and table.
+			WpfUtil.DoEvents ();
+
+			// The mappings control is filled from the saved transformation only the first time
+			// custom mapping is chosen. After that, switching modes keeps whatever the user
+			// edited. The connector and table are pushed in first, so the control can look up the
+			// database columns.
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping) 
+			{
+				ctlColumnMappings.SetDataConnector (_dataConnector);
+				ctlColumnMappings.SetDbTable (ctlTableName.GetDbTable ());
+
+				if (!_areColumnMappingsInitialized)
+				{
+					ctlColumnMappings.ShowProperties (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
+					_areColumnMappingsInitialized = true;
+				}
+			}
+			else 
+			{
+				// Leaving custom mapping disposes the mappings control, but the initialized flag
+				// stays set. Returning to custom mapping therefore does not reload the saved
+				// mappings.
+				ctlColumnMappings.Dispose ();
+			}
+		}
+
+		public DataConnectorDefinition DataConnectorDefinition
+		{
+			get
+			{
+				return ctlDataConnector.GetDataConnectorDefinition ();
+			}
+		}
+
+		private void SetDataConnector ()
+		{
+			// A failure here leaves _dataConnector null and puts the error text in lblMessage. The
+			// table editor and mappings control then receive null.
+			_dataConnector		= GetDataConnector ();
+			ctlTableName.SetDataConnector (_dataConnector, null);
+			
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			{
+				ctlColumnMappings.SetDataConnector (_dataConnector);
+			}
+		}
+
+		private void SetDbTable()
+		{
+			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			{
+				ctlColumnMappings.SetDbTable (ctlTableName.GetDbTable ());
+			}
+		}
+
+		/// <summary>
+		/// Returns null instead of throwing. The message banner is cleared on success or set to the
+		/// exception text, and its visibility is refreshed either way.
+		/// </summary>
+		private DbDataConnectorBase GetDataConnector ()
+		{
+			try
+			{
+				DbDataConnectorBase DataConnector	= ctlDataConnector.GetDataConnector <DbDataConnectorBase> ();
+				lblMessage.Message					= string.Empty;
+
+				return DataConnector;
+			}
+			catch (Exception e)
+			{
+				lblMessage.Message = e.Message;
+				return null;
+			}
+			finally
+			{
+				SetVisibilityOfErrorMessages ();
+			}
+		}
+
+		/// <summary>
+		/// Resolves the connector lazily if it has not been set yet. Any failure, including dialect
+		/// creation, yields null and an error message rather than an exception.
+		/// </summary>
+		protected SqlDialectBase GetSqlDialect ()
+		{
+			try
+			{
+				if (_dataConnector == null)
+				{
+					_dataConnector = GetDataConnector ();
+				}
+				if (_dataConnector == null)
+				{
+					return null;
+				}
+
+				return DataAccessorsFactory.CreateSqlDialect (_dataConnector);
+			}
+			catch (Exception e)
+			{
+				lblMessage.Message = e.Message;
+				return null;
+			}
+			finally
+			{
+				SetVisibilityOfErrorMessages ();
+			}
+		}
+		
+		private bool IsKeepFailedBatchesModeCanBeRolledBack
+		{
+			get
+			{
+				var sqlDialect = GetSqlDialect ();
+				if (sqlDialect == null)
+				{
+					return true;
+				}
+
+				return DatabaseExportDriver.IsKeepFailedBatchesModeCanBeRolledBack (sqlDialect);
+			}
+		}
+
+		private TypifiedText TableName 
+		{ 
+			get 
+			{ 
+				return ctlTableName.GetTypifiedText ();
+			} 
+
+			set 
+			{ 
+				ctlTableName.SetTypifiedText (value);
+			}
+		}
+
+		private ExportDbColumnMappingMode ColumnMappingMode
+		{
+			get 
+			{ 
+				// The enum value equals the radio button index, so the option order in the list
+				// must match the enum's numeric order. The same holds for the mismatch and batch
+				// failure options.
+				return (ExportDbColumnMappingMode) rsColumnMappingMode.SelectedIndex;
+			}
+			set 
+			{ 
+				rsColumnMappingMode.SelectedIndex = (int) value;
+			}
+		}
+	
+		private int BatchSize 
+		{ 
+			get 
+			{ 
+				// Index 0, 1 and 2 map to 10, 100 and 1000, matching the combo box items in the
+				// XAML.
+				return HelperUtil.Choose (cboBatchSize.SelectedIndex, 10, 100, 1000);
+			} 
+
+			set 
+			{ 
+				// Any value other than 10, 100 or 1000 leaves the current selection unchanged.
+				switch (value)
+				{ 
+					case 10:
+						cboBatchSize.SelectedIndex = 0;
+						break;
+					case 100:
+						cboBatchSize.SelectedIndex = 1;
+						break;
+					case 1000:
+						cboBatchSize.SelectedIndex = 2;
+						break;
+				}
+			}
+		}
+
+		private ExportDbColumnTypeMismatchOption ColumnTypeMismatchOption
+		{
+			get 
+			{ 
+				return (ExportDbColumnTypeMismatchOption) rsColumnTypeMismatchOption.SelectedIndex;
+			}
+			set 
+			{ 
+				rsColumnTypeMismatchOption.SelectedIndex = (int) value;
+			}
+		}
+
+		private ExportDbBatchFailureOption BatchFailureOption
+		{
+			get 
+			{ 
+				return (ExportDbBatchFailureOption) rsBatchFailureOption.SelectedIndex;
+			}
+			set 
+			{ 
+				rsBatchFailureOption.SelectedIndex = (int) value;
+			}
+		}
+
+		private bool UseCustomSql
+		{
+			get 
+			{ 
+				// Assumes the check box is never in the indeterminate state, because .Value on a
+				// null IsChecked throws.
+				return chkUseCustomSql.IsChecked.Value;
+			}
+			set 
+			{ 
+				chkUseCustomSql.IsChecked = value;
+			}
+		}
+
+		private string CustomSql
+		{
+			get 
+			{ 
+				return txtCustomSql.Text;
+			}
+			set 
+			{ 
+				txtCustomSql.Text = value;
+			}
+		}
+	}
+}

@@ -1,0 +1,50 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Extensions;
+
+namespace Morph.Controls.Transformations
+{
+    /// <summary>
+    /// Interaction logic for RemoveEmptyColumnsTransformationControl.xaml
+    /// </summary>
+    internal partial class RemoveEmptyColumnsTransformationControl
+    {
+        public RemoveEmptyColumnsTransformationControl()
+        {
+            InitializeComponent();
+        }
+
+        public RemoveEmptyColumnsTransformation CastedTransformation { get { return (RemoveEmptyColumnsTransformation)GetAction(); } }
+
+        public override void ShowPropertiesOverride()
+        {
+            rsMode.SelectEnumValue(CastedTransformation.Mode);
+        }
+
+        public override void SetInitialFocus()
+        {
+            rsMode.FocusSelected();
+        }
+
+        public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+        {
+            // nameof keeps the recorded property name in step with the property.
+            if (Mode != CastedTransformation.Mode)
+                propertyChanges.AddProperty(nameof(CastedTransformation.Mode), CastedTransformation.Mode, Mode);
+        }
+
+        public override void Apply()
+        {
+            // Reads the same index-based Mode that change tracking compares.
+            CastedTransformation.Mode = Mode;
+        }
+
+        private RemoveEmptyColumnsMode Mode
+        {
+            // The mode maps straight to the radio index, so the radio order must match the enum's
+            // numeric values (index 0 is the value 0).
+            get { return (RemoveEmptyColumnsMode)rsMode.SelectedIndex; }
+            set { rsMode.SelectedIndex = (int)value; }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using Morph.CSContracts.Analysis;
+
+/// <summary>
+/// Undoable rename of an analysis object; Remove2 applies newName and Restore applies oldName.
+/// </summary>
+internal sealed class ObjectRenamedNotice : WorkAreaAction
+{
+	private readonly AnalysisObject analysisObject;
+
+	private readonly string newName = string.Empty;
+
+	private readonly string oldName = string.Empty;
+
+	public ObjectRenamedNotice(AnalysisObject analysisObject, string newName, string oldName)
+	{
+		this.analysisObject = analysisObject;
+		this.newName = newName;
+		this.oldName = oldName;
+	}
+
+	public override void Remove2()
+	{
+		// The collection key is changed before Name so that the collection lookup matches the new
+		// name.
+		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, newName);
+		analysisObject.Name = newName;
+		if (GetWorkArea().AnalysisMode)
+		{
+			// In analysis mode the view is refreshed only when the object's table is the maximized
+			// one.
+			if (analysisObject.AnalysisView.Table == GetWorkArea().MaximizedTableControl.Table)
+			{
+				GetWorkArea().AnalysisPanel.RefreshAnalysisView().EditAnalysisObject(analysisObject);
+			}
+		}
+		else
+		{
+			// Outside analysis mode the editor navigates to the object's table instead.
+			GetWorkArea().NavigateToTable(analysisObject.AnalysisView.Table, analysisObject);
+		}
+	}
+
+	public override void Restore()
+	{
+		analysisObject.AnalysisView.AnalysisObjects.ChangeKey(analysisObject, oldName);
+		analysisObject.Name = oldName;
+		if (GetWorkArea().AnalysisMode)
+		{
+			if (analysisObject.AnalysisView.Table == GetWorkArea().MaximizedTableControl.Table)
+			{
+				GetWorkArea().AnalysisPanel.RefreshAnalysisView().EditAnalysisObject(analysisObject);
+			}
+		}
+		else
+		{
+			GetWorkArea().NavigateToTable(analysisObject.AnalysisView.Table, analysisObject);
+		}
+	}
+
+	public override string Description => "AnalysisObjectRenameCommand" + newName + "AnalysisObjectRenameCommandTo" + oldName;
+
+	public override bool IsGrouped()
+	{
+		// Returns true for this command.
+		return true;
+	}
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Where a file is opened from.
+/// </summary>
+enum OpenSource
+{
+	LocalFile,
+	LocalProject
+}

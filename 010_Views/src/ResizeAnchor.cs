@@ -1,0 +1,15 @@
+/// <summary>
+/// Edge or corner grabbed for resizing; None means no resize.
+/// </summary>
+enum ResizeAnchor
+{
+	None,
+	Left,
+	Right,
+	Top,
+	Bottom,
+	TopLeft,
+	TopRight,
+	BottomLeft,
+	BottomRight
+}

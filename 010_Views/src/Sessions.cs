@@ -1,0 +1,1112 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Xml.Linq;
+using Morph.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Logging;
+using Morph.CSContracts.Network;
+using Morph.CSContracts.Util;
+using Morph.Workflow;
+using Morph.Workflow.Workspace;
+using Morph.Wpf.Common.Utils;
+using Views;
+
+/// <summary>
+/// Draws a connector line with an arrow head from the right edge of one workspace table to the left edge of another.
+/// </summary>
+internal sealed class TableConnector : ConnectorSelectorBase
+{
+    private WorkspaceTableControl m_designerCanvasSessionFrom;
+    private WorkspaceTableControl m_designerCanvasSessionTo;
+
+    public TableConnector(WorkspaceTableControl designerCanvasSessionFrom, WorkspaceTableControl designerCanvasSessionTo)
+        : base(2)
+    {
+        SetFirstTable(designerCanvasSessionFrom);
+        SetSecondTable(designerCanvasSessionTo);
+    }
+
+    public WorkspaceTableControl GetFirstTable()
+    {
+        return m_designerCanvasSessionFrom;
+    }
+
+    private void SetFirstTable(WorkspaceTableControl value)
+    {
+        m_designerCanvasSessionFrom = value;
+    }
+
+    public WorkspaceTableControl GetSecondTable()
+    {
+        return m_designerCanvasSessionTo;
+    }
+
+    private void SetSecondTable(WorkspaceTableControl value)
+    {
+        m_designerCanvasSessionTo = value;
+    }
+
+    public override void CreateVisuals()
+    {
+        // Canvas positions are truncated to whole units before the table width is added. For
+        // example, a left of 100.7 and a width of 120 give a startX of 220.
+        double startX = (int)Canvas.GetLeft(GetFirstTable()) + GetFirstTable().Width;
+        // The anchor sits ConnectorTop below the title bar, shifted up by half a unit. For
+        // example, top 50, title 20 and ConnectorTop 10 give 79.5. The same formula is used for
+        // the end point, so a line between tables at equal heights stays level.
+        double startY = (int)Canvas.GetTop(GetFirstTable()) + GetFirstTable().TitleHeight + GetFirstTable().ConnectorTop - 0.5;
+
+        double endX = (int)Canvas.GetLeft(GetSecondTable());
+        double endY = (int)Canvas.GetTop(GetSecondTable()) + GetSecondTable().TitleHeight + GetSecondTable().ConnectorTop - 0.5;
+
+        // The route is a 25-unit horizontal stub leaving the source, a straight segment to a point
+        // 25 units before the target, and a horizontal stub into the target. For example, with
+        // startX 220 and endX 400, the stubs end at x 245 and x 375.
+        Point point1 = new(startX, startY);
+        Point point2 = new(startX + 25, startY);
+        Point point3 = new(endX - 25, endY);
+        Point point4 = new(endX, endY);
+
+        var pathFigure = new PathFigure { StartPoint = point1 };
+        pathFigure.Segments.Add(new LineSegment(point2, true));
+        pathFigure.Segments.Add(new LineSegment(point3, true));
+        pathFigure.Segments.Add(new LineSegment(point4, true));
+
+        var pathGeometry = new PathGeometry();
+        pathGeometry.Figures.Add(pathFigure);
+        // This relies on the base holding at least two paths. Path 0 takes the line and path 1
+        // takes the arrow head.
+        GetPaths()[0].Data = pathGeometry;
+
+        var triangle = new PathGeometry();
+        // The arrow tip is placed on the end point, at the target table's left edge.
+        triangle.Figures.Add(CreateRightArrowFigure(point4));
+        GetPaths()[1].Data = triangle;
+    }
+}
+
+/// <summary>
+/// Dialog that shows a numbered series of images, each with an optional name and description.
+/// </summary>
+internal sealed class ValueEntryDialog : DialogWindowBase
+{
+    private int m_rowCount;
+    private double m_dialogWidth;
+    private double m_dialogHeight;
+    private List<Tuple<int, string, string>> m_valueItems;
+    private readonly ImageCarousel m_original_gui;
+    protected Grid contentGrid;
+    private string m_labelPrefix = string.Empty;
+
+    public ValueEntryDialog()
+        : base()
+    {
+        // Layout waits for Loaded because ShowModal and ShowModeless set the size, row count and
+        // items after construction. Building the images in the constructor would see only the
+        // default values.
+        this.Loaded += delegate (object sender, RoutedEventArgs e)
+        {
+            // The image size is set before LayoutDialog adds the images.
+            m_original_gui.SetImageSize(GetDialogWidth(), GetDialogHeight());
+            LayoutDialog();
+            // Modeless dialogs are tool windows, so only the modal variant gets a Close button.
+            if (WindowStyle != WindowStyle.ToolWindow)
+            {
+                AddCloseDialogButton();
+            }
+            return;
+        };
+
+        contentGrid = new Grid();
+        // Row 0 stretches to hold the carousel. AddCloseDialogButton later appends an auto-sized
+        // row 1 below it.
+        WpfUtil.AddGridRow(contentGrid, new GridLength(1, GridUnitType.Star));
+        m_original_gui = new ImageCarousel { Margin = new Thickness(10) };
+        WpfUtil.AddToGrid(m_original_gui, contentGrid, 0, 0, 1, 1);
+        this.Content = contentGrid;
+    }
+
+    public string GetLabelPrefix()
+    {
+        return m_labelPrefix;
+    }
+
+    public void SetLabelPrefix(string value)
+    {
+        m_labelPrefix = value;
+    }
+
+    public int GetRowCount()
+    {
+        return m_rowCount;
+    }
+
+    public void SetRowCount(int value)
+    {
+        m_rowCount = value;
+    }
+
+    public double GetDialogWidth()
+    {
+        return m_dialogWidth;
+    }
+
+    public void SetDialogWidth(double value)
+    {
+        m_dialogWidth = value;
+    }
+
+    public double GetDialogHeight()
+    {
+        return m_dialogHeight;
+    }
+
+    public void SetDialogHeight(double value)
+    {
+        m_dialogHeight = value;
+    }
+
+    public List<Tuple<int, string, string>> GetValueItems()
+    {
+        return m_valueItems;
+    }
+
+    public void SetValueItems(List<Tuple<int, string, string>> value)
+    {
+        m_valueItems = value;
+    }
+
+    protected override void OnPreviewKeyDown(KeyEventArgs e)
+    {
+        // Escape closes the dialog.
+        if (e.Key == Key.Escape)
+        {
+            Close();
+        }
+
+        base.OnPreviewKeyDown(e);
+    }
+
+    private void AddCloseDialogButton()
+    {
+        const double buttonWidth = 75;
+        const double buttonHeight = 25;
+        const double margin = 10;
+        const double marginTop = 0;
+        const double marginBottom = 10;
+        WpfUtil.AddGridRow(contentGrid, GridLength.Auto);
+
+        Button button = ControlFactory.CreateTextButton(LocalizeText("Close"), buttonWidth, buttonHeight, new Thickness(margin, marginTop, margin, marginBottom),
+            null, HorizontalAlignment.Center, VerticalAlignment.Center, null);
+        // IsDefault and IsCancel let both Enter and Escape activate the button.
+        button.IsDefault = true;
+        button.IsCancel = true;
+
+        WpfUtil.AddToGrid(button, contentGrid, 0, 1, 1, 1);
+    }
+
+    /// <summary>
+    /// Adds images for rows 1 to GetRowCount, inclusive. Each image resource is named prefix_row,
+    /// so prefix "step" with 3 rows loads step_1, step_2 and step_3. A row count of zero or less
+    /// adds nothing.
+    /// </summary>
+    private void LayoutDialog()
+    {
+        int currentRow = 1;
+        while (currentRow <= GetRowCount())
+        {
+            string buttonName = string.Empty;
+            string displayName = string.Empty;
+            if (!CollectionUtil.IsListNullOrEmpty(GetValueItems()))
+            {
+                // SingleOrDefault throws if two tuples share the same row number. A row with no
+                // tuple, or a null or empty list, gets an empty name and description.
+                Tuple<int, string, string> selectedDescription = GetValueItems()
+                    .SingleOrDefault(tuple => tuple.Item1 == currentRow);
+                if (selectedDescription is object)
+                {
+                    buttonName = selectedDescription.Item2;
+                    displayName = selectedDescription.Item3;
+                }
+            }
+
+            m_original_gui.AddImage(ResourceLoader.GetImage($"{GetLabelPrefix()}_{currentRow}"), buttonName, displayName);
+            currentRow++;
+        }
+    }
+
+    /// <summary>
+    /// Blocks until the dialog closes.
+    /// </summary>
+    public static void ShowModal(string title, string labelPrefix, int rowCount, double dialogWidth, double dialogHeight,
+        List<Tuple<int, string, string>> valueItems, Window? owner)
+    {
+        var dialog = new ValueEntryDialog { Title = title };
+        dialog.SetLabelPrefix(labelPrefix);
+        dialog.SetRowCount(rowCount);
+        dialog.SetDialogWidth(dialogWidth);
+        dialog.SetDialogHeight(dialogHeight);
+        dialog.SetValueItems(valueItems);
+        dialog.Owner = owner;
+        dialog.ShowDialog();
+    }
+
+    /// <summary>
+    /// Returns at once without blocking other windows, and gives back the dialog so the caller can
+    /// close it.
+    /// </summary>
+    public static ValueEntryDialog ShowModeless(string title, string labelPrefix, int rowCount, double dialogWidth,
+        double dialogHeight, List<Tuple<int, string, string>> valueItems, Window? owner)
+    {
+        var dialog = new ValueEntryDialog { Title = title };
+        dialog.SetLabelPrefix(labelPrefix);
+        dialog.SetRowCount(rowCount);
+        dialog.SetDialogWidth(dialogWidth);
+        dialog.SetDialogHeight(dialogHeight);
+        dialog.SetValueItems(valueItems);
+        dialog.WindowStyle = WindowStyle.ToolWindow;
+        dialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+        dialog.BlocksInput = false;
+        dialog.Owner = owner;
+        dialog.Show();
+        return dialog;
+    }
+}
+
+/// <summary>
+/// Grid listing items of which some may be missing; missing items are marked with a problem icon and a tooltip.
+/// </summary>
+internal sealed class MissableItemSelector : GridHost
+{
+    private MissableItem m_previouslySelectedItemForRedrawingReasons;
+    private MissableItemComparer m_morphStringComparer;
+    private bool m_isInSizeChanged;
+    private SelectionChangedEventHandler m_selectionChangedHandler;
+
+    public MissableItemSelector()
+    {
+        SetItemType(typeof(MissableItem));
+        HasGridLines = false;
+        SetBindingPath(ResourceStrings.ResolveString(548573399));
+        SetHorizontalScrollVisible(false);
+        SetSortOrder(ListSelectionMode.Extended);
+        SetGroupingEnabled(true);
+        SetFilterBarVisible(false);
+        HeaderRowCount = 16;
+        SetDefaultWidth(5);
+        RowHeight = 2;
+        ColumnSpacing = 2;
+        ScrollStep = 22;
+        Func<int, ImageSource[]> e = GetRowImageSources;
+        SetCellImages(e);
+        Func<int, int, string> e1 = GetCellToolTipMessage;
+        SetCellTextFormatter(e1);
+        var columnList = new List<ColumnSpec> { new ColumnSpec() };
+        SetColumns(columnList);
+        SizeChanged += ColumnSelectorSizeChanged;
+    }
+
+    /// <summary>
+    /// The column is resized only while the updating flag is set. At other times size changes leave
+    /// the column width as it is.
+    /// </summary>
+    private void ColumnSelectorSizeChanged(object sender, SizeChangedEventArgs e)
+    {
+        if (GetIsUpdating())
+        {
+            AlignContentWidth();
+        }
+    }
+
+    /// <summary>
+    /// An item is flagged missing only when missingValues is non-null and does not contain it. A
+    /// null missingValues flags nothing, and a null value produces an empty list.
+    /// </summary>
+    public void SetItems(IEnumerable<string>? value, IEnumerable<string>? missingValues, bool ignoreCase)
+    {
+        var list = new List<MissableItem>();
+        bool hasMissingValues;
+
+        // Membership is tested ordinally, ignoring case only when ignoreCase is true.
+        IEqualityComparer<string> comparer = ignoreCase == true ? StringComparer.OrdinalIgnoreCase : StringComparer.Ordinal;
+        hasMissingValues = false;
+        if (value is not null)
+        {
+            foreach (var item in value)
+            {
+                var displayItem = new MissableItem(item, false);
+                list.Add(displayItem);
+                displayItem.IsMissing = missingValues is not null && !missingValues.Contains(item, comparer);
+                if (displayItem.IsMissing)
+                {
+                    hasMissingValues = true;
+                }
+            }
+        }
+        // The comparer kept here is used later by SelectItem. It ignores case with
+        // invariant-culture rules, which can match differently from the ordinal test above.
+        m_morphStringComparer = ignoreCase ? new MissableItemComparer(StringComparer.InvariantCultureIgnoreCase) : new MissableItemComparer();
+        // The first column is frozen only when at least one item is flagged.
+        FrozenColumnCount = hasMissingValues ? 1 : 0;
+        SetItemsSource(list);
+    }
+
+    /// <summary>
+    /// The predicate's result for each object is passed to MissableItem as its second argument.
+    /// This method does not replace the comparer set by an earlier SetItems.
+    /// </summary>
+    public void SetItemsByPredicate(IEnumerable value, Func<object?, bool> func)
+    {
+        var list = new List<MissableItem>();
+        bool hasMissingValues = false;
+        if (value is not null)
+        {
+            foreach (object o in value)
+            {
+                var displayItem = new MissableItem(o, func(o));
+                list.Add(displayItem);
+                if (displayItem.IsMissing)
+                {
+                    hasMissingValues = true;
+                }
+            }
+        }
+
+        FrozenColumnCount = hasMissingValues ? 1 : 0;
+        SetItemsSource(list);
+    }
+
+    /// <summary>
+    /// Always returns a one-element array. The element is null for rows that are out of range or
+    /// not missing, so only missing rows show the problem icon.
+    /// </summary>
+    private ImageSource[] GetRowImageSources(int rowIndex)
+    {
+        ImageSource? assignIcon = null;
+        // The range check is inclusive at both ends, covering indices 0 to Count - 1.
+        if (!CollectionUtil.IsListNullOrEmpty(GetItems()) && NumberUtil.IsBetween(rowIndex, 0, GetItems().Count - 1, true, true) && GetItems()[rowIndex].IsMissing)
+        {
+            assignIcon = ResourceLoader.GetImage("problem.ico");
+        }
+
+        return new ImageSource[] { assignIcon };
+    }
+
+    /// <summary>
+    /// The column index does not affect the result. Every cell of a missing row gets the same
+    /// tooltip.
+    /// </summary>
+    private string GetCellToolTipMessage(int rowIndex, int columnIndex)
+    {
+        if (!CollectionUtil.IsListNullOrEmpty(GetItems()) && NumberUtil.IsBetween(rowIndex, 0, GetItems().Count - 1, true, true) && GetItems()[rowIndex].IsMissing)
+        {
+            return Localizer.Localize("Missing value");
+        }
+
+        return string.Empty;
+    }
+
+    public bool HasItems()
+    {
+        return CollectionUtil.IsListNullOrEmpty(GetItems()) == false;
+    }
+
+    public List<MissableItem> GetItems()
+    {
+        return GetItemsSource() as List<MissableItem>;
+    }
+
+    public MissableItem GetSelectedItem2()
+    {
+        return GetSelectedItem() as MissableItem;
+    }
+
+    /// <summary>
+    /// A null argument clears the selection. Otherwise the matching item from the current list is
+    /// selected, or nothing if there is no match.
+    /// </summary>
+    public void SelectItem(MissableItem toSelect)
+    {
+        if (toSelect is null)
+        {
+            SetSelectedItem(null);
+        }
+        else
+        {
+            MissableItem item = null;
+            if (toSelect is not null)
+            {
+                // Falls back to the item's own Equals when SetItems has never supplied a comparer.
+                item = m_morphStringComparer is not null ? GetItems().FirstOrDefault(compareItem => m_morphStringComparer.Equals(compareItem, toSelect)) : GetItems().FirstOrDefault(compareItem => compareItem.Equals(toSelect));
+            }
+            SetSelectedItem(item);
+        }
+
+        // The listeners get SelectionChangedEventArgs only when the selected reference actually
+        // changes, so selecting the same item twice raises it once.
+        if (!ReferenceEquals(m_previouslySelectedItemForRedrawingReasons, GetSelectedItem()))
+        {
+            var args = new SelectionChangedEventArgs(System.Windows.Controls.Primitives.Selector.SelectionChangedEvent,
+                new ArrayList { m_previouslySelectedItemForRedrawingReasons },
+                new ArrayList { GetSelectedItem() });
+            // This field is updated before the handlers run, so a handler that calls SelectItem
+            // again compares against the new selection.
+            m_previouslySelectedItemForRedrawingReasons = GetSelectedItem() as MissableItem;
+            OnSelectionChanged(args);
+        }
+    }
+
+    public void ClearSelection()
+    {
+        SetAutoScrollEnabled(false);
+    }
+
+    public bool ContainsValue(string value)
+    {
+        // Compares the ToString of each value ordinally and case-sensitively, whatever ignoreCase
+        // was. Items with a null value never match.
+        return System.Linq.Enumerable.Any(GetItems(), displayItem => displayItem.Value != null && displayItem.Value.ToString() == value);
+    }
+
+    public bool GetIsUpdating()
+    {
+        return m_isInSizeChanged;
+    }
+
+    public void SetIsUpdating(bool value)
+    {
+        m_isInSizeChanged = value;
+    }
+
+    private void AlignContentWidth()
+    {
+        double scrollWidth = GetItems() is not null && GetItems().Count > ActualHeight ? GetScrollBarWidth() : 0;
+        Columns[0].Width = ActualWidth - scrollWidth;
+    }
+
+    public void AddSelectionChangedHandler(SelectionChangedEventHandler handler)
+    {
+        m_selectionChangedHandler += handler;
+    }
+
+    public void RemoveSelectionChangedHandler(SelectionChangedEventHandler handler)
+    {
+        m_selectionChangedHandler -= handler;
+    }
+
+    /// <summary>
+    /// Only handlers added through AddSelectionChangedHandler are invoked. When none are
+    /// registered, nothing happens.
+    /// </summary>
+    protected void OnSelectionChanged(SelectionChangedEventArgs args)
+    {
+        m_selectionChangedHandler?.Invoke(this, args);
+    }
+}
+
+internal sealed class TableDescriptor : TableGroupAction
+{
+    public TableDescriptor(Table table)
+        : base(table)
+    {
+    }
+
+    public override string Description => ResourceStrings.ResolveString(548437037) + table.Name;
+}
+
+/// <summary>
+/// Parses and holds the command line options.
+/// </summary>
+internal sealed class CommandLineParser
+{
+    private readonly bool isVerbose;
+    private bool isDebug;
+    private readonly bool isHelpRequested;
+    private List<NameValue> parsedEntries;
+    private bool hasValidInput;
+    private Serilog.Events.LogEventLevel? logLevel;
+    private bool isTraceEnabled;
+    private string filePath = string.Empty;
+    private string projectName = string.Empty;
+    private string outputFolder = string.Empty;
+    private string reportName = string.Empty;
+    private string templateName = string.Empty;
+
+    public CommandLineParser()
+    {
+    }
+
+    public string GetFilePath()
+    {
+        return filePath;
+    }
+
+    private void SetFilePath(string value)
+    {
+        filePath = value;
+    }
+
+    public bool IsVerbose()
+    {
+        return isVerbose;
+    }
+
+    public bool IsDebug()
+    {
+        return isDebug;
+    }
+
+    private void SetDebug(bool value)
+    {
+        isDebug = value;
+    }
+
+    public bool IsHelpRequested()
+    {
+        return isHelpRequested;
+    }
+
+    public List<NameValue> GetParsedEntries()
+    {
+        return parsedEntries;
+    }
+
+    private void SetParsedEntries(List<NameValue> value)
+    {
+        parsedEntries = value;
+    }
+
+    public bool HasValidInput()
+    {
+        return hasValidInput;
+    }
+
+    private void SetHasValidInput(bool value)
+    {
+        hasValidInput = value;
+    }
+
+    public string GetProjectName()
+    {
+        return projectName;
+    }
+
+    private void SetProjectName(string value)
+    {
+        projectName = value;
+    }
+
+    public string GetOutputFolder()
+    {
+        return outputFolder;
+    }
+
+    private void SetOutputFolder(string value)
+    {
+        outputFolder = value;
+    }
+
+    public string GetReportName()
+    {
+        return reportName;
+    }
+
+    private void SetReportName(string value)
+    {
+        reportName = value;
+    }
+
+    public string GetTemplateName()
+    {
+        return templateName;
+    }
+
+    private void SetTemplateName(string value)
+    {
+        templateName = value;
+    }
+
+    public Serilog.Events.LogEventLevel? GetLogLevel()
+    {
+        return logLevel;
+    }
+
+    private void SetLogLevel(Serilog.Events.LogEventLevel? value)
+    {
+        logLevel = value;
+    }
+
+    public bool IsTraceEnabled()
+    {
+        return isTraceEnabled;
+    }
+
+    private void SetTraceEnabled(bool value)
+    {
+        isTraceEnabled = value;
+    }
+
+    /// <summary>
+    /// Accepts command line arguments as an array of strings and tries to parse them into their properties.
+    /// The problems found are collected into a single message; the input is valid when there are none.
+    /// </summary>
+    public void Parse(string[] args)
+    {
+        // Entries are reset on every call, so parsing twice does not accumulate parameters.
+        SetParsedEntries(new List<NameValue>());
+        SetProjectName(ParseArguments(args));
+        // ParseArguments returns the collected problem text, so the input counts as valid only
+        // when that text is empty. In that case the project name is left empty.
+        SetHasValidInput(string.IsNullOrEmpty(GetProjectName()));
+        if (HasValidInput() == false)
+        {
+            // When invalid, the project name carries the full process command line followed by the
+            // problems found.
+            SetProjectName("The following command line did not match the criteria for being valid Morph commands. Assuming the entire commad line call the workflow: " +
+                Environment.CommandLine + "\n" + GetProjectName());
+        }
+    }
+
+    /// <summary>
+    /// Returns every problem found, one per line, or an empty string when there are none.
+    /// </summary>
+    private string ParseArguments(string[] args)
+    {
+        var builder = new StringBuilder();
+        (List<string> cmds, List<string> erringCommands) = SplitArguments(args);
+
+        // When splitting yields no commands, only the split errors are reported and nothing else
+        // is checked.
+        if (CollectionUtil.IsListNullOrEmpty(cmds))
+        {
+            return string.Join(Environment.NewLine, erringCommands);
+        }
+
+        foreach (string cmd in cmds)
+        {
+            // Exact-match options are compared in lower case. Prefix options are tested
+            // case-insensitively instead.
+            string cmdlower = cmd.ToLower();
+            if (cmdlower == ResourceStrings.ResolveString(548536649) || cmdlower == ResourceStrings.ResolveString(548536702))
+            {
+                // These two tokens are accepted and skipped without any effect.
+                continue;
+            }
+
+            if (cmdlower == ResourceStrings.ResolveString(548536690) || cmdlower == ResourceStrings.ResolveString(548536681))
+            {
+                Loggers.App.Error(ResourceStrings.ResolveString(548536630), cmd);
+            }
+            else if (cmdlower == ResourceStrings.ResolveString(548536601))
+            {
+                SetDebug(true);
+            }
+            else if (cmdlower == ResourceStrings.ResolveString(548536587))
+            {
+                SetTraceEnabled(true);
+            }
+            else if (StringUtil.StringStartsWithCaseInsensitive(cmd, ResourceStrings.ResolveString(548536476)))
+            {
+                ParseLogLevel(cmd, builder);
+            }
+            else if (StringUtil.StringStartsWithCaseInsensitive(cmd, "--parameter:"))
+            {
+                ParseParameter(cmd, builder);
+            }
+            else if (StringUtil.StringStartsWithCaseInsensitive(cmd, "--table:"))
+            {
+                ParseTableArgument(cmd, builder);
+            }
+            else if (StringUtil.StringStartsWithCaseInsensitive(cmd, "--query group"))
+            {
+                ParseQueryGroupArgument(cmd, builder);
+            }
+            else if (StringUtil.StringStartsWithCaseInsensitive(cmd, "--query:"))
+            {
+                ParseQueryArgument(cmd, builder);
+            }
+            else if (cmd.StartsWith("//"))
+            {
+                // A comment argument still adds a line, so it makes the input invalid.
+                builder.AppendLine($"Ignored comment: {cmd}");
+            }
+            else if (String.IsNullOrEmpty(GetFilePath()))
+            {
+                SetFilePath(cmd);
+                if (Path.IsPathRooted(GetFilePath()) == false)
+                {
+                    SetFilePath(Path.Combine(Environment.CurrentDirectory, GetFilePath()));
+                }
+            }
+            else
+            {
+                // Each further plain argument adds one problem line.
+                builder.AppendLine("Command line has been submitted with more than one file");
+            }
+        }
+
+        if (String.IsNullOrEmpty(GetFilePath()))
+        {
+            builder.AppendLine("No file given in in the comand line");
+        }
+        else
+        {
+            // The file checks run only when a file was given. A file that exists but is not a
+            // project can still add the option-specific lines below.
+            if (FileSystemActionHelper.CanFileBeOpened(GetFilePath()) == false)
+            {
+                builder.AppendLine("File given in the command line does not exist: ");
+            }
+            if (FileSystemActionHelper.IsProjectFile(GetFilePath()) == false)
+            {
+                if (IsVerbose())
+                {
+                    builder.AppendLine("--debug command line argument only works with projects");
+                }
+                if (IsDebug())
+                {
+                    builder.AppendLine("--exit command line argument only works with projects");
+                }
+                if (IsHelpRequested())
+                {
+                    builder.AppendLine("--parameter command line argument only works with projects");
+                }
+            }
+        }
+
+        if (IsHelpRequested() && (String.IsNullOrEmpty(GetTemplateName()) == false))
+        {
+            builder.AppendLine("--table command line argument and --parameter command line argument cannot be used at the same time");
+        }
+
+        return builder.ToString();
+    }
+
+    /// <summary>
+    /// Every argument that does not start with the log-level prefix goes into the command list.
+    /// Each argument is also split on ':' and checked for a log level.
+    /// </summary>
+    private (List<string> Commands, List<string> ErrorMessages) SplitArguments(string[] args)
+    {
+        List<string> erring = new List<string>();
+        List<string> commands = new List<string>();
+        foreach (string s in args)
+        {
+            if (StringUtil.StringStartsWithCaseInsensitive(s, ResourceStrings.ResolveString(548536476)) == false)
+            {
+                commands.Add(s);
+            }
+
+            string[] sparts = s.Split(':');
+            if (sparts.Length != 2)
+            {
+                erring.Add(ResourceStrings.ResolveString(548538155) + s);
+                // On the first argument without exactly one colon, the split stops and all
+                // arguments are returned as commands, together with this error.
+                return (args.ToList(), erring);
+            }
+
+            string part = sparts[1];
+            if (Enum.TryParse(part, true, out Serilog.Events.LogEventLevel lv) == false)
+            {
+                erring.Add(ResourceStrings.ResolveString(548538155) + part);
+            }
+            else
+            {
+                SetLogLevel(lv);
+            }
+        }
+
+        return (commands, erring);
+    }
+
+    private void ParseLogLevel(string cmd, StringBuilder builder)
+    {
+        // Assumes the argument is at least 10 characters long, otherwise Substring throws. Text
+        // left blank after the prefix is reported rather than parsed.
+        string loglevelsubstring = cmd.Substring(10);
+        if (string.IsNullOrWhiteSpace(loglevelsubstring))
+        {
+            builder.AppendLine("Command line argument --loglevel should have a log level argument (i.e.: fatal, error, warning, info [default], debug, verbose)");
+            return;
+        }
+
+        // Level names match case-insensitively. An unknown name is reported and the current level
+        // is kept.
+        if (Enum.TryParse(loglevelsubstring, true, out Serilog.Events.LogEventLevel level) == false)
+        {
+            builder.AppendLine($"{ResourceStrings.ResolveString(548538155)}{loglevelsubstring}");
+            return;
+        }
+
+        SetLogLevel(level);
+    }
+
+    private void ParseParameter(string cmd, StringBuilder builder)
+    {
+        string propertysubstring = cmd.Substring(7);
+        // The split happens at the first '=', so the value may itself contain '='. For example,
+        // "k=a=b" gives key "k" and value "a=b".
+        int equalsIndex = propertysubstring.IndexOf("=");
+        if (equalsIndex == -1)
+        {
+            builder.AppendLine("Command line argument --parameter does not have the format --parameter:KEY=VALUE. Could not find any equals sign.");
+            return;
+        }
+        string key = propertysubstring.Substring(0, equalsIndex);
+        string value = propertysubstring.Substring(equalsIndex + 1);
+        // An empty value is accepted, but a blank key is rejected.
+        if (string.IsNullOrWhiteSpace(key))
+        {
+            builder.AppendLine("Command line argument --parameter does not have the format --parameter:KEY=VALUE. There was no key given.");
+            return;
+        }
+
+        GetParsedEntries().Add(new NameValue(key, value));
+    }
+
+    private void ParseTableArgument(string cmd, StringBuilder builder)
+    {
+        if (cmd.Substring(4, 1) != ResourceStrings.ResolveString(548610049))
+        {
+            builder.AppendLine("Command line argument --table needs to be followed by name of a table (colon and equal sign are allowed,");
+            return;
+        }
+
+        SetOutputFolder(cmd.Substring(5));
+    }
+
+    private void ParseQueryGroupArgument(string cmd, StringBuilder builder)
+    {
+        if (cmd.Substring(15, 1) != ResourceStrings.ResolveString(548610049))
+        {
+            builder.AppendLine("Command line argument --query group needs to be followed by name of the query group (colon and equal sign are allowed,");
+            return;
+        }
+
+        cmd = StringUtil.RemoveIfEndsWith(cmd, " 123");
+        SetReportName(cmd.Substring(16));
+    }
+
+    private void ParseQueryArgument(string cmd, StringBuilder builder)
+    {
+        if (cmd.Substring(11, 1) != ResourceStrings.ResolveString(548610049))
+        {
+            builder.AppendLine("Command line argument --query needs to be followed by name of a query (colon and/or equal sign are allowed)");
+            return;
+        }
+
+        SetTemplateName(cmd.Substring(12));
+    }
+}
+
+internal sealed class NamedItem
+{
+    private string m_name;
+    private string m_displayName;
+    private object m_tag;
+
+    public NamedItem(string name, string displayName, object tag = null)
+    {
+        m_name = name;
+        m_displayName = displayName;
+        m_tag = tag;
+    }
+
+    public string Name
+    {
+        get { return m_name; }
+        set { m_name = value; }
+    }
+
+    public string DisplayName
+    {
+        get { return m_displayName; }
+        set { m_displayName = value; }
+    }
+
+    public object Tag
+    {
+        get { return m_tag; }
+        set { m_tag = value; }
+    }
+}
+
+internal sealed partial class DialogOptions
+{
+    private ButtonKind m_kind;
+    private bool m_isResizable;
+    private string m_title = string.Empty;
+
+    /// <summary>
+    /// withCancel picks OkCancel instead of Ok.
+    /// </summary>
+    public DialogOptions(string title, bool withCancel = false, bool isResizable = false)
+    {
+        Title = title;
+        SetKind(withCancel ? ButtonKind.OkCancel : ButtonKind.Ok);
+        SetResizable(isResizable);
+    }
+
+    public string Title
+    {
+        get { return m_title; }
+        set { m_title = value; }
+    }
+
+    public ButtonKind GetKind()
+    {
+        return m_kind;
+    }
+
+    public void SetKind(ButtonKind value)
+    {
+        m_kind = value;
+    }
+
+    public bool IsResizable()
+    {
+        return m_isResizable;
+    }
+
+    public void SetResizable(bool value)
+    {
+        m_isResizable = value;
+    }
+}
+
+/// <summary>
+/// Describes how HTTPS certificate validity errors shall be handled. With thumbprint validation,
+/// a list of expected certificate fingerprints (thumbprints) is kept as well.
+/// </summary>
+public sealed class SslSettings
+{
+    private InvalidSslCertificateHandling m_certificateHandling;
+    private ReportOptions m_tlsFlags = new();
+    private KeyValuePairList m_sslFingerprints = new();
+
+    public SslSettings()
+    {
+    }
+
+    public ReportOptions GetTlsFlags()
+    {
+        return m_tlsFlags;
+    }
+
+    public void SetTlsFlags(ReportOptions value)
+    {
+        m_tlsFlags = value;
+    }
+
+    public InvalidSslCertificateHandling GetCertificateHandling()
+    {
+        return m_certificateHandling;
+    }
+
+    public void SetCertificateHandling(InvalidSslCertificateHandling value)
+    {
+        m_certificateHandling = value;
+    }
+
+    public KeyValuePairList GetCustomEntries()
+    {
+        return m_sslFingerprints;
+    }
+
+    public void SetCustomEntries(KeyValuePairList value)
+    {
+        m_sslFingerprints = value;
+    }
+
+    /// <summary>
+    /// A null element or a missing SslOptions child leaves all settings unchanged. A missing
+    /// InvalidSslCertificates value keeps the current handling.
+    /// </summary>
+    public void ReadXml(XElement sslConfigurationElement)
+    {
+        if (sslConfigurationElement is null)
+        {
+            return;
+        }
+
+        XElement? ssl = sslConfigurationElement.Element("SslOptions");
+        if (ssl is not null)
+        {
+            SetCertificateHandling(XmlUtil.GetXElementEnumValue(ssl, "InvalidSslCertificates", GetCertificateHandling()));
+            GetTlsFlags().LoadFromXml(ssl);
+            // Fingerprints are read only under thumbprint validation and only when the element is
+            // present. Otherwise the existing entries stay.
+            if (GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation && ssl.Element("SslFingerprints") is not null)
+            {
+                GetCustomEntries().Read(ssl.Element("SslFingerprints"));
+            }
+        }
+    }
+
+    /// <summary>
+    /// Appends a new SslOptions child on every call, so writing twice into the same element
+    /// produces two children.
+    /// </summary>
+    public void WriteXml(XElement sslConfigurationElement)
+    {
+        if (sslConfigurationElement is null)
+        {
+            return;
+        }
+
+        XElement ssl = new XElement("SslOptions");
+        sslConfigurationElement.Add(ssl);
+        ssl.Add(new XElement("InvalidSslCertificates", GetCertificateHandling()));
+        GetTlsFlags().SaveToXml(ssl);
+        // The fingerprint list is written only under thumbprint validation and only when it has
+        // entries. An empty list therefore leaves no element, and reading it back keeps whatever
+        // entries were there.
+        if ((GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation) && !CollectionUtil.IsListNullOrEmpty(GetCustomEntries()))
+        {
+            ssl.Add(GetCustomEntries().Save("SslFingerprints"));
+        }
+    }
+
+    /// <summary>
+    /// The flags and entries are copied through their own Clone methods.
+    /// </summary>
+    public SslSettings Clone()
+    {
+        var clone = new SslSettings();
+        clone.SetTlsFlags(GetTlsFlags().Clone());
+        clone.SetCertificateHandling(GetCertificateHandling());
+        clone.SetCustomEntries(GetCustomEntries().Clone());
+        return clone;
+    }
+
+    public bool IsEquivalentTo(SslSettings? value)
+    {
+        // Fingerprints must match in the same order, so the same entries in a different order are
+        // not equivalent.
+        return (value is not null) && GetTlsFlags().IsSameAs(value.GetTlsFlags()) && (GetCertificateHandling() == value.GetCertificateHandling()) && GetCustomEntries().SequenceEqual(value.GetCustomEntries(), new KeyValuePairComparer());
+    }
+
+    public SslManagerConfiguration ToManagerConfiguration()
+    {
+        var configuration = new SslProtocolsConfiguration();
+        // The first, second and third flags map to SSL 3.0, TLS 1.0 and TLS 1.1 in that order.
+        // Reordering the flags changes which protocols are allowed.
+        configuration.AllowSsl30 = GetTlsFlags().GetFirstFlag();
+        configuration.AllowTls10 = GetTlsFlags().GetSecondFlag();
+        configuration.AllowTls11 = GetTlsFlags().GetThirdFlag();
+        // Fingerprints are passed only under thumbprint validation. Any other handling passes
+        // null, even when entries are stored.
+        IEnumerable<(string, string)>? fingerprints = GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation ? GetCustomEntries().Select(kvp => (kvp.Key, kvp.Value)) : null;
+        return new SslManagerConfiguration(configuration, GetCertificateHandling(), fingerprints);
+    }
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Which storage tab is active.
+/// </summary>
+enum StorageMode
+{
+	Locations,
+	FileTasks
+}

@@ -1,0 +1,5 @@
+/// <summary>
+/// Links a highlight view and an optional group to this connector through their Tag properties, so
+/// either can find the wrapper again.
+/// </summary>
+internal sealed class TreeItemWrapper:ConnectorItem{private Views.HighlightItemView view;private ElementGroup owner;public TreeItemWrapper(ConnectorKind kind,Views.HighlightItemView itemView,ElementGroup group=null):base(kind){SetView(itemView);SetOwner(group);GetView().SetHighlightBrush(ConnectorItem.GetSpareBrush());if(GetOwner()!=null){GetOwner().Tag=this;}((System.Windows.FrameworkElement)GetView()).Tag=this;}public Views.HighlightItemView GetView(){return view;}private void SetView(Views.HighlightItemView b){view=b;}public ElementGroup GetOwner(){return owner;}private void SetOwner(ElementGroup b){owner=b;}public override void OnSelectionChanged(bool b){Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(b,new System.Windows.UIElement[]{GetView()});if(GetOwner()!=null){GetOwner().SetBordersVisible(b);}}public override bool IsSelected{get{return base.IsSelected;}set{base.IsSelected=value;GetView().IsHighlighted=value;if(GetOwner()!=null){GetOwner().IsSelected=value;}}}}

@@ -1,0 +1,17 @@
+namespace Views;
+
+/// <summary>
+/// Title and short help text for the action that shows the clipboard string.
+/// </summary>
+internal sealed class ActionHelpInfo : ReportPanelBase
+{
+    /// <summary>
+    /// Gets the title property
+    /// </summary>
+    public override string Title => _("With copied string");
+
+    /// <summary>
+    /// Gets the hint
+    /// </summary>
+    public override string MiniHelp => _("The string in the clipboard is to be shown");
+}

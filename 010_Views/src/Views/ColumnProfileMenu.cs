@@ -1,0 +1,47 @@
+namespace Views {
+    using Morph.FSContracts;
+    using Morph.Workflow;
+    using Morph.Workflow.FilterProfileColumn;
+    using System.Windows;
+    using System.Windows.Controls;
+    
+    
+    internal sealed class ColumnProfileMenu : ColumnFilterToggleButton {
+        
+        private MenuItem keepErrorsItem;
+        
+        private MenuItem excludeErrorsItem;
+        
+        public ColumnProfileMenu() {
+            base.SetColumnName(ResourceStrings.ResolveString(548637386));
+            base.SetTitle(ResourceStrings.ResolveString(548499249));
+            base.SetIndicatorBrush(ColumnProfileControl.ErrorCountBrush);
+        }
+        
+        /// <summary>
+        /// Both menu headers show the error count, so they are rebuilt on each profile update;
+        /// BuildMenu must have run first or the items are null.
+        /// </summary>
+        protected override void UpdateProfile(ColumnProfile profile) {
+            base.SetCount(profile.ErrorCount);
+            this.keepErrorsItem.Header = this.FormatHeader(ResourceStrings.ResolveString(548428414), profile.ErrorCount);
+            this.excludeErrorsItem.Header = this.FormatHeader(ResourceStrings.ResolveString(548428318), profile.ErrorCount);
+        }
+        
+        protected override void BuildMenu(
+                    ContextMenu menu) {
+            // Both items pass the same flags except the last, so the last argument alone chooses
+            // between keeping and excluding error values.
+            this.keepErrorsItem = ControlFactory.CreateMenuItem(ResourceStrings.ResolveString(548428414), new RoutedEventHandler((object sender, RoutedEventArgs e) => {
+                ActionAccelerator.AddFilterByTypeAction(this.ColumnName, false, false, false, true, false, false);
+            }), null, null, null);
+            this.excludeErrorsItem = ControlFactory.CreateMenuItem(ResourceStrings.ResolveString(548428318), this.OnExcludeErrorsClick, null, null, null);
+            menu.Items.Add(this.keepErrorsItem);
+            menu.Items.Add(this.excludeErrorsItem);
+        }
+        
+        private void OnExcludeErrorsClick(object sender, RoutedEventArgs e) {
+            ActionAccelerator.AddFilterByTypeAction(this.ColumnName, false, false, false, true, false, true);
+        }
+    }
+}

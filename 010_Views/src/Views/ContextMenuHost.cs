@@ -1,0 +1,52 @@
+using Morph.CSContracts.DataConnectors;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+
+namespace Views
+{
+    internal sealed class ContextMenuHost :
+        SplitButtonBase
+    {
+        private ContextMenu menu;
+
+        public ContextMenuHost()
+        {
+            SetMenu(new System.Windows.Controls.ContextMenu());
+        }
+        /// <summary>
+        /// While the menu is open the split button keeps its hover state instead of reverting.
+        /// </summary>
+        protected override bool IsLeaveSuppressed()
+        {
+            return menu != null && menu.IsOpen;
+        }
+        protected override void ShowDropDown(System.Windows.UIElement target)
+        {
+            // Skipped when already open so a second click does not reposition or reopen it.
+            if (menu != null && !menu.IsOpen)
+            {
+                menu.PlacementTarget = target;
+                menu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                menu.IsOpen = true;
+            }
+        }
+        public ContextMenu GetMenu()
+        {
+            return menu;
+        }
+
+        /// <summary>
+        /// The Closed hook restores the idle look; a null menu throws here, and a replaced menu
+        /// keeps its old subscription.
+        /// </summary>
+        public void SetMenu(ContextMenu contextMenu)
+        {
+            menu = contextMenu;
+            menu.Closed += new System.Windows.RoutedEventHandler((object sender, System.Windows.RoutedEventArgs args) =>
+            {
+                RefreshIdleStyle();
+            });
+        }
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Linq;
+using System.Windows;
+using Morph;
+using CSContracts = Morph.CSContracts;
+
+namespace Views
+{
+    internal sealed partial class DropboxListFilesControl : DropboxCommandControlBase
+    {
+        #region Constructors
+
+        public DropboxListFilesControl(CSContracts.Commands.DropboxCommandListFiles command) : base(command)
+        {
+            InitializeComponent();
+            // The list option is hidden because this command always lists a folder; the picker
+            // browses for a location instead.
+            DropboxConnector.HideListOption();
+            DropboxConnector.ShowInputPicker(Morph.Global.GetImageSource("Folder_16x.png"), LocalizableResources.DropboxListFilesConnectorBrowseDialogTitle, delegate (string fileLocation)
+            {
+                // The two false arguments are passed unchanged to ShowFileDialog, and its returned
+                // text becomes the picked location.
+                string text = ShowFileDialog(fileLocation, false, false);
+                return text;
+            });
+        }
+
+        #endregion
+
+        #region Setters / Getters
+
+        public CSContracts.Commands.DropboxCommandListFiles GetDropboxCommandListFiles()
+        {
+            return ((CSContracts.Commands.DropboxCommandListFiles)GetCommand());
+        }
+
+        public override void GetPropertyChanges(NamedItemCollection changes)
+        {
+            // Equals is called on the connector's value, so that value must not be null here.
+            if (!(GetRemoteFolderPath()).Equals(GetDropboxCommandListFiles().RemoteFolderPath))
+                changes.AddItem(GetDropboxCommandListFiles(), nameof(GetDropboxCommandListFiles().RemoteFolderPath), GetDropboxCommandListFiles().RemoteFolderPath, GetRemoteFolderPath());
+            // SequenceEqual makes column order matter: reordering the same columns counts as a
+            // change.
+            if (!GetDropboxCommandListFiles().Columns.SequenceEqual(GetColumns()))
+                changes.AddItem(GetDropboxCommandListFiles(), nameof(GetDropboxCommandListFiles().Columns), GetDropboxCommandListFiles().Columns, GetColumns());
+            if (GetIncludeSubfolders() != GetDropboxCommandListFiles().IncludeSubfolders)
+                changes.AddItem(nameof(IncludeSubfoldersCheckBox), GetDropboxCommandListFiles().IncludeSubfolders, GetIncludeSubfolders());
+        }
+
+        /// <summary>
+        /// Writes all three values unconditionally, whether or not GetPropertyChanges found a
+        /// difference.
+        /// </summary>
+        public override void Apply()
+        {
+            GetDropboxCommandListFiles().RemoteFolderPath = GetRemoteFolderPath();
+            GetDropboxCommandListFiles().Columns = GetColumns();
+            GetDropboxCommandListFiles().IncludeSubfolders = GetIncludeSubfolders();
+        }
+
+        public override void OnFileBrowserSet()
+        {
+            // The connector's input mode follows whether a file browser is currently attached.
+            DropboxConnector.SetInputDateMode(HasFileBrowser());
+        }
+
+        private CSContracts.TypifiedText GetRemoteFolderPath()
+        {
+            CSContracts.TypifiedText r = DropboxConnector.TypifiedText;
+            return r;
+        }
+
+        private void SetRemoteFolderPath(CSContracts.TypifiedText value)
+        {
+            DropboxConnector.SetValueWithColumns(value, GetFirstInput());
+        }
+
+        private bool GetIncludeSubfolders()
+        {
+            bool r = (IncludeSubfoldersCheckBox.IsChecked.Value);
+            return r;
+        }
+
+        private void SetIncludeSubfolders(bool value)
+        {
+            IncludeSubfoldersCheckBox.IsChecked = value;
+        }
+
+        #endregion
+
+        #region Event Handlers
+
+        private void FileBrowserChanged(object sender, RoutedEventArgs e)
+        {
+            OnFileBrowserSet();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,13 @@
+namespace Views {
+
+    /// <summary>
+    /// Field selector with filtering and sorting turned on.
+    /// </summary>
+    internal sealed class FilterableFieldSelector : FieldSelector {
+
+        public FilterableFieldSelector() {
+            AllowFilter = true;
+            AllowSort = true;
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Resources.Localization;
+using Morph.Wpf.Common.Utils;
+using Button = System.Windows.Controls.Button;
+using Grid = System.Windows.Controls.Grid;
+using RadioButton = System.Windows.Controls.RadioButton;
+
+
+namespace Views;
+
+internal sealed partial class ExcelImportOptionsDialog : ActionItemBase
+{
+    public ExcelImportOptionsDialog()
+    {
+        InitializeComponent();
+    }
+
+    public ImportExcelAction GetImportAction()
+    {
+        // Throws InvalidCastException when the bound action is not an ImportExcelAction.
+        return (ImportExcelAction)Action;
+    }
+
+
+    public override void ShowProperties()
+    {
+        SetOffsetRange(GetImportAction().OffsetRange);
+        SetFloatingPointOption(GetImportAction().FloatingPointConversionErrorOption);
+    }
+
+    public override void Apply()
+    {
+        GetImportAction().OffsetRange = GetOffsetRange();
+        GetImportAction().FloatingPointConversionErrorOption = GetFloatingPointOption();
+    }
+
+    public override void SetInitialFocus()
+    {
+        floatingPointCombo.FocusSelected();
+    }
+
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges)
+    {
+        // Reached only after GetImportAction's cast succeeded, so this guards the case where
+        // Action itself is null.
+        if (GetImportAction() == null)
+        {
+            return;
+        }
+
+        // A property change is recorded only for values that differ from the action, with old
+        // value first and new value second.
+        if (GetOffsetRange() != GetImportAction().OffsetRange)
+        {
+            propertyChanges.AddItem(Strings.OffsetRangeCsvRangeText, GetImportAction().OffsetRange, GetOffsetRange());
+        }
+
+        if (GetFloatingPointOption() != GetImportAction().FloatingPointConversionErrorOption)
+        {
+            propertyChanges.AddItem(Strings.FloatingPointConversionErrorOptionText, GetImportAction().FloatingPointConversionErrorOption, GetFloatingPointOption());
+        }
+    }
+
+    /// <summary>
+    /// Only the width is localised; the height stays fixed at 220.
+    /// </summary>
+    public override Size DialogSize => new(450.0.LocalizeDouble(), 220.0);
+
+    public bool GetOffsetRange()
+    {
+        // The toggle is inverted: checked means OffsetRange is false. The ! on IsChecked assumes
+        // the toggle is never left in the indeterminate state.
+        return !((ToggleButton)offsetToggle).IsChecked!.Value;
+    }
+
+    public void SetOffsetRange(bool value)
+    {
+        ((ToggleButton)offsetToggle).IsChecked = !value;
+    }
+
+    public Morph.CSContracts.FloatingPointConversionErrorOption GetFloatingPointOption()
+    {
+        // Same index-to-enum cast as the conflict options: the list order must match the enum
+        // values.
+        return (Morph.CSContracts.FloatingPointConversionErrorOption)floatingPointCombo.SelectedIndex;
+    }
+
+    public void SetFloatingPointOption(Morph.CSContracts.FloatingPointConversionErrorOption value)
+    {
+        floatingPointCombo.SelectedIndex = (int)value;
+    }
+}

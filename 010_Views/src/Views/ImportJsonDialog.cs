@@ -1,0 +1,439 @@
+using System;
+
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Ink;
+using System.Windows.Input;
+using System.Windows.Markup;
+using System.Windows.Media.Animation;
+using Morph.Controls;
+
+namespace Views
+{
+  internal sealed partial class ImportJsonDialog : ActionItemBase
+  {
+    public ImportJsonDialog()
+    {
+      InitializeComponent();
+      this.parsingModeList.SetEnumOptionsExcept<Morph.CSContracts.JsonParsingMode>(null);
+    }
+
+    public Morph.CSContracts.Actions.ImportJsonAction GetAction()
+    {
+      return (Morph.CSContracts.Actions.ImportJsonAction)this.Action;
+    }
+
+    public override void ShowProperties()
+    {
+      // Shows a clone so edits in the control do not change the action's encoding until Apply
+      // runs. GetPropertyChanges then compares the control against the untouched original.
+      this.SetEncoding(this.GetAction().Encoding.Clone());
+      this.SetParsingMode(this.GetAction().ParsingMode);
+    }
+
+    public override void Apply()
+    {
+      this.GetAction().Encoding = this.GetEncoding();
+      this.GetAction().ParsingMode = this.GetParsingMode();
+    }
+
+    public override void GetPropertyChanges(NamedItemCollection changes)
+    {
+      // Leaves the change list empty when no action is bound yet.
+      if (this.GetAction() == null)
+        return;
+      if (!this.GetEncoding().Equals(this.GetAction().Encoding))
+        changes.AddItem(ResourceStrings.ResolveString(548608440), this.GetAction().Encoding, this.GetEncoding());
+      if (this.GetParsingMode() != this.GetAction().ParsingMode)
+        changes.AddItem(ResourceStrings.ResolveString(548631594), this.GetAction().ParsingMode, this.GetParsingMode());
+    }
+
+    public override System.Windows.Size DialogSize => new System.Windows.Size(350d,  220d);
+
+    public Morph.CSContracts.Actions.TextEncoding GetEncoding()
+    {
+      return this.encodingControl.TextEncoding;
+    }
+
+    public void SetEncoding(Morph.CSContracts.Actions.TextEncoding encoding)
+    {
+      this.encodingControl.TextEncoding = encoding;
+    }
+
+    public Morph.CSContracts.JsonParsingMode GetParsingMode()
+    {
+      // The enum value is taken straight from the selected index, so the options must be listed in
+      // enum order with no gaps. SetEnumOptionsExcept with null leaves no value out, which keeps
+      // that order. An index of -1 becomes -1 cast to the enum.
+      return (Morph.CSContracts.JsonParsingMode)this.parsingModeList.SelectedIndex;
+    }
+
+    public void SetParsingMode(Morph.CSContracts.JsonParsingMode mode)
+    {
+      this.parsingModeList.SelectedIndex = (int)mode;
+    }
+  }
+
+  internal sealed partial class SqlListTablesDialog : DataPanelBase
+  {
+    private CancellationTokenSource loadCancellation;
+
+    public SqlListTablesDialog()
+    {
+      InitializeComponent();
+      this.schemaTextBox.SetActionEnabled(true);
+      this.schemaTextBox.ConfigureAsyncAction(ResourceLoader.GetImage(ResourceStrings.ResolveString(548606018)),  ResourceStrings.ResolveString(548580018),     new Func<string,  System.Threading.Tasks.Task<string>>(this.PickSchemaAsync));
+      // Runs after the earlier SetActionEnabled(true), so the action stays enabled only when a
+      // data connector is present.
+      this.UpdateActionEnabled();
+    }
+
+    public Morph.CSContracts.Commands.SqlCommandListTables GetCommand()
+    {
+      return (Morph.CSContracts.Commands.SqlCommandListTables)this.GetSqlCommand();
+    }
+
+    public override void ShowProperties()
+    {
+      this.SetUseSchema(this.GetCommand().UseSchema);
+      this.SetSchema(this.GetCommand().Schema);
+      this.UpdateSchemaVisibility();
+    }
+
+    public override void GetPropertyChanges(NamedItemCollection changes)
+    {
+      if (this.GetUseSchema() != this.GetCommand().UseSchema)
+        changes.AddItem(this.GetCommand(), ResourceStrings.ResolveString(548580000), this.GetCommand().UseSchema, this.GetUseSchema());
+      if (this.GetSchema() != this.GetCommand().Schema)
+        changes.AddItem(this.GetCommand(), ResourceStrings.ResolveString(548579920), this.GetCommand().Schema, this.GetSchema());
+    }
+
+    public override void Apply()
+    {
+      this.GetCommand().UseSchema = this.GetUseSchema();
+      this.GetCommand().Schema = this.GetSchema();
+    }
+
+    /// <summary>
+    /// The connector argument is not stored here. This only re-checks whether GetDataConnector() is
+    /// set so the schema picker button follows it.
+    /// </summary>
+    public override void SetDataConnectorOverride(Morph.CSContracts.DataConnectors.DbDataConnectorBase connector)
+    {
+      this.UpdateActionEnabled();
+    }
+
+    /// <summary>
+    /// Disposing only cancels a schema load that may be running. The token source itself is left in
+    /// place.
+    /// </summary>
+    public override void Dispose()
+    {
+      this.CancelLoading();
+    }
+
+    private void CancelLoading()
+    {
+      this.loadCancellation?.Cancel();
+    }
+
+    /// <summary>
+    /// Opens the picker only when at least one schema came back. It returns null when nothing
+    /// loaded or the picker is dismissed, which leaves the text box as it was.
+    /// </summary>
+    private async Task<string> PickSchemaAsync(string currentSchema)
+    {
+      List<string> schemas = await this.LoadSchemasAsync();
+      if (!Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(schemas))
+      {
+        // Starts the picker on the schema already typed. It is passed by ref and holds the chosen
+        // item once the picker is confirmed.
+        object selected = currentSchema;
+        if (ListPickerDialog.ShowPicker(schemas,  ref selected,  null,  ResourceStrings.ResolveString(548580018),  Window.GetWindow(this)))
+          return selected.ToString();
+      }
+      return null;
+    }
+
+    /// <summary>
+    /// Loads schema names off the UI thread. Returns null when there is no data connector, on
+    /// cancel and on failure, and also returns null or an empty list when the reader finds none, so
+    /// callers must check for null and empty.
+    /// </summary>
+    private async Task<List<string>> LoadSchemasAsync()
+    {
+      if (this.GetDataConnector() == null)
+        return null;
+      try
+      {
+        // Cancels any earlier load before replacing the token source, so only the newest request
+        // keeps running and can report back.
+        this.CancelLoading();
+        this.loadCancellation = new CancellationTokenSource();
+        Mouse.OverrideCursor = Cursors.Wait;
+        // The blocking dialog gets this token source, so cancelling it there cancels the
+        // background read.
+        DialogLauncher.ShowBlockingDialog(ResourceStrings.ResolveString(548580059),  this.loadCancellation,  null,  200);
+        Morph.DataDrivers.Database.DataReaders.DataReaderBase reader = Morph.DataDrivers.Database.DataReaders.DataReadersFactory.CreateReader(this.GetDataConnector());
+        List<string> schemas = null;
+        await Task.Run(() =>
+        {
+          // The lambda reads this.loadCancellation when it runs, not when it is created, so a
+          // later load that swaps the field hands this read the newer token.
+          schemas = reader.GetFilteredSchemas(this.loadCancellation.Token);
+        },  this.loadCancellation.Token);
+        // The dialog and wait cursor are reset on every exit path, once here and again in each
+        // catch, so none of them may be dropped or the UI stays blocked.
+        DialogLauncher.OnDialogClosed();
+        Mouse.OverrideCursor = null;
+        // An empty result still ends the load; it shows an error and returns the empty list rather
+        // than throwing.
+        if (Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(schemas))
+          MessageDialogs.ShowError(ResourceStrings.ResolveString(548580034),  (DependencyObject)this);
+        return schemas;
+      }
+      catch (OperationCanceledException)
+      {
+        DialogLauncher.OnDialogClosed();
+        Mouse.OverrideCursor = null;
+      }
+      catch (Exception ex)
+      {
+        DialogLauncher.OnDialogClosed();
+        Mouse.OverrideCursor = null;
+        // The exception message is appended straight onto the resolved prefix, so the prefix has
+        // to carry its own separator.
+        MessageDialogs.ShowError(ResourceStrings.ResolveString(548580064) + ex.Message,  (DependencyObject)this);
+      }
+      return null;
+    }
+
+    private void UpdateActionEnabled()
+    {
+      this.schemaTextBox.SetActionEnabled(this.GetDataConnector() != null);
+    }
+
+    private void UpdateSchemaVisibility()
+    {
+      Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.GetUseSchema(),  new System.Windows.UIElement[]
+      {
+        this.schemaTextBox
+      });
+      // Resizes the hosting actions after showing or hiding the schema box, since this changes the
+      // panel's height.
+      this.GetActions().Resize();
+    }
+
+    private bool GetUseSchema()
+    {
+      // IsChecked is a nullable bool. .Value throws if the check box is ever left in the
+      // indeterminate state.
+      return this.useSchemaCheckBox.IsChecked.Value;
+    }
+
+    private void SetUseSchema(bool useSchema)
+    {
+      this.useSchemaCheckBox.IsChecked = useSchema;
+    }
+
+    private string GetSchema()
+    {
+      // The schema is trimmed before it is compared or applied, so text with only extra spaces
+      // around it does not count as a change.
+      return this.schemaTextBox.Text.Trim();
+    }
+
+    private void SetSchema(string schema)
+    {
+      this.schemaTextBox.Text = schema;
+    }
+
+    private void UseSchemaCheckBox_Click(object sender,  System.Windows.RoutedEventArgs e)
+    {
+      this.UpdateSchemaVisibility();
+    }
+  }
+
+  internal sealed partial class SftpRenameFolderDialog : FileTransferPanelBase
+  {
+    public SftpRenameFolderDialog()
+    {
+      InitializeComponent();
+      this.sourcePathBox.HideListOption();
+      this.sourcePathBox.ShowAsyncInputPicker(Morph.Global.GetImageSource(ResourceStrings.ResolveString(548614978)),  ResourceStrings.ResolveString(548614936),     new Func<string,  System.Threading.Tasks.Task<string>>(this.BrowseTargetAsync));
+      this.newNameBox.HideListOption();
+      this.notFoundOptionList.SetEnumOptionsExcept<Morph.CSContracts.FolderNotFoundOption>(null);
+      this.existsOptionList.SetEnumOptionsExcept<Morph.CSContracts.FolderConflictOption>(null);
+    }
+
+    public Morph.CSContracts.Commands.FileTransferCommandSftpRenameFolder GetCommand()
+    {
+      return (Morph.CSContracts.Commands.FileTransferCommandSftpRenameFolder)this.GetTransferCommand();
+    }
+
+    public override void ShowProperties()
+    {
+      // Clones the values so that edits stay in the panel until Apply, and GetPropertyChanges can
+      // still compare against the command's original values.
+      this.SetRemoteFolderPath(this.GetCommand().RemoteFolderPath.Clone());
+      this.SetNewName(this.GetCommand().NewName.Clone());
+      this.SetFolderNotFoundOption(this.GetCommand().FolderNotFoundOption);
+      this.SetFolderExistsOption(this.GetCommand().FolderExistsOption);
+    }
+
+    public override void GetPropertyChanges(NamedItemCollection changes)
+    {
+      if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath))
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548542528),  this.GetCommand().RemoteFolderPath,  this.GetRemoteFolderPath());
+      if (!this.GetNewName().Equals(this.GetCommand().NewName))
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548563561),  this.GetCommand().NewName,  this.GetNewName());
+      if (this.GetFolderNotFoundOption() != this.GetCommand().FolderNotFoundOption)
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548542569),  this.GetCommand().FolderNotFoundOption,  this.GetFolderNotFoundOption());
+      if (this.GetFolderExistsOption() != this.GetCommand().FolderExistsOption)
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548542829),  this.GetCommand().FolderExistsOption,  this.GetFolderExistsOption());
+    }
+
+    public override void Apply()
+    {
+      this.GetCommand().RemoteFolderPath = this.GetRemoteFolderPath();
+      this.GetCommand().NewName = this.GetNewName();
+      this.GetCommand().FolderNotFoundOption = this.GetFolderNotFoundOption();
+      this.GetCommand().FolderExistsOption = this.GetFolderExistsOption();
+    }
+
+    public override void SetDataConnector(Morph.CSContracts.DataConnectors.SshDataConnector connector)
+    {
+      base.SetDataConnector(connector);
+      // Turns the path box's input mode on only while a connector is set.
+      this.sourcePathBox.SetInputDateMode(connector != null);
+    }
+
+    private Morph.CSContracts.TypifiedText GetRemoteFolderPath()
+    {
+      return this.sourcePathBox.TypifiedText;
+    }
+
+    private void SetRemoteFolderPath(Morph.CSContracts.TypifiedText path)
+    {
+      this.sourcePathBox.SetValueWithColumns(path,  this.GetSourceDataset());
+    }
+
+    private Morph.CSContracts.TypifiedText GetNewName()
+    {
+      return this.newNameBox.TypifiedText;
+    }
+
+    private void SetNewName(Morph.CSContracts.TypifiedText name)
+    {
+      this.newNameBox.SetValueWithColumns(name,  this.GetSourceDataset());
+    }
+
+    private Morph.CSContracts.FolderNotFoundOption GetFolderNotFoundOption()
+    {
+      // Like the other option lists, the index maps to the enum by position, so the list order
+      // must follow the enum's declared order.
+      return (Morph.CSContracts.FolderNotFoundOption)this.notFoundOptionList.SelectedIndex;
+    }
+
+    private void SetFolderNotFoundOption(Morph.CSContracts.FolderNotFoundOption option)
+    {
+      this.notFoundOptionList.SelectedIndex = (int)option;
+    }
+
+    private Morph.CSContracts.FolderConflictOption GetFolderExistsOption()
+    {
+      return (Morph.CSContracts.FolderConflictOption)this.existsOptionList.SelectedIndex;
+    }
+
+    private void SetFolderExistsOption(Morph.CSContracts.FolderConflictOption option)
+    {
+      this.existsOptionList.SelectedIndex = (int)option;
+    }
+  }
+
+  internal sealed partial class OneDriveDownloadFolderDialog : OneDriveControlBase
+  {
+    public OneDriveDownloadFolderDialog(Morph.CSContracts.Commands.OneDriveCommandDownloadFolder command) : base(command)
+    {
+      InitializeComponent();
+      this.remotePathBox.HideListOption();
+      this.remotePathBox.ShowInputPicker(Morph.Global.GetImageSource(ResourceStrings.ResolveString(548614978)),  ResourceStrings.ResolveString(548614936),     new Func<string,  string>(this.BrowseRemoteFolder));
+      this.remotePathBox.SetInputPlaceholder(ResourceStrings.ResolveString(548544428));
+      this.folderExistsOptionList.SetEnumOptionsExcept<Morph.CSContracts.DownloadFolderExistsOption>(null);
+    }
+
+    public Morph.CSContracts.Commands.OneDriveCommandDownloadFolder GetCommand()
+    {
+      return (Morph.CSContracts.Commands.OneDriveCommandDownloadFolder)base.GetCommand();
+    }
+
+    public override void ShowProperties()
+    {
+      // Clones the values so the command stays unchanged until Apply runs.
+      this.SetRemoteFolderPath(this.GetCommand().RemoteFolderPath.Clone());
+      this.SetLocalFolderPath(this.GetCommand().LocalFolderPath.Clone());
+      this.SetFolderExistsOption(this.GetCommand().DownloadFolderExistsOption);
+      // Called after the paths are set, so it works on the values just shown.
+      this.OnFileBrowserSet();
+    }
+
+    public override void GetPropertyChanges(NamedItemCollection changes)
+    {
+      if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath))
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548542528),  this.GetCommand().RemoteFolderPath,  this.GetRemoteFolderPath());
+      if (!this.GetLocalFolderPath().Equals(this.GetCommand().LocalFolderPath))
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548544456),  this.GetCommand().LocalFolderPath,  this.GetLocalFolderPath());
+      if (this.GetFolderExistsOption() != this.GetCommand().DownloadFolderExistsOption)
+        changes.AddItem(this.GetCommand(),  ResourceStrings.ResolveString(548540930),  this.GetCommand().DownloadFolderExistsOption,  this.GetFolderExistsOption());
+    }
+
+    public override void Apply()
+    {
+      this.GetCommand().RemoteFolderPath = this.GetRemoteFolderPath();
+      this.GetCommand().LocalFolderPath = this.GetLocalFolderPath();
+      this.GetCommand().DownloadFolderExistsOption = this.GetFolderExistsOption();
+    }
+
+    private string BrowseRemoteFolder(string path)
+    {
+      return this.BrowseForPath(path,  false,  false);
+    }
+
+    private Morph.CSContracts.TypifiedText GetRemoteFolderPath()
+    {
+      return this.remotePathBox.TypifiedText;
+    }
+
+    private void SetRemoteFolderPath(Morph.CSContracts.TypifiedText path)
+    {
+      // Column names come from the first input, so both path editors can offer that input's
+      // columns.
+      this.remotePathBox.SetValueWithColumns(path,  this.GetFirstInput());
+    }
+
+    private Morph.CSContracts.TypifiedPath GetLocalFolderPath()
+    {
+      return this.localFolderControl.TypifiedPath;
+    }
+
+    private void SetLocalFolderPath(Morph.CSContracts.TypifiedPath path)
+    {
+      this.localFolderControl.SetTypifiedPathWithColumnNames(path,  this.GetFirstInput());
+    }
+
+    private Morph.CSContracts.DownloadFolderExistsOption GetFolderExistsOption()
+    {
+      return (Morph.CSContracts.DownloadFolderExistsOption)this.folderExistsOptionList.SelectedIndex;
+    }
+
+    private void SetFolderExistsOption(Morph.CSContracts.DownloadFolderExistsOption option)
+    {
+      this.folderExistsOptionList.SelectedIndex = (int)option;
+    }
+  }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Text;
+using System.Windows;
+using Morph;
+using Morph.CSContracts;
+using Morph.CSContracts.Locations;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Logging;
+using Morph.Wpf.Common.Utils;
+using Morph.Errors;
+using Morph.CSContracts.Util;
+
+namespace Views
+{
+    /// <summary>
+    /// A text with a button to see the details of the error it shows.
+    /// </summary>
+    internal sealed class MessageLabel : StyledImageTile
+    {
+        public MessageLabel()
+        {
+            var R = StringTable.GetString(548594365);
+            showDetailsButton = base.AddButton(R, 75, ModelErrors_Click);
+        }
+
+        private bool detailsEnabled;
+        public bool IsDetailsEnabled()
+        {
+            return detailsEnabled;
+        }
+        public void SetDetailsEnabled(bool b)
+        {
+            detailsEnabled = b;
+        }
+
+        void ModelErrors_Click(object sender, RoutedEventArgs e)
+        {
+            if (error != null)
+                ErrorsDialog.ShowErrorsDialog(error, project, Global.TempPath, IsDetailsEnabled(), Window.GetWindow(this));
+        }
+
+        private Error error;
+        private Morph.CSContracts.Project project;
+        /// <summary>
+        /// Shows the given error and sets up its context menu.
+        /// </summary>
+        public void ShowError(Exception ex, Morph.CSContracts.Project project, string heading)
+        {
+            if (ex != null)
+            {
+                Loggers.Ui.Error(ex, StringTable.GetString(548476800));
+                // Without a project the error carries a null location.
+                var location = project == null ? null : Location.Of(project);
+                this.project = project;
+                error = new Error(ex, location);
+                // The separator is appended only to a non-empty heading; a null heading
+                // concatenates as empty, so the text is just the message.
+                if (!string.IsNullOrEmpty(heading))
+                    heading = StringUtil.AppendIfNotEndsWith(heading, StringTable.GetString(548604189), false);
+                // Writing base.Text skips this class's Text override, which would hide the details
+                // button; the visibility set on the next line must come after this.
+                base.Text = heading + ex.Message;
+                // The button is shown only when there is an inner exception to detail.
+                WpfUtil.SetVisibility(ex.InnerException != null, showDetailsButton);
+                ErrorDialog.AttachContextMenu(error, this);
+            }
+            else
+            {
+                Text = string.Empty;
+                WpfUtil.SetVisibility(false, showDetailsButton);
+                this.ContextMenu = null;
+            }
+        }
+
+        /// <summary>
+        /// Plain text is not an error, so the details button is hidden.
+        /// </summary>
+        public override void SetText(string val)
+        {
+            base.SetText(val);
+            WpfUtil.SetVisibility(false, showDetailsButton);
+        }
+
+        public override string Text
+        {
+            get { return base.Text; }
+            set
+            {
+                base.Text = value;
+                WpfUtil.SetVisibility(false, showDetailsButton);
+            }
+        }
+
+        readonly System.Windows.Controls.Button showDetailsButton;
+    }
+}

@@ -1,0 +1,11 @@
+namespace Views
+{
+	/// <summary>
+	/// Side of a split view.
+	/// </summary>
+	enum SplitSide
+	{
+		Left,
+		Right
+	}
+}

@@ -1,0 +1,19 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Errors;
+
+namespace Views;
+
+/// <summary>
+/// Shows warnings by wrapping each runtime event in a ProjectWarning panel.
+/// </summary>
+internal sealed class WarningEventPanel : RuntimeEventPanel
+{
+    /// <summary>
+    /// The cast gives null when the event is not a Warning, and ProjectWarning receives that null.
+    /// </summary>
+    protected override RuntimeEventPanelBase CreateEventPanel(RuntimeEvent aRuntimeEvent,
+                                                              ErrorDisplayTarget aWarningCatalogObject,
+                                                              Project aProject,
+                                                              string aTagName) =>
+        new ProjectWarning(aRuntimeEvent as Warning, aWarningCatalogObject, aProject, aTagName);
+}

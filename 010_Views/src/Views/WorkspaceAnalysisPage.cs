@@ -1,0 +1,96 @@
+namespace Views;
+
+internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
+{
+    private Morph.Workflow.Workspace.WorkspaceTableControl? tableControl = null;
+
+    private Morph.Workflow.Analysis.WorkspaceFiltersPanel filtersPanel = new();
+
+    public WorkspaceAnalysisPage()
+    {
+        GetWorkspaceFiltersPanel().DataChanged += HandleDatasetChangedAsync;
+    }
+
+    public Morph.Workflow.Analysis.WorkspaceFiltersPanel GetWorkspaceFiltersPanel() => filtersPanel;
+
+    private void SetFiltersPanel(Morph.Workflow.Analysis.WorkspaceFiltersPanel panel) => filtersPanel = panel;
+
+    private Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel objectsPanel = new();
+
+    public Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel GetObjectsPanel() => objectsPanel;
+
+    private void SetObjectsPanel(Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel panel) => objectsPanel = panel;
+
+    public async System.Threading.Tasks.Task InitializeWorkspaceAsync(Morph.Workflow.Workspace.WorkspaceTableControl control)
+    {
+        tableControl = control;
+        SetAnalysisView(tableControl.Table.AnalysisView);
+        SetLayoutSettings(Morph.Global.Configuration.AnalysisViewConfiguration);
+        // Suspended while the filters panel initializes so that its DataChanged events do not
+        // trigger refreshes halfway through.
+        SetSuspended(true);
+        await GetWorkspaceFiltersPanel().Initialize(tableControl);
+        SetSuspended(false);
+
+        // The objects panel is initialized after the filters, so it sees the table with the
+        // filters already set up.
+        GetObjectsPanel().Initialize(tableControl);
+        await GetObjectsPanel().UpdateControlsAsync();
+    }
+
+    public override Morph.Filters.FiltersPanel GetFiltersPanel() => GetWorkspaceFiltersPanel();
+
+    public override AnalysisWorkspaceView GetObjectsView() => GetObjectsPanel();
+
+    public override async System.Threading.Tasks.Task RefreshAsync()
+    {
+        SetSuspended(true);
+        // Input stays blocked only while the filters update, and it is released before the filters
+        // are applied.
+        tableControl!.WorkArea.AppControl.MainWindow.BlockInput();
+
+        await GetWorkspaceFiltersPanel().Update();
+        tableControl.WorkArea.AppControl.MainWindow.UnblockInput();
+        // Filters are applied while still suspended, and the base refresh runs once at the end.
+        GetWorkspaceFiltersPanel().ApplyFilters();
+        SetSuspended(false);
+
+        await base.RefreshAsync();
+    }
+
+    public override void CloseAll()
+    {
+        base.CloseAll();
+        // The layout height is saved after the base close.
+        SaveLayoutHeight();
+    }
+
+    public override Morph.CSContracts.AnalysisViewLayoutMode GetLayoutMode() =>
+        base.GetLayoutMode();
+
+    public override void SetLayoutMode(Morph.CSContracts.AnalysisViewLayoutMode mode)
+    {
+        // The mode is compared before it is set, so the project is marked changed only on a real
+        // switch.
+        var changed = base.GetLayoutMode() != mode;
+        base.SetLayoutMode(mode);
+
+        if (changed)
+        {
+            // Requires InitializeWorkspaceAsync to have run, since tableControl is null before
+            // that.
+            tableControl!.Table.Project.IsChanged = true;
+        }
+    }
+
+    public bool CanAddFilters() => GetWorkspaceFiltersPanel().CanAddFilters;
+
+    public async System.Threading.Tasks.Task AddFiltersAsync() => await GetWorkspaceFiltersPanel().AddFilters();
+
+    public bool CanShowTableMetadata() => GetWorkspaceFiltersPanel().CanShowTableMetadata;
+
+    public void ShowTableMetadata2()
+    {
+        GetWorkspaceFiltersPanel().ShowTableMetadata();
+    }
+}

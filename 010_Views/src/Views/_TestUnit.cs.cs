@@ -1,0 +1,613 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Commands;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.ServerLink;
+using Morph.CSContracts.Util;
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Input;
+using System.Windows.Media;
+
+#pragma warning disable CS0067
+#pragma warning disable IDISP001
+#pragma warning disable IDISP004
+#pragma warning disable IDISP005
+
+namespace Views
+{
+    internal sealed partial class GoogleDriveRenameFolderEditor : GoogleDriveCommandEditor
+    {
+        public GoogleDriveRenameFolderEditor(global::Morph.CSContracts.Commands.GoogleDriveCommandRenameFolder parameter) : base(parameter)
+        {
+            InitializeComponent();
+            FolderPathBox.HideListOption();
+            FolderPathBox.ShowInputPicker(
+                global::Morph.Global.GetImageSource("FindFiles"),
+                "Select remote folder",
+                new Func<string, string>(ShowFolderDialog));
+            NewNameBox.HideListOption();
+            FolderNotFoundOptionBox.SetEnumOptionsExcept<FolderNotFoundOption>(null);
+            FolderExistsOptionBox.SetEnumOptionsExcept<FolderConflictOption>(null);
+        }
+
+        public new GoogleDriveCommandRenameFolder GetCommand()
+        {
+            return (GoogleDriveCommandRenameFolder)base.GetCommand();
+        }
+
+        /// <summary>
+        /// Copies the command's values into the controls. The paths are cloned, so edits stay apart
+        /// from the command until Apply. The input mode is refreshed last, after the path box holds
+        /// its value.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            // FolderPath and NewName are read through Clone, while the two enum options are plain
+            // values copied by assignment.
+            __FolderPath = GetCommand().FolderPath.Clone();
+            __NewName = GetCommand().NewName.Clone();
+            __FolderNotFoundOption = GetCommand().FolderNotFoundOption;
+            __FolderExistsOption = GetCommand().FolderExistsOption;
+            OnFileBrowserSet();
+        }
+
+        /// <summary>
+        /// Records only the properties whose edited value differs from the command. Each entry
+        /// holds the command, the property name, the old value and the new value, in that order.
+        /// </summary>
+        public override void GetPropertyChanges(NamedItemCollection propertyChanges)
+        {
+            if (!__FolderPath.Equals(GetCommand().FolderPath))
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(GoogleDriveCommandRenameFolder.FolderPath), GetCommand().FolderPath, __FolderPath);
+            }
+
+            if (!__NewName.Equals(GetCommand().NewName))
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(GoogleDriveCommandRenameFolder.NewName), GetCommand().NewName, __NewName);
+            }
+
+            if (__FolderNotFoundOption != GetCommand().FolderNotFoundOption)
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(GoogleDriveCommandRenameFolder.FolderNotFoundOption), GetCommand().FolderNotFoundOption, __FolderNotFoundOption);
+            }
+
+            if (__FolderExistsOption != GetCommand().FolderExistsOption)
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(GoogleDriveCommandRenameFolder.FolderExistsOption), GetCommand().FolderExistsOption, __FolderExistsOption);
+            }
+        }
+
+        /// <summary>
+        /// Writes every edited value to the command, whether or not it changed. GetPropertyChanges
+        /// is what separates the changed ones.
+        /// </summary>
+        public override void Apply()
+        {
+            GetCommand().FolderPath = __FolderPath;
+            GetCommand().NewName = __NewName;
+            GetCommand().FolderNotFoundOption = __FolderNotFoundOption;
+            GetCommand().FolderExistsOption = __FolderExistsOption;
+        }
+
+        public override void OnFileBrowserSet()
+        {
+            FolderPathBox.SetInputDateMode(HasFileBrowser());
+        }
+
+        /// <summary>
+        /// The setter passes GetFirstInput(), so the box can offer the first input's columns next
+        /// to the typed text.
+        /// </summary>
+        private TypifiedText __FolderPath
+        {
+            get { return FolderPathBox.TypifiedText; }
+            set { FolderPathBox.SetValueWithColumns(value, GetFirstInput()); }
+        }
+
+        private TypifiedText __NewName
+        {
+            get { return NewNameBox.TypifiedText; }
+            set { NewNameBox.SetValueWithColumns(value, GetFirstInput()); }
+        }
+
+        /// <summary>
+        /// The enum is cast straight to and from SelectedIndex. This works only while the options
+        /// added by SetEnumOptionsExcept&lt;FolderNotFoundOption&gt;(null) keep the enum's
+        /// declaration order, with values starting at 0 and running without gaps. For example, the
+        /// value 2 selects the third option.
+        /// </summary>
+        private FolderNotFoundOption __FolderNotFoundOption
+        {
+            get { return (FolderNotFoundOption)(FolderNotFoundOptionBox.SelectedIndex); }
+            set { FolderNotFoundOptionBox.SelectedIndex = (int)value; }
+        }
+
+        /// <summary>
+        /// Same index mapping as the option above, here for FolderConflictOption.
+        /// </summary>
+        private FolderConflictOption __FolderExistsOption
+        {
+            get { return (FolderConflictOption)(FolderExistsOptionBox.SelectedIndex); }
+            set { FolderExistsOptionBox.SelectedIndex = (int)value; }
+        }
+    }
+
+    internal sealed partial class SharePointListDeleteRowsEditor : SharePointListCommandControlBase
+    {
+        public SharePointListDeleteRowsEditor(global::Morph.CSContracts.Commands.SharePointListCommandBase parameter) : base(parameter)
+        {
+            InitializeComponent();
+        }
+
+        public SharePointListCommandDeleteRows GetCommand14()
+        {
+            return (SharePointListCommandDeleteRows)GetCommand();
+        }
+
+        /// <summary>
+        /// Sets the mode before loading the column list, so the visibility call at the end sees the
+        /// radio button that was restored. The stored column name is passed both for the known-name
+        /// lookup and as the selection.
+        /// </summary>
+        public override void BuildContent()
+        {
+            __DeleteMode = GetCommand14().DeleteMode;
+            __TextBoxWithLabel_RowIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetCommand14().RowIdsColumnName), GetCommand14().RowIdsColumnName, false);
+            SetVisibility__TextBoxWithLabel_RowIdsColumnName();
+        }
+
+        /// <summary>
+        /// The column name is compared and recorded only in ToggleThroughIds mode. In
+        /// ServerSideQuery mode an edited column name is neither reported nor applied, so the
+        /// command keeps its earlier value.
+        /// </summary>
+        public override void ApplyDataSource(NamedItemCollection propertyChanges)
+        {
+            if (__DeleteMode != GetCommand14().DeleteMode)
+            {
+                propertyChanges.AddItem(GetCommand14(), nameof(SharePointListCommandDeleteRows.DeleteMode), GetCommand14().DeleteMode, __DeleteMode);
+            }
+
+            if (__DeleteMode == SharePointListDeleteMode.ToggleThroughIds)
+            {
+                if (__RowIdsColumnName != GetCommand14().RowIdsColumnName)
+                {
+                    propertyChanges.AddItem(GetCommand14(), nameof(SharePointListCommandDeleteRows.RowIdsColumnName), GetCommand14().RowIdsColumnName, __RowIdsColumnName);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Mirrors ApplyDataSource. The mode is written first, and the column name only when that
+        /// mode is ToggleThroughIds.
+        /// </summary>
+        public override void RefreshContent()
+        {
+            GetCommand14().DeleteMode = __DeleteMode;
+            if (GetCommand14().DeleteMode == SharePointListDeleteMode.ToggleThroughIds)
+            {
+                GetCommand14().RowIdsColumnName = __RowIdsColumnName;
+            }
+        }
+
+        private void SetVisibility__TextBoxWithLabel_RowIdsColumnName()
+        {
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(__DeleteMode == SharePointListDeleteMode.ToggleThroughIds, __TextBoxWithLabel_RowIdsColumnName);
+        }
+
+        private void _OrderChanged(object sender, Morph.CSContracts.StringEventArgs e)
+        {
+            SetVisibility__TextBoxWithLabel_RowIdsColumnName();
+        }
+
+        /// <summary>
+        /// Two-way mapping onto the radio pair. The getter treats anything other than a checked
+        /// ToggleThroughIds button as ServerSideQuery. The setter checks only one button and leaves
+        /// the other to the radio grouping of the shared panel.
+        /// </summary>
+        private SharePointListDeleteMode __DeleteMode
+        {
+            get
+            {
+                if (__RadioButton_ToggleThroughIds.IsChecked.Value)
+                {
+                    return SharePointListDeleteMode.ToggleThroughIds;
+                }
+                else
+                {
+                    return SharePointListDeleteMode.ServerSideQuery;
+                }
+            }
+
+            set
+            {
+                if (value == SharePointListDeleteMode.ToggleThroughIds)
+                {
+                    __RadioButton_ToggleThroughIds.IsChecked = true;
+                }
+                else
+                {
+                    __RadioButton_ServerSideQuery.IsChecked = true;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Read-only. The column name reaches the command only through RefreshContent.
+        /// </summary>
+        private string __RowIdsColumnName
+        {
+            get
+            {
+                return __TextBoxWithLabel_RowIdsColumnName.SelectedValue;
+            }
+        }
+
+        /// <summary>
+        /// Both Checked handlers recompute visibility, so the column picker is shown only in
+        /// ToggleThroughIds mode.
+        /// </summary>
+        private void __RadioButton_ToggleThroughIds_Checked(object sender, RoutedEventArgs e)
+        {
+            SetVisibility__TextBoxWithLabel_RowIdsColumnName();
+        }
+
+        private void __RadioButton_ServerSideQuery_Checked(object sender, RoutedEventArgs e)
+        {
+            SetVisibility__TextBoxWithLabel_RowIdsColumnName();
+        }
+    }
+
+    internal sealed partial class OneDriveCopyFolderEditor : OneDriveControlBase
+    {
+        public OneDriveCopyFolderEditor(global::Morph.CSContracts.Commands.OneDriveCommandCopyFolder parameter) : base(parameter)
+        {
+            InitializeComponent();
+            FolderPathBox.HideListOption();
+            FolderPathBox.ShowInputPicker(
+                global::Morph.Global.GetImageSource("FindFiles"),
+                "Select remote folder",
+                new Func<string, string>(SelectRemoteFolder));
+            DestinationPathBox.HideListOption();
+            DestinationPathBox.ShowInputPicker(
+                global::Morph.Global.GetImageSource("FindFiles"),
+                "Select remote folder",
+                new Func<string, string>(SelectRemoteFolder));
+            // Same index mapping as the options above: CopyFolderExistsOption must match the order
+            // of the options that were added, starting at 0.
+            CopyExistsComboBox.SetEnumOptionsExcept<CopyFolderExistsOption>(null);
+        }
+
+        public new OneDriveCommandCopyFolder GetCommand()
+        {
+            return (OneDriveCommandCopyFolder)base.GetCommand();
+        }
+
+        /// <summary>
+        /// Same pattern as the rename editor: clone the paths, copy the option, then refresh the
+        /// input mode.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            __FolderPath = GetCommand().FolderPath.Clone();
+            __DestinationPath = GetCommand().DestinationPath.Clone();
+            __CopyFolderExistsOption = GetCommand().CopyFolderExistsOption;
+            OnFileBrowserSet();
+        }
+
+        public override void GetPropertyChanges(NamedItemCollection propertyChanges)
+        {
+            if (!__FolderPath.Equals(GetCommand().FolderPath))
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(OneDriveCommandCopyFolder.FolderPath), GetCommand().FolderPath, __FolderPath);
+            }
+
+            if (!__DestinationPath.Equals(GetCommand().DestinationPath))
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(OneDriveCommandCopyFolder.DestinationPath), GetCommand().DestinationPath, __DestinationPath);
+            }
+
+            if (__CopyFolderExistsOption != GetCommand().CopyFolderExistsOption)
+            {
+                propertyChanges.AddItem(GetCommand(), nameof(OneDriveCommandCopyFolder.CopyFolderExistsOption), GetCommand().CopyFolderExistsOption, __CopyFolderExistsOption);
+            }
+        }
+
+        public override void Apply()
+        {
+            GetCommand().FolderPath = __FolderPath;
+            GetCommand().DestinationPath = __DestinationPath;
+            GetCommand().CopyFolderExistsOption = __CopyFolderExistsOption;
+        }
+
+        /// <summary>
+        /// Only the source path box switches its input mode here. The destination box is left as it
+        /// is.
+        /// </summary>
+        public override void OnFileBrowserSet()
+        {
+            FolderPathBox.SetInputDateMode(HasFileBrowser());
+        }
+
+        /// <summary>
+        /// Both path pickers share this browser callback, so source and destination open the same
+        /// remote folder dialog.
+        /// </summary>
+        private string SelectRemoteFolder(string string_)
+        {
+            return BrowseForPath(string_, false, false);
+        }
+
+        private TypifiedText __FolderPath
+        {
+            get { return FolderPathBox.TypifiedText; }
+            set { FolderPathBox.SetValueWithColumns(value, GetFirstInput()); }
+        }
+
+        private TypifiedText __DestinationPath
+        {
+            get { return DestinationPathBox.TypifiedText; }
+            set { DestinationPathBox.SetValueWithColumns(value, GetFirstInput()); }
+        }
+
+        private CopyFolderExistsOption __CopyFolderExistsOption
+        {
+            get { return (CopyFolderExistsOption)(CopyExistsComboBox.SelectedIndex); }
+            set { CopyExistsComboBox.SelectedIndex = (int)value; }
+        }
+    }
+
+    internal sealed partial class ParquetColumnControl : UserControl
+    {
+        public event EventHandler ColumnEdited;
+
+        public ParquetColumnControl()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Two-way by default, so a bound Column flows back to its source. Every change, null
+        /// included, goes through SetColumn.
+        /// </summary>
+        public static readonly DependencyProperty ColumnProperty = DependencyProperty.Register(
+                                                                                        ResourceStrings.ResolveString(548613916),
+                                                                                        typeof(ParquetColumnItem),
+                                                                                        typeof(ParquetColumnControl),
+                                                                                        new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnColumnChanged)));
+
+        private void EditButton_Click(object sender, RoutedEventArgs e)
+        {
+            ShowColumnDialog();
+        }
+
+        /// <summary>
+        /// Only a double click opens the dialog. A single click does nothing.
+        /// </summary>
+        private void TypeBorder_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ClickCount == 2)
+            {
+                ShowColumnDialog();
+            }
+        }
+
+        /// <summary>
+        /// A null column shows empty text. Unprocessed gets its own resource string in place of the
+        /// enum description. Border and background use one brush pair when a type is set and
+        /// another pair when none is set.
+        /// </summary>
+        public void RefreshView()
+        {
+            if (Column != null)
+            {
+                TypeText.Text = Column.Type == ApacheParquetColumnType.Unprocessed ? ResourceStrings.ResolveString(548603486) : EnumUtil.GetEnumDescription(Column.Type);
+            }
+            else
+            {
+                TypeText.Text = string.Empty;
+            }
+
+            TypeBorder.BorderBrush = HasType() ? (Brush)FindResource(ResourceStrings.ResolveString(548603512)) : (Brush)FindResource(ResourceStrings.ResolveString(548603473));
+            TypeBorder.Background = HasType() ? (Brush)FindResource(ResourceStrings.ResolveString(548603395)) : (Brush)FindResource(ResourceStrings.ResolveString(548603488));
+        }
+
+        /// <summary>
+        /// Refreshes and raises ColumnEdited only when the dialog returns true. A cancelled dialog
+        /// leaves the view and listeners untouched.
+        /// </summary>
+        private void ShowColumnDialog()
+        {
+            if (Morph.Actions.ExportApacheParquet.ExportApacheParquetColumnDialog.ShowExportApacheParquetColumnDialog(Column, Window.GetWindow(this)))
+            {
+                RefreshView();
+                OnColumnEdited(EventArgs.Empty);
+            }
+        }
+
+        /// <summary>
+        /// False both for a null column and for Unprocessed.
+        /// </summary>
+        public bool HasType()
+        {
+            return Column != null && Column.Type != ApacheParquetColumnType.Unprocessed;
+        }
+
+        private static void OnColumnChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ParquetColumnControl)d).SetColumn((ParquetColumnItem)e.NewValue);
+        }
+
+        public ParquetColumnItem Column
+        {
+            get { return (ParquetColumnItem)GetValue(ColumnProperty); }
+            set { SetValue(ColumnProperty, value); }
+        }
+
+        /// <summary>
+        /// Reassigning Column with the value it already holds raises no further change callback, so
+        /// this does not loop. DataContext follows the column so that inner bindings resolve
+        /// against it.
+        /// </summary>
+        private void SetColumn(ParquetColumnItem column)
+        {
+            Column = column;
+            DataContext = Column;
+            RefreshView();
+        }
+
+        private void OnColumnEdited(EventArgs e)
+        {
+            ColumnEdited?.Invoke(this, e);
+        }
+    }
+
+    internal sealed class ParameterTextBox : ActionTextBox
+    {
+        private ParameterBase __Parameter;
+
+        /// <summary>
+        /// Display only. The text is fixed at 24 units high and cannot be edited by the user.
+        /// </summary>
+        public ParameterTextBox()
+        {
+            Height = 24d;
+            IsReadOnly = true;
+        }
+
+        public static readonly DependencyProperty ParameterProperty = DependencyProperty.Register(
+                                                                                        ResourceStrings.ResolveString(548616768),
+                                                                                        typeof(ParameterBase),
+                                                                                        typeof(ParameterTextBox),
+                                                                                        new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, new PropertyChangedCallback(OnParameterChanged)));
+
+        private static void OnParameterChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((ParameterTextBox)d).DisplayParameter((ParameterBase)e.NewValue);
+        }
+
+        public ParameterBase Parameter
+        {
+            get { return (ParameterBase)GetValue(ParameterProperty); }
+            set { SetValue(ParameterProperty, value); }
+        }
+
+        /// <summary>
+        /// Shows the evaluated value once the parameter is evaluated, otherwise its raw Value. A
+        /// null parameter clears the text.
+        /// </summary>
+        public void DisplayParameter(ParameterBase parameter)
+        {
+            __Parameter = parameter;
+            if (__Parameter != null)
+            {
+                Text = __Parameter.IsEvaluated ? __Parameter.EvaluatedValueToString() : __Parameter.Value;
+                return;
+            }
+
+            Text = string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// Toggle button that opens a drop-down of server links below itself and forwards the link the
+    /// user picks as ServerLinkSelected.
+    /// </summary>
+    internal sealed class ServerLinkPopup : ImageToggleButton
+    {
+        private ServerLinkCollection __ServerLinks;
+        private ServerLink __SelectedServerLink;
+        #region Events
+
+        private readonly global::ServerLinkPopup BindableCollection_;
+        public event ObjectEventHandler<ServerLink> ServerLinkSelected;
+
+        protected void OnServerLinkSelected(ObjectEventArgs<ServerLink> e)
+        {
+            ServerLinkSelected?.Invoke(this, e);
+        }
+
+        #endregion Events
+
+        public ServerLinkPopup()
+        {
+            // The popup is anchored under this button. It is created once here and reused on every
+            // open.
+            this.BindableCollection_ = new global::ServerLinkPopup { PlacementTarget = this, Placement = PlacementMode.Bottom };
+            this.BindableCollection_.AddSelectionHandler(new ObjectEventHandler<ServerLink>(BindableCollection_Select));
+            // When the popup closes by any means, the toggle is reset unless the pointer is still
+            // over the button.
+            this.BindableCollection_.Closed += BindableCollection_Closed;
+
+            // Keeps the popup at least as wide as the button.
+            this.SizeChanged += Settings_SizeChanged;
+        }
+
+        private void BindableCollection_Closed(object sender, System.EventArgs e)
+        {
+            this.ResetCheckedIfNotHovered();
+        }
+
+        public ServerLinkCollection GetServerLinks()
+        {
+            return this.__ServerLinks;
+        }
+
+        public void SetServerLinks(ServerLinkCollection serverLinks)
+        {
+            this.__ServerLinks = serverLinks;
+        }
+
+        public ServerLink GetSelectedServerLink()
+        {
+            return this.__SelectedServerLink;
+        }
+
+        /// <summary>
+        /// Only stores the link. No ServerLinkSelected event is raised here.
+        /// </summary>
+        public void SetSelectedServerLink(ServerLink serverLink)
+        {
+            this.__SelectedServerLink = serverLink;
+        }
+
+        private void Settings_SizeChanged(object sender, System.Windows.SizeChangedEventArgs e)
+        {
+            if (this.BindableCollection_ != null)
+            {
+                this.BindableCollection_.MinWidth = e.NewSize.Width;
+            }
+        }
+
+        /// <summary>
+        /// With a null or empty link collection nothing opens. Otherwise the current selection is
+        /// handed over, so the popup can show it.
+        /// </summary>
+        public override void HandleChecked()
+        {
+            if (CollectionUtil.IsListNullOrEmpty(GetServerLinks()))
+            {
+                return;
+            }
+
+            this.BindableCollection_.ShowLinks(GetServerLinks(), GetSelectedServerLink());
+            this.BindableCollection_.IsOpen = true;
+        }
+
+        public override void HandleUnchecked()
+        {
+            if (this.BindableCollection_ != null && this.BindableCollection_.IsOpen)
+            {
+                this.BindableCollection_.IsOpen = false;
+            }
+        }
+
+        private void BindableCollection_Select(object sender_, ObjectEventArgs<ServerLink> args_)
+        {
+            this.OnServerLinkSelected(args_);
+        }
+    }
+}

@@ -1,0 +1,60 @@
+namespace Workbench {
+    using System;
+    using System.ComponentModel;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Media;
+    using System.Windows.Media.TextFormatting;
+    using Morph.CSContracts.Util;
+
+    /// <summary>
+    /// Shows the full text, cut to 150 characters, as a tooltip only when the single-line text is
+    /// wider than the space it has.
+    /// </summary>
+    internal sealed class EllipsisTextBlock : TextBlock {
+        /// <summary>
+        /// Initializes a new instance of the <see cref="EllipsisTextBlock" /> class.
+        /// </summary>
+        public EllipsisTextBlock() {
+            this.SizeChanged += new SizeChangedEventHandler(this.OnSizeChanged);
+            this.IsEnabledChanged += new DependencyPropertyChangedEventHandler(this.OnIsEnabledChanged);
+            // TextBlock has no TextChanged event, so the Text property is watched through its
+            // descriptor.
+            DependencyPropertyDescriptor.FromProperty(TextBlock.TextProperty, typeof(TextBlock)).AddValueChanged(this, new EventHandler(this.OnTextChanged));
+        }
+
+        private void UpdateToolTip(TextBlock textBlock) {
+            // Before layout, ActualWidth is zero, so there is nothing to compare yet. Empty text
+            // leaves any earlier tooltip as it is.
+            if (!string.IsNullOrEmpty(textBlock.Text) && (textBlock.ActualWidth != 0.0)) {
+                double desiredWidth;
+                // Only NoWrap is measured; with wrapping on, the tooltip is left unchanged.
+                if (textBlock.TextWrapping == TextWrapping.NoWrap) {
+                    // Measuring against infinite space gives the width of the whole unclipped
+                    // text.
+                    textBlock.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+                    desiredWidth = textBlock.DesiredSize.Width;
+                    if (textBlock.ActualWidth < desiredWidth) {
+                        ToolTipService.SetToolTip(textBlock, StringUtil.AbbreviateWithEllipsis(textBlock.Text, 150));
+                    } else {
+                        ToolTipService.SetToolTip(textBlock, null);
+                    }
+                }
+            }
+        }
+
+        private void OnSizeChanged(object sender, SizeChangedEventArgs args) {
+            this.UpdateToolTip(this);
+        }
+
+        private void OnIsEnabledChanged(object sender, DependencyPropertyChangedEventArgs args) {
+            // The foreground is switched between two theme brushes whenever the enabled state
+            // changes.
+            this.Foreground = this.IsEnabled ? ((Brush) this.FindResource(Strings.apm(155902689))) : ((Brush) this.FindResource(Strings.apm(155906386)));
+        }
+
+        private void OnTextChanged(object sender, EventArgs args) {
+            this.UpdateToolTip(this);
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+
+namespace Morph.DataServices
+{
+    /// <summary>
+    /// Values are explicit and the type is serializable, so stored data depends on each number;
+    /// Integer was given 4 rather than renumbering the others.
+    /// </summary>
+    [Serializable]
+    public enum ColumnType
+    {
+        Text = 0,
+        Number = 1,
+        Date = 2,
+        Mixed = 3,
+        Integer = 4
+    }
+}

@@ -1,0 +1,19 @@
+using System.Linq.Expressions;
+using System.Reflection;
+
+namespace Morph.DataServices.Expressions.Compilation {
+    public static class DatasetExpressions {
+        internal static MethodInfo GetCellMethod {
+            get {
+                return bi.ayt;
+            }
+        }
+
+        /// <summary>
+        /// Builds an instance call on the dataset, passing the field index before the row index.
+        /// </summary>
+        public static Expression GetCell(Expression dataset, Expression fieldIndex, Expression rowIndex) {
+            return Expression.Call(dataset, DatasetExpressions.GetCellMethod, fieldIndex, rowIndex);
+        }
+    }
+}

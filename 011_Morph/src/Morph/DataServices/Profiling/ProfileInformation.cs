@@ -1,0 +1,19 @@
+using System;
+using Microsoft.FSharp.Core;
+using Morph.FSContracts;
+
+namespace Morph.DataServices.Profiling
+{
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public class ProfileCalculatedEventArgs : EventArgs
+    {
+        internal int totalCount;
+        internal Field[] fields;
+        internal int calculatedCount;
+    }
+
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public delegate void ProfileCalculatedEventHandler(object sender, ProfileCalculatedEventArgs e);
+}

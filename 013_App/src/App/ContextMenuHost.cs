@@ -1,0 +1,63 @@
+using System.ComponentModel;
+using System.Windows.Controls;
+
+namespace App
+{
+    /// <summary>
+    /// Toggle button that opens its menu below itself while checked and unchecks when the menu
+    /// closes.
+    /// </summary>
+    internal sealed class ContextMenuHost : IconToggleButton
+    {
+        private ContextMenu contextMenu;
+
+        public ContextMenuHost()
+        {
+            Menu = new ContextMenu();
+        }
+
+        private void OnClosed(object sender, System.EventArgs e)
+        {
+            UncheckIfNotMouseOver();
+        }
+
+        /// <summary>
+        /// Subscribers can cancel opening through the CancelEventArgs; the button then stays
+        /// checked without a menu.
+        /// </summary>
+        public override void OnCheckedCore()
+        {
+            if (contextMenu != null && !contextMenu.IsOpen)
+            {
+                var args = new CancelEventArgs();
+                OnOpening(args);
+                if (args.Cancel)
+                {
+                    return;
+                }
+                contextMenu.PlacementTarget = this;
+                contextMenu.Placement = System.Windows.Controls.Primitives.PlacementMode.Bottom;
+                contextMenu.IsOpen = true;
+            }
+        }
+
+        public override void OnUncheckedCore()
+        {
+            if (contextMenu != null && contextMenu.IsOpen)
+            {
+                contextMenu.IsOpen = false;
+            }
+        }
+        public ContextMenu Menu
+        {
+            get { return contextMenu; }
+            // Assigning null throws here, and the Closed handler is not detached from the previous
+            // menu.
+            set
+            {
+                contextMenu = value;
+                contextMenu.Closed += OnClosed;
+            }
+        }
+    }
+}

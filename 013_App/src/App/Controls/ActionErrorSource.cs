@@ -1,0 +1,82 @@
+using System;
+using System.Collections.Generic;
+using Renmerix.CSContracts;
+using Renmerix.CSContracts.Actions;
+using Renmerix.CSContracts.Errors;
+using Renmerix.CSContracts.Locations;
+
+namespace App.Controls;
+
+internal sealed class ActionErrorSource : ActionErrorSourceBase
+{
+    private ObjectEventHandler<Tuple<Error, Project>> errorHandlers;
+
+    public ActionErrorSource()
+    {
+    }
+
+    public void OnActionCompleted(ActionBase action)
+    {
+        var errors = action.GetErrors();
+        // Cast rather than conversion: GetErrors must already return a sequence of RuntimeEvent or
+        // this throws.
+        HandleProjectCompletionErrors((IEnumerable<RuntimeEvent>)errors);
+    }
+
+    public void OnException(Exception err)
+    {
+        // A bare exception is wrapped as one Error without location so it follows the same path as
+        // action errors.
+        HandleProjectCompletionErrors(new SingleItemSequence<RuntimeEvent>(new Error(err, (Location)null)));
+    }
+
+    protected override EditorControlBase CreateErrorItem(RuntimeEvent action, LauncherPanel viewItem, Project project, string instanceResult)
+    {
+        var errorItem = new ProjectErrorItem(action as Error, viewItem, project, instanceResult);
+        errorItem.AddDoubleClickHandler(OnPackageDoubleClick);
+        return errorItem;
+    }
+
+    private void OnPackageDoubleClick(object sender, ObjectEventArgs<Tuple<Error, Project>> e)
+    {
+        FireOnPackageDoubleClick(e);
+    }
+
+    /// <summary>
+    /// Lock-free add: retries the compare-exchange until no other thread swapped the handler list
+    /// between read and write.
+    /// </summary>
+    public void AddErrorHandler(ObjectEventHandler<Tuple<Error, Project>> listener)
+    {
+        ObjectEventHandler<Tuple<Error, Project>> current = errorHandlers;
+        ObjectEventHandler<Tuple<Error, Project>> compare;
+        do
+        {
+            compare = current;
+            ObjectEventHandler<Tuple<Error, Project>> combination = (ObjectEventHandler<Tuple<Error, Project>>)Delegate.Combine(compare, listener);
+            current = System.Threading.Interlocked.CompareExchange(ref errorHandlers, combination, compare);
+        } while (current != compare);
+    }
+
+    /// <summary>
+    /// Same retry loop as adding; removing a listener that was never added leaves the list
+    /// unchanged.
+    /// </summary>
+    public void RemoveErrorHandler(ObjectEventHandler<Tuple<Error, Project>> listener)
+    {
+        ObjectEventHandler<Tuple<Error, Project>> current = errorHandlers;
+        ObjectEventHandler<Tuple<Error, Project>> compare;
+        do
+        {
+            compare = current;
+            ObjectEventHandler<Tuple<Error, Project>> combination = (ObjectEventHandler<Tuple<Error, Project>>)Delegate.Remove(compare, listener);
+            current = System.Threading.Interlocked.CompareExchange(ref errorHandlers, combination, compare);
+        } while (current != compare);
+    }
+
+    protected void FireOnPackageDoubleClick(ObjectEventArgs<Tuple<Error, Project>> e)
+    {
+        // Null when no handler has been added, so the invoke is skipped.
+        errorHandlers?.Invoke(this, e);
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using Morph.Wpf.Common.Utils;
+// ReSharper disable once ArrangeNamespaceBody
+
+namespace App.Controls
+{
+    /// <summary>
+    /// A text block holding a single hyperlink that reports clicks, key presses and drags
+    /// </summary>
+    internal sealed class HyperlinkLabel : EllipsisTextBlock
+    {
+        #region Private Fields
+
+        private readonly Hyperlink link;
+        private readonly Run linkRun;
+        private Point? dragStart;
+        private MouseEventHandler? dragInitiated;
+        private RoutedEventHandler? linkClicked;
+        private KeyEventHandler? linkKeyDown;
+
+        #endregion Private Fields
+
+        #region Public Fields
+
+        public static readonly DependencyProperty LinkTextProperty =
+            DependencyProperty.Register(ResourceStrings.Get(-1182741851), typeof(string), typeof(HyperlinkLabel), new FrameworkPropertyMetadata(null, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnLinkTextChanged));
+
+        #endregion Public Fields
+
+        #region Public Constructors
+
+        /// <summary>
+        /// Builds one Hyperlink holding one Run, so LinkText and SetLinkText only ever replace that
+        /// run's text.
+        /// </summary>
+        public HyperlinkLabel()
+        {
+            Padding = new Thickness(0);
+
+            link = new Hyperlink();
+            link.Click += OnLinkClick;
+            link.KeyDown += OnLinkKeyDown;
+            link.PreviewMouseDown += OnLinkPreviewMouseDown;
+            link.PreviewMouseUp += OnLinkPreviewMouseUp;
+            link.PreviewMouseMove += OnLinkPreviewMouseMove;
+
+            linkRun = new Run();
+            link.Inlines.Add(linkRun);
+
+            Inlines.Add(link);
+        }
+
+        #endregion Public Constructors
+
+        #region Public Methods
+
+        public void FocusLink()
+        {
+            link.Focus();
+        }
+
+        public Style GetLinkStyle()
+        {
+            return link.Style;
+        }
+
+        public void SetLinkStyle(Style e)
+        {
+            link.Style = e;
+        }
+
+        private void OnLinkPreviewMouseDown(object e, MouseButtonEventArgs @as)
+        {
+            if (@as.LeftButton == MouseButtonState.Pressed)
+            {
+                // Start point is taken relative to the link, while moves are measured against the
+                // whole label.
+                dragStart = @as.GetPosition(link);
+            }
+        }
+
+        private void OnLinkPreviewMouseUp(object e, MouseButtonEventArgs @as)
+        {
+            // Releasing the button cancels any pending drag so a plain click never raises a drag.
+            dragStart = null;
+        }
+
+        private void OnLinkPreviewMouseMove(object e, MouseEventArgs @as)
+        {
+            // User still holding down the mouse button
+            if (@as.LeftButton == MouseButtonState.Pressed && dragStart.HasValue)
+            {
+                // And watch to see if they dragged at spot away from original press
+                // If so, do a thing!
+                if (ItemsControlHelpers.IsBeyondDragDistance(dragStart.Value, @as.GetPosition(this), 20, 20))
+                {
+                    // Clearing the start point makes a drag fire once per press, not on every
+                    // later move.
+                    dragStart = default;
+                    RaiseDragInitiated(@as);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handlers are combined by hand rather than as an event; removing one not added leaves the
+        /// list unchanged.
+        /// </summary>
+        public void AddDragInitiatedHandler(MouseEventHandler e)
+        {
+            dragInitiated = (MouseEventHandler?)Delegate.Combine(dragInitiated, e);
+        }
+
+        public void RemoveDragInitiatedHandler(MouseEventHandler e)
+        {
+            dragInitiated = (MouseEventHandler?)Delegate.Remove(dragInitiated, e);
+        }
+
+        #endregion Public Methods
+
+        #region Protected Methods
+
+        protected void RaiseDragInitiated(MouseEventArgs e)
+        {
+            dragInitiated?.Invoke(this, e);
+        }
+
+        #endregion Protected Methods
+
+        #region Static Methods
+
+        /// <summary>
+        /// Runs for every LinkText change, including bindings, keeping the run text in step with
+        /// the property.
+        /// </summary>
+        private static void OnLinkTextChanged(DependencyObject e, DependencyPropertyChangedEventArgs @as)
+        {
+            ((HyperlinkLabel)e).SetLinkText((string)@as.NewValue);
+        }
+
+        #endregion Static Methods
+
+        #region Public Properties
+
+        public string LinkText
+        {
+            get => (string)GetValue(LinkTextProperty);
+            set => SetValue(LinkTextProperty, value);
+        }
+        #endregion Public Properties
+
+        /// <summary>
+        /// Writes the run directly without updating LinkText, so the property can disagree with
+        /// what is shown.
+        /// </summary>
+        public void SetLinkText(string e)
+        {
+            linkRun.Text = e;
+        }
+
+        public string GetLinkText()
+        {
+            return linkRun.Text;
+        }
+
+        #region Events
+
+        public event RoutedEventHandler? LinkClicked
+        {
+            add => linkClicked = (RoutedEventHandler?)Delegate.Combine(linkClicked, value);
+            remove => linkClicked = (RoutedEventHandler?)Delegate.Remove(linkClicked, value);
+        }
+
+        #endregion Events
+
+        #region Public Methods
+
+        public void AddLinkKeyDownHandler(KeyEventHandler e)
+        {
+            linkKeyDown = (KeyEventHandler?)Delegate.Combine(linkKeyDown, e);
+        }
+
+        public void RemoveLinkKeyDownHandler(KeyEventHandler e)
+        {
+            linkKeyDown = (KeyEventHandler?)Delegate.Remove(linkKeyDown, e);
+        }
+
+        #endregion Public Methods
+
+        #region Protected Methods
+
+        protected void RaiseLinkClicked(RoutedEventArgs e)
+        {
+            linkClicked?.Invoke(this, e);
+        }
+
+        protected void RaiseLinkKeyDown(KeyEventArgs e)
+        {
+            // Space acts as a click and is marked handled so it goes no further; every other key
+            // reaches the key-down handlers unhandled.
+            if (e.Key == Key.Space)
+            {
+                RaiseLinkClicked(e);
+                e.Handled = true;
+            }
+            else
+            {
+                linkKeyDown?.Invoke(this, e);
+            }
+        }
+
+        #endregion Protected Methods
+
+        #region Private Methods
+
+        private void OnLinkClick(object e, RoutedEventArgs @as)
+        {
+            RaiseLinkClicked(@as);
+        }
+
+        private void OnLinkKeyDown(object e, KeyEventArgs @as)
+        {
+            RaiseLinkKeyDown(@as);
+        }
+
+        #endregion Private Methods
+    }
+}

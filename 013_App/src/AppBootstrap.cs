@@ -1,0 +1,122 @@
+using System.Security.Cryptography;
+using Morph.CSContracts.Encryption;
+
+/// <summary>
+/// The main application class.
+/// </summary>
+internal static partial class AppBootstrap
+{
+  private static Morph.Launcher.Configuration configuration;
+  private static ServerConfigurationReader serverConfigurationReader;
+  private static App.Controls.MainWindow mainWindow;
+  private static Morph.Scheduler.Scheduler<ScheduledJob> scheduler;
+  private static bool isStarted;
+  private static Morph.CSContracts.Network.SslManagerConfiguration sslConfiguration;
+  private static bool isClosing;
+  private static readonly IDesktopCredentialVault credentialVault = new DesktopCredentialVault(GetCredentialsFolder(), "CredentialVault");
+
+  #region MainApp Events
+
+  /// <summary>
+  /// OnMainLauncherApp startup.
+  /// </summary>
+  public static async System.Threading.Tasks.Task OnMainLauncherAppAsync(bool startHidden)
+  {
+    // Exception handlers are registered first so failures during the rest of startup are caught.
+    RegisterExceptionHandlers();
+    InitializeFolders();
+    InitializeCredentials();
+    // The reader must be set and loaded before licensing and SSL setup, which both read from it.
+    SetServerConfigurationReader(new ServerConfigurationReader());
+
+    // Ensure that the server configuration is loaded
+    GetServerConfigurationReader().LoadConfiguration();
+
+    // Initialize LicensingService so that we can use it for trial info, etc.
+    Morph.DataDrivers.Tableau.TableauExportDriver.LogsFolder = GetLogsFolder();
+    // The licensing service is set up with a 24 hour interval and an empty environment info
+    // string.
+    Morph.Engine.Licensing.LicensingService.Initialize(System.TimeSpan.FromHours(24),
+        Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo(GetProductVersion(), environmentInfo: string.Empty));
+    // The handler is async void in effect, so exceptions from OnLicenseUpdatedAsync do not return
+    // to the caller that raised the event.
+    Morph.Engine.Licensing.LicensingService.GetInstance().LicenseUpdated += async (id, serverLicenseLinkDataFunc) => await OnLicenseUpdatedAsync();
+
+    // Get SSL configuration from the server.
+    await UpdateSslConfigurationAsync();
+
+    SetMainWindow(new App.Controls.MainWindow());
+    // The main window becomes the default owner for windows created later.
+    App.Controls.BaseWindow.SetDefaultOwner((System.Windows.Window)GetMainWindow());
+    MainWindowState.Initialize((System.Windows.Window)GetMainWindow());
+
+    if (startHidden)
+    {
+      GetMainWindow().Hide();
+    }
+    else
+    {
+      GetMainWindow().Show();
+    }
+
+    // The launcher service starts only after the window is shown or hidden.
+    LauncherService.Start();
+  }
+
+  #endregion
+
+  /// <summary>
+  /// Loads the device management configuration from the server.
+  /// </summary>
+  public static async System.Threading.Tasks.Task<Microsoft.FSharp.Core.FSharpResult<Morph.CSContracts.Network.DeviceManagementConfiguration, System.Exception>> LoadDeviceManagementConfigurationAsync()
+  {
+    // Any exception, including connection failures, becomes an Error result instead of
+    // propagating.
+    try
+    {
+      var connection = await ServerConnectionHolder.GetConnectionService().GetOrOpenConnectionAsync(ConnectionRequest.GetCurrent(), System.Threading.CancellationToken.None);
+      return await connection.ApiClient.GetDeviceManagementConfiguration(connection.ApiSession, ConnectionRequest.GetServerConfiguration().SelectedSpaceName, System.Threading.CancellationToken.None);
+    }
+    catch (System.Exception ex)
+    {
+      return Microsoft.FSharp.Core.FSharpResult<Morph.CSContracts.Network.DeviceManagementConfiguration, System.Exception>.NewError(ex);
+    }
+  }
+
+  /// <summary>
+  /// Applies the license configuration to the licensing service.
+  /// </summary>
+  public static async System.Threading.Tasks.Task ChangeLicenseConfigurationAsync()
+  {
+    Morph.FSContracts.LicensingTypes.LicenseConfiguration licenseConfiguration = CreateLicenseConfiguration(GetServerConfigurationReader().ReadLicenseKey(), GetServerConfigurationReader().ReadServerLink());
+    await Morph.Engine.Licensing.LicensingService.GetInstance().ChangeConfigurationAsync(licenseConfiguration, System.Threading.CancellationToken.None);
+  }
+
+  /// <summary>
+  /// Updates the SSL configuration, from the server when one is configured.
+  /// </summary>
+  public static async System.Threading.Tasks.Task UpdateSslConfigurationAsync()
+  {
+    // With no server configuration, or when the server call fails, SSL settings fall back to the
+    // local network settings.
+    if (ConnectionRequest.GetServerConfiguration() != null)
+    {
+      var result = await LoadDeviceManagementConfigurationAsync();
+      if (result.IsOk)
+      {
+        SetSslConfiguration(result.ResultValue.SslManagerConfiguration);
+      }
+      else
+      {
+        SetSslConfiguration(GetServerConfigurationReader().ReadNetworkSettings().ToSslConfiguration());
+      }
+    }
+    else
+    {
+      SetSslConfiguration(GetServerConfigurationReader().ReadNetworkSettings().ToSslConfiguration());
+    }
+
+    // The chosen configuration is pushed to the SSL manager on every path.
+    Morph.CSContracts.Network.SslManager.Instance.Update(GetSslConfiguration());
+  }
+}

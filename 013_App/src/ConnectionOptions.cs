@@ -1,0 +1,11 @@
+using Morph.CSContracts;
+
+/// <summary>
+/// Both collections start empty rather than null.
+/// </summary>
+public sealed class ConnectionOptions
+{
+    private InvalidSslCertificateHandling invalidSslCertificateHandling;
+    private ToggleState toggleState = new ToggleState();
+    private KeyValuePairXmlCollection keyValuePairs = new KeyValuePairXmlCollection();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// A ShortcutGroup that adds nothing to its base class.
+/// </summary>
+internal sealed class DefaultImplementation : ShortcutGroup
+{
+    public DefaultImplementation()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Supplies an IDataSource.
+/// </summary>
+internal interface IDataSourceProvider {
+	IDataSource GetDataSource();
+}

@@ -1,0 +1,61 @@
+/// <summary>
+/// A run tab item that runs a project.
+/// </summary>
+internal sealed class ProjectRunTask : App.Controls.RunSessionTabItem
+{
+    public ProjectRunTask(ScheduledJob job, Morph.Scheduler.TasksRepository<ScheduledJob> repository, ItemCollection2 items = null) : base(job, repository, items)
+    {
+    }
+
+    protected override void OnBeforeRun()
+    {
+        // The project is reloaded from settings before each run; with no settings it is cleared to
+        // null.
+        if (GetProjectSettings() != null)
+        {
+            project = GetProjectSettings().LoadProject();
+            return;
+        }
+
+        project = null;
+    }
+
+    /// <summary>
+    /// With no project settings the result is null, meaning no expected result is given.
+    /// </summary>
+    protected override Morph.Engine.RunSession.RunSessionExpectedResult GetExpectedResult()
+    {
+        if (GetProjectSettings() != null)
+        {
+            if (!this.GetTaskItem().ShowResultTable)
+            {
+                return Morph.Engine.RunSession.RunSessionExpectedResult.NoResult;
+            }
+
+            // An empty or null table name gives a NewTableName with None instead of a name.
+            if (!string.IsNullOrEmpty(GetProjectSettings().ResultTableName))
+            {
+                return Morph.Engine.RunSession.RunSessionExpectedResult.NewTableName(new Microsoft.FSharp.Core.FSharpOption<string>(GetProjectSettings().ResultTableName));
+            }
+
+            return Morph.Engine.RunSession.RunSessionExpectedResult.NewTableName(Microsoft.FSharp.Core.FSharpOption<string>.None);
+        }
+
+        return null;
+    }
+
+    protected override void InitializeActionButton(App.Controls.IconTextControl button)
+    {
+        button.Text = Morph.CSContracts.Localization.Localizer.Localize("RUN_BUTTON_TEXT_KEY");
+        button.ToolTip = Morph.CSContracts.Localization.Localizer.Localize("RUN_BUTTON_TOOLTIP_KEY");
+    }
+
+    protected override void OnSessionChanged()
+    {
+        if (GetProjectSettings() != null)
+        {
+            // Reopens the project from its path with no extra argument and no owner window.
+            AppBootstrap.OpenProject(GetProjectSettings().ProjectPath, (string)null, (System.Windows.Window)null);
+        }
+    }
+}

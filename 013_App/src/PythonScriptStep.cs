@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Xml.Linq;
+using Morph.CSContracts;
+using Morph.CSContracts.Util;
+using Morph.DataDrivers;
+
+/// <summary>
+/// Settings for one Python script step of a scheduled job, read from and written to a child node
+/// under the step's root element.
+/// </summary>
+internal sealed class PythonScriptStep : JobNodeBase
+{
+    private string _scriptPath = string.Empty;
+    public PythonEnvironmentType PythonEnvironmentType { get; set; }
+    public string VirtualEnvPath { get; set; } = string.Empty;
+    public ScriptLocation WorkingDirectoryMode { get; set; }
+    public string WorkingDirectory { get; set; } = string.Empty;
+    public string Arguments { get; set; } = string.Empty;
+    public bool ConvertStdoutIntoStatusMessages { get; set; }
+
+    public PythonScriptStep(ScheduledJob job) : base(job)
+    {
+    }
+
+    public override string DisplayName
+    {
+        get { return ScriptName; }
+    }
+
+    public override string DisplayPath
+    {
+        get { return ScriptPath; }
+    }
+
+    public override Type JobParameterType
+    {
+        get { return typeof(TypedNameValueSetting); }
+    }
+
+    public string ScriptName
+    {
+        get { return Path.GetFileName(ScriptPath); }
+    }
+
+    public string ScriptPath
+    {
+        get { return _scriptPath; }
+        // Setting the path also raises change notifications for ScriptName, DisplayName and
+        // DisplayPath, since all three are derived from it.
+        set
+        {
+            _scriptPath = value;
+            RaisePropertyChanged(D.ScriptPath);
+            RaisePropertyChanged(D.ScriptName);
+            RaisePropertyChanged(D.DisplayName);
+            RaisePropertyChanged(D.DisplayPath);
+        }
+    }
+
+    /// <summary>
+    /// Fields missing from the XML fall back to the defaults given here, e.g. WorkingDirectoryMode
+    /// defaults to ScriptLocation.PythonScript.
+    /// </summary>
+    public override void Read(XElement e)
+    {
+        XElement pythonScript = e.Element(WPFResources.BackupPythonScriptNode);
+        ScriptPath = XmlUtil.GetXElementValue(pythonScript, D.ScriptPath, string.Empty);
+        PythonEnvironmentType = XmlUtil.SafeGetXElementEnumValue<PythonEnvironmentType>(pythonScript, D.PythonEnvironmentType, default(PythonEnvironmentType));
+        VirtualEnvPath = XmlUtil.GetXElementValue(pythonScript, D.VirtualEnvPath, string.Empty);
+        WorkingDirectoryMode = XmlUtil.SafeGetXElementEnumValue(pythonScript, "WorkingDirectoryMode", ScriptLocation.PythonScript);
+        WorkingDirectory = XmlUtil.GetXElementValue(pythonScript, "WorkingDirectory", string.Empty);
+        Arguments = XmlUtil.GetXElementValue(pythonScript, "Arguments", string.Empty);
+        ConvertStdoutIntoStatusMessages = XmlUtil.GetXElementBoolValue(pythonScript, "ConvertStdoutIntoStatusMessages", false);
+    }
+
+    /// <summary>
+    /// Element names here must match the names Read looks up, or values saved here are not
+    /// restored.
+    /// </summary>
+    public override XElement Save(string rootElementName)
+    {
+        XElement root = new XElement(rootElementName);
+        XElement pythonJob = new XElement(WPFResources.BackupPythonScriptNode);
+        root.Add(pythonJob);
+        pythonJob.Add(
+            new XElement(D.ScriptPath, ScriptPath),
+            new XElement(D.PythonEnvironmentType, PythonEnvironmentType),
+            new XElement(D.VirtualEnvPath, VirtualEnvPath),
+            new XElement("WorkingDirectoryMode", WorkingDirectoryMode),
+            new XElement("WorkingDirectory", WorkingDirectory),
+            new XElement("Arguments", Arguments),
+            new XElement("ConvertStdoutIntoStatusMessages", ConvertStdoutIntoStatusMessages)
+        );
+        return root;
+    }
+}

@@ -1,0 +1,66 @@
+using App.Controls;
+using Morph.Scheduler;
+using Morph.Engine.RunSession;
+using Microsoft.FSharp.Core;
+
+internal sealed class ScriptResultTask
+	: RunSessionTabItem
+{
+	public ScriptResultTask(ScheduledJob new_root,
+				TasksRepository<ScheduledJob> repository,
+				ItemCollection2 tasks_profile = null)
+		: base(new_root, repository, tasks_profile)
+	{}
+
+	/// <summary>
+	/// The project is loaded again from the script before each run, and cleared when there is no
+	/// script.
+	/// </summary>
+	protected override void OnBeforeRun()
+	{
+		if (this.GetScript() != null)
+		{
+			this.project = this.GetScript().LoadProject();
+		}
+		else
+		{
+			this.project = null;
+		}
+	}
+
+	/// <summary>
+	/// Returns null without a script, no result when the result table is hidden, and otherwise a
+	/// table named after the script.
+	/// </summary>
+	protected override Morph.Engine.RunSession.RunSessionExpectedResult GetExpectedResult()
+	{
+		if (this.GetScript() != null)
+		{
+			if (!this.GetTaskItem().ShowResultTable)
+			{
+				return RunSessionExpectedResult.NoResult;
+			}
+
+			return RunSessionExpectedResult
+				.NewTableName(new FSharpOption<string>(this.GetScript().ScriptName));
+		}
+
+		return null;
+	}
+
+	protected override void InitializeActionButton(IconTextControl cch)
+	{
+		cch.Text = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728252));
+		cch.ToolTip = Morph.CSContracts.Localization.Localizer.Localize(StringTable.Get(-1182728671));
+	}
+
+	protected override void OnSessionChanged()
+	{
+		if (this.GetScript() != null)
+		{
+			// The script path is registered each time the session changes, and only when a script
+			// is present.
+			PathHelper.RegisterPath(this.GetScript().ScriptPath);
+		}
+	}
+}

@@ -1,0 +1,499 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Xml.Linq;
+using App.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
+using Morph.Scheduler;
+
+/// <summary>
+/// Represents an editor item that shows an error of a project.
+/// </summary>
+internal sealed class ProjectErrorItem : EditorControlBase
+{
+	private ObjectEventHandler<Tuple<Error, Project>>? errorSelected;
+	private static Type? itemType;
+	/// <summary>
+	/// Creates the item for the given error and project.
+	/// </summary>
+	public ProjectErrorItem(Error error, LauncherPanel panel, Project project, string? text) : base(error, panel, project, text)
+	{
+	}
+}
+internal static class CheckBoxPredicates
+{
+}
+/// <summary>
+/// Represents a named value that is persisted as XML attributes.
+/// </summary>
+internal class NameValueSetting : IXmlPersistable
+{
+	/// <summary>
+	/// Backing field for Name, call that instead.
+	/// </summary>
+	private string? name = string.Empty;
+	/// <summary>
+	/// Backing field for Value, call that instead.
+	/// </summary>
+	private string? value = string.Empty;
+	private string? context = string.Empty;
+	/// <summary>
+	/// Name attribute
+	/// </summary>
+	public string? Name
+	{
+		get
+		{
+			return name;
+		}
+		set
+		{
+			name = value;
+		}
+	}
+	/// <summary>
+	/// Value attribute
+	/// </summary>
+	public string? Value
+	{
+		get
+		{
+			return this.value;
+		}
+		set
+		{
+			this.value = value;
+		}
+	}
+	/// <summary>
+	/// Reads the data into this setting from the specified XML element. Name and Value attributes are obtained from the XML attributes.
+	/// </summary>
+	public virtual void Read(XElement element)
+	{
+		// Name and Value are read with the same flags, so both attributes are handled alike when
+		// one of them is missing.
+		Name = XmlUtil.GetXAttributeValue(element, "Name", true, false);
+		Value = XmlUtil.GetXAttributeValue(element, "Value", true, false);
+	}
+	/// <summary>
+	/// Saves the data in this setting to an XML element. Name and Value attributes are saved as XML attributes.
+	/// </summary>
+	public virtual XElement Save(string elementName)
+	{
+		// The element name comes from the caller, so one setting type can be saved under different
+		// parent layouts and read back by Read.
+		return new(elementName, XmlUtil.CreateAttribute("Name", Name), XmlUtil.CreateAttribute("Value", Value));
+	}
+}
+/// <summary>
+/// Visual editor for text values.
+/// </summary>
+internal sealed partial class TextBoxParameterEditor : ParameterEditorBase
+{
+	/// <summary>
+	/// Backing field for value textbox.
+	/// </summary>
+	private readonly PathTextBox textBox;
+	/// <summary>
+	/// Creates the editor with its value textbox.
+	/// </summary>
+	public TextBoxParameterEditor()
+	{
+		textBox = new()
+		{
+			Height = 24
+		};
+		// The handler is attached before SetupContainer, so text changes made during setup already
+		// reach it.
+		textBox.TextChanged += HandleTextChanged;
+		SetupContainer(true, textBox);
+	}
+	/// <summary>
+	/// Gets or sets the parameter connected to this editor.
+	/// </summary>
+	public override ParameterBase? Parameter
+	{
+		get
+		{
+			return base.Parameter;
+		}
+		set
+		{
+			// The base setter runs first so that the parameter is stored before its value is
+			// copied into the text box.
+			base.Parameter = value;
+			// With a null parameter the text box keeps its current text instead of being cleared.
+			if(null != base.Parameter)
+			{
+				Value = base.Parameter.Value;
+			}
+		}
+	}
+	/// <summary>
+	/// Gets or sets the value for this editor.
+	/// </summary>
+	public override string? Value
+	{
+		get
+		{
+			return textBox.GetPathText();
+		}
+		set
+		{
+			textBox.SetPathText(value);
+		}
+	}
+	/// <summary>
+	/// Gets or sets a value indicating whether the value textbox is read only or not.
+	/// </summary>
+	public override bool IsReadOnly
+	{
+		get
+		{
+			return textBox.GetIsReadOnly();
+		}
+		set
+		{
+			textBox.SetReadOnly(value);
+		}
+	}
+}
+/// <summary>
+/// Represents list class with XML persistence support.
+/// </summary>
+internal sealed class ElementCollection<T0> : XmlPersistableCollection<T0> where T0 : CommandBase, new()
+{
+	/// <summary>
+	/// Creates an empty collection.
+	/// </summary>
+	public ElementCollection()
+	{
+	}
+	/// <summary>
+	/// Creates a collection that holds the given elements.
+	/// </summary>
+	public ElementCollection(IEnumerable<T0> elements)
+	{
+		// Copies the elements one by one through Add, so a collection created from a sequence
+		// behaves the same as one filled by hand.
+		using(IEnumerator<T0> enumerator = elements.GetEnumerator())
+		{
+			while(enumerator.MoveNext())
+			{
+				Add(enumerator.Current);
+			}
+		}
+	}
+	/// <summary>
+	/// Schedules every element in the given tasks repository.
+	/// </summary>
+	public void ScheduleAll(TasksRepository<ScheduledJob> repository)
+	{
+		using(IEnumerator<T0> enumerator = GetEnumerator())
+		{
+			while(enumerator.MoveNext())
+			{
+				// Schedules the elements in collection order on the same repository; if one
+				// element's Schedule throws, the elements after it are not scheduled.
+				enumerator.Current.Schedule(repository);
+			}
+		}
+	}
+	/// <summary>
+	/// Gets a value indicating the name of the XML element for an individual element.
+	/// </summary>
+	protected override string ElementName
+	{
+		get
+		{
+			// Every element is written under this element name, whatever command type fills the
+			// collection.
+			return "Column";
+		}
+	}
+}
+/// <summary>
+/// Hosts a grid inside a scroll viewer.
+/// </summary>
+internal sealed partial class GridHostControl : UserControl
+{
+	/// <summary>
+	/// Scroll viewer that hosts the grid.
+	/// </summary>
+	protected readonly DragScrollViewer scrollViewer;
+	private bool isLayoutCreated;
+	/// <summary>
+	/// Holds a link to inner content object that allows defining of a grid layout.
+	/// </summary>
+	protected readonly GridCanvas grid = new();
+	private string message = string.Empty;
+	/// <summary>
+	/// Creates the control.
+	/// </summary>
+	public GridHostControl()
+	{
+		IsTabStop = false;
+		// The grid is wrapped in the scroll viewer and becomes its content, with both scroll bars
+		// shown only when needed.
+		scrollViewer = ControlFactory.Create(grid, true, default, ScrollBarVisibility.Auto, ScrollBarVisibility.Auto, null);
+		// The grid gets the viewer as its scroll owner so that grid and viewer agree on scrolling.
+		grid.ScrollOwner = scrollViewer;
+		Content = scrollViewer;
+		// FindResource throws if the brush cannot be found, so this resource must be available to
+		// the control.
+		Background = (Brush)FindResource("LightWindowBrush");
+		SizeChanged += HandleSizeChanged;
+	}
+	/// <summary>
+	/// Localized instruction text.
+	/// </summary>
+	public static string HeaderText = Localizer.Localize("ProjectInstructionsWhenSwitchedToVariableTab");
+	/// <summary>
+	/// Ensures the layout when keyboard focus within the control changes.
+	/// </summary>
+	protected override void OnIsKeyboardFocusWithinChanged(DependencyPropertyChangedEventArgs e)
+	{
+		// The layout is ensured before the base handler runs, so the grid is ready when focus
+		// reaches it.
+		EnsureLayout();
+		base.OnIsKeyboardFocusWithinChanged(e);
+	}
+	/// <summary>
+	/// Gets or sets the columns of the grid.
+	/// </summary>
+	public ItemCollection Columns
+	{
+		get
+		{
+			return grid.Columns;
+		}
+		set
+		{
+			grid.Columns = value;
+		}
+	}
+}
+/// <summary>
+/// Represents a dialog that shows a list of items.
+/// </summary>
+internal sealed class SelectionDialog<T0> : BaseWindow where T0 : class
+{
+	/// <summary>
+	/// Backing field for the items.
+	/// </summary>
+	private IList<T0>? items;
+	/// <summary>
+	/// Panel that shows the items.
+	/// </summary>
+	private ReorderableItemsPanel<T0> itemsPanel;
+	/// <summary>
+	/// Backing field for the display text.
+	/// </summary>
+	private string? displayText = string.Empty;
+	/// <summary>
+	/// Creates the dialog content.
+	/// </summary>
+	public SelectionDialog()
+	{
+		DockPanel panel = ControlFactory.Create(true, default, null);
+		Content = panel;
+		var button = ControlFactory.Create("OK", 75, 24, new Thickness(10), default, HorizontalAlignment.Center, VerticalAlignment.Center, null);
+		// The OK button is marked IsCancel, so Escape closes the dialog as well; the result is
+		// taken from the items panel, not from this button.
+		button.IsCancel = true;
+		DockPanel.SetDock(button, Dock.Bottom);
+		panel.Children.Add(button);
+		itemsPanel = new();
+		// Errors from the items panel are shown by the window's error reporting rather than being
+		// thrown out of the panel.
+		itemsPanel.AddReordered(HandleError);
+		var border = ControlFactory.Create(itemsPanel, "LightWindowBrush", "WindowSoft", default, new Thickness(10, 10, 10, 0), new CornerRadius(2), default);
+		DockPanel.SetDock(border, Dock.Top);
+		panel.Children.Add(border);
+		Loaded += HandleLoaded;
+	}
+	/// <summary>
+	/// Gets the items shown in the dialog.
+	/// </summary>
+	public IList<T0>? GetItems()
+	{
+		return items;
+	}
+	private void SetItems(IList<T0> value)
+	{
+		items = value;
+	}
+	/// <summary>
+	/// Gets the display text of the dialog.
+	/// </summary>
+	public string? GetDisplayText()
+	{
+		return displayText;
+	}
+	private void SetDisplayText(string value)
+	{
+		displayText = value;
+	}
+	/// <summary>
+	/// Sets the default size and appearance.
+	/// </summary>
+	protected override void OnInitialized(EventArgs e)
+	{
+		base.OnInitialized(e);
+		Width = 400;
+		Height = 380;
+		// The minimum size is the same as the starting size, so the user can make the dialog
+		// bigger with the grip but never smaller than 400 by 380.
+		MinWidth = Width;
+		MinHeight = Height;
+		ResizeMode = ResizeMode.CanResizeWithGrip;
+		SizeToContent = SizeToContent.Manual;
+		Background = (Brush)FindResource("DarkSoftBrush");
+	}
+	/// <summary>
+	/// Fills the items panel when the dialog is loaded.
+	/// </summary>
+	private void HandleLoaded(object sender, RoutedEventArgs e)
+	{
+		// The display path and items are given to the panel only on Loaded, so what ShowSelector
+		// set before ShowDialog takes effect.
+		itemsPanel.SetDisplayMemberPath(GetDisplayText());
+		// The items are set before RefreshLayout, so the layout is built with the final list.
+		itemsPanel.SetItems(GetItems());
+		itemsPanel.RefreshLayout();
+	}
+	/// <summary>
+	/// Gets the label of the empty item.
+	/// </summary>
+	public string GetSelectedText()
+	{
+		return itemsPanel.GetEmptyItemLabel();
+	}
+	/// <summary>
+	/// Sets the label of the empty item.
+	/// </summary>
+	public void SetFilter(string value)
+	{
+		itemsPanel.SetEmptyItemLabel(value);
+	}
+	/// <summary>
+	/// Gets the function which gives the image of an item.
+	/// </summary>
+	public Func<T0, ImageSource> GetImageSelector()
+	{
+		return itemsPanel.GetImageSelector();
+	}
+	/// <summary>
+	/// Sets the function which gives the image of an item.
+	/// </summary>
+	public void SetImageSelector(Func<T0, ImageSource> value)
+	{
+		itemsPanel.SetImageSelector(value);
+	}
+	/// <summary>
+	/// Gets the function which gives the text of an item.
+	/// </summary>
+	public Func<T0, string> GetTextSelector()
+	{
+		return itemsPanel.GetTextSelector();
+	}
+	/// <summary>
+	/// Sets the function which gives the text of an item.
+	/// </summary>
+	public void SetTextSelector(Func<T0, string> value)
+	{
+		itemsPanel.SetTextSelector(value);
+	}
+	/// <summary>
+	/// Whether the items were changed.
+	/// </summary>
+	public bool GetDialogResult()
+	{
+		// True means the panel reports its items as changed; closing without changing anything
+		// gives false.
+		return itemsPanel.GetIsDirty();
+	}
+	/// <summary>
+	/// Reports an error raised by the items panel.
+	/// </summary>
+	private void HandleError(object sender, ErrorWithMessageEventArgs e)
+	{
+		BaseWindow.ReportError(e.GetException(), e.GetMessage());
+	}
+	/// <summary>
+	/// Creates and shows a modal dialog with the given items.
+	/// </summary>
+	public static bool ShowSelector(IList<T0> items, string displayText, string? label, string? title, Func<T0, ImageSource> imageSelector, Func<T0, string> textSelector, Window owner)
+	{
+		SelectionDialog<T0> dialog = new();
+		// Everything is set before ShowDialog, because ShowDialog blocks until the dialog is
+		// closed.
+		dialog.SetItems(items);
+		dialog.SetDisplayText(displayText);
+		dialog.SetImageSelector(imageSelector);
+		dialog.SetTextSelector(textSelector);
+		dialog.Owner = owner;
+		// An empty or null label keeps the panel's own empty-item label.
+		if(false == string.IsNullOrEmpty(label))
+		{
+			dialog.SetFilter(label);
+		}
+		// An empty or null title keeps the window's default title.
+		if(false == string.IsNullOrEmpty(title))
+		{
+			dialog.Title = title;
+		}
+		dialog.ShowDialog();
+		return dialog.GetDialogResult();
+	}
+}
+/// <summary>
+/// Represents a named value with a value kind.
+/// </summary>
+internal sealed partial class TypedNameValueSetting : NameValueSetting
+{
+	/// <summary>
+	/// Type attribute.
+	/// </summary>
+	private ValueKind valueKind;
+	/// <summary>
+	/// Creates a new instance with the default kind.
+	/// </summary>
+	public TypedNameValueSetting()
+	{
+	}
+	/// <summary>
+	/// Creates a new instance with the given kind.
+	/// </summary>
+	public TypedNameValueSetting(ValueKind kind)
+	{
+		SetKind(kind);
+	}
+	/// <summary>
+	/// Reads the data into this setting from the specified XML element. Name, Value and Type are obtained from the XML attributes.
+	/// </summary>
+	public override void Read(XElement element)
+	{
+		base.Read(element);
+		// A missing Type attribute reads as ValueKind.TextOrNumber, so XML that only has Name and
+		// Value still loads.
+		SetKind(XmlUtil.GetXAttributeEnumValue(element, "Type", ValueKind.TextOrNumber));
+	}
+	/// <summary>
+	/// Saves the data in this setting to an XML element. Name, Value and Type are saved as XML attributes.
+	/// </summary>
+	public override XElement Save(string elementName)
+	{
+		// The base element already holds Name and Value, so Type is added as a third attribute on
+		// the same element.
+		XElement element = base.Save(elementName);
+		element.Add(XmlUtil.CreateAttribute("Type", GetKind()));
+		return element;
+	}
+}

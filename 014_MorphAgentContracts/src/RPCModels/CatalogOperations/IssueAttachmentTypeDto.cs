@@ -1,0 +1,12 @@
+namespace Morph.AgentContracts.RPCModels.CatalogOperations {
+	public enum IssueAttachmentTypeDto {
+		/// <summary>
+		/// These explicit integers cross the wire. Append new kinds rather than renumbering.
+		/// </summary>
+		CatalogItem = 0,
+		File = 1,
+		Folder = 2,
+		WebLink = 3,
+		ServerTask = 4
+	}
+}

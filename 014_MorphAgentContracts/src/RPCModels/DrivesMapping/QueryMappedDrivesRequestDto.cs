@@ -1,0 +1,11 @@
+using ProtoBuf;
+
+namespace Morph.AgentContracts.RPCModels.DrivesMapping;
+
+/// <summary>
+/// Carries no fields; the call alone asks for mapped drives.
+/// </summary>
+[ProtoContract]
+public sealed class QueryMappedDrivesRequestDto
+{
+}

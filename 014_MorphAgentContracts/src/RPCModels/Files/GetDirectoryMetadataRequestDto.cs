@@ -1,0 +1,18 @@
+using ProtoBuf;
+
+namespace Morph.AgentContracts.RPCModels.Files
+{
+    [ProtoContract]
+    public sealed class GetDirectoryMetadataRequestDto
+    {
+        /// <summary>
+        /// Path is read on the agent side.
+        /// </summary>
+        [ProtoMember(1)]
+        public string DirectoryPath
+        {
+            get;
+            set;
+        }
+    }
+}

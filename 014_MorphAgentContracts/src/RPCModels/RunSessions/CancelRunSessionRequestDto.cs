@@ -1,0 +1,10 @@
+using ProtoBuf;
+
+namespace Morph.AgentContracts.RPCModels.RunSessions;
+
+[ProtoContract]
+public sealed class CancelRunSessionRequestDto
+{
+    [ProtoMember(1)]
+    public string ComputationId { get; set; }
+}

@@ -1,0 +1,576 @@
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Analysis;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Persistence;
+using Morph.CSContracts.ServerLink;
+using Morph.CSContracts.Util;
+using Morph.DataDrivers;
+using Morph.DataDrivers.Excel;
+using Morph.DataDrivers.Excel.Export;
+using Morph.DataDrivers.Hibc;
+using Morph.DataDrivers.MorphServer;
+using Morph.DataDrivers.MorphServer.Tableau;
+using Morph.DataDrivers.MorphServer.Tableau.ExportToServer;
+using Morph.DataDrivers.Parquet;
+using Morph.DataDrivers.Qvd;
+using Morph.DataDrivers.Tableau;
+using Morph.DataDrivers.Tableau.ExportToFile;
+using Morph.DataDrivers.Text;
+using Morph.DataDrivers.Xml;
+using Morph.Engine;
+using Morph.Engine.DataAccess;
+using Morph.Engine.Helpers;
+using Morph.Engine.Types;
+using Morph.FSContracts;
+using Morph.FSContracts.Adatbazisok;
+using Morph.FSContracts.Persistence;
+using Morph.FSContracts.RunEnvironments;
+using Morph.Server.Sdk.Client;
+using Morph.Server.Sdk.Hibc;
+using Morph.Server.Sdk.ModelsEx;
+using Morph.Server.Sdk.Types;
+using Ply;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Web;
+
+internal static partial class ExportActions
+{
+    /// <summary>
+    /// Adds the default extension only when the path has none, so an explicit extension such as
+    /// "out.tsv" is kept even if it differs from the format's usual one.
+    /// </summary>
+    internal static string AppendExtensionIfMissing(string v, string ad)
+    {
+        if (String.IsNullOrEmpty(System.IO.Path.GetExtension(v)))
+            return  v + ad;
+        else
+            return  v;
+    }
+
+    internal static Field[] ExportDelimitedText(EvaluationContext v, ExportDelimitedTextAction ad)
+    {
+        Dataset dataset = ad.FirstInput.Dataset;
+        string path;
+        var tmp2 = ad.Separator.SeparatorType;
+        string text;
+        switch (tmp2)
+        {
+            case TextSeparatorType.Tab:
+                text =  ".txt";
+                break;
+            default:
+                // Maps separators by their offset from SemiColon: offset 0 gives ".csv", offset 1
+                // (the next enum member) gives ".dat", anything else ".txt". Reordering
+                // TextSeparatorType changes which extension each separator gets.
+                switch ((int)tmp2 - (int)TextSeparatorType.SemiColon)
+                {
+                    case 0:
+                        text =  ".csv";
+                        break;
+                    case 1:
+                        text =  ".dat";
+                        break;
+                    default:
+                        text =  ".txt";
+                        break;
+                }
+                break;
+        }
+        string str = text;
+        string typifiedPathValue = MorphUtil.GetTypifiedPathValue(ad.FileName, v.mdn.mls,  ad.Module.Parameters, true, ad.FirstInput);
+        path = AppendExtensionIfMissing(typifiedPathValue, str);
+        DelimitedTextExportDriverOptions options = new DelimitedTextExportDriverOptions(ad);
+        DelimitedTextExportDriver dataDriver = new DelimitedTextExportDriver(path, options, dataset,  v.mdp);
+        dataDriver.Export();
+        return dataset.Fields;
+    }
+
+    internal static Field[] ExportPlainText(EvaluationContext v, ExportPlainTextAction ad)
+    {
+        Dataset dataset = ad.FirstInput.Dataset;
+        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.mdn.mls, v.mdn.mlm, true, ad.FirstInput), ".txt");
+        PlainTextExportDriverOptions settings = new PlainTextExportDriverOptions(ad);
+        PlainTextExportDriver dataDriver = new PlainTextExportDriver(path, dataset, settings);
+        dataDriver.RunExport(v.mdp);
+        return dataset.Fields;
+    }
+
+    internal static Field[] ExportQlikView(EvaluationContext v, ExportQlikViewAction ad)
+    {
+        Project projectInfo = v.mdn.mls;
+        Dataset dataset = ad.FirstInput.Dataset;
+        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo, v.mdn.mlm, true, ad.FirstInput), ".qvd");
+        QvdExportDriverOptions options = new QvdExportDriverOptions(ad, v.mdn.mlm);
+        QvdExportDriver dataDriver = new QvdExportDriver(fileName, options, dataset, v.mdp);
+        dataDriver.Export();
+        return dataset.Fields;
+    }
+
+    internal static Ply<ActionResult> BuildTableauResult(ExportTableauAction v, string[] ad, Unit @as)
+    {
+        return new Ply<ActionResult>(new ActionResult(v.FirstInput.Dataset.Fields, ad, new Warning[0], null));
+    }
+
+    internal static Task<ActionResult> ExportTableauAsync(EvaluationContext v, ExportTableauAction ad)
+    {
+        return TplPrimitives.runAsTask<ActionResult>(new TableauExportClosure(v, ad));
+    }
+
+    internal static ActionResult ExportExcel(EvaluationContext v, ExportExcelAction ad)
+    {
+        Dataset dataset = ad.FirstInput.Dataset;
+        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.mdn.mls, v.mdn.mlm, true, ad.FirstInput), ".xlsx");
+        ExcelExportDriverOptions options = new ExcelExportDriverOptions(ad);
+        ExcelExportDriver dataDriver = new ExcelExportDriver(path, options, dataset, v.mdp);
+        string[] array = dataDriver.Export();
+        return new ActionResult(dataset.Fields, array, new Warning[0], null);
+    }
+
+    /// <summary>
+    /// Writes the dataset to a local path. Append mode ignores ServerFileExistsOption entirely, and
+    /// only the append branch returns driver output; every other path returns an empty array.
+    /// </summary>
+    internal static string[] ExportDatasetToFile(ExportDatasetAction v, CancellationToken ad, DatasetExportDriver @as, string by)
+    {
+        if (v.ExportMode == DatasetExportMode.AppendExistingInFile)
+            return @as.AppendToFile(by, v.AppendMode, ad);
+        switch (v.ServerFileExistsOption)
+        {
+            case FileExistsOption.ForceNew:
+                @as.ExportToFile(by, FileExistsOptionWithRename.ForceNew, ad);
+                break;
+            // UseExisting keeps an existing file untouched and writes nothing; the export only
+            // happens when no file is at the path yet.
+            case FileExistsOption.UseExisting:
+                if (!File.Exists(by))
+                    @as.ExportToFile(by, FileExistsOptionWithRename.Override, ad);
+                break;
+            case FileExistsOption.Override:
+                @as.ExportToFile(by, FileExistsOptionWithRename.Override, ad);
+                break;
+            // Any other option value fails the action through the F# formatted failure, so the
+            // return below is never reached in that case.
+            default:
+                PrintfModule.PrintFormatToStringThenFail<FSharpFunc<FileExistsOption, Unit>, Unit>(new PrintfFormat<FSharpFunc<FileExistsOption, Unit>, Unit, string, Unit, FileExistsOption>( "Invalid serverFileExistsOption: %A")).Invoke(v.ServerFileExistsOption);
+                break;
+        }
+        return new string[0];
+    }
+
+    /// <summary>
+    /// Blocks on the async server calls. Append returns whatever the driver reports, while a full
+    /// export returns an empty array.
+    /// </summary>
+    internal static string[] ExportDatasetToServer(ExportDatasetAction v, CancellationToken ad, DatasetExportDriver @as, IServerConnection by, string cm, string @do)
+    {
+        if (v.ExportMode == DatasetExportMode.AppendExistingInFile)
+        {
+            FSharpAsync<string[]> fSharpAsync = FSharpAsync.AwaitTask<string[]>(@as.AppendOnServerAsync(by, cm, @do, v.AppendMode, ad));
+            return FSharpAsync.RunSynchronously<string[]>(fSharpAsync,  null,  null);
+        }
+        FSharpAsync<Unit> fSharpAsync1 = FSharpAsync.AwaitTask(@as.ExportToServerAsync(by, @do, v.ServerFileExistsOption, ad));
+        FSharpAsync.RunSynchronously<Unit>(fSharpAsync1,  null,  null);
+        return new string[0];
+    }
+
+    internal static IServerConnection ResolveServerConnection(EvaluationContext v, CancellationToken ad, MorphServerDataConnector @as)
+    {
+        FSharpAsync<IServerConnection> fSharpAsync = FSharpAsync.AwaitTask<IServerConnection>(v.mdo.mud.GetOrOpenConnectionAsync(ServerSpaceIdentifier.ForConnector(@as), ad));
+        return FSharpAsync.RunSynchronously<IServerConnection>(fSharpAsync,  null,  null);
+    }
+
+    /// <summary>
+    /// Server-run path. With UseServerLink the file must resolve to a local path or the action
+    /// throws; without it, a local-file resolve is tried only when the helper reports local access
+    /// is possible, and any failure there silently falls back to the HTTP export.
+    /// </summary>
+    internal static string[] ExportDatasetViaServerEnv(EvaluationContext v, ExportDatasetAction ad, CancellationToken @as, DatasetExportDriver by, ServerRunEnv cm, string @do, ServerSpaceFileAccessMode em)
+    {
+        ServerExecutionContext context = new ServerExecutionContext(cm.mwh.InitiatorContextDescriptor, cm.mwd, cm.mwb, cm.mwf);
+        MorphServerHelper morphServerHelper = new MorphServerHelper(FSharpOption<ServerExecutionContext>.Some(context));
+
+        if (ad.UseServerLink)
+        {
+            FSharpAsync<ServerFileResolveResult> fSharpAsync2 = FSharpAsync.AwaitTask<ServerFileResolveResult>(morphServerHelper.ResolveServerFileAsLocalFile(cm.mwd, @do, em));
+            ServerFileResolveResult serverFileResolveResult2 = FSharpAsync.RunSynchronously<ServerFileResolveResult>(fSharpAsync2,  null,  null);
+            // A failed resolve is fatal here, unlike the connector branch below, because there is
+            // no server connection to fall back to.
+            if (!(serverFileResolveResult2 is ServerFileResolveResult.Ok))
+            {
+                throw new Exception("Export Transformation: ResolveServerFileAsLocalFile failed.");
+            }
+            ServerFileResolveResult.Ok ok2 = (ServerFileResolveResult.Ok)serverFileResolveResult2;
+            return ExportDatasetToFile(ad, @as, by, ok2.fullFilePath);
+        }
+
+        MorphServerDataConnector connector = v.GetConnector<MorphServerDataConnector>(ad);
+        IServerConnection serverConnection = ResolveServerConnection(v, @as, connector);
+        FSharpAsync<bool> fSharpAsync = FSharpAsync.AwaitTask<bool>(morphServerHelper.CanOptimizeAndUseLocalFileAccessInsteadOfHttp(connector.Space, serverConnection, @as));
+        // Local file access is an optimisation only; when it is not available the export goes over
+        // the server connection instead.
+        if (!FSharpAsync.RunSynchronously<bool>(fSharpAsync,  null,  null))
+        {
+            return ExportDatasetToServer(ad, @as, by, serverConnection, connector.Space, @do);
+        }
+        
+        FSharpAsync<ServerFileResolveResult> fSharpAsync1 = FSharpAsync.AwaitTask<ServerFileResolveResult>(morphServerHelper.ResolveServerFileAsLocalFile(connector.Space, @do, em));
+        ServerFileResolveResult serverFileResolveResult = FSharpAsync.RunSynchronously<ServerFileResolveResult>(fSharpAsync1,  null,  null);
+        // A failed resolve is not an error here: the connector already has an open connection, so
+        // the export falls back to the server API.
+        if (!(serverFileResolveResult is ServerFileResolveResult.Ok))
+        {
+            return ExportDatasetToServer(ad, @as, by, serverConnection, connector.Space, @do);
+        }
+        ServerFileResolveResult.Ok ok = (ServerFileResolveResult.Ok)serverFileResolveResult;
+        return ExportDatasetToFile(ad, @as, by, ok.fullFilePath);
+    }
+
+    /// <summary>
+    /// Exports to the tool's own dataset format. Encryption, run metadata and custom properties are
+    /// fixed on the driver before the destination is chosen, so the flat file and server branches
+    /// write the same content.
+    /// </summary>
+    internal static ActionResult ExportDataset(EvaluationContext v, ExportDatasetAction ad)
+    {
+        Tuple<Dataset, Field[], int> properties = ad.Properties;
+        Field[] item = properties.Item2;
+        Dataset item2 = properties.Item1;
+        Project projectInfo = v.mdn.mls;
+        AnalysisView analysisView = ad.Table.AnalysisView;
+        CancellationToken cancellationToken = v.mdp;
+        // Encryption is off unless EncryptColumns is set; EncryptAllColumns then overrides the
+        // named column list.
+        DatasetEncryptionSetting encryptionSettings = ad.EncryptColumns ? (ad.EncryptAllColumns ? new DatasetEncryptionSetting(ad.Password) : new DatasetEncryptionSetting(ad.EncryptedColumnNames,  ad.Password)) : DatasetEncryptionSetting.Disabled;
+
+        string text;
+        var tmp = v.mdo.mtv;
+        // The run environment label recorded in the file metadata comes from the union case tag;
+        // unknown tags are labelled "DFS" like tag 2.
+        switch (tmp.Tag)
+        {
+            case 0:
+                text = "Local PC";
+                break;
+            case 1:
+                text = "Moprh Server";
+                break;
+            case 2:
+                text = "DFS";
+                break;
+            case 3:
+                text = "Local Server";
+                break;
+            default:
+                text = "DFS";
+                break;
+        }
+        string runEnvName = text;
+        // The encrypted column count matches the setting above: all columns gives the dataset
+        // width, e.g. 12 for a 12-column table, otherwise the number of named columns, and 0 when
+        // encryption is off.
+        var runtimeColumnEncryptedCount = ad.EncryptColumns ? (ad.EncryptAllColumns ? item2.Width : ad.EncryptedColumnNames.Count) : 0;
+        // A missing analysis view counts as unfiltered.
+        var isFilteredRuntime = analysisView != null ? !analysisView.IsEmpty : false;
+
+        var fileMetadata = DatasetFileMetadata.CreateFromRuntime(
+            hostApplicationName: runEnvName,
+            project: v.mdn.mls,
+            fileMetadataArgs: v.mdr,
+            runtimeRowCount: item2.Length,
+            runtimeColumnCount: item2.Width,
+            runtimeColumnEncryptedCount: runtimeColumnEncryptedCount,
+            runtimeIsFilled: isFilteredRuntime);
+
+        // Null or empty custom properties yield an empty array, so SetCustomProperties is only
+        // called when there is at least one entry.
+        var customProperties =
+            ad.CustomProperties == null || ad.CustomProperties.Count == 0 ? Array.Empty<MetaKeyValuePair>() : ArrayModule.OfSeq<MetaKeyValuePair>(SeqModule.Map<NameTextPair, MetaKeyValuePair>(new NameTextPairMapper(v, ad, item2), ad.CustomProperties));
+
+        var datasetDriver = new DatasetExportDriver(item2, analysisView, encryptionSettings, fileMetadata);
+        if(customProperties.Length > 0)
+            datasetDriver.SetCustomProperties(customProperties);
+
+        Field[] item3 = item;
+        string[] array;
+        switch (ad.Mode)
+        {
+            case DatasetImportExportMode.FlatFile:
+                {
+                    string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  ad.Module.Parameters, true, ad.FirstInput), ".sh");
+
+                    // In FlatFile mode the action's FileExistsOption is passed straight to the
+                    // driver, unlike the server-run path, which maps ServerFileExistsOption.
+                    if (ad.ExportMode == DatasetExportMode.AppendExistingInFile)
+                        array = datasetDriver.AppendToFile(path, ad.AppendMode, cancellationToken);
+                    else
+                    {
+                        datasetDriver.ExportToFile(path, ad.FileExistsOption, cancellationToken);
+                        array = new string[0];
+                    }
+                    break;
+                }
+            case DatasetImportExportMode.ServerFile:
+                {
+                    string path2 = ad.ServerFilePath.GetTextValue(v.mdn.mlm, ad.FirstInput, false);
+                    EngineClient engineClient = v.mdo.mtv;
+                    // On a server run environment the file is written through the admin drive
+                    // space, whatever the ServerLink setting.
+                    if (engineClient is EngineClient.Server)
+                    {
+                        array = ExportDatasetViaServerEnv(v, ad, cancellationToken, datasetDriver, ((EngineClient.Server)engineClient).mdm, path2, ServerSpaceFileAccessMode.AlwaysUseAdminDriveSpaceAccess);
+                        break;
+                    }
+                    // Outside a server run, ServerLink needs a connection-factory link; a dfs link
+                    // means a local environment and is rejected.
+                    if (ad.UseServerLink)
+                    {
+                        ServerLinkType serverLinkType = v.mdo.mts;
+                        if (serverLinkType is ServerLinkType.dfs)
+                            throw new Exception("Server Transformation called with local run environment! Use proper ServerLink");
+
+                        ServerLinkType.ConnectionFactory connectionFactory = (ServerLinkType.ConnectionFactory)serverLinkType;
+                        ServerSpaceConnectionFactory f = connectionFactory.mvy;
+                        FSharpAsync<IServerConnection> fSharpAsync = FSharpAsync.AwaitTask<IServerConnection>(f.Invoke(cancellationToken));
+                        IServerConnection serverConnection2 = FSharpAsync.RunSynchronously<IServerConnection>(fSharpAsync,  null,  null);
+                        array = ExportDatasetToServer(ad, cancellationToken, datasetDriver, serverConnection2, serverConnection2.SpaceName, path2);
+                        break;
+                    }
+                    // Without ServerLink the connection comes from the action's server data
+                    // connector and its configured space.
+                    MorphServerDataConnector connector = v.GetConnector<MorphServerDataConnector>(ad);
+                    array = ExportDatasetToServer(ad, cancellationToken, datasetDriver, ResolveServerConnection(v, cancellationToken, connector), connector.Space, path2);
+                    break;
+                }
+            default:
+                array = Helper.systemfail<string[]>("Export Transformation: Unknown export mode " + ad.Mode.ToString());
+                break;
+        }
+
+        return new ActionResult(item3, array, new Warning[0], null);
+    }
+
+    internal static Field[] ExportXml(EvaluationContext v, ExportXmlAction ad)
+    {
+        Tuple<Dataset, Field[], int> properties = ad.Properties;
+        Field[] item = properties.Item2;
+        Project projectInfo = v.mdn.mls;
+        string directoryPath = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  ad.Module.Parameters, true, ad.FirstInput), ".xml");
+        XmlExportDriverOptions settings = new XmlExportDriverOptions(ad);
+        XmlExportDriver xmlExportDriver = new XmlExportDriver(directoryPath,  ad.FirstInput.Dataset, settings, v.mdp);
+        // The project path is only passed on when the project has been saved to a file.
+        if (!String.IsNullOrEmpty(projectInfo.FilePath))
+            xmlExportDriver.ProjectPath = projectInfo.FilePath;
+        xmlExportDriver.Export();
+        return item;
+    }
+
+    internal static ActionResult ExportParquet(EvaluationContext v, ExportApacheParquetAction ad)
+    {
+        Project projectInfo = v.mdn.mls;
+        Dataset item = ad.FirstInput.Dataset;
+        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  v.mdn.mlm, true, ad.FirstInput), ".parquet");
+        ParquetExportToFileOptions options = new ParquetExportToFileOptions(ad);
+        ParquetExportDriver dataDriver = new ParquetExportDriver(item, options);
+        var customPropertiesArray = ad.Metadata.ToArray().Select(nameTextPair =>
+                                                                     new Tuple<string, string>(nameTextPair.Name,
+                                                                                               nameTextPair.Text.GetTextValue(
+                                                                                                   v.mdn.mlm,
+                                                                                                   ad.FirstInput,
+                                                                                                   false))).ToArray();
+        // Metadata names must be unique; a repeated name throws instead of letting a later value
+        // overwrite an earlier one.
+        if (customPropertiesArray.Length > 0)
+        {
+            var customPropertiesDictionary = new Dictionary<string, string>();
+            foreach (Tuple<string, string> keyValuePair in customPropertiesArray)
+            {
+                string key = keyValuePair.Item1;
+                string value = keyValuePair.Item2;
+                if(customPropertiesDictionary.ContainsKey(key))
+                    throw new Exception("Parquet custom metadata failure: property already exists");
+                customPropertiesDictionary.Add(key, value);
+            }
+            dataDriver.Metadata = customPropertiesDictionary;
+        }
+        // Column setup comes after the metadata is assigned and before the file is written.
+        dataDriver.SetupExportColumns(ad.Columns, item.Fields);
+        string[] array = dataDriver.ExportToFile(fileName, v.mdp);
+        return new ActionResult(item.Fields, array, new Warning[0], null);
+    }
+
+    internal sealed class TableauExportThunk : FSharpFunc<Unit, Ply<ActionResult>>
+    {
+        public EvaluationContext Context;
+
+        public ExportTableauAction Action;
+
+        public TableauExportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal TableauExportThunk(EvaluationContext v, ExportTableauAction ad, TableauExportDriver @as)
+        {
+            Context = v;
+            Action = ad;
+            Driver = @as;
+        }
+
+        /// <summary>
+        /// Extension defaults to ".hyper" or ".tde" depending on UseHyper, and is applied only when
+        /// the typed file name has no extension.
+        /// </summary>
+        public override Ply<ActionResult> Invoke(Unit v)
+        {
+            string item;
+            if (Action.UseHyper)
+                item = ".hyper";
+            else
+                item = ".tde";
+
+            string path = AppendExtensionIfMissing(Action.FileName.GetTypifiedPathValue(Context.mdn.mls, Context.mdn.mlm, true, Action.FirstInput), item);
+
+            var exportToFileOptions = new TableauExportDriverFileOptions(path, Action);
+            Driver.ExportToFile(exportToFileOptions);
+            return new Ply<ActionResult>(ActionResults.CreateFromAction(Action));
+        }
+    }
+
+    internal sealed partial class TableauExportStarter : FSharpFunc<Unit, Ply<ActionResult>>
+    {
+        public EvaluationContext Context;
+
+        public ExportTableauAction Action;
+
+        public TableauExportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal TableauExportStarter(EvaluationContext v, ExportTableauAction ad, TableauExportDriver @as)
+        {
+            Context = v;
+            Action = ad;
+            Driver = @as;
+        }
+    }
+
+    internal sealed partial class TableauAwaitContinuation : FSharpFunc<Unit, Ply<ActionResult>>
+    {
+        public ExportTableauAction Action;
+
+        public string[] Values;
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        public TaskAwaiter Awaiter;
+
+        [DebuggerNonUserCode]
+        internal TableauAwaitContinuation(ExportTableauAction v, string[] ad, TaskAwaiter @as)
+        {
+            Action = v;
+            Values = ad;
+            Awaiter = @as;
+        }
+    }
+
+    internal sealed class ExportColumnMatcher : FSharpFunc<ExportColumn, bool>
+    {
+        public Field TargetField;
+
+        [DebuggerNonUserCode]
+        internal ExportColumnMatcher(Field v)
+        {
+            TargetField = v;
+        }
+
+        /// <summary>
+        /// Matches an export column to a field by exact, case-sensitive name comparison.
+        /// </summary>
+        public override bool Invoke(ExportColumn v)
+        {
+            return System.String.Equals(v.Name,  TargetField.Name);
+        }
+    }
+
+    internal sealed partial class TableauExportClosure : FSharpFunc<Unit, Ply<ActionResult>>
+    {
+        public EvaluationContext Context;
+
+        public ExportTableauAction Action;
+
+        [DebuggerNonUserCode]
+        internal TableauExportClosure(EvaluationContext v, ExportTableauAction ad)
+        {
+            Context = v;
+            Action = ad;
+        }
+    }
+
+    internal sealed partial class ActionResultAwaiter : FSharpFunc<Unit, Ply<ActionResult>>
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        public TaskAwaiter<ActionResult> Awaiter;
+
+        [DebuggerNonUserCode]
+        internal ActionResultAwaiter(TaskAwaiter<ActionResult> v)
+        {
+            Awaiter = v;
+        }
+    }
+
+
+    internal sealed class NameTextPairMapper : FSharpFunc<NameTextPair, MetaKeyValuePair>
+    {
+        public EvaluationContext Context;
+        public ExportDatasetAction Action;
+
+        public Dataset Dataset;
+
+        [DebuggerNonUserCode]
+        internal NameTextPairMapper(EvaluationContext v, ExportDatasetAction ad, Dataset @as)
+        {
+            Context = v;
+            Action = ad;
+            Dataset = @as;
+        }
+
+        /// <summary>
+        /// Field_List values take the field's column format when the field is found; any other text
+        /// type, or a field that is missing, gets FormatNone.
+        /// </summary>
+        public override MetaKeyValuePair Invoke(NameTextPair v)
+        {
+            Cell textValueAsCell = v.Text.GetValueAsCell(Context.mdn.mlm, Action.FirstInput, false);
+            FSharpOption<Field> field = v.Text.Type == TypifiedTextType.Field_List ? Dataset.FindField(v.Text.Value) : null;
+            var fieldFormat = field != null ? field.Value.MetaColumn.Format : ColumnFormat.FormatNone;
+            return new MetaKeyValuePair(v.Name, textValueAsCell, fieldFormat);
+        }
+    }
+    internal sealed class FieldToExportColumn : FSharpFunc<Field, FSharpOption<ExportColumn>>
+    {
+        public ExportTableauAction Action;
+
+        [DebuggerNonUserCode]
+        internal FieldToExportColumn(ExportTableauAction v)
+        {
+            Action = v;
+        }
+
+        /// <summary>
+        /// Returns the first export column whose name matches the field, or None when the field is
+        /// not listed in the action's columns.
+        /// </summary>
+        public override FSharpOption<ExportColumn> Invoke(Field v)
+        {
+            return SeqModule.TryFind<ExportColumn>(new ExportColumnMatcher(v), Action.Columns);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Morph.DataDrivers.GoogleApi.Gmail;
+using Morph.DataDrivers.GoogleApi.Gmail.Dto;
+
+internal static class GmailFactoryContinuations
+{
+    /// <summary>
+    /// Wraps an already built factory in a completed Ply, so callers can continue it in a Ply
+    /// pipeline.
+    /// </summary>
+    internal static Ply.Ply<GmailEmailServiceFactory> CreateLabelPly(GmailDriver driver, ig request, GmLabel label)
+    {
+        return new Ply.Ply<GmailEmailServiceFactory>(new GmailEmailServiceFactory(driver, request, label));
+    }
+}

@@ -1,0 +1,1457 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.ServerLink;
+using Morph.DataDrivers.Common;
+using Morph.DataDrivers.FileSplitter;
+using Morph.DataDrivers.Hibc;
+using Morph.DataDrivers.Json;
+using Morph.DataDrivers.MorphServer;
+using Morph.DataDrivers.Parquet;
+using Morph.DataDrivers.Qvd;
+using Morph.DataDrivers.Spss;
+using Morph.DataDrivers.Text;
+using Morph.DataDrivers.Xml;
+using Morph.Engine.Sas;
+using Morph.FSContracts;
+using Morph.FSContracts.RunEnvironments;
+using static Morph.FSContracts.Helper;
+
+internal static partial class ImportHelpers
+{
+    internal static FSharpList<string> TrueTokens => ConstantLists.FirstList;
+
+    internal static FSharpList<string> FalseTokens => ConstantLists.SecondList;
+
+    /// <summary>
+    /// Builds one column from the cells at columnIndex of every row. Certain fixed strings become
+    /// Nothing, true, false or an error cell that names the column index, and all other text is
+    /// kept as text. A row shorter than columnIndex + 1 throws.
+    /// </summary>
+    internal static Morph.FSContracts.ColumnBase BuildColumnFromRows(FSharpList<string[]> rows, int columnIndex)
+    {
+        string text;
+        // The row count is known up front and is used as the builder's capacity.
+        var columnBuilder = new Morph.FSContracts.ColumnBuilder(rows.Length);
+        var fSharpList = rows;
+        var fSharpList2 = fSharpList.TailOrNull;
+        // Walks the F# list cons cells. The empty list has a null tail, so the loop visits each
+        // non-empty cell once.
+        while (fSharpList2 != null)
+        {
+            var array = fSharpList.HeadOrDefault;
+            var columnBuilder2 = columnBuilder;
+            text = array[columnIndex];
+            Morph.FSContracts.Cell cell;
+            if (string.Equals(text, StringLookup.LookupString(-1667720220)))
+            {
+                cell = Morph.FSContracts.Cell.Nothing;
+            }
+            else if (string.Equals(text, StringLookup.LookupString(-1667720426)))
+            {
+                cell = Morph.FSContracts.Cell.NewBoolean(true);
+            }
+            else if (string.Equals(text, StringLookup.LookupString(-1667720419)))
+            {
+                cell = Morph.FSContracts.Cell.NewBoolean(false);
+            }
+            else if (!string.Equals(text, StringLookup.LookupString(-1667720439)))
+            {
+                cell = Morph.FSContracts.Cell.New(text);
+            }
+            else
+            {
+                cell = Morph.FSContracts.Cell.NewError(PrintfModule.PrintFormatToStringThen<FSharpFunc<int, string>>(
+                        new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>(
+                            StringLookup.LookupString(-1667720395)))
+                    .Invoke(columnIndex));
+            }
+
+            columnBuilder2.Add(cell);
+            fSharpList = fSharpList2;
+            fSharpList2 = fSharpList.TailOrNull;
+        }
+
+        return columnBuilder.ToColumn();
+    }
+
+    /// <summary>
+    /// The first line is the header and every later line is a data row. Both are split on plain
+    /// commas, with no quoting, so a value containing a comma shifts the columns after it. An empty
+    /// list throws on lines[0].
+    /// </summary>
+    internal static Morph.FSContracts.Field[] ParseFields(FSharpList<string> lines)
+    {
+        var header = ListModule.OfArray(lines[0].Split(','));
+        var rows = ListModule.Map(CommaSplitFunc.Instance,
+            SeqModule.ToList(
+                SeqModule.Skip(1, lines)));
+        // One field per header name. The header position selects the column in every row.
+        return SeqModule.ToArray(SeqModule.MapIndexed(new FieldFactory(rows), header));
+    }
+
+    internal static Morph.Engine.Types.ActionResult RunImportAction(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ActionBase action,
+        Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter fileImporter)
+    {
+        // Only actions that carry an input file definition can be imported this way. Any other
+        // action is an argument error.
+        var actionWithInputFile = action as IActionWithInputFile;
+        IActionWithInputFile val;
+        InputFileDefinition inputFileDefinition;
+        if (actionWithInputFile != null)
+        {
+            val = actionWithInputFile;
+            inputFileDefinition = val.InputFileDefinition;
+        }
+        else
+        {
+            throw new ArgumentException(StringLookup.LookupString(-1667721994), StringLookup.LookupString(-1667722238));
+        }
+
+        var inputFileDefinition2 = inputFileDefinition;
+        var token = context.mdp;
+        // Checked before listing files, so a cancelled run does no file-system work.
+        token.ThrowIfCancellationRequested();
+        var collection = inputFileDefinition2.GetFiles(context.mdn.mls, context.mdn.mlm, action.FirstInput);
+        // Mode is anything other than the default file mode. In that case an empty file list is an
+        // error, and the same flag makes the result handler tick progress for every file, prefix
+        // warnings with the file name and wrap errors with the file name.
+        var num = default(Morph.CSContracts.InputFileDefinitionMode) != inputFileDefinition2.Mode;
+        // In the default mode an empty list is allowed and simply imports nothing from this step.
+        if (num && collection.Count == 0)
+        {
+            throw new Exception(StringLookup.LookupString(-1667722231));
+        }
+
+        var filesImporter =
+            new Morph.DataDrivers.Common.MultipleFilesImporter.FilesImporter(
+                inputFileDefinition2.IncludeFilePaths, false);
+        var list = new List<string>();
+        // The handler must be attached before RunImport starts, or results for the first files
+        // would be missed. It fills `list`, which becomes this action's warnings.
+        CommonExtensions.AddToObservable(
+            Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
+                .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>,
+                    Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>(
+                    new FileProcessedSubscriber(filesImporter),
+                    new FileProcessedUnsubscriber(filesImporter),
+                    FileProcessedHandlerFactory.Instance),
+            new FileProcessingResultHandler(context, num, list));
+        Morph.FSContracts.Field[] fields;
+        // These three formats carry their own column formats, so their fields keep them. Every
+        // other format gets fields without format.
+        if (action is Morph.CSContracts.Actions.ImportApacheParquetAction ||
+            action is Morph.CSContracts.Actions.ImportQlikViewAction ||
+            action is Morph.CSContracts.Actions.ImportDatasetAction)
+        {
+            fields = action.NewFieldsWithFormat(filesImporter.RunImport(collection, fileImporter, context.mdp));
+        }
+        else
+        {
+            fields = action.NewFields(filesImporter.RunImport(collection, fileImporter, context.mdp));
+        }
+
+        return new Morph.Engine.Types.ActionResult(fields, list.ToArray(),
+            Array.Empty<Morph.CSContracts.Errors.Warning>(), null);
+    }
+
+    /// <summary>
+    /// Wraps a reader that returns only fields. The import context is ignored, and the work runs
+    /// synchronously inside Task.FromResult.
+    /// </summary>
+    internal static Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter CreateFileImporter(
+        FSharpFunc<string, Morph.FSContracts.Field[]> reader)
+    {
+        return new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new TaskImportAdapter(reader).LoadAsync);
+    }
+
+    /// <summary>
+    /// Wraps a reader that also returns warning strings, which are passed on through ImportResult.
+    /// </summary>
+    internal static Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter CreateFileImporter(
+        FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> reader)
+    {
+        return new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new ImportResultAdapter(reader).LoadWithWarningsAsync);
+    }
+
+    /// <summary>
+    /// Both parsers report row progress into importContext, and both start counting from the rows
+    /// already imported from earlier files. This keeps the numbering continuous across files.
+    /// </summary>
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportDelimitedTextAsync(Morph.Engine.EvaluationContext context, bool useNewParser,
+        DelimitedTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        if (useNewParser)
+        {
+            var newDelimitedTextFileImportDriver =
+                new Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filePath, options, context.mdp);
+            CommonExtensions.AddToObservable(
+                Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
+                    .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>,
+                        Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>(
+                        new NewDelimitedRowsSubscriber(newDelimitedTextFileImportDriver),
+                        new NewDelimitedRowsUnsubscriber(newDelimitedTextFileImportDriver),
+                        RowsHandlerFactory.Instance),
+                new ImportContextNotifier(importContext));
+            // The cast selects the base-class LoadDataset overload that takes the starting row
+            // count.
+            return Task.FromResult(((NewDelimitedTextImportDriverBase)newDelimitedTextFileImportDriver).LoadDataset(importContext.RowsAlreadyImported));
+        }
+
+        var delimitedTextImportDriver = new Morph.DataDrivers.Text.DelimitedTextImportDriver(filePath, options, context.mdp);
+        CommonExtensions.AddToObservable(
+            Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
+                .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>,
+                    Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>(
+                    new DelimitedRowsSubscriber(delimitedTextImportDriver),
+                    new DelimitedRowsUnsubscriber(delimitedTextImportDriver),
+                    DelimitedRowsHandlerFactory.Instance),
+            new RowsProcessedNotifier(importContext));
+        return Task.FromResult(delimitedTextImportDriver.LoadDataset(importContext.RowsAlreadyImported));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteDelimitedTextImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportDelimitedTextAction action)
+    {
+        // The new parser is used unless the legacy-parser flag is set. SplitFileFields follows the
+        // same flag.
+        var num = !Morph.Engine.FeatureFlags.UseLegacyCsvParser;
+        var delimitedTextImportDriverOptions =
+            new DelimitedTextImportDriverOptions(action, context.mdn.mlm);
+        return RunImportAction(context, action,
+            new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new DelimitedTextImportState(context, num,
+                    delimitedTextImportDriverOptions)
+                .iet));
+    }
+
+    /// <summary>
+    /// Fixed-width import does not subscribe to row progress. It only passes on the row count
+    /// already imported.
+    /// </summary>
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportFixedWidthTextAsync(Morph.Engine.EvaluationContext context,
+        FixedWidthTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var fixedWidthTextImportDriver = new FixedWidthTextImportDriver(filePath, options, context.mdp);
+        return Task.FromResult(fixedWidthTextImportDriver.LoadDataset(importContext.RowsAlreadyImported));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteFixedWidthTextImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportFixedWidthTextAction action)
+    {
+        var fixedWidthTextImportDriverOptions =
+            new FixedWidthTextImportDriverOptions(action, context.mdn.mlm);
+        return RunImportAction(context, action,
+            new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new FixedWidthImportState(context, fixedWidthTextImportDriverOptions)
+                    .icu));
+    }
+
+    /// <summary>
+    /// Plain text ignores importContext entirely, so it neither continues row numbering nor reports
+    /// row progress.
+    /// </summary>
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportPlainTextAsync(Morph.Engine.EvaluationContext context,
+        PlainTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var plainTextImportDriver = new PlainTextImportDriver(filePath, options);
+        return Task.FromResult(plainTextImportDriver.LoadDataset(context.mdp));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecutePlainTextImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportPlainTextAction action)
+    {
+        var plainTextImportDriverOptions = new PlainTextImportDriverOptions(action);
+        return RunImportAction(context, action,
+            new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new PlainTextImportState(context, plainTextImportDriverOptions)
+                    .icm));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteExcelImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportExcelAction action)
+    {
+        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new ExcelImportState(context, action).idf));
+    }
+
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportXmlAsync(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportXmlAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var xmlImportDriverOptions = new Morph.DataDrivers.Xml.XmlImportDriverOptions(action, context.mdn.mlm);
+        var xmlImportDriver = new Morph.DataDrivers.Xml.XmlImportDriver(xmlImportDriverOptions, context.mdp);
+        return Task.FromResult(xmlImportDriver.ImportFromFile(filePath));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteXmlImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportXmlAction action)
+    {
+        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new XmlImportState(context, action).ImportFromFile));
+    }
+
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportJsonAsync(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportJsonAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var jsonImportDriverOptions = new Morph.DataDrivers.Json.JsonImportDriverOptions(action, context.mdn.mlm);
+        var jsonImportDriver = new Morph.DataDrivers.Json.JsonImportDriver(jsonImportDriverOptions, context.mdp);
+        // The action's encoding is converted with false as its argument, the same for every file
+        // of this action.
+        return Task.FromResult(
+            jsonImportDriver.ImportFromFile(filePath, action.Encoding.ToEncoding(false)));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteJsonImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportJsonAction action)
+    {
+        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new JsonImportState(context, action).idr));
+    }
+
+    /// <summary>
+    /// A topRows of 0 is what ExecuteQlikViewImport passes when top rows are not used. An empty
+    /// columns array means all columns.
+    /// </summary>
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportQlikViewAsync(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportQlikViewAction action, string[] columns, int topRows, string filePath,
+        Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var qvdImportDriver = new QvdImportDriver(action.Mode, action.ImportFileMetadata,
+            action.ImportColumnMetadata, filePath, topRows, columns);
+        return Task.FromResult(
+            new Morph.DataDrivers.Common.ImportResult(
+                qvdImportDriver.LoadDataset(importContext.RowsAlreadyImported, context.mdp)));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteQlikViewImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportQlikViewAction action)
+    {
+        // An empty array means all columns are loaded.
+        var array = action.LoadAllColumns
+            ? Array.Empty<string>()
+            : SeqModule.ToArray(action.ColumnNames);
+        // Top rows are evaluated once per action, not once per file.
+        var num = action.UseTopRows
+            ? action.TopRows.GetIntValue(context.mdn.mlm, action.FirstInput).Value
+            : 0;
+        var importDriver = new QlikViewImportState(context, action, array, num).iei;
+        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(importDriver));
+    }
+
+    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportParquetAsync(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportApacheParquetAction action, string filePath,
+        Morph.DataDrivers.Common.ImportContext importContext)
+    {
+        var parquetImportOptions = Morph.DataDrivers.Parquet.ParquetImportOptions.FromAction(action);
+        var parquetImportDriver = new ParquetImportDriver(filePath, parquetImportOptions);
+        // An empty array means all columns are loaded.
+        var array = action.LoadAllColumns
+            ? Array.Empty<string>()
+            : SeqModule.ToArray(action.ColumnNames);
+        return Task.FromResult(parquetImportDriver.LoadDataset(array, context.mdp));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteParquetImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportApacheParquetAction action)
+    {
+        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new ParquetImportState(context, action).idz));
+    }
+
+    internal static FSharpFunc<string, Morph.FSContracts.Field[]> CreateSasFieldReader(Morph.CSContracts.Actions.ImportSasAction action,
+        CancellationToken token)
+    {
+        return new SasFieldReader(action, token);
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteSasImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportSasAction action)
+    {
+        return RunImportAction(context, action, CreateFileImporter(CreateSasFieldReader(action, context.mdp)));
+    }
+
+    internal static Morph.Engine.Types.ActionResult ExecuteSpssImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportSpssAction action)
+    {
+        FSharpFunc<string, Morph.FSContracts.Field[]> spssReader = new SpssFieldReader(context, action);
+        return RunImportAction(context, action, CreateFileImporter(spssReader));
+    }
+
+    /// <summary>
+    /// Picks the splitter by the legacy-parser flag, the same rule the delimited import uses, so
+    /// both read text the same way.
+    /// </summary>
+    internal static Morph.FSContracts.Field[] SplitFileFields(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.FileSplitterAction action)
+    {
+        if (!Morph.Engine.FeatureFlags.UseLegacyCsvParser)
+        {
+            var newFileSplitterDriver = new NewFileSplitterDriver(action, context.mdn.mls, context.mdn.mlm, context.mdp);
+            return newFileSplitterDriver.Split().Fields;
+        }
+
+        var fileSplitterDriver = new FileSplitterDriver(action, context.mdn.mls, context.mdn.mlm, context.mdp);
+        return fileSplitterDriver.Split().Fields;
+    }
+
+    /// <summary>
+    /// Blocks the calling thread until the server load finishes. The same applies to every
+    /// RunSynchronously in this file.
+    /// </summary>
+    internal static DatasetImportResult LoadDatasetFromServer(Morph.DataDrivers.Hibc.DatasetImportDriver driver,
+        Morph.DataDrivers.MorphServer.IServerConnection connection, string filePath)
+    {
+        var computation = FSharpAsync.AwaitTask(driver.LoadDatasetFromServerAsync(connection, filePath, false));
+        return FSharpAsync.RunSynchronously(computation, null, null);
+    }
+
+    /// <summary>
+    /// Reuses an open connection for the connector's space or opens one. The call blocks until the
+    /// connection is ready and honours the token.
+    /// </summary>
+    internal static Morph.DataDrivers.MorphServer.IServerConnection GetServerConnection(Morph.Engine.EvaluationContext context,
+        CancellationToken token, Morph.CSContracts.DataConnectors.MorphServerDataConnector connector)
+    {
+        var computation =
+            FSharpAsync.AwaitTask(context.mdo.mud.GetOrOpenConnectionAsync(ServerSpaceIdentifier.ForConnector(connector), token));
+        return FSharpAsync.RunSynchronously(computation, null, null);
+    }
+
+    /// <summary>
+    /// Loads a dataset when running on a server. With a server link, the file must resolve to a
+    /// local path or the import fails. Through a connector, local file access is tried first, and
+    /// the HTTP connection is the fallback.
+    /// </summary>
+    internal static DatasetImportResult ImportDatasetFromServer(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportDatasetAction action, CancellationToken token,
+        Morph.DataDrivers.Hibc.DatasetImportDriver driver, Morph.Engine.ServerRunEnv runEnv, string filePath,
+        ServerSpaceFileAccessMode accessMode)
+    {
+        var serverFileAccessContext = new ServerExecutionContext(runEnv.mwh.InitiatorContextDescriptor,
+            runEnv.mwd, runEnv.mwb, runEnv.mwf);
+        var morphServerHelper = new MorphServerHelper(FSharpOption<ServerExecutionContext>.Some(serverFileAccessContext));
+        DatasetImportResult result;
+        if (action.UseServerLink)
+        {
+            var computation =
+                FSharpAsync.AwaitTask(morphServerHelper.ResolveServerFileAsLocalFile(runEnv.mwd, filePath, accessMode));
+            var serverFileResolveResult = FSharpAsync.RunSynchronously(computation, null, null);
+            // Through the server link there is no connection to fall back to, so any result other
+            // than Ok is an error.
+            if (!(serverFileResolveResult is ServerFileResolveResult.Ok))
+            {
+                throw new Exception(StringLookup.LookupString(-1667701461));
+            }
+
+            result = driver.LoadDatasetFromFile(
+                ((ServerFileResolveResult.Ok)serverFileResolveResult).fullFilePath, true);
+        }
+        else
+        {
+            var connector = context.GetConnector<MorphServerDataConnector>(action);
+            var iServerConnection = GetServerConnection(context, token, connector);
+            var computation2 =
+                FSharpAsync.AwaitTask(
+                    morphServerHelper.CanOptimizeAndUseLocalFileAccessInsteadOfHttp(connector.Space,
+                        iServerConnection, token));
+            var fromResult = FSharpAsync.RunSynchronously(computation2, null, null);
+            // Local access is used only when the helper says it is possible for this space and
+            // connection. Otherwise data comes over the connection.
+            if (fromResult)
+            {
+                var computation3 =
+                    FSharpAsync.AwaitTask(
+                        morphServerHelper.ResolveServerFileAsLocalFile(connector.Space, filePath, accessMode));
+                var serverFileResolveResult2 = FSharpAsync.RunSynchronously(computation3, null, null);
+                if (serverFileResolveResult2 is ServerFileResolveResult.Ok)
+                {
+                    result = driver.LoadDatasetFromFile(
+                        ((ServerFileResolveResult.Ok)serverFileResolveResult2).fullFilePath,
+                        true);
+                }
+                else
+                {
+                    result = LoadDatasetFromServer(driver, iServerConnection, filePath);
+                }
+            }
+            else
+            {
+                result = LoadDatasetFromServer(driver, iServerConnection, filePath);
+            }
+        }
+
+        return result;
+    }
+
+    /// <summary>
+    /// File mode goes through the shared multi-file path. Server mode loads one dataset directly,
+    /// so it has no per-file progress ticks and uses NewFields, not NewFieldsWithFormat.
+    /// </summary>
+    internal static Morph.Engine.Types.ActionResult ExecuteDatasetImport(Morph.Engine.EvaluationContext context,
+        Morph.CSContracts.Actions.ImportDatasetAction action)
+    {
+        var mdp = context.mdp;
+        // An empty array means all columns are loaded.
+        var array = action.LoadAllColumns
+            ? Array.Empty<string>()
+            : SeqModule.ToArray(action.ColumnNames);
+        var datasetImportDriver = new Morph.DataDrivers.Hibc.DatasetImportDriver(mdp,
+            action.Password, array,
+            new Morph.DataDrivers.Hibc.ImportModeSettings(action.ImportMode,
+                action.ImportFileMetadata, action.ImportCustomProperties));
+        FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> loadDataset = new DatasetFileLoader(datasetImportDriver);
+        switch (action.Mode)
+        {
+            case DatasetImportExportMode.File:
+                return RunImportAction(context, action, CreateFileImporter(loadDataset));
+            case DatasetImportExportMode.Server:
+            {
+                var filePath = action.ServerFilePath.GetTextValue(context.mdn.mlm, action.FirstInput, false);
+                Morph.Engine.EngineClient engineClient = context.mdo.mtv;
+                DatasetImportResult result2;
+                // Client tags 0, 1 and 3 reach the server from outside, through the server link or
+                // a data connector. Any other tag is cast to Server, and the import then runs
+                // inside the server environment with an existing server-space file.
+                switch (engineClient.Tag)
+                {
+                    case 0:
+                    case 1:
+                    case 3:
+                    {
+                        if (action.UseServerLink)
+                        {
+                            var serverLinkType = context.mdo.mts;
+                            // This server link type is rejected before the cast below. Any other
+                            // type must be a ConnectionFactory, or the cast throws.
+                            if (serverLinkType is Morph.Engine.ServerLinkType.dfs)
+                            {
+                                throw new Exception(StringLookup.LookupString(-1667701103));
+                            }
+
+                            var connectionFactory = ((Morph.Engine.ServerLinkType.ConnectionFactory)serverLinkType).mvy;
+                            // The connection factory receives the cancellation token, so opening
+                            // the connection can be cancelled.
+                            var computation = FSharpAsync.AwaitTask(connectionFactory.Invoke(mdp));
+                            result2 = LoadDatasetFromServer(datasetImportDriver,
+                                FSharpAsync.RunSynchronously(computation, null, null), filePath);
+                        }
+                        else
+                        {
+                            var connector =
+                                context.GetDataConnector<MorphServerDataConnector>((IActionWithDataConnector)action);
+                            result2 = LoadDatasetFromServer(datasetImportDriver, GetServerConnection(context, mdp, connector),
+                                filePath);
+                        }
+
+                        break;
+                    }
+
+                    default:
+                    {
+                        var server = (Morph.Engine.EngineClient.Server)engineClient;
+                        result2 = ImportDatasetFromServer(context, action, mdp, datasetImportDriver, server.mdm, filePath,
+                            ServerSpaceFileAccessMode.ExistingServerSpaceFile);
+                        break;
+                    }
+                }
+
+                var result3 = result2;
+                var warnings = result3.Warnings;
+                var fields = action.NewFields(result3.Fields);
+                return new Morph.Engine.Types.ActionResult(fields, warnings, Array.Empty<Morph.CSContracts.Errors.Warning>(), null);
+            }
+            default:
+            {
+                // Reached only for a mode that is neither File nor Server. The mode value is
+                // appended to the failure text.
+                var map = StringLookup.LookupString(-1667701069);
+                var importMode = action.Mode;
+                return systemfail<Morph.Engine.Types.ActionResult>(map + importMode);
+            }
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class PlainTextImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public PlainTextImportDriverOptions Options;
+
+        public PlainTextImportState(Morph.Engine.EvaluationContext context, PlainTextImportDriverOptions options)
+        {
+            Context = context;
+            Options = options;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class FileProcessedRelay
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        public FSharpFunc<object, FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult
+            , Unit>> Callback;
+
+        public FileProcessedRelay(
+            FSharpFunc<object,
+                FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult, Unit>> callback)
+        {
+            Callback = callback;
+        }
+
+        internal void RaiseFileProcessed(object sender, Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult result)
+        {
+            FSharpFunc<object, Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>.InvokeFast(Callback, sender, result);
+        }
+    }
+
+    [Serializable]
+    internal sealed class FieldFactory : OptimizedClosures.FSharpFunc<int, string, Morph.FSContracts.Field>
+    {
+        public FSharpList<string[]> Rows;
+
+        [DebuggerNonUserCode]
+        internal FieldFactory(FSharpList<string[]> rows)
+        {
+            Rows = rows;
+        }
+
+        public override Morph.FSContracts.Field Invoke(int index, string name)
+        {
+            return new Morph.FSContracts.Field(name, BuildColumnFromRows(Rows, index));
+        }
+    }
+
+    /// <summary>
+    /// Removes handlers from the legacy delimited driver's RowsProcessed event.
+    /// </summary>
+    [Serializable]
+    internal sealed class DelimitedRowsUnsubscriber : FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
+    {
+        public DelimitedTextImportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal DelimitedRowsUnsubscriber(DelimitedTextImportDriver driver)
+        {
+            Driver = driver;
+        }
+
+        public override Unit Invoke(EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> handler)
+        {
+            Driver.RowsProcessed -= handler;
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Adds handlers to the new delimited driver's RowsProcessed event.
+    /// </summary>
+    [Serializable]
+    internal sealed class NewDelimitedRowsSubscriber : FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
+    {
+        public NewDelimitedTextFileImportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal NewDelimitedRowsSubscriber(NewDelimitedTextFileImportDriver driver)
+        {
+            Driver = driver;
+        }
+
+        public override Unit Invoke(EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> handler)
+        {
+            Driver.RowsProcessed += handler;
+            return null;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class FixedWidthImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public FixedWidthTextImportDriverOptions Options;
+
+        public FixedWidthImportState(Morph.Engine.EvaluationContext context, FixedWidthTextImportDriverOptions options)
+        {
+            Context = context;
+            Options = options;
+        }
+    }
+
+    /// <summary>
+    /// Adds handlers to FileProcessed for the event that CreateEvent builds in RunImportAction.
+    /// </summary>
+    [Serializable]
+    internal sealed class FileProcessedSubscriber : FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>, Unit>
+    {
+        public Morph.DataDrivers.Common.MultipleFilesImporter.FilesImporter Importer;
+
+        [DebuggerNonUserCode]
+        internal FileProcessedSubscriber(Morph.DataDrivers.Common.MultipleFilesImporter.FilesImporter importer)
+        {
+            Importer = importer;
+        }
+
+        public override Unit Invoke(EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult> handler)
+        {
+            Importer.FileProcessed += handler;
+            return null;
+        }
+    }
+
+    [Serializable]
+    internal sealed class ProtoColumnFiller : FSharpFunc<IEnumerable<ComparisonHelpers.DataValue>, Unit>
+    {
+        public CancellationToken Token;
+        public Morph.FSContracts.IProtoColumn[] Columns;
+
+        public int ColumnCount;
+
+        public FSharpRef<int> Index;
+
+        [DebuggerNonUserCode]
+        internal ProtoColumnFiller(CancellationToken token, Morph.FSContracts.IProtoColumn[] columns, int columnCount, FSharpRef<int> index)
+        {
+            Token = token;
+            Columns = columns;
+            ColumnCount = columnCount;
+            Index = index;
+        }
+
+        /// <summary>
+        /// Fills one row. Each value goes to the column at the same position, and Index counts how
+        /// many were written. Seq.iter2 stops at the shorter sequence, so extra values beyond the
+        /// column count are dropped.
+        /// </summary>
+        public override Unit Invoke(IEnumerable<ComparisonHelpers.DataValue> values)
+        {
+            // Index is shared with the writer and must be reset on every row, or padding would be
+            // computed from the previous row's count.
+            Index.contents = 0;
+            SeqModule.Iterate2(new ProtoColumnValueWriter(Token, Index), values, Columns);
+            if (Index.contents >= ColumnCount)
+            {
+                return null;
+            }
+
+            // Columns that got no value are padded with Nothing so all columns keep the same
+            // length. For example, with ColumnCount 5 and 3 values, Index is 3, num2 is 2, and
+            // columns 3 and 4 get Nothing.
+            var num = 1;
+            var num2 = ColumnCount - Index.contents;
+            if (num2 >= num)
+            {
+                do
+                {
+                    Columns[Index.contents + num - 1].AddNothing();
+                    num++;
+                } while (num != num2 + 1);
+            }
+
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Forwards row progress from the new delimited driver to the import context.
+    /// </summary>
+    [Serializable]
+    internal sealed class ImportContextNotifier : FSharpFunc<
+        Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>
+    {
+        public ImportContext Context;
+
+        [DebuggerNonUserCode]
+        internal ImportContextNotifier(ImportContext context)
+        {
+            Context = context;
+        }
+
+        public override Unit Invoke(
+            Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs args)
+        {
+            Context.OnRowsProcessed(args);
+            return null;
+        }
+    }
+
+    [Serializable]
+    internal sealed class SasColumnFilter : OptimizedClosures.FSharpFunc<int, string,
+        FSharpOption<Tuple<string, ComparisonHelpers.Index>>>
+    {
+        public SasFile SasFile;
+
+        public HashSet<string> Names;
+
+        [DebuggerNonUserCode]
+        internal SasColumnFilter(SasFile sasFile, HashSet<string> names)
+        {
+            SasFile = sasFile;
+            Names = names;
+        }
+
+        /// <summary>
+        /// Keeps a column only when its name is in Names, pairing it with the metadata entry at the
+        /// same position. Returning null is F#'s None, which drops the column.
+        /// </summary>
+        public override FSharpOption<Tuple<string, ComparisonHelpers.Index>> Invoke(int index, string name)
+        {
+            if (Names.Contains(name))
+            {
+                return FSharpOption<Tuple<string, ComparisonHelpers.Index>>.Some(new Tuple<string, ComparisonHelpers.Index>(name, SasFile.Metadata.kzq[index]));
+            }
+
+            return null;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class ExcelImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportExcelAction Action;
+
+        public ExcelImportState(Morph.Engine.EvaluationContext context, ImportExcelAction action)
+        {
+            Context = context;
+            Action = action;
+        }
+    }
+
+    [Serializable]
+    internal sealed class SpssFieldReader : FSharpFunc<string, Morph.FSContracts.Field[]>
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportSpssAction Action;
+
+        [DebuggerNonUserCode]
+        internal SpssFieldReader(Morph.Engine.EvaluationContext context, ImportSpssAction action)
+        {
+            Context = context;
+            Action = action;
+        }
+
+        /// <summary>
+        /// A new driver is created per file. It uses the action's value-label setting and the
+        /// context's cancellation token.
+        /// </summary>
+        public override Morph.FSContracts.Field[] Invoke(string filePath)
+        {
+            var spssImportDriver = new SpssImportDriver(filePath, Action.UseValueLabels, Context.mdp);
+            return spssImportDriver.LoadDataset();
+        }
+    }
+
+    [Serializable]
+    internal sealed partial class SasFieldReader : FSharpFunc<string, Morph.FSContracts.Field[]>
+    {
+        public ImportSasAction Action;
+
+        public CancellationToken Token;
+
+        [DebuggerNonUserCode]
+        internal SasFieldReader(ImportSasAction action, CancellationToken token)
+        {
+            Action = action;
+            Token = token;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class RowsProcessedForwarder
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        public FSharpFunc<object,
+            FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>> Handler;
+
+        public RowsProcessedForwarder(
+            FSharpFunc<object,
+                FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>> handler)
+        {
+            Handler = handler;
+        }
+
+        internal void RaiseRowsProcessed(object sender, Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs args)
+        {
+            FSharpFunc<object, Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>.InvokeFast(Handler, sender, args);
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class XmlImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportXmlAction Action;
+
+        public XmlImportState(Morph.Engine.EvaluationContext context, ImportXmlAction action)
+        {
+            Context = context;
+            Action = action;
+        }
+
+        internal Task<Morph.DataDrivers.Common.ImportResult> ImportFromFile(string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+        {
+            return ImportXmlAsync(Context, Action, filePath, importContext);
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class JsonImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportJsonAction Action;
+
+        public JsonImportState(Morph.Engine.EvaluationContext context, ImportJsonAction action)
+        {
+            Context = context;
+            Action = action;
+        }
+    }
+
+    /// <summary>
+    /// Removes what FileProcessedSubscriber added. It must use the same handler instance, or
+    /// removal has no effect.
+    /// </summary>
+    [Serializable]
+    internal sealed class FileProcessedUnsubscriber : FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>, Unit>
+    {
+        public Morph.DataDrivers.Common.MultipleFilesImporter.FilesImporter Importer;
+
+        [DebuggerNonUserCode]
+        internal FileProcessedUnsubscriber(Morph.DataDrivers.Common.MultipleFilesImporter.FilesImporter importer)
+        {
+            Importer = importer;
+        }
+
+        public override Unit Invoke(EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult> handler)
+        {
+            Importer.FileProcessed -= handler;
+            return null;
+        }
+    }
+
+    [Serializable]
+    internal sealed class ProtoColumnValueWriter : OptimizedClosures.FSharpFunc<ComparisonHelpers.DataValue, Morph.FSContracts.IProtoColumn, Unit>
+    {
+        public CancellationToken Token;
+
+        public FSharpRef<int> Counter;
+
+        [DebuggerNonUserCode]
+        internal ProtoColumnValueWriter(CancellationToken token, FSharpRef<int> counter)
+        {
+            Token = token;
+            Counter = counter;
+        }
+
+        /// <summary>
+        /// Writes one cell and counts it. Cancellation is checked per cell, so a long row can be
+        /// stopped part way.
+        /// </summary>
+        public override Unit Invoke(ComparisonHelpers.DataValue value, Morph.FSContracts.IProtoColumn column)
+        {
+            Token.ThrowIfCancellationRequested();
+            switch (value.Tag)
+            {
+                case 1:
+                {
+                    var dateCase = (ComparisonHelpers.DataValue.DateCase)value;
+                    Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddDateTime(column, dateCase.kso);
+                    break;
+                }
+                // Tags 1, 2 and 3 are all stored as DateTime values, each taken from its own case.
+                case 2:
+                {
+                    var dateSpan = (ComparisonHelpers.DataValue.DateSpanValue)value;
+                    Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddDateTime(column, dateSpan.ksw);
+                    break;
+                }
+                case 3:
+                {
+                    var dateStamp = (ComparisonHelpers.DataValue.DateStampValue)value;
+                    Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddDateTime(column, dateStamp.ksy);
+                    break;
+                }
+                case 4:
+                {
+                    var text = (ComparisonHelpers.DataValue.TextCase)value;
+                    column.Add(text.kss);
+                    break;
+                }
+                case 5:
+                    column.AddNothing();
+                    break;
+                // Every tag not listed above, including 0, is taken as a number. A value of any
+                // other case would fail the cast here.
+                default:
+                {
+                    var number = (ComparisonHelpers.DataValue.DoubleDatum)value;
+                    Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions.AddDouble(column, number.ktg, false);
+                    break;
+                }
+            }
+
+            // Counted only after a successful write, so the padding in ProtoColumnFiller starts
+            // right after the last written column.
+            Counter.contents++;
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Forwards row progress from the legacy delimited driver to the import context.
+    /// </summary>
+    [Serializable]
+    internal sealed class RowsProcessedNotifier : FSharpFunc<
+        Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>
+    {
+        public ImportContext Context;
+
+        [DebuggerNonUserCode]
+        internal RowsProcessedNotifier(ImportContext context)
+        {
+            Context = context;
+        }
+
+        public override Unit Invoke(
+            Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs args)
+        {
+            Context.OnRowsProcessed(args);
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Returns its input unchanged. Used where an option-to-option mapping is required.
+    /// </summary>
+    [Serializable]
+    internal sealed class IdentityFunc : FSharpFunc<FSharpOption<Tuple<string, ComparisonHelpers.Index>>,
+        FSharpOption<Tuple<string, ComparisonHelpers.Index>>>
+    {
+        internal static readonly IdentityFunc Instance = new IdentityFunc();
+
+        [DebuggerNonUserCode]
+        internal IdentityFunc()
+        {
+        }
+
+        public override FSharpOption<Tuple<string, ComparisonHelpers.Index>> Invoke(FSharpOption<Tuple<string, ComparisonHelpers.Index>> value)
+        {
+            return value;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class ParquetImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportApacheParquetAction Action;
+
+        public ParquetImportState(Morph.Engine.EvaluationContext context, ImportApacheParquetAction action)
+        {
+            Context = context;
+            Action = action;
+        }
+    }
+
+    [Serializable]
+    internal sealed class FileProcessedHandlerFactory : FSharpFunc<
+        FSharpFunc<object, FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult, Unit>>,
+        EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult>>
+    {
+        internal static readonly FileProcessedHandlerFactory Instance = new FileProcessedHandlerFactory();
+
+        [DebuggerNonUserCode]
+        internal FileProcessedHandlerFactory()
+        {
+        }
+
+        /// <summary>
+        /// Turns a curried F# handler into a .NET EventHandler so it can be added to and removed
+        /// from FileProcessed.
+        /// </summary>
+        public override EventHandler<
+            Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult> Invoke(
+            FSharpFunc<object, FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult, Unit>>
+                callback)
+        {
+            return new FileProcessedRelay(callback).RaiseFileProcessed;
+        }
+    }
+
+    [Serializable]
+    internal sealed class DatasetFileLoader : FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>>
+    {
+        public Morph.DataDrivers.Hibc.DatasetImportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal DatasetFileLoader(Morph.DataDrivers.Hibc.DatasetImportDriver driver)
+        {
+            Driver = driver;
+        }
+
+        /// <summary>
+        /// Each file is loaded with true as the second argument, the same value the server-side
+        /// loads use.
+        /// </summary>
+        public override Tuple<Morph.FSContracts.Field[], string[]> Invoke(string filePath)
+        {
+            var datasetImportResult = Driver.LoadDatasetFromFile(filePath, true);
+            return new Tuple<Morph.FSContracts.Field[], string[]>(datasetImportResult.Fields,
+                datasetImportResult.Warnings);
+        }
+    }
+
+    /// <summary>
+    /// Adds handlers to the legacy delimited driver's RowsProcessed event.
+    /// </summary>
+    [Serializable]
+    internal sealed class DelimitedRowsSubscriber :
+        FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
+    {
+        public DelimitedTextImportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal DelimitedRowsSubscriber(DelimitedTextImportDriver driver)
+        {
+            Driver = driver;
+        }
+
+        public override Unit Invoke(
+            EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> handler)
+        {
+            Driver.RowsProcessed += handler;
+            return null;
+        }
+    }
+
+    [Serializable]
+    internal sealed class CommaSplitFunc : FSharpFunc<string, string[]>
+    {
+        internal static readonly CommaSplitFunc Instance = new CommaSplitFunc();
+
+        [DebuggerNonUserCode]
+        internal CommaSplitFunc()
+        {
+        }
+
+        public override string[] Invoke(string line)
+        {
+            return line.Split(',');
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class QlikViewImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public ImportQlikViewAction Action;
+
+        public string[] Columns;
+
+        public int TopRows;
+
+        public QlikViewImportState(Morph.Engine.EvaluationContext context, ImportQlikViewAction action, string[] columns, int topRows)
+        {
+            Context = context;
+            Action = action;
+            Columns = columns;
+            TopRows = topRows;
+        }
+    }
+
+    [Serializable]
+    internal sealed class FileProcessingResultHandler : FSharpFunc<
+        Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult, Unit>
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public bool ThrowOnError;
+
+        public List<string> Warnings;
+
+        [DebuggerNonUserCode]
+        internal FileProcessingResultHandler(Morph.Engine.EvaluationContext context, bool throwOnError, List<string> warnings)
+        {
+            Context = context;
+            ThrowOnError = throwOnError;
+            Warnings = warnings;
+        }
+
+        /// <summary>
+        /// Called once per file processed by FilesImporter. Error results throw and stop the whole
+        /// import. Success results report progress and collect warnings. Any other result type is
+        /// treated as an internal failure.
+        /// </summary>
+        public override Unit Invoke(
+            Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult result)
+        {
+            if (!(result is Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Error))
+            {
+                if (result is Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Success)
+                {
+                    var success =
+                        (Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Success)result;
+                    // Progress is ticked per dataset. In the default mode it is ticked only when
+                    // one file gave more than one dataset, so a single-dataset file does not add a
+                    // tick.
+                    if (ThrowOnError || success.DatasetsImported > 1)
+                    {
+                        Context.TickIterations(success.DatasetsImported);
+                    }
+
+                    // Nothing more is done when there are no warnings, so the shared list is only
+                    // touched when needed.
+                    if (!success.HasWarnings)
+                    {
+                        return null;
+                    }
+
+                    var list = Warnings;
+                    IEnumerable<string> collection;
+                    // With several files, each warning is prefixed with its file name so the user
+                    // can tell which file it came from. A single file's warnings are kept as they
+                    // are.
+                    if (ThrowOnError)
+                    {
+                        var importWarnings = success.ImportWarnings;
+                        collection = SeqModule.Map(new SuccessWarningPrefixer(success), importWarnings);
+                    }
+                    else
+                    {
+                        collection = success.ImportWarnings;
+                    }
+
+                    list.AddRange(collection);
+                    return null;
+                }
+            }
+            else
+            {
+                var error =
+                    (Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Error)result;
+                // The source exception is kept as the inner exception, and the message gains the
+                // file name.
+                if (ThrowOnError)
+                {
+                    var ex = error.ImportException.SourceException;
+                    throw new Exception(StringLookup.LookupString(-1667720592) + error.FileName, ex);
+                }
+
+                // In the default mode the captured exception is rethrown as it was, without the
+                // file name added. The return after it is never reached.
+                error.ImportException.Throw();
+                return null;
+            }
+
+            // Reached only for a result that is neither Error nor Success. The runtime type name
+            // goes into the failure text.
+            return systemfail<Unit>(StringLookup.LookupString(-1667720318) + ((object)result).GetType().FullName);
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class TaskImportAdapter
+    {
+        public FSharpFunc<string, Morph.FSContracts.Field[]> Reader;
+
+        public TaskImportAdapter(FSharpFunc<string, Morph.FSContracts.Field[]> reader)
+        {
+            Reader = reader;
+        }
+
+        /// <summary>
+        /// Runs the reader on the calling thread. The returned task is already completed.
+        /// </summary>
+        internal Task<Morph.DataDrivers.Common.ImportResult> LoadAsync(string filePath,
+            Morph.DataDrivers.Common.ImportContext importContext)
+        {
+            return Task.FromResult(new Morph.DataDrivers.Common.ImportResult(Reader.Invoke(filePath)));
+        }
+    }
+
+    [Serializable]
+    internal sealed class DelimitedRowsHandlerFactory : FSharpFunc<FSharpFunc<object,
+            FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>>,
+        EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>>
+    {
+        internal static readonly DelimitedRowsHandlerFactory Instance = new DelimitedRowsHandlerFactory();
+
+        [DebuggerNonUserCode]
+        internal DelimitedRowsHandlerFactory()
+        {
+        }
+
+        public override EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> Invoke(
+            FSharpFunc<object,
+                    FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>>
+                handler)
+        {
+            return new RowsProcessedEventBridge(handler).RaiseRowsProcessedEvent;
+        }
+    }
+
+    /// <summary>
+    /// Removes handlers from the new delimited driver's RowsProcessed event.
+    /// </summary>
+    [Serializable]
+    internal sealed class NewDelimitedRowsUnsubscriber : FSharpFunc<
+        EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
+    {
+        public NewDelimitedTextFileImportDriver Driver;
+
+        [DebuggerNonUserCode]
+        internal NewDelimitedRowsUnsubscriber(NewDelimitedTextFileImportDriver driver)
+        {
+            Driver = driver;
+        }
+
+        public override Unit Invoke(
+            EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> handler)
+        {
+            Driver.RowsProcessed -= handler;
+            return null;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed partial class DelimitedTextImportState
+    {
+        public Morph.Engine.EvaluationContext Context;
+
+        public bool UseNewParser;
+
+        public DelimitedTextImportDriverOptions Options;
+
+        public DelimitedTextImportState(Morph.Engine.EvaluationContext context, bool useNewParser, DelimitedTextImportDriverOptions options)
+        {
+            Context = context;
+            UseNewParser = useNewParser;
+            Options = options;
+        }
+    }
+
+    [Serializable]
+    internal sealed class SuccessWarningPrefixer : FSharpFunc<string, string>
+    {
+        public Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Success Success;
+
+        [DebuggerNonUserCode]
+        internal SuccessWarningPrefixer(Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult.Success success)
+        {
+            Success = success;
+        }
+
+        /// <summary>
+        /// The result is the first lookup text, then the file name, then the second lookup text,
+        /// then the original warning.
+        /// </summary>
+        public override string Invoke(string warning)
+        {
+            return StringLookup.LookupString(-1667720276) + ((Morph.DataDrivers.Common.MultipleFilesImporter.FileProcessingResult)Success).FileName +
+                StringLookup.LookupString(-1667720193) + warning;
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class ImportResultAdapter
+    {
+        public FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> Reader;
+
+        public ImportResultAdapter(FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> reader)
+        {
+            Reader = reader;
+        }
+
+        internal Task<Morph.DataDrivers.Common.ImportResult> LoadWithWarningsAsync(string filePath,
+            Morph.DataDrivers.Common.ImportContext importContext)
+        {
+            var tuple = Reader.Invoke(filePath);
+            var item = tuple.Item2;
+            var item2 = tuple.Item1;
+            // The warnings array is passed as IReadOnlyCollection, which arrays implement, so
+            // nothing is copied here.
+            return Task.FromResult(
+                new Morph.DataDrivers.Common.ImportResult(item2,
+                    (IReadOnlyCollection<string>)item));
+        }
+    }
+
+    [Serializable]
+    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
+    [CompilationMapping(SourceConstructFlags.Closure)]
+    internal sealed class RowsProcessedEventBridge
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        public FSharpFunc<object,
+            FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>> Handler;
+
+        public RowsProcessedEventBridge(
+            FSharpFunc<object,
+                FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>> handler)
+        {
+            Handler = handler;
+        }
+
+        internal void RaiseRowsProcessedEvent(object sender, Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs args)
+        {
+            FSharpFunc<object, Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>.InvokeFast(Handler, sender, args);
+        }
+    }
+
+    [Serializable]
+    internal sealed class RowsHandlerFactory : FSharpFunc<
+        FSharpFunc<object,
+            FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>>,
+        EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>>
+    {
+        internal static readonly RowsHandlerFactory Instance = new RowsHandlerFactory();
+
+        [DebuggerNonUserCode]
+        internal RowsHandlerFactory()
+        {
+        }
+
+        public override EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs> Invoke(
+            FSharpFunc<object,
+                FSharpFunc<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs, Unit>> handler)
+        {
+            return new RowsProcessedForwarder(handler).RaiseRowsProcessed;
+        }
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.DataServices;
+using Morph.Engine;
+using Morph.FSContracts;
+
+internal static class KeepDuplicatesRunner
+{
+    internal static Field[] ExecuteKeepDuplicates(EvaluationContext context, KeepDuplicatesAction action)
+    {
+        Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
+        Dataset dataset = properties.Item1;
+        System.Threading.CancellationToken cancellationToken = context.mdp;
+        KeepDuplicateFields compareFields;
+        // Comparing all columns ignores ColumnNames entirely.
+        if (action.CompareAllColumns)
+        {
+            compareFields = KeepDuplicateFields.All;
+        }
+        else
+        {
+            Field[] fields = dataset.Fields;
+            StringCollection columnNames = action.ColumnNames;
+            // Only the named columns that TrySelectFields finds in the dataset are compared; the
+            // names come from the step's first input.
+            compareFields = KeepDuplicateFields.NewSpecific(DatasetModule.TrySelectFields((System.Collections.Generic.IEnumerable<string>)columnNames, fields));
+        }
+        // The cancellation token comes from the evaluation context, so a cancelled evaluation can
+        // stop this step.
+        return KeepDuplicates.execute(cancellationToken, compareFields, dataset);
+    }
+}

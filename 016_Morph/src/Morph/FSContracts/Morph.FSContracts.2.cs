@@ -1,0 +1,130 @@
+using System;
+using System.Threading;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+
+namespace Morph.FSContracts
+{
+    /// <summary>
+    /// ACK is 1 and NACK is 0, so a cast from the underlying int maps 0 to NACK and any value other
+    /// than 0 or 1 to no named member.
+    /// </summary>
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public enum AcknowledgmentSignal
+    {
+        ACK = 1,
+        NACK = 0,
+    }
+
+    /// <summary>
+    /// Values are stored as ints, so renumbering or reordering members changes what serialized data
+    /// reads back as.
+    /// </summary>
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public enum ColumnFormat
+    {
+        NoFormat = 0,
+        Number = 1,
+        NumberWithThousandSeparator = 2,
+        NumberWithDecimalPoint = 3,
+        NumberWithThousandSeparatorAndDecimalPoint = 4,
+        Percentage = 5,
+        PercentageWithDecimalPoint = 6,
+        DateMDYY = 7,
+        DateYYYYMMDD = 8,
+        DateYYYYMMDD_DashSeparated = 9,
+        DateDDMMMYYYY = 10,
+        DateDDMMMYYYYHHMMSS = 11,
+        DateDDMMMYYYYHMMSSAMPM = 12,
+        DateDDMMYYYY = 13,
+    }
+
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public enum FormatOrigin
+    {
+        Autodetected = 0,
+        Action = 1,
+        User = 2,
+    }
+
+    /// <summary>
+    /// Width counts fields and Length counts rows; RefCell takes two separate ints rather than a
+    /// tuple.
+    /// </summary>
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public interface IDataset
+    {
+        int Width { get; }
+
+        int Length { get; }
+
+        [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
+        Cell RefCell(int A_1, int A_2);
+
+        IField[] Fields { get; }
+
+        FSharpList<string> FieldNames { get; }
+
+        /// <summary>
+        /// Returns None rather than null when no field has the given name.
+        /// </summary>
+        FSharpOption<IField> FindField(string A_1);
+
+        /// <summary>
+        /// None means no profile for that name; the token lets a long profile computation be
+        /// cancelled.
+        /// </summary>
+        [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
+        FSharpOption<ColumnProfile> GetProfile(string A_1, CancellationToken A_2);
+
+        Field[] ToFields(CancellationToken A_1);
+
+        [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
+        Field[] SelectFields(CancellationToken A_1, string[] A_2);
+    }
+
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public interface IField
+    {
+        string Name { get; }
+
+        MetaColumn MetaColumn { get; }
+
+        [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
+        Cell[] Sample(int A_1, bool A_2);
+    }
+
+    /// <summary>
+    /// Builds a column one value at a time, so Length grows with each Add, AddError or AddNothing
+    /// call.
+    /// </summary>
+    [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
+    public interface IProtoColumn
+    {
+        string Name { get; }
+
+        int Length { get; }
+
+        void Add(decimal A_1);
+
+        void Add(long A_1);
+
+        void Add(string A_1);
+
+        void AddError(string A_1);
+
+        void Add(bool A_1);
+
+        void AddNothing();
+
+        /// <summary>
+        /// Turns the values added so far into a finished Field.
+        /// </summary>
+        Field ToField();
+
+        void Offset(int A_1);
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+
+namespace Renmerix.Scheduler
+{
+    [Serializable,CompilationMapping(SourceConstructFlags.ObjectType)]
+    public class ScheduledStartEventArgs<TJob>  { 
+        /// <summary>
+        /// Plain internal fields hold the space name, event source and job carried by a scheduled
+        /// start.
+        /// </summary>
+        internal string spaceName; internal ScheduledStartEventSource source; internal TJob job; 
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+
+
+namespace Renmerix.Scheduler
+{
+    [Serializable]
+    [AbstractClass]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public abstract class TaskRetryOnFailureBase
+    {
+        /// <summary>
+        /// Each retry policy writes its own settings as one XML element.
+        /// </summary>
+        public abstract XElement XmlSerialize();
+    }
+}

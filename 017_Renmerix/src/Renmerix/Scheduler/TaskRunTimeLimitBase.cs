@@ -1,0 +1,17 @@
+using System;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+
+namespace Renmerix.Scheduler
+{
+    [Serializable]
+    [AbstractClass]
+    [CompilationMapping(SourceConstructFlags.ObjectType)]
+    public abstract class TaskRunTimeLimitBase
+    {
+        /// <summary>
+        /// Each run-time limit writes its own settings as one XML element.
+        /// </summary>
+        public abstract XElement XmlSerialize();
+    }
+}

@@ -1,0 +1,72 @@
+using Morph.AgentContracts.RPCModels.Repository;
+using Morph.CSContracts.DataConnectors.Capsules;
+using System;
+
+namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
+{
+    /// <summary>
+    /// Maps a connector's credential status between the server model and the agent message in both
+    /// directions, so a connector name is never sent or read as null.
+    /// </summary>
+    public static class RuntimeConnectorCredentialStatusDtoBuilder
+    {
+        public static RuntimeConnectorCredentialStatusDto ToDto(RuntimeConnectorCredentialStatus model)
+        {
+            // A null record throws here, before any field is read.
+            ArgumentNullException.ThrowIfNull(model);
+
+            return new RuntimeConnectorCredentialStatusDto
+            {
+                ConnectorId = model.ConnectorId,
+                ConnectorName = model.ConnectorName ?? "",
+                Availability = ToDto(model.Availability),
+            };
+        }
+
+        public static RuntimeConnectorCredentialStatus ToModel(RuntimeConnectorCredentialStatusDto dto)
+        {
+            ArgumentNullException.ThrowIfNull(dto);
+
+            return new RuntimeConnectorCredentialStatus
+            {
+                ConnectorId = dto.ConnectorId,
+                ConnectorName = dto.ConnectorName ?? "",
+                Availability = ToModel(dto.Availability),
+            };
+        }
+
+        /// <summary>
+        /// Each availability value maps to the member of the same name; a value added to either
+        /// enum without a branch here throws instead of being passed on.
+        /// </summary>
+        private static RuntimeConnectorCredentialAvailabilityDto ToDto(RuntimeConnectorCredentialAvailability availability)
+        {
+            return availability switch
+            {
+                RuntimeConnectorCredentialAvailability.NotRequired => RuntimeConnectorCredentialAvailabilityDto.NotRequired,
+                RuntimeConnectorCredentialAvailability.Provided => RuntimeConnectorCredentialAvailabilityDto.Provided,
+                RuntimeConnectorCredentialAvailability.Inherited => RuntimeConnectorCredentialAvailabilityDto.Inherited,
+                RuntimeConnectorCredentialAvailability.Missing => RuntimeConnectorCredentialAvailabilityDto.Missing,
+                RuntimeConnectorCredentialAvailability.Unknown => RuntimeConnectorCredentialAvailabilityDto.Unknown,
+                _ => throw new ArgumentOutOfRangeException(nameof(availability), availability, null)
+            };
+        }
+
+        /// <summary>
+        /// Mirror of the mapping above; the two must stay in step so that a value survives a round
+        /// trip unchanged.
+        /// </summary>
+        private static RuntimeConnectorCredentialAvailability ToModel(RuntimeConnectorCredentialAvailabilityDto availability)
+        {
+            return availability switch
+            {
+                RuntimeConnectorCredentialAvailabilityDto.NotRequired => RuntimeConnectorCredentialAvailability.NotRequired,
+                RuntimeConnectorCredentialAvailabilityDto.Provided => RuntimeConnectorCredentialAvailability.Provided,
+                RuntimeConnectorCredentialAvailabilityDto.Inherited => RuntimeConnectorCredentialAvailability.Inherited,
+                RuntimeConnectorCredentialAvailabilityDto.Missing => RuntimeConnectorCredentialAvailability.Missing,
+                RuntimeConnectorCredentialAvailabilityDto.Unknown => RuntimeConnectorCredentialAvailability.Unknown,
+                _ => throw new ArgumentOutOfRangeException(nameof(availability), availability, null)
+            };
+        }
+    }
+}

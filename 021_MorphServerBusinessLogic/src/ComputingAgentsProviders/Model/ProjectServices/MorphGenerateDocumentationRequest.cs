@@ -1,0 +1,20 @@
+using Morph.Server.FSLogic.Models;
+
+namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices
+{
+    public sealed class MorphGenerateDocumentationRequest
+    {
+        /// <summary>
+        /// The null! initializers silence nullable warnings; both members stay null until the
+        /// caller sets them.
+        /// </summary>
+        public RepositoryCachingDetails    RepositoryToken { get; set; } = null!;
+        public string ProjectPath { get; set; } = null!;
+    }
+
+    public sealed class MorphGenerateDocumentationResponse
+    {
+        public string DocumentationFilePath { get; set; } = null!;
+        public System.DateTime DocLastUpdated { get; set; }
+    }
+}

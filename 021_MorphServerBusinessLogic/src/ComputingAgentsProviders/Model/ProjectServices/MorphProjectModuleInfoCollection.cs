@@ -1,0 +1,29 @@
+using Morph.CSContracts.ProjectSignatures;
+
+namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices
+{
+    public sealed class MorphProjectModuleInfoCollection
+    {
+
+        public string DefaultNote { get; set; } = string.Empty;
+
+        public MorphProjectModuleInfo[] Modules { get; set; } = System.Array.Empty<MorphProjectModuleInfo>();
+        
+        /// <summary>
+        /// Defaults to SignatureNotSupported, the same as on MorphProjectDetails.
+        /// </summary>
+        public ProjectSignatureVerificationResult ProjectSignatureVerificationResult { get; set; } = new ProjectSignatureVerificationResult.SignatureNotSupported();
+    }
+    public sealed class MorphProjectModuleInfo
+    {
+        /// <summary>
+        /// Has no initializer, so it stays null until assigned.
+        /// </summary>
+        public string           ModuleName { get; set; }
+        /// <summary>
+        /// Nothing in this type stops several modules from being marked default.
+        /// </summary>
+        public bool             IsDefault { get; set; }
+        public Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices.MorphParameter[]    Parameters { get; set; } = System.Array.Empty<Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices.MorphParameter>();
+    }
+}

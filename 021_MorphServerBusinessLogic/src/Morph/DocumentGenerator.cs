@@ -1,0 +1,28 @@
+using System;
+using Microsoft.FSharp.Collections;
+using Morph.DataDrivers.WebDataDriver;
+
+namespace Morph
+{
+    /// <summary>
+    /// Builds the HTML documentation page for a project, including its shared data connectors.
+    /// </summary>
+    static class DocumentGenerator
+    {
+        public static string Generate(CSContracts.Project proj, Morph.CSContracts.DataConnectors.DataConnectorCollection sharedDataConnectors)
+        {
+            foreach (var module in proj.Modules)
+            {
+                ///need to evaluate parameters otherwise referenced tables won't remember the typing data
+                CSContracts.Module f = Morph.Engine.Parameters.EvaluateInModule(module);
+            }
+
+            // Modules are run only after every module's parameters are evaluated, so referenced
+            // tables keep their typing data. Each list entry pairs a module with its output
+            // tables.
+            FSharpList<Tuple<CSContracts.Module, CSContracts.Table[]>> outputs = Morph.Engine.ModelServices.RunSequenceOfModules(proj);
+            var doc = CSContracts.Documentation.DocumentGenerator.GenerateHtml(proj, sharedDataConnectors, outputs);
+            return doc;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections.Generic;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.ValueObjects;
+
+namespace Morph.Server.BusinessLogic.Services
+{
+    /// <summary>
+    /// Represents an in-memory placeholder for all active computation
+    /// </summary>
+	public interface IComputationsCollection
+	{
+		bool TryGet(string computationId,
+					out Computation computationMetadata);
+        
+        void Add(Computation computationMetadata);
+
+        IEnumerable<KeyValuePair<string, Computation>> AllActiveEntities();
+
+        IEnumerable<KeyValuePair<string, Computation>> ActiveWithFilter(System.Func<Computation, bool> filter);
+
+        int GetActiveCountPerEventSource(string spaceNameNormalized, RunSessionSourceType eventSource);
+	}
+}

@@ -1,0 +1,11 @@
+using Morph.Server.FSLogic.Models.WebHooks.Enqueued;
+
+namespace Morph.Server.BusinessLogic.Services.RealtimeWebhooks;
+
+public interface ITriggerWebhookHandler
+{
+    /// <summary>
+    /// Enqueues the request rather than running it inline.
+    /// </summary>
+    Task EnqueueMessageAsync(ProcessTriggerWebhookRequest request);
+}

@@ -1,0 +1,12 @@
+namespace Morph.Server.BusinessLogic.Services.UsageTracker {
+	/// <summary>
+	/// Features tracked for usage statistics.
+	/// </summary>
+	public enum TrackedFeature{
+		/// <summary>
+		/// Values follow declaration order, so inserting or reordering members changes the numbers
+		/// of later members.
+		/// </summary>
+		Tasks, WebFiles, Pages, WebAutomation, ApiServer, Catalog
+	}
+}

@@ -1,0 +1,15 @@
+using Morph.Server.Dto.Validators;
+using Newtonsoft.Json;
+
+namespace Morph.Server.Dto.V1.Spaces
+{
+    public sealed class WebPagesFeatureConfigurationDto : SpaceFeatureConfigurationBaseDto
+    {
+        /// <summary>
+        /// Defaults to empty. FullyQualifiedPathRequired decides whether that value is accepted.
+        /// </summary>
+        [JsonProperty("rootFolder")]
+        [FullyQualifiedPathRequired]
+        public string RootFolder { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,45 @@
+namespace Morph.Server.Dto.V1.WebAutomation.Environment
+{
+
+	/// <summary>
+	/// Defines user permission in a Web Automation Environment.
+	/// </summary>
+	public enum WebAutomationPermissionDto
+	{
+		/// <summary>
+		/// Allows User to change Environment Users.
+		/// </summary>
+		ManageExternalUsers = 0,
+
+        /// <summary>
+        /// Allows User to view Web Tasks.
+        /// </summary>
+        WebTasksView = 1,
+        
+        /// <summary>
+        /// Allows User to add Web Tasks.
+        /// </summary>
+        WebTaskAdd = 2,
+
+        /// <summary>
+        /// Allows User to edit Web Tasks.
+        /// </summary>
+        WebTaskEdit = 3,
+
+        /// <summary>
+        /// Allows User to delete Web Tasks.
+        /// </summary>
+        WebTaskDelete = 4,
+        
+        /// <summary>
+        /// Allows to synchronize Web Tasks.
+        /// </summary>
+        WebTasksSync = 5,
+        
+        /// <summary>
+        /// Allows user to remove orphan web tasks.
+        /// </summary>
+        OrphanWebTaskRemove = 6,
+	}
+
+}

@@ -1,0 +1,39 @@
+using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
+
+namespace App.Connectors
+{
+    internal static partial class IssueRequirementRules
+    {
+        /// <summary>
+        /// Catalog feature gate for issue requirements. It denies while the space's data catalog
+        /// switch is in case 1.
+        /// </summary>
+        [System.Serializable]
+        internal sealed class IssueCatalogFeatureDenial : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>>
+        {
+            public SpaceResource resource;
+
+            [System.Diagnostics.DebuggerNonUserCode]
+            internal IssueCatalogFeatureDenial(Morph.Server.FSLogic.Authorization.Resources.SpaceResource resource)
+            {
+                this.resource = resource;
+            }
+
+            public override Ply.Ply<Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult> Invoke(Microsoft.FSharp.Core.Unit unitVar)
+            {
+                // The switch is taken from the current space configuration on every call.
+                Morph.Server.FSLogic.Models.Spaces.FeatureConfigurationBase catalogFeature = resource.serverSpace.SpaceFeatures.DataCatalog;
+
+                // Only case 1 denies. Other cases return NotApplicable, which grants nothing by
+                // itself.
+                if (catalogFeature.@switch.Tag == 1)
+                {
+                    return new Ply.Ply<RequirementResult>(RequirementResult.NewDeny(new AuthorizationFailureFeatureDisabled(Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThen<string>(new Microsoft.FSharp.Core.PrintfFormat<string, Microsoft.FSharp.Core.Unit, string, string, string>("Catalog is not enabled in the space '%P()')", new object[] { ((Morph.Server.FSLogic.IServerSpaceLight)resource.serverSpace).Name }, null)))));
+                }
+
+                return new Ply.Ply<RequirementResult>(RequirementResult.NotApplicable);
+            }
+        }
+    }
+}

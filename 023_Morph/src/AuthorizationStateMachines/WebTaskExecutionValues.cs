@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq.Expressions;
+using System.Management;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Runtime.CompilerServices;
+using System.Runtime.Intrinsics.Arm;
+using System.Security.Claims;
+using System.Security.Cryptography;
+using System.Security.Principal;
+using System.Threading.Channels;
+using System.Xml.XPath;
+using IcedTasks;
+using Microsoft.Exchange.WebServices.Data;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Primitives;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Control;
+using Microsoft.FSharp.Core;
+using Microsoft.FSharp.Linq;
+using Microsoft.FSharp.Linq.RuntimeHelpers;
+using Microsoft.FSharp.Reflection;
+using Morph.Scheduler;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Helpers;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.DynamicLicensing;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.Projects;
+using Morph.Server.FSLogic.Models.SettingsEntities;
+using Morph.Server.FSLogic.Models.Spaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.WebHookGateway;
+using Morph.Server.FSLogic.Models.WebTasks;
+using Morph.Server.FSLogic.Morphx;
+using Morph.Server.FSLogic.Operations;
+using Morph.Server.FSLogic.Parsers;
+using Morph.Server.FSLogic.Reporting;
+using Morph.Server.FSLogic.Validators;
+using Newtonsoft.Json.Linq;
+
+namespace AuthorizationStateMachines;
+
+/// <summary>
+/// Projection that takes the stored execution out of a map entry keyed by execution id.
+/// </summary>
+internal static class WebTaskExecutionValues
+{
+  [Serializable]
+  internal sealed class KeyValueToWebTaskExecution : FSharpFunc<KeyValuePair<WebTaskExecutionId, WebTaskExecution>, WebTaskExecution>
+  {
+    [DebuggerNonUserCode]
+    internal KeyValueToWebTaskExecution()
+    {
+    }
+
+    /// <summary>
+    /// The key is dropped, so callers that need the id must read it from the execution itself.
+    /// </summary>
+    public override WebTaskExecution Invoke(KeyValuePair<WebTaskExecutionId, WebTaskExecution> x)
+    {
+      return x.Value;
+    }
+
+    internal static readonly KeyValueToWebTaskExecution Instance = new KeyValueToWebTaskExecution();
+  }
+}

@@ -1,0 +1,1 @@
+using Microsoft.FSharp.Core;

@@ -1,0 +1,26 @@
+using App.Connectors;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Authorization.Requirements;
+using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
+using Ply;
+
+using System;
+using System.Threading.Tasks;
+
+namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+
+[Serializable()]
+[CompilationMapping(SourceConstructFlags.ObjectType)]
+public class DatasetsFeatureAuthorizationHandler : AuthorizationHandler<DatasetAuthorizationRequirement, SpaceResource>
+{
+  public override Task<RequirementResult> HandleRequirementAsync(
+    AuthorizationHandlerContext context,
+    DatasetAuthorizationRequirement requirement,
+    SpaceResource resource)
+  {
+    // Only the resource reaches this rule, so the outcome is the same for every caller and every
+    // dataset requirement in a given space.
+    return TplPrimitives.runAsTask<RequirementResult>((FSharpFunc<Unit, Ply<RequirementResult>>) new DatasetRequirementRules.DatasetsFeatureAccessCheck(resource));
+  }
+}

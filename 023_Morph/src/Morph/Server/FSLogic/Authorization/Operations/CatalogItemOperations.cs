@@ -1,0 +1,27 @@
+namespace Morph.Server.FSLogic.Authorization.Operations;
+
+using Morph.Server.FSLogic.Authorization.OperationNames;
+using Morph.Server.FSLogic.Authorization.Requirements;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
+
+/// <summary>
+/// Catalog item requirement sets. These use CatalogItemAuthorizationRequirement, not the
+/// CatalogAuthorizationRequirement used for the navigation sets.
+/// </summary>
+public class CatalogItemOperations
+{
+
+  public readonly static IAuthorizationRequirement[] CatalogItemsCreate = [new CatalogItemAuthorizationRequirement(CatalogItemOperationName.CatalogItemCreate)];
+
+  public readonly static IAuthorizationRequirement[] CatalogItemsDelete = [new CatalogItemAuthorizationRequirement(CatalogItemOperationName.CatalogItemDelete)];
+
+  /// <summary>
+  /// The field is named Edit but checks the CatalogItemUpdate operation name.
+  /// </summary>
+  public readonly static IAuthorizationRequirement[] CatalogItemsEdit = [new CatalogItemAuthorizationRequirement(CatalogItemOperationName.CatalogItemUpdate)];
+
+  /// <summary>
+  /// Executing an item is checked separately from editing it.
+  /// </summary>
+  public readonly static IAuthorizationRequirement[] CatalogItemsExecute = [new CatalogItemAuthorizationRequirement(CatalogItemOperationName.CatalogItemExecute)];
+}

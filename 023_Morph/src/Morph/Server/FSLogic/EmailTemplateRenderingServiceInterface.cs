@@ -1,0 +1,3 @@
+using Morph.Server.FSLogic.Models.EmailModels;
+
+namespace Morph.Server.FSLogic;

@@ -1,0 +1,15 @@
+using System;
+using Morph.Server.FSLogic.Commands;
+using Microsoft.FSharp.Core;
+
+namespace Morph.Server.FSLogic.EventBusHandlers;
+
+[Serializable]
+public abstract class ValdelioEventHandlerBaseF<TEvent> : QueuedSingleAwaitableEventHandlerBase<TEvent>
+    where TEvent : Events.EventBase
+{
+    /// <summary>
+    /// Count used to limit how many events are handled.
+    /// </summary>
+    internal int HandlingThreshold;
+}

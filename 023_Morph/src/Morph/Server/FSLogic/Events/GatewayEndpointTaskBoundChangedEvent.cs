@@ -1,0 +1,20 @@
+using Microsoft.FSharp.Core;
+using System;
+
+namespace Morph.Server.FSLogic.Events
+{
+    /// <summary>
+    /// Raised when the task bound to a gateway endpoint changes.
+    /// </summary>
+    [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
+    [global::System.Serializable]
+    [global::Microsoft.FSharp.Core.Sealed]
+    public sealed class GatewayEndpointTaskBoundChangedEvent : GatewayEndpointEventBase
+    {
+        /// <summary>
+        /// Tenant and endpoint together identify which endpoint changed.
+        /// </summary>
+        internal string tenantId;
+        internal string endpointId;
+    }
+}

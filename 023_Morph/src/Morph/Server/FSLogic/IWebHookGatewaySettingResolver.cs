@@ -1,0 +1,3 @@
+using Morph.Server.FSLogic.Models.ServerSettings;
+
+namespace Morph.Server.FSLogic;

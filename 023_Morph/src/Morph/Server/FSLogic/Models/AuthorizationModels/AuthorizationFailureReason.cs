@@ -1,0 +1,15 @@
+using System;
+
+using Morph.Server.FSLogic;
+
+namespace Morph.Server.FSLogic.Models.AuthorizationModels
+{
+    [Serializable]
+    public class AuthorizationFailureReason
+    {
+        /// <summary>
+        /// Explains one failed requirement; OperationNotAuthorizedException pairs the two.
+        /// </summary>
+        internal string message;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+namespace Morph.Server.FSLogic.Models.CustomApiServer
+{
+    /// <summary>
+    /// Configures response processing behavior
+    /// </summary>
+    [Serializable]
+    public class ResponseProcessingOptions
+    {
+        /// <summary>
+        /// Whether a body may be written to the response at all.
+        /// </summary>
+        internal bool responseBodyPermitted;
+    }
+}

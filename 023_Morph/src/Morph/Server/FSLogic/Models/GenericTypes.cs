@@ -1,0 +1,3 @@
+using Microsoft.FSharp.Core;
+
+namespace Morph.Server.FSLogic.Models;

@@ -1,0 +1,1 @@
+namespace Morph.Server.FSLogic.Models.Mail;

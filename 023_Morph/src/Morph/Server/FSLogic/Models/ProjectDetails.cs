@@ -1,0 +1,19 @@
+using System;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// Represents additional project information
+    /// </summary>
+    [Serializable]
+    public sealed class ProjectDetails
+    {
+        internal string projectPath;
+        /// <summary>
+        /// None when no last-edited time is known for the project.
+        /// </summary>
+        internal FSharpOption<DateTime> projectLastEditedTimestamp;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+
+using Morph.CSContracts.Errors;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// A warning paired with when it was recorded, like RecentStatusItem.
+    /// </summary>
+    [Serializable]
+    public sealed class RecentWarningItem
+    {
+        internal Warning warning;
+        internal DateTime timestamp;
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// Describes a type of cache
+    /// </summary>
+    [Serializable]
+    public enum RepositoryCachingScopeKind
+    {
+        /// <summary>
+        /// The value is a cache intended for providing shared objects among requests
+        /// </summary>
+        SharedOnly = 0,
+        /// <summary>
+        /// The value is a cache intended for providing objects per user request
+        /// </summary>
+        ForUser
+    }
+}

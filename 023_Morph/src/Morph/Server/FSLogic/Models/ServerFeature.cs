@@ -1,0 +1,25 @@
+using System;
+
+using Morph.Server.FSLogic;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// Supported features
+    /// </summary>
+    [Serializable]
+    public enum ServerFeature
+    {
+        /// <summary>
+        /// No [Flags]; values are whole identifiers, so 0b0000_0011 is ExternalServerJournal, not
+        /// two features.
+        /// </summary>
+        ActiveDirectory = 0b0000_0001,
+        RunAsAccounts = 0b0000_0010,
+        ExternalServerJournal = 0b0000_0011,
+        IsAnyApiServerHttpMethod = 0b0000_0110,
+        ExternalIdentityProviders = 0b0000_0111,
+        AreAdvancedTriggersAllowed = 0b0000_1000,
+        SftpServer = 0b0000_1001,
+    }
+}

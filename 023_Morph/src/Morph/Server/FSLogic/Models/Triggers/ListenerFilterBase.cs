@@ -1,0 +1,35 @@
+using System;
+using System.Collections.Concurrent;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Constants;
+using Morph.Server.FSLogic.Exceptions;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models.Exceptions;
+using Morph.Server.FSLogic.OperationListeners.TriggerExecutor;
+using Morph.Server.FSLogic.TaskExecution;
+using Morph.Server.FSLogic.Triggers;
+using Morph.Server.FSLogic.Utils;
+using Morph.Server.FSLogic.Utils.Common;
+using Morph.Server.FSLogic.Utils.Common.Formatters;
+
+
+namespace Morph.Server.FSLogic.Models.Triggers;
+
+/// <summary>
+/// Base class for listener filters.
+/// </summary>
+[Serializable]
+public abstract class ListenerFilterBase
+{
+    /// <summary>
+    /// Determines whether this object is the same as another one.
+    /// </summary>
+    /// <param name="another">A filter to compare.</param>
+    /// <returns>true, if this object is the same as another one, false otherwise.</returns>
+    public abstract bool IsTheSameAs(ListenerFilterBase another);
+
+    /// <summary>
+    /// A property that is needed to write a file with file watcher. Type of a filter.
+    /// </summary>
+    public abstract string FilterType { get; }
+}

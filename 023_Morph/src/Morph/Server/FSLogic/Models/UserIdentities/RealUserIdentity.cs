@@ -1,0 +1,24 @@
+using System;
+using Microsoft.FSharp.Core;
+
+namespace Morph.Server.FSLogic.Models.UserIdentities
+{
+    [Serializable]
+    public sealed class RealUserIdentity : MorphUserIdentityBase
+    {
+        // ReSharper disable InconsistentNaming
+
+        internal FSharpOption<string> fullName;
+        /// <summary>
+        /// Both options are None when the identity provider gives no name or e-mail.
+        /// </summary>
+        internal FSharpOption<string> email;
+
+        /// <summary>
+        /// This is a bit set of identity flags; the individual bits are not listed here.
+        /// </summary>
+        internal int IdentityFlags;
+
+        // ReSharper restore InconsistentNaming
+    }
+}

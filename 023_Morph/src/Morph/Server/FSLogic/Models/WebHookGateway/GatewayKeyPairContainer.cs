@@ -1,0 +1,25 @@
+using System;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Utils;
+
+namespace Morph.Server.FSLogic.Models.WebHookGateway
+{
+    /// <summary>
+    /// <see cref="WebhookGatewayKeyPair"/> but with encrypted <see cref="WebhookGatewayKeyPair.fullKey"/>.
+    /// </summary>
+    [Serializable]
+    public class GatewayKeyPairContainer
+    {
+        // ReSharper disable InconsistentNaming
+
+        internal string publicKeyHash;
+
+        /// <summary>
+        /// This holds the stored part of the key pair; the full key is kept only in encrypted form.
+        /// </summary>
+        internal GatewayKeyPairContainerContent content;
+
+
+        // ReSharper restore InconsistentNaming
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+
+namespace Morph.Server.FSLogic.Models.WebTasks
+{
+    /// <summary>
+    /// A runtime execution identity.
+    /// </summary>
+    [Serializable]
+    public class GatewayUserIdentity
+    {
+        // ReSharper disable InconsistentNaming
+        internal string email;
+        // ReSharper restore InconsistentNaming
+    }
+}

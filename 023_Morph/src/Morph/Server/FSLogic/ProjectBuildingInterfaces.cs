@@ -1,0 +1,3 @@
+using Morph.Server.FSLogic.Models;
+
+namespace Morph.Server.FSLogic;

@@ -1,0 +1,34 @@
+using System;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.WebTasks;
+using Morph.WebHook.ApiModels.WebTask;
+
+namespace Morph.Server.FSLogic.WebHooks
+{
+    internal static class GatewayWebTaskDtoMapper
+    {
+        internal static GatewayWebTask ToModelFromWebTaskDto(GatewayWebSpaceFqn gatewayWebSpaceFqn, WebTaskDto webTaskDto)
+        {
+            if (webTaskDto is null)
+            {
+                throw new ArgumentNullException(nameof(webTaskDto));
+            }
+            // Tenant and web space come from the caller's fqn; only the task id is read from the
+            // DTO.
+            var webTaskFqn = new GatewayWebTaskFqn(
+                gatewayWebSpaceFqn.tenantId,
+                gatewayWebSpaceFqn.externalWebSpaceId,
+                webTaskDto.Id
+            );
+            // Null name and URL become empty strings. Metrics always start at zero with null
+            // values.
+            return new GatewayWebTask(
+                webTaskFqn,
+                webTaskDto.Name == null ? String.Empty : webTaskDto.Name,
+                webTaskDto.PublicUrl == null ? String.Empty : webTaskDto.PublicUrl,
+                SyncTag.FromString(webTaskDto.ETag),
+                new GatewayWebTaskMetricsValue(0, null, 0, null)
+            );
+        }
+    }
+}

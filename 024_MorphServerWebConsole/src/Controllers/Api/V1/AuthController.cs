@@ -1,0 +1,114 @@
+using System;
+using System.Linq;
+using System.Security.Claims;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Cors;
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+using Morph.Server.BusinessLogic.Exceptions;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Model.Auth;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.Dto.V1.Auth;
+using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.Services;
+
+namespace Morph.Server.WebConsole.Controllers.Api.V1
+{
+    [Route("api/v1/auth")]
+    [AllowAnonymous]
+    public class AuthController : BaseApiController
+    {
+        private IRequestTokenService _otpTokenService;
+        private readonly ISpacesManager _spacesManager;
+        private readonly IAuthService _signInManager;
+
+        public AuthController(IRequestTokenService authService, ISpacesManager spacesManager,
+            IAuthService signInManager)
+        {
+            _otpTokenService = authService;
+            _spacesManager = spacesManager;
+            _signInManager = signInManager;
+        }
+
+        [AllowNoLicenceAccess]
+        [HttpPost("nonce")]
+        [EnableCors("RunTasks")]
+        public IActionResult GenerateNonce([FromBody] GenerateNonceRequestDto request)
+        {
+            var token = _otpTokenService.Generate();
+            var response = new GenerateNonceResponseDto
+            {
+                Nonce = token.Value
+            };
+
+            return Ok(response);
+        }
+
+        [HttpPost("login")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        public async Task<IActionResult> Login([FromBody] LoginRequestDto request)
+        {
+            // Enum.Parse ignores case here, but throws when Provider is null or names no
+            // AuthProviderType, so an unknown provider ends as an exception rather than an
+            // Unauthorized response.
+            var authProvider = (AuthProviderType)Enum.Parse(typeof(AuthProviderType), request.Provider, true);
+            // Only password sign-in is accepted on this endpoint; Windows sign-in goes through the
+            // external auth controller.
+            if (authProvider != AuthProviderType.Password)
+            {
+                throw new UnauthorizedException("Provider not supported");
+            }
+            
+            // The request token is the nonce from GenerateNonce and is passed with the client seed
+            // to the sign-in service.
+            var signinResult = await _signInManager.SignInAsync(authProvider,
+                new AuthenticateByPasswordRequest(request.UserName, request.Password, request.RequestToken,
+                    request.ClientSeed));
+
+            if (signinResult.Succeeded)
+            {
+                var responseDto = new LoginResponseDto
+                {
+                    Token = signinResult.Token
+                };
+
+                return Ok(responseDto);
+            }
+
+            // Any failed sign-in ends in the same message, so the response does not reveal which
+            // check failed.
+            throw new UnauthorizedException("Something went wrong");
+        }
+
+        [HttpPost("logout")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
+        public IActionResult Logout([FromServices] ICurrentInitiatorContext currentContext)
+        {
+            _signInManager.Logout(User, currentContext.InitiatorContext);
+
+            return NoContent();
+        }
+
+        [HttpGet("who")]
+        [AllowAnonymous]
+        [EnableCors("RunTasks")]
+        public IActionResult Who()
+        {
+            /*этот метод должен работать всегда на любом типе аутентификации*/
+            if (HttpContext.User.Identity.IsAuthenticated)
+            {
+                var login = HttpContext.User.Claims
+                    .FirstOrDefault(x => x.Type == ClaimTypes.Name)
+                    .Value;
+                return Ok(login);
+            }
+
+            return Ok("Anon");
+        }
+    }
+}

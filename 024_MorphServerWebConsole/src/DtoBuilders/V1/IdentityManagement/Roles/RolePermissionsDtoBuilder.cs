@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.Dto.V1.IdentityManagement.RolePermissionsConfiguration;
+
+namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Roles;
+
+/// <summary>
+/// Maps space role permissions to the permission values of the web API and back, from one shared
+/// table so both directions stay in step.
+/// </summary>
+public static class RolePermissionsDtoBuilder
+{
+    /// <summary>
+    /// Each model value and each DTO value must appear at most once: both dictionaries are built
+    /// from this list, and ToDictionary throws on a duplicate key when the class is first used. A
+    /// permission missing here makes both conversions throw for it.
+    /// </summary>
+    private static readonly List<(SpaceRolePermission Model, RolePermissionDto Dto)> Array1 = new()
+    {
+        (SpaceRolePermission.LauncherView, RolePermissionDto.ApplicationLaunchEditLauncherLinksPermission),
+        (SpaceRolePermission.TasksTriggerManually, RolePermissionDto.ApplicationLaunchExecuteTasksPermission),
+        (SpaceRolePermission.TasksCreateUpdateAndDelete, RolePermissionDto.ApplicationLaunchManageTaskTemplatesPermission),
+        (SpaceRolePermission.TasksView, RolePermissionDto.DataIntegrationTaskTemplatesViewPermission),
+        (SpaceRolePermission.TasksAndQueuesView, RolePermissionDto.DataIntegrationExecutedTasksPermission),
+        (SpaceRolePermission.TasksAndQueuesCancel, RolePermissionDto.DataIntegrationExecutedTasksCancelTasksCommandsPermission),
+        (SpaceRolePermission.TasksAndQueuesAssignWorkers, RolePermissionDto.DataIntegrationExecutedTasksAssignWorkersCommandsPermission),
+        (SpaceRolePermission.AutomationView, RolePermissionDto.SchedulingViewAutomationConfigurationPermission),
+        (SpaceRolePermission.AutomationCreateUpdateAndDelete, RolePermissionDto.SchedulingManageAutomationConfigurationPermission),
+        (SpaceRolePermission.TaskDefinitionsCreateUpdateAndDelete, RolePermissionDto.ApplicationLaunchManageTaskTemplateConfigurationPermission),
+        (SpaceRolePermission.AgentsInstall, RolePermissionDto.DataIntegrationWorkerInstallationPermission),
+        (SpaceRolePermission.AgentsView, RolePermissionDto.DataIntegrationWorkersPermission),
+        (SpaceRolePermission.AgentsCreateGroups, RolePermissionDto.DataIntegrationWorkersCreateGroupsPermission),
+        (SpaceRolePermission.AgentsRenameGroups, RolePermissionDto.DataIntegrationWorkersRenameGroupsPermission),
+        (SpaceRolePermission.AgentsRemoveAgents, RolePermissionDto.DataIntegrationWorkersRemoveAgentsFromGroupPermission),
+        (SpaceRolePermission.AgentsAssignAgentGroups, RolePermissionDto.DataIntegrationWorkersAssignAgentsToGroupPermission),
+        (SpaceRolePermission.SpaceRolesView, RolePermissionDto.IdentityManagementRolesViewPermission),
+        (SpaceRolePermission.SpaceRolesCreateUpdateAndDelete, RolePermissionDto.IdentityManagementRolesManagePermission),
+        (SpaceRolePermission.SpaceRolesAssign, RolePermissionDto.IdentityManagementRolesAssignRolesPermission),
+        (SpaceRolePermission.SpaceRolesUsersView, RolePermissionDto.IdentityManagementUsersViewPermission),
+        (SpaceRolePermission.SpaceRolesUsersManage, RolePermissionDto.IdentityManagementUsersManagePermission),
+        (SpaceRolePermission.SpaceRolesUsersManagePrivileged, RolePermissionDto.IdentityManagementUsersManageAdvancedAuthenticationSchemesPermission),
+        (SpaceRolePermission.SpaceRolesUserGroupsView, RolePermissionDto.IdentityManagementUserGroupsViewPermission),
+        (SpaceRolePermission.SpaceRolesUserGroupsManage, RolePermissionDto.IdentityManagementUserGroupsManagePermission),
+        (SpaceRolePermission.SpaceSettingsView, RolePermissionDto.ConfigurationViewPermission),
+        (SpaceRolePermission.SpaceSettingsViewSpaceConfigurationAdvanced, RolePermissionDto.ConfigurationAdvancedSettingsPermission),
+        (SpaceRolePermission.SpaceSettingsConfigureSpace, RolePermissionDto.ConfigurationManagePermission),
+        (SpaceRolePermission.SpaceSettingsConfigureSpaceAdvanced, RolePermissionDto.ConfigurationManageAdvancedSettingsPermission),
+        (SpaceRolePermission.SpaceSettingsManagePwdSpaceCatalogs, RolePermissionDto.ConfigurationManageCatalogsPermission),
+    };
+
+    /// <summary>
+    /// Model to DTO lookup, built once from the table above.
+    /// </summary>
+    private static readonly Dictionary<SpaceRolePermission, RolePermissionDto> Dict1 =
+        Array1.ToDictionary(x => x.Model, x => x.Dto);
+
+    /// <summary>
+    /// DTO to model lookup. It only builds if no DTO value is paired with two model values.
+    /// </summary>
+    private static readonly Dictionary<RolePermissionDto, SpaceRolePermission> Dict2 =
+        Array1.ToDictionary(x => x.Dto, x => x.Model);
+
+    /// <summary>
+    /// Throws for any model permission not listed in the table rather than returning a default.
+    /// </summary>
+    public static RolePermissionDto ToDto(SpaceRolePermission model)
+    {
+        if (!Dict1.TryGetValue(model, out var dto))
+            throw new Exception("RolePermission map failed");
+        return dto;
+    }
+
+    /// <summary>
+    /// Throws for any DTO permission not listed in the table, so an unknown value sent by a client
+    /// fails the request instead of being dropped.
+    /// </summary>
+    public static SpaceRolePermission ToModel(RolePermissionDto dto)
+    {
+        if (!Dict2.TryGetValue(dto, out var model))
+            throw new Exception("RolePermission map failed");
+        return model;
+    }
+}

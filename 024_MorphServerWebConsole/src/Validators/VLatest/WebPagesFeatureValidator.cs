@@ -1,0 +1,41 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.Dto.V1.Spaces;
+using Morph.Server.FSLogic.Models.Exceptions;
+
+namespace Morph.Server.WebConsole.Validators.VLatest
+{
+    /// <summary>
+    /// Checks the web pages feature configuration; the root folder is required only while the
+    /// feature is enabled.
+    /// </summary>
+    public class WebPagesFeatureValidator:BaseFileSystemValidator
+    {
+        public WebPagesFeatureValidator(IAgentFileSystem agentFileSystem) : base(agentFileSystem)
+        {
+        }
+
+        public async Task<bool> ValidateAsync(WebPagesFeatureConfigurationDto requestDto
+            , ISpacesManager spacesManager
+            , List<FieldError> errors)
+        {
+            var dict = new Dictionary<string, string>();
+
+            if (requestDto.Enabled)
+            {
+                await RequireDirectoryAsync(
+                    "featuresConfiguration.webPages.rootFolder"
+                    , requestDto.RootFolder
+                    , dict);
+            }
+            
+            // The result reflects the whole list, including errors the caller added earlier.
+            errors.AddRange(dict.Select(x => new FieldError(x.Key, x.Value, FieldErrorType.Editing)));
+            return !errors.Any();
+        }
+        
+    }
+}
