@@ -1,0 +1,30 @@
+/// <summary>
+/// The accessors of the hidden strings that the desktop calls beside <c>ResolveString</c>: each returns a marker
+/// made from the id alone ("#" + id); no text is decoded.
+/// </summary>
+internal static partial class ResourceStrings
+{
+	internal static string Get(int id) => "#" + id;
+
+	internal static string GetString(int id) => "#" + id;
+
+	internal static string Lookup(int id) => "#" + id;
+
+	internal static string aau(int id) => "#" + id;
+
+	internal static string ade(int id) => "#" + id;
+
+	internal static string aqa(int id) => "#" + id;
+
+	internal static string auk(int id) => "#" + id;
+
+	internal static string bcp(int id) => "#" + id;
+
+	internal static string ewf(int id) => "#" + id;
+
+	internal static string fsk(int id) => "#" + id;
+
+	internal static string hfd(int id) => "#" + id;
+
+	internal static string hzz(int id) => "#" + id;
+}

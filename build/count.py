@@ -1,0 +1,21 @@
+#!/usr/bin/env python3
+"""Prints, per part and in total, how many of the first commit's .cs files are in the build and how many are out
+(listed in the part's part.props as OutOfBuild)."""
+import os, re, subprocess
+
+ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
+os.chdir(ROOT)
+git = lambda *a: subprocess.run(["git", *a], capture_output=True, text=True, check=True).stdout
+first = git("rev-list", "--max-parents=0", "HEAD").split()[-1]
+files = [f for f in git("ls-tree", "-r", "--name-only", first).splitlines() if f.endswith(".cs")]
+parts = sorted({f.split("/")[0] for f in files})
+total_in = total_out = 0
+print(f"{'part':40} {'in':>6} {'out':>6}")
+for part in parts:
+    mine = {f for f in files if f.startswith(part + "/")}
+    text = open(os.path.join(part, "part.props")).read()
+    out = {part + "/" + p for p in re.findall(r'<OutOfBuild Include="\$\(MSBuildThisFileDirectory\)([^"]+)"', text)} & mine
+    total_in += len(mine) - len(out)
+    total_out += len(out)
+    print(f"{part:40} {len(mine) - len(out):6} {len(out):6}")
+print(f"{'total':40} {total_in:6} {total_out:6}")
