@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Morph.Ai.ActionSearch
 {
-    public class ActionSynonymExpander
+    public partial class ActionSynonymExpander
     {
         /// <summary>
         /// Lookup is exact and case-sensitive, so keys must stay lowercase to match the normalized

@@ -81,20 +81,20 @@ namespace Morph.Scheduler
 
     public override void DropTasks()
     {
-      DirectoryInfoBase directoryInfo = this.fileSystem.DirectoryInfo.FromDirectoryName(this.tasksFolder);
+      IDirectoryInfo directoryInfo = this.fileSystem.DirectoryInfo.New(this.tasksFolder);
       // Only *.xml files are deleted. Directory.Delete below is not recursive and throws if any
       // other file is left in the folder.
-      FileInfoBase[] fileInfoArray = directoryInfo.GetFiles("*.xml");
+      IFileInfo[] fileInfoArray = directoryInfo.GetFiles("*.xml");
       SpaceTasks _this = this;
       if (fileInfoArray != null)
       {
-        FileInfoBase[] files = fileInfoArray;
+        IFileInfo[] files = fileInfoArray;
         int length = files.Length;
         
         var i = 0;
         while (i < length)
         {
-          FileInfoBase path = files[i];
+          IFileInfo path = files[i];
           TaskFileOperations.DeleteJobFile(_this, path);
           ++i;
         }

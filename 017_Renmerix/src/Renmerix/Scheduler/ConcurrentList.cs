@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]

@@ -4,7 +4,7 @@ using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Linq;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     /// <summary>
     /// Implemented by types that pass log data to listeners through a standard .NET event.

@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     /// <summary>
     /// Turns one LogRecord into the text a logger writes.

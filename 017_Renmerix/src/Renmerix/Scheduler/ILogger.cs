@@ -2,7 +2,7 @@ using System;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [CompilationMapping(SourceConstructFlags.ObjectType), Interface]
     public interface ILogger

@@ -6,7 +6,7 @@ using FSHandler = Microsoft.FSharp.Control.FSharpHandler<System.Collections.Spec
 using EHandler = System.EventHandler<System.Collections.Specialized.NotifyCollectionChangedEventArgs>;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     [Serializable]

@@ -2,7 +2,7 @@ using System;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [Serializable,CompilationMapping(SourceConstructFlags.ObjectType)]
     public class ScheduledStartEventArgs<TJob>  { 

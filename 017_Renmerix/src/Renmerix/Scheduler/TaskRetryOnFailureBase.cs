@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using Microsoft.FSharp.Core;
 
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [Serializable]
     [AbstractClass]

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Scheduler
+namespace Morph.Scheduler
 {
     [Serializable]
     [AbstractClass]

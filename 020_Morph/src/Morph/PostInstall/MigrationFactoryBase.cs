@@ -1,3 +1,4 @@
+using Morph.Scheduler;
 using Morph.Scheduler.Converter;
 using System;
 using System.Xml.Linq;
@@ -11,7 +12,7 @@ namespace Morph.PostInstall
     /// step.
     /// </summary>
     [Serializable]
-    public abstract class MigrationFactoryBase
+    public abstract partial class MigrationFactoryBase
     {
         internal string rootName;
         internal FSharpFunc<Unit, MigrationLogger> migrationLoggerFactory;

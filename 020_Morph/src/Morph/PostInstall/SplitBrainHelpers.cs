@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Xml.Linq;
+using Morph.Scheduler;
 
 namespace Morph.PostInstall
 {

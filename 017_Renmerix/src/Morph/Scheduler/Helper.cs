@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using System.Xml;
+using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
+
+namespace Morph.Scheduler
+{
+    /// <summary>
+    /// Text and XML helpers of the scheduler's files.
+    /// </summary>
+    public static class Helper
+    {
+        /// <summary>
+        /// Removes every character of the list from the text.
+        /// </summary>
+        public static string stripv2(FSharpList<char> chars, string text)
+            => text == null ? null : new string(text.Where(c => !chars.Contains(c)).ToArray());
+
+        /// <summary>
+        /// The first maxLength characters of the text; a shorter text is returned as it is.
+        /// </summary>
+        public static string truncate(int maxLength, string text)
+            => text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
+
+        /// <summary>
+        /// The element's value; empty when the element is missing.
+        /// </summary>
+        public static string xValueOrEmptyString(XElement element) => element == null ? string.Empty : element.Value;
+
+        /// <summary>
+        /// The element's value read as an XML boolean ("true", "1"); false when the element is
+        /// missing.
+        /// </summary>
+        public static bool xValueOrFalse(XElement element) => element != null && XmlConvert.ToBoolean(element.Value.Trim().ToLowerInvariant());
+    }
+}

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+using Morph.PostInstall;
+using Xunit;
+
+namespace Morph.Tests.Libs;
+
+public sealed class PostInstallMigrationTests : IDisposable
+{
+    private readonly string configFolder = Path.Combine(Path.GetTempPath(), "morph-postinstall-" + Guid.NewGuid().ToString("N"));
+    private string SettingsPath => Path.Combine(configFolder, "settings.xml");
+
+    public PostInstallMigrationTests()
+    {
+        Directory.CreateDirectory(configFolder);
+        new XDocument(new XElement("MorphServerSettings", new XAttribute("Version", 3),
+            new XElement("LogsFolder", @"C:\Logs"))).Save(SettingsPath);
+    }
+
+    public void Dispose() => Directory.Delete(configFolder, true);
+
+    // Version 4 renames LogsFolder; version 5 adds the Spaces element.
+    private sealed class RenameLogsFolderV4Strategy : MigrationStrategyBase
+    {
+        public override FSharpResult<XElement, string> Convert(MigrationLogger logger, XElement settingsRoot)
+        {
+            settingsRoot.Element("LogsFolder").Name = "ServerLogsFolder";
+            return FSharpResult<XElement, string>.NewOk(settingsRoot);
+        }
+    }
+
+    private sealed class AddSpacesV5Strategy : MigrationStrategyBase
+    {
+        public override FSharpResult<XElement, string> Convert(MigrationLogger logger, XElement settingsRoot)
+        {
+            settingsRoot.Add(new XElement("Spaces"));
+            return FSharpResult<XElement, string>.NewOk(settingsRoot);
+        }
+    }
+
+    private sealed class RefusingV5Strategy : MigrationStrategyBase
+    {
+        public override FSharpResult<XElement, string> Convert(MigrationLogger logger, XElement settingsRoot)
+            => FSharpResult<XElement, string>.NewError("the Spaces folder is missing");
+    }
+
+    private sealed class SettingsMigrationFactory : MigrationFactoryBase
+    {
+        public readonly List<(int Version, string Error)> Errors = new();
+
+        public SettingsMigrationFactory(string configFolder, params MigrationStrategyBase[] strategies)
+            : base("MorphServerSettings", configFolder, 5, strategies)
+        {
+        }
+
+        public override void HandleError(XElement rootXml, Exception ex, int version, int activeVersions)
+            => Errors.Add((version, ex.Message));
+    }
+
+    [Fact]
+    public void Migrates_the_settings_up_to_the_active_version()
+    {
+        var factory = new SettingsMigrationFactory(configFolder, new AddSpacesV5Strategy(), new RenameLogsFolderV4Strategy());
+
+        factory.Convert(XDocument.Load(SettingsPath)).Save(SettingsPath);
+
+        var settings = XDocument.Load(SettingsPath).Root;
+        Assert.Equal("5", settings.Attribute("Version").Value);
+        Assert.Equal(@"C:\Logs", settings.Element("ServerLogsFolder").Value);
+        Assert.NotNull(settings.Element("Spaces"));
+        Assert.Empty(factory.Errors);
+    }
+
+    [Fact]
+    public void Hands_a_failed_step_to_the_error_handler()
+    {
+        var factory = new SettingsMigrationFactory(configFolder, new RenameLogsFolderV4Strategy(), new RefusingV5Strategy());
+
+        var settings = factory.Convert(XDocument.Load(SettingsPath)).Root;
+
+        Assert.Equal((4, "Convertion to 5 failed"), Assert.Single(factory.Errors));
+        Assert.NotNull(settings.Element("ServerLogsFolder"));
+        var stepLog = File.ReadAllText(Assert.Single(Directory.GetFiles(Path.Combine(configFolder, "Logs"))));
+        Assert.Contains("Error: the Spaces folder is missing", stepLog);
+    }
+
+    [Fact]
+    public void Reports_a_version_without_a_step()
+    {
+        var factory = new SettingsMigrationFactory(configFolder, new AddSpacesV5Strategy());
+
+        factory.Convert(XDocument.Load(SettingsPath));
+
+        Assert.Equal((3, "converter into V4 not found"), factory.Errors.First());
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.WebHook.ApiModels;
+using Morph.WebHook.ApiModels.Exceptions;
+using Morph.WebHook.ApiModels.WebTask;
+using Morph.WebHook.Client;
+using Xunit;
+
+namespace Morph.Tests.Libs;
+
+public sealed class WebHookClientTests : IDisposable
+{
+    private readonly RSA key = RSA.Create(2048);
+    private readonly HttpListener listener = new();
+    private readonly string baseUrl;
+    private readonly HttpClient httpClient = new();
+
+    public WebHookClientTests()
+    {
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        baseUrl = $"http://127.0.0.1:{port}/";
+        listener.Prefixes.Add(baseUrl);
+        listener.Start();
+    }
+
+    public void Dispose()
+    {
+        listener.Close();
+        httpClient.Dispose();
+        key.Dispose();
+    }
+
+    private WorkspaceClient NewClient()
+    {
+        var keyPair = new EncryptionKeyWithPrivateKey
+        {
+            PrivateKey = key.ExportRSAPrivateKey(),
+            PublicKey = key.ExportSubjectPublicKeyInfo(),
+            PublicKeyHash = Convert.ToBase64String(SHA256.HashData(key.ExportSubjectPublicKeyInfo())),
+        };
+        var configuration = new ConnectionConfiguration().WithBaseUrl(baseUrl).WithServerUserAgent(typeof(WorkspaceClient).Assembly, "EMServer");
+        return new WorkspaceClient(configuration, new ClientCredentials("tenant-7", keyPair), httpClient);
+    }
+
+    private record Received(string Method, string PathAndQuery, string Body, string ClientId, string KeyHash, bool SignatureValid);
+
+    // Answers one request: checks its signature with the public key, as the API does.
+    private async Task<Received> Serve(int status, string responseJson)
+    {
+        var context = await listener.GetContextAsync();
+        var request = context.Request;
+        string body;
+        using (var reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            body = await reader.ReadToEndAsync();
+        var signedText = SignedMessageClient.BuildSignedText(request.HttpMethod, request.Url.PathAndQuery,
+            request.Headers[Headers.SigningTime], request.Headers[Headers.ClientId], body);
+        using var publicKey = RSA.Create();
+        publicKey.ImportSubjectPublicKeyInfo(key.ExportSubjectPublicKeyInfo(), out _);
+        var valid = publicKey.VerifyData(Encoding.UTF8.GetBytes(signedText), Convert.FromBase64String(request.Headers[Headers.Signature]),
+            HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+
+        context.Response.StatusCode = status;
+        context.Response.ContentType = "application/json";
+        var bytes = Encoding.UTF8.GetBytes(responseJson);
+        await context.Response.OutputStream.WriteAsync(bytes);
+        context.Response.Close();
+        return new Received(request.HttpMethod, request.Url.PathAndQuery, body, request.Headers[Headers.ClientId],
+            request.Headers[Headers.KeyHashCode], valid);
+    }
+
+    [Fact]
+    public async Task Signs_and_sends_a_message_to_the_api()
+    {
+        var client = NewClient();
+        var served = Serve(200, "{\"Id\":\"w-1\",\"Title\":\"Sales\",\"Slug\":\"sales\"}");
+
+        var created = await client.Create(new WorkspaceDto { Title = "Sales", Slug = "sales" }, CancellationToken.None);
+
+        var received = await served;
+        Assert.Equal("POST", received.Method);
+        Assert.Equal("/api/1.1/workspace", received.PathAndQuery);
+        Assert.Contains("\"Title\":\"Sales\"", received.Body);
+        Assert.Equal("tenant-7", received.ClientId);
+        Assert.Equal(Convert.ToBase64String(SHA256.HashData(key.ExportSubjectPublicKeyInfo())), received.KeyHash);
+        Assert.True(received.SignatureValid);
+        Assert.Equal("w-1", created.Id);
+    }
+
+    [Fact]
+    public async Task Reports_a_missing_workspace_as_not_found()
+    {
+        var client = NewClient();
+        var served = Serve(404, "{\"ErrorType\":\"BaseError\",\"Message\":\"Workspace w-9 not found\"}");
+
+        var error = await Assert.ThrowsAsync<NotFoundException>(() => client.GetById("w-9", CancellationToken.None));
+
+        var received = await served;
+        Assert.Equal("GET", received.Method);
+        Assert.True(received.SignatureValid);
+        Assert.Equal("Workspace w-9 not found", error.Message);
+    }
+}
