@@ -41,11 +41,11 @@ namespace Morph.WebHook.Client
 			{
 				switch (identifier)
 				{
-					case AuthenticationType.MicrosoftAccount:
+					case AuthenticationType.Microsoft:
 						return jsonObject.ToObject<MicrosoftAccount>(serializer);
-					case AuthenticationType.EmailAuthorized:
+					case AuthenticationType.EMail:
 						return jsonObject.ToObject<EMailAuthorized>(serializer);
-					case AuthenticationType.PresumedUserAuthorization:
+					case AuthenticationType.PresumedUser:
 						return jsonObject.ToObject<PresumedUserAuthorization>(serializer);
 					// Reached only for an AuthenticationType value that parses but has no mapped
 					// subclass.
