@@ -5,7 +5,9 @@ It never changes a source file.
 
   python3 build/list-out.py build/Morph.Core/Morph.Core.csproj          # list out until green
   python3 build/list-out.py --retry build/Morph.Core/Morph.Core.csproj  # first bring every out file of the
-                                                                        # project's parts back, then list out again
+                                                                        # project's parts back (but those whose
+                                                                        # reason was written by hand), then list
+                                                                        # out again
   python3 build/list-out.py [--retry]                                   # every project, lowest layer first
 """
 import os, re, subprocess, sys
@@ -66,8 +68,10 @@ def main(argv):
 def one(project, retry):
     parts = parts_of(project)
     if retry:
+        # An entry whose reason was written by hand (not a compiler's error code) stays: a second copy, a
+        # file kept out on purpose.
         for props in parts:
-            write_out(props, {})
+            write_out(props, {p: w for p, w in read_out(props).items() if not re.match(r"(CS|MC)\d{4}", w)})
     for round_ in range(1, 200):
         rc, log = build(project)
         found = {}
