@@ -14,7 +14,7 @@ namespace Morph.FSContracts
     [Serializable]
     [DebuggerDisplay("Length = {Length}, BitWidth = {BitWidth}")]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class CompressedBitArray : IEquatable<CompressedBitArray>, IStructuralEquatable, IComparable<CompressedBitArray>, IComparable, IStructuralComparable
+    public sealed class CompressedBitArray : IColumnVector, IEquatable<CompressedBitArray>, IStructuralEquatable, IComparable<CompressedBitArray>, IComparable, IStructuralComparable
     {
         internal readonly ulong[] rs;
         internal readonly int rt;
@@ -53,6 +53,34 @@ namespace Morph.FSContracts
 
         /// <summary>The entry at index, as item gives it.</summary>
         public int this[int index] => item(index, this);
+
+        internal ulong _get(int index) => (ulong)item(index, this);
+
+        /// <summary>
+        /// The fewest bits that hold every value up to maxInt, at least 1: 1 gives 1, 5 gives 3
+        /// and 8 gives 4.
+        /// </summary>
+        internal static int BitWidthFor(int maxInt) => maxInt <= 1 ? 1 : (int)Math.Floor(Math.Log(maxInt) / BitUtils.Log2) + 1;
+
+        /// <summary>Packs count values (each below 2^bitWidth) given by value(i).</summary>
+        internal static CompressedBitArray Pack(int count, int bitWidth, Func<int, int> value)
+        {
+            var words = new ulong[(int)(((long)count * bitWidth + 63) >> 6)];
+            long bit = 0;
+            for (int i = 0; i < count; i++, bit += bitWidth)
+            {
+                ulong v = unchecked((ulong)(uint)value(i));
+                int word = (int)(bit >> 6);
+                int offset = (int)(bit & 63);
+                words[word] |= v << offset;
+                int spill = offset + bitWidth - 64;
+                if (spill > 0)
+                {
+                    words[word + 1] |= v >> (bitWidth - spill);
+                }
+            }
+            return create(words, bitWidth, count);
+        }
 
         internal ulong[] data => rs;
         internal int bitWidth => rt;

@@ -11,7 +11,7 @@ namespace Morph.FSContracts {
   /// outside it throws.
   /// </summary>
   [System.Serializable()]
-  public class ArrayColumnVector : IColumnVector {
+  public partial class ArrayColumnVector : IColumnVector {
     
     internal int[] array;
 

@@ -94,7 +94,7 @@ namespace Morph.FSContracts
         MetaColumn MetaColumn { get; }
 
         [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[] { 1, 1 })]
-        Cell[] Sample(int A_1, bool A_2);
+        Cell[] Sample(int count, bool includeNulls);
     }
 
     /// <summary>

@@ -91,7 +91,15 @@ namespace Morph.FSContracts
         /// DateTime and DateTimeOffset give their OLE automation date, TimeSpan its days, a Cell
         /// itself, and anything else the text of ToString (invariant culture).
         /// </summary>
-        public void AddObject(object value, bool convertEmptyStringToNothing)
+        public void AddObject(object value) => AddObject(value, false, false);
+
+        public void AddObject(object value, bool convertEmptyStringToNothing) => AddObject(value, convertEmptyStringToNothing, false);
+
+        /// <summary>
+        /// As above; with addOutOfRangeAsText a double or float that no decimal can hold is added
+        /// as its text instead of an Error.
+        /// </summary>
+        public void AddObject(object value, bool convertEmptyStringToNothing, bool addOutOfRangeAsText)
         {
             switch (value)
             {
@@ -112,10 +120,10 @@ namespace Morph.FSContracts
                     Add(m);
                     break;
                 case double d:
-                    AddFloating(d);
+                    AddFloating(d, addOutOfRangeAsText);
                     break;
                 case float f:
-                    AddFloating(f);
+                    AddFloating(f, addOutOfRangeAsText);
                     break;
                 case sbyte _:
                 case byte _:
@@ -147,11 +155,14 @@ namespace Morph.FSContracts
             }
         }
 
-        private void AddFloating(double value)
+        private void AddFloating(double value, bool addOutOfRangeAsText)
         {
             if (double.IsNaN(value) || double.IsInfinity(value) || Math.Abs(value) > (double)decimal.MaxValue)
             {
-                AddError(value.ToString(CultureInfo.InvariantCulture));
+                if (addOutOfRangeAsText)
+                    Add(Cell.NewText(value.ToString(CultureInfo.InvariantCulture)));
+                else
+                    AddError(value.ToString(CultureInfo.InvariantCulture));
             }
             else
             {
@@ -181,24 +192,9 @@ namespace Morph.FSContracts
             {
                 vocabulary[pair.Value] = pair.Key;
             }
-            int largest = Math.Max(currentVocabularyIndex - 1, 1);
-            int bitWidth = (int)Math.Floor(Math.Log(largest) / BitUtils.Log2) + 1;
-            int count = rows.Count;
-            var data = new ulong[(int)(((long)count * bitWidth + 63) >> 6)];
-            long bit = 0;
-            for (int i = 0; i < count; i++, bit += bitWidth)
-            {
-                ulong value = (ulong)rows[i];
-                int word = (int)(bit >> 6);
-                int offset = (int)(bit & 63);
-                data[word] |= value << offset;
-                int spill = offset + bitWidth - 64;
-                if (spill > 0)
-                {
-                    data[word + 1] |= value >> (bitWidth - spill);
-                }
-            }
-            return new CompressedColumn(vocabulary, CompressedBitArray.create(data, bitWidth, count), hasNothing, true);
+            var rowIndexes = rows;
+            CompressedBitArray vector = CompressedBitArray.Pack(rowIndexes.Count, CompressedBitArray.BitWidthFor(currentVocabularyIndex - 1), i => rowIndexes[i]);
+            return new CompressedColumn(vocabulary, vector, hasNothing, true);
         }
 
         /// <summary>The rows added so far as a field of this name and MetaColumn.</summary>

@@ -1,0 +1,134 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using Microsoft.FSharp.Core;
+
+namespace Morph.FSContracts
+{
+    /// <summary>
+    /// One named value handed to a run session (a header, a URL parameter, a form value); Value
+    /// is None when the value is missing.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class RunSessionInputValueItem : IEquatable<RunSessionInputValueItem>, IStructuralEquatable
+    {
+        internal readonly string aai;
+        internal readonly FSharpOption<string> aaj;
+
+        public RunSessionInputValueItem(string name, FSharpOption<string> value)
+        {
+            aai = name;
+            aaj = value;
+        }
+
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public string Name => aai;
+
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
+        public FSharpOption<string> Value => aaj;
+
+        public bool Equals(RunSessionInputValueItem obj)
+            => obj is not null && string.Equals(aai, obj.aai) && Equals(aaj, obj.aaj);
+
+        public override bool Equals(object obj) => Equals(obj as RunSessionInputValueItem);
+
+        public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as RunSessionInputValueItem);
+
+        public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            int num = 0;
+            num = -1640531527 + ((aaj == null ? 0 : aaj.Value?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            return -1640531527 + ((aai?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        }
+    }
+
+    /// <summary>
+    /// The values of one input record of a run session ("httpRequest", "httpRequest.headers", ...),
+    /// found by its Key.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class RunSessionInputDataRecord : IEquatable<RunSessionInputDataRecord>, IStructuralEquatable
+    {
+        internal readonly string aaf;
+        internal readonly RunSessionInputValueItem[] aag;
+
+        public RunSessionInputDataRecord(string key, RunSessionInputValueItem[] items)
+        {
+            aaf = key;
+            aag = items;
+        }
+
+        [CompilationMapping(SourceConstructFlags.Field, 0)]
+        public string Key => aaf;
+
+        [CompilationMapping(SourceConstructFlags.Field, 1)]
+        public RunSessionInputValueItem[] Items => aag;
+
+        public bool Equals(RunSessionInputDataRecord obj)
+        {
+            if (obj is null || !string.Equals(aaf, obj.aaf)) return false;
+            if (ReferenceEquals(aag, obj.aag)) return true;
+            if (aag is null || obj.aag is null || aag.Length != obj.aag.Length) return false;
+            for (int i = 0; i < aag.Length; i++)
+            {
+                if (!Equals(aag[i], obj.aag[i])) return false;
+            }
+            return true;
+        }
+
+        public override bool Equals(object obj) => Equals(obj as RunSessionInputDataRecord);
+
+        public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as RunSessionInputDataRecord);
+
+        public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+        public int GetHashCode(IEqualityComparer comp)
+        {
+            int items = 0;
+            if (aag != null)
+            {
+                for (int i = 0; i < aag.Length && i < 18; i++)
+                    items = -1640531527 + ((aag[i]?.GetHashCode() ?? 0) + ((items << 6) + (items >> 2)));
+            }
+            int num = -1640531527 + items;
+            return -1640531527 + ((aaf?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+        }
+    }
+
+    /// <summary>
+    /// The input records of a run session. Concat adds a record after the others; readers that
+    /// index the records by key let the later record win, so this overrides a record of the same
+    /// key.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.SumType)]
+    public sealed class RunSessionInputDataRecordsSet
+    {
+        internal readonly RunSessionInputDataRecord[] item;
+
+        public RunSessionInputDataRecordsSet(RunSessionInputDataRecord[] item)
+        {
+            this.item = item;
+        }
+
+        [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+        public static RunSessionInputDataRecordsSet NewRunSessionInputDataRecordsSet(RunSessionInputDataRecord[] item) => new RunSessionInputDataRecordsSet(item);
+
+        public int Tag => 0;
+
+        [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+        public RunSessionInputDataRecord[] Item => item;
+
+        public RunSessionInputDataRecordsSet Concat(RunSessionInputDataRecord record)
+        {
+            var records = new RunSessionInputDataRecord[item.Length + 1];
+            Array.Copy(item, records, item.Length);
+            records[item.Length] = record;
+            return new RunSessionInputDataRecordsSet(records);
+        }
+    }
+}
