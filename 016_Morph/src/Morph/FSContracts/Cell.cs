@@ -117,6 +117,12 @@ namespace Morph.FSContracts
         }
 
         /// <summary>
+        /// The cell a typed-in value stands for, read as ParseNew reads it with the invariant
+        /// culture and '.': "12.5" gives a Number, "abc" a Text, "" Nothing.
+        /// </summary>
+        public static Cell New(string value) => ParseNew(value, CultureInfo.InvariantCulture, '.');
+
+        /// <summary>
         /// False for Nothing and for a Text that is empty or white space; true for every other cell.
         /// </summary>
         public static bool IsSignificant(Cell cell)
