@@ -1,0 +1,88 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.FSharp.Core;
+
+namespace Morph.FSContracts
+{
+    /// <summary>
+    /// F# options (None is null) seen from C#: tests, construction from values that may be null or
+    /// empty, and the usual match, map and bind.
+    /// </summary>
+    public static class OptionExt
+    {
+        public static bool IsSome<T>(this FSharpOption<T> option) => option != null;
+
+        public static bool IsNone<T>(this FSharpOption<T> option) => option == null;
+
+        /// <summary>None for null, Some otherwise.</summary>
+        public static FSharpOption<T> SomeIfNotNull<T>(this T value) => value == null ? null : FSharpOption<T>.Some(value);
+
+        /// <summary>None for a Nullable without value, Some of the value otherwise.</summary>
+        public static FSharpOption<T> SomeIfNotNullNullable<T>(this T? value) where T : struct
+            => value.HasValue ? FSharpOption<T>.Some(value.Value) : null;
+
+        public static FSharpOption<string> SomeIfNotNullOrEmptyString(this string value)
+            => string.IsNullOrEmpty(value) ? null : FSharpOption<string>.Some(value);
+
+        public static FSharpOption<string> SomeIfNotNullOrWhiteSpace(this string value)
+            => string.IsNullOrWhiteSpace(value) ? null : FSharpOption<string>.Some(value);
+
+        public static FSharpOption<TSeq> SomeIfNotNullOrEmptySequence<TSeq>(this TSeq value) where TSeq : System.Collections.IEnumerable
+            => value == null || !value.Cast<object>().Any() ? null : FSharpOption<TSeq>.Some(value);
+
+        public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> some, Func<TResult> none)
+            => option != null ? some(option.Value) : none();
+
+        public static void MatchSome<T>(this FSharpOption<T> option, Action<T> some)
+        {
+            if (option != null)
+            {
+                some(option.Value);
+            }
+        }
+
+        /// <summary>Like MatchSome, handing state to the action so it need not capture it.</summary>
+        public static void MatchSomeState<T, TState>(this FSharpOption<T> option, TState state, Action<TState, T> some)
+        {
+            if (option != null)
+            {
+                some(state, option.Value);
+            }
+        }
+
+        public static T DefaultValue<T>(this FSharpOption<T> option, T defaultValue) => option != null ? option.Value : defaultValue;
+
+        /// <summary>The value, or an exception with the message for None.</summary>
+        public static T ValueOrThrowException<T>(this FSharpOption<T> option, string message)
+            => option != null ? option.Value : throw new Exception(message);
+
+        public static string NoneAsEmptyString(this FSharpOption<string> option) => option != null ? option.Value : string.Empty;
+
+        public static string AsNullableString(this FSharpOption<string> option) => option?.Value;
+
+        public static T? AsNullable<T>(this FSharpOption<T> option) where T : struct => option != null ? option.Value : (T?)null;
+
+        public static FSharpOption<TResult> OptionMap<T, TResult>(this FSharpOption<T> option, Func<T, TResult> map)
+            => option != null ? FSharpOption<TResult>.Some(map(option.Value)) : null;
+
+        public static TResult OptionMapWithDefault<T, TResult>(this FSharpOption<T> option, Func<T, TResult> map, TResult defaultValue)
+            => option != null ? map(option.Value) : defaultValue;
+
+        public static FSharpOption<TResult> OptionBind<T, TResult>(this FSharpOption<T> option, Func<T, FSharpOption<TResult>> bind)
+            => option != null ? bind(option.Value) : null;
+
+        /// <summary>Applies ok to an Ok result's value or error to an Error's.</summary>
+        public static TResult Either<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
+            => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
+
+        /// <summary>Calls action with value unless value is null.</summary>
+        public static void NullableObjectInvoke<T>(FSharpFunc<T, Unit> action, T value) where T : class
+        {
+            if (value != null)
+            {
+                action.Invoke(value);
+            }
+        }
+    }
+}
