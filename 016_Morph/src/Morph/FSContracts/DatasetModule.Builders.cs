@@ -1,0 +1,10 @@
+using System;
+
+namespace Morph.FSContracts
+{
+    public static partial class DatasetModule
+    {
+        /// <summary>The fields the column builders built so far.</summary>
+        public static Field[] FromColumnBuilders(ColumnBuilder[] builders) => Array.ConvertAll(builders, b => b.ToField());
+    }
+}
