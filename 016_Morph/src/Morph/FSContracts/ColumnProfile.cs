@@ -11,7 +11,7 @@ namespace Morph.FSContracts
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
     [global::System.Serializable]
-    public sealed class ColumnProfile : global::System.IEquatable<ColumnProfile>, global::System.Collections.IStructuralEquatable
+    public sealed partial class ColumnProfile : global::System.IEquatable<ColumnProfile>, global::System.Collections.IStructuralEquatable
     {
         /// <summary>
         /// The backing fields are hidden from the debugger so that each value appears once, through

@@ -85,8 +85,8 @@ namespace Morph.FSContracts
         }
 
         /// <summary>
-        /// Counts each kind of cell. Counts holds how often each distinct value occurs (first
-        /// appearance order, Nothing included) and MaxCount the largest of them; UniqueCount is the
+        /// Counts each kind of cell. Counts[i] is the number of rows holding entry i of the
+        /// column's vocabulary (GetVocabulary) and MaxCount the largest of them; UniqueCount is the
         /// number of distinct values other than Nothing, Uniqueness that number over the rows, and
         /// IsUnique tells that no value repeats. Numbers in a column with a date format count as
         /// dates (with a time part when the format shows one). NumSum and NumAvg are null when the
@@ -97,8 +97,14 @@ namespace Morph.FSContracts
             bool dateFormat = format >= ColumnFormat.DateMDYY;
             bool timeFormat = format == ColumnFormat.DateDDMMMYYYYHHMMSS || format == ColumnFormat.DateDDMMMYYYYHMMSSAMPM;
             int length = column.Length;
+            Cell[] vocabulary = column.GetVocabulary();
+            var indexOf = new Dictionary<Cell, int>(CellEqualityComparer.Instance);
+            for (int v = vocabulary.Length - 1; v >= 0; v--)
+            {
+                indexOf[vocabulary[v]] = v;
+            }
+            var counts = new int[vocabulary.Length];
             var occurrences = new Dictionary<Cell, int>(CellEqualityComparer.Instance);
-            var order = new List<Cell>();
             int textCount = 0, numCount = 0, integerCount = 0, nonIntegerCount = 0, dateCount = 0, dateTimeCount = 0;
             int boolCount = 0, errorCount = 0, nullCount = 0;
             decimal minNumber = 0m, maxNumber = 0m, sum = 0m;
@@ -107,15 +113,12 @@ namespace Morph.FSContracts
             {
                 token.ThrowIfCancellationRequested();
                 Cell cell = column.GetItem(row);
-                if (occurrences.TryGetValue(cell, out int seen))
+                if (indexOf.TryGetValue(cell, out int index))
                 {
-                    occurrences[cell] = seen + 1;
+                    counts[index]++;
                 }
-                else
-                {
-                    occurrences.Add(cell, 1);
-                    order.Add(cell);
-                }
+                occurrences.TryGetValue(cell, out int seen);
+                occurrences[cell] = seen + 1;
                 switch (cell)
                 {
                     case Cell.Number n:
@@ -163,17 +166,17 @@ namespace Morph.FSContracts
                         break;
                 }
             }
-            var counts = new int[order.Count];
             int maxCount = 0;
-            bool repeats = false;
-            for (int i = 0; i < counts.Length; i++)
+            foreach (int c in counts)
             {
-                int c = occurrences[order[i]];
-                counts[i] = c;
                 if (c > maxCount) maxCount = c;
-                if (c > 1 && !order[i].IsNothing) repeats = true;
             }
-            int uniqueCount = order.Count - (nullCount > 0 ? 1 : 0);
+            bool repeats = false;
+            foreach (var pair in occurrences)
+            {
+                if (pair.Value > 1 && !pair.Key.IsNothing) repeats = true;
+            }
+            int uniqueCount = occurrences.Count - (nullCount > 0 ? 1 : 0);
             decimal uniqueness = length == 0 ? 0m : (decimal)uniqueCount / length;
             decimal? numSum = numCount == 0 ? (decimal?)null : sum;
             decimal? numAvg = numCount == 0 ? (decimal?)null : sum / numCount;
