@@ -34,7 +34,7 @@ namespace Morph.DataServices.Expressions.Parsing
             {
                 // The EOF error points at the last character of the input, since there is no token
                 // whose location could be used.
-                var endLocation = context.LexerContext.Input.Length - 1;
+                var endLocation = context.Lexer.Input.Length - 1;
                 var errorInfo = new FormulaErrorInfo<ParserError>(ParserError.UnexpectedEOF, new FormulaLocation(endLocation, endLocation));
                 return FSharpResult<Tuple<ParserContext, TokenInfo>, ParseError>.NewError(ParseError.NewPar(errorInfo));
             }
@@ -201,7 +201,7 @@ namespace Morph.DataServices.Expressions.Parsing
                     // A variable must already be in scope, which only an earlier let statement
                     // adds. Otherwise parsing stops with UnknownVariable at the variable's
                     // location.
-                    if (context.Variables.Contains(variableName))
+                    if (context.DeclaredVariables.Contains(variableName))
                     {
                         AstNode ast = AstNode.NewVariable(variableName);
                         AstNodeInfo nodeInfo = new AstNodeInfo(ast, tokenInfo.Location);
@@ -231,7 +231,7 @@ namespace Morph.DataServices.Expressions.Parsing
                     acc =
                         FSharpResult<Tuple<ParserContext, AstNodeInfo>, ParseError>.NewOk(new Tuple<ParserContext, AstNodeInfo>(con, nodeInfo));
                 }
-                else if (token.IsMinus)
+                else if (token.IsMINUS)
                 {
                     // Unary minus takes only the next factor, not a whole expression, so in "-a +
                     // b" the minus applies to a alone. The node spans from the minus sign to the
@@ -239,7 +239,7 @@ namespace Morph.DataServices.Expressions.Parsing
                     acc = pc.Bind(factor(con), Fn((Tuple<ParserContext, AstNodeInfo> operandResult) =>
                     {
                         var (newContext, exprNodeInfo) = operandResult;
-                        FormulaLocation newFormulaLocation = new FormulaLocation(tokenInfo.Location.Start, exprNodeInfo.Location.End);
+                        FormulaLocation newFormulaLocation = new FormulaLocation(tokenInfo.Location.StartPosition, exprNodeInfo.FormulaLocation.EndPosition);
                         lib.OperatorMetadata operation = OperatorTable.getOperation(lib.Operator.Minus);
                         OperationCallInfo operationCallInfo = OperationCallInfoModule.fromOperator(operation);
                         AstNode ast = AstNode.NewRegularOperationCall(operationCallInfo, new AstNodeInfo[] { exprNodeInfo });
@@ -271,7 +271,7 @@ namespace Morph.DataServices.Expressions.Parsing
                                                 AstNodeInfo emptyElseExpr = new AstNodeInfo(AstNode.NewArgument(Cell.Nothing), FormulaLocationModule.empty);
                                                 OperationCallInfo ifCallInfo = OperationCallInfoModule.fromOperator(OperatorTable.getOperation(lib.Operator.If));
                                                 AstNode ifAst = AstNode.NewRegularOperationCall(ifCallInfo, new AstNodeInfo[] { ifExpr, thenExpr, emptyElseExpr });
-                                                FormulaLocation ifLocation = new FormulaLocation(tokenInfo.Location.Start, thenExpr.Location.End);
+                                                FormulaLocation ifLocation = new FormulaLocation(tokenInfo.Location.StartPosition, thenExpr.FormulaLocation.EndPosition);
                                                 return FSharpResult<Tuple<ParserContext, AstNodeInfo>, ParseError>.NewOk(new Tuple<ParserContext, AstNodeInfo>(afterThenBranchContext, new AstNodeInfo(ifAst, ifLocation)));
                                             }
                                             // With ELSE, the token before it must be a separator
@@ -284,7 +284,7 @@ namespace Morph.DataServices.Expressions.Parsing
                                                         var (afterElseBranchContext, elseExpr) = elseResult;
                                                         OperationCallInfo ifElseCallInfo = OperationCallInfoModule.fromOperator(OperatorTable.getOperation(lib.Operator.If));
                                                         AstNode ifElseAst = AstNode.NewRegularOperationCall(ifElseCallInfo, new AstNodeInfo[] { ifExpr, thenExpr, elseExpr });
-                                                        FormulaLocation ifElseLocation = new FormulaLocation(tokenInfo.Location.Start, elseExpr.Location.End);
+                                                        FormulaLocation ifElseLocation = new FormulaLocation(tokenInfo.Location.StartPosition, elseExpr.FormulaLocation.EndPosition);
                                                         return FSharpResult<Tuple<ParserContext, AstNodeInfo>, ParseError>.NewOk(new Tuple<ParserContext, AstNodeInfo>(afterElseBranchContext, new AstNodeInfo(ifElseAst, ifElseLocation)));
                                                     }))))));
                                         }))))))));
@@ -331,7 +331,7 @@ namespace Morph.DataServices.Expressions.Parsing
                             FSharpResult<OperationCallInfo, ParseError> opResultOrError = opResult.IsOk
                                ? FSharpResult<OperationCallInfo, ParseError>.NewOk(opResult.ResultValue)
                                : FSharpResult<OperationCallInfo, ParseError>.NewError(
-                                    ParseError.NewPar(new FormulaErrorInfo<ParserError>(opResult.ErrorValue, new FormulaLocation(tokenInfo.Location.Start, newContext.LexerContext.Position))));
+                                    ParseError.NewPar(new FormulaErrorInfo<ParserError>(opResult.ErrorValue, new FormulaLocation(tokenInfo.Location.StartPosition, newContext.Lexer.Position))));
                             return pc.Bind(opResultOrError, Fn((OperationCallInfo opCallInfo) =>
                             {
                                 AstNode ast = AstNode.NewRegularOperationCall(opCallInfo, args);
@@ -345,7 +345,7 @@ namespace Morph.DataServices.Expressions.Parsing
                         var (innerCon, ast) = nextResult.ResultValue;
                         // All function nodes span from the name to the lexer position after the
                         // call.
-                        var location = new FormulaLocation(tokenInfo.Location.Start, innerCon.LexerContext.Position);
+                        var location = new FormulaLocation(tokenInfo.Location.StartPosition, innerCon.Lexer.Position);
                         acc = FSharpResult<Tuple<ParserContext, AstNodeInfo>, ParseError>.NewOk(new Tuple<ParserContext, AstNodeInfo>(innerCon, new AstNodeInfo(ast, location)));
                     }
                     else { acc = FSharpResult<Tuple<ParserContext, AstNodeInfo>, ParseError>.NewError(nextResult.ErrorValue); } // e.g. an unknown function, error
@@ -413,7 +413,7 @@ namespace Morph.DataServices.Expressions.Parsing
                                     AstNode ast = AstNode.NewRegularOperationCall(operationCallInfo, new AstNodeInfo[] { firstOperand, operand });
                                     // The combined node spans from the start of the left operand
                                     // to the end of the right one.
-                                    FormulaLocation newFormulaLocation = new FormulaLocation(firstOperand.Location.Start, operand.Location.End);
+                                    FormulaLocation newFormulaLocation = new FormulaLocation(firstOperand.FormulaLocation.StartPosition, operand.FormulaLocation.EndPosition);
                                     AstNodeInfo nodeInfo = new AstNodeInfo(ast, newFormulaLocation);
                                     var nextFirstOperand = nodeInfo;
                                     var context1 = c2;
@@ -474,7 +474,7 @@ namespace Morph.DataServices.Expressions.Parsing
                         var (newContext, expressionNodeInfo) = t;
                         // The node starts one past the lexer position reached after skipping
                         // separators, and ends at the position after the operand.
-                        FormulaLocation newFormulaLocation = new FormulaLocation(optSepContext.LexerContext.Position + 1, newContext.LexerContext.Position);
+                        FormulaLocation newFormulaLocation = new FormulaLocation(optSepContext.Lexer.Position + 1, newContext.Lexer.Position);
                         lib.OperatorMetadata operation = OperatorTable.getOperation(lib.Operator.Not);
                         OperationCallInfo operationCallInfo = OperationCallInfoModule.fromOperator(operation);
                         AstNode ast = AstNode.NewRegularOperationCall(operationCallInfo, new AstNodeInfo[] { expressionNodeInfo });
@@ -524,7 +524,7 @@ namespace Morph.DataServices.Expressions.Parsing
                             var variableName = variableToken._variableName;
                             // Each variable may be declared only once. A second LET for the same
                             // name fails at the name's location.
-                            if (c.Variables.Contains(variableName))
+                            if (c.DeclaredVariables.Contains(variableName))
                             {
                                 var err = ParserError.NewDuplicateVariableDeclaration(variableName);
                                 return FSharpResult<Tuple<ParserContext, Statement>, ParseError>.NewError(ParseError.NewPar(new FormulaErrorInfo<ParserError>(err, tokenInfo.Location)));
@@ -545,7 +545,7 @@ namespace Morph.DataServices.Expressions.Parsing
                                             // has been parsed, so the expression cannot refer to
                                             // the variable being defined. Later statements and the
                                             // final expression can.
-                                            ParserContext newCtxAfterVarAssign = new ParserContext(FSharpList<string>.Cons(variableNameVarAssign, ctxAfterExprAsvarAssign.Variables), ctxAfterExprAsvarAssign.LexerContext);
+                                            ParserContext newCtxAfterVarAssign = new ParserContext(FSharpList<string>.Cons(variableNameVarAssign, ctxAfterExprAsvarAssign.DeclaredVariables), ctxAfterExprAsvarAssign.Lexer);
                                             Statement varAssignStatement = Statement.NewAssign(variableNameVarAssign, nodeAsvarAssign);
                                             return FSharpResult<Tuple<ParserContext, Statement>, ParseError>.NewOk(new Tuple<ParserContext, Statement>(newCtxAfterVarAssign, varAssignStatement));
                                         }));
@@ -580,7 +580,7 @@ namespace Morph.DataServices.Expressions.Parsing
                         var (newContext, resultVarAssumeExprNode) = t;
                         // The default failure text is formatted with a position one past the start
                         // of the current token at the point where ASSUME was looked for.
-                        int position = optSepContext.LexerContext.CurrentToken.Location.Start + 1;
+                        int position = optSepContext.Lexer.CurrentToken.Location.StartPosition + 1;
                         string defaultMessage = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, string>>(
                             new PrintfFormat<FSharpFunc<int, string>, Unit, string, string, int>(FormatStringSource.GetString(-1288364571))).Invoke(position);
                         AstNodeInfo defaultOtherwiseNode = new AstNodeInfo(AstNode.NewArgument(Cell.NewText(defaultMessage)), FormulaLocationModule.empty);
