@@ -74,14 +74,14 @@ namespace Morph.DataServices.Expressions.Library
         {
             // Uses F# structured "%+A" formatting, which also prints non-public fields, so the
             // debugger shows the wrapped item.
-            return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToString<FSharpFunc<FunctionInfo, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionInfo, string>, Unit, string, string, string>("%+A")).Invoke(this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<FunctionInfo, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionInfo, string>, Unit, string, string, string>("%+A")).Invoke(this);
         }
 
         public override string ToString()
         {
             // Same "%+A" rendering as the debugger display, so logs and the debugger show the same
             // text.
-            return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToString<FSharpFunc<FunctionInfo, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionInfo, string>, Unit, string, string, FunctionInfo>("%+A")).Invoke(this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<FunctionInfo, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionInfo, string>, Unit, string, string, FunctionInfo>("%+A")).Invoke(this);
         }
 
         [Serializable]

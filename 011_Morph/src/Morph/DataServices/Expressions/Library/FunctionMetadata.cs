@@ -64,7 +64,7 @@ namespace Morph.DataServices.Expressions.Library
 
         public override string ToString()
         {
-            return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToString<FSharpFunc<FunctionMetadata, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionMetadata, string>, Unit, string, string, FunctionMetadata>("%+A")).Invoke(this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<FunctionMetadata, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionMetadata, string>, Unit, string, string, FunctionMetadata>("%+A")).Invoke(this);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace Morph.DataServices.Expressions.Library
         public override string ToString()
         {
             // "%+A" also prints the non-public fields behind the three properties.
-            return global::Microsoft.FSharp.Core.PrintfModule.PrintFormatToString<FSharpFunc<FunctionSignature, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionSignature, string>, Unit, string, string, FunctionSignature>("%+A")).Invoke(this);
+            return global::Microsoft.FSharp.Core.ExtraTopLevelOperators.PrintFormatToString<FSharpFunc<FunctionSignature, string>>(new global::Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<FunctionSignature, string>, Unit, string, string, FunctionSignature>("%+A")).Invoke(this);
         }
     }
 }

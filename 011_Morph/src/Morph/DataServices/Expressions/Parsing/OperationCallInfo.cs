@@ -125,13 +125,13 @@ namespace Morph.DataServices.Expressions.Parsing {
     /// </summary>
     public static OperationCallInfo fromFunction(FunctionMetadata metadata) {
       FunctionSignature signature;
-      FSharpMap<int, FunctionSignature> signatures = metadata.cib;
+      FSharpMap<int, FunctionSignature> signatures = metadata.signatures;
       // An F# map enumerates in ascending key order, so this takes the signature with the smallest
-      // key. An empty map makes Head throw, so metadata.cib needs at least one entry.
+      // key. An empty map makes Head throw, so metadata.signatures needs at least one entry.
       signature = SeqModule.Head<KeyValuePair<int, FunctionSignature>>(signatures).Value;
       // The argument count, compile function and evaluate function all come from that one
       // signature, and the constant flag comes from the metadata.
-      return new OperationCallInfo(OperationType.NewFunctionType(metadata.cia), signature.cid, metadata.cic, signature.cie, signature.cif);
+      return new OperationCallInfo(OperationType.NewFunctionType(metadata.functionName), signature.argumentCount, metadata.constant, signature.compileFunc, signature.evaluateFunc);
     }
   }
 }
