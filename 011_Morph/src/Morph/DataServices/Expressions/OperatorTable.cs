@@ -10,7 +10,7 @@ namespace Morph.DataServices.Expressions {
     /// access, and nothing is cached here.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class OperatorTable {
+    public static partial class OperatorTable {
         [CompilationMapping(SourceConstructFlags.Value)]
         internal static Tuple<Operator, OperatorMetadata>[] OperatorMetadataEntries => OperatorTables.UnaryOperators;
 

@@ -5,7 +5,7 @@ namespace Morph.DataServices.Expressions.Compilation {
     public static class DatasetExpressions {
         internal static MethodInfo GetCellMethod {
             get {
-                return bi.ayt;
+                return typeof(Morph.FSContracts.Dataset).GetMethod(nameof(Morph.FSContracts.Dataset.RefCell), new[] { typeof(int), typeof(int) });
             }
         }
 

@@ -56,7 +56,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             // Only field references and regular operation calls are inspected; every other node
             // kind is treated as clean and its children are not visited.
-            Morph.DataServices.Expressions.Parsing.AstNode node = ast.cms;
+            Morph.DataServices.Expressions.Parsing.AstNode node = ast.node;
             /*
             if the current node is refering to a field name ensure that the field exists in the dataset, if not return an error.
             */

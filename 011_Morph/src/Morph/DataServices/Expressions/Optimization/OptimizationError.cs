@@ -187,7 +187,7 @@ namespace Morph.DataServices.Expressions.Optimization {
           // Only errors of the same case reach the payload comparison. For cases without a
           // payload, the shared instances make every value of that case equal.
           if (tag == num)
-            return ef.bdw((object) this, (object) obj, (Unit) null);
+            return OptimizationErrorStructural.Compare(this, obj, (Unit) null);
           // Cases with different tags are ordered by tag number, so the order of tags sets the
           // sort order across cases. For example, CannotFindField (5) against
           // ParameterNotEvaluated (7) gives 5 - 7 = -2. Renumbering a case changes how existing
@@ -213,7 +213,7 @@ namespace Morph.DataServices.Expressions.Optimization {
       OptimizationError optimizationError = (OptimizationError) obj;
       if (this != null) {
         if ((object) optimizationError != null)
-          return ef.bdw((object) comp, (object) this, (object) optimizationError, (Unit) null);
+          return OptimizationErrorStructural.Compare(comp, this, optimizationError, (Unit) null);
         return 1;
       }
       if ((object) optimizationError != null)
@@ -224,7 +224,7 @@ namespace Morph.DataServices.Expressions.Optimization {
     public int GetHashCode(IEqualityComparer comp) {
       // A null receiver hashes to 0, which is consistent with two nulls being equal.
       if (this != null)
-        return ef.bdw((object) comp, (object) this, (Unit) null);
+        return OptimizationErrorStructural.HashOf(comp, this, (Unit) null);
       return 0;
     }
 
@@ -238,7 +238,7 @@ namespace Morph.DataServices.Expressions.Optimization {
       // Null is equal only to null, and a non-null value is never equal to null.
       if (this != null) {
         if (obj != null)
-          return ef.bdw((object) this, (object) obj, comp, (Unit) null);
+          return OptimizationErrorStructural.Equals(this, obj, comp, (Unit) null);
         return false;
       }
       return obj == null;
@@ -258,7 +258,7 @@ namespace Morph.DataServices.Expressions.Optimization {
       // Uses the comparer-free equality path. Equals(object) and the hash must stay consistent
       // with it.
       if (this != null)
-        return ef.dih((object) this, (object) obj, (Unit) null);
+        return OptimizationErrorStructural.Equals(this, obj, (Unit) null);
       return obj == null;
     }
 

@@ -2,7 +2,7 @@ using System.Linq.Expressions;
 
 using Microsoft.FSharp.Core;
 
-using C=Morph.DataServices.Expressions.Library.Compilation.CompileHelpers.CellValueExpressions;
+using C=Morph.DataServices.Expressions.Library.Compilation.CompileHelpers.CellExpressions;
 using Morph.DataServices.Expressions.Library.Compilation.LanguageElements;
 
 namespace Morph.DataServices.Expressions.Library.Compilation {

@@ -35,7 +35,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation {
     /// skipped otherwise.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationArgumentCounts(new int[] { 1, 1, 1 })]
-    public static global::Morph.FSContracts.Cell propagate(global::Morph.DataServices.Expressions.Library.Evaluation.PropagateErrorMode mode, global::Morph.FSContracts.Cell[] args, global::System.Lazy<global::Morph.FSContracts.Cell> fn) {
+    public static global::Morph.FSContracts.Cell propagate(global::Morph.DataServices.Expressions.Library.PropagateErrorMode mode, global::Morph.FSContracts.Cell[] args, global::System.Lazy<global::Morph.FSContracts.Cell> fn) {
       int tag = mode.Tag;
       if (tag == 1) {
         return global::Microsoft.FSharp.Control.LazyExtensions.Force<global::Morph.FSContracts.Cell>(fn);

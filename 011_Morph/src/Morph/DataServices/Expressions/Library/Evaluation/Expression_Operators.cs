@@ -7,7 +7,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation
     /// <summary>
     /// Helpers shared by the operator functions below.
     /// </summary>
-    public static class Shared
+    public static partial class Shared
     {
         /// <summary>
         /// A blank cell gives an empty string, so joining with a blank adds nothing: "ab" &amp;

@@ -15,7 +15,7 @@ namespace Morph.DataServices.Expressions.Library.Compilation.CompileHelpers {
 /// Builds expression trees over Cell values; when the argument is a known constant Cell, the answer
 /// is computed now and returned as a constant instead of a call.
 /// </summary>
-public static class CellValueExpressions {
+public static class CellExpressions {
   public static Type cellType =>typeof(Cell);
 
   internal static Type TextType=>CellReflectionCache.aru;

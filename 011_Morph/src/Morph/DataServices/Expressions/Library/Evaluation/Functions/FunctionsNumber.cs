@@ -244,7 +244,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                 decimal x = ((Cell.Number)_arg1_0).Item;
                 int u = -negativeDigits.Value;
                 // u is at most 9 because 10^9 still fits in an int; 10^10 would overflow PowInt32.
-                decimal v = Convert.ToDecimal(Operators.OperatorIntrinsics.PowInt32(10, u));
+                decimal v = Convert.ToDecimal(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.PowInt32(10, u));
                 // Negative digits round to tens, hundreds and so on by scaling down, rounding, and
                 // scaling back. Example: ROUND(1250, -2) gives 12.5, rounded to even 12, so 1200.
                 return Cell.NewNumber(decimal.Round(x / v, 0, System.MidpointRounding.ToEven) * v);
@@ -275,7 +275,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 decimal x = ((Cell.Number)_arg1_0).Item;
                 int u = -negativeDigits.Value;
-                decimal v = Convert.ToDecimal(Operators.OperatorIntrinsics.PowInt32(10, u));
+                decimal v = Convert.ToDecimal(Microsoft.FSharp.Core.Operators.OperatorIntrinsics.PowInt32(10, u));
                 // Same scaling, but midpoints round away from zero. Example: ROUNDXL(1250, -2)
                 // gives 1300.
                 return Cell.NewNumber(decimal.Round(x / v, 0, MidpointRounding.AwayFromZero) * v);

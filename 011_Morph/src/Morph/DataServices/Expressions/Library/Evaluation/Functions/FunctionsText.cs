@@ -757,7 +757,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             if (_arg1.IsNumber)
             {
                 var value = (Cell.Number)_arg1;
-                var fSharpOpt_uint = Shared.chv(value.Item);
+                var fSharpOpt_uint = Shared.ToOptionalUInt(value.Item);
                 if (fSharpOpt_uint != null)
                 {
                     // Convert.ToChar throws for values above 65535, so those values get the error
