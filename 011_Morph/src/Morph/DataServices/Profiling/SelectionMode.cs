@@ -1,7 +1,8 @@
 using System;
 using System.Collections;
 using Microsoft.FSharp.Core;
-using MetadataSelection = Morph.DataServices.Profiling.TableMetadataSelection;
+using MetadataSelection = Morph.FSContracts.Profiling.Views.TableMetadataSelection;
+using TableMetadataSelectionMode = Morph.FSContracts.Profiling.Views.TableMetadataSelectionMode;
 
 namespace Morph.DataServices.Profiling;
 

@@ -32,7 +32,7 @@ namespace Morph.DataServices.Expressions.Optimization
 
         public static FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>> visitAST(AstNodeInfo ast)
         {
-            switch (ast.cms)
+            switch (ast.node)
             {
                 // Calls with no arguments fall through to the final Ok, because there is no last
                 // argument to check.
@@ -52,12 +52,12 @@ namespace Morph.DataServices.Expressions.Optimization
                                 // argument is not a numeric constant fails here; the check uses
                                 // the last visited argument, so an error nested inside that
                                 // argument has already been returned first.
-                                case OperationType.FunctionType functionType when IsInvalidLastArgument(functionType.item, args[args.Length - 1].cms):
+                                case OperationType.FunctionType functionType when IsInvalidLastArgument(functionType.item, args[args.Length - 1].node):
                                     string op_name = functionType.item;
                                     InvalidFunctionUsageError err = InvalidFunctionUsageError.NewFunctionCallWithNonConstantLastParameter(op_name);
-                                    // The error carries ast.cmt, the location of the offending
+                                    // The error carries ast.formulaLocation, the location of the offending
                                     // call rather than its argument.
-                                    return FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>>.NewError(new FormulaErrorInfo<InvalidFunctionUsageError>(err, ast.cmt));
+                                    return FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>>.NewError(new FormulaErrorInfo<InvalidFunctionUsageError>(err, ast.formulaLocation));
                             }
                             return FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(ast);
                         }));
@@ -122,8 +122,8 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             // Statements are checked before the final expression, so an error in a statement is
             // reported even if the final expression also fails.
-            return Bind(VisitStatements(formula.cnh),
-                FuncConvert.FromFunc((FSharpList<Statement> stmts) => Bind(visitAST(formula.cni),
+            return Bind(VisitStatements(formula.statementList),
+                FuncConvert.FromFunc((FSharpList<Statement> stmts) => Bind(visitAST(formula.resultNode),
                     FuncConvert.FromFunc((AstNodeInfo ast) => FSharpResult<ParsedFormula, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(new ParsedFormula(stmts, ast))))));
         }
     }

@@ -73,7 +73,7 @@ namespace Morph.DataServices.Expressions.Optimization
                 // The error carries the field name exactly as written in the formula, and the map
                 // lookup is by exact key.
                 OptimizationError error = OptimizationError.NewCannotFindField(fieldName);
-                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.cmt)));
+                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.formulaLocation)));
             }
             if (node is Morph.DataServices.Expressions.Parsing.AstNode.RegularOperationCall)
             {
@@ -95,7 +95,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             FSharpOption<FormulaErrorInfo<OptimizationError>> result = MissingFieldUsageVisitor.FindMissingFieldInStatements(
                 inputDatset,
-                formula.cnh
+                formula.statementList
             );
             // A None option is null at runtime, so this null test is the way to tell "no error"
             // from an error.
@@ -103,7 +103,7 @@ namespace Morph.DataServices.Expressions.Optimization
             {
                 return result;
             }
-            return (MissingFieldUsageVisitor.visitAST(inputDatset, formula.cni));
+            return (MissingFieldUsageVisitor.visitAST(inputDatset, formula.resultNode));
         }
 
         /// <summary>

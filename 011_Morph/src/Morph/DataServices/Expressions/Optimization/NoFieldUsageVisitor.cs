@@ -55,7 +55,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             // The context is passed down but never read, so the result depends only on the shape
             // of the tree.
-            Morph.DataServices.Expressions.Parsing.AstNode node = ast.cms;
+            Morph.DataServices.Expressions.Parsing.AstNode node = ast.node;
             /*
             check if we are evaluating a node/ASTinfo that has a reference field inside it, 
             if it does then return there is a problem with that field, because a global context does not
@@ -72,7 +72,7 @@ namespace Morph.DataServices.Expressions.Optimization
                 OptimizationError error = OptimizationError.NewFieldReferenceInGlobalFormula(fieldName);
                 // Any field reference at all is an error here, whatever its name, because a global
                 // formula has no fields to read.
-                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.cmt)));
+                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.formulaLocation)));
             }
             // Only operation calls are descended into; any other node kind ends the search with no
             // error.
@@ -96,7 +96,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             FSharpOption<FormulaErrorInfo<OptimizationError>> result = NoFieldUsageVisitor.FindNoFieldInStatements(
                 context,
-                formula.cnh
+                formula.statementList
             );
             // A None option is null at runtime, so a non-null result is an error that ends the
             // check early.
@@ -104,7 +104,7 @@ namespace Morph.DataServices.Expressions.Optimization
             {
                 return result;
             }
-            return (NoFieldUsageVisitor.visitAST(context, formula.cni));
+            return (NoFieldUsageVisitor.visitAST(context, formula.resultNode));
         }
 
         /// <summary>
