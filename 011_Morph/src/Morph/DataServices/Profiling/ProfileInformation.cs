@@ -11,6 +11,13 @@ namespace Morph.DataServices.Profiling
         internal int totalCount;
         internal Field[] fields;
         internal int calculatedCount;
+
+        public ProfileCalculatedEventArgs(Field[] fields, int calculatedCount, int totalCount)
+        {
+            this.fields = fields;
+            this.calculatedCount = calculatedCount;
+            this.totalCount = totalCount;
+        }
     }
 
     [Serializable]

@@ -21,5 +21,12 @@ namespace Morph.FSContracts.Profiling.Domain
         /// The number of values that have been analyzed so far
         /// </summary>
         internal int calculatedCount;
+
+        public ProfileCalculatedEventArgs(Field[] fields, int calculatedCount, int totalCount)
+        {
+            this.fields = fields;
+            this.calculatedCount = calculatedCount;
+            this.totalCount = totalCount;
+        }
     }
 }
