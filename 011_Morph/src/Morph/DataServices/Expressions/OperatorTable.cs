@@ -82,14 +82,14 @@ namespace Morph.DataServices.Expressions {
         internal sealed class DivideExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal DivideExpressionBuilder() { }
             internal static readonly DivideExpressionBuilder Instance = new DivideExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.divide(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.divide(left, right);
         }
 
         [Serializable]
         internal sealed class MultiplyExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal MultiplyExpressionBuilder() { }
             internal static readonly MultiplyExpressionBuilder Instance = new MultiplyExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.multiply(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.multiply(left, right);
         }
 
         [Serializable]
@@ -103,21 +103,21 @@ namespace Morph.DataServices.Expressions {
         internal sealed class ConcatExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal ConcatExpressionBuilder() { }
             internal static readonly ConcatExpressionBuilder Instance = new ConcatExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.concat(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.concat(left, right);
         }
 
         [Serializable]
         internal sealed class AddExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal AddExpressionBuilder() { }
             internal static readonly AddExpressionBuilder Instance = new AddExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.@add(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.@add(left, right);
         }
 
         [Serializable]
         internal sealed class SubtractExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal SubtractExpressionBuilder() { }
             internal static readonly SubtractExpressionBuilder Instance = new SubtractExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.subtract(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.subtract(left, right);
         }
 
         [Serializable]
@@ -131,14 +131,14 @@ namespace Morph.DataServices.Expressions {
         internal sealed class GreaterExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal GreaterExpressionBuilder() { }
             internal static readonly GreaterExpressionBuilder Instance = new GreaterExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.greater(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.greater(left, right);
         }
 
         [Serializable]
         internal sealed class GreaterEqualExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal GreaterEqualExpressionBuilder() { }
             internal static readonly GreaterEqualExpressionBuilder Instance = new GreaterEqualExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.greaterEqual(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.greaterEqual(left, right);
         }
 
         [Serializable]
@@ -159,7 +159,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class LessExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal LessExpressionBuilder() { }
             internal static readonly LessExpressionBuilder Instance = new LessExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.less(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.less(left, right);
         }
 
         [Serializable]
@@ -173,7 +173,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class LessEqualExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal LessEqualExpressionBuilder() { }
             internal static readonly LessEqualExpressionBuilder Instance = new LessEqualExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.lessEqual(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.lessEqual(left, right);
         }
 
         [Serializable]
@@ -187,7 +187,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class EqualExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal EqualExpressionBuilder() { }
             internal static readonly EqualExpressionBuilder Instance = new EqualExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.equal(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.equal(left, right);
         }
 
         [Serializable]
@@ -201,7 +201,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NotEqualExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal NotEqualExpressionBuilder() { }
             internal static readonly NotEqualExpressionBuilder Instance = new NotEqualExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.notEqual(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.notEqual(left, right);
         }
 
         [Serializable]
@@ -215,7 +215,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class OrExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal OrExpressionBuilder() { }
             internal static readonly OrExpressionBuilder Instance = new OrExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.Or(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.Or(left, right);
         }
 
         [Serializable]
@@ -229,7 +229,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class AndExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal AndExpressionBuilder() { }
             internal static readonly AndExpressionBuilder Instance = new AndExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Compilation.Operators.And(left, right);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression left, System.Linq.Expressions.Expression right) => Library.Compilation.Operators.And(left, right);
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class IfExpressionBuilder : OptimizedClosures.FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal IfExpressionBuilder() { }
             internal static readonly IfExpressionBuilder Instance = new IfExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression condition, System.Linq.Expressions.Expression whenTrue, System.Linq.Expressions.Expression whenFalse) => Compilation.Operators.If(condition, whenTrue, whenFalse);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression condition, System.Linq.Expressions.Expression whenTrue, System.Linq.Expressions.Expression whenFalse) => Library.Compilation.Operators.If(condition, whenTrue, whenFalse);
         }
 
         [Serializable]
@@ -416,7 +416,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NegateExpressionBuilder : FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal NegateExpressionBuilder() { }
             internal static readonly NegateExpressionBuilder Instance = new NegateExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression operand) => Compilation.Operators.unaryMinus(operand);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression operand) => Library.Compilation.Operators.unaryMinus(operand);
         }
 
         [Serializable]
@@ -430,7 +430,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NotExpressionBuilder : FSharpFunc<System.Linq.Expressions.Expression, System.Linq.Expressions.Expression> {
             internal NotExpressionBuilder() { }
             internal static readonly NotExpressionBuilder Instance = new NotExpressionBuilder();
-            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression operand) => Compilation.Operators.Not(operand);
+            public override System.Linq.Expressions.Expression Invoke(System.Linq.Expressions.Expression operand) => Library.Compilation.Operators.Not(operand);
         }
 
         /// <summary>
