@@ -865,7 +865,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 return text;
             }
-            StringAppendHelper.avx(builder, text, copyFrom);
+            builder.Append(text, copyFrom, text.Length - copyFrom);
             return builder.ToString();
         }
 
