@@ -1,3 +1,11 @@
+using Morph.Server.Dto.V1.Projects;
+using Morph.Server.Dto.V1.Tasks.Schedules;
+using Newtonsoft.Json;
+using DiagnosticLogDto = Morph.Server.Dto.V1.Tasks.DiagnosticLog;
+using RetryOnFailureDto = Morph.Server.Dto.V1.Tasks.RetryOnFailure;
+using RunTimeLimitDto = Morph.Server.Dto.V1.Tasks.RunTimeLimit;
+using TaskTriggersDto = Morph.Server.Dto.V1.Tasks.TaskTriggers;
+
 namespace Morph.Server.Dto.V1.Tasks;
 
 /// <summary>

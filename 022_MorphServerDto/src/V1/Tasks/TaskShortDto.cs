@@ -1,3 +1,8 @@
+using Morph.Server.Dto.V1.Tasks.Schedules;
+using Newtonsoft.Json;
+using RunTimeLimitDto = Morph.Server.Dto.V1.Tasks.RunTimeLimit;
+using TaskTriggersDto = Morph.Server.Dto.V1.Tasks.TaskTriggers;
+
 namespace Morph.Server.Dto.V1.Tasks;
 
 /// <summary>

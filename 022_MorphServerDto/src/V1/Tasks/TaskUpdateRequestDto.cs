@@ -1,3 +1,7 @@
+using DiagnosticLogDto = Morph.Server.Dto.V1.Tasks.DiagnosticLog;
+using RetryOnFailureDto = Morph.Server.Dto.V1.Tasks.RetryOnFailure;
+using RunTimeLimitDto = Morph.Server.Dto.V1.Tasks.RunTimeLimit;
+
 namespace Morph.Server.Dto.V1.Tasks;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using Morph.Server.Dto.V1.IdentityManagement.UserAttributes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

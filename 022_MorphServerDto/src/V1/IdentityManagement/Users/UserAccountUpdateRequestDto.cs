@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Morph.CSContracts.Network;
-using Morph.Server.Dto.V1.IdentityManagement.UserAttributes;
 using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;

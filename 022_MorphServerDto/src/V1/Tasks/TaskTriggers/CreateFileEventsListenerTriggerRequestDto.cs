@@ -1,3 +1,7 @@
+using Morph.Server.Dto.Validators;
+using Newtonsoft.Json;
+using System.ComponentModel.DataAnnotations;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 /// <summary>

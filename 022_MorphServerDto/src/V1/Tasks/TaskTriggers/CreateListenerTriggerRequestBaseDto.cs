@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using RunTimeLimitDto = Morph.Server.Dto.V1.Tasks.RunTimeLimit;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 /// <summary>

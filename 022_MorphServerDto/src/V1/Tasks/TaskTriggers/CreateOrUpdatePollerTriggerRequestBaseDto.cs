@@ -1,3 +1,6 @@
+using System.ComponentModel.DataAnnotations;
+using RunTimeLimitDto = Morph.Server.Dto.V1.Tasks.RunTimeLimit;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 public abstract class CreateOrUpdatePollerTriggerRequestBaseDto<TFilter> :

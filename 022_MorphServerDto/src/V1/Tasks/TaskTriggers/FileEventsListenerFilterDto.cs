@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using System.ComponentModel.DataAnnotations;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 public sealed class FileEventsListenerFilterDto : ListenerFilterBaseDto, IValidatableObject

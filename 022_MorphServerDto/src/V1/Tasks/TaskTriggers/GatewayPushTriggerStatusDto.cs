@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers;
 
 /// <summary>

@@ -1,3 +1,5 @@
+using Morph.Server.Dto.V1.WebAutomation.WebSpaces;
+
 namespace Morph.Server.Dto.V1.WebAutomation.WebSpacePermittedDomains;
 
 /// <summary>

@@ -1,0 +1,11 @@
+namespace Morph.Server.Dto.V1.Admin.WebHookGateway;
+
+public enum OnPushReceivedActionEnum
+{
+    Nothing,
+    TrigerTask,
+    NewTriggerTask,
+    DisabledBoundTask,
+    NewDisabledBoundTask,
+    TransferFilesAndPublishEvent
+}

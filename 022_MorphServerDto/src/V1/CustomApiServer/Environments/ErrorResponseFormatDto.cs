@@ -1,0 +1,7 @@
+namespace Morph.Server.Dto.V1.CustomApiServer.Environments;
+
+public enum ErrorResponseFormatDto
+{
+    Json,
+    XML
+}

@@ -1,0 +1,11 @@
+namespace Morph.Server.Dto.V1.IdentityManagement.AclIdentity;
+
+public enum SpaceAclAssignmentActionDto
+{
+    ViewEffectivePermissions,
+    View,
+    Edit,
+    Update,
+    Remove,
+    Delete
+}

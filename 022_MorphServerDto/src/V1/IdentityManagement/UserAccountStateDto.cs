@@ -1,0 +1,9 @@
+namespace Morph.Server.Dto.V1.IdentityManagement;
+
+public enum UserAccountStateDto
+{
+    Active,
+    Inactive,
+    Suspended,
+    Valid
+}

@@ -1,0 +1,6 @@
+namespace Morph.Server.Dto.V1.IdentityManagement.UserPermissionsConfiguration;
+
+public enum ServerWidePermissionDto
+{
+    ReadOnlyAccess
+}

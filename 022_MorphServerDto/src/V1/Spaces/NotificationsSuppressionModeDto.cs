@@ -1,0 +1,7 @@
+namespace Morph.Server.Dto.V1.Spaces;
+
+public enum NotificationsSuppressionModeDto
+{
+    NoSuppression,
+    RepetitiveErrorsSuppression
+}

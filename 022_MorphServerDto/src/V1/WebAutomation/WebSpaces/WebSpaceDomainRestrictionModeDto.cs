@@ -1,0 +1,8 @@
+namespace Morph.Server.Dto.V1.WebAutomation.WebSpaces;
+
+public enum WebSpaceDomainRestrictionModeDto
+{
+    PermitAny,
+    Allowlist,
+    Blocklist
+}
