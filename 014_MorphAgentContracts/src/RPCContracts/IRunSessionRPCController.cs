@@ -1,5 +1,4 @@
 using Morph.AgentContracts.RPCModels;
-using Morph.AgentContracts.RPCModels.Actions;
 using Morph.AgentContracts.RPCModels.RunSessions;
 using ProtoBuf.Grpc;
 using ProtoBuf.Grpc.Configuration;
