@@ -25,9 +25,13 @@ namespace Morph.AgentContracts.Behaviours
             clientRuntime.ClientMessageInspectors.Add(new CProcessAuthenticationClientInspector());
         }
 
+        /// <summary>
+        /// The service side needs the dispatch runtime of a WCF service host, which the WCF client libraries of this
+        /// runtime do not have; a service endpoint with this behaviour is refused rather than left unchecked.
+        /// </summary>
         public void ApplyDispatchBehavior(ServiceEndpoint endpoint, EndpointDispatcher endpointDispatcher)
         {
-            endpointDispatcher.DispatchRuntime.MessageInspectors.Add(new CProcessAuthenticationDispatchInspector());
+            throw new PlatformNotSupportedException("Checking the process token needs a WCF service host, which this runtime does not provide.");
         }
 
         public void Validate(ServiceEndpoint endpoint)

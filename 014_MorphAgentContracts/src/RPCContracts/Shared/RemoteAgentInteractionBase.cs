@@ -1,6 +1,7 @@
 using System;
 using System.ServiceModel;
 using System.Threading.Tasks;
+using Morph.AgentContracts.RPCContracts.Worker;
 using Morph.AgentContracts.RPCModels;
 
 namespace Morph.AgentContracts.RPCContracts.Shared
