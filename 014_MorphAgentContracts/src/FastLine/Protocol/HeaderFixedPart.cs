@@ -7,7 +7,7 @@ namespace Morph.AgentContracts.FastLine.Protocol;
 /// [7..38] Token, [39..54] StreamId, [55..58] MetadataLength, [59..62] RequestLength.
 /// The Request field has consistent length semantics: <c>RequestLength = 0</c> means
 /// <see langword="null"/> on both sender and receiver.</remarks>
-public readonly struct HeaderFixedPart
+public readonly partial struct HeaderFixedPart
 {
     /// <summary>
     /// Written by the sender as ProtocolConstants.Version at byte 5; a receiver can reject a frame
@@ -45,7 +45,7 @@ public readonly struct HeaderFixedPart
 /// The Request field has consistent length semantics: <c>RequestLength = 0</c> means
 /// <see langword="null"/> on both sender and receiver.
 /// </remarks>
-public readonly struct InlineUploadFixedPart
+public readonly partial struct InlineUploadFixedPart
 {
     /// <summary>
     /// Byte 5 of the frame, checked the same way as in the plain Header frame.

@@ -5,7 +5,7 @@ namespace Morph.AgentContracts.FastLine.Protocol;
 /// <summary>Body of the End frame (bytes 5–44 of the 45-byte frame).</summary>
 /// <remarks>Upload: client sends this to finalize.
 /// Download: server sends this with the container-set total after the last Data frame (hash only when the download request set RequestHash; always 40 bytes).</remarks>
-public readonly struct EndPayload
+public readonly partial struct EndPayload
 {
     /// <summary>
     /// For a download, this is the container set's total, not just the bytes of the last Data
