@@ -1,11 +1,11 @@
 namespace Morph.AgentContracts.RPCModels.CatalogOperations {
 
 	public enum AttachmentValueTypeDto {
-		RawText = 0,
+		TextExpression = 0,
 		CellText = 1,
 		/// <summary>
-		/// Nothing is 2, not 0, so an unset value reads as RawText.
+		/// CellNothing is 2, not 0, so an unset value reads as TextExpression.
 		/// </summary>
-		Nothing = 2
+		CellNothing = 2
 	}
 }

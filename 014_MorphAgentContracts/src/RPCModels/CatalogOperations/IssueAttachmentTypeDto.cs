@@ -3,7 +3,7 @@ namespace Morph.AgentContracts.RPCModels.CatalogOperations {
 		/// <summary>
 		/// These explicit integers cross the wire. Append new kinds rather than renumbering.
 		/// </summary>
-		CatalogItem = 0,
+		CatalogAsset = 0,
 		File = 1,
 		Folder = 2,
 		WebLink = 3,
