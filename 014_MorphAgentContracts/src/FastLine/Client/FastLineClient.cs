@@ -59,7 +59,7 @@ public sealed class FastLineClient
 
             try
             {
-                if (InlineTransferHelper.TryGetKnownLength(data, out var length) && length <= ProtocolConstants.InlineDataThreshold)
+                if (InlineTransferHelper.TryGetKnownLength(data, out var length) && InlineTransferHelper.CanInlineUpload(metadata, requestPayload, length))
                 {
                     var inline = await ReadAllAsync(data, length, ct).ConfigureAwait(false);
                     var hash = _options.ComputeHash ? SHA256.HashData(inline) : null;

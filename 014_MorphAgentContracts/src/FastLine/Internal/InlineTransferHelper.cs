@@ -33,10 +33,27 @@ internal static class InlineTransferHelper
         if (response is { Length: > 0 })
             return false;
 
+        return FitsInlineFrame(ProtocolConstants.InlineDownloadFixedPartSize, metadata, 0, length);
+    }
+
+    /// <summary>
+    /// An upload is inlined when its data is within the inline threshold and the whole frame (metadata and request
+    /// included) fits the inline frame limit.
+    /// </summary>
+    public static bool CanInlineUpload(StreamMetadata metadata, byte[]? request, long length)
+    {
+        if (length < 0 || length > ProtocolConstants.InlineDataThreshold)
+            return false;
+
+        return FitsInlineFrame(ProtocolConstants.InlineUploadFixedPartSize, metadata, request?.Length ?? 0, length);
+    }
+
+    private static bool FitsInlineFrame(int fixedPartSize, StreamMetadata metadata, int requestLength, long dataLength)
+    {
         var metadataWriter = new ArrayBufferWriter<byte>(256);
         Serializer.Serialize(metadataWriter, metadata ?? new StreamMetadata());
-        var frameLength = (long)ProtocolConstants.FrameHeaderSize + ProtocolConstants.InlineDownloadFixedPartSize
-            + metadataWriter.WrittenCount + length;
+        var frameLength = (long)ProtocolConstants.FrameHeaderSize + fixedPartSize
+            + metadataWriter.WrittenCount + requestLength + dataLength;
         return frameLength <= ProtocolConstants.MaxInlineFrameSize;
     }
 }
