@@ -12,7 +12,7 @@ namespace Morph.DataDrivers.Computations;
 /// a space when an item is added/updated, etc. It takes care of collecting the appropriate computations items from
 /// the server and the local project(s) in a transparent manner.
 /// </summary>
-public class ComputationMonitor : INotifyPropertyChanged, IDisposable, IAsyncDisposable {
+public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, IAsyncDisposable {
 
 	public enum MonitorState {
 		Disconnected,

@@ -14,7 +14,7 @@ using Morph.Server.Sdk.Events;
 
 namespace Morph.DataDrivers.Database
 {
-	public static class DatabaseUtil
+	public static partial class DatabaseUtil
 	{
 		/// <summary>
 		/// Databases tend to limit the number of parameters that can be supplied to a single select, insert delete etc query.

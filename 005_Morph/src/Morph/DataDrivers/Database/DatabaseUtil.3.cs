@@ -6,7 +6,7 @@ namespace Morph.DataDrivers.Database
     /// <summary>
     /// Helpers for splitting work on numeric ranges.
     /// </summary>
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Divides a range of natural numbers into consecutive buckets of given length

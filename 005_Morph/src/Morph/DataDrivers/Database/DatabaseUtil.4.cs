@@ -9,7 +9,7 @@ using System.Data.Common;
 
 namespace Morph.DataDrivers.Database
 {
-	public static class DatabaseUtil
+	public static partial class DatabaseUtil
 	{
 
 		/// <summary>

@@ -12,7 +12,7 @@ using System.Threading;
 
 namespace Morph.DataDrivers.Database
 {
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Creates a uniquely named table, fills it from dataset in batches of 100, and drops it if

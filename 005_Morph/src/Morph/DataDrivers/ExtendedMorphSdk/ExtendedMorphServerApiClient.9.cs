@@ -6,7 +6,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk;
 
 public sealed partial class ExtendedMorphServerApiClient : MorphServerApiClient, IExtendedMorphServerApiClient
 {
-    public class SearchOptions
+    public partial class SearchOptions
     {
         /// <summary>
         /// An all-empty Guid stands for the root folder.

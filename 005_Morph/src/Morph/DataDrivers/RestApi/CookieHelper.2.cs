@@ -10,7 +10,7 @@ namespace Morph.DataDrivers.RestApi
     /// This helper class can extract cookies from a <see cref="CookieContainer"/>, which relies
     /// on internal implementation of <see cref="CookieContainer"/>.
     /// </summary>
-    public static class CookieHelper
+    public static partial class CookieHelper
     {
         /// <summary>
         /// Extracts a list of cookies from a <see cref="CookieContainer"/>

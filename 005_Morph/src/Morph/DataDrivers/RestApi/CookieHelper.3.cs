@@ -6,7 +6,7 @@ using System.Reflection;
 
 namespace Morph.DataDrivers.RestApi
 {
-    public static class CookieHelper
+    public static partial class CookieHelper
     {
         /// <summary>
         /// Lists every cookie across all domains by reading the container's private fields through

@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace Morph.DataDrivers.RestApi
 {
-    public static class CookieHelper
+    public static partial class CookieHelper
     {
         public static IEnumerable<Cookie> GetAllCookies(this CookieContainer container)
         {

@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace Morph.DataDrivers.RestApi
 {
-    public static class CookieHelper
+    public static partial class CookieHelper
     {
         /// <summary>
         /// Lazy: the fields are read on first enumeration. Yields every cookie across all domains,

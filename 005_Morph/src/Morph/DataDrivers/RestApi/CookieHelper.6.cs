@@ -9,7 +9,7 @@ namespace Morph.DataDrivers.RestApi
 	/// <summary>
 	/// Helper class to enumerate cookies stored in a <see cref="CookieContainer"/>.
 	/// </summary>
-	public static class CookieHelper
+	public static partial class CookieHelper
 	{
 		/// <summary>
 		/// Enumerates cookies from the specified container.

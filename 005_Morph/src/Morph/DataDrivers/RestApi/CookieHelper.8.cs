@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace Morph.DataDrivers.RestApi
 {
-	public static class CookieHelper
+	public static partial class CookieHelper
 	{
 		/// <summary>
 		/// Provides an enumerator for all cookies of the given cookie container

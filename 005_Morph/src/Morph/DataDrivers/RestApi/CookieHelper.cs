@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace Morph.DataDrivers.RestApi
 {
-	public static class CookieHelper
+	public static partial class CookieHelper
 	{
 		/// <summary>
 		/// Reads the container's non-public domain table through reflection, because the public API

@@ -15,7 +15,7 @@ namespace Morph.DataDrivers.WebRequests
     /// depend on the row is resolved once up front, and only the row lookups happen inside the
     /// loop.
     /// </summary>
-    public static class IterateWebRequestBuilder
+    public static partial class IterateWebRequestBuilder
     {
         /// <summary>
         /// Builds a sequence of web requests, every single web request contains data specified in a IterateWebRequestAction.

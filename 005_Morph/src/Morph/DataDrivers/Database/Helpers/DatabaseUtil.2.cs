@@ -7,7 +7,7 @@ using Tug = System.Tuple<int, int>;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Splits the inclusive range [Item1, Item2] into consecutive inclusive chunks of stride

@@ -8,7 +8,7 @@ namespace Morph.DataDrivers.Database.Helpers
     /// <summary>
     /// Generic static utility functions for databases
     /// </summary>
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Group row numbers

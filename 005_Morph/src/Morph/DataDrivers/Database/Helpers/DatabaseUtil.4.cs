@@ -6,7 +6,7 @@ using Morph.DataServices.Instructions.Db.Parameters;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Splits an inclusive row range into consecutive inclusive batches; only the last batch

@@ -8,7 +8,7 @@ using Morph.FSContracts.Utils;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Splits the inclusive range [Item1, Item2] into consecutive batches of batchSize, and

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
-    public static class DatabaseUtil
+    public static partial class DatabaseUtil
     {
         /// <summary>
         /// Splits an inclusive range into chunks of chunkSize, and the last chunk may be shorter.

@@ -15,7 +15,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 namespace Morph.DataDrivers.Database.Helpers {
-    public static class DatabaseUtil {
+    public static partial class DatabaseUtil {
         public static void ForbidDialects(SqlDialectBase currentDialect, params Type[] forbiddenDialectTypes) {
             var d = currentDialect;
             if (Array.Exists(forbiddenDialectTypes, a => a.IsInstanceOfType(d))) throw new UnsupportedSqlDialectException(d);

@@ -1,0 +1,44 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.InternalModels;
+
+namespace Morph.Server.Sdk.Client
+{
+    /// <summary>The calls a program makes on a server: status, sessions, and the files of a space.</summary>
+    public interface IMorphServerApiClient : IDisposable
+    {
+        ClientConfiguration Config { get; }
+
+        HttpSecurityState HttpSecurityState { get; }
+
+        Task<ServerStatus> GetServerStatusAsync(CancellationToken cancellationToken);
+
+        Task<SpacesList> GetSpacesListAsync(CancellationToken cancellationToken);
+
+        Task<SpaceStatus> GetSpaceStatusAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken);
+
+        Task<ApiSession> OpenSessionAsync(OpenSessionRequest openSessionRequest, CancellationToken cancellationToken);
+
+        Task CloseSessionAsync(ApiSession apiSession, CancellationToken cancellationToken);
+
+        Task<SpaceBrowsingInfo> SpaceBrowseAsync(ApiSession apiSession, string spaceName, string folderPath, CancellationToken cancellationToken);
+
+        Task<bool> SpaceFileExistsAsync(ApiSession apiSession, string spaceName, string serverFilePath, CancellationToken cancellationToken);
+
+        Task SpaceDeleteFileAsync(ApiSession apiSession, string spaceName, string serverFilePath, CancellationToken cancellationToken);
+
+        Task SpaceRenameFileAsync(ApiSession apiSession, string spaceName, string folderPath, string oldFileName, string newFileName, CancellationToken cancellationToken);
+
+        Task SpaceCreateFolderAsync(ApiSession apiSession, string spaceName, string parentFolderPath, string folderName, bool createIfDoesNotExist, CancellationToken cancellationToken);
+
+        Task SpaceDeleteFolderAsync(ApiSession apiSession, string spaceName, string folderPath, bool deleteFilesInside, CancellationToken cancellationToken);
+
+        Task SpaceRenameFolderAsync(ApiSession apiSession, string spaceName, string parentFolderPath, string oldFolderName, string newFolderName, bool replaceIfExists, CancellationToken cancellationToken);
+
+        Task<ServerStreamingData> SpaceOpenStreamingDataAsync(ApiSession apiSession, string spaceName, string remoteFilePath, CancellationToken cancellationToken);
+
+        Task SpaceUploadPushDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadContiniousStreamRequest request, PushStreamCallback pushStreamCallback, CancellationToken cancellationToken);
+    }
+}

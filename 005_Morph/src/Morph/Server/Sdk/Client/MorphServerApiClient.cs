@@ -1,0 +1,542 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.Server.Sdk.Dto;
+using Morph.Server.Sdk.Events;
+using Morph.Server.Sdk.Exceptions;
+using Morph.Server.Sdk.Helper;
+using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.InternalModels;
+using Newtonsoft.Json.Linq;
+
+namespace Morph.Server.Sdk.Client
+{
+    /// <summary>
+    /// The client of one server. Every call runs with the time limit of its kind (a short call or a file
+    /// transfer); a call whose session the server no longer accepts is sent once more after the
+    /// configuration's session refresher got a new token.
+    /// </summary>
+    public class MorphServerApiClient : IMorphServerApiClient
+    {
+        /// <summary>The header a session's token travels in.</summary>
+        public const string AuthHeaderName = "X-TordaNix-Auth";
+
+        private bool disposed;
+
+        public MorphServerApiClient(Uri apiHost)
+            : this(new ClientConfiguration { ApiUri = apiHost })
+        {
+        }
+
+        public MorphServerApiClient(ClientConfiguration clientConfiguration)
+        {
+            Config = clientConfiguration ?? throw new ArgumentNullException(nameof(clientConfiguration));
+            if (Config.ApiUri == null)
+            {
+                throw new ArgumentException("The server address is not set", nameof(clientConfiguration));
+            }
+            HttpSecurityState = Config.HttpSecurityState;
+            var baseAddress = ApplySecurityState(Config.ApiUri, Config.HttpSecurityState);
+            var handler = new HttpClientHandler
+            {
+                AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
+            };
+            if (Config.ServerCertificateCustomValidationCallback != null)
+            {
+                handler.ServerCertificateCustomValidationCallback = Config.ServerCertificateCustomValidationCallback;
+            }
+            RestClient = ConstructRestApiClient(BuildHttpClient(Config, handler), baseAddress, Config);
+        }
+
+        public ClientConfiguration Config { get; }
+
+        public HttpSecurityState HttpSecurityState { get; protected set; }
+
+        protected IRestClient RestClient { get; }
+
+        public event EventHandler<FileTransferProgressEventArgs> OnDataDownloadProgress;
+
+        public event EventHandler<FileTransferProgressEventArgs> OnDataUploadProgress;
+
+        protected virtual HttpClient BuildHttpClient(ClientConfiguration config, HttpClientHandler httpClientHandler)
+        {
+            // Time limits are set per call (see Wrapped*), so that a file transfer may run longer than a short call.
+            return new HttpClient(httpClientHandler, disposeHandler: true)
+            {
+                Timeout = Timeout.InfiniteTimeSpan
+            };
+        }
+
+        protected virtual IRestClient ConstructRestApiClient(HttpClient httpClient, Uri baseAddress, ClientConfiguration clientConfiguration)
+        {
+            return new MorphServerRestClient(httpClient, baseAddress, new NewtonsoftJsonSerializer(), clientConfiguration.LegacySessionRefresher, clientConfiguration.HttpSecurityState);
+        }
+
+        protected internal void TriggerOnDataDownloadProgress(FileTransferProgressEventArgs e)
+        {
+            OnDataDownloadProgress?.Invoke(this, e);
+        }
+
+        protected internal void TriggerOnDataUploadProgress(FileTransferProgressEventArgs e)
+        {
+            OnDataUploadProgress?.Invoke(this, e);
+        }
+
+        /// <summary>The data of a succeeded result, mapped; the error of a failed one is thrown.</summary>
+        protected TResult MapOrFail<TDto, TResult>(ApiResult<TDto> apiResult, Func<TDto, TResult> map)
+        {
+            if (apiResult == null)
+            {
+                throw new ArgumentNullException(nameof(apiResult));
+            }
+            if (!apiResult.IsSucceed)
+            {
+                throw apiResult.Error;
+            }
+            return map(apiResult.Data);
+        }
+
+        /// <summary>Runs a call that needs no session, within the time limit of its kind.</summary>
+        protected internal async Task<TResult> WrappedNoSession<TResult>(Func<CancellationToken, Task<TResult>> operation, CancellationToken cancellationToken, OperationType operationType)
+        {
+            EnsureNotDisposed();
+            using (var linked = LinkWithTimeout(cancellationToken, operationType))
+            {
+                try
+                {
+                    return await operation(linked.Token).ConfigureAwait(false);
+                }
+                catch (OperationCanceledException) when (!cancellationToken.IsCancellationRequested && linked.IsCancellationRequested)
+                {
+                    throw new TimeoutException($"The server did not answer within {TimeoutOf(operationType)}.");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs a call of a session. When the server no longer accepts the session's token and a refresher
+        /// is configured, the call is sent once more with the token the refresher got.
+        /// </summary>
+        protected internal async Task<TResult> WrappedWithSession<TResult>(Func<ApiSession, CancellationToken, Task<TResult>> operation, CancellationToken cancellationToken, OperationType operationType, ApiSession apiSession)
+        {
+            if (apiSession == null)
+            {
+                throw new ArgumentNullException(nameof(apiSession));
+            }
+            if (apiSession.IsClosed)
+            {
+                throw new ObjectDisposedException(nameof(ApiSession), "The session is closed");
+            }
+            try
+            {
+                return await WrappedNoSession(t => operation(apiSession, t), cancellationToken, operationType).ConfigureAwait(false);
+            }
+            catch (MorphApiUnauthorizedException) when (Config.LegacySessionRefresher != null && !apiSession.IsAnonymous)
+            {
+                if (!await Config.LegacySessionRefresher.RefreshSessionAsync(apiSession, cancellationToken).ConfigureAwait(false))
+                {
+                    throw;
+                }
+                return await WrappedNoSession(t => operation(apiSession, t), cancellationToken, operationType).ConfigureAwait(false);
+            }
+        }
+
+        public Task<ServerStatus> GetServerStatusAsync(CancellationToken cancellationToken)
+        {
+            return WrappedNoSession(async t =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("server", "status"), null, null, t).ConfigureAwait(false);
+                return MapOrFail(result, ToServerStatus);
+            }, cancellationToken, OperationType.ShortOperation);
+        }
+
+        public Task<SpacesList> GetSpacesListAsync(CancellationToken cancellationToken)
+        {
+            return WrappedNoSession(async t =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("spaces", "list"), null, null, t).ConfigureAwait(false);
+                return MapOrFail(result, dto => new SpacesList
+                {
+                    Items = (dto?["Values"] as JArray ?? dto?["values"] as JArray ?? new JArray())
+                        .OfType<JObject>()
+                        .Select(x => new SpacesListItem
+                        {
+                            SpaceName = Value<string>(x, "SpaceName"),
+                            IsPublic = Value<bool>(x, "IsPublic")
+                        })
+                        .ToList()
+                });
+            }, cancellationToken, OperationType.ShortOperation);
+        }
+
+        public Task<SpaceStatus> GetSpaceStatusAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("spaces", spaceName, "status"), null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, dto => new SpaceStatus
+                {
+                    SpaceName = Value<string>(dto, "SpaceName"),
+                    IsPublic = Value<bool>(dto, "IsPublic"),
+                    SpaceDescription = Value<string>(dto, "SpaceDescription"),
+                    UserPermissions = (dto?.GetValue("UserPermissions", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                        .Select(x => Enum.TryParse<UserSpacePermission>(x.ToString(), true, out var p) ? p : UserSpacePermission.Unknown)
+                        .Where(p => p != UserSpacePermission.Unknown)
+                        .ToList()
+                });
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        /// <summary>
+        /// Opens a session on a space. A space without a password gives an anonymous session; otherwise the
+        /// password is proven by the server's challenge (a nonce) and never sent itself.
+        /// </summary>
+        public async Task<ApiSession> OpenSessionAsync(OpenSessionRequest openSessionRequest, CancellationToken cancellationToken)
+        {
+            if (openSessionRequest == null)
+            {
+                throw new ArgumentNullException(nameof(openSessionRequest));
+            }
+            EnsureSpaceName(openSessionRequest.SpaceName);
+            if (string.IsNullOrEmpty(openSessionRequest.Password))
+            {
+                return ApiSession.Anonymous(openSessionRequest.SpaceName);
+            }
+            return await WrappedNoSession(async t =>
+            {
+                var nonceResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "nonce"),
+                    new JObject { ["UserName"] = openSessionRequest.SpaceName }, null, null, t).ConfigureAwait(false);
+                var nonce = MapOrFail(nonceResult, dto => Value<string>(dto, "Nonce"));
+                var clientSeed = Guid.NewGuid().ToString("N");
+                var passwordHash = HexSha256(HexSha256(openSessionRequest.Password) + nonce + clientSeed);
+                var loginResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "login"), new JObject
+                {
+                    ["RequestToken"] = nonce,
+                    ["ClientSeed"] = clientSeed,
+                    ["Password"] = passwordHash,
+                    ["UserName"] = openSessionRequest.SpaceName,
+                    ["Provider"] = "Space"
+                }, null, null, t).ConfigureAwait(false);
+                var token = MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
+                return ApiSession.Create(token, this);
+            }, cancellationToken, OperationType.ShortOperation).ConfigureAwait(false);
+        }
+
+        public Task CloseSessionAsync(ApiSession apiSession, CancellationToken cancellationToken)
+        {
+            if (apiSession == null)
+            {
+                throw new ArgumentNullException(nameof(apiSession));
+            }
+            if (apiSession.IsAnonymous || disposed)
+            {
+                return Task.CompletedTask;
+            }
+            return WrappedNoSession(async t =>
+            {
+                var result = await RestClient.PostAsync<NoContentRequest, NoContentResult>(UrlHelper.JoinUrl("auth", "logout"), null, null, Headers(apiSession), t).ConfigureAwait(false);
+                return MapOrFail(result, x => x);
+            }, cancellationToken, OperationType.ShortOperation);
+        }
+
+        public Task<SpaceBrowsingInfo> SpaceBrowseAsync(ApiSession apiSession, string spaceName, string folderPath, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("space", spaceName, "browse", folderPath), null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, ToSpaceBrowsingInfo);
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        public Task<bool> SpaceFileExistsAsync(ApiSession apiSession, string spaceName, string serverFilePath, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            if (string.IsNullOrEmpty(serverFilePath))
+            {
+                throw new ArgumentException("The file path is empty", nameof(serverFilePath));
+            }
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.HeadAsync<NoContentResult>(UrlHelper.JoinUrl("space", spaceName, "files", serverFilePath), null, Headers(s), t).ConfigureAwait(false);
+                if (result.IsSucceed)
+                {
+                    return true;
+                }
+                if (result.Error is MorphApiNotFoundException)
+                {
+                    return false;
+                }
+                throw result.Error;
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        public Task SpaceDeleteFileAsync(ApiSession apiSession, string spaceName, string serverFilePath, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.DeleteAsync<NoContentResult>(UrlHelper.JoinUrl("space", spaceName, "files", serverFilePath), null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, x => x);
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        public Task SpaceRenameFileAsync(ApiSession apiSession, string spaceName, string folderPath, string oldFileName, string newFileName, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            var request = new JObject
+            {
+                ["FolderPath"] = folderPath,
+                ["Name"] = oldFileName ?? throw new ArgumentNullException(nameof(oldFileName)),
+                ["NewName"] = newFileName ?? throw new ArgumentNullException(nameof(newFileName))
+            };
+            return PostSpaceOperationAsync(apiSession, spaceName, "filesops", "rename", request, cancellationToken);
+        }
+
+        /// <summary>Creates a folder; <paramref name="createIfDoesNotExist"/> true makes an existing folder an error.</summary>
+        public Task SpaceCreateFolderAsync(ApiSession apiSession, string spaceName, string parentFolderPath, string folderName, bool createIfDoesNotExist, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            var request = new JObject
+            {
+                ["FolderPath"] = parentFolderPath,
+                ["FolderName"] = folderName ?? throw new ArgumentNullException(nameof(folderName)),
+                ["FailIfExists"] = createIfDoesNotExist
+            };
+            return PostSpaceOperationAsync(apiSession, spaceName, "foldersops", "create", request, cancellationToken);
+        }
+
+        /// <summary>Deletes a folder with all it holds; <paramref name="deleteFilesInside"/> true makes a missing folder an error.</summary>
+        public Task SpaceDeleteFolderAsync(ApiSession apiSession, string spaceName, string folderPath, bool deleteFilesInside, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            var request = new JObject
+            {
+                ["FolderPath"] = folderPath ?? throw new ArgumentNullException(nameof(folderPath)),
+                ["FailIfNotFound"] = deleteFilesInside
+            };
+            return PostSpaceOperationAsync(apiSession, spaceName, "foldersops", "delete", request, cancellationToken);
+        }
+
+        public Task SpaceRenameFolderAsync(ApiSession apiSession, string spaceName, string parentFolderPath, string oldFolderName, string newFolderName, bool replaceIfExists, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            var request = new JObject
+            {
+                ["FolderPath"] = parentFolderPath,
+                ["Name"] = oldFolderName ?? throw new ArgumentNullException(nameof(oldFolderName)),
+                ["NewName"] = newFolderName ?? throw new ArgumentNullException(nameof(newFolderName)),
+                ["FailIfExists"] = !replaceIfExists
+            };
+            return PostSpaceOperationAsync(apiSession, spaceName, "foldersops", "rename", request, cancellationToken);
+        }
+
+        public Task<ServerStreamingData> SpaceOpenStreamingDataAsync(ApiSession apiSession, string spaceName, string remoteFilePath, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.RetrieveFileGetAsync(UrlHelper.JoinUrl("space", spaceName, "files", remoteFilePath), null, Headers(s), TriggerOnDataDownloadProgress, t).ConfigureAwait(false);
+                return MapOrFail(result, x => new ServerStreamingData(x.Stream, x.FileName, x.FileSize));
+            }, cancellationToken, OperationType.File, apiSession);
+        }
+
+        /// <summary>Uploads a file whose body the callback writes; an existing file is replaced only when the request says so.</summary>
+        public Task SpaceUploadPushDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadContiniousStreamRequest request, PushStreamCallback pushStreamCallback, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            if (request == null)
+            {
+                throw new ArgumentNullException(nameof(request));
+            }
+            if (pushStreamCallback == null)
+            {
+                throw new ArgumentNullException(nameof(pushStreamCallback));
+            }
+            return WrappedWithSession(async (s, t) =>
+            {
+                var data = new PushFileStreamData
+                {
+                    FileName = request.FileName,
+                    IfMatch = request.IfMatch,
+                    PushCallback = pushStreamCallback
+                };
+                var method = request.OverwriteExistingFile ? HttpMethod.Put : HttpMethod.Post;
+                var result = await RestClient.PushStreamAsync<NoContentResult>(method, UrlHelper.JoinUrl("space", spaceName, "files", request.ServerFolder), data, null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, x => x);
+            }, cancellationToken, OperationType.File, apiSession);
+        }
+
+        public virtual void Dispose()
+        {
+            if (disposed)
+            {
+                return;
+            }
+            disposed = true;
+            RestClient?.Dispose();
+        }
+
+        private Task PostSpaceOperationAsync(ApiSession apiSession, string spaceName, string controller, string operation, JObject request, CancellationToken cancellationToken)
+        {
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.PostAsync<JObject, NoContentResult>(UrlHelper.JoinUrl("space", spaceName, controller, operation), request, null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, x => x);
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        /// <summary>The headers of a session's request: its token, unless it is anonymous.</summary>
+        protected static HeadersCollection Headers(ApiSession apiSession)
+        {
+            var headers = new HeadersCollection();
+            if (apiSession != null && !apiSession.IsAnonymous && !string.IsNullOrEmpty(apiSession.AuthToken))
+            {
+                headers.Add(AuthHeaderName, apiSession.AuthToken);
+            }
+            return headers;
+        }
+
+        private CancellationTokenSource LinkWithTimeout(CancellationToken cancellationToken, OperationType operationType)
+        {
+            var linked = CancellationTokenSource.CreateLinkedTokenSource(cancellationToken);
+            var timeout = TimeoutOf(operationType);
+            if (timeout > TimeSpan.Zero && timeout != Timeout.InfiniteTimeSpan)
+            {
+                linked.CancelAfter(timeout);
+            }
+            return linked;
+        }
+
+        private TimeSpan TimeoutOf(OperationType operationType)
+        {
+            return operationType == OperationType.File ? Config.FileTransferTimeout : Config.OperationTimeout;
+        }
+
+        private void EnsureNotDisposed()
+        {
+            if (disposed)
+            {
+                throw new ObjectDisposedException(nameof(MorphServerApiClient));
+            }
+        }
+
+        private static void EnsureSpaceName(string spaceName)
+        {
+            if (string.IsNullOrWhiteSpace(spaceName))
+            {
+                throw new ArgumentException("The space name is empty", nameof(spaceName));
+            }
+        }
+
+        private static Uri ApplySecurityState(Uri uri, HttpSecurityState state)
+        {
+            var builder = new UriBuilder(uri);
+            if (state == HttpSecurityState.ForceHttps && builder.Scheme == Uri.UriSchemeHttp)
+            {
+                builder.Scheme = Uri.UriSchemeHttps;
+                if (builder.Port == 80)
+                {
+                    builder.Port = -1;
+                }
+            }
+            else if (state == HttpSecurityState.ForceHttp && builder.Scheme == Uri.UriSchemeHttps)
+            {
+                builder.Scheme = Uri.UriSchemeHttp;
+                if (builder.Port == 443)
+                {
+                    builder.Port = -1;
+                }
+            }
+            return builder.Uri;
+        }
+
+        private static string HexSha256(string text)
+        {
+            using (var sha = SHA256.Create())
+            {
+                return Convert.ToHexString(sha.ComputeHash(Encoding.UTF8.GetBytes(text ?? string.Empty)));
+            }
+        }
+
+        private static T Value<T>(JObject obj, string name)
+        {
+            var token = obj?.GetValue(name, StringComparison.OrdinalIgnoreCase);
+            if (token == null || token.Type == JTokenType.Null)
+            {
+                return default(T);
+            }
+            return token.ToObject<T>();
+        }
+
+        private static ServerStatus ToServerStatus(JObject dto)
+        {
+            var status = new ServerStatus
+            {
+                StatusMessage = Value<string>(dto, "StatusMessage")
+            };
+            var code = dto?.GetValue("StatusCode", StringComparison.OrdinalIgnoreCase);
+            // The server names its states Started, Starting, Stopping and Error (as text or as their number).
+            var codeText = code == null ? null : code.Type == JTokenType.Integer ? ((int)code).ToString(CultureInfo.InvariantCulture) : code.ToString();
+            switch (codeText?.ToLowerInvariant())
+            {
+                case "started":
+                case "ready":
+                case "0":
+                    status.StatusCode = ServerStatusCode.Ready;
+                    break;
+                case "starting":
+                case "stopping":
+                case "working":
+                case "1":
+                    status.StatusCode = ServerStatusCode.Working;
+                    break;
+                default:
+                    status.StatusCode = ServerStatusCode.Error;
+                    break;
+            }
+            if (Version.TryParse(Value<string>(dto, "Version") ?? string.Empty, out var version))
+            {
+                status.Version = version;
+            }
+            if (Guid.TryParse(Value<string>(dto, "InstanceRunId") ?? string.Empty, out var runId))
+            {
+                status.InstanceRunId = runId;
+            }
+            return status;
+        }
+
+        private static SpaceBrowsingInfo ToSpaceBrowsingInfo(JObject dto)
+        {
+            IEnumerable<JObject> Items(string name) => (dto?.GetValue(name, StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray()).OfType<JObject>();
+            return new SpaceBrowsingInfo
+            {
+                SpaceName = Value<string>(dto, "SpaceName"),
+                FreeSpaceBytes = Value<long>(dto, "FreeSpaceBytes"),
+                Files = Items("Files").Select(x => new SpaceFileInfo
+                {
+                    Name = Value<string>(x, "Name"),
+                    Extension = Value<string>(x, "Extension"),
+                    FileSizeBytes = Value<long>(x, "FileSizeBytes"),
+                    LastModified = Value<DateTime>(x, "LastModified"),
+                    LastModifiedTimestamp = Value<long?>(x, "LastModifiedTimestamp") ?? 0,
+                    IsHidden = Value<bool>(x, "IsHidden")
+                }).ToList(),
+                Folders = Items("Folders").Select(x => new SpaceFolderInfo
+                {
+                    Name = Value<string>(x, "Name"),
+                    LastModified = Value<DateTime>(x, "LastModified"),
+                    IsHidden = Value<bool>(x, "IsHidden")
+                }).ToList()
+            };
+        }
+    }
+}
