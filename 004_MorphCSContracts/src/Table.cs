@@ -19,7 +19,7 @@ namespace Morph.CSContracts
 	/// A named chain of actions with canvas layout, a note, result columns and an analysis view,
 	/// persisted through Read and Save.
 	/// </summary>
-	public class Table : IXmlPersistable
+	public class Table : ModelObject, IXmlPersistable
 	{
 		public Table()
 			: this(String.Empty)
@@ -41,7 +41,7 @@ namespace Morph.CSContracts
 		#region Name
 		private String _name = String.Empty;
 
-		public String Name
+		public override String Name
 		{
 			get { return _name; }
 			set { _name = value; }
@@ -129,7 +129,7 @@ namespace Morph.CSContracts
 
 		private ActionCollection _actions;
 
-		public ActionCollection Actions
+		public override ActionCollection Actions
 		{
 			get { return _actions; }
 			set { _actions = value; }

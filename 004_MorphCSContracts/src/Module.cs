@@ -1,0 +1,209 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// A module of a project: its parameters and its groups of tables. The result table, when set, is the table
+    /// whose output a call of the module returns. Saved as an element with the attributes Name, Note, AutoRun,
+    /// CallersRequireRecalculation and ResultTable (the result table's name) and the children Parameters and
+    /// Groups.
+    /// </summary>
+    public class Module : IXmlPersistable
+    {
+        public const string DefaultGroupName = "Group";
+
+        private string name = string.Empty;
+        private string note = string.Empty;
+        private ParameterCollection parameters = new ParameterCollection();
+
+        public Module() : this(string.Empty)
+        {
+        }
+
+        public Module(string name)
+        {
+            Name = name;
+            Groups = new GroupCollection(this);
+            ResultTable = FSharpOption<Table>.None;
+            RunErrors = Array.Empty<Error>();
+            RunWarnings = Array.Empty<Warning>();
+        }
+
+        public string Name
+        {
+            get { return name; }
+            set { name = value ?? string.Empty; }
+        }
+
+        public string DisplayName => Name;
+
+        public string Note
+        {
+            get { return note; }
+            set { note = value ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// The project the module belongs to; set when the module is added to a project's modules.
+        /// </summary>
+        public Project Project { get; set; }
+
+        public ParameterCollection Parameters
+        {
+            get { return parameters; }
+            set { parameters = value ?? new ParameterCollection(); }
+        }
+
+        public GroupCollection Groups { get; private set; }
+
+        /// <summary>
+        /// The tables of all groups, group by group.
+        /// </summary>
+        public IEnumerable<Table> Tables => Groups.SelectMany(g => g.Tables);
+
+        public IEnumerable<ModelObject> ModelObjects => Tables;
+
+        public IEnumerable<ActionBase> Actions => Tables.SelectMany(t => t.Actions);
+
+        /// <summary>
+        /// The table whose output a call of the module returns; None when the module returns no table.
+        /// </summary>
+        public FSharpOption<Table> ResultTable { get; set; }
+
+        public string ResultTableName => ResultTable?.Value?.Name ?? string.Empty;
+
+        /// <summary>
+        /// Whether the module's actions are calculated as soon as the project is opened.
+        /// </summary>
+        public bool AutoRun { get; set; }
+
+        /// <summary>
+        /// Whether a module calling this one must recalculate when this module changes.
+        /// </summary>
+        public bool CallersRequireRecalculation { get; set; }
+
+        /// <summary>
+        /// Errors and warnings of the last run that belong to the module rather than to one action.
+        /// </summary>
+        public Error[] RunErrors { get; set; }
+
+        public Warning[] RunWarnings { get; set; }
+
+        public bool IsResultTable(Table table)
+        {
+            return table != null && ResultTable != null && ReferenceEquals(ResultTable.Value, table);
+        }
+
+        /// <summary>
+        /// The table of the given name in any group, or null.
+        /// </summary>
+        public Table FindTableByName(string tableName)
+        {
+            if (tableName == null)
+            {
+                return null;
+            }
+
+            foreach (Group group in Groups)
+            {
+                Table table = group.Tables.FindByKey(tableName);
+                if (table != null)
+                {
+                    return table;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// A group name not used in the module: "Group 1", "Group 2", ...
+        /// </summary>
+        public string GetNewGroupName()
+        {
+            int number = 1;
+            while (Groups.KeyExists(DefaultGroupName + " " + number))
+            {
+                number++;
+            }
+            return DefaultGroupName + " " + number;
+        }
+
+        /// <summary>
+        /// Resolves what refers to other tables by name, once all tables are read.
+        /// </summary>
+        public void ReadReferences()
+        {
+            Groups.ReadReferences();
+        }
+
+        public void Read(XElement data)
+        {
+            Name = (string)data.Attribute("Name") ?? string.Empty;
+            Note = (string)data.Attribute("Note") ?? string.Empty;
+            AutoRun = (bool?)data.Attribute("AutoRun") ?? false;
+            CallersRequireRecalculation = (bool?)data.Attribute("CallersRequireRecalculation") ?? false;
+
+            Parameters = new ParameterCollection();
+            Parameters.Read(data.Element("Parameters"));
+
+            Groups.Clear();
+            XElement groups = data.Element("Groups");
+            if (groups != null)
+            {
+                Groups.Read(groups);
+            }
+
+            string resultTableName = (string)data.Attribute("ResultTable");
+            Table resultTable = string.IsNullOrEmpty(resultTableName) ? null : FindTableByName(resultTableName);
+            ResultTable = resultTable == null ? FSharpOption<Table>.None : FSharpOption<Table>.Some(resultTable);
+        }
+
+        public XElement Save(string name)
+        {
+            return new XElement(name,
+                new XAttribute("Name", Name),
+                new XAttribute("Note", Note),
+                new XAttribute("AutoRun", AutoRun),
+                new XAttribute("CallersRequireRecalculation", CallersRequireRecalculation),
+                new XAttribute("ResultTable", ResultTableName),
+                Parameters.Save("Parameters"),
+                Groups.Save("Groups"));
+        }
+
+        /// <summary>
+        /// A copy of the module, its parameters, groups and tables, not yet in a project; the result table of the
+        /// copy is the copy of the result table.
+        /// </summary>
+        public Module Clone()
+        {
+            Module module = new Module(Name)
+            {
+                Note = Note,
+                AutoRun = AutoRun,
+                CallersRequireRecalculation = CallersRequireRecalculation,
+                Parameters = Parameters.Clone(),
+            };
+
+            foreach (Group group in Groups)
+            {
+                module.Groups.Add(group.Clone());
+            }
+
+            Table resultTable = module.FindTableByName(ResultTableName);
+            module.ResultTable = resultTable == null ? FSharpOption<Table>.None : FSharpOption<Table>.Some(resultTable);
+            return module;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

@@ -1,0 +1,239 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Parameters;
+
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// A project: its modules (one of them the start module, which a run starts from) and the data connectors its
+    /// actions share. A project file is XML: a root element Project with the attributes Id, StartModule, Note and
+    /// the documentation settings, holding DataConnectors (one element per connector, named after its class) and
+    /// Modules (one Module element per module).
+    /// </summary>
+    public class Project
+    {
+        public const string STR_FileExtension = ".morph";
+        public const string RootElementName = "Project";
+        public const int DefaultDocumentationAppendixThreshold = 10;
+        public const int DefaultDocumentationQueryAppendixLineCount = 10;
+
+        private Module startModule;
+
+        /// <summary>
+        /// A new project with one module (the start module) holding one group.
+        /// </summary>
+        public Project()
+        {
+            Id = Guid.NewGuid();
+            Modules = new ModuleCollection(this);
+            DataConnectors = new DataConnectorCollection(this);
+
+            Module module = new Module("Module 1");
+            module.Groups.Add(new Group(module.GetNewGroupName()));
+            Modules.Add(module);
+            StartModule = module;
+            SelectedModule = module;
+        }
+
+        public Guid Id { get; set; }
+
+        /// <summary>
+        /// The path of the project file; empty for a project not read from or saved to a file.
+        /// </summary>
+        public string FilePath { get; set; } = string.Empty;
+
+        public string ProjectPath => FilePath;
+
+        public string FileName => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileName(FilePath);
+
+        public string Name => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
+
+        public string Directory => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetDirectoryName(FilePath);
+
+        public string Note { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Set when the project was read for viewing only.
+        /// </summary>
+        public bool IsReadOnly { get; set; }
+
+        /// <summary>
+        /// Set when the project file could not be found.
+        /// </summary>
+        public bool IsMissing { get; set; }
+
+        /// <summary>
+        /// Set by every edit, cleared by reading and saving.
+        /// </summary>
+        public bool IsChanged { get; set; }
+
+        public ModuleCollection Modules { get; private set; }
+
+        public DataConnectorCollection DataConnectors { get; set; }
+
+        public Database.DataTypesMap DataTypesMap { get; set; }
+
+        /// <summary>
+        /// The module a run of the project starts from; it must be one of the project's modules.
+        /// </summary>
+        public Module StartModule
+        {
+            get { return startModule; }
+            set
+            {
+                if (value != null && !Modules.Contains(value))
+                {
+                    throw new ArgumentException("The start module must be one of the project's modules.", nameof(value));
+                }
+                startModule = value;
+            }
+        }
+
+        /// <summary>
+        /// The module shown in the editor.
+        /// </summary>
+        public Module SelectedModule { get; set; }
+
+        /// <summary>
+        /// The parameters of the start module, which a run of the project is given.
+        /// </summary>
+        public ParameterCollection Parameters => StartModule?.Parameters;
+
+        public IEnumerable<Table> Tables => Modules.SelectMany(m => m.Tables);
+
+        public List<ActionBase> AllActions => Modules.SelectMany(m => m.Actions).ToList();
+
+        public int DocumentationAppendixThreshold { get; set; } = DefaultDocumentationAppendixThreshold;
+
+        public int DocumentationQueryAppendixLineCount { get; set; } = DefaultDocumentationQueryAppendixLineCount;
+
+        public string DocumentationHeadInsertText { get; set; } = string.Empty;
+
+        public string DocumentationBodyInsertText { get; set; } = string.Empty;
+
+        public bool UseCustomFileNameForPdfExport { get; set; }
+
+        public bool UseExpressionForPdfExportFileName { get; set; }
+
+        public string PdfExportFileName { get; set; } = string.Empty;
+
+        #region Reading and saving
+
+        /// <summary>
+        /// Reads the project file at filePath; readOnly marks the project as opened for viewing only.
+        /// </summary>
+        public void ReadFile(string filePath, bool readOnly = false)
+        {
+            using (FileStream stream = File.OpenRead(filePath))
+            {
+                ReadStream(stream, filePath, readOnly);
+            }
+        }
+
+        /// <summary>
+        /// Reads a project from a stream holding a project file; filePath (may be null) is the path relative paths
+        /// of the project are taken against.
+        /// </summary>
+        public void ReadStream(Stream stream, string filePath, bool readOnly = false)
+        {
+            XDocument document = XDocument.Load(stream);
+            Read(document.Root);
+            FilePath = filePath ?? string.Empty;
+            IsReadOnly = readOnly;
+            IsMissing = false;
+            IsChanged = false;
+        }
+
+        public void Read(XElement data)
+        {
+            if (data == null || data.Name.LocalName != RootElementName)
+            {
+                throw new FormatException("The file is not a project file.");
+            }
+
+            Id = Guid.TryParse((string)data.Attribute("Id"), out Guid id) ? id : Guid.NewGuid();
+            Note = (string)data.Attribute("Note") ?? string.Empty;
+            DocumentationAppendixThreshold = (int?)data.Attribute("DocumentationAppendixThreshold") ?? DefaultDocumentationAppendixThreshold;
+            DocumentationQueryAppendixLineCount = (int?)data.Attribute("DocumentationQueryAppendixLineCount") ?? DefaultDocumentationQueryAppendixLineCount;
+            DocumentationHeadInsertText = (string)data.Element("DocumentationHeadInsertText") ?? string.Empty;
+            DocumentationBodyInsertText = (string)data.Element("DocumentationBodyInsertText") ?? string.Empty;
+            UseCustomFileNameForPdfExport = (bool?)data.Attribute("UseCustomFileNameForPdfExport") ?? false;
+            UseExpressionForPdfExportFileName = (bool?)data.Attribute("UseExpressionForPdfExportFileName") ?? false;
+            PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
+
+            DataConnectors = new DataConnectorCollection(this);
+            XElement connectors = data.Element("DataConnectors");
+            if (connectors != null)
+            {
+                DataConnectors.Read(connectors);
+            }
+
+            startModule = null;
+            Modules.Read(data.Element("Modules") ?? new XElement("Modules"));
+            if (Modules.Count == 0)
+            {
+                throw new FormatException("The project file has no module.");
+            }
+
+            string startModuleName = (string)data.Attribute("StartModule");
+            StartModule = Modules.FindByKey(startModuleName) ?? Modules[0];
+            SelectedModule = StartModule;
+        }
+
+        /// <summary>
+        /// Writes the project file to filePath, which becomes the project's path.
+        /// </summary>
+        public void SaveFile(string filePath)
+        {
+            using (FileStream stream = File.Create(filePath))
+            {
+                SaveStream(stream, true);
+            }
+            FilePath = filePath;
+        }
+
+        /// <summary>
+        /// Writes the project file to the stream; the stream is closed afterwards unless leaveOpen.
+        /// </summary>
+        public void SaveStream(Stream stream, bool leaveOpen = false)
+        {
+            XDocument document = new XDocument(Save(RootElementName));
+            document.Save(stream);
+            stream.Flush();
+            IsChanged = false;
+            if (!leaveOpen)
+            {
+                stream.Dispose();
+            }
+        }
+
+        public XElement Save(string name)
+        {
+            return new XElement(name,
+                new XAttribute("Id", Id),
+                new XAttribute("StartModule", StartModule?.Name ?? string.Empty),
+                new XAttribute("Note", Note),
+                new XAttribute("DocumentationAppendixThreshold", DocumentationAppendixThreshold),
+                new XAttribute("DocumentationQueryAppendixLineCount", DocumentationQueryAppendixLineCount),
+                new XAttribute("UseCustomFileNameForPdfExport", UseCustomFileNameForPdfExport),
+                new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
+                new XAttribute("PdfExportFileName", PdfExportFileName),
+                new XElement("DocumentationHeadInsertText", DocumentationHeadInsertText),
+                new XElement("DocumentationBodyInsertText", DocumentationBodyInsertText),
+                DataConnectors.Save("DataConnectors"),
+                Modules.Save("Modules"));
+        }
+
+        #endregion
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}
