@@ -1,6 +1,5 @@
 using Morph.CSContracts.AppContext;
 using Morph.CSContracts.DataConnectors;
-using Morph.DataDrivers.AppContext;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileTransfer.Models;
 using Morph.DataDrivers.FileTransfer.SessionPool;

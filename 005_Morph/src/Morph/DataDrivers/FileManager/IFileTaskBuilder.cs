@@ -1,7 +1,6 @@
 using Morph.DataDrivers.FileManager.Locations;
 using System.Threading;
 using System.IO;
-using Morph.DataDrivers.AppContext;
 using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.CSContracts;
 

@@ -4,7 +4,6 @@ using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Outcomes;
 using Morph.CSContracts.Presenters;
-using Morph.DataDrivers.AppContext;
 using Morph.DataDrivers.Hibc.Items;
 
 namespace Morph.DataDrivers.Hibc

@@ -2,7 +2,6 @@ using System.IO;
 using Morph.CSContracts;
 using Morph.CSContracts.Outcomes;
 using Morph.CSContracts.Presenters;
-using Morph.DataDrivers.AppContext;
 using System.Threading;
 using Morph.DataDrivers.Hibc.Items;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using Morph.DataDrivers.AppContext;
 using Morph.DataDrivers.FileTransfer.Models;
 
 namespace Morph.DataDrivers.FileTransfer.SessionPool;
