@@ -1,0 +1,116 @@
+using System;
+using System.Data.Common;
+using System.Xml.Linq;
+
+namespace Morph.CSContracts.DataConnectors
+{
+    /// <summary>
+    /// Base of the connectors to a relational database reached through an ADO.NET provider. A derived connector
+    /// gives its provider factory and builds its connection string; CustomProperties ("key=value;...") are added to
+    /// that string last, so they can override what the connector sets. Timeouts are in seconds (0 means the
+    /// provider's default).
+    /// </summary>
+    public abstract class DbDataConnectorBase : DataConnectorBase
+    {
+        public const int DefaultCommandTimeout = 30;
+
+        private string databaseName = string.Empty;
+        private string customProperties = string.Empty;
+
+        protected DbDataConnectorBase()
+        {
+        }
+
+        public virtual string DatabaseName
+        {
+            get { return databaseName; }
+            set { databaseName = value ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// Extra connection string properties, written as in a connection string.
+        /// </summary>
+        public string CustomProperties
+        {
+            get { return customProperties; }
+            set { customProperties = value ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// Timeout of the commands that change data.
+        /// </summary>
+        public int CommandTimeout { get; set; } = DefaultCommandTimeout;
+
+        /// <summary>
+        /// Timeout of the queries that read data.
+        /// </summary>
+        public int SelectTimeout { get; set; } = DefaultCommandTimeout;
+
+        /// <summary>
+        /// Timeout of the commands that write an exported table.
+        /// </summary>
+        public int ExportTimeout { get; set; } = DefaultCommandTimeout;
+
+        public bool HasCustomProperties() => !string.IsNullOrWhiteSpace(CustomProperties);
+
+        public abstract string GetConnectionString();
+
+        public abstract DbProviderFactory GetFactory();
+
+        /// <summary>
+        /// True when both connectors reach the same database with the same settings.
+        /// </summary>
+        public abstract bool AreConnectionSettingsEqual(object obj);
+
+        /// <summary>
+        /// A new, closed connection to the database.
+        /// </summary>
+        public virtual DbConnection CreateConnection()
+        {
+            DbConnection connection = GetFactory().CreateConnection();
+            if (connection == null)
+            {
+                throw new InvalidOperationException("The provider of " + Name + " gives no connection.");
+            }
+            connection.ConnectionString = GetConnectionString();
+            return connection;
+        }
+
+        /// <summary>
+        /// Adds each CustomProperties entry to the builder, replacing a value the connector set.
+        /// </summary>
+        protected void AddCustomPropertiesToBuilder(DbConnectionStringBuilder builder)
+        {
+            if (!HasCustomProperties())
+            {
+                return;
+            }
+
+            DbConnectionStringBuilder custom = new DbConnectionStringBuilder { ConnectionString = CustomProperties };
+            foreach (string key in custom.Keys)
+            {
+                builder[key] = custom[key];
+            }
+        }
+
+        public override void Read(XElement data)
+        {
+            base.Read(data);
+            CustomProperties = (string)data.Attribute("CustomProperties") ?? string.Empty;
+            CommandTimeout = (int?)data.Attribute("CommandTimeout") ?? DefaultCommandTimeout;
+            SelectTimeout = (int?)data.Attribute("SelectTimeout") ?? DefaultCommandTimeout;
+            ExportTimeout = (int?)data.Attribute("ExportTimeout") ?? DefaultCommandTimeout;
+        }
+
+        public override XElement Save(string name)
+        {
+            XElement element = base.Save(name);
+            element.Add(
+                new XAttribute("CustomProperties", CustomProperties),
+                new XAttribute("CommandTimeout", CommandTimeout),
+                new XAttribute("SelectTimeout", SelectTimeout),
+                new XAttribute("ExportTimeout", ExportTimeout));
+            return element;
+        }
+    }
+}
