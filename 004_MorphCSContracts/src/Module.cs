@@ -66,7 +66,7 @@ namespace Morph.CSContracts
         /// <summary>
         /// The tables of all groups, group by group.
         /// </summary>
-        public IEnumerable<Table> Tables => Groups.SelectMany(g => g.Tables);
+        public IReadOnlyList<Table> Tables => Groups.SelectMany(g => g.Tables).ToList();
 
         public IEnumerable<ModelObject> ModelObjects => Tables;
 

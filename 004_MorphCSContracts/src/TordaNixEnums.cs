@@ -522,11 +522,7 @@ namespace Morph.CSContracts
     /// name, since an identifier cannot contain a space.
     /// </summary>
     public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID }
-    public enum DecimalSeparator
-    {
-        [Description("Point")] Point,
-        [Description("Comma")] Comma
-    }
+    // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting).
     /// <summary>
     /// Same four spaces as Constants.SqlIndent.
     /// </summary>

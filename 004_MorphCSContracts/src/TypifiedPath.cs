@@ -146,13 +146,7 @@ namespace Morph.CSContracts
                 return path;
             }
 
-            if (Path.IsPathRooted(path))
-            {
-                return path;
-            }
-
-            string projectFolder = string.IsNullOrEmpty(project?.FilePath) ? null : Path.GetDirectoryName(project.FilePath);
-            return string.IsNullOrEmpty(projectFolder) ? Path.GetFullPath(path) : Path.GetFullPath(Path.Combine(projectFolder, path));
+            return Util.ContractsUtil.GetFullPath(path, project?.FilePath);
         }
 
         #endregion

@@ -1,6 +1,7 @@
 using System;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Error = Morph.CSContracts.Errors.Error;
 
@@ -84,21 +85,6 @@ namespace Morph.CSContracts.Parameters
         /// </summary>
         public virtual string DisplayValue => GetContentNotCalculated();
 
-        public ParameterType ParameterType
-        {
-            get
-            {
-                switch (this)
-                {
-                    case CalculatedParameter _: return ParameterType.Calculated;
-                    case FilePathParameter _: return ParameterType.FilePath;
-                    case FolderPathParameter _: return ParameterType.FolderPath;
-                    case DateParameter _: return ParameterType.Date;
-                    default: return ParameterType.Text;
-                }
-            }
-        }
-
         #endregion
 
         #region Evaluation state
@@ -135,7 +121,7 @@ namespace Morph.CSContracts.Parameters
         /// <summary>
         /// A number result that is a valid OLE Automation date (dates are numbers of days).
         /// </summary>
-        public bool IsEvaluatedDate => EvaluatedCell is Cell.Number n && IsOADate(n.Item);
+        public bool IsEvaluatedDate => EvaluatedCell is Cell.Number n && ContractsUtil.IsOADate(n.Item);
 
         public string EvaluatedTextValue => EvaluatedCell is Cell.Text t ? t.Item : null;
 
@@ -191,12 +177,6 @@ namespace Morph.CSContracts.Parameters
         public virtual string GetContentNotCalculated()
         {
             return Value;
-        }
-
-        private static bool IsOADate(decimal number)
-        {
-            // DateTime.FromOADate accepts days from 0001-01-01 (-657435) to 9999-12-31 (2958465).
-            return number >= -657435m && number < 2958466m;
         }
 
         #endregion
@@ -302,18 +282,6 @@ namespace Morph.CSContracts.Parameters
                 throw new Exception("Unknown parameter type: " + typeName);
             }
             return Create(type);
-        }
-
-        public static ParameterBase Create(ParameterType parameterType)
-        {
-            switch (parameterType)
-            {
-                case ParameterType.FilePath: return new FilePathParameter();
-                case ParameterType.FolderPath: return new FolderPathParameter();
-                case ParameterType.Date: return new DateParameter();
-                case ParameterType.Calculated: return new CalculatedParameter();
-                default: return new TextParameter();
-            }
         }
 
         #endregion

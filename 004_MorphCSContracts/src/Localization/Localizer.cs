@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections;
+using System.Globalization;
+using System.Reflection;
+using System.Resources;
+
+namespace Morph.CSContracts.Localization
+{
+    /// <summary>
+    /// Turns a text or a resource name into the text to show. A text found among the loaded resources (or among
+    /// the contracts library's own texts) is replaced by its translation; any other text is returned unchanged.
+    /// </summary>
+    public static class Localizer
+    {
+        private static readonly ConcurrentDictionary<string, string> texts = new ConcurrentDictionary<string, string>();
+
+        /// <summary>
+        /// The culture the loaded resources are read for.
+        /// </summary>
+        public static CultureInfo Language { get; set; } = CultureInfo.CurrentUICulture;
+
+        /// <summary>
+        /// Adds the string resources embedded in the assembly (a later entry of the same name wins).
+        /// </summary>
+        public static void LoadResources(Assembly assembly)
+        {
+            if (assembly == null)
+            {
+                return;
+            }
+
+            foreach (string resourceName in assembly.GetManifestResourceNames())
+            {
+                if (!resourceName.EndsWith(".resources", StringComparison.Ordinal))
+                {
+                    continue;
+                }
+
+                string baseName = resourceName.Substring(0, resourceName.Length - ".resources".Length);
+                ResourceManager manager = new ResourceManager(baseName, assembly);
+                ResourceSet set = manager.GetResourceSet(Language ?? CultureInfo.InvariantCulture, true, true);
+                if (set == null)
+                {
+                    continue;
+                }
+
+                foreach (DictionaryEntry entry in set)
+                {
+                    if (entry.Key is string key && entry.Value is string value)
+                    {
+                        texts[key] = value;
+                    }
+                }
+            }
+        }
+
+        public static string Localize(string text)
+        {
+            if (text == null)
+            {
+                return null;
+            }
+
+            if (texts.TryGetValue(text, out string localized))
+            {
+                return localized;
+            }
+
+            return Properties.Resources.GetString(text) ?? text;
+        }
+
+        /// <summary>
+        /// As Localize(text); the context (the object asking) does not change the result.
+        /// </summary>
+        public static string Localize(object context, string text)
+        {
+            return Localize(text);
+        }
+
+        /// <summary>
+        /// A number given by the resources under key (read in the invariant culture), or defaultValue.
+        /// </summary>
+        public static double LocalizeDouble(string key, double defaultValue)
+        {
+            if (key != null && texts.TryGetValue(key, out string text)
+                && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double value))
+            {
+                return value;
+            }
+            return defaultValue;
+        }
+    }
+}

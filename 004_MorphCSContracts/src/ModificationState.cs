@@ -1,0 +1,12 @@
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// Whether an action was added or changed since the project was read or last calculated.
+    /// </summary>
+    public enum ModificationState
+    {
+        Unmodified,
+        Created,
+        Modified
+    }
+}

@@ -1,0 +1,57 @@
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Morph.CSContracts.Util
+{
+    /// <summary>
+    /// Helpers over the project model.
+    /// </summary>
+    public static class MorphUtil
+    {
+        /// <summary>
+        /// True for an action disabled by the user or for the current session.
+        /// </summary>
+        public static bool IsCurrentlyDisabled(ActionEnabledState state)
+        {
+            return state == ActionEnabledState.Disabled || state == ActionEnabledState.DisabledTemporarily;
+        }
+
+        /// <summary>
+        /// True when tblCheck is tbl or takes input, directly or through other tables, from tbl; making tbl read
+        /// from tblCheck would then close a cycle.
+        /// </summary>
+        public static bool IsTableCyclicallyDependent(Table tbl, Table tblCheck)
+        {
+            if (tbl == null || tblCheck == null)
+            {
+                return false;
+            }
+
+            HashSet<Table> seen = new HashSet<Table>();
+            Stack<Table> pending = new Stack<Table>();
+            pending.Push(tblCheck);
+            while (pending.Count > 0)
+            {
+                Table table = pending.Pop();
+                if (ReferenceEquals(table, tbl))
+                {
+                    return true;
+                }
+
+                if (!seen.Add(table))
+                {
+                    continue;
+                }
+
+                foreach (Table input in table.Actions.SelectMany(a => a.Input).Where(i => i != null).Select(i => i.Table))
+                {
+                    if (input != null && !ReferenceEquals(input, table))
+                    {
+                        pending.Push(input);
+                    }
+                }
+            }
+            return false;
+        }
+    }
+}
