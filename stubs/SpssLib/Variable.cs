@@ -1,0 +1,51 @@
+// Stand-in for the SpssLib package (not served by NuGet): the members the SPSS import driver calls, reading
+// SPSS .sav system files for real. See SpssReader.cs.
+using System;
+using System.Collections.Generic;
+
+namespace SpssLib.SpssDataset
+{
+    /// <summary>One variable (column) of an SPSS file.</summary>
+    public class Variable
+    {
+        /// <summary>Seconds from this moment give SPSS date and time values.</summary>
+        private static readonly DateTime SpssEpoch = new DateTime(1582, 10, 14, 0, 0, 0, DateTimeKind.Unspecified);
+
+        /// <summary>Print format types that hold a date or a time (DATE, TIME, DATETIME, ADATE, JDATE, DTIME, WKDAY, MONTH, MOYR, QYR, WKYR, EDATE, SDATE).</summary>
+        private static readonly HashSet<int> DateFormatTypes = new HashSet<int> { 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 38, 39 };
+
+        public string Name { get; set; }
+
+        public string Label { get; set; }
+
+        /// <summary>0 for a numeric variable, the width in bytes for a string one.</summary>
+        public int TextWidth { get; set; }
+
+        /// <summary>The format type byte of the print format (5 for F, 1 for A, 20 for DATE...).</summary>
+        public int PrintFormatType { get; set; }
+
+        /// <summary>Labels by value: a number keys as (number, null), a string as (0, text).</summary>
+        public IDictionary<Tuple<double, string>, string> ValueLabels { get; } = new Dictionary<Tuple<double, string>, string>();
+
+        public bool IsNumeric => TextWidth == 0;
+
+        public bool IsDate()
+        {
+            return IsNumeric && DateFormatTypes.Contains(PrintFormatType);
+        }
+
+        /// <summary>A value of a date variable (seconds since 14 October 1582) as a date.</summary>
+        public DateTime AsDate(object value)
+        {
+            if (value == null)
+            {
+                throw new ArgumentNullException(nameof(value));
+            }
+            var seconds = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
+            // Time-only formats (TIME, DTIME) hold a duration; it is given on the SPSS epoch day, as the file has it.
+            return SpssEpoch.AddSeconds(seconds);
+        }
+
+        public override string ToString() => Name;
+    }
+}
