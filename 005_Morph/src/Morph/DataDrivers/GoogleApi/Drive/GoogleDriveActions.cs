@@ -8,6 +8,7 @@ using Google;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
+using Renmerix.DataDrivers.GoogleApi.Drive;
 using JetBrains.Annotations;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
+using File = Google.Apis.Drive.v3.Data.File; // the build's implicit System.IO using would make File ambiguous
 using Google.Apis.Upload;
 using Morph.CSContracts;
 

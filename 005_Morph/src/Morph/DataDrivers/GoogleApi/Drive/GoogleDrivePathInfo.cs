@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
+using Renmerix.DataDrivers.GoogleApi.Drive;
+using File = Google.Apis.Drive.v3.Data.File; // the build's implicit System.IO using would make File ambiguous
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileTransfer.Exceptions;
 

@@ -9,6 +9,8 @@ using Google.Apis.Auth.OAuth2;
 
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
+using Renmerix.DataDrivers.GoogleApi.Drive;
+using File = Google.Apis.Drive.v3.Data.File; // the build's implicit System.IO using would make File ambiguous
 
 using Morph.CSContracts.Util;
 

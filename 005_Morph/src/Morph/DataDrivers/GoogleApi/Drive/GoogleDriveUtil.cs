@@ -11,6 +11,7 @@ using Google.Apis.Auth.OAuth2;
 using Google.Apis.Services;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
+using File = Google.Apis.Drive.v3.Data.File; // the build's implicit System.IO using would make File ambiguous
 using Morph.CSContracts.DataConnectors;
 
 using static Morph.CSContracts.Util.StringUtil;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Drive.v3.Data;
+using File = Google.Apis.Drive.v3.Data.File; // the build's implicit System.IO using would make File ambiguous
 using Google.Apis.Sheets.v4.Data;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.RateLimiting;

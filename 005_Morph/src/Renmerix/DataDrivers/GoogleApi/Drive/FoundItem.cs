@@ -2,6 +2,7 @@ using System;
 using Google.Apis.Drive.v3;
 using Google.Apis.Drive.v3.Data;
 using File = Google.Apis.Drive.v3.Data.File;
+using Morph.DataDrivers.GoogleApi.Drive;
 namespace Renmerix.DataDrivers.GoogleApi.Drive
 {
 	/// <summary>
