@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Binding;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.RateLimiting;
 using Morph.CSContracts.Util;

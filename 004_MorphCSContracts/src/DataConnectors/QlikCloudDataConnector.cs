@@ -4,7 +4,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Binding;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.OAuth2;

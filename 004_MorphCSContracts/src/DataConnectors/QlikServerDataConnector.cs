@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Binding;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
