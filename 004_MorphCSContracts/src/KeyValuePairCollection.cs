@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// A named text value (a header, a URL or authorization parameter). Saved as an element with the attributes
+    /// Key and Value.
+    /// </summary>
+    public class KeyValuePair : IXmlPersistable, IEquatable<KeyValuePair>
+    {
+        public KeyValuePair()
+        {
+        }
+
+        public KeyValuePair(string key, string value)
+        {
+            Key = key;
+            Value = value;
+        }
+
+        public string Key { get; set; } = string.Empty;
+
+        public string Value { get; set; } = string.Empty;
+
+        public void Read(XElement data)
+        {
+            Key = (string)data.Attribute("Key") ?? string.Empty;
+            Value = (string)data.Attribute("Value") ?? string.Empty;
+        }
+
+        public XElement Save(string name)
+        {
+            return new XElement(name, new XAttribute("Key", Key ?? string.Empty), new XAttribute("Value", Value ?? string.Empty));
+        }
+
+        public KeyValuePair Clone()
+        {
+            return new KeyValuePair(Key, Value);
+        }
+
+        public bool Equals(KeyValuePair other)
+        {
+            return other != null && Key == other.Key && Value == other.Value;
+        }
+
+        public override bool Equals(object obj) => Equals(obj as KeyValuePair);
+
+        public override int GetHashCode() => HashCode.Combine(Key, Value);
+
+        public override string ToString() => Key + "=" + Value;
+    }
+
+    /// <summary>
+    /// Named text values in order (names may repeat); each is saved as a KeyValuePair element.
+    /// </summary>
+    public class KeyValuePairCollection : XmlPersistableCollection<KeyValuePair>
+    {
+        public KeyValuePairCollection()
+        {
+        }
+
+        public KeyValuePairCollection(IEnumerable<KeyValuePair> items) : base(items)
+        {
+        }
+
+        protected override string ElementName => "KeyValuePair";
+
+        public KeyValuePairCollection Clone()
+        {
+            return new KeyValuePairCollection(this.Select(p => p.Clone()));
+        }
+    }
+}
