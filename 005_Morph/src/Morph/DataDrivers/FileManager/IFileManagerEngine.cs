@@ -1,4 +1,3 @@
-using Morph.CSContracts.AppContext;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileTransfer.Models;

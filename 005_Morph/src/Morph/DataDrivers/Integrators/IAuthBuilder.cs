@@ -1,8 +1,5 @@
 using System;
 using System.Net.Http;
-using Morph.CSContracts.AppContext;
-using Morph.CSContracts.DTO;
-using Morph.DataDrivers.Integrators.Authentication;
 using Newtonsoft.Json.Linq;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Common.Azure;
