@@ -1,0 +1,17 @@
+namespace Morph.DataDrivers.FileTransfer.Handlers
+{
+    /// <summary>
+    /// The operations a file transfer handler supports are the feature interfaces it implements
+    /// (ICanListFilesAsync, ICanUploadFileAsync...).
+    /// </summary>
+    public static class FileTransferHandlerFeatures
+    {
+        /// <summary>The handler as the feature, when it supports it.</summary>
+        public static bool TryResolveFeature<TFeature>(this FileTransferHandlerBase handler, out TFeature feature)
+            where TFeature : class
+        {
+            feature = handler as TFeature;
+            return feature != null;
+        }
+    }
+}
