@@ -6,7 +6,7 @@ using Morph.CSContracts.Resources;
 
 namespace Morph.CSContracts.Util
 {
-	public static class StringUtil
+	public static partial class StringUtil
 	{
 		/// <summary>
 		/// Splits on the separator, where a backslash makes the next character literal, e.g. a\,b,c

@@ -8,7 +8,7 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace Morph.CSContracts.Util
 {
-    public static class StringUtil
+    public static partial class StringUtil
     {
         /// <summary>
         /// Yields each name made unique among those already yielded; nulls pass through unchanged.

@@ -3,7 +3,7 @@ using System.Text;
 
 namespace Morph.CSContracts.Util
 {
-    public static class StringUtil
+    public static partial class StringUtil
     {
         /// <summary>
         /// Split a query string parameter value when parsing it to include the delimiter as an escape character like comma '\,'. Or escape for using one of the delimiters in string values to be passed

@@ -11,7 +11,7 @@ namespace Morph.CSContracts.Util;
 /// <summary>
 /// General extensions for strings
 /// </summary>
-public static class StringUtil
+public static partial class StringUtil
 {
     /// <summary>
     /// Remove the leftmost<paramref name="length"/> characters from a string and return the result

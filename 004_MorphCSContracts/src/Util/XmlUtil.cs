@@ -4,8 +4,6 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Morph.CSContracts.Logging;
-using Morph.Server.Sdk.Enums;
-using Morph.Server.Sdk.Helper;
 
 namespace Morph.CSContracts.Util
 {                                                               
