@@ -1,42 +1,39 @@
+using System;
 using System.Security.Cryptography;
-using System.Xml.Linq;
 using Morph.CSContracts.Util;
 using Xunit;
 
 namespace Morph.Tests.CSContracts;
 
+// Passwords and tokens kept in project, connector and settings files go through StringProtector
+// (XmlUtil's protected attributes, SslSettings, the Google connector's stored data).
 public class StoredCredentialTests
 {
-    // A password saved into a connector's XML is written encrypted and read back with the same key.
     [Fact]
-    public void Protected_attribute_round_trips_and_is_not_stored_in_clear()
+    public void Protected_text_round_trips_and_is_not_stored_in_clear()
     {
-        var element = new XElement("Connector");
-        XmlUtil.AddProtectedStringAttribute(element, "Password", "s3cret pässword", "ConnectorSalt");
+        string stored = StringProtector.Encrypt("s3cret pässword", "SslPwdSalt");
 
-        string stored = element.Attribute("Password")!.Value;
         Assert.DoesNotContain("s3cret", stored);
-        Assert.Equal("s3cret pässword", XmlUtil.GetProtectedXAttributeValue(element, "Password", "ConnectorSalt"));
+        Assert.Equal("s3cret pässword", StringProtector.Decrypt(stored, "SslPwdSalt"));
     }
 
     // Reading with another key must fail rather than give back a wrong password.
     [Fact]
-    public void Protected_attribute_read_with_another_key_is_rejected()
+    public void Protected_text_read_with_another_key_is_rejected()
     {
-        var element = new XElement("Connector");
-        XmlUtil.AddProtectedStringAttribute(element, "Password", "s3cret", "ConnectorSalt");
+        string stored = StringProtector.Encrypt("s3cret", "SslPwdSalt");
 
-        Assert.ThrowsAny<CryptographicException>(() => XmlUtil.GetProtectedXAttributeValue(element, "Password", "OtherSalt"));
+        Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(stored, "OtherSalt"));
     }
 
-    // An empty password is not written, and a missing attribute reads as empty without decryption.
+    // A stored value changed in the file must be detected, not decrypted into garbage.
     [Fact]
-    public void Empty_password_is_not_written_and_reads_as_empty()
+    public void Changed_protected_text_is_rejected()
     {
-        var element = new XElement("Connector");
-        XmlUtil.AddProtectedStringAttribute(element, "Password", string.Empty, "ConnectorSalt");
+        byte[] data = Convert.FromBase64String(StringProtector.Encrypt("s3cret", "SslPwdSalt"));
+        data[data.Length / 2] ^= 1;
 
-        Assert.Null(element.Attribute("Password"));
-        Assert.Equal(string.Empty, XmlUtil.GetProtectedXAttributeValue(element, "Password", "ConnectorSalt"));
+        Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(Convert.ToBase64String(data), "SslPwdSalt"));
     }
 }
