@@ -47,6 +47,26 @@ namespace Morph.CSContracts.Util
             return count + " " + item + (count == 1 ? string.Empty : "s");
         }
 
+        /// <summary>
+        /// A constant as written in a description: a number or a boolean as it is, any other text (a string or a
+        /// date) in double quotes.
+        /// </summary>
+        public static string FormatValue(string value)
+        {
+            if (value == null)
+            {
+                return "\"\"";
+            }
+
+            if (decimal.TryParse(value, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out _)
+                || bool.TryParse(value, out _))
+            {
+                return value;
+            }
+
+            return "\"" + value + "\"";
+        }
+
         public static string BoolToYesNo(bool value)
         {
             return value ? "Yes" : "No";

@@ -7,7 +7,7 @@ using Morph.CSContracts.Logging;
 
 namespace Morph.CSContracts.Util
 {                                                               
-    public static class XmlUtil
+    public static partial class XmlUtil
     {
         /// <summary>
         /// Any parse failure yields false with doc set to null, so callers never see the exception.
