@@ -4,12 +4,10 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using Morph.CSContracts.Logging;
-using Morph.Server.Sdk.Enums;
-using Morph.Server.Sdk.Helper;
 
 namespace Morph.CSContracts.Util
 {                                                               
-    public static class XmlUtil
+    public static partial class XmlUtil
     {
         /// <summary>
         /// Any parse failure yields false with doc set to null, so callers never see the exception.

@@ -1,0 +1,39 @@
+using System;
+using System.Security.Cryptography;
+using Morph.CSContracts.Util;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// Passwords and tokens kept in project, connector and settings files go through StringProtector
+// (XmlUtil's protected attributes, SslSettings, the Google connector's stored data).
+public class StoredCredentialTests
+{
+    [Fact]
+    public void Protected_text_round_trips_and_is_not_stored_in_clear()
+    {
+        string stored = StringProtector.Encrypt("s3cret pässword", "SslPwdSalt");
+
+        Assert.DoesNotContain("s3cret", stored);
+        Assert.Equal("s3cret pässword", StringProtector.Decrypt(stored, "SslPwdSalt"));
+    }
+
+    // Reading with another key must fail rather than give back a wrong password.
+    [Fact]
+    public void Protected_text_read_with_another_key_is_rejected()
+    {
+        string stored = StringProtector.Encrypt("s3cret", "SslPwdSalt");
+
+        Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(stored, "OtherSalt"));
+    }
+
+    // A stored value changed in the file must be detected, not decrypted into garbage.
+    [Fact]
+    public void Changed_protected_text_is_rejected()
+    {
+        byte[] data = Convert.FromBase64String(StringProtector.Encrypt("s3cret", "SslPwdSalt"));
+        data[data.Length / 2] ^= 1;
+
+        Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(Convert.ToBase64String(data), "SslPwdSalt"));
+    }
+}
