@@ -25,7 +25,7 @@ internal static class ActionColumnBuilder
         var properties = action.Properties;
         fields = properties.Item2;
         rowCount = properties.Item3;
-        var token = context.mdp;
+        var token = context.CancellationToken;
         var selectedFields = DatasetModule.TrySelectFields(action.ColumnNames, fields);
         CompressedColumn[] keyColumns = FieldModule.selectCompressedColumns(selectedFields);
         ColumnBase column;
@@ -224,7 +224,7 @@ internal static class ActionColumnBuilder
         var properties = action.Properties;
         fields = properties.Item2;
         rowCount = properties.Item3;
-        var token = context.mdp;
+        var token = context.CancellationToken;
         repeat = action.Repeat;
         bool addRepetitionCount;
         int repetitionCount;
@@ -239,7 +239,7 @@ internal static class ActionColumnBuilder
             addCount = false;
         }
         addRepetitionCount = addCount;
-        repeatAfter = action.RepeatAfter.GetIntValue(context.mdn.mlm, (MetaDataset)action.FirstInput).Value;
+        repeatAfter = action.RepeatAfter.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput).Value;
         // Checked before any division so that the DivRem, modulo and division below never see zero
         // or a negative divisor.
         if (repeatAfter < 1)
@@ -327,7 +327,7 @@ internal static class ActionColumnBuilder
         var properties = action.Properties;
         fields = properties.Item2;
         rowCount = properties.Item3;
-        var token = context.mdp;
+        var token = context.CancellationToken;
         Field[] selectedFields = DatasetModule.TrySelectFields(action.GroupColumns, fields);
         CompressedColumn[] keyColumns = FieldModule.selectCompressedColumns(selectedFields);
         if (keyColumns.Length == 0)
@@ -434,7 +434,7 @@ internal static class ActionColumnBuilder
         var properties = action.Properties;
         rowCount = properties.Item3;
         Field[] fields = properties.Item2;
-        var token = context.mdp;
+        var token = context.CancellationToken;
         // Generated in parallel; each cell is an independent Guid.NewGuid, so order of generation
         // does not matter. Slot 0 is overwritten below.
         vocabulary = ArrayModule.Parallel.Initialize(

@@ -65,7 +65,7 @@ internal static partial class ActionCommandDispatcher
 				// GetTaskId takes the module parameters and the first input, so the task can be
 				// fixed in the command or resolved from parameter values at run time.
 				Guid guid = cmdRunTask.Task.GetTaskId(action.Module.Parameters, (MetaDataset)action.FirstInput);
-				task = driver.RunTaskAsync(cmdRunTask, guid, context.mdn.mls, context.mdp);
+				task = driver.RunTaskAsync(cmdRunTask, guid, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandEnableDisableTask:
 
@@ -80,28 +80,28 @@ internal static partial class ActionCommandDispatcher
 						TaskId = guid2,
 						TaskMode = cmdEnableDisableTask.Mode,
 						TaskAlreadyInSameStateAction = cmdEnableDisableTask.TaskAlreadyEnabledDisabledOption
-					}, context.mdp);
+					}, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandUploadFile:
-				task = driver.UploadFileAsync(action.CommandUploadFile, context.mdn.mls, context.mdp);
+				task = driver.UploadFileAsync(action.CommandUploadFile, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandDownloadFile:
-				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.mdn.mls, context.mdp);
+				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandDeleteFile:
-				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.mdn.mls, context.mdp);
+				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandDeleteFolder:
-				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.mdn.mls, context.mdp);
+				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandCreateFolder:
-				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.mdn.mls, context.mdp);
+				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandRenameFolder:
-				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.mdn.mls, context.mdp);
+				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandRenameFile:
-				task = driver.RenameFileAsync(action.CommandRenameFile, context.mdn.mls, context.mdp);
+				task = driver.RenameFileAsync(action.CommandRenameFile, context.Model.Project, context.CancellationToken);
 				break;
 			default:
 				task = Helper.systemfail<Task>(StringLookup.LookupString(-1667707206));
@@ -124,22 +124,22 @@ internal static partial class ActionCommandDispatcher
 			case MorphServerCommandType.CommandListFiles:
 
 				var cmdListFiles = action.CommandListFiles;
-				task = driver.FileListAsync(cmdListFiles, context.mdn.mls, context.mdp);
+				task = driver.FileListAsync(cmdListFiles, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandListFolders:
 
 				var cmdListFolders = action.CommandListFolders;
-				task = driver.FoldersListAsync(cmdListFolders, context.mdn.mls, context.mdp);
+				task = driver.FoldersListAsync(cmdListFolders, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandListTasks:
 
 				var cmdListTasks = action.CommandListTasks;
-				task = driver.TaskListAsync(cmdListTasks, context.mdn.mls, context.mdp);
+				task = driver.TaskListAsync(cmdListTasks, context.Model.Project, context.CancellationToken);
 				break;
 			case MorphServerCommandType.CommandFindFilesRecursively:
 
 				var cmdFindFilesRecursively = action.CommandFindFilesRecursively;
-				task = driver.FindFilesRecursivelyAsync(cmdFindFilesRecursively, context.mdn.mls, context.mdp);
+				task = driver.FindFilesRecursivelyAsync(cmdFindFilesRecursively, context.Model.Project, context.CancellationToken);
 				break;
 			default:
 				task = Helper.systemfail<Task<Field[]>>(StringLookup.LookupString(-1667707206));
@@ -157,7 +157,7 @@ internal static partial class ActionCommandDispatcher
 		var dataConnector = context.GetDataConnector<MorphServerDataConnector>(action);
 		MorphServerCommandType commandType;
 		MorphServerCommandDriver driver;
-		var engineClient = context.mdo.mtv;
+		var engineClient = context.RunSessionConfig.Client;
 		// Only a server-hosted engine passes its execution context (initiator, definition name,
 		// token source and id) to the driver. Any other client passes None, so the driver runs
 		// without that context.
@@ -195,8 +195,8 @@ internal static partial class ActionCommandDispatcher
 		{
 			var fsharpAsync = MorphServerListAsync(context, action, driver, action.CommandType);
 			// Timeout -1 means no timeout, so the only way to stop a long listing early is
-			// cancelling the context.mdp token that is also passed here.
-			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+			// cancelling the context.CancellationToken token that is also passed here.
+			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 			var array2 = new Field[array.Length];
 			for (var i = 0; i < array2.Length; i++)
 			{
@@ -211,7 +211,7 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var fsharpAsync2 = MorphServerCommandAsync(context, action, driver, action.CommandType);
-		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		// Returned only after RunSynchronously finishes, so a failed or cancelled command throws
 		// here and no fields are returned.
 		return action.FirstInput.Dataset.Fields;
@@ -232,7 +232,7 @@ internal static partial class ActionCommandDispatcher
 		switch (action.CommandType)
 		{
 			case QlikSenseCommandType.CommandRunTask:
-				task = driver.RunTaskSynchronouslyAsync(action.CommandRunTask, context.mdn.mls, context.mdp);
+				task = driver.RunTaskSynchronouslyAsync(action.CommandRunTask, context.Model.Project, context.CancellationToken);
 				break;
 			default:
 				task = Helper.systemfail<Task>(StringLookup.LookupString(-1667707194));
@@ -242,7 +242,7 @@ internal static partial class ActionCommandDispatcher
 		var task2 = Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
 		// Blocks until the driver's synchronous-run task ends, with no timeout. Only the context
 		// token can stop the wait early.
-		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		return action.FirstInput.Dataset.Fields;
 	}
 
@@ -253,7 +253,7 @@ internal static partial class ActionCommandDispatcher
 	/// <summary>
 	/// Turns an app definition into a driver entity. ById uses the stored app id. ByName reads the
 	/// named parameter's evaluated value at run time, so the parameter must already be evaluated in
-	/// context.mdn.mlm.
+	/// context.Model.Parameters.
 	/// </summary>
 	internal static QlikCloudDriver.EntityDefinition ResolveQlikAppDefinition(EvaluationContext context, QlikCloudAppDefinition appDefinition)
 	{
@@ -265,7 +265,7 @@ internal static partial class ActionCommandDispatcher
 				return new QlikCloudDriver.EntityDefinition.ById(appDefinition.App.Id);
 			case QlikCloudAppDefinitionType.ByName:
 
-				var evaluatedByName = context.mdn.mlm.GetEvaluatedByName(appDefinition.ParameterName);
+				var evaluatedByName = context.Model.Parameters.GetEvaluatedByName(appDefinition.ParameterName);
 
 				return new QlikCloudDriver.EntityDefinition.ByName(evaluatedByName.ValueToString());
 			default:
@@ -291,13 +291,13 @@ internal static partial class ActionCommandDispatcher
 
 				// By id, the reload call receives permitFailure; by name, it receives the
 				// don't-wait flag in that position. Each branch passes its own value.
-				task = driver.PerformAppReload(commandReload.AppDefinition.App.Id, commandReload.PartialReload, permitFailure, context.mdp);
+				task = driver.PerformAppReload(commandReload.AppDefinition.App.Id, commandReload.PartialReload, permitFailure, context.CancellationToken);
 				break;
 			case QlikCloudAppDefinitionType.ByName:
 
-				var evaluatedByName = context.mdn.mlm.GetEvaluatedByName(commandReload.AppDefinition.ParameterName);
+				var evaluatedByName = context.Model.Parameters.GetEvaluatedByName(commandReload.AppDefinition.ParameterName);
 
-				task = driver.PerformAppReloadByName(evaluatedByName.ValueToString(), commandReload.PartialReload, commandReload.DontWaitUntilReloadFinishes, context.mdp);
+				task = driver.PerformAppReloadByName(evaluatedByName.ValueToString(), commandReload.PartialReload, commandReload.DontWaitUntilReloadFinishes, context.CancellationToken);
 				break;
 			default:
 				task = Microsoft.FSharp.Core.PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, Task<QlikReloadDescriptor>>, Task<QlikReloadDescriptor>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, Task<QlikReloadDescriptor>>, Unit, string, Task<QlikReloadDescriptor>>(StringLookup.LookupString(-1667707343))).Invoke(type.ToString());
@@ -305,7 +305,7 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var task2 = Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
-		var qlikReloadDescriptor = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		var qlikReloadDescriptor = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		// The status comes from the descriptor after the task finishes; the wait itself has no
 		// timeout.
 		switch (qlikReloadDescriptor.Status)
@@ -333,7 +333,7 @@ internal static partial class ActionCommandDispatcher
 		QlikCloudDriver.EntityDefinition space;
 		if (qlikCloudCommandDeleteFile.InSpace)
 		{
-			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandDeleteFile.SpaceName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false));
+			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandDeleteFile.SpaceName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false));
 		}
 		else
 		{
@@ -352,13 +352,13 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var app2 = app;
-		var filePath = qlikCloudCommandDeleteFile.RemoteFilePath.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false);
+		var filePath = qlikCloudCommandDeleteFile.RemoteFilePath.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false);
 
-		var task = driver.DeleteFile(filePath, space2, app2, context.mdp);
+		var task = driver.DeleteFile(filePath, space2, app2, context.CancellationToken);
 		var task2 = Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
 		// The flag is false when the driver did not delete a file; how that flag is used depends
 		// on the not-found option below.
-		var flag = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		var flag = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		QlikCloudFileNotFoundOption fileNotFoundOption = qlikCloudCommandDeleteFile.FileNotFoundOption;
 		// ShowError turns a false flag into a failure. DoNothing ignores it. An unknown option
 		// fails even if the delete succeeded, because the delete has already run by this point.
@@ -388,7 +388,7 @@ internal static partial class ActionCommandDispatcher
 		QlikCloudDriver.EntityDefinition space;
 		if (qlikCloudCommandUploadFile.PutInSpace)
 		{
-			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandUploadFile.SpaceName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false));
+			space = new QlikCloudDriver.EntityDefinition.ByName(qlikCloudCommandUploadFile.SpaceName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false));
 		}
 		else
 		{
@@ -409,7 +409,7 @@ internal static partial class ActionCommandDispatcher
 		var app2 = app;
 		// The path is resolved to an absolute one first, so GetFileName yields the remote name.
 		// For example, a resolved path ending in data\sales.csv uploads as sales.csv.
-		var absoluteFilePath = qlikCloudCommandUploadFile.FilePath.GetAbsolutePathValue(context.mdn.mls, context.mdn.mlm, (MetaDataset)action.FirstInput);
+		var absoluteFilePath = qlikCloudCommandUploadFile.FilePath.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
 		var fileName = System.IO.Path.GetFileName(absoluteFilePath);
 		QlikCloudFileExistsOption fileExistsOption = qlikCloudCommandUploadFile.FileExistsOption;
 		bool replaceFile;
@@ -431,9 +431,9 @@ internal static partial class ActionCommandDispatcher
 				throw new Exception(StringLookup.LookupString(-1667706938));
 		}
 
-		var task = driver.UploadFile(absoluteFilePath, fileName, space2, app2, replaceFile, context.mdp);
+		var task = driver.UploadFile(absoluteFilePath, fileName, space2, app2, replaceFile, context.CancellationToken);
 		var task2 = Microsoft.FSharp.Control.FSharpAsync.AwaitTask(task);
-		var fileUploadResult = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		var fileUploadResult = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		switch (fileUploadResult)
 		{
 			case QlikCloudDriver.FileUploadResult.Success:
@@ -478,44 +478,44 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case GoogleDriveCommandType.CommandDownloadFile:
-				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.mdn.mls, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandDownloadFiles:
 				// Register the list column before the driver reads the dataset rows.
 				action.InvolvedInputField(action.CommandDownloadFiles.FileListColumnName);
-				task = driver.DownloadFilesAsync(action.CommandDownloadFiles, context.mdn.mls, context.mdn.mlm, dataset, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.DownloadFilesAsync(action.CommandDownloadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandDownloadFolder:
-				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.mdn.mls, context.mdn.mlm, (MetaDataset)action.FirstInput, context.mdp);
+				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.CommandUploadFile:
-				task = driver.UploadFileAsync(action.CommandUploadFile, context.mdn.mls, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.UploadFileAsync(action.CommandUploadFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandUploadFiles:
 				action.InvolvedInputField(action.CommandUploadFiles.FileListColumnName);
-				task = driver.UploadFilesAsync(action.CommandUploadFiles, context.mdn.mls, context.mdn.mlm, dataset, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.UploadFilesAsync(action.CommandUploadFiles, context.Model.Project, context.Model.Parameters, dataset, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandUploadFolder:
-				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.mdn.mls, context.mdn.mlm, (MetaDataset)action.FirstInput, context.mdp);
+				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.CommandDeleteFile:
-				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.mdn.mls, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.Model.Project, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandDeleteFiles:
 				action.InvolvedInputField(action.CommandDeleteFiles.FileListColumnName);
-				task = driver.DeleteFilesAsync(action.CommandDeleteFiles, context.mdn.mls, dataset, context.mdp);
+				task = driver.DeleteFilesAsync(action.CommandDeleteFiles, context.Model.Project, dataset, context.CancellationToken);
 				break;
 			case GoogleDriveCommandType.CommandCreateFolder:
-				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandRenameFolder:
-				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.RenameFolderAsync(action.CommandRenameFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandCopyFolder:
-				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandDeleteFolder:
-				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			default:
 				task = Helper.systemfail<Task>(StringLookup.LookupString(-1667708810));
@@ -531,10 +531,10 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case GoogleDriveCommandType.CommandListFiles:
-				task = driver.ListFilesAsync(action.CommandListFiles, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.ListFilesAsync(action.CommandListFiles, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			case GoogleDriveCommandType.CommandListFolders:
-				task = driver.ListFoldersAsync(action.CommandListFolders, context.mdn.mlm, context.mdp, (MetaDataset)action.FirstInput);
+				task = driver.ListFoldersAsync(action.CommandListFolders, context.Model.Parameters, context.CancellationToken, (MetaDataset)action.FirstInput);
 				break;
 			default:
 				task = Helper.systemfail<Task<Field[]>>(StringLookup.LookupString(-1667708810));
@@ -552,7 +552,7 @@ internal static partial class ActionCommandDispatcher
 	internal static Field[] RunGoogleDriveCommand(EvaluationContext context, GoogleDriveCommandAction action)
 	{
 		var dataConnector = context.RequireConnector<GoogleDriveDataConnector>(action);
-		var driver = new GoogleDriveCommandDriver(dataConnector, context.mdo.muc);
+		var driver = new GoogleDriveCommandDriver(dataConnector, context.RunSessionConfig.FileSessionPool);
 		var properties = action.Properties;
 		// Item1 of the properties is the dataset handed to the multi-file commands; single-item
 		// and folder commands ignore it.
@@ -579,7 +579,7 @@ internal static partial class ActionCommandDispatcher
 		if (calcValue)
 		{
 			var fsharpAsync = GoogleDriveListAsync(context, action, driver, action.CommandType);
-			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 			var array2 = new Field[array.Length];
 			for (var i = 0; i < array2.Length; i++)
 			{
@@ -591,7 +591,7 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var fsharpAsync2 = GoogleDriveCommandAsync(context, action, driver, item, action.CommandType);
-		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		return action.FirstInput.Dataset.Fields;
 	}
 
@@ -606,9 +606,9 @@ internal static partial class ActionCommandDispatcher
 	/// </summary>
 	internal static Field[] RunAmazonCommand(EvaluationContext context, AmazonCommandAction action)
 	{
-		var collection = context.mdo.mtt;
-		var s3DataConnector = action.Command.DataConnectorDefinition.GetDataConnector<AmazonS3CompatibleDataConnector>(collection, context.mdn.mls.DataConnectors, action.Module.Parameters);
-		var driver = new AmazonCommandDriver(s3DataConnector, context.mdo.muc);
+		var collection = context.RunSessionConfig.SharedConnectorSet;
+		var s3DataConnector = action.Command.DataConnectorDefinition.GetDataConnector<AmazonS3CompatibleDataConnector>(collection, context.Model.Project.DataConnectors, action.Module.Parameters);
+		var driver = new AmazonCommandDriver(s3DataConnector, context.RunSessionConfig.FileSessionPool);
 		var actions = new[]
 		{
 			AmazonCommandType.CommandListFiles,
@@ -619,7 +619,7 @@ internal static partial class ActionCommandDispatcher
 		if (calcValue)
 		{
 			var fsharpAsync = AmazonListAsync(context, action, driver, action.CommandType);
-			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 			var array2 = new Field[array.Length];
 			for (var i = 0; i < array2.Length; i++)
 			{
@@ -633,7 +633,7 @@ internal static partial class ActionCommandDispatcher
 		// Non-listing commands return nothing; the input fields pass through after completion.
 		var task = AmazonCommandAsync(context, action, driver, action.CommandType);
 
-		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(task, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		return action.FirstInput.Dataset.Fields;
 	}
 
@@ -646,28 +646,28 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case AmazonCommandType.CommandDownloadFile:
-				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.mdn.mls, context.mdp);
+				task = driver.DownloadFileAsync(action.CommandDownloadFile, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandDownloadFolder:
-				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.mdn.mls, context.mdp);
+				task = driver.DownloadFolderAsync(action.CommandDownloadFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandUploadFile:
-				task = driver.UploadFileAsync(action.CommandUploadFile, context.mdn.mls, context.mdp);
+				task = driver.UploadFileAsync(action.CommandUploadFile, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandUploadFolder:
-				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.mdn.mls, context.mdp);
+				task = driver.UploadFolderAsync(action.CommandUploadFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandDeleteFile:
-				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.mdn.mls, context.mdp);
+				task = driver.DeleteFileAsync(action.CommandDeleteFile, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandCreateFolder:
-				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.mdn.mls, context.mdp);
+				task = driver.CreateFolderAsync(action.CommandCreateFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandCopyFolder:
-				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.mdn.mls, context.mdp);
+				task = driver.CopyFolderAsync(action.CommandCopyFolder, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandDeleteFolder:
-				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.mdn.mls, context.mdp);
+				task = driver.DeleteFolderAsync(action.CommandDeleteFolder, context.Model.Project, context.CancellationToken);
 				break;
 			default:
 				task = Helper.systemfail<Task>(StringLookup.LookupString(-1667708884));
@@ -686,10 +686,10 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case AmazonCommandType.CommandListFiles:
-				task = driver.ListFilesAsync(action.CommandListFiles, context.mdn.mls, context.mdp);
+				task = driver.ListFilesAsync(action.CommandListFiles, context.Model.Project, context.CancellationToken);
 				break;
 			case AmazonCommandType.CommandListFolders:
-				task = driver.ListFoldersAsync(action.CommandListFolders, context.mdn.mls, context.mdp);
+				task = driver.ListFoldersAsync(action.CommandListFolders, context.Model.Project, context.CancellationToken);
 				break;
 			default:
 				task = Helper.systemfail<Task<Field[]>>(StringLookup.LookupString(-1667708884));
@@ -709,7 +709,7 @@ internal static partial class ActionCommandDispatcher
 	/// </summary>
 	internal static WorkspaceId ResolveNamedWorkspace(EvaluationContext context, PowerBiCommandAction action, TypifiedText workspaceName)
 	{
-		var mlm = context.mdn.mlm;
+		var mlm = context.Model.Parameters;
 		var firstInput = (MetaDataset)action.FirstInput;
 		var textValue = workspaceName.GetTextValue(mlm, firstInput, false);
 		var workspaceId = new WorkspaceId.NamedWorkspace(textValue);
@@ -750,11 +750,11 @@ internal static partial class ActionCommandDispatcher
 
 				var refreshDatasetRequest = new RefreshDatasetRequest
 				{
-					DatasetName = commandRefreshDataset.DatasetName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false),
+					DatasetName = commandRefreshDataset.DatasetName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false),
 					NotifyOption = commandRefreshDataset.RefreshNotifyOption,
 					WorkspaceId = ResolveWorkspace(context, action, commandRefreshDataset.WorkspaceDefinition)
 				};
-				return driver.RefreshDatasetAsync(refreshDatasetRequest, context.mdp);
+				return driver.RefreshDatasetAsync(refreshDatasetRequest, context.CancellationToken);
 			}
 			case PowerBiCommandType.CommandDeleteRows:
 			{
@@ -764,13 +764,13 @@ internal static partial class ActionCommandDispatcher
 				// the table and the dataset travel with the request.
 				var request = new TruncateTableRequest
 				{
-					DatasetName = commandTruncateTable.DatasetName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false),
-					TableName = commandTruncateTable.TableName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false),
+					DatasetName = commandTruncateTable.DatasetName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false),
+					TableName = commandTruncateTable.TableName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false),
 					TableNotFoundOption = commandTruncateTable.TableNotFoundOption,
 					DatasetNotFoundOption = commandTruncateTable.DatasetNotFoundOption,
 					WorkspaceId = ResolveWorkspace(context, action, commandTruncateTable.WorkspaceDefinition)
 				};
-				return driver.TruncateTableAsync(request, context.mdp);
+				return driver.TruncateTableAsync(request, context.CancellationToken);
 			}
 			case PowerBiCommandType.CommandRefreshDataflow:
 			{
@@ -778,11 +778,11 @@ internal static partial class ActionCommandDispatcher
 
 				var refreshDataflowRequest = new RefreshDataflowRequest
 				{
-					DataflowName = commandRefreshDataflow.DataflowName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false),
+					DataflowName = commandRefreshDataflow.DataflowName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false),
 					NotifyOption = commandRefreshDataflow.RefreshNotifyOption,
 					WorkspaceId = ResolveNamedWorkspace(context, action, commandRefreshDataflow.WorkspaceName)
 				};
-				return driver.RefreshDataflowAsync(refreshDataflowRequest, context.mdp);
+				return driver.RefreshDataflowAsync(refreshDataflowRequest, context.CancellationToken);
 			}
 			default:
 				return Helper.systemfail<Task>(StringLookup.LookupString(-1667708542));
@@ -798,7 +798,7 @@ internal static partial class ActionCommandDispatcher
 		switch (commandType)
 		{
 			case PowerBiCommandType.CommandListWorkspaces:
-				return driver.ListWorkspacesAsync(context.mdp);
+				return driver.ListWorkspacesAsync(context.CancellationToken);
 			case PowerBiCommandType.CommandListDatasets:
 			{
 				var commandListDatasets = action.CommandListDatasets;
@@ -807,7 +807,7 @@ internal static partial class ActionCommandDispatcher
 				{
 					WorkspaceId = ResolveWorkspace(context, action, commandListDatasets.WorkspaceDefinition)
 				};
-				return driver.ListDatasetsAsync(request, context.mdp);
+				return driver.ListDatasetsAsync(request, context.CancellationToken);
 			}
 			case PowerBiCommandType.CommandListDataflows:
 			{
@@ -817,7 +817,7 @@ internal static partial class ActionCommandDispatcher
 				{
 					WorkspaceId = ResolveNamedWorkspace(context, action, commandListDataflows.WorkspaceName)
 				};
-				return driver.ListDataflowsAsync(request, context.mdp);
+				return driver.ListDataflowsAsync(request, context.CancellationToken);
 			}
 			default:
 				return Helper.systemfail<Task<Field[]>>(StringLookup.LookupString(-1667708542));
@@ -902,7 +902,7 @@ internal static partial class ActionCommandDispatcher
 		{
 			var workspaceIdArg = powerBiWorkspaceDefinition.SharedWorkspaceName;
 
-			var mlm = context.mdn.mlm;
+			var mlm = context.Model.Parameters;
 			var firstInput = (MetaDataset)action.FirstInput;
 			var textValue = workspaceIdArg.GetTextValue(mlm, firstInput, false);
 			workspaceId = new WorkspaceId.NamedWorkspace(textValue);
@@ -912,8 +912,8 @@ internal static partial class ActionCommandDispatcher
 			workspaceId = WorkspaceId.My;
 		}
 
-		var powerBiDataset = action.DatasetName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false);
-		var tableName = action.TableName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false);
+		var powerBiDataset = action.DatasetName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false);
+		var tableName = action.TableName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false);
 		var exportDatasetRequest = new ExportDatasetRequest
 		{
 			Dataset = item,
@@ -954,7 +954,7 @@ internal static partial class ActionCommandDispatcher
 		{
 			var workspaceIdArg = powerBiWorkspaceDefinition.SharedWorkspaceName;
 
-			var mlm = context.mdn.mlm;
+			var mlm = context.Model.Parameters;
 			var firstInput = (MetaDataset)action.FirstInput;
 			var textValue = workspaceIdArg.GetTextValue(mlm, firstInput, false);
 			workspaceId = new WorkspaceId.NamedWorkspace(textValue);
@@ -968,7 +968,7 @@ internal static partial class ActionCommandDispatcher
 		int? topRows;
 		if (action.UseTopRows)
 		{
-			topRows = action.TopRows.GetIntValue(context.mdn.mlm, (MetaDataset)action.FirstInput);
+			topRows = action.TopRows.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
 		}
 		else
 		{
@@ -985,7 +985,7 @@ internal static partial class ActionCommandDispatcher
 			{
 				var daxTableName = action.TableName;
 
-				var mlm2 = context.mdn.mlm;
+				var mlm2 = context.Model.Parameters;
 				var firstInput2 = (MetaDataset)action.FirstInput;
 				var textValue2 = daxTableName.GetTextValue(mlm2, firstInput2, false);
 				daxQuery = new DaxQuery.EvaluateTable(textValue2);
@@ -993,7 +993,7 @@ internal static partial class ActionCommandDispatcher
 			}
 			case PowerBiImportMode.ImportCustom:
 
-				daxQuery = new DaxQuery.Custom(context.mdn.mlm.InsertInText(action.CustomDaxQuery, true, null));
+				daxQuery = new DaxQuery.Custom(context.Model.Parameters.InsertInText(action.CustomDaxQuery, true, null));
 				break;
 			default:
 				throw new Exception(StringLookup.LookupString(-1667707583));
@@ -1001,7 +1001,7 @@ internal static partial class ActionCommandDispatcher
 
 		var importDatasetRequest = new ImportDatasetRequest
 		{
-			DatasetName = action.SemanticModelName.GetTextValue(context.mdn.mlm, (MetaDataset)action.FirstInput, false),
+			DatasetName = action.SemanticModelName.GetTextValue(context.Model.Parameters, (MetaDataset)action.FirstInput, false),
 			Query = daxQuery,
 			WorkspaceId = workspaceId,
 			Limit = topRows
@@ -1036,7 +1036,7 @@ internal static partial class ActionCommandDispatcher
 			case SharePointCommandType.CommandDownloadFile:
 			{
 				var cmdDownloadFile = action.CommandDownloadFile;
-				task = driver.DownloadFileAsync(cmdDownloadFile, context.mdn.mls, context.mdp);
+				task = driver.DownloadFileAsync(cmdDownloadFile, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandDownloadFiles:
@@ -1044,69 +1044,69 @@ internal static partial class ActionCommandDispatcher
 				// Register the file-list column before the dataset is read by the driver.
 				action.InvolvedInputField(action.CommandDownloadFiles.FileListColumnName);
 				var cmdDownloadFiles = action.CommandDownloadFiles;
-				task = driver.DownloadFilesAsync(cmdDownloadFiles, context.mdn.mls, dataset, context.mdp);
+				task = driver.DownloadFilesAsync(cmdDownloadFiles, context.Model.Project, dataset, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandDownloadFolder:
 			{
 				var cmdDownloadFolder = action.CommandDownloadFolder;
-				task = driver.DownloadFolderAsync(cmdDownloadFolder, context.mdn.mls, context.mdp);
+				task = driver.DownloadFolderAsync(cmdDownloadFolder, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandUploadFile:
 			{
 				var cmdUploadFile = action.CommandUploadFile;
-				task = driver.UploadFileAsync(cmdUploadFile, context.mdn.mls, context.mdp);
+				task = driver.UploadFileAsync(cmdUploadFile, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandUploadFiles:
 			{
 				action.InvolvedInputField(action.CommandUploadFiles.FileListColumnName);
 				var cmdUploadFiles = action.CommandUploadFiles;
-				task = driver.UploadFilesAsync(cmdUploadFiles, context.mdn.mls, dataset, context.mdp);
+				task = driver.UploadFilesAsync(cmdUploadFiles, context.Model.Project, dataset, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandUploadFolder:
 			{
 				var cmdUploadFolder = action.CommandUploadFolder;
-				task = driver.UploadFolderAsync(cmdUploadFolder, context.mdn.mls, context.mdp);
+				task = driver.UploadFolderAsync(cmdUploadFolder, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandDeleteFile:
 			{
 				var cmdDeleteFile = action.CommandDeleteFile;
-				task = driver.DeleteFileAsync(cmdDeleteFile, context.mdn.mls, context.mdp);
+				task = driver.DeleteFileAsync(cmdDeleteFile, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandDeleteFiles:
 			{
 				action.InvolvedInputField(action.CommandDeleteFiles.FileListColumnName);
 				var cmdDeleteFiles = action.CommandDeleteFiles;
-				task = driver.DeleteFilesAsync(cmdDeleteFiles, context.mdn.mls, dataset, context.mdp);
+				task = driver.DeleteFilesAsync(cmdDeleteFiles, context.Model.Project, dataset, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandCreateFolder:
 			{
 				var cmdCreateFolder = action.CommandCreateFolder;
-				task = driver.CreateFolderAsync(cmdCreateFolder, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.CreateFolderAsync(cmdCreateFolder, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			case SharePointCommandType.CommandRenameFolder:
 			{
 				var cmdRenameFolder = action.CommandRenameFolder;
-				task = driver.RenameFolderAsync(cmdRenameFolder, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.RenameFolderAsync(cmdRenameFolder, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			case SharePointCommandType.CommandCopyFolder:
 			{
 				var cmdCopyFolder = action.CommandCopyFolder;
-				task = driver.CopyFolderAsync(cmdCopyFolder, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.CopyFolderAsync(cmdCopyFolder, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			case SharePointCommandType.CommandDeleteFolder:
 			{
 				var cmdDeleteFolder = action.CommandDeleteFolder;
-				task = driver.DeleteFolderAsync(cmdDeleteFolder, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.DeleteFolderAsync(cmdDeleteFolder, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			default:
@@ -1128,19 +1128,19 @@ internal static partial class ActionCommandDispatcher
 			case SharePointCommandType.CommandListFiles:
 			{
 				var cmdListFiles = action.CommandListFiles;
-				task = driver.ListFilesAsync(cmdListFiles, context.mdn.mls, context.mdp);
+				task = driver.ListFilesAsync(cmdListFiles, context.Model.Project, context.CancellationToken);
 				break;
 			}
 			case SharePointCommandType.CommandListFolders:
 			{
 				var cmdListFolders = action.CommandListFolders;
-				task = driver.ListFoldersAsync(cmdListFolders, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.ListFoldersAsync(cmdListFolders, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			case SharePointCommandType.CommandListLibraries:
 			{
 				var cmdListLibraries = action.CommandListLibraries;
-				task = driver.ListDocumentLibrariesAsync(cmdListLibraries, context.mdn.mls, context.mdp, (MetaDataset)null);
+				task = driver.ListDocumentLibrariesAsync(cmdListLibraries, context.Model.Project, context.CancellationToken, (MetaDataset)null);
 				break;
 			}
 			default:
@@ -1154,7 +1154,7 @@ internal static partial class ActionCommandDispatcher
 	internal static Field[] RunSharePointCommand(EvaluationContext context, SharePointCommandAction action)
 	{
 		var dataConnector = context.RequireConnector<SharePointDataConnector>(action);
-		var driver = new SharePointCommandDriver(dataConnector, context.mdo.muc);
+		var driver = new SharePointCommandDriver(dataConnector, context.RunSessionConfig.FileSessionPool);
 		var properties = action.Properties;
 		// Item1 is the dataset used by the multi-file commands.
 		var item = properties.Item1;
@@ -1171,7 +1171,7 @@ internal static partial class ActionCommandDispatcher
 		if (calcValue)
 		{
 			var fsharpAsync = SharePointListAsync(context, action, driver, action.CommandType);
-			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+			var array = Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 			var array2 = new Field[array.Length];
 			for (var i = 0; i < array2.Length; i++)
 			{
@@ -1183,7 +1183,7 @@ internal static partial class ActionCommandDispatcher
 		}
 
 		var fsharpAsync2 = SharePointCommandAsync(context, action, driver, item, action.CommandType);
-		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.mdp));
+		Microsoft.FSharp.Control.FSharpAsync.RunSynchronously(fsharpAsync2, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
 		return action.FirstInput.Dataset.Fields;
 	}
 

@@ -1302,7 +1302,7 @@ internal static partial class ActionRunner
 
         public override Ply.Ply<ActionResult> Invoke(Unit unit)
         {
-            EvaluationContext context = new EvaluationContext(RunContext.Model, RunContext.SessionConfig, RunContext.StopToken, RunContext.ExtraState.Parameters, RunContext.ContextName);
+            EvaluationContext context = new EvaluationContext(RunContext.Model, RunContext.SessionConfig, RunContext.StopToken, RunContext.ExtraState, RunContext.ContextName);
             // The inherit flag is false, so the attribute is only seen when it is declared on the
             // concrete action type, not when it is inherited from a base type.
             object[] hiddenAttributes = Action.GetType().GetCustomAttributes(typeof(HiddenFeatureAttribute), false);

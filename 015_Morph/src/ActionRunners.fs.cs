@@ -83,10 +83,10 @@ internal static partial class ActionRunners {
     // implement it for DbDataConnectorBase.
     Morph.CSContracts.DataConnectors.DbDataConnectorBase connector = context.GetConnector<Morph.CSContracts.DataConnectors.DbDataConnectorBase>((Morph.CSContracts.Actions.IActionWithDataConnector<Morph.CSContracts.DataConnectors.DbDataConnectorBase>)action);
     Morph.DataDrivers.Database.DataReaders.DataReaderBase reader = Morph.CSContracts.DataConnectors.DataAccessorsFactory.CreateReader(connector);
-    Morph.DataDrivers.Database.DatabaseDeleteRowsOnConditionDriver driver = new Morph.DataDrivers.Database.DatabaseDeleteRowsOnConditionDriver(reader, context.mdp);
+    Morph.DataDrivers.Database.DatabaseDeleteRowsOnConditionDriver driver = new Morph.DataDrivers.Database.DatabaseDeleteRowsOnConditionDriver(reader, context.CancellationToken);
     // The first input is passed so the driver can work against that dataset. The field list
     // returned below is read from the same input, after the delete has finished.
-    driver.RunDelete(action, context.mdn.mlm, (Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput);
+    driver.RunDelete(action, context.Model.Parameters, (Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput);
     return ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
   }
 

@@ -529,13 +529,13 @@ internal static class DbImportActions
         List<string> list = new List<string>();
         DbDataConnectorBase dbConnector = context.RequireConnector<DbDataConnectorBase>(action);
         DataReaderBase dataReaderBase = DataAccessorsFactory.CreateReader(dbConnector);
-        DatabaseImportDriverOptions databaseImportDriverOptions = DatabaseImportDriverOptions.Create(action, context.mdn.mls, context.mdn.mlm);
+        DatabaseImportDriverOptions databaseImportDriverOptions = DatabaseImportDriverOptions.Create(action, context.Model.Project, context.Model.Parameters);
         DatabaseImportDriver databaseImportDriver = new DatabaseImportDriver(dataReaderBase, databaseImportDriverOptions);
-        FSharpAsync<DbDataset> importAsync = FSharpAsync.AwaitTask<DbDataset>(databaseImportDriver.RunImportAsync(context.mdp));
+        FSharpAsync<DbDataset> importAsync = FSharpAsync.AwaitTask<DbDataset>(databaseImportDriver.RunImportAsync(context.CancellationToken));
         // This blocks the caller until the import finishes. A timeout of -1 means no time limit,
         // so only the token can end the wait early. The same token is also given to
         // RunImportAsync.
-        DbDataset dataset = FSharpAsync.RunSynchronously<DbDataset>(importAsync, new FSharpOption<int>(-1), new FSharpOption<global::System.Threading.CancellationToken>(context.mdp));
+        DbDataset dataset = FSharpAsync.RunSynchronously<DbDataset>(importAsync, new FSharpOption<int>(-1), new FSharpOption<global::System.Threading.CancellationToken>(context.CancellationToken));
         Query query = databaseImportDriverOptions.Query;
         if (!LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<Query>(query, null))
         {
@@ -580,9 +580,9 @@ internal static class DbImportActions
             DataReaderBase dataReaderBase = DataAccessorsFactory.CreateReader(dbConnector);
             // FirstInput is cast to MetaDataset both here and on the next line. Any other input
             // type throws InvalidCastException.
-            DatabaseSelectMatchingRowsOptions options = new DatabaseSelectMatchingRowsOptions(this.Action, this.Context.mdn.mlm, (MetaDataset)this.Action.FirstInput);
+            DatabaseSelectMatchingRowsOptions options = new DatabaseSelectMatchingRowsOptions(this.Action, this.Context.Model.Parameters, (MetaDataset)this.Action.FirstInput);
             DatabaseSelectMatchingRowsDriver databaseSelectMatchingRowsDriver = new DatabaseSelectMatchingRowsDriver(dataReaderBase, options);
-            DbDataset dbDataset = databaseSelectMatchingRowsDriver.RunSelect(((MetaDataset)this.Action.FirstInput).Dataset, this.Context.mdp);
+            DbDataset dbDataset = databaseSelectMatchingRowsDriver.RunSelect(((MetaDataset)this.Action.FirstInput).Dataset, this.Context.CancellationToken);
             return new Ply<Morph.Engine.Types.ActionResult>(new Morph.Engine.Types.ActionResult(this.Action.NewFieldsWithFormat(dbDataset.Dataset.Fields), Array.Empty<string>(), Array.Empty<E.Warning>(), null));
         }
 

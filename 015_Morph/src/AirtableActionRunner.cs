@@ -30,7 +30,7 @@ internal static partial class AirtableActionRunner
     {
         return TplPrimitives.runAsTask<ActionResult>(FSharpFunc<Unit, Ply.Ply<ActionResult>>.FromConverter(_ =>
         {
-            CancellationToken token = context.mdp;
+            CancellationToken token = context.CancellationToken;
             AirtableDataConnector connector = context.RequireConnector<AirtableDataConnector>(action);
             AirtableDriver driver = new AirtableDriver(connector);
             // tryFinally disposes the driver whether RunWithDriver completes or throws, so no
@@ -61,7 +61,7 @@ internal static partial class AirtableActionRunner
     {
         return TplPrimitives.runAsTask<ActionResult>(FSharpFunc<Unit, Ply.Ply<ActionResult>>.FromConverter(_ =>
         {
-            CancellationToken token = context.mdp;
+            CancellationToken token = context.CancellationToken;
             AirtableDataConnector connector = context.RequireConnector<AirtableDataConnector>(action);
             AirtableDriver driver = new AirtableDriver(connector);
             return TplPrimitives.tryFinally<ActionResult>(
@@ -92,7 +92,7 @@ internal static partial class AirtableActionRunner
     {
         return TplPrimitives.runAsTask<ActionResult>(FSharpFunc<Unit, Ply.Ply<ActionResult>>.FromConverter(_ =>
         {
-            CancellationToken token = context.mdp;
+            CancellationToken token = context.CancellationToken;
             AirtableDataConnector connector = context.RequireConnector<AirtableDataConnector>(action);
             AirtableDriver driver = new AirtableDriver(connector);
             return TplPrimitives.tryFinally<ActionResult>(

@@ -42,7 +42,7 @@ internal static partial class CallActionHelpers
     {
       // A table left on the model by earlier evaluation is reused rather than re-chosen from the
       // table list.
-      FSharpOption<Table> current = model.LastGenericEvalResult;
+      FSharpOption<Table> current = model.ExpectedResult;
       if (current == null)
       {
         Table[] tables2 = model.Tables;
@@ -70,7 +70,7 @@ internal static partial class CallActionHelpers
       }
     }
     // The chosen table is written back, so later evaluation on this model sees the same selection.
-    model.LastGenericEvalResult = selected;
+    model.ExpectedResult = selected;
   }
 
   [CompilationArgumentCounts(new int[] {1, 1})]

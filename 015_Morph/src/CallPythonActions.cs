@@ -141,14 +141,14 @@ internal static partial class CallPythonActions {
             string projectFolder;
             Tuple<Morph.FSContracts.Dataset, Morph.FSContracts.Field[], int> properties = this.Action.Properties;
             Morph.FSContracts.Field[] inputFields = properties.Item2;
-            parameters = this.Context.mdn.mlm;
+            parameters = this.Context.Model.Parameters;
             options = new Morph.DataDrivers.Python.CallPythonOptions();
             bool convertStdout = this.Action.ConvertStdoutIntoStatusMessages;
-            project = this.Context.mdn.mls;
+            project = this.Context.Model.Project;
             // The script path is resolved against the project, parameters and first input, so
             // parameter values can change it per run.
             scriptPath = this.Action.ScriptPath.GetAbsolutePathValue(project, parameters, this.Action.FirstInput);
-            path = this.Context.mdn.mlu.ProjectPath;
+            path = this.Context.Model.Location.ProjectPath;
             string projectDirectory;
             // An empty or null ProjectPath yields an empty folder rather than passing null to
             // Path.GetDirectoryName.

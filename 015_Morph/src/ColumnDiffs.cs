@@ -49,9 +49,9 @@ internal static partial class ColumnDiffs {
   /// repeated cells count once.
   /// </summary>
   internal static global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, decimal, decimal>> CollectCellMismatches(global::Morph.Engine.EvaluationContext ec, global::Morph.FSContracts.Field field1, global::Morph.FSContracts.Field field2, string name, global::Microsoft.FSharp.Collections.FSharpList<global::System.Tuple<string, string, decimal, decimal>> res) {
-    global::Morph.FSContracts.Cell[] values2 = field2.GetUniqueValues(ec.mdp);
+    global::Morph.FSContracts.Cell[] values2 = field2.GetUniqueValues(ec.CancellationToken);
     
-    global::Morph.FSContracts.Cell[] values1 = field1.GetUniqueValues(ec.mdp);
+    global::Morph.FSContracts.Cell[] values1 = field1.GetUniqueValues(ec.CancellationToken);
     
     // hs1 collects field2's distinct values and hs2 collects field1's. Both are pre-sized from
     // values2.Length to limit rehashing while they fill.
@@ -61,7 +61,7 @@ internal static partial class ColumnDiffs {
     
     // Cancellation is checked before the first scan, between the two set differences, and after
     // them, so a large column can be abandoned part-way.
-    ec.mdp.ThrowIfCancellationRequested();
+    ec.CancellationToken.ThrowIfCancellationRequested();
     global::Microsoft.FSharp.Collections.ArrayModule.IterateIndexed<global::Morph.FSContracts.Cell>(new LeftCellCollector(ec, hs1), values2);
     
     global::Microsoft.FSharp.Collections.ArrayModule.IterateIndexed<global::Morph.FSContracts.Cell>(new RightCellCollector(ec, hs2), values1);
@@ -70,10 +70,10 @@ internal static partial class ColumnDiffs {
     // that follows.
     global::System.Collections.Generic.HashSet<global::Morph.FSContracts.Cell> lhsOnly = new global::System.Collections.Generic.HashSet<global::Morph.FSContracts.Cell>(hs1.contents);
     lhsOnly.ExceptWith(hs2.contents);
-    ec.mdp.ThrowIfCancellationRequested();
+    ec.CancellationToken.ThrowIfCancellationRequested();
     global::System.Collections.Generic.HashSet<global::Morph.FSContracts.Cell> rhsOnly = new global::System.Collections.Generic.HashSet<global::Morph.FSContracts.Cell>(hs2.contents);
     rhsOnly.ExceptWith(hs1.contents);
-    ec.mdp.ThrowIfCancellationRequested();
+    ec.CancellationToken.ThrowIfCancellationRequested();
     // For example, if hs1 = {a, b, c} and hs2 = {b, d}, then lhsOnly = {a, c} with lc1 = 2, and
     // rhsOnly = {d} with rc1 = 1.
     decimal rc1 = global::System.Convert.ToDecimal(rhsOnly.Count);
@@ -112,7 +112,7 @@ internal static partial class ColumnDiffs {
       // Cancellation is polled every 4096 rows rather than on every row. On a mismatch, i is
       // unchanged, so the check may run once more at the same index.
       if (i % 4096 == 0) {
-        ec.mdp.ThrowIfCancellationRequested();
+        ec.CancellationToken.ThrowIfCancellationRequested();
       }
       
     }
@@ -345,16 +345,16 @@ internal static partial class ColumnDiffs {
       
       global::Morph.FSContracts.Field field2 = pair.Item2;
       
-      global::Morph.FSContracts.ColumnProfile pp1 = field1.GetProfile(Context.mdp);
+      global::Morph.FSContracts.ColumnProfile pp1 = field1.GetProfile(Context.CancellationToken);
       
-      global::Morph.FSContracts.ColumnProfile pp2 = field2.GetProfile(Context.mdp);
+      global::Morph.FSContracts.ColumnProfile pp2 = field2.GetProfile(Context.CancellationToken);
       
       string name = field1.Name;
       
-      Context.mdp.ThrowIfCancellationRequested();
+      Context.CancellationToken.ThrowIfCancellationRequested();
       FSharpTypeFunc comparisons = new ProfileComparisonFactory(pp1, pp2, name);
       
-      Context.mdp.ThrowIfCancellationRequested();
+      Context.CancellationToken.ThrowIfCancellationRequested();
       // These flags record whether both sides hold any text values and whether both hold any
       // numbers.
       bool bothText = pp1.TextCount > 0 && pp2.TextCount > 0;
@@ -543,7 +543,7 @@ internal static partial class ColumnDiffs {
     public override Unit Invoke(int index, global::Morph.FSContracts.Cell cell) {
       Cells.contents.Add(cell);
       if (index % 4096 == 0) {
-        Context.mdp.ThrowIfCancellationRequested();
+        Context.CancellationToken.ThrowIfCancellationRequested();
       }
       return null;
     }
@@ -761,7 +761,7 @@ internal static partial class ColumnDiffs {
     public override Unit Invoke(int index, global::Morph.FSContracts.Cell cell) {
       Cells.contents.Add(cell);
       if (index % 4096 == 0) {
-        Context.mdp.ThrowIfCancellationRequested();
+        Context.CancellationToken.ThrowIfCancellationRequested();
       }
       return null;
     }

@@ -457,7 +457,7 @@ return new IntAccumulator(TargetField, Accumulator, totals);
 [CompilationArgumentCounts(new int[]{1,1})]
 internal static Field[] AddRunningTotalField(Morph.Engine.EvaluationContext context, RunningTotalAction action){
 System.Tuple<Dataset, Field[], int> properties=((ActionBase)action).Properties;
-int rowCount=properties.Item3;Field[] fields=properties.Item2;CancellationToken token=context.mdp;
+int rowCount=properties.Item3;Field[] fields=properties.Item2;CancellationToken token=context.CancellationToken;
 if(rowCount==0)return Morph.DataServices.DatasetModule.AppendField(Morph.DataServices.FieldModule.createZeroLengthColumn(action.NewColumnName), fields);
 Unit none=null;
 return BuildRunningTotalFields(action, rowCount, fields, token, none);}

@@ -17,11 +17,11 @@ internal static class DocumentationActions
         {
             throw new Exception(StringLookup.LookupString(-1667702015));
         }
-        string projectPath = projectFileName.GetAbsolutePathValue(context.mdn.mls, context.mdn.mlm, (MetaDataset)action.FirstInput);
+        string projectPath = projectFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
 
         var project = new Project();
         project.ReadFile(projectPath, true);
-        project.DataTypesMap = context.mdo.mtu;
+        project.DataTypesMap = context.RunSessionConfig.TypeMap;
 
         // Parameters of every module are evaluated before the sequence runs, so the run sees
         // evaluated values.
@@ -37,7 +37,7 @@ internal static class DocumentationActions
         if (action.UseDefaultOutputFileName)
         {
             // A null output path asks the generator for its default file name.
-            DocumentGenerator.GenerateHtml(project, context.mdo.mtt, sequence, null);
+            DocumentGenerator.GenerateHtml(project, context.RunSessionConfig.SharedConnectorSet, sequence, null);
         }
         else
         {
@@ -46,8 +46,8 @@ internal static class DocumentationActions
             {
                 throw new Exception(StringLookup.LookupString(-1667701975));
             }
-            string outputPath = outputFileName.GetAbsolutePathValue(context.mdn.mls, context.mdn.mlm, (MetaDataset)action.FirstInput);
-            DocumentGenerator.GenerateHtml(project, context.mdo.mtt, sequence, outputPath);
+            string outputPath = outputFileName.GetAbsolutePathValue(context.Model.Project, context.Model.Parameters, (MetaDataset)action.FirstInput);
+            DocumentGenerator.GenerateHtml(project, context.RunSessionConfig.SharedConnectorSet, sequence, outputPath);
         }
 
         // The table passes through unchanged; this step only writes the HTML file.

@@ -808,7 +808,7 @@ internal static partial class EmailWorkflows
         /// Called back with the concrete provider types, so the generic fetch can run without this
         /// class knowing them. The evaluation context supplies the cancellation token.
         /// </summary>
-        Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> AsyncTasks.IFolderRunner<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>.Run<TFolder, TMessageId, TMessageSimpleId>(IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory) => EmailWorkflows.FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(this.Context.mdp, factory, this.Fetch, this.Folder);
+        Task<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> AsyncTasks.IFolderRunner<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>>.Run<TFolder, TMessageId, TMessageSimpleId>(IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory) => EmailWorkflows.FetchMessagesAsync<TFolder, TMessageId, TMessageSimpleId>(this.Context.CancellationToken, factory, this.Fetch, this.Folder);
     }
 
     [Serializable]

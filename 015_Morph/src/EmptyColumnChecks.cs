@@ -221,7 +221,7 @@ internal static class EmptyColumnChecks
         Tuple<Dataset, Field[], int> properties = action.Properties;
         int rowCount = properties.Item3;
         Field[] fields = properties.Item2;
-        CancellationToken cancel = context.mdp;
+        CancellationToken cancel = context.CancellationToken;
         FSharpFunc<Field, bool> populatedFilter = new PopulatedFieldFilter(cancel);
         FSharpFunc<Field, bool> dataColumnFilter = new DataColumnFilter(cancel);
         FSharpFunc<Field, bool> contentFilter = new ContentFieldFilter(cancel);

@@ -89,10 +89,10 @@ internal static partial class ExportActions
                 break;
         }
         string str = text;
-        string typifiedPathValue = MorphUtil.GetTypifiedPathValue(ad.FileName, v.mdn.mls,  ad.Module.Parameters, true, ad.FirstInput);
+        string typifiedPathValue = MorphUtil.GetTypifiedPathValue(ad.FileName, v.Model.Project,  ad.Module.Parameters, true, ad.FirstInput);
         path = AppendExtensionIfMissing(typifiedPathValue, str);
         DelimitedTextExportDriverOptions options = new DelimitedTextExportDriverOptions(ad);
-        DelimitedTextExportDriver dataDriver = new DelimitedTextExportDriver(path, options, dataset,  v.mdp);
+        DelimitedTextExportDriver dataDriver = new DelimitedTextExportDriver(path, options, dataset,  v.CancellationToken);
         dataDriver.Export();
         return dataset.Fields;
     }
@@ -100,20 +100,20 @@ internal static partial class ExportActions
     internal static Field[] ExportPlainText(EvaluationContext v, ExportPlainTextAction ad)
     {
         Dataset dataset = ad.FirstInput.Dataset;
-        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.mdn.mls, v.mdn.mlm, true, ad.FirstInput), ".txt");
+        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.Model.Project, v.Model.Parameters, true, ad.FirstInput), ".txt");
         PlainTextExportDriverOptions settings = new PlainTextExportDriverOptions(ad);
         PlainTextExportDriver dataDriver = new PlainTextExportDriver(path, dataset, settings);
-        dataDriver.RunExport(v.mdp);
+        dataDriver.RunExport(v.CancellationToken);
         return dataset.Fields;
     }
 
     internal static Field[] ExportQlikView(EvaluationContext v, ExportQlikViewAction ad)
     {
-        Project projectInfo = v.mdn.mls;
+        Project projectInfo = v.Model.Project;
         Dataset dataset = ad.FirstInput.Dataset;
-        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo, v.mdn.mlm, true, ad.FirstInput), ".qvd");
-        QvdExportDriverOptions options = new QvdExportDriverOptions(ad, v.mdn.mlm);
-        QvdExportDriver dataDriver = new QvdExportDriver(fileName, options, dataset, v.mdp);
+        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo, v.Model.Parameters, true, ad.FirstInput), ".qvd");
+        QvdExportDriverOptions options = new QvdExportDriverOptions(ad, v.Model.Parameters);
+        QvdExportDriver dataDriver = new QvdExportDriver(fileName, options, dataset, v.CancellationToken);
         dataDriver.Export();
         return dataset.Fields;
     }
@@ -131,9 +131,9 @@ internal static partial class ExportActions
     internal static ActionResult ExportExcel(EvaluationContext v, ExportExcelAction ad)
     {
         Dataset dataset = ad.FirstInput.Dataset;
-        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.mdn.mls, v.mdn.mlm, true, ad.FirstInput), ".xlsx");
+        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.Model.Project, v.Model.Parameters, true, ad.FirstInput), ".xlsx");
         ExcelExportDriverOptions options = new ExcelExportDriverOptions(ad);
-        ExcelExportDriver dataDriver = new ExcelExportDriver(path, options, dataset, v.mdp);
+        ExcelExportDriver dataDriver = new ExcelExportDriver(path, options, dataset, v.CancellationToken);
         string[] array = dataDriver.Export();
         return new ActionResult(dataset.Fields, array, new Warning[0], null);
     }
@@ -247,15 +247,15 @@ internal static partial class ExportActions
         Tuple<Dataset, Field[], int> properties = ad.Properties;
         Field[] item = properties.Item2;
         Dataset item2 = properties.Item1;
-        Project projectInfo = v.mdn.mls;
+        Project projectInfo = v.Model.Project;
         AnalysisView analysisView = ad.Table.AnalysisView;
-        CancellationToken cancellationToken = v.mdp;
+        CancellationToken cancellationToken = v.CancellationToken;
         // Encryption is off unless EncryptColumns is set; EncryptAllColumns then overrides the
         // named column list.
         DatasetEncryptionSetting encryptionSettings = ad.EncryptColumns ? (ad.EncryptAllColumns ? new DatasetEncryptionSetting(ad.Password) : new DatasetEncryptionSetting(ad.EncryptedColumnNames,  ad.Password)) : DatasetEncryptionSetting.Disabled;
 
         string text;
-        var tmp = v.mdo.mtv;
+        var tmp = v.RunSessionConfig.Client;
         // The run environment label recorded in the file metadata comes from the union case tag;
         // unknown tags are labelled "DFS" like tag 2.
         switch (tmp.Tag)
@@ -286,7 +286,7 @@ internal static partial class ExportActions
 
         var fileMetadata = DatasetFileMetadata.CreateFromRuntime(
             hostApplicationName: runEnvName,
-            project: v.mdn.mls,
+            project: v.Model.Project,
             fileMetadataArgs: v.mdr,
             runtimeRowCount: item2.Length,
             runtimeColumnCount: item2.Width,
@@ -323,8 +323,8 @@ internal static partial class ExportActions
                 }
             case DatasetImportExportMode.ServerFile:
                 {
-                    string path2 = ad.ServerFilePath.GetTextValue(v.mdn.mlm, ad.FirstInput, false);
-                    EngineClient engineClient = v.mdo.mtv;
+                    string path2 = ad.ServerFilePath.GetTextValue(v.Model.Parameters, ad.FirstInput, false);
+                    EngineClient engineClient = v.RunSessionConfig.Client;
                     // On a server run environment the file is written through the admin drive
                     // space, whatever the ServerLink setting.
                     if (engineClient is EngineClient.Server)
@@ -336,12 +336,12 @@ internal static partial class ExportActions
                     // means a local environment and is rejected.
                     if (ad.UseServerLink)
                     {
-                        ServerLinkType serverLinkType = v.mdo.mts;
-                        if (serverLinkType is ServerLinkType.dfs)
+                        ServerLinkType serverLinkType = v.RunSessionConfig.LinkType;
+                        if (serverLinkType.IsNone)
                             throw new Exception("Server Transformation called with local run environment! Use proper ServerLink");
 
                         ServerLinkType.ConnectionFactory connectionFactory = (ServerLinkType.ConnectionFactory)serverLinkType;
-                        ServerSpaceConnectionFactory f = connectionFactory.mvy;
+                        ServerSpaceConnectionFactory f = connectionFactory.Item;
                         FSharpAsync<IServerConnection> fSharpAsync = FSharpAsync.AwaitTask<IServerConnection>(f.Invoke(cancellationToken));
                         IServerConnection serverConnection2 = FSharpAsync.RunSynchronously<IServerConnection>(fSharpAsync,  null,  null);
                         array = ExportDatasetToServer(ad, cancellationToken, datasetDriver, serverConnection2, serverConnection2.SpaceName, path2);
@@ -365,10 +365,10 @@ internal static partial class ExportActions
     {
         Tuple<Dataset, Field[], int> properties = ad.Properties;
         Field[] item = properties.Item2;
-        Project projectInfo = v.mdn.mls;
+        Project projectInfo = v.Model.Project;
         string directoryPath = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  ad.Module.Parameters, true, ad.FirstInput), ".xml");
         XmlExportDriverOptions settings = new XmlExportDriverOptions(ad);
-        XmlExportDriver xmlExportDriver = new XmlExportDriver(directoryPath,  ad.FirstInput.Dataset, settings, v.mdp);
+        XmlExportDriver xmlExportDriver = new XmlExportDriver(directoryPath,  ad.FirstInput.Dataset, settings, v.CancellationToken);
         // The project path is only passed on when the project has been saved to a file.
         if (!String.IsNullOrEmpty(projectInfo.FilePath))
             xmlExportDriver.ProjectPath = projectInfo.FilePath;
@@ -378,15 +378,15 @@ internal static partial class ExportActions
 
     internal static ActionResult ExportParquet(EvaluationContext v, ExportApacheParquetAction ad)
     {
-        Project projectInfo = v.mdn.mls;
+        Project projectInfo = v.Model.Project;
         Dataset item = ad.FirstInput.Dataset;
-        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  v.mdn.mlm, true, ad.FirstInput), ".parquet");
+        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  v.Model.Parameters, true, ad.FirstInput), ".parquet");
         ParquetExportToFileOptions options = new ParquetExportToFileOptions(ad);
         ParquetExportDriver dataDriver = new ParquetExportDriver(item, options);
         var customPropertiesArray = ad.Metadata.ToArray().Select(nameTextPair =>
                                                                      new Tuple<string, string>(nameTextPair.Name,
                                                                                                nameTextPair.Text.GetTextValue(
-                                                                                                   v.mdn.mlm,
+                                                                                                   v.Model.Parameters,
                                                                                                    ad.FirstInput,
                                                                                                    false))).ToArray();
         // Metadata names must be unique; a repeated name throws instead of letting a later value
@@ -406,7 +406,7 @@ internal static partial class ExportActions
         }
         // Column setup comes after the metadata is assigned and before the file is written.
         dataDriver.SetupExportColumns(ad.Columns, item.Fields);
-        string[] array = dataDriver.ExportToFile(fileName, v.mdp);
+        string[] array = dataDriver.ExportToFile(fileName, v.CancellationToken);
         return new ActionResult(item.Fields, array, new Warning[0], null);
     }
 
@@ -438,7 +438,7 @@ internal static partial class ExportActions
             else
                 item = ".tde";
 
-            string path = AppendExtensionIfMissing(Action.FileName.GetTypifiedPathValue(Context.mdn.mls, Context.mdn.mlm, true, Action.FirstInput), item);
+            string path = AppendExtensionIfMissing(Action.FileName.GetTypifiedPathValue(Context.Model.Project, Context.Model.Parameters, true, Action.FirstInput), item);
 
             var exportToFileOptions = new TableauExportDriverFileOptions(path, Action);
             Driver.ExportToFile(exportToFileOptions);
@@ -548,7 +548,7 @@ internal static partial class ExportActions
         /// </summary>
         public override MetaKeyValuePair Invoke(NameTextPair v)
         {
-            Cell textValueAsCell = v.Text.GetValueAsCell(Context.mdn.mlm, Action.FirstInput, false);
+            Cell textValueAsCell = v.Text.GetValueAsCell(Context.Model.Parameters, Action.FirstInput, false);
             FSharpOption<Field> field = v.Text.Type == TypifiedTextType.Field_List ? Dataset.FindField(v.Text.Value) : null;
             var fieldFormat = field != null ? field.Value.MetaColumn.Format : ColumnFormat.FormatNone;
             return new MetaKeyValuePair(v.Name, textValueAsCell, fieldFormat);

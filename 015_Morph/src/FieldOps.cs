@@ -80,7 +80,7 @@ internal static class FieldOps
 		Tuple<Dataset, Field[], int> properties2 = action.Properties2;
 		int secondCount = properties2.Item3;
 		Field[] secondFields = properties2.Item2;
-		CancellationToken cancellation = context.mdp;
+		CancellationToken cancellation = context.CancellationToken;
 		Field[] selectedFields;
 		if (action.MergeAllColumns)
 		{

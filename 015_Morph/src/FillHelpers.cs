@@ -688,7 +688,7 @@ internal static partial class FillHelpers
 		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Field[] item = properties.Item2;
 		int rowCount = properties.Item3;
-		CancellationToken token = context.mdp;
+		CancellationToken token = context.CancellationToken;
 		GroupingPlan plan = BuildGroupingPlan(action);
 		GroupingMode mode = plan.Mode;
 		Field[] filled;
@@ -798,8 +798,8 @@ internal static partial class FillHelpers
 	{
 		Tuple<Dataset, Field[], int> properties = action.Properties;
 		Field[] item = properties.Item2;
-		CancellationToken mdp = context.mdp;
-		int? rowNumber = action.RowNumber.GetIntValue(context.mdn.mlm, (MetaDataset)action.FirstInput);
+		CancellationToken mdp = context.CancellationToken;
+		int? rowNumber = action.RowNumber.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
 		if (!rowNumber.HasValue)
 		{
 			throw new Exception(StringLookup.LookupString(-1667701828));

@@ -66,7 +66,7 @@ internal static partial class GoogleSearchConsoleActions
         /// </summary>
         public override global::Ply.Ply<global::Morph.Engine.Types.ActionResult> Invoke(global::Microsoft.FSharp.Core.Unit unitVar)
         {
-            var ct = Context.mdp;
+            var ct = Context.CancellationToken;
             var p = Action.Module.Parameters;
             var mm = Action.FirstInput;
             var c = Context.RequireConnector<global::Morph.CSContracts.DataConnectors.GoogleSearchConsoleDataConnector>(Action);

@@ -86,7 +86,7 @@ internal static class HaltActionHandler
                 errorMessage = action.ErrorMessage;
                 break;
             case HaltWarnMessageType.Formula:
-                Tuple<GlobalFormula, string[]> tuple = Formula.parseGlobalWithWarnings(action, context.mdn, action.ErrorExpression);
+                Tuple<GlobalFormula, string[]> tuple = Formula.parseGlobalWithWarnings(action, context.Model, action.ErrorExpression);
                 string[] item = tuple.Item2;
                 GlobalFormula globalFormula = tuple.Item1;
                 renamed.AddRange(item);

@@ -121,10 +121,10 @@ internal static partial class ImportHelpers
         }
 
         var inputFileDefinition2 = inputFileDefinition;
-        var token = context.mdp;
+        var token = context.CancellationToken;
         // Checked before listing files, so a cancelled run does no file-system work.
         token.ThrowIfCancellationRequested();
-        var collection = inputFileDefinition2.GetFiles(context.mdn.mls, context.mdn.mlm, action.FirstInput);
+        var collection = inputFileDefinition2.GetFiles(context.Model.Project, context.Model.Parameters, action.FirstInput);
         // Mode is anything other than the default file mode. In that case an empty file list is an
         // error, and the same flag makes the result handler tick progress for every file, prefix
         // warnings with the file name and wrap errors with the file name.
@@ -156,11 +156,11 @@ internal static partial class ImportHelpers
             action is Morph.CSContracts.Actions.ImportQlikViewAction ||
             action is Morph.CSContracts.Actions.ImportDatasetAction)
         {
-            fields = action.NewFieldsWithFormat(filesImporter.RunImport(collection, fileImporter, context.mdp));
+            fields = action.NewFieldsWithFormat(filesImporter.RunImport(collection, fileImporter, context.CancellationToken));
         }
         else
         {
-            fields = action.NewFields(filesImporter.RunImport(collection, fileImporter, context.mdp));
+            fields = action.NewFields(filesImporter.RunImport(collection, fileImporter, context.CancellationToken));
         }
 
         return new Morph.Engine.Types.ActionResult(fields, list.ToArray(),
@@ -196,7 +196,7 @@ internal static partial class ImportHelpers
         if (useNewParser)
         {
             var newDelimitedTextFileImportDriver =
-                new Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filePath, options, context.mdp);
+                new Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filePath, options, context.CancellationToken);
             CommonExtensions.AddToObservable(
                 Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
                     .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>,
@@ -210,7 +210,7 @@ internal static partial class ImportHelpers
             return Task.FromResult(((NewDelimitedTextImportDriverBase)newDelimitedTextFileImportDriver).LoadDataset(importContext.RowsAlreadyImported));
         }
 
-        var delimitedTextImportDriver = new Morph.DataDrivers.Text.DelimitedTextImportDriver(filePath, options, context.mdp);
+        var delimitedTextImportDriver = new Morph.DataDrivers.Text.DelimitedTextImportDriver(filePath, options, context.CancellationToken);
         CommonExtensions.AddToObservable(
             Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
                 .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>,
@@ -229,7 +229,7 @@ internal static partial class ImportHelpers
         // same flag.
         var num = !Morph.Engine.FeatureFlags.UseLegacyCsvParser;
         var delimitedTextImportDriverOptions =
-            new DelimitedTextImportDriverOptions(action, context.mdn.mlm);
+            new DelimitedTextImportDriverOptions(action, context.Model.Parameters);
         return RunImportAction(context, action,
             new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new DelimitedTextImportState(context, num,
                     delimitedTextImportDriverOptions)
@@ -243,7 +243,7 @@ internal static partial class ImportHelpers
     internal static Task<Morph.DataDrivers.Common.ImportResult> ImportFixedWidthTextAsync(Morph.Engine.EvaluationContext context,
         FixedWidthTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
     {
-        var fixedWidthTextImportDriver = new FixedWidthTextImportDriver(filePath, options, context.mdp);
+        var fixedWidthTextImportDriver = new FixedWidthTextImportDriver(filePath, options, context.CancellationToken);
         return Task.FromResult(fixedWidthTextImportDriver.LoadDataset(importContext.RowsAlreadyImported));
     }
 
@@ -251,7 +251,7 @@ internal static partial class ImportHelpers
         Morph.CSContracts.Actions.ImportFixedWidthTextAction action)
     {
         var fixedWidthTextImportDriverOptions =
-            new FixedWidthTextImportDriverOptions(action, context.mdn.mlm);
+            new FixedWidthTextImportDriverOptions(action, context.Model.Parameters);
         return RunImportAction(context, action,
             new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new FixedWidthImportState(context, fixedWidthTextImportDriverOptions)
                     .icu));
@@ -265,7 +265,7 @@ internal static partial class ImportHelpers
         PlainTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
     {
         var plainTextImportDriver = new PlainTextImportDriver(filePath, options);
-        return Task.FromResult(plainTextImportDriver.LoadDataset(context.mdp));
+        return Task.FromResult(plainTextImportDriver.LoadDataset(context.CancellationToken));
     }
 
     internal static Morph.Engine.Types.ActionResult ExecutePlainTextImport(Morph.Engine.EvaluationContext context,
@@ -286,8 +286,8 @@ internal static partial class ImportHelpers
     internal static Task<Morph.DataDrivers.Common.ImportResult> ImportXmlAsync(Morph.Engine.EvaluationContext context,
         Morph.CSContracts.Actions.ImportXmlAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
     {
-        var xmlImportDriverOptions = new Morph.DataDrivers.Xml.XmlImportDriverOptions(action, context.mdn.mlm);
-        var xmlImportDriver = new Morph.DataDrivers.Xml.XmlImportDriver(xmlImportDriverOptions, context.mdp);
+        var xmlImportDriverOptions = new Morph.DataDrivers.Xml.XmlImportDriverOptions(action, context.Model.Parameters);
+        var xmlImportDriver = new Morph.DataDrivers.Xml.XmlImportDriver(xmlImportDriverOptions, context.CancellationToken);
         return Task.FromResult(xmlImportDriver.ImportFromFile(filePath));
     }
 
@@ -300,8 +300,8 @@ internal static partial class ImportHelpers
     internal static Task<Morph.DataDrivers.Common.ImportResult> ImportJsonAsync(Morph.Engine.EvaluationContext context,
         Morph.CSContracts.Actions.ImportJsonAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
     {
-        var jsonImportDriverOptions = new Morph.DataDrivers.Json.JsonImportDriverOptions(action, context.mdn.mlm);
-        var jsonImportDriver = new Morph.DataDrivers.Json.JsonImportDriver(jsonImportDriverOptions, context.mdp);
+        var jsonImportDriverOptions = new Morph.DataDrivers.Json.JsonImportDriverOptions(action, context.Model.Parameters);
+        var jsonImportDriver = new Morph.DataDrivers.Json.JsonImportDriver(jsonImportDriverOptions, context.CancellationToken);
         // The action's encoding is converted with false as its argument, the same for every file
         // of this action.
         return Task.FromResult(
@@ -326,7 +326,7 @@ internal static partial class ImportHelpers
             action.ImportColumnMetadata, filePath, topRows, columns);
         return Task.FromResult(
             new Morph.DataDrivers.Common.ImportResult(
-                qvdImportDriver.LoadDataset(importContext.RowsAlreadyImported, context.mdp)));
+                qvdImportDriver.LoadDataset(importContext.RowsAlreadyImported, context.CancellationToken)));
     }
 
     internal static Morph.Engine.Types.ActionResult ExecuteQlikViewImport(Morph.Engine.EvaluationContext context,
@@ -338,7 +338,7 @@ internal static partial class ImportHelpers
             : SeqModule.ToArray(action.ColumnNames);
         // Top rows are evaluated once per action, not once per file.
         var num = action.UseTopRows
-            ? action.TopRows.GetIntValue(context.mdn.mlm, action.FirstInput).Value
+            ? action.TopRows.GetIntValue(context.Model.Parameters, action.FirstInput).Value
             : 0;
         var importDriver = new QlikViewImportState(context, action, array, num).iei;
         return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(importDriver));
@@ -354,7 +354,7 @@ internal static partial class ImportHelpers
         var array = action.LoadAllColumns
             ? Array.Empty<string>()
             : SeqModule.ToArray(action.ColumnNames);
-        return Task.FromResult(parquetImportDriver.LoadDataset(array, context.mdp));
+        return Task.FromResult(parquetImportDriver.LoadDataset(array, context.CancellationToken));
     }
 
     internal static Morph.Engine.Types.ActionResult ExecuteParquetImport(Morph.Engine.EvaluationContext context,
@@ -372,7 +372,7 @@ internal static partial class ImportHelpers
     internal static Morph.Engine.Types.ActionResult ExecuteSasImport(Morph.Engine.EvaluationContext context,
         Morph.CSContracts.Actions.ImportSasAction action)
     {
-        return RunImportAction(context, action, CreateFileImporter(CreateSasFieldReader(action, context.mdp)));
+        return RunImportAction(context, action, CreateFileImporter(CreateSasFieldReader(action, context.CancellationToken)));
     }
 
     internal static Morph.Engine.Types.ActionResult ExecuteSpssImport(Morph.Engine.EvaluationContext context,
@@ -391,11 +391,11 @@ internal static partial class ImportHelpers
     {
         if (!Morph.Engine.FeatureFlags.UseLegacyCsvParser)
         {
-            var newFileSplitterDriver = new NewFileSplitterDriver(action, context.mdn.mls, context.mdn.mlm, context.mdp);
+            var newFileSplitterDriver = new NewFileSplitterDriver(action, context.Model.Project, context.Model.Parameters, context.CancellationToken);
             return newFileSplitterDriver.Split().Fields;
         }
 
-        var fileSplitterDriver = new FileSplitterDriver(action, context.mdn.mls, context.mdn.mlm, context.mdp);
+        var fileSplitterDriver = new FileSplitterDriver(action, context.Model.Project, context.Model.Parameters, context.CancellationToken);
         return fileSplitterDriver.Split().Fields;
     }
 
@@ -495,7 +495,7 @@ internal static partial class ImportHelpers
     internal static Morph.Engine.Types.ActionResult ExecuteDatasetImport(Morph.Engine.EvaluationContext context,
         Morph.CSContracts.Actions.ImportDatasetAction action)
     {
-        var mdp = context.mdp;
+        var mdp = context.CancellationToken;
         // An empty array means all columns are loaded.
         var array = action.LoadAllColumns
             ? Array.Empty<string>()
@@ -511,8 +511,8 @@ internal static partial class ImportHelpers
                 return RunImportAction(context, action, CreateFileImporter(loadDataset));
             case DatasetImportExportMode.Server:
             {
-                var filePath = action.ServerFilePath.GetTextValue(context.mdn.mlm, action.FirstInput, false);
-                Morph.Engine.EngineClient engineClient = context.mdo.mtv;
+                var filePath = action.ServerFilePath.GetTextValue(context.Model.Parameters, action.FirstInput, false);
+                Morph.Engine.EngineClient engineClient = context.RunSessionConfig.Client;
                 DatasetImportResult result2;
                 // Client tags 0, 1 and 3 reach the server from outside, through the server link or
                 // a data connector. Any other tag is cast to Server, and the import then runs
@@ -525,15 +525,15 @@ internal static partial class ImportHelpers
                     {
                         if (action.UseServerLink)
                         {
-                            var serverLinkType = context.mdo.mts;
+                            var serverLinkType = context.RunSessionConfig.LinkType;
                             // This server link type is rejected before the cast below. Any other
                             // type must be a ConnectionFactory, or the cast throws.
-                            if (serverLinkType is Morph.Engine.ServerLinkType.dfs)
+                            if (serverLinkType.IsNone)
                             {
                                 throw new Exception(StringLookup.LookupString(-1667701103));
                             }
 
-                            var connectionFactory = ((Morph.Engine.ServerLinkType.ConnectionFactory)serverLinkType).mvy;
+                            var connectionFactory = ((Morph.Engine.ServerLinkType.ConnectionFactory)serverLinkType).Item;
                             // The connection factory receives the cancellation token, so opening
                             // the connection can be cancelled.
                             var computation = FSharpAsync.AwaitTask(connectionFactory.Invoke(mdp));
@@ -852,7 +852,7 @@ internal static partial class ImportHelpers
         /// </summary>
         public override Morph.FSContracts.Field[] Invoke(string filePath)
         {
-            var spssImportDriver = new SpssImportDriver(filePath, Action.UseValueLabels, Context.mdp);
+            var spssImportDriver = new SpssImportDriver(filePath, Action.UseValueLabels, Context.CancellationToken);
             return spssImportDriver.LoadDataset();
         }
     }

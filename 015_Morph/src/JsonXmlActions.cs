@@ -22,14 +22,14 @@ internal static partial class JsonXmlActions
 {
     internal static Field[] ParseJson(EvaluationContext context, ParseJsonAction action)
     {
-        JsonParseDriverOptions options = new JsonParseDriverOptions(action, context.mdn.mlm);
-        return new JsonParseDriver(action.FirstInput.Dataset, options, context.mdp)
+        JsonParseDriverOptions options = new JsonParseDriverOptions(action, context.Model.Parameters);
+        return new JsonParseDriver(action.FirstInput.Dataset, options, context.CancellationToken)
             .ParseColumn(new Func<Field[], Field[]>(new ParseJsonClosure(action).MapFields));
     }
 
     internal static Field[] ModifyJson(EvaluationContext context, ModifyJsonAction action)
     {
-        ParameterCollection parameters = context.mdn.mlm;
+        ParameterCollection parameters = context.Model.Parameters;
         Dataset dataset = action.FirstInput.Dataset;
         ModelMetaDataset input = action.FirstInput;
         JsonModifyDriver driver = new JsonModifyDriver(dataset, action.ColumnName, new Func<Field, Field>(new ModifyJsonClosure(action).MapField));
@@ -50,14 +50,14 @@ internal static partial class JsonXmlActions
                 // The default node-not-found option becomes a flag that is true only for the
                 // default value; any other option gives false.
                 notFoundDefault = addNode.ParentNodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-                return driver.AddNodeWithColumnValues(addNode.JsonPath, value, name, addNode.InsertDates, notFoundDefault, context.mdp);
+                return driver.AddNodeWithColumnValues(addNode.JsonPath, value, name, addNode.InsertDates, notFoundDefault, context.CancellationToken);
             }
             name = addNode.NodeName.GetTextValue(parameters, input, false);
             // Values are read as dates only when dates are not being inserted, which is the
             // reverse of the InsertDates flag.
             cell = addNode.NodeValue.GetValueAsCell(parameters, input, !addNode.InsertDates);
             notFoundDefault = addNode.ParentNodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-            return driver.AddNodeWithValue(addNode.JsonPath, name, cell, addNode.InsertDates, notFoundDefault, context.mdp);
+            return driver.AddNodeWithValue(addNode.JsonPath, name, cell, addNode.InsertDates, notFoundDefault, context.CancellationToken);
         }
 
         if (command is ModifyJsonCommandRenameNode renameNode)
@@ -68,11 +68,11 @@ internal static partial class JsonXmlActions
             {
                 name = renameNode.NewName.Value;
                 notFoundDefault = renameNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-                return driver.RenameNodeWithColumnValues(renameNode.JsonPath, name, notFoundDefault, context.mdp);
+                return driver.RenameNodeWithColumnValues(renameNode.JsonPath, name, notFoundDefault, context.CancellationToken);
             }
             name = renameNode.NewName.GetTextValue(parameters, input, false);
             notFoundDefault = renameNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-            return driver.RenameNodeWithValue(renameNode.JsonPath, name, notFoundDefault, context.mdp);
+            return driver.RenameNodeWithValue(renameNode.JsonPath, name, notFoundDefault, context.CancellationToken);
         }
 
         if (command is ModifyJsonCommandReplaceNodeValue replaceNode)
@@ -81,22 +81,22 @@ internal static partial class JsonXmlActions
             {
                 name = replaceNode.Value.Value;
                 notFoundDefault = replaceNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-                return driver.ReplaceNodeWithColumnValues(replaceNode.JsonPath, name, replaceNode.InsertDates, notFoundDefault, context.mdp);
+                return driver.ReplaceNodeWithColumnValues(replaceNode.JsonPath, name, replaceNode.InsertDates, notFoundDefault, context.CancellationToken);
             }
             cell = replaceNode.Value.GetValueAsCell(parameters, input, !replaceNode.InsertDates);
             notFoundDefault = replaceNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-            return driver.ReplaceNodeWithValue(replaceNode.JsonPath, cell, replaceNode.InsertDates, notFoundDefault, context.mdp);
+            return driver.ReplaceNodeWithValue(replaceNode.JsonPath, cell, replaceNode.InsertDates, notFoundDefault, context.CancellationToken);
         }
 
         if (command is ModifyJsonCommandDeleteNode deleteNode)
         {
             notFoundDefault = deleteNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
-            return driver.DeleteNode(deleteNode.JsonPath, notFoundDefault, context.mdp);
+            return driver.DeleteNode(deleteNode.JsonPath, notFoundDefault, context.CancellationToken);
         }
 
         if (command is ModifyJsonCommandFormat format)
         {
-            return driver.FormatJson(format.FormatMode, context.mdp);
+            return driver.FormatJson(format.FormatMode, context.CancellationToken);
         }
 
         // Any command type not matched above stops the step with the type's name, so a new command
@@ -107,19 +107,19 @@ internal static partial class JsonXmlActions
     internal static Field[] SplitJsonArray(EvaluationContext context, SplitJsonArrayAction action)
     {
         return new JsonSplitArrayDriver(action.FirstInput.Dataset, action.ColumnName, new Func<Field, Field>(new SplitJsonClosure(action).MapField))
-            .Execute(context.mdp);
+            .Execute(context.CancellationToken);
     }
 
     internal static Field[] ExtractJsonProperties(EvaluationContext context, ExtractJsonPropertiesAction action)
     {
         JsonExtractPropertiesDriverOptions options = new JsonExtractPropertiesDriverOptions(action);
         return new JsonExtractPropertiesDriver(action.FirstInput.Dataset, action.ColumnName, options, new Func<Field[], Field[]>(new ExtractJsonClosure(action).MapFields))
-            .Execute(context.mdp);
+            .Execute(context.CancellationToken);
     }
 
     internal static Field[] ConstructJson(EvaluationContext context, ConstructJsonAction action)
     {
-        JsonConstructDriver driver = new JsonConstructDriver(action.FirstInput.Dataset, action, context.mdp);
+        JsonConstructDriver driver = new JsonConstructDriver(action.FirstInput.Dataset, action, context.CancellationToken);
         JsonConstructDriver.Result result = driver.ConstructFields();
         // The grouped fields are appended after the built JSON fields, so the JSON columns come
         // first.
@@ -128,8 +128,8 @@ internal static partial class JsonXmlActions
 
     internal static ActionResult ParseXml(EvaluationContext context, ParseXmlAction action)
     {
-        XmlParseDriverOptions options = new XmlParseDriverOptions(action, context.mdn.mlm);
-        XmlParseDriver driver = new XmlParseDriver(action.FirstInput.Dataset, options, context.mdp);
+        XmlParseDriverOptions options = new XmlParseDriverOptions(action, context.Model.Parameters);
+        XmlParseDriver driver = new XmlParseDriver(action.FirstInput.Dataset, options, context.CancellationToken);
         ImportResult result = driver.ParseColumn(new Func<Field[], Field[]>(new ParseXmlClosure(action).MapFields));
         string[] warnings = result.WarningsArray;
         // The XML parser's warnings are passed through unchanged, and no structured warnings are
@@ -164,7 +164,7 @@ internal static partial class JsonXmlActions
             {
                 writer.Invoke(rowCell);
             }
-            parsedFields = proto.ToDataset(context.mdp);
+            parsedFields = proto.ToDataset(context.CancellationToken);
             // Rows existed but no key produced a field, which happens when every cell is empty or
             // holds empty text.
             if (parsedFields.Length == 0)

@@ -11,7 +11,7 @@ internal static class KeepDuplicatesRunner
     {
         Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
         Dataset dataset = properties.Item1;
-        System.Threading.CancellationToken cancellationToken = context.mdp;
+        System.Threading.CancellationToken cancellationToken = context.CancellationToken;
         KeepDuplicateFields compareFields;
         // Comparing all columns ignores ColumnNames entirely.
         if (action.CompareAllColumns)

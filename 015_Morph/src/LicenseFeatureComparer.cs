@@ -10,51 +10,51 @@ using Morph.Engine.Licensing.Types;
 internal static class LicenseFeatureComparer
 {
   /// <summary>
-  /// Orders by mjx, mjy, mjz, mka, mkb in that sequence; the first differing flag decides, and
+  /// Orders by unrestrictServerApiSpaces, unrestrictServerApiMethods, sftpServerAllowed, advancedTriggersAllowed, pipelinesAllowed in that sequence; the first differing flag decides, and
   /// false sorts before true, so the result is always -1, 0 or 1.
   /// </summary>
   internal static int CompareServerFeatures(ServerFeatures left, ServerFeatures right, Unit unit)
   {
     int result;
-    result = (left.mjx ? 1 : 0) - (right.mjx ? 1 : 0);
+    result = (left.unrestrictServerApiSpaces ? 1 : 0) - (right.unrestrictServerApiSpaces ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjy ? 1 : 0) - (right.mjy ? 1 : 0);
+    result = (left.unrestrictServerApiMethods ? 1 : 0) - (right.unrestrictServerApiMethods ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjz ? 1 : 0) - (right.mjz ? 1 : 0);
+    result = (left.sftpServerAllowed ? 1 : 0) - (right.sftpServerAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mka ? 1 : 0) - (right.mka ? 1 : 0);
+    result = (left.advancedTriggersAllowed ? 1 : 0) - (right.advancedTriggersAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    return (left.mkb ? 1 : 0) - (right.mkb ? 1 : 0);
+    return (left.pipelinesAllowed ? 1 : 0) - (right.pipelinesAllowed ? 1 : 0);
   }
 
   /// <summary>
-  /// Checks mjt to mjw first and only then falls through to the five later flags, so those four
+  /// Checks multiAccountsAllowed to serverApiAllowed first and only then falls through to the five later flags, so those four
   /// flags outrank the rest in the ordering.
   /// </summary>
   internal static int CompareServerFeaturesWithTail(ServerFeatures left, ServerFeatures right, Unit unit)
   {
     int result;
-    result = (left.mjt ? 1 : 0) - (right.mjt ? 1 : 0);
+    result = (left.multiAccountsAllowed ? 1 : 0) - (right.multiAccountsAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mju ? 1 : 0) - (right.mju ? 1 : 0);
+    result = (left.externalServerJournal ? 1 : 0) - (right.externalServerJournal ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjv ? 1 : 0) - (right.mjv ? 1 : 0);
+    result = (left.dataCatalogAllowed ? 1 : 0) - (right.dataCatalogAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjw ? 1 : 0) - (right.mjw ? 1 : 0);
+    result = (left.serverApiAllowed ? 1 : 0) - (right.serverApiAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
@@ -69,41 +69,41 @@ internal static class LicenseFeatureComparer
   internal static int CompareServerFeaturesBase(ServerFeatures left, ServerFeatures right, Unit unit)
   {
     int result;
-    result = (left.mjx ? 1 : 0) - (right.mjx ? 1 : 0);
+    result = (left.unrestrictServerApiSpaces ? 1 : 0) - (right.unrestrictServerApiSpaces ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjy ? 1 : 0) - (right.mjy ? 1 : 0);
+    result = (left.unrestrictServerApiMethods ? 1 : 0) - (right.unrestrictServerApiMethods ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjz ? 1 : 0) - (right.mjz ? 1 : 0);
+    result = (left.sftpServerAllowed ? 1 : 0) - (right.sftpServerAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mka ? 1 : 0) - (right.mka ? 1 : 0);
+    result = (left.advancedTriggersAllowed ? 1 : 0) - (right.advancedTriggersAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    return (left.mkb ? 1 : 0) - (right.mkb ? 1 : 0);
+    return (left.pipelinesAllowed ? 1 : 0) - (right.pipelinesAllowed ? 1 : 0);
   }
 
   internal static int CompareServerFeaturesFromTail(ServerFeatures left, ServerFeatures right, Unit unit)
   {
     int result;
-    result = (left.mjt ? 1 : 0) - (right.mjt ? 1 : 0);
+    result = (left.multiAccountsAllowed ? 1 : 0) - (right.multiAccountsAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mju ? 1 : 0) - (right.mju ? 1 : 0);
+    result = (left.externalServerJournal ? 1 : 0) - (right.externalServerJournal ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjv ? 1 : 0) - (right.mjv ? 1 : 0);
+    result = (left.dataCatalogAllowed ? 1 : 0) - (right.dataCatalogAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.mjw ? 1 : 0) - (right.mjw ? 1 : 0);
+    result = (left.serverApiAllowed ? 1 : 0) - (right.serverApiAllowed ? 1 : 0);
     if (result != 0)
       return result;
 
@@ -111,7 +111,7 @@ internal static class LicenseFeatureComparer
   }
 
   /// <summary>
-  /// Combines the flags from last to first; mjr and mjs are hashed here but do not appear in the
+  /// Combines the flags from last to first; externalIdentityProvidersAllowed and multiSpacesAllowed are hashed here but do not appear in the
   /// comparers.
   /// </summary>
   internal static int HashServerFeatures(ServerFeatures features, Unit unit)
@@ -119,100 +119,100 @@ internal static class LicenseFeatureComparer
     int hash;
     hash = 0;
     // Each step adds the golden-ratio constant 0x9E3779B9 (as a signed int) to the flag plus a
-    // shifted mix of the running hash; overflow wraps silently. Starting from 0 with mkb true
+    // shifted mix of the running hash; overflow wraps silently. Starting from 0 with pipelinesAllowed true
     // gives -1640531527 + 1 = -1640531526.
-    hash = -1640531527 + ((features.mkb ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mka ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjz ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjy ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjx ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjw ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjv ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mju ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjt ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjs ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.mjr ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.pipelinesAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.advancedTriggersAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.sftpServerAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.unrestrictServerApiMethods ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.unrestrictServerApiSpaces ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.serverApiAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.dataCatalogAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.externalServerJournal ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.multiAccountsAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.multiSpacesAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.externalIdentityProvidersAllowed ? 1 : 0) + ((hash << 6) + (hash >> 2)));
     return hash;
   }
   /// <summary>
-  /// Ignores mjr and mjs, so two values equal here may still hash differently under
+  /// Ignores externalIdentityProvidersAllowed and multiSpacesAllowed, so two values equal here may still hash differently under
   /// HashServerFeatures.
   /// </summary>
   internal static bool EqualServerFeatures(ServerFeatures left, ServerFeatures right, Unit unit)
   {
-    return ((left.mjt ? 1 : 0) == (right.mjt ? 1 : 0) && (left.mju ? 1 : 0) == (right.mju ? 1 : 0) && (left.mjv ? 1 : 0) == (right.mjv ? 1 : 0) && (left.mjw ? 1 : 0) == (right.mjw ? 1 : 0) && (left.mjx ? 1 : 0) == (right.mjx ? 1 : 0) && (left.mjy ? 1 : 0) == (right.mjy ? 1 : 0) && (left.mjz ? 1 : 0) == (right.mjz ? 1 : 0) && (left.mka ? 1 : 0) == (right.mka ? 1 : 0) && (left.mkb ? 1 : 0) == (right.mkb ? 1 : 0));
+    return ((left.multiAccountsAllowed ? 1 : 0) == (right.multiAccountsAllowed ? 1 : 0) && (left.externalServerJournal ? 1 : 0) == (right.externalServerJournal ? 1 : 0) && (left.dataCatalogAllowed ? 1 : 0) == (right.dataCatalogAllowed ? 1 : 0) && (left.serverApiAllowed ? 1 : 0) == (right.serverApiAllowed ? 1 : 0) && (left.unrestrictServerApiSpaces ? 1 : 0) == (right.unrestrictServerApiSpaces ? 1 : 0) && (left.unrestrictServerApiMethods ? 1 : 0) == (right.unrestrictServerApiMethods ? 1 : 0) && (left.sftpServerAllowed ? 1 : 0) == (right.sftpServerAllowed ? 1 : 0) && (left.advancedTriggersAllowed ? 1 : 0) == (right.advancedTriggersAllowed ? 1 : 0) && (left.pipelinesAllowed ? 1 : 0) == (right.pipelinesAllowed ? 1 : 0));
   }
 
   /// <summary>
-  /// Adds mjs to the comparison but still leaves out mjr.
+  /// Adds multiSpacesAllowed to the comparison but still leaves out externalIdentityProvidersAllowed.
   /// </summary>
   internal static bool EqualServerFeaturesExtended(ServerFeatures left, ServerFeatures right, Unit unit)
   {
-    return ((left.mjs ? 1 : 0) == (right.mjs ? 1 : 0) && (left.mjt ? 1 : 0) == (right.mjt ? 1 : 0) && (left.mju ? 1 : 0) == (right.mju ? 1 : 0) && (left.mjv ? 1 : 0) == (right.mjv ? 1 : 0) && (left.mjw ? 1 : 0) == (right.mjw ? 1 : 0) && (left.mjx ? 1 : 0) == (right.mjx ? 1 : 0) && (left.mjy ? 1 : 0) == (right.mjy ? 1 : 0) && (left.mjz ? 1 : 0) == (right.mjz ? 1 : 0) && (left.mka ? 1 : 0) == (right.mka ? 1 : 0) && (left.mkb ? 1 : 0) == (right.mkb ? 1 : 0));
+    return ((left.multiSpacesAllowed ? 1 : 0) == (right.multiSpacesAllowed ? 1 : 0) && (left.multiAccountsAllowed ? 1 : 0) == (right.multiAccountsAllowed ? 1 : 0) && (left.externalServerJournal ? 1 : 0) == (right.externalServerJournal ? 1 : 0) && (left.dataCatalogAllowed ? 1 : 0) == (right.dataCatalogAllowed ? 1 : 0) && (left.serverApiAllowed ? 1 : 0) == (right.serverApiAllowed ? 1 : 0) && (left.unrestrictServerApiSpaces ? 1 : 0) == (right.unrestrictServerApiSpaces ? 1 : 0) && (left.unrestrictServerApiMethods ? 1 : 0) == (right.unrestrictServerApiMethods ? 1 : 0) && (left.sftpServerAllowed ? 1 : 0) == (right.sftpServerAllowed ? 1 : 0) && (left.advancedTriggersAllowed ? 1 : 0) == (right.advancedTriggersAllowed ? 1 : 0) && (left.pipelinesAllowed ? 1 : 0) == (right.pipelinesAllowed ? 1 : 0));
   }
   /// <summary>
-  /// Compares only kin to kiq and then kir; kik, kil and kim never affect the order although
+  /// Compares only commandLineMode to desktopScheduler and then serverFeatures; unlimitedTransformations, unlimitedIterations and executePrograms never affect the order although
   /// equality and hashing use them.
   /// </summary>
   internal static int CompareLicenseFeatureSets(LicenseFeatures left, LicenseFeatures right, Unit unit)
   {
     int result;
-    result = (left.kin ? 1 : 0) - (right.kin ? 1 : 0);
+    result = (left.commandLineMode ? 1 : 0) - (right.commandLineMode ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kio ? 1 : 0) - (right.kio ? 1 : 0);
+    result = (left.fetchEmail ? 1 : 0) - (right.fetchEmail ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kip ? 1 : 0) - (right.kip ? 1 : 0);
+    result = (left.fileTransfer ? 1 : 0) - (right.fileTransfer ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kiq ? 1 : 0) - (right.kiq ? 1 : 0);
+    result = (left.desktopScheduler ? 1 : 0) - (right.desktopScheduler ? 1 : 0);
     if (result != 0)
       return result;
 
-    // kir is an optional ServerFeatures; F# generic comparison treats None as less than Some.
-    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<ServerFeatures>>(LanguagePrimitives.GenericComparer, left.kir, right.kir);
+    // serverFeatures is an optional ServerFeatures; F# generic comparison treats None as less than Some.
+    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<ServerFeatures>>(LanguagePrimitives.GenericComparer, left.serverFeatures, right.serverFeatures);
   }
   /// <summary>
-  /// Same ordering, but the caller's comparer is used for kir so nested comparison follows it.
+  /// Same ordering, but the caller's comparer is used for serverFeatures so nested comparison follows it.
   /// </summary>
   internal static int CompareLicenseFeatureSetsWithComparer(IComparer comparer, LicenseFeatures left, LicenseFeatures right, Unit unit)
   {
     int result;
-    result = (left.kin ? 1 : 0) - (right.kin ? 1 : 0);
+    result = (left.commandLineMode ? 1 : 0) - (right.commandLineMode ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kio ? 1 : 0) - (right.kio ? 1 : 0);
+    result = (left.fetchEmail ? 1 : 0) - (right.fetchEmail ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kip ? 1 : 0) - (right.kip ? 1 : 0);
+    result = (left.fileTransfer ? 1 : 0) - (right.fileTransfer ? 1 : 0);
     if (result != 0)
       return result;
 
-    result = (left.kiq ? 1 : 0) - (right.kiq ? 1 : 0);
+    result = (left.desktopScheduler ? 1 : 0) - (right.desktopScheduler ? 1 : 0);
     if (result != 0)
       return result;
 
-    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, left.kir, right.kir);
+    return LanguagePrimitives.HashCompare.GenericComparisonWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, left.serverFeatures, right.serverFeatures);
   }
   internal static int HashLicenseFeatureSet(IEqualityComparer comparer, LicenseFeatures features, Unit unit)
   {
     int hash;
     hash = 0;
-    // kir is hashed first through the supplied comparer, then the flags from kiq down to kik.
-    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, features.kir) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kiq ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kip ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kio ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kin ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kim ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kil ? 1 : 0) + ((hash << 6) + (hash >> 2)));
-    hash = -1640531527 + ((features.kik ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    // serverFeatures is hashed first through the supplied comparer, then the flags from desktopScheduler down to unlimitedTransformations.
+    hash = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, features.serverFeatures) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.desktopScheduler ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.fileTransfer ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.fetchEmail ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.commandLineMode ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.executePrograms ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.unlimitedIterations ? 1 : 0) + ((hash << 6) + (hash >> 2)));
+    hash = -1640531527 + ((features.unlimitedTransformations ? 1 : 0) + ((hash << 6) + (hash >> 2)));
     return hash;
   }
   /// <summary>
@@ -223,9 +223,9 @@ internal static class LicenseFeatureComparer
     if (right == null)
       return false;
 
-    // All seven flags must match before kir is compared through the comparer.
-    if (left.kik == right.kik && left.kil == right.kil && left.kim == right.kim && left.kin == right.kin && left.kio == right.kio && left.kip == right.kip && left.kiq == right.kiq)
-      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, left.kir, right.kir);
+    // All seven flags must match before serverFeatures is compared through the comparer.
+    if (left.unlimitedTransformations == right.unlimitedTransformations && left.unlimitedIterations == right.unlimitedIterations && left.executePrograms == right.executePrograms && left.commandLineMode == right.commandLineMode && left.fetchEmail == right.fetchEmail && left.fileTransfer == right.fileTransfer && left.desktopScheduler == right.desktopScheduler)
+      return LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<FSharpOption<ServerFeatures>>(comparer, left.serverFeatures, right.serverFeatures);
     else
       return false;
   }

@@ -31,7 +31,7 @@ internal static class LookupFieldSelector
                 }
                 return string.Empty;
             }),
-            context.mdp,
+            context.CancellationToken,
             DatasetModule.TrySelectField(action.LookupColumnName, lookupFields));
 
         // Duplicates and empty values are removed, so the lookup set holds only distinct,

@@ -29,7 +29,7 @@ static class LookupReplaceOperations
         var count=ds.Item3;
         var dsFields=ds.Item2;
         var messages=new System.Collections.Generic.List<string>();
-        var ctn=context.mdp;
+        var ctn=context.CancellationToken;
         // An empty lookup table only adds a message; the action still runs and every field is
         // returned with no replacements made.
         if(count==0){messages.Add(StringLookup.LookupString(-1667716410));}

@@ -15,7 +15,7 @@ internal static class MakeListParameters
         // One converter per call, closing over the action so every field is built by the same
         // action.
         global::MakeListParameters.ParameterToField toField = new global::MakeListParameters.ParameterToField(action);
-        global::Morph.CSContracts.Parameters.ParameterCollection parameters = context.mdn.mlm;
+        global::Morph.CSContracts.Parameters.ParameterCollection parameters = context.Model.Parameters;
         // Map is lazy; ToArray forces it here, so a parameter without a result throws before any
         // array is returned.
         return global::Microsoft.FSharp.Collections.SeqModule.ToArray<global::Morph.FSContracts.Field>(global::Microsoft.FSharp.Collections.SeqModule.Map<global::Morph.CSContracts.Parameters.ParameterBase, global::Morph.FSContracts.Field>(toField, parameters));

@@ -60,7 +60,7 @@ internal static class MergeActionRunner {
     }
     // Note the argument order: the first input's fields and int, then the second input's int, then
     // the first input's keys before the second input's.
-    Morph.DataServices.Merging.MergeArgs mergeArgs = new Morph.DataServices.Merging.MergeArgs(context.mdp, new InvolvedFieldMapper(action), joinType, fields, item3, item31, matchingFieldsInSecond2, matchingFieldsInFirst2, matchFieldsInFirst2);
+    Morph.DataServices.Merging.MergeArgs mergeArgs = new Morph.DataServices.Merging.MergeArgs(context.CancellationToken, new InvolvedFieldMapper(action), joinType, fields, item3, item31, matchingFieldsInSecond2, matchingFieldsInFirst2, matchFieldsInFirst2);
     Tuple<List<string>, Morph.FSContracts.Field[]> tuple = Morph.DataServices.Merging.JoinColumns(mergeArgs);
     List<string> item = tuple.Item1;
     Morph.FSContracts.Field[] res = tuple.Item2;

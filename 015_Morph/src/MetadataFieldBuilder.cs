@@ -52,7 +52,7 @@ internal static class MetadataFieldBuilder
     internal static FSharpList<Field> AddProfileStatistics(EvaluationContext ctx, MetadataAction ma, Field f, FSharpList<Field> accFields)
     {
         // 'Column.GetProfile()' may take a long-ish time to generate.
-        ColumnProfile profile = f.GetProfile(ctx.mdp);
+        ColumnProfile profile = f.GetProfile(ctx.CancellationToken);
 
         // Start appending columns of stats.
         var distinctCountOpt = AddConditionalCellField(ma.DistinctCount, "DistinctCount",
@@ -107,7 +107,7 @@ internal static class MetadataFieldBuilder
                 FSharpFunc<Field, Unit>.FromConverter(f =>
               {
                   // The returned value is not used. Only the call matters here.
-                  ColumnProfile profile = f.GetProfile(ctx.mdp);
+                  ColumnProfile profile = f.GetProfile(ctx.CancellationToken);
                   return null;
               }),
                 inFields);
@@ -162,7 +162,7 @@ internal static class MetadataFieldBuilder
         // Blocks are appended as rows: first the table-level block, then one block per column. For
         // example, with RowCount and ColumnName set on a 3-column dataset, the blocks are
         // [RowCount] followed by three [ColumnName] blocks.
-        return ma.NewFields(DatasetModule.appendMany(ctx.mdp, FieldArrayChain(tableNamePrefix, columnBlocks)));
+        return ma.NewFields(DatasetModule.appendMany(ctx.CancellationToken, FieldArrayChain(tableNamePrefix, columnBlocks)));
     }
 
     // Yields the head block followed by every block of the tail.

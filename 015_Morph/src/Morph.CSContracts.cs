@@ -123,7 +123,7 @@ internal static class ColumnShifter
     Dataset dataset = properties.Item1;
     Field[] fields = properties.Item2;
     // The shift amount is evaluated against the first input's metadata.
-    int intValue = parameters.RowCount.GetIntValue(model.mlm, (MetaDataset) parameters.FirstInput).Value;
+    int intValue = parameters.RowCount.GetIntValue(model.Parameters, (MetaDataset) parameters.FirstInput).Value;
     // True means the shifted values overwrite the source column instead of adding a new one.
     bool flag = !parameters.CreateNewColumn;
     Field field = dataset.GetField(parameters.ColumnName);
@@ -191,7 +191,7 @@ internal static class PlaySoundActions
       Ply<Unit> unitVar;
       if (this.Action.CustomSound)
       {
-        string filePath = this.Action.FilePath.GetAbsolutePathValue(this.Action.Project, this.Context.mdn.mlm, (MetaDataset) this.Action.FirstInput);
+        string filePath = this.Action.FilePath.GetAbsolutePathValue(this.Action.Project, this.Context.Model.Parameters, (MetaDataset) this.Action.FirstInput);
         // Play starts asynchronous playback, so the step finishes without waiting for the sound to
         // end.
         new SoundPlayer(filePath).Play();

@@ -280,7 +280,7 @@ internal static partial class CellHashing
     {
         var contents = action.Properties;
         var fields = contents.Item2;
-        var ctk = ctx.mdp;
+        var ctk = ctx.CancellationToken;
 
         if (fields == null)
         {

@@ -721,7 +721,7 @@ internal static partial class CatalogCommandRunner
             FSharpFunc<Field[], Field[]> copier = FieldArrayCopier.Instance;
             result = new ActionResult(
                   FieldPadding.AppendFieldsParallel(((MetaDataset)action.FirstInput).Dataset.Fields, 
-                     data, copier, context.mdp), 
+                     data, copier, context.CancellationToken), 
                   SeqModule.ToArray<string>(warnings), Array.Empty<Warning>(), null);
          }
          else

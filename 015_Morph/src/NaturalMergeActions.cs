@@ -63,7 +63,7 @@ internal static class NaturalMergeActions
         }
 
         var args = new Merging.MergeArgs(
-            context.mdp,
+            context.CancellationToken,
             FSharpFunc<Field, Field>.FromConverter(field => action.InvolvedField(field)),
             joinType,
             leftFields,

@@ -145,7 +145,7 @@ internal static class FieldFiltering {
     internal static Morph.FSContracts.Field[] ApplySelectionFilter(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.SelectionFilterAction action) {
         // The dataset always comes from the first input, which is cast to MetaDataset; any other
         // input type throws an InvalidCastException.
-        Morph.FSContracts.Field[] result = SelectFieldRows(action.ColumnName, action.Values, action.RemoveSelectedValues, context.mdp, ((Morph.CSContracts.MetaDataset)action.FirstInput).Dataset);
+        Morph.FSContracts.Field[] result = SelectFieldRows(action.ColumnName, action.Values, action.RemoveSelectedValues, context.CancellationToken, ((Morph.CSContracts.MetaDataset)action.FirstInput).Dataset);
         // The field is looked up again in the filtered result, so the involved field reflects the
         // rows that remain.
         action.InvolvedField(Morph.DataServices.DatasetModule.SelectField(action.ColumnName, result));

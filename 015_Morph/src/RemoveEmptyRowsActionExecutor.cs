@@ -66,7 +66,7 @@ internal static class RemoveEmptyRowsActionExecutor
     internal static Field[] RemoveEmptyRows(EvaluationContext context, RemoveEmptyRowsAction action)
     {
         var (_, fields, rowsCount) = action.Properties;
-        var ct = context.mdp;
+        var ct = context.CancellationToken;
 
         DatasetModule.CheckNames(action.IgnoreColumnNames, fields);
         var fieldsWhereToSearch = DatasetModule.RemoveFields(action.IgnoreColumnNames, fields);

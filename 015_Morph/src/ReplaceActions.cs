@@ -8,7 +8,7 @@ internal static class ReplaceActions
         // into this same set.
         var properties = action.Properties;
         var fields = properties.Item2;
-        var ct = ctx.mdp;
+        var ct = ctx.CancellationToken;
         var @m = action.CalculatedValues;
         // The present map is only filled when the option is RaiseError. Otherwise it stays empty
         // and neither reporting pass has anything to visit.

@@ -90,7 +90,7 @@ internal static class RollUpOperations {
     Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
     int rowCount = properties.Item3;
     Field[] fields = properties.Item2;
-    CancellationToken cancelToken = context.mdp;
+    CancellationToken cancelToken = context.CancellationToken;
     Field valueField = DatasetModule.TrySelectField(action.AmountsColumnName, fields);
     // The copy is taken before any accumulation, so every amount read during the walk comes from
     // the unchanged value field, and rows keep their own amount in the result.

@@ -33,7 +33,7 @@ internal static class RowFilter
     internal static Field[] FilterRows(EvaluationContext context, FilterByTypeAction action)
     {
         Field[] fieldArray1 = action.Properties.Item2;
-        CancellationToken cancellationToken = context.mdp;
+        CancellationToken cancellationToken = context.CancellationToken;
         Field[] fieldArray2 = action.FilterAllColumns ? fieldArray1 : action.InvolvedFields(DatasetModule.SelectFields(action.ColumnNames, fieldArray1));
         int length = fieldArray2.Length;
         return action.RemoveSelectedValues ? DatasetModule.Filter(new RowFilter.InverseRowPredicate(action, fieldArray2, length), cancellationToken, fieldArray1) : DatasetModule.Filter(new RowFilter.RowPredicate(action, fieldArray2, length), cancellationToken, fieldArray1);

@@ -84,8 +84,8 @@ static class RuleEvaluator
 
        
         var css_warnings = new System.Collections.Generic.List<string>();
-        var model = evCtx.mdn;
-        var ct = evCtx.mdp;
+        var model = evCtx.Model;
+        var ct = evCtx.CancellationToken;
 
         Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>> mapper =
             Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>>.FromConverter((csc_rule) =>

@@ -8,7 +8,7 @@ internal static partial class SharePointActions
     [global::Microsoft.FSharp.Core.CompilationArgumentCountsAttribute(new int[]{1, 1})]
     internal static global::Morph.FSContracts.Field[] ImportSharePointListFields(global::Morph.Engine.EvaluationContext ctx, global::Morph.CSContracts.Actions.ImportSharePointListAction action)
     {
-        var r = ctx.mdn.mlm;
+        var r = ctx.Model.Parameters;
         // RequireConnector is called before any driver is built, so no driver or options object
         // exists unless a connector was resolved for this action.
         var c = ctx.RequireConnector(action);
@@ -16,11 +16,11 @@ internal static partial class SharePointActions
         var driver = new global::Morph.DataDrivers.SharePoint.SharePointListDriver(c);
         // The async load is wrapped so it can be run synchronously below, because this method has
         // to return fields rather than a task.
-        var load = global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask<global::Morph.FSContracts.Field[]>(driver.LoadDatasetAsync(opt, ctx.mdp));
-        // A timeout of -1 means the wait never times out, so only the context token in ctx.mdp can
+        var load = global::Microsoft.FSharp.Control.FSharpAsync.AwaitTask<global::Morph.FSContracts.Field[]>(driver.LoadDatasetAsync(opt, ctx.CancellationToken));
+        // A timeout of -1 means the wait never times out, so only the context token in ctx.CancellationToken can
         // end a slow load early. Whatever the driver returns is passed through action.NewFields
         // before it is handed back.
-        return action.NewFields(global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Morph.FSContracts.Field[]>(load, global::Microsoft.FSharp.Core.FSharpOption<int>.Some(-1), global::Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>.Some(ctx.mdp)));
+        return action.NewFields(global::Microsoft.FSharp.Control.FSharpAsync.RunSynchronously<global::Morph.FSContracts.Field[]>(load, global::Microsoft.FSharp.Core.FSharpOption<int>.Some(-1), global::Microsoft.FSharp.Core.FSharpOption<global::System.Threading.CancellationToken>.Some(ctx.CancellationToken)));
     }
 
     /// <summary>

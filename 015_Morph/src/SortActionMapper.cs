@@ -24,7 +24,7 @@ internal static class SortActionMapper {
     internal static Field[] ExecuteSortAction(_MorphEngine.EvaluationContext context, SortAction action) {
         var properties = action.Properties;
         var fields = properties.Item2;
-        var ctoken = context.mdp;
+        var ctoken = context.CancellationToken;
         var sortColumns = action.SortColumns;
         // Each sort column becomes a (name, order) pair, in the same order as SortColumns, so the
         // first column listed is the primary sort key.

@@ -30,7 +30,7 @@ using System.Linq;
             // fields.
             if (FeatureFlags.UseLegacyCsvParser){}else
             {
-                var driver = new Morph.DataDrivers.Text.NewDelimitedTextSplitDriver(action.FirstInput.Dataset, options, context.mdp);
+                var driver = new Morph.DataDrivers.Text.NewDelimitedTextSplitDriver(action.FirstInput.Dataset, options, context.CancellationToken);
                 var newDsFields = driver.LoadDataset().Fields;
                 // A driver returning no field array stops schema resolution with an exception
                 // rather than yielding an empty list.
@@ -43,7 +43,7 @@ using System.Linq;
                 return resultFields;
             }
             {
-                var driver = new Morph.DataDrivers.Text.DelimitedTextSplitDriver(action.FirstInput.Dataset, options, context.mdp);
+                var driver = new Morph.DataDrivers.Text.DelimitedTextSplitDriver(action.FirstInput.Dataset, options, context.CancellationToken);
                 var newDsFields = driver.LoadDataset().Fields;
                 if (newDsFields == null) throw new ArgumentNullException(StringLookup.LookupString(-1667703484));
                 var resultFields = new Field[newDsFields.Length];
@@ -82,7 +82,7 @@ using System.Linq;
                 originalSchemaNames.Add(colName);
             }
             var options = new Morph.DataDrivers.Text.FixedWidthTextSplitDriverOptions(action);
-            var driver = new Morph.DataDrivers.Text.FixedWidthTextSplitDriver(options, action.FirstInput.Dataset, context.mdp);
+            var driver = new Morph.DataDrivers.Text.FixedWidthTextSplitDriver(options, action.FirstInput.Dataset, context.CancellationToken);
             var newDsFields = driver.LoadDataset().Fields;
             if (newDsFields == null) throw new ArgumentNullException(StringLookup.LookupString(-1667703484));
             var resultFields = new Field[newDsFields.Length];

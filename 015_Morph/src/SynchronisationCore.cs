@@ -37,7 +37,7 @@ internal static class LookupColumnModule
 			}
 			else
 			{
-				int? requestedRow = action.RowNumber.GetIntValue(context.mdn.mlm, (MetaDataset)action.FirstInput);
+				int? requestedRow = action.RowNumber.GetIntValue(context.Model.Parameters, (MetaDataset)action.FirstInput);
 				// RowNumber is one-based: 1 selects index 0 and 5 selects index 4. Null, zero or
 				// negative values throw before the source is examined.
 				if (requestedRow.HasValue && requestedRow.Value > 0)

@@ -20,12 +20,12 @@ internal static class TrimByConditionActions
         var fields = properties.Item2;
         int rowCount = properties.Item3;
         var sources = new List<string>();
-        var cancel = context.mdp;
+        var cancel = context.CancellationToken;
         // When the matching row itself is dropped, the cut moves by one row. For example, with a
         // match at row 3 and rows below deleted, the kept rows are 0..2 instead of 0..3.
         int matchedRowOffset = action.DeleteFirstMatchingRow ? 1 : 0;
 
-        var parsed = Morph.Engine.Expressions.Formula.parseWithWarnings(action, dataset, context.mdn, action.Condition);
+        var parsed = Morph.Engine.Expressions.Formula.parseWithWarnings(action, dataset, context.Model, action.Condition);
         var formula = parsed.Item1;
         sources.AddRange(parsed.Item2);
 

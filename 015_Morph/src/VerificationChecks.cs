@@ -161,7 +161,7 @@ internal static class VerificationHelpers
   internal static decimal GetDecimalValue(EvaluationContext rt, ModelMetaDataset mdn, TypifiedNumber tn)
   {
     decimal? decimalValue;
-    decimalValue = tn.GetDecimalValue(rt.mdn.mlm, mdn);
+    decimalValue = tn.GetDecimalValue(rt.Model.Parameters, mdn);
     // Value throws InvalidOperationException when the number does not resolve.
     return decimalValue.Value;
   }
@@ -169,7 +169,7 @@ internal static class VerificationHelpers
   internal static int GetIntValue(EvaluationContext rt, ModelMetaDataset mdn, TypifiedNumber tn)
   {
     int? intValue;
-    intValue = tn.GetIntValue(rt.mdn.mlm, mdn);
+    intValue = tn.GetIntValue(rt.Model.Parameters, mdn);
     return intValue.Value;
   }
 
@@ -177,7 +177,7 @@ internal static class VerificationHelpers
   {
     DateTime oaDate;
     DateTime? dateValue;
-    dateValue = td.GetDateValue(rt.mdn.mlm, mdn);
+    dateValue = td.GetDateValue(rt.Model.Parameters, mdn);
     // Value throws InvalidOperationException when no date resolves.
     oaDate = dateValue.Value;
     // OLE Automation days carry the time of day as a fraction, so 6:00 adds 0.25.

@@ -37,7 +37,7 @@ internal static partial class WebActionFactory
         switch (webLocation.Type)
         {
             case WebLocationType.Connector:
-                return dcd.GetDataConnector<WebLocationDataConnector>(ec.mdo.mtt, ec.mdn.mls.DataConnectors, parameters);
+                return dcd.GetDataConnector<WebLocationDataConnector>(ec.RunSessionConfig.SharedConnectorSet, ec.Model.Project.DataConnectors, parameters);
             case WebLocationType.Url:
                 return WebLocationDataConnectorHelper.BuildFromActionBaseUrl(webLocation, parameters, firstInput);
             default:
@@ -60,7 +60,7 @@ internal static partial class WebActionFactory
             var inputFields = ((MetaDataset)a.FirstInput).Dataset.Fields;
             // Input and response columns are combined through padding here, while the iterate
             // action appends them directly, so the two results can differ in row alignment.
-            var padded = FieldPadding.AppendFieldsParallel(inputFields, newFields, IdentityCopier, ec.mdp);
+            var padded = FieldPadding.AppendFieldsParallel(inputFields, newFields, IdentityCopier, ec.CancellationToken);
             return new Ply<MResult>(new MResult(padded, warnings, Array.Empty<Warning>(), null));
         }
         return new Ply<MResult>(new MResult(newFields, warnings, Array.Empty<Warning>(), null));
@@ -74,7 +74,7 @@ internal static partial class WebActionFactory
         {
             var dc = BuildWebLocationConnector(ec, a.DataConnectorDefinition, a.Module.Parameters, a.WebLocationDefinition, (MetaDataset)a.FirstInput);
             var validationContext = new WebRequestValidationContext();
-            var driver = WebRequestDriverBuilder.Build(dc, validationContext, 1, ec.mdo.mtz);
+            var driver = WebRequestDriverBuilder.Build(dc, validationContext, 1, ec.RunSessionConfig.CookieContainer);
             // The driver is disposed in the finally step even when building or sending the request
             // fails, so a failed run does not keep the driver open.
             return TplPrimitives.tryFinally(
@@ -90,7 +90,7 @@ internal static partial class WebActionFactory
     {
         var all = state.Batches;
         // All iteration batches are merged into one set of columns in their stored order.
-        return new Ply<Field[]>(D.appendMany(ec.mdp, all));
+        return new Ply<Field[]>(D.appendMany(ec.CancellationToken, all));
     }
 
     internal static Ply<MResult> BuildIterateResult(
@@ -130,7 +130,7 @@ internal static partial class WebActionFactory
 
             var dcd = a.DataConnectorDefinition;
             var dc = BuildWebLocationConnector(ec, dcd, a.Module.Parameters, a.WebLocationDefinition, (MetaDataset)a.FirstInput);
-            var driver = WebRequestDriverBuilder.Build(dc, validationContext, degOfParallelism, ec.mdo.mtz);
+            var driver = WebRequestDriverBuilder.Build(dc, validationContext, degOfParallelism, ec.RunSessionConfig.CookieContainer);
             return TplPrimitives.tryFinally(
                 FSharpFunc<Unit, Ply<MResult>>.FromConverter(v => ExecuteIterateWebRequest(ec, a, iterations, validationContext, driver)),
                 DisposeDriver(driver));
@@ -156,9 +156,9 @@ internal static partial class WebActionFactory
             var dc = BuildWebLocationConnector(ec, dcd, a.Module.Parameters, a.WebLocationDefinition, (MetaDataset)a.FirstInput);
             // The request is built before the driver, so a build failure here happens outside the
             // finally step and no driver exists yet to release.
-            var wrb = WebRequestBuilder.Build(a, ec.mdn.mls, (MetaDataset)a.FirstInput);
+            var wrb = WebRequestBuilder.Build(a, ec.Model.Project, (MetaDataset)a.FirstInput);
             var validationContext = new WebRequestValidationContext();
-            var driver = ImportWebApiDriverBuilder.Build(dc, a.ParsingMode, validationContext, ec.mdo.mtz);
+            var driver = ImportWebApiDriverBuilder.Build(dc, a.ParsingMode, validationContext, ec.RunSessionConfig.CookieContainer);
             return TplPrimitives.tryFinally(
                 FSharpFunc<Unit, Ply<MResult>>.FromConverter(v => ExecuteImportWebApi(ec, a, wrb, validationContext, driver)),
                 DisposeDriver(driver));

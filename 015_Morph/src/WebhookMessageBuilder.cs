@@ -693,7 +693,7 @@ internal static partial class WebhookMessageBuilder
         /// </summary>
         public override Ply<ActionResult> Invoke(Unit unit)
         {
-            CancellationToken cancelToken = Context.mdp;
+            CancellationToken cancelToken = Context.CancellationToken;
             WebhookEndpointDataConnector connector = Context.GetConnector<WebhookEndpointDataConnector>(Action);
             List<string> messageIds = new List<string>();
             if (connector.MessageIds is null)

@@ -73,10 +73,10 @@ internal static partial class AzureBlobStorageActions {
     }
 
     public override Ply<ActionResult> Invoke(Unit unit) {
-      global::System.Threading.CancellationToken token = this.Context.mdp;
+      global::System.Threading.CancellationToken token = this.Context.CancellationToken;
       AzureBlobStorageDataConnector connector = this.Context.GetConnector<AzureBlobStorageDataConnector>(this.Action);
       // A new driver is created for each execution, using the connector's default partition.
-      AzureBlobStorageDriver driver = new global::Morph.DataDrivers.AzureBlobStorage.AzureBlobStorageDriver(connector, this.Context.mdo.muc, connector.DefaultPartition);
+      AzureBlobStorageDriver driver = new global::Morph.DataDrivers.AzureBlobStorage.AzureBlobStorageDriver(connector, this.Context.RunSessionConfig.FileSessionPool, connector.DefaultPartition);
       // The disposer runs in the finally part, so the driver is released whether the command
       // completes or throws.
       return (global::Ply.TplPrimitives.tryFinally<ActionResult>(new AzureBlobStorageRunContinuation(this.Context, this.Action, token, driver), new AzureBlobStorageDriverDisposer(driver)));

@@ -57,9 +57,9 @@ namespace Morph.Engine
 
             public override Ply<ActionResult> Invoke(Unit _arg)
             {
-                var project = context.cxh.dtq;
-                var token = context.cxj;
-                var connectors = context.cxi.ekj;
+                var project = context.Model.Project;
+                var token = context.CancellationToken;
+                var connectors = context.RunSessionConfig.SharedConnectorSet;
                 // The connector is resolved before the dispatcher exists, so a failed lookup
                 // throws with nothing yet to dispose.
                 var connector = this.action.DataConnectorDefinition.GetDataConnector(connectors, project.DataConnectors, ((ActionBase)this.action).Module.Parameters);

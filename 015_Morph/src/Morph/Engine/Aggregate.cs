@@ -44,7 +44,7 @@ namespace Morph.Engine
         {
             // Only the first input is read; it must be a MetaDataset, otherwise the cast throws.
             Dataset dataset = ((MetaDataset)action.FirstInput).Dataset;
-            Field[] fields = AggregateFields(dataset, action.AggregateColumns, action.GroupColumns, context.cxj, NewFieldFormatter(action));
+            Field[] fields = AggregateFields(dataset, action.AggregateColumns, action.GroupColumns, context.CancellationToken, NewFieldFormatter(action));
             return new ActionResult(fields, new string[0], new Warning[0], null);
         }
 
@@ -75,7 +75,7 @@ namespace Morph.Engine
                 .Select(column => new AggregateService.AggregateColumn(column.ColumnName, AggregationMode.NewConcatenate(ConcatenationSeparator(column), column.IsDistinct)))
                 .ToArray();
             Dataset dataset = ((MetaDataset)action.FirstInput).Dataset;
-            return new ActionResult(AggregateService.Execute(dataset, columns, action.GroupColumns, context.cxj, NewFieldFormatter(action)).Item2, new string[0], new Warning[0], null);
+            return new ActionResult(AggregateService.Execute(dataset, columns, action.GroupColumns, context.CancellationToken, NewFieldFormatter(action)).Item2, new string[0], new Warning[0], null);
         }
 
         /// <summary>

@@ -80,9 +80,9 @@ namespace Morph.Engine
             public override Ply<global::Morph.Engine.Types.ActionResult> Invoke(Unit unit)
             {
                 global::Morph.DataDrivers.Airtable.AirtableDriver driver;
-                Morph.CSContracts.Project project = context.cxh.dtq;
-                CancellationToken token = context.cxj;
-                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.cxi.ekj;
+                Morph.CSContracts.Project project = context.Model.Project;
+                CancellationToken token = context.CancellationToken;
+                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.RunSessionConfig.SharedConnectorSet;
                 global::Morph.CSContracts.DataConnectors.AirtableDataConnector connector = action.DataConnectorDefinition.GetDataConnector<global::Morph.CSContracts.DataConnectors.AirtableDataConnector>(dataConnectorCollection, project.DataConnectors, action.Module.Parameters);
                 driver = new global::Morph.DataDrivers.Airtable.AirtableDriver(connector);
                 // The driver is created before the try block, so if connector lookup or
@@ -173,9 +173,9 @@ namespace Morph.Engine
             public override Ply<global::Morph.Engine.Types.ActionResult> Invoke(Unit unit)
             {
                 global::Morph.DataDrivers.Airtable.AirtableDriver driver;
-                Morph.CSContracts.Project project = context.cxh.dtq;
-                CancellationToken token = context.cxj;
-                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.cxi.ekj;
+                Morph.CSContracts.Project project = context.Model.Project;
+                CancellationToken token = context.CancellationToken;
+                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.RunSessionConfig.SharedConnectorSet;
                 global::Morph.CSContracts.DataConnectors.AirtableDataConnector connector = action.DataConnectorDefinition.GetDataConnector<global::Morph.CSContracts.DataConnectors.AirtableDataConnector>(dataConnectorCollection, project.DataConnectors, action.Module.Parameters);
                 driver = new global::Morph.DataDrivers.Airtable.AirtableDriver(connector);
                 // The driver is owned by this run alone; the body and the dispose step hold the
@@ -276,9 +276,9 @@ namespace Morph.Engine
             public override Ply<global::Morph.Engine.Types.ActionResult> Invoke(Unit unit)
             {
                 global::Morph.DataDrivers.Airtable.AirtableDriver driver;
-                Morph.CSContracts.Project project = context.cxh.dtq;
-                CancellationToken token = context.cxj;
-                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.cxi.ekj;
+                Morph.CSContracts.Project project = context.Model.Project;
+                CancellationToken token = context.CancellationToken;
+                Morph.CSContracts.DataConnectors.DataConnectorCollection dataConnectorCollection = context.RunSessionConfig.SharedConnectorSet;
                 global::Morph.CSContracts.DataConnectors.AirtableDataConnector connector = action.DataConnectorDefinition.GetDataConnector<global::Morph.CSContracts.DataConnectors.AirtableDataConnector>(dataConnectorCollection, project.DataConnectors, action.Module.Parameters);
                 driver = new global::Morph.DataDrivers.Airtable.AirtableDriver(connector);
                 // Disposal is attached through tryFinally rather than a using block because the

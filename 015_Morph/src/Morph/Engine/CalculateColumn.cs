@@ -150,11 +150,11 @@ namespace Morph.Engine
         /// compression should not depend on the vocabularies of the columns
         Morph.DataServices.Expressions.Formula formula;
         List<string> warnings = new List<string>();
-        Tuple<Morph.DataServices.Expressions.Formula, string[]> tuple = TypifiedExpression.toFormula(action, input, context.cxh, expression);
+        Tuple<Morph.DataServices.Expressions.Formula, string[]> tuple = TypifiedExpression.toFormula(action, input, context.Model, expression);
         warnings.AddRange(tuple.Item2);
         formula = tuple.Item1;
         int length = input.Length;
-        CancellationToken token = context.cxj;
+        CancellationToken token = context.CancellationToken;
         ColumnBase columnBase;
         // A constant formula does not depend on any row, so row 0 is evaluated once and that value
         // is used for every row.

@@ -59,7 +59,7 @@ namespace Morph.Engine
             // is run.
             return runAsTask(FSharpFunc<Unit, Ply<ActionResult>>.FromConverter(_ => {
                 // assemble arguments for call to catalog
-                var callArg = FSharpFunc<CS.Actions.CatalogParameter, KeyValuePair<string, string>>.FromConverter(o => new KeyValuePair<string, string>(o.ParameterName, o.Value.GetTextValue(context.cxh.dtt, action.FirstInput)));
+                var callArg = FSharpFunc<CS.Actions.CatalogParameter, KeyValuePair<string, string>>.FromConverter(o => new KeyValuePair<string, string>(o.ParameterName, o.Value.GetTextValue(context.Model.Parameters, action.FirstInput)));
                 var item = action.item;
                 var token = item.CatalogItem;
                 
@@ -71,7 +71,7 @@ namespace Morph.Engine
                 // Applying false up front leaves a string-to-unit callback, which travels with the
                 // item's source servers.
                 var ss = Tuple.Create(cs, updateFun.Invoke(false));
-                var awt = DataFactory.ExecCatalog(catToken, callArg, context.cxh.dtt, ss).GetAwaiter();
+                var awt = DataFactory.ExecCatalog(catToken, callArg, context.Model.Parameters, ss).GetAwaiter();
 
                 // ContinueCallWith hands the action along with the retrieval result, because
                 // ToActionResult needs FirstInput and NewFields from it.

@@ -151,7 +151,7 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> def = action.Properties;
             int rows = def.Item3;
             Field[] fields = def.Item2;
-            CancellationToken token = context.cxj;
+            CancellationToken token = context.CancellationToken;
 
             Field field = DatasetModule.TrySelectField(action.ColumnName, fields);
 

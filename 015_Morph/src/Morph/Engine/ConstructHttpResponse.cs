@@ -35,7 +35,7 @@ namespace Morph.Engine
 
             HttpHeaderCollection headers = action.Headers;
 
-            ParameterCollection dta = context.cxh.dtt;
+            ParameterCollection dta = context.Model.Parameters;
             ModelMetaDataset p1 = config.FirstInput;
 
             SeqModule.Iterate<HttpHeader>(FSharpFunc<HttpHeader, Unit>.FromConverter((HttpHeader h) =>
@@ -123,7 +123,7 @@ namespace Morph.Engine
         {
             ConstructHttpResponseAction config = action.Action;
             Tuple<Dataset, Field[], int> def = config.Properties;
-            ParameterCollection dta = context.cxh.dtt;
+            ParameterCollection dta = context.Model.Parameters;
             ModelMetaDataset p1 = config.FirstInput;
 
             string body = action.ServerFilePath.GetTextValue(dta, p1);
@@ -222,7 +222,7 @@ namespace Morph.Engine
             ProtoRecord rec = new ProtoRecord();
 
             ConstructHttpResponseAction config = action.Action;
-            ParameterCollection dta = context.cxh.dtt;
+            ParameterCollection dta = context.Model.Parameters;
             ModelMetaDataset p1 = config.FirstInput;
 
             string redirectUrl = action.RedirectUrl.GetTextValue(dta, p1);
@@ -258,7 +258,7 @@ namespace Morph.Engine
         {
             ProtoRecord rec = new ProtoRecord();
 
-            ParameterCollection dta = context.cxh.dtt;
+            ParameterCollection dta = context.Model.Parameters;
             ModelMetaDataset p1 = action.Action.FirstInput;
 
             // The error code and message fields are only added when requested, so the record may

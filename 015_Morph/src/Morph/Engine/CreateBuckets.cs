@@ -381,9 +381,9 @@ namespace Morph.Engine
     internal static FSharpResult<CreateBuckets.CreateBucketInfo, CreateBuckets.CreateBucketError> TryCreateBucketInfo(Model model, Morph.CSContracts.Actions.CreateBucketsAction action)
     {
       Morph.CSContracts.MetaDataset firstInput = (Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput;
-      System.Nullable<decimal> width = action.BucketWidth.GetDecimalValue(model.dtt, firstInput);
-      System.Nullable<decimal> bottom = action.BottomThreshold.GetDecimalValue(model.dtt, firstInput);
-      System.Nullable<decimal> top = action.UpperThreshold.GetDecimalValue(model.dtt, firstInput);
+      System.Nullable<decimal> width = action.BucketWidth.GetDecimalValue(model.Parameters, firstInput);
+      System.Nullable<decimal> bottom = action.BottomThreshold.GetDecimalValue(model.Parameters, firstInput);
+      System.Nullable<decimal> top = action.UpperThreshold.GetDecimalValue(model.Parameters, firstInput);
       if (!width.HasValue || width.Value <= new decimal(0, 0, 0, false, (byte)0))
       {
         return FSharpResult<CreateBuckets.CreateBucketInfo, CreateBuckets.CreateBucketError>.NewError(CreateBuckets.CreateBucketError.NonPositiveWidth);
@@ -442,7 +442,7 @@ namespace Morph.Engine
     /// Errors from building the info are passed through untouched. Bucketing runs only on an Ok
     /// result.
     /// </summary>
-    public static FSharpResult<Morph.FSContracts.Field[], CreateBuckets.CreateBucketError> runPure(EvaluationContext context, Morph.CSContracts.Actions.CreateBucketsAction action) => ResultModule.Map<CreateBuckets.CreateBucketInfo, Morph.FSContracts.Field[], CreateBuckets.CreateBucketError>(new CreateBuckets.RunBucketingFunc(context, action), TryCreateBucketInfo(context.cxh, action));
+    public static FSharpResult<Morph.FSContracts.Field[], CreateBuckets.CreateBucketError> runPure(EvaluationContext context, Morph.CSContracts.Actions.CreateBucketsAction action) => ResultModule.Map<CreateBuckets.CreateBucketInfo, Morph.FSContracts.Field[], CreateBuckets.CreateBucketError>(new CreateBuckets.RunBucketingFunc(context, action), TryCreateBucketInfo(context.Model, action));
 
     /// <summary>
     /// Turns an error result into a failure carrying the message from ErrorMessage.
@@ -2096,7 +2096,7 @@ namespace Morph.Engine
       /// </summary>
       public override Morph.FSContracts.Field[] Invoke(CreateBuckets.CreateBucketInfo bucketInfo)
       {
-        CancellationToken token = this.context.cxj;
+        CancellationToken token = this.context.CancellationToken;
         Tuple<Morph.FSContracts.Field[], CreateBuckets.BucketingResult> fieldsAndResult;
         // The empty-bucket path can make the bucket column longer than the input. The input fields
         // are then padded with Nothing rows so that all columns keep the same length.

@@ -220,7 +220,7 @@ namespace Morph.Engine
 
     internal static ActionResult RunFilterAction(EvaluationContext context, ExpressionFilterAction action)
     {
-      return RunWith<ExpressionFilterAction>(FSharpOption<ExpressionFilterAction>.Some(action), action.Condition, context.mdn, ((MetaDataset)action.FirstInput).Dataset, context.mdp);
+      return RunWith<ExpressionFilterAction>(FSharpOption<ExpressionFilterAction>.Some(action), action.Condition, context.Model, ((MetaDataset)action.FirstInput).Dataset, context.CancellationToken);
     }
 
     internal sealed class FormulaRowFilter : FSharpFunc<int, bool>

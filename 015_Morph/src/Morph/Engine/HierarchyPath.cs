@@ -98,7 +98,7 @@ namespace Morph.Engine
       var properties = action.Properties;
       Field[] fields = properties.Item2;
       int rowCount = properties.Item3;
-      CancellationToken token = context.cxj;
+      CancellationToken token = context.CancellationToken;
       ColumnBase column;
       // With no rows the output column is empty, and no key columns are looked up or checked.
       if (rowCount == 0) {

@@ -20,8 +20,8 @@ namespace Morph.Engine {
         }
         [CompilationArgumentCounts(new int[]{1, 1})]
         internal static Morph.FSContracts.Field[] Evaluate(EvaluationContext context, Morph.CSContracts.Actions.FileListAction action) {
-            Morph.CSContracts.Project project = context.cxh.dtq;
-            CancellationToken token = context.cxj;
+            Morph.CSContracts.Project project = context.Model.Project;
+            CancellationToken token = context.CancellationToken;
             string folderPath = action.FolderPath.GetPathValue(action.Module.Parameters, action.FirstInput);
             // An empty folder path is replaced by a fixed default before it is resolved, so an
             // empty setting still names a folder.

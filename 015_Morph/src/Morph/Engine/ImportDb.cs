@@ -35,18 +35,18 @@ namespace Morph.Engine
         internal static ActionResult Run(EvaluationContext context, Morph.CSContracts.Actions.ImportSqlAction action)
         {
             List<string> warnings = new List<string>();
-            Morph.CSContracts.Project project = context.cxh.dtq;
-            DataConnectorCollection dataConnectorCollection = context.cxi.ekj;
+            Morph.CSContracts.Project project = context.Model.Project;
+            DataConnectorCollection dataConnectorCollection = context.RunSessionConfig.SharedConnectorSet;
             // The connector is resolved from the context's collection first, with the project's
             // connectors also passed, then cast to a database connector type.
-            DbDataConnectorBase dataConnector = action.DataConnectorDefinition.GetDataConnector<DbDataConnectorBase>(dataConnectorCollection, project.DataConnectors, context.cxh.dtt);
+            DbDataConnectorBase dataConnector = action.DataConnectorDefinition.GetDataConnector<DbDataConnectorBase>(dataConnectorCollection, project.DataConnectors, context.Model.Parameters);
             DataReaderBase dataReaderBase = DataAccessorsFactory.CreateReader(dataConnector);
-            DatabaseImportDriverOptions databaseImportDriverOptions = DatabaseImportDriverOptions.Create(action, project, context.cxh.dtt);
+            DatabaseImportDriverOptions databaseImportDriverOptions = DatabaseImportDriverOptions.Create(action, project, context.Model.Parameters);
             DatabaseImportDriver databaseImportDriver = new DatabaseImportDriver(dataReaderBase, databaseImportDriverOptions);
-            FSharpAsync<DbDataset> importAsync = FSharpAsync.AwaitTask<DbDataset>(databaseImportDriver.RunImportAsync(context.cxj));
+            FSharpAsync<DbDataset> importAsync = FSharpAsync.AwaitTask<DbDataset>(databaseImportDriver.RunImportAsync(context.CancellationToken));
             // Blocks until the import finishes. The timeout of -1 means no timeout, and the
             // context token can still cancel the import.
-            DbDataset dbDataset = FSharpAsync.RunSynchronously<DbDataset>(importAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.cxj));
+            DbDataset dbDataset = FSharpAsync.RunSynchronously<DbDataset>(importAsync, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
             Morph.CSContracts.Queries.Query query = databaseImportDriverOptions.Query;
 
             // Warns only for a visual query whose model has no WHERE condition, is not set to

@@ -266,7 +266,7 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> properties2 = action.Properties2;
             int n2 = properties2.Item3;
             Field[] columns2 = properties2.Item2;
-            CancellationToken token = context.cxj;
+            CancellationToken token = context.CancellationToken;
 
             Field[] extraConditions; // дополнительные условия
             if (action.AddDirectMatchingConditions)

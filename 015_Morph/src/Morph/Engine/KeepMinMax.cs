@@ -481,7 +481,7 @@ namespace Morph.Engine
     {
       Tuple<Dataset, Field[], int> properties = tran.Properties;
       Field[] tabledata = properties.Item2;
-      CancellationToken token = ctxt.cxj;
+      CancellationToken token = ctxt.CancellationToken;
       Field field = DatasetModule.TrySelectField(tran.ColumnName, 
                                                  tabledata);
       StringCollection strcoll = tran.GroupColumns;
@@ -493,7 +493,7 @@ namespace Morph.Engine
       if (tran.UsePercent)
       {
         num = tran.Percent.GetIntValue(
-          ctxt.cxh.dtt, (MetaDataset)tran.FirstInput);
+          ctxt.Model.Parameters, (MetaDataset)tran.FirstInput);
         if (num != null && num.Value >= 0 && num.Value <= 100)
             antecedent2 = num.Value;
         else
@@ -503,7 +503,7 @@ namespace Morph.Engine
       else
       {
         num = tran.Count.GetIntValue(
-          ctxt.cxh.dtt, (MetaDataset)tran.FirstInput);
+          ctxt.Model.Parameters, (MetaDataset)tran.FirstInput);
         if (num == null || num.Value < 0)
           throw new Exception(fp.cja(-1604481379));
         antecedent2 = num.Value;

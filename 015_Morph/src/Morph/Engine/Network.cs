@@ -37,7 +37,7 @@ namespace Morph.Engine
 		{
 			// Evaluation fails the step rather than returning an empty address, so iPath is the
 			// evaluated source and Item2 carries the field logs returned with the result.
-			var inputData = TypifiedExpression.evaluateOrFail(action, action.Url, context.cxh);
+			var inputData = TypifiedExpression.evaluateOrFail(action, action.Url, context.Model);
 			var iPath = inputData.Item1;
 			var fieldLogs = inputData.Item2;
 			// The target path is resolved against the project and module parameters, relative to
@@ -58,7 +58,7 @@ namespace Morph.Engine
                 // case.
                 credentials = null;
             }
-			var downloadUrlDriver = new DownloadFileDriver((context.cxi.eko), credentials);
+			var downloadUrlDriver = new DownloadFileDriver((context.RunSessionConfig.CookieContainer), credentials);
 
             // Lower-casing first makes the scheme check below case-insensitive.
             string lowerUri = iPath.ToLowerInvariant();
@@ -66,9 +66,9 @@ namespace Morph.Engine
             // everything else goes to WebDownload. The async path blocks here with no timeout (-1)
             // but still observes the context's cancellation token.
             if (lowerUri.StartsWith(fp.cja(-1604472197)) || lowerUri.StartsWith(fp.cja(-1604472215)))
-                FSharpAsync.RunSynchronously<Unit>(FSharpAsync.AwaitTask(downloadUrlDriver.HttpDownload(iPath, pPath, action.FileExistsOption, context.cxj)), FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.cxj));
+                FSharpAsync.RunSynchronously<Unit>(FSharpAsync.AwaitTask(downloadUrlDriver.HttpDownload(iPath, pPath, action.FileExistsOption, context.CancellationToken)), FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
             else
-                downloadUrlDriver.WebDownload(iPath, pPath, action.FileExistsOption, context.cxj); 
+                downloadUrlDriver.WebDownload(iPath, pPath, action.FileExistsOption, context.CancellationToken); 
 			// The download adds no fields and no warnings; the step's dataset shape is the first
 			// input's.
 			return new ActionResult(action.FirstInput.Dataset.Fields, fieldLogs, new Warning[0], null);

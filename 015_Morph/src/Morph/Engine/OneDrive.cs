@@ -63,9 +63,9 @@ namespace Morph.Engine
 			public override Ply.Ply<ActionResult> Invoke(Unit u)
 			{
 				// Project, token and the connection set all come from the evaluation context.
-				var project = context.cxh.dtq;
-				var token = context.cxj;
-				var connections = (context.cxi.ekj);
+				var project = context.Model.Project;
+				var token = context.CancellationToken;
+				var connections = (context.RunSessionConfig.SharedConnectorSet);
 				// Resolves the connector from the defined connections, the project's connectors
 				// and the module parameters.
 				var odConnection = action.DataConnectorDefinition.GetDataConnector<OneDriveDataConnector>(connections, project.DataConnectors, action.Module.Parameters);

@@ -23,7 +23,7 @@ namespace Morph.Engine
         internal static Field[] CreateFields(EvaluationContext context, ParameterTableAction action)
         {
             FSharpFunc<ParameterBase, Field> toField = new ParameterTable.ParameterToField(action);
-            ParameterCollection parameters = context.cxh.dtt;
+            ParameterCollection parameters = context.Model.Parameters;
             IEnumerable<Field> fields = SeqModule.Map<ParameterBase, Field>(toField, (IEnumerable<ParameterBase>)parameters);
             // Map is lazy; ToArray forces it, so a missing-result exception surfaces here, with
             // one field per parameter in collection order.

@@ -435,7 +435,7 @@ namespace Morph.Engine
 					break;
 			}
 			ProjectMetadata.ProjectMetadataMode mode2 = mode;
-			string[] item = action.InputFileDefinition.GetFiles(eval.cxh.dtq, eval.cxh.dtt, (MetaDataset)action.FirstInput).ToArray<string>();
+			string[] item = action.InputFileDefinition.GetFiles(eval.Model.Project, eval.Model.Parameters, (MetaDataset)action.FirstInput).ToArray<string>();
 			ProjectMetadata.ProjectMetadataMode mode3 = mode2;
 			bool includeFilePaths;
 			switch (action.InputFileDefinition.Mode)
@@ -450,7 +450,7 @@ namespace Morph.Engine
 					includeFilePaths = action.InputFileDefinition.IncludeFilePaths;
 					break;
 			}
-			return new ProjectMetadata.ProjectMetadataConfig(item, mode3, includeFilePaths, eval.cxi.ekj);
+			return new ProjectMetadata.ProjectMetadataConfig(item, mode3, includeFilePaths, eval.RunSessionConfig.SharedConnectorSet);
 		}
 
 		internal static FSharpOption<string> GetFSharpOptionError(ModelDependencies.FindConnectorResult result)

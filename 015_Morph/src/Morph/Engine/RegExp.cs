@@ -129,11 +129,11 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
             Dataset input = properties.Item1;
             Field[] fields = properties.Item2;
-            CancellationToken token = context.cxj;
-            Model model = context.cxh;
+            CancellationToken token = context.CancellationToken;
+            Model model = context.Model;
             List<string> messages = new List<string>();
             string columnName = action.ColumnName;
-            string pattern = action.RegExp.GetTextValue(context.cxh.dtt, (MetaDataset)((ActionBase)action).FirstInput);
+            string pattern = action.RegExp.GetTextValue(context.Model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
             string newColumnName = action.NewColumnName;
             Field field = DatasetModule.TrySelectField(columnName, fields);
             // The regex is compiled once and reused for every row; compiling costs more up front
@@ -388,7 +388,7 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
             int rowCount = properties.Item3;
             Field[] fields = properties.Item2;
-            CancellationToken token = context.cxj;
+            CancellationToken token = context.CancellationToken;
             FSharpFunc<Field, bool> hasNonNothingValues = new RemoveEmptyColumns.HasNonNothingValues(token);
             FSharpFunc<Field, bool> hasDifferentValues = new RemoveEmptyColumns.HasDifferentValues(token);
             FSharpFunc<Field, bool> hasNonBlankValues = new RemoveEmptyColumns.HasNonBlankValues(token);

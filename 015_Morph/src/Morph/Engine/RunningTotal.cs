@@ -256,7 +256,7 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> properties = action.Properties;
             int rowCount = properties.Item3;
             Field[] fields = properties.Item2;
-            CancellationToken cancellationToken = context.cxj;
+            CancellationToken cancellationToken = context.CancellationToken;
             // With no rows there is nothing to rank or sum, so the new column is a constant empty
             // column.
             if (rowCount == 0)

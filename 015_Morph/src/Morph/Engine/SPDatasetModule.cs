@@ -132,7 +132,7 @@ namespace Morph.Engine
       string countsColumnName = action.CountsColumnName;
       global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> properties = action.Properties;
       global::Morph.FSContracts.Field[] fields = properties.Item2;
-      global::System.Threading.CancellationToken token = context.cxj;
+      global::System.Threading.CancellationToken token = context.CancellationToken;
       global::Morph.FSContracts.Field selectedField = global::Morph.DataServices.DatasetModule.TrySelectField(countsColumnName, fields);
       action.InvolvedField(selectedField);
       return repeat(token, selectedField, fields);
@@ -159,7 +159,7 @@ namespace Morph.Engine
     {
       global::System.Tuple<global::Morph.FSContracts.Dataset, global::Morph.FSContracts.Field[], int> properties = action.Properties;
       global::Morph.FSContracts.Field[] fields = properties.Item2;
-      global::System.Threading.CancellationToken token = context.cxj;
+      global::System.Threading.CancellationToken token = context.CancellationToken;
       global::System.Collections.Generic.Dictionary<Cell, Cell> values = action.CalculatedValues;
       bool shouldFail = action.MissingValueOption == global::Morph.CSContracts.ReplaceMissingValueOption.Fail;
       // Holds every lookup key while matching. True means the key has not yet been met in the

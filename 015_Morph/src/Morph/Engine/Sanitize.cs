@@ -191,7 +191,7 @@ namespace Morph.Engine
           (EvaluationContext context, SanitizeAction action)
         {
             var source = ((ActionBase)action).Properties.Item2;
-            var cancellationToken = context.cxj;
+            var cancellationToken = context.CancellationToken;
             // Codes 0–8, 11, 12 and 14–31. Tab (9), line feed (10) and carriage return (13) are
             // left out, so the tab and line-break modes below still decide what happens to them.
             var fsharpSet = new FSharpSet<char>(ListModule.Map<int, char>(

@@ -35,7 +35,7 @@ namespace Morph.Engine
         {
             System.Tuple<Dataset, Field[], int> props = ((ActionBase)action).Properties;
             Field[] fieldArray1 = props.Item2;
-            CancellationToken cancellationToken = context.cxj;
+            CancellationToken cancellationToken = context.CancellationToken;
             SortColumnCollection sortColumns1 = action.SortColumns;
             // SeqModule.Map is lazy, so it keeps the order of SortColumns. An unmappable sort
             // order fails only when Sorting.Execute enumerates the pairs, not here.

@@ -44,7 +44,7 @@ namespace Morph.Engine
             DelimitedTextSplitDriver textSplitDriver = new DelimitedTextSplitDriver(
               ((MetaDataset)((ActionBase)action).FirstInput).Dataset,
               textSplitDriverOptions,
-              context.cxj);
+              context.CancellationToken);
             Field[] intermediateFields = textSplitDriver.LoadDataset().Fields;
 
             // A null field list stops evaluation before any output mapping is done.
@@ -88,7 +88,7 @@ namespace Morph.Engine
             if (action.PutRemainingSymbolsIntoColumn)
                 hashSet1.Add(action.RemainingSymbolsColumnName);
             FixedWidthTextSplitDriverOptions splitDriverOptions = new FixedWidthTextSplitDriverOptions(action);
-            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((MetaDataset)((ActionBase)action).FirstInput).Dataset, context.cxj);
+            FixedWidthTextSplitDriver widthTextSplitDriver = new FixedWidthTextSplitDriver(splitDriverOptions, ((MetaDataset)((ActionBase)action).FirstInput).Dataset, context.CancellationToken);
             Field[] fields = widthTextSplitDriver.LoadDataset().Fields;
             // As in the delimited split, a null field list ends evaluation with
             // ArgumentNullException.

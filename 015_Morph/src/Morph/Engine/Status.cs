@@ -33,7 +33,7 @@ namespace Morph.Engine
                 case Morph.CSContracts.StatusMode.Format:
                     // Warnings from parsing the expression are kept and returned with the result
                     // rather than stopping the action.
-                    var globalsWarnings = Formula.parseGlobalWithWarnings(act, cx.cxh, act.Expression);
+                    var globalsWarnings = Formula.parseGlobalWithWarnings(act, cx.Model, act.Expression);
                     var warning = globalsWarnings.Item2;
                     var expr = globalsWarnings.Item1;
                     warnings.AddRange(warning);
@@ -43,7 +43,7 @@ namespace Morph.Engine
                     var sourceField = act.InvolvedField(DatasetModule.TrySelectField(act.ColumnName, columns));
                     // The row number is evaluated against the first input; a null result means it
                     // was left blank and raises an error below.
-                    var rowNumberOpt = act.RowNumber.GetIntValue(cx.cxh.dtt, act.FirstInput);
+                    var rowNumberOpt = act.RowNumber.GetIntValue(cx.Model.Parameters, act.FirstInput);
                     if (rowNumberOpt != null) {
                         var rowNumber = rowNumberOpt.Value;
                         if (rowNumber < 0)

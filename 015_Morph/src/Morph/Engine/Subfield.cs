@@ -147,7 +147,7 @@ namespace Morph.Engine
             var subfieldedOldField = FSharpFunc<Field, Field>.FromConverter(field => act.NewField(field.Name, field.Column, null, null, null));
 
             // Delegates to the overload that takes the cxj context.
-            return subfield(cx.cxj, metaDs, options, subfieldedOldField);
+            return subfield(cx.CancellationToken, metaDs, options, subfieldedOldField);
         }
     }
 }

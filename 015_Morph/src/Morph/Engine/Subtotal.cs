@@ -226,7 +226,7 @@ namespace Morph.Engine
         var tupledArg = ((ActionBase)action).Properties;
         var rowCount = tupledArg.Item3;
         Field[] fields = tupledArg.Item2;
-        CancellationToken cancelToken = context.cxj;
+        CancellationToken cancelToken = context.CancellationToken;
 
         // An empty table skips aggregation entirely and gets an empty result column of length 0,
         // so the target column is never looked up in this case.

@@ -76,7 +76,7 @@ namespace Morph.Engine
         internal static FSharpList<Field> AddProfileFields(EvaluationContext context, MetadataAction action, Field field,
             FSharpList<Field> fields)
         {
-            var profile = field.GetProfile(context.cxj);
+            var profile = field.GetProfile(context.CancellationToken);
             fields = AddField(action.DistinctCount, fp.cja(-1604497101), Cell.NewNumber(Convert.ToDecimal(profile.UniqueCount))).Invoke(fields);
             fields = AddField(action.AllUnique, fp.cja(-1604496948), Cell.NewBoolean(profile.IsUnique)).Invoke(fields);
             fields = AddField(action.EmptyCount, fp.cja(-1604496931), Cell.NewNumber(Convert.ToDecimal(profile.NullCount))).Invoke(fields);
@@ -128,7 +128,7 @@ namespace Morph.Engine
                 // per-column GetProfile calls ask for the same profiles.
                 ArrayModule.Parallel.Iterate(FSharpFunc<Field, Unit>.FromConverter(column =>
                 {
-                    column.GetProfile(context.cxj);
+                    column.GetProfile(context.CancellationToken);
                     return null;
                 }), fields);
             }
@@ -153,7 +153,7 @@ namespace Morph.Engine
                 columnMetadata = EmptyColumnMetadata(action);
             }
 
-            return action.NewFields(DatasetModule.appendMany(context.cxj, AllMetadata(tableMetadata, columnMetadata)));
+            return action.NewFields(DatasetModule.appendMany(context.CancellationToken, AllMetadata(tableMetadata, columnMetadata)));
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace Morph.Engine
         internal static Field[] ParseJson(EvaluationContext context, ParseJsonAction action)
         {
             var driverOptions = new DataDrivers.Json.JsonParseDriverOptions(action, context.InstanceSettings.RunTimeParameters);
-            var driver = new DataDrivers.Json.JsonParseDriver(action.FirstInput.Dataset, driverOptions, context.RunTimeCulture);
+            var driver = new DataDrivers.Json.JsonParseDriver(action.FirstInput.Dataset, driverOptions, context.CancellationToken);
             return driver.ParseColumn(fields => action.NewFields(fields));
         }
 
@@ -40,7 +40,7 @@ namespace Morph.Engine
                         // Only the Fail option makes a missing node fail; every other option
                         // passes false.
                         var failOnNotExists = (c1.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
-                        return driver.RenameNodeWithValue(c1.JsonPath, newName, failOnNotExists, context.RunTimeCulture);
+                        return driver.RenameNodeWithValue(c1.JsonPath, newName, failOnNotExists, context.CancellationToken);
                     }
                 // This column-name case must stay above the general ReplaceNodeValue case, because
                 // the first matching case wins and the general one would catch it.
@@ -48,23 +48,23 @@ namespace Morph.Engine
                     {
                         var sourceColumnName = c2.Value.Value;
                         var failOnNotExists = (c2.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
-                        return driver.ReplaceNodeWithColumnValues(c2.JsonPath, sourceColumnName, c2.InsertDates, failOnNotExists, context.RunTimeCulture);
+                        return driver.ReplaceNodeWithColumnValues(c2.JsonPath, sourceColumnName, c2.InsertDates, failOnNotExists, context.CancellationToken);
                     }
                 case ModifyJsonCommandReplaceNodeValue c1:
                     {
                         // The third argument is the negation of InsertDates.
                         var newValueCell = c1.Value.GetValueAsCell(paramters, firstInput, !c1.InsertDates);
                         var failOnNotExists = (c1.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
-                        return driver.ReplaceNodeWithValue(c1.JsonPath, newValueCell, c1.InsertDates, failOnNotExists, context.RunTimeCulture);
+                        return driver.ReplaceNodeWithValue(c1.JsonPath, newValueCell, c1.InsertDates, failOnNotExists, context.CancellationToken);
                     }
                 case ModifyJsonCommandDeleteNode c1:
                     {
                         var failOnNotExists = (c1.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
-                        return driver.DeleteNode(c1.JsonPath, failOnNotExists, context.RunTimeCulture);
+                        return driver.DeleteNode(c1.JsonPath, failOnNotExists, context.CancellationToken);
                     }
                 case ModifyJsonCommandFormat c1:
                     {
-                        return driver.FormatJson(c1.FormatMode, context.RunTimeCulture);
+                        return driver.FormatJson(c1.FormatMode, context.CancellationToken);
                     }
                 // Any new command type must get a case here or in ModifyJson, or it stops in
                 // systemfail.
@@ -92,7 +92,7 @@ namespace Morph.Engine
                         var sourceColumnName = c1.NodeValue.Value;
                         var failOnNotExists = (c1.ParentNodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
                         return driver.AddNodeWithColumnValues(c1.JsonPath, sourceColumnName, newNodeName, c1.InsertDates, failOnNotExists,
-                            context.RunTimeCulture);
+                            context.CancellationToken);
                     }
                 case ModifyJsonCommandAddNode c1:
                     {
@@ -100,13 +100,13 @@ namespace Morph.Engine
                         var newValueCell = c1.NodeValue.GetValueAsCell(paramters, firstInput, !c1.InsertDates);
                         var failOnNotExists = (c1.ParentNodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
                         return driver.AddNodeWithValue(c1.JsonPath, newNodeName, newValueCell, c1.InsertDates, failOnNotExists,
-                            context.RunTimeCulture);
+                            context.CancellationToken);
                     }
                 case ModifyJsonCommandRenameNode c1 when c1.NewName.Type == TypifiedTextType.ColumnName:
                     {
                         var sourceColumnName = c1.NewName.Value;
                         var failOnNotExists = (c1.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
-                        return driver.RenameNodeWithColumnValues(c1.JsonPath, sourceColumnName, failOnNotExists, context.RunTimeCulture);
+                        return driver.RenameNodeWithColumnValues(c1.JsonPath, sourceColumnName, failOnNotExists, context.CancellationToken);
                     }
                 default:
                     return ModifyCommand(context, paramters, firstInput, driver, action.Command);
@@ -118,19 +118,19 @@ namespace Morph.Engine
         {
             var driver = new DataDrivers.Json.JsonSplitArrayDriver(action.FirstInput.Dataset, action.ColumnName,
                 f => action.InvolvedField(f));
-            return driver.Execute(context.RunTimeCulture);
+            return driver.Execute(context.CancellationToken);
         }
 
         internal static Field[] ExtractJsonProperties(EvaluationContext context, ExtractJsonPropertiesAction action)
         {
             var driverOptions = new DataDrivers.Json.JsonExtractPropertiesDriverOptions(action);
             var driver = new DataDrivers.Json.JsonExtractPropertiesDriver(action.FirstInput.Dataset, action.ColumnName, driverOptions, fields => action.NewFields(fields));
-            return driver.Execute(context.RunTimeCulture);
+            return driver.Execute(context.CancellationToken);
         }
 
         internal static Field[] ConstructJson(EvaluationContext context, ConstructJsonAction action)
         {
-            var driver = new DataDrivers.Json.JsonConstructDriver(action.FirstInput.Dataset, action, context.RunTimeCulture);
+            var driver = new DataDrivers.Json.JsonConstructDriver(action.FirstInput.Dataset, action, context.CancellationToken);
             var result = driver.ConstructFields();
             var newFields = action.NewFields(result.JsonFields);
             // Grouped fields come first, then the new JSON fields. For example, 2 grouped and 3
@@ -145,7 +145,7 @@ namespace Morph.Engine
         internal static Engine.Types.ActionResult ParseXml(EvaluationContext context, ParseXmlAction action)
         {
             var driverOptions = new XmlParseDriverOptions(action, context.InstanceSettings.RunTimeParameters);
-            var driver = new XmlParseDriver(action.FirstInput.Dataset, driverOptions, context.RunTimeCulture);
+            var driver = new XmlParseDriver(action.FirstInput.Dataset, driverOptions, context.CancellationToken);
             var result = driver.ParseColumn(fields => action.NewFields(fields));
             var warnings = result.WarningsArray;
             // Only the driver's warnings are passed on; the second warning array is always empty.
@@ -195,7 +195,7 @@ namespace Morph.Engine
                     return record.ToFields();
                 });
 
-                newFields = DatasetModule.appendMany(context.RunTimeCulture, newFieldArray);
+                newFields = DatasetModule.appendMany(context.CancellationToken, newFieldArray);
             }
 
             return new Types.ActionResult(newFields, new string[] { }, new Warning[] { }, null);

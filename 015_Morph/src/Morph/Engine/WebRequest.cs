@@ -31,7 +31,7 @@ namespace Morph.Engine
                     {
                         // The connector is resolved from the data connectors of the evaluation
                         // context and from the action's module parameters.
-                        return dataConnectorDefinition.GetDataConnector<WebLocationDataConnector>(evaluationContext.cxi.ekj, evaluationContext.cxh.dtq.DataConnectors, actionParameters);
+                        return dataConnectorDefinition.GetDataConnector<WebLocationDataConnector>(evaluationContext.RunSessionConfig.SharedConnectorSet, evaluationContext.Model.Project.DataConnectors, actionParameters);
                     }
                 case WebLocationType.BaseUrl:
                     {
@@ -66,7 +66,7 @@ namespace Morph.Engine
                         // input columns and 2 response columns give 5 fields in that order. The
                         // combine goes through Append.coi with a copy function, while the iterate
                         // variant joins the arrays directly.
-                        Field[] combinedFields = Append.coi(fields, localFields2, copyFields, evaluationContext.cxj);
+                        Field[] combinedFields = Append.coi(fields, localFields2, copyFields, evaluationContext.CancellationToken);
                         return new Ply<ActionResult>(new ActionResult(combinedFields, warnings, new Warning[0], null));
                     }
                     break;
@@ -88,7 +88,7 @@ namespace Morph.Engine
             Field[][] value = parallelProcessingContext.results;
             // The per-request field arrays are merged in the order of the results array, so the
             // output order follows the slot index rather than the order in which requests finish.
-            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.cxj, (IEnumerable<Field[]>)value));
+            return new Ply<Field[]>(Morph.DataServices.DatasetModule.appendMany(context.CancellationToken, (IEnumerable<Field[]>)value));
         }
 
         internal static Ply<ActionResult> BuildActionResult(IterateWebRequestAction action, WebRequestValidationContext webRequestValidationContext, Field[] localFields)
@@ -257,9 +257,9 @@ namespace Morph.Engine
                 Tuple<Dataset, Field[], int> properties = ((ActionBase)action).Properties;
                 length = properties.Item3;
                 // This adds the row count from the action's properties to the counter in
-                // context.cxh.dtm before any request is sent, so the amount is recorded even if
+                // context.Model.StepCount before any request is sent, so the amount is recorded even if
                 // the requests later fail.
-                context.cxm(context.cxh.dtm.contents + length);
+                context.SetStepCount(context.Model.StepCount.contents + length);
 
                 webRequestValidationContext = new WebRequestValidationContext();
 
@@ -282,7 +282,7 @@ namespace Morph.Engine
                 // type throws here, and at that point there is nothing to dispose yet.
                 WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
 
-                disposable = WebRequestDriverBuilder.Build(webLocationDataConnector, webRequestValidationContext, degreeOfParallelism, context.cxi.eko);
+                disposable = WebRequestDriverBuilder.Build(webLocationDataConnector, webRequestValidationContext, degreeOfParallelism, context.RunSessionConfig.CookieContainer);
 
                 // The driver is built before tryFinally and handed to both the body and the
                 // cleanup, so the cleanup still gets it if the body throws or its task faults. If
@@ -535,11 +535,11 @@ namespace Morph.Engine
                 // fails before any driver is built.
                 WebLocationDataConnector webLocationDataConnector = WebRequest.GetWebLocationDataConnector(context, action.DataConnectorDefinition, ((ActionBase)action).Module.Parameters, action.WebLocationDefinition, (MetaDataset)((ActionBase)action).FirstInput);
 
-                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.cxh.dtq, (MetaDataset)((ActionBase)action).FirstInput);
+                Morph.DataDrivers.WebRequests.WebRequest webRequest = WebRequestBuilder.Build(action, context.Model.Project, (MetaDataset)((ActionBase)action).FirstInput);
 
                 WebRequestValidationContext webRequestValidationContext = new WebRequestValidationContext();
 
-                ImportWebApiDriver disposable = ImportWebApiDriverBuilder.Build(webLocationDataConnector, action.ParsingMode, webRequestValidationContext, context.cxi.eko);
+                ImportWebApiDriver disposable = ImportWebApiDriverBuilder.Build(webLocationDataConnector, action.ParsingMode, webRequestValidationContext, context.RunSessionConfig.CookieContainer);
 
                 // The web request and the validation context are built before the driver, so if
                 // either fails no driver exists yet and none needs disposing. Once the driver
@@ -650,7 +650,7 @@ namespace Morph.Engine
                                             WebRequestDriverBuilder.Build(webLocationDataConnector,
                                                                           webRequestValidationContext,
                                                                           1,
-                                                                          context.cxi.eko);
+                                                                          context.RunSessionConfig.CookieContainer);
 
                 return TplPrimitives.tryFinally<ActionResult>(new WebRequestBody(context, action, webRequestValidationContext, disposable), new WebRequestCleanup(disposable));
             }

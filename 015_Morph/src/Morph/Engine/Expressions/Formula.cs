@@ -42,22 +42,22 @@ namespace Morph.Engine.Expressions
             }
 
             // construct the project information object for formula context
-            var project = new Project( model.mls.FilePath, model.mls.FileName, model.mls.AppVersion );
+            var project = new Project( model.Project.FilePath, model.Project.FileName, model.Project.AppVersion );
 
             // Every entry in mln must be a NavigableLocation; any other type throws
             // InvalidCastException here.
             var moduleLocations =
                 ListModule.OfSeq(
-                    model.mln.Select( v => new Morph.DataServices.Expressions.ModuleLocation( ( (NavigableLocation)v ).ProjectPath, v.ModuleName ) ) );
+                    model.CallerLocations.Select( v => new Morph.DataServices.Expressions.ModuleLocation( ( (NavigableLocation)v ).ProjectPath, v.ModuleName ) ) );
 
             // Map.ofSeq keeps the last value when a parameter name repeats.
             var parameters =
                 MapModule.OfSeq(
-                    ( (IEnumerable<ParameterBase>)model.mlm ).Select( v => Tuple.Create( v.Name, v.Result ) ) );
+                    ( (IEnumerable<ParameterBase>)model.Parameters ).Select( v => Tuple.Create( v.Name, v.Result ) ) );
 
             // Global formulas get no field map; createContext supplies one.
             FSharpOption<FSharpMap<string, FormulaFieldInfo>> fieldMap = null;
-            var moduleName = model.mlt.Name;
+            var moduleName = model.Module.Name;
 
             FSharpOption<string> tableName =
                 callerTable != null ? FSharpOption<string>.Some( callerTable.Value.Name ) : null;

@@ -57,7 +57,7 @@ namespace Morph.Engine.Statistic {
     }
 
     internal static FSharpResult<FSharpOption<Percentile>, StatisticalAggregationError> parsePercentile(Model model, StatisticalAggregationAction action) {
-      var threshold = action.PercentileThreshold.GetDecimalValue(model.dtt, (MetaDataset)((ActionBase)action).FirstInput);
+      var threshold = action.PercentileThreshold.GetDecimalValue(model.Parameters, (MetaDataset)((ActionBase)action).FirstInput);
       Percentile percentile;
       switch (action.PercentileMode) {
         case PercentileMode.Inclusive:
@@ -531,7 +531,7 @@ namespace Morph.Engine.Statistic {
     /// as the Error case without touching the data.
     /// </summary>
     public static FSharpResult<Field[], StatisticalAggregationError> runPure(EvaluationContext context, StatisticalAggregationAction action) {
-      return ResultModule.Map<StatisticalAggregationConfig, Field[], StatisticalAggregationError>(new ConfigEvaluation(context, action), parseConfig(context.cxh, action));
+      return ResultModule.Map<StatisticalAggregationConfig, Field[], StatisticalAggregationError>(new ConfigEvaluation(context, action), parseConfig(context.Model, action));
     }
 
     public static Field[] Run(EvaluationContext context, StatisticalAggregationAction action) {

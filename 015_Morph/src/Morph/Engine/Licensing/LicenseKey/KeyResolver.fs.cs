@@ -74,17 +74,17 @@ namespace Morph.Engine.Licensing.LicenseKey
           }
           else
           {
-            return Types.LicenseFeatures.gff();
+            return Types.LicenseFeatures.ForServerBasic;
           }
         }
         else
         {
-          return Types.LicenseFeatures.gfe();
+          return Types.LicenseFeatures.ForServerForTeams;
         }
       }
       else
       {
-        return Types.LicenseFeatures.gfd();
+        return Types.LicenseFeatures.ForServerEnterprise;
       }
     }
 

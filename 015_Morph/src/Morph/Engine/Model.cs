@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Locations;
+using Morph.CSContracts.Parameters;
+using Morph.FSContracts;
+
+namespace Morph.Engine
+{
+    /// <summary>
+    /// The module that a run evaluates, with the state the run keeps beside it: where the module
+    /// stands and who called it, the table chosen as its result, the dataset handed in by a caller,
+    /// the step counter and the errors found while building it.
+    /// </summary>
+    [Serializable]
+    public class Model
+    {
+        internal Module ModuleValue;
+        internal ModuleLocation LocationValue;
+        internal FSharpList<ModuleLocation> CallerLocationsValue;
+        internal FSharpOption<Table> ExpectedResultValue;
+        internal FSharpOption<Dataset> InputDatasetValue;
+        internal FSharpRef<int> StepCountValue;
+        internal List<Error> ErrorList;
+        internal string EnvironmentNameValue;
+
+        /// <summary>
+        /// A model of the given module, called by no other module.
+        /// </summary>
+        public Model(Module module)
+            : this(module, FSharpList<ModuleLocation>.Empty)
+        {
+        }
+
+        /// <summary>
+        /// A model of the given module, called from the given chain of modules (nearest caller first).
+        /// </summary>
+        public Model(Module module, FSharpList<ModuleLocation> callerLocations)
+        {
+            ModuleValue = module;
+            LocationValue = new ModuleLocation(module.Project.FilePath, module.Name);
+            CallerLocationsValue = callerLocations;
+            ExpectedResultValue = null;
+            InputDatasetValue = null;
+            StepCountValue = new FSharpRef<int>(0);
+            ErrorList = new List<Error>();
+            EnvironmentNameValue = string.Empty;
+        }
+
+        /// <summary>Gets the module evaluated by this model.</summary>
+        public Module Module => ModuleValue;
+
+        /// <summary>Gets the project that holds the module.</summary>
+        public Project Project => ModuleValue.Project;
+
+        /// <summary>Gets the parameters of the module.</summary>
+        public ParameterCollection Parameters => ModuleValue.Parameters;
+
+        /// <summary>Gets where the module stands (project path and module name).</summary>
+        public ModuleLocation Location => LocationValue;
+
+        /// <summary>Gets the locations of the modules that called this one, nearest first.</summary>
+        public FSharpList<ModuleLocation> CallerLocations => CallerLocationsValue;
+
+        /// <summary>Gets the tables of the module, in module order.</summary>
+        public Table[] Tables => ModuleValue.Tables.ToArray();
+
+        /// <summary>Gets every action of every table of the module.</summary>
+        public ActionBase[] AllActions => Tables.SelectMany(t => t.Actions).ToArray();
+
+        /// <summary>
+        /// Gets or sets the table whose result the run returns; None (null) when the run selects none.
+        /// </summary>
+        public FSharpOption<Table> ExpectedResult
+        {
+            get => ExpectedResultValue;
+            set => ExpectedResultValue = value;
+        }
+
+        /// <summary>Gets the table chosen as the result, if one is.</summary>
+        public FSharpOption<Table> Table => ExpectedResultValue;
+
+        /// <summary>
+        /// Gets or sets the dataset that a calling module hands in as this module's input.
+        /// </summary>
+        public FSharpOption<Dataset> InputDataset
+        {
+            get => InputDatasetValue;
+            set => InputDatasetValue = value;
+        }
+
+        /// <summary>Gets the count of steps (actions and iterations) run so far on this model.</summary>
+        public FSharpRef<int> StepCount => StepCountValue;
+
+        /// <summary>Gets or sets the name of the environment the run stands in.</summary>
+        public string EnvironmentName
+        {
+            get => EnvironmentNameValue;
+            set => EnvironmentNameValue = value;
+        }
+
+        /// <summary>Gets the errors recorded on the model since the last reset.</summary>
+        public Error[] Errors => ErrorList.ToArray();
+
+        internal void AddError(Error error)
+        {
+            ErrorList.Add(error);
+        }
+
+        /// <summary>Clears the errors left by an earlier run.</summary>
+        public void ResetErrors()
+        {
+            ErrorList.Clear();
+        }
+
+        /// <summary>
+        /// Reduces a called model to its tables: every other model object of the module is dropped,
+        /// and the result table chosen earlier is cleared (a caller sets it again afterwards).
+        /// </summary>
+        public void KeepOnlyTables()
+        {
+            foreach (var modelObject in ModuleValue.ModelObjects.ToArray())
+            {
+                if (!(modelObject is Table))
+                {
+                    ModuleValue.ModelObjects.Remove(modelObject);
+                }
+            }
+            ExpectedResultValue = null;
+        }
+    }
+}
