@@ -13,6 +13,7 @@ using Microsoft.FSharp.Core;
 using Morph.DataServices;
 using Morph.FSContracts;
 using Ply;
+using Morph.Engine.Email;
 
 internal static class EmailAttachmentHelpers
 {

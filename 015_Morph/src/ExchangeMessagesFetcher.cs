@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Microsoft.Exchange.WebServices.Data;
 using Microsoft.FSharp.Core;
 using Ply;
+using Morph.Engine.Email;
 
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Ply;
+using Morph.Engine.Email;
 
 /// <summary>
 /// Extended MAPI property definitions and the item property set
