@@ -7,6 +7,7 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Actions;
 using Morph.Engine.RunSession;
+using Morph.Engine.Licensing.Types;
 
 namespace Morph.Engine
 {

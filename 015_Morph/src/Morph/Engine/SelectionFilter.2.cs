@@ -3,7 +3,7 @@ namespace Morph.Engine
     /// <summary>
     /// This class declares no members, so it neither filters nor selects anything.
     /// </summary>
-    public static class SelectionFilter
+    public static partial class SelectionFilter
     {
     }
 }

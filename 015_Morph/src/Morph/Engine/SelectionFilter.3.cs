@@ -6,7 +6,7 @@ using Morph.FSContracts;
 namespace Morph.Engine
 {
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class SelectionFilter
+    public static partial class SelectionFilter
     {
         /// <summary>
         /// Function value from int to bool that holds the cell set and field it tests rows against.

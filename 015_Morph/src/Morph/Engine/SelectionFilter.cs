@@ -9,7 +9,7 @@ using System;
 
 namespace Morph.Engine
 {
-    internal static class SelectionFilter
+    public static partial class SelectionFilter
     {
         /// <summary>
         /// Returns the rows of data whose cell in field satisfies condition.

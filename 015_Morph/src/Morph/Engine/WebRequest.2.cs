@@ -7,7 +7,7 @@ using DriverWebRequest = Morph.DataDrivers.WebRequests.WebRequest;
 
 namespace Morph.Engine
 {
-    internal static class WebRequest
+    internal static partial class WebRequest
     {
         /// <summary>
         /// Executes one driver web request synchronously and returns its fields.

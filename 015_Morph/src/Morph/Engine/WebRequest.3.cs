@@ -11,7 +11,7 @@ using Microsoft.FSharp.Core.CompilerServices;
 namespace Morph.Engine
 {
     [CompilationMapping(SourceConstructFlags.Module)]
-    internal static class WebRequest
+    internal static partial class WebRequest
     {
         [Serializable]
         internal sealed class ExecuteRequest : FSharpFunc<Morph.DataDrivers.WebRequests.WebRequest, Field[]>

@@ -11,7 +11,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
-        internal abstract class RuleValidationError : IEquatable<RuleValidationError>, System.Collections.IStructuralEquatable, IComparable<RuleValidationError>, IComparable, System.Collections.IStructuralComparable
+        internal abstract partial class RuleValidationError : IEquatable<RuleValidationError>, System.Collections.IStructuralEquatable, IComparable<RuleValidationError>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal static readonly RuleValidationError _unique_AccountMissing = new _AccountMissing();
@@ -271,7 +271,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(AccountMissingDebugView))]
-            internal class _AccountMissing : RuleValidationError
+            internal partial class _AccountMissing : RuleValidationError
             {
                 internal _AccountMissing()
                 {
@@ -282,7 +282,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(ExpiredDebugView))]
-            internal class _Expired : RuleValidationError
+            internal partial class _Expired : RuleValidationError
             {
                 internal _Expired()
                 {
@@ -293,7 +293,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(InvalidVersionDebugView))]
-            internal class InvalidVersion : RuleValidationError
+            internal partial class InvalidVersion : RuleValidationError
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal readonly Version item;
@@ -311,7 +311,7 @@ namespace Morph.Engine.Licensing
             /// These debugger display proxies take no part in validation, comparison or hashing.
             /// </summary>
             [System.Runtime.CompilerServices.SpecialName]
-            internal class AccountMissingDebugView
+            internal partial class AccountMissingDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal _AccountMissing _obj;
@@ -323,7 +323,7 @@ namespace Morph.Engine.Licensing
             }
 
             [System.Runtime.CompilerServices.SpecialName]
-            internal class ExpiredDebugView
+            internal partial class ExpiredDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal _Expired _obj;
@@ -335,7 +335,7 @@ namespace Morph.Engine.Licensing
             }
 
             [System.Runtime.CompilerServices.SpecialName]
-            internal class InvalidVersionDebugView
+            internal partial class InvalidVersionDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal InvalidVersion _obj;
@@ -356,7 +356,7 @@ namespace Morph.Engine.Licensing
         /// rule is valid, otherwise Some error.
         /// </summary>
         [Serializable]
-        internal abstract class Rule
+        internal abstract partial class Rule
         {
             public abstract bool IsAccountMatches(PrivateTypes.EnvironmentInfoInternal envInfo);
 
@@ -557,7 +557,7 @@ namespace Morph.Engine.Licensing
         /// differ only in the call their factory makes.
         /// </summary>
         [Serializable]
-        internal abstract class ServerRuleBase : Rule
+        internal abstract partial class ServerRuleBase : Rule
         {
             internal DateTime expirationDate;
             internal ServerRuleAccountHashes accountHashes;
@@ -646,7 +646,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal class ServerEnterpriseRule : ServerRuleBase
+        internal partial class ServerEnterpriseRule : ServerRuleBase
         {
             /// <summary>
             /// Each access creates a new factory. It parses with ServerRuleBase.Deserialize, so the
@@ -656,7 +656,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
+        internal sealed partial class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
         {
             internal ServerEnterpriseRuleFactory()
             {
@@ -669,7 +669,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal class ServerForTeamsRule : ServerRuleBase
+        internal partial class ServerForTeamsRule : ServerRuleBase
         {
             /// <summary>
             /// Each access creates a new factory that uses the same parsing as
@@ -679,7 +679,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
+        internal sealed partial class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
         {
             internal ServerForTeamsRuleFactory()
             {
@@ -696,7 +696,7 @@ namespace Morph.Engine.Licensing
         /// and a null hash sorts before any non-null one. Equality needs both hashes to be equal.
         /// </summary>
         [Serializable]
-        internal sealed class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<DesktopRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
+        internal sealed partial class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<DesktopRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal string DomainNameHashValue;
@@ -881,7 +881,7 @@ namespace Morph.Engine.Licensing
         /// use the name hash first and then the GUID hash, ordinally.
         /// </summary>
         [Serializable]
-        internal sealed class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
+        internal sealed partial class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal string MachineOrDomainNameHashValue;

@@ -22,7 +22,7 @@ namespace Morph.Engine.Licensing
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         [DebuggerDisplay("{__DebugDisplay(),nq}")]
         [CompilationMapping(SourceConstructFlags.SumType | SourceConstructFlags.NonPublicRepresentation)]
-        internal abstract class RuleValidationError : IEquatable<RuleValidationError>, IStructuralEquatable, 
+        internal abstract partial class RuleValidationError : IEquatable<RuleValidationError>, IStructuralEquatable, 
             IComparable<RuleValidationError>, IComparable, IStructuralComparable
         {
             /// <summary>
@@ -263,7 +263,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(InvalidVersionDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed class InvalidVersion : RuleValidationError
+            internal sealed partial class InvalidVersion : RuleValidationError
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal readonly Version item;
@@ -290,7 +290,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(AccountMissingDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed class _AccountMissing : RuleValidationError
+            internal sealed partial class _AccountMissing : RuleValidationError
             {
                 [DebuggerNonUserCode]
                 internal _AccountMissing()
@@ -302,7 +302,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(ExpiredDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed class _Expired : RuleValidationError
+            internal sealed partial class _Expired : RuleValidationError
             {
                 [DebuggerNonUserCode]
                 internal _Expired()
@@ -311,7 +311,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed class InvalidVersionDebugView
+            internal sealed partial class InvalidVersionDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal InvalidVersion Target;
@@ -324,7 +324,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed class AccountMissingDebugView
+            internal sealed partial class AccountMissingDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal _AccountMissing Target;
@@ -337,7 +337,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed class ExpiredDebugView
+            internal sealed partial class ExpiredDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal _Expired Target;
@@ -357,7 +357,7 @@ namespace Morph.Engine.Licensing
         [Serializable]
         [AbstractClass]
         [CompilationMapping(SourceConstructFlags.ObjectType)]
-        internal abstract class Rule
+        internal abstract partial class Rule
         {
             /// <summary>
             /// Text of the form first hash, separator, second hash. It is the same text JoinHashes
@@ -767,7 +767,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
+        internal sealed partial class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
         {
             [DebuggerNonUserCode]
             internal ServerEnterpriseRuleFactory()
@@ -795,7 +795,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
+        internal sealed partial class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
         {
             [DebuggerNonUserCode]
             internal ServerForTeamsRuleFactory()
@@ -828,7 +828,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
-        internal sealed class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, IStructuralEquatable, 
+        internal sealed partial class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, IStructuralEquatable, 
             IComparable<DesktopRuleAccountHashes>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -978,7 +978,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
-        internal sealed class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, 
+        internal sealed partial class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, 
             IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
