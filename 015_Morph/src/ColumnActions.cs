@@ -17,6 +17,7 @@ using Morph.Engine;
 using Morph.Engine.Types;
 using Morph.FSContracts;
 using Tuple = System.Tuple;
+using TypifiedExpression = Morph.CSContracts.TypifiedExpression;
 
 internal static partial class ColumnActions {
 	internal static int ResolveLastIndex(Cell[] cells, int index) {

@@ -5,6 +5,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.DataServices.Expressions;
 using Morph.Engine;
+using TypifiedExpression = Morph.CSContracts.TypifiedExpression;
 
 internal static class ExpressionCompiler
 {
