@@ -6,14 +6,10 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.PdfReporting;
-using Morph.CSContracts.SwitchTable;
 using Morph.CSContracts.Errors;
-using Morph.FSContracts.Translation;
-using Morph.CSContracts.JobManagement;
 
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
-using Morph.CSContracts.PdfReporting.TableCells;
 using Morph.Engine;
 
 namespace Morph.Engine.Types

@@ -5,11 +5,8 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.SwitchTable;
 using Morph.FSContracts;
-using Morph.FSContracts.Translation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.JobManagement;
 
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
