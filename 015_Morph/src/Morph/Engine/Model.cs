@@ -43,7 +43,7 @@ namespace Morph.Engine
         public Model(Module module, FSharpList<ModuleLocation> callerLocations)
         {
             ModuleValue = module;
-            LocationValue = new ModuleLocation(module.Project.FilePath, module.Name);
+            LocationValue = new ModuleLocation(module);
             CallerLocationsValue = callerLocations;
             ExpectedResultValue = null;
             InputDatasetValue = null;
@@ -71,7 +71,7 @@ namespace Morph.Engine
         public Table[] Tables => ModuleValue.Tables.ToArray();
 
         /// <summary>Gets every action of every table of the module.</summary>
-        public ActionBase[] AllActions => Tables.SelectMany(t => t.Actions).ToArray();
+        public ActionBase[] AllActions => ModuleValue.Actions.ToArray();
 
         /// <summary>
         /// Gets or sets the table whose result the run returns; None (null) when the run selects none.
@@ -119,18 +119,12 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Reduces a called model to its tables: every other model object of the module is dropped,
-        /// and the result table chosen earlier is cleared (a caller sets it again afterwards).
+        /// Reduces a called model to its tables. The module's model objects are its tables
+        /// (Module.ModelObjects), so nothing else is dropped; the result table chosen earlier is
+        /// cleared, and a caller sets it again afterwards.
         /// </summary>
         public void KeepOnlyTables()
         {
-            foreach (var modelObject in ModuleValue.ModelObjects.ToArray())
-            {
-                if (!(modelObject is Table))
-                {
-                    ModuleValue.ModelObjects.Remove(modelObject);
-                }
-            }
             ExpectedResultValue = null;
         }
     }
