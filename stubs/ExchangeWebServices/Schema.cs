@@ -288,6 +288,12 @@ namespace Microsoft.Exchange.WebServices.Data
                 filters.AddRange(searchFilters);
             }
 
+            /// <summary>A new group over the members of another group (not over the group itself).</summary>
+            public SearchFilterCollection(LogicalOperator logicalOperator, SearchFilterCollection searchFilters)
+                : this(logicalOperator, (IEnumerable<SearchFilter>)searchFilters)
+            {
+            }
+
             public LogicalOperator LogicalOperator { get; set; }
 
             public int Count => filters.Count;
