@@ -30,7 +30,7 @@ internal static partial class ActionRunners3
     {
         // Item1 is the evaluated url and Item2 records how parameters in the url expression were
         // resolved; both are used below.
-        Tuple<string, string[]> tuple = ExpressionCompiler.EvaluateExpression(a, a.Url, ec.Connections);
+        Tuple<string, string[]> tuple = ExpressionCompiler.EvaluateExpression(a, a.Url, ec.Model);
         string[] parameterResolutionString = tuple.Item2;
         string url = tuple.Item1;
 
@@ -57,7 +57,7 @@ internal static partial class ActionRunners3
         DownloadFileDriver driver;
         // The secrets path from the engine constants goes to the driver together with the optional
         // credentials.
-        driver = new DownloadFileDriver(ec.Constants.MorphSecretsPath, credentials);
+        driver = new DownloadFileDriver(ec.RunSessionConfig.CookieContainer, credentials);
         string lower;
         lower = url.ToLowerInvariant();
         // The prefix test runs on a lowercased copy, so it ignores case; the original url, not the
@@ -68,17 +68,17 @@ internal static partial class ActionRunners3
             FSharpAsync<Unit> download;
             // AwaitTask wraps the driver's task so that F# async can run it synchronously on the
             // line below.
-            download = FSharpAsync.AwaitTask(driver.HttpDownload(url, fileName, a.FileExistsOption, ec.MorphCancellationToken));
+            download = FSharpAsync.AwaitTask(driver.HttpDownload(url, fileName, a.FileExistsOption, ec.CancellationToken));
             // A timeout of -1 means no time limit, so this call blocks the calling thread until
             // the download finishes, fails or is cancelled through the same token the driver
             // receives.
-            FSharpAsync.RunSynchronously(download, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(ec.MorphCancellationToken));
+            FSharpAsync.RunSynchronously(download, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(ec.CancellationToken));
         }
         else
         {
             // WebDownload is called without awaiting anything, so this branch also completes
             // before the result is built.
-            driver.WebDownload(url, fileName, a.FileExistsOption, ec.MorphCancellationToken);
+            driver.WebDownload(url, fileName, a.FileExistsOption, ec.CancellationToken);
         }
 
         // The input table's fields are returned unchanged, so the step never alters the schema.

@@ -207,7 +207,7 @@ internal static partial class ColumnActions {
 			Formula formula;
 			System.Collections.Generic.List<string> warnings = new System.Collections.Generic.List<string>();
 			int rowCount;
-			Tuple<Formula, string[]> parsed = ExpressionCompiler.ParseFormula(action, dataset, context.MacroDefinitions, expression);
+			Tuple<Formula, string[]> parsed = ExpressionCompiler.ParseFormula(action, dataset, context.Model, expression);
 			CancellationToken token;
 			ColumnBase result;
 			Cell[] cells;

@@ -15,7 +15,7 @@ internal static class DeduplicateHandler
 
         // Field resolution receives the run's cancellation token, so stopping the run also stops
         // this work.
-        CancellationToken cancellation = context.RunCancellation;
+        CancellationToken cancellation = context.CancellationToken;
 
         if (action.CompareAllColumns)
         {

@@ -32,7 +32,7 @@ internal static partial class DropboxCommandRunner
         // through the returned task.
         return Ply.TplPrimitives.runAsTask<ActionResult>(FuncConvert.FromFunc<Ply.Ply<ActionResult>>(() =>
         {
-            var cancel = context.cancelToken;
+            var cancel = context.CancellationToken;
             var connector = context.RequireConnector<DropboxDataConnector>(
                 (IActionWithDataConnector<DropboxDataConnector>)action);
             var driver = new DropboxDriver(connector, context.engineSettings.driverSettings);

@@ -242,7 +242,7 @@ internal static partial class KeepRemoveMatchingFunctions
         var leftFields = ((ActionBase)action).Properties.Item2;
         var rightFields = ((ActionBase)action).Properties2.Item2;
 
-        return KeepOrRemoveMatchingRows(context.cancelToken, action.Mode,
+        return KeepOrRemoveMatchingRows(context.CancellationToken, action.Mode,
             FuncConvert.FromFunc<Field[], Field[]>(f => ((ActionBase)action).InvolvedFields(f)),
             leftFields, rightFields, (NamePairCollection)action.MatchingColumns);
     }

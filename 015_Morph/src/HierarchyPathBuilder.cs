@@ -102,7 +102,7 @@ internal static class HierarchyPathBuilder
         var properties = baseAction.Properties;
         var fields = properties.Item2;
         var count = properties.Item3;
-        var token = c.cancellationToken;
+        var token = c.CancellationToken;
 
         ColumnBase pathCol;
         // An empty dataset still gets the path column, as an empty constant column.

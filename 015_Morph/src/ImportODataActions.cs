@@ -90,7 +90,7 @@ static partial class ImportODataActions {
     }
 
     public override Ply.Ply<ActionResult> Invoke (Unit v) {
-      System.Threading.CancellationToken ad = this.Context.Cancellation;
+      System.Threading.CancellationToken ad = this.Context.CancellationToken;
       // The connector may be either a dedicated OData connector or a generic web location. The
       // driver receives whichever one is configured.
       FSharpChoice<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector> @as = this.Context.RequireConnector<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector>((IActionWithDataConnector<Morph.CSContracts.DataConnectors.MicrosoftODataConnector, Morph.CSContracts.DataConnectors.WebLocationDataConnector>)this.Action);

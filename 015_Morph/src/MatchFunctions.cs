@@ -331,7 +331,7 @@ internal static class MatchFunctions
         var snippets = ArrayModule.Filter
         (
             NonEmptyCellFilter.NonEmptySingleton,
-            lkupField.GetUniqueValues(cx.CT)
+            lkupField.GetUniqueValues(cx.CancellationToken)
         );
 
         // With no lookup values at all, nothing can match. The no-match option is therefore

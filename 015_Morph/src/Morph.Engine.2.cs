@@ -197,7 +197,7 @@ internal static partial class ColumnBuilding {
                 includeFilePaths = action.InputFileDefinition.IncludeFilePaths;
                 break;
         }
-        return new ConnectorSettings(files, mode, includeFilePaths, context.ProjectContext.Project);
+        return new ConnectorSettings(files, mode, includeFilePaths, context.Project);
     }
 
     /// <summary>

@@ -255,7 +255,7 @@ internal static class SshCommandRunner
 
         if (action.UseCalculatedCommands)
         {
-            global::System.Tuple<global::Morph.DataServices.Expressions.GlobalFormula, string[]> parsed = global::Morph.Engine.Expressions.Formula.parseGlobalWithWarnings(action, evalContext.GlobalContext, action.Commands);
+            global::System.Tuple<global::Morph.DataServices.Expressions.GlobalFormula, string[]> parsed = global::Morph.Engine.Expressions.Formula.parseGlobalWithWarnings(action, evalContext.Model, action.Commands);
             string[] parseWarnings = parsed.Item2;
             global::Morph.DataServices.Expressions.GlobalFormula formula = parsed.Item1;
             global::Morph.FSContracts.Cell result = formula.Execute.Invoke();

@@ -99,7 +99,7 @@ internal static partial class PipedriveImportRunner
             PipedriveDriver driver;
             // The incoming token is captured once here, and the same token reaches every later
             // step.
-            CancellationToken cancellationToken = Context.IncomingCancellationToken;
+            CancellationToken cancellationToken = Context.CancellationToken;
             PipedriveDataConnector conn = Context.RequireConnector<PipedriveDataConnector>(Action);
             PipedriveImportDealsOption? dealsOption;
             // Only a Deal import carries a deals option. Every other entity passes null.

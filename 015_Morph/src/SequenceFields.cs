@@ -12,7 +12,7 @@ internal static class SequenceFields
     internal static Field[] CreateSequenceField(EvaluationContext context, SequenceAction action)
     {
         CancellationToken cancellationToken = context.CancellationToken;
-        int? countValue = action.Count.GetIntValue(context.Environment.Parameters, action.FirstInput);
+        int? countValue = action.Count.GetIntValue(context.Parameters, action.FirstInput);
         int count;
         if (countValue.HasValue)
         {

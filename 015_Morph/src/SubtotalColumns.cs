@@ -162,7 +162,7 @@ internal static class SubtotalColumns
     Tuple<Dataset, Field[], int> properties = ((ActionBase) action).Properties;
     int num = properties.Item3;
     Field[] fieldArray = properties.Item2;
-    CancellationToken ct = context.Cancellation;
+    CancellationToken ct = context.CancellationToken;
     // With zero rows, nothing is aggregated and only an empty column is appended, so the target
     // and group columns are not looked up.
     if (num == 0)

@@ -34,7 +34,7 @@ internal static partial class SystemInformationEvaluator
         {
             // When the client is not a server, the current user name stands in for the address; a
             // server with no address yields an empty cell instead of text.
-            var cell = ctxt.Settings.Client is EngineClient.Server server ?
+            var cell = ctxt.RunSessionConfig.Client is EngineClient.Server server ?
                 server.Item.Address is FSharpOption<string> i ?
                     Cell.NewText(i.Value) : Cell.Nothing :
                 Cell.NewText(user.Value);

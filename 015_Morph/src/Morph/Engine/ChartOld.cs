@@ -86,7 +86,7 @@ namespace Morph.Engine
     internal static Field[] getData(EvaluationContext context, ChartAction action)
     {
       Field[] inputFields = action.Properties.Item2;
-      CancellationToken token = context.Token;
+      CancellationToken token = context.CancellationToken;
       ChartCore chart = action.Chart.Core;
       Dictionary<Tuple<object, string>, string> mapping = chart.ColumnNameMappings;
       // Only the first category drives grouping and sorting; an empty category list throws here.

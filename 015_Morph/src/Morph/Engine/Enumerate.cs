@@ -73,7 +73,7 @@ namespace Morph.Engine
             int totalRows = properties.Item3;
             CancellationToken cancellationToken = ctx.CancellationToken;
             bool repeat = action.Repeat;
-            int interval = action.RepeatAfter.GetIntValue(ctx.ds.dsInterpreter, action.FirstInput).Value;
+            int interval = action.RepeatAfter.GetIntValue(ctx.Parameters, action.FirstInput).Value;
 
             bool addRepetitionCount = repeat ? action.AddRepetitionCountColumn : false;
 

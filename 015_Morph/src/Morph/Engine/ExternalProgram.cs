@@ -78,7 +78,7 @@ namespace Morph.Engine {
             bool captureOutput,
             EvaluationContext executionContext
         ) {
-            var token = executionContext.token;
+            var token = executionContext.CancellationToken;
             var proc = new Process();
 
             var output = new ProtoColumn("output");
@@ -118,7 +118,7 @@ namespace Morph.Engine {
             // project path either, it stays empty, and the process starts in the current folder of
             // this process.
             if (string.IsNullOrEmpty(workingDirectory)) {
-                var projectPath = executionContext.currentLocation.location.ProjectPath;
+                var projectPath = executionContext.Model.Location.ProjectPath;
                 proc.StartInfo.WorkingDirectory =
                     string.IsNullOrEmpty(projectPath)
                         ? string.Empty
@@ -362,7 +362,7 @@ namespace Morph.Engine {
             if (tran.CaptureOutput) {
                 // The per-line column pairs are stacked into one output table, rows in line order.
                 var fieldsFromTheOutputTable =
-                    DatasetModule.appendMany(executionContext.token, choosenResults);
+                    DatasetModule.appendMany(executionContext.CancellationToken, choosenResults);
 
                 // A null table means no field structure could be taken from the runs.
                 if (fieldsFromTheOutputTable == null) {
@@ -402,7 +402,7 @@ namespace Morph.Engine {
             var linesToRun = propertiesOfThisAction.Item3;
 
             var model = executionContext.currentLocation;
-            var token = executionContext.token;
+            var token = executionContext.CancellationToken;
 
             var transformationErrors = new List<string>();
 

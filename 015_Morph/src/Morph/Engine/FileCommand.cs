@@ -111,7 +111,7 @@ namespace Morph.Engine
             var model = ctx.model;
             var project = model.project;
 
-            var token = ctx.token;
+            var token = ctx.CancellationToken;
 
             string filePath;
 

@@ -801,7 +801,7 @@ namespace Morph.Engine
             Tuple<Dataset, Field[], int> value = ((ActionBase)a).Properties;
             Field[] fields = value.Item2;
             int rowCount = value.Item3;
-            CancellationToken token = args.token;
+            CancellationToken token = args.CancellationToken;
             FillGaps.FillDownConfig fillDownConfig = FillGaps.getFillDownConfig(a);
             GroupMode.Grouped grouped = fillDownConfig._grouping as GroupMode.Grouped;
             Field[] filled;
@@ -885,7 +885,7 @@ namespace Morph.Engine
         {
             Tuple<Dataset, Field[], int> value = ((ActionBase)a).Properties;
             Field[] fields = value.Item2;
-            CancellationToken token = args.token;
+            CancellationToken token = args.CancellationToken;
             // RowNumber is 1-based. It must resolve to a value of 1 or more, otherwise an
             // exception is thrown.
             Nullable<int> nullable = a.RowNumber.GetIntValue(args.context.dtt, (MetaDataset)((ActionBase)a).FirstInput);

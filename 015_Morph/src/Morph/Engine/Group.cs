@@ -47,7 +47,7 @@ namespace Morph.Engine
             // the ones that get the group value.
             var groupAllButSelected = !action.GroupAllButSelected;
             var groupOn = action.Values;
-            var token = context.Token;
+            var token = context.CancellationToken;
 
             Func<string, Func<ColumnBase,
                 Func<Field[], Field[]>>> applyToColumnBase = columnName_ => column =>

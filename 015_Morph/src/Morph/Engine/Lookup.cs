@@ -232,7 +232,7 @@ namespace Morph.Engine
             int input_len = properties.Item3;
             Dataset input = properties.Item1;
             Field[] input_fields = properties.Item2;
-            var token = context.Token;
+            var token = context.CancellationToken;
             var model = context.Model;
             var problems = new List<string>();
             // Output must be a MetaDataset, or this cast throws.

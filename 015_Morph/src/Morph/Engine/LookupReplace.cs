@@ -53,7 +53,7 @@ namespace Morph.Engine
             int lookupRowCount = lookupProperties.Item3;
             Field[] lookupFields = lookupProperties.Item2;
             var problems = new List<string>();
-            var token = context.Token;
+            var token = context.CancellationToken;
             // A missing lookup table is only reported. With zero rows no pair is applied, and
             // cells pass through unchanged.
             if( lookupRowCount == 0 )

@@ -13,7 +13,7 @@ namespace Morph.Engine
         internal static Field[] run(EvaluationContext ctx, CSContracts.Actions.MassReplaceAction action)
         {
             (var ds, var allFields, var sourceCount) = action.Properties;
-            var token = ctx.Token;
+            var token = ctx.CancellationToken;
             string searchString = action.SearchValue;
             (bool isDecimalSearch, decimal number) = tryDecimal(NumberUtil.ParseTextToNumber(action.SearchValue, true));
             (bool isDecimalReplace, decimal numberToReplaceWith) = tryDecimal(NumberUtil.ParseTextToNumber(action.ReplaceValue, true));

@@ -136,7 +136,7 @@ namespace Morph.Engine
         {
             var (ds1, infields1, partitions1) = acn.Properties;
             var (ds2, infields2, partitions2) = acn.Properties2;
-            var token = exe.Token;
+            var token = exe.CancellationToken;
             switch (acn.Position)
             {
                 case AppendPosition.EndOnly:

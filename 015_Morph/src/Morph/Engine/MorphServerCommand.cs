@@ -22,7 +22,7 @@ namespace Morph.Engine
             switch (tran.CommandType)
             {
                 case MorphServerCommandType.RunTriggerTask:
-                    asyncResult = cmdDriver.RunTriggerTaskAsync(tran.CommandTriggerTask, context.token);
+                    asyncResult = cmdDriver.RunTriggerTaskAsync(tran.CommandTriggerTask, context.CancellationToken);
                     break;
                 default:
                     // Every command type other than a trigger task stops the run with an error.
@@ -34,7 +34,7 @@ namespace Morph.Engine
             FSharpAsync<Unit> awaited = FSharpAsync.AwaitTask(asyncResult);
             // A timeout of -1 waits without limit, so the step ends only when the task finishes,
             // faults, or the context token is cancelled.
-            FSharpAsync.RunSynchronously(awaited, FSharpOption<int>.Some(-1), FSharpOption<System.Threading.CancellationToken>.Some(context.token));
+            FSharpAsync.RunSynchronously(awaited, FSharpOption<int>.Some(-1), FSharpOption<System.Threading.CancellationToken>.Some(context.CancellationToken));
             // The command produces no data, so the first input's fields pass through unchanged.
             return tran.FirstInput.Dataset.Fields;
         }

@@ -25,7 +25,7 @@ namespace Morph.Engine
       }
       else
       {
-        int? n = action.RowNumber.GetIntValue(context.Environment, action.FirstInput);
+        int? n = action.RowNumber.GetIntValue(context.Parameters, action.FirstInput);
         // RowNumber is 1-based for the user; a value of 3 reads index 2, and zero, negative or
         // missing values are rejected.
         if (n.HasValue && (n.Value > 0)) rowNumber = n.Value - 1;

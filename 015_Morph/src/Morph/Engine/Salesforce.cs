@@ -27,9 +27,9 @@ namespace Morph.Engine
         {
             return TplPrimitives.runAsTask(FSharpFunc<Unit, Ply<ActionResult>>.FromConverter(_ =>
             {
-                Project project = context.invocation.project;
-                CancellationToken token = context.cancellationToken;
-                DataConnectorCollection connectors = context.environment.connectors;
+                Project project = context.Project;
+                CancellationToken token = context.CancellationToken;
+                DataConnectorCollection connectors = context.RunSessionConfig.SharedConnectorSet;
                 // The connector is resolved from the environment's connectors, the project's data
                 // connectors and the module parameters, so the same definition can point at a
                 // different org per module.
@@ -56,9 +56,9 @@ namespace Morph.Engine
         {
             return TplPrimitives.runAsTask(FSharpFunc<Unit, Ply<ActionResult>>.FromConverter(_ =>
             {
-                Project project = context.invocation.project;
-                CancellationToken token = context.cancellationToken;
-                DataConnectorCollection connectors = context.environment.connectors;
+                Project project = context.Project;
+                CancellationToken token = context.CancellationToken;
+                DataConnectorCollection connectors = context.RunSessionConfig.SharedConnectorSet;
                 SalesforceDataConnector target = action.DataConnectorDefinition.GetDataConnector<SalesforceDataConnector>(connectors, project.DataConnectors, action.Module.Parameters);
                 var disposable = new SalesforceDriver(target);
                 // Same lifetime rule as the import: the finally branch always disposes the driver,
@@ -79,9 +79,9 @@ namespace Morph.Engine
         {
             return TplPrimitives.runAsTask(FSharpFunc<Unit, Ply<ActionResult>>.FromConverter(_ =>
             {
-                Project project = context.invocation.project;
-                CancellationToken token = context.cancellationToken;
-                DataConnectorCollection connectors = context.environment.connectors;
+                Project project = context.Project;
+                CancellationToken token = context.CancellationToken;
+                DataConnectorCollection connectors = context.RunSessionConfig.SharedConnectorSet;
                 SalesforceDataConnector target = action.DataConnectorDefinition.GetDataConnector<SalesforceDataConnector>(connectors, project.DataConnectors, action.Module.Parameters);
                 var disposable = new SalesforceDriver(target);
                 // The command step follows the same open, execute and dispose pattern, and

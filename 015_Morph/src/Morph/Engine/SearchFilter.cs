@@ -99,7 +99,7 @@ namespace Morph.Engine
             // The search string is resolved against the first input, the same dataset that is
             // filtered below.
             string searchString = act.SearchString.GetTextValue(context.pdiContext.lmTrace, act.FirstInput, false);
-            Field[] output = RunWith(act.ColumnName, searchString, act.IsCaseSensitive, act.SearchType, act.RemoveMatching, context.token, act.FirstInput.Dataset);
+            Field[] output = RunWith(act.ColumnName, searchString, act.IsCaseSensitive, act.SearchType, act.RemoveMatching, context.CancellationToken, act.FirstInput.Dataset);
             // The column is looked up by name in the filtered output, not in the input fields.
             act.InvolvedField(DatasetModule.SelectField(act.ColumnName, output));
             return output;

@@ -44,7 +44,7 @@ namespace Morph.Engine
             var lookupColumnField = DatasetModule.TrySelectField(action.LookupColumnName, lookupFields);
             // Names are distinct and, with IgnoreCase, lowercased, so field names must be
             // lowercased the same way before lookup.
-            var names = FieldModule.mapToArray(FSharpFunc<Cell, string>.FromConverter(toName), context.Token, lookupColumnField).Where(name => (name.Length > 0)).Distinct();
+            var names = FieldModule.mapToArray(FSharpFunc<Cell, string>.FromConverter(toName), context.CancellationToken, lookupColumnField).Where(name => (name.Length > 0)).Distinct();
             var names_cs = new FSharpSet<string>(names);
             // Fails when the lookup column has no significant cell, rather than returning an empty
             // selection.

@@ -76,7 +76,7 @@ namespace Morph.Engine
             var values = action.Values;
             var removeSelectedValues = action.RemoveSelectedValues;
             var firstInput = action.FirstInput;
-            var token = context.Token;
+            var token = context.CancellationToken;
             var resultData = evaluateDefault(columnName, values, removeSelectedValues, token, firstInput.Dataset);
             // Looked up in the result, not the input, so the reported field is the one after
             // filtering.

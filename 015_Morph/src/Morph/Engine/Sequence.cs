@@ -13,7 +13,7 @@ namespace Morph.Engine
     {
         internal static Field[] eval(EvaluationContext context, SequenceAction action)
         {
-            var token = context.Token;
+            var token = context.CancellationToken;
             int count_cs;
             // Count may come from a project parameter; a missing value is an error.
             var count = action.Count.GetIntValue(context.ProjectContext.Parameters, action.FirstInput);

@@ -25,7 +25,7 @@ namespace Morph.Engine
         /// </summary>
         internal static Field[] importList(EvaluationContext context, ImportSharePointListAction action)
         {
-            var project = context.ProjectContext.Project;
+            var project = context.Project;
             var parameters = context.ProjectContext.Parameters;
             var collection = context.CommonsContext.DataConnectors;
             var definition = action.DataConnectorDefinition;
@@ -39,8 +39,8 @@ namespace Morph.Engine
 
             // load the sharepoint list
             var result = FSharpAsync.RunSynchronously(
-                    FSharpAsync.AwaitTask(driver.LoadDatasetAsync(options, context.Token)),
-                    FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.Token));
+                    FSharpAsync.AwaitTask(driver.LoadDatasetAsync(options, context.CancellationToken)),
+                    FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
             return action.NewFields(result);
         }
 

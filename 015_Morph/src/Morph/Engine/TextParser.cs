@@ -21,7 +21,7 @@ namespace Morph.Engine
     {
         internal static Field[] ParseJson(EvaluationContext context, ParseJsonAction action)
         {
-            var driverOptions = new DataDrivers.Json.JsonParseDriverOptions(action, context.InstanceSettings.RunTimeParameters);
+            var driverOptions = new DataDrivers.Json.JsonParseDriverOptions(action, context.Parameters);
             var driver = new DataDrivers.Json.JsonParseDriver(action.FirstInput.Dataset, driverOptions, context.CancellationToken);
             return driver.ParseColumn(fields => action.NewFields(fields));
         }
@@ -79,7 +79,7 @@ namespace Morph.Engine
         /// </summary>
         internal static Field[] ModifyJson(EvaluationContext context, ModifyJsonAction action)
         {
-            var paramters = context.InstanceSettings.RunTimeParameters;
+            var paramters = context.Parameters;
             var firstInput = action.FirstInput;
             var driver = new DataDrivers.Json.JsonModifyDriver(firstInput.Dataset, action.ColumnName, f => action.InvolvedField(f));
             switch (action.Command)
@@ -144,7 +144,7 @@ namespace Morph.Engine
 
         internal static Engine.Types.ActionResult ParseXml(EvaluationContext context, ParseXmlAction action)
         {
-            var driverOptions = new XmlParseDriverOptions(action, context.InstanceSettings.RunTimeParameters);
+            var driverOptions = new XmlParseDriverOptions(action, context.Parameters);
             var driver = new XmlParseDriver(action.FirstInput.Dataset, driverOptions, context.CancellationToken);
             var result = driver.ParseColumn(fields => action.NewFields(fields));
             var warnings = result.WarningsArray;

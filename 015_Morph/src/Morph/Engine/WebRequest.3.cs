@@ -33,11 +33,11 @@ namespace Morph.Engine
                 // Each request counts as one iteration step of the job before anything is sent.
                 context.TickIteration();
                 // Stops before sending the request if the job was already cancelled.
-                context.cancel.ThrowIfCancellationRequested();
-                FSharpAsync<Field[]> t = FSharpAsync.AwaitTask(driver.Execute(x, context.cancel));
+                context.CancellationToken.ThrowIfCancellationRequested();
+                FSharpAsync<Field[]> t = FSharpAsync.AwaitTask(driver.Execute(x, context.CancellationToken));
                 // RunSynchronously with a timeout of -1 waits with no time limit; the token still
                 // cancels the wait if the job is cancelled.
-                return FSharpAsync.RunSynchronously(t, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.cancel));
+                return FSharpAsync.RunSynchronously(t, FSharpOption<int>.Some(-1), FSharpOption<CancellationToken>.Some(context.CancellationToken));
             }
         }
     }
