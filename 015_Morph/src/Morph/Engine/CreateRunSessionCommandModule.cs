@@ -3,6 +3,7 @@ using System.Threading;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database;
+using DataTypesMap = Morph.CSContracts.Database.DataTypesMap;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.Network;
 using Morph.Engine.RunSession;

@@ -3,6 +3,7 @@ using System.Net;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database;
+using DataTypesMap = Morph.CSContracts.Database.DataTypesMap;
 using Morph.CSContracts.Network;
 using Morph.DataDrivers.FileTransfer.SessionPool;
 using Morph.Engine.RunSession;
