@@ -6,6 +6,7 @@ namespace Morph.Engine.Licensing
     using System.Text;
     using Microsoft.FSharp.Core;
     using Microsoft.FSharp.Collections;
+    using Morph.Engine.Licensing.Types;
     
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(
         global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]

@@ -3,7 +3,7 @@ namespace Morph.Engine.Licensing
     using System;
     using Morph.CSContracts.Errors;
     using Morph.FSContracts.LicensingTypes;
-    using Result = Microsoft.FSharp.Core.FSharpResult<LicenseFeatures, Morph.CSContracts.Errors.Error>;
+    using Result = Microsoft.FSharp.Core.FSharpResult<Types.LicenseFeatures, Morph.CSContracts.Errors.Error>;
 
     /// <summary>
     /// Holds one process-wide licence context, shared by every caller.

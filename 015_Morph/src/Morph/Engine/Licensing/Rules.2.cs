@@ -1,6 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
 using Morph.Engine.Licensing;
+using Morph.Engine.Licensing.Types;
 
 namespace Morph.Engine.Licensing
 {

@@ -7,6 +7,7 @@ using System.Runtime.InteropServices;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using static Microsoft.FSharp.Core.LanguagePrimitives;
+using Morph.Engine.Licensing.Types;
 
 namespace Morph.Engine.Licensing
 {
