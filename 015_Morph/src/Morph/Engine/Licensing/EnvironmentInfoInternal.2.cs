@@ -8,7 +8,7 @@ using Microsoft.FSharp.Core;
 
 namespace Morph.Engine.Licensing {
   [CompilationMapping(SourceConstructFlags.Module)]
-  internal static partial class PrivateTypes {
+  internal static class PrivateTypes {
     /// <summary>
     /// Fingerprint of a desktop install. It holds two account identifiers, each hashed as written
     /// and hashed again in lowercase. It compares, equals and hashes by the values of its four
@@ -193,7 +193,7 @@ namespace Morph.Engine.Licensing {
     [CompilationMapping(SourceConstructFlags.NonPublicRepresentation | SourceConstructFlags.SumType)]
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [Serializable]
-    internal abstract partial class EnvironmentInfoInternal : IEquatable<EnvironmentInfoInternal>, IComparable<EnvironmentInfoInternal>, IStructuralComparable, IStructuralEquatable, IComparable {
+    internal abstract class EnvironmentInfoInternal : IEquatable<EnvironmentInfoInternal>, IComparable<EnvironmentInfoInternal>, IStructuralComparable, IStructuralEquatable, IComparable {
       [DebuggerNonUserCode]
       internal EnvironmentInfoInternal() { }
 
@@ -383,7 +383,7 @@ namespace Morph.Engine.Licensing {
       [DebuggerTypeProxy(typeof(DesktopDebugView))]
       [DebuggerDisplay("{__DebugDisplay(),nq}")]
       [SpecialName]
-      internal sealed partial class Desktop : EnvironmentInfoInternal {
+      internal sealed class Desktop : EnvironmentInfoInternal {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal readonly DesktopAccountHashes item1;
 
@@ -408,7 +408,7 @@ namespace Morph.Engine.Licensing {
       [DebuggerTypeProxy(typeof(ServerDebugView))]
       [DebuggerDisplay("{__DebugDisplay(),nq}")]
       [SpecialName]
-      internal sealed partial class Server : EnvironmentInfoInternal {
+      internal sealed class Server : EnvironmentInfoInternal {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         internal readonly ServerAccountHashes item;
 

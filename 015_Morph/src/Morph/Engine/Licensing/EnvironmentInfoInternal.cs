@@ -19,7 +19,7 @@ namespace Morph.Engine.Licensing
         [Serializable]
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         [DebuggerDisplay("{__DebugDisplay(),nq}")]
-        internal abstract partial class EnvironmentInfoInternal : IStructuralEquatable, IComparable, IStructuralComparable, IEquatable<EnvironmentInfoInternal>, IComparable<EnvironmentInfoInternal>
+        internal abstract class EnvironmentInfoInternal : IStructuralEquatable, IComparable, IStructuralComparable, IEquatable<EnvironmentInfoInternal>, IComparable<EnvironmentInfoInternal>
         {
             [DebuggerNonUserCode]
             internal EnvironmentInfoInternal()
@@ -338,7 +338,7 @@ namespace Morph.Engine.Licensing
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
             [DebuggerTypeProxy(typeof(EnvironmentInfoInternal.DesktopDebugTypeProxy))]
             [SpecialName]
-            internal sealed partial class Desktop : EnvironmentInfoInternal
+            internal sealed class Desktop : EnvironmentInfoInternal
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal readonly DesktopAccountHashes item1;
@@ -381,7 +381,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(EnvironmentInfoInternal.ServerDebugTypeProxy))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed partial class Server : EnvironmentInfoInternal
+            internal sealed class Server : EnvironmentInfoInternal
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal readonly ServerAccountHashes item;

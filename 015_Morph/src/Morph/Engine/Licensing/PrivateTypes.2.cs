@@ -9,7 +9,7 @@ using Morph.DataServices;
 namespace Morph.Engine.Licensing
 {
   [CompilationMapping(SourceConstructFlags.Module)]
-  internal static partial class PrivateTypes
+  internal static class PrivateTypes
   {
     internal static string SerializeServerHashes(ServerAccountHashes x)
     {
@@ -479,7 +479,7 @@ namespace Morph.Engine.Licensing
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
-    internal sealed partial class DesktopAccountHashes : IEquatable<DesktopAccountHashes>, IStructuralEquatable, IComparable<DesktopAccountHashes>, IComparable, IStructuralComparable
+    internal sealed class DesktopAccountHashes : IEquatable<DesktopAccountHashes>, IStructuralEquatable, IComparable<DesktopAccountHashes>, IComparable, IStructuralComparable
     {
       [DebuggerBrowsable(DebuggerBrowsableState.Never)]
       internal string AccountNameHash;

@@ -17,7 +17,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
         [Serializable]
-        internal sealed partial class DesktopAccountHashes : IStructuralEquatable, IComparable, IStructuralComparable, IEquatable<DesktopAccountHashes>, IComparable<DesktopAccountHashes>
+        internal sealed class DesktopAccountHashes : IStructuralEquatable, IComparable, IStructuralComparable, IEquatable<DesktopAccountHashes>, IComparable<DesktopAccountHashes>
         {
             /// <summary>
             /// Hash of the account name exactly as given. See From for how the bytes are produced.

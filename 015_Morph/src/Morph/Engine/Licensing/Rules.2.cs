@@ -12,7 +12,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
-        internal abstract partial class RuleValidationError : IEquatable<RuleValidationError>, System.Collections.IStructuralEquatable, IComparable<RuleValidationError>, IComparable, System.Collections.IStructuralComparable
+        internal abstract class RuleValidationError : IEquatable<RuleValidationError>, System.Collections.IStructuralEquatable, IComparable<RuleValidationError>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal static readonly RuleValidationError _unique_AccountMissing = new _AccountMissing();
@@ -272,7 +272,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(AccountMissingDebugView))]
-            internal partial class _AccountMissing : RuleValidationError
+            internal class _AccountMissing : RuleValidationError
             {
                 internal _AccountMissing()
                 {
@@ -283,7 +283,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(ExpiredDebugView))]
-            internal partial class _Expired : RuleValidationError
+            internal class _Expired : RuleValidationError
             {
                 internal _Expired()
                 {
@@ -294,7 +294,7 @@ namespace Morph.Engine.Licensing
             [System.Runtime.CompilerServices.SpecialName]
             [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]
             [System.Diagnostics.DebuggerTypeProxy(typeof(InvalidVersionDebugView))]
-            internal partial class InvalidVersion : RuleValidationError
+            internal class InvalidVersion : RuleValidationError
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal readonly Version item;
@@ -312,7 +312,7 @@ namespace Morph.Engine.Licensing
             /// These debugger display proxies take no part in validation, comparison or hashing.
             /// </summary>
             [System.Runtime.CompilerServices.SpecialName]
-            internal partial class AccountMissingDebugView
+            internal class AccountMissingDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal _AccountMissing _obj;
@@ -324,7 +324,7 @@ namespace Morph.Engine.Licensing
             }
 
             [System.Runtime.CompilerServices.SpecialName]
-            internal partial class ExpiredDebugView
+            internal class ExpiredDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal _Expired _obj;
@@ -336,7 +336,7 @@ namespace Morph.Engine.Licensing
             }
 
             [System.Runtime.CompilerServices.SpecialName]
-            internal partial class InvalidVersionDebugView
+            internal class InvalidVersionDebugView
             {
                 [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
                 internal InvalidVersion _obj;
@@ -357,7 +357,7 @@ namespace Morph.Engine.Licensing
         /// rule is valid, otherwise Some error.
         /// </summary>
         [Serializable]
-        internal abstract partial class Rule
+        internal abstract class Rule
         {
             public abstract bool IsAccountMatches(PrivateTypes.EnvironmentInfoInternal envInfo);
 
@@ -558,7 +558,7 @@ namespace Morph.Engine.Licensing
         /// differ only in the call their factory makes.
         /// </summary>
         [Serializable]
-        internal abstract partial class ServerRuleBase : Rule
+        internal abstract class ServerRuleBase : Rule
         {
             internal DateTime expirationDate;
             internal ServerRuleAccountHashes accountHashes;
@@ -647,7 +647,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal partial class ServerEnterpriseRule : ServerRuleBase
+        internal class ServerEnterpriseRule : ServerRuleBase
         {
             /// <summary>
             /// Each access creates a new factory. It parses with ServerRuleBase.Deserialize, so the
@@ -657,7 +657,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed partial class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
+        internal sealed class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
         {
             internal ServerEnterpriseRuleFactory()
             {
@@ -670,7 +670,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal partial class ServerForTeamsRule : ServerRuleBase
+        internal class ServerForTeamsRule : ServerRuleBase
         {
             /// <summary>
             /// Each access creates a new factory that uses the same parsing as
@@ -680,7 +680,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed partial class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
+        internal sealed class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
         {
             internal ServerForTeamsRuleFactory()
             {
@@ -697,7 +697,7 @@ namespace Morph.Engine.Licensing
         /// and a null hash sorts before any non-null one. Equality needs both hashes to be equal.
         /// </summary>
         [Serializable]
-        internal sealed partial class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<DesktopRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
+        internal sealed class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<DesktopRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal string DomainNameHashValue;
@@ -882,7 +882,7 @@ namespace Morph.Engine.Licensing
         /// use the name hash first and then the GUID hash, ordinally.
         /// </summary>
         [Serializable]
-        internal sealed partial class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
+        internal sealed class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, System.Collections.IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, System.Collections.IStructuralComparable
         {
             [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
             internal string MachineOrDomainNameHashValue;

@@ -23,7 +23,7 @@ namespace Morph.Engine.Licensing
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         [DebuggerDisplay("{__DebugDisplay(),nq}")]
         [CompilationMapping(SourceConstructFlags.SumType | SourceConstructFlags.NonPublicRepresentation)]
-        internal abstract partial class RuleValidationError : IEquatable<RuleValidationError>, IStructuralEquatable, 
+        internal abstract class RuleValidationError : IEquatable<RuleValidationError>, IStructuralEquatable, 
             IComparable<RuleValidationError>, IComparable, IStructuralComparable
         {
             /// <summary>
@@ -264,7 +264,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(InvalidVersionDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed partial class InvalidVersion : RuleValidationError
+            internal sealed class InvalidVersion : RuleValidationError
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal readonly Version item;
@@ -291,7 +291,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(AccountMissingDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed partial class _AccountMissing : RuleValidationError
+            internal sealed class _AccountMissing : RuleValidationError
             {
                 [DebuggerNonUserCode]
                 internal _AccountMissing()
@@ -303,7 +303,7 @@ namespace Morph.Engine.Licensing
             [SpecialName]
             [DebuggerTypeProxy(typeof(ExpiredDebugView))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
-            internal sealed partial class _Expired : RuleValidationError
+            internal sealed class _Expired : RuleValidationError
             {
                 [DebuggerNonUserCode]
                 internal _Expired()
@@ -312,7 +312,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed partial class InvalidVersionDebugView
+            internal sealed class InvalidVersionDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal InvalidVersion Target;
@@ -325,7 +325,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed partial class AccountMissingDebugView
+            internal sealed class AccountMissingDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal _AccountMissing Target;
@@ -338,7 +338,7 @@ namespace Morph.Engine.Licensing
             }
 
             [SpecialName]
-            internal sealed partial class ExpiredDebugView
+            internal sealed class ExpiredDebugView
             {
                 [DebuggerBrowsable(DebuggerBrowsableState.Never)]
                 internal _Expired Target;
@@ -358,7 +358,7 @@ namespace Morph.Engine.Licensing
         [Serializable]
         [AbstractClass]
         [CompilationMapping(SourceConstructFlags.ObjectType)]
-        internal abstract partial class Rule
+        internal abstract class Rule
         {
             /// <summary>
             /// Text of the form first hash, separator, second hash. It is the same text JoinHashes
@@ -768,7 +768,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed partial class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
+        internal sealed class ServerEnterpriseRuleFactory : FSharpFunc<string[], ServerEnterpriseRule>
         {
             [DebuggerNonUserCode]
             internal ServerEnterpriseRuleFactory()
@@ -796,7 +796,7 @@ namespace Morph.Engine.Licensing
         }
 
         [Serializable]
-        internal sealed partial class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
+        internal sealed class ServerForTeamsRuleFactory : FSharpFunc<string[], ServerForTeamsRule>
         {
             [DebuggerNonUserCode]
             internal ServerForTeamsRuleFactory()
@@ -829,7 +829,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
-        internal sealed partial class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, IStructuralEquatable, 
+        internal sealed class DesktopRuleAccountHashes : IEquatable<DesktopRuleAccountHashes>, IStructuralEquatable, 
             IComparable<DesktopRuleAccountHashes>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -979,7 +979,7 @@ namespace Morph.Engine.Licensing
         /// </summary>
         [Serializable]
         [CompilationMapping(SourceConstructFlags.RecordType | SourceConstructFlags.NonPublicRepresentation)]
-        internal sealed partial class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, 
+        internal sealed class ServerRuleAccountHashes : IEquatable<ServerRuleAccountHashes>, 
             IStructuralEquatable, IComparable<ServerRuleAccountHashes>, IComparable, IStructuralComparable
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]

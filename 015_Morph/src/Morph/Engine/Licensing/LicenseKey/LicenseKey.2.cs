@@ -5,7 +5,7 @@ using Microsoft.FSharp.Collections;
 
 namespace Morph.Engine.Licensing.LicenseKey
 {
-    internal static partial class LicenseKey
+    internal static class LicenseKey
     {
         [Serializable]
         internal sealed class License

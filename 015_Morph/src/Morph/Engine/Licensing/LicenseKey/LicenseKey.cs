@@ -4,7 +4,7 @@ using Morph.Engine.Licensing.Types;
 
 namespace Morph.Engine.Licensing.LicenseKey
 {
-    internal static partial class LicenseKey
+    internal static class LicenseKey
     {
         internal sealed class LicenseKeyData
         {
