@@ -56,7 +56,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             // Only field references and regular operation calls are inspected; every other node
             // kind is treated as clean and its children are not visited.
-            Morph.DataServices.Expressions.Parsing.AstNode node = ast.cms;
+            Morph.DataServices.Expressions.Parsing.AstNode node = ast.node;
             /*
             if the current node is refering to a field name ensure that the field exists in the dataset, if not return an error.
             */
@@ -73,7 +73,7 @@ namespace Morph.DataServices.Expressions.Optimization
                 // The error carries the field name exactly as written in the formula, and the map
                 // lookup is by exact key.
                 OptimizationError error = OptimizationError.NewCannotFindField(fieldName);
-                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.cmt)));
+                return (FSharpOption<FormulaErrorInfo<OptimizationError>>.Some(new FormulaErrorInfo<OptimizationError>(error, ast.formulaLocation)));
             }
             if (node is Morph.DataServices.Expressions.Parsing.AstNode.RegularOperationCall)
             {
@@ -95,7 +95,7 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             FSharpOption<FormulaErrorInfo<OptimizationError>> result = MissingFieldUsageVisitor.FindMissingFieldInStatements(
                 inputDatset,
-                formula.cnh
+                formula.statementList
             );
             // A None option is null at runtime, so this null test is the way to tell "no error"
             // from an error.
@@ -103,7 +103,7 @@ namespace Morph.DataServices.Expressions.Optimization
             {
                 return result;
             }
-            return (MissingFieldUsageVisitor.visitAST(inputDatset, formula.cni));
+            return (MissingFieldUsageVisitor.visitAST(inputDatset, formula.resultNode));
         }
 
         /// <summary>
