@@ -14,7 +14,7 @@ public class CommandLineParserTests : System.IDisposable
     public CommandLineParserTests()
     {
         Directory.CreateDirectory(_folder);
-        _project = Path.Combine(_folder, "sales.mproj");
+        _project = Path.Combine(_folder, "sales.morph");
         File.WriteAllText(_project, "<project/>");
     }
 
@@ -44,12 +44,12 @@ public class CommandLineParserTests : System.IDisposable
     [InlineData("run {missing}", ParsingErrorKind.ProjectFileNotFound)]
     [InlineData("run {project} --param =1", ParsingErrorKind.InvalidParameter)]
     [InlineData("run {project} --param year", ParsingErrorKind.InvalidParameter)]
-    [InlineData("run {project} other.mproj", ParsingErrorKind.UnexpectedArgument)]
+    [InlineData("run {project} other.morph", ParsingErrorKind.UnexpectedArgument)]
     public void Gives_the_error_kind_of_a_bad_line(string arguments, ParsingErrorKind expected)
     {
         var line = "morph-cmd " + arguments
             .Replace("{project}", "\"" + _project + "\"")
-            .Replace("{missing}", "\"" + Path.Combine(_folder, "missing.mproj") + "\"");
+            .Replace("{missing}", "\"" + Path.Combine(_folder, "missing.morph") + "\"");
 
         var options = Assert.IsType<InvalidOptions>(new CommandLineParser(line).Parse());
 

@@ -59,7 +59,7 @@ public class ConfigurationValidatorTests : System.IDisposable
     [Fact]
     public void The_command_line_overrides_the_file()
     {
-        var project = Path.Combine(_folder, "p.mproj");
+        var project = Path.Combine(_folder, "p.morph");
         File.WriteAllText(project, "<project/>");
         var path = WriteConfig("{ \"LicenseKeyFilePath\": \"none.key\" }");
         var key = Path.Combine(_folder, "given.key");

@@ -46,7 +46,7 @@ namespace MorphCmd.Common.Services
         public async Task<int> Run(RunProjectOptions options)
         {
             // With no log folder configured, the log goes beside the project file, named after it:
-            // "sales.mproj" gives "sales.mproj.log".
+            // "sales.morph" gives "sales.morph.log".
             var logFolder = _configuration.LogFolder ?? Path.GetDirectoryName(options.ProjectFile);
             var logFilePath = Path.Combine(logFolder, Path.GetFileName(options.ProjectFile) + ".log");
             ILogger logger = Loggers.CreateForProject(logFilePath);
@@ -59,8 +59,13 @@ namespace MorphCmd.Common.Services
                     return 1;
                 }
 
+                // morph-cmd keeps no connector repository of its own: the project runs with the
+                // connectors it holds, the default data types map and local mutable state.
                 var connectors = new DataConnectorCollection();
-                Morph.Global.InitializeDataTypesMap();
+                if (!Morph.CSContracts.Database.DataTypesMapStorage.IsDataTypesMapStored)
+                {
+                    Morph.CSContracts.Database.DataTypesMapStorage.StoreDataTypesMap(new Morph.CSContracts.Database.DataTypesMap());
+                }
 
                 Console.WriteLine("Reading project " + options.ProjectFile);
                 var project = new Morph.CSContracts.Project();
@@ -144,12 +149,12 @@ namespace MorphCmd.Common.Services
             var command = CreateRunSessionCommandModule.createDefault(
                 new Model(project.StartModule),
                 connectors.Clone(),
-                Morph.Global.DataTypesMap,
+                Morph.CSContracts.Database.DataTypesMapStorage.GetDataTypesMap(),
                 EngineClient.NewCLW(new RunEnv(NoSharedMemory.Instance)),
-                ServerLinkType.None,
-                null,
-                Morph.CSContracts.Network.SslManager.Instance,
-                FSharpOption<IRunSessionInputContainerBuilder>.None);
+                dlogLink: ServerLinkType.None,
+                mutableStateProvider: new Morph.CSContracts.MutableStateProvider.LocalMutableStateProvider(),
+                sslCertificateValidator: Morph.CSContracts.Network.SslManager.Instance,
+                inputDataReader: FSharpOption<IRunSessionInputContainerBuilder>.None);
             command.ProgressProviders.OnStatusUpdated = new FSharpOption<IProgress<RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs>>>(
                 new Progress<RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs>>(progress =>
                 {
