@@ -3,10 +3,10 @@ using System;
 namespace Morph.CSContracts.Logging
 {
     /// <summary>
-    /// Written in morph-cmd (012) with the members its start calls; the contracts part (004) holds
-    /// no class of this name yet.
+    /// Written in morph-cmd (012) with the members its start calls, internal to it: the contracts part (004),
+    /// whose namespace this is, holds no class of this name yet; its own one replaces this.
     /// </summary>
-    public static class ApplicationLog
+    internal static class ApplicationLog
     {
         private static bool installed;
 

@@ -6,10 +6,10 @@ namespace Morph.CSContracts.Logging
 {
     /// <summary>
     /// Sets up the process-wide application log (Serilog's static Log.Logger) from one Options value.
-    /// Written in morph-cmd (012) with the members its start calls; the contracts part (004) holds
-    /// no class of this name yet.
+    /// Written in morph-cmd (012) with the members its start calls, internal to it: the contracts part (004),
+    /// whose namespace this is, holds no class of this name yet; its own one replaces this.
     /// </summary>
-    public static class LogConfiguration
+    internal static class LogConfiguration
     {
         public static void Setup(Options options)
         {

@@ -4,10 +4,10 @@ namespace Morph.CSContracts.Logging
 {
     /// <summary>
     /// The application's loggers, one per scope (LogScope), over the logger LogConfiguration set up.
-    /// Written in morph-cmd (012) with the members morph-cmd calls; the contracts part (004) holds
-    /// no class of this name yet.
+    /// Written in morph-cmd (012) with the members morph-cmd calls, internal to it: the contracts part (004),
+    /// whose namespace this is, holds no class of this name yet; its own one replaces this.
     /// </summary>
-    public static class Loggers
+    internal static class Loggers
     {
         public static ILogger App => Log.Logger.ForContext(LogProperty.Ctx, LogScope.App);
 
