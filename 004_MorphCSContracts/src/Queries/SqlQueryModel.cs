@@ -49,6 +49,15 @@ namespace Morph.CSContracts.Queries
         public ConditionTree WhereConditionTree { get; set; } = new ConditionTree();
 
         /// <summary>
+        /// The kind of the WHERE condition; the same as <see cref="WhereConditionType"/>.
+        /// </summary>
+        public QueryConditionType ConditionType
+        {
+            get => WhereConditionType;
+            set => WhereConditionType = value;
+        }
+
+        /// <summary>
         /// The given SQL text of the WHERE condition, used when the condition is custom.
         /// </summary>
         public string Where { get; set; } = string.Empty;
