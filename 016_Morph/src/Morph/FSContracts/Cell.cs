@@ -51,6 +51,9 @@ namespace Morph.FSContracts
         /// <summary>True for Nothing only; an empty text is a Text cell.</summary>
         public bool IsEmpty => _tag == Tags.Nothing;
 
+        /// <summary>True for Nothing and for an empty text.</summary>
+        public bool IsBlank => _tag == Tags.Nothing || (this is Text t && t.Item.Length == 0);
+
         [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
         public static Cell Nothing => _unique_Nothing;
 

@@ -54,6 +54,9 @@ namespace Morph.FSContracts
         /// <summary>The entry at index, as item gives it.</summary>
         public int this[int index] => item(index, this);
 
+        /// <summary>The entry at index, as item gives it.</summary>
+        public int GetInt32(int index) => item(index, this);
+
         internal ulong _get(int index) => (ulong)item(index, this);
 
         /// <summary>

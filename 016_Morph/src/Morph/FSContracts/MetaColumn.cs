@@ -37,6 +37,9 @@ namespace Morph.FSContracts
 
         public string Note { get; set; }
 
+        /// <summary>The colour scale of the column's background, None when it has none.</summary>
+        public FSharpOption<ColorGradient> BackgroundColor { get; set; }
+
         /// <summary>A copy with every setting.</summary>
         public MetaColumn Clone() => (MetaColumn)MemberwiseClone();
 
