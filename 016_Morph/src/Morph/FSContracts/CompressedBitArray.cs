@@ -57,6 +57,9 @@ namespace Morph.FSContracts
         /// <summary>The entry at index, as item gives it.</summary>
         public int GetInt32(int index) => item(index, this);
 
+        /// <summary>The packed value stored for the row, as item gives it.</summary>
+        public int GetValueFromRow(int row) => item(row, this);
+
         internal ulong _get(int index) => (ulong)item(index, this);
 
         /// <summary>
