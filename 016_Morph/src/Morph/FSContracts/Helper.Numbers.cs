@@ -28,5 +28,8 @@ namespace Morph.FSContracts
         /// <summary>The number as an int when it is whole and fits, else None.</summary>
         public static FSharpOption<int> TryToInt(decimal x) =>
             isIntegral(x) && x >= int.MinValue && x <= int.MaxValue ? FSharpOption<int>.Some((int)x) : null;
+
+        /// <summary>The number as an int when it is whole and fits, else None (as TryToInt).</summary>
+        public static FSharpOption<int> DecimalToInt(decimal x) => TryToInt(x);
     }
 }

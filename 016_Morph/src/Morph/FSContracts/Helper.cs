@@ -16,6 +16,15 @@ namespace Morph.FSContracts
         /// </summary>
         public static T systemfail<T>(string message) => throw new Exception("System error. " + message);
 
+        /// <summary>Disposes x when it is disposable; anything else (null too) is left alone.</summary>
+        public static void disposer(object x)
+        {
+            if (x is IDisposable disposable)
+            {
+                disposable.Dispose();
+            }
+        }
+
         /// <summary>True when x has no fractional part: 3.0 is integral, 2.5 is not.</summary>
         public static bool isIntegral(decimal x) => decimal.Truncate(x) == x;
 
