@@ -1,0 +1,120 @@
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Morph.DataServices.Expressions;
+using Morph.DataServices.Expressions.Lexing;
+using Morph.DataServices.Expressions.Library.Evaluation;
+using Morph.DataServices.Expressions.Library.Evaluation.Functions;
+using Morph.DataServices.Expressions.Optimization;
+using Morph.DataServices.Expressions.Parsing;
+using Morph.FSContracts;
+using Xunit;
+using EvalOperators = Morph.DataServices.Expressions.Library.Evaluation.Operators;
+
+namespace Morph.Tests.DataServices;
+
+// The parser (Helper.result) and the function table are not in the build yet, so a formula can't be
+// run end to end: these tests take the pieces that are in, the lexer, the missing-field check of the
+// optimizer and the evaluation functions, in the order the engine uses them.
+public class FormulaPiecesTests
+{
+    private static List<TokenInfo> Lex(string text)
+    {
+        var tokens = new List<TokenInfo>();
+        var lexer = LexerModule.create(text);
+        while (true)
+        {
+            var step = LexerModule.next(lexer);
+            Assert.True(step.IsOk, text);
+            if (step.ResultValue == null)
+                return tokens;
+            lexer = step.ResultValue.Value.Item1;
+            if (!Equals(step.ResultValue.Value.Item2.Token, Token.Whitespace))
+                tokens.Add(step.ResultValue.Value.Item2);
+        }
+    }
+
+    // IF LEFT([City], 2) = "Os" AND [Size] > 0 THEN ROUND([Size], 1) ELSE 0, over three rows.
+    [Fact]
+    public void Lexes_checks_and_evaluates_a_formula_over_rows()
+    {
+        const string formula = "IF left([City], 2) = \"Os\" AND [Size] > 0 THEN ROUND([Size], 1) ELSE 0";
+        var tokens = Lex(formula).Select(t => t.Token).ToArray();
+        Assert.Equal(new[]
+        {
+            Token.IF, Token.NewFunction("left"), Token.LParen, Token.NewField("City"), Token.Comma, Token.NewNumber(2m), Token.RParen,
+            Token.EQ, Token.NewText("Os"), Token.AND, Token.NewField("Size"), Token.GT, Token.NewNumber(0m),
+            Token.THEN, Token.NewFunction("ROUND"), Token.LParen, Token.NewField("Size"), Token.Comma, Token.NewNumber(1m), Token.RParen,
+            Token.ELSE, Token.NewNumber(0m),
+        }, tokens);
+
+        // LEFT([City], 2) as the parser builds it; the optimizer finds both fields of the dataset.
+        var left = new AstNodeInfo(AstNode.NewRegularOperationCall(
+            new OperationCallInfo(OperationType.NewFunctionType("LEFT"), 2, false, null, null),
+            new[]
+            {
+                new AstNodeInfo(AstNode.NewRefField("City"), new FormulaLocation(8, 13)),
+                new AstNodeInfo(AstNode.NewArgument(Cell.NewNumber(2m)), new FormulaLocation(16, 16)),
+            }), new FormulaLocation(3, 17));
+        var fields = MapModule.OfSeq(new[]
+        {
+            System.Tuple.Create("City", new FormulaFieldInfo("City", 0, null)),
+            System.Tuple.Create("Size", new FormulaFieldInfo("Size", 1, null)),
+        });
+        Assert.Null(MissingFieldUsageVisitor.visitAST(fields, left));
+
+        var rows = new[]
+        {
+            new[] { Cell.NewText("Oslo"), Cell.NewNumber(2.25m) },
+            new[] { Cell.NewText("Rome"), Cell.NewNumber(3.5m) },
+            new[] { Cell.NewText("Osaka"), Cell.NewNumber(-1m) },
+        };
+        var results = rows.Select(row =>
+        {
+            Cell condition = EvalOperators.opAnd(
+                EvalOperators.opEqual(FunctionsText.funLeft(row[0], Cell.NewNumber(2m)), Cell.NewText("Os")),
+                EvalOperators.opGreater(row[1], Cell.NewNumber(0m)));
+            return EvalOperators.opIf(condition, FunctionsNumber.funRound(row[1], Cell.NewNumber(1m)), Cell.NewNumber(0m));
+        }).ToArray();
+
+        // ROUND rounds the midpoint 2.25 to even.
+        Assert.Equal(new[] { Cell.NewNumber(2.2m), Cell.NewNumber(0m), Cell.NewNumber(0m) }, results);
+    }
+
+    [Fact]
+    public void A_field_the_dataset_lacks_is_reported_at_its_place()
+    {
+        var ast = new AstNodeInfo(AstNode.NewRegularOperationCall(
+            new OperationCallInfo(OperationType.NewFunctionType("LEFT"), 2, false, null, null),
+            new[]
+            {
+                new AstNodeInfo(AstNode.NewRefField("Town"), new FormulaLocation(5, 10)),
+                new AstNodeInfo(AstNode.NewArgument(Cell.NewNumber(2m)), new FormulaLocation(13, 13)),
+            }), new FormulaLocation(0, 14));
+        var fields = MapModule.OfSeq(new[] { System.Tuple.Create("City", new FormulaFieldInfo("City", 0, null)) });
+
+        var error = MissingFieldUsageVisitor.visitAST(fields, ast);
+
+        Assert.NotNull(error);
+        Assert.Equal(OptimizationError.NewCannotFindField("Town"), error.Value.Error);
+        Assert.Equal(new FormulaLocation(5, 10), error.Value.FormulaLocation);
+    }
+
+    [Fact]
+    public void A_text_left_open_is_a_lexer_error()
+    {
+        var step = LexerModule.next(LexerModule.create("\"Oslo"));
+
+        Assert.True(step.IsError);
+        Assert.Equal(LexerError.EndOfInputInString, step.ErrorValue.Error);
+    }
+
+    [Fact]
+    public void Logic_and_text_functions_give_error_cells_on_bad_arguments()
+    {
+        Assert.True(EvalOperators.opIf(Cell.Nothing, Cell.NewNumber(1m), Cell.NewNumber(2m)).IsError);
+        Assert.True(FunctionsText.funLeft(Cell.NewText("Oslo"), Cell.NewNumber(-1m)).IsError);
+        Assert.True(FunctionsNumber.funRound(Cell.NewNumber(1m), Cell.NewNumber(29m)).IsError);
+    }
+}
