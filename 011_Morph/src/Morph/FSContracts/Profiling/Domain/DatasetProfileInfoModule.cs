@@ -13,10 +13,10 @@ using Ply;
 
 namespace Morph.FSContracts.Profiling.Domain {
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
-    public static class DatasetProfileInfoModule {
+    public static partial class DatasetProfileInfoModule {
 
         [global::System.Serializable]
-        internal sealed class ApplySortingClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<DatasetProfileInfo>> {
+        internal sealed partial class ApplySortingClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<DatasetProfileInfo>> {
             public CancellationToken token;
 
             public FSharpOption<SortInfo> newSortInfo;
@@ -32,7 +32,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         }
 
         [global::System.Serializable]
-        internal sealed class SortingContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<DatasetProfileInfo>> {
+        internal sealed partial class SortingContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<DatasetProfileInfo>> {
             public DatasetProfileInfo datasetProfileInfo;
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public TaskAwaiter<global::System.Tuple<FSharpOption<DatasetSorting>, FSharpOption<int[]>>> Awaiter;
@@ -45,7 +45,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         }
 
         [global::System.Serializable]
-        internal sealed class SortAndViewClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<global::System.Tuple<FSharpOption<DatasetSorting>, FSharpOption<int[]>>>> {
+        internal sealed partial class SortAndViewClosure : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<global::System.Tuple<FSharpOption<DatasetSorting>, FSharpOption<int[]>>>> {
             public CancellationToken token;
 
             public DatasetProfileInfo datasetProfileInfo;
@@ -61,7 +61,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         }
 
         [global::System.Serializable]
-        internal sealed class ViewVectorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<global::System.Tuple<FSharpOption<DatasetSorting>, FSharpOption<int[]>>>> {
+        internal sealed partial class ViewVectorContinuation : global::Microsoft.FSharp.Core.FSharpFunc<global::Microsoft.FSharp.Core.Unit, global::Ply.Ply<global::System.Tuple<FSharpOption<DatasetSorting>, FSharpOption<int[]>>>> {
             [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
             public TaskAwaiter<FSharpOption<int[]>> Awaiter;
 
@@ -255,7 +255,7 @@ namespace Morph.FSContracts.Profiling.Domain {
 
                     // For descending order the operands are swapped rather than the result
                     // changed, so equal values still compare as 0.
-                    if (!this.sortOrder.IsDescending)
+                    if (!this.sortOrder.IsDesc)
                         return this.compC.Vocabulary[leftCode].CompareTo(this.compC.Vocabulary[rightCode]);
 
                     return this.compC.Vocabulary[rightCode].CompareTo(this.compC.Vocabulary[leftCode]);
@@ -265,15 +265,15 @@ namespace Morph.FSContracts.Profiling.Domain {
 
         [CompilationArgumentCounts(new int[] {1, 1, 1})]
         internal static Task<FSharpOption<int[]>> SortRowIndicesAsync(CancellationToken token, Field field, SortOrder sortOrder) {
-            global::Morph.DataServices.ColumnBase column = field.Column;
+            global::Morph.FSContracts.ColumnBase column = field.Column;
             // Compressed columns are sorted on the thread pool. Every row of a constant column has
             // the same value, so no sort vector is produced and None is returned. Any other column
             // kind fails.
-            if (column is global::Morph.DataServices.CompressedColumn) {
-                CompressedColumn compressed = (global::Morph.DataServices.CompressedColumn)column;
+            if (column is global::Morph.FSContracts.CompressedColumn) {
+                CompressedColumn compressed = (global::Morph.FSContracts.CompressedColumn)column;
                 return Task.Run<FSharpOption<int[]>>(new global::System.Func<FSharpOption<int[]>>(new SortedRowsComputation(token, field, sortOrder, compressed).CreateSortedIndices));
             }
-            if (column is global::Morph.DataServices.ConstantColumn)
+            if (column is global::Morph.FSContracts.ConstantColumn)
                 return Task.FromResult<FSharpOption<int[]>>(null);
 
             return Helper.systemfail<Task<FSharpOption<int[]>>>(global::FormatStringSource.awh(-1288353789));
@@ -445,7 +445,7 @@ namespace Morph.FSContracts.Profiling.Domain {
             // entry. The removed info is kept in removedFieldProfileInfos so createFieldInfo can
             // restore it. An unknown index returns the input unchanged.
             if (datasetProfileInfo.fieldProfileInfos.TryRemove(fieldIndex, out removed)) {
-                global::Morph.DataServices.Field[] fields = datasetProfileInfo.originalFields;
+                global::Morph.FSContracts.Field[] fields = datasetProfileInfo.originalFields;
                 global::System.Collections.Concurrent.ConcurrentDictionary<int, FieldProfileInfo> fieldInfos = datasetProfileInfo.fieldProfileInfos;
                 FSharpMap<int, FieldProfileInfo> removedInfos = datasetProfileInfo.removedFieldProfileInfos;
                 return new DatasetProfileInfo(fields, fieldInfos, removedInfos.Add(fieldIndex, removed), datasetProfileInfo.viewVector, datasetProfileInfo.filterVector, datasetProfileInfo.sorting, datasetProfileInfo.cachedSortings);
@@ -507,7 +507,7 @@ namespace Morph.FSContracts.Profiling.Domain {
         [CompilationArgumentCounts(new int[] {1, 1, 1})]
         public static int getUniqueValueIndex(int filteredRowIndex, int fieldIndex, DatasetProfileInfo datasetProfileInfo) {
             CompressedBitArray vector;
-            global::Morph.DataServices.ColumnBase column;
+            global::Morph.FSContracts.ColumnBase column;
             int shift, word;
 
             ulong[] words;
@@ -518,13 +518,13 @@ namespace Morph.FSContracts.Profiling.Domain {
             int rowIndex = mappedRow != null ? mappedRow.Value : filteredRowIndex;
             column = datasetProfileInfo.originalFields[fieldIndex].Column;
             // A constant column has a single value, so its code is always 0.
-            if (column is global::Morph.DataServices.ConstantColumn) {
+            if (column is global::Morph.FSContracts.ConstantColumn) {
                 return 0;
             }
-            if (!(column is global::Morph.DataServices.CompressedColumn)) {
+            if (!(column is global::Morph.FSContracts.CompressedColumn)) {
                 return Helper.systemfail<int>(global::FormatStringSource.awh(-1288353789));
             }
-            CompressedColumn compressed = (global::Morph.DataServices.CompressedColumn)column;
+            CompressedColumn compressed = (global::Morph.FSContracts.CompressedColumn)column;
             vector = compressed.Vector;
             unchecked {
                 ulong position = (ulong)rowIndex;

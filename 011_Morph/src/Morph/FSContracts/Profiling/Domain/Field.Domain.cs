@@ -6,7 +6,7 @@ using Morph.DataServices.Aux.Utils;
 
 namespace Morph.FSContracts.Profiling.Domain
 {
-  public static class FieldProfileInfoModule
+  public static partial class FieldProfileInfoModule
   {
     /// <summary>
     /// Counts one occurrence of vocabulary index n. allMatch stays true only while no index has
