@@ -8,7 +8,7 @@ namespace Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.TextScores
   public static class TextLengthScore
   {
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-    internal static global::Morph.DataServices.ColumnMatchAnalysis.RangeScore.RangeScoreConfig LengthRangeConfig
+    internal static global::Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.RangeScore.RangeScoreConfig LengthRangeConfig
     {
       get
       {
@@ -38,7 +38,7 @@ namespace Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.TextScores
       public override FSharpOption<global::Morph.DataServices.ColumnMatchAnalysis.ScoredFieldMatch> Invoke(global::Morph.DataServices.ColumnMatchAnalysis.ScoredFieldMatch match)
       {
         // The returned option can be None, which ends any chain this step sits in.
-        return global::Morph.DataServices.ColumnMatchAnalysis.RangeScore.applyScore(global::Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.TextScores.TextLengthScore.LengthRangeConfig, match);
+        return global::Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.RangeScore.applyScore(global::Morph.DataServices.ColumnMatchAnalysis.ScoredMatching.TextScores.TextLengthScore.LengthRangeConfig, match);
       }
     }
     
