@@ -14,7 +14,7 @@ using EvalOperators = Morph.DataServices.Expressions.Library.Evaluation.Operator
 
 namespace Morph.Tests.DataServices;
 
-// The parser (Helper.result) and the function table are not in the build yet, so a formula can't be
+// The parser (OperationCallInfoModule.fromOperator, OperatorTable) and the function table are not in the build yet, so a formula can't be
 // run end to end: these tests take the pieces that are in, the lexer, the missing-field check of the
 // optimizer and the evaluation functions, in the order the engine uses them.
 public class FormulaPiecesTests
@@ -35,17 +35,18 @@ public class FormulaPiecesTests
         }
     }
 
-    // IF LEFT([City], 2) = "Os" AND [Size] > 0 THEN ROUND([Size], 1) ELSE 0, over three rows.
+    // IF LEFT([City], 2) = "Os" AND ASNUMBER([Size]) > 0 THEN ROUND(ASNUMBER([Size]), 1) ELSE 0, over
+    // three rows whose Size is text.
     [Fact]
     public void Lexes_checks_and_evaluates_a_formula_over_rows()
     {
-        const string formula = "IF left([City], 2) = \"Os\" AND [Size] > 0 THEN ROUND([Size], 1) ELSE 0";
+        const string formula = "IF left([City], 2) = \"Os\" AND asNumber([Size]) > 0 THEN ROUND(asNumber([Size]), 1) ELSE 0";
         var tokens = Lex(formula).Select(t => t.Token).ToArray();
         Assert.Equal(new[]
         {
             Token.IF, Token.NewFunction("left"), Token.LParen, Token.NewField("City"), Token.Comma, Token.NewNumber(2m), Token.RParen,
-            Token.EQ, Token.NewText("Os"), Token.AND, Token.NewField("Size"), Token.GT, Token.NewNumber(0m),
-            Token.THEN, Token.NewFunction("ROUND"), Token.LParen, Token.NewField("Size"), Token.Comma, Token.NewNumber(1m), Token.RParen,
+            Token.EQ, Token.NewText("Os"), Token.AND, Token.NewFunction("asNumber"), Token.LParen, Token.NewField("Size"), Token.RParen, Token.GT, Token.NewNumber(0m),
+            Token.THEN, Token.NewFunction("ROUND"), Token.LParen, Token.NewFunction("asNumber"), Token.LParen, Token.NewField("Size"), Token.RParen, Token.Comma, Token.NewNumber(1m), Token.RParen,
             Token.ELSE, Token.NewNumber(0m),
         }, tokens);
 
@@ -66,16 +67,17 @@ public class FormulaPiecesTests
 
         var rows = new[]
         {
-            new[] { Cell.NewText("Oslo"), Cell.NewNumber(2.25m) },
-            new[] { Cell.NewText("Rome"), Cell.NewNumber(3.5m) },
-            new[] { Cell.NewText("Osaka"), Cell.NewNumber(-1m) },
+            new[] { Cell.NewText("Oslo"), Cell.NewText("2.25") },
+            new[] { Cell.NewText("Rome"), Cell.NewText("3.5") },
+            new[] { Cell.NewText("Osaka"), Cell.NewText("-1") },
         };
         var results = rows.Select(row =>
         {
+            Cell size = FunctionsMisc.funAsNumber(row[1]);
             Cell condition = EvalOperators.opAnd(
                 EvalOperators.opEqual(FunctionsText.funLeft(row[0], Cell.NewNumber(2m)), Cell.NewText("Os")),
-                EvalOperators.opGreater(row[1], Cell.NewNumber(0m)));
-            return EvalOperators.opIf(condition, FunctionsNumber.funRound(row[1], Cell.NewNumber(1m)), Cell.NewNumber(0m));
+                EvalOperators.opGreater(size, Cell.NewNumber(0m)));
+            return EvalOperators.opIf(condition, FunctionsNumber.funRound(size, Cell.NewNumber(1m)), Cell.NewNumber(0m));
         }).ToArray();
 
         // ROUND rounds the midpoint 2.25 to even.
@@ -111,10 +113,11 @@ public class FormulaPiecesTests
     }
 
     [Fact]
-    public void Logic_and_text_functions_give_error_cells_on_bad_arguments()
+    public void Functions_give_error_cells_on_bad_arguments()
     {
         Assert.True(EvalOperators.opIf(Cell.Nothing, Cell.NewNumber(1m), Cell.NewNumber(2m)).IsError);
         Assert.True(FunctionsText.funLeft(Cell.NewText("Oslo"), Cell.NewNumber(-1m)).IsError);
         Assert.True(FunctionsNumber.funRound(Cell.NewNumber(1m), Cell.NewNumber(29m)).IsError);
+        Assert.True(FunctionsMisc.funAsNumber(Cell.NewText("1e3")).IsError);
     }
 }
