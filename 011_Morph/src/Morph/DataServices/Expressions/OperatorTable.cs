@@ -71,7 +71,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class DivideCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal DivideCellEvaluator() { }
             internal static readonly DivideCellEvaluator Instance = new DivideCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opDiv(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opDiv(args.Item1, args.Item2);
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class ConcatCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal ConcatCellEvaluator() { }
             internal static readonly ConcatCellEvaluator Instance = new ConcatCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opConcat(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opConcat(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -124,7 +124,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class GreaterCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal GreaterCellEvaluator() { }
             internal static readonly GreaterCellEvaluator Instance = new GreaterCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opGreater(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opGreater(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -145,14 +145,14 @@ namespace Morph.DataServices.Expressions {
         internal sealed class GreaterEqualCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal GreaterEqualCellEvaluator() { }
             internal static readonly GreaterEqualCellEvaluator Instance = new GreaterEqualCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opGreaterEqual(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opGreaterEqual(args.Item1, args.Item2);
         }
 
         [Serializable]
         internal sealed class LessCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal LessCellEvaluator() { }
             internal static readonly LessCellEvaluator Instance = new LessCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opLess(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opLess(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -166,7 +166,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class LessEqualCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal LessEqualCellEvaluator() { }
             internal static readonly LessEqualCellEvaluator Instance = new LessEqualCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opLessEqual(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opLessEqual(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -180,7 +180,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class EqualCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal EqualCellEvaluator() { }
             internal static readonly EqualCellEvaluator Instance = new EqualCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opEqual(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opEqual(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -194,7 +194,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NotEqualCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal NotEqualCellEvaluator() { }
             internal static readonly NotEqualCellEvaluator Instance = new NotEqualCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opNotEqual(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opNotEqual(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -208,7 +208,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class OrCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal OrCellEvaluator() { }
             internal static readonly OrCellEvaluator Instance = new OrCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opOr(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opOr(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -222,7 +222,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class AndCellEvaluator : FSharpFunc<Tuple<Cell, Cell>, Cell> {
             internal AndCellEvaluator() { }
             internal static readonly AndCellEvaluator Instance = new AndCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell> args) => Evaluation.Operators.opAnd(args.Item1, args.Item2);
+            public override Cell Invoke(Tuple<Cell, Cell> args) => Library.Evaluation.Operators.opAnd(args.Item1, args.Item2);
         }
 
         [Serializable]
@@ -309,7 +309,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class IfCellEvaluator : FSharpFunc<Tuple<Cell, Cell, Cell>, Cell> {
             internal IfCellEvaluator() { }
             internal static readonly IfCellEvaluator Instance = new IfCellEvaluator();
-            public override Cell Invoke(Tuple<Cell, Cell, Cell> args) => Evaluation.Operators.opIf(args.Item1, args.Item2, args.Item3);
+            public override Cell Invoke(Tuple<Cell, Cell, Cell> args) => Library.Evaluation.Operators.opIf(args.Item1, args.Item2, args.Item3);
         }
 
         /// <summary>
@@ -405,7 +405,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NegateCellEvaluator : FSharpFunc<Cell, Cell> {
             internal NegateCellEvaluator() { }
             internal static readonly NegateCellEvaluator Instance = new NegateCellEvaluator();
-            public override Cell Invoke(Cell cell) => Evaluation.Operators.opUnaryMinus(cell);
+            public override Cell Invoke(Cell cell) => Library.Evaluation.Operators.opUnaryMinus(cell);
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace Morph.DataServices.Expressions {
         internal sealed class NotCellEvaluator : FSharpFunc<Cell, Cell> {
             internal NotCellEvaluator() { }
             internal static readonly NotCellEvaluator Instance = new NotCellEvaluator();
-            public override Cell Invoke(Cell cell) => Evaluation.Operators.opNot(cell);
+            public override Cell Invoke(Cell cell) => Library.Evaluation.Operators.opNot(cell);
         }
 
         [Serializable]

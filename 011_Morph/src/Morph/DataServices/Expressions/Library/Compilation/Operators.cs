@@ -15,7 +15,7 @@ namespace Morph.DataServices.Expressions.Library.Compilation
     /// module functions.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class Operators
+    public static partial class Operators
     {
         /// <summary>
         /// Adapts a C# delegate to an F# function from unit, so that LazyExtensions.Create can hold
