@@ -118,7 +118,7 @@ namespace Morph.DataServices.Expressions.Parsing {
   }
 
   [CompilationMapping(SourceConstructFlags.Module)]
-  public static class OperationCallInfoModule {
+  public static partial class OperationCallInfoModule {
 
     /// <summary>
     /// Create a new OperationCallInfo from a user given implementation function.
