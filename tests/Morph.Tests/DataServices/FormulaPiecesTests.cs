@@ -3,6 +3,7 @@ using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.DataServices.Expressions;
+using Morph.DataServices.Expressions.Library;
 using Morph.DataServices.Expressions.Lexing;
 using Morph.DataServices.Expressions.Library.Evaluation;
 using Morph.DataServices.Expressions.Library.Evaluation.Functions;
@@ -14,9 +15,10 @@ using EvalOperators = Morph.DataServices.Expressions.Library.Evaluation.Operator
 
 namespace Morph.Tests.DataServices;
 
-// The parser (OperationCallInfoModule.fromOperator, OperatorTable) and the function table are not in the build yet, so a formula can't be
-// run end to end: these tests take the pieces that are in, the lexer, the missing-field check of the
-// optimizer and the evaluation functions, in the order the engine uses them.
+// The parser and the function table (FunctionTable, waiting on FormulaContext) are not in the build
+// yet, so a formula can't be run end to end: these tests take the pieces that are in, the lexer, the
+// missing-field check of the optimizer, the operator table and the evaluation functions, in the order
+// the engine uses them.
 public class FormulaPiecesTests
 {
     private static List<TokenInfo> Lex(string text)
@@ -34,6 +36,9 @@ public class FormulaPiecesTests
                 tokens.Add(step.ResultValue.Value.Item2);
         }
     }
+
+    // An operator as the evaluator takes it from the operator table.
+    private static Cell Op(Operator op, params Cell[] args) => OperatorTable.getOperation(op).Evaluate.Invoke(args);
 
     // IF LEFT([City], 2) = "Os" AND ASNUMBER([Size]) > 0 THEN ROUND(ASNUMBER([Size]), 1) ELSE 0, over
     // three rows whose Size is text.
@@ -74,10 +79,10 @@ public class FormulaPiecesTests
         var results = rows.Select(row =>
         {
             Cell size = FunctionsMisc.funAsNumber(row[1]);
-            Cell condition = EvalOperators.opAnd(
-                EvalOperators.opEqual(FunctionsText.funLeft(row[0], Cell.NewNumber(2m)), Cell.NewText("Os")),
-                EvalOperators.opGreater(size, Cell.NewNumber(0m)));
-            return EvalOperators.opIf(condition, FunctionsNumber.funRound(size, Cell.NewNumber(1m)), Cell.NewNumber(0m));
+            Cell condition = Op(Operator.And,
+                Op(Operator.Equal, FunctionsText.funLeft(row[0], Cell.NewNumber(2m)), Cell.NewText("Os")),
+                Op(Operator.Greater, size, Cell.NewNumber(0m)));
+            return Op(Operator.If, condition, FunctionsNumber.funRound(size, Cell.NewNumber(1m)), Cell.NewNumber(0m));
         }).ToArray();
 
         // ROUND rounds the midpoint 2.25 to even.
