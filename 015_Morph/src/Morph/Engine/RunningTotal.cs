@@ -469,6 +469,21 @@ namespace Morph.Engine
             {
                 this._targetField = targetField;
             }
+
+            /// <summary>
+            /// Number cells (tag 4) add to the sum; other rows leave it unchanged, so rows without
+            /// a number give no sum.
+            /// </summary>
+            public override Nullable<decimal> Invoke(Nullable<decimal> sum, int index)
+            {
+                Cell number = this._targetField[index];
+                if (number.Tag == 4)
+                {
+                    decimal value = ((Cell.Number)number).Item;
+                    return sum.HasValue ? new Nullable<decimal>(sum.Value + value) : new Nullable<decimal>(value);
+                }
+                return sum;
+            }
         }
 
         [Serializable]

@@ -146,6 +146,14 @@ namespace Morph.Engine
       internal IsWholeNumber()
       {
       }
+
+      /// <summary>
+      /// True when the value has no fractional part, such as 3 or 3.0 (not 2.5).
+      /// </summary>
+      public override bool Invoke(decimal value)
+      {
+        return decimal.Truncate(value) == value;
+      }
       
       internal static readonly global::Morph.Engine.RepeatRows.IsWholeNumber Instance = new global::Morph.Engine.RepeatRows.IsWholeNumber();
     }

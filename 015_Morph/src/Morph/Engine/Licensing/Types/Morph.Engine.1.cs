@@ -189,12 +189,12 @@ namespace Morph.Engine.Licensing.Types
                     // On a desktop, an error is swapped for a feature set with all seven flags
                     // false and a null last argument. The error itself is dropped, so callers of
                     // this form cannot tell a failed check from a license with no features.
-                    return LicenseResult.dnh(new global::Morph.Engine.Licensing.Types.LicenseFeatures(false, false, false, false, false, false, false, null));
+                    return LicenseResult.NewLicenseFeatures(new global::Morph.Engine.Licensing.Types.LicenseFeatures(false, false, false, false, false, false, false, null));
                 }
                 else
                 {
                     // Outside a desktop context the error is passed through unchanged.
-                    return LicenseResult.dnh(error);
+                    return LicenseResult.NewError(error);
                 }
             }
             else
@@ -202,7 +202,7 @@ namespace Morph.Engine.Licensing.Types
                 var licenseCase = (global::Morph.Engine.Licensing.Types.LicenseResultInternal.LicenseInternal)this;
                 // The license case passes on only the features. The license info is not part of
                 // this form.
-                return LicenseResult.dnh(licenseCase.item2);
+                return LicenseResult.NewLicenseFeatures(licenseCase.item2);
             }
         }
         /// <summary>

@@ -1,0 +1,30 @@
+// The Invoke body of the closure declared in Sender.cs.
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Ply;
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.GoogleApi.Gmail;
+
+namespace Morph.Engine.Email.Gmail
+{
+    static partial class Sender
+    {
+        partial class DisposeDriver
+        {
+            /// <summary>
+            /// The finally part of the driver's use block: disposes the driver when there is one.
+            /// </summary>
+            public override Unit Invoke(Unit unitVar)
+            {
+                if (disposable != null)
+                    disposable.Dispose();
+                return null;
+            }
+        }
+    }
+}
