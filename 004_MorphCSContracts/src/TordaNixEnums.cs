@@ -364,7 +364,7 @@ namespace Morph.CSContracts
     /// <summary>
     /// String counterparts of CharConstants, for APIs that take strings.
     /// </summary>
-    public static class Constants
+    public static partial class Constants
     {
         public const string Ampersand = "&";
         public const string Asterisk = "*";

@@ -26,6 +26,8 @@ namespace Morph.CSContracts.Properties
         public static string UsingParametersOverride => " with the parameters {0}";
         public static string InvalidParentError => "A table cannot take its input from ";
         public static string InvalidParentError2 => ", because that table depends on it.";
+        public static string EncryptedType => "The encrypted data of type '";
+        public static string CannotBeUsedAsRsaKeyStore => "' cannot be used as an RSA key store.";
 
         /// <summary>
         /// The text of the given name, or null when there is none.

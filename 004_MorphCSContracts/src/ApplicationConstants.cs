@@ -1,0 +1,13 @@
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// Fixed identifiers of the application's stored data.
+    /// </summary>
+    public static class ApplicationConstants
+    {
+        /// <summary>
+        /// Type of the encrypted container a repository's read (master) key is stored in.
+        /// </summary>
+        public const string MasterKeyIdentifier = "REPOSITORY_MASTER_KEY";
+    }
+}
