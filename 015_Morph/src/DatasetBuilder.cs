@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using Microsoft.FSharp.Core;
 using Morph.DataServices;
+using Morph.Engine.Email;
 using Morph.FSContracts;
 
 internal static class DatasetBuilder
@@ -109,7 +110,7 @@ internal static class DatasetBuilder
             string[] fileNames;
             if (attachments is AttachmentResult.DirectoryResult directory)
             {
-                fileNames = directory.Item.Item2;
+                fileNames = directory.Folder.Item2;
             }
             else if (attachments is AttachmentResult.EmptyResult)
             {
@@ -119,7 +120,7 @@ internal static class DatasetBuilder
             {
                 // Any variant other than the two above must be a file list, or this cast throws
                 // InvalidCastException.
-                fileNames = ((AttachmentResult.FileListResult)attachments).Item;
+                fileNames = ((AttachmentResult.FileListResult)attachments).Files;
             }
 
             if (fileNames.Length > 0)

@@ -8,6 +8,7 @@ using Ply;
 using Microsoft.FSharp.Core;
 using MimeKit;
 using MailKit;
+using Morph.Engine.Email;
 
 internal static partial class MessageBodyFetcher
 {
