@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using Microsoft.FSharp.Core;
+using Morph.FSContracts.LicensingTypes;
+
+namespace Morph.CSContracts.Util
+{
+    /// <summary>
+    /// What a licence is checked against on this machine: the user account and the environment of the
+    /// desktop (and of the command-line runner, which uses the desktop licence).
+    /// </summary>
+    public static class LicensingUtil
+    {
+        /// <summary>
+        /// The account the licence is given to: "DOMAIN\user".
+        /// </summary>
+        public static string GetUserLogonName()
+        {
+            return Environment.UserDomainName + "\\" + Environment.UserName;
+        }
+
+        /// <summary>
+        /// A short hex hash of the logon name (SHA-256, first 8 bytes), for file names that must differ per user.
+        /// </summary>
+        public static string GetUserLogonNameHash()
+        {
+            var hash = SHA256.HashData(Encoding.UTF8.GetBytes(GetUserLogonName().ToLowerInvariant()));
+            return Convert.ToHexString(hash, 0, 8).ToLowerInvariant();
+        }
+
+        /// <summary>
+        /// The desktop environment of this machine and user, for the given application version; environmentInfo
+        /// names the campaign, if any. Licence tokens are cached in the user's local application data.
+        /// </summary>
+        public static EnvironmentInfo GetDesktopEnvironmentInfo(string appVersion, string environmentInfo)
+        {
+            var tokenCachePath = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify),
+                "TordaNix",
+                "Licensing");
+            var campaign = string.IsNullOrEmpty(environmentInfo) ? FSharpOption<string>.None : FSharpOption<string>.Some(environmentInfo);
+            return EnvironmentInfo.NewDesktop(new DesktopEnvironmentInfo(
+                Environment.UserName,
+                Environment.UserDomainName,
+                Version.Parse(appVersion),
+                tokenCachePath,
+                campaign,
+                Environment.MachineName));
+        }
+    }
+}
