@@ -300,9 +300,9 @@ namespace Morph.CSContracts.Encryption
 
             // The providers below are replaced only after this transaction returns. A throwing
             // write leaves the current providers in place.
-            container.ExecuteInTransaction(_=>
+            container.ExecuteInTransaction(tx =>
                 {
-                    container.SetSetting_Unlocked(
+                    tx.SetSetting(
                         MasterPasswordDefaults.PrivateWriteKeySettingName,
                         writeKey.ExportPrivate(writePasswordHash)
                     );
@@ -324,9 +324,9 @@ namespace Morph.CSContracts.Encryption
             readPassword = CoalesceReadPassword(readPassword);
             // The key is stored encrypted under the coalesced password, matching what GetReadKey
             // will use to decrypt it.
-            container.ExecuteInTransaction(_ =>
+            container.ExecuteInTransaction(tx =>
                 {
-                    container.SetSetting_Unlocked(
+                    tx.SetSetting(
                         MasterPasswordDefaults.MasterKeySettingName,
                         readKey.ToBase64EncryptedContainer(readPassword)
                     );
@@ -388,7 +388,7 @@ namespace Morph.CSContracts.Encryption
             }
 
             // SHA-1 gives 20 bytes (40 hex chars); the first 16 chars cover the first 8 bytes.
-            return encoded.ToHexString().Substring(0, 16);
+            return Convert.ToHexString(encoded).Substring(0, 16);
         }
 
 
