@@ -1,0 +1,33 @@
+using Morph.FSContracts;
+
+namespace Morph.CSContracts.Util
+{
+    public static partial class ContractsUtil
+    {
+        /// <summary>
+        /// True for the column formats that show numbers as dates (with or without the time).
+        /// </summary>
+        public static bool IsDateColumnFormat(ColumnFormat format)
+        {
+            return format >= ColumnFormat.DateMDYY && format <= ColumnFormat.DateDDMMYYYY;
+        }
+
+        /// <summary>
+        /// True for the date column formats that show no time of day.
+        /// </summary>
+        public static bool IsDateWithoutTimeColumnFormat(ColumnFormat format)
+        {
+            return IsDateColumnFormat(format)
+                && format != ColumnFormat.DateDDMMMYYYYHHMMSS
+                && format != ColumnFormat.DateDDMMMYYYYHMMSSAMPM;
+        }
+
+        /// <summary>
+        /// True for a number cell whose value is a valid OLE Automation date (see IsOADate).
+        /// </summary>
+        public static bool IsCellOADate(Cell cell)
+        {
+            return cell is Cell.Number number && IsOADate(number.Item);
+        }
+    }
+}
