@@ -1,6 +1,5 @@
 using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Database.SqlDialects;
-using Morph.CSContracts.Datagrid;
 using System.Xml.Linq;
 using Morph.CSContracts.Util;
 
