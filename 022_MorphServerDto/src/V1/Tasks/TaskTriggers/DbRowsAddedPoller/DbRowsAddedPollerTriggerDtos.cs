@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using JetBrains.Annotations;
-using Morph.Server.Sdk.Dto.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

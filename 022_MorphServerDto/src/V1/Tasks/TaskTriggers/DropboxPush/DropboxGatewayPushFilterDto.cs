@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
-using Morph.Server.Dto.V1.Files.Filters;
-using Morph.Server.Sdk.Dto.Annotations;
 using Newtonsoft.Json;
 
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers.DropboxPush;

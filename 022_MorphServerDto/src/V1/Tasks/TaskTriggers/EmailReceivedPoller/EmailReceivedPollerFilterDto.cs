@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
-using Morph.Server.Sdk.Dto.Annotations;
 using Newtonsoft.Json;
 
 namespace Morph.Server.Dto.V1.Tasks.TaskTriggers.EmailReceivedPoller;

@@ -1,5 +1,4 @@
 using System.ComponentModel.DataAnnotations;
-using Morph.Server.Sdk.Dto.Annotations;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
