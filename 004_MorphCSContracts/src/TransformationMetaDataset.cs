@@ -62,7 +62,7 @@ namespace Morph.CSContracts
         /// </summary>
         public static TransformationMetaDataset Empty()
         {
-            return new TransformationMetaDataset(null) { Dataset = FSContracts.DatasetModule.empty };
+            return new TransformationMetaDataset(null) { Dataset = Morph.DataServices.DatasetModule.empty };
         }
 
         #endregion

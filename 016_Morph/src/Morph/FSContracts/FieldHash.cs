@@ -100,7 +100,7 @@ namespace Morph.FSContracts
                     // Checked once per row, so cancellation stops construction between rows and no
                     // partly built index is returned.
                     token.ThrowIfCancellationRequested();
-                    numId.Add(DatasetModule.GetRowHash(i, fields), i);
+                    numId.Add(Morph.DataServices.DatasetModule.GetRowHash(i, fields), i);
                 }
                 return numId;
             }

@@ -86,7 +86,7 @@ namespace Morph.FSContracts
                 for (i = 0; i < len; i++)
                 {
                     token.ThrowIfCancellationRequested();
-                    var rowHash = global::Morph.FSContracts.DatasetModule.GetRowHash(i, fields);
+                    var rowHash = global::Morph.DataServices.DatasetModule.GetRowHash(i, fields);
                     var res = hash;
                     res.Add(rowHash, i);
                 }

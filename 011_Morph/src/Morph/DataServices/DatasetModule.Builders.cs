@@ -1,6 +1,7 @@
 using System;
+using Morph.FSContracts;
 
-namespace Morph.FSContracts
+namespace Morph.DataServices
 {
     public static partial class DatasetModule
     {

@@ -1,9 +1,10 @@
 using System;
+using Morph.FSContracts;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.FSharp.Core;
 
-namespace Morph.FSContracts
+namespace Morph.DataServices
 {
     /// <summary>
     /// Functions over the fields of a dataset. As in F# pipelines, the fields worked on come last:
