@@ -5,6 +5,7 @@ using Morph.DataServices.Aux;
 using static Morph.DataServices.Aux.FacetUtilsPerf;
 using Morph.DataServices.Profiling;
 using Morph.FSContracts;
+using Morph.FSContracts.Profiling;
 
 namespace Morph.CSContracts.Facets
 {

@@ -8,6 +8,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using System.Threading;
 using Morph.FSContracts;
+using Morph.FSContracts.Profiling;
 using Morph.Converters.Csv;
 using Morph.CSContracts.Util;
 
@@ -73,7 +74,7 @@ public static class FacetTextFiltering
                     for (int z = item.Item1; z < item.Item2; z++)
                     {
                     var vocidx = vector[z];
-                    if (FilterVocIDXIgnoreCase(fld.VocIDXToCell(vocidx), filter, format, bufferSpan))
+                    if (FilterVocIDXIgnoreCase(fld.UsedVocabCellByIdx(vocidx), filter, format, bufferSpan))
                     {
                         resArray[result] = vocidx;
                         result++;
@@ -86,7 +87,7 @@ public static class FacetTextFiltering
                 {
                     for (int z = item.Item1; z < item.Item2; z++)
                     {
-                        if (FilterVocIDXIgnoreCase(fld.VocIDXToCell(z), filter, format, bufferSpan))
+                        if (FilterVocIDXIgnoreCase(fld.UsedVocabCellByIdx(z), filter, format, bufferSpan))
                         {
                             resArray[result] = z;
                             result++;
