@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
-using static Morph.FSContracts.Helper.result;
+using static Morph.FSContracts.Helper;
 using static Morph.FSContracts.Result;
 using Morph.DataServices.Expressions.Library;
 using Morph.DataServices.Expressions.Parsing;
@@ -43,7 +43,7 @@ namespace Morph.DataServices.Expressions.Optimization
                     // Every argument is visited before the call itself is checked, so the error
                     // reported is the first bad call found in the arguments, searched in argument
                     // order, ahead of this call.
-                    return Bind(oksOrFirstErrorSeq(operationArgs.Select(visitAST)),
+                    return result.Bind(oksOrFirstErrorSeq(operationArgs.Select(visitAST)),
                         FuncConvert.FromFunc(delegate (AstNodeInfo[] args)
                         {
                             switch (op.operationType)
@@ -66,7 +66,7 @@ namespace Morph.DataServices.Expressions.Optimization
                     AstNodeInfo astInfo = special.item2;
                     // Only item2 is visited; when it passes, the original node comes back
                     // unchanged.
-                    return Bind(visitAST(astInfo),
+                    return result.Bind(visitAST(astInfo),
                         FuncConvert.FromFunc((AstNodeInfo a) => FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(ast)));
             }
             return FSharpResult<AstNodeInfo, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(ast);
@@ -82,8 +82,8 @@ namespace Morph.DataServices.Expressions.Optimization
 
                 // The validated expression is checked before the error message expression, so its
                 // error wins when both fail.
-                return Bind(visitAST(expressionToValidate), FuncConvert.FromFunc((AstNodeInfo validExpr) 
-                    => Bind(visitAST(errorMessageExpr), FuncConvert.FromFunc((AstNodeInfo errorExpr) 
+                return result.Bind(visitAST(expressionToValidate), FuncConvert.FromFunc((AstNodeInfo validExpr) 
+                    => result.Bind(visitAST(errorMessageExpr), FuncConvert.FromFunc((AstNodeInfo errorExpr) 
                         => FSharpResult<Statement, FormulaErrorInfo<InvalidFunctionUsageError>>
                         .NewOk(Statement.NewAssume(validExpr, errorExpr))))));
             }
@@ -95,7 +95,7 @@ namespace Morph.DataServices.Expressions.Optimization
                 string variableName = b._variableName;
                 AstNodeInfo assignExpr = b._assignExpr;
 
-                return Bind(visitAST(assignExpr),
+                return result.Bind(visitAST(assignExpr),
                     FuncConvert.FromFunc((AstNodeInfo a) => FSharpResult<Statement, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(Statement.NewAssign(variableName, a))));
             }
         }
@@ -105,7 +105,7 @@ namespace Morph.DataServices.Expressions.Optimization
             // Fold prepends each visited statement, so the list builds in reverse; once the state
             // is an Error, Bind skips every later statement and the first error is kept.
             FSharpResult<FSharpList<Statement>, FormulaErrorInfo<InvalidFunctionUsageError>> folder(FSharpResult<FSharpList<Statement>, FormulaErrorInfo<InvalidFunctionUsageError>> state, Statement stmt) =>
-                Bind(state, FuncConvert.FromFunc((FSharpList<Statement> processed) => Bind(VisitStatement(stmt),
+                result.Bind(state, FuncConvert.FromFunc((FSharpList<Statement> processed) => result.Bind(VisitStatement(stmt),
                     FuncConvert.FromFunc((Statement visited) => FSharpResult<FSharpList<Statement>, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(FSharpList<Statement>.Cons(visited, processed))))));
 
             var stmtResult = ListModule.Fold(
@@ -114,7 +114,7 @@ namespace Morph.DataServices.Expressions.Optimization
                 stmts);
             
             //Let's reverse the statements, so they are in order, instead of just using the "rev"/reve" form of the Fold function above
-            return Bind(stmtResult,
+            return result.Bind(stmtResult,
                 FuncConvert.FromFunc((FSharpList<Statement> stmtsInReverse) => FSharpResult<FSharpList<Statement>, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(ListModule.Reverse(stmtsInReverse))));
         }
 
@@ -122,8 +122,8 @@ namespace Morph.DataServices.Expressions.Optimization
         {
             // Statements are checked before the final expression, so an error in a statement is
             // reported even if the final expression also fails.
-            return Bind(VisitStatements(formula.statementList),
-                FuncConvert.FromFunc((FSharpList<Statement> stmts) => Bind(visitAST(formula.resultNode),
+            return result.Bind(VisitStatements(formula.statementList),
+                FuncConvert.FromFunc((FSharpList<Statement> stmts) => result.Bind(visitAST(formula.resultNode),
                     FuncConvert.FromFunc((AstNodeInfo ast) => FSharpResult<ParsedFormula, FormulaErrorInfo<InvalidFunctionUsageError>>.NewOk(new ParsedFormula(stmts, ast))))));
         }
     }
