@@ -463,7 +463,7 @@ namespace Morph.DataServices
 
 			var cmpr = new IntCompressor(cc.Length + cc2.Length, cc.Vocabulary.Length - 1);
 			var array = cc.Vector;
-			var reader = new Utils.BatchCompressedIntReader(array.Array, array.BitWidth, array.Length);
+			var reader = new Aux.Utils.BatchCompressedIntReader(array.Array, array.BitWidth, array.Length);
 			var buf = reader.Buffer;
 
 			while (reader.CanRead())

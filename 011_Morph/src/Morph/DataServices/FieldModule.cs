@@ -405,7 +405,7 @@ public static partial class FieldModule
         });
         CompressedBitArray sourceVector = column.Vector;
         int num1 = cellArray2.Length - 1;
-        Utils.BatchCompressedIntReader batchCompressedIntReader = new Utils.BatchCompressedIntReader(sourceVector.Array, sourceVector.BitWidth, sourceVector.Length);
+        Aux.Utils.BatchCompressedIntReader batchCompressedIntReader = new Aux.Utils.BatchCompressedIntReader(sourceVector.Array, sourceVector.BitWidth, sourceVector.Length);
         int[] numArray = batchCompressedIntReader.Buffer;
         IntCompressor target = new IntCompressor(sourceVector.Length, num1);
         while (batchCompressedIntReader.CanRead())

@@ -232,7 +232,7 @@ namespace Morph.DataServices
         // numbers are label numbers, not vocabulary slots.
         int offset = ((ColumnBase)compressed).HasNothing ? 0 : -1;
         CompressedBitArray vector = compressed.Vector;
-        Utils.BatchCompressedIntReader reader = new Utils.BatchCompressedIntReader(vector.Array, vector.BitWidth, vector.Length);
+        Aux.Utils.BatchCompressedIntReader reader = new Aux.Utils.BatchCompressedIntReader(vector.Array, vector.BitWidth, vector.Length);
         int[] buffer = reader.Buffer;
         // The buffer is taken once, before the loop, and read after each batch, so only its first
         // readCount entries belong to the current batch.

@@ -10,10 +10,6 @@ using Microsoft.FSharp.Core;
 using System.Threading;
 using Morph.DataServices.Aux;
 using Morph.FSContracts;
-using Morph.FSContracts.SelectTypes;
-using Morph.FSContracts.SliceTypes;
-using Morph.FSContracts.SampleTypes;
-using Morph.FSContracts.DistinctTypes;
 using Morph.FSContracts.SortTypes;
 
 namespace Morph.DataServices
