@@ -115,9 +115,9 @@ namespace Morph.DataServices
       return newDataColumns;
     }
 
-    internal static Action<ProtoColumn, int?> IntColumnAdder => ColumnSetters.IntColumnSetter;
+    internal static Action<ProtoColumn, int?> IntColumnAdder => IntColumnWriter.AddIntAsDecimalOrNothing;
 
-    internal static Action<ProtoColumn, decimal?> DecimalColumnAdder => ColumnSetters.DecimalColumnSetter;
+    internal static Action<ProtoColumn, decimal?> DecimalColumnAdder => DecimalColumnWriter.AddDecimalOrNothing;
 
     /// <summary>
     /// For each label and group, keeps the first non-Nothing cell in row order, then compresses

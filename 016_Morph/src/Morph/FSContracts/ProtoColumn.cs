@@ -13,7 +13,7 @@ namespace Morph.FSContracts
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class ProtoColumn : IProtoColumn
+    public class ProtoColumn : ProtoColumnBase, IProtoColumn
     {
         internal readonly string name;
         internal readonly MetaColumn metaColumn;
@@ -198,6 +198,6 @@ namespace Morph.FSContracts
         }
 
         /// <summary>The rows added so far as a field of this name and MetaColumn.</summary>
-        public Field ToField() => new Field(name, ToColumn(), metaColumn);
+        public override Field ToField() => new Field(name, ToColumn(), metaColumn);
     }
 }

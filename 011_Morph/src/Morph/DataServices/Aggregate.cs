@@ -1,0 +1,348 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Microsoft.FSharp.Core;
+using Morph.FSContracts;
+using Morph.FSContracts.AggregationTypes;
+
+namespace Morph.DataServices
+{
+    /// <summary>
+    /// Aggregation of columns over groups of rows: the rows are grouped by the values of the
+    /// group columns, and each aggregate column gets one value per group, computed by its mode.
+    /// </summary>
+    [CompilationMapping(SourceConstructFlags.Module)]
+    public static class Aggregate
+    {
+        /// <summary>The column to aggregate and how; the result column has the same name.</summary>
+        [Serializable]
+        [CompilationMapping(SourceConstructFlags.RecordType)]
+        public sealed class AggregateColumn : IEquatable<AggregateColumn>, IStructuralEquatable, IComparable<AggregateColumn>, IComparable, IStructuralComparable
+        {
+            internal readonly string columnName;
+            internal readonly AggregationMode aggregationMode;
+
+            public AggregateColumn(string columnName, AggregationMode aggregationMode)
+            {
+                this.columnName = columnName;
+                this.aggregationMode = aggregationMode;
+            }
+
+            [CompilationMapping(SourceConstructFlags.Field, 0)]
+            public string ColumnName => columnName;
+
+            [CompilationMapping(SourceConstructFlags.Field, 1)]
+            public AggregationMode AggregationMode => aggregationMode;
+
+            public bool Equals(AggregateColumn obj) => obj is not null && CompareTo(obj) == 0;
+
+            public override bool Equals(object obj) => Equals(obj as AggregateColumn);
+
+            public bool Equals(object obj, IEqualityComparer comp) => Equals(obj as AggregateColumn);
+
+            public override int GetHashCode() => GetHashCode(LanguagePrimitives.GenericEqualityComparer);
+
+            public int GetHashCode(IEqualityComparer comp)
+            {
+                int num = 0;
+                num = -1640531527 + ((aggregationMode?.GetHashCode(comp) ?? 0) + ((num << 6) + (num >> 2)));
+                return -1640531527 + ((columnName?.GetHashCode() ?? 0) + ((num << 6) + (num >> 2)));
+            }
+
+            public int CompareTo(AggregateColumn obj)
+            {
+                if (obj is null) return 1;
+                int c = string.CompareOrdinal(columnName, obj.columnName);
+                if (c != 0) return c;
+                return aggregationMode is null ? (obj.aggregationMode is null ? 0 : -1) : aggregationMode.CompareTo(obj.aggregationMode);
+            }
+
+            public int CompareTo(object obj) => CompareTo((AggregateColumn)obj);
+
+            public int CompareTo(object obj, IComparer comp) => CompareTo((AggregateColumn)obj);
+        }
+
+        /// <summary>
+        /// The function that aggregates the rows of one group (given by their indexes), by the
+        /// kind of value it gives: text, a number, a count, or any cell. A null result means the
+        /// group had nothing to aggregate.
+        /// </summary>
+        [Serializable]
+        [CompilationMapping(SourceConstructFlags.SumType)]
+        public abstract class AggregationFunction
+        {
+            public static class Tags
+            {
+                public const int TextAggregation = 0;
+                public const int NumberAggregation = 1;
+                public const int IntAggregation = 2;
+                public const int CellAggregation = 3;
+            }
+
+            internal readonly int _tag;
+
+            internal AggregationFunction(int tag)
+            {
+                _tag = tag;
+            }
+
+            public int Tag => _tag;
+
+            public bool IsTextAggregation => _tag == Tags.TextAggregation;
+
+            public bool IsNumberAggregation => _tag == Tags.NumberAggregation;
+
+            public bool IsIntAggregation => _tag == Tags.IntAggregation;
+
+            public bool IsCellAggregation => _tag == Tags.CellAggregation;
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
+            public static AggregationFunction NewTextAggregation(FSharpFunc<int[], string> item) => new TextAggregation(item);
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
+            public static AggregationFunction NewNumberAggregation(FSharpFunc<int[], decimal?> item) => new NumberAggregation(item);
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
+            public static AggregationFunction NewIntAggregation(FSharpFunc<int[], int?> item) => new IntAggregation(item);
+
+            [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
+            public static AggregationFunction NewCellAggregation(FSharpFunc<int[], Cell> item) => new CellAggregation(item);
+
+            [Serializable]
+            public sealed class TextAggregation : AggregationFunction
+            {
+                internal readonly FSharpFunc<int[], string> item;
+
+                internal TextAggregation(FSharpFunc<int[], string> item) : base(Tags.TextAggregation)
+                {
+                    this.item = item;
+                }
+
+                [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
+                public FSharpFunc<int[], string> Item => item;
+            }
+
+            [Serializable]
+            public sealed class NumberAggregation : AggregationFunction
+            {
+                internal readonly FSharpFunc<int[], decimal?> item;
+
+                internal NumberAggregation(FSharpFunc<int[], decimal?> item) : base(Tags.NumberAggregation)
+                {
+                    this.item = item;
+                }
+
+                [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
+                public FSharpFunc<int[], decimal?> Item => item;
+            }
+
+            [Serializable]
+            public sealed class IntAggregation : AggregationFunction
+            {
+                internal readonly FSharpFunc<int[], int?> item;
+
+                internal IntAggregation(FSharpFunc<int[], int?> item) : base(Tags.IntAggregation)
+                {
+                    this.item = item;
+                }
+
+                [CompilationMapping(SourceConstructFlags.Field, 2, 0)]
+                public FSharpFunc<int[], int?> Item => item;
+            }
+
+            [Serializable]
+            public sealed class CellAggregation : AggregationFunction
+            {
+                internal readonly FSharpFunc<int[], Cell> item;
+
+                internal CellAggregation(FSharpFunc<int[], Cell> item) : base(Tags.CellAggregation)
+                {
+                    this.item = item;
+                }
+
+                [CompilationMapping(SourceConstructFlags.Field, 3, 0)]
+                public FSharpFunc<int[], Cell> Item => item;
+            }
+        }
+
+        /// <summary>
+        /// The function of the mode over the cells of field. Sum, Average, Median, Min and Max
+        /// take the number cells only; Count counts the cells that are neither empty nor blank
+        /// (each value once when distinct); Any takes the first cell that is not Nothing;
+        /// Concatenate joins the cells' texts in row order.
+        /// </summary>
+        public static AggregationFunction getAggregationFunction(CancellationToken token, AggregationMode mode, Field field)
+        {
+            ColumnBase column = field.Column;
+            IEnumerable<Cell> cells(int[] rows)
+            {
+                foreach (int row in rows)
+                {
+                    token.ThrowIfCancellationRequested();
+                    yield return column.GetItem(row);
+                }
+            }
+            IEnumerable<decimal> numbers(int[] rows) => cells(rows).Where(c => c.IsNumber).Select(c => ((Cell.Number)c).Item);
+
+            switch (mode)
+            {
+                case AggregationMode.Count count:
+                    return AggregationFunction.NewIntAggregation(FSharpFunc<int[], int?>.FromConverter(rows =>
+                    {
+                        if (!count.IsDistinct)
+                        {
+                            return cells(rows).Aggregate((int?)null, AggregateFunctions.Count);
+                        }
+                        HashSet<Cell> seen = new HashSet<Cell>();
+                        int? result = null;
+                        foreach (Cell cell in cells(rows))
+                        {
+                            if (seen.Add(cell))
+                            {
+                                result = AggregateFunctions.Count(result, cell);
+                            }
+                        }
+                        return result;
+                    }));
+                case AggregationMode.Concatenate concatenate:
+                    return AggregationFunction.NewTextAggregation(FSharpFunc<int[], string>.FromConverter(rows =>
+                    {
+                        string separator = concatenate.Separator == null ? string.Empty : concatenate.Separator.Value;
+                        HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal);
+                        StringBuilder text = new StringBuilder();
+                        bool first = true;
+                        foreach (Cell cell in cells(rows))
+                        {
+                            if (concatenate.IgnoreEmpty && cell.IsBlank)
+                            {
+                                continue;
+                            }
+                            string content = cell.Content;
+                            if (concatenate.IsDistinct && !seen.Add(content))
+                            {
+                                continue;
+                            }
+                            if (!first)
+                            {
+                                text.Append(separator);
+                            }
+                            text.Append(content);
+                            first = false;
+                        }
+                        return text.ToString();
+                    }));
+                default:
+                    break;
+            }
+
+            switch (mode.Tag)
+            {
+                case AggregationMode.Tags.Sum:
+                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                        numbers(rows).Aggregate((decimal?)null, (acc, n) => acc.GetValueOrDefault() + n)));
+                case AggregationMode.Tags.Average:
+                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    {
+                        decimal[] values = numbers(rows).ToArray();
+                        return values.Length == 0 ? (decimal?)null : values.Sum() / values.Length;
+                    }));
+                case AggregationMode.Tags.Median:
+                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    {
+                        decimal[] values = numbers(rows).OrderBy(n => n).ToArray();
+                        if (values.Length == 0)
+                        {
+                            return null;
+                        }
+                        int middle = values.Length / 2;
+                        return values.Length % 2 == 1 ? values[middle] : (values[middle - 1] + values[middle]) / 2;
+                    }));
+                case AggregationMode.Tags.Min:
+                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                        cells(rows).Aggregate((decimal?)null, AggregateFunctions.Min)));
+                case AggregationMode.Tags.Max:
+                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                        cells(rows).Aggregate((decimal?)null, AggregateFunctions.Max)));
+                default:
+                    return AggregationFunction.NewCellAggregation(FSharpFunc<int[], Cell>.FromConverter(rows =>
+                        cells(rows).FirstOrDefault(c => !c.IsNothing) ?? Cell.Nothing));
+            }
+        }
+
+        /// <summary>The one value of each group as a cell; a null result is Nothing.</summary>
+        internal static Cell[] aggregateGroups(CancellationToken token, AggregationFunction function, int[][] groups)
+        {
+            Cell[] result = new Cell[groups.Length];
+            for (int i = 0; i < groups.Length; i++)
+            {
+                token.ThrowIfCancellationRequested();
+                switch (function)
+                {
+                    case AggregationFunction.TextAggregation text:
+                        result[i] = Cell.ToText(text.Item.Invoke(groups[i]));
+                        break;
+                    case AggregationFunction.NumberAggregation number:
+                        decimal? value = number.Item.Invoke(groups[i]);
+                        result[i] = value.HasValue ? Cell.NewNumber(value.Value) : Cell.Nothing;
+                        break;
+                    case AggregationFunction.IntAggregation count:
+                        int? n = count.Item.Invoke(groups[i]);
+                        result[i] = n.HasValue ? Cell.NewNumber((decimal)n.Value) : Cell.Nothing;
+                        break;
+                    case AggregationFunction.CellAggregation cell:
+                        result[i] = cell.Item.Invoke(groups[i]);
+                        break;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The field aggregated by the column's mode: one row per group, in the order of groups,
+        /// named after the aggregate column.
+        /// </summary>
+        public static Field buildAggregateField(CancellationToken token, AggregateColumn aggregateColumn, Field field, int[][] groups)
+        {
+            AggregationFunction function = getAggregationFunction(token, aggregateColumn.AggregationMode, field);
+            return new Field(aggregateColumn.ColumnName, Compression.compressCells(token, aggregateGroups(token, function, groups)), field.MetaColumn);
+        }
+
+        /// <summary>
+        /// Groups the dataset's rows by the group columns and aggregates the aggregate columns
+        /// over each group. The result holds the groups (row indexes) and the fields: the group
+        /// columns (the value of each group's first row), then one field per aggregate column,
+        /// passed through newField with the format it takes (the source column's, but none for a
+        /// count or a concatenation). With groupsInRowOrder the groups come in the order of their
+        /// first rows; otherwise in the order the grouping gives.
+        /// </summary>
+        public static Tuple<int[][], Field[]> RunAggregate(Dataset dataset, AggregateColumn[] columns, IEnumerable<string> groupColumns, CancellationToken token, FSharpFunc<ColumnFormat, FSharpFunc<Field, Field>> newField, bool groupsInRowOrder)
+        {
+            Field[] fields = dataset.Fields;
+            Field[] groupFields = DatasetModule.TrySelectFields(groupColumns, fields);
+            int[][] groups = RowGrouping.groupColumns(DatasetModule.length(fields), token, FieldModule.selectCompressedColumns(groupFields));
+            if (groupsInRowOrder)
+            {
+                groups = groups.OrderBy(g => g.Length == 0 ? int.MaxValue : g[0]).ToArray();
+            }
+            int[] firstRows = groups.Where(g => g.Length > 0).Select(g => g[0]).ToArray();
+            List<Field> result = new List<Field>(DatasetModule.Build(token, firstRows, groupFields));
+            foreach (AggregateColumn column in columns)
+            {
+                Field source = DatasetModule.SelectField(column.ColumnName, fields);
+                Field aggregated = buildAggregateField(token, column, source, groups);
+                ColumnFormat format = column.AggregationMode.IsCount || column.AggregationMode.IsConcatenate ? ColumnFormat.NoFormat : source.MetaColumn.Format;
+                result.Add(FSharpFunc<ColumnFormat, Field>.InvokeFast(newField, format, aggregated));
+            }
+            return Tuple.Create(groups, result.ToArray());
+        }
+
+        /// <summary>RunAggregate with the groups in the order of their first rows.</summary>
+        public static Tuple<int[][], Field[]> Execute(Dataset dataset, AggregateColumn[] columns, IEnumerable<string> groupColumns, CancellationToken token, FSharpFunc<ColumnFormat, FSharpFunc<Field, Field>> newField)
+        {
+            return RunAggregate(dataset, columns, groupColumns, token, newField, true);
+        }
+    }
+}
