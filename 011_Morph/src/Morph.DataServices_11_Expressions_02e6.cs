@@ -3,7 +3,7 @@ using Morph.FSContracts;
 using System;
 using System.Diagnostics;
 
-internal static class MathConstants
+internal static partial class MathConstants
 {
   /// <summary>
   /// Built once as a number cell.

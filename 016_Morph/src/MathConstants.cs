@@ -7,7 +7,7 @@ using System.Runtime.CompilerServices;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 
-internal static class MathConstants {
+internal static partial class MathConstants {
 	[CompilerGenerated]
 	[DebuggerBrowsable(DebuggerBrowsableState.Never)]
 	internal static readonly double Log2;
