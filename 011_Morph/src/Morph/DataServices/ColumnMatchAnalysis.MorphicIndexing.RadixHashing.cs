@@ -16,7 +16,7 @@ namespace Morph.DataServices {
   /// </summary>
   [Serializable]
   [AllowNullLiteral]
-  public class ComperssedColumnRowEq {
+  public partial class ComperssedColumnRowEq {
     
     internal Cell[] baseVocabulary;
     
