@@ -1,0 +1,37 @@
+using System;
+using System.Linq;
+using Morph.DataServices.Expressions.Library.Evaluation.Functions;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.DataServices;
+
+// The date family of the formula functions, over rows of text, as the evaluator calls it. The parser
+// and the function table are still out of the build (FunctionTable waits on the FunctionLibrary
+// tables, the compiler on CompileHelpers), so the functions are called directly. DATE with a blank
+// format detects the format of each text through DateTimeHelper.
+public class FormulaDateFunctionsTests
+{
+    [Fact]
+    public void Date_without_a_format_detects_the_format_of_each_row()
+    {
+        var rows = new[] { "2024-03-31", "31.01.2024", "not a date" };
+
+        var dates = rows.Select(t => FunctionsDateTime.funDate(Cell.NewText(t), Cell.Nothing)).ToArray();
+
+        Assert.Equal(Cell.NewNumber(Convert.ToDecimal(new DateTime(2024, 3, 31).ToOADate())), dates[0]);
+        Assert.Equal(Cell.NewNumber(Convert.ToDecimal(new DateTime(2024, 1, 31).ToOADate())), dates[1]);
+        Assert.True(dates[2].IsError);
+        Assert.Equal(Cell.NewNumber(2024m), FunctionsDateTime.funYear(dates[0]));
+        Assert.Equal(Cell.NewText("yyyy-MM-dd"), FunctionsDateTime.funDetectFormat(Cell.NewText(rows[0])));
+    }
+
+    // 01/02/2024 reads as 1 February and as 2 January: DATE refuses it, ISTEXTDATE still takes it.
+    [Fact]
+    public void A_day_and_month_that_both_fit_make_no_date()
+    {
+        Assert.Equal(Cell.NewError("Ambiguous date format."), FunctionsDateTime.funDate(Cell.NewText("01/02/2024"), Cell.Nothing));
+        Assert.Equal(Cell.NewBoolean(true), FunctionsDateTime.funIsTextDate(Cell.NewText("01/02/2024")));
+        Assert.Equal(Cell.NewBoolean(false), FunctionsDateTime.funIsTextDate(Cell.NewText("not a date")));
+    }
+}
