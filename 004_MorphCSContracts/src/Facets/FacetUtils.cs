@@ -1,6 +1,7 @@
 using Morph.DataServices;
 using Morph.DataServices.Aux;
 using Morph.DataServices.Profiling;
+using Morph.FSContracts.Profiling.Views;
 using Morph.FSContracts;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,5 @@
 using Morph.DataServices.Profiling;
+using Morph.FSContracts.Profiling.Views;
 
 namespace Morph.CSContracts.Facets;
 

@@ -2,6 +2,7 @@ using System;
 using Morph.DataServices.Aux;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
+using Morph.FSContracts.Profiling.Views;
 using System.Linq.Expressions;
 using System.Threading;
 using Microsoft.FSharp.Collections;
