@@ -10,6 +10,7 @@ using global::Morph.DataServices.Expressions.Library.Compilation;
 using assignStmt = global::Morph.DataServices.Expressions.Parsing.Statement.Assign;
 using assumeStmt = global::Morph.DataServices.Expressions.Parsing.Statement.Assume;
 using datasetExprs = global::Morph.DataServices.Expressions.Compilation.DatasetExpressions;
+using CompileHelpers = global::Morph.DataServices.Expressions.Library.Compilation.CompileHelpers;
 
 namespace Morph.DataServices.Expressions.Compilation {
     /// <summary>
@@ -473,7 +474,7 @@ namespace Morph.DataServices.Expressions.Compilation {
             ExpressionBlock block = Compiler.CompileWithFields(expressionContext.contextDataset.Value, metaInfo, parameters, formula);
             // The result expression is appended last because a block's value is its final
             // expression. The assignments and checks run before it in list order.
-            FSharpList<Expression> expressions = Operators.op_Append<Expression>(block.assignExpressions, FSharpList<Expression>.Cons(block.resultExpression, FSharpList<Expression>.Empty));
+            FSharpList<Expression> expressions = global::Microsoft.FSharp.Core.Operators.op_Append<Expression>(block.assignExpressions, FSharpList<Expression>.Cons(block.resultExpression, FSharpList<Expression>.Empty));
             BlockExpression body = Expression.Block(block.declaredVariables, expressions);
             // The parameter order here must match Func<int, Dataset, Cell>, which means row index
             // first and dataset second, not the order used in LambdaParameters.
@@ -486,7 +487,7 @@ namespace Morph.DataServices.Expressions.Compilation {
         /// </summary>
         public static Func<Cell> compileGlobal(global::Morph.DataServices.Expressions.Parsing.ParsedFormula formula) {
             ExpressionBlock block = Compiler.CompileFormula(null, formula);
-            FSharpList<Expression> expressions = Operators.op_Append<Expression>(block.assignExpressions, FSharpList<Expression>.Cons(block.resultExpression, FSharpList<Expression>.Empty));
+            FSharpList<Expression> expressions = global::Microsoft.FSharp.Core.Operators.op_Append<Expression>(block.assignExpressions, FSharpList<Expression>.Cons(block.resultExpression, FSharpList<Expression>.Empty));
             BlockExpression body = Expression.Block(block.declaredVariables, expressions);
             return Expression.Lambda<Func<Cell>>(body, Array.Empty<ParameterExpression>()).Compile();
         }

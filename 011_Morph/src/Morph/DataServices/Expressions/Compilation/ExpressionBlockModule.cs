@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 
 namespace Morph.DataServices.Expressions.Compilation
 {
-    public static class ExpressionBlockModule
+    public static partial class ExpressionBlockModule
     {
         /// <summary>
         /// Expression.Assign throws if expr's type cannot be assigned to Cell.
