@@ -11,7 +11,7 @@ namespace Morph.DataServices.Expressions
   public sealed class FormulaContext : global::System.IEquatable<FormulaContext>, global::System.Collections.IStructuralEquatable, global::System.IComparable<FormulaContext>, global::System.IComparable, global::System.Collections.IStructuralComparable
   {
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
-    internal Morph.FSContracts.Project contextProject;
+    internal Morph.FSContracts.Types.Project contextProject;
 
     [global::System.Diagnostics.DebuggerBrowsable(global::System.Diagnostics.DebuggerBrowsableState.Never)]
     internal global::Microsoft.FSharp.Collections.FSharpList<Morph.DataServices.Expressions.ModuleLocation> contextCallStack;
@@ -39,7 +39,7 @@ namespace Morph.DataServices.Expressions
     /// callerTable, callerBlock or userIdentity means absent. A null callerModule is tolerated by
     /// hashing and equality.
     /// </summary>
-    public FormulaContext(global::Morph.FSContracts.Project project, global::Microsoft.FSharp.Collections.FSharpList<Morph.DataServices.Expressions.ModuleLocation> callStack, global::Microsoft.FSharp.Collections.FSharpMap<string, global::Microsoft.FSharp.Core.FSharpOption<Morph.FSContracts.Cell>> parameters, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpMap<string, FormulaFieldInfo>> dataset, string callerModule, global::Microsoft.FSharp.Core.FSharpOption<string> callerTable, global::Microsoft.FSharp.Core.FSharpOption<string> callerBlock, global::Microsoft.FSharp.Core.FSharpOption<string> userIdentity)
+    public FormulaContext(global::Morph.FSContracts.Types.Project project, global::Microsoft.FSharp.Collections.FSharpList<Morph.DataServices.Expressions.ModuleLocation> callStack, global::Microsoft.FSharp.Collections.FSharpMap<string, global::Microsoft.FSharp.Core.FSharpOption<Morph.FSContracts.Cell>> parameters, global::Microsoft.FSharp.Core.FSharpOption<global::Microsoft.FSharp.Collections.FSharpMap<string, FormulaFieldInfo>> dataset, string callerModule, global::Microsoft.FSharp.Core.FSharpOption<string> callerTable, global::Microsoft.FSharp.Core.FSharpOption<string> callerBlock, global::Microsoft.FSharp.Core.FSharpOption<string> userIdentity)
     {
       contextProject = project;
       contextCallStack = callStack;
@@ -56,7 +56,7 @@ namespace Morph.DataServices.Expressions
     /// 7 in the constructor's argument order.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
-    public  global::Morph.FSContracts.Project Project
+    public  global::Morph.FSContracts.Types.Project Project
     {
       [global::System.Diagnostics.DebuggerNonUserCode]
       get

@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using Microsoft.FSharp.Core;
 
-namespace Morph.FSContracts
+namespace Morph.FSContracts.Types
 {
     /// <summary>
     /// What a formula knows of the project it runs in: the project file's path and name, and the
