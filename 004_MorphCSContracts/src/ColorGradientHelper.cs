@@ -48,31 +48,31 @@ namespace Morph.CSContracts
             // ColorGradient constructor set it.
             if (data.Attribute("startColor") != null)
             {
-                var val = Util.XmlUtil.GetXAttributeValue(data, "startColor", fallbackToNodeContent: true, doImport: false);
+                var val = Util.XmlUtil.GetXAttributeValue(data, "startColor", true, false);
                 var color = ColorStruct.Deserialize(val);
                 res.StartColor = color;
             }
 
             if (data.Attribute("endColor") != null)
             {
-                var val = Util.XmlUtil.GetXAttributeValue(data, "endColor", fallbackToNodeContent: true, doImport: false);
+                var val = Util.XmlUtil.GetXAttributeValue(data, "endColor", true, false);
                 var color = ColorStruct.Deserialize(val);
                 res.EndColor = color;
             }
 
             if (data.Attribute("centerValue") != null)
             {
-                res.CenterValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "centerValue", defaultValue: null);
+                res.CenterValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "centerValue");
             }
 
             if (data.Attribute("minValue") != null)
             {
-                res.FixedMinValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "minValue", defaultValue: null);
+                res.FixedMinValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "minValue");
             }
 
             if (data.Attribute("maxValue") != null)
             {
-                res.FixedMaxValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "maxValue", defaultValue: null);
+                res.FixedMaxValue = Util.XmlUtil.GetXAttributeDecimalValue(data, "maxValue");
             }
 
             return res;
@@ -86,12 +86,12 @@ namespace Morph.CSContracts
 
             if (colorGradient.StartColor.IsSome())
             {
-                Util.XmlUtil.AddStringAttribute(res, "startColor", colorGradient.StartColor.Value.Serialize(), doExport: false);
+                Util.XmlUtil.AddStringAttribute(res, "startColor", colorGradient.StartColor.Value.Serialize(), false);
             }
 
             if (colorGradient.EndColor.IsSome())
             {
-                Util.XmlUtil.AddStringAttribute(res, "endColor", colorGradient.EndColor.Value.Serialize(), doExport: false);
+                Util.XmlUtil.AddStringAttribute(res, "endColor", colorGradient.EndColor.Value.Serialize(), false);
             }
 
             if (colorGradient.CenterValue.IsSome())

@@ -479,23 +479,23 @@ namespace Morph.CSContracts.Actions
                 if (format.HasValue)
                 {
                     metaColumn.Format = format.Value;
-                    metaColumn.FormatOrigin = FormatOrigin.Specified;
+                    metaColumn.FormatOrigin = FormatOrigin.Action;
                 }
                 else
                 {
                     metaColumn.Format = TypeDetector.SuggestNumberFormat(field);
-                    metaColumn.FormatOrigin = FormatOrigin.Suggested;
+                    metaColumn.FormatOrigin = FormatOrigin.Autodetected;
                 }
             }
-            else if (format.HasValue && metaColumn.FormatOrigin <= FormatOrigin.Specified)
+            else if (format.HasValue && metaColumn.FormatOrigin <= FormatOrigin.Action)
             {
                 metaColumn.Format = format.Value;
-                metaColumn.FormatOrigin = FormatOrigin.Specified;
+                metaColumn.FormatOrigin = FormatOrigin.Action;
             }
-            else if (metaColumn.FormatOrigin == FormatOrigin.Suggested && metaColumn.Format == default(ColumnFormat))
+            else if (metaColumn.FormatOrigin == FormatOrigin.Autodetected && metaColumn.Format == default(ColumnFormat))
             {
                 metaColumn.Format = TypeDetector.SuggestNumberFormat(field);
-                metaColumn.FormatOrigin = FormatOrigin.Suggested;
+                metaColumn.FormatOrigin = FormatOrigin.Autodetected;
             }
             // A null note keeps the existing note, so a note is never cleared here.
             if (note != null)

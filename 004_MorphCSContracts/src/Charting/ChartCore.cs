@@ -2,6 +2,7 @@ using Morph.CSContracts.Charting;
 using Morph.CSContracts.Colors;
 using Morph.CSContracts.Converters;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Morph.FSContracts.AggregationTypes;
@@ -351,7 +352,7 @@ namespace Morph.CSContracts.Charting
                     return AggregationMode.Max;
                 case Aggregation.Count:
                     return AggregationMode.NewCount(false);
-                case Aggregation.Count_Distinct:
+                case Aggregation.CountDistinct:
                     return AggregationMode.NewCount(true);
                 case Aggregation.Average:
                     return AggregationMode.Average;

@@ -6,7 +6,7 @@ namespace Morph.CSContracts.Errors
 	/// <summary>
 	/// Describes an error that can occur while using (evaluating) an OpenRefine recipe
 	/// </summary>
-	public abstract class RuntimeEvent
+	public abstract partial class RuntimeEvent
 	{
 		private Location _location;
 		private string _message = string.Empty;

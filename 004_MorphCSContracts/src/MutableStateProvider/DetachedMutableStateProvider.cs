@@ -108,7 +108,7 @@ public class DetachedMutableStateProvider : MutableStateProviderBase
     /// <param name="allowCache">Include cached information from previous calls if that is available</param>
     /// <param name="token">Cancellation token.</param>
     /// <returns>Clone of IntegrationState, or null if state doesn't exist.</returns>
-    public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string? dynamicId, bool allowCache, CancellationToken token)
+    public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string? dynamicId, bool allowCache, CancellationToken token) where TMutableState : class
     {
         Loggers.MutableState.Verbose("GetState {connectorId} {typeName} with dynamic id {dynamicId}", LogTools.ObfuscateIfVerbose(connectorId), LogTools.ObfuscateIfVerbose(typeof(TMutableState).Name), LogTools.ObfuscateIfVerbose(dynamicId));
 
@@ -161,7 +161,7 @@ public class DetachedMutableStateProvider : MutableStateProviderBase
     /// <param name="token">Cancellation token.</param>
     /// <returns>List of tuples containing dynamic ID and found state clone.</returns>
     public override Task<List<Tuple<string, TMutableState?>>> GetStates<TMutableState>(Guid connectorId, string[] dynamicIds,
-        bool allowCache, CancellationToken token)
+        bool allowCache, CancellationToken token) where TMutableState : class
     {
         // There is one entry per requested id, in input order. Repeated ids repeat their entry,
         // and missing ids are paired with default(TMutableState).

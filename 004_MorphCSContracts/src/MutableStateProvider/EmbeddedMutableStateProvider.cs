@@ -1,3 +1,4 @@
+using Morph.CSContracts.MutableStates;
 namespace Morph.CSContracts.MutableStateProvider;
 
 /// <summary>
@@ -49,7 +50,7 @@ public class EmbeddedMutableStateProvider : MutableStateProviderBase
     /// <returns>Never returns - always throws exception.</returns>
     /// <exception cref="Exception">Always thrown as embedded providers don't support state operations.</exception>
     public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string? dynamicId, bool allowCache,
-        CancellationToken token)
+        CancellationToken token) where TMutableState : class
     {
         // Every data operation throws a plain Exception with the same message. Callers cannot
         // catch a narrower type to tell this case apart.
@@ -86,7 +87,7 @@ public class EmbeddedMutableStateProvider : MutableStateProviderBase
     /// <returns>Never returns - always throws exception.</returns>
     /// <exception cref="Exception">Always thrown as embedded providers don't support state operations.</exception>
     public override Task<List<Tuple<string, TMutableState?>>> GetStates<TMutableState>(Guid connectorId, string[] dynamicIds,
-        bool allowCache, CancellationToken token)
+        bool allowCache, CancellationToken token) where TMutableState : class
     {
         // Throws even for an empty dynamicIds array.
         throw new Exception("Cannot access a state on embedded mutable state provider");

@@ -32,7 +32,7 @@ namespace Morph.CSContracts.MutableStateProvider
         {
             return Task.FromResult(false);
         }
-        public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string dynamicId, bool allowCache, CancellationToken token)
+        public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string dynamicId, bool allowCache, CancellationToken token) where TMutableState : class
         {
             // allowCache has no effect in this provider. Every read goes to the database.
             return base.GetState<TMutableState>(MutableStateCompositeKey.ForMutableStateType<TMutableState>(connectorId, dynamicId), token);
@@ -105,7 +105,7 @@ namespace Morph.CSContracts.MutableStateProvider
             Loggers.MutableState.Verbose("Deleting state with {stateKey}, softDelete?{softDelete}, rowVersion {rowVersion}", LogTools.ObfuscateIfVerbose(stateKey?.ToString()), softDelete, requiredRowVersion);
             return await repository.DeleteState(stateKey, softDelete, requiredRowVersion, token);
         }
-        protected override async Task<(List<Tuple<MutableStateCompositeKey, MutableState>> entries, bool hasMore)> GetStatesListPage(Guid connectorId, string typeId, string dynamicIdPrefix, int startOffset, int maxCount, CancellationToken token)
+        protected override async Task<(List<Tuple<MutableStateCompositeKey, MutableState>>, bool hasMore)> GetStatesListPage(Guid connectorId, string typeId, string dynamicIdPrefix, int startOffset, int maxCount, CancellationToken token)
         {
             dynamicIdPrefix ??= string.Empty;
             // The capacity of maxCount / 2 is only a starting size. The list still grows up to

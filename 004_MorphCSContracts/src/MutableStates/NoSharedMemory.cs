@@ -5,7 +5,7 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
-using static Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.MutableStateProvider;
 
 namespace Morph.CSContracts.MutableStates
 {

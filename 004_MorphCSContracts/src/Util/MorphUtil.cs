@@ -17,6 +17,22 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// True for an action enabled by the user or for the current session.
+        /// </summary>
+        public static bool IsCurrentlyEnabled(ActionEnabledState state)
+        {
+            return state == ActionEnabledState.Enabled || state == ActionEnabledState.EnabledTemporarily;
+        }
+
+        /// <summary>
+        /// True for an action the user disabled; only this state is saved with the project.
+        /// </summary>
+        public static bool IsPersistentlyDisabled(ActionEnabledState state)
+        {
+            return state == ActionEnabledState.Disabled;
+        }
+
+        /// <summary>
         /// True when tblCheck is tbl or takes input, directly or through other tables, from tbl; making tbl read
         /// from tblCheck would then close a cycle.
         /// </summary>

@@ -2,17 +2,11 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Mapping;
-using Renmerix.CSContracts.ReportSettings;
-using Renmerix.CSContracts.Enums;
-using Renmerix.FSContracts.Enums;
-using Renmerix.CSContracts.Filtering;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Aux;
-using Renmerix.FSContracts;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Util;
+using Morph.FSContracts;
 
-namespace Renmerix.CSContracts.CrossTables
+namespace Morph.CSContracts.CrossTables
 {
     /// <summary>
     /// Layout settings of one cross table: row fields, column fields, metrics, totals, sort options
@@ -222,9 +216,9 @@ namespace Renmerix.CSContracts.CrossTables
 
         public void SetMetricColumnFormat(IDataset ds)
         {
-            // Reset first, so a missing dataset, metric or field yields Dimension rather than a
+            // Reset first, so a missing dataset, metric or field yields NoFormat rather than a
             // format left over from an earlier metric.
-            this.MetricColumnFormat = ColumnFormat.Dimension;
+            this.MetricColumnFormat = ColumnFormat.NoFormat;
 
             if (ds != null && Metric != null && !string.IsNullOrEmpty(Metric.ColumnName))
             {
@@ -240,7 +234,7 @@ namespace Renmerix.CSContracts.CrossTables
         /// <summary>
         /// Uses the same split as SetColumnWidth: row-field columns take the format of the dataset
         /// field at that index, and later columns take the metric format. Without a dataset every
-        /// cell is Dimension.
+        /// cell is NoFormat.
         /// </summary>
         public ColumnFormat GetCellFormat(IDataset ds, int col, int row)
         {
@@ -248,7 +242,7 @@ namespace Renmerix.CSContracts.CrossTables
             {
                 if (col <= Rows.Count - 1)
                 {
-                    IMetaColumn mc = ds.Fields[col].MetaColumn;
+                    MetaColumn mc = ds.Fields[col].MetaColumn;
                     return mc.Format;
                 }
                 else
@@ -258,7 +252,7 @@ namespace Renmerix.CSContracts.CrossTables
                 }
             }
 
-            return ColumnFormat.Dimension;
+            return ColumnFormat.NoFormat;
         }
 
         /// <summary>

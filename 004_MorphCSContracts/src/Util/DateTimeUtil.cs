@@ -1,0 +1,28 @@
+using System;
+
+namespace Morph.CSContracts.Util
+{
+    /// <summary>
+    /// Conversions of dates and times.
+    /// </summary>
+    public static class DateTimeUtil
+    {
+        /// <summary>
+        /// Milliseconds since 1970-01-01 00:00 UTC. A local time is taken as local and converted; an unspecified
+        /// kind is taken as UTC.
+        /// </summary>
+        public static long ToUnixTimestampMilliseconds(DateTime dateTime)
+        {
+            DateTime utc = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
+            return new DateTimeOffset(utc).ToUnixTimeMilliseconds();
+        }
+
+        /// <summary>
+        /// The UTC time the given milliseconds since 1970-01-01 00:00 UTC stand for.
+        /// </summary>
+        public static DateTime FromUnixTimestampMilliseconds(long milliseconds)
+        {
+            return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
+        }
+    }
+}
