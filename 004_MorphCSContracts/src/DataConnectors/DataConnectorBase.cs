@@ -295,7 +295,7 @@ public abstract class DataConnectorBase : IXmlPersistable
             // Checked again under the lock because another caller may have detached between the
             // first check and WaitAsync.
             if (GetMutableStateProvider() is DetachedMutableStateProvider) return;
-            SetMutableStateProvider(new DetachedMutableStateProvider());
+            SetMutableStateProvider(DetachedMutableStateProvider.New());
         }
         finally
         {
@@ -338,7 +338,7 @@ public abstract class DataConnectorBase : IXmlPersistable
         {
             if (GetMutableStateProvider() is DetachedMutableStateProvider) return false;
 
-            SetMutableStateProvider(new DetachedMutableStateProvider());
+            SetMutableStateProvider(DetachedMutableStateProvider.New());
             return true;
         }
         finally
@@ -394,13 +394,13 @@ public abstract class DataConnectorBase : IXmlPersistable
         await _providerLock.WaitAsync();
         try
         {
-            var all = await sourceConnector.GetMutableStateProvider().GetStatesSnapshot(sourceConnector.Id);
+            var all = await sourceConnector.GetMutableStateProvider().GetStatesSnapshot(sourceConnector.Id, CancellationToken.None);
             Loggers.MutableState.Verbose("MutableState GetStatesSnapshot: {Count} items for {SourceConnection}/{TargetConnection}", all.Count, LogTools.ObfuscateIfVerbose(sourceConnector.Id), LogTools.ObfuscateIfVerbose(Id));
             foreach (var comp in all)
             {
                 // Each state is stored under this connector's Id and keeps its DynamicId, so state
                 // from the source is re-keyed to the target.
-                await GetMutableStateProvider().SetState(comp.Value, Id, comp.Key.DynamicId);
+                await GetMutableStateProvider().SetState(comp.Value, Id, comp.Key.DynamicId, OverwriteBehavior.Overwrite, CancellationToken.None);
             }
         }
         finally

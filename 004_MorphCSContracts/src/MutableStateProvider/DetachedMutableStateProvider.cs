@@ -238,12 +238,12 @@ public class DetachedMutableStateProvider : MutableStateProviderBase
         // Collect states from the cache that match the filters
         var states = new List<Tuple<MutableStateCompositeKey, MutableState>>(maxCount / 2);
         // Skip is applied after filtering, so startOffset counts matching entries only. typeId is
-        // matched as a prefix of TypeIdOrFullTypeName.
+        // matched as a prefix of StaticTypeId.
         bool additionalRecords = false;
 
         foreach (var stateEntry in this.cache
                      .Where(kvp => kvp.Key.ConnectorId == connectorId &&
-                                   kvp.Key.TypeIdOrFullTypeName.StartsWith(typeId) &&
+                                   kvp.Key.StaticTypeId.StartsWith(typeId) &&
                                    kvp.Key.DynamicId.StartsWith(dynamicIdPrefix))
                      .Skip(startOffset))
         {

@@ -226,7 +226,6 @@ namespace Morph.CSContracts.MutableStateProvider
                                     new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated))
                                 };
                                 break;
-                            case OverwriteBehavior.OverwriteEvenSoftDeleted:
                             case OverwriteBehavior.ThrowIfExists:
                                 condition = "(MarkedForDelete IS NOT NULL)";
                                 parameters = new[]
@@ -292,8 +291,8 @@ namespace Morph.CSContracts.MutableStateProvider
                         new SQLiteParameter("@ConnectorId", key.ConnectorId.ToString()),
                         new SQLiteParameter("@DynamicId", key.ToString()),
                         new SQLiteParameter("@StateData", value),
-                        new SQLiteParameter("@RowVersion", expectedRowVersion.SerializeToString()),
-                        new SQLiteParameter("@PrevRowVersion", newRowVersion.SerializeToString()),
+                        new SQLiteParameter("@RowVersion", newRowVersion.SerializeToString()),
+                        new SQLiteParameter("@PrevRowVersion", expectedRowVersion.SerializeToString()),
                         new SQLiteParameter("@MarkedForDelete", null),
                         new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated))
                     );

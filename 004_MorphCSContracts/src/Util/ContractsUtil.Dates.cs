@@ -1,3 +1,4 @@
+using System;
 using Morph.FSContracts;
 
 namespace Morph.CSContracts.Util
@@ -28,6 +29,20 @@ namespace Morph.CSContracts.Util
         public static bool IsCellOADate(Cell cell)
         {
             return cell is Cell.Number number && IsOADate(number.Item);
+        }
+
+        /// <summary>
+        /// The date and time a number cell holds as an OLE Automation date; null for any other cell or a number
+        /// outside the date range.
+        /// </summary>
+        public static DateTime? CellToDateTime(Cell cell)
+        {
+            if (cell is Cell.Number number && IsOADate(number.Item))
+            {
+                return DateTime.FromOADate((double)number.Item);
+            }
+
+            return null;
         }
     }
 }

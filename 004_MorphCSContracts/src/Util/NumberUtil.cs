@@ -104,7 +104,7 @@ namespace Morph.CSContracts.Util
             return number % 2 == 0;
         }
 
-        public static bool IsWholeNumber(decimal number)
+        public static bool IsWholeNumber(this decimal number)
         {
             return decimal.Truncate(number) == number;
         }

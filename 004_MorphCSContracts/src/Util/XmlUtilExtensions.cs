@@ -213,7 +213,10 @@ namespace Morph.CSContracts.Util
             XmlUtil.AddAttribute(el, attributeName, value);
         }
 
-        public static XAttribute CreateAttribute(this string attributeName, object value)
+        /// <summary>
+        /// The value as an attribute of the given name (Value.CreateAttribute("value")).
+        /// </summary>
+        public static XAttribute CreateAttribute(this object value, string attributeName)
         {
             return XmlUtil.CreateAttribute(attributeName, value);
         }

@@ -375,14 +375,14 @@ namespace Morph.CSContracts.CrossTables
                     !this.AddRowWithColumnTotals &&
                     !this.SortRows &&
                     string.IsNullOrEmpty(this.RowsSortColumn) &&
-                    this.RowsSortAggregation == PivotAggregation.None &&
-                    this.RowsSortOrder == SortOrder.Undefined &&
+                    this.RowsSortAggregation == default(PivotAggregation) &&
+                    this.RowsSortOrder == default(SortOrder) &&
 
                     CollectionUtil.IsListNullOrEmpty(this.Columns) &&
                     this.SelectedColumnIndex == 0 &&
                     !this.AddColumnWithRowTotals &&
                     !this.SortColumns &&
-                    this.ColumnsSortOrder == SortOrder.Undefined &&
+                    this.ColumnsSortOrder == default(SortOrder) &&
 
                     CollectionUtil.IsListNullOrEmpty(this.Metrics) &&
                     this.SelectedMetricIndex == 0 &&

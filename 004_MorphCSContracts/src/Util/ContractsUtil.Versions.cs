@@ -1,0 +1,18 @@
+using System.Reflection;
+using Morph.CSContracts.Attributes;
+
+[assembly: AnalysisViewVersion("1")]
+
+namespace Morph.CSContracts.Util
+{
+    public static partial class ContractsUtil
+    {
+        /// <summary>
+        /// The version of the analysis view format this program writes (the assembly's AnalysisViewVersion).
+        /// </summary>
+        public static string GetAnalysisViewVersion()
+        {
+            return typeof(ContractsUtil).Assembly.GetCustomAttribute<AnalysisViewVersionAttribute>()?.Version ?? string.Empty;
+        }
+    }
+}
