@@ -4,7 +4,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Formulas;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 using Morph.CSContracts.DataConnectors;

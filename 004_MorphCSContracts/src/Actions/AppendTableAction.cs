@@ -2,12 +2,9 @@ namespace Morph.CSContracts.Actions;
 
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.Extensions.Algorithm;
-using Morph.Extensions.Types;
 using System.Xml.Linq;
 
 
@@ -17,7 +14,7 @@ using System.Xml.Linq;
 [DisplayName(010_000_235)] // $Append another table$
 [HelpTopic("append")]
 [MiniHelp(010_000_236)]
-[ActionCategory( ActionCategories.Transform_Basic )]
+[ActionCategory( "Transform", "Basic" )]
 [ActionCapability(ActionCapability.AppendColumns)]
 [ActionCapability(ActionCapability.AppendRows)]
 public class AppendTableAction: ActionBase

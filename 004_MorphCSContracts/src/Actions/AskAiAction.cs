@@ -2,15 +2,12 @@ namespace Morph.CSContracts.Actions;
 
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
-using Morph.Extensions.Types;
 using System.Xml.Linq;
 using Morph.CSContracts.DataConnectors;
-using Morph.Extensions.Algorithm;
 using Morph.DataServices;
 
 /// <summary>
@@ -19,7 +16,7 @@ using Morph.DataServices;
 [DisplayName(250_000_048)] // $Ask AI$
 [HelpTopic("chatgpt")]
 [MiniHelp(250_000_049)]
-[ActionCategory( ActionCategories.Workflow_Cloud )] 
+[ActionCategory( "Workflow", "App/Cloud" )] 
 [ActionCapability(ActionCapability.AskAI)]
 public class AskAiAction: ActionBase, 
   IActionWithDataConnector<OpenAiDataConnectorBase>

@@ -1,8 +1,6 @@
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSContracts.Repositories;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Attributes;

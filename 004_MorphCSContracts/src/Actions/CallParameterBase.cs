@@ -4,8 +4,6 @@ using System.Linq;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSContracts.Repositories;
 using System.Xml.Linq;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;

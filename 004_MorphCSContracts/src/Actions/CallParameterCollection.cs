@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSContracts.Repositories;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Attributes;

@@ -9,7 +9,6 @@ using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
 using Res = Morph.CSContracts.Strings;
-using Morph.DataServices.Logging;
 
 namespace Morph.CSContracts.Actions
 {

@@ -1,11 +1,9 @@
 using System.Xml.Linq;
-using Morph.CSContracts.ActionProperties;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
-using Morph.FSContracts.Commands;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 

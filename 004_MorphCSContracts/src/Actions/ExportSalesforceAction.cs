@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Commands.DbCommands;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;

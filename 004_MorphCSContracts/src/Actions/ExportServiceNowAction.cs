@@ -1,10 +1,8 @@
-using Morph.CSContracts.Activities;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Extensions;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 using Table = Morph.CSContracts.Documentation.Table;

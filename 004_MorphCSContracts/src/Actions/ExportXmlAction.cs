@@ -6,7 +6,6 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.TableDefinitions;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Actions {

@@ -5,9 +5,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Attributes;
 using Morph.DataServices.Expressions;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Connectors;
-using Morph.CSContracts.UI;
-using Morph.CSContracts.Containers;
 using Morph.CSContracts.Capabilities;
 
 namespace Morph.CSContracts.Actions;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Cells;
+using Morph.CSContracts.Entities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;

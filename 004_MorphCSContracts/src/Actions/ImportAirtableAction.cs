@@ -2,7 +2,6 @@ using System.Xml.Linq;
 
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Serialization;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;

@@ -6,10 +6,8 @@ using System.Xml.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Serialization;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Project;
-using Morph.CSContracts.FileConnectors;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 

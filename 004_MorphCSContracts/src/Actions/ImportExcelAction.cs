@@ -8,13 +8,10 @@ namespace Morph.CSContracts.Actions
   using Morph.CSContracts.Util;
   using Morph.CSContracts.Errors;
   using Morph.CSContracts.Documentation;
-  using Morph.CSContracts.Variables;
-  using Morph.CSContracts.Config;
   using Morph.CSContracts.Attributes;
   using Morph.CSContracts.Capabilities;
   using Morph.CSContracts.Parameters;
   using Morph.CSContracts.DataConnectors;
-  using Morph.CSContracts.Interfaces;
 
 
 
@@ -404,7 +401,7 @@ namespace Morph.CSContracts.Actions
     {
       // The second placeholder depends on single file or folder mode. The text from
       // InputFileDefinition is added right after it.
-      step.Description.AddText(string.Format("Import {0} from {1}", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, "column") + " from", (InputFileDefinition.Mode == InputFileDefinitionMode.SingleFile) ? "File" : "spreadsheets located in the folder, whose path is given by"), null);
+      step.Description.AddText(string.Format("Import {0} from {1}", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, "column") + " from", (InputFileDefinition.Mode == InputFileDefinitionMode.Single) ? "File" : "spreadsheets located in the folder, whose path is given by"), null);
       InputFileDefinition.GenerateDocumentation(step, "These are the path and name of the spreadsheet.");
       if (!LoadAllColumns)
       {

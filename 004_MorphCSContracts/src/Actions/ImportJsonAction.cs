@@ -1,4 +1,3 @@
-using Morph.CSContracts.Annotations;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;

@@ -8,7 +8,6 @@ using Morph.CSContracts.Constants;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 

@@ -6,14 +6,11 @@ using Morph.CSContracts.Attributes;
 using System.ComponentModel;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
-using Parameter = Morph.CSContracts.Parameters.Parameter;
 using ParameterCollection = Morph.CSContracts.Parameters.ParameterCollection;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Salesforce;
 using Morph.DataServices;
 using List = Morph.CSContracts.Documentation.List;
-using glb = Morph.CSContracts.Global;
 using Morph.CSContracts.Actions.Salesforce;
 
 namespace Morph.CSContracts.Actions

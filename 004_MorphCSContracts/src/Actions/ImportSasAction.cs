@@ -2,7 +2,6 @@ using Morph.DataServices;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using glb = Morph.CSContracts.Global;
 using Morph.CSContracts.Attributes;
 using System.ComponentModel;
 using Morph.CSContracts.Capabilities;

@@ -1,6 +1,5 @@
 using System.Linq;
 using System.Collections.Generic;
-using Morph.CSContracts.Utils;
 
 namespace Morph.CSContracts.Actions
 {

@@ -3,7 +3,6 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Graphs;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;

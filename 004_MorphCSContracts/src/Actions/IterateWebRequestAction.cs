@@ -4,8 +4,6 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Inputs;
-using Morph.CSContracts.Inputs.Exceptions;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 

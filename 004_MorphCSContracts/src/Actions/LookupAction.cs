@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using Morph.FSContracts;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Messaging;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
 

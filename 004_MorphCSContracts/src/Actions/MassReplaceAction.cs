@@ -1,11 +1,9 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts.Util;
 using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Capabilities;
-using dw = Morph.CSContracts.Localization.DisplayText;
 
 namespace Morph.CSContracts.Actions
 {

@@ -3,12 +3,10 @@ using Morph.CSContracts.Attributes;
 using System;
 using System.Xml.Linq;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Capabilities;
-using dw = Morph.CSContracts.Localization.DisplayText;
 
 namespace Morph.CSContracts.Actions
 {

@@ -1,6 +1,5 @@
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts.Localization;
 using System.Linq;
 

@@ -2,7 +2,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Localization;
 

@@ -3,7 +3,6 @@ using Morph.CSContracts.Util;
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Localization;
 

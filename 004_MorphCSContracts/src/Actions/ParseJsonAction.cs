@@ -17,7 +17,7 @@ namespace Morph.CSContracts.Actions
     [DisplayName("Parse JSON")]
     [HelpTopic("parsejson")]
     [MiniHelp("Parse one or more JSONs into a tabular dataset.")]
-    [ActionCategory(ActionCategories.Transform, ActionCategories.Web)]
+    [ActionCategory("Transform", "Web")]
     [ActionCapability(ActionCapability.ParseJson)]
     [LogicOwner(CodeOwners.Andrew_Wellazo)]
     public class ParseJsonAction : ActionBase, IActionWithInitializableColumn

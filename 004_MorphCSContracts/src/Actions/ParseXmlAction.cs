@@ -19,7 +19,7 @@ namespace Morph.CSContracts.Actions
     [DisplayName("Parse XML")]
     [HelpTopic("parsexml")]
     [MiniHelp("Parse XML data into a tabular dataset.")]
-    [ActionCategory(ActionCategories.Transform, ActionCategories.Web)]
+    [ActionCategory("Transform", "Web")]
     [ActionCapability(ActionCapability.ParseXml)]
     [LogicOwner(CodeOwners.Andrew_Wellazo)]
     public class ParseXmlAction : ActionBase, IActionWithInitializableColumn, IActionWithDecimalSeparator

@@ -5,7 +5,6 @@ namespace Morph.CSContracts.Actions
 	using System.Xml.Linq;
 	using Morph.CSContracts.Documentation;
 	using Morph.CSContracts.Errors;
-	using Morph.CSContracts.Metadata;
 	using Morph.CSContracts.Parameters;
 	using Morph.CSContracts.Util;
 

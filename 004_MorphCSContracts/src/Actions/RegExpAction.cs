@@ -3,10 +3,8 @@ using System.Xml.Linq;
 using System.Text.RegularExpressions;
 
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Expressions;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.DataServices;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Errors;
 

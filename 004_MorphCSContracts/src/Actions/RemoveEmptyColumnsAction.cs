@@ -2,10 +2,8 @@ using System;
 using System.Xml.Linq;
 
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Expressions;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.DataServices;
 using Morph.CSContracts.Attributes;
 
 namespace Morph.CSContracts.Actions

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.DataServices;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Errors;
 

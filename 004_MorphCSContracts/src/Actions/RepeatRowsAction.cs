@@ -5,8 +5,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.DataServices.Aux.XLFUtil.Extensions;
-using Morph.DataServices.Aux.XLFUtil;
 
 namespace Morph.CSContracts.Actions
 {

@@ -8,8 +8,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
-using Morph.DataServices.Aux.XLFUtil.Extensions;
-using Morph.DataServices.Aux.XLFUtil;
 using Morph.FSContracts;
 
 namespace Morph.CSContracts.Actions

@@ -7,7 +7,6 @@ using Morph.CSContracts.Documentation;
 using Paragraph=Morph.CSContracts.Documentation.Paragraph;
 using Text=Morph.CSContracts.Documentation.Text;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.DataConnectors;
 
 namespace Morph.CSContracts.Actions

@@ -4,7 +4,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.DataConnectors;
 
 namespace Morph.CSContracts.Actions

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Capabilities;

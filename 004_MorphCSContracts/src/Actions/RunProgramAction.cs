@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Attributes;
@@ -10,9 +9,7 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataServices;
 using Morph.DataServices.Aux;
-using Morph.DataServices.DTOs;
 using Morph.DataServices.Expressions;
-using Morph.DataServices.IO;
 
 namespace Morph.CSContracts.Actions;
 

@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using System.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Capabilities;

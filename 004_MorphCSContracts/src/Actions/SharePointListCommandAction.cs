@@ -2,7 +2,6 @@ using System;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;

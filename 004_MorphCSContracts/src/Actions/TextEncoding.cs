@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Xml.Linq;
-using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Actions

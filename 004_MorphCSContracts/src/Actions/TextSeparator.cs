@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Actions

@@ -1,11 +1,9 @@
 using System;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Serialization;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 

@@ -3,7 +3,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Engine;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.DataServices.Expressions;

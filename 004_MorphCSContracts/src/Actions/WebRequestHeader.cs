@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Xml.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Hashing;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 

@@ -7,7 +7,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Exceptions;
 using Morph.DataServices.Expressions;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Utilities;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;

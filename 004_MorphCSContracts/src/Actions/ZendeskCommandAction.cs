@@ -4,7 +4,6 @@ using System.Xml.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Exceptions;
-using Morph.CSContracts.Utilities;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;

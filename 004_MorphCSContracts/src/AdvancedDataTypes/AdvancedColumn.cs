@@ -7,7 +7,6 @@ using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using System.Text;
-using Morph.CSContracts.Utilities;
 
 namespace Morph.CSContracts.AdvancedDataTypes
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 
 using Morph.CSContracts.Exceptions;
-using Morph.CSContracts.Utilities;
 
 namespace Morph.CSContracts.AdvancedDataTypes
 {

@@ -1,5 +1,4 @@
 using System;
-using Morph.CSContracts.Values;
 
 namespace Morph.CSContracts.Computations;
 

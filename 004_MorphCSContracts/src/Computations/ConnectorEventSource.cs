@@ -1,4 +1,3 @@
-using Morph.CSContracts.Values;
 
 namespace Morph.CSContracts.Computations;
 

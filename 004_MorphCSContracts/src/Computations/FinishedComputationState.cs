@@ -1,4 +1,3 @@
-using Morph.CSContracts.Values;
 using System;
 
 namespace Morph.CSContracts.Computations;

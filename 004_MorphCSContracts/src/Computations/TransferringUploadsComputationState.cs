@@ -1,4 +1,3 @@
-using Morph.FSContracts.Computations;
 
 
 namespace Morph.CSContracts.Computations;

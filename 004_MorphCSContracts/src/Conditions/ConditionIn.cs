@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Xml.Linq;
 
+using Morph.CSContracts.Entities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
@@ -29,7 +30,7 @@ public class ConditionIn
     public ConditionIn()
     {
         // Values is never null after construction, and ParameterName starts empty.
-        this.values = new Morph.FSContracts.CellSet();
+        this.values = new CellSet();
         this.theParameterName = string.Empty;
     }
 

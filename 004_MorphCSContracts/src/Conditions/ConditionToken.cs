@@ -1,3 +1,10 @@
+using System.Text;
+using System.Xml.Linq;
+
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
+
 namespace Morph.CSContracts.Conditions;
 /// <summary>
 /// Leaf of the tree: one column paired with one comparison. Whenever both are set, the condition's

@@ -1,3 +1,5 @@
+using System.Text;
+
 namespace Morph.CSContracts.Conditions;
 
 public class ConditionTrue : ConditionBase

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using Morph.CSContracts.Calculations._CSContracts;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
