@@ -60,6 +60,16 @@ namespace Morph.CSContracts
         [Description("Produce error")] ProduceError,
         [Description("Convert to text")] ConvertToText
     }
+    public enum FolderColumn
+    {
+        [Description("Folder name with full path")] FolderNameWithPath,
+        [Description("Folder name only")] FolderName,
+        [Description("Date created")] DateCreated,
+        [Description("Date modified")] DateModified,
+        [Description("Read-only")] ReadOnly,
+        [Description("Created By")] CreatedBy,
+        [Description("Modified By")] ModifiedBy
+    }
     public enum GoogleDriveCommandType
     {
         [Description("List files")] ListFiles,
@@ -334,12 +344,6 @@ namespace Morph.CSContracts
         [Description("Create folder")] CreateFolder,
         [Description("Rename folder")] RenameFolder,
         [Description("Delete folder")] DeleteFolder
-    }
-    public enum MorphServerTaskType
-    {
-        [Description("List")] List,
-        [Description("Parameter")] Parameter,
-        [Description("First value")] FirstValue
     }
     public enum NaturalMergeMode
     {

@@ -14,7 +14,7 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Represents the [Call Python] action.
     /// </summary>
-    [ActionCategory(Category.Workflow, Groups.External)]
+    [ActionCategory("Workflow", "External")]
     [ActionCapability(ActionCapability.Python)]
     [DisplayName("Call Python")]
     [HelpTopic("callpython")]

@@ -13,7 +13,7 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Represents a call to another procedure or module which accepts more than one table in a module which also contains an intermediate table.
     /// </summary>
-    [ActionCategory(Category.Workflow, Groups.Internal)]
+    [ActionCategory("Workflow", "Internal")]
     [ActionCapability(ActionCapability.Call)]
     [DisplayName("Call with another table")]
     [HelpTopic("callwithanothertable")]

@@ -1,3 +1,4 @@
+using Morph.DataDrivers.PowerBi;
 using Morph.CSContracts.Util;
 using System;
 using System.Xml.Linq;

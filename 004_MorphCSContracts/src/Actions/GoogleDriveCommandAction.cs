@@ -3,7 +3,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Documentation.Meta;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Commands;

@@ -7,7 +7,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Project;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 

@@ -2,7 +2,7 @@ using System.Xml.Linq;
 
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;

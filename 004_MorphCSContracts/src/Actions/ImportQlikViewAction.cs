@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Attributes;
-using System.ComponentModel;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;

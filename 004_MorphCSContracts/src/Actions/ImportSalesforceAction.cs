@@ -3,7 +3,6 @@ using Morph.CSContracts.Capabilities;
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Attributes;
-using System.ComponentModel;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
 using ParameterCollection = Morph.CSContracts.Parameters.ParameterCollection;

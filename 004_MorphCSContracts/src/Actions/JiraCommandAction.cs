@@ -6,7 +6,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
-using static Morph.CSContracts.ActionBase;
+using static Morph.CSContracts.Actions.ActionBase;
 
 namespace Morph.CSContracts.Actions;
 

@@ -14,7 +14,7 @@ using static StringConstantsResources;
 [DisplayName("Keep duplicates")]
 [HelpTopic("keepduplicates")]
 [MiniHelp("Keep only duplicate rows based on all or selected columns.")]
-[ActionCategory(ActionCategory.Transform, ActionCategory.Filters)]
+[ActionCategory("Transform", "Filters")]
 [ActionCapability(ActionCapability.FilterData)]
 public class KeepDuplicatesAction : ActionBase
 {

@@ -14,7 +14,7 @@ using static StringConstantsResources;
 [DisplayName("Keep/remove columns")]
 [HelpTopic("keepremovecolumns")]
 [MiniHelp("Keep or remove selected columns.")]
-[ActionCategory(ActionCategory.Transform, ActionCategory.Basic)]
+[ActionCategory("Transform", "Basic")]
 [ActionCapability(ActionCapability.KeepColumns)]
 [ActionCapability(ActionCapability.RemoveColumns)]
 public class KeepRemoveColumnsAction : ActionBase

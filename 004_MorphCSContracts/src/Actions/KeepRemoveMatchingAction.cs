@@ -15,7 +15,7 @@ using static MorphUtil;
 [DisplayName("Keep/remove matching")]
 [HelpTopic("keepremovematching")]
 [MiniHelp("Keep or remove only rows with values that exist in another table.")]
-[ActionCategory(ActionCategory.Transform, ActionCategory.Filters)]
+[ActionCategory("Transform", "Filters")]
 [ActionCapability(ActionCapability.FilterData)]
 public class KeepRemoveMatchingAction : ActionBase
 {

@@ -8,6 +8,7 @@ using System;
 using Morph.CSContracts.Attributes;
 using System.Collections.Generic;
 using System.Linq;
+using DescriptionAttribute = System.ComponentModel.DescriptionAttribute;
 
 namespace Morph.CSContracts.Actions
 {
