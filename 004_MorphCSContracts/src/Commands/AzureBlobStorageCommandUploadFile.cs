@@ -1,12 +1,10 @@
 using System.Collections.Generic;
 using System.Xml.Linq;
 
-using Morph.CSContracts.AzureBlobStorage;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Types;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Capabilities;

@@ -7,7 +7,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.DataTypes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
 

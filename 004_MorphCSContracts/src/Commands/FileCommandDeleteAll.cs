@@ -2,10 +2,8 @@ using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
 using System.Security;
-using System.Windows.Controls;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
-using Morph.FSContracts.Util;
 using System.Collections.Generic;
 
 namespace Morph.CSContracts.Commands

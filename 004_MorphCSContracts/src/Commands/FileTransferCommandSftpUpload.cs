@@ -2,12 +2,10 @@ using System.Xml.Linq;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Commands.Interfaces;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Resources;
 using Morph.CSContracts.Util;
 using System.Collections.Generic;
 

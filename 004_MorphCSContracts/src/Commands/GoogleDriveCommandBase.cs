@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Commands.Interfaces;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;

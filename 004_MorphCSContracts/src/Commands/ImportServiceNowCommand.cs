@@ -6,7 +6,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Documentation.WordDocuments;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;

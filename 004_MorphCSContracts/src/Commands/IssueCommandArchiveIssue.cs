@@ -8,7 +8,6 @@ using System.Xml.Linq;
 using System;
 using Morph.CSContracts.Util;
 using System.Collections.Generic;
-using Morph.CSContracts.Enumerations;
 
 namespace Morph.CSContracts.Commands
 {

@@ -6,7 +6,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using System.Xml.Linq;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Enumerations;
 using System.Collections.Generic;
 
 namespace Morph.CSContracts.Commands

@@ -3,7 +3,6 @@ namespace Morph.CSContracts.Commands
     using System.Xml.Linq;
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Errors;
-    using Morph.CSContracts.Tokens;
     using Morph.CSContracts.Transformations;
     using Morph.CSContracts.Util;
 

@@ -6,7 +6,6 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Errors.ExtensionMethods;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 

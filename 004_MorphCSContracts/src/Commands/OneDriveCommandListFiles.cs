@@ -5,7 +5,6 @@ using System.Xml.Linq;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;

@@ -7,6 +7,7 @@ namespace Morph.CSContracts.Commands
     using Parameters;
     using Errors;
     using Documentation;
+    using Morph.DataDrivers.PowerBi;
 
     ///<summary>Represent a PowerBI filter to apply on a table, column and value</summary>
     public class PowerBiFilter: IXmlPersistable
@@ -76,7 +77,7 @@ namespace Morph.CSContracts.Commands
             }
             if (valueType == TypifiedTextNumberDateValueType.DateTime)
             {
-                return PowerBiColumnType.DateTime;
+                return PowerBiColumnType.Datetime;
             }
 
             return PowerBiColumnType.String;

@@ -1,19 +1,13 @@
 using System;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.DataDefinitions;
 using Morph.CSContracts.Parameters;
 using System.Xml.Linq;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.DataConnectorDefinitions;
-using Morph.CSContracts.DataDefinitions.Columns;
 using Morph.CSContracts.Documentation;
 
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Utility;
 using Morph.CSContracts.Capabilities;
-using Morph.FSContracts.DataDefinitions;
-using Morph.CSContracts.DataDefinitions.MetaTypes;
 
 
 namespace Morph.CSContracts.Commands

@@ -1,15 +1,12 @@
 using System;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.DataDefinitions.Columns;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
-using Morph.CSContracts.DataDefinitions;
 using System.Collections.Generic;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Utility;
 using Morph.CSContracts.Documentation;
 
 namespace Morph.CSContracts.Commands

@@ -2,14 +2,11 @@ using System;
 using System.Xml.Linq;
 using System.Collections.Generic;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.DataDefinitions;
-using Morph.CSContracts.DataDefinitions.Columns;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.FSContracts.Sharepoint;
 using Morph.CSContracts.Documentation;
 
 namespace Morph.CSContracts.Commands

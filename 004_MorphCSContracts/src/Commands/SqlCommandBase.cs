@@ -1,4 +1,3 @@
-using Morph.CSContracts.Components;
 using Morph.CSContracts.Errors;
 using Morph.FSContracts;
 using System;

@@ -5,7 +5,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.DTOs;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Properties;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Xml.Linq;
 
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Collections;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;

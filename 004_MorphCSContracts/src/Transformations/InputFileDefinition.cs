@@ -8,6 +8,7 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using System.IO;
 using System.Text.RegularExpressions;
+using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -3,6 +3,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

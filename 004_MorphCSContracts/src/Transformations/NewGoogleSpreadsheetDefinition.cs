@@ -4,6 +4,7 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using System.Collections.Generic;
 using System.Xml.Linq;
+using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -1,6 +1,5 @@
 using System;
 using Morph.CSContracts.Util;
-using System.Windows.Forms;
 using Morph.CSContracts.Errors;
 
 namespace Morph.CSContracts.Transformations

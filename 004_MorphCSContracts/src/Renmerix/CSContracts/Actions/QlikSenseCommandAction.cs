@@ -1,14 +1,14 @@
 using System;
 using System.Xml.Linq;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Commands;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Util;
-using Renmerix.DataServices;
+using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Commands;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Util;
+using Morph.DataServices;
 
-namespace Renmerix.CSContracts.Actions;
+namespace Morph.CSContracts.Actions;
 
 [ActionCategory("Workflow", new[] { "App/Cloud" })]
 [DisplayName("Qlik Sense command"), HelpTopic("qliksensecommand"), MiniHelp("Execute a Qlik Sense command remotely.")]

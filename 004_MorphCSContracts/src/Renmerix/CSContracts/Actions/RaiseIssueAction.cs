@@ -2,17 +2,17 @@ using System;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Capabilities;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.CSContracts.Util;
-using Renmerix.DataServices;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
+using Morph.DataServices;
 
-namespace Renmerix.CSContracts.Actions;
+namespace Morph.CSContracts.Actions;
 
 [ActionCategory("Workflow", new[] { "Internal" })]
 [DisplayName("Raise issue"), HelpTopic("raiseissue"), MiniHelp("Create a new issue in a board.")]

@@ -1,13 +1,13 @@
 using System.Collections.Generic;
 using System.Linq;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.CSContracts.Capabilities;
-using Renmerix.FSContracts;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Capabilities;
+using Morph.FSContracts;
 
-namespace Renmerix.CSContracts.Actions
+namespace Morph.CSContracts.Actions
 {
     /// <summary>
     /// Each pair maps a dataset column (Name1) to a Salesforce field (Name2).

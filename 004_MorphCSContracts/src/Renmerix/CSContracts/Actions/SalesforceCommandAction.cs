@@ -1,18 +1,16 @@
 using System;
 using System.Xml.Linq;
-using Renmerix.CSContracts.Commands;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Capabilities;
-using Renmerix.CSContracts.Literals;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.FSContracts;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Utility;
+using Morph.CSContracts.Commands;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.Documentation;
+using Morph.FSContracts;
+using Morph.CSContracts.Attributes;
 
-namespace Renmerix.CSContracts.Actions
+namespace Morph.CSContracts.Actions
 {
     /// <summary>
     /// Writes to Salesforce, which is why CausesSideEffects always returns true.

@@ -1,15 +1,13 @@
 using System.Linq;
-using Renmerix.FSContracts;
-using Renmerix.CSContracts.Capabilities;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Events;
-using Renmerix.CSContracts.Literals;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Documentation;
+using Morph.FSContracts;
+using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Documentation;
 
-namespace Renmerix.CSContracts.Actions
+namespace Morph.CSContracts.Actions
 {
     /// <summary>
     /// Hand-edited table whose rows are held in Dataset. It has no inputs and one output.

@@ -2,17 +2,11 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Mapping;
-using Renmerix.CSContracts.ReportSettings;
-using Renmerix.CSContracts.Enums;
-using Renmerix.FSContracts.Enums;
-using Renmerix.CSContracts.Filtering;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Aux;
-using Renmerix.FSContracts;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Util;
+using Morph.FSContracts;
 
-namespace Renmerix.CSContracts.CrossTables
+namespace Morph.CSContracts.CrossTables
 {
     /// <summary>
     /// Layout settings of one cross table: row fields, column fields, metrics, totals, sort options

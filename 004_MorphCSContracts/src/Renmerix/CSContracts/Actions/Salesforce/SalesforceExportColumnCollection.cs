@@ -1,12 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
-using Renmerix.CSContracts.Utility;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.CSContracts.Attributes;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Attributes;
 
-namespace Renmerix.CSContracts.Actions.Salesforce
+namespace Morph.CSContracts.Actions.Salesforce
 {
     /// <summary>
     /// Ordered list of export columns, saved as repeated "SalesforceExportColumn" elements.

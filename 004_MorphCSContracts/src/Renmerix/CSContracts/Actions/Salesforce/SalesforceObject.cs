@@ -1,14 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Renmerix.CSContracts.Errors;
+using Morph.CSContracts.Errors;
 using System.Xml.Linq;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Utility;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Attributes;
 
-namespace Renmerix.CSContracts.Actions.Salesforce
+namespace Morph.CSContracts.Actions.Salesforce
 {
     /// <summary>
     /// A parent or child object in a query, named by relationship and object, with the fields to

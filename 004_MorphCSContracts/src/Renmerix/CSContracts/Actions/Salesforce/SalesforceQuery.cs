@@ -1,20 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Renmerix.CSContracts.Util;
+using Morph.CSContracts.Util;
 using System.Xml.Linq;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.CSContracts.Capabilities;
-using Renmerix.CSContracts.Literals;
-using Renmerix.CSContracts.Documentation;
-using Renmerix.FSContracts;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.DataServices;
-using Renmerix.CSContracts.Utility;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.Documentation;
+using Morph.FSContracts;
+using Morph.CSContracts.Attributes;
+using Morph.DataServices;
 
-namespace Renmerix.CSContracts.Actions.Salesforce
+namespace Morph.CSContracts.Actions.Salesforce
 {
     /// <summary>
     /// Read settings for one Salesforce object: its own fields, parent and child objects with their
