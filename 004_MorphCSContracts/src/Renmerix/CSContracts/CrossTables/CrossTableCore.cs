@@ -2,11 +2,17 @@ using System;
 using System.Linq;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Errors;
-using Morph.CSContracts.Util;
-using Morph.FSContracts;
+using Renmerix.CSContracts.Errors;
+using Renmerix.CSContracts.Mapping;
+using Renmerix.CSContracts.ReportSettings;
+using Renmerix.CSContracts.Enums;
+using Renmerix.FSContracts.Enums;
+using Renmerix.CSContracts.Filtering;
+using Renmerix.CSContracts.Util;
+using Renmerix.CSContracts.Aux;
+using Renmerix.FSContracts;
 
-namespace Morph.CSContracts.CrossTables
+namespace Renmerix.CSContracts.CrossTables
 {
     /// <summary>
     /// Layout settings of one cross table: row fields, column fields, metrics, totals, sort options
