@@ -6,6 +6,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Morph.CSContracts.Entities;
 
 namespace Morph.CSContracts.Transformations
 {
