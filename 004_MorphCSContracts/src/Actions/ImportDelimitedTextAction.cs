@@ -480,7 +480,7 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
 
         // The sentence names either all columns or the count of listed columns, and either a
         // single file or a folder, depending on Mode.
-        step.Description.AddText(string.Format(CGG00, LoadAllColumns ? CGG10 : ContractsUtil.QuantityString(ColumnNames, (CGG20)) + ColumnCountSuffix, InputFileDefinition.Mode == FileOrFolder.File ? CGG30 : CGG40));
+        step.Description.AddText(string.Format(CGG00, LoadAllColumns ? CGG10 : ContractsUtil.QuantityString(ColumnNames, (CGG20)) + ColumnCountSuffix, InputFileDefinition.Mode == InputFileDefinitionMode.Single ? CGG30 : CGG40));
 
         InputFileDefinition.GenerateDocumentation(step, CGG50);
 

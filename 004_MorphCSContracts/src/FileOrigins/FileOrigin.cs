@@ -95,7 +95,7 @@ public abstract partial class FileOrigin
     throw new ArgumentNullException(nameof(data));
     }
     // A missing attribute reads as None.
-    var value = data.GetXAttributeValue(Name, emptyIsMandatoryError: false, mandatory: false);
+    var value = data.GetXAttributeValue(Name, returnEmptyStringIfNotFound: false);
     if(value == null)
     {
       return new None();
