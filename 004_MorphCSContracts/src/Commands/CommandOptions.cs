@@ -78,17 +78,6 @@ namespace Morph.CSContracts
     }
 
     /// <summary>
-    /// How a server task is named in a command: picked from the server's task list (by id), read from a
-    /// parameter, or taken from the first value of a column.
-    /// </summary>
-    public enum MorphServerTaskType
-    {
-        List,
-        Parameter,
-        FirstValue
-    }
-
-    /// <summary>
     /// Whether the enable/disable task command enables or disables the task.
     /// </summary>
     public enum MorphServerTaskEnableDisableMode
