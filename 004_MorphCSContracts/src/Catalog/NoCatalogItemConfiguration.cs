@@ -2,7 +2,6 @@
 /// for an asset.
 
 using System.Xml.Linq;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Catalog;

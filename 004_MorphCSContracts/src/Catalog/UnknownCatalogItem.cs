@@ -1,5 +1,4 @@
 using System.Xml.Linq;
-using Morph.CSContracts.Code;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Catalog

@@ -1,7 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.FSInteropInterfaces;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 

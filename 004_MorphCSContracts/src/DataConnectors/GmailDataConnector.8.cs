@@ -14,9 +14,6 @@ using Newtonsoft.Json.Linq;
 
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.Credentials;
-using Morph.CSContracts.Datasource.Email;
-using Morph.CSContracts.Datasource.OAuthUtility;
 
 using OAuth2Token = Morph.CSContracts.OAuth2.OAuth2SessionToken;
 

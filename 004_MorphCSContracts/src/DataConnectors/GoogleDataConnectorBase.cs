@@ -39,7 +39,7 @@ namespace Morph.CSContracts.DataConnectors
 
         #region fields
 
-        private Google.Apis.Auth.OAuth2.UserCredential _Credential;
+        private global::Google.Apis.Auth.OAuth2.UserCredential _Credential;
 
         /// <summary>
         /// Starts with an empty store so the store is never null before Read or setstore.
@@ -51,7 +51,7 @@ namespace Morph.CSContracts.DataConnectors
 
         #region properties
 
-        protected static readonly Google.Apis.Auth.OAuth2.ClientSecrets _DefaultClientSecrets = new Google.Apis.Auth.OAuth2.ClientSecrets()
+        protected static readonly global::Google.Apis.Auth.OAuth2.ClientSecrets _DefaultClientSecrets = new global::Google.Apis.Auth.OAuth2.ClientSecrets()
         {
             ClientId = "YOUR_GOOGLE_CLIENT_ID",
             ClientSecret = "YOUR_GOOGLE_CLIENT_SECRET"
@@ -144,7 +144,7 @@ namespace Morph.CSContracts.DataConnectors
         #region methods
 
 
-        protected Google.Apis.Util.Store.IDataStore _GetDataStore()
+        protected global::Google.Apis.Util.Store.IDataStore _GetDataStore()
         {
             return _ConnectorDataStore;
         }
@@ -167,11 +167,11 @@ namespace Morph.CSContracts.DataConnectors
         /// With a custom app, ClientId and ClientSecret are used exactly as set, even when they are
         /// empty.
         /// </summary>
-        private Google.Apis.Auth.OAuth2.ClientSecrets _GetClientSecrets()
+        private global::Google.Apis.Auth.OAuth2.ClientSecrets _GetClientSecrets()
         {
             if (this.UseCustomOAuthApp)
             {
-                return new Google.Apis.Auth.OAuth2.ClientSecrets()
+                return new global::Google.Apis.Auth.OAuth2.ClientSecrets()
                 {
                     ClientId = this.ClientId,
                     ClientSecret = this.ClientSecret
@@ -266,7 +266,7 @@ namespace Morph.CSContracts.DataConnectors
             }
         }
 
-        protected async Task<Google.Apis.Auth.OAuth2.UserCredential> _ResolveCredentialsAsync(string[] scopes,
+        protected async Task<global::Google.Apis.Auth.OAuth2.UserCredential> _ResolveCredentialsAsync(string[] scopes,
           CancellationToken cancellationToken)
         {
             this.AssureAuthorized();

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.RateLimiting;

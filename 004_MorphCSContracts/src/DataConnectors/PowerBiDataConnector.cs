@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
 

@@ -1,4 +1,3 @@
-using Morph.CSContracts.Assertions;
 using Morph.CSContracts.Documentation;
 using System;
 using System.Collections.Specialized;

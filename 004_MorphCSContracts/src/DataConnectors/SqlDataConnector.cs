@@ -5,7 +5,6 @@ using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.DataConnectors.DatabaseConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Exceptions;
-using Morph.CSContracts.Presentation.ConfigurationControls;
 using Morph.CSContracts.Util;
 using Microsoft.Data.SqlClient;
 

@@ -1,8 +1,4 @@
-using Morph.CSContracts.DataServices;
 using Morph.FSContracts;
-using Morph.FSContracts.DataServices;
-using Morph.FSContracts.DataServices.UI;
-using Morph.FSContracts.MorphUtil;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Numerics;

@@ -1,6 +1,5 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
-using Morph.FSContracts.MorphUtil;
 using System.Xml.Linq;
 
 namespace Morph.CSContracts.DataConnectors;

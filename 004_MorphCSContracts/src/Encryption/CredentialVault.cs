@@ -3,7 +3,6 @@ using System.Data.SQLite;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Encryption.Protectors;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.Server.IO;
 using Morph.CSContracts.Util;
 using Newtonsoft.Json;
 

@@ -1,4 +1,3 @@
-using Morph.CSContracts.Encryption.Providers;
 
 namespace Morph.CSContracts.Encryption
 {

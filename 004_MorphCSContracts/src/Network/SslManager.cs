@@ -5,7 +5,6 @@ using System.Net.Security;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using Morph.CSContracts.FScripting.Common;
 
 namespace Morph.CSContracts.Network
 {

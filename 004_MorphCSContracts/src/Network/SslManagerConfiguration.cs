@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Morph.CSContracts.Support;
 
 namespace Morph.CSContracts.Network
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.ServiceModel;
 using Morph.CSContracts.Catalog;
 using System.Collections.ObjectModel;
-using Morph.CSContracts.Resources;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Catalog.Commands

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Catalog.Results;

@@ -1,6 +1,5 @@
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Tableau;
 
 namespace Morph.CSContracts.Catalog.Results
 {

@@ -2,10 +2,10 @@ namespace Morph.CSContracts.DataConnectors.Cloud
 {
     using System.Collections.Concurrent;
     using System.Xml.Linq;
-    using Google.Apis.Auth.OAuth2;
-    using Google.Apis.Auth.OAuth2.Flows;
-    using Google.Apis.Auth.OAuth2.Responses;
-    using Google.Apis.Util.Store;
+    using global::Google.Apis.Auth.OAuth2;
+    using global::Google.Apis.Auth.OAuth2.Flows;
+    using global::Google.Apis.Auth.OAuth2.Responses;
+    using global::Google.Apis.Util.Store;
     using Morph.CSContracts.Attributes;
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Util;

@@ -2,11 +2,9 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors;
 
 
 
-using Morph.CSContracts.Connections;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.DataConnectors.SqlDialectsType;
-using Morph.CSContracts.Destinations;
 
 
 /// <summary>

@@ -4,7 +4,6 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.DataConnectors.SqlDialectsType;
-using Morph.CSContracts.Destinations;
 
 
 /// <summary>

@@ -5,7 +5,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataServices;
-using Morph.DataServices.Database;
 
 namespace Morph.CSContracts.Database.SqlDialects
 {

@@ -6,7 +6,6 @@ using Morph.FSContracts;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.AdvancedDataTypes;
-using Morph.CSContracts.Messaging;
 using Morph.CSContracts.Parameters;
 using static Morph.CSContracts.Util.StringUtil;
 using static Morph.CSContracts.Util.ContractsUtil;

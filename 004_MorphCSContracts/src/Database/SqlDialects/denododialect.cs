@@ -1,11 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Morph.CSContracts.Database.Definitions;
-using Morph.CSContracts.Database.Queries;
-using Morph.CSContracts.Database.Support;
-using static Morph.CSContracts.Database.Support.SqlGeneratorHelper;
-using Morph.CSContracts.Database.Sessions;
 using Morph.CSContracts.Queries;
 using Morph.DataServices;
 using Morph.CSContracts.AdvancedDataTypes;

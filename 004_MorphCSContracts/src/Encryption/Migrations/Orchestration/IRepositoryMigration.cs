@@ -1,4 +1,3 @@
-using Morph.CSContracts.Versions;
 
 namespace Morph.CSContracts.Encryption.Migrations.Orchestration
 {

@@ -4,15 +4,15 @@ using System.Data;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text;
-using Renmerix.CSContracts.AdvancedDataTypes;
-using Renmerix.CSContracts.Attributes;
-using Renmerix.CSContracts.Database;
-using Renmerix.CSContracts.Database.SqlDialects;
-using Renmerix.CSContracts.Queries;
-using Renmerix.CSContracts.Util;
-using Renmerix.DataServices;
+using Morph.CSContracts.AdvancedDataTypes;
+using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.Database.SqlDialects;
+using Morph.CSContracts.Queries;
+using Morph.CSContracts.Util;
+using Morph.DataServices;
 
-namespace Renmerix.CSContracts.Database.SqlDialects;
+namespace Morph.CSContracts.Database.SqlDialects;
 
 /// <summary>
 /// SQL Server dialect. The JSON insert-if-absent command and WriteInsertIfAbsentFromJsonRows are
