@@ -1,6 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.RateLimiting;

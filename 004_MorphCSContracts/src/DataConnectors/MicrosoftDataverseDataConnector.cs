@@ -1,6 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.RateLimiting;
 using Morph.CSContracts.Util;
@@ -14,7 +14,7 @@ namespace Morph.CSContracts.DataConnectors;
 [SystemAttribute(KnownSystem.Dataverse)]
 [UiOwner(CodeOwners.Prileren_Zaltezo)]
 [LogicOwner(CodeOwners.Prileren_Zaltezo)]
-public class MicrosoftDataverseDataConnector : DataConnectorBase, Morph.CSContracts.OAuth2.IMsalDataConnector
+public class MicrosoftDataverseDataConnector : DataConnectorBase, IMsalDataConnector
 {
     public const string ClassName = "Microsoft Dataverse";
     public const string CategoryName = "Microsoft";

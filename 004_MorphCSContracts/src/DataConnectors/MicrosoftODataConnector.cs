@@ -15,7 +15,7 @@ namespace Morph.CSContracts.DataConnectors
     /// Reset clears them together.
     /// </summary>
     [DisplayName("Microsoft Graph OData")]
-    [DataConnectorClass(ClassName, "Microsoft OData connector", CategoryName, showsOnUi: true)]
+    [DataConnectorClass(ClassName, "Microsoft OData connector", CategoryName, isEditable: true)]
     [SystemAttribute(KnownSystem.OData)]
     [UiOwner(CodeOwners.Eugene_Zaltezo)]
     [LogicOwner(CodeOwners.Eugene_Zaltezo)]

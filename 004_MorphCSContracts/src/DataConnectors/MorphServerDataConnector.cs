@@ -14,7 +14,7 @@ namespace Morph.CSContracts.DataConnectors
     /// </summary>
     [DisplayName("TordaNix Hub")]
     [SystemAttribute(KnownSystem.TordaNixServer)]
-    [DataConnectorClass(ClassName, "TordaNix Hub connector", "", showsOnUi: true)]
+    [DataConnectorClass(ClassName, "TordaNix Hub connector", "", isEditable: true)]
     public class MorphServerDataConnector : DataConnectorBase
     {
         public const string ClassName = "TordaNix Hub";

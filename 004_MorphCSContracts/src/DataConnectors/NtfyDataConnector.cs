@@ -10,7 +10,7 @@ namespace Morph.CSContracts.DataConnectors
     /// Push-notification connector settings: host name and login.
     /// </summary>
     [Attribs.DisplayName("Ntfy")]
-    [Attribs.DataConnectorClass(ClassName, "Ntfy connector", "", showsOnUi: true)]
+    [Attribs.DataConnectorClass(ClassName, "Ntfy connector", "", isEditable: true)]
     [Capabilities.SystemAttribute(Capabilities.KnownSystem.Ntfy)]
     [UiOwner(CodeOwners.Eugene_Zaltezo)]
     [LogicOwner(CodeOwners.Eugene_Zaltezo)]

@@ -12,10 +12,6 @@ namespace Morph.CSContracts.DataConnectors
 	/// <summary>
 	/// Class for connecting to Sharepoint
 	/// </summary>
-	[DataConnectorClass("Microsoft SharePoint",
-		"Microsoft SharePoint connector",
-		true)]
-	[DisplayName("Microsoft SharePoint")]
 	public partial class SharePointDataConnector : DataConnectorBase, IMsalDataConnector
 	{
 		/// <summary>

@@ -16,7 +16,7 @@ namespace Morph.CSContracts.DataConnectors
 	[SystemAttribute(KnownSystem.SharePoint)]
 	[UiOwner(CodeOwners.Prileren_Zaltezo)]
 	[LogicOwner(CodeOwners.Prileren_Zaltezo)]
-	public class SharePointDataConnector: DataConnectorBase, IMsalDataConnector, IRequiresPartition, IHasDefaultPartition, IHasAuthVersion
+	public partial class SharePointDataConnector: DataConnectorBase, IMsalDataConnector, IRequiresPartition, IHasDefaultPartition, IHasAuthVersion
 	{
 		/// <summary>
 		///     Name of the data connector class - used in XML deserialization code

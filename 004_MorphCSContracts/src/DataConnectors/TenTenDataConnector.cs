@@ -10,7 +10,7 @@ namespace Morph.CSContracts.DataConnectors
     /// 1010data client
     /// </summary>
     [HiddenFeature]
-    [DataConnectorClass(ClassName, "1010data server connector", true)]
+    [DataConnectorClass(ClassName, "1010data server connector", isEditable: true)]
     [DisplayName("1010data")]
     public class TenTenDataConnector : DataConnectorBase
     {

@@ -142,7 +142,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             return sb.ToString();
         }
 
-        public override DataTypeDefinition GetTableColumnDefaultType(ColumnType columnType)
+        public override DataTypeDefinition GetTableColumnDefaultType(Morph.DataServices.ColumnType columnType)
         {
             switch (columnType)
             {

@@ -1,0 +1,11 @@
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// How a metric shows a negative number: with a minus sign, or in parentheses.
+    /// </summary>
+    public enum NegativeNumberFormat
+    {
+        Minus,
+        Parenthesis
+    }
+}

@@ -1,0 +1,10 @@
+namespace Morph.CSContracts.DataConnectors
+{
+    /// <summary>
+    /// The Google Analytics API the connector talks to.
+    /// </summary>
+    public enum GoogleAnalyticsServiceVersion
+    {
+        AnalyticsV4
+    }
+}

@@ -1,0 +1,10 @@
+namespace Morph.CSContracts.DataConnectors
+{
+    /// <summary>
+    /// How the server connector signs in; Legacy keeps the password in the connector itself.
+    /// </summary>
+    public enum MorphServerAuthenticationType
+    {
+        Legacy
+    }
+}
