@@ -4,23 +4,12 @@ using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
-using Morph.CSContracts.Database.SqlDialects.Analyzers;
-using Morph.CSContracts.Database.XmlCodecs;
-using Morph.CSContracts.Database.XmlCodecs.DataTable;
-using Morph.CSContracts.Database.XmlCodecs.Ip2AdtCodecs;
-using Morph.CSContracts.Database.XmlCodecs.Ip2SqlCodecs;
-using Morph.CSContracts.Database.XmlCodecs.Sql2AdtCodecs;
-using Morph.CSContracts.Database.XmlCodecs.Sql2IpCodecs;
-using Morph.CSContracts.Functions;
-using Morph.CSContracts.Functions.Generic;
-using Morph.CSContracts.Messaging;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataServices.Aux;
 using Morph.DataServices;
 using Morph.FSContracts;
-using Morph.FSContracts.Messaging;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Collections.Generic;
@@ -31,10 +20,8 @@ using System.Text.Json;
 
 using DbDataReader = System.Data.Common.DbDataReader;
 using DbCommand = System.Data.Common.DbCommand;
-using Morph.CSContracts.Queries.Tiles;
 using System.Net.Sockets;
 using System.Linq;
-using Morph.CSContracts.Queries.Expressions;
 using System.Transactions;
 using System.CodeDom.Compiler;
 using DuckDB.NET.Data;
@@ -155,7 +142,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             return sb.ToString();
         }
 
-        public override DataTypeDefinition GetTableColumnDefaultType(ColumnType columnType)
+        public override DataTypeDefinition GetTableColumnDefaultType(Morph.DataServices.ColumnType columnType)
         {
             switch (columnType)
             {
