@@ -9,6 +9,11 @@ internal sealed class LicenseProviderFactory : ILicenseProviderFactory
 {
     internal EnvironmentInfo EnvironmentInfo;
 
+    internal LicenseProviderFactory(EnvironmentInfo environmentInfo)
+    {
+        EnvironmentInfo = environmentInfo;
+    }
+
     ILicenseProvider ILicenseProviderFactory.CreateProvider(LicenseConfiguration v)
     {
         if (v.IsKeyFilePath)

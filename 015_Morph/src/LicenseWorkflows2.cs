@@ -10,7 +10,7 @@ using System.Diagnostics;
 /// Each workflow wraps an already computed value in a Ply, so no step here awaits anything; the
 /// work runs when the method is called.
 /// </summary>
-internal static class LicenseWorkflows2
+internal static partial class LicenseWorkflows2
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal static FSharpOption<IEngineLicensingService> PreviewCache = null;
