@@ -17,6 +17,7 @@ using Morph.DataDrivers.Hibc;
 using Morph.DataDrivers.RepositoryProviders.Model;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.InternalModels;
 using SharedConnector = Morph.DataDrivers.RepositoryProviders.Model.SharedConnector;
 
 namespace Morph.DataDrivers.ExtendedMorphSdk

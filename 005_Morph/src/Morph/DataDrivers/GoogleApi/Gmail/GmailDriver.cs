@@ -627,7 +627,7 @@ public class GmailDriver : IDisposable
 
         switch ( fetchMode )
         {
-            case FetchEmailMode.BasedOnDate:
+            case FetchEmailMode.AfterDateTime:
                 // Dates are converted to UTC Unix seconds, the form the "after:" search operator
                 // accepts here; e.g. 2 hours before now becomes now minus 7200 seconds.
                 var afterDate = afterDateTime
