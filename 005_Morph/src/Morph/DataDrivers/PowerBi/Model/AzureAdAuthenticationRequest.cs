@@ -1,6 +1,6 @@
 using System.Runtime.CompilerServices;
 
-namespace Morph.DataDrivers.PowerBi.Model
+namespace Morph.DataDrivers.Common.Azure.Model
 {
     /// <summary>
     /// Client, tenant and scopes for an AzureAuthenticator. All default to empty, never null,

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-namespace Morph.DataDrivers.PowerBi.Model
+namespace Morph.DataDrivers.Common.Azure.Model
 {
     /// <summary>
     /// The outcome of sign-in: the serialized cache, the token and the request details. Strings
