@@ -4,6 +4,7 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.ItemSelector;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
 using System;
 using System.Collections.Generic;

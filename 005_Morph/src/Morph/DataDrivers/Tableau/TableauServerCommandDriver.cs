@@ -12,6 +12,7 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
 using Morph.DataDrivers.Tableau.RestApi.HttpClients;
 using FlowParameter = Morph.DataDrivers.Tableau.Models.FlowParameter;

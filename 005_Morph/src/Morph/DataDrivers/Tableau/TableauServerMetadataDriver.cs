@@ -10,6 +10,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 using Newtonsoft.Json.Linq;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
 

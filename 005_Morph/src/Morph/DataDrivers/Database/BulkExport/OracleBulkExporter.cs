@@ -10,6 +10,7 @@ using Morph.DataDrivers.Database.DataReaders;
 using Morph.DataDrivers.Database.Helpers;
 using Morph.DataDrivers.Database.QueryExecution;
 using Oracle.ManagedDataAccess.Client;
+using OracleDataReader = Morph.DataDrivers.Database.DataReaders.OracleDataReader;
 
 namespace Morph.DataDrivers.Database.BulkExport
 {

@@ -5,6 +5,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 
 // Helpful materials:
 // https://onlinehelp.tableau.com/current/api/rest_api/en-us/REST/rest_api.htm
