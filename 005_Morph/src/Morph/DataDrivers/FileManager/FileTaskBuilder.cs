@@ -2,7 +2,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.DataDrivers.FileManager.Locations;
-using Morph.DataDrivers.FileManager.Metadata;
 
 namespace Morph.DataDrivers.FileManager;
 

@@ -1,0 +1,10 @@
+namespace Morph.DataDrivers.FileManager;
+
+/// <summary>
+/// Element names of the opened-locations file that XmlBasedLocationRepository writes: one root
+/// element holding the serialized locations.
+/// </summary>
+internal static class XmlElementNames
+{
+    public const string OpenedLocations = "OpenedLocations";
+}
