@@ -35,7 +35,7 @@ namespace Morph.DataDrivers.Hibc
         /// The header and each item go out as separate chunks, so the server receives the dataset
         /// piece by piece rather than as one buffered blob.
         /// </summary>
-        public async Task WriteToMorphServerStreamAsync(PushStreamingConnection streamingConnection, Morph.DataDrivers.Hibc.Items.File file, CancellationToken cancellationToken)
+        public async Task WriteToMorphServerStreamAsync(PushStreamingConnection streamingConnection, Morph.DataDrivers.Hibc.File file, CancellationToken cancellationToken)
         {
             using var streamHeader = new MemoryStream();
             using (var writer = new BinaryWriter(streamHeader))
@@ -69,7 +69,7 @@ namespace Morph.DataDrivers.Hibc
         /// <summary>
         /// Checked once up front so a cancelled call never creates or truncates the target file.
         /// </summary>
-        public void WriteToFile(Morph.DataDrivers.Hibc.Items.File file, CancellationToken token)
+        public void WriteToFile(Morph.DataDrivers.Hibc.File file, CancellationToken token)
         {
             token.ThrowIfCancellationRequested();
 
@@ -88,7 +88,7 @@ namespace Morph.DataDrivers.Hibc
         /// <summary>
         /// The caller keeps ownership of the stream: it is left open after writing.
         /// </summary>
-        public void WriteToStream(Stream stream, Morph.DataDrivers.Hibc.Items.File file, bool seekToStart, 
+        public void WriteToStream(Stream stream, Morph.DataDrivers.Hibc.File file, bool seekToStart, 
             CancellationToken cancellationToken)
         {
             if (stream == null)
