@@ -1,6 +1,6 @@
 using Morph.FSContracts;
 
-namespace Morph.DataDrivers.Common.FluentIntegrators
+namespace Morph.DataDrivers.Integrators
 {
     /// <summary>
     /// Column that may first receive a value after earlier rows were already written; it back-fills

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace Morph.DataDrivers.Common.Mapping
+namespace Morph.DataDrivers.Integrators
 {
     /// <summary>
     /// Column filter: None accepts every key, while UsingColumnNames accepts only the listed names,
