@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Morph.CSContracts.Actions.ServerUserDefinition;
+using static Morph.CSContracts.Actions.ServerUserDefinition;
 using Morph.CSContracts.Boards.Issues;
 using Morph.DataDrivers.ExtendedMorphSdk;
 using Morph.DataDrivers.ExtendedMorphSdk.Dto;

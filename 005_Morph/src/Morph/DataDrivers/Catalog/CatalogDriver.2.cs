@@ -7,7 +7,7 @@ using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Morph.DataDrivers.MorphServer;
 using Morph.FSContracts;
 using Morph.FSContracts.Catalog;
-using Morph.FSContracts.Cell;
+using static Morph.FSContracts.Cell;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -8,7 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Accounting;
-using Morph.CSContracts.Actions.ServerUserDefinition;
+using static Morph.CSContracts.Actions.ServerUserDefinition;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.Boards.Issues;
 using Morph.CSContracts.Catalog;

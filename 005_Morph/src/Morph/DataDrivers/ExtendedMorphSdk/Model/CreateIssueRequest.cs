@@ -2,7 +2,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Model;
 
 using System;
 using System.Collections.Generic;
-using Morph.CSContracts.Actions.ServerUserDefinition;
+using static Morph.CSContracts.Actions.ServerUserDefinition;
 using Morph.CSContracts.Boards.Issues;
 
 /// <summary>

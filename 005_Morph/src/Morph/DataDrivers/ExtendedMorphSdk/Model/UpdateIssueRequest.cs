@@ -1,6 +1,6 @@
 using System;
 using Morph.CSContracts.Boards.Issues;
-using Morph.CSContracts.Actions.ServerUserDefinition;
+using static Morph.CSContracts.Actions.ServerUserDefinition;
 
 namespace Morph.DataDrivers.ExtendedMorphSdk.Model;
 

@@ -1,5 +1,5 @@
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Logging.Loggers;
+using static Morph.CSContracts.Logging.Loggers;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
