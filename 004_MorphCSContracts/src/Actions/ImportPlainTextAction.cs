@@ -2,11 +2,10 @@ using System.Xml.Linq;
 
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 
