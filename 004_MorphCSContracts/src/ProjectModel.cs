@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
-using Microsoft.FSharp.Collections;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Parameters;
 
 namespace Morph.CSContracts
@@ -232,37 +230,6 @@ namespace Morph.CSContracts
         }
 
         #endregion
-
-        /// <summary>
-        /// The project's documentation: the project's name as title, its note in the header, then for each module
-        /// of the run sequence (in run order) a section naming the module, followed by one section per table that
-        /// runs in it; appendices collect what the tables' steps put aside.
-        /// </summary>
-        public Document GenerateDocumentation(DataConnectorCollection sharedDataConnectors, FSharpList<Tuple<Module, Table[]>> runSequence)
-        {
-            Document document = new Document { Title = Name };
-            if (!string.IsNullOrEmpty(Note))
-            {
-                document.Header.SetAnnotation(Note);
-            }
-
-            foreach (Tuple<Module, Table[]> step in runSequence)
-            {
-                Section moduleSection = new Section("Module: " + step.Item1.Name, "module");
-                if (!string.IsNullOrEmpty(step.Item1.Note))
-                {
-                    moduleSection.SetAnnotation(step.Item1.Note);
-                }
-                document.Sections.Add(moduleSection);
-
-                foreach (Table table in step.Item2)
-                {
-                    document.Sections.Add(table.GenerateDocumentation(document.Appendices, sharedDataConnectors));
-                }
-            }
-
-            return document;
-        }
 
         public override string ToString()
         {
