@@ -76,7 +76,7 @@ namespace Morph.CSContracts
 
         public DataConnectorCollection DataConnectors { get; set; }
 
-        public Morph.CSContracts.DataTypesMap.DataTypesMap DataTypesMap { get; set; }
+        public Database.DataTypesMap DataTypesMap { get; set; }
 
         /// <summary>
         /// The module a run of the project starts from; it must be one of the project's modules.

@@ -1,6 +1,5 @@
 using Morph.CSContracts.Charting;
 using Morph.CSContracts.Colors;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;

@@ -1,5 +1,4 @@
 using Morph.CSContracts.Colors;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using System;

@@ -1,7 +1,5 @@
 using Morph.CSContracts.Colors;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Util;
-using Morph.Converters.Util;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

@@ -42,6 +42,12 @@ namespace Morph.CSContracts.DataConnectors
         public int CommandTimeout { get; set; } = DefaultCommandTimeout;
 
         /// <summary>
+        /// The driver the connector reaches its database through, where the kind of database has several (an ODBC
+        /// connector names its SQL dialect); empty where there is one. The data types map is keyed by it.
+        /// </summary>
+        public virtual string DriverName => string.Empty;
+
+        /// <summary>
         /// Timeout of the queries that read data.
         /// </summary>
         public int SelectTimeout { get; set; } = DefaultCommandTimeout;

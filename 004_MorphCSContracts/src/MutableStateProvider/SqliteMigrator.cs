@@ -24,7 +24,7 @@ namespace Morph.CSContracts.MutableStateProvider
         public string RowVersion { get; }
     }
 
-    public class SqliteMutableStateMigrator
+    public partial class SqliteMutableStateMigrator
     {
         /// <summary>
         /// IF NOT EXISTS makes this repeatable, but an existing table keeps its columns, so

@@ -71,6 +71,7 @@ namespace Morph.CSContracts.MutableStateProvider
             var migrator = new SqliteMutableStateMigrator();
             migrator.MaybeCreateSchema(transaction);
             migrator.MaybeAddRowVersionColumn(transaction);
+            migrator.MaybeCreateStatesTable(transaction);
             DeleteMarkedStates(transaction);
         }
 
@@ -512,7 +513,7 @@ namespace Morph.CSContracts.MutableStateProvider
             cmd.Parameters.AddRange(parameters);
             try
             {
-                var result = await cmd.ExecuteScalarAsync(token);
+                var result = await cmd.ExecuteNonQueryAsync(token);
                 return result;
             }
             catch (Exception)

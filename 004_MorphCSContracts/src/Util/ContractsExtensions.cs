@@ -32,6 +32,11 @@ namespace Morph.CSContracts.Util
             return ContractsUtil.CellToDateTime(cell);
         }
 
+        public static string GetDisplayName(this Type type)
+        {
+            return ContractsUtil.GetDisplayName(type);
+        }
+
         public static string InCurlyBraces(this string str)
         {
             return StringUtil.InCurlyBraces(str);
