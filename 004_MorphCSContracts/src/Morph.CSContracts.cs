@@ -127,7 +127,7 @@ namespace Morph.CSContracts
                     res: res,
                     value: Value,
                     propertyName: propertyName,
-                    allowSpaces: false))
+                    allowWhiteSpace: false))
             {
                 return false;
             }
@@ -136,8 +136,8 @@ namespace Morph.CSContracts
             {
                 return ValidationUtil.ValidateRequiredParameterProperty(
                     res: res,
-                    parameterName: Value,
-                    parameterTypeName: propertyName,
+                    value: Value,
+                    propertyName: propertyName,
                     parameters: parameters);
             }
             else if (Type == TypifiedTextNumberDateType.FirstValue)
@@ -148,7 +148,7 @@ namespace Morph.CSContracts
                     res: res,
                     value: Value,
                     propertyName: dw.alr(14822258) + StringUtil.LowercaseFirst(propertyName),
-                    allowSpaces: false))
+                    allowWhiteSpace: false))
                 {
                     return false;
                 }

@@ -1,6 +1,5 @@
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Lib;
 using System;
 using System.Linq;
 using System.Xml.Linq;

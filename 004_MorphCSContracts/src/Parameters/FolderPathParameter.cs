@@ -1,5 +1,4 @@
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Lib;
 using Morph.FSContracts;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Errors;

@@ -1,7 +1,6 @@
 using System.Linq;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Lib;
 using Morph.CSContracts.Actions;
 using System.Xml.Linq;
 using System.Collections.Generic;
