@@ -7,7 +7,7 @@ public class SpeedDialServerPathItem : BoardSectionItem, IBoardItemCanBeIncomple
 {
     private string _serverPath;
 
-    private Morph.CSContracts.Boards.SpeedDial.SpeedDialServerPathType _pathType;
+    private Morph.CSContracts.Boards.SpeedDialServerPathType _pathType;
 
     private bool _isIncomplete;
 
@@ -18,7 +18,7 @@ public class SpeedDialServerPathItem : BoardSectionItem, IBoardItemCanBeIncomple
         _serverPath = String.Empty;
         // A new item has an empty path of kind ServerFile. Any other kind must be set through
         // PathType explicitly.
-        _pathType = Morph.CSContracts.Boards.SpeedDial.SpeedDialServerPathType.ServerFile;
+        _pathType = Morph.CSContracts.Boards.SpeedDialServerPathType.ServerFile;
     }
 
     public string ServerPath
@@ -33,7 +33,7 @@ public class SpeedDialServerPathItem : BoardSectionItem, IBoardItemCanBeIncomple
         }
     }
 
-    public Morph.CSContracts.Boards.SpeedDial.SpeedDialServerPathType PathType
+    public Morph.CSContracts.Boards.SpeedDialServerPathType PathType
     {
         get
         {

@@ -2,7 +2,7 @@ namespace Morph.CSContracts.Boards.Table;
 
 public class ChartsSection : BoardSection, IBoardItemCanBeIncomplete
 {
-    private Morph.CSContracts.Boards.Table.ChartsSectionSource _source;
+    private Morph.CSContracts.Boards.ChartsSectionSource _source;
 
     private string _dsetFilePath;
 
@@ -27,7 +27,7 @@ public class ChartsSection : BoardSection, IBoardItemCanBeIncomplete
         _chartNames = new HashSet<string>();
     }
 
-    public Morph.CSContracts.Boards.Table.ChartsSectionSource Source
+    public Morph.CSContracts.Boards.ChartsSectionSource Source
     {
         get
         {

@@ -2,7 +2,7 @@ namespace Morph.CSContracts.Boards.Table;
 
 public class TableSection : BoardSection, IBoardItemCanBeIncomplete
 {
-    private Morph.CSContracts.Boards.Table.TableSectionSource _source;
+    private Morph.CSContracts.Boards.TableSectionSource _source;
 
     private string _dsetFilePath;
 
@@ -20,7 +20,7 @@ public class TableSection : BoardSection, IBoardItemCanBeIncomplete
         _catalogItemId = Guid.Empty;
     }
 
-    public Morph.CSContracts.Boards.Table.TableSectionSource Source
+    public Morph.CSContracts.Boards.TableSectionSource Source
     {
         get
         {

@@ -4,7 +4,7 @@ public class TableauSection : BoardSection, IBoardItemCanBeIncomplete
 {
     private Guid? _catalogItemId;
 
-    private Morph.CSContracts.Boards.Tableau.TableauSectionToolbar _toolbar;
+    private Morph.CSContracts.Boards.TableauSectionToolbar _toolbar;
 
     private string? _evaluatedUrl;
 
@@ -40,7 +40,7 @@ public class TableauSection : BoardSection, IBoardItemCanBeIncomplete
         }
     }
 
-    public Morph.CSContracts.Boards.Tableau.TableauSectionToolbar Toolbar
+    public Morph.CSContracts.Boards.TableauSectionToolbar Toolbar
     {
         get
         {

@@ -2,7 +2,7 @@ namespace Morph.CSContracts.Boards.Tasks;
 
 public class TasksSection : BoardSection
 {
-    private Morph.CSContracts.Boards.Tasks.TasksSectionSource _source;
+    private Morph.CSContracts.Boards.TasksSectionSource _source;
 
     private string _groupName;
 
@@ -12,7 +12,7 @@ public class TasksSection : BoardSection
         _groupName = String.Empty;
     }
 
-    public Morph.CSContracts.Boards.Tasks.TasksSectionSource Source
+    public Morph.CSContracts.Boards.TasksSectionSource Source
     {
         get
         {

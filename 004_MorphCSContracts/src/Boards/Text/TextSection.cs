@@ -4,7 +4,7 @@ public class TextSection : BoardSection
 {
     private string _content;
 
-    private Morph.CSContracts.Boards.Text.TextSectionContentFormat _contentFormat;
+    private Morph.CSContracts.Boards.TextSectionContentFormat _contentFormat;
 
     /// <summary>
     /// Null on a new section. Any value is stored as given, with no check for zero, negative or
@@ -12,7 +12,7 @@ public class TextSection : BoardSection
     /// </summary>
     private double? _height;
 
-    private Morph.CSContracts.Boards.Text.TextSectionHeightUnit _heightUnit;
+    private Morph.CSContracts.Boards.TextSectionHeightUnit _heightUnit;
 
     public TextSection()
     {
@@ -32,7 +32,7 @@ public class TextSection : BoardSection
         }
     }
 
-    public Morph.CSContracts.Boards.Text.TextSectionContentFormat ContentFormat
+    public Morph.CSContracts.Boards.TextSectionContentFormat ContentFormat
     {
         get
         {
@@ -56,7 +56,7 @@ public class TextSection : BoardSection
         }
     }
 
-    public Morph.CSContracts.Boards.Text.TextSectionHeightUnit HeightUnit
+    public Morph.CSContracts.Boards.TextSectionHeightUnit HeightUnit
     {
         get
         {
