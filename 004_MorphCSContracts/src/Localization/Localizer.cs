@@ -79,6 +79,14 @@ namespace Morph.CSContracts.Localization
         }
 
         /// <summary>
+        /// As Localize(text); the type asking (TContext) does not change the result.
+        /// </summary>
+        public static string Localize<TContext>(string text)
+        {
+            return Localize(text);
+        }
+
+        /// <summary>
         /// A number given by the resources under key (read in the invariant culture), or defaultValue.
         /// </summary>
         public static double LocalizeDouble(string key, double defaultValue)
