@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Serilog;
+using Morph.Ai.Services;
 
 namespace Morph.CSContracts.ActionSearch;
 

@@ -26,7 +26,7 @@ namespace Morph.CSContracts.AdvancedDataTypes
             // SingleOrDefault throws InvalidOperationException if two values share the name, so
             // names must be unique in the collection; returns null when none matches. Comparison
             // is ordinal and case-sensitive.
-            return this.SingleOrDefault(x => x.Name == propertyName);
+            return this.SingleOrDefault(x => x.PropertyName == propertyName);
         }
 
         public void Read(XElement data)
