@@ -4,8 +4,9 @@ namespace Morph.CSContracts
 {
     // Option and mode enums of the actions, written from the actions that hold and save them.
     // Members are numbered from 0 in declaration order; the first member is the one the actions
-    // read when the saved attribute is missing. Values are saved by name. Where a description
-    // picks a text by the numeric value (HelperUtil.Choose), the order follows that text list.
+    // read when the saved attribute is missing (ExcelMetadataMode excepted). Values are saved by
+    // name. Where a description picks a text by the numeric value (HelperUtil.Choose), the order
+    // follows that text list.
     public enum AfterFetchEmailOption
     {
         [Description("Do nothing")] DoNothing,
@@ -16,6 +17,17 @@ namespace Morph.CSContracts
     {
         [Description("Delete")] Delete,
         [Description("Update")] Update
+    }
+    /// <summary>
+    /// What ExcelMetadataAction reads; its description picks "properties", "list of sheets" or
+    /// "number of sheets" by this value, so the members follow that order. Sheets is read when
+    /// the attribute is missing.
+    /// </summary>
+    public enum ExcelMetadataMode
+    {
+        [Description("Properties")] Properties,
+        [Description("Sheets")] Sheets,
+        [Description("Number of sheets")] NumberOfSheets
     }
     public enum FileCommandType
     {
@@ -429,6 +441,12 @@ namespace Morph.CSContracts
     public enum PivotColumnOrder
     {
         [Description("Sorted")] Sorted
+    }
+    public enum TenTenDataColumnType
+    {
+        [Description("Integer")] Integer,
+        [Description("Float")] Float,
+        [Description("Text")] Text
     }
     public enum WebhookBodyType
     {
