@@ -17,7 +17,7 @@ public static class ActionSearchUtils
     ///     Splits a query into a sequence of tokens
     /// </summary>
     public static IEnumerable<string> TokenizeQuery(string query) =>
-        NonWordCharsSplitter.Replace(query, string.Empty)
+        NonWordCharsSplitter.Replace(query, " ")
                             .Split([' '], StringSplitOptions.RemoveEmptyEntries)
                             .Where(word => word.Length > 1)
                             .Select(word => word.ToLowerInvariant());
