@@ -357,6 +357,12 @@ namespace Morph.CSContracts
         [Description("Rename folder")] RenameFolder,
         [Description("Delete folder")] DeleteFolder
     }
+    public enum MorphServerTaskType
+    {
+        [Description("List")] List,
+        [Description("Parameter")] Parameter,
+        [Description("First value")] FirstValue
+    }
     public enum NaturalMergeMode
     {
         [Description("Lookup")] Lookup

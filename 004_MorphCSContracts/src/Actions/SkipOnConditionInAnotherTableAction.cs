@@ -142,7 +142,7 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
         {
             if (ArePropertiesValid)
             {
-                if (Mode == SkipExecutionMode.SkipTable)
+                if (Mode == SkipOnConditionMode.SkipRest)
                 {
                     return ExecutionCondition.GetDescription("Skip the table if");
                 }
@@ -170,7 +170,7 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
 
     public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors)
     {
-        var skipMode = Mode == SkipExecutionMode.SkipTable ? "will skip the processing of the table" : "will skip the next action";
+        var skipMode = Mode == SkipOnConditionMode.SkipRest ? "will skip the processing of the table" : "will skip the next action";
         ExecutionCondition.GenerateDocumentation(step, skipMode, "if", "does not exist", OtherTableName);
         step.AddParagraph("The condition is evaluated with the " + EnumUtil.GetEnumDescription(DatasetOption).ToLower() + ".");
     }
