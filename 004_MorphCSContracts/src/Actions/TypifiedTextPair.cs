@@ -150,8 +150,8 @@ namespace Morph.CSContracts.Actions
     		// Returns an empty string if either item is null, or if both render as empty.
     		if ((Item1 != null) && (Item2 != null))
     		{
-    			string name = Item1.ToString(string.Empty, Strings.And);
-    			string value = Item2.ToString(string.Empty, Strings.And);
+    			string name = Item1.ToString(string.Empty, Strings.And, false);
+    			string value = Item2.ToString(string.Empty, Strings.And, false);
   
     			if (string.IsNullOrEmpty(name) && string.IsNullOrEmpty(value))
     				return string.Empty;
