@@ -247,7 +247,7 @@ namespace Morph.CSContracts.Actions
             else
             {
                 step.AddParagraph("Mappings between column names in source and destination table:");
-                var table = new Table(2);
+                var table = new Documentation.Table(2);
                 table.AddRow("In source table", "In destination table");
                 foreach (var mapping in ColumnMappings)
                 {

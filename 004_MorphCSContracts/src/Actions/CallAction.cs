@@ -168,7 +168,7 @@ namespace Morph.CSContracts.Actions
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors)
         {
             CallableUnitDefinition.GenerateDocumentation(step.Description, "calling", "of");
-            var table = new Table(3);
+            var table = new Documentation.Table(3);
             // The second header names "project" when the project has a single module, otherwise
             // the calling module's display name.
             table.AddRow("Name of parameter in " + CallableUnitDefinition.UnitName, "Name of parameter in " + (Project.Modules.Count == 1 ? "project" : Module.DisplayName), "Parameter Value");

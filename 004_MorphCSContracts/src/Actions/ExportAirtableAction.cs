@@ -305,7 +305,7 @@ namespace Morph.CSContracts.Actions
             step.AddParagraph("Columns of the dataset are mapped into table columns based on the following settings.");
             // Two columns: a header row, then one row per mapping with the dataset column followed
             // by the table column.
-            Table table = new Table(2);
+            Documentation.Table table = new Documentation.Table(2);
             table.AddRow("Dataset Column Name", "Table Column Name");
 
             foreach (var pair in ColumnMappings)

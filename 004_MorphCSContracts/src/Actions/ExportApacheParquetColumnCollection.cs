@@ -129,7 +129,7 @@ namespace Morph.CSContracts.Actions
         public void GenerateDocumentation(Step step)
             {
             // Three columns: name, type description and notes, under one header row.
-            Table table = new Table(3);
+            Documentation.Table table = new Documentation.Table(3);
             table.AddRow("Column Name", "type", "Notes");
             foreach (ExportApacheParquetColumn column in this)
                 {

@@ -438,7 +438,7 @@ namespace Morph.CSContracts.Actions
             if (!Util.CollectionUtil.IsListNullOrEmpty(CustomProperties))
             {
                 step.AddParagraph(Res.ExportDatasetAction_Message1);
-                Table table = new Table(2);
+                Documentation.Table table = new Documentation.Table(2);
                 table.AddRow(Res.NameModuleParameterAction_NameField, Res.AssignModuleParameterFromDatabase_ParameterText);
                 foreach (var pair in CustomProperties)
                 {

@@ -283,7 +283,7 @@ namespace Morph.CSContracts.Actions
                 step.AddParagraph(Res.ExportDbAction_Message4);
                 // A header row comes first, then one row per mapping, with each side rendered as a
                 // column name.
-                var table = new Table(2);
+                var table = new Documentation.Table(2);
                 table.AddRow(Res.ExportDbAction_HeaderExportAction, Res.MergeAction_MergeOnColumnLabelText1);
                 foreach(var pair in ColumnMappings)
                 {

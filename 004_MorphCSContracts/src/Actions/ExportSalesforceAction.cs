@@ -220,7 +220,7 @@ namespace Morph.CSContracts.Actions
 
 				// Two columns: the first row is the header, then one row per mapping, with the
 				// dataset column first and the Salesforce field second.
-				var table = new Table(2);
+				var table = new Documentation.Table(2);
 				table.AddRow("Column name in dataset", "Salesforce field name");
 				foreach (var item in this.ColumnMappings)
 					table.AddRow(ContractsUtil.ColumnName(item.Name1), ContractsUtil.ColumnName(item.Name2));

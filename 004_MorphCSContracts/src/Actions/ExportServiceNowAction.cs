@@ -141,7 +141,7 @@ public class ExportServiceNowAction : ActionBase, IActionWithDataConnector<Servi
         else
         {
             step.AddParagraph("Column names are mapped to ServiceNow table columns as follows:");
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             table.AddRow("Input Column Name", "ServiceNow Column Name");
             // One row per mapping, in collection order, showing input column to destination
             // column.

@@ -317,7 +317,7 @@ public class ExtractJsonPropertiesAction : ActionBase, IActionWithInitializableC
         {
             // -----------------
             // Формируем таблицу выделенных столбцов JSON
-            Table columns = new Table( 2 );
+            Documentation.Table columns = new Documentation.Table( 2 );
             // Header row first, then one row per entry in collection order.
             columns.AddRow( _188, _189 );
             foreach( ExtractJsonColumn c in ColumnNames )

@@ -249,7 +249,7 @@ namespace Morph.CSContracts.Actions
             
             step.AddParagraph("The following columns will be imported. " + (FirstLineContainsHeaders ? "The first line contains column headers" : "Columns are not defined by the first line of the file") + ".");
 
-            var t = new Table(2);
+            var t = new Documentation.Table(2);
 
             // With headers, column names come from the file, so the table lists 1-based positions.
             // For example, the third column appears as "3".

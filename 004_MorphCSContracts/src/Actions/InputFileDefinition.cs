@@ -326,7 +326,7 @@ namespace Morph.CSContracts.Actions
                 step.Items.Add(p);
                 // This is a single-column table: one header row "Név", then one row per selected
                 // file in list order.
-                Table filesTable = new Table(1);
+                Documentation.Table filesTable = new Documentation.Table(1);
                 filesTable.AddRow("Név");
                 for (int i = 0; i <= FileNames.Count - 1; i++)
                 {

@@ -219,7 +219,7 @@ namespace Morph.CSContracts.Actions
             CallableUnitDefinition.GenerateDocumentation(step.Description, "Callable unit", "Perform the iterate action");
             
             // 1. Callable unit
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             table.AddRow(new[] { "Callable unit " + CallableUnitDefinition.UnitName, "Value" });
             foreach (var parameter in CallParameters)
             {

@@ -287,7 +287,7 @@ namespace Morph.CSContracts.Actions
             if (hasParameters)
             {
                 // 1. Callable unit
-                var table = new Table(2);
+                var table = new Documentation.Table(2);
                 table.AddRow(new[] { "Callable unit " + CallableUnitDefinition.UnitName, "Value" });
                 foreach (var parameter in CallParameters)
                 {

@@ -230,7 +230,7 @@ namespace Morph.CSContracts.Actions
 				ContractsUtil.QuantityString(this.Names, DisplayStrings.ColumnArticle) +
 				DisplayStrings.FollowingChanges);
             // A header row comes first, then one row per pair in collection order.
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
 			table.AddRow(DisplayStrings.CurrentName, DisplayStrings.NewName);
 			foreach (var np in this.Names)
 				table.AddRow(ContractsUtil.ColumnName(np.Name1), ContractsUtil.ColumnName(np.Name2));

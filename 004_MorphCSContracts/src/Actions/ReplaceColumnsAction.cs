@@ -202,7 +202,7 @@ namespace Morph.CSContracts.Actions
             step.Description.AddText(MorphText.DocDocumentationActionReplace,null);
 
             // Columns
-            Table columnsTable = new Table(2);
+            Documentation.Table columnsTable = new Documentation.Table(2);
             columnsTable.AddRow(MorphText.DocColumnName, MorphText.DocColumnExpression);
 
             // Populate the columns to the table

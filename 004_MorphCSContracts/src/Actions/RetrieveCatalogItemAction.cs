@@ -341,7 +341,7 @@ namespace Morph.CSContracts.Actions
             if (Parameters.Count > 0)
             {
                 step.AddParagraph(MorphText.DocRetrieveCatalogItemParameters);
-                Table t = new Table(2);
+                Documentation.Table t = new Documentation.Table(2);
                 t.AddRow(MorphText.DocColumnParameter, MorphText.DocColumnValue);
                 foreach (CatalogParameter par in Parameters)
                 {

@@ -264,7 +264,7 @@ public class RuleAction : ActionBase
     step.Description.AddText(AddReplaceColumn.IsNewColumn ? "Create" : "Update", null);
     step.Description.AddText(" column " + ContractsUtil.ColumnName(AddReplaceColumn.ColumnName) + ".", null);
 
-    Table table = new Table(3);
+    Documentation.Table table = new Documentation.Table(3);
     table.AddRow("Rule", "If (true)", "Then");
 
     int i = 0;

@@ -231,7 +231,7 @@ public class SplitFixedWidthTextAction : ActionBase, IActionWithInitializableCol
 	{
 		step.Description.AddText(AOBzncGO.Local.bcGPjHycYWOion(14705421) + ContractsUtil.ColumnName(ColumnName) + AOBzncGO.Local.bcGPjHycYWOion(14705515));
 		// Two-column table with a header row, then one row per width column in collection order.
-		Table tbl = new Table(2);
+		Documentation.Table tbl = new Documentation.Table(2);
 		tbl.AddRow(new[]{ AOBzncGO.Local.bcGPjHycYWOion(14763257), AOBzncGO.Local.bcGPjHycYWOion(14759374) });
 		foreach (FixedWidthColumn col in Columns)
 		{

@@ -136,7 +136,7 @@ namespace Morph.CSContracts.Actions
     {
       // Two-column table with the header row first, then one row per pair. An empty collection
       // still gives a header-only table.
-      Table tDoc = new Table(2);
+      Documentation.Table tDoc = new Documentation.Table(2);
 
       tDoc.AddRow(header1, header2);
 

@@ -293,7 +293,7 @@ public class UpdateDbAction : ActionBase, IActionWithDataConnector<DbDataConnect
 
         step.AddParagraph("The following columns are updated:");
 
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         table.AddRow("Input column name", "Database column name");
 
         foreach (NamePair nameMapping in ColumnMappings)

@@ -164,7 +164,7 @@ namespace Morph.CSContracts.Actions
 
 		public void GenerateDocumentation(Step step)
 		{
-			Table table = new Table(2);
+			Documentation.Table table = new Documentation.Table(2);
 			table.AddRow("Header", "Value");
 
 			foreach(WebRequestHeader header in this)

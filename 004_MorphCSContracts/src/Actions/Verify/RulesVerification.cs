@@ -67,7 +67,7 @@ public class RulesVerification : VerificationBase
 
         // The table has two columns: a header row, then one row per rule in collection order. It
         // is added to the step only after all rows exist.
-        Table table = new(2);
+        Documentation.Table table = new(2);
         table.AddRow("If_condition", "Verification");
 
         foreach (var rule in Rules)
