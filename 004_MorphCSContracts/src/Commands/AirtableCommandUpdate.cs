@@ -9,6 +9,7 @@ using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands
 {
+    using Table = Morph.CSContracts.Documentation.Table;
     /// <summary>
     /// Update-mode settings for an Airtable command. Column mappings only take part when
     /// ColumnMappingMode is Explicit.

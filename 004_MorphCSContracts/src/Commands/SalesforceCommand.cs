@@ -11,6 +11,7 @@ using Morph.CSContracts.Documentation;
 
 namespace Morph.CSContracts.Commands
 {
+    using Table = Morph.CSContracts.Documentation.Table;
     /// <summary>
     /// Base class for SalesforceCommands
     /// </summary>

@@ -9,6 +9,7 @@ using Morph.CSContracts.Documentation;
 using System.Collections.Generic;
 
 namespace Morph.CSContracts.Commands;
+using Table = Morph.CSContracts.Documentation.Table;
 
 public class QlikTaskComparer : IEqualityComparer<QlikTask>
 {

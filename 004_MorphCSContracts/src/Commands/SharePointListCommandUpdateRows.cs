@@ -11,6 +11,7 @@ using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands
 {
+    using Table = Morph.CSContracts.Documentation.Table;
 	/// <summary>
 	/// Updates existing list items matched on a key column. Column names are mapped automatically,
 	/// or through an explicit table of input/export name pairs.

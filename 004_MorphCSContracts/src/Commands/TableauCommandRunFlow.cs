@@ -11,6 +11,7 @@ using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands
 {
+    using Table = Morph.CSContracts.Documentation.Table;
     /// <summary>
     /// Runs a server flow by name, passing values for the flow's parameters.
     /// </summary>

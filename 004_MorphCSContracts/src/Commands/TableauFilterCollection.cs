@@ -10,6 +10,7 @@ using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands
 {
+    using Table = Morph.CSContracts.Documentation.Table;
     /// <summary>
     /// Ordered list of view filters. It handles validation, name collection, cloning and
     /// documentation for each filter in turn.

@@ -18,7 +18,7 @@ public static class DocumentGenerator
     /// <param name="runSequence">The run sequence of the project.</param>
     /// <param name="outputFileName">The filename of the generated file.</param>
     public static string GenerateHtml(Project proj, DataConnectorCollection sharedDataConnectors, 
-        FSharpList<Tuple<Module, Table[]>> runSequence, string outputFileName = null)
+        FSharpList<Tuple<Module, Morph.CSContracts.Table[]>> runSequence, string outputFileName = null)
     {
         return Generate(proj, sharedDataConnectors, runSequence, new HtmlDocumentFormatProvider(), outputFileName);
     }
@@ -31,7 +31,7 @@ public static class DocumentGenerator
     /// <param name="formatProvider">The format provider to generate the document.</param>
     /// <param name="outputFileName">The filename of the generated file.</param>
     public static string Generate(Project proj, DataConnectorCollection sharedDataConnectors,
-        FSharpList<Tuple<Module, Table[]>> runSequence, IDocumentFormatProvider formatProvider,
+        FSharpList<Tuple<Module, Morph.CSContracts.Table[]>> runSequence, IDocumentFormatProvider formatProvider,
         string outputFileName = null)
     {
         // The default output path is derived from FilePath, so FilePath is required even when

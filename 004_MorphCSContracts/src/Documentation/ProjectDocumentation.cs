@@ -18,7 +18,7 @@ public static class ProjectDocumentation
     /// titled with the project's name and carries the time it was generated as a meta tag.
     /// </summary>
     public static Document GenerateDocumentation(this Project proj, DataConnectorCollection sharedDataConnectors,
-        FSharpList<Tuple<Module, Table[]>> runSequence)
+        FSharpList<Tuple<Module, Morph.CSContracts.Table[]>> runSequence)
     {
         var doc = new Document { Title = proj.Name };
         doc.MetaTags.Add(new Meta(Meta.GeneratedOn, DateTime.Now.ToString("s", CultureInfo.InvariantCulture)));

@@ -13,6 +13,7 @@ using Morph.CSContracts.Util;
 using Morph.DataServices;
 
 namespace Morph.CSContracts.Actions;
+using Table = Morph.CSContracts.Documentation.Table;
 
 [ActionCategory("Workflow", new[] { "Internal" })]
 [DisplayName("Raise issue"), HelpTopic("raiseissue"), MiniHelp("Create a new issue in a board.")]
