@@ -4,7 +4,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using System.Linq;
 using System.Xml.Linq;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

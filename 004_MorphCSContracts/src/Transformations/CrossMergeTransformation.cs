@@ -8,7 +8,6 @@ namespace Morph.CSContracts.Transformations
 	using Morph.CSContracts.Errors;
 	using Morph.CSContracts.Util;
 	using Morph.CSContracts.Attributes;
-	using Table = Morph.CSContracts.Table;
 
 	/// <summary>
 	/// Implements an action that merges two tables in different ways.

@@ -8,7 +8,6 @@ namespace Morph.CSContracts.Transformations
 	using Morph.CSContracts.Documentation;
 	using Morph.CSContracts.Errors;
 	using Morph.CSContracts.Util;
-	using Morph.CSContracts.Actions;
 
 	/// <summary>
 	/// Implements an action that deletes rows form a database table based on their keys.

@@ -4,6 +4,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Morph.FSContracts.Extensions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -4,7 +4,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -11,7 +11,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
     using Morph.FSContracts;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// An action that exports data into a database table.

@@ -7,7 +7,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// An action that exports the current dataset into a delimited text file.

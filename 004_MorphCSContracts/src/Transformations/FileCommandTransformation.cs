@@ -6,7 +6,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Util;
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Commands;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// This type provides a transformation that performs file operations.

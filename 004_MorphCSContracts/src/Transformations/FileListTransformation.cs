@@ -8,7 +8,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
     using Morph.CSContracts.Documentation;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// This type provides a transformation that generates a list of files or folders.

@@ -3,12 +3,12 @@ namespace Morph.CSContracts.Transformations
     using System.Xml.Linq;
     using Morph.Converters;
     using Morph.CSContracts.Attributes;
+    using Morph.CSContracts.DataReaders;
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Parameters;
     using System.IO;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// This type represents an action that splits a flat file into smaller files. There are two ways to do it:

@@ -3,11 +3,11 @@ using System.Linq;
 using System.Xml.Linq;
 
 using Morph.CSContracts.Attributes;
+using Morph.CSContracts.Collections;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

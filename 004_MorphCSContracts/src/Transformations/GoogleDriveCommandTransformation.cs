@@ -6,7 +6,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -8,7 +8,6 @@ namespace Morph.CSContracts.Transformations
 	using System.Text;
 	using System.Xml.Linq;
 	using Morph.CSContracts.Util;
-	using Morph.CSContracts.Actions;
 
 	/// <summary>
 	/// Step that reads a table from a text file whose columns are cut at fixed character widths,

@@ -7,7 +7,6 @@ namespace Morph.CSContracts.Transformations
 	using Morph.CSContracts.Util;
 	using System.Linq;
 	using System.Xml.Linq;
-	using Morph.CSContracts.Actions;
 
 	/// <summary>
 	/// Step that imports one sheet of a Google Sheets workbook through a data connector.

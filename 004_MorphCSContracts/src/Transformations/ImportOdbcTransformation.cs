@@ -6,7 +6,6 @@ namespace Morph.CSContracts.Transformations
 	using System.Collections.Generic;
 	using System.Xml.Linq;
 	using Morph.CSContracts.Documentation;
-	using Morph.CSContracts.Actions;
 
     /// <summary>
     /// Импортиране на данни от ОДБЦ хранилище.

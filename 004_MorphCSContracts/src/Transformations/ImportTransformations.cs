@@ -12,7 +12,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Queries;
     using Morph.CSContracts.Util;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// Defines import from a file.

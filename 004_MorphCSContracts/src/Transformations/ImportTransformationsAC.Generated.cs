@@ -3,22 +3,23 @@ using System.Linq;
 using System.Xml.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Morph.CSContracts.Actions;
 
 using SD = System.Diagnostics;
 using SDD = System.Drawing.Design;
 using SCM = System.ComponentModel;
 using SCMD = System.ComponentModel.Design;
+using SWF = System.Windows.Forms;
 
+using WU = Morph.CSContracts.Util.WPFUtil;
 using C = Morph.CSContracts;
 using CA = Morph.CSContracts.Attributes;
 using DC = Morph.CSContracts.DataConnectors;
-using DCT = Morph.CSContracts;
-using DT = Morph.CSContracts;
+using DCT = Morph.CSContracts.Types;
+using DT = Morph.CSContracts.Types;
 using E = Morph.CSContracts.Errors;
 using F = Morph.FSContracts;
 using PB = Morph.CSContracts.Parameters;
-using TT = Morph.CSContracts;
+using TT = Morph.CSContracts.Types;
 using DX = Morph.CSContracts.Documentation;
 using U = Morph.CSContracts.Util;
 

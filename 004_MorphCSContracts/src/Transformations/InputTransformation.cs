@@ -12,7 +12,7 @@ namespace Morph.CSContracts.Transformations
       : base(0, 1)
         {
             // Starts empty so the step has a valid dataset before any caller supplies one.
-            this.dataset = Morph.DataServices.DatasetModule.empty;
+            this.dataset = Morph.FSContracts.DatasetModule.empty;
             this.IsEdited = true;
         }
         private Morph.FSContracts.Dataset dataset;

@@ -9,7 +9,6 @@ namespace Morph.CSContracts.Transformations {
 	using Util;
 	using Attributes;
 	using Documentation;
-	using Morph.CSContracts.Actions;
 	using Table = Morph.CSContracts.Table;
 
 	/// <summary>Merge two tables based on whether values in one table are within boundaries defined by two columns in another table.</summary>

@@ -11,7 +11,6 @@ namespace Morph.CSContracts.Transformations {
 	using Morph.Converters;
 	using Microsoft.FSharp.Core;
 	using Microsoft.FSharp.Collections;
-	using Morph.CSContracts.Actions;
 	using Table = Morph.CSContracts.Table;
 
 	/// <summary>Iterate through table values passing them to another TordaNix project as parameters together with another table.</summary>

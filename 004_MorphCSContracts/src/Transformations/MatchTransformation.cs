@@ -3,7 +3,6 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

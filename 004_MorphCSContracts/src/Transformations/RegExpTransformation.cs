@@ -5,7 +5,6 @@ using Morph.CSContracts.Util;
 using System;
 using System.Linq;
 using System.Xml.Linq;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -5,7 +5,6 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

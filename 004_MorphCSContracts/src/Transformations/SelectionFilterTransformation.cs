@@ -5,7 +5,6 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using Morph.CSContracts.Entities;
 using List = Morph.CSContracts.Documentation.List;
 
 namespace Morph.CSContracts.Transformations

@@ -4,8 +4,8 @@ using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Tables;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -4,6 +4,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Tables;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Commands;
 using Morph.FSContracts;

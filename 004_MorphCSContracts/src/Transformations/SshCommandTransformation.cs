@@ -5,6 +5,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Tables;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Transformations

@@ -6,6 +6,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Tables;
 
 namespace Morph.CSContracts.Transformations
 {

@@ -2,6 +2,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using System;
+using System.Windows.Forms;
 using Morph.FSContracts;
 using Morph.CSContracts.Util;
 using Morph.CSContracts;

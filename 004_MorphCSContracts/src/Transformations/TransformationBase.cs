@@ -6,9 +6,12 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
+using Morph.FSContracts.Util;
 
 namespace Morph.CSContracts.Transformations
 {

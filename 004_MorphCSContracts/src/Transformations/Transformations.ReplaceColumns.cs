@@ -8,7 +8,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Documentation;
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
-    using Morph.CSContracts.Actions;
 
     /// <summary>
     /// Step that rewrites existing columns in place from expressions; it takes exactly one input

@@ -10,7 +10,6 @@ namespace Morph.CSContracts.Transformations
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Util;
     using Morph.FSContracts;
-    using Morph.CSContracts.Actions;
     #endregion
 
     /// <summary>
