@@ -111,7 +111,7 @@ public static class TableauOnlineResolver
         // The login response is loaded as XML with namespaces off and no resolver, so external
         // entities and DTD references are not fetched; a page that is not well-formed XML makes
         // Load throw, which the caller wraps.
-        using var xmlStreamAsTextReader = new XmlTextReader(stream) { Namespaces = false, XmlResolver = null };
+        using var xmlStreamAsTextReader = new System.Xml.XmlTextReader(stream) { Namespaces = false, XmlResolver = null };
         var doc = new XmlDocument();
         doc.Load(xmlStreamAsTextReader);
         return doc;

@@ -30,6 +30,30 @@ public class RateLimiter : IDisposable, IRateLimiter
 
 
 
+    /// <summary>
+    /// A limiter that admits every call at once.
+    /// </summary>
+    public static RateLimiter Create()
+        => new RateLimiter(new NoLimitStrategy());
+
+
+    /// <summary>
+    /// A limiter admitting requestLimit calls per requestLimitInterval seconds, minutes or hours.
+    /// </summary>
+    public static RateLimiter Create(int requestLimit, int requestLimitInterval, TimeIntervalType requestLimitIntervalType)
+    {
+        var perTime = requestLimitIntervalType switch
+        {
+            TimeIntervalType.Minute => TimeSpan.FromMinutes(requestLimitInterval),
+            TimeIntervalType.Hour => TimeSpan.FromHours(requestLimitInterval),
+            _ => TimeSpan.FromSeconds(requestLimitInterval)
+        };
+
+        return new RateLimiter(new RPSCompletedLimitStrategy(requestLimit, perTime));
+    }
+
+
+
     /// <inheritdoc />
     public async Task<IDisposable> AcquireAsync(CancellationToken cancellationToken)
     {

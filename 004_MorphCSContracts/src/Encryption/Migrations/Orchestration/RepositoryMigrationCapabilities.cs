@@ -7,6 +7,11 @@ namespace Morph.CSContracts.Encryption.Migrations.Orchestration
     public enum RepositoryMigrationCapabilities
     {
         /// <summary>
+        /// No capability.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
         /// Database editing capability.
         /// </summary>
         Db = 1 << 0,
