@@ -3,9 +3,6 @@ using System.Linq;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSContracts.Repositories;
-using Morph.CSContracts.Packages;
 using System.Xml.Linq;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Documentation;
@@ -17,7 +14,7 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Represents the [Call Python] action.
     /// </summary>
-    [ActionCategory(Category.Workflow, Groups.External)]
+    [ActionCategory("Workflow", "External")]
     [ActionCapability(ActionCapability.Python)]
     [DisplayName("Call Python")]
     [HelpTopic("callpython")]
