@@ -6,7 +6,7 @@ using Morph.CSContracts.Util;
 namespace Morph.CSContracts.DataConnectors;
 
 [DisplayName("Outlook.com (Hotmail, Live)")]
-[DataConnectorClass(nameof(SystemType.Email), "Outlook.com (Hotmail, Live) connector")]
+[DataConnectorClass("Email", "Outlook.com (Hotmail, Live) connector")]
 [System(KnownSystem.Outlook)]
 [LogicOwner(CodeOwners.Caltavel_Wellazo)]
 public class OutlookDataConnector : EmailDataConnector

@@ -110,7 +110,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
                 await Task.Delay(pauseResult.Value, _timeProvider, cancellationToken);
             }
 
-            return new ActionOnDispose(ReleaseDelegate);
+            return new ActionOnDispose(FSharpOption<Action>.Some(ReleaseDelegate));
         }
         catch
         {
@@ -168,7 +168,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
                 }
 
 
-                lease = new ActionOnDispose(ReleaseDelegate);
+                lease = new ActionOnDispose(FSharpOption<Action>.Some(ReleaseDelegate));
                 return true;
             }
             finally
