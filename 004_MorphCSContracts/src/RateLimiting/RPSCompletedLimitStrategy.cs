@@ -1,6 +1,7 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts.RareLimiting;
 using Morph.CSContracts.Util;
 
