@@ -159,7 +159,7 @@ public class DropboxDataConnector : DataConnectorBase, IOAuth2DataConnector, IHa
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Property", "Value");
