@@ -20,7 +20,7 @@ internal static class Patterns
 /// Both sources are produced by workflow objects that receive this provider; the cancellation token
 /// is not passed to them.
 /// </summary>
-internal sealed class LicenseProvider : Morph.Engine.Licensing.Types.ILicenseProvider
+internal sealed partial class LicenseProvider : Morph.Engine.Licensing.Types.ILicenseProvider
 {
     internal Morph.FSContracts.LicensingTypes.LicensePreviewSource PreviewSource;
     internal Morph.FSContracts.LicensingTypes.LicenseSource LicenseSource;

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using Microsoft.FSharp.Core;
 
 [CompilationMapping(SourceConstructFlags.Module)]
-internal static class DemoLicenseGuard
+internal static partial class DemoLicenseGuard
 {
     [DebuggerNonUserCode]
     internal static int TrialUseLimit()

@@ -1,6 +1,7 @@
 using System;
 
 using Microsoft.FSharp.Core;
+using Morph.Engine.Licensing.Types;
 
 static class LicenseChecker
 {

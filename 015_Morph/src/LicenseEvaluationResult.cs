@@ -36,8 +36,12 @@ internal abstract class LicenseResult : IEquatable<LicenseResult>, IStructuralEq
 	[CompilationMapping(SourceConstructFlags.UnionCase, 1)]
 	internal static LicenseResult NewLicenseError(EngineLicenseError item) => new LicenseError(item);
 
+	/// <summary>
+	/// The one value of the Unlicensed case (the case class takes the case's name, as callers test
+	/// it with "is LicenseResult.Unlicensed").
+	/// </summary>
 	[CompilationMapping(SourceConstructFlags.UnionCase, 2)]
-	internal static LicenseResult Unlicensed { get; } = new _Unlicensed();
+	internal static readonly LicenseResult UnlicensedValue = new Unlicensed();
 
 	internal bool IsLicensed => Tag == Tags.Licensed;
 
@@ -153,9 +157,9 @@ internal abstract class LicenseResult : IEquatable<LicenseResult>, IStructuralEq
 
 	[Serializable]
 	[DebuggerDisplay("{__DebugDisplay(),nq}")]
-	internal sealed class _Unlicensed : LicenseResult
+	internal sealed class Unlicensed : LicenseResult
 	{
-		internal _Unlicensed()
+		internal Unlicensed()
 		{
 		}
 

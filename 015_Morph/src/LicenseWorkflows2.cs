@@ -5,6 +5,7 @@ using Morph.FSContracts.LicensingTypes;
 using Ply;
 using System;
 using System.Diagnostics;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 
 /// <summary>
 /// Each workflow wraps an already computed value in a Ply, so no step here awaits anything; the

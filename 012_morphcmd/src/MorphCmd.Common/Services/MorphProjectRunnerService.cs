@@ -119,12 +119,13 @@ namespace MorphCmd.Common.Services
         {
             var environmentInfo = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo(
                 AssemblyVersionInformation.AssemblyVersion, environmentInfo: string.Empty);
-            LicensingService.Initialize(LicenseRefreshInterval, environmentInfo);
+            // Named in full: the service class itself stands in the global namespace.
+            Morph.Engine.Licensing.LicensingService.Initialize(LicenseRefreshInterval, environmentInfo);
 
             var licenseConfiguration = string.IsNullOrEmpty(_configuration.LicenseKeyFilePath)
                 ? LicenseConfiguration.NoLicense
                 : LicenseConfiguration.NewKeyFilePath(_configuration.LicenseKeyFilePath);
-            var (environment, result) = await LicensingService.GetInstance().ChangeConfigurationAsync(licenseConfiguration, CancellationToken.None);
+            var (environment, result) = await Morph.Engine.Licensing.LicensingService.GetInstance().ChangeConfigurationAsync(licenseConfiguration, CancellationToken.None);
 
             switch (result)
             {

@@ -17,6 +17,7 @@ using Morph.Engine.Email;
 using Morph.Engine.Licensing;
 using Morph.Engine.Licensing.Types;
 using Morph.FSContracts.LicensingTypes;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 
 [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.Module)]
 internal static class LicenseStorage
