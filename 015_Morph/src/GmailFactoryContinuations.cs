@@ -1,7 +1,7 @@
 using Morph.DataDrivers.GoogleApi.Gmail;
 using Morph.DataDrivers.GoogleApi.Gmail.Dto;
 
-internal static class GmailFactoryContinuations
+internal static partial class GmailFactoryContinuations
 {
     /// <summary>
     /// Wraps an already built factory in a completed Ply, so callers can continue it in a Ply

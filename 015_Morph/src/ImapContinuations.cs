@@ -1,7 +1,7 @@
 using MailKit;
 using MailKit.Net.Imap;
 
-internal static class ImapContinuations
+internal static partial class ImapContinuations
 {
     internal static Ply.Ply<ImapFolderSource> CreateImapPly(ImapClient client, ImapFolderProvider provider,
         ImapFolder folder, FolderAccess access)

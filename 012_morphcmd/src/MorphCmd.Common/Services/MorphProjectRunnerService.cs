@@ -132,10 +132,10 @@ namespace MorphCmd.Common.Services
                 case LicenseResultForClients.License license when !license.Item.LicenseDetails.IsFree:
                     return true;
                 case LicenseResultForClients.Error error:
-                    Report(logger, LicensingHelpers.GetLicenseError(error.Item, environment).ToString());
+                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(error.Item, environment).ToString());
                     return false;
                 case LicenseResultForClients.FallbackFreeLicense fallback:
-                    Report(logger, LicensingHelpers.GetLicenseError(fallback.Item, environment).ToString());
+                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(fallback.Item, environment).ToString());
                     return false;
                 default:
                     Report(logger, "The application is not activated by a license key. Stopping.");

@@ -551,7 +551,8 @@ internal sealed partial class LicensingService : IEngineLicensingService
 			return FSharpResult<LicenseFeatures, Error>.NewOk(featureLicense.Features);
 		}
 		LicenseError licenseError = emptyLicense.Error;
-		return FSharpResult<LicenseFeatures, Error>.NewError(LicensingHelpers.GetLicenseError(licenseError, environmentInfo));
+		// Named in full: a namespace LicensingHelpers (src/LicensingHelpers) stands in the global namespace too.
+		return FSharpResult<LicenseFeatures, Error>.NewError(Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(licenseError, environmentInfo));
 	}
 
 	/// <summary>
