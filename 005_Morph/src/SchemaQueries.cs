@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using System.Threading;
 
 /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using System.Data.Odbc;
 using System.Linq;
 using System.Threading;

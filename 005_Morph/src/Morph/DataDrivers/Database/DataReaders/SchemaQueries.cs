@@ -1,5 +1,6 @@
 #nullable enable
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.SqlDialectsType;

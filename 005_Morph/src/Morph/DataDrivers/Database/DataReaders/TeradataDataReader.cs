@@ -6,6 +6,7 @@ using Morph.DataDrivers.Database.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using System.Threading;
 
 namespace Morph.DataDrivers.Database.DataReaders

@@ -5,6 +5,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Database.Helpers;
 using System.Collections.Generic;
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using System.Threading;
 
 namespace Morph.DataDrivers.Database.DataReaders
