@@ -6,6 +6,7 @@ using Morph.CSContracts.Progress;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Interfaces;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using System;
 using System.Collections.Generic;
 using System.Data.Common;

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Amazon.S3;
 using Morph.DataDrivers.FileTransfer.SessionPool;
 using Morph.CSContracts.Util;

@@ -15,6 +15,7 @@ using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.FileTransfer.SessionPool;
 using Morph.DataDrivers.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Azure;
 using Azure.Storage.Blobs;
 using Azure.Storage.Blobs.Models;

@@ -27,6 +27,7 @@ using Morph.DataDrivers.Database.Salesforce;
 using Morph.DataDrivers.PostgreSql;
 using Morph.DataDrivers.Text;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.DataDrivers.Database {
 	/// <summary>

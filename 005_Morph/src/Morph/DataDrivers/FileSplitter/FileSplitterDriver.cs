@@ -11,6 +11,7 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;
 using Morph.DataServices;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using DelimitedLinesParser = Morph.DataDrivers.Text.DelimitedTextParser.DelimitedLinesParser;
 using ParsedLine = Morph.DataDrivers.Text.DelimitedTextParser.ParsedLine;
 

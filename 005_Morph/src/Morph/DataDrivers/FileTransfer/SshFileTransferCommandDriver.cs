@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.DataDrivers.FileTransfer.Models;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.CSContracts;
 
 namespace Morph.DataDrivers.FileTransfer

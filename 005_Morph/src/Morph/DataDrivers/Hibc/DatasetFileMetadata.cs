@@ -7,6 +7,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.ProjectSignatures;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.DataDrivers.Hibc
 {

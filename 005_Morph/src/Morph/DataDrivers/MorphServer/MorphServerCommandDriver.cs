@@ -13,6 +13,7 @@ using Morph.DataDrivers.RepositoryProviders.Model;
 using Morph.DataServices;
 using Morph.DataServices.Aux.Containers;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.FSContracts.RunEnvironments;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Exceptions;

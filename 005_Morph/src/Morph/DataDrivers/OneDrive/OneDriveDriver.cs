@@ -10,6 +10,7 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Parameters;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.DataDrivers.FileTransfer.Models;
 using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Common.Azure;

@@ -7,6 +7,7 @@ using Morph.DataDrivers.RestApi;
 using Morph.DataDrivers.RestApi.Model;
 using Morph.DataDrivers.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

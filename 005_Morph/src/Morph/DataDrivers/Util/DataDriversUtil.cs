@@ -7,6 +7,7 @@ using Morph.CSContracts.Util;
 using Morph.DataServices;
 using Morph.DataServices.Aux.Text.DelimitedTextParsing;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.DataDrivers.Util
 {

@@ -1,5 +1,6 @@
 using Morph.CSContracts.Parameters;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.CSContracts;
 using System.Globalization;
 using Morph.CSContracts.Util;

@@ -2,6 +2,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Errors;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 

@@ -3,6 +3,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using System;
 using System.Collections.Generic;
 using System.Linq;

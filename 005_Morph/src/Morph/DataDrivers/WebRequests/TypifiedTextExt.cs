@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using System;
 
 

@@ -6,6 +6,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.CSContracts.Util;
 
 namespace Morph.DataDrivers.WebRequests

@@ -13,6 +13,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.DataDrivers.WebRequests
 {

@@ -12,6 +12,7 @@ using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.FileTransfer.SessionPool;
 using Morph.DataDrivers.Util;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.DataDrivers.GoogleApi.Drive;
 
