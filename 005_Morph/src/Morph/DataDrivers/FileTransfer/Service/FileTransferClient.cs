@@ -18,7 +18,7 @@ namespace Morph.DataDrivers.FileTransfer.Service;
 /// one, else a per-file fallback or NotSupportedException. Derived classes may replace the
 /// single-stream upload path.
 /// </summary>
-public abstract class FileTransferClient : IDisposable
+public abstract partial class FileTransferClient : IDisposable
 {
     /// <summary>
     /// Set once in the constructor and never null afterwards, so members use it without checks.
