@@ -1,5 +1,4 @@
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Driver;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using System;
