@@ -38,9 +38,9 @@ public struct DelimitedTextExportDriverOptions {
         
         AppendExistingFile = tran.ExportFileMode == ExportFileMode.AppendExistingFile;
         // Only a new-file export uses the action's file-exists choice. Append and replace modes
-        // force Replace, so in append mode AppendExistingFile is true and FileExistsOption is
-        // Replace.
-        FileExistsOption = tran.ExportFileMode == ExportFileMode.CreateNewFile ? tran.FileExistsOption: FileExistsOptionWithRename.Replace;
+        // force Overwrite, so in append mode AppendExistingFile is true and FileExistsOption is
+        // Overwrite.
+        FileExistsOption = tran.ExportFileMode == ExportFileMode.CreateNewFile ? tran.FileExistsOption: FileExistsOptionWithRename.Overwrite;
         // The action has no setting for this, so exports built from an action never quote empty
         // strings.
         WrapEmptyStrings = false;
@@ -51,11 +51,11 @@ public struct DelimitedTextExportDriverOptions {
             Separator = new TextSeparator( TextSeparatorType.Tab ).ToString(), // tab by default
             DecimalSeparator = Morph.CSContracts.DecimalSeparator.Dot.DecimalSeparatorToChar(), // dot by default
             Encoding = System.Text.Encoding.UTF8, // UTF-8 by default
-            WrapTextMode = WrapTextMode.StringsWithTextSeparatorOnly, // wrap in double quotes only strings that contain the text separator
+            WrapTextMode = WrapTextMode.Auto, // wrap in double quotes only strings that contain the text separator
             DontWriteColumnHeaders = false, // By default, we write the column headers
             PreserveFormatting = true, // we respect the formatting and the assigned DisplayFormats 
             AppendExistingFile = false, // By default, we create a new file, replacing the existing one
-            FileExistsOption = FileExistsOptionWithRename.Replace, // By default, we overwrite the existing file
+            FileExistsOption = FileExistsOptionWithRename.Overwrite, // By default, we overwrite the existing file
             WrapEmptyStrings = false // By default, we don't wrap empty strings in double quotes
         };
     }

@@ -6,7 +6,7 @@ using System.Threading;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common;
 using Morph.DataServices.Aux.Text.DelimitedTextParsing;
-using static Morph.DataDrivers.Common.MultipleFilesImporter;
+using Morph.DataDrivers.Common.MultipleFilesImporter;
 
 namespace Morph.DataDrivers.Text
 {
