@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Expressions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 
