@@ -10,6 +10,7 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Commands;

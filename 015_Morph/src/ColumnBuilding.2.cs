@@ -12,6 +12,7 @@ using Morph.CSContracts.ModelDependencies;
 using Morph.DataServices.Aux.Containers;
 using Morph.Engine;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 internal static partial class ColumnBuilding
 {

@@ -11,6 +11,7 @@ using Morph.CSContracts.ProjectSignatures;
 using Morph.DataServices.Aux.Containers;
 using Morph.Engine;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 internal static partial class ColumnBuilding
 {

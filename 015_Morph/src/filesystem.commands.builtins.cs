@@ -13,6 +13,7 @@ using Morph.CSContracts.Errors;
 using System.Threading.Tasks;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Ply;
 using System.Runtime.CompilerServices;
 

@@ -56,7 +56,7 @@ namespace Morph.Engine
         public Module Module => ModuleValue;
 
         /// <summary>Gets the project that holds the module.</summary>
-        public Project Project => ModuleValue.Project;
+        public Morph.CSContracts.Project Project => ModuleValue.Project;
 
         /// <summary>Gets the parameters of the module.</summary>
         public ParameterCollection Parameters => ModuleValue.Parameters;

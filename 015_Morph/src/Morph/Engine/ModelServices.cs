@@ -10,6 +10,7 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.FindActions;
 using Morph.CSContracts.Locations;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.Engine
 {

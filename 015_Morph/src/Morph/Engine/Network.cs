@@ -13,6 +13,7 @@ using Morph.CSContracts.Util;
 using Morph.CSContracts.Actions.ExchangeServer;
 using Morph.CSContracts.Commands;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Morph.DataDrivers.Network;
 using Morph.DataDrivers.WebAPI;
 using Morph.DataDrivers.FileSystem;

@@ -8,6 +8,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 
 namespace Morph.Engine {
     internal static partial class ProjectMetadata

@@ -5,6 +5,7 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.Engine.Types;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections.Generic;

@@ -7,6 +7,7 @@ using Microsoft.FSharp.Core.LanguagePrimitives;
 using Morph.CSContracts;
 using Morph.CSContracts.ModelDependencies;
 using Morph.FSContracts;
+using Project = Morph.CSContracts.Project;
 using String = System.String;
 using Boolean = System.Boolean;
 using Decimal = System.Decimal;
