@@ -1,7 +1,6 @@
 using System.Buffers;
 using System.Globalization;
 using Morph.CSContracts;
-using Morph.CSContracts.Functions;
 
 namespace Morph.DataDrivers.Text;
 
