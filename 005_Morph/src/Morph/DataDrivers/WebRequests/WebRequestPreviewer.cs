@@ -56,7 +56,7 @@ namespace Morph.DataDrivers.WebRequests
         /// <returns>
         /// Warnings and response
         /// </returns>
-        public override async Task<(string response, Warning[])> SendRequestAndFormatResponseAsync(CancellationToken cancellationToken)
+        public override async Task<(string, Warning[])> SendRequestAndFormatResponseAsync(CancellationToken cancellationToken)
         {
             // The request is rebuilt on every call, so changes to the action since the last
             // preview are picked up.

@@ -6,7 +6,7 @@ namespace Morph.DataDrivers.Common.Azure.Model
     /// Client, tenant and scopes for an AzureAuthenticator. All default to empty, never null,
     /// unless a setter assigns null.
     /// </summary>
-    public sealed class AzureAdAuthenticationRequest
+    public sealed partial class AzureAdAuthenticationRequest
     {
         private string clientId = string.Empty;
         private string tenant = string.Empty;
