@@ -20,6 +20,7 @@ using static Morph.CSContracts.Util.FileUtil;
 // ReSharper disable StringLiteralTypo
 
 namespace Morph.DataDrivers.GoogleApi.Drive {
+    using Drive = global::Google.Apis.Drive.v3.Data.Drive; // inside the namespace, "Drive" would name this namespace itself
 
     public static partial class GoogleDriveUtil {
 

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.DataDrivers.Qlik.RestApi.Dto;
+using App = Morph.DataDrivers.Qlik.RestApi.Dto.App;
 using Morph.DataDrivers.RestApi;
 
 namespace Morph.DataDrivers.Qlik.RestApi
