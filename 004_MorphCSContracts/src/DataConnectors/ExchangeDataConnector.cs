@@ -8,6 +8,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
+using static DirectStrings;
 
 namespace Morph.CSContracts.DataConnectors
 {

@@ -1,6 +1,7 @@
 using Google.Apis.Auth.OAuth2;
 using Google.Apis.Auth.OAuth2.Requests;
 using Google.Apis.Auth.OAuth2.Responses;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;

@@ -5,6 +5,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors.DatabaseConnectors;
 using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Oracle.ManagedDataAccess.Client;
 

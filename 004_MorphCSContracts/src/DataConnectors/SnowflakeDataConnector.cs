@@ -4,6 +4,7 @@ using System.Text;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Snowflake.Data.Client;
 

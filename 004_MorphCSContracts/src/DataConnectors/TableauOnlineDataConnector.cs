@@ -12,7 +12,7 @@ namespace Morph.CSContracts.DataConnectors;
 [LogicOwner(CodeOwners.Andrew_Wellazo)]
 [DisplayName("Tableau Online")]
 [DataConnectorClass("Tableau", "Tableau Online connector")]
-public class TableauOnlineDataConnector : TableauDataConnectorBase
+public partial class TableauOnlineDataConnector : TableauDataConnectorBase
 {
     private static readonly string[] zones = ["10az", "10ay", "us-east-1", "us-west-2", "ap-southeast-2", "eu-west-1", "ca-central-1", "eu-central-1", "au-east-1", "in-east-1", "uk-west-2", "sa-east-1", "us-east4-gcp"];
     // API calls for Tableau Cloud use a dynamic host address. Ex: https://prod-apnortheast-a.online.tableau.com

@@ -15,15 +15,15 @@ public static class KnownUiProfiles
 		"username-password",
 		new List<CapsuleFormField>
 		{
-			new ( "username", FormFieldKind.Text,   "Username", required: true ),
-			new ( "password", FormFieldKind.Secret, "Password", required: false )
+			new ( "username", FormFieldKind.Text,   "Username", Required: true ),
+			new ( "password", FormFieldKind.Secret, "Password", Required: false )
 		} );
 
 	public static readonly CapsuleUiProfile ApiKey = new(
 		"api-key",
 		new List<CapsuleFormField>
 		{
-			new ( "api-key", FormFieldKind.Secret, "API Key", required: true )
+			new ( "api-key", FormFieldKind.Secret, "API Key", Required: true )
 		} );
 
 	/// <summary>

@@ -1,0 +1,17 @@
+using System;
+
+namespace Morph.CSContracts.Util
+{
+    public static class DisplayNameExtensions
+    {
+        /// <summary>
+        /// The name the class is shown under: its DisplayName attribute, else the class name.
+        /// </summary>
+        public static string GetDisplayName(this Type type) => ContractsUtil.GetDisplayName(type);
+
+        /// <summary>
+        /// The name the class of a model object (a connector, a dialect) is shown under.
+        /// </summary>
+        public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
+    }
+}

@@ -1,0 +1,10 @@
+namespace Morph.CSContracts.DataConnectors;
+
+public partial class TableauOnlineDataConnector
+{
+    /// <summary>
+    /// Tableau Cloud is reached over HTTPS only, at https://{zone}.online.tableau.com.
+    /// </summary>
+    private const string Protocol = "https";
+    private const string HostBase = "online.tableau.com";
+}
