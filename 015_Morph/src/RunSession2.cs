@@ -8,6 +8,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
 using Morph.Engine;
+using Morph.Engine.Licensing.Types;
 using Morph.Engine.Types;
 using Morph.FSContracts;
 using Ply;
