@@ -4,11 +4,12 @@ using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.DataDrivers.Qlik.RestApi.Dto;
-using App = Morph.DataDrivers.Qlik.RestApi.Dto.App;
 using Morph.DataDrivers.RestApi;
 
 namespace Morph.DataDrivers.Qlik.RestApi
 {
+    using App = Morph.DataDrivers.Qlik.RestApi.Dto.App; // 015's global App namespace would hide the Dto class
+
     /// <summary>
     /// Disposable, so whoever creates the client must also dispose it.
     /// </summary>
