@@ -1,4 +1,3 @@
-using Morph.CSContracts.CSCommands;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.FSContracts;
