@@ -448,12 +448,6 @@ namespace Morph.CSContracts
     {
         [Description("Sorted")] Sorted
     }
-    public enum TenTenDataColumnType
-    {
-        [Description("Integer")] Integer,
-        [Description("Float")] Float,
-        [Description("Text")] Text
-    }
     public enum WebhookBodyType
     {
         [Description("As cell")] AsCell,
