@@ -4,8 +4,9 @@ namespace Morph.CSContracts
 {
     // Option and mode enums of the actions, written from the actions that hold and save them.
     // Members are numbered from 0 in declaration order; the first member is the one the actions
-    // read when the saved attribute is missing. Values are saved by name. Where a description
-    // picks a text by the numeric value (HelperUtil.Choose), the order follows that text list.
+    // read when the saved attribute is missing (ExcelMetadataMode excepted). Values are saved by
+    // name. Where a description picks a text by the numeric value (HelperUtil.Choose), the order
+    // follows that text list.
     public enum AfterFetchEmailOption
     {
         [Description("Do nothing")] DoNothing,
@@ -16,6 +17,17 @@ namespace Morph.CSContracts
     {
         [Description("Delete")] Delete,
         [Description("Update")] Update
+    }
+    /// <summary>
+    /// What ExcelMetadataAction reads; its description picks "properties", "list of sheets" or
+    /// "number of sheets" by this value, so the members follow that order. Sheets is read when
+    /// the attribute is missing.
+    /// </summary>
+    public enum ExcelMetadataMode
+    {
+        [Description("Properties")] Properties,
+        [Description("Sheets")] Sheets,
+        [Description("Number of sheets")] NumberOfSheets
     }
     public enum FileCommandType
     {
@@ -344,6 +356,12 @@ namespace Morph.CSContracts
         [Description("Create folder")] CreateFolder,
         [Description("Rename folder")] RenameFolder,
         [Description("Delete folder")] DeleteFolder
+    }
+    public enum MorphServerTaskType
+    {
+        [Description("List")] List,
+        [Description("Parameter")] Parameter,
+        [Description("First value")] FirstValue
     }
     public enum NaturalMergeMode
     {
