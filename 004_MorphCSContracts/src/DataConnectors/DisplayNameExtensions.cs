@@ -14,4 +14,12 @@ namespace Morph.CSContracts.Util
         /// </summary>
         public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
     }
+
+    public static class BoolTextExtensions
+    {
+        /// <summary>
+        /// "Yes" or "No", as the documentation tables show a switch.
+        /// </summary>
+        public static string BoolToYesNo(this bool value) => ContractsUtil.BoolToYesNo(value);
+    }
 }

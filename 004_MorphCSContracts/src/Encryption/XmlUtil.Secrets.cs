@@ -123,6 +123,15 @@ namespace Morph.CSContracts.Util
             XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, Convert.ToBase64String(content), key);
         }
 
+        /// <summary>
+        /// A secret attribute kept under its own name as key.
+        /// </summary>
+        public static string XReadStringAttr(this XElement el, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, attributeName);
+
+        public static void XWriteStringAttr(this XElement el, string attributeName, string value)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, attributeName);
+
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
 

@@ -7,7 +7,7 @@ namespace Morph.CSContracts.DataConnectors.Capsules;
 /// method only records state; nothing is checked against a connector instance here. Every mutating
 /// method returns the same builder for chaining.
 /// </summary>
-public sealed class RouteBuilder< TConnector, TCapsule >
+public sealed partial class RouteBuilder< TConnector, TCapsule >
 	where TConnector : DataConnectorBase, new()
 	where TCapsule : class, new()
 {
