@@ -55,13 +55,6 @@ namespace Morph.FSContracts
         public override int GetHashCode() => HashCode.Combine(Limit, PeekOnly, SessionId);
     }
 
-    /// <summary>Ack takes a message off the queue; Nack gives it back.</summary>
-    public enum AcknowledgmentSignal
-    {
-        Ack,
-        Nack
-    }
-
     [Serializable]
     public sealed class WebHookMessageAcknowledgment : IEquatable<WebHookMessageAcknowledgment>
     {
