@@ -1,0 +1,52 @@
+using System;
+
+namespace Morph.CSContracts.ServerLink
+{
+    /// <summary>
+    /// A server the desktop is linked to: host, port and scheme, the space selected on it, and an
+    /// invalid certificate the user chose to accept. Written here with the members the drivers
+    /// use (the file manager's server location, the server connections); a new link is empty and
+    /// not configured.
+    /// </summary>
+    public partial class ServerLink
+    {
+        public string Host { get; set; } = string.Empty;
+
+        public int Port { get; set; }
+
+        public bool UseHttps { get; set; }
+
+        public string SelectedSpaceName { get; set; } = string.Empty;
+
+        public bool AllowInvalidSslCertificate { get; set; }
+
+        public string CertificateFingerprint { get; set; }
+
+        /// <summary>A link is usable once it names a host and a valid port.</summary>
+        public bool IsConfigured => !string.IsNullOrWhiteSpace(Host) && Port > 0 && Port <= 65535;
+
+        /// <summary>The server's address, such as https://host:6330; null for a link that is not configured.</summary>
+        public string GetServerUrl()
+        {
+            if (!IsConfigured)
+                return null;
+
+            return new UriBuilder(UseHttps ? Uri.UriSchemeHttps : Uri.UriSchemeHttp, Host.Trim(), Port).Uri.GetLeftPart(UriPartial.Authority);
+        }
+
+        /// <summary>
+        /// The selected space on this server, reached with the user's own session; None for a link
+        /// that is not configured.
+        /// </summary>
+        public ServerSpaceIdentifier GetSpaceId()
+        {
+            if (!IsConfigured)
+                return ServerSpaceIdentifier.None;
+
+            return ServerSpaceIdentifier.PersistentOrAnonymous(
+                GetServerUrl(),
+                SelectedSpaceName ?? string.Empty,
+                AllowInvalidSslCertificate ? CertificateFingerprint : null);
+        }
+    }
+}
