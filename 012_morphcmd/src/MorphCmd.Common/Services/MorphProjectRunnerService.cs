@@ -119,22 +119,23 @@ namespace MorphCmd.Common.Services
         {
             var environmentInfo = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo(
                 AssemblyVersionInformation.AssemblyVersion, environmentInfo: string.Empty);
-            LicensingService.Initialize(LicenseRefreshInterval, environmentInfo);
+            // Named in full: the service class itself stands in the global namespace.
+            Morph.Engine.Licensing.LicensingService.Initialize(LicenseRefreshInterval, environmentInfo);
 
             var licenseConfiguration = string.IsNullOrEmpty(_configuration.LicenseKeyFilePath)
                 ? LicenseConfiguration.NoLicense
                 : LicenseConfiguration.NewKeyFilePath(_configuration.LicenseKeyFilePath);
-            var (environment, result) = await LicensingService.GetInstance().ChangeConfigurationAsync(licenseConfiguration, CancellationToken.None);
+            var (environment, result) = await Morph.Engine.Licensing.LicensingService.GetInstance().ChangeConfigurationAsync(licenseConfiguration, CancellationToken.None);
 
             switch (result)
             {
                 case LicenseResultForClients.License license when !license.Item.LicenseDetails.IsFree:
                     return true;
                 case LicenseResultForClients.Error error:
-                    Report(logger, LicensingHelpers.GetLicenseError(error.Item, environment).ToString());
+                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(error.Item, environment).ToString());
                     return false;
                 case LicenseResultForClients.FallbackFreeLicense fallback:
-                    Report(logger, LicensingHelpers.GetLicenseError(fallback.Item, environment).ToString());
+                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(fallback.Item, environment).ToString());
                     return false;
                 default:
                     Report(logger, "The application is not activated by a license key. Stopping.");
