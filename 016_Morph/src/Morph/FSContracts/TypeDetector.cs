@@ -4,6 +4,7 @@ using System;
 using System.Diagnostics;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
+using Morph.DataServices;
 
 [CompilationMapping(SourceConstructFlags.Module)]
 public static class TypeDetector
