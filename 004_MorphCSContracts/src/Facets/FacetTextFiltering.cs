@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Threading;
 using Morph.FSContracts;
 using Morph.FSContracts.Profiling;
-using Morph.Converters.Csv;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Facets;
