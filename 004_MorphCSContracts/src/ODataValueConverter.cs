@@ -32,11 +32,11 @@ namespace Morph.CSContracts
                   ? flag.Item : ToJsonValue(cell),
 
                 ODataExportType.Date => cell is Cell.Number numDate && Helper.canBeDate(numDate.Item)
-                  ? DateTime.FromOADate(numDate.Item).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+                  ? DateTime.FromOADate((double)numDate.Item).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
                   : ToJsonValue(cell),
 
                 ODataExportType.DateTimeOffset => cell is Cell.Number numDateOffset && Helper.canBeDate(numDateOffset.Item)
-                  ? new DateTimeOffset(DateTime.SpecifyKind(DateTime.FromOADate(numDateOffset.Item), DateTimeKind.Utc))
+                  ? new DateTimeOffset(DateTime.SpecifyKind(DateTime.FromOADate((double)numDateOffset.Item), DateTimeKind.Utc))
                   : ToJsonValue(cell),
 
                 ODataExportType.Guid => cell is Cell.Text textGuid && Guid.TryParse(textGuid.Item, out var guid)

@@ -1,0 +1,17 @@
+namespace Morph.CSContracts
+{
+    /// <summary>
+    /// The type a column is published under in an OData feed; ODataTypeDetector picks it from the column's values,
+    /// and it is stored by name (ODataValueConverter.ParseType).
+    /// </summary>
+    public enum ODataExportType
+    {
+        String,
+        Boolean,
+        Int64,
+        Decimal,
+        Date,
+        DateTimeOffset,
+        Guid
+    }
+}
