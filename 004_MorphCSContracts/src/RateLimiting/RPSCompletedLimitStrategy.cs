@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.RareLimiting;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.RateLimiting;
@@ -109,7 +111,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
                 await Task.Delay(pauseResult.Value, _timeProvider, cancellationToken);
             }
 
-            return new ActionOnDispose(ReleaseDelegate);
+            return new ActionOnDispose(FSharpOption<Action>.Some(ReleaseDelegate));
         }
         catch
         {
@@ -167,7 +169,7 @@ public sealed class RPSCompletedLimitStrategy : IRateLimitStrategy
                 }
 
 
-                lease = new ActionOnDispose(ReleaseDelegate);
+                lease = new ActionOnDispose(FSharpOption<Action>.Some(ReleaseDelegate));
                 return true;
             }
             finally

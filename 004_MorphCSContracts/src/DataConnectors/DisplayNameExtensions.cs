@@ -1,0 +1,25 @@
+using System;
+
+namespace Morph.CSContracts.Util
+{
+    public static class DisplayNameExtensions
+    {
+        /// <summary>
+        /// The name the class is shown under: its DisplayName attribute, else the class name.
+        /// </summary>
+        public static string GetDisplayName(this Type type) => ContractsUtil.GetDisplayName(type);
+
+        /// <summary>
+        /// The name the class of a model object (a connector, a dialect) is shown under.
+        /// </summary>
+        public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
+    }
+
+    public static class BoolTextExtensions
+    {
+        /// <summary>
+        /// "Yes" or "No", as the documentation tables show a switch.
+        /// </summary>
+        public static string BoolToYesNo(this bool value) => ContractsUtil.BoolToYesNo(value);
+    }
+}
