@@ -21,5 +21,36 @@ namespace Morph.CSContracts
         public const string MATCHING_COLUMNS = "MatchingColumns";
         public const string DELETE_NOT_MATCHING_NAME = "DeleteNotMatching";
         public const string DELETE_DISABLE_WHEN_NOTHING_MATCHED_NAME = "DisableWhenNothingMatched";
+
+        // InputFileDefinition: XML names (as its transformation version saves them), validation
+        // property names and file search values.
+        public const string ModeAttribute = "mode";
+        public const string FileNameNode = "file_name";
+        public const string InputFolderNode = "folder";
+        public const string IncludeFilePathsAttribute = "include_paths";
+        public const string FileNamesNode = "file_names";
+        public const string SearchStringAttribute = "include_string";
+        public const string SearchExtensionAttribute = "exclude_extension";
+        public const string SearchModeAttribute = "search_mode";
+        public const string ColumnNameAttribute = "dataset_column_name";
+        public const string InputFileOrDirectoryNode = "File name";
+        public const string ColumnNameEncodingNode = "Column name";
+        public const string FileQuantityUnit = "file";
+
+        /// <summary>
+        /// The extension filter that lets every file through (the desktop shows extensions as
+        /// "*.ext").
+        /// </summary>
+        public const string SearchExtensionAll = "*.*";
+
+        /// <summary>
+        /// The pattern that enumerates every file of a folder.
+        /// </summary>
+        public const string Star = "*";
+
+        /// <summary>
+        /// Put before a parameter name when a path is written out; none.
+        /// </summary>
+        public const string Separator = "";
     }
 }

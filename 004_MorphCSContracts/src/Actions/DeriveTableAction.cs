@@ -271,7 +271,7 @@ public class DeriveTableAction : ActionBase, IActionWithExecutionCondition
             // The expression paragraph is added only when the condition holds an expression.
             if ( ExecutionCondition.HasCondition )
             {
-                step.Items.Add(new Paragraph(new ExpressionText(ExecutionCondition.Condition)));
+                step.Items.Add(new Paragraph(new ExpressionText(ExecutionCondition.Condition, false)));
             }
         }
         else
