@@ -82,8 +82,8 @@ public class PowerBiCommandRefreshDataflow : PowerBiCommandBase
     {
         // Both names are required. Errors are added to res, and references are checked against the
         // given parameters and FirstInput.
-        WorkspaceName.ValidateProperties(res, ProtectedStrings.Get(14787818), required: true, parameters, FirstInput);
-        DataflowName.ValidateProperties(res, ProtectedStrings.Get(14737754), required: true, parameters, FirstInput);
+        WorkspaceName.ValidateProperties(res, ProtectedStrings.Get(14787818), isRequired: true, parameters, FirstInput);
+        DataflowName.ValidateProperties(res, ProtectedStrings.Get(14737754), isRequired: true, parameters, FirstInput);
     }
 
     public override string GetDescription()

@@ -82,7 +82,7 @@ public class PowerBiCommandRefreshDataset : PowerBiCommandBase
         // The workspace definition applies its own rules. Only the dataset name is marked as
         // required here.
         WorkspaceDefinition.ValidateProperties(res, parameters, FirstInput);
-        DatasetName.ValidateProperties(res, ProtectedStrings.Get(14756140), required: true, parameters, FirstInput);
+        DatasetName.ValidateProperties(res, ProtectedStrings.Get(14756140), isRequired: true, parameters, FirstInput);
     }
 
     public override string GetDescription()
