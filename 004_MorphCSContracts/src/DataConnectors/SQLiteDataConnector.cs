@@ -17,7 +17,7 @@ namespace Morph.CSContracts.DataConnectors
     /// </summary>
     [DisplayName("SQLite")]
     [SystemAttribute(KnownSystem.Sqlite)]
-    public class SQLiteDataConnector : DbDataConnectorBase
+    public partial class SQLiteDataConnector : DbDataConnectorBase
     {
         private string fileNameValue = String.Empty;
         private bool failIfMissingValue = true;

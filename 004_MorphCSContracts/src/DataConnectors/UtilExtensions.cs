@@ -22,4 +22,13 @@ namespace Morph.CSContracts.Util
         /// </summary>
         public static string BoolToYesNo(this bool value) => ContractsUtil.BoolToYesNo(value);
     }
+
+    public static class StringTextExtensions
+    {
+        /// <summary>
+        /// The text with append added at its end unless it already ends with it.
+        /// </summary>
+        public static string AppendIfNotEndsWith(this string str, string append, bool ignoreCase = false)
+            => StringUtil.AppendIfNotEndsWith(str, append, ignoreCase);
+    }
 }

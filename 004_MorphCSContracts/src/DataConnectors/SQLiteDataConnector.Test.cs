@@ -1,0 +1,15 @@
+namespace Morph.CSContracts.DataConnectors
+{
+    public partial class SQLiteDataConnector
+    {
+        /// <summary>
+        /// Opens and closes a connection to the database; any failure (a missing file while
+        /// FailIfMissing is set, a file that is no database) is thrown to the caller as it is.
+        /// </summary>
+        public void TestUnsafe()
+        {
+            using var connection = CreateConnection();
+            connection.Open();
+        }
+    }
+}
