@@ -155,7 +155,7 @@ public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanS
         BaseRead(data);
 
         LoginEmail = data.GetXAttributeValue("login-email", true);
-        Password = data.GetXElementValue("password", SecretCryptKey);
+        Password = data.GetEncryptedXElementValue("password", SecretCryptKey);
         IsAccountSender = data.GetXAttributeBoolValue("use-login-email", true);
         if (!IsAccountSender) SenderEmail = data.GetXAttributeValue("sender-email", true); // for backward compatibility
 
@@ -163,7 +163,7 @@ public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanS
         if (AuthenticationType == GmailAuthenticationType.OAuth2)
         {
             ClientId = data.GetXAttributeValue("client-id", true);
-            ClientSecret = data.GetXElementValue("client-secret", SecretCryptKey);
+            ClientSecret = data.GetEncryptedXElementValue("client-secret", SecretCryptKey);
 
             WasAuthorized = data.GetXAttributeBoolValue("was-authorized", false);
             // Each missing scope attribute defaults to true, matching the property defaults.
@@ -194,7 +194,7 @@ public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanS
 
         data.AddStringAttributeIfNotEmpty("domain", Domain);
 
-        data.GetXElementValue("password", Password, SecretCryptKey);
+        data.AddEncryptedXElementValue("password", Password, SecretCryptKey);
         data.Add(XmlUtil.CreateAttribute("use-login-email", IsAccountSender));
         if (!IsAccountSender)
         {
@@ -205,7 +205,7 @@ public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanS
         if (AuthenticationType == GmailAuthenticationType.OAuth2)
         {
             data.AddStringAttributeIfNotEmpty("client-id", ClientId);
-            data.GetXElementValue("client-secret", ClientSecret, SecretCryptKey);
+            data.AddEncryptedXElementValue("client-secret", ClientSecret, SecretCryptKey);
 
             data.Add(
                 XmlUtil.CreateAttribute("was-authorized", WasAuthorized));

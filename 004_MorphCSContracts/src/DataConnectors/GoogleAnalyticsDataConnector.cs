@@ -135,7 +135,7 @@ public class GoogleAnalyticsDataConnector : DataConnectorBase, IOAuth2DataConnec
         base.Read(data);
 
         ClientId = data.GetXAttributeValue("client-id", true);
-        ClientSecret = data.GetXElementValue("client-secret", SecretCryptKey);
+        ClientSecret = data.GetEncryptedXElementValue("client-secret", SecretCryptKey);
         ViewId = data.GetXAttributeValue("view-id", true);
         ViewDisplayName = data.GetXAttributeValue("view-display-name", true);
         PropertyId = data.GetXAttributeValue("property-id", true);
@@ -161,7 +161,7 @@ public class GoogleAnalyticsDataConnector : DataConnectorBase, IOAuth2DataConnec
         data.AddStringAttributeIfNotEmpty("view-display-name", ViewDisplayName);
         data.AddStringAttributeIfNotEmpty("property-id", PropertyId);
         data.AddStringAttributeIfNotEmpty("client-id", ClientId);
-        data.GetXElementValue("client-secret", ClientSecret, SecretCryptKey);
+        data.AddEncryptedXElementValue("client-secret", ClientSecret, SecretCryptKey);
         // Omitted when AnalyticsV4, which is the default Read falls back to, so the value still
         // round-trips.
         data.AddEnumAttributeIfNotDefault("service-version", ServiceVersion, GoogleAnalyticsServiceVersion.AnalyticsV4);

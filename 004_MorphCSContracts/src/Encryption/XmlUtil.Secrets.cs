@@ -132,6 +132,21 @@ namespace Morph.CSContracts.Util
         public static void XWriteStringAttr(this XElement el, string attributeName, string value)
             => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, attributeName);
 
+        /// <summary>
+        /// A secret kept as the encrypted text of a child element; a missing element gives "".
+        /// </summary>
+        public static string GetEncryptedXElementValue(this XElement el, string elementName, string key)
+        {
+            var child = el.Element(elementName);
+            return child == null || string.IsNullOrEmpty(child.Value) ? string.Empty : StringProtector.Decrypt(child.Value, key);
+        }
+
+        public static void AddEncryptedXElementValue(this XElement el, string elementName, string value, string key)
+        {
+            if (string.IsNullOrEmpty(value)) return;
+            el.Add(new XElement(elementName, StringProtector.Encrypt(value, key)));
+        }
+
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
 
