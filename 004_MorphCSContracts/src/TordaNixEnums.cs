@@ -336,7 +336,18 @@ namespace Morph.CSContracts
         Eugene_Zaltezo,
         Oleksandr_Nornerel,
         Vitaly_Belridor,
-        Vladyslav_Dallaria
+        Vladyslav_Dallaria,
+        Andrew_Rybka,
+        BelriRo,
+        Caldanex_Bridarix,
+        Caltavel_Wellazo,
+        DorneFen,
+        ElriVik,
+        Eugene_Slobodianiuk,
+        Galmeno_Belridor,
+        JaldaVo,
+        Prileren_Zaltezo,
+        TelneTro
     }
     public enum ColumnExistsOption
     {

@@ -1,5 +1,5 @@
 using Morph.CSContracts.Util;
-using Morph.DataServices.CrossTable;
+using static Morph.DataServices.CrossTable;
 using Morph.CSContracts.Errors;
 using Microsoft.FSharp.Core;
 using System;
