@@ -1,5 +1,3 @@
-using Morph.CSContracts.DataConnectors.DatabaseConnectors;
-using Morph.FSContracts.Util;
 
 namespace Morph.CSContracts
 {
