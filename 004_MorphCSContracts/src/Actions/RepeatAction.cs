@@ -16,7 +16,7 @@ namespace Morph.CSContracts.Actions
     [ActionCapability(ActionCapability.ManageWorkflow)]
     [ActionCapability(ActionCapability.Loop)]
     [ActionCapability(ActionCapability.Call)]
-    public class RepeatAction : ActionBase, IProgramUnitCaller
+    public partial class RepeatAction : ActionBase, IProgramUnitCaller
     {
         public RepeatAction() : base(1, 1) { }
 

@@ -1,0 +1,68 @@
+namespace Morph.CSContracts.Actions
+{
+    /// <summary>
+    /// The XML attribute names RepeatAction saves its settings under (each the name of the setting).
+    /// </summary>
+    public partial class RepeatAction
+    {
+        private const string _useDefaultResultTableAttributeName = "useDefaultResultTable";
+        private const string _resultTableNameAttributeName = "resultTableName";
+        private const string _condType = "condType";
+        private const string _resultMode = "resultMode";
+        private const string _whileResultMode = "whileResultMode";
+        private const string _useDelayAttributeName = "useDelay";
+        private const string _useFailAfterIterationsAttributeName = "useFailAfterIterations";
+    }
+
+    /// <summary>
+    /// XML element names of the calling actions, and the line break of their descriptions.
+    /// </summary>
+    public static class XlfConst
+    {
+        public const string CallableDefinitionElement = "CallableDefinition";
+        public const string CallParametersElement = "CallParameters";
+        public const string DelayElement = "Delay";
+        public const string FailAfterIterationsElement = "FailAfterIterations";
+        public const string NL = "\n";
+    }
+
+    /// <summary>
+    /// Validation property names, description and documentation texts of the repeat action.
+    /// </summary>
+    public static class ErrorMessages
+    {
+        public const string DefCallInput = "Module/project to call";
+        public const string ResCallOutput = "Result table name";
+        public const string DelayDefaultProperty = "Delay";
+        public const string FailAfterIterationsDefaultProperty = "Fail after iterations";
+        public const string FailAfterIterationsShouldBePositive = "The number of iterations after which to fail must be positive.";
+
+        public const string DescriptionStepPropertyCall = "Repeatedly call";
+        public const string ReturnAccRes = "the accumulated result";
+        public const string ReturnToTargetTable = "the result to table";
+        public const string DescriptionStepEndPropertyWithWaitingCondition = "Repeat until the called unit returns an empty table, then return ";
+        public const string DescriptionStepWhile = "Repeat while the called unit returns a non-empty table, then return ";
+        public const string DescriptionStepProgress = ".";
+
+        public const string DocInputParameter = "Repeatedly call ";
+        public const string DocResultTable = " until its result table is empty.";
+        public const string DocWhileCallResult = " while its result table is not empty.";
+        public const string DocResultTableIsAppended = " until its result table is empty. The result tables are appended.";
+        public const string DocWhileResultTableIsAppended = " while its result table is not empty. The result tables are appended.";
+        public const string DocResultWill = " The result will be returned.";
+        public const string DocRepeatCondition = " Result: ";
+        public const string DocEndSentence = ".";
+        public const string DocDelayUsed = "Wait between calls for the number of minutes in the first value of column ";
+        public const string DocDelay = "Wait between calls for ";
+        public const string DocMinutes = " minute(s).";
+        public const string DocFailAfter = "Fail after the number of iterations in the first value of column ";
+        public const string DocFailAfterStatic = "Fail after iterations: ";
+        public const string DocCallProgramUnit = "Call ";
+        public const string DocFollowingParameters = " with the following parameters:";
+        public const string DocParameterName = "Parameter of ";
+        public const string DocLocation = "Location: ";
+        public const string DocThisProject = "this project";
+        public const string DocValue = "Value";
+        public const string DocCallParameterValue = "";
+    }
+}
