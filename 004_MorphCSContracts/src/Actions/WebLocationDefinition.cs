@@ -2,6 +2,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;
