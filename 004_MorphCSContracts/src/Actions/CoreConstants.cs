@@ -1,4 +1,4 @@
-namespace Morph.CSContracts.Actions
+namespace Morph.CSContracts.Interfaces
 {
     /// <summary>
     /// Action category names and the XML element and attribute names that the import actions

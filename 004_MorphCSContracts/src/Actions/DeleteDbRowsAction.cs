@@ -4,6 +4,7 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Emit.ActionEmitters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;

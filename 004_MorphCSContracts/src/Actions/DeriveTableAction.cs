@@ -3,6 +3,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Emit.ActionEmitters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 

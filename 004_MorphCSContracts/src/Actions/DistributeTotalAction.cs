@@ -2,6 +2,7 @@ using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Emit.ActionEmitters;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 

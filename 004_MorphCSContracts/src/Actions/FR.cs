@@ -1,4 +1,4 @@
-namespace Morph.CSContracts.Actions
+namespace Morph.CSContracts.Emit.ActionEmitters
 {
     /// <summary>
     /// Description and documentation texts of the derive-table action, worded as its

@@ -6,6 +6,7 @@ using static Morph.CSContracts.Constants;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Xml.Linq;
+using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Actions

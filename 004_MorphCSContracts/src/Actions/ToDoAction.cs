@@ -4,6 +4,7 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 

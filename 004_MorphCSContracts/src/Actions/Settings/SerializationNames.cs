@@ -1,4 +1,4 @@
-namespace Morph.CSContracts.Actions
+namespace Morph.CSContracts.Settings
 {
     /// <summary>
     /// XML attribute and element names of the text encoding and separator settings and of the
