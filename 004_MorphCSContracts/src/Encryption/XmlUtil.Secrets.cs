@@ -123,6 +123,30 @@ namespace Morph.CSContracts.Util
             XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, Convert.ToBase64String(content), key);
         }
 
+        /// <summary>
+        /// A secret attribute kept under its own name as key.
+        /// </summary>
+        public static string XReadStringAttr(this XElement el, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, attributeName);
+
+        public static void XWriteStringAttr(this XElement el, string attributeName, string value)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, attributeName);
+
+        /// <summary>
+        /// A secret kept as the encrypted text of a child element; a missing element gives "".
+        /// </summary>
+        public static string GetEncryptedXElementValue(this XElement el, string elementName, string key)
+        {
+            var child = el.Element(elementName);
+            return child == null || string.IsNullOrEmpty(child.Value) ? string.Empty : StringProtector.Decrypt(child.Value, key);
+        }
+
+        public static void AddEncryptedXElementValue(this XElement el, string elementName, string value, string key)
+        {
+            if (string.IsNullOrEmpty(value)) return;
+            el.Add(new XElement(elementName, StringProtector.Encrypt(value, key)));
+        }
+
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
 

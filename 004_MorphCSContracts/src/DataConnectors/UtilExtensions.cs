@@ -1,0 +1,34 @@
+using System;
+
+namespace Morph.CSContracts.Util
+{
+    public static class DisplayNameExtensions
+    {
+        /// <summary>
+        /// The name the class is shown under: its DisplayName attribute, else the class name.
+        /// </summary>
+        public static string GetDisplayName(this Type type) => ContractsUtil.GetDisplayName(type);
+
+        /// <summary>
+        /// The name the class of a model object (a connector, a dialect) is shown under.
+        /// </summary>
+        public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
+    }
+
+    public static class BoolTextExtensions
+    {
+        /// <summary>
+        /// "Yes" or "No", as the documentation tables show a switch.
+        /// </summary>
+        public static string BoolToYesNo(this bool value) => ContractsUtil.BoolToYesNo(value);
+    }
+
+    public static class StringTextExtensions
+    {
+        /// <summary>
+        /// The text with append added at its end unless it already ends with it.
+        /// </summary>
+        public static string AppendIfNotEndsWith(this string str, string append, bool ignoreCase = false)
+            => StringUtil.AppendIfNotEndsWith(str, append, ignoreCase);
+    }
+}
