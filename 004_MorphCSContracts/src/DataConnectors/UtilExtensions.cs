@@ -5,12 +5,8 @@ namespace Morph.CSContracts.Util
     public static class DisplayNameExtensions
     {
         /// <summary>
-        /// The name the class is shown under: its DisplayName attribute, else the class name.
-        /// </summary>
-        public static string GetDisplayName(this Type type) => ContractsUtil.GetDisplayName(type);
-
-        /// <summary>
-        /// The name the class of a model object (a connector, a dialect) is shown under.
+        /// The name the class of a model object (a connector, a dialect) is shown under (types go
+        /// through ContractsExtensions.GetDisplayName).
         /// </summary>
         public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
     }
