@@ -1,6 +1,6 @@
 namespace Morph.CSContracts.DataConnectors
 {
-    public partial class SQLiteDataConnector
+    public partial class SQLiteDataConnector : DbDataConnectorBase
     {
         /// <summary>
         /// Opens and closes a connection to the database; any failure (a missing file while

@@ -1,6 +1,6 @@
 namespace Morph.CSContracts.DataConnectors;
 
-public partial class TableauOnlineDataConnector
+public partial class TableauOnlineDataConnector : TableauDataConnectorBase
 {
     /// <summary>
     /// Tableau Cloud is reached over HTTPS only, at https://{zone}.online.tableau.com.

@@ -1,6 +1,6 @@
 namespace Morph.CSContracts.Database.SqlDialects;
 
-public abstract partial class SqlDialectBase {
+public abstract partial class SqlDialectBase : ISqlDialect {
 
     /// <summary>
     /// A condition that is true when both expressions are equal or both are NULL (a plain "=" is
