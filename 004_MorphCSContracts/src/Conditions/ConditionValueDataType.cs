@@ -10,6 +10,8 @@ namespace Morph.CSContracts.Conditions
         Number      = 2,
         Date        = 3,
         DateTime    = 4,
-        UUID        = 5
+        UUID        = 5,
+        // Values of another type; ConditionIn lets such lists pass its compatibility check.
+        Other       = 6
     }
 }
