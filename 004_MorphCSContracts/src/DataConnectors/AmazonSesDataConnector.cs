@@ -138,7 +138,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            Table configurationTable = new(2);
+            Documentation.Table configurationTable = new(2);
 
             subsection.Items.Add(configurationTable);
 

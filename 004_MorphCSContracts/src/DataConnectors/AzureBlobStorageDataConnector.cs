@@ -231,7 +231,7 @@ public class AzureBlobStorageDataConnector : DataConnectorBase, IMsalDataConnect
 
 	protected override void GenerateDocumentationOverride(Subsection subsection)
 	{
-		var table = new Table(2);
+		var table = new Documentation.Table(2);
 		subsection.Items.Add(table);
 
 		table.AddRow(dw.alr(14713487), dw.alr(14769767));

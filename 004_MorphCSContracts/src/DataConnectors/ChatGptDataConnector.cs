@@ -72,7 +72,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             subsection.Items.Add(table);
 
             table.AddRow(RepositoryConstants.WebServiceUrl, RepositoryConstants.ApiUrl);

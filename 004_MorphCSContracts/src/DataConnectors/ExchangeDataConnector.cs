@@ -215,7 +215,7 @@ namespace Morph.CSContracts.DataConnectors
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-      Table table = new Table(2);
+      Documentation.Table table = new Documentation.Table(2);
       subsection.Items.Add(table);
 
       table.AddRow(Direct_(14713487), Direct_(14769767));

@@ -258,7 +258,7 @@ public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanS
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Property", "Value");

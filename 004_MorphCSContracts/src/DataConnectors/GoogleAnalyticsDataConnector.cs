@@ -198,7 +198,7 @@ public class GoogleAnalyticsDataConnector : DataConnectorBase, IOAuth2DataConnec
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Property", "Value");

@@ -126,7 +126,7 @@ public class MicrosoftDataverseDataConnector : DataConnectorBase, IMsalDataConne
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow("Connection", "Web service");
 

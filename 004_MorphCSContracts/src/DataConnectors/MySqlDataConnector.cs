@@ -165,7 +165,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             subsection.Items.Add(table);
             table.AddRow(Oops._1471348759a471d26fb9535aa4b6b3, Oops._1476976701f49397d24b337a291cb75);
             table.AddRow(Oops._1489643221428b07f416988868abf3d9, ServerName);

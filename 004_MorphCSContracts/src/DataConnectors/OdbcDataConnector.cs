@@ -290,7 +290,7 @@ public class OdbcDataConnector : DbDataConnectorBase
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Property", "Value");

@@ -61,7 +61,7 @@ public class OpenAiCompatibleDataConnector : OpenAiDataConnectorBase
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow(TableHeader);
         table.AddRow("Model Name", ModelName);

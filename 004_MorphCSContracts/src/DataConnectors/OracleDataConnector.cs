@@ -359,7 +359,7 @@ public class OracleDataConnector : DbDataConnectorBase
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow(TableHeader);
         if (ConnectionType == OracleConnectionType.Basic)

@@ -260,7 +260,7 @@ public class PipedriveDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         // The table never shows the API key or client secret. The client id appears only for
         // OAuth2 and is marked when it equals DefaultClientId.
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Setting", "Value");

@@ -216,7 +216,7 @@ public class PostgreSqlDataConnector : DbDataConnectorBase
     {
         // Credentials are left out of the table; DatabaseName appears under the label Catalog
         // Name.
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Setting", "Value");

@@ -337,7 +337,7 @@ public class PowerBiDataConnector : DataConnectorBase, IMsalDataConnector
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Setting", "Value");

@@ -164,7 +164,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            var contextTable = new Table(2);
+            var contextTable = new Documentation.Table(2);
             subsection.Items.Add(contextTable);
             contextTable.AddRow(dw.alr(14713487), dw.alr(14769767));
             contextTable.AddRow(dw.alr(14898094), CanAccessData.BoolToYesNo());

@@ -310,7 +310,7 @@ namespace Morph.CSContracts.DataConnectors
         /// </summary>
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             subsection.Items.Add(table);
             table.AddRow(StringConstants.DocProp, StringConstants.DocValue);
             table.AddRow(Consts_DataConnectorSSH.AttrDoc_Host, this.Host);

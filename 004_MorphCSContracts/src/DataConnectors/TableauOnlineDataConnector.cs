@@ -59,7 +59,7 @@ public partial class TableauOnlineDataConnector : TableauDataConnectorBase
     }
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow("Connection name", Name);
         table.AddRow("zone", Zone);

@@ -154,7 +154,7 @@ public class TeamsBotDataConnector : DataConnectorBase, IOAuth2DataConnector
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        Table table = new(2);
+        Documentation.Table table = new(2);
         subsection.Items.Add(table);
         table.AddRow("Connection name", Name);
         string clientId = ClientId;

@@ -112,7 +112,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            Table table = new Table(2);
+            Documentation.Table table = new Documentation.Table(2);
             subsection.Items.Add(table);
             table.AddRow("Connection Type", "1010data");
             // Login and password are left out of the generated documentation.

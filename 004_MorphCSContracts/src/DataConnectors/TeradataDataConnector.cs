@@ -237,7 +237,7 @@ public class TeradataDataConnector : DbDataConnectorBase
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        Table table = new(2);
+        Documentation.Table table = new(2);
         subsection.Items.Add(table);
         table.AddRow("Connection name", Name);
         table.AddRow("Server URL", ServerUrl);

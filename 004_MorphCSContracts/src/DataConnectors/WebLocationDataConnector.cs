@@ -558,7 +558,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            Table summaryTable = new Table(2);
+            Documentation.Table summaryTable = new Documentation.Table(2);
             subsection.Items.Add(summaryTable);
             summaryTable.AddRow("Property", "Value");
             summaryTable.AddRow("Base Url", BaseUrl);
@@ -610,7 +610,7 @@ namespace Morph.CSContracts.DataConnectors
             if (!CollectionUtil.IsListNullOrEmpty(UrlParameters))
             {
                 subsection.AddParagraph("URL Parameters:");
-                summaryTable = new Table(2);
+                summaryTable = new Documentation.Table(2);
                 subsection.Items.Add(summaryTable);
                 summaryTable.AddRow("Parameter Name", "Value");
                 foreach (KeyValuePair item in UrlParameters)
@@ -621,7 +621,7 @@ namespace Morph.CSContracts.DataConnectors
             if (!CollectionUtil.IsListNullOrEmpty(Headers))
             {
                 subsection.AddParagraph("Headers:");
-                summaryTable = new Table(2);
+                summaryTable = new Documentation.Table(2);
                 subsection.Items.Add(summaryTable);
                 summaryTable.AddRow("Header Name", "Value");
                 foreach (KeyValuePair item in Headers)

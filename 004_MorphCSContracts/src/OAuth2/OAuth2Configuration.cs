@@ -176,7 +176,7 @@ namespace Morph.CSContracts.OAuth2
     public void GenerateDocumentation(Subsection subsection)
     {
       subsection.AddParagraph("The connection is configured as follows:");
-      Table table1 = new Table(2);
+      Documentation.Table table1 = new Documentation.Table(2);
       subsection.Items.Add(table1);
       table1.AddRow("Authorization URL", this.AuthorizationUrl);
       table1.AddRow("Token URL", this.TokenUrl);
@@ -194,7 +194,7 @@ namespace Morph.CSContracts.OAuth2
       if (CollectionUtil.IsListNullOrEmpty(this.Parameters))
         return;
       subsection.AddParagraph("The connection sends the following parameters to the authorization server:");
-      Table table2 = new Table(2);
+      Documentation.Table table2 = new Documentation.Table(2);
       subsection.Items.Add(table2);
       // Header row for the parameter table.
       table2.AddRow("Name", "Value");
