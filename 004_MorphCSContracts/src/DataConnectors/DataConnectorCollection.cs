@@ -191,7 +191,7 @@ namespace Morph.CSContracts.DataConnectors
         /// </summary>
         public virtual IEnumerable<DataConnectorBase> OfClass(string className)
         {
-            return this.Where(dc => dc.DataConnectorClassName == className);
+            return this.Where(dc => dc.Class == className);
         }
 
         /// <summary>

@@ -103,7 +103,7 @@ namespace Morph.CSContracts.DataConnectors
                     // An unevaluated parameter is reported before its value is checked. An empty
                     // value is accepted only when ResultOverride holds a value.
                     if (!param.IsEvaluated) { res.AddError(new Error(TxtResources.project_must_be_evaluated_before_you_can_save_it_ + Name)); return; }
-                    if (string.IsNullOrEmpty(param.Value) && param.ResultOverride.IsNone()) { res.AddError(new MissingPropertyValueError(propertyName)); return; }
+                    if (string.IsNullOrEmpty(param.Value) && OptionModule.IsNone(param.ResultOverride)) { res.AddError(new MissingPropertyValueError(propertyName)); return; }
                 }
             }
             else
@@ -283,7 +283,7 @@ namespace Morph.CSContracts.DataConnectors
             if (res != null)
             {
                 // Compares class name strings rather than CLR types, so subclasses do not match.
-                if (ContractsUtil.GetDataConnectorClassName(res) != className)
+                if (res.Class != className)
                 {
                     throw new Exception(TxtResources.data_connector_ + res.Name + TxtResources.is_not_of_the_specified_type);
                 }

@@ -2,7 +2,7 @@ namespace Morph.CSContracts.DataConnectors.Capsules;
 
 using System;
 
-public sealed class CredentialCapsuleUnavailableException : Exception
+public sealed partial class CredentialCapsuleUnavailableException : Exception
 {
     public System.Guid ConnectorId { get; }
     public string ConnectorName { get; }
