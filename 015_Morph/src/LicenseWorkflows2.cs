@@ -5,12 +5,13 @@ using Morph.FSContracts.LicensingTypes;
 using Ply;
 using System;
 using System.Diagnostics;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 
 /// <summary>
 /// Each workflow wraps an already computed value in a Ply, so no step here awaits anything; the
 /// work runs when the method is called.
 /// </summary>
-internal static class LicenseWorkflows2
+internal static partial class LicenseWorkflows2
 {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal static FSharpOption<IEngineLicensingService> PreviewCache = null;

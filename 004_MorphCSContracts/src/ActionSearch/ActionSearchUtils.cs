@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using JetBrains.Annotations;
 using Serilog;
+using Morph.Ai.Services;
 
 namespace Morph.CSContracts.ActionSearch;
 
@@ -16,7 +17,7 @@ public static class ActionSearchUtils
     ///     Splits a query into a sequence of tokens
     /// </summary>
     public static IEnumerable<string> TokenizeQuery(string query) =>
-        NonWordCharsSplitter.Replace(query, string.Empty)
+        NonWordCharsSplitter.Replace(query, " ")
                             .Split([' '], StringSplitOptions.RemoveEmptyEntries)
                             .Where(word => word.Length > 1)
                             .Select(word => word.ToLowerInvariant());

@@ -6,7 +6,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Emit.ActionEmitters;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Models;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataServices;

@@ -1,7 +1,6 @@
 using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Commands.DbCommands;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
@@ -221,7 +220,7 @@ namespace Morph.CSContracts.Actions
 
 				// Two columns: the first row is the header, then one row per mapping, with the
 				// dataset column first and the Salesforce field second.
-				var table = new Table(2);
+				var table = new Documentation.Table(2);
 				table.AddRow("Column name in dataset", "Salesforce field name");
 				foreach (var item in this.ColumnMappings)
 					table.AddRow(ContractsUtil.ColumnName(item.Name1), ContractsUtil.ColumnName(item.Name2));

@@ -1,10 +1,8 @@
-using Morph.CSContracts.Activities;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Extensions;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 using Table = Morph.CSContracts.Documentation.Table;
@@ -143,7 +141,7 @@ public class ExportServiceNowAction : ActionBase, IActionWithDataConnector<Servi
         else
         {
             step.AddParagraph("Column names are mapped to ServiceNow table columns as follows:");
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             table.AddRow("Input Column Name", "ServiceNow Column Name");
             // One row per mapping, in collection order, showing input column to destination
             // column.

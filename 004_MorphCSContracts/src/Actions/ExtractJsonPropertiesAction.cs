@@ -6,9 +6,6 @@ using Morph.CSContracts.Util;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Connectors;
-using Morph.CSContracts.UI;
-using Morph.CSContracts.Containers;
 using Morph.CSContracts.Capabilities;
 
 namespace Morph.CSContracts.Actions;
@@ -320,7 +317,7 @@ public class ExtractJsonPropertiesAction : ActionBase, IActionWithInitializableC
         {
             // -----------------
             // Формируем таблицу выделенных столбцов JSON
-            Table columns = new Table( 2 );
+            Documentation.Table columns = new Documentation.Table( 2 );
             // Header row first, then one row per entry in collection order.
             columns.AddRow( _188, _189 );
             foreach( ExtractJsonColumn c in ColumnNames )

@@ -1,5 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
+using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
@@ -13,7 +14,7 @@ using static StringConstantsResources;
 [DisplayName("Keep duplicates")]
 [HelpTopic("keepduplicates")]
 [MiniHelp("Keep only duplicate rows based on all or selected columns.")]
-[ActionCategory(ActionCategory.Transform, ActionCategory.Filters)]
+[ActionCategory("Transform", "Filters")]
 [ActionCapability(ActionCapability.FilterData)]
 public class KeepDuplicatesAction : ActionBase
 {

@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.DataServices;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Errors;
 
@@ -231,7 +230,7 @@ namespace Morph.CSContracts.Actions
 				ContractsUtil.QuantityString(this.Names, DisplayStrings.ColumnArticle) +
 				DisplayStrings.FollowingChanges);
             // A header row comes first, then one row per pair in collection order.
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
 			table.AddRow(DisplayStrings.CurrentName, DisplayStrings.NewName);
 			foreach (var np in this.Names)
 				table.AddRow(ContractsUtil.ColumnName(np.Name1), ContractsUtil.ColumnName(np.Name2));

@@ -4,8 +4,6 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
-using Morph.DataServices.Aux.XLFUtil.Extensions;
-using Morph.DataServices.Aux.XLFUtil;
 
 namespace Morph.CSContracts.Actions
 {
@@ -18,7 +16,7 @@ namespace Morph.CSContracts.Actions
     [ActionCapability(ActionCapability.ManageWorkflow)]
     [ActionCapability(ActionCapability.Loop)]
     [ActionCapability(ActionCapability.Call)]
-    public class RepeatAction : ActionBase, IProgramUnitCaller
+    public partial class RepeatAction : ActionBase, IProgramUnitCaller
     {
         public RepeatAction() : base(1, 1) { }
 

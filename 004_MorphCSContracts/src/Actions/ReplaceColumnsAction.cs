@@ -7,7 +7,6 @@ using Morph.CSContracts.Documentation;
 using Paragraph=Morph.CSContracts.Documentation.Paragraph;
 using Text=Morph.CSContracts.Documentation.Text;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Contracts;
 using Morph.CSContracts.DataConnectors;
 
 namespace Morph.CSContracts.Actions
@@ -203,7 +202,7 @@ namespace Morph.CSContracts.Actions
             step.Description.AddText(MorphText.DocDocumentationActionReplace,null);
 
             // Columns
-            Table columnsTable = new Table(2);
+            Documentation.Table columnsTable = new Documentation.Table(2);
             columnsTable.AddRow(MorphText.DocColumnName, MorphText.DocColumnExpression);
 
             // Populate the columns to the table

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Capabilities;
@@ -265,7 +264,7 @@ public class RuleAction : ActionBase
     step.Description.AddText(AddReplaceColumn.IsNewColumn ? "Create" : "Update", null);
     step.Description.AddText(" column " + ContractsUtil.ColumnName(AddReplaceColumn.ColumnName) + ".", null);
 
-    Table table = new Table(3);
+    Documentation.Table table = new Documentation.Table(3);
     table.AddRow("Rule", "If (true)", "Then");
 
     int i = 0;

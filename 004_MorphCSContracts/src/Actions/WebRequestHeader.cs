@@ -5,7 +5,6 @@ using System.ComponentModel;
 using System.Xml.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Hashing;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 
@@ -165,7 +164,7 @@ namespace Morph.CSContracts.Actions
 
 		public void GenerateDocumentation(Step step)
 		{
-			Table table = new Table(2);
+			Documentation.Table table = new Documentation.Table(2);
 			table.AddRow("Header", "Value");
 
 			foreach(WebRequestHeader header in this)

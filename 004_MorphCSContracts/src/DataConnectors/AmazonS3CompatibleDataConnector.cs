@@ -1,7 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.FSInteropInterfaces;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 
@@ -447,7 +446,7 @@ namespace Morph.CSContracts.DataConnectors
         /// </remarks>
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            Table configurationTable = new(2);
+            Documentation.Table configurationTable = new(2);
 
             subsection.Items.Add(configurationTable);
 

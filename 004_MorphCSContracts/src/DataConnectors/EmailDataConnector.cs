@@ -6,6 +6,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
+using static DirectStrings;
 
 namespace Morph.CSContracts.DataConnectors
 {
@@ -229,7 +230,7 @@ namespace Morph.CSContracts.DataConnectors
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-      Table table = new Table(2);
+      Documentation.Table table = new Documentation.Table(2);
       subsection.Items.Add(table);
 
       table.AddRow(Direct_(14713487), Direct_(14769767));

@@ -1,6 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.RateLimiting;
@@ -302,7 +302,7 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow("Connection", "Web service");
 

@@ -1,8 +1,6 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Core.Auth;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;
@@ -250,7 +248,7 @@ public class OneDriveDataConnector
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Property", "Value");

@@ -5,6 +5,7 @@ using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors.DatabaseConnectors;
 using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Oracle.ManagedDataAccess.Client;
 
@@ -358,7 +359,7 @@ public class OracleDataConnector : DbDataConnectorBase
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        var table = new Table(2);
+        var table = new Documentation.Table(2);
         subsection.Items.Add(table);
         table.AddRow(TableHeader);
         if (ConnectionType == OracleConnectionType.Basic)

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.RateLimiting;
@@ -261,7 +260,7 @@ public class PipedriveDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         // The table never shows the API key or client secret. The client id appears only for
         // OAuth2 and is marked when it equals DefaultClientId.
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Setting", "Value");

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
-using Morph.CSContracts.Converters;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Util;
 
@@ -338,7 +337,7 @@ public class PowerBiDataConnector : DataConnectorBase, IMsalDataConnector
 
     protected override void GenerateDocumentationOverride(Subsection subsection)
     {
-        Table table = new Table(2);
+        Documentation.Table table = new Documentation.Table(2);
         subsection.Items.Add(table);
 
         table.AddRow("Setting", "Value");

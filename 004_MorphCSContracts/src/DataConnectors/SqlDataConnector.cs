@@ -5,7 +5,6 @@ using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.DataConnectors.DatabaseConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Exceptions;
-using Morph.CSContracts.Presentation.ConfigurationControls;
 using Morph.CSContracts.Util;
 using Microsoft.Data.SqlClient;
 
@@ -309,7 +308,7 @@ namespace Morph.CSContracts.DataConnectors
 
         protected override void GenerateDocumentationOverride(Subsection subsection)
         {
-            var table = new Table(2);
+            var table = new Documentation.Table(2);
             subsection.Items.Add(table);
 
             table.AddRow(

@@ -71,6 +71,7 @@ namespace Morph.CSContracts.MutableStateProvider
             var migrator = new SqliteMutableStateMigrator();
             migrator.MaybeCreateSchema(transaction);
             migrator.MaybeAddRowVersionColumn(transaction);
+            migrator.MaybeCreateStatesTable(transaction);
             DeleteMarkedStates(transaction);
         }
 
@@ -226,7 +227,6 @@ namespace Morph.CSContracts.MutableStateProvider
                                     new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated))
                                 };
                                 break;
-                            case OverwriteBehavior.OverwriteEvenSoftDeleted:
                             case OverwriteBehavior.ThrowIfExists:
                                 condition = "(MarkedForDelete IS NOT NULL)";
                                 parameters = new[]
@@ -292,8 +292,8 @@ namespace Morph.CSContracts.MutableStateProvider
                         new SQLiteParameter("@ConnectorId", key.ConnectorId.ToString()),
                         new SQLiteParameter("@DynamicId", key.ToString()),
                         new SQLiteParameter("@StateData", value),
-                        new SQLiteParameter("@RowVersion", expectedRowVersion.SerializeToString()),
-                        new SQLiteParameter("@PrevRowVersion", newRowVersion.SerializeToString()),
+                        new SQLiteParameter("@RowVersion", newRowVersion.SerializeToString()),
+                        new SQLiteParameter("@PrevRowVersion", expectedRowVersion.SerializeToString()),
                         new SQLiteParameter("@MarkedForDelete", null),
                         new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated))
                     );
@@ -513,7 +513,7 @@ namespace Morph.CSContracts.MutableStateProvider
             cmd.Parameters.AddRange(parameters);
             try
             {
-                var result = await cmd.ExecuteScalarAsync(token);
+                var result = await cmd.ExecuteNonQueryAsync(token);
                 return result;
             }
             catch (Exception)
