@@ -33,6 +33,28 @@ namespace Morph.CSContracts.Util
             => EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
 
         /// <summary>
+        /// The writer that pairs with GetProtectedXAttributeValue (the connectors call it under this name).
+        /// </summary>
+        public static void AddProtectedAttribute(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        /// <summary>
+        /// Other names the connectors use for the protected attribute pair (GetProtectedXAttributeValue
+        /// and AddProtectedStringAttribute).
+        /// </summary>
+        public static string dpl(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void dpl(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        public static string GetEncryptedValue(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void SetEncryptedValue(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        /// <summary>
         /// Written even when empty (as an empty attribute).
         /// </summary>
         public static void AddEncryptedStringAttribute(XElement el, string attributeName, string value, string key)
@@ -146,6 +168,18 @@ namespace Morph.CSContracts.Util
             if (string.IsNullOrEmpty(value)) return;
             el.Add(new XElement(elementName, StringProtector.Encrypt(value, key)));
         }
+
+        public static string ObscuredAttribute(this XElement el, string attributeName, string key)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void ObscuredAttribute(this XElement el, string attributeName, string value, string key)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
+
+        public static string EncodedElementValue(this XElement el, string elementName, string key)
+            => el.GetEncryptedXElementValue(elementName, key);
+
+        public static void AddEncodedElement(this XElement el, string elementName, string value, string key)
+            => el.AddEncryptedXElementValue(elementName, value, key);
 
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
