@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Actions
     [ActionCapability(ActionCapability.SendWebhook)]
     [System(SystemAttributeMode.Exclude, KnownSystem.OData)]
     [LogicOwner(CodeOwners.Caldanex_Bridarix)]
-    public class WebRequestAction : ActionBase, IActionWithDataConnector<WebLocationDataConnector>, IActionWithPathDependencies
+    public partial class WebRequestAction : ActionBase, IActionWithDataConnector<WebLocationDataConnector>, IActionWithPathDependencies
     {
         public const string DefaultFieldName = "file";
 
