@@ -32,7 +32,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         private bool _useDefaultResultTable = true;
         private string _resultTableName = string.Empty;
-        private CallParameterCollection _callParameters = new CallParameterCollection(isReadonly: true);
+        private CallParameterCollection _callParameters = new CallParameterCollection(allowColumns: true);
         private IterationFailureOption _failureOption;
 
         #endregion

@@ -67,14 +67,14 @@ namespace Morph.CSContracts.Actions
         {
             get
             {
-                // Null while the properties are invalid. A File-type path is shown in full. Any
+                // Null while the properties are invalid. A Path-type path is shown in full. Any
                 // other type shows the value as a parameter name.
                 return !this.ArePropertiesValid
                            ? null
                            : string.IsNullOrWhiteSpace(ProgramPath.Value)
                                  ? "No path to EXE or BAT file specified"
                                  : "Call " 
-                                 + (this.ProgramPath.Type == TypifiedPathType.File
+                                 + (this.ProgramPath.Type == TypifiedPathType.Path
                                         ? this.ProgramPath.ToString(true)
                                         : this.ProgramPath.Value.ParameterName());
             }
