@@ -6,15 +6,15 @@ using Microsoft.FSharp.Core;
 namespace Morph.FSContracts
 {
     /// <summary>
-    /// ACK is 1 and NACK is 0, so a cast from the underlying int maps 0 to NACK and any value other
+    /// Ack is 1 and Nack is 0, so a cast from the underlying int maps 0 to Nack and any value other
     /// than 0 or 1 to no named member.
     /// </summary>
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMappingAttribute((global::Microsoft.FSharp.Core.SourceConstructFlags)3)]
     public enum AcknowledgmentSignal
     {
-        ACK = 1,
-        NACK = 0,
+        Ack = 1,
+        Nack = 0,
     }
 
     /// <summary>

@@ -1,0 +1,88 @@
+using System;
+using System.Globalization;
+using Morph.FSContracts;
+
+namespace Morph.CSContracts.Util
+{
+    public static partial class ContractsUtil
+    {
+        /// <summary>
+        /// The .NET pattern of each column format, derived from the format's name (the separators of the date
+        /// formats are the plain reading of those names). NoFormat has none: the number is written as it is.
+        /// </summary>
+        private static string NumberFormatPattern(ColumnFormat format)
+        {
+            switch (format)
+            {
+                case ColumnFormat.Number: return "0";
+                case ColumnFormat.NumberWithThousandSeparator: return "#,##0";
+                case ColumnFormat.NumberWithDecimalPoint: return "0.00";
+                case ColumnFormat.NumberWithThousandSeparatorAndDecimalPoint: return "#,##0.00";
+                case ColumnFormat.Percentage: return "0%";
+                case ColumnFormat.PercentageWithDecimalPoint: return "0.00%";
+                case ColumnFormat.DateMDYY: return "M/d/yy";
+                case ColumnFormat.DateYYYYMMDD: return "yyyy/MM/dd";
+                case ColumnFormat.DateYYYYMMDD_DashSeparated: return "yyyy-MM-dd";
+                case ColumnFormat.DateDDMMMYYYY: return "dd-MMM-yyyy";
+                case ColumnFormat.DateDDMMMYYYYHHMMSS: return "dd-MMM-yyyy HH:mm:ss";
+                case ColumnFormat.DateDDMMMYYYYHMMSSAMPM: return "dd-MMM-yyyy h:mm:ss tt";
+                case ColumnFormat.DateDDMMYYYY: return "dd/MM/yyyy";
+                default: return null;
+            }
+        }
+
+        /// <summary>
+        /// A number as the column format shows it: date formats read it as an OLE Automation date, the other
+        /// formats round it to their decimals. A number outside the date range is written as it is. A null
+        /// culture means the current culture.
+        /// </summary>
+        public static string FormatNumber(decimal value, ColumnFormat format, CultureInfo culture)
+        {
+            string pattern = NumberFormatPattern(format);
+            if (pattern == null)
+            {
+                return value.ToString(culture);
+            }
+            if (IsDateColumnFormat(format))
+            {
+                double oaDate = (double)value;
+                if (oaDate < -657435.0 || oaDate >= 2958466.0)
+                {
+                    return value.ToString(culture);
+                }
+                return DateTime.FromOADate(oaDate).ToString(pattern, culture);
+            }
+            return value.ToString(pattern, culture);
+        }
+
+        /// <summary>
+        /// FormatNumber written into the given buffer when it is long enough (no allocation), else into a new string.
+        /// </summary>
+        public static ReadOnlySpan<char> FormatNumber(decimal value, ColumnFormat format, Span<char> buffer, CultureInfo culture)
+        {
+            string pattern = NumberFormatPattern(format);
+            if (pattern != null && IsDateColumnFormat(format))
+            {
+                return FormatNumber(value, format, culture).AsSpan();
+            }
+            if (value.TryFormat(buffer, out int written, pattern, culture))
+            {
+                return buffer.Slice(0, written);
+            }
+            return FormatNumber(value, format, culture).AsSpan();
+        }
+
+        /// <summary>
+        /// The text of a cell as a column of the given format shows it: numbers through FormatNumber, every other
+        /// cell as its Content.
+        /// </summary>
+        public static string GetCellText(this Cell cell, ColumnFormat format, CultureInfo culture)
+        {
+            if (cell is Cell.Number number)
+            {
+                return FormatNumber(number.Item, format, culture);
+            }
+            return cell.Content;
+        }
+    }
+}
