@@ -399,7 +399,14 @@ namespace Morph.CSContracts
     public enum NumericValuesTreatmentOption
     {
         [Description("Always as numbers")] AlwaysAsNumbers,
-        [Description("Always as text")] AlwaysAsText
+        [Description("Always as text")] AlwaysAsText,
+        // The members the text drivers (005) read: the driver options and the column builder.
+        [Description("Treat as is")] TreatAsIs,
+        [Description("Make data type numeric when possible")] MakeDataTypeNumericWhenPossible,
+        [Description("Convert to numbers")] ConvertToNumbers,
+        [Description("Keep as text")] KeepAsText,
+        [Description("Always string")] AlwaysString,
+        [Description("Guess type")] GuessType
     }
     public enum ODataFilterComparisonOperator
     {

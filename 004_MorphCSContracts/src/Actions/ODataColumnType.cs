@@ -17,6 +17,8 @@ namespace Morph.CSContracts.Actions
         Int16,
         Int32,
         Int64,
-        String
+        String,
+        // Edm.Single; last, so the values of the others stay as they were.
+        Single
     }
 }
