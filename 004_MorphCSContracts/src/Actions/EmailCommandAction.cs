@@ -61,7 +61,7 @@ namespace Morph.CSContracts.Actions
     /// Initializes a new instance of EmailCommandAction.
     /// </summary>
     public EmailCommandAction()
-      : base(minimumChildrenCount: 1, maximumChildrenCount: 1)
+      : base(1, 1)
     {
       // Each command kind keeps its own instance owned by this action. Switching CommandType then
       // keeps the settings entered for the other kinds.

@@ -26,7 +26,7 @@ namespace Morph.CSContracts.Actions.Salesforce
         /// <summary>
         /// Both name lists are lazy projections, so they reflect later changes to the collection.
         /// </summary>
-        public IEnumerable<string> ColumnNames { get { return this.Select(x => x.Name); } }
+        public IEnumerable<string> ColumnNames { get { return this.Select(x => x.ColumnName); } }
 
         public IEnumerable<string> SalesforceColumnNames { get { return this.Select(x => x.SalesforceColumnName); } }
 
