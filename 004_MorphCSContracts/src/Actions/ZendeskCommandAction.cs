@@ -61,7 +61,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorDefinition.OnSetDataConnectorReference(name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         #endregion

@@ -167,6 +167,11 @@ public abstract class DataConnectorBase : IXmlPersistable
     {
     }
 
+    /// <summary>
+    /// The header row of a connector's two-column documentation table, as the other connectors write it.
+    /// </summary>
+    protected static string[] TableHeader => new[] { "Property", "Value" };
+
     public T Clone<T>() where T : DataConnectorBase, new()
     {
         // The clone shares the same provider instance and keeps the same Id, so both address the

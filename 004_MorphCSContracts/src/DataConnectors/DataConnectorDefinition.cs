@@ -70,6 +70,15 @@ namespace Morph.CSContracts.DataConnectors
 
 
         /// <summary>
+        /// Points the definition at the connector of the given name, shared or embedded in the action.
+        /// </summary>
+        public void SetReference(string name, bool isShared)
+        {
+            Name = name;
+            IsShared = isShared;
+        }
+
+        /// <summary>
         /// Collect parameter names on this definition. Some DataConnectors are based on parameters.
         /// </summary>
         public void CollectParameterNames(List<string> names)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.Common;
 using System.Xml.Linq;
 
@@ -64,9 +65,22 @@ namespace Morph.CSContracts.DataConnectors
         public abstract DbProviderFactory GetFactory();
 
         /// <summary>
-        /// True when both connectors reach the same database with the same settings.
+        /// True when both connectors reach the same database with the same settings: by default, when both are of
+        /// the same class and give the same connection string.
         /// </summary>
-        public abstract bool AreConnectionSettingsEqual(object obj);
+        public virtual bool AreConnectionSettingsEqual(object obj)
+        {
+            return obj is DbDataConnectorBase other && other.GetType() == GetType()
+                && GetConnectionString() == other.GetConnectionString();
+        }
+
+        /// <summary>
+        /// The names of the databases the connection settings reach; a connector that can't list them gives none.
+        /// </summary>
+        public virtual List<string> GetDatabaseNames()
+        {
+            return new List<string>();
+        }
 
         /// <summary>
         /// A new, closed connection to the database.

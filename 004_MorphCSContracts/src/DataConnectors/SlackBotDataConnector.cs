@@ -18,8 +18,8 @@ namespace Morph.CSContracts.DataConnectors
     [DisplayName(ClassName)]
     [DataConnectorClass(ClassName, "Slack Bot connector", "", true)]
     [SystemAttribute(KnownSystem.Slack)]
-    [UiOwner(global::Morph.CSContracts.Util.CodeOwners.Prileren_Zaltezo)]
-    [LogicOwner(global::Morph.CSContracts.Util.CodeOwners.Prileren_Zaltezo)]
+    [UiOwner(global::Morph.CSContracts.CodeOwners.Prileren_Zaltezo)]
+    [LogicOwner(global::Morph.CSContracts.CodeOwners.Prileren_Zaltezo)]
     public class SlackBotDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         public const string DefaultClientId = "<SLACK_CLIENT_ID>";
@@ -110,7 +110,7 @@ namespace Morph.CSContracts.DataConnectors
         /// <summary>
         /// Case-insensitive comparison against the initial client id.
         /// </summary>
-        public bool IsDefaultClientId => ClientId.AreStringsEqualCaseInsensitive(dw.alr(14897844));
+        public bool IsDefaultClientId => StringUtil.AreStringsEqualCaseInsensitive(ClientId, dw.alr(14897844));
 
         public override void Read(XElement data)
         {

@@ -107,7 +107,7 @@ namespace Morph.CSContracts.Database
 		/// <returns></returns>
 		public string GetTypeNameByColumnType(string databaseName, string driverName, ColumnType columnType)
 		{
-			// Types other than Text, Number and DateTime give an empty string. A known type with
+			// Types other than Text, Number and Date give an empty string. A known type with
 			// no mapped combination gives null, so callers see two different "no type" results.
 			switch (columnType)
 			{
@@ -115,7 +115,7 @@ namespace Morph.CSContracts.Database
 					return GetTypeText(databaseName, driverName);
 				case ColumnType.Number:
 					return GetTypeNumber(databaseName, driverName);
-				case ColumnType.DateTime:
+				case ColumnType.Date:
 					return GetTypeDate(databaseName, driverName);
 				default:
 					return string.Empty;

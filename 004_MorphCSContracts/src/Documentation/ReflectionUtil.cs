@@ -1,10 +1,11 @@
+using System;
 using System.IO;
 using System.Reflection;
 
 namespace Morph.CSContracts.Util;
 
 /// <summary>
-/// Reads resources embedded in an assembly.
+/// Reads resources embedded in an assembly and calls members that are not public.
 /// </summary>
 public static class ReflectionUtil
 {
@@ -21,5 +22,25 @@ public static class ReflectionUtil
         }
         using var reader = new StreamReader(stream);
         return reader.ReadToEnd();
+    }
+
+    /// <summary>
+    /// Invokes the non-public instance method of the given name that the given type declares, on the
+    /// target, with the given arguments; returns its result. A missing method throws a
+    /// MissingMethodException; an exception the method throws is rethrown as it is.
+    /// </summary>
+    public static object InvokePrivateInstanceMethod(object target, string methodName, Type type, object[] args)
+    {
+        var method = type.GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly)
+            ?? throw new MissingMethodException(type.FullName, methodName);
+        try
+        {
+            return method.Invoke(target, args);
+        }
+        catch (TargetInvocationException e) when (e.InnerException != null)
+        {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            throw;
+        }
     }
 }

@@ -47,7 +47,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            this.DataConnectorDefinition.SetDataConnectorReferenceProperty(name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public TypifiedText ObjectName { get { return objectName; } set { objectName = value; } }
