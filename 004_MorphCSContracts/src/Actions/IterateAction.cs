@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Actions
 
         #region Construction
 
-        public IterateAction() : base(uses: 1, produces: 1)
+        public IterateAction() : base(inputCount: 1, outputCount: 1)
         {
         }
         
@@ -246,17 +246,17 @@ namespace Morph.CSContracts.Actions
                 // For a project with the default name this gives "dataset table output results
                 // named as the action column added in the beginning". For a module "returned"
                 // replaces "output".
-                string table = "dataset table " + (CallableUnitDefinition.Type == CallableUnitType.Project ? "output" : "returned") + " results";
+                string tableText = "dataset table " + (CallableUnitDefinition.Type == CallableUnitType.Project ? "output" : "returned") + " results";
                 string last = " column added in the beginning";
                 if (UseDefaultResultTable)
                 {
-                    step.AddParagraph(table + " named as the action" + last);
+                    step.AddParagraph(tableText + " named as the action" + last);
                 }
                 else
                 {
                     step.AddParagraph(new ParagraphItemBase[]
                     {
-                        new Text(table + " named "),
+                        new Text(tableText + " named "),
                         new TableNameText(ResultTableName, false),
                         new Text(last)
                     });

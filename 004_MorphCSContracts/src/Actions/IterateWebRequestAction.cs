@@ -477,7 +477,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 	public void ValidateProperties(ErrorCollection res, bool forPreview)
 	{
 		WebLocationDefinition.ValidateProperties(res, Module.Parameters, FirstInput);
-		Path.ValidateProperties(res, "path", allowEmptyValues: false, Module.Parameters, FirstInput);
+		Path.ValidateProperties(res, "path", false, Module.Parameters, FirstInput);
 		if (AddUrlParameters)
 		{
 			UrlParameters.ValidateProperties(res, Module.Parameters, FirstInput, Morph.CSContracts.CSContractsConsts.UrlParameterValueName, "url parameter");
@@ -492,7 +492,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			else if (BodyType == IterateWebRequestBodyType.Column)
 			{
 				// The body column must be named directly, without a column template.
-				ValidationUtil.ValidateRequiredStringProperty(res, ColumnName, "Column", allowsColumnTemplate: false);
+				ValidationUtil.ValidateRequiredStringProperty(res, ColumnName, "Column", false);
 			}
 			else if (BodyType == IterateWebRequestBodyType.Form)
 			{
@@ -502,10 +502,10 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			{
 				// A file body always needs the column holding the file path. The field name and
 				// file parameters apply only when the file is uploaded as is.
-				ValidationUtil.ValidateRequiredStringProperty(res, FileColumnName, "File column", allowsColumnTemplate: false);
+				ValidationUtil.ValidateRequiredStringProperty(res, FileColumnName, "File column", false);
 				if (UploadFileAsIs)
 				{
-					ValidationUtil.ValidateRequiredStringProperty(res, FieldName, "Field name", allowsColumnTemplate: false);
+					ValidationUtil.ValidateRequiredStringProperty(res, FieldName, "Field name", false);
 					if (UseFileParameters)
 					{
 						FileParameters.ValidateProperties(res, Module.Parameters, FirstInput, Morph.CSContracts.CSContractsConsts.FormValueName, Morph.CSContracts.CSContractsConsts.FormValueTypeName);
@@ -521,10 +521,10 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 		}
 		if (ResponseMode == WebResponseMode.SaveToFile)
 		{
-			ResponseFolderPath.ValidateProperties(res, "Response folder path", allowEmptyValues: false, Project, Module.Parameters, FirstInput, forceEnsureExists: false);
+			ResponseFolderPath.ValidateProperties(res, "Response folder path", false, Project, Module.Parameters, FirstInput, false);
 			if (ResponseFileNameMode == IterateWebResponseFileNameMode.Column)
 			{
-				ValidationUtil.ValidateRequiredStringProperty(res, ResponseFileColumnName, "Response file name", allowsColumnTemplate: false);
+				ValidationUtil.ValidateRequiredStringProperty(res, ResponseFileColumnName, "Response file name", false);
 				// FirstInput's dataset is dereferenced only after the first input has been
 				// calculated. Before that, the column's existence cannot be checked and only the
 				// name's presence is validated.
@@ -553,7 +553,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 				string text = "Send " + EnumUtil.GetEnumDescription(Method) + " web request";
 				if (Path.HasValue)
 				{
-					text = text + " to " + Path.ToString(string.Empty, "(not defined)");
+					text = text + " to " + Path.ToString(string.Empty, "(not defined)", false);
 				}
 				text = text + " using web server " + WebLocationDefinition.Description;
 				return text;
@@ -773,7 +773,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			else if (BodyType == IterateWebRequestBodyType.Column)
 			{
 				// The column attribute is written only when the name is not empty.
-				Morph.CSContracts.Util.XmlUtil.AddStringAttributeIfNotEmpty(result, "column", ColumnName, allowEmptyValues: false);
+				Morph.CSContracts.Util.XmlUtil.AddStringAttributeIfNotEmpty(result, "column", ColumnName, false);
 				result.Add(ColumnCharsetDefinition.Save("columncs"));
 			}
 			else if (BodyType == IterateWebRequestBodyType.Form)
@@ -782,7 +782,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			}
 			else if (BodyType == IterateWebRequestBodyType.File)
 			{
-				Morph.CSContracts.Util.XmlUtil.AddStringAttributeIfNotEmpty(result, "filecol", FileColumnName, allowEmptyValues: false);
+				Morph.CSContracts.Util.XmlUtil.AddStringAttributeIfNotEmpty(result, "filecol", FileColumnName, false);
 				result.Add(FileCharsetDefinition.Save("filecs"), Morph.CSContracts.Util.XmlUtil.CreateAttribute("uploadfile", UploadFileAsIs));
 				if (UploadFileAsIs)
 				{
@@ -861,13 +861,13 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 		string text = "Send " + EnumUtil.GetEnumDescription(Method) + " web request";
 		if (Path.HasValue)
 		{
-			text = text + " to " + Path.ToString(string.Empty, "(not defined)") + " using web server ";
+			text = text + " to " + Path.ToString(string.Empty, "(not defined)", false) + " using web server ";
 		}
 		WebLocationDefinition.GenerateDocumentation(step.Description, Project, sharedDataConnectors, Module.Parameters, text, ".");
 		if (AddUrlParameters && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(UrlParameters))
 		{
 			step.AddParagraph("Web request's URL is to contain the following parameters:");
-			UrlParameters.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.UrlParameterValueName, Morph.CSContracts.CSContractsConsts.UrlParameterNameName, verbose: true);
+			UrlParameters.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.UrlParameterValueName, Morph.CSContracts.CSContractsConsts.UrlParameterNameName, true);
 		}
 		if (!Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(Headers))
 		{
@@ -882,7 +882,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			if (BodyType == IterateWebRequestBodyType.Json && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(Json))
 			{
 				step.AddParagraph("JSON is:");
-				Json.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.JsonValueName, Morph.CSContracts.CSContractsConsts.JsonValueTypeName, verbose: true);
+				Json.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.JsonValueName, Morph.CSContracts.CSContractsConsts.JsonValueTypeName, true);
 				JsonCharsetDefinition.GenerateDocumentation(step);
 				step.AddParagraph("When sending the web request, JSON is serialized.");
 			}
@@ -894,7 +894,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 			else if (BodyType == IterateWebRequestBodyType.Form && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(Form))
 			{
 				step.AddParagraph("Form uses name-value pairs that are:");
-				Form.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.FormValueName, Morph.CSContracts.CSContractsConsts.FormValueTypeName, verbose: true);
+				Form.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.FormValueName, Morph.CSContracts.CSContractsConsts.FormValueTypeName, true);
 				step.AddParagraph("When sending the web request, the form data is serialized URL-encoded.");
 			}
 			else if (BodyType == IterateWebRequestBodyType.File && !string.IsNullOrEmpty(FileColumnName))
@@ -908,7 +908,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 					if (UseFileParameters)
 					{
 						step.AddParagraph("File parameters are:");
-						FileParameters.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.FormValueName, Morph.CSContracts.CSContractsConsts.FormValueTypeName, verbose: true);
+						FileParameters.GenerateDocumentation(step, Morph.CSContracts.CSContractsConsts.FormValueName, Morph.CSContracts.CSContractsConsts.FormValueTypeName, true);
 					}
 				}
 				else

@@ -116,7 +116,7 @@ namespace Morph.CSContracts.Actions
             // The type is switched before the reference is set, so DataConnectorDefinition returns
             // the connector just configured instead of null.
             this.WebLocationDefinition.Type = WebLocationType.DataConnector;
-            this.WebLocationDefinition.DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+            this.WebLocationDefinition.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public DependencyKind DependencyKind
@@ -569,11 +569,11 @@ namespace Morph.CSContracts.Actions
             // With neither a File body nor SaveToFile, an empty array is returned.
             if (BodyType == WebRequestBodyType.File)
                 paths.Add(PathInfo.FromTypifiedPath(FilePath, this.Project, parameters, 
-                    this.FirstInput, isSharedProject: false, DependencyKind.Read));
+                    this.FirstInput, false, DependencyKind.Read));
 
             if (ResponseMode == WebResponseMode.SaveToFile)
                 paths.Add(PathInfo.FromTypifiedPath(ResponseFilePath, this.Project, parameters, 
-                    this.FirstInput, isSharedProject: false, DependencyKind.Write));
+                    this.FirstInput, false, DependencyKind.Write));
 
             return paths.ToArray();
         }
