@@ -24,10 +24,13 @@ namespace Morph.CSContracts.Actions
         public const string DelayElement = "Delay";
         public const string FailAfterIterationsElement = "FailAfterIterations";
         public const string NL = "\n";
+        // ReplaceAction's value set; the transformation version saves the same set as "Values".
+        public const string ReplaceSetElement = "Values";
     }
 
     /// <summary>
-    /// Validation property names, description and documentation texts of the repeat action.
+    /// Validation property names, description and documentation texts of the repeat action (and of the
+    /// other actions of the namespace that read them).
     /// </summary>
     public static class ErrorMessages
     {
@@ -64,5 +67,20 @@ namespace Morph.CSContracts.Actions
         public const string DocThisProject = "this project";
         public const string DocValue = "Value";
         public const string DocCallParameterValue = "";
+
+        // The other actions of the namespace that read this class. Where the transformation version of
+        // the same action has the text, it is used; the rest is the member name in words.
+        public const string RepeatCountsColumnName = "Repeat counts column name";
+        public const string DocRepeatRows = "Repeat each row the number of times given in column ";
+        public const string NameToBeReplaced = "Column name";
+        public const string DocReplace = "Replace ";
+        public const string Value = "value";
+        public const string OfInTheColumn = " in the column ";
+        public const string IgnoreRow = "Ignore the row";
+        public const string UseEmptyValue = "Use an empty value";
+        public const string DocOldValue = "Find";
+        public const string DocNewValue = "New value";
+        public const string NoAnyColumns = "Columns are not defined. Check option 'Sanitize all columns'";
+        public const string NoDbColumns = "No database columns are defined";
     }
 }
