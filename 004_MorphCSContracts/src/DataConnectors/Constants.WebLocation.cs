@@ -38,5 +38,17 @@ namespace Morph.CSContracts
             public const string UseProxy = "UseProxy";
             public const string UseThrottling = "UseThrottling";
         }
+
+        /// <summary>
+        /// XML element names the web location connector reads and saves its parts under; each is the name of its
+        /// member.
+        /// </summary>
+        public static class ElementKey
+        {
+            public const string Headers = "Headers";
+            public const string OAuth2Configuration = "OAuth2Configuration";
+            public const string OAuth2Session = "OAuth2Session";
+            public const string UrlParameters = "UrlParameters";
+        }
     }
 }
