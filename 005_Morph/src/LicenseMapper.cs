@@ -3,6 +3,8 @@ using System.Globalization;
 using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
 
+namespace Morph.DataDrivers.ExtendedMorphSdk;
+
 /// <summary>
 /// Utility class to convert between license Dtos and Models
 /// </summary>

@@ -1,16 +1,13 @@
-using Morph.Converters;
-using Morph.CSContracts.DataConnectors.DataReaders;
-using Morph.CSContracts.DataConnectors.DataWriters;
-using Morph.CSContracts.DataConnectors.SqlDialects;
+using Morph.CSContracts.Database;
 using System;
 
 namespace Morph.CSContracts.DataConnectors
 {
     /// <summary>
-    /// Static factory for SQL dialects and data readers, also holding the process-wide data types
-    /// map.
+    /// Holds the process-wide data types map; the SQL dialect and data reader factory members stand
+    /// in the other piece of this class (005 Morph/CSContracts/DataConnectors/DataAccessorsFactory.cs).
     /// </summary>
-    public static class DataAccessorsFactory
+    public static partial class DataAccessorsFactory
     {
         #region DataTypesMap
         private static bool _dataTypesMapStored = false;
@@ -38,47 +35,6 @@ namespace Morph.CSContracts.DataConnectors
             if (!IsDataTypesMapStored) { throw new Exception("Data types map first needs to be stored, then can be read!"); }
             return _dataTypesMap;
         }
-        #endregion
-
-        #region SQL dialects factory
-
-        public static SqlDialectBase CreateSqlDialect(DbDataConnectorBase connector)
-        {
-            return connector.CreateSqlDialect();
-        }
-
-        public static SqlDialectBase CreateSqlDialectByClassName(string className)
-        {
-            // className must be a full type name in this assembly with a public parameterless
-            // constructor; a failed cast throws InvalidCastException.
-            var dialect = Activator.CreateInstance(typeof(DataAccessorsFactory).Assembly.FullName, className);
-            return (SqlDialectBase)dialect.Unwrap();
-        }
-
-        public static SqlDialectBase CreateSqlDialectByDisplayName(string displayName)
-        {
-            // Appends "SqlDialect" to the display name, e.g. "BigQuery" resolves
-            // "BigQuerySqlDialect".
-            var dialect = Activator.CreateInstance(typeof(DataAccessorsFactory).Assembly.FullName, displayName + "SqlDialect");
-            return (SqlDialectBase)dialect.Unwrap();
-        }
-
-        #endregion
-
-        #region Data readers factory
-
-        public static DataReaderBase CreateReader(DbDataConnectorBase connector)
-        {
-            return connector.CreateReader(connector.SqlDialect);
-        }
-
-        public static DataReaderBase CreateReader(DbDataConnectorBase connector,
-                                                  SqlDialectBase sqlDialect)
-        {
-            // A null dialect falls back to the connector's own dialect.
-            return connector.CreateReader(sqlDialect ?? connector.SqlDialect);
-        }
-
         #endregion
     }
 }

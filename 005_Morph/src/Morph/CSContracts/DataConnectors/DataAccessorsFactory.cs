@@ -4,7 +4,7 @@ using Morph.DataDrivers.Database.DataReaders;
 using Morph.DataServices.Aux;
 
 namespace Morph.CSContracts.DataConnectors {
-	public static class DataAccessorsFactory {
+	public static partial class DataAccessorsFactory {
 		public static SqlDialectBase CreateSqlDialect(DataConnectorBase connector) {
 			return SqlDialectsFactory.CreateSqlDialect(connector);
 		}
