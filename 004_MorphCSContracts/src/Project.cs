@@ -1,6 +1,5 @@
 using Morph.CSContracts.Util;
 using System.Net.Mail;
-using Morph.CSContracts.Program;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Documentation;
