@@ -34,10 +34,15 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// A number as the column format shows it: date formats read it as an OLE Automation date, the other
         /// formats round it to their decimals. A number outside the date range is written as it is. A null
-        /// culture means the current culture.
+        /// culture means the current culture; no number (a calculated parameter not evaluated) gives "".
         /// </summary>
-        public static string FormatNumber(decimal value, ColumnFormat format, CultureInfo culture)
+        public static string FormatNumber(decimal? number, ColumnFormat format, CultureInfo culture)
         {
+            if (!number.HasValue)
+            {
+                return string.Empty;
+            }
+            decimal value = number.Value;
             string pattern = NumberFormatPattern(format);
             if (pattern == null)
             {
