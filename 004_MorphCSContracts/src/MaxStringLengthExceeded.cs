@@ -3,12 +3,13 @@ using System;
 namespace Morph.CSContracts
 {
     /// <summary>
-    /// Thrown by the text readers and parsers when a line or value goes past the length they allow.
+    /// A text record or value longer than the permitted number of characters; thrown by the text readers so that a
+    /// file without record boundaries is not buffered without end.
     /// </summary>
     public class MaxStringLengthExceeded : Exception
     {
-        public MaxStringLengthExceeded(int length)
-            : base($"The maximum string length was exceeded ({length} characters).")
+        public MaxStringLengthExceeded(int maxLength)
+            : base("A text value exceeds the maximum permitted length of " + maxLength + " characters.")
         {
         }
     }

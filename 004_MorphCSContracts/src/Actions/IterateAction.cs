@@ -32,14 +32,14 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         private bool _useDefaultResultTable = true;
         private string _resultTableName = string.Empty;
-        private CallParameterCollection _callParameters = new CallParameterCollection(isReadonly: true);
+        private CallParameterCollection _callParameters = new CallParameterCollection(allowColumns: true);
         private IterationFailureOption _failureOption;
 
         #endregion
 
         #region Construction
 
-        public IterateAction() : base(uses: 1, produces: 1)
+        public IterateAction() : base(inputCount: 1, outputCount: 1)
         {
         }
         
@@ -246,17 +246,17 @@ namespace Morph.CSContracts.Actions
                 // For a project with the default name this gives "dataset table output results
                 // named as the action column added in the beginning". For a module "returned"
                 // replaces "output".
-                string table = "dataset table " + (CallableUnitDefinition.Type == CallableUnitType.Project ? "output" : "returned") + " results";
+                string tableText = "dataset table " + (CallableUnitDefinition.Type == CallableUnitType.Project ? "output" : "returned") + " results";
                 string last = " column added in the beginning";
                 if (UseDefaultResultTable)
                 {
-                    step.AddParagraph(table + " named as the action" + last);
+                    step.AddParagraph(tableText + " named as the action" + last);
                 }
                 else
                 {
                     step.AddParagraph(new ParagraphItemBase[]
                     {
-                        new Text(table + " named "),
+                        new Text(tableText + " named "),
                         new TableNameText(ResultTableName, false),
                         new Text(last)
                     });
