@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
-using Morph.DataServices.MetaData;
+using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts
 {
@@ -192,9 +192,9 @@ namespace Morph.CSContracts
         /// </summary>
         public static PathInfo[] FromInputFileDefinition(InputFileDefinition fileDef, Project proj, ParameterCollection parameters, MetaDataset metaDataset, DependencyKind dependencyKind)
         {
-            // Null or non-File definitions give an empty array, never null, so callers can iterate
+            // Null or non-Single (several files) definitions give an empty array, never null, so callers can iterate
             // the result directly.
-            if (fileDef == null || fileDef.Mode != InputFileMode.File)
+            if (fileDef == null || fileDef.Mode != InputFileDefinitionMode.Single)
             {
                 return Array.Empty<PathInfo>();
             }

@@ -118,6 +118,28 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
+        /// The path as given (not made absolute): the literal path, the parameter's value or the first cell of the column.
+        /// </summary>
+        public string GetPathValue(ParameterCollection parameters, MetaDataset metaDataset = null)
+        {
+            return GetTextValue(parameters, metaDataset);
+        }
+
+        public string SafeGetPathValue(ParameterCollection parameters, MetaDataset metaDataset = null)
+        {
+            return SafeGetTextValue(parameters, metaDataset);
+        }
+
+        /// <summary>
+        /// True when the path's value (evaluated through the parameters and the first input) is not rooted; an empty
+        /// or unknown value counts as relative.
+        /// </summary>
+        public bool IsRelativePath(ParameterCollection parameters, MetaDataset metaDataset = null)
+        {
+            return SafeGetPathValue(parameters, metaDataset).IsRelativePath();
+        }
+
+        /// <summary>
         /// The full path: a relative path is resolved against the folder of the project file (or the current folder
         /// for a project that has not been saved). An empty path stays empty.
         /// </summary>

@@ -16,6 +16,14 @@ public class DisplayNameAttribute : Attribute
         DisplayName = displayName;
     }
 
+    /// <summary>
+    /// A name kept in the hidden string table under an id: the id's marker ("#" + id), as every hidden string reads.
+    /// </summary>
+    public DisplayNameAttribute(int id)
+    {
+        DisplayName = "#" + id;
+    }
+
     public string DisplayName
     {
         get => displayName;

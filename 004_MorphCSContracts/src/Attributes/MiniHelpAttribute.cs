@@ -16,6 +16,14 @@ public class MiniHelpAttribute : Attribute
         MiniHelp = miniHelp;
     }
 
+    /// <summary>
+    /// A name kept in the hidden string table under an id: the id's marker ("#" + id), as every hidden string reads.
+    /// </summary>
+    public MiniHelpAttribute(int id)
+    {
+        MiniHelp = "#" + id;
+    }
+
     public string MiniHelp
     {
         get => miniHelp;

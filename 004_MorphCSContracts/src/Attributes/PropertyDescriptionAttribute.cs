@@ -15,6 +15,14 @@ public class PropertyDescriptionAttribute : Attribute
         Description = description;
     }
 
+    /// <summary>
+    /// A shared description followed by the words this property adds to it.
+    /// </summary>
+    public PropertyDescriptionAttribute(string description, string addition)
+    {
+        Description = description + addition;
+    }
+
     public string Description
     {
         get => description;

@@ -1,6 +1,9 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
+using Morph.CSContracts.Documentation;
 
 namespace Morph.CSContracts.Util
 {
@@ -59,6 +62,92 @@ namespace Morph.CSContracts.Util
         public static string ToCommaDelimitedString(this IEnumerable items)
         {
             return items == null ? string.Empty : string.Join(", ", items.Cast<object>().Select(i => i?.ToString() ?? string.Empty));
+        }
+
+        /// <summary>
+        /// True when value equals one of the choices (enum members, strings: ordinal).
+        /// </summary>
+        public static bool IsOneOf<T>(this T value, params T[] choices)
+        {
+            return choices != null && choices.Contains(value);
+        }
+
+        /// <summary>
+        /// True for a path that is not rooted (relative to the project file's folder); an empty path counts as relative.
+        /// </summary>
+        public static bool IsRelativePath(this string path)
+        {
+            return string.IsNullOrEmpty(path) || !System.IO.Path.IsPathRooted(path);
+        }
+
+        public static string InQuotes(this string str) => StringUtil.InQuotes(str);
+
+        public static string InQuotes(this IEnumerable<string> strings) => StringUtil.InQuotes(strings);
+
+        public static string InDoubleQuotes(this string str) => StringUtil.InDoubleQuotes(str);
+
+        public static string InDoubleQuotes(this IEnumerable<string> strings) => StringUtil.InDoubleQuotes(strings);
+
+        public static string InParentheses(this string str) => StringUtil.InParentheses(str);
+
+        public static string InAngleBrackets(this string str) => StringUtil.InAngleBrackets(str);
+
+        public static string PrependIfNotStartsWith(this string str, string prepend) => StringUtil.PrependIfNotStartsWith(str, prepend);
+
+        public static string RemoveLeft(this string str, int length) => StringUtil.RemoveLeft(str, length);
+
+        public static string RemoveIfEndsWith(this string str, string remove) => StringUtil.RemoveIfEndsWith(str, remove);
+
+        public static bool AreStringsEqualCaseInsensitive(this string str1, string str2) => StringUtil.AreStringsEqualCaseInsensitive(str1, str2);
+
+        public static bool StringContainsCaseInsensitive(this string str1, string str2) => StringUtil.StringContainsCaseInsensitive(str1, str2);
+
+        public static void EnsureNonEmptyStringArgument(this string value, string argumentName) => StringUtil.EnsureNonEmptyStringArgument(value, argumentName);
+
+        /// <summary>
+        /// The names of the parameters a text refers to as {Name} (the form ParameterCollection.InsertInText
+        /// replaces), each once, in order of their first use.
+        /// </summary>
+        public static List<string> CollectParamNames(this string text)
+        {
+            List<string> names = new List<string>();
+            if (string.IsNullOrEmpty(text))
+            {
+                return names;
+            }
+
+            foreach (Match m in Regex.Matches(text, @"\{([^{}\r\n]+)\}"))
+            {
+                string name = m.Groups[1].Value;
+                if (!names.Contains(name))
+                {
+                    names.Add(name);
+                }
+            }
+            return names;
+        }
+
+        /// <summary>
+        /// Adds a text whose line breaks and spacing are kept: in the step while it has at most threshold lines,
+        /// else as an appendix that the step refers to.
+        /// </summary>
+        public static void AddDocumentationTextBlockPreformatted(this string text, Step step, Appendices appendices, int threshold)
+        {
+            if (string.IsNullOrEmpty(text))
+            {
+                return;
+            }
+
+            int lines = text.Split('\n').Length;
+            if (lines <= threshold || appendices == null)
+            {
+                step.AddParagraph(text);
+                return;
+            }
+
+            Appendix appendix = new Appendix(new Paragraph(text));
+            appendices.Add(appendix);
+            step.AddParagraph(new AppendixRef(appendix));
         }
     }
 }

@@ -3,7 +3,6 @@ namespace Morph.CSContracts.Util;
 using System;
 using System.Globalization;
 using System.Net.Http;
-using Morph.FSContracts.File;
 
 public static class HelperUtil
 {

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Morph.CSContracts.Parameters;
 
 namespace Morph.CSContracts.Util
 {
@@ -30,6 +32,42 @@ namespace Morph.CSContracts.Util
         public static bool IsPersistentlyDisabled(ActionEnabledState state)
         {
             return state == ActionEnabledState.Disabled;
+        }
+
+        /// <summary>
+        /// The full path a typified path gives: its value (literal, parameter, first cell of a column of the first
+        /// input) resolved against the folder of the project file. Throws for an unknown parameter, a missing
+        /// column, an empty value and, unless wildcardsAllowed, a value with wildcards (* or ?).
+        /// </summary>
+        public static string GetTypifiedPathValue(this TypifiedPath path, Project project, ParameterCollection parameters, bool wildcardsAllowed, MetaDataset firstInput = null)
+        {
+            string value = path.GetPathValue(parameters, firstInput);
+            if (string.IsNullOrEmpty(value))
+            {
+                throw new Exception((path.IsFolder ? "Folder" : "File") + " path is empty.");
+            }
+
+            if (!wildcardsAllowed && value.IndexOfAny(new[] { '*', '?' }) >= 0)
+            {
+                throw new Exception("Path " + value + " must not contain wildcards.");
+            }
+
+            return ContractsUtil.GetFullPath(value, project?.FilePath);
+        }
+
+        /// <summary>
+        /// As GetTypifiedPathValue, but null where that throws.
+        /// </summary>
+        public static string SafeGetTypifiedPathValue(this TypifiedPath path, Project project, ParameterCollection parameters, bool wildcardsAllowed, MetaDataset firstInput = null)
+        {
+            try
+            {
+                return GetTypifiedPathValue(path, project, parameters, wildcardsAllowed, firstInput);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
         }
 
         /// <summary>

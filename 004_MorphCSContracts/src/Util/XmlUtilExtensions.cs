@@ -67,9 +67,13 @@ namespace Morph.CSContracts.Util
             return XmlUtil.GetXElementNullableGuidValue(el, elementName);
         }
 
-        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false)
+        /// <summary>
+        /// With makeTrim set, the value is returned without leading and trailing white space.
+        /// </summary>
+        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool makeTrim = false)
         {
-            return XmlUtil.GetXAttributeValue(el, attributeName, returnEmptyStringIfNotFound, decode);
+            string value = XmlUtil.GetXAttributeValue(el, attributeName, returnEmptyStringIfNotFound, decode);
+            return makeTrim ? value?.Trim() : value;
         }
 
         public static string GetXAttributeValue(this XElement el, string attributeName, string defaultValue)
