@@ -79,13 +79,13 @@ namespace Morph.CSContracts.Util
 
         /// <summary>
         /// The text of a cell as a column of the given format shows it: numbers through FormatNumber, every other
-        /// cell as its Content.
+        /// cell as its Content. No format (a column whose format is not known) writes numbers as they are.
         /// </summary>
-        public static string GetCellText(this Cell cell, ColumnFormat format, CultureInfo culture)
+        public static string GetCellText(this Cell cell, ColumnFormat? format, CultureInfo culture)
         {
             if (cell is Cell.Number number)
             {
-                return FormatNumber(number.Item, format, culture);
+                return FormatNumber(number.Item, format ?? ColumnFormat.NoFormat, culture);
             }
             return cell.Content;
         }
