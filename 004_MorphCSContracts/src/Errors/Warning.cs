@@ -13,6 +13,7 @@ namespace Morph.CSContracts.Errors
 			get;
 			private set;
 		} = string.Empty;
+		public Warning(string message) : base(message) { }
 		public Warning(string message, Location location) : base(message, location) { }
 		public Warning(string message, Location location, string sessionId) : base(message, location)
 		{
