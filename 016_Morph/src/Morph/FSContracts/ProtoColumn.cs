@@ -41,6 +41,14 @@ namespace Morph.FSContracts
         {
         }
 
+        /// <summary>
+        /// A column without a name, for builders that keep the names beside the columns (keyed by them).
+        /// </summary>
+        public ProtoColumn()
+            : this(string.Empty)
+        {
+        }
+
         public string Name => name;
 
         public MetaColumn MetaColumn => metaColumn;
