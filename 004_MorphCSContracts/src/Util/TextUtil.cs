@@ -9,7 +9,7 @@ public static partial class TextUtil
         return DecimalSeparatorToChar(separator).ToString();
     }
 
-    public static char DecimalSeparatorToChar(DecimalSeparator separator)
+    public static char DecimalSeparatorToChar(this DecimalSeparator separator)
     {
         // Every value other than Comma maps to '.', so the result is always ',' or '.'.
         return separator == DecimalSeparator.Comma ? ',' : '.';
@@ -55,7 +55,7 @@ public static partial class TextUtil
         return defaultSep;
     }
 
-    public static char ThousandSeparatorToChar(ThousandSeparator thousandSeparator,
+    public static char ThousandSeparatorToChar(this ThousandSeparator thousandSeparator,
                         DecimalSeparator decimalSeparator)
     {
         return ThousandSeparatorToChar(thousandSeparator, DecimalSeparatorToChar(decimalSeparator));
