@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
 using Morph.FSContracts;
 
 namespace Morph.CSContracts
@@ -347,6 +348,15 @@ namespace Morph.CSContracts
         public override string ToString()
         {
             return ToString(false);
+        }
+
+        /// <summary>
+        /// The path as an action's input or output: the description, the path as ToString(false) shows it, valid
+        /// when the path has a value.
+        /// </summary>
+        public InputOutputDescription ToInputOutputDescription(string description)
+        {
+            return new InputOutputDescription(description, ToString(false), HasValue);
         }
     }
 }

@@ -295,7 +295,7 @@ namespace Morph.CSContracts.Actions
             {
                 // Only a fixed path is emitted as a file-name item. Other path types are written
                 // as plain text.
-                if (FileName.Type == TypifiedPathType.FixPath)
+                if (FileName.Type == TypifiedPathType.Path)
                 {
                     step.AddParagraph(new ParagraphItemBase[] { new Text("Beolvasás a "+ fileType + " fájlból: "), new FileNameText(FileName.ToString(false, Constants.Separator)), new Text(". ") });
                 }

@@ -96,6 +96,8 @@ namespace Morph.CSContracts.Util
 
         public static string RemoveLeft(this string str, int length) => StringUtil.RemoveLeft(str, length);
 
+        public static string Left(this string str, int length) => StringUtil.Left(str, length);
+
         public static string RemoveIfEndsWith(this string str, string remove) => StringUtil.RemoveIfEndsWith(str, remove);
 
         public static bool AreStringsEqualCaseInsensitive(this string str1, string str2) => StringUtil.AreStringsEqualCaseInsensitive(str1, str2);
