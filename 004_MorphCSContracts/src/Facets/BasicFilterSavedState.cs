@@ -45,27 +45,27 @@ public class BasicFilterSavedState : FacetSavedStateBase, ISingleFieldSavedState
         set { _state = value; }
     }
 
-    internal override ISerializableSelectionState BaseState() => State;
+    internal override ISerializableSelectionState CreateSelectionState() => State;
 
-    internal override void SetBaseState(ISerializableSelectionState state) => State = state as BasicSelectionState;
+    internal override void ApplySelection(ISerializableSelectionState state) => State = state as BasicSelectionState;
 
     /// <summary>
     /// Sort attributes are written only when they differ from None, and reading falls back to None,
     /// so an absent attribute round-trips.
     /// </summary>
-    internal override void SaveFacetDataIntoElement(XElement parent)
+    internal override void SaveSpecificFieldMetadata(XElement parent)
     {
 	    XmlUtil.AddEnumAttributeIfNotDefault(parent, /*>lit*/"SortOrder"/*lit<*/, SortOrder, SortOrderWithNone.None);
 	    XmlUtil.AddEnumAttributeIfNotDefault(parent, /*>lit*/"SortColumn"/*lit<*/, SortColumn, FilterSortColumn.None);
     }
 
-    internal override void RestoreFacetDataFromElement(XElement parent)
+    internal override void SpecificRead(XElement parent)
     {
         SortOrder = XmlUtil.GetXAttributeEnumValue(parent, /*>lit*/"SortOrder"/*lit<*/, SortOrderWithNone.None);
         SortColumn = XmlUtil.GetXAttributeEnumValue(parent, /*>lit*/"SortColumn"/*lit<*/, FilterSortColumn.None);
     }
 
-    internal override FacetCore DeserializeFacetCore(RestoreFacetArgs args, bool actionStateValid, IFacetMemoryCache memCache, CancellationToken cancellationToken)
+    internal override FacetCore SpecificRestore(RestoreFacetArgs args, bool actionStateValid, IFacetMemoryCache memCache, CancellationToken cancellationToken)
     {
 	    // When the action state is not valid the saved selection is ignored and the core is built
 	    // with only the sort settings.
@@ -73,7 +73,7 @@ public class BasicFilterSavedState : FacetSavedStateBase, ISingleFieldSavedState
         return BasicFacetCore.Create(args.BackingField, sstate, memCache, SortOrder,SortColumn, cancellationToken);
     }
 
-	internal override FacetSavedStateBase CloneState()
+	internal override FacetSavedStateBase SpecificClone()
 	{
 		// The clone shares the same selection state object rather than copying it.
 		return new BasicFilterSavedState{FieldName = FieldName, SortColumn = SortColumn, SortOrder = SortOrder, State = State};

@@ -1,6 +1,7 @@
 using Morph.DataServices.Aux;
 using Morph.DataServices.Profiling;
 using Morph.FSContracts;
+using static Morph.CSContracts.Facets.FacetLiterals;
 using Morph.FSContracts.Profiling;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;

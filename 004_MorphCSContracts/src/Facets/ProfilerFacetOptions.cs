@@ -1,5 +1,6 @@
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
+using static Morph.CSContracts.Facets.FacetLiterals;
 
 namespace Morph.CSContracts.Facets
 {
@@ -47,7 +48,7 @@ namespace Morph.CSContracts.Facets
         }
     }
 
-    public struct ProfilerFacetOptions : System.IEquatable<ProfilerFacetOptions>
+    public partial struct ProfilerFacetOptions : System.IEquatable<ProfilerFacetOptions>
     {
         public enum NumberCategory 
         {

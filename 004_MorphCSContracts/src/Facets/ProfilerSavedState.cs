@@ -1,6 +1,7 @@
 using Morph.DataServices;
 using System.Threading;
 using System.Xml.Linq;
+using static Morph.CSContracts.Facets.FacetLiterals;
 
 namespace Morph.CSContracts.Facets
 {
@@ -45,7 +46,7 @@ namespace Morph.CSContracts.Facets
             }
         }
 
-        internal override ISerializableSelectionState getSelectionState()
+        internal override ISerializableSelectionState CreateSelectionState()
         {
             return State;
         }
@@ -53,29 +54,29 @@ namespace Morph.CSContracts.Facets
         /// <summary>
         /// Only the selection is persisted; there is no extra data.
         /// </summary>
-        internal override void AddSavedData(XElement el)
+        internal override void SaveSpecificFieldMetadata(XElement el)
         {
             //no-op
         }
 
-        internal override void ParseSavedData(XElement singleEl)
+        internal override void SpecificRead(XElement singleEl)
         {
             //no-op
         }
 
-        internal override IFacetBackingField CreateViewOfProperType(RestoreFacetArgs args, bool keepData,
+        internal override IFacetBackingField SpecificRestore(RestoreFacetArgs args, bool keepData,
                                                                     IFacetMemoryCache cache, CancellationToken cancel)
         {
             return ProfileFacet.Create(args.BackingField, keepData, this);
         }
 
-        internal override void ReadSelectionState(ISerializableSelectionState selObj)
+        internal override void ApplySelection(ISerializableSelectionState selObj)
         {
             // A selection object of another type sets State to null.
             State = selObj as SelectionState;
         }
 
-        internal override FacetSavedStateBase Clone()
+        internal override FacetSavedStateBase SpecificClone()
         {
             // The clone shares the same SelectionState instance, so setting Options through one is
             // seen by the other.

@@ -56,12 +56,12 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
         set => this._state = value;
     }
 
-    internal override ISerializableSelectionState GetSelectionState() => State;
+    internal override ISerializableSelectionState CreateSelectionState() => State;
 
-    internal override void SetSelectionState(ISerializableSelectionState state) =>
+    internal override void ApplySelection(ISerializableSelectionState state) =>
         State = state as SelectionState;
 
-    internal override void SaveAttributes(XElement xel)
+    internal override void SaveSpecificFieldMetadata(XElement xel)
     {
         // The flag is written only when true. Reading a missing flag gives false, so the round
         // trip keeps the value.
@@ -76,13 +76,13 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
         }
     }
 
-    internal override void ReadAttributes(XElement xel)
+    internal override void SpecificRead(XElement xel)
     {
         this.CaseInsensitive = XmlUtil.GetXAttributeBoolValue(xel, "flags[not @CaseInsensitive]", false);
         this.Pattern = XmlUtil.GetXAttributeValue(xel, "RegexpValue", true, true);
     }
 
-    internal override IBasicFacet RestoreFacetAsync(RestoreFacetArgs args, bool restoreSelectionFlag,
+    internal override IBasicFacet SpecificRestore(RestoreFacetArgs args, bool restoreSelectionFlag,
       IFacetMemoryCache cache, CancellationToken cancellationToken)
     {
         var f = args.BackingField;
@@ -93,7 +93,7 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
     /// The copy shares the same State object. A change to one copy's selection options shows in the
     /// other.
     /// </summary>
-    internal override FacetSavedStateBase Clone() =>
+    internal override FacetSavedStateBase SpecificClone() =>
         new RegexSavedState
         {
             FieldName = FieldName,

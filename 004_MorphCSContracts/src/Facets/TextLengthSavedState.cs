@@ -63,27 +63,27 @@ public class TextLengthSavedState : FacetSavedStateBase, ISingleFieldSavedState
         set => this._sortOrder = value;
     }
 
-    internal override ISerializableSelectionState GetSelectionState() => State;
+    internal override ISerializableSelectionState CreateSelectionState() => State;
 
-    internal override void SetSelectionState(ISerializableSelectionState state) =>
+    internal override void ApplySelection(ISerializableSelectionState state) =>
         State = state as BasicSelectionState;
 
     /// <summary>
     /// Each sort attribute is left out when it is None. Reading a missing one gives None back.
     /// </summary>
-    internal override void SaveAttributes(XElement xel)
+    internal override void SaveSpecificFieldMetadata(XElement xel)
     {
         XmlUtil.AddEnumAttributeIfNotDefault(xel, "SortOrder", this.SortOrder, SortOrderWithNone.None);
         XmlUtil.AddEnumAttributeIfNotDefault(xel, "SortColumn", this.SortColumn, FilterSortColumn.None);
     }
 
-    internal override void ReadAttributes(XElement xel)
+    internal override void SpecificRead(XElement xel)
     {
         this.SortOrder = XmlUtil.GetXAttributeEnumValue(xel, "SortOrder", SortOrderWithNone.None);
         this.SortColumn = XmlUtil.GetXAttributeEnumValue(xel, "SortColumn", FilterSortColumn.None);
     }
 
-    internal override IBasicFacet RestoreFacetAsync(RestoreFacetArgs args, bool restoreSelectionFlag,
+    internal override IBasicFacet SpecificRestore(RestoreFacetArgs args, bool restoreSelectionFlag,
       IFacetMemoryCache cache, CancellationToken cancellationToken)
     {
         var f = args.BackingField;
@@ -94,7 +94,7 @@ public class TextLengthSavedState : FacetSavedStateBase, ISingleFieldSavedState
     /// <summary>
     /// State is shared between the copy and the original, not duplicated.
     /// </summary>
-    internal override FacetSavedStateBase Clone() =>
+    internal override FacetSavedStateBase SpecificClone() =>
         new TextLengthSavedState
         {
             FieldName = FieldName,

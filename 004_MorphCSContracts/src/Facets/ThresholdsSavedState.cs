@@ -61,12 +61,12 @@ public class ThresholdsSavedState : FacetSavedStateBase, ISingleFieldSavedState
         set => this._state = value;
     }
 
-    internal override ISerializableSelectionState GetSelectionState() => State;
+    internal override ISerializableSelectionState CreateSelectionState() => State;
 
-    internal override void SetSelectionState(ISerializableSelectionState state) =>
+    internal override void ApplySelection(ISerializableSelectionState state) =>
         State = state as SelectionState;
 
-    internal override void ReadAttributes(XElement xel)
+    internal override void SpecificRead(XElement xel)
     {
         // An absent or unparsable attribute falls back to the enum's default value, not to None.
         this.SortOrder = System.Enum.TryParse(xel.Attribute("SortOrder")?.Value, out SortOrderWithNone so) ? so : default;
@@ -83,7 +83,7 @@ public class ThresholdsSavedState : FacetSavedStateBase, ISingleFieldSavedState
         }
     }
 
-    internal override void SaveAttributes(XElement xel)
+    internal override void SaveSpecificFieldMetadata(XElement xel)
     {
         XmlUtil.AddEnumAttributeIfNotDefault(xel, "SortOrder", this.SortOrder, SortOrderWithNone.None);
         XmlUtil.AddEnumAttributeIfNotDefault(xel, "SortColumn", this.SortColumn, FilterSortColumn.None);
@@ -99,7 +99,7 @@ public class ThresholdsSavedState : FacetSavedStateBase, ISingleFieldSavedState
         }
     }
 
-    internal override IBasicFacet RestoreFacetAsync(RestoreFacetArgs args, bool restoreSelectionFlag,
+    internal override IBasicFacet SpecificRestore(RestoreFacetArgs args, bool restoreSelectionFlag,
       IFacetMemoryCache cache, CancellationToken cancellationToken)
     {
         return ThresholdsFacet.Create(args.BackingField, restoreSelectionFlag, this);
@@ -108,7 +108,7 @@ public class ThresholdsSavedState : FacetSavedStateBase, ISingleFieldSavedState
     /// <summary>
     /// SortedThresholds and State are shared with the copy, not duplicated.
     /// </summary>
-    internal override FacetSavedStateBase Clone() =>
+    internal override FacetSavedStateBase SpecificClone() =>
         new ThresholdsSavedState
         {
           FieldName = FieldName

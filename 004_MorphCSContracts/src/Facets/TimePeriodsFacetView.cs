@@ -192,38 +192,38 @@ public class TimePeriodsSavedState : FacetSavedStateBase, ISingleFieldSavedState
   public FilterSortColumn SortColumn { get; set; }
 
   /// <summary>
-  /// Non-null by default. It becomes null when SetSelectionState receives a state that is not a
+  /// Non-null by default. It becomes null when ApplySelection receives a state that is not a
   /// BasicSelectionState.
   /// </summary>
   public BasicSelectionState? State { get; set; } = new BasicSelectionState();
 
-  internal override ISerializableSelectionState GetSelectionState()
+  internal override ISerializableSelectionState CreateSelectionState()
   {
     return State;
   }
 
-  internal override void SetSelectionState(ISerializableSelectionState state)
+  internal override void ApplySelection(ISerializableSelectionState state)
   {
     State = state as BasicSelectionState;
   }
 
-  internal override void SaveAttributes(XElement data)
+  internal override void SaveSpecificFieldMetadata(XElement data)
   {
-    // Default values are not written. ReadAttributes falls back to the same defaults, so a Year
+    // Default values are not written. SpecificRead falls back to the same defaults, so a Year
     // mode with no sort round-trips as an element with none of these attributes.
     XmlUtil.AddEnumAttributeIfNotDefault(data, nameof(Mode), Mode, TimePeriodsMode.Year);
     XmlUtil.AddEnumAttributeIfNotDefault(data, nameof(SortOrder), SortOrder, SortOrderWithNone.None);
     XmlUtil.AddEnumAttributeIfNotDefault(data, nameof(SortColumn), SortColumn, FilterSortColumn.None);
   }
 
-  internal override void ReadAttributes(XElement data)
+  internal override void SpecificRead(XElement data)
   {
     Mode = XmlUtil.GetXAttributeEnumValue(data, nameof(Mode), TimePeriodsMode.Year);
     SortOrder = XmlUtil.GetXAttributeEnumValue(data, nameof(SortOrder), SortOrderWithNone.None);
     SortColumn = XmlUtil.GetXAttributeEnumValue(data, nameof(SortColumn), FilterSortColumn.None);
   }
 
-  internal override IFacetViewSupportEvaluator RestoreFacet(RestoreFacetArgs args, bool restoreSelection, IFacetMemoryCache cache, CancellationToken token)
+  internal override IFacetViewSupportEvaluator SpecificRestore(RestoreFacetArgs args, bool restoreSelection, IFacetMemoryCache cache, CancellationToken token)
   {
     return TimePeriodsFacet.Rebuild(args.BackingField.ReferencedField, this, restoreSelection, cache, token);
   }
@@ -231,7 +231,7 @@ public class TimePeriodsSavedState : FacetSavedStateBase, ISingleFieldSavedState
   /// <summary>
   /// The selection state is shared with the clone, not copied.
   /// </summary>
-  internal override FacetSavedStateBase Clone()
+  internal override FacetSavedStateBase SpecificClone()
   {
     return new TimePeriodsSavedState()
     {

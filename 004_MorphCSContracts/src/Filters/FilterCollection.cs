@@ -2,24 +2,22 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Linq;
-using Morph.CSContracts.Facets;
 
 namespace Morph.CSContracts.Filters
 {
     /// <summary>
-    /// The filters of an analysis view: the saved states of its facets. Saved as one element holding a
-    /// FacetSavedState element per filter (its kind given by the factoryTag attribute); the selected values are
-    /// written and read only when asked (withValues).
+    /// The filters of an analysis view, in panel order. Saved as one element holding a Filter element per
+    /// filter; the selected values are written and read only when asked (withValues).
     /// </summary>
-    public class FilterCollection : ObservableCollection<FacetSavedStateBase>
+    public class FilterCollection : ObservableCollection<Filter>
     {
         public FilterCollection()
         {
         }
 
-        public FilterCollection(IEnumerable<FacetSavedStateBase> items)
+        public FilterCollection(IEnumerable<Filter> items)
         {
-            foreach (FacetSavedStateBase item in items)
+            foreach (Filter item in items)
             {
                 Add(item);
             }
@@ -34,32 +32,30 @@ namespace Morph.CSContracts.Filters
                 return;
             }
 
-            foreach (XElement element in data.Elements("FacetSavedState"))
+            foreach (XElement element in data.Elements("Filter"))
             {
-                FacetSavedStateBase state = FacetSavedStateBase.ReadItem(element, withValues);
-                if (state != null)
-                {
-                    Add(state);
-                }
+                var filter = new Filter();
+                filter.Read(element, withValues);
+                Add(filter);
             }
         }
 
         public XElement Save(string name, bool withValues)
         {
             XElement result = new XElement(name);
-            foreach (FacetSavedStateBase state in this)
+            foreach (Filter filter in this)
             {
-                result.Add(state.Save(withValues));
+                result.Add(filter.Save("Filter", withValues));
             }
             return result;
         }
 
         /// <summary>
-        /// A copy of each filter state.
+        /// A copy of each filter.
         /// </summary>
         public FilterCollection Clone()
         {
-            return new FilterCollection(this.Select(s => s.SpecificClone()));
+            return new FilterCollection(this.Select(f => f.Clone()));
         }
     }
 }

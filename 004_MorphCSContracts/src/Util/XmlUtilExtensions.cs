@@ -192,7 +192,7 @@ namespace Morph.CSContracts.Util
             XmlUtil.AddCDataElementIfNotEmpty(el, elementName, value);
         }
 
-        public static void AddEnumAttributeIfNotDefault<T>(this XElement el, string attributeName, T value, T defaultValue)
+        public static void AddEnumAttributeIfNotDefault<T>(this XElement el, string attributeName, T value, T defaultValue = default)
         {
             XmlUtil.AddEnumAttributeIfNotDefault<T>(el, attributeName, value, defaultValue);
         }
