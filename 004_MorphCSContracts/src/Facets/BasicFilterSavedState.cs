@@ -21,7 +21,7 @@ public class BasicFilterSavedState : FacetSavedStateBase, ISingleFieldSavedState
 
     public override string Tag
     {
-        get { return nameof(BasicFacetView); }
+        get { return "BasicFacetView"; }
     }
 
     public string FieldName

@@ -12,7 +12,7 @@ public abstract class FacetSavedStateBase
 	internal abstract ISerializableSelectionState CreateSelectionState();
 	internal abstract void SaveSpecificFieldMetadata(XElement data);
 	internal abstract void SpecificRead(XElement data);
-	internal abstract FacetState SpecificRestore(RestoreFacetArgs args, bool executeAsync, IFacetMemoryCache cache, CancellationToken cancellationToken);
+	internal abstract IFacetBackingField SpecificRestore(RestoreFacetArgs args, bool executeAsync, IFacetMemoryCache cache, CancellationToken cancellationToken);
 	internal abstract void ApplySelection(ISerializableSelectionState selectionState);
 	internal abstract FacetSavedStateBase SpecificClone();
 

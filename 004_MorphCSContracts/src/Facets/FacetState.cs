@@ -1,8 +1,8 @@
 namespace Morph.CSContracts.Facets;
 
 /// <summary>
-/// The live state of one facet over a field, as a saved facet state restores it
-/// (FacetSavedStateBase.SpecificRestore) and a facet view shows it.
+/// The live state of one facet over a field, as the dataset facet service holds it and a facet view
+/// shows it.
 /// </summary>
 public abstract class FacetState
 {

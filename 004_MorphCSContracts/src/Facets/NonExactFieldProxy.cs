@@ -46,8 +46,8 @@ namespace Morph.CSContracts.Facets
                 if (fld.Column is CompressedColumn cc) {
                     int[] totalCounts = new int[vocab.Length];
                     var res = FacetUtilsPerf.CountOccurrencesWithUsedCount(totalCounts, cc.Vector.ToBitVectorData());
-                    isUnique = res.IsUnique;
-                    int usedCount = res.UsedCount;
+                    isUnique = res.isAllValuesAreUnique;
+                    int usedCount = res.usedCount;
                     
                     vocabToUsed = new int[vocab.Length];
                     usedVocabIdx = new int[usedCount];

@@ -86,7 +86,7 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
       IFacetMemoryCache cache, CancellationToken cancellationToken)
     {
         var f = args.BackingField;
-        return RegexFacet.Create(f, this, restoreSelectionFlag, cancellationToken);
+        return RegExFacet.Create(f, this, restoreSelectionFlag, cancellationToken);
     }
 
     /// <summary>

@@ -17,6 +17,9 @@ namespace Morph.CSContracts.Facets
         NotMatched,
 
         [Description("Not text")]
-        NotText
+        NotText,
+
+        [Description("None")]
+        None
     }
 }
