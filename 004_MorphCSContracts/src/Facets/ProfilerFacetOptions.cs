@@ -59,6 +59,7 @@ namespace Morph.CSContracts.Facets
            Negative,
            Date,
            DateWithTime,
+           None,
         }
 
         public bool Nulls;
@@ -74,6 +75,7 @@ namespace Morph.CSContracts.Facets
             All,
             Empty,
             NonEmpty,
+            None,
         }
 
         public static ProfilerFacetOptions WithAllEnabled = new ProfilerFacetOptions()
