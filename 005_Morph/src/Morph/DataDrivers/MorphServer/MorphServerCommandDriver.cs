@@ -573,13 +573,13 @@ namespace Morph.DataDrivers.MorphServer
                 {
                     // The option passed here is always WithOverwrite, because the command's own
                     // conflict option has already been applied above.
-                    FileSystemUtil.ReplaceTargetFileWithTempFile(destinationFilePath, localFilePath, FileExistsOptionWithRename.WithOverwrite, cancellationToken);
+                    FileSystemUtil.ReplaceTargetFileWithTempFile(destinationFilePath, localFilePath, FileExistsOptionWithRename.Overwrite, cancellationToken);
                 }
                 else
                 {
                     // In local mode the server's file is copied, never moved, because the source
                     // is the live file in the server space.
-                    FileSystemUtil.CopyMoveFile(localFilePath, destinationFolderPath, FileCopyMoveMode.Copy, FileExistsOptionWithRename.WithOverwrite);
+                    FileSystemUtil.CopyMoveFile(localFilePath, destinationFolderPath, FileCopyMoveMode.Copy, FileExistsOptionWithRename.Overwrite);
                 }
             }
             finally

@@ -181,7 +181,7 @@ public class ParquetExportDriver
         new Dataset(ds),
         new ParquetExportToFileOptions
         {
-          FileExistsOption = FileExistsOptionWithRename.Rewrite
+          FileExistsOption = FileExistsOptionWithRename.Overwrite
         })
       .ExportToFile(fileName, cancellationToken);
 
@@ -199,7 +199,7 @@ public class ParquetExportDriver
         new Dataset(ds),
         new ParquetExportToFileOptions
         {
-          FileExistsOption = FileExistsOptionWithRename.Rewrite
+          FileExistsOption = FileExistsOptionWithRename.Overwrite
         })
       .ExportToStream(stream, new List<string>(),cancellationToken);
   }

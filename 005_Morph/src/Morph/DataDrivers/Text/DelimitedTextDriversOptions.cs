@@ -35,11 +35,11 @@ public struct DelimitedTextExportDriverOptions {
         DontWriteColumnHeaders = tran.DontWriteColumnHeaders;
         PreserveFormatting = tran.PreserveFormatting;
         
-        AppendExistingFile = tran.ExportFileMode == ExportFileMode.AppendExistingFile;
+        AppendExistingFile = tran.ExportFileMode == ExportFileMode.AppendCreate;
         // Only a new-file export uses the action's file-exists choice. Append and replace modes
         // force Overwrite, so in append mode AppendExistingFile is true and FileExistsOption is
         // Overwrite.
-        FileExistsOption = tran.ExportFileMode == ExportFileMode.CreateNewFile ? tran.FileExistsOption: FileExistsOptionWithRename.Overwrite;
+        FileExistsOption = tran.ExportFileMode == ExportFileMode.Create ? tran.FileExistsOption: FileExistsOptionWithRename.Overwrite;
         // The action has no setting for this, so exports built from an action never quote empty
         // strings.
         WrapEmptyStrings = false;

@@ -58,7 +58,7 @@ public class PlainTextExportDriver
 		t.ThrowIfCancellationRequested();
 		// Append mode reaches here only when the file is missing, so overwrite is used instead of
 		// the file-exists option.
-		FileExistsOptionWithRename fileExistsOption = (options.AppendExistingFile ? FileExistsOptionWithRename.OverwriteFile : options.FileExistsOption);
+		FileExistsOptionWithRename fileExistsOption = (options.AppendExistingFile ? FileExistsOptionWithRename.Overwrite : options.FileExistsOption);
 		FileSystemUtil.ExportThroughTempFile(fileName, fileExistsOption, t, delegate(string f)
 		{
 			using StreamWriter output = new StreamWriter(f, append: false, options.Encoding);

@@ -32,7 +32,7 @@ public struct PlainTextExportDriverOptions
 		DontWriteBom = action.DontWriteBom;
 		DecimalSeparator = TextUtil.DecimalSeparatorToChar(action.DecimalSeparator);
 		// Every export mode other than AppendExistingFile creates a new file.
-		AppendExistingFile = action.ExportMode == ExportPlainTextMode.AppendExistingFile;
+		AppendExistingFile = action.ExportMode == ExportPlainTextMode.Append;
 		WriteColumnHeader = action.WriteColumnHeader;
 		PreserveFormatting = action.PreserveFormatting;
 		FileExistsOption = action.FileExistsOption;

@@ -98,7 +98,7 @@ public class LocalFileAdapter : FileManagerAdapter
 
         //else force rename
         await FileSystemUtil.ReplaceTargetFileWithTempFileAsync(newFilePath, oldFilePath,
-            FileExistsOptionWithRename.Prohibit, Cancellation);
+            FileExistsOptionWithRename.HaltProjectExecution, Cancellation);
     }
 
     protected override async Task DeleteFilesCore(string[] remoteFileNames, OnDeletedFileNotFound onDeletedFileNotFound)

@@ -58,7 +58,7 @@ public abstract partial class FileTransferClient : IDisposable
       throw new ArgumentException("destinationFolderPath cannot be empty.", nameof(destinationFolderPath));
           
     // Ensure the folder exists
-    FileSystemUtil.CheckFolder(destinationFolderPath, create: true);
+    FileSystemUtil.CheckFolder(destinationFolderPath, allowCreate: true);
 
     remoteFolderPath = PrepareRemoteFolderPath(remoteFolderPath);
     var remoteFolderExists = await FolderExistsAsync(commandContext, remoteFolderPath, cancellationToken);

@@ -39,7 +39,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 			{
 				throw new Exception($"{nameof(remoteFilePath)} is not set. Please set it to a valid remote cloud file path beginning with a slash.");
 			}
-			FileSystemUtil.CheckFolder(targetFolderPath, allowOverwrittingFontentOfExistingFolder: true);
+			FileSystemUtil.CheckFolder(targetFolderPath, allowCreate: true);
 			// The download goes to a randomly named file in the target folder first, because the
 			// final name is only known once the remote side reports the source file name.
 			string actualTargetFullPath = FileSystemUtil.GetRandomTempFileNameInFolder(targetFolderPath, tempFileNamePrefix: String.Empty, ensureTheFileNameDoesnotExist: true);
@@ -117,7 +117,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 					FileSystemUtil.ReplaceTargetFileWithTempFile(
 						targetFullFilePath: actualTargetFileFullPath,
 						tempFileToReplaceTheTargetFileWith: actualTargetFullPath,
-						fileExistsOption: FileExistsOptionWithRename.ReplaceExistingFile,
+						fileExistsOption: FileExistsOptionWithRename.Overwrite,
 						cancellationToken: cancellationToken);
 				}
 				
@@ -143,7 +143,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 			{
 				throw new ArgumentException($"The argument has to be set to a valid remote folder path", nameof(remoteFolderPath));
 			}
-			FileSystemUtil.CheckFolder(targetFolderPath, allowOverwrittingFontentOfExistingFolder: true);
+			FileSystemUtil.CheckFolder(targetFolderPath, allowCreate: true);
 			// The remote path is normalized by the handler before the session is opened, so
 			// feature calls always receive the handler's canonical form.
 			remoteFolderPath = this._handler.PrepareRemoteFolderPath(remoteFolderPath);
