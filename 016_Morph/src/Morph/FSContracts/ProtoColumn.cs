@@ -178,6 +178,45 @@ namespace Morph.FSContracts
             }
         }
 
+        /// <summary>A Text cell of the characters (an empty span gives an empty Text).</summary>
+        public void Add(ReadOnlySpan<char> value) => Add(Cell.NewText(value.ToString()));
+
+        /// <summary>Adds the last row's value count times more (Nothing when no row was added yet).</summary>
+        public void RepeatLastValue(int count)
+        {
+            if (rows.Count == 0)
+            {
+                Offset(count);
+                return;
+            }
+            int last = rows[rows.Count - 1];
+            for (int i = 0; i < count; i++)
+            {
+                rows.Add(last);
+            }
+        }
+
+        /// <summary>
+        /// A hint from a builder that about this many more text values are coming: room is made for
+        /// them in the rows and in the vocabulary.
+        /// </summary>
+        public void SetExpectedStringCapacity(int count)
+        {
+            if (count <= 0) return;
+            rows.EnsureCapacity(rows.Count + count);
+            dictCell.EnsureCapacity(dictCell.Count + count);
+        }
+
+        /// <summary>
+        /// A hint from a builder that about this many more numbers are coming: room is made for
+        /// them in the rows.
+        /// </summary>
+        public void SetExpectedNumberCapacity(int count)
+        {
+            if (count <= 0) return;
+            rows.EnsureCapacity(rows.Count + count);
+        }
+
         /// <summary>Adds count rows of Nothing, to line the column up with longer ones.</summary>
         public void Offset(int count)
         {

@@ -124,7 +124,7 @@ public static class ProtoColumnExtensions
     /// <param name="addOutOfRangeAsText"></param>
     /// <param name="dateTimeOffsetConversionMode">Conversion method for <see cref="DateTimeOffset"/> parameters.</param>
     public static void AddObject(this IProtoColumn protoColumn, object cell, bool convertEmptyStringToNothing, bool addOutOfRangeAsText,
-        DateTimeOffsetConversionMode dateTimeOffsetConversionMode = DateTimeOffsetConversionMode.ToUtcDateTime)
+        DateTimeOffsetConversionMode dateTimeOffsetConversionMode = DateTimeOffsetConversionMode.ConvertToUtc)
     {
         // Null and DBNull both become nothing, so drivers need not tell a missing value from a
         // database null.
@@ -270,13 +270,13 @@ public static class ProtoColumnExtensions
     public static void AddDateTimeOffset(this IProtoColumn protoColumn, System.DateTimeOffset dto, DateTimeOffsetConversionMode dateTimeOffsetConversionMode)
     {
         // The chosen mode decides which wall-clock time is kept. UTC and local convert the
-        // instant, while ToDateTime drops the offset without shifting the time. Undefined enum
+        // instant, while DiscardTimezone drops the offset without shifting the time. Undefined enum
         // values throw.
         var dt = dateTimeOffsetConversionMode switch
         {
-            DateTimeOffsetConversionMode.ToUtcDateTime => dto.UtcDateTime,
-            DateTimeOffsetConversionMode.ToLocalDateTime => dto.LocalDateTime,
-            DateTimeOffsetConversionMode.ToDateTime => dto.DateTime,
+            DateTimeOffsetConversionMode.ConvertToUtc => dto.UtcDateTime,
+            DateTimeOffsetConversionMode.ConvertToLocalTime => dto.LocalDateTime,
+            DateTimeOffsetConversionMode.DiscardTimezone => dto.DateTime,
             _ => throw new UnsupportedEnumValueException(dateTimeOffsetConversionMode)
         };
         // The range is checked after the conversion, because shifting by the offset can move an
