@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common;

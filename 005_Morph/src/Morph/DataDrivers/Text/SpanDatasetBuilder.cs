@@ -12,6 +12,7 @@ using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.DataServices;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Exceptions;
 using Morph.DataServices.Aux.DecimalProcessing;
 using Morph.DataServices.Aux.Text.DelimitedTextParsing;
 
