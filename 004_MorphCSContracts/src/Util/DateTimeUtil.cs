@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Morph.CSContracts.Util
 {
@@ -23,6 +24,23 @@ namespace Morph.CSContracts.Util
         public static DateTime FromUnixTimestampMilliseconds(long milliseconds)
         {
             return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
+        }
+
+        /// <summary>
+        /// Reads an ISO 8601 date and time (as the round-trip "o" format writes it); a trailing "Z" or offset keeps
+        /// its kind (UTC), a value without one is read as written.
+        /// </summary>
+        public static DateTime ParseISO8601Date(string value)
+        {
+            return DateTime.Parse(value, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+        }
+
+        /// <summary>
+        /// <see cref="ParseISO8601Date"/>, with null for a null or empty value.
+        /// </summary>
+        public static DateTime? ParseISO8601DateNullable(string value)
+        {
+            return string.IsNullOrEmpty(value) ? (DateTime?)null : ParseISO8601Date(value);
         }
     }
 }

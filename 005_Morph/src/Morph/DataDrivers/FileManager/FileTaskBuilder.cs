@@ -158,7 +158,7 @@ public class FileTaskBuilder : IFileTaskBuilder
 	/// Defaults to zip both versions in the archive with unique names.</param>
 	/// <param name="token">Standard <see cref="CancellationToken"/> to cancel the running task if needed.</param>
 	/// <returns>Running background task that can be monitored.</returns>
-	public FileTask ZipFiles(ILocation location, string[] fileNames, string resultingArchiveName, ZipFileCollisionResolution collisionResolution = ZipFileCollisionResolution.ZipAllVersionsWithUniqueNames, CancellationToken token = default) =>
+	public FileTask ZipFiles(ILocation location, string[] fileNames, string resultingArchiveName, ZipFileCollisionResolution collisionResolution = ZipFileCollisionResolution.Rename, CancellationToken token = default) =>
 		engine.ZipFilesCore(location, fileNames, resultingArchiveName, collisionResolution,
 			BuildStartContext(FileTaskKind.ZipFiles), token);
 
