@@ -1,6 +1,7 @@
 using System;
 using System.Data.Common;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.FSContracts;
 
 namespace Morph.DataDrivers.Common.ProtoDataset;
