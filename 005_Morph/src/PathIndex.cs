@@ -1,3 +1,4 @@
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts;
 using Morph.FSContracts;
 using Newtonsoft.Json.Linq;

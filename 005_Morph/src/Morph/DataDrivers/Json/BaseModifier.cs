@@ -1,3 +1,4 @@
+using Morph.CSContracts.Exceptions;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Morph.CSContracts;

@@ -1,5 +1,6 @@
 namespace Morph.DataDrivers.Database.BulkExport;
 
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Util;
