@@ -613,7 +613,7 @@ namespace Morph.DataDrivers.PowerBi
 			string extension;
 
 			// Use known file extension from enums.
-			if ( request.ReportType == PowerBiReportType.Rendered )
+			if ( request.ReportType == PowerBiReportType.PowerBiReport )
 			{
 				// Only rendered exports read the rendered options. Every other report type uses
 				// the paginated options, and a missing options object falls to pdf.

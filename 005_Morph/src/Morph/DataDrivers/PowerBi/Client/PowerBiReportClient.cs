@@ -84,7 +84,7 @@ public sealed class PowerBiReportClient(HttpClient httpClient, PowerBiBaseClient
         // ReportType. Setting both or neither throws.
         switch (request.ReportType)
         {
-            case PowerBiReportType.Rendered:
+            case PowerBiReportType.PowerBiReport:
             {
                 if (request.Rendered == null)
                     throw new PowerBiException("Rendered report configuration is required for Rendered report type.", null);
@@ -122,7 +122,7 @@ public sealed class PowerBiReportClient(HttpClient httpClient, PowerBiBaseClient
                 requestDto.PaginatedReportConfiguration = null;
                 return requestDto;
             }
-            case PowerBiReportType.Paginated:
+            case PowerBiReportType.PaginatedReport:
             {
                 if (request.Paginated == null)
                     throw new PowerBiException("Paginated report configuration is required for Paginated report type.", null);

@@ -13,7 +13,7 @@ public class ExportReportToFileRequest
 
     public string ReportName { get; set; } = string.Empty;
 
-    public PowerBiReportType ReportType { get; set; } = PowerBiReportType.Paginated;
+    public PowerBiReportType ReportType { get; set; } = PowerBiReportType.PaginatedReport;
 
     public string FileName { get; set; } = string.Empty;
 
