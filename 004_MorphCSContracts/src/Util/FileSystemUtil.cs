@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -411,6 +412,154 @@ namespace Morph.CSContracts.Util
             try
             {
                 return Path.GetExtension(path);
+            }
+            catch (ArgumentException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>The file name of the path, or null when the path is empty or not a valid path.</summary>
+        public static string SafeGetFileName(string path) => Safe(path, Path.GetFileName);
+
+        /// <summary>The file name of the path without its extension, or null when the path is empty or not valid.</summary>
+        public static string SafeGetFileNameWithoutExtension(string path) => Safe(path, Path.GetFileNameWithoutExtension);
+
+        /// <summary>The folder of the path, or null when the path is empty or not a valid path.</summary>
+        public static string SafeGetDirectoryPath(string path) => Safe(path, Path.GetDirectoryName);
+
+        /// <summary>The length of the file in bytes, or 0 when it is not there or can't be read.</summary>
+        public static long SafeGetFileSize(string path)
+        {
+            try
+            {
+                var info = new FileInfo(path);
+                return info.Exists ? info.Length : 0;
+            }
+            catch (Exception)
+            {
+                return 0;
+            }
+        }
+
+        /// <summary>True for a network path written as \\server\share (or //server/share).</summary>
+        public static bool PathIsUNC(string path)
+        {
+            return !string.IsNullOrEmpty(path)
+                && (path.StartsWith(@"\\", StringComparison.Ordinal) || path.StartsWith("//", StringComparison.Ordinal));
+        }
+
+        /// <summary>True when a folder stands at the path.</summary>
+        public static bool IsDirectoryPath(string path)
+        {
+            return !string.IsNullOrEmpty(path) && Directory.Exists(path);
+        }
+
+        /// <summary>True for a path that is not rooted (neither a drive, a network path nor a leading separator).</summary>
+        public static bool IsRelativePath(string path)
+        {
+            return !string.IsNullOrWhiteSpace(path) && !Path.IsPathRooted(path) && !PathIsUNC(path);
+        }
+
+        /// <summary>
+        /// The root of the path: the drive ("C:\"), the share of a network path ("\\server\share"), or "/";
+        /// null for an empty, relative or invalid path.
+        /// </summary>
+        public static string GetDrivePath(string path)
+        {
+            return Safe(path, p => Path.IsPathRooted(p) ? Path.GetPathRoot(p) : null);
+        }
+
+        /// <summary>The kind of drive the path lies on; Unknown when that can't be told.</summary>
+        public static DriveType GetDriveType(string path)
+        {
+            if (PathIsUNC(path))
+            {
+                return DriveType.Network;
+            }
+
+            string root = GetDrivePath(path);
+            if (root == null)
+            {
+                return DriveType.Unknown;
+            }
+
+            try
+            {
+                return new DriveInfo(root).DriveType;
+            }
+            catch (Exception)
+            {
+                return DriveType.Unknown;
+            }
+        }
+
+        /// <summary>
+        /// A path in the folder that no file takes yet: prefix + number + extension, counting from 1
+        /// ("License_1.key", "License_2.key" ...).
+        /// </summary>
+        public static string GetUniqueFileNameInFolder(string folder, string prefix, string extension)
+        {
+            for (int n = 1; ; n++)
+            {
+                string path = Path.Combine(folder, prefix + n + NormalizeExtension(extension));
+                if (!File.Exists(path))
+                {
+                    return path;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Deletes a temp file, trying again a few times while it is locked; a file that can't be deleted in the end
+        /// is left behind (a leftover temp file is no error of the caller's work).
+        /// </summary>
+        public static void DeleteTempFileWithSeveralAttempts(string path, CancellationToken cancellationToken)
+        {
+            try
+            {
+                DeleteFileWithSeveralAttemptsAsync(path, cancellationToken).GetAwaiter().GetResult();
+            }
+            catch (Exception) when (!cancellationToken.IsCancellationRequested)
+            {
+            }
+        }
+
+        /// <summary>Opens the file (or folder) with the program the system has for it, with the given arguments.</summary>
+        public static void Launch(string path, string arguments = null)
+        {
+            var startInfo = new ProcessStartInfo(path) { UseShellExecute = true };
+            if (!string.IsNullOrEmpty(arguments))
+            {
+                startInfo.Arguments = arguments;
+            }
+
+            Process.Start(startInfo)?.Dispose();
+        }
+
+        /// <summary>Shows the file in the system's file browser (the folder that holds it, the file selected on Windows).</summary>
+        public static void ExploreFile(string path)
+        {
+            if (OperatingSystem.IsWindows())
+            {
+                Process.Start(new ProcessStartInfo("explorer.exe", "/select,\"" + path + "\"") { UseShellExecute = true })?.Dispose();
+            }
+            else
+            {
+                Launch(Path.GetDirectoryName(Path.GetFullPath(path)));
+            }
+        }
+
+        private static string Safe(string path, Func<string, string> get)
+        {
+            if (string.IsNullOrEmpty(path))
+            {
+                return null;
+            }
+
+            try
+            {
+                return get(path);
             }
             catch (ArgumentException)
             {
