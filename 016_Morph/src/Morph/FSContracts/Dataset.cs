@@ -79,6 +79,17 @@ namespace Morph.FSContracts
             return FSharpOption<int>.None;
         }
 
+        /// <summary>The index of the first field of that name; a missing name throws KeyNotFoundException.</summary>
+        public int GetFieldIndex(string name)
+        {
+            FSharpOption<int> found = FindFieldIndex(name);
+            if (found == null)
+            {
+                throw new KeyNotFoundException(string.Format("Column '{0}' not found", name));
+            }
+            return found.Value;
+        }
+
         /// <summary>The field of that name; a missing name throws KeyNotFoundException.</summary>
         public Field GetField(string name)
         {
