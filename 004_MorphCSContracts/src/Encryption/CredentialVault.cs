@@ -286,10 +286,10 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
 
     protected override void OnCreateSchema(SQLiteTransaction sqliteTransaction)
     {
-        using var cmdCreateMasterKeyTable = new SQLiteCommand(Morph.CSContracts.Resources.SqliteStatements.CredentialVault.CreateMasterKeySchema, sqliteTransaction.Connection, sqliteTransaction);
+        using var cmdCreateMasterKeyTable = new SQLiteCommand(Morph.CSContracts.Properties.Resources.SqliteStatements.CredentialVault.CreateMasterKeySchema, sqliteTransaction.Connection, sqliteTransaction);
         cmdCreateMasterKeyTable.ExecuteNonQuery();
 
-        using var cmdCreateCredentialTable = new SQLiteCommand(Morph.CSContracts.Resources.SqliteStatements.CredentialVault.CreateCredentialsSchema, sqliteTransaction.Connection, sqliteTransaction);
+        using var cmdCreateCredentialTable = new SQLiteCommand(Morph.CSContracts.Properties.Resources.SqliteStatements.CredentialVault.CreateCredentialsSchema, sqliteTransaction.Connection, sqliteTransaction);
         cmdCreateCredentialTable.ExecuteNonQuery();
 
         this.RunMigrations(sqliteTransaction);
@@ -375,7 +375,7 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
 
     private List<DpapiProtectedKek> LoadMasterKeys(SQLiteTransaction tx)
     {
-        return this.ExecuteQueryInTransaction<DpapiProtectedKek>("SELECT Id FROM MasterKey", tx, this.ReadMasterKeys);
+        return this.ExecuteQueryInTransaction<DpapiProtectedKek>("SELECT * FROM MasterKey", tx, this.ReadMasterKeys);
     }
 
     // Export the Active Master Key as a portable, password-protected data structure
@@ -483,7 +483,7 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
 
         // Does not change the "Creation"/Insertion date, only the "Last access" date
         this.ExecuteScalar<int>(
-                        "INSERT OR REPLACE INTO Credentials (Id, Usage, EntropyContainer, LastUsed, ProtectedValue, Scope, KekThumbprint, DEK) VALUES (@Id, @Usage, @EntropyContainer, @LastUsed, @ProtectedValue, @Scope, @KekThumbprint, @DEK)",
+                        "INSERT OR REPLACE INTO Credentials (Id, Usage, Entropy, LastUsed, Value, Scope, KekThumbprint, DEK) VALUES (@Id, @Usage, @EntropyContainer, @LastUsed, @ProtectedValue, @Scope, @KekThumbprint, @DEK)",
 
                         new SQLiteParameter("@Id", record.Id),
                         new SQLiteParameter("@Usage", usageId),
@@ -544,7 +544,7 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
         while (reader.Read())
         {
             var id = reader[nameof(CredentialRecord.Id)]?.ToString();
-            var protectedValue = reader[nameof(CredentialRecord.Secret)]?.ToString();
+            var protectedValue = reader[CredentialColumnNames.Value]?.ToString();
             var entropy = reader["Entropy"]?.ToString();
 
             var scope = this.protector.ParseScopeId(reader["Scope"]?.ToString());

@@ -357,7 +357,7 @@ namespace Morph.CSContracts.Encryption
             // LIMIT 1: if the setting is missing, result is null and the method returns null.
             var sql = "SELECT `SettingValue` FROM Settings WHERE `settingName` = @settingName LIMIT 1;";
             var result = dc.ExecuteScalar(sql,
-                new SQLiteParameter("@settingName", MasterPasswordDefaults.MasterKeySettingName)
+                new[] { new SQLiteParameter("@settingName", MasterPasswordDefaults.MasterKeySettingName) }
             );
 
             var thumbprintSource = result?.ToString();

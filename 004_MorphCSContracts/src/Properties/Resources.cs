@@ -6,7 +6,7 @@ namespace Morph.CSContracts.Properties
     /// The message texts of the contracts library (the errors' formats), looked up by name. Localizer.Localize
     /// turns a name (nameof one of these) into its text.
     /// </summary>
-    public static class Resources
+    public static partial class Resources
     {
         public static string Error => "Error: {0}";
         public static string ErrorLocation => "at {0}";

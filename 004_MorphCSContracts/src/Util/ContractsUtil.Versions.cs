@@ -14,5 +14,13 @@ namespace Morph.CSContracts.Util
         {
             return typeof(ContractsUtil).Assembly.GetCustomAttribute<AnalysisViewVersionAttribute>()?.Version ?? string.Empty;
         }
+
+        /// <summary>
+        /// The version of the contracts library (the program version the repositories record with their migrations).
+        /// </summary>
+        public static System.Version GetVersion()
+        {
+            return typeof(ContractsUtil).Assembly.GetName().Version;
+        }
     }
 }

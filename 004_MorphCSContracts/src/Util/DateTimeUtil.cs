@@ -11,7 +11,7 @@ namespace Morph.CSContracts.Util
         /// Milliseconds since 1970-01-01 00:00 UTC. A local time is taken as local and converted; an unspecified
         /// kind is taken as UTC.
         /// </summary>
-        public static long ToUnixTimestampMilliseconds(DateTime dateTime)
+        public static long ToUnixTimestampMilliseconds(this DateTime dateTime)
         {
             DateTime utc = dateTime.Kind == DateTimeKind.Local ? dateTime.ToUniversalTime() : DateTime.SpecifyKind(dateTime, DateTimeKind.Utc);
             return new DateTimeOffset(utc).ToUnixTimeMilliseconds();
@@ -20,7 +20,7 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// The UTC time the given milliseconds since 1970-01-01 00:00 UTC stand for.
         /// </summary>
-        public static DateTime FromUnixTimestampMilliseconds(long milliseconds)
+        public static DateTime FromUnixTimestampMilliseconds(this long milliseconds)
         {
             return DateTimeOffset.FromUnixTimeMilliseconds(milliseconds).UtcDateTime;
         }

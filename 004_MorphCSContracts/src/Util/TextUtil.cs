@@ -1,4 +1,5 @@
 using System.Globalization;
+using Morph.CSContracts.Exceptions;
 
 namespace Morph.CSContracts.Util;
 

@@ -11,7 +11,7 @@ namespace Morph.CSContracts.Encryption.Protectors
     /// Provides DPAPI (Data Protection API) access to all credentials...
     /// otherwise protected potentially with a master key of some sort (see KeyEncryptionKey).
     /// </summary>
-    public class VaultProtector
+    public partial class VaultProtector
     {
         readonly CredentialVault vault;
         readonly DpapiRecordProtector dpapiProvider;

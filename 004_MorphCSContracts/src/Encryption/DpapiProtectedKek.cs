@@ -1,0 +1,77 @@
+using System;
+using System.Security.Cryptography;
+
+namespace Morph.CSContracts.Encryption
+{
+    /// <summary>
+    /// A vault master key (<see cref="KeyEncryptionKey"/>) as the MasterKey table stores it: the key bytes protected
+    /// with DPAPI for the current Windows user, under an entropy of its own (itself DPAPI-protected for the machine).
+    /// DPAPI exists on Windows only; elsewhere protecting and unprotecting throw PlatformNotSupportedException.
+    /// </summary>
+    public sealed class DpapiProtectedKek
+    {
+        const int EntropySize = 16;
+
+        /// <summary>
+        /// The cipher key id, the row's key.
+        /// </summary>
+        public string CKI { get; set; }
+
+        /// <summary>
+        /// The thumbprint of the protected key, as it declares it.
+        /// </summary>
+        public string Thumbprint { get; set; }
+
+        /// <summary>
+        /// Base64 of the DPAPI-protected key bytes.
+        /// </summary>
+        public string Payload { get; set; }
+
+        /// <summary>
+        /// Base64 of the DPAPI-protected entropy the payload was protected with.
+        /// </summary>
+        public string EncryptedEntropy { get; set; }
+
+        public DateTime CreatedAt { get; set; }
+
+        public string CreatedBy { get; set; }
+
+        public string Source { get; set; }
+
+        public static DpapiProtectedKek FromKey(KeyEncryptionKey kek)
+        {
+            ArgumentNullException.ThrowIfNull(kek);
+            var entropy = RandomNumberGenerator.GetBytes(EntropySize);
+#pragma warning disable CA1416 // DPAPI is Windows-only; elsewhere it throws PlatformNotSupportedException
+            var payload = ProtectedData.Protect(kek.ToBytes(), entropy, DataProtectionScope.CurrentUser);
+            var encryptedEntropy = ProtectedData.Protect(entropy, null, DataProtectionScope.LocalMachine);
+#pragma warning restore CA1416
+
+            return new DpapiProtectedKek
+            {
+                CKI = Guid.NewGuid().ToString("N"),
+                Thumbprint = kek.Thumbprint,
+                Payload = Convert.ToBase64String(payload),
+                EncryptedEntropy = Convert.ToBase64String(encryptedEntropy),
+                CreatedAt = kek.Metadata.CreatedAt,
+                CreatedBy = kek.Metadata.CreatedBy,
+                Source = kek.Metadata.Source
+            };
+        }
+
+        /// <summary>
+        /// The key; a CryptographicException when another user (or machine) protected it.
+        /// </summary>
+        public KeyEncryptionKey Unprotect()
+        {
+#pragma warning disable CA1416
+            var entropy = string.IsNullOrEmpty(EncryptedEntropy)
+                ? null
+                : ProtectedData.Unprotect(Convert.FromBase64String(EncryptedEntropy), null, DataProtectionScope.LocalMachine);
+            var keyBytes = ProtectedData.Unprotect(Convert.FromBase64String(Payload ?? string.Empty), entropy, DataProtectionScope.CurrentUser);
+#pragma warning restore CA1416
+
+            return KeyEncryptionKey.FromBytes(keyBytes, new KeyEncryptionKeyMetadata { CreatedAt = CreatedAt, CreatedBy = CreatedBy, Source = Source });
+        }
+    }
+}
