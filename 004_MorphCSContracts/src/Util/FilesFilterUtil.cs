@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Morph.FSContracts.File;
+using Morph.CSContracts.Actions;
 
 namespace Morph.CSContracts.Util
 {

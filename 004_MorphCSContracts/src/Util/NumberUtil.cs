@@ -12,7 +12,7 @@ namespace Morph.CSContracts.Util
         /// True when value lies between min and max; each bound counts as inside unless excluded, so an index check
         /// reads IsBetween(index, 0, count - 1).
         /// </summary>
-        public static bool IsBetween<T>(T value, T min, T max, bool includeMin = true, bool includeMax = true)
+        public static bool IsBetween<T>(this T value, T min, T max, bool includeMin = true, bool includeMax = true)
             where T : IComparable<T>
         {
             int toMin = value.CompareTo(min);
