@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace Morph.CSContracts.Util
 {
-    public static class ZipArchiveUtil
+    public static partial class ZipArchiveUtil
     {
         /// <summary>
         /// Yields a folder's files first, then each subfolder right before its own contents, so a
