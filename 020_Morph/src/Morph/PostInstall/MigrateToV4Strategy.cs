@@ -1,4 +1,5 @@
 using Morph.CSContracts.Util;
+using Morph.Scheduler;
 using Morph.Scheduler.Converter;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Converters;

@@ -1,5 +1,6 @@
 using Morph.CSContracts.Encryption;
 using Morph.CSContracts.Util;
+using Morph.Scheduler;
 using Morph.Scheduler.Converter;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic;

@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.Scheduler;
 using Morph.Scheduler.Converter;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Services;

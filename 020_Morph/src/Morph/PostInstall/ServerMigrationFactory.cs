@@ -8,6 +8,11 @@ namespace Morph.PostInstall
   [CompilationMapping(SourceConstructFlags.ObjectType)]
   public class ServerMigrationFactory : MigrationFactoryBase
   {
+    public ServerMigrationFactory(string rootName, string configFolderPath, int activeVersion, System.Collections.Generic.IEnumerable<MigrationStrategyBase> strategies)
+      : base(rootName, configFolderPath, activeVersion, strategies)
+    {
+    }
+
     /// <summary>
     /// Reports a failed settings-version conversion by raising an error rather than returning, so
     /// the conversion stops with the version pair and cause in the message.

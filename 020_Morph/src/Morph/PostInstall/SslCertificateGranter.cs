@@ -5,6 +5,7 @@ using System.ServiceProcess;
 using System.Xml.Linq;
 using System.Security.Principal;
 using System.Security.AccessControl;
+using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Model;
 using Microsoft.FSharp.Core;
 using System.Runtime.CompilerServices;

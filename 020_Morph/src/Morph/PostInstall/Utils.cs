@@ -1,6 +1,7 @@
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
+using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Model;
 using System;
 using System.Collections.Generic;
