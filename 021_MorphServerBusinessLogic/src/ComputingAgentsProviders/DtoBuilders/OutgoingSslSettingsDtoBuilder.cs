@@ -1,7 +1,6 @@
-using Dto = Morph.AgentContracts.RPCModels.Configuration.OutgoingSslConnectionSettings.OutgoingSslSettingsDto;
-
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
+using Dto = Morph.AgentContracts.RPCModels.Configuration.OutgoingSslConnectionSettings.OutgoingSslSettingsDto;
 using Model = Morph.Server.FSLogic.Models.ServerSettings.OutgoingSslSettings;
 
 public static class OutgoingSslSettingsDtoBuilder
