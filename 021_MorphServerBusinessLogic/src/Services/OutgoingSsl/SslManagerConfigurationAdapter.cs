@@ -32,7 +32,7 @@ public class SslManagerConfigurationAdapter : ISslManagerConfigurationAdapter
         {
             { IsForbid: true } => InvalidSslCertificateHandling.Forbid,
             { IsPermitAll: true } => InvalidSslCertificateHandling.PermitAll,
-            { IsPermitAllowlistOnly: true } => InvalidSslCertificateHandling.PermitAllowlistOnly,
+            { IsPermitAllowlistOnly: true } => InvalidSslCertificateHandling.PermitWhitelisted,
             _ => throw new NotSupportedException(),
         };
 
