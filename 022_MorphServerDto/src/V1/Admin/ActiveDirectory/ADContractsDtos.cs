@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel.DataAnnotations;
 using Morph.Server.Dto.Types.Spaces;
+using Morph.Server.FSLogic.Interfaces;
 
 namespace Morph.Server.Dto.V1.Admin.ActiveDirectory
 {
@@ -51,7 +52,7 @@ namespace Morph.Server.Dto.V1.Admin.ActiveDirectory
     /// <summary>
     /// Guid is nullable because a group entry may carry only a Sid.
     /// </summary>
-    public class ADGroupIdentityHandleContentDto : IContentModel
+    public class ADGroupIdentityHandleContentDto : IHandeEncodedContentModel
     {
         public string Name { get; set; }
         public string FullyQualifiedName { get; set; }
@@ -63,7 +64,7 @@ namespace Morph.Server.Dto.V1.Admin.ActiveDirectory
         public DomainIdentityType DomainIdentityType { get; set; } = DomainIdentityType.Group;
     }
 
-    public class ADUserIdentityHandleContentDto : IContentModel
+    public class ADUserIdentityHandleContentDto : IHandeEncodedContentModel
     {
         public string FullName { get; set; }
         public string FullyQualifiedName { get; set; }
