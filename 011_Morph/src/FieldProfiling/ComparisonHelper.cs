@@ -13,7 +13,7 @@ using Morph.FSContracts.Profiling.Views;
 
 namespace FieldProfiling
 {
-    internal static class ComparisonHelper
+    internal static partial class ComparisonHelper
     {
         /// <summary>
         /// Predicate matching a field view by its fieldIndex. FieldIndexEqualityFilter and
@@ -41,7 +41,7 @@ namespace FieldProfiling
         /// None.
         /// </summary>
         [Serializable]
-        internal sealed class SortDatasetClosure : FSharpFunc<Unit, Ply<Unit>>
+        internal sealed partial class SortDatasetClosure : FSharpFunc<Unit, Ply<Unit>>
         {
             public ProfileDatasetView @this;
 
@@ -63,7 +63,7 @@ namespace FieldProfiling
         /// result.
         /// </summary>
         [Serializable]
-        internal sealed class ProfileLoadContinuation : FSharpFunc<Unit, Ply<Unit>>
+        internal sealed partial class ProfileLoadContinuation : FSharpFunc<Unit, Ply<Unit>>
         {
             public ProfileDatasetView @this;
 
@@ -346,15 +346,15 @@ namespace FieldProfiling
             {
                 DatasetSelectionMode.Select leftSelect = (DatasetSelectionMode.Select)left;
                 DatasetSelectionMode.Select rightSelect = (DatasetSelectionMode.Select)right;
-                int leftColumn = leftSelect.ColumnIndex;
-                int rightColumn = rightSelect.ColumnIndex;
+                int leftColumn = leftSelect.columnIndex;
+                int rightColumn = rightSelect.columnIndex;
                 int columnComparison = ((leftColumn > rightColumn) ? 1 : ((leftColumn < rightColumn) ? (-1) : 0));
                 if (columnComparison < 0 || columnComparison > 0)
                 {
                     return columnComparison;
                 }
-                int leftRow = leftSelect.RowIndex;
-                int rightRow = rightSelect.RowIndex;
+                int leftRow = leftSelect.rowIndex;
+                int rightRow = rightSelect.rowIndex;
                 return (leftRow > rightRow) ? 1 : ((leftRow < rightRow) ? (-1) : 0);
             }
             DatasetSelectionMode.Unselect leftUnselect = (DatasetSelectionMode.Unselect)left;
@@ -386,15 +386,15 @@ namespace FieldProfiling
             {
                 DatasetSelectionMode.Select leftSelect = (DatasetSelectionMode.Select)left;
                 DatasetSelectionMode.Select rightSelect = (DatasetSelectionMode.Select)right;
-                int leftColumn = leftSelect.ColumnIndex;
-                int rightColumn = rightSelect.ColumnIndex;
+                int leftColumn = leftSelect.columnIndex;
+                int rightColumn = rightSelect.columnIndex;
                 int columnComparison = ((leftColumn > rightColumn) ? 1 : ((leftColumn < rightColumn) ? (-1) : 0));
                 if (columnComparison < 0 || columnComparison > 0)
                 {
                     return columnComparison;
                 }
-                int leftRow = leftSelect.RowIndex;
-                int rightRow = rightSelect.RowIndex;
+                int leftRow = leftSelect.rowIndex;
+                int rightRow = rightSelect.rowIndex;
                 return (leftRow > rightRow) ? 1 : ((leftRow < rightRow) ? (-1) : 0);
             }
             DatasetSelectionMode.Unselect leftUnselect = (DatasetSelectionMode.Unselect)left;

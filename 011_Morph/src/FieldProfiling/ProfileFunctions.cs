@@ -9,12 +9,13 @@ namespace FieldProfiling
   using Microsoft.FSharp.Core;
   using Microsoft.FSharp.Collections;
   using Morph.FSContracts;
+  using Morph.DataServices.Profiling;
   using Morph.FSContracts.Profiling.Views;
 
   internal static class ProfileFunctions
   {
     /// <summary>
-    /// Orders profile lines by cwx first, then cwy, then cwz (false before true), then cxa; the
+    /// Orders profile lines by value first, then count, then isSelected (false before true), then totalCount; the
     /// first non-zero result decides.
     /// </summary>
     internal static int CompareProfileLines(
@@ -25,32 +26,32 @@ namespace FieldProfiling
       // Cells are compared through the F# generic comparer so structural comparison of their
       // contents applies.
       IComparer genericComparer1 = LanguagePrimitives.GenericComparer;
-      Cell obj3 = obj1.cwx;
-      Cell cell = obj2.cwx;
+      Cell obj3 = obj1.value;
+      Cell cell = obj2.value;
       int num1 = obj3.CompareTo((object) cell, genericComparer1);
       if (num1 < 0)
         return num1;
       if (num1 > 0)
         return num1;
-      int cwy1 = obj1.cwy;
-      int cwy2 = obj2.cwy;
-      // Yields -1, 0 or 1 without subtraction, so extreme int values cannot overflow; e.g. cwy 3
+      int cwy1 = obj1.count;
+      int cwy2 = obj2.count;
+      // Yields -1, 0 or 1 without subtraction, so extreme int values cannot overflow; e.g. count 3
       // against 7 gives 0 - 1 = -1.
       int num2 = (cwy1 > cwy2 ? 1 : 0) - (cwy1 < cwy2 ? 1 : 0);
       if (num2 < 0)
         return num2;
       if (num2 > 0)
         return num2;
-      int cwz1 = obj1.cwz ? 1 : 0;
-      int cwz2 = obj2.cwz ? 1 : 0;
+      int cwz1 = obj1.isSelected ? 1 : 0;
+      int cwz2 = obj2.isSelected ? 1 : 0;
       // Subtracting 0/1 flags cannot overflow, so plain subtraction is enough here.
       int num3 = cwz1 - cwz2;
       if (num3 < 0)
         return num3;
       if (num3 > 0)
         return num3;
-      int cxa1 = obj1.cxa;
-      int cxa2 = obj2.cxa;
+      int cxa1 = obj1.totalCount;
+      int cxa2 = obj2.totalCount;
       return (cxa1 > cxa2 ? 1 : 0) - (cxa1 < cxa2 ? 1 : 0);
     }
 
@@ -68,29 +69,29 @@ namespace FieldProfiling
       // obj3, not obj2.
       if ((ProfileLine) obj2 != null)
       {
-        Cell cwx = obj1.cwx;
-        Cell cell = obj3.cwx;
+        Cell cwx = obj1.value;
+        Cell cell = obj3.value;
         int num1 = cwx.CompareTo((object) cell, comparer);
         if (num1 < 0)
           return num1;
         if (num1 > 0)
           return num1;
-        int cwy1 = obj1.cwy;
-        int cwy2 = obj3.cwy;
+        int cwy1 = obj1.count;
+        int cwy2 = obj3.count;
         int num2 = (cwy1 > cwy2 ? 1 : 0) - (cwy1 < cwy2 ? 1 : 0);
         if (num2 < 0)
           return num2;
         if (num2 > 0)
           return num2;
-        int cwz1 = obj1.cwz ? 1 : 0;
-        int cwz2 = obj3.cwz ? 1 : 0;
+        int cwz1 = obj1.isSelected ? 1 : 0;
+        int cwz2 = obj3.isSelected ? 1 : 0;
         int num3 = cwz1 - cwz2;
         if (num3 < 0)
           return num3;
         if (num3 > 0)
           return num3;
-        int cxa1 = obj1.cxa;
-        int cxa2 = obj3.cxa;
+        int cxa1 = obj1.totalCount;
+        int cxa2 = obj3.totalCount;
         return (cxa1 > cxa2 ? 1 : 0) - (cxa1 < cxa2 ? 1 : 0);
       }
       return 1;

@@ -5,7 +5,7 @@ using System.Threading;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 using Morph.FSContracts;
-using Profiling = Morph.FSContracts.Profiling;
+using FSProfiling = Morph.FSContracts.Profiling;
 using F = Morph.FSContracts.Profiling.Domain.FieldProfileInfoModule;
 using D = Morph.FSContracts.Profiling.Domain.DatasetProfileInfoModule;
 
@@ -37,7 +37,7 @@ namespace Morph.DataServices
                 words = 0;
             }
             vector = new BitArrayInline(ArrayModule.ZeroCreate<uint>(words), length);
-            int[] indices = selection.cur;
+            int[] indices = selection.selectedIndices;
             if (indices == null)
             {
                 // A selection without an index array is rejected. This happens after the vector
@@ -53,16 +53,16 @@ namespace Morph.DataServices
                 // stream.
                 vector.Array[index >> 5] = vector.Array[index >> 5] | (1u << (index & 31));
             }
-            return F.calculateVectorSelection(token, Profiling.Domain.VocabularySelection.NewPartial(vector), field);
+            return F.calculateVectorSelection(token, FSProfiling.Domain.VocabularySelection.NewPartial(vector), field);
         }
 
-        internal static FSharpOption<int[]> SortIndices(CancellationToken token, Field field, Profiling.Domain.SortInfo sortInfo)
+        internal static FSharpOption<int[]> SortIndices(CancellationToken token, Field field, FSProfiling.Domain.SortInfo sortInfo)
         {
             int index;
             ColumnBase column;
             int length;
             int[] indices;
-            Profiling.Domain.SortOrder order = sortInfo.cvo;
+            FSProfiling.Domain.SortOrder order = sortInfo.sortOrder;
             column = field.Column;
             if (column is CompressedColumn)
             {
@@ -164,7 +164,7 @@ namespace Morph.DataServices
             // Each field selection becomes a row vector in parallel. Selections that produce None
             // are dropped before the vectors are intersected.
             vectors = ArrayModule.Choose<FSharpOption<BitArrayInline>, BitArrayInline>(IdentityOption.Instance,
-                                      ArrayModule.Parallel.Map<VocabIndexSelection, FSharpOption<BitArrayInline>>(new SelectionMapper(token, fields), selection.bjj));
+                                      ArrayModule.Parallel.Map<VocabIndexSelection, FSharpOption<BitArrayInline>>(new SelectionMapper(token, fields), selection.vocabSelections));
             FSharpOption<BitArrayInline> filter;
             if (vectors.Length > 1)
             {
@@ -196,26 +196,26 @@ namespace Morph.DataServices
                 // With no vectors, the filter is None and every row is kept.
                 filter = null;
             }
-            FSharpOption<Profiling.Domain.SortInfo> sortInfo = selection.bji;
-            FSharpOption<Tuple<Field, Profiling.Domain.SortInfo>> sortField = null;
-            FSharpOption<Profiling.Domain.DatasetSorting> sorting = null;
+            FSharpOption<FSProfiling.Domain.SortInfo> sortInfo = selection.sorting;
+            FSharpOption<Tuple<Field, FSProfiling.Domain.SortInfo>> sortField = null;
+            FSharpOption<FSProfiling.Domain.DatasetSorting> sorting = null;
             if (sortInfo != null)
             {
-                Profiling.Domain.SortInfo sort = sortInfo.Value;
+                FSProfiling.Domain.SortInfo sort = sortInfo.Value;
                 // A sort field index outside the field range is ignored, and no sort is applied.
-                if (sort.cvn >= 0 && sort.cvn < fields.Length)
+                if (sort.fieldIndex >= 0 && sort.fieldIndex < fields.Length)
                 {
-                    sortField = FSharpOption<Tuple<Field, Profiling.Domain.SortInfo>>.Some(new Tuple<Field, Profiling.Domain.SortInfo>(fields[sort.cvn], sort));
+                    sortField = FSharpOption<Tuple<Field, FSProfiling.Domain.SortInfo>>.Some(new Tuple<Field, FSProfiling.Domain.SortInfo>(fields[sort.fieldIndex], sort));
                 }
             }
             // compute the sorted vector of rows 
             if (sortField != null)
             {
-                Tuple<Field, Profiling.Domain.SortInfo> target = sortField.Value;
+                Tuple<Field, FSProfiling.Domain.SortInfo> target = sortField.Value;
                 FSharpOption<int[]> order = SortIndices(token, target.Item1, target.Item2);
                 if (order != null)
                 {
-                    sorting = FSharpOption<Profiling.Domain.DatasetSorting>.Some(new Profiling.Domain.DatasetSorting(target.Item2, order.Value));
+                    sorting = FSharpOption<FSProfiling.Domain.DatasetSorting>.Some(new FSProfiling.Domain.DatasetSorting(target.Item2, order.Value));
                 }
             }
             view = D.calculateViewVector(token, filter, sorting);
@@ -254,10 +254,10 @@ namespace Morph.DataServices
         internal sealed class VocabularyComparer : OptimizedClosures.FSharpFunc<int, int, int>
         {
             public CancellationToken token;
-            public Profiling.Domain.SortOrder sortOrder;
+            public FSProfiling.Domain.SortOrder sortOrder;
             public CompressedColumn Column;
 
-            internal VocabularyComparer(CancellationToken token, Profiling.Domain.SortOrder sortOrder, CompressedColumn column)
+            internal VocabularyComparer(CancellationToken token, FSProfiling.Domain.SortOrder sortOrder, CompressedColumn column)
             {
                 this.token = token;
                 this.sortOrder = sortOrder;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Threading;
 using Morph.FSContracts;
+using FieldProfiling;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -108,7 +109,7 @@ namespace Morph.DataServices.Profiling
     
     internal ValueTuple<bool, Field[]> sendProfilesOfCalculatedFields2<src>(src source, BlockingCollection<Field> blockingCollection)
     {
-      return new ValueTuple<bool, Field[]>(blockingCollection.IsAddingCompleted, ProfileBuilder.sendCalculatedFields<src>(source, FSharpList<Field>.Empty, blockingCollection));
+      return new ValueTuple<bool, Field[]>(blockingCollection.IsAddingCompleted, FieldDrainer.DrainToArray<src>(source, FSharpList<Field>.Empty, blockingCollection));
     }
   }
 }

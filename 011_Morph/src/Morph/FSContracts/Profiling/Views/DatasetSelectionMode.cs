@@ -83,7 +83,7 @@ namespace Morph.FSContracts.Profiling.Views
         // their indexes; only same-case values go on to compare their fields.
         int num1 = this is DatasetSelectionMode.Unselect ? 1 : 0;
         int num2 = obj is DatasetSelectionMode.Unselect ? 1 : 0;
-        return num1 != num2 ? num1 - num2 : ComparisonHelper.CompareCases(this, obj, null);
+        return num1 != num2 ? num1 - num2 : ComparisonHelper.CompareSelections(this, obj, null);
       }
       // A null receiver sorts before any non-null value and equals another null.
       return obj == null ? 0 : -1;
@@ -100,7 +100,7 @@ namespace Morph.FSContracts.Profiling.Views
     {
       DatasetSelectionMode obj1 = (DatasetSelectionMode) obj;
       if (this != null)
-        return obj1 != null ? ComparisonHelper.CompareCasesWithComparer(this, obj1, null) : 1;
+        return obj1 != null ? ComparisonHelper.CompareSelectionModes(this, obj1, null) : 1;
       return obj1 != null ? -1 : 0;
     }
 

@@ -4,7 +4,7 @@ namespace Morph.FSContracts.Profiling.Views
 
     public delegate void ProfileFieldViewCountsUpdatedEventHandler(object sender, ProfileFieldViewEventArgs e);
 
-    public class ProfileFieldViewEventArgs : EventArgs
+    public partial class ProfileFieldViewEventArgs : EventArgs
     {
         /// <summary>
         /// Internal, so only code in this assembly can set or read it.
