@@ -2,6 +2,8 @@ using System.Threading;
 using Morph.DataServices.Aux;
 using Morph.FSContracts;
 using Morph.FSContracts.Profiling.Domain;
+using Morph.FSContracts.Profiling.Views;
+using SelectionMode = Morph.DataServices.Profiling.SelectionMode;
 using Xunit;
 
 namespace Morph.Tests.DataServices;
@@ -70,5 +72,31 @@ public class ColumnProfilingTests
         Assert.Equal(new[] { Cell.NewBoolean(true) }, profile.Vocabulary);
         Assert.Equal(new[] { 4 }, profile.TotalCounts);
         Assert.False(profile.IsOriginalUnique);
+    }
+
+    // Values picked in a column view filter the dataset only once applied; the other column's
+    // view then counts only the rows left.
+    [Fact]
+    public void Applying_a_column_selection_filters_the_dataset()
+    {
+        var city = CompressedField(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, new[] { 0, 1, 1, 0, 1 }, hasNothing: false, exact: true);
+        var size = CompressedField(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) }, new[] { 0, 0, 1, 1, 1 }, hasNothing: false, exact: true);
+        var view = new ProfileDatasetView(new Dataset(new[] { city, size }));
+        var cities = view.CreateProfileFieldView(0, CancellationToken.None);
+        var sizes = view.CreateProfileFieldView(1, CancellationToken.None);
+
+        cities.Select(SelectionMode.NewRow(1, true), CancellationToken.None);
+        Assert.True(cities.HasChanges());
+        Assert.Equal(5, view.FilteredDataset.Length);
+
+        Assert.True(view.Apply(cities, CancellationToken.None));
+        Assert.False(cities.HasChanges());
+        Assert.Equal(1, cities.AppliedSelectionCount);
+        Assert.Equal(new[] { Cell.NewText("Rome") }, cities.GetAppliedSelectedCells());
+        Assert.Equal(3, view.FilteredDataset.Length);
+        Assert.Equal(Cell.NewText("Rome"), view.FilteredDataset.RefCell(0, 2));
+        SpinWait.SpinUntil(() => sizes.GetLine(0).Count == 1, 5000);
+        Assert.Equal(1, sizes.GetLine(0).Count);
+        Assert.Equal(2, sizes.GetLine(1).Count);
     }
 }
