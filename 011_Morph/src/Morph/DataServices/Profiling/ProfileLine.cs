@@ -92,7 +92,7 @@ namespace Morph.DataServices.Profiling
       {
         if (obj != null)
         {
-          return ProfileLineComparer.Compare(this, obj, null);
+          return FieldProfiling.ProfileFunctions.CompareProfileLines(this, obj, null);
         }
         return 1;
       }
@@ -115,7 +115,7 @@ namespace Morph.DataServices.Profiling
       ProfileLine obj2 = (ProfileLine)obj;
       if (this != null)
       {
-        return ProfileLineComparer.Compare(comp, this, obj, obj2, null);
+        return FieldProfiling.ProfileFunctions.CompareProfileLinesWith(comp, this, obj, obj2, null);
       }
       if ((ProfileLine)obj != null)
       {
