@@ -10,6 +10,7 @@ namespace Morph.DataServices.Expressions
     using Microsoft.FSharp.Core;
     using Morph.FSContracts;
     using Morph.DataServices.Expressions.Library;
+    using Morph.DataServices.Expressions.Compilation;
     using Morph.DataServices.Expressions.Library.Compilation;
     using Morph.DataServices.Expressions.Library.Evaluation;
     using Morph.DataServices.Expressions.Library.Evaluation.Functions;
@@ -610,7 +611,7 @@ namespace Morph.DataServices.Expressions
 
             /// <summary>
             /// The evaluator is wrapped in a Lazy so it runs only when no error cell is returned in
-            /// its place. With PropagateNone it always runs, even if the input is an error. With
+            /// its place. With DontPropagate it always runs, even if the input is an error. With
             /// PropagateFirst only args[0] is checked, and that error cell is returned as it
             /// stands. Every other mode scans all of args in order and returns the first error, so
             /// for [ok, err1, err2] the result is err1 and the evaluator is never called.
@@ -620,7 +621,7 @@ namespace Morph.DataServices.Expressions
                 // args must hold at least one cell. Only args[0] reaches the evaluator, but any
                 // later elements still take part in the error scan below.
                 var result = LazyExtensions.Create(new LazyUnaryThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -698,7 +699,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyPairThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -748,7 +749,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyPairThunkB(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -814,7 +815,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyTripleThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -860,7 +861,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyTripleThunkB(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -907,7 +908,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyQuadThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -954,7 +955,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazyQuintThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;
@@ -1001,7 +1002,7 @@ namespace Morph.DataServices.Expressions
             public override Cell Invoke(Cell[] args)
             {
                 var result = LazyExtensions.Create(new LazySextThunk(evaluate, args));
-                if (propagateMode.IsPropagateNone)
+                if (propagateMode.IsDontPropagate)
                     return result.Value;
                 if (propagateMode.IsPropagateFirst)
                     return args[0].IsError ? args[0] : result.Value;

@@ -15,7 +15,7 @@ namespace Morph.DataServices.Expressions.Optimization {
   [Serializable]
   [DebuggerDisplay("{__DebugDisplay(),nq}")]
   [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.SumType)]
-  public class OptimizationError : IEquatable<OptimizationError>, IStructuralEquatable, IComparable<OptimizationError>, IComparable, IStructuralComparable {
+  public partial class OptimizationError : IEquatable<OptimizationError>, IStructuralEquatable, IComparable<OptimizationError>, IComparable, IStructuralComparable {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal readonly int _tag;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -19,7 +19,7 @@ namespace Morph.DataServices.Expressions.Parsing {
 [System.Diagnostics.DebuggerDisplayAttribute("{__DebugDisplay(),nq}")]
 [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]
 [System.Serializable]
-public class ParserError : System.IEquatable<ParserError>, System.Collections.IStructuralEquatable, System.IComparable<ParserError>, System.IComparable, System.Collections.IStructuralComparable
+public partial class ParserError : System.IEquatable<ParserError>, System.Collections.IStructuralEquatable, System.IComparable<ParserError>, System.IComparable, System.Collections.IStructuralComparable
 {
   /// <summary>
   /// Case index from 0 to 8. It must match the CompilationMapping index on the factory or property

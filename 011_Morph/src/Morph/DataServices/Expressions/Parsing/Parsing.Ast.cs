@@ -28,7 +28,7 @@ namespace Morph.DataServices.Expressions.Parsing
     [SuppressMessage("Maintainability", "CA1502: Avoid excessive complexity", Justification = "FSharpy", Scope = "member")]
     [SuppressMessage("Roslynator", "RCS1037:Remove trailing white-space.", Justification = "FSharpy", Scope = "type")]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public abstract class AstNode : IEquatable<AstNode>, System.Collections.IStructuralEquatable {
+    public abstract partial class AstNode : IEquatable<AstNode>, System.Collections.IStructuralEquatable {
     
         // The tag is 0 to 5, in the same order as the case classes below. It is set once by each
         // case constructor through base(n) and never changes. The Is* properties, Tag, and the tag

@@ -8,7 +8,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
     /// <summary>
     /// Class <c>FunctionsNumber</c> contains the evaluation functions for all number formulas.
     /// </summary>
-    public static class FunctionsNumber
+    public static partial class FunctionsNumber
     {
         /// <summary>Converts decimal to number.</summary>
         public static Cell double2number(double x) =>

@@ -13,7 +13,7 @@ using Morph.FSContracts;
 
 namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
 {
-    public static class FunctionsText
+    public static partial class FunctionsText
     {
         /// <summary>
         /// Length counts UTF-16 units, so a character outside the basic plane counts as 2.

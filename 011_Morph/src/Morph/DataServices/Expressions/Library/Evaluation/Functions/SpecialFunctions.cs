@@ -30,7 +30,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                         progName != null ? Cell.NewText(progName.Value) : Cell.Nothing);
 
                 case "application::script::path":
-                    string cfp = context.contextProject.transformation_file_path;
+                    string cfp = context.contextProject.FilePath;
                     // A null or empty path gives Nothing rather than empty text.
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
                         string.IsNullOrEmpty(cfp)
@@ -38,14 +38,14 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                             : Cell.NewText(cfp));
 
                 case "application::workflow::path":
-                    string ttp = context.contextProject.workflow_file_path;
+                    string ttp = context.contextProject.FileName;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
                         string.IsNullOrEmpty(ttp)
                             ? Cell.Nothing
                             : Cell.NewText(ttp));
 
                 case "application::workflow::directory":
-                    string ftp = context.contextProject.transformation_file_path;
+                    string ftp = context.contextProject.FilePath;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
                         string.IsNullOrEmpty(ftp)
                             ? Cell.Nothing
@@ -58,7 +58,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                     if (inleaf.IsEmpty) return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(Cell.Nothing);
                     var innode = inleaf;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
-                        Cell.NewText(innode.HeadOrDefault.filefullname));
+                        Cell.NewText(innode.HeadOrDefault.ProjectPath));
 
                 case "file::function::infile":
                     var infileleaf = context.contextCallStack;
@@ -66,14 +66,14 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                     var infilenode = infileleaf;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
                         Cell.NewText(Path.GetFileNameWithoutExtension(
-                                infilenode.HeadOrDefault.filefullname)));
+                                infilenode.HeadOrDefault.ProjectPath)));
 
                 case "file::function::outfullname":
                     var outleaf = context.contextCallStack;
                     if (outleaf.IsEmpty) return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(Cell.Nothing);
                     var outnode = outleaf;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
-                        Cell.NewText(outnode.HeadOrDefault.outputfullname));
+                        Cell.NewText(outnode.HeadOrDefault.ModuleName));
 
                 case "application::assembly::path":
                     string ass = AppDomain.CurrentDomain.BaseDirectory;
@@ -97,7 +97,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(Cell.NewText(Path.GetTempPath()));
 
                 case "client::path":
-                    string cp = context.contextProject.client_solution_file_path;
+                    string cp = context.contextProject.AppVersion;
                     return FSharpResult<Cell, InvalidFunctionUsageError>.NewOk(
                         string.IsNullOrEmpty(cp)
                             ? Cell.Nothing
