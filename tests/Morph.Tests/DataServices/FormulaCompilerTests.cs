@@ -7,9 +7,8 @@ using Xunit;
 
 namespace Morph.Tests.DataServices;
 
-// The engine's compiler, from its entry point. The parser is not in the build (it waits on
-// FunctionTable, whose FunctionLibrary tables stand only in another version's files), so the formula
-// comes as the parser builds it.
+// The engine's compiler, from its entry point, with the formula as the parser builds it (the whole
+// pipeline from text runs in FormulaModuleTests).
 public class FormulaCompilerTests
 {
     private static readonly FormulaLocation At = new FormulaLocation(0, 0);

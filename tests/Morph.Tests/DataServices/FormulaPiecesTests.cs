@@ -15,10 +15,10 @@ using EvalOperators = Morph.DataServices.Expressions.Library.Evaluation.Operator
 
 namespace Morph.Tests.DataServices;
 
-// The parser and the function table (FunctionTable, waiting on FormulaContext) are not in the build
-// yet, so a formula can't be run end to end: these tests take the pieces that are in, the lexer, the
-// missing-field check of the optimizer, the operator table and the evaluation functions, in the order
-// the engine uses them.
+// A formula with fields and functions can't be run end to end (a field read and the function table
+// stop at hidden-string marker keys, see FormulaModuleTests): these tests take the pieces, the lexer,
+// the missing-field check of the optimizer, the operator table and the evaluation functions, in the
+// order the engine uses them.
 public class FormulaPiecesTests
 {
     private static List<TokenInfo> Lex(string text)

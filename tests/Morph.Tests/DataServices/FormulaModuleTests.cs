@@ -1,0 +1,55 @@
+using System;
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Morph.DataServices.Expressions;
+using Morph.DataServices.Expressions.Optimization;
+using Morph.FSContracts;
+using Morph.FSContracts.Types;
+using Xunit;
+
+namespace Morph.Tests.DataServices;
+
+// FormulaModule.compile, the entry the engine uses: lexer, parser, optimizer (parameters resolved,
+// constants folded) and compiler. Two things stop it before a row is read: a field read is built
+// through CellExpressions, which looks the Cell method up by a hidden-string marker key
+// (KeyNotFoundException '#925087144'), and every function call starts FunctionLibrary, whose tables
+// look their methods up by marker keys (KeyNotFoundException '#-1288351459' in its type initializer).
+// So the formula here uses a parameter and operators only.
+public class FormulaModuleTests
+{
+    private static readonly Dataset Rows = new Dataset(new[]
+    {
+        new Field("Size", new UncompressedColumn(new[] { Cell.NewNumber(1m), Cell.NewNumber(4m) })),
+    });
+
+    private static FormulaContext Context(params (string Name, FSharpOption<Cell> Value)[] parameters)
+    {
+        var values = MapModule.Empty<string, FSharpOption<Cell>>();
+        foreach (var (name, value) in parameters) values = values.Add(name, value);
+        var fields = MapModule.Empty<string, FormulaFieldInfo>().Add("Size", new FormulaFieldInfo("Size", 0, null));
+        return new FormulaContext(new Project("p.morph", "p.morph", "1"), FSharpList<ModuleLocation>.Empty, values,
+            FSharpOption<FSharpMap<string, FormulaFieldInfo>>.Some(fields), "Module1", null, null, null);
+    }
+
+    [Fact]
+    public void Compiles_a_formula_and_evaluates_it_over_the_rows()
+    {
+        var formula = FormulaModule.handleError(FormulaModule.compile(Context(("rate", FSharpOption<Cell>.Some(Cell.NewNumber(2m)))), "{rate} * 5 + 1"));
+
+        Assert.Equal(new[] { "rate" }, formula.MetaInfo.Parameters);
+        Assert.Equal(new[] { Cell.NewNumber(11m), Cell.NewNumber(11m) }, new[] { formula.Execute(0, Rows), formula.Execute(1, Rows) });
+    }
+
+    [Fact]
+    public void The_optimizer_reports_unknown_fields_and_parameters()
+    {
+        var missingField = Assert.Throws<Exception>(() => FormulaModule.handleError(FormulaModule.compile(Context(), "1 + [Missing]")));
+        Assert.Equal("Cannot find field named [Missing] at position 5", missingField.Message);
+
+        var unknown = FormulaModule.compile(Context(), "{rate} * 5");
+        Assert.Equal(FormulaError.NewOptimizationError(OptimizationError.NewCannotFindParameter("rate")), unknown.ErrorValue.Error);
+
+        var notEvaluated = FormulaModule.compile(Context(("rate", null)), "{rate} * 5");
+        Assert.Equal(FormulaError.NewOptimizationError(OptimizationError.NewParameterNotEvaluated("rate")), notEvaluated.ErrorValue.Error);
+    }
+}
