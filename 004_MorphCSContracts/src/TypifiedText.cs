@@ -13,7 +13,7 @@ namespace Morph.CSContracts
     /// column. Value holds the text, the parameter name or the column name, depending on Type. Saved as an element
     /// with the attributes Value and Type.
     /// </summary>
-    public class TypifiedText : IXmlPersistable, IEquatable<TypifiedText>
+    public partial class TypifiedText : IXmlPersistable, IEquatable<TypifiedText>
     {
         public const string FirstValueText = "first value in ";
         public const string FirstValueSpecifiedByText = "specified by the first value in ";
