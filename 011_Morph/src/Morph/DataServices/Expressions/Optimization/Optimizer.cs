@@ -15,15 +15,20 @@ namespace Morph.DataServices.Expressions.Optimization
         private static FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>> Error(FormulaErrorInfo<OptimizationError> error) =>
             FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>>.NewError(error);
 
-        private static FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>> Run(FormulaContext context, ParsedFormula formula, FSharpOption<FormulaErrorInfo<OptimizationError>> fieldError)
+        /// <summary>
+        /// The function usage check, the constant pass, then the field check, which runs on the
+        /// optimized formula so that it also sees the fields of formulas nested through eval.
+        /// </summary>
+        private static FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>> Run(FormulaContext context, ParsedFormula formula, Func<ParsedFormula, FSharpOption<FormulaErrorInfo<OptimizationError>>> fieldCheck)
         {
             var usage = InvalidFunctionUsageVisitor.visit(formula);
             if (usage.IsError)
                 return Error(new FormulaErrorInfo<OptimizationError>(OptimizationError.NewInvalidFunctionUsageError(usage.ErrorValue.ErrorValue), usage.ErrorValue.LocationDetail));
-            if (fieldError != null) return Error(fieldError.Value);
             var constant = CalculateConstantVisitor.visit(context, usage.ResultValue);
             if (constant.IsError) return Error(constant.ErrorValue);
             var optimized = constant.ResultValue.Item1;
+            var fieldError = fieldCheck(optimized);
+            if (fieldError != null) return Error(fieldError.Value);
             var meta = FormulaMetaInfoModule.merge(CollectMetaInfoVisitor.visit(optimized), constant.ResultValue.Item2);
             return FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>>.NewOk(Tuple.Create(meta, optimized));
         }
@@ -33,12 +38,12 @@ namespace Morph.DataServices.Expressions.Optimization
         /// in it; then resolves the constants.
         /// </summary>
         public static FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>> optimize(FormulaContext context, ParsedFormula formula) =>
-            Run(context, formula, context.contextDataset == null ? null : MissingFieldUsageVisitor.visit(context.contextDataset.Value, formula));
+            Run(context, formula, optimized => context.contextDataset == null ? null : MissingFieldUsageVisitor.visit(context.contextDataset.Value, optimized));
 
         /// <summary>
         /// As optimize, but a field reference is an error: a global formula has no row.
         /// </summary>
         public static FSharpResult<Tuple<FormulaMetaInfo, ParsedFormula>, FormulaErrorInfo<OptimizationError>> optimizeGlobal(FormulaContext context, ParsedFormula formula) =>
-            Run(context, formula, NoFieldUsageVisitor.visit(context, formula));
+            Run(context, formula, optimized => NoFieldUsageVisitor.visit(context, optimized));
     }
 }
