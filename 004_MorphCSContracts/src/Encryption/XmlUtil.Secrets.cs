@@ -48,6 +48,16 @@ namespace Morph.CSContracts.Util
         public static void dpl(XElement el, string attributeName, string value, string key)
             => AddProtectedStringAttribute(el, attributeName, value, key);
 
+        /// <summary>
+        /// The same pair under the name the connectors and the export action call (lsd): read
+        /// (element, attribute, key) and write (element, attribute, value, key).
+        /// </summary>
+        public static string lsd(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsd(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
         public static string GetEncryptedValue(XElement el, string attributeName, string key)
             => GetProtectedXAttributeValue(el, attributeName, key);
 

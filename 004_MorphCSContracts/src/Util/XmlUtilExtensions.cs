@@ -218,6 +218,19 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// XmlUtil.lsd as an extension (data.lsd("password", key)): a secret attribute encrypted under key.
+        /// </summary>
+        public static string lsd(this XElement el, string attributeName, string key)
+        {
+            return XmlUtil.lsd(el, attributeName, key);
+        }
+
+        public static void lsd(this XElement el, string attributeName, string value, string key)
+        {
+            XmlUtil.lsd(el, attributeName, value, key);
+        }
+
+        /// <summary>
         /// The value as an attribute of the given name (Value.CreateAttribute("value")).
         /// </summary>
         public static XAttribute CreateAttribute(this object value, string attributeName)
