@@ -49,11 +49,11 @@ internal static class SubtotalColumns
     AggregationMode aggregationMode = SubtotalColumns.ToAggregationMode(mode);
     // The aggregation function's case decides the column type below. Tag 0 is text, 1 is decimal,
     // 2 is integer, and any other tag is treated as a general cell aggregation.
-    Aggregate.AggregationFunction aggregationFunction = Aggregate.getAggregationFunction(ct, aggregationMode, field);
+    AggregationType aggregationFunction = Aggregate.getAggregationFunction(ct, aggregationMode, field);
     switch (aggregationFunction.Tag)
     {
       case 0:
-        Aggregate.AggregationFunction.TextAggregation textAggregation = (Aggregate.AggregationFunction.TextAggregation) aggregationFunction;
+        AggregationType.TextAggregation textAggregation = (AggregationType.TextAggregation) aggregationFunction;
         FSharpFunc<int[], string> textAggregate = textAggregation.Item;
         string[] values = new string[field.Length];
         // Groups are filled in parallel. This only works if no row index appears in two groups;
@@ -66,7 +66,7 @@ internal static class SubtotalColumns
           ((ColumnAssembler) textColumn).Add(values[index]);
         return ((ProtoColumnBase) textColumn).ToField().Column;
       case 1:
-        Aggregate.AggregationFunction.NumberAggregation numberAggregation = (Aggregate.AggregationFunction.NumberAggregation) aggregationFunction;
+        AggregationType.NumberAggregation numberAggregation = (AggregationType.NumberAggregation) aggregationFunction;
         FSharpFunc<int[], Decimal?> numberAggregate = numberAggregation.Item;
         Decimal?[] nullableArray = new Decimal?[field.Length];
         ArrayModule.Parallel.Iterate<int[]>(new SubtotalColumns.DecimalFillAction(numberAggregate, nullableArray), groups);
@@ -81,7 +81,7 @@ internal static class SubtotalColumns
         }
         return ((ProtoColumnBase) protoColumn1).ToField().Column;
       case 2:
-        Aggregate.AggregationFunction.IntAggregation intAggregation = (Aggregate.AggregationFunction.IntAggregation) aggregationFunction;
+        AggregationType.IntAggregation intAggregation = (AggregationType.IntAggregation) aggregationFunction;
         FSharpFunc<int[], int?> intAggregate = intAggregation.Item;
         int?[] nullableArray1 = new int?[field.Length];
         // Integer results are widened to decimal when added, so the column holds numbers the same
@@ -98,7 +98,7 @@ internal static class SubtotalColumns
         }
         return ((ProtoColumnBase) protoColumn2).ToField().Column;
       default:
-        Aggregate.AggregationFunction.CellAggregation cellAggregation = (Aggregate.AggregationFunction.CellAggregation) aggregationFunction;
+        AggregationType.CellAggregation cellAggregation = (AggregationType.CellAggregation) aggregationFunction;
         FSharpFunc<int[], Cell> cellAggregate = cellAggregation.Item;
         // Cells start as Cell.Nothing, so rows outside every group come out empty rather than
         // null.
@@ -120,7 +120,7 @@ internal static class SubtotalColumns
   Field field)
   {
     AggregationMode aggregationMode = SubtotalColumns.ToAggregationMode(mode);
-    Aggregate.AggregationFunction aggregationFunction = Aggregate.getAggregationFunction(ct, aggregationMode, field);
+    AggregationType aggregationFunction = Aggregate.getAggregationFunction(ct, aggregationMode, field);
     int length = field.Length;
     // The index list covers every row, 0 through length - 1, so the single group is the whole
     // field.
@@ -131,22 +131,22 @@ internal static class SubtotalColumns
     switch (aggregationFunction.Tag)
     {
       case 0:
-        Aggregate.AggregationFunction.TextAggregation textAggregation = (Aggregate.AggregationFunction.TextAggregation) aggregationFunction;
+        AggregationType.TextAggregation textAggregation = (AggregationType.TextAggregation) aggregationFunction;
         cell = Cell.NewText(textAggregation.Item.Invoke(indexes));
         break;
       case 1:
-        Aggregate.AggregationFunction.NumberAggregation numberAggregation = (Aggregate.AggregationFunction.NumberAggregation) aggregationFunction;
+        AggregationType.NumberAggregation numberAggregation = (AggregationType.NumberAggregation) aggregationFunction;
         Decimal? number = numberAggregation.Item.Invoke(indexes);
         // A missing number becomes Cell.Nothing rather than zero.
         cell = number.HasValue ? Cell.NewNumber(number.Value) : Cell.Nothing;
         break;
       case 2:
-        Aggregate.AggregationFunction.IntAggregation intAggregation = (Aggregate.AggregationFunction.IntAggregation) aggregationFunction;
+        AggregationType.IntAggregation intAggregation = (AggregationType.IntAggregation) aggregationFunction;
         int? integer = intAggregation.Item.Invoke(indexes);
         cell = integer.HasValue ? Cell.NewNumber(Convert.ToDecimal(integer.Value)) : Cell.Nothing;
         break;
       default:
-        Aggregate.AggregationFunction.CellAggregation cellAggregation = (Aggregate.AggregationFunction.CellAggregation) aggregationFunction;
+        AggregationType.CellAggregation cellAggregation = (AggregationType.CellAggregation) aggregationFunction;
         cell = cellAggregation.Item.Invoke(indexes);
         break;
     }

@@ -7,6 +7,7 @@ using System.Threading;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.FSContracts.AggregationTypes;
+using AggregationType = Morph.Engine.AggregationType;
 
 namespace Morph.DataServices
 {
@@ -66,115 +67,12 @@ namespace Morph.DataServices
         }
 
         /// <summary>
-        /// The function that aggregates the rows of one group (given by their indexes), by the
-        /// kind of value it gives: text, a number, a count, or any cell. A null result means the
-        /// group had nothing to aggregate.
-        /// </summary>
-        [Serializable]
-        [CompilationMapping(SourceConstructFlags.SumType)]
-        public abstract class AggregationFunction
-        {
-            public static class Tags
-            {
-                public const int TextAggregation = 0;
-                public const int NumberAggregation = 1;
-                public const int IntAggregation = 2;
-                public const int CellAggregation = 3;
-            }
-
-            internal readonly int _tag;
-
-            internal AggregationFunction(int tag)
-            {
-                _tag = tag;
-            }
-
-            public int Tag => _tag;
-
-            public bool IsTextAggregation => _tag == Tags.TextAggregation;
-
-            public bool IsNumberAggregation => _tag == Tags.NumberAggregation;
-
-            public bool IsIntAggregation => _tag == Tags.IntAggregation;
-
-            public bool IsCellAggregation => _tag == Tags.CellAggregation;
-
-            [CompilationMapping(SourceConstructFlags.UnionCase, 0)]
-            public static AggregationFunction NewTextAggregation(FSharpFunc<int[], string> item) => new TextAggregation(item);
-
-            [CompilationMapping(SourceConstructFlags.UnionCase, 1)]
-            public static AggregationFunction NewNumberAggregation(FSharpFunc<int[], decimal?> item) => new NumberAggregation(item);
-
-            [CompilationMapping(SourceConstructFlags.UnionCase, 2)]
-            public static AggregationFunction NewIntAggregation(FSharpFunc<int[], int?> item) => new IntAggregation(item);
-
-            [CompilationMapping(SourceConstructFlags.UnionCase, 3)]
-            public static AggregationFunction NewCellAggregation(FSharpFunc<int[], Cell> item) => new CellAggregation(item);
-
-            [Serializable]
-            public sealed class TextAggregation : AggregationFunction
-            {
-                internal readonly FSharpFunc<int[], string> item;
-
-                internal TextAggregation(FSharpFunc<int[], string> item) : base(Tags.TextAggregation)
-                {
-                    this.item = item;
-                }
-
-                [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
-                public FSharpFunc<int[], string> Item => item;
-            }
-
-            [Serializable]
-            public sealed class NumberAggregation : AggregationFunction
-            {
-                internal readonly FSharpFunc<int[], decimal?> item;
-
-                internal NumberAggregation(FSharpFunc<int[], decimal?> item) : base(Tags.NumberAggregation)
-                {
-                    this.item = item;
-                }
-
-                [CompilationMapping(SourceConstructFlags.Field, 1, 0)]
-                public FSharpFunc<int[], decimal?> Item => item;
-            }
-
-            [Serializable]
-            public sealed class IntAggregation : AggregationFunction
-            {
-                internal readonly FSharpFunc<int[], int?> item;
-
-                internal IntAggregation(FSharpFunc<int[], int?> item) : base(Tags.IntAggregation)
-                {
-                    this.item = item;
-                }
-
-                [CompilationMapping(SourceConstructFlags.Field, 2, 0)]
-                public FSharpFunc<int[], int?> Item => item;
-            }
-
-            [Serializable]
-            public sealed class CellAggregation : AggregationFunction
-            {
-                internal readonly FSharpFunc<int[], Cell> item;
-
-                internal CellAggregation(FSharpFunc<int[], Cell> item) : base(Tags.CellAggregation)
-                {
-                    this.item = item;
-                }
-
-                [CompilationMapping(SourceConstructFlags.Field, 3, 0)]
-                public FSharpFunc<int[], Cell> Item => item;
-            }
-        }
-
-        /// <summary>
         /// The function of the mode over the cells of field. Sum, Average, Median, Min and Max
         /// take the number cells only; Count counts the cells that are neither empty nor blank
         /// (each value once when distinct); Any takes the first cell that is not Nothing;
         /// Concatenate joins the cells' texts in row order.
         /// </summary>
-        public static AggregationFunction getAggregationFunction(CancellationToken token, AggregationMode mode, Field field)
+        public static AggregationType getAggregationFunction(CancellationToken token, AggregationMode mode, Field field)
         {
             ColumnBase column = field.Column;
             IEnumerable<Cell> cells(int[] rows)
@@ -190,7 +88,7 @@ namespace Morph.DataServices
             switch (mode)
             {
                 case AggregationMode.Count count:
-                    return AggregationFunction.NewIntAggregation(FSharpFunc<int[], int?>.FromConverter(rows =>
+                    return AggregationType.NewIntAggregation(FSharpFunc<int[], int?>.FromConverter(rows =>
                     {
                         if (!count.IsDistinct)
                         {
@@ -208,7 +106,7 @@ namespace Morph.DataServices
                         return result;
                     }));
                 case AggregationMode.Concatenate concatenate:
-                    return AggregationFunction.NewTextAggregation(FSharpFunc<int[], string>.FromConverter(rows =>
+                    return AggregationType.NewTextAggregation(FSharpFunc<int[], string>.FromConverter(rows =>
                     {
                         string separator = concatenate.Separator == null ? string.Empty : concatenate.Separator.Value;
                         HashSet<string> seen = new HashSet<string>(StringComparer.Ordinal);
@@ -241,16 +139,16 @@ namespace Morph.DataServices
             switch (mode.Tag)
             {
                 case AggregationMode.Tags.Sum:
-                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                         numbers(rows).Aggregate((decimal?)null, (acc, n) => acc.GetValueOrDefault() + n)));
                 case AggregationMode.Tags.Average:
-                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                     {
                         decimal[] values = numbers(rows).ToArray();
                         return values.Length == 0 ? (decimal?)null : values.Sum() / values.Length;
                     }));
                 case AggregationMode.Tags.Median:
-                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                     {
                         decimal[] values = numbers(rows).OrderBy(n => n).ToArray();
                         if (values.Length == 0)
@@ -261,19 +159,19 @@ namespace Morph.DataServices
                         return values.Length % 2 == 1 ? values[middle] : (values[middle - 1] + values[middle]) / 2;
                     }));
                 case AggregationMode.Tags.Min:
-                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                         cells(rows).Aggregate((decimal?)null, AggregateFunctions.Min)));
                 case AggregationMode.Tags.Max:
-                    return AggregationFunction.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
+                    return AggregationType.NewNumberAggregation(FSharpFunc<int[], decimal?>.FromConverter(rows =>
                         cells(rows).Aggregate((decimal?)null, AggregateFunctions.Max)));
                 default:
-                    return AggregationFunction.NewCellAggregation(FSharpFunc<int[], Cell>.FromConverter(rows =>
+                    return AggregationType.NewCellAggregation(FSharpFunc<int[], Cell>.FromConverter(rows =>
                         cells(rows).FirstOrDefault(c => !c.IsNothing) ?? Cell.Nothing));
             }
         }
 
         /// <summary>The one value of each group as a cell; a null result is Nothing.</summary>
-        internal static Cell[] aggregateGroups(CancellationToken token, AggregationFunction function, int[][] groups)
+        internal static Cell[] aggregateGroups(CancellationToken token, AggregationType function, int[][] groups)
         {
             Cell[] result = new Cell[groups.Length];
             for (int i = 0; i < groups.Length; i++)
@@ -281,18 +179,18 @@ namespace Morph.DataServices
                 token.ThrowIfCancellationRequested();
                 switch (function)
                 {
-                    case AggregationFunction.TextAggregation text:
+                    case AggregationType.TextAggregation text:
                         result[i] = Cell.ToText(text.Item.Invoke(groups[i]));
                         break;
-                    case AggregationFunction.NumberAggregation number:
+                    case AggregationType.NumberAggregation number:
                         decimal? value = number.Item.Invoke(groups[i]);
                         result[i] = value.HasValue ? Cell.NewNumber(value.Value) : Cell.Nothing;
                         break;
-                    case AggregationFunction.IntAggregation count:
+                    case AggregationType.IntAggregation count:
                         int? n = count.Item.Invoke(groups[i]);
                         result[i] = n.HasValue ? Cell.NewNumber((decimal)n.Value) : Cell.Nothing;
                         break;
-                    case AggregationFunction.CellAggregation cell:
+                    case AggregationType.CellAggregation cell:
                         result[i] = cell.Item.Invoke(groups[i]);
                         break;
                 }
@@ -306,7 +204,7 @@ namespace Morph.DataServices
         /// </summary>
         public static Field buildAggregateField(CancellationToken token, AggregateColumn aggregateColumn, Field field, int[][] groups)
         {
-            AggregationFunction function = getAggregationFunction(token, aggregateColumn.AggregationMode, field);
+            AggregationType function = getAggregationFunction(token, aggregateColumn.AggregationMode, field);
             return new Field(aggregateColumn.ColumnName, Compression.compressCells(token, aggregateGroups(token, function, groups)), field.MetaColumn);
         }
 

@@ -15,7 +15,7 @@ namespace Morph.Engine {
     [System.Runtime.InteropServices.StructLayout(System.Runtime.InteropServices.LayoutKind.Auto, CharSet = System.Runtime.InteropServices.CharSet.Auto)]  
     [System.Diagnostics.DebuggerDisplay("{__DebugDisplay(),nq}")]  
     [CompilationMapping(SourceConstructFlags.SumType)]  
-    public abstract class AggregationType {  
+    public abstract partial class AggregationType {  
         /// <summary>
         /// Tag values 0 to 3 follow the order of the union cases and are what the Is properties
         /// test.

@@ -14,7 +14,7 @@ using System.Threading;
 using Morph.DataServices;
 
 using AggregationMode = Morph.FSContracts.AggregationTypes.AggregationMode;
-using AggregationFunction = Morph.DataServices.Aggregate.AggregationFunction;
+using AggregationFunction = Morph.Engine.AggregationType;
 
 namespace Morph.Engine
 {
