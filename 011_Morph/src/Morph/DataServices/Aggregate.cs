@@ -7,7 +7,7 @@ using System.Threading;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.FSContracts.AggregationTypes;
-using AggregationType = Morph.Engine.AggregationType;
+using AggregationType = global::Morph.Engine.AggregationType;
 
 namespace Morph.DataServices
 {

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Microsoft.FSharp.Core;
 
-namespace Renmerix.Engine.Email
+namespace Morph.Engine.Email
 {
     /// <summary>
     /// A closed set of three cases: LastMessages (Tag 0), LastHours (Tag 1) and AfterDateTime (Tag
