@@ -20,7 +20,7 @@ using Ply;
 /// Module holding a cached projection from a desktop rule to its signature string.
 /// </summary>
 [CompilationMapping(SourceConstructFlags.Module)]
-internal static class SignatureProjections
+internal static partial class SignatureProjections
 {
   /// <summary>
   /// Stateless F# function object; one shared instance is enough since Invoke keeps no state.

@@ -213,7 +213,7 @@ internal sealed class CommandLineIdentity : IEquatable<CommandLineIdentity>, ISt
             MurMurHash3.ComputeHash(guid.ToLowerInvariant()));
     }
 
-    internal static CommandLineIdentity FromEnvironment(Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo info)
+    internal static CommandLineIdentity FromServerEnvironment(Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo info)
     {
         return FromNames(info.DomainName, info.MachineName, info.ServerGUID);
     }

@@ -35,17 +35,17 @@ internal static class LicenseMapper
   internal static LicenseFeatures GetLicenseFeatures(Signing.LicenseRestriction restriction)
   {
     if (restriction is Signing.DatedRecord)
-      return LicenseFeatures.ForServerEnterprise();
+      return LicenseFeatures.ForServerEnterprise;
     if (restriction is Signing.DatedRecordAlt)
-      return LicenseFeatures.ForServerForTeams();
+      return LicenseFeatures.ForServerForTeams;
     if (restriction is Signing.BasicServerLicense)
-      return LicenseFeatures.ForServerBasic();
+      return LicenseFeatures.ForServerBasic;
     if (restriction is Signing.CommandLineLicense)
-      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<int>) null);
+      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<ServerFeatures>) null);
     if (restriction is Signing.DatedItem)
-      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<int>) null);
+      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<ServerFeatures>) null);
     if (restriction is Signing.ExpiredItem)
-      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<int>) null);
+      return new LicenseFeatures(true, true, true, true, true, true, true, (FSharpOption<ServerFeatures>) null);
     throw new Exception(StringLookup.LookupString(-1667711909));
   }
 

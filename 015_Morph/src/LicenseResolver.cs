@@ -1,6 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
+using HashCompare = Microsoft.FSharp.Core.LanguagePrimitives.HashCompare;
 using DesktopRule = Signing.DesktopRule;
 using DatedItem = Signing.DatedItem;
 using ExpiredItem = Signing.ExpiredItem;
@@ -95,8 +96,8 @@ internal static partial class LicenseResolver
                 res = second;
             } else {
                 var secondMax = (Morph.Engine.Licensing.Types.CommandLineWorkerRestriction.MaxVersion)secondRestriction;
-                var secondVersion = secondMax.mge;
-                var firstVersion = firstMax.mge;
+                var secondVersion = secondMax.Item;
+                var firstVersion = firstMax.Item;
                 res = (HashCompare.GenericGreaterOrEqualIntrinsic<System.Version>(firstVersion, secondVersion)) ? first : second;
             }
         } else {
@@ -107,8 +108,8 @@ internal static partial class LicenseResolver
                 res = first;
             } else {
                 var secondDate = (Morph.Engine.Licensing.Types.CommandLineWorkerRestriction.ExpirtationDate)secondRestriction;
-                var secondExpiry = secondDate.mgd;
-                var firstExpiry = firstDate.mgd;
+                var secondExpiry = secondDate.Item;
+                var firstExpiry = firstDate.Item;
                 res = (DateTime.Compare(firstExpiry, secondExpiry) >= 0) ? first : second;
             }
         }
@@ -361,7 +362,7 @@ internal static partial class LicenseResolver
 
         public override RestrictionEntry Invoke(RestrictionEntry first, RestrictionEntry second)
         {
-            return (ChooseRestriction(ExpectMissing, Account, Amount, first, second));
+            return (ChooseRestriction(Tuple.Create(Account, Amount), first, second, null));
         }
     }
 

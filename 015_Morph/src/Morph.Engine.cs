@@ -317,7 +317,7 @@ internal static class LicenseKeys2
         // environments through CommandLineIdentity. Every other case is cast as Desktop, so a new
         // EnvironmentInfo case would fail at that cast instead of falling through.
         if (environment is global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.CommandLine) { global::Morph.FSContracts.LicensingTypes.CommandLineEnvironmentInfo user_cl_environment = ((global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.CommandLine)environment).Item; return BuildIdentityKey(global::MachineIdentity.Create(user_cl_environment.MachineName, user_cl_environment.WorkerGUID)); }
-        else if (environment is global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.Server) { global::Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo user_c_environment = ((global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.Server)environment).Item; return BuildIdentityKey(global::CommandLineIdentity.FromEnvironment(user_c_environment)); }
+        else if (environment is global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.Server) { global::Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo user_c_environment = ((global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.Server)environment).Item; return BuildIdentityKey(global::CommandLineIdentity.FromServerEnvironment(user_c_environment)); }
         else { global::Morph.FSContracts.LicensingTypes.DesktopEnvironmentInfo user_d_environment = ((global::Morph.FSContracts.LicensingTypes.EnvironmentInfo.Desktop)environment).Item; return BuildIdentityKey(global::AccountId.Create(user_d_environment.AccountName, user_d_environment.DomainName), user_d_environment.Campaign); }
     }
 

@@ -1,5 +1,3 @@
-using Morph.Engine.Misc;
-using Morph.Engine.Security;
 using System;
 using System.Collections;
 using System.Collections.Generic;

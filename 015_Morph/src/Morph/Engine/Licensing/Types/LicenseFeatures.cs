@@ -58,6 +58,15 @@ namespace Morph.Engine.Licensing.Types
         [CompilationMapping(SourceConstructFlags.Field, 7)]
         public FSharpOption<ServerFeatures> ServerFeatures => serverFeatures;
 
+        /// <summary>The first of the two features a licence shows publicly (LicensePublicFeatures): the desktop scheduler.</summary>
+        internal bool FirstPublicFeature => desktopScheduler;
+
+        /// <summary>The second public feature: the server features.</summary>
+        internal FSharpOption<ServerFeatures> SecondPublicFeature => serverFeatures;
+
+        /// <summary>The server features, under the name the token validator reads them by.</summary>
+        internal FSharpOption<ServerFeatures> Flags => serverFeatures;
+
         /// <summary>Every engine feature, with the server features of a server enterprise licence.</summary>
         public static LicenseFeatures ForServerEnterprise => new LicenseFeatures(true, true, true, true, true, true, true, FSharpOption<ServerFeatures>.Some(Types.ServerFeatures.ServerEnterprise));
 
