@@ -3,7 +3,7 @@
 /// </summary>
 [global::System.Serializable]
 [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-internal sealed class KeyFileConfig : global::Morph.Engine.Licensing.Types.ILicenseProvider
+internal sealed partial class KeyFileConfig : global::Morph.Engine.Licensing.Types.ILicenseProvider
 {
     /// <summary>
     /// Pair of the file path and its read result, used by both async calls.

@@ -47,6 +47,19 @@ internal sealed class AccountId : IEquatable<AccountId>, IStructuralEquatable, I
 
     internal static AccountId From(string accountName, string domainName) => Create(accountName, domainName);
 
+    /// <summary>
+    /// The token validator (LicenseValidator.IsLicenseMatch) matches a token's account and domain
+    /// against an on-premises pair (onprem, account) and an online pair (online, tenant). The
+    /// environment gives one account name and one domain, so both pairs are these two hashes.
+    /// </summary>
+    internal string onprem => HashedAccount;
+
+    internal string account => HashedDomain;
+
+    internal string online => HashedAccount;
+
+    internal string tenant => HashedDomain;
+
     public override string ToString() => "{ HashedAccount = " + HashedAccount + "; HashedDomain = " + HashedDomain + " }";
 
     /// <summary>

@@ -9,7 +9,7 @@ using Morph.FSContracts.LicensingTypes;
 
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed class LicenseSourceInfo : IRefreshableLicenseProvider
+internal sealed partial class LicenseSourceInfo : IRefreshableLicenseProvider
 {
     // Fields
     internal string LicensePath;
