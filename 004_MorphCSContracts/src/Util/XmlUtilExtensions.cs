@@ -192,7 +192,7 @@ namespace Morph.CSContracts.Util
             XmlUtil.AddCDataElementIfNotEmpty(el, elementName, value);
         }
 
-        public static void AddEnumAttributeIfNotDefault<T>(this XElement el, string attributeName, T value, T defaultValue)
+        public static void AddEnumAttributeIfNotDefault<T>(this XElement el, string attributeName, T value, T defaultValue = default)
         {
             XmlUtil.AddEnumAttributeIfNotDefault<T>(el, attributeName, value, defaultValue);
         }
@@ -215,6 +215,19 @@ namespace Morph.CSContracts.Util
         public static void AddAttribute(this XElement el, string attributeName, object value)
         {
             XmlUtil.AddAttribute(el, attributeName, value);
+        }
+
+        /// <summary>
+        /// XmlUtil.lsd as an extension (data.lsd("password", key)): a secret attribute encrypted under key.
+        /// </summary>
+        public static string lsd(this XElement el, string attributeName, string key)
+        {
+            return XmlUtil.lsd(el, attributeName, key);
+        }
+
+        public static void lsd(this XElement el, string attributeName, string value, string key)
+        {
+            XmlUtil.lsd(el, attributeName, value, key);
         }
 
         /// <summary>
