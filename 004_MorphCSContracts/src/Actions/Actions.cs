@@ -227,7 +227,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorHelper.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public Commands.DropboxCommandBase Command

@@ -6,6 +6,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
+using Table = Morph.CSContracts.Table;
 
 
 /// <summary>

@@ -71,7 +71,7 @@ public class AskAiAction: ActionBase,
   //--------------------------------------------------------------------------------------
   public void SetDataConnectorReference( String name, bool isShared )
   {
-    DataConnectorDefinition.SetDataConnectorReference( name, isShared );
+    DataConnectorDefinition.SetReference( name, isShared );
   }
 
   //--------------------------------------------------------------------------------------

@@ -104,7 +104,7 @@ public class DeleteDbRowsAction : ActionBase, IActionWithDataConnector<DbDataCon
     {
         // DataConnectorDefinition forwards to the query's definition, so the reference is stored
         // on the Query.
-        DataConnectorDefinition.SetDataConnectorEntityReference(name, isShared);
+        DataConnectorDefinition.SetReference(name, isShared);
     }
 
     #region Xml Serialization

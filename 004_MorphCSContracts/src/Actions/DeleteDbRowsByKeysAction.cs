@@ -42,7 +42,7 @@ public class DeleteDbRowsByKeysAction : ActionBase, IActionWithDataConnector<DbD
     /// <inheritdoc />
     public void SetDataConnectorReference(string name, bool isShared)
     {
-        DataConnectorDefinition.SetDataConnectorEntityReference(name, isShared);
+        DataConnectorDefinition.SetReference(name, isShared);
     }
 
     /// <inheritdoc />

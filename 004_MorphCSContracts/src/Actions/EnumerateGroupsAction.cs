@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Actions
     /// Initializes a new instance of the EnumerateGroupsAction class.
     /// </summary>
     public EnumerateGroupsAction()
-      : base(minimumChildrenCount: 1, maximumChildrenCount: 1)
+      : base(1, 1)
     {}
 
     #region Private Fields

@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Actions
     /// Initializes a new instance of the EnumerateRowsAction class.
     /// </summary>
     public EnumerateRowsAction()
-      : base(minimumChildrenCount: 1, maximumChildrenCount: 1)
+      : base(1, 1)
     {
       // Set to true on every new instance, before any properties are read.
       IsEdited = true;

@@ -387,7 +387,7 @@ namespace Morph.CSContracts.Actions
             // Attaching a connection forces server mode. UseServerLink is left as it is, so while
             // it is true the interface property above still returns null.
             Mode = DatasetImportExportMode.Server;
-            this.DataConnectorDefinition.SetSharedConnection(name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         #endregion

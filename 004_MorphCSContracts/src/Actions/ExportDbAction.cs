@@ -38,7 +38,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            this.DataConnectorDefinition.SetSharedConnection(name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>

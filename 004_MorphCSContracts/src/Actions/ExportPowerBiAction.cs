@@ -57,7 +57,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            ActionWithDataConnectorHelper.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>

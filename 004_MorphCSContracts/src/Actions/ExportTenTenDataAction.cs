@@ -19,7 +19,7 @@ namespace Morph.CSContracts.Actions
     [ActionCategory("Export", new[] { "Database" })]
     [HelpTopic("export1010data")]
     [HiddenFeature]
-    public class ExportTenTenDataAction : ActionBase, IActionWithDataConnector
+    public partial class ExportTenTenDataAction : ActionBase, IActionWithDataConnector
     {
         #region Constructors
 

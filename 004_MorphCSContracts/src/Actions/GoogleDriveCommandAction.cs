@@ -101,7 +101,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorHelper.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public GoogleDriveCommandListFiles CommandListFiles { get; private set; } = null!;

@@ -446,7 +446,7 @@ namespace Morph.CSContracts.Actions
       // Assigning a reference switches to Server mode but leaves UseServerLink unchanged. While
       // that flag is true, the interface getter above still returns null.
       Mode = DatasetImportExportMode.Server;
-      DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+      DataConnectorDefinition.SetReference(name, isShared);
     }
     #endregion
     /// <summary>

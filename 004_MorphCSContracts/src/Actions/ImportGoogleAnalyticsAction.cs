@@ -34,7 +34,7 @@ namespace Morph.CSContracts.Actions
         {
             // The name and the shared flag are stored on DataConnectorDefinition, which Validate,
             // Save and Clone use.
-            ContractsUtil.SetDataConnectorReferenceInDataConnectorDefinition(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// Always inbound for this type

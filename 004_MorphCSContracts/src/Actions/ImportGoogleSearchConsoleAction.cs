@@ -26,7 +26,7 @@ namespace Morph.CSContracts.Actions
         /// instead, so a copy's dates never point back at this instance.
         /// </summary>
         public ImportGoogleSearchConsoleAction()
-            : base(inputs: 1, outputs: 1)
+            : base(1, 1)
         {
             FromDate = new CalendarDate(this);
             ToDate = new CalendarDate(this);
@@ -40,7 +40,7 @@ namespace Morph.CSContracts.Actions
         }
 
         public void SetDataConnectorReference(string name, bool isShared) =>
-            ActionBaseUtil.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
 
         public DependencyKind DependencyKind => DependencyKind.Inbound;
 

@@ -23,7 +23,7 @@ namespace Morph.CSContracts.Actions
     public class ImportGoogleSheetsAction : ActionBase, IActionWithDataConnector<GoogleDriveDataConnector>
     {
         public ImportGoogleSheetsAction()
-            : base(inputs: 1, outputs: 1)
+            : base(1, 1)
         {
         }
 
@@ -35,7 +35,7 @@ namespace Morph.CSContracts.Actions
             set => dataConnectorDefinition = value;
         }
 
-        public void SetDataConnectorReference(string name, bool isShared) => ActionBaseUtil.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
+        public void SetDataConnectorReference(string name, bool isShared) => DataConnectorDefinition.SetReference(name, isShared);
 
         public DependencyKind DependencyKind => DependencyKind.Inbound;
 
@@ -260,7 +260,7 @@ namespace Morph.CSContracts.Actions
             // the step.
             if (ImportMode == GoogleSheetsImportMode.ImportTable)
             {
-                step.Description.AddText($"Import {(LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, "column") + " of")} {DataConnectorDefinition.Description}");
+                step.Description.AddText($"Import {(LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " of")} {DataConnectorDefinition.Description}");
                 string desc = " using the spreadsheet named ";
                 desc += $"{SpreadsheetName.ToString("", "", false)}, and the sheet named {SheetName.ToString("", "", false)}";
 

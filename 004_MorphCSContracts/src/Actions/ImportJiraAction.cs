@@ -22,7 +22,7 @@ namespace Morph.CSContracts.Actions
     public class ImportJiraAction : ActionBase, IActionWithDataConnector<JiraDataConnector>, IActionWithCommands
     {
         public ImportJiraAction()
-            : base(inputs: 1, outputs: 1)
+            : base(1, 1)
         {
             // The commands must exist before ImportMode is set, because the setter assigns one of
             // them to Command.
@@ -42,7 +42,7 @@ namespace Morph.CSContracts.Actions
         }
 
         public void SetDataConnectorReference(string name, bool isShared) =>
-            ActionBaseUtil.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
 
         public DependencyKind DependencyKind => DependencyKind.Inbound;
 

@@ -19,7 +19,7 @@ namespace Morph.CSContracts.Actions
     [ActionCategory("Import", "App/Cloud")]
     [UiOwner(CodeOwners.DorneFen)]
     [LogicOwner(CodeOwners.DorneFen)]
-    public class ImportMicrosoftDataverseAction : ActionBase, IActionWithDataConnector<MicrosoftDataverseDataConnector>, IActionWithCommands
+    public partial class ImportMicrosoftDataverseAction : ActionBase, IActionWithDataConnector<MicrosoftDataverseDataConnector>, IActionWithCommands
     {
         #region Private properties
 
@@ -59,7 +59,7 @@ namespace Morph.CSContracts.Actions
         /// <inheritdoc/>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorHelper.SetDataConnectorDefinition(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>

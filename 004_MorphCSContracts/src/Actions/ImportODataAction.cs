@@ -21,7 +21,7 @@ namespace Morph.CSContracts.Actions
     [Capabilities.System(SystemAttributeMode.Exclude, KnownSystem.WebApi)]
     [UiOwner(CodeOwners.DorneFen)]
     [LogicOwner(CodeOwners.DorneFen)]
-    public class ImportODataAction : ActionBase, IActionWithDataConnector<MicrosoftODataConnector, WebLocationDataConnector>, IActionWithCommands
+    public partial class ImportODataAction : ActionBase, IActionWithDataConnector<MicrosoftODataConnector, WebLocationDataConnector>, IActionWithCommands
     {
         #region Private properties
 
@@ -54,7 +54,7 @@ namespace Morph.CSContracts.Actions
         /// <inheritdoc/>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorHelper.SetDataConnectorDefinition(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>

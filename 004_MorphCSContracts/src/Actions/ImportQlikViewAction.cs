@@ -324,7 +324,7 @@ namespace Morph.CSContracts.Actions
             {
                 // The verb agrees with the file definition: Maintain mode is worded as several
                 // steps, every other mode as one.
-                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, "column") + " (listed below)", InputFileDefinition.Mode == FileDefinitionMode.Maintain ? "steps are" : "step is"));
+                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " (listed below)", InputFileDefinition.Mode == FileDefinitionMode.Maintain ? "steps are" : "step is"));
                 if (UseTopRows)
                 {
                     if (TopRows.Type == TypifiedNumberType.FirstValue)

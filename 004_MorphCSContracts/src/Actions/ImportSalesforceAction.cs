@@ -49,7 +49,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>

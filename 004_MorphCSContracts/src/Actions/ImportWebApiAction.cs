@@ -69,7 +69,7 @@ namespace Morph.CSContracts.Actions
         public void SetDataConnectorReference(string name, bool isShared)
         {
             this.WebLocationDefinition.Type = WebLocationType.DataConnector;
-            DataConnectorReferenceHelper.SetReference(this.WebLocationDefinition.DataConnectorDefinition, name, isShared);
+            this.WebLocationDefinition.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public DependencyKind DependencyKind => 

@@ -289,7 +289,7 @@ namespace Morph.CSContracts.Actions
         public override void GenerateDocumentation(Step step, Appendices appendices, Morph.CSContracts.DataConnectors.DataConnectorCollection sharedDataConnectors)
         {
             // "address" becomes "addresses" for every mode other than Single.
-            step.Description.AddText(string.Format("Load {0} from address{1}.", this.LoadAllColumns ? "all columns" : (ContractsUtil.QuantityString(this.ColumnNames, "column") + ":"), (this.InputFileDefinition.Mode == InputFileDefinitionMode.Single) ? "" : "es"), null);
+            step.Description.AddText(string.Format("Load {0} from address{1}.", this.LoadAllColumns ? "all columns" : (ContractsUtil.QuantityString(this.ColumnNames.Count, "column") + ":"), (this.InputFileDefinition.Mode == InputFileDefinitionMode.Single) ? "" : "es"), null);
             string paragraphText = "Then export them to an XML file";
             paragraphText = paragraphText + " using the value for attribute \"Id\" as import XPath and " + this.Path.ToString("", "Not specified", false, string.Empty);
             paragraphText = paragraphText + "; " + this.DtdProcessing.ToDisplayName();

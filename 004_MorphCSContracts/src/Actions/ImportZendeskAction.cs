@@ -54,7 +54,7 @@ namespace Morph.CSContracts.Actions
         {
             // Unlike the web API step, there is no location type to switch; the connector
             // definition is always used.
-            DataConnectorReferenceHelper.SetReference(this.DataConnectorDefinition, name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public DependencyKind DependencyKind

@@ -64,7 +64,7 @@ public class IncomingWebhooksAction : ActionBase, IActionWithDataConnector<Webho
 	/// <param name="isShared">True for shared data connectors; false for external connection sources.</param>
 	public void SetDataConnectorReference(string name, bool isShared)
 	{
-		ActionWithDataConnectorUtil.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
+		this.DataConnectorDefinition.SetReference(name, isShared);
 	}
 
 	/// <summary>

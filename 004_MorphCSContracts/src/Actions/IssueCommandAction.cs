@@ -34,7 +34,7 @@ namespace Morph.CSContracts.Actions
         /// The sub-commands are created before CommandType is assigned because the CommandType
         /// setter copies one of them into Command. In the other order Command would be set to null.
         /// </summary>
-        public IssueCommandAction() : base(uses: 1, produces: 1)
+        public IssueCommandAction() : base(1, 1)
         {
             // create issue command objects
             CommandListBoards = new IssueCommandListBoards(this);

@@ -36,7 +36,7 @@ namespace Morph.CSContracts.Actions
 
         #region Construction
 
-        public IterateColumnAction() : base(uses: 1, produces: 1)
+        public IterateColumnAction() : base(1, 1)
         {
         }
         

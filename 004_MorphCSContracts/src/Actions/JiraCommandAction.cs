@@ -32,7 +32,7 @@ public class JiraCommandAction : ActionBase,
     private JiraCommandChangeIssueStatus _commandChangeIssueStatus = null!;
     private JiraCommandDeleteIssue _commandDeleteIssue = null!;
 
-    public JiraCommandAction() : base(inputs: 1, outputs: 1)
+    public JiraCommandAction() : base(1, 1)
     {
         // The command instances must exist before CommandType is assigned, because its setter
         // copies one of them into Command; assigning it first would leave Command null.
@@ -52,7 +52,7 @@ public class JiraCommandAction : ActionBase,
     }
     
     public void SetDataConnectorReference(string name, bool isShared) =>
-        DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+        DataConnectorDefinition.SetReference(name, isShared);
 
     public JiraCommandBase Command
     {

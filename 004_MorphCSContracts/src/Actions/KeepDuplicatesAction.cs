@@ -24,12 +24,12 @@ public class KeepDuplicatesAction : ActionBase
     private bool _compareAllColumns = true;
     private StringCollection _columnNames = [];
 
-    public KeepDuplicatesAction() : base(inputs: 1, outputs: 1) =>
+    public KeepDuplicatesAction() : base(1, 1) =>
         IsEdited = true;
     /// <summary>
     /// Passing columns switches the step to compare only those columns.
     /// </summary>
-    public KeepDuplicatesAction(StringCollection columns) : base(inputs: 1, outputs: 1)
+    public KeepDuplicatesAction(StringCollection columns) : base(1, 1)
     {
         CompareAllColumns = false;
         ColumnNames = columns;

@@ -23,7 +23,7 @@ public class KeepRemoveColumnsAction : ActionBase
     private StringCollection _columnNames = [];
     private bool _failIfColumnsNotFound = true;
 
-    public KeepRemoveColumnsAction() : base(inputs: 1, outputs: 1)
+    public KeepRemoveColumnsAction() : base(1, 1)
     {
     }
     public KeepRemoveColumnsAction(KeepRemoveColumnsMode mode) : this() => Mode = mode;

@@ -32,7 +32,7 @@ public class KeepRemoveMatchingAction : ActionBase
     /// Input one is the data being filtered. Input two is the table whose values are matched
     /// against it.
     /// </summary>
-    public KeepRemoveMatchingAction() : base(inputs: 2, outputs: 1) { }
+    public KeepRemoveMatchingAction() : base(2, 1) { }
 
     public KeepRemoveMatchingMode Mode
     {

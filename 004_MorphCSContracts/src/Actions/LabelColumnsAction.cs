@@ -26,7 +26,7 @@ public class LabelColumnsAction : ActionBase
     private bool _renameAllColumns = true;
     private StringCollection _columnNames = [];
 
-    public LabelColumnsAction() : base(inputs: 1, outputs: 1) => IsEdited = true;
+    public LabelColumnsAction() : base(1, 1) => IsEdited = true;
 
     public int RowCount
     {

@@ -162,7 +162,7 @@ namespace Morph.CSContracts.Actions
             {
                 if (ArePropertiesValid)
                 {
-                    string description1 = this.ReplaceInAllColumns ? "all text type columns" : ContractsUtil.QuantityString(this.ColumnNames, "column");
+                    string description1 = this.ReplaceInAllColumns ? "all text type columns" : ContractsUtil.QuantityString(this.ColumnNames.Count, "column");
                     string description2 = ContractsUtil.TableName(this.LookupTableName);
 
                     return "Replace strings in " + description1 + ", using lookup table " + description2;

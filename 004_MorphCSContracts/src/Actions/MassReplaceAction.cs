@@ -16,7 +16,7 @@ namespace Morph.CSContracts.Actions
     [ActionCategory("Transform", new[] { "Advanced" })]
     [ActionCapability(ActionCapability.CleanseData)]
     [ActionCapability(ActionCapability.ReplaceValues)]
-    public class MassReplaceAction : ActionBase
+    public partial class MassReplaceAction : ActionBase
 	{
         private bool _allowPartialMatch;
         private bool _replaceMatchingPart;

@@ -57,7 +57,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         public QlikCloudCommandBase Command

@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Actions
         {
             // The quantity phrase comes first, followed by a bullet list holding every name, not
             // just the first two.
-            step.Description.AddText("removes " + ContractsUtil.QuantityString(ColumnNames, "column") + ":", null);
+            step.Description.AddText("removes " + ContractsUtil.QuantityString(ColumnNames.Count, "column") + ":", null);
             step.Items.Add(new List(
                 ListType.Unordered,
                 ColumnNames));

@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Actions
     /// headers (HttpHeader, HttpHeaderCollection) declared beside it. Header and Value serve both
     /// as XML names and as the headers' property and column names.
     /// </summary>
-    public static class Resources
+    public static partial class Resources
     {
         public const string KeyColumnName = "KeyColumnName";
         public const string ParentKeyColumnName = "ParentKeyColumnName";

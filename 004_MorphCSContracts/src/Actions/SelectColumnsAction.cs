@@ -123,7 +123,7 @@ namespace Morph.CSContracts.Actions
             DataConnectorCollection sharedDataConnectors) 
         {
             // The full list of selected names follows the summary sentence.
-            step.Description.AddText("selects " + ContractsUtil.QuantityString(ColumnNames, "column") + ":", null);
+            step.Description.AddText("selects " + ContractsUtil.QuantityString(ColumnNames.Count, "column") + ":", null);
             step.Items.Add(new List(
                 ListType.Unordered,
                 ColumnNames));

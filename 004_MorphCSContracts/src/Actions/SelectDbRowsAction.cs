@@ -40,7 +40,7 @@ namespace Morph.CSContracts.Actions
 
 		public void SetDataConnectorReference(string name, bool isShared)
 		{
-			DataConnectorDefinition.Set(name, isShared);
+			DataConnectorDefinition.SetReference(name, isShared);
 		}
 
 		/// <summary>

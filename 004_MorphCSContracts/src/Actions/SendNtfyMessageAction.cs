@@ -52,7 +52,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            Morph.CSContracts.DataConnectors.DataConnectorExtensions.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
         #endregion
 

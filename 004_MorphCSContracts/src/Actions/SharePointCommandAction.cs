@@ -61,7 +61,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            this.DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         private TypifiedText _library = new TypifiedText(TypifiedTextType.Text);

@@ -42,7 +42,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            this.DataConnectorDefinition.SetDataConnectorReference(name, isShared);
+            this.DataConnectorDefinition.SetReference(name, isShared);
         }
 
         private TypifiedText _listTitle = new TypifiedText(TypifiedTextType.Text);

@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Actions
     [MiniHelp(@"Receive requests sent to a webhook at TordaNix Gateway.")]
     [DisplayName("Webhook requests")]
     [HiddenFeature]
-    public class WebhookInputAction : ActionBase, IActionWithDataConnector
+    public partial class WebhookInputAction : ActionBase, IActionWithDataConnector
     {
         #region Construction
 
@@ -59,7 +59,7 @@ namespace Morph.CSContracts.Actions
         /// <summary>
         /// Destination folder for request bodies
         /// </summary>
-        public TypifiedPath FolderPath { get; set; } = new TypifiedPath(isDirectory: true);
+        public TypifiedPath FolderPath { get; set; } = new TypifiedPath(isFolder: true);
 
         #endregion Properties
 
@@ -96,7 +96,7 @@ namespace Morph.CSContracts.Actions
             var paths = new List<PathInfo>();
             // The folder is listed as a write dependency, not inbound, because request bodies are
             // written into it.
-            if (BodyType == WebhookBodyType.SaveToFile) paths.Add(PathInfo.FromTypifiedPath(FolderPath, this.Project, parameters, false, DependencyKind.Write));
+            if (BodyType == WebhookBodyType.SaveToFile) paths.Add(PathInfo.FromTypifiedPath(FolderPath, this.Project, parameters, FirstInput, false, DependencyKind.Write));
             return paths.ToArray();
         }
 

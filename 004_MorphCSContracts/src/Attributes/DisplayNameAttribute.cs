@@ -3,10 +3,11 @@ using System;
 namespace Morph.CSContracts.Attributes;
 
 /// <summary>
-/// Class-only usage. AllowMultiple defaults to false, so each class carries at most one name.
+/// On a class, and on the properties of a connector (see DisplayNameAttribute.Properties.cs). AllowMultiple
+/// defaults to false, so each class or property carries at most one name.
 /// </summary>
-[AttributeUsage(AttributeTargets.Class)]
-public class DisplayNameAttribute : Attribute
+[AttributeUsage(AttributeTargets.Class | AttributeTargets.Property)]
+public partial class DisplayNameAttribute : Attribute
 {
     private string displayName = string.Empty;
 

@@ -200,7 +200,7 @@ namespace Morph.CSContracts.Commands
             }
 
             // Add the OData filters section
-            if (!this.ODataFilters.IsNullOrEmpty())
+            if (!this.ODataFilters.IsListNullOrEmpty())
             {
                 // The filter section is left out entirely when there are no filters.
                 step.AddParagraph(Resources.ByApplyingTheFollowingFiltersText);

@@ -58,6 +58,16 @@ namespace Morph.CSContracts.Util
         public static void lsd(XElement el, string attributeName, string value, string key)
             => AddProtectedStringAttribute(el, attributeName, value, key);
 
+        /// <summary>
+        /// The pair as the OneDrive and Teams bot connectors call it (lsc): like lsd, but a missing attribute
+        /// reads as null, so that a caller can fall back to its default (data.lsc("clientId", key) ?? DefaultClientId).
+        /// </summary>
+        public static string lsc(XElement el, string attributeName, string key)
+            => el.Attribute(attributeName) == null ? null : GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsc(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
         public static string GetEncryptedValue(XElement el, string attributeName, string key)
             => GetProtectedXAttributeValue(el, attributeName, key);
 

@@ -230,6 +230,29 @@ namespace Morph.CSContracts.Util
             XmlUtil.lsd(el, attributeName, value, key);
         }
 
+        public static string lsc(this XElement el, string attributeName, string key)
+        {
+            return XmlUtil.lsc(el, attributeName, key);
+        }
+
+        public static void lsc(this XElement el, string attributeName, string value, string key)
+        {
+            XmlUtil.lsc(el, attributeName, value, key);
+        }
+
+        /// <summary>
+        /// The same pair under the names the ServiceNow connector calls.
+        /// </summary>
+        public static string GetXAttributeValueAndDecryptIt(this XElement el, string attributeName, string key)
+        {
+            return XmlUtil.lsd(el, attributeName, key);
+        }
+
+        public static void AddStringAttributeIfNotEmpty_EncryptIt(this XElement el, string attributeName, string value, string key)
+        {
+            XmlUtil.lsd(el, attributeName, value, key);
+        }
+
         /// <summary>
         /// The value as an attribute of the given name (Value.CreateAttribute("value")).
         /// </summary>
