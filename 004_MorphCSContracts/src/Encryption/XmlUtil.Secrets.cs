@@ -48,6 +48,26 @@ namespace Morph.CSContracts.Util
         public static void dpl(XElement el, string attributeName, string value, string key)
             => AddProtectedStringAttribute(el, attributeName, value, key);
 
+        /// <summary>
+        /// The same pair under the name the connectors and the export action call (lsd): read
+        /// (element, attribute, key) and write (element, attribute, value, key).
+        /// </summary>
+        public static string lsd(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsd(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        /// <summary>
+        /// The pair as the OneDrive and Teams bot connectors call it (lsc): like lsd, but a missing attribute
+        /// reads as null, so that a caller can fall back to its default (data.lsc("clientId", key) ?? DefaultClientId).
+        /// </summary>
+        public static string lsc(XElement el, string attributeName, string key)
+            => el.Attribute(attributeName) == null ? null : GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsc(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
         public static string GetEncryptedValue(XElement el, string attributeName, string key)
             => GetProtectedXAttributeValue(el, attributeName, key);
 
