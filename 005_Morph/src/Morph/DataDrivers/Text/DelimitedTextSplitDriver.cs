@@ -46,7 +46,7 @@ public class DelimitedTextSplitDriver : IDelimitedTextSplitDriver
 		for (int i = 0; i < num; i++)
 		{
 			Cell cell = _dataset.RefCell(_srcColNo, i);
-			string value = ((_options.SourceColumnFormat == ColumnFormat.UnknownFormat) ? cell.Content : ContractsUtil.GetCellText(cell, _options.SourceColumnFormat, null));
+			string value = ((_options.SourceColumnFormat == ColumnFormat.NoFormat) ? cell.Content : ContractsUtil.GetCellText(cell, _options.SourceColumnFormat, null));
 			stringBuilder.AppendLine(value);
 		}
 		return stringBuilder.ToString();
@@ -92,7 +92,7 @@ public class DelimitedTextSplitDriver : IDelimitedTextSplitDriver
 			{
 				_cancellationToken.ThrowIfCancellationRequested();
 				Cell cell = _dataset.RefCell(_srcColNo, i);
-				string str = ((_options.SourceColumnFormat == ColumnFormat.UnknownFormat) ? cell.Content : ContractsUtil.GetCellText(cell, _options.SourceColumnFormat, null));
+				string str = ((_options.SourceColumnFormat == ColumnFormat.NoFormat) ? cell.Content : ContractsUtil.GetCellText(cell, _options.SourceColumnFormat, null));
 				// The same parser instance is reused for every row, since single-line parsing
 				// resets its state on each call.
 				_AddSplitValues(array, str, delimitedStringParser, count);
