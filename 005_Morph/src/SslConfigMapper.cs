@@ -47,15 +47,15 @@ internal static class SslConfigMapper
         // Ordinal and case-sensitive, unlike the protocol lookup below.
         if (value == StringResolver.Lookup(-1523357945))
         {
-            return InvalidSslCertificateHandling.Reject;
+            return InvalidSslCertificateHandling.Forbid;
         }
         if (value == StringResolver.Lookup(-1523357960))
         {
-            return InvalidSslCertificateHandling.AllowlistOnly;
+            return InvalidSslCertificateHandling.PermitWhitelisted;
         }
         if (value == StringResolver.Lookup(-1523357976))
         {
-            return InvalidSslCertificateHandling.AcceptAll;
+            return InvalidSslCertificateHandling.PermitAll;
         }
         throw new Exception(StringResolver.Lookup(-1523358002));
     }
