@@ -68,6 +68,22 @@ namespace Morph.CSContracts.Util
         public static void lsc(XElement el, string attributeName, string value, string key)
             => AddProtectedStringAttribute(el, attributeName, value, key);
 
+        /// <summary>
+        /// Other names the connectors read and write the protected attribute under (Salesforce, Azure OpenAI,
+        /// the OData connector's long MSAL text).
+        /// </summary>
+        public static string GetSecretAttributeValue(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void AddSecretAttributeIfNotEmpty(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        public static string ReadEncryptedString(XElement el, string attributeName, string key)
+            => DecryptXAttributeValue(el, attributeName, key);
+
+        public static string GetXAttributeLongSaltValue(XElement el, string attributeName, string salt)
+            => DecryptXAttributeValue(el, attributeName, salt);
+
         public static string GetEncryptedValue(XElement el, string attributeName, string key)
             => GetProtectedXAttributeValue(el, attributeName, key);
 
@@ -200,6 +216,37 @@ namespace Morph.CSContracts.Util
 
         public static void AddEncodedElement(this XElement el, string elementName, string value, string key)
             => el.AddEncryptedXElementValue(elementName, value, key);
+
+        /// <summary>
+        /// Binary content (a key file) kept as the encrypted Base64 text of the attribute; missing gives null.
+        /// </summary>
+        public static void SecureAttribute(this XElement el, string attributeName, byte[] content, string key)
+            => el.AddXmlContentSecurely(attributeName, content, key);
+
+        public static byte[] SecureBytesAttribute(this XElement el, string attributeName, string key)
+            => el.GetXmlBinaryContentSecurely(attributeName, key);
+
+        public static string SecureXAttribute(this XElement el, string attributeName, string key)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void SecureXAttribute(this XElement el, string attributeName, string value, string key)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
+
+        /// <summary>
+        /// The Jira and Dataverse connectors name the key first and the attribute last
+        /// (data.ProtectedValue("APIKey", ConstantsXml.JiraApiKeyAtt)).
+        /// </summary>
+        public static string ProtectedValue(this XElement el, string key, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void ProtectedValue(this XElement el, string key, string value, string attributeName)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
+
+        public static string ProtectedLongValue(this XElement el, string key, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void ProtectedLongValue(this XElement el, string key, string value, string attributeName)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
 
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
