@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.Entities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.DataConnectors;

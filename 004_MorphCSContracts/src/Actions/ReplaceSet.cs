@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
-using Morph.CSContracts.Entities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;

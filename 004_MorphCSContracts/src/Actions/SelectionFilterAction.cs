@@ -3,7 +3,6 @@ using System.Xml.Linq;
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
-using Morph.CSContracts.Entities;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;

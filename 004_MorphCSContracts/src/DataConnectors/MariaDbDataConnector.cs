@@ -71,7 +71,7 @@ public class MariaDbDataConnector : MySqlDataConnector
 
         // The row is appended to the last item the base added. If that item is not a Table, the
         // row is left out.
-        if (subsection.Items.LastOrDefault() is Table table)
+        if (subsection.Items.LastOrDefault() is Documentation.Table table)
         {
             table.AddRow("Use exposed driver", UseLegacyDriver.BoolToYesNo());
         }
