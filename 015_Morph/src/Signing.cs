@@ -44,20 +44,23 @@ internal static class Signing
         }
     }
 
-    /// <summary>The domain and machine hashes a server entry or pack is issued for.</summary>
+    /// <summary>
+    /// The server a server entry or pack is issued for: its domain or machine hash, and its GUID hash.
+    /// </summary>
     [Serializable]
     internal sealed class ServerHashes
     {
         internal readonly string jal;
         internal readonly string jam;
 
-        internal ServerHashes(string domainHash, string machineHash)
+        internal ServerHashes(string domainOrMachineHash, string guidHash)
         {
-            jal = domainHash;
-            jam = machineHash;
+            jal = domainOrMachineHash;
+            jam = guidHash;
         }
 
-        internal bool Matches(CommandLineIdentity identity) => HashMatches(jal, identity.HashedDomain) && HashMatches(jam, identity.HashedMachine);
+        internal bool Matches(CommandLineIdentity identity) =>
+            (HashMatches(jal, identity.HashedDomain) || string.Equals(jal, identity.HashedMachine)) && HashMatches(jam, identity.HashedGuid);
     }
 
     /// <summary>
