@@ -21,6 +21,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 using static Morph.FSContracts.Helper;
+using Morph.Engine.Email;
 
 internal static partial class AttachmentFetchFlows
 {

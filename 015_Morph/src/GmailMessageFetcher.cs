@@ -4,6 +4,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using Microsoft.FSharp.Core;
 using Morph.DataDrivers.GoogleApi.Gmail.Dto;
+using Morph.Engine.Email;
 
 internal static partial class GmailMessageFetcher
 {

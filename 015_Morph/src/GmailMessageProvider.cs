@@ -6,6 +6,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.GoogleApi.Gmail;
 using Morph.DataDrivers.GoogleApi.Gmail.Dto;
+using Morph.Engine.Email;
 
 ///
 ///  A concrete data connector that connects to a gmail account
