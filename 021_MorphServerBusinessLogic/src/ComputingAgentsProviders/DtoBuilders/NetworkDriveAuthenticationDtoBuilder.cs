@@ -1,7 +1,6 @@
-using Dto = Morph.AgentContracts.RPCModels.DrivesMapping.NetworkDriveAuthenticationDto;
-
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
+using Dto = Morph.AgentContracts.RPCModels.DrivesMapping.NetworkDriveAuthenticationDto;
 using Model = Morph.Server.FSLogic.Models.ServerSettings.NetworkDriveAuthentication;
 
 public static class NetworkDriveAuthenticationDtoBuilder

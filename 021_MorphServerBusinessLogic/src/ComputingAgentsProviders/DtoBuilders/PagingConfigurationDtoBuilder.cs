@@ -1,7 +1,8 @@
 using Morph.Server.BusinessLogic.Model;
-using Dto = Morph.AgentContracts.RPCModels.PagingConfigurationDto;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
+
+using Dto = Morph.AgentContracts.RPCModels.PagingConfigurationDto;
 
 public static class PagingConfigurationDtoBuilder
 {

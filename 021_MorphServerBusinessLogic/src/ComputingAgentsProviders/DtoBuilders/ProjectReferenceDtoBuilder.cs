@@ -1,8 +1,8 @@
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
-using Dto = Morph.AgentContracts.RPCModels.RunSessions.ProjectReferenceDto;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
+using Dto = Morph.AgentContracts.RPCModels.RunSessions.ProjectReferenceDto;
 using Model = Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.ProjectReference;
 
 public static class ProjectReferenceDtoBuilder

@@ -1,7 +1,6 @@
-using Dto = Morph.AgentContracts.RPCModels.ProjectServices.ProjectSignatureVerificationResultDto;
-
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
+using Dto = Morph.AgentContracts.RPCModels.ProjectServices.ProjectSignatureVerificationResultDto;
 using Model = Morph.CSContracts.ProjectSignatures.ProjectSignatureVerificationResult;
 
 public static class ProjectSignatureVerificationResultDtoBuilder

@@ -1,7 +1,6 @@
-using Dto = Morph.AgentContracts.RPCModels.RepositoryTokenDto;
-
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
+using Dto = Morph.AgentContracts.RPCModels.RepositoryTokenDto;
 using Model = Morph.Server.FSLogic.Models.RepositoryCachingDetails;
 
 public static class RepositoryTokenDtoBuilder
