@@ -465,7 +465,7 @@ namespace Morph.CSContracts.Actions
       // General options
       if (SkipLines.HasValue)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         // With FirstValue, SkipLines.Value names a column rather than a count, so the text
         // describes where reading starts.
         if (SkipLines.Type == TypifiedNumberType.FirstValue)
@@ -479,16 +479,16 @@ namespace Morph.CSContracts.Actions
       }
       if (ColumnsDontHaveHeaders)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         loadOptions += "columns do not have name headers | ";
       }
       if (!OffsetRange)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         loadOptions += "range is anchored (when modifications are appended) | ";
       }
       // Other options
-      loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+      loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
       loadOptions += this.FloatingPointConversionErrorOption.ToDescription() + ".";
       step.Items.Add(new Paragraph("Additional notes: " + loadOptions));
     }

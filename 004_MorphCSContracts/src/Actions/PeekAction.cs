@@ -23,7 +23,7 @@ public class PeekAction : ActionBase {
     private string _tableName2 = string.Empty;
     private TypifiedNumber _rowNumber = new TypifiedNumber(1);
 
-    public PeekAction() : base(numInputs: 2, numOutputs: 1) {}
+    public PeekAction() : base(2, 1) {}
 
     public string ColumnName2 {
         get { return _columnName2; }

@@ -24,7 +24,7 @@ public class PivotAction : ActionBase {
     private PivotColumnOrder _columnOrder;
     private bool _preserveFormatting;
 
-    public PivotAction() : base(numInputs: 1, numOutputs: 1) {}
+    public PivotAction() : base(1, 1) {}
 
     public string LabelsColumnName {
         get { return _labelsColumnName; }

@@ -25,7 +25,7 @@ public class PlaySoundAction : ActionBase {
     public bool CustomSound;
     public SystemSoundType SystemSound;
 
-    public PlaySoundAction() : base(numInputs: 1, numOutputs: 1) {
+    public PlaySoundAction() : base(1, 1) {
         IsEdited = true;
     }
 

@@ -29,7 +29,7 @@ public class PowerBiCommandAction : ActionBase, IActionWithDataConnector<PowerBi
     /// Every command object must exist before CommandType is set, because its setter copies one of
     /// these properties into Command. In the other order, Command would be null.
     /// </summary>
-    public PowerBiCommandAction() : base(numInputs: 1, numOutputs: 1) {
+    public PowerBiCommandAction() : base(1, 1) {
         CommandListWorkspaces = new PowerBiCommandListWorkspaces(this);
         CommandListDatasets = new PowerBiCommandListDatasets(this);
         CommandRefreshDataset = new PowerBiCommandRefreshDataset(this);

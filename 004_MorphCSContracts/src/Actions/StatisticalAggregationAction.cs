@@ -96,7 +96,7 @@ public class StatisticalAggregationAction : ActionBase, IActionWithInitializable
                 {
                     // A separator is added only after earlier text. For example, median plus
                     // variance gives "Calculate median, variance in" followed by the column.
-                    aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ");
+                    aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ");
                     // A parameter threshold shows its name, a first-value threshold shows its
                     // column, and a number shows its ordinal.
                     if (this.PercentileThreshold.Type == TypifiedNumberType.Parameter)
@@ -107,11 +107,11 @@ public class StatisticalAggregationAction : ActionBase, IActionWithInitializable
                         aggregatedMetrics += ContractsUtil.ToOrdinal(this.PercentileThreshold.IntNumberValue.Value) + "-th";
                 }
                 if (this.StandardDeviation)
-                    aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "standard deviation";
+                    aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "standard deviation";
                 if (this.StandardError)
-                    aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "standard error";
+                    aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "standard error";
                 if (this.Variance)
-                    aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "variance";
+                    aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "variance";
 
                 return "Calculate " + aggregatedMetrics + " in " + ContractsUtil.ColumnName(this.ColumnName);
             }
@@ -212,13 +212,13 @@ public class StatisticalAggregationAction : ActionBase, IActionWithInitializable
         if (this.Median)
             aggregatedMetrics += "median";
         if (this.Percentile)
-            aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "percentile";
+            aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "percentile";
         if (this.StandardDeviation)
-            aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "standard deviation";
+            aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "standard deviation";
         if (this.StandardError)
-            aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "standard error";
+            aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "standard error";
         if (this.Variance)
-            aggregatedMetrics = aggregatedMetrics.AppendIfNotEmpty(", ") + "variance";
+            aggregatedMetrics = StringUtil.AppendIfNotEmpty(aggregatedMetrics, ", ") + "variance";
         step.Description.AddText("Calculate " + aggregatedMetrics + " in " + ContractsUtil.ColumnName(this.ColumnName) + ".");
 
         if (this.Percentile)

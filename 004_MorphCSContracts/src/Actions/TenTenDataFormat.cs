@@ -154,11 +154,11 @@ namespace Morph.CSContracts.Actions
             {
                 // Parts are joined with ", ", for example "type 1.0, width 10, decimals 2"; an
                 // empty format gives an empty string.
-                res = res.AppendIfNotEmpty(", ") + "width " + Width;
+                res = StringUtil.AppendIfNotEmpty(res, ", ") + "width " + Width;
             }
             if (Decimals.HasValue)
             {
-                res = res.AppendIfNotEmpty(", ") + "decimals " + Decimals;
+                res = StringUtil.AppendIfNotEmpty(res, ", ") + "decimals " + Decimals;
             }
             return res;
         }
