@@ -42,7 +42,7 @@ public class AzureBlobStorageCommandAction : ActionBase, IActionWithDataConnecto
 	/// <summary>
 	/// Constructor.
 	/// </summary>
-	public AzureBlobStorageCommandAction() : base(minInputs: 1, maxInputs: 1)
+	public AzureBlobStorageCommandAction() : base(1, 1)
 	{
 		CommandListFiles = new AzureBlobStorageCommandListFiles(this);
 		CommandDownloadFile = new AzureBlobStorageCommandDownloadFile(this);

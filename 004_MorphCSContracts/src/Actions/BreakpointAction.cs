@@ -26,7 +26,7 @@ public class BreakpointAction : ActionBase, IActionWithExecutionCondition
 	/// <summary>
 	/// Constructor.
 	/// </summary>
-	public BreakpointAction() : base(minInputs: 1, maxInputs: 1)
+	public BreakpointAction() : base(1, 1)
 	{
 		IsEdited = true;
 	}

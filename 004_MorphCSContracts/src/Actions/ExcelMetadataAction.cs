@@ -59,7 +59,7 @@ namespace Morph.CSContracts.Actions
         /// <param name="res"></param>
         protected override void ValidatePropertiesOverride(ErrorCollection res)
         {
-            this.FileName.ValidateProperties(res, "Excel file", obligatory: true, parameters: this.Module.Parameters);
+            this.FileName.ValidateProperties(res, "Excel file", isRequired: true, parameters: this.Module.Parameters);
         }
 
         public override string Description
@@ -87,7 +87,7 @@ namespace Morph.CSContracts.Actions
         public PathInfo[] CollectPathDependencies(ParameterCollection parameters)
         {
             // The spreadsheet is an inbound dependency only; this step never writes to it.
-            return new PathInfo[] { PathInfo.FromTypifiedPath(this.FileName, this.Project, parameters, isDirectory: false, kind: DependencyKind.Inbound) };
+            return new PathInfo[] { PathInfo.FromTypifiedPath(this.FileName, this.Project, parameters, FirstInput, false, DependencyKind.Inbound) };
         }
 		
         public override void CollectParameterNames()

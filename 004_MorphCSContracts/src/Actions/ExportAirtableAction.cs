@@ -40,7 +40,7 @@ namespace Morph.CSContracts.Actions
         /// Constructs the ExportAirtableAction item.
         /// </summary>
         public ExportAirtableAction()
-            : base(MinInputCount: 1, MaxInputCount: 1)
+            : base(1, 1)
             {
             }
 
@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Actions
             // The table name is required. Mappings are checked only in Explicit mode, so mappings
             // kept while in Automatic mode never produce errors.
             DataConnectorDefinition.ValidateProperties(res, Module.Parameters, "Data Service");
-            TableName.ValidateProperties(res, "Table", required: true, Module.Parameters, FirstInput);
+            TableName.ValidateProperties(res, "Table", isRequired: true, Module.Parameters, FirstInput);
             if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
                 ColumnMappings.ValidateProperties(res, FirstInput);
             }

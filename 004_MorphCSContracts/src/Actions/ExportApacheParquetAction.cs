@@ -42,7 +42,7 @@ namespace Morph.CSContracts.Actions
         /// Constructs the ExportApacheParquetAction item.
         /// </summary>
         public ExportApacheParquetAction() :
-            base(MinInputCount: 1, MaxInputCount: 1)
+            base(1, 1)
             {
             }
                 
@@ -169,7 +169,7 @@ namespace Morph.CSContracts.Actions
             // The only dependency is one outbound file. It is not a folder.
             PathInfo[] pathInfos = new PathInfo[]
 				{
-				 PathInfo.FromTypifiedPath(FileName, Project, parameters, FirstInput, isFolder: false, kind: DependencyKind.Outbound)
+				 PathInfo.FromTypifiedPath(FileName, Project, parameters, FirstInput, isFolder: false, dependencyKind: DependencyKind.Outbound)
 				};
 
             return pathInfos;

@@ -50,7 +50,7 @@ namespace Morph.CSContracts.Actions
         /// Exactly one input step; FirstInput is where column-based values such as the message
         /// count are taken from.
         /// </summary>
-        public FetchEmailAction() : base(minInputCount: 1, maxInputCount: 1)
+        public FetchEmailAction() : base(1, 1)
         {
         }
 

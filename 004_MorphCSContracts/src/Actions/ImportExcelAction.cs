@@ -48,17 +48,17 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Exactly one input is allowed.
     /// </summary>
-    public ImportExcelAction() : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction() : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this);
     }
 
-    public ImportExcelAction(string fileName) : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction(string fileName) : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this, fileName);
     }
 
-    public ImportExcelAction(string folderPath, IEnumerable<string> fileNames) : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction(string folderPath, IEnumerable<string> fileNames) : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this, folderPath, fileNames);
     }

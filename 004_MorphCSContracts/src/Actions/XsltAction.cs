@@ -35,7 +35,7 @@ namespace Morph.CSContracts.Actions
         ConformanceLevel _conformance;
 
         public XsltAction()
-            : base(ipCount: 1, opCount: 1)
+            : base(1, 1)
         { }
 
         #region Properties
