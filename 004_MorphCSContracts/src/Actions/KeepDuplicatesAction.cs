@@ -56,7 +56,7 @@ public class KeepDuplicatesAction : ActionBase
             if (!ColumnNames.Any())
                 res.Add(S_MustSpecifyColums);
             if (IsFirstInputCalculated)
-                res.ValidateColumnsExistence(FirstInput.Dataset, ColumnNames);
+                ValidationUtil.ValidateColumnsExistence(res, FirstInput.Dataset, ColumnNames);
         }
     }
     /// <summary>
@@ -65,7 +65,7 @@ public class KeepDuplicatesAction : ActionBase
     /// </summary>
     public override string? Description => 
         ArePropertiesValid ? (CompareAllColumns ? "Compare all columns" :
-        "Compare " + QuantityString(ColumnNames.Count, S_Column)) : null;
+        "Compare " + ContractsUtil.QuantityString(ColumnNames.Count, S_Column)) : null;
     public override void CollectColumnNames() => base.CollectColumnNames(ColumnNames);
 
     public override void ReadOverride(XElement data)

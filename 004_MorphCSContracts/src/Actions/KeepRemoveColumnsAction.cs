@@ -53,7 +53,7 @@ public class KeepRemoveColumnsAction : ActionBase
         // FailIfColumnsNotFound is set.
         bool validate = Mode != KeepRemoveColumnsMode.Remove || FailIfColumnsNotFound;
         if (IsFirstInputCalculated && validate)
-            res.ValidateColumnsExistence(FirstInput.Dataset, ColumnNames);
+            ValidationUtil.ValidateColumnsExistence(res, FirstInput.Dataset, ColumnNames);
     }
     /// <summary>
     /// This relies on validation rejecting an empty list before ColumnNames[0] is read. For
@@ -96,7 +96,7 @@ public class KeepRemoveColumnsAction : ActionBase
     }
     public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors)
     {
-        step.Description.AddText($"{Mode} {QuantityString(ColumnNames, S_Column)}:");
+        step.Description.AddText($"{Mode} {ContractsUtil.QuantityString(ColumnNames.Count, S_Column)}:");
         step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
         if (Mode == KeepRemoveColumnsMode.Remove)
             step.Items.Add(new Paragraph("It is no error if a specified column is not found."));

@@ -117,7 +117,7 @@ public class KeepRemoveMatchingAction : ActionBase
             // pairs are only counted.
             return MatchingColumns.Count == 1 ?
                 $"{mode} rows where {ColumnName(MatchingColumns[0].Name1)} = {ColumnName(MatchingColumns[0].Name2)} in table {ContractsUtil.TableName(TableName2)}" :
-                $"{mode} rows where {QuantityString(MatchingColumns.Count, S_Column)} in table {ContractsUtil.TableName(TableName2)}";
+                $"{mode} rows where {ContractsUtil.QuantityString(MatchingColumns.Count, S_Column)} in table {ContractsUtil.TableName(TableName2)}";
         }
     }
     public override void CollectColumnNames()

@@ -64,7 +64,7 @@ public class LabelColumnsAction : ActionBase
     }
     public override string? Description =>
         ArePropertiesValid ? "Make column names from " + 
-      QuantityString(RowCount, S_Row) : null;
+      ContractsUtil.QuantityString(RowCount, S_Row) : null;
     public override void ReadOverride(XElement data)
     {
         // The attribute names "rowcount" and "allcolumns" must match the literals written in Save.
@@ -103,7 +103,7 @@ public class LabelColumnsAction : ActionBase
         // from " followed by QuantityString(2, S_Row) and a full stop. In subset mode it ends with
         // a colon and the column list follows.
         step.Description.AddText("Rename " + (RenameAllColumns ? "all columns" : "the following columns") +
-        " from " + QuantityString(RowCount, S_Row) + (RenameAllColumns ? "." : ":"));
+        " from " + ContractsUtil.QuantityString(RowCount, S_Row) + (RenameAllColumns ? "." : ":"));
         if (!RenameAllColumns)
             step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
         step.AddParagraph("Join text from multiple cells with " +
