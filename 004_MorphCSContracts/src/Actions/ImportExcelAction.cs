@@ -48,17 +48,17 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Exactly one input is allowed.
     /// </summary>
-    public ImportExcelAction() : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction() : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this);
     }
 
-    public ImportExcelAction(string fileName) : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction(string fileName) : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this, fileName);
     }
 
-    public ImportExcelAction(string folderPath, IEnumerable<string> fileNames) : base(minArguments: 1, maxArguments: 1)
+    public ImportExcelAction(string folderPath, IEnumerable<string> fileNames) : base(1, 1)
     {
       InputFileDefinition = new InputFileDefinition(this, folderPath, fileNames);
     }
@@ -465,7 +465,7 @@ namespace Morph.CSContracts.Actions
       // General options
       if (SkipLines.HasValue)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         // With FirstValue, SkipLines.Value names a column rather than a count, so the text
         // describes where reading starts.
         if (SkipLines.Type == TypifiedNumberType.FirstValue)
@@ -479,16 +479,16 @@ namespace Morph.CSContracts.Actions
       }
       if (ColumnsDontHaveHeaders)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         loadOptions += "columns do not have name headers | ";
       }
       if (!OffsetRange)
       {
-        loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+        loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
         loadOptions += "range is anchored (when modifications are appended) | ";
       }
       // Other options
-      loadOptions = loadOptions.AppendIfNotEmpty(" | ");
+      loadOptions = StringUtil.AppendIfNotEmpty(loadOptions, " | ");
       loadOptions += this.FloatingPointConversionErrorOption.ToDescription() + ".";
       step.Items.Add(new Paragraph("Additional notes: " + loadOptions));
     }
