@@ -48,6 +48,42 @@ namespace Morph.CSContracts.Util
         public static void dpl(XElement el, string attributeName, string value, string key)
             => AddProtectedStringAttribute(el, attributeName, value, key);
 
+        /// <summary>
+        /// The same pair under the name the connectors and the export action call (lsd): read
+        /// (element, attribute, key) and write (element, attribute, value, key).
+        /// </summary>
+        public static string lsd(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsd(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        /// <summary>
+        /// The pair as the OneDrive and Teams bot connectors call it (lsc): like lsd, but a missing attribute
+        /// reads as null, so that a caller can fall back to its default (data.lsc("clientId", key) ?? DefaultClientId).
+        /// </summary>
+        public static string lsc(XElement el, string attributeName, string key)
+            => el.Attribute(attributeName) == null ? null : GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void lsc(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        /// <summary>
+        /// Other names the connectors read and write the protected attribute under (Salesforce, Azure OpenAI,
+        /// the OData connector's long MSAL text).
+        /// </summary>
+        public static string GetSecretAttributeValue(XElement el, string attributeName, string key)
+            => GetProtectedXAttributeValue(el, attributeName, key);
+
+        public static void AddSecretAttributeIfNotEmpty(XElement el, string attributeName, string value, string key)
+            => AddProtectedStringAttribute(el, attributeName, value, key);
+
+        public static string ReadEncryptedString(XElement el, string attributeName, string key)
+            => DecryptXAttributeValue(el, attributeName, key);
+
+        public static string GetXAttributeLongSaltValue(XElement el, string attributeName, string salt)
+            => DecryptXAttributeValue(el, attributeName, salt);
+
         public static string GetEncryptedValue(XElement el, string attributeName, string key)
             => GetProtectedXAttributeValue(el, attributeName, key);
 
@@ -180,6 +216,37 @@ namespace Morph.CSContracts.Util
 
         public static void AddEncodedElement(this XElement el, string elementName, string value, string key)
             => el.AddEncryptedXElementValue(elementName, value, key);
+
+        /// <summary>
+        /// Binary content (a key file) kept as the encrypted Base64 text of the attribute; missing gives null.
+        /// </summary>
+        public static void SecureAttribute(this XElement el, string attributeName, byte[] content, string key)
+            => el.AddXmlContentSecurely(attributeName, content, key);
+
+        public static byte[] SecureBytesAttribute(this XElement el, string attributeName, string key)
+            => el.GetXmlBinaryContentSecurely(attributeName, key);
+
+        public static string SecureXAttribute(this XElement el, string attributeName, string key)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void SecureXAttribute(this XElement el, string attributeName, string value, string key)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
+
+        /// <summary>
+        /// The Jira and Dataverse connectors name the key first and the attribute last
+        /// (data.ProtectedValue("APIKey", ConstantsXml.JiraApiKeyAtt)).
+        /// </summary>
+        public static string ProtectedValue(this XElement el, string key, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void ProtectedValue(this XElement el, string key, string value, string attributeName)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
+
+        public static string ProtectedLongValue(this XElement el, string key, string attributeName)
+            => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
+
+        public static void ProtectedLongValue(this XElement el, string key, string value, string attributeName)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
 
         public static string SecureAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
