@@ -1,5 +1,6 @@
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
+using Morph.DataDrivers.PowerBi;
 
 namespace Morph.CSContracts;
 

@@ -400,13 +400,13 @@ namespace Morph.CSContracts
     {
         [Description("Always as numbers")] AlwaysAsNumbers,
         [Description("Always as text")] AlwaysAsText,
-        // The members the text drivers (005) read: the driver options and the column builder.
-        [Description("Treat as is")] TreatAsIs,
         [Description("Make data type numeric when possible")] MakeDataTypeNumericWhenPossible,
-        [Description("Convert to numbers")] ConvertToNumbers,
-        [Description("Keep as text")] KeepAsText,
-        [Description("Always string")] AlwaysString,
-        [Description("Guess type")] GuessType
+        // Other names the text drivers (005) and the column builder read for the same three treatments.
+        [Description("Treat as is")] TreatAsIs = MakeDataTypeNumericWhenPossible,
+        [Description("Convert to numbers")] ConvertToNumbers = AlwaysAsNumbers,
+        [Description("Keep as text")] KeepAsText = AlwaysAsText,
+        [Description("Always string")] AlwaysString = AlwaysAsText,
+        [Description("Guess type")] GuessType = 3
     }
     public enum ODataFilterComparisonOperator
     {

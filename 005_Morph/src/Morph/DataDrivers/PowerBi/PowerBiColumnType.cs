@@ -10,6 +10,7 @@ namespace Morph.DataDrivers.PowerBi
         Datetime,
         Double,
         Int64,
-        Decimal
+        Decimal,
+        DateTime = Datetime // the spelling most readers use
     }
 }
