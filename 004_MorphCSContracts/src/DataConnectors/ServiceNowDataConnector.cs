@@ -23,7 +23,7 @@ namespace Morph.CSContracts.DataConnectors
 	/// </summary>
 	[DisplayName(ClassName), DataConnectorClass(ClassName, "ServiceNow connector", "", true)]
 	[Capabilities.System(KnownSystem.ServiceNow)]
-	public class ServiceNowDataConnector : DataConnectorBase, IOAuth2DataConnector
+	public partial class ServiceNowDataConnector : DataConnectorBase, IOAuth2DataConnector
 	{
 		public const string ClassName = "ServiceNow";
 

@@ -27,17 +27,20 @@ namespace Morph.CSContracts.DataConnectors
 
 namespace Morph.CSContracts.DataConnectors
 {
-    /// <summary>
-    /// Texts the ServiceNow connector documents its settings with.
-    /// </summary>
-    public static class Res
+    public partial class ServiceNowDataConnector
     {
-        public const string PropertyName = "Property";
-        public const string PropertyValue = "Value";
-        public const string ServiceNowInstanceUrl = "Instance URL";
-        public const string ServiceNowAuthenticationType = "Authentication type";
-        public const string ClientId = "Client Id";
-        public const string Scopes = "Scopes:";
+        /// <summary>
+        /// Texts the ServiceNow connector documents its settings with.
+        /// </summary>
+        public static class Res
+        {
+            public const string PropertyName = "Property";
+            public const string PropertyValue = "Value";
+            public const string ServiceNowInstanceUrl = "Instance URL";
+            public const string ServiceNowAuthenticationType = "Authentication type";
+            public const string ClientId = "Client Id";
+            public const string Scopes = "Scopes:";
+        }
     }
 
     /// <summary>
