@@ -22,6 +22,10 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        ///<summary>
+        /// An expression (a formula) evaluated to the value; the text editors, actions and the engine read it
+        ///</summary>
+        Expression
     }
 }
