@@ -61,7 +61,7 @@ namespace Morph.DataDrivers.WebRequests
             {
                 return string.Empty;
             }
-            return UrlEncodingUtil.Encode(data, isUnicode: true);
+            return UrlEncodingUtil.Encode(data);
         }
     }
 }

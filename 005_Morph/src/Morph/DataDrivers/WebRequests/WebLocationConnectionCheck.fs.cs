@@ -35,7 +35,7 @@ public static class WebLocationConnectionCheck
         var webRequest = new WebRequest
         {
             Path = testUrlSegment,
-            HttpMethod = WebRequestMethod.GET,
+            HttpMethod = WebRequestMethod.Get,
             ResponseMode = new WebResponseModeSet.Ignore(),
             WebRequestBody = new WebRequestBody.Nothing()
         };

@@ -109,7 +109,7 @@ namespace Morph.DataDrivers.WebRequests {
 			return handler;
 		}
 		private static void ApplyAuthenticationTypeToHttpClientHandler(Uri baseUrl, WebLocationDataConnector webLocationDataConnector, HttpClientHandler httpMessageHandler) {
-			if (webLocationDataConnector.AuthenticationType == Morph.CSContracts.WebLocationAuthenticationType.UseWindowsAutentication) {
+			if (webLocationDataConnector.AuthenticationType == Morph.CSContracts.WebLocationAuthenticationType.WindowsIntegrated) {
 				httpMessageHandler.UseDefaultCredentials = true;
 			} else if (webLocationDataConnector.AuthenticationType == Morph.CSContracts.WebLocationAuthenticationType.Basic) {
 				var credentials = new NetworkCredential(webLocationDataConnector.Login, webLocationDataConnector.Password);
@@ -130,7 +130,7 @@ namespace Morph.DataDrivers.WebRequests {
 			} else if (webLocationDataConnector.AuthenticationType != Morph.CSContracts.WebLocationAuthenticationType.None
 				&& webLocationDataConnector.AuthenticationType != Morph.CSContracts.WebLocationAuthenticationType.Basic
 				&& webLocationDataConnector.AuthenticationType != Morph.CSContracts.WebLocationAuthenticationType.OAuth2
-				&& webLocationDataConnector.AuthenticationType != Morph.CSContracts.WebLocationAuthenticationType.Cookie) {
+				&& webLocationDataConnector.AuthenticationType != Morph.CSContracts.WebLocationAuthenticationType.ApiKey) {
 				throw new NotSupportedException();
 			}
 		}

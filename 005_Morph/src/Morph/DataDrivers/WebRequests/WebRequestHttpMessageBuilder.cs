@@ -323,8 +323,7 @@ namespace Morph.DataDrivers.WebRequests
                 case WebRequestMethod.Options:
                     return HttpMethod.Options;
                 case WebRequestMethod.Patch:
-                    // PATCH and TRACE are built by name. UNKNOWN is passed on as a literal method
-                    // token.
+                    // PATCH and TRACE are built by name.
                     return new HttpMethod("PATCH");
                 case WebRequestMethod.Post:
                     return HttpMethod.Post;
@@ -332,8 +331,6 @@ namespace Morph.DataDrivers.WebRequests
                     return HttpMethod.Put;
                 case WebRequestMethod.Trace:
                     return new HttpMethod("TRACE");
-                case WebRequestMethod.Unknown:
-                    return new HttpMethod("UNKNOWN");
                 default:
                     throw new NotSupportedException();
             }
@@ -354,7 +351,7 @@ namespace Morph.DataDrivers.WebRequests
             // same name is added after it or overrides it, depending on how
             // UrlParametersDictionary handles duplicate names.
             if (webLocationDataConnector.AuthenticationType == WebLocationAuthenticationType.ApiKey
-                && webLocationDataConnector.ApiKeyPlacement == WebLocationApiKeyPlacement.UrlParameter)
+                && webLocationDataConnector.ApiKeyPlacement == WebLocationApiKeyPlacement.Parameter)
                 dict.Add(webLocationDataConnector.ApiKeyParameterName, webLocationDataConnector.ApiKey);
 
             foreach (var par in parameters)
