@@ -332,7 +332,7 @@ namespace Morph.DataDrivers.FileManager
 		public async Task SaveLocationsAsync(CancellationToken token)
 		{
 			// Locations are saved newest first, in the order of GetLocations.
-			IEnumerable<XElement> xLocations = this.GetLocations().Select(l => l.Save());
+			IEnumerable<XElement> xLocations = this.GetLocations().Select(l => l.Save(XmlElementNames.Location));
 			await this.locationRepository.Save(xLocations, token);
 		}
 

@@ -120,7 +120,7 @@ namespace Morph.DataDrivers.FileManager
         /// <param name="collisionResolution">how to treat file name collisions during compression</param>
         /// <param name="token">cancellation token, use default to not provide one</param>
         /// <returns></returns>
-        FileTask? ZipFiles(ILocation location, string[] fileNames, string resultingArchiveName, ZipFileCollisionResolution collisionResolution = ZipFileCollisionResolution.Overwrite, CancellationToken token = default);
+        FileTask? ZipFiles(ILocation location, string[] fileNames, string resultingArchiveName, ZipFileCollisionResolution collisionResolution = ZipFileCollisionResolution.Rename, CancellationToken token = default);
 
         /// <summary>
         /// creates a folder compression task

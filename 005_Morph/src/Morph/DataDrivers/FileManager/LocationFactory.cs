@@ -60,7 +60,7 @@ namespace Morph.DataDrivers.FileManager
             
             // A missing attribute gives null, which TryParse rejects, so absent and unknown kinds
             // both throw ArgumentException.
-            var locationTypeAsString = serializedLocation.Attribute("LocationType")?.Value;
+            var locationTypeAsString = serializedLocation.Attribute("locationType")?.Value;
             if (!Enum.TryParse<LocationType>(locationTypeAsString, out var locationType))
             {
                 throw new ArgumentException("Unknown LocationType: " + locationTypeAsString);

@@ -7,4 +7,7 @@ namespace Morph.DataDrivers.FileManager;
 internal static class XmlElementNames
 {
     public const string OpenedLocations = "OpenedLocations";
+
+    /// <summary>One saved location below the root.</summary>
+    public const string Location = "Location";
 }

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Morph.DataDrivers.ExtendedMorphSdk;
 using Morph.Server.Sdk.Model;
 
 namespace Morph.DataDrivers.MorphServer
 {
     /// <summary>An open connection to a server space: the client, the session, and what the session may do there.</summary>
-    public interface IServerConnection
+    /// <remarks>The extended client (<c>ApiClient</c> as IExtendedMorphServerApiClient) is declared in IServerConnection.Client.cs.</remarks>
+    public partial interface IServerConnection : IServerSpaceConnection
     {
-        IExtendedMorphServerApiClient ApiClient { get; }
-
-        ApiSession ApiSession { get; }
-
-        string SpaceName { get; }
-
         bool UsesHttps { get; }
 
         /// <summary>The session's own identifier (Guid.Empty without a session).</summary>

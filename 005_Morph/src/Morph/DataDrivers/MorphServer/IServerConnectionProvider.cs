@@ -1,20 +1,14 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.ServerLink;
-using Morph.DataDrivers.ExtendedMorphSdk;
 
 namespace Morph.DataDrivers.MorphServer
 {
     /// <summary>Gives connections to server spaces, opening a session when none is kept for the space.</summary>
-    public interface IServerConnectionProvider
+    /// <remarks>The members that need the extended client stand in IServerConnectionProvider.Client.cs.</remarks>
+    public partial interface IServerConnectionProvider
     {
         /// <summary>The connection of a space; null when no session could be opened.</summary>
         Task<IServerConnection> GetOrOpenConnectionAsync(ServerSpaceIdentifier spaceIdentifier, CancellationToken token);
-
-        /// <summary>The connection a connector describes; null when no session could be opened.</summary>
-        Task<IServerConnection> GetOrOpenConnectionAsync(ConnectorConnectionSpec spec, CancellationToken token);
-
-        /// <summary>A client of the server that no connection owns; the caller disposes it.</summary>
-        IExtendedMorphServerApiClient CreateStandaloneClient(ServerIdentifier serverIdentifier);
     }
 }

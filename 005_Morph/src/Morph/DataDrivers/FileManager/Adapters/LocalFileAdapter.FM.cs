@@ -18,7 +18,7 @@ using MimeKit;
 
 namespace Morph.DataDrivers.FileManager.Adapters;
 
-public class LocalFileAdapter : FileManagerAdapter
+public partial class LocalFileAdapter : FileManagerAdapter
 {
     private readonly LocalFileSystemLocation _localFileSystemLocation;
 
@@ -493,32 +493,32 @@ public class LocalFileAdapter : FileManagerAdapter
 
     protected override void NotifyUploadFileProgress(string fileName, int nFile, int nTotal)
     {
-        Initiator?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Uploading file {0} of {1}"), nFile + 1, nTotal));
-        Initiator?.NotifyProgressChanged(FileTaskUploadProgress.ForFile(fileName, nFile, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Uploading file {0} of {1}"), nFile + 1, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.NotifyProgressChanged(FileTaskUploadProgress.ForFile(fileName, nFile, nTotal));
     }
 
     protected override void NotifyDownloadFileProgress(string remoteFilename, int nFile, int nTotal)
     {
-        Initiator?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Downloading file {0} of {1}"), nFile + 1, nTotal));
-        Initiator?.NotifyProgressChanged(FileTaskDownloadProgress.ForFile(remoteFilename, nFile, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Downloading file {0} of {1}"), nFile + 1, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.NotifyProgressChanged(FileTaskDownloadProgress.ForFile(remoteFilename, nFile, nTotal));
     }
 
     private void NotifyZipFileProgress(string fileName, int nFile, int nTotal)
     {
-        Initiator?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Zipping file {0} of {1}"), nFile + 1, nTotal));
-        Initiator?.NotifyProgressChanged(FileTaskZipProgress.ForFile(fileName, nFile, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Zipping file {0} of {1}"), nFile + 1, nTotal));
+        ((IHasFileTaskStatus)Initiator)?.NotifyProgressChanged(FileTaskZipProgress.ForFile(fileName, nFile, nTotal));
     }
 
     private void NotifyZipFolderProgress(string folderName)
     {
-        Initiator?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Zipping folder {0}"), folderName));
-        Initiator?.NotifyProgressChanged(FileTaskZipProgress.ForFolder(folderName));
+        ((IHasFileTaskStatus)Initiator)?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Zipping folder {0}"), folderName));
+        ((IHasFileTaskStatus)Initiator)?.NotifyProgressChanged(FileTaskZipProgress.ForFolder(folderName));
     }
 
     private void NotifyUnzipFileProgress(string fileName)
     {
-        Initiator?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Unzipping {0}"), fileName));
-        Initiator?.NotifyProgressChanged(FileTaskUnzipProgress.ForFile(fileName));
+        ((IHasFileTaskStatus)Initiator)?.SetStatus(string.Format(Localizer.Localize<FileManagerAdapter>("Unzipping {0}"), fileName));
+        ((IHasFileTaskStatus)Initiator)?.NotifyProgressChanged(FileTaskUnzipProgress.ForFile(fileName));
     }
 
     protected override string GetDownloadedFileMissingMessage(string fileName)

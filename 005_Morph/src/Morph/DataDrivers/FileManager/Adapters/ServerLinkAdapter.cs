@@ -16,7 +16,7 @@ namespace Morph.DataDrivers.FileManager.Adapters;
 /// File manager adapter for one folder of a server workspace; all paths are built from
 /// serverLocation.Path and every call uses the connection's session and space name.
 /// </summary>
-public class ServerLinkAdapter : FileManagerAdapter
+public partial class ServerLinkAdapter : FileManagerAdapter
 {
     private readonly IServerConnection serverConnection;
     private readonly ServerLinkLocation serverLocation;

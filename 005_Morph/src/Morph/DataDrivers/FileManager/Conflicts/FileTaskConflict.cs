@@ -13,7 +13,7 @@ public class FileTaskConflict : IFileTaskConflict
 	private FileTaskChoice _predefinedResolution;
 
 	public FileTaskConflict(FileTaskConflictType conflictType, string message,
-		IEnumerable<FileTaskChoice> availableChoices)
+		params IEnumerable<FileTaskChoice> availableChoices)
 	{
 		_conflictType = conflictType;
 		_message = message;

@@ -37,6 +37,9 @@ namespace Morph.DataDrivers.FileManager.Locations
             base.OnDisplayPathChanged();
         }
 
+        /// <summary>The location's folder as the operating system names it (the display path).</summary>
+        public string ExternalPath => DisplayPath;
+
         public override bool   HasPartitions             => true;
         public override string PartitionDisplayName      => pooh;
         /// <summary>
