@@ -1,5 +1,5 @@
 // The state and constructor of the licensing service whose interface members stand in
-// src/Morph/Engine/Email/ImapSync.cs; LicensingService.Initialize (src/Morph/Engine/Licensing) builds it.
+// src/Morph/Engine/Email/LicensingService.Members.cs (moved out of ImapSync.cs); LicensingService.Initialize (src/Morph/Engine/Licensing) builds it.
 using System;
 using System.Threading;
 using Microsoft.FSharp.Control;
