@@ -112,21 +112,6 @@ internal interface IEmailServiceFactory<TFolder, TMessageId, TMessage> : IDispos
 	IMessagesService<TFolder, TMessage> CreateMessagesService();
 }
 
-namespace Morph.Engine.Email
-{
-	[System.Serializable]
-	[Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-	public enum MessageFailureHandling
-	{
-		/// <summary>
-		/// Warn is 0, so default(MessageFailureHandling) is Warn.
-		/// </summary>
-		Warn = 0,
-		Result = 1,
-		Fail = 2
-	}
-}
-
 namespace Morph.Engine.Email.Interfaces
 {
 	[Microsoft.FSharp.Core.InterfaceAttribute]
