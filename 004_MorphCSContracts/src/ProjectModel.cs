@@ -49,7 +49,9 @@ namespace Morph.CSContracts
 
         public string ProjectPath => FilePath;
 
-        public string FileName => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileName(FilePath);
+        // The file's name without its extension: the documentation generator writes "Sales-Documentation.html"
+        // beside "Sales.morph".
+        public string FileName => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
 
         public string Name => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
 
