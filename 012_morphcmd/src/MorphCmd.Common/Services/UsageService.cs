@@ -37,6 +37,13 @@ public static class UsageService
         Console.WriteLine($"  {CommandLineParser.LogFolderOption + " <folder>",-24} folder of the project log; overrides {ProgramConfiguration.LogFolderName} (default: the project's folder)");
         Console.WriteLine();
         Console.WriteLine("Configuration file: " + PathService.ConfigPath);
+
+        // Help asked for is not a bad argument: the usage is the answer, and the program ends with success
+        // (the caller exits with 400 for every other invalid command line).
+        if (invalidOptions != null && invalidOptions.Hint == ParsingErrorKind.HelpRequested)
+        {
+            Environment.Exit(0);
+        }
     }
 
     /// <summary>
