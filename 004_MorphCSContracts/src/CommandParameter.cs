@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Xml.Linq;
 using System.Linq;
 using System;
+using static Morph.CSContracts.CommandParameters.CommandParameterXml;
 
 namespace Morph.CSContracts
 {
@@ -11,7 +12,7 @@ namespace Morph.CSContracts
         /// A named parameter saved as an element with a name attribute and one child element for
         /// its value.
         /// </summary>
-        public class CommandParameter : IXmlPersistable
+        public partial class CommandParameter : IXmlPersistable
         {
             public CommandParameter()
             {
@@ -30,7 +31,7 @@ namespace Morph.CSContracts
 
             public void Read(XElement data)
             {
-                this.ParameterName = Util.XmlUtil.GetXAttributeValue(data, XML_ATTR_COMMANDPARAMETER_PARAMETERNAME, fallbackToNodeContent: true, doImport: false);
+                this.ParameterName = Util.XmlUtil.GetXAttributeValue(data, XML_ATTR_COMMANDPARAMETER_PARAMETERNAME, data.Value);
                 this.Value.Read(data.Element(XML_ELEK_COMMANDPARAMETER_VALUE));
             }
 
@@ -97,7 +98,7 @@ namespace Morph.CSContracts
             {
                 // A missing type attribute falls back to Column.
                 this.Type = Util.XmlUtil.GetXAttributeEnumValue(data, XML_ATTR_COMMANDPARAMETERVALUE_TYPE, CommandParameterValueType.Column);
-                this.Value = Util.XmlUtil.GetXAttributeValue(data, XML_ATTR_COMMANDPARAMETERVALUE_VALUE, fallbackToNodeContent: true, doImport: false);
+                this.Value = Util.XmlUtil.GetXAttributeValue(data, XML_ATTR_COMMANDPARAMETERVALUE_VALUE, data.Value);
             }
 
             public XElement Save(string name)

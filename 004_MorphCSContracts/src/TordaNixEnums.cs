@@ -526,7 +526,8 @@ namespace Morph.CSContracts
         [Description("Boolean")] Boolean,
         [Description("Date")] Date,
         [Description("Date with time")] DateTime,
-        [Description("Unique identifier")] UUID
+        [Description("Unique identifier")] UUID,
+        [Description("Unknown")] Unknown
     }
     /// <summary>
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type

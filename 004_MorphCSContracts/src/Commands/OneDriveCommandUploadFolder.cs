@@ -7,7 +7,7 @@ using Morph.CSContracts.Util;
 using System.Collections.Generic;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 
 namespace Morph.CSContracts.Commands;
 

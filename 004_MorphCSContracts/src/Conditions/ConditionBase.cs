@@ -6,6 +6,7 @@ using System.Xml.Linq;
 using Morph.DataServices;
 
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 

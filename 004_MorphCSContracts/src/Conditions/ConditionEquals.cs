@@ -87,7 +87,7 @@ public class ConditionEquals
             this.DisplayNameWithColumn,
             parameters,
             metaDataset,
-            hasMultipleChoicesForParameter: false
+            isRequired: true
         );
     }
 
@@ -157,7 +157,7 @@ public class ConditionEquals
             // A parameter or first value - just use the parameter name
             sb.Append(Value.DisplayValue);
         }
-        else if (Value.Type == ConditionValueType.Constant)
+        else if (Value.Type == ConditionValueType.Value)
         {
             // Numbers and dates print bare, empty text falls back to DisplayValue, and any other
             // text is wrapped by StringUtil.InDoubleQuotes.

@@ -63,7 +63,7 @@ public abstract class ConditionSubstringBase
             this.DisplayNameWithColumn,
             parameters,
             metaDataset,
-            hasMultipleChoicesForParameter: false
+            isRequired: true
         );
     }
 

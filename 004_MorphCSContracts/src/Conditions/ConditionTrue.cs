@@ -1,4 +1,5 @@
 using System.Text;
+using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Conditions;
 

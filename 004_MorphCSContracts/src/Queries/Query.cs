@@ -6,6 +6,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Queries
 {

@@ -151,5 +151,13 @@ namespace Morph.CSContracts.Util
             appendices.Add(appendix);
             step.AddParagraph(new AppendixRef(appendix));
         }
+
+        /// <summary>
+        /// The name the query and custom SQL documentation call <see cref="AddDocumentationTextBlockPreformatted"/> by.
+        /// </summary>
+        public static void AddLimitedSizeStringToDocumentationStep(this string text, Step step, Appendices appendices, int threshold)
+        {
+            text.AddDocumentationTextBlockPreformatted(step, appendices, threshold);
+        }
     }
 }

@@ -6,7 +6,7 @@ namespace Morph.CSContracts.Util
     /// <summary>
     /// Conversions of dates and times.
     /// </summary>
-    public static class DateTimeUtil
+    public static partial class DateTimeUtil
     {
         /// <summary>
         /// Milliseconds since 1970-01-01 00:00 UTC. A local time is taken as local and converted; an unspecified

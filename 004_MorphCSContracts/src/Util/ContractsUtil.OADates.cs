@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+
+namespace Morph.CSContracts.Util
+{
+    public static partial class ContractsUtil
+    {
+        /// <summary>
+        /// True when the date lies in the range an OLE Automation date can hold (see IsOADate), so that it can be
+        /// kept as a number.
+        /// </summary>
+        public static bool IsDateTimeOADate(DateTime value)
+        {
+            // The range ends with the last day a DateTime can hold, 9999-12-31.
+            return value >= new DateTime(100, 1, 1);
+        }
+
+        /// <summary>
+        /// The OLE Automation date a number stands for, written with the format in the culture (the current one
+        /// when null); a number outside the date range is written as a plain number.
+        /// </summary>
+        public static string FormatNumberAsDate(decimal number, string format, CultureInfo culture)
+        {
+            culture ??= CultureInfo.CurrentCulture;
+            if (!IsOADate(number))
+            {
+                return number.ToString(culture);
+            }
+            return DateTime.FromOADate((double)number).ToString(format, culture);
+        }
+    }
+}
