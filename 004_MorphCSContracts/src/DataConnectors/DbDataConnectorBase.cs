@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.Xml.Linq;
+using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.DataConnectors
 {
@@ -11,7 +12,7 @@ namespace Morph.CSContracts.DataConnectors
     /// that string last, so they can override what the connector sets. Timeouts are in seconds (0 means the
     /// provider's default).
     /// </summary>
-    public abstract class DbDataConnectorBase : DataConnectorBase
+    public abstract class DbDataConnectorBase : DataConnectorBase, IDataConnectorWithSchemas
     {
         public const int DefaultCommandTimeout = 30;
 
@@ -57,6 +58,16 @@ namespace Morph.CSContracts.DataConnectors
         /// Timeout of the commands that write an exported table.
         /// </summary>
         public int ExportTimeout { get; set; } = DefaultCommandTimeout;
+
+        /// <summary>
+        /// When set, the schemas offered are filtered by Schemas, as FilterSchemasMode says (the listed ones
+        /// left out, or only they kept). Saved under the same names as the BigQuery connector's.
+        /// </summary>
+        public bool FilterSchemas { get; set; }
+
+        public FilterSchemasMode FilterSchemasMode { get; set; } = FilterSchemasMode.Blacklist;
+
+        public StringCollection Schemas { get; set; } = new StringCollection();
 
         public bool HasCustomProperties() => !string.IsNullOrWhiteSpace(CustomProperties);
 
@@ -120,6 +131,10 @@ namespace Morph.CSContracts.DataConnectors
             CommandTimeout = (int?)data.Attribute("CommandTimeout") ?? DefaultCommandTimeout;
             SelectTimeout = (int?)data.Attribute("SelectTimeout") ?? DefaultCommandTimeout;
             ExportTimeout = (int?)data.Attribute("ExportTimeout") ?? DefaultCommandTimeout;
+            FilterSchemas = data.GetXAttributeBoolValue(dw.alr(14719720), false);
+            FilterSchemasMode = data.GetXAttributeEnumValue<FilterSchemasMode>(dw.alr(14719740), FilterSchemasMode.Blacklist);
+            if (data.Element(dw.alr(14719700)) != null)
+                Schemas.Read(data.Element(dw.alr(14719700))!);
         }
 
         public override XElement Save(string name)
@@ -129,7 +144,11 @@ namespace Morph.CSContracts.DataConnectors
                 new XAttribute("CustomProperties", CustomProperties),
                 new XAttribute("CommandTimeout", CommandTimeout),
                 new XAttribute("SelectTimeout", SelectTimeout),
-                new XAttribute("ExportTimeout", ExportTimeout));
+                new XAttribute("ExportTimeout", ExportTimeout),
+                XmlUtil.CreateAttribute(dw.alr(14719720), FilterSchemas),
+                XmlUtil.CreateAttribute(dw.alr(14719740), FilterSchemasMode));
+            if (!Schemas.IsListNullOrEmpty())
+                element.Add(Schemas.Save(dw.alr(14719700)));
             return element;
         }
     }

@@ -72,7 +72,7 @@ namespace Morph.CSContracts.DataConnectors
 
             Login = XmlUtil.dpl(data, "login", "<login-key>");
             Password = XmlUtil.dpl(data, "password", "<password-key>");
-            Gateway = XmlUtil.GetXAttributeValue(data, "gateway", trim: true);
+            Gateway = data.GetXAttributeValue("gateway", makeTrim: true);
             // The value is stored under the enum member's name, so renaming a
             // TenTenDataInUseOption member stops older saved files from loading that value.
             InUseOption = XmlUtil.GetXAttributeEnumValue<TenTenDataInUseOption>(data, "InUseOption");

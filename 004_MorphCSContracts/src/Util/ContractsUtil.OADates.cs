@@ -6,6 +6,11 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
+        /// Date and time written the same way in every culture (sortable, without time zone).
+        /// </summary>
+        public const string UniversalDateTimeFormat = "yyyy'-'MM'-'dd' 'HH':'mm':'ss";
+
+        /// <summary>
         /// True when the date lies in the range an OLE Automation date can hold (see IsOADate), so that it can be
         /// kept as a number.
         /// </summary>
