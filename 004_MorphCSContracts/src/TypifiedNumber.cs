@@ -14,7 +14,7 @@ namespace Morph.CSContracts
     /// A number given literally, by a parameter, or as the first value of a column. Value holds the
     /// number text, the parameter name or the column name, depending on Type.
     /// </summary>
-    public class TypifiedNumber : IEquatable<TypifiedNumber>
+    public partial class TypifiedNumber : IEquatable<TypifiedNumber>
     {
         public const string FirstValueText = "first value in ";
         public const string FirstValueSpecifiedByText = "specified by the first value in ";

@@ -50,5 +50,15 @@ namespace Morph.CSContracts.Actions
         /// Follows the column count in the opening sentence; the selected names are listed after it.
         /// </summary>
         public const string ColumnCountSuffix = ":";
+
+        // File dialog filter, default extension and folder search patterns (IActionWithInputFile).
+        public const string TextFileFilter = "Text files (*.csv *.txt *.tsv)|*.csv;*.txt;*.tsv|All files (*.*)|*.*";
+        public const string TextFileDefaultExtension = ".csv";
+        public const string TextFileSearchExtensions = "*.csv;*.txt;*.tsv";
+
+        /// <summary>
+        /// The input's name in the step's InputOutputDescription.
+        /// </summary>
+        public const string Bz2 = "Delimited text";
     }
 }

@@ -428,7 +428,7 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
 
         // The element and attribute names here must match those used in ReadOverride, or saved
         // settings will not load back.
-        to.Add(InputFileDefinition.Save(CGE00), SkipLines.Save(CGE20), MaxLines.Save(CGE05), Separator.Save(CGE01), Encoding.Save(CGE06), CH4C.CreateAttribute(DecimalSeparator), CJC8.CreateAttribute(ThousandSeparator), CGE10.CreateAttribute(ShowParsingErrors), CGE25.CreateAttribute(IgnoreQuoting), CGE11.CreateAttribute(NumericValuesTreatmentOption), CGE15.CreateAttribute(ColumnsDontHaveHeaders), CGE30.CreateAttribute(LoadAllColumns));
+        to.Add(InputFileDefinition.Save(CGE00), SkipLines.Save(CGE20), MaxLines.Save(CGE05), Separator.Save(CGE01), Encoding.Save(CGE06), DecimalSeparator.CreateAttribute(CH4C), ThousandSeparator.CreateAttribute(CJC8), ShowParsingErrors.CreateAttribute(CGE10), IgnoreQuoting.CreateAttribute(CGE25), NumericValuesTreatmentOption.CreateAttribute(CGE11), ColumnsDontHaveHeaders.CreateAttribute(CGE15), LoadAllColumns.CreateAttribute(CGE30));
 
         // Exactly one of ColumnNames and AddColumnsWhenRowsHaveMoreValuesThanHeaders is written,
         // depending on LoadAllColumns. A round trip therefore drops the other one.
@@ -438,7 +438,7 @@ public class ImportDelimitedTextAction : ActionBase, IActionWithInputFile, IActi
         }
         else
         {
-            to.Add(CGE31.CreateAttribute(AddColumnsWhenRowsHaveMoreValuesThanHeaders));
+            to.Add(AddColumnsWhenRowsHaveMoreValuesThanHeaders.CreateAttribute(CGE31));
         }
 
         return to;

@@ -56,6 +56,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The same as GetEnumDescription (the value's Description attribute, else its name).
+        /// </summary>
+        public static string GetDescription(this Enum value)
+        {
+            return EnumUtil.GetEnumDescription(value);
+        }
+
+        /// <summary>
         /// The items' texts joined by ", " (for example "Sum of [A], Count of [B]"); an empty or null sequence
         /// gives an empty text.
         /// </summary>

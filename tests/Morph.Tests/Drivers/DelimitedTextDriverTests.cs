@@ -1,7 +1,3 @@
-// Pending: the text driver options (DelimitedTextDriversOptions.cs, DelimitedTextSplitDriverOptions.cs) need the 004
-// actions ExportDelimitedTextAction, ImportDelimitedTextAction and SplitDelimitedTextAction, still out of the build
-// (ActionPropertyNames, TextFileFilter, Bz2, the hidden-string class AOBzncGO ...). Everything else the driver needs
-// is in; with those three action types in the build all three tests pass.
 using System;
 using System.IO;
 using System.Text;
