@@ -14,7 +14,7 @@ namespace Morph.CSContracts.Commands
     /// Update-mode settings for an Airtable command. Column mappings only take part when
     /// ColumnMappingMode is Explicit.
     /// </summary>
-    public class AirtableCommandUpdate
+    public partial class AirtableCommandUpdate
     {
         public AirtableCommandUpdate(AirtableCommandAction action)
         {

@@ -14,7 +14,7 @@ namespace Morph.CSContracts.DataConnectors
     /// <summary>
     /// Defines or points to a data connector.
     /// </summary>
-    public class DataConnectorDefinition
+    public partial class DataConnectorDefinition
     {
         private bool _isShared;
         private DataConnectorDefinitionType _type;
