@@ -15,7 +15,7 @@ namespace Morph.CSContracts
     /// holds the path, the parameter name or the column name, depending on Type. A relative path is taken relative
     /// to the folder of the project file. Saved as an element with the attributes Value, Type and IsFolder.
     /// </summary>
-    public class TypifiedPath : IXmlPersistable, IEquatable<TypifiedPath>
+    public partial class TypifiedPath : IXmlPersistable, IEquatable<TypifiedPath>
     {
         public const string FirstValueText = "first value in ";
 

@@ -126,9 +126,16 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// Reports a missing required value, an unknown parameter, and (once the input is calculated) a missing
-        /// column.
+        /// column; true when it reported nothing.
         /// </summary>
-        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, ParameterCollection parameters, MetaDataset metaDataset = null)
+        public bool ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, ParameterCollection parameters, MetaDataset metaDataset = null)
+        {
+            int errorCount = res.Count;
+            ValidateValue(res, propertyName, isRequired, parameters, metaDataset);
+            return res.Count == errorCount;
+        }
+
+        private void ValidateValue(ErrorCollection res, string propertyName, bool isRequired, ParameterCollection parameters, MetaDataset metaDataset)
         {
             if (string.IsNullOrWhiteSpace(Value))
             {

@@ -51,8 +51,8 @@ public class ExcelCommandDeleteSheet : ExcelCommandBase
     {
         // Same wording as GetDescription, but the workbook is added through AddFileToDocumentation
         // and the sentence ends with a period.
-        step.Description.AddText("Delete worksheet \"" + this.SheetName.ToString("'", "'", false, string.Empty) + "\" from workbook ", (Label)null);
+        step.Description.AddText("Delete worksheet \"" + this.SheetName.ToString("'", "'", false, string.Empty) + "\" from workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(".", (Label)null);
+        step.Description.AddText(".", null);
     }
 }

@@ -68,13 +68,13 @@ public class ExcelCommandListSheetsRanges : ExcelCommandBase
 
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
-        step.Description.AddText("List " + this.GetModeText() + " from workbook ", (Label)null);
+        step.Description.AddText("List " + this.GetModeText() + " from workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(".", (Label)null);
+        step.Description.AddText(".", null);
         // The extra sentence needs both a worksheet mode and the flag set.
         if (!ExcelCommandListSheetsRanges.EnableAddColumnWithSheetPosition(this.Mode) || !this.AddColumnWithSheetPosition)
             return;
-        step.Description.AddText(" For worksheets, the additional column \"SheetIndex\" identifies the index of each worksheet in the workbook.", (Label)null);
+        step.Description.AddText(" For worksheets, the additional column \"SheetIndex\" identifies the index of each worksheet in the workbook.", null);
     }
 
     /// <summary>

@@ -27,8 +27,8 @@ public class ExcelCommandReSave : ExcelCommandBase
 
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
-        step.Description.AddText("Resave workbook ", (Label)null);
+        step.Description.AddText("Resave workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(".", (Label)null);
+        step.Description.AddText(".", null);
     }
 }

@@ -39,12 +39,12 @@ public class ExcelCommandRecalculateWorkbook : ExcelCommandBase
 
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
-        step.Description.AddText("Recalculate workbook ", (Label)null);
+        step.Description.AddText("Recalculate workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
         // Rebuilding is mentioned only when the flag is set; otherwise the sentence ends right
         // after the workbook name.
         if (this.RebuildingAllRelationships)
-            step.Description.AddText(", rebuilding all dependentcies from scratch, and", (Label)null);
-        step.Description.AddText(".", (Label)null);
+            step.Description.AddText(", rebuilding all dependentcies from scratch, and", null);
+        step.Description.AddText(".", null);
     }
 }

@@ -74,8 +74,8 @@ public class ExcelCommandRenameSheet : ExcelCommandBase
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
         Paragraph description = step.Description;
-        description.AddText("Rename worksheet \"" + this.CurrentName.ToString("'", "'", false, string.Empty) + "\" to \"" + this.NewName.ToString("'", "'", false, string.Empty) + "\" in workbook ", (Label)null);
+        description.AddText("Rename worksheet \"" + this.CurrentName.ToString("'", "'", false, string.Empty) + "\" to \"" + this.NewName.ToString("'", "'", false, string.Empty) + "\" in workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(".", (Label)null);
+        step.Description.AddText(".", null);
     }
 }

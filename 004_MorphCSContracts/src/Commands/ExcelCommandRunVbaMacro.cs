@@ -81,10 +81,10 @@ public class ExcelCommandRunVbaMacro : ExcelCommandBase
 
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
-        step.Description.AddText("Run VBA macro " + this.MacroName.ToString("'", "'", false, string.Empty) + " in workbook ", (Label)null);
+        step.Description.AddText("Run VBA macro " + this.MacroName.ToString("'", "'", false, string.Empty) + " in workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(".", (Label)null);
-        if (!CollectionUtil.IsListNullOrEmpty((ListBase)this.MacroArguments))
+        step.Description.AddText(".", null);
+        if (!CollectionUtil.IsListNullOrEmpty(this.MacroArguments))
         {
             step.AddParagraph("The macro is called with the following arguments, in this order:");
             this.MacroArguments.GenerateDocumentation(step, true);

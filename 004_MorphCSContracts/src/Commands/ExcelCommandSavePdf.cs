@@ -83,7 +83,7 @@ public class ExcelCommandSavePdf : ExcelCommandBase
         }
         // Worksheet names are required only when not saving all worksheets; a null or empty list
         // then adds an error for "Worksheet names".
-        if (this.SaveAllWorksheets || !CollectionUtil.IsListNullOrEmpty((ListBase)this.WorksheetNames))
+        if (this.SaveAllWorksheets || !CollectionUtil.IsListNullOrEmpty(this.WorksheetNames))
             return;
         res.Add("Worksheet names");
     }
@@ -126,11 +126,11 @@ public class ExcelCommandSavePdf : ExcelCommandBase
 
     public override void GenerateDocumentation(Step step, TypifiedPath fileName)
     {
-        step.Description.AddText("Save workbook ", (Label)null);
+        step.Description.AddText("Save workbook ", null);
         fileName.AddFileToDocumentation(step.Description, "'");
-        step.Description.AddText(" as PDF, to file ", (Label)null);
+        step.Description.AddText(" as PDF, to file ", null);
         this.PdfFileName.AddToDocumentation(step.Description, "'", string.Empty);
-        step.Description.AddText(".", (Label)null);
+        step.Description.AddText(".", null);
         if (this.SaveAllPages)
         {
             step.AddParagraph("All printable pages are saved to the PDF files.");
@@ -149,6 +149,6 @@ public class ExcelCommandSavePdf : ExcelCommandBase
             // Names are listed as stored, without checking them against the workbook.
             step.Items.Add((SectionItemBase)new List(ListType.Unordered, (IEnumerable<string>)this.WorksheetNames));
         }
-        step.Description.AddFileExistsOptionWithRenameDocuemntation(this.FileExistsOption);
+        step.Description.AddFileExistsOption(this.FileExistsOption);
     }
 }
