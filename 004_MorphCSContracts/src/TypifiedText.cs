@@ -298,7 +298,7 @@ namespace Morph.CSContracts
         /// <summary>
         /// As ToString(quoted, prefix), with the literal text wrapped in wrap and suffix after the result.
         /// </summary>
-        public string ToString(string prefix, string wrap, bool quoted, string suffix = "")
+        public string ToString(string prefix, string wrap, bool quoted = false, string suffix = "")
         {
             string text = Type == TypifiedTextType.Text || Type == TypifiedTextType.List
                 ? (wrap ?? string.Empty) + ToString(quoted, prefix) + (wrap ?? string.Empty)
