@@ -122,7 +122,7 @@ public class AzureBlobStorageCommandListFiles(AzureBlobStorageCommandAction acti
         string containerVal = UseDefaultContainer == false ? Container.ToString(string.Empty, EC._14764031) : DataConnectorDefinition.DefaultPartition;
         step.Description.AddFileName(containerVal);
         step.Description.AddText(EC._14688767);
-        Action.DataConnectorDefinition.GenerateDocumentation(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
+        Action.DataConnectorDefinition.GenerateDocumentation<AzureBlobStorageDataConnector>(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
         step.Description.AddText(EC._14763319);
         step.Items.Add(new Paragraph(EC._14761655));
         step.Items.Add(new List(ListType.Unordered, Columns.Descriptions));

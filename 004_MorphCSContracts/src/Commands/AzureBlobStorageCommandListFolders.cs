@@ -93,7 +93,7 @@ public class AzureBlobStorageCommandListFolders(AzureBlobStorageCommandAction ac
         string containerVal = UseDefaultContainer == false ? Container.ToString(string.Empty, EC._14764031) : DataConnectorDefinition.DefaultPartition;
         step.Description.AddFileName(containerVal);
         step.Description.AddText(EC._14688767);
-        Action.DataConnectorDefinition.GenerateDocumentation(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
+        Action.DataConnectorDefinition.GenerateDocumentation<AzureBlobStorageDataConnector>(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
         step.Description.AddText(EC._14763319);
         // Each selected column adds its own sentence. Both sentences appear when both columns are
         // chosen, and neither appears when neither is.

@@ -94,7 +94,7 @@ public class AzureBlobStorageCommandUploadFiles(AzureBlobStorageCommandAction ac
         string containerVal = UseDefaultContainer == false ? Container.ToString(string.Empty, EC._14764031) : DataConnectorDefinition.DefaultPartition;
         step.Description.AddFileName(containerVal);
         step.Description.AddText(EC._14688767);
-        Action.DataConnectorDefinition.GenerateDocumentation(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
+        Action.DataConnectorDefinition.GenerateDocumentation<AzureBlobStorageDataConnector>(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters);
         step.Description.AddText(EC._14763319);
     }
 }
