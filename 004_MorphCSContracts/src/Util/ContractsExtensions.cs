@@ -56,6 +56,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The same as GetEnumDescription (the value's Description attribute, else its name).
+        /// </summary>
+        public static string GetDescription(this Enum value)
+        {
+            return EnumUtil.GetEnumDescription(value);
+        }
+
+        /// <summary>
         /// The items' texts joined by ", " (for example "Sum of [A], Count of [B]"); an empty or null sequence
         /// gives an empty text.
         /// </summary>
@@ -150,6 +158,14 @@ namespace Morph.CSContracts.Util
             Appendix appendix = new Appendix(new Paragraph(text));
             appendices.Add(appendix);
             step.AddParagraph(new AppendixRef(appendix));
+        }
+
+        /// <summary>
+        /// The name the query and custom SQL documentation call <see cref="AddDocumentationTextBlockPreformatted"/> by.
+        /// </summary>
+        public static void AddLimitedSizeStringToDocumentationStep(this string text, Step step, Appendices appendices, int threshold)
+        {
+            text.AddDocumentationTextBlockPreformatted(step, appendices, threshold);
         }
     }
 }
