@@ -12,7 +12,7 @@ namespace Morph.CSContracts
 	/// A date given as fixed text in DateFormat, as a parameter name, or as a column name whose
 	/// first value is used; Type decides how Value is read.
 	/// </summary>
-	public class TypifiedDate : IEquatable<TypifiedDate>
+	public partial class TypifiedDate : IEquatable<TypifiedDate>
 	{
 		public const String FirstValueText = "first value in ";
 		public const String FirstValueSpecifiedByText = "specified by the first value in ";

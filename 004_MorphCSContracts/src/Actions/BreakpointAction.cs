@@ -148,7 +148,7 @@ public class BreakpointAction : ActionBase, IActionWithExecutionCondition
 		else if (ChangeStateMode == BreakpointChangeStateMode.Constant)
 		{
 			// Defaults to true when the attribute is absent, matching the field's initial value.
-			BreakOnProjectOpening = data.GetXAttributeBoolValue(XmlTags.XMLATTR_BreakOnProjectOpening, def: true);
+			BreakOnProjectOpening = data.GetXAttributeBoolValue(XmlTags.XMLATTR_BreakOnProjectOpening, defaultValue: true);
 			// In Constant mode the loaded state follows the saved flag, because MustBreak itself
 			// is never saved. In the other modes both keep their current values.
 			MustBreak = BreakOnProjectOpening;

@@ -114,7 +114,7 @@ public class PeekAction : ActionBase {
                     res += AM.UI.OP_TheLastRow;
                 } else {
                     // An integer row of 1 is worded as "the first row" rather than "row 1".
-                    if ((RowNumber.Type == TypifiedNumberType.Int) && (RowNumber.IntNumberValue == 1)) {
+                    if ((RowNumber.Type == TypifiedNumberType.Number) && (RowNumber.IntNumberValue == 1)) {
                         res += AM.UI.OP_TheFirstRow;
                     } else {
                         res += (AM.UI.OP_Row + RowNumber.ToString(Globals.FormatInteger));
@@ -177,7 +177,7 @@ public class PeekAction : ActionBase {
         if (UseLastRow) {
             op += AM.UI.OP_TheLastRow;
         } else {
-            if ((RowNumber.Type == TypifiedNumberType.Int) && (RowNumber.IntNumberValue == 1)) {
+            if ((RowNumber.Type == TypifiedNumberType.Number) && (RowNumber.IntNumberValue == 1)) {
                 op += AM.UI.OP_TheFirstRow;
             } else if (RowNumber.Type == TypifiedNumberType.FirstValue) {
                 op += (AM.UI.OP_FirstRowFrom +

@@ -254,6 +254,20 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The same pair under the names AnonymizeHashAction calls (data.SecretValue("Salt", key) reads,
+        /// data.SecretValue("Salt", salt, key) writes).
+        /// </summary>
+        public static string SecretValue(this XElement el, string attributeName, string key)
+        {
+            return XmlUtil.lsd(el, attributeName, key);
+        }
+
+        public static void SecretValue(this XElement el, string attributeName, string value, string key)
+        {
+            XmlUtil.lsd(el, attributeName, value, key);
+        }
+
+        /// <summary>
         /// The value as an attribute of the given name (Value.CreateAttribute("value")).
         /// </summary>
         public static XAttribute CreateAttribute(this object value, string attributeName)
