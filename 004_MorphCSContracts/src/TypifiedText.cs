@@ -289,9 +289,10 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// As ToString(quoted, prefix), with the literal text wrapped in wrap and suffix after the result.
+        /// As ToString(quoted, prefix), with the literal text wrapped in wrap and suffix after the result
+        /// (Topic.ToString(string.Empty), Text.ToString(prefix, "'") as callers also write it).
         /// </summary>
-        public string ToString(string prefix, string wrap, bool quoted, string suffix = "")
+        public string ToString(string prefix, string wrap = null, bool quoted = false, string suffix = "")
         {
             string text = Type == TypifiedTextType.Text || Type == TypifiedTextType.List
                 ? (wrap ?? string.Empty) + ToString(quoted, prefix) + (wrap ?? string.Empty)

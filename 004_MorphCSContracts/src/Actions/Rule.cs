@@ -70,7 +70,7 @@ namespace Morph.CSContracts.Actions
         }
     }
 
-    public class RuleCollection : XmlPersistableCollection<Rule>
+    public partial class RuleCollection : XmlPersistableCollection<Rule>
     {
         public RuleCollection()
         {

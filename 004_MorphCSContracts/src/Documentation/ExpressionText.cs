@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Documentation;
 /// <summary>
 /// Represents the text item within a pragraph that wraps an expression.
 /// </summary>
-public class ExpressionText : ParagraphItemBase
+public partial class ExpressionText : ParagraphItemBase
 {
     public ExpressionText(string text, bool isConstant) : base(text)
     {

@@ -50,6 +50,16 @@ namespace Morph.CSContracts.Util
             return StringUtil.LowercaseFirst(s);
         }
 
+        public static string UppercaseFirst(this string s)
+        {
+            return StringUtil.UppercaseFirst(s);
+        }
+
+        public static string AbbreviateWithEllipsis(this string str, int maxLength)
+        {
+            return StringUtil.AbbreviateWithEllipsis(str, maxLength);
+        }
+
         public static string GetEnumDescription(this Enum value)
         {
             return EnumUtil.GetEnumDescription(value);

@@ -222,13 +222,13 @@ namespace Morph.CSContracts.Actions.Verify
         }
 
         /// <summary>
-        /// Every comparison other than LessOrEqual is treated as greater. For example, LessOrEqual
-        /// with allowEqual false gives "be less than".
+        /// Every comparison other than Less is treated as greater. For example, Less with allowEqual
+        /// false gives "be less than", and with allowEqual true "be less or equal than".
         /// </summary>
         public static string ComparisonToString(VerificationComparison comparison, bool allowEqual)
         {
             var res = string.Empty;
-            if (comparison == VerificationComparison.LessOrEqual)
+            if (comparison == VerificationComparison.Less)
             {
                 res = allowEqual ? "be less or equal than" : "be less than";
             }
