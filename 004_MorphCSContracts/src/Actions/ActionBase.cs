@@ -17,7 +17,7 @@ using Morph.CSContracts.Util;
 namespace Morph.CSContracts.Actions
 {
     /// Abstract base class for all MetaMorph Actions.
-    public abstract class ActionBase : IXmlPersistable
+    public abstract partial class ActionBase : IXmlPersistable
     {
         private readonly Morph.CSContracts.Documentation.InputOutputDescription inputOutputDescription;
 

@@ -171,7 +171,7 @@ namespace Morph.CSContracts.Actions
             // Omitted when empty rather than written as an empty attribute.
             actionElement.AddStringAttributeIfNotEmpty("LookupColumnName", LookupColumnName);
 
-            actionElement.Add("GroupAllButSelected".CreateAttribute(GroupAllButSelected));
+            actionElement.Add(GroupAllButSelected.CreateAttribute("GroupAllButSelected"));
 
             actionElement.Add(Values.Save("Values"));
 

@@ -60,6 +60,43 @@ namespace Morph.CSContracts.Util
             return StringUtil.AbbreviateWithEllipsis(str, maxLength);
         }
 
+        /// <summary>
+        /// string.Format with the text as the format (", {0}".formatWith(value)).
+        /// </summary>
+        public static string formatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
+        public static string ToOrdinal(this int number)
+        {
+            return ContractsUtil.ToOrdinal(number);
+        }
+
+        /// <summary>
+        /// The same as GetEnumDescription.
+        /// </summary>
+        public static string ToDescription(this Enum value)
+        {
+            return EnumUtil.GetEnumDescription(value);
+        }
+
+        /// <summary>
+        /// The same as GetEnumDescription.
+        /// </summary>
+        public static string ToDisplayName(this Enum value)
+        {
+            return EnumUtil.GetEnumDescription(value);
+        }
+
+        /// <summary>
+        /// The thousand separator as DocumentationUtil.GetThousandSeparatorDescription names it.
+        /// </summary>
+        public static string ToDisplayName(this ThousandSeparator thousandSeparator, DecimalSeparator decimalSeparator, bool capitalize)
+        {
+            return DocumentationUtil.GetThousandSeparatorDescription(thousandSeparator, decimalSeparator, capitalize);
+        }
+
         public static string GetEnumDescription(this Enum value)
         {
             return EnumUtil.GetEnumDescription(value);

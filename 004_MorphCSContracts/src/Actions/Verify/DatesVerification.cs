@@ -104,7 +104,7 @@ public class DatesVerification : VerificationBase
         {
             // Format is validated against the action's first input. It is not validated at all
             // outside FormattedText mode.
-            Format.ValidateProperties(res, "Format", validateComplex: true, parameters, Action.FirstInput);
+            Format.ValidateProperties(res, "Format", isRequired: true, parameters, Action.FirstInput);
         }
         OnlyDates.ValidateProperties(res, parameters);
         Later.ValidateProperties(res, parameters);

@@ -1,0 +1,15 @@
+namespace Morph.CSContracts
+{
+    public partial class TypifiedText
+    {
+        /// <summary>
+        /// True when Value names a column (Type List: picked from the input's columns).
+        /// </summary>
+        public bool IsColumnName => Type == TypifiedTextType.List;
+
+        /// <summary>
+        /// True when Value names a parameter.
+        /// </summary>
+        public bool IsParameter => Type == TypifiedTextType.Parameter;
+    }
+}
