@@ -5,6 +5,7 @@ using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Settings;
 using Morph.CSContracts.Util;
 using System.Xml.Linq;
 using Morph.CSContracts.DataConnectors;

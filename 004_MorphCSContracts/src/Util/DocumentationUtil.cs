@@ -66,6 +66,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// AddFileExistsOption under the name ExportQlikViewAction calls.
+        /// </summary>
+        public static void AddRun(this Paragraph paragraph, FileExistsOptionWithRename option)
+        {
+            AddFileExistsOption(paragraph, option);
+        }
+
+        /// <summary>
         /// Adds the sentence telling what is done when the file to write already exists.
         /// </summary>
         public static void AddFileExistsAction(Paragraph paragraph, FileExistsOption option)

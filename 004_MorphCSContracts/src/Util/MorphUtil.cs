@@ -107,5 +107,21 @@ namespace Morph.CSContracts.Util
             }
             return false;
         }
+
+        /// <summary>
+        /// The columns two inputs have in common, each paired with itself, in the first input's order; an empty
+        /// collection while either input is not calculated.
+        /// </summary>
+        public static Actions.MatchingColumnCollection InitializeMatchingColumns(MetaDataset first, MetaDataset second)
+        {
+            if (!MetaDataset.IsCalculated(first) || !MetaDataset.IsCalculated(second))
+            {
+                return new Actions.MatchingColumnCollection();
+            }
+
+            return new Actions.MatchingColumnCollection(first.Dataset.FieldNames
+                .Where(name => MetaDataset.Contains(second, name))
+                .Select(name => new Actions.NamePair(name, name)));
+        }
     }
 }

@@ -15,6 +15,11 @@ namespace Morph.CSContracts.Settings
     public static class Xml
     {
         /// <summary>
+        /// The element AskAiAction saves its data connector under.
+        /// </summary>
+        public const string DataConnectorDefinitionElem = "DataConnectorDefinition";
+
+        /// <summary>
         /// Names WebLocationDefinition saves under.
         /// </summary>
         public static class WebLocation
