@@ -61,6 +61,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// AddDocumentationTextBlockPreformatted under the name the steps call for their (parameterized) texts.
+        /// </summary>
+        public static void AddToDocumentation(this string text, Step step, Appendices appendices, int threshold)
+        {
+            text.AddDocumentationTextBlockPreformatted(step, appendices, threshold);
+        }
+
+        /// <summary>
         /// string.Format with the text as the format (", {0}".formatWith(value)).
         /// </summary>
         public static string formatWith(this string format, params object[] args)
