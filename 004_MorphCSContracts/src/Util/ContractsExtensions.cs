@@ -98,6 +98,8 @@ namespace Morph.CSContracts.Util
 
         public static string Left(this string str, int length) => StringUtil.Left(str, length);
 
+        public static string RemoveIfStartsWith(this string str, string remove) => StringUtil.RemoveIfStartsWith(str, remove);
+
         public static string RemoveIfEndsWith(this string str, string remove) => StringUtil.RemoveIfEndsWith(str, remove);
 
         public static bool AreStringsEqualCaseInsensitive(this string str1, string str2) => StringUtil.AreStringsEqualCaseInsensitive(str1, str2);

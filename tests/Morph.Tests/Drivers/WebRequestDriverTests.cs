@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.WebRequests;
@@ -68,5 +69,77 @@ public class WebRequestDriverTests
         Assert.Equal("one", locationHeader);
         Assert.Equal("Morph/4.0", userAgent);
         Assert.Equal("{\"ok\":1}", await response.Content.ReadAsStringAsync());
+    }
+    private static (HttpListener listener, string baseUrl) Listen()
+    {
+        var port = FreePort();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        return (listener, $"127.0.0.1:{port}/api");
+    }
+
+    /// <summary>
+    /// The driver saves a reply to a file: with no name in the step and none in the reply, the name is the
+    /// URL's last segment, unescaped, after a random prefix; the folder holds only that file afterwards.
+    /// </summary>
+    [Fact]
+    public async Task Driver_saves_the_reply_under_the_url_file_name()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "morph-web-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try
+        {
+            var (listener, baseUrl) = Listen();
+            using var _ = listener;
+            var served = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("a,b\n1,2\n"));
+                context.Response.Close();
+                return context.Request.RawUrl;
+            });
+            var webRequest = new DriverWebRequest
+            {
+                HttpMethod = WebRequestMethod.Get,
+                Path = "files/hello%20world.csv",
+                ResponseMode = new WebResponseModeSet.SaveToFile(folder, FSharpOption<string>.None),
+            };
+            using var driver = new WebRequestDriver(new HttpClient(), new WebLocationDataConnector { BaseUrl = baseUrl });
+
+            var fields = await driver.Execute(webRequest, new WebRequestValidationContext(), CancellationToken.None);
+
+            Assert.Equal("/api/files/hello%20world.csv", await served);
+            Assert.Empty(fields);
+            var saved = Assert.Single(Directory.GetFiles(folder));
+            Assert.Matches("^[0-9a-f]{32}_hello world\\.csv$", Path.GetFileName(saved));
+            Assert.Equal("a,b\n1,2\n", File.ReadAllText(saved));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>A failing status ends a step whose reply is ignored.</summary>
+    [Fact]
+    public async Task Driver_fails_on_an_error_status_when_the_reply_is_ignored()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.StatusCode = 404;
+            context.Response.Close();
+        });
+        using var driver = new WebRequestDriver(new HttpClient(), new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        var error = await Assert.ThrowsAsync<Exception>(() => driver.Execute(
+            new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "missing" },
+            new WebRequestValidationContext(), CancellationToken.None));
+
+        await served;
+        Assert.StartsWith("Web request failed with Error 404", error.Message);
     }
 }

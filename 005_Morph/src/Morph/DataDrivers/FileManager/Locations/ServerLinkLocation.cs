@@ -84,7 +84,7 @@ namespace Morph.DataDrivers.FileManager.Locations {
 		public override Task<List<NavigationChainItem>> GetNavigationChain(CancellationToken cancellationToken) {
 			return Task.FromResult(
 				Morph.CSContracts.Util.NixBasedPathUtil.GetNavigationChain(string.IsNullOrWhiteSpace(Path) ? "/" : Path)
-					.Select(a => new NavigationChainItem(a.FolderName, a.FolderPath))
+					.Select(a => new NavigationChainItem(a.folderName, a.fullPath))
 					.ToList()
 			);
 		}
