@@ -62,7 +62,7 @@ internal sealed class OAuth2SessionService
 
 		switch (_configuration.OAuth2ResponseType)
 		{
-			case OAuth2ResponseType.AuthorizationCode:
+			case OAuth2ResponseType.Code:
 				return await RequestTokensAsync(cb, state, h, ct);
 
 			case OAuth2ResponseType.Token:
@@ -103,7 +103,7 @@ internal sealed class OAuth2SessionService
 		// the client timeout, which covers the whole retried call.
 		var httpClient=new HttpClient(new ConfigurableHttpHandler(
 			[new Http429RetryRule()],
-			innerHandler:handler),true);
+			httpMessageHandler:handler),true);
 
 		httpClient.Timeout=configuration.Timeout;
 
@@ -214,7 +214,7 @@ internal sealed class OAuth2SessionService
 	{
 		string responseType=null;
 		switch (_configuration.OAuth2ResponseType) {
-			case OAuth2ResponseType.AuthorizationCode:
+			case OAuth2ResponseType.Code:
 				responseType="code";
 				break;
 
@@ -250,22 +250,22 @@ internal sealed class OAuth2SessionService
 
 		properties.SetIfNotEmpty("redirect_uri",_configuration.RedirectUri);
 
-		// Each named mode adds its response_mode and then jumps to All, so extra parameters are
-		// merged for every mode, while All itself sends no response_mode.
+		// Each named mode adds its response_mode and then jumps to None, so extra parameters are
+		// merged for every mode, while None itself sends no response_mode.
 		switch (_configuration.OAuth2ResponseMode) {
-			case OAuth2ResponseMode.Form:
+			case OAuth2ResponseMode.FormPost:
 				properties.Add("response_mode","form_post");
-				goto case OAuth2ResponseMode.All;
+				goto case OAuth2ResponseMode.None;
 
 			case OAuth2ResponseMode.Fragment:
 				properties.Add("response_mode","fragment");
-				goto case OAuth2ResponseMode.All;
+				goto case OAuth2ResponseMode.None;
 
 			case OAuth2ResponseMode.Query:
 				properties.Add("response_mode","query");
-				goto case OAuth2ResponseMode.All;
+				goto case OAuth2ResponseMode.None;
 
-			case OAuth2ResponseMode.All:
+			case OAuth2ResponseMode.None:
 				if(e!=null) {
 					foreach(var kvp in e) {
 						if(string.IsNullOrWhiteSpace(kvp.Key)) continue; //Ignoring empty key

@@ -7,5 +7,6 @@ namespace Morph.CSContracts.OAuth2
     {
         Code = 0,
         CodeIdToken,
+        Token,
     }
 }

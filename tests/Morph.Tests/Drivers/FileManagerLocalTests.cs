@@ -1,8 +1,3 @@
-// Pending: the file manager engine and the local location wait on NixBasedPathUtil (Morph.CSContracts.Util, 004:
-// Combine, GetFileNameWithExtension, GetFileNameWithoutExtension, GetNavigationChain, PreparePath, SplitPath),
-// the string extension RemoveIfStartsWith (004 ContractsExtensions, beside RemoveIfEndsWith) and, through
-// ILocationFactory -> ServerLinkLocation -> ServerLinkAdapter, on DataTransferUtility (Morph.Server.Sdk.Client:
-// ctor (IMorphServerApiClient, ApiSession, string spaceName), SpaceDownloadFileIntoFileAsync, SpaceUploadFileAsync).
 using System;
 using System.IO;
 using System.Linq;
@@ -64,6 +59,24 @@ public sealed class FileManagerLocalTests : IDisposable
             listed.Files.Select(f => Path.Combine(folder, "in", f.Name)).ToArray(), OnCopiedFileExists.Overwrite);
         Assert.Equal(FileTaskState.Completed, result.State);
         Assert.Equal("x\n1\n", File.ReadAllText(Path.Combine(folder, "out", "a.csv")));
+        Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "out", "b.txt")));
+    }
+    [Fact]
+    public async Task Copy_with_skip_keeps_an_existing_target_file_and_copies_the_rest()
+    {
+        File.WriteAllText(Path.Combine(folder, "in", "a.csv"), "new");
+        File.WriteAllText(Path.Combine(folder, "in", "b.txt"), "hello");
+        File.WriteAllText(Path.Combine(folder, "out", "a.csv"), "old");
+        var engine = new FileManagerEngine(() => new DataConnectorCollection(), NoLocationRepository.Instance, () => null,
+            DispatchProxy.Create<IServerConnectionProvider, NoServer>(), null, null, new NoOpLicenseFilter());
+
+        var source = await OpenLocal(engine, "in");
+        var target = await OpenLocal(engine, "out");
+        var result = await engine.CopyListOfFiles(source, target,
+            new[] { Path.Combine(folder, "in", "a.csv"), Path.Combine(folder, "in", "b.txt") }, OnCopiedFileExists.Skip);
+
+        Assert.Equal(FileTaskState.Completed, result.State);
+        Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "out", "a.csv")));
         Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "out", "b.txt")));
     }
 }

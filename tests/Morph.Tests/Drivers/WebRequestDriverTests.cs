@@ -80,7 +80,7 @@ public class WebRequestDriverTests
     }
 
     /// <summary>
-    /// The driver saves a reply to a file: with no name in the step and none in the reply, the name is the
+    /// The driver, built as the engine builds it, saves a reply to a file: with no name in the step and none in the reply, the name is the
     /// URL's last segment, unescaped, after a random prefix; the folder holds only that file afterwards.
     /// </summary>
     [Fact]
@@ -105,7 +105,7 @@ public class WebRequestDriverTests
                 Path = "files/hello%20world.csv",
                 ResponseMode = new WebResponseModeSet.SaveToFile(folder, FSharpOption<string>.None),
             };
-            using var driver = new WebRequestDriver(new HttpClient(), new WebLocationDataConnector { BaseUrl = baseUrl });
+            using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl }, new WebRequestValidationContext());
 
             var fields = await driver.Execute(webRequest, new WebRequestValidationContext(), CancellationToken.None);
 
@@ -133,7 +133,7 @@ public class WebRequestDriverTests
             context.Response.StatusCode = 404;
             context.Response.Close();
         });
-        using var driver = new WebRequestDriver(new HttpClient(), new WebLocationDataConnector { BaseUrl = baseUrl });
+        using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl }, new WebRequestValidationContext());
 
         var error = await Assert.ThrowsAsync<Exception>(() => driver.Execute(
             new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "missing" },

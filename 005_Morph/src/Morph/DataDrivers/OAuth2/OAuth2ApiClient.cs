@@ -73,7 +73,7 @@ public class OAuth2ApiClient : BaseJsonApiClient
 
                 // For example, "abc:xyz" is UTF-8 encoded, then Base64 encoded, after the basic
                 // prefix.
-                string bt = $"{OAuthConstants.BasicAuthPrefix} {Convert.ToBase64String(Encoding.UTF8.GetBytes(value))}";
+                string bt = $"{OAuth2Constants.BasicAuthPrefix} {Convert.ToBase64String(Encoding.UTF8.GetBytes(value))}";
 
                 dictionary.Add(authorizationValue, bt);
             }
@@ -85,11 +85,11 @@ public class OAuth2ApiClient : BaseJsonApiClient
 
         var unauthorizedResult = await base.SendAsyncApiResult<TResult, TRequest>(httpMethod, url, requestDto, cancellationToken, null, dictionary);
 
-        if (unauthorizedResult.StatusCode == HttpStatusCode.Unauthorized)
+        if (unauthorizedResult.HttpStatusCode == HttpStatusCode.Unauthorized)
         {
             // Only a 401 that offers the Basic scheme in WWW-Authenticate yields null; callers
             // must handle a null result, while any other 401 is returned as is.
-            bool flag = unauthorizedResult.HttpResponseMessage.Headers.WwwAuthenticate?.Any((AuthenticationHeaderValue v) => string.Equals(v.Scheme, "Basic", StringComparison.OrdinalIgnoreCase)) ?? false;
+            bool flag = unauthorizedResult.HttpResponseHeaders?.Value.WwwAuthenticate?.Any((AuthenticationHeaderValue v) => string.Equals(v.Scheme, "Basic", StringComparison.OrdinalIgnoreCase)) ?? false;
 
             if (!flag)
             {

@@ -252,7 +252,7 @@ namespace Morph.DataDrivers.OAuth2
                 OAuth2SessionResult oAuth2SessionResult = await _oauth2AuthenticationApi
                     .HandleAuthorizeResponseAsync(
                         authorizeCodeFlowResponse,
-                        oAuth2AuthenticateSession.AuthorizeState,
+                        oAuth2AuthenticateSession.GetAuthorizeState(),
                         _oauth2Configuration.Parameters,
                         _cancellationToken,
                         true)

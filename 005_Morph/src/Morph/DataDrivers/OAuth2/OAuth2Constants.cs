@@ -34,6 +34,9 @@ public static class OAuth2Constants
     public const string RefreshToken = "refresh_token";
     public const string ClientCredentials = "client_credentials";
 
+    /// <summary>Authorization scheme of the client credentials sent to the token endpoint.</summary>
+    public const string BasicAuthPrefix = "Basic";
+
     /// <summary>Token type and authorization scheme of an access token.</summary>
     public const string Bearer = "Bearer";
 }
