@@ -5,6 +5,7 @@ using System.Text;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.OAuth2;
 using Morph.DataDrivers.WebRequests;
 using Xunit;
 using DriverWebRequest = Morph.DataDrivers.WebRequests.WebRequest;
@@ -141,5 +142,54 @@ public class WebRequestDriverTests
 
         await served;
         Assert.StartsWith("Web request failed with Error 404", error.Message);
+    }
+    /// <summary>
+    /// An OAuth2 web location with the client-credentials flow and no token yet: the driver first gets a token
+    /// from the token URL (client id and secret as Basic credentials, the grant in the form body), keeps it in
+    /// the connector, and sends the request with it as a Bearer token.
+    /// </summary>
+    [Fact]
+    public async Task Driver_gets_a_client_credentials_token_before_an_oauth2_request()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var token = await listener.GetContextAsync();
+            var tokenSeen = (token.Request.RawUrl, token.Request.Headers["Authorization"],
+                new StreamReader(token.Request.InputStream).ReadToEnd());
+            token.Response.ContentType = "application/json";
+            token.Response.OutputStream.Write(Encoding.UTF8.GetBytes(
+                "{\"access_token\":\"t-1\",\"token_type\":\"Bearer\",\"expires_in\":3600}"));
+            token.Response.Close();
+            var call = await listener.GetContextAsync();
+            var callSeen = (call.Request.RawUrl, call.Request.Headers["Authorization"]);
+            call.Response.Close();
+            return (tokenSeen, callSeen);
+        });
+        var connector = new WebLocationDataConnector
+        {
+            BaseUrl = baseUrl,
+            AuthenticationType = WebLocationAuthenticationType.OAuth2,
+            OAuth2Configuration = new OAuth2Configuration
+            {
+                OAuth2FlowType = OAuth2FlowType.ClientCredentials,
+                TokenUrl = "http://" + baseUrl.Replace("/api", "/token"),
+                ClientId = "id",
+                ClientSecret = "secret",
+            },
+        };
+        using var driver = WebRequestDriverBuilder.Build(connector, new WebRequestValidationContext());
+
+        await driver.Execute(new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" },
+            new WebRequestValidationContext(), CancellationToken.None);
+
+        var ((tokenUrl, basic, form), (callUrl, bearer)) = await served;
+        Assert.Equal("/token", tokenUrl);
+        Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("id:secret")), basic);
+        Assert.Contains("grant_type=client_credentials", form);
+        Assert.Equal("/api/items", callUrl);
+        Assert.Equal("Bearer t-1", bearer);
+        Assert.Equal("t-1", connector.OAuth2Session.AccessToken);
     }
 }

@@ -83,7 +83,10 @@ public class OAuth2ApiClient : BaseJsonApiClient
             }
         }
 
-        var unauthorizedResult = await base.SendAsyncApiResult<TResult, TRequest>(httpMethod, url, requestDto, cancellationToken, null, dictionary);
+        // The request goes out as the form fields its ToDictionary gives (a token endpoint takes
+        // application/x-www-form-urlencoded), not as the JSON the base client would make of it.
+        HttpContent formContent = requestDto != null ? new FormUrlEncodedContent(requestDto.ToDictionary()) : null;
+        var unauthorizedResult = await base.SendAsyncApiResult<TResult, HttpContent>(httpMethod, url, formContent, cancellationToken, null, dictionary);
 
         if (unauthorizedResult.HttpStatusCode == HttpStatusCode.Unauthorized)
         {
