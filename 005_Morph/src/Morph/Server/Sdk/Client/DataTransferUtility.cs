@@ -22,6 +22,12 @@ namespace Morph.Server.Sdk.Client
             this.spaceName = spaceName;
         }
 
+        /// <summary>The space is the one the session was opened for.</summary>
+        public DataTransferUtility(IMorphServerApiClient apiClient, ApiSession apiSession)
+            : this(apiClient, apiSession, apiSession?.SpaceName)
+        {
+        }
+
         /// <summary>
         /// Downloads a space file into a local file, replacing it when it exists. The client's streaming call has
         /// no compressed form, so <paramref name="compressionEnabled"/> does not change what is transferred.
