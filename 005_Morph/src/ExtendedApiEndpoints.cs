@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
-using Morph.DataDrivers.EasyMorphWebApi.Helpers;
 using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
 using Morph.Server.Sdk.Client;

@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Accounting;
 using static Morph.CSContracts.Actions.ServerUserDefinition;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.Boards.Issues;

@@ -1,5 +1,3 @@
-using Morph.CSContracts.ClientAuthentication;
-using Morph.DataDrivers.ExtendedMorphSdk.Model.DynamicLicenses;
 
 namespace Morph.DataDrivers.ExtendedMorphSdk.Model;
 

@@ -16,23 +16,26 @@ namespace Morph.Server.Sdk.Client
     {
         HttpClient HttpClient { get; }
 
-        Task<ApiResult<TResult>> GetAsync<TResult>(string url, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> GetAsync<TResult>(string url, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 
-        Task<ApiResult<TResult>> PostAsync<TModel, TResult>(string url, TModel model, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> PostAsync<TModel, TResult>(string url, TModel model, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 
-        Task<ApiResult<TResult>> PutAsync<TModel, TResult>(string url, TModel model, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> PutAsync<TModel, TResult>(string url, TModel model, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 
-        Task<ApiResult<TResult>> DeleteAsync<TResult>(string url, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> DeleteAsync<TResult>(string url, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 
-        Task<ApiResult<TResult>> HeadAsync<TResult>(string url, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> HeadAsync<TResult>(string url, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 
         /// <summary>Opens a file the server sends; the caller owns (and disposes) the stream of the result.</summary>
-        Task<ApiResult<FetchFileStreamData>> RetrieveFileGetAsync(string url, NameValueCollection query, HeadersCollection headersCollection, Action<FileTransferProgressEventArgs> onReceiveProgress, CancellationToken cancellationToken);
+        Task<ApiResult<FetchFileStreamData>> RetrieveFileGetAsync(string url, NameValueCollection query, HeadersCollection headers, Action<FileTransferProgressEventArgs> onReceiveProgress, CancellationToken cancellationToken);
 
         /// <summary>Sends a file as a multipart form (one part named "files").</summary>
-        Task<ApiResult<TResult>> PostFileStreamAsync<TResult>(string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headersCollection, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> PostFileStreamAsync<TResult>(string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headers, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken);
 
         /// <summary>Sends a file whose body a callback writes while the request goes out.</summary>
-        Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken);
+        Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
+
+        /// <summary>Pushes a file as PushStreamAsync does, with one more form field (a model sent as JSON) before it.</summary>
+        Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headers, FormValueData formValue, CancellationToken cancellationToken);
     }
 }

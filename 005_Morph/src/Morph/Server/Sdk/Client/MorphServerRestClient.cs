@@ -109,6 +109,9 @@ namespace Morph.Server.Sdk.Client
         }
 
         public Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken)
+            => PushStreamAsync<TResult>(httpMethod, url, pushFileStreamData, query, headersCollection, null, cancellationToken);
+
+        public Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headersCollection, FormValueData formValue, CancellationToken cancellationToken)
         {
             if (pushFileStreamData == null)
             {
@@ -117,6 +120,14 @@ namespace Morph.Server.Sdk.Client
             var pushContent = new PushStreamContent(pushFileStreamData.PushCallback, cancellationToken);
             pushContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             var form = new MultipartFormDataContent();
+            if (formValue != null)
+            {
+                var valueContent = SerializeModel(formValue.Value);
+                if (valueContent != null)
+                {
+                    form.Add(valueContent, formValue.Name);
+                }
+            }
             form.Add(pushContent, "files", pushFileStreamData.FileName ?? "file");
             var headers = new HeadersCollection();
             headers.AddRange(headersCollection);

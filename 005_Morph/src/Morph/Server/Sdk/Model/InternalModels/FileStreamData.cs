@@ -45,6 +45,22 @@ namespace Morph.Server.Sdk.Model.InternalModels
         public long Length { get; }
     }
 
+    /// <summary>A named form field sent beside a pushed file; the value is a model the REST client serializes as JSON.</summary>
+    public sealed class FormValueData
+    {
+        private FormValueData(string name, object value)
+        {
+            Name = name ?? throw new ArgumentNullException(nameof(name));
+            Value = value;
+        }
+
+        public string Name { get; }
+
+        public object Value { get; }
+
+        public static FormValueData OfDto(string name, object dto) => new FormValueData(name, dto);
+    }
+
     /// <summary>Writes the body of an upload into the request stream, as the data is made.</summary>
     public delegate Task PushStreamCallback(Stream stream, CancellationToken cancellationToken);
 

@@ -1,0 +1,161 @@
+/// <summary>
+/// URL segments of the server calls that ExtendedApiEndpoints joins (relative to the REST client's
+/// api/v1/ root). The values follow the server's own routes; a segment the server does not have a
+/// route for is marked as such.
+/// </summary>
+internal static class Routes
+{
+	// The REST client already sends everything under api/v1/, so "Api" adds nothing.
+	public const string Api = "";
+
+	public const string Space = "space";
+
+	public const string Admin = "api-server";
+	public const string ApiServerEndpoints = "endpoints";
+	public const string Samples = "request-samples";
+	public const string Recall = "items";
+
+	public const string Auth = "auth";
+	// No server route yet: device sign-in segments.
+	public const string WebAuthDeviceAuthRequest = "device/request";
+	public const string WebAuthDeviceAuthResultCheck = "device/result";
+	public const string WebAuthDeviceAuthCancel = "device/cancel";
+	// No server route yet: the identity provider list.
+	public const string WebIdPList = "auth/idp-list";
+
+	public const string License = "dynamicLicenses";
+	public const string ObtainLicense = "obtainLicense";
+	public const string PreviewLicense = "previewLicense";
+
+	public const string Boards = "boards";
+	public const string Item = "item";
+	public const string Items = "directory";
+	public const string ByCode = "name";
+	public const string FreeBoardCode = "code";
+	public const string Lists = "list";
+	public const string List = "list";
+	// No server route yet: board attachments and raw reads.
+	public const string Attachments = "attachments";
+	public const string FileContent = "content";
+	public const string FileStream = "stream";
+	public const string Raw = "raw";
+	public const string ByKey = "key";
+
+	public const string Catalog = "catalog";
+	public const string GetItemByPath = "resolve";
+	public const string Search = "find";
+	public const string MoveItem = "move";
+	public const string RenameItem = "rename";
+	public const string Evaluate = "evaluate";
+	public const string Parameters = "parameters";
+	public const string Projects = "project";
+	public const string Info = "getParameters";
+	public const string Download = "staticFile";
+	public const string InputDatasetUpload = "input-dataset";
+	public const string SpaceFileUpload = "from-space-file";
+	// No server route yet: an input dataset made from a result.
+	public const string ResultUpload = "from-result";
+	// No server route yet under api/v1: the catalog's file store.
+	public const string CatalogFiles = "catalog-files";
+	public const string Files = "files";
+
+	public const string Computations = "computations";
+	public const string Start = "start";
+	public const string Folders = "catalog-command";
+	public const string Active = "my";
+	public const string Needed = "extended";
+
+	public const string ComputedMetric = "metrics";
+	public const string ComputedState = "states";
+	public const string New = "previewItem";
+	public const string Value = "value";
+	public const string Increment = "incrementValue";
+	public const string StateMeanings = "meanings";
+
+	public const string CatalogValues = "mutable";
+	public const string SnapshotView = "snapshot";
+
+	public const string SharedMemory = "sharedmemory";
+	public const string Counters = "number";
+	public const string Next = "increment";
+	public const string SharedMemoryValues = "sharedmemory";
+
+	public const string SharedConnectors = "connectors";
+	public const string Delete = "delete";
+	public const string ValidatePassword = "validateWritePassword";
+	// No server route yet: changing a shared connector's write password.
+	public const string ChangeSecret = "changeWritePassword";
+
+	public const string Issues = "issues";
+	public const string ByBoard = "board";
+	public const string ForwardIssue = "forward";
+	public const string SystemState = "setSystemState";
+	public const string Settings = "settings";
+
+	public const string Uploads = "uploads";
+	public const string Contexts = "context";
+	public const string Upload = "slot";
+	public const string UploadedFiles = "file";
+
+	// No server route yet: dataset append and device management.
+	public const string Datasets = "datasets";
+	public const string Append = "append";
+	public const string Devices = "devices";
+
+	public const string UsersDirectory = "users-directory";
+	public const string UsersSearch = "search";
+	public const string UsersItem = "lookup";
+
+	public const string WebHooks = "gateway";
+	public const string WebHooksV1 = "messages";
+	public const string WebHookGetMessages = "retrieve";
+	public const string WebHookAcknowledgeMessages = "acknowledge";
+
+	public const string Time = "server/time";
+}
+
+/// <summary>
+/// Query parameter and header names of the server calls that ExtendedApiEndpoints makes, as the
+/// server reads them.
+/// </summary>
+internal static class ParameterNames
+{
+	public const string ValueSeparator = ",";
+	public const string TrueValue = "true";
+
+	public const string Offset = "offset";
+	public const string Limit = "limit";
+	public const string Cursor = "cursor";
+	public const string Segments = "include";
+	public const string Needed = "needed";
+	public const string ItemId = "id";
+	public const string Path = "path";
+	public const string Target = "to";
+	public const string OnConflict = "ifExists";
+	public const string ParentItemId = "parentId";
+	public const string Recursive = "recursive";
+	public const string Metadata = "fetch";
+	public const string IncludeChildren = "directories";
+	public const string IncludeDatasetSchema = "related";
+	public const string IncludeItemAttributes = "modules";
+	public const string IncludeValues = "metricValues";
+	public const string Search = "q";
+	public const string Tag = "require";
+	public const string Type = "type";
+	public const string ScopeType = "scope";
+	public const string ScopeId = "directoryId";
+	public const string ExactMatch = "exact";
+	public const string FileName = "fileName";
+	public const string IncludeArchived = "includeArchived";
+	public const string IncludeClosed = "includeClosed";
+	public const string IncludeDeleted = "includeDeleted";
+	public const string IgnorePreviousValue = "ignorePreviousValue";
+	public const string AppendDefinition = "definition";
+
+	public const string ApiVersionHeader = "X-Api-Version";
+	public const string ApiVersionV6 = "6";
+	public const string LockExpiration = "X-Lock-Expiration";
+	public const string FileIdHeader = "X-File-Id";
+	public const string FileNameHeader = "X-File-Name";
+	public const string DomainUsername = "X-ClientIdentity";
+}
