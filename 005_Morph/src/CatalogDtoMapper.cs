@@ -16,7 +16,6 @@ using Morph.DataDrivers.ExtendedMorphSdk.Exceptions;
 using Morph.DataDrivers.ExtendedMorphSdk.Mappers;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
 using Morph.CSContracts.Analysis;
-using Morph.Converters.Query;
 
 
 internal static partial class CatalogDtoMapper
