@@ -147,8 +147,10 @@ internal static class ParameterNames
 	public const string ExactMatch = "exact";
 	public const string FileName = "fileName";
 	public const string IncludeArchived = "includeArchived";
-	public const string IncludeClosed = "includeClosed";
-	public const string IncludeDeleted = "includeDeleted";
+	// The issue list sends its three flags in these slots; the server reads them as the active
+	// and snoozed flags beside includeArchived.
+	public const string IncludeClosed = "includeActive";
+	public const string IncludeDeleted = "includeSnoozed";
 	public const string IgnorePreviousValue = "ignorePreviousValue";
 	public const string AppendDefinition = "definition";
 

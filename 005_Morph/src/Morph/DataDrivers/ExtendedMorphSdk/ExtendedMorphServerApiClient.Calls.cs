@@ -267,5 +267,58 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			return Call(session, (s, t) => restAdapter.SearchCatalog(s, spaceName, protectionOtpToken, searchText, shouldEqual, null, false, searchOptions.ParentDirectory, true, start, limit, t),
 				dto => (CatalogDtoMapper.MapSearchResults(dto), !dto.HasMore), cancellationToken);
 		}
+
+		public Task<FSharpResult<DiscoveredServerUser, Exception>> LookupUser(ApiSession session, string userId, CancellationToken cancellationToken) =>
+			Call(session, (s, t) => restAdapter.GetUserDirectoryItem(s, protectionOtpToken, userId, t), DiscoveredServerUserMapper.ToDiscoveredServerUser, cancellationToken);
+
+		// Shared memory
+
+		public Task<FSharpResult<Morph.FSContracts.Cell, Exception>> SharedMemoryIncrement(ApiSession session, string spaceName, string key, decimal value, MissingKeyBehavior missingKeyBehavior, CancellationToken cancellationToken)
+		{
+			var request = new IncrementSharedMemoryValueDto
+			{
+				Key = key,
+				Value = value,
+				MissingKeyBehavior = missingKeyBehavior.ToString()
+			};
+			return Call(session, (s, t) => restAdapter.IncrementSharedMemoryValue(s, spaceName, protectionOtpToken, MutableStateLockTime, request, t),
+				dto => dto.Value.HasValue ? Morph.FSContracts.Cell.NewNumber(dto.Value.Value) : Morph.FSContracts.Cell.Nothing, cancellationToken);
+		}
+
+		public Task<FSharpResult<List<SharedMemoryListRecord>, Exception>> SharedMemoryRecallList(ApiSession session, string spaceName, string[] keys, SharedMemoryRecallKeyNotFoundOption keyNotFoundOption, CancellationToken cancellationToken)
+		{
+			var request = new SharedMemoryRecallListRequestDto
+			{
+				Keys = keys,
+				KeyNotFoundOption = keyNotFoundOption.ToString()
+			};
+			return Call(session, (s, t) => restAdapter.GetSharedMemoryRecallList(s, spaceName, protectionOtpToken, request, t),
+				dto => dto.Items.Select(item => new SharedMemoryListRecord(item.Key, ToCell(item.Value), item.Author, item.Modified)).ToList(), cancellationToken);
+		}
+
+		/// <summary>
+		/// A shared memory value as the server sends it: the type code names the cell kind and the
+		/// contents hold its text, numbers in invariant culture. A missing value is an empty cell.
+		/// </summary>
+		private static Morph.FSContracts.Cell ToCell(SharedMemoryValueDto value)
+		{
+			if (value == null)
+			{
+				return Morph.FSContracts.Cell.Nothing;
+			}
+			switch (value.TypeCode)
+			{
+				case SharedMemoryValueDto.TypeCodes.Number:
+					return Morph.FSContracts.Cell.NewNumber(decimal.Parse(value.Contents, System.Globalization.NumberStyles.Number | System.Globalization.NumberStyles.AllowExponent, System.Globalization.CultureInfo.InvariantCulture));
+				case SharedMemoryValueDto.TypeCodes.Boolean:
+					return Morph.FSContracts.Cell.NewBoolean(bool.Parse(value.Contents));
+				case SharedMemoryValueDto.TypeCodes.Text:
+					return Morph.FSContracts.Cell.NewText(value.Contents ?? string.Empty);
+				case SharedMemoryValueDto.TypeCodes.Error:
+					return Morph.FSContracts.Cell.NewError(value.Contents ?? string.Empty);
+				default:
+					return Morph.FSContracts.Cell.Nothing;
+			}
+		}
 	}
 }
