@@ -73,6 +73,19 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 		public Task<FSharpResult<int, Exception>> SharedConnectorsChangeWritePasswordAsync(ApiSession session, string spaceName, SharedConnectorChangeWritePasswordRequest request, CancellationToken cancellationToken) =>
 			Call(session, (s, t) => restAdapter.ChangeSharedConnectorWritePassword(s, spaceName, protectionOtpToken, SharedConnectorMapper.ToChangeWritePasswordRequestDto(request), t), _ => 1, cancellationToken);
 
+		public Task<FSharpResult<SharedConnectorsGetListV6Response, Exception>> SharedConnectorsGetListV6Async(ApiSession session, string spaceName, CancellationToken cancellationToken) =>
+			Call(session, (s, t) => restAdapter.GetSharedConnectorsV6(s, spaceName, protectionOtpToken, t), SharedConnectorMapper2.ToResponseModel, cancellationToken);
+
+		public Task<FSharpResult<SharedConnectorV6, Exception>> SharedConnectorUpdateV6Async(ApiSession session, string spaceName, Guid recordId, SharedConnectorUpdateRequestV6 request, CancellationToken cancellationToken) =>
+			Call(session, (s, t) => restAdapter.UpdateSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorMapper2.ToUpdateRequestDto(request), t), SharedConnectorMapper2.ToConnectorModel, cancellationToken);
+
+		public Task<FSharpResult<SharedConnectorV6, Exception>> SharedConnectorCreateV6Async(ApiSession session, string spaceName, SharedConnectorCreateRequestV6 request, CancellationToken cancellationToken) =>
+			Call(session, (s, t) => restAdapter.CreateSharedConnectorV6(s, spaceName, protectionOtpToken, SharedConnectorMapper2.ToCreateRequestDto(request), t), SharedConnectorMapper2.ToConnectorModel, cancellationToken);
+
+		/// <summary>The server answers with no content; success carries 1, the one record deleted.</summary>
+		public Task<FSharpResult<int, Exception>> SharedConnectorDeleteV6Async(ApiSession session, string spaceName, Guid recordId, SharedConnectorDeleteRequestV6 request, CancellationToken cancellationToken) =>
+			Call(session, (s, t) => restAdapter.DeleteSharedConnectorV6(s, spaceName, protectionOtpToken, recordId, SharedConnectorMapper2.ToDeleteRequestDto(request), t), _ => 1, cancellationToken);
+
 		// Mutable states
 
 		public Task<FSharpResult<(List<Tuple<MutableStateCompositeKey, MutableState>> states, bool isLastPortion), Exception>> MutableStateGetListAsync(ApiSession session, string spaceName, Guid connectorId, string typeId, string dynamicIdPrefix, int start, int limit, CancellationToken cancellationToken) =>
@@ -184,6 +197,42 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 
 		public Task<FSharpResult<bool, Exception>> Debug_DeleteIssue(ApiSession session, string spaceName, Guid issueId, CancellationToken cancellationToken) =>
 			Call(session, (s, t) => restAdapter.TryDeleteIssue(s, spaceName, protectionOtpToken, issueId, t), deleted => deleted, cancellationToken);
+
+		public Task<FSharpResult<Issue, Exception>> CreateIssue(ApiSession session, string spaceName, CreateIssueRequest request, CancellationToken cancellationToken)
+		{
+			var dto = new CreateIssueRequestDto
+			{
+				Title = request.Title,
+				Description = request.Description,
+				BoardId = request.BoardId,
+				TypeId = request.IssueType?.Id,
+				StateId = request.State?.Id,
+				AutoArchiveDate = request.AutoArchiveDate?.ToUniversalTime().ToString("s", System.Globalization.CultureInfo.InvariantCulture),
+				Assignee = request.Assignee == null ? null : IssueMapper.ToSetAssigneeDto(request.Assignee),
+				DueDateLocal = request.DueDateLocal?.ToString("s", System.Globalization.CultureInfo.InvariantCulture),
+				IdempotencyKey = request.IdempotencyKey,
+				Attachments = request.Attachments?.Select(IssueMapper.FromSetAttachmentRequest).ToList() ?? new List<IssueAttachmentDto>(),
+				CustomProperties = request.CustomProperties?.Select(IssueMapper.FromCustomProperty).ToList() ?? new List<IssueCustomPropertyDto>()
+			};
+			return Call(session, (s, t) => restAdapter.CreateIssue(s, spaceName, protectionOtpToken, dto, t), IssueMapper.ToIssue, cancellationToken);
+		}
+
+		public Task<FSharpResult<Issue, Exception>> UpdateIssue(ApiSession session, string spaceName, UpdateIssueRequest request, CancellationToken cancellationToken)
+		{
+			var dto = new UpdateIssueRequestDto
+			{
+				Title = request.Title,
+				Description = request.Description,
+				TypeId = request.Type?.Id,
+				StateId = request.State?.Id,
+				SystemState = IssueMapper.FromSystemState(request.SystemState),
+				Assignee = request.Assignee == null ? null : IssueMapper.ToSetAssigneeDto(request.Assignee),
+				DueDateLocal = request.DueDateLocal?.ToString("s", System.Globalization.CultureInfo.InvariantCulture),
+				Attachments = request.Attachments?.Select(IssueMapper.FromSetAttachmentRequest).ToList() ?? new List<IssueAttachmentDto>(),
+				CustomProperties = request.CustomProperties?.Select(IssueMapper.FromCustomProperty).ToList() ?? new List<IssueCustomPropertyDto>()
+			};
+			return Call(session, (s, t) => restAdapter.UpdateIssue(s, spaceName, protectionOtpToken, request.Slug, dto, t), IssueMapper.ToIssue, cancellationToken);
+		}
 
 		// Computations
 
@@ -319,6 +368,16 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 				default:
 					return Morph.FSContracts.Cell.Nothing;
 			}
+		}
+
+		public Task<FSharpResult<Morph.FSContracts.WebHookGetMessagesResponse, Exception>> GatewayGetMessagesAsync(Morph.FSContracts.WebHookGetMessagesRequest getMessagesRequest, Morph.FSContracts.GatewayEndpointLink gatewayEndpointLink, CancellationToken cancellationToken)
+		{
+			if (getMessagesRequest == null)
+			{
+				throw new ArgumentNullException(nameof(getMessagesRequest));
+			}
+			WebHookGetMessagesRequestDto request = WebHookDtoMapper.ToGetMessagesRequestDto(getMessagesRequest, gatewayEndpointLink);
+			return WrappedNoSession(t => ToResult(restAdapter.GetWebHookMessages(protectionOtpToken, request, t), WebHookDtoMapper.ToGetMessagesResponse), cancellationToken, OperationType.ShortOperation);
 		}
 	}
 }
