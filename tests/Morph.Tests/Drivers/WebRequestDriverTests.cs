@@ -2,8 +2,10 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.OAuth2;
 using Morph.DataDrivers.WebRequests;
 using Xunit;
 using DriverWebRequest = Morph.DataDrivers.WebRequests.WebRequest;
@@ -68,5 +70,126 @@ public class WebRequestDriverTests
         Assert.Equal("one", locationHeader);
         Assert.Equal("Morph/4.0", userAgent);
         Assert.Equal("{\"ok\":1}", await response.Content.ReadAsStringAsync());
+    }
+    private static (HttpListener listener, string baseUrl) Listen()
+    {
+        var port = FreePort();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        return (listener, $"127.0.0.1:{port}/api");
+    }
+
+    /// <summary>
+    /// The driver, built as the engine builds it, saves a reply to a file: with no name in the step and none in the reply, the name is the
+    /// URL's last segment, unescaped, after a random prefix; the folder holds only that file afterwards.
+    /// </summary>
+    [Fact]
+    public async Task Driver_saves_the_reply_under_the_url_file_name()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "morph-web-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try
+        {
+            var (listener, baseUrl) = Listen();
+            using var _ = listener;
+            var served = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("a,b\n1,2\n"));
+                context.Response.Close();
+                return context.Request.RawUrl;
+            });
+            var webRequest = new DriverWebRequest
+            {
+                HttpMethod = WebRequestMethod.Get,
+                Path = "files/hello%20world.csv",
+                ResponseMode = new WebResponseModeSet.SaveToFile(folder, FSharpOption<string>.None),
+            };
+            using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl }, new WebRequestValidationContext());
+
+            var fields = await driver.Execute(webRequest, new WebRequestValidationContext(), CancellationToken.None);
+
+            Assert.Equal("/api/files/hello%20world.csv", await served);
+            Assert.Empty(fields);
+            var saved = Assert.Single(Directory.GetFiles(folder));
+            Assert.Matches("^[0-9a-f]{32}_hello world\\.csv$", Path.GetFileName(saved));
+            Assert.Equal("a,b\n1,2\n", File.ReadAllText(saved));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>A failing status ends a step whose reply is ignored.</summary>
+    [Fact]
+    public async Task Driver_fails_on_an_error_status_when_the_reply_is_ignored()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.StatusCode = 404;
+            context.Response.Close();
+        });
+        using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl }, new WebRequestValidationContext());
+
+        var error = await Assert.ThrowsAsync<Exception>(() => driver.Execute(
+            new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "missing" },
+            new WebRequestValidationContext(), CancellationToken.None));
+
+        await served;
+        Assert.StartsWith("Web request failed with Error 404", error.Message);
+    }
+    /// <summary>
+    /// An OAuth2 web location with the client-credentials flow and no token yet: the driver first gets a token
+    /// from the token URL (client id and secret as Basic credentials, the grant in the form body), keeps it in
+    /// the connector, and sends the request with it as a Bearer token.
+    /// </summary>
+    [Fact]
+    public async Task Driver_gets_a_client_credentials_token_before_an_oauth2_request()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var token = await listener.GetContextAsync();
+            var tokenSeen = (token.Request.RawUrl, token.Request.Headers["Authorization"],
+                new StreamReader(token.Request.InputStream).ReadToEnd());
+            token.Response.ContentType = "application/json";
+            token.Response.OutputStream.Write(Encoding.UTF8.GetBytes(
+                "{\"access_token\":\"t-1\",\"token_type\":\"Bearer\",\"expires_in\":3600}"));
+            token.Response.Close();
+            var call = await listener.GetContextAsync();
+            var callSeen = (call.Request.RawUrl, call.Request.Headers["Authorization"]);
+            call.Response.Close();
+            return (tokenSeen, callSeen);
+        });
+        var connector = new WebLocationDataConnector
+        {
+            BaseUrl = baseUrl,
+            AuthenticationType = WebLocationAuthenticationType.OAuth2,
+            OAuth2Configuration = new OAuth2Configuration
+            {
+                OAuth2FlowType = OAuth2FlowType.ClientCredentials,
+                TokenUrl = "http://" + baseUrl.Replace("/api", "/token"),
+                ClientId = "id",
+                ClientSecret = "secret",
+            },
+        };
+        using var driver = WebRequestDriverBuilder.Build(connector, new WebRequestValidationContext());
+
+        await driver.Execute(new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" },
+            new WebRequestValidationContext(), CancellationToken.None);
+
+        var ((tokenUrl, basic, form), (callUrl, bearer)) = await served;
+        Assert.Equal("/token", tokenUrl);
+        Assert.Equal("Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("id:secret")), basic);
+        Assert.Contains("grant_type=client_credentials", form);
+        Assert.Equal("/api/items", callUrl);
+        Assert.Equal("Bearer t-1", bearer);
+        Assert.Equal("t-1", connector.OAuth2Session.AccessToken);
     }
 }
