@@ -21,6 +21,24 @@ namespace Morph.CSContracts
             AddAsFileSystemObjectToDocumentation(p, fileSystemObjectTypeName);
         }
 
+        /// <summary>
+        /// The text as the documentation shows it, in the form TypifiedNamedValue.ToString(wrap,
+        /// firstValueText) gives: the literal text between two wraps, the parameter name in curly
+        /// braces, or firstValueText and the column name in brackets.
+        /// </summary>
+        public string ToString(string wrap, string firstValueText)
+        {
+            switch (Type)
+            {
+                case TypifiedTextType.Parameter:
+                    return "{" + Value + "}";
+                case TypifiedTextType.FirstValue:
+                    return firstValueText + "[" + Value + "]";
+                default:
+                    return (wrap ?? string.Empty) + Value + (wrap ?? string.Empty);
+            }
+        }
+
         private void AddAsFileSystemObjectToDocumentation(Paragraph p, string fileSystemObjectTypeName)
         {
             if (!string.IsNullOrEmpty(fileSystemObjectTypeName))

@@ -103,19 +103,19 @@ namespace Morph.CSContracts.Actions
 				case ServerUserDefinitionType.Explicit:
 					return true;
 				case ServerUserDefinitionType.Parameter:
-					return res.ValidateRequiredParameterProperty(ParameterName,
+					return ValidationUtil.ValidateRequiredParameterProperty(res, ParameterName,
 						"Specify server user as parameter name", parameters);
 				case ServerUserDefinitionType.FirstValue:
-					if (!res.ValidateRequiredStringProperty(ColumnName, "Specify column name for server username",
+					if (!ValidationUtil.ValidateRequiredStringProperty(res, ColumnName, "Specify column name for server username",
 						false))
 					{
 						return false;
 					}
 					// Column existence is checked only against a calculated dataset. Its error
 					// goes into res; the return value reflects only the required-name check.
-					if (metaDataset.IsCalculated())
+					if (MetaDataset.IsCalculated(metaDataset))
 					{
-						res.ValidateColumnExistence(metaDataset.Dataset, ColumnName);
+						ValidationUtil.ValidateColumnExistence(res, metaDataset.Dataset, ColumnName);
 					}
 					break;
 			}
@@ -251,7 +251,7 @@ namespace Morph.CSContracts.Actions
 				case ServerUserDefinitionType.FirstValue:
 					if (!string.IsNullOrEmpty(ColumnName))
 					{
-						var cell = metaDataset.GetFirstValue(ColumnName);
+						var cell = MetaDataset.GetFirstValue(metaDataset, ColumnName);
 						// An empty first cell gives an empty username instead of an exception.
 						userName = cell.IsNothing ? string.Empty : cell.ToString();
 					}

@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Commands
     /// Shared base for issue steps. The defaults collect nothing and add no validation errors;
     /// subclasses supply the description, documentation, persistence and cloning.
     /// </summary>
-    public abstract class IssueCommandBase : IActionCommand
+    public abstract partial class IssueCommandBase : IActionCommand
     {
         private IssueCommandAction _action;
 

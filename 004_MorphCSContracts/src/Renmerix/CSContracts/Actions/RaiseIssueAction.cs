@@ -131,8 +131,8 @@ public class RaiseIssueAction : ActionBase {
 		} else
 			Assignee = ServerUserDefinition.None;
 
-		// The attribute must be present, but an empty description is accepted.
-		IssueDescription = XmlUtil.GetXAttributeValue(data, "IssueDescription", isMandatory: true, isEmptyStringMandatory: false);
+		// A missing attribute gives null; an empty description is accepted.
+		IssueDescription = XmlUtil.GetXAttributeValue(data, "IssueDescription", returnEmptyStringIfNotFound: false);
 		AddFirstRowBelowDescription = XmlUtil.GetXAttributeBoolValue(data, nameof(AddFirstRowBelowDescription), false);
 		UseDueDate = XmlUtil.GetXAttributeBoolValue(data, nameof(UseDueDate), false);
 		// Save writes DueDate only when UseDueDate is set and DueDate has a value. This read
@@ -144,9 +144,9 @@ public class RaiseIssueAction : ActionBase {
 		RaiseAlreadyOpenIssueOption = XmlUtil.GetXAttributeEnumValue(data, nameof(RaiseAlreadyOpenIssueOption), CSContracts.RaiseAlreadyOpenIssueOption.No);
 		if(RaiseAlreadyOpenIssueOption == RaiseAlreadyOpenIssueOption.UseIdempotencyKey)
 			IdempotencyKey.Read(data.Element(nameof(IdempotencyKey)));
-		// Mandatory attribute. It replaces the key generated in the constructor, so a reloaded
-		// action keeps its original instance key.
-		idempotencyKeyForActionInstance = XmlUtil.GetXAttributeValue(data, nameof(idempotencyKeyForActionInstance), isMandatory: true, isEmptyStringMandatory: false);
+		// It replaces the key generated in the constructor, so a reloaded action keeps its
+		// original instance key (null when the attribute is missing).
+		idempotencyKeyForActionInstance = XmlUtil.GetXAttributeValue(data, nameof(idempotencyKeyForActionInstance), returnEmptyStringIfNotFound: false);
 	}
 
 	public override XElement Save(string name) {

@@ -5,6 +5,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Management.Automation;
+using LanguagePrimitives = Microsoft.FSharp.Core.LanguagePrimitives;
 using System.Runtime.CompilerServices;
 
 namespace Morph.Engine.RunSession
