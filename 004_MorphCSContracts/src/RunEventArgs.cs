@@ -41,6 +41,9 @@ namespace Morph.CSContracts
         }
 
         public string Status { get; }
+
+        /// <summary>Whether the client is to show the status as a notification as well.</summary>
+        public bool ShowNotification { get; set; }
     }
 
     /// <summary>

@@ -8,6 +8,7 @@ using Morph.DataServices;
 using Morph.DataServices.Aux;
 using Morph.Engine;
 using Morph.FSContracts;
+using RowGrouping = Morph.DataServices.RowGrouping;
 
 internal static class ActionColumnBuilder
 {

@@ -9,7 +9,7 @@ using Microsoft.FSharp.Core;
 /// </summary>
 [CompilationMapping(SourceConstructFlags.ObjectType)]
 [Serializable]
-internal sealed class MappedProgress<T0, T1> : IProgress<T0>
+internal sealed partial class MappedProgress<T0, T1> : IProgress<T0>
 {
   internal IProgress<T1> Target;
   internal FSharpFunc<T0, T1> Mapper;

@@ -106,7 +106,7 @@ internal sealed class RunSession2
     {
         switch (action.WarningMode)
         {
-            case WarningMode.Warn:
+            case WarningMode.Show:
             case WarningMode.Fail:
                 Warning[] warnings = result.CollectAllWarnings(Location.Of(action), ContextName);
                 if (ArrayModule.IsEmpty(warnings))
@@ -127,7 +127,7 @@ internal sealed class RunSession2
                 }
                 action.RunWarnings = warnings;
                 return;
-            case WarningMode.Ignore:
+            case WarningMode.Suppress:
                 return;
             default:
                 Helper.systemfail<Unit>(StringLookup.LookupString(-1667727780));

@@ -7,6 +7,7 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Actions;
 using Morph.DataServices;
 using Morph.FSContracts;
+using RowGrouping = Morph.DataServices.RowGrouping;
 
 namespace Morph.Engine
 {
