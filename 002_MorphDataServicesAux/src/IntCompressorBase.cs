@@ -39,7 +39,11 @@ public abstract class IntCompressorBase {
 		/// <summary>As Trim: the count stays, the words are cut to it.</summary>
 		LengthPreservingShortening,
 		/// <summary>As Trim, the width being the one of the vocabulary's largest index (maxInt).</summary>
-		ExactlyVocabulary
+		ExactlyVocabulary,
+		/// <summary>As Trim: the words are cut to what the values need at the width of the largest value added.</summary>
+		TrimToLargestPositiveValue,
+		/// <summary>NoTrim under the name some callers use.</summary>
+		NoTrimming = NoTrim
 	}
 
 	protected struct StagingBuffer {

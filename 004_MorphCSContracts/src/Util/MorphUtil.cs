@@ -107,5 +107,14 @@ namespace Morph.CSContracts.Util
             }
             return false;
         }
+
+        /// <summary>
+        /// name made a clean column name (Sanitizer.sanitizeColumnName) and then, when it stands among
+        /// existingNames, given a number suffix until it does not (Sanitizer.Deduplicate).
+        /// </summary>
+        public static string SanitizeColumnName(string name, IEnumerable<string> existingNames)
+        {
+            return Morph.DataServices.Sanitizer.Deduplicate(existingNames, Morph.DataServices.Sanitizer.sanitizeColumnName(name));
+        }
     }
 }
