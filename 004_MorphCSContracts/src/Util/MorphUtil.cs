@@ -123,5 +123,14 @@ namespace Morph.CSContracts.Util
                 .Where(name => MetaDataset.Contains(second, name))
                 .Select(name => new Actions.NamePair(name, name)));
         }
+
+        /// <summary>
+        /// name made a clean column name (Sanitizer.sanitizeColumnName) and then, when it stands among
+        /// existingNames, given a number suffix until it does not (Sanitizer.Deduplicate).
+        /// </summary>
+        public static string SanitizeColumnName(string name, IEnumerable<string> existingNames)
+        {
+            return Morph.DataServices.Sanitizer.Deduplicate(existingNames, Morph.DataServices.Sanitizer.sanitizeColumnName(name));
+        }
     }
 }
