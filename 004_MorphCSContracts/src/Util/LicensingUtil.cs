@@ -49,5 +49,39 @@ namespace Morph.CSContracts.Util
                 campaign,
                 Environment.MachineName));
         }
+
+        /// <summary>
+        /// Reads a licence key file: the path as given, and the key text, or why it could not be read (a file
+        /// not of the licence key extension, ".key"; a file that is not there; a file that cannot be read).
+        /// </summary>
+        public static ValueTuple<string, KeyFileResult> LoadLicenseFromFile(string path)
+        {
+            KeyFileResult result;
+            if (!string.Equals(Path.GetExtension(path), LicenseKeyFileExtension, StringComparison.OrdinalIgnoreCase))
+            {
+                result = KeyFileResult.NewFileError(KeyFileError.WrongExtension);
+            }
+            else if (!File.Exists(path))
+            {
+                result = KeyFileResult.NewFileError(KeyFileError.Missing);
+            }
+            else
+            {
+                try
+                {
+                    result = KeyFileResult.NewKeyData(File.ReadAllText(path));
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is System.Security.SecurityException)
+                {
+                    result = KeyFileResult.NewFileError(KeyFileError.NewNotAccessible(e));
+                }
+            }
+            return new ValueTuple<string, KeyFileResult>(path, result);
+        }
+
+        /// <summary>
+        /// The extension of licence key files (the desktop's licence manager saves keys as "License_*.key").
+        /// </summary>
+        private const string LicenseKeyFileExtension = ".key";
     }
 }

@@ -81,6 +81,22 @@ namespace Morph.CSContracts.Util
             }
         }
 
+        /// <summary>
+        /// Reads back a text protected for the current user with the Windows data protection API and the given
+        /// entropy (the licence token cache keeps its tokens so: the entropy travels beside the protected Base64
+        /// text). Where that API does not exist (Linux, macOS) it throws PlatformNotSupportedException.
+        /// </summary>
+        public static string Decrypt(string protectedText, byte[] entropy)
+        {
+            if (protectedText == null)
+            {
+                throw new ArgumentNullException(nameof(protectedText));
+            }
+
+            byte[] plain = ProtectedData.Unprotect(Convert.FromBase64String(protectedText), entropy, DataProtectionScope.CurrentUser);
+            return Encoding.UTF8.GetString(plain);
+        }
+
         private static void DeriveKeys(string key, byte[] salt, out byte[] encryptionKey, out byte[] macKey)
         {
             byte[] keys = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(key ?? string.Empty), salt, Iterations, HashAlgorithmName.SHA256, 2 * KeySize);
