@@ -127,14 +127,17 @@ namespace Morph.CSContracts
         #region Reading and saving
 
         /// <summary>
-        /// Reads the project file at filePath; readOnly marks the project as opened for viewing only.
+        /// Reads the project file at filePath; readOnly marks the project as opened for viewing only. Returns the
+        /// messages of the reading that its callers print or log (the old data source definitions a file still
+        /// uses); this reader gives none, so the list is empty.
         /// </summary>
-        public void ReadFile(string filePath, bool readOnly = false)
+        public List<string> ReadFile(string filePath, bool readOnly = false)
         {
             using (FileStream stream = File.OpenRead(filePath))
             {
                 ReadStream(stream, filePath, readOnly);
             }
+            return new List<string>();
         }
 
         /// <summary>

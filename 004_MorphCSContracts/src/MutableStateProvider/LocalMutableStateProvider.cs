@@ -10,23 +10,12 @@ using Morph.CSContracts.MutableStates;
 
 namespace Morph.CSContracts.MutableStateProvider
 {
-    public class LocalMutableStateProvider : MutableStateProviderBase, IMutableStateProviderWithCas
+    public partial class LocalMutableStateProvider : MutableStateProviderBase, IMutableStateProviderWithCas
     {
         SqliteMutableStateRepository<IRepositoryEncryptionContainer> repository;
         public LocalMutableStateProvider()
         {
 
-        }
-        /// <summary>
-        /// Data methods rely on the repository, and only this factory sets it. Instances made with
-        /// the public constructor have none.
-        /// </summary>
-        public static LocalMutableStateProvider ForSqliteRepository(DataConnectorRepository owner, RepositoryEncryptionService repositoryEncryptionService)
-        {
-            return new LocalMutableStateProvider()
-            {
-                repository = new(owner.FileName, repositoryEncryptionService)
-            };
         }
         public override Task<bool> Initialize(CancellationToken token)
         {
@@ -35,7 +24,7 @@ namespace Morph.CSContracts.MutableStateProvider
         public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string dynamicId, bool allowCache, CancellationToken token) where TMutableState : class
         {
             // allowCache has no effect in this provider. Every read goes to the database.
-            return base.GetState<TMutableState>(MutableStateCompositeKey.ForMutableStateType<TMutableState>(connectorId, dynamicId), token);
+            return GetState<TMutableState>(MutableStateCompositeKey.ForMutableStateType<TMutableState>(connectorId, dynamicId), token);
         }
         public override async Task<MutableState?> GetState(Guid connectorId, string typeId, string dynamicId, bool allowCache, CancellationToken token)
         {
