@@ -1,9 +1,11 @@
 /// <summary>
-/// The accessors of the hidden strings that the desktop calls beside <c>ResolveString</c>: each returns a marker
+/// The accessors of the hidden strings that the desktop calls (<c>ResolveString</c> among them; the decryptor in ResourceStrings.cs stays out of the build): each returns a marker
 /// made from the id alone ("#" + id); no text is decoded.
 /// </summary>
 internal static partial class ResourceStrings
 {
+	internal static string ResolveString(int id) => "#" + id;
+
 	internal static string Get(int id) => "#" + id;
 
 	internal static string GetString(int id) => "#" + id;

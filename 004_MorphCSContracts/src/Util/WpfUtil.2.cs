@@ -13,7 +13,7 @@ namespace Morph.CSContracts.Util
     /// Morph Core did not reference, nor need to reference, any dlls from the WPF User Interface, nor 
     /// did the Morph Documentation tool.
     /// </summary>
-    public class WpfUtil
+    public partial class WpfUtil
     {
         #region Public static methods
 
