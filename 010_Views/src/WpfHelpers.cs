@@ -147,7 +147,7 @@ public static class WpfHelpers
 
     public static double OffsetWholeNumber(double value)
     {
-        if (!value.IsWholeNumber())
+        if (!NumberUtil.IsWholeNumber(value))
         {
             return value;
         }
@@ -271,7 +271,7 @@ public static class WpfHelpers
                     .ToArray();
                 for (int i = 0; i <= lines.Length - 1; i++)
                 {
-                    lines[i] = lines[i].AbbreviateWithEllipsis(maxCols);
+                    lines[i] = StringUtil.AbbreviateWithEllipsis(lines[i], maxCols);
                 }
                 // Lines are always rejoined with CRLF, whatever break the input used.
                 return string.Join(Constant.CrLf, lines);

@@ -43,4 +43,40 @@ public static class ReflectionUtil
             throw;
         }
     }
+
+    /// <summary>
+    /// Invokes the instance method of the given name (public or not, declared by the target's type or a base
+    /// type) that takes as many parameters as <paramref name="args"/> holds (none for null), on the target;
+    /// returns its result. A missing method throws a MissingMethodException; an exception the method throws
+    /// is rethrown as it is.
+    /// </summary>
+    public static object InvokeInstanceMethod(object target, string methodName, object[] args)
+    {
+        int count = args?.Length ?? 0;
+        MethodInfo method = null;
+        for (var type = target.GetType(); type != null && method == null; type = type.BaseType)
+        {
+            foreach (var candidate in type.GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+            {
+                if (candidate.Name == methodName && candidate.GetParameters().Length == count)
+                {
+                    method = candidate;
+                    break;
+                }
+            }
+        }
+        if (method == null)
+        {
+            throw new MissingMethodException(target.GetType().FullName, methodName);
+        }
+        try
+        {
+            return method.Invoke(target, args);
+        }
+        catch (TargetInvocationException e) when (e.InnerException != null)
+        {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            throw;
+        }
+    }
 }
