@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 
 namespace Morph.CSContracts.Util
@@ -254,6 +255,198 @@ namespace Morph.CSContracts.Util
                 return true;
             return System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(first).Handle).DeviceName
                 == System.Windows.Forms.Screen.FromHandle(new WindowInteropHelper(second).Handle).DeviceName;
+        }
+            /// <summary>Groups the items of the control by the value of the named property.</summary>
+        public static void AddGroupingToItemsControl(ItemsControl itemsControl, string propertyName)
+        {
+            itemsControl.Items.GroupDescriptions.Add(new System.Windows.Data.PropertyGroupDescription(propertyName));
+        }
+
+        public static void RemoveGroupingsFromItemsControl(ItemsControl itemsControl)
+        {
+            itemsControl.Items.GroupDescriptions.Clear();
+        }
+
+        /// <summary>
+        /// The element under the point (relative to <paramref name="reference"/>): the visual that the hit test
+        /// meets, or the nearest element above it; null when the point hits nothing.
+        /// </summary>
+        public static UIElement ObjectFromPoint(Visual reference, Point point)
+        {
+            DependencyObject hit = VisualTreeHelper.HitTest(reference, point)?.VisualHit;
+            while (hit != null && !(hit is UIElement))
+                hit = VisualTreeHelper.GetParent(hit);
+            return (UIElement)hit;
+        }
+
+        /// <summary>The image at the URI (a pack URI for the application's resources).</summary>
+        public static ImageSource UriToImageSource(string uri)
+        {
+            return new BitmapImage(new Uri(uri, UriKind.RelativeOrAbsolute));
+        }
+            /// <summary>
+        /// Text laid out in the typeface, limited to the given box and aligned; with <paramref name="trimWithEllipsis"/>
+        /// the lines that do not fit end in an ellipsis.
+        /// </summary>
+        public static FormattedText FormatText(string text, Typeface typeface, double fontSize, bool bold, bool italic, double maxWidth, double maxHeight, TextAlignment alignment, Brush brush, bool trimWithEllipsis = false)
+        {
+            var face = new Typeface(typeface.FontFamily, italic ? FontStyles.Italic : typeface.Style, bold ? FontWeights.Bold : typeface.Weight, typeface.Stretch);
+            var formatted = new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, face, fontSize, brush, 1.0)
+            {
+                TextAlignment = alignment,
+            };
+            if (maxWidth > 0)
+                formatted.MaxTextWidth = maxWidth;
+            if (maxHeight > 0)
+                formatted.MaxTextHeight = maxHeight;
+            if (trimWithEllipsis)
+                formatted.Trimming = TextTrimming.CharacterEllipsis;
+            return formatted;
+        }
+
+        /// <summary>True when the text, set in the font, is no wider than <paramref name="maxWidth"/>.</summary>
+        public static bool DoesTextFit(string text, double maxWidth, FontFamily fontFamily, double fontSize, Brush foreground)
+        {
+            return MeasureText(text, fontFamily, fontSize, foreground) <= maxWidth;
+        }
+
+        /// <summary>
+        /// The path as it is when it fits in <paramref name="maxWidth"/>; otherwise its middle is replaced with "..."
+        /// (the root and the file name kept as long as possible) until it fits.
+        /// </summary>
+        public static string GetTrimmedPath(string path, double maxWidth, FontFamily fontFamily, double fontSize, Brush foreground)
+        {
+            if (string.IsNullOrEmpty(path) || DoesTextFit(path, maxWidth, fontFamily, fontSize, foreground))
+                return path;
+            const string ellipsis = "...";
+            int keepStart = path.Length / 2;
+            int keepEnd = path.Length - keepStart;
+            while (keepStart + keepEnd > 0)
+            {
+                if (keepStart >= keepEnd && keepStart > 0)
+                    keepStart--;
+                else
+                    keepEnd--;
+                string trimmed = path.Substring(0, keepStart) + ellipsis + path.Substring(path.Length - keepEnd);
+                if (DoesTextFit(trimmed, maxWidth, fontFamily, fontSize, foreground))
+                    return trimmed;
+            }
+            return ellipsis;
+        }
+
+        private static double MeasureText(string text, FontFamily fontFamily, double fontSize, Brush foreground)
+        {
+            var typeface = new Typeface(fontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
+            return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, 1.0).WidthIncludingTrailingWhitespace;
+        }
+
+        /// <summary>The height of one line of text in the font.</summary>
+        public static double CalculateTextLineHeight(FontFamily fontFamily, double fontSize)
+        {
+            var typeface = new Typeface(fontFamily, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
+            return new FormattedText("Ag", System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Brushes.Black, 1.0).Height;
+        }
+
+        public static double CalculateTextLineHeight(string fontFamilyName, double fontSize)
+        {
+            return CalculateTextLineHeight(new FontFamily(fontFamilyName), fontSize);
+        }
+
+        /// <summary>A brush of the colour the string names ("#RRGGBB", "#AARRGGBB" or a colour name).</summary>
+        public static SolidColorBrush BrushFromString(string color)
+        {
+            return new SolidColorBrush((Color)ColorConverter.ConvertFromString(color));
+        }
+
+        /// <summary>The first visual descendant of type T with the given name; null when there is none.</summary>
+        public static T FindElementByName<T>(DependencyObject parent, string name) where T : FrameworkElement
+        {
+            return FindVisualChildren<T>(parent).FirstOrDefault(element => element.Name == name);
+        }
+
+        /// <summary>The height the element asks for when laid out in the given width.</summary>
+        public static double GetElementDesiredHeight(FrameworkElement element, double width)
+        {
+            element.Measure(new Size(Math.Max(0, width), double.PositiveInfinity));
+            return element.DesiredSize.Height;
+        }
+
+        public static void AddControls(UIElementCollection collection, params UIElement[] elements)
+        {
+            foreach (UIElement element in elements)
+                collection.Add(element);
+        }
+
+        /// <summary>Sorts the items by the property; a null direction removes the sorting.</summary>
+        public static void SortItemsControl(ItemsControl itemsControl, string propertyName, System.ComponentModel.ListSortDirection? direction)
+        {
+            itemsControl.Items.SortDescriptions.Clear();
+            if (direction.HasValue)
+                itemsControl.Items.SortDescriptions.Add(new System.ComponentModel.SortDescription(propertyName, direction.Value));
+        }
+
+        /// <summary>Places the element in the middle of the canvas, along either axis or both.</summary>
+        public static void CenterElementOnCanvas(FrameworkElement element, Canvas canvas, bool horizontally, bool vertically)
+        {
+            element.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
+            Size size = element.DesiredSize;
+            if (horizontally)
+                Canvas.SetLeft(element, Math.Max(0, (canvas.ActualWidth - size.Width) / 2));
+            if (vertically)
+                Canvas.SetTop(element, Math.Max(0, (canvas.ActualHeight - size.Height) / 2));
+        }
+
+        /// <summary>Scrolls the item's container into view.</summary>
+        public static void ScrollToItem(ItemsControl itemsControl, object item)
+        {
+            if (item == null)
+                return;
+            if (itemsControl is ListBox listBox)
+            {
+                listBox.ScrollIntoView(item);
+                return;
+            }
+            (itemsControl.ItemContainerGenerator.ContainerFromItem(item) as FrameworkElement)?.BringIntoView();
+        }
+
+        /// <summary>Moves the keyboard focus to the container of the item (a ListView is a ListBox).</summary>
+        public static void FocusListBoxItem(ListBox listBox, object item)
+        {
+            if (item == null)
+                return;
+            listBox.ScrollIntoView(item);
+            listBox.UpdateLayout();
+            (listBox.ItemContainerGenerator.ContainerFromItem(item) as ListBoxItem)?.Focus();
+        }
+
+        public static void FocusListViewItem(ListView listView, object item)
+        {
+            FocusListBoxItem(listView, item);
+        }
+
+        /// <summary>Moves the keyboard focus to the container of the selected item.</summary>
+        public static void FocusSelectedItem(System.Windows.Controls.Primitives.Selector selector)
+        {
+            if (selector.SelectedItem == null)
+                return;
+            (selector.ItemContainerGenerator.ContainerFromItem(selector.SelectedItem) as UIElement)?.Focus();
+        }
+
+        private static Assembly ApplicationAssembly => Assembly.GetEntryAssembly() ?? Assembly.GetExecutingAssembly();
+
+        public static Version GetApplicationVersion()
+        {
+            return ApplicationAssembly.GetName().Version;
+        }
+
+        public static string GetApplicationVersionString()
+        {
+            return GetApplicationVersion()?.ToString() ?? string.Empty;
+        }
+
+        public static string GetApplicationCopyright()
+        {
+            return ApplicationAssembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright ?? string.Empty;
         }
     }
 }

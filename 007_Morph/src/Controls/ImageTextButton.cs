@@ -26,7 +26,7 @@ internal class ImageTextButton : ButtonEx
         _image = CreateImage();
         _image.Stretch = Stretch.Fill;
 
-        _textBlock = ControlFactories.CreateTextBlockEx();
+        _textBlock = ControlFactories.CreateTextBlockEx(null);
         TextMargin = 5;
             
         // These lookups run before the button joins a tree, so the keys must resolve from
@@ -48,7 +48,7 @@ internal class ImageTextButton : ButtonEx
 
     protected virtual Image CreateImage()
     {
-        return ControlFactories.CreateImage();
+        return ControlFactories.CreateImage(null);
     }
 
     public double ImageWidth

@@ -180,7 +180,7 @@ public static class ControlsUtil
     {
         // A whole coordinate such as 10 becomes 10.5, putting a 1-unit line on a pixel centre
         // instead of across two pixels. A value such as 10.3 is returned unchanged.
-        return !value.IsWholeNumber() ? value : value + 0.5;
+        return !NumberUtil.IsWholeNumber(value) ? value : value + 0.5;
     }
 
     /// <summary>
@@ -311,7 +311,7 @@ public static class ControlsUtil
                 string[] parts = value.Split(new[] { "\r\n", "\n", "\v", "\f", "\r" }, StringSplitOptions.None).Take(maxLines).ToArray();
                 for (int i = 0; i < parts.Length; i++)
                 {
-                    parts[i] = parts[i].AbbreviateWithEllipsis(maxChars)!;
+                    parts[i] = StringUtil.AbbreviateWithEllipsis(parts[i], maxChars)!;
                 }
 
                 // Output always uses CRLF, whatever break the input used.

@@ -164,8 +164,8 @@ internal static class DesktopValidationUtil
     /// <returns><see langword="true"/> if validation passed, <see langword="false"/> otherwise.</returns>
     public static bool ValidateCyclicalDependency(Table? tbl, Table? tblCheck, Control controlToFocus, string tableName = "table")
     {
-        // tbl may be null here; how the extension method treats null decides the result.
-        if (tbl.IsTableCyclicallyDependent(tblCheck))
+        // tbl may be null here; how IsTableCyclicallyDependent treats null decides the result.
+        if (MorphUtil.IsTableCyclicallyDependent(tbl, tblCheck))
         {
             controlToFocus?.Focus();
             MessageBoxHelper.ErrorMessageBox($"There is a cyclical dependency between the table containing this action and {tableName}. Please select another table.");
@@ -262,7 +262,7 @@ internal static class DesktopValidationUtil
     /// <returns><see langword="true"/> if validation succeeded, <see langword="false"/> otherwise.</returns>
     public static bool ValidateDecimalAndThousandSeparators(DecimalSeparator decimalSeparator, ThousandSeparator thousandSeparator, Control? controlToFocus = null)
     {
-        if (decimalSeparator.AreDecimalAndThousandSeparatorsEqual(thousandSeparator))
+        if (ContractsUtil.AreDecimalAndThousandSeparatorsEqual(decimalSeparator, thousandSeparator))
         {
             controlToFocus?.Focus();
             MessageBoxHelper.ErrorMessageBox($"Both decimal and thousand separators can't be set to the same value ({decimalSeparator.GetEnumDescription()}).", controlToFocus);

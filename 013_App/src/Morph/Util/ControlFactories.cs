@@ -7,7 +7,7 @@ using Morph.CSContracts.Util;
 
 namespace Morph.Util
 {
-    internal static class ControlFactories
+    internal static partial class ControlFactories
     {
         public static Button CreateButton(string text, double? w = null, double? h = null, Thickness? margin = null,
             HorizontalAlignment horizontalAlignment = HorizontalAlignment.Left, VerticalAlignment verticalAlignment = VerticalAlignment.Center,
@@ -276,7 +276,7 @@ namespace Morph.Util
             // making an access key.
             var result = new MenuItemEx()
             {
-                Header = text.RemoveMnemonic(),
+                Header = WpfUtil.RemoveMnemonic(text),
                 ToolTip = toolTip,
                 IconSource = iconSource,
                 Tag = tag,
@@ -293,7 +293,7 @@ namespace Morph.Util
         {
             var result = new MenuItem()
             {
-                Header = text.RemoveMnemonic(),
+                Header = WpfUtil.RemoveMnemonic(text),
                 ToolTip = toolTip,
                 Tag = tag,
             };
@@ -409,7 +409,7 @@ namespace Morph.Util
             // The value is cut to 100 characters and marked with "...". For example, a
             // 250-character value shows its first 100 characters plus "...". If the value already
             // ends in "...", no second ellipsis is added.
-            value = value.RemoveMnemonic().RemoveNewLines();
+            value = StringUtil.RemoveNewLines(WpfUtil.RemoveMnemonic(value));
             if (value.Length > 100)
             {
                 value = value.Left(100);
