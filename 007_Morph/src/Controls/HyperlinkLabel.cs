@@ -40,7 +40,7 @@ namespace Morph.Controls
       _hyperlink.PreviewMouseMove += hyperlink_PreviewMouseMove;
 
       // create & populate link text holder
-      _run = new Run("HyperlinkLabel");
+      _run = new System.Windows.Documents.Run("HyperlinkLabel");
       _hyperlink.Inlines.Add(_run);
       Inlines.Add(_hyperlink);
     }
@@ -158,7 +158,7 @@ namespace Morph.Controls
     /// </summary>
     public const int BigMouseMoveDelta = 20;
     private readonly Hyperlink _hyperlink;
-    private readonly Run _run;
+    private readonly System.Windows.Documents.Run _run;
     private Point? _ptStartMove;
 
     #endregion
