@@ -689,10 +689,10 @@ internal static class ControlFactory
     }
 
     /// <summary>
-    /// Creates a new <see cref="CheckBoxWithAppearance" /> instance. Handles the <see cref="ToggleButton" />'s
+    /// Creates a new <see cref="CheckBoxEx" /> instance. Handles the <see cref="ToggleButton" />'s
     /// <see cref="ToggleButton.Checked" /> and <see cref="ToggleButton.Unchecked" /> events.
     /// </summary>
-    public static CheckBoxWithAppearance CreateCheckBox(
+    public static CheckBoxEx CreateCheckBox(
         object content,
         bool? isChecked,
         Thickness? margin,
@@ -704,7 +704,7 @@ internal static class ControlFactory
     )
     {
         // The left padding of 5 spaces the content away from the check box glyph.
-        CheckBoxWithAppearance result = new CheckBoxWithAppearance()
+        CheckBoxEx result = new CheckBoxEx()
         {
             Content = content,
             IsChecked = isChecked,
@@ -934,7 +934,7 @@ internal static class ControlFactory
     /// <summary>
     /// Creates a new <see cref="NumericTextBox" />.
     /// </summary>
-    public static NumericTextBox CreateDecimalTextBox(
+    public static Views.NumericTextBox CreateDecimalTextBox(
         double? width,
         Thickness? margin,
         bool allowDecimals,
@@ -947,7 +947,7 @@ internal static class ControlFactory
     {
         // Minimum and Maximum may be null, leaving that side unbounded as far as this helper sets
         // them.
-        NumericTextBox result = new NumericTextBox
+        Views.NumericTextBox result = new Views.NumericTextBox
         {
             Height = 24,
             Minimum = minimum,
