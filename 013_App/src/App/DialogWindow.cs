@@ -135,12 +135,12 @@ namespace App
 
         protected void ApplyStyles<T>(string name, string[] values) where T : System.Windows.Controls.Control
         {
-            DragHelper.ApplyStyles<T>(this, name, values);
+            WpfHelpers.ReplaceTemplatesExcept<T>(this, name, values);
         }
 
         protected void ApplyStyleTypes<T>(string name, Type[] types) where T : System.Windows.Controls.Control
         {
-            DragHelper.ApplyStyleTypes<T>(this, name, types);
+            WpfHelpers.ReplaceTemplatesExceptTypes<T>(this, name, types);
         }
 
         protected string LocalizeText(string localize)
