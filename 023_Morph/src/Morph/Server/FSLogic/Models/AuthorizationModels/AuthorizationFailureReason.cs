@@ -11,5 +11,12 @@ namespace Morph.Server.FSLogic.Models.AuthorizationModels
         /// Explains one failed requirement; OperationNotAuthorizedException pairs the two.
         /// </summary>
         internal string message;
+
+        public AuthorizationFailureReason(string message)
+        {
+            this.message = message;
+        }
+
+        public string Message => this.message;
     }
 }

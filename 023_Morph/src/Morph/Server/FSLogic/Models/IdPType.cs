@@ -1,0 +1,78 @@
+using System;
+using System.Xml.Linq;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// The kind of an identity provider, as the F# union of nullary cases shows itself to C#. It is
+    /// written to the credentials XML as the attribute named by <see cref="fnp"/>.
+    /// </summary>
+    [Serializable]
+    public sealed class IdPType : IEquatable<IdPType>
+    {
+        /// <summary>Name of the XML attribute (set by App.Connectors.IdPTypeSettings).</summary>
+        internal static string fnp = "Type";
+
+        /// <summary>Version of the XML form (set by App.Connectors.IdPTypeSettings).</summary>
+        internal static int fnq;
+
+        public static class Tags
+        {
+            public const int Unknown = 0;
+            public const int IntIdPPwd = 1;
+            public const int ADSeamless = 2;
+            public const int OpenId = 3;
+            public const int Entra = 4;
+            public const int RescueLogin = 5;
+        }
+
+        private static readonly string[] Names = { "Unknown", "IntIdPPwd", "ADSeamless", "OpenId", "Entra", "RescueLogin" };
+
+        private IdPType(int tag)
+        {
+            this.Tag = tag;
+        }
+
+        public int Tag { get; }
+
+        public static IdPType Unknown { get; } = new IdPType(Tags.Unknown);
+        public static IdPType IntIdPPwd { get; } = new IdPType(Tags.IntIdPPwd);
+        public static IdPType ADSeamless { get; } = new IdPType(Tags.ADSeamless);
+        public static IdPType OpenId { get; } = new IdPType(Tags.OpenId);
+        public static IdPType Entra { get; } = new IdPType(Tags.Entra);
+        public static IdPType RescueLogin { get; } = new IdPType(Tags.RescueLogin);
+
+        public bool IsUnknown => this.Tag == Tags.Unknown;
+        public bool IsIntIdPPwd => this.Tag == Tags.IntIdPPwd;
+        public bool IsADSeamless => this.Tag == Tags.ADSeamless;
+        public bool IsOpenId => this.Tag == Tags.OpenId;
+        public bool IsEntra => this.Tag == Tags.Entra;
+        public bool IsRescueLogin => this.Tag == Tags.RescueLogin;
+
+        public static IdPType FromString(string name)
+        {
+            var index = Array.FindIndex(Names, x => string.Equals(x, name, StringComparison.OrdinalIgnoreCase));
+            return index < 0 ? Unknown : new IdPType(index);
+        }
+
+        public void ToXml(XElement xElement)
+        {
+            xElement.Add(new XAttribute(fnp, this.ToString()));
+        }
+
+        /// <summary>Reads the kind written by <see cref="ToXml"/>; a missing attribute gives Unknown.</summary>
+        public static IdPType NewFromXml(XElement xElement)
+        {
+            var attribute = xElement.Attribute(fnp);
+            return attribute == null ? Unknown : FromString(attribute.Value);
+        }
+
+        public bool Equals(IdPType other) => other is not null && other.Tag == this.Tag;
+
+        public override bool Equals(object obj) => this.Equals(obj as IdPType);
+
+        public override int GetHashCode() => this.Tag;
+
+        public override string ToString() => Names[this.Tag];
+    }
+}

@@ -1,0 +1,33 @@
+using System;
+
+using Morph.Server.FSLogic.Models.UserPermissions;
+
+namespace Morph.Server.FSLogic.Models.UserIdentities
+{
+    /// <summary>
+    /// The identity a command runs as (a signed-in user, the system, a password-protected space).
+    /// </summary>
+    [Serializable]
+    public abstract class MorphUserIdentityBase : IUserIdentity
+    {
+        protected MorphUserIdentityBase()
+        {
+        }
+
+        protected MorphUserIdentityBase(UserName userName, UserId userId, UserGroupId[] userGroupIds, IdPType authProviderType)
+        {
+            this.UserName = userName;
+            this.UserId = userId;
+            this.UserGroupIds = userGroupIds ?? Array.Empty<UserGroupId>();
+            this.AuthProviderType = authProviderType;
+        }
+
+        public UserName UserName { get; protected set; }
+
+        public UserId UserId { get; protected set; }
+
+        public UserGroupId[] UserGroupIds { get; protected set; } = Array.Empty<UserGroupId>();
+
+        public IdPType AuthProviderType { get; protected set; } = IdPType.Unknown;
+    }
+}

@@ -1,0 +1,45 @@
+using System;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// The name a user account signs in with (an F# single-value wrapper). Names compare without regard
+    /// to case, through <see cref="NormalizedValue"/>.
+    /// </summary>
+    [Serializable]
+    public sealed class UserName : IEquatable<UserName>, IComparable<UserName>, IComparable
+    {
+        private readonly string _value;
+
+        private UserName(string value)
+        {
+            this._value = value;
+        }
+
+        public static UserName FromString(string value)
+        {
+            if (string.IsNullOrWhiteSpace(value))
+            {
+                throw new ArgumentException("User name can't be empty", nameof(value));
+            }
+
+            return new UserName(value.Trim());
+        }
+
+        public string AsString() => this._value;
+
+        public string NormalizedValue => this._value.ToLowerInvariant();
+
+        public bool Equals(UserName other) => other is not null && string.Equals(this.NormalizedValue, other.NormalizedValue, StringComparison.Ordinal);
+
+        public override bool Equals(object obj) => this.Equals(obj as UserName);
+
+        public override int GetHashCode() => StringComparer.Ordinal.GetHashCode(this.NormalizedValue);
+
+        public int CompareTo(UserName other) => other is null ? 1 : string.CompareOrdinal(this.NormalizedValue, other.NormalizedValue);
+
+        public int CompareTo(object obj) => this.CompareTo(obj as UserName);
+
+        public override string ToString() => this._value;
+    }
+}

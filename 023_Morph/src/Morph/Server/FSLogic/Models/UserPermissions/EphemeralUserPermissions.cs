@@ -1,0 +1,34 @@
+using System;
+using System.Linq;
+
+namespace Morph.Server.FSLogic.Models.UserPermissions
+{
+    /// <summary>
+    /// The permissions a user holds for the current sign-in only (not stored with the account).
+    /// The handlers read them as flags under the names of the compiled fields.
+    /// </summary>
+    [Serializable]
+    public sealed class EphemeralUserPermissions
+    {
+        public EphemeralUserPermissions(EphemeralUserPermission[] permissions)
+        {
+            this.Permissions = permissions ?? Array.Empty<EphemeralUserPermission>();
+        }
+
+        public EphemeralUserPermission[] Permissions { get; }
+
+        /// <summary>Elevated to server web administrator.</summary>
+        public bool IsServerWebAdmin => this.Permissions.Contains(EphemeralUserPermission.ServerWebAdmin);
+
+        /// <summary>Signed in through the administrator rescue login.</summary>
+        public bool IsAdminRescueSignedIn => this.Permissions.Contains(EphemeralUserPermission.AdminRescueSignedId);
+
+        internal bool daf => this.IsServerWebAdmin;
+
+        internal bool dae => this.IsAdminRescueSignedIn;
+
+        internal bool fww => this.IsServerWebAdmin;
+
+        internal bool fwv => this.IsServerWebAdmin;
+    }
+}
