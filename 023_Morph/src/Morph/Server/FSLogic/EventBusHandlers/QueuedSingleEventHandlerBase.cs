@@ -1,0 +1,46 @@
+using System;
+using System.Threading.Tasks;
+
+using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Interfaces;
+
+namespace Morph.Server.FSLogic.EventBusHandlers
+{
+    /// <summary>
+    /// An event bus handler with a mailbox of its own: the queue hands it one event at a time
+    /// (HandleAsync), and a failing event is logged and dropped (HandleException), so one bad event
+    /// never stops the handler.
+    /// </summary>
+    public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer
+        where TEvent : EventBase
+    {
+        protected QueuedSingleEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger logger, IEventBusService eventBus)
+        {
+            this.Queue = queue ?? throw new ArgumentNullException(nameof(queue));
+            this.Logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            this.EventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+            this.Queue.SetConsumer(this);
+        }
+
+        protected IMailboxQueue<TEvent> Queue { get; }
+
+        protected IServerLogger Logger { get; }
+
+        protected IEventBusService EventBus { get; }
+
+        protected string HandlerName => this.GetType().Name;
+
+        public abstract Task HandleAsync(TEvent message);
+
+        public virtual Task HandleException(TEvent message, Exception ex)
+        {
+            this.LogException(message, ex);
+            return Task.CompletedTask;
+        }
+
+        public virtual void LogException(TEvent evnt, Exception ex)
+        {
+            this.Logger.LogException(ex, $"Handler {this.HandlerName}(): Error occured during processing {evnt?.GetType().Name}() message.");
+        }
+    }
+}
