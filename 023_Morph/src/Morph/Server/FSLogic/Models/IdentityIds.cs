@@ -4,7 +4,8 @@ using System.Xml.Linq;
 namespace Morph.Server.FSLogic.Models
 {
     // The identifiers of the identity model: F# single-value records ({ _id: string }) with the
-    // static members their callers use. Structural equality and comparison by the id text, as F# gives them.
+    // static members their callers use; new ids take the notations of App.Connectors.IdNotationRegistry.
+    // Structural equality and comparison by the id text, as F# gives them.
 
     /// <summary>
     /// Identifies a user account; new ids are "usr_" followed by 32 hex digits.
@@ -49,7 +50,7 @@ namespace Morph.Server.FSLogic.Models
     }
 
     /// <summary>
-    /// Identifies a user group; new ids are "grp_" followed by 32 hex digits.
+    /// Identifies a user group; new ids are "ugp_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
     public sealed class UserGroupId : IEquatable<UserGroupId>, IComparable<UserGroupId>, IComparable
@@ -73,7 +74,7 @@ namespace Morph.Server.FSLogic.Models
 
         public static UserGroupId FromStringOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : new UserGroupId(id);
 
-        public static UserGroupId GenerateNew() => new UserGroupId("grp_" + Guid.NewGuid().ToString("N"));
+        public static UserGroupId GenerateNew() => new UserGroupId("ugp_" + Guid.NewGuid().ToString("N"));
 
         public string AsString() => this._id;
 
@@ -91,7 +92,7 @@ namespace Morph.Server.FSLogic.Models
     }
 
     /// <summary>
-    /// Identifies a role; new ids are "rol_" followed by 32 hex digits.
+    /// Identifies a role; new ids are "rl_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
     public sealed class RoleId : IEquatable<RoleId>, IComparable<RoleId>, IComparable
@@ -115,7 +116,7 @@ namespace Morph.Server.FSLogic.Models
 
         public static RoleId FromStringOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : new RoleId(id);
 
-        public static RoleId GenerateNew() => new RoleId("rol_" + Guid.NewGuid().ToString("N"));
+        public static RoleId GenerateNew() => new RoleId("rl_" + Guid.NewGuid().ToString("N"));
 
         public string AsString() => this._id;
 
@@ -133,7 +134,7 @@ namespace Morph.Server.FSLogic.Models
     }
 
     /// <summary>
-    /// Identifies one assignment of a role to a user or group; new ids are "ras_" followed by 32 hex digits.
+    /// Identifies one assignment of a role to a user or group; new ids are "rla_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
     public sealed class RoleAssignmentId : IEquatable<RoleAssignmentId>, IComparable<RoleAssignmentId>, IComparable
@@ -157,7 +158,7 @@ namespace Morph.Server.FSLogic.Models
 
         public static RoleAssignmentId FromStringOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : new RoleAssignmentId(id);
 
-        public static RoleAssignmentId GenerateNew() => new RoleAssignmentId("ras_" + Guid.NewGuid().ToString("N"));
+        public static RoleAssignmentId GenerateNew() => new RoleAssignmentId("rla_" + Guid.NewGuid().ToString("N"));
 
         public string AsString() => this._id;
 
@@ -235,7 +236,7 @@ namespace Morph.Server.FSLogic.Models
     }
 
     /// <summary>
-    /// Identifies a signed-in user session; new ids are "ses_" followed by 32 hex digits.
+    /// Identifies a signed-in user session; new ids are "uses_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
     public sealed class UserSessionId : IEquatable<UserSessionId>, IComparable<UserSessionId>, IComparable
@@ -259,7 +260,7 @@ namespace Morph.Server.FSLogic.Models
 
         public static UserSessionId FromStringOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : new UserSessionId(id);
 
-        public static UserSessionId GenerateNew() => new UserSessionId("ses_" + Guid.NewGuid().ToString("N"));
+        public static UserSessionId GenerateNew() => new UserSessionId("uses_" + Guid.NewGuid().ToString("N"));
 
         public string AsString() => this._id;
 
@@ -277,7 +278,7 @@ namespace Morph.Server.FSLogic.Models
     }
 
     /// <summary>
-    /// Identifies one login (identity provider account) of a user; new ids are "lgn_" followed by 32 hex digits.
+    /// Identifies one login (identity provider account) of a user; new ids are "ulgn_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
     public sealed class UserLoginId : IEquatable<UserLoginId>, IComparable<UserLoginId>, IComparable
@@ -301,7 +302,7 @@ namespace Morph.Server.FSLogic.Models
 
         public static UserLoginId FromStringOrNull(string id) => string.IsNullOrWhiteSpace(id) ? null : new UserLoginId(id);
 
-        public static UserLoginId GenerateNew() => new UserLoginId("lgn_" + Guid.NewGuid().ToString("N"));
+        public static UserLoginId GenerateNew() => new UserLoginId("ulgn_" + Guid.NewGuid().ToString("N"));
 
         public string AsString() => this._id;
 
