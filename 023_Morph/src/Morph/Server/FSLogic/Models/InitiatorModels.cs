@@ -517,7 +517,7 @@ namespace Morph.Server.FSLogic.Models
     /// permissions and (for signed-in users) the session.
     /// </summary>
     [Serializable]
-    public sealed class InitiatorContext
+    public class InitiatorContext
     {
         public InitiatorContext(InitiatorType initiator, InitiatorAuthentication initiatorAuthentication, ClientDetails clientDetails, MorphUserIdentityBase userIdentity, ClaimsPrincipal claimsPrincipal, IEffectivePermissions effectivePermissions, FSharpOption<UserSessionId> userSessionId)
         {
