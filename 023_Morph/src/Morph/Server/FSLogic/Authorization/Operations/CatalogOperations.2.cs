@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// Catalog sets for the navigation space switcher. Retrieving the environment, listing items and
 /// running computed items are checked separately.
 /// </summary>
-public class CatalogOperations {
+public partial class CatalogOperations {
   public readonly static IAuthorizationRequirement[] RetrieveCatalogEnvForNavSpaceSwitcher = [new CatalogAuthorizationRequirement(CatalogOperationName.RetrieveEnvironment)];
 
   public readonly static IAuthorizationRequirement[] RetrieveCatalogItemsListForNavSpaceSwitcher = [new CatalogAuthorizationRequirement(CatalogOperationName.CatalogItemsList)];

@@ -6,7 +6,7 @@ using Requirements;
 /// <summary>
 /// Computation item related authorization requirements
 /// </summary>
-public static class ComputationItemOperations
+public partial class ComputationItemOperations
 {
     /// <summary>
     /// Reading one item, reading its extended information and cancelling it use separate operation

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class ComputationItemOperations {
+    public abstract partial class ComputationItemOperations {
         /// <summary>
         /// Computation item sets check only the operation, without organization-level access.
         /// </summary>

@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// <summary>
 /// Dataset read requirements, split by the view that requests the data.
 /// </summary>
-public class DatasetsOperations
+public partial class DatasetsOperations
 {
   #region Operations
 

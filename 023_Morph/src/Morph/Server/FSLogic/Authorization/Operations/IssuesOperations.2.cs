@@ -4,7 +4,7 @@ using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 
-public class IssuesOperations
+public partial class IssuesOperations
 {
 
   /// <summary>

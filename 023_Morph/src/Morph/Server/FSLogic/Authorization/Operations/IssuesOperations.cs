@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// its field's array as is: null until filled elsewhere, and the same instance for every
     /// caller, so changing an element changes it for all.
     /// </summary>
-    public abstract class IssuesOperations {
+    public abstract partial class IssuesOperations {
         internal static IAuthorizationRequirement[] IssuesListRequirements;
         internal static IAuthorizationRequirement[] IssuesCreateRequirements;
         internal static IAuthorizationRequirement[] IssuesArchiveRequirements;

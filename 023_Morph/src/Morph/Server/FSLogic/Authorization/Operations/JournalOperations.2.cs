@@ -6,7 +6,7 @@ using Requirements;
 /// <summary>
 /// Requirements corresponding to journal service requests
 /// </summary>
-public static class JournalOperations
+public partial class JournalOperations
 {
     /// <summary>
     /// Requirements for retrieving a journal listing

@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Unlike TaskJournalView, journal entity viewing carries no organization-level access check.
     /// </summary>
     [Serializable]
-    public abstract class JournalOperations {
+    public abstract partial class JournalOperations {
         public static IAuthorizationRequirement[] JournalEntityView { get; } = [
             new OperationAuthorizationRequirement(OperationSpecific.Operation.JournalEntityView)
         ];

@@ -1,4 +1,5 @@
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using System;
 

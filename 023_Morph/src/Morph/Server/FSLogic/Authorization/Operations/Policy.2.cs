@@ -7,7 +7,7 @@ using Requirements;
 /// The two administrator sets differ only in the true passed to AdminAuthorizationRequirement. Pick
 /// by which value the endpoint needs.
 /// </summary>
-public static class Policy
+public partial class Policy
 {
     public static readonly IAuthorizationRequirement[] AdminRequirements =
         new IAuthorizationRequirement[]

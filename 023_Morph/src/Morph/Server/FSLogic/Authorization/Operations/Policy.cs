@@ -1,4 +1,5 @@
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using System;
 
@@ -9,7 +10,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class Policy {
+    public abstract partial class Policy {
         /// <summary>
         /// Only the operation check applies here, with no organization-level requirement.
         /// </summary>

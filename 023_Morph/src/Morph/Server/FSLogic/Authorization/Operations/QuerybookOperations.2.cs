@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// <summary>
 /// Querybook sets, one operation name each.
 /// </summary>
-public class QuerybookOperations {
+public partial class QuerybookOperations {
   #region Operations
 
   public readonly static IAuthorizationRequirement[] QuerybookOpenAndRunQueries = [new QuerybookAuthorizationRequirement(QuerybookOperationName.OpenQuerybookAndRunQueries)];

@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// Requirement sets for SFTP server actions, one operation name each. Directories and files have
 /// separate create, delete and rename names, so granting one does not grant the other.
 /// </summary>
-public class SftpServerOperations {
+public partial class SftpServerOperations {
   #region Operations
 
   public readonly static IAuthorizationRequirement[] CreateDirectory = [new SftpServerAuthorizationRequirement(SftpServerOperationName.CreateDirectory)];

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Space related authorization requirements
 /// </summary>
-public static class SpaceOperations
+public partial class SpaceOperations
 {
     /// <summary>
     /// The only space-level set here. It carries the Status operation name to the space

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class SpaceOperations {
+    public abstract partial class SpaceOperations {
         /// <summary>
         /// Status is guarded only by its operation check, with no organization-level requirement.
         /// </summary>

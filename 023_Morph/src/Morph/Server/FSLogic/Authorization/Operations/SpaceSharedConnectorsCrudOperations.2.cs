@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// Each field holds the requirement set for one shared-connector action in a space. Every set here
 /// has exactly one requirement, built from a SharedConnectorOperationName value.
 /// </summary>
-public class SpaceSharedConnectorsCrudOperations {
+public partial class SpaceSharedConnectorsCrudOperations {
   /// <summary>
   /// These arrays are static and shared by every check that uses them. readonly stops the field
   /// being reassigned but not its elements, so never write into them.

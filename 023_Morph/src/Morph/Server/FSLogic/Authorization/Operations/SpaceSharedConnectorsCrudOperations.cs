@@ -17,7 +17,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable()]
     [Microsoft.FSharp.Core.AbstractClassAttribute()]
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public abstract class SpaceSharedConnectorsCrudOperations
+    public abstract partial class SpaceSharedConnectorsCrudOperations
     {
         internal static Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] ListConnectorsRequirements;
 

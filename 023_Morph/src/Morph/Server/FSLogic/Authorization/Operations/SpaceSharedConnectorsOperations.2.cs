@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// <summary>
 /// Kept apart from the CRUD sets, though it uses the same requirement type.
 /// </summary>
-public class SpaceSharedConnectorsOperations {
+public partial class SpaceSharedConnectorsOperations {
 
   /// <summary>
   /// Guards copying a connector through the clipboard.

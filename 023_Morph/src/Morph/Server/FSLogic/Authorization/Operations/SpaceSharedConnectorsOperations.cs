@@ -16,7 +16,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable()]
     [Microsoft.FSharp.Core.AbstractClassAttribute()]
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public abstract class SpaceSharedConnectorsOperations
+    public abstract partial class SpaceSharedConnectorsOperations
     {
         internal static Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] CopyToClipboardConnectorRequirements;
 

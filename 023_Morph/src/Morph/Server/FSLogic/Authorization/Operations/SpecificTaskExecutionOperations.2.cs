@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Task requirements related to execution actions including execution with parameters
 /// </summary>
-public static class SpecificTaskExecutionOperations
+public partial class SpecificTaskExecutionOperations
 {
     /// <summary>
     /// Task execution requirements

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class SpecificTaskExecutionOperations {
+    public abstract partial class SpecificTaskExecutionOperations {
         /// <summary>
         /// Plain execution and execution with parameters are separate operations, so holding one
         /// does not grant the other. Both need writeable organization-level access.

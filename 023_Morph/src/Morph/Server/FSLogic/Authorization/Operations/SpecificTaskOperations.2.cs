@@ -13,7 +13,7 @@ using Requirements;
 /// JournalOperations uses a separate requirement type. Running a task is checked in
 /// SpecificTaskExecutionOperations and is not covered by any set in this class.
 /// </summary>
-public static class SpecificTaskOperations
+public partial class SpecificTaskOperations
 {
     /// <summary>
     /// Creating a new specific task

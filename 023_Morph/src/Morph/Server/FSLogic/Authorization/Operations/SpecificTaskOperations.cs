@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class SpecificTaskOperations {
+    public abstract partial class SpecificTaskOperations {
         /// <summary>
         /// Every set here pairs an operation check with an organization-level access check. The
         /// same array instance is returned on each read, so callers must not write into it.

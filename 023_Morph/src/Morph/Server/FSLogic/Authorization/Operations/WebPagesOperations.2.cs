@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements related to the WebSpace Pages service
 /// </summary>
-public static class WebPagesOperations
+public partial class WebPagesOperations
 {
     /// <summary>
     /// The only set in this class. It carries the SeeWebPages name to the shared web pages

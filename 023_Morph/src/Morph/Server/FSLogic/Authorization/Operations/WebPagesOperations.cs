@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// Data Worker Services API
     /// </summary>
     [Serializable]
-    public abstract class WebPagesOperations {
+    public abstract partial class WebPagesOperations {
         /// <summary>
         /// Seeing web pages requires just the SeeWebPages operation. No organization-level access
         /// is checked.

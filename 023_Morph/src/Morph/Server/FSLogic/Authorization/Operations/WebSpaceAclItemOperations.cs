@@ -12,7 +12,7 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract class WebSpaceAclItemOperations
+public abstract partial class WebSpaceAclItemOperations
 {
     internal static IAuthorizationRequirement[] UpdateAclItemRequirements;
 

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Web space access control list requirements
 /// </summary>
-public static class WebSpaceAclOperations
+public partial class WebSpaceAclOperations
 {
     /// <summary>
     /// All sets in this class share one requirement type and differ only in the operation name.

@@ -13,7 +13,7 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract class WebSpaceAclOperations
+public abstract partial class WebSpaceAclOperations
 {
     internal static IAuthorizationRequirement[] ListAclRequirements;
 

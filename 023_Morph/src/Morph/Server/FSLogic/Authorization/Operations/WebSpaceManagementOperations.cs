@@ -22,7 +22,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract class WebSpaceManagementOperations
+    public abstract partial class WebSpaceManagementOperations
     {
         public static IAuthorizationRequirement[] RetrieveWebSpaceConfig
         {

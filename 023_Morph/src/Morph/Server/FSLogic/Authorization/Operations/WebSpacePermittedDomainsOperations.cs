@@ -13,7 +13,7 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract class WebSpacePermittedDomainsOperations
+public abstract partial class WebSpacePermittedDomainsOperations
 {
     internal static IAuthorizationRequirement[] CurrentConfigRequirements;
 

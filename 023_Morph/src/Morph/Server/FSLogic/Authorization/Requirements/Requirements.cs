@@ -291,42 +291,6 @@ namespace Morph.Server.FSLogic.Authorization.Requirements
     }
 
     /// <summary>
-    /// An operation checked by its name.
-    /// </summary>
-    [Serializable]
-    public sealed class OperationAuthorizationRequirement : IAuthorizationRequirement, IEquatable<OperationAuthorizationRequirement>
-    {
-        public OperationAuthorizationRequirement(OperationSpecific.Operation operation)
-        {
-            this.operation = operation;
-        }
-
-        public OperationSpecific.Operation operation { get; }
-
-        public bool Equals(OperationAuthorizationRequirement other) => other is not null && Equals(this.operation, other.operation);
-        public override bool Equals(object obj) => this.Equals(obj as OperationAuthorizationRequirement);
-        public override int GetHashCode() => this.operation?.GetHashCode() ?? 0;
-    }
-
-    /// <summary>
-    /// Access at organization level.
-    /// </summary>
-    [Serializable]
-    public sealed class OrganizationLevelAccessRequirement : IAuthorizationRequirement, IEquatable<OrganizationLevelAccessRequirement>
-    {
-        public OrganizationLevelAccessRequirement(OperationSpecific.CanHaveOrgLevelAccess access)
-        {
-            this.access = access;
-        }
-
-        public OperationSpecific.CanHaveOrgLevelAccess access { get; }
-
-        public bool Equals(OrganizationLevelAccessRequirement other) => other is not null && Equals(this.access, other.access);
-        public override bool Equals(object obj) => this.Equals(obj as OrganizationLevelAccessRequirement);
-        public override int GetHashCode() => this.access?.GetHashCode() ?? 0;
-    }
-
-    /// <summary>
     /// An operation on a web task no space holds.
     /// </summary>
     [Serializable]
