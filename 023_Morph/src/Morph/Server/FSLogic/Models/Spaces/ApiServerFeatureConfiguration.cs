@@ -5,7 +5,7 @@ using Morph.Scheduler;
 namespace Morph.Server.FSLogic.Models.Spaces
 {
     [Serializable]
-    public sealed class ApiServerFeatureConfiguration : FeatureConfigurationBase
+    public sealed partial class ApiServerFeatureConfiguration : FeatureConfigurationBase
     {
         internal SpaceFeatureToggle @switch;
 

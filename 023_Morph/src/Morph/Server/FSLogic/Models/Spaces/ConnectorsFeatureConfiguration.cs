@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 ///     MorphX Web-Server Spaces: Support for the Connectors app.
 /// </summary>
 [Serializable]
-public sealed class ConnectorsFeatureConfiguration : FeatureConfigurationBase
+public sealed partial class ConnectorsFeatureConfiguration : FeatureConfigurationBase
 {
     /// <summary>
     /// On/off state of the Connectors app in this space; both descriptions print it.

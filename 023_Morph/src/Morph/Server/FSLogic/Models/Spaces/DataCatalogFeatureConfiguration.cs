@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 ///       MorphX Web-Server Spaces: Support for the DataCatalog app.
 ///     </summary>
 [Serializable]
-public sealed class DataCatalogFeatureConfiguration : FeatureConfigurationBase
+public sealed partial class DataCatalogFeatureConfiguration : FeatureConfigurationBase
 {
     /// <summary>
     /// On/off state of the DataCatalog app in this space; both descriptions print it.

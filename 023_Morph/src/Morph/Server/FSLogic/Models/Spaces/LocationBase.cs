@@ -1,6 +1,5 @@
 using System;
 using System.Xml.Linq;
-using Morph.Server.FSLogic.Constants;
 
 
 namespace Morph.Server.FSLogic.Models.Spaces

@@ -3,12 +3,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 using System;
 using System.Xml.Linq;
 using Microsoft.FSharp.Core;
-using Constants;
 using Exceptions;
-using Logging;
-using Utils;
-using Utils.Common;
-using Utils.Common.Formatters;
 
 /// <summary>
 /// Represents information about an authentication method enabled on a space.

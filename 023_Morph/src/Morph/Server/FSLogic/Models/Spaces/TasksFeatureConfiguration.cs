@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 ///     MorphX Web-Server Spaces: Support for the Tasks app.
 /// </summary>
 [Serializable]
-public sealed class TasksFeatureConfiguration : FeatureConfigurationBase
+public sealed partial class TasksFeatureConfiguration : FeatureConfigurationBase
 {
     /// <summary>
     /// On/off state of the Tasks app in this space; both descriptions print it.

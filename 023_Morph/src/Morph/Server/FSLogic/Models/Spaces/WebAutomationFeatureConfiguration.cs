@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 ///       MorphX Web-Server Spaces: Support for the WebAutomation app.
 ///     </summary>
 [Serializable]
-public sealed class WebAutomationFeatureConfiguration : FeatureConfigurationBase
+public sealed partial class WebAutomationFeatureConfiguration : FeatureConfigurationBase
 {
     /// <summary>
     /// On/off state of the WebAutomation app in this space; both descriptions print it.

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Spaces;
 ///     MorphX Web-Server Spaces: Common WebFiles Feature Configurations.
 /// </summary>
 [Serializable]
-public sealed class WebFilesFeatureConfiguration : FeatureConfigurationBase
+public sealed partial class WebFilesFeatureConfiguration : FeatureConfigurationBase
 {
     /// <summary>
     /// On/off state of the WebFiles feature in this space; both descriptions print it.
