@@ -7,6 +7,6 @@ namespace Morph.Server.FSLogic.Models
     {
         None = 0,
         Admin = 1,
-        Space = 2,
+        SpaceAccess = 2,
     }
 }
