@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies a user account; new ids are "usr_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class UserId : IEquatable<UserId>, IComparable<UserId>, IComparable
+    public sealed class UserId : IEquatable<UserId>, IComparable<UserId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public UserId(string _id)
         {
@@ -46,6 +46,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as UserId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as UserId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as UserId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -53,7 +59,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies a user group; new ids are "ugp_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class UserGroupId : IEquatable<UserGroupId>, IComparable<UserGroupId>, IComparable
+    public sealed class UserGroupId : IEquatable<UserGroupId>, IComparable<UserGroupId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public UserGroupId(string _id)
         {
@@ -88,6 +94,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as UserGroupId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as UserGroupId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as UserGroupId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -95,7 +107,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies a role; new ids are "rl_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class RoleId : IEquatable<RoleId>, IComparable<RoleId>, IComparable
+    public sealed class RoleId : IEquatable<RoleId>, IComparable<RoleId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public RoleId(string _id)
         {
@@ -130,6 +142,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as RoleId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as RoleId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as RoleId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -137,7 +155,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies one assignment of a role to a user or group; new ids are "rla_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class RoleAssignmentId : IEquatable<RoleAssignmentId>, IComparable<RoleAssignmentId>, IComparable
+    public sealed class RoleAssignmentId : IEquatable<RoleAssignmentId>, IComparable<RoleAssignmentId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public RoleAssignmentId(string _id)
         {
@@ -172,6 +190,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as RoleAssignmentId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as RoleAssignmentId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as RoleAssignmentId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -179,7 +203,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies an identity provider (internal, AD seamless, OpenID, Entra ...); new ids are "idp_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class IdPId : IEquatable<IdPId>, IComparable<IdPId>, IComparable
+    public sealed class IdPId : IEquatable<IdPId>, IComparable<IdPId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public IdPId(string _id)
         {
@@ -232,6 +256,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as IdPId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as IdPId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as IdPId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -239,7 +269,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies a signed-in user session; new ids are "uses_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class UserSessionId : IEquatable<UserSessionId>, IComparable<UserSessionId>, IComparable
+    public sealed class UserSessionId : IEquatable<UserSessionId>, IComparable<UserSessionId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public UserSessionId(string _id)
         {
@@ -274,6 +304,12 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as UserSessionId);
 
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as UserSessionId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as UserSessionId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -281,7 +317,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies one login (identity provider account) of a user; new ids are "ulgn_" followed by 32 hex digits.
     /// </summary>
     [Serializable]
-    public sealed class UserLoginId : IEquatable<UserLoginId>, IComparable<UserLoginId>, IComparable
+    public sealed class UserLoginId : IEquatable<UserLoginId>, IComparable<UserLoginId>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
         public UserLoginId(string _id)
         {
@@ -315,6 +351,12 @@ namespace Morph.Server.FSLogic.Models
         public int CompareTo(UserLoginId other) => other is null ? 1 : string.CompareOrdinal(this._id, other._id);
 
         public int CompareTo(object obj) => this.CompareTo(obj as UserLoginId);
+
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as UserLoginId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as UserLoginId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
 
         public override string ToString() => this._id;
     }
