@@ -98,7 +98,7 @@ namespace App.Connectors
       // Loops while MoveNext returns true. Each pass evaluates Current, and the next MoveNext
       // happens only after that requirement's Ply has completed. Requirements are therefore
       // evaluated one at a time, never concurrently.
-      return Ply.TplPrimitives.whileLoop<Microsoft.FSharp.Core.Unit>(new HandlerWorkflow.EnumeratorMoveNext<TRequirement>(requirementEnumerator), new HandlerWorkflow.HandleCurrentRequirement<TRequirement, TResource>(@this, context, resource, succeeded, denied, requirementEnumerator));
+      return Ply.TplPrimitives.whileLoop(new HandlerWorkflow.EnumeratorMoveNext<TRequirement>(requirementEnumerator), new HandlerWorkflow.HandleCurrentRequirement<TRequirement, TResource>(@this, context, resource, succeeded, denied, requirementEnumerator));
     }
     [System.Serializable]
     internal sealed partial class EnumerateRequirements<TRequirement, TResource> : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.Unit>> where TRequirement : Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement
