@@ -38,20 +38,20 @@ internal sealed class QueryExecutor : IRequestBuilder, IRequestConfigurable
         return new QueryExecutor(requestService);
     }
 
-    IRequestConfigurable IRequestBuilder.WithUrlFactory(Func<IntegratorContext, string> urlFactory)
+    IRequestConfigurable IRequestBuilder.CreateUriIntegrator(Func<IntegratorContext, string> urlFactory)
     {
         this.urlFactory = urlFactory;
         return this;
     }
 
-    QueryExecutor IRequestConfigurable.WithPaging(Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage)
+    QueryExecutor IRequestConfigurable.AddResponseHandler(Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage)
     {
         this.hasNextPage = hasNextPage;
         this.onNextPage = onNextPage;
         return this;
     }
 
-    QueryExecutor IRequestConfigurable.WithoutPaging()
+    QueryExecutor IRequestConfigurable.CreatePipeline()
     {
         // Never continuing makes each query loop run exactly once.
         hasNextPage = (context, token) => false;
