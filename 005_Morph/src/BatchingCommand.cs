@@ -9,8 +9,6 @@ using Dataset = Morph.FSContracts.Dataset;
 /// Sends a batch of rows in one request and reports a fallback outcome when the API fails.
 /// </summary>
 internal sealed class BatchingCommand<TRequestIn, TRequestOut> : BatchingFallbackHandler<TRequestIn, TRequestOut>
-    where TRequestIn : IntegratorRequestBase<TRequestIn, TRequestOut>
-    where TRequestOut : JContainer
 {
     private readonly int rowsInBatch;
 

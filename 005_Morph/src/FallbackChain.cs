@@ -9,17 +9,17 @@ using Morph.FSContracts;
 /// <summary>
 /// Sends a batch through a chain of strategies, falling back to the next one when a strategy asks for it.
 /// </summary>
-internal sealed class FallbackChain<TSource, TTarget> : IFallbackStrategyBuilder<TSource, TTarget>, BatchingStrategyContext<TSource, TTarget>
+internal sealed class FallbackChain<TSource, TTarget> : IFallbackStrategy<TSource, TTarget>, BatchingStrategyContext<TSource, TTarget>
 {
 	private readonly List<BatchingFallbackHandler<TSource, TTarget>> _strategies = new List<BatchingFallbackHandler<TSource, TTarget>>();
 
-	IFallbackStrategyBuilder<TSource, TTarget> BatchingStrategyContext<TSource, TTarget>.UsingDefaultStrategy(int batchSize)
+	IFallbackStrategy<TSource, TTarget> BatchingStrategyContext<TSource, TTarget>.UsingDefaultStrategy(int batchSize)
 	{
 		_strategies.Add(new BatchingCommand<TSource, TTarget>(batchSize));
 		return this;
 	}
 
-	IFallbackStrategyBuilder<TSource, TTarget> IFallbackStrategyBuilder<TSource, TTarget>.AddFallbackStrategy(BatchingFallbackHandler<TSource, TTarget> strategy)
+	IFallbackStrategy<TSource, TTarget> IFallbackStrategy<TSource, TTarget>.AddFallbackStrategy(BatchingFallbackHandler<TSource, TTarget> strategy)
 	{
 		if (strategy == null)
 			throw new ArgumentNullException(StringResolver.Lookup(-1523444299));

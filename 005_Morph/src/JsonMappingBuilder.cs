@@ -70,7 +70,7 @@ internal sealed class JsonMappingBuilder : ColumnRegistry, IRuleBuilder
         return Task.CompletedTask;
     }
 
-    IRuleBuilder ColumnRegistry.MapColumn(string path, string columnName)
+    IRuleBuilder ColumnRegistry.MatchColumn(string path, string columnName)
     {
         _rules.Add(new MappingRule(path, (scope, rule, tokens) => Integrate(columnName, rule, scope, tokens)));
         return this;
@@ -79,7 +79,7 @@ internal sealed class JsonMappingBuilder : ColumnRegistry, IRuleBuilder
     /// <summary>
     /// Throws when no rule has been added yet, because there is no last rule to mark.
     /// </summary>
-    IRuleBuilder IRuleBuilder.Required()
+    IRuleBuilder IRuleBuilder.Negate()
     {
         if (!_rules.Any()) throw new Exception("NoMappingOrExtraction");
         _rules.Last().SetRequired(true);
@@ -108,7 +108,7 @@ internal sealed class JsonMappingBuilder : ColumnRegistry, IRuleBuilder
         }
     }
 
-    ColumnRegistry ColumnRegistry.MapTokens(string path, TokenHandler handler)
+    ColumnRegistry ColumnRegistry.AddHandler(string path, TokenHandler handler)
     {
         _rules.Add(new MappingRule(path, (scope, rule, tokens) => ApplyHandlerAsync(scope, rule, tokens, handler)));
         return this;

@@ -12,14 +12,12 @@ using Dataset = Morph.FSContracts.Dataset;
 /// <summary>
 /// A writer service providing methods for transmitting values back to a remote server.
 /// </summary>
-/// <typeparam name="TRequestIn">Request type on input. Must be an inheritor of <see cref="IntegratorRequestBase{TRequestIn,TRequestOut}"/>.</typeparam>
-/// <typeparam name="TRequestOut">Request type to hand over on output. Must be an inheritor of <see cref="Newtonsoft.Json.Linq.JContainer"/>.</typeparam>
+/// <typeparam name="TRequestIn">Request type on input.</typeparam>
+/// <typeparam name="TRequestOut">Request type to hand over on output.</typeparam>
 internal class RequestCommand<TRequestIn, TRequestOut> :
     BatchingRequest<TRequestIn, TRequestOut>,
     IIntegratorRequest<TRequestIn, TRequestOut>,
     IBatchingConfigurable<TRequestIn, TRequestOut>
-    where TRequestIn : IntegratorRequestBase<TRequestIn, TRequestOut>
-    where TRequestOut : JContainer
 {
     private readonly IntegratorRequestService irs;
 

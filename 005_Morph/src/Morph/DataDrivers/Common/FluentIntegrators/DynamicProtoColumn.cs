@@ -6,7 +6,7 @@ namespace Morph.DataDrivers.Integrators
     /// Column that may first receive a value after earlier rows were already written; it back-fills
     /// those rows so every column stays aligned by row index.
     /// </summary>
-    public class DynamicProtoColumn : ProtoColumn
+    public partial class DynamicProtoColumn : ProtoColumn
     {
         private readonly int startingLength;
         private object v;

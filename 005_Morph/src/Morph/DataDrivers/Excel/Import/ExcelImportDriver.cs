@@ -176,7 +176,7 @@ namespace Morph.DataDrivers.Excel.Import
         {
             switch (WorksheetSource)
             {
-                case ImportExcelWorksheetSource.CustomList:
+                case ImportExcelWorksheetSource.WorksheetNames:
                     var wsNames = GetWorksheetNames(t);
                     // Except compares names exactly and drops duplicates, so a sheet listed twice
                     // is reported missing only once. It is still loaded twice later.
@@ -187,7 +187,7 @@ namespace Morph.DataDrivers.Excel.Import
                     }
                     return (WorksheetNames, namedRanges: false);
 
-                case ImportExcelWorksheetSource.NamedRanges:
+                case ImportExcelWorksheetSource.RangeNames:
                     var rangeNames = GetRangeNames(t);
                     var missingRanges = RangeNames.Except(rangeNames);
                     if (missingRanges.Any())
@@ -196,7 +196,7 @@ namespace Morph.DataDrivers.Excel.Import
                     }
                     return (RangeNames, namedRanges: true);
                 
-                case ImportExcelWorksheetSource.Position:
+                case ImportExcelWorksheetSource.WorksheetPositions:
                     var names = GetWorksheetNames(t);
                     var count = names.Count;
                     // Positions are 1-based. For example, with 3 sheets, position 4 fails here and

@@ -1,0 +1,46 @@
+using Morph.FSContracts;
+
+namespace Morph.DataDrivers.Integrators
+{
+    public partial class DynamicProtoColumn
+    {
+        /// <summary>
+        /// The kind of JSON value a mapped column was first given (NA until a value sets it).
+        /// </summary>
+        public enum MappingTypeHint
+        {
+            NA,
+            None,
+            Object,
+            Array,
+            Number,
+            String,
+            Text,
+            Boolean,
+            Date,
+            Bytes,
+            Guid,
+            Uri,
+            Timespan,
+        }
+
+        private MappingTypeHint typeHint;
+
+        public MappingTypeHint TypeHint => typeHint;
+
+        public void SetTypeHint(MappingTypeHint value)
+        {
+            typeHint = value;
+        }
+
+        /// <summary>
+        /// A column of the given name holding only empty cells, <paramref name="length"/> rows long.
+        /// </summary>
+        public static DynamicProtoColumn CreateColumnOfNothing(string name, int length)
+        {
+            var column = new DynamicProtoColumn(name, 0);
+            column.Postfill(length);
+            return column;
+        }
+    }
+}
