@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.DataDrivers.Integrators;
+using Morph.FSContracts;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// Reads the pages a <see cref="QueryExecutor"/> fetches into fields. The tokens at the records path of
+/// each page are the records; each record goes first to the record callback, then through the column
+/// mapping rules, and fills one pass of a <see cref="ColumnScope"/>. The page being read is the scope's
+/// metadata.
+/// </summary>
+internal sealed class FieldReader : IFieldProvider
+{
+    /// <summary>
+    /// Called once for each record, before the mapping rules run on it.
+    /// </summary>
+    public delegate void TokenCallback(ColumnScope scope, JToken record);
+
+    private readonly QueryExecutor executor;
+    private string recordsPath;
+    private JsonMappingBuilder mapping;
+    private TokenCallback onRecord;
+
+    private FieldReader(QueryExecutor executor)
+    {
+        this.executor = executor ?? throw new ArgumentNullException(nameof(executor));
+    }
+
+    public static IFieldProvider Create(QueryExecutor executor)
+    {
+        return new FieldReader(executor);
+    }
+
+    FieldReader IFieldProvider.AddField(string name, Action<ColumnRegistry> configure)
+    {
+        if (name == null)
+            throw new ArgumentNullException(nameof(name));
+        if (configure == null)
+            throw new ArgumentNullException(nameof(configure));
+        var builder = new JsonMappingBuilder();
+        configure(builder);
+        recordsPath = name;
+        mapping = builder;
+        return this;
+    }
+
+    FieldReader IFieldProvider.AddFromOptions(TokenCallback callback)
+    {
+        onRecord = callback;
+        return this;
+    }
+
+    /// <summary>
+    /// Requests every page and returns the columns read from their records (empty columns included).
+    /// </summary>
+    public async Task<Field[]> GetFieldsAsync(QueryArgs queryArgs, FilterArgs filterArgs, CancellationToken cancellation)
+    {
+        if (mapping == null)
+            throw new InvalidOperationException("No records path is mapped");
+
+        var scope = new ColumnScope(filterArgs, Schema.Dynamic);
+        IList<JToken> pages = await executor.GetEntitiesAsync<JToken>(null, queryArgs, filterArgs, cancellation).ConfigureAwait(false);
+        foreach (JToken page in pages)
+        {
+            scope.SetMetadata(page);
+            foreach (JToken record in page.SelectTokens(recordsPath))
+            {
+                cancellation.ThrowIfCancellationRequested();
+                onRecord?.Invoke(scope, record);
+                await mapping.ProcessAsync(scope, record, cancellation).ConfigureAwait(false);
+                scope.CompletePass();
+            }
+        }
+
+        return scope.GetFieldArray(false);
+    }
+}
