@@ -445,7 +445,7 @@ internal sealed partial class ColumnScope
                 // this is rejected.
                 if (requiredColumns.Length > 1)
                     throw new Exception(
-                        $"{requiredColumns.Length} columns which are flagged as being \"Required\"; {group.Key}. To fix the issue specify RequiredColumns property in DataDriver or confused: \"{TableFillOrder.TableName}\" table");
+                        $"{requiredColumns.Length} columns which are flagged as being \"Required\"; {group.Key}. To fix the issue specify RequiredColumns property in DataDriver or confused: \"{Morph.DataDrivers.Common.Uri.QueryArg.TableName}\" table");
 
                 foreach (var column in requiredColumns)
                 {

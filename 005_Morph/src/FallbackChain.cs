@@ -58,10 +58,10 @@ internal sealed class FallbackChain<TSource, TTarget> : IFallbackStrategy<TSourc
 
 			BatchingOutcome outcome = await strategy.SendFallbackAsync(dataset, batchOffset, context, mapper, method, fallbackContext, requestService, ct);
 
-			if (outcome.GetKind() == BatchingOutcome.BatchingKind.Empty)
+			if (outcome.GetKind() == BatchingOutcome.BatchingKind.None)
 				return BatchingOutcome.Empty();
 
-			if (outcome.GetKind() == BatchingOutcome.BatchingKind.Success)
+			if (outcome.GetKind() == BatchingOutcome.BatchingKind.Batched)
 			{
 				// Items plus offset must equal the reported count, e.g. offset 100 with 50 items
 				// needs count 150.

@@ -112,9 +112,9 @@ internal class RequestCommand<TRequestIn, TRequestOut> :
             var batch = await batchingStrategy.ExecuteAsync(fetchOffset, context, data, irtoMapper, method,
                 irs, cancellationToken);
 
-            // A Completed outcome ends the loop early and returns no error list, even if earlier
+            // An empty (None) outcome ends the loop early and returns no error list, even if earlier
             // batches added errors.
-            if (batch.GetKind() == BatchingOutcome.BatchingKind.Completed)
+            if (batch.GetKind() == BatchingOutcome.BatchingKind.None)
                 return new CommandResult(new Dataset(MaterializeData(data, [responseContainer])), null);
 
             foreach (var item in batch.GetItems())

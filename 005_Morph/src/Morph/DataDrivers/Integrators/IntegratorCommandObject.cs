@@ -8,6 +8,9 @@ namespace Morph.DataDrivers.Integrators
         /// <summary>Whether the request may be sent again after a failure (its body can be made anew).</summary>
         public abstract bool CanRetry { get; }
 
+        /// <summary>The number of dataset rows this command carries (set by the mapper that built it).</summary>
+        public int RowCount { get; set; }
+
         /// <summary>A body for one send; a sent body cannot be sent again.</summary>
         public abstract HttpContent CreateCommandContent();
 

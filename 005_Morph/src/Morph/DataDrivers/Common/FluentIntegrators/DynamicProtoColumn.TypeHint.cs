@@ -24,6 +24,14 @@ namespace Morph.DataDrivers.Integrators
             Timespan,
         }
 
+        public DynamicProtoColumn(string name, int startingLength, MetaColumn metaColumn) : base(name, metaColumn)
+        {
+            this.startingLength = startingLength;
+        }
+
+        /// <summary>True once the column was given a value (a back-filled or padded empty cell is none).</summary>
+        public bool HasAnything => v != null;
+
         private MappingTypeHint typeHint;
 
         public MappingTypeHint TypeHint => typeHint;
