@@ -69,51 +69,51 @@ namespace Morph.DataDrivers.Parquet
 
 
         /// <summary>
-        /// All numeric kinds, including float, double and decimal, map to colInteger; TimeSpan,
-        /// Int96 and byte[] have no column type and map to colUnknown.
+        /// All numeric kinds, including float, double and decimal, map to Number; TimeSpan,
+        /// Int96 and byte[] have no column type and map to Other.
         /// </summary>
         public static Dictionary<Type, DbColumnType> ElementTypeToDbColumnType = new Dictionary<Type, DbColumnType>()
         {
-            {typeof(bool), DbColumnType.colBoolean},
-            {typeof(bool?), DbColumnType.colBoolean},
-            {typeof(sbyte), DbColumnType.colInteger},
-            {typeof(sbyte?), DbColumnType.colInteger},
-            {typeof(byte), DbColumnType.colInteger},
-            {typeof(byte?), DbColumnType.colInteger},
-            {typeof(short), DbColumnType.colInteger},
-            {typeof(short?), DbColumnType.colInteger},
-            {typeof(ushort), DbColumnType.colInteger},
-            {typeof(ushort?), DbColumnType.colInteger},
-            {typeof(int), DbColumnType.colInteger},
-            {typeof(int?), DbColumnType.colInteger},
-            {typeof(uint), DbColumnType.colInteger},
-            {typeof(uint?), DbColumnType.colInteger},
-            {typeof(long), DbColumnType.colInteger},
-            {typeof(long?), DbColumnType.colInteger},
-            {typeof(ulong), DbColumnType.colInteger},
-            {typeof(ulong?), DbColumnType.colInteger},
-            {typeof(float), DbColumnType.colInteger},
-            {typeof(float?), DbColumnType.colInteger},
-            {typeof(double), DbColumnType.colInteger},
-            {typeof(double?), DbColumnType.colInteger},
-            {typeof(decimal), DbColumnType.colInteger},
-            {typeof(decimal?), DbColumnType.colInteger},
-            {typeof(Date), DbColumnType.colDate},
-            {typeof(Date?), DbColumnType.colDate},
-            {typeof(DateTime), DbColumnType.colDateTime},
-            {typeof(DateTime?), DbColumnType.colDateTime},
-            {typeof(DateTimeNanos), DbColumnType.colDateTime},
-            {typeof(DateTimeNanos?), DbColumnType.colDateTime},
-            {typeof(TimeSpan), DbColumnType.colUnknown},
-            {typeof(TimeSpan?), DbColumnType.colUnknown},
-            {typeof(TimeSpanNanos), DbColumnType.colUnknown},
-            {typeof(TimeSpanNanos?), DbColumnType.colUnknown},
-            {typeof(Guid), DbColumnType.colGuid},
-            {typeof(Guid?), DbColumnType.colGuid},
-            {typeof(string), DbColumnType.colString},
-            {typeof(Int96), DbColumnType.colUnknown},
-            {typeof(Int96?), DbColumnType.colUnknown},
-            {typeof(byte[]), DbColumnType.colUnknown},
+            {typeof(bool), DbColumnType.Boolean},
+            {typeof(bool?), DbColumnType.Boolean},
+            {typeof(sbyte), DbColumnType.Number},
+            {typeof(sbyte?), DbColumnType.Number},
+            {typeof(byte), DbColumnType.Number},
+            {typeof(byte?), DbColumnType.Number},
+            {typeof(short), DbColumnType.Number},
+            {typeof(short?), DbColumnType.Number},
+            {typeof(ushort), DbColumnType.Number},
+            {typeof(ushort?), DbColumnType.Number},
+            {typeof(int), DbColumnType.Number},
+            {typeof(int?), DbColumnType.Number},
+            {typeof(uint), DbColumnType.Number},
+            {typeof(uint?), DbColumnType.Number},
+            {typeof(long), DbColumnType.Number},
+            {typeof(long?), DbColumnType.Number},
+            {typeof(ulong), DbColumnType.Number},
+            {typeof(ulong?), DbColumnType.Number},
+            {typeof(float), DbColumnType.Number},
+            {typeof(float?), DbColumnType.Number},
+            {typeof(double), DbColumnType.Number},
+            {typeof(double?), DbColumnType.Number},
+            {typeof(decimal), DbColumnType.Number},
+            {typeof(decimal?), DbColumnType.Number},
+            {typeof(Date), DbColumnType.Date},
+            {typeof(Date?), DbColumnType.Date},
+            {typeof(DateTime), DbColumnType.DateTime},
+            {typeof(DateTime?), DbColumnType.DateTime},
+            {typeof(DateTimeNanos), DbColumnType.DateTime},
+            {typeof(DateTimeNanos?), DbColumnType.DateTime},
+            {typeof(TimeSpan), DbColumnType.Other},
+            {typeof(TimeSpan?), DbColumnType.Other},
+            {typeof(TimeSpanNanos), DbColumnType.Other},
+            {typeof(TimeSpanNanos?), DbColumnType.Other},
+            {typeof(Guid), DbColumnType.UUID},
+            {typeof(Guid?), DbColumnType.UUID},
+            {typeof(string), DbColumnType.Text},
+            {typeof(Int96), DbColumnType.Other},
+            {typeof(Int96?), DbColumnType.Other},
+            {typeof(byte[]), DbColumnType.Other},
         };
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -235,10 +235,10 @@ namespace Morph.DataDrivers.Parquet
 
         public static DbColumnType GetDbColumnType(Type type)
         {
-            // Any array, byte[] included, yields colUnknown before the lookup is tried.
+            // Any array, byte[] included, yields Other before the lookup is tried.
             if (type.IsArray)
             {
-                return DbColumnType.colUnknown;
+                return DbColumnType.Other;
             }
 
             if ( ElementTypeToDbColumnType.TryGetValue(type, out var ret))
@@ -246,7 +246,7 @@ namespace Morph.DataDrivers.Parquet
                 return ret;
             }
 
-            return DbColumnType.colUnknown;
+            return DbColumnType.Other;
         }
 
 
