@@ -36,6 +36,12 @@ public sealed class ColumnAssembler
 
     public void Add(bool value) => column.Add(value);
 
+    /// <summary>A Boolean cell; null adds Nothing.</summary>
+    public void Add(bool? value)
+    {
+        if (value.HasValue) column.Add(value.Value); else column.AddNothing();
+    }
+
     public void AddError(string message) => column.AddError(message);
 
     public void AddNothing() => column.AddNothing();
