@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
@@ -21,6 +22,8 @@ using CatalogItem = Morph.CSContracts.Catalog.CatalogItem;
 using DatasetResult = Morph.CSContracts.Catalog.Results.DatasetResult;
 using MutableStateCompositeKey = Morph.CSContracts.MutableStateProvider.MutableStateCompositeKey;
 using OnConflict = Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphServerApiClient.OnConflict;
+using ServerStreamingData = Morph.Server.Sdk.Model.ServerStreamingData;
+using ScalarSuccessComputationState = Morph.CSContracts.Computations.ScalarSuccessComputationState;
 
 /// <summary>
 /// Builds URLs, query strings and headers for each server call and hands them to the REST client.
@@ -2719,4 +2722,361 @@ internal sealed class ExtendedApiEndpoints
 		};
 		return restClient.GetAsync<UsersDirectorySearchResultItemDto>(url, query, headers, ct);
 	}
+
+	/// <summary>
+	/// Opens the file at the URL as a stream. A failed request is thrown, since the caller
+	/// gets the stream itself and not an ApiResult.
+	/// </summary>
+	private async Task<FetchFileStreamData> OpenFileStreamAsync(string url, NameValueCollection query, HeadersCollection headers, CancellationToken ct)
+	{
+		var result = await restClient.RetrieveFileGetAsync(url, query, headers, null, ct).ConfigureAwait(false);
+		if (!result.IsSucceed)
+		{
+			throw result.Error;
+		}
+		return result.Data;
+	}
+
+	private async Task<ServerStreamingData> OpenServerStreamingAsync(string url, NameValueCollection query, HeadersCollection headers, CancellationToken ct)
+	{
+		var data = await OpenFileStreamAsync(url, query, headers, ct).ConfigureAwait(false);
+		return new ServerStreamingData(data.Stream, data.FileName, data.FileSize);
+	}
+
+	/// <summary>
+	/// Opens the dataset behind a chart of a board section.
+	/// </summary>
+	public Task<ServerStreamingData> BoardsOpenChartStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid boardId, Guid sectionId, string chartName, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Boards,
+			Routes.Item,
+			boardId.ToString(),
+			Routes.Section,
+			sectionId.ToString(),
+			Routes.Charts);
+		var query = new NameValueCollection
+		{
+			[ParameterNames.ChartName] = chartName
+		};
+		return OpenServerStreamingAsync(url, query, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// Opens the dataset of a board section.
+	/// </summary>
+	public Task<ServerStreamingData> BoardsOpenSectionDatasetStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid boardId, Guid sectionId, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Boards,
+			Routes.Item,
+			boardId.ToString(),
+			Routes.Section,
+			sectionId.ToString(),
+			Routes.Dataset);
+		return OpenServerStreamingAsync(url, query: null, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// The server answers with the analysis view's XML as plain text; it is handed back in an
+	/// AnalysisViewInfoDto.
+	/// </summary>
+	private async Task<ApiResult<AnalysisViewInfoDto>> GetAnalysisViewAsync(string url, HeadersCollection headers, CancellationToken ct)
+	{
+		var result = await restClient.GetAsync<string>(url, query: null, headers, ct).ConfigureAwait(false);
+		return result.IsSucceed
+			? ApiResult<AnalysisViewInfoDto>.Ok(new AnalysisViewInfoDto { AnalysisViewXml = result.Data }, result.ResponseHeaders)
+			: ApiResult<AnalysisViewInfoDto>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	/// <summary>
+	/// Returns the analysis view stored with a catalog item.
+	/// </summary>
+	public Task<ApiResult<AnalysisViewInfoDto>> BoardsGetAnalysisViewForCatalogItem(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid itemId, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Boards,
+			Routes.AnalysisView,
+			Routes.Catalog,
+			itemId.ToString());
+		return GetAnalysisViewAsync(url, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// Returns the analysis view stored with a dataset file of the space.
+	/// </summary>
+	public Task<ApiResult<AnalysisViewInfoDto>> BoardsGetAnalysisViewForDset(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, string dsetPath, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (dsetPath == null)
+		{
+			throw new ArgumentNullException(nameof(dsetPath));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Boards,
+			Routes.AnalysisView,
+			Routes.Dset,
+			dsetPath);
+		return GetAnalysisViewAsync(url, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// The server answers a delete with no content, or with Not Found when nothing was deleted;
+	/// the latter is a success with Success = false.
+	/// </summary>
+	private static async Task<ApiResult<CatalogDeleteResultDto>> ToDeleteResult(Task<ApiResult<NoContentResult>> call)
+	{
+		var result = await call.ConfigureAwait(false);
+		if (result.IsSucceed)
+		{
+			return ApiResult<CatalogDeleteResultDto>.Ok(new CatalogDeleteResultDto { Success = true }, result.ResponseHeaders);
+		}
+		if (result.Error is MorphApiNotFoundException)
+		{
+			return ApiResult<CatalogDeleteResultDto>.Ok(new CatalogDeleteResultDto { Success = false }, result.ResponseHeaders);
+		}
+		return ApiResult<CatalogDeleteResultDto>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	public Task<ApiResult<CatalogDeleteResultDto>> CatalogDeleteItem(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid id, CancellationToken ct)
+	{
+		return ToDeleteResult(DeleteCatalogEntity(session, spaceName, protectionOtpToken, id, ct));
+	}
+
+	public Task<ApiResult<CatalogDeleteResultDto>> CatalogDeleteDirectory(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid id, CancellationToken ct)
+	{
+		// Routes.Items is the directory segment, see DeleteCatalogItem.
+		return ToDeleteResult(DeleteCatalogItem(session, spaceName, protectionOtpToken, id, ct));
+	}
+
+	/// <summary>
+	/// Opens a result of the space by its id.
+	/// </summary>
+	public Task<ServerStreamingData> CatalogOpenResultStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, string resultId, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(resultId))
+		{
+			throw new ArgumentNullException(nameof(resultId));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Result,
+			resultId);
+		return OpenServerStreamingAsync(url, query: null, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// GetCatalogFileLastModified inside an ApiResult: a failure it throws comes back as Fail.
+	/// </summary>
+	public async Task<ApiResult<CatalogTsvDto>> CatalogGetStaticDatasetModifiedTimeAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, CatalogItem catalogItem, CancellationToken ct)
+	{
+		DateTime? modified;
+		try
+		{
+			modified = await GetCatalogFileLastModified(session, spaceName, protectionOtpToken, catalogItem, ct).ConfigureAwait(false);
+		}
+		catch (Exception ex) when (!(ex is ArgumentException) && !(ex is OperationCanceledException))
+		{
+			return ApiResult<CatalogTsvDto>.Fail(ex, null);
+		}
+		return ApiResult<CatalogTsvDto>.Ok(new CatalogTsvDto { ModifiedUtc = modified }, null);
+	}
+
+	/// <summary>
+	/// Opens the file of a static dataset from the catalog's file store, the same path whose
+	/// timestamp GetCatalogFileLastModified reads.
+	/// </summary>
+	public async Task<StaticDatasetStreamingData> CatalogOpenStaticDatasetStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, CatalogItem catalogItem, DatasetResult datasetResult, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (datasetResult == null)
+		{
+			throw new ArgumentNullException(nameof(datasetResult));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.CatalogFiles,
+			datasetResult.FilePath);
+		var result = await restClient.RetrieveFileGetAsync(url, null, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), null, ct).ConfigureAwait(false);
+		if (!result.IsSucceed)
+		{
+			throw result.Error;
+		}
+		return new StaticDatasetStreamingData(result.Data.Stream, result.Data.FileName, result.Data.FileSize, result.ResponseHeaders?.LastModified?.UtcDateTime);
+	}
+
+	/// <summary>
+	/// Downloads the static file of a catalog item.
+	/// </summary>
+	public Task<ServerStreamingData> CatalogOpenStaticFileDownloadStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, CatalogItem catalogItem, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (catalogItem == null)
+		{
+			throw new ArgumentNullException(nameof(catalogItem));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(
+			Routes.Space,
+			spaceName,
+			Routes.Catalog,
+			Routes.Download,
+			catalogItem.Id.ToString());
+		return OpenServerStreamingAsync(url, query: null, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// A computed file is a result of the space; the scalar success value names it.
+	/// </summary>
+	public Task<ServerStreamingData> CatalogOpenComputedFileDownloadStreamingAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, ScalarSuccessComputationState state, CancellationToken ct)
+	{
+		if (state == null)
+		{
+			throw new ArgumentNullException(nameof(state));
+		}
+		return CatalogOpenResultStreamingAsync(session, spaceName, protectionOtpToken, state.Value, ct);
+	}
+
+	/// <summary>
+	/// The caller's active computations, as a plain array.
+	/// </summary>
+	public async Task<ApiResult<ComputationItemDto[]>> GetMyComputationsAsync(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, bool getExtendedInfo, CancellationToken ct)
+	{
+		var result = await GetActiveComputations(session, spaceName, protectionOtpToken, getExtendedInfo, ct).ConfigureAwait(false);
+		return result.IsSucceed
+			? ApiResult<ComputationItemDto[]>.Ok(result.Data?.Values ?? new ComputationItemDto[0], result.ResponseHeaders)
+			: ApiResult<ComputationItemDto[]>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	/// <summary>
+	/// The enabled authentication providers, as a plain array.
+	/// </summary>
+	public async Task<ApiResult<AuthProviderDto[]>> GetAuthProvidersAsync(CancellationToken ct)
+	{
+		var result = await GetAuthProviders(ct).ConfigureAwait(false);
+		return result.IsSucceed
+			? ApiResult<AuthProviderDto[]>.Ok(result.Data?.Values ?? new AuthProviderDto[0], result.ResponseHeaders)
+			: ApiResult<AuthProviderDto[]>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	/// <summary>
+	/// Redeems a device authorization ticket and returns the session token of the login.
+	/// </summary>
+	public async Task<ApiResult<string>> SessionFromDeviceToken(string ticketId, CancellationToken ct)
+	{
+		var result = await RedeemDeviceAuthTicket(ticketId, ct).ConfigureAwait(false);
+		return result.IsSucceed
+			? ApiResult<string>.Ok(result.Data?.Token, result.ResponseHeaders)
+			: ApiResult<string>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	/// <summary>
+	/// Every issue of a board: the cursor pages are read until the server gives no next cursor.
+	/// </summary>
+	public async Task<ApiResult<List<IssueDto>>> IssuesList(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, Guid boardId, bool includeActive, bool includeArchived, bool includeSnoozed, CancellationToken ct)
+	{
+		var items = new List<IssueDto>();
+		string cursor = null;
+		ResponseHeaders headers;
+		do
+		{
+			var page = await ListIssues(session, spaceName, protectionOtpToken, boardId, includeActive, includeArchived, includeSnoozed, cursor, IssuesPageSize, ct).ConfigureAwait(false);
+			if (!page.IsSucceed)
+			{
+				return ApiResult<List<IssueDto>>.Fail(page.Error, page.ResponseHeaders);
+			}
+			headers = page.ResponseHeaders;
+			if (page.Data?.Items != null)
+			{
+				items.AddRange(page.Data.Items);
+			}
+			cursor = page.Data?.NextCursor;
+		}
+		while (!string.IsNullOrEmpty(cursor));
+		return ApiResult<List<IssueDto>>.Ok(items, headers);
+	}
+
+	private const int IssuesPageSize = 50;
+
+	/// <summary>
+	/// Searches the users directory; only the first page of matches is returned.
+	/// </summary>
+	public async Task<ApiResult<UsersDirectorySearchResultItemDto[]>> SearchUsers(ApiSession session, ProtectionOtpToken protectionOtpToken, string query, CancellationToken ct)
+	{
+		var result = await SearchUsersDirectory(session, protectionOtpToken, query, 0, UsersSearchLimit, ct).ConfigureAwait(false);
+		return result.IsSucceed
+			? ApiResult<UsersDirectorySearchResultItemDto[]>.Ok(result.Data?.Values ?? new UsersDirectorySearchResultItemDto[0], result.ResponseHeaders)
+			: ApiResult<UsersDirectorySearchResultItemDto[]>.Fail(result.Error, result.ResponseHeaders);
+	}
+
+	private const int UsersSearchLimit = 50;
 }

@@ -40,6 +40,11 @@ internal static class Routes
 	public const string FileStream = "stream";
 	public const string Raw = "raw";
 	public const string ByKey = "key";
+	public const string Section = "section";
+	public const string Charts = "charts";
+	public const string Dataset = "dataset";
+	public const string AnalysisView = "analysisview";
+	public const string Dset = "dset";
 
 	public const string Catalog = "catalog";
 	public const string GetItemByPath = "resolve";
@@ -58,6 +63,8 @@ internal static class Routes
 	// No server route yet under api/v1: the catalog's file store.
 	public const string CatalogFiles = "catalog-files";
 	public const string Files = "files";
+
+	public const string Result = "result";
 
 	public const string Computations = "computations";
 	public const string Start = "start";
@@ -146,6 +153,7 @@ internal static class ParameterNames
 	public const string ScopeId = "directoryId";
 	public const string ExactMatch = "exact";
 	public const string FileName = "fileName";
+	public const string ChartName = "chartName";
 	public const string IncludeArchived = "includeArchived";
 	// The issue list sends its three flags in these slots; the server reads them as the active
 	// and snoozed flags beside includeArchived.

@@ -59,7 +59,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentNullException(nameof(chartName));
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsOpenChartStreamingAsync(s, spaceName, boardId, sectionId, chartName, t), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsOpenChartStreamingAsync(s, spaceName, protectionOtpToken, boardId, sectionId, chartName, t), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<ServerStreamingData> BoardsOpenSectionDatasetStreamingAsync(ApiSession session, string spaceName, Guid boardId, Guid sectionId, CancellationToken cancellationToken)
@@ -68,7 +68,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentNullException(nameof(session));
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsOpenSectionDatasetStreamingAsync(s, spaceName, boardId, sectionId, t), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsOpenSectionDatasetStreamingAsync(s, spaceName, protectionOtpToken, boardId, sectionId, t), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<FSharpResult<AnalysisView, Exception>> BoardsGetAnalysisViewForCatalogItem(ApiSession session, string spaceName, Guid itemId, CancellationToken cancellationToken)
@@ -77,7 +77,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentNullException(nameof(session));
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsGetAnalysisViewForCatalogItem(s, spaceName, itemId, t).ContinueWith(delegate(Task<ApiResult<AnalysisViewInfoDto>> antecedent)
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsGetAnalysisViewForCatalogItem(s, spaceName, protectionOtpToken, itemId, t).ContinueWith(delegate(Task<ApiResult<AnalysisViewInfoDto>> antecedent)
 			{
 				try
 				{
@@ -110,7 +110,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentException("message", nameof(dsetPath));
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsGetAnalysisViewForDset(s, spaceName, dsetPath, t).ContinueWith(delegate(Task<ApiResult<AnalysisViewInfoDto>> antecedent)
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.BoardsGetAnalysisViewForDset(s, spaceName, protectionOtpToken, dsetPath, t).ContinueWith(delegate(Task<ApiResult<AnalysisViewInfoDto>> antecedent)
 			{
 				try
 				{
@@ -153,7 +153,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentException("message", nameof(resultId));
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenResultStreamingAsync(s, spaceName, resultId, t), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenResultStreamingAsync(s, spaceName, protectionOtpToken, resultId, t), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<DateTime?> CatalogGetStaticDatasetModifiedTimeAsync(ApiSession session, string spaceName, CatalogItem catalogItem, CancellationToken cancellationToken)
@@ -172,13 +172,13 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			}
 			// Only the type of the item's Result is checked here; the endpoint receives the whole
 			// catalog item.
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogGetStaticDatasetModifiedTimeAsync(s, spaceName, catalogItem, t).ContinueWith(delegate(Task<ApiResult<CatalogTsvDto>> antecedent)
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogGetStaticDatasetModifiedTimeAsync(s, spaceName, protectionOtpToken, catalogItem, t).ContinueWith(delegate(Task<ApiResult<CatalogTsvDto>> antecedent)
 			{
 				ApiResult<CatalogTsvDto> result = antecedent.Result;
 				// A failed request reads as null, the same value as a dataset with no modification
 				// time, so callers cannot tell the two apart.
 				return (!result.IsSucceed) ? null : result.Data.ModifiedUtc;
-			}, t), cancellationToken, OperationType.Metadata, session);
+			}, t), cancellationToken, OperationType.ShortOperation, session);
 		}
 
 		public Task<StaticDatasetStreamingData> CatalogOpenStaticDatasetStreamingAsync(ApiSession session, string spaceName, CatalogItem catalogItem, CancellationToken cancellationToken)
@@ -200,7 +200,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			}
 			// The adapter gets the cast DatasetResult alongside the item, so the type check above
 			// is also what supplies this argument.
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenStaticDatasetStreamingAsync(s, spaceName, catalogItem, datasetResult, cancellationToken), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenStaticDatasetStreamingAsync(s, spaceName, protectionOtpToken, catalogItem, datasetResult, cancellationToken), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<ServerStreamingData> CatalogOpenStaticFileDownloadStreamingAsync(ApiSession session, string spaceName, CatalogItem catalogItem, CancellationToken cancellationToken)
@@ -217,7 +217,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentException("catalogItem.Result is expected to be FileResult", "catalogItem");
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenStaticFileDownloadStreamingAsync(s, spaceName, catalogItem, t), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenStaticFileDownloadStreamingAsync(s, spaceName, protectionOtpToken, catalogItem, t), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<ServerStreamingData> CatalogOpenComputedFileDownloadStreamingAsync(ApiSession session, string spaceName, ComputationItem computation, CancellationToken cancellationToken)
@@ -239,7 +239,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				throw new ArgumentException("catalogItem.Result is expected to be FileResult", "computation");
 			}
-			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenComputedFileDownloadStreamingAsync(s, spaceName, val, t), cancellationToken, OperationType.File, session);
+			return WrappedWithSession((ApiSession s, CancellationToken t) => restAdapter.CatalogOpenComputedFileDownloadStreamingAsync(s, spaceName, protectionOtpToken, val, t), cancellationToken, OperationType.File, session);
 		}
 
 		public Task<string> CatalogGetStaticUrlAsync(CatalogItem catalogItem, CancellationToken cancellationToken)
@@ -273,7 +273,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 		public async Task<FSharpResult<ComputationItem[], Exception>> GetMyComputationsAsync(ApiSession session, string spaceName, bool getExtendedInfo, CancellationToken cancellationToken)
 		{
 			DateTimeOffset requestStarted = DateTimeOffset.Now;
-			ApiResult<ComputationItemDto[]> apiResult = await restAdapter.GetMyComputationsAsync(session, spaceName, getExtendedInfo, cancellationToken);
+			ApiResult<ComputationItemDto[]> apiResult = await restAdapter.GetMyComputationsAsync(session, spaceName, protectionOtpToken, getExtendedInfo, cancellationToken);
 			if (apiResult.IsSucceed)
 			{
 				DateTimeOffset requestFinished = DateTimeOffset.Now;
@@ -337,7 +337,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 		/// </summary>
 		private async Task<FSharpResult<bool, Exception>> CatalogDeleteDirectoryOrItem(ApiSession apiSession, string spaceName, Guid id, bool directory, CancellationToken cancellationToken)
 		{
-			ApiResult<CatalogDeleteResultDto> apiResult = ((!directory) ? (await restAdapter.CatalogDeleteItem(apiSession, spaceName, id, cancellationToken)) : (await restAdapter.CatalogDeleteDirectory(apiSession, spaceName, id, cancellationToken)));
+			ApiResult<CatalogDeleteResultDto> apiResult = ((!directory) ? (await restAdapter.CatalogDeleteItem(apiSession, spaceName, protectionOtpToken, id, cancellationToken)) : (await restAdapter.CatalogDeleteDirectory(apiSession, spaceName, protectionOtpToken, id, cancellationToken)));
 			if (apiResult.IsSucceed)
 			{
 				return FSharpResult<bool, Exception>.NewOk(apiResult.Data.Success);
@@ -368,7 +368,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			// The interactive handler is started with the ticket's auth URI and is not awaited
 			// before the token exchange begins, so the exchange runs while the user is still
 			// signing in.
-			string authToken = await ExchangeDeviceAuthTicketAsync(dat, initiateInteractiveAuthHandler(dat.AuthUri, cancellationToken), cancellationToken);
+			string authToken = await ExchangeDeviceAuthTicketAsync(dat, initiateInteractiveAuthHandler(dat.AuthUrl, cancellationToken), cancellationToken);
 			return ApiSession.Create(authToken, this);
 		}
 
@@ -382,7 +382,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 		{
 			// A failed exchange is thrown rather than returned, so the sign-in fails with the
 			// server's error.
-			ApiResult<string> apiResult = await restAdapter.SessionFromDeviceToken(ticket.Token, cancellationToken);
+			ApiResult<string> apiResult = await restAdapter.SessionFromDeviceToken(ticket.TicketId, cancellationToken);
 			if (apiResult.IsSucceed)
 			{
 				return apiResult.Data;
@@ -404,10 +404,10 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 
 		public async Task<FSharpResult<List<Issue>, Exception>> ListAllIssues(ApiSession session, string spaceName, Guid boardId, bool includeActive, bool includeArchived, bool includeSnoozed, CancellationToken cancellationToken = default(CancellationToken))
 		{
-			ApiResult<List<IssueInfoDto>> apiResult = await restAdapter.IssuesList(session, spaceName, boardId, includeActive, includeArchived, includeSnoozed, cancellationToken);
+			ApiResult<List<IssueDto>> apiResult = await restAdapter.IssuesList(session, spaceName, protectionOtpToken, boardId, includeActive, includeArchived, includeSnoozed, cancellationToken);
 			if (apiResult.IsSucceed)
 			{
-				return FSharpResult<List<Issue>, Exception>.NewOk(apiResult.Data.ConvertAll((IssueInfoDto x) => x.ToClient()));
+				return FSharpResult<List<Issue>, Exception>.NewOk(apiResult.Data.ConvertAll((IssueDto x) => x.ToClient()));
 			}
 			Exception error = apiResult.Error;
 			return FSharpResult<List<Issue>, Exception>.NewError(error);
@@ -457,10 +457,10 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 
 		public async Task<FSharpResult<DiscoveredServerUser[], Exception>> SearchUsers(ApiSession session, string query, CancellationToken cancellationToken)
 		{
-			ApiResult<DiscoveredServerUserDto[]> apiResult = await restAdapter.SearchUsers(session, query, cancellationToken);
+			ApiResult<UsersDirectorySearchResultItemDto[]> apiResult = await restAdapter.SearchUsers(session, protectionOtpToken, query, cancellationToken);
 			if (apiResult.IsSucceed)
 			{
-				return FSharpResult<DiscoveredServerUser[], Exception>.NewOk(apiResult.Data.Select((DiscoveredServerUserDto x) => x.ToClient()).ToArray());
+				return FSharpResult<DiscoveredServerUser[], Exception>.NewOk(apiResult.Data.Select((UsersDirectorySearchResultItemDto x) => x.ToClient()).ToArray());
 			}
 			Exception error = apiResult.Error;
 			return FSharpResult<DiscoveredServerUser[], Exception>.NewError(error);
@@ -473,7 +473,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			{
 				return FSharpResult<AuthProvidersDto, Exception>.NewOk(new AuthProvidersDto
 				{
-					AuthProviders = apiResult.Data
+					Values = apiResult.Data
 				});
 			}
 			Exception error = apiResult.Error;

@@ -1,3 +1,5 @@
+using System;
+using System.Globalization;
 using Newtonsoft.Json;
 using System.Runtime.Serialization;
 
@@ -11,5 +13,12 @@ namespace Morph.DataDrivers.ExtendedMorphSdk.Dto
         /// </summary>
         [DataMember(Name = "serverTimeISO8601")]
         public string ServerTimeISO8601;
+
+        /// <summary>
+        /// The server time as local-clock ticks, the same scale as DateTimeOffset.Now.Ticks, so
+        /// that a local time stamp can be subtracted from it.
+        /// </summary>
+        internal TimeSpan _serverTime =>
+            new TimeSpan(DateTimeOffset.Parse(ServerTimeISO8601, CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind).ToLocalTime().Ticks);
     }
 }
