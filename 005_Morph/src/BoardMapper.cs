@@ -66,7 +66,7 @@ internal static class BoardMapper
 						board = new TableSection
 						{
 							DisplayName = boardSectionDto.DisplayName,
-							Source = TableSectionSource.File,
+							Source = TableSectionSource.ServerFile,
 							DsetFilePath = boardSectionDto.DsetFilePath
 						};
 						break;
@@ -74,7 +74,7 @@ internal static class BoardMapper
 						board = new TableSection
 						{
 							DisplayName = boardSectionDto.DisplayName,
-							Source = TableSectionSource.Catalog,
+							Source = TableSectionSource.CatalogItem,
 							CatalogItemId = boardSectionDto.CatalogItemId
 						};
 						break;
@@ -91,7 +91,7 @@ internal static class BoardMapper
 						board = new ChartsSection
 						{
 							DisplayName = boardSectionDto.DisplayName,
-							Source = ChartsSectionSource.File,
+							Source = ChartsSectionSource.ServerFile,
 							DsetFilePath = boardSectionDto.DsetFilePath,
 							ChartNames = boardSectionDto.ChartNames?.ToHashSet() ?? []
 						};
@@ -100,7 +100,7 @@ internal static class BoardMapper
 						board = new ChartsSection
 						{
 							DisplayName = boardSectionDto.DisplayName,
-							Source = ChartsSectionSource.Catalog,
+							Source = ChartsSectionSource.CatalogItem,
 							CatalogItemId = boardSectionDto.CatalogItemId,
 							ChartNames = boardSectionDto.ChartNames?.ToHashSet() ?? []
 						};
@@ -116,14 +116,14 @@ internal static class BoardMapper
 					DisplayName = boardSectionDto.DisplayName,
 					Height = boardSectionDto.Height,
 					Content = boardSectionDto.Content,
-					HeightUnit = TextSectionHeightUnit.Rows,
+					HeightUnit = TextSectionHeightUnit.Lines,
 				};
 
 				// Only the exact strings Plain, Html and Markdown are accepted. Null, or any other
 				// casing, throws and aborts the board.
 				textSection.ContentFormat = boardSectionDto.ContentFormat switch
 				{
-					"Plain" => TextSectionContentFormat.Plain,
+					"Plain" => TextSectionContentFormat.PlainText,
 					"Html" => TextSectionContentFormat.Html,
 					"Markdown" => TextSectionContentFormat.Markdown,
 					_ => throw new Exception("Unknown ContentFormat value")
@@ -136,7 +136,7 @@ internal static class BoardMapper
 				board = new IssuesSection
 				{
 					DisplayName = boardSectionDto.DisplayName,
-					Issues = IssueMapper.ToIssueList(boardSectionDto.Issues),
+					Issues = IssueMapper.ToIssueListFromCursor(boardSectionDto.Issues),
 					SnoozedCount = boardSectionDto.SnoozedCount
 				};
 				break;
@@ -164,7 +164,7 @@ internal static class BoardMapper
 				board = new TasksSection
 				{
 					DisplayName = boardSectionDto.DisplayName,
-					Source = boardSectionDto.Source == "personal" ? TasksSectionSource.Personal : TasksSectionSource.Group,
+					Source = boardSectionDto.Source == "personal" ? TasksSectionSource.NoGroupTasks : TasksSectionSource.GroupTasks,
 					GroupName = boardSectionDto.GroupName,
 				};
 				break;
@@ -172,7 +172,7 @@ internal static class BoardMapper
                                 board = new FileManagerSection
                                 {
                                         DisplayName = boardSectionDto.DisplayName,
-                                        Source = boardSectionDto.FileManagerSource == "connector" ? FileManagerSectionSource.Connector : FileManagerSectionSource.Workspace,
+                                        Source = boardSectionDto.FileManagerSource == "connector" ? FileManagerSectionSource.RemoteLocation : FileManagerSectionSource.PublicFolder,
                                         FolderPath = boardSectionDto.FileManagerFolderPath ?? string.Empty,
                                         ConnectorName = boardSectionDto.FileManagerConnectorName,
                                         PartitionName = boardSectionDto.FileManagerPartitionName
@@ -323,8 +323,8 @@ internal static class BoardMapper
 					ServerPath = item.ServerPath ?? throw new Exception("Board item of type \"serverPath\" did not contain serverPath property"),
 					PathType = item.ServerPathType switch
 					{
-						"file" => SpeedDialServerPathType.File,
-						"folder" => SpeedDialServerPathType.Folder,
+						"file" => SpeedDialServerPathType.ServerFile,
+						"folder" => SpeedDialServerPathType.ServerFolder,
 						_ => throw new Exception($"Unknown item type code \"{item.ServerPathType}\")")
 					}
 				};
@@ -382,11 +382,11 @@ internal static class BoardMapper
 				dtoData.TypeCode = "Table";
 				switch (tableSection.Source)
 				{
-					case TableSectionSource.File:
+					case TableSectionSource.ServerFile:
 						dtoData.Source = "file";
 						dtoData.DsetFilePath = tableSection.DsetFilePath;
 						break;
-					case TableSectionSource.Catalog:
+					case TableSectionSource.CatalogItem:
 						dtoData.Source = "catalog";
 						dtoData.CatalogItemId = tableSection.CatalogItemId;
 						break;
@@ -400,12 +400,12 @@ internal static class BoardMapper
 				dtoData.TypeCode = "Charts";
 				switch (chartsSection.Source)
 				{
-					case ChartsSectionSource.File:
+					case ChartsSectionSource.ServerFile:
 						dtoData.Source = "file";
 						dtoData.DsetFilePath = chartsSection.DsetFilePath;
 						dtoData.ChartNames = chartsSection.ChartNames?.ToArray();
 						break;
-					case ChartsSectionSource.Catalog:
+					case ChartsSectionSource.CatalogItem:
 						dtoData.Source = "catalog";
 						dtoData.CatalogItemId = chartsSection.CatalogItemId;
 						dtoData.ChartNames = chartsSection.ChartNames?.ToArray();
@@ -420,7 +420,7 @@ internal static class BoardMapper
 				dtoData.TypeCode = "Text";
 				dtoData.ContentFormat = textSection.ContentFormat switch
 				{
-					TextSectionContentFormat.Plain => "Plain",
+					TextSectionContentFormat.PlainText => "Plain",
 					TextSectionContentFormat.Html => "Html",
 					TextSectionContentFormat.Markdown => "Markdown",
 					_ => throw new Exception("Unknown ContentFormat value")
@@ -430,7 +430,7 @@ internal static class BoardMapper
 				dtoData.HeightUnit = "Rows";
 				// This check runs after the DTO fields are filled, but the throw discards the DTO,
 				// so no request is built with a non-row height.
-				if (textSection.HeightUnit != TextSectionHeightUnit.Rows)
+				if (textSection.HeightUnit != TextSectionHeightUnit.Lines)
 				{
 					throw new Exception($"Unsupported text section height unit value");
 				}
@@ -461,12 +461,12 @@ internal static class BoardMapper
 				break;
 			case TasksSection tasksSection:
 				dtoData.TypeCode = "Tasks";
-				dtoData.Source = tasksSection.Source == TasksSectionSource.Personal ? "personal" : "group";
+				dtoData.Source = tasksSection.Source == TasksSectionSource.NoGroupTasks ? "personal" : "group";
 				dtoData.GroupName = tasksSection.GroupName;
 				break;
                         case FileManagerSection fileManagerSection:
                                 dtoData.TypeCode = "FileManager";
-                                dtoData.FileManagerSource = fileManagerSection.Source == FileManagerSectionSource.Connector ? "connector" : "workspace";
+                                dtoData.FileManagerSource = fileManagerSection.Source == FileManagerSectionSource.RemoteLocation ? "connector" : "workspace";
                                 dtoData.FileManagerFolderPath = fileManagerSection.FolderPath;
                                 dtoData.FileManagerConnectorName = fileManagerSection.ConnectorName;
                                 dtoData.FileManagerPartitionName = fileManagerSection.PartitionName;
@@ -547,8 +547,8 @@ internal static class BoardMapper
 				// Only File and Folder have a wire value. Any other enum value throws.
 				dtoData.ServerPathType = serverPathItem.PathType switch
 				{
-					SpeedDialServerPathType.File => "file",
-					SpeedDialServerPathType.Folder => "folder",
+					SpeedDialServerPathType.ServerFile => "file",
+					SpeedDialServerPathType.ServerFolder => "folder",
 					_ => throw new Exception($"Unknown server path type")
 				};
 				break;

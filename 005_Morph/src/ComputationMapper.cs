@@ -48,22 +48,22 @@ internal static class ComputationMapper
         // rather than failing, keeping whatever type and detail were sent.
         switch (eventSourceDto?.SourceType)
         {
-            case nameof(ComputationItemEventSource.FileEventSource):
+            case nameof(FileEventSource):
                 return new FileEventSource { FilePath = eventSourceDto.SourceDetail };
-            case nameof(ComputationItemEventSource.FolderEventSource):
+            case nameof(FolderEventSource):
                 return new FolderEventSource { FolderPath = eventSourceDto.SourceDetail };
-            case nameof(ComputationItemEventSource.RegularTaskEventSource):
+            case nameof(RegularTaskEventSource):
                 // An empty or unparsable id becomes Guid.Empty instead of throwing.
                 return new RegularTaskEventSource { TaskId = ToGuid(eventSourceDto.SourceDetail) };
-            case nameof(ComputationItemEventSource.CatalogEventSource):
+            case nameof(CatalogEventSource):
                 return new CatalogEventSource { CatalogItemId = ToGuid(eventSourceDto.SourceDetail), CatalogItemResultType = CatalogDtoMapper.ParseResultType(eventSourceDto.ItemType) };
-            case nameof(ComputationItemEventSource.ProjectFileEventSource):
+            case nameof(ProjectFileEventSource):
                 return new ProjectFileEventSource { ProjectPath = eventSourceDto.SourceDetail };
-            case nameof(ComputationItemEventSource.ConnectorEventSource):
+            case nameof(ConnectorEventSource):
                 return new ConnectorEventSource { ConnectorName = eventSourceDto.SourceDetail };
-            case nameof(ComputationItemEventSource.RepositoryEventSource):
+            case nameof(RepositoryEventSource):
                 return new RepositoryEventSource { RepositoryPath = eventSourceDto.SourceDetail };
-            case nameof(ComputationItemEventSource.SystemEventSource):
+            case nameof(SystemEventSource):
                 return new SystemEventSource();
             default:
                 return new UnknownEventSource { SourceType = eventSourceDto?.SourceType, SourceDetail = eventSourceDto?.SourceDetail };
@@ -103,25 +103,25 @@ internal static class ComputationMapper
         }
         switch (stateDto.Type)
         {
-            case nameof(ComputationStateBase.StartingState):
+            case "StartingState":
                 return new StartingComputationState();
-            case nameof(ComputationStateBase.QuarantiningState):
+            case "QuarantiningState":
                 return new QuarantiningComputationState();
-            case nameof(ComputationStateBase.TransferringUploadsState):
+            case "TransferringUploadsState":
                 return new TransferringUploadsComputationState();
-            case nameof(ComputationStateBase.RunningState):
+            case "RunningState":
                 return new RunningComputationState();
-            case nameof(ComputationStateBase.StoppingState):
+            case "StoppingState":
                 return new StoppingComputationState();
-            case nameof(ComputationStateBase.FinishedState):
+            case "FinishedState":
                 return new FinishedComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), ResultObtainingToken = stateDto.Data?.ResultObtainingToken };
-            case nameof(ComputationStateBase.SuccessState):
+            case "SuccessState":
                 // A success state is resolved by its data's DataType, so the concrete class
                 // depends on the payload, not just the state type.
                 return AsFreewayModel(stateDto.Data);
-            case nameof(ComputationStateBase.CancelledState):
+            case "CancelledState":
                 return new CancelledComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), JournalEntryId = stateDto.Data?.JournalEntryId };
-            case nameof(ComputationStateBase.FailedState):
+            case "FailedState":
                 // Errors default to an empty array, so consumers of a failed state never see null
                 // here.
                 return new FailedComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), JournalEntryId = stateDto.Data?.JournalEntryId, Errors = stateDto.Data?.Errors?.Select(z => AsFreewayModel(z)).ToArray() ?? Array.Empty<ComputationErrorInfo>() };
@@ -138,13 +138,13 @@ internal static class ComputationMapper
     {
         switch (dataUnionDto?.DataType)
         {
-            case nameof(ComputationStateDto.EmptySuccess):
+            case "EmptySuccess":
                 return new EmptySuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),
                     JournalEntryId = dataUnionDto.JournalEntryId
                 };
-            case nameof(ComputationStateDto.DatasetSuccess):
+            case "DatasetSuccess":
                 return new DatasetSuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),
@@ -153,7 +153,7 @@ internal static class ComputationMapper
                     RowCount = dataUnionDto.RowCount.GetValueOrDefault(),
                     ColumnCount = dataUnionDto.ColumnCount.GetValueOrDefault()
                 };
-            case nameof(ComputationStateDto.ScalarSuccess):
+            case "ScalarSuccess":
                 return new ScalarSuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),

@@ -4,6 +4,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.ApiServer;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.ExtendedMorphSdk.Dto;
+using Morph.DataDrivers.ExtendedMorphSdk.Mappers;
 using Morph.FSContracts;
 
 internal static class EndpointDtoMapper
@@ -77,7 +78,7 @@ internal static class EndpointDtoMapper
         var result = new EndpointSample
         {
             RequestId = x.RequestId,
-            RequestDate = DateTimeUtil.ParseUtcDateAsLocalNullable(x.RequestDateUtc),
+            RequestDate = x.RequestDateUtc.AsOptionalUtcToLocal(),
             IsFailed = string.Equals(x.Result, "failed", StringComparison.OrdinalIgnoreCase),
             Method = x.Details?.HttpMethod,
             Body = x.RequestBody,
@@ -150,12 +151,12 @@ internal static class EndpointDtoMapper
         }
         return value switch
         {
-            "HttpRequestHeader" => EndpointAssignedParameterBindingSource.HttpRequestHeader,
+            "HttpRequestHeader" => EndpointAssignedParameterBindingSource.RequestHeader,
             "HttpRequestFormField" => EndpointAssignedParameterBindingSource.HttpRequestFormField,
             "HttpRequestCookieValue" => EndpointAssignedParameterBindingSource.HttpRequestCookieValue,
             "RequestBody" => EndpointAssignedParameterBindingSource.RequestBody,
-            "UriSegment" => EndpointAssignedParameterBindingSource.UriSegment,
-            "RequestParameter" => EndpointAssignedParameterBindingSource.RequestParameter,
+            "UriSegment" => EndpointAssignedParameterBindingSource.UrlPathSegmentParameter,
+            "RequestParameter" => EndpointAssignedParameterBindingSource.UrlQueryParameter,
             "KeyInTheRequestParameter" => EndpointAssignedParameterBindingSource.KeyInTheRequestParameter,
             "CacheKey" => EndpointAssignedParameterBindingSource.CacheKey,
             _ => throw new ArgumentOutOfRangeException(),
