@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Morph.Server.BusinessLogic.Catalog
+{
+    /// <summary>
+    /// A data catalog item or directory as stored in the space's catalog table (DataCatalogEntity),
+    /// with its metadata keys and commands when they were requested.
+    /// </summary>
+    public class CatalogEntity
+    {
+        public Guid Id { get; set; }
+
+        /// <summary>
+        /// The containing directory; default (empty) for an item at the root.
+        /// </summary>
+        public Guid ParentId { get; set; }
+
+        public string DisplayName { get; set; }
+        public CatalogEntityType Type { get; set; }
+        public CatalogEntityResult ResultDetail { get; set; }
+        public string FullPath { get; set; }
+        public string Icon { get; set; }
+        public string ProjectPath { get; set; }
+        public string PreviewData { get; set; }
+        public string PreviewType { get; set; }
+        public string[] ParameterNames { get; set; } = Array.Empty<string>();
+        public string AnalysisViewXML { get; set; }
+        public string LongDescription { get; set; }
+        public string ShortDescription { get; set; }
+        public string[] Tags { get; set; } = Array.Empty<string>();
+        public CatlogCertifificationRecord Certification { get; set; }
+        public DateTime? CreatedUTC { get; set; }
+        public DateTime? UpdatedUTC { get; set; }
+        public string CreatedBy { get; set; }
+        public string LastEditedBy { get; set; }
+        public Guid[] RelatedEntities { get; set; } = Array.Empty<Guid>();
+        public CatalogEntityConfiguration Configuration { get; set; }
+        public string SearchLookup { get; set; }
+
+        /// <summary>
+        /// Null when metadata was not read or the item has none.
+        /// </summary>
+        public List<CatalogMetadataEntity> Metadata { get; set; }
+
+        /// <summary>
+        /// Null when commands were not read or the item has none.
+        /// </summary>
+        public List<CatalogItemCommandEntity> Commands { get; set; }
+
+        /// <summary>
+        /// A copy whose arrays, lists, certification, metadata and commands are new objects; the result
+        /// detail and configuration are shared with the source.
+        /// </summary>
+        public CatalogEntity Clone()
+        {
+            var copy = (CatalogEntity)MemberwiseClone();
+            copy.ParameterNames = ParameterNames?.ToArray();
+            copy.Tags = Tags?.ToArray();
+            copy.RelatedEntities = RelatedEntities?.ToArray();
+            copy.Certification = Certification?.Clone();
+            copy.Metadata = Metadata?.Select(m => m.Clone()).ToList();
+            copy.Commands = Commands?.Select(c => c.Clone()).ToList();
+            return copy;
+        }
+    }
+}
