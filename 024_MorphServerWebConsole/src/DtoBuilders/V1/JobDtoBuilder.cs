@@ -6,7 +6,6 @@ using Morph.CSContracts.Errors;
 using Morph.FSContracts;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic;
-using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices;
 using Morph.Server.Dto.V1.Jobs;
 using Morph.Server.FSLogic.Extensions;

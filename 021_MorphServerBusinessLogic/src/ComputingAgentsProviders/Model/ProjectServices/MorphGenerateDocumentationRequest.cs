@@ -1,6 +1,6 @@
 using Morph.Server.FSLogic.Models;
 
-namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices
+namespace Morph.Server.FSLogic.Models
 {
     public sealed class MorphGenerateDocumentationRequest
     {

@@ -1,7 +1,7 @@
 using System;
 using Morph.CSContracts.ProjectSignatures;
 
-namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices
+namespace Morph.Server.FSLogic.Models
 {
     /// <summary>
     /// Closed result of evaluating a project's result table: Success with the table, Error with a

@@ -1,6 +1,6 @@
 using Morph.CSContracts.ProjectSignatures;
 
-namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices
+namespace Morph.Server.FSLogic.Models
 {
     public sealed class MorphProjectModuleInfoCollection
     {

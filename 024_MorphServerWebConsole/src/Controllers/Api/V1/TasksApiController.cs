@@ -16,7 +16,6 @@ using Morph.Engine.Core.Models;
 using Morph.FSContracts;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.FileSystbridaRen;
-using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.ProjectServices;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
