@@ -50,8 +50,18 @@ namespace Morph.Server.BusinessLogic.Catalog
         public List<CatalogItemCommandEntity> Commands { get; set; }
 
         /// <summary>
+        /// A metric item's current value, filled in when metric values are fetched; not stored.
+        /// </summary>
+        public CatalogEntityComputedMetric ComputedMetric { get; set; }
+
+        /// <summary>
+        /// A state item's current value, filled in when state values are fetched; not stored.
+        /// </summary>
+        public CatalogEntityComputedState ComputedState { get; set; }
+
+        /// <summary>
         /// A copy whose arrays, lists, certification, metadata and commands are new objects; the result
-        /// detail and configuration are shared with the source.
+        /// detail, configuration and computed values are shared with the source.
         /// </summary>
         public CatalogEntity Clone()
         {
