@@ -12,9 +12,10 @@ namespace Morph.Tests.DataServices;
 // FormulaModule.compile, the entry the engine uses: lexer, parser, optimizer (parameters resolved,
 // constants folded) and compiler. Two things stop it before a row is read: a field read is built
 // through CellExpressions, which looks the Cell method up by a hidden-string marker key
-// (KeyNotFoundException '#925087144'), and every function call starts FunctionLibrary, whose tables
-// look their methods up by marker keys (KeyNotFoundException '#-1288351459' in its type initializer).
-// So the formula here uses a parameter and operators only.
+// (KeyNotFoundException '#925087144'), and every function call of every family (text, number, date,
+// logic, conversion) is looked up by the parser (FunctionTable.lookup), which starts FunctionLibrary,
+// whose tables look their methods up by marker keys (KeyNotFoundException '#-1288351459' in its type
+// initializer). So the formulas here use parameters and operators only.
 public class FormulaModuleTests
 {
     private static readonly Dataset Rows = new Dataset(new[]
@@ -38,6 +39,17 @@ public class FormulaModuleTests
 
         Assert.Equal(new[] { "rate" }, formula.MetaInfo.Parameters);
         Assert.Equal(new[] { Cell.NewNumber(11m), Cell.NewNumber(11m) }, new[] { formula.Execute(0, Rows), formula.Execute(1, Rows) });
+    }
+
+    // The logic family runs as operators (IF ... THEN ... ELSE, AND, NOT, comparisons), folded by the
+    // optimizer; the logic functions (ISEMPTY, TRUE, ...) stop in the parser like every other function.
+    [Fact]
+    public void Evaluates_the_logic_operators_over_the_rows()
+    {
+        var formula = FormulaModule.handleError(FormulaModule.compile(Context(("rate", FSharpOption<Cell>.Some(Cell.NewNumber(2m)))),
+            "IF {rate} > 1 AND NOT ({rate} > 5) THEN \"in\" & \" range\" ELSE \"out\""));
+
+        Assert.Equal(new[] { Cell.NewText("in range"), Cell.NewText("in range") }, new[] { formula.Execute(0, Rows), formula.Execute(1, Rows) });
     }
 
     [Fact]
