@@ -7,9 +7,9 @@ using Xunit;
 namespace Morph.Tests.DataServices;
 
 // The date family of the formula functions, over rows of text, as the evaluator calls it. The parser
-// and the function table are still out of the build (FunctionTable waits on the FunctionLibrary
-// tables, the compiler on CompileHelpers), so the functions are called directly. DATE with a blank
-// format detects the format of each text through DateTimeHelper.
+// looks each function up in FunctionTable, whose FunctionLibrary tables stop at a hidden-string marker
+// key (see FormulaModuleTests), so the functions are called directly. DATE with a blank format detects
+// the format of each text through DateTimeHelper.
 public class FormulaDateFunctionsTests
 {
     [Fact]
