@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 
 [Serializable]
-internal sealed class SmartThreadPoolTaskScheduler : System.Threading.Tasks.TaskScheduler, System.IDisposable
+internal sealed partial class SmartThreadPoolTaskScheduler : System.Threading.Tasks.TaskScheduler, System.IDisposable
 {
     internal SmartThreadPool Pool;
     internal ParameterizedThreadStart TaskThreadStart;

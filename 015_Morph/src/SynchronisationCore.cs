@@ -166,13 +166,13 @@ internal static class LookupColumnModule
 /// These holders keep a scheduler, or a mutable reference cell for one, exactly as passed to the
 /// constructor.
 /// </summary>
-internal static class Boxes
+internal static partial class Boxes
 {
 	[CompilationMapping(SourceConstructFlags.Closure)]
 	[Serializable]
 	[StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
 	[SpecialName]
-	internal sealed class ValueHolder
+	internal sealed partial class ValueHolder
 	{
 		public SmartThreadPoolTaskScheduler Source;
 
