@@ -8,6 +8,7 @@ using Morph.Engine.Licensing.Types;
 using Morph.FSContracts.LicensingTypes;
 using Morph.CSContracts.Network;
 using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Client;
 
 /// <summary>
 /// Provider that fetches license tokens from a server; each async member wraps a workflow that
