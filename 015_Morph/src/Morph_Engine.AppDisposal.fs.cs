@@ -14,10 +14,10 @@ using Ply;
 /// Closure objects for run-session shutdown: each holds the values its step needs and is invoked
 /// later by the Ply task pipeline.
 /// </summary>
-internal static class RunSessionThunks
+internal static partial class RunSessionThunks
 {
     [Serializable]
-    internal sealed class RunSessionStateFactory : FSharpFunc<Unit, Ply<RunSessionState>>
+    internal sealed partial class RunSessionStateFactory : FSharpFunc<Unit, Ply<RunSessionState>>
     {
         public RunSessionManager Manager;
 
@@ -105,7 +105,7 @@ internal static class RunSessionThunks
     /// Keeps the awaiter of the session-state task so the step can resume with its result.
     /// </summary>
     [Serializable]
-    internal sealed class AwaitStateThunk : FSharpFunc<Unit, Ply<RunSessionState>>
+    internal sealed partial class AwaitStateThunk : FSharpFunc<Unit, Ply<RunSessionState>>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public TaskAwaiter<RunSessionState> StateAwaiter;
@@ -137,7 +137,7 @@ internal static class RunSessionThunks
     /// the step producing a plain Error array.
     /// </summary>
     [Serializable]
-    internal sealed class AwaitErrorsThunk : FSharpFunc<Unit, Ply<Error[]>>
+    internal sealed partial class AwaitErrorsThunk : FSharpFunc<Unit, Ply<Error[]>>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public TaskAwaiter<FSharpOption<Error>[]> ErrorsAwaiter;
@@ -154,7 +154,7 @@ internal static class RunSessionThunks
     /// error comes from this step.
     /// </summary>
     [Serializable]
-    internal sealed class AwaitOptionalErrorThunk : FSharpFunc<Unit, Ply<FSharpOption<Error>>>
+    internal sealed partial class AwaitOptionalErrorThunk : FSharpFunc<Unit, Ply<FSharpOption<Error>>>
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         public TaskAwaiter Awaiter;
@@ -195,7 +195,7 @@ internal static class RunSessionThunks
     /// is not the exception boundary.
     /// </summary>
     [Serializable]
-    internal sealed class RunSessionBodyThunk : FSharpFunc<Unit, Ply<FSharpOption<Error>>>
+    internal sealed partial class RunSessionBodyThunk : FSharpFunc<Unit, Ply<FSharpOption<Error>>>
     {
         public RunSessionState State;
 
@@ -236,7 +236,7 @@ internal static class RunSessionThunks
     }
 
     [Serializable]
-    internal sealed class RunSessionErrorsThunk : FSharpFunc<Unit, Ply<Error[]>>
+    internal sealed partial class RunSessionErrorsThunk : FSharpFunc<Unit, Ply<Error[]>>
     {
         public RunSessionDisposal Disposal;
 

@@ -1,6 +1,6 @@
 using Morph.Engine.RunSession;
 
-internal static class RunSessionSteps
+internal static partial class RunSessionSteps
 {
     internal static Ply.Ply<RunSessionState> SetStateAndCollect(RunSession session, bool collectGarbage, RunSessionState state)
     {
@@ -147,7 +147,7 @@ internal static class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class RunSessionStateClosure : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>
+    internal sealed partial class RunSessionStateClosure : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>
     >
     {
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
@@ -250,7 +250,7 @@ internal static class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class ErrorsContinuation : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
+    internal sealed partial class ErrorsContinuation : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
     {
         public RunSessionState State;
 
@@ -367,7 +367,7 @@ internal static class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class CollectingRunContinuation
+    internal sealed partial class CollectingRunContinuation
         : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
     {
         public RunSession Session;
