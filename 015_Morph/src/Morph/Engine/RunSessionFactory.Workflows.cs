@@ -54,7 +54,7 @@ namespace Morph.Engine
             /// </summary>
             public override Ply<FSharpResult<Tuple<RunSession.RunSession, Warning[]>, Tuple<Error[], Warning[]>>> Invoke(Unit unit)
             {
-                var awaiter = LicensingService.GetCurrentService().ResolveLicenseForEngineAsync(Command.Cancellation.Token).GetAwaiter();
+                var awaiter = Morph.Engine.Licensing.LicensingService.GetCurrentService().ResolveLicenseForEngineAsync(Command.Cancellation.Token).GetAwaiter();
                 return AwaitThen(awaiter, new ConfigureSessionContinuation(Command, awaiter));
             }
         }
