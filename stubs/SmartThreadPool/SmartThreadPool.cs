@@ -52,16 +52,14 @@ namespace Amib.Threading
                 if (_disposed)
                     throw new ObjectDisposedException(nameof(SmartThreadPool));
                 _queue.Enqueue(() => func(arg));
-                if (_idleThreads > 0)
-                {
-                    Monitor.Pulse(_sync);
-                }
-                else if (_threads < MaxWorkerThreads)
+                // A new thread starts when the idle ones cannot take every waiting item.
+                if (_queue.Count > _idleThreads && _threads < MaxWorkerThreads)
                 {
                     _threads++;
                     var thread = new Thread(Work) { IsBackground = true, Name = "SmartThreadPool worker" };
                     thread.Start();
                 }
+                Monitor.Pulse(_sync);
             }
         }
 
