@@ -18,7 +18,7 @@ namespace Morph.Engine
     /// the step counter and the errors found while building it.
     /// </summary>
     [Serializable]
-    public class Model
+    public partial class Model
     {
         internal Module ModuleValue;
         internal ModuleLocation LocationValue;

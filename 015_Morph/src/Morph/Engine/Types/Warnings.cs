@@ -17,12 +17,12 @@ namespace Morph.Engine.Types
     public static partial class Warnings
     {
         /// <summary>
-        /// Returns None when the action suppresses warnings or no cell is a Problem. Otherwise it
+        /// Returns None when the action suppresses warnings or no cell is an Error. Otherwise it
         /// returns a warning naming the new column and its error count.
         /// </summary>
         public static FSharpOption<String> getCalculateErrorsWarning(ActionBase action, ColumnBase calculatedColumn, string newColumnName)
         {
-            if (action.WarningMode == WarningMode.NoWarnings)
+            if (action.WarningMode == WarningMode.Suppress)
             {
                 return null;
             }
@@ -30,10 +30,10 @@ namespace Morph.Engine.Types
             if (calculatedColumn is ConstantColumn)
             {
                 ConstantColumn cc = (ConstantColumn)calculatedColumn;
-                // A constant column repeats one cell on every row, so a Problem constant counts
+                // A constant column repeats one cell on every row, so an Error constant counts
                 // every row. For example, a length of 10 gives 10 errors without reading any
-                // items. The exact type comparison does not count subclasses of Cell.Problem.
-                if (cc.Constant.GetType() == typeof(Cell.Problem))
+                // items. The exact type comparison does not count subclasses of Cell.Error.
+                if (cc.Constant.GetType() == typeof(Cell.Error))
                 {
                     errorCount = cc.Length;
                 }
@@ -45,7 +45,7 @@ namespace Morph.Engine.Types
                 int stop = calculatedColumn.Length - 1;
                 for (int i = 0; i <= stop; i++)
                 {
-                    if (calculatedColumn.GetItem(i).GetType() == typeof(Cell.Problem))
+                    if (calculatedColumn.GetItem(i).GetType() == typeof(Cell.Error))
                     {
                         errorCount = errorCount + 1;
                     }
