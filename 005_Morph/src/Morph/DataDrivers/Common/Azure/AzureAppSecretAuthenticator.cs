@@ -44,7 +44,7 @@ public class AzureAppSecretAuthenticator : AzureAuthenticator<IConfidentialClien
         var tkn = await GetAccessTokenAsyncCore(ClientApplication.Value, cancellationToken);
         // Blank tokens are never written, so the shared store is not cleared by an empty result.
         if (!String.IsNullOrWhiteSpace(tkn))
-            await MutableStateBroker.SetAccessTokenAsync(tkn, cancellationToken: cancellationToken);
+            await MutableStateBroker.SetAccessTokenAsync(tkn, false, cancellationToken: cancellationToken);
         return tkn;
     }
 
@@ -76,7 +76,7 @@ public class AzureAppSecretAuthenticator : AzureAuthenticator<IConfidentialClien
         try
         {
             var tkn = await AcquireTokenForceRefreshAsyncCore(app, cancellationToken);
-            await MutableStateBroker.SetAccessTokenAsync(tkn, cancellationToken: cancellationToken);
+            await MutableStateBroker.SetAccessTokenAsync(tkn, false, cancellationToken: cancellationToken);
             return tkn;
         }
         finally
@@ -94,12 +94,12 @@ public class AzureAppSecretAuthenticator : AzureAuthenticator<IConfidentialClien
         try
         {
             // Prefer value stored by external infrastructure
-            var tknStored = await MutableStateBroker.GetAccessTokenAsync(minValid: GetMinValidTime(), cancellationToken: cancellationToken);
+            var tknStored = await MutableStateBroker.GetAccessTokenAsync(false, notBefore: GetMinValidTime(), cancellationToken: cancellationToken);
             if (!String.IsNullOrEmpty(tknStored))
                 return tknStored;
 
             var tkn = await GetAccessTokenAsyncCore(app, cancellationToken);
-            await MutableStateBroker.SetAccessTokenAsync(tkn, cancellationToken: cancellationToken);
+            await MutableStateBroker.SetAccessTokenAsync(tkn, false, cancellationToken: cancellationToken);
             return tkn;
         }
         finally

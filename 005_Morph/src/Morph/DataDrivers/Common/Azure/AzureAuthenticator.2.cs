@@ -6,7 +6,7 @@ using Microsoft.Identity.Client;
 
 namespace Morph.DataDrivers.Common.Azure
 {
-    public class AzureAuthenticator : IDisposable
+    public partial class AzureAuthenticator : IDisposable
     {
         private readonly IPublicClientApplication application;
         private readonly SemaphoreSlim semaphore = new SemaphoreSlim(1);
@@ -28,7 +28,7 @@ namespace Morph.DataDrivers.Common.Azure
             application.UserTokenCache.SetAfterAccess(AfterAccessNotification);
 
             this.scopes = scopes ?? throw new ArgumentNullException(nameof(scopes));
-            this.mutableStateBroker = mutableStateBroker ?? new emptyMutableStateBroker(); // Just doing nothing by default
+            this.mutableStateBroker = mutableStateBroker ?? new VerboseStateBroker(); // Just doing nothing by default
         }
 
         #region Azure stuff
@@ -74,7 +74,7 @@ namespace Morph.DataDrivers.Common.Azure
             try
             {
                 // A stored short-lived token is returned as is, skipping MSAL entirely.
-                var transientAccessToken = await mutableStateBroker.GetTransientAccessTokenAsync(cancellationToken);
+                var transientAccessToken = await mutableStateBroker.GetAccessTokenAsync(true, null, cancellationToken);
                 if (!string.IsNullOrEmpty(transientAccessToken))
                     return transientAccessToken;
 
@@ -87,7 +87,7 @@ namespace Morph.DataDrivers.Common.Azure
                     if (msalData == null)
                         throw new Exception("Authentication token is invalid!\nPlease clear the token cache and try again.");
                     var accessToken = await AcquireTokenSilentAsync(application, cancellationToken);
-                    await mutableStateBroker.SetTransientAccessTokenAsync(accessToken, cancellationToken);
+                    await mutableStateBroker.SetAccessTokenAsync(accessToken, true, cancellationToken);
                     return accessToken;
                 }
                 catch (MsalUiRequiredException)
@@ -97,7 +97,7 @@ namespace Morph.DataDrivers.Common.Azure
                     // propagates to the caller.
                     msalData = await mutableStateBroker.GetRecentMsal(msalData, false, cancellationToken);
                     var accessToken = await AcquireTokenSilentAsync(application, cancellationToken);
-                    await mutableStateBroker.SetTransientAccessTokenAsync(accessToken, cancellationToken);
+                    await mutableStateBroker.SetAccessTokenAsync(accessToken, true, cancellationToken);
                     return accessToken;
                 }
             }

@@ -94,7 +94,7 @@ public abstract class AzureAuthenticator<TClientApp> : IAzureAuthenticator, IDis
         try
         {
             // See if the saved token is still alive
-            var token = await MutableStateBroker.GetAccessTokenAsync(true, cancellationToken: cancellationToken).ConfigureAwait(false);
+            var token = await MutableStateBroker.GetAccessTokenAsync(true, null, cancellationToken: cancellationToken).ConfigureAwait(false);
             if (!string.IsNullOrEmpty(token))
             {
                 Loggers.MutableState.Verbose("Testing cached access token.");
@@ -114,7 +114,7 @@ public abstract class AzureAuthenticator<TClientApp> : IAzureAuthenticator, IDis
                     throw new Exception("No device code flow configured while authorization for silent access token acquisition is not found.");
                 }
                 result = await GetAccessTokenAsyncCore(clientApplication, cancellationToken).ConfigureAwait(false);
-                await MutableStateBroker.SetAccessTokenAsync(result, cancellationToken: cancellationToken).ConfigureAwait(false);
+                await MutableStateBroker.SetAccessTokenAsync(result, true, cancellationToken: cancellationToken).ConfigureAwait(false);
                 return result;
             }
             catch (MsalUiRequiredException)
@@ -125,7 +125,7 @@ public abstract class AzureAuthenticator<TClientApp> : IAzureAuthenticator, IDis
                 // here.
                 Msal = await MutableStateBroker.GetRecentMsal(Msal, false, cancellationToken);
                 result = await GetAccessTokenAsyncCore(clientApplication, cancellationToken);
-                await MutableStateBroker.SetAccessTokenAsync(result, cancellationToken: cancellationToken);
+                await MutableStateBroker.SetAccessTokenAsync(result, true, cancellationToken: cancellationToken);
                 return result;
             }
         }
@@ -154,7 +154,7 @@ public abstract class AzureAuthenticator<TClientApp> : IAzureAuthenticator, IDis
                 throw new Exception("No device code flow configured while authorization for silent access token acquisition is not found.");
             }
             result = await AcquireTokenForceRefreshAsyncCore(clientApplication, cancellationToken).ConfigureAwait(false);
-            await MutableStateBroker.SetAccessTokenAsync(result, cancellationToken: cancellationToken).ConfigureAwait(false);
+            await MutableStateBroker.SetAccessTokenAsync(result, true, cancellationToken: cancellationToken).ConfigureAwait(false);
             return result;
         }
         finally
