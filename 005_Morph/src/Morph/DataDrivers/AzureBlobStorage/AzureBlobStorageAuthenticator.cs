@@ -83,7 +83,7 @@ public class AzureBlobStorageAuthenticator
     {
         // Blank, empty or null tenants fall back to the common tenant.
         return string.IsNullOrWhiteSpace(tenant)
-            ? TenantSettings.TenantCommon
+            ? AzureAdConstants.DefaultTenant
             : tenant;
     }
 
@@ -96,6 +96,6 @@ public class AzureBlobStorageAuthenticator
         // A null or empty scope array falls back to the single read-write store scope.
         return scopes?.Length > 0
             ? scopes
-            : [StoreScopes.StoreReadWriteScope];
+            : [AzureAdConstants.Scopes.Storage.Impersonate];
     }
 }
