@@ -87,7 +87,7 @@ namespace Morph.DataDrivers.OData
 		}
 
 		/// <summary>
-		/// Blank, whitespace-only or null tenant falls back to AzureCommon.Tenant, so "  " is
+		/// Blank, whitespace-only or null tenant falls back to AzureAdConstants.DefaultTenant, so "  " is
 		/// treated the same as no tenant.
 		/// </summary>
 		static string TtenantnIfNotPresent(string t)
@@ -96,7 +96,7 @@ namespace Morph.DataDrivers.OData
 			{
 				return t;
 			}
-			return Morph.DataDrivers.Common.AzureCommon.Tenant;
+			return AzureAdConstants.DefaultTenant;
 		}
 	}
 }
