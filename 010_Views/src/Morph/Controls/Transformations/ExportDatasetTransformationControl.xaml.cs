@@ -7,7 +7,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using Views;
-using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
 namespace Morph.Controls.Transformations
 {

@@ -10,7 +10,6 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.Scheduler;
 using CollectionUtil = Morph.CSContracts.Util.CollectionUtil;
-using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
 namespace Morph.Launcher.Jobs
 {
