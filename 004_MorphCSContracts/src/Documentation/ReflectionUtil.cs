@@ -79,4 +79,41 @@ public static class ReflectionUtil
             throw;
         }
     }
+
+    /// <summary>
+    /// The value of the public instance property of the given name on the item (declared by its type or a
+    /// base type); null for a null item. A missing property throws a MissingMemberException.
+    /// </summary>
+    public static object GetPropertyValue(object item, string propertyName)
+    {
+        if (item == null)
+        {
+            return null;
+        }
+        return FindProperty(item, propertyName).GetValue(item);
+    }
+
+    /// <summary>
+    /// Sets the public instance property of the given name on the target to the value. A missing property
+    /// throws a MissingMemberException; an exception the setter throws is rethrown as it is.
+    /// </summary>
+    public static void SetPropertyValue(object target, string propertyName, object value)
+    {
+        var property = FindProperty(target, propertyName);
+        try
+        {
+            property.SetValue(target, value);
+        }
+        catch (TargetInvocationException e) when (e.InnerException != null)
+        {
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            throw;
+        }
+    }
+
+    private static PropertyInfo FindProperty(object target, string propertyName)
+    {
+        return target.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance)
+            ?? throw new MissingMemberException(target.GetType().FullName, propertyName);
+    }
 }
