@@ -1,0 +1,11 @@
+namespace App.Controls;
+
+/// <summary>
+/// The sort arrow a grid column header shows: none, ascending (arrow up) or descending (arrow down).
+/// </summary>
+internal enum SortDirection
+{
+	None,
+	Ascending,
+	Descending
+}
