@@ -2,6 +2,7 @@
 // fields, the closure that builds it and the function its result feeds.
 using System;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
@@ -14,6 +15,21 @@ using Morph.FSContracts;
 
 internal static partial class ActionRunner
 {
+    /// <summary>
+    /// Runs the shared steps of one output group, as many at once as the throttler allows, and
+    /// goes on when all of them have finished. The group's index only orders the groups.
+    /// </summary>
+    internal static Ply.Ply<Unit> RunGroup(RunSession2 session, int outputIndex, ExecutionStep[] steps)
+    {
+        FSharpFunc<Unit, Task>[] starters = new FSharpFunc<Unit, Task>[steps.Length];
+        for (int i = 0; i < starters.Length; i++)
+        {
+            starters[i] = new RunOutputTask(session, steps[i]);
+        }
+        TaskAwaiter awaiter = TaskHelper.WhenAllThrottled(session.StopToken, starters).GetAwaiter();
+        return Ply.TplPrimitives.Binder<Unit>.Await<TaskAwaiter, Unit>(ref awaiter, new AwaitVoidStep(awaiter));
+    }
+
     internal sealed partial class AwaitUnitContinuation
     {
         public override Ply.Ply<Unit> Invoke(Unit unit)
