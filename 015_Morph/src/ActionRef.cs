@@ -3,7 +3,7 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 
 [Serializable, CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed class ActionRef : ActionItem {
+internal sealed partial class ActionRef : ActionItem {
   internal FSharpOption<ExecutionStep> OptionalAction;
   internal FSharpList<Morph.CSContracts.Actions.ActionBase> Actions;
 

@@ -146,7 +146,7 @@ internal static partial class DependencyAnalysis
         }
     }
 
-    internal static FSharpFunc<ActionNode[], FSharpList<ActionBase>> ActionsFromNodes => NodeActionFunctions.NodesToActions;
+    internal static FSharpFunc<ActionNode[], FSharpList<ActionBase>> ActionsFromNodes => NodeActionFunctions.ActionListFactory;
 
     internal static FSharpFunc<ActionNode, FSharpList<T0>> CreateItemCollector<T0, T1>(FSharpFunc<ActionNode, T0> v, FSharpRef<HashSet<ActionBase>> ad, T1 @as)
     {

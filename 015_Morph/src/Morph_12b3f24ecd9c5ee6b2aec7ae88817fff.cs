@@ -620,7 +620,7 @@ internal static class UnpivotHelpers
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed class ExecutionStep : ActionItem
+internal sealed partial class ExecutionStep : ActionItem
 {
    internal ActionBase Action;
 

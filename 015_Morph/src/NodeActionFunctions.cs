@@ -1,4 +1,3 @@
-using Morph.CSContracts.Rollup;
 using Morph.CSContracts.Filters;
 using Morph.CSContracts.Actions;
 using System.Diagnostics;

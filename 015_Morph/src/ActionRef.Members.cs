@@ -1,0 +1,17 @@
+// The constructor of ActionRef (ActionRef.cs) and the names ActionGraphBuilder and DependencyAnalysis read its step by.
+using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Actions;
+
+internal sealed partial class ActionRef
+{
+    internal ActionRef(FSharpList<ActionBase> actions, FSharpOption<ExecutionStep> optionalAction)
+    {
+        Actions = actions;
+        OptionalAction = optionalAction;
+    }
+
+    internal FSharpOption<ExecutionStep> Step => OptionalAction;
+
+    internal FSharpOption<ExecutionStep> Target => OptionalAction;
+}

@@ -1,0 +1,28 @@
+// The constructor and the members of ExecutionStep (declared in
+// Morph_12b3f24ecd9c5ee6b2aec7ae88817fff.cs) that its callers use: ActionGraphBuilder builds a step
+// per shared node with depth 0 and raises Depth along the graph; ActionRunner groups the steps by
+// that depth (OutputIndex) and runs the groups in ascending order.
+using Microsoft.FSharp.Collections;
+using Morph.CSContracts.Actions;
+
+internal sealed partial class ExecutionStep
+{
+    internal ExecutionStep(ActionBase action, FSharpList<ActionItem> children, int priority)
+    {
+        Action = action;
+        Children = children;
+        Priority = priority;
+    }
+
+    internal FSharpList<ActionItem> Inputs => Children;
+
+    internal FSharpList<ActionItem> Dependencies => Children;
+
+    internal int Depth
+    {
+        get { return Priority; }
+        set { Priority = value; }
+    }
+
+    internal int OutputIndex => Priority;
+}
