@@ -265,7 +265,7 @@ namespace Morph.CSContracts
         /// failure is reported and the method returns. For example, with allowDecimal false, min 1
         /// and value 0.5, only the whole-number error is added.
         /// </summary>
-        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, ParameterCollection parameters, MetaDataset metaDataset = null, decimal? min = null, decimal? max = null, bool? allowDecimal = true, string msgMin = null, string msgMax = null, string msgWholeNumber = null)
+        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, ParameterCollection parameters, MetaDataset metaDataset = null, decimal? minValue = null, decimal? max = null, bool? allowDecimal = true, string msgMin = null, string msgMax = null, string msgWholeNumber = null)
         {
             if (string.IsNullOrWhiteSpace(Value))
             {
@@ -364,13 +364,13 @@ namespace Morph.CSContracts
                         return;
                     }
                 }
-                if (min != null && num < min)
+                if (minValue != null && num < minValue)
                 {
                     if (string.IsNullOrEmpty(msgMin))
                     {
                         // The default message has the bound appended, for example min 1 gives the
                         // standard text followed by "1". The max message is built the same way.
-                        msgMin = AuxContractsLib.MustBeGreaterThanOrEqualErrorMessage + min;
+                        msgMin = AuxContractsLib.MustBeGreaterThanOrEqualErrorMessage + minValue;
                     }
                     if (Type == TypifiedNumberType.Number)
                     {

@@ -1,8 +1,8 @@
 namespace Morph.CSContracts.Emit.ActionEmitters
 {
     /// <summary>
-    /// Description and documentation texts of the derive-table action, worded as its
-    /// transformation version words them.
+    /// Description, validation and documentation texts of the derive-table and delete-rows
+    /// actions (the derive-table ones worded as its transformation version words them).
     /// </summary>
     public static class FR
     {
@@ -14,6 +14,25 @@ namespace Morph.CSContracts.Emit.ActionEmitters
         public const string Common_All = "all";
         public const string Common_Any = "any";
         public const string Common_OfTheRows = " of the rows,";
+
+        public const string Common_Using = "Using";
+        public const string Common_TableName = "Table name";
+        public const string Common_KeyColumns = "Key columns";
+        public const string Common_DatabaseTableField = "Database table field";
+        public const string Common_EasyMorphField = "Morph field";
+
+        public const string Query_Where = "where";
+        public const string Query_ConditionIsRequired = "A condition is required: without one, all rows of the table would be deleted.";
+
+        public const string DataConnectionDefinition_SrcDst = "Database connection";
+        public const string DbDataConnectorBase_AdditionalParameters = "Delete rows from the database table";
+
+        public const string DeleteDbRowsAction_Description = "Delete rows from table ";
+        public const string DeleteDbRowsAction_CustomSqlNotSupported = "A custom SQL query can't be used to delete rows.";
+        public const string DeleteDbRowsAction_GeneratedDocumentationStepTitle = "Delete database rows";
+
+        public const string DeleteDbRowsByKeysAction_DeleteNotMatching = "that have no matching keys in the input table";
+        public const string DeleteDbRowsByKeysAction_Description = "(the rows are matched by the key columns).";
 
         public const string DeriveTableAction_Description = "Derive from table ";
         public const string DeriveTableAction_ConditionTableEmpty = ". If it is empty,";

@@ -103,11 +103,10 @@ namespace Morph.CSContracts.Actions
 
             FileName.ValidateProperties(res, "File to split", true, this.Project, this.Module.Parameters, FirstInput);
             OutputFolderPath.ValidateProperties(res, "Output folder", true, this.Project, this.Module.Parameters, FirstInput, false);
-            SkipLines.ValidateProperties(res, "Skip lines", true, this.Module.Parameters, FirstInput, 0, checkForValidFileNameChars: false);
+            SkipLines.ValidateProperties(res, "Skip lines", true, this.Module.Parameters, FirstInput, 0);
             if (this.Mode == FileSplitterMode.SplitByRowCount)
             {
-                ChunkSize.ValidateProperties(res, "Chunk size", true, this.Module.Parameters, FirstInput, minChunkSize, maxChunkSize,
-                    checkForValidFileNameChars: false);
+                ChunkSize.ValidateProperties(res, "Chunk size", true, this.Module.Parameters, FirstInput, minChunkSize, maxChunkSize);
             }
             else if (this.Mode == FileSplitterMode.SplitByColumnValue)
             {

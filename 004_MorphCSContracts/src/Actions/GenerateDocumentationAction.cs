@@ -68,11 +68,11 @@ namespace Morph.CSContracts.Actions
 
         protected override void ValidatePropertiesOverride(ErrorCollection res)
         {
-            ProjectFileName.ValidateProperties(res, "Project File Name", false, Project, Module.Parameters, FirstInput, allowConstValues: true);
+            ProjectFileName.ValidateProperties(res, "Project File Name", false, Project, Module.Parameters, FirstInput);
             // The output path is validated only when a custom name is chosen.
             if (!UseDefaultOutputFileName)
             {
-                OutputFileName.ValidateProperties(res, "Output File Name", false, Project, Module.Parameters, FirstInput, allowConstValues: true);
+                OutputFileName.ValidateProperties(res, "Output File Name", false, Project, Module.Parameters, FirstInput);
             }
         }
 

@@ -167,7 +167,7 @@ namespace Morph.CSContracts.Actions
         {
             // The wording depends on the file definition's mode, one file or several, not on the
             // row Mode. The row Mode is described in the last paragraph.
-            string modeText = string.Format("Create {0} a column that", InputFileDefinition.Mode == InputFileMode.SingleFile ? "one with one cell for each row in" : "one row with");
+            string modeText = string.Format("Create {0} a column that", InputFileDefinition.Mode == InputFileDefinitionMode.Single ? "one with one cell for each row in" : "one row with");
             if (!string.IsNullOrEmpty(ColumnName))
             {
                 step.Description.AddText(modeText + " contains the plain text content of the file is " + ContractsUtil.ColumnName(ColumnName) + ".");

@@ -28,7 +28,7 @@ namespace Morph.CSContracts.Actions
         /// Initializes a new instance of the <see cref="ReplaceColumnsAction "/> class.
         /// </summary>
         public ReplaceColumnsAction()
-            : base(SourceCount.One, ConnectorCount.One)
+            : base(1, 1)
         {
             // The default instance starts with one pair with no name, so InitializeColumnName has
             // a slot to fill; until then, validation reports the missing name.
@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Actions
         /// Creates a new ReplaceColumnsAction instance
         /// </summary>
         public ReplaceColumnsAction(NameExpressionPairCollection columns)
-            : base(SourceCount.One, ConnectorCount.One)
+            : base(1, 1)
         {
             this.Columns = columns;
         }

@@ -36,7 +36,7 @@ namespace Morph.CSContracts.Actions
         /// constructor
         /// </summary>
         public RetrieveCatalogItemAction()
-            : base(SourceCount.One, ConnectorCount.One)
+            : base(1, 1)
         { }
 
         /// <summary>

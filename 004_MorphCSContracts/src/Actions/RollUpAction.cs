@@ -32,7 +32,7 @@ namespace Morph.CSContracts.Actions
         /// Initializes a new instance of the RollUpAction class.
         /// </summary>
         public RollUpAction()
-			: base(SourceCount.One, ConnectorCount.One)
+			: base(1, 1)
 		{
             _amountsColumnName = string.Empty;
         }

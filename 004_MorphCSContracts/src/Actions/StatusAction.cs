@@ -89,16 +89,14 @@ public class StatusAction : ActionBase
                 ValidationUtil.ValidateRequiredStringProperty(
                     res,
                     Text,
-                    ActionContracts.StatusTextDisplayName,
-                    isRemark: false
+                    ActionContracts.StatusTextDisplayName
                 );
                 break;
             case StatusMode.Expression:
                 ValidationUtil.ValidateRequiredStringProperty(
                     res,
                     Expression,
-                    ActionContracts.StatusExprDisplayName,
-                    isRemark: false
+                    ActionContracts.StatusExprDisplayName
                 );
                 break;
             // Every mode other than Text and Expression is treated as the cell-value mode here,
@@ -107,8 +105,7 @@ public class StatusAction : ActionBase
                 ValidationUtil.ValidateRequiredStringProperty(
                     res,
                     ColumnName,
-                    ActionContracts.StatusColumnNameDisplayName,
-                    isRemark: false
+                    ActionContracts.StatusColumnNameDisplayName
                 );
                 RowNumber.ValidateProperties(
                     res,

@@ -76,8 +76,7 @@ public class SubfieldAction
         ValidationUtil.ValidateRequiredStringProperty(
             res,
             ColumnName,
-            ActionContracts.SubfieldColumnName,
-            isRemark: false
+            ActionContracts.SubfieldColumnName
         );
 
         // The separator is validated with an empty display name.

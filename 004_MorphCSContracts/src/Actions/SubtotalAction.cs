@@ -99,15 +99,13 @@ public class SubtotalAction : ActionBase, IActionWithInitializableColumn
         ValidationUtil.ValidateRequiredStringProperty(
             res,
             NewColumnName,
-            ActionContracts.SubtotalNewColumnNameDisplayName,
-            isRemark: false
+            ActionContracts.SubtotalNewColumnNameDisplayName
         );
 
         ValidationUtil.ValidateRequiredStringProperty(
             res,
             TargetColumnName,
-            ActionContracts.SubtotalTargetColumnNameDisplayName,
-            isRemark: false
+            ActionContracts.SubtotalTargetColumnNameDisplayName
         );
 
         // The new column name must be both non-empty and a valid column name.

@@ -137,7 +137,7 @@ namespace Morph.CSContracts.Actions
 
 		public void CollectColumnNames(List<string> names)
 		{
-			foreach(WebRequestHeader header in this.Where(h => h.Value.Type == TypifiedTextType.Column))
+			foreach(WebRequestHeader header in this.Where(h => h.Value.Type == TypifiedTextType.FirstValue))
 			{
 				names.Add(header.Value.Value);
 			}
