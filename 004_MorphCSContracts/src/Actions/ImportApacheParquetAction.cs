@@ -446,7 +446,7 @@ namespace Morph.CSContracts.Actions
             {
                 // The source is named only as file or folder here. The actual paths come from the
                 // input file documentation added at the end.
-                step.Description.AddText(string.Format(StringConstants.ImportColumnsFromFormat, this.LoadAllColumns ? StringConstants.AllColumns : ContractsUtil.QuantityString(this.ColumnNames, StringConstants.Column) + StringConstants.TheColumnNames, this.InputFileDefinition.Mode == InputOutputMode.File ? StringConstants.File : StringConstants.Folder));
+                step.Description.AddText(string.Format(StringConstants.ImportColumnsFromFormat, this.LoadAllColumns ? StringConstants.AllColumns : ContractsUtil.QuantityString(this.ColumnNames, StringConstants.Column) + StringConstants.TheColumnNames, this.InputFileDefinition.Mode == InputFileDefinitionMode.Single ? StringConstants.File : StringConstants.Folder));
                 if (this.UseTopRows)
                 {
                     // A FirstValue limit is taken from a column, so the text names that column
@@ -487,7 +487,7 @@ namespace Morph.CSContracts.Actions
             }
             else
             {
-                step.Description.AddText(string.Format(StringConstants.ImportFileInformationFromFormat, this.InputFileDefinition.Mode == InputOutputMode.File ? StringConstants.File : StringConstants.Folder));
+                step.Description.AddText(string.Format(StringConstants.ImportFileInformationFromFormat, this.InputFileDefinition.Mode == InputFileDefinitionMode.Single ? StringConstants.File : StringConstants.Folder));
             }
             // File details are documented in both modes, after the mode-specific text.
             this.InputFileDefinition.GenerateDocumentation(step, StringConstants.ApacheParquet);

@@ -17,14 +17,6 @@ namespace Morph.CSContracts.Actions
     }
 
     /// <summary>
-    /// Messages of the Morph Server task parameters; each member is named after its text.
-    /// </summary>
-    public static class ProjectNodeErrorResources
-    {
-        public const string MorphServerTask_Parameter_must_have_name = "Morph Server task parameter must have a name.";
-    }
-
-    /// <summary>
     /// XML names of ParseFormSubmissionAction and OneDriveCommandAction: Save writes and ReadOverride reads
     /// each under the same constant.
     /// </summary>
