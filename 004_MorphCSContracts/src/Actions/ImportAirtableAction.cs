@@ -74,7 +74,7 @@ namespace Morph.CSContracts.Actions
         /// <inheritdoc/>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorUtil.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
+            DataConnectorReferenceResolver.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
         }
 
         #endregion

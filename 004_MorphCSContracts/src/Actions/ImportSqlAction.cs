@@ -158,7 +158,7 @@ namespace Morph.CSContracts.Actions
                     // Only a visual query built in the visual editor names a table; every other
                     // case gets the generic wording.
                     if (QueryLocationType == QueryLocationType.VisualEditor
-                        && Query.QueryType == QueryType.Visual)
+                        && Query.QueryType == SqlQueryType.QueryBuilder)
                     {
                         return Strings.Key_96535417 + Query.Model.TableName.ToString(Strings.Key_96266636, Strings.Key_96302801)
                             + Strings.Key_96275959 + DataConnectorDefinition.Description;

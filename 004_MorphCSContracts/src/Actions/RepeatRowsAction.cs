@@ -14,7 +14,7 @@ namespace Morph.CSContracts.Actions
     /// </summary>
     [DisplayName("Repeat rows"), HelpTopic("repeatrows"), MiniHelp("Repeat each row as many times as specified in given column."), ActionCategory("Transform", "Advanced")]
     [ActionCapability(ActionCapability.GenerateData)]
-    public class RepeatRowsAction : ActionBase, IActionWithInitializableColumn
+    public partial class RepeatRowsAction : ActionBase, IActionWithInitializableColumn
     {
         public RepeatRowsAction() : base(1, 1) { }
 

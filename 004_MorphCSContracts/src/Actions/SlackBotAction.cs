@@ -52,7 +52,7 @@ public class SlackBotAction : ActionBase, IActionWithDataConnector<SlackBotDataC
     public void SetDataConnectorReference(string name, bool isShared)
     {
         // This updates the existing definition object in place rather than replacing it.
-        ContractsDefinitionUtil.SetDataConnectorDefinition(DataConnectorDefinition, name, isShared);
+        DataConnectorReferenceResolver.SetDataConnectorReference(DataConnectorDefinition, name, isShared);
     }
 
     public DependencyKind DependencyKind 

@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Actions
     /// <summary>
     /// Helpers the actions with a data connector call from their IDataConnectorReferencing members.
     /// </summary>
-    public static class DataConnectorUtil
+    public static class DataConnectorReferenceResolver
     {
         /// <summary>
         /// Points the action's connector definition at the connector of that name (shared or not), as the
