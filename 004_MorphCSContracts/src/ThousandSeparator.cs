@@ -25,6 +25,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// Space
         ///</summary>
-        [Description("Space")] Space = 3
+        [Description("Space")] Space = 3,
+
+        ///<summary>
+        /// No thousand separator
+        ///</summary>
+        [Description("None")] None = 4
     }
 }
