@@ -14,6 +14,12 @@ namespace Morph.CSContracts.DataConnectors
         OAuth2Configuration OAuth2Configuration { get; }
 
         /// <summary>
+        /// Whether the connector is set to sign in with OAuth2 (a connector with several kinds of authentication
+        /// may be set to another one).
+        /// </summary>
+        bool IsOAuth2AuthType { get; }
+
+        /// <summary>
         /// The stored session token (from the connector's mutable state, or its cache when allowCache); null when
         /// the connector has not been authorized.
         /// </summary>

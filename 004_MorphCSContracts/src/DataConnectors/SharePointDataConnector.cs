@@ -185,7 +185,7 @@ namespace Morph.CSContracts.DataConnectors
 		/// </summary>
 		public string[] GetClientCredFlowDefaultScopes()
 		{
-			return new[] { AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.AllSitesFullControl) };
+			return new[] { AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.AllSitesFullControl) };
 		}
 		
 		/// <summary>
@@ -200,19 +200,19 @@ namespace Morph.CSContracts.DataConnectors
 				var list = new List<string>();
 
 				if (ScopeAllSitesRead)
-					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.AllSitesRead));
+					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.AllSitesRead));
 
 				if (ScopeAllSitesWrite)
-					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.AllSitesWrite));
+					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.AllSitesWrite));
 
 				if (ScopeAllSitesFull)
-					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.AllSitesFullControl));
+					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.AllSitesFullControl));
 
 				if (ScopeMyFilesRead)
-					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.MyFilesRead));
+					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.MyFilesRead));
 
 				if (ScopeMyFilesWrite)
-					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.MyFilesWrite));
+					list.Add(AzureAdConstants.Scopes.SharePoint.CalculatePerSiteScopes(SiteUrl, AzureAdConstants.Scopes.SharePoint.MyFilesWrite));
 
 				return list.ToArray();
 			}

@@ -205,6 +205,26 @@ namespace Morph.CSContracts.Util
             el.Add(new XElement(elementName, StringProtector.Encrypt(value, key)));
         }
 
+        /// <summary>
+        /// A secret attribute kept under its own name as key (the SharePoint connector's client secret and MSAL
+        /// text); a missing attribute gives defaultValue.
+        /// </summary>
+        public static string GetXAttributeCryptedStringValue(this XElement el, string attributeName, string defaultValue)
+            => el.Attribute(attributeName) == null ? defaultValue : XmlUtil.DecryptXAttributeValue(el, attributeName, attributeName);
+
+        public static void AddCryptedStringAttributeIfNotEmpty(this XElement el, string attributeName, string value)
+            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, attributeName);
+
+        /// <summary>
+        /// A text attribute written name-encoded (XmlConvert.EncodeName, as AddStringAttribute with encode) and
+        /// read back decoded; a missing attribute gives defaultValue.
+        /// </summary>
+        public static string GetXAttributeEncodedStringValue(this XElement el, string attributeName, string defaultValue)
+            => el.Attribute(attributeName) == null ? defaultValue : XmlConvert.DecodeName(el.Attribute(attributeName).Value);
+
+        public static void AddEncodedStringAttributeIfNotEmpty(this XElement el, string attributeName, string value)
+            => XmlUtil.AddStringAttributeIfNotEmpty(el, attributeName, value, encode: true);
+
         public static string ObscuredAttribute(this XElement el, string attributeName, string key)
             => XmlUtil.DecryptXAttributeValue(el, attributeName, key);
 
