@@ -23,7 +23,7 @@ namespace Morph.CSContracts.DataConnectors;
 [DataConnectorClass("Email", "Email server connector", "", true)]
 [System(KnownSystem.Gmail)]
 [LogicOwner(CodeOwners.JaldaVo)]
-public class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanSendEmail, ICanFetchEmail, ICanModifyEmail
+public partial class GmailDataConnector: EmailDataConnector, IOAuth2DataConnector, ICanSendEmail, ICanFetchEmail, ICanModifyEmail
 {
     public const string DefaultClientId = "YOUR_GMAIL_CLIENT_ID.apps.googleusercontent.com";
     public const string DefaultClientSecret = "YOUR_GMAIL_CLIENT_SECRET";

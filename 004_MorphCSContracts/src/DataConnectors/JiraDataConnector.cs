@@ -308,7 +308,7 @@ public class JiraDataConnector : DataConnectorBase, IOAuth2DataConnector
 
         var clientId = ClientId;
         // The suffix marks in the documentation that the placeholder client ID is in use.
-        if (IsDefaultClientId) { clientId += Commons.CommonsConstants.CommonsArguments.DefaultAppSuffix; }
+        if (IsDefaultClientId) { clientId += CommonsConstants.CommonsArguments.DefaultAppSuffix; }
 
         table.AddRow("Client ID", clientId);
     }

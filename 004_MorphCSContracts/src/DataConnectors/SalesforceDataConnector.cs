@@ -19,7 +19,7 @@ namespace Morph.CSContracts.DataConnectors
     [DisplayName("Salesforce")]
     [DataConnectorClass(ClassName, "Salesforce connector")]
     [SystemAttribute(KnownSystem.Salesforce)]
-    public class SalesforceDataConnector : DataConnectorBase, IOAuth2DataConnector
+    public partial class SalesforceDataConnector : DataConnectorBase, IOAuth2DataConnector
     {
         public const string ClassName = "Salesforce";
         /// <summary>
