@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Commands
   /// <summary>
   /// Base implementation of a Jira command.
   /// </summary>
-  public abstract class JiraCommandBase : IActionCommand
+  public abstract partial class JiraCommandBase : IActionCommand
   {
     /// <summary>
     /// The action is set only in the constructor, so a command stays bound to one action, and Clone
