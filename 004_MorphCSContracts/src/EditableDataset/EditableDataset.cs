@@ -295,7 +295,7 @@ public class EditableDataset : IEditableDataset
             {
                 try
                 {
-                    InsertCellsTransaction transaction = new(args);
+                    InsertCellRangeTransaction transaction = new(args);
                     this.undoDock.Do(transaction, this.editableDset);
                 }
                 finally

@@ -22,9 +22,9 @@ namespace Morph.CSContracts.EditableDataset
             // the projection runs in parallel.
             this.columnsData = fields.AsParallel().AsOrdered().Select(field => new ColumnData
             {
-                Name = field.MetaColumn.Name,
+                Name = field.Name,
                 MetaColumn = field.MetaColumn,
-                Cells = field.Cells
+                Cells = Compression.decompress(System.Threading.CancellationToken.None, field.Column)
             }).ToArray();
             // The generator is seeded with the existing names so that generated and renamed
             // columns never repeat them.
@@ -790,7 +790,7 @@ namespace Morph.CSContracts.EditableDataset
                     if (token.IsCancellationRequested == false)
                     {
                         Array.Resize(ref rowCells, o);
-                        fields[i] = new Field(column.MetaColumn, rowCells);
+                        fields[i] = new Field(column.Name, new UncompressedColumn(rowCells), column.MetaColumn);
                     }
                     else
                     {

@@ -32,7 +32,7 @@ public class InsertCellRangeTransaction : IReversableDatasetTransaction
         // example, Width going from 5 to 7 leaves 2 in _lengthBeforeOperation.
         this._lengthBeforeOperation = editableDset.Width;
         this._widthBeforeOperation = editableDset.Length;
-        this._outputArgs.Columns = editableDset.InsertCellRange(this._inputArgs, storeOldColumnData: true);
+        this._outputArgs.Columns = editableDset.InsertCellRange(this._inputArgs);
         this._lengthBeforeOperation = editableDset.Width - this._lengthBeforeOperation;
         this._widthBeforeOperation = editableDset.Length - this._widthBeforeOperation;
     }
@@ -42,7 +42,7 @@ public class InsertCellRangeTransaction : IReversableDatasetTransaction
         this._canUndo = false;
         // Old values go back while the table still has its grown size. Only then are the appended
         // columns and rows cut off.
-        editableDset.SetCellValuesInRangeColumnWise(this._outputArgs.Col, this._outputArgs.Row, this._outputArgs.Columns);
+        editableDset.SetCellValuesInRangeColumnWise(this._outputArgs.Col, this._outputArgs.Row, this._outputArgs.Columns, null);
         if (this._lengthBeforeOperation > 0)
         {
             // Growth in Width is always removed from the end. Width 7 with growth 2 removes two

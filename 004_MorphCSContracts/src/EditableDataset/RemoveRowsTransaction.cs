@@ -44,7 +44,7 @@ public class RemoveRowsTransaction : IReversableDatasetTransaction
         {
             // Blank rows are inserted first so the column-wise write from column 0 has room.
             editableDset.InsertRows(new InsertRowsArgs { Position = this._position, Count = this._numOfCols });
-            editableDset.SetCellValuesInRangeColumnWise(0, this._position, this._removedCells);
+            editableDset.SetCellValuesInRangeColumnWise(0, this._position, this._removedCells, null);
         }
     }
 }
