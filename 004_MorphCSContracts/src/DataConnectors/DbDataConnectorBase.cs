@@ -8,7 +8,7 @@ namespace Morph.CSContracts.DataConnectors
 {
     /// <summary>
     /// Base of the connectors to a relational database reached through an ADO.NET provider. A derived connector
-    /// gives its provider factory and builds its connection string; CustomProperties ("key=value;...") are added to
+    /// gives its provider factory and builds its connection string; CustomProperties (key and value pairs) are added to
     /// that string last, so they can override what the connector sets. Timeouts are in seconds (0 means the
     /// provider's default).
     /// </summary>
@@ -17,7 +17,7 @@ namespace Morph.CSContracts.DataConnectors
         public const int DefaultCommandTimeout = 30;
 
         private string databaseName = string.Empty;
-        private string customProperties = string.Empty;
+        private KeyValuePairCollection customProperties = new KeyValuePairCollection();
 
         protected DbDataConnectorBase()
         {
@@ -30,12 +30,12 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
-        /// Extra connection string properties, written as in a connection string.
+        /// Extra connection string properties.
         /// </summary>
-        public string CustomProperties
+        public KeyValuePairCollection CustomProperties
         {
             get { return customProperties; }
-            set { customProperties = value ?? string.Empty; }
+            set { customProperties = value ?? new KeyValuePairCollection(); }
         }
 
         /// <summary>
@@ -69,7 +69,7 @@ namespace Morph.CSContracts.DataConnectors
 
         public StringCollection Schemas { get; set; } = new StringCollection();
 
-        public bool HasCustomProperties() => !string.IsNullOrWhiteSpace(CustomProperties);
+        public bool HasCustomProperties() => CustomProperties.Count > 0;
 
         public abstract string GetConnectionString();
 
@@ -112,22 +112,31 @@ namespace Morph.CSContracts.DataConnectors
         /// </summary>
         protected void AddCustomPropertiesToBuilder(DbConnectionStringBuilder builder)
         {
-            if (!HasCustomProperties())
+            AddCustomPropertiesToBuilder(builder, CustomProperties);
+        }
+
+        /// <summary>
+        /// Adds each of the properties to the builder, replacing a value set before.
+        /// </summary>
+        public static void AddCustomPropertiesToBuilder(DbConnectionStringBuilder builder, KeyValuePairCollection customProperties)
+        {
+            if (customProperties == null)
             {
                 return;
             }
 
-            DbConnectionStringBuilder custom = new DbConnectionStringBuilder { ConnectionString = CustomProperties };
-            foreach (string key in custom.Keys)
+            foreach (KeyValuePair pair in customProperties)
             {
-                builder[key] = custom[key];
+                builder[pair.Key] = pair.Value;
             }
         }
 
         public override void Read(XElement data)
         {
             base.Read(data);
-            CustomProperties = (string)data.Attribute("CustomProperties") ?? string.Empty;
+            CustomProperties = new KeyValuePairCollection();
+            if (data.Element("CustomProperties") != null)
+                CustomProperties.Read(data.Element("CustomProperties")!);
             CommandTimeout = (int?)data.Attribute("CommandTimeout") ?? DefaultCommandTimeout;
             SelectTimeout = (int?)data.Attribute("SelectTimeout") ?? DefaultCommandTimeout;
             ExportTimeout = (int?)data.Attribute("ExportTimeout") ?? DefaultCommandTimeout;
@@ -141,12 +150,13 @@ namespace Morph.CSContracts.DataConnectors
         {
             XElement element = base.Save(name);
             element.Add(
-                new XAttribute("CustomProperties", CustomProperties),
                 new XAttribute("CommandTimeout", CommandTimeout),
                 new XAttribute("SelectTimeout", SelectTimeout),
                 new XAttribute("ExportTimeout", ExportTimeout),
                 XmlUtil.CreateAttribute(dw.alr(14719720), FilterSchemas),
                 XmlUtil.CreateAttribute(dw.alr(14719740), FilterSchemasMode));
+            if (HasCustomProperties())
+                element.Add(CustomProperties.Save("CustomProperties"));
             if (!Schemas.IsListNullOrEmpty())
                 element.Add(Schemas.Save(dw.alr(14719700)));
             return element;

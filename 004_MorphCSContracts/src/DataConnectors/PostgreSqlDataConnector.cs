@@ -102,7 +102,8 @@ public class PostgreSqlDataConnector : DbDataConnectorBase
         {
             // With integrated security no password is passed. The user name is set only when one
             // is given; otherwise Npgsql chooses it.
-            nsb.IntegratedSecurity = this.IntegratedSecurity;
+            // Npgsql has no IntegratedSecurity setting any more: with no password it signs in with
+            // the integrated (GSS/SSPI) credentials itself.
             if (!string.IsNullOrEmpty(this.UserName))
             {
                 nsb.Username = this.UserName;
