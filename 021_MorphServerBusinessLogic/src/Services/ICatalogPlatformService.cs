@@ -1,4 +1,3 @@
-using Morph.Server.FSLogic.Interfaces;
 using System.Threading.Tasks;
 
 namespace Morph.Server.BusinessLogic.Services

@@ -1,23 +1,10 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Boards;
 using Morph.Server.BusinessLogic.Boards.Issues;
-using Morph.Server.BusinessLogic.Boards.Issues.Events;
-using Morph.Server.BusinessLogic.Boards.Repository;
-using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.Model.Pagination;
-using Morph.Server.BusinessLogic.Services.SpaceTasks;
-using Morph.Server.FSLogic;
-using Morph.Server.FSLogic.Authorization.Operations;
-using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Models.Exceptions;
-using Morph.Server.FSLogic.Models.IdentitiesEntities;
-using Morph.Server.FSLogic.Services;
-using System.Data.SQLite;
-using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
-using Morph.Scheduler;
-using Morph.CSContracts.Logging;
-using Morph.FSContracts;
 
 namespace Morph.Server.BusinessLogic.Services;
 
@@ -45,5 +32,15 @@ public interface ISpaceIssuesService
     Task<ListIssueResult> GetIssuesForBoard(InitiatorContext initiatorContext, IServerSpace space, Guid boardId, Guid? sectionId, bool includeActive, bool includeArchived, bool includeSnoozed, CursorPaginationParams paginationParams, CancellationToken token);
 
     Task<int> GetIssuesCountForBoard(IServerSpace space, InitiatorContext initiatorContext, Guid boardId, Guid? issuesSectionId, GetIssueCountType countType, CancellationToken token);
-}
 
+    Task<IssueEntity[]> SetSystemStateBySlug(IServerSpace space, string issueSlug, IssueSystemState issueSystemState, InitiatorContext initiatorContext, CancellationToken token);
+
+    /// <summary>
+    /// Applies the state changes that are due by the given time.
+    /// </summary>
+    Task ExecuteStateTransitions(IServerSpace space, DateTime till, CancellationToken token);
+
+    Task<IssueEntity[]> RestoreIssues(IServerSpace space, InitiatorContext initiatorContext, Guid[] issueIds, Guid? targetBoardId, CancellationToken token);
+
+    Task<IssueEntity[]> ForwardIssues(IServerSpace space, InitiatorContext initiatorContext, Guid[] issueIds, Guid targetBoardId, CancellationToken token);
+}

@@ -1,10 +1,4 @@
-using System;
-using System.Threading;
 using System.Threading.Tasks;
-using Morph.CSContracts.Logging;
-using Morph.CSContracts.Util;
-using Morph.Server.BusinessLogic.Interfaces;
-using Morph.Server.FSLogic.Models.Spaces;
 
 namespace Morph.Server.BusinessLogic.Services.Boards;
 
