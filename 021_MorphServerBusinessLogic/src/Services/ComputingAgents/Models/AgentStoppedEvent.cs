@@ -5,15 +5,13 @@ namespace Morph.Server.BusinessLogic.Services.ComputingAgents.Models
     /// <summary>
     /// A computing agent stopped; the computations it ran or was starting fail with the exception.
     /// </summary>
-    public class AgentStoppedEvent : ComputationMessageBase
+    public class AgentStoppedEvent : AgentEvent
     {
         public AgentStoppedEvent(Guid agentInstanceId, Exception exception)
+            : base(agentInstanceId)
         {
-            AgentInstanceId = agentInstanceId;
             Exception = exception;
         }
-
-        public Guid AgentInstanceId { get; }
 
         public Exception Exception { get; }
     }
