@@ -13,6 +13,10 @@ namespace Morph.CSContracts
         ///<summary>
         /// Custom SQL
         ///</summary>
-        Custom
+        Custom,
+        // The names the database readers and dialects use for the condition tree (no SQL text)
+        Complex = ConditionBuilder,
+        None = ConditionBuilder,
+        CustomExpression = ConditionBuilder
     }
 }

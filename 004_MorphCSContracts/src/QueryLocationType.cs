@@ -12,6 +12,8 @@ namespace Morph.CSContracts
         ///<summary>
         /// SQL file
         ///</summary>
-        File
+        File,
+        // The name the database import driver uses for the query stored in the action
+        Inline = VisualEditor
     }
 }

@@ -47,6 +47,12 @@ namespace Morph.CSContracts
         /// Average
         /// </summary>
         [Description("Average")]
-        Avg
+        Avg,
+        // The names and cases the database readers and dialects use
+        Any,
+        GroupConcatenate,
+        ListDistinct,
+        ListDistinctMax,
+        NotAggregated = None
     }
 }

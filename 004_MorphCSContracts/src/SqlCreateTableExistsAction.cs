@@ -27,6 +27,10 @@ namespace Morph.CSContracts
         /// Truncate
         ///</summary>
         [Description("Delete rows, keep table")]
-        Truncate
+        Truncate,
+        // The names the database readers use
+        Ignore = NoAction,
+        DropIfExists = Drop,
+        TruncateIfExists = Truncate
     }
 }

@@ -16,6 +16,8 @@ namespace Morph.CSContracts
         /// Do nothing
         ///</summary>
         [Description("Do nothing")]
-        NoAction
+        NoAction,
+        // The name the database readers use
+        Ignore = NoAction
     }
 }

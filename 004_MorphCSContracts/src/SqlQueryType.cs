@@ -13,6 +13,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// Custom SQL
         ///</summary>
-        CustomSql
+        CustomSql,
+        // The names the database readers and drivers use for a query-builder query
+        Select = QueryBuilder,
+        SingleSourceTable = QueryBuilder,
+        Sql = QueryBuilder,
+        Model = QueryBuilder
     }
 }

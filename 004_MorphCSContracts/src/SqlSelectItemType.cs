@@ -17,6 +17,9 @@ namespace Morph.CSContracts
         /// Expression
         ///</summary>
         [Description("Expression")]
-        Expression
+        Expression,
+        // The names the dialects and readers use for a plain column
+        Field = Column,
+        PlainColumn = Column
     }
 }

@@ -18,6 +18,9 @@ namespace Morph.CSContracts
         ///<summary>
         /// Descending
         ///</summary>
-        Descending
+        Descending,
+        // The names the database readers use
+        Asc = Ascending,
+        Desc = Descending
     }
 }

@@ -26,6 +26,8 @@ namespace Morph.CSContracts
         ///<summary>
         /// An expression (a formula) evaluated to the value; the text editors, actions and the engine read it
         ///</summary>
-        Expression
+        Expression,
+        // The name the database readers use for a table name given as plain text
+        Table = Text
     }
 }

@@ -16,7 +16,7 @@ namespace Morph.CSContracts.Conditions;
 /// Represents an "in" condition, used when comparing a column against a list of values,
 /// or a parameter.
 /// </summary>
-public class ConditionIn 
+public partial class ConditionIn 
     : ConditionBase 
 {
     /// <summary>

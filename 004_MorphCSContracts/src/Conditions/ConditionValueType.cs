@@ -9,5 +9,7 @@ namespace Morph.CSContracts.Conditions
         Parameter,
         FirstValue,
         Null,
+        // The name the SQL conditions generator uses for a typed-in value
+        ManualValue = Value,
     }
 }

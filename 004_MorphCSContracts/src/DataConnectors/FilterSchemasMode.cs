@@ -6,6 +6,10 @@ namespace Morph.CSContracts
     public enum FilterSchemasMode
     {
         Blacklist,
-        Whitelist
+        Whitelist,
+        /// <summary>The name the schema readers and editors use for Blacklist.</summary>
+        Exclude = Blacklist,
+        /// <summary>The name the schema readers and editors use for Whitelist.</summary>
+        Include = Whitelist
     }
 }

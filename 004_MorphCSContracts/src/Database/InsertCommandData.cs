@@ -75,7 +75,7 @@ namespace Morph.CSContracts.Database
             // Column order follows ColumnMappings exactly, so each row's values must be emitted in
             // this same order. Each name is quoted with dialect.WrapName, and the quoted names are
             // joined with ", ".
-            this.QuotedColumnList = string.Join(", ", this.ColumnMappings.Select(m => m.ColumnName).Select(s => dialect.WrapName(s)));
+            this.QuotedColumnList = string.Join(", ", this.ColumnMappings.Select(m => m.DbColumnName).Select(s => dialect.WrapName(s)));
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Database;

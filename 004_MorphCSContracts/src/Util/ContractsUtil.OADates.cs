@@ -33,5 +33,27 @@ namespace Morph.CSContracts.Util
             }
             return DateTime.FromOADate((double)number).ToString(format, culture);
         }
+
+        /// <summary>
+        /// The OLE Automation date a number stands for, written with the format in the invariant culture (as SQL
+        /// literals are written); null for a number outside the date range.
+        /// </summary>
+        public static string FormatNumberAsDateUnsafe(decimal number, string format)
+        {
+            if (!IsOADate(number))
+            {
+                return null;
+            }
+            return DateTime.FromOADate((double)number).ToString(format, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
+        /// The OLE Automation date a number cell holds, written as FormatNumberAsDateUnsafe writes it; null for
+        /// any other cell.
+        /// </summary>
+        public static string FormatNumberAsDateUnsafe(Morph.FSContracts.Cell cell, string format)
+        {
+            return cell is Morph.FSContracts.Cell.Number number ? FormatNumberAsDateUnsafe(number.Item, format) : null;
+        }
     }
 }

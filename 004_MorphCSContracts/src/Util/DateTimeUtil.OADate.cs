@@ -45,5 +45,22 @@ namespace Morph.CSContracts.Util
             value = default;
             return false;
         }
+
+        /// <summary>
+        /// True when the time of day is midnight (the value is a date only).
+        /// </summary>
+        public static bool IsZeroTime(DateTime value)
+        {
+            return value.TimeOfDay == TimeSpan.Zero;
+        }
+
+        /// <summary>
+        /// True for a number cell that holds an OLE Automation date at midnight.
+        /// </summary>
+        public static bool IsZeroTime(Cell cell)
+        {
+            return cell is Cell.Number number && ContractsUtil.IsOADate(number.Item)
+                && IsZeroTime(DateTime.FromOADate((double)number.Item));
+        }
     }
 }

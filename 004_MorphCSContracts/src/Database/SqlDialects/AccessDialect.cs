@@ -198,7 +198,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             switch (columnType)
             {
                 case Morph.DataServices.ColumnType.Number: return Morph.CSContracts.AdvancedDataTypes.DataTypeDefinition.Create(this, "DOUBLE PRECISION");
-                case Morph.DataServices.ColumnType.DateTime: return Morph.CSContracts.AdvancedDataTypes.DataTypeDefinition.Create(this, "DATETIME");
+                case Morph.DataServices.ColumnType.Date: return Morph.CSContracts.AdvancedDataTypes.DataTypeDefinition.Create(this, "DATETIME");
                 default: return Morph.CSContracts.AdvancedDataTypes.DataTypeDefinition.CreateWithIntParameter(this, "VARCHAR", 255);
             }
         }

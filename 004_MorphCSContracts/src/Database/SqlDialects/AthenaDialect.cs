@@ -102,9 +102,9 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             switch (columnType)
             {
-                case ColumnType.NUMBER:
+                case ColumnType.Number:
                     return DataTypeDefinition.Create(this, "DOUBLE");
-                case ColumnType.DATE:
+                case ColumnType.Date:
                     return DataTypeDefinition.Create(this, "DATE");
                 // Any other column category, text included, becomes VARCHAR(255).
                 default:

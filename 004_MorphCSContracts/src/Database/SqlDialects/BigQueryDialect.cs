@@ -108,9 +108,9 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             switch (columnType)
             {
-                case ColumnType.NUMBER:
+                case ColumnType.Number:
                     return DataTypeDefinition.Create(this, "DOUBLE");
-                case ColumnType.DATE:
+                case ColumnType.Date:
                     return DataTypeDefinition.Create(this, "DATE");
                 default:
                     // Any other column category, text included, becomes STRING with no length.

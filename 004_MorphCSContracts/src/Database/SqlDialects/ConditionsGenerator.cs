@@ -1,3 +1,5 @@
+using SqlConditionType = Morph.CSContracts.QueryConditionType;
+using Morph.CSContracts.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

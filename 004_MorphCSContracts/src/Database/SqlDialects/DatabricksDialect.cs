@@ -146,12 +146,12 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             switch (columnType)
             {
-                case ColumnType.NumberColumn:
+                case ColumnType.Number:
                     return DataTypeDefinition.Create(this, @"DOUBLE");
-                case ColumnType.DateTimeColumn:
+                case ColumnType.Date:
                     // DateTime columns default to DATE, so by default a time of day is not kept.
                     return DataTypeDefinition.Create(this, @"DATE");
-                case ColumnType.TextColumn:
+                case ColumnType.Text:
                 // Any unlisted column type falls back to STRING.
                 default:
                     return DataTypeDefinition.Create(this, @"STRING");

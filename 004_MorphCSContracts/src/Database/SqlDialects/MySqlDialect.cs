@@ -140,9 +140,9 @@ namespace Morph.CSContracts.Database.SqlDialects
 
             switch (columnType)
             {
-                case DataServices.ColumnType.NumberIntegerType:
+                case DataServices.ColumnType.Number:
                     return DataTypeDefinition.Create(this, "INT");
-                case DataServices.ColumnType.DateTimeType:
+                case DataServices.ColumnType.Date:
                     return DataTypeDefinition.Create(this, "DATE");
                 default:
                     return DataTypeDefinition.CreateWithIntParameter(this, "NVARCHAR", 255);

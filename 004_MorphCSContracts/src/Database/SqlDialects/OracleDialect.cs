@@ -174,11 +174,11 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             switch (columnType)
             {
-                case DataServices.ColumnType.NumberIntegerType:
+                case DataServices.ColumnType.Number:
                     // Integers default to BINARY_DOUBLE and date-times to DATE. Everything else
                     // becomes VARCHAR2(255).
                     return DataTypeDefinition.Create(this, "BINARY_DOUBLE");
-                case DataServices.ColumnType.DateTimeType:
+                case DataServices.ColumnType.Date:
                     return DataTypeDefinition.Create(this, "DATE");
                 default:
                     return DataTypeDefinition.CreateWithIntParameter(this, "VARCHAR2", 255);

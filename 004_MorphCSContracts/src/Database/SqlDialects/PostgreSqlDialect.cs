@@ -157,9 +157,9 @@ namespace Morph.CSContracts.Database.SqlDialects
 
             switch (columnType)
             {
-                case DataServices.ColumnType.NumberIntegerType:
+                case DataServices.ColumnType.Number:
                     return DataTypeDefinition.Create(this, "INTEGER");
-                case DataServices.ColumnType.DateTimeType:
+                case DataServices.ColumnType.Date:
                     // Date-times default to TIMESTAMP here, not DATE as in MySQL.
                     return DataTypeDefinition.Create(this, "TIMESTAMP");
                 default:

@@ -138,7 +138,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         // Default types for new tables: Number becomes double precision, DateTime becomes
         // timestamp, and anything else becomes varchar(255).
         case ColumnType.Number: return DataTypeDefinition.Create(this, "double precision");
-        case ColumnType.DateTime: return DataTypeDefinition.Create(this, "timestamp");
+        case ColumnType.Date: return DataTypeDefinition.Create(this, "timestamp");
         default: return DataTypeDefinition.CreateWithIntParameter(this, "varchar", 255);
       }
     }

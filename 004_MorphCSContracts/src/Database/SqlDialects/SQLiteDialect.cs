@@ -179,7 +179,7 @@ namespace Morph.CSContracts.Database.SqlDialects
       switch (columnType)
       {
         case ColumnType.Number: return DataTypeDefinition.Create(this, "real");
-        case ColumnType.DateTime: return DataTypeDefinition.Create(this, "date");
+        case ColumnType.Date: return DataTypeDefinition.Create(this, "date");
         default: return DataTypeDefinition.Create(this, "text");
       }
     }

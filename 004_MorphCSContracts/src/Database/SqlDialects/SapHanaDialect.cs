@@ -191,7 +191,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         // Default types: Number becomes double, DateTime becomes date with no time part, and
         // anything else becomes NVARCHAR(255).
         case ColumnType.Number: return DataTypeDefinition.Create(this, "double");
-        case ColumnType.DateTime: return DataTypeDefinition.Create(this, "date");
+        case ColumnType.Date: return DataTypeDefinition.Create(this, "date");
         default: return DataTypeDefinition.CreateWithIntParameter(this, "NVARCHAR", 255);
       }
     }

@@ -167,9 +167,9 @@ public class SapIqDialect : SqlDialectBase
 	{
 		switch (columnType)
 		{
-			case ColumnType.NUMBER:
+			case ColumnType.Number:
 				return DataTypeDefinition.Create(this, "DOUBLE");
-			case ColumnType.DATETIME:
+			case ColumnType.Date:
 				// DATETIME columns default to DATE, so the default type keeps no time of day.
 				return DataTypeDefinition.Create(this, "DATE");
 			default:

@@ -190,9 +190,9 @@ public class SnowflakeDialect : SqlDialectBase
 	{
 		switch (columnType)
 		{
-			case ColumnType.NUMBER:
+			case ColumnType.Number:
 				return DataTypeDefinition.Create(this, "FLOAT");
-			case ColumnType.DATETIME:
+			case ColumnType.Date:
 				return DataTypeDefinition.Create(this, "DATE");
 			default:
 				return DataTypeDefinition.CreateWithIntParameter(this, "VARCHAR", 255);

@@ -1,5 +1,8 @@
 namespace Morph.CSContracts.Database.SqlDialects;
 
+using QueryType = Morph.CSContracts.SqlQueryType;
+using ConditionType = Morph.CSContracts.QueryConditionType;
+using Morph.CSContracts.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -376,7 +379,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
             return modelWrapper.Model.Where;
         }
         var conditionsGenerator = new ConditionsGenerator(
-            this, modelWrapper, isHaving: false, insertParameters: insertParameters, indentFirstLevel);
+            this, modelWrapper, generateForHaving: false, insertParameters: insertParameters, indentFirstLevel);
         return conditionsGenerator.Generate();
     }
 
@@ -430,7 +433,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
             return modelWrapper.Model.Having;
         }
         var conditionsGenerator = new ConditionsGenerator(
-            this, modelWrapper, isHaving: true, insertParameters: insertParameters, indentFirstLevel);
+            this, modelWrapper, generateForHaving: true, insertParameters: insertParameters, indentFirstLevel);
         return conditionsGenerator.Generate();
     }
 

@@ -143,7 +143,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         {
             // All rows go into one statement through the base union builder, rather than one
             // statement per row.
-            return _GenerateInsertCommandWithUnion(tableName, columnsList, rows);
+            return _GenerateInsertCommandWithUnion(tableName, columnsList, rows, null);
         }
 
         public override DataTypeDefinition GetTableColumnDefaultType(ColumnType columnType)
@@ -164,21 +164,21 @@ namespace Morph.CSContracts.Database.SqlDialects
         protected override DataType[] _GetDataTypes()
         {
             return new [] {
-                DataType.CreateWithLength("BINARY", 1, length_max: 65000),
-                DataType.CreateWithLength("VARBINARY", 80, length_max: 65000),
-                DataType.CreateWithLength("LONG VARBINARY", 1048576, length_max: 32000000),
-                DataType.CreateWithLength("CHAR", 1, length_max: 65000),
-                DataType.CreateWithLength("VARCHAR", 80, length_max: 65000),
-                DataType.CreateWithLength("CHARACTER LONG VARYING", 1048576, length_max: 32000000),
+                DataType.CreateWithLength("BINARY", 1, maxValue: 65000),
+                DataType.CreateWithLength("VARBINARY", 80, maxValue: 65000),
+                DataType.CreateWithLength("LONG VARBINARY", 1048576, maxValue: 32000000),
+                DataType.CreateWithLength("CHAR", 1, maxValue: 65000),
+                DataType.CreateWithLength("VARCHAR", 80, maxValue: 65000),
+                DataType.CreateWithLength("CHARACTER LONG VARYING", 1048576, maxValue: 32000000),
                 new DataType("DATE"),
                 DataType.CreateWithPrecisionAndScale("NUMERIC", 37, 15, 1024, 1023),
                 new DataType("BOOLEAN"),
                 new DataType("INTEGER"),
                 new DataType("DOUBLE PRECISION"),
-                DataType.CreateWithFractionalSeconds("TIME", 6, fractional_seconds_max: 6),
-                DataType.CreateWithFractionalSeconds("TIMESTAMP", 6, fractional_seconds_max: 6),
-                DataType.CreateWithFractionalSeconds("TIMESTAMP WITH TIME ZONE", 6, fractional_seconds_max: 6),
-                DataType.CreateWithFractionalSeconds("TIMETZ", 6, fractional_seconds_max: 6),
+                DataType.CreateWithFractionalSeconds("TIME", 6, maxValue: 6),
+                DataType.CreateWithFractionalSeconds("TIMESTAMP", 6, maxValue: 6),
+                DataType.CreateWithFractionalSeconds("TIMESTAMP WITH TIME ZONE", 6, maxValue: 6),
+                DataType.CreateWithFractionalSeconds("TIMETZ", 6, maxValue: 6),
             };
         }
         protected override string _GetExtendedColumnType(DbColumnTypeExtended columnType, int? charMaxLength = null, int? precision = null, int? scale = null, int? datetimePrecision = null)

@@ -211,7 +211,7 @@ namespace Morph.CSContracts.Database.SqlDialects
 			switch (columnType)
 			{
 				case ColumnType.Number: return DataTypeDefinition.Create(this, "DOUBLE");
-				case ColumnType.Timestamp: return DataTypeDefinition.Create(this, "DATE");
+				case ColumnType.Date: return DataTypeDefinition.Create(this, "DATE");
 				// Any column type other than Number and Timestamp falls to VARGRAPHIC(255).
 				default: return DataTypeDefinition.CreateWithIntParameter(this, "VARGRAPHIC", 255);
 			}

@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             switch (columnType)
             {
                 case ColumnType.Number: return DataTypeDefinition.Create(this, "DOUBLE");
-                case ColumnType.Timestamp: return DataTypeDefinition.Create(this, "DATE");
+                case ColumnType.Date: return DataTypeDefinition.Create(this, "DATE");
                 // Same as DB2 except that the default text type is GRAPHIC VARYING(255).
                 default: return DataTypeDefinition.CreateWithIntParameter(this, "GRAPHIC VARYING", 255);
             }

@@ -175,7 +175,7 @@ namespace Morph.CSContracts.Database.SqlDialects
 			switch (columnType)
 			{
 				case ColumnType.Number: return DataTypeDefinition.Create(this, "DOUBLE");  // INT is limited to +-2147483648, DOUBLE has more reasonable precision (17) and range
-				case ColumnType.Timestamp: return DataTypeDefinition.Create(this, "TIMESTAMP");
+				case ColumnType.Date: return DataTypeDefinition.Create(this, "TIMESTAMP");
 				default: return DataTypeDefinition.Create(this, "VARCHAR");  // VARCHAR requires no length and practically has no limit
 			}
 		}

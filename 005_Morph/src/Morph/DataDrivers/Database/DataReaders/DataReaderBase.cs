@@ -1,3 +1,4 @@
+using Morph.CSContracts.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,9 +7,6 @@ using Morph.CSContracts.DataConnectors.SqlDialectsType;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Exceptions;
-using Morph.CSContracts.Extensions;
-using Morph.DataDrivers.Database.Queries;
-using Morph.Server.Sdk.Helpers;
 
 namespace Morph.DataDrivers.Database.DataReaders;
 

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
-using Morph.DataServices.Instructions.Db;
-using Morph.DataServices.Instructions.Db.Parameters;
 
 namespace Morph.DataDrivers.Database.Helpers
 {

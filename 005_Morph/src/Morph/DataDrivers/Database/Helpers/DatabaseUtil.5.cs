@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Morph.CSContracts.TordaNixTypes;
-using Morph.CSContracts.Intrinsic;
 using Morph.FSContracts;
-using Morph.FSContracts.Queries;
-using Morph.FSContracts.Utils;
 
 namespace Morph.DataDrivers.Database.Helpers
 {
