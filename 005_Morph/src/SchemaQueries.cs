@@ -11,7 +11,7 @@ using System.Threading;
 /// Catalog helpers shared by the database connectors; each call reports cancellation by throwing
 /// OperationCanceledException from the token.
 /// </summary>
-internal static class SchemaQueries
+internal static partial class SchemaQueries
 {
 	/// <summary>
 	/// Returns tables available in the dataset.

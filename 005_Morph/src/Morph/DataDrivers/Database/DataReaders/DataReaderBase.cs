@@ -783,7 +783,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             if (result.Count == 1)
                 return result[0];
             else
-                throw new SystemFailureException($"Ошибка при получении максимального значения {SqlDialect.WrapDbColumnName(column)}. Ожидается 1 строка, возвращено строк: {result.Count}.");
+                throw new SystemFailureException($"Ошибка при получении максимального значения {SqlDialect.WrapColumnName(column)}. Ожидается 1 строка, возвращено строк: {result.Count}.");
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
