@@ -60,7 +60,7 @@ namespace Morph.DataDrivers.Database.Dispatchers
 						await Task.Delay(millisecondsDelay);
 					}
 					// код выполнения через лямбду
-					return await func(cancellationToken).AddCancellation(cancellationToken);
+					return await TaskUtil.AddCancellation(func(cancellationToken), cancellationToken);
 				}
 			}
 			finally
