@@ -26,6 +26,10 @@ namespace Morph.CSContracts
         ///<summary>
         /// An expression (a formula) evaluated to the value; the text editors, actions and the engine read it
         ///</summary>
-        Expression
+        Expression,
+        ///<summary>
+        /// No type set (the parameter editor's empty state; an action reading it falls back to Text)
+        ///</summary>
+        None
     }
 }

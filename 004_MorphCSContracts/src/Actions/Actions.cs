@@ -120,8 +120,8 @@ namespace Morph.CSContracts.Actions
             // their current values, which are empty on a new instance.
             if (this.UseCredentials)
             {
-                this.UserName = XmlUtil.GetElementStringValue(data, "UserName", "");
-                this.Password = XmlUtil.GetElementStringValue(data, "Password", "");
+                this.UserName = XmlUtil.GetXElementValue(data, "UserName", "");
+                this.Password = XmlUtil.GetXElementValue(data, "Password", "");
             }
         }
 
@@ -133,8 +133,8 @@ namespace Morph.CSContracts.Actions
             // reloaded that way comes back with empty credentials even if values had been typed.
             if (this.UseCredentials)
             {
-                XmlUtil.SetElementStringValue(element, "UserName", this.UserName, "");
-                XmlUtil.SetElementStringValue(element, "Password", this.Password, "");
+                XmlUtil.AddStringElementIfNotEmpty(element, "UserName", this.UserName);
+                XmlUtil.AddStringElementIfNotEmpty(element, "Password", this.Password);
             }
             return element;
         }
@@ -162,7 +162,7 @@ namespace Morph.CSContracts.Actions
             {
                 step.AddParagraph("with access credentials " + this.UserName + ".");
             }
-            DocumentationHelper.AddFileExistsOption(null, this.FileExistsOption);
+            DocumentationUtil.AddFileExistsOption(step.AddParagraph(), this.FileExistsOption);
         }
     }
 

@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, Project proj)
         {
             step.Description.AddText("Copy the folder ");
-            FolderPath.AddAsPathToDocumentation(step.Description, "b", string.Empty, highlightAsRed:false);
+            FolderPath.AddAsPathToDocumentation(step.Description, "b", string.Empty, encloseInQuotes: false);
             step.Description.AddText(" to the Destination defined in the Dropbox Connection ");
             // A connection without a name is written as an empty file name. Action itself must be
             // set.

@@ -121,14 +121,14 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, Project proj)
         {
             step.Description.AddText("Create the folder ");
-            FolderName.AddAsPathToDocumentation(step.Description, "b", string.Empty, highlightAsRed: false);
+            FolderName.AddAsPathToDocumentation(step.Description, "b", string.Empty, encloseInQuotes: false);
             // The parent path is rendered and trimmed. A result of ".", "\" or blank is not
             // written out; any other value is. For example, "  .  " trims to "." and is omitted,
             // while "reports" is shown.
             if (!ParentFolderPath.ToString(string.Empty, "b", false).Trim().IsOneOf(".", @"\", string.Empty))
             {
                 step.Description.AddText(", in the destinatione defined in the Dropbox Connection ");
-                ParentFolderPath.AddAsPathToDocumentation(step.Description, "b", string.Empty, highlightAsRed: false);
+                ParentFolderPath.AddAsPathToDocumentation(step.Description, "b", string.Empty, encloseInQuotes: false);
             }
             else
             {

@@ -113,10 +113,10 @@ namespace Morph.CSContracts.Commands
             // Built as a separate paragraph rather than into step.Description, so this step's text
             // stands as its own block.
             Paragraph para = new Paragraph("Delete the file at ");
-            RemoteFilePath.AddAsPathToDocumentation(para, "b", string.Empty, highlightAsRed: false);
+            RemoteFilePath.AddAsPathToDocumentation(para, "b", string.Empty, encloseInQuotes: false);
             para.AddText(".");
             // The wording for the chosen option follows this prefix.
-            para.AddOptionText(FileNotFoundOption, "If that file is not found, ", false);
+            DocumentationUtil.AddFileNotFoundAction(para, FileNotFoundOption, "If that file is not found, ", false);
 
             step.AddParagraph(para);
         }

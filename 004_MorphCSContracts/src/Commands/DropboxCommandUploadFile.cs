@@ -133,7 +133,7 @@ public class DropboxCommandUploadFile : DropboxCommandBase
         }
 
         paragraph.AddText("$-dot$");
-        paragraph.AddFileExistsOption(FileExistsOption);
+        DocumentationUtil.AddFileExistsAction(paragraph, FileExistsOption);
 
         step.AddParagraph(paragraph);
     }

@@ -85,7 +85,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            var descr = "Download the folder " + RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'");
+            var descr = "Download the folder " + RemoteFolderPath.ToString("");
             return descr;
         }
 
@@ -134,7 +134,7 @@ namespace Morph.CSContracts.Commands
             // After trimming, only a lone backslash counts as the root here. A path of "/" or an
             // empty path still gets the "Download the folder" wording, whereas ListFiles,
             // ListFolders and the upload commands treat all three as the root.
-            var downloadFromRoot = RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'").Trim() == "\\";
+            var downloadFromRoot = RemoteFolderPath.ToString("").Trim() == "\\";
 
             var description = new Paragraph(downloadFromRoot ? "Download all files on OneDrive in the root folder." : "Download the folder ");
             if (!downloadFromRoot)

@@ -69,7 +69,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            var res = "Get file info from: " + RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'");
+            var res = "Get file info from: " + RemoteFolderPath.ToString("");
             return res;
         }
 
@@ -137,7 +137,7 @@ namespace Morph.CSContracts.Commands
         {
             // A trimmed path of "\\", "/" or "" counts as the root. For example, " / " trims to
             // "/" and produces the root sentence.
-            if (!HelperUtil.IsOneOf(RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'").Trim(), "\\", "/", ""))      // root
+            if (!HelperUtil.IsOneOf(RemoteFolderPath.ToString("").Trim(), "\\", "/", ""))      // root
             {
                 var descr = step.AddParagraph("Get file properties for the following files:");
                 RemoteFolderPath.AddAsFolderToDocumentation(descr, "remote file path");

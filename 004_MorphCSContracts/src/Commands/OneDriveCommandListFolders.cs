@@ -70,7 +70,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            string res = "Get folder info from: " + RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'");
+            string res = "Get folder info from: " + RemoteFolderPath.ToString("");
             return res;
         }
 
@@ -141,7 +141,7 @@ namespace Morph.CSContracts.Commands
             step.Description.AddText("SFTP ListFolders action retrieves informations about the folders in a remote folder.");
             // A trimmed path of "\\", "/" or "" counts as the root. For example, "  \\ " trims to
             // "\\" and takes the root branch.
-            if (!HelperUtil.IsOneOf(RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'").Trim(), "\\", "/", ""))      // root
+            if (!HelperUtil.IsOneOf(RemoteFolderPath.ToString("").Trim(), "\\", "/", ""))      // root
             {
                 RemoteFolderPath.AddAsPathToDocumentation(step.Description, "remote folder path", "", false);
             }

@@ -79,7 +79,7 @@ namespace Morph.CSContracts.Commands
         /// </summary>
         public override string GetDescription()
         {
-            return "Rename the folder " + FolderPath.ToString("", MakeMarkers: false, maker: "'");
+            return "Rename the folder " + FolderPath.ToString("");
         }
 
         /// <summary>

@@ -130,7 +130,7 @@ namespace Morph.CSContracts.Commands
         {
             var description = new Paragraph("Upload the files from " + ContractsUtil.ColumnName(FileListColumnName));
 
-            var remotePath = RemoteFolderPath.ToString("", MakeMarkers: false, maker: "'").Trim();
+            var remotePath = RemoteFolderPath.ToString("").Trim();
             // A trimmed path of "\\", "/" or "" counts as the root. For example, "\\ " trims to
             // "\\" and gives "to the root folder."
             if (HelperUtil.IsOneOf(remotePath, "\\", "/", ""))      // root

@@ -165,7 +165,7 @@ namespace Morph.CSContracts.Commands
       // The parent path is rendered unquoted and trimmed. "current location", "Sharepoint site
       // root" and an empty path are all described as the site root folder. Any other value is
       // written out as a folder path.
-      if (!ParentFolderPath.ToString(string.Empty, "\"", encloseInQuotes: false, string.Empty).Trim().IsOneOf("current location", "Sharepoint site root", String.Empty))
+      if (!ParentFolderPath.ToString(string.Empty, "\"", quoted: false, string.Empty).Trim().IsOneOf("current location", "Sharepoint site root", String.Empty))
       {
         step.Description.AddText(" in the Sharepoint folder ");
         ParentFolderPath.AddAsPathToDocumentation(step.Description, encloseInQuotes: false);

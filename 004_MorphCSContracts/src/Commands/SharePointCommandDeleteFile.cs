@@ -147,7 +147,7 @@ namespace Morph.CSContracts.Commands
       p.AddText(".");
       // The message wording follows FileNotFoundOption. The phrase passed names the situation the
       // option handles.
-      p.AddMessage(FileNotFoundOption, "remote file doesn’t exist");
+      DocumentationUtil.AddFileNotFoundAction(p, FileNotFoundOption, " If remote file doesn’t exist, ", true);
 
       step.AddParagraph(p);
     }

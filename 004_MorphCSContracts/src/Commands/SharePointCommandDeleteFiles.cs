@@ -134,7 +134,7 @@ namespace Morph.CSContracts.Commands
       // ContractsUtil.ColumnName formats the column name for both the short description and the
       // documentation, which keeps the two worded alike.
       var p = new Paragraph("Delete files in " + ContractsUtil.ColumnName(FileListColumnName) + ".");
-      p.AddMessage(FileNotFoundOption, "a file doesn’t exist");
+      DocumentationUtil.AddFileNotFoundAction(p, FileNotFoundOption, " If a file doesn’t exist, ", true);
 
       step.AddParagraph(p);
     }

@@ -174,9 +174,9 @@ namespace Morph.CSContracts.Commands
       LocalFolderPath.AddToDocumentation(p, "\"", string.Empty);
       p.AddText(".");
 
-      // AddMessage takes its wording from FileExistsOption alone. Unlike the delete commands, no
+      // AddFileExistsAction takes its wording from FileExistsOption alone. Unlike the delete commands, no
       // condition phrase is passed.
-      p.AddMessage(FileExistsOption);
+      DocumentationUtil.AddFileExistsAction(p, FileExistsOption);
 
       step.AddParagraph(p);
     }

@@ -170,7 +170,7 @@ namespace Morph.CSContracts.Commands
       // The site root is recognised only when the unquoted, trimmed path is exactly "/". For
       // example, " / " counts as the root, while "/Shared" or an empty path is written out as a
       // folder.
-      var top = RemoteFolderPath.ToString(String.Empty, "\"", encloseInQuotes: false, String.Empty).Trim() == "/";
+      var top = RemoteFolderPath.ToString(String.Empty, "\"", quoted: false, String.Empty).Trim() == "/";
 
       var p = new Paragraph(top ?
           "Download the Sharepoint Site Root Folder and all its Subfolders to " :

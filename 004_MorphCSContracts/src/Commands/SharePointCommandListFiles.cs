@@ -176,7 +176,7 @@ namespace Morph.CSContracts.Commands
     {
       // "Sharepoint site root", "current location" and an empty path are described as the site
       // root folder. Any other value is written as a quoted folder.
-      if (!RemoteFolderPath.ToString(string.Empty, "\"", encloseInQuotes: false, string.Empty).Trim().IsOneOf("Sharepoint site root", "current location", string.Empty))
+      if (!RemoteFolderPath.ToString(string.Empty, "\"", quoted: false, string.Empty).Trim().IsOneOf("Sharepoint site root", "current location", string.Empty))
       {
         var p = step.AddParagraph("List files in folder ");
         RemoteFolderPath.AddAsFolderToDocumentation(p, "\"");

@@ -102,7 +102,7 @@ namespace Morph.CSContracts.Commands
             para.AddText(Resources.column_lower);
             // The shared helper describes the file-exists rule, so its wording matches other
             // steps.
-            DocumentationHelper.AddFileExistsOption(para, FileExistsOption);
+            DocumentationUtil.AddFileExistsAction(para, FileExistsOption);
             step.AddParagraph(para);
         }
     }
