@@ -266,6 +266,11 @@ namespace Morph.CSContracts
             AddToDocumentation(p, prefix, suffix);
         }
 
+        public void AddFolderToDocumentation(Paragraph p, string prefix = null, string suffix = null)
+        {
+            AddToDocumentation(p, prefix, suffix);
+        }
+
         public void AddAsPathToDocumentation(Paragraph p, string prefix = "", string suffix = "", bool encloseInQuotes = true)
         {
             switch (Type)

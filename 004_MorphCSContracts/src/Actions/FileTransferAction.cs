@@ -54,9 +54,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            DataConnectorDefinition.Name = name;
-            DataConnectorDefinition.Type = isShared ?
-                DataConnectorDefinitionType.SharedDataConnector : DataConnectorDefinitionType.LocalDataConnector;
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         #region Commands

@@ -35,7 +35,7 @@ public class MorphServerCommandAction : ActionBase, IActionWithDataConnector<Mor
     /// <param name="isShared">Data connector is shared so it should be referenced accordingly</param>
     public void SetDataConnectorReference(string name, bool isShared)
     {
-        ReferencingUtil.AssignDataConnectorToProperty(DataConnectorDefinition, name, isShared);
+        DataConnectorDefinition.SetReference(name, isShared);
     }
 
     /// <summary>
@@ -188,7 +188,7 @@ public class MorphServerCommandAction : ActionBase, IActionWithDataConnector<Mor
                     CommandDownloadFile.ServerFilePath,
                     Project, parameters,
                     (MetaDataset)FirstInput,
-                    DependencyKind.Write, overriden: false)};
+                    DependencyKind.Write, isFolder: false)};
             default:
                 return Array.Empty<PathInfo>();
         }

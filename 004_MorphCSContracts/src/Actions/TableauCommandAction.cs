@@ -20,7 +20,7 @@ namespace Morph.CSContracts.Actions
 	[MiniHelp("Trigger a Tableau Server/Online action remotely.")]
 	[ActionCategory("Workflow", new string[] { "App/Cloud" })]
 	[LogicOwner(CodeOwners.Caltavel_Wellazo)]
-	public class TableauCommandAction : ActionBase, IActionWithDataConnector<TableauDataConnectorBase>, IActionWithCommands
+	public partial class TableauCommandAction : ActionBase, IActionWithDataConnector<TableauDataConnectorBase>, IActionWithCommands
 	{
 		#region Fields
 

@@ -21,7 +21,7 @@ namespace Morph.CSContracts.Commands
         /// <summary>
         /// The destination is a folder only; the file name comes from the source path.
         /// </summary>
-        private TypifiedPath _destinationPath = new TypifiedPath(folderOnly: true);
+        private TypifiedPath _destinationPath = new TypifiedPath(isFolder: true);
         /// <summary>
         /// A new command halts when the source is missing, but a loaded element without the
         /// attribute falls back to None, so the two defaults differ.
@@ -78,8 +78,8 @@ namespace Morph.CSContracts.Commands
         {
             // Both paths may be empty at validation time, so an unfilled command passes this
             // check.
-            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), canBeNullOrEmpty: true, parameters: parameters);
-            this.DestinationPath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandDestinationPathDescription"), canBeNullOrEmpty: true, parameters: parameters);
+            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), isRequired: false, parameters: parameters);
+            this.DestinationPath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandDestinationPathDescription"), isRequired: false, parameters: parameters);
         }
 
         public override String GetDescription()

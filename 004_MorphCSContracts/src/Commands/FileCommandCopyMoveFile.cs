@@ -125,7 +125,7 @@ namespace Morph.CSContracts.Commands
             step.Description.AddText(" to ");
             this.DestinationPath.AddFileToDocumentation(step.Description, "folder ");
             step.Description.AddText(".");
-            step.AddParagraph(this.FileNotFoundOption.ToDescription(" the file does not exist"));
+            step.AddParagraph(DocumentationUtil.GetDocumentation(null, this.FileNotFoundOption, "If the file does not exist, ", true));
             // The sentence is a fixed prefix, one clause chosen from the option's integer value,
             // and a closing period.
             step.AddParagraph("If a file with the same name exists in the destination folder"

@@ -46,7 +46,7 @@ namespace Morph.CSContracts.Commands
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
             // The path may be empty at validation time.
-            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), canBeNullOrEmpty: true, parameters: parameters);
+            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), isRequired: false, parameters: parameters);
         }
 
         public override String GetDescription()

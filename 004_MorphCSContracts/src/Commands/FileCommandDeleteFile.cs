@@ -84,7 +84,7 @@ namespace Morph.CSContracts.Commands
             this.FilePath.AddToDocumentation(step.Description, "file ", string.Empty);
             step.Description.AddText(".");
             // ToDescription builds the whole paragraph around the clause passed here.
-            step.AddParagraph(this.FileNotFoundOption.ToDescription(" the file does not exist")); 
+            step.AddParagraph(DocumentationUtil.GetDocumentation(null, this.FileNotFoundOption, "If the file does not exist, ", true)); 
         }
 
         #endregion

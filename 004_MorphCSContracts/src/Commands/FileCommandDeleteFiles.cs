@@ -83,8 +83,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step)
         {
             step.Description.AddText("Delete all files in column " + ContractsUtil.ColumnName(this.FileListColumnName) + ".");
-            // Passes true as well, where the single-file command passes only the clause.
-            step.AddParagraph(this.FileNotFoundOption.ToDescription(" any of the files does not exist", true));
+            step.AddParagraph(DocumentationUtil.GetDocumentation(null, this.FileNotFoundOption, "If any of the files does not exist, ", true));
         }
 
         #endregion

@@ -74,9 +74,9 @@ namespace Morph.CSContracts.Commands
 
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
-            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), canBeNullOrEmpty: true, parameters: parameters);
+            this.FilePath.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandFilePathDescription"), isRequired: false, parameters: parameters);
             // Both the source path and the new name may be empty at validation time.
-            this.NewName.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandNewNamePathDescription"), canBeNullOrEmpty: true, parameters: parameters);
+            this.NewName.ValidateProperties(res, ResourceUtil.GetString("Msg_FileCommandNewNamePathDescription"), isRequired: false, parameters: parameters);
         }
 
         public override String GetDescription()

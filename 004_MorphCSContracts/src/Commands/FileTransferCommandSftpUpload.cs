@@ -122,7 +122,7 @@ public class FileTransferCommandSftpUpload : FileTransferCommandBase
       paragraph.AddText(" to the folder ", null);
       this.RemoteFolderPath.AddAsPathToDocumentation(paragraph, "Remote Folder Path", string.Empty, false);
       paragraph.AddText(".", null);
-      ListUtil.GenerateFileExistsOptionListRow(paragraph, this.FileExistsOption);
+      DocumentationUtil.AddFileExistsAction(paragraph, this.FileExistsOption);
       // The temp-file sentence appears only when DontUseTempFiles is set. The default adds no
       // text.
       if (!this._dontUseTempFiles)

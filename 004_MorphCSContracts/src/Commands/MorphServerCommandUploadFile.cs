@@ -82,7 +82,7 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription(DataConnectorDefinition dataConnectorDefinition)
         {
-            return Strings.UploadFile + LocalFilePath.ToString(true, ContractsUtil.EmptyFileName) +
+            return Strings.UploadFile + LocalFilePath.ToString(true) +
                    Strings.ToServerFolder +
                    dataConnectorDefinition.Description;
         }
@@ -137,7 +137,7 @@ namespace Morph.CSContracts.Commands
                 ServerFolderPath.AddAsPathToDocumentation(para, Strings.Empty, string.Empty, false);
             }
             para.AddText(Strings.TerminatingDot, null);
-            para.AddFileExistsOptionPhrase(FileExistsOption);
+            DocumentationUtil.AddFileExistsAction(para, FileExistsOption);
             step.AddParagraph(para);
         }
     }

@@ -97,7 +97,7 @@ namespace Morph.CSContracts.Commands
             para.AddText(Strings.TerminatingDot, null);
             // Added after the terminating dot, so the not-found behaviour reads as a separate
             // sentence.
-            para.AddFileNotFoundOptionPhrase(FileNotFoundOption, Strings.FromDataConnectorFolder, false);
+            DocumentationUtil.AddFileNotFoundAction(para, FileNotFoundOption, Strings.FromDataConnectorFolder, false);
             step.AddParagraph(para);
         }
     }

@@ -98,7 +98,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, Project proj)
         {
             Paragraph para = new Paragraph(Strings.DeleteFiles + ContractsUtil.ColumnName(FileListColumnName) + Strings.TerminatingDot);
-            para.AddFileNotFoundOptionPhrase(FileNotFoundOption, Strings.FilesFromDataConnectorFolder, true);
+            DocumentationUtil.AddFileNotFoundAction(para, FileNotFoundOption, Strings.FilesFromDataConnectorFolder, true);
             step.AddParagraph(para);
         }
     }

@@ -117,7 +117,7 @@ namespace Morph.CSContracts.Commands
             // rendered as a drive path.
             LocalFolderPath.AddToDocumentation(para, Strings.Empty, string.Empty);
             para.AddText(Strings.TerminatingDot, null);
-            para.AddFileExistsOptionPhrase(FileExistsOption);
+            DocumentationUtil.AddFileExistsAction(para, FileExistsOption);
             step.AddParagraph(para);
         }
     }

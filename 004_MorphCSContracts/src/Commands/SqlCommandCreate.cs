@@ -162,7 +162,7 @@ namespace Morph.CSContracts.Commands
                 {
                     // Simple mode needs DataConnectorDisplayName to look up each column's database
                     // type. Documenting at least one simple column without it throws.
-                    if (this.DataConnectorDisplayName.IsNullOrEmpty())
+                    if (string.IsNullOrEmpty(this.DataConnectorDisplayName))
                     {
                         throw new Exception("Data Connector Display Name must be set for table creation, but wasn't serialized from Morph config.");
                     }
@@ -189,7 +189,7 @@ namespace Morph.CSContracts.Commands
                 {
                     // Advanced column SQL is rendered by a dialect looked up by display name. An
                     // empty SqlDialectName throws before any column is listed.
-                    if (this.SqlDialectName.IsNullOrEmpty())
+                    if (string.IsNullOrEmpty(this.SqlDialectName))
                     {
                         throw new Exception("Sql Dialect Name must be set for table creation, but wasn't serialized from Morph config.");
                     }

@@ -63,9 +63,8 @@ namespace Morph.CSContracts.Commands
 				p.AddText("The table with name contained in parameter " + ContractsUtil.ParameterName(TableName.Value) + " is truncated (all records are deleted).");
 			}
 
-            // Only HaltProjectExecution reads "halt"; every other NoTableAction value reads
-            // "continue".
-            p.AddText(" If the table does not exist, the module will " + (this.NoTableAction == NoTableAction.HaltProjectExecution ? "halt." : "continue."));
+            // Only Fail reads "halt"; every other NoTableAction value reads "continue".
+            p.AddText(" If the table does not exist, the module will " + (this.NoTableAction == SqlDropTruncateNoTableAction.Fail ? "halt." : "continue."));
         }
 
         #endregion

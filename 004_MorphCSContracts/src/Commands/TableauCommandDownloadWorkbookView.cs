@@ -214,7 +214,7 @@ namespace Morph.CSContracts.Commands
             // empty.
             step.AddParagraph($"The Tableau view named {this.ProjectName}/{this.WorkbookName}/{this.ViewName} is downloaded and then written to an image file.");
 
-			step.AddParagraph("When the image is saved, the file will be " + this.FileName.ToString(false, "; ") + ".").AddFileExistsOptionNarrative(this.FileExistsOption);
+			step.AddParagraph("When the image is saved, the file will be " + this.FileName.ToString(false, "; ") + ".").AddFileExistsOption(this.FileExistsOption);
 
             // Filters.GenerateDocumentation always writes a header row, so it is called only when
             // there is at least one filter.

@@ -130,6 +130,25 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// Adds " If ", the condition, a comma, the option's description and a period (the server commands'
+        /// option sentences); lowercase as in AddFileNotFoundAction.
+        /// </summary>
+        public static void Document(this Paragraph paragraph, Enum option, string condition, bool lowercase)
+        {
+            string description = EnumUtil.GetEnumDescription(option);
+            paragraph.AddText(" If " + condition + ", " + (lowercase ? description.ToLower() : description) + ".");
+        }
+
+        /// <summary>
+        /// Adds a space and the sentence of AddFileExistsAction.
+        /// </summary>
+        public static void Document(this Paragraph paragraph, FileExistsOption option)
+        {
+            paragraph.AddText(" ");
+            AddFileExistsAction(paragraph, option);
+        }
+
+        /// <summary>
         /// AddFileNotFoundAction on the given paragraph, or on a new one when it is null; returns the paragraph.
         /// </summary>
         public static Paragraph GetDocumentation(Paragraph? paragraph, FileNotFoundOption option, string prefix, bool lowercase)
