@@ -77,7 +77,7 @@ public class AzureBlobStorageCommandAction : ActionBase, IActionWithDataConnecto
 	/// </summary>
 	public void SetDataConnectorReference(string name, bool isShared)
 	{
-		HelperActions.SetSharedDataConnectorName(DataConnectorDefinition, name, isShared);
+		DataConnectorDefinition.SetReference(name, isShared);
 	}
 
 	/// <summary>

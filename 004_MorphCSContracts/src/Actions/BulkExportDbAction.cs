@@ -59,7 +59,7 @@ namespace Morph.CSContracts.Actions
 
         public void SetDataConnectorReference(string name, bool isShared)
         {
-            Template.SetReference(DataConnectorDefinition, name, isShared);
+            DataConnectorDefinition.SetReference(name, isShared);
         }
 
         /// <summary>
@@ -136,7 +136,7 @@ namespace Morph.CSContracts.Actions
                 {
                     // A direct reference shows the connector name as stored. Any other reference
                     // type is shown formatted as a parameter name.
-                    var outputName = DataConnectorDefinition.Type == DataConnectorReferenceType.Direct ?
+                    var outputName = DataConnectorDefinition.Type == DataConnectorDefinitionType.List ?
                         DataConnectorDefinition.Name : ContractsUtil.ParameterName(DataConnectorDefinition.Name);
                     return new Documentation.InputOutputDescription("Input table", outputName, true);
                 }

@@ -195,7 +195,7 @@ namespace Morph.CSContracts.Actions
                 }
                 else
                 {
-                    step.AddParagraph("The called module returns result as a NEW dataset, named ", new TableNameText(ResultTableName), ".");
+                    step.AddParagraph(new Text("The called module returns result as a NEW dataset, named "), new TableNameText(ResultTableName), new Text("."));
                 }
             }
             else if (Mode == CallMode.CaptureErrors)

@@ -141,7 +141,7 @@ namespace Morph.CSContracts.Actions
 
                 return
                     "Export data into an Apache Parquet file " +
-                    FileName.ToString(wrapTextValueIntoQuotes: true);
+                    FileName.ToString(quoted: true);
                 }
             }
 
@@ -314,7 +314,7 @@ namespace Morph.CSContracts.Actions
 
             step.AddParagraph("Output file compression is set to " + EnumUtil.GetEnumDescription(Compression) + ".");
             // Appends the file-exists behaviour to the step description.
-            step.Description.AddText(FileExistsOption);
+            step.Description.AddFileExistsOption(FileExistsOption);
             }
         }
     }

@@ -28,7 +28,7 @@ public class ExportServiceNowAction : ActionBase, IActionWithDataConnector<Servi
     public ExportServiceNowAction() : base(1, 1) { }
 
     public DataConnectorDefinition DataConnectorDefinition { get => _dataConnectorDefinition; set => _dataConnectorDefinition = value; }
-    public void SetDataConnectorReference(string name, bool isShared) => Utils.SetDataConnectorReference(this.DataConnectorDefinition, name, isShared);
+    public void SetDataConnectorReference(string name, bool isShared) => this.DataConnectorDefinition.SetReference(name, isShared);
     public DependencyKind DependencyKind => DependencyKind.Outbound;
     public TypifiedText TableName { get => _tableName; set => _tableName = value; }
     public ServiceNowExportMode ExportMode { get => _exportMode; set => _exportMode = value; }

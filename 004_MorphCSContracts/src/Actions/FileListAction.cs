@@ -187,12 +187,12 @@ namespace Morph.CSContracts.Actions
 		{
 			if (FolderPath.HasValue)
 			{
-				step.Description.AddText("File names from folder ", codeStyledChar: null);
+				step.Description.AddText("File names from folder ");
 				FolderPath.AddFolderToDocumentation(step.Description, "folder");
-				step.Description.AddText(".", codeStyledChar: null);
+				step.Description.AddText(".");
 			}
 			else
-				step.Description.AddText("Gets a file name to ", codeStyledChar: null);
+				step.Description.AddText("Gets a file name to ");
 
 			step.Items.Add(new Paragraph("The following columns will be generated:"));
 			step.Items.Add(new List(ListType.Unordered, Columns.ToColumnNames()));
@@ -206,7 +206,7 @@ namespace Morph.CSContracts.Actions
 									 : "The folder will be scanned for files recursively. The depth of the recursion is " + ScanDepth.ToQuantityString("level", "levels") + ".");
 
 				if (IgnoreScanErrors)
-					para.AddText(" Folder scan errors will be ignored.", codeStyledChar: null);
+					para.AddText(" Folder scan errors will be ignored.");
 
 				step.AddParagraph(para);
 			}

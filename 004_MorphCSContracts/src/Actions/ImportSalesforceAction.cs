@@ -224,7 +224,7 @@ namespace Morph.CSContracts.Actions
                     step.AddParagraph("The SOQL statement is:");
                     // Long statements may go to an appendix, depending on the project's
                     // documentation threshold.
-                    step.AddCodeElement(Statement, appendices, Table.Group.Project.DocumentationAppendixThreshold);
+                    DocumentationUtil.AddParameterizedText(Statement, step, appendices, Table.Group.Project.DocumentationAppendixThreshold);
                     step.AddParagraph("The specified statement will be " + (CustomSoqlParseObjects ? "parsed to automatically import child/parent objects" : "executed as is") + ".");
                     break;
                 default:

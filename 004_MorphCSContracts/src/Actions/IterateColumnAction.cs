@@ -28,7 +28,7 @@ namespace Morph.CSContracts.Actions
         private IterationMode _iterationMode;
         private bool _useDefaultResultTable = true;
         private string _resultTableName = string.Empty;
-        private CallParameterCollection _callParameters = new CallParameterCollection(isReadonly: false);
+        private CallParameterCollection _callParameters = new CallParameterCollection(false);
         private bool _excludeColumns;
         private StringCollection _excludeColumnNames = new StringCollection();
 
@@ -328,7 +328,7 @@ namespace Morph.CSContracts.Actions
                 else
                 {
                     var par = step.AddParagraph("Add column for results named");
-                    par.AddTableName(ResultTableName, makeBold: true);
+                    par.AddTableName(ResultTableName);
                     par.AddText(".");
                 }
             }

@@ -126,7 +126,7 @@ public class RunProgramAction : ActionBase, IActionWithExternalProgram
 
         // A file path is shown with its special directory prefix; a parameter-typed path shows the
         // parameter name instead.
-        return "Run program " + (ProgramPath.Type == TypifiedPathType.File ? ProgramPath.ToString(useSpecialDirPrefix: true) : ContractsUtil.ParameterName(ProgramPath.Value));
+        return "Run program " + (ProgramPath.Type == TypifiedPathType.Path ? ProgramPath.ToString(false) : ContractsUtil.ParameterName(ProgramPath.Value));
       }
 
       return null;

@@ -146,7 +146,7 @@ namespace Morph.CSContracts.Actions
 
             Bcc.ValidateProperties(res, "bcc", false, Module.Parameters, FirstInput);
 
-            Subject.ValidateProperties(res, "subject");
+            Subject.ValidateProperties(res, "subject", false);
 
             // The footer is required only when it can take effect, that is with an HTML body and
             // the footer turned on. A plain-text message ignores Footer.

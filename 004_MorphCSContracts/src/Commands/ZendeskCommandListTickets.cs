@@ -85,7 +85,7 @@ namespace Morph.CSContracts.Commands
             step.Description.AddText("None");
             // The fixed set of columns the import produces, listed in this order in the generated
             // documentation.
-            step.AddUnorderedList(
+            step.AddUnorderedList(new[] {
                 "Id",
                 "Subject",
                 "Ticket Type",
@@ -98,7 +98,7 @@ namespace Morph.CSContracts.Commands
                 "Closed Date",
                 "Solved Date",
                 "Zendesk Arguments"
-            );
+            });
         }
     }
 }

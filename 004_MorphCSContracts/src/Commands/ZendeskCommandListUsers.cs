@@ -8,6 +8,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Properties;
+using Resources = Morph.CSContracts.Properties.Resources;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands;

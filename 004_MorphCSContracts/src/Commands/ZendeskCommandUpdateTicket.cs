@@ -7,6 +7,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Properties;
+using Resources = Morph.CSContracts.Properties.Resources;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Commands;
@@ -182,16 +183,16 @@ public class ZendeskCommandUpdateTicket : ZendeskCommandBase
 	{
 		base.ValidateProperties(res, parameters);
 		// The ticket ID is always checked as critical, whatever flags are set.
-		TicketId.ValidateProperties(res, Resources.IDProperty, propertyIsCritical: true, parameters, FirstInput);
+		TicketId.ValidateProperties(res, Resources.IDProperty, isRequired: true, parameters, FirstInput);
 		// Due date and agent are checked only when switched on. Comment, status and priority get
 		// no validation here.
 		if (UseDueDate)
 		{
-			DueDate.ValidateProperties(res, Resources.DueDateProperty, propertyIsCritical: true, parameters, FirstInput);
+			DueDate.ValidateProperties(res, Resources.DueDateProperty, isRequired: true, parameters, FirstInput);
 		}
 		if (UseAgent)
 		{
-			Agent.ValidateProperties(res, Resources.AgentOptionalProperty, propertyIsCritical: true, parameters, FirstInput);
+			Agent.ValidateProperties(res, Resources.AgentOptionalProperty, isRequired: true, parameters, FirstInput);
 		}
 	}
 
@@ -219,11 +220,11 @@ public class ZendeskCommandUpdateTicket : ZendeskCommandBase
 		TicketId.Read(data.Element("TicketId"));
 		// Flags are read before values because each value is read only when its flag is set. A
 		// missing flag attribute counts as false.
-		UseComment = XmlUtil.GetXAttributeBoolValue(data, "UseComment", defaultVal: false);
-		UseTicketStatus = XmlUtil.GetXAttributeBoolValue(data, "UseTicketStatus", defaultVal: false);
-		UseTicketPriority = XmlUtil.GetXAttributeBoolValue(data, "UseTicketPriority", defaultVal: false);
-		UseDueDate = XmlUtil.GetXAttributeBoolValue(data, "UseDueDate", defaultVal: false);
-		UseAgent = XmlUtil.GetXAttributeBoolValue(data, "UseAgent", defaultVal: false);
+		UseComment = XmlUtil.GetXAttributeBoolValue(data, "UseComment", false);
+		UseTicketStatus = XmlUtil.GetXAttributeBoolValue(data, "UseTicketStatus", false);
+		UseTicketPriority = XmlUtil.GetXAttributeBoolValue(data, "UseTicketPriority", false);
+		UseDueDate = XmlUtil.GetXAttributeBoolValue(data, "UseDueDate", false);
+		UseAgent = XmlUtil.GetXAttributeBoolValue(data, "UseAgent", false);
 		if (UseComment)
 		{
 			Comment = XmlUtil.GetXElementValue(data, "Comment", string.Empty);
