@@ -7,7 +7,7 @@ namespace Morph.Contracts.Resources
     public static class TxtResources
     {
         public static string DataDefinitions => "Data definitions";
-        public static string IsShared => "Is shared";
+        public static string IsShared => "IsShared";
         public static string Name => "Name";
         public static string Type => "Type";
         public static string _SendReset => " Send reset";
