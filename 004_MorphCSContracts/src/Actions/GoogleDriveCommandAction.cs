@@ -284,7 +284,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public override void ReadOverride(System.Xml.Linq.XElement data)
         {
-            DataConnectorDefinition.Read(data.Element(DataConnectorDefinition.ElementName));
+            DataConnectorDefinition.Read(data.Element(nameof(DataConnectorDefinition)));
 
             CommandType = data.GetXAttributeEnumValue<GoogleDriveCommandType>("CommandType", GoogleDriveCommandType.ListFiles);
 
@@ -299,9 +299,9 @@ namespace Morph.CSContracts.Actions
         {
             System.Xml.Linq.XElement actionElement = base.Save(name);
 
-            actionElement.Add(DataConnectorDefinition.Save(DataConnectorDefinition.ElementName));
+            actionElement.Add(DataConnectorDefinition.Save(nameof(DataConnectorDefinition)));
 
-            actionElement.Add("CommandType".CreateAttribute(CommandType));
+            actionElement.Add(CommandType.CreateAttribute("CommandType"));
 
             actionElement.Add(Command.Save("Command"));
 

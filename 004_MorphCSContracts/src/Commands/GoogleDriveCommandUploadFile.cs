@@ -126,7 +126,7 @@ namespace Morph.CSContracts.Commands
 
             // The exists-option text comes after the closing dot, so it starts a new sentence in
             // the same paragraph.
-            EnumExtensions.AddExistsActionDescriptiveText(r, this.FileExistsOption);
+            DocumentationUtil.AddFileExistsAction(r, this.FileExistsOption);
             step.AddParagraph(r);
         }
 

@@ -163,7 +163,7 @@ namespace Morph.CSContracts.Commands
             // The period closes the path sentence before the option sentence begins. Without it,
             // the two sentences would run together.
             par.AddText(Resources.StringResources.DotMarkSentence);
-            par.AddFileNotFoundOptionSentence(FileNotFoundOption, Resources.StringResources.GoogleDriveCommandTemplateFileNotFoundOption, false);
+            DocumentationUtil.AddFileNotFoundAction(par, FileNotFoundOption, Resources.StringResources.GoogleDriveCommandTemplateFileNotFoundOption, false);
             step.AddParagraph(par);
         }
     }
@@ -310,7 +310,7 @@ namespace Morph.CSContracts.Commands
                 Resources.StringResources.GoogleDriveDeleteFilesDescription
                 + ContractsUtil.ColumnName(FileListColumnName)
                 + Resources.StringResources.DotMarkSentence);
-            par.AddFileNotFoundOptionSentence(FileNotFoundOption, Resources.StringResources.GoogleDriveDeleteFilesTemplateFileNotFoundOption, true);
+            DocumentationUtil.AddFileNotFoundAction(par, FileNotFoundOption, Resources.StringResources.GoogleDriveDeleteFilesTemplateFileNotFoundOption, true);
             step.AddParagraph(par);
         }
     }
@@ -637,7 +637,7 @@ namespace Morph.CSContracts.Commands
             par.AddText(Resources.StringResources.GoogleDriveDownloadFileText);
             LocalFolderPath.AddToDocumentation(par, Resources.StringResources.GoogleDriveCommandTemplateRemoteFilePathPrefix, string.Empty);
             par.AddText(Resources.StringResources.DotMarkSentence);
-            par.AddFileExistsOptionSentence(FileExistsOption);
+            DocumentationUtil.AddFileExistsAction(par, FileExistsOption);
             step.AddParagraph(par);
         }
     }
