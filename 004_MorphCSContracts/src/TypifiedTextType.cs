@@ -27,6 +27,10 @@ namespace Morph.CSContracts
         /// An expression (a formula) evaluated to the value; the text editors, actions and the engine read it
         ///</summary>
         Expression,
+        ///<summary>
+        /// No type set (the parameter editor's empty state; an action reading it falls back to Text)
+        ///</summary>
+        None,
         // The name the database readers use for a table name given as plain text
         Table = Text
     }
