@@ -19,7 +19,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         internal IClientDetailsEvaluator clientDetailsEvaluator = null;
 
 
-        public InitiatorContext CreateFromAnonymousRequest(UserSignIn.HttpRequestDetails httpRequestDetails)
+        public InitiatorContext CreateFromAnonymousRequest(Models.UserSignIn.HttpRequestDetails httpRequestDetails)
         {
             var anonIdentityOpt =
                 this.evaluatedUserIdentitiesService().TryGet(UserId.FromString("usr_cc778c90c65b4d5bbc83b84901751199"));
@@ -63,7 +63,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         /// Builds command invocation context from user session, and request details. Note
         /// client details may be different for each request within a session.
         /// </summary>
-        public InitiatorContext BuildFromSession(UserSignIn.HttpRequestDetails httpRequestDetails,  UserSessionBase userSession)
+        public InitiatorContext BuildFromSession(Models.UserSignIn.HttpRequestDetails httpRequestDetails,  UserSessionBase userSession)
         {
             // Client details are re-evaluated on every request, but against the initiator stored
             // in the session rather than one re-read from the headers.

@@ -10,7 +10,7 @@ namespace Morph.Server.FSLogic.Models.AuthorizationModels
     /// Exception to be thrown when operation is not authorized
     /// </summary>
     [Serializable]
-    public class OperationNotAuthorizedException : AuthorizationException
+    public partial class OperationNotAuthorizedException : AuthorizationException
     {
         /// <summary>
         /// Each entry pairs a requirement with the reason it failed; several can fail at once.
