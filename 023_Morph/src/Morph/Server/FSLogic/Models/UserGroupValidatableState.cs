@@ -35,6 +35,9 @@ namespace Morph.Server.FSLogic.Models
 
         public bool IsIllegal => this.Tag == Tags.Illegal;
 
+        /// <summary>The stored state without the outcome of the signature check.</summary>
+        public UserGroupState GetStateRaw() => this.item;
+
         /// <summary>The row's signature matched: the state can be trusted.</summary>
         [Serializable]
         public sealed class Verified : UserGroupValidatableState
