@@ -7,7 +7,7 @@ using Microsoft.FSharp.Core;
 /// Input model for issue assignment email notification.
 /// </summary>
 [Serializable]
-public sealed class IssueAssignedEmailModel : EmailModelBase
+public sealed partial class IssueAssignedEmailModel : EmailModelBase
 {
     // ReSharper disable InconsistentNaming
     internal FSharpOption<Uri> issueUrl;

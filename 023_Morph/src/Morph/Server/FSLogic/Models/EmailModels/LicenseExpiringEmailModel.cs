@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.EmailModels
     /// Only the expiry moment and the warning lead time are carried, and rendering formats both.
     /// </summary>
     [Serializable]
-    public sealed class LicenseExpiringEmailModel : EmailModelBase
+    public sealed partial class LicenseExpiringEmailModel : EmailModelBase
     {
         // ReSharper disable InconsistentNaming
 

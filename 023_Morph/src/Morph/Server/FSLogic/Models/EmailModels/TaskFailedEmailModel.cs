@@ -8,7 +8,7 @@ using Models.Spaces;
 /// This carries one failed task run, with its errors and links back into the space.
 /// </summary>
 [Serializable]
-public sealed class TaskFailedEmailModel : EmailModelBase
+public sealed partial class TaskFailedEmailModel : EmailModelBase
 {
     // ReSharper disable InconsistentNaming
 

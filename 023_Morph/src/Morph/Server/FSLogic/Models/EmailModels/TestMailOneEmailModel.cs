@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Models.EmailModels
     /// A test mail only needs the server time to prove delivery.
     /// </summary>
     [Serializable]
-    public sealed class TestMailOneEmailModel : EmailModelBase
+    public sealed partial class TestMailOneEmailModel : EmailModelBase
     {
         // ReSharper disable InconsistentNaming
 
