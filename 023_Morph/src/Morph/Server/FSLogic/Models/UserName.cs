@@ -7,9 +7,9 @@ namespace Morph.Server.FSLogic.Models
     /// to case, through <see cref="NormalizedValue"/>.
     /// </summary>
     [Serializable]
-    public sealed class UserName : IEquatable<UserName>, IComparable<UserName>, IComparable
+    public sealed class UserName : IEquatable<UserName>, IComparable<UserName>, IComparable, System.Collections.IStructuralEquatable, System.Collections.IStructuralComparable
     {
-        private readonly string _value;
+        internal readonly string _value;
 
         private UserName(string value)
         {
@@ -39,6 +39,12 @@ namespace Morph.Server.FSLogic.Models
         public int CompareTo(UserName other) => other is null ? 1 : string.CompareOrdinal(this.NormalizedValue, other.NormalizedValue);
 
         public int CompareTo(object obj) => this.CompareTo(obj as UserName);
+
+        public int CompareTo(object obj, System.Collections.IComparer comparer) => this.CompareTo(obj as UserName);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as UserName);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
 
         public override string ToString() => this._value;
     }
