@@ -76,7 +76,7 @@ namespace Morph.Server.FSLogic.Authorization
 
                 // Handlers run one after another in array order, each awaited before the next, all
                 // sharing the same context.
-                var handlerResult = await handlers[handlerNo].HandlerAsync(context, cancellationToken).ConfigureAwait(false);
+                var handlerResult = await handlers[handlerNo].HandleAsync(context).ConfigureAwait(false);
 
 
 
@@ -159,7 +159,7 @@ namespace Morph.Server.FSLogic.Authorization
 
             while (handlerNo < handlers.Length)
             {
-                var handlerResult = await handlers[handlerNo].HandlerAsync(context, cancellationToken).ConfigureAwait(false);
+                var handlerResult = await handlers[handlerNo].HandleAsync(context).ConfigureAwait(false);
 
 
                 foreach (var succeeded in handlerResult.Succeeded)
