@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models
     /// Represents identity provider type
     /// </summary>
     [Serializable]
-    public class IdPIdDefinition
+    public partial class IdPIdDefinition
     {
         /// <summary>
         /// Identity provider type
