@@ -1,11 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.ServerLink;
-using Morph.Server.Sdk.CommonDialogs;
-using Morph.Server.Sdk.dto;
-using Morph.Server.Sdk.Enums;
 using Morph.Server.Sdk.Helper;
-using Morph.Shared.Extensions;
 
 namespace Morph.DataDrivers.MorphServer
 {
