@@ -298,19 +298,18 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			await requestGate.WaitAsync(cancellationToken).ConfigureAwait(continueOnCapturedContext: false);
 			try
 			{
-				ApiResult<GatewayWebHooksAcknowledgeMessagesDto> apiResult = await restAdapter.GatewayAcknowledgeMessagesAsync(acknowledgeMessagesRequest, gatewayEndpointLink, cancellationToken);
+				ApiResult<WebHookAcknowledgeMessagesResponseDto> apiResult = await restAdapter.AcknowledgeWebHookMessages(protectionOtpToken, WebHookDtoMapper.ToAcknowledgeMessagesRequestDto(acknowledgeMessagesRequest, gatewayEndpointLink), cancellationToken);
 				if (!apiResult.IsSucceed)
 				{
-					// A failed acknowledgement that still carries a body is reported as Ok, with
-					// the drop-queue result wrapped as an error; only a failure with no body
-					// becomes an Error result.
+					// A failed acknowledgement that still carries a body is reported as Ok with
+					// the body's results; only a failure with no body becomes an Error result.
 					if (apiResult.Data != null)
 					{
-						return FSharpResult<AcknowledgeMessagesResult, Exception>.NewOk(new AcknowledgeMessagesResult(apiResult.Data.Commands.Select((GatewayCommandAcknowledgeMessageDto x) => x.ToClient()).ToArray(), apiResult.Data.Requests.Select((GatewayMessageAcknowledgeMessageDto x) => x.ToClient()).ToArray(), apiResult.Data.ResponseBatches.Select((GatewayNextResponseBatchAckItemDto x) => x.ToClient()).ToArray(), Result<EntityId, ServiceErrorCode>.NewError(apiResult.Data.DropQueueCreatedOrRetrieved.ToClient()), apiResult.Data.DropQueueFilled));
+						return FSharpResult<AcknowledgeMessagesResult, Exception>.NewOk(WebHookDtoMapper.ToAcknowledgeMessagesResult(apiResult.Data));
 					}
 					return FSharpResult<AcknowledgeMessagesResult, Exception>.NewError(apiResult.Error);
 				}
-				return FSharpResult<AcknowledgeMessagesResult, Exception>.NewOk(new AcknowledgeMessagesResult(apiResult.Data.Commands.Select((GatewayCommandAcknowledgeMessageDto x) => x.ToClient()).ToArray(), apiResult.Data.Requests.Select((GatewayMessageAcknowledgeMessageDto x) => x.ToClient()).ToArray(), apiResult.Data.ResponseBatches.Select((GatewayNextResponseBatchAckItemDto x) => x.ToClient()).ToArray(), Result<EntityId, ServiceErrorCode>.NewOk(apiResult.Data.DropQueueCreatedOrRetrieved.ToClient()), apiResult.Data.DropQueueFilled));
+				return FSharpResult<AcknowledgeMessagesResult, Exception>.NewOk(WebHookDtoMapper.ToAcknowledgeMessagesResult(apiResult.Data));
 			}
 			finally
 			{
@@ -361,10 +360,7 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 
 		public async Task<ApiSession> SignInInteractive(string idPId, bool keepSignedOn, Func<string, CancellationToken, Task> initiateInteractiveAuthHandler, CancellationToken cancellationToken)
 		{
-			// A one-time token is generated only when the user wants to stay signed on; otherwise
-			// no token is sent with the ticket request.
-			string text = (keepSignedOn ? protectionOtpToken.GenerateToken() : null);
-			DeviceAuthTicketDto dat = await RequestDeviceAuthTicketAsync(text, privateToken: false, cancellationToken);
+			DeviceAuthTicketDto dat = await RequestDeviceAuthTicketAsync(idPId, keepSignedOn, cancellationToken);
 			// The interactive handler is started with the ticket's auth URI and is not awaited
 			// before the token exchange begins, so the exchange runs while the user is still
 			// signing in.
@@ -372,10 +368,10 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 			return ApiSession.Create(authToken, this);
 		}
 
-		private async Task<DeviceAuthTicketDto> RequestDeviceAuthTicketAsync(string otpToken, bool privateToken, CancellationToken cancellationToken)
+		private async Task<DeviceAuthTicketDto> RequestDeviceAuthTicketAsync(string idPId, bool keepSignedOn, CancellationToken cancellationToken)
 		{
 			// Only the Data of the result is taken; IsSucceed is never checked at this point.
-			return (await restAdapter.StartInteractiveSessionTicket(otpToken, privateToken, cancellationToken)).Data;
+			return (await restAdapter.InitiateDeviceAuth(idPId, keepSignedOn, cancellationToken)).Data;
 		}
 
 		private async Task<string> ExchangeDeviceAuthTicketAsync(DeviceAuthTicketDto ticket, Task parentTask, CancellationToken cancellationToken)
