@@ -67,7 +67,7 @@ namespace Morph.CSContracts.Parameters
 
         public override string EvaluatedValueToString()
         {
-            // Numbers are formatted with NumberFormat, which is ColumnFormat.Nothing when none was
+            // Numbers are formatted with NumberFormat, which is ColumnFormat.NoFormat when none was
             // read. Other results use the base formatting.
             if (IsEvaluatedNumber)
             {
@@ -81,8 +81,8 @@ namespace Morph.CSContracts.Parameters
         {
             base.Read(data);
 
-            // A missing DisplayAs attribute reads as ColumnFormat.Nothing.
-            NumberFormat = XmlUtil.GetXAttributeEnumValue<ColumnFormat>(data, "DisplayAs", ColumnFormat.Nothing);
+            // A missing DisplayAs attribute reads as ColumnFormat.NoFormat.
+            NumberFormat = XmlUtil.GetXAttributeEnumValue<ColumnFormat>(data, "DisplayAs", ColumnFormat.NoFormat);
             // Label is cleared on both read and save, so a calculated parameter never carries a
             // label, whatever the XML held.
             Label = string.Empty;
