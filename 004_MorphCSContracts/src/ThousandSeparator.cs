@@ -30,6 +30,7 @@ namespace Morph.CSContracts
         ///<summary>
         /// No thousand separator
         ///</summary>
-        [Description("None")] None = 4
+        [Description("None")] None = 4,
+        [Description("None")] NoSeparator = None // the name another version of the catalog client reads for None
     }
 }

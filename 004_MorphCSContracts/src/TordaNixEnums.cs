@@ -362,7 +362,9 @@ namespace Morph.CSContracts
     public enum ColumnSelectorParameterMode
     {
         [Description("Single column selector")] SingleColumnSelector,
-        [Description("Multiple column selector")] MultipleColumnSelector
+        [Description("Multiple column selector")] MultipleColumnSelector,
+        [Description("Single column selector")] Single = SingleColumnSelector, // the names another version of the catalog client reads
+        [Description("Multiple column selector")] Multiple = MultipleColumnSelector
     }
     public enum ComplexityLevel { Beginner, Advanced, Expert }
     public enum ConcatenateColumnsMode
@@ -623,7 +625,12 @@ namespace Morph.CSContracts
         [Description("Request HTTP method")] RequestHttpMethod,
         [Description("Url route parameter")] UrlPathSegmentParameter,
         [Description("Custom value")] CustomValue,
-        [Description("Request identity")] RequestIdentity
+        [Description("Request identity")] RequestIdentity,
+        // The sources another version of the endpoint client reads and writes (new values after the last).
+        [Description("Form field")] HttpRequestFormField,
+        [Description("Cookie value")] HttpRequestCookieValue,
+        [Description("Key in the request parameter")] KeyInTheRequestParameter,
+        [Description("Cache key")] CacheKey
     }
     public enum EndpointSampleType
     {

@@ -16,6 +16,7 @@ using Morph.DataDrivers.ExtendedMorphSdk.Exceptions;
 using Morph.DataDrivers.ExtendedMorphSdk.Mappers;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
 using Morph.CSContracts.Analysis;
+using Morph.Converters.Query;
 
 
 internal static partial class CatalogDtoMapper

@@ -12,6 +12,9 @@ namespace Morph.CSContracts.Boards
         [Description("Top")]
         Top = 1,
         [Description("Bottom")]
-        Bottom = 2
+        Bottom = 2,
+        // The toolbar setting another version of the board client reads and writes (a new value after the last).
+        [Description("Always")]
+        Always = 3
     }
 }

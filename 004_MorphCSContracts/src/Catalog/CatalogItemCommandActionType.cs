@@ -63,4 +63,21 @@ public enum CatalogItemCommandActionType
 	/// </summary>
 	[Description("Unknown action")]
 	Unknown = 8,
+	// The actions another version of the catalog client reads and writes (new values after the last).
+	[Description("Run")]
+	Run = 9,
+	[Description("Open")]
+	Open = 10,
+	[Description("Download")]
+	Download = 11,
+	[Description("Send")]
+	Send = 12,
+	[Description("Copy")]
+	Copy = 13,
+	[Description("Move")]
+	Move = 14,
+	[Description("Delete")]
+	Delete = 15,
+	[Description("Run next")]
+	RunNext = 16,
 }

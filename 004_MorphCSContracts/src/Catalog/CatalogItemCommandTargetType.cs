@@ -15,5 +15,10 @@ public enum CatalogItemCommandTargetType
 	Item = 0,
 
 	[Description("Module")]
-	Module = 1
+	Module = 1,
+	// The names another version of the catalog client uses for the same two targets.
+	[Description("Asset")]
+	CatalogItem = Item,
+	[Description("Module")]
+	MorphCommand = Module,
 }

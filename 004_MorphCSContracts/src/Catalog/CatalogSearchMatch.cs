@@ -46,4 +46,26 @@ public enum CatalogSearchMatch
 
 	[Description("Command name")]
 	CommandName = 11,
+	// The matches another version of the catalog client reads (Name is DisplayName; the others
+	// are new values after the last).
+	[Description("Name")]
+	Name = DisplayName,
+	[Description("URL")]
+	URL = 12,
+	[Description("Path")]
+	Path = 13,
+	[Description("Data source")]
+	DataSource = 14,
+	[Description("Description")]
+	Description = 15,
+	[Description("Field")]
+	Field = 16,
+	[Description("Analysis view")]
+	AnalysisView = 17,
+	[Description("Query")]
+	Query = 18,
+	[Description("Command target")]
+	Parameter_Value = 19,
+	[Description("Command parameter")]
+	CommandParameter = 20,
 }

@@ -14,4 +14,6 @@ public enum CatalogStatePredicateType
 	NotContains = 3,
 	StartsWith = 4,
 	DoesNotStartWith = 5,
+	// A predicate another version of the catalog client could not read.
+	Unknown = 6,
 }

@@ -24,4 +24,8 @@ public enum FieldDataRole
 	/// Description or provisioning of text strings or ID's
 	/// </summary>
 	Attribute = 3,
+	/// <summary>
+	/// A field the server sends with no role (another version of the catalog client reads it so).
+	/// </summary>
+	Metadata = 4,
 }

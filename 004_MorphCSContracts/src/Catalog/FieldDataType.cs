@@ -16,4 +16,6 @@ public enum FieldDataType
 	Boolean = 4,
 	UID = 5,
 	Mixed = 6,
+	// The name another version of the catalog client reads for an unset type.
+	Unknown = Unspecified,
 }

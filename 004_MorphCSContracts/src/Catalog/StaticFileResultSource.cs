@@ -16,5 +16,11 @@ public enum StaticFileResultSource
 	Server = 0,
 
 	[Description("External file service")]
-	Connector = 1
+	Connector = 1,
+
+	// The names another version of the catalog client uses for the same two sources.
+	[Description("TordaNix Hub")]
+	ConnectionString = Server,
+	[Description("External file service")]
+	ConnectorName = Connector
 }

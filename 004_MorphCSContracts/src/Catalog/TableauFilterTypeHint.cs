@@ -15,4 +15,12 @@ public enum TableauFilterTypeHint
 
 	[Description("Boolean")]
 	Boolean = 2,
+	// The hints another version of the catalog client reads and writes (DateOrTime is Date; the
+	// others are new values after the last).
+	[Description("Date")]
+	DateOrTime = Date,
+	[Description("Any")]
+	Any = 3,
+	[Description("List")]
+	List = 4,
 }

@@ -13,5 +13,10 @@ namespace Morph.CSContracts.CommandParameters
         Text,
         [Description("Parameter")]
         Parameter,
+        // The value sources another version of the catalog client reads and writes (new values after the last).
+        [Description("Project parameter")]
+        ProjectParameter,
+        [Description("Catalog parameter")]
+        CatalogParameter,
     }
 }

@@ -3,7 +3,7 @@ using System.Xml.Linq;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.CSContracts.Util;
-using static Morph.CSContracts.Util.Constants;
+using static Morph.CSContracts.Constants;
 using Error = Morph.CSContracts.Errors.Error;
 
 namespace Morph.CSContracts.Parameters

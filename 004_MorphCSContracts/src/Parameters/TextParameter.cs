@@ -1,4 +1,6 @@
+using System.Xml.Linq;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Error = Morph.CSContracts.Errors.Error;
 
@@ -25,7 +27,34 @@ namespace Morph.CSContracts.Parameters
 
         public override string NewParameterName => "Parameter";
 
-        public override ParameterBase Clone() => Clone<TextParameter>();
+        /// <summary>
+        /// Whether the text is edited on more than one line (kept with the parameter).
+        /// </summary>
+        public bool MultiLine { get; set; }
+
+        public override ParameterBase Clone()
+        {
+            var parameter = Clone<TextParameter>();
+            parameter.MultiLine = MultiLine;
+            return parameter;
+        }
+
+        public override void Read(XElement data)
+        {
+            base.Read(data);
+            MultiLine = XmlUtil.GetXAttributeBoolValue(data, "MultiLine", false);
+        }
+
+        public override XElement Save(string name)
+        {
+            XElement info = base.Save(name);
+            if (MultiLine)
+            {
+                info.Add(XmlUtil.CreateAttribute("MultiLine", MultiLine));
+            }
+
+            return info;
+        }
 
         public override FSharpResult<Cell, Error> Evaluate()
         {

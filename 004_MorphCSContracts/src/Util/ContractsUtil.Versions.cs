@@ -2,6 +2,7 @@ using System.Reflection;
 using Morph.CSContracts.Attributes;
 
 [assembly: AnalysisViewVersion("1")]
+[assembly: QueryVersion("1")]
 
 namespace Morph.CSContracts.Util
 {
@@ -13,6 +14,14 @@ namespace Morph.CSContracts.Util
         public static string GetAnalysisViewVersion()
         {
             return typeof(ContractsUtil).Assembly.GetCustomAttribute<AnalysisViewVersionAttribute>()?.Version ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The version of the query format this program writes (the assembly's QueryVersion).
+        /// </summary>
+        public static string GetQueryVersion()
+        {
+            return typeof(ContractsUtil).Assembly.GetCustomAttribute<QueryVersionAttribute>()?.Version ?? string.Empty;
         }
 
         /// <summary>

@@ -11,24 +11,40 @@ public class MetricFormatDefinition
     /// <summary>
     /// The setter accepts any int, including negative values.
     /// </summary>
-    private int _decimalPlaces = 2;
+    private int _decimalPlaces = NumberOfDecimalPlacesDefaultValue;
     private ThousandSeparator _thousandSeparator;
     private NegativeNumberFormat _negativeNumberFormat;
     private bool _noScaling = true;
     /// <summary>
     /// The scaling prefixes keep these defaults even when NoScaling is true.
     /// </summary>
-    private string _thousandsScalingPrefix = "$0K";
-    private string _millionsScalingPrefix = "$0M";
-    private string _billionsScalingPrefix = "$0B";
+    private string _thousandsScalingPrefix = ThousandsScalingPrefixDefaultValue;
+    private string _millionsScalingPrefix = MillionsScalingPrefixDefaultValue;
+    private string _billionsScalingPrefix = BillionsScalingPrefixDefaultValue;
     /// <summary>
     /// The custom prefix and postfix start empty rather than null.
     /// </summary>
     private string _numberCustomPrefix = string.Empty;
     private string _numberCustomPostfix = string.Empty;
 
+    /// <summary>
+    /// The defaults a new definition starts with, for readers that fill a definition from elsewhere.
+    /// </summary>
+    public const int NumberOfDecimalPlacesDefaultValue = 2;
+    public const string ThousandsScalingPrefixDefaultValue = "$0K";
+    public const string MillionsScalingPrefixDefaultValue = "$0M";
+    public const string BillionsScalingPrefixDefaultValue = "$0B";
+
     public MetricFormatDefinition()
     {
+    }
+
+    /// <summary>
+    /// The number of decimal places a definition holds for the given count (the count as it is, like the setter).
+    /// </summary>
+    public static int AsDecimalPlaces(int decimalPlaces)
+    {
+        return decimalPlaces;
     }
 
     public bool NoFormatting

@@ -6,6 +6,7 @@ namespace Morph.CSContracts
     public enum NegativeNumberFormat
     {
         Minus,
-        Parenthesis
+        Parenthesis,
+        NegativeSymbol = Minus // the name another version of the catalog client reads for Minus
     }
 }
