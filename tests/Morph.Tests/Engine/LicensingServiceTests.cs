@@ -1,15 +1,6 @@
-// Pending: compiles once the licensing module (015 src/Morph/Engine/Licensing/LicensingService.cs:
-// Initialize, ReInitialize, GetInstance) is in the build. It waits only on 005's
-// IExtendedMorphServerApiClient / ExtendedMorphServerApiClient, which the server-lease provider
-// (src/LicenseProvider2.cs, which builds the real client) and its workflows (src/LicenseWorkflows.cs)
-// use. In a scratch build with the client's files in, LicenseProvider2, LicenseProviderFactory,
-// LicenseWorkflows and LicensingService had no error of their own. The client's own files now compile
-// (IncomingRequestContainer stands in 016, EndpointSample is in; the gateway acknowledgement and the
-// interactive sign-in go through the standing endpoints); it waits only on three mappers of another
-// version that its calls use: CatalogDtoMapper (enum cases of another catalog model; IssueMapper and
-// ComputationMapper call it too), EndpointDtoMapper and BoardMapper (enum cases of another version).
-// The five tests passed in a scratch build with the interface stood in.
-// Rename to .cs then.
+// The licensing module (015 src/Morph/Engine/Licensing/LicensingService.cs) as the programs start it:
+// with no key, a missing or unreadable key, or a server lease that cannot be reached, nothing is licensed
+// beyond the free licence.
 using System;
 using System.Threading;
 using Morph.Engine.Licensing.Types;
