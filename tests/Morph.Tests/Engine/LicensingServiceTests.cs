@@ -1,8 +1,6 @@
-// Pending: compiles once the licensing module (015 src/Morph/Engine/Licensing/LicensingService.cs:
-// Initialize, ReInitialize, GetInstance) is in the build. It waits only on 005's
-// IExtendedMorphServerApiClient / ExtendedMorphServerApiClient, which the server-lease provider
-// (src/LicenseProvider2.cs) and its workflows (src/LicenseWorkflows.cs) use. The five tests passed in
-// a scratch build with that interface stood in. Rename to .cs then.
+// The licensing module (015 src/Morph/Engine/Licensing/LicensingService.cs) as the programs start it:
+// with no key, a missing or unreadable key, or a server lease that cannot be reached, nothing is licensed
+// beyond the free licence.
 using System;
 using System.Threading;
 using Morph.Engine.Licensing.Types;
