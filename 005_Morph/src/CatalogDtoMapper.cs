@@ -532,23 +532,23 @@ internal static partial class CatalogDtoMapper
                 return "ComputedFile";
             case CatalogResultType.ComputedUrl:
                 return "ComputedUrl";
-            case CatalogResultType.DataConnection:
+            case CatalogResultType.DatabaseQuery:
                 // The model's DataConnection is "DatabaseQuery" on the wire.
                 // ParseResultTypeNullable must keep the reverse pairing.
                 return "DatabaseQuery";
-            case CatalogResultType.FileUrl:
+            case CatalogResultType.StaticFile:
                 return "File";
-            case CatalogResultType.FolderUrl:
+            case CatalogResultType.RemoteFolder:
                 return "Folder";
-            case CatalogResultType.Uri:
+            case CatalogResultType.StaticUrl:
                 return "Url";
             case CatalogResultType.State:
                 return "State";
             case CatalogResultType.VideoLesson:
                 return "VideoLesson";
-            case CatalogResultType.Tableau:
+            case CatalogResultType.TableauAsset:
                 return "Tableau";
-            case CatalogResultType.PowerBI:
+            case CatalogResultType.PowerBiAsset:
                 return "PowerBi";
             case CatalogResultType.Transformer:
                 return "Transformer";
@@ -805,8 +805,8 @@ internal static partial class CatalogDtoMapper
         String backendCode )
     {
         // skipErrors is false here, so "Directory" throws, while an unknown code such as "Foo"
-        // gives CatalogResultType.Unexpected.
-        return ParseResultTypeNullable( backendCode, false ).GetValueOrDefault( CatalogResultType.Unexpected );
+        // gives CatalogResultType.Unknown.
+        return ParseResultTypeNullable( backendCode, false ).GetValueOrDefault( CatalogResultType.Unknown );
     }
 
     private static CatalogItemCommandTargetDefinition AsModel( String target, String targetType )
@@ -871,21 +871,21 @@ internal static partial class CatalogDtoMapper
             case "ComputedUrl":
                 return CatalogResultType.ComputedUrl;
             case "DatabaseQuery":
-                return CatalogResultType.DataConnection;
+                return CatalogResultType.DatabaseQuery;
             case "File":
-                return CatalogResultType.FileUrl;
+                return CatalogResultType.StaticFile;
             case "Folder":
-                return CatalogResultType.FolderUrl;
+                return CatalogResultType.RemoteFolder;
             case "Url":
-                return CatalogResultType.Uri;
+                return CatalogResultType.StaticUrl;
             case "State":
                 return CatalogResultType.State;
             case "VideoLesson":
                 return CatalogResultType.VideoLesson;
             case "Tableau":
-                return CatalogResultType.Tableau;
+                return CatalogResultType.TableauAsset;
             case "PowerBi":
-                return CatalogResultType.PowerBI;
+                return CatalogResultType.PowerBiAsset;
             // "Directory" is a valid entity code but has no result type. It throws only when
             // skipErrors is false. Any other unknown code, including null, gives null either way.
             case "Directory":

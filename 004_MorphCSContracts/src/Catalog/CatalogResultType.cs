@@ -62,22 +62,7 @@ public enum CatalogResultType
 
 	[Description("Unknown item")]
 	Unknown = 15,
-	// The names another version of the catalog client uses: the same kinds under other names,
-	// and kinds this version has no case for (new values after the last).
-	[Description("Dataset (from query)")]
-	DataConnection = DatabaseQuery,
-	[Description("File")]
-	FileUrl = StaticFile,
-	[Description("Remote folder")]
-	FolderUrl = RemoteFolder,
-	[Description("Web link")]
-	Uri = StaticUrl,
-	[Description("Tableau workbook view")]
-	Tableau = TableauAsset,
-	[Description("Power BI dashboard")]
-	PowerBI = PowerBiAsset,
-	[Description("Unknown item")]
-	Unexpected = Unknown,
+	// Kinds another version of the catalog client names that this version has no case for (new values after the last).
 	[Description("Dataset")]
 	Dataset = 16,
 	[Description("TelvoTraset")]
