@@ -45,3 +45,21 @@ public interface IPowerBiReportClient
 
     ExportToFileRequestDto BuildExportToFileBody(Morph.DataDrivers.PowerBi.Requests.ExportReportToFileRequest request);
 }
+
+/// <summary>Dataset (semantic model) requests of the Power BI REST API.</summary>
+public interface IPowerBiDatasetClient
+{
+    Task<ApiResult<Newtonsoft.Json.Linq.JToken>> ExecuteQueryAsync(FSharpOption<Guid> workSpaceId, string datasetId, PowerBiExecuteQueryRequestDto query, CancellationToken token);
+
+    Task<ApiResult<NoContentResult>> PushRowsAsync(FSharpOption<Guid> workSpaceId, string datasetKey, string tableName, System.IO.Stream jsonStream, CancellationToken cancellationToken);
+
+    Task<ApiResult<DatasetsListResponseDto>> GetDatasetsListAsync(FSharpOption<Guid> workSpaceId, CancellationToken cancellationToken);
+
+    Task<ApiResult<DatasetTablesListResponseDto>> GetTablesAsync(FSharpOption<Guid> workSpaceId, string datasetKey, CancellationToken cancellationToken);
+
+    Task<ApiResult<string>> PutTableAsync(FSharpOption<Guid> workSpaceId, string datasetKey, PutDatasetTableRequestDto requestDto, CancellationToken cancellationToken);
+
+    Task<ApiResult<NoContentResult>> RefreshDatasetAsync(FSharpOption<Guid> workSpaceId, string datasetKey, RefreshDatasetRequestDto requestDto, CancellationToken cancellationToken);
+
+    Task<ApiResult<PostDatasetResponseDto>> PostDatasetAsync(FSharpOption<Guid> workSpaceId, PostDatasetRequestDto requestDto, CancellationToken cancellationToken);
+}

@@ -9,8 +9,11 @@ namespace Morph.DataDrivers.PowerBi.Client;
 /// </summary>
 public sealed class PowerBiClient : IDisposable
 {
-    /// <summary>Base address of the Power BI REST API; the clients' paths start below it.</summary>
+    /// <summary>Base address of the Power BI REST API; the report, dashboard and group paths start below it.</summary>
     public const string ApiBaseUrl = "https://api.powerbi.com/v1.0/";
+
+    /// <summary>Base address of the signed-in user's resources; the dataset paths start below it.</summary>
+    public const string MyOrgApiBaseUrl = "https://api.powerbi.com/v1.0/myorg/";
 
     private string accessToken;
 
@@ -28,10 +31,11 @@ public sealed class PowerBiClient : IDisposable
     {
         SetAccessToken(accessToken);
         PowerBiBaseClient.AccessTokenProvider tokenProvider = () => this.accessToken;
-        GroupClient = new PowerBiGroupClient(CreateHttpClient(timeout), tokenProvider);
-        DashboardClient = new PowerBiDashboardClient(CreateHttpClient(timeout), tokenProvider);
-        DataflowClient = new PowerBiDataflowClient(CreateHttpClient(timeout), tokenProvider);
-        ReportClient = new PowerBiReportClient(CreateHttpClient(timeout), tokenProvider);
+        GroupClient = new PowerBiGroupClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
+        DashboardClient = new PowerBiDashboardClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
+        DataflowClient = new PowerBiDataflowClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
+        ReportClient = new PowerBiReportClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
+        DatasetClient = new PowerBiDatasetClient(CreateHttpClient(MyOrgApiBaseUrl, timeout), tokenProvider);
     }
 
     public PowerBiGroupClient GroupClient { get; }
@@ -41,6 +45,8 @@ public sealed class PowerBiClient : IDisposable
     public PowerBiDataflowClient DataflowClient { get; }
 
     public PowerBiReportClient ReportClient { get; }
+
+    public PowerBiDatasetClient DatasetClient { get; }
 
     /// <summary>
     /// Replaces the token that the following requests carry.
@@ -54,9 +60,9 @@ public sealed class PowerBiClient : IDisposable
         this.accessToken = accessToken;
     }
 
-    private static HttpClient CreateHttpClient(TimeSpan? timeout)
+    private static HttpClient CreateHttpClient(string baseUrl, TimeSpan? timeout)
     {
-        var httpClient = new HttpClient { BaseAddress = new Uri(ApiBaseUrl) };
+        var httpClient = new HttpClient { BaseAddress = new Uri(baseUrl) };
         if (timeout.HasValue)
         {
             httpClient.Timeout = timeout.Value;
@@ -70,5 +76,6 @@ public sealed class PowerBiClient : IDisposable
         DashboardClient.Dispose();
         DataflowClient.Dispose();
         ReportClient.Dispose();
+        DatasetClient.Dispose();
     }
 }

@@ -1,7 +1,7 @@
-namespace Renmerix.DataDrivers.PowerBi.Client;
+namespace Morph.DataDrivers.PowerBi.Client;
 
-using Renmerix.DataDrivers.PowerBi.Client.Dto;
-using Renmerix.FSContracts;
+using Morph.DataDrivers.PowerBi.Client.Dto;
+using Morph.FSContracts;
 using RestApi;
 using RestApi.Model;
 
