@@ -25,11 +25,7 @@ public enum DataType
 [JsonConverter(typeof(StringEnumConverter))]
 public enum DefaultMode
 {
-    Push,
-    Streaming,
-    PushStreaming,
-    AsAzure,
-    AsOnPrem
+    Push
 }
 
 /// <summary>
