@@ -3,6 +3,7 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 
 /// <summary>
 /// Every method here only throws, so callers can write "if (bad) ThrowX(...)" and keep the

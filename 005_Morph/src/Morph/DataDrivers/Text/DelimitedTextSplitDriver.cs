@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common.ProtoDataset;

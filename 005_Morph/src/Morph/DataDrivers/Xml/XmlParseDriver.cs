@@ -5,6 +5,7 @@ using System.Threading;
 using System.Collections.Generic;
 using Morph.CSContracts.Util;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 
 using Morph.DataDrivers.Common;
 using Morph.DataDrivers.Xml.Parser;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Dropbox;
