@@ -15,3 +15,17 @@ internal sealed partial class ActionRef
 
     internal FSharpOption<ExecutionStep> Target => OptionalAction;
 }
+
+internal sealed partial class ActionRef
+{
+    /// <summary>
+    /// A chain that did not finish valid drops the outputs of its actions.
+    /// </summary>
+    internal void Invalidate()
+    {
+        foreach (ActionBase action in Actions)
+        {
+            action.InvalidateOutput();
+        }
+    }
+}

@@ -26,3 +26,14 @@ internal sealed partial class ExecutionStep
 
     internal int OutputIndex => Priority;
 }
+
+internal sealed partial class ExecutionStep
+{
+    /// <summary>
+    /// A shared step whose run did not leave a valid output drops its action's output.
+    /// </summary>
+    internal void Invalidate()
+    {
+        Action.InvalidateOutput();
+    }
+}

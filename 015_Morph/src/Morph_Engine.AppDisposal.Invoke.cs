@@ -96,3 +96,28 @@ internal static partial class RunSessionThunks
         }
     }
 }
+
+internal static partial class RunSessionThunks
+{
+    /// <summary>
+    /// The session is listed with the manager while it runs and taken off however it ends, as
+    /// RunnerHost.SessionRunner does.
+    /// </summary>
+    internal sealed partial class SessionStartThunk
+    {
+        public override Ply<RunSessionState> Invoke(Unit unit)
+        {
+            Manager.AddSession(Session);
+            return TplPrimitives.tryFinally<RunSessionState>(new RunSessionStateFactory(Manager, Session), new SessionCleanupThunk(Manager, Session));
+        }
+    }
+
+    internal sealed partial class SessionCleanupThunk
+    {
+        public override Unit Invoke(Unit unit)
+        {
+            Manager.RemoveSession(Session);
+            return null;
+        }
+    }
+}

@@ -87,7 +87,7 @@ internal static partial class RunSessionThunks
     }
 
     [Serializable]
-    internal sealed class SessionStartThunk : FSharpFunc<Unit, Ply<RunSessionState>>
+    internal sealed partial class SessionStartThunk : FSharpFunc<Unit, Ply<RunSessionState>>
     {
         public RunSessionManager Manager;
 
@@ -118,7 +118,7 @@ internal static partial class RunSessionThunks
     }
 
     [Serializable]
-    internal sealed class SessionCleanupThunk : FSharpFunc<Unit, Unit>
+    internal sealed partial class SessionCleanupThunk : FSharpFunc<Unit, Unit>
     {
         public RunSessionManager Manager;
 

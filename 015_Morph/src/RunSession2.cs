@@ -14,7 +14,7 @@ using Morph.FSContracts;
 using Ply;
 
 [Serializable]
-internal sealed class RunSession2
+internal sealed partial class RunSession2
 {
     private const int MaxDatasetLength = 536870897;
 

@@ -40,7 +40,7 @@ internal static partial class RunSessionSteps
             if (state.IsFailure)
             {
                 var failure = (RunSessionState.Failure) state;
-                var existing = failure.msz;
+                var existing = failure.Item;
                 // New errors go in front of the existing ones: with errors [a] and an existing
                 // failure [b, c], the new failure holds [a, b, c].
                 result = RunSessionState.NewFailure(Microsoft.FSharp.Collections.ArrayModule.Append(errors, existing));
@@ -133,7 +133,7 @@ internal static partial class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class RunSessionExceptionHandler
+    internal sealed partial class RunSessionExceptionHandler
         : Microsoft.FSharp.Core.FSharpFunc<System.Exception, Ply.Ply<RunSessionState>>
     {
         public RunSession Session;
@@ -236,7 +236,7 @@ internal static partial class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class RunSessionBody
+    internal sealed partial class RunSessionBody
         : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
     {
         public RunSession Session;
@@ -267,7 +267,7 @@ internal static partial class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class CancellableRunContinuation
+    internal sealed partial class CancellableRunContinuation
         : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
     {
         public RunSession Session;
@@ -317,7 +317,7 @@ internal static partial class RunSessionSteps
 
 
     [System.Serializable]
-    internal sealed class RunSessionStateContinuation
+    internal sealed partial class RunSessionStateContinuation
         : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<RunSessionState>>
     {
         public RunSession Session;

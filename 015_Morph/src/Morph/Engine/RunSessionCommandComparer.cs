@@ -11,6 +11,12 @@ namespace Morph.Engine
     internal static class RunSessionCommandComparer
     {
         /// <summary>
+        /// The longest time limit a run session accepts (RunSessionFactory.MaxTimeLimit): 24 days,
+        /// as the first copy of this module (GeneratedTypes.cs) gives it.
+        /// </summary>
+        internal static readonly System.TimeSpan ExpiryWindow = System.TimeSpan.FromHours(24d * 24d);
+
+        /// <summary>
         /// Folds the hashes of all seventeen fields, last field first, the way F# hashes a record.
         /// </summary>
         internal static int ComputeCommandHash(IEqualityComparer comp, CreateRunSessionCommand command, Unit unit)

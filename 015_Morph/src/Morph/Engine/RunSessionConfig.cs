@@ -18,7 +18,7 @@ namespace Morph.Engine
     /// exclusive-access action is remembered until it is released.
     /// </summary>
     [Serializable]
-    public sealed class RunSessionConfig
+    public sealed partial class RunSessionConfig
     {
         internal DataConnectorCollection SharedConnectorSetValue;
         internal DataTypesMap TypeMapValue;

@@ -11,7 +11,7 @@ namespace Morph.Engine
     /// Class that provides a run session dispose method that can be called by parallel workers and is not re-entrant.
     /// </summary>
     [Serializable]
-    public class RunSessionDisposal
+    public partial class RunSessionDisposal
     {
         /// <summary>
         /// Cross-thread concurrent disposal queue for external actions that are registered for a run.

@@ -74,7 +74,7 @@ namespace Morph.Engine
             }
             // Only a Server client changes the environment name. Other clients keep the name
             // already on the model.
-            model.EnvironmentName = command.Client is EngineClient.Server _srv ? _srv.Env.Name : model.EnvironmentName;
+            model.EnvironmentName = command.Client is EngineClient.Server _srv ? _srv.Env.SpaceName : model.EnvironmentName;
 
             // Only FullMode and UpToAction run the pre-evaluation. Every other mode returns the
             // session with no warnings.
