@@ -396,7 +396,7 @@ internal sealed class AfterFetchContext : IEquatable<AfterFetchContext>, ICompar
 }
 
 [CompilationMapping(SourceConstructFlags.Module)]
-internal static class ActionNavigator
+internal static partial class ActionNavigator
 {
     [Serializable]
     internal sealed class ResetBreakpointBump : FSharpFunc<ActionBase, Unit>
