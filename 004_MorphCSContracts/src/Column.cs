@@ -55,7 +55,7 @@ namespace Morph.CSContracts
         {
             Name = Util.XmlUtil.GetXAttributeValue(data, "Name", true, true);
             Width = Util.XmlUtil.GetXAttributeIntValue(data, "Width", Width);
-            Format = Util.XmlUtil.GetXAttributeEnumValue<ColumnFormat>(data, "Format", ColumnFormat.General);
+            Format = Util.XmlUtil.GetXAttributeEnumValue<ColumnFormat>(data, "Format", ColumnFormat.NoFormat);
         }
 
         public void ReadReferences(System.Xml.Linq.XElement data, Project proj)
@@ -68,13 +68,13 @@ namespace Morph.CSContracts
 
             Util.XmlUtil.AddStringAttribute(r, "Name", this.Name, true);
             // Width and Format are written only when they differ from their defaults, so Read must
-            // fall back to the same defaults (DefaultWidth, General) for a round trip to give back
+            // fall back to the same defaults (DefaultWidth, NoFormat) for a round trip to give back
             // equal values.
             if (Width != DefaultWidth)
             {
                 r.Add(new XAttribute("Width", this.Width));
             }
-            if (Format != ColumnFormat.General)
+            if (Format != ColumnFormat.NoFormat)
             {
                 r.Add(new XAttribute("Format", this.Format));
             }

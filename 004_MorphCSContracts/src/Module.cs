@@ -6,14 +6,15 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.PdfReporting;
 
 namespace Morph.CSContracts
 {
     /// <summary>
     /// A module of a project: its parameters and its groups of tables. The result table, when set, is the table
     /// whose output a call of the module returns. Saved as an element with the attributes Name, Note, AutoRun,
-    /// CallersRequireRecalculation and ResultTable (the result table's name) and the children Parameters and
-    /// Groups.
+    /// CallersRequireRecalculation and ResultTable (the result table's name) and the children Parameters,
+    /// Groups and Report (the module's PDF report; a module saved without it reads with an empty report).
     /// </summary>
     public class Module : IXmlPersistable
     {
@@ -31,6 +32,7 @@ namespace Morph.CSContracts
         {
             Name = name;
             Groups = new GroupCollection(this);
+            Report = new Report(this);
             ResultTable = FSharpOption<Table>.None;
             RunErrors = Array.Empty<Error>();
             RunWarnings = Array.Empty<Warning>();
@@ -62,6 +64,11 @@ namespace Morph.CSContracts
         }
 
         public GroupCollection Groups { get; private set; }
+
+        /// <summary>
+        /// The module's PDF report: its pages and the tables, texts and titles on them.
+        /// </summary>
+        public Report Report { get; private set; }
 
         /// <summary>
         /// The tables of all groups, group by group.
@@ -141,6 +148,7 @@ namespace Morph.CSContracts
         public void ReadReferences()
         {
             Groups.ReadReferences();
+            Report.ReadReferences();
         }
 
         public void Read(XElement data)
@@ -160,6 +168,13 @@ namespace Morph.CSContracts
                 Groups.Read(groups);
             }
 
+            Report = new Report(this);
+            XElement report = data.Element("Report");
+            if (report != null)
+            {
+                Report.Read(report);
+            }
+
             string resultTableName = (string)data.Attribute("ResultTable");
             Table resultTable = string.IsNullOrEmpty(resultTableName) ? null : FindTableByName(resultTableName);
             ResultTable = resultTable == null ? FSharpOption<Table>.None : FSharpOption<Table>.Some(resultTable);
@@ -174,7 +189,8 @@ namespace Morph.CSContracts
                 new XAttribute("CallersRequireRecalculation", CallersRequireRecalculation),
                 new XAttribute("ResultTable", ResultTableName),
                 Parameters.Save("Parameters"),
-                Groups.Save("Groups"));
+                Groups.Save("Groups"),
+                Report.Save("Report"));
         }
 
         /// <summary>

@@ -219,16 +219,16 @@ internal static class ModelWalker {
   }
 
   /// <summary>
-  /// Only module and project calls can match. CallsIteratesType.Any accepts both.
+  /// Only module and project calls can match. CallsIteratesType.ModuleOrProject accepts both.
   /// </summary>
   internal static bool CallsIterates(ActionSearchConditionCallsIterates condition, IProgramUnitCaller caller) {
     CallableUnitType unitType = caller.CallableUnitDefinition.Type;
     CallsIteratesType targetType = condition.Type;
     switch (unitType) {
       case CallableUnitType.Module:
-        return targetType == CallsIteratesType.Any || targetType == CallsIteratesType.Module;
+        return targetType == CallsIteratesType.ModuleOrProject || targetType == CallsIteratesType.Module;
       case CallableUnitType.Project:
-        return targetType == CallsIteratesType.Any || targetType == CallsIteratesType.Project;
+        return targetType == CallsIteratesType.ModuleOrProject || targetType == CallsIteratesType.Project;
       default:
         return false;
     }
@@ -527,7 +527,7 @@ internal static class ModelWalker {
             // case.
             matched = Action.Note.Length > 0 && Action.Note.ToLower().Contains(annotation.Text.ToLower());
             break;
-          case AnnotationConditionType.NotEmpty:
+          case AnnotationConditionType.Exists:
             // A note made only of whitespace counts as empty.
             matched = !string.IsNullOrWhiteSpace(Action.Note);
             break;

@@ -1,0 +1,35 @@
+using System;
+
+namespace Morph.CSContracts.FindActions
+{
+    /// <summary>
+    /// One condition of a Find Actions search. The concrete condition classes stand beside this one
+    /// in this namespace; Create makes one from its class name, as the condition list of the
+    /// search window gives it.
+    /// </summary>
+    public abstract class ActionSearchConditionBase
+    {
+        public bool IsNegated { get; set; }
+
+        /// <summary>
+        /// A new condition of the class of that name in this namespace, or null for an unknown name.
+        /// </summary>
+        public static ActionSearchConditionBase Create(string typeName)
+        {
+            Type type = typeof(ActionSearchConditionBase).Assembly.GetType(typeof(ActionSearchConditionBase).Namespace + "." + typeName);
+            if (type == null || type.IsAbstract || !typeof(ActionSearchConditionBase).IsAssignableFrom(type))
+            {
+                return null;
+            }
+            return (ActionSearchConditionBase)Activator.CreateInstance(type);
+        }
+
+        /// <summary>
+        /// A copy of the condition; its settings are values, so the copy is independent.
+        /// </summary>
+        public virtual ActionSearchConditionBase Clone()
+        {
+            return (ActionSearchConditionBase)this.MemberwiseClone();
+        }
+    }
+}
