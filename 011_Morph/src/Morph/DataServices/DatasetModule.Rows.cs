@@ -9,11 +9,16 @@ namespace Morph.DataServices
     public static partial class DatasetModule
     {
         /// <summary>
-        /// The fields rebuilt with the rows at rowIndexes, in that order (an index may repeat).
+        /// The fields rebuilt with the rows at rowIndexes, in that order (an index may repeat);
+        /// a negative index (-1, as the row filters give for a row to drop) drops its entry.
         /// Each field keeps its name and metadata; a constant column stays constant.
         /// </summary>
         public static Field[] Build(CancellationToken token, int[] rowIndexes, Field[] fields)
         {
+            if (Array.Exists(rowIndexes, index => index < 0))
+            {
+                rowIndexes = Array.FindAll(rowIndexes, index => index >= 0);
+            }
             Field[] result = new Field[fields.Length];
             for (int f = 0; f < fields.Length; f++)
             {
