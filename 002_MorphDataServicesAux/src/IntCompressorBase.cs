@@ -89,6 +89,17 @@ public abstract class IntCompressorBase {
 	/// <summary>The current bit width of one value.</summary>
 	public byte BitWidth => _bitWidth;
 
+	/// <summary>
+	/// The value added at index (0 to Count - 1), packed or still staged.
+	/// </summary>
+	public Int32 this[Int32 index] {
+		get {
+			if ((uint)index >= (uint)Count)
+				throw new ArgumentOutOfRangeException(nameof(index));
+			return index < _packedCount ? ValueAt(index) : _buffer.Data[index - _packedCount];
+		}
+	}
+
 	public void Add (Int32 value) {
 		if ((uint)value > (uint)_maxForWidth)
 			Widen(value);

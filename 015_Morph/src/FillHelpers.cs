@@ -696,7 +696,7 @@ internal static partial class FillHelpers
 		{
 			Field[] groupFields = grouped.GroupFields;
 			// Row groups are computed once from the key columns and shared by every value column.
-			int[][] rowGroups = RowGrouping.groupFields(rowCount, token, groupFields);
+			int[][] rowGroups = Morph.DataServices.RowGrouping.groupFields(rowCount, token, groupFields);
 			Field[] valueFields = plan.Fields;
 			if (valueFields == null)
 			{

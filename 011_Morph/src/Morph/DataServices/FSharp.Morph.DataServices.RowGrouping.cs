@@ -14,7 +14,7 @@ namespace Morph.DataServices
     /// the order in which they were given.
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
-    public static class RowGrouping
+    public static partial class RowGrouping
     {
         /// <summary>
         /// True when rows left and right hold the same code in every column, and also when there

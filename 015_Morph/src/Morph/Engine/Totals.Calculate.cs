@@ -20,8 +20,8 @@ namespace Morph.Engine
             {
                 rows[i] = i;
             }
-            AggregationType function = Aggregate.getAggregationFunction(CancellationToken.None, AggregationTranslation.toAggregationMode(total.Aggregation), field);
-            return Aggregate.aggregateGroups(CancellationToken.None, function, new int[][] { rows })[0];
+            AggregationType function = Morph.DataServices.Aggregate.getAggregationFunction(CancellationToken.None, AggregationTranslation.toAggregationMode(total.Aggregation), field);
+            return Morph.DataServices.Aggregate.aggregateGroups(CancellationToken.None, function, new int[][] { rows })[0];
         }
     }
 }
