@@ -77,7 +77,7 @@ namespace Morph.CSContracts
 
         public IEnumerable<ModelObject> ModelObjects => Tables;
 
-        public IEnumerable<ActionBase> Actions => Tables.SelectMany(t => t.Actions);
+        public List<ActionBase> Actions => Tables.SelectMany(t => t.Actions).ToList();
 
         /// <summary>
         /// The table whose output a call of the module returns; None when the module returns no table.

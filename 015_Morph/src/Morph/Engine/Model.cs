@@ -73,6 +73,9 @@ namespace Morph.Engine
         /// <summary>Gets every action of every table of the module.</summary>
         public ActionBase[] AllActions => ModuleValue.Actions.ToArray();
 
+        /// <summary>The module's actions (AllActions, under the name ModelServices reads).</summary>
+        public ActionBase[] Actions => AllActions;
+
         /// <summary>
         /// Gets or sets the table whose result the run returns; None (null) when the run selects none.
         /// </summary>
