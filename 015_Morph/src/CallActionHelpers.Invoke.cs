@@ -58,7 +58,7 @@ internal static partial class CallActionHelpers
     public override Ply<ActionResult> Invoke(Unit unit)
     {
       Model model = LoadCallableModel(this.Context.Model, this.Action.CallableUnitDefinition);
-      CallContext call = new CallContext(this.Action, this.Action.OtherTable.Output, this.Context, this.Action.CallableUnitDefinition, this.Action.CallParameters, this.ExecuteCall, CallMode.ReturnTable, ResultTable(this.Action.UseDefaultResultTable, this.Action.ResultTableName));
+      CallContext call = new CallContext(this.Action, this.Action.OtherTable.Output, this.Context, this.Action.CallableUnitDefinition, this.Action.CallParameters, this.ExecuteCall, CallMode.ReturnResultTable, ResultTable(this.Action.UseDefaultResultTable, this.Action.ResultTableName));
       FSharpList<ParameterBase> parameters = BindParameters(call, model);
       TaskAwaiter<Tuple<bool, Error[], Warning[], FSharpOption<Table>>> awaiter = ExecuteCall(model, call).GetAwaiter();
       return TplPrimitives.Binder<ActionResult>.Await<TaskAwaiter<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>, Tuple<bool, Error[], Warning[], FSharpOption<Table>>>(ref awaiter, new CallWithTableContinuation(this.Context, this.Action, model, parameters, awaiter));

@@ -121,7 +121,7 @@ internal static partial class CallActionHelpers
   {
     // In table-returning mode, the table must be chosen before the call runs, because the callee's
     // result depends on the model's selected table.
-    if (call.Mode == CallMode.ReturnTable)
+    if (call.Mode == CallMode.ReturnResultTable)
     {
       FSharpOption<string> tableName = call.TableName;
       if (tableName != null)
@@ -306,7 +306,7 @@ internal static partial class CallActionHelpers
       Field[] fields;
       // In error-returning mode, the callee's errors become the output rows instead of being
       // thrown. This holds even when there are none: zero errors yield two empty columns.
-      if (this.Action.Mode == CallMode.ReturnErrors)
+      if (this.Action.Mode == CallMode.CaptureErrors)
       {
         ProtoColumn[] columns = new ProtoColumn[] { new ProtoColumn(StringLookup.LookupString(-1667709469)), new ProtoColumn(StringLookup.LookupString(-1667709669)) };
         if (this.Errors == null)
@@ -350,7 +350,7 @@ internal static partial class CallActionHelpers
         }
         // Only table-returning mode needs the callee's table. Every other mode passes the first
         // input's fields through unchanged.
-        if (this.Action.Mode == CallMode.ReturnTable)
+        if (this.Action.Mode == CallMode.ReturnResultTable)
         {
           if (this.Table == null)
           {
