@@ -345,7 +345,7 @@ internal static partial class CallActionHelpers
         {
           string message = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(StringLookup.LookupString(-1667709529))).Invoke(this.Model.Location.Description);
           ParameterBase[] modelParameters = this.Model.ApplyParameters(this.Parameters);
-          CallException exception = new CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
+          Morph.CSContracts.CallException exception = new Morph.CSContracts.CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
           throw exception;
         }
         // Only table-returning mode needs the callee's table. Every other mode passes the first
@@ -540,7 +540,7 @@ internal static partial class CallActionHelpers
       {
         message = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(StringLookup.LookupString(-1667709529))).Invoke(this.Model.Location.Description);
         ParameterBase[] modelParameters = this.Model.ApplyParameters(this.Parameters);
-        CallException exception = new CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
+        Morph.CSContracts.CallException exception = new Morph.CSContracts.CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
         throw exception;
       }
       if (this.Table == null)
