@@ -121,7 +121,7 @@ internal static partial class CallActionHelpers
   {
     // In table-returning mode, the table must be chosen before the call runs, because the callee's
     // result depends on the model's selected table.
-    if (call.Mode == CallMode.ReturnTable)
+    if (call.Mode == CallMode.ReturnResultTable)
     {
       FSharpOption<string> tableName = call.TableName;
       if (tableName != null)
@@ -306,7 +306,7 @@ internal static partial class CallActionHelpers
       Field[] fields;
       // In error-returning mode, the callee's errors become the output rows instead of being
       // thrown. This holds even when there are none: zero errors yield two empty columns.
-      if (this.Action.Mode == CallMode.ReturnErrors)
+      if (this.Action.Mode == CallMode.CaptureErrors)
       {
         ProtoColumn[] columns = new ProtoColumn[] { new ProtoColumn(StringLookup.LookupString(-1667709469)), new ProtoColumn(StringLookup.LookupString(-1667709669)) };
         if (this.Errors == null)
@@ -345,12 +345,12 @@ internal static partial class CallActionHelpers
         {
           string message = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(StringLookup.LookupString(-1667709529))).Invoke(this.Model.Location.Description);
           ParameterBase[] modelParameters = this.Model.ApplyParameters(this.Parameters);
-          CallException exception = new CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
+          Morph.CSContracts.CallException exception = new Morph.CSContracts.CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
           throw exception;
         }
         // Only table-returning mode needs the callee's table. Every other mode passes the first
         // input's fields through unchanged.
-        if (this.Action.Mode == CallMode.ReturnTable)
+        if (this.Action.Mode == CallMode.ReturnResultTable)
         {
           if (this.Table == null)
           {
@@ -540,7 +540,7 @@ internal static partial class CallActionHelpers
       {
         message = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(StringLookup.LookupString(-1667709529))).Invoke(this.Model.Location.Description);
         ParameterBase[] modelParameters = this.Model.ApplyParameters(this.Parameters);
-        CallException exception = new CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
+        Morph.CSContracts.CallException exception = new Morph.CSContracts.CallException(message, this.Errors, this.Model.Location, this.Parameters, modelParameters);
         throw exception;
       }
       if (this.Table == null)
