@@ -3,6 +3,7 @@ using System.Windows;
 using Morph.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Services;
 
 namespace Editors
 {

@@ -13,6 +13,7 @@ using Morph.CSContracts.Charting;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Services;
 
 namespace Views
 {

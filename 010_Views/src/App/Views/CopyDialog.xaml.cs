@@ -3,6 +3,7 @@ using Morph.CSContracts.Util;
 using Morph.Controls;
 using System;
 using System.Windows;
+using Morph.Wpf.Common.Services;
 
 namespace App.Views
 {

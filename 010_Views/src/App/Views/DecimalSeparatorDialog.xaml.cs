@@ -5,6 +5,7 @@ using Morph.Engine;
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Morph.Wpf.Common.Services;
 
 namespace App.Views
 {

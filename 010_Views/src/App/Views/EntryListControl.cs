@@ -13,6 +13,7 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;
 using Morph.FSContracts;
 using Morph.Controls;
+using Morph.Wpf.Common.Services;
 using StringCollection = Morph.CSContracts.StringCollection;
 
 namespace App.Views
