@@ -32,7 +32,7 @@ namespace Morph.CSContracts.DataConnectors;
 	KnownSystem.AwsAthena,
 	KnownSystem.Denodo)]
 [CapsuleCapableConnector(typeof(OdbcCapsuleRouter))]
-public class OdbcDataConnector : DbDataConnectorBase
+public partial class OdbcDataConnector : DbDataConnectorBase
 {
     private ISqlDialectType sqlDialectType;
     private OdbcDataSourceType dataSourceType;

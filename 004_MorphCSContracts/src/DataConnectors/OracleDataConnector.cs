@@ -16,7 +16,7 @@ namespace Morph.CSContracts.DataConnectors;
 [DisplayName("Oracle")]
 [System(KnownSystem.Oracle)]
 [CapsuleCapableConnector(typeof(OracleCapsuleRouter))]
-public class OracleDataConnector : DbDataConnectorBase
+public partial class OracleDataConnector : DbDataConnectorBase
 {
     /// <summary>
     /// Captured once when the type initializes, so later changes to OracleConfiguration.FetchSize

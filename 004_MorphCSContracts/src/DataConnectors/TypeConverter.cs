@@ -235,7 +235,7 @@ public static class TypeConverter
         {
             case DbColumnType.Date: return ColumnFormat.DateTimeDefault;
             case DbColumnType.DateTime: return ColumnFormat.DateTimeStandard;
-            default: return ColumnFormat.None;
+            default: return ColumnFormat.NoFormat;
         }
     }
 

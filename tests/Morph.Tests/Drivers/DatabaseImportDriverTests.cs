@@ -12,10 +12,6 @@ using Xunit;
 
 namespace Morph.Tests.Drivers;
 
-// Pending: 005 DataReaderBase (and with it SQLiteDataReader and DatabaseImportDriver) is out of the build until
-// 004 DataConnectors/TypeConverter.cs and OdbcDataConnector.cs compile, and 005 DatabaseExportDriver (called by
-// Helpers/DatabaseUtil) until 016 DatasetModule.SysColErrors and 004 ExportDbAction are in. Both tests passed in a
-// scratch build where those pieces were patched over.
 public sealed class DatabaseImportDriverTests : IDisposable
 {
     private readonly string folder = Path.Combine(Path.GetTempPath(), "morph-db-" + Guid.NewGuid().ToString("N"));
