@@ -216,7 +216,7 @@ public static class TypeConverter
         { return DbColumnType.Boolean; }
 
         // Date is never returned here, so TypeToFormat maps DateTime and DateTimeOffset to
-        // DateTimeStandard.
+        // the date-and-time format.
         if (t == typeof(DateTime) || t == typeof(DateTimeOffset))
         { return DbColumnType.DateTime; }
 
@@ -233,8 +233,8 @@ public static class TypeConverter
     {
         switch (dbColumnType)
         {
-            case DbColumnType.Date: return ColumnFormat.DateTimeDefault;
-            case DbColumnType.DateTime: return ColumnFormat.DateTimeStandard;
+            case DbColumnType.Date: return ColumnFormat.DateYYYYMMDD_DashSeparated;
+            case DbColumnType.DateTime: return ColumnFormat.DateDDMMMYYYYHHMMSS;
             default: return ColumnFormat.NoFormat;
         }
     }

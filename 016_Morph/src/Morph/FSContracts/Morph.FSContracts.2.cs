@@ -39,8 +39,6 @@ namespace Morph.FSContracts
         DateDDMMMYYYYHHMMSS = 11,
         DateDDMMMYYYYHMMSSAMPM = 12,
         DateDDMMYYYY = 13,
-        DateTimeDefault = 14,
-        DateTimeStandard = 15,
     }
 
     [global::System.Serializable]
