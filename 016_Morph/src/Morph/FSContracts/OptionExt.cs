@@ -28,6 +28,10 @@ namespace Morph.FSContracts
         public static FSharpOption<string> SomeIfNotNullOrWhiteSpace(this string value)
             => string.IsNullOrWhiteSpace(value) ? null : FSharpOption<string>.Some(value);
 
+        /// <summary>None for null, empty or white space; Some of the trimmed text otherwise.</summary>
+        public static FSharpOption<string> SomeTrimmed(this string value)
+            => string.IsNullOrWhiteSpace(value) ? null : FSharpOption<string>.Some(value.Trim());
+
         public static FSharpOption<TSeq> SomeIfNotNullOrEmptySequence<TSeq>(this TSeq value) where TSeq : System.Collections.IEnumerable
             => value == null || !value.Cast<object>().Any() ? null : FSharpOption<TSeq>.Some(value);
 
