@@ -2,7 +2,6 @@ using Morph.AgentContracts.Faults;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.WebConsole.ApiExceptionHandlers;
-using Morph.Server.WebConsole.ApiExceptionHandlers.FileOps;
 using Morph.Server.WebConsole.Helper;
 using System.IO;
 using Microsoft.AspNetCore.Mvc;

@@ -46,7 +46,7 @@ public class TestLocalizationMiddleware
 /// Constructor dependencies are singletons for the app's lifetime; the per-request services come in
 /// through InvokeAsync.
 /// </summary>
-public class CustomizationRequestRewrite
+public partial class CustomizationRequestRewrite
 {
     public CustomizationRequestRewrite( RequestDelegate nextDelegate, 
                                          IAdvancedLogger logger,

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace Morph.Server.WebConsole.Middleware;
 
-public sealed class CustomizationRequestRewrite
+public sealed partial class CustomizationRequestRewrite
 {
 	private RequestDelegate _next;
 	private IWebHostEnvironment _hostingEnvironment;
