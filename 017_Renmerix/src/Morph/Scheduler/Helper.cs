@@ -33,5 +33,15 @@ namespace Morph.Scheduler
         /// missing.
         /// </summary>
         public static bool xValueOrFalse(XElement element) => element != null && XmlConvert.ToBoolean(element.Value.Trim().ToLowerInvariant());
+
+        /// <summary>
+        /// Adds a child element holding the value (written the XML way: "true", round-trip dates)
+        /// and returns the parent.
+        /// </summary>
+        public static XElement xadd<T>(string name, T value, XElement element)
+        {
+            element.Add(new XElement(XName.Get(name), value));
+            return element;
+        }
     }
 }

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models
     /// Models initiator via API endpoint
     /// </summary>
     [Serializable]
-    public class APICallInitiatorDetail
+    public partial class APICallInitiatorDetail
     {
         /// <summary>
         /// The only detail kept about an API caller is its user agent string.

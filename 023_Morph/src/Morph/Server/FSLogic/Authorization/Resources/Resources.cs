@@ -7,15 +7,6 @@ using Morph.Server.FSLogic.Models.WebTasks;
 
 namespace Morph.Server.FSLogic.Authorization.Resources;
 
-/// <summary>
-/// Resource holders handed to authorization checks; each carries the space it belongs to.
-/// </summary>
-[Serializable]
-public sealed class SpaceResource
-{
-    internal IServerSpace serverSpace;
-}
-
 [Serializable]
 public sealed class SpaceTaskResource
 {
@@ -25,37 +16,11 @@ public sealed class SpaceTaskResource
 }
 
 [Serializable]
-public sealed class WebTaskResource
-{
-    internal IServerSpace serverSpace;
-}
-
-[Serializable]
-public sealed class OrphanWebTaskResource
-{
-    internal IServerSpace serverSpace;
-}
-
-[Serializable]
-public sealed class WebSpaceResource
-{
-    internal IServerSpaceLight serverSpace;
-}
-
-[Serializable]
 public sealed class WebSpaceAclItemResource
 {
     internal IServerSpaceLight serverSpace;
 
     internal WebSpaceAclItem aclItem;
-}
-
-[Serializable]
-public sealed class CatalogItemResource
-{
-    internal IServerSpace serverSpace;
-
-    internal CatalogEntityKind catalogEntityKind;
 }
 
 /// <summary>
@@ -67,12 +32,4 @@ public sealed class JournalEntityResource
     internal JournalEventFullRecord journalEventRecord;
 
     internal IAuthorizationService authorizationService;
-}
-
-[Serializable]
-public sealed class ComputationItemResource
-{
-    internal IServerSpace serverSpace;
-
-    internal IComputation computation;
 }

@@ -1,0 +1,14 @@
+using System;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Authorization.DiscoveryEvaluator;
+using Morph.Server.FSLogic.Models.WebTasks;
+
+namespace Morph.Server.FSLogic.Authorization.Resources;
+
+[Serializable]
+public sealed partial class WebSpaceResource
+{
+    internal IServerSpaceLight serverSpace;
+}
