@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.ServerSettings
     /// The unsupported configuration rule.
     /// </summary>
     [Serializable]
-    public sealed class UnsupportedMemoryRule : WorkerMemoryLimitRule
+    public sealed partial class UnsupportedMemoryRule : WorkerMemoryLimitRule
     {
         /// <summary>
         /// The unrecognised rule's XML is kept so that it can be written back unchanged.
