@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models
     /// Base exception type for application features
     /// </summary>
     [Serializable]
-    public abstract class FeatureConfigurationException : Exception
+    public abstract partial class FeatureConfigurationException : Exception
     {
         /// <summary>
         /// The class is abstract, so the code always comes from a feature-specific subtype.

@@ -1,0 +1,25 @@
+using System;
+using Morph.Server.FSLogic.Models;
+
+namespace Morph.Server.FSLogic.Events
+{
+    /// <summary>
+    /// A space feature module moved from one state to another.
+    /// </summary>
+    [Serializable]
+    public sealed class SpaceFeatureStateChangedData<TModel>
+    {
+        public SpaceFeatureStateChangedData(string spaceName, SpaceFeatureState<TModel> prevState, SpaceFeatureState<TModel> newState)
+        {
+            this.spaceName = spaceName;
+            this.prevState = prevState;
+            this.newState = newState;
+        }
+
+        public string spaceName { get; }
+
+        public SpaceFeatureState<TModel> prevState { get; }
+
+        public SpaceFeatureState<TModel> newState { get; }
+    }
+}
