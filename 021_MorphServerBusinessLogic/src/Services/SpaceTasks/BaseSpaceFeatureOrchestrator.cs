@@ -129,7 +129,7 @@ public abstract partial class BaseSpaceFeatureOrchestrator<TFeatureConfiguration
         // deleted spaces. Sorting by name makes the processing order stable from run to run.
         var zipped = collection
             .OrderByDescending(x => x.GetName())
-            .Select(x => (module: x, space: SpacesService.TryGetForName(x.GetName())))
+            .Select(x => (module: x, space: SpacesService.TryGetSpace(x.GetName())))
             .Where(x => OptionExt.IsSome(x.space))
             .ToList();
 

@@ -7,7 +7,7 @@ using Scheduler;
 /// Abstract class that represents configuration of a space feature.
 /// </summary>
 [Serializable]
-public abstract class FeatureConfigurationBase
+public abstract partial class FeatureConfigurationBase
 {
     // ReSharper disable InconsistentNaming
     internal SpaceFeatureToggle @switch;
