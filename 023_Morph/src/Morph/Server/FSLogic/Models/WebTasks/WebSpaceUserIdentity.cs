@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.WebTasks
     /// Execution identity for Web Spaces: serializable representation of the user acting in the space.
     /// </summary>
     [Serializable]
-    public class WebSpaceUserIdentity
+    public partial class WebSpaceUserIdentity
     {
         // ReSharper disable InconsistentNaming
         internal string webSpaceUserId;

@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Models.WebTasks
     /// Current user state on a Web Space.
     /// </summary>
     [Serializable]
-    public class WebSpaceUserState
+    public partial class WebSpaceUserState
     {
         // ReSharper disable InconsistentNaming
         internal bool isSuspended;
