@@ -90,7 +90,7 @@ public sealed class DispatcherFastLineService : IDispatcherFastLineService
         return result.Content;
     }
 
-    public async Task<(CatalogResultDatasetDownloadMetadataDto Metadata, Stream Stream)> DownloadCatalogResultDatasetAsync(
+    public async Task<(CatalogResultDatasetDownloadMetadataDto metadata, Stream dataStream)> DownloadCatalogResultDatasetAsync(
         CatalogResultDatasetDownloadRequestDto request,
         CancellationToken ct = default)
     {
@@ -105,7 +105,7 @@ public sealed class DispatcherFastLineService : IDispatcherFastLineService
         return (metadata, content);
     }
 
-    public async Task<(InputDatasetDownloadMetadataDto Metadata, Stream Stream)> DownloadInputDatasetByTicketAsync(
+    public async Task<(InputDatasetDownloadMetadataDto metadata, Stream dataStream)> DownloadInputDatasetByTicketAsync(
         InputDatasetDownloadRequestDto request,
         CancellationToken ct = default)
     {

@@ -1,5 +1,5 @@
 using Morph.AgentContracts.RPCModels;
-using Morph.AgentContracts.SmartConnectionService.FastLine;
+using Morph.AgentContracts.FastLine;
 using Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Model.RunSessionResult;
 using System.Buffers;
 using System.IO;
