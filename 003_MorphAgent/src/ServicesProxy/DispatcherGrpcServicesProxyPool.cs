@@ -2,10 +2,10 @@
 namespace Morph.Agent.ServicesProxy;
 
 using System.Collections.Concurrent;
-using Grpc.Core;
-using Grpc.Core.Interceptors;
-using Grpc.Net.Client;
-using Grpc.Net.Client.Configuration;
+using global::Grpc.Core;
+using global::Grpc.Core.Interceptors;
+using global::Grpc.Net.Client;
+using global::Grpc.Net.Client.Configuration;
 using Microsoft.Extensions.Options;
 using Morph.AgentContracts.Grpc.Channels;
 using Morph.AgentContracts.Grpc.Interceptors;
@@ -94,16 +94,16 @@ public class DispatcherGrpcServicesProxyPool: IDispatcherRPCServicesProxyPool, I
 		// Determine pipe suffix based on service interface type name
 		var pipeSuffix = serviceType.Name switch
 		{
-			nameof(Morph.AgentContracts.RPCContracts.IAgentDispatcherRPCController) => "Main",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentAuthRpcController) => "Main",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentDispatcherRunSessionReportingRPCController) => "RunSessionReporting",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentDispatcherStreamingRPCController) => "Streaming",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentDispatcherFetchStreamRPCController) => "FetchStreaming",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentLogEventReceiverRPCController) => "Logging",
-			nameof(Morph.AgentContracts.RPCContracts.ITriggersRPCController) => "Triggers",
-			nameof(Morph.AgentContracts.RPCContracts.IMutableStateRPCController) => "MutableState",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentDispatcherRPCController) => "Main",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentAuthRpcController) => "Main",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentDispatcherRunSessionReportingRPCController) => "RunSessionReporting",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentDispatcherStreamingRPCController) => "Streaming",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentDispatcherFetchStreamRPCController) => "FetchStreaming",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentLogEventReceiverRPCController) => "Logging",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.ITriggersRPCController) => "Triggers",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IMutableStateRPCController) => "MutableState",
 			"ISharedMemoryRPCController" => "SharedMemory",
-			nameof(Morph.AgentContracts.RPCContracts.IAgentCatalogOperationsRPCController) => "Catalog",
+			nameof(Morph.AgentContracts.RPCContracts.Dispatcher.IAgentCatalogOperationsRPCController) => "Catalog",
 
 			_ => throw new NotSupportedException($"Unknown dispatcher service type: {serviceType.Name}")
 		};
