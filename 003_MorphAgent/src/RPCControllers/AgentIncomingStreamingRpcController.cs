@@ -139,7 +139,7 @@ namespace Morph.Agent.RPCControllers
             if (metadata == null)
                 throw new InvalidOperationException("First chunk must contain metadata.");
 
-            if (metadata.SinkMode == StreamTransferBenchmarkSinkModeDto.Unspecified)
+            if (metadata.SinkMode == StreamTransferBenchmarkSinkModeDto.Unknown)
                 throw new InvalidOperationException("BenchmarkUploadMetadata.SinkMode is required.");
 
             await using (dataStream)
