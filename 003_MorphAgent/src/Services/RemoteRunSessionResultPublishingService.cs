@@ -35,10 +35,10 @@ internal class RemoteRunSessionResultPublishingService : IRunSessionResultPublis
         string tableName,
         CancellationToken cancellationToken)
     {
-        // Even a plain result is sent as a segmented body with a single Data segment, so the
+        // Even a plain result is sent as a segmented body with a single Full segment, so the
         // receiver parses every upload the same way.
         var (segments, bodyStream) = SegmentedResultBody.Build(
-            new[] { new SegmentedResultBody.SegmentSource(ResultSegmentKind.Data, dataStream) });
+            new[] { new SegmentedResultBody.SegmentSource(ResultSegmentKind.Full, dataStream) });
 
         var metadata = new RunSessionResultMetadata
         {
@@ -69,7 +69,7 @@ internal class RemoteRunSessionResultPublishingService : IRunSessionResultPublis
         var (segments, bodyStream) = SegmentedResultBody.Build(new[]
         {
             new SegmentedResultBody.SegmentSource(ResultSegmentKind.Preview, previewStream, previewStream.Length),
-            new SegmentedResultBody.SegmentSource(ResultSegmentKind.Data, dataStream),
+            new SegmentedResultBody.SegmentSource(ResultSegmentKind.Full, dataStream),
         });
 
         var metadata = new RunSessionResultMetadata
