@@ -137,7 +137,7 @@ namespace Morph.Agent.MutableStates
             return result.DeletedCount;
         }
 
-        protected override async Task<(List<Tuple<MutableStateCompositeKey, MutableState>> Items, bool HasMore)> GetStatesListPage(
+        protected override async Task<(List<Tuple<MutableStateCompositeKey, MutableState>>, bool hasMore)> GetStatesListPage(
             Guid connectorId, string typeId, string dynamicIdPrefix, int startOffset, int maxCount, CancellationToken token)
         {
             var prefixKey = MutableStateCompositeKey.ForTypeId(connectorId, typeId, dynamicIdPrefix);
