@@ -6,6 +6,12 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
+        /// The quantity text of a number taken from a column (TypifiedNumber.ToQuantityString): {0} is the item
+        /// and the column name follows.
+        /// </summary>
+        public const string ColumnSuffix = "{0} given by the first value in";
+
+        /// <summary>
         /// The number of items in a collection and the item, as <see cref="QuantityString(int, string)"/>
         /// writes them: 3 columns.
         /// </summary>
