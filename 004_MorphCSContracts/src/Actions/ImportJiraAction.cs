@@ -133,7 +133,7 @@ namespace Morph.CSContracts.Actions
         {
             XElement result = base.Save(name);
             result.Add(DataConnectorDefinition.Save("DataConnector"));
-            result.Add("ImportMode".CreateAttribute(ImportMode));
+            result.Add(ImportMode.CreateAttribute("ImportMode"));
             return result;
         }
 
@@ -144,10 +144,10 @@ namespace Morph.CSContracts.Actions
             clone.DataConnectorDefinition = DataConnectorDefinition.Clone();
             // The commands are cloned against the clone before ImportMode is assigned. The setter
             // then points Command at the clone's own command instead of this action's.
-            clone.CommandListIssueStatuses = CommandListIssueStatuses.Clone(clone);
-            clone.CommandListIssueTypes = CommandListIssueTypes.Clone(clone);
-            clone.CommandListIssues = CommandListIssues.Clone(clone);
-            clone.CommandListProjects = CommandListProjects.Clone(clone);
+            clone.CommandListIssueStatuses = (JiraCommandListIssueStatuses)CommandListIssueStatuses.Clone(clone);
+            clone.CommandListIssueTypes = (JiraCommandListIssueTypes)CommandListIssueTypes.Clone(clone);
+            clone.CommandListIssues = (JiraCommandListIssues)CommandListIssues.Clone(clone);
+            clone.CommandListProjects = (JiraCommandListProjects)CommandListProjects.Clone(clone);
             clone.ImportMode = ImportMode;
 
             return clone;

@@ -122,7 +122,7 @@ public abstract class EmailCommandMarkDelete : EmailCommandBase
 
         step.Description.AddText(operation + "$-dot$");
 
-        ((Paragraph)null).AddFileExistsOption(FailureOption);
+        step.Description.AddFileExistsOption(FailureOption);
 
         step.AddParagraph("$emailMessageIdsCanBeObtainedBy$" +
             ContractsUtil.ColumnName(MessageIdsColumnName) + 

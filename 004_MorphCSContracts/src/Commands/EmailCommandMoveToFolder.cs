@@ -159,7 +159,7 @@ public class EmailCommandMoveToFolder : EmailCommandBase
 
         step.Description.AddText(operation + "$-dot$");
 
-        ((Paragraph)null).AddFileExistsOption(FailureOption);
+        step.Description.AddFileExistsOption(FailureOption);
 
         step.AddParagraph("$emailMessageIdsCanBeObtainedBy$" +
             ContractsUtil.ColumnName(MessageIdsColumnName) + 
