@@ -21,7 +21,7 @@ namespace Morph.CSContracts.Actions;
 [ActionCapability(ActionCapability.ExecuteCommandOrScript)]
 [SystemAttribute(SystemAttributeMode.Exclude, new[] { KnownSystem.Sftp, KnownSystem.Scp })]
 [UnavailableInFreeVersion]
-public class SshCommandAction : ActionBase, IActionWithDataConnector<SshDataConnector>
+public partial class SshCommandAction : ActionBase, IActionWithDataConnector<SshDataConnector>
 {
     #region Constructor
 
