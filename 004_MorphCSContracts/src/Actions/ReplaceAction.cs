@@ -19,7 +19,7 @@ namespace Morph.CSContracts.Actions
     [DisplayName("Replace"), HelpTopic("replace"), MiniHelp("Replace selected values in a column with new ones."), ActionCategory("Transform", "Basic")]
     [ActionCapability(ActionCapability.CleanseData)]
     [ActionCapability(ActionCapability.ReplaceValues)]
-    public class ReplaceAction : ActionBase, IActionWithInitializableColumn
+    public partial class ReplaceAction : ActionBase, IActionWithInitializableColumn
     {
         public ReplaceAction() : this(string.Empty)
         {
@@ -138,9 +138,9 @@ namespace Morph.CSContracts.Actions
         public override void GenerateDocumentation(Morph.CSContracts.Documentation.Step step, Morph.CSContracts.Documentation.Appendices appendices, DataConnectorCollection sharedDataConnectors)
         {
             step.Description.AddText(ErrorMessages.DocReplace + ContractsUtil.QuantityString(Values.Count, ErrorMessages.Value) + ErrorMessages.OfInTheColumn + ContractsUtil.ColumnName(ColumnName) + ErrorMessages.DocEndSentence, null);
-            // IgnoreRecord is documented as ignoring the row. Every other option, Fail included,
+            // Ignore is documented as ignoring the row. Every other option, Fail included,
             // is documented as using an empty value.
-            step.Description.AddText((MissingValueOption == ReplaceMissingValueOption.IgnoreRecord ? ErrorMessages.IgnoreRow : ErrorMessages.UseEmptyValue) + ErrorMessages.DocEndSentence, null);
+            step.Description.AddText((MissingValueOption == ReplaceMissingValueOption.Ignore ? ErrorMessages.IgnoreRow : ErrorMessages.UseEmptyValue) + ErrorMessages.DocEndSentence, null);
             var table = new Morph.CSContracts.Documentation.Table(2);
             table.AddRow(ErrorMessages.DocOldValue, ErrorMessages.DocNewValue);
             foreach (var kvp in Values)
