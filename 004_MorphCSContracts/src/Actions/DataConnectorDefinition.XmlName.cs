@@ -6,5 +6,10 @@ namespace Morph.CSContracts.DataConnectors
         /// The element name under which an action keeps its data connector definition.
         /// </summary>
         public const string DataConnectorProperty = "DataConnector";
+
+        /// <summary>
+        /// The property name a data connector definition's validation messages give.
+        /// </summary>
+        public const string FancyParameterName = "Data connector";
     }
 }

@@ -17,7 +17,7 @@ namespace Morph.CSContracts.Actions
     [ActionCategory("Import", new[] { "App/Cloud" })]
     [UiOwner(CodeOwners.DorneFen)]
     [LogicOwner(CodeOwners.DorneFen)]
-    public class ImportServiceNowAction : ActionBase, IActionWithDataConnector<ServiceNowDataConnector>,
+    public partial class ImportServiceNowAction : ActionBase, IActionWithDataConnector<ServiceNowDataConnector>,
         IActionWithDataConnector, IActionWithCommands
     {
         #region Private fields

@@ -20,7 +20,7 @@ namespace Morph.CSContracts.Commands
     [ActionCapabilityAttribute(ActionCapability.ListFields)]
     public class ImportServiceNowCommandTableFields : ImportServiceNowCommandBase
     {
-        TypifiedText m_tableName = new TypifiedText(Core.Datasets.TypifiedTextType.Text);
+        TypifiedText m_tableName = new TypifiedText(TypifiedTextType.Text);
 
         public ImportServiceNowCommandTableFields(ImportServiceNowAction action) : base(action) { }
 
