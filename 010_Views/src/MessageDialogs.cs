@@ -1,6 +1,5 @@
 using Views;
 using Morph.CSContracts.Util;
-using Morph.Wpf.Common.Properties;
 using Morph.Wpf.Common.Utils;
 using Serilog;
 using System;
