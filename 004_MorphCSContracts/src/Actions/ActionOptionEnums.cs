@@ -204,7 +204,8 @@ namespace Morph.CSContracts
     }
     public enum ImportPlainTextMode
     {
-        [Description("Rows")] Rows
+        [Description("Rows")] Rows,
+        [Description("Single value")] LoadSingleValueFromFile
     }
     public enum ImportQvdMode
     {

@@ -119,9 +119,9 @@ public class JsonConstructDriver
 
     void _CheckInvalidInput()
     {
-        // Only OneObjectPerRow needs a target name; ArrayPerColumn names each output column after
+        // Only ObjectPerRowArrayFromObjects needs a target name; ArrayPerColumn names each output column after
         // its source column.
-        if (Mode == ConstructJsonMode.OneObjectPerRow && string.IsNullOrEmpty(ColumnName))
+        if (Mode == ConstructJsonMode.ObjectPerRowArrayFromObjects && string.IsNullOrEmpty(ColumnName))
         {
             throw new Exception("Column name is empty");
         }
@@ -156,7 +156,7 @@ public class JsonConstructDriver
                 ValueFields = keepFields,
                 IsDateFlags = keepFieldsToDate
             };
-            if (Mode == ConstructJsonMode.OneObjectPerRow)
+            if (Mode == ConstructJsonMode.ObjectPerRowArrayFromObjects)
                 return _FlatVsGroupCase(state, rows, preview);
             if (Mode == ConstructJsonMode.ArrayPerColumn)
                 return _GroupVsGroupCase(state, rows, preview);
@@ -164,7 +164,7 @@ public class JsonConstructDriver
             throw new UnsupportedEnumValueException(Mode);
         }
 
-        if (Mode == ConstructJsonMode.OneObjectPerRow)
+        if (Mode == ConstructJsonMode.ObjectPerRowArrayFromObjects)
             return _FlatVsFlatCase(rows, preview);
         if (Mode == ConstructJsonMode.ArrayPerColumn)
             return _GroupVsFlatCase(rows, preview);

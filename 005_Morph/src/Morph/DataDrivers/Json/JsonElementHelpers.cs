@@ -291,7 +291,7 @@ public class JsonElementWriter : IDisposable
     var isWrote = false;
     // Text that looks like an object or array is embedded as JSON; if it fails to parse, the
     // exception is swallowed and it is written as a plain string.
-    if (JsonHelper.isLooksLikeJsonContainer(s))
+    if (JsonHelper.isJsonContainer(s))
     {
       try
       {

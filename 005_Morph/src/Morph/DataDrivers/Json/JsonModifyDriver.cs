@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers.Json.Metadata;
 using Morph.DataServices;
 using Morph.FSContracts;
 using Newtonsoft.Json.Linq;

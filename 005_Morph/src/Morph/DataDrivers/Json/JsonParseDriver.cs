@@ -8,7 +8,6 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Json.JsonPath;
-using Morph.DataDrivers.Json.Metadata;
 using Morph.DataServices;
 using Morph.FSContracts;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using System.Text;
 using Morph.CSContracts;
-using Morph.CSContracts.Misc;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Parameters;

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Morph.CSContracts;
-using Morph.CSContracts.Misc;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;

@@ -2,6 +2,7 @@ using System.Text;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common;
 using Morph.DataServices.Aux.Containers;
@@ -48,10 +49,10 @@ public class PlainTextImportDriver
 				protoColumn.Add(value);
 				break;
 			}
-			case ImportPlainTextMode.ReadLineByLine:
+			case ImportPlainTextMode.Rows:
 			{
 				string text;
-				while ((text = lineReader.ReadLineWords(0)) != null)
+				while ((text = lineReader.ReadLine(0)) != null)
 				{
 					protoColumn.Add(text);
 				}
