@@ -53,6 +53,18 @@ namespace Morph.CSContracts
         /// MHTML
         ///</summary>
         [Description("MHTML")]
-        Mhtml
+        Mhtml,
+
+        ///<summary>
+        /// HTML
+        ///</summary>
+        [Description("HTML")]
+        Html,
+
+        ///<summary>
+        /// Image
+        ///</summary>
+        [Description("Image")]
+        Image
     }
 }

@@ -31,6 +31,10 @@ namespace Morph.CSContracts
         /// No type set (the parameter editor's empty state; an action reading it falls back to Text)
         ///</summary>
         None,
+        ///<summary>
+        /// A column of the input dataset, read row by row
+        ///</summary>
+        Column,
         // The name the database readers use for a table name given as plain text
         Table = Text
     }

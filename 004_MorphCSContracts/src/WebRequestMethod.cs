@@ -25,5 +25,9 @@ namespace Morph.CSContracts
         Trace = 7,
         [Description("PATCH")]
         Patch = 8,
+        [Description("MERGE")]
+        Merge = 9,
+        [Description("COPY")]
+        Copy = 10,
     }
 }

@@ -17,5 +17,20 @@ namespace Morph.CSContracts.Util
             value = DateTime.FromOADate((double)number);
             return true;
         }
+
+        /// <summary>
+        /// The date the numeric text of an OLE Automation date stands for (see ParseOADateNullable); false, and
+        /// the date left as it was, for a text that is no number in the date range.
+        /// </summary>
+        public static bool TryParseOADate(string text, ref DateTime value)
+        {
+            DateTime? date = ParseOADateNullable(text);
+            if (date == null)
+            {
+                return false;
+            }
+            value = date.Value;
+            return true;
+        }
     }
 }

@@ -11,6 +11,8 @@ namespace Morph.DataDrivers.PowerBi
         Double,
         Int64,
         Decimal,
+        Date,
+        Unknown,
         DateTime = Datetime // the spelling most readers use
     }
 }

@@ -191,7 +191,7 @@ namespace Morph.DataDrivers.WebRequests
                     if (string.IsNullOrWhiteSpace(folderPath))
                         folderPath = ".";
 
-                    folderPath = ContractsUtil.GetReallyFullPath(folderPath, projectFilePath);
+                    folderPath = ContractsUtil.GetFullPath(folderPath, projectFilePath);
 
                     if (saveToFile.UseAutomaticFileNameGeneration)
                         return new WebResponseModeSet.SaveToFile(

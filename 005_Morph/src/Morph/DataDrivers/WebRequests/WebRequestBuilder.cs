@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.WebRequests
             var url = webRequestAction.Path.GetTextValue(parameterCollection, metaDataset);
             // Only custom text gets parameters inserted, and sensitive ones are included. Other
             // path types are used as GetTextValue returns them.
-            if (webRequestAction.Path.Type == TypifiedTextType.CustomText)
+            if (webRequestAction.Path.Type == TypifiedTextType.Text)
             {
                 url = parameterCollection.InsertInText(url, includeSensitiveParameters: true);
             }
@@ -75,7 +75,7 @@ namespace Morph.DataDrivers.WebRequests
             var parameterCollection = importWebApiAction.Module.Parameters;
 
             var url = importWebApiAction.Path.GetTextValue(parameterCollection, metaDataset);
-            if (importWebApiAction.Path.Type == TypifiedTextType.CustomText)
+            if (importWebApiAction.Path.Type == TypifiedTextType.Text)
             {
                 url = parameterCollection.InsertInText(url, includeSensitiveParameters: true);
             }

@@ -331,23 +331,23 @@ public class WebRequestInternalBuilder
     {
         switch (method)
         {
-            case WebRequestMethod.DELETE:
+            case WebRequestMethod.Delete:
                 return HttpMethod.Delete;
-            case WebRequestMethod.GET:
+            case WebRequestMethod.Get:
                 return HttpMethod.Get;
-            case WebRequestMethod.HEAD:
+            case WebRequestMethod.Head:
                 return HttpMethod.Head;
-            case WebRequestMethod.OPTIONS:
+            case WebRequestMethod.Options:
                 return HttpMethod.Options;
-            case WebRequestMethod.MERGE:
+            case WebRequestMethod.Merge:
                 return new HttpMethod("MERGE");
-            case WebRequestMethod.POST:
+            case WebRequestMethod.Post:
                 return HttpMethod.Post;
-            case WebRequestMethod.PUT:
+            case WebRequestMethod.Put:
                 return HttpMethod.Put;
-            case WebRequestMethod.COPY:
+            case WebRequestMethod.Copy:
                 return new HttpMethod("COPY");
-            case WebRequestMethod.PATCH:
+            case WebRequestMethod.Patch:
                 return new HttpMethod("PATCH");
             default:
                 throw new NotSupportedException();
@@ -372,7 +372,7 @@ public class WebRequestInternalBuilder
         // The API key comes first, so a connector or request parameter with the same name is added
         // after it; whether that duplicates or replaces it depends on UrlParametersDictionary.
         if (webLocation.AuthenticationType == WebLocationAuthenticationType.ApiKey &&
-            webLocation.ApiKeyPlacement == WebLocationApiKeyPlacement.Query)
+            webLocation.ApiKeyPlacement == WebLocationApiKeyPlacement.Parameter)
         {
             urlParameters.Add(webLocation.ApiKeyParameterName, webLocation.ApiKey);
         }
@@ -384,7 +384,7 @@ public class WebRequestInternalBuilder
         }
 
         // 2. request's URL parameters
-        urlParameters.Merge(requestUrlParameters);
+        urlParameters.CopyFrom(requestUrlParameters);
         return urlParameters;
     }
 

@@ -44,4 +44,17 @@ public abstract class PowerBiBaseClient : BaseJsonApiClient
         base.BeforeRequestConstructed(urlParameters, headerParameters);
         headerParameters["Authorization"] = "Bearer " + tokenProvider();
     }
+
+    /// <summary>
+    /// A path written with a leading "/" (the dataflow paths, "/groups/...") is taken below the client's base
+    /// address: resolved as it stands, it would replace the base path ("v1.0/myorg/") with the server root.
+    /// </summary>
+    protected override HttpRequestMessage BuildHttpRequest(HttpMethod httpMethod, string path, HttpContent httpContent, IDictionary<string, string> urlParameters, IDictionary<string, string> headerParameters)
+    {
+        if (UriKind == UriKind.Relative && path != null && path.StartsWith("/", StringComparison.Ordinal))
+        {
+            path = path.TrimStart('/');
+        }
+        return base.BuildHttpRequest(httpMethod, path, httpContent, urlParameters, headerParameters);
+    }
 }

@@ -12,7 +12,7 @@ public sealed class PowerBiClient : IDisposable
     /// <summary>Base address of the Power BI REST API; the report, dashboard and group paths start below it.</summary>
     public const string ApiBaseUrl = "https://api.powerbi.com/v1.0/";
 
-    /// <summary>Base address of the signed-in user's resources; the dataset paths start below it.</summary>
+    /// <summary>Base address of the signed-in user's resources; the dataset and dataflow paths start below it.</summary>
     public const string MyOrgApiBaseUrl = "https://api.powerbi.com/v1.0/myorg/";
 
     private string accessToken;
@@ -33,7 +33,7 @@ public sealed class PowerBiClient : IDisposable
         PowerBiBaseClient.AccessTokenProvider tokenProvider = () => this.accessToken;
         GroupClient = new PowerBiGroupClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
         DashboardClient = new PowerBiDashboardClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
-        DataflowClient = new PowerBiDataflowClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
+        DataflowClient = new PowerBiDataflowClient(CreateHttpClient(MyOrgApiBaseUrl, timeout), tokenProvider);
         ReportClient = new PowerBiReportClient(CreateHttpClient(ApiBaseUrl, timeout), tokenProvider);
         DatasetClient = new PowerBiDatasetClient(CreateHttpClient(MyOrgApiBaseUrl, timeout), tokenProvider);
     }

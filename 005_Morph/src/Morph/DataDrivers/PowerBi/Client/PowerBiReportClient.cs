@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.PowerBi.Client.Dto;
 using Morph.DataDrivers.PowerBi.Requests;
@@ -247,10 +248,10 @@ public sealed class PowerBiReportClient(HttpClient httpClient, PowerBiBaseClient
     {
         return columnType switch
         {
-            PowerBiColumnType.Number => BuildNumericFilterValue(value),
+            PowerBiColumnType.Double => BuildNumericFilterValue(value),
             PowerBiColumnType.Boolean => BuildNumericFilterValue(value),
             PowerBiColumnType.Date => BuildNumericFilterValue(value),
-            PowerBiColumnType.Text => BuildTextFilterValue(value),
+            PowerBiColumnType.String => BuildTextFilterValue(value),
             PowerBiColumnType.DateTime => BuildDateTimeFilterValue(value),
             PowerBiColumnType.Unknown => throw new InvalidOperationException("Column type must be specified for Power BI report-level filters."),
             _ => throw new UnsupportedEnumValueException(columnType)

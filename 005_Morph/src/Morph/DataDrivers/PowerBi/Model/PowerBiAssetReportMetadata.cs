@@ -27,7 +27,7 @@ namespace Morph.DataDrivers.PowerBi.Model
 			// Only the PowerBIReport type is marked as supporting URL filters; any other report
 			// type gets false.
 			this.SupportsFiltersInUrl = dto.ReportType == ReportType.PowerBIReport;
-			this.PowerBiReportType = dto.ReportType;
+			this.PowerBiReportType = dto.ReportType == ReportType.PowerBIReport ? PowerBiReportType.PowerBiReport : PowerBiReportType.PaginatedReport;
 		}
 
 		public string Id
