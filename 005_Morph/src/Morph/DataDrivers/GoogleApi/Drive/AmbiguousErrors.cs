@@ -5,7 +5,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive
     /// <summary>
     /// A file could not be identified due to more than one matching file.
     /// </summary>
-    public class AmbiguousFile : Exception
+    public partial class AmbiguousFile : Exception
     {
         /// <summary>
         /// Thrown when a path resolves to several files. The message names the full path so the

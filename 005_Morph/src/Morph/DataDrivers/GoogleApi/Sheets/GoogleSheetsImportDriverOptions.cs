@@ -33,7 +33,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
             options.ColumnsDontHaveHeaders = false;
             options.LoadAllColumns = true;
             options.ColumnNames = null;
-            options.FloatingPointConversionErrorOption = FloatingPointConversionErrorOption.Fail;
+            options.FloatingPointConversionErrorOption = FloatingPointConversionErrorOption.ProduceError;
             options.OffsetRange = true;
             return options;
         }
