@@ -30,7 +30,7 @@ sealed class XmlResultReader
 		// A relation that exists but has no stored document is treated as a system failure, not as
 		// an empty result.
 		if (document == null)
-			throw new Morph.CSContracts.SystemFailureException(StringResolver.Lookup(-1523360309) + relation.GetRelationId() +
+			throw new Morph.CSContracts.Exceptions.SystemFailureException(StringResolver.Lookup(-1523360309) + relation.GetRelationId() +
 			                                                   StringResolver.Lookup(-1523360332) + catalog.Name +
 			                                                   StringResolver.Lookup(-1523360356));
 		return document;

@@ -82,7 +82,7 @@ namespace Morph.DataDrivers.SharePoint
             
             if (args.WebRequestExecutor == null)
             {
-                throw new Morph.CSContracts.SystemFailureException("WebRequestExecutor is null");
+                throw new Morph.CSContracts.Exceptions.SystemFailureException("WebRequestExecutor is null");
             }
 
             var webRequest = args.WebRequestExecutor.WebRequest;
@@ -92,7 +92,7 @@ namespace Morph.DataDrivers.SharePoint
             // the wrong request.
             if (httpWebRequest != null && !httpWebRequest.HaveResponse)
             {
-                throw new Morph.CSContracts.SystemFailureException("Cannot execute a request when there's another one is pending");
+                throw new Morph.CSContracts.Exceptions.SystemFailureException("Cannot execute a request when there's another one is pending");
             }
             httpWebRequest = webRequest;
             

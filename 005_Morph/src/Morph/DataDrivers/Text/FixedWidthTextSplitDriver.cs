@@ -77,7 +77,7 @@ namespace Morph.DataDrivers.Text
         {
             if (maxRowsToParse < 0)
             {
-                throw new Morph.CSContracts.SystemFailureException($"The specified maximum number of rows to parse {maxRowsToParse} cannot be a negative number.");
+                throw new Morph.CSContracts.Exceptions.SystemFailureException($"The specified maximum number of rows to parse {maxRowsToParse} cannot be a negative number.");
             }
 
             CancellationToken.ThrowIfCancellationRequested();
