@@ -1,5 +1,6 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using System.Xml.Linq;
 
 namespace Morph.CSContracts.Util
@@ -69,9 +70,16 @@ namespace Morph.CSContracts.Util
 
         /// <summary>
         /// With makeTrim set, the value is returned without leading and trailing white space.
+        /// With sourceCaseCanVary set, the attribute is found by its name ignoring case ("type" for "Type").
         /// </summary>
-        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool makeTrim = false)
+        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool makeTrim = false, bool sourceCaseCanVary = false)
         {
+            if (sourceCaseCanVary && el.Attribute(attributeName) == null)
+            {
+                var attribute = el.Attributes().FirstOrDefault(a => string.Equals(a.Name.LocalName, attributeName, StringComparison.OrdinalIgnoreCase));
+                if (attribute != null)
+                    attributeName = attribute.Name.LocalName;
+            }
             string value = XmlUtil.GetXAttributeValue(el, attributeName, returnEmptyStringIfNotFound, decode);
             return makeTrim ? value?.Trim() : value;
         }
