@@ -25,7 +25,7 @@ public static class SystemMappedNetworkDriveDtoBuilder
 
         return new SystemMappedNetworkDriveDto()
         {
-            DriveName = model.DriveName,
+            DriveName = model.Drive,
             ResourceUnc = model.ResourceUnc
         };
     }
