@@ -96,68 +96,6 @@ internal sealed class TableWorkspaceAction : WorkAreaAction
     }
 }
 /// <summary>
-/// Event data carrying a message and a proceed flag; the flag starts as true, so handlers have to
-/// clear it to stop.
-/// </summary>
-public sealed class MessageEventArgs2 : EventArgs
-{
-    private string _parameterName = string.Empty;
-    private bool _parameterScrambleContent = true;
-    public MessageEventArgs2()
-    {
-    }
-    public MessageEventArgs2(string parameterName)
-    {
-        SetMessage(parameterName);
-    }
-    public string GetMessage()
-    {
-        return _parameterName;
-    }
-    public void SetMessage(string value)
-    {
-        _parameterName = value;
-    }
-    public bool GetProceed()
-    {
-        return _parameterScrambleContent;
-    }
-    public void SetProceed(bool value)
-    {
-        _parameterScrambleContent = value;
-    }
-}
-public sealed class ExceptionEventArgs2 : EventArgs
-{
-    private Exception _controlledException;
-    private string _currentActionOutput = string.Empty;
-    /// <summary>
-    /// When no details are passed, the details become null rather than keeping the empty-string
-    /// default.
-    /// </summary>
-    public ExceptionEventArgs2(Exception controlledException, string currentActionOutput = null)
-    {
-        SetException(controlledException);
-        SetDetails(currentActionOutput);
-    }
-    public Exception GetException()
-    {
-        return _controlledException;
-    }
-    public void SetException(Exception value)
-    {
-        _controlledException = value;
-    }
-    public string GetDetails()
-    {
-        return _currentActionOutput;
-    }
-    public void SetDetails(string value)
-    {
-        _currentActionOutput = value;
-    }
-}
-/// <summary>
 /// Base for connector pages that hold one command; the action and first input are null when the
 /// command is null.
 /// </summary>
