@@ -182,9 +182,9 @@ internal sealed class EmailFetchContext : global::System.IEquatable<EmailFetchCo
         // instead of picking a default.
         switch (failureOption)
         {
-            case global::Morph.CSContracts.EmailCommandFailureOption.HaltSequence: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.HaltSequence; break;
-            case global::Morph.CSContracts.EmailCommandFailureOption.WarnAndContinue: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.WarnAndContinue; break;
-            case global::Morph.CSContracts.EmailCommandFailureOption.Ignore: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.Ignore; break;
+            case global::Morph.CSContracts.EmailCommandFailureOption.Fail: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.Fail; break;
+            case global::Morph.CSContracts.EmailCommandFailureOption.Warn: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.Warn; break;
+            case global::Morph.CSContracts.EmailCommandFailureOption.AddColumnWithResult: failureHandling = global::Morph.Engine.Email.MessageFailureHandling.Result; break;
             default: throw new global::Morph.CSContracts.UnsupportedEnumValueException(failureOption);
         }
 

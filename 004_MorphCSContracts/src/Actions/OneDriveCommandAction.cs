@@ -63,7 +63,7 @@ namespace Morph.CSContracts.Actions
 
 		public void SetDataConnectorReference(string name, bool isShared)
 		{
-			DataConnectorUtil.SetSpecificConnectorReference(DataConnectorDefinition, name, isShared);
+			DataConnectorDefinition.SetReference(name, isShared);
 		}
 
 		private OneDriveCommandBase command;

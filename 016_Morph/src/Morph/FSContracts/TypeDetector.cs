@@ -7,7 +7,7 @@ using Microsoft.FSharp.Core;
 using Morph.DataServices;
 
 [CompilationMapping(SourceConstructFlags.Module)]
-public static class TypeDetector
+public static partial class TypeDetector
 {
 	public static ColumnFormat SuggestNumberFormat(Field field)
 	{
