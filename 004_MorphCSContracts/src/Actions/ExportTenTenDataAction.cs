@@ -123,7 +123,7 @@ namespace Morph.CSContracts.Actions
                 {
                     // An explicit connector is shown by its name; any other kind names a
                     // parameter, so it is formatted as a parameter name.
-                    var connectorName = DataConnectorDefinition.Type == DataConnectorDefinitionType.Explicit
+                    var connectorName = DataConnectorDefinition.Type == DataConnectorDefinitionType.List
                     ? DataConnectorDefinition.Name
                     : ContractsUtil.ParameterName(DataConnectorDefinition.Name);
                     return new InputOutputDescription("from data connector {0}", connectorName);
