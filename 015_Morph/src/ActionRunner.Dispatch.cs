@@ -2,7 +2,8 @@
 // Each action kind goes to the function of 015 that takes it (with the evaluation context) and
 // gives its result; a task is awaited and every result goes through RunActionWithContext. Where
 // two copies of a runner stand in 015, the one in the build, else the one outside
-// Morph/Engine/, is called. An action kind with no runner here ends in ThrowUnsupported.
+// Morph/Engine/, is called. An action kind with no runner here ends in ThrowUnsupported; the arms
+// whose runner is not in the build yet are listed at the end of the file.
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
@@ -27,31 +28,6 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::CallActionHelpers.RunCallWithTableAsTask(new CheckModelTask(RunContext), Context, callWithTableAction));
         }
-        if (Action is global::Morph.CSContracts.Actions.IterateAction iterateAction)
-        {
-            return AwaitResult(global::Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, iterateAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IterateTableAction iterateTableAction)
-        {
-            return AwaitResult(global::Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, iterateTableAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IterateColumnAction iterateColumnAction)
-        {
-            return AwaitResult(global::Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, iterateColumnAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RepeatAction repeatAction)
-        {
-            return AwaitResult(global::Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, repeatAction));
-        }
-        // Actions that report a status pass it to the session.
-        if (Action is global::Morph.CSContracts.Actions.StatusAction statusAction)
-        {
-            return Finish(global::Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), statusAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RetrieveCatalogItemAction retrieveAction)
-        {
-            return AwaitResult(global::CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), retrieveAction));
-        }
         // A breakpoint is handed to the session and passes its input through.
         if (Action is global::Morph.CSContracts.Actions.BreakpointAction breakpointAction)
         {
@@ -72,169 +48,17 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(RunContext.GetFieldsOr(new FillRightFieldsFunc(Context), fillRightAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.AddColumnsAction addColumnsAction)
-        {
-            return Finish(global::ColumnActions.ApplyAddColumns(Context, addColumnsAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
-        {
-            return Finish(global::ActionHelpers.ExecuteAggregate(Context, aggregateAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.AirtableCommandAction airtableCommandAction)
-        {
-            return AwaitResult(global::AirtableActionRunner.RunAirtableCommandAsync(Context, airtableCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.AmazonCommandAction amazonCommandAction)
-        {
-            return Finish(FieldsResult(global::ActionCommandDispatcher.RunAmazonCommand(Context, amazonCommandAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.AnonymizeHashAction anonymizeHashAction)
-        {
-            return Finish(global::CellHashing.ExecuteAnonymizeHash(Context, anonymizeHashAction));
-        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.BulkExportDbAction bulkExportDbAction)
-        {
-            return AwaitResult(global::Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, bulkExportDbAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.CatalogCommandAction catalogCommandAction)
-        {
-            return AwaitResult(global::CatalogCommandRunner.RunCatalogCommandAsync(Context, catalogCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
-        {
-            return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction)
-        {
-            return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
-        {
-            return Finish(global::HttpResponseRecordBuilder.BuildResponseResult(Context, constructHttpResponseAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ConstructJsonAction constructJsonAction)
-        {
-            return Finish(FieldsResult(global::JsonXmlActions.ConstructJson(Context, constructJsonAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.CreateListAction createListAction)
-        {
-            return Finish(FieldsResult(global::CreateListBuilder.CreateList(Context, createListAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.CrossMergeAction crossMergeAction)
         {
             return Finish(FieldsResult(global::FieldOps.CrossMergeFields(Context, crossMergeAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsAction deleteDbRowsAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.ExportDb.onDeleteDbRows(Context, deleteDbRowsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsByKeysAction deleteDbRowsByKeysAction)
-        {
-            return AwaitResult(global::Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, deleteDbRowsByKeysAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
-        {
-            return Finish(global::DeriveTableActionRunner.Run(Context, deriveTableAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.DownloadFileAction downloadFileAction)
-        {
-            return Finish(global::ActionRunners3.DownloadFile(Context, downloadFileAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.DropboxCommandAction dropboxCommandAction)
-        {
-            return AwaitResult(global::DropboxCommandRunner.RunCommandAsync(Context, dropboxCommandAction));
-        }
         if (Action is global::Morph.CSContracts.Actions.EitherTableAction eitherTableAction)
         {
             return Finish(FieldsResult(global::PrimaryFieldSelector.ChoosePrimaryFields(eitherTableAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.EnumerateGroupsAction enumerateGroupsAction)
-        {
-            return Finish(FieldsResult(global::ActionColumnBuilder.BuildGroupFields(Context, enumerateGroupsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.EnumerateRowsAction enumerateRowsAction)
-        {
-            return Finish(FieldsResult(global::ActionColumnBuilder.BuildRepeatFields(Context, enumerateRowsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExcelCommandAction excelCommandAction)
-        {
-            return Finish(global::Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, excelCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExclusiveAccessAction exclusiveAccessAction)
-        {
-            return AwaitResult(global::ExclusiveAccessActions.RunExclusiveAccess(Context, exclusiveAccessAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportAirtableAction exportAirtableAction)
-        {
-            return AwaitResult(global::AirtableActionRunner.RunExportAirtableAsync(Context, exportAirtableAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
-        {
-            return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportDatasetAction exportDatasetAction)
-        {
-            return Finish(global::ExportActions.ExportDataset(Context, exportDatasetAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportDbAction exportDbAction)
-        {
-            return AwaitResult(global::Morph.Engine.ExportDb.exportDbCSharpTask(Context, exportDbAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportDelimitedTextAction exportDelimitedTextAction)
-        {
-            return Finish(FieldsResult(global::ExportActions.ExportDelimitedText(Context, exportDelimitedTextAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportExcelAction exportExcelAction)
-        {
-            return Finish(global::ExportActions.ExportExcel(Context, exportExcelAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportPlainTextAction exportPlainTextAction)
-        {
-            return Finish(FieldsResult(global::ExportActions.ExportPlainText(Context, exportPlainTextAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportQlikViewAction exportQlikViewAction)
-        {
-            return Finish(FieldsResult(global::ExportActions.ExportQlikView(Context, exportQlikViewAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportSalesforceAction exportSalesforceAction)
-        {
-            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, exportSalesforceAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportTableauAction exportTableauAction)
-        {
-            return AwaitResult(global::ExportActions.ExportTableauAsync(Context, exportTableauAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExportXmlAction exportXmlAction)
-        {
-            return Finish(FieldsResult(global::ExportActions.ExportXml(Context, exportXmlAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExpressionFilterAction expressionFilterAction)
-        {
-            return Finish(global::Morph.Engine.ExpressionFilter.RunFilterAction(Context, expressionFilterAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ExtractJsonPropertiesAction extractJsonPropertiesAction)
-        {
-            return Finish(FieldsResult(global::JsonXmlActions.ExtractJsonProperties(Context, extractJsonPropertiesAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.FetchEmailAction fetchEmailAction)
-        {
-            return AwaitResult(global::AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, fetchEmailAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.FileCommandAction fileCommandAction)
-        {
-            return AwaitResult(global::FileOperations.ExecuteFileCommandAsync(Context, fileCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.FileSplitterAction fileSplitterAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.ImportFile.Import(Context, fileSplitterAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.FileTransferAction fileTransferAction)
-        {
-            return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
         }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
@@ -248,401 +72,41 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::MinMaxFilter.ApplyMinMaxFilter(Context, filterMinMaxAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.GenerateDocumentationAction generateDocumentationAction)
-        {
-            return Finish(FieldsResult(global::DocumentationActions.GenerateDocumentation(Context, generateDocumentationAction)));
-        }
         if (Action is global::Morph.CSContracts.Actions.GenerateTextAction generateTextAction)
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.GenerateUidsAction generateUidsAction)
-        {
-            return Finish(FieldsResult(global::ActionColumnBuilder.BuildUidFields(Context, generateUidsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.GoogleDriveCommandAction googleDriveCommandAction)
-        {
-            return Finish(FieldsResult(global::ActionCommandDispatcher.RunGoogleDriveCommand(Context, googleDriveCommandAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.GroupAction groupAction)
-        {
-            return Finish(global::GroupActionLowering.ApplyGroupAction(Context, groupAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.HaltAction haltAction)
-        {
-            return Finish(global::HaltActionHandler.ExecuteHaltAction(Context, haltAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.HierarchyPathAction hierarchyPathAction)
-        {
-            return Finish(global::HierarchyPathBuilder.BuildHierarchyColumn(Context, hierarchyPathAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportAirtableAction importAirtableAction)
-        {
-            return AwaitResult(global::AirtableActionRunner.RunImportAirtableAsync(Context, importAirtableAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportApacheParquetAction importApacheParquetAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteParquetImport(Context, importApacheParquetAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportDatasetAction importDatasetAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteDatasetImport(Context, importDatasetAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportDelimitedTextAction importDelimitedTextAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportExcelAction importExcelAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteExcelImport(Context, importExcelAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportFixedWidthTextAction importFixedWidthTextAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteFixedWidthTextImport(Context, importFixedWidthTextAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportGoogleAnalyticsAction importGoogleAnalyticsAction)
-        {
-            return AwaitResult(global::GoogleAnalyticsImport.RunImportAsync(Context, importGoogleAnalyticsAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportGoogleSheetsAction importGoogleSheetsAction)
-        {
-            return AwaitResult(global::GoogleSheetsImportFlow.RunImportAsTask(Context, importGoogleSheetsAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportJsonAction importJsonAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteJsonImport(Context, importJsonAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportMicrosoftDataverseAction importMicrosoftDataverseAction)
-        {
-            return AwaitResult(global::DataverseImportActions.ExecuteAsync(Context, importMicrosoftDataverseAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportODataAction importODataAction)
-        {
-            return AwaitResult(global::ImportODataActions.ExecuteAsync(Context, importODataAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportPipedriveAction importPipedriveAction)
-        {
-            return AwaitResult(global::PipedriveImportRunner.RunImportAsync(Context, importPipedriveAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportPlainTextAction importPlainTextAction)
-        {
-            return Finish(global::ImportHelpers.ExecutePlainTextImport(Context, importPlainTextAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportQlikViewAction importQlikViewAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteQlikViewImport(Context, importQlikViewAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportSalesforceAction importSalesforceAction)
-        {
-            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, importSalesforceAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportSasAction importSasAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteSasImport(Context, importSasAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportSharePointListAction importSharePointListAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.SharePoint.importList(Context, importSharePointListAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportSpssAction importSpssAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteSpssImport(Context, importSpssAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportSqlAction importSqlAction)
-        {
-            return Finish(global::DbImportActions.ImportFromSql(Context, importSqlAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportWebApiAction importWebApiAction)
-        {
-            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, importWebApiAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ImportXmlAction importXmlAction)
-        {
-            return Finish(global::ImportHelpers.ExecuteXmlImport(Context, importXmlAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IncomingHttpRequestAction incomingHttpRequestAction)
-        {
-            return AwaitResult(global::Morph.Engine.IncomingHTTPRequest.Run(Context, incomingHttpRequestAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IncomingWebhooksAction incomingWebhooksAction)
-        {
-            return AwaitResult(global::WebhookMessageBuilder.GetWebhookMessagesAsync(Context, incomingWebhooksAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.InputAction inputAction)
-        {
-            return Finish(FieldsResult(global::ColumnFieldCopier.CopyInputFields(Context, inputAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IntervalMergeAction intervalMergeAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
-        {
-            return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IterateProgramAction iterateProgramAction)
-        {
-            return Finish(global::Morph.Engine.ExternalProgram.executeIteratedProgram(Context, iterateProgramAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.IterateWebRequestAction iterateWebRequestAction)
-        {
-            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, iterateWebRequestAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.KeepDuplicatesAction keepDuplicatesAction)
-        {
-            return Finish(FieldsResult(global::KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, keepDuplicatesAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.KeepRemoveColumnsAction keepRemoveColumnsAction)
-        {
-            return Finish(FieldsResult(global::ColumnFilters.FilterColumns(keepRemoveColumnsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.LabelColumnsAction labelColumnsAction)
-        {
-            return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.LookupAction lookupAction)
-        {
-            return Finish(global::LookupColumnBuilder.ExecuteLookup(Context, lookupAction));
         }
         if (Action is global::Morph.CSContracts.Actions.LookupRenameAction lookupRenameAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Rename.renameColumns(lookupRenameAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.LookupReplaceAction lookupReplaceAction)
-        {
-            return Finish(global::LookupReplaceOperations.ExecuteLookupReplace(Context, lookupReplaceAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.MassReplaceAction massReplaceAction)
-        {
-            return Finish(FieldsResult(global::MassReplaceHelper.ApplyMassReplace(Context, massReplaceAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.MatchAction matchAction)
-        {
-            return Finish(global::MatchFunctions.ExecuteMatch(Context, matchAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.MergeAction mergeAction)
-        {
-            return Finish(global::MergeActionRunner.RunMerge(Context, mergeAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.MetadataAction metadataAction)
-        {
-            return Finish(FieldsResult(global::MetadataFieldBuilder.BuildMetadataFields(Context, metadataAction)));
-        }
         if (Action is global::Morph.CSContracts.Actions.ModifyColumnNamesAction modifyColumnNamesAction)
         {
             return Finish(FieldsResult(global::ColumnRenamer.ModifyColumnNames(modifyColumnNamesAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ModifyJsonAction modifyJsonAction)
-        {
-            return Finish(FieldsResult(global::JsonXmlActions.ModifyJson(Context, modifyJsonAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.MorphServerCommandAction morphServerCommandAction)
-        {
-            return Finish(FieldsResult(global::ActionCommandDispatcher.RunMorphServerCommand(Context, morphServerCommandAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.NaturalMergeAction naturalMergeAction)
-        {
-            return Finish(global::NaturalMergeActions.ApplyNaturalMerge(Context, naturalMergeAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.OneDriveCommandAction oneDriveCommandAction)
-        {
-            return AwaitResult(global::Morph.Engine.OneDrive.dvh(Context, oneDriveCommandAction));
         }
         if (Action is global::Morph.CSContracts.Actions.ParameterTableAction parameterTableAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.ParameterTable.CreateFields(Context, parameterTableAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.ParseFormSubmissionAction parseFormSubmissionAction)
-        {
-            return Finish(global::JsonXmlActions.ParseFormSubmission(Context, parseFormSubmissionAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
-        {
-            return Finish(FieldsResult(global::JsonXmlActions.ParseJson(Context, parseJsonAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ParseXmlAction parseXmlAction)
-        {
-            return Finish(global::JsonXmlActions.ParseXml(Context, parseXmlAction));
-        }
         if (Action is global::Morph.CSContracts.Actions.PeekAction peekAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Peek.Apply(Context, peekAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.PivotAction pivotAction)
-        {
-            return Finish(FieldsResult(global::PivotHelper.PivotFields(Context, pivotAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.PlaySoundAction playSoundAction)
-        {
-            return AwaitResult(global::PlaySoundActions.RunPlaySound(Context, playSoundAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ProjectMetadataAction projectMetadataAction)
-        {
-            return Finish(FieldsResult(global::ColumnBuilding.BuildMetadataFields(Context, projectMetadataAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.QlikSenseCommandAction qlikSenseCommandAction)
-        {
-            return Finish(FieldsResult(global::ActionCommandDispatcher.RunQlikSenseCommand(Context, qlikSenseCommandAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RegExpAction regExpAction)
-        {
-            return Finish(global::RegExpColumnActions.ExecuteRegExpAction(Context, regExpAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RemoveEmptyColumnsAction removeEmptyColumnsAction)
-        {
-            return Finish(FieldsResult(global::EmptyColumnChecks.FilterEmptyColumns(Context, removeEmptyColumnsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RemoveEmptyRowsAction removeEmptyRowsAction)
-        {
-            return Finish(FieldsResult(global::RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, removeEmptyRowsAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.RenameColumnsAction renameColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnRenamer.RenameColumns(renameColumnsAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.ReorderColumnsAction reorderColumnsAction)
-        {
-            return Finish(FieldsResult(global::ColumnReorder.ReorderColumns(reorderColumnsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RepeatRowsAction repeatRowsAction)
-        {
-            return Finish(FieldsResult(global::RepeatIndexing.RepeatRows(Context, repeatRowsAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.ReplaceColumnsAction replaceColumnsAction)
-        {
-            return Finish(global::ColumnActions.ApplyReplaceColumns(Context, replaceColumnsAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RollUpAction rollUpAction)
-        {
-            return Finish(global::RollUpOperations.ExecuteRollUp(Context, rollUpAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RuleAction ruleAction)
-        {
-            return Finish(global::RuleEvaluator.ApplyRuleAction(Context, ruleAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RunProgramAction runProgramAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.ExternalProgram.execute(Context, runProgramAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.RunningTotalAction runningTotalAction)
-        {
-            return Finish(FieldsResult(global::ColumnRanking.AddRunningTotalField(Context, runningTotalAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SalesforceCommandAction salesforceCommandAction)
-        {
-            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, salesforceCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SanitizeAction sanitizeAction)
-        {
-            return Finish(FieldsResult(global::TextSanitizers.SanitizeFields(Context, sanitizeAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SearchFilterAction searchFilterAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.SearchFilter.ApplyAction(Context, searchFilterAction)));
-        }
         if (Action is global::Morph.CSContracts.Actions.SelectColumnsWithLookupAction selectColumnsWithLookupAction)
         {
             return Finish(FieldsResult(global::LookupFieldSelector.SelectLookupFields(Context, selectColumnsWithLookupAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SelectDbRowsAction selectDbRowsAction)
-        {
-            return AwaitResult(global::Morph.Engine.ImportDb.Run(Context, selectDbRowsAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SelectionFilterAction selectionFilterAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.SelectionFilter.eval(Context, selectionFilterAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.SendNtfyMessageAction sendNtfyMessageAction)
-        {
-            return AwaitResult(global::NtfyActions.RunNtfyAction(Context, sendNtfyMessageAction));
-        }
         if (Action is global::Morph.CSContracts.Actions.SequenceAction sequenceAction)
         {
             return Finish(FieldsResult(global::SequenceFields.CreateSequenceField(Context, sequenceAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SharePointCommandAction sharePointCommandAction)
-        {
-            return Finish(FieldsResult(global::ActionCommandDispatcher.RunSharePointCommand(Context, sharePointCommandAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SharedMemoryAction sharedMemoryAction)
-        {
-            return AwaitResult(global::Morph.Engine.SharedMemory.Evaluate(Context, sharedMemoryAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SlidingAggregationAction slidingAggregationAction)
-        {
-            return Finish(global::SlidingAggregator.ExecuteSlidingAggregation(Context, slidingAggregationAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SortAction sortAction)
-        {
-            return Finish(FieldsResult(global::SortActionMapper.ExecuteSortAction(Context, sortAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SplitDelimitedTextAction splitDelimitedTextAction)
-        {
-            return Finish(FieldsResult(global::SplitActionFields.GetDelimitedSplitFields(Context, splitDelimitedTextAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SplitFixedWidthTextAction splitFixedWidthTextAction)
-        {
-            return Finish(FieldsResult(global::SplitActionFields.GetFixedWidthSplitFields(Context, splitFixedWidthTextAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SplitJsonArrayAction splitJsonArrayAction)
-        {
-            return Finish(FieldsResult(global::JsonXmlActions.SplitJsonArray(Context, splitJsonArrayAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SqlCommandAction sqlCommandAction)
-        {
-            return AwaitResult(global::Morph.Engine.ExportDb.sqlCommandTask(Context, sqlCommandAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.StatisticalAggregationAction statisticalAggregationAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.Statistic.StatisticalAggregation.Run(Context, statisticalAggregationAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SubfieldAction subfieldAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.Subfield.subfield(Context, subfieldAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SubtotalAction subtotalAction)
-        {
-            return Finish(FieldsResult(global::SubtotalColumns.ApplySubtotal(Context, subtotalAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.SystemInformationAction systemInformationAction)
-        {
-            return Finish(global::SystemInformationEvaluator.EvaluateSystemInformation(Context, systemInformationAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
-        {
-            return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.TestAction testAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.ImportFile.Sample(testAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.TestBAction testBAction)
-        {
-            return AwaitResult(global::TestActionHandlers.RunTestB(Context, testBAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.TrimByConditionAction trimByConditionAction)
-        {
-            return Finish(global::TrimByConditionActions.ApplyTrimByCondition(Context, trimByConditionAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.UnpivotAction unpivotAction)
-        {
-            return Finish(FieldsResult(global::UnpivotHelpers.UnpivotFields(unpivotAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.UpdateDbAction updateDbAction)
-        {
-            return AwaitResult(global::Morph.Engine.ExportDb.updateDbCSharpTask(Context, updateDbAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
-        {
-            return Finish(FieldsResult(global::UploadedFilesDataset.BuildUploadedFilesDataset(Context, uploadedFilesAction)));
-        }
-        if (Action is global::Morph.CSContracts.Actions.WaitAction waitAction)
-        {
-            return AwaitResult(global::Morph.Engine.Wait.Run(Context, waitAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.WebRequestAction webRequestAction)
-        {
-            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, webRequestAction));
         }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
@@ -664,3 +128,140 @@ internal static partial class ActionRunner
         }
     }
 }
+
+// Arms taken out until their runner (or, where marked, their action type) is in the build; until then
+// each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
+//   AddColumnsAction -> Finish(ColumnActions.ApplyAddColumns(Context, action))
+//   AggregateAction -> Finish(ActionHelpers.ExecuteAggregate(Context, action))
+//   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
+//   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
+//   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
+//   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
+//   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
+//   CleanUpAction -> Finish(FieldsResult(CleanUpEvaluator.CleanUpFields(Context, action)))
+//   ConcatenateTextAction -> Finish(Morph.Engine.Aggregate.RunConcatenateText(Context, action))
+//   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
+//   ConstructJsonAction -> Finish(FieldsResult(JsonXmlActions.ConstructJson(Context, action)))  (action type out)
+//   CreateListAction -> Finish(FieldsResult(CreateListBuilder.CreateList(Context, action)))
+//   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
+//   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
+//   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
+//   DownloadFileAction -> Finish(ActionRunners3.DownloadFile(Context, action))
+//   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
+//   EnumerateGroupsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildGroupFields(Context, action)))
+//   EnumerateRowsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildRepeatFields(Context, action)))  (action type out)
+//   ExcelCommandAction -> Finish(Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, action))
+//   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
+//   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
+//   ExportApacheParquetAction -> Finish(ExportActions.ExportParquet(Context, action))
+//   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
+//   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
+//   ExportDelimitedTextAction -> Finish(FieldsResult(ExportActions.ExportDelimitedText(Context, action)))
+//   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
+//   ExportPlainTextAction -> Finish(FieldsResult(ExportActions.ExportPlainText(Context, action)))  (action type out)
+//   ExportQlikViewAction -> Finish(FieldsResult(ExportActions.ExportQlikView(Context, action)))
+//   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
+//   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
+//   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
+//   ExpressionFilterAction -> Finish(Morph.Engine.ExpressionFilter.RunFilterAction(Context, action))
+//   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
+//   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))  (action type out)
+//   FileCommandAction -> AwaitResult(FileOperations.ExecuteFileCommandAsync(Context, action))
+//   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
+//   FileTransferAction -> AwaitResult(ActionRunners3.RunFileTransfer(Context, action))
+//   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
+//   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
+//   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
+//   GroupAction -> Finish(GroupActionLowering.ApplyGroupAction(Context, action))
+//   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
+//   HierarchyPathAction -> Finish(HierarchyPathBuilder.BuildHierarchyColumn(Context, action))
+//   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
+//   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
+//   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
+//   ImportDelimitedTextAction -> Finish(ImportHelpers.ExecuteDelimitedTextImport(Context, action))
+//   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
+//   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
+//   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
+//   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
+//   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
+//   ImportMicrosoftDataverseAction -> AwaitResult(DataverseImportActions.ExecuteAsync(Context, action))
+//   ImportODataAction -> AwaitResult(ImportODataActions.ExecuteAsync(Context, action))
+//   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
+//   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))
+//   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))  (action type out)
+//   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
+//   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))  (action type out)
+//   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
+//   ImportSpssAction -> Finish(ImportHelpers.ExecuteSpssImport(Context, action))
+//   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
+//   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
+//   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
+//   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
+//   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
+//   InputAction -> Finish(FieldsResult(ColumnFieldCopier.CopyInputFields(Context, action)))
+//   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
+//   IssueCommandAction -> AwaitResult(IssueCommandRunner.RunAsync(Context, action))
+//   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
+//   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
+//   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
+//   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
+//   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
+//   KeepDuplicatesAction -> Finish(FieldsResult(KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, action)))
+//   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
+//   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
+//   LookupAction -> Finish(LookupColumnBuilder.ExecuteLookup(Context, action))
+//   LookupReplaceAction -> Finish(LookupReplaceOperations.ExecuteLookupReplace(Context, action))
+//   MassReplaceAction -> Finish(FieldsResult(MassReplaceHelper.ApplyMassReplace(Context, action)))
+//   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
+//   MergeAction -> Finish(MergeActionRunner.RunMerge(Context, action))
+//   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
+//   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
+//   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
+//   NaturalMergeAction -> Finish(NaturalMergeActions.ApplyNaturalMerge(Context, action))
+//   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
+//   ParseFormSubmissionAction -> Finish(JsonXmlActions.ParseFormSubmission(Context, action))
+//   ParseJsonAction -> Finish(FieldsResult(JsonXmlActions.ParseJson(Context, action)))  (action type out)
+//   ParseXmlAction -> Finish(JsonXmlActions.ParseXml(Context, action))  (action type out)
+//   PivotAction -> Finish(FieldsResult(PivotHelper.PivotFields(Context, action)))
+//   PlaySoundAction -> AwaitResult(PlaySoundActions.RunPlaySound(Context, action))
+//   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
+//   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
+//   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
+//   RemoveEmptyColumnsAction -> Finish(FieldsResult(EmptyColumnChecks.FilterEmptyColumns(Context, action)))
+//   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
+//   ReorderColumnsAction -> Finish(FieldsResult(ColumnReorder.ReorderColumns(action)))
+//   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
+//   RepeatRowsAction -> Finish(FieldsResult(RepeatIndexing.RepeatRows(Context, action)))
+//   ReplaceColumnsAction -> Finish(ColumnActions.ApplyReplaceColumns(Context, action))
+//   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
+//   RollUpAction -> Finish(RollUpOperations.ExecuteRollUp(Context, action))
+//   RuleAction -> Finish(RuleEvaluator.ApplyRuleAction(Context, action))
+//   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
+//   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))
+//   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
+//   SanitizeAction -> Finish(FieldsResult(TextSanitizers.SanitizeFields(Context, action)))
+//   SearchFilterAction -> Finish(FieldsResult(Morph.Engine.SearchFilter.ApplyAction(Context, action)))
+//   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
+//   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
+//   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
+//   SharedMemoryAction -> AwaitResult(Morph.Engine.SharedMemory.Evaluate(Context, action))
+//   SlidingAggregationAction -> Finish(SlidingAggregator.ExecuteSlidingAggregation(Context, action))  (action type out)
+//   SortAction -> Finish(FieldsResult(SortActionMapper.ExecuteSortAction(Context, action)))
+//   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
+//   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
+//   SplitJsonArrayAction -> Finish(FieldsResult(JsonXmlActions.SplitJsonArray(Context, action)))
+//   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
+//   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
+//   StatusAction -> Finish(Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), action))
+//   SubfieldAction -> Finish(FieldsResult(Morph.Engine.Subfield.subfield(Context, action)))
+//   SubtotalAction -> Finish(FieldsResult(SubtotalColumns.ApplySubtotal(Context, action)))
+//   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
+//   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
+//   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
+//   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
+//   TrimByConditionAction -> Finish(TrimByConditionActions.ApplyTrimByCondition(Context, action))
+//   UnpivotAction -> Finish(FieldsResult(UnpivotHelpers.UnpivotFields(action)))
+//   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
+//   UploadedFilesAction -> Finish(FieldsResult(UploadedFilesDataset.BuildUploadedFilesDataset(Context, action)))
+//   WaitAction -> AwaitResult(Morph.Engine.Wait.Run(Context, action))
+//   WebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))

@@ -550,12 +550,12 @@ internal static partial class CallActionHelpers
       }
       Table table = this.Table.Value;
       fields = this.Action.NewFields(table.Output.Dataset.Fields);
-      // When appending, the input's fields come first and the result's fields follow. The engine
-      // settings govern how the two datasets are combined.
+      // When appending, the input's fields come first and the result's fields follow. The run's
+      // cancellation token is observed while the two datasets are combined.
       if (this.Action.AppendResultDatasetToInput)
       {
         FSharpList<Field[]> parts = FSharpList<Field[]>.Cons(this.Action.FirstInput.Dataset.Fields, FSharpList<Field[]>.Cons(fields, FSharpList<Field[]>.Empty));
-        Field[] appended = DatasetModule.appendMany(this.Context.Settings, parts);
+        Field[] appended = DatasetModule.appendMany(this.Context.CancellationToken, parts);
         return new Ply<ActionResult>(new ActionResult(appended, Array.Empty<string>(), this.Warnings, null));
       }
       // Without appending, only the callee's result fields are returned.

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts;
-using Renmerix.Engine;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts;
+using Morph.Engine;
 using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Collections;
 

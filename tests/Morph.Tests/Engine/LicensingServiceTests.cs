@@ -9,6 +9,8 @@ using Xunit;
 
 namespace Morph.Tests.Engine;
 
+// The licensing service is one per process: the tests that set it up run one after another.
+[Collection("Licensing service")]
 public class LicensingServiceTests
 {
     private static (EnvironmentInfo, LicenseResultForClients) ApplyNoLicense(EnvironmentInfo environment) =>

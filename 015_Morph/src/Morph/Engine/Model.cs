@@ -130,5 +130,52 @@ namespace Morph.Engine
         {
             ExpectedResultValue = null;
         }
+
+        /// <summary>
+        /// Sets the named parameter of this (called) model to a text, as a [Call] passes a constant. The parameter
+        /// reads the text as its kind does (IWriteableParameter.AssignText); an unknown name, a calculated
+        /// parameter or a value the parameter refuses gives the error.
+        /// </summary>
+        public FSharpResult<ParameterBase, Error> BindParameter(string name, string value)
+        {
+            return BindParameter(name, value, p => p.AssignText(value));
+        }
+
+        /// <summary>
+        /// Sets the named parameter of this (called) model to a cell, as a [Call] passes another parameter's
+        /// value or an evaluated expression (IWriteableParameter.AssignCell).
+        /// </summary>
+        public FSharpResult<ParameterBase, Error> BindParameter(string name, Cell value)
+        {
+            return BindParameter(name, value?.Content, p => p.AssignCell(value));
+        }
+
+        private FSharpResult<ParameterBase, Error> BindParameter(string name, string shown, Func<IWriteableParameter, FSharpOption<Error>> assign)
+        {
+            ParameterBase parameter = Parameters.FindByName(name);
+            if (parameter == null)
+            {
+                return FSharpResult<ParameterBase, Error>.NewError(new Error("Parameter " + name + " is not defined."));
+            }
+            if (!(parameter is IWriteableParameter writeable))
+            {
+                return FSharpResult<ParameterBase, Error>.NewError(new Error($"Cannot set parameter {name} value = {shown}."));
+            }
+            FSharpOption<Error> refused = assign(writeable);
+            return refused != null
+                ? FSharpResult<ParameterBase, Error>.NewError(refused.Value)
+                : FSharpResult<ParameterBase, Error>.NewOk(parameter);
+        }
+
+        /// <summary>
+        /// The parameters of this model as a call applies the bound ones: each model parameter, or the bound
+        /// parameter of the same name in its place.
+        /// </summary>
+        public ParameterBase[] ApplyParameters(FSharpList<ParameterBase> boundParameters)
+        {
+            return Parameters
+                .Select(p => boundParameters.FirstOrDefault(b => string.Equals(b.Name, p.Name)) ?? p)
+                .ToArray();
+        }
     }
 }

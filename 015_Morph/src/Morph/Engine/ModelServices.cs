@@ -16,7 +16,7 @@ namespace Morph.Engine
 {
     [Serializable]
     [AutoOpen]
-    public class ModelServices
+    public partial class ModelServices
     {
         public static Error[] VerifyModel(Model model)
         {
