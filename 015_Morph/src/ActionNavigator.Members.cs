@@ -1,5 +1,5 @@
 // The two names ActionRunner, DependencyAnalysis and Renmerix.Engine read the previous action by
-// (ActionNavigator is declared in ActionSandboxHelpers.cs.fs.cs): the rule stands once, in
+// (ActionNavigator is declared in ActionNavigator.cs): the rule stands once, in
 // Morph.Engine.Utils.PreviousAction.
 using Morph.CSContracts.Actions;
 

@@ -1,9 +1,3 @@
-// Pending: compiles and passes once the engine's run-session knot (43 files of 015: RunSessionFactory(.Workflows,
-// .Expected), RunSession(.Create, .Progress), RunSession2, ActionRunner(.Dispatch, .Steps, .Invoke), RunSessionSteps,
-// ActionResult, ModelServices, ModelWalker, DependencyAnalysis, ActionGraphBuilder, CallActionHelpers ...) is in the
-// build. It waits on two pieces that stand in files that cannot compile yet: the ActionNavigator module of
-// ActionSandboxHelpers.cs.fs.cs (the rest waits on 004 FetchEmailAction and 005's database drivers) and CycleDetection
-// of Renmerix.Engine.cs (its NameTables waits on MailUtilities). Tried with both in files of their own: passes.
 using System;
 using System.IO;
 using System.Threading;
