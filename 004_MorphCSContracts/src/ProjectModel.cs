@@ -124,6 +124,13 @@ namespace Morph.CSContracts
 
         public string PdfExportFileName { get; set; } = string.Empty;
 
+        /// <summary>
+        /// The version of the application that saved the project file, as read from it (empty for a project not read
+        /// from a file, or read from a file that does not tell); saving records the running application's version,
+        /// as an analysis view does.
+        /// </summary>
+        public string AppVersion { get; private set; } = string.Empty;
+
         #region Reading and saving
 
         /// <summary>
@@ -170,6 +177,7 @@ namespace Morph.CSContracts
             UseCustomFileNameForPdfExport = (bool?)data.Attribute("UseCustomFileNameForPdfExport") ?? false;
             UseExpressionForPdfExportFileName = (bool?)data.Attribute("UseExpressionForPdfExportFileName") ?? false;
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
+            AppVersion = (string)data.Attribute("AppVersion") ?? string.Empty;
 
             DataConnectors = new DataConnectorCollection(this);
             XElement connectors = data.Element("DataConnectors");
@@ -228,6 +236,7 @@ namespace Morph.CSContracts
                 new XAttribute("UseCustomFileNameForPdfExport", UseCustomFileNameForPdfExport),
                 new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
                 new XAttribute("PdfExportFileName", PdfExportFileName),
+                new XAttribute("AppVersion", AppUtil.GetApplicationVersionString()),
                 new XElement("DocumentationHeadInsertText", DocumentationHeadInsertText),
                 new XElement("DocumentationBodyInsertText", DocumentationBodyInsertText),
                 DataConnectors.Save("DataConnectors"),
