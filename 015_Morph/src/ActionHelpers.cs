@@ -60,7 +60,7 @@ static partial class ActionHelpers {
     var separator = concatenateTextColumn.Separator;
     switch (separator.SeparatorType) {
       // F# represents None as null, so this is the None case.
-      case TextSeparatorType.NoSeparator: return null;
+      case TextSeparatorType.None: return null;
       case TextSeparatorType.Custom:
         return FSharpOption<string>.Some(TextSeparator.TextSeparatorToString(separator.SeparatorType
                                         ,  separator.CustomSeparator));

@@ -132,7 +132,7 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AddColumnsAction -> Finish(ColumnActions.ApplyAddColumns(Context, action))
-//   AggregateAction -> Finish(ActionHelpers.ExecuteAggregate(Context, action))
+//   AggregateAction -> Finish(ActionHelpers.ExecuteAggregate(Context, action))  (ActionHelpers is out as a second copy: Morph.Engine.Aggregate.RunAggregate)
 //   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
 //   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))

@@ -11,6 +11,7 @@ using ColumnFormat = Morph.FSContracts.ColumnFormat;
 using Dataset = Morph.FSContracts.Dataset;
 using Field = Morph.FSContracts.Field;
 using MetaDataset = Morph.CSContracts.MetaDataset;
+using SeparatorType = Morph.CSContracts.TextSeparatorType;
 using Warning = Morph.CSContracts.Errors.Warning;
 
 namespace Morph.Engine
@@ -57,7 +58,7 @@ namespace Morph.Engine
                     // Only the Custom type carries its own text; every other type is mapped from
                     // the type alone, so the custom text is ignored there.
                     return FSharpOption<string>.Some(TextSeparator.TextSeparatorToString(separator.SeparatorType, separator.CustomSeparator));
-                case SeparatorType.None:
+                case SeparatorType.NoSeparator:
                     // No separator is encoded as a null option, which F# reads as None; this is
                     // distinct from Some of an empty string.
                     return null;
@@ -127,7 +128,7 @@ namespace Morph.Engine
                         case SeparatorType.Custom:
                             separator = Morph.FSContracts.Helper.systemfail<FSharpOption<string>>(fp.cja(-1604462929));
                             break;
-                        case SeparatorType.None:
+                        case SeparatorType.NoSeparator:
                             separator = null;
                             break;
                         default:
