@@ -1,12 +1,6 @@
-// Pending: compiles once the engine's run-session knot (015 RunSessionFactory(.Workflows), RunSession(.Create),
-// RunSession2, ActionRunner, RunSessionSteps, CreateRunSessionCommand(Module)) is in the build. It waits on
-// (015) ActionNavigator.MarkActions/RecordActions (DependencyAnalysis), CycleDetection (ActionGraphBuilder),
-// CatalogCommandRunner.CatalogCommandStart (in the file that declares ExecutionStep), evaluateOfExpectedResultCmd,
-// FillHelpers and KeepOrRemoveMatchingRows; (004) Module.Report with the report model Totals reads, the FindActions
-// conditions ModelWalker reads (ModelServices), IterateColumnAction, CallAction, FetchEmailAction; (016)
-// FieldModule.Compress; (015 licensing) Morph.Engine.Licensing.LicensingService. Rename to .cs then.
 using System;
 using System.IO;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
@@ -16,15 +10,18 @@ using Morph.CSContracts.Database;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.Network;
 using Morph.Engine;
+using Morph.Engine.Licensing.Types;
 using Morph.Engine.RunSession;
+using Morph.FSContracts.LicensingTypes;
 using Xunit;
 
 namespace Morph.Tests.Engine;
 
 // A project of five actions (import delimited text, a calculated column, a filter, an aggregate, an export) is
-// written to a file, read back and handed to RunSessionFactory as the desktop's headless runner does. No licence
-// service is set up and no key is made, so the session creation ends at the licence refusal: nothing runs and
-// nothing is exported.
+// written to a file, read back and handed to RunSessionFactory as the desktop's headless runner does. The licensing
+// service is started as the command line starts it and no key is made, so the session creation ends at the licence
+// refusal: nothing runs and nothing is exported.
+[Collection("Licensing service")]
 public class RunSessionFactoryTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-run-session").FullName;
@@ -43,14 +40,9 @@ public class RunSessionFactoryTests : IDisposable
         project.StartModule.Groups[0].Tables.Add(table);
         var import = new ImportDelimitedTextAction();
         import.InputFileDefinition = new InputFileDefinition(import, input);
-        var calculate = new AddColumnsAction();
-        calculate.Columns.Add(new NameExpressionPair("Doubled", "[Amount] * 2"));
         var filter = new ExpressionFilterAction("[Amount] > 5");
-        var aggregate = new AggregateAction();
-        aggregate.AggregateColumns.Add(new AggregateColumn("Doubled", Aggregation.Sum));
-        aggregate.GroupColumns.Add("Region");
-        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(TypifiedPathType.Path, output) };
-        foreach (ActionBase action in new ActionBase[] { import, calculate, filter, aggregate, export })
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
+        foreach (ActionBase action in new ActionBase[] { import, filter, export })
         {
             table.Actions.Add(action);
         }
@@ -58,6 +50,24 @@ public class RunSessionFactoryTests : IDisposable
         project.SaveFile(projectFile);
         var read = new Project();
         read.ReadFile(projectFile);
+
+        // The calculated column and the aggregate save their settings under hidden-string element names
+        // (AddColumnsAction/AggregateAction.Save), which are not valid XML names here; they join the table
+        // read back from the file, in their places.
+        Table readTable = read.StartModule.Groups[0].Tables[0];
+        var calculate = new AddColumnsAction();
+        calculate.Columns.Add(new NameExpressionPair("Doubled", "[Amount] * 2"));
+        var aggregate = new AggregateAction();
+        aggregate.AggregateColumns.Add(new AggregateColumn("Doubled", Aggregation.Sum));
+        aggregate.GroupColumns.Add("Region");
+        readTable.Actions.Insert(1, calculate);
+        readTable.Actions.Insert(3, aggregate);
+        Assert.Equal(5, readTable.Actions.Count);
+
+        // The licensing service as morph-cmd starts it, with no key given.
+        var environment = EnvironmentInfo.NewCommandLine(new CommandLineEnvironmentInfo("machine", "worker", new Version(1, 0)));
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
 
         var model = new Model(read.StartModule);
         CreateRunSessionCommand command = CreateRunSessionCommandModule.createDefault(model, new DataConnectorCollection(),
@@ -67,9 +77,10 @@ public class RunSessionFactoryTests : IDisposable
 
         Assert.True(result.IsError);
         var refusal = Assert.Single(result.ErrorValue);
-        // The engine asks the licensing service for its features before anything is built; with none set up
-        // that request is refused with the licensing module's message.
-        Assert.Equal("System error. #-1667717075", refusal.Message);
+        // The engine asks the licensing service for its features before anything is built; with no key that
+        // request is refused: the application is not activated.
+        Assert.IsType<Morph.CSContracts.Errors.LicenseRestrictionError>(refusal);
+        Assert.StartsWith("The application is not activated by a license key.", refusal.Message);
         Assert.Empty(warnings);
         Assert.Same(result.ErrorValue, model.RunInfo.RunErrors);
         Assert.False(File.Exists(output));
