@@ -1,8 +1,3 @@
-// Pending: compiles once MorphProjectRunnerService (012) is in the build. The licensing module is in
-// (merge8); the service now waits only on the engine's run session knot (015): CreateRunSessionCommandModule,
-// RunSessionProgress<>, RunSessionFactory, RunSessionManager and RunSessionState are its only errors.
-// With the run part of the service left aside in a scratch build, `morph-cmd run` with an empty
-// configuration ended in this refusal (exit 1, the log beside the project file). Rename to .cs then.
 using System.IO;
 using Microsoft.Extensions.DependencyInjection;
 using MorphCmd.Common.Configuration;
@@ -12,6 +7,8 @@ using Xunit;
 
 namespace Morph.Tests.MorphCmd;
 
+// The licensing service is one per process: the tests that start it run one after another.
+[Collection("Licensing service")]
 public class ProjectRunnerLicenceTests : System.IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-cmd-run").FullName;
@@ -23,6 +20,9 @@ public class ProjectRunnerLicenceTests : System.IDisposable
     {
         var projectFile = Path.Combine(_folder, "small.morph");
         File.WriteAllText(projectFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project />");
+        // As in a fresh process: no licensing service started yet (the runner starts it once).
+        Morph.Engine.Licensing.LicensingService.CurrentService?.Value.Dispose();
+        Morph.Engine.Licensing.LicensingService.CurrentService = null;
         var configuration = new ProgramConfiguration();
         var runner = new morph_cmd.ServiceCollectionBuilder(configuration).BuildServices()
             .GetRequiredService<IMorphProjectRunnerService>();
