@@ -79,8 +79,8 @@ namespace Morph.Agent.MutableStates
 
                 var stateKey = MutableStateCompositeKey.ForTypeId(
                     connectorId: connectorId,
-                    concreteTypeId: typeId,
-                    dynamicOperationId: dynamicId);
+                    typeId: typeId,
+                    itemDynamicId: dynamicId);
 
                 using var __ = LogContext.PushProperty("GetState Data key", stateKey);
                 Loggers.Wcf.Verbose($"Trying to get state with typeid");
@@ -161,7 +161,7 @@ namespace Morph.Agent.MutableStates
             string dynamicId,
             OverwriteBehavior overwriteBehavior,
             CancellationToken token,
-            UpdateStrategy updateStrategy = UpdateStrategy.TextExact)
+            UpdateStrategy updateStrategy = UpdateStrategy.OnlyIfNewer)
         {
             var request = new SetMutableStateRequestDto
             {

@@ -40,7 +40,7 @@ using Microsoft.FSharp.Core;
 
 namespace Morph.Agent.RPCControllers;
 
-internal class AgentRpcController : IDrivesMappingRPCController, IAgentManagementRPCController,
+internal partial class AgentRpcController : IDrivesMappingRPCController, IAgentManagementRPCController,
     ITriggersHostRPCController, IDatasetOperationsRpcController, IFilesRPCController, IMorphProjectServicesRPCController,
     IRunSessionRPCController
 {
