@@ -204,7 +204,7 @@ namespace AnalysisPanel
                 // title skips the event and still leaves edit mode.
                 if (Title != currTitle && !string.IsNullOrEmpty(currTitle))
                 {
-                    var eventArgs = new NoteChangedEventArgs(this, Title, currTitle);
+                    var eventArgs = new ValueChangingEventArgs(this, Title, currTitle);
                     OnTitleChanging(eventArgs);
                     if (eventArgs.Cancel)
                     {
@@ -450,13 +450,13 @@ namespace AnalysisPanel
         /// Raised when the user attempts to change the name of this header. If the name is an empty string, 
         /// no event will be raised.
         /// </remarks>
-        private event RenamingEventHandler TitleChanging;
+        private event NoteChangedEventHandler TitleChanging;
 
         /// <summary>
         /// Adds an event handler for TitleChanging event.
         /// </summary>
         /// <param name="handler"></param>
-        public void AddTitleChangingHandler(RenamingEventHandler handler)
+        public void AddTitleChangingHandler(NoteChangedEventHandler handler)
         {
             TitleChanging += handler;
         }
@@ -465,7 +465,7 @@ namespace AnalysisPanel
         /// Removes an event handler for TitleChanging event.
         /// </summary>
         /// <param name="handler"></param>
-        public void RemoveTitleChangingHandler(RenamingEventHandler handler)
+        public void RemoveTitleChangingHandler(NoteChangedEventHandler handler)
         {
             TitleChanging -= handler;
         }
@@ -474,7 +474,7 @@ namespace AnalysisPanel
         /// Raises the TitleChanging event.
         /// </summary>
         /// <param name="eventArgs"></param>
-        private void OnTitleChanging(NoteChangedEventArgs eventArgs)
+        private void OnTitleChanging(ValueChangingEventArgs eventArgs)
         {
             TitleChanging?.Invoke(this, eventArgs);
         }

@@ -301,7 +301,7 @@ namespace Editors
             }
         }
 
-        private void OnNoteChanged(object sender, NoteChangedEventArgs e)
+        private void OnNoteChanged(object sender, ValueChangingEventArgs e)
         {
             // Note ändern
             AppContext.iih().gwo(new NoteEditCommand(aht(), GetChart(),

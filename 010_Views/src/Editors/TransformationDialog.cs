@@ -439,7 +439,7 @@ namespace Editors
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The event data.</param>
-        private void HandleNoteChanged(Object sender, NoteChangedEventArgs e) {
+        private void HandleNoteChanged(Object sender, ValueChangingEventArgs e) {
             // The undo command is built from the old note, so it must be created before the new
             // note is written to the model.
             AppContext.iih().gwo(new NoteEditCommand(this.aht(), this.GetTransformation(), this.GetTransformation().Note, this.NoteBox.Note));

@@ -114,7 +114,7 @@ namespace Editors
 		/// <summary>
 		/// Used to record the note change so it can be undone, then store it in the table.
 		/// </summary>
-		private void Note_ModifiedChanged(object sender, NoteChangedEventArgs args)
+		private void Note_ModifiedChanged(object sender, ValueChangingEventArgs args)
 		{
 			// The undo entry is registered before the note is overwritten so it captures the old
 			// value.

@@ -56,7 +56,7 @@ namespace Views
             {
                 // When results are not computed and the editor is editable, the separator is reset
                 // to None, discarding any earlier value.
-                setColumnValuesSeparator(new TextSeparator(TextSeparatorType.None));
+                setColumnValuesSeparator(new TextSeparator(TextSeparatorType.NoSeparator));
             }
         }
 

@@ -22,7 +22,7 @@ namespace Views
 
             decimalSeparatorBox.Initialize (DecimalSeparator.None);
 
-            textSeparatorBox.Initialize<TextSeparatorType> (TextSeparatorType.None,
+            textSeparatorBox.Initialize<TextSeparatorType> (TextSeparatorType.NoSeparator,
                 TextSeparatorType.Tab, TextSeparatorType.Comma);
 
             // The clipboard subscription is made on Loaded and removed in Dispose, so the page

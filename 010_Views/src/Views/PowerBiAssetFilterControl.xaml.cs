@@ -136,7 +136,7 @@ namespace Views
             // Separator is persisted only while multiple values is on; otherwise the stored
             // separator is forced to None, so a combo choice made with the toggle off is
             // discarded.
-            _powerBiAssetFilter.Separator = _powerBiAssetFilter.MultipleValues ? TextSeparator.TextSeparatorToString(GetSeparatorValue()) : TextSeparator.TextSeparatorToString(TextSeparatorType.None);
+            _powerBiAssetFilter.Separator = _powerBiAssetFilter.MultipleValues ? TextSeparator.TextSeparatorToString(GetSeparatorValue()) : TextSeparator.TextSeparatorToString(TextSeparatorType.NoSeparator);
         }
 
         public void FocusNameBox()

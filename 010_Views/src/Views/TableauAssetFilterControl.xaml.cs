@@ -154,7 +154,7 @@ internal sealed partial class TableauAssetFilterControl : UserControl
             // in the combo box.
             _filter.Separator = _filter.MultipleValues
                 ? TextSeparator.TextSeparatorToString(GetTextSeparatorType())
-                : TextSeparator.TextSeparatorToString(TextSeparatorType.None);
+                : TextSeparator.TextSeparatorToString(TextSeparatorType.NoSeparator);
         }
     }
 

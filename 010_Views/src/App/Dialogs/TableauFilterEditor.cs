@@ -103,7 +103,7 @@ namespace App.Dialogs
 				// chosen earlier is dropped.
 				_tAssetFilter.Separator = _tAssetFilter.MultipleValues
 					? TextSeparator.TextSeparatorToString( GetMultipleValuesSeparator() )
-					: TextSeparator.TextSeparatorToString( TextSeparatorType.None );
+					: TextSeparator.TextSeparatorToString( TextSeparatorType.NoSeparator );
 			}
 		}
 		public void FocusNameBox()

@@ -329,7 +329,7 @@ namespace Morph.Charting
         /// The undo entry is recorded with the old note before the note is overwritten, so undo can
         /// restore it.
         /// </summary>
-        private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+        private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
         {
             // Save undo.
             ActionHistory2.AddUndoAction(new NoteChangeAction(ModelChart, ModelChart.Note, ctlNote.Note));

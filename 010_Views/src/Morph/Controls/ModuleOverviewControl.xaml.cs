@@ -61,7 +61,7 @@ namespace Morph.Controls
             SelectedTabIndex = tabControl.SelectedIndex;
         }
 
-        private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+        private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
         {
             // The undo entry is recorded from the old note before the module is overwritten;
             // swapping these lines would store the new note as the old one.

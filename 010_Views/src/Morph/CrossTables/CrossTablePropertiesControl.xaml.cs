@@ -166,7 +166,7 @@ namespace Morph.CrossTables
     }
 
 
-    private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+    private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
     {
       // The undo entry is recorded before the note is overwritten, since it needs the old value.
       ActionHistory2.AddOperation(new NoteChangeAction(CrossTable, CrossTable.Note, ctlNote.Note));

@@ -642,7 +642,7 @@ namespace Morph.ModuleDiagram
             WorkspaceMouseUp?.Invoke(this, e);
         }
 
-        protected virtual void OnRenaming(NoteChangedEventArgs e)
+        protected virtual void OnRenaming(ValueChangingEventArgs e)
         {
             Renaming?.Invoke(this, e);
         }

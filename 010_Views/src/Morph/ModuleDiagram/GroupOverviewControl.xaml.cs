@@ -38,7 +38,7 @@ namespace Morph.ModuleDiagram
             SelectedTabIndex = tabControl.SelectedIndex;
         }
 
-        private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+        private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
         {
             // Pushed before Group.Note is assigned, so the change records the previous note as old
             // and the edited note as new.

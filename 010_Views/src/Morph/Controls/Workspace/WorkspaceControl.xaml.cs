@@ -317,7 +317,7 @@ namespace Morph.Controls.Workspace
             OnSelectionChanged();
         }
 
-        private void objectControl_Renaming(object sender, NoteChangedEventArgs e)
+        private void objectControl_Renaming(object sender, ValueChangingEventArgs e)
         {
             OnObjectRenaming(sender, e);
         }
@@ -1671,8 +1671,8 @@ namespace Morph.Controls.Workspace
         /// Raises the <see cref="E:ObjectRenaming" /> event.
         /// </summary>
         /// <param name="sender">The sender.</param>
-        /// <param name="e">The <see cref="NoteChangedEventArgs" /> instance containing the event data.</param>
-        protected virtual void OnObjectRenaming(object sender, NoteChangedEventArgs e)
+        /// <param name="e">The <see cref="ValueChangingEventArgs" /> instance containing the event data.</param>
+        protected virtual void OnObjectRenaming(object sender, ValueChangingEventArgs e)
         {
             ObjectRenaming?.Invoke(sender, e);
         }

@@ -195,8 +195,8 @@ namespace Morph.Workflow.Workspace
         }
         #endregion
 
-        #region private void titleBar_Renaming(object sender, NoteChangedEventArgs e)
-        private void titleBar_Renaming(object sender, NoteChangedEventArgs e)
+        #region private void titleBar_Renaming(object sender, ValueChangingEventArgs e)
+        private void titleBar_Renaming(object sender, ValueChangingEventArgs e)
         {
             // The model object is put on the args so listeners know which object is being renamed.
             e.Object = ModelObject;
@@ -345,7 +345,7 @@ namespace Morph.Workflow.Workspace
             _titleBar.MouseMove += new MouseEventHandler(titleBar_MouseMove);
             _titleBar.MouseUp += new MouseButtonEventHandler(titleBar_MouseUp);
             _titleBar.PreviewMouseDown += new MouseButtonEventHandler(titleBar_PreviewMouseDown);
-            _titleBar.AddTitleChangingHandler(new RenamingEventHandler(titleBar_Renaming));
+            _titleBar.AddTitleChangingHandler(new NoteChangedEventHandler(titleBar_Renaming));
             _titleBar.AddTitleCommitted(new EventHandler(titleBar_Renamed));
             // The edit, activate and alternate signals of the bar are wired to minimize, analysis
             // view and restore in that order.
@@ -358,7 +358,7 @@ namespace Morph.Workflow.Workspace
         public event MouseButtonEventHandler? TitleMouseDown;
         public event MouseEventHandler? TitleMouseMove;
         public event MouseButtonEventHandler? TitleMouseUp;
-        public event RenamingEventHandler? Renaming;
+        public event NoteChangedEventHandler? Renaming;
         public event EventHandler? Renamed;
         public event CancelObjectEventHandler? SelectionChanging;
         public event EventHandler? SelectionChanged;
@@ -383,7 +383,7 @@ namespace Morph.Workflow.Workspace
                 TitleMouseUp(this, e);
         }
 
-        protected virtual void OnRenaming(NoteChangedEventArgs e)
+        protected virtual void OnRenaming(ValueChangingEventArgs e)
         {
             if (Renaming != null)
                 Renaming(this, e);

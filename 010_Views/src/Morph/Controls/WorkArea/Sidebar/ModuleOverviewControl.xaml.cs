@@ -108,7 +108,7 @@ namespace Morph.Controls.WorkArea.Sidebar
 			SelectedTabIndex = tabControl.SelectedIndex;
 		}
 
-		private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+		private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
 		{
 			// The undo record is created before the note is assigned, so it captures the old note
 			// alongside the new one.

@@ -53,7 +53,7 @@ namespace Morph.Controls.WorkArea.Sidebar
 			SelectedTabIndex = tabControl.SelectedIndex;
 		}
 
-		private void ctlNote_NoteChanged(object sender, NoteChangedEventArgs e)
+		private void ctlNote_NoteChanged(object sender, ValueChangingEventArgs e)
 		{
 			// The undo record is built before the table's note is overwritten, so it keeps the
 			// previous note.
