@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// Represents a configuration environment of the API server
     /// </summary>
     [Serializable]
-    public class ApiServerEnvironment
+    public partial class ApiServerEnvironment
     {
         internal ApiServerEnvironmentSettings settings;
         /// <summary>
