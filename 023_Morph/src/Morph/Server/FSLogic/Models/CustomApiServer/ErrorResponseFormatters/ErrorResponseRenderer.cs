@@ -17,7 +17,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters
         public IErrorFormatter ResolveFormatter(Type t, ErrorResponseFormat format)
         {
             if (!formatters.TryGetValue(format, out var forFormat))
-                throw new Exception($"Unable to find formatter for {(format.IsXml ? "XML" : "Json")}");
+                throw new Exception($"Unable to find formatter for {(format.IsXML ? "XML" : "Json")}");
 
             if (!forFormat.TryGetValue(t, out var formatter))
                 throw new Exception($"Unable to find formatter for {t.Name}");
