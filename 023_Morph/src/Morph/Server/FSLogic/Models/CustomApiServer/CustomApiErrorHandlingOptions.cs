@@ -12,16 +12,20 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     {
         public CustomApiErrorHandlingOptions(bool includeWorkflowErrors, bool includeConfigurationErrors, ErrorResponseFormat format)
         {
-            this.IncludeWorkflowErrors = includeWorkflowErrors;
-            this.IncludeConfigurationErrors = includeConfigurationErrors;
-            this.Format = format;
+            this.includeWorkflowErrors = includeWorkflowErrors;
+            this.includeConfigurationErrors = includeConfigurationErrors;
+            this.format = format;
         }
 
-        public bool IncludeWorkflowErrors { get; }
+        internal readonly bool includeWorkflowErrors;
+        internal readonly bool includeConfigurationErrors;
+        internal readonly ErrorResponseFormat format;
 
-        public bool IncludeConfigurationErrors { get; }
+        public bool IncludeWorkflowErrors => includeWorkflowErrors;
 
-        public ErrorResponseFormat Format { get; }
+        public bool IncludeConfigurationErrors => includeConfigurationErrors;
+
+        public ErrorResponseFormat Format => format;
 
         public bool Equals(CustomApiErrorHandlingOptions other) =>
             other is not null

@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters
     /// Error response data for a configuration fault: an unknown endpoint, a bad request or a failed authentication.
     /// </summary>
     [Serializable]
-    public sealed class ApiServerConfigurationErrorResponseData : ApiServerErrorResponseData
+    public sealed class ApiServerConfigurationErrorResponseData : ApiServerErrorResponseData, IConfigurationError
     {
         public ApiServerConfigurationErrorResponseData(string code, string message)
         {
