@@ -38,7 +38,7 @@ internal sealed class CustomMetadataParser: ParserBase {
 		if (root != null) {
 			foreach (XElement record in root.Elements(
 				CustomMetadataItem.XmlRecord)) {
-				// The format hint falls back to Text when the attribute is absent.
+				// The format hint falls back to NoFormat when the attribute is absent.
 				MetaKeyValuePair pair = new MetaKeyValuePair {
 					Key = XmlUtil.GetXAttributeValue(record, CustomMetadataItem.XmlAttributeKey, true, true),
 					Value = CellSet.ReadCell(
@@ -47,7 +47,7 @@ internal sealed class CustomMetadataParser: ParserBase {
 						.GetXAttributeEnumValue<ColumnFormat>(
 							record,
 							CustomMetadataItem.XmlAttributeColumnFormatHint,
-							ColumnFormat.Text)
+							ColumnFormat.NoFormat)
 				};
 				pairs.Add(pair);
 			}

@@ -384,6 +384,12 @@ namespace Morph.DataServices
             return sanitizeJsonPath(collectFieldName);
         }
 
+        /// <summary>getParsedFieldName for each field name, in order.</summary>
+        public static string[] getParsedFieldNames(System.Collections.Generic.IEnumerable<string> fieldNames, string baseJsonPath, bool removePath)
+        {
+            return fieldNames.Select(fieldName => getParsedFieldName(fieldName, baseJsonPath, removePath)).ToArray();
+        }
+
     }
 
 }

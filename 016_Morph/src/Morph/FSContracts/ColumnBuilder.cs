@@ -18,6 +18,12 @@ namespace Morph.FSContracts
             proto = new ProtoColumn(name);
         }
 
+        /// <summary>A builder whose column keeps the given column metadata.</summary>
+        public ColumnBuilder(string name, MetaColumn metaColumn)
+        {
+            proto = new ProtoColumn(name, metaColumn);
+        }
+
         /// <summary>A builder of no name, presized for capacity rows.</summary>
         public ColumnBuilder(int capacity)
         {

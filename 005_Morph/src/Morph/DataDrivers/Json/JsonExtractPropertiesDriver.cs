@@ -27,8 +27,8 @@ public struct JsonExtractPropertiesDriverOptions
   {
     this.InsertPosition = action.InsertPosition;
     this.PropertiesToExtract = GetPropertiesListFromAction(action);
-    // Any option other than AbortWithError records an error cell instead of stopping.
-    this.FailOnMissingPath = (action.PathNotFoundOption == JsonPathNotFoundOption.AbortWithError);
+    // Any option other than Fail records an error cell instead of stopping.
+    this.FailOnMissingPath = (action.PathNotFoundOption == JsonPathNotFoundOption.Fail);
   }
 
   private static (String, String)[] GetPropertiesListFromAction(ExtractJsonPropertiesAction a)
@@ -205,14 +205,14 @@ public class JsonExtractPropertiesDriver
   {
     switch (insertionRule.Position)
     {
-      case ColumnPosition.End:
+      case ColumnPosition.Rightmost:
         return DatasetModule.AppendFields(DatasetModule.RemoveField(columnName, dataset.Fields), newFields);
-      case ColumnPosition.Start:
+      case ColumnPosition.Leftmost:
       {
         var fieldsWithoutCurrent = DatasetModule.RemoveField(columnName, dataset.Fields);
         return DatasetModule.AppendFields(newFields, fieldsWithoutCurrent);
       }
-      case ColumnPosition.After:
+      case ColumnPosition.AfterColumn:
       {
         if (insertionRule.AfterColumnName == columnName)
         {

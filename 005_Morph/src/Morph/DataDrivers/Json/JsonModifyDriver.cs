@@ -226,13 +226,13 @@ namespace Morph.DataDrivers.Json
         /// Modifies a column with in-memory JSON nodes formatting.
         /// Cells with invalid JSON values, empty string cells and null(nothing) values are not modified.
         /// </summary>
-        /// <param name="formatMode">MinifyJson - no white space, Beautify - indentation and line-endings</param>
+        /// <param name="formatMode">Minify - no white space, MakeReadable - indentation and line-endings</param>
         /// <param name="cancellationToken">Cancellation token</param>
         /// <returns>Modified dataset fields</returns>
         public Field[] FormatJson(ModifyJsonFormatMode formatMode, CancellationToken cancellationToken)
         {
-            // Every mode other than Beautify is handled as minify.
-            var beautify = formatMode == ModifyJsonFormatMode.Beautify;
+            // Every mode other than MakeReadable is handled as minify.
+            var beautify = formatMode == ModifyJsonFormatMode.MakeReadable;
             var modifier = new FormatJsonModifier(beautify);
             return ModifyColumn((node, _) => modifier.FormatJson(node), cancellationToken);
         }

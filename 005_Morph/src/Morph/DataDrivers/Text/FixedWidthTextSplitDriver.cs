@@ -49,7 +49,7 @@ namespace Morph.DataDrivers.Text
                 Cell sourceCell = Dataset.RefCell(SourceColumnIndex, i);
                 // Non-text source columns are first formatted to text in their column format, so
                 // the widths apply to the displayed text.
-                cellText = (Options.SourceColumnFormat != ColumnFormat.Text
+                cellText = (Options.SourceColumnFormat != ColumnFormat.NoFormat
                     ? ContractsUtil.GetCellText(sourceCell, Options.SourceColumnFormat)
                     : sourceCell.Content);
 
@@ -104,7 +104,7 @@ namespace Morph.DataDrivers.Text
                 {
                     CancellationToken.ThrowIfCancellationRequested();
                     var sourceCell = Dataset.RefCell(SourceColumnIndex, i);
-                    cellText = (Options.SourceColumnFormat != ColumnFormat.Text
+                    cellText = (Options.SourceColumnFormat != ColumnFormat.NoFormat
                         ? ContractsUtil.GetCellText(sourceCell, Options.SourceColumnFormat)
                         : sourceCell.Content);
 
