@@ -41,7 +41,7 @@ public class JsonConstructDriver
 
         // Date flags are resolved by column name once; every later lookup assumes each field name
         // is present in this map.
-        _dateColumnByName = DataDriversUtil.GetColumnFormats(dataset).ToDictionary(t => t.Key, t => t.Value.IsDateColumnFormat());
+        _dateColumnByName = DataDriversUtil.GetColumnFormats(dataset).ToDictionary(t => t.Key, t => ContractsUtil.IsDateColumnFormat(t.Value));
     }
 
     public JsonConstructDriver(Dataset dataset, ConstructJsonAction action, CancellationToken cancellationToken) : this(dataset, cancellationToken)

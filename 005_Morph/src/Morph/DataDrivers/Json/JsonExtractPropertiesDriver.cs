@@ -33,12 +33,12 @@ public struct JsonExtractPropertiesDriverOptions
 
   private static (String, String)[] GetPropertiesListFromAction(ExtractJsonPropertiesAction a)
   {
-    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.Custom)
+    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.Explicit)
     {
       var columnNames = a.ColumnNames
         .Select(c => (c.ColumnName, c.JsonPath))
         .ToArray();
-      // In Custom mode the paths are still validated, and the derived property name is discarded.
+      // In Explicit mode the paths are still validated, and the derived property name is discarded.
       Array.ForEach(columnNames, (jsonPathNameTuple) =>
       {
         JsonExtractPropertiesDriver.ValidateJsonPath(jsonPathNameTuple.Item2, out var propertyName);
@@ -46,13 +46,13 @@ public struct JsonExtractPropertiesDriverOptions
       return columnNames;
     }
 
-    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.FromJsonPaths)
+    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.PropertyName)
     {
       return a.ColumnNames
         .Select(c =>
         {
           JsonExtractPropertiesDriver.ValidateJsonPath(c.JsonPath, out String propertyName);
-          // In FromJsonPaths mode the column is named after the last property in the path.
+          // In PropertyName mode the column is named after the last property in the path.
           var jsonPathNameTuple = (propertyName, c.JsonPath);
           return jsonPathNameTuple;
         })
