@@ -148,7 +148,7 @@ public class JsonConstructDriver
             var keepFields = DatasetModule.SelectFields(_source.FieldNames.Except(GroupColumns), _source.Fields);
             var keepFieldsToDate = Array.ConvertAll(keepFields, _ShouldKeptFieldBeConvertedToDate);
 
-            var groupedRows = RowGrouping.groupFields(_source.Length, _cancellationToken, groupFields);
+            var groupedRows = Morph.DataServices.RowGrouping.groupFields(_source.Length, _cancellationToken, groupFields);
             var state = new JsonGroupingState
             {
                 GroupFields = groupFields,

@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataServices;
 using Morph.DataDrivers.Common.Converters;
