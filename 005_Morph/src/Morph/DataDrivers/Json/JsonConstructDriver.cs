@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Util;
 using Morph.DataServices;
