@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Util;
 using Morph.DataServices;
@@ -41,7 +42,7 @@ public class JsonConstructDriver
 
         // Date flags are resolved by column name once; every later lookup assumes each field name
         // is present in this map.
-        _dateColumnByName = DataDriversUtil.GetColumnFormats(dataset).ToDictionary(t => t.Key, t => t.Value.IsDateColumnFormat());
+        _dateColumnByName = DataDriversUtil.GetColumnFormats(dataset).ToDictionary(t => t.Key, t => ContractsUtil.IsDateColumnFormat(t.Value));
     }
 
     public JsonConstructDriver(Dataset dataset, ConstructJsonAction action, CancellationToken cancellationToken) : this(dataset, cancellationToken)
@@ -148,7 +149,7 @@ public class JsonConstructDriver
             var keepFields = DatasetModule.SelectFields(_source.FieldNames.Except(GroupColumns), _source.Fields);
             var keepFieldsToDate = Array.ConvertAll(keepFields, _ShouldKeptFieldBeConvertedToDate);
 
-            var groupedRows = RowGrouping.groupFields(_source.Length, _cancellationToken, groupFields);
+            var groupedRows = Morph.DataServices.RowGrouping.groupFields(_source.Length, _cancellationToken, groupFields);
             var state = new JsonGroupingState
             {
                 GroupFields = groupFields,

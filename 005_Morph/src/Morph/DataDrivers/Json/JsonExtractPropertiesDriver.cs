@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataServices;
 using Morph.DataDrivers.Common.Converters;
@@ -27,18 +28,18 @@ public struct JsonExtractPropertiesDriverOptions
   {
     this.InsertPosition = action.InsertPosition;
     this.PropertiesToExtract = GetPropertiesListFromAction(action);
-    // Any option other than AbortWithError records an error cell instead of stopping.
-    this.FailOnMissingPath = (action.PathNotFoundOption == JsonPathNotFoundOption.AbortWithError);
+    // Any option other than Fail records an error cell instead of stopping.
+    this.FailOnMissingPath = (action.PathNotFoundOption == JsonPathNotFoundOption.Fail);
   }
 
   private static (String, String)[] GetPropertiesListFromAction(ExtractJsonPropertiesAction a)
   {
-    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.Custom)
+    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.Explicit)
     {
       var columnNames = a.ColumnNames
         .Select(c => (c.ColumnName, c.JsonPath))
         .ToArray();
-      // In Custom mode the paths are still validated, and the derived property name is discarded.
+      // In Explicit mode the paths are still validated, and the derived property name is discarded.
       Array.ForEach(columnNames, (jsonPathNameTuple) =>
       {
         JsonExtractPropertiesDriver.ValidateJsonPath(jsonPathNameTuple.Item2, out var propertyName);
@@ -46,13 +47,13 @@ public struct JsonExtractPropertiesDriverOptions
       return columnNames;
     }
 
-    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.FromJsonPaths)
+    if (a.ColumnNamesMode == ExtractJsonColumnNamesMode.PropertyName)
     {
       return a.ColumnNames
         .Select(c =>
         {
           JsonExtractPropertiesDriver.ValidateJsonPath(c.JsonPath, out String propertyName);
-          // In FromJsonPaths mode the column is named after the last property in the path.
+          // In PropertyName mode the column is named after the last property in the path.
           var jsonPathNameTuple = (propertyName, c.JsonPath);
           return jsonPathNameTuple;
         })
@@ -205,14 +206,14 @@ public class JsonExtractPropertiesDriver
   {
     switch (insertionRule.Position)
     {
-      case ColumnPosition.End:
+      case ColumnPosition.Rightmost:
         return DatasetModule.AppendFields(DatasetModule.RemoveField(columnName, dataset.Fields), newFields);
-      case ColumnPosition.Start:
+      case ColumnPosition.Leftmost:
       {
         var fieldsWithoutCurrent = DatasetModule.RemoveField(columnName, dataset.Fields);
         return DatasetModule.AppendFields(newFields, fieldsWithoutCurrent);
       }
-      case ColumnPosition.After:
+      case ColumnPosition.AfterColumn:
       {
         if (insertionRule.AfterColumnName == columnName)
         {
