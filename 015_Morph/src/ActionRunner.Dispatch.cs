@@ -48,6 +48,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(RunContext.GetFieldsOr(new FillRightFieldsFunc(Context), fillRightAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
+        {
+            return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction)
+        {
+            return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -132,14 +140,12 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AddColumnsAction -> Finish(ColumnActions.ApplyAddColumns(Context, action))
-//   AggregateAction -> Finish(ActionHelpers.ExecuteAggregate(Context, action))  (ActionHelpers is out as a second copy: Morph.Engine.Aggregate.RunAggregate)
 //   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
 //   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
 //   CleanUpAction -> Finish(FieldsResult(CleanUpEvaluator.CleanUpFields(Context, action)))
-//   ConcatenateTextAction -> Finish(Morph.Engine.Aggregate.RunConcatenateText(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   ConstructJsonAction -> Finish(FieldsResult(JsonXmlActions.ConstructJson(Context, action)))  (action type out)
 //   CreateListAction -> Finish(FieldsResult(CreateListBuilder.CreateList(Context, action)))

@@ -72,11 +72,11 @@ namespace Morph.Engine
         {
             // Text joining reuses the general aggregate path, with each column mapped straight to
             // a Concatenate mode that carries its separator and distinct flag.
-            AggregateService.AggregateColumn[] columns = action.Columns
+            AggregateService.AggregateColumn[] columns = action.ConcatenateRowsSettings.Columns
                 .Select(column => new AggregateService.AggregateColumn(column.ColumnName, AggregationMode.NewConcatenate(ConcatenationSeparator(column), column.IsDistinct)))
                 .ToArray();
             Dataset dataset = ((MetaDataset)action.FirstInput).Dataset;
-            return new ActionResult(AggregateService.Execute(dataset, columns, action.GroupColumns, context.CancellationToken, NewFieldFormatter(action)).Item2, new string[0], new Warning[0], null);
+            return new ActionResult(AggregateService.Execute(dataset, columns, action.ConcatenateRowsSettings.GroupColumns, context.CancellationToken, NewFieldFormatter(action)).Item2, new string[0], new Warning[0], null);
         }
 
         /// <summary>

@@ -3,17 +3,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
-using Morph.Engine.Misc;
-using Morph.Engine.DataStructures;
 using Morph.DataDrivers;
-using Morph.DataDrivers.Formats;
 using Morph.CSContracts;
 using Morph.FSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.Parameters;
 using Morph.FSContracts.Types;
-using Morph.Parsec;
 using Morph.DataServices.Expressions;
 
 namespace Morph.Engine.Expressions
