@@ -84,6 +84,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.LookupReplaceAction lookupReplaceAction)
+        {
+            return Finish(global::LookupReplaceOperations.ExecuteLookupReplace(Context, lookupReplaceAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.LookupRenameAction lookupRenameAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Rename.renameColumns(lookupRenameAction)));
@@ -216,7 +220,6 @@ internal static partial class ActionRunner
 //   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   LookupAction -> Finish(LookupColumnBuilder.ExecuteLookup(Context, action))
-//   LookupReplaceAction -> Finish(LookupReplaceOperations.ExecuteLookupReplace(Context, action))
 //   MassReplaceAction -> Finish(FieldsResult(MassReplaceHelper.ApplyMassReplace(Context, action)))
 //   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
 //   MergeAction -> Finish(MergeActionRunner.RunMerge(Context, action))

@@ -38,7 +38,7 @@ namespace Morph.Engine.Expressions
             }
 
             // construct the project information object for formula context
-            var project = new Project( model.Project.FilePath, model.Project.FileName, model.Project.AppVersion );
+            var project = new Morph.FSContracts.Types.Project( model.Project.FilePath, model.Project.FileName, model.Project.AppVersion );
 
             // Every entry in mln must be a NavigableLocation; any other type throws
             // InvalidCastException here.
