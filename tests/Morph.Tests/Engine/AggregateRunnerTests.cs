@@ -1,0 +1,66 @@
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+public class AggregateRunnerTests
+{
+    private static readonly Dataset Input = new Dataset(new[]
+    {
+        // The service groups over compressed columns, as the engine holds them.
+        new Field("Region", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a") })),
+        new Field("Name", new UncompressedColumn(new[] { Cell.NewText("x"), Cell.NewText("y"), Cell.NewText("z") })),
+        new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(3m) })),
+    });
+
+    private static EvaluationContext NewContext() => new EvaluationContext(null, null, CancellationToken.None, null, "test");
+
+    private static T WithInput<T>(T action) where T : ActionBase
+    {
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = Input };
+        return action;
+    }
+
+    private static System.Collections.Generic.Dictionary<Cell, Cell> ByGroup(Field[] fields, string valueColumn)
+    {
+        var result = new Dataset(fields);
+        var groups = result.GetField("Region");
+        var values = result.GetField(valueColumn);
+        return Enumerable.Range(0, result.Length).ToDictionary(i => groups[i], i => values[i]);
+    }
+
+    [Fact]
+    public void RunAggregate_sums_each_group()
+    {
+        var action = WithInput(new AggregateAction(
+            new AggregateColumnCollection(new[] { new AggregateColumn("Amount", Aggregation.Sum) }),
+            new StringCollection("Region")));
+
+        var result = Aggregate.RunAggregate(NewContext(), action);
+
+        var sums = ByGroup(result.Fields, "Amount");
+        Assert.Equal(2, sums.Count);
+        Assert.Equal(Cell.NewNumber(4m), sums[Cell.NewText("a")]);
+        Assert.Equal(Cell.NewNumber(2m), sums[Cell.NewText("b")]);
+    }
+
+    [Fact]
+    public void RunConcatenateText_joins_each_group_with_its_separator()
+    {
+        var column = new ConcatenateTextColumn("Name");
+        column.Separator.SeparatorType = TextSeparatorType.Comma;
+        var action = WithInput(new ConcatenateTextAction(new ConcatenateTextColumnCollection(new[] { column })));
+        action.ConcatenateRowsSettings.GroupColumns = new StringCollection("Region");
+
+        var result = Aggregate.RunConcatenateText(NewContext(), action);
+
+        var joined = ByGroup(result.Fields, "Name");
+        Assert.Equal(Cell.NewText("x,z"), joined[Cell.NewText("a")]);
+        Assert.Equal(Cell.NewText("y"), joined[Cell.NewText("b")]);
+    }
+}
