@@ -88,6 +88,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::LookupReplaceOperations.ExecuteLookupReplace(Context, lookupReplaceAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.KeepDuplicatesAction keepDuplicatesAction)
+        {
+            return Finish(FieldsResult(global::KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, keepDuplicatesAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.LookupRenameAction lookupRenameAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Rename.renameColumns(lookupRenameAction)));
@@ -216,7 +220,6 @@ internal static partial class ActionRunner
 //   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
-//   KeepDuplicatesAction -> Finish(FieldsResult(KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, action)))
 //   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   LookupAction -> Finish(LookupColumnBuilder.ExecuteLookup(Context, action))

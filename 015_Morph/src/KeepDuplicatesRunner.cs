@@ -28,6 +28,6 @@ internal static class KeepDuplicatesRunner
         }
         // The cancellation token comes from the evaluation context, so a cancelled evaluation can
         // stop this step.
-        return KeepDuplicates.execute(cancellationToken, compareFields, dataset);
+        return Morph.DataServices.KeepDuplicates.execute(cancellationToken, compareFields, dataset);
     }
 }
