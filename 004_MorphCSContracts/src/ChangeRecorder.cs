@@ -58,8 +58,6 @@ namespace Morph.CSContracts
 
         public void HandleFieldDataChange(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
 
-        public void LogCommandValue(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
-
         public void LogModified(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
 
         public void LogSetProperty(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
