@@ -99,14 +99,14 @@ static partial class SmtpConnections {
       // nothing.
       this.Cancellation.ThrowIfCancellationRequested();
       SecureSocketOptions by;
-      // Both Ssl and Tls map to StartTls, so the connection always begins unencrypted and is
+      // Both SSL and TLS map to StartTls, so the connection always begins unencrypted and is
       // upgraded afterwards. Any other enum value throws before a client is created.
       switch (this.Connector.SmtpEncryption) {
         case Morph.CSContracts.EmailEncryption.None:
           by = SecureSocketOptions.None;
           break;
-        case Morph.CSContracts.EmailEncryption.Ssl:
-        case Morph.CSContracts.EmailEncryption.Tls:
+        case Morph.CSContracts.EmailEncryption.SSL:
+        case Morph.CSContracts.EmailEncryption.TLS:
           by = SecureSocketOptions.StartTls;
           break;
         default:

@@ -120,7 +120,7 @@ namespace Morph.Engine.Email
     }
 
     [Serializable]
-    public class EmailAttachment
+    public partial class EmailAttachment
     {
         internal Stream ContentStream;
         internal string FileName;

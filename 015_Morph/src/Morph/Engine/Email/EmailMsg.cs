@@ -11,7 +11,7 @@ namespace Morph.Engine.Email
     /// </summary>
     [SerializableAttribute()]
     [CompilationMappingAttribute(SourceConstructFlags.RecordType)]
-    public sealed class EmailMsg :
+    public sealed partial class EmailMsg :
         IEquatable<EmailMsg>,
         IStructuralEquatable
     {
@@ -134,7 +134,7 @@ namespace Morph.Engine.Email
         {
             // This must agree with Equals: messages that are equal under the same comparer need
             // equal hashes.
-            return RecordHasher.Hash(comp, this, null);
+            return EmailMsgHashing.ComputeHashCode(comp, this, null);
         }
 
         public sealed override int GetHashCode()

@@ -19,7 +19,7 @@ namespace Morph.Engine.Email.Smtp
             cancellationToken.ThrowIfCancellationRequested();
 
             SecureSocketOptions secureSocketOptions;
-            // Both SSL and StartTLS map to StartTls, so the server must offer the STARTTLS
+            // Both SSL and TLS (STARTTLS) map to StartTls, so the server must offer the STARTTLS
             // upgrade; any other setting throws before connecting.
             switch (connector.SmtpEncryption)
             {
@@ -27,7 +27,7 @@ namespace Morph.Engine.Email.Smtp
                     secureSocketOptions = SecureSocketOptions.None;
                     break;
                 case EmailEncryption.SSL:
-                case EmailEncryption.StartTLS:
+                case EmailEncryption.TLS:
                     secureSocketOptions = SecureSocketOptions.StartTls;
                     break;
                 default:
@@ -38,8 +38,8 @@ namespace Morph.Engine.Email.Smtp
             try
             {
                 await client.ConnectAsync(
-                    connector.SmtpServerName,
-                    connector.SmtpServerPort,
+                    connector.SmtpServerAddress,
+                    connector.SmtpPort,
                     secureSocketOptions,
                     cancellationToken);
 
@@ -49,7 +49,7 @@ namespace Morph.Engine.Email.Smtp
                     (sender, x509, x509Chain, sslPolicyErrors) =>
                         NetworkUtil.ServerCertificateValidationCallback(sender, x509, x509Chain, sslPolicyErrors);
 
-                client.Authenticate(connector.LoginEmail, connector.LoginPassword, cancellationToken);
+                client.Authenticate(connector.LoginEmail, connector.Password, cancellationToken);
             }
             catch (Exception ex)
             {
