@@ -15,7 +15,7 @@ namespace Morph.Engine.Email
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.RecordType)]
-    public sealed class MessagesFilter : IEquatable<MessagesFilter>, IStructuralEquatable, 
+    public sealed partial class MessagesFilter : IEquatable<MessagesFilter>, IStructuralEquatable, 
                                          IComparable<MessagesFilter>, IComparable, IStructuralComparable
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -301,7 +301,7 @@ namespace Morph.Engine.Email
     [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     [DebuggerDisplay("{__DebugDisplay(),nq}")]
     [CompilationMapping(SourceConstructFlags.SumType)]
-    public sealed class MessagesReadStateFilter : IEquatable<MessagesReadStateFilter>, IStructuralEquatable, 
+    public sealed partial class MessagesReadStateFilter : IEquatable<MessagesReadStateFilter>, IStructuralEquatable, 
                                                   IComparable<MessagesReadStateFilter>, IComparable, IStructuralComparable
     {
         /// <summary>
