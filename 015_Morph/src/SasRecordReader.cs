@@ -10,7 +10,6 @@ using Microsoft.FSharp.Core;
 using Microsoft.FSharp.Core.CompilerServices;
 using Morph.Engine.Sas;
 using Part = ComparisonHelpers.Part;
-using Index = ComparisonHelpers.Index;
 using LookupEntry = ComparisonHelpers.LookupEntry;
 using Handle = ComparisonHelpers.Handle;
 using Frame = ComparisonHelpers.Frame;
@@ -275,7 +274,7 @@ internal static partial class SasRecordReader
   /// expanded first. Raw rows are read straight from the page buffer. Otherwise RowLength bytes
   /// starting at offset are copied out.
   /// </summary>
-  internal static IEnumerable<DataValue> ReadEntries(SasFile file, Index[] columns, Encoding encoding, byte[] page, int offset, int length)
+  internal static IEnumerable<DataValue> ReadEntries(SasFile file, ComparisonHelpers.Index[] columns, Encoding encoding, byte[] page, int offset, int length)
   {
     RecordLayout layout = file.Metadata;
     PayloadDescriptor compression = layout.Compression;
@@ -305,7 +304,7 @@ internal static partial class SasRecordReader
   /// </summary>
   internal static IEnumerable<IEnumerable<DataValue>> ReadEntrySequences(
     SasFile file,
-    Index[] columns,
+    ComparisonHelpers.Index[] columns,
     Encoding encoding,
     int count,
     int start,
@@ -321,12 +320,12 @@ internal static partial class SasRecordReader
   }
 
   /// <summary>
-  /// The number of subheader pointers is the signed 16-bit value at page bytes 4 and 5, read in the
-  /// machine's byte order. A count of 0 gives an empty list, because the range 0..-1 is empty.
+  /// The number of subheader pointers is the signed 16-bit value 4 and 5 bytes after the page's
+  /// PageBitOffset, put into the machine's byte order. A count of 0 gives an empty list, because the range 0..-1 is empty.
   /// </summary>
   internal static FSharpList<Datum> ReadRecords(SasFile file, byte[] page, Unit unit)
   {
-    int count = BitConverter.ToInt16(SasRecordReader.ReadArraySlice<byte>(file, page, 4, 2), 0);
+    int count = BitConverter.ToInt16(SasRecordReader.ReadArraySlice<byte>(file, page, file.Header.PageBitOffset + 4, 2), 0);
     FSharpList<int> indices = SeqModule.ToList<int>(Operators.CreateSequence<int>(Operators.OperatorIntrinsics.RangeInt32(0, 1, count - 1)));
     // Each pointer window is parsed into a handle and then built into a datum. The list forces the
     // whole page now, while the page buffer is still valid.
@@ -340,11 +339,11 @@ internal static partial class SasRecordReader
   internal sealed class EntrySequenceFactory : FSharpFunc<Frame, IEnumerable<IEnumerable<DataValue>>>
   {
     public SasFile SasFile;
-    public Index[] EntryTables;
+    public ComparisonHelpers.Index[] EntryTables;
     public Encoding TextEncoding;
 
     [DebuggerNonUserCode]
-    internal EntrySequenceFactory(SasFile file, Index[] columns, Encoding encoding)
+    internal EntrySequenceFactory(SasFile file, ComparisonHelpers.Index[] columns, Encoding encoding)
     {
       this.SasFile = file;
       this.EntryTables = columns;
@@ -496,7 +495,7 @@ internal static partial class SasRecordReader
   internal sealed class EntryGenerator : GeneratedSequenceBase<DataValue>
   {
     public SasFile Source;
-    public Index[] EntryTables;
+    public ComparisonHelpers.Index[] EntryTables;
     public Encoding TextEncoding;
     public byte[] Payload;
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -508,7 +507,7 @@ internal static partial class SasRecordReader
 
     public EntryGenerator(
       SasFile file,
-      Index[] columns,
+      ComparisonHelpers.Index[] columns,
       Encoding encoding,
       byte[] payload,
       IEnumerator<int> enumerator,
@@ -541,14 +540,14 @@ internal static partial class SasRecordReader
         default:
           // The column enumerator is created lazily on the first call, so an empty column table
           // yields nothing.
-          this.Enumerator = Operators.OperatorIntrinsics.RangeInt32(0, 1, ArrayModule.Length<Index>(this.EntryTables) - 1).GetEnumerator();
+          this.Enumerator = Operators.OperatorIntrinsics.RangeInt32(0, 1, ArrayModule.Length<ComparisonHelpers.Index>(this.EntryTables) - 1).GetEnumerator();
           this.State = 1;
           advance = true;
           break;
       }
       if (advance && this.Enumerator.MoveNext())
       {
-        Index column = this.EntryTables[this.Enumerator.Current];
+        ComparisonHelpers.Index column = this.EntryTables[this.Enumerator.Current];
         ValueKind kind = column.Kind;
         byte[] bytes;
         // Text columns are always copied with plain clamping. Other kinds go through the slice
@@ -797,13 +796,13 @@ internal static partial class SasRecordReader
   internal sealed class EntryPageFactory : FSharpFunc<int, IEnumerable<DataValue>>
   {
     public SasFile Source;
-    public Index[] EntryTables;
+    public ComparisonHelpers.Index[] EntryTables;
     public Encoding TextEncoding;
     public int BaseOffset;
     public byte[] Payload;
 
     [DebuggerNonUserCode]
-    internal EntryPageFactory(SasFile file, Index[] columns, Encoding encoding, int baseOffset, byte[] payload)
+    internal EntryPageFactory(SasFile file, ComparisonHelpers.Index[] columns, Encoding encoding, int baseOffset, byte[] payload)
     {
       this.Source = file;
       this.EntryTables = columns;
@@ -895,7 +894,7 @@ internal static partial class SasRecordReader
   }
 
   [Serializable]
-  internal sealed class TableEntryBuilder : OptimizedClosures.FSharpFunc<int, Tuple<Part, Cell2, Element>, Index>
+  internal sealed class TableEntryBuilder : OptimizedClosures.FSharpFunc<int, Tuple<Part, Cell2, Element>, ComparisonHelpers.Index>
   {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     public SasFile Source;
@@ -913,7 +912,7 @@ internal static partial class SasRecordReader
     /// Builds one column entry from its name part, cell and element. position is zero-based, and
     /// the stored number is one-based.
     /// </summary>
-    public override Index Invoke(int position, Tuple<Part, Cell2, Element> entry)
+    public override ComparisonHelpers.Index Invoke(int position, Tuple<Part, Cell2, Element> entry)
     {
       Part part = entry.Item1;
       Cell2 cell = entry.Item2;
@@ -974,7 +973,7 @@ internal static partial class SasRecordReader
       for (int i = 0; i < labelCount; ++i)
         labelBytes[i] = text[labelStart + i];
 
-      return new Index(number, name, kind, offset, format, Encodings.DecodeText(labelBytes), cell.Index);
+      return new ComparisonHelpers.Index(number, name, kind, offset, format, Encodings.DecodeText(labelBytes), cell.Index);
     }
   }
 
@@ -1356,11 +1355,11 @@ internal static partial class SasRecordReader
   internal sealed class ChunkEntriesFactory : FSharpFunc<Tuple<Handle, byte[]>, IEnumerable<IEnumerable<DataValue>>>
   {
     public SasFile Source;
-    public Index[] EntryTables;
+    public ComparisonHelpers.Index[] EntryTables;
     public Encoding TextEncoding;
 
     [DebuggerNonUserCode]
-    internal ChunkEntriesFactory(SasFile file, Index[] columns, Encoding encoding)
+    internal ChunkEntriesFactory(SasFile file, ComparisonHelpers.Index[] columns, Encoding encoding)
     {
       this.Source = file;
       this.EntryTables = columns;

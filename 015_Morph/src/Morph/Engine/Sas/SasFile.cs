@@ -16,7 +16,7 @@ namespace Morph.Engine.Sas
         internal ComparisonHelpers.Snapshot Header;
         internal ComparisonHelpers.RecordLayout Metadata;
 
-        public SasFile(
+        internal SasFile(
             string fileName,
             string name,
             BinaryReader reader,
@@ -95,8 +95,8 @@ namespace Morph.Engine.Sas
 
         internal ComparisonHelpers.Frame ReadSubheader(byte[] bytes)
         {
-            short signature = BitConverter.ToInt16(SasRecordReader.ReadArraySlice(this, bytes, 0, 2), 0);
-            byte[] ushortBytes = SasRecordReader.ReadArraySlice(this, bytes, 2, 2);
+            short signature = BitConverter.ToInt16(SasRecordReader.ReadArraySlice(this, bytes, Header.PageBitOffset, 2), 0);
+            byte[] ushortBytes = SasRecordReader.ReadArraySlice(this, bytes, Header.PageBitOffset + 2, 2);
             // The second two-byte field is read as signed and widened, so values above 32767
             // arrive negative.
             int compression = BitConverter.ToInt16(ushortBytes, 0);
