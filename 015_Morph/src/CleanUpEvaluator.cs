@@ -186,13 +186,13 @@ internal static class CleanUpEvaluator
 		Field[] selected;
 		switch (action.ColumnsMode)
 		{
-		case CleanUpColumnsMode.SingleColumn:
+		case CleanUpColumnsMode.Single:
 			selected = DatasetModule.TrySelectFields(new string[] { action.ColumnName }, fields);
 			break;
-		case CleanUpColumnsMode.AllColumns:
+		case CleanUpColumnsMode.All:
 			selected = fields;
 			break;
-		case CleanUpColumnsMode.MultipleColumns:
+		case CleanUpColumnsMode.Selected:
 			selected = DatasetModule.TrySelectFields((IEnumerable<string>)action.ColumnNames, fields);
 			break;
 		default:
@@ -200,7 +200,7 @@ internal static class CleanUpEvaluator
 			break;
 		}
 		// Particular values apply only in single-column mode; other modes ignore Values.
-		bool checkParticularValues = action.RemoveParticularValues && action.ColumnsMode == CleanUpColumnsMode.SingleColumn;
+		bool checkParticularValues = action.RemoveParticularValues && action.ColumnsMode == CleanUpColumnsMode.Single;
 		if (selected == null)
 		{
 			throw new ArgumentNullException(StringLookup.LookupString(-1667703484));

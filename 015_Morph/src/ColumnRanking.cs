@@ -182,7 +182,7 @@ return new MarkSelectedRows(selected);
 internal static FSharpFunc<Nullable<int>[], FSharpFunc<CompressedColumn, FSharpFunc<int[], Unit>>> SelectRankingFunction(RankingType rankingType){
 switch(rankingType){
 case RankingType.Dense:return DenseRankFunction.Instance;
-case RankingType.Standard:return OrdinalRankFunction.Instance;
+case RankingType.Competition:return OrdinalRankFunction.Instance;
 default:return Helper.systemfail<FSharpFunc<Nullable<int>[], FSharpFunc<CompressedColumn, FSharpFunc<int[], Unit>>>>("match failure");}
 }
 

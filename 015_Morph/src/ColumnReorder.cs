@@ -49,11 +49,11 @@ internal static class ColumnReorder
 
         switch (rule.Position)
         {
-            case ColumnPosition.First:
+            case ColumnPosition.Leftmost:
                 return DatasetModule.AppendField(field, others);
-            case ColumnPosition.Last:
+            case ColumnPosition.Rightmost:
                 return DatasetModule.AppendFields(others, new[] { field });
-            case ColumnPosition.After:
+            case ColumnPosition.AfterColumn:
                 // The anchor is searched in others, after the moved column was taken out, so a
                 // rule naming the same column for both cannot find it.
                 FSharpOption<int> index = ArrayModule.TryFindIndex(

@@ -232,11 +232,11 @@ internal static class EmptyColumnChecks
         }
         switch (action.Mode)
         {
-            case RemoveEmptyColumnsMode.Both:
+            case RemoveEmptyColumnsMode.Empty:
                 return ArrayModule.Filter(populatedFilter, fields);
-            case RemoveEmptyColumnsMode.LinesOnly:
+            case RemoveEmptyColumnsMode.EmptyOrWhitespace:
                 return ArrayModule.Filter(contentFilter, fields);
-            case RemoveEmptyColumnsMode.ColumnsOnly:
+            case RemoveEmptyColumnsMode.Constant:
                 return ArrayModule.Filter(dataColumnFilter, fields);
             default:
                 return Helper.systemfail<Field[]>(StringLookup.LookupString(-1667737926));

@@ -12,7 +12,7 @@ internal static partial class RepeatIndexing
 {
     internal static FSharpFunc<decimal, bool> IsNonNegative
     {
-        get { return DecimalConstants.IsNonNegative; }
+        get { return DecimalConstants.DecimalPredicate; }
     }
 
     internal static int GetBitLimit()
@@ -22,7 +22,7 @@ internal static partial class RepeatIndexing
 
     internal static decimal MaxRowIndex
     {
-        get { return DecimalConstants.MaxRowIndex; }
+        get { return DecimalConstants.DecimalLimit; }
     }
 
     /// <summary>

@@ -10,9 +10,9 @@ internal static class ReplaceActions
         var fields = properties.Item2;
         var ct = ctx.CancellationToken;
         var @m = action.CalculatedValues;
-        // The present map is only filled when the option is RaiseError. Otherwise it stays empty
+        // The present map is only filled when the option is Fail. Otherwise it stays empty
         // and neither reporting pass has anything to visit.
-        var raiseError = action.MissingValueOption == global::Morph.CSContracts.ReplaceMissingValueOption.RaiseError;
+        var raiseError = action.MissingValueOption == global::Morph.CSContracts.ReplaceMissingValueOption.Fail;
         // The dictionary is keyed with CellEqualityComparer, so cells that are equal under that
         // comparer count as the same key. The mapper relies on the same lookup rule.
         var present = new global::System.Collections.Generic.Dictionary<global::Morph.FSContracts.Cell, bool>(global::Morph.FSContracts.CellEqualityComparer.Instance);

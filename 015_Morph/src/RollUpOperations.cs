@@ -110,10 +110,10 @@ internal static class RollUpOperations {
     ColumnFormat? columnFormat = null;
     Field[] resultFields;
     switch (action.ResultType) {
-    case Morph.CSContracts.RollUpResultType.IReplaceInvolvedField:
+    case Morph.CSContracts.RollUpResultType.UpdateColumn:
       resultFields = DatasetModule.ReplaceField(((ActionBase)action).InvolvedField(new Field(valueField, column)), fields);
       break;
-    case Morph.CSContracts.RollUpResultType.IAppendNewField:
+    case Morph.CSContracts.RollUpResultType.NewColumn:
       resultFields = DatasetModule.AppendField(((ActionBase)action).NewField(action.NewColumnName, column, (string)null, optionalInt, columnFormat), fields);
       break;
     default:

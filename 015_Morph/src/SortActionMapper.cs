@@ -14,8 +14,8 @@ using _MorphEngine = Morph.Engine;
 internal static class SortActionMapper {
     internal static SortOrder ToFsSortOrder(Morph.CSContracts.SortOrder order) {
         switch (order) {
-            case Morph.CSContracts.SortOrder.Asc: return SortOrder.Asc;
-            case Morph.CSContracts.SortOrder.Desc: return SortOrder.Desc;
+            case Morph.CSContracts.SortOrder.Ascending: return SortOrder.Asc;
+            case Morph.CSContracts.SortOrder.Descending: return SortOrder.Desc;
             // Any order other than Asc or Desc goes to Helper.systemfail, so a new contract value
             // needs a case here before it can be used.
             default: return Helper.systemfail<SortOrder>(StringLookup.LookupString(-1667742569));

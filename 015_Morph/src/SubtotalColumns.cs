@@ -10,6 +10,8 @@ using Morph.FSContracts.AggregationTypes;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Aggregate = Morph.DataServices.Aggregate;
+using RowGrouping = Morph.DataServices.RowGrouping;
 
 internal static class SubtotalColumns
 {

@@ -162,22 +162,22 @@ internal static class TextSanitizers
         var withoutSystemChars = ComposeIf(action.RemoveSystemCharacters, new CharSetRemover(systemChars), withoutTags);
         // TabsMode holds one value, so at most one of remove, compact or replace applies to tabs.
         // The same holds for LineBreaksMode.
-        var removeTabs = action.TabsMode == SanitizeMode.RemoveMode;
+        var removeTabs = action.TabsMode == SanitizeMode.Remove;
         var tabsRemoved = ComposeIf(removeTabs, new TabRemover(new[] { '\t' }), withoutSystemChars);
-        var compactTabs = action.TabsMode == SanitizeMode.CompactMode;
+        var compactTabs = action.TabsMode == SanitizeMode.RemoveRepeating;
         FSharpFunc<char, bool> predicate = TabCharPredicate.TabCharTest;
         var tabsCompacted = ComposeIf(compactTabs, new RepeatingCharCompactor(predicate), tabsRemoved);
-        var replaceTabs = action.TabsMode == SanitizeMode.ReplaceMode;
+        var replaceTabs = action.TabsMode == SanitizeMode.ReplaceWithSpaces;
         var tabsReplaced = ComposeIf(replaceTabs, new TabsToSpacesReplacer(new[] { '\t' }), tabsCompacted);
-        var removeLineBreaks = action.LineBreaksMode == SanitizeMode.RemoveMode;
+        var removeLineBreaks = action.LineBreaksMode == SanitizeMode.Remove;
         var lineBreaksRemoved = ComposeIf(removeLineBreaks, new CharRemover(new[] { '\r', '\n' }), tabsReplaced);
-        var compactLineBreaks = action.LineBreaksMode == SanitizeMode.CompactMode;
-        // In CompactMode both this step and the line-feed step below are applied, this one first.
+        var compactLineBreaks = action.LineBreaksMode == SanitizeMode.RemoveRepeating;
+        // In RemoveRepeating mode both this step and the line-feed step below are applied, this one first.
         var newLinesCompacted = ComposeIf(compactLineBreaks, new RepeatingStringRemover(Environment.NewLine), lineBreaksRemoved);
-        var compactLineFeeds = action.LineBreaksMode == SanitizeMode.CompactMode;
+        var compactLineFeeds = action.LineBreaksMode == SanitizeMode.RemoveRepeating;
         predicate = NewlineCharPredicate.Instance;
         var lineFeedsCompacted = ComposeIf(compactLineFeeds, new RepeatingCharRemover(predicate), newLinesCompacted);
-        var replaceLineBreaks = action.LineBreaksMode == SanitizeMode.ReplaceMode;
+        var replaceLineBreaks = action.LineBreaksMode == SanitizeMode.ReplaceWithSpaces;
         var lineBreaksReplaced = ComposeIf(replaceLineBreaks, new CharsToSpaces(new[] { '\r', '\n' }), lineFeedsCompacted);
         // These two characters are removed wherever they appear in the text, not only at its
         // start.

@@ -73,7 +73,7 @@ internal static class TrimByConditionActions
                 lastRow = rowCount - 1;
             }
 
-            result = DatasetModule.keepRows<Field>(firstRow, lastRow, fields);
+            result = DatasetModule.keepRows(firstRow, lastRow, fields);
         }
         else
         {

@@ -185,9 +185,3 @@ internal static class VerificationHelpers
   }
 }
 
-internal static class DecimalConstants
-{
-  internal static readonly FSharpFunc<decimal, bool> DecimalPredicate = RepeatIndexing.DecimalPredicate.Instance;
-  internal static readonly decimal DecimalLimit = Convert.ToDecimal(268435446);
-  internal static int ReservedCount;
-}

@@ -110,7 +110,7 @@ namespace Morph.Engine.Expressions
             try
             {
                 var globalFormula = parseGlobal( null, model, expression );
-                return globalFormula.Execute.Invoke( null );
+                return globalFormula.Execute.Invoke();
             }
             catch ( Exception ex )
             {
