@@ -56,6 +56,46 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
+        {
+            return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExpressionFilterAction expressionFilterAction)
+        {
+            return Finish(global::Morph.Engine.ExpressionFilter.RunFilterAction(Context, expressionFilterAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RemoveEmptyColumnsAction removeEmptyColumnsAction)
+        {
+            return Finish(FieldsResult(global::EmptyColumnChecks.FilterEmptyColumns(Context, removeEmptyColumnsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ReorderColumnsAction reorderColumnsAction)
+        {
+            return Finish(FieldsResult(global::ColumnReorder.ReorderColumns(reorderColumnsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RepeatRowsAction repeatRowsAction)
+        {
+            return Finish(FieldsResult(global::RepeatIndexing.RepeatRows(Context, repeatRowsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RollUpAction rollUpAction)
+        {
+            return Finish(global::RollUpOperations.ExecuteRollUp(Context, rollUpAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SanitizeAction sanitizeAction)
+        {
+            return Finish(FieldsResult(global::TextSanitizers.SanitizeFields(Context, sanitizeAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SortAction sortAction)
+        {
+            return Finish(FieldsResult(global::SortActionMapper.ExecuteSortAction(Context, sortAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SubtotalAction subtotalAction)
+        {
+            return Finish(FieldsResult(global::SubtotalColumns.ApplySubtotal(Context, subtotalAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.TrimByConditionAction trimByConditionAction)
+        {
+            return Finish(global::TrimByConditionActions.ApplyTrimByCondition(Context, trimByConditionAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -153,7 +193,6 @@ internal static partial class ActionRunner
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
-//   CleanUpAction -> Finish(FieldsResult(CleanUpEvaluator.CleanUpFields(Context, action)))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   ConstructJsonAction -> Finish(FieldsResult(JsonXmlActions.ConstructJson(Context, action)))  (action type out)
 //   CreateListAction -> Finish(FieldsResult(CreateListBuilder.CreateList(Context, action)))
@@ -177,7 +216,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   ExpressionFilterAction -> Finish(Morph.Engine.ExpressionFilter.RunFilterAction(Context, action))
 //   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))  (action type out)
 //   FileCommandAction -> AwaitResult(FileOperations.ExecuteFileCommandAsync(Context, action))
@@ -239,26 +277,20 @@ internal static partial class ActionRunner
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
-//   RemoveEmptyColumnsAction -> Finish(FieldsResult(EmptyColumnChecks.FilterEmptyColumns(Context, action)))
 //   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
-//   ReorderColumnsAction -> Finish(FieldsResult(ColumnReorder.ReorderColumns(action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
-//   RepeatRowsAction -> Finish(FieldsResult(RepeatIndexing.RepeatRows(Context, action)))
 //   ReplaceColumnsAction -> Finish(ColumnActions.ApplyReplaceColumns(Context, action))
 //   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
-//   RollUpAction -> Finish(RollUpOperations.ExecuteRollUp(Context, action))
 //   RuleAction -> Finish(RuleEvaluator.ApplyRuleAction(Context, action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
-//   SanitizeAction -> Finish(FieldsResult(TextSanitizers.SanitizeFields(Context, action)))
 //   SearchFilterAction -> Finish(FieldsResult(Morph.Engine.SearchFilter.ApplyAction(Context, action)))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SharedMemoryAction -> AwaitResult(Morph.Engine.SharedMemory.Evaluate(Context, action))
 //   SlidingAggregationAction -> Finish(SlidingAggregator.ExecuteSlidingAggregation(Context, action))  (action type out)
-//   SortAction -> Finish(FieldsResult(SortActionMapper.ExecuteSortAction(Context, action)))
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
 //   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
 //   SplitJsonArrayAction -> Finish(FieldsResult(JsonXmlActions.SplitJsonArray(Context, action)))
@@ -266,12 +298,10 @@ internal static partial class ActionRunner
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   StatusAction -> Finish(Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), action))
 //   SubfieldAction -> Finish(FieldsResult(Morph.Engine.Subfield.subfield(Context, action)))
-//   SubtotalAction -> Finish(FieldsResult(SubtotalColumns.ApplySubtotal(Context, action)))
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
-//   TrimByConditionAction -> Finish(TrimByConditionActions.ApplyTrimByCondition(Context, action))
 //   UnpivotAction -> Finish(FieldsResult(UnpivotHelpers.UnpivotFields(action)))
 //   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
 //   UploadedFilesAction -> Finish(FieldsResult(UploadedFilesDataset.BuildUploadedFilesDataset(Context, action)))

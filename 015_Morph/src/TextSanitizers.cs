@@ -12,6 +12,7 @@ using Morph.FSContracts;
 using Morph.DataServices;
 using Morph.DataServices.Expressions.Library.Evaluation.Functions;
 using Morph.Engine;
+using FunctionsText = Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText;
 
 internal static class TextSanitizers
 {
