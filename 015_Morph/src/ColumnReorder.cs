@@ -49,9 +49,9 @@ internal static class ColumnReorder
 
         switch (rule.Position)
         {
-            case ColumnPosition.Leftmost:
-                return DatasetModule.AppendField(field, others);
             case ColumnPosition.Rightmost:
+                return DatasetModule.AppendField(field, others);
+            case ColumnPosition.Leftmost:
                 return DatasetModule.AppendFields(others, new[] { field });
             case ColumnPosition.AfterColumn:
                 // The anchor is searched in others, after the moved column was taken out, so a

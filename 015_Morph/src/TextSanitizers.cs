@@ -190,7 +190,7 @@ internal static class TextSanitizers
         var leadingTrimmed = ComposeIf(action.TrimLeadingSpaces, LeadingSpaceTrimmer.Instance, withoutFeFf);
         var trailingTrimmed = ComposeIf(action.TrimTrailingSpaces, TrailingSpaceTrimmer.Instance, leadingTrimmed);
         // Space compaction runs last so it also catches runs created by earlier replacements. For
-        // example, "a\r\nb" in ReplaceMode first becomes "a  b".
+        // example, "a\r\nb" in ReplaceWithSpaces mode first becomes "a  b".
         var spacesCompacted = ComposeIf(action.RemoveRepeatingSpaces, CompactTextFunction.Instance, trailingTrimmed);
         var mapper = new FieldCellMapper(spacesCompacted);
         // Fields are mapped in parallel. The shared function chain must hold no per-call state;
