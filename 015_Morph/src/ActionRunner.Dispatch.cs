@@ -96,6 +96,18 @@ internal static partial class ActionRunner
         {
             return Finish(global::TrimByConditionActions.ApplyTrimByCondition(Context, trimByConditionAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.GroupAction groupAction)
+        {
+            return Finish(global::GroupActionLowering.ApplyGroupAction(Context, groupAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.LookupAction lookupAction)
+        {
+            return Finish(global::LookupColumnBuilder.ExecuteLookup(Context, lookupAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RuleAction ruleAction)
+        {
+            return Finish(global::RuleEvaluator.ApplyRuleAction(Context, ruleAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -224,7 +236,6 @@ internal static partial class ActionRunner
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
-//   GroupAction -> Finish(GroupActionLowering.ApplyGroupAction(Context, action))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   HierarchyPathAction -> Finish(HierarchyPathBuilder.BuildHierarchyColumn(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
@@ -260,7 +271,6 @@ internal static partial class ActionRunner
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
-//   LookupAction -> Finish(LookupColumnBuilder.ExecuteLookup(Context, action))
 //   MassReplaceAction -> Finish(FieldsResult(MassReplaceHelper.ApplyMassReplace(Context, action)))
 //   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
 //   MergeAction -> Finish(MergeActionRunner.RunMerge(Context, action))
@@ -281,7 +291,6 @@ internal static partial class ActionRunner
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   ReplaceColumnsAction -> Finish(ColumnActions.ApplyReplaceColumns(Context, action))
 //   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
-//   RuleAction -> Finish(RuleEvaluator.ApplyRuleAction(Context, action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))

@@ -24,9 +24,9 @@ internal static class ExpressionCompiler
 
         switch (expr.Type)
         {
-            case TypifiedExpressionType.ValueType:
+            case TypifiedExpressionType.Expression:
                 return Morph.Engine.Expressions.Formula.parseWithWarnings(action, dataset, model, value);
-            case TypifiedExpressionType.ConstantType:
+            case TypifiedExpressionType.Constant:
                 // outputFormat = constant -> expression = plain text value
                 var textValue = value.Trim();
                 var newFormula = FormulaModule.fromCell(Cell.New(textValue));
@@ -47,7 +47,7 @@ internal static class ExpressionCompiler
     {
         switch (expr.Type)
         {
-            case TypifiedExpressionType.ValueType:
+            case TypifiedExpressionType.Expression:
                 Tuple<Cell, string[]> evaluated;
                 try
                 {
@@ -74,7 +74,7 @@ internal static class ExpressionCompiler
                     throw new Exception(newMsg);
                 }
                 return new Tuple<string, string[]>(cell.Content, evaluated.Item2);
-            case TypifiedExpressionType.ConstantType:
+            case TypifiedExpressionType.Constant:
                 // Constants are returned untrimmed, unlike the parse path.
                 return new Tuple<string, string[]>(expr.Value, Array.Empty<string>());
             default:

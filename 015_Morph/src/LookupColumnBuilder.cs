@@ -33,10 +33,10 @@ static class LookupColumnBuilder
         {
             switch (option)
             {
-                case NoMatchOption.KeepOriginalValue:
+                case NoMatchOption.KeepOriginal:
                     value = column.Constant;
                     break;
-                case NoMatchOption.ReturnDefaultValue:
+                case NoMatchOption.UseDefault:
                     value = fallback.Invoke(0);
                     break;
                 default:
@@ -224,7 +224,7 @@ static class LookupColumnBuilder
         bool returnIsCompressed = returnField.Column is CompressedColumn;
         // The code-only path needs unmatched rows to become empty, an exact source vocabulary, and
         // a compressed return column; everything else falls back to per-row evaluation.
-        if (option == NoMatchOption.ReturnEmpty && compressedSource.IsVocabularyExact && returnIsCompressed)
+        if (option == NoMatchOption.MakeEmpty && compressedSource.IsVocabularyExact && returnIsCompressed)
         {
             return BuildCompressedColumn(ct, returnField, indexByCell, compressedSource);
         }
@@ -250,10 +250,10 @@ static class LookupColumnBuilder
         // expression, or empty.
         switch (option)
         {
-            case NoMatchOption.KeepOriginalValue:
+            case NoMatchOption.KeepOriginal:
                 fallbackFormula = Morph.Engine.Expressions.Formula.fromColumnName(action, dataset, model, action.ColumnName);
                 break;
-            case NoMatchOption.ReturnDefaultValue:
+            case NoMatchOption.UseDefault:
                 Tuple<Formula, string[]> parsed = ExpressionCompiler.ParseFormula(action, dataset, model, action.DefaultValue);
                 // Parse messages are passed on with the step result rather than failing it.
                 messages.AddRange(parsed.Item2);
@@ -292,11 +292,11 @@ static class LookupColumnBuilder
         {
             switch (option)
             {
-                case NoMatchOption.KeepOriginalValue:
+                case NoMatchOption.KeepOriginal:
                     // Keeping the original value means the source column is reused as it is.
                     column = sourceField.Column;
                     break;
-                case NoMatchOption.ReturnDefaultValue:
+                case NoMatchOption.UseDefault:
                     if (fallbackFormula.MetaInfo.IsConstant)
                     {
                         column = new ConstantColumn(rowCount, fallback.Invoke(0));

@@ -87,8 +87,8 @@ static class RuleEvaluator
         var model = evCtx.Model;
         var ct = evCtx.CancellationToken;
 
-        Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>> mapper =
-            Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>>.FromConverter((csc_rule) =>
+        Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Actions.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>> mapper =
+            Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.Actions.Rule, Tuple<Lazy<Morph.DataServices.Expressions.Formula>, Lazy<Morph.DataServices.Expressions.Formula>>>.FromConverter((csc_rule) =>
         {
             // Lazy<T> built from a factory alone runs it at most once across threads. A rule no
             // row ever reaches is never parsed and adds no warnings.
@@ -136,15 +136,15 @@ static class RuleEvaluator
             {
                 // This throw fires only when some row matches no rule, so a new column whose rows
                 // all match succeeds. Lazy then rethrows the same exception on later accesses.
-                if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.RetainOriginalValue)
+                if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.KeepOriginal)
                 {
                     if (action.AddReplaceColumn.IsNewColumn)
                         throw new Exception(Morph.Engine.Configuration.Skins.MassEval_NoMatchRetainOnNewCol);
                     return Morph.Engine.Expressions.Formula.fromColumnName(action, ds, model,action.AddReplaceColumn.ColumnName);
                 }
-                else if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.ClearValue)
+                else if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.MakeEmpty)
                     return Morph.DataServices.Expressions.FormulaModule.fromCell(Morph.FSContracts.Cell.Nothing);
-                else if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.UseDefaultValue)
+                else if (action.NoMatchOption == Morph.CSContracts.NoMatchOption.UseDefault)
                 {
                     var tup2= ExpressionCompiler.ParseFormula(action, ds, model, action.DefaultValue);
                     var formula = tup2.Item1;

@@ -45,5 +45,15 @@ namespace Morph.Engine.Expressions
             var formula = parseGlobal( FSharpOption<ActionBase>.Some( action ), model, expression );
             return Tuple.Create( formula, FormulaModule.getWarningMessages( formula.MetaInfo ) );
         }
+
+        /// <summary>
+        /// The formula that reads the named column ("[name]") of the dataset the action handles; an
+        /// unknown column is thrown as an error.
+        /// </summary>
+        public static Morph.DataServices.Expressions.Formula fromColumnName( ActionBase action, Dataset dataset, Model model, string columnName )
+        {
+            var context = createContext( FSharpOption<ActionBase>.Some( action ), dataset, model );
+            return FormulaModule.handleError( FormulaModule.fromColumnName( context, columnName ) );
+        }
     }
 }
