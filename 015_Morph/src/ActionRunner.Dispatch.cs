@@ -108,6 +108,14 @@ internal static partial class ActionRunner
         {
             return Finish(global::RuleEvaluator.ApplyRuleAction(Context, ruleAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.AddColumnsAction addColumnsAction)
+        {
+            return Finish(global::ColumnActions.ApplyAddColumns(Context, addColumnsAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ReplaceColumnsAction replaceColumnsAction)
+        {
+            return Finish(global::ColumnActions.ApplyReplaceColumns(Context, replaceColumnsAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -199,7 +207,6 @@ internal static partial class ActionRunner
 
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
-//   AddColumnsAction -> Finish(ColumnActions.ApplyAddColumns(Context, action))
 //   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
 //   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
@@ -289,7 +296,6 @@ internal static partial class ActionRunner
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
-//   ReplaceColumnsAction -> Finish(ColumnActions.ApplyReplaceColumns(Context, action))
 //   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))

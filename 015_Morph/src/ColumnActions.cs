@@ -50,7 +50,7 @@ internal static partial class ColumnActions {
 					i = i + 1;
 				} while (i != last + 1);
 			}
-			CompressionResult result = compressor.FinishCompression(IntCompressorBase.TrimmingMode.WidthTwo4);
+			CompressionResult result = compressor.FinishCompression(IntCompressorBase.TrimmingMode.Trim);
 			identityVector = CompressedBitArray.create(result.Data, result.BitWidth, result.Count);
 		} else {
 			// Same identity vector as the exact branch, but the width is compacted from the
@@ -121,7 +121,7 @@ internal static partial class ColumnActions {
 							} while (i != last + 1);
 						}
 					}
-					CompressionResult result = compressor.FinishCompression(IntCompressorBase.TrimmingMode.WidthTwo4);
+					CompressionResult result = compressor.FinishCompression(IntCompressorBase.TrimmingMode.Trim);
 					remapped = CompressedBitArray.create(result.Data, result.BitWidth, result.Count);
 				} else {
 					// The inexact branch tracks the largest index written so the compacted bit
@@ -304,7 +304,7 @@ internal static partial class ColumnActions {
 			string[] fieldNames;
 			// Only column expressions can reference fields; any other expression type has no
 			// dependencies.
-			if (pair.Expression.Type == TypifiedExpressionType.ColumnExpression) {
+			if (pair.Expression.Type == TypifiedExpressionType.Expression) {
 				fieldNames = ArrayModule.OfList(FormulaModule.CollectFieldNames(pair.Expression.Value));
 			} else {
 				fieldNames = System.Array.Empty<string>();
@@ -498,16 +498,16 @@ internal static partial class ColumnActions {
 		if (clashing.Length > 0) {
 			name = clashing[0];
 			switch (action.ColumnExistsOption) {
-			case ColumnExistsOption.KeepExisting:
-				// KeepExisting still adds every column; the sanitizer below renames clashing ones.
+			case ColumnExistsOption.Rename:
+				// Rename still adds every column; the sanitizer below renames clashing ones.
 				// The warning only fires when some expression references a clashing name.
 				if (hasReferences) {
 					warnings.Add(FormatNames(names, referencedCount));
 				}
 				toAdd = columnList;
 				break;
-			case ColumnExistsOption.ReplaceExisting:
-				// ReplaceExisting drops the requested columns whose names clash, so the existing
+			case ColumnExistsOption.DoNothing:
+				// DoNothing drops the requested columns whose names clash, so the existing
 				// columns are kept as they are.
 				toAdd = ListModule.Filter(new ExcludedNameFilter(clashingSet), columnList);
 				break;
@@ -536,10 +536,10 @@ internal static partial class ColumnActions {
 		name = action.InsertPosition.AfterColumnName;
 		Field[] resultFields;
 		switch (action.InsertPosition.Position) {
-		case ColumnPosition.End:
+		case ColumnPosition.Rightmost:
 			resultFields = ArrayModule.Append(existingFields, addedFields);
 			break;
-		case ColumnPosition.Begin:
+		case ColumnPosition.Leftmost:
 			resultFields = ArrayModule.Append(addedFields, existingFields);
 			break;
 		case ColumnPosition.AfterColumn:
