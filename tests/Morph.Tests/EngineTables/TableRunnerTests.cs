@@ -79,4 +79,18 @@ public class TableRunnerTests
         // An unclosed '<' keeps the rest of the text as it is.
         Assert.Equal(new[] { Cell.NewText("x y"), Cell.NewText("y"), Cell.NewText("z <i") }, Column(fields, "Name"));
     }
+
+    [Fact]
+    public void Add_columns_puts_a_constant_column_after_the_named_one()
+    {
+        var action = WithInput(new AddColumnsAction());
+        action.Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Flag", "yes", TypifiedExpressionType.Constant) });
+        action.InsertPosition.Position = ColumnPosition.AfterColumn;
+        action.InsertPosition.AfterColumnName = "Region";
+
+        var result = ColumnActions.ApplyAddColumns(NewContext(), action);
+
+        Assert.Equal(new[] { "Region", "Flag", "Name", "Amount", "Empty" }, result.Fields.Select(f => f.Name));
+        Assert.All(Column(result.Fields, "Flag"), cell => Assert.Equal(Cell.NewText("yes"), cell));
+    }
 }
