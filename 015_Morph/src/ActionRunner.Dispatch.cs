@@ -116,10 +116,6 @@ internal static partial class ActionRunner
         {
             return Finish(global::ColumnActions.ApplyReplaceColumns(Context, replaceColumnsAction));
         }
-        if (Action is global::Morph.CSContracts.Actions.SystemInformationAction systemInformationAction)
-        {
-            return Finish(global::SystemInformationEvaluator.EvaluateSystemInformation(Context, systemInformationAction));
-        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -317,6 +313,7 @@ internal static partial class ActionRunner
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   StatusAction -> Finish(Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), action))
 //   SubfieldAction -> Finish(FieldsResult(Morph.Engine.Subfield.subfield(Context, action)))
+//   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
