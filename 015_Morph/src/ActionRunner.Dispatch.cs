@@ -116,6 +116,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ColumnActions.ApplyReplaceColumns(Context, replaceColumnsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RunningTotalAction runningTotalAction)
+        {
+            return Finish(FieldsResult(global::ColumnRanking.AddRunningTotalField(Context, runningTotalAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.AppendTableAction appendTableAction)
         {
             return Finish(FieldsResult(global::FieldPadding.AppendTable(Context, appendTableAction)));
@@ -298,7 +302,6 @@ internal static partial class ActionRunner
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
-//   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SearchFilterAction -> Finish(FieldsResult(Morph.Engine.SearchFilter.ApplyAction(Context, action)))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))

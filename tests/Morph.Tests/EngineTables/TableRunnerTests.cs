@@ -93,4 +93,18 @@ public class TableRunnerTests
         Assert.Equal(new[] { "Region", "Flag", "Name", "Amount", "Empty" }, result.Fields.Select(f => f.Name));
         Assert.All(Column(result.Fields, "Flag"), cell => Assert.Equal(Cell.NewText("yes"), cell));
     }
+
+    [Fact]
+    public void Running_totals_restart_in_each_group_and_ranks_follow_the_values()
+    {
+        var sum = WithInput(new RunningTotalAction { NewColumnName = "Total", TargetColumnName = "Amount", Mode = RunningTotalMode.CumulativeSum, ResetInsideGroups = true });
+        sum.GroupColumns.Add("Region");
+        var rank = WithInput(new RunningTotalAction { NewColumnName = "Rank", TargetColumnName = "Amount", Mode = RunningTotalMode.Rank });
+
+        var sums = ColumnRanking.AddRunningTotalField(NewContext(), sum);
+        var ranks = ColumnRanking.AddRunningTotalField(NewContext(), rank);
+
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(3m) }, Column(sums, "Total"));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(ranks, "Rank"));
+    }
 }
