@@ -258,13 +258,13 @@ namespace Morph.Engine
       Field[] result;
       switch (action.InsertPosition.Position)
       {
-        case Morph.CSContracts.ColumnPosition.Last:
+        case Morph.CSContracts.ColumnPosition.Rightmost:
           result = ArrayModule.Append<Field>(input.Fields, addedFields);
           break;
-        case Morph.CSContracts.ColumnPosition.First:
+        case Morph.CSContracts.ColumnPosition.Leftmost:
           result = ArrayModule.Append<Field>(addedFields, input.Fields);
           break;
-        case Morph.CSContracts.ColumnPosition.After:
+        case Morph.CSContracts.ColumnPosition.AfterColumn:
           // Matching the column name is exact and case-sensitive, and an unknown name fails the
           // whole action.
           int index = Array.FindIndex(input.Fields, x => string.Equals(x.Name, afterName));

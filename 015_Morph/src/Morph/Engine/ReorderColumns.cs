@@ -12,7 +12,7 @@ namespace Morph.Engine
     static class ReorderColumns
     {
         /// <summary>
-        /// Every field with the rule's name is dropped from the remaining fields, so the AFTER
+        /// Every field with the rule's name is dropped from the remaining fields, so the AfterColumn
         /// index is counted without the moved column.
         /// </summary>
         internal static Field[] reorderColumns(ReorderColumnsAction a, Field[] fields, ColumnPositionRule rule)
@@ -21,9 +21,9 @@ namespace Morph.Engine
             var remainingFields = ArrayModule.Filter(FSharpFunc<Field, bool>.FromConverter(field => !string.Equals(field.Name, rule.ColumnName)), fields);
             switch (rule.Position)
             {
-                case ColumnPosition.END: return ArrayModule.Append(remainingFields,new Field[]{fieldToMove});
-                case ColumnPosition.BEGIN: return ArrayModule.Append(new Field[]{fieldToMove}, remainingFields);
-                case ColumnPosition.AFTER: 
+                case ColumnPosition.Rightmost: return ArrayModule.Append(remainingFields,new Field[]{fieldToMove});
+                case ColumnPosition.Leftmost: return ArrayModule.Append(new Field[]{fieldToMove}, remainingFields);
+                case ColumnPosition.AfterColumn: 
                     // Example: moving X after C in A,X,B,C leaves A,B,C, finds index 2 and gives
                     // A,B,C,X.
                     var opt = ArrayModule.TryFindIndex(FSharpFunc<Field, bool>.FromConverter(f => string.Equals(f.Name, rule.AfterColumnName)), remainingFields);

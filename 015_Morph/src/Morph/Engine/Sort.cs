@@ -20,9 +20,9 @@ namespace Morph.Engine
         {
             switch (sortOrder)
             {
-                case Morph.CSContracts.SortOrder.Asc:
+                case Morph.CSContracts.SortOrder.Ascending:
                     return Morph.FSContracts.SortTypes.SortOrder.Asc;
-                case Morph.CSContracts.SortOrder.Desc:
+                case Morph.CSContracts.SortOrder.Descending:
                     return Morph.FSContracts.SortTypes.SortOrder.Desc;
                 default:
                     return Morph.FSContracts.Helper.systemfail<Morph.FSContracts.SortTypes.SortOrder>(fp.cja(-1604496379));

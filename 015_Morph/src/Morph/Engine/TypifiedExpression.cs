@@ -16,9 +16,9 @@ namespace Morph.Engine
             var expression = tt.Value ?? string.Empty;
             switch (tt.Type)
             {
-                case CSContracts.TypifiedExpressionType.Formula:
+                case CSContracts.TypifiedExpressionType.Expression:
                     return Expressions.Formula.parseWithWarnings(action, dataset, model, expression);
-                case CSContracts.TypifiedExpressionType.Literal:
+                case CSContracts.TypifiedExpressionType.Constant:
                     // Literals are trimmed and parsed with the invariant culture and a '.' decimal
                     // separator, so the result does not depend on the machine locale.
                     var trimExpression = expression.Trim();
@@ -32,18 +32,18 @@ namespace Morph.Engine
         {
             switch (expression.Type)
             {
-                case CSContracts.TypifiedExpressionType.Formula:
+                case CSContracts.TypifiedExpressionType.Expression:
                     string[] warnings;
                     Cell str;
                     try
                     {
-                        // This is parsed without a dataset and executed with a null argument. If
+                        // This is parsed without a dataset and executed with no argument. If
                         // parsing or execution throws, the exception becomes an Error cell, so it
                         // fails through the same path below and drops any parse warnings.
                         var tupledArg = Expressions.Formula.parseGlobalWithWarnings(action, model, expression.Value);
                         warnings = tupledArg.Item2;
                         var f = tupledArg.Item1;
-                        str = f.Execute.Invoke(null);
+                        str = f.Execute.Invoke();
                     }
                     catch (Exception ex)
                     {
@@ -59,7 +59,7 @@ namespace Morph.Engine
                         default:
                             return Tuple.Create(str.Content, warnings);
                     }
-                case CSContracts.TypifiedExpressionType.Literal:
+                case CSContracts.TypifiedExpressionType.Constant:
                     // The literal is returned raw: it is not trimmed or parsed, unlike in
                     // toFormula, and a null Value stays null.
                     return Tuple.Create(expression.Value, new string[0]);
