@@ -243,7 +243,7 @@ namespace Morph.Engine
               Sanitize.ChainIf(action.TabsMode == value2, FSharpFunc<Cell, Cell>.FromConverter(
                   cell4 => FunctionsText.removeRepeatingChar(FSharpFunc<char, bool>.FromConverter(ch => {return '\t' == ch;}), cell4)), transformsAvailability2);
 
-            var value3 = SanitizeMode.ReplaceWithSpace;
+            var value3 = SanitizeMode.ReplaceWithSpaces;
             var transformsAvailability4 =
               Sanitize.ChainIf(action.TabsMode == value3, FSharpFunc<Cell, Cell>.FromConverter(
                   cell5 => Sanitize.ReplaceCharsWithSpace(new char[1] { '\t' }, cell5)), transformsAvailability3);
@@ -270,7 +270,7 @@ namespace Morph.Engine
             // Replacing line breaks with spaces comes before trimming and compacting. The spaces
             // it adds can then be trimmed or merged, so "a\r\nb" gives "a  b", and compacting may
             // shorten that further.
-            var value7 = SanitizeMode.ReplaceWithSpace;
+            var value7 = SanitizeMode.ReplaceWithSpaces;
             var transformsAvailability8 = Sanitize.ChainIf(action.LineBreaksMode == value7, FSharpFunc<Cell, Cell>.FromConverter(
                 cell9 => Sanitize.ReplaceCharsWithSpace(new char[2] { '\r', '\n' }, cell9)),
                     transformsAvailability7);
