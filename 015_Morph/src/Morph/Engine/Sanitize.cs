@@ -241,7 +241,7 @@ namespace Morph.Engine
             var value2 = SanitizeMode.RemoveRepeating;
             var transformsAvailability3 =
               Sanitize.ChainIf(action.TabsMode == value2, FSharpFunc<Cell, Cell>.FromConverter(
-                  cell4 => FunctionsText.removeRepeatingChar(FSharpFunc<char, bool>.FromConverter(ch => {return '\t' == ch;}), cell4)), transformsAvailability2);
+                  cell4 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.removeRepeatingChar(FSharpFunc<char, bool>.FromConverter(ch => {return '\t' == ch;}), cell4)), transformsAvailability2);
 
             var value3 = SanitizeMode.ReplaceWithSpaces;
             var transformsAvailability4 =
@@ -259,12 +259,12 @@ namespace Morph.Engine
             var value5 = SanitizeMode.RemoveRepeating;
             var transformsAvailability6 =
               Sanitize.ChainIf(action.LineBreaksMode == value5, FSharpFunc<Cell, Cell>.FromConverter(
-                  cell7 => FunctionsText.removeRepeatingString(Environment.NewLine, cell7)),
+                  cell7 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.removeRepeatingString(Environment.NewLine, cell7)),
                   transformsAvailability5);
 
             var value6 = SanitizeMode.RemoveRepeating;
             var transformsAvailability7 = Sanitize.ChainIf(action.LineBreaksMode == value6, 
-              FSharpFunc<Cell, Cell>.FromConverter(cell8 => FunctionsText.removeRepeatingChar(FSharpFunc<char, bool>.FromConverter(ch =>  '\n' == ch), cell8)),
+              FSharpFunc<Cell, Cell>.FromConverter(cell8 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.removeRepeatingChar(FSharpFunc<char, bool>.FromConverter(ch =>  '\n' == ch), cell8)),
                   transformsAvailability6);
 
             // Replacing line breaks with spaces comes before trimming and compacting. The spaces
@@ -289,7 +289,7 @@ namespace Morph.Engine
 
             var transformsAvailability11 = Sanitize.ChainIf(action.TrimTrailingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell12 => cell12.Tag == (int)3 ? Cell.NewText(((Cell.Text)cell12).Item.TrimEnd()) : cell12), transformsAvailability10);
             // Compacting runs last, after all other steps have added or exposed spaces.
-            var transformsAvailability12 = Sanitize.ChainIf(action.RemoveRepeatingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell13 => FunctionsText.funCompact(cell13)), transformsAvailability11);
+            var transformsAvailability12 = Sanitize.ChainIf(action.RemoveRepeatingSpaces, FSharpFunc<Cell, Cell>.FromConverter(cell13 => Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.funCompact(cell13)), transformsAvailability11);
             
 
             // Only the distinct values are transformed. A constant column has one value, and a
