@@ -124,6 +124,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::SequenceFields.CreateSequenceField(Context, sequenceAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
+        {
+            return Finish(FieldsResult(global::UploadedFilesDataset.BuildUploadedFilesDataset(Context, uploadedFilesAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.WaitAction waitAction)
+        {
+            return AwaitResult(global::Morph.Engine.Wait.Run(Context, waitAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -274,6 +282,4 @@ internal static partial class ActionRunner
 //   TrimByConditionAction -> Finish(TrimByConditionActions.ApplyTrimByCondition(Context, action))
 //   UnpivotAction -> Finish(FieldsResult(UnpivotHelpers.UnpivotFields(action)))
 //   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
-//   UploadedFilesAction -> Finish(FieldsResult(UploadedFilesDataset.BuildUploadedFilesDataset(Context, action)))
-//   WaitAction -> AwaitResult(Morph.Engine.Wait.Run(Context, action))
 //   WebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))

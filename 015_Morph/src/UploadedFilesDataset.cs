@@ -44,7 +44,7 @@ internal static class UploadedFilesDataset
     /// </summary>
     internal static Field[] BuildUploadedFilesDataset(EvaluationContext context, UploadedFilesAction action)
     {
-        UploadFilesDescriptor[] descriptors = context.Options.Parameters.UploadedFiles;
+        UploadFilesDescriptor[] descriptors = context.RunSessionConfig.Upload.Slots;
         ColumnBuilder[] columns = CreateUploadColumns();
         for (int i = 0; i < descriptors.Length; i++)
         {

@@ -65,13 +65,13 @@ internal static class VerificationHelpers
   {
     switch (period)
     {
-      case VerificationPeriod.VpDays:
+      case VerificationPeriod.Day:
         return VerificationChecks.TimeOffset.NewDays(nbr);
-      case VerificationPeriod.VpWeeks:
+      case VerificationPeriod.Week:
         return VerificationChecks.TimeOffset.NewWeeks(nbr);
-      case VerificationPeriod.VpMonths:
+      case VerificationPeriod.Month:
         return VerificationChecks.TimeOffset.NewMonths(nbr);
-      case VerificationPeriod.VpYears:
+      case VerificationPeriod.Year:
         return VerificationChecks.TimeOffset.NewYears(nbr);
       default:
         // Enum values outside the four named periods end up here.
@@ -187,7 +187,7 @@ internal static class VerificationHelpers
 
 internal static class DecimalConstants
 {
-  internal static readonly FSharpFunc<decimal, bool> DecimalPredicate = RepeatIndexing.DecimalPredicate.Instance;
-  internal static readonly decimal DecimalLimit = Convert.ToDecimal(268435446);
+  internal static readonly FSharpFunc<decimal, bool> IsNonNegative = RepeatIndexing.DecimalPredicate.Instance;
+  internal static readonly decimal MaxRowIndex = Convert.ToDecimal(268435446);
   internal static int ReservedCount;
 }

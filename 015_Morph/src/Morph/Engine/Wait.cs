@@ -38,7 +38,7 @@ namespace Morph.Engine
                 // The delay may come from a session parameter or from the first input. When no
                 // integer value can be resolved, evaluation stops with an exception and does not
                 // wait.
-                int? delay = action.Delay.GetIntValue(context.Session.Parameters, action.FirstInput);
+                int? delay = action.Delay.GetIntValue(context.Parameters, action.FirstInput);
                 if (!delay.HasValue) {
                     throw new Exception(EncodedStrings.Get(-1604493550));
                 }
