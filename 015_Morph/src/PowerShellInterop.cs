@@ -75,8 +75,8 @@ internal static partial class PowerShellInterop
         Col1.AddNothing();
         Col2.Add(str);
       }
-      Field field1 = ProtoColumnBase.ToField(Col1);
-      Field field2 = ProtoColumnBase.ToField(Col2);
+      Field field1 = Col1.ToField();
+      Field field2 = Col2.ToField();
       return new Field[2]
       {
         field1,

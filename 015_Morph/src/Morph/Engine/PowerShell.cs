@@ -24,7 +24,7 @@ namespace Morph.Engine
             {
                 // A number that the helper returns as an int is passed as an int, so the script
                 // sees whole numbers as integers rather than doubles.
-                FSharpOption<int> integer = Helper.__nb279b4346b029d045cf8da34(number.Item);
+                FSharpOption<int> integer = Helper.TryToInt(number.Item);
                 if (integer != null)
                     return new PSObject(integer.Value);
                 return new PSObject(number.Item);
