@@ -124,6 +124,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::SequenceFields.CreateSequenceField(Context, sequenceAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.SharedMemoryAction sharedMemoryAction)
+        {
+            return AwaitResult(global::SharedMemoryColumns.RunSharedMemoryActionAsync(Context, sharedMemoryAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
         {
             return Finish(FieldsResult(global::UploadedFilesDataset.BuildUploadedFilesDataset(Context, uploadedFilesAction)));
@@ -264,7 +268,6 @@ internal static partial class ActionRunner
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SharedMemoryAction -> AwaitResult(Morph.Engine.SharedMemory.Evaluate(Context, action))
 //   SlidingAggregationAction -> Finish(SlidingAggregator.ExecuteSlidingAggregation(Context, action))  (action type out)
 //   SortAction -> Finish(FieldsResult(SortActionMapper.ExecuteSortAction(Context, action)))
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))

@@ -41,7 +41,7 @@ internal static partial class SharedMemoryColumns {
     // The column name comes from the recall options: the text after the last separator, the whole
     // key, or a parameter evaluated against the first input.
     switch (recall.ColumnNameOption) {
-    case global::Morph.CSContracts.SharedMemoryColumnNameOption.contents_general:
+    case global::Morph.CSContracts.SharedMemoryColumnNameOption.LastSubkey:
       int separatorIndex = key.LastIndexOf(StringLookup.LookupString(-1667707720));
       // A key without the separator keeps its full text as the column name. A key ending in the
       // separator gives an empty name, because Substring at the length returns "".
@@ -51,10 +51,10 @@ internal static partial class SharedMemoryColumns {
         columnName = key.Substring(separatorIndex + 1);
       }
       break;
-    case global::Morph.CSContracts.SharedMemoryColumnNameOption.contents_fixed:
+    case global::Morph.CSContracts.SharedMemoryColumnNameOption.FullKeyName:
       columnName = key;
       break;
-    case global::Morph.CSContracts.SharedMemoryColumnNameOption.contents_dynamic:
+    case global::Morph.CSContracts.SharedMemoryColumnNameOption.Custom:
       columnName = (recall.ColumnName.GetTextValue(parameters, (global::Morph.CSContracts.MetaDataset)action.FirstInput, false));
       break;
     default:
