@@ -21,8 +21,8 @@ internal static partial class FileOperations{
   internal static bool CheckFileExists(string filePath, FileNotFoundOption notFoundOption)
   {
     var exists = File.Exists(filePath);
-    // A missing file throws only under FailIfFileNotFound; any other option just returns false.
-    if (!exists && notFoundOption == FileNotFoundOption.FailIfFileNotFound)
+    // A missing file throws only under HaltProjectExecution; any other option just returns false.
+    if (!exists && notFoundOption == FileNotFoundOption.HaltProjectExecution)
     {
       PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, Unit>, Unit>(new Microsoft.FSharp.Core.PrintfFormat<Microsoft.FSharp.Core.FSharpFunc<string,Microsoft.FSharp.Core.Unit>,Microsoft.FSharp.Core.Unit,string,Microsoft.FSharp.Core.Unit,string>(StringLookup.LookupString(-1667702146)))
           .Invoke(filePath);
