@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace Morph.DataDrivers.Hibc
 {
-    public class File
+    public partial class File
     {
         private readonly List<ItemBase> items;
 

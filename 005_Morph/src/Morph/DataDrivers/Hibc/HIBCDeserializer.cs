@@ -130,21 +130,21 @@ public class HIBCDeserializer
         return null;
     }
 
-    public Items.File ReadFromFile(string filePath, CancellationToken token)
+    public File ReadFromFile(string filePath, CancellationToken token)
     {
         token.ThrowIfCancellationRequested();
         using var file = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.Read);
         var (items, unrecognizedItemTypes) = ReadFromStreamInfo(file, token);
-        return new Items.File(filePath, items, unrecognizedItemTypes);
+        return new File(filePath, items, unrecognizedItemTypes);
     }
 
     /// <summary>
     /// A stream has no path, so the file is given an empty one.
     /// </summary>
-    public Items.File ReadFromStream(Stream dataStream, CancellationToken token)
+    public File ReadFromStream(Stream dataStream, CancellationToken token)
     {
         var (items, unrecognizedItemTypes) = ReadFromStreamInfo(dataStream, token);
-        return new Items.File(string.Empty, items, unrecognizedItemTypes);
+        return new File(string.Empty, items, unrecognizedItemTypes);
     }
 
     /// <summary>

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using Morph.CSContracts;
-using Morph.CSContracts.Outcomes;
-using Morph.CSContracts.Presenters;
 using Morph.DataDrivers.Hibc.Items;
 
 namespace Morph.DataDrivers.Hibc

@@ -1,7 +1,5 @@
 using System.IO;
 using Morph.CSContracts;
-using Morph.CSContracts.Outcomes;
-using Morph.CSContracts.Presenters;
 using System.Threading;
 using Morph.DataDrivers.Hibc.Items;
 

@@ -3,7 +3,6 @@ namespace Morph.DataDrivers.Qvd;
 using Morph.CSContracts.Actions;
 using Morph.DataServices;
 using Morph.CSContracts;
-using Morph.CSContracts.Enums;
 using Morph.DataServices.Aux;
 
 using System.Data.Common;

@@ -1,6 +1,5 @@
 using System.Xml.Linq;
 using System.Linq;
-using Morph.CSContracts.Enums;
 using Morph.CSContracts.Util;
 
 namespace Morph.DataDrivers.Qvd;

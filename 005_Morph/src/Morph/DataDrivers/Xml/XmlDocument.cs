@@ -119,7 +119,7 @@ namespace Morph.DataDrivers.Xml
             var paths = new Dictionary<string, int>();
             // The root is always listed, with a count of 1. Root is null on a document without a
             // root element.
-            paths.Add(Document.Root.GetElementNameWithPrefix(), 1);
+            paths.Add(XmlUtils.GetElementNameWithPrefix(Document.Root), 1);
             RecursivelyProcessElements(Document.Root, paths);
             return paths.Keys.ToList();
         }
@@ -132,7 +132,7 @@ namespace Morph.DataDrivers.Xml
             var addedNames = new HashSet<string>();
             foreach (var childElement in element.Elements())
             {
-                var childElementName = childElement.GetElementNameWithPrefix();
+                var childElementName = XmlUtils.GetElementNameWithPrefix(childElement);
                 if (!addedNames.Contains(childElementName))
                 {
                     addedNames.Add(childElementName);

@@ -34,7 +34,7 @@ public class ParseQuery
 
         return new ParseQuery(new[]
             {
-                ColumnMetadataItem.ItemType,
+                CompressedFieldItem.ItemType,
                 EncryptedFieldItem.ItemType
             }
             .ToDictionary(k => k, _ => set));

@@ -15,13 +15,13 @@ public abstract class WriterBase
     public abstract bool CanWrite(ItemBase item);
 
     /// <summary>
-    /// Block layout: name, type, an 8-byte content length, then the content.
+    /// Block layout: type, name, an 8-byte content length, then the content (the order BlockParser reads).
     /// </summary>
     public void Write(BinaryWriter binaryWriter, ItemBase item, CancellationToken token)
     {
         token.ThrowIfCancellationRequested();
-        binaryWriter.Write(item.Name);
         binaryWriter.Write(item.Type);
+        binaryWriter.Write(item.Name);
 
         if (!binaryWriter.BaseStream.CanSeek)
         {
