@@ -5,7 +5,7 @@ using System;
 /// <summary>
 /// A range between a start and an end column slot and a start and an end row offset, bounds included.
 /// </summary>
-internal sealed class PositionRange: IRange {
+internal sealed partial class PositionRange: IRange {
 	/// <summary>
 	/// Start offset is ulong but end offset is uint, so the start can exceed any end, which marks
 	/// the range as empty or inverted.

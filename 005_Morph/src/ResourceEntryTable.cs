@@ -52,9 +52,9 @@ internal sealed class ResourceEntryTable : BiffRecord
             for (int i = 0; i < GetEntryCount(); i++)
             {
                 var entry = default(ResourceEntry);
-                entry.FirstValue = reader.ReadUInt16();
-                entry.SecondValue = reader.ReadUInt16();
-                entry.ThirdValue = reader.ReadUInt16();
+                entry.Major = reader.ReadUInt16();
+                entry.Minor = reader.ReadUInt16();
+                entry.Build = reader.ReadUInt16();
                 GetEntries()[i] = entry;
             }
         }

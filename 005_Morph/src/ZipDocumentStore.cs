@@ -31,7 +31,7 @@ internal sealed class ZipDocumentStore {
               ) {
                 // Names are normalized the same way as lookup paths so HashSet membership compares
                 // like with like.
-                m_filesInDatabase.Add(NixBasedPathUtil.PreparePath(fullName, forceLeadingSlash: false, false, false));
+                m_filesInDatabase.Add(NixBasedPathUtil.PreparePath(fullName, false, false, false));
             }    
         }
     }
@@ -47,7 +47,7 @@ internal sealed class ZipDocumentStore {
     private static string PrepareEntryRelativePath(string p) {
         // Resolving to a full path and back to a relative one folds ".." and "." segments before
         // normalizing.
-        return NixBasedPathUtil.PreparePath(Path.GetRelativePath( StringResolver.Lookup(-1523345965), Path.GetFullPath(p)), forceLeadingSlash: false, canEndWithTrailingSlash: false,false);
+        return NixBasedPathUtil.PreparePath(Path.GetRelativePath( StringResolver.Lookup(-1523345965), Path.GetFullPath(p)), false, false, false);
     }
     
     public XDocument LoadPrimaryDocument() {

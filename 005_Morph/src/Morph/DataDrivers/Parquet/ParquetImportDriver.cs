@@ -114,7 +114,7 @@ namespace Morph.DataDrivers.Parquet
 
             try
             {
-                if (Options.ImportMode == ImportApacheParquetMode.ExternalMetadata)
+                if (Options.ImportMode == ImportApacheParquetMode.KeyValueMetadata)
                 {
                     using (var fs = new FileStream(FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                         Look(fs);
