@@ -80,9 +80,17 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::MinMaxFilter.ApplyMinMaxFilter(Context, filterMinMaxAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.FileCommandAction fileCommandAction)
+        {
+            return AwaitResult(global::FileOperations.ExecuteFileCommandAsync(Context, fileCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.GenerateTextAction generateTextAction)
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
+        {
+            return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
         }
         if (Action is global::Morph.CSContracts.Actions.LookupReplaceAction lookupReplaceAction)
         {
@@ -111,6 +119,10 @@ internal static partial class ActionRunner
         if (Action is global::Morph.CSContracts.Actions.RenameColumnsAction renameColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnRenamer.RenameColumns(renameColumnsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RetrieveCatalogItemAction retrieveCatalogItemAction)
+        {
+            return AwaitResult(global::CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), retrieveCatalogItemAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SelectColumnsWithLookupAction selectColumnsWithLookupAction)
         {
@@ -192,7 +204,6 @@ internal static partial class ActionRunner
 //   ExpressionFilterAction -> Finish(Morph.Engine.ExpressionFilter.RunFilterAction(Context, action))
 //   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))  (action type out)
-//   FileCommandAction -> AwaitResult(FileOperations.ExecuteFileCommandAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   FileTransferAction -> AwaitResult(ActionRunners3.RunFileTransfer(Context, action))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
@@ -226,7 +237,6 @@ internal static partial class ActionRunner
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   InputAction -> Finish(FieldsResult(ColumnFieldCopier.CopyInputFields(Context, action)))
 //   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
-//   IssueCommandAction -> AwaitResult(IssueCommandRunner.RunAsync(Context, action))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
 //   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
@@ -257,7 +267,6 @@ internal static partial class ActionRunner
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   RepeatRowsAction -> Finish(FieldsResult(RepeatIndexing.RepeatRows(Context, action)))
 //   ReplaceColumnsAction -> Finish(ColumnActions.ApplyReplaceColumns(Context, action))
-//   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
 //   RollUpAction -> Finish(RollUpOperations.ExecuteRollUp(Context, action))
 //   RuleAction -> Finish(RuleEvaluator.ApplyRuleAction(Context, action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
