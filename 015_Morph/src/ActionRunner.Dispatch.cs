@@ -144,9 +144,17 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::MinMaxFilter.ApplyMinMaxFilter(Context, filterMinMaxAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.FileCommandAction fileCommandAction)
+        {
+            return AwaitResult(global::FileOperations.ExecuteFileCommandAsync(Context, fileCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.GenerateTextAction generateTextAction)
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
+        {
+            return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
         }
         if (Action is global::Morph.CSContracts.Actions.LookupReplaceAction lookupReplaceAction)
         {
@@ -176,6 +184,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnRenamer.RenameColumns(renameColumnsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.RetrieveCatalogItemAction retrieveCatalogItemAction)
+        {
+            return AwaitResult(global::CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), retrieveCatalogItemAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.SelectColumnsWithLookupAction selectColumnsWithLookupAction)
         {
             return Finish(FieldsResult(global::LookupFieldSelector.SelectLookupFields(Context, selectColumnsWithLookupAction)));
@@ -187,6 +199,18 @@ internal static partial class ActionRunner
         if (Action is global::Morph.CSContracts.Actions.SequenceAction sequenceAction)
         {
             return Finish(FieldsResult(global::SequenceFields.CreateSequenceField(Context, sequenceAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SharedMemoryAction sharedMemoryAction)
+        {
+            return AwaitResult(global::SharedMemoryColumns.RunSharedMemoryActionAsync(Context, sharedMemoryAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
+        {
+            return Finish(FieldsResult(global::UploadedFilesDataset.BuildUploadedFilesDataset(Context, uploadedFilesAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.WaitAction waitAction)
+        {
+            return AwaitResult(global::Morph.Engine.Wait.Run(Context, waitAction));
         }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
@@ -241,7 +265,6 @@ internal static partial class ActionRunner
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
 //   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))  (action type out)
-//   FileCommandAction -> AwaitResult(FileOperations.ExecuteFileCommandAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   FileTransferAction -> AwaitResult(ActionRunners3.RunFileTransfer(Context, action))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
@@ -274,7 +297,6 @@ internal static partial class ActionRunner
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   InputAction -> Finish(FieldsResult(ColumnFieldCopier.CopyInputFields(Context, action)))
 //   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
-//   IssueCommandAction -> AwaitResult(IssueCommandRunner.RunAsync(Context, action))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
 //   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
@@ -300,14 +322,12 @@ internal static partial class ActionRunner
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
-//   RetrieveCatalogItemAction -> AwaitResult(CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SearchFilterAction -> Finish(FieldsResult(Morph.Engine.SearchFilter.ApplyAction(Context, action)))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SharedMemoryAction -> AwaitResult(Morph.Engine.SharedMemory.Evaluate(Context, action))
 //   SlidingAggregationAction -> Finish(SlidingAggregator.ExecuteSlidingAggregation(Context, action))  (action type out)
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
 //   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
@@ -322,6 +342,4 @@ internal static partial class ActionRunner
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
 //   UnpivotAction -> Finish(FieldsResult(UnpivotHelpers.UnpivotFields(action)))
 //   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
-//   UploadedFilesAction -> Finish(FieldsResult(UploadedFilesDataset.BuildUploadedFilesDataset(Context, action)))
-//   WaitAction -> AwaitResult(Morph.Engine.Wait.Run(Context, action))
 //   WebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))

@@ -12,7 +12,7 @@ internal static partial class RepeatIndexing
 {
     internal static FSharpFunc<decimal, bool> IsNonNegative
     {
-        get { return DecimalConstants.DecimalPredicate; }
+        get { return DecimalConstants.IsNonNegative; }
     }
 
     internal static int GetBitLimit()
@@ -22,7 +22,7 @@ internal static partial class RepeatIndexing
 
     internal static decimal MaxRowIndex
     {
-        get { return DecimalConstants.DecimalLimit; }
+        get { return DecimalConstants.MaxRowIndex; }
     }
 
     /// <summary>
