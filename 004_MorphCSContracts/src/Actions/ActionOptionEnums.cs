@@ -293,7 +293,8 @@ namespace Morph.CSContracts
     }
     public enum JsonParsingMode
     {
-        [Description("Sparse")] Sparse
+        [Description("Sparse")] Sparse,
+        [Description("Dense")] Dense
     }
     public enum JsonPathNotFoundOption
     {

@@ -25,7 +25,7 @@ namespace Morph.CSContracts.Actions
     [ActionCapabilityAttribute(ActionCapability.ImportData)]
     [Capabilities.SystemAttribute(KnownSystem.JsonFile)]
     [LogicOwner(CodeOwners.BelriRo)]
-    public class ImportJsonAction : ActionBase, IActionWithInputFile, IActionWithPathDependencies
+    public partial class ImportJsonAction : ActionBase, IActionWithInputFile, IActionWithPathDependencies
     {
         #region Private fields
 
@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Actions
         public override string? Description
         {
             // Stays null until the settings pass validation.
-            get { return ArePropertiesValid ? SR_ImportJson_Import + InputFileDefinition.ToString(localize: true) : null; }
+            get { return ArePropertiesValid ? SR_ImportJson_Import + InputFileDefinition.ToString(true) : null; }
         }
 
         /// <inheritdoc/>
@@ -217,7 +217,7 @@ namespace Morph.CSContracts.Actions
         /// <inheritdoc/>
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection? sharedDataConnectors)
         {
-            step.Description.AddText(string.Format(DC_Import2, InputFileDefinition.Mode == InputFileMode.Single ? DC_Import_Single : DC_Import_Multiple));
+            step.Description.AddText(string.Format(DC_Import2, InputFileDefinition.Mode == InputFileDefinitionMode.Single ? DC_Import_Single : DC_Import_Multiple));
             // A List path with no value is documented as the whole JSON document.
             string jsonPath = JsonPath.Type == TypifiedTextType.List && !JsonPath.HasValue ? DC_WholeJSON : 
                 JsonPath.ToString(string.Empty, DC_Val_JsonPath, false, string.Empty);

@@ -99,9 +99,9 @@ namespace Morph.DataDrivers.Json
 
 			var fields = DatasetModule.FromProtoColumns(protoColumns);
 
-			// ChildPath keeps the full child path as the column name; any other mode lets the
+			// PropertyName keeps only the property name as the column name; any other mode lets the
 			// helper rebuild the name from the import path.
-			var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.ChildPath;
+			var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.PropertyName;
 
 			return new ImportResult(Array.ConvertAll(fields,
 				field => new Field(JsonHelper.getParsedFieldName(field.Name, options.JsonPath, useOriginalNames), field.Column)));

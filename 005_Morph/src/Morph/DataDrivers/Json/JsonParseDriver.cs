@@ -91,7 +91,7 @@ namespace Morph.DataDrivers.Json
 
                 newFields = DatasetModule.FromProtoColumns(newColumns);
 
-                var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.ChildPath;
+                var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.PropertyName;
                 newFields = Array.ConvertAll(newFields,
                     x => new Field(JsonHelper.getParsedFieldName(x.Name, options.JsonPath, useOriginalNames), x.Column));
 
@@ -109,7 +109,7 @@ namespace Morph.DataDrivers.Json
                 }
                 else
                 {
-                    var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.ChildPath;
+                    var useOriginalNames = options.ColumnNamesMode == ParseJsonColumnNamesMode.PropertyName;
                     // With selected paths, empty columns are still created under the same names a
                     // parse would give, so later steps find them.
                     newFields = Array.ConvertAll(

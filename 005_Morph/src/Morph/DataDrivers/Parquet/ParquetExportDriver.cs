@@ -156,7 +156,7 @@ public class ParquetExportDriver
   {
     switch(actionType)
     {
-      case ApacheParquetColumnType.Alphanumeric: return ParquetExportType.String;
+      case ApacheParquetColumnType.Text: return ParquetExportType.String;
       // The action's Decimal type maps to Float, not to the Parquet decimal export type.
       case ApacheParquetColumnType.Decimal: return ParquetExportType.Float;
       case ApacheParquetColumnType.DecimalDouble: return ParquetExportType.Double;

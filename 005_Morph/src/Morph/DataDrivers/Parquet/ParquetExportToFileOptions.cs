@@ -43,7 +43,7 @@ public struct ParquetExportToFileOptions
     FileExistsOption = action.FileExistsOption;
     switch(action.CellMismatchOption)
     {
-      case ExportApacheParquetCellMismatchOption.ThrowError:
+      case ExportApacheParquetCellMismatchOption.Fail:
         DefaultTypeMismatchBehavior = TypeMismatchHandling.Fail;
         break;
       case ExportApacheParquetCellMismatchOption.WriteNullIfCellCanBeNotExportedForNullableFields:

@@ -28,7 +28,7 @@ public struct QvdExportDriverOptions
     {
         ProjectFilePath = projectPath;
         TableName = transformTableNameFromArguments(tableName);
-        FileExistsOption = FileExistsOptionWithRename.Ignore;
+        FileExistsOption = FileExistsOptionWithRename.Overwrite;
     }
 
     /// <summary>

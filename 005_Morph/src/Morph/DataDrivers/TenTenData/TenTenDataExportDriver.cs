@@ -107,9 +107,9 @@ namespace Morph.DataDrivers.TenTenData
 			if (!string.IsNullOrWhiteSpace(Connector.Gateway))
 				arguments["-gateway"] = Connector.Gateway;
 
-			if (Connector.InUseOption == TenTenDataInUseOption.Possess)
+			if (Connector.InUseOption == TenTenDataInUseOption.EnterSession)
 				arguments["-possess"] = null;
-			else if (Connector.InUseOption == TenTenDataInUseOption.Kill)
+			else if (Connector.InUseOption == TenTenDataInUseOption.EndSession)
 				arguments["-kill"] = null;
 
 			arguments["-format"] = "csv";
@@ -261,7 +261,7 @@ namespace Morph.DataDrivers.TenTenData
 			options.Encoding = new UTF8Encoding(false);
 			options.DontWriteColumnHeaders = true;
 			options.PreserveFormatting = true;
-			options.WrapTextMode = WrapTextMode.None;
+			options.WrapTextMode = WrapTextMode.Nothing;
 			options.AppendExistingFile = false;
 			options.FileExistsOption = FileExistsOptionWithRename.Overwrite;
 

@@ -16,7 +16,7 @@ namespace Morph.DataDrivers.WebRequests
             // between separately built drivers.
             HttpClient client = WebRequestHttpClientBuilder.BuildHttpClient(dataConnector, cookieContainer ?? new CookieContainer(), webRequestValidationContext, 1);
             // Any parsing mode other than DenseParse gives a non-dense parse.
-            bool denseSerialize = jsonParsingMode == JsonParsingMode.DenseParse;
+            bool denseSerialize = jsonParsingMode == JsonParsingMode.Dense;
             return new ImportWebApiDriver(client, dataConnector, denseSerialize);
         }
     }

@@ -64,22 +64,22 @@ namespace Morph.DataDrivers.Xml
 				OmitXmlDeclaration = exportOptions.OmitXmlDeclaration
 			};
 
-			// Validate makes the writer throw on characters XML does not allow; the other two
-			// options turn checking off, and SubstituteWithSpace also drops such characters in
+			// Fail makes the writer throw on characters XML does not allow; the other two
+			// options turn checking off, and Remove also drops such characters in
 			// QuoteText.
 			switch (exportOptions.ProhibitedCharacterOption)
 			{
-				case ExportXmlProhibitedCharacterOption.Validate:
+				case ExportXmlProhibitedCharacterOption.Fail:
 					settings.CheckCharacters = true;
 					useFakeAsciiSpace = false;
 					break;
 
-				case ExportXmlProhibitedCharacterOption.ExportAsControlCharacterFeed:
+				case ExportXmlProhibitedCharacterOption.Ignore:
 					settings.CheckCharacters = false;
 					useFakeAsciiSpace = false;
 					break;
 
-				case ExportXmlProhibitedCharacterOption.SubstituteWithSpace:
+				case ExportXmlProhibitedCharacterOption.Remove:
 					settings.CheckCharacters = false;
 					useFakeAsciiSpace = true;
 					break;

@@ -45,7 +45,7 @@ namespace Morph.DataDrivers.Xml
 			DecimalSeparator = action.DecimalSeparator.DecimalSeparatorToChar();
 			CultureInfo = TextUtil.CreateCultureInfo(action.DecimalSeparator, action.ThousandSeparator);
 			DtdProcessing = action.DtdProcessing;
-			ParseAllAsText = action.ValueTypes == XmlValueTypes.AllAsText;
+			ParseAllAsText = action.ValueTypes == XmlValueTypes.AllText;
 			LoadAllColumns = action.LoadAllColumns;
 			ColumnNames = action.ColumnNames.ToList();
 		}

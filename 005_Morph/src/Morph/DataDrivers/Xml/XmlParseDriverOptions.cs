@@ -86,7 +86,7 @@ namespace Morph.DataDrivers.Xml
             CultureInfo = TextUtil.CreateCultureInfo(action.DecimalSeparator, action.ThousandSeparator);
             // Only the exact ParseAllAsText value turns text-only parsing on; every other value
             // leaves typed parsing in effect.
-            ParseAllAsText = action.ValueTypes == XmlValueTypes.ParseAllAsText;
+            ParseAllAsText = action.ValueTypes == XmlValueTypes.AllText;
             ColumnNamesMode = action.ColumnNamesMode;
             DontDeleteOriginalColumn = action.DontDeleteOriginalColumn;
             ParseAllPaths = action.ParseAllPaths;

@@ -23,7 +23,7 @@ namespace Morph.DataDrivers.Excel.Export
             this.ExportMode = action.ExportMode;
             // The file-exists choice only matters when a new file is written; exporting into an
             // existing workbook always overwrites, whatever the action asks.
-            this.FileExistsOption = this.ExportMode == ExcelExportMode.NewFile ? action.FileExistsOption : FileExistsOptionWithRename.Overwrite;
+            this.FileExistsOption = this.ExportMode == ExcelExportMode.Create ? action.FileExistsOption : FileExistsOptionWithRename.Overwrite;
             this.CreateNamedRange = action.CreateNamedRange;
             this.RangeName = action.RangeName.GetTextValue(action);
             this.CreateTable = action.CreateTable;
@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.Excel.Export
             return new ExcelExportDriverOptions
             {
                 WorksheetName = StringResolver.Lookup(-1523383754),
-                ExportMode = ExcelExportMode.NewFile,
+                ExportMode = ExcelExportMode.Create,
                 CreateNamedRange = false,
                 RangeName = string.Empty,
                 CreateTable = false,
