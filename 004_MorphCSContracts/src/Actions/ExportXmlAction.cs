@@ -19,7 +19,7 @@ namespace Morph.CSContracts.Actions {
   [ActionCapability(ActionCapability.ExportData)]
   [SystemAttribute(KnownSystem.XmlFile)]
   [LogicOwner(CodeOwners.Caltavel_Wellazo)]
-  public class ExportXmlAction : ActionBase, IActionWithPathDependencies {
+  public partial class ExportXmlAction : ActionBase, IActionWithPathDependencies {
     private TypifiedPath _fileName = new TypifiedPath();
     /// <summary>
     /// ReadOverride uses RowBased when the Layout attribute is missing.
@@ -235,7 +235,7 @@ namespace Morph.CSContracts.Actions {
       step.Description.AddText(nextSentences, null);
 
       // The file-exists behaviour is documented last, after the layout and formatting options.
-      step.Description.AddDestinationFileExistsOptionDocumentation(FileExistsOption);
+      step.Description.AddFileExistsOption(FileExistsOption);
     }
   }
 }

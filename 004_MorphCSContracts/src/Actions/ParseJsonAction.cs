@@ -168,7 +168,7 @@ namespace Morph.CSContracts.Actions
             if (!ParseAllProperties)
             {
                 // Avoid collecting column names in case of File connector or Folder as they are irrelevant
-                bool isRelevantConnectorType = JsonPath.Type == TypifiedTextType.PlainText || JsonPath.Type == TypifiedTextType.Text;
+                bool isRelevantConnectorType = JsonPath.Type == TypifiedTextType.List || JsonPath.Type == TypifiedTextType.Text;
 
                 if (isRelevantConnectorType)
                 {
@@ -267,7 +267,7 @@ namespace Morph.CSContracts.Actions
 
             // A plain-text path with no value is shown as undefined instead of an empty string;
             // every other type is rendered as a separated list of values.
-            string path = JsonPath.Type == TypifiedTextType.PlainText && !JsonPath.HasValue ? TextUtil.Undefined : JsonPath.ToString(string.Empty, TextUtil.ValuesSeparator, false, string.Empty);
+            string path = JsonPath.Type == TypifiedTextType.List && !JsonPath.HasValue ? TextUtil.Undefined : JsonPath.ToString(string.Empty, TextUtil.ValuesSeparator, false, string.Empty);
 
             step.Description.AddText(TextUtil.From + path + ".");
 

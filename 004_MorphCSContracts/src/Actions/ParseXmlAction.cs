@@ -189,7 +189,7 @@ namespace Morph.CSContracts.Actions
             // path setting is plain text or text.
             if (!ParseAllPaths)
             {
-                if ((Path.Type == TypifiedTextType.PlainText ||
+                if ((Path.Type == TypifiedTextType.List ||
                      Path.Type == TypifiedTextType.Text))
                 {
                     // Each listed path becomes a column name according to ColumnNamesMode, using

@@ -93,8 +93,8 @@ namespace Morph.DataDrivers.Xml
 			FileSystemUtil.ExportThroughTempFile(
 				fileName: fileName,
 				fileExistsOption: exportOptions.FileExistsOption,
-				token: token,
-				action: (x) => WriteFile(x, settings)
+				cancellationToken: token,
+				write: (x) => WriteFile(x, settings)
 			);
 		}
 
@@ -118,10 +118,10 @@ namespace Morph.DataDrivers.Xml
 				writer.WriteAttributeString(@"project_path", ProjectPath);
 				// Select export file layout
 				switch (exportOptions.FileLayout) {
-					case ExportXmlFileLayout.RowCol:
+					case ExportXmlFileLayout.RowBased:
 						WriteRowColLayout(writer);
 						break;
-					case ExportXmlFileLayout.ColRow:
+					case ExportXmlFileLayout.ColumnBased:
 						WriteColRowLayout(writer);
 						break;
 					default:
