@@ -64,22 +64,22 @@ namespace Morph.DataDrivers.Xml
 				OmitXmlDeclaration = exportOptions.OmitXmlDeclaration
 			};
 
-			// Validate makes the writer throw on characters XML does not allow; the other two
-			// options turn checking off, and SubstituteWithSpace also drops such characters in
+			// Fail makes the writer throw on characters XML does not allow; the other two
+			// options turn checking off, and Remove also drops such characters in
 			// QuoteText.
 			switch (exportOptions.ProhibitedCharacterOption)
 			{
-				case ExportXmlProhibitedCharacterOption.Validate:
+				case ExportXmlProhibitedCharacterOption.Fail:
 					settings.CheckCharacters = true;
 					useFakeAsciiSpace = false;
 					break;
 
-				case ExportXmlProhibitedCharacterOption.ExportAsControlCharacterFeed:
+				case ExportXmlProhibitedCharacterOption.Ignore:
 					settings.CheckCharacters = false;
 					useFakeAsciiSpace = false;
 					break;
 
-				case ExportXmlProhibitedCharacterOption.SubstituteWithSpace:
+				case ExportXmlProhibitedCharacterOption.Remove:
 					settings.CheckCharacters = false;
 					useFakeAsciiSpace = true;
 					break;
@@ -93,8 +93,8 @@ namespace Morph.DataDrivers.Xml
 			FileSystemUtil.ExportThroughTempFile(
 				fileName: fileName,
 				fileExistsOption: exportOptions.FileExistsOption,
-				token: token,
-				action: (x) => WriteFile(x, settings)
+				cancellationToken: token,
+				write: (x) => WriteFile(x, settings)
 			);
 		}
 
@@ -118,10 +118,10 @@ namespace Morph.DataDrivers.Xml
 				writer.WriteAttributeString(@"project_path", ProjectPath);
 				// Select export file layout
 				switch (exportOptions.FileLayout) {
-					case ExportXmlFileLayout.RowCol:
+					case ExportXmlFileLayout.RowBased:
 						WriteRowColLayout(writer);
 						break;
-					case ExportXmlFileLayout.ColRow:
+					case ExportXmlFileLayout.ColumnBased:
 						WriteColRowLayout(writer);
 						break;
 					default:
