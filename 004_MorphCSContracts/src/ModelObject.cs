@@ -11,5 +11,16 @@ namespace Morph.CSContracts
         public abstract string Name { get; set; }
 
         public abstract ActionCollection Actions { get; set; }
+
+        /// <summary>
+        /// The worksheet tab the object stands on; set when it is added to a tab's model objects.
+        /// </summary>
+        public Tab Tab { get; set; }
+
+        /// <summary>
+        /// Set when the object's entry was taken off the report; a tab whose report still points at such an
+        /// object does not load.
+        /// </summary>
+        public bool IsReportObjectRemoved { get; set; }
     }
 }
