@@ -21,11 +21,11 @@ public static class PowerBiFieldTypeDetector
     /// types before wider ones and String last as the catch-all.
     /// </summary>
     private static readonly Candidate[] candidates = [
-        new Candidate(PowerBiColumnType.DateTime, cell => DateTime.TryParse(cell, out _)),
-        new Candidate(PowerBiColumnType.Int64, cell => decimal.TryParse(cell, out var value) && value >= MIN && value <= MAX),
-        new Candidate(PowerBiColumnType.Decimal, cell => decimal.TryParse(cell, out _)),
-        new Candidate(PowerBiColumnType.Double, cell => double.TryParse(cell, out _)),
-        new Candidate(PowerBiColumnType.Boolean, cell => bool.TryParse(cell, out _)),
+        new Candidate(PowerBiColumnType.DateTime, cell => DateTime.TryParse(cell.Content, out _)),
+        new Candidate(PowerBiColumnType.Int64, cell => decimal.TryParse(cell.Content, out var value) && value >= MIN && value <= MAX),
+        new Candidate(PowerBiColumnType.Decimal, cell => decimal.TryParse(cell.Content, out _)),
+        new Candidate(PowerBiColumnType.Double, cell => double.TryParse(cell.Content, out _)),
+        new Candidate(PowerBiColumnType.Boolean, cell => bool.TryParse(cell.Content, out _)),
         new Candidate(PowerBiColumnType.String, cell => true),
     ];
     #endregion

@@ -21,7 +21,7 @@ namespace Morph.CSContracts.Converter
                 return node;
             }
             // A table's reads of itself are excluded, so self-reads never count as a dependency.
-            var dependencies = t.Actions.SelectMany(a => a.InputDatasets.Where(m => m.Table != t).Select(m => m.Table)).DistinctBy(f => f.Name).Select(d => CreateNode(d, tableToNode, false)).ToArray();
+            var dependencies = t.Actions.SelectMany(a => a.Input.Where(m => m.Table != t).Select(m => m.Table)).DistinctBy(f => f.Name).Select(d => CreateNode(d, tableToNode, false)).ToArray();
             return tableToNode[t.Name] = new GroupNode(t, dependencies, isRoot);
         }
         private static GroupNode CreateNode(Table t, Dictionary<string, GroupNode> tableToNode, Boolean isRoot, HashSet<string> tableNames)
@@ -33,7 +33,7 @@ namespace Morph.CSContracts.Converter
             }
             // Only tables named in tableNames become dependencies; reads from any other table are
             // dropped.
-            var dependencies = t.Actions.SelectMany(a => a.InputDatasets.Where(m => m.Table != t).Select(m => m.Table)).DistinctBy(f => f.Name).Where(f => tableNames.Contains(f.Name)).Select(d => CreateNode(d, tableToNode, false, tableNames)).ToArray();
+            var dependencies = t.Actions.SelectMany(a => a.Input.Where(m => m.Table != t).Select(m => m.Table)).DistinctBy(f => f.Name).Where(f => tableNames.Contains(f.Name)).Select(d => CreateNode(d, tableToNode, false, tableNames)).ToArray();
             return tableToNode[t.Name] = new GroupNode(t, dependencies, isRoot);
         }
         /// <summary>

@@ -18,7 +18,7 @@ namespace Morph.CSContracts.DataConnectors;
 [DisplayName("PostgreSQL")]
 [SystemAttribute(KnownSystem.PostgreSQL)]
 [CapsuleCapableConnector(typeof(PostgreSqlCapsuleRouter))]
-public class PostgreSqlDataConnector : DbDataConnectorBase
+public partial class PostgreSqlDataConnector : DbDataConnectorBase
 {
     private string _serverName = string.Empty;
     /// <summary>

@@ -1,6 +1,7 @@
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Properties;
+using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Errors;
 
@@ -71,7 +72,7 @@ public class CallError : Error
             return Util.StringUtil.JoinStringList(
                 OverriddenParameters
                     .Where(b => DefaultParameters == null
-                                || DefaultParameters.Contains(b.PropertyName))
+                                || DefaultParameters.KeyExists(b.Name))
                     .Select(b => b.NameAndValue.ToString()),
                 ", ");
         }

@@ -18,7 +18,7 @@ namespace Morph.CSContracts.OAuth2
             {
                 BaseUrl = "https://content.googleapis.com/drive/v3/",
                 AuthenticationType = WebLocationAuthenticationType.OAuth2,
-                DocumentationLink = new Settings.Link() { Label = "Google Drive API", DefaultLabel = "Google Drive API", Url = "https://developers.google.com/drive/api/reference/rest/v3" },
+                DocumentationLink = new Link() { Label = "Google Drive API", DefaultLabel = "Google Drive API", Url = "https://developers.google.com/drive/api/reference/rest/v3" },
                 OAuth2Configuration = new OAuth2Configuration()
                 {
                     AuthorizationUrl = "https://accounts.google.com/o/oauth2/v2/auth",

@@ -69,6 +69,11 @@ namespace Morph.CSContracts.Parameters
         /// </summary>
         public string Header => string.IsNullOrEmpty(Label) ? Name : Label;
 
+        /// <summary>
+        /// The parameter as "Name = value" (the value as shown), as a call error lists the overridden parameters.
+        /// </summary>
+        public string NameAndValue => Name + " = " + DisplayValue;
+
         public abstract bool IsCalculated { get; }
 
         public virtual string Description => string.Empty;
