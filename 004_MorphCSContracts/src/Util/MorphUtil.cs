@@ -11,6 +11,19 @@ namespace Morph.CSContracts.Util
     public static class MorphUtil
     {
         /// <summary>
+        /// Validates every action of the module again (each action's ArePropertiesValid is brought up to date),
+        /// after a change that can make actions valid or invalid, such as an added, removed or renamed table or
+        /// parameter.
+        /// </summary>
+        public static void ValidateActionProperties(Module module)
+        {
+            foreach (Actions.ActionBase action in module.Actions)
+            {
+                action.ValidateProperties();
+            }
+        }
+
+        /// <summary>
         /// True for an action disabled by the user or for the current session.
         /// </summary>
         public static bool IsCurrentlyDisabled(ActionEnabledState state)
