@@ -62,7 +62,7 @@ public class CallError : Error
     }
 
     /// <summary>
-    /// Lists only overrides whose property name appears in DefaultParameters, or every override
+    /// Lists only overrides whose name appears in DefaultParameters, or every override
     /// when that is null. Entries are joined with ", ".
     /// </summary>
     private string ParametersToString()

@@ -5,8 +5,8 @@ namespace Morph.CSContracts.Reporting
 {
     /// <summary>
     /// The report elements of a worksheet tab, in drawing order. Adding an element puts it on the tab. Saved as
-    /// one child element per element, named after its kind (ReportModelObject, ReportText, ReportTitle,
-    /// ReportImage).
+    /// one child element per element, named after its kind (ReportModelObject, ReportTable, ReportChart,
+    /// ReportText, ReportTitle, ReportImage).
     /// </summary>
     public class ReportObjectCollection : Collection<ReportObject>, IXmlPersistable
     {
@@ -74,6 +74,10 @@ namespace Morph.CSContracts.Reporting
             {
                 case nameof(ReportModelObject):
                     return new ReportModelObject();
+                case nameof(ReportTable):
+                    return new ReportTable();
+                case nameof(ReportChart):
+                    return new ReportChart();
                 case nameof(ReportText):
                     return new ReportText();
                 case nameof(ReportTitle):
