@@ -6,14 +6,17 @@ using System.Xml.Linq;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Reporting;
 
 namespace Morph.CSContracts
 {
     /// <summary>
     /// A project: its modules (one of them the start module, which a run starts from) and the data connectors its
     /// actions share. A project file is XML: a root element Project with the attributes Id, StartModule, Note and
-    /// the documentation settings, holding DataConnectors (one element per connector, named after its class) and
-    /// Modules (one Module element per module).
+    /// the documentation settings, holding DataConnectors (one element per connector, named after its class),
+    /// Modules (one Module element per module) and the worksheet tabs: the attribute SelectedTab, the element Tabs
+    /// and the element PageSetup (how the tabs' report pages are laid out). A file without them reads with no tabs
+    /// and the default page setup.
     /// </summary>
     public class Project
     {
@@ -38,6 +41,7 @@ namespace Morph.CSContracts
             Modules.Add(module);
             StartModule = module;
             SelectedModule = module;
+            Tabs = new TabCollection(module);
         }
 
         public Guid Id { get; set; }
@@ -109,6 +113,22 @@ namespace Morph.CSContracts
         public IEnumerable<Table> Tables => Modules.SelectMany(m => m.Tables);
 
         public List<ActionBase> AllActions => Modules.SelectMany(m => m.Actions).ToList();
+
+        /// <summary>
+        /// The worksheet tabs. A tab reaches its project through its module, so the tabs are given the start
+        /// module when they are added or read.
+        /// </summary>
+        public TabCollection Tabs { get; private set; }
+
+        /// <summary>
+        /// The tab shown in the editor; null when there is none.
+        /// </summary>
+        public Tab SelectedTab { get; set; }
+
+        /// <summary>
+        /// How the report pages of the tabs are laid out.
+        /// </summary>
+        public PageSetup PageSetup { get; set; } = new PageSetup();
 
         public int DocumentationAppendixThreshold { get; set; } = DefaultDocumentationAppendixThreshold;
 
@@ -196,6 +216,18 @@ namespace Morph.CSContracts
             string startModuleName = (string)data.Attribute("StartModule");
             StartModule = Modules.FindByKey(startModuleName) ?? Modules[0];
             SelectedModule = StartModule;
+
+            Tabs = new TabCollection(StartModule);
+            Tabs.Read(data.Element("Tabs"));
+            Tabs.ReadReferences();
+            string selectedTabName = (string)data.Attribute("SelectedTab");
+            SelectedTab = string.IsNullOrEmpty(selectedTabName) ? null : Tabs.FindByKey(selectedTabName);
+            PageSetup = new PageSetup();
+            XElement pageSetup = data.Element("PageSetup");
+            if (pageSetup != null)
+            {
+                PageSetup.Read(pageSetup);
+            }
         }
 
         /// <summary>
@@ -237,10 +269,13 @@ namespace Morph.CSContracts
                 new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
                 new XAttribute("PdfExportFileName", PdfExportFileName),
                 new XAttribute("AppVersion", AppUtil.GetApplicationVersionString()),
+                new XAttribute("SelectedTab", SelectedTab?.Name ?? string.Empty),
                 new XElement("DocumentationHeadInsertText", DocumentationHeadInsertText),
                 new XElement("DocumentationBodyInsertText", DocumentationBodyInsertText),
                 DataConnectors.Save("DataConnectors"),
-                Modules.Save("Modules"));
+                Modules.Save("Modules"),
+                Tabs.Save("Tabs"),
+                PageSetup.Save("PageSetup"));
         }
 
         #endregion

@@ -6,7 +6,7 @@ namespace Morph.CSContracts.Reporting
 {
     /// <summary>
     /// A report element showing a table of its tab, with or without its title and annotation, and the totals
-    /// row (the label and one PdfReporting column total per column). Saved with the attributes showTitle,
+    /// row (the label and one column total per column). Saved with the attributes showTitle,
     /// showAnnotation and totalsLabel and the child columntotals beside those of a ReportModelObject, as a
     /// PdfReporting report table saves them.
     /// </summary>

@@ -3,12 +3,14 @@ using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Reporting;
 using Xunit;
 
 namespace Morph.Tests.Contracts;
 
 // A project file is written by Project.SaveFile and read back by Project.ReadFile: its modules, the tables of
-// their groups, the actions of each table and the start module's parameters come back as they were saved.
+// their groups, the actions of each table and the start module's parameters come back as they were saved, and
+// so do the worksheet tabs, the selected tab and the page setup of their reports.
 public class ProjectFileTests
 {
     [Fact]
@@ -39,6 +41,40 @@ public class ProjectFileTests
             ParameterBase parameter = Assert.Single(read.Parameters);
             Assert.IsType<TextParameter>(parameter);
             Assert.Equal(("Region", "North"), (parameter.Name, parameter.Value));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void Saved_project_reads_back_with_its_tabs_selected_tab_and_page_setup()
+    {
+        var project = new Project();
+        var tab = new Tab("Overview");
+        // A table is saved from its group, so the tab's table stands in the start module's group too.
+        var table = new Table("Totals");
+        project.StartModule.Groups[0].Tables.Add(table);
+        tab.ModelObjects.Add(table);
+        project.Tabs.Add(tab);
+        project.SelectedTab = tab;
+        project.PageSetup.Orientation = PageOrientation.Landscape;
+
+        string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Project.STR_FileExtension);
+        try
+        {
+            project.SaveFile(path);
+
+            var read = new Project();
+            read.ReadFile(path);
+
+            Tab readTab = Assert.Single(read.Tabs);
+            Assert.Equal("Overview", readTab.Name);
+            Assert.Equal("Totals", Assert.Single(readTab.ModelObjects).Name);
+            Assert.Same(read, readTab.Project);
+            Assert.Same(readTab, read.SelectedTab);
+            Assert.Equal(PageOrientation.Landscape, read.PageSetup.Orientation);
         }
         finally
         {
