@@ -1,5 +1,3 @@
-using Morph.FSContracts;
-
 namespace Morph.CSContracts.Reporting
 {
     /// <summary>
