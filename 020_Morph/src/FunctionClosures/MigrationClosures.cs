@@ -6,7 +6,7 @@ using System.Diagnostics;
 namespace FunctionClosures
 {
 	/// <summary>Function closures used by the migration workflow.</summary>
-	internal static class MigrationClosures
+	internal static partial class MigrationClosures
 	{
 		/// <summary>
 		/// Pairs a strategy with its version number so the strategies can be keyed or ordered by
