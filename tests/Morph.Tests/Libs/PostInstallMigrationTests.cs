@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.PostInstall;
 using Xunit;
@@ -96,5 +97,39 @@ public sealed class PostInstallMigrationTests : IDisposable
         factory.Convert(XDocument.Load(SettingsPath));
 
         Assert.Equal((3, "converter into V4 not found"), factory.Errors.First());
+    }
+
+    // Version 6: what the split-brain check finds in the legacy system folder moves into the
+    // target one; an artifact the target already holds stays in both places.
+    [Fact]
+    public void Split_brain_migration_moves_the_legacy_artifacts_the_target_lacks()
+    {
+        var legacy = Path.Combine(configFolder, "legacy");
+        var target = Path.Combine(configFolder, "target");
+        Directory.CreateDirectory(Path.Combine(legacy, "config"));
+        File.WriteAllText(Path.Combine(legacy, "config", "settings.xml"), "legacy settings");
+        Directory.CreateDirectory(Path.Combine(legacy, "Spaces", "Default"));
+        File.WriteAllText(Path.Combine(legacy, "Spaces", "Default", "space.config.xml"), "space");
+        File.WriteAllText(Path.Combine(legacy, "journal.db"), "legacy journal");
+        Directory.CreateDirectory(target);
+        File.WriteAllText(Path.Combine(target, "journal.db"), "target journal");
+        var logger = new MigrationLogger(configFolder);
+        var artifacts = ListModule.OfArray(new[]
+        {
+            Tuple.Create(@"config\settings.xml", "Server settings file"),
+            Tuple.Create("journal.db", "Server journal"),
+            Tuple.Create("Spaces", "Spaces folder"),
+        });
+        var items = ListModule.Collect(new SplitBrainHelpers.ArtifactCollector(logger, target, artifacts),
+            ListModule.OfArray(new[] { Tuple.Create(legacy, "Legacy ProgramData folder") }));
+
+        FunctionClosures.MigrationClosures.MigrateSplitBrain(logger, target, items, legacy, null);
+
+        Assert.Equal(3, items.Length);
+        Assert.Equal("legacy settings", File.ReadAllText(Path.Combine(target, "config", "settings.xml")));
+        Assert.True(File.Exists(Path.Combine(target, "Spaces", "Default", "space.config.xml")));
+        Assert.False(Directory.Exists(Path.Combine(legacy, "Spaces")));
+        Assert.Equal("target journal", File.ReadAllText(Path.Combine(target, "journal.db")));
+        Assert.Equal("legacy journal", File.ReadAllText(Path.Combine(legacy, "journal.db")));
     }
 }
