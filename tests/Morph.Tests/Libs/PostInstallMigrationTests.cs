@@ -132,4 +132,29 @@ public sealed class PostInstallMigrationTests : IDisposable
         Assert.Equal("target journal", File.ReadAllText(Path.Combine(target, "journal.db")));
         Assert.Equal("legacy journal", File.ReadAllText(Path.Combine(legacy, "journal.db")));
     }
+
+    // Versions 4 and 5 of the post-install run: a file certificate that can't be imported becomes an
+    // empty thumbprint (with a warning), and the directory login leaves the settings.
+    [Fact]
+    public void Server_migration_turns_a_file_certificate_into_a_thumbprint_and_drops_the_directory_login()
+    {
+        new XDocument(new XElement("MorphServerSettings", new XAttribute("Version", 3),
+            new XElement("SslSettings", new XElement("ForceSSL", true),
+                new XElement("Certificate", new XAttribute("Type", "File"),
+                    new XElement("FilePath", Path.Combine(configFolder, "missing.pfx")), new XElement("Password", ""))),
+            new XElement("ActiveDirectory", new XElement("Server", ""), new XElement("UserLogin", "svc")))).Save(SettingsPath);
+        var factory = new ServerMigrationFactory("MorphServerSettings", configFolder, 5,
+            new MigrationStrategyBase[] { new MigrateToV4Strategy(), new MigrateToV5Strategy() });
+
+        var settings = factory.Convert(XDocument.Load(SettingsPath)).Root;
+
+        Assert.Equal("5", settings.Attribute("Version").Value);
+        var certificate = settings.Element("SslSettings").Element("Certificate");
+        Assert.Equal("Thumbprint", certificate.Attribute("Type").Value);
+        Assert.Equal("", certificate.Element("Thumbprint").Value);
+        Assert.Null(certificate.Element("FilePath"));
+        Assert.Null(settings.Element("ActiveDirectory"));
+        var logs = Directory.GetFiles(Path.Combine(configFolder, "Logs")).Select(File.ReadAllText);
+        Assert.Contains(logs, log => log.Contains("Unable to import certificate from settings.xml into storage"));
+    }
 }
