@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Services
     /// lists.
     /// </summary>
     [Serializable]
-    public class SystemPathResolver : IApplicationPathMappingService
+    public class SystemPathResolver : ISystemPathResolver, IApplicationPathMappingService
     {
         internal IFileSystem fileSystem;
         internal string appRootDirectory;

@@ -1,0 +1,116 @@
+using System;
+using System.Collections;
+using Microsoft.FSharp.Core;
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// The ODBC data source an external actions journal is written to (an F# record), with the
+    /// account and password to connect with, each of which may be None.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.RecordType)]
+    public sealed class JournalDbOdbcSettings : IEquatable<JournalDbOdbcSettings>, IStructuralEquatable
+    {
+        internal readonly string fsc;
+        internal readonly JournalExternalDbType fsd;
+        internal readonly FSharpOption<string> fse;
+        internal readonly FSharpOption<string> fsf;
+
+        public JournalDbOdbcSettings(string dataSourceName, JournalExternalDbType dbType, FSharpOption<string> userName, FSharpOption<string> password)
+        {
+            fsc = dataSourceName;
+            fsd = dbType;
+            fse = userName;
+            fsf = password;
+        }
+
+        public string DataSourceName => fsc;
+
+        public JournalExternalDbType DbType => fsd;
+
+        public FSharpOption<string> UserName => fse;
+
+        public FSharpOption<string> Password => fsf;
+
+        public bool Equals(JournalDbOdbcSettings other) =>
+            other is not null && string.Equals(fsc, other.fsc) && fsd == other.fsd && Equals(fse, other.fse) && Equals(fsf, other.fsf);
+
+        public bool Equals(object other, IEqualityComparer comp) => Equals(other as JournalDbOdbcSettings);
+
+        public override bool Equals(object obj) => Equals(obj as JournalDbOdbcSettings);
+
+        public int GetHashCode(IEqualityComparer comp) => GetHashCode();
+
+        public override int GetHashCode() => HashCode.Combine(fsc, fsd, fse, fsf);
+    }
+
+    /// <summary>
+    /// Where the actions journal is kept (an F# union): the embedded database of the server, or an
+    /// external ODBC data source.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.SumType)]
+    public abstract class JournalDbConfiguration : IEquatable<JournalDbConfiguration>
+    {
+        public static class Tags
+        {
+            public const int Internal = 0;
+            public const int External = 1;
+        }
+
+        private JournalDbConfiguration()
+        {
+        }
+
+        public abstract int Tag { get; }
+
+        public bool IsInternal => Tag == Tags.Internal;
+
+        public bool IsExternal => Tag == Tags.External;
+
+        public static JournalDbConfiguration Internal { get; } = new InternalCase();
+
+        public static JournalDbConfiguration NewExternal(JournalDbOdbcSettings item) => new External(item);
+
+        public abstract bool Equals(JournalDbConfiguration other);
+
+        public override bool Equals(object obj) => Equals(obj as JournalDbConfiguration);
+
+        public abstract override int GetHashCode();
+
+        [Serializable]
+        internal sealed class InternalCase : JournalDbConfiguration
+        {
+            public override int Tag => Tags.Internal;
+
+            public override bool Equals(JournalDbConfiguration other) => other is not null && other.IsInternal;
+
+            public override int GetHashCode() => Tags.Internal;
+
+            public override string ToString() => "Internal";
+        }
+
+        [Serializable]
+        public sealed class External : JournalDbConfiguration
+        {
+            internal readonly JournalDbOdbcSettings item;
+
+            internal External(JournalDbOdbcSettings item)
+            {
+                this.item = item;
+            }
+
+            public override int Tag => Tags.External;
+
+            public JournalDbOdbcSettings Item => item;
+
+            public override bool Equals(JournalDbConfiguration other) => other is External e && Equals(item, e.item);
+
+            public override int GetHashCode() => HashCode.Combine(Tags.External, item);
+
+            /// <summary>Names the data source only; the account and password are not shown.</summary>
+            public override string ToString() => $"External {item?.DataSourceName}";
+        }
+    }
+}

@@ -1,0 +1,52 @@
+namespace Morph.Server.FSLogic.Models.ServerSettings;
+
+using System;
+using System.Collections.ObjectModel;
+using System.Xml.Linq;
+
+/// <summary>
+/// A network drive the server maps: the drive letter and the UNC path of the share.
+/// </summary>
+[Serializable]
+public sealed class MappedDriveConfig
+{
+    public MappedDriveConfig(string drive, string resourceUnc)
+    {
+        Drive = drive;
+        ResourceUnc = resourceUnc;
+    }
+
+    public string Drive { get; }
+
+    public string ResourceUnc { get; }
+}
+
+/// <summary>
+/// The network drives the server maps, kept in the settings in the order they were added.
+/// </summary>
+[Serializable]
+public sealed class MappedDriveSettingCollection : Collection<MappedDriveConfig>
+{
+    /// <summary>
+    /// Adds the drives that <see cref="ToXml"/> wrote to the ones already held.
+    /// </summary>
+    public void FillFromXml(XElement element)
+    {
+        if (element == null) throw new ArgumentNullException(nameof(element));
+
+        foreach (var driveNode in element.Elements("MappedDrive"))
+        {
+            Add(new MappedDriveConfig((string)driveNode.Element("Drive") ?? string.Empty, (string)driveNode.Element("ResourceUnc") ?? string.Empty));
+        }
+    }
+
+    public XElement ToXml(string name)
+    {
+        var element = new XElement(name);
+        foreach (var drive in this)
+        {
+            element.Add(new XElement("MappedDrive", new XElement("Drive", drive.Drive), new XElement("ResourceUnc", drive.ResourceUnc)));
+        }
+        return element;
+    }
+}
