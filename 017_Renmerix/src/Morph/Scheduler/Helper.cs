@@ -1,8 +1,10 @@
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
 using Microsoft.FSharp.Collections;
+using Microsoft.FSharp.Core;
 
 namespace Morph.Scheduler
 {
@@ -42,6 +44,18 @@ namespace Morph.Scheduler
         {
             element.Add(new XElement(XName.Get(name), value));
             return element;
+        }
+
+        /// <summary>
+        /// Matches the text against the pattern: Some with the values of the pattern's groups (the
+        /// whole match left out) when it matches, None when it does not.
+        /// </summary>
+        public static FSharpOption<FSharpList<string>> regexTest(string pattern, string text)
+        {
+            var match = Regex.Match(text, pattern);
+            return match.Success
+                ? FSharpOption<FSharpList<string>>.Some(ListModule.OfSeq(match.Groups.Cast<Group>().Skip(1).Select(g => g.Value)))
+                : null;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.Mail
     /// Base type for configurations of email providers.
     /// </summary>
     [Serializable]
-    public abstract class EmailProviderConfigBase
+    public abstract partial class EmailProviderConfigBase
     {
         // ReSharper disable InconsistentNaming
 

@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Models.Mail
     /// Settings used to send emails.
     /// </summary>
     [Serializable]
-    public sealed class EmailSendingSettings
+    public sealed partial class EmailSendingSettings
     {
         // ReSharper disable InconsistentNaming
 
