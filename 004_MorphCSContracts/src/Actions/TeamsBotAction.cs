@@ -26,7 +26,7 @@ namespace Morph.CSContracts.Actions
 	[ActionCapability(ActionCapability.SendMessage)]
 	[UiOwner(CodeOwners.Prileren_Zaltezo)]
 	[LogicOwner(CodeOwners.Prileren_Zaltezo)]
-	public class TeamsBotAction : ActionBase, IActionWithDataConnector<TeamsBotDataConnector>
+	public partial class TeamsBotAction : ActionBase, IActionWithDataConnector<TeamsBotDataConnector>
 	{
 		#region Fields
 
@@ -201,7 +201,7 @@ namespace Morph.CSContracts.Actions
 			res.AddText($"Using {DataConnectorDefinition.Description} channel {Channel.GetTextValue(this.Module.Parameters, this.FirstInput, true)},");
 			
 			// Long texts may go to an appendix, depending on the project's threshold.
-			ParameterizedText.GenerateDocumentation(step, appendices, this.Table.Group.Project.DocumentationAppendixThreshold);
+			ParameterizedText.AddToDocumentation(step, appendices, this.Table.Group.Project.DocumentationAppendixThreshold);
 		} // method GenerateDocumentation
 
 		#endregion

@@ -5,6 +5,7 @@ namespace Morph.CSContracts.DataConnectors
     /// </summary>
     public enum GoogleAnalyticsServiceVersion
     {
-        AnalyticsV4
+        AnalyticsV4,
+        UniversalAnalyticsV3
     }
 }

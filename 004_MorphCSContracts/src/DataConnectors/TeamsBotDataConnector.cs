@@ -95,7 +95,7 @@ public class TeamsBotDataConnector : DataConnectorBase, IOAuth2DataConnector
         // or when it returns null.
         if (IsMutableStateAvailable && UseMutableState)
         {
-            OAuth2SessionState? state = await GetMutableStateAsync<OAuth2SessionState>(throwIfNotSet: true, cancellationToken: token);
+            OAuth2SessionState? state = await GetMutableStateAsync<OAuth2SessionState>(allowCache: true, token: token);
             return state == null ? Token : state.SessionToken.AccessToken;
         }
         return Token;

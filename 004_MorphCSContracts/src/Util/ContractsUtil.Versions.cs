@@ -3,6 +3,7 @@ using Morph.CSContracts.Attributes;
 
 [assembly: AnalysisViewVersion("1")]
 [assembly: QueryVersion("1")]
+[assembly: ProjectVersion("12")]
 
 namespace Morph.CSContracts.Util
 {
@@ -22,6 +23,15 @@ namespace Morph.CSContracts.Util
         public static string GetQueryVersion()
         {
             return typeof(ContractsUtil).Assembly.GetCustomAttribute<QueryVersionAttribute>()?.Version ?? string.Empty;
+        }
+
+        /// <summary>
+        /// The format version of project and data connector documents this program writes (the assembly's
+        /// ProjectVersion, a whole number): documents of a lower version are converted up to it when read.
+        /// </summary>
+        public static string GetProjectVersion()
+        {
+            return typeof(ContractsUtil).Assembly.GetCustomAttribute<ProjectVersionAttribute>()?.Version ?? string.Empty;
         }
 
         /// <summary>

@@ -18,10 +18,28 @@ namespace Morph.CSContracts.Util
         /// Normalizes a path: backslashes become "/", surrounding spaces and one leading and one trailing
         /// delimiter are removed, then the delimiters asked for are added. A path made only of delimiters
         /// ("//") is returned as it is. An empty path gives "" when it may be empty, else "/".
+        /// trimLeadingSlashesIfNonDevice removes all leading delimiters first (so "//a" gives "a" and "//" the
+        /// root), unless the path is a device path ("\\.\..." or "\\?\..."). Without allowSimpleRoot a path
+        /// that comes out as the bare root "/" gives "" instead.
         /// </summary>
-        public static string PreparePath(string path, bool addEndSeparator = false, bool addStartSlash = false, bool pathCanBeEmpty = false)
+        public static string PreparePath(string path, bool addEndSeparator = false, bool addStartSlash = false, bool pathCanBeEmpty = false,
+            bool trimLeadingSlashesIfNonDevice = false, bool allowSimpleRoot = true)
         {
             var p = (path ?? string.Empty).Replace('\\', DelimiterChar).Trim();
+            if (trimLeadingSlashesIfNonDevice && !IsDevicePath(p))
+                p = p.TrimStart(DelimiterChar);
+            var result = PrepareTrimmed(p, addEndSeparator, addStartSlash, pathCanBeEmpty);
+            return !allowSimpleRoot && result == DELIMITER ? string.Empty : result;
+        }
+
+        /// <summary>
+        /// A Windows device path once backslashes are delimiters: "//./..." or "//?/...".
+        /// </summary>
+        private static bool IsDevicePath(string p) =>
+            p.StartsWith("//./", StringComparison.Ordinal) || p.StartsWith("//?/", StringComparison.Ordinal);
+
+        private static string PrepareTrimmed(string p, bool addEndSeparator, bool addStartSlash, bool pathCanBeEmpty)
+        {
             if (p.Length > 1 && p.Trim(DelimiterChar).Length == 0)
                 return p;
             if (p.StartsWith(DELIMITER, StringComparison.Ordinal))

@@ -49,7 +49,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
             var actualContainerName = string.IsNullOrWhiteSpace(containerName) ? connector.DefaultPartition : containerName;
             switch (connector.AuthenticationType)
             {
-                case AzureBlobStorageAuthenticationType.EntraDeviceCode: {
+                case AzureBlobStorageAuthenticationType.InteractiveMsal: {
                     if (string.IsNullOrWhiteSpace(connector.AccountName))
                         throw new ArgumentException("Account name is not specified.", nameof(connector));
                     var authenticator = AzureBlobStorageAuthenticator.BuildFrom(connector);
@@ -60,11 +60,11 @@ namespace Morph.DataDrivers.AzureBlobStorage
                     this.containerName = actualContainerName;
                     break;
                 }
-                case AzureBlobStorageAuthenticationType.SasUrl: {
+                case AzureBlobStorageAuthenticationType.ContainerSas: {
                     if (string.IsNullOrWhiteSpace(connector.SasUrl))
                         throw new ArgumentException("SAS URL is missing.", nameof(connector));
                     // There is no service client in SAS mode. Every use of blobServiceClient must
-                    // stay inside an EntraDeviceCode branch, as Test and ListContainersAsync do.
+                    // stay inside an InteractiveMsal branch, as Test and ListContainersAsync do.
                     blobServiceClient = null;
                     var sasResolver = new SasClientResolver(connector.SasUrl);
                     // An explicit containerName wins even when the SAS URL names a different
@@ -174,7 +174,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
         {
             switch (connector.AuthenticationType)
             {
-                case AzureBlobStorageAuthenticationType.EntraDeviceCode: {
+                case AzureBlobStorageAuthenticationType.InteractiveMsal: {
                     // Holds the names still to be confirmed. Both the default and the chosen
                     // container must exist. The set removes a duplicate when the two names are
                     // equal ignoring case.
@@ -197,7 +197,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
                         throw new Exception("Container was not found: " + string.Join(", ", containerFound));
                     break;
                 }
-                case AzureBlobStorageAuthenticationType.SasUrl: {
+                case AzureBlobStorageAuthenticationType.ContainerSas: {
                     var scopedContainerName = blobContainerClientResolver.ScopedContainerName;
                     // The permission string is read straight from the SAS query. Only single
                     // letters are tested below, so their order in "sp" does not matter.
@@ -503,7 +503,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
         {
             switch (connector.AuthenticationType)
             {
-                case AzureBlobStorageAuthenticationType.EntraDeviceCode: {
+                case AzureBlobStorageAuthenticationType.InteractiveMsal: {
                     // The whole container listing is collected before returning. The result
                     // follows the service's listing order.
                     var pageable = blobServiceClient.GetBlobContainersAsync(cancellationToken: token);
@@ -512,7 +512,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
                         containerList.Add(container.Name);
                     return containerList;
                 }
-                case AzureBlobStorageAuthenticationType.SasUrl: {
+                case AzureBlobStorageAuthenticationType.ContainerSas: {
                     // The scoped container is the only one we know about for sure from the SAS URL.
                     var scoped = blobContainerClientResolver.ScopedContainerName;
                     if (string.IsNullOrWhiteSpace(scoped))
@@ -536,7 +536,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
 
             switch (connector.AuthenticationType)
             {
-                case AzureBlobStorageAuthenticationType.EntraDeviceCode: {
+                case AzureBlobStorageAuthenticationType.InteractiveMsal: {
                     // This check runs first. It gives a specific error when the default container
                     // was chosen but none is configured, before the generic check below.
                     if (command.UseDefaultContainer && string.IsNullOrWhiteSpace(connector.DefaultPartition))
@@ -556,7 +556,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
 
                     return Task.FromResult(new AzureBlobStorageTransferCommandContext(actualContainerName));
                 }
-                case AzureBlobStorageAuthenticationType.SasUrl: {
+                case AzureBlobStorageAuthenticationType.ContainerSas: {
                     // The SAS URL fixes the container; a command-level container that conflicts with it is rejected.
                     var scopedContainerName = blobContainerClientResolver.ScopedContainerName;
                     // With a SAS URL the command always runs in the scoped container. A different

@@ -96,7 +96,7 @@ namespace Morph.DataDrivers.TeamsBot
 
             // A Url selection extracts the id from a Teams link, while any other type uses the
             // text value directly as the id.
-            var channelId = teamsBotAction.Channel.Type == CSContracts.TeamsBotChannelSelectionType.Url ? GetChannelIdFromUrl(teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false)) : teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false);
+            var channelId = teamsBotAction.Channel.Type == CSContracts.TeamsBotChannelSelectionType.ChannelUrl ? GetChannelIdFromUrl(teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false)) : teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false);
 
             Newtonsoft.Json.Linq.JObject body;
 

@@ -70,7 +70,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
                         driver = new GoogleUniversalAnalyticsDriver(connector);
                         break;
 
-                    case GoogleAnalyticsServiceVersion.GoogleAnalyticsV4:
+                    case GoogleAnalyticsServiceVersion.AnalyticsV4:
                         driver = new GoogleAnalyticsV4Driver(connector);
                         break;
 
@@ -168,7 +168,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
                 // Catches a mismatch between the driver type and the connector's declared version,
                 // for example when ServiceVersion changes on the same connector object after the
                 // driver was picked.
-                case GoogleUniversalAnalyticsDriver ga3 when connector.ServiceVersion == GoogleAnalyticsServiceVersion.GoogleAnalyticsV4:
+                case GoogleUniversalAnalyticsDriver ga3 when connector.ServiceVersion == GoogleAnalyticsServiceVersion.AnalyticsV4:
                     throw new Exception("[7bc74ce5-f9d2-4e5e-bf78-7e122b922880] GoogleUniversalAnalyticsDriver is not configured in GoogleAnalyticsAggregator");
                 case GoogleAnalyticsV4Driver ga4 when connector.ServiceVersion == GoogleAnalyticsServiceVersion.UniversalAnalyticsV3:
                     throw new Exception("[8f7cb1a5-e47c-4ebc-be2f-a257ddd7dc35] GoogleAnalyticsV4Driver is not configured in GoogleAnalyticsAggregator");

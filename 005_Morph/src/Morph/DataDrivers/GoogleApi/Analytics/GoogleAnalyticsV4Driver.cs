@@ -359,7 +359,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
                 throw new Exception("One or more metrics required to query the report");
             }
 
-            if (connector.ServiceVersion != GoogleAnalyticsServiceVersion.V4)
+            if (connector.ServiceVersion != GoogleAnalyticsServiceVersion.AnalyticsV4)
             {
                 throw new Exception("Only users using the Google Analytics V4 API can use this feature.");
             }
