@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common.Azure;

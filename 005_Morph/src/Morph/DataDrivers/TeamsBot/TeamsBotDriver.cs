@@ -100,7 +100,7 @@ namespace Morph.DataDrivers.TeamsBot
 
             Newtonsoft.Json.Linq.JObject body;
 
-            if (contentType == CSContracts.TeamsBotContentType.Text)
+            if (contentType == CSContracts.TeamsBotContentType.PlainText)
             {
                 // Text messages are sent as HTML after parameters are inserted into the text.
                 body = new Newtonsoft.Json.Linq.JObject
