@@ -14,9 +14,9 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
 
         public ReplaceExistingSheetOptions(ExportGoogleSheetsAction tran, ParameterCollection parameters)
         {
-            if (tran.Mode != ExportGoogleSheetsMode.ReplaceExistingSheet)
+            if (tran.Mode != ExportGoogleSheetsMode.SelectExistingSpreadsheet)
                 throw new ArgumentException($"mode {tran.Mode}", nameof(tran));
-            if (tran.ExistingSpreadsheetDefinition.SheetMode != ExportGoogleSheetsSheetMode.ReplaceExistingSheet)
+            if (tran.ExistingSpreadsheetDefinition.SheetMode != ExportGoogleSheetsSheetMode.SelectExisting)
                 throw new ArgumentException($"sheetMode {tran.ExistingSpreadsheetDefinition.SheetMode}", nameof(tran));
 
             FilePath = tran.ExistingSpreadsheetDefinition.FilePath.GetTextValue(parameters, tran.FirstInput, false);
