@@ -96,11 +96,11 @@ namespace Morph.DataDrivers.TeamsBot
 
             // A Url selection extracts the id from a Teams link, while any other type uses the
             // text value directly as the id.
-            var channelId = teamsBotAction.Channel.Type == CSContracts.TeamsBotChannelSelectionType.Url ? GetChannelIdFromUrl(teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false)) : teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false);
+            var channelId = teamsBotAction.Channel.Type == CSContracts.TeamsBotChannelSelectionType.ChannelUrl ? GetChannelIdFromUrl(teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false)) : teamsBotAction.Channel.GetTextValue(teamsBotAction.Module.Parameters, teamsBotAction.FirstInput, false);
 
             Newtonsoft.Json.Linq.JObject body;
 
-            if (contentType == CSContracts.TeamsBotContentType.Text)
+            if (contentType == CSContracts.TeamsBotContentType.PlainText)
             {
                 // Text messages are sent as HTML after parameters are inserted into the text.
                 body = new Newtonsoft.Json.Linq.JObject
