@@ -88,6 +88,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.InputAction inputAction)
+        {
+            return Finish(FieldsResult(global::ColumnFieldCopier.CopyInputFields(Context, inputAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
         {
             return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
@@ -124,6 +128,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::CatalogItemActionMapper.RunAsync(Context, new LogStatusReporter(RunContext), retrieveCatalogItemAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SearchFilterAction searchFilterAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.SearchFilter.ApplyAction(Context, searchFilterAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.SelectColumnsWithLookupAction selectColumnsWithLookupAction)
         {
             return Finish(FieldsResult(global::LookupFieldSelector.SelectLookupFields(Context, selectColumnsWithLookupAction)));
@@ -139,6 +147,10 @@ internal static partial class ActionRunner
         if (Action is global::Morph.CSContracts.Actions.SharedMemoryAction sharedMemoryAction)
         {
             return AwaitResult(global::SharedMemoryColumns.RunSharedMemoryActionAsync(Context, sharedMemoryAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SlidingAggregationAction slidingAggregationAction)
+        {
+            return Finish(global::SlidingAggregator.ExecuteSlidingAggregation(Context, slidingAggregationAction));
         }
         if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
         {
@@ -235,7 +247,6 @@ internal static partial class ActionRunner
 //   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   InputAction -> Finish(FieldsResult(ColumnFieldCopier.CopyInputFields(Context, action)))
 //   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
@@ -273,11 +284,9 @@ internal static partial class ActionRunner
 //   RunningTotalAction -> Finish(FieldsResult(ColumnRanking.AddRunningTotalField(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SanitizeAction -> Finish(FieldsResult(TextSanitizers.SanitizeFields(Context, action)))
-//   SearchFilterAction -> Finish(FieldsResult(Morph.Engine.SearchFilter.ApplyAction(Context, action)))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SlidingAggregationAction -> Finish(SlidingAggregator.ExecuteSlidingAggregation(Context, action))  (action type out)
 //   SortAction -> Finish(FieldsResult(SortActionMapper.ExecuteSortAction(Context, action)))
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
 //   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))

@@ -310,7 +310,7 @@ internal static partial class ColumnDiffs {
     }
     // The four assembled columns become the action's result fields, in the order name, type, left,
     // right.
-    return ((global::Morph.CSContracts.Actions.ActionBase)args).NewFields(new global::Morph.FSContracts.Field[]{global::Morph.FSContracts.ProtoColumnBase.ToField(msgName), global::Morph.FSContracts.ProtoColumnBase.ToField(msgType), global::Morph.FSContracts.ProtoColumnBase.ToField(msgLhs), global::Morph.FSContracts.ProtoColumnBase.ToField(msgRhs)});
+    return ((global::Morph.CSContracts.Actions.ActionBase)args).NewFields(new global::Morph.FSContracts.Field[]{msgName.ToField(), msgType.ToField(), msgLhs.ToField(), msgRhs.ToField()});
   }
   
   [global::System.Serializable]

@@ -540,7 +540,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -706,7 +706,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -818,7 +818,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -922,7 +922,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -1034,7 +1034,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -1049,7 +1049,7 @@ internal static class SlidingAggregator
     {
         switch (offset)
         {
-            case SlidingAggregationOffset.Before:
+            case SlidingAggregationOffset.WindowStart:
                 return 0;
             default:
                 if (length <= windowSize)
@@ -1071,7 +1071,7 @@ internal static class SlidingAggregator
         ConstantColumn constantColumn;
         switch (aggregation)
         {
-            case SlidingAggregation.MovingAverage:
+            case SlidingAggregation.Average:
                 results = ArrayModule.ZeroCreate<decimal?>(field.Length);
                 if (groups != null)
                 {
@@ -1085,7 +1085,7 @@ internal static class SlidingAggregator
                     WindowAverage(new WindowContext<decimal>(cancellationToken, windowSize, field, null, start, results));
                 }
                 return ToDecimalField(name, results);
-            case SlidingAggregation.MovingSum:
+            case SlidingAggregation.Sum:
                 results = ArrayModule.ZeroCreate<decimal?>(field.Length);
                 if (groups != null)
                 {
@@ -1097,7 +1097,7 @@ internal static class SlidingAggregator
                     WindowSumDelta(new WindowContext<decimal>(cancellationToken, windowSize, field, null, start, results));
                 }
                 return ToDecimalField(name, results);
-            case SlidingAggregation.MovingMinimum:
+            case SlidingAggregation.Min:
                 // The constant shortcut applies only to minimum and maximum. Sum and average of a
                 // constant still depend on how many cells each window holds.
                 constantColumn = field.Column as ConstantColumn;
@@ -1117,7 +1117,7 @@ internal static class SlidingAggregator
                     CountDistinctWindow(new WindowContext<decimal>(cancellationToken, windowSize, field, null, start, results));
                 }
                 return ToDecimalField(name, results);
-            case SlidingAggregation.MovingMaximum:
+            case SlidingAggregation.Max:
                 constantColumn = field.Column as ConstantColumn;
                 if (constantColumn != null)
                 {
@@ -1134,7 +1134,7 @@ internal static class SlidingAggregator
                     TrackWindowMax(new WindowContext<decimal>(cancellationToken, windowSize, field, null, start, results));
                 }
                 return ToDecimalField(name, results);
-            case SlidingAggregation.UniqueCount:
+            case SlidingAggregation.CountDistinct:
                 // Distinct counts are whole numbers, so they are kept as int and converted to
                 // decimal only when the column is built.
                 int?[] counts = ArrayModule.ZeroCreate<int?>(field.Length);
@@ -1188,7 +1188,7 @@ internal static class SlidingAggregator
             {
                 // Windows slide through each group in the order of that group's index array, not
                 // in row order.
-                groupColumns = FSharpOption<int[][]>.Some(RowGrouping.groupFields(rowCount, cancellationToken, DatasetModule.SelectFields(action.GroupColumns, fields)));
+                groupColumns = FSharpOption<int[][]>.Some(Morph.DataServices.RowGrouping.groupFields(rowCount, cancellationToken, DatasetModule.SelectFields(action.GroupColumns, fields)));
             }
             else
             {
@@ -1733,7 +1733,7 @@ internal static class SlidingAggregator
         {
             switch (Mode)
             {
-                case SlidingAggregationOffset.Before:
+                case SlidingAggregationOffset.WindowStart:
                     return 0;
                 default:
                     if (count <= Length)
@@ -1843,7 +1843,7 @@ internal static class SlidingAggregator
         {
             switch (Mode)
             {
-                case SlidingAggregationOffset.Before:
+                case SlidingAggregationOffset.WindowStart:
                     return 0;
                 default:
                     if (count <= Length)

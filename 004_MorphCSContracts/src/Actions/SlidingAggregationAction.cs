@@ -29,10 +29,10 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
     private string dcw = string.Empty;
     private string dcx = string.Empty;
     /// <summary>
-    /// The window size is integer-typed and may come from a module parameter, which is why its
+    /// The window size is read as an integer and may come from a module parameter, which is why its
     /// checks and parameter collection use Module.Parameters.
     /// </summary>
-    private TypifiedNumber dcz = new(DataType.Integer);
+    private TypifiedNumber dcz = new();
     private StringCollection ddc = new();
 
     public SlidingAggregationAction() : base(1, 1)

@@ -37,6 +37,27 @@ namespace Morph.Engine
         /// <summary>Gets the model the action belongs to.</summary>
         public Model CurrentModel => ModelValue;
 
+        /// <summary>
+        /// Gets the model whose parameters resolve the texts of the action (pdiContext.lmTrace, as
+        /// SearchFilter reads them).
+        /// </summary>
+        public Model pdiContext => ModelValue;
+
+        /// <summary>
+        /// Gets the model whose input dataset (DefaultDataset.Dataset) is what an Input action
+        /// reads: the dataset a calling module handed in; None when the module runs on its own.
+        /// </summary>
+        public Model DefaultDataset => ModelValue;
+
+        /// <summary>
+        /// Gets the model whose parameters resolve the numbers of the action
+        /// (metaDatasetNames.tableMain, as SlidingAggregator reads them).
+        /// </summary>
+        public Model metaDatasetNames => ModelValue;
+
+        /// <summary>Gets the run's cancellation token (CancellationToken, as SlidingAggregator reads it).</summary>
+        public CancellationToken cancellationTokenForRun => TokenValue;
+
         /// <summary>Gets the project of the model.</summary>
         public Project Project => ModelValue.Project;
 

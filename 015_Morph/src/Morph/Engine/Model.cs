@@ -97,6 +97,15 @@ namespace Morph.Engine
             set => InputDatasetValue = value;
         }
 
+        /// <summary>Gets the dataset a calling module handed in (InputDataset), as Input actions read it.</summary>
+        public FSharpOption<Dataset> Dataset => InputDatasetValue;
+
+        /// <summary>Gets the module's parameters (Parameters, under the name SearchFilter reads).</summary>
+        public ParameterCollection lmTrace => ModuleValue.Parameters;
+
+        /// <summary>Gets the module's parameters (Parameters, under the name SlidingAggregator reads).</summary>
+        public ParameterCollection tableMain => ModuleValue.Parameters;
+
         /// <summary>Gets the count of steps (actions and iterations) run so far on this model.</summary>
         public FSharpRef<int> StepCount => StepCountValue;
 

@@ -48,7 +48,7 @@ namespace Morph.Engine
                 // cell, so every cell matches.
                 switch (searchType)
                 {
-                    case SearchType.Normal:
+                    case SearchType.Contains:
                         finalPredicate = new ContainsFilter(text);
                         break;
                     case SearchType.StartsWith:
@@ -57,7 +57,7 @@ namespace Morph.Engine
                     case SearchType.EndsWith:
                         finalPredicate = new EndsWithFilter(text);
                         break;
-                    case SearchType.Regex:
+                    case SearchType.RegularExpression:
                         // The regex is built from the raw textString, not the lowered text. An
                         // invalid pattern throws when it is constructed, before any row is
                         // examined.
@@ -72,7 +72,7 @@ namespace Morph.Engine
             {
                 switch (searchType)
                 {
-                    case SearchType.Normal:
+                    case SearchType.Contains:
                         finalPredicate = new LowerCaseContainsFilter(text);
                         break;
                     case SearchType.StartsWith:
@@ -81,7 +81,7 @@ namespace Morph.Engine
                     case SearchType.EndsWith:
                         finalPredicate = new LowerCaseEndsWithFilter(text);
                         break;
-                    case SearchType.Regex:
+                    case SearchType.RegularExpression:
                         finalPredicate = new RegexFilter(new Regex(textString, RegexOptions.Compiled));
                         break;
                     default:
@@ -91,7 +91,7 @@ namespace Morph.Engine
 
             // With removeMatching set, the predicate is inverted, so cells that match return false
             // and all other cells return true.
-            return FieldFiltering.FilterFieldByPredicate(token, indexedFields, removeMatching ? new NegatedFilter(finalPredicate) : finalPredicate, selectedField);
+            return SelectionFilter.evalField(token, indexedFields, removeMatching ? new NegatedFilter(finalPredicate) : finalPredicate, selectedField);
         }
 
         internal static Field[] ApplyAction(EvaluationContext context, SearchFilterAction act)
