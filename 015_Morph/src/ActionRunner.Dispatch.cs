@@ -128,6 +128,18 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::FieldOps.CrossMergeFields(Context, crossMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.MergeAction mergeAction)
+        {
+            return Finish(global::MergeActionRunner.RunMerge(Context, mergeAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.UnpivotAction unpivotAction)
+        {
+            return Finish(FieldsResult(global::UnpivotHelpers.UnpivotFields(unpivotAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.MassReplaceAction massReplaceAction)
+        {
+            return Finish(FieldsResult(global::MassReplaceHelper.ApplyMassReplace(Context, massReplaceAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.EitherTableAction eitherTableAction)
         {
             return Finish(FieldsResult(global::PrimaryFieldSelector.ChoosePrimaryFields(eitherTableAction)));
@@ -282,9 +294,7 @@ internal static partial class ActionRunner
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
-//   MassReplaceAction -> Finish(FieldsResult(MassReplaceHelper.ApplyMassReplace(Context, action)))
 //   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
-//   MergeAction -> Finish(MergeActionRunner.RunMerge(Context, action))
 //   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
@@ -320,7 +330,6 @@ internal static partial class ActionRunner
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
-//   UnpivotAction -> Finish(FieldsResult(UnpivotHelpers.UnpivotFields(action)))
 //   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
 //   UploadedFilesAction -> Finish(FieldsResult(UploadedFilesDataset.BuildUploadedFilesDataset(Context, action)))
 //   WaitAction -> AwaitResult(Morph.Engine.Wait.Run(Context, action))

@@ -44,13 +44,13 @@ internal static class MergeActionRunner {
       case MergeMode.Lookup:
         joinType = Morph.DataServices.Merging.JoinType.LookupJoin;
         break;
-      case MergeMode.Left:
+      case MergeMode.LeftJoin:
         joinType = Morph.DataServices.Merging.JoinType.LeftJoin;
         break;
-      case MergeMode.Full:
+      case MergeMode.FullJoin:
         joinType = Morph.DataServices.Merging.JoinType.FullJoin;
         break;
-      case MergeMode.Inner:
+      case MergeMode.InnerJoin:
         joinType = Morph.DataServices.Merging.JoinType.InnerJoin;
         break;
       default:
