@@ -107,4 +107,52 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(3m) }, Column(sums, "Total"));
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(ranks, "Rank"));
     }
+
+    private static MergeAction NewMerge(MergeMode mode)
+    {
+        var action = WithInput(new MergeAction { MergeMode = mode });
+        action.SecondInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Code", Compressed(new[] { Cell.NewText("a"), Cell.NewText("c") })),
+                new Field("Label", Compressed(new[] { Cell.NewText("A"), Cell.NewText("C") })),
+            }),
+        };
+        action.MatchingColumns.Add(new NamePair("Region", "Code"));
+        action.Columns.Add("Label");
+        return action;
+    }
+
+    [Fact]
+    public void Merge_left_join_keeps_every_row_and_fills_the_matches()
+    {
+        var result = MergeActionRunner.RunMerge(NewContext(), NewMerge(MergeMode.LeftJoin));
+
+        Assert.Equal(new[] { "Region", "Name", "Amount", "Empty", "Label" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("A"), Cell.Nothing, Cell.NewText("A") }, Column(result.Fields, "Label"));
+    }
+
+    [Fact]
+    public void Merge_full_join_adds_the_unmatched_second_rows_with_their_keys()
+    {
+        var result = MergeActionRunner.RunMerge(NewContext(), NewMerge(MergeMode.FullJoin));
+
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a"), Cell.NewText("c") }, Column(result.Fields, "Region"));
+        Assert.Equal(new[] { Cell.NewText("A"), Cell.Nothing, Cell.NewText("A"), Cell.NewText("C") }, Column(result.Fields, "Label"));
+        Assert.Equal(Cell.Nothing, Column(result.Fields, "Amount")[3]);
+    }
+
+    [Fact]
+    public void Unpivot_turns_the_columns_not_kept_into_label_and_value_rows()
+    {
+        var action = WithInput(new UnpivotAction { LabelsColumnName = "Label", DataColumnName = "Value" });
+        action.ExceptColumnNames = new StringCollection("Region", "Name", "Empty");
+
+        var fields = UnpivotHelpers.UnpivotFields(action);
+
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a") }, Column(fields, "Region"));
+        Assert.Equal(new[] { Cell.NewText("Amount"), Cell.NewText("Amount"), Cell.NewText("Amount") }, Column(fields, "Label"));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(fields, "Value"));
+    }
 }
