@@ -59,11 +59,36 @@ namespace Morph.CSContracts
             base.InsertItem(index, item);
         }
 
+        protected override void SetItem(int index, ModelObject item)
+        {
+            if (Tab != null)
+                item.Tab = Tab;
+
+            base.SetItem(index, item);
+        }
+
+        /// <summary>
+        /// A table read with the tab is a copy of one the module holds: it is replaced by the module's table of
+        /// that name, so the tab shows (and saves) the table the project runs. A table the module does not hold
+        /// keeps the read copy.
+        /// </summary>
         public void ReadReferences()
         {
-            foreach (ModelObject item in this)
+            for (int i = 0; i < Count; i++)
             {
-                (item as Table)?.ReadReferences();
+                if (!(this[i] is Table table))
+                    continue;
+
+                Table moduleTable = Tab?.Module?.FindTableByName(table.Name);
+                if (moduleTable != null)
+                {
+                    if (!ReferenceEquals(moduleTable, table))
+                        SetItem(i, moduleTable);
+                }
+                else
+                {
+                    table.ReadReferences();
+                }
             }
         }
 

@@ -69,9 +69,14 @@ public class ProjectFileTests
             var read = new Project();
             read.ReadFile(path);
 
+            // Saved again from what was read: the tab's table is the start module's table, so it saves from its group.
+            read.SaveFile(path);
+            read = new Project();
+            read.ReadFile(path);
+
             Tab readTab = Assert.Single(read.Tabs);
             Assert.Equal("Overview", readTab.Name);
-            Assert.Equal("Totals", Assert.Single(readTab.ModelObjects).Name);
+            Assert.Same(read.StartModule.FindTableByName("Totals"), Assert.Single(readTab.ModelObjects));
             Assert.Same(read, readTab.Project);
             Assert.Same(readTab, read.SelectedTab);
             Assert.Equal(PageOrientation.Landscape, read.PageSetup.Orientation);
