@@ -269,7 +269,7 @@ namespace Morph.CSContracts.Actions
         {
             // Required and non-empty here, while Save writes the attribute only when it is set, so
             // a step needs a column name to load back.
-            this.ColumnName = XmlUtil.GetXAttributeValue(data, XmlTagNames.ColumnName, isRelaxNGRequired: true, allowsEmptyValue: false);
+            this.ColumnName = XmlUtil.GetXAttributeValue(data, XmlTagNames.ColumnName, true, false);
             this.FileName.Read(data.Element(UINameTable.FileName));
             this.Encoding.Read(data.Element(UINameTable.Encoding));
             // Encoding has to be read first because CanWriteBom decides whether the BOM attribute
@@ -352,7 +352,7 @@ namespace Morph.CSContracts.Actions
             step.Description.AddText(x);
             if (this.ExportMode == ExportPlainTextMode.Create)
             {
-                step.Description.AddParagraphWithFileExistsOption(this.FileExistsOption);
+                step.Description.AddFileExistsOption(this.FileExistsOption);
             }
 
         }

@@ -243,7 +243,7 @@ namespace Morph.CSContracts.Actions
         /// Used by the different output formats to generate documentation for the action with the parameters needed to be able to use it.
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectors.DataConnectorCollection sharedDataConnectors)
         {
-            step.Description.AddText($"This module reads {(InputFileDefinition.Mode == InputMode.ReadMultipleFiles ? "all files" : "a single file")} into memory.", null);
+            step.Description.AddText($"This module reads {(InputFileDefinition.Mode != InputFileDefinitionMode.Single ? "all files" : "a single file")} into memory.", null);
 
             InputFileDefinition.GenerateDocumentation(step, "In-memory table");
             
@@ -280,7 +280,7 @@ namespace Morph.CSContracts.Actions
 
             description += ". Decimal separator: " + DecimalSeparator.GetEnumDescription().ToLower();
 
-            description += ". Thousand separator: " + ThousandSeparator.ToDocumentationString(DecimalSeparator, false);
+            description += ". Thousand separator: " + ThousandSeparator.ToDisplayName(DecimalSeparator, false);
 
             // A FirstValue skip names the column. A parameter or a positive count is written as a
             // quantity. A literal 0 adds nothing.

@@ -3,7 +3,7 @@ namespace Morph.CSContracts.Documentation
     /// <summary>
     /// Contract error in a text.
     /// </summary>
-    public class ErrorText : ParagraphItemBase
+    public partial class ErrorText : ParagraphItemBase
     {
         /// <summary>
         /// Initialises instance of <see cref="ErrorText"/>.

@@ -15,6 +15,46 @@ namespace Morph.CSContracts.Util
     /// </summary>
     public static class ContractsExtensions
     {
+        /// <summary>
+        /// The text with a backslash put before each character Markdown would read as markup (emphasis, code,
+        /// links, headings, table cells), so a documentation table shows it as written; line breaks become
+        /// spaces, so a table row stays on one line. A null text gives an empty one.
+        /// </summary>
+        public static string EscapeForMarkdown(this string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return string.Empty;
+
+            var result = new System.Text.StringBuilder(text.Length);
+            foreach (char c in text)
+            {
+                switch (c)
+                {
+                    case '\\':
+                    case '`':
+                    case '*':
+                    case '_':
+                    case '[':
+                    case ']':
+                    case '<':
+                    case '>':
+                    case '#':
+                    case '|':
+                        result.Append('\\').Append(c);
+                        break;
+                    case '\r':
+                        break;
+                    case '\n':
+                        result.Append(' ');
+                        break;
+                    default:
+                        result.Append(c);
+                        break;
+                }
+            }
+            return result.ToString();
+        }
+
         public static string ColumnName(this string name)
         {
             return ContractsUtil.ColumnName(name);
