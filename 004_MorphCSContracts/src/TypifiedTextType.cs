@@ -36,6 +36,8 @@ namespace Morph.CSContracts
         ///</summary>
         Column,
         // The name the database readers use for a table name given as plain text
-        Table = Text
+        Table = Text,
+        // The name the parse actions use for a text given as it is
+        PlainText = Text
     }
 }

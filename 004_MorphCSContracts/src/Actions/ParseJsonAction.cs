@@ -196,7 +196,7 @@ namespace Morph.CSContracts.Actions
         {
             // Each attribute missing from older or hand-written XML falls back to the default
             // passed here: PropertyName, false, Sparse and true.
-            ColumnName = data.GetXAttributeValue(XmlAttributes.ColumnName, mandatory: false);
+            ColumnName = data.GetXAttributeValue(XmlAttributes.ColumnName);
 
             JsonPath.Read(data.Element(XmlElements.JsonPath));
 

@@ -210,7 +210,7 @@ namespace Morph.CSContracts.Actions
         /// <inheritdoc />
         public override void ReadOverride(XElement data)
         {
-            ColumnName = data.GetXAttributeValue(XmlAttributes.ColumnName, mandatory: false);
+            ColumnName = data.GetXAttributeValue(XmlAttributes.ColumnName);
             // A missing attribute gives Prohibit, which is also the zero value of DtdProcessing,
             // so a new instance and a file without this attribute behave alike.
             DtdProcessing = data.GetXAttributeEnumValue(XmlAttributes.DtdProcessing, DtdProcessing.Prohibit);
@@ -313,11 +313,11 @@ namespace Morph.CSContracts.Actions
             }
 
             string description = TextUtil.ProhibitedDefault;
-            description += DtdProcessing.ToEngineString();
+            description += DtdProcessing.GetEnumDescription().ToLower();
             description += TextUtil._DecimalSeparator + DecimalSeparator.GetEnumDescription().ToLower();
             // The thousand separator is rendered with the decimal separator as context, since its
             // text depends on it.
-            description += TextUtil._ThousandSeparator + ThousandSeparator.ToEngineString(DecimalSeparator);
+            description += TextUtil._ThousandSeparator + ThousandSeparator.ToDisplayName(DecimalSeparator, false);
 
             // Only Auto and AllText add a value-type sentence; any other ValueTypes value adds
             // nothing before the closing period.

@@ -16,6 +16,14 @@ namespace Morph.CSContracts.Util
     public static class ContractsExtensions
     {
         /// <summary>
+        /// The text with its placeholders ({0}, {1}, ...) filled with the values, as string.Format does.
+        /// </summary>
+        public static string FormatWith(this string format, params object[] args)
+        {
+            return string.Format(format, args);
+        }
+
+        /// <summary>
         /// The text with a backslash put before each character Markdown would read as markup (emphasis, code,
         /// links, headings, table cells), so a documentation table shows it as written; line breaks become
         /// spaces, so a table row stays on one line. A null text gives an empty one.
