@@ -100,6 +100,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, keepDuplicatesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.KeepRemoveColumnsAction keepRemoveColumnsAction)
+        {
+            return Finish(FieldsResult(global::ColumnFilters.FilterColumns(keepRemoveColumnsAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.LookupRenameAction lookupRenameAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Rename.renameColumns(lookupRenameAction)));
@@ -242,7 +246,6 @@ internal static partial class ActionRunner
 //   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
-//   KeepRemoveColumnsAction -> Finish(FieldsResult(ColumnFilters.FilterColumns(action)))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   LookupAction -> Finish(LookupColumnBuilder.ExecuteLookup(Context, action))
 //   MassReplaceAction -> Finish(FieldsResult(MassReplaceHelper.ApplyMassReplace(Context, action)))

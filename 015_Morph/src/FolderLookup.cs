@@ -4,7 +4,7 @@ using Morph.CSContracts;
 /// <summary>
 /// Turns an optional mail folder into a result, failing when the folder was not found.
 /// </summary>
-internal static class FolderLookup
+internal static partial class FolderLookup
 {
     /// <summary>
     /// In F#, None is a null option reference, so a missing folder is detected by the null check.
