@@ -122,7 +122,7 @@ namespace Morph.DataDrivers.PowerBi
       var response = await client.DatasetClient.GetDatasetsListAsync(null, cancellationToken);
       // Forbidden with the app-secret flow becomes a specific message about tenant settings; any
       // other error, or a 403 in the interactive flow, falls through to EnsureSucceed.
-      if (response.Error is ForbiddenApiException && powerBiDataConnector.AuthorizationFlow == PowerBiAuthFlow.AppSecret)
+      if (response.Error is ForbiddenApiException && powerBiDataConnector.AuthorizationFlow == PowerBiAuthFlow.ApplicationSecret)
       {
         //Service principal access requires tenant administrator approval.
         //https://learn.microsoft.com/en-us/power-bi/developer/embedded/embed-service-principal#step-2---enable-fabric-tenant-settings-for-the-service-principal 
@@ -162,7 +162,7 @@ namespace Morph.DataDrivers.PowerBi
           MsalString = powerBiDataConnector.MsalString
         };
 
-        case PowerBiAuthFlow.AppSecret:
+        case PowerBiAuthFlow.ApplicationSecret:
         {
           return new AzureAppSecretAuthenticator(
             powerBiDataConnector.ClientId,

@@ -40,7 +40,7 @@ namespace Morph.DataDrivers.WebRequests
             // path types are used as GetTextValue returns them.
             if (webRequestAction.Path.Type == TypifiedTextType.Text)
             {
-                url = parameterCollection.InsertInText(url, includeSensitiveParameters: true);
+                url = parameterCollection.InsertInText(url);
             }
 
             // The path and the headers use the dataset passed in, while the pairs, body and save
@@ -77,7 +77,7 @@ namespace Morph.DataDrivers.WebRequests
             var url = importWebApiAction.Path.GetTextValue(parameterCollection, metaDataset);
             if (importWebApiAction.Path.Type == TypifiedTextType.Text)
             {
-                url = parameterCollection.InsertInText(url, includeSensitiveParameters: true);
+                url = parameterCollection.InsertInText(url);
             }
 
             var webRequest = new WebRequest
@@ -135,18 +135,18 @@ namespace Morph.DataDrivers.WebRequests
                 case WebRequestBodyType.Text:
                     var text = (string)webRequestActionRef.Text;
                     // Sensitive parameters are inserted into the body text as well.
-                    text = parameterCollection.InsertInText(text, includeSensitiveParameters: true);
-                    // With throwIfUnsupported false, an unmapped charset does not throw here. The
+                    text = parameterCollection.InsertInText(text);
+                    // An unmapped charset does not throw here (TextEncodingToEncoding falls back to ASCII). The
                     // option is None when UseCharset is off.
                     Microsoft.FSharp.Core.FSharpOption<Encoding> textEncoding = webRequestActionRef.TextCharsetDefinition.UseCharset
-                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.TextCharsetDefinition.Charset.EncodingType, webRequestActionRef.TextCharsetDefinition.Charset.CodePage, throwIfUnsupported: false).SomeIfNotNull()
+                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.TextCharsetDefinition.Charset.EncodingType, webRequestActionRef.TextCharsetDefinition.Charset.CodePage).SomeIfNotNull()
                         : Microsoft.FSharp.Core.FSharpOption<Encoding>.None;
 
                     return new WebRequestBody.Text(text, textEncoding);
 
                 case WebRequestBodyType.File:
                     Microsoft.FSharp.Core.FSharpOption<Encoding> fileEncoding = webRequestActionRef.FileCharsetDefinition.UseCharset
-                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.FileCharsetDefinition.Charset.EncodingType, webRequestActionRef.FileCharsetDefinition.Charset.CodePage, throwIfUnsupported: false).SomeIfNotNull()
+                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.FileCharsetDefinition.Charset.EncodingType, webRequestActionRef.FileCharsetDefinition.Charset.CodePage).SomeIfNotNull()
                         : Microsoft.FSharp.Core.FSharpOption<Encoding>.None;
 
                     // When UploadFileAsIs is false, the file is sent as the raw body. Otherwise it
@@ -176,7 +176,7 @@ namespace Morph.DataDrivers.WebRequests
 
                 case WebRequestBodyType.Json:
                     Microsoft.FSharp.Core.FSharpOption<Encoding> jsonEncoding = webRequestActionRef.JsonCharsetDefinition.UseCharset
-                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.JsonCharsetDefinition.Charset.EncodingType, webRequestActionRef.JsonCharsetDefinition.Charset.CodePage, throwIfUnsupported: false).SomeIfNotNull()
+                        ? TextEncoding.TextEncodingToEncoding(webRequestActionRef.JsonCharsetDefinition.Charset.EncodingType, webRequestActionRef.JsonCharsetDefinition.Charset.CodePage).SomeIfNotNull()
                         : Microsoft.FSharp.Core.FSharpOption<Encoding>.None;
 
                     return new WebRequestBody.Json(FetchJsonParameters(webRequestActionRef.Json, parameterCollection, webRequestActionRef.FirstInput), jsonEncoding);

@@ -264,10 +264,10 @@ namespace Morph.DataDrivers.WebRequests
             try
             {
                 using var httpClient = WebRequestHttpClientBuilder.BuildHttpClient(
-                    connector:                    connector,
-                    cookies:                      cookies, 
-                    webRequestValidationContext:  webRequestValidationContext,
-                    numberOfRetries:              1);
+                    connector,
+                    cookies, 
+                    webRequestValidationContext,
+                    1);
                     
                 using var webRequestMessage = await WebRequestHttpMessageBuilder.BuildWebRequest(
                     connector, 

@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using Morph.FSContracts;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Npgsql;

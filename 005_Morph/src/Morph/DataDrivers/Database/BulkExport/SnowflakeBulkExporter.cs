@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Util;
