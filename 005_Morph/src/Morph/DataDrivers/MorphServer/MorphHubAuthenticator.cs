@@ -2,14 +2,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.ServerLink;
 using Morph.DataDrivers.ExtendedMorphSdk;
-using Morph.FSContracts.Connector;
-using Morph.Server.Sdk.CommonDialogs;
 using Morph.Server  .Sdk.Exceptions;
 using Morph.Server.Sdk.Helper;
-using Morph.Server.Sdk.Logging;
 using Morph.Server.Sdk.Model;
-using Morph.Server.Sdk.Server;
-using Morph.Shared.Extensions;
 
 namespace Morph.DataDrivers.MorphServer
 {
