@@ -1,6 +1,6 @@
-using Renmerix.FSContracts.RunEnvironments;
+using Morph.FSContracts.RunEnvironments;
 
-namespace Renmerix.DataDrivers.RenmerixServer;
+namespace Morph.DataDrivers.MorphServer;
 
 /// <summary>
 /// Collects all parameters needed to exchange information with <see cref="Renmerix.Server"/>
