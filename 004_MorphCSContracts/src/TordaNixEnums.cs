@@ -529,7 +529,9 @@ namespace Morph.CSContracts
         [Description("Date")] Date,
         [Description("Date with time")] DateTime,
         [Description("Unique identifier")] UUID,
-        [Description("Unknown")] Unknown
+        [Description("Unknown")] Unknown,
+        // A date-with-time column that the bulk export writes in the timestamp format (BigQuery TIME columns).
+        [Description("Date with time")] DateTimeForceTimeMode
     }
     /// <summary>
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type

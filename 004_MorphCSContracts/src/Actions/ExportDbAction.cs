@@ -140,11 +140,11 @@ namespace Morph.CSContracts.Actions
         {
             get
             {
-                // Shows the connection, not the table. An internal connection appears by its plain
+                // Shows the connection, not the table. A connection picked from the list appears by its plain
                 // name; any other type appears with the name formatted as a parameter name.
                 if (DataConnectorDefinition.ArePropertiesValid(Module.Parameters))
                 {
-                    string text = DataConnectorDefinition.Type == ConnectionDefinitionType.Internal ? DataConnectorDefinition.Name : DataConnectorDefinition.Name.ParameterName();
+                    string text = DataConnectorDefinition.Type == DataConnectorDefinitionType.List ? DataConnectorDefinition.Name : DataConnectorDefinition.Name.ParameterName();
                     return new InputOutputDescription(Res.ExportDbAction_ExportAction, text, true);
                 }
                 return new InputOutputDescription(Res.ExportDbAction_ExportAction, String.Empty, false);
@@ -156,10 +156,10 @@ namespace Morph.CSContracts.Actions
         public override void CollectColumnNames()
         {
             // Automatic mapping references no columns by name. Only explicit mappings add column
-            // names, taken from each mapping's Name.
+            // names, taken from each mapping's Name1.
             if(ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
             {
-                CollectColumnNames(ColumnMappings.Select(t => t.Name));
+                CollectColumnNames(ColumnMappings.Select(t => t.Name1));
             }
         }
 
@@ -271,7 +271,7 @@ namespace Morph.CSContracts.Actions
             {
                 step.AddParagraph(Res.ExportDbAction_Message3);
                 // The appendix threshold comes from the project reached through Table.Group.
-                this.CustomSql.AddVerbatimText(step, appendices, Table.Group.Project.DocumentationAppendixThreshold);
+                this.CustomSql.AddDocumentationTextBlockPreformatted(step, appendices, Table.Group.Project.DocumentationAppendixThreshold);
             }
 
             if(ColumnMappingMode == ExportDbColumnMappingMode.Automatic)

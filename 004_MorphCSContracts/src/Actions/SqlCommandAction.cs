@@ -20,7 +20,7 @@ namespace Morph.CSContracts.Actions;
 [MiniHelp("Perform a database operation (e.g. create a table), or execute an arbitrary SQL statement (e.g. call a stored procedure).")]
 [ActionCategory("Workflow", new[] { "External" })]
 [LogicOwner(CodeOwners.Caltavel_Wellazo)]
-public class SqlCommandAction : ActionBase, IActionWithDataConnector<DbDataConnectorBase>, IActionWithCommands
+public partial class SqlCommandAction : ActionBase, IActionWithDataConnector<DbDataConnectorBase>, IActionWithCommands
 {
     #region Constructor
 
@@ -82,11 +82,11 @@ public class SqlCommandAction : ActionBase, IActionWithDataConnector<DbDataConne
         base.InitializeProperties(table);
         // Fills the create-table columns from the input only while the list is empty, so columns
         // the user has set are never overwritten.
-        if (CollectionUtil.IsListNullOrEmpty(this.CommandCreate.SimpleColumns) && this.MetaDataset.IsCalculated(this.FirstInput))
+        if (CollectionUtil.IsListNullOrEmpty(this.CommandCreate.SimpleColumns) && MetaDataset.IsCalculated(this.FirstInput))
         {
             foreach (Field field in this.FirstInput.Dataset.Fields)
             {
-                var type = Morph.DataServices.TypeDetector.SuggestColumnType(field);
+                var type = Morph.FSContracts.TypeDetector.SuggestColumnType(field);
                 // Metadata is not used as a column type; such fields are created as Integer.
                 if (type == Morph.DataServices.ColumnType.Metadata)
                     type = Morph.DataServices.ColumnType.Integer;

@@ -245,7 +245,7 @@ public class UpdateDbAction : ActionBase, IActionWithDataConnector<DbDataConnect
         ColumnTypeMismatchOption = XmlUtil.GetXAttributeEnumValue(data, "ColumnTypeMismatchOption", UpdateDbColumnTypeMismatchOption.FailBatch);
         EmptyValueHandlingOption = XmlUtil.GetXAttributeEnumValue(data, "EmptyValueHandlingOption", UpdateDbEmptyValueHandlingOption.WriteNulls);
         UseCustomSql = XmlUtil.GetXAttributeBoolValue(data, "UseCustomSql", false);
-        CustomSql = XmlUtil.GetXAttributeValue(data, "CustomSql", nullable: true);
+        CustomSql = XmlUtil.GetXAttributeValue(data, "CustomSql", returnEmptyStringIfNotFound: false);
     }
 
     /// <inheritdoc />
@@ -322,7 +322,7 @@ public class UpdateDbAction : ActionBase, IActionWithDataConnector<DbDataConnect
         {
             step.AddParagraph("To commit the data, the following SQL statement is used:");
 
-            CodeUtil.DocumentCode(CustomSql, step, appendices, Table.Group.Project.DocumentationAppendixThreshold);
+            CustomSql.AddDocumentationTextBlockPreformatted(step, appendices, Table.Group.Project.DocumentationAppendixThreshold);
         }
     }
 }

@@ -52,9 +52,9 @@ namespace Morph.DataDrivers.Database
             this.DbType = tran.DbType;
             this.Connector = connector;
             this.TableName = tran.TableName.GetTextValue(parameters, tran.FirstInput);
-            this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.MatchColumnNamesIgnoreOrder;
+            this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.Explicit;
             this.ColumnMappings = MapColumnNames ? tran.ColumnMappings : null;
-            this.CustomOptions = tran.DbType == BulkExportDbType.SqlServer
+            this.CustomOptions = tran.DbType == BulkExportDbType.Sql
                 ? new BulkExportSqlServerOptions(tran) as IBulkExportCustomOptions
                 : null;
 
@@ -95,9 +95,9 @@ namespace Morph.DataDrivers.Database
         {
             { typeof(BigQueryDataConnector), BulkExportDbType.BigQuery },
             { typeof(OracleDataConnector), BulkExportDbType.Oracle },
-            { typeof(PostgreSqlDataConnector), BulkExportDbType.PostgreSql },
+            { typeof(PostgreSqlDataConnector), BulkExportDbType.PostgreSQL },
             { typeof(SnowflakeDataConnector), BulkExportDbType.Snowflake },
-            { typeof(SqlDataConnector), BulkExportDbType.SqlServer }
+            { typeof(SqlDataConnector), BulkExportDbType.Sql }
         };
 
         /// <summary>

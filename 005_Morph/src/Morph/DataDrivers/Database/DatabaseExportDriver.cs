@@ -547,13 +547,13 @@ namespace Morph.DataDrivers.Database
 			// A new reader is created from the connector for these options.
 			this.DataReader = DataAccessorsFactory.CreateReader(connector);
 			this.TableName = tran.TableName.GetTextValue(parameters, null, false);
-			this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.ByName;
+			this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.Explicit;
 			this.ColumnMappings = this.MapColumnNames ? tran.ColumnMappings : null;
 			this.CustomSql = tran.UseCustomSql ? DataReader.SqlDialect.InsertParameters(parameters, tran.CustomSql) : null;
 			this.BatchSize = tran.BatchSize;
 			// Any other failure option means fast mode, which stops on the first failure.
-			CollectResults = tran.BatchFailureOption == ExportDbBatchFailureOption.CollectResults;
-			this.FailOnMismatchColumnType = tran.ColumnTypeMismatchOption == ExportDbColumnTypeMismatchOption.Fail;
+			CollectResults = tran.BatchFailureOption == ExportDbBatchFailureOption.FlagBatches;
+			this.FailOnMismatchColumnType = tran.ColumnTypeMismatchOption == ExportDbColumnTypeMismatchOption.FailBatch;
 			CheckBatchSizeValidity(this.BatchSize);
 		}
 
@@ -585,7 +585,7 @@ namespace Morph.DataDrivers.Database
 			this.ColumnMappings = null;
 			this.CustomSql = null;
 			this.BatchSize = batchSize;
-			CollectResults = failureOption == ExportDbBatchFailureOption.CollectResults;
+			CollectResults = failureOption == ExportDbBatchFailureOption.FlagBatches;
 			this.FailOnMismatchColumnType = failOnMismatchColumnType;
 			CheckBatchSizeValidity(this.BatchSize);
 		}

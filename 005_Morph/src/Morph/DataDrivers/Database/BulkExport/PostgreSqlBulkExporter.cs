@@ -211,7 +211,7 @@ namespace Morph.DataDrivers.Database.BulkExport
             switch (dbColumn.DataType)
             {
                 //Numeric
-                case DbColumnType.Decimal:
+                case DbColumnType.Number:
                     if (cell is Cell.Number)
                         return WriteDecimal(writer, ((Cell.Number)cell).Item, npgsqlDbType);
                     else if (cell is Cell.Boolean)
@@ -247,7 +247,7 @@ namespace Morph.DataDrivers.Database.BulkExport
                     }
 
                 //Guid
-                case DbColumnType.Guid:
+                case DbColumnType.UUID:
                     // Only text cells that parse as a GUID are accepted.
                     if (cell.IsText &&
                         Guid.TryParse(cell.Content, out var guid))
@@ -263,7 +263,6 @@ namespace Morph.DataDrivers.Database.BulkExport
 
                 //Text
                 case DbColumnType.Text:
-                case DbColumnType.NText:
                     // Any non-empty cell kind is written as its text content, so numbers and dates
                     // in text columns are not rejected.
                     writer.Write(cell.Content, npgsqlDbType);

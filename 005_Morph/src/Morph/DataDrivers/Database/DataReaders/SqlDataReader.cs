@@ -69,7 +69,7 @@ namespace Morph.DataDrivers.Database.DataReaders
 			{
 				// some SchemaOnly queries do not provide metadata
 				// in this case the metadata is not available, so we provide a fallback behavior:
-				return row => new DbColumn(row[3].ToString(), DbColumnType.Varchar, string.Empty);
+				return row => new DbColumn(row[3].ToString(), DbColumnType.Text, string.Empty);
 			}
 			else
 			{

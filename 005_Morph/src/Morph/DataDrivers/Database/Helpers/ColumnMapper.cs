@@ -114,11 +114,8 @@ public static class ColumnMapper
     {
         var validDataTypes = new HashSet<DbColumnType>()
         {
-            DbColumnType.Integer,
-            DbColumnType.Decimal,
-            DbColumnType.Float,
             DbColumnType.Number,
-            DbColumnType.String
+            DbColumnType.Text
         };
 
         // Types outside the set, such as dates or booleans, are rejected, and the first bad column
