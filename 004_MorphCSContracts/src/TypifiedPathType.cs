@@ -16,6 +16,10 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        ///<summary>
+        /// A path taken as the text it is, not made absolute
+        ///</summary>
+        Text
     }
 }

@@ -225,8 +225,8 @@ internal sealed class DbUpdateContext
       mdcs: matchMaps,
       mvals: matchMappings,
       ucs: colMaps,
-      atm: act.ColumnTypeMismatchOption == UpdateDbColumnTypeMismatchOption.Allow,
-      ue: act.EmptyValueHandlingOption == UpdateDbEmptyValueHandlingOption.ForceWriteEmptyValue);
+      atm: act.ColumnTypeMismatchOption == UpdateDbColumnTypeMismatchOption.WriteNull,
+      ue: act.EmptyValueHandlingOption == UpdateDbEmptyValueHandlingOption.WriteNulls);
   }
 
   private static Dictionary<DbColumn, string> GetMatchingColumnsLiterals(
@@ -237,14 +237,14 @@ internal sealed class DbUpdateContext
   {
     //Match only columns with a table value or from a paramter.
     IEnumerable < MatchingDbColumn > filteredMatchingColumns = 
-      matchingDbColumnCollection.Where(br => br.ColumnNameOrValue.Type != TypifiedTextType.DataColumn);
+      matchingDbColumnCollection.Where(br => br.ColumnNameOrValue.Type != TypifiedTextType.List);
 
     IEnumerable<string> dbMatchingColumnsNames = 
       filteredMatchingColumns.Select(br => br.DbColumnName);
 
     // The lookup is case-insensitive and keyed by the names used below.
     Dictionary<string, DbColumn> requiredDict = 
-      ColumnMapper.GetRequiredDbColumns(dbColumns, dbMatchingColumnsNames, caseSensitive: false);
+      ColumnMapper.GetRequiredDbColumns(dbColumns, dbMatchingColumnsNames, ignoreCase: true);
 
     Dictionary<DbColumn, string> valuesDict = new Dictionary<DbColumn, string>();
 
@@ -254,13 +254,13 @@ internal sealed class DbUpdateContext
       string literal;
 
       //Is a text value.
-      if (matchingColumn.ColumnNameOrValue.Type == TypifiedTextType.TextValue)
+      if (matchingColumn.ColumnNameOrValue.Type == TypifiedTextType.Text)
       {
         // Text values are converted to literals for the column's type.
         literal = LiteralsGenerator.StringToLiteral(dialect, matchingColumn.ColumnNameOrValue.Value, cl.DataType, true);
       }
       //Is a param.
-      else if (matchingColumn.ColumnNameOrValue.Type == TypifiedTextType.ParamValue)
+      else if (matchingColumn.ColumnNameOrValue.Type == TypifiedTextType.Parameter)
       {
         ParameterBase pb = pc.GetEvaluatedByName(matchingColumn.ColumnNameOrValue.Value);
         // The parameter is validated against the column type before its literal is built.
@@ -375,7 +375,7 @@ Dataset ds,
 IEnumerable<string> dbColumns,
 CancellationToken ct)
   {
-    IEnumerable<Field> existingFields = DatasetModule.TrySelectFields(dbColumns, ds.Fields);
+    Field[] existingFields = DatasetModule.TrySelectFields(dbColumns, ds.Fields);
     // Duplicates are rows that repeat the values of the matching fields.
     Field[] duplicates = KeepDuplicates.execute(ct, KeepDuplicateFields.NewSpecific(existingFields), ds);
     if (DatasetModule.length(duplicates) > 0)

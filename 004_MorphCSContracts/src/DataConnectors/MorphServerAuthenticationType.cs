@@ -5,6 +5,8 @@ namespace Morph.CSContracts.DataConnectors
     /// </summary>
     public enum MorphServerAuthenticationType
     {
-        Legacy
+        Legacy,
+        // Signs in with the space password (the connector's Password), no user name.
+        SpacePassword
     }
 }

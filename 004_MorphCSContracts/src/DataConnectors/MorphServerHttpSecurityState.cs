@@ -6,6 +6,8 @@ namespace Morph.CSContracts
     public enum MorphServerHttpSecurityState
     {
         PlainHttp,
-        ForcedHttps
+        ForcedHttps,
+        // Plain HTTP forced by the server SDK's setting (its ForceHttp).
+        ForcedHttp
     }
 }

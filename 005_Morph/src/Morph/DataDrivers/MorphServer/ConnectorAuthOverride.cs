@@ -29,7 +29,7 @@ public sealed class ConnectorAuthOverride
 	/// </summary>
 	public static ConnectorAuthOverride? FromConnector(MorphServerDataConnector connector)
 	{
-		if (connector.AuthenticationType == MorphServerAuthenticationType.PasswordAuth)
+		if (connector.AuthenticationType == MorphServerAuthenticationType.Legacy)
 		{
 			return new ConnectorAuthOverride(ConnectorAuthOverrideType.HubUser, connector.Username, connector.UserPassword);
 		}

@@ -31,7 +31,7 @@ public sealed class ConnectorConnectionSpec
 		{
 			// Password sign-in uses a persistent or anonymous space identifier, and the user name
 			// and password go in the override.
-			case MorphServerAuthenticationType.PasswordAuth:
+			case MorphServerAuthenticationType.Legacy:
 			{
 				var ssi = ServerSpaceIdentifier.PersistentOrAnonymous(
 					connector.ServerUrl,

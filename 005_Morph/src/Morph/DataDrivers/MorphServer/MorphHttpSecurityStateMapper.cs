@@ -14,9 +14,9 @@ public static class MorphHttpSecurityStateMapper {
 	public static SdkModel.HttpSecurityState Convert(MorphServerHttpSecurityState state) {
 
 		return state switch {
-			MorphServerHttpSecurityState.ForceHttps => HttpSecurityState.ForceHttps,
-			MorphServerHttpSecurityState.Default => HttpSecurityState.Default,
-			MorphServerHttpSecurityState.ForceHttp => HttpSecurityState.ForceHttp,
+			MorphServerHttpSecurityState.ForcedHttps => HttpSecurityState.ForceHttps,
+			MorphServerHttpSecurityState.PlainHttp => HttpSecurityState.Default,
+			MorphServerHttpSecurityState.ForcedHttp => HttpSecurityState.ForceHttp,
 			_ => throw new NotSupportedException("Conversion is not supported"),
 		};
 	}
@@ -24,9 +24,9 @@ public static class MorphHttpSecurityStateMapper {
 	public static MorphServerHttpSecurityState Convert(SdkModel.HttpSecurityState state) {
 		
 		return state switch {
-			HttpSecurityState.ForceHttps => MorphServerHttpSecurityState.ForceHttps,
-			HttpSecurityState.Default => MorphServerHttpSecurityState.Default,
-			HttpSecurityState.ForceHttp => MorphServerHttpSecurityState.ForceHttp,
+			HttpSecurityState.ForceHttps => MorphServerHttpSecurityState.ForcedHttps,
+			HttpSecurityState.Default => MorphServerHttpSecurityState.PlainHttp,
+			HttpSecurityState.ForceHttp => MorphServerHttpSecurityState.ForcedHttp,
 			_ => throw new NotSupportedException("Conversion is not supported"),
 		};
 	}

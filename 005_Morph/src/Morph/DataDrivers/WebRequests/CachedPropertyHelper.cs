@@ -171,7 +171,7 @@ namespace Morph.DataDrivers.WebRequests
                             return CachedProperty.NewText(typifiedText.GetTextValue(parameters));
                         }
                     }
-                case TypifiedTextType.Field:
+                case TypifiedTextType.Column:
                     {
                         if(inputDataset != null) // Just bind to column reference in that case
                         {
@@ -184,7 +184,7 @@ namespace Morph.DataDrivers.WebRequests
                             throw new Exception("Field used but no input Dataset given.");
                         }
                     }
-                case TypifiedTextType.Formula: return BindRawFormula(typifiedText, parameters, dateConversion, firstInput);
+                case TypifiedTextType.Expression: return BindRawFormula(typifiedText, parameters, dateConversion, firstInput);
                 default: throw new NotImplementedException();
             }
         }
@@ -272,7 +272,7 @@ namespace Morph.DataDrivers.WebRequests
                         // which always produces text.
                         return CachedProperty.NewSingleCell(parameter.Result.Value);
                     }
-                case TypifiedTextType.Field:
+                case TypifiedTextType.Column:
                     {
                         if(inputDataset != null) // Just bind to column reference in that case
                         {
@@ -285,7 +285,7 @@ namespace Morph.DataDrivers.WebRequests
                     }
                 // Formulas share the raw binding, so their JSON result follows the same date
                 // rules.
-                case TypifiedTextType.Formula: return BindRawFormula(typifiedText, parameters, dateConversion, firstInput);
+                case TypifiedTextType.Expression: return BindRawFormula(typifiedText, parameters, dateConversion, firstInput);
                 default: throw new NotImplementedException();
             }
         }
