@@ -16,6 +16,7 @@ using Morph.DataDrivers.Database.Helpers;
 using Morph.CSContracts;
 using Morph.DataServices.Aux.Containers;
 using Morph.DataServices;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 
 namespace Morph.DataDrivers.Database
 {
@@ -188,14 +189,14 @@ namespace Morph.DataDrivers.Database
 
 				// Export
 				int timeout = Connector.ExportTimeout == -1 ? -1 : Connector.ExportTimeout * 1000;
-				// The export runs on a worker task under the time limit. preferTaskException lets
+				// The export runs on a worker task under the time limit. waitForTaskCancellation lets
 				// the export's own failure win over the timeout exception when both occur.
 				await TaskUtil.AddTimeout(
-					task: ct => Task.Run(() => ExportInternalAsync(connection, errorColumn, ct)),
-					timeoutInMs: timeout,
-					exception: new DatabaseExportTimeoutException(),
-					preferTaskException: true,
-					token: cancellationToken
+					workerTaskFactory: ct => Task.Run(() => ExportInternalAsync(connection, errorColumn, ct)),
+					millisecondsTimeout: timeout,
+					timeoutException: new DatabaseExportTimeoutException(),
+					waitForTaskCancellation: true,
+					cancellationToken: cancellationToken
 				);
 			}
 			Field[] resultFields = dataset.Fields;
