@@ -16,6 +16,7 @@ using Morph.DataDrivers.Database.Helpers;
 using Morph.CSContracts;
 using Morph.DataServices.Aux.Containers;
 using Morph.DataServices;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 
 namespace Morph.DataDrivers.Database
 {
@@ -188,14 +189,14 @@ namespace Morph.DataDrivers.Database
 
 				// Export
 				int timeout = Connector.ExportTimeout == -1 ? -1 : Connector.ExportTimeout * 1000;
-				// The export runs on a worker task under the time limit. preferTaskException lets
+				// The export runs on a worker task under the time limit. waitForTaskCancellation lets
 				// the export's own failure win over the timeout exception when both occur.
 				await TaskUtil.AddTimeout(
-					task: ct => Task.Run(() => ExportInternalAsync(connection, errorColumn, ct)),
-					timeoutInMs: timeout,
-					exception: new DatabaseExportTimeoutException(),
-					preferTaskException: true,
-					token: cancellationToken
+					workerTaskFactory: ct => Task.Run(() => ExportInternalAsync(connection, errorColumn, ct)),
+					millisecondsTimeout: timeout,
+					timeoutException: new DatabaseExportTimeoutException(),
+					waitForTaskCancellation: true,
+					cancellationToken: cancellationToken
 				);
 			}
 			Field[] resultFields = dataset.Fields;
@@ -547,13 +548,13 @@ namespace Morph.DataDrivers.Database
 			// A new reader is created from the connector for these options.
 			this.DataReader = DataAccessorsFactory.CreateReader(connector);
 			this.TableName = tran.TableName.GetTextValue(parameters, null, false);
-			this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.ByName;
+			this.MapColumnNames = tran.ColumnMappingMode == ExportDbColumnMappingMode.Explicit;
 			this.ColumnMappings = this.MapColumnNames ? tran.ColumnMappings : null;
 			this.CustomSql = tran.UseCustomSql ? DataReader.SqlDialect.InsertParameters(parameters, tran.CustomSql) : null;
 			this.BatchSize = tran.BatchSize;
 			// Any other failure option means fast mode, which stops on the first failure.
-			CollectResults = tran.BatchFailureOption == ExportDbBatchFailureOption.CollectResults;
-			this.FailOnMismatchColumnType = tran.ColumnTypeMismatchOption == ExportDbColumnTypeMismatchOption.Fail;
+			CollectResults = tran.BatchFailureOption == ExportDbBatchFailureOption.FlagBatches;
+			this.FailOnMismatchColumnType = tran.ColumnTypeMismatchOption == ExportDbColumnTypeMismatchOption.FailBatch;
 			CheckBatchSizeValidity(this.BatchSize);
 		}
 
@@ -585,7 +586,7 @@ namespace Morph.DataDrivers.Database
 			this.ColumnMappings = null;
 			this.CustomSql = null;
 			this.BatchSize = batchSize;
-			CollectResults = failureOption == ExportDbBatchFailureOption.CollectResults;
+			CollectResults = failureOption == ExportDbBatchFailureOption.FlagBatches;
 			this.FailOnMismatchColumnType = failOnMismatchColumnType;
 			CheckBatchSizeValidity(this.BatchSize);
 		}
