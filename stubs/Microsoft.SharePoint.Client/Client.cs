@@ -261,6 +261,8 @@ namespace Microsoft.SharePoint.Client
         public Folder RootFolder { get; }
 
         public ListCollection Lists { get; }
+
+        public bool TenantTagPolicyEnabled { get; set; }
     }
 
     public class List : ClientObject
@@ -378,6 +380,11 @@ namespace Microsoft.SharePoint.Client
         {
             get => FieldValues.TryGetValue(fieldName, out var value) ? value : null;
             set => FieldValues[fieldName] = value;
+        }
+
+        /// <summary>Queues the changed field values; they are sent with the next query.</summary>
+        public void Update()
+        {
         }
     }
 

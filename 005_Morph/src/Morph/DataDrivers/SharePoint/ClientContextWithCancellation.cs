@@ -11,7 +11,7 @@ using Morph.DataDrivers.SharePoint.ClientContextHelpers;
 
 namespace Morph.DataDrivers.SharePoint
 {
-    public class ClientContextWithCancellation : ClientContext
+    public partial class ClientContextWithCancellation : ClientContext
     {
         public readonly CancellationToken CancellationToken;
 
@@ -30,13 +30,13 @@ namespace Morph.DataDrivers.SharePoint
 
             authenticator = connector.AuthFlow switch
             {
-                SharePointAuthFlow.Windows => new WindowsSharepointContextAuthenticator(connector, siteUrl),
+                SharePointAuthFlow.WindowsCredentials => new WindowsSharepointContextAuthenticator(connector, siteUrl),
 
                 SharePointAuthFlow.Basic => new BasicSharepointContextAuthenticator(connector, siteUrl),
 
-                SharePointAuthFlow.Mfa => new SharePointMfaAuthenticator(connector, siteUrl),
+                SharePointAuthFlow.MFA => new SharePointMfaAuthenticator(connector, siteUrl),
 
-                SharePointAuthFlow.AppPrincipal => new SharePointAppPrincipalAuthenticator(connector, siteUrl),
+                SharePointAuthFlow.ApplicationSecret => new SharePointAppPrincipalAuthenticator(connector, siteUrl),
 
                 _ => throw new ArgumentOutOfRangeException()
             };

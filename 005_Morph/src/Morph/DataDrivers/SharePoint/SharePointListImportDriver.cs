@@ -172,15 +172,15 @@ namespace Morph.DataDrivers.SharePoint
                 cancellationToken.ThrowIfCancellationRequested();
 
                 SharePointRestHelper.ImportSharePointListModeOptions modeOptions;
-                if (options.Mode == ImportSharePointListMode.FromListWithViewDefaultSettings)
+                if (options.Mode == ImportSharePointListMode.DefaultView)
                 {
                     modeOptions = await SharePointRestHelper.ReadListViewSettings(ctx, options.ListTitle);
                 }
-                else if (options.Mode == ImportSharePointListMode.FromListWithViewSettings)
+                else if (options.Mode == ImportSharePointListMode.SelectedView)
                 {
                     modeOptions = await SharePointRestHelper.ReadListViewSettings(ctx, options.ListTitle, options.ViewTitle);
                 }
-                else if (options.Mode == ImportSharePointListMode.FromListWithSpecifiedColumns)
+                else if (options.Mode == ImportSharePointListMode.SelectedColumns)
                 {
                     var fields = await this.loadFieldsAsync(ctx, this.options.ListTitle, this.options.ColumnNames);
 

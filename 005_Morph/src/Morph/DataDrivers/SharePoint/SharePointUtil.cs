@@ -43,7 +43,7 @@ public static class SharePointUtil
 			{
 				// A 401 under username and password sign-in gets a hint added to the thrown
 				// message; it is appended with no separator.
-				if (connector.AuthFlow == SharePointAuthFlow.UsernameAndPassword && wex.Response is HttpWebResponse httpResp && httpResp.StatusCode == HttpStatusCode.Unauthorized)
+				if (connector.AuthFlow == SharePointAuthFlow.Basic && wex.Response is HttpWebResponse httpResp && httpResp.StatusCode == HttpStatusCode.Unauthorized)
 				{
 					msg += "Check MFA.";
 				}

@@ -6,7 +6,7 @@ namespace Morph.DataDrivers.Common.Azure
     /// Azure AD interactive authentication.
     /// </summary>
     /// <seealso cref="AzureAuthenticator{IPublicClientApplication}" />
-    public class AzureInteractiveAuthenticator : AzureAuthenticator<IPublicClientApplication>
+    public partial class AzureInteractiveAuthenticator : AzureAuthenticator<IPublicClientApplication>
     {
         readonly string clientId;
         readonly string tenant;

@@ -13,7 +13,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using ValueType = Morph.CSContracts.Data.ValueType;
 
 namespace Morph.DataDrivers.FileTransfer.Handlers;
 

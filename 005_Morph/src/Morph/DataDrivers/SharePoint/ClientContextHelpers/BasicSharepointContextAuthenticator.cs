@@ -3,7 +3,6 @@ using System.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Log;
 using Morph.CSContracts.Util;
 using Microsoft.SharePoint.Client;
 
@@ -35,9 +34,9 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 		{
 			// Throws at construction when the site URL, user name or password is empty, so
 			// PrepareContext can assume all three are present.
-			StringUtil.EnsureNonEmptyStringArgument(siteUrl);
-			StringUtil.EnsureNonEmptyStringArgument(connector.UserName);
-			StringUtil.EnsureNonEmptyStringArgument(connector.Password);
+			StringUtil.EnsureNonEmptyStringArgument(siteUrl, nameof(siteUrl));
+			StringUtil.EnsureNonEmptyStringArgument(connector.UserName, nameof(connector.UserName));
+			StringUtil.EnsureNonEmptyStringArgument(connector.Password, nameof(connector.Password));
 		}
 
 		public void PrepareContext(ClientContextWithCancellation context)
@@ -54,7 +53,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 				// SharePointOnlineCredentials takes the password only as a SecureString, so it is
 				// copied in one char at a time.
 				var securePassword = new SecureString();
-				connector.Password.ToCharArray().ForEach(c => securePassword.AppendChar(c));
+				System.Array.ForEach(connector.Password.ToCharArray(), c => securePassword.AppendChar(c));
 				context.Credentials = new SharePointOnlineCredentials(connector.UserName, securePassword);
 			}
 			else

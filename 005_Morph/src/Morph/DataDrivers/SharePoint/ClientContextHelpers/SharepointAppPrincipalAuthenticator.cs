@@ -22,7 +22,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 			_connector = connector;
 			// Only the certificate flow is accepted, although the token is requested with the
 			// client id and secret.
-			if (connector.AuthFlow != SharePointAuthFlow.Certificate)
+			if (connector.AuthFlow != SharePointAuthFlow.ApplicationSecret)
 			{
 				throw new System.ArgumentException("This authenticator supports only certificate-bsed authentication flow!");
 			}

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Microsoft.SharePoint.Client;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Message;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers;
 using Morph.DataDrivers.Common.Azure;
@@ -30,7 +29,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 			_connector = connector;
 			_siteUrl = siteUrl;
 			// Only the interactive flow is accepted; other flows have their own authenticator.
-			if (connector.AuthFlow != SharePointAuthFlow.Interactive)
+			if (connector.AuthFlow != SharePointAuthFlow.MFA)
 			{
 				throw new System.ArgumentException("This authenticator supports only interactive authentication flow (login + MFA)");
 			}
@@ -99,7 +98,7 @@ namespace Morph.DataDrivers.SharePoint.ClientContextHelpers
 		public async Task RevokeTokenAsync()
 		{
 			var broker = new MsalMutableStateBroker(_connector);
-			if (_connector.AuthFlow == SharePointAuthFlow.Interactive)
+			if (_connector.AuthFlow == SharePointAuthFlow.MFA)
 			{
 				var authenticator = new AzureInteractiveAuthenticator(
 					_connector.ClientId,

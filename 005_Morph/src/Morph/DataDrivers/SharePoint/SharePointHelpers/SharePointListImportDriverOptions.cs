@@ -71,7 +71,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
 
             // A view title is required only in view mode; in other modes a null or empty view
             // title is accepted.
-            if (Mode == ImportSharePointListMode.View && string.IsNullOrEmpty(ViewTitle))
+            if (Mode == ImportSharePointListMode.SelectedView && string.IsNullOrEmpty(ViewTitle))
                 throw new Exception("View title must be set");
         }
 
@@ -94,7 +94,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
             {
                 ListTitle = listTitle,
                 ViewTitle = null,
-                Mode = ImportSharePointListMode.Lookup,
+                Mode = ImportSharePointListMode.SelectedColumns,
                 ColumnNames = columnNames ?? [],
                 ImportId = true
             };
@@ -119,7 +119,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
             {  
                 ListTitle = listTitle, 
                 ViewTitle = null,
-                Mode = ImportSharePointListMode.WholeList,
+                Mode = ImportSharePointListMode.DefaultView,
                 ColumnNames = null,
                 ImportId = false
             };
@@ -144,7 +144,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
             {
                 ListTitle = listTitle,
                 ViewTitle = viewTitlte,
-                Mode = ImportSharePointListMode.View,
+                Mode = ImportSharePointListMode.SelectedView,
                 ColumnNames = null,
                 ImportId = false
             };
