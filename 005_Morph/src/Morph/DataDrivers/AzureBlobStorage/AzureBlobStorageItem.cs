@@ -66,7 +66,7 @@ public class AzureBlobStorageItem
             Created = current.Properties.CreatedOn?.DateTime ?? default,
             Extension = NixBasedPathUtil.GetFileExtension(current.Name)?.TrimStart('.') ?? string.Empty,
             NameWithoutExtension = NixBasedPathUtil.GetFileNameWithoutExtension(current.Name),
-            FileSizeBytes = current.Properties.ContentLength,
+            FileSizeBytes = current.Properties.ContentLength ?? 0,
             LastModified = current.Properties.LastModified?.DateTime ?? default,
             MimeType = current.Properties.ContentType,
             Path = current.Name,
@@ -128,7 +128,7 @@ public class AzureBlobStorageItem
         if (prefix is null) throw new ArgumentNullException(nameof(prefix));
 
         // нормализуем; имя папки берём без хвостового '/'
-        var normalized = NixBasedPathUtil.PreparePath(prefix, sourceIsFile: false, targetIsFile: false, startWithSeparator: true);
+        var normalized = NixBasedPathUtil.PreparePath(prefix, addStartSlash: true);
         var folderPath = normalized.TrimEnd('/');
 
         var folderInfo = new CloudFolderInfo

@@ -61,7 +61,7 @@ namespace Morph.DataDrivers.Common.ProtoDataset
         {
             // The format is applied only here, when the column is first created; a later call for
             // an existing column ignores any format passed.
-            var protoColumn = columnFormat.HasValue ? new ProtoColumn(columnName, columnFormat!.Value) : new ProtoColumn(columnName);
+            var protoColumn = columnFormat.HasValue ? new ProtoColumn(columnName, new MetaColumn(columnName, columnFormat!.Value)) : new ProtoColumn(columnName);
             // Pads the new column up to the current row, so a column first seen at row 3 starts
             // with three leading entries and lines up with older columns.
             protoColumn.Offset(this.currentRow);

@@ -37,7 +37,7 @@ public class ScpFileTransferHandler : FileTransferHandlerBase, ICanDownloadFileS
         return await Task.Run(() => {
             try {
                 CheckAndReturnSession(handlerContext)
-                    .Download(remoteSourceFile, destinationStream, cancellationToken);
+                    .Download(remoteSourceFile, destinationStream);
 
                 // Returns the file name part of the remote path; no length is reported, so the
                 // size is always null.
@@ -58,7 +58,7 @@ public class ScpFileTransferHandler : FileTransferHandlerBase, ICanDownloadFileS
         // already completed task.
         try {
             CheckAndReturnSession(handlerContext)
-                .Upload(sourceStream, destinationPath, cancellationToken);
+                .Upload(sourceStream, destinationPath);
 
             return Task.FromResult(0);
         }
@@ -88,14 +88,14 @@ public class ScpFileTransferHandler : FileTransferHandlerBase, ICanDownloadFileS
     }
 
     public override string PrepareRemoteFilePath(string input) {
-        return NixBasedPathUtil.PreparePath(input: input, isDirectory: false);
+        return NixBasedPathUtil.PreparePath(input);
     }
 
     /// <summary>
     /// Folder paths are prepared with the file rules too, matching the file path preparation above.
     /// </summary>
     public override string PrepareRemoteFolderPath(string input) {
-        return NixBasedPathUtil.PreparePath(input: input, isDirectory: false);
+        return NixBasedPathUtil.PreparePath(input);
     }
 
     public override string PathCombine(string folder, string file) {
