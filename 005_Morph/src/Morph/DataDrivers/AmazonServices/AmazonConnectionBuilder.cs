@@ -1,4 +1,3 @@
-using TelvoTra;
 using static Morph.DataDrivers.AmazonServices.AmazonErrorMessages;
 using System;
 using System.Threading;
@@ -9,9 +8,7 @@ using Amazon.S3;
 using Amazon.SecurityToken;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Meta;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers.AmazonServices.Extensions;
 using Morph.DataDrivers.AmazonServices.Models;
 
 namespace Morph.DataDrivers.AmazonServices;

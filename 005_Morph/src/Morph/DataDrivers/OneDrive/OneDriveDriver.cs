@@ -14,6 +14,7 @@ using Project = Morph.CSContracts.Project;
 using Morph.DataDrivers.FileTransfer.Models;
 using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Common.Azure;
+using Morph.DataDrivers.Common.Http;
 using Morph.DataDrivers.Common.Uri;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.RestApi.Model;
@@ -21,6 +22,7 @@ using Morph.DataDrivers.FileTransfer.SessionPool;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Util;
 using Newtonsoft.Json.Linq;
+using Morph.DataDrivers.OneDrive.Dto;
 
 namespace Morph.DataDrivers.OneDrive
 {

@@ -1,9 +1,12 @@
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Exceptions;
+using Morph.DataDrivers.FileTransfer.Dto;
 using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.RestApi;
+using Morph.DataDrivers.RestApi.ApiFormat;
 using Morph.DataDrivers.RestApi.Model;
+using Morph.DataDrivers.RestApi.Static;
 using Morph.DataDrivers.SharePoint.Dto;
 using Newtonsoft.Json.Linq;
 using SemanticInterfaceMerging;

@@ -2,12 +2,17 @@ using System.Collections;
 using System.Net;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.Datasets;
+using Morph.CSContracts.Datatypes;
+using Morph.CSContracts.MetaData;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileTransfer.Service;
+using Morph.DataDrivers.Http;
 using Morph.DataDrivers.Http.Model;
 using Morph.DataDrivers.RestApi;
 using Morph.DataDrivers.RestApi.Model;
 using Morph.DataDrivers.SharePoint.Dto;
+using Morph.DataDrivers.SharePoint.Internal;
 using Morph.DataDrivers.Integrators;
 using Newtonsoft.Json.Linq;
 

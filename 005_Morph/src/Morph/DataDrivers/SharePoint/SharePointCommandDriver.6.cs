@@ -4,6 +4,7 @@ using Morph.DataDrivers.FileTransfer;
 using Morph.DataDrivers.FileTransfer.Service;
 using Morph.DataDrivers.Integrators;
 using Morph.DataDrivers.SharePoint.Dto;
+using Morph.DataDrivers.SharePoint.Util;
 using Morph.DataDrivers.Util;
 using Morph.FSContracts;
 using Project = Morph.CSContracts.Project;

@@ -9,6 +9,7 @@ using Google.Apis.Sheets.v4.Data;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.RateLimiting;
 using Morph.CSContracts.Util;
+using Morph.DataDrivers.GoogleApi.Auth;
 using Morph.DataDrivers.GoogleApi.Drive;
 using Morph.DataDrivers.Util;
 using Morph.DataServices;
