@@ -8,6 +8,9 @@ namespace Morph.DataDrivers.Common.Azure
 {
     public partial class AzureInteractiveAuthenticator
     {
+        /// <summary>The tenant name that lets a user of any organization sign in.</summary>
+        public const string CommonTenant = "common";
+
         /// <summary>
         /// Signs the user in with the interactive prompt, starting from an empty token cache; the new
         /// cache is then in <see cref="AzureAuthenticator{TClientApp}.MsalString"/>. A cancelled prompt
