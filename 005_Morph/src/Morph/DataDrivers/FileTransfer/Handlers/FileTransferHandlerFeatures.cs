@@ -13,5 +13,13 @@ namespace Morph.DataDrivers.FileTransfer.Handlers
             feature = handler as TFeature;
             return feature != null;
         }
+
+        /// <summary>The handler as the feature; NotSupportedException when it does not support it.</summary>
+        public static TFeature GetFeature<TFeature>(this FileTransferHandlerBase handler)
+            where TFeature : class
+        {
+            return handler as TFeature
+                ?? throw new System.NotSupportedException($"{handler.GetType().Name} does not support {typeof(TFeature).Name}.");
+        }
     }
 }

@@ -1,11 +1,8 @@
 using Morph.CSContracts;
-using Morph.CSContracts.CloudArchives;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers.FileTransfer.Constants;
 using Morph.DataDrivers.FileTransfer.Exceptions;
 using Morph.DataDrivers.FileTransfer.Handlers;
 using Morph.DataDrivers.FileTransfer.Models;
-using Morph.DataDrivers.FileTransfer.Utils;
 using Morph.DataDrivers.Util;
 using System;
 using System.IO;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileTransfer.Exceptions;
 using Morph.DataDrivers.FileTransfer.Handlers;
@@ -179,12 +180,12 @@ namespace Morph.DataDrivers.FileTransfer.Service
         /// Deletes a remote file, treating a missing file according to fileNotFoundOption; any
         /// other option value throws before anything is deleted.
         /// </summary>
-        private async Task DeleteFileCoreAsync(FileTransferHandlerContext handlerContext, FileNotFoundOption fileNotFoundOption, string remoteFilePath, CancellationToken ct)
+        private async Task DeleteFileCoreAsync(FileTransferHandlerContext handlerContext, string remoteFilePath, FileNotFoundOption fileNotFoundOption, CancellationToken ct)
         {
             switch (fileNotFoundOption)
             {
-                case FileNotFoundOption.Ignore: break;
-                case FileNotFoundOption.BreakWithError:
+                case FileNotFoundOption.None: break;
+                case FileNotFoundOption.HaltProjectExecution:
                     {
                         // The existence check is done only when the handler offers it; otherwise a
                         // missing file is caught from the delete call below.
@@ -206,7 +207,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
             }
             catch (ServerFileNotFoundException)
             {
-                if (fileNotFoundOption == FileNotFoundOption.BreakWithError)
+                if (fileNotFoundOption == FileNotFoundOption.HaltProjectExecution)
                 {
                     throw new DeletedServerFileNotFoundException(remoteFilePath);
                 }
@@ -227,10 +228,10 @@ namespace Morph.DataDrivers.FileTransfer.Service
             ct.ThrowIfCancellationRequested();
             // The path must be relative and is guarded against relativization before it is split
             // into folder and pattern.
-            remoteFilesPath = remoteFilesPath.PreparePath(allowAbsolute: false, guardFromRelativization: true);
-            var (remoteFolderPath, searchPattern) = remoteFilesPath.SplitPath();
+            remoteFilesPath = NixBasedPathUtil.PreparePath(remoteFilesPath);
+            var (remoteFolderPath, searchPattern) = NixBasedPathUtil.SplitPath(remoteFilesPath);
             // A plain file name is downloaded directly without listing the folder.
-            if (searchPattern.IsWildCard() == false)
+            if (FilesFilterUtil.IsWildCard(searchPattern) == false)
             {
                 // not a wildcard
                 await DownloadFileAsync(context, remoteFilesPath, localFolderPath, fileExistsOption, ct);
@@ -240,9 +241,8 @@ namespace Morph.DataDrivers.FileTransfer.Service
             var handlerContext = new FileTransferHandlerContext(session, context);
             // Only files are listed, so subfolders whose names match the pattern are never
             // downloaded; the list is materialized before downloading starts.
-            var paths = (await ListEntitiesCoreAsync(handlerContext, BrowseEntityTypes.Files, remoteFolderPath, ct, false))
-                .Files
-                .FilterFilesList(f=>f.Name, InputFileSearchMode.Wildcard, searchPattern)
+            var paths = FilesFilterUtil.FilterFilesList((await ListEntitiesCoreAsync(handlerContext, BrowseEntityTypes.Files, remoteFolderPath, ct, false))
+                .Files, f=>f.Name, InputFileSearchMode.WildCard, searchPattern, false)
                 .ToArray();
             foreach (var pathInfo in paths)
             {

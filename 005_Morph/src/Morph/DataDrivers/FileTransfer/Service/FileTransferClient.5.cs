@@ -3,8 +3,6 @@ using Morph.DataDrivers.FileTransfer.Handlers;
 using Morph.DataDrivers.FileTransfer.Models;
 
 using Morph.CSContracts;
-using Morph.CSContracts.Services;
-using Morph.CSContracts.Models.Connections;
 using Morph.CSContracts.Util;
 
 namespace Morph.DataDrivers.FileTransfer.Service;
@@ -98,17 +96,17 @@ public abstract partial class FileTransferClient : IDisposable
 
       foreach (var file in folderContent.Files)
       {
-        // Any option not listed below keeps Cancel, so existing local files are left alone by
+        // Any option not listed below keeps DoNothing, so existing local files are left alone by
         // default.
-        FileExistsOption fileExistsOption = FileExistsOption.Cancel;
+        FileExistsOption fileExistsOption = FileExistsOption.DoNothing;
         switch (downloadFolderExistsOption)
         {
-          case DownloadFolderExistsOption.Append:
-            fileExistsOption = FileExistsOption.Replace;
+          case DownloadFolderExistsOption.Overwrite:
+            fileExistsOption = FileExistsOption.Overwrite;
             break;
-          case DownloadFolderExistsOption.Cancel:
+          case DownloadFolderExistsOption.CopyMissingFiles:
           case DownloadFolderExistsOption.Fail:
-            fileExistsOption = FileExistsOption.Cancel;
+            fileExistsOption = FileExistsOption.DoNothing;
             break;
         }
 
@@ -194,7 +192,7 @@ public abstract partial class FileTransferClient : IDisposable
     FileTransferCommandContextBase commandContext,
     string folderPath, 
     CancellationToken cancellationToken = default,
-    FolderNotFoundOption folderNotFoundOption = FolderNotFoundOption.Stop)
+    FolderNotFoundOption folderNotFoundOption = FolderNotFoundOption.Fail)
   {
     // Checks for cancellation before any session is opened.
     cancellationToken.ThrowIfCancellationRequested();
@@ -206,10 +204,10 @@ public abstract partial class FileTransferClient : IDisposable
     var session = await _handler.GetOrOpenSession(commandContext, cancellationToken);
     var handlerContext = new FileTransferHandlerContext(session, commandContext);
     
-    // The existence pre-check runs only under Stop. Without the feature, a missing folder is still
+    // The existence pre-check runs only under Fail. Without the feature, a missing folder is still
     // caught through the exception from the delete call.
     if (_handler.TryResolveFeature<ICanCheckIsRemoteFolderExists>(out var canCheckIsRemoteFolderExists)
-      && folderNotFoundOption == FolderNotFoundOption.Stop)
+      && folderNotFoundOption == FolderNotFoundOption.Fail)
     {
       var remoteDestinationExists = await canCheckIsRemoteFolderExists.IsRemoteFolderExists(handlerContext, folderPath, cancellationToken);
       if (remoteDestinationExists == false)
@@ -223,7 +221,7 @@ public abstract partial class FileTransferClient : IDisposable
     catch (ServerFolderNotFoundException)
     {
       // Under any other option, a missing folder counts as already deleted.
-      if (folderNotFoundOption == FolderNotFoundOption.Stop)
+      if (folderNotFoundOption == FolderNotFoundOption.Fail)
         throw new ServerFolderNotFoundException(folderPath, $"Can't delete remote folder {folderPath}, it doesn't exist.");
     }
   }
@@ -237,7 +235,7 @@ public abstract partial class FileTransferClient : IDisposable
     FileTransferCommandContextBase commandContext,
     IEnumerable<string> filePathEnumeration,
     CancellationToken cancellationToken = default,
-    FileNotFoundOption deleteOption = FileNotFoundOption.Skip)
+    FileNotFoundOption deleteOption = FileNotFoundOption.None)
   {
     if (commandContext == null) throw new ArgumentNullException(nameof(commandContext));
     if (filePathEnumeration == null) throw new ArgumentNullException(nameof(filePathEnumeration));
@@ -255,8 +253,8 @@ public abstract partial class FileTransferClient : IDisposable
         switch (deleteOption)
         {
           // Stop at the first file that doesn't exist
-          case FileNotFoundOption.Stop:
-            // Every file is checked before any deletion starts, so one missing file under Stop
+          case FileNotFoundOption.HaltProjectExecution:
+            // Every file is checked before any deletion starts, so one missing file under HaltProjectExecution
             // leaves all files in place.
             foreach (var filePath in list)
             {
@@ -268,11 +266,11 @@ public abstract partial class FileTransferClient : IDisposable
             }
             break;
           // Remove only files in the list that exist
-          case FileNotFoundOption.Skip:
+          case FileNotFoundOption.None:
             break;
           // Couldn't happen
           default:
-            // Any FileNotFoundOption value other than Stop or Skip throws here, before anything is
+            // Any FileNotFoundOption value other than HaltProjectExecution or None throws here, before anything is
             // deleted.
             throw new NotImplementedException($"Option {deleteOption} isn't implemented");
         }
@@ -284,11 +282,11 @@ public abstract partial class FileTransferClient : IDisposable
           cancellationToken.ThrowIfCancellationRequested();
           try
           {
-            // Under Stop, a file that disappears after the pre-check still throws here, because
-            // the catch filter only applies to Skip.
+            // Under HaltProjectExecution, a file that disappears after the pre-check still throws here, because
+            // the catch filter only applies to None.
             await canDeleteListOfFiles.DeleteFileAsync(handlerContext, remoteFilePath, cancellationToken);
           }
-          catch (ServerFileNotFoundException) when (deleteOption == FileNotFoundOption.Skip)
+          catch (ServerFileNotFoundException) when (deleteOption == FileNotFoundOption.None)
           {
             // Missing files are skipped
           }

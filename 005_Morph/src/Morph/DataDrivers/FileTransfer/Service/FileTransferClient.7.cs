@@ -227,7 +227,7 @@ namespace Morph.DataDrivers.FileTransfer.Service
 
                 if (isNewFolderExists)
                 {
-                    if (folderConflictOption == FolderConflictOption.Fail)
+                    if (folderConflictOption == FolderConflictOption.HaltProjectExecution)
                     {
                         throw new ServerFolderConflictException(targetRemoteFolderPath, $"Cannot rename remote folder because there is an existing destination folder at path [{targetRemoteFolderPath}].");
                     }
