@@ -14,12 +14,11 @@ namespace Morph.DataDrivers.FileTransfer.Handlers
             return feature != null;
         }
 
-        /// <summary>The handler as the feature; NotSupportedException when it does not support it.</summary>
+        /// <summary>The handler as the feature; null when it does not support it (callers test it with "is {}").</summary>
         public static TFeature GetFeature<TFeature>(this FileTransferHandlerBase handler)
             where TFeature : class
         {
-            return handler as TFeature
-                ?? throw new System.NotSupportedException($"{handler.GetType().Name} does not support {typeof(TFeature).Name}.");
+            return handler as TFeature;
         }
     }
 }

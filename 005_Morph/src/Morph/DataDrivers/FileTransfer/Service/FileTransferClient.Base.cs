@@ -35,6 +35,15 @@ public abstract partial class FileTransferClient : IDisposable
     }
 
     /// <summary>
+    /// The handler as the feature; NotSupportedException when it does not support it.
+    /// </summary>
+    private TFeature RequireFeature<TFeature>() where TFeature : class
+    {
+        return _handler.GetFeature<TFeature>()
+            ?? throw new NotSupportedException($"{_handler.GetType().Name} does not support {typeof(TFeature).Name}.");
+    }
+
+    /// <summary>
     /// Prepares a file path the way the handler's file system expects it.
     /// </summary>
     public string PrepareRemoteFilePath(string path)
@@ -93,7 +102,7 @@ public abstract partial class FileTransferClient : IDisposable
         }
         else
         {
-            await _handler.GetFeature<ICanDownloadFileAsync>().DownloadFileAsync(context, remoteFilePath, localFilePath, cancellationToken);
+            await RequireFeature<ICanDownloadFileAsync>().DownloadFileAsync(context, remoteFilePath, localFilePath, cancellationToken);
         }
     }
 
@@ -154,7 +163,7 @@ public abstract partial class FileTransferClient : IDisposable
             }
         }
 
-        await _handler.GetFeature<ICanRenameFolder>().RenameFolderAsync(context, sourceFolderPath, targetFolderPath, cancellationToken);
+        await RequireFeature<ICanRenameFolder>().RenameFolderAsync(context, sourceFolderPath, targetFolderPath, cancellationToken);
     }
 
     /// <summary>
@@ -172,7 +181,7 @@ public abstract partial class FileTransferClient : IDisposable
             return;
         }
 
-        await _handler.GetFeature<ICanCreateFolder>().CreateFolderAsync(context, targetFolderPath, cancellationToken);
+        await RequireFeature<ICanCreateFolder>().CreateFolderAsync(context, targetFolderPath, cancellationToken);
     }
 
     /// <summary>
@@ -185,8 +194,8 @@ public abstract partial class FileTransferClient : IDisposable
     {
         cancellationToken.ThrowIfCancellationRequested();
 
-        var copyFeature = _handler.GetFeature<ICanCopyFile>();
-        var listFeature = _handler.GetFeature<ICanListFilesAsync>();
+        var copyFeature = RequireFeature<ICanCopyFile>();
+        var listFeature = RequireFeature<ICanListFilesAsync>();
         _handler.TryResolveFeature<ICanCheckIsRemoteFolderExists>(out var folderExistsFeature);
         _handler.TryResolveFeature<ICanCheckIsRemoteFileExists>(out var fileExistsFeature);
 
@@ -216,7 +225,7 @@ public abstract partial class FileTransferClient : IDisposable
                 {
                     if (copyFolderExistsOption != CopyFolderExistsOption.Overwrite)
                         continue;
-                    await _handler.GetFeature<ICanDeleteFileAsync>().DeleteFileAsync(context, targetFilePath, cancellationToken);
+                    await RequireFeature<ICanDeleteFileAsync>().DeleteFileAsync(context, targetFilePath, cancellationToken);
                 }
                 await copyFeature.CopyFileAsync(context, file.Path, target, cancellationToken);
             }
