@@ -57,10 +57,10 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 		// The initiator is optional. Without one, the name and size are not recorded.
 		if (base.Initiator != null)
 		{
-			base.Initiator.SetFileNames(new string[1] { streamedFileName });
+			((IHasFileTaskStatus)base.Initiator).SetFileNames(new string[1] { streamedFileName });
 			if (bytesRead.HasValue)
 			{
-				base.Initiator.SetBytesTransferred(bytesRead.Value);
+				((IHasFileTaskStatus)base.Initiator).SetBytesTransferred(bytesRead.Value);
 			}
 		}
 	}
@@ -137,7 +137,7 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 	/// </summary>
 	protected virtual string GuessLocalFileName(string remoteFileName)
 	{
-		return remoteFileName.GetFileNameWithExtension().SanitizeNameForFileSystem();
+		return ContractsUtil.SanitizeNameForFileSystem(NixBasedPathUtil.GetFileNameWithExtension(remoteFileName), null);
 	}
 
 	protected override async Task DownloadFolderCore(ILocation sourceLocation, string localDestinationFolder, string sourceFolderName, OnDownloadedFolderExists onDownloadedFolderExists)
@@ -182,12 +182,12 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 				}
 				// The existence check already ran, so a missing file at this point is treated as
 				// an error.
-				await fileTransferClient.DeleteFileAsync(fileTransferContext, remoteFileName, FileNotFoundOption.Fail, base.Cancellation);
+				await fileTransferClient.DeleteFileAsync(fileTransferContext, remoteFileName, FileNotFoundOption.HaltProjectExecution, base.Cancellation);
 			}
 			async Task<bool> DoesDeleteTargetExistAsync(CancellationToken cancellation)
 			{
 				// A null existence answer counts as "exists", so the delete is attempted. Because
-				// it uses FileNotFoundOption.Fail, a file that is really missing still surfaces as
+				// it uses FileNotFoundOption.HaltProjectExecution, a file that is really missing still surfaces as
 				// an error there.
 				return (await fileTransferClient.FileExistsAsync(fileTransferContext, remoteFileName, cancellation)) ?? true;
 			}
@@ -291,7 +291,7 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 		NotifyDeleteFolderProgress(folderName);
 		string remoteFolderPath = await GetRemoteFolderPath(folderName);
 		// A missing folder is ignored, so deleting a folder that is already gone succeeds.
-		await fileTransferClient.DeleteFolderAsync(fileTransferContext, remoteFolderPath, FolderNotFoundOption.Ignore, base.Cancellation);
+		await fileTransferClient.DeleteFolderAsync(fileTransferContext, remoteFolderPath, FolderNotFoundOption.None, base.Cancellation);
 	}
 
 	protected override async Task RenameFolderCore(string oldFolderName, string newFolderName)
@@ -303,7 +303,7 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 		string remoteNewFolderPath = await GetRemoteFolderPath(newFolderName);
 		// Both a missing source folder and a conflicting target are ignored instead of raising an
 		// error.
-		await fileTransferClient.RenameFolderAsync(fileTransferContext, remoteOldFolderPath, remoteNewFolderPath, FolderNotFoundOption.Ignore, FolderConflictOption.Ignore, base.Cancellation);
+		await fileTransferClient.RenameFolderAsync(fileTransferContext, remoteOldFolderPath, remoteNewFolderPath, FolderNotFoundOption.None, FolderConflictOption.None, base.Cancellation);
 	}
 
 	protected override async Task CopyFolderMatchingCore(ILocation destinationFolderLocation, string sourceFolderPath, OnCopiedFileExists copyFolderExistOption)
@@ -314,11 +314,13 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 		// Only the source path goes through GetRemoteFolderPath. The destination is the location's
 		// raw path.
 		string remoteSourceFolderPath = await GetRemoteFolderPath(sourceFolderPath);
+		// Skip keeps the existing files and copies the missing ones; Ask has no case of its own
+		// in the copy option, so an existing destination folder is reported as a conflict (Fail).
 		CopyFolderExistsOption copyOption = copyFolderExistOption switch
 		{
 			OnCopiedFileExists.Overwrite => CopyFolderExistsOption.Overwrite, 
-			OnCopiedFileExists.Skip => CopyFolderExistsOption.Skip, 
-			OnCopiedFileExists.Ask => CopyFolderExistsOption.Ask, 
+			OnCopiedFileExists.Skip => CopyFolderExistsOption.CopyMissingFiles, 
+			OnCopiedFileExists.Ask => CopyFolderExistsOption.Fail, 
 			_ => throw new ArgumentOutOfRangeException("copyFolderExistOption", copyFolderExistOption, null), 
 		};
 		NotifyCopyFolderProgress(remoteSourceFolderPath);
@@ -344,7 +346,7 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 		string remoteNewFilePath = await GetRemoteFilePath(newFileName);
 		// A missing old file is ignored, but an existing file under the new name makes the rename
 		// fail.
-		await fileTransferClient.RenameFileAsync(fileTransferContext, remoteOldFilePath, remoteNewFilePath, FileNotFoundOption.Ignore, FileExistsOption.Fail, base.Cancellation);
+		await fileTransferClient.RenameFileAsync(fileTransferContext, remoteOldFilePath, remoteNewFilePath, FileNotFoundOption.None, FileExistsOption.HaltProjectExecution, base.Cancellation);
 	}
 
 	public override async Task<ISet<FileManagerCapability>> GetCapabilities(CancellationToken cancellationToken)
