@@ -29,13 +29,13 @@ namespace Morph.DataDrivers.Util
                 // rather than converted to strings.
                 if(cell is not Cell.Text)
                 {
-                    throw new Exception($"The value in field {fieldName.InBrackets()} should be text, but {cell} found.");
+                    throw new Exception($"The value in field {StringUtil.InBrackets(fieldName)} should be text, but {cell} found.");
                 }
                 var value = cell.Content;
                 // Whitespace-only values count as empty, so a cell of "  " also throws.
                 if(string.IsNullOrWhiteSpace(value))
                 {
-                    throw new Exception($"The value in field {fieldName.InBrackets()} cannot be empty.");
+                    throw new Exception($"The value in field {StringUtil.InBrackets(fieldName)} cannot be empty.");
                 }
                 values[rowIndex] = value;
             }
@@ -54,7 +54,7 @@ namespace Morph.DataDrivers.Util
             var dup = paths.FindFirstDuplicate();
             if(dup != null)
             {
-                throw new Exception($"Field {fieldName.InBrackets()} contains duplicate absolute path {dup}");
+                throw new Exception($"Field {StringUtil.InBrackets(fieldName)} contains duplicate absolute path {dup}");
             }
             return paths;
         }
@@ -82,7 +82,7 @@ namespace Morph.DataDrivers.Util
             var dup = absolutePaths.FindFirstDuplicate();
             if (dup != null)
             {
-                throw new Exception($"Field {fieldName.InBrackets()} contains duplicate absolute path {dup}");
+                throw new Exception($"Field {StringUtil.InBrackets(fieldName)} contains duplicate absolute path {dup}");
             }
             return absolutePaths;
         }
@@ -100,7 +100,7 @@ namespace Morph.DataDrivers.Util
                 // '/' just for linux runtime, '\\' for windows
                 if(paths[i].Contains("/") || paths[i].Contains("\\"))
                 {
-                    throw new Exception($"Field {fieldName.InBrackets()} must be a file name not a path, but found {paths[i]}");
+                    throw new Exception($"Field {StringUtil.InBrackets(fieldName)} must be a file name not a path, but found {paths[i]}");
                 }
             }
             return paths;
@@ -114,7 +114,7 @@ namespace Morph.DataDrivers.Util
             var dup = names.FindFirstDuplicate();
             if (dup != null)
             {
-                throw new Exception($"Field {fieldName.InBrackets()} contains duplicate absolute path {dup}");
+                throw new Exception($"Field {StringUtil.InBrackets(fieldName)} contains duplicate absolute path {dup}");
             }
             return names;
         }

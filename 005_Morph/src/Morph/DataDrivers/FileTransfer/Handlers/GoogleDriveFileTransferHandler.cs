@@ -14,6 +14,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts.Exceptions;
+using GoogleRequestException = Morph.DataDrivers.GoogleApi.Drive.GoogleRequestException;
+using MimeTypes = MimeKit.MimeTypes;
 
 namespace Morph.DataDrivers.FileTransfer.Handlers;
 
@@ -243,7 +246,7 @@ public sealed class GoogleDriveFileTransferHandler : FileTransferHandlerBase,
 				NixBasedPathUtil.GetFileNameWithoutExtension(file.Name, file.FileExtension),
 			Path = this.PathCombine(folderPath, file.Name),
 			MimeType = file.MimeType,
-			FileSizeBytes = file.Size,
+			FileSizeBytes = file.Size ?? 0,
 			Created = file.CreatedTimeDateTimeOffset?.LocalDateTime ??
 			          throw new SystemFailureException($"Unexpected {nameof(file.CreatedTimeDateTimeOffset)}."),
 			LastModified = file.ModifiedTimeDateTimeOffset?.LocalDateTime ??

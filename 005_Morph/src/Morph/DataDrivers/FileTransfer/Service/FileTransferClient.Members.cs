@@ -135,6 +135,55 @@ public abstract partial class FileTransferClient : IDisposable
     }
 
     /// <summary>
+    /// Uploads the listed local files one by one into one remote folder (a later file of the same
+    /// name replaces an earlier one); the first failure stops the rest.
+    /// </summary>
+    public async Task UploadListOfFilesAsync(FileTransferCommandContextBase commandContext, IEnumerable<string> localFiles, string remoteFolderPath, bool dontUseTempFiles, CancellationToken cancellationToken)
+    {
+        foreach (var localFile in localFiles)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            try
+            {
+                await UploadFileAsync(commandContext, localFile, remoteFolderPath, FileExistsOption.Overwrite, dontUseTempFiles, cancellationToken);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                throw new FileTransferException($"Failed to upload file at path: '{localFile}' to the cloud at '{remoteFolderPath}'", ex);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Deletes the listed remote files, the option deciding what a missing file does (the
+    /// argument order the drivers give).
+    /// </summary>
+    public Task DeleteListOfFiles(FileTransferCommandContextBase commandContext, IEnumerable<string> remoteFiles, FileNotFoundOption fileNotFoundOption, CancellationToken cancellationToken)
+    {
+        return DeleteListOfFiles(commandContext, remoteFiles, cancellationToken, fileNotFoundOption);
+    }
+
+    /// <summary>
+    /// Downloads the listed remote files one by one into one local folder, replacing local files of
+    /// the same name; the first failure stops the rest.
+    /// </summary>
+    public async Task DownloadListOfFilesAsync(FileTransferCommandContextBase commandContext, IEnumerable<string> remoteFiles, string localFolderPath, CancellationToken cancellationToken)
+    {
+        foreach (var remoteFile in remoteFiles)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            try
+            {
+                await DownloadFileAsync(commandContext, remoteFile, localFolderPath, FileExistsOption.Overwrite, cancellationToken);
+            }
+            catch (Exception ex) when (ex is not OperationCanceledException)
+            {
+                throw new FileTransferException($"Failed to download file at path: '{remoteFile}' from the cloud to the '{localFolderPath}' folder location", ex);
+            }
+        }
+    }
+
+    /// <summary>
     /// Uploads the content of a stream as a file named sourceFileName into the remote folder.
     /// </summary>
     public async Task UploadFileStreamAsync(FileTransferCommandContextBase commandContext, Stream sourceStream, string sourceFileName, string destinationServerFolderPath, FileExistsOption fileExistsOption, bool dontUseTempFile, CancellationToken cancellationToken)

@@ -3,6 +3,9 @@ namespace Morph.DataDrivers.GoogleApi.Drive
 {
     public static class GoogleDrivePathUtil
     {
+        /// <summary>The separator of Google Drive paths, as Combine writes it.</summary>
+        public const string PathSeparator = "/";
+
         /// <summary>
         /// Combines paths for the Google Drive style.
         /// </summary>
