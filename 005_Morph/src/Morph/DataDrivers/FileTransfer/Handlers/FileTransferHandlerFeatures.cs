@@ -13,5 +13,12 @@ namespace Morph.DataDrivers.FileTransfer.Handlers
             feature = handler as TFeature;
             return feature != null;
         }
+
+        /// <summary>The handler as the feature; null when it does not support it (callers test it with "is {}").</summary>
+        public static TFeature GetFeature<TFeature>(this FileTransferHandlerBase handler)
+            where TFeature : class
+        {
+            return handler as TFeature;
+        }
     }
 }
