@@ -8,7 +8,7 @@ namespace Morph.CSContracts.Util
     /// <summary>
     /// Checks and helpers over collections.
     /// </summary>
-    public static partial class CollectionUtil
+    public static class CollectionUtil
     {
         /// <summary>
         /// True for null or for a collection with no item.
