@@ -136,6 +136,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::UnpivotHelpers.UnpivotFields(unpivotAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.NaturalMergeAction naturalMergeAction)
+        {
+            return Finish(global::NaturalMergeActions.ApplyNaturalMerge(Context, naturalMergeAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.PivotAction pivotAction)
+        {
+            return Finish(FieldsResult(global::PivotHelper.PivotFields(Context, pivotAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.MassReplaceAction massReplaceAction)
         {
             return Finish(FieldsResult(global::MassReplaceHelper.ApplyMassReplace(Context, massReplaceAction)));
@@ -298,12 +306,10 @@ internal static partial class ActionRunner
 //   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
-//   NaturalMergeAction -> Finish(NaturalMergeActions.ApplyNaturalMerge(Context, action))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
 //   ParseFormSubmissionAction -> Finish(JsonXmlActions.ParseFormSubmission(Context, action))
 //   ParseJsonAction -> Finish(FieldsResult(JsonXmlActions.ParseJson(Context, action)))  (action type out)
 //   ParseXmlAction -> Finish(JsonXmlActions.ParseXml(Context, action))  (action type out)
-//   PivotAction -> Finish(FieldsResult(PivotHelper.PivotFields(Context, action)))
 //   PlaySoundAction -> AwaitResult(PlaySoundActions.RunPlaySound(Context, action))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)

@@ -366,7 +366,10 @@ namespace Morph.CSContracts
     }
     public enum NaturalMergeMode
     {
-        [Description("Lookup")] Lookup
+        [Description("Lookup")] Lookup,
+        [Description("Inner")] Inner,
+        [Description("Left")] Left,
+        [Description("Full")] Full
     }
     public enum NewGoogleSheetExistsOption
     {
@@ -454,7 +457,8 @@ namespace Morph.CSContracts
     }
     public enum PivotColumnOrder
     {
-        [Description("Sorted")] Sorted
+        [Description("Sorted")] Sorted,
+        [Description("First mention")] FirstMention
     }
     public enum WebhookBodyType
     {

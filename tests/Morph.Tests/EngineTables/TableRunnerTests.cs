@@ -155,4 +155,44 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewText("Amount"), Cell.NewText("Amount"), Cell.NewText("Amount") }, Column(fields, "Label"));
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(fields, "Value"));
     }
+
+    [Fact]
+    public void Pivot_sorted_puts_the_label_columns_in_ascending_order_after_the_kept_ones()
+    {
+        var action = new PivotAction { LabelsColumnName = "Label", DataColumnName = "Value", UseAggregation = true, Aggregation = PivotAggregation.Sum, ColumnOrder = PivotColumnOrder.Sorted };
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Key", Compressed(new[] { Cell.NewText("x"), Cell.NewText("x"), Cell.NewText("y"), Cell.NewText("y") })),
+                new Field("Label", Compressed(new[] { Cell.NewText("b"), Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("b") })),
+                new Field("Value", Compressed(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(3m), Cell.NewNumber(4m) })),
+            }),
+        };
+
+        var fields = PivotHelper.PivotFields(NewContext(), action);
+
+        Assert.Equal(new[] { "Key", "a", "b" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(7m) }, Column(fields, "b"));
+    }
+
+    [Fact]
+    public void Natural_merge_inner_pairs_the_columns_of_equal_name_and_drops_the_second_key()
+    {
+        var action = WithInput(new NaturalMergeAction { NaturalMergeMode = NaturalMergeMode.Inner });
+        action.SecondInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Region", Compressed(new[] { Cell.NewText("a"), Cell.NewText("c") })),
+                new Field("Label", Compressed(new[] { Cell.NewText("A"), Cell.NewText("C") })),
+            }),
+        };
+
+        var result = NaturalMergeActions.ApplyNaturalMerge(NewContext(), action);
+
+        Assert.Equal(new[] { "Region", "Name", "Amount", "Empty", "Label" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) }, Column(result.Fields, "Amount"));
+        Assert.Equal(new[] { Cell.NewText("A"), Cell.NewText("A") }, Column(result.Fields, "Label"));
+    }
 }
