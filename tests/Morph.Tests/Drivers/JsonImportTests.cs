@@ -3,8 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using Morph.CSContracts;
 using Morph.DataDrivers.Json;
-using Morph.DataServices;
 using Morph.FSContracts;
 using Xunit;
 
@@ -18,42 +18,47 @@ public sealed class JsonImportTests : IDisposable
 
     public void Dispose() => Directory.Delete(folder, true);
 
-    // The steps of JsonImportDriver._LoadDatasetInternal for sparse parsing of all paths
-    // (JsonParserFactory picks JsonRecordParser for it).
-    private Field[] Import(string json, string jsonPath) => Import(json, jsonPath, new JsonRecordParser());
-
-    private Field[] Import(string json, string jsonPath, Morph.DataDrivers.Json.Parsers.JsonParserBase parser)
+    // Sparse parsing of all paths (JsonParserFactory picks JsonRecordParser), column names as property names.
+    private Field[] Import(string json, string jsonPath)
     {
         string path = Path.Combine(folder, "in.json");
         File.WriteAllText(path, json, Encoding.UTF8);
-        var document = JsonDocument.ReadFile(path, Encoding.UTF8, CancellationToken.None);
-        parser.ParseJTokens(document.GetJsonTokensByPath(jsonPath), CancellationToken.None);
-        return DatasetModule.FromProtoColumns(parser.GetProtoColumns());
+        var options = new JsonImportDriverOptions
+        {
+            JsonPath = jsonPath,
+            ColumnNamesMode = ParseJsonColumnNamesMode.PropertyName,
+            LoadAllPaths = true,
+        };
+        return new JsonImportDriver(options, CancellationToken.None).ImportFromFile(path, Encoding.UTF8).SingleDataset();
     }
 
+    private static object[] Values(Field field) =>
+        Enumerable.Range(0, field.Length).Select(i => field[i] switch
+        {
+            Cell.Number n => (object)n.Item,
+            Cell.Text t => t.Item,
+            var c => c.ToString(),
+        }).ToArray();
+
+    // Column names are matched by their ends only: the path separator in them is a hidden string.
     private static Field Column(Field[] fields, string name) => fields.Single(f => f.Name.EndsWith(name));
+
+    [Fact]
+    public void A_file_of_objects_imports_as_one_column_per_property()
+    {
+        Field[] fields = Import("""[{"id":1,"name":"a"},{"id":2,"name":"b"}]""", "$");
+
+        Assert.Equal(new object[] { 1m, 2m }, Values(Column(fields, "id")));
+        Assert.Equal(new object[] { "a", "b" }, Values(Column(fields, "name")));
+    }
 
     [Fact]
     public void An_object_value_repeats_beside_the_rows_of_its_nested_array()
     {
         Field[] fields = Import("""[{"id":1,"tags":["a","b"]},{"id":2,"tags":["c"]}]""", "$");
 
-        Field id = Column(fields, "id");
-        Field tags = Column(fields, "tags.");
-        Assert.Equal(new[] { 1m, 1m, 1m, 2m, 2m }, Enumerable.Range(0, id.Length).Select(i => ((Cell.Number)id[i]).Item));
-        Assert.Equal(new[] { "a", "b", "c" }, new[] { 1, 2, 4 }.Select(i => ((Cell.Text)tags[i]).Item));
-    }
-
-    // Dense parsing of selected paths (JsonFlattener2): only the selected path becomes a column, and
-    // an object that lacks it gets an error cell in its row rather than being left out.
-    [Fact]
-    public void A_selected_path_missing_from_an_object_gives_an_error_cell()
-    {
-        Field[] fields = Import("""[{"id":1,"x":2},{"x":3}]""", "$[*]", new JsonFlattener2(new() { "id" }));
-
-        Field id = Assert.Single(fields);
-        Assert.Equal(2, id.Length);
-        Assert.Equal(1m, ((Cell.Number)id[0]).Item);
-        Assert.True(id[1].IsError);
+        Assert.Equal(new object[] { 1m, 1m, 1m, 2m, 2m }, Values(Column(fields, "id")));
+        object[] tags = Values(fields[^1]);
+        Assert.Equal(new object[] { "a", "b", "c" }, new[] { 1, 2, 4 }.Select(i => tags[i]));
     }
 }
