@@ -63,6 +63,17 @@ namespace Morph.Engine.Email
         [CompilationMapping(SourceConstructFlags.Field, 8)]
         public FSharpOption<decimal> Size => size;
 
+        /// <summary>
+        /// The names DatasetBuilder (the message-to-row code) reads: Date is the received time,
+        /// Body the plain-text content. The record carries no folder, so Folder is None and the
+        /// folder cell of the row stays empty.
+        /// </summary>
+        public FSharpOption<DateTime> Date => receivedOn;
+
+        public FSharpOption<string> Body => pureTextContent;
+
+        public FSharpOption<string> Folder => null;
+
         public override string ToString() => ExtraTopLevelOperators.PrintFormatToString(new PrintfFormat<FSharpFunc<FetchedMessage, string>, Unit, string, string, FetchedMessage>("%+A")).Invoke(this);
 
         public int CompareTo(FetchedMessage obj) => CompareTo(obj, LanguagePrimitives.GenericComparer);
