@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
@@ -140,7 +141,7 @@ internal static class ColumnValidator2
 		}
 		else // for every non-null column type we need to test if the provided value is valid for a given column type
 		{
-			if (columnType == DbColumnType.Text || columnType == DbColumnType.String)
+			if (columnType == DbColumnType.Text)
 			{
 				if (!cell.IsText)
 				{
@@ -153,7 +154,7 @@ internal static class ColumnValidator2
 					return false;
 				}
 			}
-			else if (columnType == DbColumnType.Int || columnType == DbColumnType.Double || columnType == DbColumnType.Long)
+			else if (columnType == DbColumnType.Number)
 			{
 				decimal? numericValue = null;
 				if (cell.IsNumber)
@@ -165,7 +166,7 @@ internal static class ColumnValidator2
 					messageIfInvalid = $"The value must be an INTEGER or DOUBLE for column type {columnType}, you can bypass this error by using an element with AllowNumericMismatch=True set";
 					return false;
 				}
-				if (columnType == DbColumnType.Int)
+				if (columnType == DbColumnType.Number)
 				{
 					// With overflowAsDouble the Int range widens to the long range, so 3000000000
 					// passes only when that flag is set.

@@ -225,8 +225,8 @@ internal sealed class DbUpdateContext
       mdcs: matchMaps,
       mvals: matchMappings,
       ucs: colMaps,
-      atm: act.ColumnTypeMismatchOption == UpdateDbColumnTypeMismatchOption.WriteNull,
-      ue: act.EmptyValueHandlingOption == UpdateDbEmptyValueHandlingOption.WriteNulls);
+      atm: act.ColumnTypeMismatchOption == UpdateDbColumnTypeMismatchOption.FailBatch,
+      ue: act.EmptyValueHandlingOption == UpdateDbEmptyValueHandlingOption.UpdateNonEmpty);
   }
 
   private static Dictionary<DbColumn, string> GetMatchingColumnsLiterals(
