@@ -142,9 +142,10 @@ namespace Morph.CSContracts.Database.SqlDialects
     protected override DbColumnType _GetColumnTypeInternal(string typeName, string columnSize)
     {
       // Order matters. The substring tests run before the set lookups, so any name containing
-      // "int" (bigint, mediumint, point) is a Number and "nvarchar(10)" is Text. Matching is
-      // case-sensitive. typeName must be non-null, because Contains runs before the whitespace
-      // check.
+      // "int" (bigint, mediumint, point) is a Number and "nvarchar(10)" is Text. The base hands the
+      // name in upper case (DbColumn.CanonzieDataTypeName) and the names here are lower case, so it
+      // is lower-cased first. typeName must be non-null.
+      typeName = typeName.ToLowerInvariant();
       if (typeName.Contains("integer")) return DbColumnType.Number;
       if (typeName.Contains("nvarchar") || typeName.Contains("ntext") || typeName.Contains("text")) return DbColumnType.Text;
       if (typeName.Contains("varbinary") || string.IsNullOrWhiteSpace(typeName)) return DbColumnType.Other;
