@@ -6,19 +6,6 @@ using Microsoft.FSharp.Core;
 using static Google.Apis.Sheets.v4.SpreadsheetsResource.ValuesResource;
  
  
-// Pairs a column with its header or mapping text and its type hint.
-internal struct ProtoColumnSpec
-{
-	public Morph.FSContracts.Field field;
-	public string columnName;
-	public Morph.DataDrivers.Integrators.DynamicProtoColumn.MappingTypeHint typeHint;
-	public ProtoColumnSpec(Morph.FSContracts.Field fields, string headerOrMapping, Morph.DataDrivers.Integrators.DynamicProtoColumn.MappingTypeHint mappingTypeHint)
-	{
-		field = fields;
-		columnName = headerOrMapping;
-		typeHint = mappingTypeHint;
-	}
-}
 static class SheetsHelpers
 {
 	// Returns the new unique sheet id for the spread sheet

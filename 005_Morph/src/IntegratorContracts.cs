@@ -110,7 +110,7 @@ internal struct ColumnBinding<T>
 
 internal interface CustomSqlExecutor
 {
-    Task UploadBatchAsync(string sql, int batchSize, CancellationToken cancellationToken);
+    Task ExecuteCommandAsync(string code, int timeout, CancellationToken cancellationToken);
 }
 
 internal interface IBulkExporter
