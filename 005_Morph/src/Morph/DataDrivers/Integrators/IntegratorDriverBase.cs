@@ -189,7 +189,7 @@ namespace Morph.DataDrivers.Integrators
             }
             
             var oAuth2Refresher = new OAuth2Refresher(oAuth2Connector);
-            var token1 = await oAuth2Connector.GetSessionToken(retrieveIfExpired: true, token);
+            var token1 = await oAuth2Connector.GetSessionToken(allowCache: true, token);
             OAuth2SessionResult result;
             // A token is refreshed before the first send when it has no access token or reports
             // that a refresh is due, so an expired token does not cost a round trip that is sure
