@@ -63,6 +63,27 @@ internal sealed class FieldReader : IFieldProvider
 
         var scope = new ColumnScope(filterArgs, Schema.Dynamic);
         IList<JToken> pages = await executor.GetEntitiesAsync<JToken>(null, queryArgs, filterArgs, cancellation).ConfigureAwait(false);
+        await ReadPagesAsync(scope, pages, cancellation).ConfigureAwait(false);
+        return scope.GetFieldArray(false);
+    }
+
+    /// <summary>
+    /// Sends the requests the body factory builds, page by page, and returns the columns read from their
+    /// records into a scope of the given schema.
+    /// </summary>
+    public async Task<Field[]> GetFieldsWithSchemaAsync(QueryArgs queryArgs, RequestBodyFactory bodyFactory, FilterArgs filterArgs, Schema schema, CancellationToken cancellation)
+    {
+        if (mapping == null)
+            throw new InvalidOperationException("No records path is mapped");
+
+        var scope = new ColumnScope(filterArgs, schema);
+        IList<JToken> pages = await executor.GetTokensAsync(queryArgs, bodyFactory, filterArgs, cancellation).ConfigureAwait(false);
+        await ReadPagesAsync(scope, pages, cancellation).ConfigureAwait(false);
+        return scope.GetFieldArray(false);
+    }
+
+    private async Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, CancellationToken cancellation)
+    {
         foreach (JToken page in pages)
         {
             scope.SetMetadata(page);
@@ -74,7 +95,5 @@ internal sealed class FieldReader : IFieldProvider
                 scope.CompletePass();
             }
         }
-
-        return scope.GetFieldArray(false);
     }
 }
