@@ -82,6 +82,14 @@ internal sealed class FieldReader : IFieldProvider
         return scope.GetFieldArray(false);
     }
 
+    /// <summary>
+    /// <see cref="GetFieldsWithSchemaAsync"/> with a dynamic schema: the columns are those the records bring.
+    /// </summary>
+    public Task<Field[]> GetFieldsWithFactoryAsync(QueryArgs queryArgs, RequestBodyFactory bodyFactory, FilterArgs filterArgs, CancellationToken cancellation)
+    {
+        return GetFieldsWithSchemaAsync(queryArgs, bodyFactory, filterArgs, Schema.Dynamic, cancellation);
+    }
+
     private async Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, CancellationToken cancellation)
     {
         foreach (JToken page in pages)

@@ -246,7 +246,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
                 return;
             }
 
-            var ints = match.Groups.OfType<Group>()
+            var ints = match.Groups.OfType<System.Text.RegularExpressions.Group>()
                 .Skip(1)
                 .Where(x => !string.IsNullOrWhiteSpace(x.Value))
                 .Select(x =>
