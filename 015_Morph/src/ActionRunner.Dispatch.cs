@@ -152,6 +152,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::PrimaryFieldSelector.ChoosePrimaryFields(eitherTableAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportDelimitedTextAction exportDelimitedTextAction)
+        {
+            return Finish(FieldsResult(global::ExportActions.ExportDelimitedText(Context, exportDelimitedTextAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -292,7 +296,6 @@ internal static partial class ActionRunner
 //   ExportApacheParquetAction -> Finish(ExportActions.ExportParquet(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
-//   ExportDelimitedTextAction -> Finish(FieldsResult(ExportActions.ExportDelimitedText(Context, action)))
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
 //   ExportPlainTextAction -> Finish(FieldsResult(ExportActions.ExportPlainText(Context, action)))  (action type out)
 //   ExportQlikViewAction -> Finish(FieldsResult(ExportActions.ExportQlikView(Context, action)))

@@ -210,7 +210,8 @@ internal static partial class ImportHelpers
             return Task.FromResult(((NewDelimitedTextImportDriverBase)newDelimitedTextFileImportDriver).LoadDataset(importContext.RowsAlreadyImported));
         }
 
-        var delimitedTextImportDriver = new Morph.DataDrivers.Text.DelimitedTextImportDriver(filePath, options, context.CancellationToken);
+        // The legacy driver stands nowhere; the legacy branch reads with the built delimited driver.
+        var delimitedTextImportDriver = new Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filePath, options, context.CancellationToken);
         CommonExtensions.AddToObservable(
             Microsoft.FSharp.Core.CompilerServices.RuntimeHelpers
                 .CreateEvent<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>,
@@ -632,15 +633,16 @@ internal static partial class ImportHelpers
     }
 
     /// <summary>
-    /// Removes handlers from the legacy delimited driver's RowsProcessed event.
+    /// Removes handlers from the RowsProcessed event of the legacy branch's driver (the built
+    /// delimited driver, as the legacy driver stands nowhere).
     /// </summary>
     [Serializable]
     internal sealed class DelimitedRowsUnsubscriber : FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
     {
-        public DelimitedTextImportDriver Driver;
+        public Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver Driver;
 
         [DebuggerNonUserCode]
-        internal DelimitedRowsUnsubscriber(DelimitedTextImportDriver driver)
+        internal DelimitedRowsUnsubscriber(Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver driver)
         {
             Driver = driver;
         }
@@ -1129,16 +1131,17 @@ internal static partial class ImportHelpers
     }
 
     /// <summary>
-    /// Adds handlers to the legacy delimited driver's RowsProcessed event.
+    /// Adds handlers to the RowsProcessed event of the legacy branch's driver (the built
+    /// delimited driver, as the legacy driver stands nowhere).
     /// </summary>
     [Serializable]
     internal sealed class DelimitedRowsSubscriber :
         FSharpFunc<EventHandler<Morph.DataDrivers.Common.MultipleFilesImporter.RowsProcessedEventArgs>, Unit>
     {
-        public DelimitedTextImportDriver Driver;
+        public Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver Driver;
 
         [DebuggerNonUserCode]
-        internal DelimitedRowsSubscriber(DelimitedTextImportDriver driver)
+        internal DelimitedRowsSubscriber(Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver driver)
         {
             Driver = driver;
         }
