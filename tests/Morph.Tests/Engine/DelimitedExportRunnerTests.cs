@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The delimited export runner as the dispatch calls it (the delimited import runner is not in the build yet).
+public class DelimitedExportRunnerTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-export").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    [Fact]
+    public void ExportDelimitedText_writes_the_input_and_adds_the_separator_extension()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        // No extension given: a semicolon separator gets ".csv".
+        string output = Path.Combine(_folder, "totals");
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
+        export.Separator.SeparatorType = TextSeparatorType.Semicolon;
+        table.Actions.Add(export);
+        var input = new Dataset(new[]
+        {
+            new Field("Region", new UncompressedColumn(new[] { Cell.NewText("North"), Cell.NewText("South") })),
+            new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(17m), Cell.NewNumber(5m) })),
+        });
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = input };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        Field[] fields = ExportActions.ExportDelimitedText(context, export);
+
+        Assert.Same(input.Fields, fields);
+        string[] lines = File.ReadAllLines(output + ".csv");
+        Assert.Equal(new[] { "Region;Amount", "North;17", "South;5" }, lines);
+    }
+}
