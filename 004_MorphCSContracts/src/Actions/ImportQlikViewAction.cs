@@ -322,9 +322,9 @@ namespace Morph.CSContracts.Actions
         {
             if (Mode == ImportQvdMode.ImportData)
             {
-                // The verb agrees with the file definition: Maintain mode is worded as several
+                // The verb agrees with the file definition: MultipleSelect mode (folder and file list) is worded as several
                 // steps, every other mode as one.
-                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " (listed below)", InputFileDefinition.Mode == FileDefinitionMode.Maintain ? "steps are" : "step is"));
+                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " (listed below)", InputFileDefinition.Mode == InputFileDefinitionMode.MultipleSelect ? "steps are" : "step is"));
                 if (UseTopRows)
                 {
                     if (TopRows.Type == TypifiedNumberType.FirstValue)
@@ -358,7 +358,7 @@ namespace Morph.CSContracts.Actions
                 {
                     text = "column metadata";
                 }
-                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", text, InputFileDefinition.Mode == FileDefinitionMode.Maintain ? "steps are" : "step is"));
+                step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", text, InputFileDefinition.Mode == InputFileDefinitionMode.MultipleSelect ? "steps are" : "step is"));
             }
             InputFileDefinition.GenerateDocumentation(step, "source data file");
         }

@@ -189,9 +189,9 @@ namespace Morph.CSContracts.Actions
 
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectors.DataConnectorCollection sharedDataConnectors)
         {
-            // The verb agrees with the file definition: Maintain mode is worded as several steps,
+            // The verb agrees with the file definition: MultipleSelect mode (folder and file list) is worded as several steps,
             // every other mode as one.
-            step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " (listed below)", InputFileDefinition.Mode == FileDefinitionMode.Maintain ? "steps are" : "step is"));
+            step.Description.AddText(string.Format("This action reads in {0}. The following {1} used to specify the source data file(s).", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " (listed below)", InputFileDefinition.Mode == InputFileDefinitionMode.MultipleSelect ? "steps are" : "step is"));
             if (!LoadAllColumns)
             {
                 // Added before the file definition's own documentation, matching the "(listed
