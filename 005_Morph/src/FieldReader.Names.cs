@@ -12,6 +12,7 @@ internal static class FieldReaderBuilderNames
     public static FieldReader MapToken(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader MapRows(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader ReadPagesUsingJsonPath(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
+    public static FieldReader WithColumns(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
 
     public static FieldReader OnRecord(this IFieldProvider provider, FieldReader.TokenCallback callback) => provider.AddFromOptions(callback);
 

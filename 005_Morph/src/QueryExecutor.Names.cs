@@ -24,6 +24,7 @@ internal static class QueryExecutorBuilderNames
     public static IRequestConfigurable WithCustomUrl(this IRequestBuilder builder, Func<IntegratorContext, string> urlFactory) => builder.CreateUriIntegrator(urlFactory);
     public static IRequestConfigurable ConfigureResourceFunction(this IRequestBuilder builder, Func<IntegratorContext, string> urlFactory) => builder.CreateUriIntegrator(urlFactory);
     public static IRequestConfigurable UsingUriBuilder(this IRequestBuilder builder, Func<IntegratorContext, string> urlFactory) => builder.CreateUriIntegrator(urlFactory);
+    public static IRequestConfigurable OffsetWith(this IRequestBuilder builder, Func<IntegratorContext, string> urlFactory) => builder.CreateUriIntegrator(urlFactory);
 
     public static QueryExecutor WithPaging(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
     public static QueryExecutor FollowNextPages(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
@@ -37,6 +38,7 @@ internal static class QueryExecutorBuilderNames
     public static QueryExecutor WithPageParsingLogic(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
     public static QueryExecutor ConfigurePaging(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
     public static QueryExecutor UsingPaging(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
+    public static QueryExecutor NextReferenceCheckedWith(this IRequestConfigurable builder, Func<IntegratorContext, JToken, bool> hasNextPage, Action<IntegratorContext, JToken> onNextPage) => builder.AddResponseHandler(hasNextPage, onNextPage);
 
     public static QueryExecutor WithoutPaging(this IRequestConfigurable builder) => builder.CreatePipeline();
 }

@@ -717,8 +717,8 @@ namespace Morph.DataDrivers.Dropbox
                 FileTransferCommandContextBase.DefaultContext,
                 folderPath,
                 newPath,
-                FolderNotFoundOption.SilentlySkip,
-                FolderConflictOption.ReportAnError,
+                FolderNotFoundOption.None,
+                FolderConflictOption.HaltProjectExecution,
                 cancellationToken);
 
             return metaDataset?.Dataset?.Fields ?? Array.Empty<Field>();

@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.Jira
             // SiteUrl is normalised to an absolute URI only for non-OAuth2 types, because OAuth2
             // requests are built from SiteId instead (see SiteUrl_). A malformed SiteUrl therefore
             // throws UriFormatException here, at construction, rather than on the first request.
-            if (connector_.AuthenticationType != JiraAuthenticationType.Oauth2)
+            if (connector_.AuthenticationType != JiraAuthenticationType.OAuth2)
                 connector_.SiteUrl = new Uri(connector_.SiteUrl).AbsoluteUri;
             client_ = new HttpClient();
             service_ = IntegratorRequestService.ForClient(client_)
@@ -131,13 +131,13 @@ namespace Morph.DataDrivers.Jira
         {
             switch (connector_.AuthenticationType)
             {
-                case JiraAuthenticationType.Oauth2:
+                case JiraAuthenticationType.OAuth2:
                     builder.UseOAuth2(connector_);
                     break;
-                case JiraAuthenticationType.BasicAuthenticationWithToken:
+                case JiraAuthenticationType.ApiKey:
                     builder.UseBasicProvider(() => connector_.UserEmail, () => connector_.ApiKey);
                     break;
-                case JiraAuthenticationType.BasicAuthentication:
+                case JiraAuthenticationType.JiraServer:
                     builder.UseBasicProvider(() => connector_.Username, () => connector_.UserPassword);
                     break;
                 case JiraAuthenticationType.PersonalAccessToken:
@@ -189,7 +189,7 @@ namespace Morph.DataDrivers.Jira
         /// </summary>
         private string SiteUrl_()
         {
-            if (connector_.AuthenticationType != JiraAuthenticationType.Oauth2)
+            if (connector_.AuthenticationType != JiraAuthenticationType.OAuth2)
                 return connector_.SiteUrl ?? string.Empty;
             return "https://api.atlassian.com/ex/jira/" + connector_.SiteId + "/";
         }

@@ -190,7 +190,7 @@ namespace Morph.DataDrivers.MicrosoftDataverse {
     Morph.CSContracts.Actions.ODataColumnType.Guid
 },{
     StringResolver.Lookup(-1523436359),
-    Morph.CSContracts.Actions.ODataColumnType.Currency
+    Morph.CSContracts.Actions.ODataColumnType.Decimal
 },{
     StringResolver.Lookup(-1523436377),
     Morph.CSContracts.Actions.ODataColumnType.Boolean

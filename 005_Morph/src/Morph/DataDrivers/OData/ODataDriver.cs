@@ -83,7 +83,7 @@ public sealed class ODataDriver : IDisposable
                         // nothing here.
                         switch (connectorInternal.AuthenticationType) {
                             case WebLocationAuthenticationType.Basic:
-                            case WebLocationAuthenticationType.Windows:
+                            case WebLocationAuthenticationType.WindowsIntegrated:
                             // Login and Password are read through delegates, so values current at
                             // request time are used.
                             authBuilder.UseBasicProvider(() => connectorInternal.Login, () => connectorInternal.Password);
@@ -93,11 +93,11 @@ public sealed class ODataDriver : IDisposable
                             authBuilder.NoAuthorization();
                             break;
 
-                            case WebLocationAuthenticationType.ApplicationID:
+                            case WebLocationAuthenticationType.OAuth2:
                             authBuilder.UseOAuth2(connectorInternal);
                             break;
 
-                            case WebLocationAuthenticationType.Bearer:
+                            case WebLocationAuthenticationType.ApiKey:
                             authBuilder.UseBearerTokenProvider(_ => connectorInternal.ApiKey);
                             break;
 
@@ -108,7 +108,7 @@ public sealed class ODataDriver : IDisposable
                 })
             .LimitConcurrency(4)
             .NoThrottling()
-            .UsingRfc2616RetryStrategy(maxRetries: 3)
+            .UsingRfc2616RetryStrategy(maxRetryCount: 3)
             .WithErrorService(new ODataErrorService()))
             .RequestPagesUsingSelector(context => context.QueryArgs.Contains(QueryArg.Next) ? context.QueryArgs[QueryArg.Next] : ServiceBaseUri + "/" + context.QueryArgs[QueryArg.RawQuery]);
 
@@ -514,9 +514,9 @@ public sealed class ODataDriver : IDisposable
             var isV4 = IsODataV4(metadataXml);
 
             foreach (var filter in oDataFilters) {
-                var columnType = ODataColumnType.Unsupported;
+                var columnType = ODataColumnType.Unknown;
                 // Only constant filters need the property's EDM type to format their literal;
-                // other filter types pass Unsupported.
+                // other filter types pass Unknown.
                 if (filter.FilterType == ODataFilterType.Constant) {
                     columnType = GetODataColumnType(metadataXml, url, filter.SelectedField);
                 }

@@ -324,15 +324,15 @@ namespace Morph.DataDrivers.Zendesk
                 }
                 else
                 {
-                    // With the Error option the failure is reported as a message in the result
+                    // With the Warn option the failure is reported as a message in the result
                     // rather than thrown, so the run can continue with the input dataset. Any
-                    // option other than Error or Exception falls through and the delete is treated
+                    // option other than Warn or Fail falls through and the delete is treated
                     // as a success, so a missing ticket is silently ignored.
-                    if (notExistOption == Morph.CSContracts.ZendeskIssueNotExistOption.Error)
+                    if (notExistOption == Morph.CSContracts.ZendeskIssueNotExistOption.Warn)
                     {
                         return new CommandResult(input?.Dataset, new string[] { apiex.Message });
                     }
-                    else if (notExistOption == Morph.CSContracts.ZendeskIssueNotExistOption.Exception)
+                    else if (notExistOption == Morph.CSContracts.ZendeskIssueNotExistOption.Fail)
                     {
                         throw;
                     }
