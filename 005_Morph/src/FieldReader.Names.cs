@@ -22,4 +22,5 @@ internal static class FieldReaderBuilderNames
     public static ColumnRegistry UsingModifyRecordHandler(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
 
     public static IRuleBuilder CopyValue(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
+    public static IRuleBuilder AddColumn(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
 }

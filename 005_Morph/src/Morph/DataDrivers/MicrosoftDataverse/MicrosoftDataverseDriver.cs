@@ -70,7 +70,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
             var name = (node?.Parent as JProperty)?.Name;
             // Padding is set before any early return, so rows lacking some property still line up
             // with the other columns.
-            context.SetPaddingMode(ColumnScope.PaddingMode.Pad);
+            context.SetPaddingMode(ColumnScope.PaddingMode.AlignToLongest);
             if (string.IsNullOrWhiteSpace(name))
             {
                 name = node?.Path;

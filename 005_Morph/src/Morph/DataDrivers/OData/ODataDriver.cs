@@ -172,7 +172,7 @@ public sealed class ODataDriver : IDisposable
         var parentName = (recordToken?.Parent as JProperty)?.Name;
         // Padding is enabled so columns missing from a record stay aligned with the rows of other
         // records.
-        scope.SetPaddingMode(ColumnScope.PaddingMode.Enabled);
+        scope.SetPaddingMode(ColumnScope.PaddingMode.AlignToLongest);
 
         if (string.IsNullOrWhiteSpace(parentName)) {
             var fullPath = recordToken?.Path;
