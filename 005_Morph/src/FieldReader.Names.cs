@@ -23,4 +23,5 @@ internal static class FieldReaderBuilderNames
 
     public static IRuleBuilder CopyValue(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
     public static IRuleBuilder AddColumn(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
+    public static IRuleBuilder Map(this ColumnRegistry registry, string columnName, string path) => registry.MatchColumn(path, columnName);
 }

@@ -506,7 +506,7 @@ public sealed class ODataDriver : IDisposable
         // The path is resolved before validation, but validation checks the name the user entered.
         var urlBuilder = new StringBuilder(ResolveEntityPath(doc, url));
 
-        if (ODataMetadataHelper.IsKnownRoute(doc, url, strict: false) == false)
+        if (ODataMetadataHelper.IsKnownRoute(doc, url, allowBareSingleton: true) == false)
             throw new InvalidOperationException($"The endpoint '{url}' is not valid. Please check the endpoint url and try again.");
 
         if (command.ODataFilters is { } oDataFilters && !CollectionUtilities.IsNullOrEmpty(oDataFilters)) {
