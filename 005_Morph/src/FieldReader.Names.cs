@@ -12,6 +12,7 @@ internal static class FieldReaderBuilderNames
     public static FieldReader MapToken(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader MapRows(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader ReadPagesUsingJsonPath(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
+    public static FieldReader WithColumns(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
 
     public static FieldReader OnRecord(this IFieldProvider provider, FieldReader.TokenCallback callback) => provider.AddFromOptions(callback);
 
@@ -21,4 +22,6 @@ internal static class FieldReaderBuilderNames
     public static ColumnRegistry UsingModifyRecordHandler(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
 
     public static IRuleBuilder CopyValue(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
+    public static IRuleBuilder AddColumn(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
+    public static IRuleBuilder Map(this ColumnRegistry registry, string columnName, string path) => registry.MatchColumn(path, columnName);
 }
