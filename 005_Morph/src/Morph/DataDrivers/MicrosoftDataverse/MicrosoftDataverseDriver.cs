@@ -3,6 +3,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common.Azure;
 using Morph.DataDrivers.Common.Converters;
 using Morph.DataDrivers.Integrators;
@@ -231,7 +232,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
         if (importMicrosoftDataverseAction.ImportSelectedColumns)
         {
             var attrs = importMicrosoftDataverseAction.AttributeCollections;
-            if (!attrs.IsNullOrEmpty())
+            if (!attrs.IsListNullOrEmpty())
             {
                 treeParams.Add((parameter: @"$filter", predicate: AttributeCollectionsToString(attrs)));
             }
@@ -256,7 +257,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
             .ToDictionary(x => x.OriginalName!, x => x);
 
         var odataFilters = importMicrosoftDataverseAction.ODataFilters;
-        if (!odataFilters.IsNullOrEmpty())
+        if (!odataFilters.IsListNullOrEmpty())
         {
             var filters = string.Empty;
             foreach (var filter in odataFilters)
@@ -278,7 +279,7 @@ public sealed class MicrosoftDataverseDriver : IDisposable
         if (importMicrosoftDataverseAction.ImportSelectedColumns)
         {
             var attrs = importMicrosoftDataverseAction.AttributeCollections;
-            if (!attrs.IsNullOrEmpty())
+            if (!attrs.IsListNullOrEmpty())
             {
                 // 1. Wybrane kolumny (Select)
                 attributesFilter.Add((parameter: @"$select", predicate: string.Join(@",", attrs)));

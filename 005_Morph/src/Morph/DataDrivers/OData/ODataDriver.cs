@@ -9,6 +9,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Util;
 using Morph.DataDrivers.Common.Azure;
 using Morph.DataDrivers.Common.Converters;
 using Morph.DataDrivers.Common.Uri;
@@ -509,7 +510,7 @@ public sealed class ODataDriver : IDisposable
         if (ODataMetadataHelper.IsKnownRoute(doc, url, allowBareSingleton: true) == false)
             throw new InvalidOperationException($"The endpoint '{url}' is not valid. Please check the endpoint url and try again.");
 
-        if (command.ODataFilters is { } oDataFilters && !CollectionUtilities.IsNullOrEmpty(oDataFilters)) {
+        if (command.ODataFilters is { } oDataFilters && !CollectionUtil.IsListNullOrEmpty(oDataFilters)) {
             var whereSql = string.Empty;
             var isV4 = IsODataV4(metadataXml);
 
@@ -531,7 +532,7 @@ public sealed class ODataDriver : IDisposable
 
         if (command.ImportSelectedColumns is true) {
             var attributeCollections = command.AttributeCollections;
-            if (!CollectionUtilities.IsNullOrEmpty(attributeCollections)) {
+            if (!CollectionUtil.IsListNullOrEmpty(attributeCollections)) {
                 args.Add(new ("$select", string.Join(",", attributeCollections)));
             }
         }
