@@ -68,6 +68,21 @@ internal sealed class FieldReader : IFieldProvider
     }
 
     /// <summary>
+    /// <see cref="GetFieldsAsync(QueryArgs, FilterArgs, CancellationToken)"/> that reads no more than
+    /// <paramref name="topRows"/> records when it is given; null reads them all.
+    /// </summary>
+    public async Task<Field[]> GetFieldsAsync(QueryArgs queryArgs, FilterArgs filterArgs, int? topRows, CancellationToken cancellation)
+    {
+        if (mapping == null)
+            throw new InvalidOperationException("No records path is mapped");
+
+        var scope = new ColumnScope(filterArgs, Schema.Dynamic);
+        IList<JToken> pages = await executor.GetEntitiesAsync<JToken>(null, queryArgs, filterArgs, cancellation).ConfigureAwait(false);
+        await ReadPagesAsync(scope, pages, topRows, cancellation).ConfigureAwait(false);
+        return scope.GetFieldArray(false);
+    }
+
+    /// <summary>
     /// Sends the requests the body factory builds, page by page, and returns the columns read from their
     /// records into a scope of the given schema.
     /// </summary>
@@ -90,13 +105,19 @@ internal sealed class FieldReader : IFieldProvider
         return GetFieldsWithSchemaAsync(queryArgs, bodyFactory, filterArgs, Schema.Dynamic, cancellation);
     }
 
-    private async Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, CancellationToken cancellation)
+    private Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, CancellationToken cancellation)
+        => ReadPagesAsync(scope, pages, null, cancellation);
+
+    private async Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, int? topRows, CancellationToken cancellation)
     {
+        var read = 0;
         foreach (JToken page in pages)
         {
             scope.SetMetadata(page);
             foreach (JToken record in page.SelectTokens(recordsPath))
             {
+                if (topRows.HasValue && read++ >= topRows.Value)
+                    return;
                 cancellation.ThrowIfCancellationRequested();
                 onRecord?.Invoke(scope, record);
                 await mapping.ProcessAsync(scope, record, cancellation).ConfigureAwait(false);
