@@ -21,66 +21,6 @@ namespace Morph.DataDrivers.FileTransfer.Service;
 public abstract partial class FileTransferClient : IDisposable
 {
     /// <summary>
-    /// Lists what this client can do with the current handler; the set is built each call and never
-    /// cached.
-    /// </summary>
-    public virtual Task<ISet<FileManagerCapability>> GetCapabilities(FileTransferCommandContextBase commandContext, CancellationToken cancellationToken)
-    {
-        var result = new HashSet<FileManagerCapability>();
-
-        result.Add(FileManagerCapability.CanNavigateDirectoryStructure);
-
-        if (_handler.TryResolveFeature<ICanUploadFileAsync>(out var _))
-            result.Add(FileManagerCapability.UploadFile);
-
-        if (_handler.TryResolveFeature<ICanDownloadFileAsync>(out var _))
-            result.Add(FileManagerCapability.DownloadFile);
-
-        if (_handler.TryResolveFeature<ICanUploadFileStreamAsync>(out var _))
-        {
-            result.Add(FileManagerCapability.UploadFile);
-            result.Add(FileManagerCapability.UploadFileViaStream);
-        }
-
-        if (_handler.TryResolveFeature<ICanDownloadFileStreamAsync>(out var _))
-        {
-            result.Add(FileManagerCapability.DownloadFile);
-            result.Add(FileManagerCapability.DownloadFilesViaStream);
-        }
-
-        if (_handler.TryResolveFeature<ICanListFilesAsync>(out var _))
-        {
-            result.Add(FileManagerCapability.ListFiles);
-            result.Add(FileManagerCapability.ListFilesAndFolders);
-        }
-
-        if (_handler.TryResolveFeature<ICanDeleteFileAsync>(out var _))
-            result.Add(FileManagerCapability.DeleteFile);
-
-        if (_handler.TryResolveFeature<ICanCreateFolder>(out var _))
-            result.Add(FileManagerCapability.CreateFolder);
-
-        if (_handler.TryResolveFeature<ICanDeleteFolder>(out var _))
-            result.Add(FileManagerCapability.DeleteFolder);
-
-        if (_handler.TryResolveFeature<ICanRenameFolder>(out var _))
-            result.Add(FileManagerCapability.RenameFolder);
-
-        if (_handler.TryResolveFeature<ICanRenameFileAsync>(out var _))
-            result.Add(FileManagerCapability.RenameFile);
-
-        if (_handler.TryResolveFeature<ICanCheckIsRemoteFolderExists>(out var _))
-            result.Add(FileManagerCapability.CheckIsRemoteFolderExists);
-
-        if (_handler.TryResolveFeature<ICanCheckIsRemoteFileExists>(out var _))
-            result.Add(FileManagerCapability.CheckIsRemoteFileExists);
-
-        if (_handler.TryResolveFeature<ICanCopyFile>(out var _))
-            result.Add(FileManagerCapability.CopyFolderMatching);
-
-        return Task.FromResult<ISet<FileManagerCapability>>(result);
-    }
-    /// <summary>
     /// Streams one remote file into the target stream; Item1 is the name the handler reports,
     /// Item2 the byte count when known.
     /// </summary>
