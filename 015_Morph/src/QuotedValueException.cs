@@ -2,7 +2,7 @@ using System;
 using Morph.CSContracts.Util;
 
 [Serializable]
-internal sealed class QuotedValueException : Exception
+internal sealed partial class QuotedValueException : Exception
 {
     /// <summary>
     /// Values longer than 20 characters are cut to their first 20 before quoting, e.g. a
