@@ -29,6 +29,12 @@ internal interface IMessagesService<TFolder, TMessage>
 	Task<FSharpResult<TMessage, Exception>> MoveToFolderAsync(CancellationToken cancellationToken, TFolder folder, TMessage message);
 
 	[CompilationArgumentCounts(new int[] { 1, 1 })]
+	Task<FSharpResult<TMessage, Exception>> MoveToTrashAsync(CancellationToken cancellationToken, TMessage message);
+
+	[CompilationArgumentCounts(new int[] { 1, 1 })]
+	Task<FSharpResult<Unit, Exception>> DeleteAsync(CancellationToken cancellationToken, TMessage message);
+
+	[CompilationArgumentCounts(new int[] { 1, 1 })]
 	Task<FSharpResult<Unit, Exception>> MarkAsReadAsync(CancellationToken cancellationToken, TMessage message);
 
 	[CompilationArgumentCounts(new int[] { 1, 1 })]
