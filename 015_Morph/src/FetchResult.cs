@@ -32,7 +32,7 @@ internal static class ExtendedPropertyRegistry
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed class ImapMessagesFetcher : IMessageFetcher<UniqueId>
+internal sealed partial class ImapMessagesFetcher : IMessageFetcher<UniqueId>
 {
     internal ImapFolder Folder;
     internal MessageSummaryItems SummaryItems;

@@ -44,7 +44,7 @@ internal static partial class ImapQueryFactory
             throw new Exception("Internal error. Unable to lookup messages on unopened folder.");
         }
 
-        MailKit.Search.SearchQuery searchQuery = ImapMessagesFinder.CreateSearchQuery(messagesFilter);
+        MailKit.Search.SearchQuery searchQuery = ImapMessagesFinder.BuildSearchQuery(messagesFilter);
 
         MailKit.Search.SearchQuery filterByResultedDate;
         switch (searchMode)

@@ -11,7 +11,7 @@ using MailKit.Search;
 namespace Morph.Engine.Email.Imap
 {
     [Serializable]
-    public class ImapMessagesFinder : IMessagesFinder<ImapFolder, UniqueId>
+    public partial class ImapMessagesFinder : IMessagesFinder<ImapFolder, UniqueId>
     {
         /// <summary>
         /// Builds the search by starting from a read-state query and then narrowing it by sender
