@@ -47,7 +47,7 @@ internal static class EmailRecipientConverter
 
         public override Unit Invoke(EmailAttachment attachment)
         {
-            attachment.lzz.Dispose();
+            attachment.Content.Dispose();
             return null;
         }
     }
@@ -117,7 +117,7 @@ internal static class EmailRecipientConverter
         {
             // Adds the attachment's stream content to the outgoing message; the stream must stay
             // open until the message is sent.
-            Message.Attachments.AddFileAttachment(attachment.maa, attachment.lzz);
+            Message.Attachments.AddFileAttachment(attachment.Name, attachment.Content);
             return null;
         }
     }

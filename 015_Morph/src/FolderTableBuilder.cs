@@ -51,18 +51,18 @@ internal static class FolderTableBuilder
                 Cell propertyValue;
                 switch (columnType)
                 {
-                    case FolderColumn.Path:
+                    case FolderColumn.FolderNameWithPath:
                         propertyValue = Cell.NewText(folder.FullName);
                         break;
-                    case FolderColumn.Name:
+                    case FolderColumn.FolderName:
                         propertyValue = Cell.NewText(folder.Name);
                         break;
-                    case FolderColumn.Created:
+                    case FolderColumn.DateCreated:
                         // Dates are stored as OLE Automation serial numbers in local time, e.g.
                         // noon on 1 January 1900 becomes 2.5.
                         propertyValue = Cell.NewNumber(Convert.ToDecimal(folder.CreationTime.ToOADate()));
                         break;
-                    case FolderColumn.Modified:
+                    case FolderColumn.DateModified:
                         propertyValue = Cell.NewNumber(Convert.ToDecimal(folder.LastWriteTime.ToOADate()));
                         break;
                     case FolderColumn.ReadOnly:

@@ -4,13 +4,13 @@ using Microsoft.Exchange.WebServices.Data;
 internal static class MessagePropertySets
 {
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-    internal static ExtendedPropertyDefinition PrimaryExtendedProperty => ExtendedPropertyRegistry.flc;
+    internal static ExtendedPropertyDefinition PrimaryExtendedProperty => ExtendedPropertyRegistry.FirstExtendedProperty;
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-    internal static ExtendedPropertyDefinition SecondaryExtendedProperty => ExtendedPropertyRegistry.fld;
+    internal static ExtendedPropertyDefinition SecondaryExtendedProperty => ExtendedPropertyRegistry.SecondExtendedProperty;
 
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Value)]
-    internal static PropertySet ExtendedPropertySet => ExtendedPropertyRegistry.fle;
+    internal static PropertySet ExtendedPropertySet => ExtendedPropertyRegistry.IdentityPropertySet;
 
     internal static PropertySet IdAndParentFolderProperties() => new PropertySet(new PropertyDefinitionBase[2]
     {
