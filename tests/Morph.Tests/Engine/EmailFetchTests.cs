@@ -132,6 +132,25 @@ public class EmailFetchTests
     }
 
     [Fact]
+    public void Summary_without_recipients_uid_date_or_size_gives_none_for_them()
+    {
+        var summary = new MessageSummary(0) { Envelope = new Envelope { Subject = "Alone" } };
+        summary.Envelope.From.Add(MailboxAddress.Parse("ann@example.com"));
+        TaskAwaiter<FSharpOption<string>> noHtml = Task.FromResult<FSharpOption<string>>(null).GetAwaiter();
+
+        FetchedMessage record = new MessageBodyFetcher.ResolveSenderAwaitStep(summary, new InternetAddressList(), null, noHtml).Invoke(null).Result.Value.Item2;
+
+        Assert.Equal("ann@example.com", record.From.Value);
+        Assert.Equal("Alone", record.Subject.Value);
+        Assert.Null(record.To);
+        Assert.Null(record.Cc);
+        Assert.Null(record.ReceivedOn);
+        Assert.Null(record.MessageId);
+        Assert.Null(record.Size);
+        Assert.Null(record.PureTextContent);
+    }
+
+    [Fact]
     public void A_multipart_is_no_attachment_and_is_refused_before_naming()
     {
         var mapped = 0;
