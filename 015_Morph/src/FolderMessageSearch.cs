@@ -28,12 +28,12 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
 
     switch (attachmentsFilter)
     {
-      case EmailAttachmentsSimpleFilter.IncludeAll:
+      case EmailAttachmentsSimpleFilter.Any:
         break;
-      case EmailAttachmentsSimpleFilter.WithAttachments:
+      case EmailAttachmentsSimpleFilter.Present:
         filters.Add(new SearchFilter.IsEqualTo(ItemSchema.HasAttachments, true));
         break;
-      case EmailAttachmentsSimpleFilter.WithoutAttachments:
+      case EmailAttachmentsSimpleFilter.NotPresent:
         filters.Add(new SearchFilter.IsEqualTo(ItemSchema.HasAttachments, false));
         break;
       default:
@@ -248,7 +248,7 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
     (Folder folder, MessagesFilter filter, MessagesSearchMode mode, CancellationToken cancel)
   {
     // This interface never filters by attachments, so all messages are included.
-    var items = FindItemsWithRetries(folder, filter, EmailAttachmentsSimpleFilter.IncludeAll, mode, cancel);
+    var items = FindItemsWithRetries(folder, filter, EmailAttachmentsSimpleFilter.Any, mode, cancel);
     if (items == null)
       throw new ArgumentNullException(StringLookup.LookupString(-1667703484));
 

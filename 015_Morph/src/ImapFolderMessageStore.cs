@@ -12,7 +12,7 @@ using Ply;
 /// 
 /// Operations on a message require its unique ID to belong to the UID validity of the current folder.
 /// </summary>
-sealed internal class ImapFolderMessageStore : IMessagesService<ImapFolder, UniqueId>
+sealed internal partial class ImapFolderMessageStore : IMessagesService<ImapFolder, UniqueId>
 {
     /// <summary>
     /// Operations compare a message's UidValidity with this folder's; an id from another validity

@@ -7,7 +7,7 @@ using MailKit.Net.Imap;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 
-internal static class ImapOperations
+internal static partial class ImapOperations
 {
     /// <summary>
     /// The folder is expunged before the id is checked, so a missing id still purges deleted

@@ -7,7 +7,7 @@ namespace Morph.FSContracts
 {
     /// <summary>Functions over results: collecting many into one, and turning an Error into a failure.</summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class Result
+    public static partial class Result
     {
         /// <summary>Ok with every Ok value in order, or the first Error; the sequence is not read past it.</summary>
         public static FSharpResult<T[], E> oksOrFirstErrorSeq<T, E>(IEnumerable<FSharpResult<T, E>> results)
