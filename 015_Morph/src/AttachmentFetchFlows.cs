@@ -261,7 +261,7 @@ internal static partial class AttachmentFetchFlows
         // In shared-folder mode one deduplicator is built from the names already in the folder and
         // then reused across all messages. Names chosen for earlier messages therefore affect
         // later ones: two messages that both carry a.pdf cannot overwrite each other.
-        if (fetchOptions.AttachmentsMode == FetchEmailAttachmentsMode.SameFolder)
+        if (fetchOptions.AttachmentsMode == FetchEmailAttachmentsMode.SaveIntoOneFolder)
         {
             // This reads the folder once up front, so files added by other processes during the
             // loop are not seen by the deduplicator.
@@ -304,15 +304,15 @@ internal static partial class AttachmentFetchFlows
                     AttachmentResult saved;
                     switch (fetchOptions.AttachmentsMode)
                     {
-                        case FetchEmailAttachmentsMode.DoNotSave:
-                            // Reaching this is an error: with DoNotSave a message should not carry
+                        case FetchEmailAttachmentsMode.DoNotFetch:
+                            // Reaching this is an error: with DoNotFetch a message should not carry
                             // an AttachmentSource, and if it does, the run fails and earlier saves
                             // are rolled back.
                             throw new Exception(StringLookup.LookupString(-1667698573));
-                        case FetchEmailAttachmentsMode.SeparateFolders:
+                        case FetchEmailAttachmentsMode.CreateSubfolder:
                             saved = CopyAttachmentsToFolder(folder, source.Value, cancellationToken);
                             break;
-                        case FetchEmailAttachmentsMode.SameFolder:
+                        case FetchEmailAttachmentsMode.SaveIntoOneFolder:
                             saved = CopyAttachmentsWithRename(folder, source.Value, nameMapper, cancellationToken);
                             break;
                         default:

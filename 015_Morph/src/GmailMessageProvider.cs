@@ -55,10 +55,10 @@ internal sealed class GmailMessageProvider : IMessageFetcher<GmailMessageIdentit
     {
         switch (afteropt.Option)
         {
-            case AfterFetchEmailOption.None:
+            case AfterFetchEmailOption.DoNothing:
                 // Nothing is changed, and msgids is not checked for null on this path.
                 return Task.CompletedTask;
-            case AfterFetchEmailOption.MarkAsRead:
+            case AfterFetchEmailOption.MarkRead:
             {
                 if (msgids == null)
                 {
@@ -73,7 +73,7 @@ internal sealed class GmailMessageProvider : IMessageFetcher<GmailMessageIdentit
                 }
                 return Task.WhenAll(tasks);
             }
-            case AfterFetchEmailOption.Delete:
+            case AfterFetchEmailOption.DeleteOnServer:
             {
                 if (msgids == null)
                 {
