@@ -160,6 +160,28 @@ public class EmailFetchTests
         Assert.Equal(0, mapped);
     }
 
+    [Fact]
+    public void Found_ids_keep_their_order_and_an_id_the_server_lacks_becomes_not_found()
+    {
+        var kept = new UniqueId(7, 1);
+        var gone = new UniqueId(7, 2);
+        var failed = new InvalidOperationException();
+        FSharpResult<UniqueId, Exception>[] requested =
+        {
+            FSharpResult<UniqueId, Exception>.NewOk(gone),
+            FSharpResult<UniqueId, Exception>.NewError(failed),
+            FSharpResult<UniqueId, Exception>.NewOk(kept),
+        };
+        IMessageSummary[] onServer = { new MessageSummary(0) { UniqueId = kept } };
+
+        FSharpResult<UniqueId, Exception>[] found = ImapOperations.MatchResultsToSummaries(requested, onServer).Result;
+
+        Assert.Equal(3, found.Length);
+        Assert.IsType<Morph.CSContracts.MailMessageNotFoundException>(found[0].ErrorValue);
+        Assert.Same(failed, found[1].ErrorValue);
+        Assert.Equal(kept, found[2].ResultValue);
+    }
+
     private static string ToText(MimeMessage message)
     {
         var buffer = new MemoryStream();
