@@ -46,9 +46,9 @@ namespace Morph.Engine
             }
 
             var client = new SmtpClient(data.SmtpServerAddress, data.SmtpPort);
-            // SSL_v3 and TLS_v1 both only turn on EnableSsl; any other unrecognized value throws
+            // SSL and TLS both only turn on EnableSsl; any other unrecognized value throws
             // before sending.
-            client.EnableSsl = data.SmtpEncryption == EmailEncryption.None ? false : data.SmtpEncryption == EmailEncryption.SSL_v3 || data.SmtpEncryption == EmailEncryption.TLS_v1 ? true : Helper.ImpossibleLambdaExFunc<bool>("SmtpEncryption value '" + data.SmtpEncryption + "' not recognized.");
+            client.EnableSsl = data.SmtpEncryption == EmailEncryption.None ? false : data.SmtpEncryption == EmailEncryption.SSL || data.SmtpEncryption == EmailEncryption.TLS ? true : Helper.ImpossibleLambdaExFunc<bool>("SmtpEncryption value '" + data.SmtpEncryption + "' not recognized.");
             client.DeliveryMethod = SmtpDeliveryMethod.Network;
             client.UseDefaultCredentials = false;
             // The login email is used as the user name even when a separate sender address is set.
