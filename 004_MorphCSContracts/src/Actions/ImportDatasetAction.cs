@@ -461,7 +461,7 @@ namespace Morph.CSContracts.Actions
       {
         if (HelperUtil.IsOneOf(ImportMode, ImportDatasetMode.Data, ImportDatasetMode.DataMetadata))
         {
-          step.Description.AddText(string.Format(RM.DIS.ImportReadsColumns, LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, RM.DOC.Column) + " " + HelperUtil.GetInclusionPhrase(true), InputFileDefinition.Mode == FileInputMode.SingleFile ? RM.DOC.InputFile : RM.DOC.InputFilesAreMerged), null);
+          step.Description.AddText(string.Format(RM.DIS.ImportReadsColumns, LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames, RM.DOC.Column) + " " + HelperUtil.GetInclusionPhrase(true), InputFileDefinition.Mode == InputFileDefinitionMode.Single ? RM.DOC.InputFile : RM.DOC.InputFilesAreMerged), null);
           if (!LoadAllColumns)
           {
             step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
@@ -477,7 +477,7 @@ namespace Morph.CSContracts.Actions
         else if (ImportMode == ImportDatasetMode.Metadata)
         {
           // Metadata-only imports describe the metadata phrase in place of the column list.
-          step.Description.AddText(string.Format(RM.DIS.ImportReadsColumns, GetFileMetaDataString(), InputFileDefinition.Mode == FileInputMode.SingleFile ? RM.DOC.InputFile : RM.DOC.InputFilesAreMerged), null);
+          step.Description.AddText(string.Format(RM.DIS.ImportReadsColumns, GetFileMetaDataString(), InputFileDefinition.Mode == InputFileDefinitionMode.Single ? RM.DOC.InputFile : RM.DOC.InputFilesAreMerged), null);
           InputFileDefinition.GenerateDocumentation(step, RM.DOC.InputFromWhichTheColumnsAreLoaded);
         }
       }

@@ -4,7 +4,7 @@ using System;
 using System.Globalization;
 using System.Net.Http;
 
-public static class HelperUtil
+public static partial class HelperUtil
 {
     /// <summary>
     /// A null value matches only a null choice. Other values use value.Equals, so a boxed int 1
