@@ -156,6 +156,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ExportActions.ExportDelimitedText(Context, exportDelimitedTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportMicrosoftDataverseAction importMicrosoftDataverseAction)
+        {
+            return AwaitResult(global::DataverseImportActions.ExecuteAsync(Context, importMicrosoftDataverseAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -320,7 +324,6 @@ internal static partial class ActionRunner
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
 //   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
-//   ImportMicrosoftDataverseAction -> AwaitResult(DataverseImportActions.ExecuteAsync(Context, action))
 //   ImportODataAction -> AwaitResult(ImportODataActions.ExecuteAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))

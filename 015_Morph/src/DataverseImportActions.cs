@@ -11,6 +11,7 @@ using Morph.DataDrivers.MicrosoftDataverse;
 using Morph.Engine;
 using Morph.FSContracts;
 using Microsoft.FSharp.Core;
+using Types = Morph.Engine.Types;
 
 [CompilationMapping(SourceConstructFlags.Module)]
 internal static partial class DataverseImportActions
@@ -25,22 +26,22 @@ internal static partial class DataverseImportActions
     }
 
     /// <summary>
-    /// Only the ExportingTitle, ExportingStreetAndNumber and ExportingPhone command types pass the
+    /// Only the ImportEntity, ImportEntities and ImportEntityAttributes command types pass the
     /// imported fields through the action's NewFields. Any other command type returns them
     /// unchanged. The result always carries empty string and warning arrays and a null last item.
     /// </summary>
     internal static Ply<Types.ActionResult> BuildImportResult(ImportMicrosoftDataverseAction action, Field[] importedFields)  {
       var actionBase = (ActionBase)action;
       Field[] fields;
-      if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ExportingTitle)
+      if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ImportEntity)
       {
         fields = actionBase.NewFields(importedFields);
       }
-      else if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ExportingStreetAndNumber)
+      else if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ImportEntities)
       {
         fields = actionBase.NewFields(importedFields);
       }
-      else if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ExportingPhone)
+      else if (action.CommandType == Morph.CSContracts.ImportMicrosoftDataverseCommandType.ImportEntityAttributes)
       {
         fields = actionBase.NewFields(importedFields);
       }
