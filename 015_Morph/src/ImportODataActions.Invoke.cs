@@ -15,6 +15,36 @@ using System.Threading.Tasks;
 
 static partial class ImportODataActions
 {
+    /// <summary>
+    /// Runs the action's command with the driver (each command type its own import) and builds the
+    /// result from the fields it gives.
+    /// </summary>
+    internal static Ply.Ply<ActionResult> ExecuteWithDriver(ImportODataAction action, System.Threading.CancellationToken token, ODataDriver driver) {
+      Task<Field[]> import;
+      switch (action.CommandType) {
+        case ImportODataCommandType.ImportEntities:
+          import = driver.ImportEntities(action.ImportEntities, token);
+          break;
+        case ImportODataCommandType.ImportEntity:
+          import = driver.ImportEntity(action.ImportEntity, token);
+          break;
+        case ImportODataCommandType.ImportEntityAttributes:
+          import = driver.ImportEntityAttributes(action.ImportEntityAttributes, token);
+          break;
+        default:
+          throw new ArgumentOutOfRangeException();
+      }
+      System.Runtime.CompilerServices.TaskAwaiter<Field[]> awaiter = import.GetAwaiter();
+      return TplPrimitives.Binder<ActionResult>.Await<System.Runtime.CompilerServices.TaskAwaiter<Field[]>, Field[]>(ref awaiter, new AwaitFieldsContinuation(action, awaiter));
+    }
+
+    partial class AwaitFieldsContinuation
+    {
+        public override Ply.Ply<ActionResult> Invoke(Unit unitVar) {
+          return BuildActionResult(Action, Awaiter.GetResult());
+        }
+    }
+
     partial class DriverDisposer
     {
         /// <summary>

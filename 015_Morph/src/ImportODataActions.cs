@@ -17,20 +17,20 @@ static partial class ImportODataActions {
 
 
   /// <summary>
-  /// Builds the result of the action. Schema, Data and Query all derive their output through
+  /// Builds the result of the action. ImportEntity, ImportEntities and ImportEntityAttributes all derive their output through
   /// NewFields, and any other command type passes the incoming fields through unchanged. No output
   /// names or warnings are reported.
   /// </summary>
   internal static Ply.Ply<ActionResult> BuildActionResult (ImportODataAction v, Field[] ad) {
     Field[] fs;
     switch (v.CommandType) {
-      case ImportODataCommandType.Schema:
+      case ImportODataCommandType.ImportEntity:
         fs = ((ActionBase)v).NewFields(ad);
         break;
-      case ImportODataCommandType.Data:
+      case ImportODataCommandType.ImportEntities:
         fs = ((ActionBase)v).NewFields(ad);
         break;
-      case ImportODataCommandType.Query:
+      case ImportODataCommandType.ImportEntityAttributes:
         fs = ((ActionBase)v).NewFields(ad);
         break;
       default:
@@ -38,7 +38,7 @@ static partial class ImportODataActions {
         break;
     }
     // The result is already known, so it is wrapped in a completed Ply and nothing is awaited.
-    return new Ply.Ply<ActionResult>(new ActionResult(fs, Array.Empty<string>(), Array.Empty<Warning>(), (object)null));
+    return new Ply.Ply<ActionResult>(new ActionResult(fs, Array.Empty<string>(), Array.Empty<Warning>(), null));
   }
 
   /// <summary>
