@@ -160,6 +160,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::DataverseImportActions.ExecuteAsync(Context, importMicrosoftDataverseAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportDelimitedTextAction importDelimitedTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -318,7 +322,6 @@ internal static partial class ActionRunner
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
-//   ImportDelimitedTextAction -> Finish(ImportHelpers.ExecuteDelimitedTextImport(Context, action))
 //   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
 //   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))

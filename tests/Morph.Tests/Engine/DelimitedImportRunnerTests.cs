@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The delimited import runner as the dispatch calls it, and an aggregate step on what it imported.
+public class DelimitedImportRunnerTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-import").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    [Fact]
+    public void ExecuteDelimitedTextImport_reads_the_file_and_an_aggregate_sums_it()
+    {
+        string path = Path.Combine(_folder, "sales.csv");
+        File.WriteAllLines(path, new[] { "Region;Amount", "North;17", "South;5", "North;3" });
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction(path, TextSeparatorType.Semicolon);
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var imported = ImportHelpers.ExecuteDelimitedTextImport(context, import);
+
+        var dataset = new Dataset(imported.Fields);
+        Assert.Equal(new[] { "Region", "Amount" }, imported.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(3, dataset.Length);
+        Assert.Equal(Cell.NewText("South"), dataset.GetField("Region")[1]);
+
+        var aggregate = new AggregateAction(
+            new AggregateColumnCollection(new[] { new AggregateColumn("Amount", Aggregation.Sum) }),
+            new StringCollection("Region"));
+        aggregate.FirstInput = new ActionMetaDataset(null) { Dataset = dataset };
+        var totals = new Dataset(Aggregate.RunAggregate(context, aggregate).Fields);
+        var byRegion = Enumerable.Range(0, totals.Length)
+            .ToDictionary(i => totals.GetField("Region")[i], i => totals.GetField("Amount")[i]);
+        Assert.Equal(Cell.NewNumber(20m), byRegion[Cell.NewText("North")]);
+        Assert.Equal(Cell.NewNumber(5m), byRegion[Cell.NewText("South")]);
+    }
+}
