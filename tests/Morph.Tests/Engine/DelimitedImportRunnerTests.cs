@@ -46,4 +46,19 @@ public class DelimitedImportRunnerTests : IDisposable
         Assert.Equal(Cell.NewNumber(20m), byRegion[Cell.NewText("North")]);
         Assert.Equal(Cell.NewNumber(5m), byRegion[Cell.NewText("South")]);
     }
+
+    [Fact]
+    public void ExecuteDelimitedTextImport_fails_when_a_file_selection_finds_no_file()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        // A selection of files (not the single-file mode) that names none is an error, not an empty import.
+        var import = new ImportDelimitedTextAction(_folder, Array.Empty<string>(), TextSeparatorType.Semicolon);
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var error = Assert.Throws<Exception>(() => ImportHelpers.ExecuteDelimitedTextImport(context, import));
+        Assert.Equal(StringLookup.LookupString(-1667722231), error.Message);
+    }
 }
