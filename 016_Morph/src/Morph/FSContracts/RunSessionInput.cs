@@ -68,6 +68,22 @@ namespace Morph.FSContracts
         [CompilationMapping(SourceConstructFlags.Field, 1)]
         public RunSessionInputValueItem[] Items => aag;
 
+        /// <summary>
+        /// The first item of the record with the given name (ordinal), or None.
+        /// </summary>
+        public FSharpOption<RunSessionInputValueItem> GetValueOption(string name)
+        {
+            if (aag != null)
+            {
+                foreach (var item in aag)
+                {
+                    if (item != null && string.Equals(item.Name, name))
+                        return FSharpOption<RunSessionInputValueItem>.Some(item);
+                }
+            }
+            return null;
+        }
+
         public bool Equals(RunSessionInputDataRecord obj)
         {
             if (obj is null || !string.Equals(aaf, obj.aaf)) return false;
