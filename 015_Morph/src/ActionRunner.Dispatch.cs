@@ -156,6 +156,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ExportActions.ExportDelimitedText(Context, exportDelimitedTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportMicrosoftDataverseAction importMicrosoftDataverseAction)
+        {
+            return AwaitResult(global::DataverseImportActions.ExecuteAsync(Context, importMicrosoftDataverseAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportDelimitedTextAction importDelimitedTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -314,13 +322,11 @@ internal static partial class ActionRunner
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
-//   ImportDelimitedTextAction -> Finish(ImportHelpers.ExecuteDelimitedTextImport(Context, action))
 //   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
 //   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
 //   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
-//   ImportMicrosoftDataverseAction -> AwaitResult(DataverseImportActions.ExecuteAsync(Context, action))
 //   ImportODataAction -> AwaitResult(ImportODataActions.ExecuteAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))
