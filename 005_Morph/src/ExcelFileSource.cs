@@ -81,7 +81,7 @@ internal sealed class ExcelFileSource : WorkbookReaderBase {
         if (sheet == null)
             throw new Exception("Worksheet '" + name + "' was not found");
 
-        return WorksheetReader.Open(sheet, data, __ncd10facf597bcc7dafaeeaaf(cancellation));
+        return WorksheetReader.Open(sheet, data, GetSharedStringsTable(cancellation));
     }
 
     public override NamedValue FindSheet(string name) {
@@ -106,7 +106,7 @@ internal sealed class ExcelFileSource : WorkbookReaderBase {
         return new NamedValue(name, sheets[0].GetLabel(), reference.Item1);
     }
 
-    public override SharedStringsTable __ncd10facf597bcc7dafaeeaaf(CancellationToken cancellation) {
+    public override SharedStringsTable GetSharedStringsTable(CancellationToken cancellation) {
         return model.GetSharedStrings(cancellation);
     }
 

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Excel.Import;
 using Morph.DataDrivers.Excel.Import.Model;
 using Morph.DataDrivers.Excel.Import.Xml.Worksheet;

@@ -30,17 +30,16 @@ internal sealed class SheetInfo : CatalogDefinition, ISheetInfo
         this.state = definition.Role;
     }
 
-    public string Name => this.name;
+    public string Name() => this.name;
 
-    public string RelationId => this.relationId;
+    public string RelationId() => this.relationId;
 
-    public int SheetId => this.sheetId;
+    public int SheetId() => this.sheetId;
 
-    public bool IsVisible => this.isVisible;
+    public bool IsVisible() => this.isVisible;
 
-    public SheetState State
+    public SheetState State()
     {
-        get
         {
             string value = this.state;
             if (string.IsNullOrEmpty(value) || value == StringResolver.Lookup(-1523375764))

@@ -7,7 +7,7 @@ using Morph.FSContracts;
 /// <summary>
 /// Determines worksheet ranges and column widths and reads cell values from a sheet source.
 /// </summary>
-internal sealed class SheetReader : WorksheetReaderBase, IDisposable
+internal sealed partial class SheetReader : WorksheetReaderBase, IDisposable
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="SheetReader"/> class.

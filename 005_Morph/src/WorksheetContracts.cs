@@ -33,9 +33,9 @@ internal interface CatalogDefinition : ISheetInfo
 
 internal interface ISheetSource : IDisposable
 {
-    ValueRecord CreateReader(CancellationToken cancellationToken);
-    CellRange2 OpenSheet(CancellationToken cancellationToken);
-    void ImportSheet(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
+    ValueRecord GetHeader(CancellationToken cancellationToken);
+    CellRange2 OpenRowReader(CancellationToken cancellationToken);
+    void ReadRange(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
 }
 
 internal interface IRange

@@ -153,7 +153,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
         }
     }
 
-    public IRange GetUsedRange(CancellationToken cancellationToken)
+    public IRange ReadUsedRange(CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
         return this.GetWorksheet().Clone() as PositionRange;
