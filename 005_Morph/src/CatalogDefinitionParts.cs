@@ -6,6 +6,12 @@ using System.IO;
 /// </summary>
 internal static class CatalogDefinitionParts
 {
+    /// <summary>The sheet's name.</summary>
+    public static string GetName(this CatalogDefinition definition) => definition.Name();
+
+    /// <summary>The sheet's part path, as the workbook relationship targets it.</summary>
+    public static string GetPath(this CatalogDefinition definition) => definition.RelationId();
+
     /// <summary>The sheet's part path, as the workbook relationship targets it.</summary>
     public static string RelativePath(this CatalogDefinition definition) => definition.RelationId();
 

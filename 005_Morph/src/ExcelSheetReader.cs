@@ -90,7 +90,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         // The entry is opened eagerly, so a missing worksheet part fails here rather than on the
         // first read.
         ZipDocumentStore.ZipEntryStream entryStream = this._document.OpenEntry(EntryPath());
-        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream, prefetchBufferSize: 1048576);
+        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream, bufferSize: 1048576);
         this._prefetchStream = stream;
         this._reader = CreateReader(stream);
         this._sharedStringsTable = sharedStringsTable;
@@ -135,7 +135,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         ZipDocumentStore.ZipEntryStream entryStream = this._document.OpenEntry(EntryPath());
         // Here the prefetch wraps the entry's base stream, while the constructor wraps the entry
         // stream itself.
-        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream.GetBaseStream(), prefetchBufferSize: 1048576);
+        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream.GetBaseStream(), bufferSize: 1048576);
         this._prefetchStream = stream;
         this._reader = CreateReader(stream);
     }
@@ -373,7 +373,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
             }
 
             int[] columnMap = BuildColumnMap(range.GetStart().Column, options.ColumnIndexes);
-            bool strictParse = options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ReturnError;
+            bool strictParse = options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ProduceError;
 
             // A fresh reader is first moved onto the root so the search below runs inside the
             // right document and namespace.

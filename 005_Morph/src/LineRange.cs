@@ -1,5 +1,5 @@
 // Range given by a start and an end index; zero means the index is not set
-internal struct LineRange {
+internal partial struct LineRange {
     public int start;
     public int end;
 

@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Excel.Import.Model;
 
 /// <summary>

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Common.ProtoDataset;
 using Morph.DataDrivers.Excel.Import;
 using Morph.DataDrivers.Excel.Import.Model;

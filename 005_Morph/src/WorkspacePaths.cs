@@ -7,7 +7,7 @@ using System.IO;
 /// Builds every path under one spool root; most sit below its "xlsx" subfolder, while the config
 /// files sit at the root itself.
 /// </summary>
-internal sealed class WorkspacePaths
+internal sealed partial class WorkspacePaths
 {
     private readonly string _rootDir;
 
@@ -36,16 +36,6 @@ internal sealed class WorkspacePaths
         _ = scratchFolder ?? throw new ArgumentNullException(nameof(scratchFolder));
 
         return new WorkspacePaths(scratchFolder.GetWorkPath());
-    }
-
-    public static string ToRelativeNixPath(SourceBase source)
-    {
-        return NixBasedPathUtil.Combine(MorphMasks.SPOOLED_MASK, source.RelativeName());
-    }
-
-    public static string ToRelativeNixPath(FieldDescriptor2 fieldDescriptor)
-    {
-        return NixBasedPathUtil.Combine(MorphMasks.SPOOLED_MASK, fieldDescriptor.GetName());
     }
 
     public string WorkDirectory()

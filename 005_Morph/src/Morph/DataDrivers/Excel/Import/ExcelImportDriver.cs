@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Parameters;
 using Morph.DataServices;
 using Morph.CSContracts.Actions;
@@ -118,7 +119,7 @@ namespace Morph.DataDrivers.Excel.Import
 
         public List<string> GetWorksheetAndRangeNames(CancellationToken token)
         {
-            return this.GetOrdredWorkbookEntries(ExcelCommandListSheetsRangesMode.Both, token).Select(a => a.Name).ToList();
+            return this.GetOrdredWorkbookEntries(ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges, token).Select(a => a.Name).ToList();
         }
 
         public List<string> GetWorksheetNames(CancellationToken token)
@@ -144,16 +145,16 @@ namespace Morph.DataDrivers.Excel.Import
             if (Query == null) { return null; }
             switch (mode)
             {
-                case ExcelCommandListSheetsRangesMode.Both:
+                case ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges:
                     // Sheets come before ranges here. The ordered variant sorts by name only, so
                     // in that list a sheet and a range with the same name may come out in either
                     // order.
                     return Query.GetSheets().Cast<IWorkbookEntry>().Concat(Query.GetTables().Cast<IWorkbookEntry>()).ToList();
 
-                case ExcelCommandListSheetsRangesMode.JustSheets:
+                case ExcelCommandListSheetsRangesMode.Sheets:
                     return Query.GetSheets().Cast<IWorkbookEntry>().ToList();
 
-                case ExcelCommandListSheetsRangesMode.JustRanges:
+                case ExcelCommandListSheetsRangesMode.NamedRanges:
                     return Query.GetTables().Cast<IWorkbookEntry>().ToList();
 
                 default:
