@@ -4,7 +4,7 @@ using System;
 /// Plain holder of blocks, sizes, offsets and lengths; no setter checks its value against the
 /// others.
 /// </summary>
-internal sealed class BinaryRecord
+internal sealed partial class BinaryRecord
 {
     private byte[] firstBlock;
     private Guid blockId;

@@ -5,7 +5,7 @@ using System.IO;
 /// <summary>
 /// Index of entries gathered from the header and from a chain of sectors.
 /// </summary>
-internal sealed class ChainIndexMap
+internal sealed partial class ChainIndexMap
 {
     /// <summary>Associated file reader.</summary>
     private CompoundFileReader reader;

@@ -76,7 +76,7 @@ internal interface MatchCriteria
 /// This is a mutable struct, so assigning or passing it copies all three fields, and changes to a
 /// copy never reach the original.
 /// </summary>
-internal struct ResourceEntry
+internal partial struct ResourceEntry
 {
     public ushort Major;
     public ushort Minor;

@@ -353,7 +353,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
                             break;
                         case 515:
                             var number = rowRecord as NumberRecord;
-                            ProtoColumnExtensions.AddDouble(column, number.GetNumericValue(), options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ConvertToError);
+                            ProtoColumnExtensions.AddDouble(column, number.GetNumericValue(), options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ConvertToText);
                             break;
                         case 638:
                             var rk = rowRecord as PackedHeaderRecord;
@@ -384,7 +384,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
                 value /= 100d;
             }
 
-            ProtoColumnExtensions.AddDouble(column, value, option == FloatingPointConversionErrorOption.ConvertToError);
+            ProtoColumnExtensions.AddDouble(column, value, option == FloatingPointConversionErrorOption.ConvertToText);
             return;
         }
 
@@ -408,7 +408,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
                 case 0:
                     if (formula.GetReferenceValue() != null)
                     {
-                        column.Add(formula.GetReferenceValue().GetValue());
+                        column.Add(formula.GetReferenceValue().GetCode());
                         return;
                     }
 
@@ -426,7 +426,7 @@ internal sealed class WorksheetReader : WorksheetReaderBase, IDisposable
         }
 
         double value = BitConverter.ToDouble(bytes, 0);
-        ProtoColumnExtensions.AddDouble(column, value, option == FloatingPointConversionErrorOption.ConvertToError);
+        ProtoColumnExtensions.AddDouble(column, value, option == FloatingPointConversionErrorOption.ConvertToText);
     }
 
     private static void AddError(IProtoColumn column, byte code)
