@@ -30,11 +30,11 @@ namespace Morph.DataDrivers.Excel.Import
             // other. Any other extension is rejected before a file is opened.
             if (ext == ".xls" || ext == ".xlsb")
             {
-                wb = ExcelDataSource.OpenFile(fileName, token);
+                wb = ExcelFileSource.OpenFile(fileName, token);
             }
             else if (ext == ".xlsx")
             {
-                wb = ExcelFileSource.OpenFile(fileName, token);
+                wb = ExcelDataSource.OpenFile(fileName, token);
             }
             else
             {

@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using Morph.CSContracts.Parameters;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 
@@ -33,6 +36,34 @@ namespace Morph.DataDrivers.Excel.Import
         public FloatingPointConversionErrorOption FloatingPointConversionErrorOption { get; set; }
 
         public bool OffsetRange { get; set; }
+
+        public ExcelImportDriverOptions()
+        {
+        }
+
+        /// <summary>
+        /// The settings of an import action, with its skip count and the sheet name parameter
+        /// resolved against the parameters.
+        /// </summary>
+        public ExcelImportDriverOptions(ImportExcelAction tran, ParameterCollection parameters)
+        {
+            if (tran == null) throw new ArgumentNullException(nameof(tran));
+            if (parameters == null) throw new ArgumentNullException(nameof(parameters));
+
+            WorksheetSource = tran.WorksheetSource;
+            WorksheetNames = tran.WorksheetNames;
+            RangeNames = tran.RangeNames;
+            WorksheetPositions = tran.WorksheetPositions;
+            // The sheet name is the value of the parameter the action names; null when there is none.
+            WorksheetNameFromParameter = string.IsNullOrEmpty(tran.WorksheetParameterName) ? null : parameters.FindByName(tran.WorksheetParameterName)?.Value;
+            AddColumnWithSheetName = tran.AddColumnWithSheetName;
+            SkipLines = tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0;
+            ColumnsDontHaveHeaders = tran.ColumnsDontHaveHeaders;
+            LoadAllColumns = tran.LoadAllColumns;
+            ColumnNames = tran.ColumnNames.ToList();
+            FloatingPointConversionErrorOption = tran.FloatingPointConversionErrorOption;
+            OffsetRange = tran.OffsetRange;
+        }
 
         /// <summary>
         /// The settings of a new import action: worksheets by name (none listed), all columns, headers
