@@ -27,8 +27,8 @@ internal static class MetadataXmlBuilder
                 XElement cellElt = CellSet.SaveCell(pair.Value, "Value");
                 customMetaItem.Add(cellElt);
 
-                // The Format attribute is left out while the hint is still Undefined.
-                customMetaItem.AddEnumAttributeIfNotDefault("Format", pair.FormatHint, ColumnFormat.Undefined);
+                // The Format attribute is left out while the hint is still NoFormat.
+                customMetaItem.AddEnumAttributeIfNotDefault("Format", pair.FormatHint, ColumnFormat.NoFormat);
                 meta.Add(customMetaItem);
             }
             return meta;
