@@ -28,8 +28,8 @@ internal static class TableauTypeMapper
     public static Morph.DataDrivers.Tableau.ExtractApi.Type[] ConvertColumnTypes(Morph.FSContracts.Dataset dataset, Morph.DataServices.ColumnType[] eTypes, CancellationToken cancellationToken) {
         // Starts from a base type, then Integer or DateTime may replace it below after scanning
         // the column's cells.
-        var tableauTypes = Array.ConvertAll(eTypes, x => x == ColumnType.number ? Morph.DataDrivers.Tableau.ExtractApi.Type.Type_Double
-            : x == ColumnType.date ? Morph.DataDrivers.Tableau.ExtractApi.Type.Type_Date : Morph.DataDrivers.Tableau.ExtractApi.Type.Type_UnicodeString);
+        var tableauTypes = Array.ConvertAll(eTypes, x => x == ColumnType.Number ? Morph.DataDrivers.Tableau.ExtractApi.Type.Type_Double
+            : x == ColumnType.Date ? Morph.DataDrivers.Tableau.ExtractApi.Type.Type_Date : Morph.DataDrivers.Tableau.ExtractApi.Type.Type_UnicodeString);
         var parallelOptions = new ParallelOptions() { CancellationToken = cancellationToken };
         // Each column is checked in parallel; every iteration writes only its own slot, so the
         // iterations do not overlap.
@@ -50,7 +50,7 @@ internal static class TableauTypeMapper
 
     static bool IsInteger(Morph.FSContracts.Dataset dataset, Morph.DataServices.ColumnType[] eTypes, int columnIndex) {
         // Only number or integer columns can become Integer.
-        if (eTypes[columnIndex] != ColumnType.number && eTypes[columnIndex] != ColumnType.integer)
+        if (eTypes[columnIndex] != ColumnType.Number && eTypes[columnIndex] != ColumnType.Integer)
             return false;
         for (var rowIndex = 0; rowIndex < dataset.Length; rowIndex++)
         {
@@ -70,7 +70,7 @@ internal static class TableauTypeMapper
     static bool IsDateTime(Morph.FSContracts.Dataset dataset, Morph.DataServices.ColumnType[] eTypes, int columnIndex) {
         // A date column becomes DateTime as soon as any numeric cell has a fraction, meaning it
         // carries a time of day.
-        if (eTypes[columnIndex] != ColumnType.date)
+        if (eTypes[columnIndex] != ColumnType.Date)
             return false;
         for (int rowIndex = 0; rowIndex < dataset.Length; rowIndex++) {
             var cell = dataset.RefCell(columnIndex, rowIndex);
