@@ -1,10 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
+using System.Text;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Parameters;
 using Morph.DataDrivers.Excel.Import;
 using Morph.FSContracts;
 using Xunit;
@@ -13,41 +15,78 @@ namespace Morph.Tests.Drivers;
 
 public sealed class ExcelImportTests : IDisposable
 {
-    private readonly string folder = Path.Combine(Path.GetTempPath(), "morph-xlsx-" + Guid.NewGuid().ToString("N"));
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "morph-xls-" + Guid.NewGuid().ToString("N"));
 
     public ExcelImportTests() => Directory.CreateDirectory(folder);
 
     public void Dispose() => Directory.Delete(folder, true);
 
-    private const string Main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main";
-    private const string Rel = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
-    private const string PkgRel = "http://schemas.openxmlformats.org/package/2006/relationships";
-
-    // A minimal SpreadsheetML package: one sheet "Data" with a header row and two rows of a text and a number.
-    private string WriteWorkbook()
+    private static byte[] Record(ushort type, Action<BinaryWriter> body)
     {
-        string path = Path.Combine(folder, "book.xlsx");
-        using var zip = ZipFile.Open(path, ZipArchiveMode.Create);
-        void Entry(string name, string xml)
-        {
-            using var w = new StreamWriter(zip.CreateEntry(name).Open());
-            w.Write(xml);
-        }
-        Entry("[Content_Types].xml", "<?xml version=\"1.0\" encoding=\"UTF-8\"?><Types xmlns=\"http://schemas.openxmlformats.org/package/2006/content-types\">"
-            + "<Default Extension=\"rels\" ContentType=\"application/vnd.openxmlformats-package.relationships+xml\"/><Default Extension=\"xml\" ContentType=\"application/xml\"/>"
-            + "<Override PartName=\"/xl/workbook.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sheet.main+xml\"/>"
-            + "<Override PartName=\"/xl/worksheets/sheet1.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.worksheet+xml\"/>"
-            + "<Override PartName=\"/xl/sharedStrings.xml\" ContentType=\"application/vnd.openxmlformats-officedocument.spreadsheetml.sharedStrings+xml\"/></Types>");
-        Entry("_rels/.rels", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"{PkgRel}\"><Relationship Id=\"rId1\" Type=\"{Rel}/officeDocument\" Target=\"xl/workbook.xml\"/></Relationships>");
-        Entry("xl/workbook.xml", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><workbook xmlns=\"{Main}\" xmlns:r=\"{Rel}\"><sheets><sheet name=\"Data\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
-        Entry("xl/_rels/workbook.xml.rels", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><Relationships xmlns=\"{PkgRel}\">"
-            + $"<Relationship Id=\"rId1\" Type=\"{Rel}/worksheet\" Target=\"worksheets/sheet1.xml\"/>"
-            + $"<Relationship Id=\"rId2\" Type=\"{Rel}/sharedStrings\" Target=\"sharedStrings.xml\"/></Relationships>");
-        Entry("xl/sharedStrings.xml", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><sst xmlns=\"{Main}\" count=\"4\" uniqueCount=\"4\"><si><t>name</t></si><si><t>qty</t></si><si><t>apple</t></si><si><r><t>pe</t></r><r><t>ar</t></r></si></sst>");
-        Entry("xl/worksheets/sheet1.xml", $"<?xml version=\"1.0\" encoding=\"UTF-8\"?><worksheet xmlns=\"{Main}\"><dimension ref=\"A1:B3\"/><sheetData>"
-            + "<row r=\"1\"><c r=\"A1\" t=\"s\"><v>0</v></c><c r=\"B1\" t=\"s\"><v>1</v></c></row>"
-            + "<row r=\"2\"><c r=\"A2\" t=\"s\"><v>2</v></c><c r=\"B2\"><v>3</v></c></row>"
-            + "<row r=\"3\"><c r=\"A3\" t=\"s\"><v>3</v></c><c r=\"B3\"><v>5.5</v></c></row></sheetData></worksheet>");
+        using var ms = new MemoryStream();
+        using (var w = new BinaryWriter(ms, Encoding.Unicode, true)) body(w);
+        byte[] payload = ms.ToArray();
+        return BitConverter.GetBytes(type).Concat(BitConverter.GetBytes((ushort)payload.Length)).Concat(payload).ToArray();
+    }
+
+    private static byte[] Bof(ushort dataType) => Record(0x0809, w => { w.Write((ushort)0x0600); w.Write(dataType); w.Write(0L); w.Write(0); });
+
+    private static byte[] Eof() => Record(0x000A, _ => { });
+
+    private static void Compressed(BinaryWriter w, string s) { w.Write((byte)0); w.Write(Encoding.Latin1.GetBytes(s)); }
+
+    // BIFF8 workbook stream: globals (BOF, BOUNDSHEET "Data", SST, EOF), then the sheet (BOF, DIMENSIONS
+    // A1:B3, LABELSST and NUMBER cells, EOF); padded to 4096 bytes so it lies in regular sectors.
+    private static byte[] WorkbookStream()
+    {
+        string[] sst = { "name", "qty", "apple", "pear" };
+        byte[] Sheet(int offset) => Record(0x0085, w => { w.Write(offset); w.Write((byte)0); w.Write((byte)0); w.Write((byte)4); Compressed(w, "Data"); });
+        byte[] sstRecord = Record(0x00FC, w => { w.Write(sst.Length); w.Write(sst.Length); foreach (var s in sst) { w.Write((ushort)s.Length); Compressed(w, s); } });
+        byte[] LabelSst(ushort row, ushort col, int index) => Record(0x00FD, w => { w.Write(row); w.Write(col); w.Write((ushort)15); w.Write(index); });
+        byte[] Number(ushort row, ushort col, double value) => Record(0x0203, w => { w.Write(row); w.Write(col); w.Write((ushort)15); w.Write(value); });
+
+        int sheetOffset = Bof(5).Length + Sheet(0).Length + sstRecord.Length + Eof().Length;
+        var stream = new List<byte>();
+        stream.AddRange(Bof(5)); stream.AddRange(Sheet(sheetOffset)); stream.AddRange(sstRecord); stream.AddRange(Eof());
+        stream.AddRange(Bof(0x10));
+        stream.AddRange(Record(0x0200, w => { w.Write(0); w.Write(3); w.Write((short)0); w.Write((short)2); w.Write((short)0); }));
+        stream.AddRange(LabelSst(0, 0, 0)); stream.AddRange(LabelSst(0, 1, 1));
+        stream.AddRange(LabelSst(1, 0, 2)); stream.AddRange(Number(1, 1, 3));
+        stream.AddRange(LabelSst(2, 0, 3)); stream.AddRange(Number(2, 1, 5.5));
+        stream.AddRange(Eof());
+        stream.AddRange(new byte[4096 - stream.Count]);
+        return stream.ToArray();
+    }
+
+    private static void DirEntry(BinaryWriter w, string name, byte type, int child, int start, int size)
+    {
+        var nameBytes = new byte[64];
+        Encoding.Unicode.GetBytes(name).CopyTo(nameBytes, 0);
+        w.Write(nameBytes); w.Write((ushort)((name.Length + 1) * 2)); w.Write(type); w.Write((byte)1);
+        w.Write(-1); w.Write(-1); w.Write(child); w.Write(new byte[16]); w.Write(0); w.Write(0L); w.Write(0L);
+        w.Write(start); w.Write(size); w.Write(0);
+    }
+
+    // Compound file, version 3: header, sector 0 the FAT, sector 1 the directory (root entry and the
+    // "Workbook" stream), sectors 2..9 the workbook stream.
+    private string WriteXls()
+    {
+        byte[] workbook = WorkbookStream();
+        string path = Path.Combine(folder, "book.xls");
+        using var w = new BinaryWriter(File.Create(path), Encoding.Unicode);
+        w.Write(new byte[] { 0xD0, 0xCF, 0x11, 0xE0, 0xA1, 0xB1, 0x1A, 0xE1 }); w.Write(new byte[16]);
+        w.Write((ushort)0x3E); w.Write((ushort)3); w.Write((ushort)0xFFFE); w.Write((ushort)9); w.Write((ushort)6);
+        w.Write(new byte[6]); w.Write(0); w.Write(1); w.Write(1); w.Write(0); w.Write(4096); w.Write(-2); w.Write(0); w.Write(-2); w.Write(0);
+        w.Write(0); for (int i = 1; i < 109; i++) w.Write(-1);
+        int[] fat = Enumerable.Repeat(-1, 128).ToArray();
+        fat[0] = -3; fat[1] = -2;
+        for (int s = 2; s < 9; s++) fat[s] = s + 1;
+        fat[9] = -2;
+        foreach (int f in fat) w.Write(f);
+        DirEntry(w, "Root Entry", 5, 1, -2, 0);
+        DirEntry(w, "Workbook", 2, -1, 2, workbook.Length);
+        w.Write(new byte[256]);
+        w.Write(workbook);
         return path;
     }
 
@@ -59,22 +98,26 @@ public sealed class ExcelImportTests : IDisposable
             var c => c.ToString(),
         }).ToArray();
 
-    // The .xlsx branch of ExcelImportDriverFactory.OpenFile (the factory itself waits on ExcelFileSource).
-    // Skipped: ZipDocumentStore finds its parts through WorkspacePaths (a work-folder path map, another
-    // version: "xlsx/archive" for the workbook part) relative to a hidden-string base path, so it finds
-    // no workbook part in any package and throws FileFormatException("#-1523361576").
-    [Fact(Skip = "ZipDocumentStore locates the package parts through WorkspacePaths and a hidden-string base path: no part is found")]
+    [Fact]
     public void A_sheet_imports_with_its_header_row_as_column_names()
     {
-        string path = WriteWorkbook();
-        var options = ExcelImportDriverOptions.CreateDefault();
-        options.WorksheetNames = new StringCollection { "Data" };
+        string path = WriteXls();
+        var action = new ImportExcelAction(path) { WorksheetNames = new StringCollection { "Data" } };
 
-        using var driver = new ExcelImportDriver(path, ExcelDataSource.OpenFile(path, CancellationToken.None), options);
+        using var driver = ExcelImportDriverFactory.OpenFile(path, action, new ParameterCollection(), CancellationToken.None);
         Field[] fields = driver.LoadDatasets(CancellationToken.None).Single();
 
         Assert.Equal(new[] { "name", "qty" }, fields.Select(f => f.Name).ToArray());
         Assert.Equal(new object[] { "apple", "pear" }, Values(fields[0]));
         Assert.Equal(new object[] { 3m, 5.5m }, Values(fields[1]));
+    }
+
+    [Fact]
+    public void A_file_that_is_no_compound_file_is_a_wrong_file_format()
+    {
+        string path = Path.Combine(folder, "text.xls");
+        File.WriteAllText(path, new string('x', 1024));
+
+        Assert.Throws<WrongFileFormatException>(() => ExcelImportDriverFactory.OpenFile(path, CancellationToken.None));
     }
 }
