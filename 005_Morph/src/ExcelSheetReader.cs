@@ -7,6 +7,7 @@ using System.Threading;
 using System.Xml;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Excel.Import;
 using Morph.DataDrivers.Excel.Import.Model;
 using Morph.DataDrivers.Excel.Import.Xml.Worksheet;
@@ -89,7 +90,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         // The entry is opened eagerly, so a missing worksheet part fails here rather than on the
         // first read.
         ZipDocumentStore.ZipEntryStream entryStream = this._document.OpenEntry(EntryPath());
-        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream, prefetchBufferSize: 1048576);
+        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream, bufferSize: 1048576);
         this._prefetchStream = stream;
         this._reader = CreateReader(stream);
         this._sharedStringsTable = sharedStringsTable;
@@ -134,7 +135,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
         ZipDocumentStore.ZipEntryStream entryStream = this._document.OpenEntry(EntryPath());
         // Here the prefetch wraps the entry's base stream, while the constructor wraps the entry
         // stream itself.
-        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream.GetBaseStream(), prefetchBufferSize: 1048576);
+        PrefetchProxyStream stream = new PrefetchProxyStream(entryStream.GetBaseStream(), bufferSize: 1048576);
         this._prefetchStream = stream;
         this._reader = CreateReader(stream);
     }
@@ -372,7 +373,7 @@ internal sealed class ExcelSheetReader : ISheetSource, IDisposable
             }
 
             int[] columnMap = BuildColumnMap(range.GetStart().Column, options.ColumnIndexes);
-            bool strictParse = options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ReturnError;
+            bool strictParse = options.FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ProduceError;
 
             // A fresh reader is first moved onto the root so the search below runs inside the
             // right document and namespace.

@@ -33,9 +33,9 @@ internal interface CatalogDefinition : ISheetInfo
 
 internal interface ISheetSource : IDisposable
 {
-    ValueRecord CreateReader(CancellationToken cancellationToken);
-    CellRange2 OpenSheet(CancellationToken cancellationToken);
-    void ImportSheet(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
+    ValueRecord GetHeader(CancellationToken cancellationToken);
+    CellRange2 OpenRowReader(CancellationToken cancellationToken);
+    void ReadRange(CellRange2 range, WorksheetReaderOptions options, IProtoColumn[] columns, CancellationToken cancellationToken);
 }
 
 internal interface IRange
@@ -76,7 +76,7 @@ internal interface MatchCriteria
 /// This is a mutable struct, so assigning or passing it copies all three fields, and changes to a
 /// copy never reach the original.
 /// </summary>
-internal struct ResourceEntry
+internal partial struct ResourceEntry
 {
     public ushort Major;
     public ushort Minor;
