@@ -176,6 +176,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionFieldsHelper.GetActionFields(Context, generateTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.HierarchyPathAction hierarchyPathAction)
+        {
+            return Finish(global::HierarchyPathBuilder.BuildHierarchyColumn(Context, hierarchyPathAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.InputAction inputAction)
         {
             return Finish(FieldsResult(global::ColumnFieldCopier.CopyInputFields(Context, inputAction)));
@@ -310,7 +314,6 @@ internal static partial class ActionRunner
 //   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
-//   HierarchyPathAction -> Finish(HierarchyPathBuilder.BuildHierarchyColumn(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)

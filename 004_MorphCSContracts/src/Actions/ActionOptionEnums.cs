@@ -138,7 +138,8 @@ namespace Morph.CSContracts
     }
     public enum HierarchyPathType
     {
-        [Description("Labels")] Labels
+        [Description("Labels")] Labels,
+        [Description("Primary keys")] PrimaryKeys
     }
     public enum HttpResponseBodyType
     {

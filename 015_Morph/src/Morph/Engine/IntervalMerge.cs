@@ -8,6 +8,7 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Actions;
 using Morph.DataServices;
 using Morph.FSContracts;
+using RowHash = Morph.FSContracts.RowHash;
 
 namespace Morph.Engine
 {

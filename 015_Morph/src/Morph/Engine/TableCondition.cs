@@ -22,7 +22,7 @@ namespace Morph.Engine {
         /// </summary>
         [Serializable]
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [DebuggerDisplay("{__DebugDisplay(),nq}")]
         public abstract class ConditionResult : IEquatable<ConditionResult>, IStructuralEquatable, IComparable<ConditionResult>, IComparable, IStructuralComparable
         {
@@ -308,7 +308,7 @@ namespace Morph.Engine {
         /// Why a condition held. It has four data-less cases, each a single shared instance with a
         /// fixed tag from 0 to 3. Equality, ordering and hashing use only the tag.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public sealed class PositiveResultReason : IEquatable<PositiveResultReason>, IStructuralEquatable, IComparable<PositiveResultReason>, IComparable, IStructuralComparable
@@ -502,7 +502,7 @@ namespace Morph.Engine {
         /// The two data-less cases are shared instances, while the flagged cases are built on each
         /// call.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public class TableConditionMode : IEquatable<TableConditionMode>, IStructuralEquatable, IComparable<TableConditionMode>, IComparable, IStructuralComparable
@@ -851,7 +851,7 @@ namespace Morph.Engine {
         /// Selects which of the action's inputs the condition reads: First (tag 0) or Second (tag
         /// 1). Both cases are shared instances compared by tag.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public sealed class TableCondutionInput : IEquatable<TableCondutionInput>, IStructuralEquatable, IComparable<TableCondutionInput>, IComparable, IStructuralComparable
