@@ -248,6 +248,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::SlidingAggregator.ExecuteSlidingAggregation(Context, slidingAggregationAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SubfieldAction subfieldAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.Subfield.subfield(Context, subfieldAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.UploadedFilesAction uploadedFilesAction)
         {
             return Finish(FieldsResult(global::UploadedFilesDataset.BuildUploadedFilesDataset(Context, uploadedFilesAction)));
@@ -369,7 +373,6 @@ internal static partial class ActionRunner
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   StatusAction -> Finish(Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), action))
-//   SubfieldAction -> Finish(FieldsResult(Morph.Engine.Subfield.subfield(Context, action)))
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
