@@ -55,6 +55,12 @@ namespace Morph.Engine
         /// </summary>
         public Model metaDatasetNames => ModelValue;
 
+        /// <summary>
+        /// Gets the model a condition formula is parsed against (Formula.parseWithWarnings, as
+        /// TableCondition reads it).
+        /// </summary>
+        public Model ParsingContext => ModelValue;
+
         /// <summary>Gets the run's cancellation token (CancellationToken, as SlidingAggregator reads it).</summary>
         public CancellationToken cancellationTokenForRun => TokenValue;
 

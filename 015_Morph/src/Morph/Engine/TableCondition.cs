@@ -1099,7 +1099,7 @@ namespace Morph.Engine {
                     // Each step mixes in the previous value by shifting, so reordering these lines
                     // changes every hash value.
                     num = -1640531527 + (this.input.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.context.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<EvaluationContext>(comp, this.context) + ((num << 6) + (num >> 2)));
                     num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ActionBase>(comp, this.action) + ((num << 6) + (num >> 2)));
                     // A null condition contributes 0. The string hash is taken directly, not
                     // through comp.
@@ -1131,7 +1131,7 @@ namespace Morph.Engine {
                         if (this.mode.Equals((object)other.mode, comp)) {
                             if (string.Equals(this.condition, other.condition)) {
                                 if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ActionBase>(comp, this.action, other.action)) {
-                                    if (this.context.Equals((object)other.context, comp)) {
+                                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, this.context, other.context)) {
                                         return this.input.Equals((object)other.input, comp);
                                     }
                                     return false;
