@@ -260,6 +260,22 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.Wait.Run(Context, waitAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RemoveEmptyRowsAction removeEmptyRowsAction)
+        {
+            return Finish(FieldsResult(global::RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, removeEmptyRowsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.StatusAction statusAction)
+        {
+            return Finish(global::Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), statusAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.CreateListAction createListAction)
+        {
+            return Finish(FieldsResult(global::CreateListBuilder.CreateList(Context, createListAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.MatchAction matchAction)
+        {
+            return Finish(global::MatchFunctions.ExecuteMatch(Context, matchAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -290,7 +306,6 @@ internal static partial class ActionRunner
 //   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   ConstructJsonAction -> Finish(FieldsResult(JsonXmlActions.ConstructJson(Context, action)))  (action type out)
-//   CreateListAction -> Finish(FieldsResult(CreateListBuilder.CreateList(Context, action)))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
@@ -348,7 +363,6 @@ internal static partial class ActionRunner
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
-//   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
 //   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
@@ -360,7 +374,6 @@ internal static partial class ActionRunner
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
-//   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
@@ -372,7 +385,6 @@ internal static partial class ActionRunner
 //   SplitJsonArrayAction -> Finish(FieldsResult(JsonXmlActions.SplitJsonArray(Context, action)))
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
-//   StatusAction -> Finish(Morph.Engine.Status.status(Context, new ReportStatusFunc(RunContext), action))
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))

@@ -12,7 +12,7 @@ internal static class CreateListBuilder
 {
     /// <summary>
     /// Builds one value column, or a value column plus a second column when the mode is
-    /// UniqueAndLabel, and appends them to copies of the input fields.
+    /// TwoColumns, and appends them to copies of the input fields.
     /// </summary>
     internal static Field[] CreateList(EvaluationContext context, CreateListAction action)
     {
@@ -54,10 +54,10 @@ internal static class CreateListBuilder
         Field[] newfields;
         switch (action.Mode)
         {
-            case CreateListMode.Unique:
+            case CreateListMode.OneColumn:
                 newfields = new[] { f1 };
                 break;
-            case CreateListMode.UniqueAndLabel:
+            case CreateListMode.TwoColumns:
                 // The first new column's name is included in this list, so the second column
                 // cannot take the same name.
                 string[] labels = propNames.Concat(new[] { colname }).ToArray();

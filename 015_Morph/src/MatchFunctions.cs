@@ -36,7 +36,7 @@ internal static class MatchFunctions
         {
             // The third argument is passed as a limit to the distance routine. Its effect on
             // results beyond that limit is decided inside DamerauLevenshtein.
-            var x = EditDistance.DamerauLevenshtein(text2, text[i], 100);
+            var x = Morph.DataServices.EditDistance.DamerauLevenshtein(text2, text[i], 100);
 
             if (x < maxEd)
             {
@@ -265,15 +265,15 @@ internal static class MatchFunctions
 
             switch (v.NoMatchOption)
             {
-                case NoMatchOption.RetainOriginal:
+                case NoMatchOption.KeepOriginal:
                 {
                     return lookup.Column;
                 }
-                case NoMatchOption.BlankCells:
+                case NoMatchOption.MakeEmpty:
                 {
                     return ConstantColumn.createEmpty(cc.Length);
                 }
-                case NoMatchOption.Other:
+                case NoMatchOption.UseDefault:
                 {
                     var b = new ColumnBuilder(cc.Length);
 
@@ -321,7 +321,7 @@ internal static class MatchFunctions
 
         var ed = a.EditDistance;
 
-        if (a.MatchMode == MatchMode.FuzzyWith && ed < 0)
+        if (a.MatchMode == MatchMode.Fuzzy && ed < 0)
         {
             throw new Exception("Fuzzy search requires the edit distance >= 0.");
         }
@@ -340,11 +340,11 @@ internal static class MatchFunctions
         {
             switch (a.NoMatchOption)
             {
-                case NoMatchOption.RetainOriginal:
+                case NoMatchOption.KeepOriginal:
                 {
                     return new ActionResult(cs, cts.ToArray(), Array.Empty<Warning>(), null);
                 }
-                case NoMatchOption.BlankCells:
+                case NoMatchOption.MakeEmpty:
                 // Any option value that is not otherwise listed is treated as BlankCells.
                 default:
                 {
@@ -360,7 +360,7 @@ internal static class MatchFunctions
                         null
                     );
                 }
-                case NoMatchOption.Other:
+                case NoMatchOption.UseDefault:
                 {
                     var (df, msg) = ExpressionCompiler.ParseFormula
                     (
@@ -410,7 +410,7 @@ internal static class MatchFunctions
 
         switch (a.NoMatchOption)
         {
-            case NoMatchOption.RetainOriginal:
+            case NoMatchOption.KeepOriginal:
             {
                 var c = field.Column;
 
@@ -418,7 +418,7 @@ internal static class MatchFunctions
 
                 break;
             }
-            case NoMatchOption.BlankCells:
+            case NoMatchOption.MakeEmpty:
             // As above, an unrecognised option falls back to blank cells.
             default:
             {
@@ -426,7 +426,7 @@ internal static class MatchFunctions
 
                 break;
             }
-            case NoMatchOption.Other:
+            case NoMatchOption.UseDefault:
             {
                 var (f,msg) = ExpressionCompiler.ParseFormula
                 (
@@ -452,7 +452,7 @@ internal static class MatchFunctions
 
         ColumnBase col;
 
-        if (a.MatchMode == MatchMode.FuzzyWith)
+        if (a.MatchMode == MatchMode.Fuzzy)
         {
             col = BuildMatchColumn(a, fo, snippets, field);
         }

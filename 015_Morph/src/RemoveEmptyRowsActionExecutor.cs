@@ -76,7 +76,7 @@ internal static class RemoveEmptyRowsActionExecutor
         switch (action.Mode)
         {
             case RemoveEmptyRowsMode.Empty: hasValue = c => !c.IsEmpty; break;
-            case RemoveEmptyRowsMode.Blank:
+            case RemoveEmptyRowsMode.EmptyOrWhitespace:
                 // Text holding only whitespace counts as having no value.
                 hasValue = c => !c.IsEmpty && !(c is Cell.Text text && string.IsNullOrWhiteSpace(text.Item)); break;
             default: hasValue = Helper.systemfail<Func<Cell, bool>>("RemoveEmptyRowsModes:"); break;

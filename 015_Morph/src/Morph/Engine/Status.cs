@@ -27,19 +27,19 @@ namespace Morph.Engine
             // The mode picks where the text comes from; any other mode fails through systemfail
             // instead of showing an empty status.
             switch (act.Mode) {
-                case Morph.CSContracts.StatusMode.Simple:
+                case Morph.CSContracts.StatusMode.Text:
                     text = act.Text;
                     break;
-                case Morph.CSContracts.StatusMode.Format:
+                case Morph.CSContracts.StatusMode.Expression:
                     // Warnings from parsing the expression are kept and returned with the result
                     // rather than stopping the action.
                     var globalsWarnings = Formula.parseGlobalWithWarnings(act, cx.Model, act.Expression);
                     var warning = globalsWarnings.Item2;
                     var expr = globalsWarnings.Item1;
                     warnings.AddRange(warning);
-                    text = expr.Execute.Invoke(null).Content;
+                    text = expr.Execute.Invoke().Content;
                     break;
-                case Morph.CSContracts.StatusMode.Field:
+                case Morph.CSContracts.StatusMode.CellValue:
                     var sourceField = act.InvolvedField(DatasetModule.TrySelectField(act.ColumnName, columns));
                     // The row number is evaluated against the first input; a null result means it
                     // was left blank and raises an error below.
