@@ -276,6 +276,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::MatchFunctions.ExecuteMatch(Context, matchAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.CalendarAction calendarAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.Calendar.BuildFields(calendarAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 

@@ -23,27 +23,27 @@ namespace Morph.Engine
             Cell cell;
             switch(column)
             {
-                case CalendarColumn.Serial_Date:
+                case CalendarColumn.DateAsNumber:
                     cell = Cell.NewNumber(serialDate);
                     break;
-                case CalendarColumn.Text_Date:
+                case CalendarColumn.FormattedDate:
                     cell = FunctionsDateTime.funFormat(Cell.NewNumber(serialDate), Cell.NewText(dateFormat));
                     break;
                 case CalendarColumn.Year:
                     cell = Cell.NewNumber(Convert.ToDecimal(date.Year));
                     break;
-                case CalendarColumn.Month:
+                case CalendarColumn.MonthNumber:
                     cell = Cell.NewNumber(Convert.ToDecimal(date.Month));
                     break;
-                case CalendarColumn.Month_Name:
+                case CalendarColumn.MonthName:
                     // Month and day names use the current thread culture, so the same range can
                     // produce different text on different machines.
                     cell = Cell.NewText(date.ToString("MMMM"));
                     break;
-                case CalendarColumn.Date:
+                case CalendarColumn.Day:
                     cell = Cell.NewNumber(Convert.ToDecimal(date.Day));
                     break;
-                case CalendarColumn.DayOfWeek:
+                case CalendarColumn.DayOfWeekNumber:
                     dayOfWeek = date.DayOfWeek;
                     dayNumber = Convert.ToDecimal((int)dayOfWeek);
                     // DayOfWeek counts Sunday as 0, so this gives Sunday = 1 through Saturday = 7.
@@ -54,7 +54,7 @@ namespace Morph.Engine
                     // Enum names are culture-independent English, unlike the month name above.
                     cell = Cell.NewText(dayOfWeek.ToString());
                     break;
-                case CalendarColumn.Weekend:
+                case CalendarColumn.WeekendFlag:
                     cell = Cell.NewBoolean((date.DayOfWeek == DayOfWeek.Saturday) || (date.DayOfWeek == DayOfWeek.Sunday));
                     break;
                 default:
