@@ -44,7 +44,7 @@ namespace Morph.Engine
                     }
                 // This column-name case must stay above the general ReplaceNodeValue case, because
                 // the first matching case wins and the general one would catch it.
-                case ModifyJsonCommandReplaceNodeValue c2 when c2.Value.Type == TypifiedTextType.ColumnName:
+                case ModifyJsonCommandReplaceNodeValue c2 when c2.Value.Type == TypifiedTextType.Column:
                     {
                         var sourceColumnName = c2.Value.Value;
                         var failOnNotExists = (c2.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
@@ -86,7 +86,7 @@ namespace Morph.Engine
             {
                 // Must come before the general AddNode case, since both match
                 // ModifyJsonCommandAddNode.
-                case ModifyJsonCommandAddNode c1 when c1.NodeValue.Type == TypifiedTextType.ColumnName:
+                case ModifyJsonCommandAddNode c1 when c1.NodeValue.Type == TypifiedTextType.Column:
                     {
                         var newNodeName = c1.NodeName.GetTextValue(paramters, firstInput);
                         var sourceColumnName = c1.NodeValue.Value;
@@ -102,7 +102,7 @@ namespace Morph.Engine
                         return driver.AddNodeWithValue(c1.JsonPath, newNodeName, newValueCell, c1.InsertDates, failOnNotExists,
                             context.CancellationToken);
                     }
-                case ModifyJsonCommandRenameNode c1 when c1.NewName.Type == TypifiedTextType.ColumnName:
+                case ModifyJsonCommandRenameNode c1 when c1.NewName.Type == TypifiedTextType.Column:
                     {
                         var sourceColumnName = c1.NewName.Value;
                         var failOnNotExists = (c1.NodeNotFoundOption == ModifyJsonNodeNotFoundOption.Fail);
