@@ -27,7 +27,7 @@ namespace Morph.Engine
                     cell = Cell.NewNumber(serialDate);
                     break;
                 case CalendarColumn.FormattedDate:
-                    cell = FunctionsDateTime.funFormat(Cell.NewNumber(serialDate), Cell.NewText(dateFormat));
+                    cell = Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.funFormat(Cell.NewNumber(serialDate), Cell.NewText(dateFormat));
                     break;
                 case CalendarColumn.Year:
                     cell = Cell.NewNumber(Convert.ToDecimal(date.Year));
