@@ -22,7 +22,7 @@ namespace Morph.Engine {
         /// </summary>
         [Serializable]
         [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [DebuggerDisplay("{__DebugDisplay(),nq}")]
         public abstract class ConditionResult : IEquatable<ConditionResult>, IStructuralEquatable, IComparable<ConditionResult>, IComparable, IStructuralComparable
         {
@@ -308,7 +308,7 @@ namespace Morph.Engine {
         /// Why a condition held. It has four data-less cases, each a single shared instance with a
         /// fixed tag from 0 to 3. Equality, ordering and hashing use only the tag.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public sealed class PositiveResultReason : IEquatable<PositiveResultReason>, IStructuralEquatable, IComparable<PositiveResultReason>, IComparable, IStructuralComparable
@@ -502,7 +502,7 @@ namespace Morph.Engine {
         /// The two data-less cases are shared instances, while the flagged cases are built on each
         /// call.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public class TableConditionMode : IEquatable<TableConditionMode>, IStructuralEquatable, IComparable<TableConditionMode>, IComparable, IStructuralComparable
@@ -851,7 +851,7 @@ namespace Morph.Engine {
         /// Selects which of the action's inputs the condition reads: First (tag 0) or Second (tag
         /// 1). Both cases are shared instances compared by tag.
         /// </summary>
-        [CompilationMapping(SourceConstructFlags.UnionType)]
+        [CompilationMapping(SourceConstructFlags.SumType)]
         [Serializable]
         [DebuggerDisplay("{__DebugDisplay(),nq}"), StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
         public sealed class TableCondutionInput : IEquatable<TableCondutionInput>, IStructuralEquatable, IComparable<TableCondutionInput>, IComparable, IStructuralComparable
@@ -1099,7 +1099,7 @@ namespace Morph.Engine {
                     // Each step mixes in the previous value by shifting, so reordering these lines
                     // changes every hash value.
                     num = -1640531527 + (this.input.GetHashCode(comp) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (this.context.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<EvaluationContext>(comp, this.context) + ((num << 6) + (num >> 2)));
                     num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<ActionBase>(comp, this.action) + ((num << 6) + (num >> 2)));
                     // A null condition contributes 0. The string hash is taken directly, not
                     // through comp.
@@ -1131,7 +1131,7 @@ namespace Morph.Engine {
                         if (this.mode.Equals((object)other.mode, comp)) {
                             if (string.Equals(this.condition, other.condition)) {
                                 if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<ActionBase>(comp, this.action, other.action)) {
-                                    if (this.context.Equals((object)other.context, comp)) {
+                                    if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, this.context, other.context)) {
                                         return this.input.Equals((object)other.input, comp);
                                     }
                                     return false;
