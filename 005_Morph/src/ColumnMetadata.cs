@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.FSContracts;
+using Morph.DataDrivers.PowerBi;
 
 /// <summary>
 /// Holds the field, name, column type and format of one imported column; the name and format may be

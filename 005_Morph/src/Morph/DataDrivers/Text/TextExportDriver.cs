@@ -8,6 +8,7 @@ namespace Morph.DataDrivers.Text
     using System.Threading;
     using Morph.CSContracts;
     using Morph.CSContracts.Entities;
+    using Morph.CSContracts.Actions;
     using Morph.FSContracts;
     using Util = Morph.CSContracts.Util;
 

@@ -9,6 +9,7 @@ namespace Morph.DataDrivers.Text
     using System.Threading.Tasks;
     using Morph.CSContracts;
     using Morph.CSContracts.Entities;
+    using Morph.CSContracts.Actions;
     using Morph.FSContracts;
     using Util = Morph.CSContracts.Util;
 

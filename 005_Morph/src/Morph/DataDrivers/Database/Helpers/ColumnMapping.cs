@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
