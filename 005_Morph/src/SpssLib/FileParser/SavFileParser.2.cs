@@ -212,14 +212,5 @@ namespace SpssLib.FileParser
                 }
             }
         }
-
-        private static char[] EnsureCharCapacity(char[] chars, int required)
-        {
-            // Grows to at least double the size so repeated appends stay cheap. Callers must use
-            // the returned array, since it may be a new one.
-            if (chars.Length < required)
-                Array.Resize(ref chars, Math.Max(required, chars.Length * 2));
-            return chars;
-        }
     }
 }
