@@ -2,11 +2,10 @@ namespace Morph.DataDrivers.PowerBi
 {
 	using Morph.CSContracts;
 	using Morph.CSContracts.Util;
-	using Morph.DataServices;
 	using Morph.FSContracts;
 
 	/// <summary>
-	/// Accepts empty cells and cells that ContractsUtil.IsCellOADate accepts; anything else fails.
+	/// Accepts empty cells and numbers that are dates (OA dates).
 	/// </summary>
 	public sealed class DateColumnValidator : ColumnValidator
 	{
@@ -20,7 +19,7 @@ namespace Morph.DataDrivers.PowerBi
 			{
 				return true;
 			}
-			if (ContractsUtil.IsCellOADate(cell))
+			if (cell is Cell.Number number && ContractsUtil.IsOADate(number.Item))
 			{
 				return true;
 			}
