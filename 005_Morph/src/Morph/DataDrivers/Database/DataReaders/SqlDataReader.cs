@@ -13,7 +13,7 @@ using System.Threading;
 
 namespace Morph.DataDrivers.Database.DataReaders
 {
-	public class SqlDataReader : DataReaderBase
+	public partial class SqlDataReader : DataReaderBase
 	{
 		public SqlDataReader(DbDataConnectorBase connector, SqlDialectBase dialect) : base(connector, dialect) { }
 
