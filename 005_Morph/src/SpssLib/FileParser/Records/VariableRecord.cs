@@ -33,6 +33,17 @@ namespace SpssLib.FileParser.Records
             return (width + VeryLongStringSegmentWidth - 1) / VeryLongStringSegmentWidth;
         }
 
+        /// <summary>
+        /// The bytes a string of the given width takes in a case: its 8-byte slots, a very long
+        /// string taking 256 bytes for every segment but the last.
+        /// </summary>
+        public static int RoundUpLongStringWidth(int width)
+        {
+            var segments = width > 255 ? GetSegmentCount(width) : 1;
+            var lastWidth = width - (segments - 1) * VeryLongStringSegmentWidth;
+            return (segments - 1) * 256 + (lastWidth + 7) / 8 * 8;
+        }
+
         public static int GetLongStringEntries(int width) => GetSegmentCount(width);
 
         public static int getNumberOfSegments(int width) => GetSegmentCount(width);
