@@ -1,7 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Database;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
