@@ -1,5 +1,5 @@
-// Stand-in for the SpssLib package (not served by NuGet): the members the SPSS import driver calls, reading
-// SPSS .sav system files for real. See SpssReader.cs.
+// Stand-in for the part of the SpssLib package that the first commit doesn't carry: the variable the SPSS import
+// driver and the project's SpssLib.SpssDataset.Record use. See SpssReader.cs.
 using System;
 using System.Collections.Generic;
 
@@ -13,6 +13,9 @@ namespace SpssLib.SpssDataset
 
         /// <summary>Print format types that hold a date or a time (DATE, TIME, DATETIME, ADATE, JDATE, DTIME, WKDAY, MONTH, MOYR, QYR, WKYR, EDATE, SDATE).</summary>
         private static readonly HashSet<int> DateFormatTypes = new HashSet<int> { 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 38, 39 };
+
+        /// <summary>The position of the variable's value in a <see cref="Record"/>.</summary>
+        public int Index { get; set; }
 
         public string Name { get; set; }
 
@@ -44,6 +47,12 @@ namespace SpssLib.SpssDataset
             var seconds = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             // Time-only formats (TIME, DTIME) hold a duration; it is given on the SPSS epoch day, as the file has it.
             return SpssEpoch.AddSeconds(seconds);
+        }
+
+        /// <summary>A value of this variable as typed: a date for a date variable, else the value as read.</summary>
+        public object GetValue(object value)
+        {
+            return IsDate() && value != null ? AsDate(value) : value;
         }
 
         public override string ToString() => Name;

@@ -11,7 +11,7 @@ namespace SpssLib.FileParser
 {
     /// <summary>
     /// The dictionary and case reading of the parser, after the public system file layout: a 176-byte
-    /// header, the dictionary records (2 variable, 3/4 value labels, 6 documents, 7 extensions) up to
+    /// header, the dictionary records (2 variable, 3 value labels followed by 4 their variables, 6 documents, 7 extensions) up to
     /// the termination record 999, then the cases, uncompressed (8 bytes per slot) or bytecode
     /// compressed. Zlib-compressed files are refused.
     /// </summary>
@@ -94,6 +94,7 @@ namespace SpssLib.FileParser
 
             var rawNames = new List<byte[]>();
             var rawLabels = new List<byte[]>();
+            var valueLabelSets = new List<(List<(byte[] Value, byte[] Label)> Labels, int[] Slots)>();
             byte[] longNames = null, veryLongStrings = null;
             Encoding namedEncoding = null;
             int codePage = 0;
@@ -132,18 +133,25 @@ namespace SpssLib.FileParser
                     case (int)RecordType.ValueLabelRecord:
                     {
                         var count = reader.ReadInt32();
+                        var labels = new List<(byte[] Value, byte[] Label)>(count);
                         for (var i = 0; i < count; i++)
                         {
-                            ReadBytes(8);
+                            var value = ReadBytes(8);
                             var labelLength = ReadBytes(1)[0];
                             // The length byte and the label fill a multiple of 8 bytes.
-                            ReadBytes((labelLength + 8) / 8 * 8 - 1);
+                            var label = ReadBytes((labelLength + 8) / 8 * 8 - 1);
+                            labels.Add((value, label.AsSpan(0, labelLength).ToArray()));
                         }
+                        // The variables the labels apply to follow in a type 4 record.
+                        if (reader.ReadInt32() != (int)RecordType.ValueLabelVariablesRecord)
+                            throw new SpssFileFormatException("Value labels are not followed by their variables", index);
+                        var variableCount = reader.ReadInt32();
+                        var slots = new int[variableCount];
+                        for (var i = 0; i < variableCount; i++)
+                            slots[i] = reader.ReadInt32() - 1;
+                        valueLabelSets.Add((labels, slots));
                         break;
                     }
-                    case (int)RecordType.ValueLabelVariablesRecord:
-                        ReadBytes(reader.ReadInt32() * 4);
-                        break;
                     case (int)RecordType.DocumentRecord:
                         ReadBytes(reader.ReadInt32() * 80);
                         break;
@@ -186,6 +194,24 @@ namespace SpssLib.FileParser
                 variable.Name = textEncoding.GetString(rawNames[i]).TrimEnd(' ', '\0');
                 if (rawLabels[i] != null)
                     variable.Label = textEncoding.GetString(rawLabels[i]);
+            }
+
+            // Value labels by value: a number for a numeric variable, the text without its padding for a string one.
+            foreach (var (labels, slots) in valueLabelSets)
+            {
+                foreach (var slot in slots)
+                {
+                    if (slot < 0 || slot >= meta.VariableRecords.Count || meta.VariableRecords[slot].Type < 0)
+                        throw new SpssFileFormatException("Value labels name variable #" + (slot + 1) + ", which is not a variable");
+                    var variable = meta.VariableRecords[slot];
+                    foreach (var (value, label) in labels)
+                    {
+                        object key = variable.Type == 0
+                            ? (meta.IsLittleEndian ? BinaryPrimitives.ReadDoubleLittleEndian(value) : BinaryPrimitives.ReadDoubleBigEndian(value))
+                            : textEncoding.GetString(value).TrimEnd(' ', '\0');
+                        variable.ValueLabels[key] = textEncoding.GetString(label);
+                    }
+                }
             }
 
             // Very long strings: NAME=width pairs, each ended by a NUL and a tab.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using SpssLib.SpssDataset;
 
 namespace SpssLib.FileParser.Records
@@ -24,6 +25,9 @@ namespace SpssLib.FileParser.Records
         public OutputFormat PrintFormat { get; set; }
 
         public OutputFormat WriteFormat { get; set; }
+
+        /// <summary>Value labels by value: a double for a numeric variable, the text without its trailing spaces for a string one.</summary>
+        public IDictionary<object, string> ValueLabels { get; } = new Dictionary<object, string>();
 
         /// <summary>
         /// The number of string variables a very long string of the given width is stored in.
