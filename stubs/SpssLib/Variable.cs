@@ -11,8 +11,11 @@ namespace SpssLib.SpssDataset
         /// <summary>Seconds from this moment give SPSS date and time values.</summary>
         private static readonly DateTime SpssEpoch = new DateTime(1582, 10, 14, 0, 0, 0, DateTimeKind.Unspecified);
 
-        /// <summary>Print format types that hold a date or a time (DATE, TIME, DATETIME, ADATE, JDATE, DTIME, WKDAY, MONTH, MOYR, QYR, WKYR, EDATE, SDATE).</summary>
-        private static readonly HashSet<int> DateFormatTypes = new HashSet<int> { 20, 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 38, 39 };
+        /// <summary>
+        /// Print format types whose values are seconds since the SPSS epoch (DATE, TIME, DATETIME, ADATE, JDATE, DTIME,
+        /// MOYR, QYR, WKYR, EDATE, SDATE). WKDAY and MONTH hold a day or month number (1-7, 1-12) and stay numbers.
+        /// </summary>
+        private static readonly HashSet<int> DateFormatTypes = new HashSet<int> { 20, 21, 22, 23, 24, 25, 28, 29, 30, 38, 39 };
 
         /// <summary>The position of the variable's value in a <see cref="Record"/>.</summary>
         public int Index { get; set; }
