@@ -3,7 +3,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.FSContracts;
 using Morph.DataServices;
-using Morph.CSContracts.Collections;
 
 namespace Morph.DataDrivers.ODBC
 {

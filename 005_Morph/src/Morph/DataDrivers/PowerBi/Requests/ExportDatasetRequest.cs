@@ -1,5 +1,4 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Database.DatabaseDescriptor;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.PowerBi.Model;
 using Morph.FSContracts;
