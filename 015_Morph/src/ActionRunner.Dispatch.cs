@@ -240,6 +240,14 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::SharedMemoryColumns.RunSharedMemoryActionAsync(Context, sharedMemoryAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RunProgramAction runProgramAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ExternalProgram.execute(Context, runProgramAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateProgramAction iterateProgramAction)
+        {
+            return Finish(global::Morph.Engine.ExternalProgram.executeIteratedProgram(Context, iterateProgramAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.SlidingAggregationAction slidingAggregationAction)
         {
             return Finish(global::SlidingAggregator.ExecuteSlidingAggregation(Context, slidingAggregationAction));
@@ -337,7 +345,6 @@ internal static partial class ActionRunner
 //   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
-//   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
@@ -355,7 +362,6 @@ internal static partial class ActionRunner
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RemoveEmptyRowsAction -> Finish(FieldsResult(RemoveEmptyRowsActionExecutor.RemoveEmptyRows(Context, action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
-//   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))

@@ -14,7 +14,7 @@ namespace Morph.Engine
     /// run's cancellation token, the licensed features and the name of the context the run stands in.
     /// </summary>
     [Serializable]
-    public sealed class EvaluationContext
+    public sealed partial class EvaluationContext
     {
         internal Model ModelValue;
         internal RunSessionConfig ConfigValue;

@@ -284,7 +284,7 @@ namespace Morph.Engine {
             ParameterCollection parameters = model.parameters;
             var transformationErrors = new List<string>();
 
-            var finalProgramPath = GetTypifiedPathValue(
+            var finalProgramPath = MorphUtil.GetTypifiedPathValue(
                 tran.ProgramPath,
                 model.dataSources,
                 parameters,
@@ -406,7 +406,7 @@ namespace Morph.Engine {
 
             var transformationErrors = new List<string>();
 
-            var finalProgramPath = GetTypifiedPathValue(
+            var finalProgramPath = MorphUtil.GetTypifiedPathValue(
                 tran.ProgramPath,
                 model.dataSources,
                 model.parameters,

@@ -35,11 +35,11 @@ namespace Morph.Engine
             FSharpDisplayType = FunctionsDateTime.DisplayType.English;
             break;
 
-          case DateTimePartDisplayType.LocalName:
+          case DateTimePartDisplayType.Local:
             FSharpDisplayType = FunctionsDateTime.DisplayType.Local;
             break;
 
-          case DateTimePartDisplayType.Numeric:
+          case DateTimePartDisplayType.Number:
             FSharpDisplayType = FunctionsDateTime.DisplayType.InNumber;
             break;
 

@@ -21,6 +21,16 @@ namespace Morph.FSContracts
 
         public Cell this[int index] => GetItem(index);
 
+        /// <summary>The cells of the rows in row order, read lazily (Seq of the column).</summary>
+        public IEnumerable<Cell> toSeq()
+        {
+            int length = Length;
+            for (int i = 0; i < length; i++)
+            {
+                yield return GetItem(i);
+            }
+        }
+
         /// <summary>True when a row of the column may hold Nothing.</summary>
         public abstract bool HasNothing { get; }
 

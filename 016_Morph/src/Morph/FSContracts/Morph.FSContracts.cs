@@ -29,7 +29,7 @@ namespace Morph.FSContracts
 
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class CompressedBitProtoArray
+    public partial class CompressedBitProtoArray
     {
         /// <summary>
         /// Repacks every stored value at the new width. It reads with the old width and mask, so

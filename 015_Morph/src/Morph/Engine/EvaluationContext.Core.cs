@@ -1,0 +1,19 @@
+namespace Morph.Engine
+{
+    /// <summary>
+    /// The names under which runners of the engine read the model of the context.
+    /// </summary>
+    public sealed partial class EvaluationContext
+    {
+        /// <summary>Gets the model of the action (Model, under the name ExternalProgram reads).</summary>
+        public Model currentLocation => ModelValue;
+
+        /// <summary>
+        /// Reports the progress of the model: sets its step count to the given value (SetStepCount).
+        /// </summary>
+        public void raiseProgress(int progress)
+        {
+            SetStepCount(progress);
+        }
+    }
+}
