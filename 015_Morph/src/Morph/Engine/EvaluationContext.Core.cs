@@ -9,6 +9,12 @@ namespace Morph.Engine
         public Model currentLocation => ModelValue;
 
         /// <summary>
+        /// Gets the model whose project and parameters resolve the paths of the action (ds.dsProvider,
+        /// ds.dsInterpreter, as ExcelCommand reads them).
+        /// </summary>
+        public Model ds => ModelValue;
+
+        /// <summary>
         /// Reports the progress of the model: sets its step count to the given value (SetStepCount).
         /// </summary>
         public void raiseProgress(int progress)
