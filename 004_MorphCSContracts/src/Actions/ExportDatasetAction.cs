@@ -48,7 +48,7 @@ namespace Morph.CSContracts.Actions
 
         TypifiedText serverFilePath = new TypifiedText(TypifiedTextType.Text);
 
-        FileExistsOption serverFileExistsOption = FileExistsOption.HaltProjectExecution;
+        FileExistsOption serverFileExistsOption = Morph.CSContracts.FileExistsOption.HaltProjectExecution;
 
         /// <summary>
         /// encryptedColumnNames only counts when encryptColumns is true and encryptAllColumns is
@@ -263,7 +263,7 @@ namespace Morph.CSContracts.Actions
                         DataConnectorDefinition.Read(data.Element("ServerConnection"));
                     }
                     ServerFilePath.Read(data.Element("ServerFilePath"));
-                    ServerFileExistsOption = XmlUtil.GetXAttributeEnumValue(data, "ServerFileExistsOption", FileExistsOption.HaltProjectExecution);
+                    ServerFileExistsOption = XmlUtil.GetXAttributeEnumValue(data, "ServerFileExistsOption", Morph.CSContracts.FileExistsOption.HaltProjectExecution);
                     break;
             }
 

@@ -1,4 +1,5 @@
 using Morph.CSContracts.Attributes;
+using Morph.DataDrivers.PowerBi;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;

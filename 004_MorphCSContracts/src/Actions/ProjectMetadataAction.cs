@@ -240,10 +240,10 @@ namespace Morph.CSContracts.Actions
 			return HelperUtil.Choose((int)MetadataType - 1, 
 				Strings.ConnectorsLower,
 				Strings.ParametersLower, 
-				Strings.ActionsLower, 
 				Strings.ModulesLower, 
 				Strings.GroupsLower, 
 				Strings.TablesLower, 
+				Strings.ActionsLower, 
 				Strings.ToDoListLower
 				);
 		}
