@@ -32,7 +32,7 @@ internal static class DocumentationActions
 
         // Documentation is written from the executed module sequence and its result tables, not
         // only from the project definition.
-        FSharpList<Tuple<Module, Table[]>> sequence = ModelServices.RunSequenceOfModules(project);
+        FSharpList<Tuple<Module, Morph.CSContracts.Table[]>> sequence = ModelServices.RunSequenceOfModules(project);
 
         if (action.UseDefaultOutputFileName)
         {

@@ -1,6 +1,8 @@
 using System;
 using System.Xml.Linq;
+using System.Linq;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Error = Morph.CSContracts.Errors.Error;
@@ -11,7 +13,8 @@ namespace Morph.CSContracts.Parameters
     /// A named project or module parameter. Value holds the text the user entered (for a calculated parameter, its
     /// expression). The engine evaluates the parameter and stores the outcome in Result (or Error); ResultOverride,
     /// when set, wins over the evaluation. A parameter is saved as one element named after its class, with the
-    /// attributes Name, Value, Label, Note and ResultType (the kind of the last result).
+    /// attributes Name, Value, Label, Note and ResultType (the kind of the last result), and a ValidationRules child
+    /// when the parameter has validation rules.
     /// </summary>
     public abstract class ParameterBase : IXmlPersistable
     {
@@ -19,6 +22,7 @@ namespace Morph.CSContracts.Parameters
         private string value = string.Empty;
         private string label = string.Empty;
         private string note = string.Empty;
+        private RuleCollection validationRules = new RuleCollection();
 
         protected ParameterBase()
         {
@@ -62,6 +66,16 @@ namespace Morph.CSContracts.Parameters
         {
             get { return note; }
             set { note = value ?? string.Empty; }
+        }
+
+        /// <summary>
+        /// The rules the evaluated value is checked against: each rule's If is a condition on this parameter and its
+        /// Then gives the message shown when the condition holds.
+        /// </summary>
+        public RuleCollection ValidationRules
+        {
+            get { return validationRules; }
+            set { validationRules = value ?? new RuleCollection(); }
         }
 
         /// <summary>
@@ -194,6 +208,12 @@ namespace Morph.CSContracts.Parameters
             Value = (string)data.Attribute("Value") ?? string.Empty;
             Label = (string)data.Attribute("Label") ?? string.Empty;
             Note = (string)data.Attribute("Note") ?? string.Empty;
+            ValidationRules = new RuleCollection();
+            XElement rules = data.Element("ValidationRules");
+            if (rules != null)
+            {
+                ValidationRules.Read(rules);
+            }
         }
 
         public virtual XElement Save(string name)
@@ -201,12 +221,17 @@ namespace Morph.CSContracts.Parameters
             Cell cell = EvaluatedCell;
             string resultType = cell == null ? string.Empty : cell.GetType().Name;
 
-            return new XElement(name,
+            XElement element = new XElement(name,
                 new XAttribute("Name", Name),
                 new XAttribute("Value", Value),
                 new XAttribute("Label", Label),
                 new XAttribute("Note", Note),
                 new XAttribute("ResultType", resultType));
+            if (ValidationRules.Count > 0)
+            {
+                element.Add(ValidationRules.Save("ValidationRules"));
+            }
+            return element;
         }
 
         #endregion
@@ -214,7 +239,7 @@ namespace Morph.CSContracts.Parameters
         #region Equality and copies
 
         /// <summary>
-        /// Compares kind, name, value, label and note; with compareResults also the evaluated results.
+        /// Compares kind, name, value, label, note and validation rules; with compareResults also the evaluated results.
         /// </summary>
         public virtual bool Equals(ParameterBase other, bool compareResults)
         {
@@ -223,7 +248,8 @@ namespace Morph.CSContracts.Parameters
                 return false;
             }
 
-            if (Name != other.Name || Value != other.Value || Label != other.Label || Note != other.Note)
+            if (Name != other.Name || Value != other.Value || Label != other.Label || Note != other.Note
+                || !ValidationRules.SequenceEqual(other.ValidationRules, new RuleComparer()))
             {
                 return false;
             }
@@ -239,7 +265,7 @@ namespace Morph.CSContracts.Parameters
         public abstract ParameterBase Clone();
 
         /// <summary>
-        /// A new parameter of type T with the name, value, label, note and evaluation state of this one; derived
+        /// A new parameter of type T with the name, value, label, note, validation rules and evaluation state of this one; derived
         /// classes copy their own settings after it.
         /// </summary>
         protected T Clone<T>() where T : ParameterBase, new()
@@ -249,6 +275,7 @@ namespace Morph.CSContracts.Parameters
             p.Value = Value;
             p.Label = Label;
             p.Note = Note;
+            p.ValidationRules = ValidationRules.Clone();
             p.Result = Result;
             p.ResultOverride = ResultOverride;
             p.Error = Error;

@@ -7,28 +7,13 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
-        /// The .NET pattern of each column format, derived from the format's name (the separators of the date
-        /// formats are the plain reading of those names). NoFormat has none: the number is written as it is.
+        /// The .NET pattern of each column format (Formatter.GetNumberFormatString). NoFormat has none: the number is
+        /// written as it is.
         /// </summary>
         private static string NumberFormatPattern(ColumnFormat format)
         {
-            switch (format)
-            {
-                case ColumnFormat.Number: return "0";
-                case ColumnFormat.NumberWithThousandSeparator: return "#,##0";
-                case ColumnFormat.NumberWithDecimalPoint: return "0.00";
-                case ColumnFormat.NumberWithThousandSeparatorAndDecimalPoint: return "#,##0.00";
-                case ColumnFormat.Percentage: return "0%";
-                case ColumnFormat.PercentageWithDecimalPoint: return "0.00%";
-                case ColumnFormat.DateMDYY: return "M/d/yy";
-                case ColumnFormat.DateYYYYMMDD: return "yyyy/MM/dd";
-                case ColumnFormat.DateYYYYMMDD_DashSeparated: return "yyyy-MM-dd";
-                case ColumnFormat.DateDDMMMYYYY: return "dd-MMM-yyyy";
-                case ColumnFormat.DateDDMMMYYYYHHMMSS: return "dd-MMM-yyyy HH:mm:ss";
-                case ColumnFormat.DateDDMMMYYYYHMMSSAMPM: return "dd-MMM-yyyy h:mm:ss tt";
-                case ColumnFormat.DateDDMMYYYY: return "dd/MM/yyyy";
-                default: return null;
-            }
+            string pattern = Formatter.GetNumberFormatString(format);
+            return pattern.Length == 0 ? null : pattern;
         }
 
         /// <summary>

@@ -648,12 +648,12 @@ namespace Morph.Engine
     /// Runs a rule's Then part once its condition held. It returns (message, hint, warnings), with
     /// the Then warnings placed ahead of the condition warnings.
     /// </summary>
-    internal static Tuple<FSharpOption<string>, FSharpOption<string>, string[]> ApplyThenExpression(int idx, string parameterName, Model mspm, Morph.CSContracts.Rule rule, string[] conditionWarnings)
+    internal static Tuple<FSharpOption<string>, FSharpOption<string>, string[]> ApplyThenExpression(int idx, string parameterName, Model mspm, Morph.CSContracts.Actions.Rule rule, string[] conditionWarnings)
     {
       Tuple<Morph.FSContracts.Cell, string[]> tuple;
       switch (rule.Then.Type)
       {
-        case Morph.CSContracts.TypifiedExpressionType.Formula:
+        case Morph.CSContracts.TypifiedExpressionType.Expression:
           // A failing Then formula becomes an Error cell, so it is reported as a rule error
           // instead of being thrown.
           try
@@ -667,7 +667,7 @@ namespace Morph.Engine
           }
 
           break;
-        case Morph.CSContracts.TypifiedExpressionType.Constant_:
+        case Morph.CSContracts.TypifiedExpressionType.Constant:
           tuple = new Tuple<Morph.FSContracts.Cell, string[]>(Morph.FSContracts.Cell.New(rule.Then.Value), Array.Empty<string>());
           break;
 
@@ -697,7 +697,7 @@ namespace Morph.Engine
     /// Evaluates a rule's If part. False means no message. True passes on to the Then part.
     /// Anything else, or any exception, becomes a message.
     /// </summary>
-    internal static Tuple<FSharpOption<string>, FSharpOption<string>, string[]> EvaluateRuleCondition(int idx, string parameterName, Model mspm, Morph.CSContracts.Rule rule)
+    internal static Tuple<FSharpOption<string>, FSharpOption<string>, string[]> EvaluateRuleCondition(int idx, string parameterName, Model mspm, Morph.CSContracts.Actions.Rule rule)
     {
       try
       {
@@ -742,7 +742,7 @@ namespace Morph.Engine
     /// </summary>
     internal static Tuple<FSharpOption<string>, FSharpOption<string>, string[]> EvaluateValidationRules(Model mspm, Morph.CSContracts.Parameters.ParameterBase param)
     {
-      Morph.CSContracts.Rule[] rules = SeqModule.ToArray<Morph.CSContracts.Rule>(param.ValidationRules);
+      Morph.CSContracts.Actions.Rule[] rules = SeqModule.ToArray<Morph.CSContracts.Actions.Rule>(param.ValidationRules);
       Tuple<FSharpOption<string>, FSharpOption<string>, string[]>[] outcomes = new Tuple<FSharpOption<string>, FSharpOption<string>, string[]>[rules.Length];
       for (int i = 0; i < rules.Length; i = i + 1)
       {
