@@ -204,6 +204,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnRenamer.ModifyColumnNames(modifyColumnNamesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.MetadataAction metadataAction)
+        {
+            return Finish(FieldsResult(global::MetadataFieldBuilder.BuildMetadataFields(Context, metadataAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.ParameterTableAction parameterTableAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.ParameterTable.CreateFields(Context, parameterTableAction)));
@@ -349,7 +353,6 @@ internal static partial class ActionRunner
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
-//   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)

@@ -3,14 +3,16 @@ using System.IO;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Parameters;
 using Morph.Engine;
 using Morph.FSContracts;
 using Xunit;
 
 namespace Morph.Tests.Engine;
 
-// The external-program runner as the dispatch calls it, and the bit-array builder the column runners start
-// with a capacity and a largest value.
+// The external-program runner as the dispatch calls it, the bit-array builder the column runners start
+// with a capacity and a largest value, the metadata runner's number format column, and a parameter's
+// validation rules in the project file.
 public class CoreMembersTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-program").FullName;
@@ -73,5 +75,49 @@ public class CoreMembersTests : IDisposable
         {
             Assert.Equal(values[i], vector.GetValueFromRow(i));
         }
+    }
+
+    [Fact]
+    public void Metadata_lists_each_column_with_the_format_string_of_its_number_format()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var action = new MetadataAction { ColumnNames = true, NumberFormat = true };
+        table.Actions.Add(action);
+        var amount = new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(1234.5m) }),
+            new MetaColumn("Amount", ColumnFormat.NumberWithThousandSeparatorAndDecimalPoint));
+        var region = new Field("Region", new UncompressedColumn(new[] { Cell.NewText("North") }));
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { amount, region }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        Field[] fields = MetadataFieldBuilder.BuildMetadataFields(context, action);
+
+        Assert.Equal(new[] { "ColumnName", "Format" }, Array.ConvertAll(fields, f => f.Name));
+        Assert.Equal(2, fields[1].Length);
+        Assert.Equal(Cell.NewText("Amount"), fields[0][0]);
+        Assert.Equal(Cell.NewText("#,##0.00"), fields[1][0]);
+        Assert.Equal(Cell.NewText(""), fields[1][1]);
+    }
+
+    [Fact]
+    public void Parameter_validation_rules_are_saved_read_back_and_copied_apart()
+    {
+        var parameter = new TextParameter("Region", "North");
+        parameter.ValidationRules.Add(new Rule
+        {
+            If = "[Region] = \"\"",
+            Then = new Morph.CSContracts.TypifiedExpression("A region is required", TypifiedExpressionType.Constant),
+        });
+
+        var read = ParameterBase.Create("TextParameter");
+        read.Read(parameter.Save("TextParameter"));
+        ParameterBase copy = read.Clone();
+        copy.ValidationRules[0].Then.Value = "changed";
+
+        Rule rule = Assert.Single(read.ValidationRules);
+        Assert.Equal(("[Region] = \"\"", "A region is required", TypifiedExpressionType.Constant), (rule.If, rule.Then.Value, rule.Then.Type));
+        Assert.True(parameter.Equals(read, false));
+        Assert.False(read.Equals(copy, false));
     }
 }
