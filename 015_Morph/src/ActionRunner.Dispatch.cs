@@ -216,6 +216,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnRenamer.ModifyColumnNames(modifyColumnNamesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.MetadataAction metadataAction)
+        {
+            return Finish(FieldsResult(global::MetadataFieldBuilder.BuildMetadataFields(Context, metadataAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.ParameterTableAction parameterTableAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.ParameterTable.CreateFields(Context, parameterTableAction)));
@@ -251,6 +255,14 @@ internal static partial class ActionRunner
         if (Action is global::Morph.CSContracts.Actions.SharedMemoryAction sharedMemoryAction)
         {
             return AwaitResult(global::SharedMemoryColumns.RunSharedMemoryActionAsync(Context, sharedMemoryAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RunProgramAction runProgramAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ExternalProgram.execute(Context, runProgramAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateProgramAction iterateProgramAction)
+        {
+            return Finish(global::Morph.Engine.ExternalProgram.executeIteratedProgram(Context, iterateProgramAction));
         }
         if (Action is global::Morph.CSContracts.Actions.SlidingAggregationAction slidingAggregationAction)
         {
@@ -369,11 +381,14 @@ internal static partial class ActionRunner
 //   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
-//   IterateProgramAction -> Finish(Morph.Engine.ExternalProgram.executeIteratedProgram(Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
+<<<<<<< HEAD
 //   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
+=======
+//   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
+>>>>>>> r15core
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
@@ -385,7 +400,6 @@ internal static partial class ActionRunner
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
-//   RunProgramAction -> Finish(FieldsResult(Morph.Engine.ExternalProgram.execute(Context, action)))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
