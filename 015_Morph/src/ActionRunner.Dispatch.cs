@@ -384,11 +384,6 @@ internal static partial class ActionRunner
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
-<<<<<<< HEAD
-//   MetadataAction -> Finish(FieldsResult(MetadataFieldBuilder.BuildMetadataFields(Context, action)))
-=======
-//   MatchAction -> Finish(MatchFunctions.ExecuteMatch(Context, action))
->>>>>>> r15core
 //   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
