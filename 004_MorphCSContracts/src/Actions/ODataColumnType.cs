@@ -19,6 +19,9 @@ namespace Morph.CSContracts.Actions
         Int64,
         String,
         // Edm.Single; last, so the values of the others stay as they were.
-        Single
+        Single,
+        // Edm.Time and Edm.Binary, which the OData driver's type mapper reads; after Single, for the same reason.
+        Time,
+        Binary
     }
 }

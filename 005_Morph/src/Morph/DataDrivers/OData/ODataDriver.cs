@@ -518,7 +518,7 @@ public sealed class ODataDriver : IDisposable
                 var columnType = ODataColumnType.Unknown;
                 // Only constant filters need the property's EDM type to format their literal;
                 // other filter types pass Unknown.
-                if (filter.FilterType == ODataFilterType.Constant) {
+                if (filter.FilterType == ODataFilterType.SimpleFilter) {
                     columnType = GetODataColumnType(metadataXml, url, filter.SelectedField);
                 }
 

@@ -19,7 +19,7 @@ public static class WebLocationDataConnectorHelper
         {
             return new WebLocationDataConnector
             {
-                BaseUrl = definition.BaseUrl.GetTextValue(parameterCollection, metaDataset, openUrl: false)
+                BaseUrl = definition.BaseUrl.GetTextValue(parameterCollection, metaDataset)
             };
         }
         else
@@ -48,7 +48,7 @@ public static class WebLocationDataConnectorHelper
         {
             return new WebLocationDataConnector
             {
-                BaseUrl = definition.BaseUrl.GetTextValue(parameterCollection, metaDataset, openUrl: false)
+                BaseUrl = definition.BaseUrl.GetTextValue(parameterCollection, metaDataset)
             };
         }
         else
