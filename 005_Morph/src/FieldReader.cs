@@ -105,6 +105,26 @@ internal sealed class FieldReader : IFieldProvider
         return GetFieldsWithSchemaAsync(queryArgs, bodyFactory, filterArgs, Schema.Dynamic, cancellation);
     }
 
+    /// <summary>
+    /// The records at the path. A wildcard member step at the end (<c>$.value.*</c>) stands, in JSONPath, for
+    /// the items of an array as well as the members of an object; Newtonsoft's <c>SelectTokens</c> takes it
+    /// for object members only, so the items of the arrays before it are taken here.
+    /// </summary>
+    private static IEnumerable<JToken> SelectRecords(JToken page, string path)
+    {
+        if (!path.EndsWith(".*", StringComparison.Ordinal) || path.EndsWith("..*", StringComparison.Ordinal))
+            return page.SelectTokens(path);
+        var records = new List<JToken>();
+        foreach (JToken parent in page.SelectTokens(path.Substring(0, path.Length - 2)))
+        {
+            if (parent is JArray array)
+                records.AddRange(array);
+            else if (parent is JObject obj)
+                records.AddRange(obj.PropertyValues());
+        }
+        return records;
+    }
+
     private Task ReadPagesAsync(ColumnScope scope, IList<JToken> pages, CancellationToken cancellation)
         => ReadPagesAsync(scope, pages, null, cancellation);
 
@@ -114,7 +134,7 @@ internal sealed class FieldReader : IFieldProvider
         foreach (JToken page in pages)
         {
             scope.SetMetadata(page);
-            foreach (JToken record in page.SelectTokens(recordsPath))
+            foreach (JToken record in SelectRecords(page, recordsPath))
             {
                 if (topRows.HasValue && read++ >= topRows.Value)
                     return;

@@ -1,0 +1,135 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.OData;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+public class ODataImportTests
+{
+    private const string Metadata =
+        "<?xml version=\"1.0\" encoding=\"utf-8\"?>" +
+        "<edmx:Edmx Version=\"4.0\" xmlns:edmx=\"http://docs.oasis-open.org/odata/ns/edmx\">" +
+        "<edmx:DataServices><Schema Namespace=\"Shop\" xmlns=\"http://docs.oasis-open.org/odata/ns/edm\">" +
+        "<EntityType Name=\"Person\"><Key><PropertyRef Name=\"Id\"/></Key>" +
+        "<Property Name=\"Id\" Type=\"Edm.Int64\"/><Property Name=\"Name\" Type=\"Edm.String\"/></EntityType>" +
+        "<EntityContainer Name=\"Container\"><EntitySet Name=\"People\" EntityType=\"Shop.Person\"/></EntityContainer>" +
+        "</Schema></edmx:DataServices></edmx:Edmx>";
+
+    private static (HttpListener listener, string baseUrl) Listen()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        return (listener, $"http://127.0.0.1:{port}/odata");
+    }
+
+    private static async Task Reply(HttpListenerContext context, string contentType, string body)
+    {
+        context.Response.ContentType = contentType;
+        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+        context.Response.Close();
+    }
+
+    /// <summary>
+    /// An entity import from an OData service on 127.0.0.1: the driver reads $metadata, asks for the entity set,
+    /// follows @odata.nextLink to the second page and returns the records of both pages as columns.
+    /// </summary>
+    [Fact]
+    public async Task Entity_import_reads_metadata_and_follows_the_next_link()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var urls = new List<string>();
+            var metadata = await listener.GetContextAsync();
+            urls.Add(metadata.Request.RawUrl);
+            await Reply(metadata, "application/xml", Metadata);
+            var first = await listener.GetContextAsync();
+            urls.Add(first.Request.RawUrl);
+            await Reply(first, "application/json",
+                "{\"value\":[{\"Id\":1,\"Name\":\"Ann\"},{\"Id\":2,\"Name\":\"Bob\"}],\"@odata.nextLink\":\"" + baseUrl + "/People?$skip=2\"}");
+            var second = await listener.GetContextAsync();
+            urls.Add(second.Request.RawUrl);
+            await Reply(second, "application/json", "{\"value\":[{\"Id\":3,\"Name\":\"Cid\"}]}");
+            return urls;
+        });
+        var command = PeopleCommand();
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        var fields = await driver.ImportEntity(command, CancellationToken.None);
+
+        Assert.Equal(new[] { "/odata/$metadata", "/odata/People", "/odata/People?$skip=2" }, await served);
+        Assert.Equal(new[] { "Id", "Name" }, fields.Select(f => f.Name));
+        var names = fields[1];
+        Assert.Equal(new[] { "Ann", "Bob", "Cid" }, Enumerable.Range(0, names.Length).Select(i => ((Cell.Text)names[i]).Item));
+    }
+
+    private static ImportODataCommandEntity PeopleCommand()
+    {
+        var action = new ImportODataAction();
+        var table = new Table("People");
+        new Project().StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        return new ImportODataCommandEntity(action) { EntityName = new TypifiedText(TypifiedTextType.Text) { Value = "People" } };
+    }
+
+    /// <summary>
+    /// A simple filter takes the EDM type of its field from $metadata: a value on an Edm.Int64 property is sent
+    /// as an Int64 literal (2L), not as text.
+    /// </summary>
+    [Fact]
+    public async Task Simple_filter_formats_its_value_by_the_metadata_type()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            await Reply(await listener.GetContextAsync(), "application/xml", Metadata);
+            var query = await listener.GetContextAsync();
+            var filter = query.Request.QueryString["$filter"];
+            await Reply(query, "application/json", "{\"value\":[]}");
+            return filter;
+        });
+        var command = PeopleCommand();
+        command.ODataFilters.Add(new ODataFilter
+        {
+            SelectedField = "Id",
+            Condition = ODataFilterComparisonOperator.GreaterThan,
+            ComparisonValue = new TypifiedTextDate("2", TypifiedTextDateType.Text),
+        });
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        await driver.ImportEntity(command, CancellationToken.None);
+
+        Assert.Contains("Id gt 2L", await served);
+    }
+
+    /// <summary>An entity set that $metadata does not name is refused before it is asked for.</summary>
+    [Fact]
+    public async Task Entity_missing_from_the_metadata_is_refused()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () => await Reply(await listener.GetContextAsync(), "application/xml", Metadata));
+        var command = PeopleCommand();
+        command.EntityName = new TypifiedText(TypifiedTextType.Text) { Value = "Orders" };
+        using var driver = new ODataDriver(new WebLocationDataConnector { BaseUrl = baseUrl });
+
+        var error = await Assert.ThrowsAsync<InvalidOperationException>(() => driver.ImportEntity(command, CancellationToken.None));
+
+        await served;
+        Assert.Contains("'Orders' is not valid", error.Message);
+    }
+}
