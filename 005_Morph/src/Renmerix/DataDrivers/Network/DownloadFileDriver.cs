@@ -1,11 +1,11 @@
 using Microsoft.FSharp.Core;
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Util;
-using Renmerix.FSContracts;
+using Morph.CSContracts;
+using Morph.CSContracts.Util;
+using Morph.FSContracts;
 using System.Net;
 using System.Net.Http.Headers;
 
-namespace Renmerix.DataDrivers.Network;
+namespace Morph.DataDrivers.Network;
 
 public class DownloadFileDriver
 {

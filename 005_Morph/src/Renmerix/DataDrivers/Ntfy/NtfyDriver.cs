@@ -1,11 +1,11 @@
 using System.Text;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.DataDrivers.Integrators;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.Integrators;
 using Newtonsoft.Json.Linq;
-using CSContracts =  Renmerix.CSContracts;
+using CSContracts =  Morph.CSContracts;
 
-namespace Renmerix.DataDrivers.Ntfy;
+namespace Morph.DataDrivers.Ntfy;
 
 public class NtfyDriver : IDisposable
 {
@@ -85,12 +85,12 @@ public class NtfyDriver : IDisposable
         if (action.Topic is null)
             throw new ArgumentNullException(nameof(action.Topic));
 
-        // Only the MetadataTable and Text content types are supported; any other value stops
+        // Only the FirstRow and ParameterizedText content types are supported; any other value stops
         // message creation.
         var messageText = action.ContentType switch
         {
-            CSContracts.NtfyMessageContentType.MetadataTable => BuildMetaDataSetAsMessageText(action),
-            CSContracts.NtfyMessageContentType.Text => param.InsertInText(action.ParameterizedText),
+            CSContracts.NtfyMessageContentType.FirstRow => BuildMetaDataSetAsMessageText(action),
+            CSContracts.NtfyMessageContentType.ParameterizedText => param.InsertInText(action.ParameterizedText),
             _ => throw new InvalidOperationException("The ContentType was not recognized.")
         };
 
@@ -123,12 +123,12 @@ public class NtfyDriver : IDisposable
 
                 switch (ntfyButton.ButtonType)
                 {
-                    case CSContracts.NtfyButtonType.ViewButton:
+                    case CSContracts.NtfyButtonType.OpenUrl:
                         jButton.Add(new JProperty("action", "view"));
                         jButton.Add(new JProperty("url", ntfyButton.Url.GetTextValue(param, input)));
 
                         break;
-                    case CSContracts.NtfyButtonType.BroadcastButton:
+                    case CSContracts.NtfyButtonType.AndroidIntent:
                         // Extras must resolve to a JSON object; JObject.Parse throws on invalid or
                         // non-object text, which aborts the whole message.
                         var extras = param.InsertInText(ntfyButton.Extras);
@@ -142,7 +142,7 @@ public class NtfyDriver : IDisposable
                             jButton.Add(new JProperty("intent", ntfyButton.Intent.GetTextValue(param, input)));
 
                         break;
-                    case CSContracts.NtfyButtonType.HttpButton:
+                    case CSContracts.NtfyButtonType.WebRequest:
                         jButton.Add(new JProperty("action", "http"));
                         jButton.Add(new JProperty("url", ntfyButton.Url.GetTextValue(param, input)));
                         jButton.Add(new JProperty("method", CSContracts.Util.EnumUtil.GetEnumDescription(ntfyButton.WebMethod)));
