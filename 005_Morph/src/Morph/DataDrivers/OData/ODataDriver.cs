@@ -516,8 +516,8 @@ public sealed class ODataDriver : IDisposable
 
             foreach (var filter in oDataFilters) {
                 var columnType = ODataColumnType.Unknown;
-                // Only constant filters need the property's EDM type to format their literal;
-                // other filter types pass Unknown.
+                // Only simple filters (a field compared with a constant) need the property's EDM
+                // type to format their literal; other filter types pass Unknown.
                 if (filter.FilterType == ODataFilterType.SimpleFilter) {
                     columnType = GetODataColumnType(metadataXml, url, filter.SelectedField);
                 }
