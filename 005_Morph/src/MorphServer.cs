@@ -156,7 +156,7 @@ internal sealed class ServerConnection : IServerConnection, IDisposable
         {
             // Either the client reports HTTPS or its configured API address uses the https scheme,
             // compared without case.
-            if (((IMorphServerApiClient) this.ApiClient)?.HttpSecurityState == HttpSecurityState.HttpsV1)
+            if (((IMorphServerApiClient) this.ApiClient)?.HttpSecurityState == HttpSecurityState.ForceHttps)
                 return true;
 
             return string.Equals(((IHasConfig) this.ApiClient)?.Config?.ApiUri?.Scheme, "https", StringComparison.OrdinalIgnoreCase);

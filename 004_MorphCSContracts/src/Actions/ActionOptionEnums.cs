@@ -437,7 +437,8 @@ namespace Morph.CSContracts
     public enum ParseJsonColumnNamesMode
     {
         [Description("Property name")] PropertyName,
-        [Description("Dot separated path")] DotSeparatedPath
+        [Description("Dot separated path")] DotSeparatedPath,
+        [Description("Array item format")] ArrayItemFormat
     }
     public enum PercentileMode
     {

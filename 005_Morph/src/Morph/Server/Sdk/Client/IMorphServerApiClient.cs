@@ -21,6 +21,8 @@ namespace Morph.Server.Sdk.Client
 
         Task<ApiSession> OpenSessionAsync(OpenSessionRequest openSessionRequest, CancellationToken cancellationToken);
 
+        Task<LegacyApiSession> OpenLegacySessionAsync(OpenLegacySessionRequest openLegacySessionRequest, CancellationToken cancellationToken);
+
         Task CloseSessionAsync(ApiSession apiSession, CancellationToken cancellationToken);
 
         Task<SpaceBrowsingInfo> SpaceBrowseAsync(ApiSession apiSession, string spaceName, string folderPath, CancellationToken cancellationToken);

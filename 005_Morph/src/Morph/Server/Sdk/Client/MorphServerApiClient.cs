@@ -23,7 +23,7 @@ namespace Morph.Server.Sdk.Client
     /// transfer); a call whose session the server no longer accepts is sent once more after the
     /// configuration's session refresher got a new token.
     /// </summary>
-    public class MorphServerApiClient : IMorphServerApiClient
+    public class MorphServerApiClient : IMorphServerApiClient, IHasConfig
     {
         /// <summary>The header a session's token travels in.</summary>
         public const string AuthHeaderName = "X-TordaNix-Auth";
@@ -210,24 +210,49 @@ namespace Morph.Server.Sdk.Client
             {
                 return ApiSession.Anonymous(openSessionRequest.SpaceName);
             }
-            return await WrappedNoSession(async t =>
+            var token = await SignInToSpaceAsync(openSessionRequest.SpaceName, openSessionRequest.Password, cancellationToken).ConfigureAwait(false);
+            return ApiSession.Create(token, this);
+        }
+
+        /// <summary>
+        /// Opens a legacy session on a space: the same space sign-in as <see cref="OpenSessionAsync"/>, kept as a
+        /// <see cref="LegacyApiSession"/> that knows its space.
+        /// </summary>
+        public async Task<LegacyApiSession> OpenLegacySessionAsync(OpenLegacySessionRequest openLegacySessionRequest, CancellationToken cancellationToken)
+        {
+            if (openLegacySessionRequest == null)
+            {
+                throw new ArgumentNullException(nameof(openLegacySessionRequest));
+            }
+            EnsureSpaceName(openLegacySessionRequest.SpaceName);
+            if (string.IsNullOrEmpty(openLegacySessionRequest.Password))
+            {
+                return LegacyApiSession.AnonymousLegacy(openLegacySessionRequest.SpaceName);
+            }
+            var token = await SignInToSpaceAsync(openLegacySessionRequest.SpaceName, openLegacySessionRequest.Password, cancellationToken).ConfigureAwait(false);
+            return LegacyApiSession.CreateLegacy(token, openLegacySessionRequest.SpaceName, this);
+        }
+
+        /// <summary>The space password is proven by the server's challenge (a nonce) and never sent itself; gives the session token.</summary>
+        private Task<string> SignInToSpaceAsync(string spaceName, string password, CancellationToken cancellationToken)
+        {
+            return WrappedNoSession(async t =>
             {
                 var nonceResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "nonce"),
-                    new JObject { ["UserName"] = openSessionRequest.SpaceName }, null, null, t).ConfigureAwait(false);
+                    new JObject { ["UserName"] = spaceName }, null, null, t).ConfigureAwait(false);
                 var nonce = MapOrFail(nonceResult, dto => Value<string>(dto, "Nonce"));
                 var clientSeed = Guid.NewGuid().ToString("N");
-                var passwordHash = HexSha256(HexSha256(openSessionRequest.Password) + nonce + clientSeed);
+                var passwordHash = HexSha256(HexSha256(password) + nonce + clientSeed);
                 var loginResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "login"), new JObject
                 {
                     ["RequestToken"] = nonce,
                     ["ClientSeed"] = clientSeed,
                     ["Password"] = passwordHash,
-                    ["UserName"] = openSessionRequest.SpaceName,
+                    ["UserName"] = spaceName,
                     ["Provider"] = "Space"
                 }, null, null, t).ConfigureAwait(false);
-                var token = MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
-                return ApiSession.Create(token, this);
-            }, cancellationToken, OperationType.ShortOperation).ConfigureAwait(false);
+                return MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
+            }, cancellationToken, OperationType.ShortOperation);
         }
 
         public Task CloseSessionAsync(ApiSession apiSession, CancellationToken cancellationToken)
