@@ -168,6 +168,11 @@ namespace Morph.Server.Sdk.Client
             {
                 return null;
             }
+            if (model is Newtonsoft.Json.Linq.JToken json)
+            {
+                // A body built as a JSON document is sent as it stands; a contract serializer can't write it.
+                return new StringContent(json.ToString(Formatting.None), Encoding.UTF8, "application/json");
+            }
             return new StringContent(jsonSerializer.Serialize(model), Encoding.UTF8, "application/json");
         }
 
