@@ -31,6 +31,8 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
     /// </summary>
     public interface IExtendedMorphServerApiClient : IMorphServerApiClient
     {
+        Task<AuthProvidersList> GetAuthProvidersList(CancellationToken cancellationToken);
+
         /// <summary>
         /// This takes no ApiSession, so it can be called before any sign-in.
         /// </summary>

@@ -23,6 +23,14 @@ namespace Morph.Server.Sdk.Client
 
         Task<LegacyApiSession> OpenLegacySessionAsync(OpenLegacySessionRequest openLegacySessionRequest, CancellationToken cancellationToken);
 
+        Task<ApiSession> OpenAnonymousSessionAsync(CancellationToken cancellationToken);
+
+        Task<AuthenticatedUser> GetCurrentAuthenticatedUserAsync(ApiSession apiSession, CancellationToken cancellationToken);
+
+        Task<ApiSession> OpenSessionAsync(InternalIdP identityProvider, string userName, string password, CancellationToken cancellationToken);
+
+        Task<ApiSession> OpenSessionAsync(AdSeamlessIdP identityProvider, bool keepSignedIn, CancellationToken cancellationToken);
+
         Task CloseSessionAsync(ApiSession apiSession, CancellationToken cancellationToken);
 
         Task<SpaceBrowsingInfo> SpaceBrowseAsync(ApiSession apiSession, string spaceName, string folderPath, CancellationToken cancellationToken);

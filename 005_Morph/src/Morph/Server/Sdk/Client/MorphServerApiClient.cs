@@ -46,7 +46,9 @@ namespace Morph.Server.Sdk.Client
             var baseAddress = ApplySecurityState(Config.ApiUri, Config.HttpSecurityState);
             var handler = new HttpClientHandler
             {
-                AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate
+                AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate,
+                // Answers only a server's challenge (the Windows sign-in route asks for it).
+                UseDefaultCredentials = true
             };
             if (Config.ServerCertificateCustomValidationCallback != null)
             {
@@ -210,7 +212,7 @@ namespace Morph.Server.Sdk.Client
             {
                 return ApiSession.Anonymous(openSessionRequest.SpaceName);
             }
-            var token = await SignInToSpaceAsync(openSessionRequest.SpaceName, openSessionRequest.Password, cancellationToken).ConfigureAwait(false);
+            var token = await SignInWithPasswordAsync(openSessionRequest.SpaceName, openSessionRequest.Password, "Space", cancellationToken).ConfigureAwait(false);
             return ApiSession.Create(token, this);
         }
 
@@ -229,18 +231,98 @@ namespace Morph.Server.Sdk.Client
             {
                 return LegacyApiSession.AnonymousLegacy(openLegacySessionRequest.SpaceName);
             }
-            var token = await SignInToSpaceAsync(openLegacySessionRequest.SpaceName, openLegacySessionRequest.Password, cancellationToken).ConfigureAwait(false);
+            var token = await SignInWithPasswordAsync(openLegacySessionRequest.SpaceName, openLegacySessionRequest.Password, "Space", cancellationToken).ConfigureAwait(false);
             return LegacyApiSession.CreateLegacy(token, openLegacySessionRequest.SpaceName, this);
         }
 
-        /// <summary>The space password is proven by the server's challenge (a nonce) and never sent itself; gives the session token.</summary>
-        private Task<string> SignInToSpaceAsync(string spaceName, string password, CancellationToken cancellationToken)
+        /// <summary>A session without signing in, on a server whose providers include anonymous access.</summary>
+        public Task<ApiSession> OpenAnonymousSessionAsync(CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            return Task.FromResult(ApiSession.Anonymous(null));
+        }
+
+        /// <summary>Signs a user of the server's own identity provider in with a user name and password.</summary>
+        public async Task<ApiSession> OpenSessionAsync(InternalIdP identityProvider, string userName, string password, CancellationToken cancellationToken)
+        {
+            if (identityProvider == null)
+            {
+                throw new ArgumentNullException(nameof(identityProvider));
+            }
+            if (string.IsNullOrEmpty(userName))
+            {
+                throw new ArgumentException("The user name is empty", nameof(userName));
+            }
+            var token = await SignInWithPasswordAsync(userName, password ?? string.Empty, "LocalUser", cancellationToken).ConfigureAwait(false);
+            return ApiSession.Create(token, this);
+        }
+
+        /// <summary>
+        /// Windows sign-in: the server reads the identity of the account this process runs under (the client sends
+        /// its default credentials when the server asks for them) and answers with a session token.
+        /// </summary>
+        public Task<ApiSession> OpenSessionAsync(AdSeamlessIdP identityProvider, bool keepSignedIn, CancellationToken cancellationToken)
+        {
+            if (identityProvider == null)
+            {
+                throw new ArgumentNullException(nameof(identityProvider));
+            }
+            return WrappedNoSession(async t =>
+            {
+                var nonce = await GetNonceAsync(null, t).ConfigureAwait(false);
+                var route = string.IsNullOrEmpty(identityProvider.IdPId)
+                    ? UrlHelper.JoinUrl("auth", "external", "windows")
+                    : UrlHelper.JoinUrl("auth", "external", "windows", identityProvider.IdPId);
+                var query = new System.Collections.Specialized.NameValueCollection { ["keepSignedIn"] = keepSignedIn ? "true" : "false" };
+                var loginResult = await RestClient.PostAsync<JObject, JObject>(route, new JObject { ["RequestToken"] = nonce }, query, null, t).ConfigureAwait(false);
+                return ApiSession.Create(MapOrFail(loginResult, dto => Value<string>(dto, "Token")), this);
+            }, cancellationToken, OperationType.ShortOperation);
+        }
+
+        /// <summary>Who the server takes the session's holder for: a user, a space (legacy session) or anonymous.</summary>
+        public Task<AuthenticatedUser> GetCurrentAuthenticatedUserAsync(ApiSession apiSession, CancellationToken cancellationToken)
+        {
+            if (apiSession == null)
+            {
+                throw new ArgumentNullException(nameof(apiSession));
+            }
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("user", "authenticated"), null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, ToAuthenticatedUser);
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        private static AuthenticatedUser ToAuthenticatedUser(JObject dto)
+        {
+            if (dto?.GetValue("realUser", StringComparison.OrdinalIgnoreCase) is JObject real)
+            {
+                return new RealAuthenticatedUser { UserName = Value<string>(real, "userName") };
+            }
+            if (dto?.GetValue("legacyUser", StringComparison.OrdinalIgnoreCase) is JObject legacy)
+            {
+                return new LegacyAuthenticatedUser { SpaceName = Value<string>(legacy, "spaceName") };
+            }
+            if (dto?.GetValue("anonymous", StringComparison.OrdinalIgnoreCase) is JObject anonymous)
+            {
+                return new AnonumousAuthenticatedUser { AnonymousDueWrongSession = Value<bool?>(anonymous, "anonymousDueWrongSession") ?? false };
+            }
+            throw new ResponseParseException("The server named no kind of user", null);
+        }
+
+        private async Task<string> GetNonceAsync(string userName, CancellationToken cancellationToken)
+        {
+            var nonceResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "nonce"),
+                new JObject { ["UserName"] = userName }, null, null, cancellationToken).ConfigureAwait(false);
+            return MapOrFail(nonceResult, dto => Value<string>(dto, "Nonce"));
+        }
+
+        /// <summary>The password is proven by the server's challenge (a nonce) and never sent itself; gives the session token.</summary>
+        private Task<string> SignInWithPasswordAsync(string userName, string password, string provider, CancellationToken cancellationToken)
         {
             return WrappedNoSession(async t =>
             {
-                var nonceResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "nonce"),
-                    new JObject { ["UserName"] = spaceName }, null, null, t).ConfigureAwait(false);
-                var nonce = MapOrFail(nonceResult, dto => Value<string>(dto, "Nonce"));
+                var nonce = await GetNonceAsync(userName, t).ConfigureAwait(false);
                 var clientSeed = Guid.NewGuid().ToString("N");
                 var passwordHash = HexSha256(HexSha256(password) + nonce + clientSeed);
                 var loginResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "login"), new JObject
@@ -248,8 +330,8 @@ namespace Morph.Server.Sdk.Client
                     ["RequestToken"] = nonce,
                     ["ClientSeed"] = clientSeed,
                     ["Password"] = passwordHash,
-                    ["UserName"] = spaceName,
-                    ["Provider"] = "Space"
+                    ["UserName"] = userName,
+                    ["Provider"] = provider
                 }, null, null, t).ConfigureAwait(false);
                 return MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
             }, cancellationToken, OperationType.ShortOperation);
