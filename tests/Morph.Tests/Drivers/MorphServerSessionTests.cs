@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.ServerLink;
 using Morph.DataDrivers.MorphServer;
 using Morph.Server.Sdk.Model;
 using Newtonsoft.Json.Linq;
@@ -56,5 +57,56 @@ public class MorphServerSessionTests
         Assert.Equal(("n-1", "sales", "Space"), ((string)login["RequestToken"], (string)login["UserName"], (string)login["Provider"]));
         Assert.False(string.IsNullOrEmpty((string)login["Password"]));
         Assert.NotEqual("secret", (string)login["Password"]);
+    }
+}
+
+public class MorphServerSignInTests
+{
+    /// <summary>
+    /// Saved internal-user credentials against a server on 127.0.0.1: the authenticator reads the server's
+    /// provider list, finds the internal provider and signs the user in through the nonce challenge.
+    /// </summary>
+    [Fact]
+    public async Task Saved_internal_user_credentials_sign_in_through_the_listed_internal_provider()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var seen = new ConcurrentQueue<(string Path, JObject Body)>();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                var text = await new StreamReader(context.Request.InputStream).ReadToEndAsync();
+                var path = context.Request.Url!.AbsolutePath;
+                seen.Enqueue((path, string.IsNullOrEmpty(text) ? new JObject() : JObject.Parse(text)));
+                var reply = path.EndsWith("auth/idp-list")
+                    ? "{\"values\":[{\"idPId\":\"int\",\"displayName\":\"Users\",\"idPType\":\"InternalIdP\",\"canKeepLongSession\":true}]}"
+                    : path.EndsWith("auth/nonce") ? "{\"Nonce\":\"n-2\"}" : path.EndsWith("auth/login") ? "{\"Token\":\"t-2\"}" : "{}";
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(reply));
+                context.Response.Close();
+            }
+        });
+        using var client = MorphServerAuthenticationBroker.CreateExtendedClient($"http://127.0.0.1:{port}/");
+        var credentials = new ServerCredentialsContainer
+        {
+            Type = ServerCredentialsContainer.CredentialType.InternalIdP,
+            InternalIdpUsername = "ann",
+            InternalIdpPassword = "pw",
+        };
+
+        var session = await new CredVaultNoninteractiveAuthenticator(null!).OpenSession(client, credentials, ServerIdentifier.None, CancellationToken.None);
+
+        Assert.Equal("t-2", session.AuthToken);
+        var login = seen.Single(r => r.Path.EndsWith("auth/login")).Body;
+        Assert.Equal(("ann", "n-2"), ((string)login["UserName"], (string)login["RequestToken"]));
+        Assert.NotEqual("pw", (string)login["Password"]);
     }
 }
