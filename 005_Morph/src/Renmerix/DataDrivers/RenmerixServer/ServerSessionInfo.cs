@@ -1,6 +1,6 @@
-using Renmerix.Server.Sdk.Model;
+using Morph.Server.Sdk.Model;
 
-namespace Renmerix.DataDrivers.RenmerixServer;
+namespace Morph.DataDrivers.MorphServer;
 
 /// <summary>
 /// Class containing information about Renmerix Server session
