@@ -106,6 +106,7 @@ public class ListAndStatusRunnerTests
         var today = DateTime.Now.Date;
 
         var fields = Calendar.BuildFields(action);
+        if (DateTime.Now.Date != today) { today = DateTime.Now.Date; fields = Calendar.BuildFields(action); }
 
         Assert.Equal(new[] { "Day", "Weekend flag" }, fields.Select(f => f.Name));
         Assert.Equal(new[] { Cell.NewNumber(today.Day) }, Column(fields, "Day"));
