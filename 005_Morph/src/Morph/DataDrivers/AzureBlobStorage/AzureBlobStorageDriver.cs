@@ -132,7 +132,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
             {
                 // With the "/" delimiter the service returns only direct children. Deeper blobs
                 // come back rolled up into a single prefix entry.
-                await foreach (var hierarchyItem in resolvedContainerClient.GetBlobsByHierarchyAsync(prefix: path, delimiter: "/", cancellationToken: cancellationToken))
+                await foreach (var hierarchyItem in resolvedContainerClient.GetBlobsByHierarchyAsync(traits: BlobTraits.None, states: BlobStates.None, prefix: path, delimiter: "/", cancellationToken: cancellationToken))
                 {
                     if (hierarchyItem.IsPrefix)
                         addPrefix(hierarchyItem.Prefix);
@@ -144,7 +144,7 @@ namespace Morph.DataDrivers.AzureBlobStorage
             {
                 // A flat listing returns every blob under the prefix, so folders have to be
                 // derived from the blob names.
-                await foreach (var blobItem in resolvedContainerClient.GetBlobsAsync(prefix: path, cancellationToken: cancellationToken))
+                await foreach (var blobItem in resolvedContainerClient.GetBlobsAsync(traits: BlobTraits.None, states: BlobStates.None, prefix: path, cancellationToken: cancellationToken))
                 {
                     // The search for "/" starts after the requested prefix, so the prefix's own
                     // trailing slash does not produce the listed folder again.

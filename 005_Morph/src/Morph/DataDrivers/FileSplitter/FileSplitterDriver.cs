@@ -61,7 +61,7 @@ namespace Morph.DataDrivers.FileSplitter
 			SkipLines = tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0;
 			IgnoreQuoting = tran.IgnoreQuoting;
 			Mode = tran.Mode;
-			if (Mode == FileSplitterMode.RowCount)
+			if (Mode == FileSplitterMode.SplitByRowCount)
 			{
 				var chunkSize = tran.ChunkSize.GetIntValue(parameters, tran.FirstInput);
 				if (chunkSize.HasValue)
@@ -93,13 +93,14 @@ namespace Morph.DataDrivers.FileSplitter
 		{
 			var s = DelimitedTextImportDriverOptions.CreateForColumnsList(separator, Morph.CSContracts.DecimalSeparator.Dot, ThousandSeparator.Comma,
 				encoding, skipLines, ignoreQuoting, false);
-			var driver = new DelimitedTextImportDriver(filePath, s, cancellationToken);
+			// The legacy delimited driver stands nowhere; the column names are read with the built delimited driver.
+			var driver = new NewDelimitedTextFileImportDriver(filePath, s, cancellationToken);
 			return driver.GetColumnNames();
 		}
 
 		public Dataset Split()
 		{
-			var columnNames = Mode == FileSplitterMode.KeyColumnValue
+			var columnNames = Mode == FileSplitterMode.SplitByColumnValue
 				? SplitByValueOfColumn()
 				: SplitByRowCount();
 			return GenerateResultsTable(columnNames);
@@ -374,7 +375,7 @@ namespace Morph.DataDrivers.FileSplitter
 						CancellationToken.ThrowIfCancellationRequested();
 						// Rows are copied raw with no blank-line skipping, unlike the key-column
 						// mode.
-						rowLines = fileReader.ReadLine();
+						rowLines = fileReader.ReadLine(0);
 						// Example: with ChunkSize 1000, row 2500 gives 2500 / 1000 = 2, so the
 						// chunk name is "00000003".
 						var rowNumber = rowsRead / colNr;
