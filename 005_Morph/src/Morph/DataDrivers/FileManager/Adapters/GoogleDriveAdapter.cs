@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Google.Apis.Auth.OAuth2;
-using Morph.CSContracts.Auxiliary;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileTransfer.Models;
