@@ -1,5 +1,3 @@
-using Morph.DataDrivers.Utils;
-using Morph.DataDrivers.ChartsJson;
 using System.Net.Http;
 
 namespace Morph.DataDrivers.PowerBi

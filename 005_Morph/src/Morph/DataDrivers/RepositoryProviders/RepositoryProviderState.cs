@@ -1,6 +1,5 @@
 using System;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Sharing.ExecutionMetadata;
 
 namespace Morph.DataDrivers.RepositoryProviders
 {
