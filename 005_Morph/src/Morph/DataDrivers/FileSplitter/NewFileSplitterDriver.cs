@@ -49,7 +49,7 @@ namespace Morph.DataDrivers.FileSplitter
             SkipLines = tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0;
             IgnoreQuoting = tran.IgnoreQuoting;
             Mode = tran.Mode;
-            if (Mode == FileSplitterMode.ChunkOfSpecifiedSize)
+            if (Mode == FileSplitterMode.SplitByRowCount)
             {
                 var size = tran.ChunkSize.GetIntValue(parameters, tran.FirstInput);
                 if (size.HasValue) ChunkSize = size.Value;
@@ -109,7 +109,7 @@ namespace Morph.DataDrivers.FileSplitter
         public Dataset Split()
         {
             List<string> fileNames;
-            if (Mode == FileSplitterMode.ValuesOfSelectedColumn) fileNames = SplitByColumnValues();
+            if (Mode == FileSplitterMode.SplitByColumnValue) fileNames = SplitByColumnValues();
             else fileNames = SplitByChunks();
             return ReturnResult(fileNames);
         }
