@@ -8,7 +8,7 @@ namespace Morph.CSContracts.Util
     /// <summary>
     /// Helpers over the project model.
     /// </summary>
-    public static class MorphUtil
+    public static partial class MorphUtil
     {
         /// <summary>
         /// Validates every action of the module again (each action's ArePropertiesValid is brought up to date),

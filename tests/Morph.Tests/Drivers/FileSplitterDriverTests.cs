@@ -5,6 +5,7 @@ using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileSplitter;
 using Morph.FSContracts;
 using Xunit;
@@ -74,5 +75,28 @@ public sealed class FileSplitterDriverTests : IDisposable
 
         var error = Assert.Throws<Exception>(() => driver.Split());
         Assert.Contains("region", error.Message);
+    }
+
+    [Fact]
+    public void Default_splitter_by_row_count_writes_chunks_that_each_start_with_the_header()
+    {
+        var action = Action("city,amount\nRome,1\nOslo,2\nRome,3\n", FileSplitterMode.SplitByRowCount, chunkSize: 2);
+
+        var result = new NewFileSplitterDriver(action, new Project(), new ParameterCollection(), CancellationToken.None).Split();
+
+        var files = Paths(result);
+        Assert.Equal(2, files.Length);
+        Assert.Equal(new[] { "city,amount", "Rome,1", "Oslo,2" }, File.ReadAllLines(files[0]));
+        Assert.Equal(new[] { "city,amount", "Rome,3" }, File.ReadAllLines(files[1]));
+    }
+
+    [Fact]
+    public void Default_splitter_rejects_an_output_folder_longer_than_200_characters()
+    {
+        var action = Action("city,amount\nRome,1\n", FileSplitterMode.SplitByRowCount);
+        action.OutputFolderPath = new TypifiedPath(Path.Combine(folder, new string('d', 210)), TypifiedPathType.Path, true);
+
+        var error = Assert.Throws<Exception>(() => new NewFileSplitterDriver(action, new Project(), new ParameterCollection(), CancellationToken.None));
+        Assert.Equal(MorphUtil.PathIsTooLong, error.Message);
     }
 }
