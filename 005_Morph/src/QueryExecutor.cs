@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 /// Executes requests through an integrator request service and collects the responses,
 /// following further pages for as long as the configured paging check asks for it.
 /// </summary>
-internal sealed class QueryExecutor : IRequestBuilder, IRequestConfigurable
+internal sealed partial class QueryExecutor : IRequestBuilder, IRequestConfigurable
 {
     /// <summary>
     /// Set only through the builder interfaces; a paging method left unset is null, so a configured

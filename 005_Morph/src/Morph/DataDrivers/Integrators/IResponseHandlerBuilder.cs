@@ -17,6 +17,12 @@ namespace Morph.DataDrivers.Integrators
         IResponseHandlerBuilder WithRequestHeaders(IEnumerable<Tuple<string, IEnumerable<string>>> customHeaders);
 
         /// <summary>
+        /// Adds the given query parameters to the request address (rendered as <see cref="QueryOptions"/>
+        /// renders them); an empty dictionary leaves the address as it is.
+        /// </summary>
+        IResponseHandlerBuilder Options(Dictionary<string, object> options);
+
+        /// <summary>
         /// Each Execute method takes a cancellation token and yields one result shape: headers
         /// only, a raw stream, parsed JSON or a typed object.
         /// </summary>

@@ -22,7 +22,7 @@ namespace Morph.DataDrivers.Integrators
     /// A failed answer is turned into an <see cref="ApiException"/> by the error service; a request that may be
     /// sent again (by the retry rules and its body) is retried up to the strategy's count.
     /// </summary>
-    public sealed class IntegratorRequestService :
+    public sealed partial class IntegratorRequestService :
         IQueryServiceAuthBuilder,
         IQueryServiceThrottleBuilder,
         IQueryServiceFallbackStrategyBuilder,
@@ -348,7 +348,7 @@ namespace Morph.DataDrivers.Integrators
         private sealed class RequestBuilder : IRequestContentsBuilder, IResponseHandlerBuilder
         {
             private readonly IntegratorRequestService service;
-            private readonly IntegratorContext context;
+            private IntegratorContext context;
             private readonly HttpMethod method;
             private Func<IntegratorContext, IntegratorCommandObject> bodyFactory = _ => null;
             private List<Tuple<string, IEnumerable<string>>> requestHeaders;
@@ -397,6 +397,23 @@ namespace Morph.DataDrivers.Integrators
             {
                 requestHeaders ??= new List<Tuple<string, IEnumerable<string>>>();
                 requestHeaders.AddRange(customHeaders ?? Enumerable.Empty<Tuple<string, IEnumerable<string>>>());
+                return this;
+            }
+
+            public IResponseHandlerBuilder Options(Dictionary<string, object> options)
+            {
+                var parameters = QueryOptions.Render(options ?? new Dictionary<string, object>()).ToList();
+                if (parameters.Count == 0)
+                {
+                    return this;
+                }
+                var inner = context;
+                context = new IntegratorContext(inner.QueryArgs, inner.FilterArgs, _ =>
+                {
+                    var uri = new System.Text.StringBuilder(inner.BuildUri(null));
+                    QueryArgs.BuildQueryString(uri, parameters);
+                    return uri.ToString();
+                });
                 return this;
             }
 

@@ -1,7 +1,6 @@
 using System.Net.Http.Headers;
 using System.Text;
 using Morph.CSContracts;
-using DataTable = Morph.DataServices.Aux.DataTable;
 using MimeKit;
 using System.Net;
 using System.Net.Http;
@@ -45,13 +44,13 @@ public class GmailDriver : IDisposable
         // value replaces Next.
         _pager = QueryExecutor
             .Create( _service )
-            .GetNextPageToken( _ =>
+            .CreateUriIntegrator( _ =>
                 _.QueryArgs.Contains( QueryArg.Next )
                     ? _.QueryArgs[ QueryArg.Next ]
                     : $"v1/users/{_dc.SenderEmail}/messages?"
                       +
                       $"{_.QueryArgs.GetRequired( QueryArg.Endpoint, null )}" )
-            .PageTokenResolver( ( ctx, it ) =>
+            .AddResponseHandler( ( ctx, it ) =>
                 it.Value<string>( "nextPageToken" ) != null,
                 ( ctx, it ) =>
                     ctx.QueryArgs[ QueryArg.Next ] =
@@ -670,7 +669,7 @@ public class GmailDriver : IDisposable
 
         switch ( attachmentsFilter )
         {
-            case EmailAttachmentsSimpleFilter.WithSelfAttachments:
+            case EmailAttachmentsSimpleFilter.Present:
                 if ( qBuilder.Length > 0 )
                     qBuilder.Append( " " );
                 qBuilder.Append( "has:attachment" );
