@@ -8,19 +8,13 @@ using Morph.DataDrivers.RestApi.Model;
 
 namespace Morph.DataDrivers.Integrators
 {
-    public interface IResponseHandlerBuilder
+    public partial interface IResponseHandlerBuilder
     {
         /// <summary>
         /// Returns the builder so header setup can be chained before an Execute call; each tuple
         /// pairs one header name with all of its values.
         /// </summary>
         IResponseHandlerBuilder WithRequestHeaders(IEnumerable<Tuple<string, IEnumerable<string>>> customHeaders);
-
-        /// <summary>
-        /// Adds the given query parameters to the request address (rendered as <see cref="QueryOptions"/>
-        /// renders them); an empty dictionary leaves the address as it is.
-        /// </summary>
-        IResponseHandlerBuilder Options(Dictionary<string, object> options);
 
         /// <summary>
         /// Each Execute method takes a cancellation token and yields one result shape: headers
