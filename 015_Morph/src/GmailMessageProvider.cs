@@ -53,7 +53,7 @@ internal sealed class GmailMessageProvider : IMessageFetcher<GmailMessageIdentit
     /// </summary>
     Task IMessageFetcher<GmailMessageIdentity>.AfterFetchAsync(GmailMessageIdentity[] msgids, AfterFetchContext afteropt, CancellationToken ct)
     {
-        switch (afteropt.Option)
+        switch (afteropt.AfterFetch)
         {
             case AfterFetchEmailOption.DoNothing:
                 // Nothing is changed, and msgids is not checked for null on this path.
