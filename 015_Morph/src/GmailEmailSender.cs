@@ -4,6 +4,7 @@ using Microsoft.FSharp.Core;
 using Morph.DataDrivers.GoogleApi.Gmail;
 using Morph.CSContracts.DataConnectors;
 using Morph.Engine.Email;
+using Morph.Engine.Email.Gmail;
 
 static partial class GmailEmailSender
 {
@@ -22,7 +23,7 @@ static partial class GmailEmailSender
             // sending succeeds, fails or is cancelled.
             var driver = new GmailDriver(dataConnector);
             return Ply.TplPrimitives.tryFinally(
-                FSharpFunc<Unit, Ply.Ply<Unit>>.FromConverter(__ => SendWithDriverAsync(ct, message, driver)),
+                FSharpFunc<Unit, Ply.Ply<Unit>>.FromConverter(__ => Sender.Send(ct, message, driver)),
                 FSharpFunc<Unit, Unit>.FromConverter(__ =>
                 {
                     driver.Dispose();

@@ -29,5 +29,8 @@ namespace Morph.Engine.Email
         internal string Cc => this.CcRecipientsValue;
         internal string Bcc => this.BccRecipientsValue;
         internal bool IsHtml => this.IsBodyHtmlValue;
+
+        /// <summary>The attachments, under the name the Gmail sender (Gmail/Sender.cs) reads.</summary>
+        internal EmailAttachment[] ctb => this.AttachmentList;
     }
 }

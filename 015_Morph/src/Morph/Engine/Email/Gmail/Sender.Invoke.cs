@@ -26,5 +26,26 @@ namespace Morph.Engine.Email.Gmail
                 return null;
             }
         }
+
+        partial class SendMessage
+        {
+            /// <summary>
+            /// Hands the message's fields and the attachment pairs to the driver.
+            /// </summary>
+            public override Ply<Unit> Invoke(Unit unitVar)
+            {
+                TaskAwaiter awaiter = driver.SendMessage(email.To, email.Cc, email.Bcc, email.subject, email.body, email.isBodyHtml, attachments, cancellationToken).GetAwaiter();
+                return TplPrimitives.Binder<Unit>.Await<TaskAwaiter, Unit>(ref awaiter, new SendMessageContinuation(awaiter));
+            }
+        }
+
+        partial class SendMessageContinuation
+        {
+            public override Ply<Unit> Invoke(Unit unitVar)
+            {
+                awt.GetResult();
+                return TplPrimitives.zero;
+            }
+        }
     }
 }
