@@ -8,7 +8,7 @@ using Morph.DataDrivers.RestApi.Model;
 
 namespace Morph.DataDrivers.Integrators
 {
-    public interface IResponseHandlerBuilder
+    public partial interface IResponseHandlerBuilder
     {
         /// <summary>
         /// Returns the builder so header setup can be chained before an Execute call; each tuple
