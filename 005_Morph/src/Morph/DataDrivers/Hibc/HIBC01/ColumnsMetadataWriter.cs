@@ -44,7 +44,7 @@ namespace Morph.DataDrivers.Hibc.HIBC01
                     // Default width and format are omitted, and the parser restores the same
                     // defaults.
                     XmlUtil.AddIntAttributeIfNotDefault(element, StringsResources.Width, mc.Width, MetaColumn.DEFAULT_WIDTH);
-                    XmlUtil.AddEnumAttributeIfNotDefault(element, StringsResources.Format, mc.Format, ColumnFormat.ColumnTypeDefault);
+                    XmlUtil.AddEnumAttributeIfNotDefault(element, StringsResources.Format, mc.Format, ColumnFormat.NoFormat);
                     XmlUtil.AddStringAttribute(element, StringsResources.MetaColumnNote, mc.Note, true);
                     if(mc.BackgroundColor.IsSome())
                     {
