@@ -300,6 +300,26 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.Calendar.BuildFields(calendarAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportODataAction importODataAction)
+        {
+            return AwaitResult(global::ImportODataActions.ExecuteAsync(Context, importODataAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SendNtfyMessageAction sendNtfyMessageAction)
+        {
+            return AwaitResult(global::NtfyActions.RunNtfyAction(Context, sendNtfyMessageAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.AskAiAction askAiAction)
+        {
+            return AwaitResult(global::AskAiActions.RunAskAiAsync(Context, askAiAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.DownloadFileAction downloadFileAction)
+        {
+            return Finish(global::ActionRunners3.DownloadFile(Context, downloadFileAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.FileTransferAction fileTransferAction)
+        {
+            return AwaitResult(global::ActionRunners3.RunFileTransfer(Context, fileTransferAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -333,7 +353,6 @@ internal static partial class ActionRunner
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
-//   DownloadFileAction -> Finish(ActionRunners3.DownloadFile(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   EnumerateGroupsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildGroupFields(Context, action)))
 //   EnumerateRowsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildRepeatFields(Context, action)))  (action type out)
@@ -352,7 +371,6 @@ internal static partial class ActionRunner
 //   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
-//   FileTransferAction -> AwaitResult(ActionRunners3.RunFileTransfer(Context, action))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
@@ -365,7 +383,6 @@ internal static partial class ActionRunner
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
 //   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
-//   ImportODataAction -> AwaitResult(ImportODataActions.ExecuteAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))  (action type out)
@@ -397,7 +414,6 @@ internal static partial class ActionRunner
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
-//   SendNtfyMessageAction -> AwaitResult(NtfyActions.RunNtfyAction(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
 //   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
