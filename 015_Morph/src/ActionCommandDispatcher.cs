@@ -24,6 +24,7 @@ using Morph.DataDrivers.SharePoint;
 using Morph.DataDrivers.Tableau;
 using Morph.Engine;
 using Morph.Engine.Types;
+using MorphServerCommandDriver = Morph.DataDrivers.MorphServer.MorphServerCommandDriver;
 using Morph.FSContracts;
 
 internal static partial class ActionCommandDispatcher
