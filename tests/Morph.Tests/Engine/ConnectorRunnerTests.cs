@@ -122,6 +122,25 @@ public class ConnectorRunnerTests : IDisposable
     }
 
     [Fact]
+    public async Task Ntfy_send_fails_when_the_named_connector_is_not_found()
+    {
+        var action = new SendNtfyMessageAction
+        {
+            Topic = new TypifiedText(TypifiedTextType.Text) { Value = "builds" },
+            ContentType = NtfyMessageContentType.ParameterizedText,
+            ParameterizedText = "Load done",
+        };
+        var context = Place(action, action, null);
+        // The connector is required even when the message is sent without it.
+        action.SetDataConnectorReference("missing", true);
+
+        var error = await Assert.ThrowsAsync<Exception>(() => NtfyActions.RunNtfyAction(context, action));
+
+        // The shared set is searched for the name and the step fails naming the connector.
+        Assert.StartsWith("data connector missing", error.Message);
+    }
+
+    [Fact]
     public async Task Ask_ai_sends_both_prompts_and_gives_the_answer_with_its_usage()
     {
         var (listener, baseUrl) = Listen();
