@@ -5,6 +5,7 @@ using System.Xml.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Xml;
+using Morph.CSContracts.Exceptions;
 
 internal sealed class SchemaMap : Dictionary<string, SheetEntry>
 {

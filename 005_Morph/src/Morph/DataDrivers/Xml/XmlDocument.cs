@@ -136,7 +136,7 @@ namespace Morph.DataDrivers.Xml
                 if (!addedNames.Contains(childElementName))
                 {
                     addedNames.Add(childElementName);
-                    currentPath = childElement.GetPathToElement();
+                    currentPath = XmlUtils.GetPathToElement(childElement);
                     int cnt;
                     string formattedPath = this.ProcessXPath(currentPath);
                     if (!paths.ContainsKey(currentPath))

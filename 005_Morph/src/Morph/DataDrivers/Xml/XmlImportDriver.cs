@@ -39,9 +39,8 @@ namespace Morph.DataDrivers.Xml
 			if (parameters == null)
 				throw new ArgumentNullException(nameof(parameters));
 
-			// The path must not be empty; it is resolved against the parameters and the first
-			// input.
-			Path = action.Path.GetTextValue(parameters, action.FirstInput, empty: false);
+			// The path is resolved against the parameters and the first input.
+			Path = action.Path.GetTextValue(parameters, action.FirstInput);
 			DecimalSeparator = action.DecimalSeparator.DecimalSeparatorToChar();
 			CultureInfo = TextUtil.CreateCultureInfo(action.DecimalSeparator, action.ThousandSeparator);
 			DtdProcessing = action.DtdProcessing;

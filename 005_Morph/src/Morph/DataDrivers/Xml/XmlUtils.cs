@@ -8,7 +8,7 @@ namespace Morph.DataDrivers.Xml
     /// <summary>
     /// Re-usable XML instruments.
     /// </summary>
-    public static class XmlUtils
+    public static partial class XmlUtils
     {
         /// <summary>
         /// Takes XML element name and returns it with prefix if it's specified.
