@@ -300,6 +300,34 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.Calendar.BuildFields(calendarAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
+        {
+            return Finish(FieldsResult(global::JsonXmlActions.ParseJson(Context, parseJsonAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ParseXmlAction parseXmlAction)
+        {
+            return Finish(global::JsonXmlActions.ParseXml(Context, parseXmlAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ModifyJsonAction modifyJsonAction)
+        {
+            return Finish(FieldsResult(global::JsonXmlActions.ModifyJson(Context, modifyJsonAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SplitJsonArrayAction splitJsonArrayAction)
+        {
+            return Finish(FieldsResult(global::JsonXmlActions.SplitJsonArray(Context, splitJsonArrayAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExtractJsonPropertiesAction extractJsonPropertiesAction)
+        {
+            return Finish(FieldsResult(global::JsonXmlActions.ExtractJsonProperties(Context, extractJsonPropertiesAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ConstructJsonAction constructJsonAction)
+        {
+            return Finish(FieldsResult(global::JsonXmlActions.ConstructJson(Context, constructJsonAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ParseFormSubmissionAction parseFormSubmissionAction)
+        {
+            return Finish(global::JsonXmlActions.ParseFormSubmission(Context, parseFormSubmissionAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -329,7 +357,6 @@ internal static partial class ActionRunner
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
-//   ConstructJsonAction -> Finish(FieldsResult(JsonXmlActions.ConstructJson(Context, action)))  (action type out)
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
@@ -349,7 +376,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   ExtractJsonPropertiesAction -> Finish(FieldsResult(JsonXmlActions.ExtractJsonProperties(Context, action)))  (action type out)
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   FileTransferAction -> AwaitResult(ActionRunners3.RunFileTransfer(Context, action))
@@ -384,12 +410,8 @@ internal static partial class ActionRunner
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
-//   ModifyJsonAction -> Finish(FieldsResult(JsonXmlActions.ModifyJson(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
-//   ParseFormSubmissionAction -> Finish(JsonXmlActions.ParseFormSubmission(Context, action))
-//   ParseJsonAction -> Finish(FieldsResult(JsonXmlActions.ParseJson(Context, action)))  (action type out)
-//   ParseXmlAction -> Finish(JsonXmlActions.ParseXml(Context, action))  (action type out)
 //   PlaySoundAction -> AwaitResult(PlaySoundActions.RunPlaySound(Context, action))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
@@ -401,7 +423,6 @@ internal static partial class ActionRunner
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
 //   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
-//   SplitJsonArrayAction -> Finish(FieldsResult(JsonXmlActions.SplitJsonArray(Context, action)))
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
