@@ -52,8 +52,9 @@ namespace Morph.DataDrivers.Xml
 		public static Dictionary<string, string> GetNamespaces(XNode node)
 		{
 			// Keeps each namespace node only where it differs from the grandparent's set, so
-			// inherited declarations are not repeated per element.
-			var result = node.XPathEvaluate("distinct-values(//namespace::*[not(. = ../../namespace::*)])") as IEnumerable<object>;
+			// inherited declarations are not repeated per element. XPath 1.0 has no distinct-values
+			// (the query threw); the Distinct below removes the repeats.
+			var result = node.XPathEvaluate("//namespace::*[not(. = ../../namespace::*)]") as IEnumerable<object>;
 			// A prefix bound to different URIs in different elements keeps only the first URI met.
 			return result == null ? new Dictionary<string, string>() :
 				result.Distinct().Cast<XAttribute>()
