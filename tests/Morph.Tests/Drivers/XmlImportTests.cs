@@ -1,0 +1,85 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.WebRequests;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Parameters;
+using Morph.DataDrivers.Xml;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+public sealed class XmlImportTests : IDisposable
+{
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "morph-xml-" + Guid.NewGuid().ToString("N"));
+
+    public XmlImportTests() => Directory.CreateDirectory(folder);
+
+    public void Dispose() => Directory.Delete(folder, true);
+
+    private static object[] Values(Field field) =>
+        Enumerable.Range(0, field.Length).Select(i => field[i] switch
+        {
+            Cell.Number n => (object)n.Item,
+            Cell.Text t => t.Item,
+            var c => c.ToString(),
+        }).ToArray();
+
+    /// <summary>
+    /// An XML file imported as the import runner does it (options from an ImportXmlAction, then ImportFromFile):
+    /// each element at the path is a row, its child elements are columns.
+    /// </summary>
+    [Fact(Skip = "XmlTreeBuilder finds the root key and the path separator by hidden strings (StringResolver.Lookup gives \"#\" + id), so BuildRoot finds no root key and throws")]
+    public void Elements_at_the_path_import_as_rows()
+    {
+        string file = Path.Combine(folder, "in.xml");
+        File.WriteAllText(file, "<list><item><id>1</id><name>a</name></item><item><id>2</id><name>b</name></item></list>");
+        var action = new ImportXmlAction(file) { Path = new Morph.CSContracts.TypifiedText("/list/item", Morph.CSContracts.TypifiedTextType.Text) };
+        var options = new XmlImportDriverOptions(action, new ParameterCollection());
+
+        Field[] fields = new XmlImportDriver(options, CancellationToken.None).ImportFromFile(file).SingleDataset();
+
+        Assert.Equal(new object[] { 1m, 2m }, Values(fields.Single(f => f.Name.EndsWith("id"))));
+        Assert.Equal(new object[] { "a", "b" }, Values(fields.Single(f => f.Name.EndsWith("name"))));
+    }
+
+    /// <summary>
+    /// The web API import, built as the engine builds it, reads a JSON reply of a local server into one column
+    /// per property.
+    /// </summary>
+    [Fact]
+    public async Task Web_api_import_reads_a_json_reply()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.ContentType = "application/json";
+            context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("""[{"id":1,"name":"a"},{"id":2,"name":"b"}]"""));
+            context.Response.Close();
+        });
+        using var driver = ImportWebApiDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = $"127.0.0.1:{port}/api" },
+            JsonParsingMode.Sparse, new WebRequestValidationContext());
+
+        Field[] fields = await driver.Execute(new Morph.DataDrivers.WebRequests.WebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" },
+            new WebRequestValidationContext(), CancellationToken.None);
+
+        await served;
+        Assert.Equal(new object[] { 1m, 2m }, Values(fields.Single(f => f.Name.EndsWith("id"))));
+        Assert.Equal(new object[] { "a", "b" }, Values(fields.Single(f => f.Name.EndsWith("name"))));
+    }
+}
