@@ -58,7 +58,8 @@ namespace Morph.DataDrivers.WebRequests
         private Field[] DeserializeXml(string xmlString, CancellationToken cancellationToken)
         {
             // The invariant culture and "." give locale-independent numbers, and DTDs are
-            // prohibited. Path "\\" starts at the document root.
+            // prohibited. Path "/" starts at the document root (it stood as "\\", which is no XPath
+            // and which XmlDocument.GetRowsForPath does not take for the root).
             XmlImportDriverOptions optix = new()
             {
                 CultureInfo = System.Globalization.CultureInfo.InvariantCulture,
@@ -67,7 +68,7 @@ namespace Morph.DataDrivers.WebRequests
                 ParseAllAsText = false,
                 LoadAllColumns = true,
                 ColumnNames = null,
-                Path = "\\"
+                Path = "/"
             };
             XmlImportDriver xmlImport = new(optix, cancellationToken);
             return xmlImport.ImportFromText(xmlString).SingleDataset();
