@@ -302,31 +302,31 @@ internal static partial class ActionRunner
         }
         if (Action is global::Morph.CSContracts.Actions.ParseJsonAction parseJsonAction)
         {
-            return Finish(FieldsResult(global::JsonXmlActions.ParseJson(Context, parseJsonAction)));
+            return Finish(FieldsResult(global::Morph.Engine.TextParser.ParseJson(Context, parseJsonAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.ParseXmlAction parseXmlAction)
         {
-            return Finish(global::JsonXmlActions.ParseXml(Context, parseXmlAction));
+            return Finish(global::Morph.Engine.TextParser.ParseXml(Context, parseXmlAction));
         }
         if (Action is global::Morph.CSContracts.Actions.ModifyJsonAction modifyJsonAction)
         {
-            return Finish(FieldsResult(global::JsonXmlActions.ModifyJson(Context, modifyJsonAction)));
+            return Finish(FieldsResult(global::Morph.Engine.TextParser.ModifyJson(Context, modifyJsonAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.SplitJsonArrayAction splitJsonArrayAction)
         {
-            return Finish(FieldsResult(global::JsonXmlActions.SplitJsonArray(Context, splitJsonArrayAction)));
+            return Finish(FieldsResult(global::Morph.Engine.TextParser.SplitJsonArray(Context, splitJsonArrayAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.ExtractJsonPropertiesAction extractJsonPropertiesAction)
         {
-            return Finish(FieldsResult(global::JsonXmlActions.ExtractJsonProperties(Context, extractJsonPropertiesAction)));
+            return Finish(FieldsResult(global::Morph.Engine.TextParser.ExtractJsonProperties(Context, extractJsonPropertiesAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.ConstructJsonAction constructJsonAction)
         {
-            return Finish(FieldsResult(global::JsonXmlActions.ConstructJson(Context, constructJsonAction)));
+            return Finish(FieldsResult(global::Morph.Engine.TextParser.ConstructJson(Context, constructJsonAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.ParseFormSubmissionAction parseFormSubmissionAction)
         {
-            return Finish(global::JsonXmlActions.ParseFormSubmission(Context, parseFormSubmissionAction));
+            return Finish(global::Morph.Engine.TextParser.ParseFormSubmission(Context, parseFormSubmissionAction));
         }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }

@@ -43,7 +43,7 @@ internal static partial class JsonXmlActions
             // A plain text value is passed through as raw text, and the driver works out the value
             // of each row from it. Any other kind is read once into a single cell that is used for
             // every row.
-            if (addNode.NodeValue.Type == TypifiedTextType.Text)
+            if (addNode.NodeValue.Type == TypifiedTextType.TextValue)
             {
                 name = addNode.NodeName.GetTextValue(parameters, input, false);
                 string value = addNode.NodeValue.Value;
@@ -64,7 +64,7 @@ internal static partial class JsonXmlActions
         {
             // Same split as for adding a node: plain text goes to the per-row method, and anything
             // else is resolved once into a fixed name.
-            if (renameNode.NewName.Type == TypifiedTextType.Text)
+            if (renameNode.NewName.Type == TypifiedTextType.TextValue)
             {
                 name = renameNode.NewName.Value;
                 notFoundDefault = renameNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
@@ -77,7 +77,7 @@ internal static partial class JsonXmlActions
 
         if (command is ModifyJsonCommandReplaceNodeValue replaceNode)
         {
-            if (replaceNode.Value.Type == TypifiedTextType.Text)
+            if (replaceNode.Value.Type == TypifiedTextType.TextValue)
             {
                 name = replaceNode.Value.Value;
                 notFoundDefault = replaceNode.NodeNotFoundOption == default(ModifyJsonNodeNotFoundOption);
@@ -169,7 +169,7 @@ internal static partial class JsonXmlActions
             // holds empty text.
             if (parsedFields.Length == 0)
             {
-                string columnName = ContractsUtil.ColumnName(column.Name);
+                string columnName = ContractsUtil.ColumnName(column);
                 warnings = new[]
                 {
                     string.Format("The column '{0}' was not present in the outputted dataset, or was empty. Inputted RawText was not parsed.", columnName)

@@ -44,7 +44,7 @@ public class JsonXmlRunnerTests
             }),
         };
 
-        var result = new Dataset(JsonXmlActions.ParseJson(NewContext(), action));
+        var result = new Dataset(TextParser.ParseJson(NewContext(), action));
 
         // Property columns are matched by their ends only: the path separator in their names is a hidden string.
         Cell[] Column(string name) => Enumerable.Range(0, result.Length).Select(r => result.Fields.Single(f => f.Name.EndsWith(name))[r]).ToArray();
