@@ -52,6 +52,18 @@ public sealed class XmlImportTests : IDisposable
     }
 
     /// <summary>
+    /// A document whose root declares a default namespace reads the rows of an absolute path: the namespace
+    /// gets an artificial prefix in the XPath.
+    /// </summary>
+    [Fact]
+    public void Rows_of_a_document_with_a_default_namespace_are_found()
+    {
+        var document = XmlDocument.ReadText("<list xmlns=\"urn:a\"><item><id>1</id></item><item><id>2</id></item></list>", System.Xml.DtdProcessing.Prohibit);
+
+        Assert.Equal(new[] { "1", "2" }, document.GetRowsForPath("/list/item").Select(e => e.Value));
+    }
+
+    /// <summary>
     /// The web API import, built as the engine builds it, reads a JSON reply of a local server into one column
     /// per property.
     /// </summary>

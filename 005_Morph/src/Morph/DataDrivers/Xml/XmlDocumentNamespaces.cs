@@ -56,9 +56,11 @@ namespace Morph.DataDrivers.Xml
 			// (the query threw); the Distinct below removes the repeats.
 			var result = node.XPathEvaluate("//namespace::*[not(. = ../../namespace::*)]") as IEnumerable<object>;
 			// A prefix bound to different URIs in different elements keeps only the first URI met.
+			// A default declaration (xmlns="...") comes back as an attribute named "xmlns" with no
+			// namespace; it is keyed by the empty prefix, which the code below reads for it.
 			return result == null ? new Dictionary<string, string>() :
 				result.Distinct().Cast<XAttribute>()
-					.ToLookup(n => n.Name.LocalName, n => n.Value)
+					.ToLookup(n => n.Name.Namespace == XNamespace.None ? string.Empty : n.Name.LocalName, n => n.Value)
 					.ToDictionary(g => g.Key, g => g.First());
 		}
 
