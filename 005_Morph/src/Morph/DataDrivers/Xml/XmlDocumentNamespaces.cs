@@ -52,12 +52,15 @@ namespace Morph.DataDrivers.Xml
 		public static Dictionary<string, string> GetNamespaces(XNode node)
 		{
 			// Keeps each namespace node only where it differs from the grandparent's set, so
-			// inherited declarations are not repeated per element.
-			var result = node.XPathEvaluate("distinct-values(//namespace::*[not(. = ../../namespace::*)])") as IEnumerable<object>;
+			// inherited declarations are not repeated per element. XPath 1.0 has no distinct-values
+			// (the query threw); the Distinct below removes the repeats.
+			var result = node.XPathEvaluate("//namespace::*[not(. = ../../namespace::*)]") as IEnumerable<object>;
 			// A prefix bound to different URIs in different elements keeps only the first URI met.
+			// A default declaration (xmlns="...") comes back as an attribute named "xmlns" with no
+			// namespace; it is keyed by the empty prefix, which the code below reads for it.
 			return result == null ? new Dictionary<string, string>() :
 				result.Distinct().Cast<XAttribute>()
-					.ToLookup(n => n.Name.LocalName, n => n.Value)
+					.ToLookup(n => n.Name.Namespace == XNamespace.None ? string.Empty : n.Name.LocalName, n => n.Value)
 					.ToDictionary(g => g.Key, g => g.First());
 		}
 
