@@ -394,7 +394,7 @@ public partial class ComputationMonitor : INotifyPropertyChanged, IDisposable, I
 
 		// When the server accepts only encrypted traffic, the hub URL is forced to https even if
 		// the space URL says http. Trimming the slash avoids a double slash before the hub path.
-		var baseUrl = httpSecurityState == Server.Sdk.Model.HttpSecurityState.EncryptedOnly
+		var baseUrl = httpSecurityState == Server.Sdk.Model.HttpSecurityState.ForceHttps
 			? new UriBuilder(space.ServerUrl) { Scheme = Uri.UriSchemeHttps }.Uri.ToString().TrimEnd('/')
 			: space.ServerUrl.TrimEnd('/');
 		// The token is captured once, so every connect of this hub, including its automatic

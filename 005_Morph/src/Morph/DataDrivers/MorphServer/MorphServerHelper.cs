@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
-using Morph.DataDrivers.Common.HeartBeats;
 using Morph.FSContracts;
 using Morph.FSContracts.RunEnvironments;
 

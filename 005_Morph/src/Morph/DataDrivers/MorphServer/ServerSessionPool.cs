@@ -91,7 +91,7 @@ namespace Morph.DataDrivers.MorphServer
                 };
 
                 var apiSession = await apiClient.OpenSessionAsync(openSessionRequest, token);
-                var spaceStatus = await apiClient.GetSpaceStatusAsync(apiSession, token);
+                var spaceStatus = await apiClient.GetSpaceStatusAsync(apiSession, connector.Space, token);
                 var lockedSession = new PooledSession(apiClient, apiSession, connector);
 
                 // An existing entry for the key is retired before being replaced, so its client

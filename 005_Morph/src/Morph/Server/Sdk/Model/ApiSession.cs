@@ -47,6 +47,15 @@ namespace Morph.Server.Sdk.Model
             return new ApiSession(client, authToken, isAnonymous: false, spaceName: null);
         }
 
+        /// <summary>
+        /// A session read back from storage (see ApiSessionSerializationFactory): it has no client,
+        /// so disposing it does not sign out.
+        /// </summary>
+        internal static ApiSession Restore(string authToken, bool isAnonymous, string spaceName)
+        {
+            return new ApiSession(null, authToken, isAnonymous, spaceName);
+        }
+
         /// <summary>Takes the token a refresher got for this session.</summary>
         public void FillFrom(ApiSession other)
         {

@@ -20,7 +20,7 @@ namespace Morph.Server.Sdk.Model
 
         public Version Version { get; set; }
 
-        /// <summary>Changes each time the server process starts.</summary>
-        public Guid InstanceRunId { get; set; }
+        /// <summary>Changes each time the server process starts; null when the server sends none.</summary>
+        public Guid? InstanceRunId { get; set; }
     }
 }
