@@ -1,0 +1,59 @@
+using Morph.CSContracts.Encryption;
+using Morph.CSContracts.ServerLink;
+using Morph.DataDrivers.MorphServer;
+using Morph.Server.Sdk.Model;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+public class CredVaultSessionRepositoryTests
+{
+    /// <summary>Keeps session records in memory; the members the repository does not use are not needed.</summary>
+    private sealed class MemoryVault : IDesktopCredentialVault
+    {
+        public Dictionary<string, string> Sessions { get; } = new();
+
+        public string LoadServerSession(ServerIdentifier serverIdentity, SessionConsumer consumer) =>
+            Sessions.TryGetValue(serverIdentity.ServerUrl + "|" + consumer, out var s) ? s : null;
+
+        public void SaveServerSession(ServerIdentifier serverIdentity, string session, SessionConsumer consumer) =>
+            Sessions[serverIdentity.ServerUrl + "|" + consumer] = session;
+
+        public void DeleteServerSession(ServerIdentifier serverIdentifier, SessionConsumer consumer) =>
+            Sessions.Remove(serverIdentifier.ServerUrl + "|" + consumer);
+
+        public void SaveServerCredentials<T>(ServerIdentifier serverIdentity, T credentials) => throw new NotSupportedException();
+        public T LoadServerCredentials<T>(ServerIdentifier serverIdentity) where T : class => throw new NotSupportedException();
+        public string LoadUserPassword(string repositoryId) => throw new NotSupportedException();
+        public void SaveUserPassword(string repositoryId, string password) => throw new NotSupportedException();
+        public string LoadSpacePassword(string serverUrl, string spaceName) => throw new NotSupportedException();
+        public void SaveSpacePassword(string serverUrl, string spaceName, string password) => throw new NotSupportedException();
+        public bool SaveCredentialRecord<T>(string key, T value, string usage) => throw new NotSupportedException();
+        public T LoadCredentialRecord<T>(string key, string usage) => throw new NotSupportedException();
+        public T LoadGlobalCredentialRecord<T>(string key, string usage) => throw new NotSupportedException();
+        public bool SaveGlobalCredentialRecord<T>(string key, T value, string usage) => throw new NotSupportedException();
+        public void DeleteServerCredentials(ServerIdentifier serverIdentifier) => throw new NotSupportedException();
+    }
+
+    /// <summary>
+    /// A session that may be kept is stored in the vault and read back, token and kind, by a new repository
+    /// (a new start of the program); a session that may not be kept is never written.
+    /// </summary>
+    [Fact]
+    public async Task A_persistable_session_is_read_back_from_the_vault_and_a_plain_one_is_not_stored()
+    {
+        var vault = new MemoryVault();
+        var server = ServerIdentifier.FromHostPortCert("127.0.0.1", 6330, false, null);
+        var other = ServerIdentifier.FromHostPortCert("127.0.0.2", 6330, false, null);
+        var consumer = default(SessionConsumer);
+
+        await new CredVaultSessionRepository(vault, consumer).PersistSessionAsync(PersitableApiSession.CreatePersitable("t-9", null, null), server, CancellationToken.None);
+        await new CredVaultSessionRepository(vault, consumer).PersistSessionAsync(ApiSession.Create("t-1", null), other, CancellationToken.None);
+        var restored = await new CredVaultSessionRepository(vault, consumer).GetCurrentPersistedSession(server, CancellationToken.None);
+
+        Assert.IsType<PersitableApiSession>(restored);
+        Assert.Equal("t-9", restored.AuthToken);
+        Assert.Single(vault.Sessions);
+        Assert.Null(await new CredVaultSessionRepository(vault, consumer).GetCurrentPersistedSession(other, CancellationToken.None));
+    }
+}
