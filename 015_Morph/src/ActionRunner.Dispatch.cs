@@ -348,6 +348,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.TextParser.ParseFormSubmission(Context, parseFormSubmissionAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.CatalogCommandAction catalogCommandAction)
+        {
+            return AwaitResult(global::CatalogCommandRunner.RunCatalogCommandAsync(Context, catalogCommandAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -375,7 +379,6 @@ internal static partial class ActionRunner
 //   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
-//   CatalogCommandAction -> AwaitResult(CatalogCommandRunner.RunCatalogCommandAsync(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))

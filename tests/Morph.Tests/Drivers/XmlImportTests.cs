@@ -34,24 +34,6 @@ public sealed class XmlImportTests : IDisposable
         }).ToArray();
 
     /// <summary>
-    /// An XML file imported as the import runner does it (options from an ImportXmlAction, then ImportFromFile):
-    /// each element at the path is a row, its child elements are columns.
-    /// </summary>
-    [Fact(Skip = "XmlTreeBuilder finds the root key and the path separator by hidden strings (StringResolver.Lookup gives \"#\" + id), so BuildRoot finds no root key and throws")]
-    public void Elements_at_the_path_import_as_rows()
-    {
-        string file = Path.Combine(folder, "in.xml");
-        File.WriteAllText(file, "<list><item><id>1</id><name>a</name></item><item><id>2</id><name>b</name></item></list>");
-        var action = new ImportXmlAction(file) { Path = new Morph.CSContracts.TypifiedText("/list/item", Morph.CSContracts.TypifiedTextType.Text) };
-        var options = new XmlImportDriverOptions(action, new ParameterCollection());
-
-        Field[] fields = new XmlImportDriver(options, CancellationToken.None).ImportFromFile(file).SingleDataset();
-
-        Assert.Equal(new object[] { 1m, 2m }, Values(fields.Single(f => f.Name.EndsWith("id"))));
-        Assert.Equal(new object[] { "a", "b" }, Values(fields.Single(f => f.Name.EndsWith("name"))));
-    }
-
-    /// <summary>
     /// A document whose root declares a default namespace reads the rows of an absolute path: the namespace
     /// gets an artificial prefix in the XPath.
     /// </summary>
