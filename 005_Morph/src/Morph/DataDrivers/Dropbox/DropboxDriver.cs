@@ -58,7 +58,7 @@ namespace Morph.DataDrivers.Dropbox
             // both the URI and the request body over to the continue form.
             this.integratorExecutor = QueryExecutor
                                       .Create(this.integratorService)
-                                      .SetBaseUriGenerator(this.GetRelativePath)
+                                      .CreateUriIntegrator(this.GetRelativePath)
                                       .ConfigureCursor(
                                             (ctx, token) => token.Value<bool>(DropboxCommandParameterStrings.HasMoreField) && !string.IsNullOrWhiteSpace(token.Value<string>(DropboxCommandParameterStrings.CursorField)),
                                             (ctx, token) => { ctx.QueryArgs[QueryArg.Next] = token.Value<string>(DropboxCommandParameterStrings.CursorField); });

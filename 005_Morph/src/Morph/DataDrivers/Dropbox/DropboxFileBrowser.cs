@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using File = Morph.CSContracts.FileBrowser.File;
 
 namespace Morph.DataDrivers.Dropbox
 {

@@ -41,6 +41,7 @@ public class FileManagerEngineFactory : IFileManagerEngineFactory
 		var engine = new FileManagerEngine(resolver, locationRepository, serverLinkProvider,
 			connectionProvider ??= new ServerConnectionProvider(new InMemoryPersistentSessionRepository(),
 				NoPersistentAuthenticator.Instance, NoAutoSignInMigrationRepository.Instance), fileSessionPool,
+			locationFactory: null,
 			licenseFilter: licenseFilter);
 		// Saved locations are restored before the engine is handed out, so callers never see an
 		// engine with its locations not yet loaded; cancelling the token here leaves no engine

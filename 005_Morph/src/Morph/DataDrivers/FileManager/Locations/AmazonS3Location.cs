@@ -58,7 +58,7 @@ namespace Morph.DataDrivers.FileManager.Locations
 
         public override async Task<Partition[]> GetPartitions(CancellationToken token)
         {
-            var amazonS3Connector = await GetConnector(throwIfNotSet: true, token);
+            var amazonS3Connector = await GetConnector(failIfNotFound: true, token);
             // A client is built and disposed for each listing call.
             using var amazonS3Client = AmazonConnectionBuilder.BuildClientWithDefaultRegion(
                 amazonS3Connector,
@@ -86,7 +86,7 @@ namespace Morph.DataDrivers.FileManager.Locations
         public override async Task<Adapters.IFileManagerAdapter> CreateAdapterFor(FileTask fileTask)
         {
             // Throws if no connector has been set, before an adapter is created.
-            var amazonS3Connector = await GetConnector(throwIfNotSet: true, fileTask.Cancellation.Token);
+            var amazonS3Connector = await GetConnector(failIfNotFound: true, fileTask.Cancellation.Token);
             var adapter = new AmazonS3Adapter(
                 fileTask,
                 amazonS3Connector,

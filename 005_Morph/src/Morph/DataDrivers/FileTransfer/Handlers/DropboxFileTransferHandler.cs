@@ -97,14 +97,14 @@ public sealed class DropboxFileTransferHandler : FileTransferHandlerBase, ICanCh
 					new CloudFileInfo
 					{
 						Created = a.ClientModified?.ToLocalTime() ?? throw new SystemFailureException("Cloud returned Item as File with ClientModified==null"),
-						Extension = a.Name.GetFileExtension(),
-						NameWithoutExtension = a.Name.GetFileNameWithoutExtension(a.Name.GetFileExtension()),
+						Extension = NixBasedPathUtil.GetFileExtension(a.Name),
+						NameWithoutExtension = NixBasedPathUtil.GetFileNameWithoutExtension(a.Name, NixBasedPathUtil.GetFileExtension(a.Name)),
 						Name = a.Name,
 						Id = a.Id,
 						Path = a.Path,
 						IsHidden = false,
 						LastModified = a.LastModified?.ToLocalTime() ?? throw new SystemFailureException("Cloud returned Item as File with LastModified==null"),
-						FileSizeBytes = a.Size
+						FileSizeBytes = a.Size ?? 0
 					})
 				.ToList();
 		}

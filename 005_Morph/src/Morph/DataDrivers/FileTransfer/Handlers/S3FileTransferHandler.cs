@@ -105,11 +105,11 @@ public sealed class S3FileTransferHandler :
             throw new ArgumentException(Strings.SessionPool_WrongCommandContextForHandlerError, nameof(commandContext));
         }
         return SessionPool.GetOrOpenSession(
-            sessionId: AmazonS3CompatibleDataConnector.Id.ToString(StringResolver.Lookup(-1523347950)),
-            authVersion: AmazonS3CompatibleDataConnector.AuthVersion,
-            qualifier: s3Ctx.BucketRegion?.SystemName ?? string.Empty,
+            identity: AmazonS3CompatibleDataConnector.Id.ToString(StringResolver.Lookup(-1523347950)),
+            version: AmazonS3CompatibleDataConnector.AuthVersion,
+            shard: s3Ctx.BucketRegion?.SystemName ?? string.Empty,
             commandContext: commandContext,
-            openSessionDelegate: (context, ct) =>
+            openSession: (context, ct) =>
         {
             // The pool hands the context back to the open delegate, so its type is checked again
             // here.
@@ -119,7 +119,7 @@ public sealed class S3FileTransferHandler :
             }
             AmazonS3Client client = AmazonConnectionBuilder.BuildClient(AmazonS3CompatibleDataConnector, ctx.BucketRegion, ct);
             return Task.FromResult<FileTransferSession>(new S3FileTransferSession(client));
-        }, cancellationToken: cancellationToken);
+        }, token: cancellationToken);
     }
 
     private async Task<bool> BucketHasFolderWithPrefixAsync(AmazonS3Client session, string bucketName, string folderPrefix, CancellationToken cancellationToken)
@@ -263,7 +263,7 @@ public sealed class S3FileTransferHandler :
         var (_, name) = NixBasedPathUtil.SplitPath(s3Object.Key);
         CloudFileInfo cloudFile = new()
         {
-            FileSizeBytes = s3Object.Size,
+            FileSizeBytes = s3Object.Size ?? 0,
             LastModified = ConvertToUtcTimestampBasedDateTime(s3Object.LastModified),
             Name = name,
             Id = s3Object.Key,
@@ -366,7 +366,7 @@ public sealed class S3FileTransferHandler :
 
     public override string PrepareRemoteFolderPath(string path)
     {
-        return NixBasedPathUtil.PreparePath(path, isFolderPath: true);
+        return NixBasedPathUtil.PreparePath(path, addEndSeparator: true);
     }
 
     public override string PathCombine(string folder, string fileName)
@@ -485,7 +485,7 @@ public sealed class S3FileTransferHandler :
                 if (s3e.StatusCode == HttpStatusCode.NotFound)
                 {
                     throw new ServerFileNotFoundException(
-                        path: remoteFilePath,
+                        serverFilePath: remoteFilePath,
                         message: Strings.FileTransferHandler_Entity_NoPermission + remoteFilePath + Strings.FileTransferHandler_DeleteFile_NoSuchFile);
                 }
                 if (s3e.StatusCode == HttpStatusCode.Forbidden)
@@ -815,7 +815,7 @@ public sealed class S3FileTransferHandler :
         var bucketName = handlerCtx.BucketName;
         // A folder is created as an empty object whose key ends with the delimiter. Listings skip
         // such objects as files but count them toward a folder's existence.
-        string key = NixBasedPathUtil.PreparePath(newFolderPath, isFolderPath: true);
+        string key = NixBasedPathUtil.PreparePath(newFolderPath, addEndSeparator: true);
         var putObjectRequest = new PutObjectRequest
         {
             BucketName = bucketName,
@@ -946,7 +946,7 @@ public sealed class S3FileTransferHandler :
         // there.
         string destinationPath = NixBasedPathUtil.PreparePath(
             NixBasedPathUtil.Combine(destinationFolderPath, NixBasedPathUtil.GetFileNameWithExtension(filePath)),
-            isFolderPath: false);
+            addEndSeparator: false);
 
         var client = GetSession(handlerContext);
 
