@@ -59,7 +59,7 @@ namespace Morph.DataDrivers.Dropbox
             this.integratorExecutor = QueryExecutor
                                       .Create(this.integratorService)
                                       .CreateUriIntegrator(this.GetRelativePath)
-                                      .ConfigureCursor(
+                                      .AddResponseHandler(
                                             (ctx, token) => token.Value<bool>(DropboxCommandParameterStrings.HasMoreField) && !string.IsNullOrWhiteSpace(token.Value<string>(DropboxCommandParameterStrings.CursorField)),
                                             (ctx, token) => { ctx.QueryArgs[QueryArg.Next] = token.Value<string>(DropboxCommandParameterStrings.CursorField); });
         }
