@@ -300,6 +300,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.Calendar.BuildFields(calendarAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.IntervalMergeAction intervalMergeAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -378,7 +382,6 @@ internal static partial class ActionRunner
 //   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   IntervalMergeAction -> Finish(FieldsResult(Morph.Engine.IntervalMerge.intervalMerge(Context, action)))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
