@@ -1,4 +1,4 @@
-// The Invoke body of the closure declared in DistributeTotal.cs.
+// The Invoke bodies of the closures declared in DistributeTotal.cs.
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -26,6 +26,42 @@ namespace Morph.Engine
                     return sum + ((Cell.Number)weight).Item;
                 }
                 return sum;
+            }
+        }
+
+        partial class DistributeGroup
+        {
+            /// <summary>
+            /// Spreads the total of totals row pair.Key over the weights rows in pair.Value, as
+            /// DistributeOne does for a single total, and writes each share at its own weights row.
+            /// An empty or zero total leaves the rows Cell.Nothing; the other errors fail the run.
+            /// </summary>
+            public override Unit Invoke(KeyValuePair<int, List<int>> pair)
+            {
+                this.token.ThrowIfCancellationRequested();
+                var rows = pair.Value;
+                var total = SumTable(this.input.totalsColumn[pair.Key]);
+                if (total.IsError)
+                {
+                    return MapErrors<Unit>(total.ErrorValue);
+                }
+                if (total.ResultValue == null)
+                {
+                    return null;
+                }
+                var weights = rows.Select(row => this.input.weightsColumn[row]).ToArray();
+                var distributed = DistributeToOneOrMore(this.token, total.ResultValue.Value, weights);
+                if (distributed.IsError)
+                {
+                    return MapErrors<Unit>(distributed.ErrorValue);
+                }
+                int i = 0;
+                foreach (var cell in distributed.ResultValue)
+                {
+                    this.distributedCells[rows[i]] = cell;
+                    i++;
+                }
+                return null;
             }
         }
     }

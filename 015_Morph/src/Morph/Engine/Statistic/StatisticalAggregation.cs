@@ -456,7 +456,7 @@ namespace Morph.Engine.Statistic {
       var rowCount = config.Field.Length;
       // An empty dataset produces no groups, so grouping is skipped. Every later step then maps
       // over an empty array and builds empty columns.
-      var groups = rowCount == 0 ? new int[0][] : RowGrouping.groupColumns(rowCount, token, FieldModule.selectCompressedColumns(fields));
+      var groups = rowCount == 0 ? new int[0][] : Morph.DataServices.RowGrouping.groupColumns(rowCount, token, FieldModule.selectCompressedColumns(fields));
       // Each group is aggregated in parallel. aggregateRows reads only config and its own rows,
       // and the token lets any worker stop the whole map.
       var results = ArrayModule.Parallel.Map(FuncConvert.FromFunc<int[], StatisticalAggregationResult>(rows => aggregateRows(token, config, rows)), groups);
@@ -518,11 +518,11 @@ namespace Morph.Engine.Statistic {
     }
 
     /// <summary>
-    /// The name comes from resultColumn.Item1, which goes through Utils.fcz together with the
+    /// The name comes from resultColumn.Item1, which goes through Utils.UniqueColumnName together with the
     /// existing fields before the field is created.
     /// </summary>
     internal static Field newResultField(StatisticalAggregationAction action, Field[] fields, Tuple<string, ColumnBase> resultColumn) {
-      var name = Utils.fcz(resultColumn.Item1, fields);
+      var name = Utils.UniqueColumnName(resultColumn.Item1, fields);
       return ((ActionBase)action).NewField(name, resultColumn.Item2, (string)null, (int?)null, (ColumnFormat?)null);
     }
 
