@@ -130,8 +130,8 @@ public class DistributeTotalAction : ActionBase
     protected override void ValidatePropertiesOverride(ErrorCollection res)
     {
         // Both column names are required, and both may contain parameters.
-        ValidationUtil.ValidateRequiredStringProperty(res, TotalsColumnName, FR.Common_TotalsColumnName, cannotContainParameters: false);
-        ValidationUtil.ValidateRequiredStringProperty(res, WeightsColumnName, FR.DistributeTotalAction_WeightsColumnName, cannotContainParameters: false);
+        ValidationUtil.ValidateRequiredStringProperty(res, TotalsColumnName, FR.Common_TotalsColumnName);
+        ValidationUtil.ValidateRequiredStringProperty(res, WeightsColumnName, FR.DistributeTotalAction_WeightsColumnName);
         // Key pairs are checked only in MatchingColumns mode. In other modes any stored pairs are
         // ignored.
         if ( GroupingMode == DistributeTotalGroupingMode.MatchingColumns )

@@ -41,5 +41,18 @@ namespace Morph.CSContracts.Emit.ActionEmitters
         public const string DeriveTableAction_ConditionIsTrue = ".";
         public const string DeriveTableAction_ConditionIsFalse = " Empty output tables are also derived.";
         public const string DeriveTableAction_ConditionIsFalseNotEmpty = " Empty output tables are skipped.";
+
+        // Texts of the distribute-total action: stand-ins, each the marker made from its key alone
+        // ("#" + key); no text is decoded.
+        public const string Common_WeightsTable = "#Common_WeightsTable";
+        public const string Common_TotalsColumnName = "#Common_TotalsColumnName";
+        public const string Common_MatchingColumns = "#Common_MatchingColumns";
+        public const string Common_In = "#Common_In";
+        public const string Common_ApplyingGroupingBy = "#Common_ApplyingGroupingBy";
+        public const string Common_EasyMorphTable = "#Common_EasyMorphTable";
+        public const string DistributeTotalAction_WeightsColumnName = "#DistributeTotalAction_WeightsColumnName";
+        public const string DistributeTotalAction_Description = "#DistributeTotalAction_Description";
+        public const string DistributeTotalAction_DescriptionUsingWeights = "#DistributeTotalAction_DescriptionUsingWeights";
+        public const string DistributeTotalAction_DescriptionProportionally = "#DistributeTotalAction_DescriptionProportionally";
     }
 }
