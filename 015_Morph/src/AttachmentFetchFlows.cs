@@ -256,12 +256,12 @@ internal static partial class AttachmentFetchFlows
             return unsaved;
         }
         FetchOptions fetchOptions = options.Value;
-        string folder = fetchOptions.Folder;
+        string folder = fetchOptions.Filter;
         FSharpFunc<string, string> nameMapper;
         // In shared-folder mode one deduplicator is built from the names already in the folder and
         // then reused across all messages. Names chosen for earlier messages therefore affect
         // later ones: two messages that both carry a.pdf cannot overwrite each other.
-        if (fetchOptions.AttachmentsMode == FetchEmailAttachmentsMode.SaveIntoOneFolder)
+        if (fetchOptions.Mode == FetchEmailAttachmentsMode.SaveIntoOneFolder)
         {
             // This reads the folder once up front, so files added by other processes during the
             // loop are not seen by the deduplicator.
@@ -302,7 +302,7 @@ internal static partial class AttachmentFetchFlows
                 else
                 {
                     AttachmentResult saved;
-                    switch (fetchOptions.AttachmentsMode)
+                    switch (fetchOptions.Mode)
                     {
                         case FetchEmailAttachmentsMode.DoNotFetch:
                             // Reaching this is an error: with DoNotFetch a message should not carry
@@ -316,7 +316,7 @@ internal static partial class AttachmentFetchFlows
                             saved = CopyAttachmentsWithRename(folder, source.Value, nameMapper, cancellationToken);
                             break;
                         default:
-                            saved = systemfail<AttachmentResult>(string.Concat(StringLookup.LookupString(-1667698578), fetchOptions.AttachmentsMode.ToString()));
+                            saved = systemfail<AttachmentResult>(string.Concat(StringLookup.LookupString(-1667698578), fetchOptions.Mode.ToString()));
                             break;
                     }
                     savedResults = FSharpList<AttachmentResult>.Cons(saved, savedResults);
@@ -338,7 +338,7 @@ internal static partial class AttachmentFetchFlows
     /// </summary>
     internal static Ply<Field[]> FetchFieldsWithCleanup<TMessageId>(AfterFetchContext fetchContext, CancellationToken cancellationToken, IMessageFetcher<TMessageId> messageSource, Tuple<FetchedMessage, FSharpOption<AttachmentSource>>[] fetched, TMessageId[] messageIds)
     {
-        Tuple<FetchedMessage, AttachmentResult>[] savedFiles = SaveAllAttachments(fetched, fetchContext.Options, cancellationToken);
+        Tuple<FetchedMessage, AttachmentResult>[] savedFiles = SaveAllAttachments(fetched, fetchContext.AttachmentOptions, cancellationToken);
         return TplPrimitives.tryWith<Field[]>(new SavedAttachmentsStep<TMessageId>(fetchContext, cancellationToken, messageSource, messageIds, savedFiles), new RethrowWithCleanup(savedFiles));
     }
 
@@ -350,7 +350,7 @@ internal static partial class AttachmentFetchFlows
     internal static Ply<Field[]> FetchFieldsInTempFolder<TMessageId>(AfterFetchContext fetchContext, CancellationToken cancellationToken, IMessageFetcher<TMessageId> messageSource, TMessageId[] messageIds)
     {
         FSharpOption<string> tempFolder;
-        if (fetchContext.Options == null)
+        if (fetchContext.AttachmentOptions == null)
         {
             tempFolder = null;
         }
@@ -417,7 +417,7 @@ internal static partial class AttachmentFetchFlows
         {
             FSharpRef<bool> folderPresent = new FSharpRef<bool>(false);
             FSharpRef<bool> keepFolder = new FSharpRef<bool>(false);
-            FSharpOption<FetchOptions> options = this.fetchContext.Options;
+            FSharpOption<FetchOptions> options = this.fetchContext.AttachmentOptions;
             if (options == null)
             {
                 folderPresent.contents = false;
@@ -426,7 +426,7 @@ internal static partial class AttachmentFetchFlows
             else
             {
                 folderPresent.contents = true;
-                keepFolder.contents = options.Value.KeepFolder;
+                keepFolder.contents = options.Value.Enabled;
             }
             // Options present without a target folder is a contract violation, and the run stops
             // before any fetch happens.
@@ -527,12 +527,12 @@ internal static partial class AttachmentFetchFlows
             // current time zone settings rather than values cached earlier in the process.
             TimeZoneInfo.ClearCachedData();
             FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector> connectorChoice = this.context.RequireConnector<GmailDataConnector, EmailDataConnector, ExchangeDataConnector>(this.action);
-            AfterFetchContext fetchContext = AfterFetchContext.Create(this.action);
-            if (fetchContext.Options != null)
+            AfterFetchContext fetchContext = AfterFetchContext.FromAction(this.action);
+            if (fetchContext.AttachmentOptions != null)
             {
                 // The destination folder is checked before any connector work, so a bad folder
                 // fails fast without opening a mail session.
-                FileSystemUtil.CheckFolder(fetchContext.Options.Value.Folder, true);
+                FileSystemUtil.CheckFolder(fetchContext.AttachmentOptions.Value.Filter, true);
             }
             return TplPrimitives.combine<ActionResult>(Ply.TplPrimitives.zero, new ActionFetchStep(this.context, this.action, connectorChoice, fetchContext));
         }
