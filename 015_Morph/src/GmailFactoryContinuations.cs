@@ -7,7 +7,7 @@ internal static partial class GmailFactoryContinuations
     /// Wraps an already built factory in a completed Ply, so callers can continue it in a Ply
     /// pipeline.
     /// </summary>
-    internal static Ply.Ply<GmailEmailServiceFactory> CreateLabelPly(GmailDriver driver, ig request, GmLabel label)
+    internal static Ply.Ply<GmailEmailServiceFactory> CreateLabelPly(GmailDriver driver, GmailLabelQuery request, GmLabel label)
     {
         return new Ply.Ply<GmailEmailServiceFactory>(new GmailEmailServiceFactory(driver, request, label));
     }
