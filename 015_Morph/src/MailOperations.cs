@@ -1,4 +1,4 @@
-internal static class MailOperations
+internal static partial class MailOperations
 {
     [System.Serializable]
     internal sealed class FindFolderByNameStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpOption<Microsoft.Exchange.WebServices.Data.Folder>>>
@@ -66,7 +66,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class FolderNamesLoader : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<System.Collections.Generic.IList<string>>>
+    internal sealed partial class FolderNamesLoader : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<System.Collections.Generic.IList<string>>>
     {
         public ExchangeFolderProvider Session;
         [System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -76,7 +76,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class FolderListLoader : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<System.Collections.Generic.IList<Microsoft.Exchange.WebServices.Data.Folder>>>
+    internal sealed partial class FolderListLoader : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<System.Collections.Generic.IList<Microsoft.Exchange.WebServices.Data.Folder>>>
     {
         public ExchangeFolderProvider Session;
         [System.Diagnostics.DebuggerNonUserCodeAttribute]
@@ -86,7 +86,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemDeleteStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemDeleteStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public Microsoft.Exchange.WebServices.Data.ItemId MessageId;
@@ -145,12 +145,12 @@ internal static class MailOperations
                 default:
                     // Any ServiceResult value other than Success, Warning and Error throws instead
                     // of returning an Error result, so it escapes the Result channel.
-                    throw new Morph.CSContracts.UnsupportedEnumValueException(response.Result);
+                    throw new Morph.CSContracts.Exceptions.UnsupportedEnumValueException(response.Result);
             }
         }
     }
     [System.Serializable]
-    internal sealed class ItemIdResultAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
+    internal sealed partial class ItemIdResultAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>> Awaiter;
@@ -178,7 +178,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class MarkReadStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class MarkReadStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public bool MarkAsRead;
@@ -192,7 +192,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemMoveToFolderStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
+    internal sealed partial class ItemMoveToFolderStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public Microsoft.Exchange.WebServices.Data.Folder TargetFolder;
@@ -206,7 +206,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemHardDeleteStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemHardDeleteStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public Microsoft.Exchange.WebServices.Data.ItemId MessageId;
@@ -245,7 +245,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemDeleteAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemDeleteAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>> Awaiter;
@@ -256,7 +256,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemMarkReadAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemMarkReadAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>> Awaiter;
@@ -289,7 +289,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemMoveAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
+    internal sealed partial class ItemMoveAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>> Awaiter;
@@ -342,7 +342,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemHardDeleteAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemHardDeleteAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>> Awaiter;
@@ -353,7 +353,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemBindByIdStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
+    internal sealed partial class ItemBindByIdStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.Exchange.WebServices.Data.ItemId, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public Microsoft.Exchange.WebServices.Data.ItemId MessageId;
@@ -365,7 +365,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemReadStateAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemReadStateAwaiter : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         [System.Diagnostics.DebuggerBrowsableAttribute(System.Diagnostics.DebuggerBrowsableState.Never)]
         public System.Runtime.CompilerServices.TaskAwaiter<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>> Awaiter;
@@ -422,7 +422,7 @@ internal static class MailOperations
         }
     }
     [System.Serializable]
-    internal sealed class ItemReadStateStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
+    internal sealed partial class ItemReadStateStep : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Microsoft.FSharp.Core.FSharpResult<Microsoft.FSharp.Core.Unit, System.Exception>>>
     {
         public MessageStoreAdapter Context;
         public Microsoft.Exchange.WebServices.Data.ItemId MessageId;

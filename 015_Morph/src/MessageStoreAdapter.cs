@@ -20,7 +20,7 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<TResult, Exception>>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<TResult, Exception>>>)
-                  new MessageOperations.ProjectedMessageLoader<TResult>(this, projection, propertySet, messageId)
+                  new MailOperations.EmailBindTryStep<TResult>(this, projection, propertySet, messageId)
            ); 
   }
 
@@ -31,7 +31,7 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                   new MessageOperations.SetReadStateOperation(this, isRead, messageId)
+                   new MailOperations.MarkReadStep(this, isRead, messageId)
             );
   }
   /// <summary>
@@ -42,7 +42,7 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>[]>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>[]>>)
-                   new MessageOperations.FindExistingMessagesOperation(this, folder, messageIds)
+                   new MailOperations.ItemBatchBindStep(this, folder, messageIds)
             );
   }
 
@@ -54,7 +54,7 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>>>)
-                   new MessageOperations.MoveToFolderOperation(this, folder, messageId)
+                   new MailOperations.ItemMoveToFolderStep(this, folder, messageId)
             );
   }
 
@@ -62,7 +62,7 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<ItemId, Exception>>(
                 (FSharpFunc<Unit, Ply.Ply<FSharpResult<ItemId, Exception>>>)
-                   new MessageOperations.MoveToTrashOperation(this, messageId)
+                   new MailOperations.ItemBindByIdStep(this, messageId)
             );
   }
 
@@ -70,21 +70,21 @@ internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
               (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                  new MessageOperations.DeleteItemOperation(this, messageId)
+                  new MailOperations.ItemHardDeleteStep(this, messageId)
             );
   }
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.MarkAsReadAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
               (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                   new MessageOperations.MarkAsReadOperation(this, messageId)
+                   new MailOperations.ItemReadStateStep(this, messageId)
             );
   }
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.MarkAsUnreadAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                  new MessageOperations.MarkAsUnreadOperation(this, messageId)
+                  new MailOperations.ItemDeleteStep(this, messageId)
             );
   }
   /// <summary>
