@@ -21,9 +21,9 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
     var filters = new SearchFilter.SearchFilterCollection(LogicalOperator.And);
 
     // A read status that is neither read nor unread adds no condition.
-    if (filter.ReadStatus.IsRead)
+    if (filter.ReadState.IsRead)
       filters.Add(new SearchFilter.IsEqualTo(EmailMessageSchema.IsRead, true));
-    else if (filter.ReadStatus.IsUnread)
+    else if (filter.ReadState.IsUnread)
       filters.Add(new SearchFilter.IsEqualTo(EmailMessageSchema.IsRead, false));
 
     switch (attachmentsFilter)
@@ -38,12 +38,12 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
         break;
       default:
         // An attachments value outside the three handled cases is rejected rather than ignored.
-        throw new UnsupportedEnumValueException(attachmentsFilter);
+        throw new Morph.CSContracts.Exceptions.UnsupportedEnumValueException(attachmentsFilter);
     }
 
-    if (filter.Sender != null)
+    if (filter.SenderContains != null)
     {
-      var sender = filter.Sender.Value;
+      var sender = filter.SenderContains.Value;
       // Matches the sender text against either the From field or the extended property, so either
       // one may hold it.
       var senderFilter = new SearchFilter.SearchFilterCollection(LogicalOperator.Or, new SearchFilter[]
@@ -54,9 +54,9 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
       filters.Add(senderFilter);
     }
 
-    if (filter.Subject != null)
+    if (filter.SubjectContains != null)
     {
-      var subject = filter.Subject.Value;
+      var subject = filter.SubjectContains.Value;
       filters.Add(new SearchFilter.ContainsSubstring(ItemSchema.Subject, subject));
     }
 
@@ -96,7 +96,7 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
 
       // Pages overlap by one item to detect changes of the folder between requests.
       if (lastId != null && !Equals(page.Items.First().Id, lastId))
-        throw new ProcessingException();
+        throw new MailFolderChangedException();
 
       // A full page carries PageSize + 1 items, so the extra one shows that more exist and is held
       // back to start the next page.
@@ -192,7 +192,7 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
       // A first item different from the previous page's last one means the folder changed between
       // requests, and the search fails instead of returning gaps or duplicates.
       if (lastId != null && !Equals(page.Items.First().Id, lastId))
-        throw new ProcessingException();
+        throw new MailFolderChangedException();
 
       for (var i = first; i <= last; i++)
         found.Add((EmailMessage)page.Items[i]);
@@ -218,15 +218,15 @@ internal sealed partial class FolderMessageSearch : IMessagesFinder<Folder, Item
     var filters = BuildFilter(filter, attachmentsFilter);
 
     if (mode is MessagesSearchMode.LastHours lastHours)
-      return FindItemsReceivedAfter(folder.Id, filters, MailUtilities.HoursAgo(lastHours.Hours), cancel);
+      return FindItemsReceivedAfter(folder.Id, filters, MailUtilities.HoursAgo(lastHours.Item), cancel);
 
     if (mode is MessagesSearchMode.AfterDateTime afterDateTime)
-      return FindItemsReceivedAfter(folder.Id, filters, afterDateTime.Cutoff, cancel);
+      return FindItemsReceivedAfter(folder.Id, filters, afterDateTime.Item, cancel);
 
     // Any mode that is neither LastHours nor AfterDateTime must be LastMessages, otherwise this
     // cast throws.
     var lastMessages = (MessagesSearchMode.LastMessages)mode;
-    return FindLatestItems(folder.Id, filters, lastMessages.Limit, cancel);
+    return FindLatestItems(folder.Id, filters, lastMessages.Item, cancel);
   }
 
   internal TResult RetryUpToThreeTimes<TResult>(CancellationToken cancel, FSharpFunc<Unit, TResult> action)
