@@ -15,7 +15,7 @@ using Morph.FSContracts;
 using Ply;
 using Morph.Engine.Email;
 
-internal static class EmailAttachmentHelpers
+internal static partial class EmailAttachmentHelpers
 {
   /// <summary>
   /// The result is "Name&lt;address&gt;" only when Name is non-empty and differs from Address
@@ -125,7 +125,7 @@ internal static class EmailAttachmentHelpers
     public override Ply<bool> Invoke(Unit _arg1)
     {
       EmailMessage message = EmailMessage.Bind(
-        this.Context.hrd,
+        this.Context.Service,
         this.ItemId,
         new PropertySet(ItemSchema.Attachments));
 
@@ -170,7 +170,7 @@ internal static class EmailAttachmentHelpers
 
     public override Ply<FSharpOption<FetchedMessage>> Invoke(Unit _arg1)
     {
-      FetchedMessage fetched = ExchangeMessagesFetcher.hri(Context.hrf, EmailMessage.Bind(Context.hrd, ItemId, Context.hrg));
+      FetchedMessage fetched = ExchangeMessagesFetcher.BuildMessageSummary(Context.IncludeAttachments, EmailMessage.Bind(Context.Service, ItemId, Context.MessageProperties));
       return new Ply<FSharpOption<FetchedMessage>>
             (FSharpOption<FetchedMessage>.Some(fetched));
     }
@@ -204,13 +204,13 @@ internal static class EmailAttachmentHelpers
 
     /// <summary>
     /// When IncludeAll is true, every attachment passes. Otherwise an attachment passes only where
-    /// hri returns false.
+    /// IsInlineAttachment returns false.
     /// </summary>
     public override bool Invoke(Attachment attachment)
     {
       if (IncludeAll)
         return true;
-      return !ExchangeMessagesFetcher.hri(attachment) ;
+      return !ExchangeMessagesFetcher.IsInlineAttachment(attachment) ;
     }
   }
 
@@ -243,13 +243,13 @@ internal static class EmailAttachmentHelpers
     public override Ply<FSharpOption<Tuple<FetchedMessage, string[]>>>
       Invoke(Unit _arg1)
     {
-      EmailMessage message = EmailMessage.Bind(Context.hrd, ItemId,
+      EmailMessage message = EmailMessage.Bind(Context.Service, ItemId,
 
-        Context.hrh);
+        Context.ItemProperties);
       // The token is checked after the Bind round trip and before any attachment is processed or
       // written.
       Token.ThrowIfCancellationRequested();
-      FetchedMessage fetched = ExchangeMessagesFetcher.hri(Context.hrf, message);
+      FetchedMessage fetched = ExchangeMessagesFetcher.BuildMessageSummary(Context.IncludeAttachments, message);
       AttachmentNamePairer pairer = new AttachmentNamePairer(NameResolver);
 
       string[] savedFiles;
@@ -278,7 +278,7 @@ internal static class EmailAttachmentHelpers
   }
 
   [Serializable]
-  internal abstract class ItemBatchJob : FSharpFunc<Unit, Ply<Unit>>
+  internal sealed partial class ItemBatchJob : FSharpFunc<Unit, Ply<Unit>>
   {
     public ExchangeMessagesFetcher Context;
     public ItemId[] ItemIds;
@@ -530,7 +530,7 @@ internal static class EmailAttachmentHelpers
     {
       if (!IncludeAll)
         return true;
-      return !ExchangeMessagesFetcher.hri(attachment)  ;
+      return !ExchangeMessagesFetcher.IsInlineAttachment(attachment)  ;
     }
   }
 

@@ -11,7 +11,7 @@ using Morph.Engine.Email;
 
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed class ExchangeMessagesFetcher : IMessageFetcher<ItemId>
+internal sealed partial class ExchangeMessagesFetcher : IMessageFetcher<ItemId>
 {
     internal ExchangeService Service;
 
