@@ -9,7 +9,7 @@ using Microsoft.Exchange.WebServices.Data;
 /// computation and started as a Task.
 /// </summary>
 [Serializable]
-internal sealed class MessageStoreAdapter : IMessagesService<Folder, ItemId>
+internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, ItemId>
 {
   internal ExchangeService Service;
   /// <summary>
