@@ -41,7 +41,8 @@ internal static partial class MailOperations
     }
 
     /// <summary>
-    /// Sets the read state of one message (MessageStoreAdapter.SetReadStateAsync).
+    /// Sets the read state of one message to MarkAsRead (MessageStoreAdapter.SetReadStateAsync, MarkAsReadAsync
+    /// with true, MarkAsUnreadAsync with false).
     /// </summary>
     internal sealed partial class MarkReadStep
     {
@@ -61,7 +62,7 @@ internal static partial class MailOperations
     }
 
     /// <summary>
-    /// MarkAsRead: the read state set to true.
+    /// Marks the message read (the read state set to true).
     /// </summary>
     internal sealed partial class ItemReadStateStep
     {
@@ -81,13 +82,13 @@ internal static partial class MailOperations
     }
 
     /// <summary>
-    /// MarkAsUnread: the read state set to false.
+    /// Deletes the message (EmailDeleteAction, the one delete the message steps have).
     /// </summary>
     internal sealed partial class ItemDeleteStep
     {
         public override Ply<FSharpResult<Unit, Exception>> Invoke(Unit unit)
         {
-            TaskAwaiter<FSharpResult<Unit, Exception>> awaiter = Context.SetReadStateAsync(false, MessageId).GetAwaiter();
+            TaskAwaiter<FSharpResult<Unit, Exception>> awaiter = Context.ProjectMessageAsync(EmailDeleteAction.Instance, PropertySet.IdOnly, MessageId).GetAwaiter();
             return TplPrimitives.Binder<FSharpResult<Unit, Exception>>.Await<TaskAwaiter<FSharpResult<Unit, Exception>>, FSharpResult<Unit, Exception>>(ref awaiter, new ItemDeleteAwaiter(awaiter));
         }
     }

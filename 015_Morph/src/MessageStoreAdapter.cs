@@ -77,14 +77,14 @@ internal sealed partial class MessageStoreAdapter : IMessagesService<Folder, Ite
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
               (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                   new MailOperations.ItemReadStateStep(this, messageId)
+                   new MailOperations.MarkReadStep(this, true, messageId)
             );
   }
   Task<FSharpResult<Unit, Exception>> IMessagesService<Folder, ItemId>.MarkAsUnreadAsync(CancellationToken cancellationToken, ItemId messageId)
   {
     return Ply.TplPrimitives.runAsTask<FSharpResult<Unit, Exception>>(
                (FSharpFunc<Unit, Ply.Ply<FSharpResult<Unit, Exception>>>)
-                  new MailOperations.ItemDeleteStep(this, messageId)
+                  new MailOperations.MarkReadStep(this, false, messageId)
             );
   }
   /// <summary>
