@@ -46,7 +46,7 @@ public static class PowerBiFilterResolver
 
         var qualifiedName = XmlConvert.EncodeName(tableName) + "[" + XmlConvert.EncodeName(columnName);
 
-        var values = ResolveValues(filter.Value?.GetTextValue(parameters, firstInput, trim: true)?.Trim(), filter.MultipleValues, filter.Separator);
+        var values = ResolveValues(filter.Value?.GetTextValue(parameters, firstInput)?.Trim(), filter.MultipleValues, filter.Separator);
 
         return new PowerBiExportFilter
         {

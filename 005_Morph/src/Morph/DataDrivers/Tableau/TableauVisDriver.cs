@@ -33,7 +33,7 @@ namespace Morph.DataDrivers.Tableau
 
                 var pieces = new List<string>
                 {
-                    "#/"
+                    "#"
                 };
                 // Only an exactly empty SiteID skips the site segment; a null SiteID is not equal
                 // to string.Empty and would still add "site".

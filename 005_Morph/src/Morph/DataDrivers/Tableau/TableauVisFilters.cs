@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.DataServices.Aux.DateTimeFormat;
 using Morph.FSContracts;
 
@@ -71,7 +72,7 @@ namespace Morph.DataDrivers.Tableau
         {
             // Both detection and parsing must succeed; otherwise result is reset to default and
             // the caller tries an OA date next.
-            if (DateTimeFormatDetector.DetectFormat(new[] { str }, true, out var format) == FormatDetectionResult.SucessfullyDetected)
+            if (DateTimeFormatDetector.DetectFormat(new[] { str }, true, out var format) == FormatDetectionResult.Success)
                 if (DateTime.TryParseExact(str, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out result))
                     return true;
             result = default;
@@ -84,7 +85,7 @@ namespace Morph.DataDrivers.Tableau
         }
         private static string _ConvertSingeDateTimeFilterValue(string filterValue, bool escapeForUrl)
         {
-            if (_ParseDateTime(filterValue, out var dt) || DateTimeUtil.TryParseOADate(filterValue, out dt))
+            if (_ParseDateTime(filterValue, out var dt) || DateTimeUtil.TryParseOADate(filterValue, ref dt))
             {
                 // Picks the shortest exact form, e.g. midnight gives "2024-03-05", whole seconds
                 // give "2024-03-05 14:30:00", otherwise milliseconds are added.
@@ -124,9 +125,9 @@ namespace Morph.DataDrivers.Tableau
         {
             return typeHint switch
             {
-                TableauFilterTypeHint.String => _ConvertSingleStringFilterValue,
+                TableauFilterTypeHint.TextOrNumber => _ConvertSingleStringFilterValue,
                 TableauFilterTypeHint.Boolean => _ConvertSingleBooleanFilterValue,
-                TableauFilterTypeHint.DateTime => _ConvertSingeDateTimeFilterValue,
+                TableauFilterTypeHint.DateOrTime => _ConvertSingeDateTimeFilterValue,
                 _ => throw new UnsupportedEnumValueException(typeHint)
             };
         }
