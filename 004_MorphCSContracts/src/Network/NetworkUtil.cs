@@ -13,7 +13,7 @@ namespace Morph.CSContracts.Util
     /// Helpers for the addresses the connectors and clients build, and the process-wide TLS settings
     /// (which SslManager holds).
     /// </summary>
-    public static class NetworkUtil
+    public static partial class NetworkUtil
     {
         public const string MediaTypeOctetStream = "application/octet-stream";
 

@@ -10,6 +10,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
+using Morph.DataDrivers.Tableau.RestApi.Exceptions;
 using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 
 // Helpful materials:
@@ -94,7 +95,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
                 XmlUtil.TryParse(errorContent, out XDocument doc) &&
                 Error.TryParse(doc, out error))
             {
-                exception = new TableauServerException(error);
+                exception = new TableauServerRestApiException(error);
             }
 
             // Returns the structured server error when the body is parseable XML with error
@@ -227,8 +228,8 @@ namespace Morph.DataDrivers.Tableau.RestApi
             var xml = new XDocument(
                 new XElement(NetworkUtil.Xml.Tsr,
                     new XElement(NetworkUtil.Xml.TsrCredentials,
-                        new XAttribute(signInMethod == TableauSignInMethod.Credentials ? "name" : "token", username),
-                        new XAttribute(signInMethod == TableauSignInMethod.Credentials ? "password" : "secret", password),
+                        new XAttribute(signInMethod == TableauSignInMethod.UsernamePassword ? "name" : "token", username),
+                        new XAttribute(signInMethod == TableauSignInMethod.UsernamePassword ? "password" : "secret", password),
                         new XElement(NetworkUtil.Xml.TsrSite, new XAttribute("contentUrl", siteName))
                     )
                 )
@@ -597,9 +598,9 @@ namespace Morph.DataDrivers.Tableau.RestApi
             try
             {
                 var doc = await InvokeAndParseAsync(HttpMethod.Get, url, authData.AuthToken, token);
-                return Flow.ParseFlow(doc);
+                return Flow.ParseFlow(doc, true);
             }
-            catch (TableauServerException e) when (e.Code == "404005")
+            catch (TableauServerRestApiException e) when (e.Code == "404005")
             {
                 return null;
             }
@@ -608,7 +609,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
         public async Task<List<Flow>> QueryFlowsForSiteAsync(Version currentApiVersion, AuthData authData, int pageNumber, CancellationToken token)
         {
             var doc = await QueryFlowsPageAsync(currentApiVersion, authData, pageNumber, null, token);
-            return Flow.ParseFlows(doc).ToList();
+            return Flow.ParseFlows(doc, false).ToList();
         }
 
         public async Task<List<Flow>> QueryFlowsForSiteAsync(Version currentApiVersion, AuthData authData, int pageNumber, string filterExpression, CancellationToken token)
@@ -616,7 +617,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             StringUtil.EnsureNonEmptyStringArgument(filterExpression, "filterExpression");
 
             var doc = await QueryFlowsPageAsync(currentApiVersion, authData, pageNumber, filterExpression, token);
-            return Flow.ParseFlows(doc).ToList();
+            return Flow.ParseFlows(doc, false).ToList();
         }
 
         public async Task<List<Flow>> QueryAllFlowsForSiteAsync(Version currentApiVersion, AuthData authData, CancellationToken token)
@@ -624,7 +625,7 @@ namespace Morph.DataDrivers.Tableau.RestApi
             return await QueryPaginatedItemsAsync(async (pn) =>
             {
                 var doc = await QueryFlowsPageAsync(currentApiVersion, authData, pn, null, token);
-                return new Tuple<XDocument, IEnumerable<Flow>>(doc, Flow.ParseFlows(doc));
+                return new Tuple<XDocument, IEnumerable<Flow>>(doc, Flow.ParseFlows(doc, false));
             }, token);
         }
 
