@@ -25,7 +25,7 @@ internal static class BatchBuilder
         builder.Append(StringResolver.Lookup(-1523451838) + changeSetBoundary + StringResolver.Lookup(-1523336470) + StringResolver.Lookup(-1523433743) + StringResolver.Lookup(-1523433743));
         foreach (int itemId in itemIds)
         {
-            string itemUrl = SharePointUriHelper.ajnv(webUrl, SharePointUriHelper.ajnw(listPath, StringResolver.Lookup(-1523451886) + itemId + StringResolver.Lookup(-1523337911)));
+            string itemUrl = SharePointUriHelper.CreateApiUrl(webUrl, SharePointUriHelper.CreateListPath(listPath, StringResolver.Lookup(-1523451886) + itemId + StringResolver.Lookup(-1523337911)));
             builder.Append(StringResolver.Lookup(-1523451827) + changeSetBoundary + StringResolver.Lookup(-1523433743));
             builder.Append(StringResolver.Lookup(-1523451897));
             builder.Append(StringResolver.Lookup(-1523451938));
@@ -107,11 +107,11 @@ internal static class BatchBuilder
                 string changeSetPrefix = StringResolver.Lookup(-1523451812);
                 guid = Guid.NewGuid();
                 string changeSetBoundary = changeSetPrefix + guid.ToString(StringResolver.Lookup(-1523347950));
-                string itemUrl = SharePointUriHelper.ajnv(webUrl, SharePointUriHelper.ajnw(listPath, StringResolver.Lookup(-1523451886) + record.GetIndex() + StringResolver.Lookup(-1523452368)));
+                string itemUrl = SharePointUriHelper.CreateApiUrl(webUrl, SharePointUriHelper.CreateListPath(listPath, StringResolver.Lookup(-1523451886) + record.Index + StringResolver.Lookup(-1523452368)));
                 JObject body = new JObject { 
                 {
                     StringResolver.Lookup(-1523452397),
-                    record.GetPayload()
+                    record.Payload
                 }, 
                 {
                     StringResolver.Lookup(-1523452416),

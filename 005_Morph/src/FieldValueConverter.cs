@@ -324,8 +324,8 @@ internal static class FieldValueConverter
             return string.Empty;
         }
 
-        // Text mode returns the value as given without checking its shape.
-        if (resolutionMode == SharePointLookupResolutionMode.Text)
+        // Resolve mode returns the value as given without checking its shape.
+        if (resolutionMode == SharePointLookupResolutionMode.Resolve)
         {
             return rawValue;
         }

@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.ItemSelector;
 using Morph.DataDrivers.Tableau.RestApi;
@@ -63,8 +64,8 @@ internal static class RestApiHelpers
         // secret.
         var content = new StringRequestContent(new XElement("tsRequest",
                                                                 new XElement("credentials",
-                                                                        new XAttribute(signInMethod == TableauSignInMethod.UserName ? "name" : "personalAccessTokenName", account),
-                                                                        new XAttribute(signInMethod == TableauSignInMethod.UserName ? "password" : "personalAccessTokenSecret", password),
+                                                                        new XAttribute(signInMethod == TableauSignInMethod.UsernamePassword ? "name" : "personalAccessTokenName", account),
+                                                                        new XAttribute(signInMethod == TableauSignInMethod.UsernamePassword ? "password" : "personalAccessTokenSecret", password),
                                                                         new XElement("site",
                                                                             new XAttribute("contentUrl", siteId)))).ToString(), Encoding.UTF8, "application/xml");
         return new Request(System.Net.Http.HttpMethod.Post, path, content, null);

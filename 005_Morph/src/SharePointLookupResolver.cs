@@ -40,7 +40,7 @@ internal sealed class SharePointLookupResolver
     {
         // Resolution is skipped when it is turned off, when no column settings were given, or for
         // blank values, which are written unchanged.
-        if (resolutionMode == SharePointLookupResolutionMode.Off || field == null || string.IsNullOrWhiteSpace(value))
+        if (resolutionMode == SharePointLookupResolutionMode.Transparent || field == null || string.IsNullOrWhiteSpace(value))
         {
             return value;
         }

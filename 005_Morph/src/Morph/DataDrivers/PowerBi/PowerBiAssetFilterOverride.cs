@@ -1,14 +1,9 @@
 using Microsoft.Identity.Client;
-using Morph.AuxFunctions;
 using Morph.DataServices;
-using Morph.DataServices.Http;
-using Morph.DataServices.PowerBi;
-using Morph.DataServices.PowerBi.Api;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Authentication;
-using static Morph.CSContracts.Misc.Logger;
 namespace Morph.DataDrivers.PowerBi;
 
 /// <summary>

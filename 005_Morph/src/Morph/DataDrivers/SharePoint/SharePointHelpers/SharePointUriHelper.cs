@@ -10,7 +10,7 @@ namespace Morph.DataDrivers.SharePoint.SharePointHelpers
     /// <remarks>This helper class simplifies working with SharePoint URLs by offering normalization and
     /// concatenation utilities commonly needed when integrating with SharePoint APIs. All methods are thread-safe and
     /// can be used without instantiating the class.</remarks>
-    public static class SharePointUriHelper
+    public static partial class SharePointUriHelper
     {
         private static string Normalize(string siteUrl)
         {

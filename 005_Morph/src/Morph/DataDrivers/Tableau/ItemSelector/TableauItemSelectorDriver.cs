@@ -1,7 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Catalog.Results;
-using Morph.CSContracts.Connections;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
@@ -416,7 +416,7 @@ namespace Morph.DataDrivers.Tableau.ItemSelector {
 		private Task<ProjectIndex> GetAllProjectsAsync(CancellationToken cancellationToken) {
 			// Cancelling here stops only this caller's wait, not the shared download, so later
 			// callers can still use its result.
-			return this.LoadProjectIndexAsync().AddCancellation(cancellationToken);
+			return TaskUtil.AddCancellation(this.LoadProjectIndexAsync(), cancellationToken);
 		}
 
 

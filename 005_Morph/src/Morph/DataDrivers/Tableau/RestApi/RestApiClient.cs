@@ -10,6 +10,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Tableau.RestApi.DTO;
 using Morph.DataDrivers.Tableau.RestApi.Exceptions;
+using Project = Morph.DataDrivers.Tableau.RestApi.DTO.Project;
 
 namespace Morph.DataDrivers.Tableau.RestApi;
 
@@ -73,6 +74,81 @@ public sealed class RestApiClient : IDisposable
         StringUtil.EnsureNonEmptyStringArgument(viewId, nameof(viewId));
         var doc = await SendAuthorizedAsync(HttpMethod.Get, "views/" + Uri.EscapeDataString(viewId), token);
         return View.ParseView(doc);
+    }
+
+    public async Task<View?> GetViewIfExistsAsync(string viewId, CancellationToken token)
+    {
+        try
+        {
+            return await GetViewAsync(viewId, token);
+        }
+        catch (TableauServerRestApiException e) when (e.Code == RestApiConstants.ErrorCodes.VIEW_NOT_FOUND)
+        {
+            return null;
+        }
+    }
+
+    public async Task<Workbook?> GetWorkbookIfExistsAsync(string workbookId, CancellationToken token)
+    {
+        StringUtil.EnsureNonEmptyStringArgument(workbookId, nameof(workbookId));
+        try
+        {
+            return Workbook.ParseWorkbook(await SendAuthorizedAsync(HttpMethod.Get, "workbooks/" + Uri.EscapeDataString(workbookId), token));
+        }
+        catch (TableauServerRestApiException e) when (e.Code == RestApiConstants.ErrorCodes.WORKBOOK_NOT_FOUND)
+        {
+            return null;
+        }
+    }
+
+    public async Task<List<View>> QueryViewsForWorkbookAsync(string workbookId, CancellationToken token)
+    {
+        StringUtil.EnsureNonEmptyStringArgument(workbookId, nameof(workbookId));
+        return View.ParseViews(await SendAuthorizedAsync(HttpMethod.Get, "workbooks/" + Uri.EscapeDataString(workbookId) + "/views", token)).ToList();
+    }
+
+    public Task<List<Project>> QueryAllProjectsAsync(CancellationToken token)
+        => QueryAllPagesAsync("projects", null, Project.ParseProjects, token);
+
+    public async Task<List<Project>> QueryProjectsAsync(int pageNumber, string filterExpression, CancellationToken token)
+        => Project.ParseProjects(await QueryPageAsync("projects", pageNumber, filterExpression, token)).ToList();
+
+    public Task<List<Workbook>> QueryAllWorkbooksForSiteAsync(string filterExpression, CancellationToken token)
+        => QueryAllPagesAsync("workbooks", filterExpression, Workbook.ParseWorkbooks, token);
+
+    public async Task<List<Datasource>> QueryDatasourcesAsync(int pageNumber, string filterExpression, CancellationToken token)
+        => Datasource.ParseDatasources(await QueryPageAsync("datasources", pageNumber, filterExpression, token)).ToList();
+
+    public Task<List<Datasource>> QueryAllDatasourcesAsync(CancellationToken token)
+        => QueryAllPagesAsync("datasources", null, Datasource.ParseDatasources, token);
+
+    public async Task<List<Flow>> QueryFlowsForSiteAsync(int pageNumber, string filterExpression, CancellationToken token)
+        => Flow.ParseFlows(await QueryPageAsync("flows", pageNumber, filterExpression, token), false).ToList();
+
+    public Task<List<Flow>> QueryAllFlowsForSiteAsync(CancellationToken token)
+        => QueryAllPagesAsync("flows", null, doc => Flow.ParseFlows(doc, false), token);
+
+    /// <summary>
+    /// The filter expression comes escaped ("name:eq:" + escaped value); page 1 is asked for without a page number.
+    /// </summary>
+    private Task<XDocument> QueryPageAsync(string sitePath, int pageNumber, string filterExpression, CancellationToken token)
+    {
+        var query = new List<string>();
+        if (pageNumber > 1)
+            query.Add("pageNumber=" + pageNumber);
+        if (!string.IsNullOrEmpty(filterExpression))
+            query.Add("filter=" + filterExpression);
+        return SendAuthorizedAsync(HttpMethod.Get, query.Count == 0 ? sitePath : sitePath + "?" + string.Join("&", query), token);
+    }
+
+    private async Task<List<T>> QueryAllPagesAsync<T>(string sitePath, string filterExpression, Func<XDocument, IEnumerable<T>> parse, CancellationToken token)
+    {
+        var doc = await QueryPageAsync(sitePath, 1, filterExpression, token);
+        var list = parse(doc).ToList();
+        var lastPage = Pagination.Parse(doc).LastPageNumber();
+        for (var pageNumber = 2; pageNumber <= lastPage; pageNumber++)
+            list.AddRange(parse(await QueryPageAsync(sitePath, pageNumber, filterExpression, token)));
+        return list;
     }
 
     /// <summary>
