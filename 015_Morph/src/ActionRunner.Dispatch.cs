@@ -356,6 +356,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExcelCommandAction excelCommandAction)
+        {
+            return Finish(global::Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, excelCommandAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -390,7 +394,6 @@ internal static partial class ActionRunner
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   EnumerateGroupsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildGroupFields(Context, action)))
 //   EnumerateRowsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildRepeatFields(Context, action)))  (action type out)
-//   ExcelCommandAction -> Finish(Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
 //   ExportApacheParquetAction -> Finish(ExportActions.ExportParquet(Context, action))

@@ -37,7 +37,7 @@ namespace Morph.Engine
 
             if (command is ExcelCommandListSheetsRanges listCommand)
             {
-                MetadataCommand cmd = new MetadataCommand(filename, listCommand.Mode);
+                MetadataCommand cmd = new MetadataCommand(filename, listCommand.Mode, listCommand.AddColumnWithSheetPosition);
                 // The listing command's own output becomes the action's fields instead of the
                 // input data.
                 result = new ActionResult(cmd.Run(cancellationToken), new string[0], new Warning[0], null);
@@ -52,7 +52,7 @@ namespace Morph.Engine
                     filename,
                     macroCommand.MacroName.GetTextValue(parameters, firstInput),
                     macroCommand.CaptureReturnValue,
-                    macroCommand.MacroFailureOption == ExcelCommandMacroFailureOption.CaptureFailure,
+                    macroCommand.MacroFailureOption == ExcelCommandMacroFailureOption.Warn,
                     macroArguments);
                 ImportResult res = cmd.Run(cancellationToken);
                 string[] returnWarnings = res.WarningsArray;
@@ -74,9 +74,9 @@ namespace Morph.Engine
                 cmd.Run(cancellationToken);
                 result = new ActionResult(firstInput.Dataset.Fields, new string[0], new Warning[0], null);
             }
-            else if (command is ExcelCommandRecalculateWorkbook)
+            else if (command is ExcelCommandRecalculateWorkbook recalculateCommand)
             {
-                RecalculateWorkbookCommand cmd = new RecalculateWorkbookCommand(filename);
+                RecalculateWorkbookCommand cmd = new RecalculateWorkbookCommand(filename, recalculateCommand.RebuildingAllRelationships);
                 cmd.Run(cancellationToken);
                 result = new ActionResult(firstInput.Dataset.Fields, new string[0], new Warning[0], null);
             }
@@ -106,7 +106,7 @@ namespace Morph.Engine
             {
                 return result;
             }
-            return ActionResultModule.mapFields(FSharpFunc<Field[], Field[]>.FromConverter(f => action.NewFields(f)), result);
+            return ActionResults.MapFields(FSharpFunc<Field[], Field[]>.FromConverter(f => action.NewFields(f)), result);
         }
     }
 }

@@ -40,6 +40,8 @@ namespace Morph.DataDrivers.Common
         /// <summary>True when a row limit stopped the import before the end of the source.</summary>
         public bool HasMoreRowsInSourceFile { get; }
 
+        public bool HasFields => fields.Length > 0;
+
         /// <summary>The columns of the one dataset the import made.</summary>
         public Field[] SingleDataset()
         {

@@ -15,7 +15,7 @@ using ExcelInterop = Microsoft.Office.Interop.Excel;
 
 namespace Morph.DataDrivers.Excel.Command;
 
-public static class Helpers
+public static partial class Helpers
 {
     public static List<IWorkbookEntry> GetWorkbookEntriesFromDriver(
         string fileName,
@@ -29,44 +29,6 @@ public static class Helpers
         // When hidden entries are not wanted they are filtered here, after the driver has returned
         // them all.
         return showHiddenEntries ? entries.ToList() : entries.Where(a => !a.IsHidden).ToList();
-    }
-
-    /// <summary>
-    /// Returns the list of sheet names of the input file for using as cascading script command property values.
-    /// </summary>
-    /// <param name="fileName">File path and name</param>
-    /// <param name="commandType"><see cref="ExcelCommandType" />.</param>
-    /// <param name="cancellationToken"><see cref="CancellationToken" />.</param>
-    /// <returns>List of sheet names.</returns>
-    public static List<string> GetSheetNamesForCommandProperties(
-        string fileName,
-        ExcelCommandType commandType,
-        CancellationToken cancellationToken
-    )
-    {
-        if (fileName == null)
-        {
-            throw new ArgumentNullException(nameof(fileName));
-        }
-
-        // For certain types of files, we can use native drivers.
-        var useCOM = commandType == ExcelCommandType.WriteRawData;
-        // Hidden sheets are never offered as command property values, and the result is filtered
-        // again below to keep that rule on both paths.
-        var showHiddenEntries = false;
-        // WriteRawData commands and .xls files go through Excel automation, which only runs on
-        // Windows. Every other command and extension uses the native import driver. The extension
-        // check is case-sensitive, so ".XLS" takes the native path.
-        return (
-            !useCOM && Path.GetExtension(fileName) != ".xls"
-                ? GetWorkbookEntriesFromDriver(fileName, ExcelCommandListSheetsRangesMode.SheetsOnly, showHiddenEntries, cancellationToken)
-                : !OperatingSystem.IsWindows()
-                    ? throw new PlatformNotSupportedException("Legacy XLS files are supported on the Windows OS only.")
-                    : GetWorkbookEntriesFromCom(fileName, ExcelCommandListSheetsRangesMode.SheetsOnly, useCOM, showHiddenEntries, cancellationToken)
-        )
-            .Where(a => !a.IsHidden)
-            .Select(a => a.Name)
-            .ToList();
     }
 
     [SupportedOSPlatform("windows")]
@@ -87,7 +49,7 @@ public static class Helpers
             {
                 // Sheets and named ranges are appended to one list, so in All mode every sheet
                 // comes before every named range.
-                if (mode == ExcelCommandListSheetsRangesMode.SheetsOnly || mode == ExcelCommandListSheetsRangesMode.All)
+                if (mode == ExcelCommandListSheetsRangesMode.Sheets || mode == ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges)
                 {
                     // Obtaining sheets
                     ExcelInterop.Sheets sheets = showNonDataSheets ? workbook.Sheets : workbook.Worksheets;
@@ -119,7 +81,7 @@ public static class Helpers
                     }
                 }
 
-                if (mode == ExcelCommandListSheetsRangesMode.RangesOnly || mode == ExcelCommandListSheetsRangesMode.All)
+                if (mode == ExcelCommandListSheetsRangesMode.NamedRanges || mode == ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges)
                 {
                     // Obtaining named ranges
                     ExcelInterop.Names names = workbook.Names;

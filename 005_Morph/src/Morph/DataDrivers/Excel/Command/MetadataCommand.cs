@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.Versioning;
 using System.Threading;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Excel.Common.Model;
 using Morph.FSContracts;
@@ -38,8 +39,8 @@ namespace Morph.DataDrivers.Excel.Command
 			_mode = mode;
 			// Position is kept only when a single kind of entry is listed; in Both mode the flag
 			// is ignored and no Position column is produced.
-			_addPositionColumn = (mode == ExcelCommandListSheetsRangesMode.AllWorksheets ||
-				mode == ExcelCommandListSheetsRangesMode.AllNamedRanges) && addPositionColumn;
+			_addPositionColumn = (mode == ExcelCommandListSheetsRangesMode.Sheets ||
+				mode == ExcelCommandListSheetsRangesMode.NamedRanges) && addPositionColumn;
 		}
 
 		#endregion
@@ -54,13 +55,13 @@ namespace Morph.DataDrivers.Excel.Command
 		{
 			switch (mode)
 			{
-				case ExcelCommandListSheetsRangesMode.AllWorksheets:
-					return nameof(IWorkbookEntry.WorksheetName);
+				case ExcelCommandListSheetsRangesMode.Sheets:
+					return "WorksheetName";
 
-				case ExcelCommandListSheetsRangesMode.AllNamedRanges:
-					return nameof(IWorkbookEntry.RangeName);
+				case ExcelCommandListSheetsRangesMode.NamedRanges:
+					return "RangeName";
 
-				case ExcelCommandListSheetsRangesMode.Both:
+				case ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges:
 					return nameof(IWorkbookEntry.Name);
 
 				default:

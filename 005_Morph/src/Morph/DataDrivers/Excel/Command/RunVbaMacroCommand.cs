@@ -106,7 +106,7 @@ namespace Morph.DataDrivers.Excel.Command
 				}
 				catch (Exception e) when (_issueWarningOnFail)
 				{
-					var message = e.FlattenExceptionMessage(null);
+					var message = HelperUtil.FlattenExceptionMessage(e, null);
 					warnings.Add(message);
 				}
 			});

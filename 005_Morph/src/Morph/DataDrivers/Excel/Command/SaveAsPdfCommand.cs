@@ -81,9 +81,9 @@ namespace Morph.DataDrivers.Excel.Command
 							// could upset this count.
 							if (successfullySelectedWorksheets.Count < _options.SelectedSheets.Count)
 							{
-								throw new Exception(_options.SelectedSheets
+								throw new Exception(MessagesUtil.ItemNames(_options.SelectedSheets
 									.Except(successfullySelectedWorksheets)
-									.ToArray().ItemNames("Sheet") + " not found");
+									.ToArray(), "Sheet", "Sheets") + " not found");
 							}
 						}
 
