@@ -8,6 +8,8 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.DataDrivers.Excel.Import;
+using Morph.CSContracts.DataConnectors;
+using Morph.Engine;
 using Morph.FSContracts;
 using Xunit;
 
@@ -110,6 +112,28 @@ public sealed class ExcelImportTests : IDisposable
         Assert.Equal(new[] { "name", "qty" }, fields.Select(f => f.Name).ToArray());
         Assert.Equal(new object[] { "apple", "pear" }, Values(fields[0]));
         Assert.Equal(new object[] { 3m, 5.5m }, Values(fields[1]));
+    }
+
+    // The list command as the dispatch runs it; .xlsb goes to the same compound file reader as .xls.
+    [Fact]
+    public void The_list_sheets_command_gives_each_sheet_with_its_position()
+    {
+        string path = Path.ChangeExtension(WriteXls(), ".xlsb");
+        File.Move(Path.ChangeExtension(path, ".xls"), path);
+        var action = new ExcelCommandAction { FileName = new TypifiedPath(path, false) };
+        action.CommandListSheetsRanges.AddColumnWithSheetPosition = true;
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+        var context = new EvaluationContext(new Model(project.StartModule), new RunSessionConfig(new DataConnectorCollection(), null, null, null, null, null), CancellationToken.None, null, "test");
+
+        Field[] fields = ExcelCommand.queryActionExcelCommand(context, action).Fields;
+
+        Assert.Equal(new[] { "WorksheetName", "IsHidden", "Position" }, fields.Select(f => f.Name).ToArray());
+        Assert.Equal(new object[] { "Data" }, Values(fields[0]));
+        Assert.Equal(new object[] { 1m }, Values(fields[2]));
     }
 
     [Fact]
