@@ -8,7 +8,7 @@ namespace Morph.DataDrivers.Hibc.Items
     /// <summary>
     /// Turns custom key-value metadata into columns that repeat one value on every row.
     /// </summary>
-    public class CustomMetadataItem : ItemBase
+    public partial class CustomMetadataItem : ItemBase
     {
         public static string XmlRootElement = "CustomMetadata";
         public static string XmlRecord = "Record";
