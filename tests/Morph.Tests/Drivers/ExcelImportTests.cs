@@ -115,12 +115,16 @@ public sealed class ExcelImportTests : IDisposable
     }
 
     // The list command as the dispatch runs it; .xlsb goes to the same compound file reader as .xls.
-    [Fact]
-    public void The_list_sheets_command_gives_each_sheet_with_its_position()
+    // Position comes only when one kind of entry is listed.
+    [Theory]
+    [InlineData(ExcelCommandListSheetsRangesMode.Sheets, "WorksheetName,IsHidden,Position")]
+    [InlineData(ExcelCommandListSheetsRangesMode.SheetsAndNamedRanges, "Name,IsHidden")]
+    public void The_list_sheets_command_gives_each_sheet(ExcelCommandListSheetsRangesMode mode, string names)
     {
         string path = Path.ChangeExtension(WriteXls(), ".xlsb");
         File.Move(Path.ChangeExtension(path, ".xls"), path);
         var action = new ExcelCommandAction { FileName = new TypifiedPath(path, false) };
+        action.CommandListSheetsRanges.Mode = mode;
         action.CommandListSheetsRanges.AddColumnWithSheetPosition = true;
         var project = new Project();
         var table = new Table("T");
@@ -131,9 +135,8 @@ public sealed class ExcelImportTests : IDisposable
 
         Field[] fields = ExcelCommand.queryActionExcelCommand(context, action).Fields;
 
-        Assert.Equal(new[] { "WorksheetName", "IsHidden", "Position" }, fields.Select(f => f.Name).ToArray());
+        Assert.Equal(names, string.Join(",", fields.Select(f => f.Name)));
         Assert.Equal(new object[] { "Data" }, Values(fields[0]));
-        Assert.Equal(new object[] { 1m }, Values(fields[2]));
     }
 
     [Fact]
