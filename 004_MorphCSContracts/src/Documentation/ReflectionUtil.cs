@@ -25,6 +25,22 @@ public static class ReflectionUtil
     }
 
     /// <summary>
+    /// The bytes of the embedded resource of the given full name; null when the assembly holds no resource of
+    /// that name.
+    /// </summary>
+    public static byte[] GetEmbeddedResourceBytes(Assembly assembly, string resourceName)
+    {
+        using var stream = assembly.GetManifestResourceStream(resourceName);
+        if (stream == null)
+        {
+            return null;
+        }
+        using var buffer = new MemoryStream();
+        stream.CopyTo(buffer);
+        return buffer.ToArray();
+    }
+
+    /// <summary>
     /// Invokes the non-public instance method of the given name that the given type declares, on the
     /// target, with the given arguments; returns its result. A missing method throws a
     /// MissingMethodException; an exception the method throws is rethrown as it is.

@@ -10,6 +10,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;
+using Morph.DataDrivers.Util;
 using Morph.FSContracts;
 
 namespace Morph.DataDrivers.TenTenData
@@ -31,7 +32,7 @@ namespace Morph.DataDrivers.TenTenData
 			_connector = connector;
 			_dataset = dataset;
 			_options = options;
-			_columnFormats = DataDriversUtil.GetColumnsFormats(dataset);
+			_columnFormats = DataDriversUtil.GetColumnFormats(dataset);
 			_token = token;
 		}
 
@@ -59,7 +60,7 @@ namespace Morph.DataDrivers.TenTenData
 		public static string PreviewTenUpCommand(TenTenDataConnector connector, ExportTenTenDataAction action, Morph.CSContracts.Parameters.ParameterCollection parameters)
 		{
 			TenTenDataExportDriverOptions options = new TenTenDataExportDriverOptions(action, parameters);
-			TenTenDataExportDriver driver = new TenTenDataExportDriver(connector, DatasetModule.empty, options, CancellationToken.None);
+			TenTenDataExportDriver driver = new TenTenDataExportDriver(connector, Morph.DataServices.DatasetModule.empty, options, CancellationToken.None);
 			string arguments = driver.GenerateTenUpArguments("<table tree file>", "<data file>", false);
 			XDocument tableTree = driver.GenerateTableTree();
 
