@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using Morph.CSContracts.ServerLink;
-using Morph.CSContracts.Serialization;
 using Morph.CSContracts.Network;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
@@ -196,7 +195,7 @@ namespace Morph.DataDrivers.MorphServer
                 // holds it until it expires.
                 return _overriddenConnections.AddOrUpdate(authOverridePoolKey, connection, (_, existing) =>
                 {
-                    _ = InvalidateConnection(existing);
+                    InvalidateConnection(existing);
                     return connection;
                 });
             }
@@ -212,7 +211,7 @@ namespace Morph.DataDrivers.MorphServer
             Loggers.Network.Verbose("Anonymous session persistence ignored: Connection {Connection}", connection);
             return _pooledConnections.AddOrUpdate(spaceIdentifier.ToCanonicalString(), connection, (_, existing) =>
             {
-                _ = InvalidateConnection(existing);
+                InvalidateConnection(existing);
                 return connection;
             });
         }
@@ -282,7 +281,7 @@ namespace Morph.DataDrivers.MorphServer
             ApiSession? session;
             switch (authOverride.Type)
             {
-                case ConnectorAuthOverrideType.InternalIdentityProvider:
+                case ConnectorAuthOverrideType.HubUser:
                     var internalIdp = authProvidersList.Items.OfType<InternalIdP>().FirstOrDefault() ?? 
                                       throw new InvalidOperationException("Can't find Internal Identity Provider. Overridden authentication is impossible");
                     session = await apiClient.OpenSessionAsync(internalIdp, authOverride.Username, authOverride.Password, token);
@@ -333,7 +332,7 @@ namespace Morph.DataDrivers.MorphServer
 
         private async Task<ServerConnection> TryOpenNewLegacyConnectionAsync(IExtendedMorphServerApiClient apiClient, ServerSpaceIdentifier spaceIdentifier, CancellationToken token)
         {
-            var request = spaceIdentifier.LegacyAuthMode == LegacyAuthMode.NoPassword
+            var request = spaceIdentifier.LegacyAuthMode == LegacyAuthMode.AnonymousOrSeamless
                 ? new OpenLegacySessionRequest
                 {
                     SpaceName = spaceIdentifier.Space
@@ -502,13 +501,13 @@ namespace Morph.DataDrivers.MorphServer
             while (elapsedTimer.Elapsed < TimeSpan.FromSeconds(30))
             {
                 serverStatus = await apiClient.GetServerStatusAsync(token);
-                if (serverStatus.StatusCode == ServerStatusCode.Initializing)
+                if (serverStatus.StatusCode == ServerStatusCode.Working)
                 {
                     await Task.Delay(500, token);
                     continue;
                 }
 
-                if (serverStatus.StatusCode == ServerStatusCode.Ok)
+                if (serverStatus.StatusCode == ServerStatusCode.Ready)
                 {
                     return;
                 }

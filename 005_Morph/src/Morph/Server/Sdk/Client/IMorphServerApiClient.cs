@@ -17,6 +17,8 @@ namespace Morph.Server.Sdk.Client
 
         Task<SpacesList> GetSpacesListAsync(CancellationToken cancellationToken);
 
+        Task<SpacesList> GetSpacesAccessibleListAsync(ApiSession apiSession, CancellationToken cancellationToken);
+
         Task<SpaceStatus> GetSpaceStatusAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken);
 
         Task<ApiSession> OpenSessionAsync(OpenSessionRequest openSessionRequest, CancellationToken cancellationToken);

@@ -164,19 +164,31 @@ namespace Morph.Server.Sdk.Client
             return WrappedNoSession(async t =>
             {
                 var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("spaces", "list"), null, null, t).ConfigureAwait(false);
-                return MapOrFail(result, dto => new SpacesList
-                {
-                    Items = (dto?["Values"] as JArray ?? dto?["values"] as JArray ?? new JArray())
-                        .OfType<JObject>()
-                        .Select(x => new SpacesListItem
-                        {
-                            SpaceName = Value<string>(x, "SpaceName"),
-                            IsPublic = Value<bool>(x, "IsPublic")
-                        })
-                        .ToList()
-                });
+                return MapOrFail(result, ToSpacesList);
             }, cancellationToken, OperationType.ShortOperation);
         }
+
+        /// <summary>The spaces the session may open (GET spaces/list/accessible).</summary>
+        public Task<SpacesList> GetSpacesAccessibleListAsync(ApiSession apiSession, CancellationToken cancellationToken)
+        {
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.GetAsync<JObject>(UrlHelper.JoinUrl("spaces", "list", "accessible"), null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, ToSpacesList);
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
+        private static SpacesList ToSpacesList(JObject dto) => new SpacesList
+        {
+            Items = (dto?["Values"] as JArray ?? dto?["values"] as JArray ?? new JArray())
+                .OfType<JObject>()
+                .Select(x => new SpacesListItem
+                {
+                    SpaceName = Value<string>(x, "SpaceName"),
+                    IsPublic = Value<bool>(x, "IsPublic")
+                })
+                .ToList()
+        };
 
         public Task<SpaceStatus> GetSpaceStatusAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken)
         {

@@ -11,6 +11,6 @@ namespace Morph.Server.Sdk.Model
 
         public string SpaceDescription { get; set; }
 
-        public IReadOnlyList<UserSpacePermission> UserPermissions { get; set; } = new List<UserSpacePermission>();
+        public List<UserSpacePermission> UserPermissions { get; set; } = new List<UserSpacePermission>();
     }
 }
