@@ -79,4 +79,18 @@ public sealed class FileManagerLocalTests : IDisposable
         Assert.Equal("old", File.ReadAllText(Path.Combine(folder, "out", "a.csv")));
         Assert.Equal("hello", File.ReadAllText(Path.Combine(folder, "out", "b.txt")));
     }
+    [Fact]
+    public async Task Factory_built_engine_restores_a_saved_local_location_and_lists_it()
+    {
+        File.WriteAllText(Path.Combine(folder, "in", "a.csv"), "x");
+        var repository = new XmlBasedLocationRepository(Path.Combine(folder, "locations.xml"));
+        var first = await new FileManagerEngineFactory().BuildEngineAsync(() => new DataConnectorCollection(), () => null, null, repository);
+        await OpenLocal(first, "in");
+        await first.SaveLocationsAsync(CancellationToken.None);
+
+        var second = await new FileManagerEngineFactory().BuildEngineAsync(() => new DataConnectorCollection(), () => null, null, repository);
+        var listed = await Assert.Single(second.GetLocations()).List(CancellationToken.None);
+
+        Assert.Equal("a.csv", Assert.Single(listed.Files).Name);
+    }
 }
