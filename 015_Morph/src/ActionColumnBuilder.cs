@@ -65,8 +65,8 @@ internal static class ActionColumnBuilder
                 column = new CompressedColumn(
                     finalVocabulary,
                     CompressedBitArray.create(result.Data, result.BitWidth, result.Count),
-                    new Nullable<bool>(false),
-                    new Nullable<bool>(true)
+                    false,
+                    true
                 );
             }
         }
@@ -155,7 +155,7 @@ internal static class ActionColumnBuilder
         // Holds when one block covers every repetition, e.g. rowCount 10, repeatAfter 3 gives
         // blockSize 3 and repetitionCount 4, so the 1,2,3,1,... sequence is not flagged sorted.
         bool isSorted = blockSize >= repetitionCount;
-        return new CompressedColumn(vocabulary, bits, new Nullable<bool>(false), new Nullable<bool>(isSorted));
+        return new CompressedColumn(vocabulary, bits, false, isSorted);
     }
     internal static Field[] AddRowFields(EnumerateRowsAction action, Field[] fields, int rowCount, System.Threading.CancellationToken token, int repeatAfter, int repetitionCount, int blockSize, ColumnBase indexColumn, Field indexField, Microsoft.FSharp.Core.Unit unit)
     {
@@ -200,7 +200,7 @@ internal static class ActionColumnBuilder
                 bool isSorted = repetitionCount >= blockSize;
                 // Reuses the index column's vocabulary, which BuildRowIndexColumn sized to
                 // max(blockSize, repetitionCount), so every code here has a cell.
-                column = new CompressedColumn(indexColumn.GetVocabulary(), bits, new Nullable<bool>(false), new Nullable<bool>(isSorted));
+                column = new CompressedColumn(indexColumn.GetVocabulary(), bits, false, isSorted);
             }
         }
 
@@ -401,8 +401,8 @@ internal static class ActionColumnBuilder
             column = new CompressedColumn(
                 finalVocabulary,
                 CompressedBitArray.create(result.Data, result.BitWidth, result.Count),
-                new Nullable<bool>(false),
-                new Nullable<bool>(true)
+                false,
+                true
             );
         }
 
@@ -464,7 +464,7 @@ internal static class ActionColumnBuilder
         CompressionResult result = uidCompressor.FinishCompression(IntCompressorBase.TrimmingMode.Trim);
         bits = CompressedBitArray.create(result.Data, result.BitWidth, result.Count);
         string name = ActionNavigator.fqx(StringLookup.LookupString(-1667698754), fields);
-        CompressedColumn uidColumn = new CompressedColumn(vocabulary, bits, new Nullable<bool>(false), new Nullable<bool>(true));
+        CompressedColumn uidColumn = new CompressedColumn(vocabulary, bits, false, true);
         Nullable<int> width = default;
         Nullable<ColumnFormat> format = default;
         return ArrayModule.Append(new Field[]{action.NewField(name, uidColumn, null, width, format)}, fields);

@@ -356,6 +356,18 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.EnumerateGroupsAction enumerateGroupsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildGroupFields(Context, enumerateGroupsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.EnumerateRowsAction enumerateRowsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildRowFields(Context, enumerateRowsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.GenerateUidsAction generateUidsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildUidFields(Context, generateUidsAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -388,8 +400,6 @@ internal static partial class ActionRunner
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
-//   EnumerateGroupsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildGroupFields(Context, action)))
-//   EnumerateRowsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildRepeatFields(Context, action)))  (action type out)
 //   ExcelCommandAction -> Finish(Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
@@ -405,7 +415,6 @@ internal static partial class ActionRunner
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
-//   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
