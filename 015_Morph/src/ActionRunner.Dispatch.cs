@@ -164,6 +164,38 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportPlainTextAction importPlainTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecutePlainTextImport(Context, importPlainTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportFixedWidthTextAction importFixedWidthTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteFixedWidthTextImport(Context, importFixedWidthTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportExcelAction importExcelAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteExcelImport(Context, importExcelAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportXmlAction importXmlAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteXmlImport(Context, importXmlAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportJsonAction importJsonAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteJsonImport(Context, importJsonAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportSpssAction importSpssAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteSpssImport(Context, importSpssAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportPlainTextAction exportPlainTextAction)
+        {
+            return Finish(FieldsResult(global::ExportActions.ExportPlainText(Context, exportPlainTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.PlaySoundAction playSoundAction)
+        {
+            return AwaitResult(global::PlaySoundActions.RunPlaySound(Context, playSoundAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -407,7 +439,6 @@ internal static partial class ActionRunner
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
-//   ExportPlainTextAction -> Finish(FieldsResult(ExportActions.ExportPlainText(Context, action)))  (action type out)
 //   ExportQlikViewAction -> Finish(FieldsResult(ExportActions.ExportQlikView(Context, action)))
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
@@ -420,21 +451,15 @@ internal static partial class ActionRunner
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
-//   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
-//   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
-//   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
-//   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))  (action type out)
 //   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))  (action type out)
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
-//   ImportSpssAction -> Finish(ImportHelpers.ExecuteSpssImport(Context, action))
 //   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
 //   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
-//   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
@@ -444,7 +469,6 @@ internal static partial class ActionRunner
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
-//   PlaySoundAction -> AwaitResult(PlaySoundActions.RunPlaySound(Context, action))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))

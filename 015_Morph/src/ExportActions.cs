@@ -47,16 +47,6 @@ using System.Web;
 
 internal static partial class ExportActions
 {
-    internal static Field[] ExportPlainText(EvaluationContext v, ExportPlainTextAction ad)
-    {
-        Dataset dataset = ad.FirstInput.Dataset;
-        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.Model.Project, v.Model.Parameters, true, ad.FirstInput), ".txt");
-        PlainTextExportDriverOptions settings = new PlainTextExportDriverOptions(ad);
-        PlainTextExportDriver dataDriver = new PlainTextExportDriver(path, dataset, settings);
-        dataDriver.RunExport(v.CancellationToken);
-        return dataset.Fields;
-    }
-
     internal static Field[] ExportQlikView(EvaluationContext v, ExportQlikViewAction ad)
     {
         Project projectInfo = v.Model.Project;

@@ -102,100 +102,12 @@ internal static partial class ImportHelpers
     }
 
     /// <summary>
-    /// Wraps a reader that returns only fields. The import context is ignored, and the work runs
-    /// synchronously inside Task.FromResult.
-    /// </summary>
-    internal static Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter CreateFileImporter(
-        FSharpFunc<string, Morph.FSContracts.Field[]> reader)
-    {
-        return new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new TaskImportAdapter(reader).LoadAsync);
-    }
-
-    /// <summary>
     /// Wraps a reader that also returns warning strings, which are passed on through ImportResult.
     /// </summary>
     internal static Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter CreateFileImporter(
         FSharpFunc<string, Tuple<Morph.FSContracts.Field[], string[]>> reader)
     {
         return new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new ImportResultAdapter(reader).LoadWithWarningsAsync);
-    }
-
-    /// <summary>
-    /// Fixed-width import does not subscribe to row progress. It only passes on the row count
-    /// already imported.
-    /// </summary>
-    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportFixedWidthTextAsync(Morph.Engine.EvaluationContext context,
-        FixedWidthTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
-    {
-        var fixedWidthTextImportDriver = new FixedWidthTextImportDriver(filePath, options, context.CancellationToken);
-        return Task.FromResult(fixedWidthTextImportDriver.LoadDataset(importContext.RowsAlreadyImported));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteFixedWidthTextImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportFixedWidthTextAction action)
-    {
-        var fixedWidthTextImportDriverOptions =
-            new FixedWidthTextImportDriverOptions(action, context.Model.Parameters);
-        return RunImportAction(context, action,
-            new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new FixedWidthImportState(context, fixedWidthTextImportDriverOptions)
-                    .icu));
-    }
-
-    /// <summary>
-    /// Plain text ignores importContext entirely, so it neither continues row numbering nor reports
-    /// row progress.
-    /// </summary>
-    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportPlainTextAsync(Morph.Engine.EvaluationContext context,
-        PlainTextImportDriverOptions options, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
-    {
-        var plainTextImportDriver = new PlainTextImportDriver(filePath, options);
-        return Task.FromResult(plainTextImportDriver.LoadDataset(context.CancellationToken));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecutePlainTextImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportPlainTextAction action)
-    {
-        var plainTextImportDriverOptions = new PlainTextImportDriverOptions(action);
-        return RunImportAction(context, action,
-            new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new PlainTextImportState(context, plainTextImportDriverOptions)
-                    .icm));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteExcelImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportExcelAction action)
-    {
-        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new ExcelImportState(context, action).idf));
-    }
-
-    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportXmlAsync(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportXmlAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
-    {
-        var xmlImportDriverOptions = new Morph.DataDrivers.Xml.XmlImportDriverOptions(action, context.Model.Parameters);
-        var xmlImportDriver = new Morph.DataDrivers.Xml.XmlImportDriver(xmlImportDriverOptions, context.CancellationToken);
-        return Task.FromResult(xmlImportDriver.ImportFromFile(filePath));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteXmlImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportXmlAction action)
-    {
-        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new XmlImportState(context, action).ImportFromFile));
-    }
-
-    internal static Task<Morph.DataDrivers.Common.ImportResult> ImportJsonAsync(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportJsonAction action, string filePath, Morph.DataDrivers.Common.ImportContext importContext)
-    {
-        var jsonImportDriverOptions = new Morph.DataDrivers.Json.JsonImportDriverOptions(action, context.Model.Parameters);
-        var jsonImportDriver = new Morph.DataDrivers.Json.JsonImportDriver(jsonImportDriverOptions, context.CancellationToken);
-        // The action's encoding is converted with false as its argument, the same for every file
-        // of this action.
-        return Task.FromResult(
-            jsonImportDriver.ImportFromFile(filePath, action.Encoding.ToEncoding(false)));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteJsonImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportJsonAction action)
-    {
-        return RunImportAction(context, action, new Morph.DataDrivers.Common.MultipleFilesImporter.FileImporter(new JsonImportState(context, action).idr));
     }
 
     /// <summary>
@@ -257,13 +169,6 @@ internal static partial class ImportHelpers
         Morph.CSContracts.Actions.ImportSasAction action)
     {
         return RunImportAction(context, action, CreateFileImporter(CreateSasFieldReader(action, context.CancellationToken)));
-    }
-
-    internal static Morph.Engine.Types.ActionResult ExecuteSpssImport(Morph.Engine.EvaluationContext context,
-        Morph.CSContracts.Actions.ImportSpssAction action)
-    {
-        FSharpFunc<string, Morph.FSContracts.Field[]> spssReader = new SpssFieldReader(context, action);
-        return RunImportAction(context, action, CreateFileImporter(spssReader));
     }
 
     /// <summary>
@@ -461,22 +366,6 @@ internal static partial class ImportHelpers
     }
 
     [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed partial class PlainTextImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public PlainTextImportDriverOptions Options;
-
-        public PlainTextImportState(Morph.Engine.EvaluationContext context, PlainTextImportDriverOptions options)
-        {
-            Context = context;
-            Options = options;
-        }
-    }
-
-    [Serializable]
     internal sealed class FieldFactory : OptimizedClosures.FSharpFunc<int, string, Morph.FSContracts.Field>
     {
         public FSharpList<string[]> Rows;
@@ -490,22 +379,6 @@ internal static partial class ImportHelpers
         public override Morph.FSContracts.Field Invoke(int index, string name)
         {
             return new Morph.FSContracts.Field(name, BuildColumnFromRows(Rows, index));
-        }
-    }
-
-    [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed partial class FixedWidthImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public FixedWidthTextImportDriverOptions Options;
-
-        public FixedWidthImportState(Morph.Engine.EvaluationContext context, FixedWidthTextImportDriverOptions options)
-        {
-            Context = context;
-            Options = options;
         }
     }
 
@@ -593,47 +466,6 @@ internal static partial class ImportHelpers
     }
 
     [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed partial class ExcelImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public ImportExcelAction Action;
-
-        public ExcelImportState(Morph.Engine.EvaluationContext context, ImportExcelAction action)
-        {
-            Context = context;
-            Action = action;
-        }
-    }
-
-    [Serializable]
-    internal sealed class SpssFieldReader : FSharpFunc<string, Morph.FSContracts.Field[]>
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public ImportSpssAction Action;
-
-        [DebuggerNonUserCode]
-        internal SpssFieldReader(Morph.Engine.EvaluationContext context, ImportSpssAction action)
-        {
-            Context = context;
-            Action = action;
-        }
-
-        /// <summary>
-        /// A new driver is created per file. It uses the action's value-label setting and the
-        /// context's cancellation token.
-        /// </summary>
-        public override Morph.FSContracts.Field[] Invoke(string filePath)
-        {
-            var spssImportDriver = new SpssImportDriver(filePath, Action.UseValueLabels, Context.CancellationToken);
-            return spssImportDriver.LoadDataset();
-        }
-    }
-
-    [Serializable]
     internal sealed partial class SasFieldReader : FSharpFunc<string, Morph.FSContracts.Field[]>
     {
         public ImportSasAction Action;
@@ -645,43 +477,6 @@ internal static partial class ImportHelpers
         {
             Action = action;
             Token = token;
-        }
-    }
-
-    [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed class XmlImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public ImportXmlAction Action;
-
-        public XmlImportState(Morph.Engine.EvaluationContext context, ImportXmlAction action)
-        {
-            Context = context;
-            Action = action;
-        }
-
-        internal Task<Morph.DataDrivers.Common.ImportResult> ImportFromFile(string filePath, Morph.DataDrivers.Common.ImportContext importContext)
-        {
-            return ImportXmlAsync(Context, Action, filePath, importContext);
-        }
-    }
-
-    [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed partial class JsonImportState
-    {
-        public Morph.Engine.EvaluationContext Context;
-
-        public ImportJsonAction Action;
-
-        public JsonImportState(Morph.Engine.EvaluationContext context, ImportJsonAction action)
-        {
-            Context = context;
-            Action = action;
         }
     }
 
@@ -847,28 +642,6 @@ internal static partial class ImportHelpers
             Action = action;
             Columns = columns;
             TopRows = topRows;
-        }
-    }
-
-    [Serializable]
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
-    [CompilationMapping(SourceConstructFlags.Closure)]
-    internal sealed class TaskImportAdapter
-    {
-        public FSharpFunc<string, Morph.FSContracts.Field[]> Reader;
-
-        public TaskImportAdapter(FSharpFunc<string, Morph.FSContracts.Field[]> reader)
-        {
-            Reader = reader;
-        }
-
-        /// <summary>
-        /// Runs the reader on the calling thread. The returned task is already completed.
-        /// </summary>
-        internal Task<Morph.DataDrivers.Common.ImportResult> LoadAsync(string filePath,
-            Morph.DataDrivers.Common.ImportContext importContext)
-        {
-            return Task.FromResult(new Morph.DataDrivers.Common.ImportResult(Reader.Invoke(filePath)));
         }
     }
 

@@ -69,7 +69,7 @@ public sealed class ExcelImportTests : IDisposable
 
     // Compound file, version 3: header, sector 0 the FAT, sector 1 the directory (root entry and the
     // "Workbook" stream), sectors 2..9 the workbook stream.
-    private string WriteXls()
+    internal string WriteXls()
     {
         byte[] workbook = WorkbookStream();
         string path = Path.Combine(folder, "book.xls");

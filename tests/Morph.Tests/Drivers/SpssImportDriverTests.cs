@@ -21,7 +21,7 @@ public sealed class SpssImportDriverTests : IDisposable
     /// An uncompressed system file: Q1 (F8.0, label "Answer", value labels 1 "Yes" and 2 "No") and BORN
     /// (DATE11, long name BirthDate); cases (1, 2000-01-01) and (3, system missing).
     /// </summary>
-    private static byte[] LabelledFile()
+    internal static byte[] LabelledFile()
     {
         var stream = new MemoryStream();
         var w = new BinaryWriter(stream);
