@@ -164,6 +164,38 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportPlainTextAction importPlainTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecutePlainTextImport(Context, importPlainTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportFixedWidthTextAction importFixedWidthTextAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteFixedWidthTextImport(Context, importFixedWidthTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportExcelAction importExcelAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteExcelImport(Context, importExcelAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportXmlAction importXmlAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteXmlImport(Context, importXmlAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportJsonAction importJsonAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteJsonImport(Context, importJsonAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportSpssAction importSpssAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteSpssImport(Context, importSpssAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportPlainTextAction exportPlainTextAction)
+        {
+            return Finish(FieldsResult(global::ExportActions.ExportPlainText(Context, exportPlainTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.PlaySoundAction playSoundAction)
+        {
+            return AwaitResult(global::PlaySoundActions.RunPlaySound(Context, playSoundAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.FillGapsAction fillGapsAction)
         {
             return Finish(FieldsResult(global::FillHelpers.FillGaps(Context, fillGapsAction)));
@@ -360,6 +392,18 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.ExcelCommand.queryActionExcelCommand(Context, excelCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.EnumerateGroupsAction enumerateGroupsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildGroupFields(Context, enumerateGroupsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.EnumerateRowsAction enumerateRowsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildRowFields(Context, enumerateRowsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.GenerateUidsAction generateUidsAction)
+        {
+            return Finish(FieldsResult(global::ActionColumnBuilder.BuildUidFields(Context, generateUidsAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -392,15 +436,12 @@ internal static partial class ActionRunner
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
-//   EnumerateGroupsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildGroupFields(Context, action)))
-//   EnumerateRowsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildRepeatFields(Context, action)))  (action type out)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
 //   ExportApacheParquetAction -> Finish(ExportActions.ExportParquet(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
-//   ExportPlainTextAction -> Finish(FieldsResult(ExportActions.ExportPlainText(Context, action)))  (action type out)
 //   ExportQlikViewAction -> Finish(FieldsResult(ExportActions.ExportQlikView(Context, action)))
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
@@ -408,27 +449,20 @@ internal static partial class ActionRunner
 //   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
-//   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
-//   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
-//   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
-//   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
-//   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))  (action type out)
 //   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))  (action type out)
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
-//   ImportSpssAction -> Finish(ImportHelpers.ExecuteSpssImport(Context, action))
 //   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
 //   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
-//   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
@@ -438,7 +472,6 @@ internal static partial class ActionRunner
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
-//   PlaySoundAction -> AwaitResult(PlaySoundActions.RunPlaySound(Context, action))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
 //   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
