@@ -356,6 +356,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportSqlAction importSqlAction)
+        {
+            return Finish(global::Morph.Engine.ImportDb.Run(Context, importSqlAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -423,7 +427,6 @@ internal static partial class ActionRunner
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))  (action type out)
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   ImportSpssAction -> Finish(ImportHelpers.ExecuteSpssImport(Context, action))
-//   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
 //   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))

@@ -163,17 +163,17 @@ namespace Morph.CSContracts.DataConnectors.SqlDialectsType
 
         public static SqlDialectType GetByConnectorUnsafe(DbDataConnectorBase connector)
         {
-            // The type name must be at least one word character followed by SqlDataConnector,
-            // matched case-insensitively. For example, MySqlSqlDataConnector gives MySql and so
-            // MySqlSqlDialect. A name with no prefix throws.
-            var prettyNameRegExMatch = Regex.Match(connector.GetType().Name, @"(?i)^([\w]+)SqlDataConnector$");
+            // The type name must be at least one word character followed by DataConnector,
+            // matched case-insensitively. For example, MySqlDataConnector gives MySql and so
+            // MySqlDialect. A name with no prefix throws.
+            var prettyNameRegExMatch = Regex.Match(connector.GetType().Name, @"(?i)^([\w]+)DataConnector$");
 
             if (!prettyNameRegExMatch.Success)
             {
                 throw new InvalidOperationException($"Error when attempting to examing the name of the connector [{connector.GetType().Name}]");
             }
 
-            var className = prettyNameRegExMatch.Groups[1] + "SqlDialect";
+            var className = prettyNameRegExMatch.Groups[1] + "Dialect";
 
             return GetByClassNameUnsafe(className);
         }

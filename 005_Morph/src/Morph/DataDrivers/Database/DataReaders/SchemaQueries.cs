@@ -21,24 +21,24 @@ public static class DataReadersFactory
         if (string.IsNullOrWhiteSpace(driverClassName))
             throw new ArgumentException("Connector name could not be empty");
 
-        // Driver names must match "EasyMorph.<X>Driver"; the captured <X> becomes "<X>DataReader"
-        // in the Morph.DataDrivers namespace. Example: "EasyMorph.OracleDriver" resolves to
-        // "Morph.DataDrivers.OracleDataReader".
-        var regex = System.Text.RegularExpressions.Regex.Match(driverClassName, "^EasyMorph\\.(.*)Driver$");
+        // Dialect names must match "<X>Dialect"; the captured <X> becomes "<X>DataReader"
+        // in the Morph.DataDrivers.Database.DataReaders namespace. Example: "OracleDialect" resolves to
+        // "Morph.DataDrivers.Database.DataReaders.OracleDataReader".
+        var regex = System.Text.RegularExpressions.Regex.Match(driverClassName, "^(.*)Dialect$");
 
         if (!regex.Success)
             throw new InvalidOperationException($"Connector name '{driverClassName}' is invalid");
 
         var dataDriverTypeName = regex.Groups[1]?.ToString() + "DataReader";
         // Type.GetType returns null when no such type exists in this assembly, so a new reader
-        // must live in Morph.DataDrivers and follow the naming pattern; otherwise the failure
+        // must live in Morph.DataDrivers.Database.DataReaders and follow the naming pattern; otherwise the failure
         // surfaces only later, at Activator.CreateInstance.
-        return Type.GetType($"Morph.DataDrivers.{dataDriverTypeName}")!;
+        return Type.GetType($"Morph.DataDrivers.Database.DataReaders.{dataDriverTypeName}")!;
     }
     
     private static Type DataReaderClassNameFromSqlDialect(SqlDialectBase sqlDialect)
     {
-        // The dialect's runtime class name is fed through the same "EasyMorph.<X>Driver" pattern,
+        // The dialect's runtime class name is fed through the same "<X>Dialect" pattern,
         // so dialect classes must be named to match it.
         return DataReaderClassNameFromDriverClassName(sqlDialect.GetType().Name);
     }

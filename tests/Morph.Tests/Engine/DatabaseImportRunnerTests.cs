@@ -1,0 +1,61 @@
+using System.IO;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Queries;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The import-database runner as the dispatch calls it, on a SQLite file the test writes.
+public class DatabaseImportRunnerTests : System.IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-importdb").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    private EvaluationContext Place(ImportSqlAction action)
+    {
+        var connector = new SQLiteDataConnector { FileName = Path.Combine(_folder, "sample.db"), Name = "conn" };
+        SQLiteDataConnector.CreateDatabaseFile(connector.FileName);
+        connector.ExecuteNonQuery("create table people (id integer, name text)");
+        connector.ExecuteNonQuery("insert into people values (1, 'Ann'), (2, 'Bob')");
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.SetDataConnectorReference("conn", true);
+        var config = new RunSessionConfig(new DataConnectorCollection { connector }, null, null, null, null, null);
+        return new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test");
+    }
+
+    [Fact]
+    public void A_sql_query_imports_the_rows_of_the_database()
+    {
+        var action = new ImportSqlAction(new Query("select id, name from people order by id"));
+
+        var result = ImportDb.Run(Place(action), action);
+
+        var dataset = new Dataset(result.Fields);
+        Assert.Equal(new[] { "id", "name" }, dataset.FieldNames);
+        Assert.Equal(new[] { Cell.NewText("Ann"), Cell.NewText("Bob") }, new[] { dataset.RefCell(1, 0), dataset.RefCell(1, 1) });
+        Assert.Empty(result.Warnings);
+    }
+
+    [Fact]
+    public void A_builder_query_that_limits_unsorted_rows_warns()
+    {
+        var model = new SqlQueryModel { SelectAllRows = false, Rows = new TypifiedNumber(1) };
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        var action = new ImportSqlAction(new Query(model));
+
+        var result = ImportDb.Run(Place(action), action);
+
+        Assert.Single(result.Warnings);
+        Assert.Equal(1, new Dataset(result.Fields).Length);
+    }
+}
