@@ -13,10 +13,6 @@ namespace Morph.CSContracts
         ///<summary>
         /// Custom SQL
         ///</summary>
-        Custom,
-        // The names the database readers and dialects use for the condition tree (no SQL text)
-        Complex = ConditionBuilder,
-        None = ConditionBuilder,
-        CustomExpression = ConditionBuilder
+        Custom
     }
 }

@@ -12,8 +12,6 @@ namespace Morph.CSContracts
         ///<summary>
         /// SQL file
         ///</summary>
-        File,
-        // The name the database import driver uses for the query stored in the action
-        Inline = VisualEditor
+        File
     }
 }

@@ -48,11 +48,10 @@ namespace Morph.CSContracts
         /// </summary>
         [Description("Average")]
         Avg,
-        // The names and cases the database readers and dialects use
+        // The cases the database readers and dialects use
         Any,
         GroupConcatenate,
         ListDistinct,
-        ListDistinctMax,
-        NotAggregated = None
+        ListDistinctMax
     }
 }

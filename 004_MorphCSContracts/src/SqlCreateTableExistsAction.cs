@@ -27,10 +27,6 @@ namespace Morph.CSContracts
         /// Truncate
         ///</summary>
         [Description("Delete rows, keep table")]
-        Truncate,
-        // The names the database readers use
-        Ignore = NoAction,
-        DropIfExists = Drop,
-        TruncateIfExists = Truncate
+        Truncate
     }
 }

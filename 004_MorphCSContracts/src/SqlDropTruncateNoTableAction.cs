@@ -16,8 +16,6 @@ namespace Morph.CSContracts
         /// Do nothing
         ///</summary>
         [Description("Do nothing")]
-        NoAction,
-        // The name the database readers use
-        Ignore = NoAction
+        NoAction
     }
 }

@@ -13,11 +13,6 @@ namespace Morph.CSContracts
         ///<summary>
         /// Custom SQL
         ///</summary>
-        CustomSql,
-        // The names the database readers and drivers use for a query-builder query
-        Select = QueryBuilder,
-        SingleSourceTable = QueryBuilder,
-        Sql = QueryBuilder,
-        Model = QueryBuilder
+        CustomSql
     }
 }

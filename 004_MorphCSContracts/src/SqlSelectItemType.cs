@@ -17,9 +17,6 @@ namespace Morph.CSContracts
         /// Expression
         ///</summary>
         [Description("Expression")]
-        Expression,
-        // The names the dialects and readers use for a plain column
-        Field = Column,
-        PlainColumn = Column
+        Expression
     }
 }

@@ -18,9 +18,6 @@ namespace Morph.CSContracts
         ///<summary>
         /// Descending
         ///</summary>
-        Descending,
-        // The names the database readers use
-        Asc = Ascending,
-        Desc = Descending
+        Descending
     }
 }

@@ -537,7 +537,7 @@ namespace Morph.CSContracts
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type
     /// name, since an identifier cannot contain a space.
     /// </summary>
-    public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID, INTEGER = INT }
+    public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID }
     // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting).
     /// <summary>
     /// Same four spaces as Constants.SqlIndent.
@@ -719,7 +719,7 @@ namespace Morph.CSContracts
     /// Halt is value 0, so an unset option stops on the first failed batch rather than flagging
     /// batches.
     /// </summary>
-    public enum ExportDbBatchFailureOption { Halt, FlagBatches, Fail = Halt }
+    public enum ExportDbBatchFailureOption { Halt, FlagBatches }
     public enum ExportDbColumnMappingMode
     {
         Automatic,

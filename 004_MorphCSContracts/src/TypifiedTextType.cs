@@ -35,8 +35,6 @@ namespace Morph.CSContracts
         /// A column of the input dataset, read row by row
         ///</summary>
         Column,
-        // The name the database readers use for a table name given as plain text
-        Table = Text,
         // The name the parse actions use for a text given as it is
         PlainText = Text
     }

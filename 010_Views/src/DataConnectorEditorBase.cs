@@ -117,13 +117,13 @@ internal abstract class DataConnectorEditorBase : UserControl
         if (!CollectionUtil.IsEnumerableNullOrEmpty(systemSchemas))
         {
             dataConnector.Schemas = new StringCollection(systemSchemas);
-            dataConnector.FilterSchemasMode = FilterSchemasMode.Exclude;
+            dataConnector.FilterSchemasMode = FilterSchemasMode.Blacklist;
             dataConnector.FilterSchemas = true;
             return;
         }
 
         dataConnector.Schemas = new StringCollection();
-        dataConnector.FilterSchemasMode = FilterSchemasMode.Exclude;
+        dataConnector.FilterSchemasMode = FilterSchemasMode.Blacklist;
         dataConnector.FilterSchemas = false;
     }
 

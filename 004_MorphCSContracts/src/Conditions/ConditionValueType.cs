@@ -9,7 +9,5 @@ namespace Morph.CSContracts.Conditions
         Parameter,
         FirstValue,
         Null,
-        // The name the SQL conditions generator uses for a typed-in value
-        ManualValue = Value,
     }
 }

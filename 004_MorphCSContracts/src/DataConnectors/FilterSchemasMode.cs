@@ -6,10 +6,6 @@ namespace Morph.CSContracts
     public enum FilterSchemasMode
     {
         Blacklist,
-        Whitelist,
-        /// <summary>The name the schema readers and editors use for Blacklist.</summary>
-        Exclude = Blacklist,
-        /// <summary>The name the schema readers and editors use for Whitelist.</summary>
-        Include = Whitelist
+        Whitelist
     }
 }

@@ -2,6 +2,7 @@ using System.IO;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Queries;
 using Morph.Engine;
@@ -57,5 +58,19 @@ public class DatabaseImportRunnerTests : System.IDisposable
 
         Assert.Single(result.Warnings);
         Assert.Equal(1, new Dataset(result.Fields).Length);
+    }
+
+    [Fact]
+    public void A_builder_query_with_a_where_condition_does_not_warn()
+    {
+        var model = new SqlQueryModel { SelectAllRows = false, Rows = new TypifiedNumber(1) };
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("name", DbColumnType.Text, false), new ConditionEquals("Bob"));
+        var action = new ImportSqlAction(new Query(model));
+
+        var result = ImportDb.Run(Place(action), action);
+
+        Assert.Empty(result.Warnings);
     }
 }

@@ -41,9 +41,9 @@ namespace Morph.CSContracts.Database.SqlDialects
             SqlQueryModel model = modelWrapper.Model;
             if (generateForHaving)
             {
-                if (model.HavingConditionType != SqlConditionType.CustomExpression)
+                if (model.HavingConditionType != SqlConditionType.ConditionBuilder)
                 {
-                    throw new SystemFailureException($@"'{nameof(model.HavingConditionType)}' must be '{nameof(SqlConditionType.CustomExpression)}'.");
+                    throw new SystemFailureException($@"'{nameof(model.HavingConditionType)}' must be '{nameof(SqlConditionType.ConditionBuilder)}'.");
                 }
                 else if (model.HavingConditionTree?.Root != null && !model.AreColumnAndExpressionTypesValid)
                 {
@@ -52,9 +52,9 @@ namespace Morph.CSContracts.Database.SqlDialects
             }
             else
             {
-                if (model.WhereConditionType != SqlConditionType.CustomExpression)
+                if (model.WhereConditionType != SqlConditionType.ConditionBuilder)
                 {
-                    throw new SystemFailureException($@"'{nameof(model.WhereConditionType)}' must be '{nameof(SqlConditionType.CustomExpression)}'.");
+                    throw new SystemFailureException($@"'{nameof(model.WhereConditionType)}' must be '{nameof(SqlConditionType.ConditionBuilder)}'.");
                 }
                 else if (model.WhereConditionTree?.Root != null && !model.AreColumnAndExpressionTypesValid)
                 {
@@ -73,7 +73,7 @@ namespace Morph.CSContracts.Database.SqlDialects
                 // Only aggregated select items are mapped, keyed by alias. ToDictionary throws
                 // when two aggregated items share an alias. The map stays null for WHERE, and it
                 // is read only when GenerateForHaving is set.
-                ColumnNameToAggregationMap = model.SelectItems.Where(c => c.Aggregation != SqlAggregationType.NotAggregated).ToDictionary(c => c.Alias, c => c.Aggregation);
+                ColumnNameToAggregationMap = model.SelectItems.Where(c => c.Aggregation != SqlAggregationType.None).ToDictionary(c => c.Alias, c => c.Aggregation);
             }
             IndentFirstLevel = indentFirstLevel;
         }
@@ -553,7 +553,7 @@ namespace Morph.CSContracts.Database.SqlDialects
                 isEmptyText = (MetaDataset.GetFirstValue(MetaDataset, conditionValue.Value) is Cell.Text t) && t.Item == string.Empty;
                 return MetaDataset.GetFirstValue(MetaDataset, conditionValue.Value).IsNothing;
             }
-            else if (conditionValue.Type == ConditionValueType.ManualValue)
+            else if (conditionValue.Type == ConditionValueType.Value)
             {
                 // A manual value is never treated as null here, only possibly as empty text.
                 isEmptyText = conditionValue.Value == string.Empty;
@@ -572,7 +572,7 @@ namespace Morph.CSContracts.Database.SqlDialects
             }
 
             DateTime? valueDateTime = null;
-            if (conditionEquals.Value.Type == ConditionValueType.ManualValue)
+            if (conditionEquals.Value.Type == ConditionValueType.Value)
             {
                 valueDateTime = conditionEquals.Value.DateValue;
             }

@@ -233,10 +233,10 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         // Unlike the string overload, this one rejects None, because an item without aggregation
         // must not reach aggregate generation.
         if (selectItem.Aggregation == SqlAggregationType.None) {
-            throw new Exception((selectItem.Type == SqlSelectItemType.PlainColumn ? "Plain column" : "Calculated field")
+            throw new Exception((selectItem.Type == SqlSelectItemType.Column ? "Plain column" : "Calculated field")
                 + " " + WrapName(selectItem.Name) + " should have non-null SqlAggregationType.");
         }
-        if (selectItem.Type == SqlSelectItemType.PlainColumn) {
+        if (selectItem.Type == SqlSelectItemType.Column) {
             return GenerateAggregationExpression(WrapName(selectItem.Name), selectItem.Aggregation);
         }
         if (selectItem.Type == SqlSelectItemType.Expression) {
@@ -274,7 +274,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         if (selectItem.Aggregation != SqlAggregationType.None) {
             return GenerateAggregationExpression(model, selectItem) + " AS " + WrapName(selectItem.Name);
         }
-        if (selectItem.Type == SqlSelectItemType.PlainColumn) {
+        if (selectItem.Type == SqlSelectItemType.Column) {
             return WrapName(selectItem.Name);
         }
         if (selectItem.Type == SqlSelectItemType.Expression) {
@@ -290,7 +290,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     public string GenerateSql(Query query, ParameterCollection parameters, MetaDataset metadataset, bool insertParameters) {
         // Model queries are generated from the model. Other queries use their stored statement
         // text.
-        if (query.QueryType == QueryType.Model) {
+        if (query.QueryType == QueryType.QueryBuilder) {
             return GenerateSql(new SqlQueryModelWrapper(query.Model, parameters, metadataset), insertParameters);
         }
         if (insertParameters) {
@@ -375,7 +375,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     public string GetWhereConditions(SqlQueryModelWrapper modelWrapper, bool insertParameters, bool indentFirstLevel) {
         // A condition type other than None means Where holds ready SQL text, which is returned
         // verbatim without the generator.
-        if (modelWrapper.Model.WhereConditionType != ConditionType.None) {
+        if (modelWrapper.Model.WhereConditionType != ConditionType.ConditionBuilder) {
             return modelWrapper.Model.Where;
         }
         var conditionsGenerator = new ConditionsGenerator(
@@ -404,7 +404,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
                         groupByColumns += ", ";
                     }
                     switch (selectItem.Type) {
-                        case SqlSelectItemType.PlainColumn:
+                        case SqlSelectItemType.Column:
                             groupByColumns += WrapName(selectItem.Name);
                             break;
                         case SqlSelectItemType.Expression:
@@ -429,7 +429,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
 
     public string GetHavingConditions(SqlQueryModelWrapper modelWrapper, bool insertParameters, bool indentFirstLevel) {
         // As in WHERE, a set condition type means Having is used verbatim.
-        if (modelWrapper.Model.HavingConditionType != ConditionType.None) {
+        if (modelWrapper.Model.HavingConditionType != ConditionType.ConditionBuilder) {
             return modelWrapper.Model.Having;
         }
         var conditionsGenerator = new ConditionsGenerator(
@@ -1408,7 +1408,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         // length is dropped further down.
         var charLengthRequired = ! (this is BigQueryDialect);
         // These types accept no size, precision or scale argument.
-        if (columnType == DbColumnTypeExtended.INTEGER || columnType == DbColumnTypeExtended.BIGINT || columnType == DbColumnTypeExtended.REAL ||
+        if (columnType == DbColumnTypeExtended.INT || columnType == DbColumnTypeExtended.BIGINT || columnType == DbColumnTypeExtended.REAL ||
                 columnType == DbColumnTypeExtended.DOUBLE_PRECISION || columnType == DbColumnTypeExtended.NTEXT || columnType == DbColumnTypeExtended.BOOLEAN ||
                 columnType == DbColumnTypeExtended.GUID) {
             if (charMaxLength != null || precision != null || scale != null || datetimePrecision != null) {

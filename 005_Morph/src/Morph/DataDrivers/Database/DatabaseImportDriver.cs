@@ -63,7 +63,7 @@ namespace Morph.DataDrivers.Database {
 			// Actual data is imported via database driver
 			// Read SQL code
 			switch(options.QueryLocationType) {
-				case QueryLocationType.Inline: {
+				case QueryLocationType.VisualEditor: {
 					// Inline queries are generated from the query model, so they take the
 					// parameters and meta-dataset; a file query is run exactly as read and ignores
 					// both.
@@ -94,7 +94,7 @@ namespace Morph.DataDrivers.Database {
 
 		async Task<DbDataset> ImportQuery(Query query, ParameterCollection parameters, MetaDataset metaDataset, CancellationToken cancellationToken) {
 			// Generates SQL code from query model
-			if(query.QueryType == SqlQueryType.SingleSourceTable) {
+			if(query.QueryType == SqlQueryType.QueryBuilder) {
 				// A single-source-table query needs a known dialect to build the table name and
 				// read column comments, so the generic dialect is rejected before any SQL is
 				// generated.
@@ -105,7 +105,7 @@ namespace Morph.DataDrivers.Database {
 			DatabaseUtil.PreprocessQueryModel(DataReader, query, parameters, metaDataset, cancellationToken);
 			var sqlCode = DataReader.GenerateSql(query, parameters, metaDataset, true);
 			Task<List<DbColumnComment>> loadCommentsTask = null;
-			if(query.QueryType == SqlQueryType.SingleSourceTable) {
+			if(query.QueryType == SqlQueryType.QueryBuilder) {
 				// Column comments are loaded in parallel with the main query. The task is only
 				// started for SingleSourceTable, and it is awaited only under that same condition,
 				// so it is never awaited while null.
@@ -120,7 +120,7 @@ namespace Morph.DataDrivers.Database {
 			var dataset = DataReader.RunQuery(sqlCode, cancellationToken);
 
 			// If query type is SingleSourceTable, attach comments to the query columns
-			if(query.QueryType == SqlQueryType.SingleSourceTable) {
+			if(query.QueryType == SqlQueryType.QueryBuilder) {
 				// Awaiting after RunQuery lets the comment lookup overlap the import; any failure
 				// from the lookup surfaces here.
 				var comments = await loadCommentsTask;
@@ -161,7 +161,7 @@ namespace Morph.DataDrivers.Database {
 
 					// Define comment text
 					string commentText = null;
-					if(selectItem.Type == SqlSelectItemType.Field && selectItem.Aggregation == SqlAggregationType.None) {
+					if(selectItem.Type == SqlSelectItemType.Column && selectItem.Aggregation == SqlAggregationType.None) {
 						// If the select item is a table column without transformations, 
 						// then show its comment as column comment. Otherwise autogenerate
 						if(commentMap.ContainsKey(selectItem.Name) && !string.IsNullOrEmpty(commentMap[selectItem.Name].Comment)) {
@@ -216,7 +216,7 @@ namespace Morph.DataDrivers.Database {
 			}
 
 			// Query
-			if(action.QueryLocationType == QueryLocationType.Inline) {
+			if(action.QueryLocationType == QueryLocationType.VisualEditor) {
 				// For inline queries the first input of the action serves as the meta-dataset for
 				// parameter and name resolution.
 				return Create(action.Query, parameters, action.FirstInput);
@@ -256,7 +256,7 @@ namespace Morph.DataDrivers.Database {
 				Parameters = parameters,
 				MetaDataset = metaDataset,
 				Query = query,
-				QueryLocationType = QueryLocationType.Inline,
+				QueryLocationType = QueryLocationType.VisualEditor,
 			};
 		}
 

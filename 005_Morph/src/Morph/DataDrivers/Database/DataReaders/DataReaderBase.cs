@@ -442,7 +442,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             // A SELECT is refused unless its column and expression types are marked valid. Other
             // query types are not checked.
             token.ThrowIfCancellationRequested();
-            if (query.QueryType == SqlQueryType.Select && !query.Model.AreColumnAndExpressionTypesValid)
+            if (query.QueryType == SqlQueryType.QueryBuilder && !query.Model.AreColumnAndExpressionTypesValid)
                 throw new InvalidOperationException("Для запроса SELECT типы данных столбцов и выражений м.б. не инициализированы.");
             var sql = SqlDialect.GenerateSql(query, parameters, metaDataset, true);
             return RunQuery(sql, token);
@@ -542,7 +542,7 @@ namespace Morph.DataDrivers.Database.DataReaders
         public Dataset GetColumnValues(DbTable table, string columnName, CancellationToken token)
         {
             var selectItems = new SqlSelectItemCollection();
-            selectItems.Add(new SqlSelectItem(SqlSelectItemType.Column, columnName, SqlSortOrder.Asc));
+            selectItems.Add(new SqlSelectItem(SqlSelectItemType.Column, columnName, SqlSortOrder.Ascending));
             var model = new SqlQueryModel
             {
                 UseDistinct = true,
@@ -581,7 +581,7 @@ namespace Morph.DataDrivers.Database.DataReaders
             selectItem.Name = fieldName;
             selectItem.ColumnType = conditionToken.Column.Type;
             selectItem.Type = conditionToken.Column.IsExpression ? SqlSelectItemType.Expression : SqlSelectItemType.Column;
-            selectItem.SortOrder = SqlSortOrder.Asc;
+            selectItem.SortOrder = SqlSortOrder.Ascending;
             selectItem.Aggregation = SqlAggregationType.None;
             // A HAVING condition can only list values of a column that is aggregated in the source
             // query. The same aggregation is reused here.
@@ -626,7 +626,7 @@ namespace Morph.DataDrivers.Database.DataReaders
                 // copied unchanged.
                 if (!isHavingCondition)
                 {
-                    if (model.WhereConditionType == QueryConditionType.Complex)
+                    if (model.WhereConditionType == QueryConditionType.ConditionBuilder)
                     {
                         model.WhereConditionTree = sourceModel.WhereConditionTree.CloneExcept(conditionToken);
                     }
@@ -640,7 +640,7 @@ namespace Morph.DataDrivers.Database.DataReaders
                         model.HavingConditionType = sourceModel.HavingConditionType;
                         model.HavingConditionTree = sourceModel.HavingConditionTree;
                         model.Having = sourceModel.Having;
-                        if (model.HavingConditionType == QueryConditionType.Complex)
+                        if (model.HavingConditionType == QueryConditionType.ConditionBuilder)
                         {
                             model.HavingConditionTree = sourceModel.HavingConditionTree.CloneExcept(conditionToken);
                         }
@@ -682,7 +682,7 @@ namespace Morph.DataDrivers.Database.DataReaders
                     originalSelectItem.Type, 
                     columnName, 
                     0,
-                    SqlSortOrder.Asc, 
+                    SqlSortOrder.Ascending, 
                     originalSelectItem.Aggregation, 
                     originalSelectItem.ColumnType));
 
@@ -717,7 +717,7 @@ namespace Morph.DataDrivers.Database.DataReaders
         /// <returns></returns>
         public Dataset GetExpressionValues(DbTable table, SqlExpression expression, ParameterCollection parameters, CancellationToken token)
         {
-            var selectItems = new SqlSelectItemCollection(new SqlSelectItem[] { new SqlSelectItem(expression, SqlSortOrder.Asc, SqlAggregationType.None) });
+            var selectItems = new SqlSelectItemCollection(new SqlSelectItem[] { new SqlSelectItem(expression, SqlSortOrder.Ascending, SqlAggregationType.None) });
             var expressions = new SqlExpressionCollection(new SqlExpression[] { expression });
             var model = new SqlQueryModel
             {
@@ -752,10 +752,10 @@ namespace Morph.DataDrivers.Database.DataReaders
         {
             var query = new Query
             {
-                QueryType = SqlQueryType.Select,
+                QueryType = SqlQueryType.QueryBuilder,
                 Model = new SqlQueryModel
                 {
-                    TableName = new TypifiedText(table.FullName, TypifiedTextType.Table),
+                    TableName = new TypifiedText(table.FullName, TypifiedTextType.Text),
                     SelectItems = new SqlSelectItemCollection()
                 }
             };
@@ -865,21 +865,21 @@ namespace Morph.DataDrivers.Database.DataReaders
             // Otherwise a failing CREATE is ignored for the same two actions.
             bool useIfNotExists =
                 SqlDialect.IsCreateTableIfNotExistsSupported &&
-                (tableExistsAction == SqlCreateTableExistsAction.Ignore ||
-                 tableExistsAction == SqlCreateTableExistsAction.TruncateIfExists);
+                (tableExistsAction == SqlCreateTableExistsAction.NoAction ||
+                 tableExistsAction == SqlCreateTableExistsAction.Truncate);
             bool ignoreFailure =
                 !SqlDialect.IsCreateTableIfNotExistsSupported &&
-                (tableExistsAction == SqlCreateTableExistsAction.Ignore ||
-                 tableExistsAction == SqlCreateTableExistsAction.TruncateIfExists);
+                (tableExistsAction == SqlCreateTableExistsAction.NoAction ||
+                 tableExistsAction == SqlCreateTableExistsAction.Truncate);
             // The drop or truncate always runs before the create. With TruncateIfExists, a missing
             // table is ignored and the create that follows builds it.
             switch (tableExistsAction)
             {
-                case SqlCreateTableExistsAction.DropIfExists:
-                    DropTable(tableDefinition.Name, SqlDropTruncateNoTableAction.Ignore, timeout);
+                case SqlCreateTableExistsAction.Drop:
+                    DropTable(tableDefinition.Name, SqlDropTruncateNoTableAction.NoAction, timeout);
                     break;
-                case SqlCreateTableExistsAction.TruncateIfExists:
-                    TruncateTable(tableDefinition.Name, SqlDropTruncateNoTableAction.Ignore, timeout);
+                case SqlCreateTableExistsAction.Truncate:
+                    TruncateTable(tableDefinition.Name, SqlDropTruncateNoTableAction.NoAction, timeout);
                     break;
             }
             var command = SqlDialect.GenerateCreateTableCommand(tableDefinition, useIfNotExists, false);
@@ -947,8 +947,8 @@ namespace Morph.DataDrivers.Database.DataReaders
             // Exactly one of these flags can be true. A native IF EXISTS is used where supported.
             // Otherwise a failing drop is ignored, which also hides errors other than a missing
             // table.
-            bool nativeDropIfExists = noTableAction == SqlDropTruncateNoTableAction.Ignore && SqlDialect.IsDropTableIfExistsSupported;
-            bool ignoreFailure = noTableAction == SqlDropTruncateNoTableAction.Ignore && !SqlDialect.IsDropTableIfExistsSupported;
+            bool nativeDropIfExists = noTableAction == SqlDropTruncateNoTableAction.NoAction && SqlDialect.IsDropTableIfExistsSupported;
+            bool ignoreFailure = noTableAction == SqlDropTruncateNoTableAction.NoAction && !SqlDialect.IsDropTableIfExistsSupported;
             var command = SqlDialect.GenerateDropTableCommand(table, nativeDropIfExists);
             RunCommand(command, timeout, ignoreFailure, CancellationToken.None);
         }
@@ -975,7 +975,7 @@ namespace Morph.DataDrivers.Database.DataReaders
         {
             var command = SqlDialect.GenerateTruncateTableCommand(table);
             // Ignore swallows every error of the command, not only a missing table.
-            bool ignoreCommandErrors = (noTableAction == SqlDropTruncateNoTableAction.Ignore);
+            bool ignoreCommandErrors = (noTableAction == SqlDropTruncateNoTableAction.NoAction);
             RunCommand(command, timeout, ignoreCommandErrors, CancellationToken.None);
         }
 
@@ -988,7 +988,7 @@ namespace Morph.DataDrivers.Database.DataReaders
         public virtual void DeleteAllFromTable(DbTable table, SqlDropTruncateNoTableAction noTableAction, int timeout, CancellationToken cancellationToken)
         {
             var command = SqlDialect.GenerateDeleteAllCommand(table);
-            bool ignoreCommandErrors = (noTableAction == SqlDropTruncateNoTableAction.Ignore);
+            bool ignoreCommandErrors = (noTableAction == SqlDropTruncateNoTableAction.NoAction);
             RunCommand(command, timeout, ignoreCommandErrors, cancellationToken);
         }
 

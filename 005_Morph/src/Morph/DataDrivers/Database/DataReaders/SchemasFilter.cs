@@ -31,7 +31,7 @@ namespace Morph.DataDrivers.Database.DataReaders
 			return new SchemasFilter
 			{
 				IsActive = false,
-				Mode = FilterSchemasMode.Exclude,
+				Mode = FilterSchemasMode.Blacklist,
 				List = new HashSet<string>()
 			};
 		}
@@ -41,7 +41,7 @@ namespace Morph.DataDrivers.Database.DataReaders
 			return new SchemasFilter()
 			{
 				IsActive = true,
-				Mode = FilterSchemasMode.Include,
+				Mode = FilterSchemasMode.Whitelist,
 				List = new HashSet<string>()
 				{
 					schemaName
@@ -57,7 +57,7 @@ namespace Morph.DataDrivers.Database.DataReaders
 			}
 			var isInList = this.List.Contains(schemaName);
 			// Include passes only listed schemas and Exclude passes only unlisted ones.
-			return (isInList && this.Mode == FilterSchemasMode.Include) || (!isInList && this.Mode == FilterSchemasMode.Exclude);
+			return (isInList && this.Mode == FilterSchemasMode.Whitelist) || (!isInList && this.Mode == FilterSchemasMode.Blacklist);
 		}
 
 		public IEnumerable<string> ApplyTo(IEnumerable<string> schemaNames)

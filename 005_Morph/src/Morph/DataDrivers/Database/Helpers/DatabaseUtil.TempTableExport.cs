@@ -26,7 +26,7 @@ namespace Morph.DataDrivers.Database.Helpers {
             try {
                 // The export is set to fail on the first failing batch, so the table is never
                 // returned half filled.
-                var options = new DatabaseExportDriverOptions(dataReader, tempTable.FullName, exportBatchSize, false, ExportDbBatchFailureOption.Fail);
+                var options = new DatabaseExportDriverOptions(dataReader, tempTable.FullName, exportBatchSize, false, ExportDbBatchFailureOption.Halt);
                 var exporter = new DatabaseExportDriver(dataset, options);
                 await exporter.RunExportAsync(token);
             } catch (Exception ex) {

@@ -131,7 +131,7 @@ namespace Morph.DataDrivers.Database.Helpers {
             }
         }
         public static void PreprocessQueryModel(DataReaderBase dataReader, Query query, ParameterCollection parameters, MetaDataset metadataset, CancellationToken token) {
-            if (query.QueryType == SqlQueryType.Sql) {
+            if (query.QueryType == SqlQueryType.QueryBuilder) {
                 var qm = query.Model;
                 var w = new SqlQueryModelWrapper(query.Model, parameters, metadataset);
                 var tableName = w.GetFullTableName();
@@ -158,7 +158,7 @@ namespace Morph.DataDrivers.Database.Helpers {
                         throw new Exception(MessagesUtil.ItemNamesWithHave(conflicting, StringResolver.Lookup(-1523325460), StringResolver.Lookup(-1523325471), ContractsUtil.ColumnName)+StringResolver.Lookup(-1523325485)+dataReader.SqlDialect.GetDisplayName()+StringResolver.Lookup(-1523325533));
                     }
                 }
-                if (qm.HavingConditionType == QueryConditionType.None) qm.ValidateAggregationsForHaving((ConditionTreeItem)null, ee);
+                if (qm.HavingConditionType == QueryConditionType.ConditionBuilder) qm.ValidateAggregationsForHaving((ConditionTreeItem)null, ee);
                 // All HAVING aggregation errors are reported together. Only the first
                 // compatibility error is reported.
                 if (ee.Count > 0) throw new Exception(ee.ConcatMessages(StringResolver.Lookup(-1523324490)));
