@@ -404,6 +404,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionColumnBuilder.BuildUidFields(Context, generateUidsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportSqlAction importSqlAction)
+        {
+            return Finish(global::Morph.Engine.ImportDb.Run(Context, importSqlAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -461,7 +465,6 @@ internal static partial class ActionRunner
 //   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))  (action type out)
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
-//   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
 //   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
