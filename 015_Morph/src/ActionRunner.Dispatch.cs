@@ -356,6 +356,18 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.WebRequestAction webRequestAction)
+        {
+            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, webRequestAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateWebRequestAction iterateWebRequestAction)
+        {
+            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, iterateWebRequestAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportWebApiAction importWebApiAction)
+        {
+            return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, importWebApiAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -424,14 +436,12 @@ internal static partial class ActionRunner
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   ImportSpssAction -> Finish(ImportHelpers.ExecuteSpssImport(Context, action))
 //   ImportSqlAction -> Finish(DbImportActions.ImportFromSql(Context, action))
-//   ImportWebApiAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   ImportXmlAction -> Finish(ImportHelpers.ExecuteXmlImport(Context, action))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
-//   IterateWebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
@@ -452,4 +462,3 @@ internal static partial class ActionRunner
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
 //   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)
-//   WebRequestAction -> AwaitResult(Morph.Engine.WebRequest.Execute(Context, action))

@@ -52,21 +52,21 @@ namespace Morph.Engine
             Field[] localFields2 = ((ActionBase)action).NewFields(localFields);
             WebResponseMode responseMode = action.ResponseMode;
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
-            // Input columns are kept only when the response mode is ReturnResponse and
+            // Input columns are kept only when the response mode is ReturnAsResult and
             // KeepColumnsFromInputDataset is set. In every other mode the flag has no effect and
             // only the new fields are returned.
             switch (responseMode)
             {
-                case WebResponseMode.ReturnResponse:
+                case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
                         Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
                         FSharpFunc<Field[], Field[]> copyFields = CopyFieldsFunc.Instance;
                         // Input fields come first and the response fields follow. For example, 3
                         // input columns and 2 response columns give 5 fields in that order. The
-                        // combine goes through Append.coi with a copy function, while the iterate
+                        // combine goes through FieldPadding.AppendFieldsParallel with a copy function, while the iterate
                         // variant joins the arrays directly.
-                        Field[] combinedFields = Append.coi(fields, localFields2, copyFields, evaluationContext.CancellationToken);
+                        Field[] combinedFields = FieldPadding.AppendFieldsParallel(fields, localFields2, copyFields, evaluationContext.CancellationToken);
                         return new Ply<ActionResult>(new ActionResult(combinedFields, warnings, new Warning[0], null));
                     }
                     break;
@@ -99,7 +99,7 @@ namespace Morph.Engine
             bool keepColumnsFromInputDataset = action.KeepColumnsFromInputDataset;
             switch (responseMode)
             {
-                case WebResponseMode.ReturnResponse:
+                case WebResponseMode.ReturnAsResult:
                     if (keepColumnsFromInputDataset)
                     {
                         Field[] fields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
@@ -388,7 +388,7 @@ namespace Morph.Engine
                 PrintfFormat<FSharpFunc<ParallelProcessingContext, string>, Unit, string, string, ParallelProcessingContext>
                     format = new PrintfFormat<FSharpFunc<ParallelProcessingContext, string>, Unit, string, string, ParallelProcessingContext>("%+0.8A");
 
-                return PrintfModule.PrintFormatToString<FSharpFunc<ParallelProcessingContext, string>>(format)
+                return PrintfModule.PrintFormatToStringThen<FSharpFunc<ParallelProcessingContext, string>>(format)
                     .Invoke(this);
             }
 
@@ -408,7 +408,7 @@ namespace Morph.Engine
 
                     num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<WebRequestDriver>(comp, webRequestDriver) + ((num << 6) + (num >> 2)));
 
-                    num = -1640531527 + (((IStructuralEquatable)evaluationContext).GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<EvaluationContext>(comp, evaluationContext) + ((num << 6) + (num >> 2)));
 
                     return num;
                 }
@@ -431,7 +431,7 @@ namespace Morph.Engine
 
                         EvaluationContext evaluationContext2 = other.evaluationContext;
 
-                        if (((IStructuralEquatable)evaluationContext1).Equals(evaluationContext2, comp))
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, evaluationContext1, evaluationContext2))
                         {
                             if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<WebRequestDriver>(comp, webRequestDriver, other.webRequestDriver))
                             {

@@ -164,7 +164,7 @@ namespace Morph.DataDrivers.WebRequests
                         { 
                             // The invariant culture keeps the decimal point as "." whatever the
                             // machine locale is, so 1.5 never becomes "1,5".
-                            return CachedProperty.NewText(parameter.EvaluatedDecimalNumberValue.ToString(CultureInfo.InvariantCulture));
+                            return CachedProperty.NewText(parameter.EvaluatedDecimalNumberValue.Value.ToString(CultureInfo.InvariantCulture));
                         }
                         else
                         {
@@ -197,7 +197,7 @@ namespace Morph.DataDrivers.WebRequests
         {
             // Only numeric results can be dates. Text, booleans and Nothing are cached as they
             // are.
-            Cell value = tt.GetValueAsCell(parameters, firstInput);
+            Cell value = tt.GetValueAsCell(parameters, firstInput, false);
    
             // Transforms Date to Text ISO 8601 
             if (value is Cell.Number nb)
@@ -213,7 +213,7 @@ namespace Morph.DataDrivers.WebRequests
                             && ContractsUtil.IsOADate(nb.Item);
                         if (nbIsDate)
                         {
-                            string dateString = DateTime.FromOADate(nb.Item).ToString("O"); // ISO 8601 format
+                            string dateString = DateTime.FromOADate((double)nb.Item).ToString("O"); // ISO 8601 format
                             return CachedProperty.NewText(dateString);
                         }
                         return CachedProperty.NewSingleCell(value);

@@ -226,7 +226,7 @@ namespace Morph.DataDrivers.WebRequests
                         iterateWebRequestAction.AddRequestColumnsToResult,
                         iterateWebRequestAction.AddResponseColumnsToResult);
 
-                case WebResponseMode.SaveResponseAndReturnFilePath:
+                case WebResponseMode.SaveToFile:
                     // The folder is built with ToCachedProperty from parameters and project only;
                     // no dataset is passed here, unlike the path, headers and URL parameters.
                     var folderPath = CachedPropertyHelper.ToCachedProperty(iterateWebRequestAction.ResponseFolderPath, parameters, project);
@@ -239,8 +239,8 @@ namespace Morph.DataDrivers.WebRequests
                         case IterateWebResponseFileNameMode.Automatic:
                             useAutmaticFileNames = true;
                             break;
-                        case IterateWebResponseFileNameMode.FromColumn:
-                            // With FromColumn, fileName is Some and automatic naming stays false,
+                        case IterateWebResponseFileNameMode.Column:
+                            // With Column, fileName is Some and automatic naming stays false,
                             // which is what the per-row SaveToFile relies on.
                             fileName = CachedProperty.BuildColumnRef(dataset, iterateWebRequestAction.ResponseFileColumnName);
                             break;
@@ -268,7 +268,7 @@ namespace Morph.DataDrivers.WebRequests
 
             switch (iterateWebRequestAction.BodyType)
             {
-                case IterateWebRequestBodyType.FromColumn:
+                case IterateWebRequestBodyType.Column:
                     // A charset is only set when UseCharset is on; a conversion that returns null
                     // also yields None instead of Some(null).
                     var columnCharset = !iterateWebRequestAction.ColumnCharsetDefinition.UseCharset ? Microsoft.FSharp.Core.FSharpOption<Encoding>.None :
@@ -281,7 +281,7 @@ namespace Morph.DataDrivers.WebRequests
                         columnCharset
                         );
 
-                case IterateWebRequestBodyType.FileContent:
+                case IterateWebRequestBodyType.File:
                     var fileCharset = !iterateWebRequestAction.FileCharsetDefinition.UseCharset ? Microsoft.FSharp.Core.FSharpOption<Encoding>.None :
                         OptionExt.SomeIfNotNull(TextEncoding.TextEncodingToEncoding(
                            iterateWebRequestAction.FileCharsetDefinition.Charset.EncodingType,

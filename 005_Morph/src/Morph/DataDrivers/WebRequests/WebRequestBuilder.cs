@@ -194,8 +194,8 @@ namespace Morph.DataDrivers.WebRequests
             var parameters = new UrlParametersDictionary();
             foreach (var item in typifiedTextPairCollection)
             {
-                var key = CachedPropertyHelper.ToRawCachedProperty(item.Item1, parameterCollection, metaDataset: metaDataset).GetTextValue(0);
-                var value = CachedPropertyHelper.ToRawCachedProperty(item.Item2, parameterCollection, metaDataset: metaDataset, dateConversion: DateConversion.ISODateTime).GetTextValue(0);
+                var key = CachedPropertyHelper.ToRawCachedProperty(item.Item1, parameterCollection, null, DateConversion.Bypass, metaDataset).GetTextValue(0);
+                var value = CachedPropertyHelper.ToRawCachedProperty(item.Item2, parameterCollection, null, DateConversion.ISODateTime, metaDataset).GetTextValue(0);
 
                 parameters.Add(key, value);
             }
@@ -213,8 +213,8 @@ namespace Morph.DataDrivers.WebRequests
             foreach (var item in typifiedTextPairCollection)
             {
                 var fileParameter = new FormDataItem(
-                    CachedPropertyHelper.ToRawCachedProperty(item.Item1, parameterCollection, metaDataset: metaDataset).GetTextValue(0),
-                    CachedPropertyHelper.ToRawCachedProperty(item.Item2, parameterCollection, metaDataset: metaDataset, dateConversion: DateConversion.ISODateTime).GetTextValue(0)
+                    CachedPropertyHelper.ToRawCachedProperty(item.Item1, parameterCollection, null, DateConversion.Bypass, metaDataset).GetTextValue(0),
+                    CachedPropertyHelper.ToRawCachedProperty(item.Item2, parameterCollection, null, DateConversion.ISODateTime, metaDataset).GetTextValue(0)
                     );
                 parameters.Add(fileParameter);
             }
@@ -234,8 +234,8 @@ namespace Morph.DataDrivers.WebRequests
                 var key = item.Item1;
                 var value = item.Item2;
 
-                var cpKey = CachedPropertyHelper.ToJsonCachedProperty(key, parameterCollection, metaDataset: metaDataset);
-                var cpValue = CachedPropertyHelper.ToJsonCachedProperty(value, parameterCollection, metaDataset: metaDataset, dateConversion: DateConversion.ISODateTime);
+                var cpKey = CachedPropertyHelper.ToJsonCachedProperty(key, parameterCollection, null, DateConversion.Bypass, metaDataset);
+                var cpValue = CachedPropertyHelper.ToJsonCachedProperty(value, parameterCollection, null, DateConversion.ISODateTime, metaDataset);
                 parameters.Add(CachedPropertyHelper.BindCellContent(cpKey), CachedPropertyHelper.BindJson(cpValue));
             }
 

@@ -1,0 +1,23 @@
+using Morph.FSContracts;
+
+namespace Morph.CSContracts.Util
+{
+    public static partial class ContractsUtil
+    {
+        /// <summary>
+        /// The display format of the column of that name in the dataset; NoFormat while the dataset is not
+        /// calculated or has no column of that name.
+        /// </summary>
+        public static ColumnFormat GetColumnFormat(MetaDataset metaDataset, string columnName)
+        {
+            Dataset dataset = metaDataset?.Dataset;
+            if (dataset == null || columnName == null)
+            {
+                return ColumnFormat.NoFormat;
+            }
+
+            var field = dataset.FindField(columnName);
+            return field == null ? ColumnFormat.NoFormat : field.Value.MetaColumn.Format;
+        }
+    }
+}
