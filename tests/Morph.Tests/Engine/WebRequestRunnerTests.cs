@@ -1,0 +1,100 @@
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+using WebRequest = Morph.Engine.WebRequest;
+
+namespace Morph.Tests.Engine;
+
+// The web request runner as the dispatch calls it (Morph.Engine.WebRequest.Execute), against a server on 127.0.0.1.
+public class WebRequestRunnerTests
+{
+    private static (HttpListener listener, string baseUrl) Listen()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        return (listener, $"http://127.0.0.1:{port}");
+    }
+
+    private static EvaluationContext Place(ActionBase action)
+    {
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(7m) })) }),
+        };
+        var config = new RunSessionConfig(new DataConnectorCollection(), null, null, null, null, null);
+        return new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test");
+    }
+
+    private static WebRequestAction NewAction(string baseUrl)
+    {
+        var action = new WebRequestAction { Method = WebRequestMethod.Post, BodyType = WebRequestBodyType.Json };
+        action.WebLocationDefinition.Type = WebLocationType.BaseUrl;
+        action.WebLocationDefinition.BaseUrl = new TypifiedText(baseUrl + "/api", TypifiedTextType.Text);
+        action.Path = new TypifiedText("items", TypifiedTextType.Text);
+        action.Json.Add(new TypifiedTextPair { Item1 = new TypifiedText("n", TypifiedTextType.Text), Item2 = new TypifiedText("2", TypifiedTextType.Text) });
+        return action;
+    }
+
+    [Fact]
+    public async Task Web_request_posts_its_json_body_and_returns_the_reply_after_the_input_columns()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            var seen = (context.Request.HttpMethod, context.Request.RawUrl, await new StreamReader(context.Request.InputStream).ReadToEndAsync());
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"ok\":1}"));
+            context.Response.Close();
+            return seen;
+        });
+        var action = NewAction(baseUrl);
+        action.KeepColumnsFromInputDataset = true;
+
+        var result = await WebRequest.Execute(Place(action), action);
+
+        var (method, url, body) = await served;
+        Assert.Equal(("POST", "/api/items"), (method, url));
+        Assert.Equal("{\"n\":2}", body.Replace(" ", "").Replace("\r", "").Replace("\n", ""));
+        Assert.Equal("Id", result.Fields[0].Name);
+        Assert.Equal(Cell.NewNumber(7m), result.Fields[0][0]);
+        Assert.Contains(result.Fields.Skip(1), f => f[0].Equals(Cell.NewText("{\"ok\":1}")));
+    }
+
+    [Fact]
+    public async Task Web_request_in_ignore_mode_fails_on_an_http_error()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.StatusCode = 500;
+            context.Response.Close();
+        });
+        var action = NewAction(baseUrl);
+        action.ResponseMode = WebResponseMode.Ignore;
+
+        await Assert.ThrowsAnyAsync<System.Exception>(() => WebRequest.Execute(Place(action), action));
+        await served;
+    }
+}
