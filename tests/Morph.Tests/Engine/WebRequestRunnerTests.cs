@@ -97,4 +97,34 @@ public class WebRequestRunnerTests
         await Assert.ThrowsAnyAsync<System.Exception>(() => WebRequest.Execute(Place(action), action));
         await served;
     }
+    [Fact]
+    public async Task Iterate_web_request_sends_one_request_per_row_with_the_path_from_a_column()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                var context = await listener.GetContextAsync();
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(context.Request.RawUrl));
+                context.Response.Close();
+            }
+        });
+        var action = new IterateWebRequestAction { Method = WebRequestMethod.Get };
+        action.WebLocationDefinition.Type = WebLocationType.BaseUrl;
+        action.WebLocationDefinition.BaseUrl = new TypifiedText(baseUrl + "/api", TypifiedTextType.Text);
+        action.Path = new TypifiedText("Name", TypifiedTextType.Column);
+        var context = Place(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("a"), Cell.NewText("b") })) }),
+        };
+
+        var result = await WebRequest.Execute(context, action);
+
+        await served;
+        var body = result.Fields.Single(f => f[0].Equals(Cell.NewText("/api/a")));
+        Assert.Equal(Cell.NewText("/api/b"), body[1]);
+    }
 }
