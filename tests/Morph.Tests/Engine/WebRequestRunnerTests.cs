@@ -97,6 +97,7 @@ public class WebRequestRunnerTests
         await Assert.ThrowsAnyAsync<System.Exception>(() => WebRequest.Execute(Place(action), action));
         await served;
     }
+
     [Fact]
     public async Task Iterate_web_request_sends_one_request_per_row_with_the_path_from_a_column()
     {
