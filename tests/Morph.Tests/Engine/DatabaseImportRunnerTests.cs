@@ -66,11 +66,12 @@ public class DatabaseImportRunnerTests : System.IDisposable
         var model = new SqlQueryModel { SelectAllRows = false, Rows = new TypifiedNumber(1) };
         model.TableName = new TypifiedText("people");
         model.SelectItems.Add(new SqlSelectItem("name"));
-        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("name", DbColumnType.Text, false), new ConditionEquals("Bob"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("name", DbColumnType.Text, false), new ConditionEquals { Value = new ConditionValue(ConditionValueType.Null) });
         var action = new ImportSqlAction(new Query(model));
 
         var result = ImportDb.Run(Place(action), action);
 
         Assert.Empty(result.Warnings);
+        Assert.Equal(0, new Dataset(result.Fields).Length);
     }
 }

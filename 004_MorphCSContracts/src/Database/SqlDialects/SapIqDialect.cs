@@ -142,7 +142,7 @@ public class SapIqDialect : SqlDialectBase
 		// SELECT TOP 10 followed by the columns.
 		if (maxRows != null)
 		{
-			select += " TOP " + maxRows;
+			select += " TOP " + maxRows + " ";
 		}
 
 		string selectColumns = GetSelectColumns(model);

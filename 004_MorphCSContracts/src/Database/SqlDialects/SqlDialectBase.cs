@@ -334,13 +334,13 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     }
 
     protected string GetFrom(SqlQueryModelWrapper modelWrapper) {
-        return "FROM " + GetTableName(modelWrapper);
+        return " FROM " + GetTableName(modelWrapper);
     }
 
     protected string GetSelect(SqlQueryModel model) {
         var result = "SELECT ";
         if (model.UseDistinct) {
-            result += " DISTINCT";
+            result += "DISTINCT ";
         }
         return result;
     }
@@ -388,7 +388,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         if (string.IsNullOrEmpty(conditions)) {
             return string.Empty;
         }
-        return "WHERE " + conditions;
+        return " WHERE " + conditions;
     }
 
     protected string GetGroupBy(SqlQueryModel model) {
@@ -421,7 +421,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
                             throw new UnsupportedEnumValueException(selectItem.Type);
                     }
                 }
-                return "GROUP BY " + groupByColumns;
+                return " GROUP BY " + groupByColumns;
             }
         }
         return string.Empty;
@@ -442,7 +442,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         if (string.IsNullOrEmpty(conditions)) {
             return string.Empty;
         }
-        return "HAVING " + conditions;
+        return " HAVING " + conditions;
     }
 
     protected string GetOrderByColumns(SqlQueryModel model) {
@@ -468,7 +468,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
                 // Any sort order other than Ascending is written as DESC.
                 orderByColumns += " " + (selectItem.SortOrder == SqlSortOrder.Ascending ? "ASC" : "DESC");
             }
-            return "ORDER BY " + orderByColumns;
+            return " ORDER BY " + orderByColumns;
         }
         return string.Empty;
     }
@@ -478,7 +478,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
         if (rows != null) {
             // Some dialects accept FETCH FIRST only after an OFFSET clause. OFFSET 0 satisfies
             // that without skipping any rows.
-            return "OFFSET 0 ROWS FETCH FIRST " + rows + " ROWS ONLY";
+            return " OFFSET 0 ROWS FETCH FIRST " + rows + " ROWS ONLY";
         }
         else {
             return string.Empty;
@@ -488,7 +488,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     protected string GetLimit(SqlQueryModelWrapper modelWrapper) {
         var rows = modelWrapper.GetRowsLimit();
         if (rows != null) {            
-            return "LIMIT " + rows;
+            return " LIMIT " + rows;
         }
         else {
             return string.Empty;
@@ -498,7 +498,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     protected string GetTop(SqlQueryModelWrapper modelWrapper) {
         var rows = modelWrapper.GetRowsLimit();
         if (rows != null) {            
-            return "TOP " + rows;
+            return "TOP " + rows + " ";
         }
         else {
             return string.Empty;
