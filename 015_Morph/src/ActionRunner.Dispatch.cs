@@ -304,6 +304,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::ImportODataActions.ExecuteAsync(Context, importODataAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.FetchEmailAction fetchEmailAction)
+        {
+            return AwaitResult(global::AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, fetchEmailAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.SendNtfyMessageAction sendNtfyMessageAction)
         {
             return AwaitResult(global::NtfyActions.RunNtfyAction(Context, sendNtfyMessageAction));
@@ -402,7 +406,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   FetchEmailAction -> AwaitResult(AttachmentFetchFlows.ExecuteFetchEmailAsync(Context, action))
 //   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GenerateUidsAction -> Finish(FieldsResult(ActionColumnBuilder.BuildUidFields(Context, action)))
