@@ -16,7 +16,7 @@ internal static class Patterns
     internal static readonly Regex Pattern = new Regex(@"(^|\r?\n)+", RegexOptions.Compiled);
 }
 
-internal static class EmailRecipientConverter
+internal static partial class EmailRecipientConverter
 {
     /// <summary>
     /// Parses the list with MimeKit and passes each mailbox to the callback as an Exchange address.

@@ -75,7 +75,7 @@ namespace Morph.Engine.Email
                 GmailDataConnector gmailConnector = gmailChoice.Item;
                 // Only the OAuth2 application-access mode uses the dedicated sender; every other
                 // Gmail authentication type goes through the shared sender.
-                if (gmailConnector.AuthenticationType == GmailAuthenticationType.ApplicationMailAccessWithOAuth2)
+                if (gmailConnector.AuthenticationType == GmailAuthenticationType.OAuth2)
                 {
                     return GmailEmailSender.SendEmailAsync(cancellationToken, gmailConnector, email);
                 }
@@ -276,7 +276,7 @@ namespace Morph.Engine.Email
             {
                 // Paths are resolved relative to the project directory, using the module's
                 // parameters and the first input dataset.
-                return MorphUtil.GetTypifiedPathValue(path, Context.Project.Directory, Action.Module.Parameters, true, (MetaDataset)Action.FirstInput);
+                return MorphUtil.GetTypifiedPathValue(path, Context.Project, Action.Module.Parameters, true, (MetaDataset)Action.FirstInput);
             }
         }
     }
