@@ -5,7 +5,7 @@ using Morph.Engine.Email;
 /// <summary>
 /// Builds fetch-by-cursor results from the messages returned by a message finder.
 /// </summary>
-internal static class CursorFetchFactory
+internal static partial class CursorFetchFactory
 {
     /// <summary>
     /// Wraps the given messages into a result that covers the data up to the given time.

@@ -27,7 +27,7 @@ public class FetchEmailRunnerTests
     private const string Body = "Two files attached.\r\n";
 
     /// <summary>One INBOX with one message (UID 17); every command is answered and recorded.</summary>
-    private static async Task<List<string>> Serve(TcpListener listener)
+    internal static async Task<List<string>> Serve(TcpListener listener, string internalDate = "05-Mar-2024 10:30:00 +0000")
     {
         var seen = new List<string>();
         using TcpClient client = await listener.AcceptTcpClientAsync();
@@ -59,7 +59,7 @@ public class FetchEmailRunnerTests
                 await Send("* 1 FETCH (UID 17 " + string.Join(" ", items) + ")\r\n");
             }
             else if (command.StartsWith("UID FETCH"))
-                await Send("* 1 FETCH (UID 17 RFC822.SIZE " + (Header.Length + Body.Length) + " INTERNALDATE \"05-Mar-2024 10:30:00 +0000\" " +
+                await Send("* 1 FETCH (UID 17 RFC822.SIZE " + (Header.Length + Body.Length) + " INTERNALDATE \"" + internalDate + "\" " +
                            "ENVELOPE (\"Tue, 05 Mar 2024 10:30:00 +0000\" \"Invoices\" ((\"Ann\" NIL \"ann\" \"example.com\")) " +
                            "((\"Ann\" NIL \"ann\" \"example.com\")) ((\"Ann\" NIL \"ann\" \"example.com\")) ((NIL NIL \"bob\" \"example.com\")) " +
                            "NIL NIL NIL \"<m17@example.com>\") " +
