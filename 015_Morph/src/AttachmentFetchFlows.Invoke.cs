@@ -201,7 +201,9 @@ internal static partial class AttachmentFetchFlows
         /// </summary>
         public override Ply<Field[]> Invoke(Unit unit)
         {
-            Field[] fields = DatasetBuilder.BuildDataset(this.savedFiles, this.fetchContext.FetchMessageId, this.fetchContext.AttachmentOptions != null, this.cancellationToken);
+            Field[] fields = DatasetBuilder.BuildDataset(this.savedFiles, true, this.fetchContext.AttachmentOptions != null, this.cancellationToken);
+            if (!this.fetchContext.FetchMessageId)
+                fields = Array.FindAll(fields, field => field.Name != StringLookup.LookupString(-1667698007));
             TaskAwaiter awaiter = this.messageSource.AfterFetchAsync(this.messageIds, this.fetchContext, this.cancellationToken).GetAwaiter();
             return TplPrimitives.Binder<Field[]>.Await<TaskAwaiter, Unit>(ref awaiter, new CachedFieldsStep(fields, awaiter));
         }

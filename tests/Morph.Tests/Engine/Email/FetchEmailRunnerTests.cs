@@ -91,7 +91,7 @@ public class FetchEmailRunnerTests
             LoginEmail = "bob@example.com",
             Password = "secret",
         };
-        var action = new FetchEmailAction { FetchMessageId = true };
+        var action = new FetchEmailAction { FetchMessageId = false };
         var project = new Project();
         var table = new Table("T");
         project.StartModule.Groups[0].Tables.Add(table);
@@ -110,8 +110,9 @@ public class FetchEmailRunnerTests
         Assert.Contains(seen, l => l.EndsWith("SELECT INBOX"));
         Assert.Equal(new[] { Cell.ToText("\"Ann\" <ann@example.com>"), Cell.ToText("bob@example.com"), Cell.Nothing },
             result.Fields.Take(3).Select(f => f[0]));
-        Assert.Equal(new[] { Cell.ToText("Invoices"), Cell.ToText("17") }, result.Fields.Skip(4).Take(2).Select(f => f[0]));
-        Assert.Equal("Two files attached.", result.Fields[7][0].ToString().TrimEnd());
-        Assert.Equal(Cell.NewNumber(Header.Length + Body.Length), result.Fields[8][0]);
+        Assert.Equal(8, result.Fields.Length);
+        Assert.Equal(new[] { Cell.ToText("Invoices"), Cell.Nothing }, result.Fields.Skip(4).Take(2).Select(f => f[0]));
+        Assert.Equal("Two files attached.", result.Fields[6][0].ToString().TrimEnd());
+        Assert.Equal(Cell.NewNumber(Header.Length + Body.Length), result.Fields[7][0]);
     }
 }
