@@ -79,7 +79,7 @@ internal sealed class SheetsWriter : IDisposable
         // the rate limit rather than replace it.
         for (int retryCounter = 1; ; retryCounter++)
         {
-            await this._rateLimiter.Next(cancellationToken);
+            await this._rateLimiter.WaitAsync(cancellationToken);
 
             try
             {

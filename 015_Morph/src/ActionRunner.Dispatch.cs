@@ -356,6 +356,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.IntervalMerge.intervalMerge(Context, intervalMergeAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportGoogleSheetsAction importGoogleSheetsAction)
+        {
+            return AwaitResult(global::GoogleSheetsImportFlow.RunImportAsTask(Context, importGoogleSheetsAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -414,7 +418,6 @@ internal static partial class ActionRunner
 //   ImportExcelAction -> Finish(ImportHelpers.ExecuteExcelImport(Context, action))
 //   ImportFixedWidthTextAction -> Finish(ImportHelpers.ExecuteFixedWidthTextImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
-//   ImportGoogleSheetsAction -> AwaitResult(GoogleSheetsImportFlow.RunImportAsTask(Context, action))
 //   ImportJsonAction -> Finish(ImportHelpers.ExecuteJsonImport(Context, action))  (action type out)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPlainTextAction -> Finish(ImportHelpers.ExecutePlainTextImport(Context, action))

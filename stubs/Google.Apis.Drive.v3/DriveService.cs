@@ -28,7 +28,10 @@ namespace Google.Apis.Drive.v3
 
         public override string Name => "drive";
 
-        public override string BaseUri => BaseUriOverride ?? "https://www.googleapis.com/drive/v3/";
+        /// <summary>The address used when the initializer names none (a test points it at a server of its own).</summary>
+        public static string DefaultBaseUri { get; set; } = "https://www.googleapis.com/drive/v3/";
+
+        public override string BaseUri => BaseUriOverride ?? DefaultBaseUri;
 
         public override string BasePath => "drive/v3/";
 

@@ -28,6 +28,7 @@ namespace Google.Apis.Sheets.v4.Data
     public class Sheet
     {
         [JsonProperty("properties")] public virtual SheetProperties Properties { get; set; }
+        [JsonProperty("data")] public virtual IList<GridData> Data { get; set; }
         public virtual string ETag { get; set; }
     }
 
@@ -48,6 +49,12 @@ namespace Google.Apis.Sheets.v4.Data
         [JsonProperty("columnCount")] public virtual int? ColumnCount { get; set; }
         [JsonProperty("frozenRowCount")] public virtual int? FrozenRowCount { get; set; }
         [JsonProperty("frozenColumnCount")] public virtual int? FrozenColumnCount { get; set; }
+        public virtual string ETag { get; set; }
+    }
+
+    public class GridData
+    {
+        [JsonProperty("columnMetadata")] public virtual IList<DimensionProperties> ColumnMetadata { get; set; }
         public virtual string ETag { get; set; }
     }
 

@@ -20,7 +20,10 @@ namespace Google.Apis.Sheets.v4
 
         public override string Name => "sheets";
 
-        public override string BaseUri => BaseUriOverride ?? "https://sheets.googleapis.com/";
+        /// <summary>The address used when the initializer names none (a test points it at a server of its own).</summary>
+        public static string DefaultBaseUri { get; set; } = "https://sheets.googleapis.com/";
+
+        public override string BaseUri => BaseUriOverride ?? DefaultBaseUri;
 
         public override string BasePath => "";
 

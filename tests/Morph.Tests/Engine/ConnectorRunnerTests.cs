@@ -50,7 +50,7 @@ public class ConnectorRunnerTests : IDisposable
     /// Puts the action in a table of a new project, gives it a one-row input and names the connector as a
     /// shared one of the run.
     /// </summary>
-    private static EvaluationContext Place(ActionBase action, IActionWithDataConnector withConnector, DataConnectorBase connector)
+    internal static EvaluationContext Place(ActionBase action, IActionWithDataConnector withConnector, DataConnectorBase connector)
     {
         var project = new Project();
         var table = new Table("T");

@@ -9,7 +9,6 @@ using Google.Apis.Sheets.v4.Data;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.RateLimiting;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers.GoogleApi.Auth;
 using Morph.DataDrivers.GoogleApi.Drive;
 using Morph.DataDrivers.Util;
 using Morph.DataServices;
@@ -17,6 +16,7 @@ using Morph.FSContracts;
 using System.Threading.Tasks;
 using static Morph.DataDrivers.Common.ProtoDataset.ProtoColumnExtensions;
 
+using NixBasedPathUtil = Morph.CSContracts.Util.NixBasedPathUtil;
 using FloatingPointConversionErrorOption = global::Morph.CSContracts.FloatingPointConversionErrorOption;
 
 namespace Morph.DataDrivers.GoogleApi.Sheets
@@ -316,7 +316,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
                 int[] columnIndexes = (range.GetStartColumn() > 0) ? (from iX in columnIndexesToLoad select iX
                 + range.GetStartColumn()).ToArray<int>() : columnIndexesToLoad.ToArray<int>();
                 bool floatingPointConversionErrorOptBool =
-                    FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.asError;
+                    FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ProduceError;
                 for (int i = firstRow; i <= range.GetEndRow(); i++)
                 {
                     // The values API leaves out trailing empty rows, so rows past the returned
@@ -345,7 +345,7 @@ namespace Morph.DataDrivers.GoogleApi.Sheets
                 IList<IList<object>> excelValues = range.GetRows();
                 int firstRow = ColumnsDontHaveHeaders ? range.GetStartRow() : (range.GetStartRow() + 1);
                 bool floatingPointConversionErrorOptInt =
-                    FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.asError;
+                    FloatingPointConversionErrorOption == FloatingPointConversionErrorOption.ProduceError;
                 for (int i = firstRow; i <= range.GetEndRow(); i++)
                 {
                     // A row that ends before the start column has no cells in range and becomes an

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Google.Apis.Auth.OAuth2.Responses;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.Engine;
+using Morph.Engine.Types;
+using Morph.FSContracts;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The Google Sheets import runner as the dispatch calls it, against Drive and Sheets answers of a server on 127.0.0.1.
+public class GoogleSheetsImportRunnerTests
+{
+    private static readonly string Spreadsheet = JsonConvert.SerializeObject(new
+    {
+        spreadsheetId = "s1",
+        spreadsheetUrl = "https://sheets/s1",
+        sheets = new[]
+        {
+            new { properties = new { sheetId = 0, title = "Orders", sheetType = "GRID" } },
+            new { properties = new { sheetId = 1, title = "Chart1", sheetType = "OBJECT" } },
+        },
+    });
+
+    private static async Task<List<string>> Serve(HttpListener listener, Func<string, string> answer, CancellationToken token)
+    {
+        var seen = new List<string>();
+        while (!token.IsCancellationRequested)
+        {
+            var context = await listener.GetContextAsync().WaitAsync(token);
+            var url = WebUtility.UrlDecode(context.Request.RawUrl);
+            seen.Add(url);
+            var body = answer(url);
+            context.Response.StatusCode = body == null ? 404 : 200;
+            context.Response.ContentType = "application/json";
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body ?? "{\"error\":{\"code\":404,\"message\":\"not found\"}}"));
+            context.Response.Close();
+        }
+        return seen;
+    }
+
+    private static (HttpListener, string) Listen()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        return (listener, $"http://127.0.0.1:{port}/");
+    }
+
+    /// <summary>A connector authorized before: its store holds a token that is still valid.</summary>
+    private static GoogleDriveDataConnector AuthorizedConnector()
+    {
+        var store = new GoogleConnectorDataStore(new KeyValuePairCollection());
+        store.StoreAsync("user", new TokenResponse { AccessToken = "at", RefreshToken = "rt", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow }).Wait();
+        var saved = new GoogleDriveDataConnector();
+        saved.setstore(store);
+        var xml = saved.Save("conn");
+        xml.SetAttributeValue("WasAuthorized", true);
+        var connector = new GoogleDriveDataConnector();
+        connector.Read(xml);
+        // The Sheets throttle starts empty and would hold the first call for a whole minute.
+        typeof(GoogleDriveDataConnector).GetField("<SheetsThrottle>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(connector, new Lazy<Morph.CSContracts.RateLimiting.IThrottle>(() => new Morph.CSContracts.RateLimiting.NoThrottle()));
+        return connector;
+    }
+
+    private static async Task<ActionResult> Import(string sheetName)
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "drive/v3/";
+        Google.Apis.Sheets.v4.SheetsService.DefaultBaseUri = baseUrl;
+        using var stop = new CancellationTokenSource();
+        var served = Serve(listener, url =>
+        {
+            if (url.StartsWith("/drive/v3/files/root"))
+                return "{\"id\":\"root0\",\"name\":\"My Drive\",\"mimeType\":\"application/vnd.google-apps.folder\"}";
+            if (url.StartsWith("/drive/v3/files?"))
+                return "{\"files\":[{\"id\":\"s1\",\"name\":\"Sales\",\"mimeType\":\"application/vnd.google-apps.spreadsheet\",\"parents\":[\"root0\"]}]}";
+            if (url.StartsWith("/v4/spreadsheets/s1/values/Orders"))
+                return "{\"range\":\"Orders!A1:B3\",\"majorDimension\":\"ROWS\",\"values\":[[\"Id\",\"Name\"],[1,\"Ann\"],[2,\"Bob\"]]}";
+            if (url.StartsWith("/v4/spreadsheets/s1"))
+                return Spreadsheet;
+            return null;
+        }, stop.Token);
+        var action = new ImportGoogleSheetsAction
+        {
+            SpreadsheetName = new TypifiedText(TypifiedTextType.Text) { Value = "/Sales" },
+            SheetName = new TypifiedText(TypifiedTextType.Text) { Value = sheetName },
+        };
+        var context = ConnectorRunnerTests.Place(action, action, AuthorizedConnector());
+        try
+        {
+            return await GoogleSheetsImportFlow.RunImportAsTask(context, action);
+        }
+        finally
+        {
+            stop.Cancel();
+        }
+    }
+
+    [Fact]
+    public async Task Import_reads_the_named_worksheet_with_its_header_row()
+    {
+        var result = await Import("Orders");
+
+        Assert.Equal(new[] { "Id", "Name" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) }, Enumerable.Range(0, 2).Select(i => result.Fields[0][i]));
+        Assert.Equal(Cell.NewText("Bob"), result.Fields[1][1]);
+    }
+
+    [Fact]
+    public async Task Import_of_a_chart_sheet_fails_as_not_a_worksheet()
+    {
+        var error = await Assert.ThrowsAsync<Exception>(() => Import("Chart1"));
+
+        Assert.Equal("Sheet 'Chart1' is not a worksheet", error.Message);
+    }
+}
