@@ -24,7 +24,7 @@ public class ConnectorRunnerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_folder, true);
 
-    private static (HttpListener listener, string baseUrl) Listen()
+    internal static (HttpListener listener, string baseUrl) Listen()
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();

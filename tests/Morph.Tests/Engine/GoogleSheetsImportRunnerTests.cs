@@ -1,8 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -32,33 +30,17 @@ public class GoogleSheetsImportRunnerTests
         },
     });
 
-    private static async Task<List<string>> Serve(HttpListener listener, Func<string, string> answer, CancellationToken token)
+    private static async Task Serve(HttpListener listener, Func<string, string> answer, CancellationToken token)
     {
-        var seen = new List<string>();
         while (!token.IsCancellationRequested)
         {
             var context = await listener.GetContextAsync().WaitAsync(token);
-            var url = WebUtility.UrlDecode(context.Request.RawUrl);
-            seen.Add(url);
-            var body = answer(url);
+            var body = answer(WebUtility.UrlDecode(context.Request.RawUrl));
             context.Response.StatusCode = body == null ? 404 : 200;
             context.Response.ContentType = "application/json";
             await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body ?? "{\"error\":{\"code\":404,\"message\":\"not found\"}}"));
             context.Response.Close();
         }
-        return seen;
-    }
-
-    private static (HttpListener, string) Listen()
-    {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"http://127.0.0.1:{port}/");
     }
 
     /// <summary>A connector authorized before: its store holds a token that is still valid.</summary>
@@ -80,12 +62,12 @@ public class GoogleSheetsImportRunnerTests
 
     private static async Task<ActionResult> Import(string sheetName)
     {
-        var (listener, baseUrl) = Listen();
-        using var _ = listener;
-        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "drive/v3/";
-        Google.Apis.Sheets.v4.SheetsService.DefaultBaseUri = baseUrl;
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
+        using var server = listener;
+        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "/drive/v3/";
+        Google.Apis.Sheets.v4.SheetsService.DefaultBaseUri = baseUrl + "/";
         using var stop = new CancellationTokenSource();
-        var served = Serve(listener, url =>
+        _ = Serve(listener, url =>
         {
             if (url.StartsWith("/drive/v3/files/root"))
                 return "{\"id\":\"root0\",\"name\":\"My Drive\",\"mimeType\":\"application/vnd.google-apps.folder\"}";
