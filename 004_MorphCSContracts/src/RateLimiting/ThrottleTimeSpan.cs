@@ -6,6 +6,6 @@ namespace Morph.CSContracts.RateLimiting;
 public class ThrottleTimeSpan : AsyncTokenBucket
 {
     public ThrottleTimeSpan(int callQuota, int quotaPeriodMs)
-        : base(callQuota, quotaPeriodMs)
+        : base(callQuota, quotaPeriodMs, startFull: true)
     { }
 }

@@ -54,9 +54,6 @@ public class GoogleSheetsImportRunnerTests
         xml.SetAttributeValue("WasAuthorized", true);
         var connector = new GoogleDriveDataConnector();
         connector.Read(xml);
-        // The Sheets throttle starts empty and would hold the first call for a whole minute.
-        typeof(GoogleDriveDataConnector).GetField("<SheetsThrottle>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
-            .SetValue(connector, new Lazy<Morph.CSContracts.RateLimiting.IThrottle>(() => new Morph.CSContracts.RateLimiting.NoThrottle()));
         return connector;
     }
 
@@ -87,7 +84,8 @@ public class GoogleSheetsImportRunnerTests
         var context = ConnectorRunnerTests.Place(action, action, AuthorizedConnector());
         try
         {
-            return await GoogleSheetsImportFlow.RunImportAsTask(context, action);
+            // The Sheets throttle allows its first calls at once; it must not hold them for a period.
+            return await GoogleSheetsImportFlow.RunImportAsTask(context, action).WaitAsync(TimeSpan.FromSeconds(20));
         }
         finally
         {
