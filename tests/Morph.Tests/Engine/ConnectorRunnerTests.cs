@@ -24,7 +24,7 @@ public class ConnectorRunnerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_folder, true);
 
-    private static (HttpListener listener, string baseUrl) Listen()
+    internal static (HttpListener listener, string baseUrl) Listen()
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();
@@ -50,7 +50,7 @@ public class ConnectorRunnerTests : IDisposable
     /// Puts the action in a table of a new project, gives it a one-row input and names the connector as a
     /// shared one of the run.
     /// </summary>
-    private static EvaluationContext Place(ActionBase action, IActionWithDataConnector withConnector, DataConnectorBase connector)
+    internal static EvaluationContext Place(ActionBase action, IActionWithDataConnector withConnector, DataConnectorBase connector)
     {
         var project = new Project();
         var table = new Table("T");
