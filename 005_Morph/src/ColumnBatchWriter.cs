@@ -25,7 +25,7 @@ internal sealed class ColumnBatchWriter<T> : ParquetColumnWriterBase
         this.exportColumn = exportColumn;
     }
 
-    internal override Type GetDataType => ColumnBatchWriter<T>.dataType;
+    internal override Type GetDataType() => ColumnBatchWriter<T>.dataType;
 
     internal override void WriteValue(int count, ColumnWriter columnWriter)
     {

@@ -7,7 +7,7 @@ using ParquetSharp;
 /// <summary>
 /// A simple utility to help stream data from a <see cref="ParquetSharp.ColumnReader{TValue}"/> into an <see cref="IProtoColumn"/>.
 /// </summary>
-internal static class ColumnValueAdapters
+internal static partial class ColumnValueAdapters
 {
     /// <summary>
     /// DateTime.FromOADate(0) is 30 December 1899, the base of OLE Automation dates.

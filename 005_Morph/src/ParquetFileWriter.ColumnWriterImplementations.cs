@@ -53,7 +53,7 @@ internal abstract class ParquetColumnWriterBase
 			// something other than Fail.
 			throw new InvalidOperationException(
 				String.Format(Localizer.Localize("Type mismatch between Telvotra and Parquet at row {0}, column {1}"),
-					exportColumn.Name));
+					rowIndex, exportColumn.Name));
 		}
 
 		// Ignoring the type mismatch since such is the project setting. It'll end up as a null in the Parquet column.

@@ -89,9 +89,9 @@ internal static class ParquetTypeMap
     {
         switch (int96Handling)
         {
-            case ApacheParquetInt96Handling.AsDateTime:
+            case ApacheParquetInt96Handling.Timestamps:
                 return int96TimestampHandlers;
-            case ApacheParquetInt96Handling.AsInt96:
+            case ApacheParquetInt96Handling.DecimalNumbers:
                 return int96RawHandlers;
             default:
                 return defaultHandlers;
@@ -147,9 +147,9 @@ internal static class ParquetTypeMap
         /// </summary>
         internal override ColumnFormat GetRequiredFormat()
         {
-            if (isDate) return ColumnFormat.Date;
-            if (isDateTime) return ColumnFormat.DateTime;
-            return ColumnFormat.None;
+            if (isDate) return ColumnFormat.DateYYYYMMDD_DashSeparated;
+            if (isDateTime) return ColumnFormat.DateDDMMMYYYYHHMMSS;
+            return ColumnFormat.NoFormat;
         }
 
         internal override ColumnReaderBase CreateWriter(

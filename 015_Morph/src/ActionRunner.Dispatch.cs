@@ -188,6 +188,14 @@ internal static partial class ActionRunner
         {
             return Finish(global::ImportHelpers.ExecuteSpssImport(Context, importSpssAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportApacheParquetAction importApacheParquetAction)
+        {
+            return Finish(global::ImportHelpers.ExecuteParquetImport(Context, importApacheParquetAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportApacheParquetAction exportApacheParquetAction)
+        {
+            return Finish(global::ExportActions.ExportParquet(Context, exportApacheParquetAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportPlainTextAction exportPlainTextAction)
         {
             return Finish(FieldsResult(global::ExportActions.ExportPlainText(Context, exportPlainTextAction)));
@@ -462,7 +470,6 @@ internal static partial class ActionRunner
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
-//   ExportApacheParquetAction -> Finish(ExportActions.ExportParquet(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
@@ -475,7 +482,6 @@ internal static partial class ActionRunner
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
-//   ImportApacheParquetAction -> Finish(ImportHelpers.ExecuteParquetImport(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

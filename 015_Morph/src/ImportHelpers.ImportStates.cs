@@ -27,6 +27,14 @@ internal static partial class ImportHelpers
         }
     }
 
+    internal sealed partial class ParquetImportState
+    {
+        internal Task<Morph.DataDrivers.Common.ImportResult> idz(string filePath, Morph.DataDrivers.Common.ImportContext importContext)
+        {
+            return ImportParquetAsync(Context, Action, filePath, importContext);
+        }
+    }
+
     internal sealed partial class ExcelImportState
     {
         /// <summary>

@@ -158,12 +158,12 @@ public class ParquetExportDriver
     {
       case ApacheParquetColumnType.Text: return ParquetExportType.String;
       // The action's Decimal type maps to Float, not to the Parquet decimal export type.
-      case ApacheParquetColumnType.Decimal: return ParquetExportType.Float;
-      case ApacheParquetColumnType.DecimalDouble: return ParquetExportType.Double;
-      case ApacheParquetColumnType.Logical: return ParquetExportType.Bool;
+      case ApacheParquetColumnType.Float: return ParquetExportType.Float;
+      case ApacheParquetColumnType.Double: return ParquetExportType.Double;
+      case ApacheParquetColumnType.Boolean: return ParquetExportType.Bool;
       case ApacheParquetColumnType.Uuid: return ParquetExportType.Guid;
-      case ApacheParquetColumnType.DateTime: return ParquetExportType.TimestampMillis;
-      case ApacheParquetColumnType.Integer:
+      case ApacheParquetColumnType.Timestamp: return ParquetExportType.TimestampMillis;
+      case ApacheParquetColumnType.Int64:
         return withSign ? ParquetExportType.Int64 : ParquetExportType.UInt64;
       // New action column types must be added here, or setup fails with this exception.
       default: throw new ArgumentException("Unknown action type");

@@ -46,7 +46,7 @@ public struct ParquetExportToFileOptions
       case ExportApacheParquetCellMismatchOption.Fail:
         DefaultTypeMismatchBehavior = TypeMismatchHandling.Fail;
         break;
-      case ExportApacheParquetCellMismatchOption.WriteNullIfCellCanBeNotExportedForNullableFields:
+      case ExportApacheParquetCellMismatchOption.WriteNull:
         DefaultTypeMismatchBehavior = TypeMismatchHandling.WriteNullForOptionalFields;
         break;
       // Only the two known mismatch options are accepted; any other value makes construction

@@ -196,7 +196,7 @@ namespace Morph.DataDrivers.Parquet
                 if (!typeMap.TryGetValue(sys_type, out var builder) || builder == null)
                     throw new UnsupportedColumnType($"Unsupported column type '{col.Path}'. Either try to exclude it at schema mapping stage or change the source file.");
 
-                var md = new MetaColumn(colPath, builder.GetRequiredMeta());
+                var md = new MetaColumn(colPath, builder.GetRequiredFormat());
                 var protocol = new ProtoColumn(colPath, md);
                 protocols.Add(protocol);
 

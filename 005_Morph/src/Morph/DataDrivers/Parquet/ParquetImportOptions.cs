@@ -7,7 +7,7 @@ namespace Morph.DataDrivers.Parquet
 	/// What the Parquet import reads: the columns or the file's key-value metadata, how Int96 values are
 	/// taken, and which rows (skipped first, then at most MaxLines; null reads to the end).
 	/// </summary>
-	public class ParquetImportOptions
+	public partial class ParquetImportOptions
 	{
 		public ImportApacheParquetMode ImportMode { get; set; } = ImportApacheParquetMode.Columns;
 

@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The Parquet export and import runners as the dispatch calls them, on a file the test writes.
+public class ParquetRunnerTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-parquet").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    private static EvaluationContext Context<T>(T action) where T : ActionBase
+    {
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        return new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+    }
+
+    private static Cell[] Column(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
+
+    private string Export(Cell[] qty, ExportApacheParquetCellMismatchOption mismatch)
+    {
+        string output = Path.Combine(_folder, "items");
+        var export = new ExportApacheParquetAction
+        {
+            FileName = new TypifiedPath(output, TypifiedPathType.Path),
+            ColumnsMode = ExportApacheParquetColumnsMode.Selected,
+            CellMismatchOption = mismatch,
+            FileExistsOption = FileExistsOptionWithRename.Overwrite,
+        };
+        export.Columns.Add(new ExportApacheParquetColumn("Name", ApacheParquetColumnType.Text) { CanBeNull = true });
+        export.Columns.Add(new ExportApacheParquetColumn("Qty", ApacheParquetColumnType.Int64) { CanBeNull = true });
+        var context = Context(export);
+        export.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Name", new UncompressedColumn(new[] { Cell.NewText("apple"), Cell.NewText("pear") })),
+                new Field("Qty", new UncompressedColumn(qty)),
+            })
+        };
+        ExportActions.ExportParquet(context, export);
+        return output + ".parquet";
+    }
+
+    [Fact]
+    public void Selected_columns_exported_to_parquet_import_back_with_their_values()
+    {
+        string path = Export(new[] { Cell.NewNumber(3m), Cell.Nothing }, ExportApacheParquetCellMismatchOption.Fail);
+
+        var import = new ImportApacheParquetAction(path);
+        var result = ImportHelpers.ExecuteParquetImport(Context(import), import);
+
+        Assert.Equal(new[] { "Name", "Qty" }, result.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(new[] { Cell.NewText("apple"), Cell.NewText("pear") }, Column(result.Fields[0]));
+        Assert.Equal(new[] { Cell.NewNumber(3m), Cell.Nothing }, Column(result.Fields[1]));
+    }
+
+    [Fact]
+    public void Text_in_an_integer_column_fails_the_export_unless_nulls_are_chosen()
+    {
+        var qty = new[] { Cell.NewNumber(3m), Cell.NewText("many") };
+        Assert.Throws<InvalidOperationException>(() => Export(qty, ExportApacheParquetCellMismatchOption.Fail));
+
+        string path = Export(qty, ExportApacheParquetCellMismatchOption.WriteNull);
+        var import = new ImportApacheParquetAction(path);
+        var result = ImportHelpers.ExecuteParquetImport(Context(import), import);
+        Assert.Equal(new[] { Cell.NewNumber(3m), Cell.Nothing }, Column(result.Fields[1]));
+    }
+}
