@@ -5,6 +5,7 @@ using System.Linq;
 
 using Morph.CSContracts;
 using Morph.CSContracts.Database;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database.Helpers;
 using Morph.FSContracts;
@@ -121,9 +122,9 @@ System.Nullable<System.DateTime> dateTime=ContractsUtil.CellToDateTime(cell);if(
 {value=dateTime.Value;return true;}return false;
 case DbColumnType.Boolean:if(cell.IsBoolean)
 {value=((Cell.Boolean)cell).Item;return true;}return false;
-case DbColumnType.Guid:System.Guid guid;if(cell.IsText&&System.Guid.TryParse(cell.Content,out guid))
+case DbColumnType.UUID:System.Guid guid;if(cell.IsText&&System.Guid.TryParse(cell.Content,out guid))
 {value=guid;return true;}return false;
-case DbColumnType.Any:case DbColumnType.Text:
+case DbColumnType.Other:case DbColumnType.Text:
 value=cell.Content;return true;default:throw new UnsupportedEnumValueException(
 columnType
 );
