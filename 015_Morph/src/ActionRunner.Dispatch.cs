@@ -428,6 +428,22 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::GoogleSheetsImportFlow.RunImportAsTask(Context, importGoogleSheetsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SplitDelimitedTextAction splitDelimitedTextAction)
+        {
+            return Finish(FieldsResult(global::SplitActionFields.GetDelimitedSplitFields(Context, splitDelimitedTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SplitFixedWidthTextAction splitFixedWidthTextAction)
+        {
+            return Finish(FieldsResult(global::SplitActionFields.GetFixedWidthSplitFields(Context, splitFixedWidthTextAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.AnonymizeHashAction anonymizeHashAction)
+        {
+            return Finish(global::CellHashing.ExecuteAnonymizeHash(Context, anonymizeHashAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.CreateBucketsAction createBucketsAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -453,7 +469,6 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
 //   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
-//   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
@@ -498,8 +513,6 @@ internal static partial class ActionRunner
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SplitDelimitedTextAction -> Finish(FieldsResult(SplitActionFields.GetDelimitedSplitFields(Context, action)))
-//   SplitFixedWidthTextAction -> Finish(FieldsResult(SplitActionFields.GetFixedWidthSplitFields(Context, action)))
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))

@@ -317,18 +317,18 @@ internal static partial class CellHashing
 
         switch (action.Position.Position)
         {
-            case ColumnPosition.Left:
+            case ColumnPosition.Rightmost:
                 f2 = fields.Concat(new[] { newCol }).ToArray();
                 break;
-            case ColumnPosition.Right:
+            case ColumnPosition.Leftmost:
                 f2 = new[] { newCol }.Concat(fields).ToArray();
                 break;
-            case ColumnPosition.After:
+            case ColumnPosition.AfterColumn:
                 var acn = action.Position.AfterColumnName;
                 // The anchor column is matched ignoring case, and if no column matches an
                 // exception is thrown with a message that names it.
                 var defAfter = Array.FindIndex(fields,
-                    f => f.Name.EqualsIgnoreCase(acn));
+                    f => f.Name.AreStringsEqualCaseInsensitive(acn));
                 if (defAfter < 0)
                 {
                     var msg = PrintfModule

@@ -1,0 +1,88 @@
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.EngineTables;
+
+/// <summary>
+/// The split, anonymize/hash and create-buckets runners, called as the dispatch calls them.
+/// </summary>
+public class ColumnRunnerTests
+{
+    private static ColumnBase Compressed(Cell[] cells) => Compression.compressCells(CancellationToken.None, cells);
+
+    private static EvaluationContext NewContext() => new EvaluationContext(new Model(new Project().StartModule), null, CancellationToken.None, null, "test");
+
+    private static ActionMetaDataset Input(params Field[] fields) => new ActionMetaDataset(null) { Dataset = new Dataset(fields) };
+
+    private static Cell[] Column(Field[] fields, int index)
+    {
+        var dataset = new Dataset(fields);
+        return Enumerable.Range(0, dataset.Length).Select(i => fields[index][i]).ToArray();
+    }
+
+    private static Cell[] Numbers(params decimal[] values) => values.Select(Cell.NewNumber).ToArray();
+
+    [Fact]
+    public void Split_delimited_text_puts_the_parts_in_place_of_the_source_column()
+    {
+        var action = new SplitDelimitedTextAction { ColumnName = "A", Separator = new TextSeparator(TextSeparatorType.Comma) };
+        action.SplitColumnNames = new StringCollection { "P", "Q" };
+        action.FirstInput = Input(
+            new Field("Id", Compressed(new[] { Cell.NewText("i"), Cell.NewText("j") })),
+            new Field("A", Compressed(new[] { Cell.NewText("x,y"), Cell.NewText("z") })));
+
+        var fields = SplitActionFields.GetDelimitedSplitFields(NewContext(), action);
+
+        Assert.Equal(new[] { "Id", "P", "Q" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewText("z") }, Column(fields, 1));
+        Assert.Equal(new[] { Cell.NewText("y"), Cell.Nothing }, Column(fields, 2));
+    }
+
+    [Fact]
+    public void Anonymize_hash_gives_equal_rows_equal_hashes_and_places_the_column_leftmost()
+    {
+        var action = new AnonymizeHashAction { NewColumnName = "H", Position = new ColumnPositionRule(ColumnPosition.Leftmost, null, null) };
+        action.ColumnNames = new StringCollection { "K", "V" };
+        action.FirstInput = Input(
+            new Field("K", Compressed(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a"), Cell.Nothing })),
+            new Field("V", Compressed(new[] { Cell.NewNumber(2.50m), Cell.NewNumber(1m), Cell.NewNumber(2.5m), Cell.Nothing })));
+
+        var fields = CellHashing.ExecuteAnonymizeHash(NewContext(), action).Fields;
+
+        Assert.Equal(new[] { "H", "K", "V" }, fields.Select(f => f.Name));
+        var hashes = Column(fields, 0);
+        Assert.Equal(hashes[0], hashes[2]);
+        Assert.NotEqual(hashes[0], hashes[1]);
+        // A row of empty cells stays empty unless empty values are to be hashed.
+        Assert.Equal(Cell.Nothing, hashes[3]);
+    }
+
+    [Fact]
+    public void Create_buckets_bounds_follow_the_inclusive_mode()
+    {
+        Field[] Run(CreateBucketsMode mode)
+        {
+            var action = new CreateBucketsAction
+            {
+                ColumnName = "X", BucketColumnName = "B", Mode = mode, AddColumnsWithLowerUpperBoundaries = true,
+                BottomThreshold = new TypifiedNumber(0), UpperThreshold = new TypifiedNumber(10), BucketWidth = new TypifiedNumber(5),
+            };
+            action.FirstInput = Input(new Field("X", Compressed(Numbers(0, 3, 5, 10))));
+            return CreateBuckets.Run(NewContext(), action);
+        }
+
+        var lowerInclusive = Run(CreateBucketsMode.LowerInclusiveUpperExclusive);
+        var upperInclusive = Run(CreateBucketsMode.LowerExclusiveUpperInclusive);
+
+        Assert.Equal(new[] { "X", "B" }, lowerInclusive.Take(2).Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(10m) }, Column(lowerInclusive, 2));
+        Assert.Equal(new[] { Cell.NewNumber(5m), Cell.NewNumber(5m), Cell.NewNumber(10m), Cell.Nothing }, Column(lowerInclusive, 3));
+        Assert.Equal(new[] { Cell.Nothing, Cell.NewNumber(0m), Cell.NewNumber(0m), Cell.NewNumber(5m) }, Column(upperInclusive, 2));
+        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(5m), Cell.NewNumber(10m) }, Column(upperInclusive, 3));
+    }
+}
