@@ -63,6 +63,18 @@ public class ColumnRunnerTests
     }
 
     [Fact]
+    public void Anonymize_hash_after_a_missing_column_fails_naming_it()
+    {
+        var action = new AnonymizeHashAction { NewColumnName = "H", Position = new ColumnPositionRule(ColumnPosition.AfterColumn, null, "Nope") };
+        action.ColumnNames = new StringCollection { "K" };
+        action.FirstInput = Input(new Field("K", Compressed(new[] { Cell.NewText("a") })));
+
+        var error = Assert.ThrowsAny<System.Exception>(() => CellHashing.ExecuteAnonymizeHash(NewContext(), action));
+
+        Assert.Contains("Nope", error.Message);
+    }
+
+    [Fact]
     public void Create_buckets_bounds_follow_the_inclusive_mode()
     {
         Field[] Run(CreateBucketsMode mode)
