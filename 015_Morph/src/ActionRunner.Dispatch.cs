@@ -428,6 +428,14 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::GoogleSheetsImportFlow.RunImportAsTask(Context, importGoogleSheetsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RegExpAction regExpAction)
+        {
+            return Finish(global::RegExpColumnActions.ExecuteRegExpAction(Context, regExpAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.FileListAction fileListAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.FileList.Evaluate(Context, fileListAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -493,7 +501,6 @@ internal static partial class ActionRunner
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
-//   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))

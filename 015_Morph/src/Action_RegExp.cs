@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using GroupCollection = System.Text.RegularExpressions.GroupCollection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Collections;
@@ -45,7 +46,7 @@ internal static class RegExpColumnActions
 			{
 				switch (caption.CaptureMode)
 				{
-					case RegExpCaptureMode.First:
+					case RegExpCaptureMode.MatchesOnly:
 					{
 						int j = 0;
 						while (j <= count - 1)
@@ -62,7 +63,7 @@ internal static class RegExpColumnActions
 					// Emits every successful capture group, skipping group 0, which is the whole
 					// match. The fallback is used once per match only when no group succeeded or
 					// the pattern has no groups.
-					case RegExpCaptureMode.FirstGroupAsFallback:
+					case RegExpCaptureMode.GroupsOnly:
 					{
 						int j = 0;
 						while (j <= count - 1)
@@ -102,7 +103,7 @@ internal static class RegExpColumnActions
 					}
 					// The loop starts at group 0, so the whole match is always emitted, followed
 					// by each group that succeeded.
-					case RegExpCaptureMode.FirstNonNull:
+					case RegExpCaptureMode.MatchesAndGroups:
 					{
 						int j = 0;
 						while (j <= count - 1)
@@ -157,7 +158,7 @@ internal static class RegExpColumnActions
 		List<string> ws = new List<string>();
 
 		string fldName = ac.ColumnName;
-		string pattern = ac.RegExp.GetTextValue(ec.Model.MetaModel, (MetaDataset)ac.FirstInput, false);
+		string pattern = ac.RegExp.GetTextValue(ec.Model.Parameters, (MetaDataset)ac.FirstInput, false);
 		string newFldName = ac.NewColumnName;
 		Field colOpt = DatasetModule.TrySelectField(fldName, flds);
 		// The regex is built once for the whole column, so any cost of compiling it is spent once
@@ -178,11 +179,11 @@ internal static class RegExpColumnActions
 		FSharpFunc<int, Cell> defValue;
 		switch (ac.ValueNotFoundOption)
 		{
-			case NoMatchOption.SourceColumn:
+			case NoMatchOption.KeepOriginal:
 				defValue = new ColumnCellMapper(colOpt.Column);
 				break;
 
-			case NoMatchOption.Formula:
+			case NoMatchOption.UseDefault:
 				// A constant formula is evaluated once, at row 0, and the same cell is reused for
 				// every row.
 				if (defFormula.MetaInfo.IsConstant)
@@ -196,7 +197,7 @@ internal static class RegExpColumnActions
 				}
 				break;
 
-			case NoMatchOption.Nothing:
+			case NoMatchOption.MakeEmpty:
 			default:
 				defValue = EmptyCellMapper.Instance;
 				break;
@@ -205,7 +206,7 @@ internal static class RegExpColumnActions
 		Field[] newFlds;
 		switch (ac.Mode)
 		{
-			case RegExpMode.Legacy:
+			case RegExpMode.FirstMatch:
 			{
 				// Legacy mode keeps the row count unchanged: only the first match per row is used,
 				// and the field is appended without selecting rows.
@@ -215,7 +216,7 @@ internal static class RegExpColumnActions
 				break;
 			}
 
-			case RegExpMode.Default:
+			case RegExpMode.AllMatches:
 				newFlds = ApplyRegExpColumn(ac, flds, ct, newFldName, colOpt, rgx, defValue, null);
 				break;
 
@@ -361,13 +362,13 @@ internal static class FileInfoColumns
 				Cell cell;
 				switch (column)
 				{
-					case FileColumn.FullPath:
+					case FileColumn.FileNameWithPath:
 						cell = Cell.NewText(file.FullName);
 						break;
 					case FileColumn.FileName:
 						cell = Cell.NewText(file.Name);
 						break;
-					case FileColumn.Extension:
+					case FileColumn.FileExtension:
 						cell = Cell.NewText(file.Extension);
 						break;
 					case FileColumn.Size:
@@ -381,7 +382,7 @@ internal static class FileInfoColumns
 					case FileColumn.DateModified:
 						cell = Cell.NewNumber(Convert.ToDecimal(file.LastWriteTime.ToOADate()));
 						break;
-					case FileColumn.IsReadOnly:
+					case FileColumn.ReadOnly:
 						cell = Cell.NewBoolean(file.IsReadOnly);
 						break;
 					case FileColumn.DateLastAccessed:

@@ -15,7 +15,7 @@ namespace Morph.Engine {
             // Dates are stored as OLE Automation numbers in local time, so they sort and compare
             // as plain numbers: noon on 1 January 1900 becomes 2.5. A column value outside the
             // listed cases fails the whole step.
-            Morph.FSContracts.Cell cell = (column == Morph.CSContracts.FileColumn.Path ? Morph.FSContracts.Cell.NewText(file.FullName) : (column == Morph.CSContracts.FileColumn.Name ? Morph.FSContracts.Cell.NewText(file.Name) : (column == Morph.CSContracts.FileColumn.Extension ? Morph.FSContracts.Cell.NewText(file.Extension) : (column == Morph.CSContracts.FileColumn.Size ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.Length)) : (column == Morph.CSContracts.FileColumn.Created ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.CreationTime.ToOADate())) : (column == Morph.CSContracts.FileColumn.Modified ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.LastWriteTime.ToOADate())) : (column == Morph.CSContracts.FileColumn.IsReadOnly ? Morph.FSContracts.Cell.NewBoolean(file.IsReadOnly) : Morph.FSContracts.Helper.systemfail<Morph.FSContracts.Cell>(fp.cja(-1604463741)))))))));
+            Morph.FSContracts.Cell cell = (column == Morph.CSContracts.FileColumn.FileNameWithPath ? Morph.FSContracts.Cell.NewText(file.FullName) : (column == Morph.CSContracts.FileColumn.FileName ? Morph.FSContracts.Cell.NewText(file.Name) : (column == Morph.CSContracts.FileColumn.FileExtension ? Morph.FSContracts.Cell.NewText(file.Extension) : (column == Morph.CSContracts.FileColumn.Size ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.Length)) : (column == Morph.CSContracts.FileColumn.DateCreated ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.CreationTime.ToOADate())) : (column == Morph.CSContracts.FileColumn.DateModified ? Morph.FSContracts.Cell.NewNumber(Convert.ToDecimal(file.LastWriteTime.ToOADate())) : (column == Morph.CSContracts.FileColumn.ReadOnly ? Morph.FSContracts.Cell.NewBoolean(file.IsReadOnly) : Morph.FSContracts.Helper.systemfail<Morph.FSContracts.Cell>(fp.cja(-1604463741)))))))));
             target.Add(cell);
         }
         [CompilationArgumentCounts(new int[]{1, 1})]
@@ -44,7 +44,7 @@ namespace Morph.Engine {
             Microsoft.FSharp.Core.FSharpFunc<System.IO.FileInfo,Microsoft.FSharp.Core.Unit> buildLine = new FileList.BuildLine(token, columns2);
             // All rows are filled during this call through the folder callback; fields must only
             // be built after it returns.
-            Folders.czg(directory, scanDepth, action.IgnoreScanErrors, (Microsoft.FSharp.Core.FSharpFunc<System.IO.DirectoryInfo,Microsoft.FSharp.Core.Unit>)(new FileList.ScanFolder(buildLine)));
+            DirectoryTraversal.WalkDirectoryPath(directory, scanDepth, action.IgnoreScanErrors, (Microsoft.FSharp.Core.FSharpFunc<System.IO.DirectoryInfo,Microsoft.FSharp.Core.Unit>)(new FileList.ScanFolder(buildLine)));
             Morph.FSContracts.Field[] fields = new Morph.FSContracts.Field[columns2.Length];
             for (int i = 0; i < fields.Length; i++) {
                 // Each builder received exactly one cell per scanned file, so every field built

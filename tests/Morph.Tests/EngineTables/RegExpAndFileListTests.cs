@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.EngineTables;
+
+/// <summary>
+/// The regular expression and file list runners, called as the dispatch calls them.
+/// </summary>
+public class RegExpAndFileListTests
+{
+    private static EvaluationContext Place(ActionBase action, params string[] texts)
+    {
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("K", new UncompressedColumn(texts.Select(Cell.NewText).ToArray())) }),
+        };
+        return new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+    }
+
+    private static Cell[] Column(Field[] fields, string name)
+    {
+        var field = fields.Single(f => f.Name == name);
+        return Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
+    }
+
+    private static RegExpAction NewRegExp() =>
+        new RegExpAction { ColumnName = "K", NewColumnName = "M", RegExp = new TypifiedText(@"\d", TypifiedTextType.Text) };
+
+    [Fact]
+    public void All_matches_adds_a_row_per_match_and_keeps_the_original_where_none_matches()
+    {
+        var action = NewRegExp();
+        action.Mode = RegExpMode.AllMatches;
+        var context = Place(action, "a1b2", "x");
+
+        var fields = RegExpColumnActions.ExecuteRegExpAction(context, action).Fields;
+
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewText("x") }, Column(fields, "M"));
+        Assert.Equal(new[] { "a1b2", "a1b2", "x" }.Select(Cell.NewText), Column(fields, "K"));
+    }
+
+    [Fact]
+    public void All_matches_groups_only_takes_the_captures_and_first_match_keeps_the_row_count()
+    {
+        var groups = NewRegExp();
+        groups.RegExp = new TypifiedText(@"(\w)(\d)", TypifiedTextType.Text);
+        groups.Mode = RegExpMode.AllMatches;
+        groups.CaptureMode = RegExpCaptureMode.GroupsOnly;
+        var first = NewRegExp();
+        first.ValueNotFoundOption = NoMatchOption.MakeEmpty;
+
+        var grouped = RegExpColumnActions.ExecuteRegExpAction(Place(groups, "a1"), groups).Fields;
+        var firsts = RegExpColumnActions.ExecuteRegExpAction(Place(first, "a1b2", "x"), first).Fields;
+
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewNumber(1m) }, Column(grouped, "M"));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.Nothing }, Column(firsts, "M"));
+    }
+
+    [Fact]
+    public void File_list_lists_the_top_folder_only_unless_subfolders_are_scanned()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "a.txt"), "x");
+            Directory.CreateDirectory(Path.Combine(folder, "sub"));
+            File.WriteAllText(Path.Combine(folder, "sub", "b.csv"), "y");
+            var action = new FileListAction(folder, FileColumn.FileName, FileColumn.FileExtension);
+            var context = Place(action);
+
+            var top = Morph.Engine.FileList.Evaluate(context, action);
+            action.ScanSubfolders = true;
+            var all = Morph.Engine.FileList.Evaluate(context, action);
+
+            Assert.Equal(new[] { Cell.NewText("a.txt") }, Column(top, "File name only"));
+            Assert.Equal(new[] { ".csv", ".txt" }, Column(all, "File extension").Select(c => c.Content).OrderBy(s => s, StringComparer.Ordinal));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+}
