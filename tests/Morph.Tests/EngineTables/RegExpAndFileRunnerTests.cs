@@ -11,9 +11,9 @@ using Xunit;
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// The regular expression and file list runners, called as the dispatch calls them.
+/// The regular expression, file list and file splitter runners, called as the dispatch calls them.
 /// </summary>
-public class RegExpAndFileListTests
+public class RegExpAndFileRunnerTests
 {
     private static EvaluationContext Place(ActionBase action, params string[] texts)
     {
@@ -85,6 +85,33 @@ public class RegExpAndFileListTests
 
             Assert.Equal(new[] { Cell.NewText("a.txt") }, Column(top, "File name only"));
             Assert.Equal(new[] { ".csv", ".txt" }, Column(all, "File extension").Select(c => c.Content).OrderBy(s => s, StringComparer.Ordinal));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void File_splitter_writes_one_file_per_chunk_and_lists_their_paths()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            var source = Path.Combine(folder, "sales.csv");
+            File.WriteAllText(source, "city,amount\nRome,1\nOslo,2\nRome,3\n");
+            var action = new FileSplitterAction
+            {
+                FileName = new TypifiedPath(source, TypifiedPathType.Path),
+                OutputFolderPath = new TypifiedPath(folder, TypifiedPathType.Path, true),
+                Mode = FileSplitterMode.SplitByRowCount,
+                ChunkSize = new TypifiedNumber(2),
+            };
+
+            var fields = ImportHelpers.SplitFileFields(Place(action), action);
+
+            var paths = Column(fields, fields.Single().Name).Select(c => c.Content).ToArray();
+            Assert.Equal(new[] { "city,amount", "Rome,3" }, File.ReadAllLines(paths[1]));
         }
         finally
         {
