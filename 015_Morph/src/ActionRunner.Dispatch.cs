@@ -440,6 +440,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
+        {
+            return Finish(global::DeriveTableActionRunner.Run(Context, deriveTableAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -470,7 +474,6 @@ internal static partial class ActionRunner
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
-//   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
