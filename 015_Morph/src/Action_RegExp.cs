@@ -208,7 +208,7 @@ internal static class RegExpColumnActions
 		{
 			case RegExpMode.FirstMatch:
 			{
-				// Legacy mode keeps the row count unchanged: only the first match per row is used,
+				// First-match mode keeps the row count unchanged: only the first match per row is used,
 				// and the field is appended without selecting rows.
 				FSharpFunc<int, FSharpFunc<Cell, Cell>> fs = new RegExpMatchMapper(ct, rgx, defValue);
 				UncompressedColumn column = new UncompressedColumn(FieldModule.mapToArrayI<Cell>(fs, colOpt));
