@@ -452,6 +452,22 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.RegExpAction regExpAction)
+        {
+            return Finish(global::RegExpColumnActions.ExecuteRegExpAction(Context, regExpAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.FileListAction fileListAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.FileList.Evaluate(Context, fileListAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.FileSplitterAction fileSplitterAction)
+        {
+            return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
+        {
+            return Finish(global::DeriveTableActionRunner.Run(Context, deriveTableAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -481,7 +497,6 @@ internal static partial class ActionRunner
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
-//   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
@@ -492,7 +507,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   FileSplitterAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Import(Context, action)))
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
@@ -514,7 +528,6 @@ internal static partial class ActionRunner
 //   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))  (action type out)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))  (action type out)
-//   RegExpAction -> Finish(RegExpColumnActions.ExecuteRegExpAction(Context, action))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
