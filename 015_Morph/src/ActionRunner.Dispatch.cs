@@ -48,6 +48,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(RunContext.GetFieldsOr(new FillRightFieldsFunc(Context), fillRightAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.AmazonCommandAction amazonCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunAmazonCommand(Context, amazonCommandAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
@@ -452,7 +456,6 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
-//   AmazonCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunAmazonCommand(Context, action)))  (action type out)
 //   AnonymizeHashAction -> Finish(CellHashing.ExecuteAnonymizeHash(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))

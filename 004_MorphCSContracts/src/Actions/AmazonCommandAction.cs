@@ -264,16 +264,16 @@ public class AmazonCommandAction : ActionBase,
 
         // Each command is cloned with the new action as its owner, so the copies never refer back
         // to this instance.
-        res.CommandListFiles = CommandListFiles.Clone(res);
-        res.CommandListFolders = CommandListFolders.Clone(res);
-        res.CommandDownloadFile = CommandDownloadFile.Clone(res);
-        res.CommandDownloadFolder = CommandDownloadFolder.Clone(res);
-        res.CommandUploadFile = CommandUploadFile.Clone(res);
-        res.CommandUploadFolder = CommandUploadFolder.Clone(res);
-        res.CommandDeleteFile = CommandDeleteFile.Clone(res);
-        res.CommandCreateFolder = CommandCreateFolder.Clone(res);
-        res.CommandCopyFolder = CommandCopyFolder.Clone(res);
-        res.CommandDeleteFolder = CommandDeleteFolder.Clone(res);
+        res.CommandListFiles = (AmazonCommandListFiles)CommandListFiles.Clone(res);
+        res.CommandListFolders = (AmazonCommandListFolders)CommandListFolders.Clone(res);
+        res.CommandDownloadFile = (AmazonCommandDownloadFile)CommandDownloadFile.Clone(res);
+        res.CommandDownloadFolder = (AmazonCommandDownloadFolder)CommandDownloadFolder.Clone(res);
+        res.CommandUploadFile = (AmazonCommandUploadFile)CommandUploadFile.Clone(res);
+        res.CommandUploadFolder = (AmazonCommandUploadFolder)CommandUploadFolder.Clone(res);
+        res.CommandDeleteFile = (AmazonCommandDeleteFile)CommandDeleteFile.Clone(res);
+        res.CommandCreateFolder = (AmazonCommandCreateFolder)CommandCreateFolder.Clone(res);
+        res.CommandCopyFolder = (AmazonCommandCopyFolder)CommandCopyFolder.Clone(res);
+        res.CommandDeleteFolder = (AmazonCommandDeleteFolder)CommandDeleteFolder.Clone(res);
 
         // CommandType is assigned after the clones exist, so the setter binds the clone's Command
         // to its own copy instead of to this action's command.

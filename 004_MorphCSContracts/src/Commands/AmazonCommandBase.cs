@@ -14,7 +14,7 @@ namespace Morph.CSContracts.Commands
     /// Read, Save and CollectParameterNames call the base first, so the data connector parts come
     /// first.
     /// </summary>
-    public abstract class AmazonCommandBase : IActionCommand
+    public abstract partial class AmazonCommandBase : IActionCommand
     {
         public AmazonCommandBase(AmazonCommandAction action)
         {

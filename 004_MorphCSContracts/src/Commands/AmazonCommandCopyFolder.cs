@@ -42,12 +42,12 @@ namespace Morph.CSContracts.Commands
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
             base.ValidateProperties(res, parameters);
-            this.FolderPath.ValidateProperties(res, "source folder path", allowEmpty: true, parameters, this.FirstInput);
+            this.FolderPath.ValidateProperties(res, "source folder path", isRequired: false, parameters, this.FirstInput);
         }
 
         public override string GetDescription()
         {
-            return $"Copy directory {this.FolderPath.ToString(textPlaceholder: string.Empty, columnPlaceholderBegin: "[", columnPlaceholderEnd: "]")}";
+            return $"Copy directory {this.FolderPath.ToString(wrap: string.Empty, firstValueText: string.Empty)}";
         }
        
         public override void Read(XElement data)

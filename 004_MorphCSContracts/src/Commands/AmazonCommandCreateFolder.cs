@@ -42,12 +42,12 @@ namespace Morph.CSContracts.Commands
         public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
         {
             base.ValidateProperties(res, parameters);
-            this.FolderName.ValidateProperties(res, "folder name", allowEmpty: true, parameters, this.FirstInput);
+            this.FolderName.ValidateProperties(res, "folder name", isRequired: false, parameters, this.FirstInput);
         }
 
         public override string GetDescription()
         {
-            return $"Create directory {this.FolderName.ToString(textPlaceholder: string.Empty, columnPlaceholderBegin: "[", columnPlaceholderEnd: "]")}";
+            return $"Create directory {this.FolderName.ToString(wrap: string.Empty, firstValueText: string.Empty)}";
         }
        
         public override void Read(XElement data)

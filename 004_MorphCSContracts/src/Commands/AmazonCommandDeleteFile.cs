@@ -68,12 +68,12 @@ public class AmazonCommandDeleteFile : AmazonS3CommandBase
 		base.ValidateProperties(res, parameters);
 		// The remote file path is required, so an empty path adds an entry to res rather than
 		// throwing.
-		RemoteFilePath.ValidateProperties(res, dw.alr(14688917), required: true, parameters, FirstInput);
+		RemoteFilePath.ValidateProperties(res, dw.alr(14688917), isRequired: true, parameters, FirstInput);
 	}
 
 	public override string GetDescription()
 	{
-		return dw.alr(14689004) + RemoteFilePath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14689004) + RemoteFilePath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void Read(XElement data)
@@ -111,9 +111,9 @@ public class AmazonCommandDeleteFile : AmazonS3CommandBase
 		// Paragraph order is the description prefix, the path, a separator, and then the not-found
 		// option as subscript text.
 		Paragraph paragraph = new Paragraph(dw.alr(14689004));
-		RemoteFilePath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, isInOutput: false);
+		RemoteFilePath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, false);
 		paragraph.AddText(dw.alr(14763319));
-		paragraph.AddSubscriptText(FileNotFoundOption, dw.alr(14689069));
+		DocumentationUtil.AddFileNotFoundAction(paragraph, FileNotFoundOption, dw.alr(14689069), true);
 		step.AddParagraph(paragraph);
 	}
 }

@@ -69,12 +69,12 @@ public class AmazonCommandDeleteFolder : AmazonS3CommandBase
 	{
 		base.ValidateProperties(res, parameters);
 		// The folder path is required, so an empty path is reported through res.
-		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), required: true, parameters, FirstInput);
+		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), isRequired: true, parameters, FirstInput);
 	}
 
 	public override string GetDescription()
 	{
-		return dw.alr(14689129) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14689129) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void Read(XElement data)
@@ -109,9 +109,9 @@ public class AmazonCommandDeleteFolder : AmazonS3CommandBase
 		// The base documentation is not added. This text names the folder, the bucket and the
 		// connector in one run of the step description.
 		step.Description.AddText(dw.alr(14689129));
-		RemoteFolderPath.AddAsPathToDocumentation(step.Description, dw.alr(14764031), string.Empty, isInOutput: false);
+		RemoteFolderPath.AddAsPathToDocumentation(step.Description, dw.alr(14764031), string.Empty, false);
 		step.Description.AddText(dw.alr(14688738));
-		Bucket.AddAsPathToDocumentation(step.Description, dw.alr(14764031), string.Empty, isInOutput: false);
+		Bucket.AddAsPathToDocumentation(step.Description, dw.alr(14764031), string.Empty, false);
 		step.Description.AddText(dw.alr(14688767));
 		// A connector with no name is documented as an empty file name rather than failing.
 		step.Description.AddFileName(DataConnectorDefinition.Name ?? string.Empty);

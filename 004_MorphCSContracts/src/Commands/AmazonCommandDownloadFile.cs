@@ -21,7 +21,7 @@ public class AmazonCommandDownloadFile : AmazonS3CommandBase
 {
 	private TypifiedText remoteFilePath = new TypifiedText(TypifiedTextType.Text);
 
-	private TypifiedPath localFolderPath = new TypifiedPath(warnIfMissing: true);
+	private TypifiedPath localFolderPath = new TypifiedPath(true);
 
 	private FileExistsOption fileExistsOption = FileExistsOption.HaltProjectExecution;
 
@@ -82,15 +82,15 @@ public class AmazonCommandDownloadFile : AmazonS3CommandBase
 	public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
 	{
 		base.ValidateProperties(res, parameters);
-		RemoteFilePath.ValidateProperties(res, dw.alr(14688917), required: true, parameters, FirstInput);
+		RemoteFilePath.ValidateProperties(res, dw.alr(14688917), isRequired: true, parameters, FirstInput);
 		// The local folder is checked against the project as well. The remote path is checked only
 		// against the parameters and the first input.
-		LocalFolderPath.ValidateProperties(res, dw.alr(14689154), required: true, base.Project, parameters, FirstInput);
+		LocalFolderPath.ValidateProperties(res, dw.alr(14689154), isRequired: true, base.Project, parameters, FirstInput);
 	}
 
 	public override string GetDescription()
 	{
-		return dw.alr(14689178) + RemoteFilePath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14689178) + RemoteFilePath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void Read(XElement data)
@@ -131,11 +131,11 @@ public class AmazonCommandDownloadFile : AmazonS3CommandBase
 		// Paragraph order is the prefix, the remote path, a joining text, the local folder, a
 		// separator, and then the existing-file option.
 		Paragraph paragraph = new Paragraph(dw.alr(14689178));
-		RemoteFilePath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, isInOutput: false);
+		RemoteFilePath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, false);
 		paragraph.AddText(dw.alr(14689221));
 		LocalFolderPath.AddToDocumentation(paragraph, dw.alr(14764031), string.Empty);
 		paragraph.AddText(dw.alr(14763319));
-		paragraph.AddSubscriptText(FileExistsOption);
+		paragraph.Document(FileExistsOption);
 		step.AddParagraph(paragraph);
 	}
 }

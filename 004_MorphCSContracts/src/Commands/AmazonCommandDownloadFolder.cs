@@ -20,7 +20,7 @@ public class AmazonCommandDownloadFolder : AmazonS3CommandBase
 {
 	private TypifiedText remoteFolderPath = new TypifiedText(TypifiedTextType.Text);
 
-	private TypifiedPath localFolderPath = new TypifiedPath(warnIfMissing: true);
+	private TypifiedPath localFolderPath = new TypifiedPath(true);
 
 	public TypifiedText RemoteFolderPath
 	{
@@ -67,15 +67,15 @@ public class AmazonCommandDownloadFolder : AmazonS3CommandBase
 	public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
 	{
 		base.ValidateProperties(res, parameters);
-		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), required: true, parameters, FirstInput);
+		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), isRequired: true, parameters, FirstInput);
 		// The local folder is checked against the project. The remote path is checked only against
 		// the parameters and the first input.
-		LocalFolderPath.ValidateProperties(res, dw.alr(14689154), required: true, base.Project, parameters, FirstInput);
+		LocalFolderPath.ValidateProperties(res, dw.alr(14689154), isRequired: true, base.Project, parameters, FirstInput);
 	}
 
 	public override string GetDescription()
 	{
-		return dw.alr(14689245) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14689245) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void Read(XElement data)
@@ -108,13 +108,13 @@ public class AmazonCommandDownloadFolder : AmazonS3CommandBase
 		base.GenerateDocumentation(step, proj, sharedDataConnectors);
 		// The remote path is rendered with an empty prefix, trimmed, and compared with a fixed
 		// marker, so surrounding spaces do not affect the match.
-		bool flag = RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), isInOutput: false, string.Empty).Trim() == dw.alr(14689332);
+		bool flag = RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), false, string.Empty).Trim() == dw.alr(14689332);
 		// When the marker matches, a different opening is used and the remote path is left out of
 		// the text.
 		Paragraph paragraph = new Paragraph(flag ? dw.alr(14689340) : dw.alr(14689245));
 		if (!flag)
 		{
-			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, isInOutput: false);
+			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, false);
 		}
 		// The local folder and the closing separator are written in both cases.
 		paragraph.AddText(dw.alr(14689221));

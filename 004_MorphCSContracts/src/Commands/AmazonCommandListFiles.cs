@@ -89,7 +89,7 @@ public class AmazonCommandListFiles : AmazonS3CommandBase
 	{
 		base.ValidateProperties(res, parameters);
 		// The path is not required, so an empty remote folder passes validation.
-		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), required: false, parameters, FirstInput);
+		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), isRequired: false, parameters, FirstInput);
 		// An empty column set is reported, since there would be nothing to output.
 		if (!Columns.Any())
 		{
@@ -104,7 +104,7 @@ public class AmazonCommandListFiles : AmazonS3CommandBase
 
 	public override string GetDescription()
 	{
-		return dw.alr(14761433) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14761433) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void CollectParameterNames(List<string> refParameterNames)
@@ -130,7 +130,7 @@ public class AmazonCommandListFiles : AmazonS3CommandBase
 		RemoteFolderPath.Read(data.Element(dw.alr(14688933)));
 		Columns.Read(data.Element(dw.alr(14763074)));
 		// A missing attribute reads as true, while a new command starts with false.
-		LegacyExtensionWithDot = data.GetXAttributeBoolValue(dw.alr(14689303), defaultIfMissing: true);
+		LegacyExtensionWithDot = data.GetXAttributeBoolValue(dw.alr(14689303), true);
 		// Loading throws when any of these columns is present, so such a project fails to load
 		// instead of only getting a validation entry.
 		if (Columns.Contains(FileColumn.DateCreated) || Columns.Contains(FileColumn.ReadOnly) || Columns.Contains(FileColumn.MimeType) || Columns.Contains(FileColumn.URL) || Columns.Contains(FileColumn.CreatedBy))
@@ -167,10 +167,10 @@ public class AmazonCommandListFiles : AmazonS3CommandBase
 		base.GenerateDocumentation(step, proj, sharedDataConnectors);
 		// The same trimmed comparison with the fixed marker chooses between two openings. Only the
 		// non-matching branch prints the path.
-		if (!(RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), isInOutput: false, string.Empty).Trim() == dw.alr(14689332)))
+		if (!(RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), false, string.Empty).Trim() == dw.alr(14689332)))
 		{
 			Paragraph paragraph = step.AddParagraph(dw.alr(14689356));
-			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, isInOutput: false);
+			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, false);
 			paragraph.AddText(dw.alr(14763319));
 		}
 		else

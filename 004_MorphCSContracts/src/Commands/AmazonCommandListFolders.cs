@@ -60,7 +60,7 @@ public class AmazonCommandListFolders : AmazonS3CommandBase
 	{
 		base.ValidateProperties(res, parameters);
 		// The path is not required, so an empty remote folder passes validation.
-		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), required: false, parameters, FirstInput);
+		RemoteFolderPath.ValidateProperties(res, dw.alr(14689040), isRequired: false, parameters, FirstInput);
 		// An empty column set is reported. Unlike the file listing, no column is rejected as
 		// unsupported.
 		if (!Columns.Any())
@@ -71,7 +71,7 @@ public class AmazonCommandListFolders : AmazonS3CommandBase
 
 	public override string GetDescription()
 	{
-		return dw.alr(14759522) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), isInOutput: false, string.Empty);
+		return dw.alr(14759522) + RemoteFolderPath.ToString(dw.alr(14762404), dw.alr(14764031), false, string.Empty);
 	}
 
 	public override void CollectParameterNames(List<string> refParameterNames)
@@ -121,10 +121,10 @@ public class AmazonCommandListFolders : AmazonS3CommandBase
 		base.GenerateDocumentation(step, proj, sharedDataConnectors);
 		// When the trimmed path matches the fixed marker, a separate paragraph without the path is
 		// written.
-		if (!(RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), isInOutput: false, string.Empty).Trim() == dw.alr(14689332)))
+		if (!(RemoteFolderPath.ToString(string.Empty, dw.alr(14764031), false, string.Empty).Trim() == dw.alr(14689332)))
 		{
 			Paragraph paragraph = step.AddParagraph(dw.alr(14689521));
-			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, isInOutput: false);
+			RemoteFolderPath.AddAsPathToDocumentation(paragraph, dw.alr(14764031), string.Empty, false);
 			paragraph.AddText(dw.alr(14763319));
 		}
 		else

@@ -206,7 +206,7 @@ namespace Morph.CSContracts.Commands
             // words in the generated text.
             par.AddText(Resources.DocumentationDescriptionOfAmazonConnection);
             // The overwrite or halt behaviour closes the sentence, after the connection text.
-            par.AddFileProcessingModeDescription(this.FileExistsOption);
+            par.Document(this.FileExistsOption);
             step.AddParagraph(par);
         }
     }
