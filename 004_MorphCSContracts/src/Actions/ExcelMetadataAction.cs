@@ -67,7 +67,7 @@ namespace Morph.CSContracts.Actions
             get
             {
                 if (ArePropertiesValid)
-                    return $"Get {generateModeDescription()} from Excel file {this.FileName.ToString(hideParameterValues: true)}";
+                    return $"Get {generateModeDescription()} from Excel file {this.FileName.ToString()}";
                 else
                     return null;
             }

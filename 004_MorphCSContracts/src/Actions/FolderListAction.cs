@@ -86,7 +86,7 @@ namespace Morph.CSContracts.Actions
             // The allowed scan depth is 1 to 1000 and is passed as the min and max bounds.
             var minDepth = 1;
             var maxDepth = 1000;
-            FolderPath.ValidateProperties(res, "", false, Project, Module.Parameters, FirstInput, allowConstValues: true);
+            FolderPath.ValidateProperties(res, "", false, Project, Module.Parameters, FirstInput);
             // A null or empty column list is an error, because the action must output something.
             if (CollectionUtil.IsListNullOrEmpty(Columns))
             {
@@ -137,7 +137,7 @@ namespace Morph.CSContracts.Actions
 
         public override void ReadOverride(XElement data)
         {
-            FolderPath.Read(data.Element(FolderPath.DefaultXElementName));
+            FolderPath.Read(data.Element("FolderPath"));
             Columns.Read(data.Element("Columns"));
             ScanSubfolders = XmlUtil.GetXAttributeBoolValue(data, "Scan", false);
             // ScanDepth and IgnoreScanErrors are read only when Scan is set, mirroring Save.
@@ -153,7 +153,7 @@ namespace Morph.CSContracts.Actions
         {
             // The base element is extended with this action's settings.
             var ret = base.Save(name);
-            ret.Add(FolderPath.Save(FolderPath.DefaultXElementName),
+            ret.Add(FolderPath.Save("FolderPath"),
                Columns.Save("Columns"),
                XmlUtil.CreateAttribute("Scan", ScanSubfolders));
             // These are written only when scanning, so Read must check Scan before reading them.
