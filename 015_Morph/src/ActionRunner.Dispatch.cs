@@ -472,6 +472,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::DeriveTableActionRunner.Run(Context, deriveTableAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.HaltAction haltAction)
+        {
+            return Finish(global::HaltActionHandler.ExecuteHaltAction(Context, haltAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -512,7 +516,6 @@ internal static partial class ActionRunner
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
-//   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
