@@ -424,6 +424,14 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.ImportDb.Run(Context, importSqlAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportDbAction exportDbAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.exportDbCSharpTask(Context, exportDbAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.UpdateDbAction updateDbAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.updateDbCSharpTask(Context, updateDbAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.WebRequestAction webRequestAction)
         {
             return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, webRequestAction));
@@ -504,7 +512,6 @@ internal static partial class ActionRunner
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
-//   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
 //   ExportQlikViewAction -> Finish(FieldsResult(ExportActions.ExportQlikView(Context, action)))
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
@@ -541,4 +548,3 @@ internal static partial class ActionRunner
 //   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
-//   UpdateDbAction -> AwaitResult(Morph.Engine.ExportDb.updateDbCSharpTask(Context, action))  (action type out)

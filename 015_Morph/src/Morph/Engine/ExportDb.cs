@@ -9,10 +9,8 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
 using Morph.DataDrivers.Database;
 using Morph.DataDrivers.Database.DataReaders;
-using Morph.Engine.Services;
 using Morph.Engine.Types;
 using Morph.FSContracts;
-using Morph.FSContracts.Utils;
 using MetaDataset = Morph.CSContracts.MetaDataset;
 
 namespace Morph.Engine
@@ -21,40 +19,8 @@ namespace Morph.Engine
     /// Entry points for database steps such as export, bulk export, update, SQL commands and row
     /// deletion. Each one wraps a Ply closure as a Task.
     /// </summary>
-    internal static class ExportDb
+    internal static partial class ExportDb
     {
-        /// <summary>
-        /// Without output fields from the command, the input fields pass through unchanged. With
-        /// them, the action derives its new fields from them.
-        /// </summary>
-        internal static Ply.Ply<ActionResult> getSqlCommandActionResult(SqlCommandAction action, Field[] outputFields)
-        {
-            Field[] newOutputFields;
-            if (outputFields != null)
-                newOutputFields = ((ActionBase)action).NewFields(outputFields);
-            else
-                newOutputFields = ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
-            return new Ply.Ply<ActionResult>(new ActionResult(newOutputFields, new string[0], new Warning[0], null));
-        }
-
-        /// <summary>
-        /// Runs the SQL command step. A synchronous finish is returned through Task.FromResult so
-        /// AsTask does not allocate.
-        /// </summary>
-        internal static Task<ActionResult> sqlCommandTask(EvaluationContext context, SqlCommandAction action)
-        {
-            FSharpFunc<Unit, Ply.Ply<ActionResult>> fromSqlCommand;
-            fromSqlCommand = new onSqlCommandAction(context, action);
-            ValueTask<ActionResult> vt = Ply.TplPrimitives.run<ActionResult>(fromSqlCommand);
-            if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask;
-            }
-            else {
-                return vt.AsTask();
-            }
-        }
-
         /// <summary>
         /// Result for a database export: the given fields with no messages, no warnings and no
         /// disposal.
@@ -81,22 +47,6 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Runs the bulk export step.
-        /// </summary>
-        internal static Task<ActionResult> bulkExportDbCSharpTask(EvaluationContext context, BulkExportDbAction action)
-        {
-            FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onBulkExportDbAction(context, action);
-            ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction);
-            if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
-            }
-            else {
-                return vt.AsTask();
-            }
-        }
-
-        /// <summary>
         /// Runs the update step.
         /// </summary>
         internal static Task<ActionResult> updateDbCSharpTask(EvaluationContext context, UpdateDbAction action)
@@ -113,150 +63,10 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Runs the delete-by-keys step.
-        /// </summary>
-        internal static Task<ActionResult> deleteDbRowsByKeysCSharpTask(EvaluationContext context, DeleteDbRowsByKeysAction action)
-        {
-            FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onDeleteDbRowsByKeysAction(context, action);
-            ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction);
-            if (vt.IsCompletedSuccessfully) {
-                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
-                return completedTask; 
-            }
-            else {
-                return vt.AsTask();
-            }
-        }
-
-        /// <summary>
-        /// Deletes rows that match the action's condition, then returns the input fields unchanged,
-        /// since deleting rows does not change the schema.
-        /// </summary>
-        internal static Field[] onDeleteDbRows(EvaluationContext context, DeleteDbRowsAction action)
-        {
-            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>((IActionWithDataConnector)action);
-            DataReaderBase dataReader = DataAccessorsFactory.CreateReader(dataConnector);
-            // The read-only mode factory and the operational mode are passed so the driver can
-            // decide whether the delete really runs.
-            DatabaseDeleteRowsOnConditionDriver conditionDriver = new DatabaseDeleteRowsOnConditionDriver(dataReader, context.ReadonlyModeFactory);
-            conditionDriver.RunDelete(action, context.RunSessionState.OperationalMode, (MetaDataset)((ActionBase)action).FirstInput);
-            return ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
-        }
-
-        /// <summary>
-        /// Closure for the delete-by-keys step.
-        /// </summary>
-        [Serializable]
-        internal sealed class onDeleteDbRowsByKeysAction :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public EvaluationContext context;
-            public DeleteDbRowsByKeysAction action;
-
-            [DebuggerNonUserCode()]
-            internal onDeleteDbRowsByKeysAction(EvaluationContext context, DeleteDbRowsByKeysAction action)
-            {
-                this.context = context;
-                this.action = action;
-            }
-        }
-
-        /// <summary>
-        /// Continuation after the delete-by-keys task, which has no result value.
-        /// </summary>
-        [Serializable]
-        internal sealed class onDeleteDbRowsAction :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public DeleteDbRowsByKeysAction action;
-            public System.Runtime.CompilerServices.TaskAwaiter awt;
-
-            [DebuggerNonUserCode()]
-            internal onDeleteDbRowsAction(DeleteDbRowsByKeysAction action, System.Runtime.CompilerServices.TaskAwaiter awt)
-            {
-                this.action = action;
-                this.awt = awt;
-            }
-        }
-
-        /// <summary>
-        /// Closure for the bulk export step.
-        /// </summary>
-        [Serializable]
-        internal sealed class onBulkExportDbAction :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public EvaluationContext context;
-            public BulkExportDbAction action;
-
-            [DebuggerNonUserCode()]
-            internal onBulkExportDbAction(EvaluationContext context, BulkExportDbAction action)
-            {
-                this.context = context;
-                this.action = action;
-            }
-        }
-
-        /// <summary>
-        /// Continuation that receives the messages returned by the bulk export.
-        /// </summary>
-        [Serializable]
-        internal sealed class onBulkExportActionAwait :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public BulkExportDbAction action;
-            public System.Runtime.CompilerServices.TaskAwaiter<string[]> awt;
-
-            [DebuggerNonUserCode()]
-            internal onBulkExportActionAwait(BulkExportDbAction action, System.Runtime.CompilerServices.TaskAwaiter<string[]> awt)
-            {
-                this.action = action;
-                this.awt = awt;
-            }
-        }
-
-        /// <summary>
-        /// Closure for the SQL command step.
-        /// </summary>
-        [Serializable]
-        internal sealed class onSqlCommandAction :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public EvaluationContext context;
-            public SqlCommandAction action;
-
-            [DebuggerNonUserCode()]
-            internal onSqlCommandAction(EvaluationContext context, SqlCommandAction action)
-            {
-                this.context = context;
-                this.action = action;
-            }
-        }
-        
-
-        /// <summary>
-        /// Continuation that receives the output fields from the SQL command.
-        /// </summary>
-        [Serializable]
-        internal sealed class onBulkSqlCommandAction :
-            FSharpFunc<Unit, Ply.Ply<ActionResult>>
-        {
-            public SqlCommandAction action;
-            public System.Runtime.CompilerServices.TaskAwaiter<Field[]> awt;
-
-            [DebuggerNonUserCode()]
-            internal onBulkSqlCommandAction(SqlCommandAction action, System.Runtime.CompilerServices.TaskAwaiter<Field[]> awt)
-            {
-                this.action = action;
-                this.awt = awt;
-            }
-        }
-
-        /// <summary>
         /// Closure for the export step.
         /// </summary>
         [Serializable]
-        internal sealed class onExportDbAction :
+        internal sealed partial class onExportDbAction :
             FSharpFunc<Unit, Ply.Ply<ActionResult>>
         {
             public EvaluationContext context;
@@ -275,7 +85,7 @@ namespace Morph.Engine
         /// Continuation that awaits the fields transferred by the export.
         /// </summary>
         [Serializable]
-        internal sealed class ExportDbAwaitTransferFields :
+        internal sealed partial class ExportDbAwaitTransferFields :
             FSharpFunc<Unit, Ply.Ply<ActionResult>>
         {
             public System.Runtime.CompilerServices.TaskAwaiter<Field[]> awt;
@@ -291,7 +101,7 @@ namespace Morph.Engine
         /// Closure for the update step.
         /// </summary>
         [Serializable]
-        internal sealed class onUpdateDbAction :
+        internal sealed partial class onUpdateDbAction :
             FSharpFunc<Unit, Ply.Ply<ActionResult>>
         {
             public EvaluationContext context;
@@ -309,7 +119,7 @@ namespace Morph.Engine
         /// Continuation after the predicate update task, which has no result value.
         /// </summary>
         [Serializable]
-        internal sealed class onPredicateUpdate :
+        internal sealed partial class onPredicateUpdate :
             FSharpFunc<Unit, Ply.Ply<ActionResult>>
         {
             public UpdateDbAction action;

@@ -1,0 +1,88 @@
+using System;
+using System.Diagnostics;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Locations;
+using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.DataReaders;
+using Morph.Engine.Services;
+using Morph.Engine.Types;
+using Morph.FSContracts;
+using Morph.FSContracts.Utils;
+using MetaDataset = Morph.CSContracts.MetaDataset;
+
+namespace Morph.Engine
+    internal static partial class ExportDb
+    {
+        /// <summary>
+        /// Runs the delete-by-keys step.
+        /// </summary>
+        internal static Task<ActionResult> deleteDbRowsByKeysCSharpTask(EvaluationContext context, DeleteDbRowsByKeysAction action)
+        {
+            FSharpFunc<Unit, Ply.Ply<ActionResult>> plyAction = new onDeleteDbRowsByKeysAction(context, action);
+            ValueTask<ActionResult> vt = Ply.TplPrimitives.run(plyAction);
+            if (vt.IsCompletedSuccessfully) {
+                Task<ActionResult> completedTask = Task.FromResult(vt.Result);
+                return completedTask; 
+            }
+            else {
+                return vt.AsTask();
+            }
+        }
+
+        /// <summary>
+        /// Deletes rows that match the action's condition, then returns the input fields unchanged,
+        /// since deleting rows does not change the schema.
+        /// </summary>
+        internal static Field[] onDeleteDbRows(EvaluationContext context, DeleteDbRowsAction action)
+        {
+            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>((IActionWithDataConnector)action);
+            DataReaderBase dataReader = DataAccessorsFactory.CreateReader(dataConnector);
+            // The read-only mode factory and the operational mode are passed so the driver can
+            // decide whether the delete really runs.
+            DatabaseDeleteRowsOnConditionDriver conditionDriver = new DatabaseDeleteRowsOnConditionDriver(dataReader, context.ReadonlyModeFactory);
+            conditionDriver.RunDelete(action, context.RunSessionState.OperationalMode, (MetaDataset)((ActionBase)action).FirstInput);
+            return ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
+        }
+
+        /// <summary>
+        /// Closure for the delete-by-keys step.
+        /// </summary>
+        [Serializable]
+        internal sealed class onDeleteDbRowsByKeysAction :
+            FSharpFunc<Unit, Ply.Ply<ActionResult>>
+        {
+            public EvaluationContext context;
+            public DeleteDbRowsByKeysAction action;
+
+            [DebuggerNonUserCode()]
+            internal onDeleteDbRowsByKeysAction(EvaluationContext context, DeleteDbRowsByKeysAction action)
+            {
+                this.context = context;
+                this.action = action;
+            }
+        }
+
+        /// <summary>
+        /// Continuation after the delete-by-keys task, which has no result value.
+        /// </summary>
+        [Serializable]
+        internal sealed class onDeleteDbRowsAction :
+            FSharpFunc<Unit, Ply.Ply<ActionResult>>
+        {
+            public DeleteDbRowsByKeysAction action;
+            public System.Runtime.CompilerServices.TaskAwaiter awt;
+
+            [DebuggerNonUserCode()]
+            internal onDeleteDbRowsAction(DeleteDbRowsByKeysAction action, System.Runtime.CompilerServices.TaskAwaiter awt)
+            {
+                this.action = action;
+                this.awt = awt;
+            }
+        }
+    }
+}

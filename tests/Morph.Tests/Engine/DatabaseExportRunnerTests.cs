@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.Engine;
+using Morph.DataServices;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The export-to-database and update runners as the dispatch calls them, on a SQLite file the test writes.
+public class DatabaseExportRunnerTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-exportdb").FullName;
+    private SQLiteDataConnector _connector = null!;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    private EvaluationContext Place(ActionBase action, string? insert = null)
+    {
+        _connector = new SQLiteDataConnector { FileName = Path.Combine(_folder, "sample.db"), Name = "conn" };
+        SQLiteDataConnector.CreateDatabaseFile(_connector.FileName);
+        _connector.ExecuteNonQuery("create table people (id integer, name text not null)");
+        if (insert != null) _connector.ExecuteNonQuery(insert);
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        ((IActionWithDataConnector)action).SetDataConnectorReference("conn", true);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("id", Compression.compressCells(CancellationToken.None, new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) })),
+            new Field("name", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("Anna"), Cell.Nothing })),
+        }) };
+        var config = new RunSessionConfig(new DataConnectorCollection { _connector }, null, null, null, null, null);
+        return new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test");
+    }
+
+    [Fact]
+    public async Task An_update_writes_the_matched_rows_and_passes_the_input_through()
+    {
+        var action = new UpdateDbAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingDbColumnCollection(new[] { new MatchingDbColumn("id", "id") }),
+            ColumnMappings = new ColumnMappingCollection(new[] { new NamePair("name", "name") }),
+            EmptyValueHandlingOption = UpdateDbEmptyValueHandlingOption.UpdateNonEmpty,
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (2, 'Bob')");
+
+        var result = await ExportDb.updateDbCSharpTask(context, action);
+
+        Assert.Same(((MetaDataset)action.FirstInput).Dataset.Fields, result.Fields);
+        Assert.Equal("Anna", _connector.ExecuteScalar("select name from people where id = 1"));
+        Assert.Equal("Bob", _connector.ExecuteScalar("select name from people where id = 2"));
+    }
+
+    [Fact]
+    public async Task An_export_that_flags_batches_writes_the_good_rows_and_returns_the_error_column()
+    {
+        var action = new ExportDbAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            BatchSize = 1,
+            BatchFailureOption = ExportDbBatchFailureOption.FlagBatches,
+        };
+        var context = Place(action);
+
+        var result = await ExportDb.exportDbCSharpTask(context, action);
+
+        Assert.Equal(new[] { "id", "name", DatasetModule.SysColErrors }, new Dataset(result.Fields).FieldNames);
+        Assert.Equal("Anna", _connector.ExecuteScalar("select name from people"));
+        Assert.Equal(1L, Convert.ToInt64(_connector.ExecuteScalar("select count(*) from people")));
+    }
+}
