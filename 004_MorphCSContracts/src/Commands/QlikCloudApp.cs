@@ -94,9 +94,9 @@ public class QlikCloudApp
     public void Read(XElement data)
     {
         // Missing attributes raise no error, so a partly written element still loads.
-        Id = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14784277), canBeNull: true, raiseErrorIfNotFound: false);
-        Name = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14769669), canBeNull: true, raiseErrorIfNotFound: false);
-        SpaceName = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14738048), canBeNull: true, raiseErrorIfNotFound: false);
+        Id = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14784277), returnEmptyStringIfNotFound: false);
+        Name = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14769669), returnEmptyStringIfNotFound: false);
+        SpaceName = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14738048), returnEmptyStringIfNotFound: false);
     }
 
     public XElement Save(string name)

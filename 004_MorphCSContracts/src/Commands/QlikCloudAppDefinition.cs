@@ -124,7 +124,7 @@ public class QlikCloudAppDefinition
         }
         else if (Type == QlikCloudAppDefinitionType.Parameter)
         {
-            ParameterName = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14772774), canBeNull: true, raiseErrorIfNotFound: false);
+            ParameterName = XmlUtil.GetXAttributeValue(data, ProtectedStrings.Get(14772774), returnEmptyStringIfNotFound: false);
         }
     }
 

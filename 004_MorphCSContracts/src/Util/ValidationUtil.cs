@@ -129,10 +129,11 @@ public static partial class ValidationUtil
     public static bool ValidateRequiredStringProperty(ErrorCollection res,
                                                       string value,
                                                       string propertyName,
-                                                      bool allowWhiteSpace = false)
+                                                      bool allowWhiteSpace = false,
+                                                      bool required = true)
     {
         // allowWhiteSpace lets a value such as "  " pass, but null and empty still fail.
-        bool isValid = allowWhiteSpace ? !String.IsNullOrEmpty(value) : !String.IsNullOrWhiteSpace(value);
+        bool isValid = !required || (allowWhiteSpace ? !String.IsNullOrEmpty(value) : !String.IsNullOrWhiteSpace(value));
         if (!isValid)
         {
             res.AddError(new MissingPropertyValueError(propertyName));
