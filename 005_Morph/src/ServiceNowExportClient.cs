@@ -89,9 +89,9 @@ internal sealed class ServiceNowExportClient(
 		JArray subRequests = [];
 		foreach (var item in items)
 		{
-			// A blank Name has no record to address, so even in MatchByAttribute mode the item is
+			// A blank Name has no record to address, so even in AddOrUpdate mode the item is
 			// POSTed to the table as a new record.
-			var targetsRecord = mode == ServiceNowExportMode.MatchByAttribute && !string.IsNullOrWhiteSpace(item.Name);
+			var targetsRecord = mode == ServiceNowExportMode.AddOrUpdate && !string.IsNullOrWhiteSpace(item.Name);
 			var queryParams = BuildQueryParams();
 			var path = targetsRecord ? BuildRecordPath(tableName, item.Name) : BuildTablePath(tableName);
 			var url = ResolveUrl(path, queryParams);
