@@ -48,6 +48,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(RunContext.GetFieldsOr(new FillRightFieldsFunc(Context), fillRightAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.GenerateDocumentationAction documentationAction)
+        {
+            return Finish(FieldsResult(global::DocumentationActions.GenerateDocumentation(Context, documentationAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.AmazonCommandAction amazonCommandAction)
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunAmazonCommand(Context, amazonCommandAction)));
@@ -510,7 +514,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
