@@ -83,6 +83,21 @@ internal sealed class FieldReader : IFieldProvider
     }
 
     /// <summary>
+    /// Reads as <see cref="GetFieldsAsync(QueryArgs, FilterArgs, CancellationToken)"/> does and returns each
+    /// column's name with its type hint.
+    /// </summary>
+    public async Task<Tuple<string, DynamicProtoColumn.MappingTypeHint>[]> GetMappingHintsAsync(QueryArgs queryArgs, FilterArgs filterArgs, bool skipEmptyColumns, CancellationToken cancellation)
+    {
+        if (mapping == null)
+            throw new InvalidOperationException("No records path is mapped");
+
+        var scope = new ColumnScope(filterArgs, Schema.Dynamic);
+        IList<JToken> pages = await executor.GetEntitiesAsync<JToken>(null, queryArgs, filterArgs, cancellation).ConfigureAwait(false);
+        await ReadPagesAsync(scope, pages, cancellation).ConfigureAwait(false);
+        return scope.GetTupleArray(skipEmptyColumns);
+    }
+
+    /// <summary>
     /// Sends the requests the body factory builds, page by page, and returns the columns read from their
     /// records into a scope of the given schema.
     /// </summary>

@@ -66,7 +66,6 @@ namespace Morph.CSContracts.Actions
             // Records either a connector name or the name of a parameter that supplies it, and
             // marks whether it refers to a shared connector.
             DataConnectorDefinition.SetReference(
-                dataConnectorDefinition: DataConnectorDefinition,
                 name: name,
                 isShared: isShared
                 );
@@ -146,7 +145,7 @@ namespace Morph.CSContracts.Actions
 
                 return
                     "Export into Table " +
-                    TableName.ToString(f: "\"{0}\"", textForMissingValue: "table name requires specification", addTypePrefix: false) +
+                    TableName.ToString(quoted: true) +
                     " of Airtable Base " +
                     DataConnectorDefinition.Description;
                 }
@@ -167,7 +166,7 @@ namespace Morph.CSContracts.Actions
                 // A shared connector is shown by its own name. Otherwise the name is formatted by
                 // ContractsUtil.ParameterName as a parameter reference.
                 string outputName =
-                    DataConnectorDefinition.Type == DataConnectorDefinitionType.SharedDataConnector ? DataConnectorDefinition.Name :
+                    DataConnectorDefinition.Type == DataConnectorDefinitionType.List ? DataConnectorDefinition.Name :
                     ContractsUtil.ParameterName(DataConnectorDefinition.Name);
 
                 return new InputOutputDescription("DataService", outputName, true);
@@ -287,7 +286,7 @@ namespace Morph.CSContracts.Actions
 
             step.Description.AddText(
                 "Export into Table " +
-                TableName.ToString(f: "\"{0}\"", textForMissingValue: "table name requires specification", addTypePrefix: false) +
+                TableName.ToString(quoted: true) +
                 ".",
                 null
                 );

@@ -82,7 +82,7 @@ namespace Morph.DataDrivers.Airtable
                                                       (context, json) => context.QueryArgs[QueryArg.Start] = json.Value<string>("offset"));
 
             // Конвейер чтения данных включает готовый шаг загрузки/чтения записей таблицы.
-            readPipeline = FieldReader.Create(queryExecutor).ConfigureColumns(StringResolver.Lookup(-1523344522), ConfigureRecordColumns);
+            readPipeline = FieldReader.Create(queryExecutor).AddField(StringResolver.Lookup(-1523344522), ConfigureRecordColumns);
 
             // Конвейер создания записей.
             var createJsonMapper = RowObjectMapper<JToken, JToken>.Create((context, name, value) => new JProperty(name, value))
@@ -196,7 +196,7 @@ namespace Morph.DataDrivers.Airtable
             var protoColumns = await readPipeline.GetMappingHintsAsync(qArgs, filters, false, token);
 
             // Hints that have no match in ToDbColumnType, including Object and None, come back as
-            // Undefined.
+            // Unknown.
             return protoColumns.Select(a => Tuple.Create(a.Item1, ToDbColumnType(a.Item2))).ToArray();
         }
 
@@ -452,7 +452,7 @@ namespace Morph.DataDrivers.Airtable
         {
             // Deletion always uses automatic mapping with no predefined pairs, so only the id
             // column mapping from idColumnName is added.
-            var payload = MapWriteArguments(tableName, false, CSContracts.ExportDbColumnMappingMode.Automap, null, idColumnName);
+            var payload = MapWriteArguments(tableName, false, CSContracts.ExportDbColumnMappingMode.Automatic, null, idColumnName);
             return await deletionPipeline.SendDelete(payload, dataset, token);
         }
 
@@ -667,13 +667,13 @@ namespace Morph.DataDrivers.Airtable
             // The system id and created-time columns are optional and appear only when the
             // matching FilterOptions flag is set. With no FilterOptions attached, both are left
             // out.
-            columns.MapColumn("id", BuiltinIdColumnName)
-                   .AsOptional()
-                   .IncludeWhen(args => args.GetFilteringProperty<FilterOptions>()?.GetIncludeSystemId() ?? false)
-                   .MapColumn(StringResolver.Lookup(-1523344266), BuiltinCreatedColumnName)
-                   .AsOptional()
-                   .IncludeWhen(args => args.GetFilteringProperty<FilterOptions>()?.GetIncludeSystemTimestamp() ?? false)
-                   .ForEachToken(StringResolver.Lookup(-1523344812), MapAnyToFields);
+            columns.MatchColumn("id", BuiltinIdColumnName)
+                   .Negate()
+                   .Where(args => args.GetFilteringProperty<FilterOptions>()?.GetIncludeSystemId() ?? false)
+                   .MatchColumn(StringResolver.Lookup(-1523344266), BuiltinCreatedColumnName)
+                   .Negate()
+                   .Where(args => args.GetFilteringProperty<FilterOptions>()?.GetIncludeSystemTimestamp() ?? false)
+                   .AddHandler(StringResolver.Lookup(-1523344812), MapAnyToFields);
         }
 
         private void ConfigureUpdateBatching(BatchingStrategyContext<JToken, JToken> strategy)
@@ -710,11 +710,11 @@ namespace Morph.DataDrivers.Airtable
                 case DynamicProtoColumn.MappingTypeHint.String:
                 case DynamicProtoColumn.MappingTypeHint.Text:
                 case DynamicProtoColumn.MappingTypeHint.Uri:
-                    return CSContracts.DbColumnType.String;
+                    return CSContracts.DbColumnType.Text;
                 case DynamicProtoColumn.MappingTypeHint.Guid:
-                    return CSContracts.DbColumnType.Guid;
+                    return CSContracts.DbColumnType.UUID;
                 default:
-                    return CSContracts.DbColumnType.Undefined;
+                    return CSContracts.DbColumnType.Unknown;
             }
         }
         #endregion
