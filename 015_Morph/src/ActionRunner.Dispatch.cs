@@ -440,6 +440,18 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::GoogleSheetsImportFlow.RunImportAsTask(Context, importGoogleSheetsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportAirtableAction importAirtableAction)
+        {
+            return AwaitResult(global::AirtableActionRunner.RunImportAirtableAsync(Context, importAirtableAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportAirtableAction exportAirtableAction)
+        {
+            return AwaitResult(global::AirtableActionRunner.RunExportAirtableAsync(Context, exportAirtableAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.AirtableCommandAction airtableCommandAction)
+        {
+            return AwaitResult(global::AirtableActionRunner.RunAirtableCommandAsync(Context, airtableCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.SplitDelimitedTextAction splitDelimitedTextAction)
         {
             return Finish(FieldsResult(global::SplitActionFields.GetDelimitedSplitFields(Context, splitDelimitedTextAction)));
@@ -495,14 +507,12 @@ internal static partial class ActionRunner
 
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
-//   AirtableCommandAction -> AwaitResult(AirtableActionRunner.RunAirtableCommandAsync(Context, action))
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
-//   ExportAirtableAction -> AwaitResult(AirtableActionRunner.RunExportAirtableAsync(Context, action))  (action type out)
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportDbAction -> AwaitResult(Morph.Engine.ExportDb.exportDbCSharpTask(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
@@ -513,7 +523,6 @@ internal static partial class ActionRunner
 //   GenerateDocumentationAction -> Finish(FieldsResult(DocumentationActions.GenerateDocumentation(Context, action)))
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
-//   ImportAirtableAction -> AwaitResult(AirtableActionRunner.RunImportAirtableAsync(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
