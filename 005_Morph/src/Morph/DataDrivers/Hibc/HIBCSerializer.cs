@@ -35,7 +35,7 @@ namespace Morph.DataDrivers.Hibc
         /// The header and each item go out as separate chunks, so the server receives the dataset
         /// piece by piece rather than as one buffered blob.
         /// </summary>
-        public async Task WriteToMorphServerStreamAsync(PushStreamingConnection streamingConnection, Morph.DataDrivers.Hibc.File file, CancellationToken cancellationToken)
+        public async Task WriteToMorphServerStreamAsync(Stream streamingConnection, Morph.DataDrivers.Hibc.File file, CancellationToken cancellationToken)
         {
             using var streamHeader = new MemoryStream();
             using (var writer = new BinaryWriter(streamHeader))
@@ -47,7 +47,7 @@ namespace Morph.DataDrivers.Hibc
                 // Rewind before sending, otherwise the connection would read from the end and send
                 // nothing.
                 streamHeader.Seek(0, System.IO.SeekOrigin.Begin);
-                await streamingConnection.WriteStreamAsync(streamHeader, cancellationToken);
+                await streamHeader.CopyToAsync(streamingConnection, cancellationToken);
             }
 
             foreach (var item in file.Items)
@@ -60,7 +60,7 @@ namespace Morph.DataDrivers.Hibc
                     requiredInterface.WriteItem(writer, item, cancellationToken);
                     memoryStream.Flush();
                     memoryStream.Seek(0, System.IO.SeekOrigin.Begin);
-                    await streamingConnection.WriteStreamAsync(memoryStream, cancellationToken);
+                    await memoryStream.CopyToAsync(streamingConnection, cancellationToken);
                 }
 
             }

@@ -38,7 +38,7 @@ namespace Morph.DataDrivers.Hibc.HIBC01
 
                 foreach (var xMetaColumn in xMetaColumnList)
                 {
-                    // FormatOrigin is always set to Inherited on load because it is not stored;
+                    // FormatOrigin is always set to Action on load because it is not stored;
                     // Width and Format fall back to the defaults the writer omits.
                     var mc = new MetaColumn(XmlUtil.GetXAttributeValue(xMetaColumn, StringsResources.OriginalName, true, true))
                     {
@@ -46,8 +46,8 @@ namespace Morph.DataDrivers.Hibc.HIBC01
                         Format = XmlUtil.GetXAttributeEnumValue(
                             xMetaColumn,
                             StringsResources.Format,
-                            ColumnFormat.ColumnTypeDefault),
-                        FormatOrigin = FormatOrigin.Inherited,
+                            ColumnFormat.NoFormat),
+                        FormatOrigin = FormatOrigin.Action,
                         Note = XmlUtil.GetXAttributeValue(xMetaColumn, StringsResources.MetaColumnNote, true, true),
                     };
 

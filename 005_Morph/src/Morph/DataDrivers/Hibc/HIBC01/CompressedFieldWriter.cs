@@ -76,7 +76,7 @@ namespace Morph.DataDrivers.Hibc.HIBC01
                 var ic = FSContracts.ColumnVectorBuilder.createForColumn(c);
                 FSContracts.ColumnVectorBuilder.addVector(c.Vector, ic);
 
-                c.Vector = FSContracts.IntCompressorExt.ToColumnVector(ic);
+                c.Vector = FSContracts.IntCompressorExtensions.ToColumnVector(ic);
             }
 
             var bitWidth = c.Vector.BitWidth;

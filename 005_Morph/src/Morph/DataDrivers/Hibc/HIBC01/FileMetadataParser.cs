@@ -33,8 +33,8 @@ public class FileMetadataParser : ParserBase
         // The hash is checked against the exact serialized text, so any whitespace change breaks
         // it; a mismatch is reported in the result instead of thrown.
         var sigStatus = VerifySignature(actualHash, fileMetadata)
-            ? DatasetFileMetadata.SignatureStatus.OK
-            : DatasetFileMetadata.SignatureStatus.CorruptedSignature;
+            ? DatasetFileMetadata.SignatureStatus.Ok
+            : DatasetFileMetadata.SignatureStatus.Invalid;
 
         var metadata = DatasetFileMetadata.ReadSystemMetadata(metadataElement, sigStatus);
 

@@ -1,0 +1,49 @@
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts.Analysis;
+using Morph.DataDrivers.Hibc;
+using Morph.DataDrivers.Hibc.Items;
+using Morph.DataServices;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+// The .dataset file format: written by HIBCSerializer, read back by HIBCDeserializer.
+public class DatasetFileTests
+{
+    [Fact]
+    public void A_written_dataset_file_reads_back_with_its_metadata()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var field = FieldModule.Compress(true, token, new Field("Amount",
+            new UncompressedColumn(new[] { Cell.NewNumber(1.5m), Cell.NewText("x"), Cell.Nothing })));
+        var meta = new MetaColumn("Amount") { Format = ColumnFormat.Number, Note = "paid" };
+        try
+        {
+            new HIBCSerializer().WriteToFile(new Morph.DataDrivers.Hibc.File(path, new() {
+                new FileMetadataItem(DatasetFileMetadata.CreateForQuickExport(3, 1, false)),
+                new TableMetadataItem(new AnalysisView()),
+                new ColumnsMetadataItem(new[] { meta }),
+                new CompressedFieldItem(field) }), token);
+
+            var file = HIBCDeserializer.CreateForNotEncodedDataset().ReadFromFile(path, token);
+
+            Assert.Empty(file.UnrecognizedItemTypes);
+            var read = Assert.Single(file.ToDataFields());
+            Assert.Equal("Amount", read.Name);
+            Assert.Equal(new[] { Cell.NewNumber(1.5m), Cell.NewText("x"), Cell.Nothing }, read.Column.toSeq().ToArray());
+            var fileMeta = file.Items.OfType<FileMetadataItem>().Single().FileMetadata;
+            Assert.Equal(DatasetFileMetadata.SignatureStatus.Ok, fileMeta.Status);
+            Assert.Equal(3, fileMeta.TotalRows);
+            var readMeta = file.Items.OfType<ColumnsMetadataItem>().Single().MetaColumns.Single();
+            Assert.Equal((ColumnFormat.Number, "paid"), (readMeta.Format, readMeta.Note));
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
+}
