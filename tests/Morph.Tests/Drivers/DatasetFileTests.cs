@@ -46,4 +46,26 @@ public class DatasetFileTests
             System.IO.File.Delete(path);
         }
     }
+
+    [Fact]
+    public void An_encrypted_column_reads_back_only_with_its_password()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var field = FieldModule.Compress(true, token, new Field("Secret",
+            new UncompressedColumn(new[] { Cell.NewText("a"), Cell.NewText("b") })));
+        try
+        {
+            new HIBCSerializer().WriteToFile(new Morph.DataDrivers.Hibc.File(path, new() {
+                new EncryptedFieldItem(new CompressedFieldItem(field), new DatasetEncryptionSetting("pw")) }), token);
+
+            var read = Assert.Single(HIBCDeserializer.CreateDefault("pw", new string[0]).ReadFromFile(path, token).ToDataFields());
+            Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b") }, read.Column.toSeq().ToArray());
+            Assert.ThrowsAny<System.Exception>(() => HIBCDeserializer.CreateDefault("other", new string[0]).ReadFromFile(path, token));
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }
