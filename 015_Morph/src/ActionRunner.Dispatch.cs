@@ -256,6 +256,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnFilters.FilterColumns(keepRemoveColumnsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.LinearRegressionAction linearRegressionAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.SimpleLinearRegression.Run(Context, linearRegressionAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.LookupRenameAction lookupRenameAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.Rename.renameColumns(lookupRenameAction)));

@@ -34,7 +34,7 @@ namespace Morph.Engine
             /// the offending entry.
             /// </summary>
             [Serializable]
-            [DebuggerTypeProxy(typeof(bwx))]
+            [DebuggerTypeProxy(typeof(marker1_NonNumberSeriesValue))]
             [DebuggerDisplay("{__DebugDisplay(),nq}")]
             public class NonNumberSeriesValue : SimpleLinearRegressionError
             {
@@ -386,7 +386,7 @@ namespace Morph.Engine
                 this.token.ThrowIfCancellationRequested();
                 // Adds ewn to the x sum and ewo to the y sum. For example, sums (1, 2) and a point
                 // with ewn 3 and ewo 4 give (4, 6).
-                return new Tuple<decimal, decimal>(this.xSum + dataPoint.ewn, this.ySum + dataPoint.ewo);
+                return new Tuple<decimal, decimal>(this.xSum + dataPoint._x, this.ySum + dataPoint._y);
             }
         }
         /// <summary>
@@ -498,7 +498,7 @@ namespace Morph.Engine
                 GroupErrorMapping errorMapping = new GroupErrorMapping(this.groupFields, group);
                 // The group's rows become data points here. ResultModule.Map runs the calculator
                 // only when this succeeds, so a failing group never reaches the regression.
-                FSharpResult<SimpleLinearRegression.DataPoint[], SimpleLinearRegression.SimpleLinearRegressionError> result = SimpleLinearRegression.ewf(this.token, this.config.exd, this.config.exf.Column, group);
+                FSharpResult<SimpleLinearRegression.DataPoint[], SimpleLinearRegression.SimpleLinearRegressionError> result = SimpleLinearRegression.CollectDataPoints(this.token, this.config.exd, this.config.exf.Column, group);
                 // Only errors from building the points pass through errorMapping. The calculator
                 // returns a plain tuple, so anything it throws escapes uncaught. It is applied to
                 // the token before Map runs, even for a group that has already failed.
@@ -522,7 +522,7 @@ namespace Morph.Engine
             }
             public override SimpleLinearRegression.SimpleLinearRegressionError Invoke(SimpleLinearRegression.SimpleLinearRegressionError groupingError)
             {
-                return SimpleLinearRegression.ewf(this.group, this.groupFields, groupingError);
+                return SimpleLinearRegression.WithGroupContext(this.group, this.groupFields, groupingError);
             }
         }
         /// <summary>
@@ -640,7 +640,7 @@ namespace Morph.Engine
                 // Pairs datasetIndices with groupRegressionCells by position, so the two arrays
                 // must have equal length. The same alpha and beta cells are reused for every row
                 // of the group.
-                ArrayModule.Iterate2<int, T>(new bxi<T>(this.token, this.regressionCells, this.alphaCells, this.betaCells, cell, cell2), datasetIndices, this.groupRegressionCells);
+                ArrayModule.Iterate2<int, T>(FSharpFunc<int, FSharpFunc<T, Unit>>.FromConverter(i => FSharpFunc<T, Unit>.FromConverter(c => { StoreRegressionCell(token, regressionCells, alphaCells, betaCells, cell, cell2, i, c); return null; })), datasetIndices, this.groupRegressionCells);
                 return null;
             }
         }

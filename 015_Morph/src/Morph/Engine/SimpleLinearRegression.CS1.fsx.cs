@@ -111,13 +111,13 @@ namespace Morph.Engine
             ColumnBuilder builder = new ColumnBuilder(dataPoints.Length);
             for (int i = 0; i < dataPoints.Length; i++)
             {
-                AppendTrendValue(token, beta, alpha, builder, dataPoints[i]);
+                AddPredictedCell(token, beta, alpha, builder, dataPoints[i]);
             }
             RegressionColumn trendColumn = RegressionColumn.NewTrendColumn(columnName, builder.ToColumn());
             return new SimpleLinearRegressionResult(
                 trendColumn,
-                ConstantColumnWhen(config.OutputAlpha, config, alpha),
-                ConstantColumnWhen(config.OutputBeta, config, beta));
+                ConstantColumnWhen(config.exg, config, alpha),
+                ConstantColumnWhen(config.exh, config, beta));
         }
 
         /// <summary>
@@ -132,13 +132,13 @@ namespace Morph.Engine
             ColumnBuilder builder = new ColumnBuilder(dataPoints.Length);
             for (int i = 0; i < dataPoints.Length; i++)
             {
-                AppendExtrapolatedValue(token, config, beta, alpha, builder, dataPoints[i]);
+                AddFilledCell(token, config, beta, alpha, builder, dataPoints[i]);
             }
             RegressionColumn extrapolatedColumn = RegressionColumn.NewExtrapolatedColumn(builder.ToColumn());
             return new SimpleLinearRegressionResult(
                 extrapolatedColumn,
-                ConstantColumnWhen(config.OutputAlpha, config, alpha),
-                ConstantColumnWhen(config.OutputBeta, config, beta));
+                ConstantColumnWhen(config.exg, config, alpha),
+                ConstantColumnWhen(config.exh, config, beta));
         }
 
         private static FSharpOption<ColumnBase> ConstantColumnWhen(bool enabled, SimpleLinearRegressionConfig config, decimal value)
@@ -147,9 +147,9 @@ namespace Morph.Engine
             {
                 return null;
             }
-            // The constant column repeats the single coefficient across config.Column.Length rows,
+            // The constant column repeats the single coefficient across config.exe.Length rows,
             // for example 5 rows all holding 2.5.
-            return FSharpOption<ColumnBase>.Some(new ConstantColumn(config.Column.Length, Cell.NewNumber(value)));
+            return FSharpOption<ColumnBase>.Some(new ConstantColumn(config.exe.Length, Cell.NewNumber(value)));
         }
 
         /// <summary>
@@ -181,7 +181,7 @@ namespace Morph.Engine
                 FSharpFunc<Tuple<Field[], Tuple<string, ColumnBase>[]>, FSharpResult<Field[], SimpleLinearRegressionError>>.FromConverter(columns => AppendFields(action, config, columns));
             // AppendFields runs only when PrepareColumns returns Ok. An Error passes through
             // unchanged.
-            return ResultModule.Bind(appendFields, PrepareColumns(context.Data, config));
+            return ResultModule.Bind(appendFields, runSimpleLinearRegression(context.CancellationToken, config));
         }
 
         /// <summary>
@@ -200,11 +200,11 @@ namespace Morph.Engine
             for (int i = 0; i < newFields.Length; i++)
             {
                 Tuple<string, ColumnBase> namedColumn = namedColumns[i];
-                newFields[i] = CreateResultField(action, fields, namedColumn.Item1, namedColumn.Item2);
+                newFields[i] = mkOutputField(action, fields, namedColumn.Item1, namedColumn.Item2);
             }
             // The X and Y fields are reported as involved only after every result field has been
             // created.
-            action.InvolvedFields(new Field[] { config.XField, config.YField });
+            action.InvolvedFields(new Field[] { config.exe, config.exf });
             // The new fields go after the original ones, in the same order as the prepared
             // columns.
             return FSharpResult<Field[], SimpleLinearRegressionError>.NewOk(ArrayModule.Append(fields, newFields));

@@ -28,7 +28,7 @@ namespace Morph.Engine
     {
       // The row count is taken from the category field's length, so the category is treated as
       // spanning every row of the dataset.
-      var rowCount = config.Category.Length;
+      var rowCount = config.exe.Length;
 
       int[][] rowGrouping = Morph.DataServices.RowGrouping.groupColumns(
         rowCount, 
@@ -37,10 +37,10 @@ namespace Morph.Engine
 
       // Default array-map method is sequential. Use the Parallel variant to map groups concurrently.
       return ResultModule.Map(
-        new CombineGroupResults<T>(cancellationToken, config, rowCount, rowGrouping),
+        new RegressionCellsBuilder<T>(cancellationToken, config, rowCount, rowGrouping),
         Morph.FSContracts.Result.oksOrFirstError(
           ArrayModule.Parallel.Map(
-            new LinearRegressionMap<T>(regress, cancellationToken, config, dataset), 
+            new GroupRegression<T>(regress, cancellationToken, config, dataset), 
             rowGrouping)));
     }
 
@@ -52,20 +52,20 @@ namespace Morph.Engine
       CancellationToken cancellationToken,
       SimpleLinearRegressionConfig config)
     {
-      var mkOutputField = new MakeOutputField(config);
+      var mkOutputField = new ResultToColumns(config);
 
       FSharpResult<SimpleLinearRegressionResult, SimpleLinearRegressionError> unitOp;
-      var regressionMode = config.Mode;
+      var regressionMode = config.exi;
 
       // Any mode that is not ExtrapolateMissingValues is cast to CalculateTrend below, so a new
       // RegressionMode case would make that cast throw.
       if (regressionMode is RegressionMode._ExtrapolateMissingValues)
       {
-        var grouping = config.Grouping;
+        var grouping = config.exj;
 
         // Likewise, any grouping that is not NoGrouping is cast to GroupedRegression.
         if (grouping is GroupingMode._NoGrouping)
-          unitOp = extrapolate(
+          unitOp = CalculateFill(
             cancellationToken,
             config);
         else
@@ -81,10 +81,10 @@ namespace Morph.Engine
       {
         var calc = (RegressionMode.CalculateTrend)regressionMode;
         var newCol = calc._newColumnName;
-        var grouping = config.Grouping;
+        var grouping = config.exj;
 
         if (grouping is GroupingMode._NoGrouping)
-          unitOp = calculateTrend(
+          unitOp = CalculatePrediction(
             cancellationToken,
             config,
             newCol);
@@ -133,12 +133,12 @@ namespace Morph.Engine
             // With grouping, rows are grouped by the group columns so that a group too small to
             // regress can be reported in preference to the duplicate-category error.
             int[][] groupRows =
-              RowGrouping.groupColumns(
+              Morph.DataServices.RowGrouping.groupColumns(
                 DatasetModule.length(dataset),
                 cancellationToken,
                 FieldModule.selectCompressedColumns(groupFields));
 
-            var findResult = ArrayModule.TryFind(IsSmallGroup.Instance, groupRows);
+            var findResult = ArrayModule.TryFind(FSharpFunc<int[], bool>.FromConverter(HasTooFewPoints), groupRows);
 
             // No small group was found, so the duplicate constant category itself is reported.
             if (findResult == null)
@@ -177,11 +177,11 @@ namespace Morph.Engine
         // rather than defaulting to one of them.
         switch (d)
         {
-          case LinearRegressionMode.CalculateTrend:
+          case LinearRegressionMode.LinearTrend:
             mode = RegressionMode.NewCalculateTrend(action.NewColumnName);
             break;
 
-          case LinearRegressionMode.ExtrapolateMissingValues:
+          case LinearRegressionMode.ExtraInterpolate:
             mode = RegressionMode.ExtrapolateMissingValues;
             break;
 
@@ -252,7 +252,7 @@ namespace Morph.Engine
     {
       // The field name is made unique against the existing dataset, so the prefix may come back
       // altered when a field already has that name.
-      string newName = Utils.uniqueFieldName(prefix, dataset);
+      string newName = Utils.UniqueColumnName(prefix, dataset);
       return action.NewField(newName, column, null, null, null);
     }
 
@@ -262,7 +262,7 @@ namespace Morph.Engine
     {
       // The config is built first; if it fails, its error is returned and ApplyConfig never runs.
       return ResultModule.Bind(
-        new ApplyConfig(context, action)
+        FSharpFunc<SimpleLinearRegressionConfig, FSharpResult<Morph.FSContracts.Field[], SimpleLinearRegressionError>>.FromConverter(config => AppendColumnFields(context, action, config))
         , createConfig(context.CancellationToken, action));
     }
 
@@ -273,7 +273,7 @@ namespace Morph.Engine
       // Unlike runPure, this converts an error into a failure using the action-specific error
       // message instead of returning it as a value.
       return Morph.FSContracts.Result.failError(
-        new SimpleLinearRegressionErrorMessage(action),
+        FSharpFunc<SimpleLinearRegressionError, string>.FromConverter(error => FormatError(action, error)),
         runPure(context, action));
     }
 

@@ -39,7 +39,7 @@ namespace Morph.Engine
         Morph.FSContracts.Field[] groupFields = Morph.DataServices.DatasetModule.TrySelectFields(action.GroupColumns, fields);
         // Pairs group fields and group cells by position. Both arrays must have the same length,
         // or Map2 throws.
-        string[] groupTexts = ArrayModule.Map2<Morph.FSContracts.Field, Morph.FSContracts.Cell, string>(bxz.eyg, groupFields, groupCells);
+        string[] groupTexts = ArrayModule.Map2<Morph.FSContracts.Field, Morph.FSContracts.Cell, string>(FSharpFunc<Morph.FSContracts.Field, FSharpFunc<Morph.FSContracts.Cell, string>>.FromConverter(f => FSharpFunc<Morph.FSContracts.Cell, string>.FromConverter(c => GetCellText(f, c))), groupFields, groupCells);
         text = string.Join(fp.cja(-1604460093), groupTexts);
         return PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>(fp.cja(-1604498652))).Invoke(text);
       }
@@ -282,14 +282,14 @@ namespace Morph.Engine
     internal static decimal SquaredDeviation(System.Threading.CancellationToken cancellationToken, decimal meanX, DefinedDataPoint point)
     {
       cancellationToken.ThrowIfCancellationRequested();
-      decimal deviation = point.ewn - meanX;
+      decimal deviation = point._x - meanX;
       return deviation * deviation;
     }
 
     internal static decimal CrossDeviation(System.Threading.CancellationToken cancellationToken, decimal meanX, decimal meanY, DefinedDataPoint point)
     {
       cancellationToken.ThrowIfCancellationRequested();
-      return (point.ewn - meanX) * (point.ewo - meanY);
+      return (point._x - meanX) * (point._y - meanY);
     }
 
     /// <summary>
@@ -300,7 +300,7 @@ namespace Morph.Engine
     internal static Tuple<decimal, decimal> ComputeCoefficients(System.Threading.CancellationToken cancellationToken, DefinedDataPoint[] points)
     {
       // The fold starts from (0, 0). Its two items are used below as the sums of x and y.
-      Tuple<decimal, decimal> sums = ArrayModule.Fold<DefinedDataPoint, Tuple<decimal, decimal>>(new bwy(cancellationToken), new Tuple<decimal, decimal>(0M, 0M), points);
+      Tuple<decimal, decimal> sums = ArrayModule.Fold<DefinedDataPoint, Tuple<decimal, decimal>>(new SumPointsFolder(cancellationToken), new Tuple<decimal, decimal>(0M, 0M), points);
       decimal unit = 1.0000000000000000000000000000M;
       decimal sumX = sums.Item1;
       decimal sumY = sums.Item2;
@@ -348,11 +348,11 @@ namespace Morph.Engine
         // Defined points also receive the fitted value rather than their observed y.
         DataPoint.Defined defined = (DataPoint.Defined) point;
         DefinedDataPoint definedPoint = defined.item;
-        decimal number = definedPoint.ewn;
+        decimal number = definedPoint._x;
         return Morph.FSContracts.Cell.NewNumber(intercept + (slope * number));
       }
       UndefinedDataPoint undefinedPoint = undefined.item;
-      decimal x = undefinedPoint.exu;
+      decimal x = undefinedPoint._x;
       return Morph.FSContracts.Cell.NewNumber(intercept + (slope * x));
     }
 
@@ -363,7 +363,7 @@ namespace Morph.Engine
     [CompilationArgumentCounts(new int[] { 1, 1 })]
     internal static Tuple<decimal, decimal, Morph.FSContracts.Cell[]> ComputePredictedCells(System.Threading.CancellationToken cancellationToken, DataPoint[] points)
     {
-      DefinedDataPoint[] definedPoints = ArrayModule.Choose<DataPoint, DefinedDataPoint>(bxq.exz, points);
+      DefinedDataPoint[] definedPoints = ArrayModule.Choose<DataPoint, DefinedDataPoint>(ChooseDefinedPoint, points);
       Tuple<decimal, decimal> coefficients = ComputeCoefficients(cancellationToken, definedPoints);
       decimal intercept = coefficients.Item1;
       decimal slope = coefficients.Item2;
@@ -383,7 +383,7 @@ namespace Morph.Engine
       {
         DataPoint.Undefined undefined = (DataPoint.Undefined) point;
         UndefinedDataPoint undefinedPoint = undefined.item;
-        decimal x = undefinedPoint.exu;
+        decimal x = undefinedPoint._x;
         cell = Morph.FSContracts.Cell.NewNumber(intercept + (slope * x));
       }
       else if (point is DataPoint.Skipped)
@@ -394,7 +394,7 @@ namespace Morph.Engine
       {
         DataPoint.Defined defined = (DataPoint.Defined) point;
         DefinedDataPoint definedPoint = defined.item;
-        decimal number = definedPoint.ewn;
+        decimal number = definedPoint._x;
         cell = Morph.FSContracts.Cell.NewNumber(intercept + (slope * number));
       }
       builder.Add(cell);
@@ -404,7 +404,7 @@ namespace Morph.Engine
     internal static FSharpResult<SimpleLinearRegressionResult, SimpleLinearRegressionError> CalculatePrediction(System.Threading.CancellationToken cancellationToken, SimpleLinearRegressionConfig config, string columnName)
     {
       // Only a successful collection is mapped. A collection error is returned as is.
-      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(new bxp(cancellationToken, config, columnName), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
+      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeTrendResult(cancellationToken, config, columnName, points)), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
     }
 
     /// <summary>
@@ -419,7 +419,7 @@ namespace Morph.Engine
         DataPoint.Defined defined = (DataPoint.Defined) point;
         DefinedDataPoint definedPoint = defined.item;
         // Reads the field by the stored row index, not by the point's position.
-        return field[definedPoint.ewp];
+        return field[definedPoint._i];
       }
       if (point is DataPoint.Skipped)
       {
@@ -428,14 +428,14 @@ namespace Morph.Engine
       }
       DataPoint.Undefined undefined = (DataPoint.Undefined) point;
       UndefinedDataPoint undefinedPoint = undefined.item;
-      decimal x = undefinedPoint.exu;
+      decimal x = undefinedPoint._x;
       return Morph.FSContracts.Cell.NewNumber(intercept + (slope * x));
     }
 
     [CompilationArgumentCounts(new int[] { 1, 1, 1 })]
     internal static Tuple<decimal, decimal, Morph.FSContracts.Cell[]> ComputeFilledCells(Morph.FSContracts.Field field, System.Threading.CancellationToken cancellationToken, DataPoint[] points)
     {
-      DefinedDataPoint[] definedPoints = ArrayModule.Choose<DataPoint, DefinedDataPoint>(bxs.eyb, points);
+      DefinedDataPoint[] definedPoints = ArrayModule.Choose<DataPoint, DefinedDataPoint>(ChooseDefinedPoint, points);
       Tuple<decimal, decimal> coefficients = ComputeCoefficients(cancellationToken, definedPoints);
       decimal intercept = coefficients.Item1;
       decimal slope = coefficients.Item2;
@@ -459,7 +459,7 @@ namespace Morph.Engine
       {
         DataPoint.Defined defined = (DataPoint.Defined) point;
         DefinedDataPoint definedPoint = defined.item;
-        cell = config.exf[definedPoint.ewp];
+        cell = config.exf[definedPoint._i];
       }
       else if (point is DataPoint.Skipped)
       {
@@ -470,7 +470,7 @@ namespace Morph.Engine
       {
         DataPoint.Undefined undefined = (DataPoint.Undefined) point;
         UndefinedDataPoint undefinedPoint = undefined.item;
-        decimal x = undefinedPoint.exu;
+        decimal x = undefinedPoint._x;
         cell = Morph.FSContracts.Cell.NewNumber(intercept + (slope * x));
       }
       builder.Add(cell);
@@ -481,7 +481,7 @@ namespace Morph.Engine
     {
       // Uses the whole-column overload, so the filled column has one cell per row of the category
       // column.
-      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(new bxy(cancellationToken, config), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
+      return ResultModule.Map<DataPoint[], SimpleLinearRegressionResult, SimpleLinearRegressionError>(FSharpFunc<DataPoint[], SimpleLinearRegressionResult>.FromConverter(points => ComputeExtrapolatedResult(cancellationToken, config, points)), CollectDataPoints(cancellationToken, config.exd, config.exf.Column));
     }
   }
 }
