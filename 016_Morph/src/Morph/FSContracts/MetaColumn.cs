@@ -35,7 +35,7 @@ namespace Morph.FSContracts
 
         public FormatOrigin FormatOrigin { get; set; }
 
-        public string Note { get; set; }
+        public string Note { get; set; } = string.Empty;
 
         /// <summary>The colour scale of the column's background, None when it has none.</summary>
         public FSharpOption<ColorGradient> BackgroundColor { get; set; }
