@@ -496,14 +496,6 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));
         }
-        if (Action is global::Morph.CSContracts.Actions.DeriveTableAction deriveTableAction)
-        {
-            return Finish(global::DeriveTableActionRunner.Run(Context, deriveTableAction));
-        }
-        if (Action is global::Morph.CSContracts.Actions.HaltAction haltAction)
-        {
-            return Finish(global::HaltActionHandler.ExecuteHaltAction(Context, haltAction));
-        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -531,6 +523,7 @@ internal static partial class ActionRunner
 //   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
+//   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
@@ -540,6 +533,7 @@ internal static partial class ActionRunner
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
 //   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
+//   HaltAction -> Finish(HaltActionHandler.ExecuteHaltAction(Context, action))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

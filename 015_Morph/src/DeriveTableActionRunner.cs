@@ -16,32 +16,32 @@ internal static class DeriveTableActionRunner
     /// <summary>
     /// Builds the conditional action for the execution condition of the action
     /// </summary>
-    internal static TableCondition.TableConditionConfig CreateConditionalAction(EvaluationContext context, DeriveTableAction action)
+    internal static BreakpointConditions.ConditionalAction CreateConditionalAction(EvaluationContext context, DeriveTableAction action)
     {
         string condition = action.ExecutionCondition.Condition;
-        TableCondition.TableConditionMode kind;
+        BreakpointConditions.ConditionKind kind;
         switch (action.ExecutionCondition.ConditionType)
         {
-            case ExecutionConditionType.TableEmpty:
-                kind = TableCondition.TableConditionMode.TableEmpty;
+            case ExecutionConditionType.IfTrue:
+                kind = BreakpointConditions.ConditionKind.IfTrue;
                 break;
-            case ExecutionConditionType.TableNotEmpty:
-                kind = TableCondition.TableConditionMode.TableNotEmpty;
+            case ExecutionConditionType.IfFalse:
+                kind = BreakpointConditions.ConditionKind.IfFalse;
                 break;
-            case ExecutionConditionType.ConditionAllRows:
-                kind = TableCondition.TableConditionMode.NewConditionAllRows(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.IfTableIsEmpty:
+                kind = BreakpointConditions.ConditionKind.NewIfTableIsEmpty(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
-            case ExecutionConditionType.ConditionAnyRow:
-                // The any-row kind is also given the ExecuteIfTableIsEmpty flag from the
+            case ExecutionConditionType.IfTableIsNotEmpty:
+                // The table-not-empty kind is also given the ExecuteIfTableIsEmpty flag from the
                 // condition.
-                kind = TableCondition.TableConditionMode.NewConditionAnyRow(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+                kind = BreakpointConditions.ConditionKind.NewIfTableIsNotEmpty(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
             default:
                 // Any condition type not listed above stops the action instead of defaulting to a
                 // kind.
                 throw new Exception("Unknown execution condition type.");
         }
-        return new TableCondition.TableConditionConfig(kind, condition, action, context, TableCondition.TableCondutionInput.First);
+        return new BreakpointConditions.ConditionalAction(kind, condition, action, context, BreakpointConditions.ExecutionMode2.Regular);
     }
 
     /// <summary>
@@ -56,11 +56,11 @@ internal static class DeriveTableActionRunner
         if (action.IsConditional)
         {
             var conditionalAction = CreateConditionalAction(context, action);
-            var evaluation = TableCondition.getResult(conditionalAction);
+            var evaluation = BreakpointConditions.Evaluate(conditionalAction);
             messages.AddRange(evaluation.Item2);
             // Only a Failed result skips the action; any other result lets it run, and the
             // evaluation messages are kept either way.
-            shouldExecute = !evaluation.Item1.IsNegative;
+            shouldExecute = !(evaluation.Item1 is BreakpointConditions.ConditionResult.Failed);
         }
         else
         {

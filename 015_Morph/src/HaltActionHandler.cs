@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Exceptions;
 using Morph.DataServices.Expressions;
 using Morph.Engine;
 using Morph.Engine.Expressions;
@@ -13,34 +12,34 @@ using Morph.FSContracts;
 [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
 internal static class HaltActionHandler
 {
-    internal static TableCondition.TableConditionConfig BuildExecutionCondition(EvaluationContext context, HaltAction action)
+    internal static BreakpointConditions.ConditionalAction BuildExecutionCondition(EvaluationContext context, HaltAction action)
     {
         string condition = action.ExecutionCondition.Condition;
-        TableCondition.TableConditionMode conditionKind;
+        BreakpointConditions.ConditionKind conditionKind;
         switch (action.ExecutionCondition.ConditionType)
         {
-            case ExecutionConditionType.TableEmpty:
-                conditionKind = TableCondition.TableConditionMode.TableEmpty;
+            case ExecutionConditionType.Expression:
+                conditionKind = BreakpointConditions.ConditionKind.ooq;
                 break;
-            case ExecutionConditionType.TableNotEmpty:
-                conditionKind = TableCondition.TableConditionMode.TableNotEmpty;
+            case ExecutionConditionType.Parameter:
+                conditionKind = BreakpointConditions.ConditionKind.oos;
                 break;
-            case ExecutionConditionType.ConditionAllRows:
-                conditionKind = TableCondition.TableConditionMode.NewConditionAllRows(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.InputTable:
+                conditionKind = BreakpointConditions.ConditionKind.hss(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
-            case ExecutionConditionType.ConditionAnyRow:
-                conditionKind = TableCondition.TableConditionMode.NewConditionAnyRow(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.DerivedTable:
+                conditionKind = BreakpointConditions.ConditionKind.hst(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
             default:
                 throw new Exception(StringLookup.LookupString(-1667695732));
         }
-        return new TableCondition.TableConditionConfig(conditionKind, condition, action, context, TableCondition.TableCondutionInput.First);
+        return new BreakpointConditions.ConditionalAction(conditionKind, condition, action, context, BreakpointConditions.ExecutionMode2.onr);
     }
 
-    internal static string GetHaltWarnMessage(TableCondition.PositiveResultReason reason, HaltWarnMode mode)
+    internal static string GetHaltWarnMessage(BreakpointConditions.HaltReason reason, HaltWarnMode mode)
     {
         string str;
-        switch (reason.Tag)
+        switch (reason.onv)
         {
             case 1:
                 str = StringLookup.LookupString(-1667719780);
@@ -70,30 +69,30 @@ internal static class HaltActionHandler
     internal static ActionResult ExecuteHaltAction(EvaluationContext context, HaltAction action)
     {
         Field[] fields = action.Properties.Item2;
-        TableCondition.TableConditionConfig conditionalAction = BuildExecutionCondition(context, action);
-        Tuple<TableCondition.ConditionResult, string[]> evaluation = TableCondition.getResult(conditionalAction);
+        BreakpointConditions.ConditionalAction conditionalAction = BuildExecutionCondition(context, action);
+        Tuple<BreakpointConditions.ConditionResult, string[]> evaluation = BreakpointConditions.hrj(conditionalAction);
         string[] warnings = evaluation.Item2;
-        TableCondition.ConditionResult conditionResult = evaluation.Item1;
+        BreakpointConditions.ConditionResult conditionResult = evaluation.Item1;
 
-        if (!(conditionResult is TableCondition.ConditionResult.Positive triggered))
+        if (!(conditionResult is BreakpointConditions.ConditionResult.axk triggered))
             return new ActionResult(fields, warnings, Array.Empty<Warning>(), null);
 
-        TableCondition.PositiveResultReason haltReason = triggered.Item;
+        BreakpointConditions.HaltReason haltReason = triggered.hsg;
         List<string> renamed = new List<string>(warnings);
         string errorMessage;
         switch (action.ErrorMessageType)
         {
-            case HaltWarnMessageType.Text:
+            case HaltWarnMessageType.Constant:
                 errorMessage = action.ErrorMessage;
                 break;
-            case HaltWarnMessageType.Expression:
-                Tuple<GlobalFormula, string[]> tuple = Morph.Engine.Expressions.Formula.parseGlobalWithWarnings(action, context.Model, action.ErrorExpression);
+            case HaltWarnMessageType.Formula:
+                Tuple<GlobalFormula, string[]> tuple = Formula.parseGlobalWithWarnings(action, context.Model, action.ErrorExpression);
                 string[] item = tuple.Item2;
                 GlobalFormula globalFormula = tuple.Item1;
                 renamed.AddRange(item);
                 errorMessage = globalFormula.Execute.Invoke().Content;
                 break;
-            case HaltWarnMessageType.FirstValue:
+            case HaltWarnMessageType.Dynamic:
                 errorMessage = MetaDataset.GetFirstValue((MetaDataset)((ActionBase)action).FirstInput, action.ErrorColumnName).Content;
                 break;
             default:

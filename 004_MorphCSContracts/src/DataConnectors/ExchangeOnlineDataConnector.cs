@@ -12,7 +12,7 @@ namespace Morph.CSContracts.DataConnectors
     [DataConnectorClass("Email", "Email server connector", "", true)]
     [UiOwner(CodeOwners.Prileren_Zaltezo)]
     [LogicOwner(CodeOwners.Prileren_Zaltezo)]
-    public partial class ExchangeOnlineDataConnector : ExchangeDataConnector, IMsalDataConnector
+    public class ExchangeOnlineDataConnector : ExchangeDataConnector, IMsalDataConnector
     {
         public const string DefaultClientId = "00000000-0000-0000-0000-000000000000";
         /// <summary>
@@ -208,7 +208,7 @@ namespace Morph.CSContracts.DataConnectors
                     ? LegacyDefaultClientId
                     : SharedClientId;
                 ClientId = data.GetXAttributeValue("msal_app", defaultClientIdValue);
-                Tenant = data.GetXAttributeValue("tenantV2", true, false);
+                Tenant = data.GetXAttributeValue("tenantV2", dft: true, dbNull: false);
                 MsalString = data.trs("t", "17.10");
                 UserPrincipalName = data.trs3("nm", "266.1");
                 IssueDate = data.GetXAttributeNullableDateTimeValue("dt");
@@ -217,7 +217,7 @@ namespace Morph.CSContracts.DataConnectors
             UseCustomMailbox = data.GetXAttributeBoolValue("custombx", false);
             if (UseCustomMailbox)
             {
-                Mailbox = data.GetXAttributeValue("mailbox", true, false);
+                Mailbox = data.GetXAttributeValue("mailbox", dft: true, dbNull: false);
             }
 
             UseEwsIdOverGraphId = data.GetXAttributeBoolValue("useewsid", false);

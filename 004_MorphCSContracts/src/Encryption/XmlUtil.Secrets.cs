@@ -273,16 +273,5 @@ namespace Morph.CSContracts.Util
 
         public static void SecureAttribute(this XElement el, string attributeName, string value, string key)
             => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, key);
-
-        // Exchange Online's names of the pair; their last argument differs between reader and writer ("17.10", "17.255"), so the attribute name is the key.
-        public static string trs(this XElement el, string attributeName, string tag)
-            => XmlUtil.DecryptXAttributeValue(el, attributeName, attributeName);
-
-        public static void trs(this XElement el, string attributeName, string value, string tag)
-            => XmlUtil.EncryptXAttributeIfNotEmpty(el, attributeName, value, attributeName);
-
-        public static string trs3(this XElement el, string attributeName, string tag) => el.trs(attributeName, tag);
-
-        public static void trs3(this XElement el, string attributeName, string value, string tag) => el.trs(attributeName, value, tag);
     }
 }

@@ -11,7 +11,7 @@ using Xunit;
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// The regular expression, file list, file splitter and derive table runners, called as the dispatch calls them.
+/// The regular expression, file list and file splitter runners, called as the dispatch calls them.
 /// </summary>
 public class RegExpAndFileRunnerTests
 {
@@ -117,22 +117,5 @@ public class RegExpAndFileRunnerTests
         {
             Directory.Delete(folder, true);
         }
-    }
-
-    [Fact]
-    public void Derive_table_skips_its_table_when_the_condition_fails_and_passes_the_rows_otherwise()
-    {
-        var action = new DeriveTableAction { IsConditional = true };
-        var context = Place(action, "a");
-        var empty = new DeriveTableAction { IsConditional = true, ExecutionCondition = new ExecutionCondition(ExecutionConditionType.TableEmpty) };
-        var emptyContext = Place(empty, "a");
-
-        var passed = DeriveTableActionRunner.Run(context, action).Fields;
-        var skipped = DeriveTableActionRunner.Run(emptyContext, empty).Fields;
-
-        Assert.Equal(new[] { Cell.NewText("a") }, Column(passed, "K"));
-        Assert.False(action.Table.IsSkipped);
-        Assert.Empty(skipped);
-        Assert.True(empty.IsConditionFailed && empty.Table.IsSkipped);
     }
 }

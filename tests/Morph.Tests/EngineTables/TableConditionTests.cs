@@ -9,7 +9,7 @@ namespace Morph.Tests.EngineTables;
 
 /// <summary>
 /// The table condition of conditional actions (TableCondition.getResult): a condition formula on
-/// the action's input, and the empty-table cases; the Halt runner on it.
+/// the action's input, and the empty-table cases.
 /// </summary>
 public class TableConditionTests
 {
@@ -53,20 +53,5 @@ public class TableConditionTests
         Assert.True(empty.Item1.IsPositive);
         Assert.True(notEmpty.Item1.IsNegative);
         Assert.True(emptyOnRows.Item1.IsNegative);
-    }
-
-    [Fact]
-    public void Halt_stops_with_its_message_when_the_condition_holds_and_warn_passes_the_rows_on()
-    {
-        var config = Config(TableCondition.TableConditionMode.TableNotEmpty, "", 1m);
-        var halt = (HaltAction)config.action;
-        halt.ExecutionCondition = new ExecutionCondition(ExecutionConditionType.TableNotEmpty);
-        halt.ErrorMessage = "stop";
-
-        Assert.Equal("stop", Assert.ThrowsAny<System.Exception>(() => HaltActionHandler.ExecuteHaltAction(config.context, halt)).Message);
-        halt.HaltWarnMode = HaltWarnMode.Warn;
-        var warned = HaltActionHandler.ExecuteHaltAction(config.context, halt);
-        Assert.Equal(new[] { "stop" }, warned.Warnings);
-        Assert.Equal(new[] { "Amount" }, System.Array.ConvertAll(warned.Fields, f => f.Name));
     }
 }

@@ -373,7 +373,7 @@ public abstract partial class SqlDialectBase : ISqlDialect {
     }
 
     public string GetWhereConditions(SqlQueryModelWrapper modelWrapper, bool insertParameters, bool indentFirstLevel) {
-        // A condition type other than None means Where holds ready SQL text, which is returned
+        // A condition type other than ConditionBuilder means Where holds ready SQL text, which is returned
         // verbatim without the generator.
         if (modelWrapper.Model.WhereConditionType != ConditionType.ConditionBuilder) {
             return modelWrapper.Model.Where;

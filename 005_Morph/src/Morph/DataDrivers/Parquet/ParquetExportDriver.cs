@@ -157,7 +157,7 @@ public class ParquetExportDriver
     switch(actionType)
     {
       case ApacheParquetColumnType.Text: return ParquetExportType.String;
-      // The action's Decimal type maps to Float, not to the Parquet decimal export type.
+      // The action's Float type (its decimal numbers) maps to Float, not to the Parquet decimal export type.
       case ApacheParquetColumnType.Float: return ParquetExportType.Float;
       case ApacheParquetColumnType.Double: return ParquetExportType.Double;
       case ApacheParquetColumnType.Boolean: return ParquetExportType.Bool;
