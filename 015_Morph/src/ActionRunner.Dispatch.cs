@@ -480,10 +480,6 @@ internal static partial class ActionRunner
         {
             return Finish(global::CellHashing.ExecuteAnonymizeHash(Context, anonymizeHashAction));
         }
-        if (Action is global::Morph.CSContracts.Actions.CreateBucketsAction createBucketsAction)
-        {
-            return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
-        }
         if (Action is global::Morph.CSContracts.Actions.RegExpAction regExpAction)
         {
             return Finish(global::RegExpColumnActions.ExecuteRegExpAction(Context, regExpAction));

@@ -9,7 +9,7 @@ using Xunit;
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// The split, anonymize/hash and create-buckets runners, called as the dispatch calls them.
+/// The split and anonymize/hash runners, called as the dispatch calls them.
 /// </summary>
 public class ColumnRunnerTests
 {
@@ -72,29 +72,5 @@ public class ColumnRunnerTests
         var error = Assert.ThrowsAny<System.Exception>(() => CellHashing.ExecuteAnonymizeHash(NewContext(), action));
 
         Assert.Contains("Nope", error.Message);
-    }
-
-    [Fact]
-    public void Create_buckets_bounds_follow_the_inclusive_mode()
-    {
-        Field[] Run(CreateBucketsMode mode)
-        {
-            var action = new CreateBucketsAction
-            {
-                ColumnName = "X", BucketColumnName = "B", Mode = mode, AddColumnsWithLowerUpperBoundaries = true,
-                BottomThreshold = new TypifiedNumber(0), UpperThreshold = new TypifiedNumber(10), BucketWidth = new TypifiedNumber(5),
-            };
-            action.FirstInput = Input(new Field("X", Compressed(Numbers(0, 3, 5, 10))));
-            return CreateBuckets.Run(NewContext(), action);
-        }
-
-        var lowerInclusive = Run(CreateBucketsMode.LowerInclusiveUpperExclusive);
-        var upperInclusive = Run(CreateBucketsMode.LowerExclusiveUpperInclusive);
-
-        Assert.Equal(new[] { "X", "B" }, lowerInclusive.Take(2).Select(f => f.Name));
-        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(10m) }, Column(lowerInclusive, 2));
-        Assert.Equal(new[] { Cell.NewNumber(5m), Cell.NewNumber(5m), Cell.NewNumber(10m), Cell.Nothing }, Column(lowerInclusive, 3));
-        Assert.Equal(new[] { Cell.Nothing, Cell.NewNumber(0m), Cell.NewNumber(0m), Cell.NewNumber(5m) }, Column(upperInclusive, 2));
-        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(5m), Cell.NewNumber(10m) }, Column(upperInclusive, 3));
     }
 }
