@@ -56,6 +56,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ActionCommandDispatcher.RunAmazonCommand(Context, amazonCommandAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.GoogleDriveCommandAction googleDriveCommandAction)
+        {
+            return Finish(FieldsResult(global::ActionCommandDispatcher.RunGoogleDriveCommand(Context, googleDriveCommandAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.AggregateAction aggregateAction)
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
@@ -539,7 +543,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)
-//   GoogleDriveCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunGoogleDriveCommand(Context, action)))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))  (action type out)
 //   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

@@ -17,6 +17,7 @@ using Xunit;
 namespace Morph.Tests.Engine;
 
 // The Google Sheets import runner as the dispatch calls it, against Drive and Sheets answers of a server on 127.0.0.1.
+[Collection("Drive base URI")]
 public class GoogleSheetsImportRunnerTests
 {
     private static readonly string Spreadsheet = JsonConvert.SerializeObject(new
@@ -30,7 +31,7 @@ public class GoogleSheetsImportRunnerTests
         },
     });
 
-    private static async Task Serve(HttpListener listener, Func<string, string> answer, CancellationToken token)
+    internal static async Task Serve(HttpListener listener, Func<string, string> answer, CancellationToken token)
     {
         while (!token.IsCancellationRequested)
         {
@@ -44,7 +45,7 @@ public class GoogleSheetsImportRunnerTests
     }
 
     /// <summary>A connector authorized before: its store holds a token that is still valid.</summary>
-    private static GoogleDriveDataConnector AuthorizedConnector()
+    internal static GoogleDriveDataConnector AuthorizedConnector()
     {
         var store = new GoogleConnectorDataStore(new KeyValuePairCollection());
         store.StoreAsync("user", new TokenResponse { AccessToken = "at", RefreshToken = "rt", ExpiresInSeconds = 3600, IssuedUtc = DateTime.UtcNow }).Wait();
