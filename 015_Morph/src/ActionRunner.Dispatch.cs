@@ -504,6 +504,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::HaltActionHandler.ExecuteHaltAction(Context, haltAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
+        {
+            return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -528,7 +532,6 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
-//   ConstructHttpResponseAction -> Finish(HttpResponseRecordBuilder.BuildResponseResult(Context, action))
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))

@@ -6,7 +6,7 @@ using Morph.CSContracts.Actions.HttpResponse;
 using Morph.CSContracts.ApiServer;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.Resources;
+using Morph.Contracts.Resources;
 using Morph.CSContracts.Util;
 using Morph.DataServices;
 using Morph.Engine.Types;
@@ -138,12 +138,12 @@ namespace Morph.Engine
             if (action.WebBrowserOption == HttpResponseFileDownloadWebBrowserOption.UseDefaultBehavior)
             {
                 // use browser default behavior (file is downloaded or direct view/play)
-                browser = "Content-Disposition: Attachment";
+                browser = "Attachment";
             }
             else if (action.WebBrowserOption == HttpResponseFileDownloadWebBrowserOption.ShowInWebBrowser)
             {
                 // force browser view
-                browser = "Content-Disposition: Inline";
+                browser = "Inline";
             }
             else
             {
@@ -179,8 +179,8 @@ namespace Morph.Engine
             else
             {
                 // When no content type is given, it is inferred from the file extension using
-                // System.Web's MIME table.
-                ct = System.Web.MimeMapping.GetMimeMapping(fileName);
+                // MimeKit's MIME table.
+                ct = MimeKit.MimeTypes.GetMimeType(fileName);
             }
 
             // Header values from either source are sanitized, because a user-supplied type could
@@ -188,7 +188,7 @@ namespace Morph.Engine
             string contentType = HttpHeaderSanitizer.SanitizeWithoutEncoding(ct);
 
             ApiServerResponseConfig responseConfig = new ApiServerResponseConfig();
-            responseConfig.ResponseBodyIs = ApiServerResponseConfig.ResponseBodyType.FileDownload;
+            responseConfig.ResponseBodyIs = ApiServerResponseConfig.ResponseBodyType.File;
 
             ApiServerResponseConfig.FileDownloadConfiguration downloadOptions = new ApiServerResponseConfig.FileDownloadConfiguration();
             downloadOptions.DeleteAfterDownload = action.DeleteAfterDownload;
@@ -200,7 +200,7 @@ namespace Morph.Engine
             string jsonConfig = JsonConvert.SerializeObject(responseConfig);
 
             // per https://greenbytes.de/tech/tc2231/#filenameutf8
-            string disposition = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string, string>>(@"{0}; filename=""{1}""; filename*=UTF-8''{2}", new object[] { browser, fileNameSanitized, filenameEncoded }, null));
+            string disposition = PrintfModule.PrintFormatToStringThen<string>(new PrintfFormat<string, Unit, string, string, Tuple<string, string, string>>(@"%P(); filename=""%P()""; filename*=UTF-8''%P()", new object[] { browser, fileNameSanitized, filenameEncoded }, null));
 
             // ResponseCode is fixed at 200 for downloads; no other code is offered.
             ProtoRecord rec = new ProtoRecord();
