@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiServerAuthentication
     /// Represents API key data
     /// </summary>
     [Serializable]
-    public class ApiServerCredentialData
+    public partial class ApiServerCredentialData
     {
         /// <summary>
         /// Only a prefix of the key and its hash are stored, not the key itself.
