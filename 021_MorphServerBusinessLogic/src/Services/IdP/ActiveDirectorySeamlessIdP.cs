@@ -17,11 +17,11 @@ public class ActiveDirectorySeamlessIdP : ConfigurableIdPBase<ActiveDirectoryCon
 	private readonly IdPIdDefinition _definition;
 	public override IdPFormFieldConfiguration[] GroupFields { get; } = 
 	{
-		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupName, "AD Group name", "DOMAIN\\GROUP", "Must be unique. Can't be edited later")
+		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupPrincipalName, "AD Group name", "DOMAIN\\GROUP", "Must be unique. Can't be edited later")
 	};
 	public override IdPFormFieldConfiguration[] UserFields { get; } = 
 	{
-		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserName, "AD User name", "DOMAIN\\USER NAME", "Must be unique. Can't be edited later")
+		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserPrincipalName, "AD User name", "DOMAIN\\USER NAME", "Must be unique. Can't be edited later")
 	};
 	public bool AllowOnSigninScreen { get; } = true;
 	public bool AllowOnUserLogins { get; } = true;

@@ -24,7 +24,7 @@ public class EntraIdP : OAuthIdPBase<EntraCredentials>
 
 	public override IdPFormFieldConfiguration[] UserFields { get; } =
 	[
-		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.Username,
+		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserPrincipalName,
 			"Entra User name",
 			"username@domain.com",
 			"Must be unique. Can't be edited later"),
@@ -32,7 +32,7 @@ public class EntraIdP : OAuthIdPBase<EntraCredentials>
 
 	public override IdPFormFieldConfiguration[] GroupFields { get; } =
 	[
-		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.Object,
+		new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupPrincipalName,
 			"Entra Group name",
 			"Group name",
 			"Must be unique. Can't be edited later"),

@@ -69,8 +69,8 @@ public class IdPCredentialsManager : IIdPCredentialsManager
 	private static ProviderCredentialsContainer ToContainer(IIdPCredentials credentials)
 	{
 		return new ProviderCredentialsContainer(
-			providerId: credentials.IdPId.AsString(), 
-			xDocument: credentials.ToXml());
+			credentials.IdPId.AsString(), 
+			credentials.ToXml());
 	}
 
 	private bool Initialize()

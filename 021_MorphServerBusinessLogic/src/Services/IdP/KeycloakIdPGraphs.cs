@@ -30,7 +30,7 @@ public class KeycloakBasicIdPGraph : DefaultIdPGraph
     public KeycloakBasicIdPGraph(IdPIdDefinition idPDefinition) : base(idPDefinition)
     {
         GroupFields = [
-            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupName, "Keycloak realm role", "Role name", "Must match a Keycloak realm role name exactly. Can't be edited later")
+            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupPrincipalName, "Keycloak realm role", "Role name", "Must match a Keycloak realm role name exactly. Can't be edited later")
         ];
         _idPDefinition = idPDefinition;
     }
@@ -110,10 +110,10 @@ public class KeycloakRestIdPGraph : IOpenIdIdPGraph
         _credentials = credentials;
         // This idp's configuration form fields
         UserFields = [
-            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserName, "Keycloak user name", "User name", "Must be unique. Can't be edited later")
+            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserPrincipalName, "Keycloak user name", "User name", "Must be unique. Can't be edited later")
         ];
         GroupFields = [
-            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupName, "Keycloak group name", "Group name", "Must be unique. Can't be edited later")
+            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupPrincipalName, "Keycloak group name", "Group name", "Must be unique. Can't be edited later")
         ];
     }
 

@@ -24,7 +24,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP
             // A group is identified only by its name, because the name becomes the group ID and
             // cannot be changed later.
             GroupFields = new[] { 
-                new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.Name, "Okta group name", "Group name", "Must match an Okta group name exactly. Can't be edited later") 
+                new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.GroupPrincipalName, "Okta group name", "Group name", "Must match an Okta group name exactly. Can't be edited later") 
             };
             
             _idPDefinition = idPDefinition;

@@ -42,7 +42,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP
 
         public IdPFormFieldConfiguration[] UserFields { get; } = new []
         {
-            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.Email, "Local Windows User name", "USER NAME",
+            new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserPrincipalName, "Local Windows User name", "USER NAME",
                 "The user must have an admin privilege to sign in."),
         };
 

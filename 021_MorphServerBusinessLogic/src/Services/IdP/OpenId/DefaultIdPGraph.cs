@@ -16,7 +16,7 @@ namespace Morph.Server.BusinessLogic.Services.IdP.OpenId
             _idPIdDefinition = idPDefinition;
             UserFields = new[]
             {
-                new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.Email, "Email", "Email", "Must match user email. Can't be edited later")
+                new IdPFormFieldConfiguration(ConfiguredProviderFormFieldId.UserPrincipalName, "Email", "Email", "Must match user email. Can't be edited later")
             };
         }
 

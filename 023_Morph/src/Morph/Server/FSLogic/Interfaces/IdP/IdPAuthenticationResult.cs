@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Interfaces.IdP;
 
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public class IdPAuthenticationResult
+public partial class IdPAuthenticationResult
 { 
     /// <summary>
     /// Both fields are optional, so a provider that has never authenticated has no error and no

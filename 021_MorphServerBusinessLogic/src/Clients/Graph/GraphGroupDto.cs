@@ -1,0 +1,7 @@
+namespace Morph.Server.BusinessLogic.Clients.Graph;
+
+public class GraphGroupDto
+{
+    public string Id { get; set; }
+    public string DisplayName { get; set; }
+}

@@ -1,0 +1,7 @@
+namespace Morph.Server.BusinessLogic.Clients.Graph;
+
+public class GraphMemberOfDto
+{
+    public string Id { get; set; }
+    public string DisplayName { get; set; }
+}

@@ -1,0 +1,11 @@
+namespace Morph.Server.FSLogic.Interfaces.IdP;
+
+public enum OpenIdGraphType
+{
+    Standard,
+    Azure,
+    Default,
+    BasicIdP,
+    KeycloakAdminApi,
+    NativeSharePoint
+}

@@ -1,0 +1,8 @@
+namespace Morph.Server.FSLogic.Interfaces.IdP;
+
+public enum PkceMethod
+{
+    None,
+    Plain,
+    S256
+}
