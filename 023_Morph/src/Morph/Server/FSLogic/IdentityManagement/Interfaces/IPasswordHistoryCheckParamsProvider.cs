@@ -1,0 +1,9 @@
+namespace Morph.Server.FSLogic.IdentityManagement.Interfaces
+{
+    public interface IPasswordHistoryCheckParamsProvider
+    {
+        int GetMaxPasswordsPerUser();
+
+        bool ShouldPasswordHistoryBeChecked();
+    }
+}
