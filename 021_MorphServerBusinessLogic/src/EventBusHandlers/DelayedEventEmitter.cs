@@ -2,7 +2,6 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
 {
     using Morph.Server.BusinessLogic.Interfaces;
     using Morph.Server.FSLogic.Events;
-    using Morph.Server.FSLogic.EventSubscribers;
     using Morph.Server.FSLogic.Interfaces;
     using Morph.Server.FSLogic.Services;
     using System;

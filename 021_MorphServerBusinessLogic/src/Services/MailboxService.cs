@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using System.Threading.Channels;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces;
 
 namespace Morph.Server.BusinessLogic.Services

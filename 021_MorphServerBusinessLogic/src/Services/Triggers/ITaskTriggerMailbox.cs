@@ -1,3 +1,4 @@
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces;
 
 namespace Morph.Server.BusinessLogic.Services.Triggers;

@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.EventBusHandlers
     /// (HandleAsync), and a failing event is logged and dropped (HandleException), so one bad event
     /// never stops the handler.
     /// </summary>
-    public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer
+    public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer, IHasKnowMessageTypes
         where TEvent : EventBase
     {
         protected QueuedSingleEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger logger, IEventBusService eventBus)
@@ -29,6 +29,8 @@ namespace Morph.Server.FSLogic.EventBusHandlers
         protected IEventBusService EventBus { get; }
 
         protected string HandlerName => this.GetType().Name;
+
+        public virtual Type[] KnownMessageTypes => new[] { typeof(TEvent) };
 
         public abstract Task HandleAsync(TEvent message);
 
