@@ -30,7 +30,7 @@ namespace Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators
             if (assetResult == null)
                 throw new ArgumentNullException(nameof(assetResult));
             // Disk files skip partition resolution altogether and carry no entity id.
-            if (assetResult.FileSource == CatalogStaticServerFileResult.FileSources.Disk)
+            if (assetResult.FileSource == CatalogStaticServerFileResult.Source.Server)
             {
                 return new CatalogEvaluatedEntity.OpenServerFile()
                 {

@@ -27,7 +27,7 @@ namespace Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators
             if (assetResult == null)
                 throw new ArgumentNullException(nameof(assetResult));
             // Disk folders need no connector, so no partition is looked up and no id is set.
-            if (assetResult.FolderSource == CatalogFolderResult.FolderSources.Disk)
+            if (assetResult.FolderSource == CatalogFolderResult.Source.Server)
             {
                 return new CatalogEvaluatedEntity.OpenServerFolder()
                 {
