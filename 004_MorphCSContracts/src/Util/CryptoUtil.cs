@@ -35,7 +35,7 @@ namespace Morph.CSContracts.Util
         /// Disposes a crypto stream whose final block may be missing (a cancelled or failed transfer), ignoring
         /// the padding error that disposing it then raises.
         /// </summary>
-        public static void SilentlyDisposeCryptoStream(CryptoStream stream)
+        public static void SilentlyDisposeCryptoStream(this CryptoStream stream)
         {
             try
             {
