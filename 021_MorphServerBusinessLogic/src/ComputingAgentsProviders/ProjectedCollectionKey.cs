@@ -64,7 +64,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
         {
             // Only user-scoped keys print the user id; shared keys leave it out even when it is
             // set.
-            if (this.ScopeKind == RepositoryCachingScopeKind.ForUserOnly)
+            if (this.ScopeKind == RepositoryCachingScopeKind.ForUser)
                 return $"{this.SpaceName}@{this.RepositoryPath}#ForUser({this.UserAccountId})";
 
             return $"{this.SpaceName}@{this.RepositoryPath}#SharedOnly";

@@ -35,7 +35,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
                     attachment.Type = IssueAttachmentTypeDto.Folder;
                     attachment.Path = att.ServerFolderPath.GetTextValue(action);
                     break;
-                case IssueAttachmentType.Link:
+                case IssueAttachmentType.WebLink:
                     attachment.Type = IssueAttachmentTypeDto.WebLink;
                     attachment.Url = att.Url.GetTextValue(action);
                     break;

@@ -32,11 +32,11 @@ public static class MorphDocumentationDtoBuilder
         if (dto == null)
             throw new ArgumentNullException(nameof(dto));
 
-        // The constructor takes the token before the path, the reverse of the DTO's property
-        // order, so keep the argument order when editing.
-        return new MorphGenerateDocumentationRequest(
-            RepositoryTokenDtoBuilder.ToModel(dto.RepositoryToken),
-            dto.ProjectPath);
+        return new MorphGenerateDocumentationRequest
+        {
+            RepositoryToken = RepositoryTokenDtoBuilder.ToModel(dto.RepositoryToken),
+            ProjectPath = dto.ProjectPath
+        };
     }
 
     public static MorphGenerateDocumentationResponseDto ToDto(MorphGenerateDocumentationResponse model)
@@ -56,8 +56,10 @@ public static class MorphDocumentationDtoBuilder
         if (dto == null)
             throw new ArgumentNullException(nameof(dto));
 
-        // The constructor takes the file path before the timestamp, the reverse of the DTO's
-        // property order.
-        return new MorphGenerateDocumentationResponse(dto.DocumentationFilePath, dto.DocLastUpdated);
+        return new MorphGenerateDocumentationResponse
+        {
+            DocumentationFilePath = dto.DocumentationFilePath,
+            DocLastUpdated = dto.DocLastUpdated
+        };
     }
 }

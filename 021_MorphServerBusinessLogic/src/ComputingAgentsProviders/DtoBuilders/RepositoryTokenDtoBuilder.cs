@@ -12,7 +12,7 @@ public static class RepositoryTokenDtoBuilder
         // Any scope kind other than ForUser, including unknown values, is read as Shared.
         var kind = dto.ResolutionScopeKind == Morph.AgentContracts.RPCModels.ResolutionScopeKindDto.ForUser
             ? Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.ForUser
-            : Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.Shared;
+            : Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.SharedOnly;
         // An account id is kept only for a per-user scope with a non-empty id. A shared token
         // drops any id it was sent, while a per-user token without an id keeps ForUser with no
         // account.
@@ -41,7 +41,7 @@ public static class RepositoryTokenDtoBuilder
             SpaceName = model.SpaceName,
             ResolutionScopeKind = model.ScopeKind == Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.ForUser
                 ? Morph.AgentContracts.RPCModels.ResolutionScopeKindDto.ForUser
-                : Morph.AgentContracts.RPCModels.ResolutionScopeKindDto.Shared,
+                : Morph.AgentContracts.RPCModels.ResolutionScopeKindDto.SharedOnly,
             ResolutionUserAccountId = Microsoft.FSharp.Core.FSharpOption<string>.get_IsSome(model.UserAccountId)
                 ? model.UserAccountId.Value
                 : string.Empty,
@@ -65,7 +65,7 @@ public static class RepositoryTokenDtoBuilder
                 sharedDetails.LastUpdated,
                 sharedDetails.RepositoryPath,
                 sharedDetails.SpaceName,
-                Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.Shared,
+                Morph.Server.FSLogic.Models.RepositoryCachingScopeKind.SharedOnly,
                 Microsoft.FSharp.Core.FSharpOption<string>.None);
         }
 

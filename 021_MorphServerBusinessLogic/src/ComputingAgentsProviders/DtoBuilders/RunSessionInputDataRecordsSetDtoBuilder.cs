@@ -45,7 +45,7 @@ public static class RunSessionInputDataRecordsSetDtoBuilder
         // None is sent as null, matching ToModel's treatment of a null array.
         if (model.IsNone()) return null;
 
-        return model.Value.Records.Select(
+        return model.Value.Item.Select(
             x =>
             {
                 return new RecordItemDto

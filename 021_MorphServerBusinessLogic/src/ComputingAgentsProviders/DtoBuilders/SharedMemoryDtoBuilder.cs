@@ -35,7 +35,7 @@ public static class SharedMemoryDtoBuilder
         {
             Key = key,
             Value = incrementBy.Item,
-            MissingKeyBehavior = missingKeyBehavior
+            MissingKeyBehavior = (MissingKeyBehaviorDto)missingKeyBehavior
         };
     }
 

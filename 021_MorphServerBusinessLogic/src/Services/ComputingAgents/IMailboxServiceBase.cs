@@ -1,5 +1,6 @@
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.BusinessLogic.Interfaces;
 
 namespace Morph.Server.BusinessLogic.Services.ComputingAgents
 {
