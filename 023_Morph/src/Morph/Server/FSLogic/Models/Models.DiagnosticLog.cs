@@ -1,5 +1,6 @@
 using Morph.Server.FSLogic.Models;
 using Morph.Scheduler;
+using Helper = Morph.Server.FSLogic.Helpers.Helper;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections;
