@@ -1,5 +1,6 @@
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
+using Morph.Engine;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders;
 

@@ -2,6 +2,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
 {
     using Microsoft.FSharp.Core;
     using Morph.FSContracts;
+    using Morph.Engine;
     using Morph.Server.FSLogic.Models;
     using Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy;
 
