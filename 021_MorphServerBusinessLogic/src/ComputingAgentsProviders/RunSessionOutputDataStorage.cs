@@ -4,6 +4,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.FSContracts;
+using Morph.CSContracts.Disposable;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;

@@ -1,5 +1,6 @@
 using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models;
+using Morph.CSContracts.Disposable;
 using System;
 using System.IO;
 using System.Threading;

@@ -1,6 +1,7 @@
 using System;
 using Morph.AgentContracts.RPCModels.RunSessions;
 using Morph.FSContracts;
+using Morph.Server.FSLogic.Models;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
 {

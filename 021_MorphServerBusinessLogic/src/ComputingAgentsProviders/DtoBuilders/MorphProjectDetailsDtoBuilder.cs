@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using Morph.AgentContracts.RPCModels.ProjectServices;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
