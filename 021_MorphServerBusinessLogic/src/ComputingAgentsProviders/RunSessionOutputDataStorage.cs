@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.FSContracts;
-using Morph.CSContracts.Disposable;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;

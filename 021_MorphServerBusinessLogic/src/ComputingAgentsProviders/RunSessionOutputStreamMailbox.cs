@@ -1,6 +1,5 @@
 using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models;
-using Morph.CSContracts.Disposable;
 using System;
 using System.IO;
 using System.Threading;

@@ -63,7 +63,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
                 timeLimit: TimeLimitDtoBuilder.ToModel(dto.Options.TimeLimit),
                 diagnosticLogConfiguration: DiagnosticLogConfigurationDtoBuilder.ToModel(dto.Options.DiagnosticLogConfiguration),
                 initiatorWindowsIdentity: dto.Options.InitiatorWindowsIdentity.SomeIfNotNull(),
-                expectedResult: RunSessionFinishedResultTypeDtoBuilder.ToModel(dto.Options.ExpectedResult),
+                expectedResultType: RunSessionFinishedResultTypeDtoBuilder.ToModel(dto.Options.ExpectedResult),
                 repositoryToken: RepositoryTokenDtoBuilder.ToModel(dto.Options.RepositoryToken),
                 allowUnsignedProjects: dto.Options.AllowUnsignedProjects,
                 startupModule: StartupModule.NewStartupModule(dto.Options.StartupModule.SomeIfNotNull()),

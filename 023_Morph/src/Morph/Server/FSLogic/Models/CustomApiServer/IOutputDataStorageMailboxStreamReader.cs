@@ -1,7 +1,6 @@
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Morph.CSContracts.Disposable;
 
 namespace Morph.Server.FSLogic.Models.CustomApiServer
 {
