@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Services;
 
 namespace Morph.Server.FSLogic.EventBusHandlers
 {
@@ -14,11 +15,12 @@ namespace Morph.Server.FSLogic.EventBusHandlers
     public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer, IHasKnowMessageTypes
         where TEvent : EventBase
     {
-        protected QueuedSingleEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger logger, IEventBusService eventBus)
+        protected QueuedSingleEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger directLogger, IEventBusService eventBus)
         {
             this.Queue = queue ?? throw new ArgumentNullException(nameof(queue));
-            this.Logger = logger ?? throw new ArgumentNullException(nameof(logger));
+            this.Logger = directLogger ?? throw new ArgumentNullException(nameof(directLogger));
             this.EventBus = eventBus ?? throw new ArgumentNullException(nameof(eventBus));
+            this.Pipe = new EventBusPipe(this.HandlerName, eventBus);
             this.Queue.SetConsumer(this);
         }
 
@@ -27,6 +29,8 @@ namespace Morph.Server.FSLogic.EventBusHandlers
         protected IServerLogger Logger { get; }
 
         protected IEventBusService EventBus { get; }
+
+        protected IEventBusPipe Pipe { get; }
 
         protected string HandlerName => this.GetType().Name;
 

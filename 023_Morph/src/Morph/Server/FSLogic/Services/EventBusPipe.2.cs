@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Utils;
-using Ply;
 
 namespace Morph.Server.FSLogic.Services
 {

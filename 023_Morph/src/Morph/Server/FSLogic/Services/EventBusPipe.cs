@@ -7,7 +7,7 @@ using System;
 namespace Morph.Server.FSLogic.Services
 {
     [Serializable]
-    public class EventBusPipe<T> : EventBusPipe, IEventBusPipe<T>
+    public partial class EventBusPipe<T> : EventBusPipe, IEventBusPipe<T>
     {
         internal IEventBusService eventBusService;
 
