@@ -5,6 +5,7 @@ using Morph.Server.FSLogic.Models;
 using System;
 using System.Collections.Generic;
 using System.Net.Http.Headers;
+using Morph.Server.FSLogic.Models.CustomApiServer;
 using static Morph.Server.FSLogic.Models.CustomApiServer.ApiServerEndpointDefinition;
 
 namespace Morph.Server.BusinessLogic
@@ -28,7 +29,7 @@ namespace Morph.Server.BusinessLogic
 
         public Morph.FSContracts.RunSessionInputDataRecordsSet InputDataRecordsSet { get; }
 
-        public Morph.FSContracts.DiagnosticLog DiagnosticLog { get; }
+        public DiagnosticLog DiagnosticLog { get; }
 
         public FSharpOption<StreamedResponseColumn> StreamedColumn { get; }
 
@@ -40,7 +41,7 @@ namespace Morph.Server.BusinessLogic
             List<JobParameter> jobAlteredParameters,
             FSharpOption<InputDataStreamLink> inputDataStream,
             Morph.FSContracts.RunSessionInputDataRecordsSet inputDataRecordsSet,
-            Morph.FSContracts.DiagnosticLog diagnosticLog,
+            DiagnosticLog diagnosticLog,
             FSharpOption<StreamedResponseColumn> streamedColumn)
         {
             // The definition, HTTP method, project path, startup module and input record set are
