@@ -1,3 +1,4 @@
+using Morph.Server.BusinessLogic.Helper;
 using Morph.CSContracts;
 using Morph.CSContracts.Encryption;
 using Morph.CSContracts.Util;
@@ -134,7 +135,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
 
                 // The stored hash is standard Base64. It is re-encoded with the URL-safe alphabet
                 // for use in the file name.
-                var hash = ConvertUtil.ToBase64UrlString(Convert.FromBase64String(sftpServerHostKey.PublicKeyHash));
+                var hash = ConvertHelper.ToBase64StringUrlSafe(Convert.FromBase64String(sftpServerHostKey.PublicKeyHash));
                 var result = new SftpServerHostKeyTransportable
                 {
                     Content = Encoding.UTF8.GetBytes(byMeDoc.ToString()),

@@ -1,3 +1,4 @@
+using Morph.Server.BusinessLogic.Helper;
 using Morph.CSContracts.Util;
 using Morph.Server.FSLogic.Models.CustomApiServer.ApiServerAuthentication;
 using System.Security.Cryptography;
@@ -16,7 +17,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerCredentia
             {
                 // 32 random bytes in base64url give 43 characters, so taking the first 6 and
                 // inserting at index 6 always works.
-                string secretCode = ConvertUtil.ToBase64UrlString(RandomNumberGenerator.GetBytes(32));
+                string secretCode = ConvertHelper.ToBase64StringUrlSafe(RandomNumberGenerator.GetBytes(32));
                 // The first 6 characters are kept as a hint so a stored key can be recognised
                 // without the secret.
                 string keyHint = secretCode.Substring(0, 6);

@@ -1,6 +1,7 @@
 namespace Morph.Server.FSLogic.WebHooks
 {
-    using System;
+    using Morph.Server.BusinessLogic.Helper;
+using System;
     using System.IO.Abstractions;
     using System.Security.Cryptography;
     using System.Xml.Linq;
@@ -138,7 +139,7 @@ namespace Morph.Server.FSLogic.WebHooks
                 // The stored hash is standard Base64, which can contain '/' and '+'. It is
                 // re-encoded as Base64url so it can be used in a file name. A hash that is not
                 // valid Base64 makes this throw.
-                var hexSafeId = ConvertUtil.ToBase64UrlString( Convert.FromBase64String(kp.publicKeyHash) );
+                var hexSafeId = ConvertHelper.ToBase64StringUrlSafe( Convert.FromBase64String(kp.publicKeyHash) );
                 var r2 = new GatewayKeyPairTransportable(bytes: Encoding.UTF8.GetBytes(xd.ToString()), mimeType: "application/octet-stream", fileName: $"{hexSafeId}.whg");
                 // Exporting private key material is logged at warning level so it stands out in
                 // the logs.
