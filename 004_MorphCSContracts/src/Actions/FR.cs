@@ -43,16 +43,16 @@ namespace Morph.CSContracts.Emit.ActionEmitters
         public const string DeriveTableAction_ConditionIsFalseNotEmpty = " Empty output tables are skipped.";
 
         // Texts of the distribute-total action: stand-ins, each the marker made from its key alone
-        // ("#" + key); no text is decoded.
-        public const string Common_WeightsTable = "#Common_WeightsTable";
-        public const string Common_TotalsColumnName = "#Common_TotalsColumnName";
-        public const string Common_MatchingColumns = "#Common_MatchingColumns";
-        public const string Common_In = "#Common_In";
-        public const string Common_ApplyingGroupingBy = "#Common_ApplyingGroupingBy";
-        public const string Common_EasyMorphTable = "#Common_EasyMorphTable";
-        public const string DistributeTotalAction_WeightsColumnName = "#DistributeTotalAction_WeightsColumnName";
-        public const string DistributeTotalAction_Description = "#DistributeTotalAction_Description";
-        public const string DistributeTotalAction_DescriptionUsingWeights = "#DistributeTotalAction_DescriptionUsingWeights";
-        public const string DistributeTotalAction_DescriptionProportionally = "#DistributeTotalAction_DescriptionProportionally";
+        // ("_" + key); no text is decoded.
+        public const string Common_WeightsTable = "_Common_WeightsTable";
+        public const string Common_TotalsColumnName = "_Common_TotalsColumnName";
+        public const string Common_MatchingColumns = "_Common_MatchingColumns";
+        public const string Common_In = "_Common_In";
+        public const string Common_ApplyingGroupingBy = "_Common_ApplyingGroupingBy";
+        public const string Common_EasyMorphTable = "_Common_EasyMorphTable";
+        public const string DistributeTotalAction_WeightsColumnName = "_DistributeTotalAction_WeightsColumnName";
+        public const string DistributeTotalAction_Description = "_DistributeTotalAction_Description";
+        public const string DistributeTotalAction_DescriptionUsingWeights = "_DistributeTotalAction_DescriptionUsingWeights";
+        public const string DistributeTotalAction_DescriptionProportionally = "_DistributeTotalAction_DescriptionProportionally";
     }
 }

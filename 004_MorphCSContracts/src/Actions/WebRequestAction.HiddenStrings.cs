@@ -6,8 +6,8 @@ namespace Morph.CSContracts.Actions
     {
         /// <summary>
         /// The class's hidden string table (names and texts, read by index). Stand-in: each entry is the marker
-        /// "#" + index; no text is decoded.
+        /// "_" + index; no text is decoded.
         /// </summary>
-        private static readonly string[] eWEBREQUESTACTION0 = Enumerable.Range(0, 204).Select(i => "#" + i).ToArray();
+        private static readonly string[] eWEBREQUESTACTION0 = Enumerable.Range(0, 204).Select(i => "_" + i).ToArray();
     }
 }

@@ -18,11 +18,11 @@ public partial class DisplayNameAttribute : Attribute
     }
 
     /// <summary>
-    /// A name kept in the hidden string table under an id: the id's marker ("#" + id), as every hidden string reads.
+    /// A name kept in the hidden string table under an id: the id's marker ("_" + id), as every hidden string reads.
     /// </summary>
     public DisplayNameAttribute(int id)
     {
-        DisplayName = "#" + id;
+        DisplayName = "_" + id;
     }
 
     public string DisplayName

@@ -17,11 +17,11 @@ public class MiniHelpAttribute : Attribute
     }
 
     /// <summary>
-    /// A name kept in the hidden string table under an id: the id's marker ("#" + id), as every hidden string reads.
+    /// A name kept in the hidden string table under an id: the id's marker ("_" + id), as every hidden string reads.
     /// </summary>
     public MiniHelpAttribute(int id)
     {
-        MiniHelp = "#" + id;
+        MiniHelp = "_" + id;
     }
 
     public string MiniHelp

@@ -1,9 +1,9 @@
 /// <summary>
-/// Accessor of the hidden strings: returns a marker made from the id alone ("#" + id); no text is decoded.
+/// Accessor of the hidden strings: returns a marker made from the id alone ("_" + id); no text is decoded.
 /// </summary>
 public static class EncodedStrings
 {
-	public static string Decode(int id) => "#" + id;
+	public static string Decode(int id) => "_" + id;
 
-	public static string Get(int id) => "#" + id;
+	public static string Get(int id) => "_" + id;
 }

@@ -1,7 +1,7 @@
 /// <summary>
-/// Accessor of the hidden strings: returns a marker made from the id alone ("#" + id); no text is decoded.
+/// Accessor of the hidden strings: returns a marker made from the id alone ("_" + id); no text is decoded.
 /// </summary>
 public static class GenUtil
 {
-	public static string RefLCName(long id) => "#" + id;
+	public static string RefLCName(long id) => "_" + id;
 }

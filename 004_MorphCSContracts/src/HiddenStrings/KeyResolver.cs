@@ -1,7 +1,7 @@
 /// <summary>
-/// Accessor of the hidden strings: returns a marker made from the id alone ("#" + id); no text is decoded.
+/// Accessor of the hidden strings: returns a marker made from the id alone ("_" + id); no text is decoded.
 /// </summary>
 public static class KeyResolver
 {
-	public static string aop(int id) => "#" + id;
+	public static string aop(int id) => "_" + id;
 }

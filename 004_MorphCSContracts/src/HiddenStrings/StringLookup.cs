@@ -1,15 +1,15 @@
 /// <summary>
-/// Accessor of the hidden strings: returns a marker made from the id alone ("#" + id); no text is decoded.
+/// Accessor of the hidden strings: returns a marker made from the id alone ("_" + id); no text is decoded.
 /// </summary>
 public static class StringLookup
 {
-	public static string Get(int id) => "#" + id;
+	public static string Get(int id) => "_" + id;
 
-	public static string GetString(int id) => "#" + id;
+	public static string GetString(int id) => "_" + id;
 
-	public static string LookupString(int id) => "#" + id;
+	public static string LookupString(int id) => "_" + id;
 
-	public static string beh(int id) => "#" + id;
+	public static string beh(int id) => "_" + id;
 
-	public static string ehv(int id) => "#" + id;
+	public static string ehv(int id) => "_" + id;
 }

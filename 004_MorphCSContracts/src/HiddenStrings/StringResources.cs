@@ -1,22 +1,22 @@
 /// <summary>
-/// Accessor of the hidden strings: returns a marker made from the id alone ("#" + id); no text is decoded.
+/// Accessor of the hidden strings: returns a marker made from the id alone ("_" + id); no text is decoded.
 /// </summary>
 public static class StringResources
 {
-	public static string Get(int id) => "#" + id;
+	public static string Get(int id) => "_" + id;
 
-	public static string GetString(int id) => "#" + id;
+	public static string GetString(int id) => "_" + id;
 
-	public static string bcp(int id) => "#" + id;
+	public static string bcp(int id) => "_" + id;
 
-	public static string cyz(int id) => "#" + id;
+	public static string cyz(int id) => "_" + id;
 
-	// Named entries (ExportSharePointListAction): each is the marker made from its key alone ("#" + key).
-	public const string AutomaticColumnMappingMode = "#AutomaticColumnMappingMode";
-	public const string DataConnector = "#DataConnector";
-	public const string ExplicitColumnMappingMode = "#ExplicitColumnMappingMode";
-	public const string ExportSharePointListAction = "#ExportSharePointListAction";
-	public const string ListTitle = "#ListTitle";
-	public const string SourceColumn = "#SourceColumn";
-	public const string TargetColumn = "#TargetColumn";
+	// Named entries (ExportSharePointListAction): each is the marker made from its key alone ("_" + key).
+	public const string AutomaticColumnMappingMode = "_AutomaticColumnMappingMode";
+	public const string DataConnector = "_DataConnector";
+	public const string ExplicitColumnMappingMode = "_ExplicitColumnMappingMode";
+	public const string ExportSharePointListAction = "_ExportSharePointListAction";
+	public const string ListTitle = "_ListTitle";
+	public const string SourceColumn = "_SourceColumn";
+	public const string TargetColumn = "_TargetColumn";
 }

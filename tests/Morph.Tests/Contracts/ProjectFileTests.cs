@@ -48,6 +48,50 @@ public class ProjectFileTests
         }
     }
 
+    // A calculated column, an aggregate and an Excel command save their settings under hidden-string names
+    // (dw.alr ...): the markers are valid XML names, and save and read take the same id for one name.
+    [Fact]
+    public void Saved_project_reads_back_the_settings_saved_under_hidden_string_names()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var calculate = new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Doubled", "[Amount] * 2") }) };
+        var aggregate = new AggregateAction(new AggregateColumnCollection(new[] { new AggregateColumn("Doubled", Aggregation.Sum) }),
+            new StringCollection { "Region" });
+        var excel = new ExcelCommandAction { FileName = new TypifiedPath("book.xlsx", false), CommandType = ExcelCommandType.RenameSheet };
+        excel.CommandRenameSheet.CurrentName = new TypifiedText("Sheet1");
+        excel.CommandRenameSheet.NewName = new TypifiedText("Totals");
+        foreach (ActionBase action in new ActionBase[] { calculate, aggregate, excel })
+        {
+            table.Actions.Add(action);
+        }
+
+        string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + Project.STR_FileExtension);
+        try
+        {
+            project.SaveFile(path);
+            var read = new Project();
+            read.ReadFile(path);
+
+            ActionCollection actions = Assert.Single(read.Tables).Actions;
+            NameExpressionPair column = Assert.Single(Assert.IsType<AddColumnsAction>(actions[0]).Columns);
+            Assert.Equal(("Doubled", "[Amount] * 2"), (column.Name, column.Expression.Value));
+            var readAggregate = Assert.IsType<AggregateAction>(actions[1]);
+            AggregateColumn sum = Assert.Single(readAggregate.AggregateColumns);
+            Assert.Equal(("Doubled", Aggregation.Sum), (sum.ColumnName, sum.Aggregation));
+            Assert.Equal("Region", Assert.Single(readAggregate.GroupColumns));
+            var readExcel = Assert.IsType<ExcelCommandAction>(actions[2]);
+            Assert.Equal(ExcelCommandType.RenameSheet, readExcel.CommandType);
+            Assert.Equal("book.xlsx", readExcel.FileName.Value);
+            Assert.Equal(("Sheet1", "Totals"), (readExcel.CommandRenameSheet.CurrentName.Value, readExcel.CommandRenameSheet.NewName.Value));
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
     [Fact]
     public void Saved_project_reads_back_with_its_tabs_selected_tab_and_page_setup()
     {

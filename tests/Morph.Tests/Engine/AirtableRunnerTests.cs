@@ -19,6 +19,6 @@ public class AirtableRunnerTests
         var context = ConnectorRunnerTests.Place(action, action, new AirtableDataConnector { PAT = "pat", BaseId = "app1" });
 
         var error = Assert.ThrowsAny<Exception>(() => AirtableActionRunner.RunAirtableCommandAsync(context, action).GetAwaiter().GetResult());
-        Assert.Contains("#-1523343978", error.ToString());
+        Assert.Contains("_-1523343978", error.ToString());
     }
 }

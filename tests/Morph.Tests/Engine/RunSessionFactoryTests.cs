@@ -40,9 +40,12 @@ public class RunSessionFactoryTests : IDisposable
         project.StartModule.Groups[0].Tables.Add(table);
         var import = new ImportDelimitedTextAction();
         import.InputFileDefinition = new InputFileDefinition(import, input);
+        var calculate = new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Doubled", "[Amount] * 2") }) };
         var filter = new ExpressionFilterAction("[Amount] > 5");
+        var aggregate = new AggregateAction(new AggregateColumnCollection(new[] { new AggregateColumn("Doubled", Aggregation.Sum) }),
+            new StringCollection { "Region" });
         var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
-        foreach (ActionBase action in new ActionBase[] { import, filter, export })
+        foreach (ActionBase action in new ActionBase[] { import, calculate, filter, aggregate, export })
         {
             table.Actions.Add(action);
         }
@@ -51,17 +54,7 @@ public class RunSessionFactoryTests : IDisposable
         var read = new Project();
         read.ReadFile(projectFile);
 
-        // The calculated column and the aggregate save their settings under hidden-string element names
-        // (AddColumnsAction/AggregateAction.Save), which are not valid XML names here; they join the table
-        // read back from the file, in their places.
         Table readTable = read.StartModule.Groups[0].Tables[0];
-        var calculate = new AddColumnsAction();
-        calculate.Columns.Add(new NameExpressionPair("Doubled", "[Amount] * 2"));
-        var aggregate = new AggregateAction();
-        aggregate.AggregateColumns.Add(new AggregateColumn("Doubled", Aggregation.Sum));
-        aggregate.GroupColumns.Add("Region");
-        readTable.Actions.Insert(1, calculate);
-        readTable.Actions.Insert(3, aggregate);
         Assert.Equal(5, readTable.Actions.Count);
 
         // The licensing service as morph-cmd starts it, with no key given.
