@@ -8,6 +8,7 @@ using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.SqlDialectsType;
+using Morph.CSContracts.Exceptions;
 using Morph.Server.FSLogic.Models;
 
 using TaskResult = Morph.Server.FSLogic.Helpers.UnitResult<
@@ -29,13 +30,14 @@ public static class ConnectionHelpers
 
                 switch (engine)
                 {
-                    case JournalExternalDbType.ExtPgres:
+                    case JournalExternalDbType.PostgreSQL:
                         return new PostgreSqlDialect();
 
-                    case JournalExternalDbType.ExtOdbc:
-                        return new SqlDialect();
+                    case JournalExternalDbType.SqlServer:
+                        // The SQL Server dialect (SqlDialect, 004) is not built here.
+                        throw new UnsupportedEnumValueException(engine);
 
-                    case JournalExternalDbType.ExtSqlite:
+                    case JournalExternalDbType.SQLite:
                         return new SQLiteDialect();
 
                     default:
@@ -73,7 +75,7 @@ public static class ConnectionHelpers
 
                 // Asks the SQLite connector to read DateTime values back with Kind set to Utc, so
                 // stored timestamps are not treated as local time.
-                c1.CustomProperties.Add(new KeyValuePair("DateTimeKind", "Utc"));
+                c1.CustomProperties.Add(new Morph.CSContracts.KeyValuePair("DateTimeKind", "Utc"));
 
                 connector = c1;
                 break;

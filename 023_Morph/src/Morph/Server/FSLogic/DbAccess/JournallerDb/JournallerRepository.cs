@@ -8,7 +8,6 @@ using System.Reflection.Emit;
 using Dapper;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Database.SqlDialects;
-using Morph.Server.FSLogic.Utilities;
 using System.ComponentModel.Design;
 
 namespace Morph.Server.FSLogic.DbAccess.JournallerDb

@@ -35,13 +35,14 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb
 
         /// <summary>
         /// Every added value takes the next counter value, so calls must follow the exact column
-        /// order of the generated SQL.
+        /// order of the generated SQL; the names start at 1, as the dialects number their
+        /// placeholders.
         /// </summary>
         void addParameter(object value, DbType dbType)
         {
             var parameter = command.CreateParameter();
-            parameter.ParameterName = placeholder + counter;
             counter++;
+            parameter.ParameterName = placeholder + counter;
             parameter.DbType = dbType;
             parameter.Value = value;
             // A fixed large size keeps the declared parameter size the same no matter how long the
@@ -65,14 +66,37 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb
 
         public void AddText(string value) => addParameter(value, DbType.String);
 
+        public void addParameter(DbType dbType, object value) => addParameter(value, dbType);
+
+        public void addParameterWithSize(DbType dbType, object value, int size)
+        {
+            addParameter(value, dbType);
+            ((IDbDataParameter)command.Parameters[command.Parameters.Count - 1]).Size = size;
+        }
+
+        /// <summary>
+        /// None is written as NULL.
+        /// </summary>
+        public void AddOptionalStringParameter(FSharpOption<string> value) =>
+            addParameter(value == null ? DBNull.Value : value.Value, DbType.String);
+
+        public void AddOptionalDateTimeParameter(FSharpOption<System.DateTime> value) =>
+            addParameter(value == null ? DBNull.Value : value.Value, DbType.DateTime);
+
+        public void AddOptionalIntParameter(FSharpOption<int> value) =>
+            addParameter(value == null ? DBNull.Value : value.Value, DbType.Int32);
+
+        public void AddOptionalInt64Parameter(FSharpOption<long> value) =>
+            addParameter(value == null ? DBNull.Value : value.Value, DbType.Int64);
+
         /// <summary>
         /// Sizes the parameter to the string's own length; a null value throws here.
         /// </summary>
         public void AddBigText(string value)
         {
             var parameter = command.CreateParameter();
-            parameter.ParameterName = placeholder + counter;
             counter++;
+            parameter.ParameterName = placeholder + counter;
             parameter.DbType = DbType.String;
             parameter.Value = value;
             // For example, a 5000-character string declares size 5000.

@@ -2,9 +2,7 @@ using App.Connectors;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Database.SqlDialects;
-using Morph.Server.FSLogic.Actions;
 using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Extensions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Journaller;
@@ -21,7 +19,7 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
     /// Mapping a data reader to a <see cref="JournalEventFullRecord"/>.
     /// </summary>
     [Serializable]
-    public class JournalEventFullRecordMapper : IJournalEventFullRecordMapper
+    public partial class JournalEventFullRecordMapper : IJournalEventFullRecordMapper
     {
         /// <summary>
         /// Column names and the bracket-quoted list come from the SQLite column set. Names are the
@@ -142,45 +140,46 @@ namespace Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers
         public static Tuple<string, string>[] GetEventsTableColumns(SqlDialectBase dialect)
         {
             // SQLite does not allow us to specify physical offset ordering.
-            var clusteredIndexDeclarationClause = dialect is SqlDialect ? "PRIMARY KEY CLUSTERED" :
+            // (SqlDialect, the SQL Server dialect, is named by its type name: it is not built here.)
+            var clusteredIndexDeclarationClause = dialect.GetType().Name == "SqlDialect" ? "PRIMARY KEY CLUSTERED" :
                 dialect is SQLiteDialect ? "PRIMARY KEY NOT NULL" : "PRIMARY KEY";
 
 
             // SQLite uses plain INTEGER here rather than the 64-bit extended type. A column
             // declared INTEGER PRIMARY KEY becomes the rowid alias in SQLite, and SQLite only does
             // that when the declared type is exactly INTEGER.
-            var bigintType = dialect is SQLiteDialect ? "INTEGER" : dialect.GetExtendedColumnType(DbColumnTypeExtended.Integer64);
+            var bigintType = dialect is SQLiteDialect ? "INTEGER" : dialect.GetExtendedColumnType(DbColumnTypeExtended.BIGINT);
             var columns = new[]
             {
-                    new Tuple<string,string>("space_name",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 50)),
+                    new Tuple<string,string>("space_name",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 50)),
                     // makeshift clustered index using monotonically increasing integers to add data to the bottom of the B-tree.
                     new Tuple<string,string>("id", bigintType + " " + clusteredIndexDeclarationClause),
-                    new Tuple<string,string>("event_name",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 100,isUnicode:true)),
-                    new Tuple<string,string>("event_category",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 30,isUnicode: true)),
-                    new Tuple<string,string>("event_schema_version",dialect.GetExtendedColumnType(DbColumnTypeExtended.Integer32,isUnicode: true)),
-                    new Tuple<string,string>("timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DateAndTime,isUnicode: true)),
-                    new Tuple<string,string>("initiator_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20,isUnicode: true)),
-                    new Tuple<string,string>("initiator_subtype",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 200,isUnicode: true)),
-                    new Tuple<string,string>("initiator_detail",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 200)),
-                    new Tuple<string,string>("initiator_ip_addr",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 45)),
-                    new Tuple<string,string>("authentication_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20,isUnicode: true)),
-                    new Tuple<string,string>("user_role",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20)),
-                    new Tuple<string,string>("source_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20)),
-                    new Tuple<string,string>("source_detail",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 260)),
-                    new Tuple<string,string>("project_path",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 260)),
-                    new Tuple<string,string>("project_last_edited_timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DateAndTime)),
-                    new Tuple<string,string>("scope",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20)),
-                    new Tuple<string,string>("recent_statuses_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.Xml)),
-                    new Tuple<string,string>("result",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 20)),
-                    new Tuple<string,string>("result_detail_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.Xml)),
-                    new Tuple<string,string>("parameters_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.Xml)),
-                    new Tuple<string,string>("errors_count",dialect.GetExtendedColumnType(DbColumnTypeExtended.Integer32)),
-                    new Tuple<string,string>("warnings_count",dialect.GetExtendedColumnType(DbColumnTypeExtended.Integer32)),
-                    new Tuple<string,string>("elapsed_milliseconds",dialect.GetExtendedColumnType(DbColumnTypeExtended.Integer64)),
-                    new Tuple<string,string>("warnings_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.Xml)),
-                    new Tuple<string,string>("start_timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DateAndTime)),
-                    new Tuple<string,string>("worker_guid",dialect.GetExtendedColumnType(DbColumnTypeExtended.UUID, charSize: 36)),
-                    new Tuple<string,string>("worker_label",dialect.GetExtendedColumnType(DbColumnTypeExtended.AnsiString, charSize: 50))
+                    new Tuple<string,string>("event_name",dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, charMaxLength: 100)),
+                    new Tuple<string,string>("event_category",dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, charMaxLength: 30)),
+                    new Tuple<string,string>("event_schema_version",dialect.GetExtendedColumnType(DbColumnTypeExtended.INT)),
+                    new Tuple<string,string>("timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DATETIME)),
+                    new Tuple<string,string>("initiator_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("initiator_subtype",dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, charMaxLength: 200)),
+                    new Tuple<string,string>("initiator_detail",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 200)),
+                    new Tuple<string,string>("initiator_ip_addr",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 45)),
+                    new Tuple<string,string>("authentication_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("user_role",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("source_type",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("source_detail",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 260)),
+                    new Tuple<string,string>("project_path",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 260)),
+                    new Tuple<string,string>("project_last_edited_timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DATETIME)),
+                    new Tuple<string,string>("scope",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("recent_statuses_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.NTEXT)),
+                    new Tuple<string,string>("result",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 20)),
+                    new Tuple<string,string>("result_detail_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.NTEXT)),
+                    new Tuple<string,string>("parameters_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.NTEXT)),
+                    new Tuple<string,string>("errors_count",dialect.GetExtendedColumnType(DbColumnTypeExtended.INT)),
+                    new Tuple<string,string>("warnings_count",dialect.GetExtendedColumnType(DbColumnTypeExtended.INT)),
+                    new Tuple<string,string>("elapsed_milliseconds",dialect.GetExtendedColumnType(DbColumnTypeExtended.BIGINT)),
+                    new Tuple<string,string>("warnings_xml",dialect.GetExtendedColumnType(DbColumnTypeExtended.NTEXT)),
+                    new Tuple<string,string>("start_timestamp",dialect.GetExtendedColumnType(DbColumnTypeExtended.DATETIME)),
+                    new Tuple<string,string>("worker_guid",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 36)),
+                    new Tuple<string,string>("worker_label",dialect.GetExtendedColumnType(DbColumnTypeExtended.VARCHAR, charMaxLength: 50))
                 };
             return columns;
         }
