@@ -16,6 +16,9 @@ namespace Morph.Server.FSLogic.Models
 
         public string Item { get; }
 
+        /// <summary>The stamp under the name the repositories read it.</summary>
+        internal string _id => this.Item;
+
         public static DocumentVersion NewDocumentVersion(string item) => new DocumentVersion(item);
 
         public static DocumentVersion FromString(string value)

@@ -26,6 +26,11 @@ namespace Morph.Server.FSLogic.Models
 
         public UserId Item2 => this.item2;
 
+        /// <summary>The login and id under the names the repositories read them.</summary>
+        internal UserName _login => this.item1;
+
+        internal UserId _userId => this.item2;
+
         /// <summary>The name and id the reference holds.</summary>
         public Tuple<UserName, UserId> Decode() => Tuple.Create(this.item1, this.item2);
 

@@ -6,7 +6,7 @@ using Morph.CSContracts.Util;
 namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 {
     /// [omit]
-    public static class UserGroupMapper
+    public static partial class UserGroupMapper
     {
         /// <summary>
         /// Maps a group row; the state is kept but marked Illegal when the signature does not

@@ -36,7 +36,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                 ((IColumnHolder)sqlentity).SetColumnOption("ExtGroupPrincipalName", request.ExtGroupPrincipalName);
                 sqlentity.SetColumn("ExtGroupObjectId", request.ExtGroupObjectId._value);
                 sqlentity.SetColumn("State", "Enabled");
-                ((IColumnHolder)sqlentity).SetColumnOption("Notes", request.Notes.Value);
+                ((IColumnHolder)sqlentity).SetColumnOption("Notes", request.Notes.Notes);
                 // RowVersion and DocumentRev each get their own generated version id, so they
                 // differ on a new row.
                 sqlentity.SetColumn("RowVersion", DocumentVersion.NewDocumentVersion(IdNotationGenerator.GenerateId(IdNotationConstants.document_version_id))._id.ToString());

@@ -28,7 +28,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
                     SqlEntity res = UserGroupMapper.failIfSignatureMismatch(signatureKey, found.Value);
 
                     res.SetColumn("LastUpdated", DateTimeUtil.ToUnixTimestampMilliseconds(System.DateTime.UtcNow));
-                    ((IColumnHolder)res).SetColumnOption("Notes", request.Notes.Value);
+                    ((IColumnHolder)res).SetColumnOption("Notes", request.Notes.Notes);
                     res.SetColumn("SearchLookup", request.SearchLookup);
 
                     // Re-signed after the edits so the signature matches the new values.

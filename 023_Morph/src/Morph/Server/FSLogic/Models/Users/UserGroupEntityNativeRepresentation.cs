@@ -5,7 +5,7 @@ using System.Diagnostics;
 using AuthorizationRequirementHandlers;
 using Microsoft.FSharp.Core;
 
-namespace Morph.Server.FSLogic.Models.Users
+namespace Morph.Server.FSLogic.Models.IdentitiesEntities
 {
 	/// <summary>
 	/// Record for a user group with structural equality and ordering. Ordering compares userGroupId

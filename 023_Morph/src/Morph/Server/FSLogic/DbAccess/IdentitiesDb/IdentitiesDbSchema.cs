@@ -1,0 +1,29 @@
+using System.Data.SQLite;
+
+namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
+{
+    /// <summary>
+    /// The tables of the identities store as its repositories read and write them (columns, names
+    /// and kinds from the repositories and mappers: text ids, Unix-millisecond times).
+    /// </summary>
+    public static class IdentitiesDbSchema
+    {
+        public const string UserGroups =
+            "CREATE TABLE IF NOT EXISTS UserGroups (" +
+            "UserGroupId TEXT NOT NULL PRIMARY KEY, DisplayName TEXT NOT NULL, NameNormalized TEXT NOT NULL, " +
+            "IdpId TEXT NOT NULL, ExtGroupObjectId TEXT NOT NULL, ExtGroupPrincipalName TEXT, State TEXT NOT NULL, " +
+            "Notes TEXT, RowVersion TEXT NOT NULL, LastUpdated INTEGER NOT NULL, CreatedOn INTEGER NOT NULL, " +
+            "LinkedByUserId TEXT, LinkedByUserName TEXT, SearchLookup TEXT NOT NULL, DocumentRev TEXT NOT NULL, " +
+            "Signature TEXT NOT NULL, UNIQUE (IdpId, ExtGroupObjectId))";
+
+        /// <summary>Creates the tables that the file does not hold yet.</summary>
+        public static void Create(string sqlFilePath)
+        {
+            using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = UserGroups;
+            command.ExecuteNonQuery();
+        }
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Security.Cryptography;
+using System.Threading.Tasks;
+using FSharp.Data.Sql.Common;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Converters;
+using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+// The identities store on a SQLite file: a group linked from an identity provider is written, signed
+// and read back through a fresh data context; a row changed outside the repository reads as illegal.
+public class IdentitiesDbUserGroupsTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("morph-identities-").FullName;
+    private readonly string dbFile;
+    private readonly Keys keys = new Keys();
+
+    // The server keeps its signature keys in the Windows-protected credential vault; here the
+    // identities key alone, made for the test.
+    private sealed class Keys : IDbSignatureKeyConfiguration
+    {
+        private readonly byte[] identities = RandomNumberGenerator.GetBytes(32);
+        public byte[] GetUserIdentitiesSignatureKey() => this.identities;
+        public byte[] GetGatewayLocalEntitiesSignatureKey() => throw new NotSupportedException();
+        public byte[] GetInternalIdPHashCryptKey() => throw new NotSupportedException();
+        public byte[] GetSpaceConfigSignatureKey() => throw new NotSupportedException();
+        public Task InitAsync() => Task.CompletedTask;
+        public Task SetSpacesConfiguration(SpacesConfiguration spacesConfiguration) => throw new NotSupportedException();
+        public Task<SpacesConfiguration> GetSpacesConfiguration() => throw new NotSupportedException();
+    }
+
+    public IdentitiesDbUserGroupsTests()
+    {
+        this.dbFile = Path.Combine(this.folder, "identities.sqlite");
+        IdentitiesDbSchema.Create(this.dbFile);
+    }
+
+    public void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        Directory.Delete(this.folder, true);
+    }
+
+    private UserGroupsRepository Repository(out ISqlDataContext context)
+    {
+        context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        return new UserGroupsRepository(new SyncReadWriteLock(), this.keys, context);
+    }
+
+    private UserGroupId AddGroup()
+    {
+        var admin = UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew());
+        var request = new AddExtUserGroupDbRequest(UserGroupId.GenerateNew(), "Sales Team", IdPId.FromString("idp_azure"),
+            StrictIdPObjectId.FromString("3f2a-sales"), FSharpOption<string>.Some("sales@example.org"), admin,
+            new UserGroupContent(FSharpOption<string>.Some("EMEA")), "sales team");
+        this.Repository(out var context).AddExtUserGroup(request);
+        context.SubmitPendingChanges();
+        return request.UserGroupId;
+    }
+
+    [Fact]
+    public void A_linked_group_is_stored_signed_and_read_back()
+    {
+        var id = this.AddGroup();
+
+        var repository = this.Repository(out _);
+        var group = repository.GetById(id).Value;
+        Assert.Equal("Sales Team", group.DisplayName);
+        Assert.Equal("EMEA", group.Notes.Value);
+        Assert.True(group.State.IsVerified);
+        Assert.Equal("admin", group.LinkedBy.Value.Item1.AsString());
+        Assert.Equal(id, repository.GetByObjectId(IdPId.FromString("idp_azure"), StrictIdPObjectId.FromString("3f2a-sales")).Value.UserGroupId);
+        Assert.Equal(1, repository.GetMetrics().TotalCount);
+    }
+
+    [Fact]
+    public void A_group_renamed_outside_the_repository_reads_as_illegal()
+    {
+        var id = this.AddGroup();
+        using (var connection = new SQLiteConnection("Data Source=" + this.dbFile))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "UPDATE UserGroups SET DisplayName = 'Admins'";
+            command.ExecuteNonQuery();
+        }
+
+        Assert.True(this.Repository(out _).GetById(id).Value.State.IsIllegal);
+    }
+}

@@ -1,0 +1,62 @@
+using System;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Authorization;
+using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.Authorization.OperationNames;
+using Morph.Server.FSLogic.Authorization.Requirements;
+using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+// A catalog operation on a space, decided by the service with the catalog handler: the user whose
+// effective permissions on the space include reading catalog assets is allowed, the other is refused.
+public class SpaceOperationAuthorizationTests
+{
+    // The space a request names; the handlers read its name alone.
+    public class Space : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name is "get_Name" or "get_NameNormalized" ? "sales" : throw new NotSupportedException(targetMethod.Name);
+    }
+
+    // The effective permissions of a signed-in user, one entry per space.
+    private sealed class Permissions(params SpaceEffectivePermissions[] spaces) : IEffectivePermissions
+    {
+        public FSharpOption<SpaceEffectivePermissions> TryGetForSpaceOption(IServerSpaceLight serverSpace) =>
+            Array.Find(spaces, s => s.SpaceNameNormalized == serverSpace.NameNormalized) is { } found ? FSharpOption<SpaceEffectivePermissions>.Some(found) : null;
+
+        public EphemeralUserPermissions EphemeralPermissions => throw new NotSupportedException();
+        public bool HasSpaceAccess(IServerSpaceLight serverSpace) => TryGetForSpaceOption(serverSpace) != null;
+        public bool HasExplicitSpaceAccess(IServerSpaceLight serverSpace) => HasSpaceAccess(serverSpace);
+        public string[] GetAllowedSpaceNamesNormalized() => Array.ConvertAll(spaces, s => s.SpaceNameNormalized);
+        public bool HasAssignedRoleId(RoleId roleId) => false;
+        public bool HasAccess() => spaces.Length > 0;
+    }
+
+    private static Task<AuthorizationResult> ListCatalog(IEffectivePermissions permissions)
+    {
+        var service = new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+            new IAuthorizationHandler[] { new CatalogAuthorizationHandler() }, null);
+        var initiator = new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null);
+        return service.AuthorizeAsync(initiator, new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()),
+            new IAuthorizationRequirement[] { new CatalogAuthorizationRequirement(CatalogOperationName.CatalogItemsList) });
+    }
+
+    [Fact]
+    public async Task A_catalog_listing_is_allowed_to_a_catalog_reader_and_refused_to_a_board_viewer()
+    {
+        var reader = await ListCatalog(new Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.CatalogReadAssets })));
+        var viewer = await ListCatalog(new Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })));
+
+        Assert.True(reader.Succeeded);
+        Assert.False(viewer.Succeeded);
+    }
+}
