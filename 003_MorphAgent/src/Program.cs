@@ -1,6 +1,7 @@
 using System;
 using Grpc.AspNetCore.Server;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.AspNetCore.Server.Kestrel.Transport.NamedPipes;
 using Microsoft.Extensions.DependencyInjection;
@@ -67,15 +68,18 @@ internal class Program
             
             builder.Services.AddSingleton<IDispatcherFastLineService, DispatcherFastLineService>();
 
-            builder.WebHost.UseNamedPipes(o =>
+            if (OperatingSystem.IsWindows())
             {
-                // Off, so that access is decided only by the PipeSecurity built from the
-                // dispatcher SID and agent id.
-                o.CurrentUserOnly = false;
-                o.PipeSecurity = PipeSecurityHelper.CreateStandardPipeSecurity(
-                    dispatcherSid: startupParameters.DispatcherSid,
-                    agentId: startupParameters.AgentInstanceId);
-            });
+                builder.WebHost.UseNamedPipes(o =>
+                {
+                    // Off, so that access is decided only by the PipeSecurity built from the
+                    // dispatcher SID and agent id.
+                    o.CurrentUserOnly = false;
+                    o.PipeSecurity = PipeSecurityHelper.CreateStandardPipeSecurity(
+                        dispatcherSid: startupParameters.DispatcherSid,
+                        agentInstanceId: startupParameters.AgentInstanceId);
+                });
+            }
 
             // Each agent instance gets its own pipe pair, named from its id in hyphenated form
             // without braces.
@@ -85,16 +89,27 @@ internal class Program
 
             builder.WebHost.ConfigureKestrel(kestrelOptions =>
             {
-                kestrelOptions.ListenNamedPipe(mainPipeName, pipe =>
+                if (OperatingSystem.IsWindows())
                 {
-                    // gRPC needs HTTP/2, and there is no HTTP/1 fallback on these pipes.
-                    pipe.Protocols = HttpProtocols.Http2;
-                });
-                
-                kestrelOptions.ListenNamedPipe(streamingPipeName, pipe =>
+                    kestrelOptions.ListenNamedPipe(mainPipeName, pipe =>
+                    {
+                        // gRPC needs HTTP/2, and there is no HTTP/1 fallback on these pipes.
+                        pipe.Protocols = HttpProtocols.Http2;
+                    });
+                    
+                    kestrelOptions.ListenNamedPipe(streamingPipeName, pipe =>
+                    {
+                        pipe.Protocols = HttpProtocols.Http2;
+                    });
+                }
+                else
                 {
-                    pipe.Protocols = HttpProtocols.Http2;
-                });
+                    // Kestrel has no named-pipe transport here. Each pipe is a Unix domain socket
+                    // at the path where .NET's NamedPipeClientStream looks for a pipe of that name
+                    // on this system, so the dispatcher's clients reach it by the same pipe name.
+                    kestrelOptions.ListenUnixSocket(UnixPipePath(mainPipeName), pipe => pipe.Protocols = HttpProtocols.Http2);
+                    kestrelOptions.ListenUnixSocket(UnixPipePath(streamingPipeName), pipe => pipe.Protocols = HttpProtocols.Http2);
+                }
                 
                 // HTTP/2 flow control: initial stream window 4 MB, connection window 32 MB.
                 kestrelOptions.Limits.Http2.InitialStreamWindowSize = 4 * 1024 * 1024;
@@ -124,4 +139,11 @@ internal class Program
             throw;
         }
     }
+
+    /// <summary>
+    /// The socket that stands for the named pipe <paramref name="pipeName"/> outside Windows: .NET's
+    /// named pipes there are Unix domain sockets named CoreFxPipe_ + the pipe name in the temp folder.
+    /// </summary>
+    internal static string UnixPipePath(string pipeName) =>
+        Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName);
 }

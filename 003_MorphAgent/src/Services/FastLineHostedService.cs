@@ -66,10 +66,13 @@ public sealed class FastLineHostedService : IHostedService, IAsyncDisposable
             var session = await _sessionProvider.WaitForSessionAsync(cancellationToken);
             Loggers.Agent.Debug("FastLine authentication received, starting server");
 
-            // Prepare pipe security
-            var pipeSecurity = PipeSecurityHelper.CreateStandardPipeSecurity(
-                _startupParams.DispatcherSid,
-                _startupParams.AgentInstanceId);
+            // Prepare pipe security (pipe ACLs are Windows-only; elsewhere the pipe is a Unix
+            // domain socket and the token check below decides alone)
+            var pipeSecurity = OperatingSystem.IsWindows()
+                ? PipeSecurityHelper.CreateStandardPipeSecurity(
+                    _startupParams.DispatcherSid,
+                    _startupParams.AgentInstanceId)
+                : null;
             // Logs only whether a SID is present, never the SID itself.
             Loggers.Agent.Information(
                 "FastLine pipe security configured, dispatcher SID present: {HasDispatcherSid}",
