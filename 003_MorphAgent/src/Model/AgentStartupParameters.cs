@@ -46,7 +46,7 @@ public class AgentStartupLoggingParameters
         if (paramsDict.TryGetValue("logLevel", out var foundLogLevel) && Enum.TryParse(foundLogLevel, true, out LogEventLevel minLogLevel))
             @default.LogLevelOverride = minLogLevel;
 
-        if (paramsDict.TryGetValue("logTill", out var expiryTime) && DateTime.TryParse(expiryTime, out var expiryTimeParsed))
+        if (paramsDict.TryGetValue("logLevelTill", out var expiryTime) && DateTime.TryParse(expiryTime, out var expiryTimeParsed))
             @default.LogOverrideTill = expiryTimeParsed;
 
         if (paramsDict.TryGetValue("logScopes", out var enabledLogScopes))
