@@ -30,7 +30,7 @@ namespace Morph
     {
       TryInitializeUILanguage();
       // Must run after the language is set, so the resources match it.
-      Localizer.LoadResources(Assembly.GetExecutingAssembly().GetName());
+      Localizer.LoadResources(Assembly.GetExecutingAssembly());
     }
 
     /// <summary>

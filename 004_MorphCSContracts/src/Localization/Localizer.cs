@@ -16,9 +16,9 @@ namespace Morph.CSContracts.Localization
         private static readonly ConcurrentDictionary<string, string> texts = new ConcurrentDictionary<string, string>();
 
         /// <summary>
-        /// The culture the loaded resources are read for.
+        /// The language the loaded resources are read for (English: the English texts).
         /// </summary>
-        public static CultureInfo Language { get; set; } = CultureInfo.CurrentUICulture;
+        public static Language Language { get; set; } = Language.English;
 
         /// <summary>
         /// Adds the string resources embedded in the assembly (a later entry of the same name wins).
@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Localization
 
                 string baseName = resourceName.Substring(0, resourceName.Length - ".resources".Length);
                 ResourceManager manager = new ResourceManager(baseName, assembly);
-                ResourceSet set = manager.GetResourceSet(Language ?? CultureInfo.InvariantCulture, true, true);
+                ResourceSet set = manager.GetResourceSet(CultureInfo.GetCultureInfo("en"), true, true);
                 if (set == null)
                 {
                     continue;
@@ -84,6 +84,14 @@ namespace Morph.CSContracts.Localization
         public static string Localize<TContext>(string text)
         {
             return Localize(text);
+        }
+
+        /// <summary>
+        /// As LocalizeDouble(key, defaultValue); the context (the window key asking) does not change the result.
+        /// </summary>
+        public static double LocalizeDouble(object context, string key, double defaultValue)
+        {
+            return LocalizeDouble(key, defaultValue);
         }
 
         /// <summary>

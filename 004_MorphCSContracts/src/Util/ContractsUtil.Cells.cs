@@ -5,6 +5,19 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
+        /// The cell at column col and row row of the dataset; null for no dataset or a position outside it.
+        /// </summary>
+        public static Cell GetCell(IDataset dataset, int col, int row)
+        {
+            if (dataset == null || col < 0 || row < 0 || col >= dataset.Width || row >= dataset.Length)
+            {
+                return null;
+            }
+
+            return dataset.RefCell(col, row);
+        }
+
+        /// <summary>
         /// A cell value as a description writes it: text in double quotes, a number or a boolean as it is, an
         /// empty cell as "empty value", an error as "error" and its message.
         /// </summary>

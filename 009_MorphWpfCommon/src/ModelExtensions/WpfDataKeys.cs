@@ -1,5 +1,3 @@
-using Morph.Wpf.Common.Model;
-
 namespace Morph.Wpf.Common.ModelExtensions
 {
     public static class WpfDataKeys

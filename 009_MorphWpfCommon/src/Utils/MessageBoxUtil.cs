@@ -9,7 +9,7 @@ namespace Morph.Wpf.Common.Utils
     /// </summary>
     public static class MessageBoxUtil
     {
-        public static void InformationMessageBox(string message, string title = null, Window owner = null)
+        public static MessageBoxResult InformationMessageBox(string message, string title = null, Window owner = null)
         {
             if (string.IsNullOrEmpty(title))
             {
@@ -18,18 +18,18 @@ namespace Morph.Wpf.Common.Utils
 
             if (owner == null)
             {
-                MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Information);
+                return MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
             else
             {
-                MessageBox.Show(owner, message, title, MessageBoxButton.OK, MessageBoxImage.Information);
+                return MessageBox.Show(owner, message, title, MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }
 
         /// <summary>
         /// Errors are shown with the Warning icon, not the Error icon.
         /// </summary>
-        public static void ErrorMessageBox(string message, string title = null, Window owner = null)
+        public static MessageBoxResult ErrorMessageBox(string message, string title = null, Window owner = null)
         {
             if (string.IsNullOrEmpty(title))
             {
@@ -38,11 +38,11 @@ namespace Morph.Wpf.Common.Utils
 
             if (owner == null)
             {
-                MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return MessageBox.Show(message, title, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
             else
             {
-                MessageBox.Show(owner, message, title, MessageBoxButton.OK, MessageBoxImage.Warning);
+                return MessageBox.Show(owner, message, title, MessageBoxButton.OK, MessageBoxImage.Warning);
             }
         }
 

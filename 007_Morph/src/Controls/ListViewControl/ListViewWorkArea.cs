@@ -748,7 +748,7 @@ namespace Morph.Controls.ListViewControl
                 text = text.Substring(0, maxTextLen);
             }
 
-            return WpfUtil.FormatText(text.AbbreviateMultilineTextWithEllipsis(), _typeface, FontSize, bold, italic, w, h, alignment, textBrush);
+            return WpfUtil.FormatText(StringUtil.AbbreviateMultilineTextWithEllipsis(text), _typeface, FontSize, bold, italic, w, h, alignment, textBrush);
         }
         //==================================================================================================
         protected override void OnKeyDown(KeyEventArgs e)
@@ -1703,7 +1703,7 @@ namespace Morph.Controls.ListViewControl
                 object value = GetPropertyValue(i, SearchPropertyName);
                 if (value != null)
                 {
-                    if (value.ToString().StringStartsWithCaseInsensitive(text))
+                    if (StringUtil.StringStartsWithCaseInsensitive(value.ToString(), text))
                     {
                         // A search match sets only ActiveIndex. It does not add the item to
                         // SelectedItems and does not raise SelectionChangedCallback.
@@ -2412,9 +2412,9 @@ namespace Morph.Controls.ListViewControl
             // The search compares the width of the first idxValue1 + 1 dots against 1000 px. So
             // the result is in characters per 1000 px, the unit FormatText later divides by.
             int testIdx = HelperUtil.BinarySearch(
-                minIdx: 0,
-                maxIdx: fakeStr.Length,
-                compareTo: 1000,
+                0,
+                fakeStr.Length,
+                1000,
                 (int idxValue1, int value2) => WpfUtil.FormatText(fakeStr.Substring(0, idxValue1 + 1), fontName, fontSize, false, brush)
                                                       .Width.CompareTo(value2));
             // A negative result is taken as the bitwise complement of the first index whose width

@@ -4,11 +4,11 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Renmerix.CSContracts.Util;
-using Renmerix.CSContracts.Localization;
-using Renmerix.Util;
+using Morph.CSContracts.Util;
+using Morph.CSContracts.Localization;
+using Morph.Util;
 
-namespace Renmerix.Controls.ListViewControl
+namespace Morph.Controls.ListViewControl
 {
     /// <summary>
     /// Custom control that renders a list of items.

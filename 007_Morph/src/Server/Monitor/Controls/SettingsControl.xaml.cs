@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using static Morph.CSContracts.Localization.Localizer;
 using static Morph.Wpf.Common.Utils.MessageBoxUtil;
-using static Morph.Wpf.Common.Utils.WpfUtil;
+using static Morph.CSContracts.Util.WpfUtil;
 
 namespace Morph.Server.Monitor.Controls
 {

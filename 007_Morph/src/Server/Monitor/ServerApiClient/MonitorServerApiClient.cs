@@ -10,7 +10,6 @@ using Morph.Server.Monitor.ServerApiClient.Dto;
 using Morph.Server.Monitor.ServerApiClient.Model;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
-using Morph.Server.Monitor.Properties;
 using Morph.Server.Sdk.Helper;
 using Morph.Server.Sdk.Model.InternalModels;
 using Newtonsoft.Json.Linq;

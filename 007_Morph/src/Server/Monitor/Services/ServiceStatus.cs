@@ -3,10 +3,6 @@ using System.Threading;
 using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Logging;
 using Morph.Server.BusinessLogic;
-using Morph.Server.BusinessLogic.CredentialVaultSupport;
-using Morph.Server.Monitor.Models;
-using Morph.Server.Monitor.ViewModels;
-using Morph.Wpf.Common.XamlDialogs;
 using Serilog;
 
 namespace Morph.Server.Monitor.Services;
