@@ -42,7 +42,7 @@ namespace Morph.Wpf.Common.Auth {
                 }
                 // Other MSAL failures are re-thrown with the error code on the first line and the
                 // message after it.
-                throw new global::System.Exception($"{ex.ErrorCode}{global::System.Environment.NewLine}{ex.Message}");
+                throw new global::System.Exception($"{ex.ErrorCode}{(global::System.Environment.NewLine)}{ex.Message}");
             }
         }
 
