@@ -5,14 +5,22 @@ using System.Net;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.WebConsole.Authorization;
+using Morph.Server.WebConsole.Binders;
 using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.JsonConverters;
+using Morph.Server.WebConsole.RouteConstraints;
+using Morph.Server.WebConsole.Services;
 
 namespace Morph.Server.WebConsole;
 
@@ -43,7 +51,33 @@ public class Program
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<IServerSettings>(settings);
-        builder.Services.AddControllersWithViews(options => options.Filters.Add<ModelStateValidationFilter>());
+        builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
+        builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
+        builder.Services.AddSingleton<ITasksLock, TasksLock>();
+        builder.Services.AddSingleton<IIsServerCatalogAccessiblePiece, IsServerCatalogAccessiblePiece>();
+        builder.Services.AddScoped<IRazorTemplateRender, RazorTemplateRenderer>();
+
+        builder.Services.Configure<RouteOptions>(options =>
+        {
+            options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.role_id.Item] = typeof(RoleIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_id.Item] = typeof(UserIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_group_id.Item] = typeof(UserGroupIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_login_id.Item] = typeof(UserLoginIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.api_environment_id.Item] = typeof(ApiServerEnvironmentRouteRouteConstraint);
+        });
+        builder.Services
+            .AddControllersWithViews(options =>
+            {
+                options.Filters.Add<ModelStateValidationFilter>();
+                options.ModelBinderProviders.Insert(0, new MessageModelBinderProvider());
+            })
+            .AddNewtonsoftJson(options =>
+            {
+                options.SerializerSettings.ContractResolver = new Serialization.SelectiveCamelCaseResolver();
+                options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
+                options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
+            });
 
         var app = builder.Build();
 

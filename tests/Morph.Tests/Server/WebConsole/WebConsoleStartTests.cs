@@ -1,0 +1,26 @@
+using System.IO;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The web console starts from its Program on the system folder given by --sysfolder and answers HTTP.
+public class WebConsoleStartTests
+{
+    [Fact]
+    public async Task The_server_starts_on_its_system_folder_and_answers_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var client = factory.CreateClient();
+
+        var response = await client.GetAsync("/status/page");
+
+        Assert.True(File.Exists(Path.Combine(systemFolder, "config", "settings.xml")));
+        Assert.True(Directory.Exists(Path.Combine(systemFolder, "Spaces", "Default", "Tasks")));
+        Assert.NotNull(response);
+    }
+}
