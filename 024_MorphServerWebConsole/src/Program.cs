@@ -52,6 +52,7 @@ public class Program
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<IServerSettings>(settings);
         builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
+        builder.Services.AddScoped<ICurrentContext, CurrentContext>();
         builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
         builder.Services.AddSingleton<ITasksLock, TasksLock>();
         builder.Services.AddSingleton<IIsServerCatalogAccessiblePiece, IsServerCatalogAccessiblePiece>();

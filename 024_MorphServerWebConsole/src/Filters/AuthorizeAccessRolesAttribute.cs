@@ -8,7 +8,6 @@ using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Services.Authorization;
 using Morph.Server.WebConsole.Authentication;
 using Morph.Server.WebConsole.Helper;
 
