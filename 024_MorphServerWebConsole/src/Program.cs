@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.IO.Abstractions;
 using System.Net;
 using System.Xml.Linq;
@@ -9,11 +8,11 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
-using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Services;
 using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
 using Morph.Server.WebConsole.Extensions;
@@ -41,16 +40,17 @@ public class Program
 
         var fileSystem = new FileSystem();
         var systemFolderProvider = new SystemFolderProvider(fileSystem, builder.Configuration["sysfolder"]);
-        new DevModeBootstrapper(fileSystem, systemFolderProvider.Root, AppContext.BaseDirectory).EnsureSystemFolderReady();
-        var settings = ServerSettings.ReadFromXml(
-            XDocument.Load(Path.Combine(systemFolderProvider.Root, "config", "settings.xml")), systemFolderProvider.Root);
+        var systemPathResolver = new SystemPathResolver(fileSystem, AppContext.BaseDirectory, systemFolderProvider.Root);
+        new DevModeBootstrapper(fileSystem, systemFolderProvider.Root, systemPathResolver.AppRootDirectory).EnsureSystemFolderReady();
+        var settings = ServerSettings.ReadFromXml(XDocument.Load(systemPathResolver.GetSettingsXmlPath()), systemFolderProvider.Root);
 
         var port = builder.Configuration.GetValue("port", settings.Port);
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
-        builder.Services.AddSingleton<IServerSettings>(settings);
+        builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
+        builder.Services.AddSingleton<IApplicationPathMappingService>(systemPathResolver);
         builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
         builder.Services.AddScoped<ICurrentContext, CurrentContext>();
         builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
@@ -82,6 +82,7 @@ public class Program
 
         var app = builder.Build();
 
+        app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
         app.UseRequestRewriteMiddleware();
         app.UseSignlRCors();
