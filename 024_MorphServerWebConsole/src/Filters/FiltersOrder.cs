@@ -1,5 +1,4 @@
 using Morph.Server.Dto.V1.Tasks.TaskTriggers;
-using Morph.Server.Dto.V1.Workflow;
 
 namespace Morph.Server.WebConsole.Filters;
 
