@@ -51,8 +51,6 @@ public class Program
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
         builder.Services.AddSingleton<IApplicationPathMappingService>(systemPathResolver);
-        builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
-        builder.Services.AddScoped<ApiErrorFilterAttribute>();
         builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
         builder.Services.AddScoped<ICurrentContext, CurrentContext>();
         builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
