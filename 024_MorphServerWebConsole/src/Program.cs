@@ -53,6 +53,7 @@ public class Program
         builder.Services.AddSingleton<IApplicationPathMappingService>(systemPathResolver);
         builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
         builder.Services.AddScoped<ICurrentContext, CurrentContext>();
+        builder.Services.AddScoped<RequireInitiatorContextAttribute>();
         builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
         builder.Services.AddSingleton<ITasksLock, TasksLock>();
         builder.Services.AddSingleton<IIsServerCatalogAccessiblePiece, IsServerCatalogAccessiblePiece>();
