@@ -1,0 +1,95 @@
+using System;
+using System.IO.Abstractions;
+using System.Net;
+using System.Xml.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Routing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Services;
+using Morph.Server.WebConsole.Authorization;
+using Morph.Server.WebConsole.Binders;
+using Morph.Server.WebConsole.Extensions;
+using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.JsonConverters;
+using Morph.Server.WebConsole.RouteConstraints;
+using Morph.Server.WebConsole.Services;
+
+namespace Morph.Server.WebConsole;
+
+/// <summary>
+/// The start of the server web console: the system folder (<c>--sysfolder=...</c>), its settings.xml,
+/// and the web host on the loopback address at the port of the settings (<c>--port=...</c> overrides it).
+/// </summary>
+public class Program
+{
+    public static void Main(string[] args)
+    {
+        CreateApp(args).Run();
+    }
+
+    public static WebApplication CreateApp(string[] args)
+    {
+        var builder = WebApplication.CreateBuilder(args);
+
+        var fileSystem = new FileSystem();
+        var systemFolderProvider = new SystemFolderProvider(fileSystem, builder.Configuration["sysfolder"]);
+        var systemPathResolver = new SystemPathResolver(fileSystem, AppContext.BaseDirectory, systemFolderProvider.Root);
+        new DevModeBootstrapper(fileSystem, systemFolderProvider.Root, systemPathResolver.AppRootDirectory).EnsureSystemFolderReady();
+        var settings = ServerSettings.ReadFromXml(XDocument.Load(systemPathResolver.GetSettingsXmlPath()), systemFolderProvider.Root);
+
+        var port = builder.Configuration.GetValue("port", settings.Port);
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
+
+        builder.Services.AddSingleton<IFileSystem>(fileSystem);
+        builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
+        builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
+        builder.Services.AddSingleton<IApplicationPathMappingService>(systemPathResolver);
+        builder.Services.AddScoped<ICurrentInitiatorContext, CurrentInitiatorContext>();
+        builder.Services.AddScoped<ICurrentContext, CurrentContext>();
+        builder.Services.AddScoped<RequireInitiatorContextAttribute>();
+        builder.Services.AddSingleton<IHandleEncoder, HandleEncoder>();
+        builder.Services.AddSingleton<ITasksLock, TasksLock>();
+        builder.Services.AddSingleton<IIsServerCatalogAccessiblePiece, IsServerCatalogAccessiblePiece>();
+        builder.Services.AddScoped<IRazorTemplateRender, RazorTemplateRenderer>();
+
+        builder.Services.Configure<RouteOptions>(options =>
+        {
+            options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.role_id.Item] = typeof(RoleIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_id.Item] = typeof(UserIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_group_id.Item] = typeof(UserGroupIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.user_login_id.Item] = typeof(UserLoginIdRouteRouteConstraint);
+            options.ConstraintMap[IdNotationConstants.api_environment_id.Item] = typeof(ApiServerEnvironmentRouteRouteConstraint);
+        });
+        builder.Services
+            .AddControllersWithViews(options =>
+            {
+                options.Filters.Add<ModelStateValidationFilter>();
+                options.ModelBinderProviders.Insert(0, new MessageModelBinderProvider());
+            })
+            .AddNewtonsoftJson(options =>
+            {
+                options.SerializerSettings.ContractResolver = new Serialization.SelectiveCamelCaseResolver();
+                options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
+                options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
+            });
+
+        var app = builder.Build();
+
+        app.UseExceptionHandler("/Home/Error");
+        app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
+        app.UseRequestRewriteMiddleware();
+        app.UseSignlRCors();
+        app.UseRouting();
+        app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
+        app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+        return app;
+    }
+}
