@@ -1,3 +1,5 @@
+using Morph.CSContracts.Util;
+
 namespace Morph.CSContracts
 {
     /// <summary>
@@ -29,6 +31,12 @@ namespace Morph.CSContracts
 
         /// <summary>The property name.</summary>
         public string msf() => PropertyName;
+
+        /// <summary>Sets the named property of the edited object back to the value it had before the change (undo).</summary>
+        public void ApplyOldValue() => ReflectionUtil.SetPropertyValue(Target, PropertyName, OldValue);
+
+        /// <summary>Sets the named property of the edited object to the changed value again (redo).</summary>
+        public void ApplyNewValue() => ReflectionUtil.SetPropertyValue(Target, PropertyName, NewValue);
 
         public override string ToString() => PropertyName + ": " + OldValue + " -> " + NewValue;
     }

@@ -59,6 +59,27 @@ namespace Morph.CSContracts
 
         public bool HasChanges() => mItems.Count > 0;
 
+        /// <summary>
+        /// Undoes the recorded changes: each edited property gets its old value back, the last change first, so
+        /// that a property changed twice ends at the value it had before the first change.
+        /// </summary>
+        public void Undo()
+        {
+            for (int i = mItems.Count - 1; i >= 0; i--)
+            {
+                mItems[i].ApplyOldValue();
+            }
+        }
+
+        /// <summary>Applies the recorded changes again, in the order they were made.</summary>
+        public void Redo()
+        {
+            foreach (ChangeItem item in mItems)
+            {
+                item.ApplyNewValue();
+            }
+        }
+
         public IEnumerator<ChangeItem> GetEnumerator() => mItems.GetEnumerator();
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
