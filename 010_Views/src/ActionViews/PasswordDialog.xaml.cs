@@ -1,6 +1,7 @@
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Windows;
+using Views;
 
 namespace ActionViews
 {

@@ -6,6 +6,7 @@ using System.Windows.Media.Imaging;
 
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
+using Views;
 
 namespace AnalysisViews
 {

@@ -8,6 +8,7 @@ using Morph.CSContracts.Util;
 using Morph.Controls.Workspace;
 
 using Sdk = Morph.Server.Sdk;
+using Views;
 
 #endregion
 

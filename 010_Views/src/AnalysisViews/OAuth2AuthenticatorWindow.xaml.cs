@@ -8,6 +8,7 @@ using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.OAuth2;
 using Morph.DataDrivers.OAuth2.Model;
+using Views;
 
 namespace AnalysisViews
 {

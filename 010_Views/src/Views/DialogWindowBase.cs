@@ -165,7 +165,7 @@ internal class DialogWindowBase : System.Windows.Window
         base.OnClosed(e);
     }
 
-    protected void ApplyStyles<T>(System.String styleKey, System.String[] exceptNames) where T : System.Windows.Controls.Control
+    protected void ApplyStyles<T>(System.String styleKey, params System.String[] exceptNames) where T : System.Windows.Controls.Control
     {
         WpfHelpers.ReplaceTemplatesExcept<T>(this, styleKey, exceptNames);
     }

@@ -1,6 +1,7 @@
 using Morph.CSContracts.Util;
 using System;
 using System.Windows;
+using Views;
 
 namespace App.Dialogs
 {

@@ -4,6 +4,7 @@ namespace App.Dialogs
   using Morph.DataDrivers.Salesforce;
   using System;
   using System.Windows;
+  using Views;
 
   internal sealed partial class
     SalesforceQuotaWindow

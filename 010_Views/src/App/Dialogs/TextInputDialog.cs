@@ -8,6 +8,7 @@ using Renmerix.CSContracts.Configuration;
 using Renmerix.CSContracts.Util;
 using Renmerix.Global.Configuration;
 using Renmerix.Controls;
+using Views;
 
 
 namespace App.Dialogs

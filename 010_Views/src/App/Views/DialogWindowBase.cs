@@ -126,15 +126,15 @@ namespace App.Views
 
         protected override void OnClosed(EventArgs e)
         {
-            // The shared owner is notified only if it is still loaded and is a ParentWindow.
+            // The shared owner is notified only if it is still loaded and is a BlockableWindow.
             // OnWindowLoaded does the same check, so the two calls come as a pair.
             if (GetCloseOwnerOnClose() && GetOwnerWindow() != null)
             {
                 if (GetOwnerWindow().IsLoaded)
                 {
-                    if (GetOwnerWindow() is ParentWindow)
+                    if (GetOwnerWindow() is BlockableWindow)
                     {
-                        ((ParentWindow)GetOwnerWindow()).__n39bbe21fc7cacbf4df201734();
+                        ((BlockableWindow)GetOwnerWindow()).UnblockInput();
                     }
                 }
             }
@@ -152,9 +152,9 @@ namespace App.Views
             {
                 if (GetOwnerWindow().IsLoaded)
                 {
-                    if (GetOwnerWindow() is ParentWindow)
+                    if (GetOwnerWindow() is BlockableWindow)
                     {
-                        ((ParentWindow)GetOwnerWindow()).__na6aa15973db04adc8eba4df2();
+                        ((BlockableWindow)GetOwnerWindow()).BlockInput();
                     }
                 }
             }
@@ -163,12 +163,12 @@ namespace App.Views
 
         protected void LoadStyles<T>(string name, string[] values) where T : Control
         {
-            ControlFinder.jlq<T>(this, name, values);
+            WpfHelpers.ReplaceTemplatesExcept<T>(this, name, values);
         }
 
         protected void LoadStyleTypes<T>(string name, System.Type[] types) where T : Control
         {
-            ControlFinder.jlr<T>(this, name, types);
+            WpfHelpers.ReplaceTemplatesExceptTypes<T>(this, name, types);
         }
 
         protected string LocalizeText(string text)

@@ -1,6 +1,7 @@
 using Morph.Interop;
 using Morph.Wpf.Common.Utils;
 using System.Windows;
+using Views;
 
 namespace Morph.FileAssociations
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Morph.Wpf.Common.Utils;
+using Views;
 
 namespace Morph.Interop
 {
