@@ -29,7 +29,7 @@ namespace Morph.Actions
     /// <summary>
     /// Interaction logic for ActionContainer.xaml
     /// </summary>
-    internal partial class ActionContainer : SidebarContentBase
+    internal partial class ActionContainer : WorkAreaPanelBase
     {
         #region Private fields
 
