@@ -11,5 +11,15 @@ namespace Morph.Scheduler
         /// start.
         /// </summary>
         internal string spaceName; internal ScheduledStartEventSource source; internal TJob job; 
+
+        public ScheduledStartEventArgs(string spaceName, ScheduledStartEventSource source, TJob job)
+        {
+            this.spaceName = spaceName; this.source = source; this.job = job;
+        }
+
+        /// <summary>
+        /// The job whose start the scheduler raises.
+        /// </summary>
+        public TJob SchedulableItem => job;
     }
 }
