@@ -1,19 +1,38 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Xml.Linq;
 using System.Collections.ObjectModel;
 
-internal sealed class ItemCollection2
+internal sealed class JobParameterList
     : ObservableCollection<NameValueSetting>
 {
-    public ItemCollection2() { }
+    public JobParameterList() { }
 
     /// <summary>
     /// Copies the settings in order; a null sequence throws.
     /// </summary>
-    public ItemCollection2(IEnumerable<NameValueSetting> Settings)
+    public JobParameterList(IEnumerable<NameValueSetting> Settings)
     {
         foreach (var setting in Settings)
         {
             Add(setting);
         }
     }
+
+    /// <summary>
+    /// Replaces the settings with those of the element's children, each read as a setting of the given type.
+    /// </summary>
+    public void Read(XElement element, Type settingType)
+    {
+        Clear();
+        foreach (var child in element.Elements())
+        {
+            var setting = (NameValueSetting)Activator.CreateInstance(settingType);
+            setting.Read(child);
+            Add(setting);
+        }
+    }
+
+    public XElement Save(string elementName) => new XElement(elementName, this.Select(setting => setting.Save("Parameter")));
 }

@@ -72,14 +72,19 @@ abstract class JobNodeBase : IXmlPersistable, INotifyPropertyChanged
     /// Makes a copy of this node that belongs to job p and not to the current job.
     /// </summary>
     public abstract JobNodeBase CloneForJob(ScheduledJob p);
+
+    /// <summary>
+    /// A new, empty node of the kind the job's task type names, belonging to the job.
+    /// </summary>
+    public static JobNodeBase New(ScheduledJob job, ScriptKind kind)
+        => kind == ScriptKind.PythonScript ? new PythonScriptStep(job) : new ProjectReference(job);
     public abstract Project GetProject();
 
     #region INotifyPropertyChanged Members
 
-    /// <summary>
-    /// This event is declared here but nothing in this class raises it.
-    /// </summary>
     public event PropertyChangedEventHandler PropertyChanged;
+
+    protected void RaisePropertyChanged(string propertyName) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 
     #endregion
 }

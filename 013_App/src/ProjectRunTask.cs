@@ -3,7 +3,7 @@
 /// </summary>
 internal sealed class ProjectRunTask : App.Controls.RunSessionTabItem
 {
-    public ProjectRunTask(ScheduledJob job, Morph.Scheduler.TasksRepository<ScheduledJob> repository, ItemCollection2 items = null) : base(job, repository, items)
+    public ProjectRunTask(ScheduledJob job, Morph.Scheduler.TasksRepository<ScheduledJob> repository, JobParameterList items = null) : base(job, repository, items)
     {
     }
 

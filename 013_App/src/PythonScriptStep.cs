@@ -58,6 +58,18 @@ internal sealed class PythonScriptStep : JobNodeBase
         }
     }
 
+    public override JobNodeBase CloneForJob(ScheduledJob job)
+    {
+        var clone = new PythonScriptStep(job);
+        clone.Read(Save("Task"));
+        return clone;
+    }
+
+    /// <summary>
+    /// A Python script step runs no project.
+    /// </summary>
+    public override Project GetProject() => null;
+
     /// <summary>
     /// Fields missing from the XML fall back to the defaults given here, e.g. WorkingDirectoryMode
     /// defaults to ScriptLocation.PythonScript.

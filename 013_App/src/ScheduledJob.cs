@@ -8,9 +8,10 @@ using Morph.CSContracts.Util;
 using Morph.Engine.RunSession;
 using Morph.FSContracts;
 using Morph.Scheduler;
+using RunSession = Morph.Engine.RunSession.RunSession;
 
 
-internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISchedulable<ScheduledJob>
+internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISchedulable<ScheduledJob>, IXmlPersistedJob
 {
     #region ID and Names
 
@@ -153,7 +154,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
                 return ScheduledTime.IsNever
                     ? "Never"
                     : ScheduledTime is ScheduledTime.Time s
-                        ? "at " + Formatter.date(s.Item, false)
+                        ? "at " + Helpers.Formatter.date(s.Item, false)
                         : ScheduledTime.ToString();
             }
 
@@ -232,7 +233,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
         }
     }
 
-    public ItemCollection2 Parameters
+    public JobParameterList Parameters
     {
         get => parameters;
         set
@@ -329,23 +330,23 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
             var scheduleElement = doc.Root.Element("Schedule")?.Elements().FirstOrDefault();
             switch (scheduleElement?.Name.LocalName)
             {
-                case "None":
+                case "NoSchedule":
                     Schedule = new NoSchedule();
                     break;
-                case "Once":
-                    Schedule = OnceSchedule.Read(scheduleElement);
+                case "OnceSchedule":
+                    Schedule = new OnceScheduleFactory().FromXml(scheduleElement);
                     break;
-                case "Hourly":
-                    Schedule = HourlySchedule.Read(scheduleElement);
+                case "HourlySchedule":
+                    Schedule = new HourlyScheduleFactory().FromXml(scheduleElement);
                     break;
-                case "Daily":
-                    Schedule = DailySchedule.Read(scheduleElement);
+                case "DailySchedule":
+                    Schedule = new DailyScheduleFactory().FromXml(scheduleElement);
                     break;
-                case "Continuous":
-                    Schedule = ContinuousSchedule.Read(scheduleElement);
+                case "ContinuousSchedule":
+                    Schedule = new ContinuousScheduleFactory().FromXml(scheduleElement);
                     break;
-                case "Monthly":
-                    Schedule = MonthlySchedule.Read(scheduleElement);
+                case "MonthlySchedule":
+                    Schedule = new MonthlyScheduleFactory().FromXml(scheduleElement);
                     break;
                 default:
                     break;
@@ -417,7 +418,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
     private string note = string.Empty;
     private bool _promptParameters;
 
-    private ItemCollection2 parameters = new ItemCollection2();
+    private JobParameterList parameters = new JobParameterList();
     
     private bool showResultTable;
     /// <summary>

@@ -8,7 +8,7 @@ internal sealed class ScriptResultTask
 {
 	public ScriptResultTask(ScheduledJob new_root,
 				TasksRepository<ScheduledJob> repository,
-				ItemCollection2 tasks_profile = null)
+				JobParameterList tasks_profile = null)
 		: base(new_root, repository, tasks_profile)
 	{}
 

@@ -30,68 +30,6 @@ internal static class CheckBoxPredicates
 {
 }
 /// <summary>
-/// Represents a named value that is persisted as XML attributes.
-/// </summary>
-internal class NameValueSetting : IXmlPersistable
-{
-	/// <summary>
-	/// Backing field for Name, call that instead.
-	/// </summary>
-	private string? name = string.Empty;
-	/// <summary>
-	/// Backing field for Value, call that instead.
-	/// </summary>
-	private string? value = string.Empty;
-	private string? context = string.Empty;
-	/// <summary>
-	/// Name attribute
-	/// </summary>
-	public string? Name
-	{
-		get
-		{
-			return name;
-		}
-		set
-		{
-			name = value;
-		}
-	}
-	/// <summary>
-	/// Value attribute
-	/// </summary>
-	public string? Value
-	{
-		get
-		{
-			return this.value;
-		}
-		set
-		{
-			this.value = value;
-		}
-	}
-	/// <summary>
-	/// Reads the data into this setting from the specified XML element. Name and Value attributes are obtained from the XML attributes.
-	/// </summary>
-	public virtual void Read(XElement element)
-	{
-		// Name and Value are read with the same flags, so both attributes are handled alike when
-		// one of them is missing.
-		Name = XmlUtil.GetXAttributeValue(element, "Name", true, false);
-		Value = XmlUtil.GetXAttributeValue(element, "Value", true, false);
-	}
-	/// <summary>
-	/// Saves the data in this setting to an XML element. Name and Value attributes are saved as XML attributes.
-	/// </summary>
-	public virtual XElement Save(string elementName)
-	{
-		// The element name comes from the caller, so one setting type can be saved under different
-		// parent layouts and read back by Read.
-		return new(elementName, XmlUtil.CreateAttribute("Name", Name), XmlUtil.CreateAttribute("Value", Value));
-	}
-}
-/// <summary>
 /// Visual editor for text values.
 /// </summary>
 internal sealed partial class TextBoxParameterEditor : ParameterEditorBase
@@ -161,60 +99,6 @@ internal sealed partial class TextBoxParameterEditor : ParameterEditorBase
 		set
 		{
 			textBox.SetReadOnly(value);
-		}
-	}
-}
-/// <summary>
-/// Represents list class with XML persistence support.
-/// </summary>
-internal sealed class ElementCollection<T0> : XmlPersistableCollection<T0> where T0 : CommandBase, new()
-{
-	/// <summary>
-	/// Creates an empty collection.
-	/// </summary>
-	public ElementCollection()
-	{
-	}
-	/// <summary>
-	/// Creates a collection that holds the given elements.
-	/// </summary>
-	public ElementCollection(IEnumerable<T0> elements)
-	{
-		// Copies the elements one by one through Add, so a collection created from a sequence
-		// behaves the same as one filled by hand.
-		using(IEnumerator<T0> enumerator = elements.GetEnumerator())
-		{
-			while(enumerator.MoveNext())
-			{
-				Add(enumerator.Current);
-			}
-		}
-	}
-	/// <summary>
-	/// Schedules every element in the given tasks repository.
-	/// </summary>
-	public void ScheduleAll(TasksRepository<ScheduledJob> repository)
-	{
-		using(IEnumerator<T0> enumerator = GetEnumerator())
-		{
-			while(enumerator.MoveNext())
-			{
-				// Schedules the elements in collection order on the same repository; if one
-				// element's Schedule throws, the elements after it are not scheduled.
-				enumerator.Current.Schedule(repository);
-			}
-		}
-	}
-	/// <summary>
-	/// Gets a value indicating the name of the XML element for an individual element.
-	/// </summary>
-	protected override string ElementName
-	{
-		get
-		{
-			// Every element is written under this element name, whatever command type fills the
-			// collection.
-			return "Column";
 		}
 	}
 }
@@ -451,49 +335,5 @@ internal sealed class SelectionDialog<T0> : BaseWindow where T0 : class
 		}
 		dialog.ShowDialog();
 		return dialog.GetDialogResult();
-	}
-}
-/// <summary>
-/// Represents a named value with a value kind.
-/// </summary>
-internal sealed partial class TypedNameValueSetting : NameValueSetting
-{
-	/// <summary>
-	/// Type attribute.
-	/// </summary>
-	private ValueKind valueKind;
-	/// <summary>
-	/// Creates a new instance with the default kind.
-	/// </summary>
-	public TypedNameValueSetting()
-	{
-	}
-	/// <summary>
-	/// Creates a new instance with the given kind.
-	/// </summary>
-	public TypedNameValueSetting(ValueKind kind)
-	{
-		SetKind(kind);
-	}
-	/// <summary>
-	/// Reads the data into this setting from the specified XML element. Name, Value and Type are obtained from the XML attributes.
-	/// </summary>
-	public override void Read(XElement element)
-	{
-		base.Read(element);
-		// A missing Type attribute reads as ValueKind.TextOrNumber, so XML that only has Name and
-		// Value still loads.
-		SetKind(XmlUtil.GetXAttributeEnumValue(element, "Type", ValueKind.TextOrNumber));
-	}
-	/// <summary>
-	/// Saves the data in this setting to an XML element. Name, Value and Type are saved as XML attributes.
-	/// </summary>
-	public override XElement Save(string elementName)
-	{
-		// The base element already holds Name and Value, so Type is added as a third attribute on
-		// the same element.
-		XElement element = base.Save(elementName);
-		element.Add(XmlUtil.CreateAttribute("Type", GetKind()));
-		return element;
 	}
 }

@@ -710,7 +710,7 @@ namespace App.Controls
         /// Only project and Python jobs get a tab. For any other task type this returns null and
         /// nothing is added, which callers that dereference the result do not expect.
         /// </summary>
-        private RunSessionTabItem CreateRunTab(ScheduledJob job, ItemCollection2 parameters)
+        private RunSessionTabItem CreateRunTab(ScheduledJob job, JobParameterList parameters)
         {
             RunSessionTabItem runTab = null;
             if (job.TaskType == ScriptKind.Project)
@@ -1204,7 +1204,7 @@ namespace App.Controls
         /// parameters) or creating one. Disabled and already running jobs are ignored. Python jobs
         /// need the server, so they fail with a message when it is unavailable.
         /// </summary>
-        private void RunJob(ScheduledJob job, bool closeOnSuccess, bool promptParameters, bool silent, ItemCollection2 parameters)
+        private void RunJob(ScheduledJob job, bool closeOnSuccess, bool promptParameters, bool silent, JobParameterList parameters)
         {
             if (job.Status == JobStatus.Disabled)
             {
@@ -1311,7 +1311,7 @@ namespace App.Controls
 
             // Works on a copy so the values filled in from the command do not change the stored
             // job parameters.
-            ItemCollection2 parameters = job.Parameters.Copy();
+            JobParameterList parameters = job.Parameters.Copy();
             ApplyCommandParameters(context, project, parameters);
             RunJob(job, job.CloseOnSuccess, job.PromptParameters, false, parameters);
         }
@@ -1323,7 +1323,7 @@ namespace App.Controls
         /// copied back to the matching item. An item that cannot be resolved gets an empty value
         /// and an error text instead.
         /// </summary>
-        private static void ApplyCommandParameters(DatasetJobContext context, Project project, ItemCollection2 parameters)
+        private static void ApplyCommandParameters(DatasetJobContext context, Project project, JobParameterList parameters)
         {
             List<ParameterBase> assignedParameters = new List<ParameterBase>();
             foreach (CommandParameter commandParameter in context.GetCommand().GetParameters())

@@ -83,9 +83,9 @@ namespace App.Controls
             return (string)null;
         }
 
-        public ItemCollection2 GetItems() => (ItemCollection2)this.itemsList.ItemsSource;
+        public JobParameterList GetItems() => (JobParameterList)this.itemsList.ItemsSource;
 
-        public void SetItems(ItemCollection2 value)
+        public void SetItems(JobParameterList value)
         {
             this.itemsList.ItemsSource = (IEnumerable)null;
             this.itemsList.ItemsSource = (IEnumerable)value;

@@ -28,12 +28,12 @@ namespace App.Controls
             GetItems().Remove(e.Object);
         }
 
-        public ItemCollection2 GetItems()
+        public JobParameterList GetItems()
         {
-            return (ItemCollection2)ItemsHost.ItemsSource;
+            return (JobParameterList)ItemsHost.ItemsSource;
         }
 
-        public void SetItems(ItemCollection2 items)
+        public void SetItems(JobParameterList items)
         {
             // Clearing the source first forces a rebind even when the same collection instance is
             // set again.

@@ -166,7 +166,7 @@ namespace App.Controls
 
         #region Constructor
 
-        public RunSessionTabItem(ScheduledJob job, TasksRepository<ScheduledJob> repository, ItemCollection2 entries = null)
+        public RunSessionTabItem(ScheduledJob job, TasksRepository<ScheduledJob> repository, JobParameterList entries = null)
         {
             InitializeComponent();
             SetTaskItem(job);
@@ -515,7 +515,7 @@ namespace App.Controls
             }
         }
 
-        public void LoadItem(ItemCollection2 entries)
+        public void LoadItem(JobParameterList entries)
         {
             LoadProject();
             GetTaskItem().Refresh(GetTaskRepository());
@@ -533,7 +533,7 @@ namespace App.Controls
             // The current editor entries are copied before SetProject and put back afterwards, so
             // values the user typed survive a reload. When the editor is empty, nothing is put
             // back.
-            ItemCollection2 entries = !CollectionUtil.IsListNullOrEmpty(parameterEditor.GetEntries()) ? parameterEditor.GetEntries().ToItemCollection() : null;
+            JobParameterList entries = !CollectionUtil.IsListNullOrEmpty(parameterEditor.GetEntries()) ? parameterEditor.GetEntries().ToItemCollection() : null;
             parameterEditor.SetProject(project);
             if (entries != null)
             {

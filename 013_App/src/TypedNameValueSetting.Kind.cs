@@ -1,0 +1,6 @@
+internal sealed partial class TypedNameValueSetting
+{
+    public ValueKind GetKind() => valueKind;
+
+    public void SetKind(ValueKind kind) => valueKind = kind;
+}
