@@ -5,9 +5,9 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using App.Controls;
-using Renmerix.CSContracts.Util;
-using Renmerix.Wpf.Common.Utils;
-using static Renmerix.CSContracts.Localization.Localizer;
+using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
+using static Morph.CSContracts.Localization.Localizer;
 
 internal static partial class ClipboardOperations
 {

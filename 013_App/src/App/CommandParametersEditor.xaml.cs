@@ -8,10 +8,10 @@ namespace App
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using Renmerix.Controls;
-    using Renmerix.CSContracts.CommandParameters;
-    using Renmerix.CSContracts.Localization;
-    using Renmerix.Wpf.Common.Utils;
+    using Morph.Controls;
+    using Morph.CSContracts.CommandParameters;
+    using Morph.CSContracts.Localization;
+    using Morph.Wpf.Common.Utils;
 
     #endregion
 

@@ -7,8 +7,8 @@ namespace App
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using Renmerix.Scheduler;
-    using Renmerix.Wpf.Common.Utils;
+    using Morph.Scheduler;
+    using Morph.Wpf.Common.Utils;
 
     #endregion
 

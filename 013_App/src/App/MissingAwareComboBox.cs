@@ -8,7 +8,7 @@ namespace App
     using System.Linq;
     using System.Windows;
     using System.Windows.Controls;
-    using Renmerix.Controls;
+    using Morph.Controls;
 
     #endregion
 

@@ -2,7 +2,7 @@ namespace App
 {
     #region
 
-    using Renmerix.CSContracts.Parameters;
+    using Morph.CSContracts.Parameters;
     using System.Windows;
 
     #endregion

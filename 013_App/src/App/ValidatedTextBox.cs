@@ -5,8 +5,8 @@ namespace App
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Media;
-    using Renmerix.CSContracts.Localization;
-    using Renmerix.Wpf.Common.Utils;
+    using Morph.CSContracts.Localization;
+    using Morph.Wpf.Common.Utils;
 
     #endregion
 

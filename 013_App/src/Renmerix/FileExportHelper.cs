@@ -4,19 +4,19 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Input;
 
-using Renmerix.CSContracts.Analysis;
-using Renmerix.CSContracts.Interfaces;
-using Renmerix.CSContracts.Localization;
-using Renmerix.CSContracts.Shortcut;
-using Renmerix.CSContracts.Util;
+using Morph.CSContracts.Analysis;
+using Morph.CSContracts.Interfaces;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Shortcut;
+using Morph.CSContracts.Util;
 
-using Renmerix.FSContracts;
+using Morph.FSContracts;
 
-using Renmerix.DataDrivers.Excel.Export;
-using Renmerix.DataDrivers.Hibc;
-using Renmerix.DataDrivers.Qvd;
-using Renmerix.DataDrivers.Tableau;
-using Renmerix.DataDrivers.Text;
+using Morph.DataDrivers.Excel.Export;
+using Morph.DataDrivers.Hibc;
+using Morph.DataDrivers.Qvd;
+using Morph.DataDrivers.Tableau;
+using Morph.DataDrivers.Text;
 
 
 

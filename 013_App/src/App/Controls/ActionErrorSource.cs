@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts.Errors;
-using Renmerix.CSContracts.Locations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Locations;
 
 namespace App.Controls;
 

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using static Renmerix.CSContracts.Localization.Localizer;
+using static Morph.CSContracts.Localization.Localizer;
 
 namespace App.Controls;
 

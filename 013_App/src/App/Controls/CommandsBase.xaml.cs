@@ -5,11 +5,11 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Renmerix.Scheduler;
-using Renmerix.CSContracts.Util;
+using Morph.Scheduler;
+using Morph.CSContracts.Util;
 
-using Renmerix.Wpf.Common.Utils;
-using Renmerix.Controls;
+using Morph.Wpf.Common.Utils;
+using Morph.Controls;
 
 
 namespace App.Controls

@@ -15,7 +15,7 @@ namespace App.Controls
         {
             ContentBorder = new System.Windows.Controls.Border();
             ContentGrid = new System.Windows.Controls.Grid();
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddGridColumns(ContentGrid, System.Windows.GridLength.Auto, new System.Windows.GridLength(1d, System.Windows.GridUnitType.Star));
+            Morph.Wpf.Common.Utils.WpfUtil.AddGridColumns(ContentGrid, System.Windows.GridLength.Auto, new System.Windows.GridLength(1d, System.Windows.GridUnitType.Star));
 
             textBlock = ControlFactory.Create(string.Empty, new System.Windows.Thickness(5, 0, 0, 0), System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, true, true, false);
             // Caps how tall long text can grow the control.
@@ -23,8 +23,8 @@ namespace App.Controls
 
             image = ControlFactory.Create(null, 16, 16, null, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, null);
 
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddToGrid(image, ContentGrid, 0, 0);
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddToGrid(textBlock, ContentGrid, 1, 0);
+            Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(image, ContentGrid, 0, 0);
+            Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(textBlock, ContentGrid, 1, 0);
             ContentBorder.Child = ContentGrid;
             this.Content = ContentBorder;
         }
@@ -57,7 +57,7 @@ namespace App.Controls
                 // The image is collapsed when there is no source, so the text moves up against the
                 // left edge.
                 image.Source = value;
-                Renmerix.Wpf.Common.Utils.WpfUtil.SetVisibility(image.Source != null, image);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(image.Source != null, image);
             }
         }
 
@@ -116,17 +116,17 @@ namespace App.Controls
 
         private void OnCopyClick(object sender, System.Windows.RoutedEventArgs args)
         {
-            Renmerix.Util.ClipboardHelper.Copy(this.Text, this);
+            Morph.Util.ClipboardHelper.Copy(this.Text, this);
         }
 
         public System.Windows.Controls.Button AddButton(string text, double? width, double topMargin, System.Windows.HorizontalAlignment alignment, System.Windows.RoutedEventHandler handler)
         {
             // Adds two auto rows; the button goes in row 1 spanning both columns, under the icon
             // and text. Calling this twice adds more rows but puts each button in the same row 1.
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddGridRows(ContentGrid, System.Windows.GridLength.Auto, System.Windows.GridLength.Auto);
+            Morph.Wpf.Common.Utils.WpfUtil.AddGridRows(ContentGrid, System.Windows.GridLength.Auto, System.Windows.GridLength.Auto);
 
             System.Windows.Controls.Button button = ControlFactory.Create(text, width, 24, new System.Windows.Thickness(5, topMargin, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), alignment, System.Windows.VerticalAlignment.Center, handler);
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, 0, 1, 2);
+            Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, 0, 1, 2);
             return button;
         }
 
@@ -137,11 +137,11 @@ namespace App.Controls
             ContentGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition() { Width = System.Windows.GridLength.Auto });
 
             System.Windows.Controls.Button button = ControlFactory.Create(text, width, 24, new System.Windows.Thickness(10, 5, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, handler);
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
+            Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
             return button;
         }
 
-        public Renmerix.Controls.ImageButton AddImageButton(System.Windows.Media.ImageSource buttonImage, string toolTip, double? width, double? height, System.Windows.Thickness? margin, System.Windows.Thickness? padding, System.Windows.RoutedEventHandler handler, bool styled)
+        public Morph.Controls.ImageButton AddImageButton(System.Windows.Media.ImageSource buttonImage, string toolTip, double? width, double? height, System.Windows.Thickness? margin, System.Windows.Thickness? padding, System.Windows.RoutedEventHandler handler, bool styled)
         {
             ContentGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition() { Width = System.Windows.GridLength.Auto });
 
@@ -152,8 +152,8 @@ namespace App.Controls
                 margin = new System.Windows.Thickness(5);
             }
 
-            Renmerix.Controls.ImageButton button = ControlFactory.Create(buttonImage, toolTip, width, height, 16, 16, margin, padding, null, true, System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, styled ? ResourceStrings.GetString(-1182741838) : null, null, handler);
-            Renmerix.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
+            Morph.Controls.ImageButton button = ControlFactory.Create(buttonImage, toolTip, width, height, 16, 16, margin, padding, null, true, System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, styled ? ResourceStrings.GetString(-1182741838) : null, null, handler);
+            Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
             return button;
         }
 

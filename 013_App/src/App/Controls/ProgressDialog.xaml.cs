@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Renmerix.Wpf.Common.Utils;
+using Morph.Wpf.Common.Utils;
 
 namespace App.Controls;
 

@@ -112,7 +112,7 @@ namespace App.Controls
 
         private void ExploreScript()
         {
-            Renmerix.CSContracts.Util.FileSystemUtil.ExploreFile(ScriptPathBox.GetPathText());
+            Morph.CSContracts.Util.FileSystemUtil.ExploreFile(ScriptPathBox.GetPathText());
         }
 
         private void UpdateControls()
@@ -120,15 +120,15 @@ namespace App.Controls
             bool enabled = !IsDisabled();
             // Disabling the job locks the script fields, parameters and schedule, but the
             // Environment tab and Tags stay editable.
-            Renmerix.Wpf.Common.Utils.WpfUtil.EnableControls(enabled, ScriptPathBox, NotesTextBox, ShowResultToggle, ParameterEditor, ScriptOptions);
+            Morph.Wpf.Common.Utils.WpfUtil.EnableControls(enabled, ScriptPathBox, NotesTextBox, ShowResultToggle, ParameterEditor, ScriptOptions);
 
             UpdateExploreButton();
-            Renmerix.Wpf.Common.Utils.WpfUtil.SetVisibility(GetEnvironmentType() == Renmerix.CSContracts.PythonEnvironmentType.VirtualEnv, VirtualEnvPathBox);
-            Renmerix.Wpf.Common.Utils.WpfUtil.SetVisibility(GetWorkingDirectoryMode() == ScriptLocation.Other, WorkingDirectoryBox);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetEnvironmentType() == Morph.CSContracts.PythonEnvironmentType.VirtualEnv, VirtualEnvPathBox);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetWorkingDirectoryMode() == ScriptLocation.Other, WorkingDirectoryBox);
 
             // Prompting for parameters only makes sense when at least one parameter exists, so the
             // toggle is also disabled on an empty or null list.
-            Renmerix.Wpf.Common.Utils.WpfUtil.EnableControls(enabled && !Renmerix.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(ParameterEditor.GetItems()), PromptParametersToggle);
+            Morph.Wpf.Common.Utils.WpfUtil.EnableControls(enabled && !Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(ParameterEditor.GetItems()), PromptParametersToggle);
         }
 
         private void UpdateExploreButton()
@@ -191,7 +191,7 @@ namespace App.Controls
                 return false;
             }
 
-            if (GetEnvironmentType() == Renmerix.CSContracts.PythonEnvironmentType.VirtualEnv && !VirtualEnvPathBox.ValidateInput(true, SelectVirtualEnvTab))
+            if (GetEnvironmentType() == Morph.CSContracts.PythonEnvironmentType.VirtualEnv && !VirtualEnvPathBox.ValidateInput(true, SelectVirtualEnvTab))
             {
                 return false;
             }
@@ -221,7 +221,7 @@ namespace App.Controls
             this.GetTask().CloseOnSuccess = GetCloseOnSuccess();
 
             GetPythonTask().PythonEnvironmentType = GetEnvironmentType();
-            if (GetEnvironmentType() == Renmerix.CSContracts.PythonEnvironmentType.VirtualEnv)
+            if (GetEnvironmentType() == Morph.CSContracts.PythonEnvironmentType.VirtualEnv)
             {
                 GetPythonTask().VirtualEnvPath = GetVirtualEnvPath();
             }
@@ -337,27 +337,27 @@ namespace App.Controls
         /// Anything other than the system radio counts as a virtual environment, including when
         /// neither radio is checked.
         /// </summary>
-        private Renmerix.CSContracts.PythonEnvironmentType GetEnvironmentType()
+        private Morph.CSContracts.PythonEnvironmentType GetEnvironmentType()
         {
             if (SystemPythonRadio.IsChecked.Value)
             {
-                return Renmerix.CSContracts.PythonEnvironmentType.Default;
+                return Morph.CSContracts.PythonEnvironmentType.Default;
             }
 
-            return Renmerix.CSContracts.PythonEnvironmentType.VirtualEnv;
+            return Morph.CSContracts.PythonEnvironmentType.VirtualEnv;
         }
 
         /// <summary>
         /// Any other enum value leaves both radios as they are, and GetEnvironmentType will then
         /// read it back as VirtualEnv.
         /// </summary>
-        private void SetEnvironmentType(Renmerix.CSContracts.PythonEnvironmentType type)
+        private void SetEnvironmentType(Morph.CSContracts.PythonEnvironmentType type)
         {
-            if (type == Renmerix.CSContracts.PythonEnvironmentType.Default)
+            if (type == Morph.CSContracts.PythonEnvironmentType.Default)
             {
                 SystemPythonRadio.IsChecked = true;
             }
-            else if (type == Renmerix.CSContracts.PythonEnvironmentType.VirtualEnv)
+            else if (type == Morph.CSContracts.PythonEnvironmentType.VirtualEnv)
             {
                 VirtualEnvRadio.IsChecked = true;
             }
@@ -440,12 +440,12 @@ namespace App.Controls
 
         private void RestoreWindowPlacement()
         {
-            Renmerix.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
         }
 
         private void SaveWindowPlacement()
         {
-            Renmerix.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using Renmerix.CSContracts.ServerLink;
+using Morph.CSContracts.ServerLink;
 
 namespace App.Controls
 {

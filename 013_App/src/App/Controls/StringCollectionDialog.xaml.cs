@@ -8,17 +8,17 @@ namespace App.Controls {
         /// Starts out empty so the dialog works even if SetCollection is never called;
         /// SetCollection replaces it rather than copying it.
         /// </summary>
-        private Renmerix.CSContracts.StringCollection collection = new Renmerix.CSContracts.StringCollection();
+        private Morph.CSContracts.StringCollection collection = new Morph.CSContracts.StringCollection();
 
         public StringCollectionDialog(){
         InitializeComponent();
         }
 
-        public Renmerix.CSContracts.StringCollection GetCollection(){
+        public Morph.CSContracts.StringCollection GetCollection(){
             return collection;
         }
 
-        public void SetCollection(Renmerix.CSContracts.StringCollection items){
+        public void SetCollection(Morph.CSContracts.StringCollection items){
             collection = items;
         }
 
@@ -47,7 +47,7 @@ namespace App.Controls {
         /// </summary>
         private void UpdateEmptyMessage()
         {
-            Renmerix.Wpf.Common.Utils.WpfUtil.SetVisibility(Renmerix.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(this.GetCollection()), EmptyMessage);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(this.GetCollection()), EmptyMessage);
         }
 
         private void LoadCollection()
@@ -78,7 +78,7 @@ namespace App.Controls {
             Accept();
         }
 
-        public static bool Edit(Renmerix.CSContracts.StringCollection items, System.Windows.Window owner)
+        public static bool Edit(Morph.CSContracts.StringCollection items, System.Windows.Window owner)
         {
             StringCollectionDialog dialog = new StringCollectionDialog();
             dialog.SetCollection(items);

@@ -11,19 +11,19 @@ namespace App.Controls
         {
             InitializeComponent();
 
-            this.useAmPm = Renmerix.CSContracts.Util.HelperUtil.IsAmPmTimeDesignatorInUse();
+            this.useAmPm = Morph.CSContracts.Util.HelperUtil.IsAmPmTimeDesignatorInUse();
             // In 12-hour mode the list runs 1–12 and AM/PM holds the half of the day; otherwise it
             // runs 0–23.
-            HourSelector.ItemsSource = this.useAmPm ? Renmerix.CSContracts.Util.CollectionUtil.IntList(1, 12, 1) : Renmerix.CSContracts.Util.CollectionUtil.IntList(0, 23, 1);
+            HourSelector.ItemsSource = this.useAmPm ? Morph.CSContracts.Util.CollectionUtil.IntList(1, 12, 1) : Morph.CSContracts.Util.CollectionUtil.IntList(0, 23, 1);
             // Minutes are strings in 5-minute steps ("00" to "55"), so SetMinute has to format the
             // same way and values between the steps match no item.
-            MinuteSelector.ItemsSource = Renmerix.CSContracts.Util.CollectionUtil.IntList(0, 55, 5).Select(minute => minute.ToString("00"));
+            MinuteSelector.ItemsSource = Morph.CSContracts.Util.CollectionUtil.IntList(0, 55, 5).Select(minute => minute.ToString("00"));
 
             HourSelector.SelectedIndex = 0;
             MinuteSelector.SelectedIndex = 0;
             AmPmSelector.SelectedIndex = 0;
 
-            Renmerix.Wpf.Common.Utils.WpfUtil.SetVisibility(useAmPm, AmPmSelector);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(useAmPm, AmPmSelector);
         }
 
         /// <summary>

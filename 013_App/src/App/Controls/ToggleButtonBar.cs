@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Renmerix.Wpf.Common.Utils;
+using Morph.Wpf.Common.Utils;
 
 namespace App.Controls
 {
