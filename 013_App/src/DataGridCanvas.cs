@@ -821,7 +821,7 @@ if (e.LeftButton == MouseButtonState.Pressed)
 {
 // DoDragDrop blocks until the drop ends, and dragStartPoint is cleared only by OnMouseUp or
 // OnDrop.
-if (dragStartPoint != null && ItemsControlHelpers.IsBeyondDragThreshold(e.GetPosition(this), dragStartPoint.Value, GetDragThreshold(), GetDragThreshold()))
+if (dragStartPoint != null && WpfHelpers.IsDragBeyondThreshold(e.GetPosition(this), dragStartPoint.Value, GetDragThreshold(), GetDragThreshold()))
 {
 // Start dragging columns?
 if (IsColumnDragEnabled() && CanDragColumns())

@@ -32,7 +32,7 @@ internal partial class DragToggleButton
     {
         if (e.LeftButton == MouseButtonState.Pressed && _dragStartPoint.HasValue)
         {
-            if (ItemsControlHelpers.IsDragDistanceExceeded(e.GetPosition(this), _dragStartPoint.Value, null, null))
+            if (WpfHelpers.IsDragBeyondThreshold(e.GetPosition(this), _dragStartPoint.Value, null, null))
             {
                 // Cleared first so one press starts at most one drag.
                 _dragStartPoint = null;

@@ -93,7 +93,7 @@ internal sealed partial class DraggableItemBorder : Border
     {
         if (e.LeftButton == MouseButtonState.Pressed && dragStart.HasValue)
         {
-            if (ItemsControlHelpers.IsDragThresholdExceeded(e.GetPosition(this), dragStart.Value, null, null))
+            if (WpfHelpers.IsDragBeyondThreshold(e.GetPosition(this), dragStart.Value, null, null))
             {
                 // The start point is cleared before dragging so one press starts at most one drag.
                 dragStart = null;

@@ -568,7 +568,7 @@ internal sealed partial class GridCanvas : Canvas, IScrollInfo
                 if (CanDrag())
                 {
                     // ... and if there was a mouse down event far enough from the cursor
-                    if (dragStartPoint.HasValue && ItemsControlHelpers.IsBeyondDistance(e.GetPosition(this), dragStartPoint.Value, 4, 4))
+                    if (dragStartPoint.HasValue && WpfHelpers.IsDragBeyondThreshold(e.GetPosition(this), dragStartPoint.Value, 4, 4))
                     {
                         // Find the row under the mouse
                         var row = HitTestRow(position, GetModifierState(), false);

@@ -193,7 +193,7 @@ internal sealed class ActionListBox : ListBox
     {
         if (e.LeftButton == MouseButtonState.Pressed &&
             dragStartPosition != null &&
-            ItemsControlHelpers.IsDragOperation(dragStartPosition.Value, e.GetPosition(this), 3, 3))
+            WpfHelpers.IsDragBeyondThreshold(dragStartPosition.Value, e.GetPosition(this), 3, 3))
         {
             dragStartPosition = null;
             OnDragStarted(e);

@@ -39,7 +39,7 @@ internal class DragButton : Button
         {
             var tolerance = 20;
             if (dragStart != null &&
-                ItemsControlHelpers.IsDragOperation(dragStart.Value, e.GetPosition(this), tolerance, tolerance))
+                WpfHelpers.IsDragBeyondThreshold(dragStart.Value, e.GetPosition(this), tolerance, tolerance))
             {
                 dragStart = null;
                 OnDragStarted(e);

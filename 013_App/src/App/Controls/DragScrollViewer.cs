@@ -135,7 +135,7 @@ internal class DragScrollViewer : ScrollViewer
 				// Drag Mouse ScrollViewer
 				this.PerformDrag(position);
 			}
-			else if (this.dragOrigin.HasValue && ItemsControlHelpers.yn(position, this.dragOrigin.Value, 10.0, 10.0))
+			else if (this.dragOrigin.HasValue && WpfHelpers.IsDragBeyondThreshold(position, this.dragOrigin.Value, 10.0, 10.0))
 			{
 				// The origin is cleared after the first move past the threshold, so there is only
 				// one try to start a drag for each press.

@@ -332,7 +332,7 @@ namespace App.Controls
       if (e.LeftButton == MouseButtonState.Pressed && mDragStart.HasValue)
       {
         // Use a small threshold to start drag
-        if (ItemsControlHelpers.VectorLength(mDragStart.Value, e.GetPosition(this), 20, 20))
+        if (WpfHelpers.IsDragBeyondThreshold(mDragStart.Value, e.GetPosition(this), 20, 20))
         {
           // Start drag
           mDragStart = null;

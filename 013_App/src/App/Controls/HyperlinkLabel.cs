@@ -96,7 +96,7 @@ namespace App.Controls
             {
                 // And watch to see if they dragged at spot away from original press
                 // If so, do a thing!
-                if (ItemsControlHelpers.IsBeyondDragDistance(dragStart.Value, @as.GetPosition(this), 20, 20))
+                if (WpfHelpers.IsDragBeyondThreshold(dragStart.Value, @as.GetPosition(this), 20, 20))
                 {
                     // Clearing the start point makes a drag fire once per press, not on every
                     // later move.

@@ -30,7 +30,7 @@ internal sealed class IconTextControl : DragButton
         aImg = CreateImage();
         aImg.Stretch = Stretch.Uniform;
         RenderOptions.SetBitmapScalingMode(aImg, BitmapScalingMode.HighQuality);
-        lTextBlock = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null);
+        lTextBlock = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null, null);
 
         // TextMargin is set before Orientation so the first layout pass already has the text
         // margin.

@@ -24,7 +24,7 @@ internal sealed class JobParameterEditor : UserControl
     private ParameterValueControl _valueControl;
     private Project _project;
     private ParameterCollection _parameters;
-    private JobParameterItem _jobParameter;
+    private NameValueSetting _jobParameter;
 
     #endregion
 
@@ -96,7 +96,7 @@ internal sealed class JobParameterEditor : UserControl
     /// edited item back to the source.
     /// </summary>
     public static readonly DependencyProperty JobParameterProperty =
-        DependencyProperty.Register(ResourceStrings.aau(-1182731989), typeof(JobParameterItem), typeof(JobParameterEditor),
+        DependencyProperty.Register(ResourceStrings.aau(-1182731989), typeof(NameValueSetting), typeof(JobParameterEditor),
             new FrameworkPropertyMetadata(null,
                 FrameworkPropertyMetadataOptions.BindsTwoWayByDefault, OnJobParameterChanged));
 
@@ -264,32 +264,32 @@ internal sealed class JobParameterEditor : UserControl
     /// <summary>
     /// Parametr, ktery je zadavan
     /// </summary>
-    public JobParameterItem JobParameter
+    public NameValueSetting JobParameter
     {
-        get { return (JobParameterItem)GetValue(JobParameterProperty); }
+        get { return (NameValueSetting)GetValue(JobParameterProperty); }
         set { SetValue(JobParameterProperty, value); }
     }
 
     private static void OnJobParameterChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
     {
-        ((JobParameterEditor)obj).SetJobParameter((JobParameterItem)e.NewValue);
+        ((JobParameterEditor)obj).SetJobParameter((NameValueSetting)e.NewValue);
     }
 
     /// <summary>
     /// Setting the item refills the combo box but does not rebuild the value editor; that happens
     /// when the combo box selection changes.
     /// </summary>
-    public void SetJobParameter(JobParameterItem param)
+    public void SetJobParameter(NameValueSetting param)
     {
         _jobParameter = param;
         InitializeParameterComboBox();
     }
 
-    public event ObjectEventHandler<JobParameterItem> ParameterChanged;
+    public event ObjectEventHandler<NameValueSetting> ParameterChanged;
 
-    protected void RaiseParameterChanged(JobParameterItem param)
+    protected void RaiseParameterChanged(NameValueSetting param)
     {
-        ParameterChanged?.Invoke(this, new ObjectEventArgs<JobParameterItem>(param));
+        ParameterChanged?.Invoke(this, new ObjectEventArgs<NameValueSetting>(param));
     }
 
     #endregion

@@ -1331,7 +1331,7 @@ namespace App.Controls
                 // SingleOrDefault throws if two parameters share a name. If none matches, item is
                 // null and the next line dereferences it, so each command parameter name must
                 // exist in the job's parameters.
-                JobParameterItem item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
+                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
                 ParameterBase parameter = project.StartModule.Parameters.FindByName(item.Name);
 
                 if (commandParameter.Value.Type == CommandParameterValueType.DatasetField)
@@ -1367,7 +1367,7 @@ namespace App.Controls
                 }
                 else if (commandParameter.Value.Type == CommandParameterValueType.JobParameter)
                 {
-                    JobParameterItem sourceItem = context.GetSourceJob().Parameters.SingleOrDefault(p => p.Name == commandParameter.Value.Value);
+                    NameValueSetting sourceItem = context.GetSourceJob().Parameters.SingleOrDefault(p => p.Name == commandParameter.Value.Value);
                     if (sourceItem != null)
                     {
                         parameter.Value = sourceItem.Value;
@@ -1392,7 +1392,7 @@ namespace App.Controls
 
             foreach (ParameterBase parameter in assignedParameters)
             {
-                JobParameterItem item = parameters.SingleOrDefault(p => p.Name == parameter.Name);
+                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == parameter.Name);
                 if (OptionExt.IsSome(parameter.Error))
                 {
                     // On an evaluation error the item falls back to the parameter's default value

@@ -584,7 +584,7 @@ internal sealed class ParameterListPanel : StackPanel
 {
 	private Project? _project;
 
-	private ItemCollection2? _stepModules;
+	private JobParameterList? _stepModules;
 
 	public ParameterListPanel()
 	{
@@ -609,7 +609,7 @@ internal sealed class ParameterListPanel : StackPanel
 			return;
 		}
 
-		foreach (JobParameterItem stepModule in this._stepModules)
+		foreach (NameValueSetting stepModule in this._stepModules)
 		{
 			// Entries with no matching start parameter get a missing-value row instead of an
 			// editor, and Validate skips those rows.
@@ -672,14 +672,14 @@ internal sealed class ParameterListPanel : StackPanel
 	{
 		ParameterValueControl parameterEditor = (ParameterValueControl)sender!;
 
-		JobParameterItem? stepModule = parameterEditor.Tag as JobParameterItem;
+		NameValueSetting? stepModule = parameterEditor.Tag as NameValueSetting;
 		if (stepModule != null)
 		{
 			stepModule.Value = parameterEditor.Value;
 		}		
 	}
 
-	public ItemCollection2? GetEntries()
+	public JobParameterList? GetEntries()
 	{
 		return _stepModules;
 	}
@@ -687,7 +687,7 @@ internal sealed class ParameterListPanel : StackPanel
 	/// <summary>
 	/// Rebuilds every editor. SetProject must be called first, or the panel stays empty.
 	/// </summary>
-	public void SetEntries(ItemCollection2? value)
+	public void SetEntries(JobParameterList? value)
 	{
 		_stepModules = value;
 		this.AddParameterControl();

@@ -49,11 +49,11 @@ namespace App.Controls
             this.UpdateButtonStates();
         }
 
-        private void OnItemRemoveRequested(object sender, ObjectEventArgs<JobParameterItem> e) => this.GetItems().Remove(e.Object);
+        private void OnItemRemoveRequested(object sender, ObjectEventArgs<NameValueSetting> e) => this.GetItems().Remove(e.Object);
 
         private void OnAddButtonClick(object sender, RoutedEventArgs e)
         {
-            JobParameterItem p = new JobParameterItem();
+            NameValueSetting p = new NameValueSetting();
             ParameterBase byName = this.GetWriteableParameters().FindByName(p.Name);
             if (byName != null)
                 p.Value = byName.Value;
@@ -61,9 +61,9 @@ namespace App.Controls
             WpfUtil.ScrollToItem(this.itemsList, (object)p);
         }
 
-        private void OnSortButtonClick(object sender, RoutedEventArgs e) => SelectionDialog<JobParameterItem>.ShowSelector(this.GetItems(), ResourceStrings.aau(-1182743528), null, ResourceStrings.aau(-1182743602), new Func<JobParameterItem, ImageSource>(this.GetParameterImage), new Func<JobParameterItem, string>(this.GetParameterDescription), Window.GetWindow((DependencyObject)this));
+        private void OnSortButtonClick(object sender, RoutedEventArgs e) => SelectionDialog<NameValueSetting>.ShowSelector(this.GetItems(), ResourceStrings.aau(-1182743528), null, ResourceStrings.aau(-1182743602), new Func<NameValueSetting, ImageSource>(this.GetParameterImage), new Func<NameValueSetting, string>(this.GetParameterDescription), Window.GetWindow((DependencyObject)this));
 
-        private ImageSource GetParameterImage(JobParameterItem p)
+        private ImageSource GetParameterImage(NameValueSetting p)
         {
             if (this.project != null)
             {
@@ -73,7 +73,7 @@ namespace App.Controls
             return (ImageSource)null;
         }
 
-        private string GetParameterDescription(JobParameterItem p)
+        private string GetParameterDescription(NameValueSetting p)
         {
             if (this.project != null && !CollectionUtil.IsListNullOrEmpty((IList)this.GetItems()))
             {
@@ -98,7 +98,7 @@ namespace App.Controls
                 return;
             for (int index = 0; index <= this.itemsList.Items.Count - 1; ++index)
             {
-                JobParameterItem dataContext = (JobParameterItem)this.itemsList.Items[index];
+                NameValueSetting dataContext = (NameValueSetting)this.itemsList.Items[index];
                 JobParameterEditor itemControl = WpfUtil.FindItemControl<JobParameterEditor>(this.itemsList, index, ResourceStrings.aau(-1182732013));
                 if (itemControl != null)
                 {
@@ -116,7 +116,7 @@ namespace App.Controls
 
         private Control FindEditorByName(string id)
         {
-            JobParameterItem item = this.GetItems().First<JobParameterItem>(p => p.Name == id);
+            NameValueSetting item = this.GetItems().First<NameValueSetting>(p => p.Name == id);
             return (Control)WpfUtil.FindItemControl<JobParameterEditor>(this.itemsList, (object)item, ResourceStrings.aau(-1182732013), false);
         }
 
@@ -136,7 +136,7 @@ namespace App.Controls
         {
             if (this.itemsList.ItemContainerGenerator.Status != System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
                 return true;
-            foreach (JobParameterItem item in this.GetItems())
+            foreach (NameValueSetting item in this.GetItems())
             {
                 if (!WpfUtil.FindItemControl<JobParameterEditor>(this.itemsList, (object)item, ResourceStrings.aau(-1182732013)).ValidateInput(focus))
                     return false;
@@ -149,7 +149,7 @@ namespace App.Controls
                     return false;
                 }
             }
-            return ComboBoxHelper.pa(this.GetItems().Select<JobParameterItem, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
+            return ComboBoxHelper.pa(this.GetItems().Select<NameValueSetting, string>(item => item.Name), new Func<string, Control>(this.FindEditorByName), ResourceStrings.aau(-1182731955), ResourceStrings.aau(-1182743577), focus);
         }
 
         private string Localize(string aStr) => Localizer.Localize((object)this, aStr);

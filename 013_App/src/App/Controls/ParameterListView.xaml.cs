@@ -23,7 +23,7 @@ namespace App.Controls
             AddMenuItems(ListLayout.III1ll1i11lI.Items);
         }
 
-        private void ItemDeleteRequested(object sender, ObjectEventArgs<JobParameterItem> e)
+        private void ItemDeleteRequested(object sender, ObjectEventArgs<NameValueSetting> e)
         {
             GetItems().Remove(e.Object);
         }
@@ -57,7 +57,7 @@ namespace App.Controls
             {
                 return true;
             }
-            foreach (JobParameterItem item in GetItems())
+            foreach (NameValueSetting item in GetItems())
             {
                 // Empty or whitespace-only names are rejected first, before the duplicate check.
                 if (string.IsNullOrWhiteSpace(item.Name))

@@ -617,7 +617,7 @@ namespace App.Controls
                 Dictionary<string, string> values = GetTaskItem().Parameters.ToDictionary(p => p.Name, p => p.Value);
                 if (parameterEditor.GetEntries().Count > 0)
                 {
-                    foreach (JobParameterItem entry in parameterEditor.GetEntries().ToItemCollection())
+                    foreach (NameValueSetting entry in parameterEditor.GetEntries().ToItemCollection())
                     {
                         values[entry.Name] = entry.Value;
                     }
