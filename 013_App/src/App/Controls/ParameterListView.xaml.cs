@@ -23,17 +23,17 @@ namespace App.Controls
             AddMenuItems(ListLayout.III1ll1i11lI.Items);
         }
 
-        private void ItemDeleteRequested(object sender, ObjectEventArgs<JobParameterItem> e)
+        private void ItemDeleteRequested(object sender, ObjectEventArgs<NameValueSetting> e)
         {
             GetItems().Remove(e.Object);
         }
 
-        public ItemCollection2 GetItems()
+        public JobParameterList GetItems()
         {
-            return (ItemCollection2)ItemsHost.ItemsSource;
+            return (JobParameterList)ItemsHost.ItemsSource;
         }
 
-        public void SetItems(ItemCollection2 items)
+        public void SetItems(JobParameterList items)
         {
             // Clearing the source first forces a rebind even when the same collection instance is
             // set again.
@@ -57,7 +57,7 @@ namespace App.Controls
             {
                 return true;
             }
-            foreach (JobParameterItem item in GetItems())
+            foreach (NameValueSetting item in GetItems())
             {
                 // Empty or whitespace-only names are rejected first, before the duplicate check.
                 if (string.IsNullOrWhiteSpace(item.Name))
