@@ -6,6 +6,7 @@ using System.Linq;
 using System.IO;
 using System.Xml.Linq;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.RestApi.Exceptions;

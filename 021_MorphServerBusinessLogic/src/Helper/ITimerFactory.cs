@@ -8,7 +8,7 @@ public interface ITimerFactory
     /// <summary>
     /// Takes the same callback, state, due time and period as System.Threading.Timer.
     /// </summary>
-    ITimer CreateTimer(
+    global::Morph.Server.FSLogic.Interfaces.ITimer CreateTimer(
         TimerCallback callback,
         object state,
         TimeSpan dueTime,

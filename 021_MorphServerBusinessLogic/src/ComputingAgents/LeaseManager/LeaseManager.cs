@@ -4,7 +4,9 @@ using System.Linq;
 using System.Threading;
 
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Interfaces;
+using ITimer = Morph.Server.FSLogic.Interfaces.ITimer;
 using Morph.Server.FSLogic.Models.Triggers;
 
 namespace Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 using Morph.Server.BusinessLogic.Interfaces;

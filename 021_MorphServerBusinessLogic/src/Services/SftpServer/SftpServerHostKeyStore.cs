@@ -1,5 +1,6 @@
 using Morph.Server.BusinessLogic.Helper;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Encryption;
 using Morph.CSContracts.Util;
 using Morph.Server.BusinessLogic.Model.SftpServer;

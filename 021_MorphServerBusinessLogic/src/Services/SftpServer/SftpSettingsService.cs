@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.Server.BusinessLogic.Model.SftpServer;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;

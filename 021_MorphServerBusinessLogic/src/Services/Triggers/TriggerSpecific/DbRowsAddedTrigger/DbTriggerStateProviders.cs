@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database;
 using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
