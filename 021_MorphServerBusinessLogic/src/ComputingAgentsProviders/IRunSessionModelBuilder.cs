@@ -1,0 +1,20 @@
+using Morph.CSContracts.Logger;
+using Morph.CSContracts;
+using System;
+using System.IO.Abstractions;
+using Morph.FSContracts;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+using Morph.FSContracts.Providers;
+using Morph.CSContracts.WorkspaceDatamartDesign;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
+
+namespace Morph.Server.BusinessLogic.ComputingAgentsProviders;
+
+/// <summary>
+/// Builds the run session model of a project to run: reads the project and checks its signature.
+/// </summary>
+public interface IRunSessionModelBuilder
+{
+    RunSessionModel BuildModel(ProjectReference projectReference, StartupModule startupModule, bool allowUnsignedProjects, DiagnosticLogger diagnosticLogger);
+}
