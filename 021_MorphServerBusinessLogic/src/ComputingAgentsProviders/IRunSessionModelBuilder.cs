@@ -1,13 +1,6 @@
 using Morph.CSContracts.Logger;
-using Morph.CSContracts;
-using System;
-using System.IO.Abstractions;
-using Morph.FSContracts;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
-using Morph.FSContracts.Providers;
-using Morph.CSContracts.WorkspaceDatamartDesign;
-using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders;
 
