@@ -1,7 +1,7 @@
 using System;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.MutableStateProvider;
-using Morph.Server.BusinessLogic.Models;
+using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 

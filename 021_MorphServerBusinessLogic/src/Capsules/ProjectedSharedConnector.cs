@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
-using Morph.Server.BusinessLogic.Models;
+using Morph.Server.BusinessLogic.Model;
 using Morph.DataDrivers.RepositoryProviders.Model;
 using Morph.Server.FSLogic.Models;
 

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
-using Morph.Server.BusinessLogic.Models;
+using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 

@@ -55,7 +55,7 @@ public sealed class SpaceCatalogServicesOrchestrator : BaseSpaceFeatureOrchestra
         return GetRepository(serverSpace).GetIssuesRepository();
     }
 
-    public Querybooks.Repository.QuerybookRepository GetQuerybookRepository(IServerSpace serverSpace)
+    public Morph.Server.BusinessLogic.Querybooks.Repository.QuerybookRepository GetQuerybookRepository(IServerSpace serverSpace)
     {
         return GetRepository(serverSpace).GetQuerybookRepository();
     }
