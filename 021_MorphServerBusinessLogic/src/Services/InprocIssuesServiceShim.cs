@@ -9,7 +9,7 @@ using Morph.FSContracts.Catalog;
 using Morph.FSContracts.RunEnvironments;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Actions.ServerUserDefinition;
+using static Morph.CSContracts.Actions.ServerUserDefinition;
 using Morph.CSContracts.Boards.Issues;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Parameters;

@@ -1,6 +1,6 @@
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
-using Morph.Server.FSLogic.Authorization.Operations.FilesOperations;
+using static Morph.Server.FSLogic.Authorization.Operations.FilesOperations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;

@@ -1,6 +1,6 @@
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
 using Morph.Server.BusinessLogic.Model;
-using Morph.Server.BusinessLogic.Model.ComputationState;
+using static Morph.Server.BusinessLogic.Model.ComputationState;
 using Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.FSLogic.Models;

@@ -1,6 +1,6 @@
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Model;
-using Morph.Server.BusinessLogic.Model.ComputationState;
+using static Morph.Server.BusinessLogic.Model.ComputationState;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy;
 using Morph.Server.BusinessLogic.Services.SignalNotification;
