@@ -1,0 +1,26 @@
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts.Database;
+
+namespace Morph.Server.BusinessLogic.ComputingAgentsProviders;
+
+/// <summary>
+/// Reads the data types map the server sends to the agent and stores it for the engine's database
+/// drivers.
+/// </summary>
+public class DatatypesMapAgentProvider : IDatatypesMapAgentProvider
+{
+    public async Task InstallDatatypesMapAsync(Stream datatypesMapContent, CancellationToken cancellationToken = default)
+    {
+        var dataTypesMap = new DataTypesMap();
+        await dataTypesMap.ReadStreamAsync(datatypesMapContent, cancellationToken).ConfigureAwait(false);
+
+        // The holder takes one map per process (as morph-cmd stores it): an in-process agent shares
+        // the process with the server, so the first map stored stays.
+        if (!DataTypesMapStorage.IsDataTypesMapStored)
+        {
+            DataTypesMapStorage.StoreDataTypesMap(dataTypesMap);
+        }
+    }
+}
