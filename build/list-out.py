@@ -69,9 +69,9 @@ def one(project, retry):
     parts = parts_of(project)
     if retry:
         # An entry whose reason was written by hand (not a compiler's error code) stays: a second copy, a
-        # file kept out on purpose.
+        # file kept out on purpose. A reason that names what the file waits on ("waits on ...") is retried.
         for props in parts:
-            write_out(props, {p: w for p, w in read_out(props).items() if not re.match(r"(CS|MC)\d{4}", w)})
+            write_out(props, {p: w for p, w in read_out(props).items() if not re.match(r"(CS|MC)\d{4}|waits on", w)})
     for round_ in range(1, 200):
         rc, log = build(project)
         found = {}
