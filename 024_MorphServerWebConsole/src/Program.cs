@@ -17,6 +17,7 @@ using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
 using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.Hubs;
 using Morph.Server.WebConsole.JsonConverters;
 using Morph.Server.WebConsole.RouteConstraints;
 using Morph.Server.WebConsole.Services;
@@ -80,6 +81,7 @@ public class Program
                 options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
                 options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
             });
+        builder.Services.AddSignalR();
 
         var app = builder.Build();
 
@@ -90,6 +92,7 @@ public class Program
         app.UseRouting();
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
+        app.MapHub<NotificationsHub>("/computations-hub");
         return app;
     }
 }

@@ -1,13 +1,45 @@
+using System.Linq;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
+using Morph.Server.WebConsole.Helper;
+using Morph.Server.WebConsole.Services;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
     /// <summary>
     /// The base of the v1 API controllers. The filters, routes and access policies stand on each
-    /// controller; the base itself adds nothing to a request.
+    /// controller; the base answers a refused request as the access filters do: 401 to an anonymous
+    /// initiator, 403 with a message to a known one.
     /// </summary>
     public abstract class BaseApiController : Controller
     {
+        private const string DefaultForbiddenMessage = "Accessing to this resource is forbidden.";
+
+        protected virtual IActionResult Challenge(ICurrentContext currentContext)
+        {
+            return Challenge(currentContext, DefaultForbiddenMessage);
+        }
+
+        protected virtual IActionResult Challenge(ICurrentContext currentContext, string forbiddenMessage)
+        {
+            if (currentContext.InitiatorContext != null && currentContext.InitiatorContext.InitiatorAuthentication.IsAnonymous)
+                return ErrorResponseBuilder.Unauthorized("Unauthorized");
+            return ErrorResponseBuilder.Forbidden(forbiddenMessage);
+        }
+
+        /// <summary>
+        /// A refused authorization check: the reasons of its failed requirements make the message,
+        /// the default one stands when they give none.
+        /// </summary>
+        protected virtual IActionResult AuthorizationChallengeResponse(ICurrentContext currentContext, AuthorizationResult authorizationResult, string defaultForbiddenMessage)
+        {
+            var reasons = authorizationResult.GetFailureReasons()
+                .Select(reason => reason?.Message)
+                .Where(message => !string.IsNullOrEmpty(message))
+                .ToList();
+            return Challenge(currentContext, reasons.Count > 0 ? string.Join("; ", reasons) : defaultForbiddenMessage);
+        }
     }
 
     /// <summary>
@@ -15,5 +47,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// </summary>
     public abstract class FeatureBaseApiController : BaseApiController
     {
+        /// <summary>The space and initiator of the request.</summary>
+        protected ICurrentContext CurrentContext => HttpContext.RequestServices.GetRequiredService<ICurrentContext>();
     }
 }
