@@ -13,8 +13,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
     public static class FileManagerDtoBuilder
     {
         /// <summary>
-        /// Maps each known capability to the name sent to the client. The names mostly match the
-        /// enum members, but RunCustomSqlQuery goes out as "RunCustomSql".
+        /// Maps each known capability to the name sent to the client (the names of the enum members).
         /// </summary>
         static readonly Dictionary<FileManagerKnownCapability, string> _capabilitiesMap = new Dictionary<FileManagerKnownCapability, string>
         {
@@ -35,7 +34,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             { FileManagerKnownCapability.MoveFolder, "MoveFolder" },
             { FileManagerKnownCapability.CopyFolder, "CopyFolder" },
             { FileManagerKnownCapability.CheckIsRemoteFolderExists, "CheckIsRemoteFolderExists" },
-            { FileManagerKnownCapability.RunCustomSqlQuery, "RunCustomSql" },
+            { FileManagerKnownCapability.RunCustomSql, "RunCustomSql" },
             { FileManagerKnownCapability.CanBeOpenedInExplorer, "CanBeOpenedInExplorer" },
             { FileManagerKnownCapability.CanNavigateDirectoryStructure, "CanNavigateDirectoryStructure" },
             { FileManagerKnownCapability.ZipFiles, "ZipFiles" },
@@ -97,7 +96,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             };
         }
 
-        public static BrowseFolderResponseDto ToBrowseFolderResponseDto(FileManagerBrowseResult result)
+        public static BrowseFolderResponseDto ToBrowseFolderResponseDto(this FileManagerBrowseResult result)
         {
             SpaceFolderItemDto convertCloudFolderInfo(DataDrivers.FileTransfer.Models.CloudFolderInfo folderInfo)
             {
@@ -115,7 +114,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 {
                     Name = fileInfo.Name,
                     Extension = fileInfo.Extension,
-                    FileSizeBytes = fileInfo.FileSizeBytes ?? -1,
+                    FileSizeBytes = fileInfo.FileSizeBytes,
                     LastModified = fileInfo.LastModified,
                     LastModifiedTimestamp = DateTimeUtil.ToUnixTimestampMilliseconds(fileInfo.LastModified.ToUniversalTime()),
                     IsHidden = fileInfo.IsHidden,

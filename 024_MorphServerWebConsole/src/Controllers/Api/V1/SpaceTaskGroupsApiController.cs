@@ -16,6 +16,7 @@ using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
 using System.Threading.Tasks;
 using System.Threading;
+using IAuthorizationService = Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces.IAuthorizationService;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
