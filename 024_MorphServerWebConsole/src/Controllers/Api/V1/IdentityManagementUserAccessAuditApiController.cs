@@ -14,7 +14,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// Every action here requires the admin access policy and runs behind the initiator-context
     /// service filter that _currentContext relies on.
     /// </summary>
-    [AuthorizeAccessRoles(Policy = AccessPoliciesList.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [Route("api/v1/identity-management/users/{userId}/access-audit")]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class IdentityManagementUserAccessAuditApiController : BaseApiController

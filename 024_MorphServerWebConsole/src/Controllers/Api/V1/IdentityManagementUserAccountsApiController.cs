@@ -20,7 +20,7 @@ using Morph.Server.WebConsole.Services;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
-    [AuthorizeAccessRoles(Policy = AccessPoliciesList.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [Route("api/v1/identity-management/user-accounts")]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class IdentityManagementUserAccountsApiController : BaseApiController

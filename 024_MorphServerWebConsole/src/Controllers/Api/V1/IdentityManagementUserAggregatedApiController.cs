@@ -11,7 +11,7 @@ using Morph.Server.WebConsole.Helper;
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
 
-    [AuthorizeAccessRoles(Policy = AccessPoliciesList.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [Route("api/v1/identity-management/users/{userId}/aggregated")]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class IdentityManagementUserAggregatedApiController : BaseApiController

@@ -13,7 +13,7 @@ using Morph.Server.WebConsole.Services;
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
 
-    [AuthorizeAccessRoles(Policy = AccessPoliciesList.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [Route("api/v1/identity-management/users/{userId}/internal-identity")]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class IdentityManagementUserIntIdentityApiController : BaseApiController

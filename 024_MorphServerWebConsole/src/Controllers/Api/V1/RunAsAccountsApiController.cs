@@ -22,7 +22,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// _currentContext.InitiatorContext is read without a null check.
     /// </summary>
     [Route("api/v1/admin/runasaccounts")]
-    [AuthorizeAccessRoles(Policy = AccessPolicyType.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class RunAsAccountsApiController : BaseApiController
     {

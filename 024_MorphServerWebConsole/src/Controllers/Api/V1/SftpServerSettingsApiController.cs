@@ -16,7 +16,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// the service filter requires.
     /// </summary>
     [Route("api/v1/admin/sftpserver")]
-    [AuthorizeAccessRoles(Policy = AccessPolicyType.AdminAccess)]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class SftpServerSettingsApiController : BaseApiController
     {

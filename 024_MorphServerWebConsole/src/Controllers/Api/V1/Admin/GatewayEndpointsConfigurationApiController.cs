@@ -26,7 +26,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
     /// mutating calls pass that context on to the service.
     /// </summary>
     [Route("api/v1/admin/gateway/endpoints")]
-    [AuthorizeAccessRoles(Policy = nameof(AuthorizeAccessRolesPolicy.AdminAccess))]
+    [AuthorizeAccessRoles(Policy = AccessPolicies.AdminAccess)]
     [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
     public class GatewayEndpointsConfigurationApiController : BaseApiController
     {
