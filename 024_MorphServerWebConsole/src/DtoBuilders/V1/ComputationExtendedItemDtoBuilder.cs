@@ -14,13 +14,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
   public static class ComputationExtendedItemDtoBuilder
   {
     /// <summary>
-    ///   Converts native <see cref="Model.Computation" /> to DTO <see cref="ComputationExtendedItemDto" />.
+    ///   Converts native <see cref="Computation" /> to DTO <see cref="ComputationExtendedItemDto" />.
     ///   Extended mode - with statuses and warnings
     /// </summary>
     /// <param name="computation">Computation</param>
     /// <param name="retryingStateSupported">Running state distinguishing flag for some DB versions</param>
-    /// <returns>DTO <see cref="Model.Computation" /> objects</returns>
-    public static ComputationExtendedItemDto ToDto(Model.Computation computation, bool retryingStateSupported)
+    /// <returns>DTO <see cref="Computation" /> objects</returns>
+    public static ComputationExtendedItemDto ToDto(Computation computation, bool retryingStateSupported)
     {
       // The base fields are shared with the non-extended item, so any change to ToBaseDto affects
       // both list modes.

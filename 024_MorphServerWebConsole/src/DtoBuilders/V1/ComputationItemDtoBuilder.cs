@@ -16,7 +16,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
     /// Generic so the plain and extended DTOs fill their common fields in one place; TDto needs a
     /// public parameterless constructor.
     /// </summary>
-    public static TDto ToBaseDto<TDto>(Model.Computation computation, bool retryingStateSupported)
+    public static TDto ToBaseDto<TDto>(Computation computation, bool retryingStateSupported)
       where TDto : ComputationItemBaseDto,new()
     {
       // The retrying flag is passed on so that state mapping can tell retrying apart from running
@@ -45,13 +45,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
     }
         
     /// <summary>
-    ///   Converts native <see cref="Model.Computation" /> to DTO <see cref="ComputationItemDto" />
+    ///   Converts native <see cref="Computation" /> to DTO <see cref="ComputationItemDto" />
     ///   Single computation mode - without statuses and warnings
     /// </summary>
     /// <param name="computation">Computation</param>
     /// <param name="retryingStateSupported">Running state distinguishing flag for some DB versions</param>
-    /// <returns>DTO <see cref="Model.Computation" /> objects</returns>
-    public static ComputationItemDto ToDto(Model.Computation computation, bool retryingStateSupported)
+    /// <returns>DTO <see cref="Computation" /> objects</returns>
+    public static ComputationItemDto ToDto(Computation computation, bool retryingStateSupported)
     {
       return ToBaseDto<ComputationItemDto>(computation, retryingStateSupported);
     }

@@ -11,13 +11,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
   public static class ComputationsListResponseDtoBuilder
   {
     /// <summary>
-    ///   Converts native <see cref="Model.Computation" /> to DTO <see cref="ComputationsListResponseDto" />.
+    ///   Converts native <see cref="Computation" /> to DTO <see cref="ComputationsListResponseDto" />.
     /// </summary>
     /// <param name="computations">Computations</param>
     /// <param name="retryingStateSupported">Running state distinguishing flag for some DB versions</param>
     /// <param name="extendedMode">If true - with statuses and warnings extension</param>
-    /// <returns>DTO <see cref="Model.Computation" /> objects</returns>
-    public static ComputationsListResponseDto ToDto(Model.Computation[] computations, bool retryingStateSupported, bool extendedMode)
+    /// <returns>DTO <see cref="Computation" /> objects</returns>
+    public static ComputationsListResponseDto ToDto(Computation[] computations, bool retryingStateSupported, bool extendedMode)
     {
       // A null array throws, while an empty array yields a response with an empty Values array.
       if (computations == null)

@@ -2,8 +2,6 @@ using Morph.Server.Dto.V1.Tasks.DiagnosticLog;
 using Morph.Server.Dto.V1.Tasks.Parameters;
 using Morph.Server.Dto.V1.Tasks.RetryOnFailure;
 using Morph.Server.Dto.V1.Tasks.RunTimeLimit;
-using Morph.Server.Dto.V1.Tasks.Schedule;
-using Morph.Server.Dto.V1.Tasks.Timezone;
 using Morph.Server.WebConsole.DtoBuilders.V1;
 
 namespace Morph.Server.WebConsole.Validators.VLatest;
