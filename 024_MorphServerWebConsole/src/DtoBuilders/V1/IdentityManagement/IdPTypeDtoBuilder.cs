@@ -8,7 +8,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement
         /// <summary>
         /// Each known provider type maps by name, and any type not matched here becomes Unknown.
         /// </summary>
-        public static IdPTypeDto ToIdPTypeDto(IdPType definitionIdPType)
+        public static IdPTypeDto ToIdPTypeDto(this IdPType definitionIdPType)
         {
             IdPType t = definitionIdPType;
             if (t.IsUnknown) return IdPTypeDto.Unknown;
