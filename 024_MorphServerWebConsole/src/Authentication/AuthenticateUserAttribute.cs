@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Config.Items;
-using Morph.Server.WebConsole.Middlewares;
 
 namespace Morph.Server.WebConsole.Authentication
 {

@@ -10,7 +10,6 @@ using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.V1;
 using System;
 using System.Collections.Generic;
 using System.Linq;

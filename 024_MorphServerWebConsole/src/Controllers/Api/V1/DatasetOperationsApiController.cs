@@ -22,8 +22,6 @@ using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Utils;
-using Morph.Server.WebConsole.Utils.Exceptions;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.WebConsole.DtoBuilders.V1;

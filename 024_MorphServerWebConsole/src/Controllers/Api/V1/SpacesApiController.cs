@@ -23,7 +23,6 @@ using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.DtoBuilders.V1.SpaceFeatures;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
-using Morph.Server.WebConsole.Model;
 using Morph.Server.WebConsole.Services;
 using Morph.Server.WebConsole.Validators.VLatest;
 

@@ -9,7 +9,6 @@ using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.Web;
 using Morph.Server.BusinessLogic.Services.Triggers.TriggerSpecific.DbRowsAddedTrigger;
 using Morph.Engine.Email.Interfaces;
 

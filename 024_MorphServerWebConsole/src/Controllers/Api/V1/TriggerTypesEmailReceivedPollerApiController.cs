@@ -11,7 +11,6 @@ using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.Web;
 using System.ComponentModel.DataAnnotations;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1

@@ -8,7 +8,6 @@ using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.Web;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {

@@ -6,7 +6,6 @@ using Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.Server.WebConsole.DtoBuilders.V1.UserGroupsDirectory;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.Web;
 using System.ComponentModel.DataAnnotations;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1

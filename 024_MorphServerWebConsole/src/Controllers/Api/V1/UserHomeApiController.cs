@@ -7,7 +7,6 @@ using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.WebConsole.DtoBuilders.V1.UserHome;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Services.Web;
 using Microsoft.AspNetCore.StaticFiles;
 using Microsoft.FSharp.Core;
 using Microsoft.AspNetCore.WebUtilities;

@@ -13,7 +13,6 @@ using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Tasks;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {

@@ -9,7 +9,6 @@ using Morph.Server.Dto.V1.WebAutomation.Project;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.Dto.V1.Projects;
-using Morph.Server.WebConsole.DtoBuilders.V1.Endpoints;
 using static Morph.Server.WebConsole.DtoBuilders.V1.TaskDtoBuilder;
 
 public static class ProjectInfoResponseDtoMapper
