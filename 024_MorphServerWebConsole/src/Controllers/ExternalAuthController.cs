@@ -9,7 +9,6 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Exceptions;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.IdP;
-using Morph.Server.Dto.V1.OpenId;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;

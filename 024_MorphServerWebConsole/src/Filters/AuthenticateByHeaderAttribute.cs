@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Mvc.Controllers;
 using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Primitives;
 
-using Morph.Server.Attributes;
 using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;

@@ -1,4 +1,3 @@
-using Morph.Server.Dto.Exceptions;
 using Morph.Server.Dto.V1.Journal;
 using Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers;
 using Morph.Server.FSLogic.Interfaces;

@@ -2,7 +2,6 @@ using Microsoft.FSharp.Core;
 using Morph.FSContracts;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.Dto.V1.Owners;
-using Morph.Server.Dto.V1.Owners.Users;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1;
 
@@ -43,8 +42,8 @@ public static class OwnerRefDtoBuilder
         return state.Presented.Tag switch
         {
             OwnerUserState.Tags.Active => OwnerUserStateDto.Active,
-            OwnerUserState.Tags.Disabled => OwnerUserStateDto.Disabled,
-            OwnerUserState.Tags.Deleted => OwnerUserStateDto.Deleted,
+            OwnerUserState.Tags.Disabled => OwnerUserStateDto.Inactive,
+            OwnerUserState.Tags.Deleted => OwnerUserStateDto.Missing,
             _ => throw new NotSupportedException($"Unsupported owner user state: {state.Presented}")
         };
     }

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
-using Morph.Server.Dto.Enums;
 using Morph.Server.Dto.V1.WebAutomation.WebSpacePermittedDomains;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.Operations;

@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
-using Morph.FSContracts.DataCatalog;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.Exceptions;
