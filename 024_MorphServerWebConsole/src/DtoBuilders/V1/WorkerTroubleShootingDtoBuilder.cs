@@ -50,7 +50,7 @@ public static class WorkerTroubleShootingDtoBuilder
         return new TroubleshootingDto
         {
             IsAutoRecycleEnabled = configuration.AutoRecycleIntervalHours.IsSome(),
-            AutoRecycleIntervalHours = Match(configuration.AutoRecycleIntervalHours,
+            AutoRecycleIntervalHours = configuration.AutoRecycleIntervalHours.Match(
                 convert,
                 () => (int?)null)
         };
