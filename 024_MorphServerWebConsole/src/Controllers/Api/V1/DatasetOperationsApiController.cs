@@ -25,7 +25,6 @@ using Morph.Server.WebConsole.Services;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.WebConsole.DtoBuilders.V1;
-using BadRequestException = Morph.Server.WebConsole.Utils.Exceptions.BadRequestException;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
