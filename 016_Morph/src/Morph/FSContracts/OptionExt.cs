@@ -80,6 +80,12 @@ namespace Morph.FSContracts
         public static TResult Either<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
             => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
 
+        /// <summary>Runs ok on an Ok result's value or error on an Error's.</summary>
+        public static void EitherUnit<T, TError>(this FSharpResult<T, TError> result, Action<T> ok, Action<TError> error)
+        {
+            if (result.IsOk) ok(result.ResultValue); else error(result.ErrorValue);
+        }
+
         /// <summary>Calls action with value unless value is null.</summary>
         public static void NullableObjectInvoke<T>(FSharpFunc<T, Unit> action, T value) where T : class
         {
