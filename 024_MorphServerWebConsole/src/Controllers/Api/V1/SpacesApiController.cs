@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using JetBrains.Annotations;
 using Microsoft.AspNetCore.JsonPatch;
 using Microsoft.AspNetCore.Mvc;
-using Morph.CSContracts.Spaces;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
@@ -23,7 +22,6 @@ using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.DtoBuilders.V1.SpaceFeatures;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
-using Morph.Server.WebConsole.Model;
 using Morph.Server.WebConsole.Services;
 using Morph.Server.WebConsole.Validators.VLatest;
 
