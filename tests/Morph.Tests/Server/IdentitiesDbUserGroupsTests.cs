@@ -10,6 +10,7 @@ using Morph.Server.FSLogic.Converters;
 using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
 using Xunit;
 
@@ -79,6 +80,29 @@ public class IdentitiesDbUserGroupsTests : IDisposable
         Assert.Equal("admin", group.LinkedBy.Value.Item1.AsString());
         Assert.Equal(id, repository.GetByObjectId(IdPId.FromString("idp_azure"), StrictIdPObjectId.FromString("3f2a-sales")).Value.UserGroupId);
         Assert.Equal(1, repository.GetMetrics().TotalCount);
+    }
+
+    [Fact]
+    public void A_user_and_a_group_created_in_one_context_read_back_and_the_name_stays_unique()
+    {
+        var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        var users = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, context);
+        var userId = UserId.GenerateNew();
+        var content = new UserAccountContent(UserName.FromString("Alice"), FSharpOption<string>.Some("Alice Smith"),
+            FSharpOption<string>.Some("alice@example.org"), null, UserAccountState.Active);
+        users.CreateUser(new CreateUserAccountDbRequest(userId, content, "alice smith", UserPermissionConfiguration.Empty()));
+        context.SubmitPendingChanges();
+        var groupId = this.AddGroup();
+
+        var fresh = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, new IdentitiesDataContextResolver(this.dbFile).GetDataContext());
+        var user = fresh.GetByUserName(UserName.FromString("ALICE")).Value;
+        Assert.Equal(userId, user.UserId);
+        Assert.True(user.State.IsVerified);
+        Assert.Equal("Alice Smith", user.FullName.Value);
+        Assert.Equal(groupId, this.Repository(out _).GetById(groupId).Value.UserGroupId);
+
+        users.CreateUser(new CreateUserAccountDbRequest(UserId.GenerateNew(), content, "alice", UserPermissionConfiguration.Empty()));
+        Assert.ThrowsAny<SQLiteException>(() => context.SubmitPendingChanges());
     }
 
     [Fact]

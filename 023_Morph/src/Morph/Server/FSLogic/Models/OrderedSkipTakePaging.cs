@@ -5,7 +5,7 @@ using Morph.CSContracts;
 namespace Morph.Server.FSLogic.Models
 {
     [Serializable]
-    public class OrderedSkipTakePaging<TOrderByField>
+    public partial class OrderedSkipTakePaging<TOrderByField>
     {
         internal int take;
         internal SortOrder sortOrder;

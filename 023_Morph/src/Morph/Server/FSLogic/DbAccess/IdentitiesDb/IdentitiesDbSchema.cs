@@ -16,14 +16,24 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "LinkedByUserId TEXT, LinkedByUserName TEXT, SearchLookup TEXT NOT NULL, DocumentRev TEXT NOT NULL, " +
             "Signature TEXT NOT NULL, UNIQUE (IdpId, ExtGroupObjectId))";
 
+        public const string UserAccounts =
+            "CREATE TABLE IF NOT EXISTS UserAccounts (" +
+            "Id TEXT NOT NULL PRIMARY KEY, FullName TEXT, UserName TEXT NOT NULL, Email TEXT, EmailNormalized TEXT, " +
+            "State TEXT NOT NULL, LastSignin INTEGER, UserNameNormalized TEXT NOT NULL UNIQUE, Notes TEXT, " +
+            "RowVersion TEXT NOT NULL, DocumentRev TEXT NOT NULL, LastUpdated INTEGER NOT NULL, SearchLookup TEXT NOT NULL, " +
+            "Signature TEXT NOT NULL, IdentityProviders TEXT, PermissionsXml TEXT NOT NULL)";
+
         /// <summary>Creates the tables that the file does not hold yet.</summary>
         public static void Create(string sqlFilePath)
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            using var command = connection.CreateCommand();
-            command.CommandText = UserGroups;
-            command.ExecuteNonQuery();
+            foreach (var table in new[] { UserGroups, UserAccounts })
+            {
+                using var command = connection.CreateCommand();
+                command.CommandText = table;
+                command.ExecuteNonQuery();
+            }
         }
     }
 }

@@ -72,6 +72,16 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
             }
         }
 
+        /// <summary>
+        /// The XML that <see cref="FromStringSafe"/> reads back: one element per server-wide
+        /// permission, holding the name the reader matches (None is not written).
+        /// </summary>
+        public string ToDbString() =>
+            new XElement("Permissions", new XAttribute("Version", version),
+                this.serverWidePermissions.Where(x => x == ServerWideUserPermission.ServerAdminViaWeb)
+                    .Select(_ => new XElement("Permission", "AdminViaWeb")))
+                .ToString(SaveOptions.DisableFormatting);
+
         public bool Equals(UserPermissionConfiguration other) =>
             other is not null && this.serverWidePermissions.SequenceEqual(other.serverWidePermissions);
 

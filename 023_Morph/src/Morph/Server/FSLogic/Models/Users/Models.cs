@@ -3,7 +3,7 @@ using System.Collections;
 using System.Diagnostics;
 using Microsoft.FSharp.Core;
 
-namespace Morph.Server.FSLogic.Models.Users
+namespace Morph.Server.FSLogic.Models.IdentitiesEntities
 {
     /// <summary>
     /// Local sign-in identity record with value semantics: equality, ordering and hashing cover all
