@@ -82,26 +82,49 @@ public class IdentitiesDbUserGroupsTests : IDisposable
         Assert.Equal(1, repository.GetMetrics().TotalCount);
     }
 
+    // The server keeps no membership table: at sign-in the provider names the user (by object id)
+    // and the groups the user is in (by group object id); the server finds the account through the
+    // user's login at that provider and the groups through their links.
     [Fact]
-    public void A_user_and_a_group_created_in_one_context_read_back_and_the_name_stays_unique()
+    public void A_user_with_a_login_and_a_linked_group_are_found_at_sign_in()
     {
         var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
         var users = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, context);
+        var logins = new UserLoginsRepository(new SyncReadWriteLock(), this.keys, context);
         var userId = UserId.GenerateNew();
         var content = new UserAccountContent(UserName.FromString("Alice"), FSharpOption<string>.Some("Alice Smith"),
             FSharpOption<string>.Some("alice@example.org"), null, UserAccountState.Active);
+        var admin = UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew());
         users.CreateUser(new CreateUserAccountDbRequest(userId, content, "alice smith", UserPermissionConfiguration.Empty()));
+        logins.AddUserLogin(new AddUserLoginDbRequest(IdPId.FromString("idp_azure"), userId, UserLoginId.GenerateNew(),
+            FSharpOption<StrictIdPObjectId>.Some(StrictIdPObjectId.FromString("9c1e-alice")), null, null, "alice@example.org", admin));
         context.SubmitPendingChanges();
         var groupId = this.AddGroup();
 
-        var fresh = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, new IdentitiesDataContextResolver(this.dbFile).GetDataContext());
-        var user = fresh.GetByUserName(UserName.FromString("ALICE")).Value;
-        Assert.Equal(userId, user.UserId);
-        Assert.True(user.State.IsVerified);
+        // Sign-in: the provider reports user 9c1e-alice, member of groups 3f2a-sales and 77b0-other.
+        var freshContext = new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        var login = Assert.Single(new UserLoginsRepository(new SyncReadWriteLock(), this.keys, freshContext).QueryUserLogins(
+            new QueryUserLoginsDbRequest(IdPId.FromString("idp_azure"), FSharpOption<StrictIdPObjectId>.Some(StrictIdPObjectId.FromString("9c1e-alice")), null)));
+        Assert.True(login.State.IsVerified);
+        var user = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, freshContext).GetById(login.UserId).Value;
         Assert.Equal("Alice Smith", user.FullName.Value);
-        Assert.Equal(groupId, this.Repository(out _).GetById(groupId).Value.UserGroupId);
+        Assert.True(user.State.IsVerified);
+        var groups = this.Repository(out _).GetByObjectIds(IdPId.FromString("idp_azure"),
+            new[] { StrictIdPObjectId.FromString("3f2a-sales"), StrictIdPObjectId.FromString("77b0-other") });
+        Assert.Equal(groupId, Assert.Single(groups).UserGroupId);
+    }
 
+    [Fact]
+    public void A_second_account_with_the_same_user_name_is_refused()
+    {
+        var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        var users = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, context);
+        var content = new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active);
         users.CreateUser(new CreateUserAccountDbRequest(UserId.GenerateNew(), content, "alice", UserPermissionConfiguration.Empty()));
+        context.SubmitPendingChanges();
+
+        var again = new UserAccountContent(UserName.FromString("ALICE"), null, null, null, UserAccountState.Active);
+        users.CreateUser(new CreateUserAccountDbRequest(UserId.GenerateNew(), again, "alice", UserPermissionConfiguration.Empty()));
         Assert.ThrowsAny<SQLiteException>(() => context.SubmitPendingChanges());
     }
 

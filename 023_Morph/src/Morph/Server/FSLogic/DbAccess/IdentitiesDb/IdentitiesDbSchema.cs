@@ -23,12 +23,19 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "RowVersion TEXT NOT NULL, DocumentRev TEXT NOT NULL, LastUpdated INTEGER NOT NULL, SearchLookup TEXT NOT NULL, " +
             "Signature TEXT NOT NULL, IdentityProviders TEXT, PermissionsXml TEXT NOT NULL)";
 
+        public const string UserLogins =
+            "CREATE TABLE IF NOT EXISTS UserLogins (" +
+            "UserLoginId TEXT NOT NULL PRIMARY KEY, UserId TEXT NOT NULL, IdpId TEXT NOT NULL, UserPrincipalName TEXT NOT NULL, " +
+            "UserObjectId TEXT NOT NULL, LinkType TEXT NOT NULL, DeferredLinkObjectId TEXT, DeferredLinkObjectIdNormalized TEXT, " +
+            "Notes TEXT, LastSignin INTEGER, RowVersion TEXT NOT NULL, LastUpdated INTEGER NOT NULL, LinkedByUserId TEXT, " +
+            "LinkedByUserName TEXT, Signature TEXT NOT NULL, UNIQUE (UserId, IdpId))";
+
         /// <summary>Creates the tables that the file does not hold yet.</summary>
         public static void Create(string sqlFilePath)
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            foreach (var table in new[] { UserGroups, UserAccounts })
+            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins })
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = table;

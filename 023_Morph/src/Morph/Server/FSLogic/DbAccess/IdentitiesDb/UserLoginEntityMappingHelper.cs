@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 {
     /// [omit]
-    public static class UserLoginEntityMappingHelper
+    public static partial class UserLoginEntityMappingHelper
     {
         /// <summary>
         /// Maps a login row; an unknown LinkType throws instead of producing an entity.

@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
     /// releases it in a finally block, so the lock is freed even when an exception is thrown.
     /// </summary>
     [global::System.Serializable]
-    public class UserLoginsRepository : IUserLoginsRepository
+    public partial class UserLoginsRepository : IUserLoginsRepository
     {
         internal ISyncReadWriteLock @lock;
         internal IDbSignatureKeyConfiguration dbSignatureKeyConfiguration;
