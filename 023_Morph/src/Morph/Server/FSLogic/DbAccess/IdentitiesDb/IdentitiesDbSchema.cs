@@ -30,12 +30,25 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "Notes TEXT, LastSignin INTEGER, RowVersion TEXT NOT NULL, LastUpdated INTEGER NOT NULL, LinkedByUserId TEXT, " +
             "LinkedByUserName TEXT, Signature TEXT NOT NULL, UNIQUE (UserId, IdpId))";
 
+        public const string Roles =
+            "CREATE TABLE IF NOT EXISTS Roles (" +
+            "RoleId TEXT NOT NULL PRIMARY KEY, RoleName TEXT NOT NULL, RoleNameNormalized TEXT NOT NULL, RoleType TEXT NOT NULL, " +
+            "RoleKind TEXT NOT NULL, ResourceId TEXT NOT NULL, Scope TEXT NOT NULL, RolePermissionsXml TEXT NOT NULL, " +
+            "DocumentRev TEXT NOT NULL, LastUpdated INTEGER NOT NULL, Notes TEXT, Signature TEXT NOT NULL, " +
+            "UNIQUE (Scope, ResourceId, RoleNameNormalized))";
+
+        public const string RoleAssignments =
+            "CREATE TABLE IF NOT EXISTS RoleAssignments (" +
+            "RoleAssignmentId TEXT NOT NULL PRIMARY KEY, RoleId TEXT NOT NULL, Scope TEXT NOT NULL, ResourceId TEXT NOT NULL, " +
+            "AssignmentKind TEXT NOT NULL, UserId TEXT, GroupId TEXT, FirstlyAssignedOn INTEGER NOT NULL, AssignedOn INTEGER NOT NULL, " +
+            "Signature TEXT NOT NULL)";
+
         /// <summary>Creates the tables that the file does not hold yet.</summary>
         public static void Create(string sqlFilePath)
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins })
+            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins, Roles, RoleAssignments })
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = table;

@@ -4,6 +4,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using FSharp.Data.Sql.Common;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using EntityState = Morph.Server.FSLogic.Models.UserPermissions.EntityState;
 
 namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 {

@@ -1,6 +1,3 @@
-using Morph.Server.FSLogic.Models.Configuration;
-using Morph.Server.FSLogic.Utils;
-
 namespace Morph.Server.FSLogic.Models.UserPermissions
 {
     /// <summary>

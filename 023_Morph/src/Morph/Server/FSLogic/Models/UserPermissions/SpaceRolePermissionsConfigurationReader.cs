@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Models.UserPermissions;
 /// <summary>
 /// Contains surrogate data extraction for a given instance of <see cref="SpaceRolePermissionsConfiguration"/> instance
 /// </summary>
-public static class SpaceRolePermissionsConfigurationReader
+public class SpaceRolePermissionsConfigurationReader : ISpaceRolePermissionsConfigurationReader
 {
 	/// <summary>
 	/// Configuration with no permissions, shared by all callers.
@@ -50,5 +50,21 @@ public static class SpaceRolePermissionsConfigurationReader
 			.ToArray();
 
 		return new SpaceRolePermissionsConfiguration(permissions);
+	}
+
+	/// <summary>
+	/// Reads the stored XML (the shape the serializer writes); a value that can't be read gives the
+	/// fail-safe configuration, which grants nothing.
+	/// </summary>
+	public SpaceRolePermissionsConfiguration FromStringSafe(string raw)
+	{
+		try
+		{
+			return ReadConfiguration(XElement.Parse(raw));
+		}
+		catch (Exception)
+		{
+			return failSafeValue;
+		}
 	}
 }
