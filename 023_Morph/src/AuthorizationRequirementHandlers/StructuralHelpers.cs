@@ -52,5 +52,50 @@ namespace AuthorizationRequirementHandlers
                 hash = -1640531527 + (field == null ? 0 : comp.GetHashCode(field)) + ((hash << 6) + (hash >> 2));
             return hash;
         }
+
+        private static object[] Fields(RoleAssignmentsEntity r) => new object[]
+        {
+            r.roleAssignmentId, r.roleId, r.scope, r.assignmentKind, r.userId, r.groupId, r.firstlyAssignedOn, r.assignedOn, r.state
+        };
+
+        private static int CompareFields(IComparer comp, object[] a, object[] b)
+        {
+            for (var i = 0; i < a.Length; i++)
+            {
+                var c = a[i] is string s && b[i] is string t ? string.CompareOrdinal(s, t)
+                    : a[i] is IComparable || a[i] == null || b[i] == null ? comp.Compare(a[i], b[i])
+                    : string.CompareOrdinal(a[i].ToString(), b[i].ToString());
+                if (c != 0) return c;
+            }
+            return 0;
+        }
+
+        internal static int CompareRoleAssignments(RoleAssignmentsEntity x, RoleAssignmentsEntity y, object unused) =>
+            CompareFields(LanguagePrimitives.GenericComparer, Fields(x), Fields(y));
+
+        internal static int CompareRoleAssignmentsWithComparer(IComparer comp, RoleAssignmentsEntity x, RoleAssignmentsEntity y, object unused) =>
+            CompareFields(comp, Fields(x), Fields(y));
+
+        internal static int HashRoleAssignments(IEqualityComparer comp, RoleAssignmentsEntity r, object unused)
+        {
+            var hash = 0;
+            foreach (var field in Fields(r))
+                hash = -1640531527 + (field == null ? 0 : comp.GetHashCode(field)) + ((hash << 6) + (hash >> 2));
+            return hash;
+        }
+
+        internal static bool EqualsRoleAssignmentsRemainingFieldsWithComparer(RoleAssignmentsEntity x, RoleAssignmentsEntity y, IEqualityComparer comp, object unused)
+        {
+            object[] a = Fields(x), b = Fields(y);
+            for (var i = 1; i < a.Length; i++)
+            {
+                if (!comp.Equals(a[i], b[i])) return false;
+            }
+            return true;
+        }
+
+        internal static bool EqualsRoleAssignments(RoleAssignmentsEntity x, RoleAssignmentsEntity y, object unused) =>
+            y != null && x.roleAssignmentId.Equals(y.roleAssignmentId)
+            && EqualsRoleAssignmentsRemainingFieldsWithComparer(x, y, LanguagePrimitives.GenericEqualityERComparer, unused);
     }
 }

@@ -9,7 +9,7 @@ using Morph.Server.FSLogic.Models.Users;
 
 namespace AuthorizationStateMachines
 {
-    internal static class RoleAssignmentClosures
+    internal static partial class RoleAssignmentClosures
     {
         /// <summary>
         /// Keeps only role assignments whose state is Verified; every other state is dropped.

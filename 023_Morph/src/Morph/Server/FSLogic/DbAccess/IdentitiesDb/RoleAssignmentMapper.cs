@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
       {
         // The signature is computed over the row's own columns with the given key and compared to
         // the stored Signature column, so any edited field flips the result.
-        var isSignatureValid = new Morph.Server.FSLogic.RoleAssignmentSignatureBuilder(validationKey).FillFields(identity).IsSignatureValid(((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("Signature"));
+        var isSignatureValid = new RoleAssignmentSignatureBuilder(validationKey).FillFields(identity).IsSignatureValid(((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("Signature"));
         // Scope is rebuilt from both the Scope text and ResourceId, so the two columns are read
         // together.
         var scope = Morph.Server.FSLogic.Models.IdentitiesEntities.RoleScope.FromDbString(((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("Scope"), ((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("ResourceId"));

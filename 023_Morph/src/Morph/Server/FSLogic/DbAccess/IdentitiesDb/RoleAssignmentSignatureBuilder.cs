@@ -8,6 +8,10 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
     /// [omit]
     public sealed class RoleAssignmentSignatureBuilder : SignatureBuilder
     {
+        public RoleAssignmentSignatureBuilder(byte[] key) : base(key)
+        {
+        }
+
         /// <summary>
         /// Adds every column that takes part in the role assignment signature; the fields and their
         /// order must match whatever produced the stored signature, or every row reads as illegal.

@@ -8,6 +8,10 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
     /// [omit]
     public sealed class UserIntIdentitySignatureBuilder : SignatureBuilder
     {
+        public UserIntIdentitySignatureBuilder(byte[] key) : base(key)
+        {
+        }
+
         /// <summary>
         /// Builds the signature input for an internal credential row; the field list and order must
         /// stay in step with the writer, or valid rows stop verifying.

@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
     /// The outcome of a stored row's signature check: Verified | Illegal.
     /// </summary>
     [Serializable]
-    public sealed class EntityState : IEquatable<EntityState>
+    public sealed class EntityState : IEquatable<EntityState>, System.Collections.IStructuralEquatable
     {
         public static class Tags
         {
@@ -39,7 +39,11 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
 
         public override bool Equals(object obj) => this.Equals(obj as EntityState);
 
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as EntityState);
+
         public override int GetHashCode() => this.Tag;
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.Tag;
 
         public override string ToString() => this.IsVerified ? "Verified" : "Illegal";
     }

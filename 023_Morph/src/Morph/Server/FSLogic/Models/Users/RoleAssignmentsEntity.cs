@@ -6,7 +6,7 @@ using AuthorizationRequirementHandlers;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models.UserPermissions;
 
-namespace Morph.Server.FSLogic.Models.Users
+namespace Morph.Server.FSLogic.Models.IdentitiesEntities
 {
 	/// <summary>
 	/// Record for a role assignment with structural equality and ordering. Every comparison and

@@ -43,3 +43,26 @@ namespace Morph.Server.FSLogic.Models.UsersRepositoryDbRequests
         public RoleContent content { get; }
     }
 }
+
+namespace Morph.Server.FSLogic.Models.UsersRepositoryDbRequests
+{
+    /// <summary>
+    /// The roles a user or a group holds in a scope from now on, replacing the ones it held.
+    /// </summary>
+    [Serializable]
+    public sealed class SetRoleAssignmentsDbCommand
+    {
+        public SetRoleAssignmentsDbCommand(RoleIdentity assignee, RoleScope roleScope, RoleId[] roleIds, DateTime assignedOn)
+        {
+            this.Assignee = assignee;
+            this.RoleScope = roleScope;
+            this.RoleIds = roleIds;
+            this.AssignedOn = assignedOn;
+        }
+
+        public RoleIdentity Assignee { get; }
+        public RoleScope RoleScope { get; }
+        public RoleId[] RoleIds { get; }
+        public DateTime AssignedOn { get; }
+    }
+}
