@@ -43,12 +43,22 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "AssignmentKind TEXT NOT NULL, UserId TEXT, GroupId TEXT, FirstlyAssignedOn INTEGER NOT NULL, AssignedOn INTEGER NOT NULL, " +
             "Signature TEXT NOT NULL)";
 
+        public const string UserIntIdentities =
+            "CREATE TABLE IF NOT EXISTS UserIntIdentities (" +
+            "UserId TEXT NOT NULL PRIMARY KEY, PasswordHash TEXT NOT NULL, BadLogonCount INTEGER NOT NULL, LastPasswordSet INTEGER, " +
+            "LastPasswordSetByUserId TEXT, LastPasswordSetByUserName TEXT, AccountLockoutTime INTEGER, LastSignin INTEGER, " +
+            "LastFailedSigninAttempt INTEGER, Notes TEXT, DocumentRev TEXT NOT NULL, Signature TEXT NOT NULL)";
+
+        public const string UserIntPasswordHistory =
+            "CREATE TABLE IF NOT EXISTS UserIntPasswordHistory (" +
+            "UserId TEXT NOT NULL, SetByUserId TEXT NOT NULL, SetByUserName TEXT NOT NULL, SetAt INTEGER NOT NULL, PasswordHash TEXT NOT NULL)";
+
         /// <summary>Creates the tables that the file does not hold yet.</summary>
         public static void Create(string sqlFilePath)
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins, Roles, RoleAssignments })
+            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins, Roles, RoleAssignments, UserIntIdentities, UserIntPasswordHistory })
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = table;

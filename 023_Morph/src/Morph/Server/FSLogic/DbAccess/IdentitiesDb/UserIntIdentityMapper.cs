@@ -19,7 +19,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
     public static Morph.Server.FSLogic.Models.IdentitiesEntities.IntIdentityEntity mapEntity(byte[] validationKey, FSharp.Data.Sql.Common.SqlEntity identity)
     {
       {
-        var isSignatureValid = new Morph.Server.FSLogic.UserIntIdentitySignatureBuilder(validationKey).FillFields(identity).IsSignatureValid(((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("Signature"));
+        var isSignatureValid = new UserIntIdentitySignatureBuilder(validationKey).FillFields(identity).IsSignatureValid(((FSharp.Data.Sql.Common.IColumnHolder) identity).GetColumn<string>("Signature"));
         // The login state is always Enabled here, and the signature only chooses between Verified
         // and Illegal around it.
         var userLoginState = Morph.Server.FSLogic.Models.UserLoginState.Enabled;
