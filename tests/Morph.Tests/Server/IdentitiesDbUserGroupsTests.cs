@@ -1,6 +1,7 @@
 using System;
 using System.Data.SQLite;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using FSharp.Data.Sql.Common;
@@ -10,6 +11,7 @@ using Morph.Server.FSLogic.Converters;
 using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
 using Xunit;
@@ -86,7 +88,7 @@ public class IdentitiesDbUserGroupsTests : IDisposable
     // and the groups the user is in (by group object id); the server finds the account through the
     // user's login at that provider and the groups through their links.
     [Fact]
-    public void A_user_with_a_login_and_a_linked_group_are_found_at_sign_in()
+    public void A_user_with_a_login_and_a_linked_group_are_found_at_sign_in_and_hold_the_group_role()
     {
         var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
         var users = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, context);
@@ -112,6 +114,20 @@ public class IdentitiesDbUserGroupsTests : IDisposable
         var groups = this.Repository(out _).GetByObjectIds(IdPId.FromString("idp_azure"),
             new[] { StrictIdPObjectId.FromString("3f2a-sales"), StrictIdPObjectId.FromString("77b0-other") });
         Assert.Equal(groupId, Assert.Single(groups).UserGroupId);
+
+        // A role assigned to the group in a space reaches the user through the groups found at sign-in.
+        var space = RoleScope.ForSpace("Sales");
+        var role = new RolesRepository(new SyncReadWriteLock(), this.keys, context, new SpaceRolePermissionsConfigurationReader()).AddRole(new AddRoleDbCommand(
+            RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space, new RoleContent("Analysts", null, SpaceRolePermissionsConfiguration.None())));
+        new RoleAssignmentsRepository(new SyncReadWriteLock(), this.keys, context).Set(
+            new SetRoleAssignmentsDbCommand(RoleIdentity.NewGroup(groupId), space, new[] { role.RoleId }, DateTime.UtcNow));
+        context.SubmitPendingChanges();
+        var assigned = new RoleAssignmentsRepository(new SyncReadWriteLock(), this.keys, new IdentitiesDataContextResolver(this.dbFile).GetDataContext())
+            .GetUserRolesAndGroupRolesGrouped(FSharpOption<UserId>.Some(user.UserId), groups.Select(x => x.UserGroupId));
+        var item = Assert.Single(assigned.Items);
+        Assert.Equal(space, item.Scope);
+        Assert.Equal(role.RoleId, Assert.Single(item.RoleAssignments).RoleId);
+        Assert.True(item.RoleAssignments[0].State.IsVerified);
     }
 
     [Fact]
