@@ -11,13 +11,11 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using CS = Morph.Server.FSLogic.Authorization.OperationNames.ComputationItemOperation;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -32,7 +30,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
     {
         public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, ComputationItemAuthorizationRequirement requirement, ComputationItemResource resource)
         {
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.ComputationItemAuthorizer.ComputationItemRequirementFunc(this, context, requirement, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComputationItemAuthorizer.ComputationItemRequirementFunc(this, context, requirement, resource));
         }
 
         [CompilationArgumentCounts(new int[]
@@ -60,11 +58,11 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
             switch (operationName.Tag)
             {
                 case 1:
-                    return ComparisonHelpers.ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
+                    return ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
                 case 2:
-                    return ComparisonHelpers.ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
+                    return ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
                 default:
-                    return ComparisonHelpers.ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
+                    return ComputationItemAuthorizer.IsComputationItemAuthorized(this, user, resource, permissions, null);
             }
         }
     }

@@ -11,12 +11,10 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -31,7 +29,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, FilePickerInSpaceAuthorizationRequirement requirement, SpaceResource resource)
         {
             // The rule receives the space resource along with the context and requirement.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.FilePickerInSpaceRules.FilePickerInSpaceCheck(context, requirement, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new FilePickerInSpaceRules.FilePickerInSpaceCheck(context, requirement, resource));
         }
     }
 

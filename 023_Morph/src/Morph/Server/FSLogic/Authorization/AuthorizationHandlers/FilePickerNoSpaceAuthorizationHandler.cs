@@ -9,9 +9,7 @@ using Operators = Microsoft.FSharp.Core.Operators;
 using App.Connectors;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -28,7 +26,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // There is no resource here, so only the context and requirement can decide the
             // result.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.FilePickerInSpaceRules.FilePickerNoSpaceCheck(context, requirement));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new FilePickerInSpaceRules.FilePickerNoSpaceCheck(context, requirement));
         }
     }
 

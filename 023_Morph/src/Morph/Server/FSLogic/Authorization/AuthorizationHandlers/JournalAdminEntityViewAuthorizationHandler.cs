@@ -11,12 +11,10 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -32,7 +30,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // Only the context is passed. The result cannot depend on the requirement or on which
             // journal entry is viewed.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.JournalEntityHandlerHolder.JournalAdminViewRequirementRun(context));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new JournalEntityHandlerHolder.JournalAdminViewRequirementRun(context));
         }
     }
 

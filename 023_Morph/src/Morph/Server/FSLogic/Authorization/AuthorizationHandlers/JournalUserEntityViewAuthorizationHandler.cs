@@ -11,12 +11,10 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -43,7 +41,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
             {
                 FSharpOption<IServerSpace> option;
                 FSharpOption<string> value = resource.journalEventRecord.spaceId;
-                FSharpFunc<string, FSharpOption<IServerSpace>> lookupSpace = new ComparisonHelpers.JournalEntityHandlerHolder.SpaceByIdLookup(this.spacesService);
+                FSharpFunc<string, FSharpOption<IServerSpace>> lookupSpace = new JournalEntityHandlerHolder.SpaceByIdLookup(this.spacesService);
                 // An event with no space id cannot be tied to a space, so it falls through to
                 // NotApplicable.
                 if (value != null)
@@ -63,7 +61,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
                     // verdict, which is not the same as a denial.
                     if (fSharpOption != null)
                     {
-                        return ComparisonHelpers.JournalEntityHandlerHolder.EvaluateSpaceJournalView(resource, context, space, fSharpOption, null);
+                        return JournalEntityHandlerHolder.EvaluateSpaceJournalView(resource, context, space, fSharpOption, null);
                     }
                 }
             }
@@ -76,7 +74,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         /// </summary>
         public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, JournalEntityViewAuthorizationRequirement requirement, JournalEntityResource resource)
         {
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.JournalEntityHandlerHolder.JournalUserViewRequirementRun(this, context, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new JournalEntityHandlerHolder.JournalUserViewRequirementRun(this, context, resource));
         }
     }
 

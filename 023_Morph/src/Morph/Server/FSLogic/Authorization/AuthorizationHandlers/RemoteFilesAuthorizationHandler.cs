@@ -9,10 +9,8 @@ using Operators = Microsoft.FSharp.Core.Operators;
 using App.Connectors;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -28,7 +26,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // The requirement is not passed, so every remote files operation gets the same verdict
             // for a given user and space.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.RemoteFilesAccessRules.RemoteFilesAccessCheck(context, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new RemoteFilesAccessRules.RemoteFilesAccessCheck(context, resource));
         }
     }
 

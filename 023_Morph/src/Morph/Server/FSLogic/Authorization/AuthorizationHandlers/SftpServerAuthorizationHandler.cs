@@ -9,12 +9,10 @@ using Operators = Microsoft.FSharp.Core.Operators;
 using App.Connectors;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -29,7 +27,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
 			public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, SftpServerAuthorizationRequirement requirement, SpaceResource resource)
 			{
 				// The context, requirement and space are all passed to the SFTP rule.
-				return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.SftpServerRules.SftpServerCheck(context, requirement, resource));
+				return Ply.TplPrimitives.runAsTask<RequirementResult>(new SftpServerRules.SftpServerCheck(context, requirement, resource));
 			}
 		}
 

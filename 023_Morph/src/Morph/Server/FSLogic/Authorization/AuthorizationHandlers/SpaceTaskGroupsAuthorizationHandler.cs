@@ -11,12 +11,10 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -32,7 +30,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // Context, requirement and space are all passed, so the rule can depend on which
             // operation is asked for.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.SpaceTasksHandlerHolder.SpaceTaskGroupsRequirementRun(context, requirement, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new SpaceTasksHandlerHolder.SpaceTaskGroupsRequirementRun(context, requirement, resource));
         }
     }
 

@@ -11,12 +11,10 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -32,7 +30,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // The check runs as a Ply task, and the context, requirement and resource are all
             // passed to the rule.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.SpaceTasksHandlerHolder.SpaceTasksRequirementRun(context, requirement, resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new SpaceTasksHandlerHolder.SpaceTasksRequirementRun(context, requirement, resource));
         }
     }
 

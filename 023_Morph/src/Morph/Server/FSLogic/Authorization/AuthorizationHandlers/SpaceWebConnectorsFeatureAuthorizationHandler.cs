@@ -9,12 +9,10 @@ using Operators = Microsoft.FSharp.Core.Operators;
 using App.Connectors;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Authorization.Resources;
-using Morph.Server.FSLogic.Authorization.Internal;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Requirements;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 using HinqExpression = System.Linq.Expressions.Expression;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
@@ -30,7 +28,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         {
             // Only the space is passed, so the result does not depend on the user or on the
             // requirement.
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ComparisonHelpers.ConnectorsChecks.ConnectorsFeatureCheck(resource));
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new ConnectorsChecks.ConnectorsFeatureCheck(resource));
         }
     }
 

@@ -14,22 +14,3 @@ public sealed class SpaceTaskResource
 
     internal IServerSpace serverSpace;
 }
-
-[Serializable]
-public sealed class WebSpaceAclItemResource
-{
-    internal IServerSpaceLight serverSpace;
-
-    internal WebSpaceAclItem aclItem;
-}
-
-/// <summary>
-/// Carries the authorization service alongside the record, so the check can consult it.
-/// </summary>
-[Serializable]
-public sealed class JournalEntityResource
-{
-    internal JournalEventFullRecord journalEventRecord;
-
-    internal IAuthorizationService authorizationService;
-}
