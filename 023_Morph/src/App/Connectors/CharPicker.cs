@@ -5,7 +5,7 @@ namespace App.Connectors
 {
     internal static class CharPicker
     {
-        internal static char PickRandomChar(CryptoSecretGenerator generator, int sz, byte[] randomNumber, int unused)
+        internal static char PickChar(CryptoSecretGenerator generator, int sz, byte[] randomNumber, int unused)
         {
             RandomNumberGenerator.Fill(randomNumber);
             var a = randomNumber[0];

@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Services
     using Morph.Server.FSLogic.Interfaces;
 
     [Serializable]
-    public class CryptoSecretGenerator : ICryptoSecretGenerator
+    public partial class CryptoSecretGenerator : ICryptoSecretGenerator
     {
         internal char[] chars;
 
