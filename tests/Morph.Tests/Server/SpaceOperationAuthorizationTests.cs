@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using System.Threading.Tasks;
-using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Authorization;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
 using Morph.Server.FSLogic.Authorization.OperationNames;
@@ -17,7 +16,8 @@ using Xunit;
 namespace Morph.Tests.Server;
 
 // A catalog operation on a space, decided by the service with the catalog handler: the user whose
-// effective permissions on the space include reading catalog assets is allowed, the other is refused.
+// effective permissions on the space include reading catalog assets is allowed, the other is refused,
+// and so is a user whose permissions could not be evaluated.
 public class SpaceOperationAuthorizationTests
 {
     // The space a request names; the handlers read its name alone.
@@ -27,19 +27,9 @@ public class SpaceOperationAuthorizationTests
             targetMethod.Name is "get_Name" or "get_NameNormalized" ? "sales" : throw new NotSupportedException(targetMethod.Name);
     }
 
-    // The effective permissions of a signed-in user, one entry per space.
-    private sealed class Permissions(params SpaceEffectivePermissions[] spaces) : IEffectivePermissions
-    {
-        public FSharpOption<SpaceEffectivePermissions> TryGetForSpaceOption(IServerSpaceLight serverSpace) =>
-            Array.Find(spaces, s => s.SpaceNameNormalized == serverSpace.NameNormalized) is { } found ? FSharpOption<SpaceEffectivePermissions>.Some(found) : null;
-
-        public EphemeralUserPermissions EphemeralPermissions => throw new NotSupportedException();
-        public bool HasSpaceAccess(IServerSpaceLight serverSpace) => TryGetForSpaceOption(serverSpace) != null;
-        public bool HasExplicitSpaceAccess(IServerSpaceLight serverSpace) => HasSpaceAccess(serverSpace);
-        public string[] GetAllowedSpaceNamesNormalized() => Array.ConvertAll(spaces, s => s.SpaceNameNormalized);
-        public bool HasAssignedRoleId(RoleId roleId) => false;
-        public bool HasAccess() => spaces.Length > 0;
-    }
+    // The effective permissions of a signed-in user as the sign-in evaluates them, one entry per space.
+    private static IEffectivePermissions Permissions(params SpaceEffectivePermissions[] spaces) =>
+        new EffectivePermissions.Success(UserId.GenerateNew(), spaces);
 
     private static Task<AuthorizationResult> ListCatalog(IEffectivePermissions permissions)
     {
@@ -53,10 +43,13 @@ public class SpaceOperationAuthorizationTests
     [Fact]
     public async Task A_catalog_listing_is_allowed_to_a_catalog_reader_and_refused_to_a_board_viewer()
     {
-        var reader = await ListCatalog(new Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.CatalogReadAssets })));
-        var viewer = await ListCatalog(new Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })));
+        var reader = await ListCatalog(Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.CatalogReadAssets })));
+        var viewer = await ListCatalog(Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })));
+
+        var failed = await ListCatalog(new EffectivePermissions.Failed(EffectivePermissionsFailReason.AssignedRolesInconsistency()));
 
         Assert.True(reader.Succeeded);
         Assert.False(viewer.Succeeded);
+        Assert.False(failed.Succeeded);
     }
 }
