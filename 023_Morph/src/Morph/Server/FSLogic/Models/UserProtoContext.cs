@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Models
     /// internally.
     /// </summary>
     [Serializable]
-    public class UserProtoContext
+    public partial class UserProtoContext
     {
         internal InitiatorType initiatorType;
         internal InitiatorAuthentication initiatorAuthentication;
