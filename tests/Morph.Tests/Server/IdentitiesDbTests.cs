@@ -18,9 +18,10 @@ using Xunit;
 
 namespace Morph.Tests.Server;
 
-// The identities store on a SQLite file: a group linked from an identity provider is written, signed
-// and read back through a fresh data context; a row changed outside the repository reads as illegal.
-public class IdentitiesDbUserGroupsTests : IDisposable
+// The identities store on a SQLite file: accounts, logins, groups linked from an identity provider,
+// roles and their assignments are written, signed and read back through a fresh data context; a row
+// changed outside the repositories reads as illegal.
+public class IdentitiesDbTests : IDisposable
 {
     private readonly string folder = Directory.CreateTempSubdirectory("morph-identities-").FullName;
     private readonly string dbFile;
@@ -40,7 +41,7 @@ public class IdentitiesDbUserGroupsTests : IDisposable
         public Task<SpacesConfiguration> GetSpacesConfiguration() => throw new NotSupportedException();
     }
 
-    public IdentitiesDbUserGroupsTests()
+    public IdentitiesDbTests()
     {
         this.dbFile = Path.Combine(this.folder, "identities.sqlite");
         IdentitiesDbSchema.Create(this.dbFile);
@@ -157,5 +158,29 @@ public class IdentitiesDbUserGroupsTests : IDisposable
         }
 
         Assert.True(this.Repository(out _).GetById(id).Value.State.IsIllegal);
+    }
+
+    [Fact]
+    public void An_account_given_permissions_outside_the_repository_reads_as_illegal_and_is_not_updated()
+    {
+        var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        var userId = UserId.GenerateNew();
+        var content = new UserAccountContent(UserName.FromString("bob"), null, null, null, UserAccountState.Active);
+        new UserAccountsRepository(new SyncReadWriteLock(), this.keys, context)
+            .CreateUser(new CreateUserAccountDbRequest(userId, content, "bob", UserPermissionConfiguration.Empty()));
+        context.SubmitPendingChanges();
+        using (var connection = new SQLiteConnection("Data Source=" + this.dbFile))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "UPDATE UserAccounts SET PermissionsXml = '<Permissions><Permission>AdminViaWeb</Permission></Permissions>'";
+            command.ExecuteNonQuery();
+        }
+
+        var users = new UserAccountsRepository(new SyncReadWriteLock(), this.keys, new IdentitiesDataContextResolver(this.dbFile).GetDataContext());
+        var user = users.GetById(userId).Value;
+        Assert.True(user.State.IsIllegal);
+        Assert.True(user.UserPermissionConfiguration.ServerAdminViaWeb);
+        Assert.ThrowsAny<Exception>(() => users.UpdateUser(new UpdateUserAccountDbRequest(userId, content, "bob")));
     }
 }
