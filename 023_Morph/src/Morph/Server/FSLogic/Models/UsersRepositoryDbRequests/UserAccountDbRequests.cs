@@ -106,3 +106,19 @@ namespace Morph.Server.FSLogic.Models.UsersRepositoryDbRequests
         UserName = 1
     }
 }
+
+namespace Morph.Server.FSLogic.Models.UsersRepositoryDbRequests
+{
+    /// <summary>
+    /// Columns to order the users dashboard by.
+    /// </summary>
+    [Serializable]
+    public enum UsersDashboardListOrderBy
+    {
+        UserName = 1,
+        FullName = 2,
+        Email = 3,
+        LastSignin = 4,
+        UserAccountState = 5
+    }
+}
