@@ -52,4 +52,19 @@ public class SpaceOperationAuthorizationTests
         Assert.False(viewer.Succeeded);
         Assert.False(failed.Succeeded);
     }
+
+    // A handler without a resource (the file picker outside any space) checks every requirement of its
+    // kind: the repository scope is open to a web administrator alone.
+    [Fact]
+    public async Task A_repository_file_picker_is_allowed_to_a_web_administrator_only()
+    {
+        static Task<AuthorizationResult> Pick(IEffectivePermissions permissions) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new FilePickerNoSpaceAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null), new object(),
+                    new IAuthorizationRequirement[] { new FilePickerNoSpaceAuthorizationRequirement("repository") });
+
+        Assert.True((await Pick(new EffectivePermissions.PreEvaluated(new[] { ServerWideUserPermission.ServerAdminViaWeb }))).Succeeded);
+        Assert.False((await Pick(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
+    }
 }
