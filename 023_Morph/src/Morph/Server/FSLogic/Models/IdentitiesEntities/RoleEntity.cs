@@ -124,11 +124,11 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
     [Serializable]
     public sealed class RoleContent
     {
-        public RoleContent(string name, FSharpOption<string> notes, SpaceRolePermissionsConfiguration permissions)
+        public RoleContent(string Name, FSharpOption<string> Notes, SpaceRolePermissionsConfiguration Permissions)
         {
-            this.name = name;
-            this.notes = notes;
-            this.permissions = permissions;
+            this.name = Name;
+            this.notes = Notes;
+            this.permissions = Permissions;
         }
 
         public string name { get; }
