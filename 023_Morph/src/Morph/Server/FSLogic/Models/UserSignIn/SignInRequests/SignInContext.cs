@@ -1,7 +1,6 @@
 using System;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models.UserPermissions;
-using Morph.Server.FSLogic.Utils.Common.Runtime;
 
 
 namespace Morph.Server.FSLogic.Models.UserSignIn.SignInRequests
