@@ -183,4 +183,22 @@ public class IdentitiesDbTests : IDisposable
         Assert.True(user.UserPermissionConfiguration.ServerAdminViaWeb);
         Assert.ThrowsAny<Exception>(() => users.UpdateUser(new UpdateUserAccountDbRequest(userId, content, "bob")));
     }
+
+    [Fact]
+    public void A_role_keeps_its_space_permissions_when_read_back()
+    {
+        var context = (ISqlDataContext)new IdentitiesDataContextResolver(this.dbFile).GetDataContext();
+        var reader = new SpaceRolePermissionsConfigurationReader();
+        var space = RoleScope.ForSpace("Sales");
+        var permissions = new[] { SpaceRolePermission.CatalogReadAssets, SpaceRolePermission.FilesDownload, SpaceRolePermission.SftpServerList };
+        var role = new RolesRepository(new SyncReadWriteLock(), this.keys, context, reader).AddRole(new AddRoleDbCommand(
+            RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+            new RoleContent("Readers", null, new SpaceRolePermissionsConfiguration(permissions))));
+        context.SubmitPendingChanges();
+
+        var stored = new RolesRepository(new SyncReadWriteLock(), this.keys, new IdentitiesDataContextResolver(this.dbFile).GetDataContext(), reader)
+            .GetById(space, role.RoleId).Value;
+        Assert.Equal(permissions, stored.PermissionsConfiguration.Permissions);
+        Assert.True(stored.State.IsSignatureValid());
+    }
 }

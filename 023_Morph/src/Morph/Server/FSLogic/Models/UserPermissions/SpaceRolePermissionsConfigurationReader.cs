@@ -42,7 +42,7 @@ public class SpaceRolePermissionsConfigurationReader : ISpaceRolePermissionsConf
 	public static SpaceRolePermissionsConfiguration ReadConfiguration(XElement settingsXDataXel)
 	{
 		// Names without a mapping are dropped silently. So ["RepoR", "X"] reads as just
-		// [SftpServerList]. Order and duplicates are kept.
+		// [RepositoryReadConnectors]. Order and duplicates are kept.
 		var permissions = Gather(settingsXDataXel)
 			.Select(x => SpaceRolePermissionsConfigurationMap.Map(x))
 			.Where(x => OptionModule.IsSome(x))
