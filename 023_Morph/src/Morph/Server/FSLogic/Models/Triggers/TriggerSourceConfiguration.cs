@@ -1,0 +1,29 @@
+using System;
+using Microsoft.FSharp.Core;
+
+namespace Morph.Server.FSLogic.Models.Triggers
+{
+    /// <summary>
+    /// Base of every trigger configuration of a task (schedule, listener, poller, gateway push): the trigger's id with
+    /// its owner, the notes and the document version that changes on each save.
+    /// </summary>
+    [Serializable]
+    public abstract class TriggerSourceConfiguration
+    {
+        // ReSharper disable InconsistentNaming
+
+        internal CompositeTriggerSourceId id;
+
+        internal FSharpOption<string> notes;
+
+        internal DocumentVersion documentVersion;
+
+        // ReSharper restore InconsistentNaming
+
+        public CompositeTriggerSourceId Id => this.id;
+
+        public FSharpOption<string> Notes => this.notes;
+
+        public DocumentVersion DocumentVersion => this.documentVersion;
+    }
+}
