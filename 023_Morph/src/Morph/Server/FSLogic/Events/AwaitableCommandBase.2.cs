@@ -16,5 +16,7 @@ namespace Morph.Server.FSLogic.Events
         /// sender waits forever.
         /// </summary>
         internal TaskCompletionSource<AwaitableCommandResult<TDataResult>> taskCompletionSource;
+
+        public override void TrySetException(Exception e) => this.taskCompletionSource?.TrySetException(e);
     }
 }

@@ -1,22 +1,31 @@
 using System;
 
+using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models;
 
 namespace Morph.Server.FSLogic.Events
 {
     /// <summary>
-    /// A message of the server's event bus; it records when it was raised.
+    /// A message of the server's event bus; it records when it was raised, and the bus numbers it when it takes it.
     /// </summary>
     [Serializable]
     public abstract class EventBase
     {
+        internal DateTime _timestamp;
+
+        /// <summary>The sequence number the event bus gives the event when it dequeues it (None before).</summary>
+        internal FSharpOption<long> _eventId;
+
         protected EventBase()
         {
-            this.Timestamp = DateTime.UtcNow;
+            this._timestamp = DateTime.UtcNow;
         }
 
         /// <summary>When the event was raised (UTC).</summary>
-        public DateTime Timestamp { get; }
+        public DateTime Timestamp => this._timestamp;
+
+        /// <summary>The event's sequence number; the bus sets it before any handler sees the event.</summary>
+        public long EventId => this._eventId.Value;
     }
 
     /// <summary>
