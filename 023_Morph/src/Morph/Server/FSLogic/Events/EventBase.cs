@@ -16,9 +16,22 @@ namespace Morph.Server.FSLogic.Events
         /// <summary>The sequence number the event bus gives the event when it dequeues it (None before).</summary>
         internal FSharpOption<long> _eventId;
 
+        /// <summary>The event's name as the journal records it (for example "issue.updated").</summary>
+        internal string fne;
+
+        /// <summary>The event's category as the journal records it (for example "computation.events").</summary>
+        internal string eventCategory;
+
         protected EventBase()
         {
             this._timestamp = DateTime.UtcNow;
+        }
+
+        protected EventBase(string eventName, string eventCategory)
+            : this()
+        {
+            this.fne = eventName;
+            this.eventCategory = eventCategory;
         }
 
         /// <summary>When the event was raised (UTC).</summary>
@@ -52,6 +65,12 @@ namespace Morph.Server.FSLogic.Events
         }
 
         protected EventBaseWithInitiator(InitiatorContext initiatorContext)
+        {
+            this.initiatorContext = initiatorContext;
+        }
+
+        protected EventBaseWithInitiator(string eventName, string eventCategory, InitiatorContext initiatorContext)
+            : base(eventName, eventCategory)
         {
             this.initiatorContext = initiatorContext;
         }

@@ -12,6 +12,15 @@ namespace Morph.Server.FSLogic.Events
     [global::Microsoft.FSharp.Core.AbstractClass]
     public abstract class EventBaseWithContext : EventBaseWithInitiator
     {
+        protected EventBaseWithContext()
+        {
+        }
+
+        protected EventBaseWithContext(string eventName, string eventCategory, InitiatorContext initiatorContext)
+            : base(eventName, eventCategory, initiatorContext)
+        {
+        }
+
         /// <summary>
         /// Each concrete event fixes its own source kind.
         /// </summary>

@@ -17,5 +17,15 @@ namespace Morph.Server.FSLogic.Events
         /// Name of the space the event belongs to.
         /// </summary>
         internal string spaceName;
+
+        protected EventBaseWithContextInSpace()
+        {
+        }
+
+        protected EventBaseWithContextInSpace(string eventName, string eventCategory, InitiatorContext initiatorContext, string spaceName)
+            : base(eventName, eventCategory, initiatorContext)
+        {
+            this.spaceName = spaceName;
+        }
     }
 }
