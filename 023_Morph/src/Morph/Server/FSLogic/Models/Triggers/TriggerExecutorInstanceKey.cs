@@ -1,0 +1,59 @@
+using System;
+
+namespace Morph.Server.FSLogic.Models.Triggers
+{
+    /// <summary>
+    /// Names the executor the trigger host runs for one trigger (an F# single-case union over the trigger's id). Its
+    /// text, which travels between the server and the trigger host, is the hook id and the owner: "hookId:taskId" for
+    /// a task's trigger, "hookId:service" for a trigger of the server's own services.
+    /// </summary>
+    [Serializable]
+    public sealed class TriggerExecutorInstanceKey : IEquatable<TriggerExecutorInstanceKey>
+    {
+        private const string ServiceOwner = "service";
+
+        public TriggerExecutorInstanceKey(CompositeTriggerSourceId triggerHookId)
+        {
+            this.TriggerHookId = triggerHookId ?? throw new ArgumentNullException(nameof(triggerHookId));
+        }
+
+        public CompositeTriggerSourceId TriggerHookId { get; }
+
+        public static TriggerExecutorInstanceKey FromString(string value)
+        {
+            string[] parts = value?.Split(':') ?? Array.Empty<string>();
+            if (parts.Length != 2 || !Guid.TryParse(parts[0], out var hookId))
+            {
+                throw new FormatException($"'{value}' is not a trigger executor instance key");
+            }
+
+            TriggerOwner owner;
+            if (string.Equals(parts[1], ServiceOwner, StringComparison.Ordinal))
+            {
+                owner = TriggerOwner.Service;
+            }
+            else if (Guid.TryParse(parts[1], out var taskId))
+            {
+                owner = TriggerOwner.NewJob(taskId);
+            }
+            else
+            {
+                throw new FormatException($"'{value}' is not a trigger executor instance key");
+            }
+
+            return new TriggerExecutorInstanceKey(new CompositeTriggerSourceId(hookId, owner));
+        }
+
+        public string AsString() =>
+            this.TriggerHookId.HookId.ToString("D") + ":"
+            + (this.TriggerHookId.TriggerOwner is TriggerOwner.Job job ? job.Item.ToString("D") : ServiceOwner);
+
+        public bool Equals(TriggerExecutorInstanceKey other) => other is not null && Equals(this.TriggerHookId, other.TriggerHookId);
+
+        public override bool Equals(object obj) => this.Equals(obj as TriggerExecutorInstanceKey);
+
+        public override int GetHashCode() => this.TriggerHookId.GetHashCode();
+
+        public override string ToString() => this.AsString();
+    }
+}
