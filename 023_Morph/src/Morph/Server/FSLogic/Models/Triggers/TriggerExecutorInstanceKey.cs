@@ -3,26 +3,29 @@ using System;
 namespace Morph.Server.FSLogic.Models.Triggers
 {
     /// <summary>
-    /// Names the executor the trigger host runs for one trigger (an F# single-case union over the trigger's id). Its
-    /// text, which travels between the server and the trigger host, is the hook id and the owner: "hookId:taskId" for
-    /// a task's trigger, "hookId:service" for a trigger of the server's own services.
+    /// Names the executor the trigger host runs for one trigger of a space (an F# record of the space and the trigger's
+    /// id). Its text, which travels between the server and the trigger host, is the hook id, the owner and the space:
+    /// "hookId:taskId:space" for a task's trigger, "hookId:service:space" for a trigger of the server's own services.
     /// </summary>
     [Serializable]
     public sealed class TriggerExecutorInstanceKey : IEquatable<TriggerExecutorInstanceKey>
     {
         private const string ServiceOwner = "service";
 
-        public TriggerExecutorInstanceKey(CompositeTriggerSourceId triggerHookId)
+        public TriggerExecutorInstanceKey(string spaceNameNormalized, CompositeTriggerSourceId triggerHookId)
         {
+            this.SpaceNameNormalized = spaceNameNormalized ?? throw new ArgumentNullException(nameof(spaceNameNormalized));
             this.TriggerHookId = triggerHookId ?? throw new ArgumentNullException(nameof(triggerHookId));
         }
+
+        public string SpaceNameNormalized { get; }
 
         public CompositeTriggerSourceId TriggerHookId { get; }
 
         public static TriggerExecutorInstanceKey FromString(string value)
         {
-            string[] parts = value?.Split(':') ?? Array.Empty<string>();
-            if (parts.Length != 2 || !Guid.TryParse(parts[0], out var hookId))
+            string[] parts = value?.Split(':', 3) ?? Array.Empty<string>();
+            if (parts.Length != 3 || !Guid.TryParse(parts[0], out var hookId))
             {
                 throw new FormatException($"'{value}' is not a trigger executor instance key");
             }
@@ -41,18 +44,20 @@ namespace Morph.Server.FSLogic.Models.Triggers
                 throw new FormatException($"'{value}' is not a trigger executor instance key");
             }
 
-            return new TriggerExecutorInstanceKey(new CompositeTriggerSourceId(hookId, owner));
+            return new TriggerExecutorInstanceKey(parts[2], new CompositeTriggerSourceId(hookId, owner));
         }
 
         public string AsString() =>
             this.TriggerHookId.HookId.ToString("D") + ":"
-            + (this.TriggerHookId.TriggerOwner is TriggerOwner.Job job ? job.Item.ToString("D") : ServiceOwner);
+            + (this.TriggerHookId.TriggerOwner is TriggerOwner.Job job ? job.Item.ToString("D") : ServiceOwner)
+            + ":" + this.SpaceNameNormalized;
 
-        public bool Equals(TriggerExecutorInstanceKey other) => other is not null && Equals(this.TriggerHookId, other.TriggerHookId);
+        public bool Equals(TriggerExecutorInstanceKey other) =>
+            other is not null && string.Equals(this.SpaceNameNormalized, other.SpaceNameNormalized, StringComparison.Ordinal) && Equals(this.TriggerHookId, other.TriggerHookId);
 
         public override bool Equals(object obj) => this.Equals(obj as TriggerExecutorInstanceKey);
 
-        public override int GetHashCode() => this.TriggerHookId.GetHashCode();
+        public override int GetHashCode() => HashCode.Combine(this.SpaceNameNormalized, this.TriggerHookId);
 
         public override string ToString() => this.AsString();
     }
