@@ -2,11 +2,7 @@ namespace Morph.Server.FSLogic.Triggers
 {
     using System;
     using System.Runtime.CompilerServices;
-    using Morph.Server.FSLogic.Configuration;
-    using Morph.Server.FSLogic.Exceptions;
     using Morph.Server.FSLogic.Services;
-    using Morph.Server.FSLogic.Utils;
-    using Morph.Server.FSLogic.Utils.Common.Logging;
 
     /// <summary>
     /// Stores and executes responses.

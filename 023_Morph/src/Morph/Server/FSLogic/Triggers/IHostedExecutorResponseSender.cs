@@ -1,8 +1,6 @@
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Services;
-using Morph.Server.FSLogic.Utils;
-using Morph.Server.FSLogic.Utils.Common.Logging;
 
 namespace Morph.Server.FSLogic.Triggers
 {

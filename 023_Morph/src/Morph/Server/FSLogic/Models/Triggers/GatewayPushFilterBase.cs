@@ -1,17 +1,10 @@
 using System;
 using System.Collections.Concurrent;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.FSLogic.Models.WebHookGateway;
-using Morph.Server.FSLogic.OperationListeners.TriggerExecutor;
-using Morph.Server.FSLogic.TaskExecution;
 using Morph.Server.FSLogic.Triggers;
-using Morph.Server.FSLogic.Utils;
-using Morph.Server.FSLogic.Utils.Common;
-using Morph.Server.FSLogic.Utils.Common.Formatters;
 
 
 namespace Morph.Server.FSLogic.Models.Triggers;

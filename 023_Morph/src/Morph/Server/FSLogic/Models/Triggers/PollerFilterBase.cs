@@ -1,11 +1,6 @@
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Models.Exceptions;
-using Morph.Server.FSLogic.Utils;
-using Morph.Server.FSLogic.Utils.Common;
-using Morph.Server.FSLogic.Utils.Common.Formatters;
 
 
 namespace Morph.Server.FSLogic.Models.Triggers;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using Morph.Server.FSLogic.Models.Shortcuts;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {

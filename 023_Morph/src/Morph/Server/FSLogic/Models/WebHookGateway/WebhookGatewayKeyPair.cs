@@ -1,8 +1,5 @@
 using System;
 using System.Security.Cryptography;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
-using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {
