@@ -72,6 +72,29 @@ public class ActionsJournalRepositoryTests
     }
 
     [Fact]
+    public async Task The_journal_schema_creates_the_events_table_once_on_a_new_database()
+    {
+        var file = Path.Combine(Path.GetTempPath(), "journal-" + Guid.NewGuid().ToString("N") + ".db");
+        var settings = new JournalDbSettings(file);
+        var connection = ConnectionHelpers.createConnectorAndDialect(settings, JournalDbConfiguration.Internal);
+        try
+        {
+            var reader = new Morph.DataDrivers.Database.DataReaders.SqlDataReader(connection.Item1, connection.Item2);
+            JournallerDbSchema.V1.CreateTablesIfNotExist(CancellationToken.None, settings, reader);
+            JournallerDbSchema.V1.CreateTablesIfNotExist(CancellationToken.None, settings, reader);
+
+            var journal = new JournallerRepository(connection.Item1, connection.Item2);
+            Assert.True((await journal.AddEventsAsync(CancellationToken.None, new[] { Record(5, "Default") })).IsSuccess);
+            Assert.Equal("Default", (await journal.GetEventByIdAsync(CancellationToken.None, JournalEventFullRecordMapper.Instance, 5)).Value.SpaceName.Value);
+        }
+        finally
+        {
+            SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
+
+    [Fact]
     public async Task A_batch_longer_than_one_command_takes_is_written_whole_and_a_duplicate_id_fails_the_write()
     {
         var journal = CreateJournal(out var file);
