@@ -296,16 +296,6 @@ namespace Morph.Server.FSLogic.WebHooks
   }
 }
 
-namespace Morph.Server.FSLogic.WebHooks.Executors
-{
-  public interface IInteractionLogger : IDisposable
-  {
-    void Success(string message);
-    void Message(string message);
-    void Fail(Exception e);
-  }
-}
-
 namespace Morph.Server.FSLogic.WebHooks.Interfaces
 {
   public interface IWebAutomationConfigurationRetriever
