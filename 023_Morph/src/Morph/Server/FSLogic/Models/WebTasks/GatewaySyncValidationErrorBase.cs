@@ -12,5 +12,17 @@ namespace Morph.Server.FSLogic.Models.WebTasks
         // ReSharper disable InconsistentNaming
         internal string[] errorMessage;
         // ReSharper restore InconsistentNaming
+
+        protected GatewaySyncValidationErrorBase()
+        {
+        }
+
+        protected GatewaySyncValidationErrorBase(string[] errorMessage)
+        {
+            this.errorMessage = errorMessage;
+        }
+
+        /// <summary>The messages the gateway gave for this error.</summary>
+        public string[] ErrorMessage => this.errorMessage;
     }
 }

@@ -18,10 +18,24 @@ public sealed class GatewaySyncValidationError : GatewaySyncValidationErrorBase
 public sealed class GatewayWebTaskParameterValidationError : GatewayWebTaskSyncValidationErrorBase
 {
     internal string parameterName;
+
+    public GatewayWebTaskParameterValidationError(string[] errorMessage, string parameterName) : base(errorMessage)
+    {
+        this.parameterName = parameterName;
+    }
+
+    public string ParameterName => this.parameterName;
 }
 
 [Serializable]
 public sealed class GatewayWebTaskValidationError : GatewayWebTaskSyncValidationErrorBase
 {
     internal string field;
+
+    public GatewayWebTaskValidationError(string[] errorMessage, string field) : base(errorMessage)
+    {
+        this.field = field;
+    }
+
+    public string Field => this.field;
 }

@@ -30,7 +30,7 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
     {
       Stopwatch stopwatch = new Stopwatch();
       stopwatch.Start();
-      return new SyncErrorMapping.InteractionLogger(this, preamble, stopwatch);
+      return new SyncErrorMapping.InteractionLogger(this, preamble);
     }
     /// <summary>
     /// Maps a gateway call failure to an error result. Cancellation requested by the caller is
@@ -53,7 +53,7 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
         case OperationCanceledException _:
           return GatewayWebSyncError.NewUnreachable(new GatewayUnreachableError(new[] { "Gateway request timeout reached" }));
         case ValidationException vEx:
-          IEnumerable<GatewaySyncValidationErrorBase> validatonErrors = new SyncErrorMapping.MappedValidationErrors(validationErrorMapper, paramErrorMapper, vEx, null, null, 0, null);
+          IEnumerable<GatewaySyncValidationErrorBase> validatonErrors = new SyncErrorMapping.MappedValidationErrors(validationErrorMapper, paramErrorMapper, vEx);
           GatewaySyncValidationErrorBase[] validationErrorsArray = validatonErrors.ToArray();
           // A validation exception that maps to no entries still yields a result, as a generic
           // error carrying the exception message.
