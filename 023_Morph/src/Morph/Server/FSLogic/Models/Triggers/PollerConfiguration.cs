@@ -2,14 +2,8 @@ namespace Morph.Server.FSLogic.Models.Triggers;
 
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
-using Morph.Server.FSLogic.Models.Connectors;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
-using Morph.Server.FSLogic.Pollers;
-using Morph.Server.FSLogic.TaskXml;
-using Morph.Server.FSLogic.Utils;
 using Scheduler;
 
 /// <summary>
