@@ -1,8 +1,5 @@
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
-using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {
@@ -19,5 +16,9 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// </summary>
         internal FSharpOption<DateTime> syncDate;
         // ReSharper restore InconsistentNaming
+
+        public SyncTag SyncTag => this.syncTag;
+
+        public FSharpOption<DateTime> SyncDate => this.syncDate;
     }
 }

@@ -1,7 +1,4 @@
 using System;
-using Morph.Server.FSLogic.Constants;
-using Morph.Server.FSLogic.Exceptions;
-using Morph.Server.FSLogic.Utils;
 using Microsoft.FSharp.Core;
 
 
@@ -17,5 +14,7 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
 
         internal string gatewayWebSpaceId;
         // ReSharper restore InconsistentNaming
+
+        public string GatewayWebSpaceId => this.gatewayWebSpaceId;
     }
 }
