@@ -1,6 +1,5 @@
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {
@@ -18,6 +17,16 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// This holds the stored part of the key pair; the full key is kept only in encrypted form.
         /// </summary>
         internal GatewayKeyPairContainerContent content;
+
+        public GatewayKeyPairContainer(string publicKeyHash, GatewayKeyPairContainerContent content)
+        {
+            this.publicKeyHash = publicKeyHash;
+            this.content = content;
+        }
+
+        public string PublicKeyHash => this.publicKeyHash;
+
+        public GatewayKeyPairContainerContent Content => this.content;
 
 
         // ReSharper restore InconsistentNaming

@@ -23,6 +23,12 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// GatewayKeyPairContainer.
         /// </summary>
         internal byte[] fullKey;
+
+        public string PublicKeyHash => this.publicKeyHash;
+
+        public byte[] PublicKey => this.publicKey;
+
+        public DateTime GenerationDate => this.generationDate;
         #pragma warning restore CS1591 // Missing XML comment for publicly visible type or member
     }
 }
