@@ -4,7 +4,7 @@ using Microsoft.FSharp.Core;
 namespace Morph.Server.FSLogic.Models.Triggers
 {
     /// <summary>
-    /// What one run of a trigger's executor found (an F# union): no changes, changes (with the raw notification
+    /// What one run of a trigger's executor found (an F# union): no changes, changes (with the raw notification messages
     /// message, if any), or a failure.
     /// </summary>
     [Serializable]
@@ -27,7 +27,7 @@ namespace Morph.Server.FSLogic.Models.Triggers
 
         public static TriggerExecutionResult NoChangesDetected => _unique_NoChangesDetected;
 
-        public static TriggerExecutionResult NewChangesDetected(FSharpOption<string> notificationMessageRaw) => new ChangesDetected(notificationMessageRaw);
+        public static TriggerExecutionResult NewChangesDetected(FSharpOption<string[]> notificationMessageRaw) => new ChangesDetected(notificationMessageRaw);
 
         public static TriggerExecutionResult NewExecutionFailed(Exception ex) => new ExecutionFailed(ex);
 
@@ -44,10 +44,10 @@ namespace Morph.Server.FSLogic.Models.Triggers
         [Serializable]
         public sealed class ChangesDetected : TriggerExecutionResult
         {
-            internal readonly FSharpOption<string> _notificationMessageRaw;
-            internal ChangesDetected(FSharpOption<string> notificationMessageRaw) { this._notificationMessageRaw = notificationMessageRaw; }
+            internal readonly FSharpOption<string[]> _notificationMessageRaw;
+            internal ChangesDetected(FSharpOption<string[]> notificationMessageRaw) { this._notificationMessageRaw = notificationMessageRaw; }
             public override int Tag => Tags.ChangesDetected;
-            public FSharpOption<string> notificationMessageRaw => this._notificationMessageRaw;
+            public FSharpOption<string[]> notificationMessageRaw => this._notificationMessageRaw;
         }
 
         [Serializable]
