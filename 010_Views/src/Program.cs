@@ -45,9 +45,9 @@ static class Program
             // Attaches to the parent console before the first ReportError so argument errors reach
             // the calling shell.
             Program.AttachParentConsole();
-            if (!Morph.Global.CommandLine.ovh())
+            if (!Morph.Global.CommandLine.HasValidInput())
             {
-                Program.ReportError(Morph.Global.CommandLine.ovj());
+                Program.ReportError(Morph.Global.CommandLine.GetProjectName());
                 Program.ReleaseConsole();
                 return 1;
             }
@@ -56,7 +56,7 @@ static class Program
             Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphSdkGlobalConfigurator.ConfigureDesktopClient();
             await Morph.Global.UpdateSslManagerConfiguration();
             // With no explicit log folder, the log goes into the project file's own directory.
-            string logFolder = string.IsNullOrEmpty(Morph.Global.CommandLine.ovn()) ? System.IO.Path.GetDirectoryName(Morph.Global.CommandLine.ouz()) : Morph.Global.CommandLine.ovn();
+            string logFolder = string.IsNullOrEmpty(Morph.Global.CommandLine.GetReportName()) ? System.IO.Path.GetDirectoryName(Morph.Global.CommandLine.GetFilePath()) : Morph.Global.CommandLine.GetReportName();
 
             // This failure happens before the project logger exists, so it also goes to the system
             // event log.
@@ -70,13 +70,13 @@ static class Program
             }
             // The log is named after the project file plus ".log", e.g. "sales.mproj" gives
             // "sales.mproj.log".
-            string logFilePath = System.IO.Path.Combine(logFolder, System.IO.Path.GetFileName(Morph.Global.CommandLine.ouz()) + ".log");
+            string logFilePath = System.IO.Path.Combine(logFolder, System.IO.Path.GetFileName(Morph.Global.CommandLine.GetFilePath()) + ".log");
             logger = Morph.CSContracts.Logging.Loggers.CreateForProject(logFilePath);
             // A key given on the command line takes precedence over the licence mode and key file
             // from the stored configuration.
             await LicenseManager.InitializeAsync(
-                !string.IsNullOrEmpty(Morph.Global.CommandLine.ovl()) ?
-                LicenseManager.CreateConfiguration(LicenseMode2.UseKey, Morph.Global.CommandLine.ovl()) :
+                !string.IsNullOrEmpty(Morph.Global.CommandLine.GetOutputFolder()) ?
+                LicenseManager.CreateConfiguration(LicenseMode2.UseKey, Morph.Global.CommandLine.GetOutputFolder()) :
                 LicenseManager.CreateConfiguration(
                     Morph.Global.Configuration.LicenseMode,
                     Morph.Global.Configuration.LicenseKeyFilePath),
@@ -98,11 +98,11 @@ static class Program
             // Morph.Global.DataTypesMap.
             Morph.Global.InitializeDataTypesMap();
             System.Console.Error.WriteLine(System.Environment.NewLine);
-            if (Morph.Global.CommandLine.ove() || Morph.Global.CommandLine.ovc())
+            if (Morph.Global.CommandLine.IsHelpRequested() || Morph.Global.CommandLine.IsDebug())
             {
-                System.Console.Out.WriteLine("Reading project " + Morph.Global.CommandLine.ouz());
+                System.Console.Out.WriteLine("Reading project " + Morph.Global.CommandLine.GetFilePath());
                 var project = new Morph.CSContracts.Project();
-                var oldDefinitions = project.ReadFile(Morph.Global.CommandLine.ouz(), true);
+                var oldDefinitions = project.ReadFile(Morph.Global.CommandLine.GetFilePath(), true);
                 if (!Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(oldDefinitions))
                 {
                     string header = "Source projects uses old data source definitions, do not use in runtime:";
@@ -121,7 +121,7 @@ static class Program
                 {
                     var builder = new System.Text.StringBuilder();
                     builder.AppendFormat("Command line: {0}.", System.Environment.CommandLine);
-                    builder.AppendFormat("Failed to run project {0}.", Morph.Global.CommandLine.ouz());
+                    builder.AppendFormat("Failed to run project {0}.", Morph.Global.CommandLine.GetFilePath());
                     foreach (Morph.CSContracts.Errors.Error error in errors)
                     {
                         builder.Append(error.ToString());
@@ -138,9 +138,9 @@ static class Program
                 System.Console.Out.WriteLine("Finished running the project.");
 
                 // Export runs only after a successful run. A failed run has already returned 1.
-                if (Morph.Global.CommandLine.ovc())
+                if (Morph.Global.CommandLine.IsDebug())
                 {
-                    System.Console.Out.WriteLine("Saving data vault scripts to " + Morph.Global.CommandLine.ouz());
+                    System.Console.Out.WriteLine("Saving data vault scripts to " + Morph.Global.CommandLine.GetFilePath());
                     await Program.ExportProjectAsync(project);
                     System.Console.Out.WriteLine("Finished saving data vault scripts.");
                 }
@@ -148,10 +148,10 @@ static class Program
             }
             // This step is independent of the run block above and uses a fresh copy of the project
             // read from disk.
-            if (Morph.Global.CommandLine.ovb())
+            if (Morph.Global.CommandLine.IsVerbose())
             {
-                System.Console.Out.WriteLine("Removing temporary project components from " + Morph.Global.CommandLine.ouz());
-                Program.ProcessProjectComponents(Morph.Global.CommandLine.ouz(), connectors);
+                System.Console.Out.WriteLine("Removing temporary project components from " + Morph.Global.CommandLine.GetFilePath());
+                Program.ProcessProjectComponents(Morph.Global.CommandLine.GetFilePath(), connectors);
                 System.Console.Out.WriteLine("Finished removing temporary project components.");
                 Program.ReleaseConsole();
                 return 0;
@@ -196,7 +196,7 @@ static class Program
 
         // The connector collection is cloned so the run works on its own copy. Warnings from
         // session creation and from each completed action share one counter.
-        var (result, warnings) = await Morph.Engine.RunSessionFactory.create(Program.CreateRunCommand(new Morph.Engine.Model(project.StartModule), connectors.Clone(), Morph.Global.CommandLine.ovf().Select(parameter => new Morph.Engine.RunSession.AssignedParameter(parameter.Name, parameter.Value)).ToArray(), Morph.Global.CommandLine.ovc(), new Action<RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs>>((RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs> progress) =>
+        var (result, warnings) = await Morph.Engine.RunSessionFactory.create(Program.CreateRunCommand(new Morph.Engine.Model(project.StartModule), connectors.Clone(), Morph.Global.CommandLine.GetParsedEntries().Select(parameter => new Morph.Engine.RunSession.AssignedParameter(parameter.Name, parameter.Value)).ToArray(), Morph.Global.CommandLine.IsDebug(), new Action<RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs>>((RunSessionProgress<Morph.CSContracts.RunProjectStatusEventArgs> progress) =>
         {
             // Status text is flattened to one line and capped at 1000 characters.
             string message = Morph.CSContracts.Util.StringUtil.Left(Morph.CSContracts.Util.StringUtil.RemoveNewLines(progress.ProgressValue.Status), 1000);

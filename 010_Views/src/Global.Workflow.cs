@@ -1,0 +1,31 @@
+using Morph.Workflow;
+using Morph.Workflow.WorkArea;
+using Morph.CSContracts;
+
+namespace Morph
+{
+    internal static partial class Global
+    {
+        /// <summary>
+        /// The desktop's main window; it holds the three app controls (workflow, explorer, file manager).
+        /// </summary>
+        public static MainWindow MainWindow { get; private set; }
+
+        public static WorkflowAppControl WorkflowAppControl => MainWindow?.WorkflowAppControl;
+
+        public static Views.MainTabsControl ExplorerAppControl => MainWindow?.ExplorerAppControl;
+
+        public static Views.MainScreenHost FileManagerAppControl => MainWindow?.FileManagerAppControl;
+
+        /// <summary>
+        /// The work area of the workflow editor, its open project and that project's selected module.
+        /// </summary>
+        public static WorkAreaControl WorkArea => WorkflowAppControl?.WorkArea;
+
+        public static Project Project => WorkflowAppControl?.Project;
+
+        public static Module Module => WorkflowAppControl?.Module;
+
+        public static Views.SidebarHost SideBar => WorkflowAppControl?.SideBar;
+    }
+}
