@@ -219,6 +219,14 @@ namespace Morph
             }
         }
 
+        /// <summary>
+        /// Opens the desktop's user guide on the help site that the code names (help.tordanix.com/user-guide-windows).
+        /// </summary>
+        public static void OpenHelp()
+        {
+            OpenPage("https://help.tordanix.com/user-guide-windows/");
+        }
+
         #endregion
 
         #region Errors
