@@ -318,7 +318,7 @@ namespace App.Views {
         /// On expression editing error.
         /// </summary>
         private void OnExpressionError(object sender, ErrorEventArgs e) {
-            this.rbx(e.bgl(), e.bgn());
+            this.rbx(e.GetException(), e.GetMessage());
         }
 
         /// <summary>

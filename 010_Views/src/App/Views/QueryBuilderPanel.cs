@@ -1045,7 +1045,7 @@ namespace App.Views
 
     private void OnWhereTextError(object sender, ErrorEventArgs e)
     {
-      OnErrorRaised(e.bgl(), e.bgn());
+      OnErrorRaised(e.GetException(), e.GetMessage());
     }
 
     /// <summary>
@@ -1105,7 +1105,7 @@ namespace App.Views
 
     private void OnHavingTextError(object sender, ErrorEventArgs e)
     {
-      OnErrorRaised(e.bgl(), e.bgn());
+      OnErrorRaised(e.GetException(), e.GetMessage());
     }
 
     private void OnHavingConditionChanged(object sender, EventArgs e)

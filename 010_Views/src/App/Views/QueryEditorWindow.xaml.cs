@@ -699,7 +699,7 @@ namespace App.Views
 		// Exception details
 		private void OnQueryBuilderExceptionRaised(object sender, ErrorEventArgs e)
 		{
-			closed?.Invoke(this, new ErrorEventArgs(e.bgl(), e.bgn()));
+			closed?.Invoke(this, new ErrorEventArgs(e.GetException(), e.GetMessage()));
 		}
 
 		#endregion End-user reactions: UI
@@ -757,7 +757,7 @@ namespace App.Views
 
 		private void OnCustomSqlExceptionRaised(object sender, ErrorEventArgs e)
 		{
-			RaiseError(e.bgl(), null);
+			RaiseError(e.GetException(), null);
 		}
 
 		#endregion Custom SQL UI events
@@ -1144,7 +1144,7 @@ namespace App.Views
 			ActionValueFormatter.cfx(window, 300, 100);
 			window.Show();
 			WpfUtil.DoEvents();
-			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.bgl(), e.bgn()));
+			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			return window;
 		}
 
@@ -1164,7 +1164,7 @@ namespace App.Views
 			ActionValueFormatter.cfx(window, 300, 100);
 			window.Show();
 			WpfUtil.DoEvents();
-			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.bgl(), e.bgn()));
+			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			return window;
 		}
 
@@ -1181,7 +1181,7 @@ namespace App.Views
 			window.LoadQuery(query);
 			// This is subscribed before ShowDialog, so errors raised while the dialog loads also
 			// close it. ShowDialog then returns false and the caller's query is left unchanged.
-			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.bgl(), e.bgn()));
+			window.AddClosed((sender, e) => CloseWithError((QueryEditorWindow)sender, e.GetException(), e.GetMessage()));
 			bool result = window.ShowDialog() == true;
 			if (result)
 			{
