@@ -8,7 +8,7 @@ using Morph.CSContracts.Documentation;
 namespace Morph.CSContracts.Util
 {
     /// <summary>
-    /// ContractsUtil's, StringUtil's and EnumUtil's helpers in the form most callers write them, as extension
+    /// ContractsUtil's, StringUtil's, EnumUtil's and Localizer's helpers in the form most callers write them, as extension
     /// methods ("Amount".ColumnName(), aggregation.GetEnumDescription()); each one calls the method of the same
     /// name there. Those classes keep plain static methods, which files importing them with "using static" call
     /// by their simple names.
@@ -196,6 +196,10 @@ namespace Morph.CSContracts.Util
         public static string InQuotes(this IEnumerable<string> strings) => StringUtil.InQuotes(strings);
 
         public static string InDoubleQuotes(this string str) => StringUtil.InDoubleQuotes(str);
+
+        public static string FormatAsMissing(this string name, bool isMissing) => ContractsUtil.FormatAsMissing(name, isMissing);
+
+        public static string Localize(this string text) => Localization.Localizer.Localize(text);
 
         public static string InDoubleQuotes(this IEnumerable<string> strings) => StringUtil.InDoubleQuotes(strings);
 
