@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
+using Morph.CSContracts.Util;
 
 namespace Views
 {

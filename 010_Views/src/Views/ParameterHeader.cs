@@ -2,6 +2,7 @@ namespace Views
 {
     using System.Windows;
     using System.Windows.Media;
+    using Morph.CSContracts.Util;
 
     /// <summary>
     /// The header shown above the parameter list: an icon plus a bordered content area whose

@@ -1,6 +1,7 @@
 namespace Views;
 
 using Morph.CSContracts;
+using Morph.CSContracts.Util;
 using System.Windows;
 using System.Windows.Media;
 
