@@ -355,7 +355,7 @@ namespace Views
         /// The double-click event handler.
         /// </summary>
         public event Morph.CSContracts.ObjectEventHandler
-            ItemDoubleClicked
+            ItemDoubleClick
         {
             // Each accessor swaps in a combined delegate with CompareExchange and retries when
             // another thread changed the field meanwhile, so no add or remove is lost.
