@@ -128,7 +128,7 @@ namespace Views
         {
             if (args.LeftButton == MouseButtonState.Pressed && this.dragStartPoint != null && this.SelectedItem != null)
             {
-                if (PixelSnap.ExceedsDragThreshold(this.dragStartPoint.Value, args.GetPosition(this), null, null))
+                if (WpfHelpers.IsDragBeyondThreshold(this.dragStartPoint.Value, args.GetPosition(this), null, null))
                 {
                     // Clearing the start point makes one press raise ItemDragStarted at most once.
                     this.dragStartPoint = null;

@@ -110,12 +110,12 @@ namespace Views
 
         protected void LoadStyles<T>(string name, string[] keys) where T : Control
         {
-            PixelSnap.LoadStyles<T>(this, name, keys);
+            WpfHelpers.ReplaceTemplatesExcept<T>(this, name, keys);
         }
 
         protected void LoadTemplates<T>(string name, Type[] types) where T : Control
         {
-            PixelSnap.LoadTemplates<T>(this, name, types);
+            WpfHelpers.ReplaceTemplatesExceptTypes<T>(this, name, types);
         }
 
         protected void ReportError(Exception exception, string message)

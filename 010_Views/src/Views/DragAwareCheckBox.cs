@@ -59,10 +59,10 @@ namespace Views
             base.OnPreviewMouseMove(e);
 
             // A drag starts only while the left button is still down after an armed press and the
-            // pointer has moved past the 20 by 20 threshold checked by CanStartDrag.
+            // pointer has moved past the 20 by 20 threshold checked by IsDragBeyondThreshold.
             if (e.LeftButton == System.Windows.Input.MouseButtonState.Pressed
                 && this.mouseDownPos.HasValue
-                && PixelSnap.CanStartDrag(this.mouseDownPos.Value, e.GetPosition(this), 20, 20))
+                && WpfHelpers.IsDragBeyondThreshold(this.mouseDownPos.Value, e.GetPosition(this), 20, 20))
             {
                 // Disarms before raising so later moves in the same press do not raise DragStarted
                 // again.

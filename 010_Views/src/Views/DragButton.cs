@@ -41,7 +41,7 @@ namespace Views
             {
                 // The start point is checked against 20 in both directions and is cleared before
                 // raising, so one press raises at most one drag.
-                if (PixelSnap.ExceedsDistance(_mouseStart.Value, e.GetPosition(this), 20d, 20d))
+                if (WpfHelpers.IsDragBeyondThreshold(_mouseStart.Value, e.GetPosition(this), 20d, 20d))
                 {
                     _mouseStart = null;
                     RaiseDragStarted(e);

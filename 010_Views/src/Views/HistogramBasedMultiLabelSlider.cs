@@ -213,7 +213,7 @@ namespace Views
             Update();
 
             dc.DrawRectangle( this.clBA, null, this.ptClientRect );
-            double midH = PixelSnap.SnapPoint( this.bottomInfoRect.Top );
+            double midH = WpfHelpers.RoundToHalfPixel( this.bottomInfoRect.Top );
             dc.DrawLine( this.prSS1Pen, new Point( this.ptClientRect.Left, midH ), new Point( this.ptClientRect.Right, midH ) );
 
             // A single bin whose lower and upper bounds are equal has no width to spread across
@@ -268,7 +268,7 @@ namespace Views
                 if ( this.selectionMin != this.selectionMax )
                 {   // Render the selection.
                     Rect selectionRect = new Rect( xSelectionMin, this.histogramRect.Top, xSelectionMax - xSelectionMin, this.histogramRect.Height );
-                    selectionRect = PixelSnap.SnapRectFully( selectionRect );
+                    selectionRect = WpfHelpers.SnapRectToPixels( selectionRect );
                     dc.DrawRectangle( this.clSel, null, selectionRect );
                 }
             }
@@ -277,14 +277,14 @@ namespace Views
                 if ( this.selectionMin > this.min )
                 {
                     Rect selectionRect = new Rect( this.histogramRect.Left, this.histogramRect.Top, xSelectionMin - this.histogramRect.Left, this.histogramRect.Height );
-                    selectionRect = PixelSnap.SnapRectFully( selectionRect );
+                    selectionRect = WpfHelpers.SnapRectToPixels( selectionRect );
                     dc.DrawRectangle( this.clSel, null, selectionRect );
                 }
 
                 if ( this.selectionMax < this.max )
                 {
                     Rect selectionRect = new Rect( xSelectionMax, this.histogramRect.Top, this.histogramRect.Right - xSelectionMax, this.histogramRect.Height );
-                    selectionRect = PixelSnap.SnapRectFully( selectionRect );
+                    selectionRect = WpfHelpers.SnapRectToPixels( selectionRect );
                     dc.DrawRectangle( this.clSel, null, selectionRect );
                 }
             }
@@ -340,7 +340,7 @@ namespace Views
         /// </summary>
         private Tuple<Rect, Geometry> RenderTitle( DrawingContext dc, double x, decimal valueCopy, bool active )
         {
-            x = PixelSnap.SnapPoint( x );
+            x = WpfHelpers.RoundToHalfPixel( x );
 
             // The geometry is cloned because each handle needs its own translation, and the cloned
             // shape is also what hit-testing in OnMouseDown uses.
@@ -378,7 +378,7 @@ namespace Views
             }
 
             Rect titleRect = new Rect( titleLeft, titleTop, titleWidth, titleHeight );
-            titleRect = PixelSnap.SnapRectFully( titleRect );
+            titleRect = WpfHelpers.SnapRectToPixels( titleRect );
             dc.DrawRectangle( Brushes.White, this.prBlockPen, titleRect );
             dc.DrawText( ft, new Point( titleLeft + (titleWidth - ft.Width) / 2, titleTop + 2 ) );
 

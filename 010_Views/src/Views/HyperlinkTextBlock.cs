@@ -84,7 +84,7 @@ namespace Views
 			// A drag starts only after the pointer moves past 20 by 20 from the press point while
 			// the left button stays down.
 			if (e.LeftButton == MouseButtonState.Pressed && mouseDownPoint.HasValue &&
-				PixelSnap.IsDragDistanceExceeded(mouseDownPoint.Value, e.GetPosition(this), 20, 20))
+				WpfHelpers.IsDragBeyondThreshold(mouseDownPoint.Value, e.GetPosition(this), 20, 20))
 			{
 				// The point is cleared first so one press raises at most one drag start.
 				mouseDownPoint = null;

@@ -14,7 +14,7 @@ namespace Views
         public NameDialog()
         {
             InitializeComponent();
-            PixelSnap.Apply<Button>(rootGrid, StringTable.Lookup(1419669679), Array.Empty<string>());
+            WpfHelpers.ReplaceTemplatesExcept<Button>(rootGrid, StringTable.Lookup(1419669679), Array.Empty<string>());
         }
 
         protected override void OnInitialized(EventArgs e)

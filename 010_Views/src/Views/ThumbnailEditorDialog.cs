@@ -112,7 +112,7 @@ v.Effects = DragDropEffects.None;
 
 if (!v.Data.GetDataPresent(typeof(ThumbnailItem)))
 return false;
-var ti = PixelSnap.GetDragDropValue<ThumbnailItem>(v.Data);
+var ti = WpfHelpers.TryParseParseObject<ThumbnailItem>(v.Data);
 if (ti == null)
 return false;
 
@@ -167,7 +167,7 @@ v.Handled = true;
 }
 
 void OnRemoveTargetDrop(object e, DragEventArgs v) {
-var ti = PixelSnap.GetDragDropValue<ThumbnailItem>(v.Data);
+var ti = WpfHelpers.TryParseParseObject<ThumbnailItem>(v.Data);
 
 if (ti != null) {
 this.ThumbnailGrid.TryRemoveItem(ti);
