@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
 
 namespace Editors
 {

@@ -5,7 +5,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
+using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
 
 namespace Editors {
     sealed class DecimalTextBox : TextBox {

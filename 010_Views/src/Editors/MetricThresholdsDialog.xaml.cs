@@ -1,6 +1,7 @@
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Configuration;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
