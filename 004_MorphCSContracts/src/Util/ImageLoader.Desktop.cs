@@ -23,6 +23,8 @@ namespace Morph.CSContracts.Util
 
         public static ImageSource LoadImage(string name) => Load(name);
 
+        public static ImageSource GetImageSource(string name) => Load(name);
+
         /// <summary>A JPEG image: the name with or without its .jpg extension.</summary>
         public static ImageSource LoadJpg(string name) =>
             Load(name != null && !name.EndsWith(".jpg", StringComparison.OrdinalIgnoreCase) ? name + ".jpg" : name);
