@@ -166,7 +166,7 @@ namespace Views
         {
             if (CatalogBrowser.GetSelectedItem() == null)
             {
-                ErrorReporter2.ShowError(StringTable.ResolveString(548666631), this);
+                MessageDialogs.ShowError(StringTable.ResolveString(548666631), this);
                 return false;
             }
             return await AddAssetAsync(CatalogBrowser.GetSelectedItem().Id);

@@ -140,7 +140,7 @@ namespace Views {
         public bool ValidateSelection(string fieldName) {
             if (IsSelectionRequired && Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(GetCheckedTags())) {
                 FocusFirst();
-                ErrorReporter2.ShowError(StringTable.GetString(548572679) + fieldName + StringTable.GetString(548572723), this);
+                MessageDialogs.ShowError(StringTable.GetString(548572679) + fieldName + StringTable.GetString(548572723), this);
                 return false;
             }
             return true;

@@ -527,7 +527,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                ErrorReporter2.ShowError(e.Message, this);
+                MessageDialogs.ShowError(e.Message, this);
             }
         }
 
@@ -576,7 +576,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                ErrorReporter2.ShowError(e.Message, this);
+                MessageDialogs.ShowError(e.Message, this);
             }
         }
 
@@ -872,7 +872,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                ErrorReporter2.ShowError(e.Message, this);
+                MessageDialogs.ShowError(e.Message, this);
             }
         }
 
@@ -996,7 +996,7 @@ namespace Views
             }
             catch (Exception e)
             {
-                ErrorReporter2.ShowError(e.Message, this);
+                MessageDialogs.ShowError(e.Message, this);
             }
         }
 
@@ -1163,7 +1163,7 @@ namespace Views
             {
                 Morph.CSContracts.Logging.Loggers.Ui.Error((System.Exception) ex,
                     StringTable.GetString(548577625));
-                ErrorReporter2.ShowError(StringTable.GetString(548604150) + ex.Message, this);
+                MessageDialogs.ShowError(StringTable.GetString(548604150) + ex.Message, this);
             }
         }
 
@@ -1187,7 +1187,7 @@ namespace Views
             try
             {
                 if (GetConditionTree() != null && GetConditionTree().Root != null &&
-                    !ErrorReporter2.ConfirmYesNo(StringTable.GetString(548577604), this))
+                    !MessageDialogs.ConfirmYesNo(StringTable.GetString(548577604), this))
                 {
                     return;
                 }
@@ -1209,7 +1209,7 @@ namespace Views
             {
                 Morph.CSContracts.Logging.Loggers.Ui.Error((System.Exception) ex,
                     StringTable.GetString(548577547));
-                ErrorReporter2.ShowError(StringTable.GetString(548577589) + ex.Message, this);
+                MessageDialogs.ShowError(StringTable.GetString(548577589) + ex.Message, this);
             }
         }
 

@@ -40,7 +40,7 @@ namespace Views {
                     // The cursor is reset before the error box opens so the dialog is not shown
                     // under a wait cursor.
                     Mouse.OverrideCursor = null; // Restore the mouse cursor back to the default
-                    ErrorReporter2.ShowError("The "+ Global.MorphServerProductName +" assigned to the current "+Global.ProductName+" License is down. Unable to retrieve the "+Global.MorphServerProductName+" User Profiles.\nFor more information, please see the '"+Global.OperationalLogSettings.LogPath+"' log file.\n"+ex.Message, this);
+                    MessageDialogs.ShowError("The "+ Global.MorphServerProductName +" assigned to the current "+Global.ProductName+" License is down. Unable to retrieve the "+Global.MorphServerProductName+" User Profiles.\nFor more information, please see the '"+Global.OperationalLogSettings.LogPath+"' log file.\n"+ex.Message, this);
                     return string.Empty;
                 }
                 // A connection that opened but is no longer alive is treated like a failure and

@@ -125,7 +125,7 @@ namespace Views
             }
             catch (Exception ex)
             {
-                ErrorReporter2.ShowException(ex, this);
+                MessageDialogs.ShowException(ex, this);
             }
         }
 

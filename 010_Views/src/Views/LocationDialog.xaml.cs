@@ -96,7 +96,7 @@ namespace Views
       // with a message instead of inside the open call.
       if (GetSelectedDataSourceType() == SourceKind.Server && ServerIdentity.GetConnectionState() != ConnectionState.Connected)
       {
-        ErrorReporter2.ShowError(StringTable.ResolveString(548519488), this);
+        MessageDialogs.ShowError(StringTable.ResolveString(548519488), this);
         return false;
       }
 
@@ -254,7 +254,7 @@ namespace Views
       }
       catch (Exception lException)
       {
-        ErrorReporter2.ShowError(lException.Message, this);
+        MessageDialogs.ShowError(lException.Message, this);
         EnableControls(true, rootGrid);
         return false;
       }

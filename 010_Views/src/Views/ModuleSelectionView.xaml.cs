@@ -102,7 +102,7 @@ namespace Views
             try {
                 Module module = (this.ModuleList.SelectedItem as Module);
                 if((module == null)) {
-                    ErrorReporter2.ShowError("Please select a module", Window.GetWindow(this));
+                    MessageDialogs.ShowError("Please select a module", Window.GetWindow(this));
                     return false;
                 }
                 Mouse.OverrideCursor = Cursors.Wait;

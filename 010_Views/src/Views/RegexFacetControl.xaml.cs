@@ -260,7 +260,7 @@ namespace Views
             UpdateVisibility();
             // Any failure from SetPattern other than cancellation is reported as an invalid
             // pattern, using the exception's message.
-            ErrorReporter2.ShowError("Invalid Regex Expression: " + ex.Message,
+            MessageDialogs.ShowError("Invalid Regex Expression: " + ex.Message,
                this);
          }
          finally

@@ -48,7 +48,7 @@ internal sealed partial class FileResultEditor : CatalogItemPageBase
         {
           // Failures surface as a message on this page instead of escaping the async action;
           // returning null signals that no path was picked.
-          ErrorReporter2.ShowError(ex.Message, this);
+          MessageDialogs.ShowError(ex.Message, this);
           return null;
         }
       });

@@ -181,7 +181,7 @@ namespace Views
 
                 if (table == null)
                 {
-                    ErrorReporter2.ShowMessage("No group selected", Window.GetWindow(this));
+                    MessageDialogs.ShowInformation("No group selected", Window.GetWindow(this));
                     return false;
                 }
 

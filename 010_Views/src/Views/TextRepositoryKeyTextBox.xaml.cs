@@ -198,7 +198,7 @@ namespace Views
                 var result = keys.Select(n => n.Key).OrderBy(n => n).ToList();
                 if (CollectionUtil.IsListNullOrEmpty(result))
                 {
-                    ErrorReporter2.ShowError(GridString.NoSharedMemoryKeys, copyWindow);
+                    MessageDialogs.ShowError(GridString.NoSharedMemoryKeys, copyWindow);
                 }
                 return result;
             }
@@ -209,7 +209,7 @@ namespace Views
             catch (Exception ex)
             {
                 BusyIndicator.OnDialogClosed();
-                ErrorReporter2.ShowError(GridString.SharedMemoryListFailed + ex.Message, copyWindow);
+                MessageDialogs.ShowError(GridString.SharedMemoryListFailed + ex.Message, copyWindow);
             }
 
             // Null means cancelled or failed, which is different from an empty list.

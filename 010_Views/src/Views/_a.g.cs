@@ -35,7 +35,7 @@ internal sealed partial class DatabaseQueryEditor : CatalogItemPageBase {
     public override bool ValidateInput(global::System.Action onApply = default) {
         if (this._originalQuery.IsEmpty()) {
             this.queryButton.Focus();
-            ErrorReporter2.ShowError(StringTable.ResolveString(548551433), (System.Windows.DependencyObject)this);
+            MessageDialogs.ShowError(StringTable.ResolveString(548551433), (System.Windows.DependencyObject)this);
             return false;
         }
         return true;
