@@ -244,7 +244,7 @@ namespace Editors
             var buttons = this.GetObjectButtons();
             // Focus goes to the first object button in display-name order, or falls back to the
             // back button when the page has none.
-            if (CollectionHelper.HasItems(buttons))
+            if (CollectionChecks.HasItems(buttons))
             {
                 buttons.First().Focus();
             }

@@ -131,7 +131,7 @@ namespace Editors
 
         private bool ValidateInput()
         {
-            if (!CollectionHelper.HasItems(this.ParameterList.GetSelectedItems()))
+            if (!CollectionChecks.HasItems(this.ParameterList.GetSelectedItems()))
             {
                 this.ParameterList.FocusList();
                 MessageBoxService.ShowError(StringTable.Get(1647171164), this);

@@ -288,7 +288,7 @@ namespace Views
         {
             // The missing-files panel appears only when at least one selected name has no file on
             // disk.
-            WpfUtil.SetVisibility(CollectionHelper.HasItems(this.missingLocalDirectoryFiles), this.MissingPanel);
+            WpfUtil.SetVisibility(CollectionChecks.HasItems(this.missingLocalDirectoryFiles), this.MissingPanel);
         }
         #endregion
 

@@ -120,7 +120,7 @@ namespace Views {
         public void HookLoaded() {
             this.Loaded += (s, e) => {
                 var children = this.GetButtonChildren();
-                if (CollectionHelper.HasItems(children)) {
+                if (CollectionChecks.HasItems(children)) {
                     children.First().Focus();
                 }
             };

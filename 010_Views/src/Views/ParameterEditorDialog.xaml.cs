@@ -106,7 +106,7 @@ namespace Views
             List<string> l = AppContext.GetModel().Parameters.Names.ToList();
             l.Add(GetNameParam());
 
-            if (CollectionHelper.HasItems(StringUtil.GetDuplicateStrings(l, false))) {
+            if (CollectionChecks.HasItems(StringUtil.GetDuplicateStrings(l, false))) {
                 NameTextBox.Focus();
                 DialogService.Warning(StringTable.Get(-891149500), this);
                 return false;

@@ -192,7 +192,7 @@ namespace Views
             Loaded += (b, d) =>
             {
                 var buttons = GetReportButtons();
-                if (CollectionHelper.HasItems(buttons))
+                if (Morph.CSContracts.Util.CollectionChecks.HasItems(buttons))
                 {
                     buttons.First().Focus();
                 }

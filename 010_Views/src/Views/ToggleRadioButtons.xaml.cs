@@ -176,7 +176,7 @@ namespace Views
             // button gets focus, if any.
             if (SelectedIndex > -1)
                 GetRadioButtons()[SelectedIndex].Focus();
-            else if(CollectionHelper.HasItems(GetRadioButtons()))
+            else if(CollectionChecks.HasItems(GetRadioButtons()))
                 GetRadioButtons()[0].Focus();
 
         }

@@ -137,13 +137,13 @@ namespace Views
         private void setWarningMessage(List<TransformationBase> transformations)
         {
             var tabName = getTransformationNameByTabIndex(modeSelector.GetTabIndex());
-            if (!CollectionHelper.HasItems(transformations))
+            if (!CollectionChecks.HasItems(transformations))
                 messageText.Text = string.Format(LanguageDictionary.Current.Translate<string>
                                  ("Warnings.TransformationQueue.DragAndDrop.Labels.StartDragMessage", WarningsRes.TransformationQueue_DragAndDrop_Labels_StartDragMessage),
                                  tabName);
 
-            WpfUtil.SetVisibility(CollectionHelper.HasItems(transformations), scrollHost);
-            WpfUtil.SetVisibility(!CollectionHelper.HasItems(transformations), messageText);
+            WpfUtil.SetVisibility(CollectionChecks.HasItems(transformations), scrollHost);
+            WpfUtil.SetVisibility(!CollectionChecks.HasItems(transformations), messageText);
         }
 
         private void enableControlsByTabSelect()
@@ -253,7 +253,7 @@ namespace Views
             getTranfsormationsFromWorkspace(out checkedTransformations, out checkedTransformationsForDelete);
 
             //nic není vybráno > konec
-            if (!CollectionHelper.HasItems(checkedTransformationsForDelete) && !CollectionHelper.HasItems(checkedTransformations))
+            if (!CollectionChecks.HasItems(checkedTransformationsForDelete) && !CollectionChecks.HasItems(checkedTransformations))
                 return false;
 
             AppContext.get_MorphService().transformation_appLogCopyTransformations(checkedTransformations, checkedTransformationsForDelete, false);
@@ -285,7 +285,7 @@ namespace Views
             getTranfsormationsFromWorkspace(out checkedTransformations, out checkedTransformationsForDelete);
 
             //nic není vybráno > konec
-            return CollectionHelper.HasItems(checkedTransformationsForDelete) || CollectionHelper.HasItems(checkedTransformations);
+            return CollectionChecks.HasItems(checkedTransformationsForDelete) || CollectionChecks.HasItems(checkedTransformations);
         }
 
         private void SelectAll_Checked_QM(object sender, RoutedEventArgs e)

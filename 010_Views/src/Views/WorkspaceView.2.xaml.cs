@@ -1293,7 +1293,7 @@ namespace Views
             {
                 return false;
             }
-            if (CollectionHelper.HasItems(NameGenerator.GetReferencingTables(GetProject(), GetSelectedTableControl().Table)))
+            if (CollectionChecks.HasItems(NameGenerator.GetReferencingTables(GetProject(), GetSelectedTableControl().Table)))
             {
                 return false;
             }
@@ -1327,7 +1327,7 @@ namespace Views
 
         public bool CanSaveModel()
         {
-            return GetProject() != null && CollectionHelper.HasItems(GetProject().Transformations) && !GetWorkspaceHost().IsBusy();
+            return GetProject() != null && CollectionChecks.HasItems(GetProject().Transformations) && !GetWorkspaceHost().IsBusy();
         }
 
         public bool CanFitColumns()
@@ -2530,7 +2530,7 @@ namespace Views
             RefreshTableTransformations();
             AppContext.RefreshNavigator();
             // After deletion, the last remaining object on the tab becomes the selection.
-            if (CollectionHelper.HasItems(item.GetWorkspace().GetObjects()))
+            if (CollectionChecks.HasItems(item.GetWorkspace().GetObjects()))
             {
                 item.GetWorkspace().SelectObject(item.GetWorkspace().GetObjects().Last());
             }
@@ -2568,7 +2568,7 @@ namespace Views
             }
             NameGenerator.RemoveChart(GetProject(), chart);
             RefreshTableTransformations();
-            if (CollectionHelper.HasItems(item.GetWorkspace().GetObjects()))
+            if (CollectionChecks.HasItems(item.GetWorkspace().GetObjects()))
             {
                 item.GetWorkspace().SelectObject(item.GetWorkspace().GetObjects().Last());
             }
@@ -2765,7 +2765,7 @@ namespace Views
         /// </summary>
         public void SetTransformationsDisabled(List<TransformationBase> disabled, List<TransformationBase> enabled, bool isUndo)
         {
-            if (!CollectionHelper.HasItems(enabled) && !CollectionHelper.HasItems(disabled))
+            if (!CollectionChecks.HasItems(enabled) && !CollectionChecks.HasItems(disabled))
             {
                 return;
             }

@@ -104,7 +104,7 @@ namespace App.Views
                         selectedConditionColumn.IsSelected = true;
                     }
                 }
-                else if (CollectionHelper.IsNotEmpty(conditionColumns))
+                else if (CollectionChecks.IsNotEmpty(conditionColumns))
                 {
                     // With no dropped item, the first column is preselected so the value control
                     // never opens with nothing selected.

@@ -129,7 +129,7 @@ namespace App.Views
             // arrows.
             var list = RootView().GetController().Arrows(this);
             double max = 0;
-            if (CollectionHelper.IsNotEmpty(list))
+            if (CollectionChecks.IsNotEmpty(list))
             {
                 max = list.Max(z => Canvas.GetLeft(z.RedesignedArrow()) + z.RedesignedArrow().ActualWidth);
             }
@@ -140,7 +140,7 @@ namespace App.Views
         {
             var list = RootView().GetController().Arrows(this);
             double max = 0;
-            if (CollectionHelper.IsNotEmpty(list))
+            if (CollectionChecks.IsNotEmpty(list))
             {
                 max = list.Max(z => Canvas.GetTop(z.RedesignedArrow()) + z.RedesignedArrow().ActualHeight);
             }

@@ -131,7 +131,7 @@ namespace App.Views
         {
             recentFilesCollection.Clear();
 
-            if (CollectionHelper.HasItems<string>(AppContext2.GetProject().GetRecentProjectList()))
+            if (CollectionChecks.HasItems<string>(AppContext2.GetProject().GetRecentProjectList()))
             {
                 // At most the first five recent paths are shown; each path is also the tag that
                 // the click handler reads back as its key.

@@ -155,13 +155,13 @@ namespace Morph.Controls.ModuleActions
 
             // The message text is only updated when empty; visibility below is toggled either way
             // so exactly one of list and message shows.
-            if (!CollectionHelper.HasItems(actions))
+            if (!CollectionChecks.HasItems(actions))
             {
                 tbNoActions.Text = string.Format(Localize("{0} of a {1} module are not yet retrieved!"), actionsHeader, AppHost.GetCurrentModule().TypeName);
             }
 
-            WpfUtil.SetVisibility(CollectionHelper.HasItems(actions), scrollViewer);
-            WpfUtil.SetVisibility(!CollectionHelper.HasItems(actions), tbNoActions);
+            WpfUtil.SetVisibility(CollectionChecks.HasItems(actions), scrollViewer);
+            WpfUtil.SetVisibility(!CollectionChecks.HasItems(actions), tbNoActions);
         }
 
         /// <summary>
@@ -308,7 +308,7 @@ namespace Morph.Controls.ModuleActions
                 List<ActionBase> disableActions, enableActions;
                 GetPropertyChanges(out disableActions, out enableActions);
 
-                return CollectionHelper.HasItems(enableActions) || CollectionHelper.HasItems(disableActions);
+                return CollectionChecks.HasItems(enableActions) || CollectionChecks.HasItems(disableActions);
             }
         }
 
