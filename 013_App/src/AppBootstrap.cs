@@ -4,7 +4,7 @@ using Morph.CSContracts.Encryption;
 /// <summary>
 /// The main application class.
 /// </summary>
-internal static partial class AppBootstrap
+internal static partial class AppState
 {
   private static Morph.Launcher.Configuration configuration;
   private static ServerConfigurationReader serverConfigurationReader;

@@ -25,7 +25,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
 
         // The job is handed to the UI thread; Ok = true means only that it was handed over, not
         // that it was added.
-        InvokeOnUiThread(() => ProcessMorph.AddJob(request.Filename));
+        InvokeOnUiThread(() => ProcessMorph.AddJob(request.Path));
         return Task.FromResult(new AddJobReply { Ok = true });
     }
 
@@ -35,25 +35,25 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     /// </summary>
     public override Task<Empty> ReloadDataConnectors(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppBootstrap.GetInstance().LoadDataConnectors);
+        InvokeOnUiThread(AppState.GetInstance().LoadDataConnectors);
         return Task.FromResult(new Empty());
     }
 
     public override Task<Empty> ReloadServerLinks(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppBootstrap.GetInstance().LoadServerLinks);
+        InvokeOnUiThread(AppState.GetInstance().LoadServerLinks);
         return Task.FromResult(new Empty());
     }
 
     public override Task<Empty> ReloadSecuritySettings(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppBootstrap.GetInstance().LoadSecuritySettings);
+        InvokeOnUiThread(AppState.GetInstance().LoadSecuritySettings);
         return Task.FromResult(new Empty());
     }
 
     public override Task<Empty> ReloadLicenseInformation(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppBootstrap.GetInstance().LoadLicenseInformation);
+        InvokeOnUiThread(AppState.GetInstance().LoadLicenseInformation);
         return Task.FromResult(new Empty());
     }
 
@@ -67,7 +67,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
         {
             return Task.FromResult(new Empty());
         }
-        InvokeOnUiThread(AppBootstrap.GetInstance().BringToFront);
+        InvokeOnUiThread(AppState.GetInstance().BringToFront);
         return Task.FromResult(new Empty());
     }
 }

@@ -14,10 +14,10 @@ public sealed partial class ServerConnectionHolder
     /// the connection provider below is built.
     /// </summary>
     private static readonly IPersistentSessionRepository CredVaultSessionRepo =
-        new CredVaultSessionRepository(AppBootstrap.GetMorphEncryptionCertificate(),
+        new CredVaultSessionRepository(AppState.GetMorphEncryptionCertificate(),
             SessionConsumer.Morph);
     private static readonly IPersistentAuthenticator CredVaultNonInteractiveAuthenticator =
-        new CredVaultNoninteractiveAuthenticator(AppBootstrap.GetMorphEncryptionCertificate());
+        new CredVaultNoninteractiveAuthenticator(AppState.GetMorphEncryptionCertificate());
 
     /// <summary>
     /// Only one connection to the server is created, and it is kept

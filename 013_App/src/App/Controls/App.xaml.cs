@@ -22,7 +22,7 @@ namespace App.Controls
                 return;
             base.OnStartup(e);
             AppState.dcm();
-            await AppState.dcs(e.Args.Contains(ResourceStrings.aau(-1182738246)));
+            await AppState.OnMainLauncherAppAsync(e.Args.Contains(ResourceStrings.aau(-1182738246)));
         }
         protected override void OnExit(ExitEventArgs e)
         {
