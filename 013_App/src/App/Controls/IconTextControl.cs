@@ -12,7 +12,7 @@ internal sealed class IconTextControl : DragButton
 {
     private readonly Image aImg;
     private Image aGlassImg;
-    private readonly EllipsisTextBlock lTextBlock;
+    private readonly TextBlock lTextBlock;
     private readonly Grid lGrid;
     private int aImageMargin;
     private int lTextMargin;
