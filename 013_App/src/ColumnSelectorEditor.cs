@@ -11,7 +11,7 @@ using Morph.CSContracts.Parameters;
 /// Edits the value of a parameter, offering the column names of a
 /// MetaDataset when the parameter is a column selector.
 /// </summary>
-sealed partial class ColumnSelectorEditor : ParameterEditorBase
+sealed partial class ColumnSelectorEditor : ParameterEditorBase2
 {
     #region private variables
 

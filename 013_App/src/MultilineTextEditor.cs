@@ -2,7 +2,7 @@ using App.Controls;
 using Morph.CSContracts.Parameters;
 
 internal sealed partial class MultilineTextEditor
-    : ParameterEditorBase
+    : ParameterEditorBase2
 {
     private readonly ActionTextBox _textBox;
 
@@ -10,7 +10,7 @@ internal sealed partial class MultilineTextEditor
     {
         _textBox = new ActionTextBox { Height = 24 };
         _textBox.TextChanged += TextBox_TextChanged;
-        SetEditorContent(true, _textBox);
+        BuildLayout(true, _textBox);
     }
 
     public override ParameterBase Parameter

@@ -2,7 +2,7 @@ using App.Controls;
 using Morph.CSContracts.Parameters;
 
 internal sealed partial class TextInputEditor
-    : ParameterEditorBase
+    : ParameterEditorBase2
 {
     private readonly PathTextBox2 _pathTextBox;
 
@@ -14,7 +14,7 @@ internal sealed partial class TextInputEditor
         pathTextBox.SetCheckExists(false);
         _pathTextBox = pathTextBox;
         _pathTextBox.TextChanged += PathTextBox_TextChanged;
-        SetEditorContent(true, _pathTextBox);
+        BuildLayout(true, _pathTextBox);
     }
 
     public override ParameterBase Parameter

@@ -32,7 +32,7 @@ internal static class CheckBoxPredicates
 /// <summary>
 /// Visual editor for text values.
 /// </summary>
-internal sealed partial class TextBoxParameterEditor : ParameterEditorBase
+internal sealed partial class TextBoxParameterEditor : ParameterEditorBase2
 {
 	/// <summary>
 	/// Backing field for value textbox.
@@ -47,10 +47,10 @@ internal sealed partial class TextBoxParameterEditor : ParameterEditorBase
 		{
 			Height = 24
 		};
-		// The handler is attached before SetupContainer, so text changes made during setup already
+		// The handler is attached before BuildLayout, so text changes made during setup already
 		// reach it.
 		textBox.TextChanged += HandleTextChanged;
-		SetupContainer(true, textBox);
+		BuildLayout(true, textBox);
 	}
 	/// <summary>
 	/// Gets or sets the parameter connected to this editor.
