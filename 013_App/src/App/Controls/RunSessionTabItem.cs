@@ -26,6 +26,7 @@ using Morph.FSContracts;
 using Morph.Launcher;
 using Morph.Scheduler;
 using Morph.Wpf.Common.Utils;
+using RunSession = Morph.Engine.RunSession.RunSession;
 
 namespace App.Controls
 {
