@@ -248,7 +248,7 @@ internal class BaseWindow : Window
 		// Notify the default owner only while it is still loaded and when it is a workspace view.
 		if (GetNotifyOwnerOnClose() && GetDefaultOwner() != null && GetDefaultOwner().IsLoaded && GetDefaultOwner() is IWorkspaceView view)
 		{
-			view.__n8c1d1c57894a03deaa07e325();
+			view.Deactivate();
 		}
 		// Reactivate the owner so focus does not fall to another application after the dialog
 		// closes.
@@ -288,12 +288,12 @@ internal class BaseWindow : Window
 
 	protected void ApplyControlStyles<T>(string key, string[] values) where T : Control
 	{
-		ItemsControlHelpers.yn<T>(this, key, values);
+		WpfHelpers.ReplaceTemplatesExcept<T>(this, key, values);
 	}
 
 	protected void ApplyControlTypes<T>(string key, Type[] types) where T : Control
 	{
-		ItemsControlHelpers.yo<T>(this, key, types);
+		WpfHelpers.ReplaceTemplatesExceptTypes<T>(this, key, types);
 	}
 
 	protected string Localize(string key)
