@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
-using Morph.Launcher.Themes;
 
 namespace App.Controls;
 

@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
