@@ -17,7 +17,7 @@ namespace App.Controls
             // One-pixel border with five pixels of padding inside it.
             ContentBorder.BorderThickness = new Thickness(1.0d);
             ContentBorder.Padding = new Thickness(5.0d);
-            this.Image = IconLoader.aga(ResourceStrings.aau(-1182738598));
+            this.Image = IconLoader.Load(ResourceStrings.aau(-1182738598));
         }
     }
 }

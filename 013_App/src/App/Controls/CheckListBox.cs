@@ -308,7 +308,7 @@ internal sealed class CheckListBox : ScrollableHost
         // never run for it.
         if (visibleItems[index].acb())
         {
-            return IconLoader.aga(ResourceStrings.aau(-1182738598));
+            return IconLoader.Load(ResourceStrings.aau(-1182738598));
         }
 
         if (GetImageSelector() != null)

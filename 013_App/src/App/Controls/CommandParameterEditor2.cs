@@ -603,7 +603,7 @@ namespace App.Controls
                 false);
 
             // Clicking the action lets the user pick the literal text from the suggestions.
-            literalTextBox.ConfigureAsyncAction(IconLoader.LoadIcon(ResourceStrings.GetString(-1182743463)), ResourceStrings.GetString(-1182743386), PickLiteralValue);
+            literalTextBox.ConfigureAsyncAction(IconLoader.Load(ResourceStrings.GetString(-1182743463)), ResourceStrings.GetString(-1182743386), PickLiteralValue);
 
             WpfUtil.AddToGrid(literalTextBox, grid);
 

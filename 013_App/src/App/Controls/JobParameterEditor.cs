@@ -61,7 +61,7 @@ internal sealed class JobParameterEditor : UserControl
         WpfUtil.AddToGrid(_parameterComboBox, _mainGrid, 1, 0);
 
         //Tlacitko pro uchovani
-        var keepButton = ControlFactory.acn(IconLoader.aga(ResourceStrings.aau(-1182736589)),
+        var keepButton = ControlFactory.acn(IconLoader.Load(ResourceStrings.aau(-1182736589)),
             Localize(ResourceStrings.aau(-1182731530)), 24, 24, 16d, 16d, new Thickness(5), (Thickness?)null,
             (double?)null, true, HorizontalAlignment.Left, VerticalAlignment.Top, (string)null, (object)null,
             new RoutedEventHandler(OnKeepButtonClick));

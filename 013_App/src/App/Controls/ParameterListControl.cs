@@ -68,7 +68,7 @@ namespace App.Controls
             if (this.project != null)
             {
                 ParameterBase byName = this.GetWriteableParameters().FindByName(p.Name);
-                return byName == null ? IconLoader.aga(ResourceStrings.aau(-1182738598)) : Morph.Parameters.ParameterComboBoxItem.GetParameterImage(byName);
+                return byName == null ? IconLoader.Load(ResourceStrings.aau(-1182738598)) : Morph.Parameters.ParameterComboBoxItem.GetParameterImage(byName);
             }
             return (ImageSource)null;
         }

@@ -128,16 +128,16 @@ namespace App.Controls
         {
             if (kind == ValueKind.TextOrNumber)
             {
-                return IconLoader.aga(ResourceStrings.aau(-1182728342));
+                return IconLoader.Load(ResourceStrings.aau(-1182728342));
             }
             // File and folder paths share one icon.
             if (kind == ValueKind.FolderPath || kind == ValueKind.FilePath)
             {
-                return IconLoader.aga(ResourceStrings.aau(-1182728376));
+                return IconLoader.Load(ResourceStrings.aau(-1182728376));
             }
             if (kind == ValueKind.Date)
             {
-                return IconLoader.aga(ResourceStrings.aau(-1182728286));
+                return IconLoader.Load(ResourceStrings.aau(-1182728286));
             }
             // Kinds without a dedicated icon get null, so their menu entry has no image.
             return null;

@@ -23,8 +23,8 @@ namespace App.Controls
         private bool checkExists = true;
         private bool restoreDirectory = true;
         private string fallbackPath = string.Empty;
-        private readonly ImageSource absoluteIcon = IconLoader.aga(ResourceStrings.aau(-1182741206));
-        private readonly ImageSource relativeIcon = IconLoader.aga(ResourceStrings.aau(-1182741185));
+        private readonly ImageSource absoluteIcon = IconLoader.Load(ResourceStrings.aau(-1182741206));
+        private readonly ImageSource relativeIcon = IconLoader.Load(ResourceStrings.aau(-1182741185));
         private Border browseBorder;
         private Border relativeBorder;
         private string basePath = string.Empty;
