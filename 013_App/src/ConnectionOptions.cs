@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Network;
 
 /// <summary>
 /// Both collections start empty rather than null.

@@ -2,6 +2,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows;
 using Morph.Controls;
+using Morph.CSContracts.Util;
 
 sealed partial class OrientationButtons : UserControl
 {

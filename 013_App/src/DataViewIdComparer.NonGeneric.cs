@@ -1,0 +1,8 @@
+using System.Collections;
+
+internal sealed partial class DataViewIdComparer
+{
+    bool IEqualityComparer.Equals(object x, object y) => Equals(x as ScheduledJob, y as ScheduledJob);
+
+    int IEqualityComparer.GetHashCode(object obj) => GetHashCode(obj as ScheduledJob);
+}
