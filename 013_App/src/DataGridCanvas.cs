@@ -11,6 +11,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using App.Controls;
 using Morph.Controls.DataGrid;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 

@@ -6,6 +6,7 @@ using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.Wpf.Common.Utils;
 using Util = Morph.CSContracts.Util;
+using ScrollContainer = Views.ScrollContainer;
 
 namespace App {
 internal sealed class CheckListPanel : UserControl {
