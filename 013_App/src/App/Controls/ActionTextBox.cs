@@ -358,7 +358,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
                             bool displayCallout,
                                     Action? onCallout, bool autoClose)
     {
-        return ComboBoxHelper.IsValid(this, invalidMessage, 
+        return ValidationHelper.ValidateTextBox(this, invalidMessage, 
                                             displayCallout, onCallout, autoClose);
     }
 
@@ -374,7 +374,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
 
             this.Focus();
 
-            ValidationMessenger.Show("p9UZPc37OUORIMnNNHJm", this);
+            MessageDialogs.ShowError("p9UZPc37OUORIMnNNHJm", (DependencyObject)this);
 
             return false;
         }
