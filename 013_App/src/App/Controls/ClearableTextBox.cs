@@ -89,7 +89,7 @@ namespace App.Controls
             if (string.IsNullOrEmpty(Text))
             {
                 Focus();
-                ValidationMessenger.Show(e + ResourceStrings.Get(-1182741612), this);
+                MessageDialogs.ShowError(e + ResourceStrings.Get(-1182741612), (DependencyObject)this);
                 return false;
             }
 
