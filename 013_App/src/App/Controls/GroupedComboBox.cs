@@ -80,7 +80,7 @@ internal class GroupedComboBox : ComboBox
 
     public bool AddItemAction(string value, System.Action problemCallback)
     {
-        return ComboBoxHelper.pa(this, value, problemCallback);
+        return ValidationHelper.ValidateComboBox(this, value, problemCallback);
     }
 
     /// <summary>
