@@ -154,7 +154,7 @@ internal class ClearableTextBox : TextBox
         actionImage = (Image)GetTemplateChild(ResourceText.aqa(1453148396));
         if (actionImage != null)
         {
-            actionImage.Source = ImageLoader.aot(ResourceText.aqa(1453151743));
+            actionImage.Source = ImageLoader.Load(ResourceText.aqa(1453151743));
             actionImage.ToolTip = ResourceText.aqa(1453151743);
         }
 
@@ -259,7 +259,7 @@ internal class ClearableTextBox : TextBox
 
     public bool TryValidate(string message, bool allowEmpty, Action onInvalid, bool showMessage)
     {
-        return ListValidator.aih(this, message, allowEmpty, onInvalid, showMessage);
+        return ValidationHelper.ValidateTextBox(this, message, allowEmpty, onInvalid, showMessage);
     }
 
     public bool ValidateEmail(Action onInvalid)
@@ -275,7 +275,7 @@ internal class ClearableTextBox : TextBox
 
             // The callback runs before focus returns to the box and the message is shown.
             this.Focus();
-            MessageDisplay.mz(ResourceText.aqa(1453148343), this);
+            MessageDialogs.ShowError(ResourceText.aqa(1453148343), (DependencyObject)this);
             return false;
         }
 

@@ -55,7 +55,7 @@ namespace App
 		
 		public bool BindCommand(string message, System.Action action)
 		{
-			return ValidationHelper.aih(this, message, action);
+			return ValidationHelper.ValidateComboBox(this, message, action);
 		}
 		
 		public void ClearItems()
