@@ -38,7 +38,7 @@ internal sealed partial class DraggableItemBorder : Border
         image.AllowDrop = true;
         WpfUtil.AddToGrid(image, grid, 0, 0, 1, 1);
 
-        text = ControlFactory.CreateText(string.Empty, new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null, null);
+        text = ControlFactory.CreateTextBlock(string.Empty, new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null, null);
         text.AllowDrop = true;
         WpfUtil.AddToGrid(text, grid, 1, 0, 1, 1);
 

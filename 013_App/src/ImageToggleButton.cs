@@ -35,7 +35,7 @@ internal sealed partial class ImageToggleButton : DragToggleButton
         image.Stretch = Stretch.Fill;
         RenderOptions.SetBitmapScalingMode(image, BitmapScalingMode.HighQuality);
 
-        text = ControlFactory.CreateText(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null, null);
+        text = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null, null);
 
         // Resources are looked up at construction, so these keys must be reachable from the
         // application resources.
