@@ -17,11 +17,11 @@ namespace App.Controls
             ContentGrid = new System.Windows.Controls.Grid();
             Morph.Wpf.Common.Utils.WpfUtil.AddGridColumns(ContentGrid, System.Windows.GridLength.Auto, new System.Windows.GridLength(1d, System.Windows.GridUnitType.Star));
 
-            textBlock = ControlFactory.Create(string.Empty, new System.Windows.Thickness(5, 0, 0, 0), System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, true, true, false);
+            textBlock = Morph.Util.ControlFactories.CreateTextBlock(string.Empty, new System.Windows.Thickness(5, 0, 0, 0), System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, true, true, false);
             // Caps how tall long text can grow the control.
             textBlock.MaxHeight = 200;
 
-            image = ControlFactory.Create(null, 16, 16, null, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, null);
+            image = ControlFactory.CreateImage(null, 16, 16, null, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, null);
 
             Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(image, ContentGrid, 0, 0);
             Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(textBlock, ContentGrid, 1, 0);
@@ -125,7 +125,7 @@ namespace App.Controls
             // and text. Calling this twice adds more rows but puts each button in the same row 1.
             Morph.Wpf.Common.Utils.WpfUtil.AddGridRows(ContentGrid, System.Windows.GridLength.Auto, System.Windows.GridLength.Auto);
 
-            System.Windows.Controls.Button button = ControlFactory.Create(text, width, 24, new System.Windows.Thickness(5, topMargin, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), alignment, System.Windows.VerticalAlignment.Center, handler);
+            System.Windows.Controls.Button button = ControlFactory.CreateTextButton(text, width, 24, new System.Windows.Thickness(5, topMargin, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), alignment, System.Windows.VerticalAlignment.Center, handler);
             Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, 0, 1, 2);
             return button;
         }
@@ -136,7 +136,7 @@ namespace App.Controls
             // line the buttons up left to right in the order they were added.
             ContentGrid.ColumnDefinitions.Add(new System.Windows.Controls.ColumnDefinition() { Width = System.Windows.GridLength.Auto });
 
-            System.Windows.Controls.Button button = ControlFactory.Create(text, width, 24, new System.Windows.Thickness(10, 5, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, handler);
+            System.Windows.Controls.Button button = ControlFactory.CreateTextButton(text, width, 24, new System.Windows.Thickness(10, 5, 5, 5), new System.Windows.Thickness(5, 0, 5, 0), System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, handler);
             Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
             return button;
         }
@@ -152,7 +152,7 @@ namespace App.Controls
                 margin = new System.Windows.Thickness(5);
             }
 
-            Morph.Controls.ImageButton button = ControlFactory.Create(buttonImage, toolTip, width, height, 16, 16, margin, padding, null, true, System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, styled ? ResourceStrings.GetString(-1182741838) : null, null, handler);
+            Morph.Controls.ImageButton button = ControlFactory.CreateImageButton(buttonImage, toolTip, width, height, 16, 16, margin, padding, null, true, System.Windows.HorizontalAlignment.Right, System.Windows.VerticalAlignment.Center, styled ? ResourceStrings.GetString(-1182741838) : null, null, handler);
             Morph.Wpf.Common.Utils.WpfUtil.AddToGrid(button, ContentGrid, ContentGrid.ColumnDefinitions.Count - 1, 0);
             return button;
         }
