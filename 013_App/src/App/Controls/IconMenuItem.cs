@@ -31,13 +31,13 @@ namespace App.Controls
                 // 32x32 bitmap at any DPI gives a 32x32 image.
                 if (value is BitmapSource bitmapSource)
                 {
-                    this.Icon = (object)ControlFactory.acn((ImageSource)bitmapSource, bitmapSource.PixelWidth, bitmapSource.PixelHeight, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
+                    this.Icon = (object)Morph.Util.ControlFactories.CreateImage((ImageSource)bitmapSource, bitmapSource.PixelWidth, bitmapSource.PixelHeight, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
                 }
                 else
                 {
                     if (value != null)
                     {
-                        this.Icon = (object)ControlFactory.acn(value, value.Width, value.Height, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
+                        this.Icon = (object)Morph.Util.ControlFactories.CreateImage(value, value.Width, value.Height, new Thickness?(), HorizontalAlignment.Left, VerticalAlignment.Center);
                     }
                     else
                     {
@@ -72,7 +72,7 @@ namespace App.Controls
                 value = WpfUtil.RemoveMnemonic(value);
             // Header becomes a text block at 11 points, capped at maxWidth so long text is trimmed
             // instead of widening the menu.
-            EllipsisTextBlock textBlock = ControlFactory.acn(value, new Thickness?(), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, 11d);
+            var textBlock = ControlFactory.CreateTextLabel(value, new Thickness?(), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, 11d);
             textBlock.MaxWidth = maxWidth;
             this.Header = (object)textBlock;
         }
