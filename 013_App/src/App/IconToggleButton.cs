@@ -48,7 +48,7 @@ namespace App
                 Stretch = Stretch.Fill,
                 StretchDirection = StretchDirection.DownOnly
             };
-            this.caption = ControlFactory.abx("", null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true);
+            this.caption = Morph.Util.ControlFactories.CreateTextBlock("", null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true);
             this.glyph = new System.Windows.Shapes.Path
             {
                 Data = IconToggleButton.uncheckedGeometry.Value,
@@ -59,7 +59,7 @@ namespace App
             // Sets the glyph margin before the glyph is placed in the grid; later calls to
             // SetGlyphSpacing replace it.
             this.SetGlyphSpacing(5);
-            this.dockPanel = ControlFactory.abx(true, null, null);
+            this.dockPanel = ControlFactory.CreateDockPanel(true, null, null);
             this.dockPanel.Children.Add(this.image);
             this.dockPanel.Children.Add(this.caption);
             Grid grid = new Grid();

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Morph.CSContracts;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
@@ -27,7 +28,7 @@ internal sealed class RadioButtonGroup : UserControl
 
     public void AddItem(string text)
     {
-        RadioButton radioButton = ControlFactory.abx(
+        RadioButton radioButton = ControlFactory.CreateRadioButton(
             Localizer.Localize(text),
             itemMargin,
             HorizontalAlignment.Left, VerticalAlignment.Center, OnRadioButtonChecked);
@@ -201,7 +202,7 @@ internal sealed class RadioButtonGroup : UserControl
         }
         else
         {
-            if (CollectionHelper.qa(GetRadioButtons()))
+            if (GetRadioButtons().Count > 0)
             {
                 GetRadioButtons()[0].Focus();
             }
