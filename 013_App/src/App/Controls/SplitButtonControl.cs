@@ -69,7 +69,7 @@ namespace App.Controls
 
         _buttonEdit.Click += ButtonEditClick;
 
-        AddToGrid(_buttonEdit, grid, 0, 0, 1, 1);
+        WpfUtil.AddToGrid(_buttonEdit, grid, 0, 0, 1, 1);
 
         // Updates the border and background of a button whenever its pressed state changes.
         var propertyDescriptor = DependencyPropertyDescriptor.FromProperty(ButtonBase.IsPressedProperty, typeof(ButtonBase));
@@ -93,7 +93,7 @@ namespace App.Controls
         _chevronIcon.HorizontalAlignment = HorizontalAlignment.Center;
         _chevronIcon.Margin = new Thickness(3);
         _buttonExpandMenu.Content = _chevronIcon;
-        AddToGrid(_buttonExpandMenu, grid, 1, 0, 1, 1);
+        WpfUtil.AddToGrid(_buttonExpandMenu, grid, 1, 0, 1, 1);
 
         // Setup the button's template in code.
         _buttonExpandMenu.ApplyTemplate();
