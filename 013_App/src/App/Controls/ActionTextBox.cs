@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
-using Morph.Launcher.Themes;
 
 namespace App.Controls;
 
@@ -359,7 +358,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
                             bool displayCallout,
                                     Action? onCallout, bool autoClose)
     {
-        return ComboBoxHelper.IsValid(this, invalidMessage, 
+        return ValidationHelper.ValidateTextBox(this, invalidMessage, 
                                             displayCallout, onCallout, autoClose);
     }
 
@@ -375,7 +374,7 @@ internal class ActionTextBox : System.Windows.Controls.TextBox
 
             this.Focus();
 
-            ValidationMessenger.Show("p9UZPc37OUORIMnNNHJm", this);
+            MessageDialogs.ShowError("p9UZPc37OUORIMnNNHJm", (DependencyObject)this);
 
             return false;
         }
