@@ -51,6 +51,24 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The server environment of this machine for the given product id (the server's id in its
+        /// settings): the domain, the machine, the product id and the memory the process can use, in GB.
+        /// </summary>
+        public static EnvironmentInfo GetServerEnvironmentInfo(string productId)
+        {
+            FSharpResult<decimal, Exception> memory;
+            try
+            {
+                memory = FSharpResult<decimal, Exception>.NewOk(Math.Round(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (decimal)(1L << 30), 1));
+            }
+            catch (Exception ex)
+            {
+                memory = FSharpResult<decimal, Exception>.NewError(ex);
+            }
+            return EnvironmentInfo.NewServer(new ServerEnvironmentInfo(Environment.UserDomainName, Environment.MachineName, productId, memory));
+        }
+
+        /// <summary>
         /// Reads a licence key file: the path as given, and the key text, or why it could not be read (a file
         /// not of the licence key extension, ".key"; a file that is not there; a file that cannot be read).
         /// </summary>

@@ -15,6 +15,7 @@ using Morph.FSContracts;
 using Morph.FSContracts.Catalog;
 using Morph.FSContracts.RunEnvironments;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Services;
 using System;
 using System.Linq;
 using System.Threading;
@@ -264,7 +265,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
             }
         }
 
-        private EngineClient CreateEngineClient(Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionOptions sessionOptions, CSContracts.Logger.DiagnosticLogger dlog)
+        private EngineClient CreateEngineClient(Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionOptions sessionOptions, DiagnosticLogger dlog)
         {
             dlog.WriteString("Begin EngineClient construction");
 

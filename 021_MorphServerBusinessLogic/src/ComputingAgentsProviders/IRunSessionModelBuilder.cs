@@ -1,4 +1,4 @@
-using Morph.CSContracts.Logger;
+using Morph.Server.FSLogic.Services;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
 

@@ -6,7 +6,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
     using Morph.CSContracts;
     using Morph.CSContracts.Errors;
     using Morph.CSContracts.Locations;
-    using Morph.CSContracts.Logger;
+    using Morph.Server.FSLogic.Services;
     using System;
     using System.Linq;
 

@@ -1,5 +1,5 @@
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Logger;
+using Morph.Server.FSLogic.Services;
 using Morph.CSContracts;
 using Morph.Engine.RunSession;
 using Morph.FSContracts;

@@ -1,4 +1,4 @@
-using Morph.CSContracts.Logger;
+using Morph.Server.FSLogic.Services;
 using Morph.CSContracts;
 using System;
 using System.IO.Abstractions;

@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Errors;
-using Morph.CSContracts.Logger;
+using Morph.Server.FSLogic.Services;
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Parameters;

@@ -1,6 +1,6 @@
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Disposable;
-using Morph.CSContracts.Logger;
+using Morph.Server.FSLogic.Services;
 using System;
 using System.Threading;
 
