@@ -2,7 +2,6 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
-using Morph.CSContracts.ServicesFactories;
 using Morph.Engine;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;

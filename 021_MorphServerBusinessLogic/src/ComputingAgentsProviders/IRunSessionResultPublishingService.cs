@@ -16,4 +16,9 @@ public interface IRunSessionResultPublishingService
     /// With a null preview this is a plain publish.
     /// </summary>
     Task<ResultTicket> PublishWithPreviewAsync(Stream dataStream, Stream? previewStream, string spaceName, string tableName, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// Uploads one part of a streamed response under the output mailbox token it belongs to.
+    /// </summary>
+    Task SavePartialData(Stream stream, string id, CancellationToken cancellationToken);
 }

@@ -5,8 +5,6 @@ using System.IO.Abstractions;
 using Morph.FSContracts;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
-using Morph.FSContracts.Providers;
-using Morph.CSContracts.WorkspaceDatamartDesign;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
@@ -37,7 +35,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
             // Anything other than ValidSignature is rejected when unsigned projects are not
             // allowed. A virtual project is already removed from the repository by this point, so
             // a rejection still consumes it.
-            if (!allowUnsignedProjects && !(project.VerificationResult is ProjectSignatures.ProjectSignatureVerificationResult.ValidSignature))
+            if (!allowUnsignedProjects && !(project.VerificationResult is CSContracts.ProjectSignatures.ProjectSignatureVerificationResult.ValidSignature))
             {
                 diagnosticLogger.WriteString("Unsigned projects are not allowed, but this project has no valid signature.");
                 throw new ProjectModifiedException("The project has been modified outside of TordaNix.");

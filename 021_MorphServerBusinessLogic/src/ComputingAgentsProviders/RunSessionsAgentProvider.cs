@@ -450,7 +450,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
                         // Numeric date overrides are OLE Automation dates, for example 45000.0
                         // becomes a date in 2023.
                         if (p.ResultOverride.Value is Morph.FSContracts.Cell.Number num)
-                            return new AssignedParameter(p.ToString(), DateParameter.FormatDateValue(System.DateTime.FromOADate(num.Item)));
+                            return new AssignedParameter(p.ToString(), DateParameter.FormatDateValue(System.DateTime.FromOADate((double)num.Item)));
 
                         var sp = p.ResultOverride.Value.ToString();
 

@@ -51,12 +51,12 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         {
             switch (errorSource)
             {
-                case ParameterError.Source.Unknown:
-                    return MorphParameterErrorSourceDto.Unknown;
-                case ParameterError.Source.Taskmaster:
-                    return MorphParameterErrorSourceDto.Taskmaster;
-                case ParameterError.Source.Vaultmaster:
-                    return MorphParameterErrorSourceDto.Vaultmaster;
+                case ParameterError.Source.Unspecified:
+                    return MorphParameterErrorSourceDto.Unspecified;
+                case ParameterError.Source.Validation:
+                    return MorphParameterErrorSourceDto.Validation;
+                case ParameterError.Source.Evaluation:
+                    return MorphParameterErrorSourceDto.Evaluation;
                 default:
                     throw new NotSupportedException("MorphParameterErrorSource not supported");
             }
@@ -95,12 +95,12 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         {
             switch (parameterErrorSource)
             {
-                case MorphParameterErrorSourceDto.Unknown:
-                    return ParameterError.Source.Unknown;
-                case MorphParameterErrorSourceDto.Taskmaster:
-                    return ParameterError.Source.Taskmaster;
-                case MorphParameterErrorSourceDto.Vaultmaster:
-                    return ParameterError.Source.Vaultmaster;
+                case MorphParameterErrorSourceDto.Unspecified:
+                    return ParameterError.Source.Unspecified;
+                case MorphParameterErrorSourceDto.Validation:
+                    return ParameterError.Source.Validation;
+                case MorphParameterErrorSourceDto.Evaluation:
+                    return ParameterError.Source.Evaluation;
                 default:
                     throw new NotSupportedException("Not supported type of MorphParameterErrorSourceDto");
             }
