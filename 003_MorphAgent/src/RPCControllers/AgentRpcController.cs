@@ -26,7 +26,6 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.ComputingAgents.Models.DatasetOps;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
-using Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders.ValueProviders;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.BusinessLogic.Services.DatasetOperations;
