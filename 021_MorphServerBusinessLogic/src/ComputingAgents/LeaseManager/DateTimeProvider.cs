@@ -5,9 +5,10 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 
 /// <summary>
 /// Gives the real system clock in UTC behind an interface, so code that reads the time can be given
-/// another clock.
+/// another clock; the lease manager and the server-side services (the agents session manager) take it
+/// under their two interfaces of one shape.
 /// </summary>
-public class DateTimeProvider : IDateTimeProvider
+public class DateTimeProvider : IDateTimeProvider, Morph.Server.FSLogic.Interfaces.IDateTimeProvider
 {
     public DateTime UtcNow => DateTime.UtcNow;
 }
