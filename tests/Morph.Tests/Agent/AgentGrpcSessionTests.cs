@@ -1,9 +1,11 @@
 // The agent's gRPC endpoint as 003 Program sets it up outside Windows (a Unix socket where .NET's named pipe
 // client looks for the pipe "TordaNix.Worker.<agent id>", the session interceptor first), called by the server's
-// own client pool (021 AgentsGrpcServicesProxyPool over 014 NamedPipeGrpcChannelFactory) with the session the
-// server's session manager gives for the one-time code. Program itself waits on 023 types (README).
+// own client pool (021 AgentsGrpcServicesProxyPool over 014 NamedPipeGrpcChannelFactory). The session comes from
+// the agent's start exchange (003 AgentBootstrapService: the one-time code on stdin, sent to the dispatcher's
+// 021 AgentAuthRpcController on its pipe). Program itself waits on 023 types (README).
 using System;
 using System.IO;
+using Microsoft.Extensions.Options;
 using System.Text;
 using System.Threading.Tasks;
 using Grpc.Core;
@@ -13,12 +15,15 @@ using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Agent.Authentication;
 using Morph.Agent.Grpc.Interceptors;
+using Morph.Agent.Model;
+using Morph.Agent.ServicesProxy;
 using Morph.Agent.RPCControllers;
 using Morph.AgentContracts.Grpc.Channels;
 using Morph.AgentContracts.Grpc.Interceptors;
 using Morph.AgentContracts.Grpc.Streaming;
 using Morph.AgentContracts.RPCContracts;
 using Morph.AgentContracts.RPCModels;
+using Morph.Server.BusinessLogic.AgentSdk.RPCControllers;
 using Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.ServicesProxy;
 using Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions;
@@ -31,31 +36,45 @@ namespace Morph.Tests.Agent;
 [Collection("Licensing service")]
 public class AgentGrpcSessionTests
 {
-    [Fact]
-    public async Task The_agent_refuses_a_call_without_its_session_and_takes_it_with_the_session_of_the_one_time_code()
+    private static async Task<WebApplication> StartAsync<TService>(string pipeName, Action<IServiceCollection> services) where TService : class
     {
-        var agentId = Guid.NewGuid();
-        var agentSessions = new AgentSessionStore();
-        var socket = Path.Combine(Path.GetTempPath(), "CoreFxPipe_TordaNix.Worker." + agentId.ToString("D"));
         var builder = WebApplication.CreateBuilder();
-        builder.Services.AddSingleton<IAgentSessionValidator>(agentSessions);
-        builder.Services.AddSingleton<AgentSessionValidationInterceptor>();
-        builder.Services.AddSingleton<ICurrentAgentConfigurationService, AgentConfigurationService>();
-        builder.Services.AddSingleton<ILicenseAgentProvider, LicenseAgentProvider>();
-        builder.Services.AddScoped(sp => new AgentIncomingStreamingRpcController(sp.GetRequiredService<ILicenseAgentProvider>(), null, null));
-        builder.Services.AddCodeFirstGrpc(options =>
-        {
-            options.Interceptors.Add<AgentSessionValidationInterceptor>();
-            options.Interceptors.Add<GrpcFaultMappingInterceptor>();
-        });
-        builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenUnixSocket(socket, listen => listen.Protocols = HttpProtocols.Http2));
-        await using var app = builder.Build();
-        app.MapGrpcService<AgentIncomingStreamingRpcController>();
+        services(builder.Services);
+        builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenUnixSocket(
+            Path.Combine(Path.GetTempPath(), "CoreFxPipe_" + pipeName), listen => listen.Protocols = HttpProtocols.Http2));
+        var app = builder.Build();
+        app.MapGrpcService<TService>();
         await app.StartAsync();
+        return app;
+    }
 
+    [Fact]
+    public async Task The_agent_refuses_a_call_without_its_session_and_takes_it_with_the_session_of_its_one_time_code()
+    {
+        var parameters = new AgentStartupParameters { AgentInstanceId = Guid.NewGuid(), AgentDispatcherId = Guid.NewGuid() };
         var serverSessions = new RemoteRemoteAgentsSessionManager(new DateTimeProvider());
+        await using var dispatcher = await StartAsync<AgentAuthRpcController>($"TordaNix.Dispatcher.{parameters.AgentDispatcherId:D}.Main", s =>
+        {
+            s.AddSingleton<IRemoteRemoteAgentsSessionManager>(serverSessions);
+            s.AddCodeFirstGrpc(options => options.Interceptors.Add<GrpcFaultMappingInterceptor>());
+        });
+        var agentSessions = new AgentSessionStore();
+        await using var agent = await StartAsync<AgentIncomingStreamingRpcController>($"TordaNix.Worker.{parameters.AgentInstanceId:D}", s =>
+        {
+            s.AddSingleton<IAgentSessionValidator>(agentSessions);
+            s.AddSingleton<AgentSessionValidationInterceptor>();
+            s.AddSingleton<ICurrentAgentConfigurationService, AgentConfigurationService>();
+            s.AddSingleton<ILicenseAgentProvider, LicenseAgentProvider>();
+            s.AddScoped(sp => new AgentIncomingStreamingRpcController(sp.GetRequiredService<ILicenseAgentProvider>(), null, null));
+            s.AddCodeFirstGrpc(options =>
+            {
+                options.Interceptors.Add<AgentSessionValidationInterceptor>();
+                options.Interceptors.Add<GrpcFaultMappingInterceptor>();
+            });
+        });
+
         using var pool = new AgentsGrpcServicesProxyPool(new NamedPipeGrpcChannelFactory(), new GrpcFaultUnmappingInterceptor(), serverSessions);
-        pool.Init(agentId);
+        pool.Init(parameters.AgentInstanceId);
         var client = pool.Get<IAgentIncomingStreamingRPCController>();
         Task<InstallLicenseDataTransferResponseDto> UploadKey() => client.UploadLicenseStream(ChunkedStreamHelper.ChunkStreamAsync(
             new MemoryStream(Encoding.ASCII.GetBytes("not a licence key")),
@@ -65,15 +84,15 @@ public class AgentGrpcSessionTests
         var refused = await Assert.ThrowsAsync<RpcException>(UploadKey);
         Assert.Equal(StatusCode.Unauthenticated, refused.StatusCode);
 
-        // The exchange the agent makes at its start: the code the server wrote to its stdin for the session.
-        Assert.True(serverSessions.TryExchangeBootstrap(agentId, serverSessions.CreateBootstrapOtp(agentId), out var token));
-        agentSessions.SetSession(token);
+        // The agent's start: the server writes the one-time code to its stdin; the agent exchanges it for its session.
+        Console.SetIn(new StringReader(serverSessions.CreateBootstrapOtp(parameters.AgentInstanceId) + Environment.NewLine));
+        var options = Options.Create(parameters);
+        using var dispatcherPool = new DispatcherGrpcServicesProxyPool(options, new NamedPipeGrpcChannelFactory(), new GrpcFaultUnmappingInterceptor(), agentSessions);
+        Assert.True(await new AgentBootstrapService(agentSessions, dispatcherPool, options).ExchangeBootstrapAsync());
         var response = await UploadKey();
 
         // No key is made: the engine's licensing service refuses what it cannot read.
         Assert.False(response.IsValid);
         Assert.Contains("licence key", response.Message);
-        await app.StopAsync();
-        File.Delete(socket);
     }
 }
