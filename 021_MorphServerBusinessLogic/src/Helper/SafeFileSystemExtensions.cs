@@ -67,7 +67,7 @@ namespace Morph.Server.BusinessLogic.Helper
 
             // An explicit stack instead of recursion keeps deep trees from growing the call stack.
             // The order is depth-first: the directory pushed last is visited next.
-            var pendingDirectories = new Stack<DirectoryInfoBase>();
+            var pendingDirectories = new Stack<IDirectoryInfo>();
             pendingDirectories.Push(fileSystem.DirectoryInfo.FromDirectoryName(rootPath));
 
             while (pendingDirectories.Count > 0)

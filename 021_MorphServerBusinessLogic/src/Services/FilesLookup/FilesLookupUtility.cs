@@ -141,7 +141,7 @@ public class FilesLookupUtility : IFilesLookupUtility
         // Assumes the folder's full name starts with the base path. For example, base "/data" and
         // folder "/data/a/b" give "/a/b".
         var path = directoryInfoFullName.Substring(lookupConditionsInitialPathWithoutEndingSlash.Length);
-        return NixBasedPathUtil.PreparePath(path, trimStartingSlash: false, makeAbsolute: true);
+        return NixBasedPathUtil.PreparePath(path, addStartSlash: true);
     }
     
     private FoundFileEntity? TryApplyConditions(FileInfoBase file, LookupContext lookupContext)
