@@ -64,10 +64,10 @@ namespace Morph.Server.BusinessLogic.Services
             var fullPath = "";
             try
             {
-                // The leading backslash is trimmed because Path.Combine returns the second
-                // argument unchanged when it is rooted. Without the trim, "\x\f.txt" would drop
-                // basePath.
-                fullPath = _fileSystem.Path.Combine(basePath, relativeFilePath.TrimStart('\\'));
+                // The leading separator is trimmed because Path.Combine returns the second
+                // argument unchanged when it is rooted. Without the trim, "\x\f.txt" (or "/x/f.txt"
+                // where the separator is the slash) would drop basePath.
+                fullPath = _fileSystem.Path.Combine(basePath, relativeFilePath.TrimStart('\\', '/'));
             
                 try
                 {
