@@ -32,6 +32,7 @@ using Morph.Server.BusinessLogic.Services.DatasetOperations;
 using Morph.Server.BusinessLogic.Services.FilesLookup;
 using Morph.Server.BusinessLogic.Services.OutgoingSsl;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Triggers.HostedExecutors;
 using ProtoBuf.Grpc;

@@ -68,8 +68,8 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
             switch (requestAppendMode)
             {
                 case DatasetAppendMode.Fail: return DatasetAppendModeDto.Fail;
-                case DatasetAppendMode.Skip: return DatasetAppendModeDto.Skip;
-                case DatasetAppendMode.Unsafe: return DatasetAppendModeDto.Unsafe;
+                case DatasetAppendMode.IgnoreAndWarn: return DatasetAppendModeDto.IgnoreAndWarn;
+                case DatasetAppendMode.AddNewColumns: return DatasetAppendModeDto.AddNewColumns;
                 default: throw new ArgumentOutOfRangeException(nameof(requestAppendMode), requestAppendMode, null);
             }
         }
@@ -150,12 +150,12 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         {
             switch (dtoAppendMode)
             {
-                case DatasetAppendModeDto.Skip:
-                    return DatasetAppendMode.Skip;
+                case DatasetAppendModeDto.IgnoreAndWarn:
+                    return DatasetAppendMode.IgnoreAndWarn;
                 case DatasetAppendModeDto.Fail:
                     return DatasetAppendMode.Fail;
-                case DatasetAppendModeDto.Unsafe:
-                    return DatasetAppendMode.Unsafe;
+                case DatasetAppendModeDto.AddNewColumns:
+                    return DatasetAppendMode.AddNewColumns;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(dtoAppendMode), dtoAppendMode, null);
             }

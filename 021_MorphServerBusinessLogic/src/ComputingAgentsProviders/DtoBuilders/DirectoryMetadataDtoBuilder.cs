@@ -15,7 +15,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         /// Exists, Name and FullName are always filled. The attribute flags and times are read only
         /// for an existing folder; otherwise they keep their defaults.
         /// </summary>
-        public static DirectoryMetadataDto BuildDirectoryMetadataDto(DirectoryInfoBase directoryInfoBase)
+        public static DirectoryMetadataDto BuildDirectoryMetadataDto(IDirectoryInfo directoryInfoBase)
         {
             var xdto = new DirectoryMetadataDto
             {

@@ -9,7 +9,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
     /// </summary>
     public static class FileMetadataDtoBuilder
     {
-        public static FileMetadataDto BuildFileMetadataDto(FileInfoBase fileInfo)
+        public static FileMetadataDto BuildFileMetadataDto(IFileInfo fileInfo)
         {
             var xdto = new FileMetadataDto
             {
