@@ -19,14 +19,93 @@ namespace Morph.Scheduler
     }
 
     /// <summary>
-    /// The level of a message given to an <see cref="ILogger"/>.
+    /// The domain of a regular log message: plain information, a status, or a read, change or outside
+    /// access it reports.
     /// </summary>
-    public enum LogLevel
+    public enum LogDomainType
     {
-        Debug,
         Info,
-        Warning,
-        Error
+        Status,
+        Read,
+        Alter,
+        External
+    }
+
+    /// <summary>
+    /// The level of a message given to an <see cref="ILogger"/> (an F# union: Verbose, Debug,
+    /// Regular of a <see cref="LogDomainType"/>, Warning, Error, Critical). The cases without data are
+    /// single instances; equality is structural.
+    /// </summary>
+    [Serializable]
+    [CompilationMapping(SourceConstructFlags.SumType)]
+    public abstract class LogLevel : IEquatable<LogLevel>
+    {
+        public static class Tags
+        {
+            public const int Verbose = 0;
+            public const int Debug = 1;
+            public const int Regular = 2;
+            public const int Warning = 3;
+            public const int Error = 4;
+            public const int Critical = 5;
+        }
+
+        private LogLevel()
+        {
+        }
+
+        public abstract int Tag { get; }
+
+        public static LogLevel Verbose { get; } = new Simple(Tags.Verbose, "Verbose");
+        public static LogLevel Debug { get; } = new Simple(Tags.Debug, "Debug");
+        public static LogLevel Warning { get; } = new Simple(Tags.Warning, "Warning");
+        public static LogLevel Error { get; } = new Simple(Tags.Error, "Error");
+        public static LogLevel Critical { get; } = new Simple(Tags.Critical, "Critical");
+        public static LogLevel NewRegular(LogDomainType item) => new Regular(item);
+
+        public bool IsVerbose => Tag == Tags.Verbose;
+        public bool IsDebug => Tag == Tags.Debug;
+        public bool IsRegular => Tag == Tags.Regular;
+        public bool IsWarning => Tag == Tags.Warning;
+        public bool IsError => Tag == Tags.Error;
+        public bool IsCritical => Tag == Tags.Critical;
+
+        public bool Equals(LogLevel other) =>
+            other is not null && other.Tag == Tag && (!(this is Regular r) || r.Item == ((Regular)other).Item);
+
+        public override bool Equals(object obj) => Equals(obj as LogLevel);
+
+        public override int GetHashCode() => this is Regular r ? HashCode.Combine(Tag, r.Item) : Tag;
+
+        [Serializable]
+        private sealed class Simple : LogLevel
+        {
+            private readonly int tag;
+            private readonly string name;
+
+            internal Simple(int tag, string name)
+            {
+                this.tag = tag;
+                this.name = name;
+            }
+
+            public override int Tag => tag;
+            public override string ToString() => name;
+        }
+
+        [Serializable]
+        public sealed class Regular : LogLevel
+        {
+            internal Regular(LogDomainType item)
+            {
+                this.item = item;
+            }
+
+            internal readonly LogDomainType item;
+            public LogDomainType Item => item;
+            public override int Tag => Tags.Regular;
+            public override string ToString() => "Regular " + item;
+        }
     }
 
     /// <summary>

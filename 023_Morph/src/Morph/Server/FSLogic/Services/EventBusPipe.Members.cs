@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.Services
 
         internal void enqueueLogEvent(Morph.Scheduler.LogObject logObject) => eventBusService.EnqueueEvent(new ServerLogMessageEvent(serviceName, logObject));
 
-        public void LogInfo(string message) => enqueueLogEvent(Morph.Scheduler.LogObject.NewText(LogLevel.Info, message));
+        public void LogInfo(string message) => enqueueLogEvent(Morph.Scheduler.LogObject.NewText(LogLevel.NewRegular(LogDomainType.Info), message));
 
         public void LogError(string message) => enqueueLogEvent(Morph.Scheduler.LogObject.NewText(LogLevel.Error, message));
 
