@@ -22,12 +22,9 @@ using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
-using Morph.Server.WebConsole.Utils;
-using Morph.Server.WebConsole.Utils.Exceptions;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.WebConsole.DtoBuilders.V1;
-using BadRequestException = Morph.Server.WebConsole.Utils.Exceptions.BadRequestException;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
