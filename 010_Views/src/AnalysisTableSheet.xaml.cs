@@ -1,7 +1,5 @@
-using Morph.CSContracts.ALP;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.Util;
-using Morph.FSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using System.Collections.Generic;
 

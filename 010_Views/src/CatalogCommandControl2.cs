@@ -5,19 +5,12 @@ using System.Windows.Ink;
 
 using Morph.Actions;
 using Morph.CSContracts;
-using Morph.CSContracts.Application;
 using Morph.CSContracts.Configuration;
-using Morph.Wpf.Common.Models;
 using Morph.CSContracts.Localization;
-using Morph.CSContracts.Notification;
-using Morph.CSContracts.Preferences;
 using Morph.Configuration.Explorer;
 using Morph.Wpf.Common.Utils;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Actions;
-using Morph.Wpf.Common.MessageBoxes;
-using Morph.Workflow.Web;
-using Morph.CSContracts.Loggers.ExceptionEmailLogger;
 
 /// <summary>
 /// Base for catalog action editors. Derived classes supply the property display, the change

@@ -4,14 +4,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
-using Morph.DataServices.Extractions;
 using Morph.CSContracts.Configuration;
 using Morph.FSContracts;
-using Morph.CSContracts.Model;
 using Morph.CSContracts.Parameters;
-using Morph.CSContracts.UsageStatistics;
 using Morph.CSContracts.Util;
 
 /// <summary>

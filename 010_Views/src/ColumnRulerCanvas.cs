@@ -9,12 +9,10 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Config;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 
 using String = System.String;
-using Morph.CSContracts.Metadata;
 using Morph.CSContracts;
 
 /// <summary>

@@ -4,7 +4,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.Logging;
-using Morph.DataConnectors.DataConnectorDialogs;
 
 /// <summary>
 /// Adds or edits a data connector in the global project and marks the project as changed on either

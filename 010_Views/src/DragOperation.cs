@@ -1,5 +1,3 @@
-using Morph.CSContracts.UndoRedo;
-using Morph.Workflow.WorkflowWindow;
 
 internal abstract class DragOperation
 {

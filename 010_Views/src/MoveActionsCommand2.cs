@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Morph.CSContracts.UndoRedo;
 
 internal sealed class MoveActionsCommand2 : WorkAreaAction
 {

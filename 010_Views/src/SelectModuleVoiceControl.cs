@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
-using Morph.DataTransform.Convert;
 using Morph.Workflow;
 using Morph.Workflow.ModuleDiagram;
 using Views;

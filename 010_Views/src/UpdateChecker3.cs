@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.Eng;
 using Morph.FSContracts;
 using Morph.Update;
 using Morph.Wpf.Common;

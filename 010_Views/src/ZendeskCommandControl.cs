@@ -4,9 +4,7 @@ using System.Windows;
 using Morph.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Preferences;
 using ZD = Morph.CSContracts.DataConnectors.ZendeskDataConnector;
-using Morph.Wpf.Common.MessageBoxes;
 using Morph.CSContracts;
 
 /// <summary>

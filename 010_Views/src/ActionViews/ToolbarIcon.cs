@@ -1,7 +1,6 @@
 namespace ActionViews
 {
     using Morph;
-    using Morph.Addins;
     using Morph.CSContracts;
 
     internal sealed class ToolbarIcon : ImageRotator

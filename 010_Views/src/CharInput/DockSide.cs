@@ -3,9 +3,7 @@ using Morph.CSContracts;
 using System.Windows.Controls;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Localization;
-using Morph.CSContracts.Util.Json;
 using System.Windows.Threading;
-using Morph.CSContracts.ObjectModel;
 
 namespace CharInput
 {

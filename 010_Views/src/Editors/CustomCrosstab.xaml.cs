@@ -6,12 +6,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Markup;
-using ExecutionEngine;
 using Morph.CSContracts;
 using Morph.CSContracts.Reporting;
-using Morph.CSContracts.SdkData;
 using Morph.CSContracts.Util;
-using Utility.Extensions;
 
 namespace Editors
 {

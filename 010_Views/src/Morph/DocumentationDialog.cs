@@ -8,7 +8,6 @@ namespace Morph
     using System.Windows;
     using System.Windows.Controls;
     using Views;
-    using Wpf.Common.Controls;
     using Wpf.Common.Utils;
 
     internal partial class DocumentationDialog : DialogWindowBase

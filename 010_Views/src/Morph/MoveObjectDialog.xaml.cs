@@ -4,8 +4,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.WpfControls;
-using Morph.Wpf.Common.WpfControls.Filtering;
 
 namespace Morph
 {

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Computations;
 using Morph.CSContracts.Util;
-using Morph.WpfControls.Properties;
 
 namespace Views
 {

@@ -6,7 +6,6 @@ using Morph;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Converters;
 
 namespace Views
 {

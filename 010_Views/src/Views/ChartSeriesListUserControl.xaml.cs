@@ -7,7 +7,6 @@ using Morph.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Charting;
 using Morph.CSContracts.Util;
-using Morph.Language;
 using Morph.Wpf.Common.Utils;
 
 namespace Views

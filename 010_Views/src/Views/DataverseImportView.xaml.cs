@@ -1,6 +1,5 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Commands.Util.Info;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.MicrosoftDataverse;

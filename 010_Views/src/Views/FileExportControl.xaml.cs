@@ -5,18 +5,15 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using Morph.CSContracts.Analysis;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.FileBrowser;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Hibc;
 using Morph.DataDrivers.MorphServer;
 using Morph.FSContracts;
-using Morph.FSContracts.Extensions;
 using Morph.Publish;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Events;
-using Morph.Wpf.Common.Cds;
 using Morph.Wpf.Common.Utils;
 using System.Windows.Controls;
 

@@ -1,7 +1,6 @@
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common;
 using System;
 using System.CodeDom.Compiler;

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Input;
-using Morph.Resources;
 using Morph.CSContracts.Util;
 using static Morph.Global;
 #pragma warning disable CS1591

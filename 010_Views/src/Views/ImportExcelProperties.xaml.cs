@@ -3,7 +3,6 @@ using System.Windows.Controls.Primitives;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
-using Morph.CSContracts.Resources.Localization;
 using Morph.Wpf.Common.Utils;
 using Button = System.Windows.Controls.Button;
 using Grid = System.Windows.Controls.Grid;

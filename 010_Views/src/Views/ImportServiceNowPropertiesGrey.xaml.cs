@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using Morph.CSContracts.Resources.Localization;
-using Morph.Wpf.Common.Appearance;
 
 
 namespace Views;

@@ -12,8 +12,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using Morph.CSContracts.Util;
-using Morph.FSContracts.Json;
-using Morph.FSContracts.Json.DataConversion;
 
 namespace Views
 {

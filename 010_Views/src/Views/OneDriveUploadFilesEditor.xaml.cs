@@ -1,9 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.CredentialsVault;
 using Morph.CSContracts.Interfaces;
-using Morph.CSContracts.NotificationProviders;
 using Morph.Wpf.Common;
 using Morph.Wpf.Common.Utils;
 using System;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Morph.Wpf.Common.Util;
 
 namespace Views;
 

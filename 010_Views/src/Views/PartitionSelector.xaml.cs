@@ -11,10 +11,6 @@ using Morph.CSContracts.Parameters;
 using System.Windows.Controls.Primitives;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
-using Morph.Wpf.Common.Controls;
-using Morph.Wpf.Common.Controls.Parameters;
-using Morph.Wpf.Common.Controls.Valuators;
-using Morph.Wpf.Common.Windows;
 namespace Views
 {
     /// <summary>

@@ -2,7 +2,6 @@ using Morph;
 using Morph.CSContracts.ReferenceBooks;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.BridaRen.Model;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;

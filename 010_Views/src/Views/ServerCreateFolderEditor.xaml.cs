@@ -6,7 +6,6 @@ using Morph.CSContracts;
 using Morph.DataDrivers.MorphServer;
 using Morph.FSContracts;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.CommandPropertiesProviders;
 
 namespace Views
 {

@@ -3,7 +3,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Logging;
-using Morph.Wpf.Common.Events;
 using System;
 using System.Linq;
 using C = Morph.CSContracts.Constants;

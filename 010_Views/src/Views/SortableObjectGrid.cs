@@ -2,7 +2,6 @@ using Morph.Ai;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.Controls.DataGrid;
-using Morph.Wpf.Common.Util;
 using System;
 using System.Collections;
 using System.Collections.Generic;

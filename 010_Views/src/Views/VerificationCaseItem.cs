@@ -3,7 +3,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions.Verify;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Util;
-using Morph.Wpf.Common.Controls;
 using Path = System.Windows.Shapes.Path;
 
 namespace Views

@@ -1,7 +1,6 @@
 using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions.Verify;
-using Morph.InspectablePropertyUtils;
 using Morph.Wpf.Common.Utils;
 
 namespace Views;

@@ -1,7 +1,6 @@
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Dataset;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Parameters;
 using System;

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using Morph.CSContracts.Actions;
-using Morph.Wpf.Common.Actions;
-using Morph.Wpf.Common.DataDrivers;
 using Morph.Wpf.Common.Utils;
 using Morph.CSContracts;
 

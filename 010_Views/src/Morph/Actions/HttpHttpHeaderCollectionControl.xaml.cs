@@ -2,7 +2,6 @@ using Morph.Controls;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.DataDrivers.WebRequests;
-using Morph.Wpf.Common.Dialogs;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
-using Morph.CSContracts.Extensions;
 using Morph.FSContracts;
 
 

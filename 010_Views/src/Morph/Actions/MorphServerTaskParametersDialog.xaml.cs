@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Xml.Serialization;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Utils;
 using Morph.DataDrivers.MorphServer;
 
 namespace Morph.Actions

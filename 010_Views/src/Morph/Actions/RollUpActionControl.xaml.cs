@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Validators.Rows;
-using Morph.CSContracts.Validators.Schema;
 using Morph.Wpf.Common.Utils;
 using Morph.DataDrivers;
 using Views;

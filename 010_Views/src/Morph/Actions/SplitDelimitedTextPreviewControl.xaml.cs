@@ -6,9 +6,7 @@ using Morph.Controls;
 using System.Windows.Controls.Primitives;
 using Morph.Controls.DataGrid;
 using System.Linq;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
-using Morph.FSContracts.Controls;
 using Morph.FSContracts;
 using Morph.CSContracts;
 using Morph.CSContracts.Localization;
@@ -16,8 +14,6 @@ using System.Threading;
 using Morph.DataDrivers.Text;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.FSContracts.DataSourceDesigner;
-using Morph.CSContracts.Types;
 using Morph.Engine;
 using Views;
 

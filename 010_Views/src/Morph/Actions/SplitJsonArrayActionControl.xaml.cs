@@ -3,14 +3,10 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.Wpf.Common.CustomWindows;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using Morph.CSContracts.Actions;
-using Morph.FSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Exceptions;
-using Morph.Wpf.Common.Repository;
 using Views;
 
 namespace Morph.Actions

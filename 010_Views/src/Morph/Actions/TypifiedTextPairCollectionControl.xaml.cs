@@ -1,7 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
-using Morph.CSContracts.Localization.MarkupExtensions;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;

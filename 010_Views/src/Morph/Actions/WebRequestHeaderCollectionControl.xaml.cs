@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ChartEditor.Views;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Bases;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 

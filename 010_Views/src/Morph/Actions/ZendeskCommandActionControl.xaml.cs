@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Services;
 using Morph.Wpf.Common.Utils;
 using Views;
 using Serilog;

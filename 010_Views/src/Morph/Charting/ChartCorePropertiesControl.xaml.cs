@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Charting;
-using Morph.Wpf.Common.FormsAndControlsUtils;
 using Morph.Wpf.Common.Utils;
 using Views;
 

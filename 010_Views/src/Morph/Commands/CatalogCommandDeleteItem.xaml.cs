@@ -1,7 +1,6 @@
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.I18N;
 using Morph.CSContracts.Util;
 
 namespace Morph.Commands;

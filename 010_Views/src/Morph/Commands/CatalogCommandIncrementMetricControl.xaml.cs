@@ -1,6 +1,5 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.WpfCommon.Utilities;
 using System.Windows;
 
 namespace Morph.Commands

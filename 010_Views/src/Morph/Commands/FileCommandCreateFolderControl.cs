@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Misc;
 
 namespace Morph.Commands
 {

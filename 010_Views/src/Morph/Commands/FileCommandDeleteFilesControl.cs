@@ -3,8 +3,6 @@ using System.Windows.Controls;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Controls;
-using Morph.Wpf.Common.Misc;
 using Morph.Wpf.Common.Utils;
 
 namespace Morph.Commands

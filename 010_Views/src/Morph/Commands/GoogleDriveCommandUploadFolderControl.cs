@@ -1,12 +1,9 @@
 using System.Windows;
 using System.Windows.Controls;
-using Morph.Controls.Services;
-using Morph.Services.Common;
 using Serilog;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.TypeSafeStrings;
 using Morph.DataServices;
 
 namespace Morph.Commands

@@ -4,7 +4,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Morph.Extensions;
 using Morph.Actions;
 using Morph.Controls;
 using Morph.CSContracts;

@@ -1,5 +1,4 @@
 using System.Windows.Media;
-using Morph.Wpf.Common.Controls;
 
 namespace Morph.Controls
 {

@@ -1,5 +1,4 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Collections;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;

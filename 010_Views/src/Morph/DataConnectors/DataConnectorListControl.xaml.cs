@@ -3,7 +3,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.Query;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using System;

@@ -1,5 +1,4 @@
 using Morph.CSContracts.DataConnectors;
-using Morph.Server.Sdk.ClientServer;
 using Morph.Wpf.Common;
 using Morph.Wpf.Common.Services;
 using Morph.Wpf.Common.Utils;

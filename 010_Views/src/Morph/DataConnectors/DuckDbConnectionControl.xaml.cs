@@ -1,6 +1,5 @@
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
-using Morph.Resources;
 using Morph.Wpf.Common;
 using System;
 using System.Windows;

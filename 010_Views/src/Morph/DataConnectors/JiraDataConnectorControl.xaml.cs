@@ -10,7 +10,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.OAuth2;
 using Morph.CSContracts.Logging;
 using Morph.Wpf.Common;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using Views;
 

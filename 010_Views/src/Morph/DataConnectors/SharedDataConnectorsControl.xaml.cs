@@ -9,7 +9,6 @@ using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
 using Morph.ServerLink;
-using Morph.Wpf.Common.Settings;
 using Morph.Wpf.Common.Utils;
 using Views;
 

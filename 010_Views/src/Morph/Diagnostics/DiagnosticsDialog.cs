@@ -7,7 +7,6 @@ namespace Morph.Diagnostics
     using CSContracts.Logging;
     using Util;
     using Views;
-    using Wpf.Common.Controls;
 
     internal partial class DiagnosticsDialog : DialogWindowBase
     {

@@ -15,7 +15,6 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;
 using Morph.Util;
-using Morph.FSContracts.Util;
 using Morph.Engine;
 using System.Windows.Input;
 using Morph.Wpf.Common.Services;

@@ -1,6 +1,5 @@
 using Views;
 using Morph.CSContracts;
-using Morph.Wpf.Common.Dialogs;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

@@ -1,7 +1,6 @@
 using Views;
 using Morph.CSContracts;
 using Morph.Licensing;
-using Morph.Wpf.Common.Dialogs;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Morph.DataDrivers.BridaRen.Model.Offer;
 using Morph.Licensing;
 using System;
 using System.Threading.Tasks;

@@ -1,7 +1,6 @@
 using Editors;
 using Morph.CSContracts;
 using Morph.CSContracts.Configuration;
-using Morph.CSContracts.IO;
 using Morph.CSContracts.Util;
 using Morph.Server.Sdk.Client;
 using System;

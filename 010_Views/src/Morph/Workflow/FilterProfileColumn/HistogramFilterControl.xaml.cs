@@ -11,7 +11,6 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 
 namespace Morph.Workflow.FilterProfileColumn

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.CSContracts.Logging;
-using Morph.Dialogs;
 using Morph.Wpf.Common.Utils;
 using Morph.Workflow.WorkArea;
 

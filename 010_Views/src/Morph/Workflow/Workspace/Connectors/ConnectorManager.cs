@@ -11,9 +11,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
-using Morph.Resources;
 using Morph.Workflow.WorkArea;
-using Morph.Workflow.Workspace.Actions;
 
 namespace Morph.Workflow.Workspace.Connectors;
 
