@@ -3,7 +3,7 @@ namespace Views
 	/// <summary>
 	/// Icon presenting the type of an asset in the UI
 	/// </summary>
-	internal sealed class AssetTypeIcon : MultiFrameIcon
+	internal sealed class AssetTypeIcon : AnimatedImage
 	{
 		/// <summary>
 		/// Default constructor

@@ -13,7 +13,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for CellValueWindow.xaml
     /// </summary>
-    internal sealed partial class CellValueWindow : DialogBase
+    internal sealed partial class CellValueWindow : DialogWindowBase
     {
         private Func<ConditionToken, bool, Task<Dataset>> dataLoader;
         private Action onClosing;

@@ -25,7 +25,7 @@ namespace App.Views
     /// <summary>
     /// An exploration window dedicated to a <see cref="Dataset"/>.
     /// </summary>
-    internal sealed partial class ColumnSelectionDialog : DialogBase
+    internal sealed partial class ColumnSelectionDialog : DialogWindowBase
     {
         /// <summary>
         /// If <c>true</c> the exploration is active, i.e. it allows selection operations.

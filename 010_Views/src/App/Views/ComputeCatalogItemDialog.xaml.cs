@@ -22,7 +22,7 @@ namespace App.Views
     /// <summary>
     /// Dialog for computing a catalog item.
     /// </summary>
-    internal sealed partial class ComputationDetailWindow : DialogBase
+    internal sealed partial class ComputationDetailWindow : DialogWindowBase
     {
         /* Member Variables */
 

@@ -14,7 +14,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for ConditionListWindow.xaml
     /// </summary>
-    internal sealed partial class ConditionListWindow : DialogBase
+    internal sealed partial class ConditionListWindow : DialogWindowBase
     {
         public ConditionListWindow()
         {

@@ -12,7 +12,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for DecimalSeparatorDialog.xaml
     /// </summary>
-    internal sealed partial class DecimalSeparatorDialog : DialogBase
+    internal sealed partial class DecimalSeparatorDialog : DialogWindowBase
     {
         /// <summary>
         /// Null when no monitor is passed; the subscribe and unsubscribe steps both check for this.

@@ -2,7 +2,7 @@ namespace App.Views {
     /// <summary>
     /// ExpressionDialog
     /// </summary>
-    internal sealed partial class ExpressionDialog : DialogBase, System.Windows.Markup.IComponentConnector {
+    internal sealed partial class ExpressionDialog : DialogWindowBase, System.Windows.Markup.IComponentConnector {
         private string currentParameterName = string.Empty;
     }
 }

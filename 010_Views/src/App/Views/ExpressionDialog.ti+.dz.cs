@@ -17,7 +17,7 @@ namespace App.Views {
     /// <summary>
     /// ExpressionDialog
     /// </summary>
-    internal sealed partial class ExpressionDialog : DialogBase, System.Windows.Markup.IComponentConnector {
+    internal sealed partial class ExpressionDialog : DialogWindowBase, System.Windows.Markup.IComponentConnector {
         private ParameterScope parameterScope;
         private IEnumerable<string> parameterNames;
         private IEnumerable<string> favoriteNames;

@@ -5,7 +5,7 @@ namespace App.Views
     using System.Threading;
     using System.Threading.Tasks;
 
-    internal abstract partial class ConnectorDialogBase : DialogBase
+    internal abstract partial class ConnectorDialogBase : DialogWindowBase
     {
         
         /// <summary>

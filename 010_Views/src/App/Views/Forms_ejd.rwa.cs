@@ -28,7 +28,7 @@ namespace App.Views
         public SalesforceObjectSelector()
         {
             base.HideChoiceMode();
-            base.SetParameterKind(ListSelectionMode.Pick);
+            base.SetParameterKind(HelperKind.Pick);
             base.SetDialogTitle("Select the SObject to import");
             base.SetItemsLoader(new Func<Task<List<string>>>(this.LoadObjectNamesAsync));
             base.ParameterName = "http://help.product.example/hc/en-us/articles/360009955672-Import-Salesforce-Da" +

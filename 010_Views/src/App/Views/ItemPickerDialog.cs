@@ -10,7 +10,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for ItemPickerDialog.xaml
     /// </summary>
-    internal sealed partial class ItemPickerDialog : DialogBase
+    internal sealed partial class ItemPickerDialog : DialogWindowBase
     {
         private IEnumerable<string> _items;
 

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 /// <summary>
 /// Interaction logic for ItemSelectionDialog.xaml
 /// </summary>
-internal sealed partial class ItemSelectionDialog : DialogBase 
+internal sealed partial class ItemSelectionDialog : DialogWindowBase 
 {
     public ItemSelectionDialog() 
     {

@@ -16,7 +16,7 @@ using System.Windows.Markup;
 
 namespace App.Views
 {
-    internal sealed class LicenseKeyDialog : DialogBase, IComponentConnector
+    internal sealed class LicenseKeyDialog : DialogWindowBase, IComponentConnector
     {
         private CancellationTokenSource fetchCancellation;
 

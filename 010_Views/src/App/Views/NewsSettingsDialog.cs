@@ -6,7 +6,7 @@ using System.Windows.Controls;
 /// <summary>
 /// Interaction logic for NewsSettingsDialog.xaml
 /// </summary>
-internal sealed partial class NewsSettingsDialog : DialogBase 
+internal sealed partial class NewsSettingsDialog : DialogWindowBase 
 {
 	public NewsSettingsDialog() 
 	{

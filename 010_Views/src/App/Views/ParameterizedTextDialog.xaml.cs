@@ -15,7 +15,7 @@ namespace App.Views
   /// <summary>
   /// Dialog to edit parameterized text.
   /// </summary>
-  internal sealed partial class ParameterizedTextDialog : DialogBase
+  internal sealed partial class ParameterizedTextDialog : DialogWindowBase
   {
     #region Instance fields
 

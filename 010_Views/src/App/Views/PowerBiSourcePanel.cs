@@ -32,7 +32,7 @@ namespace App.Views
       this.InitializeComponent();
       // The editor is limited to picking a single value from the loaded list.
       this.Editor.HideChoiceMode();
-      this.Editor.SetParameterKind(ListSelectionMode.Pick);
+      this.Editor.SetParameterKind(HelperKind.Pick);
       this.Editor.SetDialogTitle(StringResources.Get(1620421614));
       // Values are fetched lazily from the Power BI connector when the editor asks for its items.
       this.Editor.SetItemsLoader(new Func<Task<List<string>>>(this.LoadValuesAsync));

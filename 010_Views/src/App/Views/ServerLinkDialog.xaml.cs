@@ -13,7 +13,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for ServerLinkDialog.xaml
     /// </summary>
-    internal sealed partial class ServerLinkDialog : DialogBase
+    internal sealed partial class ServerLinkDialog : DialogWindowBase
     {
         /// <summary>
         /// A working copy of the saved links. It is null until MyLoaded runs, and every handler

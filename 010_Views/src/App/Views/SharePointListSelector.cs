@@ -20,7 +20,7 @@ namespace App.Views
         public SharePointListSelector()
         {
             HideChoiceMode();
-            SetParameterKind(ListSelectionMode.Pick);
+            SetParameterKind(HelperKind.Pick);
             SetDialogTitle(StringResources.GetString(1620314201));
             SetItemsLoader(QueryListTitles);
             ParameterName = StringResources.GetString(1620314179);

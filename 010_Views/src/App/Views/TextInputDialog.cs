@@ -12,7 +12,7 @@ namespace App.Views
     /// <summary>
     /// Interaction logic for TextInputDialog.xaml
     /// </summary>
-    internal sealed partial class TextInputDialog : DialogBase
+    internal sealed partial class TextInputDialog : DialogWindowBase
     {
         public TextInputDialog()
         {

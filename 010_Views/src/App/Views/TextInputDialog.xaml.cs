@@ -5,7 +5,7 @@ using System.Windows.Controls;
 
 namespace App.Views
 {
-    internal sealed partial class TextInputDialog : DialogBase
+    internal sealed partial class TextInputDialog : DialogWindowBase
     {
 
         #region Constructors

@@ -1,7 +1,7 @@
 #pragma warning disable 1591
 namespace App.Views
 {
-    internal sealed class VersionDialog : DialogBase, System.Windows.Markup.IComponentConnector
+    internal sealed class VersionDialog : DialogWindowBase, System.Windows.Markup.IComponentConnector
     {
         private System.Version currentVersion;
         private System.Version availableVersion;
