@@ -8,8 +8,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.UiDescriptors;
-using Morph.CSContracts.UiDescriptors.Properties;
 using Morph.CSContracts.Util;
 using Morph.Engine;
 using Morph.Errors;
@@ -260,7 +258,7 @@ namespace Morph.Actions
                     OpenMenu();
                     break;
                 case AnnotateCommandName:
-                    Annotate();
+                    AnnotateAction();
                     break;
                 case DisableCommandName:
                     DisableEnableAction(ActionEnabledState.Disabled);
@@ -821,7 +819,7 @@ namespace Morph.Actions
             _cmnuSettings.IsOpen = true;
         }
 
-        private void Annotate()
+        private void AnnotateAction()
         {
             if (ctlNote.EditNote())
             {
