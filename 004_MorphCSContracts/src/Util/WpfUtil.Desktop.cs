@@ -340,6 +340,13 @@ namespace Morph.CSContracts.Util
             return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, foreground, 1.0).WidthIncludingTrailingWhitespace;
         }
 
+        /// <summary>The width of the text set in the font (bold or regular), trailing blanks included.</summary>
+        public static double MeasureTextWidth(string text, string fontFamilyName, double fontSize, bool bold)
+        {
+            var typeface = new Typeface(new FontFamily(fontFamilyName), FontStyles.Normal, bold ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
+            return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, Brushes.Black, 1.0).WidthIncludingTrailingWhitespace;
+        }
+
         /// <summary>The height of one line of text in the font.</summary>
         public static double CalculateTextLineHeight(FontFamily fontFamily, double fontSize)
         {
