@@ -1,6 +1,6 @@
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Facets;
-using Renmerix.CSContracts.Filters;
+using Morph.CSContracts;
+using Morph.CSContracts.Facets;
+using Morph.CSContracts.Filters;
 
 /// <summary>
 /// Supplies the filter facet type of a facet.

@@ -5,14 +5,14 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Renmerix.Actions;
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Commands;
-using Renmerix.CSContracts.DataConnectors;
-using Renmerix.CSContracts.Localization;
-using Renmerix.CSContracts.Parameters;
-using Renmerix.DataDrivers.Qlik;
-using Renmerix.DataDrivers.Qlik.CloudDTO;
+using Morph.Actions;
+using Morph.CSContracts;
+using Morph.CSContracts.Commands;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Localization;
+using Morph.CSContracts.Parameters;
+using Morph.DataDrivers.Qlik;
+using Morph.DataDrivers.Qlik.CloudDTO;
 using Views;
 
 /// <summary>

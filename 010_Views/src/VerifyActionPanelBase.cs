@@ -1,10 +1,10 @@
 using System;
 using System.Windows.Controls;
-using Renmerix.Actions;
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts.Actions.Verify;
-using Renmerix.CSContracts.Localization;
+using Morph.Actions;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Actions.Verify;
+using Morph.CSContracts.Localization;
 
 /// <summary>
 /// Base class for property panels of verification actions.

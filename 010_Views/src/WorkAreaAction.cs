@@ -1,6 +1,6 @@
-using Renmerix.Workflow;
-using Renmerix.Workflow.ModuleBar;
-using Renmerix.Workflow.WorkArea;
+using Morph.Workflow;
+using Morph.Workflow.ModuleBar;
+using Morph.Workflow.WorkArea;
 
 /// <summary>
 /// Base class for undoable actions in the work area.

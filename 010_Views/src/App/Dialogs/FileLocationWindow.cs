@@ -3,11 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Markup;
 
-using Renmerix.CSContracts.Configuration;
-using Renmerix.CSContracts.Util;
-using Renmerix.Controls;
-using Renmerix.DataDrivers.FileManager.Locations;
-using Renmerix.Global.Configuration;
+using Morph.CSContracts.Configuration;
+using Morph.CSContracts.Util;
+using Morph.Controls;
+using Morph.DataDrivers.FileManager.Locations;
+using Morph.Global.Configuration;
 
 
 namespace App.Dialogs

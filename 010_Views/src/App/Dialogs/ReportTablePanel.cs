@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using Renmerix.Controls;
-using Renmerix.CSContracts.PdfReporting;
-using Renmerix.CSContracts.Util;
+using Morph.Controls;
+using Morph.CSContracts.PdfReporting;
+using Morph.CSContracts.Util;
 
 
 namespace App.Dialogs

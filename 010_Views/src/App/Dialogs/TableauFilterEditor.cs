@@ -4,12 +4,12 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 
-using Renmerix.CSContracts;
-using Renmerix.CSContracts.Actions;
-using Renmerix.CSContracts.Catalog;
-using Renmerix.CSContracts.Catalog.Results;
-using Renmerix.CSContracts.Util;
-using Renmerix.Controls;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Catalog;
+using Morph.CSContracts.Catalog.Results;
+using Morph.CSContracts.Util;
+using Morph.Controls;
 
 
 namespace App.Dialogs

@@ -4,10 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
 
-using Renmerix.CSContracts.Configuration;
-using Renmerix.CSContracts.Util;
-using Renmerix.Global.Configuration;
-using Renmerix.Controls;
+using Morph.CSContracts.Configuration;
+using Morph.CSContracts.Util;
+using Morph.Global.Configuration;
+using Morph.Controls;
 using Views;
 
 

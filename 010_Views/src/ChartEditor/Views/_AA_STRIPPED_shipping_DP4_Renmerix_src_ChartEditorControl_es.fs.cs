@@ -8,13 +8,13 @@ namespace ChartEditor.Views {
     using System.Windows.Controls;
     using System.Windows.Input;
     using System.Windows.Media;
-    using Renmerix;
-    using Renmerix.Charting;
-    using Renmerix.CSContracts;
-    using Renmerix.CSContracts.Charting;
-    using Renmerix.CSContracts.Errors;
-    using Renmerix.CSContracts.Util;
-    using Renmerix.FSContracts;
+    using Morph;
+    using Morph.Charting;
+    using Morph.CSContracts;
+    using Morph.CSContracts.Charting;
+    using Morph.CSContracts.Errors;
+    using Morph.CSContracts.Util;
+    using Morph.FSContracts;
 
     internal sealed class ChartEditorPanel : UserControl {
         private ChartCore Chart;
