@@ -12,6 +12,12 @@ namespace Morph.Server.FSLogic.Models
         internal InitiatorType initiatorType;
         internal InitiatorAuthentication initiatorAuthentication;
 
+        public UserProtoContext(InitiatorType initiator, InitiatorAuthentication initiatorAuthentication)
+        {
+            this.initiatorType = initiator;
+            this.initiatorAuthentication = initiatorAuthentication;
+        }
+
         public InitiatorType Initiator
         {
             get { return this.initiatorType; }

@@ -1,5 +1,4 @@
 using System;
-using Belvolin.System;
 using Microsoft.FSharp.Core;
 using System.Security.Claims;
 using System.Net;
@@ -11,7 +10,7 @@ namespace Morph.Server.FSLogic.Models;
 [Serializable]
 public abstract class UserSessionBase {
 
-    internal UserAuthContext userProtoContext;
+    internal UserProtoContext userProtoContext;
 
 
     /// <summary>
