@@ -1,10 +1,9 @@
 using System;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
-using Morph.DataDrivers.Connections;
 using Morph.DataDrivers.RepositoryProviders.Model;
-using Morph.Server.FSLogic.Connectors;
 using Morph.Server.FSLogic.Models;
+using SharedConnectorsGetListResponse = Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorsGetListResponse;
 
 namespace Morph.Server.FSLogic.Interfaces;
 
