@@ -7,16 +7,10 @@ namespace Morph.Server.FSLogic.Models
     /// internally.
     /// </summary>
     [Serializable]
-    public class UserProtoContext
+    public partial class UserProtoContext
     {
         internal InitiatorType initiatorType;
         internal InitiatorAuthentication initiatorAuthentication;
-
-        public UserProtoContext(InitiatorType initiator, InitiatorAuthentication initiatorAuthentication)
-        {
-            this.initiatorType = initiator;
-            this.initiatorAuthentication = initiatorAuthentication;
-        }
 
         public InitiatorType Initiator
         {

@@ -49,8 +49,8 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         public InitiatorContext CreateFromSession(ClientDetails clientDetails, UserSessionBase userSession)
         {
             return new InitiatorContext(
-                userSession.userProtoContext.Initiator,
-                userSession.userProtoContext.InitiatorAuthentication,
+                userSession.userProtoContext.initiator,
+                userSession.userProtoContext.initiatorAuthentication,
                 clientDetails, // note: this is different for each request
                 userSession.UserIdentity,
                 userSession.claimsPrincipal,
@@ -68,7 +68,7 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
             // Client details are re-evaluated on every request, but against the initiator stored
             // in the session rather than one re-read from the headers.
             var clientDetails = this.clientDetailsEvaluator.Evaluate(
-                    userSession.userProtoContext.Initiator,
+                    userSession.userProtoContext.initiator,
                     httpRequestDetails.headers, 
                     httpRequestDetails.clientRequestIp, 
                     httpRequestDetails.isLocalRequest);

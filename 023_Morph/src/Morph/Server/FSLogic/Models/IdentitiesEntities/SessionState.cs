@@ -3,8 +3,8 @@ using System;
 namespace Morph.Server.FSLogic.Models.IdentitiesEntities
 {
     /// <summary>
-    /// Whether a user session is still open: Active | Closed (a session is closed by <c>Close</c> or a close
-    /// command; the session service lists the active ones).
+    /// Whether a user session is still open: Active | Closed (a closed session is removed by the
+    /// sessions cleanup, as an expired one is).
     /// </summary>
     [Serializable]
     public sealed class SessionState : IEquatable<SessionState>
@@ -15,27 +15,21 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
             public const int Closed = 1;
         }
 
-        internal readonly int _tag;
-
-        private static readonly SessionState _unique_Active = new SessionState(Tags.Active);
-        private static readonly SessionState _unique_Closed = new SessionState(Tags.Closed);
-
         private SessionState(int tag)
         {
-            this._tag = tag;
+            this.Tag = tag;
         }
 
-        public int Tag => this._tag;
+        public int Tag { get; }
 
-        public static SessionState Active => _unique_Active;
+        public static SessionState Active { get; } = new SessionState(Tags.Active);
 
-        public bool IsActive => this._tag == Tags.Active;
+        public static SessionState Closed { get; } = new SessionState(Tags.Closed);
 
-        public static SessionState Closed => _unique_Closed;
+        public bool IsActive => this.Tag == Tags.Active;
 
-        public bool IsClosed => this._tag == Tags.Closed;
+        public bool IsClosed => this.Tag == Tags.Closed;
 
-        /// <summary>Reads the state column of the sessions table.</summary>
         public static SessionState FromDbString(string str) =>
             str switch
             {
@@ -44,12 +38,14 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
                 _ => throw new FormatException("Unknown SessionState " + str),
             };
 
-        public bool Equals(SessionState other) => other is not null && other._tag == this._tag;
+        public string AsDbString() => this.IsActive ? "Active" : "Closed";
+
+        public bool Equals(SessionState other) => other is not null && other.Tag == this.Tag;
 
         public override bool Equals(object obj) => this.Equals(obj as SessionState);
 
-        public override int GetHashCode() => this._tag;
+        public override int GetHashCode() => this.Tag;
 
-        public override string ToString() => this._tag == Tags.Active ? "Active" : "Closed";
+        public override string ToString() => this.AsDbString();
     }
 }

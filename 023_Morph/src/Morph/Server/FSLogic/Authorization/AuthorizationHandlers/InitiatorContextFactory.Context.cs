@@ -1,13 +1,8 @@
-using Microsoft.Extensions.DependencyInjection;
-using Morph.Server.FSLogic.Interfaces;
 using System;
+using Morph.Server.FSLogic.Interfaces;
 
 namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
 {
-    /// <summary>
-    /// The factory's construction: the service provider and the two evaluators its fields hold (the IoC
-    /// registration of 021 builds it from the container).
-    /// </summary>
     public partial class InitiatorContextFactory
     {
         public InitiatorContextFactory(IServiceProvider serviceProvider, IRequestInitiatorTypeEvaluator requestInitiatorTypeBuilder, IClientDetailsEvaluator clientDetailsEvaluator)
@@ -18,10 +13,9 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         }
 
         /// <summary>
-        /// The identities service is taken from the provider on each call, not at construction, as the
-        /// field the factory keeps is the provider itself.
+        /// The evaluated identities, taken from the service provider each time they are needed.
         /// </summary>
         internal IEvaluatedUserIdentitiesService evaluatedUserIdentitiesService() =>
-            this.serviceProvider.GetRequiredService<IEvaluatedUserIdentitiesService>();
+            (IEvaluatedUserIdentitiesService)this.serviceProvider.GetService(typeof(IEvaluatedUserIdentitiesService));
     }
 }
