@@ -5,7 +5,7 @@ namespace Morph.Server.FSLogic.Events
 {
     [Serializable]
     [Sealed]
-    public sealed class WorkerDetails 
+    public sealed partial class WorkerDetails
     {
         internal string workerLabel;
         public string WorkerLabel
