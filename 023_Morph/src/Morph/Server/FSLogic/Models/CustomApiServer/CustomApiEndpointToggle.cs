@@ -32,7 +32,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public static CustomApiEndpointToggle Disabled => _unique_Disabled;
 
-        public bool IsEnabled() => this._tag == Tags.Enabled;
+        public bool IsEnabled => this._tag == Tags.Enabled;
 
         public bool IsDisabled => this._tag == Tags.Disabled;
 
@@ -61,6 +61,6 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public int CompareTo(object obj, IComparer comparer) => this.CompareTo(obj as CustomApiEndpointToggle);
 
-        public override string ToString() => this.IsEnabled() ? "Enabled" : "Disabled";
+        public override string ToString() => this.IsEnabled ? "Enabled" : "Disabled";
     }
 }

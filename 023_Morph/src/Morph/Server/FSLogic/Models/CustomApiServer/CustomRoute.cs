@@ -23,5 +23,17 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         public string UrlPath { get; }
 
         public IReadOnlyDictionary<string, string> ParametersMap { get; }
+
+        /// <summary>
+        /// The parameter names the user wrote in the path, in the order of the map.
+        /// </summary>
+        public IEnumerable<string> GetParameters() => this.ParametersMap.Values;
+
+        /// <summary>
+        /// The path parameters as bindings from a URL path segment.
+        /// </summary>
+        public ParameterBinding[] ParametersAsBindingSources =>
+            System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(this.ParametersMap.Values,
+                x => new ParameterBinding(x, ParameterBindingSource.UrlPathSegmentParameter)));
     }
 }

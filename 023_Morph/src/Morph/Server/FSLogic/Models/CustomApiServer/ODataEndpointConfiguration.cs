@@ -6,7 +6,6 @@ using Morph.Server.FSLogic.Models.FsTypes;
 using Morph.Server.FSLogic.Models;
 using Morph.CSContracts.Util;
 using System.Diagnostics.CodeAnalysis;
-using Morph.Server.FSLogic.Models.Validation;
 using System.Linq;
 using System;
 
@@ -32,6 +31,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         internal string dataFilePath;
         internal ODataColumn[] columns;
         internal static int version;
+        internal static int initState;
 
         public ODataEndpointDefinition Definition => definition;
         public CustomApiEndpointToggle Switch => @switch;
@@ -47,7 +47,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             return Helper.xaddattr("Version", version, new XElement(name))// Denotes the xml version of this item.
                 .Apply(x => Helper.xaddattr("LastModified", DateTimeUtil.ToISO8601Date(editorInfo.lastModified), x))
                 .Apply(x => Helper.xaddattr("DocumentVersion", documentVersion._id.ToString(), x))
-                .Apply(x => x.Add(new XElement("State", @switch.IsEnabled() ? "Enabled" : "Disabled")))
+                .Apply(x => x.Add(new XElement("State", @switch.IsEnabled ? "Enabled" : "Disabled")))
                 .Apply(x => x.Add(definition.ToXml("Definition")))
                 .Apply(x => x.Add(new XElement("DataFilePath", dataFilePath)))
                 .Apply(x => x.Add(new XElement("Columns",

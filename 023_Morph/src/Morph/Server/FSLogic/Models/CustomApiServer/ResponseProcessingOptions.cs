@@ -12,5 +12,12 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         /// Whether a body may be written to the response at all.
         /// </summary>
         internal bool responseBodyPermitted;
+
+        public ResponseProcessingOptions(bool responseBodyPermitted)
+        {
+            this.responseBodyPermitted = responseBodyPermitted;
+        }
+
+        public bool ResponseBodyPermitted => this.responseBodyPermitted;
     }
 }
