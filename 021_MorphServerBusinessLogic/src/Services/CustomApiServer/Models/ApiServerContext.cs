@@ -7,7 +7,6 @@ using Morph.FSContracts;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions;
-using Morph.Server.FSLogic.Runtime.Settings.ServerSettings;
 using Microsoft.Extensions.DependencyInjection;
 
 

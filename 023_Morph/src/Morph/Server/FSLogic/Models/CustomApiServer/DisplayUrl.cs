@@ -12,5 +12,12 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         /// Already formatted text, ready to show as is.
         /// </summary>
         internal string url;
+
+        public DisplayUrl(string url)
+        {
+            this.url = url;
+        }
+
+        public string Url => this.url;
     }
 }
