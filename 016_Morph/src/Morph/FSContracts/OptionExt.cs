@@ -46,6 +46,22 @@ namespace Morph.FSContracts
             }
         }
 
+        public static void MatchNone<T>(this FSharpOption<T> option, Action none)
+        {
+            if (option == null)
+            {
+                none();
+            }
+        }
+
+        public static async System.Threading.Tasks.Task MatchSomeAsync<T>(this FSharpOption<T> option, Func<T, System.Threading.Tasks.Task> some)
+        {
+            if (option != null)
+            {
+                await some(option.Value);
+            }
+        }
+
         /// <summary>Like MatchSome, handing state to the action so it need not capture it.</summary>
         public static void MatchSomeState<T, TState>(this FSharpOption<T> option, TState state, Action<TState, T> some)
         {

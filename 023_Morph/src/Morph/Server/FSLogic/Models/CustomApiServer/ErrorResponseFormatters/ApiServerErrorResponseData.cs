@@ -15,5 +15,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters
         /// </summary>
         internal string message;
         internal string code;
+
+        public string Message => this.message;
     }
 }
