@@ -12,6 +12,36 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters
         /// </summary>
         internal IDictionary<ErrorResponseFormat, IDictionary<Type, IErrorFormatter>> formatters;
 
+        /// <summary>
+        /// One formatter per kind of error data and format, keyed by the type each supports.
+        /// </summary>
+        public ErrorResponseRenderer()
+        {
+            IDictionary<Type, IErrorFormatter> ByType(params IErrorFormatter[] items)
+            {
+                var dict = new Dictionary<Type, IErrorFormatter>();
+                foreach (var item in items)
+                {
+                    dict[item.SupportedType] = item;
+                }
+
+                return dict;
+            }
+
+            formatters = new Dictionary<ErrorResponseFormat, IDictionary<Type, IErrorFormatter>>
+            {
+                [ErrorResponseFormat.Json] = ByType(
+                    new ApiServerConfigurationErrorResponseJsonFormatter(),
+                    new ApiServerExecutionErrorResponseJsonFormatter(),
+                    new UserConstructedErrorResponseJsonFormatter()),
+                [ErrorResponseFormat.XML] = ByType(
+                    new ApiServerConfigurationErrorResponseXmlFormatter(),
+                    new ApiServerExecutionErrorResponseXmlFormatter(),
+                    new UserConstructedErrorResponseXmlFormatter(),
+                    new WorkflowErrorResponseXmlFormatter()),
+            };
+        }
+
         // Returns a formatter for a particular kind of type + a format (json/xml)
         //   If not found, throws error
         public IErrorFormatter ResolveFormatter(Type t, ErrorResponseFormat format)
