@@ -1,3 +1,4 @@
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;
 
 namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions;

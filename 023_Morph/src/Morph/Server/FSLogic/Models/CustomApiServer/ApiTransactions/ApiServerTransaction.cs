@@ -92,7 +92,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions
             InitiatorContext initiatorContext,
             ApiTransactionRequest apiTransactionRequest,
             ApiTransactionRequestData apiTransactionRequestData,
-            ApiTransactionResult result,
+            ApiTransactionResultType result,
             FSharpOption<ApiServerEndpointDefinition> apiEndpointDefinition,
             FSharpOption<ODataEndpointId> odataEndpointId,
             FSharpOption<ApiHandlerBoundParametersCollection> boundParametersCollection,
@@ -122,7 +122,10 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions
 
         public ApiTransactionRequestData ApiTransactionRequestData { get; }
 
-        public ApiTransactionResult Result { get; }
+        /// <summary>
+        /// The kind of outcome the samples and metrics are kept by.
+        /// </summary>
+        public ApiTransactionResultType Result { get; }
 
         public FSharpOption<ApiServerEndpointDefinition> ApiEndpointDefinition { get; }
 
@@ -208,6 +211,15 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions
             return true;
         }
 
+        /// <summary>
+        /// A failed request and a failed workflow are both Failed.
+        /// </summary>
+        private static ApiTransactionResultType ToResultType(ApiTransactionResult result) =>
+            result.IsSuccess ? ApiTransactionResultType.Succeeded
+            : result.IsCancelled ? ApiTransactionResultType.Cancelled
+            : result.IsSuppressed ? ApiTransactionResultType.Suppressed
+            : ApiTransactionResultType.Failed;
+
         public ApiServerTransaction Build(InitiatorContext initiatorContext)
         {
             var request = this._adaptedRequest;
@@ -220,7 +232,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions
                 initiatorContext,
                 new ApiTransactionRequest(request?.Method, displayUrl, this._urlSegment, this._requestStartTimeUtc),
                 new ApiTransactionRequestData(request?.Headers.GetDictionary(), request?.Query.GetDictionary(), this._requestBody),
-                this._result ?? ApiTransactionResult.Success,
+                ToResultType(this._result ?? ApiTransactionResult.Success),
                 this._possibleEndpointDefinition,
                 this._possibleODataDefinition == null
                     ? FSharpOption<ODataEndpointId>.None
