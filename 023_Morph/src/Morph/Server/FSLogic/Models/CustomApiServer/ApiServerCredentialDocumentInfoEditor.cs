@@ -15,5 +15,15 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         /// </summary>
         internal FSharpOption<string> userIdentity;
         internal DateTime timeStamp;
+
+        public ApiServerCredentialDocumentInfoEditor(FSharpOption<string> userIdentity, DateTime timeStamp)
+        {
+            this.userIdentity = userIdentity;
+            this.timeStamp = timeStamp;
+        }
+
+        public FSharpOption<string> UserIdentity => this.userIdentity;
+
+        public DateTime TimeStamp => this.timeStamp;
     }
 }
