@@ -1,5 +1,4 @@
 using Morph.Server.BusinessLogic.Services.CustomApiServer.Authentications;
-using Morph.Server.BusinessLogic.Services.CustomApiServer.Enums;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.Models;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.ActionResults;

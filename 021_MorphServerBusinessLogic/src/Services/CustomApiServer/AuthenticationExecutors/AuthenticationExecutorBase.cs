@@ -31,11 +31,11 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.AuthenticationExec
             // Client and protocol versions are not known for custom API calls, so both stay None
             // and no client features are claimed.
             var clientDetails = new ClientDetails(
-                clientVersion: FSharpOption<Version>.None,
-                protocolVersion: FSharpOption<Version>.None,
-                remoteIpAddress: adaptedHttpRequest.RemoteIpAddress,
-                originatedFromLocalhost: adaptedHttpRequest.IsLocalRequest,
-                clientSupportedFeatures: ClientSupportedFeatures.None());
+                FSharpOption<Version>.None,
+                FSharpOption<Version>.None,
+                adaptedHttpRequest.RemoteIpAddress,
+                adaptedHttpRequest.IsLocalRequest,
+                ClientSupportedFeatures.None());
 
             // Every authenticated call runs as the system initiator, with the authentication kind
             // recorded alongside it.
