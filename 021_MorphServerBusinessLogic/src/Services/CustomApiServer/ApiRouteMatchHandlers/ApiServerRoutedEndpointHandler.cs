@@ -43,7 +43,7 @@ public sealed class ApiServerRoutedEndpointHandler : IApiServerRoutedEndpointHan
         DecomposedHttpRequest.Successful decomposedRequestData,
         IServerSpace space, 
         ApiServerTransactionDetailsBuilder transactionDetailsBuilder,
-        Disposable.IDisposableChain disposableChain,
+        Morph.CSContracts.Disposable.IDisposableChain disposableChain,
         CancellationToken cancellationToken)
     {
         var encoding = adaptedHttpRequest.Encoding;
