@@ -52,7 +52,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     public sealed class ApiServerEndpointConfiguration : IHasDocumentVersion
     {
         /// <summary>
-        /// The layout version of the file; set by App.Connectors.ApiServerEndpointConfigInit.
+        /// The layout version of the file: 1, as App.Connectors.ApiServerEndpointConfigInit sets it (nothing runs that initializer).
         /// </summary>
         internal static int version = 1;
 

@@ -30,7 +30,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         internal ODataEndpointDefinition definition;
         internal string dataFilePath;
         internal ODataColumn[] columns;
-        internal static int version;
+        internal static int version = 1; // as App.Connectors.ODataEndpointConfigurationInit sets it; nothing runs that initializer
         internal static int initState;
 
         public ODataEndpointDefinition Definition => definition;
