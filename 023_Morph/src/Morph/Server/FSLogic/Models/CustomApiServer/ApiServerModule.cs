@@ -24,6 +24,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             this.SpaceName = spaceName ?? throw new ArgumentNullException(nameof(spaceName));
             this.MassEndpointCompilationResult = massEndpointCompilationResult ?? throw new ArgumentNullException(nameof(massEndpointCompilationResult));
             this.State = state ?? throw new ArgumentNullException(nameof(state));
+            this.CrossLinks = ApiServerEnvironmentCrossLinks.Empty(spaceName);
         }
 
         public ApiServerEnvironment Environment { get; }
@@ -37,6 +38,17 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         public MassEndpointCompilationResult MassEndpointCompilationResult { get; }
 
         public SpaceFeatureState<object> State { get; private set; }
+
+        /// <summary>
+        /// The spaces whose API environment shares this one's base URL or base folder; the
+        /// orchestrator sets them each time it checks the modules against each other.
+        /// </summary>
+        public ApiServerEnvironmentCrossLinks CrossLinks { get; private set; }
+
+        public void SetCrossLinks(ApiServerEnvironmentCrossLinks crossLinks)
+        {
+            this.CrossLinks = crossLinks ?? throw new ArgumentNullException(nameof(crossLinks));
+        }
 
         public SpaceFeatureState<object> FeatureState => this.State;
 
