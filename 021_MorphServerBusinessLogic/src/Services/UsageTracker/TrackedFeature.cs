@@ -7,6 +7,9 @@ namespace Morph.Server.BusinessLogic.Services.UsageTracker {
 		/// Values follow declaration order, so inserting or reordering members changes the numbers
 		/// of later members.
 		/// </summary>
-		Tasks, WebFiles, Pages, WebAutomation, ApiServer, Catalog
+		Tasks, WebFiles, Pages, WebAutomation, ApiServer, Catalog,
+		AccessControl, ApiEndpoint, ApiServerEndpointsConfiguration, Apps_CustomApiServer, Boards, CustomApiServer,
+		DataCatalog, DataMetrics, Datasets, Datasources, Diagrams, Exports, File, FileManager, Files, FilesOperations,
+		Notebooks, Observers, RemoteConnections, WebTaskGateway
 	}
 }
