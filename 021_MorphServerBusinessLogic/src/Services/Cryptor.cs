@@ -1,3 +1,4 @@
+using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.CSContracts.Util;
 using Morph.Server.FSLogic;
