@@ -13,6 +13,10 @@ namespace Morph.FSContracts
     {
         public static bool IsSome<T>(this FSharpOption<T> option) => option != null;
 
+        public static FSharpOption<T> None<T>() => null;
+
+        public static FSharpOption<T> Some<T>(T value) => FSharpOption<T>.Some(value);
+
         public static bool IsNone<T>(this FSharpOption<T> option) => option == null;
 
         /// <summary>None for null, Some otherwise.</summary>
