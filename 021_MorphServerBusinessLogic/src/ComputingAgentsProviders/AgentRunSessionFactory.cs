@@ -2,7 +2,6 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
-using Morph.CSContracts.ServicesFactories;
 using Morph.Engine;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
@@ -15,6 +14,7 @@ using Morph.FSContracts;
 using Morph.FSContracts.Catalog;
 using Morph.FSContracts.RunEnvironments;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Services;
 using System;
 using System.Linq;
 using System.Threading;
@@ -264,7 +264,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
             }
         }
 
-        private EngineClient CreateEngineClient(Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionOptions sessionOptions, CSContracts.Logger.DiagnosticLogger dlog)
+        private EngineClient CreateEngineClient(Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionOptions sessionOptions, DiagnosticLogger dlog)
         {
             dlog.WriteString("Begin EngineClient construction");
 
