@@ -105,7 +105,7 @@ public static partial class HelperUtil
         b = c;
     }
 
-    public static string FlattenExceptionMessage(Exception ex, string messagesSeparator = null)
+    public static string FlattenExceptionMessage(this Exception ex, string messagesSeparator = null)
     {
         if (ex == null)
         {

@@ -68,7 +68,7 @@ public static partial class StringUtil
     /// Returns a substring from a given length.
     /// limits both args to string length, and never returns a negative length
     /// </summary>
-    public static string SafeSubstring(string str, int pos1, int pos2)
+    public static string SafeSubstring(this string str, int pos1, int pos2)
     {
         if (string.IsNullOrEmpty(str)) return str;
         if (pos1 < 0) pos1 = 0;
@@ -609,7 +609,7 @@ public static partial class StringUtil
             .Select(i => new KeyValuePair<string, string>(i[0], i[1]));
     }
 
-    public static string RemoveDiacritics(string source)
+    public static string RemoveDiacritics(this string source)
     {
         if (string.IsNullOrWhiteSpace(source))
         {

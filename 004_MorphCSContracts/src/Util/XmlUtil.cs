@@ -133,9 +133,11 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// With decode set, escapes made by XmlConvert.EncodeName are reversed, for example
         /// "a_x0020_b" back to "a b".
+        /// With allowEmpty false, an empty value reads as null, like an absent one.
         /// </summary>
-        public static string GetXAttributeValue(XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false)
+        public static string GetXAttributeValue(XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool allowEmpty = true)
         {
+            if (!allowEmpty) return GetXAttributeValue(el, attributeName, false, decode) is { Length: > 0 } value ? value : null;
             if (el.Attribute(attributeName) == null) return returnEmptyStringIfNotFound ? string.Empty : null;
             if (decode) return XmlConvert.DecodeName(el.Attribute(attributeName).Value);         
             return el.Attribute(attributeName).Value;

@@ -71,8 +71,9 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// With makeTrim set, the value is returned without leading and trailing white space.
         /// With sourceCaseCanVary set, the attribute is found by its name ignoring case ("type" for "Type").
+        /// With allowEmptyStrings false, an empty value reads as null, like an absent one.
         /// </summary>
-        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool makeTrim = false, bool sourceCaseCanVary = false)
+        public static string GetXAttributeValue(this XElement el, string attributeName, bool returnEmptyStringIfNotFound = true, bool decode = false, bool makeTrim = false, bool sourceCaseCanVary = false, bool allowEmptyStrings = true)
         {
             if (sourceCaseCanVary && el.Attribute(attributeName) == null)
             {
@@ -81,7 +82,8 @@ namespace Morph.CSContracts.Util
                     attributeName = attribute.Name.LocalName;
             }
             string value = XmlUtil.GetXAttributeValue(el, attributeName, returnEmptyStringIfNotFound, decode);
-            return makeTrim ? value?.Trim() : value;
+            value = makeTrim ? value?.Trim() : value;
+            return allowEmptyStrings || !string.IsNullOrEmpty(value) ? value : null;
         }
 
         public static string GetXAttributeValue(this XElement el, string attributeName, string defaultValue)

@@ -56,7 +56,7 @@ namespace Morph.Server.BusinessLogic.Catalog
             
             // Any row whose ParentId is this Id blocks the delete, whatever the type of either
             // side. Deletes never cascade.
-            var descendantsCount = ExecuteScalarInTransaction<int>($@"SELECT COUNT(Id) FROM {CatalogMapping.CatalogEntityTableName} WHERE ParentId = @Id", transaction,
+            var descendantsCount = ExecuteScalarInTransaction<int>($@"SELECT COUNT(Id) FROM {CatalogMapping.MainTableName} WHERE ParentId = @Id", transaction,
                 new SQLiteParameter("@Id", id.ToString()));
             
             if (descendantsCount > 0)
@@ -81,7 +81,7 @@ namespace Morph.Server.BusinessLogic.Catalog
             
             // "select changes()" returns the number of rows this statement deleted. A result of 0
             // makes the method return null instead of the entity.
-            var modifiedRowsCount = ExecuteScalarInTransaction<int>($@"DELETE FROM {CatalogMapping.CatalogEntityTableName} WHERE Id = @Id; select changes();", transaction,
+            var modifiedRowsCount = ExecuteScalarInTransaction<int>($@"DELETE FROM {CatalogMapping.MainTableName} WHERE Id = @Id; select changes();", transaction,
                 new SQLiteParameter("@Id", id.ToString()));
             if (modifiedRowsCount > 0)
             {
@@ -381,7 +381,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 
                 // Only FullPath and ParentId change, so metadata and commands stay attached. Items
                 // have no descendants, so no path rewrite is needed.
-                const string updateCommand = @$"UPDATE OR REPLACE {CatalogMapping.CatalogEntityTableName} 
+                const string updateCommand = @$"UPDATE OR REPLACE {CatalogMapping.MainTableName} 
                     SET FullPath = @NewPath, ParentId = @ParentId
                     WHERE Id = @Id;
                     select changes();";
@@ -498,7 +498,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 MaybeMoveChildren(transaction, modifiedItem.Id, modifiedItem.FullPath);
             }
 
-            ExecuteScalarInTransaction<int>($@"REPLACE INTO {CatalogMapping.CatalogEntityTableName} 
+            ExecuteScalarInTransaction<int>($@"REPLACE INTO {CatalogMapping.MainTableName} 
                         ({string.Join(", ", itemParameters.Select(s => s.Item1))}) 
                         VALUES 
                         ({string.Join(", ", itemParameters.Select(s => s.Item2.ParameterName))})",
@@ -511,12 +511,12 @@ namespace Morph.Server.BusinessLogic.Catalog
             {
                 // Here the Guid is passed directly, while other queries bind Id.ToString(). The
                 // text form used in the table is set by CatalogMapping.
-                ExecuteScalarInTransaction<int>($"DELETE FROM {CatalogMapping.CatalogMetadataTableName} WHERE ContainerId = @ContainerId", transaction,
+                ExecuteScalarInTransaction<int>($"DELETE FROM {CatalogMapping.MetaTableName} WHERE ContainerId = @ContainerId", transaction,
                     new SQLiteParameter("@ContainerId", modifiedItem.Id));
                 
                 CreateMetadataRecords(transaction, modifiedItem.Metadata, modifiedItem.Id);
                 
-                ExecuteScalarInTransaction<int>($"DELETE FROM {CatalogMapping.CatalogItemCommandTableName} WHERE ContainerId = @ContainerId", transaction,
+                ExecuteScalarInTransaction<int>($"DELETE FROM {CatalogMapping.CommandsTableName} WHERE ContainerId = @ContainerId", transaction,
                     new SQLiteParameter("@ContainerId", modifiedItem.Id));
                 
                 CreateCommandRecords(transaction, modifiedItem.Commands, modifiedItem.Id);
@@ -541,7 +541,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 command.SearchLookup = CatalogSearchService.BuildSearchLookup(command);
                 var itemParameters = CatalogMapping.CreateParameters(command).ToArray();
                 
-                ExecuteScalarInTransaction<int>($@"INSERT INTO {CatalogMapping.CatalogItemCommandTableName} 
+                ExecuteScalarInTransaction<int>($@"INSERT INTO {CatalogMapping.CommandsTableName} 
                             ({string.Join(", ", itemParameters.Select(s => s.Item1))}) 
                             VALUES 
                             ({string.Join(", ", itemParameters.Select(s => s.Item2.ParameterName))})",
@@ -562,7 +562,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 metadataEntity.SearchLookup = CatalogSearchService.BuildSearchLookup(metadataEntity);
                 var itemParameters = CatalogMapping.CreateParameters(metadataEntity).ToArray();
 
-                ExecuteScalarInTransaction<int>($@"REPLACE INTO {CatalogMapping.CatalogMetadataTableName} 
+                ExecuteScalarInTransaction<int>($@"REPLACE INTO {CatalogMapping.MetaTableName} 
                         ({string.Join(", ", itemParameters.Select(s => s.Item1))}) 
                         VALUES 
                         ({string.Join(", ", itemParameters.Select(s => s.Item2.ParameterName))})",
@@ -584,7 +584,7 @@ namespace Morph.Server.BusinessLogic.Catalog
             }
 
             // Move child items to a new corresponding path
-            const string updateCommand = @$"UPDATE OR REPLACE {CatalogMapping.CatalogEntityTableName} 
+            const string updateCommand = @$"UPDATE OR REPLACE {CatalogMapping.MainTableName} 
                     SET FullPath = @NewPath || SUBSTR(FullPath, @OldPathLen) 
                     WHERE FullPath LIKE @OldPathPrefix ESCAPE ':';
                     select changes();";

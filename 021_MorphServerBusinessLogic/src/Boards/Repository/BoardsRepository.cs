@@ -427,7 +427,7 @@ public class BoardsRepository
             yield return string.Join(", ", BoardsReadMappings.Keys.Select(col => BoardTableAlias + "." + col));
             if (countOpenIssues)
             {
-                yield return $", COUNT({IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssueColumnNames.Id}) as {BoardsColumnNames.TransientOpenIssues}";
+                yield return $", COUNT({IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssuesColumnNames.Id}) as {BoardsColumnNames.TransientOpenIssues}";
             }
 
             yield return "FROM " + BoardsTableName + " " + BoardTableAlias;
@@ -435,7 +435,7 @@ public class BoardsRepository
             {
                 // The state filter sits in the ON clause rather than in WHERE. That way boards
                 // with no active issues still appear, and their COUNT comes out as 0.
-                yield return $"LEFT JOIN {IssuesRepository.IssuesTableName} {IssuesRepository.IssuesTableAlias} ON {IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssueColumnNames.BoardId} = {BoardTableAlias}.{BoardsColumnNames.Id} AND {IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssueColumnNames.SystemStateName} = '{IssueSystemState.ReservedNames.Active}'";
+                yield return $"LEFT JOIN {IssuesRepository.IssuesTableName} {IssuesRepository.IssuesTableAlias} ON {IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssuesColumnNames.BoardId} = {BoardTableAlias}.{BoardsColumnNames.Id} AND {IssuesRepository.IssuesTableAlias}.{IssuesRepository.IssuesColumnNames.SystemStateName} = '{IssueSystemState.ReservedNames.Active}'";
                 yield return "GROUP BY b.Id";
             }
 
@@ -526,7 +526,7 @@ public class BoardsRepository
             cmd.ExecuteScalar();
         }
 
-        using (var cmd = new SQLiteCommand($"SELECT {IssuesRepository.IssueColumnNames.BoardId}, {IssuesRepository.IssueColumnNames.Slug}\r\n" +
+        using (var cmd = new SQLiteCommand($"SELECT {IssuesRepository.IssuesColumnNames.BoardId}, {IssuesRepository.IssuesColumnNames.Slug}\r\n" +
                                            $"                          FROM {IssuesRepository.IssuesTableName}", tx.Connection, tx))
         {
             var boardIdToNumberMapping = new Dictionary<string, int>();
@@ -649,7 +649,7 @@ public class BoardsRepository
                     var newSlug = $"{defaultBoardCode}-{nextNumber}";
 
                     Loggers.App.Information("Resetting slug for issue {IssueId} to {Slug}", issueId, newSlug);
-                    using (var resetIssuePrefixCmd = new SQLiteCommand($"UPDATE {IssuesRepository.IssuesTableName} SET {IssuesRepository.IssueColumnNames.Slug} = @Slug WHERE Id = @Id", tx.Connection, tx))
+                    using (var resetIssuePrefixCmd = new SQLiteCommand($"UPDATE {IssuesRepository.IssuesTableName} SET {IssuesRepository.IssuesColumnNames.Slug} = @Slug WHERE Id = @Id", tx.Connection, tx))
                     {
                         resetIssuePrefixCmd.Parameters.AddWithValue("@Id", issueId);
                         resetIssuePrefixCmd.Parameters.AddWithValue("@Slug", newSlug);

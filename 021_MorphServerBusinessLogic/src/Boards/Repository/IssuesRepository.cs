@@ -47,12 +47,12 @@ namespace Morph.Server.BusinessLogic.Boards.Repository
             public const string BoardId = nameof(IssueEntity.BoardId);
             public const string Attachments = nameof(IssueEntity.Attachments);
             public const string CustomProperties = nameof(IssueEntity.CustomProperties);
-            public const string AssignedToId = nameof(IssueEntity.AssignedToId);
+            public const string AssignedToId = "AssignedToId";
             public const string DueDateLocalTime = nameof(IssueEntity.DueDateLocal);
 
-            public const string SystemStateName = nameof(IssueEntity.SystemStateName);
-            public const string SystemStateDate = nameof(IssueEntity.SystemStateDate);
-            public const string SystemStatePayload = nameof(IssueEntity.SystemStatePayload);
+            public const string SystemStateName = "SystemStateName";
+            public const string SystemStateDate = "SystemStateDate";
+            public const string SystemStatePayload = "SystemStatePayload";
 
             public const string State = nameof(IssueEntity.State);
             public const string CreatedUTC = nameof(IssueEntity.CreatedUTC);

@@ -29,12 +29,12 @@ public class ChartsSection : BoardSection, ICanBeIncomplete
 
     /// <summary>
     /// The section is incomplete when there are no chart names, when ChartNames is null, when the
-    /// source is uninitialized with no path, or when the source is CatalogItem with no id. For
+    /// source is a DSET file with no path, or when the source is CatalogItem with no id. For
     /// example, CatalogItem with Guid.Empty counts as incomplete.
     /// </summary>
     public bool IsIncomplete =>
         (!ChartNames?.Any() ?? true) ||
-        (Source == ChartsSectionSource.Uninitialized && string.IsNullOrEmpty(DsetFilePath))
+        (Source == ChartsSectionSource.ServerFile && string.IsNullOrEmpty(DsetFilePath))
         ||
         (Source == ChartsSectionSource.CatalogItem && (CatalogItemId == Guid.Empty || CatalogItemId == null));
 }

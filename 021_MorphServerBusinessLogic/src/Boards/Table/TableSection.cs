@@ -28,11 +28,11 @@ public class TableSection : BoardSection, ICanBeIncomplete
     public List<CatalogItemCommandEntity>? CatalogItemCommands { get; set; } = null;
 
     /// <summary>
-    /// Same rule as ChartsSection, but with no requirement on chart names. An uninitialized source
+    /// Same rule as ChartsSection, but with no requirement on chart names. A DSET file source
     /// that has a path counts as complete, and a CatalogItem source needs a non-empty id.
     /// </summary>
     public bool IsIncomplete =>
-        (Source == TableSectionSource.Uninitialized && string.IsNullOrEmpty(DsetFilePath))
+        (Source == TableSectionSource.ServerFile && string.IsNullOrEmpty(DsetFilePath))
         ||
         (Source == TableSectionSource.CatalogItem && (CatalogItemId == Guid.Empty || CatalogItemId == null));
 }
