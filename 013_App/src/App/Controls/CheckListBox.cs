@@ -485,7 +485,7 @@ internal sealed class CheckListBox : ScrollableHost
 
             aeh();
 
-            ValidationMessenger.asb(ResourceStrings.aau(-1182743280) + caption + ResourceStrings.aau(-1182743196), this);
+            MessageDialogs.ShowError(ResourceStrings.aau(-1182743280) + caption + ResourceStrings.aau(-1182743196), this);
 
             return false;
         }
@@ -742,7 +742,7 @@ internal sealed class CheckListBox : ScrollableHost
                 // Reached when the text held only separators, so every piece was empty.
                 if (CollectionUtil.IsListNullOrEmpty(lines))
                 {
-                    ValidationMessenger.asa(ResourceStrings.aau(-1182738890), this);
+                    MessageDialogs.ShowError(ResourceStrings.aau(-1182738890), this);
                     
                     return;
                 }
@@ -768,7 +768,7 @@ internal sealed class CheckListBox : ScrollableHost
 
                     if (invalidCount > 0)
                     {
-                        ValidationMessenger.asb($"{ResourceStrings.aau(-1182738930)}{ContractsUtil.QuantityString(invalidCount, ResourceStrings.aau(-1182738879))}{ResourceStrings.aau(-1182738867)}{ContractsUtil.IsAreString(invalidCount)}{ResourceStrings.aau(-1182738783)}", this);
+                        MessageDialogs.ShowError($"{ResourceStrings.aau(-1182738930)}{ContractsUtil.QuantityString(invalidCount, ResourceStrings.aau(-1182738879))}{ResourceStrings.aau(-1182738867)}{ContractsUtil.IsAreString(invalidCount)}{ResourceStrings.aau(-1182738783)}", this);
                     }
                 }
 
@@ -806,7 +806,7 @@ internal sealed class CheckListBox : ScrollableHost
         {
             Mouse.OverrideCursor = null;
 
-            ValidationMessenger.asb(ResourceStrings.aau(-1182741954) + exception.Message, this);
+            MessageDialogs.ShowError(ResourceStrings.aau(-1182741954) + exception.Message, this);
         }
     }
 

@@ -300,7 +300,7 @@ namespace App.Controls
                     ? Localizer.Localize(ResourceStrings.GetString(-1182743315))
                     : Localizer.Localize(ResourceStrings.GetString(-1182743343));
 
-                ValidationMessenger.ShowValidationError(message, this);
+                MessageDialogs.ShowError(message, this);
 
                 return false;
             }

@@ -134,7 +134,7 @@ namespace App.Controls
                     return;
                 }
 
-                ValidationMessenger.Show(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
+                MessageDialogs.ShowError(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
             }
         }
 
@@ -155,7 +155,7 @@ namespace App.Controls
                     return;
                 }
 
-                ValidationMessenger.Show(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
+                MessageDialogs.ShowError(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
             }
         }
 
@@ -177,7 +177,7 @@ namespace App.Controls
                 return;
             }
 
-            ValidationMessenger.Show(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
+            MessageDialogs.ShowError(string.Format(ResourceStrings.Get(-1182733236), StringUtil.InDoubleQuotes(_currentTask.DisplayName)), this);
         }
 
         #endregion

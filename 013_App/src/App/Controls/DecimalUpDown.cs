@@ -635,7 +635,7 @@ namespace App.Controls
                 // in that order.
                 beforeThrow?.Invoke();
                 Focus();
-                ValidationMessenger.OkDialog(operationName + @", wrog value: leere Angabe nicht zulässig", this); // L10N
+                MessageDialogs.ShowError(operationName + @", wrog value: leere Angabe nicht zulässig", this); // L10N
                 return false;
             }
 
@@ -644,7 +644,7 @@ namespace App.Controls
             {
                 beforeThrow?.Invoke();
                 Focus();
-                ValidationMessenger.OkDialog(operationName + @", wrong value: wrong number format", this); // L10N
+                MessageDialogs.ShowError(operationName + @", wrong value: wrong number format", this); // L10N
                 return false;
             }
 
@@ -654,7 +654,7 @@ namespace App.Controls
             {
                 beforeThrow?.Invoke();
                 Focus();
-                ValidationMessenger.OkDialog(operationName + @", wrong value: wrong number format", this); // L10N
+                MessageDialogs.ShowError(operationName + @", wrong value: wrong number format", this); // L10N
                 return false;
             }
 
@@ -689,7 +689,7 @@ namespace App.Controls
 
                 beforeThrow?.Invoke();
                 Focus();
-                ValidationMessenger.OkDialog(operationName + @", inkorrekter Wert: " + errorMsg + @"", this); // L10N
+                MessageDialogs.ShowError(operationName + @", inkorrekter Wert: " + errorMsg + @"", this); // L10N
                 return false;
             }
 
@@ -702,7 +702,7 @@ namespace App.Controls
                 {
                     beforeThrow?.Invoke();
                     Focus();
-                    ValidationMessenger.OkDialog(operationName + @", wrong value: wrong number format", this); // L10N
+                    MessageDialogs.ShowError(operationName + @", wrong value: wrong number format", this); // L10N
                     return false;
                 }
             }

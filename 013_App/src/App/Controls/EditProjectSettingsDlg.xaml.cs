@@ -403,7 +403,7 @@ namespace App.Controls
       // Only project jobs can be edited here; other task types get a message and report false.
       if (job.TaskType != TaskType.Project)
       {
-        ValidationMessenger.asb(ResourceStrings.aau(-1182731652), owner);
+        MessageDialogs.ShowError(ResourceStrings.aau(-1182731652), owner);
         return false;
       }
       ProjectJobDialog dialog = new ProjectJobDialog();

@@ -141,7 +141,7 @@ internal sealed partial class ItemSelectorPanel : UserControl
 				onEmpty();
 			}
 			this.FocusList();
-			ValidationMessenger.asb(Strings.F_6_21 + message + Strings.F_6_22, this);
+			MessageDialogs.ShowError(Strings.F_6_21 + message + Strings.F_6_22, this);
 			return false;
 		}
 		return true;

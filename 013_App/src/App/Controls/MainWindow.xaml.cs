@@ -162,7 +162,7 @@ namespace App.Controls
                 e.Cancel = true;
                 Hide();
             }
-            else if (!ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182729188)), this))
+            else if (!MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182729188)), this))
             {
                 // The flag must be cleared here, or every later close would skip the hide-to-tray
                 // path and ask to exit again.
@@ -1069,7 +1069,7 @@ namespace App.Controls
                 AddJobToList(job);
                 if (!(job.Schedule is NoSchedule))
                 {
-                    ValidationMessenger.ShowInformation(string.Format(Localize(ResourceStrings.Get(-1182729769)), job.ScheduledTime), this);
+                    MessageDialogs.ShowInformation(string.Format(Localize(ResourceStrings.Get(-1182729769)), job.ScheduledTime), this);
                 }
             }
             LauncherService.SetModalDialogOpen(false);
@@ -1188,7 +1188,7 @@ namespace App.Controls
                 ? string.Format(Localize(ResourceStrings.Get(-1182730170)), ((ScheduledJob)JobListView.SelectedItem).DisplayName)
                 : string.Format(Localize(ResourceStrings.Get(-1182730211)), JobListView.SelectedItems.Count);
 
-            if (ValidationMessenger.Confirm(message, this))
+            if (MessageDialogs.ConfirmYesNo(message, this))
             {
                 foreach (ScheduledJob job in JobListView.SelectedItems.Cast<ScheduledJob>().ToList())
                 {
@@ -1213,7 +1213,7 @@ namespace App.Controls
 
             if (job.TaskType == ScriptKind.PythonScript && !AppState.IsServerAvailable())
             {
-                ValidationMessenger.ShowError(Localize(ResourceStrings.Get(-1182730058)), this);
+                MessageDialogs.ShowError(Localize(ResourceStrings.Get(-1182730058)), this);
                 return;
             }
 
@@ -1280,7 +1280,7 @@ namespace App.Controls
             ScheduledJob job = this.GetTasksRepository().SpaceTasks.Items.SingleOrDefault(j => j.DisplayName == context.GetCommand().JobName);
             if (job == null)
             {
-                ValidationMessenger.ShowError(ResourceStrings.Get(-1182730047) + StringUtil.InDoubleQuotes(context.GetCommand().JobName) + ResourceStrings.Get(-1182738545), this);
+                MessageDialogs.ShowError(ResourceStrings.Get(-1182730047) + StringUtil.InDoubleQuotes(context.GetCommand().JobName) + ResourceStrings.Get(-1182738545), this);
                 return;
             }
 
@@ -1291,7 +1291,7 @@ namespace App.Controls
                 // started a second time.
                 if (runTab.IsAwaitingParameters() || job.IsPreparingOrRunning)
                 {
-                    ValidationMessenger.ShowError(ResourceStrings.Get(-1182730022), this);
+                    MessageDialogs.ShowError(ResourceStrings.Get(-1182730022), this);
                     return;
                 }
             }
@@ -1305,7 +1305,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                ValidationMessenger.ShowError(ResourceStrings.Get(-1182730294) + job.DisplayPath + ResourceStrings.Get(-1182759067) + ex.Message, this);
+                MessageDialogs.ShowError(ResourceStrings.Get(-1182730294) + job.DisplayPath + ResourceStrings.Get(-1182759067) + ex.Message, this);
                 return;
             }
 
@@ -1514,7 +1514,7 @@ namespace App.Controls
         {
             if (CanCloseAllTabs())
             {
-                if (HasRunningTabs() && !ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182758930)), this))
+                if (HasRunningTabs() && !MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182758930)), this))
                 {
                     return;
                 }
@@ -1539,7 +1539,7 @@ namespace App.Controls
                 {
                     if (runningTabs.Count > 1 || runningTabs[0] != GetSelectedTab())
                     {
-                        if (!ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182758930)), null))
+                        if (!MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182758930)), (Window)null))
                         {
                             return;
                         }
@@ -1851,7 +1851,7 @@ namespace App.Controls
         /// </summary>
         private void UpdateTrayMenu()
         {
-            trayIcon?.EnableMenuItem(Localize(ExitCommand), !ValidationMessenger.IsMessageOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
+            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
         }
 
         /// <summary>

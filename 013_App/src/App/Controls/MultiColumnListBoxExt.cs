@@ -441,7 +441,7 @@ internal sealed class CheckBoxListControl : UserControl
 		if (this.GetRequireSelection() && CollectionUtil.IsListNullOrEmpty(this.GetCheckedValues()))
 		{
 			this.FocusFirst();
-			ValidationMessenger.ShowMessage(ResourceStrings.Get(-1182743280) + name + ResourceStrings.Get(-1182743196), this);
+			MessageDialogs.ShowError(ResourceStrings.Get(-1182743280) + name + ResourceStrings.Get(-1182743196), this);
 			return false;
 		}
 		return true;

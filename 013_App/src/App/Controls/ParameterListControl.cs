@@ -145,7 +145,7 @@ namespace App.Controls
                     if (focus != null)
                         focus();
                     ItemsControlHelpers.yn(this.itemsList, (object)item, ResourceStrings.aau(-1182732013));
-                    ValidationMessenger.asb(this.Localize(ResourceStrings.aau(-1182731932)), (DependencyObject)this);
+                    MessageDialogs.ShowError(this.Localize(ResourceStrings.aau(-1182731932)), (DependencyObject)this);
                     return false;
                 }
             }

@@ -64,7 +64,7 @@ namespace App.Controls
                 {
                     onInvalid?.Invoke();
                     ItemsControlHelpers.yn(ItemsHost, item, ResourceStrings.aau(-1182732033));
-                    ValidationMessenger.asb(Localize(ResourceStrings.aau(-1182731932)), this);
+                    MessageDialogs.ShowError(Localize(ResourceStrings.aau(-1182731932)), this);
                     return false;
                 }
             }

@@ -118,7 +118,7 @@ internal sealed class PathTextBox : TextBox
         }
         catch (Exception ex)
         {
-            ValidationMessenger.Show("Error selecting source folder. " + ex.Message, this);
+            MessageDialogs.ShowError("Error selecting source folder. " + ex.Message, this);
         }
     }
 
@@ -162,7 +162,7 @@ internal sealed class PathTextBox : TextBox
         {
             onInvalid?.Invoke();
             Focus();
-            ValidationMessenger.Show("Please enter a file path.", this);
+            MessageDialogs.ShowError("Please enter a file path.", this);
             return false;
         }
 
@@ -171,7 +171,7 @@ internal sealed class PathTextBox : TextBox
         {
             onInvalid?.Invoke();
             Focus();
-            ValidationMessenger.Show("Please enter a valid file path.", this);
+            MessageDialogs.ShowError("Please enter a valid file path.", this);
             return false;
         }
         return true;

@@ -152,15 +152,15 @@ namespace App.Controls
                 return;
             if (string.IsNullOrEmpty(this.GetBasePath()))
             {
-                ValidationMessenger.asb(ResourceStrings.aau(-1182741094), (DependencyObject)this);
+                MessageDialogs.ShowError(ResourceStrings.aau(-1182741094), (DependencyObject)this);
             }
             else if (FileSystemUtil.PathIsUNC(this.GetPathText()) || FileSystemUtil.PathIsUNC(this.GetBasePath()))
             {
-                ValidationMessenger.asb(ResourceStrings.aau(-1182741456), (DependencyObject)this);
+                MessageDialogs.ShowError(ResourceStrings.aau(-1182741456), (DependencyObject)this);
             }
             else if (!PathTextBox2.IsValidPathText(this.GetPathText(), this.GetAllowWildcards()))
             {
-                ValidationMessenger.asb(ResourceStrings.aau(-1182741399), (DependencyObject)this);
+                MessageDialogs.ShowError(ResourceStrings.aau(-1182741399), (DependencyObject)this);
             }
             else if (this.GetPathText().StartsWith(ResourceStrings.aau(-1182741420)))
             {
@@ -177,7 +177,7 @@ namespace App.Controls
                         // basePath, compared without regard to case.
                         if (!StringUtil.AreStringsEqualCaseInsensitive(drivePath1, drivePath2))
                         {
-                            ValidationMessenger.asb(ResourceStrings.aau(-1182741409), (DependencyObject)this);
+                            MessageDialogs.ShowError(ResourceStrings.aau(-1182741409), (DependencyObject)this);
                             return;
                         }
                         this.SetPathText(s.ld(this.GetPathText(), this.GetBasePath()));
@@ -196,11 +196,11 @@ namespace App.Controls
                 }
                 catch (UriFormatException)
                 {
-                    ValidationMessenger.asb(ResourceStrings.aau(-1182741307), (DependencyObject)this);
+                    MessageDialogs.ShowError(ResourceStrings.aau(-1182741307), (DependencyObject)this);
                 }
                 catch (Exception ex)
                 {
-                    ValidationMessenger.asb(ex.Message, (DependencyObject)this);
+                    MessageDialogs.ShowError(ex.Message, (DependencyObject)this);
                 }
             }
         }
@@ -268,7 +268,7 @@ namespace App.Controls
                 if (focus != null)
                     focus();
                 this.Focus();
-                ValidationMessenger.asb(ResourceStrings.aau(-1182741740), (DependencyObject)this);
+                MessageDialogs.ShowError(ResourceStrings.aau(-1182741740), (DependencyObject)this);
                 return false;
             }
             if (PathTextBox2.IsValidPathText(this.GetPathText(), this.GetAllowWildcards()))
@@ -276,7 +276,7 @@ namespace App.Controls
             if (focus != null)
                 focus();
             this.Focus();
-            ValidationMessenger.asb(ResourceStrings.aau(-1182741648), (DependencyObject)this);
+            MessageDialogs.ShowError(ResourceStrings.aau(-1182741648), (DependencyObject)this);
             return false;
         }
 

@@ -456,7 +456,7 @@ namespace App.Controls
         {
             if (job.TaskType != ScriptKind.PythonScript)
             {
-                ValidationMessenger.ShowMessage(ResourceStrings.GetString(-1182732174), owner);
+                MessageDialogs.ShowError(ResourceStrings.GetString(-1182732174), owner);
                 return false;
             }
 

@@ -857,7 +857,7 @@ namespace App.Controls
         {
             // Confirmation is asked only when it was requested and the job is busy. Declining
             // leaves everything as it was.
-            if (confirm && GetTaskItem().IsPreparingOrRunning && !ValidationMessenger.Confirm(Localizer.Localize("The job is still running. Stop it?"), this))
+            if (confirm && GetTaskItem().IsPreparingOrRunning && !MessageDialogs.ConfirmYesNo(Localizer.Localize("The job is still running. Stop it?"), this))
             {
                 return;
             }
@@ -1136,7 +1136,7 @@ namespace App.Controls
             // any changes.
             if (GetTaskRepository().SpaceTasks.GetJobById(GetTaskItem().ID) == null)
             {
-                ValidationMessenger.ShowError(string.Format("Job {0} was not found.", StringUtil.InDoubleQuotes(GetTaskItem().DisplayName)), this);
+                MessageDialogs.ShowError(string.Format("Job {0} was not found.", StringUtil.InDoubleQuotes(GetTaskItem().DisplayName)), this);
                 return;
             }
             JobCommandsDialog.Show(GetTaskItem(), GetTaskRepository(), resultDataset?.FieldNames, Window.GetWindow(this));

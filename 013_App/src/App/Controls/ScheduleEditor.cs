@@ -174,7 +174,7 @@ namespace App.Controls
                 // Runs before focusing, so the caller can bring the section into view.
                 afterInvalidDisplay?.Invoke();
                 DaysPicker.FocusFirst();
-                ValidationMessenger.Require(Localize("DayListIsRequired"), this);
+                MessageDialogs.ShowError(Localize("DayListIsRequired"), this);
                 return false;
             }
             return true;

@@ -231,7 +231,7 @@ internal sealed partial class StringListEditor : UserControl
             // onFailed runs before focus moves and the warning appears.
             onFailed?.Invoke();
             _btnAdd.Focus();
-            ValidationMessenger.ShowWarning(ResourceStrings.GetString(-1182736578) + itemsName + ResourceStrings.GetString(-1182738545), this);
+            MessageDialogs.ShowError(ResourceStrings.GetString(-1182736578) + itemsName + ResourceStrings.GetString(-1182738545), this);
             return false;
         }
 
@@ -246,7 +246,7 @@ internal sealed partial class StringListEditor : UserControl
                 {
                     onFailed?.Invoke();
                     box.Focus();
-                    ValidationMessenger.ShowWarning(StringUtil.UppercaseFirst(itemsName) + ResourceStrings.GetString(-1182741612), this);
+                    MessageDialogs.ShowError(StringUtil.UppercaseFirst(itemsName) + ResourceStrings.GetString(-1182741612), this);
                     return false;
                 }
             }
@@ -511,7 +511,7 @@ internal sealed partial class StringListEditor : UserControl
             if (dataset.IsEmpty || (dataset.Length == 1 && !hasNoHeader))
             {
                 Mouse.OverrideCursor = null;
-                ValidationMessenger.ShowInfo(ResourceStrings.GetString(-1182740144), this);
+                MessageDialogs.ShowInformation(ResourceStrings.GetString(-1182740144), this);
                 return header;
             }
 
@@ -546,7 +546,7 @@ internal sealed partial class StringListEditor : UserControl
                 // The size check uses the row count, so a header row counts toward it.
                 if (dataset.Length > maxItems)
                 {
-                    ValidationMessenger.ShowInfo($"{ResourceStrings.GetString(-1182740044)}{maxItems}{ResourceStrings.GetString(-1182739993)}", this);
+                    MessageDialogs.ShowInformation($"{ResourceStrings.GetString(-1182740044)}{maxItems}{ResourceStrings.GetString(-1182739993)}", this);
                 }
             }
             else
@@ -564,7 +564,7 @@ internal sealed partial class StringListEditor : UserControl
 
                 if (countToAdd <= 0)
                 {
-                    ValidationMessenger.ShowWarning($"{ResourceStrings.GetString(-1182740422)}{maxItems}{ResourceStrings.GetString(-1182738545)}", this);
+                    MessageDialogs.ShowError($"{ResourceStrings.GetString(-1182740422)}{maxItems}{ResourceStrings.GetString(-1182738545)}", this);
                 }
                 else
                 {
@@ -579,7 +579,7 @@ internal sealed partial class StringListEditor : UserControl
                     if (countToAdd != values.Count)
                     {
                         var verb = countToAdd == 1 ? ResourceStrings.GetString(-1182740312) : ResourceStrings.GetString(-1182740385);
-                        ValidationMessenger.ShowInfo(
+                        MessageDialogs.ShowInformation(
                             $"{ResourceStrings.GetString(-1182740044)}{ContractsUtil.QuantityString(countToAdd, ResourceStrings.GetString(-1182738879))}{ResourceStrings.GetString(-1182743288)}{verb}{ResourceStrings.GetString(-1182740302)}{maxItems}{ResourceStrings.GetString(-1182740280)}",
                             this);
                     }
@@ -591,7 +591,7 @@ internal sealed partial class StringListEditor : UserControl
         catch (Exception ex)
         {
             Mouse.OverrideCursor = null;
-            ValidationMessenger.ShowWarning(ResourceStrings.GetString(-1182741954) + ex.Message, this);
+            MessageDialogs.ShowError(ResourceStrings.GetString(-1182741954) + ex.Message, this);
             return string.Empty;
         }
     }

@@ -61,7 +61,7 @@ namespace App.Controls
                 if (focus != null)
                     focus();
                 this.Focus();
-                ValidationMessenger.asb(ResourceStrings.aau(-1182740684), this);
+                MessageDialogs.ShowError(ResourceStrings.aau(-1182740684), this);
                 return false;
             }
             return true;
