@@ -2,14 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml.Linq;
 
-public sealed partial class TextEventArgs
-   : EventArgs
-{
-    private bool _isRTL = false;
-    private string _name = string.Empty;
-    public TextEventArgs() { }
-    public TextEventArgs(string Text) => this.Text = Text;
-}
 public sealed class KeyValuePairXmlCollection
     : Morph.CSContracts.KeyValuePairCollection
 {

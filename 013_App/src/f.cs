@@ -308,7 +308,7 @@ internal sealed class SelectionDialog<T0> : BaseWindow where T0 : class
 	/// </summary>
 	private void HandleError(object sender, ErrorWithMessageEventArgs e)
 	{
-		BaseWindow.ReportError(e.GetException(), e.GetMessage());
+		BaseWindow.ReportError(e.Exception, e.Application);
 	}
 	/// <summary>
 	/// Creates and shows a modal dialog with the given items.

@@ -78,7 +78,7 @@ namespace App.Controls
         //window controls
         TrayIcon trayIcon;
 
-        public ShellController KeyBindings = new ShellController();
+        public ShortcutManager KeyBindings = new ShortcutManager();
 
         private string oldtrayIconPath = string.Empty;
 
@@ -189,7 +189,7 @@ namespace App.Controls
 
         protected override void OnClosed(EventArgs e)
         {
-            KeyBindings.Detach();
+            KeyBindings.Clear3();
             base.OnClosed(e);
         }
 
@@ -443,38 +443,38 @@ namespace App.Controls
         /// </summary>
         private void InitializeCommands()
         {
-            KeyBindings.AddShortcut(new DefaultImplementation(NewJobCommand, ShortcutHost, new KeyGesture(Key.N, ModifierKeys.Control)));
-            KeyBindings.AddCommand(NewProjectJobCommand, newJobContextMenuItemProject, null);
-            KeyBindings.AddCommand(NewPythonJobCommand, new UIElement[] { RunToolbarButton, newJobContextMenuItemPython });
-            KeyBindings.AddCommand(EditJobCommand, new UIElement[] { StopToolbarButton, jobListViewContextMenuItemEdit });
-            KeyBindings.AddCommand(CopyJobCommand, new UIElement[] { DuplicateToolbarButton, jobListViewContextMenuItemCopy });
-            KeyBindings.AddCommand(DeleteJobCommand, new UIElement[] { MoveUpToolbarButton, jobListViewContextMenuItemDelete }, new KeyGesture(Key.Delete));
-            KeyBindings.AddCommand(EditTagsCommand, OpenToolbarButton, null);
-            KeyBindings.AddCommand(ServerLinkCommand, EditToolbarButton, null);
-            KeyBindings.AddCommand(RefreshServerCommand, DeleteToolbarButton, null);
-            KeyBindings.AddCommand(OpenProjectCommand, jobListViewContextMenuItemOpenProject, null);
-            KeyBindings.AddCommand(OpenScriptCommand, jobListViewContextMenuItemOpenScript, null);
-            KeyBindings.AddCommand(RunJobCommand, jobListViewContextMenuItemRun, null);
-            KeyBindings.AddCommand(RunAndCloseCommand, jobListViewContextMenuItemRunAndClose, null);
-            KeyBindings.AddCommand(RunWithParametersCommand, jobListViewContextMenuItemRunWithParameters, null);
-            KeyBindings.AddCommand(CancelJobCommand, jobListViewContextMenuItemCancel, null);
-            KeyBindings.AddCommand(EditJobCommandsCommand, jobListViewContextMenuItemEditCommands, null);
-            KeyBindings.AddCommand(ExitCommand, ViewToolbarButton, new KeyGesture(Key.F4, ModifierKeys.Alt));
-            KeyBindings.AddCommand(CloseTabCommand, new UIElement[] { tabItemContextMenuItemClose },
+            KeyBindings.Register(NewJobCommand, ShortcutHost, new KeyGesture(Key.N, ModifierKeys.Control));
+            KeyBindings.Register(NewProjectJobCommand, newJobContextMenuItemProject, null);
+            KeyBindings.Register(NewPythonJobCommand, new UIElement[] { RunToolbarButton, newJobContextMenuItemPython });
+            KeyBindings.Register(EditJobCommand, new UIElement[] { StopToolbarButton, jobListViewContextMenuItemEdit });
+            KeyBindings.Register(CopyJobCommand, new UIElement[] { DuplicateToolbarButton, jobListViewContextMenuItemCopy });
+            KeyBindings.Register(DeleteJobCommand, new UIElement[] { MoveUpToolbarButton, jobListViewContextMenuItemDelete }, new KeyGesture(Key.Delete));
+            KeyBindings.Register(EditTagsCommand, OpenToolbarButton, null);
+            KeyBindings.Register(ServerLinkCommand, EditToolbarButton, null);
+            KeyBindings.Register(RefreshServerCommand, DeleteToolbarButton, null);
+            KeyBindings.Register(OpenProjectCommand, jobListViewContextMenuItemOpenProject, null);
+            KeyBindings.Register(OpenScriptCommand, jobListViewContextMenuItemOpenScript, null);
+            KeyBindings.Register(RunJobCommand, jobListViewContextMenuItemRun, null);
+            KeyBindings.Register(RunAndCloseCommand, jobListViewContextMenuItemRunAndClose, null);
+            KeyBindings.Register(RunWithParametersCommand, jobListViewContextMenuItemRunWithParameters, null);
+            KeyBindings.Register(CancelJobCommand, jobListViewContextMenuItemCancel, null);
+            KeyBindings.Register(EditJobCommandsCommand, jobListViewContextMenuItemEditCommands, null);
+            KeyBindings.Register(ExitCommand, ViewToolbarButton, new KeyGesture(Key.F4, ModifierKeys.Alt));
+            KeyBindings.Register(CloseTabCommand, new UIElement[] { tabItemContextMenuItemClose },
                 new KeyGesture[] { new KeyGesture(Key.F4, ModifierKeys.Control), new KeyGesture(Key.W, ModifierKeys.Control) });
-            KeyBindings.AddCommand(CloseAllTabsCommand, tabItemContextMenuItemCloseAll, null);
-            KeyBindings.AddCommand(CloseOtherTabsCommand, tabItemContextMenuItemCloseAllButThis, null);
-            KeyBindings.AddCommand(CloseFinishedTabsCommand, tabItemContextMenuItemCloseFinished, null);
-            KeyBindings.AttachTo(this);
-            KeyBindings.AddCanExecuteHandler(new RecordEventHandler(OnCommandCanExecute));
-            KeyBindings.AddStateHandler(new SessionEventHandler(OnCommandQueryState));
-            KeyBindings.AddExecutedHandler(new ConnectionEventHandler(OnCommandExecuted));
+            KeyBindings.Register(CloseAllTabsCommand, tabItemContextMenuItemCloseAll, null);
+            KeyBindings.Register(CloseOtherTabsCommand, tabItemContextMenuItemCloseAllButThis, null);
+            KeyBindings.Register(CloseFinishedTabsCommand, tabItemContextMenuItemCloseFinished, null);
+            KeyBindings.SetHostElement(this);
+            KeyBindings.AddDiagramRequestedHandler(new CanExecuteHandler(OnCommandCanExecute));
+            KeyBindings.AddDependencyRequestedHandler(new CommandIsVisibleHandler(OnCommandQueryState));
+            KeyBindings.AddTriggeredHandler(new CommandExecutedHandler(OnCommandExecuted));
             UpdateCommands();
         }
 
         private void UpdateCommands()
         {
-            KeyBindings.UpdateCommands();
+            KeyBindings.RequestAll();
         }
 
         /// <summary>
@@ -482,62 +482,62 @@ namespace App.Controls
         /// </summary>
         private void OnCommandCanExecute(object sender, StatusEventArgs e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetMessage();
             if (command == EditJobCommand)
             {
-                e.SetCanExecute(CanEditJob());
+                e.SetIsHandled(CanEditJob());
             }
             else if (command == EditJobCommandsCommand)
             {
-                e.SetCanExecute(CanEditJobCommands());
+                e.SetIsHandled(CanEditJobCommands());
             }
             else if (command == CopyJobCommand)
             {
-                e.SetCanExecute(CanCopyJob());
+                e.SetIsHandled(CanCopyJob());
             }
             else if (command == DeleteJobCommand)
             {
-                e.SetCanExecute(CanDeleteJobs());
+                e.SetIsHandled(CanDeleteJobs());
             }
             else if (command == RunJobCommand || command == RunAndCloseCommand)
             {
-                e.SetCanExecute(CanRunJob());
+                e.SetIsHandled(CanRunJob());
             }
             else if (command == RunWithParametersCommand)
             {
-                e.SetCanExecute(CanRunJobWithParameters());
+                e.SetIsHandled(CanRunJobWithParameters());
             }
             else if (command == CancelJobCommand)
             {
-                e.SetCanExecute(CanCancelJob());
+                e.SetIsHandled(CanCancelJob());
             }
             else if (command == OpenProjectCommand)
             {
-                e.SetCanExecute(CanOpenProject());
+                e.SetIsHandled(CanOpenProject());
             }
             else if (command == OpenScriptCommand)
             {
-                e.SetCanExecute(CanOpenScript());
+                e.SetIsHandled(CanOpenScript());
             }
             else if (command == CloseTabCommand)
             {
-                e.SetCanExecute(CanCloseTab());
+                e.SetIsHandled(CanCloseTab());
             }
             else if (command == CloseAllTabsCommand)
             {
-                e.SetCanExecute(CanCloseAllTabs());
+                e.SetIsHandled(CanCloseAllTabs());
             }
             else if (command == CloseOtherTabsCommand)
             {
-                e.SetCanExecute(CanCloseOtherTabs());
+                e.SetIsHandled(CanCloseOtherTabs());
             }
             else if (command == CloseFinishedTabsCommand)
             {
-                e.SetCanExecute(CanCloseFinishedTabs());
+                e.SetIsHandled(CanCloseFinishedTabs());
             }
             else
             {
-                e.SetCanExecute(true);
+                e.SetIsHandled(true);
             }
         }
 
@@ -545,26 +545,26 @@ namespace App.Controls
         /// Open project and open script are hidden, not just disabled, when they do not fit the
         /// selected job.
         /// </summary>
-        private void OnCommandQueryState(object sender, StateChangeEventArgs e)
+        private void OnCommandQueryState(object sender, MessageEventArgs2 e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetMessage();
             if (command == OpenProjectCommand)
             {
-                e.SetVisible(CanOpenProject());
+                e.SetProceed(CanOpenProject());
             }
             else if (command == OpenScriptCommand)
             {
-                e.SetVisible(CanOpenScript());
+                e.SetProceed(CanOpenScript());
             }
             else
             {
-                e.SetVisible(true);
+                e.SetProceed(true);
             }
         }
 
-        private void OnCommandExecuted(object sender, ValueChangedEventArgs e)
+        private void OnCommandExecuted(object sender, NamedValueEventArgs e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetName();
             if (command == NewJobCommand || command == NewProjectJobCommand)
             {
                 CreateProjectJob(string.Empty);

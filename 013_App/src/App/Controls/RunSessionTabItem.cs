@@ -72,7 +72,7 @@ namespace App.Controls
 
         private double bottomRowRatio = 0.5;
 
-        public ShellController commandBinder = new ShellController();
+        public ShortcutManager commandBinder = new ShortcutManager();
 
         #endregion
 
@@ -258,59 +258,59 @@ namespace App.Controls
 
         private void RegisterCommands()
         {
-            commandBinder.Bind("-P0", runButton, null);
-            commandBinder.Bind("-P1PV", stopButton, null);
-            commandBinder.Bind("-P2ShiR", new UIElement[] { closeButton, toolbarButton });
-            commandBinder.Bind("-P3Excel-CSV", viewDataButton, null);
-            commandBinder.Bind("-P3CSV", openDatasetButton, null);
-            commandBinder.Bind("-P3SURL", saveDatasetButton, null);
-            commandBinder.Bind("-P3PHB", previewButton, null);
-            commandBinder.Bind("-P4", exportQlikButton, null);
-            commandBinder.Bind("-P3SavedData", exportTextMenuItem, null);
-            commandBinder.Bind("-P9CtrlC-P9CtrlV-P9CtrlX", exportExcelMenuItem, null);
-            commandBinder.Bind("-P3Downloads", exportTableauMenuItem, null);
-            commandBinder.Bind("-P3Tableau", exportQlikMenuItem, null);
-            commandBinder.Bind("-P2Space", exportDatasetMenuItem, null);
-            commandBinder.Attach(this);
-            commandBinder.AddStatusHandler(new RecordEventHandler(OnCommandStatus));
-            commandBinder.AddExecuteHandler(new ConnectionEventHandler(OnCommandExecuted));
+            commandBinder.Register("-P0", runButton, null);
+            commandBinder.Register("-P1PV", stopButton, null);
+            commandBinder.Register("-P2ShiR", new UIElement[] { closeButton, toolbarButton });
+            commandBinder.Register("-P3Excel-CSV", viewDataButton, null);
+            commandBinder.Register("-P3CSV", openDatasetButton, null);
+            commandBinder.Register("-P3SURL", saveDatasetButton, null);
+            commandBinder.Register("-P3PHB", previewButton, null);
+            commandBinder.Register("-P4", exportQlikButton, null);
+            commandBinder.Register("-P3SavedData", exportTextMenuItem, null);
+            commandBinder.Register("-P9CtrlC-P9CtrlV-P9CtrlX", exportExcelMenuItem, null);
+            commandBinder.Register("-P3Downloads", exportTableauMenuItem, null);
+            commandBinder.Register("-P3Tableau", exportQlikMenuItem, null);
+            commandBinder.Register("-P2Space", exportDatasetMenuItem, null);
+            commandBinder.SetHostElement(this);
+            commandBinder.AddDiagramRequestedHandler(new CanExecuteHandler(OnCommandStatus));
+            commandBinder.AddTriggeredHandler(new CommandExecutedHandler(OnCommandExecuted));
             UpdateCommands();
         }
 
         private void UpdateCommands()
         {
-            commandBinder.UpdateStates();
+            commandBinder.RequestAll();
         }
 
         private void OnCommandStatus(object sender, StatusEventArgs e)
         {
             // These case labels have to match the names given to Bind in RegisterCommands exactly.
             // A name that matches no case is never enabled or handled.
-            switch (e.GetCommandName())
+            switch (e.GetMessage())
             {
                 case "-P0":
-                    e.SetEnabled(CanRun());
+                    e.SetIsHandled(CanRun());
                     break;
                 case "-P1PV":
-                    e.SetEnabled(IsRunning());
+                    e.SetIsHandled(IsRunning());
                     break;
                 case "-P2ShiR":
-                    e.SetEnabled(true);
+                    e.SetIsHandled(true);
                     break;
                 case "-P3Excel-CSV":
-                    e.SetEnabled(true);
+                    e.SetIsHandled(true);
                     break;
                 case "-P3CSV":
-                    e.SetEnabled(CanViewResults());
+                    e.SetIsHandled(CanViewResults());
                     break;
                 case "-P3SURL":
-                    e.SetEnabled(CanOpenTable());
+                    e.SetIsHandled(CanOpenTable());
                     break;
                 case "-P3PHB":
-                    e.SetEnabled(HasAnyOutcome());
+                    e.SetIsHandled(HasAnyOutcome());
                     break;
                 case "-P4":
-                    e.SetEnabled(ShowErrorPanel());
+                    e.SetIsHandled(ShowErrorPanel());
                     break;
                 case "-P3SavedData":
                 // All export menu items share one rule: a dataset with at least one row.
@@ -318,14 +318,14 @@ namespace App.Controls
                 case "-P3Downloads":
                 case "-P3Tableau":
                 case "-P2Space":
-                    e.SetEnabled(CanExport());
+                    e.SetIsHandled(CanExport());
                     break;
             }
         }
 
-        private void OnCommandExecuted(object sender, ValueChangedEventArgs e)
+        private void OnCommandExecuted(object sender, NamedValueEventArgs e)
         {
-            switch (e.GetCommandName())
+            switch (e.GetName())
             {
                 case "-P0":
                     StartRun(false);

@@ -1,0 +1,11 @@
+/// <summary>
+/// The text the constructor sets, kept in its one string field.
+/// </summary>
+public sealed partial class TextEventArgs
+{
+    public string Text
+    {
+        get => _name;
+        set => _name = value;
+    }
+}
