@@ -35,12 +35,12 @@ namespace App.Controls
     private void LoadSettings()
     {
       // Restores the placement saved on the previous close, before the window is first shown.
-      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.zd().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().ProjectJobDialogLocationAndSize);
     }
 
     private void SaveSettings()
     {
-      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.zd().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().ProjectJobDialogLocationAndSize);
     }
 
         public ProjectJobDialog()
@@ -275,7 +275,7 @@ namespace App.Controls
 
     private void OpenProject()
     {
-      AppState.zd(ProjectPathInput.GetPathText(), null, null);
+      AppState.OpenProject(ProjectPathInput.GetPathText(), null, null);
     }
 
     /// &lt;summary>

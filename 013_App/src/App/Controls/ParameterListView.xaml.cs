@@ -92,7 +92,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                AppState.zd(ex, null, null);
+                AppState.HandleException(ex, null, null);
             }
         }
 

@@ -30,9 +30,9 @@ internal sealed partial class TagEditorPanel : UserControl
 			return;
 		}
 		// All known tags are offered, but only those also found in originalTags are checked.
-		this.TagSelector.AddOptions(AppState.zd().Tags);
+		this.TagSelector.AddOptions(AppState.GetSettings().Tags);
 		List<string> list = new List<string>();
-		foreach (string tag in AppState.zd().Tags)
+		foreach (string tag in AppState.GetSettings().Tags)
 		{
 			if (((Collection<string>)this.originalTags).Contains(tag))
 			{
@@ -56,14 +56,14 @@ internal sealed partial class TagEditorPanel : UserControl
 	private void UpdateHintVisibility()
 	{
 		// The hint shows only when no tags are defined at all.
-		WpfUtil.SetVisibility(CollectionUtil.IsListNullOrEmpty(AppState.zd().Tags), new UIElement[] { this.EmptyTagHint });
+		WpfUtil.SetVisibility(CollectionUtil.IsListNullOrEmpty(AppState.GetSettings().Tags), new UIElement[] { this.EmptyTagHint });
 	}
 
 	private void OnRefreshButtonClick(object sender, RoutedEventArgs args)
 	{
 		// Current checks are kept first so that unsaved edits survive the rebuild of the list.
 		this.originalTags = this.GetCheckedTags();
-		if (AppState.dcj().bsy(Window.GetWindow(this)))
+		if (AppState.GetInstance().EditTags(Window.GetWindow(this)))
 		{
 			this.RefreshTags();
 		}
