@@ -349,7 +349,7 @@ internal class DragScrollViewer : ScrollViewer
 	{
 		// Creates the timer but does not start it; ResumeAutoScroll enables it. The interval is
 		// read at creation, so SetLineStep has no effect afterwards.
-		this.autoScrollTimer = ControlFactory.acn(this.GetLineStep(), false, this.OnAutoScrollTick);
+		this.autoScrollTimer = ControlFactory.CreateTimer(this.GetLineStep(), false, this.OnAutoScrollTick);
 	}
 
 	/// <summary>
