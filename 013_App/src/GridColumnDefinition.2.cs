@@ -1,0 +1,15 @@
+using System.Windows;
+
+/// <summary>
+/// The setters of the fields the constructors set.
+/// </summary>
+internal sealed partial class GridColumnDefinition
+{
+    public void SetWidth(double value) => width = value;
+
+    public void SetHeader(string value) => header = value;
+
+    public void SetBindingPath(string value) => bindingPath = value;
+
+    public void SetTextAlignment(TextAlignment value) => textAlignment = value;
+}
