@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
@@ -68,8 +67,7 @@ namespace Morph.Launcher
             selected.Read(cfg.Element(nameof(SelectedTags)));
             SelectedTags.Clear();
             SelectedTags.AddRange(selected);
-            if (Enum.TryParse(XmlUtil.GetXElementValue(cfg, nameof(MainWindowState)), out WindowState state))
-                MainWindowState = state;
+            MainWindowState = XmlUtil.GetXElementEnumValue(cfg, nameof(MainWindowState), MainWindowState);
             TagsPanelWidth = XmlUtil.GetXElementValue(cfg, nameof(TagsPanelWidth), TagsPanelWidth);
             JobListColumnWidths.Read(cfg);
             foreach (LocationAndSize place in WindowPlaces())
