@@ -1334,7 +1334,7 @@ namespace App.Controls
                 NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
                 ParameterBase parameter = project.StartModule.Parameters.FindByName(item.Name);
 
-                if (commandParameter.Value.Type == CommandParameterValueType.DatasetField)
+                if (commandParameter.Value.Type == CommandParameterValueType.Column)
                 {
                     FSharpOption<Field> field = context.GetDataset().FindField(commandParameter.Value.Value);
                     if (!OptionExt.IsSome(field))
@@ -1365,7 +1365,7 @@ namespace App.Controls
                         }
                     }
                 }
-                else if (commandParameter.Value.Type == CommandParameterValueType.JobParameter)
+                else if (commandParameter.Value.Type == CommandParameterValueType.Parameter)
                 {
                     NameValueSetting sourceItem = context.GetSourceJob().Parameters.SingleOrDefault(p => p.Name == commandParameter.Value.Value);
                     if (sourceItem != null)
@@ -1379,7 +1379,7 @@ namespace App.Controls
                         item.SetError(ResourceStrings.Get(-1182758986) + commandParameter.Value.Value + ResourceStrings.Get(-1182759022));
                     }
                 }
-                else if (commandParameter.Value.Type == CommandParameterValueType.Constant)
+                else if (commandParameter.Value.Type == CommandParameterValueType.Text)
                 {
                     parameter.Value = commandParameter.Value.Value;
                     assignedParameters.Add(parameter);
