@@ -35,12 +35,12 @@ namespace App.Controls
     private void LoadSettings()
     {
       // Restores the placement saved on the previous close, before the window is first shown.
-      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().ProjectJobDialogLocationAndSize);
     }
 
     private void SaveSettings()
     {
-      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().ProjectJobDialogLocationAndSize);
     }
 
         public ProjectJobDialog()

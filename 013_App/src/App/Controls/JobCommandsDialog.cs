@@ -139,12 +139,12 @@ namespace App.Controls
 
         private void ReadWindowLocationAndSize()
         {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().JobCommandsDialogLocationAndSize);
+            ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().JobCommandsDialogLocationAndSize);
         }
 
         private void SaveWindowLocationAndSize()
         {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().JobCommandsDialogLocationAndSize);
+            ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().JobCommandsDialogLocationAndSize);
         }
 
         /// <summary>

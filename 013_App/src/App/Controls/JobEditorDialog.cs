@@ -220,11 +220,11 @@ namespace App.Controls
 
         private void ReadWindowLocationAndSize()
         {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().JobCommandDialogLocationAndSize);
+            ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().JobCommandDialogLocationAndSize);
         }
         private void SaveWindowLocationAndSize()
         {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().JobCommandDialogLocationAndSize);
+            ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().JobCommandDialogLocationAndSize);
         }
 
         public static bool Show(ScheduledJob application, CommandBase task, TasksRepository<ScheduledJob> repository, IEnumerable<string> reserved, bool isNew, Window owner)

@@ -145,7 +145,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                AppState.HandleException(ex, ResourceStrings.Get(-1182729215), null);
+                MessageDialogs.ShowException(ex, ResourceStrings.Get(-1182729215), (Window)null);
             }
         }
 

@@ -92,7 +92,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                AppState.HandleException(ex, null, null);
+                MessageDialogs.ShowException(ex, null, (Window)null);
             }
         }
 

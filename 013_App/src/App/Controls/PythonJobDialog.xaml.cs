@@ -440,12 +440,12 @@ namespace App.Controls
 
         private void RestoreWindowPlacement()
         {
-            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().PythonJobDialogLocationAndSize);
         }
 
         private void SaveWindowPlacement()
         {
-            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().PythonJobDialogLocationAndSize);
         }
 
         /// <summary>

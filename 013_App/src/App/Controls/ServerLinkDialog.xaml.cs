@@ -31,21 +31,21 @@ namespace App.Controls
             {
                 // server connection autodial
                 SetAutoDial(StringUtil.StringStartsWithCaseInsensitive((string)Registry.GetValue(ResourceStrings.GetString(-1182759916), ResourceStrings.GetString(-1182759846), string.Empty), AppState.GetServerProgramPath()));
-                SetHideTagsPanel(AppState.GetSettings().HideTagsPanel);
-                SetRadioDefaultServer(AppState.GetSettings().UseDefaultServerLink);
+                SetHideTagsPanel(AppState.GetConfiguration().HideTagsPanel);
+                SetRadioDefaultServer(AppState.GetConfiguration().UseDefaultServerLink);
 
                 // init space combo
                 serverList.SelectionChanged -= OnServerListSelectionChanged;
                 // When the default link is used, empty host and space names are passed so no list
                 // entry is preselected.
-                serverList.LoadServers(AppState.GetApplicationInfo().GetServerLinks(), AppState.GetSettings().UseDefaultServerLink ? string.Empty : AppState.GetSettings().ServerHostAndPort, AppState.GetSettings().UseDefaultServerLink ? string.Empty : AppState.GetSettings().SpaceName);
+                serverList.LoadServers(AppState.GetApplicationInfo().GetServerLinks(), AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().ServerHostAndPort, AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().SpaceName);
 
                 // hook event after init call
                 serverList.SelectionChanged += OnServerListSelectionChanged;
             }
             catch (Exception e)
             {
-                AppState.HandleException(e, "Initialize server connection settings window", null);
+                MessageDialogs.ShowException(e, "Initialize server connection settings window", (Window)null);
             }
         }
 
@@ -68,7 +68,7 @@ namespace App.Controls
                 SaveAutoDialScriptLocations();
 
                 // server connection hidden tags
-                AppState.GetSettings().HideTagsPanel = GetHideTagsPanel();
+                AppState.GetConfiguration().HideTagsPanel = GetHideTagsPanel();
 
                 // property change
                 var settingsChanged = SaveServerSpaceSelection();
@@ -91,7 +91,7 @@ namespace App.Controls
             }
             catch (Exception e)
             {
-                AppState.HandleException(e, "Saving changes to server connection", null);
+                MessageDialogs.ShowException(e, "Saving changes to server connection", (Window)null);
             }
         }
 
@@ -112,21 +112,21 @@ namespace App.Controls
         /// <returns>True if the settings have changed.</returns>
         private bool SaveServerSpaceSelection()
         {
-            var oldUseDefaultServerLink = AppState.GetSettings().UseDefaultServerLink;
-            var oldServerHostAndPort = AppState.GetSettings().ServerHostAndPort;
-            var oldSpaceName = AppState.GetSettings().SpaceName;
-            AppState.GetSettings().UseDefaultServerLink = RadioDefaultServer();
+            var oldUseDefaultServerLink = AppState.GetConfiguration().UseDefaultServerLink;
+            var oldServerHostAndPort = AppState.GetConfiguration().ServerHostAndPort;
+            var oldSpaceName = AppState.GetConfiguration().SpaceName;
+            AppState.GetConfiguration().UseDefaultServerLink = RadioDefaultServer();
             // With the default link the stored host and space are kept unchanged, so they only
             // count as changed through the flag.
             if (!RadioDefaultServer())
             {
-                AppState.GetSettings().ServerHostAndPort = GetServerSpace().ServerHostAndPort;
-                AppState.GetSettings().SpaceName = GetServerSpace().Name;
+                AppState.GetConfiguration().ServerHostAndPort = GetServerSpace().ServerHostAndPort;
+                AppState.GetConfiguration().SpaceName = GetServerSpace().Name;
             }
 
-            return oldUseDefaultServerLink != AppState.GetSettings().UseDefaultServerLink ||
-                oldServerHostAndPort != AppState.GetSettings().ServerHostAndPort ||
-                oldSpaceName != AppState.GetSettings().SpaceName;
+            return oldUseDefaultServerLink != AppState.GetConfiguration().UseDefaultServerLink ||
+                oldServerHostAndPort != AppState.GetConfiguration().ServerHostAndPort ||
+                oldSpaceName != AppState.GetConfiguration().SpaceName;
         }
 
         /// <summary>

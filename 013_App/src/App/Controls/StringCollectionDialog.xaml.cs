@@ -58,7 +58,7 @@ namespace App.Controls {
             }
             catch (System.Exception e)
             {
-                AppState.HandleException(e);
+                MessageDialogs.ShowException(e, (Window)null);
             }
         }
 

@@ -30,9 +30,9 @@ internal sealed partial class TagEditorPanel : UserControl
 			return;
 		}
 		// All known tags are offered, but only those also found in originalTags are checked.
-		this.TagSelector.AddOptions(AppState.GetSettings().Tags);
+		this.TagSelector.AddOptions(AppState.GetConfiguration().Tags);
 		List<string> list = new List<string>();
-		foreach (string tag in AppState.GetSettings().Tags)
+		foreach (string tag in AppState.GetConfiguration().Tags)
 		{
 			if (((Collection<string>)this.originalTags).Contains(tag))
 			{
@@ -56,7 +56,7 @@ internal sealed partial class TagEditorPanel : UserControl
 	private void UpdateHintVisibility()
 	{
 		// The hint shows only when no tags are defined at all.
-		WpfUtil.SetVisibility(CollectionUtil.IsListNullOrEmpty(AppState.GetSettings().Tags), new UIElement[] { this.EmptyTagHint });
+		WpfUtil.SetVisibility(CollectionUtil.IsListNullOrEmpty(AppState.GetConfiguration().Tags), new UIElement[] { this.EmptyTagHint });
 	}
 
 	private void OnRefreshButtonClick(object sender, RoutedEventArgs args)

@@ -20,7 +20,7 @@ internal sealed partial class TagSelector : UserControl
     public void LoadTags()
     {
         var tagPanel = new List<ActivatableItem>();
-        var allTags = AppState.GetSettings().Tags;
+        var allTags = AppState.GetConfiguration().Tags;
         foreach (var tag in allTags)
             tagPanel.Add(new ActivatableItem(tag));
         tagList.ItemsSource = tagPanel;
@@ -89,7 +89,7 @@ internal sealed partial class TagSelector : UserControl
     public void ReloadTags()
     {
         LoadTags();
-        tagList.SetSelectedValues(AppState.GetSettings().SelectedTags.ToList());
+        tagList.SetSelectedValues(AppState.GetConfiguration().SelectedTags.ToList());
         UpdateToolbarVisibility();
     }
 
@@ -99,8 +99,8 @@ internal sealed partial class TagSelector : UserControl
     /// </summary>
     public void SaveSelectedTags()
     {
-        AppState.GetSettings().SelectedTags.Clear();
-        AppState.GetSettings().SelectedTags.AddRange(GetSelectedTags());
+        AppState.GetConfiguration().SelectedTags.Clear();
+        AppState.GetConfiguration().SelectedTags.AddRange(GetSelectedTags());
     }
 
     public void AddSelectionChangedHandler(EventHandler handler)
