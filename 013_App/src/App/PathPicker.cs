@@ -128,19 +128,19 @@ internal sealed class PathPicker : TextBox {
       return;
     if (string.IsNullOrEmpty(this.GetBasePath()))
     {
-      MessageDisplay.Show(ResourceText.Get(1453152141), (DependencyObject) this);
+      MessageDialogs.ShowError(ResourceText.Get(1453152141), (DependencyObject) this);
     }
     else
     {
       if (FileSystemUtil.PathIsUNC(this.GetPath()) || FileSystemUtil.PathIsUNC(this.GetBasePath()))
       {
-        MessageDisplay.Show(ResourceText.Get(1453151335), (DependencyObject) this);
+        MessageDialogs.ShowError(ResourceText.Get(1453151335), (DependencyObject) this);
       }
       else
       {
         if (!PathPicker.IsValidPathText(this.GetPath(), this.GetAllowWildcards()))
         {
-          MessageDisplay.Show(ResourceText.Get(1453151262), (DependencyObject) this);
+          MessageDialogs.ShowError(ResourceText.Get(1453151262), (DependencyObject) this);
         }
         else
         {
@@ -157,7 +157,7 @@ internal sealed class PathPicker : TextBox {
               string drivePath1 = FileSystemUtil.GetDrivePath(this.GetBasePath());
               string drivePath2 = FileSystemUtil.GetDrivePath(this.GetPath());
               if (!StringUtil.AreStringsEqualCaseInsensitive(drivePath1, drivePath2))
-                MessageDisplay.Show(ResourceText.Get(1453151432), (DependencyObject) this);
+                MessageDialogs.ShowError(ResourceText.Get(1453151432), (DependencyObject) this);
               else
                 this.SetPath(PathUtil.GetRelativePath(this.GetPath(), this.GetBasePath()));
             }
@@ -173,11 +173,11 @@ internal sealed class PathPicker : TextBox {
           }
           catch (UriFormatException)
           {
-            MessageDisplay.Show(ResourceText.Get(1453151410), (DependencyObject) this);
+            MessageDialogs.ShowError(ResourceText.Get(1453151410), (DependencyObject) this);
           }
           catch (Exception ex)
           {
-            MessageDisplay.Show(ex.Message, (DependencyObject) this);
+            MessageDialogs.ShowError(ex.Message, (DependencyObject) this);
           }
         }
       }
@@ -251,7 +251,7 @@ internal sealed class PathPicker : TextBox {
       if (onInvalid != null)
         onInvalid();
       this.Focus();
-      MessageDisplay.Show(ResourceText.Get(1453151491), (DependencyObject) this);
+      MessageDialogs.ShowError(ResourceText.Get(1453151491), (DependencyObject) this);
       return false;
     }
     if (PathPicker.IsValidPathText(this.GetPath(), this.GetAllowWildcards()))
@@ -259,7 +259,7 @@ internal sealed class PathPicker : TextBox {
     if (onInvalid != null)
       onInvalid();
     this.Focus();
-    MessageDisplay.Show(ResourceText.Get(1453151527), (DependencyObject) this);
+    MessageDialogs.ShowError(ResourceText.Get(1453151527), (DependencyObject) this);
     return false;
   }
 

@@ -97,7 +97,7 @@ namespace App
             if (string.IsNullOrEmpty(this.Text))
             {
                 this.Focus();
-                MessageBoxHelper.ShowError(requiredMessage + ResourceStrings.Get(1453151619), this);
+                MessageDialogs.ShowError(requiredMessage + ResourceStrings.Get(1453151619), this);
                 return false;
             }
 
