@@ -43,7 +43,7 @@ namespace Morph.Progress
 
         private void window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.CenterOwner();
+            WpfUtil.CenterOwner(this);
         }
 
         private void btnCancel_Click(object sender, RoutedEventArgs e)
