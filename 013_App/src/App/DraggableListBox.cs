@@ -196,7 +196,7 @@ namespace App
 			{
 				// The drag fires once the pointer leaves a 3 by 3 threshold around the origin;
 				// clearing dragStart first means one press raises at most one drag.
-				if ((dragStart != null) && (DragHelper.pb(dragStart.Value, e.GetPosition(this), 3, 3)))
+				if ((dragStart != null) && (WpfHelpers.IsDragBeyondThreshold(dragStart.Value, e.GetPosition(this), 3, 3)))
 				{
 					dragStart = null;
 
