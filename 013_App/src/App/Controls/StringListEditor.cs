@@ -28,7 +28,7 @@ internal sealed partial class StringListEditor : UserControl
     /// </summary>
     private readonly Grid _grdParentGrid;
     private readonly StackPanel _panel = new StackPanel();
-    private readonly IconTextControl _btnAdd;
+    private readonly global::Views.IconLabel _btnAdd;
     private StringCollection _dataList = new StringCollection();
     private Func<Task<string>> _OnGetDataHandler;
     private int? _MaxCount;
@@ -65,7 +65,7 @@ internal sealed partial class StringListEditor : UserControl
         // Add Button
         var addText = ResourceStrings.GetString(-1182740269);
         var addImage = IconLoader.LoadImage(ResourceStrings.GetString(-1182736599));
-        _btnAdd = ControlFactory.CreateIconTextButton(addText, addImage, null, 25, 16, 16, new Thickness(0, 3, 0, 3), null,
+        _btnAdd = ControlFactory.CreateImageTextButton(addText, addImage, null, 25, 16, 16, new Thickness(0, 3, 0, 3), null,
             HorizontalAlignment.Center, VerticalAlignment.Center, null, Orientation.Horizontal, null, OnAddItemClicked);
         WpfUtil.AddToGrid(_btnAdd, _grdParentGrid, 0, 2, 1, 1);
 
