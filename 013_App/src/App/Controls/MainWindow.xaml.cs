@@ -1154,7 +1154,7 @@ namespace App.Controls
             copy.Parameters = job.Parameters.Copy();
             copy.PromptParameters = job.PromptParameters;
             copy.TaskType = job.TaskType;
-            copy.TaskDefinition = job.TaskDefinition.CloneFor(copy);
+            copy.TaskDefinition = job.TaskDefinition.CloneForJob(copy);
             copy.Note = job.Note;
             copy.ShowResultTable = job.ShowResultTable;
             copy.CloseOnSuccess = job.CloseOnSuccess;
@@ -1301,7 +1301,7 @@ namespace App.Controls
             {
                 // The project is loaded only to resolve and evaluate parameters. A load failure is
                 // reported with the job path and stops the run.
-                project = job.TaskDefinition.LoadProject();
+                project = job.TaskDefinition.GetProject();
             }
             catch (Exception ex)
             {
