@@ -18,7 +18,7 @@ namespace Morph.CSContracts
     /// and the element PageSetup (how the tabs' report pages are laid out). A file without them reads with no tabs
     /// and the default page setup.
     /// </summary>
-    public class Project
+    public partial class Project
     {
         public const string STR_FileExtension = ".morph";
         public const string RootElementName = "Project";

@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Services
     /// nothing when no writer is set.
     /// </summary>
     [Serializable]
-    public class DiagnosticLogger : IDisposable
+    public partial class DiagnosticLogger : IDisposable
     {
         /// <summary>
         /// A null option means logging is off; each method checks this before touching Value.
