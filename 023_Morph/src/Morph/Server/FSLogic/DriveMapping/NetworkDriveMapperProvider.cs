@@ -15,7 +15,7 @@ namespace Morph.Server.FSLogic.DriveMapping
 {
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class NetworkDriveMapperProvider : INetworkDriveMapperProvider
+    public partial class NetworkDriveMapperProvider : INetworkDriveMapperProvider
     {
         internal IFileSystem fileSystem;
 

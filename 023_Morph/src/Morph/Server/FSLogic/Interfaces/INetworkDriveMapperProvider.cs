@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.DriveMapping;
 using NetworkDriveAuthentication = Morph.Server.FSLogic.Models.ServerSettings.NetworkDriveAuthentication;
 
 namespace Morph.Server.FSLogic.Interfaces;
@@ -17,4 +19,9 @@ public interface INetworkDriveMapperProvider
     Task<FSharpResult<Unit, string>> MapDriveAsync(string drive, string resourceUnc, NetworkDriveAuthentication authentication, CancellationToken cancellationToken);
 
     Task<FSharpResult<Unit, string>> UnmapDriveAsync(string drive, CancellationToken cancellationToken);
+
+    /// <summary>
+    /// The network drives the system has mapped now: drive letter and UNC.
+    /// </summary>
+    Task<List<SystemMappedNetworkDrive>> QueryMappedDisksAsync(CancellationToken cancellationToken);
 }
