@@ -29,5 +29,12 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         public UserGroupId[] UserGroupIds { get; protected set; } = Array.Empty<UserGroupId>();
 
         public IdPType AuthProviderType { get; protected set; } = IdPType.Unknown;
+
+        /// <summary>
+        /// An identity of this kind is made only for a signed-in account (the identity factory
+        /// refuses accounts that are not verified and active) or for the system itself, so it is
+        /// always an authenticated one.
+        /// </summary>
+        public bool IsAuthenticated => true;
     }
 }
