@@ -43,11 +43,11 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         {
             return availability switch
             {
-                RuntimeConnectorCredentialAvailability.NotRequired => RuntimeConnectorCredentialAvailabilityDto.NotRequired,
-                RuntimeConnectorCredentialAvailability.Provided => RuntimeConnectorCredentialAvailabilityDto.Provided,
-                RuntimeConnectorCredentialAvailability.Inherited => RuntimeConnectorCredentialAvailabilityDto.Inherited,
-                RuntimeConnectorCredentialAvailability.Missing => RuntimeConnectorCredentialAvailabilityDto.Missing,
-                RuntimeConnectorCredentialAvailability.Unknown => RuntimeConnectorCredentialAvailabilityDto.Unknown,
+                RuntimeConnectorCredentialAvailability.Available => RuntimeConnectorCredentialAvailabilityDto.Available,
+                RuntimeConnectorCredentialAvailability.AuthorizationRequired => RuntimeConnectorCredentialAvailabilityDto.AuthorizationRequired,
+                RuntimeConnectorCredentialAvailability.Stale => RuntimeConnectorCredentialAvailabilityDto.Stale,
+                RuntimeConnectorCredentialAvailability.UnavailableInSharedOnlyScope => RuntimeConnectorCredentialAvailabilityDto.UnavailableInSharedOnlyScope,
+                RuntimeConnectorCredentialAvailability.InvalidPerUserConfiguration => RuntimeConnectorCredentialAvailabilityDto.InvalidPerUserConfiguration,
                 _ => throw new ArgumentOutOfRangeException(nameof(availability), availability, null)
             };
         }
@@ -60,11 +60,11 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders
         {
             return availability switch
             {
-                RuntimeConnectorCredentialAvailabilityDto.NotRequired => RuntimeConnectorCredentialAvailability.NotRequired,
-                RuntimeConnectorCredentialAvailabilityDto.Provided => RuntimeConnectorCredentialAvailability.Provided,
-                RuntimeConnectorCredentialAvailabilityDto.Inherited => RuntimeConnectorCredentialAvailability.Inherited,
-                RuntimeConnectorCredentialAvailabilityDto.Missing => RuntimeConnectorCredentialAvailability.Missing,
-                RuntimeConnectorCredentialAvailabilityDto.Unknown => RuntimeConnectorCredentialAvailability.Unknown,
+                RuntimeConnectorCredentialAvailabilityDto.Available => RuntimeConnectorCredentialAvailability.Available,
+                RuntimeConnectorCredentialAvailabilityDto.AuthorizationRequired => RuntimeConnectorCredentialAvailability.AuthorizationRequired,
+                RuntimeConnectorCredentialAvailabilityDto.Stale => RuntimeConnectorCredentialAvailability.Stale,
+                RuntimeConnectorCredentialAvailabilityDto.UnavailableInSharedOnlyScope => RuntimeConnectorCredentialAvailability.UnavailableInSharedOnlyScope,
+                RuntimeConnectorCredentialAvailabilityDto.InvalidPerUserConfiguration => RuntimeConnectorCredentialAvailability.InvalidPerUserConfiguration,
                 _ => throw new ArgumentOutOfRangeException(nameof(availability), availability, null)
             };
         }

@@ -15,6 +15,11 @@ namespace Morph.Server.FSLogic.Models
         /// <summary>
         /// The value is a cache intended for providing objects per user request
         /// </summary>
-        ForUser
+        ForUser,
+        /// <summary>
+        /// The value is a cache of one session: the agent fetches it for every request and never
+        /// stores it
+        /// </summary>
+        Session
     }
 }
