@@ -133,11 +133,4 @@ namespace Morph.Server.FSLogic.Triggers
     Task<DataStoreRecallResult> TryRecallAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, Guid etag, CancellationToken ct);
     Task ForgetAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, CancellationToken ct);
   }
-
-  public interface ITriggersDataStoreClient
-  {
-    Task<Guid> RememberAsync(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, string rawString, CancellationToken ct);
-    Task ForgetAsync(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, CancellationToken ct);
-    Task<DataStoreRecallResult> TryRecall(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, Guid etag, CancellationToken ct);
-  }
 }

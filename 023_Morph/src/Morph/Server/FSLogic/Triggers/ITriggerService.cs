@@ -214,20 +214,6 @@ namespace Morph.Server.FSLogic.Triggers.PollerHost
   }
 }
 
-namespace Morph.Server.FSLogic.Triggers.HostedExecutors
-{
-  public interface ITriggerExecutorsHostingService
-  {
-    /// <summary>
-    /// Enqueuing is synchronous and returns nothing, so a caller learns no outcome of the command
-    /// from this call.
-    /// </summary>
-    void EnqueueCommand(TriggerHostCommandData command);
-    Task StartAsync(CancellationToken ct);
-    Task StopAsync();
-  }
-}
-
 namespace Morph.Server.FSLogic.UserSignIn.LegacySpacePasswordAuth
 {
   public interface IBruteForceProtector
