@@ -122,15 +122,4 @@ namespace Morph.Server.FSLogic.Triggers
     void Finalize();
     bool HasLicense();
   }
-
-  public interface ITriggerDataPersistenceCoordinator
-  {
-    /// <summary>
-    /// Records are keyed by the pair of trigger instance key and execution id; RememberAsync yields
-    /// a Guid and TryRecallAsync takes a Guid etag.
-    /// </summary>
-    Task<Guid> RememberAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, string data, CancellationToken ct);
-    Task<DataStoreRecallResult> TryRecallAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, Guid etag, CancellationToken ct);
-    Task ForgetAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, CancellationToken ct);
-  }
 }
