@@ -1112,7 +1112,7 @@ namespace App.Connectors
                     {return null;}
                   else
                     {if ((v.IsReady))
-                      {return FSharpOption<LocalDriveInfo>.Some(new LocalDriveInfo(this.@this.normalizeDriveLetter(v.Name),v.Name,v.DriveType));}
+                      {return FSharpOption<LocalDriveInfo>.Some(new LocalDriveInfo(this.@this.normalizeDriveLetter(v.Name),v.Name,v.VolumeLabel));}
                     else
                       {return null;}}}
                 catch (System.Exception)

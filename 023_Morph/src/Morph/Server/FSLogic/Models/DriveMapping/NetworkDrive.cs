@@ -13,16 +13,21 @@ namespace Morph.Server.FSLogic.Models.DriveMapping
     [Serializable]
     public sealed class NetworkDriveInfo
     {
-        public NetworkDriveInfo(string drive, string resourceUnc, Guid guid)
+        public NetworkDriveInfo(string drive, string resourceUnc, Guid id)
         {
             this.Drive = drive;
             this.ResourceUnc = resourceUnc;
-            this.Guid = guid;
+            this.Id = id;
         }
 
         public string Drive { get; }
         public string ResourceUnc { get; }
-        public Guid Guid { get; }
+        public Guid Id { get; }
+
+        /// <summary>
+        /// The id under the name the web console reads.
+        /// </summary>
+        public Guid Guid => this.Id;
     }
 
     /// <summary>
@@ -43,20 +48,25 @@ namespace Morph.Server.FSLogic.Models.DriveMapping
     /// Where a mapping stands: Mapping | Mapped of its config | MapFailed of the error and its config |
     /// RemovalCandidate of its config (unmapped, can still be restored) | Removing.
     /// </summary>
+    /// <summary>
+    /// The state of a drive the mapping manager lists: mapped from its setting, failed to map (the
+    /// setting stays), mapped by something else on the machine, unmapped but still listed as a
+    /// removal candidate (its setting is gone until the removal is undone), or removed.
+    /// </summary>
     [Serializable]
     public abstract class NetworkDriveState
     {
         public static class Tags
         {
-            public const int Mapping = 0;
-            public const int Mapped = 1;
-            public const int MapFailed = 2;
+            public const int Mapped = 0;
+            public const int MapFailed = 1;
+            public const int MappedExternally = 2;
             public const int RemovalCandidate = 3;
-            public const int Removing = 4;
+            public const int Removed = 4;
         }
 
-        private static readonly NetworkDriveState _unique_Mapping = new _Mapping();
-        private static readonly NetworkDriveState _unique_Removing = new _Removing();
+        private static readonly NetworkDriveState _unique_MappedExternally = new _MappedExternally();
+        private static readonly NetworkDriveState _unique_Removed = new _Removed();
 
         private NetworkDriveState()
         {
@@ -64,72 +74,82 @@ namespace Morph.Server.FSLogic.Models.DriveMapping
 
         public abstract int Tag { get; }
 
-        public static NetworkDriveState Mapping => _unique_Mapping;
-        public static NetworkDriveState Removing => _unique_Removing;
+        public static NetworkDriveState MappedExternally => _unique_MappedExternally;
+        public static NetworkDriveState Removed => _unique_Removed;
         public static NetworkDriveState NewMapped(MappedDriveConfig config) => new Mapped(config);
         public static NetworkDriveState NewMapFailed(MappingError error, MappedDriveConfig config) => new MapFailed(error, config);
         public static NetworkDriveState NewRemovalCandidate(MappedDriveConfig config) => new RemovalCandidate(config);
 
-        public bool IsMapping => this.Tag == Tags.Mapping;
         public bool IsMapped => this.Tag == Tags.Mapped;
         public bool IsMapFailed => this.Tag == Tags.MapFailed;
+        public bool IsMappedExternally => this.Tag == Tags.MappedExternally;
         public bool IsRemovalCandidate => this.Tag == Tags.RemovalCandidate;
-        public bool IsRemoving => this.Tag == Tags.Removing;
+        public bool IsRemoved => this.Tag == Tags.Removed;
+
+        /// <summary>
+        /// Mapped on the machine, whoever mapped it: from its setting, by something else, or still
+        /// mapped while it waits for removal.
+        /// </summary>
+        public bool IsMappedByAnyOrigin => this.IsMapped || this.IsMappedExternally || this.IsRemovalCandidate;
 
         [Serializable]
-        internal sealed class _Mapping : NetworkDriveState
+        internal sealed class _MappedExternally : NetworkDriveState
         {
-            public override int Tag => Tags.Mapping;
+            public override int Tag => Tags.MappedExternally;
         }
 
         [Serializable]
-        internal sealed class _Removing : NetworkDriveState
+        internal sealed class _Removed : NetworkDriveState
         {
-            public override int Tag => Tags.Removing;
+            public override int Tag => Tags.Removed;
         }
 
         [Serializable]
         public sealed class Mapped : NetworkDriveState
         {
+            internal readonly MappedDriveConfig _config;
+
             internal Mapped(MappedDriveConfig config)
             {
-                this.config = config;
+                this._config = config;
             }
 
             public override int Tag => Tags.Mapped;
-            public MappedDriveConfig config { get; }
+            public MappedDriveConfig config => this._config;
         }
 
         [Serializable]
         public sealed class MapFailed : NetworkDriveState
         {
+            internal readonly MappingError _error;
+            internal readonly MappedDriveConfig _config;
+
             internal MapFailed(MappingError error, MappedDriveConfig config)
             {
-                this.error = error;
-                this.config = config;
+                this._error = error;
+                this._config = config;
             }
 
             public override int Tag => Tags.MapFailed;
-            public MappingError error { get; }
-            public MappedDriveConfig config { get; }
+            public MappingError error => this._error;
+            public MappedDriveConfig config => this._config;
         }
 
         [Serializable]
         public sealed class RemovalCandidate : NetworkDriveState
         {
+            internal readonly MappedDriveConfig _config;
+
             internal RemovalCandidate(MappedDriveConfig config)
             {
-                this.config = config;
+                this._config = config;
             }
 
             public override int Tag => Tags.RemovalCandidate;
-            public MappedDriveConfig config { get; }
+            public MappedDriveConfig config => this._config;
         }
     }
 
-    /// <summary>
-    /// Whether the share answers: Unknown | Reachable | Unreachable since a time.
-    /// </summary>
     [Serializable]
     public abstract class DriveReachability
     {
@@ -185,19 +205,29 @@ namespace Morph.Server.FSLogic.Models.DriveMapping
     /// <summary>
     /// One network drive of an agent: what is mapped, where the mapping stands, whether it answers.
     /// </summary>
+    /// <summary>
+    /// A drive the mapping manager lists; the manager changes its state in place.
+    /// </summary>
     [Serializable]
     public sealed class NetworkDrive
     {
-        public NetworkDrive(NetworkDriveInfo driveInfo, NetworkDriveState driveState, DriveReachability driveReachability)
+        public NetworkDrive(NetworkDriveInfo info, NetworkDriveState state, DriveReachability reachability)
         {
-            this.DriveInfo = driveInfo;
-            this.DriveState = driveState;
-            this.DriveReachability = driveReachability;
+            this.Info = info;
+            this.State = state;
+            this.Reachability = reachability;
         }
 
-        public NetworkDriveInfo DriveInfo { get; }
-        public NetworkDriveState DriveState { get; }
-        public DriveReachability DriveReachability { get; }
+        public NetworkDriveInfo Info { get; }
+        public NetworkDriveState State { get; set; }
+        public DriveReachability Reachability { get; set; }
+
+        /// <summary>
+        /// The info, state and reachability under the names the web console reads.
+        /// </summary>
+        public NetworkDriveInfo DriveInfo => this.Info;
+        public NetworkDriveState DriveState => this.State;
+        public DriveReachability DriveReachability => this.Reachability;
     }
 
     /// <summary>

@@ -11,14 +11,27 @@ using System.Xml.Linq;
 public sealed class MappedDriveConfig
 {
     public MappedDriveConfig(string drive, string resourceUnc)
+        : this(drive, resourceUnc, NetworkDriveAuthentication.Default)
+    {
+    }
+
+    public MappedDriveConfig(string drive, string resourceUnc, NetworkDriveAuthentication authentication)
     {
         Drive = drive;
         ResourceUnc = resourceUnc;
+        Authentication = authentication ?? NetworkDriveAuthentication.Default;
     }
 
     public string Drive { get; }
 
     public string ResourceUnc { get; }
+
+    /// <summary>
+    /// The account the drive is mapped with (the web console shows it). It is kept while the server
+    /// runs; the settings file keeps only the letter and the UNC, so a drive read back from it maps
+    /// with the default account.
+    /// </summary>
+    public NetworkDriveAuthentication Authentication { get; }
 }
 
 /// <summary>
