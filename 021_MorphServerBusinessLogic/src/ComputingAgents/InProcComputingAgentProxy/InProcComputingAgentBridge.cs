@@ -63,6 +63,12 @@ public class InProcComputingAgentBridge : AgentBridgeBase, IComputingAgent, ICan
         _serverLogger.LogDebug("InProc Agent started");
     }
 
+    public void AttachExisting()
+    {
+        // For InProc agent the process is the server's own, there's nothing to attach to
+        _serverLogger.LogDebug("InProc Agent attached");
+    }
+
     public void KillProcess()
     {
         // InProc agent runs within the same process, cannot meaningfully kill
