@@ -26,22 +26,6 @@ namespace Morph.Server.FSLogic.Triggers
   }
 }
 
-namespace Morph.Server.FSLogic.Triggers.Executors
-{
-  public interface IListenerExecutorFactory
-  {
-    /// <summary>
-    /// ValueTask lets creation complete synchronously; await the result only once.
-    /// </summary>
-    ValueTask<Morph.Server.FSLogic.Triggers.ListenerHost.IListenerExecutor> CreateExecutorAsync(ListenerSpecification listenerSpecification);
-  }
-
-  public interface IPollerExecutorFactory
-  {
-    ValueTask<Morph.Server.FSLogic.Triggers.PollerHost.IPollerExecutor> CreateExecutorAsync(Models.Triggers.HostedExecution.PollerSpecification item);
-  }
-}
-
 namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
 {
   public abstract class WebResponseChangedBodyPartStrategy : WebResponseChangedStrategy
@@ -104,39 +88,6 @@ namespace Morph.Server.FSLogic.Triggers.Executors.DbRowsAddedPoller
   }
 }
 
-namespace Morph.Server.FSLogic.Triggers.ListenerHost
-{
-  public interface IListenerCallback
-  {
-    void NotifyChanges(string[] changes);
-    void NotifySomethingChanged();
-    void NotifyError(Exception error);
-  }
-
-  public partial class ListeningSession : IDisposable
-  {
-    internal TriggerExecutionId executionId;
-    internal CancellationTokenSource _cts;
-  }
-
-  public interface IListenerExecutor
-  {
-    ValueTask RegisterAsync(ListenerRunExecuteContext context);
-    ValueTask UnregisterAsync();
-    ValueTask ReconfigureAsync(ListenerConfiguration item);
-  }
-
-  public interface IListenerStatusNotifier
-  {
-    Task Report(HostedExecutorMessage message);
-  }
-
-  public interface IListenerStatusNotifierFactory
-  {
-    IListenerStatusNotifier CreateStatusNotifier(TriggerExecutorInstanceKey triggerInstanceId);
-  }
-}
-
 namespace Morph.Server.FSLogic.Triggers.Poller
 {
   public interface IListenerStatusCallbackFactory
@@ -154,63 +105,6 @@ namespace Morph.Server.FSLogic.Triggers.Poller
   {
     IPollerStatusCallback CreateForJob(IEventBusPipe<PollerControllerBase> eventBusPipe, ITriggerHostCommandDispatcher triggerHostCommandDispatcher, CompositeTriggerSourceId compositeTriggerSourceId, PollerControllerBase controller);
     IPollerStatusCallback CreateForService(IEventBusPipe<PollerControllerBase> eventBusPipe, ITriggerHostCommandDispatcher triggerHostCommandDispatcher, CompositeTriggerSourceId compositeTriggerSourceId, PollerControllerBase controller);
-  }
-}
-
-namespace Morph.Server.FSLogic.Triggers.PollerHost
-{
-  public partial class ExecutionSession : IDisposable
-  {
-    internal TriggerExecutionId executionId;
-    internal CancellationTokenSource _cts;
-  }
-
-  public interface IManageablePollerDataStoreClient : IPollerDataStoreClient
-  {
-    /// <summary>
-    /// The data methods take no execution id, so it has to be set here before they are called for a
-    /// given execution.
-    /// </summary>
-    void SetExecutionId(TriggerExecutionId triggerExecutionId);
-  }
-
-  public interface IPollerDataStoreClientFactory
-  {
-    IPollerDataStoreClient CreateDataStoreClient(TriggerExecutorInstanceKey triggerInstanceId);
-  }
-
-  /// <summary>
-  /// None of these members take a key, so their scope comes from the instance key given to the
-  /// factory and, for the manageable client, the execution id set through SetExecutionId.
-  /// </summary>
-  public interface IPollerDataStoreClient
-  {
-    ValueTask<FSharpOption<string>> GetRawStringDataAsync(CancellationToken cancellationToken);
-    ValueTask SetRawStringDataAsync(string state, CancellationToken cancellationToken);
-    ValueTask ForgetAsync(CancellationToken cancellationToken);
-  }
-
-  public interface IPollerExecutor
-  {
-    /// <summary>
-    /// Only this member returns Task; the ValueTask results of the others must be awaited only
-    /// once, while this Task may be stored and awaited again.
-    /// </summary>
-    Task RunExecuteAsync(PollerRunExecuteContext context);
-    ValueTask UnregisterAsync();
-    ValueTask RegisterAsync();
-    ValueTask CancelPollingAsync();
-    ValueTask ReconfigureAsync(PollerConfiguration item);
-  }
-
-  public interface IPollerStatusNotifierFactory
-  {
-    IPollerStatusNotifier CreateStatusNotifier(TriggerExecutorInstanceKey triggerInstanceId);
-  }
-
-  public interface IPollerStatusNotifier
-  {
-    ValueTask Report(HostedExecutorMessage message);
   }
 }
 

@@ -16,8 +16,8 @@ namespace Morph.Server.FSLogic.Triggers.Executors;
 
 public partial class TriggerExecutorsHostingService : BackgroundService
 {
-  private readonly IExecutorFactory<PollerSpecification> pollerFactory;
-  private readonly IExecutorFactory<ListenerSpecification> listenerFactory;
+  private readonly IPollerExecutorFactory pollerFactory;
+  private readonly IListenerExecutorFactory listenerFactory;
   private readonly ILogger<TriggerExecutorsHostingService> logger;
 
   // State - keeps track of trigger controller instances
@@ -32,8 +32,8 @@ public partial class TriggerExecutorsHostingService : BackgroundService
   private readonly CancellationTokenSource cts = new CancellationTokenSource();
 
   public TriggerExecutorsHostingService(
-    IExecutorFactory<PollerSpecification> pollerFactory,
-    IExecutorFactory<ListenerSpecification> listenerFactory,
+    IPollerExecutorFactory pollerFactory,
+    IListenerExecutorFactory listenerFactory,
     ILogger<TriggerExecutorsHostingService> logger)
   {
     this.pollerFactory = pollerFactory;
