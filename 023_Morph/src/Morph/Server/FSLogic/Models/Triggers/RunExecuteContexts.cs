@@ -1,6 +1,6 @@
 using System;
 
-namespace Morph.Server.FSLogic.Models.Triggers.HostedExecution
+namespace Morph.Server.FSLogic.Models.Triggers
 {
     /// <summary>
     /// One polling run the trigger host starts for a registered poller (an F# record): the run's
