@@ -73,7 +73,7 @@ public class SettingsManager : ISettingsManager, IEmailSendingSettingsResolver, 
 
     public bool IsMailConfigured =>
         EmailSendingSettings.ActiveProviderConfig.ProviderConfigType !=
-        Morph.Server.FSLogic.Models.Mail.EmailSendingProviderConfigType.Undefined;
+        Morph.Server.FSLogic.Models.Mail.ProviderConfigType.None;
 
 
     public ExternalRunAsAccountSettingsCollection RunAsAccountsConfigurations =>
