@@ -75,16 +75,6 @@ namespace Morph.Server.FSLogic.Triggers
     IListenerStateMachine CreateStateMachine(IListenerStatusCallback feedbackChannel);
   }
 
-  public interface ITriggerHostCommandDispatcher
-  {
-    Task SendCommandAsync(TriggerHostCommandEnvelope command);
-    /// <summary>
-    /// Failure to lease a worker comes back as the Error case of the result rather than as a thrown
-    /// exception, so callers must inspect the result before using the worker.
-    /// </summary>
-    FSharpResult<ILeasedTriggerWorker, Exception> TryAcquireWorker(IServerSpace space);
-  }
-
   /// Notifications may be sent back or forth to track the status and events of the trigger execution.
   public interface IListenerStatusCallback
   {
