@@ -15,6 +15,11 @@ public abstract class GatewayPushConfiguration : TriggerSourceConfiguration
     // ReSharper restore InconsistentNaming
 
     /// <summary>
+    /// The gateway webhook the trigger is registered as (None until it is synced).
+    /// </summary>
+    public GatewayReference GatewayReference => this.gatewayReference;
+
+    /// <summary>
     /// Gets the type of gateway push configuration.
     /// </summary>
     public abstract GatewayPushType GatewayPushType { get; }
