@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Spaces {
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     public class SpaceJobLogEventArgs {
         
-        internal Morph.Server.FSLogic.Interfaces.IServerSpace space;
+        internal Morph.Server.FSLogic.Models.IServerSpace space;
         
         /// <summary>
         /// The log record is typed as object, so handlers must cast it themselves.
