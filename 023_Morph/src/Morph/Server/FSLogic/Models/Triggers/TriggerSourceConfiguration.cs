@@ -25,5 +25,10 @@ namespace Morph.Server.FSLogic.Models.Triggers
         public FSharpOption<string> Notes => this.notes;
 
         public DocumentVersion DocumentVersion => this.documentVersion;
+
+        /// <summary>
+        /// The configuration as XML text (see NotificationSourceConfigurationReader, which reads it back).
+        /// </summary>
+        public string ToSerializedString() => NotificationSourceConfigurationReader.ToXml(this).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
     }
 }
