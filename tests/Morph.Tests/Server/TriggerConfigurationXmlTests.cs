@@ -27,7 +27,7 @@ public class TriggerConfigurationXmlTests
     public void A_file_listener_and_a_dropbox_push_trigger_read_back_as_written()
     {
         var listener = new FileSystemListenerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
-            FSharpOption<string>.Some("watch exports"), new TaskTimeSpan(TimeSpan.FromSeconds(3)),
+            FSharpOption<string>.Some("watch exports"), TaskTimeSpan.NewSeconds(3),
             new FileSystemListenerFilter(new FilterOptionalStringValue(FSharpOption<string>.Some("report"), true),
                 new FilterStringArrayValue(new[] { ".csv", ".xlsx" }, true),
                 new FilterOptionalUInt64Value(FSharpOption<ulong>.Some(10), true), new FilterOptionalUInt64Value(FSharpOption<ulong>.None, false)),
@@ -36,7 +36,7 @@ public class TriggerConfigurationXmlTests
         var read = RoundTrip(listener);
         Assert.True(read.Switch.IsEnabled);
         Assert.Equal("watch exports", read.Notes.Value);
-        Assert.Equal(TimeSpan.FromSeconds(3), read.DelayBeforeFiring.Value);
+        Assert.Equal(TimeSpan.FromSeconds(3), read.DelayBeforeFiring.ToTimespan());
         Assert.True(read.Filter.IsTheSameAs(listener.Filter));
         Assert.True(read.FileEvent.IsFileChanges);
         Assert.Equal("/data/in", read.WatchFolder);
