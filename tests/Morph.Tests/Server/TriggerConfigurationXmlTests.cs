@@ -5,6 +5,7 @@ using Morph.Scheduler;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
 using Xunit;
 
 namespace Morph.Tests.Server;
@@ -60,8 +61,20 @@ public class TriggerConfigurationXmlTests
             FSharpOption<string>.None, new HourlySchedule(15), DocumentVersion.NewDocumentVersion("v3"));
         Assert.Equal(scheduler.Description, RoundTrip(scheduler).Description);
 
+        var mail = new EmailReceivedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(Guid.NewGuid())), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(5), ConnectorName.FromString("mailbox"),
+            new EmailReceivedPollerFilter(new FilterOptionalStringValue(FSharpOption<string>.Some("billing@example.org"), true),
+                new FilterOptionalStringValue(FSharpOption<string>.None, false),
+                new FilterTValue<ReadState>(ReadState.UnRead, true), new FilterTValue<AttachmentState>(AttachmentState.NonImage, false)),
+            EmailReceivedPolledFolder.NewCustom("Invoices"), DocumentVersion.NewDocumentVersion("v4"));
+        var readMail = RoundTrip(mail);
+        Assert.True(readMail.Filter.IsTheSameAs(mail.Filter));
+        Assert.Equal(mail.Folder, readMail.Folder);
+        Assert.Equal("mailbox", readMail.ConnectorName.Value.AsString());
+        Assert.Equal(TimeSpan.FromMinutes(5), readMail.PollingInterval.ToTimespan());
+
         var unknown = NotificationSourceConfigurationReader.Instance.ReadFromXml(
-            new XElement("EmailReceivedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
-        Assert.Equal("EmailReceivedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
+            new XElement("DbRowsAddedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
+        Assert.Equal("DbRowsAddedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
     }
 }

@@ -80,6 +80,22 @@ namespace Morph.Server.FSLogic.Models.Triggers
                     return Known(new FakePollerConfiguration(id, @switch, notes, ReadTime(element, "PollingInterval"),
                         ConnectorName.FromString((string)element.Element("ConnectorName")),
                         new FakePollerFilter(ReadText(element.Element("Filter"), "PreconditionString1")), version));
+                case nameof(EmailReceivedPollerConfiguration):
+                    var mailFilter = element.Element("Filter");
+                    var folder = element.Element("Folder");
+                    return Known(new EmailReceivedPollerConfiguration(id, @switch, notes, ReadTime(element, "PollingInterval"),
+                        ConnectorName.FromString((string)element.Element("ConnectorName")),
+                        new EmailReceivedPollerFilter(ReadText(mailFilter, "SenderIs"), ReadText(mailFilter, "EmailSubject"),
+                            ReadUnion(mailFilter, "ReadState", v => v == "UnRead" ? TriggerFilters.ReadState.UnRead : TriggerFilters.ReadState.Read),
+                            ReadUnion(mailFilter, "Attachments", v => v switch
+                            {
+                                "Any" => AttachmentState.Any,
+                                "NoneOrImages" => AttachmentState.NoneOrImages,
+                                "NonImage" => AttachmentState.NonImage,
+                                _ => AttachmentState.WithoutAttachments,
+                            })),
+                        (string)folder.Attribute("Kind") == "Custom" ? EmailReceivedPolledFolder.NewCustom(folder.Value) : EmailReceivedPolledFolder.Inbox,
+                        version));
                 case nameof(DropboxGatewayPushConfiguration):
                     var dropboxFilter = element.Element("Filter");
                     return Known(new DropboxGatewayPushConfiguration(id, @switch, notes,
@@ -132,6 +148,15 @@ namespace Morph.Server.FSLogic.Models.Triggers
                     element.Add(new XElement("PollingInterval", c.PollingInterval.XmlSerialize()), new XElement("ConnectorName", c.ConnectorName.Value.AsString()),
                         new XElement("Filter", Text("PreconditionString1", c.Filter.PreconditionString1)));
                     break;
+                case EmailReceivedPollerConfiguration c:
+                    element.SetAttributeValue("Switch", c.Switch);
+                    element.Add(new XElement("PollingInterval", c.PollingInterval.XmlSerialize()), new XElement("ConnectorName", c.ConnectorName.Value.AsString()),
+                        new XElement("Filter", Text("SenderIs", c.Filter.SenderIs), Text("EmailSubject", c.Filter.EmailSubject),
+                            Union("ReadState", c.Filter.ReadState), Union("Attachments", c.Filter.Attachments)),
+                        c.Folder is EmailReceivedPolledFolder.Custom custom
+                            ? new XElement("Folder", new XAttribute("Kind", "Custom"), custom.folderName)
+                            : new XElement("Folder", new XAttribute("Kind", "Inbox")));
+                    break;
                 case DropboxGatewayPushConfiguration c:
                     element.SetAttributeValue("Switch", c.Switch);
                     element.Add(new XElement("Filter", new XElement("IncludeSubfolders", c.Filter.IncludeSubfolders), Texts("FileExtensions", c.Filter.FileExtensions)),
@@ -169,6 +194,15 @@ namespace Morph.Server.FSLogic.Models.Triggers
         {
             var element = filter.Element(name);
             return new FilterOptionalStringValue(Option((string)element.Element("Value")), XmlConvert.ToBoolean((string)element.Attribute("Checked")));
+        }
+
+        private static XElement Union<T>(string name, FilterTValue<T> value) where T : IHasToXml =>
+            new XElement(name, new XAttribute("Checked", value.IsChecked), value.RawValue.ToXml("Value"));
+
+        private static FilterTValue<T> ReadUnion<T>(XElement filter, string name, Func<string, T> read) where T : IHasToXml
+        {
+            var element = filter.Element(name);
+            return new FilterTValue<T>(read((string)element.Element("Value")), XmlConvert.ToBoolean((string)element.Attribute("Checked")));
         }
 
         private static XElement Texts(string name, FilterStringArrayValue value) =>
