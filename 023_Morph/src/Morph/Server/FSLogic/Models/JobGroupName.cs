@@ -5,7 +5,8 @@ using Microsoft.FSharp.Core;
 namespace Morph.Server.FSLogic.Models
 {
     /// <summary>
-    /// The name of the group a task is listed in (an F# single-case union over the name).
+    /// The name of a task group in a space. A name is parsed from text before it is used (a blank name
+    /// is refused); a task without a group has none. Structural equality on the name, ordinal.
     /// </summary>
     [Serializable]
     public sealed class JobGroupName : IEquatable<JobGroupName>, IStructuralEquatable
@@ -17,18 +18,19 @@ namespace Morph.Server.FSLogic.Models
             this._name = name;
         }
 
-        /// <summary>
-        /// A blank name is no group name: it throws.
-        /// </summary>
+        public string name => this._name;
+
         public static JobGroupName NewFromString(string name)
         {
-            if (string.IsNullOrWhiteSpace(name)) throw new ArgumentException("A task group name can't be empty.", nameof(name));
+            if (string.IsNullOrWhiteSpace(name))
+            {
+                throw new ArgumentException("Task group name is empty", nameof(name));
+            }
+
             return new JobGroupName(name);
         }
 
-        /// <summary>
-        /// None for a null or blank name (a task without a group).
-        /// </summary>
+        /// <summary>None for a missing or blank name.</summary>
         public static FSharpOption<JobGroupName> NewFromNullableString(string name) =>
             string.IsNullOrWhiteSpace(name) ? FSharpOption<JobGroupName>.None : FSharpOption<JobGroupName>.Some(new JobGroupName(name));
 
@@ -36,13 +38,13 @@ namespace Morph.Server.FSLogic.Models
 
         public bool Equals(JobGroupName other) => other is not null && string.Equals(this._name, other._name, StringComparison.Ordinal);
 
+        public bool Equals(object other, IEqualityComparer comparer) => this.Equals(other as JobGroupName);
+
         public override bool Equals(object obj) => this.Equals(obj as JobGroupName);
 
-        public bool Equals(object obj, IEqualityComparer comp) => this.Equals(obj as JobGroupName);
+        public int GetHashCode(IEqualityComparer comparer) => this.GetHashCode();
 
         public override int GetHashCode() => StringComparer.Ordinal.GetHashCode(this._name);
-
-        public int GetHashCode(IEqualityComparer comp) => this.GetHashCode();
 
         public override string ToString() => this._name;
     }
