@@ -31,6 +31,14 @@ namespace Morph.CSContracts.Network
             this._whitelist = SslCertificatesWhitelist.BuildDictionary(whitelist);
         }
 
+        /// <summary>
+        /// The whitelisted pairs, as the constructor took them (the desktop saves them in its configuration).
+        /// </summary>
+        public IEnumerable<(string Host, string FingerprintSha256)> Entries
+        {
+            get { return _whitelist.SelectMany(pair => pair.Value.Select(host => (host, pair.Key))); }
+        }
+
         private static Dictionary<string, HashSet<string>> BuildDictionary(IEnumerable<(string Host, string FingerprintSha256)> source)
         {
             // Indexing by fingerprint makes each check a single lookup. Repeated pairs collapse in

@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Threading.Tasks;
+using Morph.CSContracts.Logging;
+using Morph.CSContracts.Network;
+using Serilog.Events;
+
+namespace Morph
+{
+    internal static partial class Global
+    {
+        /// <summary>
+        /// The desktop's configuration; null until ReadConfiguration has run (the server link manager checks that).
+        /// </summary>
+        public static DesktopConfiguration Configuration { get; private set; }
+
+        /// <summary>
+        /// TordaNix.config.xml in the desktop data folder, the file the launcher reads too.
+        /// </summary>
+        public static string ConfigurationFilePath => Path.Combine(DesktopDataPath, "TordaNix.config.xml");
+
+        /// <summary>
+        /// Reads the configuration file. A file that cannot be read is logged and the defaults stay, so that the desktop
+        /// and the command-line run still start.
+        /// </summary>
+        public static void ReadConfiguration()
+        {
+            var configuration = new DesktopConfiguration();
+            try
+            {
+                configuration.Read(ConfigurationFilePath);
+            }
+            catch (Exception ex)
+            {
+                Loggers.App.Error(ex, "Could not read the configuration file {file}", ConfigurationFilePath);
+                configuration = new DesktopConfiguration();
+            }
+            Configuration = configuration;
+        }
+
+        /// <summary>
+        /// Saves the configuration; a failure is shown and logged (HandleException), the settings in memory stay.
+        /// </summary>
+        public static void SaveConfiguration()
+        {
+            if (Configuration == null)
+            {
+                return;
+            }
+            try
+            {
+                Configuration.Save(ConfigurationFilePath);
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex, "save configuration", ConfigurationFilePath);
+            }
+        }
+
+        /// <summary>
+        /// Applies the preferences that hold for the whole process: the trace log preference (the preferences dialog
+        /// names it CollectTraceLog) sets the log level to Verbose, and back to the default when it is off.
+        /// </summary>
+        public static void ApplyPreferences()
+        {
+            LogConfiguration.SetupLogLevelSwitch(Configuration.Preferences.GetShowTotals() ? LogEventLevel.Verbose : (LogEventLevel?)null, null);
+        }
+
+        /// <summary>
+        /// Hands the configured SSL settings (protocols, invalid certificate handling) to the process-wide SSL manager.
+        /// </summary>
+        public static Task UpdateSslManagerConfiguration()
+        {
+            SslManager.Instance.Update(Configuration.SslManagerConfiguration);
+            return Task.CompletedTask;
+        }
+    }
+}
