@@ -337,7 +337,7 @@ internal sealed class CommandLineParser
 
     private void ParseParameter(string cmd, StringBuilder builder)
     {
-        string propertysubstring = cmd.Substring(7);
+        string propertysubstring = cmd.Substring("--parameter:".Length);
         // The split happens at the first '=', so the value may itself contain '='. For example,
         // "k=a=b" gives key "k" and value "a=b".
         int equalsIndex = propertysubstring.IndexOf("=");

@@ -46,4 +46,23 @@ public class ParameterEvaluationTests
         Assert.Null(first.Result);
         Assert.Null(second.Result);
     }
+
+    // EvaluateInModule is what the desktop's editors and the documentation call on a module: its parameters get
+    // fresh results, in place, and the same module comes back.
+    [Fact]
+    public void EvaluateInModule_gives_the_module_parameters_their_current_results()
+    {
+        var project = new Project();
+        var region = new TextParameter("Region", "North");
+        var greeting = new CalculatedParameter("Greeting", "{Region} & \"!\"");
+        project.StartModule.Parameters.Add(greeting);
+        project.StartModule.Parameters.Add(region);
+        Parameters.EvaluateInModule(project.StartModule);
+        region.Value = "South";
+
+        Module evaluated = Parameters.EvaluateInModule(project.StartModule);
+
+        Assert.Same(project.StartModule, evaluated);
+        Assert.Equal(Cell.NewText("South!"), greeting.Result.Value);
+    }
 }
