@@ -72,6 +72,33 @@ namespace Morph
 
         public DisplayOptions Preferences { get; set; } = new DisplayOptions();
 
+        public Morph.Configuration.Explorer.ExplorerConfiguration ExplorerConfiguration { get; } = new Morph.Configuration.Explorer.ExplorerConfiguration();
+
+        /// <summary>
+        /// The lists of the recent-items managers (Global.RecentProjectsManager ...), which read and write them by
+        /// their property names; each is saved as an element of that name.
+        /// </summary>
+        public ListSetting RecentProjects { get; set; } = new ListSetting(nameof(RecentProjects));
+
+        public ListSetting RecentRepositories { get; set; } = new ListSetting(nameof(RecentRepositories));
+
+        public ListSetting RecentDataConnectors { get; set; } = new ListSetting(nameof(RecentDataConnectors));
+
+        public ListSetting RecentQueries { get; set; } = new ListSetting(nameof(RecentQueries));
+
+        private IEnumerable<ListSetting> RecentLists()
+        {
+            yield return RecentProjects;
+            yield return RecentRepositories;
+            yield return RecentDataConnectors;
+            yield return RecentQueries;
+        }
+
+        public DesktopConfiguration()
+        {
+            ExplorerConfiguration.InitializeWindowLocationsAndSizes();
+        }
+
         #endregion
 
         #region Window placements
@@ -174,6 +201,11 @@ namespace Morph
             SslManagerConfiguration = ReadSslManagerConfiguration(config.Element("SslManagerConfiguration"));
 
             Preferences.ReadFromXml(config);
+            ExplorerConfiguration.Read(config);
+            foreach (ListSetting list in RecentLists())
+            {
+                list.Load(config);
+            }
 
             foreach (var (name, value) in LocationsAndSizes())
             {
@@ -224,6 +256,11 @@ namespace Morph
                 SaveSslManagerConfiguration(SslManagerConfiguration));
 
             Preferences.WriteToXml(config);
+            ExplorerConfiguration.Save(config);
+            foreach (ListSetting list in RecentLists())
+            {
+                list.Save(config);
+            }
 
             foreach (var (name, value) in LocationsAndSizes())
             {

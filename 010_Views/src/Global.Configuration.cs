@@ -36,7 +36,24 @@ namespace Morph
                 configuration = new DesktopConfiguration();
             }
             Configuration = configuration;
+
+            RecentProjectsManager = new PathRecentItems(Configuration, nameof(DesktopConfiguration.RecentProjects));
+            RecentRepositoriesManager = new PathRecentItems(Configuration, nameof(DesktopConfiguration.RecentRepositories));
+            RecentDataConnectorsManager = new RecentItemsManager(Configuration, nameof(DesktopConfiguration.RecentDataConnectors));
+            RecentQueriesManager = new RecentItemsManager(Configuration, nameof(DesktopConfiguration.RecentQueries));
         }
+
+        /// <summary>
+        /// The recent projects and repositories (file paths: those that no longer exist are dropped when read), data
+        /// connectors and queries; made by ReadConfiguration from the configuration's lists, which they keep up to date.
+        /// </summary>
+        public static RecentItemsManager RecentProjectsManager { get; private set; }
+
+        public static RecentItemsManager RecentRepositoriesManager { get; private set; }
+
+        public static RecentItemsManager RecentDataConnectorsManager { get; private set; }
+
+        public static RecentItemsManager RecentQueriesManager { get; private set; }
 
         /// <summary>
         /// Saves the configuration; a failure is shown and logged (HandleException), the settings in memory stay.

@@ -110,6 +110,15 @@ public static class ReflectionUtil
     }
 
     /// <summary>
+    /// The value of the public instance property of the given name, as the given type (the desktop's recent-items
+    /// managers read their lists from the configuration so); default for a null item or a value of another type.
+    /// </summary>
+    public static T GetPropertyValue<T>(object item, string propertyName)
+    {
+        return GetPropertyValue(item, propertyName) is T value ? value : default;
+    }
+
+    /// <summary>
     /// Sets the public instance property of the given name on the target to the value. A missing property
     /// throws a MissingMemberException; an exception the setter throws is rethrown as it is.
     /// </summary>

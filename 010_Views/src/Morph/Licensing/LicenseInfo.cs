@@ -8,8 +8,11 @@ using Morph.CSContracts.Localization;
 using Morph.Engine.Licensing;
 using Morph.Engine.Licensing.Types;
 using Morph.FSContracts.LicensingTypes;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 
 namespace Morph.Licensing {
+// The global namespace LicensingHelpers (015 src/LicensingHelpers) would hide the class of that name.
+using LicensingHelpers = Morph.Engine.Licensing.LicensingHelpers;
 /// <summary>
 /// Wraps one license lookup result with the environment needed to build error details; both are
 /// required and never null.
