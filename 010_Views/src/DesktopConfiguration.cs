@@ -72,6 +72,8 @@ namespace Morph
 
         public DisplayOptions Preferences { get; set; } = new DisplayOptions();
 
+        public CatalogConfiguration CatalogConfiguration { get; } = new CatalogConfiguration();
+
         public Morph.Configuration.Explorer.ExplorerConfiguration ExplorerConfiguration { get; } = new Morph.Configuration.Explorer.ExplorerConfiguration();
 
         /// <summary>
@@ -202,6 +204,7 @@ namespace Morph
 
             Preferences.ReadFromXml(config);
             ExplorerConfiguration.Read(config);
+            CatalogConfiguration.Read(config);
             foreach (ListSetting list in RecentLists())
             {
                 list.Load(config);
@@ -257,6 +260,7 @@ namespace Morph
 
             Preferences.WriteToXml(config);
             ExplorerConfiguration.Save(config);
+            CatalogConfiguration.Save(config);
             foreach (ListSetting list in RecentLists())
             {
                 list.Save(config);

@@ -1,0 +1,62 @@
+using System.Xml.Linq;
+using Morph.CSContracts.Configuration;
+using Morph.CSContracts.Util;
+
+namespace Morph
+{
+    /// <summary>
+    /// The catalog's part of the desktop configuration (Global.Configuration.CatalogConfiguration): the placements of
+    /// its dialogs and what the computation dialog does when a computation succeeds. Saved under one
+    /// CatalogConfiguration element.
+    /// </summary>
+    internal sealed class CatalogConfiguration
+    {
+        private const string ElementName = "CatalogConfiguration";
+
+        private readonly LocationAndSize metricThresholdDialogSettings = new LocationAndSize("MetricThresholdDialog", 600, 450);
+        private bool closeOnSuccess;
+        private bool openResultOnSuccess;
+        private bool openUrlOnSuccess;
+
+        public LocationAndSize FormatSpecifierWindow { get; } = new LocationAndSize("FormatSpecifierWindow", 600, 450);
+
+        public LocationAndSize GetMetricThresholdDialogSettings() => metricThresholdDialogSettings;
+
+        public bool GetCloseOnSuccess() => closeOnSuccess;
+
+        public void SetCloseOnSuccess(bool value) => closeOnSuccess = value;
+
+        public bool GetOpenResultOnSuccess() => openResultOnSuccess;
+
+        public void SetOpenResultOnSuccess(bool value) => openResultOnSuccess = value;
+
+        public bool GetOpenUrlOnSuccess() => openUrlOnSuccess;
+
+        public void SetOpenUrlOnSuccess(bool value) => openUrlOnSuccess = value;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element == null)
+            {
+                return;
+            }
+            FormatSpecifierWindow.Read(element);
+            metricThresholdDialogSettings.Read(element);
+            closeOnSuccess = XmlUtil.GetXElementBoolValue(element, "CloseOnSuccess", false);
+            openResultOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenResultOnSuccess", false);
+            openUrlOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenUrlOnSuccess", false);
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName,
+                new XElement("CloseOnSuccess", closeOnSuccess),
+                new XElement("OpenResultOnSuccess", openResultOnSuccess),
+                new XElement("OpenUrlOnSuccess", openUrlOnSuccess));
+            FormatSpecifierWindow.Save(element);
+            metricThresholdDialogSettings.Save(element);
+            config.Add(element);
+        }
+    }
+}
