@@ -88,12 +88,15 @@ namespace Morph
 
         public ListSetting RecentQueries { get; set; } = new ListSetting(nameof(RecentQueries));
 
+        public ListSetting FavoriteProjects { get; set; } = new ListSetting(nameof(FavoriteProjects));
+
         private IEnumerable<ListSetting> RecentLists()
         {
             yield return RecentProjects;
             yield return RecentRepositories;
             yield return RecentDataConnectors;
             yield return RecentQueries;
+            yield return FavoriteProjects;
         }
 
         public DesktopConfiguration()

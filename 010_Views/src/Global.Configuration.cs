@@ -41,6 +41,7 @@ namespace Morph
             RecentRepositoriesManager = new PathRecentItems(Configuration, nameof(DesktopConfiguration.RecentRepositories));
             RecentDataConnectorsManager = new RecentItemsManager(Configuration, nameof(DesktopConfiguration.RecentDataConnectors));
             RecentQueriesManager = new RecentItemsManager(Configuration, nameof(DesktopConfiguration.RecentQueries));
+            FavoriteProjectsManager = new FavoriteProjectsManager(Configuration, nameof(DesktopConfiguration.FavoriteProjects));
         }
 
         /// <summary>
@@ -54,6 +55,8 @@ namespace Morph
         public static RecentItemsManager RecentDataConnectorsManager { get; private set; }
 
         public static RecentItemsManager RecentQueriesManager { get; private set; }
+
+        public static FavoriteProjectsManager FavoriteProjectsManager { get; private set; }
 
         /// <summary>
         /// Saves the configuration; a failure is shown and logged (HandleException), the settings in memory stay.
