@@ -78,6 +78,15 @@ namespace Morph
         }
 
         /// <summary>
+        /// Run as the desktop closes (Bootstrapper.OnExit): the windows keep their placements and settings in the
+        /// configuration as they close, and this saves it.
+        /// </summary>
+        public static void Exit()
+        {
+            SaveConfiguration();
+        }
+
+        /// <summary>
         /// Applies the preferences that hold for the whole process: the trace log preference (the preferences dialog
         /// names it CollectTraceLog) sets the log level to Verbose, and back to the default when it is off.
         /// </summary>
