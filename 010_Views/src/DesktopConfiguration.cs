@@ -74,6 +74,20 @@ namespace Morph
 
         public CatalogConfiguration CatalogConfiguration { get; } = new CatalogConfiguration();
 
+        public HomeScreenConfiguration HomeScreenConfiguration { get; } = new HomeScreenConfiguration();
+
+        public QuickTutorialConfiguration QuickTutorialConfiguration { get; } = new QuickTutorialConfiguration();
+
+        /// <summary>
+        /// The news feed setting (on or off) that the news settings dialog edits.
+        /// </summary>
+        public XmlPersistedOptions News { get; } = new XmlPersistedOptions("News");
+
+        /// <summary>
+        /// When and how the desktop last looked for updates (UpdateChecker2).
+        /// </summary>
+        public UpdateSettings CheckUpdatesConfiguration { get; } = new UpdateSettings("CheckUpdatesConfiguration");
+
         public Morph.Configuration.Explorer.ExplorerConfiguration ExplorerConfiguration { get; } = new Morph.Configuration.Explorer.ExplorerConfiguration();
 
         /// <summary>
@@ -208,6 +222,13 @@ namespace Morph
             Preferences.ReadFromXml(config);
             ExplorerConfiguration.Read(config);
             CatalogConfiguration.Read(config);
+            HomeScreenConfiguration.Read(config);
+            QuickTutorialConfiguration.Read(config);
+            if (config.Element(News.GetName()) != null)
+            {
+                News.ReadXml(config);
+            }
+            CheckUpdatesConfiguration.LoadSettings(config);
             foreach (ListSetting list in RecentLists())
             {
                 list.Load(config);
@@ -264,6 +285,10 @@ namespace Morph
             Preferences.WriteToXml(config);
             ExplorerConfiguration.Save(config);
             CatalogConfiguration.Save(config);
+            HomeScreenConfiguration.Save(config);
+            QuickTutorialConfiguration.Save(config);
+            News.WriteXml(config);
+            CheckUpdatesConfiguration.SaveSettings(config);
             foreach (ListSetting list in RecentLists())
             {
                 list.Save(config);
