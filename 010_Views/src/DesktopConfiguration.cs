@@ -76,6 +76,21 @@ namespace Morph
 
         public HomeScreenConfiguration HomeScreenConfiguration { get; } = new HomeScreenConfiguration();
 
+        public SendSaveDialogConfiguration SendSaveDialogConfiguration { get; } = new SendSaveDialogConfiguration();
+
+        public AddDataDialogConfiguration AddDataDialogConfiguration { get; } = new AddDataDialogConfiguration();
+
+        public ParametersDialogConfiguration ParametersDialogConfiguration { get; } = new ParametersDialogConfiguration();
+
+        public DataConnectorsDialogConfiguration DataConnectorsDialogConfiguration { get; } = new DataConnectorsDialogConfiguration();
+
+        public FileManagerConfiguration FileManagerConfiguration { get; } = new FileManagerConfiguration();
+
+        /// <summary>
+        /// The user's own colours of the colour pickers (charts, reports).
+        /// </summary>
+        public ColorPalette CustomColors { get; } = new ColorPalette("CustomColors");
+
         public QuickTutorialConfiguration QuickTutorialConfiguration { get; } = new QuickTutorialConfiguration();
 
         /// <summary>
@@ -223,6 +238,12 @@ namespace Morph
             ExplorerConfiguration.Read(config);
             CatalogConfiguration.Read(config);
             HomeScreenConfiguration.Read(config);
+            SendSaveDialogConfiguration.Read(config);
+            AddDataDialogConfiguration.Read(config);
+            ParametersDialogConfiguration.Read(config);
+            DataConnectorsDialogConfiguration.Read(config);
+            FileManagerConfiguration.Read(config);
+            CustomColors.Read(config);
             QuickTutorialConfiguration.Read(config);
             if (config.Element(News.GetName()) != null)
             {
@@ -286,6 +307,12 @@ namespace Morph
             ExplorerConfiguration.Save(config);
             CatalogConfiguration.Save(config);
             HomeScreenConfiguration.Save(config);
+            SendSaveDialogConfiguration.Save(config);
+            AddDataDialogConfiguration.Save(config);
+            ParametersDialogConfiguration.Save(config);
+            DataConnectorsDialogConfiguration.Save(config);
+            FileManagerConfiguration.Save(config);
+            CustomColors.Save(config);
             QuickTutorialConfiguration.Save(config);
             News.WriteXml(config);
             CheckUpdatesConfiguration.SaveSettings(config);

@@ -1,0 +1,183 @@
+using System.Xml.Linq;
+using Morph.CSContracts.Configuration;
+using Morph.CSContracts.Util;
+
+namespace Morph
+{
+    /// <summary>
+    /// The send-and-save dialog's part of the desktop configuration: its placement and where it last saved to.
+    /// </summary>
+    internal sealed class SendSaveDialogConfiguration
+    {
+        private const string ElementName = "SendSaveDialogConfiguration";
+
+        private readonly LocationAndSize instance = new LocationAndSize("SendSaveDialog", 600, 450);
+        private ExecutionLevel location = ExecutionLevel.Sandbox;
+
+        public LocationAndSize GetInstance() => instance;
+
+        public ExecutionLevel GetLocation() => location;
+
+        public void SetLocation(ExecutionLevel value) => location = value;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                instance.Read(element);
+                location = XmlUtil.GetXElementEnumValue(element, "Location", ExecutionLevel.Sandbox);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName, new XElement("Location", location));
+            instance.Save(element);
+            config.Add(element);
+        }
+    }
+
+    /// <summary>
+    /// The add-data dialog's part of the desktop configuration: its placement and the way of adding data chosen last.
+    /// </summary>
+    internal sealed class AddDataDialogConfiguration
+    {
+        private const string ElementName = "AddDataDialogConfiguration";
+
+        private readonly LocationAndSize sizeAndPosition = new LocationAndSize("AddDataDialog", 700, 500);
+        private DataSourceKind creationMethod = DataSourceKind.ImportFile;
+
+        public LocationAndSize GetSizeAndPosition() => sizeAndPosition;
+
+        public DataSourceKind GetCreationMethod() => creationMethod;
+
+        public void SetCreationMethod(DataSourceKind value) => creationMethod = value;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                sizeAndPosition.Read(element);
+                creationMethod = XmlUtil.GetXElementEnumValue(element, "CreationMethod", DataSourceKind.ImportFile);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName, new XElement("CreationMethod", creationMethod));
+            sizeAndPosition.Save(element);
+            config.Add(element);
+        }
+    }
+
+    /// <summary>
+    /// The parameters dialog's part of the desktop configuration: its placement (GetId), whether it opens in the
+    /// advanced mode, the width of its parameter list (a grid length as text) and the widths of the list's columns.
+    /// </summary>
+    internal sealed class ParametersDialogConfiguration
+    {
+        private const string ElementName = "ParametersDialogConfiguration";
+
+        private readonly LocationAndSize id = new LocationAndSize("ParametersDialog", 800, 550);
+        private readonly IntListConfiguration listViewColumns = new IntListConfiguration("ListViewColumns");
+        private bool advancedMode;
+        private string parameterListWidth = string.Empty;
+
+        public LocationAndSize GetId() => id;
+
+        public bool GetAdvancedMode() => advancedMode;
+
+        public void SetAdvancedMode(bool value) => advancedMode = value;
+
+        public string GetParameterListWidth() => parameterListWidth;
+
+        public void SetParameterListWidth(string value) => parameterListWidth = value;
+
+        public IntListConfiguration GetListViewColumns() => listViewColumns;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                id.Read(element);
+                advancedMode = XmlUtil.GetXElementBoolValue(element, "AdvancedMode", false);
+                parameterListWidth = XmlUtil.GetXElementValue(element, "ParameterListWidth", string.Empty);
+                listViewColumns.Read(element);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName,
+                new XElement("AdvancedMode", advancedMode),
+                new XElement("ParameterListWidth", parameterListWidth ?? string.Empty));
+            id.Save(element);
+            listViewColumns.Save(element);
+            config.Add(element);
+        }
+    }
+
+    /// <summary>
+    /// The shared data connectors dialog's part of the desktop configuration: its placement (GetValues) and the
+    /// column widths of its connector list.
+    /// </summary>
+    internal sealed class DataConnectorsDialogConfiguration
+    {
+        private const string ElementName = "DataConnectorsDialogConfiguration";
+
+        private readonly LocationAndSize values = new LocationAndSize("DataConnectorsDialog", 800, 550);
+
+        public IntListConfiguration DataControlSettings { get; } = new IntListConfiguration("DataControlSettings");
+
+        public LocationAndSize GetValues() => values;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                values.Read(element);
+                DataControlSettings.Read(element);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName);
+            values.Save(element);
+            DataControlSettings.Save(element);
+            config.Add(element);
+        }
+    }
+
+    /// <summary>
+    /// The file manager's part of the desktop configuration: the placement of its file task windows.
+    /// </summary>
+    internal sealed class FileManagerConfiguration
+    {
+        private const string ElementName = "FileManagerConfiguration";
+
+        private readonly LocationAndSize taskWindowSettings = new LocationAndSize("FileTaskWindow", 600, 450);
+
+        public LocationAndSize GetTaskWindowSettings() => taskWindowSettings;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                taskWindowSettings.Read(element);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName);
+            taskWindowSettings.Save(element);
+            config.Add(element);
+        }
+    }
+}
