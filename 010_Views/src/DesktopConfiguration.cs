@@ -76,6 +76,10 @@ namespace Morph
 
         public HomeScreenConfiguration HomeScreenConfiguration { get; } = new HomeScreenConfiguration();
 
+        public WorkflowEditorConfiguration WorkflowEditorConfiguration { get; } = new WorkflowEditorConfiguration();
+
+        public Location ColorGradientDialogLocation { get; } = new Location();
+
         public SendSaveDialogConfiguration SendSaveDialogConfiguration { get; } = new SendSaveDialogConfiguration();
 
         public AddDataDialogConfiguration AddDataDialogConfiguration { get; } = new AddDataDialogConfiguration();
@@ -238,6 +242,8 @@ namespace Morph
             ExplorerConfiguration.Read(config);
             CatalogConfiguration.Read(config);
             HomeScreenConfiguration.Read(config);
+            WorkflowEditorConfiguration.Read(config);
+            ReadLocation(config, nameof(ColorGradientDialogLocation), ColorGradientDialogLocation);
             SendSaveDialogConfiguration.Read(config);
             AddDataDialogConfiguration.Read(config);
             ParametersDialogConfiguration.Read(config);
@@ -307,6 +313,8 @@ namespace Morph
             ExplorerConfiguration.Save(config);
             CatalogConfiguration.Save(config);
             HomeScreenConfiguration.Save(config);
+            WorkflowEditorConfiguration.Save(config);
+            config.Add(ColorGradientDialogLocation.Save(nameof(ColorGradientDialogLocation)));
             SendSaveDialogConfiguration.Save(config);
             AddDataDialogConfiguration.Save(config);
             ParametersDialogConfiguration.Save(config);

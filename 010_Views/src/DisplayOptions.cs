@@ -46,6 +46,16 @@ internal sealed class DisplayOptions
         autoFitColumns = value;
     }
 
+    /// <summary>
+    /// The auto-profile-column preference under the names the work areas and the catalog browser read it by; the
+    /// preferences dialog keeps it in the show-headers slot.
+    /// </summary>
+    public bool AutoProfileColumn => GetShowHeaders();
+
+    public bool AutoProfileColumnChecked => GetShowHeaders();
+
+    public bool GetAutoProfileColumn() => GetShowHeaders();
+
     public DecimalSeparator GetNumberSeparator()
     {
         return numberSeparator;
