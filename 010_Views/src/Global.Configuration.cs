@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Threading.Tasks;
+using System.Windows;
+using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Network;
 using Serilog.Events;
@@ -93,6 +95,21 @@ namespace Morph
         public static void ApplyPreferences()
         {
             LogConfiguration.SetupLogLevelSwitch(Configuration.Preferences.GetShowTotals() ? LogEventLevel.Verbose : (LogEventLevel?)null, null);
+        }
+
+        /// <summary>
+        /// The user's consent to the third-party services (the extended action search, the AI descriptions): given
+        /// once, in the preferences or when asked here, it is kept in the configuration.
+        /// </summary>
+        public static bool GetUserThirdPartyConsent(Window owner)
+        {
+            if (!Configuration.ThirdPartyServicesConsentGiven
+                && MessageDialogs.ConfirmYesNo(Localizer.Localize("Allow the use of third-party services?"), owner))
+            {
+                Configuration.ThirdPartyServicesConsentGiven = true;
+                SaveConfiguration();
+            }
+            return Configuration.ThirdPartyServicesConsentGiven;
         }
 
         /// <summary>
