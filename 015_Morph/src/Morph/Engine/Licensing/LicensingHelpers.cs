@@ -161,5 +161,42 @@ namespace Morph.Engine.Licensing
                     return environment?.ToString() ?? string.Empty;
             }
         }
+
+        /// <summary>
+        /// The customer a licence was issued to; null for a free licence that stands in for a missing or faulty one
+        /// and for a licence error.
+        /// </summary>
+        public static CustomerInfo GetCustomerInfo(LicenseResultForClients licenseResult)
+        {
+            return licenseResult is LicenseResultForClients.License license ? license.Item.CustomerInfo : null;
+        }
+
+        /// <summary>
+        /// The day a licence runs out: the expiry of a Professional or server licence, or the date a command-line
+        /// licence is restricted to; none for a free or Plus licence (a Plus licence is bound to a version), a
+        /// version-restricted command-line licence, a fallback free licence or an error.
+        /// </summary>
+        public static FSharpOption<DateTime> GetExpirationDate(LicenseResultForClients licenseResult)
+        {
+            if (licenseResult is not LicenseResultForClients.License license)
+            {
+                return FSharpOption<DateTime>.None;
+            }
+            switch (license.Item.LicenseDetails)
+            {
+                case LicenseDetails.Professional professional:
+                    return FSharpOption<DateTime>.Some(professional.Item);
+                case LicenseDetails.ServerBasic basic:
+                    return FSharpOption<DateTime>.Some(basic.Item);
+                case LicenseDetails.ServerEnterprise enterprise:
+                    return FSharpOption<DateTime>.Some(enterprise.Item);
+                case LicenseDetails.ServerForTeams teams:
+                    return FSharpOption<DateTime>.Some(teams.Item);
+                case LicenseDetails.CommandLine { Item: CommandLineWorkerRestriction.ExpirtationDate date }:
+                    return FSharpOption<DateTime>.Some(date.Item);
+                default:
+                    return FSharpOption<DateTime>.None;
+            }
+        }
     }
 }
