@@ -198,7 +198,7 @@ internal static class ServerLinkManager
                 SetConnectionMessage(result ?? string.Empty);
                 // An empty message means the server answered Ok. Any text, including the skip and
                 // null-connection messages, counts as a failure.
-                SetConnectionState(string.IsNullOrEmpty(GetConnectionMessage()) ? ConnectionState.Connected : ConnectionState.ConnectionFailed);
+                SetConnectionState(string.IsNullOrEmpty(GetConnectionMessage()) ? ConnectionState.Connected : ConnectionState.Failed);
                 Loggers.App.Debug("Health check completed with generation {Generation}: {Status}", generation, GetConnectionState());
             }
             finally
@@ -375,7 +375,7 @@ internal static class ServerLinkManager
         {
             // The pinned fingerprint is passed only when the link allows invalid certificates;
             // otherwise null goes to the validation callback.
-            return CreateClientConfiguration(serverLink.ServerUrl, serverLink.AllowInvalidSslCertificate ? serverLink.CertificateFingerprint : null);
+            return CreateClientConfiguration(serverLink.GetServerUrl(), serverLink.AllowInvalidSslCertificate ? serverLink.CertificateFingerprint : null);
         }
 
         return null;
