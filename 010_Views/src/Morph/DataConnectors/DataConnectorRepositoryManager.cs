@@ -22,6 +22,9 @@ using Views;
 
 namespace Morph.DataConnectors;
 
+// The namespace Morph.ServerLink (the server link views) would hide the link type.
+using ServerLink = Morph.CSContracts.ServerLink.ServerLink;
+
 /// <summary>
 /// Responsible for loading, detection of state, and management of data connectors,
 /// at the App level.
