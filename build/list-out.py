@@ -78,8 +78,9 @@ def one(project, retry):
         for line in log.splitlines():
             m = ERR.match(line)
             if m:
-                f = source_of(os.path.abspath(m["file"]))
-                if f not in found:
+                # A #line directive of generated code may name its page with backslashes.
+                f = source_of(os.path.abspath(m["file"].replace("\\", "/")))
+                if os.path.exists(f) and f not in found:
                     found[f] = why(m["code"], m["msg"])
         if rc == 0:
             print(f"round {round_}: green")
