@@ -67,10 +67,13 @@ def main(argv):
 
 def one(project, retry):
     parts = parts_of(project)
+    previous = {}
     if retry:
         # An entry whose reason was written by hand (not a compiler's error code) stays: a second copy, a
-        # file kept out on purpose. A reason that names what the file waits on ("waits on ...") is retried.
+        # file kept out on purpose. A reason that names what the file waits on ("waits on ...") is retried,
+        # and kept if the file still does not compile.
         for props in parts:
+            previous.update({os.path.join(os.path.dirname(props), p): w for p, w in read_out(props).items() if w.startswith("waits on")})
             write_out(props, {p: w for p, w in read_out(props).items() if not re.match(r"(CS|MC)\d{4}|waits on", w)})
     for round_ in range(1, 200):
         rc, log = build(project)
@@ -97,7 +100,7 @@ def one(project, retry):
                 if f.startswith(base):
                     rel = os.path.relpath(f, os.path.dirname(props))
                     if rel not in out:
-                        out[rel] = w
+                        out[rel] = previous.get(f, w)
                         added += 1
             write_out(props, out)
         print(f"round {round_}: {len(found)} files with errors, {added} listed out", flush=True)
