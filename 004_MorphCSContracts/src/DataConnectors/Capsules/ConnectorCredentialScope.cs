@@ -10,6 +10,14 @@ namespace Morph.CSContracts.DataConnectors.Capsules
         Shared = 0,
 
         /// <summary>The connector may store its credentials in a capsule that belongs to a server account.</summary>
-        PerUser = 1
+        PerUser = 1,
+
+        /// <summary>The scopes the desktop's connector editor policy names (CredentialSettings, DataConnectorDialogBase,
+        /// DataConnectorRepositoryManager.ParseScope).</summary>
+        Engine,
+        Project,
+        Global,
+        UserOnly,
+        UserOrSpace
     }
 }
