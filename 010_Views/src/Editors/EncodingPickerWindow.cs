@@ -8,7 +8,7 @@ namespace Editors
     /// <summary>
     /// A dialog that lets the user pick a text encoding.
     /// </summary>
-    internal sealed partial class EncodingPickerWindow : ConnectorDialogBase
+    internal sealed partial class EncodingPickerWindow : DialogWindowBase
     {
         /// <summary>
         /// The code page the dialog was set to.

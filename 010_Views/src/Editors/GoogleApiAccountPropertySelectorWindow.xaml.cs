@@ -15,7 +15,7 @@ namespace Editors
     /// <summary>
     /// Interaction logic for GoogleApiAccountPropertySelectorWindow.xaml
     /// </summary>
-    internal sealed partial class GoogleAnalyticsViewPicker : ConnectorDialogBase
+    internal sealed partial class GoogleAnalyticsViewPicker : DialogWindowBase
     {
         private GoogleAnalyticsDataConnector connector;
 

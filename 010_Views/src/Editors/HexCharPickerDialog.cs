@@ -10,7 +10,7 @@ namespace Editors {
 	using Morph.CSContracts.Util;
 	using System.Windows.Shapes;
 	using System.Windows.Media;
-	internal sealed partial class HexCharPickerDialog : ConnectorDialogBase {
+	internal sealed partial class HexCharPickerDialog : DialogWindowBase {
         public HexCharPickerDialog() {
             this.InitializeComponent();
 		}

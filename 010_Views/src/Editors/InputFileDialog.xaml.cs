@@ -5,7 +5,7 @@ using System.Windows;
 
 namespace Editors
 {
-    internal sealed partial class InputFileDialog : ConnectorDialogBase
+    internal sealed partial class InputFileDialog : DialogWindowBase
     {
         private Morph.CSContracts.Actions.InputFileDefinition _inputFileDefinition;
 

@@ -9,7 +9,7 @@ namespace Editors
     /// <summary>
     /// Interaction logic for OAuth2ConfigurationWindow.xaml
     /// </summary>
-    internal sealed partial class OAuth2ConfigWindow : ConnectorDialogBase
+    internal sealed partial class OAuth2ConfigWindow : DialogWindowBase
     {
         private OAuth2Configuration _config;
         private bool _isReadOnly;

@@ -1,5 +1,5 @@
 namespace Editors {
-    internal sealed partial class PageSetupWindow : ConnectorDialogBase {
+    internal sealed partial class PageSetupWindow : DialogWindowBase {
         /// <summary>
         /// Holds a reference to the caller's PageSetup, so OK writes the changes straight into that
         /// object.

@@ -8,7 +8,7 @@ namespace Editors
     /// <summary>
     /// Interaction logic for PathListConfigurationWindow.xaml
     /// </summary>
-    internal sealed partial class ParameterSourceWindow : ConnectorDialogBase
+    internal sealed partial class ParameterSourceWindow : DialogWindowBase
     {
         private bool _wasOkPressed;
 
