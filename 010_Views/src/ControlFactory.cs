@@ -418,6 +418,23 @@ internal static class ControlFactory
     }
 
     /// <summary>
+    /// Creates a new <see cref="Views.AutoScrollViewer" /> around the content, in the form the panels call
+    /// (content, whether the content scrolls by items, and the two bar visibilities).
+    /// </summary>
+    public static Views.AutoScrollViewer CreateScrollViewer(object content, bool canContentScroll, ScrollBarVisibility hbar, ScrollBarVisibility vbar)
+    {
+        return new Views.AutoScrollViewer()
+        {
+            HorizontalScrollBarVisibility = hbar,
+            VerticalScrollBarVisibility = vbar,
+            Focusable = false,
+
+            Content = content,
+            CanContentScroll = canContentScroll
+        };
+    }
+
+    /// <summary>
     /// Creates a new <see cref="ScrollHost" /> instance.
     /// </summary>
     public static ScrollHost CreateContentScroller(

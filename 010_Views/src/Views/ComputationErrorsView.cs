@@ -11,6 +11,7 @@ namespace Views {
     using Morph.CSContracts.Util;
     using Morph.Util;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     /// <summary>
     /// Shows computation errors and lets them be copied.

@@ -18,6 +18,7 @@ using Morph.FSContracts;
 using Morph.Util;
 using Morph.Wpf.Common.Services;
 using Morph.Wpf.Common.Utils;
+using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
 internal sealed partial class DecimalListEditor : UserControl
 {

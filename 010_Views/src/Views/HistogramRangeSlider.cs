@@ -1,6 +1,7 @@
 namespace Views {
     using Morph.FSContracts;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     using Morph.CSContracts.Util;
     using System;
     using System.Collections.Generic;

@@ -20,7 +20,7 @@ namespace Views
         public MessageLabel()
         {
             var R = StringTable.GetString(548594365);
-            showDetailsButton = base.AddButton(R, 75, ModelErrors_Click);
+            showDetailsButton = base.AddColumnButton(R, 75, ModelErrors_Click);
         }
 
         private bool detailsEnabled;
@@ -75,9 +75,9 @@ namespace Views
         /// <summary>
         /// Plain text is not an error, so the details button is hidden.
         /// </summary>
-        public override void SetText(string val)
+        public override void OnTextChanged(string val)
         {
-            base.SetText(val);
+            base.OnTextChanged(val);
             WpfUtil.SetVisibility(false, showDetailsButton);
         }
 

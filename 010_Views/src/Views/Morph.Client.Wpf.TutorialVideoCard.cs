@@ -6,6 +6,7 @@ namespace Views {
     using Morph.DataDrivers.SlackBot.Dto;
     using Morph.Parameters;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     using System;
     using System.Linq;
     using System.Threading.Tasks;

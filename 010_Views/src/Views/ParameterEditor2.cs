@@ -16,6 +16,7 @@ namespace Views
     using Morph.CSContracts.Util;
     using Morph.Parameters;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     internal class ParameterEditor2 : UserControl
     {

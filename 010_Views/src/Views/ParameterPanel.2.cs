@@ -9,6 +9,7 @@ namespace Views {
     using Morph.CSContracts.Queries;
     using Morph.CSContracts.Util;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     /// <summary>
     /// Panel with an editor for each parameter of a query.
@@ -26,7 +27,7 @@ namespace Views {
             WpfUtil.AddGridRows(_layoutGrid, new GridLength[] { GridLength.Auto, new GridLength(1d, GridUnitType.Star) });
             _editorsPanel = ControlFactory.CreateStackPanel(Orientation.Vertical, null, null, HorizontalAlignment.Stretch, VerticalAlignment.Stretch);
             WpfUtil.AddToGrid(_editorsPanel, _layoutGrid, 0, 1, 1, 1);
-            Content = ControlFactory.CreateScrollViewer(_layoutGrid, false, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto, null);
+            Content = ControlFactory.CreateContentScroller(_layoutGrid, false, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto, null);
         }
 
         /// <summary>

@@ -12,10 +12,10 @@ namespace Views
             // The backing border is given the same brushes, border and padding as edit fields, so
             // the info text looks like an input box.
             Image = ResourceLoader.GetImage("🞙");
-            contentBorder.Background = (Brush)FindResource("EditBackground");
-            contentBorder.BorderBrush = (Brush)FindResource("EditBorderBrush");
-            contentBorder.BorderThickness = new Thickness(1.0d);
-            contentBorder.Padding = new Thickness(5.0d);
+            border.Background = (Brush)FindResource("EditBackground");
+            border.BorderBrush = (Brush)FindResource("EditBorderBrush");
+            border.BorderThickness = new Thickness(1.0d);
+            border.Padding = new Thickness(5.0d);
         }
     }
 }
