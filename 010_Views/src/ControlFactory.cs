@@ -299,6 +299,44 @@ internal static class ControlFactory
     }
 
     /// <summary>
+    /// Creates a new <see cref="Views.ActionTextBox" /> instance: the text box of <see cref="CreateTextBox" />
+    /// with its action buttons, taking the change handler before the read-only flag, as its callers pass them.
+    /// </summary>
+    public static Views.ActionTextBox CreateActionTextBox(
+        string? text,
+        double? width,
+        double? height,
+        Thickness? margin,
+        HorizontalAlignment horizontalAlignment,
+        VerticalAlignment verticalAlignment,
+        TextChangedEventHandler? textChanged,
+        bool readOnly
+    )
+    {
+        Views.ActionTextBox result = new Views.ActionTextBox()
+        {
+            Text = text,
+            HorizontalAlignment = horizontalAlignment,
+            VerticalAlignment = verticalAlignment,
+            IsReadOnly = readOnly
+        };
+
+        if (width != null)
+            result.Width = width.Value;
+
+        if (height != null)
+            result.Height = height.Value;
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (textChanged != null)
+            result.TextChanged += textChanged;
+
+        return result;
+    }
+
+    /// <summary>
     /// Creates a new <see cref="TextBlock" /> instance.
     /// </summary>
     public static TextBlock CreateTextBlock(

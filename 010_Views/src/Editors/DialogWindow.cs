@@ -31,7 +31,7 @@ namespace Editors
       WindowStyle = WindowStyle.SingleBorderWindow;
 
       UseLayoutRounding = true;
-      Icon = AppActions.GetApplicationIcon();
+      Icon = Morph.Global.Icon;
       Background = Brushes.White;
 
       TextOptions.SetTextFormattingMode( this, TextFormattingMode.Display );
@@ -39,9 +39,9 @@ namespace Editors
       // Owner is set only when the main window is loaded; otherwise the dialogue stays unowned.
       try
       {
-        if ( AppActions.GetMainWindow().IsLoaded == true )
+        if ( Morph.Global.MainWindow.IsLoaded == true )
         {
-          Owner = AppActions.GetMainWindow();
+          Owner = Morph.Global.MainWindow;
         }
       }
       catch ( Exception )
@@ -59,9 +59,9 @@ namespace Editors
     /// </summary>
     protected override void OnClosed( EventArgs e )
     {
-      if ( AppActions.GetMainWindow() != null && AppActions.GetMainWindow().IsLoaded == true )
+      if ( Morph.Global.MainWindow != null && Morph.Global.MainWindow.IsLoaded == true )
       {
-        AppActions.GetMainWindow().UnregisterMediatorBusyStateChanging();
+        Morph.Global.MainWindow.UnregisterMediatorBusyStateChanging();
       }
 
       base.OnClosed( e );
@@ -74,9 +74,9 @@ namespace Editors
     /// </summary>
     private void Window_Loaded( object sender, RoutedEventArgs e )
     {
-      if ( AppActions.GetMainWindow() != null && AppActions.GetMainWindow().IsLoaded == true ) // btw "IsLoaded" is not the same as "Loaded"!
+      if ( Morph.Global.MainWindow != null && Morph.Global.MainWindow.IsLoaded == true ) // btw "IsLoaded" is not the same as "Loaded"!
       {
-        AppActions.GetMainWindow().RegisterMediatorBusyStateChanging();
+        Morph.Global.MainWindow.RegisterMediatorBusyStateChanging();
       }
     }
     #endregion

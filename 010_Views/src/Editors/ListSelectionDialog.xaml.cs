@@ -37,7 +37,7 @@ namespace Editors
         public ListSelectionDialog()
         {
             this.InitializeComponent();
-            this.Icon = AppActions.GetAppIcon();
+            this.Icon = Morph.Global.Icon;
             // This is the default text for validating the checked items. PickItems replaces it
             // only with a non-empty string.
             this.SetInitialSelection(ResourceStrings.Get(-272418558));
