@@ -1,5 +1,5 @@
 using Morph.CSContracts.PdfReporting;
-using Morph.DataServices.Merging;
+using static Morph.DataServices.Merging;
 using Morph.FSContracts;
 
 

@@ -8,7 +8,7 @@ using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Computations;
 using Morph.CSContracts.Util;
-using Morph.Global;
+using static Morph.Global;
 
 namespace CharInput
 {

@@ -6,7 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Morph.CSContracts.DataConnectors;
-using Morph.Global;
+using static Morph.Global;
 using System.Threading;
 namespace Editors
 {

@@ -12,7 +12,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.PowerBi;
 using Morph.DataDrivers.PowerBi.Model;
-using Morph.Global;
+using static Morph.Global;
 
 namespace Editors
 {

@@ -3,7 +3,7 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 
-using Morph.Global;
+using static Morph.Global;
 using Morph.DataDrivers.Computations;
 using Morph.CSContracts.Util;
 

@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.ModelDependencies;
 using Morph.DataConnectors;
 using Morph.DataConnectors.Extentions;

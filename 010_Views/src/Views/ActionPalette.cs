@@ -6,7 +6,7 @@ namespace Views {
     using System.Windows.Controls;
     using System.Windows.Media;
     using Morph.CSContracts.Actions;
-    using Morph.Global;
+    using static Morph.Global;
     using Morph.Wpf.Common.Utils;
     
     

@@ -4,7 +4,7 @@ using Morph.DataDrivers.Text;
 using Morph.DataDrivers.Util;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
-using Morph.Global;
+using static Morph.Global;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

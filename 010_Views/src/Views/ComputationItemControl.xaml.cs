@@ -8,7 +8,7 @@ using System.Windows.Media;
 using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Computations;
-using Morph.Global;
+using static Morph.Global;
 using Morph.Services.Api.Widgets;
 using Morph.Wpf.Common.Utils;
 

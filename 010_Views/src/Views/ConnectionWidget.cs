@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.Global;
+using static Morph.Global;
 
 namespace Views;
 

@@ -4,7 +4,7 @@ namespace Views
     using Morph.CSContracts.Actions;
     using Morph.CSContracts.Util;
     using Morph.DataServices;
-    using Morph.DataServices.Merging;
+    using static Morph.DataServices.Merging;
     using Morph.Wpf.Common.Utils;
     using System;
     using System.Collections.Generic;

@@ -21,7 +21,7 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.ServiceNow;
 using Morph.FSContracts;
-using Morph.Global;
+using static Morph.Global;
 using Morph.Wpf.Common.Utils;
 
 #pragma warning disable 1591

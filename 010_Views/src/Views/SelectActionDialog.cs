@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.Global;
+using static Morph.Global;
 using Morph.Wpf.Common.Utils;
 using Morph.Workflow;
 

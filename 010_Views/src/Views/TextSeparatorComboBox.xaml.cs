@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 
-using Morph.Global;
+using static Morph.Global;
 using Morph.DataDrivers.Salesforce;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;

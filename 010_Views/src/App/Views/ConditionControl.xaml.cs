@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Conditions;
-using Morph.CSContracts.Table;
+using static Morph.CSContracts.Table;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using System.ComponentModel;

@@ -53,7 +53,7 @@ internal class TypifiedTextEditor: UserControl
 
 	private IEnumerable<string> secondaryOptions;
 
-	private ListSelectionMode parameterKind;
+	private HelperKind parameterKind;
 
 	private bool showTextMode = true;
 
@@ -559,26 +559,26 @@ internal class TypifiedTextEditor: UserControl
 	{
 		if (typifiedText != null && typifiedText.Type == TypifiedTextType.FolderPath)
 		{
-			WpfUtil.SetVisibility(HelperUtil.IsOneOf(parameterKind, new object[] { ListSelectionMode.None, ListSelectionMode.Date, ListSelectionMode.Pick }), new UIElement[] { textBox });
-			WpfUtil.SetVisibility(parameterKind == ListSelectionMode.FilePath, new UIElement[] { pathTextBox });
-			WpfUtil.SetVisibility(parameterKind == ListSelectionMode.FolderPath, new UIElement[] { folderPathBox });
-			WpfUtil.SetVisibility(parameterKind == ListSelectionMode.Pick, new UIElement[] { pickButton });
-			if (parameterKind == ListSelectionMode.Date)
+			WpfUtil.SetVisibility(HelperUtil.IsOneOf(parameterKind, new object[] { HelperKind.None, HelperKind.Date, HelperKind.Pick }), new UIElement[] { textBox });
+			WpfUtil.SetVisibility(parameterKind == HelperKind.FilePath, new UIElement[] { pathTextBox });
+			WpfUtil.SetVisibility(parameterKind == HelperKind.FolderPath, new UIElement[] { folderPathBox });
+			WpfUtil.SetVisibility(parameterKind == HelperKind.Pick, new UIElement[] { pickButton });
+			if (parameterKind == HelperKind.Date)
 			{
 				SetTextSuggestionsEnabled(true);
 				ConfigureTextSuggestions(ImageResources.GetImage(StringResources.GetString(1620424826)), StringResources.GetString(1620424811), PickDate);
 			}
-			if (HelperUtil.IsOneOf(parameterKind, new object[] { ListSelectionMode.None, ListSelectionMode.Date, ListSelectionMode.Pick }))
+			if (HelperUtil.IsOneOf(parameterKind, new object[] { HelperKind.None, HelperKind.Date, HelperKind.Pick }))
 			{
 				// Setting Text raises TextChanged, which with LiveUpdate on may commit the same
 				// cached value; CommitText then finds no difference and raises nothing.
 				textBox.Text = textValue;
 			}
-			else if (parameterKind == ListSelectionMode.FilePath)
+			else if (parameterKind == HelperKind.FilePath)
 			{
 				pathTextBox.Text = textValue;
 			}
-			else if (parameterKind == ListSelectionMode.FolderPath)
+			else if (parameterKind == HelperKind.FolderPath)
 			{
 				folderPathBox.Text = textValue;
 			}
@@ -591,11 +591,11 @@ internal class TypifiedTextEditor: UserControl
 	/// </summary>
 	private TextBox GetActiveTextBox()
 	{
-		if (parameterKind == ListSelectionMode.FilePath)
+		if (parameterKind == HelperKind.FilePath)
 		{
 			return pathTextBox;
 		}
-		if (parameterKind == ListSelectionMode.FolderPath)
+		if (parameterKind == HelperKind.FolderPath)
 		{
 			return folderPathBox;
 		}
@@ -852,7 +852,7 @@ internal class TypifiedTextEditor: UserControl
 		textBox.SetSuggestionsEnabled(e);
 	}
 
-	public void SetParameterKind(ListSelectionMode e)
+	public void SetParameterKind(HelperKind e)
 	{
 		parameterKind = e;
 		UpdateTextEditors();
@@ -1049,20 +1049,20 @@ internal class TypifiedTextEditor: UserControl
 	/// Parameter types other than date, file path and folder path map to None, which means the
 	/// plain text box.
 	/// </summary>
-	public static ListSelectionMode GetParameterKind(ParameterBase e)
+	public static HelperKind GetParameterKind(ParameterBase e)
 	{
 		if (e is DateParameter)
 		{
-			return ListSelectionMode.Date;
+			return HelperKind.Date;
 		}
 		if (e is FilePathParameter)
 		{
-			return ListSelectionMode.FilePath;
+			return HelperKind.FilePath;
 		}
 		if (e is FolderPathParameter)
 		{
-			return ListSelectionMode.FolderPath;
+			return HelperKind.FolderPath;
 		}
-		return ListSelectionMode.None;
+		return HelperKind.None;
 	}
 }

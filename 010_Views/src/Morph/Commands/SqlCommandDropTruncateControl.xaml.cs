@@ -6,7 +6,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database.SqlDialects;
-using Morph.CSContracts.Language;
+using static Morph.CSContracts.Language;
 using Morph.Wpf.Common.Utils;
 
 

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Constants;
+using static Morph.CSContracts.Constants;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.OAuth2;
