@@ -8,7 +8,7 @@ namespace App.Dialogs
   /// <summary>
   /// Interaction logic for DecimalInputDialog.xaml.
   /// </summary>
-  internal sealed partial class DecimalInputDialog : DialogWindowBase
+  internal sealed partial class DecimalInputDialog : Views.DialogWindowBase
   {
     private string prompt = string.Empty;
 
