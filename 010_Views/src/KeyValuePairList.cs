@@ -3,6 +3,7 @@
 using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts;
+using KeyValuePair = Morph.CSContracts.KeyValuePair;
 
 #endregion
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
+using KeyValuePair = Morph.CSContracts.KeyValuePair;
 using Morph.CSContracts.Util;
 using Morph.Controls;
 

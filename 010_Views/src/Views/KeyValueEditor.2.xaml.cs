@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.Controls;
 using Morph.CSContracts;
+using KeyValuePair = Morph.CSContracts.KeyValuePair;
 using Morph.CSContracts.Util;
 
 namespace Views {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Morph.CSContracts;
+using Table = Morph.CSContracts.Table;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;

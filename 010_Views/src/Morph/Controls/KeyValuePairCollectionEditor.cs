@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using KeyValuePair = Morph.CSContracts.KeyValuePair;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using System;
