@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using ServiceNowCommandType = Morph.CSContracts.Actions.ServiceNowCommandType;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.ServiceNow;
 using Morph.Wpf.Common.Utils;
