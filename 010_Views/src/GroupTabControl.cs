@@ -15,8 +15,6 @@ using Morph.CSContracts.Util;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Logging;
 using Morph.FSContracts;
-using Morph.FSContractsExtensions;
-using Morph.Controls.Thumb;
 using Morph.Controls.TabControlEx;
 using System.Xml.Linq;
 using Morph.Workflow.WorkArea;

@@ -9,7 +9,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
-using Morph.Controls.Thumb;
 using Morph.Controls.TabControlEx;
 using Morph.Workflow.WorkArea;
 using Morph.Workflow.Workspace;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
@@ -9,6 +10,10 @@ using Morph.CSContracts.Util;
 internal sealed class ReportContainerEditor : ControlGroup
 {
     public ReportContainerEditor()
+    { }
+
+    public ReportContainerEditor(string name, UIElement control)
+        : base(name, new List<UIElement> { control })
     { }
 
     /// <summary>

@@ -28,13 +28,13 @@ namespace Views
   internal sealed class SidebarHost : UserControl, IDisposable
   {
     private bool updateSuspended;
-    private SidebarPanelBase currentPanel;
+    private WorkAreaPanelBase currentPanel;
     private Control currentContent;
     private WorkAreaControl workArea;
     private readonly DockPanel dockPanel;
     private readonly Grid grid;
     private bool sidebarOpen;
-    private DropHintControl dropHint;
+    private TextDisplay dropHint;
 
     public event EventHandler Opened;
 
@@ -113,7 +113,7 @@ namespace Views
               // View modes other than the three handled leave the current panel unchanged.
               switch (this.workArea.SelectedTableControl.ViewMode)
               {
-                case TableViewMode.Grid:
+                case TableViewMode.Table:
                   // The action editor needs an active action that is also selected. Otherwise the
                   // table overview is shown and the activity is cleared.
                   if (this.workArea.ActiveAction != null && this.workArea.IsActiveActionSelected)
@@ -136,14 +136,14 @@ namespace Views
           }
     }
 
-    public SidebarPanelBase GetCurrentPanel() => this.currentPanel;
+    public WorkAreaPanelBase GetCurrentPanel() => this.currentPanel;
 
     /// <summary>
     /// The old panel is disposed before it leaves the grid, and any extra content is dropped, which
     /// also closes the sidebar. The new panel gets the work area before Refresh, so Refresh can
     /// read it. ContentChanged fires even when the value is null.
     /// </summary>
-    private void SetCurrentPanel(SidebarPanelBase value)
+    private void SetCurrentPanel(WorkAreaPanelBase value)
     {
       if (this.currentPanel != null)
       {
@@ -289,7 +289,7 @@ namespace Views
         // callback from the repository load. For that period no panel is shown.
         if (this.workArea.ActiveAction is IActionWithDataConnector)
         {
-          this.SetCurrentPanel((SidebarPanelBase) null);
+          this.SetCurrentPanel((WorkAreaPanelBase) null);
           RepositoryProgressController.LoadRepository((Action) (() => this.ShowActionContainer(type)), false, null);
         }
         else
@@ -410,7 +410,7 @@ namespace Views
 
     public void RefreshPanel() => this.GetCurrentPanel()?.Refresh();
 
-    public void ClosePanel() => this.SetCurrentPanel((SidebarPanelBase) null);
+    public void ClosePanel() => this.SetCurrentPanel((WorkAreaPanelBase) null);
 
     public bool IsAddActionPanelShown() => this.GetCurrentPanel() is AddActionControl;
 
@@ -501,7 +501,7 @@ namespace Views
     {
       // The drop hint shares grid cell 0,0 with the panels. ShowDropHint lifts it above them with
       // a Z-index of 1.
-      this.dropHint = new DropHintControl()
+      this.dropHint = new TextDisplay()
       {
         Visibility = Visibility.Collapsed
       };

@@ -185,7 +185,7 @@ internal abstract class WorkAreaPanelBase
         return header;
     }
 
-    protected static EmptyStatePanel AddScrollableText(DockPanel parent, object property, bool addSeparator)
+    protected static ScrollHost AddScrollableText(DockPanel parent, object property, bool addSeparator)
     {
         var properties = ControlFactory.CreateContentScroller(property, addSeparator, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto, null);
 

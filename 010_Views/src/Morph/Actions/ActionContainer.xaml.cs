@@ -8,15 +8,11 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.UiDescriptors;
-using Morph.CSContracts.UiDescriptors.Properties;
 using Morph.CSContracts.Util;
 using Morph.Engine;
 using Morph.Errors;
 using Morph.Wpf.Common.Utils;
 using Morph.Server.Sdk.Model;
-using Morph.Workflow.AppData;
-using Morph.Workflow.AppData.Undo;
 using Morph.Workflow.WorkArea;
 using Morph.Workflow.Workspace;
 using Views;
@@ -260,7 +256,7 @@ namespace Morph.Actions
                     OpenMenu();
                     break;
                 case AnnotateCommandName:
-                    Annotate();
+                    AnnotateAction();
                     break;
                 case DisableCommandName:
                     DisableEnableAction(ActionEnabledState.Disabled);
@@ -821,7 +817,7 @@ namespace Morph.Actions
             _cmnuSettings.IsOpen = true;
         }
 
-        private void Annotate()
+        private void AnnotateAction()
         {
             if (ctlNote.EditNote())
             {

@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Table = Morph.CSContracts.Table;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.ModelDependencies;
 using Morph.CSContracts.Util;

@@ -15,7 +15,6 @@ using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Morph.CSContracts.Localization;
 using Morph.Engine;
-using Morph.Workflow.AnalysisPanel;
 using Morph.Workflow.ColumnBar;
 using Morph.Workflow.ModuleDiagram;
 using Morph.Workflow.Workspace;
@@ -27,9 +26,6 @@ using System.IO;
 using Morph.Server.Sdk.Model;
 using System.Xml.Linq;
 using Morph.Util;
-using Morph.CSContracts.Undo;
-using Morph.Communicator.Wpf;
-using Morph.Workflow.Extensions;
 using Morph.DataDrivers;
 using Morph.DataServices;
 using Morph.Actions;
@@ -656,7 +652,7 @@ namespace Morph.Workflow.WorkArea
       if (SelectedTableControl != null && SelectedTableControl.ActiveActionButton != null)
       {
         // Non-grid views are reset with SetView(null) before scrolling.
-        if (SelectedTableControl.ViewMode != TableViewMode.Grid)
+        if (SelectedTableControl.ViewMode != TableViewMode.Table)
           SelectedTableControl.SetView(null);
         SelectedTableControl.BringIntoView();
       }
@@ -1372,7 +1368,7 @@ namespace Morph.Workflow.WorkArea
     /// </summary>
     /// <param name="inNewGroup"></param>
     /// <param name="useDefaultGroupName"></param>
-    public void DeriveTable(bool inNewGroup = false, bool useDefaultGroupName = false, TableViewMode viewMode = TableViewMode.Grid)
+    public void DeriveTable(bool inNewGroup = false, bool useDefaultGroupName = false, TableViewMode viewMode = TableViewMode.Table)
     {
       try
       {

@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Table = Morph.CSContracts.Table;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;

@@ -8,7 +8,7 @@ using Views;
 
 namespace Morph.Workflow.WorkArea.Sidebar
 {
-    internal partial class CrossTableViewPropertiesControl : PropertiesControl
+    internal partial class CrossTableViewPropertiesControl : WorkAreaPanelBase
     {
         /// <summary>
         /// Binds the view to one table control; the analysis cross table is read once here and

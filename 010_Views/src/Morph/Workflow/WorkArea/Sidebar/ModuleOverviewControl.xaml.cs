@@ -13,7 +13,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
     /// <summary>
     /// Interaction logic for ModuleOverviewControl.xaml
     /// </summary>
-    internal partial class ModuleOverviewControl : PropertiesControl
+    internal partial class ModuleOverviewControl : WorkAreaPanelBase
     {
         public ModuleOverviewControl()
         {

@@ -14,7 +14,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
     /// <summary>
     /// Interaction logic for SelectedActionsControl.xaml
     /// </summary>
-    internal partial class SelectedActionsControl : PropertiesControl
+    internal partial class SelectedActionsControl : WorkAreaPanelBase
     {
         public SelectedActionsControl()
         {
