@@ -22,5 +22,14 @@ namespace Morph.CSContracts
         /// object does not load.
         /// </summary>
         public bool IsReportObjectRemoved { get; set; }
+
+        /// <summary>
+        /// The size and state of the object's box in the workspace (a table keeps and saves its own).
+        /// </summary>
+        public virtual double Width { get; set; }
+
+        public virtual double Height { get; set; }
+
+        public virtual TableState State { get; set; }
     }
 }

@@ -74,7 +74,7 @@ namespace Morph.CSContracts
 
 		private Double _width;
 
-		public Double Width
+		public override Double Width
 		{
 			get { return _width; }
 			set { _width = value; }
@@ -85,7 +85,7 @@ namespace Morph.CSContracts
 
 		private Double _height;
 
-		public Double Height
+		public override Double Height
 		{
 			get { return _height; }
 			set { _height = value; }
@@ -96,7 +96,7 @@ namespace Morph.CSContracts
 
 		private TableState _state;
 
-		public TableState State
+		public override TableState State
 		{
 			get { return _state; }
 			set { _state = value; }

@@ -10,6 +10,16 @@ namespace Morph.CSContracts
         /// </summary>
         Normal,
         Minimized,
-        Maximized
+        Maximized,
+
+        // The states the desktop's workspace sets on a table box beside its size (the workflow editor's table,
+        // diagram and work area controls set and compare them); none of them is saved with the project.
+        Active,
+        Selected,
+        Hidden,
+        Sandbox,
+        Clutter,
+        Initialised,
+        MaximizedForAnalysis
     }
 }

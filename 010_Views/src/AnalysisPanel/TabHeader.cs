@@ -6,7 +6,6 @@ using System.Windows.Media;
 using Morph.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
-using Morph.Media;
 
 namespace AnalysisPanel
 {
@@ -18,7 +17,7 @@ namespace AnalysisPanel
     {
         private readonly DockPanel dockPanel;
         private readonly Image errorImage;
-        private readonly TitleLabel titleLabel;
+        private readonly TextBlock titleLabel;
         private readonly ImageButton editButton;
         private readonly ImageButton pinButton;
         private readonly ImageButton alternateButton;
@@ -27,7 +26,7 @@ namespace AnalysisPanel
         private bool isSelected;
         private bool isHighlighted;
         private bool isPinned;
-        private ModelObjectState objectState;
+        private TableState objectState;
         private Brush selectedBackground;
         private Brush normalBackground;
         private Brush highlightedBackground;
@@ -75,7 +74,7 @@ namespace AnalysisPanel
             DockPanel.SetDock(editButton, Dock.Right);
             dockPanel.Children.Add(editButton);
 
-            titleLabel = ControlFactory.NewTab(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null);
+            titleLabel = ControlFactory.CreateTextBlock(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null, null);
             titleLabel.Padding = new Thickness(4, 0, 4, 0);
             dockPanel.Children.Add(titleLabel);
 
@@ -120,7 +119,7 @@ namespace AnalysisPanel
             {
                 // In the normal state Ctrl+double-click asks for an edit and a plain double-click
                 // activates; in any other state only the alternate request is raised.
-                if (GetObjectState() == ModelObjectState.Normal)
+                if (GetObjectState() == TableState.Normal)
                 {
                     // This is an exact comparison, so Ctrl with Shift or Alt also held counts as a
                     // plain double-click.
@@ -151,8 +150,8 @@ namespace AnalysisPanel
         /// </summary>
         private void UpdateButtonsVisibility()
         {
-            WpfUtil.SetVisibility(objectState == ModelObjectState.Normal, editButton, pinButton);
-            WpfUtil.SetVisibility(objectState != ModelObjectState.Normal, alternateButton);
+            WpfUtil.SetVisibility(objectState == TableState.Normal, editButton, pinButton);
+            WpfUtil.SetVisibility(objectState != TableState.Normal, alternateButton);
         }
 
         /// <summary>
@@ -394,7 +393,7 @@ namespace AnalysisPanel
         /// <summary>
         /// Gets the model object state of this header.
         /// </summary>
-        public ModelObjectState GetObjectState()
+        public TableState GetObjectState()
         {
             return objectState;
         }
@@ -403,7 +402,7 @@ namespace AnalysisPanel
         /// Sets the model object state of this header.
         /// </summary>
         /// <param name="state"></param>
-        public void SetObjectState(ModelObjectState state)
+        public void SetObjectState(TableState state)
         {
             objectState = state;
             UpdateButtonsVisibility();

@@ -20,7 +20,7 @@ namespace Views
             ShowEvents(new SingleItemList<RuntimeEvent>(new Error(exception, (Location)null)));
         }
 
-        protected override RuntimeEventPanelBase CreateReportProcessor(RuntimeEvent report, ErrorDisplayTarget target, Project p, string integrationName)
+        protected override RuntimeEventPanelBase CreateControlFor(RuntimeEvent report, ErrorDisplayTarget target, Project p, string integrationName)
         {
             // A report that is not an Error reaches the panel as null, since "as" yields null
             // instead of throwing.

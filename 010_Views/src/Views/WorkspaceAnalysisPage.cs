@@ -40,7 +40,7 @@ internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
 
     public override Morph.Filters.FiltersPanel GetFiltersPanel() => GetWorkspaceFiltersPanel();
 
-    public override AnalysisWorkspaceView GetObjectsView() => GetObjectsPanel();
+    public override AnalysisWorkspaceView GetAnalysisWorkspaceView() => GetObjectsPanel();
 
     public override async System.Threading.Tasks.Task RefreshAsync()
     {

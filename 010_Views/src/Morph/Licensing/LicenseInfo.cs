@@ -7,6 +7,7 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Localization;
 using Morph.Engine.Licensing;
 using Morph.Engine.Licensing.Types;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 using Morph.FSContracts.LicensingTypes;
 
 namespace Morph.Licensing {

@@ -1,14 +1,14 @@
 using System.Diagnostics.CodeAnalysis;
+using System.Windows;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
 using Morph.Engine.Licensing.Types;
+using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 using Morph.FSContracts.LicensingTypes;
 using Morph.ServerLink;
 using Morph.Util;
-using Morph.Wpf.Common.Dialogs;
 using Morph.Wpf.Common.Utils;
-using Morph.Workflows.Util;
 
 namespace Morph.Licensing;
 

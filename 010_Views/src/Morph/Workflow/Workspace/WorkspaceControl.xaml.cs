@@ -620,7 +620,7 @@ namespace Morph.Workflow.Workspace
                 // Only tables in the Default state resize vertically. Otherwise the control stays
                 // at MinHeight and Table.Height is left alone, so the stored height survives a
                 // restore.
-                if (_selectedTableControl.State == TableState.Default)
+                if (_selectedTableControl.State == TableState.Normal)
                 {
                     double height = table.Height;
                     double top = table.Top;
@@ -1224,7 +1224,7 @@ namespace Morph.Workflow.Workspace
                         return;
                     }
 
-                    MaximizedTableControl.State = _wasTableControlMinimizedBeforeAnalysisMode ? TableState.Minimized : TableState.Default;
+                    MaximizedTableControl.State = _wasTableControlMinimizedBeforeAnalysisMode ? TableState.Minimized : TableState.Normal;
                     // Size and position come back from the Table, which moves and resizes keep
                     // current.
                     MaximizedTableControl.Width = MaximizedTableControl.Table.Width;
@@ -1277,7 +1277,7 @@ namespace Morph.Workflow.Workspace
 
         public void RestoreObjects()
         {
-            WorkspaceTableControls.ForEach(b => b.SetState(TableState.Default));
+            WorkspaceTableControls.ForEach(b => b.SetState(TableState.Normal));
         }
 
         #endregion

@@ -27,7 +27,7 @@ namespace Morph.Workflow.Workspace
         /// <summary>
         /// Stays null until InitializeTitleBar runs; only the State setter checks for that.
         /// </summary>
-        private TitleBarControl _titleBar = null!;
+        private TabHeader _titleBar = null!;
 
         public WorkspaceObjectControl(WorkspaceControl workspace)
         {
@@ -69,7 +69,7 @@ namespace Morph.Workflow.Workspace
             // Setting State here also writes it back into ModelObject and updates the title bar,
             // so the model must be the same one this control wraps.
             State = obj.State;
-            if (State == ModelObjectState.Normal)
+            if (State == TableState.Normal)
             {
                 Height = obj.Height;
             }
@@ -89,7 +89,7 @@ namespace Morph.Workflow.Workspace
         /// The model holds the state. A minimized box is shrunk to MinHeight, and a Normal one
         /// takes back the stored model height. AnalysisView leaves Height unchanged.
         /// </summary>
-        public virtual ModelObjectState State
+        public virtual TableState State
         {
             get
             {
@@ -100,11 +100,11 @@ namespace Morph.Workflow.Workspace
                 ModelObject.State = value;
                 if (_titleBar != null)
                     _titleBar.SetObjectState(value);
-                if (value == ModelObjectState.Minimized)
+                if (value == TableState.Minimized)
                 {
                     Height = (double)MinHeight;
                 }
-                else if (value == ModelObjectState.Normal)
+                else if (value == TableState.Normal)
                 {
                     Height = ModelObject.Height;
                 }
@@ -217,7 +217,7 @@ namespace Morph.Workflow.Workspace
         /// </summary>
         private void titleBar_MinimizeButtonClick(object sender, EventArgs e)
         {
-            State = ModelObjectState.Minimized;
+            State = TableState.Minimized;
             Workspace.SelectedObjectControl = this;
             WorkArea.Project.IsChanged = true;
         }
@@ -233,7 +233,7 @@ namespace Morph.Workflow.Workspace
         #region private void titleBar_RestoreButtonClick(object sender, EventArgs e)
         private void titleBar_RestoreButtonClick(object sender, EventArgs e)
         {
-            State = ModelObjectState.Normal;
+            State = TableState.Normal;
             Workspace.SelectedObjectControl = this;
             // Restoring always leaves analysis mode, so no box stays shown full-size after another
             // is restored.
@@ -299,7 +299,7 @@ namespace Morph.Workflow.Workspace
         /// </summary>
         public void OpenInAnalysisView()
         {
-            State = ModelObjectState.AnalysisView;
+            State = TableState.Active;
             Workspace.SelectedObjectControl = this;
             WorkArea.AnalysisMode = true;
         }
@@ -332,12 +332,12 @@ namespace Morph.Workflow.Workspace
             get { return (int)_titleBar.Height; }
         }
 
-        #region public void InitializeTitleBar(TitleBarControl titleBar)
+        #region public void InitializeTitleBar(TabHeader titleBar)
         /// <summary>
         /// Must be called once per control. Calling it again with the same bar subscribes the
         /// handlers twice.
         /// </summary>
-        public void InitializeTitleBar(TitleBarControl titleBar)
+        public void InitializeTitleBar(TabHeader titleBar)
         {
             _titleBar = titleBar;
 

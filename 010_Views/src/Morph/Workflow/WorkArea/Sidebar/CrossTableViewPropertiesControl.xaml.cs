@@ -1,4 +1,3 @@
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Windows;

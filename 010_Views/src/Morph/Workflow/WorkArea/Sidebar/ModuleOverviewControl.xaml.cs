@@ -1,7 +1,5 @@
-using Morph.CSContracts.Actions.History;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
-using Morph.DataDriver;
 using Morph.Wpf.Common.Utils;
 using System.ComponentModel;
 using System.Windows;

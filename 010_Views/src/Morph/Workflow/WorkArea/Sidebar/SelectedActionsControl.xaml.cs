@@ -1,7 +1,6 @@
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
-using Morph.DataDriver;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Windows;
