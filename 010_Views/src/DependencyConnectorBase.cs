@@ -20,7 +20,7 @@ internal abstract partial class DependencyConnectorBase
 	private Border _LabelBorder;
 	private TableControl _TableControl;
 	private ActionBase _Action;
-	private DependencyBase _Dependency;
+	private ModelDependency _Dependency;
 	private SizeProfile _Metrics;
 	private NotificationPopup _Popup;
 	private DependencyKind _DependencyKind;
@@ -33,7 +33,7 @@ internal abstract partial class DependencyConnectorBase
 	/// the dependency are set first; the canvas comes from the table's group, so the table control
 	/// is set before it. Visuals are built last, once everything they read is in place.
 	/// </summary>
-	public DependencyConnectorBase(TableControl tableControl, ActionBase action, DependencyBase dependency, SizeProfile metrics)
+	public DependencyConnectorBase(TableControl tableControl, ActionBase action, ModelDependency dependency, SizeProfile metrics)
 	{
 		Action = action;
 		SetDependency(dependency);
@@ -88,9 +88,9 @@ internal abstract partial class DependencyConnectorBase
 
 	#region Dependency
 
-	public DependencyBase GetDependency() => _Dependency;
+	public ModelDependency GetDependency() => _Dependency;
 
-	private void SetDependency(DependencyBase dependency) => _Dependency = dependency;
+	private void SetDependency(ModelDependency dependency) => _Dependency = dependency;
 
 	#endregion
 

@@ -257,11 +257,11 @@ internal abstract class ContentHostControl: UserControl
     protected virtual bool ShowActionLocations => _showActionLocations;
     protected virtual ImageSource OpenImageSource => ResourceLoader.GetImage("open_16.png");
 
-    protected virtual bool CanOpen(DependencyBase dependency) => true;
+    protected virtual bool CanOpen(ModelDependency dependency) => true;
 
-    protected abstract string GetOpenToolTip(DependencyBase dependency);
+    protected abstract string GetOpenToolTip(ModelDependency dependency);
     
-    protected abstract void Open(DependencyBase dependency);
+    protected abstract void Open(ModelDependency dependency);
 
     protected abstract string NoItemsMessage
     {
@@ -382,9 +382,9 @@ internal abstract class ContentHostControl: UserControl
     private void FillItems(System.Collections.IList dependencies)
     {
         Grid ItemGrid;
-        // Every element of the non-generic list is cast to DependencyBase. An element of another
+        // Every element of the non-generic list is cast to ModelDependency. An element of another
         // type throws during enumeration.
-        foreach (DependencyBase dependency in dependencies)
+        foreach (ModelDependency dependency in dependencies)
         {
             ItemGrid = new Grid();
 
@@ -447,7 +447,7 @@ internal abstract class ContentHostControl: UserControl
 
     private void OnOpenClick(object sender, RoutedEventArgs e)
     {
-        Open((DependencyBase)((ImageButton)sender).Tag);
+        Open((ModelDependency)((ImageButton)sender).Tag);
     }
 
     private void OpenAction(object sender, RoutedEventArgs e)

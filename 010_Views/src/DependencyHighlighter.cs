@@ -250,7 +250,7 @@ internal sealed class DependencyHighlighter
     /// Clears every connector for the dependency except the given one; those connectors stay in the
     /// highlight list.
     /// </summary>
-    public void RemoveHighlightsFor(DependencyBase dependency, DependencyConnectorBase routingModelToKeep)
+    public void RemoveHighlightsFor(ModelDependency dependency, DependencyConnectorBase routingModelToKeep)
     {
         var keep = dependency;
         var routingModelToDestroy = _routingLines.Where(m => m.GetDependency() == keep)

@@ -20,7 +20,7 @@ namespace Morph.Workflow.Dependencies
 
         #region protected methods
 
-        protected override string GetOpenToolTip(DependencyBase dependency)
+        protected override string GetOpenToolTip(ModelDependency dependency)
         {
             var cd = dependency as CallDependency;
 
@@ -41,7 +41,7 @@ namespace Morph.Workflow.Dependencies
         /// Open the project if the callable unit is a workflow,
         /// otherwise open the module.
         /// </summary>
-        protected override void Open(DependencyBase dependency)
+        protected override void Open(ModelDependency dependency)
         {
             var cd = dependency as CallDependency;
 

@@ -21,7 +21,7 @@ namespace Morph.Workflow.Dependencies
 
         protected override ImageSource OpenImageSource => ResourceLoader.GetImage("Dependency(addConnectorSetting);component/Resources/open.png");
 
-        protected override string GetOpenToolTip(DependencyBase dependency)
+        protected override string GetOpenToolTip(ModelDependency dependency)
         {
             if (dependency is ConnectorDependency connectorDependency)
             {
@@ -34,7 +34,7 @@ namespace Morph.Workflow.Dependencies
             return string.Empty;
         }
 
-        protected override void Open(DependencyBase dependency)
+        protected override void Open(ModelDependency dependency)
         {
             if (dependency is ConnectorDependency connectorDependency)
             {

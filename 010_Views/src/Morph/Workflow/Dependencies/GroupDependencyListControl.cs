@@ -13,7 +13,7 @@ namespace Morph.Workflow.Dependencies
         {
         }
 
-        protected override string GetOpenToolTip(DependencyBase dependency)
+        protected override string GetOpenToolTip(ModelDependency dependency)
         {
             if (dependency is GroupDependency groupDependency)
             {
@@ -23,7 +23,7 @@ namespace Morph.Workflow.Dependencies
             return string.Empty;
         }
 
-        protected override void Open(DependencyBase dependency)
+        protected override void Open(ModelDependency dependency)
         {
             if (dependency is GroupDependency groupDependency)
             {

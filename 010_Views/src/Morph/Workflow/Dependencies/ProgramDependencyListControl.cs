@@ -10,7 +10,7 @@ namespace Morph.Workflow.Dependencies
         {
         }
 
-        protected override string GetOpenToolTip(DependencyBase dependency)
+        protected override string GetOpenToolTip(ModelDependency dependency)
         {
             if (dependency is ProgramDependency programDependency)
             {
@@ -24,12 +24,12 @@ namespace Morph.Workflow.Dependencies
         /// Entries that are not program dependencies can always be opened. A program dependency can
         /// only be opened when it has a path.
         /// </summary>
-        protected override bool CanOpen(DependencyBase dependency)
+        protected override bool CanOpen(ModelDependency dependency)
         {
             return !(dependency is ProgramDependency programDependency) || programDependency.HasPath;
         }
 
-        protected override void Open(DependencyBase dependency)
+        protected override void Open(ModelDependency dependency)
         {
             if (dependency is ProgramDependency programDependency)
             {

@@ -14,7 +14,7 @@ namespace Morph.Workflow.Dependencies
         /// </summary>
         protected override bool ShowActionLocations => false;
 
-        protected override string GetOpenToolTip(DependencyBase dependency)
+        protected override string GetOpenToolTip(ModelDependency dependency)
         {
             if (dependency is TableDependency tableDependency)
             {
@@ -24,7 +24,7 @@ namespace Morph.Workflow.Dependencies
             return string.Empty;
         }
 
-        protected override void Open(DependencyBase dependency)
+        protected override void Open(ModelDependency dependency)
         {
             if (dependency is TableDependency tableDependency)
             {

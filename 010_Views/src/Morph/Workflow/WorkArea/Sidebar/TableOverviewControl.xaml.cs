@@ -29,7 +29,7 @@ namespace  Morph.Workflow.WorkArea.Sidebar
             ctlActions.CanAdd = canAdd;
 
             ctlAnalysisObjects.SetWorkspaceTable(tableControl);
-            ctlFilters.Initialize(tableControl);
+            ctlFilters.SetTable(tableControl);
             ctlDependencies.Table = Table;
 
             // The index is static, so each new panel opens on the tab used last in any instance.
@@ -169,7 +169,7 @@ namespace  Morph.Workflow.WorkArea.Sidebar
         public override void SwitchFromAnalysisMode()
         {
             // Filters are cleared on leaving analysis mode, when their tab is hidden.
-            ctlFilters.Clear();
+            ctlFilters.ClearFilterRows();
             UpdateAnalysisObjects();
             SetAvailabilityOfControls();
         }
@@ -228,7 +228,7 @@ namespace  Morph.Workflow.WorkArea.Sidebar
         /// </summary>
         public void UpdateFilters()
         {
-            ctlFilters.BuildFilters();
+            ctlFilters.BuildFilterRows();
         }
     }
 }
