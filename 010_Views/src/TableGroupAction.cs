@@ -1,4 +1,4 @@
-using Renmerix.CSContracts;
+using Morph.CSContracts;
 
 /// <summary>
 /// Undoable action that adds a table, optionally together with a new group.

@@ -59,7 +59,7 @@ namespace Morph.Workflow.FilterProfileColumn
         private readonly string StrMinTextLength;
         private readonly string StrMaxTextLength;
 
-        private readonly StatusLabel _ctlProgress;
+        private readonly ProgressIndicator _ctlProgress;
         private readonly Grid _grid;
         private readonly ScrollHost _scrollViewer;
 
@@ -74,7 +74,7 @@ namespace Morph.Workflow.FilterProfileColumn
 
         public ColumnProfileControl()
         {
-			_ctlProgress = new StatusLabel() { Text = Localizer.Localize("Loading..."), BorderThickness = new Thickness(0) };
+			_ctlProgress = new ProgressIndicator() { Text = Localizer.Localize("Loading..."), BorderThickness = new Thickness(0) };
 
 			StrMaxTextLength = Localizer.Localize("Max. Text Length");
 			StrMinTextLength = Localizer.Localize("Min. Text Length");

@@ -6,7 +6,7 @@ namespace Morph.Workflow.ModuleDiagram;
 /// <summary>
 /// Interactielogica voor GroupOverview.xaml
 /// </summary>
-internal partial class GroupOverviewControl : Overview
+internal partial class GroupOverviewControl : WorkAreaPanelBase
 {
     public GroupOverviewControl(Group group)
     {
