@@ -116,16 +116,16 @@ public class ControlGroup
             {
                 switch (element)
                 {
-                    case System.Windows.Controls.Button button:
-                        button.Click += new RoutedEventHandler(OnActionRequested);
-                        break;
-
                     case ImageButton imageButton:
                         imageButton.Click += new RoutedEventHandler(OnActionRequested);
                         break;
 
                     case IconLabel iconLabel:
                         iconLabel.Click += new RoutedEventHandler(OnActionRequested);
+                        break;
+
+                    case System.Windows.Controls.Button button:
+                        button.Click += new RoutedEventHandler(OnActionRequested);
                         break;
 
                     case System.Windows.Controls.MenuItem menuItem:
@@ -179,16 +179,16 @@ public class ControlGroup
             {
                 switch (element)
                 {
-                    case System.Windows.Controls.Button button:
-                        button.Click -= OnActionRequested;
-                        break;
-
                     case ImageButton imageButton:
                         imageButton.Click -= OnActionRequested;
                         break;
 
                     case IconLabel iconLabel:
                         iconLabel.Click -= OnActionRequested;
+                        break;
+
+                    case System.Windows.Controls.Button button:
+                        button.Click -= OnActionRequested;
                         break;
 
                     case System.Windows.Controls.MenuItem menuItem:

@@ -25,7 +25,7 @@ namespace Views
     /// <summary>
     /// Gets or sets the MainWindow that contains this control.
     /// </summary>
-    public MainWindow MainWindow { get; set; }
+    public global::Morph.MainWindow MainWindow { get; set; }
 
     /// <summary>
     /// Initializes the hosted screen and activates its commands.

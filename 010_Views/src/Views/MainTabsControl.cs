@@ -62,7 +62,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         GlobalAccessor.GetRecentItems().AddItemsChanged(this.OnRecentItemsChanged);
     }
 
-    public MainWindow MainWindow
+    public global::Morph.MainWindow MainWindow
     {
         get { return this.mainWindow; }
         set { this.mainWindow = value; }

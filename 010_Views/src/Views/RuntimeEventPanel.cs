@@ -9,6 +9,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common;
+using InputState = Morph.CSContracts.InputState;
 
 namespace Views;
 
