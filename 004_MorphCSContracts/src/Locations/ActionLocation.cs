@@ -22,6 +22,21 @@ namespace Morph.CSContracts.Locations
 
         public int ActionNumber { get; }
 
+        /// <summary>
+        /// The action's index in its table (ActionNumber counts from one); -1 when the location names no table.
+        /// </summary>
+        public int Position => ActionNumber - 1;
+
+        /// <summary>
+        /// The action at this location in the given project (the module and table of these names, the action at
+        /// Position); null when the project has no such action.
+        /// </summary>
+        public ActionBase FindAction(Project project)
+        {
+            var table = FindModule(project)?.FindTableByName(TableName);
+            return table != null && Position >= 0 && Position < table.Actions.Count ? table.Actions[Position] : null;
+        }
+
         public override string Description
         {
             get

@@ -20,6 +20,11 @@ namespace Morph.CSContracts.Locations
 
         public override string Description => "module " + ModuleName;
 
+        /// <summary>
+        /// The module of this name in the given project; null when the project has none of that name.
+        /// </summary>
+        public Module FindModule(Project project) => project?.Modules?.FindModule(ModuleName);
+
         public bool Equals(ModuleLocation other)
         {
             return other != null && other.GetType() == GetType() && ProjectPath == other.ProjectPath && ModuleName == other.ModuleName && Description == other.Description;

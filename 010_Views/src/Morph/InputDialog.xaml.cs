@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Localization;
+using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Views;
 
