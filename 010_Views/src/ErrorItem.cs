@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.CSContracts.Errors;
+using InputState = Morph.CSContracts.InputState;
 using Morph.Util;
 using Morph.Wpf.Common.Utils;
 using Views;
