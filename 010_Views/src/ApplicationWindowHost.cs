@@ -100,7 +100,7 @@ internal sealed class ApplicationWindowHost {
     /// <summary>
     /// Gets the main window.
     /// </summary>
-    public MainWindow GetMainWindow() {
+    public global::Morph.MainWindow GetMainWindow() {
         // Assumes the application object given to the constructor is not null; the null-forgiving
         // operator turns a null into an exception here.
         return GetApplication()!.MainWindow;
