@@ -13,8 +13,6 @@ using Morph.Engine;
 using Morph.Errors;
 using Morph.Wpf.Common.Utils;
 using Morph.Server.Sdk.Model;
-using Morph.Workflow.AppData;
-using Morph.Workflow.AppData.Undo;
 using Morph.Workflow.WorkArea;
 using Morph.Workflow.Workspace;
 using Views;

@@ -1,4 +1,3 @@
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Windows;
@@ -8,7 +7,7 @@ using Views;
 
 namespace Morph.Workflow.WorkArea.Sidebar
 {
-    internal partial class CrossTableViewPropertiesControl : PropertiesControl
+    internal partial class CrossTableViewPropertiesControl : WorkAreaPanelBase
     {
         /// <summary>
         /// Binds the view to one table control; the analysis cross table is read once here and

@@ -1,7 +1,6 @@
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
-using Morph.DataDriver;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Windows;
@@ -14,7 +13,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
     /// <summary>
     /// Interaction logic for SelectedActionsControl.xaml
     /// </summary>
-    internal partial class SelectedActionsControl : PropertiesControl
+    internal partial class SelectedActionsControl : WorkAreaPanelBase
     {
         public SelectedActionsControl()
         {
