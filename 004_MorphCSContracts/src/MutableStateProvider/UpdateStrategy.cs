@@ -6,6 +6,8 @@ namespace Morph.CSContracts.MutableStateProvider
     public enum UpdateStrategy
     {
         OnlyIfNewer,
-        Force
+        Force,
+        // Written whatever its date, and the caller's token is kept (a sign-in that replaces the stored token)
+        Replace
     }
 }

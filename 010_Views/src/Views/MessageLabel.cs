@@ -62,7 +62,7 @@ namespace Views
                 base.Text = heading + ex.Message;
                 // The button is shown only when there is an inner exception to detail.
                 WpfUtil.SetVisibility(ex.InnerException != null, showDetailsButton);
-                ErrorDialog.AttachContextMenu(error, this);
+                global::ErrorPanel.AttachContextMenu(error, this);
             }
             else
             {
@@ -71,6 +71,16 @@ namespace Views
                 this.ContextMenu = null;
             }
         }
+
+        /// <summary>
+        /// The name most pages call <see cref="ShowError"/> by.
+        /// </summary>
+        public void ShowException(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
+
+        /// <summary>
+        /// Whether a message (an error or a plain text) is shown.
+        /// </summary>
+        public bool HasMessage() => HasText();
 
         /// <summary>
         /// Plain text is not an error, so the details button is hidden.

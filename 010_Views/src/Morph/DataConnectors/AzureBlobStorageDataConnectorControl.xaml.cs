@@ -34,7 +34,7 @@ internal partial class AzureBlobStorageDataConnectorControl
 	/// already exist.
 	/// </summary>
 	public override bool CanTest => (CastedDataConnector != null && CastedDataConnector.WasAuthorized) ||
-	                                AuthenticationType == AzureBlobStorageAuthenticationType.SasUrl;
+	                                AuthenticationType == AzureBlobStorageAuthenticationType.ContainerSas;
 
 	#endregion
 
@@ -90,14 +90,14 @@ internal partial class AzureBlobStorageDataConnectorControl
 			}
 		}
 
-		if (AuthenticationType == AzureBlobStorageAuthenticationType.AzureAd)
+		if (AuthenticationType == AzureBlobStorageAuthenticationType.InteractiveMsal)
 		{
 			if (!txtAccountName.ValidateInput("must_not_be_empty", false, null, false))
 			{
 				return false;
 			}
 		}
-		else if (AuthenticationType == AzureBlobStorageAuthenticationType.SasUrl)
+		else if (AuthenticationType == AzureBlobStorageAuthenticationType.ContainerSas)
 		{
 			if (!ValidationHelper.ValidatePasswordBox(pwdSasUrl, "must_not_be_empty", null))
 			{
@@ -176,13 +176,13 @@ internal partial class AzureBlobStorageDataConnectorControl
 		var dc = new CSContracts.DataConnectors.AzureBlobStorageDataConnector();
 
 		ApplyTo(dc);
-		if (AuthenticationType == AzureBlobStorageAuthenticationType.AzureAd)
+		if (AuthenticationType == AzureBlobStorageAuthenticationType.InteractiveMsal)
 		{
 			dc.MsalString = CastedDataConnector.MsalString;
 		}
 		// This reads authorization from the copy, which holds the token string copied in just
 		// above.
-		if (!dc.WasAuthorized && AuthenticationType == AzureBlobStorageAuthenticationType.AzureAd)
+		if (!dc.WasAuthorized && AuthenticationType == AzureBlobStorageAuthenticationType.InteractiveMsal)
 		{
 			MessageDialogs.ShowError(Localize("not_authorized_yet"), this);
 			return;
@@ -294,9 +294,9 @@ internal partial class AzureBlobStorageDataConnectorControl
 
 	private void SetAvailabilityOfControls()
 	{
-		WpfUtil.SetVisibility(AuthenticationType == AzureBlobStorageAuthenticationType.AzureAd,
+		WpfUtil.SetVisibility(AuthenticationType == AzureBlobStorageAuthenticationType.InteractiveMsal,
 			tbAccountName, txtAccountName, tbDefaultContainer, txtDefaultContainer, btnPickContainer, bdrStatus, chkUseCustomClientId);
-		WpfUtil.SetVisibility(AuthenticationType == AzureBlobStorageAuthenticationType.SasUrl, tbSasUrl, pwdSasUrl);
+		WpfUtil.SetVisibility(AuthenticationType == AzureBlobStorageAuthenticationType.ContainerSas, tbSasUrl, pwdSasUrl);
 
 		// Once authorized, the client ID is locked so that it keeps matching the token it was
 		// issued for.

@@ -50,8 +50,8 @@ namespace Morph.DataConnectors
              // OAuth can only be tested after a sign-in has completed. The other three types can
              // be tested right away because their credentials are typed into the panel.
              return CastedDataConnector != null && ( CastedDataConnector.WasAuthorized 
-                 || AuthenticationType == JiraAuthenticationType.ApiToken
-                 || AuthenticationType == JiraAuthenticationType.UserCredentials
+                 || AuthenticationType == JiraAuthenticationType.ApiKey
+                 || AuthenticationType == JiraAuthenticationType.JiraServer
                  || AuthenticationType == JiraAuthenticationType.PersonalAccessToken );
           }
        }
@@ -70,19 +70,19 @@ namespace Morph.DataConnectors
           AuthenticationType = CastedDataConnector.AuthenticationType;
           SiteUrl            = CastedDataConnector.SiteUrl;
 
-          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.ApiToken)
+          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.ApiKey)
           {
              ApiKey   = CastedDataConnector.ApiKey;
              Email    = CastedDataConnector.UserEmail;
           }
 
-          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.UserCredentials)
+          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.JiraServer)
           {
              Username         = CastedDataConnector.Username;
              UserPassword     = CastedDataConnector.UserPassword;
           }
 
-          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.OAuth)
+          if (CastedDataConnector.AuthenticationType == JiraAuthenticationType.OAuth2)
           {
              // The custom client fields are filled only when the stored client is not the default,
              // so the advanced settings dialog starts empty for the default client.
@@ -120,12 +120,12 @@ namespace Morph.DataConnectors
        /// </summary>
        private void SetAvailabilityOfControls()
        {
-          var isUserCredentials = AuthenticationType == JiraAuthenticationType.UserCredentials;
-          var isApiKey          = AuthenticationType == JiraAuthenticationType.ApiToken;
+          var isUserCredentials = AuthenticationType == JiraAuthenticationType.JiraServer;
+          var isApiKey          = AuthenticationType == JiraAuthenticationType.ApiKey;
           var isPat             = AuthenticationType == JiraAuthenticationType.PersonalAccessToken;
 
           WpfUtil.SetVisibility(isApiKey, tbApiKey, pwdApiKey, tbEmail, txtEmail);
-          WpfUtil.SetVisibility(AuthenticationType == JiraAuthenticationType.OAuth, btnOAuthSettings, ctlOAuthStatus);
+          WpfUtil.SetVisibility(AuthenticationType == JiraAuthenticationType.OAuth2, btnOAuthSettings, ctlOAuthStatus);
           WpfUtil.SetVisibility(isUserCredentials, tbUserPassword, pwdUserPassword, tbUsername, txtUsername);
           WpfUtil.SetVisibility(isPat, tbPersonalAccessToken, pwdPersonalAccessToken);
 
@@ -134,7 +134,7 @@ namespace Morph.DataConnectors
           WpfUtil.SetVisibility(isApiKey || isUserCredentials || isPat,
                                 txtSiteUrl, tbSiteUrl);
 
-          WpfUtil.EnableControls(AuthenticationType == JiraAuthenticationType.OAuth && !CastedDataConnector.WasAuthorized,
+          WpfUtil.EnableControls(AuthenticationType == JiraAuthenticationType.OAuth2 && !CastedDataConnector.WasAuthorized,
                                  btnOAuthSettings);
        
           WpfUtil.EnableControls(!CastedDataConnector.WasAuthorized,
@@ -146,8 +146,8 @@ namespace Morph.DataConnectors
        /// </summary>
        public override bool Validate()
        {
-          if (AuthenticationType == JiraAuthenticationType.UserCredentials  ||
-              AuthenticationType == JiraAuthenticationType.ApiToken ||
+          if (AuthenticationType == JiraAuthenticationType.JiraServer  ||
+              AuthenticationType == JiraAuthenticationType.ApiKey ||
               AuthenticationType == JiraAuthenticationType.PersonalAccessToken)
           {
              // The site URL is checked first for every type that shows it, so an empty URL is
@@ -158,7 +158,7 @@ namespace Morph.DataConnectors
              }
           }
 
-          if (AuthenticationType == JiraAuthenticationType.ApiToken)
+          if (AuthenticationType == JiraAuthenticationType.ApiKey)
           {
              // The key, password and token boxes are checked before the email or user name field,
              // so that is the order in which errors are reported.
@@ -173,7 +173,7 @@ namespace Morph.DataConnectors
               }
           }
 
-          if (AuthenticationType == JiraAuthenticationType.UserCredentials)
+          if (AuthenticationType == JiraAuthenticationType.JiraServer)
           {
              if (!ValidationHelper.ValidatePasswordBox(pwdUserPassword, "Password", null))
              {
@@ -217,19 +217,19 @@ namespace Morph.DataConnectors
           dataConnector.JiraCloudOnly  = JiraCloudOnly;
           dataConnector.AuthenticationType = AuthenticationType;
 
-          if (AuthenticationType == JiraAuthenticationType.ApiToken)
+          if (AuthenticationType == JiraAuthenticationType.ApiKey)
           {
              dataConnector.UserEmail      = Email;
              dataConnector.ApiKey         = ApiKey;
              dataConnector.SiteUrl        = SiteUrl;
           }
-          else if (AuthenticationType == JiraAuthenticationType.UserCredentials)
+          else if (AuthenticationType == JiraAuthenticationType.JiraServer)
           {
              dataConnector.Username       = Username;
              dataConnector.UserPassword   = UserPassword;
              dataConnector.SiteUrl        = SiteUrl;
           }
-          else if (AuthenticationType == JiraAuthenticationType.OAuth)
+          else if (AuthenticationType == JiraAuthenticationType.OAuth2)
           {
              // Without a custom client id, the built-in client id and secret are written instead
              // of the fields from the advanced settings dialog.
@@ -361,7 +361,7 @@ namespace Morph.DataConnectors
              {
                 // The session is stored on the connector before the driver is built, because the
                 // driver is created from this connector.
-                CastedDataConnector.AuthenticationType   = JiraAuthenticationType.OAuth;
+                CastedDataConnector.AuthenticationType   = JiraAuthenticationType.OAuth2;
                 CastedDataConnector.OAuth2Session = e.OAuth2Session;
                 CastedDataConnector.WasAuthorized = true;
                 CastedDataConnector.AccessDate    = DateTime.Now;
@@ -533,8 +533,8 @@ namespace Morph.DataConnectors
        if (Array.IndexOf(allowed, fallback) >= 0)
        {
           fallback = JiraCloudOnly
-                        ? JiraAuthenticationType.OAuth
-                        : JiraAuthenticationType.UserCredentials;
+                        ? JiraAuthenticationType.OAuth2
+                        : JiraAuthenticationType.JiraServer;
        }
 
        cboAuthenticationType.Initialize(fallback, allowed);

@@ -68,9 +68,9 @@ namespace Morph.Errors
         var cntErrors = Errors.Count();
 
         ctlErrors.SetProject(Project);
-        ctlErrors.SetTempPath(TempPath);
+        ctlErrors.SetContextText(TempPath);
         // Errors are listed in the reverse of the order they were supplied in.
-        ctlErrors.SetItems(Errors.Reverse());
+        ctlErrors.ShowEvents(Errors.Reverse());
         tbiErrors.Header = $"{Strings.Errors} ({cntErrors})";
 
         this.lblInfo.Text = Strings.ModuleContainsErrors
@@ -91,10 +91,10 @@ namespace Morph.Errors
         var cntWarnings = Warnings.Count();
 
         ctlWarnings.SetProject(Project);
-        ctlWarnings.SetTempPath(TempPath);
+        ctlWarnings.SetContextText(TempPath);
         // The list holds at most 99 warnings. With 150 warnings, 99 are listed and the label below
         // reports the remaining 51.
-        ctlWarnings.SetItems(Warnings.Take(99));
+        ctlWarnings.ShowEvents(Warnings.Take(99));
         tbiWarnings.Header = Strings.Warnings + ContractsUtil.FormatNumberWithPlus(cntWarnings, 99) + ")";
         if (cntWarnings > 99)
         {
@@ -186,7 +186,7 @@ namespace Morph.Errors
     {
       // Copies from whichever tab is selected. Nothing reaches the clipboard when the result is
       // null or empty.
-      string allItems = (tabControl.SelectedItem == tbiErrors) ? ctlErrors.CopyAllCommand() : ctlWarnings.CopyAllCommand();
+      string allItems = (tabControl.SelectedItem == tbiErrors) ? ctlErrors.GetAllText() : ctlWarnings.GetAllText();
       if (!string.IsNullOrEmpty(allItems))
       {
         ClipboardHelper.Copy(allItems, this);
