@@ -8,9 +8,12 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Services;
 using Morph.Server.WebConsole.Authorization;
@@ -47,6 +50,23 @@ public class Program
 
         var port = builder.Configuration.GetValue("port", settings.Port);
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
+
+        // The server log and the debug log, in the groups and files the server's logger builder names.
+        var logManager = new LogManager();
+        logManager.CreateOrChangeGroup("serverLOG", settings.ServerLogsFolder);
+        logManager.CreateOrChangeGroup("debugLOG", settings.ServerDebugLogsFolder);
+        var serverLog = logManager.CreateLogger("serverLOG", "TordaNixServer.log");
+        var serverDebugLog = logManager.CreateLogger("debugLOG", "TordaNixServerDebug.log");
+        var serverLogger = new ServerLoggerMultiplexed(logManager, serverLog, serverDebugLog, serverLog);
+
+        builder.Services.AddSingleton<ILogManager>(logManager);
+        builder.Services.AddSingleton<IServerLogger>(serverLogger);
+        builder.Services.AddSingleton<IEventIdSequenceGenerator, EventIdSequenceGenerator>();
+        builder.Services.AddSingleton<IEventBusService, EventBusService>();
+        builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
+        builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
+        builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
+        builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
