@@ -16,6 +16,7 @@ using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
 using Morph.Server.WebConsole.Extensions;
@@ -67,6 +68,13 @@ public class Program
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
+        builder.Services.AddSingleton<IDefaultApiErrorExceptionHandler, DefaultApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<ExtendedApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<FileManagerApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<IdPApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<GatewayPushApiErrorExceptionHandler>();
+        builder.Services.AddScoped<ApiErrorFilterAttribute>();
+        builder.Services.AddScoped<WebErrorFilterAttribute>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);

@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Morph.DataDrivers.RepositoryProviders;
 using Morph.Server.Dto;
 using Morph.Server.Dto.Error;
+using Morph.Server.FSLogic.Models.Exceptions;
 
 namespace Morph.Server.WebConsole.Helper
 {
@@ -67,6 +68,30 @@ namespace Morph.Server.WebConsole.Helper
             message ??= inner.fields.Count == 1 ? inner.fields.Values.First() : MultipleErrorsMessage;
             return Build(StatusCodes.Status400BadRequest, ReadableErrorTopCode.BadArgument, message, inner);
         }
+
+        /// <summary>
+        /// 400 with the message of each field (the first one given for a field). Without a message, a single
+        /// error's text is the message; several errors give "Multiple errors in request".
+        /// </summary>
+        public static ObjectResult BadArguments(IEnumerable<FieldError> errors, string message = null)
+        {
+            if (errors == null)
+            {
+                throw new ArgumentNullException(nameof(errors));
+            }
+
+            var inner = new FieldErrorsInnerError();
+            foreach (var error in errors.Where(x => x != null))
+            {
+                inner.fields.TryAdd(error.Field ?? string.Empty, error.Message);
+            }
+
+            message ??= inner.fields.Count == 1 ? inner.fields.Values.First() : MultipleErrorsMessage;
+            return Build(StatusCodes.Status400BadRequest, ReadableErrorTopCode.BadArgument, message, inner);
+        }
+
+        public static ObjectResult BadArguments(FieldError error, string message = null)
+            => BadArguments(new[] { error }, message);
 
         /// <summary>400 for one field whose value can't be used.</summary>
         public static ObjectResult MalformedValue(string fieldName, string message)

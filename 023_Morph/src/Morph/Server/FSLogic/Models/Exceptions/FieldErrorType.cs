@@ -14,6 +14,24 @@ namespace Morph.Server.FSLogic.Models.Exceptions
         /// unusable.
         /// </summary>
         Required,
-        MalformedValue
+        MalformedValue,
+
+        /// <summary>
+        /// The kinds the web console's validators and controllers name.
+        /// </summary>
+        BadValue,
+        ConflictWithExistingResource,
+        Editing,
+        Generic,
+        Invalid,
+        InvalidValue,
+        Malformed,
+        NotFound,
+        Persistent,
+        Restricted,
+        Validation,
+        ValidationError,
+        ValueIsIncorrect,
+        WrongValue
     }
 }
