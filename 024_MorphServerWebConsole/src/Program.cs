@@ -9,6 +9,7 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
@@ -109,6 +110,8 @@ public class Program
                 options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
                 options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
             });
+        builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
+        builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();
 
         var app = builder.Build();
