@@ -12,10 +12,13 @@ using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Services;
 using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Authorization;
@@ -76,6 +79,13 @@ public class Program
         builder.Services.AddSingleton<GatewayPushApiErrorExceptionHandler>();
         builder.Services.AddScoped<ApiErrorFilterAttribute>();
         builder.Services.AddScoped<WebErrorFilterAttribute>();
+
+        builder.Services.AddSingleton<IServerInstanceId, ServerInstanceId>();
+        builder.Services.AddSingleton<IServerTimeProvider, ServerTimeProvider>();
+        builder.Services.AddSingleton<IRequestInitiatorTypeEvaluator, RequestInitiatorTypeEvaluator>();
+        builder.Services.AddSingleton<IClientDetailsEvaluator, ClientDetailsEvaluator>();
+        builder.Services.AddSingleton<IInitiatorContextFactory, InitiatorContextFactory>();
+        builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
