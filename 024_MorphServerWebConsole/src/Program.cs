@@ -79,6 +79,8 @@ public class Program
         builder.Services.AddSingleton<GatewayPushApiErrorExceptionHandler>();
         builder.Services.AddScoped<ApiErrorFilterAttribute>();
         builder.Services.AddScoped<WebErrorFilterAttribute>();
+        builder.Services.AddScoped<ForbidLegacyClientsAccessAttribute>();
+        builder.Services.AddScoped<ForbidSp2IncompatibleWriteClientsAttribute>();
 
         builder.Services.AddSingleton<IServerInstanceId, ServerInstanceId>();
         builder.Services.AddSingleton<IServerTimeProvider, ServerTimeProvider>();
