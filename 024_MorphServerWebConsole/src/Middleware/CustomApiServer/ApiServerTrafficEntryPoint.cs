@@ -81,7 +81,7 @@ namespace Morph.Server.WebConsole.Middleware.CustomApiServer
                 // written.
                 var adaptedHttpResponse = new AdaptedHttpResponse(
                     context.Response,
-                    includeResponseBody: !context.Request.Method.IsHead());
+                    responseBodyWritePermitted: !context.Request.Method.IsHead());
 
 
                 // The engine receives the same disposable chain that the response disposes, so

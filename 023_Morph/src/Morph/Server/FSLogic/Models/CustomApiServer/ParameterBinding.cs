@@ -142,8 +142,8 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// </summary>
     public static class ApiHttpMethods
     {
-        public static bool IsHead(string httpMethod) => string.Equals(httpMethod, "HEAD", StringComparison.Ordinal);
+        public static bool IsHead(this string httpMethod) => string.Equals(httpMethod, "HEAD", StringComparison.Ordinal);
 
-        public static bool IsGet(string httpMethod) => string.Equals(httpMethod, "GET", StringComparison.Ordinal);
+        public static bool IsGet(this string httpMethod) => string.Equals(httpMethod, "GET", StringComparison.Ordinal);
     }
 }
