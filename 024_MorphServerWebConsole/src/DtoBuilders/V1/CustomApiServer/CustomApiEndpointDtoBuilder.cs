@@ -68,9 +68,9 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer
             {
                 Values = endpoints
                     .Select(x => InternalCustomApiEndpointDtoBuilder.ToDto(
-                        endpoint: x,
-                        publicUrl: _serverEndpointPublicUrlBuilder.Build(endpoint: x, apiModuleSettings: apiServerModule.Environment.Settings),
-                        apiTransactionsMetricsDictionary: requestsMetricsDictionary
+                        x,
+                        _serverEndpointPublicUrlBuilder.Build(x, apiServerModule.Environment.Settings),
+                        requestsMetricsDictionary
                         )).ToArray()
             };
         }

@@ -70,7 +70,7 @@ public static class InternalCustomApiEndpointDtoBuilder
             {
                 LastFailure = metrics.Value.LastFailure.AsNullable(),
                 LastRequest = metrics.Value.LastRequest.AsNullable(),
-                Last24H = metrics.Value.Last24h.AsNullable()
+                Last24H = metrics.Value.Last24H
             };
         }
 
