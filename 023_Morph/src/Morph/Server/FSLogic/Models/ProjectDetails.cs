@@ -15,5 +15,15 @@ namespace Morph.Server.FSLogic.Models
         /// None when no last-edited time is known for the project.
         /// </summary>
         internal FSharpOption<DateTime> projectLastEditedTimestamp;
+
+        public ProjectDetails(string projectPath, FSharpOption<DateTime> projectLastEditedTimestamp)
+        {
+            this.projectPath = projectPath;
+            this.projectLastEditedTimestamp = projectLastEditedTimestamp;
+        }
+
+        public string ProjectPath => projectPath;
+
+        public FSharpOption<DateTime> ProjectLastEditedTimestamp => projectLastEditedTimestamp;
     }
 }
