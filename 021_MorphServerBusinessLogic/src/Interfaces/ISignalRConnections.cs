@@ -4,8 +4,8 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.BusinessLogic.Interfaces
 {
     /// <summary>
-    /// The open SignalR connections of the web console by connection id, each with the user name and session it
-    /// was opened under, and the callbacks that abort them.
+    /// The web console's SignalR connections, each with the user name and session it belongs to,
+    /// and a callback that aborts it.
     /// </summary>
     public interface ISignalRConnections
     {

@@ -3,7 +3,7 @@ using Morph.Server.BusinessLogic.Model;
 namespace Morph.Server.BusinessLogic.Interfaces
 {
     /// <summary>
-    /// The optional features each open SignalR connection asked for.
+    /// The optional features each SignalR connection asked for.
     /// </summary>
     public interface ISignalRUpgradedConnections
     {

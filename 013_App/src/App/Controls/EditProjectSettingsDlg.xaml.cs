@@ -35,12 +35,12 @@ namespace App.Controls
     private void LoadSettings()
     {
       // Restores the placement saved on the previous close, before the window is first shown.
-      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.zd().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().ProjectJobDialogLocationAndSize);
     }
 
     private void SaveSettings()
     {
-      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.zd().ProjectJobDialogLocationAndSize);
+      ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().ProjectJobDialogLocationAndSize);
     }
 
         public ProjectJobDialog()
@@ -275,7 +275,7 @@ namespace App.Controls
 
     private void OpenProject()
     {
-      AppState.zd(ProjectPathInput.GetPathText(), null, null);
+      AppState.OpenProject(ProjectPathInput.GetPathText(), null, null);
     }
 
     /// &lt;summary>
@@ -403,7 +403,7 @@ namespace App.Controls
       // Only project jobs can be edited here; other task types get a message and report false.
       if (job.TaskType != TaskType.Project)
       {
-        ValidationMessenger.asb(ResourceStrings.aau(-1182731652), owner);
+        MessageDialogs.ShowError(ResourceStrings.aau(-1182731652), owner);
         return false;
       }
       ProjectJobDialog dialog = new ProjectJobDialog();

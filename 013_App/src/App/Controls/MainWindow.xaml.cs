@@ -78,7 +78,7 @@ namespace App.Controls
         //window controls
         TrayIcon trayIcon;
 
-        public ShellController KeyBindings = new ShellController();
+        public ShortcutManager KeyBindings = new ShortcutManager();
 
         private string oldtrayIconPath = string.Empty;
 
@@ -145,7 +145,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                AppState.HandleException(ex, ResourceStrings.Get(-1182729215), null);
+                MessageDialogs.ShowException(ex, ResourceStrings.Get(-1182729215), (Window)null);
             }
         }
 
@@ -162,7 +162,7 @@ namespace App.Controls
                 e.Cancel = true;
                 Hide();
             }
-            else if (!ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182729188)), this))
+            else if (!MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182729188)), this))
             {
                 // The flag must be cleared here, or every later close would skip the hide-to-tray
                 // path and ask to exit again.
@@ -189,7 +189,7 @@ namespace App.Controls
 
         protected override void OnClosed(EventArgs e)
         {
-            KeyBindings.Detach();
+            KeyBindings.Clear3();
             base.OnClosed(e);
         }
 
@@ -443,38 +443,38 @@ namespace App.Controls
         /// </summary>
         private void InitializeCommands()
         {
-            KeyBindings.AddShortcut(new DefaultImplementation(NewJobCommand, ShortcutHost, new KeyGesture(Key.N, ModifierKeys.Control)));
-            KeyBindings.AddCommand(NewProjectJobCommand, newJobContextMenuItemProject, null);
-            KeyBindings.AddCommand(NewPythonJobCommand, new UIElement[] { RunToolbarButton, newJobContextMenuItemPython });
-            KeyBindings.AddCommand(EditJobCommand, new UIElement[] { StopToolbarButton, jobListViewContextMenuItemEdit });
-            KeyBindings.AddCommand(CopyJobCommand, new UIElement[] { DuplicateToolbarButton, jobListViewContextMenuItemCopy });
-            KeyBindings.AddCommand(DeleteJobCommand, new UIElement[] { MoveUpToolbarButton, jobListViewContextMenuItemDelete }, new KeyGesture(Key.Delete));
-            KeyBindings.AddCommand(EditTagsCommand, OpenToolbarButton, null);
-            KeyBindings.AddCommand(ServerLinkCommand, EditToolbarButton, null);
-            KeyBindings.AddCommand(RefreshServerCommand, DeleteToolbarButton, null);
-            KeyBindings.AddCommand(OpenProjectCommand, jobListViewContextMenuItemOpenProject, null);
-            KeyBindings.AddCommand(OpenScriptCommand, jobListViewContextMenuItemOpenScript, null);
-            KeyBindings.AddCommand(RunJobCommand, jobListViewContextMenuItemRun, null);
-            KeyBindings.AddCommand(RunAndCloseCommand, jobListViewContextMenuItemRunAndClose, null);
-            KeyBindings.AddCommand(RunWithParametersCommand, jobListViewContextMenuItemRunWithParameters, null);
-            KeyBindings.AddCommand(CancelJobCommand, jobListViewContextMenuItemCancel, null);
-            KeyBindings.AddCommand(EditJobCommandsCommand, jobListViewContextMenuItemEditCommands, null);
-            KeyBindings.AddCommand(ExitCommand, ViewToolbarButton, new KeyGesture(Key.F4, ModifierKeys.Alt));
-            KeyBindings.AddCommand(CloseTabCommand, new UIElement[] { tabItemContextMenuItemClose },
+            KeyBindings.Register(NewJobCommand, ShortcutHost, new KeyGesture(Key.N, ModifierKeys.Control));
+            KeyBindings.Register(NewProjectJobCommand, newJobContextMenuItemProject, null);
+            KeyBindings.Register(NewPythonJobCommand, new UIElement[] { RunToolbarButton, newJobContextMenuItemPython });
+            KeyBindings.Register(EditJobCommand, new UIElement[] { StopToolbarButton, jobListViewContextMenuItemEdit });
+            KeyBindings.Register(CopyJobCommand, new UIElement[] { DuplicateToolbarButton, jobListViewContextMenuItemCopy });
+            KeyBindings.Register(DeleteJobCommand, new UIElement[] { MoveUpToolbarButton, jobListViewContextMenuItemDelete }, new KeyGesture(Key.Delete));
+            KeyBindings.Register(EditTagsCommand, OpenToolbarButton, null);
+            KeyBindings.Register(ServerLinkCommand, EditToolbarButton, null);
+            KeyBindings.Register(RefreshServerCommand, DeleteToolbarButton, null);
+            KeyBindings.Register(OpenProjectCommand, jobListViewContextMenuItemOpenProject, null);
+            KeyBindings.Register(OpenScriptCommand, jobListViewContextMenuItemOpenScript, null);
+            KeyBindings.Register(RunJobCommand, jobListViewContextMenuItemRun, null);
+            KeyBindings.Register(RunAndCloseCommand, jobListViewContextMenuItemRunAndClose, null);
+            KeyBindings.Register(RunWithParametersCommand, jobListViewContextMenuItemRunWithParameters, null);
+            KeyBindings.Register(CancelJobCommand, jobListViewContextMenuItemCancel, null);
+            KeyBindings.Register(EditJobCommandsCommand, jobListViewContextMenuItemEditCommands, null);
+            KeyBindings.Register(ExitCommand, ViewToolbarButton, new KeyGesture(Key.F4, ModifierKeys.Alt));
+            KeyBindings.Register(CloseTabCommand, new UIElement[] { tabItemContextMenuItemClose },
                 new KeyGesture[] { new KeyGesture(Key.F4, ModifierKeys.Control), new KeyGesture(Key.W, ModifierKeys.Control) });
-            KeyBindings.AddCommand(CloseAllTabsCommand, tabItemContextMenuItemCloseAll, null);
-            KeyBindings.AddCommand(CloseOtherTabsCommand, tabItemContextMenuItemCloseAllButThis, null);
-            KeyBindings.AddCommand(CloseFinishedTabsCommand, tabItemContextMenuItemCloseFinished, null);
-            KeyBindings.AttachTo(this);
-            KeyBindings.AddCanExecuteHandler(new RecordEventHandler(OnCommandCanExecute));
-            KeyBindings.AddStateHandler(new SessionEventHandler(OnCommandQueryState));
-            KeyBindings.AddExecutedHandler(new ConnectionEventHandler(OnCommandExecuted));
+            KeyBindings.Register(CloseAllTabsCommand, tabItemContextMenuItemCloseAll, null);
+            KeyBindings.Register(CloseOtherTabsCommand, tabItemContextMenuItemCloseAllButThis, null);
+            KeyBindings.Register(CloseFinishedTabsCommand, tabItemContextMenuItemCloseFinished, null);
+            KeyBindings.SetHostElement(this);
+            KeyBindings.AddDiagramRequestedHandler(new CanExecuteHandler(OnCommandCanExecute));
+            KeyBindings.AddDependencyRequestedHandler(new CommandIsVisibleHandler(OnCommandQueryState));
+            KeyBindings.AddTriggeredHandler(new CommandExecutedHandler(OnCommandExecuted));
             UpdateCommands();
         }
 
         private void UpdateCommands()
         {
-            KeyBindings.UpdateCommands();
+            KeyBindings.RequestAll();
         }
 
         /// <summary>
@@ -482,62 +482,62 @@ namespace App.Controls
         /// </summary>
         private void OnCommandCanExecute(object sender, StatusEventArgs e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetMessage();
             if (command == EditJobCommand)
             {
-                e.SetCanExecute(CanEditJob());
+                e.SetIsHandled(CanEditJob());
             }
             else if (command == EditJobCommandsCommand)
             {
-                e.SetCanExecute(CanEditJobCommands());
+                e.SetIsHandled(CanEditJobCommands());
             }
             else if (command == CopyJobCommand)
             {
-                e.SetCanExecute(CanCopyJob());
+                e.SetIsHandled(CanCopyJob());
             }
             else if (command == DeleteJobCommand)
             {
-                e.SetCanExecute(CanDeleteJobs());
+                e.SetIsHandled(CanDeleteJobs());
             }
             else if (command == RunJobCommand || command == RunAndCloseCommand)
             {
-                e.SetCanExecute(CanRunJob());
+                e.SetIsHandled(CanRunJob());
             }
             else if (command == RunWithParametersCommand)
             {
-                e.SetCanExecute(CanRunJobWithParameters());
+                e.SetIsHandled(CanRunJobWithParameters());
             }
             else if (command == CancelJobCommand)
             {
-                e.SetCanExecute(CanCancelJob());
+                e.SetIsHandled(CanCancelJob());
             }
             else if (command == OpenProjectCommand)
             {
-                e.SetCanExecute(CanOpenProject());
+                e.SetIsHandled(CanOpenProject());
             }
             else if (command == OpenScriptCommand)
             {
-                e.SetCanExecute(CanOpenScript());
+                e.SetIsHandled(CanOpenScript());
             }
             else if (command == CloseTabCommand)
             {
-                e.SetCanExecute(CanCloseTab());
+                e.SetIsHandled(CanCloseTab());
             }
             else if (command == CloseAllTabsCommand)
             {
-                e.SetCanExecute(CanCloseAllTabs());
+                e.SetIsHandled(CanCloseAllTabs());
             }
             else if (command == CloseOtherTabsCommand)
             {
-                e.SetCanExecute(CanCloseOtherTabs());
+                e.SetIsHandled(CanCloseOtherTabs());
             }
             else if (command == CloseFinishedTabsCommand)
             {
-                e.SetCanExecute(CanCloseFinishedTabs());
+                e.SetIsHandled(CanCloseFinishedTabs());
             }
             else
             {
-                e.SetCanExecute(true);
+                e.SetIsHandled(true);
             }
         }
 
@@ -545,26 +545,26 @@ namespace App.Controls
         /// Open project and open script are hidden, not just disabled, when they do not fit the
         /// selected job.
         /// </summary>
-        private void OnCommandQueryState(object sender, StateChangeEventArgs e)
+        private void OnCommandQueryState(object sender, MessageEventArgs2 e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetMessage();
             if (command == OpenProjectCommand)
             {
-                e.SetVisible(CanOpenProject());
+                e.SetProceed(CanOpenProject());
             }
             else if (command == OpenScriptCommand)
             {
-                e.SetVisible(CanOpenScript());
+                e.SetProceed(CanOpenScript());
             }
             else
             {
-                e.SetVisible(true);
+                e.SetProceed(true);
             }
         }
 
-        private void OnCommandExecuted(object sender, ValueChangedEventArgs e)
+        private void OnCommandExecuted(object sender, NamedValueEventArgs e)
         {
-            string command = e.GetCommandName();
+            string command = e.GetName();
             if (command == NewJobCommand || command == NewProjectJobCommand)
             {
                 CreateProjectJob(string.Empty);
@@ -1069,7 +1069,7 @@ namespace App.Controls
                 AddJobToList(job);
                 if (!(job.Schedule is NoSchedule))
                 {
-                    ValidationMessenger.ShowInformation(string.Format(Localize(ResourceStrings.Get(-1182729769)), job.ScheduledTime), this);
+                    MessageDialogs.ShowInformation(string.Format(Localize(ResourceStrings.Get(-1182729769)), job.ScheduledTime), this);
                 }
             }
             LauncherService.SetModalDialogOpen(false);
@@ -1154,7 +1154,7 @@ namespace App.Controls
             copy.Parameters = job.Parameters.Copy();
             copy.PromptParameters = job.PromptParameters;
             copy.TaskType = job.TaskType;
-            copy.TaskDefinition = job.TaskDefinition.CloneFor(copy);
+            copy.TaskDefinition = job.TaskDefinition.CloneForJob(copy);
             copy.Note = job.Note;
             copy.ShowResultTable = job.ShowResultTable;
             copy.CloseOnSuccess = job.CloseOnSuccess;
@@ -1188,7 +1188,7 @@ namespace App.Controls
                 ? string.Format(Localize(ResourceStrings.Get(-1182730170)), ((ScheduledJob)JobListView.SelectedItem).DisplayName)
                 : string.Format(Localize(ResourceStrings.Get(-1182730211)), JobListView.SelectedItems.Count);
 
-            if (ValidationMessenger.Confirm(message, this))
+            if (MessageDialogs.ConfirmYesNo(message, this))
             {
                 foreach (ScheduledJob job in JobListView.SelectedItems.Cast<ScheduledJob>().ToList())
                 {
@@ -1213,7 +1213,7 @@ namespace App.Controls
 
             if (job.TaskType == ScriptKind.PythonScript && !AppState.IsServerAvailable())
             {
-                ValidationMessenger.ShowError(Localize(ResourceStrings.Get(-1182730058)), this);
+                MessageDialogs.ShowError(Localize(ResourceStrings.Get(-1182730058)), this);
                 return;
             }
 
@@ -1280,7 +1280,7 @@ namespace App.Controls
             ScheduledJob job = this.GetTasksRepository().SpaceTasks.Items.SingleOrDefault(j => j.DisplayName == context.GetCommand().JobName);
             if (job == null)
             {
-                ValidationMessenger.ShowError(ResourceStrings.Get(-1182730047) + StringUtil.InDoubleQuotes(context.GetCommand().JobName) + ResourceStrings.Get(-1182738545), this);
+                MessageDialogs.ShowError(ResourceStrings.Get(-1182730047) + StringUtil.InDoubleQuotes(context.GetCommand().JobName) + ResourceStrings.Get(-1182738545), this);
                 return;
             }
 
@@ -1291,7 +1291,7 @@ namespace App.Controls
                 // started a second time.
                 if (runTab.IsAwaitingParameters() || job.IsPreparingOrRunning)
                 {
-                    ValidationMessenger.ShowError(ResourceStrings.Get(-1182730022), this);
+                    MessageDialogs.ShowError(ResourceStrings.Get(-1182730022), this);
                     return;
                 }
             }
@@ -1301,11 +1301,11 @@ namespace App.Controls
             {
                 // The project is loaded only to resolve and evaluate parameters. A load failure is
                 // reported with the job path and stops the run.
-                project = job.TaskDefinition.LoadProject();
+                project = job.TaskDefinition.GetProject();
             }
             catch (Exception ex)
             {
-                ValidationMessenger.ShowError(ResourceStrings.Get(-1182730294) + job.DisplayPath + ResourceStrings.Get(-1182759067) + ex.Message, this);
+                MessageDialogs.ShowError(ResourceStrings.Get(-1182730294) + job.DisplayPath + ResourceStrings.Get(-1182759067) + ex.Message, this);
                 return;
             }
 
@@ -1334,7 +1334,7 @@ namespace App.Controls
                 NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
                 ParameterBase parameter = project.StartModule.Parameters.FindByName(item.Name);
 
-                if (commandParameter.Value.Type == CommandParameterValueType.DatasetField)
+                if (commandParameter.Value.Type == CommandParameterValueType.Column)
                 {
                     FSharpOption<Field> field = context.GetDataset().FindField(commandParameter.Value.Value);
                     if (!OptionExt.IsSome(field))
@@ -1365,7 +1365,7 @@ namespace App.Controls
                         }
                     }
                 }
-                else if (commandParameter.Value.Type == CommandParameterValueType.JobParameter)
+                else if (commandParameter.Value.Type == CommandParameterValueType.Parameter)
                 {
                     NameValueSetting sourceItem = context.GetSourceJob().Parameters.SingleOrDefault(p => p.Name == commandParameter.Value.Value);
                     if (sourceItem != null)
@@ -1379,7 +1379,7 @@ namespace App.Controls
                         item.SetError(ResourceStrings.Get(-1182758986) + commandParameter.Value.Value + ResourceStrings.Get(-1182759022));
                     }
                 }
-                else if (commandParameter.Value.Type == CommandParameterValueType.Constant)
+                else if (commandParameter.Value.Type == CommandParameterValueType.Text)
                 {
                     parameter.Value = commandParameter.Value.Value;
                     assignedParameters.Add(parameter);
@@ -1514,7 +1514,7 @@ namespace App.Controls
         {
             if (CanCloseAllTabs())
             {
-                if (HasRunningTabs() && !ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182758930)), this))
+                if (HasRunningTabs() && !MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182758930)), this))
                 {
                     return;
                 }
@@ -1539,7 +1539,7 @@ namespace App.Controls
                 {
                     if (runningTabs.Count > 1 || runningTabs[0] != GetSelectedTab())
                     {
-                        if (!ValidationMessenger.Confirm(Localize(ResourceStrings.Get(-1182758930)), null))
+                        if (!MessageDialogs.ConfirmYesNo(Localize(ResourceStrings.Get(-1182758930)), (Window)null))
                         {
                             return;
                         }
@@ -1851,7 +1851,7 @@ namespace App.Controls
         /// </summary>
         private void UpdateTrayMenu()
         {
-            trayIcon?.EnableMenuItem(Localize(ExitCommand), !ValidationMessenger.IsMessageOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
+            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
         }
 
         /// <summary>
