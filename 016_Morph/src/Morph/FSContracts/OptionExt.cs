@@ -11,10 +11,6 @@ namespace Morph.FSContracts
     /// </summary>
     public static class OptionExt
     {
-        public static FSharpOption<T> None<T>() => FSharpOption<T>.None;
-
-        public static FSharpOption<T> Some<T>(T value) => FSharpOption<T>.Some(value);
-
         public static bool IsSome<T>(this FSharpOption<T> option) => option != null;
 
         public static FSharpOption<T> None<T>() => null;
