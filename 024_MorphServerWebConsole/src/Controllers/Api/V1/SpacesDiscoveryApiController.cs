@@ -55,7 +55,7 @@ public class SpacesDiscoveryApiController : BaseApiController {
 
 		// The Active Directory flag is read once per request and passed into each item, so every
 		// entry in one response uses the same auth-provider view.
-		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectoryIntegration );
+		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectory );
 
 		var dto = new SpacesEnumerationDto {
 			Values = _spacesManager.Spaces.OrderBy( x => x.Name ).Select( x => _BuildEnumerationSpaceItem( x, isActiveDirectoryEnabled ) ).ToArray(),
@@ -66,7 +66,7 @@ public class SpacesDiscoveryApiController : BaseApiController {
 	[HttpGet( "{spaceid}/auth" )]
 	[AllowNoLicenceAccess]
 	public IActionResult GetSpaceAuth( [FromServices] ICurrentContext currentContext ) {
-		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectoryIntegration );
+		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectory );
 
 		// The space comes from the route-bound context, so an unknown spaceid is handled by the
 		// filter before this action runs.
@@ -94,7 +94,7 @@ public class SpacesDiscoveryApiController : BaseApiController {
 	[AllowNoLicenceAccess]
 	[EnableCors( "RunTasks" )]
 	public IActionResult SpacesLookup( [FromBody] SpacesLookupRequestDto requestDto ) {
-		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectoryIntegration );
+		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectory );
 
 		var result = new SpacesLookupResponseDto();
 		// Duplicates are removed with the default case-sensitive comparer. Names that differ only
@@ -129,7 +129,7 @@ public class SpacesDiscoveryApiController : BaseApiController {
 	[AllowNoLicenceAccess]
 	[EnableCors( "RunTasks" )]
 	public IActionResult ListAccessible( [FromServices] ICurrentContext currentContext ) {
-		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectoryIntegration );
+		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectory );
 		var effectivePermissions = currentContext.InitiatorContext.EffectivePermissions;
 
 		IActionResult ToResult( IEnumerable<IServerSpace> spaces ) {
@@ -169,7 +169,7 @@ public class SpacesDiscoveryApiController : BaseApiController {
 			return ErrorResponseBuilder.Forbidden( "You are not allowed to list all spaces." );
 		}
 
-		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectoryIntegration );
+		var isActiveDirectoryEnabled = _serverFeaturesService.IsFeatureEnabled( ServerFeature.ActiveDirectory );
 
 		IActionResult ToResult( IEnumerable<IServerSpace> spaces ) {
 			var dto = new SpacesEnumerationDto {
