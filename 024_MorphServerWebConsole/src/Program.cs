@@ -13,6 +13,7 @@ using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Auth;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
@@ -82,6 +83,10 @@ public class Program
         builder.Services.AddScoped<ForbidLegacyClientsAccessAttribute>();
         builder.Services.AddScoped<ForbidSp2IncompatibleWriteClientsAttribute>();
 
+        builder.Services.AddSingleton(sp => new SettingsManager(fileSystem, systemPathResolver.GetSettingsXmlPath(), sp.GetRequiredService<IEventBusService>(), systemFolderProvider));
+        builder.Services.AddSingleton<ISettingsManager>(sp => sp.GetRequiredService<SettingsManager>());
+        builder.Services.AddSingleton<IEmailSendingSettingsResolver>(sp => sp.GetRequiredService<SettingsManager>());
+        builder.Services.AddSingleton<IRunAsAccountsSettingsResolver>(sp => sp.GetRequiredService<SettingsManager>());
         builder.Services.AddSingleton<IServerInstanceId, ServerInstanceId>();
         builder.Services.AddSingleton<IServerTimeProvider, ServerTimeProvider>();
         builder.Services.AddSingleton<IRequestInitiatorTypeEvaluator, RequestInitiatorTypeEvaluator>();
