@@ -26,7 +26,7 @@ public abstract class BaseTriggerTypeMapper<TCreateRequestDto, TUpdateRequestDto
 
     protected abstract Task<TriggerSourceConfiguration> CreateConfigurationCore(Guid taskId, TCreateRequestDto dto, IServerSpace serverSpace);
     protected abstract TriggerBaseDto ConvertToDtoCore(TriggerSegmentDto segments, TConfiguration config, TriggerDataModel model);
-    protected abstract Task<(TriggerSourceConfiguration config, CreateTriggerRequestBaseDto dto)> ApplyPatchCore(
+    protected abstract Task<(TriggerSourceConfiguration Configuration, CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(
         TConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace);
     protected abstract TCreateRequestDto DeserializeCore(string json);
 
@@ -63,6 +63,21 @@ public abstract class BaseTriggerTypeMapper<TCreateRequestDto, TUpdateRequestDto
     public CreateTriggerRequestBaseDto Deserialize(string json)
     {
         return DeserializeCore(json);
+    }
+
+    public TriggerBaseDto ConvertToDto(TriggerSegmentDto segments, TriggerSourceConfiguration config, TriggerDataModel model)
+    {
+        return ConvertToDtoCore(segments, (TConfiguration)config, model);
+    }
+
+    public Task ValidateCreateAsync(CreateTriggerRequestBaseDto dto, ModelStateDictionary modelState, IServerSpace serverSpace, CancellationToken cancellationToken)
+    {
+        return ValidateCreateCoreAsync((TCreateRequestDto)dto, modelState, serverSpace, cancellationToken);
+    }
+
+    public Task ValidateUpdateAsync(CreateTriggerRequestBaseDto dto, TriggerSourceConfiguration originalConfig, ModelStateDictionary modelState, IServerSpace serverSpace, CancellationToken cancellationToken)
+    {
+        return ValidateUpdateCoreAsync((TUpdateRequestDto)dto, (TConfiguration)originalConfig, modelState, serverSpace, cancellationToken);
     }
 
     /// <summary>

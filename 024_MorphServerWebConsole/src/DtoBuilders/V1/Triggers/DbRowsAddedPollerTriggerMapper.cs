@@ -32,7 +32,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
 
         public override Type SupportedRequestType => typeof(CreateDbRowsAddedPollerTriggerRequestDto);
         public override Type SupportedConfigurationType => typeof(DbRowsAddedPollerConfiguration);
-        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.Poller_DbRowsAddedPoller;
+        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.DbRowsAddedPoller;
         public override NotificationSourceType GetNotificationSourceType() => NotificationSourceType.NewPoller(PollerType.DbRowsAddedPoller);
         /// <summary>
         /// The utilities service is created per call from the server space of the request, so each
@@ -51,7 +51,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         /// through the database utilities again, so patched values pass the same path as a newly
         /// created trigger.
         /// </summary>
-        protected override async Task<(TriggerSourceConfiguration triggerConfiguration, CreateTriggerRequestBaseDto triggerRequest)> ApplyPatchCore(DbRowsAddedPollerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
+        protected override async Task<(TriggerSourceConfiguration Configuration, CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(DbRowsAddedPollerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
         {
             var updateDto = DbRowsAddedPollerTriggerDtoMapper.ToUpdateRequestDto(config);
             var jsonPatchDoc = JsonHelper.Deserialize<JsonPatchDocument<UpdateDbRowsAddedPollerTriggerRequestDto>>(jsonPatch);

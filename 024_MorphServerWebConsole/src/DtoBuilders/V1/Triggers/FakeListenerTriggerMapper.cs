@@ -21,7 +21,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
     {
         public override Type SupportedRequestType => typeof(CreateFakeListenerTriggerRequestDto);
         public override Type SupportedConfigurationType => typeof(FakeListenerConfiguration);
-        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.Listener_FakeListener;
+        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.FakeListener;
         public override NotificationSourceType GetNotificationSourceType() => NotificationSourceType.NewListener(ListenerType.FakeListener);
         protected override Task<TriggerSourceConfiguration> CreateConfigurationCore(Guid taskId, CreateFakeListenerTriggerRequestDto dto, IServerSpace serverSpace)
         {
@@ -35,7 +35,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         /// Patching starts from the saved configuration converted back into an update request, so
         /// fields left out of the patch keep their current values.
         /// </summary>
-        protected override Task<(TriggerSourceConfiguration triggerConfiguration, CreateTriggerRequestBaseDto triggerRequest)> ApplyPatchCore(FakeListenerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
+        protected override Task<(TriggerSourceConfiguration Configuration, CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(FakeListenerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
         {
             var updateDto = FakeListenerTriggerDtoMapper.ToUpdateRequestDto(config);
             var jsonPatchDoc = JsonHelper.Deserialize<JsonPatchDocument<UpdateFakeListenerTriggerRequestDto>>(jsonPatch);

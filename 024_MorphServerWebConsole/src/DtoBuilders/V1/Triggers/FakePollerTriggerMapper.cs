@@ -21,7 +21,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
     {
         public override Type SupportedRequestType => typeof(CreateFakePollerTriggerRequestDto);
         public override Type SupportedConfigurationType => typeof(FakePollerConfiguration);
-        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.Poller_FakePoller;
+        public override TriggerTypeDto SupportedTriggerType => TriggerTypeDto.FakePoller;
         public override NotificationSourceType GetNotificationSourceType() => NotificationSourceType.NewPoller(PollerType.FakePoller);
         protected override Task<TriggerSourceConfiguration> CreateConfigurationCore(Guid taskId, CreateFakePollerTriggerRequestDto dto, IServerSpace serverSpace)
         {
@@ -35,7 +35,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         /// The stored configuration is turned into an update request first, so a patch only changes
         /// the fields it names and every other field keeps its saved value.
         /// </summary>
-        protected override Task<(TriggerSourceConfiguration triggerConfiguration, CreateTriggerRequestBaseDto triggerRequest)> ApplyPatchCore(FakePollerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
+        protected override Task<(TriggerSourceConfiguration Configuration, CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(FakePollerConfiguration config, string jsonPatch, ModelStateDictionary modelState, IServerSpace serverSpace)
         {
             var updateDto = FakePollerTriggerDtoMapper.ToUpdateRequestDto(config);
             var jsonPatchDoc = JsonHelper.Deserialize<JsonPatchDocument<UpdateFakePollerTriggerRequestDto>>(jsonPatch);

@@ -34,7 +34,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             // extensions, so it cannot fire until a later update sets these.
             var model = new DropboxGatewayPushConfiguration(
                 id: compositeId,
-                @switch: TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Off),
+                @switch: TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Disabled),
                 notes: OptionExt.SomeIfNotNullOrEmptyString(dto.Notes),
                 filter: new DropboxGatewayPushFilter(false, FilterStringArrayValue.None()),
                 documentVersion: DocumentVersion.GenerateNew(),

@@ -32,7 +32,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             // these.
             var model = new SharePointListGatewayPushConfiguration(
                 id: compositeId,
-                @switch: TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Off),
+                @switch: TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Disabled),
                 notes: OptionExt.SomeIfNotNullOrEmptyString(dto.Notes),
                 filter: new SharePointListGatewayPushFilter(),
                 documentVersion: DocumentVersion.GenerateNew(),

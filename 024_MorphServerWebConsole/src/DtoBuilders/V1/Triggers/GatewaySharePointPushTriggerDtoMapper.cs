@@ -22,7 +22,7 @@ public static class GatewaySharePointPushTriggerDtoMapper
         return new SharePointGatewayPushConfiguration(
             CompositeTriggerSourceId.GenerateNew(
                 TriggerOwner.NewJob(taskId)),
-            TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Off),
+            TriggerSwitchDtoMapper.ToModel(TriggerSwitchDto.Disabled),
             dto.Notes.SomeIfNotNullOrEmptyString(),
             new SharePointGatewayPushFilter(
                 false,

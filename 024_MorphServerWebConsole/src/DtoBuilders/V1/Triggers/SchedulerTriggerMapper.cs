@@ -21,7 +21,7 @@ public class SchedulerTriggerMapper : BaseTriggerTypeMapper<
     public override Type SupportedRequestType => typeof(CreateScheduleTriggerRequestDto);
     public override Type SupportedConfigurationType => typeof(SchedulerConfiguration);
     public override TriggerTypeDto
-            SupportedTriggerType => TriggerTypeDto.SchedulerPoller;
+            SupportedTriggerType => TriggerTypeDto.Scheduler;
 
     public override NotificationSourceType GetNotificationSourceType()
         => NotificationSourceType.Scheduler;
@@ -40,8 +40,8 @@ public class SchedulerTriggerMapper : BaseTriggerTypeMapper<
         return SchedulerTriggerDtoMapper.ToDto(segments, config, model);
     }
 
-    protected override Task<(TriggerSourceConfiguration config,
-        CreateTriggerRequestBaseDto dto)> ApplyPatchCore(
+    protected override Task<(TriggerSourceConfiguration Configuration,
+        CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(
             SchedulerConfiguration config,
             string jsonPatch,
             Microsoft.AspNetCore.Mvc.ModelBinding.ModelStateDictionary modelState,

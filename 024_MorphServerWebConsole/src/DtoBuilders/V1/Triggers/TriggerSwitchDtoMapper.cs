@@ -19,6 +19,16 @@ public static class TriggerSwitchDtoMapper
         };
     }
 
+    /// <summary>
+    /// A request that names no switch mode is not supported either.
+    /// </summary>
+    public static FSLogic.Models.Triggers.TriggerSwitch ToModel(TriggerSwitchDto? @switch)
+    {
+        return @switch.HasValue
+            ? ToModel(@switch.Value)
+            : throw new NotSupportedException("Trigger switch mode is not supported");
+    }
+
     public static TriggerSwitchDto ToDto(FSLogic.Models.Triggers.TriggerSwitch @switch)
     {
         // TriggerSwitch is matched by its IsDisabled and IsEnabled cases; any other case throws.

@@ -81,7 +81,7 @@ public class WebResponseChangedPollerTriggerMapper
         };
     }
 
-    protected override Task<(TriggerSourceConfiguration, CreateTriggerRequestBaseDto)> ApplyPatchCore(
+    protected override Task<(TriggerSourceConfiguration Configuration, CreateTriggerRequestBaseDto Dto)> ApplyPatchCore(
         WebResponseChangedPollerConfiguration config,
         string jsonPatch,
         ModelStateDictionary modelState,
