@@ -24,9 +24,12 @@ namespace Morph.Server.FSLogic.Models
             public const int OpenId = 3;
             public const int Entra = 4;
             public const int RescueLogin = 5;
+            public const int Anonymous = 6;
+            public const int LegacySpacePwd = 7;
+            public const int AdministratorDebug = 8;
         }
 
-        private static readonly string[] Names = { "Unknown", "IntIdPPwd", "ADSeamless", "OpenId", "Entra", "RescueLogin" };
+        private static readonly string[] Names = { "Unknown", "IntIdPPwd", "ADSeamless", "OpenId", "Entra", "RescueLogin", "Anonymous", "LegacySpacePwd", "AdministratorDebug" };
 
         private IdPType(int tag)
         {
@@ -41,6 +44,9 @@ namespace Morph.Server.FSLogic.Models
         public static IdPType OpenId { get; } = new IdPType(Tags.OpenId);
         public static IdPType Entra { get; } = new IdPType(Tags.Entra);
         public static IdPType RescueLogin { get; } = new IdPType(Tags.RescueLogin);
+        public static IdPType Anonymous { get; } = new IdPType(Tags.Anonymous);
+        public static IdPType LegacySpacePwd { get; } = new IdPType(Tags.LegacySpacePwd);
+        public static IdPType AdministratorDebug { get; } = new IdPType(Tags.AdministratorDebug);
 
         public bool IsUnknown => this.Tag == Tags.Unknown;
         public bool IsIntIdPPwd => this.Tag == Tags.IntIdPPwd;
@@ -48,6 +54,9 @@ namespace Morph.Server.FSLogic.Models
         public bool IsOpenId => this.Tag == Tags.OpenId;
         public bool IsEntra => this.Tag == Tags.Entra;
         public bool IsRescueLogin => this.Tag == Tags.RescueLogin;
+        public bool IsAnonymous => this.Tag == Tags.Anonymous;
+        public bool IsLegacySpacePwd => this.Tag == Tags.LegacySpacePwd;
+        public bool IsAdministratorDebug => this.Tag == Tags.AdministratorDebug;
 
         public static IdPType FromString(string name)
         {
