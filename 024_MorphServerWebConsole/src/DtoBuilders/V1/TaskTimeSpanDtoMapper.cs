@@ -5,10 +5,8 @@ using Microsoft.FSharp.Core;
 
 using Morph.Scheduler;
 using Morph.Server.Dto.V1.Tasks.Schedules;
-using Morph.Server.FSLogic.Scheduling;
 using Morph.Server.Dto.V1.Projects;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.TaskPromptResponse;
 using Morph.Server.Dto.V1.Tasks;
 using Morph.Server.Dto.V1.Tasks.RunTimeLimit;
 
