@@ -82,5 +82,8 @@ namespace Morph.Server.FSLogic.Models
         public override int GetHashCode() => this._hookId.GetHashCode();
 
         public override string ToString() => this._hookId.ToString();
+
+        /// <summary>The hook id as the API names the trigger (the form <see cref="Compose"/> reads back).</summary>
+        public string AsString() => this._hookId.ToString("D");
     }
 }
