@@ -30,7 +30,7 @@ public abstract class ApiServerControllerBase : FeatureBaseApiController
         var cs = HttpContext.RequestServices.GetRequiredService<IAuthorizationService>();
 
         return (await cs.AuthorizeAsync(CurrentContext.InitiatorContext,
-                new SpaceResource(CurrentContext.Space), CustomApiServerOperations.Configuration,
+                new SpaceResource(CurrentContext.Space), CustomApiServerOperations.ConfigurationRequirements,
                 cancellationToken)).Succeeded;
 
     }

@@ -55,7 +55,7 @@ public class ApiServerCredentialsController : FeatureBaseApiController
 
         var resource = new SpaceResource(space);
         var authResult = await _authorizationService.AuthorizeAsync(
-            _currentContext.InitiatorContext, resource, CustomApiServerOperations.Configuration, cancellationToken);
+            _currentContext.InitiatorContext, resource, CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         // Each action repeats the same space-level Configuration check; reading, creating and
         // revoking credentials all need that one permission.
         if (!authResult.Succeeded) return Challenge(_currentContext);
@@ -73,7 +73,7 @@ public class ApiServerCredentialsController : FeatureBaseApiController
 
         var resource = new SpaceResource(space);
         var authResult = await _authorizationService.AuthorizeAsync(
-            _currentContext.InitiatorContext, resource, CustomApiServerOperations.Configuration, cancellationToken);
+            _currentContext.InitiatorContext, resource, CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!authResult.Succeeded) return Challenge(_currentContext);
 
         // CancellationToken.None is passed so that once authorization succeeds, a client
@@ -96,7 +96,7 @@ public class ApiServerCredentialsController : FeatureBaseApiController
 
         var resource = new SpaceResource(space);
         var authResult = await _authorizationService.AuthorizeAsync(
-            _currentContext.InitiatorContext, resource, CustomApiServerOperations.Configuration, cancellationToken);
+            _currentContext.InitiatorContext, resource, CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!authResult.Succeeded) return Challenge(_currentContext);
 
         // The id is parsed only after authorization, so an unauthorized caller gets a challenge

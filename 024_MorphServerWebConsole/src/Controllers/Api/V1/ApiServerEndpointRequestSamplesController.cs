@@ -52,7 +52,7 @@ public class ApiServerEndpointRequestSamplesController : FeatureBaseApiControlle
 
         var resource = new SpaceResource(space);
         var authResult = await _authorizationService.AuthorizeAsync(
-            _currentContext.InitiatorContext, resource, CustomApiServerOperations.Configuration, cancellationToken);
+            _currentContext.InitiatorContext, resource, CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!authResult.Succeeded) return Challenge(_currentContext);
 
         var theEndpointId = ApiEndpointId.FromString(endpointId);
@@ -89,7 +89,7 @@ public class ApiServerEndpointRequestSamplesController : FeatureBaseApiControlle
 
         var resource = new SpaceResource(space);
         var authResult = await _authorizationService.AuthorizeAsync(
-            _currentContext.InitiatorContext, resource, CustomApiServerOperations.Configuration, cancellationToken);
+            _currentContext.InitiatorContext, resource, CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!authResult.Succeeded) return Challenge(_currentContext);
 
         var theEndpointId = ApiEndpointId.FromString(endpointId);

@@ -95,7 +95,7 @@ public class ApiServerEndpointWorkflowsJournalController : FeatureBaseApiControl
         var inspectPermissions = await _authorizationService.AuthorizeAsync(
             _currentContext.InitiatorContext,
             new FSLogic.Authorization.Resources.SpaceResource(space),
-            FSLogic.Authorization.Operations.CustomApiServerOperations.Configuration, cancellationToken);
+            FSLogic.Authorization.Operations.CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!inspectPermissions.Succeeded)
         {
             return Challenge(_currentContext);

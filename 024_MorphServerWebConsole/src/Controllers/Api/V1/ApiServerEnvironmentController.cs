@@ -49,7 +49,7 @@ public class ApiServerEnvironmentController : FeatureBaseApiController
         var inspectPermissions = await _authorizationService.AuthorizeAsync(
             _currentContext.InitiatorContext,
             new FSLogic.Authorization.Resources.SpaceResource(space),
-            FSLogic.Authorization.Operations.CustomApiServerOperations.Configuration, cancellationToken);
+            FSLogic.Authorization.Operations.CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!inspectPermissions.Succeeded)
         {
             return Challenge(_currentContext);

@@ -48,7 +48,7 @@ public class ApiServerEnvironmentSettingsController : FeatureBaseApiController
         var inspectPermissions = await _authorizationService.AuthorizeAsync(
             _currentContext.InitiatorContext,
             new FSLogic.Authorization.Resources.SpaceResource(space),
-            FSLogic.Authorization.Operations.CustomApiServerOperations.Configuration, cancellationToken);
+            FSLogic.Authorization.Operations.CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!inspectPermissions.Succeeded)
         {
             return Challenge(_currentContext);
@@ -77,7 +77,7 @@ public class ApiServerEnvironmentSettingsController : FeatureBaseApiController
         var inspectPermissions = await _authorizationService.AuthorizeAsync(
             _currentContext.InitiatorContext,
             new FSLogic.Authorization.Resources.SpaceResource(space),
-            FSLogic.Authorization.Operations.CustomApiServerOperations.Configuration, cancellationToken);
+            FSLogic.Authorization.Operations.CustomApiServerOperations.ConfigurationRequirements, cancellationToken);
         if (!inspectPermissions.Succeeded)
         {
             return Challenge(_currentContext);
