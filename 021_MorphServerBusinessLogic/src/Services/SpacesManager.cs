@@ -17,6 +17,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Spaces;
 using LocationBase = Morph.Server.FSLogic.Models.Spaces.LocationBase;
+using LogLevel = Morph.Scheduler.LogLevel;
 
 namespace Morph.Server.BusinessLogic.Services
 {
@@ -241,7 +242,7 @@ namespace Morph.Server.BusinessLogic.Services
                 var spaceFeatures = configurationRequest.ServerSpaceFeatures.Clone();
                 // An enabled SFTP server without a root folder falls back to the space's public
                 // folder, or none when that folder is null or empty.
-                if (spaceFeatures.SftpServer.IsEnabled && spaceFeatures.SftpServer.RootFolder.IsNone)
+                if (spaceFeatures.SftpServer.IsEnabled && spaceFeatures.SftpServer.RootFolder.IsNone())
                 {
                     spaceFeatures.SetSftpServer(new SftpServerFeatureConfiguration(SpaceFeatureToggle.Enabled, space.SpaceSettings.PublicFolder.SomeIfNotNullOrEmptyString()));
                 }

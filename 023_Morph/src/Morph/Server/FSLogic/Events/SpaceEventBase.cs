@@ -16,5 +16,19 @@ namespace Morph.Server.FSLogic.Events
         /// Name of the space the event concerns.
         /// </summary>
         internal string spaceName;
+
+        protected SpaceEventBase()
+        {
+        }
+
+        protected SpaceEventBase(string spaceName)
+        {
+            this.spaceName = spaceName;
+        }
+
+        /// <summary>
+        /// Name of the space the event concerns.
+        /// </summary>
+        public string SpaceName => this.spaceName;
     }
 }

@@ -8,7 +8,6 @@ using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using static Microsoft.FSharp.Core.LanguagePrimitives;
 using static Microsoft.FSharp.Core.Operators;
 
-using Morph.Server.FSLogic.FSharpUtils;
 using Morph.Server.FSLogic.Models;
 
 using Morph.Server.FSLogic.Models.Spaces;
@@ -27,6 +26,12 @@ namespace Morph.Server.FSLogic.Spaces
     internal IServerLogger serverLogger;
 
     internal ICryptor cryptor;
+
+    public ServerSpaceAccessConfigReader(IServerLogger serverLogger, ICryptor cryptor)
+    {
+      this.serverLogger = serverLogger;
+      this.cryptor = cryptor;
+    }
 
 
     /// <summary>
