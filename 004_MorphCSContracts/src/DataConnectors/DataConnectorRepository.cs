@@ -214,6 +214,45 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
+        /// When each stored connector was last written (the LAST_UPDATE of its row), by Id.
+        /// </summary>
+        public Dictionary<Guid, DateTime> SelectLastUpdates()
+        {
+            EnsureOpen();
+            var result = new Dictionary<Guid, DateTime>();
+            using var cx = OpenConnection(FileName);
+            using var cmd = new SQLiteCommand(@"SELECT `ID`, `LAST_UPDATE` FROM `_DataConnectors`", cx);
+            using var rdr = cmd.ExecuteReader();
+            while (rdr.Read())
+            {
+                DateTime.TryParseExact(rdr["LAST_UPDATE"] as string, "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture,
+                    DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var lastUpdate);
+                result[Guid.Parse((string)rdr["ID"])] = DateTime.SpecifyKind(lastUpdate, DateTimeKind.Utc);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Whether the write password hash unlocks the private write key (a repository made without a write
+        /// password is unlocked by none).
+        /// </summary>
+        public bool IsWritePasswordValid(string writePasswordHash)
+        {
+            EnsureOpen();
+            using var cx = OpenConnection(FileName);
+            using var tx = cx.BeginTransaction();
+            try
+            {
+                UnlockWriteKey(tx, writePasswordHash);
+                return true;
+            }
+            catch (CryptographicException)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// True when the exception, or one it wraps, is SQLite refusing to write a read-only file.
         /// </summary>
         public static bool IsAttemptWriteReadOnlyException(Exception ex) => HasSqliteError(ex, SQLiteErrorCode.ReadOnly);

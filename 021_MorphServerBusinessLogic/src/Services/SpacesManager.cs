@@ -182,8 +182,9 @@ namespace Morph.Server.BusinessLogic.Services
             eventBusPipe.LogInfo($"Creating space '{DefaultSpaceName}' in {collection.SpacesRootFolder}...");
             var defaultSpace = collection.BuildNew(DefaultSpaceName);
             // The public folder is "Public Folders\Default" under the root of the drive that holds
-            // the common documents folder.
-            var spacePublicFolder = Path.Combine(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments))!, "Public Folders"), DefaultSpaceName);
+            // the common documents folder; where the system has no such folder (Linux), under the
+            // system folder.
+            var spacePublicFolder = Path.Combine(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments)) ?? systemFolderProvider.Root, "Public Folders"), DefaultSpaceName);
             // A failure to create the folder is only logged as a warning; the space is still
             // created and keeps that path as its public and uploads folder.
             try

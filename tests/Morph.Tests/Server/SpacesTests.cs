@@ -1,0 +1,147 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.IO.Abstractions;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Util;
+using Morph.DataDrivers.RepositoryProviders;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Helpers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
+using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.Spaces;
+using ServerFeature = Morph.Server.FSLogic.Models.ServerFeature;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+// The spaces of the server as the spaces manager keeps them in the spaces root folder (one folder and
+// config file each), and the shared connectors of a space in its repository file.
+public class SpacesTests : IDisposable
+{
+    private readonly string root = Directory.CreateTempSubdirectory("morph-spaces-").FullName;
+    private readonly FileSystem fileSystem = new();
+    private readonly SettingsManager settings;
+    private readonly EventBusService bus;
+    private readonly SpaceSharedConnectorsService connectors = new();
+    private readonly InitiatorContext initiator = new(null, null, null, null, null, null, null);
+
+    public class Nothing : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
+    }
+
+    // The licence is not read here: no catalog spaces are licensed.
+    private sealed class Unlicensed : IServerFeaturesService
+    {
+        public bool IsFeatureLicensed(ServerFeature serverFeature) => false;
+        public bool IsFeatureEnabled(ServerFeature serverFeature) => false;
+        public SpacesLicensingMode SpacesLicensingMode => default;
+        public int LicensedApiServersCount => 0;
+        public int LicensedCatalogSpacesCount => 0;
+        public int FeatureUnlimitedConstant => -1;
+        public ServerLicenseFeatureSet ServerLicenseFeatureSet => null!;
+    }
+
+    public SpacesTests()
+    {
+        var file = Path.Combine(root, "settings.xml");
+        new ServerSettings(root).ToXml().Save(file);
+        bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
+        settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
+    }
+
+    public void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        Directory.Delete(root, true);
+    }
+
+    private async Task<SpacesManager> LoadedManager()
+    {
+        var cryptor = new Cryptor(settings.CurrentSettings);
+        var manager = new SpacesManager(new SystemFolderProvider(fileSystem, root), new EventBusPipe<SpacesManager>(bus), connectors,
+            new Unlicensed(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
+            new ServerSpacesCollectionFactory(cryptor, new ServerSpaceAccessConfigReader(DispatchProxy.Create<IServerLogger, Nothing>(), cryptor)));
+        await manager.LoadSpacesAsync(settings.CurrentSettings);
+        return manager;
+    }
+
+    [Fact]
+    public async Task A_space_is_created_listed_and_its_settings_changed()
+    {
+        var manager = await LoadedManager();
+        var created = await manager.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Sales", PublicFolder = "/data/sales", UploadsFolder = "/data/sales/in",
+            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, initiator);
+        await manager.UpdateSpaceAsync(new SpaceSaveGeneralRequest("sales", "/data/sales2", "/data/sales2/in", new[] { "ops@example.org" },
+            NotificationsSuppression.RepetitiveErrorsSuppression, true, true));
+
+        Assert.True(File.Exists(created.SpaceSettings.RepositoryFile));
+        var reloaded = await LoadedManager();
+        Assert.Equal(new[] { "Default", "Sales" }, reloaded.Spaces.Select(x => x.Name));
+        var sales = reloaded.GetSpace("SALES")!;
+        Assert.Equal(("/data/sales2", "/data/sales2/in"), (sales.SpaceSettings.PublicFolder, sales.SpaceSettings.UploadsFolder));
+        Assert.Equal(created.SpaceSettings.RepositoryFile, sales.SpaceSettings.RepositoryFile);
+        Assert.Equal(new[] { "ops@example.org" }, sales.EmailRecipients);
+        Assert.True(sales.NotificationsSuppression.IsRepetitiveErrorsSuppression);
+        Assert.True(sales.SpaceSecurity.AllowUnsignedProjects && sales.SpaceSecurity.DisableProgramsExecution);
+        Assert.True(sales.SpaceFeatures.Tasks.Switch.IsEnabled);
+        Assert.False(sales.SpaceFeatures.DataCatalog.Switch.IsEnabled);
+        await Assert.ThrowsAnyAsync<Exception>(() => manager.AddSpaceAsync(new SpaceCreateRequest { SpaceName = "sales" }, initiator));
+    }
+
+    private static SharedConnectorCreateRequest NewConnector(Guid id, FSharpOption<string> writePasswordHash)
+    {
+        var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), id);
+        connector.Name = "Sales db";
+        connector.Host = "tableau.example.org";
+        return new SharedConnectorCreateRequest(new DataConnectorBaseSerializer().ToSerializedConnector(connector), "tester", writePasswordHash, id);
+    }
+
+    [Fact]
+    public async Task A_shared_connector_is_saved_and_listed()
+    {
+        var space = (await LoadedManager()).GetDefaultSpace();
+        var id = Guid.NewGuid();
+
+        var created = connectors.CreateConnector(space, NewConnector(id, FSharpOption<string>.None), initiator);
+
+        Assert.True(created.IsOk, created.IsOk ? "" : created.ErrorValue.ToString());
+        var list = connectors.GetList(space).ResultValue;
+        var item = Assert.Single(list.Items);
+        Assert.Equal((id, "Sales db"), (item.Id, item.ConnectorData.Name));
+        Assert.False(list.IsWritePasswordRequired);
+        Assert.True(connectors.CreateConnector(space, NewConnector(id, FSharpOption<string>.None), initiator).IsError);
+    }
+
+    [Fact]
+    public async Task A_repository_with_a_write_password_refuses_changes_without_it()
+    {
+        var manager = await LoadedManager();
+        var space = await manager.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Locked", SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("w-secret", RepositoryEncryptionConfig.None),
+        }, initiator);
+
+        var refused = connectors.CreateConnector(space, NewConnector(Guid.NewGuid(), FSharpOption<string>.None), initiator);
+        var saved = connectors.CreateConnector(space, NewConnector(Guid.NewGuid(), FSharpOption<string>.Some(StringUtil.GetPasswordHash("w-secret"))), initiator);
+
+        Assert.IsType<WrongWritePasswordException>(refused.ErrorValue);
+        Assert.True(saved.IsOk);
+        Assert.True(connectors.GetList(space).ResultValue.IsWritePasswordRequired);
+        var stale = new SharedConnectorUpdateRequest(saved.ResultValue.ConnectorData, "tester", saved.ResultValue.LastUpdated.AddSeconds(-1),
+            FSharpOption<string>.Some(StringUtil.GetPasswordHash("w-secret")), saved.ResultValue.Id);
+        Assert.IsType<ResyncRequiredException>(connectors.UpdateConnector(space, stale, initiator).ErrorValue);
+    }
+}
