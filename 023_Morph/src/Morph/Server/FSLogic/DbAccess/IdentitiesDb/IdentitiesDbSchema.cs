@@ -53,12 +53,18 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "CREATE TABLE IF NOT EXISTS UserIntPasswordHistory (" +
             "UserId TEXT NOT NULL, SetByUserId TEXT NOT NULL, SetByUserName TEXT NOT NULL, SetAt INTEGER NOT NULL, PasswordHash TEXT NOT NULL)";
 
+        public const string UserSessions =
+            "CREATE TABLE IF NOT EXISTS UserSessions (" +
+            "UserSessionId TEXT NOT NULL PRIMARY KEY, UserId TEXT NOT NULL, UserLoginId TEXT, IdpId TEXT NOT NULL, CreatedOn INTEGER NOT NULL, " +
+            "LastRenewal INTEGER, ValidTill INTEGER NOT NULL, SessionDataXml TEXT NOT NULL, LastUpdated INTEGER NOT NULL, State TEXT NOT NULL, " +
+            "CloseReason TEXT, LastRenewalIp TEXT, Signature TEXT NOT NULL)";
+
         /// <summary>Creates the tables that the file does not hold yet.</summary>
         public static void Create(string sqlFilePath)
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins, Roles, RoleAssignments, UserIntIdentities, UserIntPasswordHistory })
+            foreach (var table in new[] { UserGroups, UserAccounts, UserLogins, Roles, RoleAssignments, UserIntIdentities, UserIntPasswordHistory, UserSessions })
             {
                 using var command = connection.CreateCommand();
                 command.CommandText = table;
