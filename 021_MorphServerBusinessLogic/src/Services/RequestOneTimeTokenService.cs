@@ -45,7 +45,7 @@ namespace Morph.Server.BusinessLogic.Services
 
                 // The ticket is compared only when both sides carry one; if either is None, any
                 // ticket passes.
-                if (IsSome(ticketId) && IsSome(token.TickedId) && ticketId.Value != token.TickedId.Value)
+                if (ticketId.IsSome() && token.TickedId.IsSome() && ticketId.Value != token.TickedId.Value)
                 {
                     return false;
                 }

@@ -1,6 +1,5 @@
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.Exceptions;
 
 
 namespace Morph.Server.FSLogic.Models.UserSignIn
@@ -27,5 +26,21 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         /// </summary>
         internal DateTime expiresOnUtc;
         #pragma warning restore CS1591 // Missing XML comment for publicly visible type or member
+
+        public RequestOneTimeToken(string value, FSharpOption<string> ticketId, DateTime expiresOnUtc)
+        {
+            this.value = value;
+            this.ticketId = ticketId;
+            this.expiresOnUtc = expiresOnUtc;
+        }
+
+        public string Value => this.value;
+
+        public FSharpOption<string> TickedId => this.ticketId;
+
+        public DateTime ExpiresOnUtc => this.expiresOnUtc;
+
+        /// <summary>A token is valid until it expires.</summary>
+        public bool IsValid() => DateTime.UtcNow <= this.expiresOnUtc;
     }
 }
