@@ -27,6 +27,14 @@ public abstract class UserSessionBase {
     internal UserIdentities.MorphUserIdentityBase UserIdentity;
 
 
+    public UserSessionId Id => sessionId;
+    public string SessionTokenHash => sessionTokenHash;
+    public Models.UserPermissions.SignInScopes SignInScope => signInScope;
+    public System.DateTime IssuedOn => issuedOn;
+    public Models.UserPermissions.IEffectivePermissions Permissions => EffectivePermissions;
+    public UserProtoContext UserProtoContext => userProtoContext;
+    public IPAddress SigninIp => signinIp;
+
     public abstract IPAddress LastActivityIpAddress { get; }
     public abstract System.DateTime ValidTillUtc { get; }
     public abstract System.DateTime LastRenewal { get; }

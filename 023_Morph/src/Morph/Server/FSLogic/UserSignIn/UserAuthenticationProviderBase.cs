@@ -16,6 +16,8 @@ namespace Morph.Server.FSLogic.UserSignIn
     {
         internal IdPType idProviderType;
 
+        public IdPType IdProviderType => idProviderType;
+
         public async Task<UserSignInHandlerResult> Authenticate(SignInRequestBase signInRequest, SignInContext signinContext, CancellationToken cancellationToken)
         {
             // The cast throws InvalidCastException when the request is not a TSignInRequest, so

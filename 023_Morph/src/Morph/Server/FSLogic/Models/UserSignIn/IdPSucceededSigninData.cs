@@ -23,6 +23,20 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         /// </summary>
         internal DateTime lastSucceededSignIn;
 
+        public IdPSucceededSigninData(UserAccountEntity userAccountEntity, SigninLogin signinLogin, DateTime lastSucceededSignIn)
+        {
+            this.userAccountEntity = userAccountEntity;
+            this.signinLogin = signinLogin;
+            this.lastSucceededSignIn = lastSucceededSignIn;
+        }
+
+        public UserAccountEntity UserAccountEntity => userAccountEntity;
+
+        public SigninLogin SigninLogin => signinLogin;
+
+        /// <summary>When the sign-in succeeded (UTC).</summary>
+        public DateTime LastSucceededLogin => lastSucceededSignIn;
+
         // ReSharper restore InconsistentNaming
     }
 }

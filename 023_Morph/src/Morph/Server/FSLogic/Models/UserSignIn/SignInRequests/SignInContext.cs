@@ -32,6 +32,12 @@ namespace Morph.Server.FSLogic.Models.UserSignIn.SignInRequests
         /// </summary>
         internal ClientDetails clientDetails;
 
+        public SignInScopes SignInScope => signInScope;
+
+        public InitiatorType InitiatorType => initiatorType;
+
+        public ClientDetails ClientDetails => clientDetails;
+
         #pragma warning restore 1591   // Disable warning on XML comments for public members.
     }
 }
