@@ -1,13 +1,14 @@
 using System.Timers;
 using Morph.Server.FSLogic;
-using Morph.Server.FSLogic.AdminAreas.MorphServerManageCore;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserIdentities;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.Server.BusinessLogic.Helper;
-using Morph.Server.BusinessLogic.Scheduler;
+using Morph.Server.FSLogic.Models.UserSignIn;
+using Morph.Server.FSLogic.Interfaces.IdP;
+using UserPermissions = Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.BusinessLogic.Services.IdP;
 using System;
 using System.Collections.Concurrent;
@@ -43,9 +44,9 @@ namespace Morph.Server.BusinessLogic.Services
 
         private readonly IEventBusPipe<UserSessionService> _eventBusPipe;
         private readonly IInitiatorContextFactory _initiatorContextFactory;
-        private readonly IdPIntegrationProvidersManager _idpManager;
+        private readonly IIdPIntegrationProvidersManager _idpManager;
 
-        public UserSessionService(IEventBusPipe<UserSessionService> pipe, IInitiatorContextFactory initiatorContextFactory, IdPIntegrationProvidersManager idpManager) 
+        public UserSessionService(IEventBusPipe<UserSessionService> pipe, IInitiatorContextFactory initiatorContextFactory, IIdPIntegrationProvidersManager idpManager) 
         {
             // Fires every 20 seconds, starting 20 seconds after construction, so an expired
             // session lingers in the dictionary for at most about 20 seconds before it is closed

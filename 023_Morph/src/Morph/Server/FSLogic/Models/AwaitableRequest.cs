@@ -19,5 +19,22 @@ namespace Morph.Server.FSLogic.Models
         internal InitiatorContext initiatorContext;
 
         internal CancellationToken cancellationToken;
+
+        public AwaitableRequest()
+        {
+        }
+
+        public AwaitableRequest(InitiatorContext initiatorContext, TRequestData request, CancellationToken cancellationToken)
+        {
+            this.initiatorContext = initiatorContext;
+            this.request = request;
+            this.cancellationToken = cancellationToken;
+        }
+
+        public InitiatorContext InitiatorContext => initiatorContext;
+
+        public TRequestData Request => request;
+
+        public CancellationToken CancellationToken => cancellationToken;
     }
 }

@@ -29,5 +29,8 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         public UserGroupId[] UserGroupIds { get; protected set; } = Array.Empty<UserGroupId>();
 
         public IdPType AuthProviderType { get; protected set; } = IdPType.Unknown;
+
+        /// <summary>The identity provider the user signed in through.</summary>
+        public IdPId IdPId { get; protected set; } = WellKnownIdPId.UnknownIdPId;
     }
 }
