@@ -26,5 +26,19 @@ namespace Morph.Server.FSLogic.Events
         /// Kept because admin and non-admin accounts use separate lock thresholds.
         /// </summary>
         internal bool isAdminUser;
+
+        public IntIdPWrongPasswordEventData(UserAccountEntity userAccountEntity, DateTime lastFailedAttempt, bool isAdminUser)
+        {
+            this.userAccountEntity = userAccountEntity;
+            this.lastFailedAttempt = lastFailedAttempt;
+            this.isAdminUser = isAdminUser;
+        }
+
+        public UserAccountEntity UserAccountEntity => userAccountEntity;
+
+        public DateTime LastFailedAttempt => lastFailedAttempt;
+
+        /// <summary>Whether the account is a server administrator (the admin lock threshold applies).</summary>
+        public bool IsAdminUser => isAdminUser;
     }
 }
