@@ -19,6 +19,19 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         /// </summary>
         internal int IdentityFlags;
 
+        public RealUserIdentity(UserName userName, UserId userId, UserGroupId[] userGroupIds, IdPType authProviderType, IdPId idPId,
+            FSharpOption<string> fullName, FSharpOption<string> email)
+            : base(userName, userId, userGroupIds, authProviderType)
+        {
+            this.IdPId = idPId;
+            this.fullName = fullName;
+            this.email = email;
+        }
+
+        public FSharpOption<string> FullName => fullName;
+
+        public FSharpOption<string> Email => email;
+
         // ReSharper restore InconsistentNaming
     }
 }
