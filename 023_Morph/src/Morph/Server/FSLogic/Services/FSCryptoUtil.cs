@@ -11,6 +11,28 @@ namespace Morph.Server.FSLogic.Services
     [Serializable]
     public class FSCryptoUtil : ICryptoUtil
     {
+        /// <summary>Encrypts with the 256-bit key in the "A2" form DecryptAes256StringSalted reads.</summary>
+        public string EncryptAes256StringSalted(string originalValue, byte[] key)
+        {
+            if (key.Length != (256 / 8))
+            {
+                throw (new ArgumentException("key length expected to be 256 bit", "key"));
+            }
+
+            return AesCryptoHelper.Encrypt(key, originalValue);
+        }
+
+        /// <summary>Encrypts under the 256-bit key-encryption key in the "D2" form (with its HMAC) DecryptAes256StringSalted reads.</summary>
+        public string EncryptAes256StringDek(string plainText, byte[] kek)
+        {
+            if (kek.Length != (256 / 8))
+            {
+                throw (new ArgumentException("key length expected to be 256 bit", "kek"));
+            }
+
+            return AesCryptoHelper.EncryptWithHmac(kek, plainText);
+        }
+
         public string DecryptAes256StringSalted(string cipherData, byte[] key)
         {
             // Whitespace-only input is rejected the same way as empty input.

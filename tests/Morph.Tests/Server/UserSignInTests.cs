@@ -1,0 +1,167 @@
+using System;
+using System.Data.SQLite;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.Auth;
+using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.Converters;
+using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
+using Morph.Server.FSLogic.Helpers;
+using Morph.Server.FSLogic.IdentityManagement.Executors;
+using Morph.Server.FSLogic.IdentityManagement.Interfaces;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserIdentities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UserSignIn;
+using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.UserSignIn;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+// A user of the internal identity provider signs in with the password it was given (proved against a
+// one-time request token, never sent itself) and gets a session; a wrong password is refused and
+// counted, and the lock threshold locks the account.
+public class UserSignInTests : IDisposable
+{
+    private readonly string folder = Directory.CreateTempSubdirectory("morph-signin-").FullName;
+    private readonly Keys keys = new();
+    private readonly FSCryptoUtil crypto = new();
+    private readonly IdentityManagementDbContext db;
+    private readonly RequestOneTimeTokenService tokens = new();
+    private readonly UserSessionService sessions;
+    private readonly UserSignInService signIn;
+
+    // The server keeps these keys in its credential vault; here keys made for the test.
+    private sealed class Keys : IDbSignatureKeyConfiguration
+    {
+        private readonly byte[] identities = RandomNumberGenerator.GetBytes(32);
+        private readonly byte[] hashCrypt = RandomNumberGenerator.GetBytes(32);
+        public byte[] GetUserIdentitiesSignatureKey() => this.identities;
+        public byte[] GetGatewayLocalEntitiesSignatureKey() => throw new NotSupportedException();
+        public byte[] GetInternalIdPHashCryptKey() => this.hashCrypt;
+        public byte[] GetSpaceConfigSignatureKey() => throw new NotSupportedException();
+        public Task InitAsync() => Task.CompletedTask;
+        public Task SetSpacesConfiguration(SpacesConfiguration spacesConfiguration) => throw new NotSupportedException();
+        public Task<SpacesConfiguration> GetSpacesConfiguration() => throw new NotSupportedException();
+    }
+
+    // The internal identity provider settings (enabled, lock after two wrong passwords).
+    private sealed class Settings : ILockThresholdsProvider, IIntIdPEnabledStateProvider
+    {
+        public bool IsEnabled() => true;
+        public int GenericUserLockThreshold() => 2;
+        public bool IsGenericUserLockApplicable() => true;
+        public int AdminLockThreshold() => 2;
+        public bool IsAdminLockApplicable() => true;
+    }
+
+    // Effective permissions are evaluated elsewhere; the signed-in user here has no space.
+    private sealed class NoSpaces : IEffectivePermissionsEvaluatorFactory, IEffectivePermissionsEvaluator
+    {
+        public IEffectivePermissionsEvaluator Create() => this;
+        public Task<EffectivePermissions> EvaluateAsync(MorphUserIdentityBase userIdentity, UserAccountEntity userAccount, SignInScopes signInScope) =>
+            Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userAccount.UserId, Array.Empty<SpaceEffectivePermissions>()));
+        public Task<EffectivePermissions> PreEvaluateAsync(UserGroupId[] userGroups, ServerWideUserPermission[] serverWidePermissions, IdPType idPType, SignInScopes signInScope) =>
+            throw new NotSupportedException();
+    }
+
+    public class Nothing : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
+    }
+
+    public UserSignInTests()
+    {
+        db = new IdentityManagementDbContext(Path.Combine(folder, "identities.db"), keys, crypto, new SpaceRolePermissionsConfigurationReader());
+        db.Init();
+        var bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
+        var initiators = new InitiatorContextFactory(new ServiceCollection().BuildServiceProvider(), null, null);
+        sessions = new UserSessionService(new EventBusPipe<UserSessionService>(bus), initiators, null);
+        var registration = new IdPSignInRegistrationService(new Settings(), new EventBusPipe<IdPSignInRegistrationService>(bus), db);
+        var provider = new IntIdPPwdAuthenticationProvider(db, crypto, keys, tokens, new Settings(), registration);
+        signIn = new UserSignInService(new IUserSignInHandler[] { provider }, sessions, new NoSpaces(), db, new EventBusPipe<UserSignInService>(bus));
+    }
+
+    public void Dispose()
+    {
+        SQLiteConnection.ClearAllPools();
+        Directory.Delete(folder, true);
+    }
+
+    private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+
+    // As setting a user's password stores it: the lower-case hash of the password, encrypted.
+    private UserId CreateUser(string name, string password)
+    {
+        var userId = UserId.GenerateNew();
+        using var scope = db.CreateScope();
+        scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
+            new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name, UserPermissionConfiguration.Empty()));
+        scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
+            crypto.EncryptAes256StringSalted(HexSha256(password).ToLowerInvariant(), keys.GetInternalIdPHashCryptKey()),
+            UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
+        scope.Commit();
+        return userId;
+    }
+
+    // As a client proves the password: the hash of (its password hash, the request token, its seed).
+    private Task<UserSignInResult> SignIn(string name, string password)
+    {
+        var token = tokens.Generate(FSharpOption<string>.None).Value;
+        var proof = HexSha256(HexSha256(password).ToLowerInvariant() + token + "seed-1");
+        var context = new SignInContextBuilder(new RequestInitiatorTypeEvaluator(), new ClientDetailsEvaluator())
+            .FromExternalSource(IPAddress.Loopback, PredefinedSignInScope.GenericFeaturesAndAdmin);
+        return signIn.SignInAsync(new IntIdPasswordSignInRequest(name, proof, token, "seed-1", false), context, CancellationToken.None);
+    }
+
+    private IntIdentityEntity Identity(UserId userId)
+    {
+        using var scope = db.CreateScope();
+        return scope.UserIntIdentitiesRepository.GetUserIntIdentity(userId).Value;
+    }
+
+    [Fact]
+    public async Task A_user_signs_in_by_its_password_and_a_wrong_password_is_refused()
+    {
+        var userId = CreateUser("Alice", "s3cret-pw");
+
+        var signedIn = Assert.IsType<UserSignInResult.Success>(await SignIn("alice", "s3cret-pw"));
+        var refused = Assert.IsType<UserSignInResult.Failed>(await SignIn("alice", "wrong-pw"));
+
+        Assert.True(sessions.TryFindSessionByToken(signedIn.Item.Token, out var session));
+        Assert.Equal(userId, session.UserIdentity.UserId);
+        Assert.Equal("Wrong user name or password", refused.Item.UserVisibleReason);
+        Assert.Equal(1, Identity(userId).BadLogonCount);
+        Assert.IsType<UserSignInResult.Failed>(await SignIn("nobody", "s3cret-pw"));
+    }
+
+    [Fact]
+    public async Task The_lock_threshold_locks_the_account_and_a_spent_token_is_refused()
+    {
+        var userId = CreateUser("Bob", "pw-bob");
+        await SignIn("bob", "bad-1");
+        await SignIn("bob", "bad-2");
+
+        var locked = Assert.IsType<UserSignInResult.Failed>(await SignIn("bob", "pw-bob"));
+
+        Assert.Equal("The user account is locked", locked.Item.UserVisibleReason);
+        Assert.NotNull(Identity(userId).AccountLockoutTime);
+        var token = tokens.Generate(FSharpOption<string>.None).Value;
+        Assert.True(tokens.CheckAndRepay(token, FSharpOption<string>.None));
+        Assert.False(tokens.CheckAndRepay(token, FSharpOption<string>.None));
+    }
+}
