@@ -5,22 +5,17 @@ using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.ComputingAgents;
 using Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
-using Morph.Server.BusinessLogic.Services.ComputingAgents.Models.RunAsAccounts;
-using Morph.Server.FSLogic.ComputingAgents;
 using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Extensions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Models.Spaces;
-using Morph.Server.FSLogic.ServerSettings;
 using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Linq;
 using Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions;
-using Morph.Server.FSLogic.Services.ServerSettings.RunAsAccountSettings;
 
 
 namespace Morph.Server.BusinessLogic.Services.ComputingAgents
