@@ -31,6 +31,19 @@ namespace Morph.Server.FSLogic.Events
         public UserSessionBase Session { get; }
     }
 
+    /// <summary>Raised when a request renewed its session.</summary>
+    [Serializable]
+    public sealed class UserSessionRenewedEvent : UserSessionBaseEvent
+    {
+        public UserSessionRenewedEvent(UserSessionBase session, InitiatorContext initiatorContext)
+            : base(initiatorContext)
+        {
+            Session = session;
+        }
+
+        public UserSessionBase Session { get; }
+    }
+
     /// <summary>Raised when the session service closed a session, with the reason.</summary>
     [Serializable]
     public sealed class UserSessionClosedEvent : UserSessionBaseEvent
