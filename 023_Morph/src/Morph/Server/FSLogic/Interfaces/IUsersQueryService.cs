@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
-using Morph.Server.FSLogic.Models.UserGroups;
 using Morph.Server.FSLogic.Models.UserIdentities;
 using Morph.Server.FSLogic.Models.Users;
 using Morph.Server.FSLogic.Models.UsersManagementModels;

@@ -1,0 +1,30 @@
+using System;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+
+namespace Morph.Server.FSLogic.Models.Users
+{
+    /// <summary>
+    /// A user account with what signs it in: its internal (password) identity, if any, and its
+    /// logins at the identity providers.
+    /// </summary>
+    [Serializable]
+    public sealed class UserAggregatedRoot
+    {
+        private UserAggregatedRoot(UserAccountEntity user, FSharpOption<IntIdentityEntity> intIdentity, UserLoginEntity[] allUserLogins)
+        {
+            User = user;
+            IntIdentity = intIdentity;
+            AllUserLogins = allUserLogins ?? Array.Empty<UserLoginEntity>();
+        }
+
+        public static UserAggregatedRoot From(UserAccountEntity user, FSharpOption<IntIdentityEntity> intIdentity, UserLoginEntity[] logins) =>
+            new UserAggregatedRoot(user, intIdentity, logins);
+
+        public UserAccountEntity User { get; }
+
+        public FSharpOption<IntIdentityEntity> IntIdentity { get; }
+
+        public UserLoginEntity[] AllUserLogins { get; }
+    }
+}
