@@ -32,6 +32,10 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
             return BuildSearchLookup(lookupSource, ResultStringMaxSize);
         }
 
+        /// <summary>The lookup text of a user whose account and logins are unchanged.</summary>
+        public static string BuildSearchLookup(UserAggregatedRoot aggregatedUser) =>
+            BuildSearchLookup(aggregatedUser, FSharpOption<UserAccountContent>.None, FSharpOption<UserLoginEntity>.None, FSharpOption<UserLoginId>.None);
+
         /// <summary>
         /// Builds the search lookup string of an existing user account.
         /// </summary>
