@@ -299,6 +299,44 @@ internal static class ControlFactory
     }
 
     /// <summary>
+    /// Creates a new <see cref="Views.ActionTextBox" /> instance: the text box of <see cref="CreateTextBox" />
+    /// with its action buttons, taking the change handler before the read-only flag, as its callers pass them.
+    /// </summary>
+    public static Views.ActionTextBox CreateActionTextBox(
+        string? text,
+        double? width,
+        double? height,
+        Thickness? margin,
+        HorizontalAlignment horizontalAlignment,
+        VerticalAlignment verticalAlignment,
+        TextChangedEventHandler? textChanged,
+        bool readOnly
+    )
+    {
+        Views.ActionTextBox result = new Views.ActionTextBox()
+        {
+            Text = text,
+            HorizontalAlignment = horizontalAlignment,
+            VerticalAlignment = verticalAlignment,
+            IsReadOnly = readOnly
+        };
+
+        if (width != null)
+            result.Width = width.Value;
+
+        if (height != null)
+            result.Height = height.Value;
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (textChanged != null)
+            result.TextChanged += textChanged;
+
+        return result;
+    }
+
+    /// <summary>
     /// Creates a new <see cref="TextBlock" /> instance.
     /// </summary>
     public static TextBlock CreateTextBlock(
@@ -415,6 +453,23 @@ internal static class ControlFactory
             result.LinkStyle = (Style)Application.Current.FindResource(templateName);
 
         return result;
+    }
+
+    /// <summary>
+    /// Creates a new <see cref="Views.AutoScrollViewer" /> around the content, in the form the panels call
+    /// (content, whether the content scrolls by items, and the two bar visibilities).
+    /// </summary>
+    public static Views.AutoScrollViewer CreateScrollViewer(object content, bool canContentScroll, ScrollBarVisibility hbar, ScrollBarVisibility vbar)
+    {
+        return new Views.AutoScrollViewer()
+        {
+            HorizontalScrollBarVisibility = hbar,
+            VerticalScrollBarVisibility = vbar,
+            Focusable = false,
+
+            Content = content,
+            CanContentScroll = canContentScroll
+        };
     }
 
     /// <summary>

@@ -64,7 +64,7 @@ namespace App.Controls
                 {
                     onInvalid?.Invoke();
                     ItemsControlHelpers.yn(ItemsHost, item, ResourceStrings.aau(-1182732033));
-                    ValidationMessenger.asb(Localize(ResourceStrings.aau(-1182731932)), this);
+                    MessageDialogs.ShowError(Localize(ResourceStrings.aau(-1182731932)), this);
                     return false;
                 }
             }
@@ -92,7 +92,7 @@ namespace App.Controls
             }
             catch (Exception ex)
             {
-                AppState.zd(ex, null, null);
+                MessageDialogs.ShowException(ex, null, (Window)null);
             }
         }
 

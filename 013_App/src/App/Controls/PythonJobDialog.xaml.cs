@@ -440,12 +440,12 @@ namespace App.Controls
 
         private void RestoreWindowPlacement()
         {
-            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, AppState.GetConfiguration().PythonJobDialogLocationAndSize);
         }
 
         private void SaveWindowPlacement()
         {
-            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetSettings().PythonJobDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, AppState.GetConfiguration().PythonJobDialogLocationAndSize);
         }
 
         /// <summary>
@@ -456,7 +456,7 @@ namespace App.Controls
         {
             if (job.TaskType != ScriptKind.PythonScript)
             {
-                ValidationMessenger.ShowMessage(ResourceStrings.GetString(-1182732174), owner);
+                MessageDialogs.ShowError(ResourceStrings.GetString(-1182732174), owner);
                 return false;
             }
 

@@ -28,7 +28,7 @@ internal sealed partial class StringListEditor : UserControl
     /// </summary>
     private readonly Grid _grdParentGrid;
     private readonly StackPanel _panel = new StackPanel();
-    private readonly IconTextControl _btnAdd;
+    private readonly global::Views.IconLabel _btnAdd;
     private StringCollection _dataList = new StringCollection();
     private Func<Task<string>> _OnGetDataHandler;
     private int? _MaxCount;
@@ -65,7 +65,7 @@ internal sealed partial class StringListEditor : UserControl
         // Add Button
         var addText = ResourceStrings.GetString(-1182740269);
         var addImage = IconLoader.LoadImage(ResourceStrings.GetString(-1182736599));
-        _btnAdd = ControlFactory.CreateIconTextButton(addText, addImage, null, 25, 16, 16, new Thickness(0, 3, 0, 3), null,
+        _btnAdd = ControlFactory.CreateImageTextButton(addText, addImage, null, 25, 16, 16, new Thickness(0, 3, 0, 3), null,
             HorizontalAlignment.Center, VerticalAlignment.Center, null, Orientation.Horizontal, null, OnAddItemClicked);
         WpfUtil.AddToGrid(_btnAdd, _grdParentGrid, 0, 2, 1, 1);
 
@@ -231,7 +231,7 @@ internal sealed partial class StringListEditor : UserControl
             // onFailed runs before focus moves and the warning appears.
             onFailed?.Invoke();
             _btnAdd.Focus();
-            ValidationMessenger.ShowWarning(ResourceStrings.GetString(-1182736578) + itemsName + ResourceStrings.GetString(-1182738545), this);
+            MessageDialogs.ShowError(ResourceStrings.GetString(-1182736578) + itemsName + ResourceStrings.GetString(-1182738545), this);
             return false;
         }
 
@@ -246,7 +246,7 @@ internal sealed partial class StringListEditor : UserControl
                 {
                     onFailed?.Invoke();
                     box.Focus();
-                    ValidationMessenger.ShowWarning(StringUtil.UppercaseFirst(itemsName) + ResourceStrings.GetString(-1182741612), this);
+                    MessageDialogs.ShowError(StringUtil.UppercaseFirst(itemsName) + ResourceStrings.GetString(-1182741612), this);
                     return false;
                 }
             }
@@ -511,7 +511,7 @@ internal sealed partial class StringListEditor : UserControl
             if (dataset.IsEmpty || (dataset.Length == 1 && !hasNoHeader))
             {
                 Mouse.OverrideCursor = null;
-                ValidationMessenger.ShowInfo(ResourceStrings.GetString(-1182740144), this);
+                MessageDialogs.ShowInformation(ResourceStrings.GetString(-1182740144), this);
                 return header;
             }
 
@@ -546,7 +546,7 @@ internal sealed partial class StringListEditor : UserControl
                 // The size check uses the row count, so a header row counts toward it.
                 if (dataset.Length > maxItems)
                 {
-                    ValidationMessenger.ShowInfo($"{ResourceStrings.GetString(-1182740044)}{maxItems}{ResourceStrings.GetString(-1182739993)}", this);
+                    MessageDialogs.ShowInformation($"{ResourceStrings.GetString(-1182740044)}{maxItems}{ResourceStrings.GetString(-1182739993)}", this);
                 }
             }
             else
@@ -564,7 +564,7 @@ internal sealed partial class StringListEditor : UserControl
 
                 if (countToAdd <= 0)
                 {
-                    ValidationMessenger.ShowWarning($"{ResourceStrings.GetString(-1182740422)}{maxItems}{ResourceStrings.GetString(-1182738545)}", this);
+                    MessageDialogs.ShowError($"{ResourceStrings.GetString(-1182740422)}{maxItems}{ResourceStrings.GetString(-1182738545)}", this);
                 }
                 else
                 {
@@ -579,7 +579,7 @@ internal sealed partial class StringListEditor : UserControl
                     if (countToAdd != values.Count)
                     {
                         var verb = countToAdd == 1 ? ResourceStrings.GetString(-1182740312) : ResourceStrings.GetString(-1182740385);
-                        ValidationMessenger.ShowInfo(
+                        MessageDialogs.ShowInformation(
                             $"{ResourceStrings.GetString(-1182740044)}{ContractsUtil.QuantityString(countToAdd, ResourceStrings.GetString(-1182738879))}{ResourceStrings.GetString(-1182743288)}{verb}{ResourceStrings.GetString(-1182740302)}{maxItems}{ResourceStrings.GetString(-1182740280)}",
                             this);
                     }
@@ -591,7 +591,7 @@ internal sealed partial class StringListEditor : UserControl
         catch (Exception ex)
         {
             Mouse.OverrideCursor = null;
-            ValidationMessenger.ShowWarning(ResourceStrings.GetString(-1182741954) + ex.Message, this);
+            MessageDialogs.ShowError(ResourceStrings.GetString(-1182741954) + ex.Message, this);
             return string.Empty;
         }
     }

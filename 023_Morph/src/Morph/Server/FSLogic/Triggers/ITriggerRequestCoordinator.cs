@@ -75,16 +75,6 @@ namespace Morph.Server.FSLogic.Triggers
     IListenerStateMachine CreateStateMachine(IListenerStatusCallback feedbackChannel);
   }
 
-  public interface ITriggerHostCommandDispatcher
-  {
-    Task SendCommandAsync(TriggerHostCommandEnvelope command);
-    /// <summary>
-    /// Failure to lease a worker comes back as the Error case of the result rather than as a thrown
-    /// exception, so callers must inspect the result before using the worker.
-    /// </summary>
-    FSharpResult<ILeasedTriggerWorker, Exception> TryAcquireWorker(IServerSpace space);
-  }
-
   /// Notifications may be sent back or forth to track the status and events of the trigger execution.
   public interface IListenerStatusCallback
   {
@@ -121,23 +111,5 @@ namespace Morph.Server.FSLogic.Triggers
     ValueTask HandoverFinished(ILeasedTriggerWorker previousWorker, ILeasedTriggerWorker roamedTo);
     void Finalize();
     bool HasLicense();
-  }
-
-  public interface ITriggerDataPersistenceCoordinator
-  {
-    /// <summary>
-    /// Records are keyed by the pair of trigger instance key and execution id; RememberAsync yields
-    /// a Guid and TryRecallAsync takes a Guid etag.
-    /// </summary>
-    Task<Guid> RememberAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, string data, CancellationToken ct);
-    Task<DataStoreRecallResult> TryRecallAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, Guid etag, CancellationToken ct);
-    Task ForgetAsync(TriggerExecutorInstanceKey triggerInstanceKey, TriggerExecutionId triggerExecutionId, CancellationToken ct);
-  }
-
-  public interface ITriggersDataStoreClient
-  {
-    Task<Guid> RememberAsync(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, string rawString, CancellationToken ct);
-    Task ForgetAsync(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, CancellationToken ct);
-    Task<DataStoreRecallResult> TryRecall(TriggerExecutorInstanceKey triggerInstanceId, TriggerExecutionId triggerExecutionId, Guid etag, CancellationToken ct);
   }
 }
