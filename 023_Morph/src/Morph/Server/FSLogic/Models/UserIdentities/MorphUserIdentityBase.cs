@@ -30,6 +30,9 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
 
         public IdPType AuthProviderType { get; protected set; } = IdPType.Unknown;
 
+        /// <summary>The identity provider the user signed in through.</summary>
+        public IdPId IdPId { get; protected set; } = WellKnownIdPId.UnknownIdPId;
+
         /// <summary>
         /// An identity of this kind is made only for a signed-in account (the identity factory
         /// refuses accounts that are not verified and active) or for the system itself, so it is
