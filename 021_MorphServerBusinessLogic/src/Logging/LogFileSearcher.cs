@@ -206,8 +206,8 @@ public partial class LogFileSearcher
         
         // If detection fails, the formatter's own pattern is used, and that fallback is still
         // cached.
-        var result = DateTimeFormatDetector.DetectFormat([timestampStr], isInvariant:false, out var detectedFormat);
-        _dateTimePattern = result == FormatDetectionResult.Detected ? detectedFormat : LogRecordFormatter.DateTimePattern;
+        var result = DateTimeFormatDetector.DetectFormat([timestampStr], false, out var detectedFormat);
+        _dateTimePattern = result == FormatDetectionResult.Success ? detectedFormat : LogRecordFormatter.DateTimePattern;
     }
 
     private static bool MatchesFilter(LogLevel level, LogLevelFilter filter)

@@ -8,7 +8,6 @@ using Morph.Wpf.Common.Utils;
 using System.Threading;
 using Morph.Scheduler;
 using Morph.Util;
-using Morph.Server.BusinessLogic.Util;
 using System.Threading.Tasks;
 
 namespace Morph.Server.Monitor

@@ -1,11 +1,13 @@
 using System;
 using System.IO.Abstractions;
 using System.Windows;
+using System.Windows.Documents;
 using System.Windows.Threading;
 using System.Xml.Linq;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.Monitor.Controls;
 using Morph.Server.Monitor.Services;
 using Morph.Wpf.Common.Utils;
 
@@ -13,7 +15,9 @@ namespace Morph.Server.Monitor
 {
 	/// <summary>
 	/// The monitor's window: the server service's state with its start and stop buttons, the system
-	/// folder, the server port (read from and written to the server's settings.xml) and the server log.
+	/// folder, the server port (read from and written to the server's settings.xml, then applied to the
+	/// firewall and the certificate key access), the master keys of the server vault, and the server log
+	/// with its search.
 	/// </summary>
 	internal partial class MainWindow : Window
 	{
@@ -29,6 +33,9 @@ namespace Morph.Server.Monitor
 
 		private readonly WindowsServiceController _service = new WindowsServiceController(ServiceName);
 		private readonly DispatcherTimer _tmrStatus;
+		private readonly VaultManipulationService _vaultService = new VaultManipulationService();
+		private HubRegistryService _hubRegistry;
+		private ArrowHintingAdorner _exportKeyHint;
 
 		private ServerSettings _settings;
 		private string _settingsFilePath;
@@ -39,6 +46,7 @@ namespace Morph.Server.Monitor
 
 			ctlSettings.IsServiceRunningCallback = _service.IsRunning;
 			ctlSystemFolder.IsServiceRunningCallback = _service.IsRunning;
+			ctlMasterKeys.IsServiceRunningCallback = _service.IsRunning;
 			ctlSettings.ApplyRequested += ctlSettings_ApplyRequested;
 
 			ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.MainWindowLocationAndSize);
@@ -48,6 +56,7 @@ namespace Morph.Server.Monitor
 			_tmrStatus.Tick += (sender, e) => ShowServiceStatus();
 			_tmrStatus.Start();
 			ShowServiceStatus();
+			Loaded += (sender, e) => ShowExportKeyHint();
 		}
 
 		protected override void OnClosed(EventArgs e)
@@ -69,11 +78,17 @@ namespace Morph.Server.Monitor
 			{
 				var fileSystem = new FileSystem();
 				var systemFolderRoot = new SystemFolderProvider(fileSystem, null, isWebConsole: false).Root;
-				_settingsFilePath = new SystemPathResolver(fileSystem, Global.ExeFolderPath, systemFolderRoot).GetSettingsXmlPath();
+				var pathResolver = new SystemPathResolver(fileSystem, Global.ExeFolderPath, systemFolderRoot);
+				_settingsFilePath = pathResolver.GetSettingsXmlPath();
+				_vaultService.UseServerVault(pathResolver.PasswordVaultPath);
+				_hubRegistry = new HubRegistryService(systemFolderRoot);
+				ctlMasterKeys.UseServerVault(_vaultService);
+				ctlMasterKeys.UseHubRegistry(_hubRegistry);
 				_settings = ServerSettings.ReadFromXml(XDocument.Load(_settingsFilePath), systemFolderRoot);
 
 				ctlSettings.ReadSettings(_settings);
 				ctlSettings.ShowSettings();
+				ctlMasterKeys.ReadSettings(_settings);
 
 				ctlServerLog.LogsFolder = _settings.LogsFolder;
 				ctlServerLog.LogFileName = ServerLogFileName;
@@ -85,7 +100,7 @@ namespace Morph.Server.Monitor
 			}
 		}
 
-		private void ctlSettings_ApplyRequested(object sender, EventArgs e)
+		private async void ctlSettings_ApplyRequested(object sender, EventArgs e)
 		{
 			if (_settings == null || !ctlSettings.Validate())
 			{
@@ -96,7 +111,11 @@ namespace Morph.Server.Monitor
 			{
 				ctlSettings.ApplySettings(_settings);
 				_settings.ToXml().Save(_settingsFilePath);
+				ctlMasterKeys.ReadSettings(_settings);
 				ctlSettings.SetAvailabilityOfControls();
+				// The saved port is opened in the firewall, and under HTTPS the service account gets the
+				// certificate's private key.
+				await new KestrelEndpointConfigurator().ApplyAsync(_settings);
 			}
 			catch (Exception ex)
 			{
@@ -134,6 +153,31 @@ namespace Morph.Server.Monitor
 			ShowServiceStatus();
 		}
 
+		private void btnSearchLog_Click(object sender, RoutedEventArgs e)
+		{
+			if (_settings != null)
+			{
+				LogSearchDialog.ShowLogSearchDialog(ctlServerLog.ServerLogsFolder, ServerLogFileName, this);
+			}
+		}
+
+		/// <summary>
+		/// Points at the export button while the active master key of the vault has not been exported; the
+		/// hint goes once the button is pressed.
+		/// </summary>
+		private void ShowExportKeyHint()
+		{
+			if (_hubRegistry == null || !MasterKeyExportReminder.ShouldRemind(_vaultService, _hubRegistry))
+			{
+				return;
+			}
+
+			var layer = AdornerLayer.GetAdornerLayer(ctlMasterKeys.btnExportKey);
+			_exportKeyHint = new ArrowHintingAdorner(ctlMasterKeys.btnExportKey, gridRoot);
+			layer?.Add(_exportKeyHint);
+			ctlMasterKeys.btnExportKey.Click += (sender, e) => layer?.Remove(_exportKeyHint);
+		}
+
 		/// <summary>
 		/// Shows the service state and lets the settings be edited only while the service is stopped.
 		/// </summary>
@@ -147,6 +191,7 @@ namespace Morph.Server.Monitor
 			btnStop.IsEnabled = isRunning;
 			ctlSettings.SetAvailabilityOfControls(isRunning);
 			ctlSystemFolder.SetAvailabilityOfControls(isRunning);
+			ctlMasterKeys.SetAvailabilityOfControls(isRunning);
 		}
 	}
 }

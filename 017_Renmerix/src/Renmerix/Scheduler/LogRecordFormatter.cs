@@ -1,0 +1,29 @@
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Morph.Scheduler
+{
+    /// <summary>
+    /// The layout of a server log line; the log search reads its timestamps back with <see cref="DateTimePattern"/>
+    /// when it cannot detect their format.
+    /// </summary>
+    public class LogRecordFormatter
+    {
+        /// <summary>
+        /// The current culture's short date, its parts joined by the culture's date separator when that is one
+        /// character (else '-'), then the time with seconds: 24-hour when the culture's short time uses "H", else
+        /// 12-hour with the AM/PM designator. Taken once.
+        /// </summary>
+        public static string DateTimePattern { get; } = GetDateTimePattern();
+
+        private static string GetDateTimePattern()
+        {
+            DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
+            string time = format.ShortTimePattern.Contains('H') ? "HH:mm:ss" : "hh:mm:ss tt";
+            string separator = format.DateSeparator.Length == 1 ? format.DateSeparator : "-";
+            var dateParts = Regex.Matches(format.ShortDatePattern, "[A-Za-z]+").Select(m => m.Value);
+            return string.Join(separator, dateParts) + " " + time;
+        }
+    }
+}
