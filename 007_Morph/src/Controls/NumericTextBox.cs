@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Morph.Wpf.Common;
-using Morph.Wpf.Common.Documents;
 
 namespace Morph.Controls
 {
