@@ -35,6 +35,7 @@ public class LogFileSearcherTests
             File.WriteAllLines(Path.Combine(folder, "TordaNixServer.log"), new[]
             {
                 Line("2026-12-11 08:00:00", 4, "Debug", "debug line"),
+                Line("2026-12-11 08:30:00", 7, "Info", "info line"),
                 Line("2026-12-11 10:00:00", 5, "Critical", "disk full"),
                 "   at Morph.Server.Stack()",
                 Line("2026-12-11 09:00:00", 6, "Error", "no connection"),

@@ -104,7 +104,9 @@ namespace Morph.Scheduler
             internal readonly LogDomainType item;
             public LogDomainType Item => item;
             public override int Tag => Tags.Regular;
-            public override string ToString() => "Regular " + item;
+            // The level column of a server log line is ten characters wide and the log search reads a regular
+            // level back by this text, so it is the domain alone.
+            public override string ToString() => item.ToString();
         }
     }
 
