@@ -157,7 +157,7 @@ namespace Morph.Server.Monitor
 		{
 			if (_settings != null)
 			{
-				LogSearchDialog.ShowLogSearchDialog(ctlServerLog.ServerLogsFolder, ServerLogFileName, this);
+				LogSearchDialog.ShowLogSearchDialog(_settings.ServerLogsFolder, ServerLogFileName, this);
 			}
 		}
 
