@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// Board requirement sets. List, create, delete and edit each carry their own operation name,
 /// checked independently of the others.
 /// </summary>
-public class BoardsOperations
+public partial class BoardsOperations
 {
 
   public readonly static IAuthorizationRequirement[] BoardsListRequirements = [new BoardAuthorizationRequirement(BoardsOperationName.BoardsList)];

@@ -20,8 +20,6 @@ public partial class DatasetsOperations
 
   public readonly static IAuthorizationRequirement[] GetChartDataset = [new DatasetAuthorizationRequirement(DatasetsOperationName.GetChartDatasetRequest)];
 
-  public readonly static IAuthorizationRequirement[] GetBoardSectionDataset = [new DatasetAuthorizationRequirement(DatasetsOperationName.GetBoardSectionDataset)];
-
   /// <summary>
   /// Downloading is separate from viewing, so read access does not imply download.
   /// </summary>

@@ -7,16 +7,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     /// caller, so changing an element changes it for all.
     /// </summary>
     public abstract partial class IssuesOperations {
-        internal static IAuthorizationRequirement[] IssuesListRequirements;
-        internal static IAuthorizationRequirement[] IssuesCreateRequirements;
-        internal static IAuthorizationRequirement[] IssuesArchiveRequirements;
-        internal static IAuthorizationRequirement[] IssuesRestoreRequirements;
-        internal static IAuthorizationRequirement[] IssuesModifyRequirements;
-        internal static IAuthorizationRequirement[] IssuesSnoozeRequirements;
-        internal static IAuthorizationRequirement[] IssuesForwardRequirements;
-        internal static IAuthorizationRequirement[] IssuesDeleteRequirements;
-        internal static IAuthorizationRequirement[] IssuesGetSettingsRequirements;
-        internal static IAuthorizationRequirement[] IssuesSetSettingsRequirements;
         internal static int IssuesInitStage;
 
         /// <summary>
@@ -50,11 +40,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
         }
     }
 
-    public abstract class BoardsOperations {
-        internal static IAuthorizationRequirement[] BoardsListRequirements;
-        internal static IAuthorizationRequirement[] BoardsCreateRequirements;
-        internal static IAuthorizationRequirement[] BoardsDeleteRequirements;
-        internal static IAuthorizationRequirement[] BoardsEditRequirements;
+    public abstract partial class BoardsOperations {
         internal static int BoardsInitStage;
 
         public static IAuthorizationRequirement[] BoardsList { get { return BoardsListRequirements; } }

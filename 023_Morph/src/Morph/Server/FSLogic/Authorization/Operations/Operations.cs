@@ -5,12 +5,8 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 namespace Morph.Server.FSLogic.Authorization.Operations
 {
     [Serializable]
-    public abstract class CustomApiServerOperations
+    public abstract partial class CustomApiServerOperations
     {
-        /// <summary>
-        /// Internal and writable from outside this class, which lets the setup code fill it.
-        /// </summary>
-        internal static IAuthorizationRequirement[] ConfigurationRequirements;
         internal static int ConfigurationInitState;
 
         /// <summary>
@@ -29,18 +25,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract class FilesOperations
+    public abstract partial class FilesOperations
     {
-        internal static IAuthorizationRequirement[] FilesListRequirements;
-        internal static IAuthorizationRequirement[] FileUploadRequirements;
-        internal static IAuthorizationRequirement[] FileDownloadRequirements;
-        internal static IAuthorizationRequirement[] FileRenameRequirements;
-        internal static IAuthorizationRequirement[] FileDeletionRequirements;
-        internal static IAuthorizationRequirement[] FolderCreateRequirements;
-        internal static IAuthorizationRequirement[] FolderRenameRequirements;
-        internal static IAuthorizationRequirement[] FolderDeletionRequirements;
-        internal static IAuthorizationRequirement[] SeeHiddenFilesAndFoldersRequirements;
-        internal static IAuthorizationRequirement[] HideAndUnHideFoldersRequirements;
         internal static int FilesInitState;
 
         /// <summary>
@@ -73,9 +59,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract class RemoteFilesOperations
+    public abstract partial class RemoteFilesOperations
     {
-        internal static IAuthorizationRequirement[] AccessRemoteLocationsRequirements;
         internal static int RemoteFilesInitState;
 
         public static IAuthorizationRequirement[] AccessRemoteLocations => AccessRemoteLocationsRequirements;
@@ -89,9 +74,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract class SpaceWebConnectorsOperations
+    public abstract partial class SpaceWebConnectorsOperations
     {
-        internal static IAuthorizationRequirement[] SpaceWebConnectorsListRequirements;
         internal static int SpaceWebConnectorsInitState;
 
         public static IAuthorizationRequirement[] SpaceWebConnectorsList => SpaceWebConnectorsListRequirements;

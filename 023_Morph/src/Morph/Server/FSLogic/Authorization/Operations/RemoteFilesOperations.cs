@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// One requirement set covering all access to remote locations; there are no finer per-action names
 /// here.
 /// </summary>
-public class RemoteFilesOperations
+public partial class RemoteFilesOperations
 {
   #region Operations
 
