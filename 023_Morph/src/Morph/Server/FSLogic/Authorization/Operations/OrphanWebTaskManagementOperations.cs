@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of a specific orphan web task
 /// </summary>
-public static class OrphanWebTaskManagementOperations
+public abstract partial class OrphanWebTaskManagementOperations
 {
     /// <summary>
     /// Removal is the only action on a single orphan task given here. Listing orphan tasks is

@@ -14,14 +14,6 @@ using Microsoft.FSharp.Core;
 [CompilationMapping(SourceConstructFlags.ObjectType)]
 public abstract partial class WebSpaceAclItemOperations
 {
-    internal static IAuthorizationRequirement[] UpdateAclItemRequirements;
-
-    internal static IAuthorizationRequirement[] DeleteAclItemRequirements;
-
-    internal static IAuthorizationRequirement[] SuspendAclItemRequirements;
-
-    internal static IAuthorizationRequirement[] ActivateAclItemRequirements;
-
     internal static int InitCount;
 
     public static IAuthorizationRequirement[] UpdateAclItem

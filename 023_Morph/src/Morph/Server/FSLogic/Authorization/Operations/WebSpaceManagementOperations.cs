@@ -11,10 +11,11 @@ using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.UserPermissions;
-using static Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationModule;
 
 namespace Morph.Server.FSLogic.Authorization.Operations
 {
+    using ComparisonHelpers = App.Connectors.ComparisonHelpers;
+
     /// <summary>
     /// Holds the fixed requirement sets for web space operations. Each getter is guarded by a stage
     /// counter, so a set is handed out only after its field has been assigned.
@@ -98,16 +99,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
-        internal static IAuthorizationRequirement[] WebSpaceConfigRequirements;
-
-        internal static IAuthorizationRequirement[] RemoveWebSpaceRequirements;
-
-        internal static IAuthorizationRequirement[] UpdateWebSpaceRequirements;
-
-        internal static IAuthorizationRequirement[] UploadLogoRequirements;
-
-        internal static IAuthorizationRequirement[] RemoveLogoRequirements;
-
         /// <summary>
         /// Writing and reading the marker field forces the type that owns it to run its static
         /// initializer first. That step is what assigns the requirement fields and advances the
@@ -132,7 +123,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract class WebTaskOperations
+    public abstract partial class WebTaskOperations
     {
         public static IAuthorizationRequirement[] ListAll
         {
@@ -161,10 +152,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
-        internal static IAuthorizationRequirement[] ListAllWebTasksRequirements;
-
-        internal static IAuthorizationRequirement[] CreateWebTaskRequirements;
-
         /// <summary>
         /// This touches the same registrar marker as the web space class, so both classes depend on
         /// one initializer.
@@ -184,7 +171,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract class WebTaskManagementOperations
+    public abstract partial class WebTaskManagementOperations
     {
         public static IAuthorizationRequirement[] Retrieve
         {
@@ -240,14 +227,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
-        internal static IAuthorizationRequirement[] RetrieveWebTaskRequirements;
-
-        internal static IAuthorizationRequirement[] RemoveWebTaskRequirements;
-
-        internal static IAuthorizationRequirement[] UpdateWebTaskRequirements;
-
-        internal static IAuthorizationRequirement[] SyncWebTaskRequirements;
-
         static WebTaskManagementOperations()
         {
             ComparisonHelpers.WebFeaturePolicyRegistrar.WebFeatureRegistrationMarker = 0;
@@ -262,7 +241,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract class OrphanWebTaskOperations
+    public abstract partial class OrphanWebTaskOperations
     {
         public static IAuthorizationRequirement[] ListAll
         {
@@ -276,8 +255,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations
                 return Morph.Server.FSLogic.Authorization.Operations.OrphanWebTaskOperations.ListAllOrphanWebTaskRequirements;
             }
         }
-
-        internal static IAuthorizationRequirement[] ListAllOrphanWebTaskRequirements;
 
         static OrphanWebTaskOperations()
         {
@@ -293,7 +270,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract class OrphanWebTaskManagementOperations
+    public abstract partial class OrphanWebTaskManagementOperations
     {
         public static IAuthorizationRequirement[] RemoveOrphanWebTask
         {
@@ -307,8 +284,6 @@ namespace Morph.Server.FSLogic.Authorization.Operations
                 return Morph.Server.FSLogic.Authorization.Operations.OrphanWebTaskManagementOperations.RemoveOrphanWebTaskRequirements;
             }
         }
-
-        internal static IAuthorizationRequirement[] RemoveOrphanWebTaskRequirements;
 
         static OrphanWebTaskManagementOperations()
         {

@@ -15,12 +15,6 @@ using Microsoft.FSharp.Core;
 [CompilationMapping(SourceConstructFlags.ObjectType)]
 public abstract partial class WebSpacePermittedDomainsOperations
 {
-    internal static IAuthorizationRequirement[] CurrentConfigRequirements;
-
-    internal static IAuthorizationRequirement[] AllowListRequirements;
-
-    internal static IAuthorizationRequirement[] BlockListRequirements;
-
     internal static int InitCount;
 
     public static IAuthorizationRequirement[] RetrieveCurrentConfig

@@ -6,7 +6,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of the tasks collection
 /// </summary>
-public static class WebTaskOperations
+public abstract partial class WebTaskOperations
 {
     /// <summary>
     /// The view of the list of the tasks
