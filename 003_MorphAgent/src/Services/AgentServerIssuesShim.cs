@@ -178,8 +178,8 @@ internal class AgentServerIssuesShim : IIssuesServiceShim
             ("Title", new Func<IssueItemDto, object>(item => item.Title), null),
             ("Description", new Func<IssueItemDto, object>(item => item.Description), null),
             ("Assigned to", new Func<IssueItemDto, object>(item => item.AssigneeName), null),
-            ("Deadline", new Func<IssueItemDto, object>(item => item.DueDateLocal), ColumnFormat.DateTimeLocal),
-            ("Last updated", new Func<IssueItemDto, object>(item => item.UpdatedUtc), ColumnFormat.DateTimeUtc),
+            ("Deadline", new Func<IssueItemDto, object>(item => item.DueDateLocal), ColumnFormat.DateDDMMMYYYYHHMMSS),
+            ("Last updated", new Func<IssueItemDto, object>(item => item.UpdatedUtc), ColumnFormat.DateDDMMMYYYYHHMMSS),
         ]).Map(issues), []);
     }
 

@@ -16,10 +16,10 @@ namespace Morph.CSContracts.Boards.Issues
     public interface IIssuesServiceShim
     {
         /// <summary>
-        /// Returns a string rather than a RetrievalResult, unlike the other four members. Optional
+        /// Returns no result, unlike the other four members (a RetrievalResult). Optional
         /// arguments use FSharpOption, so callers pass None, not null, when absent.
         /// </summary>
-        Task<string> RaiseIssueAsync(FSharpOption<string> spaceName, FSharpOption<InitiatorContextDescriptor> initiatorContextDescriptor,
+        Task RaiseIssueAsync(FSharpOption<string> spaceName, FSharpOption<InitiatorContextDescriptor> initiatorContextDescriptor,
             RaiseIssueAction action, ParameterCollection parameters, CancellationToken token);
         /// <summary>
         /// Each member takes the command object for its operation plus the shared parameter

@@ -18,7 +18,7 @@ namespace Morph.DataDrivers.MorphServer
         public MorphServerDatasetMapper(params (string, Func<TItem, object> , ColumnFormat?)[] mappers)
         {
             _mappers = mappers.Select(a => new ColumnBinding()
-                { ColFabric = new ProtoColumn(a.Item1, a.Item3.GetValueOrDefault()), Resolver = a.Item2 }).ToArray();
+                { ColFabric = new ProtoColumn(a.Item1, new MetaColumn(a.Item1, a.Item3.GetValueOrDefault())), Resolver = a.Item2 }).ToArray();
         }
 
         private readonly ColumnBinding[] _mappers;
