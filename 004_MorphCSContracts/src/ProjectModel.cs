@@ -57,11 +57,18 @@ namespace Morph.CSContracts
         // beside "Sales.morph".
         public string FileName => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
 
+        public string FileNameWithExtension => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileName(FilePath);
+
         public string Name => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
 
         public string Directory => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetDirectoryName(FilePath);
 
         public string Note { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Who last edited the project and when; null, as a project file as this class reads it holds no editor record.
+        /// </summary>
+        public EditorInfo Editor { get; set; }
 
         /// <summary>
         /// Set when the project was read for viewing only.

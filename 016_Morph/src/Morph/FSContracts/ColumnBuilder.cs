@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Microsoft.FSharp.Core;
 
 namespace Morph.FSContracts
@@ -38,6 +39,21 @@ namespace Morph.FSContracts
         public void Add(Cell cell) => proto.Add(cell);
 
         public void AddNothing() => proto.AddNothing();
+
+        /// <summary>Adds every row of the column, in order, after the rows already added.</summary>
+        public void AddColumn(CancellationToken token, ColumnBase column)
+        {
+            int length = column.Length;
+            for (int i = 0; i < length; i++)
+            {
+                if ((i & 0xFFFF) == 0)
+                    token.ThrowIfCancellationRequested();
+                proto.Add(column.GetItem(i));
+            }
+        }
+
+        /// <summary>Adds count rows of Nothing, to line the column up with longer ones.</summary>
+        public void Offset(int count) => proto.Offset(count);
 
         public ColumnBase ToColumn() => proto.ToColumn();
 

@@ -164,7 +164,7 @@ public class DatasetExportDriver
         EnsureNonEmptyStringArgument(serverFileName, nameof(serverFileName));
         cancellationToken.ThrowIfCancellationRequested();
 
-        var serverFilePath = NixBasedPathUtil.Combine(serverDir, serverFileName);
+        var serverFilePath = Morph.CSContracts.Util.NixBasedPathUtil.Combine(serverDir, serverFileName);
 
         var spaceStatus = await connection.ApiClient.GetSpaceStatusAsync(connection.ApiSession, connection.SpaceName,
             cancellationToken);
@@ -182,9 +182,9 @@ public class DatasetExportDriver
             {
                 switch (fileExistsOption)
                 {
-                    case FileExistsOption.Skip:
+                    case FileExistsOption.DoNothing:
                         return;
-                    case FileExistsOption.Cancel:
+                    case FileExistsOption.HaltProjectExecution:
                         throw new Exception(
                             $"File {serverFileName} already exists in folder {serverDir}. Use a different filename or allow overwrite.");
 
@@ -356,7 +356,7 @@ public class DatasetExportDriver
     /// <param name="baseFile">base file</param>
     /// <param name="additiveFile">file to append</param>
     /// <param name="decryptionSetting">DecryptionSetting</param>
-    /// <param name="appendMode">XOR / Left / RemoveNew</param>
+    /// <param name="appendMode">AddNewColumns / IgnoreAndWarn / Fail</param>
     /// <param name="token">CancellationToken</param>
     /// <returns>warnings</returns>
     public static string[] AppendFileToFile(string baseFile, string additiveFile,
@@ -370,9 +370,9 @@ public class DatasetExportDriver
         CheckFile(additiveFile, true);
         // The whole additive file is read into memory before appending
         File SecondFile = HIBCDeserializer
-            .CreateWithDecryptionSettings(decryptionSetting.ToDecryptionSetting)
+            .CreateWithDecryptionSettings(decryptionSetting.ToDecryptionSetting, Array.Empty<string>())
             .ReadFromFile(additiveFile, token);
-        DatasetImportResult importRes = SecondFile.CreateDataset(true, new ImportModeSettings { Mode = ImportDatasetMode.Default });
+        DatasetImportResult importRes = SecondFile.CreateDataset(true, new ImportModeSettings { Mode = ImportDatasetMode.Data });
         if (importRes.Warnings is not null && importRes.Warnings.Length > 0)
         {
             warns.AddRange(importRes.Warnings);
@@ -431,11 +431,11 @@ public class DatasetExportDriver
         var (baseFields, header) = PrepareMetadata(writer, thisTable, thisColumns, thisFile, thisCustom);
 
         // Columns of this dataset that are missing from the base file. They are written after all
-        // base columns, and only in XOR mode.
+        // base columns, and only in AddNewColumns mode.
         var toAppend = thisDatasetFields.Where(x => !baseFields.Contains(x.Name)).ToList();
-        // This check runs before any field is written, so RemoveNew fails before the output
+        // This check runs before any field is written, so Fail fails before the output
         // receives anything beyond the serializer header.
-        if (toAppend.Count > 0 && appendMode == DatasetAppendMode.RemoveNew)
+        if (toAppend.Count > 0 && appendMode == DatasetAppendMode.Fail)
         {
             throw new Exception("RemoveNew mode cannot be used when new columns are added");
         }
@@ -626,7 +626,7 @@ public class DatasetExportDriver
         {
             switch (appendMode)
             {
-                case DatasetAppendMode.XOR:
+                case DatasetAppendMode.AddNewColumns:
                     // For every field that is new, create a new container with the same data, but encompassing both
                     // the top level fields and the inner column
                     foreach (var field in newFields)
@@ -648,12 +648,12 @@ public class DatasetExportDriver
                     }
 
                     break;
-                case DatasetAppendMode.Left:
-                    // Left mode drops the new columns. The header was already written with a
+                case DatasetAppendMode.IgnoreAndWarn:
+                    // IgnoreAndWarn mode drops the new columns. The header was already written with a
                     // column count that includes them.
                     warnings.Add("Additional fields were ignored by the append setting XOR");
                     break;
-                case DatasetAppendMode.RemoveNew:
+                case DatasetAppendMode.Fail:
                     throw new Exception("Additional fields cannot be removed with the setting Remove");
                 default:
                     break;
