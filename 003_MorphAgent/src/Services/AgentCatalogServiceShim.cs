@@ -18,6 +18,7 @@ using Morph.FSContracts;
 using Morph.FSContracts.Catalog;
 using Morph.FSContracts.RunEnvironments;
 using ProtoBuf.Grpc;
+using File = System.IO.File;
 using CatalogFieldDto = Morph.AgentContracts.RPCModels.CatalogOperations.CatalogFieldDto;
 using CatalogAddOrUpdateFieldsRpcRequestDto = Morph.AgentContracts.RPCModels.CatalogOperations.CatalogAddOrUpdateFieldsRpcRequestDto;
 using CatalogDeleteFieldsRpcRequestDto = Morph.AgentContracts.RPCModels.CatalogOperations.CatalogDeleteFieldsRpcRequestDto;
@@ -637,7 +638,7 @@ namespace Morph.Agent.Services
             {
                 { IsOverwrite: true } => OnCollision.Overwrite,
                 { IsFail: true } => OnCollision.Fail,
-                { IsDoNothing: true } => OnCollision.DoNothing,
+                { IsDoNothing: true } => OnCollision.Skip,
                 _ => throw new ArgumentOutOfRangeException(nameof(overwriteBehavior)),
             };
 
@@ -672,7 +673,7 @@ namespace Morph.Agent.Services
             {
                 { IsOverwrite: true } => OnCollision.Overwrite,
                 { IsFail: true } => OnCollision.Fail,
-                { IsDoNothing: true } => OnCollision.DoNothing,
+                { IsDoNothing: true } => OnCollision.Skip,
                 _ => throw new ArgumentOutOfRangeException(nameof(overwriteBehavior)),
             };
 

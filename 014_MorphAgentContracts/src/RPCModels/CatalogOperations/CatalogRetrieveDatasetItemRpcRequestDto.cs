@@ -20,4 +20,8 @@ public class CatalogRetrieveDatasetItemRpcRequestDto
 
     [ProtoMember(4)]
     public string? InputDatasetTicket { get; set; }
+
+    /// <summary>The file the retrieved dataset is to be written to; null to have it returned.</summary>
+    [ProtoMember(5)]
+    public string? OutputFilePath { get; set; }
 }

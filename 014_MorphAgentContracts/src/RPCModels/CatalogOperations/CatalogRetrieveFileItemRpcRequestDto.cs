@@ -16,4 +16,8 @@ public class CatalogRetrieveFileItemRpcRequestDto
 
     [ProtoMember(3)]
     public KeyValuePair<string, string>[] Parameters { get; set; } = [];
+
+    /// <summary>The file the retrieved item is to be written to; null to have its path returned.</summary>
+    [ProtoMember(4)]
+    public string? OutputFilePath { get; set; }
 }

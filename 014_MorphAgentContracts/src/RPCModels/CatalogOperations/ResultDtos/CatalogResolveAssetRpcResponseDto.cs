@@ -12,7 +12,7 @@ public class CatalogResolveAssetRpcResponseDto
     public bool IsFound { get; set; }
 
     [ProtoMember(2)]
-    public Guid? ResolvedId { get; set; }
+    public Guid ResolvedId { get; set; }
 
     [ProtoMember(3)]
     public string? ResolvedPath { get; set; }
