@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Morph.AgentContracts.RPCModels.ProjectServices;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices;
 
 namespace Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 
@@ -326,10 +325,10 @@ public static class MorphProjectDetailsDtoBuilder
     {
         switch (mode)
         {
-            case CSContracts.ColumnSelectorParameterMode.Table:
-                return ColumnSelectorModeDto.Table;
-            case CSContracts.ColumnSelectorParameterMode.MultiValue:
-                return ColumnSelectorModeDto.MultiValue;
+            case CSContracts.ColumnSelectorParameterMode.SingleColumnSelector:
+                return ColumnSelectorModeDto.SingleColumn;
+            case CSContracts.ColumnSelectorParameterMode.MultipleColumnSelector:
+                return ColumnSelectorModeDto.MultipleColumn;
             default:
                 throw new NotSupportedException($"Unsupported {nameof(CSContracts.ColumnSelectorParameterMode)}: {mode}");
         }
@@ -342,10 +341,10 @@ public static class MorphProjectDetailsDtoBuilder
     {
         switch (mode)
         {
-            case ColumnSelectorModeDto.Table:
-                return CSContracts.ColumnSelectorParameterMode.Table;
-            case ColumnSelectorModeDto.MultiValue:
-                return CSContracts.ColumnSelectorParameterMode.MultiValue;
+            case ColumnSelectorModeDto.SingleColumn:
+                return CSContracts.ColumnSelectorParameterMode.SingleColumnSelector;
+            case ColumnSelectorModeDto.MultipleColumn:
+                return CSContracts.ColumnSelectorParameterMode.MultipleColumnSelector;
             default:
                 throw new NotSupportedException($"Unsupported {nameof(ColumnSelectorModeDto)}: {mode}");
         }

@@ -4,6 +4,8 @@ namespace Morph.Server.FSLogic.Models
 {
     public sealed class MorphProjectModuleInfoCollection
     {
+        public MorphProjectModuleInfoCollection(ProjectSignatureVerificationResult projectSignatureVerificationResult, string defaultNote, MorphProjectModuleInfo[] modules) =>
+            (ProjectSignatureVerificationResult, DefaultNote, Modules) = (projectSignatureVerificationResult, defaultNote, modules);
 
         public string DefaultNote { get; set; } = string.Empty;
 
@@ -16,6 +18,8 @@ namespace Morph.Server.FSLogic.Models
     }
     public sealed class MorphProjectModuleInfo
     {
+        public MorphProjectModuleInfo(string moduleName, bool isDefault, MorphParameter[] parameters) =>
+            (ModuleName, IsDefault, Parameters) = (moduleName, isDefault, parameters);
         /// <summary>
         /// Has no initializer, so it stays null until assigned.
         /// </summary>
@@ -24,6 +28,6 @@ namespace Morph.Server.FSLogic.Models
         /// Nothing in this type stops several modules from being marked default.
         /// </summary>
         public bool             IsDefault { get; set; }
-        public Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices.MorphParameter[]    Parameters { get; set; } = System.Array.Empty<Morph.Server.BusinessLogic.ComputingAgentsProviders.ProjectServices.MorphParameter>();
+        public MorphParameter[]    Parameters { get; set; } = System.Array.Empty<MorphParameter>();
     }
 }

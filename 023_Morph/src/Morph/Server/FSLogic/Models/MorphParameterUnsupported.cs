@@ -7,6 +7,6 @@ namespace Morph.Server.FSLogic.Models;
 /// Stands for a parameter kind the server does not support; its original XML element is kept here.
 /// </summary>
 [Serializable]
-public sealed class MorphParameterUnsupported : MorphParameter {
+public sealed partial class MorphParameterUnsupported : MorphParameter {
     internal XElement xElem;
 }
