@@ -1,6 +1,5 @@
 using System;
 using Microsoft.FSharp.Collections;
-using Morph.DataDrivers.WebDataDriver;
 
 namespace Morph
 {
@@ -14,7 +13,7 @@ namespace Morph
             foreach (var module in proj.Modules)
             {
                 ///need to evaluate parameters otherwise referenced tables won't remember the typing data
-                CSContracts.Module f = Morph.Engine.Parameters.EvaluateInModule(module);
+                Morph.Engine.Parameters.Evaluate(new Morph.Engine.Model(module));
             }
 
             // Modules are run only after every module's parameters are evaluated, so referenced
