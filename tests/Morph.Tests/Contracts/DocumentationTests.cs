@@ -10,6 +10,8 @@ using Table = Morph.CSContracts.Table;
 
 namespace Morph.Tests.Contracts;
 
+using DocumentGenerator = Morph.CSContracts.Documentation.DocumentGenerator;
+
 // The documentation generator writes an HTML document of a project: one section per module of the run
 // sequence, then one per table, each step described by its action (or by its validation errors).
 public class DocumentationTests : IDisposable
