@@ -8,11 +8,20 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.Auth;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
 using Morph.Server.WebConsole.Extensions;
@@ -48,6 +57,43 @@ public class Program
         var port = builder.Configuration.GetValue("port", settings.Port);
         builder.WebHost.ConfigureKestrel(kestrel => kestrel.Listen(IPAddress.Loopback, port));
 
+        // The server log and the debug log, in the groups and files the server's logger builder names.
+        var logManager = new LogManager();
+        logManager.CreateOrChangeGroup("serverLOG", settings.ServerLogsFolder);
+        logManager.CreateOrChangeGroup("debugLOG", settings.ServerDebugLogsFolder);
+        var serverLog = logManager.CreateLogger("serverLOG", "TordaNixServer.log");
+        var serverDebugLog = logManager.CreateLogger("debugLOG", "TordaNixServerDebug.log");
+        var serverLogger = new ServerLoggerMultiplexed(logManager, serverLog, serverDebugLog, serverLog);
+
+        builder.Services.AddSingleton<ILogManager>(logManager);
+        builder.Services.AddSingleton<IServerLogger>(serverLogger);
+        builder.Services.AddSingleton<IEventIdSequenceGenerator, EventIdSequenceGenerator>();
+        builder.Services.AddSingleton<IEventBusService, EventBusService>();
+        builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
+        builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
+        builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
+        builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
+        builder.Services.AddSingleton<IDefaultApiErrorExceptionHandler, DefaultApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<ExtendedApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<FileManagerApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<IdPApiErrorExceptionHandler>();
+        builder.Services.AddSingleton<GatewayPushApiErrorExceptionHandler>();
+        builder.Services.AddScoped<ApiErrorFilterAttribute>();
+        builder.Services.AddScoped<WebErrorFilterAttribute>();
+        builder.Services.AddScoped<ForbidLegacyClientsAccessAttribute>();
+        builder.Services.AddScoped<ForbidSp2IncompatibleWriteClientsAttribute>();
+
+        builder.Services.AddSingleton(sp => new SettingsManager(fileSystem, systemPathResolver.GetSettingsXmlPath(), sp.GetRequiredService<IEventBusService>(), systemFolderProvider));
+        builder.Services.AddSingleton<ISettingsManager>(sp => sp.GetRequiredService<SettingsManager>());
+        builder.Services.AddSingleton<IEmailSendingSettingsResolver>(sp => sp.GetRequiredService<SettingsManager>());
+        builder.Services.AddSingleton<IRunAsAccountsSettingsResolver>(sp => sp.GetRequiredService<SettingsManager>());
+        builder.Services.AddSingleton<IServerInstanceId, ServerInstanceId>();
+        builder.Services.AddSingleton<IServerTimeProvider, ServerTimeProvider>();
+        builder.Services.AddSingleton<IRequestInitiatorTypeEvaluator, RequestInitiatorTypeEvaluator>();
+        builder.Services.AddSingleton<IClientDetailsEvaluator, ClientDetailsEvaluator>();
+        builder.Services.AddSingleton<IInitiatorContextFactory, InitiatorContextFactory>();
+        builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
+
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
@@ -81,6 +127,8 @@ public class Program
                 options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
                 options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
             });
+        builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
+        builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();
 
         var app = builder.Build();
