@@ -279,12 +279,12 @@ namespace Views
             {
                 if (this.btnValueType.SelectedOptionText == this.ListOptionText)
                 {
-                    this.currentText.Type = TypifiedTextType.Variable;
+                    this.currentText.Type = TypifiedTextType.List;
                     this.currentText.Value = this.listValue;
                 }
                 else if (this.btnValueType.SelectedOptionText == this.TextOptionText)
                 {
-                    this.currentText.Type = TypifiedTextType.None;
+                    this.currentText.Type = TypifiedTextType.Text;
                     this.currentText.Value = this.textValue;
                 }
                 else if (this.btnValueType.SelectedOptionText == this.GetParameterOptionText())
@@ -294,7 +294,7 @@ namespace Views
                 }
                 else if (this.btnValueType.SelectedOptionText == this.GetFilterOptionText())
                 {
-                    this.currentText.Type = TypifiedTextType.Known;
+                    this.currentText.Type = TypifiedTextType.FirstValue;
                     this.currentText.Value = this.filterValue;
                 }
 
@@ -410,11 +410,11 @@ namespace Views
         /// </summary>
         private void CbValues_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (this.currentText.Type == TypifiedTextType.Variable)
+            if (this.currentText.Type == TypifiedTextType.List)
             {
                 this.listValue = this.cbValues.SelectedValue;
             }
-            else if (this.currentText.Type == TypifiedTextType.Known)
+            else if (this.currentText.Type == TypifiedTextType.FirstValue)
             {
                 this.filterValue = this.cbValues.SelectedValue;
             }
@@ -441,13 +441,13 @@ namespace Views
         {
             if (this.currentText != null)
             {
-                if (this.currentText.Type == TypifiedTextType.None)
+                if (this.currentText.Type == TypifiedTextType.Text)
                 {
                     this.currentText.Value = this.textValue;
                     return;
                 }
 
-                if (this.currentText.Type == TypifiedTextType.Variable)
+                if (this.currentText.Type == TypifiedTextType.List)
                 {
                     this.currentText.Value = this.listValue;
                     return;
@@ -459,7 +459,7 @@ namespace Views
                     return;
                 }
 
-                if (this.currentText.Type == TypifiedTextType.Known)
+                if (this.currentText.Type == TypifiedTextType.FirstValue)
                 {
                     this.currentText.Value = this.filterValue;
                 }
@@ -498,7 +498,7 @@ namespace Views
                 return;
             }
 
-            if (this.currentText.Type == TypifiedTextType.None)
+            if (this.currentText.Type == TypifiedTextType.Text)
             {
                 this.ShowHideTextInputs();
                 WpfUtil.SetVisibility(false, this.cbParameters, this.cbValues, this.btnAction);
@@ -509,14 +509,14 @@ namespace Views
                 WpfUtil.SetVisibility(false, this.GetCurrentTextBox(), this.btnPick, this.btnAction, this.cbValues);
                 this.InitializeParameterNamesComboBox();
             }
-            else if (this.currentText.Type == TypifiedTextType.Variable)
+            else if (this.currentText.Type == TypifiedTextType.List)
             {
                 WpfUtil.SetVisibility(true, this.cbValues);
                 WpfUtil.SetVisibility(false, this.GetCurrentTextBox(), this.btnPick, this.cbParameters);
                 WpfUtil.SetVisibility(this.AllowInvoke, this.btnAction);
                 this.InitializeListValuesComboBox();
             }
-            else if (this.currentText.Type == TypifiedTextType.Known)
+            else if (this.currentText.Type == TypifiedTextType.FirstValue)
             {
                 WpfUtil.SetVisibility(true, this.cbValues);
                 WpfUtil.SetVisibility(false, this.GetCurrentTextBox(), this.btnPick, this.btnAction, this.cbParameters);
@@ -533,7 +533,7 @@ namespace Views
         /// </summary>
         private void ShowHideTextInputs()
         {
-            if (this.currentText != null && this.currentText.Type == TypifiedTextType.None)
+            if (this.currentText != null && this.currentText.Type == TypifiedTextType.Text)
             {
                 WpfUtil.SetVisibility(HelperUtil.IsOneOf(this.paramKind, HelperKind.None, HelperKind.Date, HelperKind.Pick, HelperKind.Custom), this.txtValue);
                 WpfUtil.SetVisibility(this.paramKind == HelperKind.FilePath, this.txtFilePath);
@@ -602,7 +602,7 @@ namespace Views
             if (this.currentText != null)
             {
                 this.currentText.Value = string.Empty;
-                this.currentText.Type = TypifiedTextType.None;
+                this.currentText.Type = TypifiedTextType.Text;
                 this.LoadTypifiedText(this.currentText);
             }
         }
@@ -655,7 +655,7 @@ namespace Views
                 return true;
             }
 
-            if (this.currentText.Type == TypifiedTextType.None)
+            if (this.currentText.Type == TypifiedTextType.Text)
             {
                 if (string.IsNullOrEmpty(errorMessage))
                 {
@@ -710,7 +710,7 @@ namespace Views
                 return;
             }
 
-            if (this.currentText.Type == TypifiedTextType.None)
+            if (this.currentText.Type == TypifiedTextType.Text)
             {
                 this.GetCurrentTextBox().Focus();
                 return;
@@ -734,7 +734,7 @@ namespace Views
         {
             this.listValues = values;
 
-            if (this.currentText != null && this.currentText.Type == TypifiedTextType.Variable)
+            if (this.currentText != null && this.currentText.Type == TypifiedTextType.List)
             {
                 this.InitializeListValuesComboBox();
             }
@@ -749,7 +749,7 @@ namespace Views
         {
             this.filterValues = values;
 
-            if (this.currentText != null && this.currentText.Type == TypifiedTextType.Known)
+            if (this.currentText != null && this.currentText.Type == TypifiedTextType.FirstValue)
             {
                 this.InitializeFilterValuesComboBox();
             }
@@ -804,7 +804,7 @@ namespace Views
         /// </summary>
         public void ShowActionButton()
         {
-            if (this.AllowInvoke && this.currentText != null && this.currentText.Type == TypifiedTextType.Variable)
+            if (this.AllowInvoke && this.currentText != null && this.currentText.Type == TypifiedTextType.List)
             {
                 this.btnAction.ActivateIcon();
             }
@@ -812,7 +812,7 @@ namespace Views
 
         public void HideActionButton()
         {
-            if (this.AllowInvoke && this.currentText != null && this.currentText.Type == TypifiedTextType.Variable)
+            if (this.AllowInvoke && this.currentText != null && this.currentText.Type == TypifiedTextType.List)
             {
                 this.btnAction.DeactivateIcon();
             }
@@ -933,7 +933,7 @@ namespace Views
             this.SetFilterValues(
                 MetaDataset.GetKnownColumnNames(
                     md,
-                    this.TypifiedText.Type == TypifiedTextType.Known ? this.TypifiedText.Value : null));
+                    this.TypifiedText.Type == TypifiedTextType.FirstValue ? this.TypifiedText.Value : null));
         }
 
         public void ShowTextOption()
@@ -1135,7 +1135,7 @@ namespace Views
         /// </summary>
         private bool AllowMultilineCurrentSelectedValue()
         {
-            return this.AllowMultiline && this.currentText != null && this.currentText.Type == TypifiedTextType.None && this.GetCurrentTextBox() == this.txtValue;
+            return this.AllowMultiline && this.currentText != null && this.currentText.Type == TypifiedTextType.Text && this.GetCurrentTextBox() == this.txtValue;
         }
 
         private void UpdateHeight()
@@ -1193,16 +1193,16 @@ namespace Views
 
             if (this.currentText != null)
             {
-                if (this.currentText.Type == TypifiedTextType.None)
+                if (this.currentText.Type == TypifiedTextType.Text)
                 {
                     this.textValue = this.currentText.Value;
                     this.cbParameters.NewParameterValue = this.textValue;
                 }
-                else if (this.currentText.Type == TypifiedTextType.Variable)
+                else if (this.currentText.Type == TypifiedTextType.List)
                 {
                     this.listValue = this.currentText.Value;
                 }
-                else if (this.currentText.Type == TypifiedTextType.Known)
+                else if (this.currentText.Type == TypifiedTextType.FirstValue)
                 {
                     this.filterValue = this.currentText.Value;
                 }
@@ -1220,8 +1220,8 @@ namespace Views
                     // raise ValueChanged, debounced or not, during a load.
                     this.cbParameters.SelectedValue = this.currentText.Value;
                 }
-                else if (this.currentText.Type == TypifiedTextType.Variable ||
-                    this.currentText.Type == TypifiedTextType.Known)
+                else if (this.currentText.Type == TypifiedTextType.List ||
+                    this.currentText.Type == TypifiedTextType.FirstValue)
                 {
                     this.cbValues.SelectedValue = this.currentText.Value;
                 }
