@@ -273,12 +273,3 @@ internal sealed class ErrorPanel : RuntimeEventPanelBase
         }
     }
 }
-
-internal sealed class GroupTitle : GroupCommand
-{
-    public GroupTitle(Group pGroup, int index) : base(pGroup, index)
-    {
-    }
-
-    public override string Description => "Info: " + group.Name;
-}

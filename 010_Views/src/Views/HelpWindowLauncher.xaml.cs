@@ -11,7 +11,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for HelpWindowLauncher.xaml
     /// </summary>
-    internal sealed partial class HelpWindowLauncher : dje_q8G5VN9NETY5EHEDAKBK5TZDFTS_ejd
+    internal sealed partial class HelpWindowLauncher : DialogWindowBase
     {
 		/// <summary>
 		/// The image size and list are set on Loaded, not in the constructor, because ShowModal and
