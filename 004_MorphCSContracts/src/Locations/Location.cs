@@ -30,6 +30,14 @@ namespace Morph.CSContracts.Locations
             return new ActionLocation(action);
         }
 
+        /// <summary>
+        /// The location of a whole project, described by its file path (empty for a project not yet saved).
+        /// </summary>
+        public static Location Of(Project project)
+        {
+            return new TextLocation(project?.FilePath ?? string.Empty);
+        }
+
         public override string ToString()
         {
             return Description;
