@@ -1,7 +1,5 @@
-using Morph.CSContracts.Actions.History;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
-using Morph.DataDriver;
 using Morph.Wpf.Common.Utils;
 using System.ComponentModel;
 using System.Windows;
@@ -13,7 +11,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
     /// <summary>
     /// Interaction logic for ModuleOverviewControl.xaml
     /// </summary>
-    internal partial class ModuleOverviewControl : PropertiesControl
+    internal partial class ModuleOverviewControl : WorkAreaPanelBase
     {
         public ModuleOverviewControl()
         {
