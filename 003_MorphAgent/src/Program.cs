@@ -18,6 +18,7 @@ using Morph.AgentContracts.FastLine.Client;
 using Morph.AgentContracts.Grpc.Interceptors;
 using Morph.Server.FSLogic.Models;
 using ProtoBuf.Grpc.Server;
+using ServerInstanceId = Morph.Agent.Services.ServerInstanceId;
 
 namespace Morph.Agent;
 
