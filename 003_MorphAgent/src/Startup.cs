@@ -64,10 +64,9 @@ public class Startup
         services.AddSingleton<IFileUtils, FileUtils>();
         services.AddSingleton<IFileSystem, FileSystem>();
 
-        // This is registered only on Windows. On other systems, any service that requires
-        // IAccessAuditService fails to resolve.
-        if (OperatingSystem.IsWindows())
-            services.AddSingleton<IAccessAuditService, AccessAuditService>();
+        // AgentRpcController requires it on every system; outside Windows its audits, which read
+        // Windows access rules, fail per call.
+        services.AddSingleton<IAccessAuditService, AccessAuditService>();
 
         services.AddSingleton<IFilePathMapper, FilePathMapper>();
 
@@ -80,10 +79,8 @@ public class Startup
         services.AddSingleton<ILicenseAgentProvider, LicenseAgentProvider>();
 
         services.AddSingleton<IMorphProjectAgentProvider, MorphProjectAgentProvider>();
-        // This is also Windows-only. Consumers must either run on Windows or accept a missing
-        // IFileSystemAgentProvider.
-        if (OperatingSystem.IsWindows())
-            services.AddSingleton<IFileSystemAgentProvider, FileSystemAgentProvider>();
+        // AgentRpcController requires it on every system.
+        services.AddSingleton<IFileSystemAgentProvider, FileSystemAgentProvider>();
         services.AddSingleton<IRunSessionsAgentProvider, RunSessionsAgentProvider>();
         services.AddSingleton<IDatatypesMapAgentProvider, DatatypesMapAgentProvider>();
 
