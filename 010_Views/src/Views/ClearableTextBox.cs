@@ -6,7 +6,7 @@ namespace Views
   using System.Windows.Input;
   using System.Windows.Media.Animation;
 
-  sealed class ClearableTextBox : System.Windows.Controls.TextBox
+  class ClearableTextBox : System.Windows.Controls.TextBox
   {
     public ClearableTextBox() : base()
     {
