@@ -231,7 +231,7 @@ namespace Views
         /// <param name="e">The <see cref="EventArgs"/> instance containing the event data.</param>
         private void OnEditCellComplete(object sender, EventArgs e) => OkButton.IsEnabled = true;
 
-        private void OnError(object sender, ErrorTextEventArgs e) => ShowError(e.Value);
+        private void OnError(object sender, ConnectorErrorEventArgs e) => ShowError(e.Value);
 
         /// <summary>
         /// Handles the <see cref="E:Click" /> event.

@@ -92,7 +92,7 @@ namespace Views
         /// <summary>
         /// This method updates the location of the legend.
         /// </summary>
-        private void OnLegendLocationChanged(object sender, ErrorTextEventArgs e)
+        private void OnLegendLocationChanged(object sender, ConnectorErrorEventArgs e)
         {
             // The legend control can also raise its event when SetLegendLocation assigns the index
             // during loading. The comparison keeps that from counting as an edit.

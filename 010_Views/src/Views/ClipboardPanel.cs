@@ -206,7 +206,7 @@ namespace Views
 					if (!hasUnspecifiedAutoColumnHeaders)
 					{
 						Cell cell = dataset.RefCell(0, 0);
-						OnColumnHeaderFound(new ErrorTextEventArgs(cell.ToString()));
+						OnColumnHeaderFound(new ConnectorErrorEventArgs(cell.ToString()));
 					}
 					// Process entire table clipboard, which is now already converted into a list.
 					clipboardLines.CollectionChanged -= ItemsCollection_CollectionChanged;
@@ -282,7 +282,7 @@ namespace Views
 			itemsUpdated?.Invoke(this, e);
 		}
 
-		protected void OnColumnHeaderFound(ErrorTextEventArgs e)
+		protected void OnColumnHeaderFound(ConnectorErrorEventArgs e)
 		{
 			columnHeaderFound?.Invoke(this, e);
 		}

@@ -79,7 +79,7 @@ namespace Views
         }
 
         void OnListChanged(object sender, 
-                           ErrorTextEventArgs e)
+                           ConnectorErrorEventArgs e)
         {
             // An undo record is pushed only if at least one column really changes, so picking the
             // format already shown adds no empty step.

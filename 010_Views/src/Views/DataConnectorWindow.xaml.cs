@@ -390,7 +390,7 @@ namespace Views
 
             // The header text follows the display name that the connector control reports when the
             // connector type changes.
-            _connectorControl.AddDataConnectorTypeChangedHandler((object e, ErrorTextEventArgs v) =>
+            _connectorControl.AddDataConnectorTypeChangedHandler((object e, ConnectorErrorEventArgs v) =>
             {
                 SetDisplayName(v.Value);
             });

@@ -121,7 +121,7 @@ namespace Views
 			}
 		}
 
-		private void OnKindSelectorChanged(object sender, ErrorTextEventArgs e)
+		private void OnKindSelectorChanged(object sender, ConnectorErrorEventArgs e)
 		{
 			this.UpdatePanelVisibility();
 		}

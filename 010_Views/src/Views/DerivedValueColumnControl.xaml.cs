@@ -193,7 +193,7 @@ namespace Views
         }
         private void OnNewColumnNameChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
         {
-            this.RaiseNameChanged(new ErrorTextEventArgs(this.ColumnName));
+            this.RaiseNameChanged(new ConnectorErrorEventArgs(this.ColumnName));
         }
         public void FocusInput()
         {
@@ -235,7 +235,7 @@ namespace Views
                 eventHandler(this, e);
             }
         }
-        private void RaiseNameChanged(ErrorTextEventArgs e)
+        private void RaiseNameChanged(ConnectorErrorEventArgs e)
         {
             SelectionChangedHandler handler = this.nameChanged;
             if (handler != null)

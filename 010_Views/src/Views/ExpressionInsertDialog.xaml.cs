@@ -213,7 +213,7 @@ namespace Views
 
         }
 
-        private void ModeSelectorControl_SelectionChanged(object e, ErrorTextEventArgs v)
+        private void ModeSelectorControl_SelectionChanged(object e, ConnectorErrorEventArgs v)
         {
 
             // The first selector entry is the normal (names) list. Any other index switches to the
@@ -316,7 +316,7 @@ namespace Views
             InsertIntoExpression(StringUtil.InCurlyBraces(v.eah().ToString()));
         }
 
-        private void ReservedTextField_ValueSelected(object e, ErrorTextEventArgs v)
+        private void ReservedTextField_ValueSelected(object e, ConnectorErrorEventArgs v)
         {
             SetFunctionNames(FunctionCatalog.dah(v.Value));
 

@@ -527,7 +527,7 @@ namespace Views
         }
 
         // Enables and disables the group list based on the selected group type
-        private void GroupSelector_SelectionChanged(object e, ErrorTextEventArgs v)
+        private void GroupSelector_SelectionChanged(object e, ConnectorErrorEventArgs v)
         {
             UpdateGroupListState();
         }

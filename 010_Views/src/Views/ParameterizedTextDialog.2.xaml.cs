@@ -91,7 +91,7 @@ namespace Views
 		}
 
 
-		private void OnModeSelectionChanged(object sender, ErrorTextEventArgs e)
+		private void OnModeSelectionChanged(object sender, ConnectorErrorEventArgs e)
 		{
 			if (IsPreviewMode())
 			{

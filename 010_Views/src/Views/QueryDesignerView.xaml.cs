@@ -785,7 +785,7 @@ namespace Views
       }
     }
 
-    protected void OnStatusMessage(ErrorTextEventArgs e)
+    protected void OnStatusMessage(ConnectorErrorEventArgs e)
     {
       var handler = this.StatusMessage;
       if (handler != null)
@@ -796,7 +796,7 @@ namespace Views
 
     protected void ReportStatus(string message)
     {
-      this.OnStatusMessage(new ErrorTextEventArgs(message));
+      this.OnStatusMessage(new ConnectorErrorEventArgs(message));
     }
 
     protected void OnTreeRefreshed(EventArgs e)

@@ -774,7 +774,7 @@ namespace Views
             }
         }
 
-        private void OnNoticeError(object sender, ErrorTextEventArgs e)
+        private void OnNoticeError(object sender, ConnectorErrorEventArgs e)
         {
             ShowError(string.Format(StringTable.Get(-891071964), e.Value));
         }
@@ -874,7 +874,7 @@ namespace Views
             CommandManager.InvalidateRequerySuggested();
         }
 
-        private void OnBuilderError(object sender, ErrorTextEventArgs e)
+        private void OnBuilderError(object sender, ConnectorErrorEventArgs e)
         {
             ShowError(e.Value);
         }
@@ -912,7 +912,7 @@ namespace Views
             CommandManager.InvalidateRequerySuggested();
         }
 
-        private void OnSqlEditorError(object sender, ErrorTextEventArgs e)
+        private void OnSqlEditorError(object sender, ConnectorErrorEventArgs e)
         {
             ShowError(e.Value);
         }

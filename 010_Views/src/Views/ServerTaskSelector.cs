@@ -231,14 +231,14 @@ namespace Views
 			TasksLoaded?.Invoke(this, e);
 		}
 
-		protected void RaiseLoadFailed(ErrorTextEventArgs e)
+		protected void RaiseLoadFailed(ConnectorErrorEventArgs e)
 		{
 			LoadFailed?.Invoke(this, e);
 		}
 
 		protected void ReportLoadFailure(string message)
 		{
-			RaiseLoadFailed(new ErrorTextEventArgs(message));
+			RaiseLoadFailed(new ConnectorErrorEventArgs(message));
 		}
 	}
 }

@@ -781,7 +781,7 @@ namespace Views {
             }
         }
         
-        private void OnChildStatusChanged(object sender, ErrorTextEventArgs e) {
+        private void OnChildStatusChanged(object sender, ConnectorErrorEventArgs e) {
             this.RaiseStatus(e);
         }
         
@@ -1391,12 +1391,12 @@ namespace Views {
             this.PreviewFinished?.Invoke(this, e);
         }
         
-        protected void RaiseStatus(ErrorTextEventArgs e) {
+        protected void RaiseStatus(ConnectorErrorEventArgs e) {
             this.StatusChanged?.Invoke(this, e);
         }
         
         protected void RaiseStatusText(string e) {
-            this.RaiseStatus(new ErrorTextEventArgs(e));
+            this.RaiseStatus(new ConnectorErrorEventArgs(e));
         }
         
         protected void RaiseAfterRefresh(System.EventArgs e) {

@@ -77,7 +77,7 @@ namespace Views
             SelectedIndex = FindCheckedIndex();
             TextBlock textBlock = (TextBlock)((RadioButton) sender).Content;
 
-            OnSelectionChanged(new ErrorTextEventArgs(textBlock.Text));
+            OnSelectionChanged(new ConnectorErrorEventArgs(textBlock.Text));
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace Views
             }
 
             if (eventChange)
-                OnSelectionChanged(new ErrorTextEventArgs(GetItemText(index)));
+                OnSelectionChanged(new ConnectorErrorEventArgs(GetItemText(index)));
         }
  
         /// <summary>
@@ -266,7 +266,7 @@ namespace Views
             base.OnLostFocus(e);
         }
 
-        protected void OnSelectionChanged(ErrorTextEventArgs e)
+        protected void OnSelectionChanged(ConnectorErrorEventArgs e)
         {
             SelectionChanged?.Invoke(this, e);
         }
