@@ -28,13 +28,13 @@ internal sealed class IconAlignmentToggle : IconToggleBorder
             this.side = value;
             if (this.side == SplitSide.Left)
             {
-                this.PrimaryGeometry = this.leftIcon;
-                this.SecondaryGeometry = this.rightIcon;
+                this.ExpandedIcon = this.leftIcon;
+                this.CollapsedIcon = this.rightIcon;
             }
             else
             {
-                this.PrimaryGeometry = this.rightIcon;
-                this.SecondaryGeometry = this.leftIcon;
+                this.ExpandedIcon = this.rightIcon;
+                this.CollapsedIcon = this.leftIcon;
             }
             // Called after both geometries are assigned, so the icon is redrawn from the new pair.
             this.UpdateIcon();
