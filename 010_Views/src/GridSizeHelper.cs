@@ -33,7 +33,7 @@ internal static class GridSizeHelper
 
         grid.SetFrozenColumnCount(frozenColumnCount);
         grid.SetFrozenRowCount(frozenRowCount);
-        grid.Columns.SetWidthScale(widthScale);
+        grid.Columns.SetWidthRatio(widthScale);
         grid.Refresh();
     }
 }

@@ -151,7 +151,7 @@ internal sealed partial class VirtualGrid : Canvas, IScrollInfo
     private int selectedRowsAnchor = -1;
     private int selectedColumnsAnchor = -1;
 
-    private string emptyText = GridHostControl.DefaultEmptyText;
+    private string emptyText = GridHostControl._title;
     private int hoveredHeaderColumn = -1;
     public Lazy<ImageSource> sortArrowImage = new Lazy<ImageSource>(() => ResourceLoader.GetImage(ResourceStrings.ResolveString(548569363)));
     private string fontFamilyName = ResourceStrings.ResolveString(548664302);

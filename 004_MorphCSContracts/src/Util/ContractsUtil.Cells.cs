@@ -18,6 +18,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// True when the dataset holds a cell at column col and row row; false for no dataset.
+        /// </summary>
+        public static bool IsCellLocationValid(IDataset dataset, int col, int row)
+        {
+            return dataset != null && col >= 0 && row >= 0 && col < dataset.Width && row < dataset.Length;
+        }
+
+        /// <summary>
         /// A cell value as a description writes it: text in double quotes, a number or a boolean as it is, an
         /// empty cell as "empty value", an error as "error" and its message.
         /// </summary>

@@ -150,6 +150,13 @@ namespace Morph.CSContracts.Util
             return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, 1.0);
         }
 
+        /// <summary>Text in the typeface (bold when <paramref name="bold"/>), one line, unbounded.</summary>
+        public static FormattedText FormatText(string text, Typeface typeface, double fontSize, bool bold, Brush brush)
+        {
+            var face = new Typeface(typeface.FontFamily, typeface.Style, bold ? FontWeights.Bold : typeface.Weight, typeface.Stretch);
+            return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, face, fontSize, brush, 1.0);
+        }
+
         public static void SetToolTip(object toolTip, params FrameworkElement[] elements)
         {
             foreach (FrameworkElement element in elements)

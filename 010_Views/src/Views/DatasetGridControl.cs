@@ -134,7 +134,7 @@ namespace Views
 			}
 			else
 			{
-				ColumnFormat format = ColumnFormat.Text;
+				ColumnFormat format = ColumnFormat.NoFormat;
 				if (GetFormatProvider() != null)
 				{
 					format = GetFormatProvider().Invoke(column, row);
@@ -237,7 +237,7 @@ namespace Views
 			}
 			else
 			{
-				result = ColumnFormat.Text;
+				result = ColumnFormat.NoFormat;
 			}
 			return result;
 		}

@@ -87,8 +87,8 @@ internal class GridHostControl: UserControl
     public int GetFrozenRowCount() => _virtualGrid.GetCellPadding();
     public void SetFrozenRowCount(int n) => _virtualGrid.SetCellPadding(n);
 
-    public int GetRowCount() => _virtualGrid.GetRowCount();
-    public void SetRowCount(int n) => _virtualGrid.SetRowCount(n);
+    public int GetRowCount() => _virtualGrid.GetScrollToColumn();
+    public void SetRowCount(int n) => _virtualGrid.SetScrollToColumn(n);
 
     public int GetHeaderRowCount() => _virtualGrid.GetFocusedRow();
     public void SetHeaderRowCount(int n) => _virtualGrid.SetFocusedRow(n);
@@ -201,8 +201,8 @@ internal class GridHostControl: UserControl
     public void SetSelectionBackgroundColor(Color color) => _virtualGrid.SetGridLineColor(color);
     public Color GetSelectionForegroundColor() => _virtualGrid.GetEvenRowColor();
     public void SetSelectionForegroundColor(Color color) => _virtualGrid.SetEvenRowColor(color);
-    public Color GetHeaderBackgroundColor() => _virtualGrid.GetOddRowColor();
-    public void SetHeaderBackgroundColor(Color color) => _virtualGrid.SetOddRowColor(color);
+    public Color GetHeaderBackgroundColor() => _virtualGrid.GetForegroundColor();
+    public void SetHeaderBackgroundColor(Color color) => _virtualGrid.SetForegroundColor(color);
     public Color GetHeaderForegroundColor() => _virtualGrid.defaultBackground();
     public void SetHeaderForegroundColor(Color color) => _virtualGrid.SetDefaultBackground(color);
     public Color GetBorderColor() => _virtualGrid.defaultColor();

@@ -1,5 +1,3 @@
-namespace App.Controls;
-
 /// <summary>
 /// How a grid column is highlighted: not at all, as the selected column, as a filtered column, or with the
 /// dashed pen of an inactive highlight.

@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Media;
 using Morph.CSContracts.Util;
-using App.Controls;
+using Views;
 
 namespace Morph.Controls.DataGrid;
 
@@ -33,9 +33,9 @@ internal class DataGridColumn
 
 	public string Name { get; set; } = string.Empty;
 
-	public ScrollingGridControl DataGrid { get; set; }
+	public GridHostControl DataGrid { get; set; }
 
-	public SortDirection SortIndicatorType { get; set; }
+	public SortIndicator SortIndicatorType { get; set; }
 
 	public HighlightKind HighlightType { get; set; }
 

@@ -1,9 +1,7 @@
-namespace App.Controls;
-
 /// <summary>
 /// The sort arrow a grid column header shows: none, ascending (arrow up) or descending (arrow down).
 /// </summary>
-internal enum SortDirection
+internal enum SortIndicator
 {
 	None,
 	Ascending,
