@@ -17,6 +17,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Spaces;
 using LocationBase = Morph.Server.FSLogic.Models.Spaces.LocationBase;
+using LogLevel = Morph.Scheduler.LogLevel;
 
 namespace Morph.Server.BusinessLogic.Services
 {
@@ -181,8 +182,9 @@ namespace Morph.Server.BusinessLogic.Services
             eventBusPipe.LogInfo($"Creating space '{DefaultSpaceName}' in {collection.SpacesRootFolder}...");
             var defaultSpace = collection.BuildNew(DefaultSpaceName);
             // The public folder is "Public Folders\Default" under the root of the drive that holds
-            // the common documents folder.
-            var spacePublicFolder = Path.Combine(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments))!, "Public Folders"), DefaultSpaceName);
+            // the common documents folder; where the system has no such folder (Linux), under the
+            // system folder.
+            var spacePublicFolder = Path.Combine(Path.Combine(Path.GetPathRoot(Environment.GetFolderPath(Environment.SpecialFolder.CommonDocuments)) ?? systemFolderProvider.Root, "Public Folders"), DefaultSpaceName);
             // A failure to create the folder is only logged as a warning; the space is still
             // created and keeps that path as its public and uploads folder.
             try
@@ -241,7 +243,7 @@ namespace Morph.Server.BusinessLogic.Services
                 var spaceFeatures = configurationRequest.ServerSpaceFeatures.Clone();
                 // An enabled SFTP server without a root folder falls back to the space's public
                 // folder, or none when that folder is null or empty.
-                if (spaceFeatures.SftpServer.IsEnabled && spaceFeatures.SftpServer.RootFolder.IsNone)
+                if (spaceFeatures.SftpServer.IsEnabled && spaceFeatures.SftpServer.RootFolder.IsNone())
                 {
                     spaceFeatures.SetSftpServer(new SftpServerFeatureConfiguration(SpaceFeatureToggle.Enabled, space.SpaceSettings.PublicFolder.SomeIfNotNullOrEmptyString()));
                 }
