@@ -109,7 +109,7 @@ internal sealed class PathTextBox : TextBox
             }
             // A null result means the chooser was cancelled, so the text stays as it was and no
             // change notice is raised.
-            string? selectedPath2 = FeatureFlags.BrowseForPath(GetBrowseFilter(), selectedPath1, Window.GetWindow(this));
+            string? selectedPath2 = Morph.Wpf.Common.Services.FileDialog.ShowFolderBrowserDialog(GetBrowseFilter(), selectedPath1, Window.GetWindow(this));
             if (selectedPath2 != null)
             {
                 SetPathText(selectedPath2);
