@@ -84,6 +84,16 @@ namespace Morph.CSContracts.Parameters
         public string Header => string.IsNullOrEmpty(Label) ? Name : Label;
 
         /// <summary>
+        /// The name the desktop editors show for the parameter: its Header.
+        /// </summary>
+        public string DisplayName => Header;
+
+        /// <summary>
+        /// True when the parameter has a note to show beside its editor.
+        /// </summary>
+        public bool HasNote => !string.IsNullOrEmpty(Note);
+
+        /// <summary>
         /// The parameter as "Name = value" (the value as shown), as a call error lists the overridden parameters.
         /// </summary>
         public string NameAndValue => Name + " = " + DisplayValue;

@@ -90,6 +90,12 @@ namespace Morph.CSContracts.Util
             return row;
         }
 
+        /// <summary>Adds a row of the given height (automatic when none), or of the pixel height when one is given.</summary>
+        public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? pixelHeight)
+        {
+            return AddGridRow(grid, pixelHeight.HasValue ? new GridLength(pixelHeight.Value) : height ?? GridLength.Auto);
+        }
+
         /// <summary>
         /// Finds the control named <paramref name="controlName"/> inside the container that the items control
         /// generated for an item (<paramref name="isItem"/> true) or for the item at an index (false).
