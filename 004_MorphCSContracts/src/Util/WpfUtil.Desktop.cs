@@ -90,6 +90,12 @@ namespace Morph.CSContracts.Util
             return row;
         }
 
+        /// <summary>True when a dialog closed with a true result (OK); false when cancelled or closed without one.</summary>
+        public static bool IsDialogResultTrue(bool? dialogResult)
+        {
+            return dialogResult == true;
+        }
+
         /// <summary>Adds a row of the given height (automatic when none), or of the pixel height when one is given.</summary>
         public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? pixelHeight)
         {
