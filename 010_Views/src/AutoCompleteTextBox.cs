@@ -301,7 +301,7 @@ internal abstract class AutoCompleteTextBox : TextBox
         // An empty filter result closes the popup.
         _popup.IsOpen = !result.IsEnumerableNullOrEmpty();
 
-        var columnExists = GetColumnSource().Columns.ColumnExists(Text);
+        var columnExists = GetColumnSource().Columns.ContainsColumn(Text);
         // Empty text counts as a match, so only non-empty text with no exact column name raises
         // NoMatchFound.
         if (hasText && !columnExists) {
@@ -352,7 +352,7 @@ internal abstract class AutoCompleteTextBox : TextBox
             _updatingSelectedItem = false;
             ListHasNoSelection(false);
             if (GetColumnSource() is not null && !string.IsNullOrEmpty(text)) {
-                if (GetColumnSource().Columns.ColumnExists(text)) {
+                if (GetColumnSource().Columns.ContainsColumn(text)) {
                     OnMatchSelected(Text);
                 }
                 else {
