@@ -64,6 +64,12 @@ internal class ButtonEx : Button
     public event MouseEventHandler? BigMouseMove;
 
     /// <summary>
+    /// Adds a handler of the press-and-drag (<see cref="BigMouseMove"/>), the mouse event of this button that its
+    /// owners listen to (ImageButtonPair).
+    /// </summary>
+    public void AddMouseDownHandler(MouseEventHandler handler) => BigMouseMove += handler;
+
+    /// <summary>
     /// Raises the <see cref="BigMouseMove"/> event.
     /// </summary>
     /// <param name="e"></param>
