@@ -365,6 +365,17 @@ namespace Morph.Controls
 			return isValid;
 		}
 
+		/// <summary>
+		/// The required-text check under the name the desktop dialogs call (ValidateRequired).
+		/// </summary>
+		public bool ValidateNotEmpty(
+			string name,
+			bool allowWhiteSpace = false,
+			Action beforeMessageCallback = null)
+		{
+			return ValidateRequired(name, allowWhiteSpace, beforeMessageCallback);
+		}
+
 		public bool ValidateEmailAddress(
 			Action beforeMessageCallback = null)
 		{
