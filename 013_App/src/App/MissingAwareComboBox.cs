@@ -33,7 +33,7 @@ namespace App
             this.ShowColumnHeaders = false;
             this.DisplayValuePropertyName = ResourceStrings.Get(1453150585);
             this.IsMissingPropertyName = ResourceStrings.Get(1453150472);
-            this.SetColumns(new List<ComboColumn> { new ComboColumn(string.Empty, ResourceStrings.Get(1453150585)) });
+            this.SetColumns(new List<ColumnSpec> { new ColumnSpec(string.Empty, ResourceStrings.Get(1453150585)) });
         }
 
         #endregion
