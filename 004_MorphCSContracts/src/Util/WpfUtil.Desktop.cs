@@ -47,8 +47,8 @@ namespace Morph.CSContracts.Util
             }
         }
 
-        /// <summary>Places the element in the given cell of the grid and adds it to the grid's children.</summary>
-        public static UIElement AddToGrid(UIElement element, Grid grid, int column, int row, int columnSpan = 1, int rowSpan = 1)
+        /// <summary>Places the element in the given cell of the grid (the first when none is given) and adds it to the grid's children.</summary>
+        public static UIElement AddToGrid(UIElement element, Grid grid, int column = 0, int row = 0, int columnSpan = 1, int rowSpan = 1)
         {
             Grid.SetColumn(element, column);
             Grid.SetRow(element, row);
@@ -103,15 +103,16 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
-        /// Finds the control named <paramref name="controlName"/> inside the container that the items control
-        /// generated for an item (<paramref name="isItem"/> true) or for the item at an index (false).
+        /// Finds the control named <paramref name="controlName"/> (the first of its type when no name is given) inside the
+        /// container that the items control generated for an item (<paramref name="isItem"/> true, the default) or for the
+        /// item at an index (false).
         /// </summary>
         public static Control FindItemControl(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem)
         {
             return FindItemControl<Control>(itemsControl, itemOrIndex, controlName, isItem);
         }
 
-        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem) where T : FrameworkElement
+        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName = null, bool isItem = true) where T : FrameworkElement
         {
             if (itemsControl == null)
                 return null;
@@ -124,7 +125,7 @@ namespace Morph.CSContracts.Util
                 element.ApplyTemplate();
             foreach (T child in FindVisualChildren<T>(container))
             {
-                if (child.Name == controlName)
+                if (controlName == null || child.Name == controlName)
                     return child;
             }
             return null;
