@@ -60,7 +60,7 @@ internal partial class TextEncodingControl : System.Windows.Controls.UserControl
 		this.cboEncodingType.SelectionChanged += cboEncodingType_SelectionChanged;
 		// The code-page button appears only for the CodePage encoding type. The same rule is
 		// applied again when the selection changes.
-		WpfUtil.SetVisibility(_textEncoding.EncodingType == CSContracts.TextEncodingType.CodePage, this.btnCodePage);
+		WpfUtil.SetVisibility(_textEncoding.EncodingType == CSContracts.TextEncodingType.ANSI, this.btnCodePage);
 		}
 
 	#endregion
@@ -92,7 +92,7 @@ internal partial class TextEncodingControl : System.Windows.Controls.UserControl
 		// Writes the combo's selection straight into the shared TextEncoding object before
 		// listeners are told about the change.
 		_textEncoding.EncodingType = EncodingType;
-		WpfUtil.SetVisibility(_textEncoding.EncodingType == CSContracts.TextEncodingType.CodePage, this.btnCodePage);
+		WpfUtil.SetVisibility(_textEncoding.EncodingType == CSContracts.TextEncodingType.ANSI, this.btnCodePage);
 		OnPropertyChanged(EventArgs.Empty);
 		}
 
