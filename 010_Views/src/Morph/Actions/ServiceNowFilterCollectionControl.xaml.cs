@@ -85,11 +85,11 @@ internal partial class ServiceNowFilterCollectionControl : UserControl
             return;
         }
 
-        Items[0].FilterOperator = ServiceNowFilterOperator.NoOperator;
+        Items[0].FilterOperator = ServiceNowFilterOperator.None;
 
         for (var i = 1; i < Items.Count; i++)
         {
-            if (Items[i].FilterOperator == ServiceNowFilterOperator.NoOperator)
+            if (Items[i].FilterOperator == ServiceNowFilterOperator.None)
             {
                 Items[i].FilterOperator = ServiceNowFilterOperator.And;
             }
@@ -167,7 +167,7 @@ internal partial class ServiceNowFilterCollectionControl : UserControl
 
         // The first filter added to an empty list gets NoOperator and later ones get And.
         // Normalization below enforces the same rule again.
-        newFilter.FilterOperator = Items.Count == 0 ? ServiceNowFilterOperator.NoOperator : ServiceNowFilterOperator.And;
+        newFilter.FilterOperator = Items.Count == 0 ? ServiceNowFilterOperator.None : ServiceNowFilterOperator.And;
 
         Items.Add(newFilter);
         NormalizeFilterOperators();

@@ -141,7 +141,7 @@ internal partial class ServiceNowFilterControl : UserControl, System.ComponentMo
         WpfUtil.SetVisibility(isCustomFilter, ctlCustomFilterConditionText);
 
         // The AND/OR row is hidden only for NoOperator, which is the first filter in the list.
-        WpfUtil.SetVisibility(FilterOperator != ServiceNowFilterOperator.NoOperator, gridFilterOperator);
+        WpfUtil.SetVisibility(FilterOperator != ServiceNowFilterOperator.None, gridFilterOperator);
     }
 
     /// <summary>

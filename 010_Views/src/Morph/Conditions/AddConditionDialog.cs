@@ -167,8 +167,8 @@ namespace Morph.Conditions
                 // Index 0 gives AND. Any other index reaching here gives OR, including when the
                 // group list is hidden and nothing is selected.
                 RootGroupType = (rsGroupType.SelectedIndex == 0 ?
-                               ConditionGroupType.AND :
-                               ConditionGroupType.OR);
+                               ConditionGroupType.And :
+                               ConditionGroupType.Or);
               }
 
             DialogResult = true;
@@ -240,7 +240,7 @@ namespace Morph.Conditions
 
             // The out values get defaults first because they must be set even when the dialog is
             // cancelled. On cancel, selectedGroup keeps the value passed in.
-            rootGroupType = ConditionGroupType.AND;
+            rootGroupType = ConditionGroupType.And;
             selectedColumn = null;
             // If the dialog closes without a result, ShowDialog reports false, so cancelling
             // returns false.
@@ -270,7 +270,7 @@ namespace Morph.Conditions
             // The starting height is also the minimum, so resizing can enlarge the dialog but
             // never make it smaller than it opened.
             dlg.MinHeight = dlg.Height;
-            rootGroupType = ConditionGroupType.AND;
+            rootGroupType = ConditionGroupType.And;
             
             bool result = dlg.ShowDialog().Value;
 
