@@ -70,7 +70,7 @@ namespace Morph.Actions
 
         // AfterColumnName only matters when the position is After, so a changed name under any
         // other position is not recorded.
-        if (Position == ColumnPosition.After && AfterColumnName != _columnPositionRule.AfterColumnName)
+        if (Position == ColumnPosition.AfterColumn && AfterColumnName != _columnPositionRule.AfterColumnName)
         {
           propertyChanges.AddItem(_columnPositionRule, @"AfterColumnName", _columnPositionRule.AfterColumnName, AfterColumnName);
         }
@@ -84,7 +84,7 @@ namespace Morph.Actions
         _columnPositionRule.Position = Position;
         // The after-column name is written only for the After position; for other positions the
         // rule keeps its previous name untouched.
-        if (_columnPositionRule.Position == ColumnPosition.After)
+        if (_columnPositionRule.Position == ColumnPosition.AfterColumn)
         {
           _columnPositionRule.AfterColumnName = AfterColumnName;
         }
@@ -108,7 +108,7 @@ namespace Morph.Actions
       {
         // The column picker is shown only while After is selected, and it is re-evaluated on every
         // position change.
-        WpfUtil.SetVisibility((Position == ColumnPosition.After), cboAfterColumnName);
+        WpfUtil.SetVisibility((Position == ColumnPosition.AfterColumn), cboAfterColumnName);
         OnPropertyChanged(EventArgs.Empty);
       }
 

@@ -25,7 +25,7 @@ namespace Morph.Workflow.Workspace {
             // configured.
             set {
                 MetaColumn.Format = value;
-                MetaColumn.FormatOrigin = Morph.FSContracts.FormatOrigin.ManuallyConfigured;
+                MetaColumn.FormatOrigin = Morph.FSContracts.FormatOrigin.User;
             }
         }
 
