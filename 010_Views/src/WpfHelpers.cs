@@ -280,4 +280,39 @@ public static class WpfHelpers
 
         return null;
     }
+    /// <summary>
+    /// Scrolls the named control in the container of an item into view (the validation of item
+    /// lists shows an item's field before reporting it).
+    /// </summary>
+    public static void EnsureItemVisible(System.Windows.Controls.ItemsControl host, object item, string controlName)
+    {
+        Morph.CSContracts.Util.WpfUtil.FindItemControl(host, item, controlName, true)?.BringIntoView();
+    }
+
+    /// <summary>
+    /// Scrolls the named control in the container of an item into view and focuses it, when it
+    /// can take the focus.
+    /// </summary>
+    public static void SetFocusOnFirstAccessibleControl(System.Windows.Controls.ItemsControl host, object item, string controlName)
+    {
+        var control = Morph.CSContracts.Util.WpfUtil.FindItemControl(host, item, controlName, true);
+        if (control != null && control.Focusable && control.IsEnabled)
+        {
+            control.BringIntoView();
+            control.Focus();
+        }
+    }
+
+    /// <summary>
+    /// Focuses the text box of the given name in the container of an item.
+    /// </summary>
+    public static void SetFocusOnTextBoxOfItemByName(System.Windows.Controls.ItemsControl host, object item, string textBoxName)
+    {
+        var textBox = Morph.CSContracts.Util.WpfUtil.FindItemControl<System.Windows.Controls.TextBox>(host, item, textBoxName, true);
+        if (textBox != null)
+        {
+            textBox.BringIntoView();
+            textBox.Focus();
+        }
+    }
 }
