@@ -141,7 +141,7 @@ namespace Morph.Commands
             if (AppDefinition != null && _ctlType != null)
             {
                 if (_ctlType.SelectedOptionText == StrTypeList)
-                    AppDefinition.Type = QlikCloudAppDefinitionType.Value;
+                    AppDefinition.Type = QlikCloudAppDefinitionType.List;
                 else if (_ctlType.SelectedOptionText == StrTypeParameter)
                     AppDefinition.Type = QlikCloudAppDefinitionType.Parameter;
 
@@ -196,7 +196,7 @@ namespace Morph.Commands
         {
             if (AppDefinition != null)
             {
-                if (AppDefinition.Type == QlikCloudAppDefinitionType.Value)
+                if (AppDefinition.Type == QlikCloudAppDefinitionType.List)
                 {
                     WpfUtil.SetVisibility(
                         true,
@@ -236,7 +236,7 @@ namespace Morph.Commands
                 // Handlers are detached while the controls are set from the new definition, so
                 // loading it doesn't count as a user change or write back into it.
                 _ctlType.SelectionChanged -= ctlType_SelectionChanged;
-                _ctlType.SelectedOptionText = AppDefinition.Type == QlikCloudAppDefinitionType.Value ? StrTypeList : StrTypeParameter;
+                _ctlType.SelectedOptionText = AppDefinition.Type == QlikCloudAppDefinitionType.List ? StrTypeList : StrTypeParameter;
                 _ctlType.SelectionChanged += ctlType_SelectionChanged;
 
                 _cboValue.SelectedItemChanged -= cboValue_SelectionChanged;
@@ -266,7 +266,7 @@ namespace Morph.Commands
 
             // Apps are loaded now only when asked and the definition uses a list value; otherwise
             // the load is deferred until LoadValueControl next shows the list.
-            if (showApps && AppDefinition != null && AppDefinition.Type == QlikCloudAppDefinitionType.Value)
+            if (showApps && AppDefinition != null && AppDefinition.Type == QlikCloudAppDefinitionType.List)
             {
                 await ShowApps();
                 _needShowApps = false;
@@ -280,7 +280,7 @@ namespace Morph.Commands
         /// </summary>
         public bool Validate()
         {
-            if (AppDefinition.Type == QlikCloudAppDefinitionType.Value)
+            if (AppDefinition.Type == QlikCloudAppDefinitionType.List)
                 return _cboValue.EnsureSelected(Localize("Value"), null);
 
             return _cboParameter.ValidateRequired(Localize("Value"));

@@ -22,7 +22,7 @@ internal partial class ConnectToServerInternalUserDialog : DialogWindowBase, INo
         _serverId = serverId;
         Credentials = existingCreds ?? new ServerCredentialsContainer();
         // The passed-in container is changed in place and always forced to the internal type.
-        Credentials.Type = ServerCredentialsContainer.CredentialType.InternalIdp;
+        Credentials.Type = ServerCredentialsContainer.CredentialType.InternalIdP;
         InitializeComponent();
     }
 
