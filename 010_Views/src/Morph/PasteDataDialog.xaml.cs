@@ -146,7 +146,7 @@ partial class PasteDataDialog : DialogWindowBase
             // Text and options are captured on the UI thread first; the background parse only
             // touches these locals.
             Dataset dataset = await Task.Run(() =>
-                FeatureFlags.UseLegacyCsvParser ?
+                Engine.FeatureFlags.UseLegacyCsvParser ?
                     ClipboardTextImportDriver.ParseDataset(text, areColumnsHeaders, separator, decSep, thousandSep) :
                     NewClipboardTextImportDriver.ParseDataset(text, areColumnsHeaders, separator, decSep, thousandSep));
             DialogLauncher.OnDialogClosed();
