@@ -253,6 +253,26 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
+        /// Puts the private write key under a new write password hash, once the old hash unlocks it
+        /// (CryptographicException when it does not; the repository then stays as it was).
+        /// </summary>
+        public void ChangeWritePassword(string oldWritePasswordHash, string newWritePasswordHash)
+        {
+            EnsureOpen();
+            using var cx = OpenConnection(FileName);
+            using var tx = cx.BeginTransaction();
+            var privateKey = UnlockWriteKey(tx, oldWritePasswordHash);
+            using (var cmd = new SQLiteCommand(@"UPDATE `_Metadata` SET `VALUE` = @val WHERE `KEY` = @key", cx, tx))
+            {
+                cmd.Parameters.Add(new SQLiteParameter("@key", MasterPasswordDefaults.PrivateWriteKeySettingName));
+                cmd.Parameters.Add(new SQLiteParameter("@val", privateKey.ExportPrivate(CoalesceWritePasswordHash(newWritePasswordHash))));
+                cmd.ExecuteNonQuery();
+            }
+            Stamp(tx);
+            tx.Commit();
+        }
+
+        /// <summary>
         /// True when the exception, or one it wraps, is SQLite refusing to write a read-only file.
         /// </summary>
         public static bool IsAttemptWriteReadOnlyException(Exception ex) => HasSqliteError(ex, SQLiteErrorCode.ReadOnly);

@@ -5,6 +5,9 @@ using Xunit;
 
 namespace Morph.Tests.MorphCmd;
 
+// The desktop parser (global namespace, linked for DesktopCommandLineTests) would hide morph-cmd's.
+using CommandLineParser = global::MorphCmd.Common.CommandLine.CommandLineParser;
+
 public class CommandLineParserTests : System.IDisposable
 {
     // A project file in a folder whose name holds a space, so that the quoting of the line counts.

@@ -9,6 +9,9 @@ using Xunit;
 
 namespace Morph.Tests.MorphCmd;
 
+// The desktop parser (global namespace, linked for DesktopCommandLineTests) would hide morph-cmd's.
+using CommandLineParser = global::MorphCmd.Common.CommandLine.CommandLineParser;
+
 public class ConfigurationValidatorTests : System.IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-cmd-config").FullName;

@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Encryption;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.DataDrivers.RepositoryProviders.Model;
+
+namespace Morph.DataDrivers.RepositoryProviders
+{
+    /// <summary>
+    /// The local connector repository: a repository file (<see cref="DataConnectorRepository"/>) opened with its read
+    /// password; its writes are signed with the private write key that the write password unlocks. A local file has
+    /// no users of its own, so every permission is given.
+    /// </summary>
+    public sealed class FileRepositoryProvider : RepositoryProviderBase
+    {
+        readonly DataConnectorRepository _repository = new DataConnectorRepository();
+        List<DataConnectorBase> _dataConnectors = new List<DataConnectorBase>();
+        LocalMutableStateProvider _mutableStateProvider;
+
+        public FileRepositoryProvider()
+        {
+        }
+
+        public FileRepositoryProvider(string repositoryFilePath)
+        {
+            RepositoryFilePath = repositoryFilePath;
+        }
+
+        public string RepositoryFilePath { get; private set; } = string.Empty;
+
+        /// <inheritdoc/>
+        public override string Identity => RepositoryFilePath;
+
+        /// <summary>
+        /// False for a repository made without a write password (the empty one unlocks it).
+        /// </summary>
+        public override bool IsWritePasswordRequired => !_repository.IsWritePasswordValid(null);
+
+        /// <summary>
+        /// Creates the repository file (the name as given, in the folder) and opens it.
+        /// </summary>
+        public void CreateRepository(string folderPath, string repositoryName, string readPassword, string writePassword)
+        {
+            var path = Path.GetFullPath(Path.Combine(folderPath, repositoryName));
+            _repository.Create(path, readPassword, writePassword);
+            RepositoryFilePath = path;
+            _dataConnectors = new List<DataConnectorBase>();
+            _userEffectivePermissions = Enum.GetValues<RepositoryAccessPermission>().ToList();
+        }
+
+        /// <summary>
+        /// The mutable states kept beside the connectors in the repository file (the shared memory of local runs).
+        /// </summary>
+        public LocalMutableStateProvider GetLocalMutableStateProvider() =>
+            _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, new RepositoryEncryptionService());
+
+        /// <inheritdoc/>
+        public override MutableStateProviderBase GetMutableStateProvider() => GetLocalMutableStateProvider();
+
+        /// <inheritdoc/>
+        public override DataConnectorCollection GetDataConnectorCollection() => new DataConnectorCollection(_dataConnectors);
+
+        /// <inheritdoc/>
+        protected override Task LoadDataConnetorCollectionAsync(string? readPassword, CancellationToken cancellationToken)
+        {
+            cancellationToken.ThrowIfCancellationRequested();
+            _repository.Open(RepositoryFilePath, readPassword);
+            _dataConnectors = _repository.Select();
+            _userEffectivePermissions = Enum.GetValues<RepositoryAccessPermission>().ToList();
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc/>
+        public override Task<bool> IsPasswordValidAsync(string? password, CancellationToken cancellationToken) =>
+            Task.FromResult(_repository.IsWritePasswordValid(WritePasswordHash(password)));
+
+        /// <inheritdoc/>
+        public override Task ChangeRepositoryPasswordAsync(string? oldPassword, string? newPassword, CancellationToken cancellationToken)
+        {
+            _repository.ChangeWritePassword(WritePasswordHash(oldPassword), WritePasswordHash(newPassword));
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc/>
+        protected override Task AddConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
+        {
+            _repository.Insert(dataConnector, WritePasswordHash(CachedWritePassword), false);
+            _dataConnectors = _repository.Select();
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc/>
+        protected override Task UpdateConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
+        {
+            _repository.Insert(dataConnector, WritePasswordHash(CachedWritePassword), true);
+            _dataConnectors = _repository.Select();
+            return Task.CompletedTask;
+        }
+
+        /// <inheritdoc/>
+        protected override Task DropConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
+        {
+            _repository.Delete(dataConnector, WritePasswordHash(CachedWritePassword));
+            _dataConnectors = _repository.Select();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// No password (null or empty) is the repository's own default one.
+        /// </summary>
+        static string WritePasswordHash(string password) =>
+            string.IsNullOrEmpty(password) ? null : CalculatePasswordHash(password);
+    }
+}

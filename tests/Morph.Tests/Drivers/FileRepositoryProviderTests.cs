@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.RepositoryProviders;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+// The local connector repository as the desktop drives it (DataConnectorRepositoryManager: CreateRepository, the
+// write password checked and cached, AddConnector; the headless run's GetDataConnectorCollectionDirect).
+public class FileRepositoryProviderTests : IDisposable
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "morph-filerepo-" + Guid.NewGuid().ToString("N"));
+
+    public FileRepositoryProviderTests() => Directory.CreateDirectory(_folder);
+
+    public void Dispose()
+    {
+        System.Data.SQLite.SQLiteConnection.ClearAllPools();
+        Directory.Delete(_folder, true);
+    }
+
+    [Fact]
+    public void A_connector_added_under_the_write_password_is_read_back_by_the_run_and_the_password_can_change()
+    {
+        var creator = new FileRepositoryProvider();
+        creator.CreateRepository(_folder, "shared.repo", null, "write-pw");
+        Assert.True(creator.IsWritePasswordRequired);
+        Assert.False(creator.ValidateAndCachePassword("wrong", CancellationToken.None));
+        Assert.True(creator.ValidateAndCachePassword("write-pw", CancellationToken.None));
+
+        var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
+        connector.Name = "Sales db";
+        creator.AddConnector(connector, CancellationToken.None);
+        Assert.IsType<RepositoryProviderState.Success>(creator.State);
+
+        creator.ChangeRepositoryPassword("write-pw", "new-pw", CancellationToken.None);
+        Assert.False(creator.IsPasswordValidAsync("write-pw", CancellationToken.None).Result);
+
+        var run = new FileRepositoryProvider(creator.RepositoryFilePath);
+        var read = run.GetDataConnectorCollectionDirect(null, CancellationToken.None);
+        Assert.Equal("Sales db", read.Single(c => c.Id == connector.Id).Name);
+        Assert.True(run.IsPasswordValidAsync("new-pw", CancellationToken.None).Result);
+    }
+}
