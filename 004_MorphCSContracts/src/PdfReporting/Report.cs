@@ -8,7 +8,7 @@ namespace Morph.CSContracts.PdfReporting
     /// <summary>
     /// The PDF report of a module: its pages and how the export names its file. Saved as an
     /// element with the attributes ShowPageBorders, UseCustomFileNameForPdfExport,
-    /// UseExpressionForPdfExportFileName and PdfExportFileName and the child Pages.
+    /// UseExpressionForPdfExportFileName and PdfExportFileName and the children PageSetup and Pages.
     /// </summary>
     public class Report : IXmlPersistable
     {
@@ -58,6 +58,11 @@ namespace Morph.CSContracts.PdfReporting
         public string PdfExportFileName { get; set; } = string.Empty;
 
         /// <summary>
+        /// The paper size of every page, and the orientation and margin of the pages that take the report's.
+        /// </summary>
+        public ReportPageSetup PageSetup { get; set; } = new ReportPageSetup();
+
+        /// <summary>
         /// A page name not used in the report: "Page 1", "Page 2", ...
         /// </summary>
         public string GetNewPageName()
@@ -87,6 +92,12 @@ namespace Morph.CSContracts.PdfReporting
             this.UseCustomFileNameForPdfExport = XmlUtil.GetXAttributeBoolValue(data, "UseCustomFileNameForPdfExport", false);
             this.UseExpressionForPdfExportFileName = XmlUtil.GetXAttributeBoolValue(data, "UseExpressionForPdfExportFileName", false);
             this.PdfExportFileName = XmlUtil.GetXAttributeValue(data, "PdfExportFileName");
+            this.PageSetup = new ReportPageSetup();
+            XElement pageSetup = data.Element("PageSetup");
+            if (pageSetup != null)
+            {
+                this.PageSetup.Read(pageSetup);
+            }
 
             // Pages are read one by one and added, so each knows the report while its elements read.
             this.Pages.Clear();
@@ -109,6 +120,7 @@ namespace Morph.CSContracts.PdfReporting
                 XmlUtil.CreateAttribute("UseCustomFileNameForPdfExport", this.UseCustomFileNameForPdfExport),
                 XmlUtil.CreateAttribute("UseExpressionForPdfExportFileName", this.UseExpressionForPdfExportFileName),
                 XmlUtil.CreateAttribute("PdfExportFileName", this.PdfExportFileName),
+                this.PageSetup.Save("PageSetup"),
                 this.Pages.Save("Pages"));
         }
     }

@@ -8,7 +8,7 @@ namespace Morph.CSContracts.PdfReporting
     /// <summary>
     /// A page of a module's report: its name, whether the PDF export includes it, and the
     /// elements on it. Saved as an element with the attributes Name and IncludeInReport and the
-    /// child ReportObjects.
+    /// children PageSetup and ReportObjects.
     /// </summary>
     public class ReportPage : IXmlPersistable
     {
@@ -45,6 +45,19 @@ namespace Morph.CSContracts.PdfReporting
 
         public ReportObjectCollection ReportObjects { get; private set; }
 
+        /// <summary>
+        /// The page's own orientation and margin, used when it does not take the report's.
+        /// </summary>
+        public PageSetup PageSetup { get; set; } = new PageSetup();
+
+        /// <summary>
+        /// The setup the page is laid out with: the report's, unless the page sets its own.
+        /// </summary>
+        public PageSetupBase ActualPageSetup
+        {
+            get => this.PageSetup.UseReportPageSetup && this.Report != null ? this.Report.PageSetup : this.PageSetup;
+        }
+
         public List<ReportTable> ReportTables
         {
             get => this.ReportObjects.OfType<ReportTable>().ToList();
@@ -67,6 +80,12 @@ namespace Morph.CSContracts.PdfReporting
         {
             this.Name = XmlUtil.GetXAttributeValue(data, "Name");
             this.IncludeInReport = XmlUtil.GetXAttributeBoolValue(data, "IncludeInReport", true);
+            this.PageSetup = new PageSetup();
+            XElement pageSetup = data.Element("PageSetup");
+            if (pageSetup != null)
+            {
+                this.PageSetup.Read(pageSetup);
+            }
             this.ReportObjects.Read(data.Element("ReportObjects"));
         }
 
@@ -75,6 +94,7 @@ namespace Morph.CSContracts.PdfReporting
             return new XElement(name,
                 XmlUtil.CreateAttribute("Name", this.Name),
                 XmlUtil.CreateAttribute("IncludeInReport", this.IncludeInReport),
+                this.PageSetup.Save("PageSetup"),
                 this.ReportObjects.Save("ReportObjects"));
         }
 
