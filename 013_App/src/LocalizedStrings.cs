@@ -5,7 +5,7 @@ using System.Resources;
 
 [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "16.0.0.0")]
 [DebuggerNonUserCode]
-public sealed class LocalizedStrings
+public sealed partial class LocalizedStrings
 {
     private static ResourceManager resourceMan;
     private static CultureInfo resourceCulture;
