@@ -348,7 +348,7 @@ internal static class ControlFactory
         bool trimming,
         bool highlight,
         Brush? brush,
-        double? fontSize
+        double? fontSize = null
     )
     {
         // When no brush is given, the foreground comes from an application resource. FindResource
@@ -538,10 +538,10 @@ internal static class ControlFactory
         UIElement content,
         string? backgroundResourceKey,
         string? borderResourceKey,
-        Thickness? borderThickness,
-        Thickness? margin,
-        CornerRadius? cornerRadius,
-        Thickness? padding
+        Thickness? borderThickness = null,
+        Thickness? margin = null,
+        CornerRadius? cornerRadius = null,
+        Thickness? padding = null
     )
     {
         // The border thickness defaults to 1 when none is given. Without a border brush key, that

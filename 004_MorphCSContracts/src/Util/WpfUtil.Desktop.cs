@@ -304,6 +304,12 @@ namespace Morph.CSContracts.Util
             return formatted;
         }
 
+        /// <summary>
+        /// As above, in the typeface of the named font family (the chart legend and the column ruler pass its name).
+        /// </summary>
+        public static FormattedText FormatText(string text, string fontFamily, double fontSize, bool bold, bool italic, double maxWidth, double maxHeight, TextAlignment alignment, Brush brush, bool trimWithEllipsis = false) =>
+            FormatText(text, new Typeface(fontFamily), fontSize, bold, italic, maxWidth, maxHeight, alignment, brush, trimWithEllipsis);
+
         /// <summary>True when the text, set in the font, is no wider than <paramref name="maxWidth"/>.</summary>
         public static bool DoesTextFit(string text, double maxWidth, FontFamily fontFamily, double fontSize, Brush foreground)
         {
