@@ -11,7 +11,7 @@ namespace Morph.Scheduler
     /// <summary>
     /// The jobs of one space kept on disk: one XML file per job in the space folder below the storage root.
     /// </summary>
-    public class TasksRepository<TJob> where TJob : IXmlPersistedJob, new()
+    public class TasksRepository<TJob> : ITasksRepository where TJob : IXmlPersistedJob, new()
     {
         public TasksRepository(string spaceName, SpaceStorageConfiguration storage, DefaultJobCollectionFactory<TJob> jobCollectionFactory,
             JobBaseConvertationPipeline convertationPipeline)
@@ -21,11 +21,24 @@ namespace Morph.Scheduler
                 jobCollectionFactory.Create(), convertationPipeline);
         }
 
+        /// <summary>
+        /// For a repository whose jobs are kept in a collection of its own kind (the server's).
+        /// </summary>
+        protected TasksRepository(string spaceName, SpaceTasks<TJob> spaceTasks)
+        {
+            SpaceName = spaceName;
+            SpaceTasks = spaceTasks;
+        }
+
         public string SpaceName { get; }
 
         public string SpaceNameNormalized => SpaceBaseHelper.NormalizeName(SpaceName);
 
         public SpaceTasks<TJob> SpaceTasks { get; }
+
+        public int TaskCount => SpaceTasks.Items.Count;
+
+        public Exception[] ReloadTasks() => SpaceTasks.ReloadTasks();
     }
 
     /// <summary>
@@ -54,6 +67,10 @@ namespace Morph.Scheduler
             this.jobs = jobs;
             this.convertationPipeline = convertationPipeline;
         }
+
+        protected IFileSystem FileSystem => fileSystem;
+
+        protected string TasksFolder => tasksFolder;
 
         public ReadOnlyObservableCollection<TJob> Items => jobs.Items;
 
@@ -96,7 +113,25 @@ namespace Morph.Scheduler
         {
             if (tasksLoaded) return;
             tasksLoaded = true;
-            if (!fileSystem.Directory.Exists(tasksFolder)) return;
+            foreach (var error in ReadJobFiles())
+                Trace.TraceError(error.Message);
+        }
+
+        /// <summary>
+        /// Drops the jobs held and reads the job files again; returns one error for each file that can't be read.
+        /// </summary>
+        public virtual Exception[] ReloadTasks()
+        {
+            foreach (var job in jobs.Items.ToArray())
+                jobs.RemoveJob(job);
+            tasksLoaded = true;
+            return ReadJobFiles();
+        }
+
+        private Exception[] ReadJobFiles()
+        {
+            var errors = new System.Collections.Generic.List<Exception>();
+            if (!fileSystem.Directory.Exists(tasksFolder)) return errors.ToArray();
             foreach (var path in fileSystem.Directory.GetFiles(tasksFolder, "*.xml").OrderBy(p => p, StringComparer.Ordinal))
             {
                 try
@@ -107,9 +142,10 @@ namespace Morph.Scheduler
                 }
                 catch (Exception ex)
                 {
-                    Trace.TraceError($"Can't load job {path}: {ex.Message}");
+                    errors.Add(new Exception($"Can't load job {path}: {ex.Message}", ex));
                 }
             }
+            return errors.ToArray();
         }
 
         private string JobFilePath(TJob job) => fileSystem.Path.Combine(tasksFolder, job.ID.ToString("D") + ".xml");

@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Models
     /// and the configurations of its triggers.
     /// </summary>
     [Serializable]
-    public class ServerJob : Job, IJob
+    public partial class ServerJob : Job, IJob
     {
         public ServerJob()
             : base(null, null)

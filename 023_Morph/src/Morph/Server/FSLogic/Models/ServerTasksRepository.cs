@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models
     /// Server-specific implementation of task repository
     /// </summary>
     [Serializable]
-    public class ServerTasksRepository : TasksRepository<ServerJob>, IServerTasksRepository
+    public partial class ServerTasksRepository : TasksRepository<ServerJob>, IServerTasksRepository
     {
         /// <summary>
         /// Kept as a plain int, not an enum.

@@ -13,5 +13,12 @@ namespace Morph.Server.FSLogic.Interfaces.Triggers
         /// </summary>
         Task<DataConnectorBase[]> GetApplicableConnectors(NotificationSourceType triggerType);
         Task Initialize(IServerSpace space);
+
+        /// <summary>
+        /// Starts the trigger executors of the space (the composed task feature starts it before the coordinator).
+        /// </summary>
+        Task StartAsync();
+
+        Task ShutdownAsync();
     }
 }
