@@ -1,0 +1,75 @@
+using System;
+using System.IO;
+using System.IO.Abstractions;
+using System.Linq;
+using Microsoft.FSharp.Core;
+using Morph.Scheduler;
+using Morph.Server.FSLogic.Models;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+// The tasks of a server space as the task services keep them: one file per task in the space folder, the
+// groups the tasks name in the order the users set.
+public class SpaceTasksRepositoryTests : IDisposable
+{
+    private readonly string root = Directory.CreateTempSubdirectory("morph-tasks-").FullName;
+
+    public void Dispose() => Directory.Delete(root, true);
+
+    private ServerTasksRepository Open()
+    {
+        var repository = new ServerTasksRepository("Sales", new SpaceStorageConfiguration(root, new FileSystem()));
+        repository.SpaceTasks.LoadTasks();
+        return repository;
+    }
+
+    private static ServerJob NewTask(ServerJobCollection tasks, string project, string group)
+    {
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = project;
+        job.Group = JobGroupName.NewFromNullableString(group);
+        tasks.AddNewJob(job);
+        return job;
+    }
+
+    [Fact]
+    public void A_task_is_saved_and_read_back_with_its_group()
+    {
+        var tasks = Open().SpaceTasks;
+        var job = NewTask(tasks, "/projects/import.morph", "Nightly");
+        job.Disable();
+        tasks.UpdateJob(job);
+
+        var read = Open().SpaceTasks.GetJobById(job.ID).Value;
+        Assert.Equal("/projects/import.morph", read.ProjectPath);
+        Assert.Equal("Nightly", read.Group.Value.name);
+        Assert.True(read.IsDisabled);
+        Assert.Equal(FSharpOption<ServerJob>.None, Open().SpaceTasks.GetJobById(Guid.NewGuid()));
+    }
+
+    [Fact]
+    public void Group_order_moves_renames_and_deletes_are_kept()
+    {
+        var tasks = Open().SpaceTasks;
+        NewTask(tasks, "/a.morph", "A");
+        var inB = NewTask(tasks, "/b.morph", "B");
+        NewTask(tasks, "/c.morph", null);
+        Assert.Equal(new[] { "A", "B" }, tasks.SpaceTaskGroups.Groups.Select(g => g.name));
+
+        tasks.MoveGroupUp(JobGroupName.NewFromString("B"));
+        Assert.Throws<TaskGroupNotFoundException>(() => tasks.MoveGroupDown(JobGroupName.NewFromString("Z")));
+        Assert.Throws<TaskGroupWithTheSameNameAlreadyExistsException>(() => tasks.RenameGroup(JobGroupName.NewFromString("A"), JobGroupName.NewFromString("B")));
+        var (groups, renamed) = tasks.RenameGroup(JobGroupName.NewFromString("B"), JobGroupName.NewFromString("Daily"));
+        Assert.Equal(new[] { "Daily", "A" }, groups.Groups.Select(g => g.name));
+        Assert.Equal(new[] { inB.ID }, renamed.Select(j => j.ID));
+
+        var reopened = Open().SpaceTasks;
+        Assert.Equal(new[] { "Daily", "A" }, reopened.SpaceTaskGroups.Groups.Select(g => g.name));
+        var (removed, left, ungrouped) = reopened.DeleteGroup(JobGroupName.NewFromString("Daily"));
+        Assert.True(removed);
+        Assert.Equal(new[] { "A" }, left.Groups.Select(g => g.name));
+        Assert.Equal(FSharpOption<JobGroupName>.None, Open().SpaceTasks.GetJobById(ungrouped.Single().ID).Value.Group);
+        Assert.False(reopened.DeleteGroup(JobGroupName.NewFromString("Daily")).Item1);
+    }
+}
