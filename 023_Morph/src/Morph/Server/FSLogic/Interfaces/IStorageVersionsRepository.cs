@@ -1,5 +1,6 @@
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.DynamicLicenses;
 
 namespace Morph.Server.FSLogic.Interfaces;
 
