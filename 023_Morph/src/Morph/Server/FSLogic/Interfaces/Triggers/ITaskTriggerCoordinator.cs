@@ -19,6 +19,10 @@ namespace Morph.Server.FSLogic.Interfaces.Triggers
         Task<TriggerDataModel> UpdateTrigger(ServerJob job, TriggerSourceConfiguration config, CancellationToken cancellationToken);
         Task<TriggerDataModel[]> GetMany(IEnumerable<CompositeTriggerSourceId> ids);
         /// <summary>
+        /// Every trigger of the space by its id (the task list looks each task's triggers up in it).
+        /// </summary>
+        Task<Dictionary<CompositeTriggerSourceId, TriggerDataModel>> GetAll();
+        /// <summary>
         /// None when no trigger matches the id.
         /// </summary>
         Task<FSharpOption<TriggerDataModel>> TryGet(CompositeTriggerSourceId id);
