@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 
 namespace Morph.Server.FSLogic.Models
 {
@@ -7,7 +8,7 @@ namespace Morph.Server.FSLogic.Models
     /// document version the caller saw.
     /// </summary>
     [Serializable]
-    public abstract class DocumentVersionMatchCondition : IEquatable<DocumentVersionMatchCondition>
+    public abstract class DocumentVersionMatchCondition : IEquatable<DocumentVersionMatchCondition>, IStructuralEquatable, IStructuralComparable
     {
         public static class Tags
         {
@@ -57,5 +58,20 @@ namespace Morph.Server.FSLogic.Models
         public override bool Equals(object obj) => this.Equals(obj as DocumentVersionMatchCondition);
 
         public override int GetHashCode() => this is IfMatch m ? HashCode.Combine(this.Tag, m.documentVersion) : this.Tag;
+
+        public bool Equals(object obj, IEqualityComparer comparer) => this.Equals(obj as DocumentVersionMatchCondition);
+
+        public int GetHashCode(IEqualityComparer comparer) => this.GetHashCode();
+
+        /// <summary>
+        /// Orders by case (NotSpecified first), then IfMatch by the version text.
+        /// </summary>
+        public int CompareTo(object obj, IComparer comparer)
+        {
+            var other = (DocumentVersionMatchCondition)obj;
+            if (other is null) return 1;
+            if (this.Tag != other.Tag) return this.Tag.CompareTo(other.Tag);
+            return this is IfMatch m ? string.CompareOrdinal(m.documentVersion.AsString(), ((IfMatch)other).documentVersion.AsString()) : 0;
+        }
     }
 }

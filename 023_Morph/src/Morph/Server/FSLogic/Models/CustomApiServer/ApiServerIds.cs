@@ -60,7 +60,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies an OData endpoint of the API server.
     /// </summary>
     [Serializable]
-    public sealed class ODataEndpointId : IEquatable<ODataEndpointId>, IComparable<ODataEndpointId>, IComparable
+    public sealed class ODataEndpointId : IEquatable<ODataEndpointId>, IComparable<ODataEndpointId>, IComparable, System.Collections.IStructuralEquatable
     {
         private ODataEndpointId(string id)
         {
@@ -99,6 +99,10 @@ namespace Morph.Server.FSLogic.Models
         public int CompareTo(ODataEndpointId other) => other is null ? 1 : string.CompareOrdinal(this._id, other._id);
 
         public int CompareTo(object obj) => this.CompareTo(obj as ODataEndpointId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as ODataEndpointId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
 
         public override string ToString() => this._id;
     }

@@ -1,10 +1,13 @@
 using System;
 using System.Collections;
 using Microsoft.FSharp.Core;
+using static Microsoft.FSharp.Core.LanguagePrimitives;
 using App.Connectors;
 
 namespace Morph.Server.FSLogic.Models.CustomApiServer.ServicesModels
 {
+  using ComparisonHelpers = App.Connectors;
+
   /// <summary>
   /// The CreateODataEndpointRequest model is the API model for
   /// custom OData API endpoint creation requests coming in from clients.
