@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies an endpoint of the API server.
     /// </summary>
     [Serializable]
-    public sealed class ApiEndpointId : IEquatable<ApiEndpointId>, IComparable<ApiEndpointId>, IComparable
+    public sealed class ApiEndpointId : IEquatable<ApiEndpointId>, IComparable<ApiEndpointId>, IComparable, System.Collections.IStructuralEquatable
     {
         private ApiEndpointId(string id)
         {
@@ -52,6 +52,10 @@ namespace Morph.Server.FSLogic.Models
         public int CompareTo(ApiEndpointId other) => other is null ? 1 : string.CompareOrdinal(this._id, other._id);
 
         public int CompareTo(object obj) => this.CompareTo(obj as ApiEndpointId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as ApiEndpointId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
 
         public override string ToString() => this._id;
     }
