@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Events;
 /// Raised when a login is linked to an existing user account.
 /// </summary>
 [Serializable]
-public sealed class UserLoginAddedEvent : UserLoginEventBase
+public sealed partial class UserLoginAddedEvent : UserLoginEventBase
 {
     internal UserAccountEntity userAccount;
     internal UserLoginEntity addedUserLogin;
