@@ -5,7 +5,11 @@ namespace Morph.Server.FSLogic.Commands { }
 namespace Morph.Server.FSLogic.Core { }
 namespace Morph.Server.FSLogic.EventBusContracts { }
 namespace Morph.Server.FSLogic.Exceptions { }
+namespace Morph.Server.FSLogic.Events.CatalogEvents { }
+namespace Morph.Server.FSLogic.Events.SpaceEvents { }
+namespace Morph.Server.FSLogic.Events.SystemEvents { }
 namespace Morph.Server.FSLogic.Execution { }
+namespace Morph.Server.FSLogic.Extensions { }
 namespace Morph.Server.FSLogic.Models.Projects { }
 namespace Morph.Server.FSLogic.Models.SettingsEntities { }
 namespace Morph.Server.FSLogic.Morphx { }
