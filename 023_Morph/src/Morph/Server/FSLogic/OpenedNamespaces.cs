@@ -17,6 +17,7 @@ namespace Morph.Server.FSLogic.Operations { }
 namespace Morph.Server.FSLogic.Parsers { }
 namespace Morph.Server.FSLogic.Reporting { }
 namespace Morph.Server.FSLogic.ServiceObjects { }
+namespace Morph.Server.FSLogic.Services.SpaceManagement { }
 namespace Morph.Server.FSLogic.ServiceObjects.Messaging { }
 namespace Morph.Server.FSLogic.ServiceObjects.Messaging.Publication { }
 namespace Morph.Server.FSLogic.TaskXml { }
