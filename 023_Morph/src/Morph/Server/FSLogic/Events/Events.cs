@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.Events
     [Serializable]
     [Microsoft.FSharp.Core.SealedAttribute]
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public sealed class TaskFailedEvent : TaskEventBase
+    public sealed partial class TaskFailedEvent : TaskEventBase
     {
         /// <summary>
         /// The array is returned as is, not copied, so a caller that changes its elements changes
@@ -40,7 +40,7 @@ namespace Morph.Server.FSLogic.Events
     [Serializable]
     [Microsoft.FSharp.Core.AbstractClassAttribute]
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public abstract class SpaceFilesBaseEvent : UserActionsSpaceRelatedEvent
+    public abstract partial class SpaceFilesBaseEvent : UserActionsSpaceRelatedEvent
     {
         internal EventSourceType eventSource;
 
