@@ -72,4 +72,18 @@ public class SpaceTasksRepositoryTests : IDisposable
         Assert.Equal(FSharpOption<JobGroupName>.None, Open().SpaceTasks.GetJobById(ungrouped.Single().ID).Value.Group);
         Assert.False(reopened.DeleteGroup(JobGroupName.NewFromString("Daily")).Item1);
     }
+
+    [Fact]
+    public void Reloading_reports_a_task_file_that_cannot_be_read_and_keeps_the_others()
+    {
+        var repository = Open();
+        var job = NewTask(repository.SpaceTasks, "/a.morph", null);
+        File.WriteAllText(Path.Combine(root, "sales", "tasks", Guid.NewGuid().ToString("D") + ".xml"), "<Job>");
+
+        var errors = repository.ReloadTasks();
+
+        Assert.Single(errors);
+        Assert.Equal(1, repository.TaskCount);
+        Assert.Equal(job.ID, repository.SpaceTasks.GetTasks().Single().ID);
+    }
 }
