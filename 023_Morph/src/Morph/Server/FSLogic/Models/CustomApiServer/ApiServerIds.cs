@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies an endpoint of the API server.
     /// </summary>
     [Serializable]
-    public sealed class ApiEndpointId : IEquatable<ApiEndpointId>, IComparable<ApiEndpointId>, IComparable
+    public sealed class ApiEndpointId : IEquatable<ApiEndpointId>, IComparable<ApiEndpointId>, IComparable, System.Collections.IStructuralEquatable
     {
         private ApiEndpointId(string id)
         {
@@ -53,6 +53,10 @@ namespace Morph.Server.FSLogic.Models
 
         public int CompareTo(object obj) => this.CompareTo(obj as ApiEndpointId);
 
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as ApiEndpointId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
+
         public override string ToString() => this._id;
     }
 
@@ -60,7 +64,7 @@ namespace Morph.Server.FSLogic.Models
     /// Identifies an OData endpoint of the API server.
     /// </summary>
     [Serializable]
-    public sealed class ODataEndpointId : IEquatable<ODataEndpointId>, IComparable<ODataEndpointId>, IComparable
+    public sealed class ODataEndpointId : IEquatable<ODataEndpointId>, IComparable<ODataEndpointId>, IComparable, System.Collections.IStructuralEquatable
     {
         private ODataEndpointId(string id)
         {
@@ -99,6 +103,10 @@ namespace Morph.Server.FSLogic.Models
         public int CompareTo(ODataEndpointId other) => other is null ? 1 : string.CompareOrdinal(this._id, other._id);
 
         public int CompareTo(object obj) => this.CompareTo(obj as ODataEndpointId);
+
+        public bool Equals(object obj, System.Collections.IEqualityComparer comparer) => this.Equals(obj as ODataEndpointId);
+
+        public int GetHashCode(System.Collections.IEqualityComparer comparer) => this.GetHashCode();
 
         public override string ToString() => this._id;
     }
