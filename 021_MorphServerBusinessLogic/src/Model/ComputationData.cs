@@ -3,6 +3,7 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Events;
 
 namespace Morph.Server.BusinessLogic.Model;
 

@@ -3,7 +3,6 @@ using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
-using Morph.CSContracts.Results;
 
 namespace Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators
 {

@@ -13,5 +13,11 @@ namespace Morph.Server.FSLogic.Models
         /// </summary>
         internal DateTime timestamp;
         internal string statusText;
+
+        public RecentStatusItem(DateTime timestamp, string statusText)
+        {
+            this.timestamp = timestamp;
+            this.statusText = statusText;
+        }
     }
 }

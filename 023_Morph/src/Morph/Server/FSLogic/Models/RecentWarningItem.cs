@@ -12,5 +12,11 @@ namespace Morph.Server.FSLogic.Models
     {
         internal Warning warning;
         internal DateTime timestamp;
+
+        public RecentWarningItem(DateTime timestamp, Warning warning)
+        {
+            this.timestamp = timestamp;
+            this.warning = warning;
+        }
     }
 }

@@ -37,6 +37,18 @@ namespace Morph.Server.FSLogic.Models
         public bool IsAPIEndpoint => this.Tag == Tags.APIEndpoint;
         public bool IsSqlQuery => this.Tag == Tags.SqlQuery;
 
+        /// <summary>
+        /// The kind of computation a source runs as.
+        /// </summary>
+        public ComputationType ComputationType => this.Tag switch
+        {
+            Tags.RegularTask => ComputationType.Task,
+            Tags.Catalog => ComputationType.Catalog,
+            Tags.ProjectFile => ComputationType.ProjectFile,
+            Tags.APIEndpoint => ComputationType.CustomApiEndpoint,
+            _ => ComputationType.SqlQuery,
+        };
+
         private protected abstract object Fields { get; }
 
         public bool Equals(RunSessionSourceType other) => other is not null && other.Tag == this.Tag && Equals(this.Fields, other.Fields);
