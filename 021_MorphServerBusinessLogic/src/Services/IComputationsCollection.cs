@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.ValueObjects;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
 
 namespace Morph.Server.BusinessLogic.Services
 {
@@ -14,6 +14,10 @@ namespace Morph.Server.BusinessLogic.Services
 					out Computation computationMetadata);
         
         void Add(Computation computationMetadata);
+
+        bool TryRemove(string computationId, out Computation computationMetadata);
+
+        Computation[] Search(ComputationsSearchFilter filter);
 
         IEnumerable<KeyValuePair<string, Computation>> AllActiveEntities();
 

@@ -2,7 +2,9 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.ValueObjects;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
+using Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators;
+using System.Threading;
 using Morph.Server.BusinessLogic.Model;
 using System.Collections.Generic;
 using Morph.Scheduler;
@@ -14,14 +16,28 @@ namespace Morph.Server.BusinessLogic.Services
         Task<Computation> StartTaskAsync(InitiatorContext initiatorContext,
                                                        IServerSpace serverSpace,
                                                        ServerJob job,
-                                                       List<JobParameter> jobAlteredParameters);
+                                                       List<JobParameter> jobAlteredParameters,
+                                                       IResultValidator resultValidator,
+                                                       UploadContextId uploadContextId,
+                                                       CausalityId causalityId);
 
-       bool TryGet(string computationId, out Computation computationMetadata);
+       Task<Computation> StartWebTaskAsync(InitiatorContext initiatorContext, IServerSpace serverSpace, WebTaskStartOptions startOptions);
 
-       Computation[] AllActiveInSpace(string spaceName, FSharpOption<InitiatorAuthentication.WindowsIdentity> filterByAdUser);
+       Task<Computation> StartSqlQueryAsync(InitiatorContext initiatorContext, IServerSpace serverSpace, string querybookName,
+                                            string queryName, string connectorName, string sqlText, int? maxRows,
+                                            CancellationToken cancellationToken);
 
-       Task CancelComputationAsync(InitiatorContext initiatorContext,
-                                   IServerSpace serverSpace,
-                                   string computationId);
+       Task<Computation> StartCustomApiEndpointAsync(InitiatorContext initiatorContext, IServerSpace serverSpace,
+                                                     CustomApiEndpointStartOptions startOptions);
+
+       Task<Computation> StartDataCatalogCommandAsync(InitiatorContext initiatorContext, IServerSpace serverSpace,
+                                                      CatalogStartOptions.RunCommand catalogStartOptions);
+
+       Task<Computation> StartDataCatalogItemAsync(InitiatorContext initiatorContext, IServerSpace serverSpace,
+                                                   CatalogStartOptions.StartItem catalogStartOptions);
+
+       Task CancelOrDismissComputationAsync(InitiatorContext initiatorContext,
+                                            IServerSpace serverSpace,
+                                            string computationId);
     }
 }

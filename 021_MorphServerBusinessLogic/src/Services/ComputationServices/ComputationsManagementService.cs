@@ -33,11 +33,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
     using Morph.Server.FSLogic.Models.AuthorizationModels;
     using Morph.Server.FSLogic.Models.CustomApiServer;
     using Morph.Server.FSLogic.Models.Exceptions;
-    using Morph.Server.FSLogic.Models.SimultaneousRuns;
-    using Morph.Server.FSLogic.Models.StartupModules;
-    using Morph.Server.FSLogic.Models.Tracking;
     using Morph.Scheduler;
-    using Morph.Server.FSLogic.SpaceSecurity;
 
     public class ComputationsManagementService : IComputationsManagementService
     {
