@@ -51,7 +51,7 @@ namespace Morph.Server.BusinessLogic.Helper
         /// Encodes a byte array to a string using URL-safe Base64 encoding
         /// </summary>
         /// <param name="input">Input byte array to encode</param>
-        public static string ToBase64StringUrlSafe(byte[] input)
+        public static string ToBase64StringUrlSafe(this byte[] input)
         {
             if (input == null)
             {

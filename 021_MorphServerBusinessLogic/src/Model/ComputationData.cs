@@ -150,33 +150,33 @@ public class Computation : IHasCausalityId, IDisposable, IComputation, IHasIniti
    /// </summary>
    public Computation(
       string displayName,
-      Microsoft.FSharp.Core.FSharpOption<string> icon,
+      Microsoft.FSharp.Core.FSharpOption<string> iconName,
       InitiatorContext initiatorContext,
       string computationId,
       string spaceName,
       RunSessionSourceType runSessionSourceType,
       Microsoft.FSharp.Core.FSharpOption<ProjectDetails> projectDetails,
-      Morph.Engine.RunSession.AssignedParameter[] parameters,
-      EventSourceType eventSource,
-      IDataTracker dataTracker,
+      Morph.Engine.RunSession.AssignedParameter[] assignedParameters,
+      EventSourceType eventSourceType,
+      IDataTracker itemTracker,
       Services.ComputationServices.RetryStrategies.IRetryStrategy retryStrategy,
       System.DateTime startTimestamp,
       RunSessionOptions runSessionOptions,
-      Services.ComputationServices.ResultValidators.IResultValidator validator,
+      Services.ComputationServices.ResultValidators.IResultValidator resultValidator,
       Services.ComputationServices.RunSessionStartStrategy.IRunSessionStartStrategy runSessionStartStrategy,
       Microsoft.FSharp.Core.FSharpOption<Services.ComputationServices.FinishedStrategy.IComputationFinishedStrategy>
-         computationFinishedStrategy,
+         computationFinishStrategy,
       Microsoft.FSharp.Core.FSharpOption<string> replaceableComputationId,
-      Services.ComputationServices.SignalNotificationStrategy.IComputationSignalNotificationStrategy computationSignalNotificationStrategy,
+      Services.ComputationServices.SignalNotificationStrategy.IComputationSignalNotificationStrategy signalNotificationStrategy,
       UploadContextId uploadContextId,
       CausalityId causalityId)
    {
       DisplayName = displayName ?? throw new ArgumentNullException(nameof(displayName));
-      Icon = icon;
+      Icon = iconName;
       InitiatorContext = initiatorContext ?? throw new ArgumentNullException(nameof(initiatorContext));
       ComputationId = computationId ?? throw new ArgumentNullException(nameof(computationId));
       ReplaceableComputationId = replaceableComputationId;
-      SignalNotification = computationSignalNotificationStrategy ?? throw new ArgumentNullException(nameof(computationSignalNotificationStrategy));
+      SignalNotification = signalNotificationStrategy ?? throw new ArgumentNullException(nameof(signalNotificationStrategy));
       CausalityId = causalityId ?? throw new ArgumentNullException(nameof(causalityId));
       SpaceName = spaceName ?? throw new ArgumentNullException("spaceName");
       // Normalized once here so comparisons between spaces do not depend on how the name was
@@ -184,18 +184,18 @@ public class Computation : IHasCausalityId, IDisposable, IComputation, IHasIniti
       SpaceNameNormalized = Morph.Scheduler.SpaceBaseHelper.NormalizeName(spaceName);
       RunSessionSourceType = runSessionSourceType;
       ProjectDetails = projectDetails;
-      Parameters = parameters ?? throw new ArgumentNullException("parameters");
-      EventSource = eventSource ?? throw new ArgumentNullException("eventSource");
-      DataTracker = dataTracker ?? throw new ArgumentNullException("dataTracker");
+      Parameters = assignedParameters ?? throw new ArgumentNullException("parameters");
+      EventSource = eventSourceType ?? throw new ArgumentNullException("eventSource");
+      DataTracker = itemTracker ?? throw new ArgumentNullException("dataTracker");
       RetryStrategy = retryStrategy ?? throw new ArgumentNullException("retryStrategy");
       StartTimestamp = startTimestamp;
       RunSessionOptions = runSessionOptions;
       ComputationType = runSessionSourceType.ComputationType;
-      Validator = validator ?? throw new ArgumentNullException(nameof(validator));
+      Validator = resultValidator ?? throw new ArgumentNullException(nameof(resultValidator));
       RunSessionStartStrategy = runSessionStartStrategy;
       // A null upload context is stored as the NotSet value's nullable string form.
       UploadContextId = (uploadContextId ?? FSLogic.Models.UploadContextId.NotSet).AsNullableString();
-      ComputationFinishedStrategy = computationFinishedStrategy;
+      ComputationFinishedStrategy = computationFinishStrategy;
    }
 
    public void SetQuery(

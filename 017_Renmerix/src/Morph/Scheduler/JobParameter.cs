@@ -39,6 +39,7 @@ namespace Morph.Scheduler
         }
 
         public string Key => ml;
+        public string Name => ml;
         public string Value => mm;
         public string Description => mn;
 

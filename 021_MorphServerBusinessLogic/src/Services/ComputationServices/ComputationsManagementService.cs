@@ -709,8 +709,8 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
             // Project details are read through the agent resolved for this space. A null result,
             // or a project that accepts no uploads, leaves the parameters unchanged.
             MorphProjectDetails? projectDetails = await computingAgent.MorphProjectServices.GetProjectDetailsAsync(
-                pathToMorphProject: projectPath,
-                sourceCode: null,
+                projectPath,
+                null,
                 ParameterFilter.IncludeAll);
             if (projectDetails == null || !projectDetails.AcceptsUploads)
                 return parameters;

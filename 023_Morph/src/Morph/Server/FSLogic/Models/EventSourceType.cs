@@ -31,6 +31,7 @@ namespace Morph.Server.FSLogic.Models
             public const int FileAction = 15;
             public const int SftpAction = 16;
             public const int MetricAsset = 17;
+            public const int WebTask = 18;
         }
 
         private static readonly EventSourceType _unique_System = new System();
@@ -77,6 +78,9 @@ namespace Morph.Server.FSLogic.Models
         public bool IsFileAction => this.Tag == Tags.FileAction;
         public bool IsSftpAction => this.Tag == Tags.SftpAction;
         public bool IsMetricAsset => this.Tag == Tags.MetricAsset;
+        public bool IsWebTask => this.Tag == Tags.WebTask;
+
+        public static EventSourceType NewWebTask(WebTaskId webTaskId) => new WebTask(webTaskId);
 
         [Serializable]
         public sealed class RegularTask : EventSourceType
@@ -234,6 +238,15 @@ namespace Morph.Server.FSLogic.Models
             internal MetricAsset(Guid entityId) { this._entityId = entityId; }
             public override int Tag => Tags.MetricAsset;
             public Guid entityId => this._entityId;
+        }
+
+        [Serializable]
+        public sealed class WebTask : EventSourceType
+        {
+            internal readonly WebTaskId _webTaskId;
+            internal WebTask(WebTaskId webTaskId) { this._webTaskId = webTaskId; }
+            public override int Tag => Tags.WebTask;
+            public WebTaskId webTaskId => this._webTaskId;
         }
     }
 }

@@ -25,5 +25,10 @@ namespace Morph.Server.FSLogic.Models
         public string ProjectPath => projectPath;
 
         public FSharpOption<DateTime> ProjectLastEditedTimestamp => projectLastEditedTimestamp;
+
+        /// <summary>
+        /// The project's file name without its extension.
+        /// </summary>
+        public string ProjectName() => System.IO.Path.GetFileNameWithoutExtension(projectPath);
     }
 }

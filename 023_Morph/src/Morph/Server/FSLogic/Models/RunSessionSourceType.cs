@@ -18,6 +18,7 @@ namespace Morph.Server.FSLogic.Models
             public const int ProjectFile = 2;
             public const int APIEndpoint = 3;
             public const int SqlQuery = 4;
+            public const int WebTask = 5;
         }
 
         private RunSessionSourceType()
@@ -30,12 +31,14 @@ namespace Morph.Server.FSLogic.Models
         public static RunSessionSourceType NewCatalog(Guid id, string itemType) => new Catalog(id, itemType);
         public static RunSessionSourceType NewAPIEndpoint(ApiServerEndpointDefinition endpointDefinition) => new APIEndpoint(endpointDefinition);
         public static RunSessionSourceType NewSqlQuery(string connectorName) => new SqlQuery(connectorName);
+        public static RunSessionSourceType NewWebTask(WebTaskId webTaskId) => new WebTask(webTaskId);
 
         public bool IsRegularTask => this.Tag == Tags.RegularTask;
         public bool IsCatalog => this.Tag == Tags.Catalog;
         public bool IsProjectFile => this.Tag == Tags.ProjectFile;
         public bool IsAPIEndpoint => this.Tag == Tags.APIEndpoint;
         public bool IsSqlQuery => this.Tag == Tags.SqlQuery;
+        public bool IsWebTask => this.Tag == Tags.WebTask;
 
         /// <summary>
         /// The kind of computation a source runs as.
@@ -46,6 +49,7 @@ namespace Morph.Server.FSLogic.Models
             Tags.Catalog => ComputationType.Catalog,
             Tags.ProjectFile => ComputationType.ProjectFile,
             Tags.APIEndpoint => ComputationType.CustomApiEndpoint,
+            Tags.WebTask => ComputationType.WebTask,
             _ => ComputationType.SqlQuery,
         };
 
@@ -105,6 +109,16 @@ namespace Morph.Server.FSLogic.Models
             public override int Tag => Tags.SqlQuery;
             public string connectorName => this._connectorName;
             private protected override object Fields => this._connectorName;
+        }
+
+        [Serializable]
+        public sealed class WebTask : RunSessionSourceType
+        {
+            internal readonly WebTaskId _webTaskId;
+            internal WebTask(WebTaskId webTaskId) { this._webTaskId = webTaskId; }
+            public override int Tag => Tags.WebTask;
+            public WebTaskId webTaskId => this._webTaskId;
+            private protected override object Fields => this._webTaskId;
         }
     }
 }

@@ -13,4 +13,10 @@ public sealed class SpaceTaskResource
     internal ServerJob task;
 
     internal IServerSpace serverSpace;
+
+    public SpaceTaskResource(IServerSpace serverSpace, ServerJob task)
+    {
+        this.serverSpace = serverSpace;
+        this.task = task;
+    }
 }

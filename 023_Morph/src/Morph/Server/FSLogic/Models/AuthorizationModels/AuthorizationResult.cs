@@ -40,6 +40,11 @@ namespace Morph.Server.FSLogic.Models.AuthorizationModels
         public IEnumerable<AuthorizationFailureReason> GetFailureReasons() =>
             this is Failure f ? f.item.Select(x => x.Item2) : Enumerable.Empty<AuthorizationFailureReason>();
 
+        /// <summary>The message of the first failed requirement, for a refusal told in one line.</summary>
+        public string GetSingleFailMessage() =>
+            this.GetFailureReasons().Select(x => x?.Message).FirstOrDefault(x => !string.IsNullOrEmpty(x))
+            ?? "Unable to authorize the requested action.";
+
         /// <summary>The exception that reports this result as a refusal.</summary>
         public OperationNotAuthorizedException AsException() =>
             new OperationNotAuthorizedException(
