@@ -1,6 +1,5 @@
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Models.Events;
 using System;
 
 

@@ -6,6 +6,7 @@ using System.Linq;
 using Morph.FSContracts;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Events;

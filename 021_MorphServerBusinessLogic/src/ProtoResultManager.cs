@@ -1,6 +1,7 @@
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
 using System;
 using System.Text;
 using Morph.Server.FSLogic.Events;

@@ -1,7 +1,6 @@
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using System;
 using System.Threading.Tasks;
-using Morph.Server.BusinessLogic.EventBusEvents.Applications.PublishedFiles;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Interfaces;
@@ -9,7 +8,6 @@ using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Model;
-using Morph.Server.BusinessLogic.Model.Public;
 using Morph.Server.FSLogic;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Services;

@@ -66,28 +66,28 @@ namespace Morph.Server.BusinessLogic.Model
             long journalEntryId,
             string computationId,
             DateTime startTime,
-            DateTime finishedTime,
+            DateTime finishTime,
             ProjectDetails projectDetails,
             string spaceName,
-            RunSessionSourceType eventSource,
+            RunSessionSourceType runSessionSource,
             InitiatorContext initiatorContext,
-            ComputationResult computationResult)
+            ComputationResult runResult)
         {
             this.JournalEntryId = journalEntryId;
             this.ComputationId = computationId;
             this.StartTime = startTime;
-            this.FinishedTime = finishedTime;
+            this.FinishedTime = finishTime;
             // ProjectDetails is the only argument checked for null. SpaceName, InitiatorContext
             // and ComputationResult may be null.
             this.ProjectDetails = projectDetails ?? throw new ArgumentNullException(nameof(projectDetails));
             this.SpaceName = spaceName;
-            this.EventSource = eventSource;
+            this.EventSource = runSessionSource;
             this.InitiatorContext = initiatorContext;
-            this.ComputationResult = computationResult;
+            this.ComputationResult = runResult;
 
             // Only RegularTask sources are accepted. Any other RunSessionSourceType throws after
             // all the other properties have been assigned, so no instance is produced.
-            if (eventSource is RunSessionSourceType.RegularTask rt)
+            if (runSessionSource is RunSessionSourceType.RegularTask rt)
             {
                 // TaskId is filled only from the RegularTask id. It cannot stay Guid.Empty,
                 // because every other source throws.

@@ -9,13 +9,13 @@ namespace Morph.Server.BusinessLogic.Model
     /// </summary>
     public sealed class WorkflowExecutionResult
     {
-        public WorkflowExecutionResult(string resultObtainingToken, long journalEntryId, DateTime finishedTime, string spaceName, FSLogic.Models.ComputationResult computationResult)
+        public WorkflowExecutionResult(string resultObtainingToken, long eventId, DateTime finishedTime, string spaceName, FSLogic.Models.ComputationResult runResult)
         {
             ResultObtainingToken = resultObtainingToken;
-            JournalEntryId = journalEntryId;
+            JournalEntryId = eventId;
             FinishedTime = finishedTime;
             SpaceName = spaceName;
-            ComputationResult = computationResult;
+            ComputationResult = runResult;
         }
 
         public long JournalEntryId { get; }

@@ -1,3 +1,4 @@
+using System.Linq;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
 using Morph.Server.BusinessLogic.Model;
 using static Morph.Server.BusinessLogic.Model.ComputationState;
@@ -29,7 +30,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
         {
             // Each matching session goes through the same finished handler as a normal run-session
             // end, using the stop exception as its single error.
-            foreach (var computationSession in _computationsCollection.AllActiveEntities())
+            foreach (var computationSession in _computationsCollection.AllActiveEntities().Select(x => x.Value))
             {
                 // Process agent stop based on computation state
                 if (computationSession.ComputationState is Running running &&

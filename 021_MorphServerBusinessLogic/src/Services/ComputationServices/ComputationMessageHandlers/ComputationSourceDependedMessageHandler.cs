@@ -20,7 +20,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
         {
             switch (computation.RunSessionSourceType)
             {
-                case Catalog catalog:
+                case RunSessionSourceType.Catalog catalog:
                     await HandleCatalogComputationAsync(computation, message as TEvent, catalog);
                     break;
                 case RegularTask task:
@@ -45,7 +45,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
         protected abstract Task HandleTaskComputationAsync(Computation computation, TEvent message, RegularTask task);
         protected abstract Task HandleWebTaskComputationAsync(Computation computation, TEvent message, WebTask webTask);
 
-        protected abstract Task HandleCatalogComputationAsync(Computation computation, TEvent message, Catalog catalog);
+        protected abstract Task HandleCatalogComputationAsync(Computation computation, TEvent message, RunSessionSourceType.Catalog catalog);
 
         protected abstract Task HandleCustomApiEndpointAsync(Computation computation, TEvent message,
             APIEndpoint customApiEndpoint);

@@ -3,7 +3,6 @@ using Morph.Server.BusinessLogic.Model;
 using static Morph.Server.BusinessLogic.Model.ComputationState;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy;
-using Morph.Server.BusinessLogic.Services.SignalNotification;
 using Morph.Server.FSLogic.Models;
 using static Morph.Server.FSLogic.Models.ComputationResult;
 using static Morph.Server.FSLogic.Models.RunSessionSourceType;
@@ -64,7 +63,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
         }
 
         protected override Task HandleCatalogComputationAsync(Computation computation,
-            ResultUploadedInResultManagerEvent resultUploadedInResultManagerEvent, Catalog catalog)
+            ResultUploadedInResultManagerEvent resultUploadedInResultManagerEvent, RunSessionSourceType.Catalog catalog)
         {
             // Catalog and SQL query computations stay in the collection after finishing, except
             // when cancelled.
@@ -99,7 +98,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
                     var computationResult = resultUploadedInResultManagerEvent.WorkflowExecutionResult.ComputationResult;
                     switch (computationResult)
                     {
-                        case Success success:
+                        case ComputationResult.Success success:
                             computation.SetSuccessState(
                                 resultUploadedInResultManagerEvent.WorkflowExecutionResult.JournalEntryId, success,
                                 finishedResultPending.FinishTimestamp);
@@ -107,7 +106,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMes
                                 computation.ComputationState);
                             break;
 
-                        case Failure failure:
+                        case ComputationResult.Failure failure:
                             computation.SetFailedState(
                                 resultUploadedInResultManagerEvent.WorkflowExecutionResult.JournalEntryId, failure,
                                 finishedResultPending.FinishTimestamp);

@@ -41,6 +41,19 @@ namespace Morph.Server.FSLogic.Models
         public bool IsWebTask => this.Tag == Tags.WebTask;
 
         /// <summary>
+        /// A text key of the source (its kind and identity), under which the failed computations are kept.
+        /// </summary>
+        public string AsKeyValue => this switch
+        {
+            RegularTask t => "task_" + t.id.ToString("D"),
+            Catalog c => "catalog_" + c.id.ToString("D") + "_" + c.itemType,
+            APIEndpoint a => "apiendpoint_" + a.endpointDefinition.EndpointId,
+            SqlQuery q => "sqlquery_" + q.connectorName,
+            WebTask w => "webtask_" + w.webTaskId.AsString(),
+            _ => "projectfile",
+        };
+
+        /// <summary>
         /// The kind of computation a source runs as.
         /// </summary>
         public ComputationType ComputationType => this.Tag switch
