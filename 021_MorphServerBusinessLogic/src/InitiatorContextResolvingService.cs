@@ -7,6 +7,7 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
 
 namespace Morph.Server.BusinessLogic
 {

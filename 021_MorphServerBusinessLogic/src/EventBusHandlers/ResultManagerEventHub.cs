@@ -1,6 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Interfaces;
