@@ -1,7 +1,5 @@
 using System;
-using Morph.CSContracts.ActionsJournal;
 using Morph.CSContracts.ApiServer;
-using Morph.DataDrivers.Providers;
 using Morph.FSContracts;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Models;

@@ -1,7 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using Morph.Server.BusinessLogic.Interfaces.Jobs;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
 

@@ -4,8 +4,6 @@ using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
-using Morph.CSContracts.Messages;
-using Morph.CSContracts.Results;
 
 
 namespace Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators
