@@ -75,7 +75,7 @@ public sealed class ApiServerRoutedEndpointHandler : IApiServerRoutedEndpointHan
             decomposedRequestData.Parameters.AsJobParameters(), 
             dataLink.Object, 
             inputData,
-            Morph.FSContracts.DiagnosticLog.Disabled,
+            Morph.Server.FSLogic.Models.DiagnosticLog.Disabled,
             requestBodyColumn
         );
         var computation = await _computationsManagementService.StartCustomApiEndpointAsync
