@@ -21,11 +21,11 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
         public Guid StateEntityId { get; }
         public string SharedMemoryKey { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // The source is the metric-asset kind keyed by the state entity id; the shared
                 // memory key plays no part in the source.
-                return Models.EventSourceType.NewMetricAsset(StateEntityId);
+                return EventSourceType.NewMetricAsset(StateEntityId);
             }
         }
     }

@@ -1,6 +1,5 @@
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Catalog;
-using Morph.Server.FSLogic.BLOC;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Models;
 
@@ -24,11 +23,11 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
         public IssueEntity Issue { get; }
         public IssueAssignee PreviousAssignee { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // An empty or null slug becomes None, so the source then carries no slug instead
                 // of an empty string.
-                return Models.EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
+                return EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
             }
         }
     }

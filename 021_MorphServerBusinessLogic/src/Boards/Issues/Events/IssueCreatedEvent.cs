@@ -19,10 +19,10 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
 
         public IssueEntity Issue { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // A null or empty slug yields a source with no slug.
-                return Models.EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
+                return EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
             }
         }
     }

@@ -20,11 +20,11 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
 
         public Guid IssueId { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // The source is always an issue with no slug, so consumers cannot key
                 // deleted-issue events by slug.
-                return Models.EventSourceType.NewIssue(FSharpOption<string>.None);
+                return EventSourceType.NewIssue(FSharpOption<string>.None);
             }
         }
     }

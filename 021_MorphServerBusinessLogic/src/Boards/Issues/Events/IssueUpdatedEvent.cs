@@ -1,6 +1,5 @@
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Catalog;
-using Morph.Server.FSLogic.BLOC;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Models;
 
@@ -21,10 +20,10 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
 
         public IssueEntity Issue { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // A null or empty slug yields a source with no slug.
-                return Models.EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
+                return EventSourceType.NewIssue(Issue.Slug.SomeIfNotNullOrEmptyString());
             }
         }
     }

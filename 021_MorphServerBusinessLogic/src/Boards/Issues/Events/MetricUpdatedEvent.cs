@@ -21,11 +21,11 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
         public Guid MetricEntityId { get; }
         public string SharedMemoryKey { get; }
 
-        public override Models.EventSourceType EventSource {
+        public override EventSourceType EventSource {
             get {
                 // The source is keyed by the metric entity id only; the shared memory key does not
                 // affect it.
-                return Models.EventSourceType.NewMetricAsset(MetricEntityId);
+                return EventSourceType.NewMetricAsset(MetricEntityId);
             }
         }
     }
