@@ -21,6 +21,8 @@ public class WebConsoleStartTests
 
         Assert.True(File.Exists(Path.Combine(systemFolder, "config", "settings.xml")));
         Assert.True(Directory.Exists(Path.Combine(systemFolder, "Spaces", "Default", "Tasks")));
-        Assert.NotNull(response);
+        // The status page is what the server shows while it is not ready: always 503, with its page.
+        Assert.Equal(503, (int)response.StatusCode);
+        Assert.Contains("<html", await response.Content.ReadAsStringAsync());
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
+using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
 
@@ -43,8 +44,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     }
 
     /// <summary>
-    /// The base of the API controllers that serve one space feature (tasks, files, pages...).
+    /// The base of the API controllers that serve one space feature (tasks, files, pages...): the space
+    /// of the route and the initiator are set on the request context before the action runs.
     /// </summary>
+    [ServiceFilter(typeof(RequireSpaceContextAttribute))]
     public abstract class FeatureBaseApiController : BaseApiController
     {
         /// <summary>The space and initiator of the request.</summary>

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Morph.CSContracts.Util;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services;
+using UsageTracker = Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.V1.Spaces;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.Operations;
