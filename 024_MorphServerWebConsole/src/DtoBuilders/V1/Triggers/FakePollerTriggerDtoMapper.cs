@@ -31,7 +31,7 @@ public static class FakePollerTriggerDtoMapper
             Description = configuration.Description,
             Notes = configuration.Notes.AsNullableString(),
             TriggerId = configuration.Id.AsString(),
-            Status = TriggerStatusDtoMapper.ToListenerStatusDto(triggerDataModel)
+            Status = TriggerStatusDtoMapper.ToListenerStatusDto(FSharpOption<TriggerDataModel>.Some(triggerDataModel))
         };
 
         return fakePollerDto;

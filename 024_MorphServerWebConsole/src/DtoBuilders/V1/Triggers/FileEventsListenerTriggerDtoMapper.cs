@@ -94,7 +94,7 @@ public static class FileEventsListenerTriggerDtoMapper
     /// An unrecognised enum value, such as a raw integer cast from the request, throws
     /// NotSupportedException instead of defaulting to one of the event kinds.
     /// </summary>
-    private static FileEventsNotifySource MapFileEvent(FileEventDto dto) =>
+    private static FileEventsNotifySource MapFileEvent(FileEventDto? dto) =>
         dto switch
         {
             FileEventDto.FileAppears => FileEventsNotifySource.FileAppears,

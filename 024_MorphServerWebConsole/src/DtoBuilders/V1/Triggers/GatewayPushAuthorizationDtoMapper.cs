@@ -14,7 +14,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         /// <summary>
         /// Extract authorization state from trigger data model
         /// </summary>
-        public static GatewayPushAuthorizationState ExtractAuthorizationState(TriggerDataModel triggerDataModel)
+        public static GatewayPushAuthorizationState ExtractAuthorizationState(this TriggerDataModel triggerDataModel)
         {
             // The authorization state exists only while the trigger is gateway push operational;
             // any other operational state counts as not initialized.
@@ -29,7 +29,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         /// <summary>
         /// Convert domain authorization state to DTO
         /// </summary>
-        public static AuthorizationStateDto ToAuthorizationDto(GatewayPushAuthorizationState state)
+        public static AuthorizationStateDto ToAuthorizationDto(this GatewayPushAuthorizationState state)
         {
             if (state is null)
                 throw new ArgumentNullException(nameof(state));

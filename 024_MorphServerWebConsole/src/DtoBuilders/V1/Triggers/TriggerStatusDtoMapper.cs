@@ -37,7 +37,7 @@ public static class TriggerStatusDtoMapper
         return dto;
     }
 
-    public static SchedulerStatusDto ToSchedulerStatusDto(TriggerDataModel triggerDataModel)
+    public static SchedulerStatusDto ToSchedulerStatusDto(this TriggerDataModel triggerDataModel)
     {
         // NextRunTime is always null here; the next run is reported only as the NextRunTimeStr
         // string.
@@ -51,7 +51,7 @@ public static class TriggerStatusDtoMapper
         return dto;
     }
 
-    public static GatewayPushTriggerStatusDto ToGatewayPushTriggerStatusDto(TriggerDataModel triggerDataModel)
+    public static GatewayPushTriggerStatusDto ToGatewayPushTriggerStatusDto(this TriggerDataModel triggerDataModel)
     {
         var dto = new GatewayPushTriggerStatusDto()
         {
