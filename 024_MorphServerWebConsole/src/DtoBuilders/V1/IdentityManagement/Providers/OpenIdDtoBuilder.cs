@@ -27,7 +27,7 @@ internal static class OpenIdDtoBuilder
     // Names are parsed by the helper with the given fallback, NativeSharePoint for the graph type
     // and S256 for PKCE.
     model.GraphType = Util.GetEnumFromName(dto.GraphType, OpenIdGraphType.NativeSharePoint);
-    model.PkceMethod = Util.GetEnumFromName(dto.PkceMethod, FSLogic.Models.PkceMethod.S256);
+    model.PkceMethod = Util.GetEnumFromName(dto.PkceMethod, PkceMethod.S256);
     model.ClientId = dto.ClientId;
     model.ClientSecret = dto.ClientSecret;
     model.RedirectHost = dto.RedirectHost;

@@ -65,7 +65,7 @@ public static class RoleDtoBuilder
     /// The name is trimmed and falls back to empty. Notes pass through SomeTrimmed, so whitespace
     /// handling is left to that helper.
     /// </summary>
-    public static Morph.Server.FSLogic.Models.RoleContent ToContentData(RoleUpdateRequestDto dto)
+    public static Morph.Server.FSLogic.Models.IdentitiesEntities.RoleContent ToContentData(RoleUpdateRequestDto dto)
     {
         if (dto is null)
         {
@@ -73,7 +73,7 @@ public static class RoleDtoBuilder
         }
 
         var content =
-            new Morph.Server.FSLogic.Models.RoleContent(
+            new Morph.Server.FSLogic.Models.IdentitiesEntities.RoleContent(
                 dto.Name.TrimmedOrEmptyString(),
                 dto.Notes.SomeTrimmed(),
                 RolePermissionsConfigurationDtoBuilder.ToModel(dto.Permissions));

@@ -1,6 +1,6 @@
 using Morph.Server.Dto.V1.IdentityManagement;
 using System;
-using _ModelRoleKind = Morph.Server.FSLogic.Models.IdentitiesEntities.RoleKind;
+using _ModelRoleKind = Morph.Server.FSLogic.Models.RoleKind;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Roles;
 

@@ -1,5 +1,6 @@
 using System;
 using Morph.Server.Dto.V1.IdentityManagement;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Roles
