@@ -100,6 +100,10 @@ namespace Morph.FSContracts
         public static TResult Either<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
             => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
 
+        /// <summary>The value of an Ok result; an Error result throws its exception.</summary>
+        public static T GetOrThrow<T>(this FSharpResult<T, Exception> result)
+            => result.IsOk ? result.ResultValue : throw result.ErrorValue;
+
         /// <summary>Runs ok on an Ok result's value or error on an Error's.</summary>
         public static void EitherUnit<T, TError>(this FSharpResult<T, TError> result, Action<T> ok, Action<TError> error)
         {

@@ -1,6 +1,7 @@
 using System.Linq;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
@@ -52,5 +53,29 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     {
         /// <summary>The space and initiator of the request.</summary>
         protected ICurrentContext CurrentContext => HttpContext.RequestServices.GetRequiredService<ICurrentContext>();
+
+        /// <summary>
+        /// Answers the DTO with the document version of what it shows as its ETag, which the client
+        /// sends back (If-Match) on its next change.
+        /// </summary>
+        protected IActionResult OkWithDocumentVersionETag(object dto, IHasDocumentVersion versionSource)
+        {
+            Response.Headers.ETag = "\"" + versionSource.DocumentVersion.AsString() + "\"";
+            return Ok(dto);
+        }
+
+        /// <summary>
+        /// The document version the request's If-Match header names; without one, no version is asked for.
+        /// </summary>
+        protected DocumentVersionMatchCondition GetDocumentVersionMatchCondition()
+        {
+            var ifMatch = Request.Headers.IfMatch.ToString().Trim();
+            if (string.IsNullOrEmpty(ifMatch))
+            {
+                return DocumentVersionMatchCondition.NotSpecified;
+            }
+
+            return DocumentVersionMatchCondition.NewIfMatch(DocumentVersion.FromString(ifMatch.Trim('"')));
+        }
     }
 }
