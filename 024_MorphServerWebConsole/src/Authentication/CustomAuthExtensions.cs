@@ -10,7 +10,7 @@ namespace Morph.Server.WebConsole.Authentication;
 /// <summary>
 /// The scheme names given here are what policies and the Authorize attributes refer to.
 /// </summary>
-public static class CustomAuthExtensions
+public static partial class CustomAuthExtensions
 {
     public static AuthenticationBuilder AddApiKeyAuth(this AuthenticationBuilder builder,
         Action<ApiKeyAuthenticationOptions>? configureOptions)
@@ -24,13 +24,6 @@ public static class CustomAuthExtensions
     {
         return builder.AddScheme<EmsCookieAuthenticationOptions,
             EmsCookieAuthenticationHandler>("cookie", "COOKIE", configureOptions);
-    }
-
-    public static AuthenticationBuilder AddSignalRAuth(this AuthenticationBuilder builder,
-        Action<SignalRAuthenticationOptions>? configureOptions)
-    {
-        return builder.AddScheme<SignalRAuthenticationOptions,
-            SignalRAuthenticationHandler>("signalr", "SIGNALR", configureOptions);
     }
 
     public static AuthenticationBuilder AddWindowsNegotiateAuth(this AuthenticationBuilder builder)
