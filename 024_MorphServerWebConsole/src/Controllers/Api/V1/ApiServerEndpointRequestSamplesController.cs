@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Morph.FSContracts;
 using Morph.Server.Dto.V1.CustomApiServer.EndpointRequestSamples;
+using Morph.Server.Dto.V1.CustomApiServer.Endpoints;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
