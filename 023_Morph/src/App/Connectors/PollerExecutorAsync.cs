@@ -16,7 +16,7 @@ namespace App.Connectors
                 // The connector is an F# option, so it can be None. It is passed through
                 // unchanged.
                 var triggerExecutionResult = await @this.ExecuteAsync(connector, config, session._cts.Token).ConfigureAwait(false);
-                await @this.Report(HostedExecutorMessage.NewExecuted(context.ibk, triggerExecutionResult)).ConfigureAwait(false);
+                await @this.Report(HostedExecutorMessage.NewExecuted(context.ExecutionId, triggerExecutionResult)).ConfigureAwait(false);
             }
             catch (OperationCanceledException) when (session._cts.Token.IsCancellationRequested)
             {
@@ -26,7 +26,7 @@ namespace App.Connectors
             {
                 // A failure from Report in the try block also lands here, so a second report is
                 // sent.
-                await @this.Report(HostedExecutorMessage.NewExecuted(context.ibk, TriggerExecutionResult.NewExecutionFailed(exception))).ConfigureAwait(false);
+                await @this.Report(HostedExecutorMessage.NewExecuted(context.ExecutionId, TriggerExecutionResult.NewExecutionFailed(exception))).ConfigureAwait(false);
             }
         }
     }

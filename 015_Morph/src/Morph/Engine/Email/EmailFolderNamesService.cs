@@ -20,6 +20,11 @@ namespace Morph.Engine.Email
     {
         internal ISslCertificateValidator CertificateValidator;
 
+        public EmailFolderNamesService(ISslCertificateValidator certificateValidator)
+        {
+            this.CertificateValidator = certificateValidator;
+        }
+
         // IEmailFolderNamesService implementations
         Task<IList<string>> IEmailFolderNamesService.GetAllFolderNames(CancellationToken v, FSharpChoice<GmailDataConnector, EmailDataConnector, ExchangeDataConnector> choice) => this.GetAllFolderNames(v, choice);
 
@@ -71,7 +76,7 @@ namespace Morph.Engine.Email
                     // Gmail with username and password uses a factory that receives neither this
                     // service nor the cancellation token. Other Gmail authentication types get
                     // both.
-                    if (gmailDataConnector.AuthenticationType == GmailAuthenticationType.UsernamePassword)
+                    if (gmailDataConnector.AuthenticationType == GmailAuthenticationType.Basic)
                     {
                         gmailDataConnector = choice1Of.Item;
                         return TplPrimitives.runAsTask<IProviderFolderNamesService>(new FolderNamesClosures.GmailDriverServiceFactory(gmailDataConnector));

@@ -6,6 +6,7 @@ using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
 using Morph.Server.FSLogic.Triggers.Executors.DbRowsAddedPoller;
 using Morph.DataDrivers.Database.DataReaders;
 using System.Data.Common;
+using DbColumn = Morph.CSContracts.Database.DbColumn;
 using Morph.FSContracts;
 using Microsoft.FSharp.Core;
 
@@ -19,7 +20,7 @@ public class DbTriggerStateProvider : IDbTriggerStateProvider
     }
 
     private static readonly HashSet<DbColumnType> _allowedColumnTypes =
-        new() { DbColumnType.NumberType, DbColumnType.DecimalType, DbColumnType.DateType };
+        new() { DbColumnType.Number, DbColumnType.Date, DbColumnType.DateTime };
 
     private readonly DataReaderBase _dataReader;
     private readonly DbTable _table;
@@ -53,7 +54,7 @@ public class DbTriggerStateProvider : IDbTriggerStateProvider
     {
         var v = _dataReader.GetColumnMaxValue(_table, column, cancellationToken);
         Cell? resultValue = null;
-        TypeConverter.ObjectToCell(v, ref resultValue);
+        TypeConverter.ObjectToCell(v, ref resultValue, false);
         return resultValue!;
     }
     

@@ -2,6 +2,8 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.FSLogic.Triggers.Executors;
 using Morph.Server.FSLogic.Triggers.HostedExecutors;
+using Morph.Server.FSLogic.Triggers.ListenerHost;
+using Morph.Server.FSLogic.Triggers.PollerHost;
 
 namespace Morph.Server.FSLogic.EventBusHandlers
 {
@@ -27,10 +29,15 @@ namespace Morph.Server.FSLogic.EventBusHandlers
 
         /// <summary>
         /// Registers the poller and listener executor factories the hosting service builds its
-        /// executors with.
+        /// executors with, and what they build the executors' contexts with: one status notifier
+        /// factory behind both its interfaces, and the pollers' data store client factory.
         /// </summary>
         public static IServiceCollection AddTriggerExecutors(IServiceCollection services)
         {
+            services.AddSingleton<HostedExecutorStatusNotifierFactory>();
+            services.AddSingleton<IPollerStatusNotifierFactory>(sp => sp.GetRequiredService<HostedExecutorStatusNotifierFactory>());
+            services.AddSingleton<IListenerStatusNotifierFactory>(sp => sp.GetRequiredService<HostedExecutorStatusNotifierFactory>());
+            services.AddSingleton<IPollerDataStoreClientFactory, PollerDataStoreClientFactory>();
             services.AddSingleton<IPollerExecutorFactory, PollerExecutorFactory>();
             services.AddSingleton<IListenerExecutorFactory, ListenerExecutorFactory>();
             return services;
