@@ -144,9 +144,13 @@ namespace Morph.Server.FSLogic.Triggers.PollerHost
         /// </summary>
         public async ValueTask ReconfigureAsync(PollerConfiguration item)
         {
+            var previous = this.Configuration;
             this.Configuration = (TConfiguration)item;
-            await this.executionContext.DataStoreClient.ForgetAsync(CancellationToken.None).ConfigureAwait(false);
+            await this.ApplyReconfigurationAsync(previous, this.Configuration).ConfigureAwait(false);
             await this.Report(HostedExecutorMessage.NewConfigurationChanged(item.DocumentVersion)).ConfigureAwait(false);
         }
+
+        protected virtual ValueTask ApplyReconfigurationAsync(TConfiguration previous, TConfiguration updated) =>
+            this.executionContext.DataStoreClient.ForgetAsync(CancellationToken.None);
     }
 }

@@ -46,6 +46,13 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         public WebResponseChangedPollerFilter Filter { get; }
 
+        // The record's fields under the names the executor reads them by.
+        internal UrlMode urlMode => this.UrlMode;
+
+        internal string requestPath => this.RequestPath;
+
+        internal WebResponseChangedPollerFilter filter => this.Filter;
+
         public string Description => $"{this.RequestMethod} {this.RequestPath}";
 
         public override PollerType PollerType => PollerType.WebResponseChangedPoller;

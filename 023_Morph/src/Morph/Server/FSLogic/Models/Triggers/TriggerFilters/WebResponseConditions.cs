@@ -269,6 +269,8 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
 
         public WebResponseTriggerCondition TriggerCondition { get; }
 
+        internal WebResponseTriggerCondition triggerCondition => this.TriggerCondition;
+
         public override string FilterType => "WebResponseChangedPollerFilter";
 
         public override bool IsTheSameAs(PollerFilterBase another) =>

@@ -1,10 +1,8 @@
 using System;
 using System.Net.Http;
 using Morph.Server.FSLogic.Models.Triggers;
-using Morph.Server.FSLogic.Utils;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.WebRequests;
-using Morph.Server.FSLogic.Triggers.Executors.Helpers;
+using TriggerFilters = Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
 using System.Xml.XPath;
 using Microsoft.FSharp.Core;
 
@@ -16,7 +14,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class WebResponseChangedFullBodyStrategy : WebResponseChangedStrategy
+    public partial class WebResponseChangedFullBodyStrategy : WebResponseChangedStrategy
     {
         internal TriggerFilters.ChangeType changeType;
 

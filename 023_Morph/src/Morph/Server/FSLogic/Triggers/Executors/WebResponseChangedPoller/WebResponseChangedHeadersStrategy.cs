@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using Morph.Server.FSLogic.Models.Triggers;
-using Morph.Server.FSLogic.Utils;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.WebRequests;
-using Morph.Server.FSLogic.Triggers.Executors.Helpers;
+using TriggerFilters = Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
 using System.Xml.XPath;
 using Microsoft.FSharp.Core;
 
@@ -13,7 +11,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
 {
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class WebResponseChangedHeadersStrategy : WebResponseChangedStrategy
+    public partial class WebResponseChangedHeadersStrategy : WebResponseChangedStrategy
     {
         internal TriggerFilters.MissingBehavior missingBehavior;
 

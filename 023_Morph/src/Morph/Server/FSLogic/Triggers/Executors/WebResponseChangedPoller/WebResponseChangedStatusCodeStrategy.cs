@@ -15,7 +15,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
     /// Marked serializable, so the action map is stored as part of the strategy.
     /// </summary>
     [Serializable]
-    public class WebResponseChangedStatusCodeStrategy: WebResponseChangedStrategy {
+    public partial class WebResponseChangedStatusCodeStrategy: WebResponseChangedStrategy {
         /// <summary>
         /// If Web Response matches a http code range which belongs to map, 
         /// specified action should be taken

@@ -6,10 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Xml;
 using System.Xml.XPath;
 using Morph.Server.FSLogic.Models.Triggers;
-using Morph.Server.FSLogic.Utils;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.WebRequests;
-using Morph.Server.FSLogic.Triggers.Executors.Helpers;
 using Microsoft.FSharp.Core;
 
 namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
@@ -19,7 +16,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
     /// </summary>
     [Serializable]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public class WebResponseChangedXmlBodyStrategy : WebResponseChangedBodyPartStrategy
+    public partial class WebResponseChangedXmlBodyStrategy : WebResponseChangedBodyPartStrategy
     {
         internal string xPath;
 
