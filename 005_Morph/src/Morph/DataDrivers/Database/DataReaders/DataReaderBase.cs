@@ -764,13 +764,13 @@ namespace Morph.DataDrivers.Database.DataReaders
             // an expression with a different alias.
             if (SqlDialect.IsColumnAliasMayBeEqualToColumnName)
             {
-                query.Model.SelectItems.Add(new SqlSelectItem(column, SqlSortOrder.None, SqlAggregationType.Any));
+                query.Model.SelectItems.Add(new SqlSelectItem(column, SqlSortOrder.None, SqlAggregationType.Max));
             }
             else
             {
                 var expression = new SqlExpression("new_column", SqlDialect.WrapColumnName(column));
                 query.Model.Expressions.Add(expression);
-                query.Model.SelectItems.Add(new SqlSelectItem(expression, SqlSortOrder.None, SqlAggregationType.Any));
+                query.Model.SelectItems.Add(new SqlSelectItem(expression, SqlSortOrder.None, SqlAggregationType.Max));
             }
 
             var sql = SqlDialect.GenerateSql(query, new ParameterCollection(), null, false);

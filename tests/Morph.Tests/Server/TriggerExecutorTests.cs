@@ -1,0 +1,150 @@
+// The agent's trigger host as 003 Startup registers it (023 TriggersIoCConfiguration with the executors and the 021
+// trigger drivers): commands enqueued to the hosting service build the executors, whose status messages go to the
+// host's response sender. The sender, the data store and the connector cache stand for the server's side.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.DataConnectors;
+using Morph.Scheduler;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
+using Morph.Server.FSLogic.Triggers;
+using Morph.Server.FSLogic.Triggers.HostedExecutors;
+using Xunit;
+using TriggersIoC = Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration;
+
+namespace Morph.Tests.Server;
+
+public sealed class TriggerExecutorTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-triggers").FullName;
+    private readonly BlockingCollection<HostedExecutorMessage> _messages = new();
+    private readonly ServiceProvider _services;
+    private readonly ITriggerExecutorsHostingService _host;
+    private readonly SQLiteDataConnector _connector;
+
+    public TriggerExecutorTests()
+    {
+        _connector = new SQLiteDataConnector { FileName = Path.Combine(_folder, "orders.db"), Name = "orders" };
+        var services = new ServiceCollection().AddLogging();
+        TriggersIoC.AddTriggersAgentIoCConfiguration(services, s =>
+        {
+            s.AddSingleton<IHostedExecutorResponseSender>(new Sender(_messages));
+            s.AddSingleton<ITriggersDataStoreClient, DataStore>();
+            s.AddSingleton<ICachedConnectorRetriever>(new Connectors(_connector));
+            TriggersIoC.AddTriggerExecutors(s);
+            Morph.Server.BusinessLogic.Services.Triggers.TriggersIoCConfiguration.AddTriggerDrivers(s);
+        });
+        _services = services.BuildServiceProvider();
+        _host = _services.GetRequiredService<ITriggerExecutorsHostingService>();
+        _host.StartAsync(CancellationToken.None).Wait();
+    }
+
+    public void Dispose()
+    {
+        _host.StopAsync().Wait();
+        _services.Dispose();
+        Directory.Delete(_folder, true);
+    }
+
+    private static TriggerExecutorInstanceKey Key() => new("space", CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(Guid.NewGuid())));
+
+    private void Send(TriggerHostCommand command) =>
+        _host.EnqueueCommand(new TriggerHostCommandData(TriggerCommandId.NewTriggerCommandId(Guid.NewGuid()), command));
+
+    private HostedExecutorMessage.Executed NextExecuted()
+    {
+        while (_messages.TryTake(out var message, TimeSpan.FromSeconds(20)))
+        {
+            if (message is HostedExecutorMessage.Executed executed) return executed;
+            Assert.False(message.IsFailure, (message as HostedExecutorMessage.Failure)?.failureMessage);
+        }
+
+        throw new TimeoutException("no execution reported");
+    }
+
+    [Fact]
+    public void A_file_listener_fires_when_a_file_appears_in_its_folder()
+    {
+        var noFilter = new FilterOptionalUInt64Value(FSharpOption<ulong>.None, false);
+        var config = new FileSystemListenerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewSeconds(0.2),
+            new FileSystemListenerFilter(new FilterOptionalStringValue(FSharpOption<string>.None, false), new FilterStringArrayValue(new[] { "csv" }, true), noFilter, noFilter),
+            DocumentVersion.GenerateNew(), FileEventsNotifySource.FileAppears, _folder);
+        var executionId = TriggerExecutionId.FromString("run-1");
+        Send(TriggerHostCommand.NewListenerCommand(Key(), ListenerHostCommand.NewRegisterListener(config, null, executionId)));
+        Assert.True(_messages.TryTake(out var ready, TimeSpan.FromSeconds(20)) && ready.IsReady);
+
+        File.WriteAllText(Path.Combine(_folder, "skipped.txt"), "x");
+        File.WriteAllText(Path.Combine(_folder, "orders.csv"), "id\n1");
+
+        var executed = NextExecuted();
+        Assert.Equal(executionId, executed.executionId);
+        var changes = Assert.IsType<TriggerExecutionResult.ChangesDetected>(executed.executionResult).notificationMessageRaw.Value;
+        Assert.Equal(new[] { Path.Combine(_folder, "orders.csv") }, changes);
+    }
+
+    [Fact]
+    public void A_database_poller_fires_when_rows_are_added_to_its_table()
+    {
+        SQLiteDataConnector.CreateDatabaseFile(_connector.FileName);
+        _connector.ExecuteNonQuery("create table orders (id integer, item text)");
+        _connector.ExecuteNonQuery("insert into orders values (1, 'pen')");
+        var config = new DbRowsAddedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), ConnectorName.FromString("orders"), new DbRowsAddedPollerFilter(), "orders",
+            DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", DbColumnType.Number)), DocumentVersion.GenerateNew());
+        var key = Key();
+        Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
+        TriggerExecutionResult Poll(string run)
+        {
+            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
+            return NextExecuted().executionResult;
+        }
+
+        Assert.True(Poll("first").IsNoChangesDetected);
+        Assert.True(Poll("unchanged").IsNoChangesDetected);
+        _connector.ExecuteNonQuery("insert into orders values (2, 'ink')");
+        Assert.True(Poll("added").IsChangesDetected);
+        Assert.True(Poll("after").IsNoChangesDetected);
+    }
+
+    private sealed class Sender(BlockingCollection<HostedExecutorMessage> messages) : IHostedExecutorResponseSender
+    {
+        public Task SendMessageAsync(HostedExecutorMessageEnvelope message)
+        {
+            messages.Add(message.Payload);
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class DataStore : ITriggersDataStoreClient
+    {
+        private readonly ConcurrentDictionary<TriggerExecutorInstanceKey, string> _data = new();
+
+        public Task<Guid> RememberAsync(TriggerExecutorInstanceKey key, TriggerExecutionId executionId, string rawString, CancellationToken ct)
+        {
+            _data[key] = rawString;
+            return Task.FromResult(Guid.NewGuid());
+        }
+
+        public Task ForgetAsync(TriggerExecutorInstanceKey key, TriggerExecutionId executionId, CancellationToken ct) => Task.FromResult(_data.TryRemove(key, out _));
+
+        public Task<DataStoreRecallResult> TryRecall(TriggerExecutorInstanceKey key, TriggerExecutionId executionId, Guid etag, CancellationToken ct) =>
+            Task.FromResult(_data.TryGetValue(key, out var raw) ? DataStoreRecallResult.NewData(raw, etag) : DataStoreRecallResult.NoData);
+    }
+
+    private sealed class Connectors(DataConnectorBase connector) : ICachedConnectorRetriever
+    {
+        public Task<FSharpOption<DataConnectorBase>> GetConnectorByNameAsync(RepositoryCachingDetails repositoryToken, ConnectorName connectorName) =>
+            Task.FromResult(connectorName.AsString() == connector.Name ? FSharpOption<DataConnectorBase>.Some(connector) : FSharpOption<DataConnectorBase>.None);
+    }
+}
