@@ -73,8 +73,16 @@ public class TriggerConfigurationXmlTests
         Assert.Equal("mailbox", readMail.ConnectorName.Value.AsString());
         Assert.Equal(TimeSpan.FromMinutes(5), readMail.PollingInterval.ToTimespan());
 
+        var rows = new DbRowsAddedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), ConnectorName.FromString("orders"), new DbRowsAddedPollerFilter(), "dbo.orders",
+            DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", Morph.CSContracts.DbColumnType.Number)),
+            DocumentVersion.NewDocumentVersion("v5"));
+        var readRows = RoundTrip(rows);
+        Assert.Equal(rows.Condition, readRows.Condition);
+        Assert.Equal("dbo.orders", readRows.TableName);
+
         var unknown = NotificationSourceConfigurationReader.Instance.ReadFromXml(
-            new XElement("DbRowsAddedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
-        Assert.Equal("DbRowsAddedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
+            new XElement("WebResponseChangedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
+        Assert.Equal("WebResponseChangedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
     }
 }

@@ -96,6 +96,15 @@ namespace Morph.Server.FSLogic.Models.Triggers
                             })),
                         (string)folder.Attribute("Kind") == "Custom" ? EmailReceivedPolledFolder.NewCustom(folder.Value) : EmailReceivedPolledFolder.Inbox,
                         version));
+                case nameof(DbRowsAddedPollerConfiguration):
+                    var field = element.Element("Condition").Element("Field");
+                    return Known(new DbRowsAddedPollerConfiguration(id, @switch, notes, ReadTime(element, "PollingInterval"),
+                        ConnectorName.FromString((string)element.Element("ConnectorName")), new DbRowsAddedPollerFilter(), (string)element.Element("TableName"),
+                        field == null
+                            ? DbRowsAddedTriggerCondition.TableRowCountIncreases
+                            : DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField((string)field.Attribute("Name"),
+                                Enum.Parse<Morph.CSContracts.DbColumnType>((string)field.Attribute("DbColumnType")))),
+                        version));
                 case nameof(DropboxGatewayPushConfiguration):
                     var dropboxFilter = element.Element("Filter");
                     return Known(new DropboxGatewayPushConfiguration(id, @switch, notes,
@@ -156,6 +165,14 @@ namespace Morph.Server.FSLogic.Models.Triggers
                         c.Folder is EmailReceivedPolledFolder.Custom custom
                             ? new XElement("Folder", new XAttribute("Kind", "Custom"), custom.folderName)
                             : new XElement("Folder", new XAttribute("Kind", "Inbox")));
+                    break;
+                case DbRowsAddedPollerConfiguration c:
+                    element.SetAttributeValue("Switch", c.Switch);
+                    element.Add(new XElement("PollingInterval", c.PollingInterval.XmlSerialize()), new XElement("ConnectorName", c.ConnectorName.Value.AsString()),
+                        new XElement("TableName", c.TableName),
+                        new XElement("Condition", c.Condition is DbRowsAddedTriggerCondition.FieldValueIncreases f
+                            ? new XElement("Field", new XAttribute("Name", f.field.Name), new XAttribute("DbColumnType", f.field.DbColumnType))
+                            : null));
                     break;
                 case DropboxGatewayPushConfiguration c:
                     element.SetAttributeValue("Switch", c.Switch);
