@@ -81,8 +81,17 @@ public class TriggerConfigurationXmlTests
         Assert.Equal(rows.Condition, readRows.Condition);
         Assert.Equal("dbo.orders", readRows.TableName);
 
+        var codes = new Microsoft.FSharp.Collections.FSharpMap<WebResponseHttpCodeGroup, TriggerAction>(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group500, TriggerAction.Fire) });
+        var web = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, Morph.CSContracts.WebRequestMethod.Post,
+            "http://localhost/status", FSharpOption<string>.Some("{}"), new WebResponseChangedPollerFilter(WebResponseTriggerCondition.NewStatusCodeChanged(codes)),
+            DocumentVersion.NewDocumentVersion("v6"));
+        var readWeb = RoundTrip(web);
+        Assert.Equal(web.Description, readWeb.Description);
+        Assert.Equal(codes, Assert.IsType<WebResponseTriggerCondition.StatusCodeChanged>(readWeb.Filter.TriggerCondition).Item);
+
         var unknown = NotificationSourceConfigurationReader.Instance.ReadFromXml(
-            new XElement("WebResponseChangedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
-        Assert.Equal("WebResponseChangedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
+            new XElement("TimerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
+        Assert.Equal("TimerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.Scheduler;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
@@ -105,6 +106,13 @@ namespace Morph.Server.FSLogic.Models.Triggers
                             : DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField((string)field.Attribute("Name"),
                                 Enum.Parse<Morph.CSContracts.DbColumnType>((string)field.Attribute("DbColumnType")))),
                         version));
+                case nameof(WebResponseChangedPollerConfiguration):
+                    var connector = (string)element.Element("ConnectorName");
+                    return Known(new WebResponseChangedPollerConfiguration(id, @switch, notes, ReadTime(element, "PollingInterval"),
+                        connector == null ? FSharpOption<ConnectorName>.None : FSharpOption<ConnectorName>.Some(ConnectorName.FromString(connector)),
+                        UrlMode.FromXml(element.Element("UrlMode")), Enum.Parse<Morph.CSContracts.WebRequestMethod>((string)element.Element("RequestMethod")),
+                        (string)element.Element("RequestPath"), Option((string)element.Element("RequestBody")),
+                        new WebResponseChangedPollerFilter(ReadCondition(element.Element("Condition"))), version));
                 case nameof(DropboxGatewayPushConfiguration):
                     var dropboxFilter = element.Element("Filter");
                     return Known(new DropboxGatewayPushConfiguration(id, @switch, notes,
@@ -173,6 +181,13 @@ namespace Morph.Server.FSLogic.Models.Triggers
                         new XElement("Condition", c.Condition is DbRowsAddedTriggerCondition.FieldValueIncreases f
                             ? new XElement("Field", new XAttribute("Name", f.field.Name), new XAttribute("DbColumnType", f.field.DbColumnType))
                             : null));
+                    break;
+                case WebResponseChangedPollerConfiguration c:
+                    element.SetAttributeValue("Switch", c.Switch);
+                    element.Add(new XElement("PollingInterval", c.PollingInterval.XmlSerialize()),
+                        OptionalElement("ConnectorName", c.ConnectorName == null ? null : FSharpOption<string>.Some(c.ConnectorName.Value.AsString())),
+                        c.UrlMode.ToXml("UrlMode"), new XElement("RequestMethod", c.RequestMethod), new XElement("RequestPath", c.RequestPath),
+                        OptionalElement("RequestBody", c.RequestBody), Condition(c.Filter.TriggerCondition));
                     break;
                 case DropboxGatewayPushConfiguration c:
                     element.SetAttributeValue("Switch", c.Switch);
@@ -264,6 +279,61 @@ namespace Morph.Server.FSLogic.Models.Triggers
         /// The schedule element is the one its XmlSerialize writes, named after the schedule type (as the scheduler
         /// job files hold it).
         /// </summary>
+        private static readonly string[] CodeGroups = { "Group200", "Group400", "Group500" };
+
+        private static readonly string[] Changes = { "ToNone", "ToSome", "ToDifferent" };
+
+        private static ChangeType ReadChange(string value) => value == "ToNone" ? ChangeType.ToNone : value == "ToSome" ? ChangeType.ToSome : ChangeType.ToDifferent;
+
+        /// <summary>
+        /// A web response condition: its case as the Kind attribute, with the case's fields.
+        /// </summary>
+        private static XElement Condition(WebResponseTriggerCondition condition)
+        {
+            var element = new XElement("Condition", new XAttribute("Kind", condition.GetType().Name.TrimStart('_')));
+            switch (condition)
+            {
+                case WebResponseTriggerCondition.RequestStatus c:
+                    element.SetAttributeValue("Status", c.condition.IsNoResponse ? "NoResponse" : "AnyResponse");
+                    break;
+                case WebResponseTriggerCondition.StatusCodeChanged c:
+                    element.Add(c.Item.Select(x => x.Value.ToXml(new XElement("Group", new XAttribute("Code", CodeGroups[x.Key.Tag])))));
+                    break;
+                case WebResponseTriggerCondition.HeaderChanged c:
+                    element.Add(new XAttribute("Header", c.headerName), c.missingBehavior.ToXml("Missing"));
+                    break;
+                case WebResponseTriggerCondition.BodyStatusChanged c:
+                    element.Add(c.condition.ToXml("Body"));
+                    break;
+                case WebResponseTriggerCondition.JsonPathChanged c:
+                    element.Add(new XAttribute("Path", c.path), new XAttribute("Change", Changes[c.change.Tag]), c.missingBehavior.ToXml("Missing"));
+                    break;
+                case WebResponseTriggerCondition.XmlPathChanged c:
+                    element.Add(new XAttribute("Path", c.path), new XAttribute("Change", Changes[c.change.Tag]), c.missingBehavior.ToXml("Missing"));
+                    break;
+                case WebResponseTriggerCondition.TextPresence c:
+                    element.Add(new XAttribute("Text", c.text), new XAttribute("Presence", c.condition.IsPresent ? "Present" : "NotPresent"));
+                    break;
+            }
+
+            return element;
+        }
+
+        private static WebResponseTriggerCondition ReadCondition(XElement element) => (string)element.Attribute("Kind") switch
+        {
+            "RequestStatus" => WebResponseTriggerCondition.NewRequestStatus((string)element.Attribute("Status") == "NoResponse" ? ResponseStatus.NoResponse : ResponseStatus.AnyResponse),
+            "StatusCodeChanged" => WebResponseTriggerCondition.NewStatusCodeChanged(new FSharpMap<WebResponseHttpCodeGroup, TriggerAction>(element.Elements("Group").Select(g =>
+                Tuple.Create((string)g.Attribute("Code") == "Group500" ? WebResponseHttpCodeGroup.Group500 : (string)g.Attribute("Code") == "Group400" ? WebResponseHttpCodeGroup.Group400 : WebResponseHttpCodeGroup.Group200,
+                    TriggerAction.FromXml(g))))),
+            "HeaderChanged" => WebResponseTriggerCondition.NewHeaderChanged((string)element.Attribute("Header"), MissingBehavior.FromXml(element.Element("Missing"))),
+            "BodyChanged" => WebResponseTriggerCondition.BodyChanged,
+            "BodyStatusChanged" => WebResponseTriggerCondition.NewBodyStatusChanged(BodyStatus.FromXml(element.Element("Body"))),
+            "JsonPathChanged" => WebResponseTriggerCondition.NewJsonPathChanged((string)element.Attribute("Path"), ReadChange((string)element.Attribute("Change")), MissingBehavior.FromXml(element.Element("Missing"))),
+            "XmlPathChanged" => WebResponseTriggerCondition.NewXmlPathChanged((string)element.Attribute("Path"), ReadChange((string)element.Attribute("Change")), MissingBehavior.FromXml(element.Element("Missing"))),
+            _ => WebResponseTriggerCondition.NewTextPresence((string)element.Attribute("Text"),
+                (string)element.Attribute("Presence") == "NotPresent" ? TriggerFilters.TextPresence.NotPresent : TriggerFilters.TextPresence.Present),
+        };
+
         private static ScheduleBase ReadSchedule(XElement element) => element.Name.LocalName switch
         {
             "NoSchedule" => new NoScheduleFactory().FromXml(element),
