@@ -6,18 +6,10 @@ using IcedTasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Triggers;
-using Morph.Server.FSLogic.JsonConverters;
-using Morph.Server.FSLogic.Settings;
-using Morph.Server.FSLogic.Executors;
-using Morph.Server.FSLogic.Triggers.MessageLog;
-using Morph.Server.FSLogic.LogEvents;
 using Morph.Server.FSLogic.Triggers;
-using Morph.Server.FSLogic.Middleware;
-using Morph.Server.FSLogic.Services.ProcessManager;
 using System.IO;
 using Morph.Server.FSLogic.Triggers.Executors;
 using Microsoft.FSharp.Collections;
-using Morph.Server.FSLogic.SlackServices;
 using App.Connectors;
 
 namespace Morph.Server.FSLogic.Triggers.Executors
@@ -27,7 +19,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors
     /// </summary>
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public class TriggersDataStoreClientInProc : ITriggersDataStoreClient
+    public partial class TriggersDataStoreClientInProc : ITriggersDataStoreClient
     {
         internal ITriggerDataPersistenceCoordinator triggerPersistenceCoordinator;
 
