@@ -1,6 +1,5 @@
 using System;
 using Microsoft.FSharp.Core;
-using Morph.Server.FSLogic.FsMorph.Cataloging;
 using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
 
 namespace Morph.Server.FSLogic.Models.Triggers
@@ -10,7 +9,7 @@ namespace Morph.Server.FSLogic.Models.Triggers
 	/// the same filter only when both are this exact type with equal preconditions.
 	/// </summary>
 	[Serializable]
-	public sealed class FakePollerFilter : PollerFilterBase
+	public sealed partial class FakePollerFilter : PollerFilterBase
 	{
 		internal FilterOptionalStringValue preconditionString1;
 
@@ -31,7 +30,7 @@ namespace Morph.Server.FSLogic.Models.Triggers
 namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
 {
 	[Serializable]
-	public sealed class FakeListenerFilter : ListenerFilterBase
+	public sealed partial class FakeListenerFilter : ListenerFilterBase
 	{
 		internal FilterOptionalStringValue preconditionString1;
 

@@ -72,11 +72,12 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
 namespace Morph.Server.FSLogic.Models.Triggers
 {
-    [Serializable]
-    public sealed class FakePollerFilter : PollerFilterBase
+    /// <summary>
+    /// The test poller's filter (its field and sameness in 6.1.0.3_triggers.cs); its type text is its name, as for the
+    /// other filters.
+    /// </summary>
+    public sealed partial class FakePollerFilter
     {
-        internal FilterOptionalStringValue preconditionString1;
-
         public FakePollerFilter(FilterOptionalStringValue preconditionString1)
         {
             this.preconditionString1 = preconditionString1;
@@ -85,19 +86,16 @@ namespace Morph.Server.FSLogic.Models.Triggers
         public FilterOptionalStringValue PreconditionString1 => this.preconditionString1;
 
         public override string FilterType => "FakePollerFilter";
-
-        public override bool IsTheSameAs(PollerFilterBase another) =>
-            another is FakePollerFilter other && Equals(other.preconditionString1, this.preconditionString1);
     }
 }
 
 namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
 {
-    [Serializable]
-    public sealed class FakeListenerFilter : ListenerFilterBase
+    /// <summary>
+    /// The test listener's filter (its field and sameness in 6.1.0.3_triggers.cs).
+    /// </summary>
+    public sealed partial class FakeListenerFilter
     {
-        internal FilterOptionalStringValue preconditionString1;
-
         public FakeListenerFilter(FilterOptionalStringValue preconditionString1)
         {
             this.preconditionString1 = preconditionString1;
@@ -106,8 +104,5 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerFilters
         public FilterOptionalStringValue PreconditionString1 => this.preconditionString1;
 
         public override string FilterType => "FakeListenerFilter";
-
-        public override bool IsTheSameAs(ListenerFilterBase another) =>
-            another is FakeListenerFilter other && Equals(other.preconditionString1, this.preconditionString1);
     }
 }
