@@ -117,6 +117,45 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.True(Poll("after").IsNoChangesDetected);
     }
 
+    [Fact]
+    public void A_web_response_poller_fires_when_the_body_of_its_address_changes()
+    {
+        var body = "first";
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
+        using var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                var context = await listener.GetContextAsync();
+                var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                await context.Response.OutputStream.WriteAsync(bytes);
+                context.Response.Close();
+            }
+        });
+        var config = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, WebRequestMethod.Get,
+            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(WebResponseTriggerCondition.BodyChanged),
+            DocumentVersion.GenerateNew());
+        var key = Key();
+        Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
+        TriggerExecutionResult Poll(string run)
+        {
+            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
+            return NextExecuted().executionResult;
+        }
+
+        Assert.True(Poll("first").IsNoChangesDetected);
+        Assert.True(Poll("same").IsNoChangesDetected);
+        body = "second";
+        Assert.True(Poll("changed").IsChangesDetected);
+    }
+
     private sealed class Sender(BlockingCollection<HostedExecutorMessage> messages) : IHostedExecutorResponseSender
     {
         public Task SendMessageAsync(HostedExecutorMessageEnvelope message)
