@@ -17,6 +17,18 @@ namespace Morph.Engine.Email
     {
         internal ISslCertificateValidator CertificateValidator;
 
+        public EmailCursorService()
+        {
+        }
+
+        /// <summary>
+        /// The validator checks the mail server's certificate when an IMAP connector opens its mailbox.
+        /// </summary>
+        public EmailCursorService(ISslCertificateValidator certificateValidator)
+        {
+            this.CertificateValidator = certificateValidator;
+        }
+
         internal Task<FetchByCursorResult> FetchInitialStateCore<TFolder, TMessageId, TMessageSimpleId>(IEmailServiceFactory<TFolder, TMessageId, TMessageSimpleId> factory, CancellationToken cancellationToken, EmailFolderDefinition folder, EmailTriggerFilters searchFilter, TimeSpan fetchWindow)
         {
             // The initial fetch has no timestamp, so fetchWindow alone bounds which messages are
