@@ -2,7 +2,7 @@
 // client looks for the pipe "TordaNix.Worker.<agent id>", the session interceptor first), called by the server's
 // own client pool (021 AgentsGrpcServicesProxyPool over 014 NamedPipeGrpcChannelFactory). The session comes from
 // the agent's start exchange (003 AgentBootstrapService: the one-time code on stdin, sent to the dispatcher's
-// 021 AgentAuthRpcController on its pipe). Program itself waits on 023 types (README).
+// 021 AgentAuthRpcController on its pipe).
 using System;
 using System.IO;
 using Microsoft.Extensions.Options;
