@@ -107,8 +107,16 @@ namespace Morph.Server.FSLogic.Triggers.PollerHost
                 var connector = FSharpOption<DataConnectorBase>.None;
                 if (config.connectorName != null)
                 {
-                    connector = await this.executionContext.CachedConnectorRetriever
-                        .GetConnectorByNameAsync(context.RepositoryToken, config.connectorName.Value).ConfigureAwait(false);
+                    try
+                    {
+                        connector = await this.executionContext.CachedConnectorRetriever
+                            .GetConnectorByNameAsync(context.RepositoryToken, config.connectorName.Value).ConfigureAwait(false);
+                    }
+                    catch (Exception ex)
+                    {
+                        await this.Report(HostedExecutorMessage.NewExecuted(context.ExecutionId, TriggerExecutionResult.NewExecutionFailed(ex))).ConfigureAwait(false);
+                        return;
+                    }
                 }
 
                 await PollerExecutorAsync.RunPollerExecutionAsync(this, context, newSession, config, connector).ConfigureAwait(false);
