@@ -69,7 +69,10 @@ internal static class FolderNamesClosures
         }
     }
 
-    /// <summary>The labels of a Gmail mailbox read through the Gmail driver.</summary>
+    /// <summary>
+    /// The labels of a Gmail mailbox read through the Gmail driver (as the cursor service reads every Gmail mailbox),
+    /// without a cancellation token.
+    /// </summary>
     internal sealed class GmailDriverServiceFactory : FSharpFunc<Unit, Ply<IProviderFolderNamesService>>
     {
         private readonly GmailDataConnector connector;
@@ -79,17 +82,10 @@ internal static class FolderNamesClosures
             this.connector = connector;
         }
 
-        public override Ply<IProviderFolderNamesService> Invoke(Unit unit) => Await(this.RunAsync());
-
-        private async Task<IProviderFolderNamesService> RunAsync()
-        {
-            IEmailServiceFactory<GmLabel, GmailMessageIdentity, string> factory =
-                await GmailEmailServiceFactory.CreateAsync(CancellationToken.None, this.connector, EmailFolderDefinition.Inbox).ConfigureAwait(false);
-            return (IProviderFolderNamesService)factory.CreateFoldersService();
-        }
+        public override Ply<IProviderFolderNamesService> Invoke(Unit unit) => Await(OpenGmailProviderAsync(CancellationToken.None, this.connector));
     }
 
-    /// <summary>The folders of a Gmail mailbox read over IMAP, with the service's certificate check.</summary>
+    /// <summary>The labels of a Gmail mailbox read through the Gmail driver, with the caller's cancellation token.</summary>
     internal sealed class GmailFolderServiceStep : FSharpFunc<Unit, Ply<IProviderFolderNamesService>>
     {
         private readonly EmailFolderNamesService service;
@@ -103,8 +99,14 @@ internal static class FolderNamesClosures
             this.connector = connector;
         }
 
-        public override Ply<IProviderFolderNamesService> Invoke(Unit unit) =>
-            Await(OpenImapProviderAsync(this.service, this.cancellationToken, this.connector));
+        public override Ply<IProviderFolderNamesService> Invoke(Unit unit) => Await(OpenGmailProviderAsync(this.cancellationToken, this.connector));
+    }
+
+    private static async Task<IProviderFolderNamesService> OpenGmailProviderAsync(CancellationToken cancellationToken, GmailDataConnector connector)
+    {
+        IEmailServiceFactory<GmLabel, GmailMessageIdentity, string> factory =
+            await GmailEmailServiceFactory.CreateAsync(cancellationToken, connector, EmailFolderDefinition.Inbox).ConfigureAwait(false);
+        return (IProviderFolderNamesService)factory.CreateFoldersService();
     }
 
     /// <summary>The folders of a mail server's mailbox read over IMAP, with the service's certificate check.</summary>
