@@ -156,6 +156,34 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.True(Poll("changed").IsChangesDetected);
     }
 
+    [Fact]
+    public void A_cancelled_poll_reports_cancelling_then_ready_and_no_execution()
+    {
+        var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        silent.Start();
+        try
+        {
+            var config = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+                FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, WebRequestMethod.Get,
+                $"http://127.0.0.1:{((System.Net.IPEndPoint)silent.LocalEndpoint).Port}/", FSharpOption<string>.None,
+                new WebResponseChangedPollerFilter(WebResponseTriggerCondition.BodyChanged), DocumentVersion.GenerateNew());
+            var key = Key();
+            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
+            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString("slow"))));
+            HostedExecutorMessage Next() => _messages.TryTake(out var m, TimeSpan.FromSeconds(20)) ? m : throw new TimeoutException();
+            Assert.True(Next().IsReady);
+            Assert.True(Next().IsExecuting);
+            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.CancelPolling));
+
+            Assert.True(Next().IsCancelling);
+            Assert.True(Next().IsReady);
+        }
+        finally
+        {
+            silent.Stop();
+        }
+    }
+
     private sealed class Sender(BlockingCollection<HostedExecutorMessage> messages) : IHostedExecutorResponseSender
     {
         public Task SendMessageAsync(HostedExecutorMessageEnvelope message)
