@@ -1,6 +1,6 @@
 using Morph.AgentContracts.RPCContracts.Dispatcher;
 using Morph.AgentContracts.RPCModels.Triggers;
-using Morph.AgentContracts.RPCModels.Triggers.Cron;
+using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.CSContracts.Logging;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 using Morph.Server.FSLogic.Models;
