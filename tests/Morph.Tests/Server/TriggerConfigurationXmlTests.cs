@@ -73,8 +73,25 @@ public class TriggerConfigurationXmlTests
         Assert.Equal("mailbox", readMail.ConnectorName.Value.AsString());
         Assert.Equal(TimeSpan.FromMinutes(5), readMail.PollingInterval.ToTimespan());
 
+        var rows = new DbRowsAddedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), ConnectorName.FromString("orders"), new DbRowsAddedPollerFilter(), "dbo.orders",
+            DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", Morph.CSContracts.DbColumnType.Number)),
+            DocumentVersion.NewDocumentVersion("v5"));
+        var readRows = RoundTrip(rows);
+        Assert.Equal(rows.Condition, readRows.Condition);
+        Assert.Equal("dbo.orders", readRows.TableName);
+
+        var codes = new Microsoft.FSharp.Collections.FSharpMap<WebResponseHttpCodeGroup, TriggerAction>(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group500, TriggerAction.Fire) });
+        var web = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, Morph.CSContracts.WebRequestMethod.Post,
+            "http://localhost/status", FSharpOption<string>.Some("{}"), new WebResponseChangedPollerFilter(WebResponseTriggerCondition.NewStatusCodeChanged(codes)),
+            DocumentVersion.NewDocumentVersion("v6"));
+        var readWeb = RoundTrip(web);
+        Assert.Equal(web.Description, readWeb.Description);
+        Assert.Equal(codes, Assert.IsType<WebResponseTriggerCondition.StatusCodeChanged>(readWeb.Filter.TriggerCondition).Item);
+
         var unknown = NotificationSourceConfigurationReader.Instance.ReadFromXml(
-            new XElement("DbRowsAddedPollerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
-        Assert.Equal("DbRowsAddedPollerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
+            new XElement("TimerConfiguration", new XAttribute("Id", Guid.NewGuid()), new XAttribute("DocumentVersion", "v")), TriggerOwner.Service);
+        Assert.Equal("TimerConfiguration", Assert.IsType<TriggerReadResult.UnknownConfiguration>(unknown).Item);
     }
 }
