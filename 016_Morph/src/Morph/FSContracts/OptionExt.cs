@@ -100,6 +100,13 @@ namespace Morph.FSContracts
         public static TResult Either<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
             => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
 
+        /// <summary>The value of Some; on None the exception the factory gives is thrown.</summary>
+        public static T ValueOrRaiseExceptionAction<T>(this FSharpOption<T> option, Func<Exception> exceptionFactory)
+            => option != null ? option.Value : throw exceptionFactory();
+
+        /// <summary>The text trimmed; null gives the empty text.</summary>
+        public static string TrimmedOrEmptyString(this string value) => value?.Trim() ?? string.Empty;
+
         /// <summary>The value of an Ok result; an Error result throws its exception.</summary>
         public static T GetOrThrow<T>(this FSharpResult<T, Exception> result)
             => result.IsOk ? result.ResultValue : throw result.ErrorValue;
