@@ -12,8 +12,10 @@ using Morph.Server.FSLogic.Models.WebHookGateway;
 
 namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
 {
+    using ComparisonHelpers = App.Connectors.ComparisonHelpers;
+
     [Serializable]
-    public class WebhookEndpointBindingsRepository : IWebhookEndpointBindingsRepository
+    public partial class WebhookEndpointBindingsRepository : IWebhookEndpointBindingsRepository
     {
         internal ISyncReadWriteLock @lock;
 
