@@ -47,8 +47,8 @@ namespace Morph.CSContracts.Util
             }
         }
 
-        /// <summary>Places the element in the given cell of the grid and adds it to the grid's children.</summary>
-        public static UIElement AddToGrid(UIElement element, Grid grid, int column, int row, int columnSpan = 1, int rowSpan = 1)
+        /// <summary>Places the element in the given cell of the grid (the first when none is given) and adds it to the grid's children.</summary>
+        public static UIElement AddToGrid(UIElement element, Grid grid, int column = 0, int row = 0, int columnSpan = 1, int rowSpan = 1)
         {
             Grid.SetColumn(element, column);
             Grid.SetRow(element, row);
@@ -90,16 +90,29 @@ namespace Morph.CSContracts.Util
             return row;
         }
 
+        /// <summary>True when a dialog closed with a true result (OK); false when cancelled or closed without one.</summary>
+        public static bool IsDialogResultTrue(bool? dialogResult)
+        {
+            return dialogResult == true;
+        }
+
+        /// <summary>Adds a row of the given height (automatic when none), or of the pixel height when one is given.</summary>
+        public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? pixelHeight)
+        {
+            return AddGridRow(grid, pixelHeight.HasValue ? new GridLength(pixelHeight.Value) : height ?? GridLength.Auto);
+        }
+
         /// <summary>
-        /// Finds the control named <paramref name="controlName"/> inside the container that the items control
-        /// generated for an item (<paramref name="isItem"/> true) or for the item at an index (false).
+        /// Finds the control named <paramref name="controlName"/> (the first of its type when no name is given) inside the
+        /// container that the items control generated for an item (<paramref name="isItem"/> true, the default) or for the
+        /// item at an index (false).
         /// </summary>
         public static Control FindItemControl(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem)
         {
             return FindItemControl<Control>(itemsControl, itemOrIndex, controlName, isItem);
         }
 
-        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem) where T : FrameworkElement
+        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName = null, bool isItem = true) where T : FrameworkElement
         {
             if (itemsControl == null)
                 return null;
@@ -112,7 +125,7 @@ namespace Morph.CSContracts.Util
                 element.ApplyTemplate();
             foreach (T child in FindVisualChildren<T>(container))
             {
-                if (child.Name == controlName)
+                if (controlName == null || child.Name == controlName)
                     return child;
             }
             return null;
@@ -148,6 +161,13 @@ namespace Morph.CSContracts.Util
         {
             var typeface = new Typeface(new FontFamily(fontName), FontStyles.Normal, bold ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
             return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, 1.0);
+        }
+
+        /// <summary>Text in the typeface (bold when <paramref name="bold"/>), one line, unbounded.</summary>
+        public static FormattedText FormatText(string text, Typeface typeface, double fontSize, bool bold, Brush brush)
+        {
+            var face = new Typeface(typeface.FontFamily, typeface.Style, bold ? FontWeights.Bold : typeface.Weight, typeface.Stretch);
+            return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, face, fontSize, brush, 1.0);
         }
 
         public static void SetToolTip(object toolTip, params FrameworkElement[] elements)
@@ -303,6 +323,12 @@ namespace Morph.CSContracts.Util
                 formatted.Trimming = TextTrimming.CharacterEllipsis;
             return formatted;
         }
+
+        /// <summary>
+        /// As above, in the typeface of the named font family (the chart legend and the column ruler pass its name).
+        /// </summary>
+        public static FormattedText FormatText(string text, string fontFamily, double fontSize, bool bold, bool italic, double maxWidth, double maxHeight, TextAlignment alignment, Brush brush, bool trimWithEllipsis = false) =>
+            FormatText(text, new Typeface(fontFamily), fontSize, bold, italic, maxWidth, maxHeight, alignment, brush, trimWithEllipsis);
 
         /// <summary>True when the text, set in the font, is no wider than <paramref name="maxWidth"/>.</summary>
         public static bool DoesTextFit(string text, double maxWidth, FontFamily fontFamily, double fontSize, Brush foreground)
