@@ -84,6 +84,11 @@ namespace Morph.Server.FSLogic.Models.IdentitiesEntities
         public FSharpOption<DateTime> LastSignin { get; }
         public UserLoginValidatableState State { get; }
 
+        /// <summary>The state and the last sign-in under the names the web console reads them by.</summary>
+        public UserLoginValidatableState UserLoginState => this.State;
+
+        public FSharpOption<DateTime> LastSignIn => this.LastSignin;
+
         public override string ToString() => $"UserLoginEntity {this.UserLoginId} {this.UserPrincipalName}";
     }
 }
