@@ -61,4 +61,21 @@ namespace Morph.Server.FSLogic.Events
     {
         public WebAutomationServiceCoreStartedEvent(InitiatorContext initiatorContext) : base(initiatorContext) { }
     }
+
+    /// <summary>The request metrics of API endpoints of the space changed; the endpoints changed, with their metrics now.</summary>
+    [Serializable]
+    public sealed class CustomApiServerRequestsMetricsChangedEvent : EventBaseWithInitiator
+    {
+        public CustomApiServerRequestsMetricsChangedEvent(InitiatorContext initiatorContext, string spaceName,
+            System.Collections.Generic.List<Models.CustomApiServer.EndpointMetricsChangedEventData> changedMetrics)
+            : base(initiatorContext)
+        {
+            this.SpaceName = spaceName;
+            this.ChangedMetrics = changedMetrics;
+        }
+
+        public string SpaceName { get; }
+
+        public System.Collections.Generic.List<Models.CustomApiServer.EndpointMetricsChangedEventData> ChangedMetrics { get; }
+    }
 }
