@@ -1,0 +1,31 @@
+using System;
+using Morph.Server.FSLogic.Models;
+
+namespace Morph.Server.FSLogic.Events
+{
+    // The start and the end of a space's life, as the feature configuration hubs (tasks, catalog, API
+    // server, web automation, SFTP server) handle them.
+
+    /// <summary>A space was created.</summary>
+    [Serializable]
+    public sealed class SpaceCreatedEvent : SpaceEventBase
+    {
+        public SpaceCreatedEvent(string spaceName)
+            : base(spaceName)
+        {
+        }
+    }
+
+    /// <summary>A space is going away (removed or switched off); its services end with it.</summary>
+    [Serializable]
+    public sealed class SpaceFinalizationEvent : SpaceEventBase
+    {
+        public SpaceFinalizationEvent(IServerSpace space)
+            : base(space.Name)
+        {
+            this.Space = space;
+        }
+
+        public IServerSpace Space { get; }
+    }
+}
