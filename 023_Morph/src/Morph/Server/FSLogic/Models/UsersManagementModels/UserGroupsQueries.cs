@@ -36,4 +36,42 @@ namespace Morph.Server.FSLogic.Models.UsersManagementModels
 
         public bool hasMore { get; }
     }
+
+    /// <summary>
+    /// A page of the user groups of an identity provider found in the directory, and whether more follow.
+    /// </summary>
+    [Serializable]
+    public sealed class SearchUserGroupsResult
+    {
+        public SearchUserGroupsResult(UserGroupEntity[] userGroups, bool hasMore)
+        {
+            this.userGroups = userGroups;
+            this.hasMore = hasMore;
+        }
+
+        public UserGroupEntity[] userGroups { get; }
+
+        public bool hasMore { get; }
+    }
+
+    /// <summary>
+    /// A page (limit, offset) of the user groups of an identity provider in the directory.
+    /// </summary>
+    [Serializable]
+    public sealed class FindManyUserGroupsByIdPIdRequest
+    {
+        public FindManyUserGroupsByIdPIdRequest(IdPId idPId, int limit, int offset)
+        {
+            this.idPId = idPId;
+            this.limit = limit;
+            this.offset = offset;
+        }
+
+        public IdPId idPId { get; }
+
+        public int limit { get; }
+
+        public int offset { get; }
+    }
 }
+
