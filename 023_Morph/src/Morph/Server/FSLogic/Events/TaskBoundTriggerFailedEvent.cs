@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Events
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.Sealed]
-    public sealed class TaskBoundTriggerFailedEvent : TaskBoundTriggerEventBase
+    public sealed partial class TaskBoundTriggerFailedEvent : TaskBoundTriggerEventBase
     {
         /// <summary>
         /// The trigger that failed.
