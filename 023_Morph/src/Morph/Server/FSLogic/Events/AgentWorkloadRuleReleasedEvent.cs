@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Events
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     [global::System.Serializable]
-    public class AgentWorkloadRuleReleasedEvent : AgentWorkloadEventBase
+    public partial class AgentWorkloadRuleReleasedEvent : AgentWorkloadEventBase
     {
         /// <summary>
         /// The rule that was released, as recorded when it triggered.

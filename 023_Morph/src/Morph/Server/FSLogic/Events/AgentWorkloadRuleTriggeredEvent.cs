@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Events
     /// </summary>
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     [global::System.Serializable]
-    public class AgentWorkloadRuleTriggeredEvent : AgentWorkloadEventBase
+    public partial class AgentWorkloadRuleTriggeredEvent : AgentWorkloadEventBase
     {
         /// <summary>
         /// The rule whose condition was met and is now in force.
