@@ -39,12 +39,18 @@ public class SpaceTasksRepositoryTests : IDisposable
         var tasks = Open().SpaceTasks;
         var job = NewTask(tasks, "/projects/import.morph", "Nightly");
         job.Disable();
+        job.TaskRunTimeLimit = new TaskRunTimeFailAfter(TaskTimeSpan.NewMinutes(5));
+        job.RetryOnFailure = new NTimesEqualIntervalRetry(2, TaskTimeSpan.NewSeconds(30));
+        job.Owner = FSharpOption<OwnerRef>.Some(new OwnerRef(UserId.GenerateNew(), UserName.FromString("ann"), "Ann"));
         tasks.UpdateJob(job);
 
         var read = Open().SpaceTasks.GetJobById(job.ID).Value;
         Assert.Equal("/projects/import.morph", read.ProjectPath);
         Assert.Equal("Nightly", read.Group.Value.name);
         Assert.True(read.IsDisabled);
+        Assert.Equal(TimeSpan.FromMinutes(5), Assert.IsType<TaskRunTimeFailAfter>(read.TaskRunTimeLimit).TaskTimeSpan.ToTimespan());
+        Assert.Equal(2, Assert.IsType<NTimesEqualIntervalRetry>(read.RetryOnFailure).RetryTimes);
+        Assert.Equal("Ann", read.Owner.Value.DisplayName);
         Assert.Equal(FSharpOption<ServerJob>.None, Open().SpaceTasks.GetJobById(Guid.NewGuid()));
     }
 
