@@ -70,6 +70,7 @@ public class SpaceTasksRepositoryTests : IDisposable
         Assert.Equal(new[] { "Daily", "A" }, groups.Groups.Select(g => g.name));
         Assert.Equal(new[] { inB.ID }, renamed.Select(j => j.ID));
 
+        Assert.Equal("1", (string)System.Xml.Linq.XElement.Load(Path.Combine(root, "sales", "tasks", ServerJobCollection.GroupsFileName)).Attribute("version"));
         var reopened = Open().SpaceTasks;
         Assert.Equal(new[] { "Daily", "A" }, reopened.SpaceTaskGroups.Groups.Select(g => g.name));
         var (removed, left, ungrouped) = reopened.DeleteGroup(JobGroupName.NewFromString("Daily"));

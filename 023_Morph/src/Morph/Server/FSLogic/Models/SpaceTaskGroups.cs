@@ -22,6 +22,13 @@ namespace Morph.Server.FSLogic.Models
 
         internal static int hag;
 
+        static SpaceTaskGroups()
+        {
+            // Touching the functions' static field runs their initializer, which sets the fields above.
+            TaskGroupFunctions.SharedMarker = 0;
+            _ = TaskGroupFunctions.SharedMarker;
+        }
+
         public SpaceTaskGroups(JobGroupName[] groups)
         {
             this.Groups = groups;
