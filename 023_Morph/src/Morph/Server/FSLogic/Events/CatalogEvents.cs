@@ -4,9 +4,9 @@ using Morph.Server.FSLogic.Models;
 
 namespace Morph.Server.FSLogic.Events
 {
-    // The events of the data catalog of a space (its items, directories and result datasets), of the
-    // SQL query results and of the shared memory, as the catalog, result manager and shared memory
-    // services raise them; the journal records them.
+    // The events of the data catalog of a space (its items, directories, result datasets and boards), of
+    // the SQL query results and of the shared memory, as the catalog, boards, result manager and shared
+    // memory services raise them; the journal records them.
 
     /// <summary>An item of the space's data catalog, by its id and full path.</summary>
     [Serializable]
@@ -160,4 +160,42 @@ namespace Morph.Server.FSLogic.Events
 
         public string Key { get; }
     }
+
+    /// <summary>A board of the space, by its display name and id.</summary>
+    [Serializable]
+    public abstract class BoardEventBase : EventBaseWithContext
+    {
+        protected BoardEventBase(string eventName, InitiatorContext initiatorContext, string spaceName, string boardName, Guid boardId)
+            : base(eventName, "events", initiatorContext)
+        {
+            this.SpaceName = spaceName;
+            this.BoardName = boardName;
+            this.BoardId = boardId;
+        }
+
+        public string SpaceName { get; }
+
+        public string BoardName { get; }
+
+        public Guid BoardId { get; }
+
+        public override EventSourceType EventSource => EventSourceType.NewBoard(this.BoardName);
+    }
+
+    /// <summary>A user opened the board.</summary>
+    [Serializable]
+    public sealed class BoardOpenedEvent : BoardEventBase
+    {
+        public BoardOpenedEvent(InitiatorContext initiatorContext, string spaceName, string boardName, Guid boardId)
+            : base(nameof(BoardOpenedEvent), initiatorContext, spaceName, boardName, boardId) { }
+    }
+
+    /// <summary>A section of the board changed; the subscriptions on the board are rebuilt.</summary>
+    [Serializable]
+    public sealed class BoardUpdatedEvent : BoardEventBase
+    {
+        public BoardUpdatedEvent(InitiatorContext initiatorContext, string spaceName, string boardName, Guid boardId)
+            : base(nameof(BoardUpdatedEvent), initiatorContext, spaceName, boardName, boardId) { }
+    }
 }
+
