@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Linq;
+using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.DbAccess.CustomApiServerDb;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer.DataServiceRequests;
@@ -14,14 +15,14 @@ namespace Morph.Tests.Server;
 // made against a stale row version is refused, and the endpoint metrics are kept as one snapshot.
 public class CustomApiServerStoreTests : IDisposable
 {
-    private readonly string file = Path.Combine(Directory.CreateTempSubdirectory("morph-api-").FullName, "api.db");
+    private readonly string spaceFolder = Directory.CreateTempSubdirectory("morph-api-").FullName;
 
-    public void Dispose() => Directory.Delete(Path.GetDirectoryName(file)!, true);
+    public void Dispose() => Directory.Delete(spaceFolder, true);
 
     [Fact]
     public void Environment_settings_are_stored_and_a_stale_change_is_refused()
     {
-        var context = new CustomApiServerDbContext(file);
+        var context = new CustomApiServerDbContext(spaceFolder, new SyncReadWriteLockFactory());
         context.Init();
         using (var scope = context.CreateScope())
         {

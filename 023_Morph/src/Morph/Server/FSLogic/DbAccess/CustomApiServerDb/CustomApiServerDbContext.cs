@@ -22,11 +22,27 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
             "CREATE TABLE IF NOT EXISTS StorageVersions (Name TEXT NOT NULL PRIMARY KEY, Version INTEGER NOT NULL)",
         };
 
-        private readonly string sqlFilePath;
+        /// <summary>
+        /// The name of the store's file in the space folder.
+        /// </summary>
+        public const string FileName = "apiserver.db";
 
-        public CustomApiServerDbContext(string sqlFilePath)
+        private readonly string sqlFilePath;
+        private readonly ISyncReadWriteLock @lock;
+
+        /// <summary>
+        /// The store of the space whose folder is given, with the lock the store's contexts share.
+        /// </summary>
+        public CustomApiServerDbContext(string spaceRootFolder, ISyncReadWriteLockFactory lockFactory)
+            : this(System.IO.Path.Combine(spaceRootFolder, FileName), (ISyncReadWriteLock)null)
+        {
+            this.@lock = lockFactory.GetLock(this.sqlFilePath);
+        }
+
+        private CustomApiServerDbContext(string sqlFilePath, ISyncReadWriteLock @lock)
         {
             this.sqlFilePath = sqlFilePath;
+            this.@lock = @lock;
         }
 
         public void Init()
@@ -39,7 +55,7 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
             }
         }
 
-        public ICustomApiServerDbScope CreateScope() => new CustomApiServerDbScope(Open());
+        public ICustomApiServerDbScope CreateScope() => new CustomApiServerDbScope(Open(), this.@lock);
 
         private SQLiteConnection Open()
         {
@@ -55,11 +71,13 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
     public sealed class CustomApiServerDbScope : ICustomApiServerDbScope
     {
         private readonly SQLiteConnection connection;
+        private readonly ISyncReadWriteLock @lock;
         private SQLiteTransaction transaction;
 
-        public CustomApiServerDbScope(SQLiteConnection connection)
+        public CustomApiServerDbScope(SQLiteConnection connection, ISyncReadWriteLock @lock)
         {
             this.connection = connection;
+            this.@lock = @lock;
             this.transaction = connection.BeginTransaction();
             this.EnvironmentsDataService = new EnvironmentsDataService(this.connection);
             this.StorageVersionsRepository = new StorageVersionsRepository(this.connection);
@@ -72,9 +90,20 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
 
         public IEndpointMetricsDataService EndpointMetricsDataService { get; }
 
+        /// <summary>
+        /// Writes the scope's changes under the store's write lock.
+        /// </summary>
         public void Commit()
         {
-            this.transaction.Commit();
+            this.@lock.EnterWriteLock();
+            try
+            {
+                this.transaction.Commit();
+            }
+            finally
+            {
+                this.@lock.ExitWriteLock();
+            }
             this.transaction = this.connection.BeginTransaction();
         }
 
