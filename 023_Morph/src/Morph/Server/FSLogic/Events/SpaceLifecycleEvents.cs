@@ -28,4 +28,18 @@ namespace Morph.Server.FSLogic.Events
 
         public IServerSpace Space { get; }
     }
+
+    /// <summary>The shared connectors repository of a space changed; what was read from it is stale.</summary>
+    [Serializable]
+    public sealed class RepositoryChangedEvent : SpaceEventBase
+    {
+        public RepositoryChangedEvent(IServerSpace space)
+            : base(space.Name)
+        {
+            this.Space = space;
+        }
+
+        public IServerSpace Space { get; }
+    }
 }
+
