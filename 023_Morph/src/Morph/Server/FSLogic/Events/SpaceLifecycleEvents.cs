@@ -4,7 +4,7 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.FSLogic.Events
 {
     // The start and the end of a space's life, as the feature configuration hubs (tasks, catalog, API
-    // server, web automation, SFTP server) handle them.
+    // server, web automation, SFTP server) handle them, and a change of its connectors repository.
 
     /// <summary>A space was created.</summary>
     [Serializable]
