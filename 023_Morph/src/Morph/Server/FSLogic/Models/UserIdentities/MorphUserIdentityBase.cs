@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
     /// The identity a command runs as (a signed-in user, the system, a password-protected space).
     /// </summary>
     [Serializable]
-    public abstract class MorphUserIdentityBase : IUserIdentity
+    public abstract class MorphUserIdentityBase : IUserIdentity, System.Security.Principal.IIdentity
     {
         protected MorphUserIdentityBase()
         {
@@ -39,5 +39,13 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         /// always an authenticated one.
         /// </summary>
         public bool IsAuthenticated => true;
+
+        /// <summary>
+        /// The identity as the web host sees it (the request user): its name is the sign-in user name
+        /// (empty when none is set) and its authentication type the name of the identity provider kind.
+        /// </summary>
+        public string Name => this.UserName?.AsString() ?? string.Empty;
+
+        public string AuthenticationType => (this.AuthProviderType ?? IdPType.Unknown).ToString();
     }
 }
