@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.WebHooks
     
     
     [global::System.Serializable()]
-    public class WebHookGatewayMessagesStatsService : global::Morph.Server.FSLogic.Interfaces.IWebHookGatewayMessagesStatsService
+    public partial class WebHookGatewayMessagesStatsService : global::Morph.Server.FSLogic.Interfaces.IWebHookGatewayMessagesStatsService
     {
         
         internal global::Morph.Server.FSLogic.Interfaces.ITTLConcurrentDictionary<System.Guid, global::Morph.FSContracts.GatewayMessagesUsage> stats;
