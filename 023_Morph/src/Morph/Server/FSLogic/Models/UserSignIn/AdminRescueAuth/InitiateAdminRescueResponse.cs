@@ -15,5 +15,13 @@ namespace Morph.Server.FSLogic.Models.UserSignIn.AdminRescueAuth
         /// request.
         /// </summary>
         internal string ResponseToken;
+
+        public InitiateAdminRescueResponse(string responseToken)
+        {
+            this.ResponseToken = responseToken;
+        }
+
+        /// <summary>The session registration token the caller gets back (the response token).</summary>
+        public string Sr => this.ResponseToken;
     }
 }
