@@ -16,5 +16,16 @@ namespace Morph.Server.FSLogic.Events
         /// </summary>
         internal string tenantId;
         internal string endpointId;
+
+        public GatewayEndpointTaskBoundChangedEvent(Morph.Server.FSLogic.Models.InitiatorContext initiatorContext, string tenantId, string endpointId)
+            : base(initiatorContext)
+        {
+            this.tenantId = tenantId;
+            this.endpointId = endpointId;
+        }
+
+        public string TenantId => this.tenantId;
+
+        public string EndpointId => this.endpointId;
     }
 }
