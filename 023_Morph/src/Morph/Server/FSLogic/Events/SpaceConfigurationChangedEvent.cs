@@ -29,4 +29,10 @@ public class SpaceConfigurationChangedEvent : SpaceEventBase
         this.old = old;
         CurrentConfiguration = currentConfiguration;
     }
+
+    /// <summary>The configuration before the change.</summary>
+    public SpaceConfigurationsData Old => this.old;
+
+    /// <summary>The configuration after the change.</summary>
+    public SpaceConfigurationsData New => this.CurrentConfiguration;
 }

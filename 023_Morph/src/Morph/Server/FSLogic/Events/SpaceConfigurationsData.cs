@@ -25,4 +25,12 @@ public class SpaceConfigurationsData
         this.spaceFeatures = spaceFeatures;
         this.accessConfig = accessConfig;
     }
+
+    public ServerSpaceSetting SpaceSetting => this.spaceSetting;
+
+    public ServerSpaceSecurity SpaceSecurity => this.spaceSecurity;
+
+    public ServerSpaceFeatures SpaceFeatures => this.spaceFeatures;
+
+    public ServerSpaceAccessConfig AccessConfig => this.accessConfig;
 }

@@ -10,7 +10,7 @@ namespace Morph.Server.FSLogic.Events
     [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     [global::System.Serializable]
     [global::Microsoft.FSharp.Core.AbstractClass]
-    public abstract class SpaceEventBase : SystemEventBase
+    public abstract partial class SpaceEventBase : SystemEventBase
     {
         /// <summary>
         /// Name of the space the event concerns.
