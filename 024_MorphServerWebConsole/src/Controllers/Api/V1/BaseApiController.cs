@@ -12,8 +12,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// <summary>
     /// The base of the v1 API controllers. The filters, routes and access policies stand on each
     /// controller; the base answers a refused request as the access filters do: 401 to an anonymous
-    /// initiator, 403 with a message to a known one.
+    /// initiator, 403 with a message to a known one. Each request is first authenticated by its session key
+    /// (AuthenticateByHeader, the lowest filter order), which stores the initiator the access filters read.
     /// </summary>
+    [AuthenticateByHeader]
     public abstract class BaseApiController : Controller
     {
         private const string DefaultForbiddenMessage = "Accessing to this resource is forbidden.";
