@@ -93,28 +93,44 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.Equal(new[] { Path.Combine(_folder, "orders.csv") }, changes);
     }
 
-    [Fact]
-    public void A_database_poller_fires_when_rows_are_added_to_its_table()
+    private TriggerExecutorInstanceKey RegisterOrdersPoller(DbRowsAddedTriggerCondition condition)
     {
         SQLiteDataConnector.CreateDatabaseFile(_connector.FileName);
         _connector.ExecuteNonQuery("create table orders (id integer, item text)");
         _connector.ExecuteNonQuery("insert into orders values (1, 'pen')");
         var config = new DbRowsAddedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
             FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), ConnectorName.FromString("orders"), new DbRowsAddedPollerFilter(), "orders",
-            DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", DbColumnType.Number)), DocumentVersion.GenerateNew());
+            condition, DocumentVersion.GenerateNew());
         var key = Key();
         Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
-        TriggerExecutionResult Poll(string run)
-        {
-            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
-            return NextExecuted().executionResult;
-        }
+        return key;
+    }
 
-        Assert.True(Poll("first").IsNoChangesDetected);
-        Assert.True(Poll("unchanged").IsNoChangesDetected);
+    private TriggerExecutionResult Poll(TriggerExecutorInstanceKey key, string run)
+    {
+        Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
+        return NextExecuted().executionResult;
+    }
+
+    [Fact]
+    public void A_database_poller_fires_when_rows_are_added_to_its_table()
+    {
+        var key = RegisterOrdersPoller(DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", DbColumnType.Number)));
+
+        Assert.True(Poll(key, "first").IsNoChangesDetected);
+        Assert.True(Poll(key, "unchanged").IsNoChangesDetected);
         _connector.ExecuteNonQuery("insert into orders values (2, 'ink')");
-        Assert.True(Poll("added").IsChangesDetected);
-        Assert.True(Poll("after").IsNoChangesDetected);
+        Assert.True(Poll(key, "added").IsChangesDetected);
+        Assert.True(Poll(key, "after").IsNoChangesDetected);
+    }
+
+    [Fact]
+    public void A_database_poller_whose_field_changed_type_fails_its_run()
+    {
+        var key = RegisterOrdersPoller(DbRowsAddedTriggerCondition.NewFieldValueIncreases(new DbRowsAddedTriggerField("id", DbColumnType.Date)));
+
+        var failed = Assert.IsType<TriggerExecutionResult.ExecutionFailed>(Poll(key, "first"));
+        Assert.Contains("Column type has changed", failed.ex.Message);
     }
 
     [Fact]
@@ -144,16 +160,11 @@ public sealed class TriggerExecutorTests : IDisposable
             DocumentVersion.GenerateNew());
         var key = Key();
         Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
-        TriggerExecutionResult Poll(string run)
-        {
-            Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
-            return NextExecuted().executionResult;
-        }
 
-        Assert.True(Poll("first").IsNoChangesDetected);
-        Assert.True(Poll("same").IsNoChangesDetected);
+        Assert.True(Poll(key, "first").IsNoChangesDetected);
+        Assert.True(Poll(key, "same").IsNoChangesDetected);
         body = "second";
-        Assert.True(Poll("changed").IsChangesDetected);
+        Assert.True(Poll(key, "changed").IsChangesDetected);
     }
 
     [Fact]
