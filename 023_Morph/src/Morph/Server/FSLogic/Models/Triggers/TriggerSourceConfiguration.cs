@@ -27,6 +27,17 @@ namespace Morph.Server.FSLogic.Models.Triggers
         public DocumentVersion DocumentVersion => this.documentVersion;
 
         /// <summary>
+        /// The kind of the trigger: a schedule, or a poller, listener or gateway push of its type.
+        /// </summary>
+        public NotificationSourceType TriggerType => this switch
+        {
+            PollerConfiguration poller => NotificationSourceType.NewPoller(poller.PollerType),
+            ListenerConfiguration listener => NotificationSourceType.NewListener(listener.ListenerType),
+            GatewayPushConfiguration push => NotificationSourceType.NewGatewayPush(push.GatewayPushType),
+            _ => NotificationSourceType.Scheduler
+        };
+
+        /// <summary>
         /// The configuration as XML text (see NotificationSourceConfigurationReader, which reads it back).
         /// </summary>
         public string ToSerializedString() => NotificationSourceConfigurationReader.ToXml(this).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
