@@ -13,6 +13,7 @@ using Morph.CSContracts.Util;
 using Morph.Engine;
 using Morph.FSContracts;
 using Morph.Wpf.Common.Utils;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 
 namespace Morph.Workflow.FilterProfileColumn;
 
