@@ -43,7 +43,7 @@ namespace Morph.DataConnectors
          var dlgWidth = e.NewSize.Width - SystemParameters.ResizeFrameVerticalBorderWidth * 2;
 
          // Adjust the column widths so a long baseurl shows up properly
-         var baseUrlWidth = this.tbBaseUrl.Text.FormatText(this.tbBaseUrl.FontFamily.ToString(), this.tbBaseUrl.FontSize, false, this.tbBaseUrl.Foreground).Width
+         var baseUrlWidth = Morph.CSContracts.Util.WpfUtil.FormatText(this.tbBaseUrl.Text, this.tbBaseUrl.FontFamily.ToString(), this.tbBaseUrl.FontSize, false, this.tbBaseUrl.Foreground).Width
                           + this.tbBaseUrl.Margin.Left + this.tbBaseUrl.Margin.Right;
 
          // The base url column is kept between 10 and half the dialog, so a very long url is cut
