@@ -84,6 +84,13 @@ namespace Morph.CSContracts.Parameters
         public string Header => string.IsNullOrEmpty(Label) ? Name : Label;
 
         /// <summary>
+        /// The name the parameter editors show (the header: the label, else the name).
+        /// </summary>
+        public string DisplayName => Header;
+
+        public bool HasNote => !string.IsNullOrEmpty(Note);
+
+        /// <summary>
         /// The parameter as "Name = value" (the value as shown), as a call error lists the overridden parameters.
         /// </summary>
         public string NameAndValue => Name + " = " + DisplayValue;

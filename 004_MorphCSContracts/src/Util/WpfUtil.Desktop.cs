@@ -71,6 +71,17 @@ namespace Morph.CSContracts.Util
             return column;
         }
 
+        /// <summary>
+        /// Adds a column of the width (automatic when none is given) and, when given, the least width.
+        /// </summary>
+        public static System.Windows.Controls.ColumnDefinition AddGridColumn(Grid grid, GridLength? width, double? minWidth)
+        {
+            var column = AddGridColumn(grid, width ?? GridLength.Auto);
+            if (minWidth.HasValue)
+                column.MinWidth = minWidth.Value;
+            return column;
+        }
+
         public static void AddGridRows(Grid grid, params GridLength[] heights)
         {
             foreach (GridLength height in heights)
@@ -87,6 +98,17 @@ namespace Morph.CSContracts.Util
         {
             var row = new System.Windows.Controls.RowDefinition { Height = height };
             grid.RowDefinitions.Add(row);
+            return row;
+        }
+
+        /// <summary>
+        /// Adds a row of the height (automatic when none is given, as AddGridRow(grid)) and, when given, the least height.
+        /// </summary>
+        public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? minHeight)
+        {
+            var row = AddGridRow(grid, height ?? GridLength.Auto);
+            if (minHeight.HasValue)
+                row.MinHeight = minHeight.Value;
             return row;
         }
 
