@@ -84,10 +84,13 @@ namespace Morph.CSContracts.Parameters
         public string Header => string.IsNullOrEmpty(Label) ? Name : Label;
 
         /// <summary>
-        /// The name the parameter editors show (the header: the label, else the name).
+        /// The name the desktop editors show for the parameter: its Header.
         /// </summary>
         public string DisplayName => Header;
 
+        /// <summary>
+        /// True when the parameter has a note to show beside its editor.
+        /// </summary>
         public bool HasNote => !string.IsNullOrEmpty(Note);
 
         /// <summary>

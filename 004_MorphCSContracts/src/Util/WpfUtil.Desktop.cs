@@ -47,8 +47,8 @@ namespace Morph.CSContracts.Util
             }
         }
 
-        /// <summary>Places the element in the given cell of the grid and adds it to the grid's children.</summary>
-        public static UIElement AddToGrid(UIElement element, Grid grid, int column, int row, int columnSpan = 1, int rowSpan = 1)
+        /// <summary>Places the element in the given cell of the grid (the first when none is given) and adds it to the grid's children.</summary>
+        public static UIElement AddToGrid(UIElement element, Grid grid, int column = 0, int row = 0, int columnSpan = 1, int rowSpan = 1)
         {
             Grid.SetColumn(element, column);
             Grid.SetRow(element, row);
@@ -71,17 +71,6 @@ namespace Morph.CSContracts.Util
             return column;
         }
 
-        /// <summary>
-        /// Adds a column of the width (automatic when none is given) and, when given, the least width.
-        /// </summary>
-        public static System.Windows.Controls.ColumnDefinition AddGridColumn(Grid grid, GridLength? width, double? minWidth)
-        {
-            var column = AddGridColumn(grid, width ?? GridLength.Auto);
-            if (minWidth.HasValue)
-                column.MinWidth = minWidth.Value;
-            return column;
-        }
-
         public static void AddGridRows(Grid grid, params GridLength[] heights)
         {
             foreach (GridLength height in heights)
@@ -101,27 +90,35 @@ namespace Morph.CSContracts.Util
             return row;
         }
 
-        /// <summary>
-        /// Adds a row of the height (automatic when none is given, as AddGridRow(grid)) and, when given, the least height.
-        /// </summary>
-        public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? minHeight)
+        /// <summary>True when a dialog closed with a true result (OK); false when cancelled or closed without one.</summary>
+        public static bool IsDialogResultTrue(bool? dialogResult)
         {
-            var row = AddGridRow(grid, height ?? GridLength.Auto);
-            if (minHeight.HasValue)
-                row.MinHeight = minHeight.Value;
-            return row;
+            return dialogResult == true;
+        }
+
+        /// <summary>Adds a row of the given height (automatic when none), or of the pixel height when one is given.</summary>
+        public static System.Windows.Controls.RowDefinition AddGridRow(Grid grid, GridLength? height, double? pixelHeight)
+        {
+            return AddGridRow(grid, pixelHeight.HasValue ? new GridLength(pixelHeight.Value) : height ?? GridLength.Auto);
+        }
+
+        /// <summary>Adds a column of the given width (automatic when none), or of the pixel width when one is given.</summary>
+        public static System.Windows.Controls.ColumnDefinition AddGridColumn(Grid grid, GridLength? width, double? pixelWidth)
+        {
+            return AddGridColumn(grid, pixelWidth.HasValue ? new GridLength(pixelWidth.Value) : width ?? GridLength.Auto);
         }
 
         /// <summary>
-        /// Finds the control named <paramref name="controlName"/> inside the container that the items control
-        /// generated for an item (<paramref name="isItem"/> true) or for the item at an index (false).
+        /// Finds the control named <paramref name="controlName"/> (the first of its type when no name is given) inside the
+        /// container that the items control generated for an item (<paramref name="isItem"/> true, the default) or for the
+        /// item at an index (false).
         /// </summary>
         public static Control FindItemControl(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem)
         {
             return FindItemControl<Control>(itemsControl, itemOrIndex, controlName, isItem);
         }
 
-        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName, bool isItem) where T : FrameworkElement
+        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName = null, bool isItem = true) where T : FrameworkElement
         {
             if (itemsControl == null)
                 return null;
@@ -134,7 +131,7 @@ namespace Morph.CSContracts.Util
                 element.ApplyTemplate();
             foreach (T child in FindVisualChildren<T>(container))
             {
-                if (child.Name == controlName)
+                if (controlName == null || child.Name == controlName)
                     return child;
             }
             return null;
@@ -170,6 +167,13 @@ namespace Morph.CSContracts.Util
         {
             var typeface = new Typeface(new FontFamily(fontName), FontStyles.Normal, bold ? FontWeights.Bold : FontWeights.Normal, FontStretches.Normal);
             return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, typeface, fontSize, brush, 1.0);
+        }
+
+        /// <summary>Text in the typeface (bold when <paramref name="bold"/>), one line, unbounded.</summary>
+        public static FormattedText FormatText(string text, Typeface typeface, double fontSize, bool bold, Brush brush)
+        {
+            var face = new Typeface(typeface.FontFamily, typeface.Style, bold ? FontWeights.Bold : typeface.Weight, typeface.Stretch);
+            return new FormattedText(text ?? string.Empty, System.Globalization.CultureInfo.CurrentCulture, FlowDirection.LeftToRight, face, fontSize, brush, 1.0);
         }
 
         public static void SetToolTip(object toolTip, params FrameworkElement[] elements)

@@ -4,13 +4,19 @@ namespace Morph.Wpf.Common.Mappers
     using System.Windows.Media;
 
     /// <summary>
-    /// The colour conversion of WpfColorGradientMapper under the names the report and chart views call: the model
-    /// colour (ColorStruct) to the WPF Color and back.
+    /// Converts between the model colour (ColorStruct) of report texts, titles and chart series and the WPF Color,
+    /// as WpfColorGradientMapper does for gradients.
     /// </summary>
     public static class WpfColorMapper
     {
-        public static Color ToWindowsColor(ColorStruct color) => WpfColorGradientMapper.FromColorStruct(color);
+        public static Color ToWindowsColor(ColorStruct color)
+        {
+            return WpfColorGradientMapper.FromColorStruct(color);
+        }
 
-        public static ColorStruct ToColorContainer(Color color) => WpfColorGradientMapper.ToColorStruct(color);
+        public static ColorStruct ToColorContainer(Color color)
+        {
+            return WpfColorGradientMapper.ToColorStruct(color);
+        }
     }
 }

@@ -33,11 +33,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
     using Morph.Server.FSLogic.Models.AuthorizationModels;
     using Morph.Server.FSLogic.Models.CustomApiServer;
     using Morph.Server.FSLogic.Models.Exceptions;
-    using Morph.Server.FSLogic.Models.SimultaneousRuns;
-    using Morph.Server.FSLogic.Models.StartupModules;
-    using Morph.Server.FSLogic.Models.Tracking;
     using Morph.Scheduler;
-    using Morph.Server.FSLogic.SpaceSecurity;
 
     public class ComputationsManagementService : IComputationsManagementService
     {
@@ -713,8 +709,8 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
             // Project details are read through the agent resolved for this space. A null result,
             // or a project that accepts no uploads, leaves the parameters unchanged.
             MorphProjectDetails? projectDetails = await computingAgent.MorphProjectServices.GetProjectDetailsAsync(
-                pathToMorphProject: projectPath,
-                sourceCode: null,
+                projectPath,
+                null,
                 ParameterFilter.IncludeAll);
             if (projectDetails == null || !projectDetails.AcceptsUploads)
                 return parameters;
