@@ -24,6 +24,13 @@ static class FreeVersionNotice
         return PageLayoutHelper.ConvertPixelsToUnits(yWpf);
     }
 
+    /// <summary>
+    /// ConvertWidth and ConvertHeight under the names the chart legend calls.
+    /// </summary>
+    public static double ScaleX(double xWpf) => ConvertWidth(xWpf);
+
+    public static double ScaleY(double yWpf) => ConvertHeight(yWpf);
+
     public static void DrawWrappedText(
         XGraphics g,
         string sMessage,

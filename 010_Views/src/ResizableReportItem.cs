@@ -1,7 +1,6 @@
 using Morph.CSContracts.PdfReporting;
 using static Morph.DataServices.Merging;
 using Morph.FSContracts;
-using Morph.Wpf.Common.BindingModel;
 using Morph.Wpf.Common.Utils;
 using PdfSharp.Drawing;
 using System;

@@ -45,6 +45,14 @@ namespace Morph.CSContracts.PdfReporting
         public ReportPage Page { get; set; }
 
         /// <summary>
+        /// The setup the object's page is laid out with (null while the object is on no page).
+        /// </summary>
+        public PageSetupBase PageSetup
+        {
+            get => this.Page?.ActualPageSetup;
+        }
+
+        /// <summary>
         /// The module whose report holds the page; null while the element is on no page.
         /// </summary>
         public Module Module
