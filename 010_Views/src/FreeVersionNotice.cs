@@ -31,6 +31,15 @@ static class FreeVersionNotice
 
     public static double ScaleY(double yWpf) => ConvertHeight(yWpf);
 
+    /// <summary>
+    /// DrawWrappedText under the name the report text and title elements call.
+    /// </summary>
+    public static void DrawText(XGraphics g, string sMessage, double dFontSize, bool bFontIsBold, bool bFontIsItalic, TextAlignment txtAlign,
+        Color wpfFontColor, PageSetupBase psBase, double margX, double margY, double boundsWidthInPoints, double boundsHeightInPoints,
+        bool bEnsureVerticalCentering) =>
+        DrawWrappedText(g, sMessage, dFontSize, bFontIsBold, bFontIsItalic, txtAlign, wpfFontColor, psBase, margX, margY,
+            boundsWidthInPoints, boundsHeightInPoints, bEnsureVerticalCentering);
+
     public static void DrawWrappedText(
         XGraphics g,
         string sMessage,

@@ -24,7 +24,7 @@ internal sealed class TextReportItemControl : ResizableReportItem
     /// <summary>
     /// Rendering is synchronous and returns an already completed task.
     /// </summary>
-    public override Task Render()
+    public override Task RefreshAsync()
     {
         _tb.Text = GetReportText().Text;
         _tb.Foreground = new SolidColorBrush( BrushMapper.ToWindowsColor( GetReportText().Color ) );
@@ -33,7 +33,7 @@ internal sealed class TextReportItemControl : ResizableReportItem
         return Task.CompletedTask;
     }
 
-    public override void DrawPdf( XGraphics g )
+    public override void Draw( XGraphics g )
     {
         // Whitespace-only text draws nothing into the PDF.
         if (HasContent())

@@ -25,7 +25,7 @@ internal sealed class TitleControl : ResizableReportItem
 		GetMoveArea().Child = textBlock;
 	}
 
-	public override Task UpdateUiControls()
+	public override Task RefreshAsync()
 	{
 		textBlock.Text = DisplayText();
 		textBlock.Foreground = new SolidColorBrush(WpfColorMapper.ToWindowsColor(GetReportTitle().Color));
@@ -36,7 +36,7 @@ internal sealed class TitleControl : ResizableReportItem
 		return Task.CompletedTask;
 	}
 
-	public override void DrawControlOverride(XGraphics gfx)
+	public override void Draw(XGraphics gfx)
 	{
 		// An empty or whitespace-only evaluated title draws nothing in the PDF.
 		if (HasContent())

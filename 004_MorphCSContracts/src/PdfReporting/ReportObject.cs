@@ -60,6 +60,14 @@ namespace Morph.CSContracts.PdfReporting
             get => this.Page?.Report?.Module;
         }
 
+        /// <summary>
+        /// The project of that module (the report title evaluates its text against it); null while the element is on no page.
+        /// </summary>
+        public Project Project
+        {
+            get => this.Module?.Project;
+        }
+
         public abstract string DisplayName { get; }
 
         /// <summary>
