@@ -102,6 +102,12 @@ namespace Morph.CSContracts.Util
             return AddGridRow(grid, pixelHeight.HasValue ? new GridLength(pixelHeight.Value) : height ?? GridLength.Auto);
         }
 
+        /// <summary>Adds a column of the given width (automatic when none), or of the pixel width when one is given.</summary>
+        public static System.Windows.Controls.ColumnDefinition AddGridColumn(Grid grid, GridLength? width, double? pixelWidth)
+        {
+            return AddGridColumn(grid, pixelWidth.HasValue ? new GridLength(pixelWidth.Value) : width ?? GridLength.Auto);
+        }
+
         /// <summary>
         /// Finds the control named <paramref name="controlName"/> (the first of its type when no name is given) inside the
         /// container that the items control generated for an item (<paramref name="isItem"/> true, the default) or for the
