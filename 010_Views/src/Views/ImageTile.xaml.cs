@@ -9,10 +9,10 @@ namespace Views
         {
             // Background and border come from application resources. FindResource throws if either
             // key is missing.
-            contentBorder.Background = (Brush)FindResource(ResourceStrings.ResolveString(548576999));
-            contentBorder.BorderBrush = (Brush)FindResource(ResourceStrings.ResolveString(548576909));
-            contentBorder.BorderThickness = new Thickness(1.0);
-            contentBorder.Padding = new Thickness(5.0);
+            border.Background = (Brush)FindResource(ResourceStrings.ResolveString(548576999));
+            border.BorderBrush = (Brush)FindResource(ResourceStrings.ResolveString(548576909));
+            border.BorderThickness = new Thickness(1.0);
+            border.Padding = new Thickness(5.0);
             Image = ResourceLoader.GetImage(ResourceStrings.ResolveString(548595485));
         }
     }
