@@ -9,6 +9,7 @@ namespace Views {
     using Morph.CSContracts;
     using Morph.CSContracts.Util;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     /// <summary>
     /// Dialog that loads items asynchronously and lets the user pick one.
@@ -195,11 +196,11 @@ namespace Views {
 
         private void ApplyDisplayPath(string displayPath) {
             SetDisplayPath(displayPath);
-            ItemList.ConfigureDisplay(false, displayPath, null, null, null, null);
+            ItemList.Configure(false, displayPath, null, null, null, null);
         }
 
         private void SetLoadingText(string text) {
-            LoadingIndicator.Text = text;
+            LoadingIndicator.Message = text;
         }
 
         /// <summary>

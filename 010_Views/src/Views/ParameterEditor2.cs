@@ -358,7 +358,7 @@ namespace Views
                 object result = this.textValue;
                 // The current text is passed by reference as the initial selection, and the dialog
                 // replaces it with the chosen item.
-                if (DataEditorForm.ShowPicker(
+                if (ItemPickerWindow.ShowPicker(
                     this.GetDataLoader(),
                     this.GetPickAction(),
                     ref result,
@@ -757,8 +757,8 @@ namespace Views
 
         public bool IsSearchEnabled
         {
-            get { return this.cbValues.IsSearchEnabled; }
-            set { this.cbValues.IsSearchEnabled = value; }
+            get { return this.cbValues.AllowFilter; }
+            set { this.cbValues.AllowFilter = value; }
         }
 
         public string SelectedValueText
