@@ -126,7 +126,7 @@ namespace Views
 			}
 			catch (Exception ex)
 			{
-				WpfUtil.EnableControls(enabled: true, treeView);
+				WpfUtil.EnableControls(enable: true, treeView);
 				Mouse.OverrideCursor = null;
 				OnError(ex, null);
 				isLoadingPath = false;
@@ -161,7 +161,7 @@ namespace Views
 				{
 					AddTreeItem(childItem, container);
 				}
-				WpfUtil.EnableControls(enabled: true, treeView);
+				WpfUtil.EnableControls(enable: true, treeView);
 				Mouse.OverrideCursor = null;
 			}
 			catch (OperationCanceledException)
@@ -169,7 +169,7 @@ namespace Views
 			}
 			catch (Exception ex)
 			{
-				WpfUtil.EnableControls(enabled: true, treeView);
+				WpfUtil.EnableControls(enable: true, treeView);
 				Mouse.OverrideCursor = null;
 				// A failure with no container means the top level could not load. The tree is
 				// emptied and a dialog is shown. A failure under a node puts an error item in that
