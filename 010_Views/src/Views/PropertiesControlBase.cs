@@ -49,7 +49,7 @@ namespace Views
     /// Null until AttachChangeHandler and again after DetachChangeHandler.
     /// </summary>
     protected Action<EventArgs> changeCallback;
-    private ContentWatcher mMonitor;
+    private AppControlWatcher mMonitor;
 
     /// <summary>
     /// Watches the current Content only, so call after Content is set. Calling twice replaces the
@@ -59,7 +59,7 @@ namespace Views
     {
       changeCallback = pControlMonitorCallback;
 
-      mMonitor = new ContentWatcher(new object[] { Content }, changeCallback, Array.Empty<string>());
+      mMonitor = new AppControlWatcher(new object[] { Content }, changeCallback, Array.Empty<string>());
       mMonitor.Attach();
     }
 
