@@ -7,7 +7,6 @@ namespace Views
 
    using Morph.CSContracts;
    using Morph.CSContracts.Localization;
-   using Morph.FileBrowser;
 
    /// <summary>
    /// Interaction logic for HintImageText.xaml
