@@ -15,9 +15,9 @@ namespace Views {
     
     sealed internal class AzureBlobFolderCommandEditor : ea, System.Windows.Markup.IComponentConnector {
 
-        internal TypifiedTextBox ParentFolderPathTextBox;
+        internal ParameterEditor2 ParentFolderPathTextBox;
 
-        internal TypifiedTextBox FolderNameTextBox;
+        internal ParameterEditor2 FolderNameTextBox;
 
         internal ExistsOptionComboBox FolderExistsOptionComboBox;
 
@@ -119,10 +119,10 @@ namespace Views {
             switch (connectionId)
             {
             case 1:
-                this.ParentFolderPathTextBox = ((TypifiedTextBox)(target));
+                this.ParentFolderPathTextBox = ((ParameterEditor2)(target));
                 return;
             case 2:
-                this.FolderNameTextBox = ((TypifiedTextBox)(target));
+                this.FolderNameTextBox = ((ParameterEditor2)(target));
                 return;
             case 3:
                 this.FolderExistsOptionComboBox = ((ExistsOptionComboBox)(target));

@@ -141,10 +141,10 @@ namespace Views
 			switch (b)
 			{
 			case 1:
-				this.ParentFolderPathTextBox = (TypifiedTextBox)d;
+				this.ParentFolderPathTextBox = (ParameterEditor2)d;
 				return;
 			case 2:
-				this.FolderNameTextBox = (TypifiedTextBox)d;
+				this.FolderNameTextBox = (ParameterEditor2)d;
 				return;
 			case 3:
 				this.ExistsOptionSelector = (EnumComboBox2)d;
@@ -160,9 +160,9 @@ namespace Views
 			return global::System.Delegate.CreateDelegate(b, this, d);
 		}
 
-		internal TypifiedTextBox ParentFolderPathTextBox;
+		internal ParameterEditor2 ParentFolderPathTextBox;
 
-		internal TypifiedTextBox FolderNameTextBox;
+		internal ParameterEditor2 FolderNameTextBox;
 
 		internal EnumComboBox2 ExistsOptionSelector;
 

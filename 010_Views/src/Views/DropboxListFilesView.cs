@@ -9,7 +9,7 @@ using System.Windows.Markup;
 using DropboxCommandListFiles = Morph.CSContracts.Commands.DropboxCommandListFiles;
 
 internal sealed partial class DropboxListFilesView : CommandPageBase2, IComponentConnector {
-	internal TypifiedTextBox RemoteFolderPathBox;
+	internal ParameterEditor2 RemoteFolderPathBox;
 	internal EnumOptionsEditor ColumnsEditor;
 	internal SubfolderToggle IncludeSubfoldersToggle;
 	private bool contentLoaded = false;
@@ -78,7 +78,7 @@ internal sealed partial class DropboxListFilesView : CommandPageBase2, IComponen
 	void IComponentConnector.Connect(int connectionId, object target) {
 		switch (connectionId) {
 		case 1:
-			RemoteFolderPathBox = (TypifiedTextBox)target;
+			RemoteFolderPathBox = (ParameterEditor2)target;
 			break;
 		case 2:
 			ColumnsEditor = (EnumOptionsEditor)target;

@@ -14,7 +14,7 @@ namespace Views;
 internal sealed class ForgetControl 
   : ActionViewBase, IComponentConnector
 {
-  internal TypifiedTextBox keyProperty;
+  internal ParameterEditor2 keyProperty;
   internal EnumComboBox2 KeyNotFoundOptionBox;
   private bool _contentLoaded;
 
@@ -107,7 +107,7 @@ internal sealed class ForgetControl
     switch (connectionId)
     {
     case 1:
-      keyProperty = (TypifiedTextBox)target;
+      keyProperty = (ParameterEditor2)target;
       break;
     case 2:
       KeyNotFoundOptionBox = (EnumComboBox2)target;

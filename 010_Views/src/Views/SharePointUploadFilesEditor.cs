@@ -138,7 +138,7 @@ namespace Views
 				this.FileListColumnComboBox = (KnownColumnNamesComboBox)d;
 				return;
 			case 3:
-				this.RemoteFolderPathTextBox = (TypifiedTextBox)d;
+				this.RemoteFolderPathTextBox = (ParameterEditor2)d;
 				return;
 			}
 			this._contentLoaded = true;
@@ -146,7 +146,7 @@ namespace Views
 
 		internal ExcludedFieldsPanel FileListColumnPanel;
 		internal KnownColumnNamesComboBox FileListColumnComboBox;
-		internal TypifiedTextBox RemoteFolderPathTextBox;
+		internal ParameterEditor2 RemoteFolderPathTextBox;
 
 		private bool _contentLoaded;
 		#endregion XAML Stuff

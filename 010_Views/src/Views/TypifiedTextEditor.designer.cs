@@ -75,7 +75,7 @@ namespace Views {
         private void ItemContainerGeneratorStatusChanged(object sender, System.EventArgs e) {
             if ((this.itemsList.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)) {
                 foreach (Morph.CSContracts.TypifiedText item in this.itemsList.Items) {
-                    TypifiedTextBox textBox = WpfUtil.FindItemControl<TypifiedTextBox>(this.itemsList, item, "Entire.Visual.Tree", true);
+                    ParameterEditor2 textBox = WpfUtil.FindItemControl<ParameterEditor2>(this.itemsList, item, "Entire.Visual.Tree", true);
                     if ((textBox != null)) {
                         textBox.SetMetaDataset(GetMetaDataset());
                         if (IsExpanded) {
