@@ -4,6 +4,16 @@ namespace Morph.Server.FSLogic.Models
 {
     public sealed class MorphGenerateDocumentationRequest
     {
+        public MorphGenerateDocumentationRequest()
+        {
+        }
+
+        public MorphGenerateDocumentationRequest(RepositoryCachingDetails repositoryToken, string projectPath)
+        {
+            RepositoryToken = repositoryToken;
+            ProjectPath = projectPath;
+        }
+
         /// <summary>
         /// The null! initializers silence nullable warnings; both members stay null until the
         /// caller sets them.
