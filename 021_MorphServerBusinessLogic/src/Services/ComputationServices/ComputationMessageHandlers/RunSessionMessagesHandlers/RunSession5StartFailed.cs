@@ -43,7 +43,7 @@ public class RunSession5StartFailed : ComputationMessageHandler<RunSessionEvent.
                 // Any unrecognised reason is treated as a failure, so it stays eligible for a
                 // retry.
                 default:
-                    var error = new Error($"Task StartFailed with wrong state.", Morph.CSContracts.Locations.Location.Of(nameof(JobTriggeringService)));
+                    var error = new Error($"Task StartFailed with wrong state.", Morph.CSContracts.Locations.Location.Of("JobTriggeringService"));
                     cr = ComputationResult.NewFailure(new MorphError(error));
                     break;
             }

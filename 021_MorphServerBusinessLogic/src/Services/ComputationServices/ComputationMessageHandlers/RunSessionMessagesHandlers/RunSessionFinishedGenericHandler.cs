@@ -55,12 +55,12 @@ public class RunSessionFinishedGenericHandler : IRunSessionFinishedGenericHandle
                 // An aborted run is reported as a failure, so it is eligible for a retry, unlike
                 // Canceled.
                 case RunSessionStateModel.Aborted _:
-                    var error = new CSContracts.Errors.Error($"Computation was aborted.", CSContracts.Locations.Location.Of(nameof(JobTriggeringService)));
+                    var error = new CSContracts.Errors.Error($"Computation was aborted.", CSContracts.Locations.Location.Of("JobTriggeringService"));
                     cr = ComputationResult.NewFailure(new MorphError(error));
                     break;
                 default:
                     var errorState = finished.State.ToString();
-                    var error2 = new CSContracts.Errors.Error($"RunSession finished with the wrong state {errorState}.", CSContracts.Locations.Location.Of(nameof(JobTriggeringService)));
+                    var error2 = new CSContracts.Errors.Error($"RunSession finished with the wrong state {errorState}.", CSContracts.Locations.Location.Of("JobTriggeringService"));
                     cr = ComputationResult.NewFailure(new MorphError(error2));
                     break;
             }

@@ -19,5 +19,9 @@ namespace Morph.Server.FSLogic.Models
             this.timestamp = timestamp;
             this.statusText = statusText;
         }
+
+        public DateTime Timestamp => timestamp;
+
+        public string StatusText => statusText;
     }
 }

@@ -18,5 +18,9 @@ namespace Morph.Server.FSLogic.Models
             this.timestamp = timestamp;
             this.warning = warning;
         }
+
+        public DateTime Timestamp => timestamp;
+
+        public Warning Warning => warning;
     }
 }
