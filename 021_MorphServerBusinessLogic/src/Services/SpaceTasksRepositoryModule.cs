@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Morph.Server.FSLogic.Models;
 
 namespace Morph.Server.BusinessLogic.Services
@@ -15,5 +16,7 @@ namespace Morph.Server.BusinessLogic.Services
             : base(spaceName, featureState)
         {
         }
+
+        protected override Task ShutdownAsync(SpaceFeatureState<ServerTasksRepository> state) => Task.CompletedTask;
     }
 }
