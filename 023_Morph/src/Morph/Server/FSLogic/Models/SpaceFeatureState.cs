@@ -65,6 +65,16 @@ namespace Morph.Server.FSLogic.Models
         /// </summary>
         public bool IsSuccessfullyActivated() => IsOperating || IsReloading;
 
+        /// <summary>
+        /// The feature's data while it is operating or reloading; None in the other states.
+        /// </summary>
+        public FSharpOption<TModel> GetData() => this switch
+        {
+            Operating operating => FSharpOption<TModel>.Some(operating.Item),
+            Reloading reloading => FSharpOption<TModel>.Some(reloading.Item),
+            _ => FSharpOption<TModel>.None,
+        };
+
         public bool Equals(object obj, IEqualityComparer comp)
             => obj is SpaceFeatureState<TModel> other && SpaceFeatureStateHelpers.SpaceFeatureStateEquals(this, other, comp, null);
 
