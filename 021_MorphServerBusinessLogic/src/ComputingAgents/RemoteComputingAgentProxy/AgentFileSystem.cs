@@ -2,7 +2,6 @@ using Morph.AgentContracts.RPCContracts;
 using Morph.AgentContracts.RPCModels;
 using Morph.AgentContracts.RPCModels.Files;
 using Morph.Server.BusinessLogic.AgentSdk.FastLine;
-using Morph.Server.BusinessLogic.ComputingAgents.HelperUtils;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.ServicesProxy;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 using Morph.Server.BusinessLogic.Model;
