@@ -4,16 +4,12 @@ using System.Threading.Tasks;
 using Morph.AgentContracts.Grpc.Streaming;
 using Morph.AgentContracts.RPCContracts;
 using Morph.AgentContracts.RPCModels;
-using Morph.AgentContracts.RPCModels.CredentialsStorageController;
 using Morph.AgentContracts.RPCModels.DatasetExchange;
 using Morph.AgentContracts.RPCModels.DatasetOps;
-using Morph.AgentContracts.RPCModels.FileSystem;
-using Morph.AgentContracts.RPCModels.LocalDateTimeProvider;
 using Morph.AgentContracts.RPCModels.Triggers;
 using Morph.Server.BusinessLogic.Boards;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.ServicesProxy;
 using Morph.Server.BusinessLogic.ComputingAgents.Models.DatasetOps;
-using Morph.Server.BusinessLogic.ComputingAgents.Models.FileSystem;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.DtoBuilders;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
@@ -22,7 +18,6 @@ using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.DatasetOperations;
 using Morph.Server.FSLogic;
-using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.Triggers;
 
@@ -91,7 +86,7 @@ namespace Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy
         /// Asks the worker to turn a file already on its local disk into an input-dataset ticket.
         /// The size passed in is only a hint, and the worker returns its own estimate.
         /// </summary>
-        public async Task<(string Ticket, long? EstimatedSize)> CreateInputDatasetTicketFromLocalFileAsync(
+        public async Task<(string, long?)> CreateInputDatasetTicketFromLocalFileAsync(
                         string spaceName, string datasetFilePath, long? estimatedSize,
                         CancellationToken cancellationToken = default)
         {
