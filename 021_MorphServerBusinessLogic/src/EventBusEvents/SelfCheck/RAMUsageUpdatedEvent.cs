@@ -8,9 +8,9 @@ namespace Morph.Server.BusinessLogic.EventBusEvents.SelfCheck
     /// </summary>
     public class RAMUsageUpdatedEvent: SystemEventBase
     {
-        public AgentsMemoryUsageInfo MemoryUsageInfo { get; }
+        public AggregatedMemoryUsageInfo MemoryUsageInfo { get; }
 
-        public RAMUsageUpdatedEvent(AgentsMemoryUsageInfo memoryUsageInfo)
+        public RAMUsageUpdatedEvent(AggregatedMemoryUsageInfo memoryUsageInfo)
         {
             MemoryUsageInfo = memoryUsageInfo;
         }
