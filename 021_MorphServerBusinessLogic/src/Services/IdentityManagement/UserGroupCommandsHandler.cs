@@ -43,7 +43,7 @@ public class UserGroupCommandsHandler : CommandsHandlerBase, IUserGroupCommandsH
             {
                 "UNIQUE constraint failed",
                 "IdpId",
-                nameof(UserGroupEntity.NameNormalized)
+                "NameNormalized"
             },
             static (u, dbScope) =>
                 new UserGroupNameAlreadyUsed("A group with this name is already defined for this provider."))
