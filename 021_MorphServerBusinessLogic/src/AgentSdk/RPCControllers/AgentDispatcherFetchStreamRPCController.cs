@@ -59,7 +59,7 @@ public class AgentDispatcherFetchStreamRPCController : IAgentDispatcherFetchStre
                 (data, meta) => new InputDataChunk { Data = data, Metadata = meta },
                 metadata,
                 65536,
-                disposeStream: true,
+                disposeSource: true,
                 cancellationToken: context.CancellationToken).ConfigureAwait(false))
             {
                 // The chunker disposes the retrieved stream when it finishes, so this method never
@@ -114,7 +114,7 @@ public class AgentDispatcherFetchStreamRPCController : IAgentDispatcherFetchStre
                 (data, meta) => new BenchmarkDataChunk { Data = data, Metadata = meta },
                 metadata,
                 65536,
-                disposeStream: false,
+                disposeSource: false,
                 cancellationToken: context.CancellationToken).ConfigureAwait(false))
             {
                 yield return chunk;
