@@ -25,6 +25,11 @@ namespace Morph.Server.FSLogic.Models
         /// </summary>
         public static StartupModule Default() => new StartupModule(FSharpOption<string>.None);
 
+        /// <summary>
+        /// True for the default startup module (no module named).
+        /// </summary>
+        public bool IsDefault() => _name == null;
+
         public FSharpOption<string> name => _name;
 
         public int Tag => 0;
