@@ -5,8 +5,6 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
-using Morph.CSContracts.Messages;
-using Morph.CSContracts.Results;
 using Morph.FSContracts;
 
 namespace Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators
