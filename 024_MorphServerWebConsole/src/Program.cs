@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Routing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
+using Morph.CSContracts.Network;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
@@ -15,6 +16,7 @@ using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
+using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
 using Morph.Server.FSLogic.Helpers;
@@ -105,6 +107,10 @@ public class Program
         builder.Services.AddSingleton<ITasksLock, TasksLock>();
         builder.Services.AddSingleton<IIsServerCatalogAccessiblePiece, IsServerCatalogAccessiblePiece>();
         builder.Services.AddScoped<IRazorTemplateRender, RazorTemplateRenderer>();
+        builder.Services.AddSingleton<IComputationsCollection, ComputationsCollection>();
+        builder.Services.AddSingleton<ISslManager>(_ => SslManager.Instance);
+        builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
+        builder.Services.AddTriggerDrivers();
 
         builder.Services.Configure<RouteOptions>(options =>
         {
