@@ -70,6 +70,8 @@ public class Program
         builder.Services.AddSingleton<IEventIdSequenceGenerator, EventIdSequenceGenerator>();
         builder.Services.AddSingleton<IEventBusService, EventBusService>();
         builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
+        // Transient: each queued hub gets a mailbox of its own, since a mailbox takes only its first consumer.
+        builder.Services.AddTransient(typeof(IMailboxQueue<>), typeof(MailboxServiceGeneric<>));
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();

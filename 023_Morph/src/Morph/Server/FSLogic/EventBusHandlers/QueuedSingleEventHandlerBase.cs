@@ -8,11 +8,11 @@ using Morph.Server.FSLogic.Services;
 namespace Morph.Server.FSLogic.EventBusHandlers
 {
     /// <summary>
-    /// An event bus handler with a mailbox of its own: the queue hands it one event at a time
-    /// (HandleAsync), and a failing event is logged and dropped (HandleException), so one bad event
-    /// never stops the handler.
+    /// An event bus handler with a mailbox of its own: the bus posts an event into the queue (Post), the
+    /// queue hands it one event at a time (HandleAsync), and a failing event is logged and dropped
+    /// (HandleException), so one bad event never stops the handler.
     /// </summary>
-    public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer, IHasKnowMessageTypes
+    public abstract class QueuedSingleEventHandlerBase<TEvent> : ICanConsumeAsync<TEvent>, IConsumer, IEventBusHandler
         where TEvent : EventBase
     {
         protected QueuedSingleEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger directLogger, IEventBusService eventBus)
@@ -35,6 +35,18 @@ namespace Morph.Server.FSLogic.EventBusHandlers
         protected string HandlerName => this.GetType().Name;
 
         public virtual Type[] KnownMessageTypes => new[] { typeof(TEvent) };
+
+        /// <summary>
+        /// The bus posts only the types listed in KnownMessageTypes; each is queued, so the bus never waits on the
+        /// handler.
+        /// </summary>
+        public void Post(EventBase message)
+        {
+            if (message is TEvent evnt)
+            {
+                this.Queue.Enqueue(evnt);
+            }
+        }
 
         public abstract Task HandleAsync(TEvent message);
 
