@@ -1,5 +1,6 @@
 using System;
 using System.IO.Abstractions;
+using System.Linq;
 using System.Net;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
@@ -68,7 +69,10 @@ public class Program
         builder.Services.AddSingleton<ILogManager>(logManager);
         builder.Services.AddSingleton<IServerLogger>(serverLogger);
         builder.Services.AddSingleton<IEventIdSequenceGenerator, EventIdSequenceGenerator>();
-        builder.Services.AddSingleton<IEventBusService, EventBusService>();
+        // The handlers are handed on unread (the bus reads them at its first event), as the queued hubs take the bus.
+        builder.Services.AddSingleton<IEventBusService>(sp => new EventBusService(
+            Enumerable.Repeat(sp, 1).SelectMany(p => p.GetServices<IEventBusHandler>()),
+            sp.GetRequiredService<IServerLogger>(), sp.GetRequiredService<IEventIdSequenceGenerator>()));
         builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
         // Transient: each queued hub gets a mailbox of its own, since a mailbox takes only its first consumer.
         builder.Services.AddTransient(typeof(IMailboxQueue<>), typeof(MailboxServiceGeneric<>));

@@ -23,9 +23,13 @@ namespace Morph.Server.FSLogic.Services
 
         internal int _isShuttingDown;
 
-        private readonly IDictionary<Type, IEventBusHandler[]> _handlersByType;
+        private readonly IEnumerable<IEventBusHandler> _handlers;
 
-        private readonly IEventBusHandler[] _unsupportedMessageHandlers;
+        private IDictionary<Type, IEventBusHandler[]> _handlersByType;
+
+        private IEventBusHandler[] _unsupportedMessageHandlers;
+
+        private int _isStarted;
 
         private readonly FSharpMailboxProcessor<EventBase> _inbox;
 
@@ -33,9 +37,21 @@ namespace Morph.Server.FSLogic.Services
         {
             this.serverLogger = serverLogger ?? throw new ArgumentNullException(nameof(serverLogger));
             this.sequencesGenerator = sequencesGenerator ?? throw new ArgumentNullException(nameof(sequencesGenerator));
+            this._handlers = handlers ?? Enumerable.Empty<IEventBusHandler>();
+            this._inbox = new FSharpMailboxProcessor<EventBase>(new EventBusFunctions.ProcessInboxFunction(this), FSharpOption<CancellationToken>.None);
+        }
+
+        /// <summary>
+        /// The handlers are read when the first event comes, not in the constructor: the queued hubs take the bus in
+        /// their own constructors, so the container can build them only once the bus stands. Events posted meanwhile
+        /// wait in the inbox.
+        /// </summary>
+        private void EnsureStarted()
+        {
+            if (Interlocked.CompareExchange(ref this._isStarted, 1, 0) != 0) return;
 
             // Each handler is listed under every message type it knows, in the order the handlers were given.
-            this._handlersByType = (handlers ?? Enumerable.Empty<IEventBusHandler>())
+            this._handlersByType = this._handlers
                 .SelectMany(h => EventBusFunctions.KnownTypePairs<IEventBusHandler>.Instance.Invoke(h))
                 .GroupBy(pair => EventBusFunctions.TypeSelector<IEventBusHandler>.Instance.Invoke(pair))
                 .Select(group => EventBusFunctions.HandlerArrayBuilder<IEventBusHandler>.Instance.Invoke(Tuple.Create(group.Key, (IEnumerable<Tuple<IEventBusHandler, Type>>)group)))
@@ -43,8 +59,7 @@ namespace Morph.Server.FSLogic.Services
             this._unsupportedMessageHandlers = this._handlersByType.TryGetValue(typeof(UnsupportedMessageEvent), out var fallback)
                 ? fallback
                 : Array.Empty<IEventBusHandler>();
-
-            this._inbox = FSharpMailboxProcessor<EventBase>.Start(new EventBusFunctions.ProcessInboxFunction(this), FSharpOption<CancellationToken>.None);
+            this._inbox.Start();
         }
 
         internal FSharpAsync<T> agnetActionBlock<T>(FSharpMailboxProcessor<EventBase> inbox) =>
@@ -53,6 +68,7 @@ namespace Morph.Server.FSLogic.Services
         public void EnqueueEvent(EventBase evnt)
         {
             if (evnt == null) throw new ArgumentNullException(nameof(evnt));
+            this.EnsureStarted();
             this._inbox.Post(evnt);
         }
 
@@ -64,6 +80,7 @@ namespace Morph.Server.FSLogic.Services
         {
             if (evnt == null) throw new ArgumentNullException(nameof(evnt));
             evnt.taskCompletionSource = new TaskCompletionSource<AwaitableCommandResult<TResultData>>(TaskCreationOptions.RunContinuationsAsynchronously);
+            this.EnsureStarted();
             this._inbox.Post(evnt);
             return evnt.taskCompletionSource.Task;
         }
