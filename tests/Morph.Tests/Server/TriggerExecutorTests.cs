@@ -24,6 +24,12 @@ using TriggersIoC = Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfigurati
 
 namespace Morph.Tests.Server;
 
+// The executors poll on the thread pool while the test waits on their messages: run alone, so that a full parallel
+// run does not starve the pool past the 20-second waits.
+[CollectionDefinition("Trigger executors", DisableParallelization = true)]
+public sealed class TriggerExecutorsCollection;
+
+[Collection("Trigger executors")]
 public sealed class TriggerExecutorTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-triggers").FullName;
