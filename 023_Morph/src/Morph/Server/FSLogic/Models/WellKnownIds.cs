@@ -29,3 +29,33 @@ namespace Morph.Server.FSLogic.Models
         public static readonly IdPId UnknownIdPId = IdPId.FromString("idp_unknown");
     }
 }
+
+namespace Morph.Server.FSLogic.Models
+{
+    /// <summary>
+    /// The display names of the built-in identity providers, which configured providers may not take.
+    /// </summary>
+    public static class WellKnownIdPName
+    {
+        /// <summary>The name the internal provider (WellKnownIdPId.IntIdPId) shows.</summary>
+        public const string IntIdP = "TordaNix Server";
+
+        /// <summary>The name the rescue-login provider (WellKnownIdPId.RescueLogin) shows.</summary>
+        public const string RescueLogin = "Local Windows Administrator (via Monitor)";
+
+        /// <summary>No new provider may take the name of a built-in one.</summary>
+        public static IEnumerable<string> GetNonAddableNames()
+        {
+            return new[] { IntIdP, RescueLogin };
+        }
+
+        /// <summary>
+        /// The internal provider keeps its own name when its settings are updated (IdPApiController),
+        /// so only the other built-in names are barred here.
+        /// </summary>
+        public static IEnumerable<string> GetNonUpdatableNames()
+        {
+            return new[] { RescueLogin };
+        }
+    }
+}
