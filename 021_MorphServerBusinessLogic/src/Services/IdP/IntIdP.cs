@@ -27,5 +27,19 @@ namespace Morph.Server.BusinessLogic.Services.IdP
         public override IdPFormFieldConfiguration[] GroupFields => Array.Empty<IdPFormFieldConfiguration>();
 
         public override IdPFormFieldConfiguration[] UserFields => Array.Empty<IdPFormFieldConfiguration>();
+
+        /// <summary>
+        /// Users of the internal provider are not looked up like those of external providers
+        /// (as EMInternalShimIdP, the other form of this provider, does), and groups never are.
+        /// </summary>
+        public override System.Threading.Tasks.Task<FSharpOption<IdPExtUser>> ResolveUserOptionAsync(string fullyQualifiedName, System.Threading.CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override System.Threading.Tasks.Task<FSharpOption<IdPExtGroup>> ResolveGroupOptionAsync(string fullyQualifiedName, System.Threading.CancellationToken cancellationToken)
+        {
+            throw new NotSupportedException();
+        }
     }
 }
