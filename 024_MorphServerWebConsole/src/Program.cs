@@ -15,6 +15,9 @@ using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
+using Morph.Server.BusinessLogic.Services.IdP;
+using Morph.CSContracts.Encryption;
+using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
 using Morph.Server.FSLogic.Helpers;
@@ -92,6 +95,17 @@ public class Program
         builder.Services.AddSingleton<IRequestInitiatorTypeEvaluator, RequestInitiatorTypeEvaluator>();
         builder.Services.AddSingleton<IClientDetailsEvaluator, ClientDetailsEvaluator>();
         builder.Services.AddSingleton<IInitiatorContextFactory, InitiatorContextFactory>();
+        // The sign-in chain (the registrations of the 021 IdP and users-authentication modules,
+        // which stay out): the IdP manager, read from the provider credentials of the server vault
+        // (opened as MigrateToV5Strategy says the server opens it), the sessions and IAuthService.
+        builder.Services.AddSingleton<IProviderCredentialsVault>(_ => new ServerCredentialVault(systemPathResolver.PasswordVaultPath, "<server-credentials-vault-password>"));
+        builder.Services.AddSingleton<IIdPProvidersFactory, IdPProvidersFactory>();
+        builder.Services.AddSingleton<IIdPCredentialsManager, IdPCredentialsManager>();
+        builder.Services.AddSingleton<IdPIntegrationProvidersManager>();
+        builder.Services.AddSingleton<IIdPIntegrationProvidersManager>(sp => sp.GetRequiredService<IdPIntegrationProvidersManager>());
+        builder.Services.AddSingleton<IIdPDefinitionResolver>(sp => sp.GetRequiredService<IdPIntegrationProvidersManager>());
+        builder.Services.AddSingleton<IUserSessionService, UserSessionService>();
+        builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
