@@ -19,6 +19,11 @@ namespace Morph.Server.BusinessLogic.Authentication {
         public abstract IdPId IdPId { get; }
         public abstract IdPType Type { get; }
 
+        /// <summary>
+        /// The definition these credentials give their provider (the same one ConfigurableIdPBase builds).
+        /// </summary>
+        public IdPIdDefinition IdPIdDefinition => new IdPIdDefinition(this.IdPId, this.Type, this.Name);
+
         protected abstract string XmlName { get; }
         protected abstract int XmlVersion { get; }
 

@@ -77,7 +77,7 @@ public static class EntraDtoBuilder
     return dto;
   }
 
-  public static UpsertEntraSettingsDto AsUpsertDto(EntraIdP idP)
+  public static UpsertEntraSettingsDto AsUpsertDto(this EntraIdP idP)
   {
     var model = idP.Credentials;
     var dto = new UpsertEntraSettingsDto
