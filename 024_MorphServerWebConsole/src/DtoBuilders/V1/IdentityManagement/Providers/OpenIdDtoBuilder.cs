@@ -107,7 +107,7 @@ internal static class OpenIdDtoBuilder
     return dto;
   }
 
-  public static UpsertOpenIdSettingsDto AsUpsertDto(OpenIdIdP idP)
+  public static UpsertOpenIdSettingsDto AsUpsertDto(this OpenIdIdP idP)
   {
     var dto = new UpsertOpenIdSettingsDto();
     PopulateDto(dto, idP);
