@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Morph.CSContracts.Network;
 using Morph.Scheduler;
+using Morph.Server.BusinessLogic.EventBusHandlers;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
@@ -81,6 +82,10 @@ public class Program
         builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
         // Transient: each queued hub gets a mailbox of its own, since a mailbox takes only its first consumer.
         builder.Services.AddTransient(typeof(IMailboxQueue<>), typeof(MailboxServiceGeneric<>));
+        // The queued hubs whose services the start holds: the multiplexer that marks the server
+        // started once every core service has reported its start, and the result removals.
+        builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
+        builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
