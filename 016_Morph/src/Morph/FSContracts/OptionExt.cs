@@ -39,8 +39,8 @@ namespace Morph.FSContracts
         public static FSharpOption<TSeq> SomeIfNotNullOrEmptySequence<TSeq>(this TSeq value) where TSeq : System.Collections.IEnumerable
             => value == null || !value.Cast<object>().Any() ? null : FSharpOption<TSeq>.Some(value);
 
-        public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> some, Func<TResult> none)
-            => option != null ? some(option.Value) : none();
+        public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> onSome, Func<TResult> onNone)
+            => option != null ? onSome(option.Value) : onNone();
 
         public static void MatchSome<T>(this FSharpOption<T> option, Action<T> some)
         {

@@ -29,7 +29,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             if (p is MorphParameterText)
             {
                 var morphParameterText = (MorphParameterText)p;
-                return new ProjectTypedParameterDetailsDto.Text(serializedParameterValue, multiline: morphParameterText.MultiLine);
+                return new ProjectTypedParameterDetailsDto.Text(serializedParameterValue, multiLine: morphParameterText.MultiLine);
             }
             if (p is MorphParameterDate) return new ProjectTypedParameterDetailsDto.Date(serializedParameterValue);
             if (p is MorphParameterFolderPath) return new ProjectTypedParameterDetailsDto.FolderPath(serializedParameterValue);
@@ -211,7 +211,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             }
         }
 
-        private TaskDiagnosticLogConfigurationDto BuildDiagnosticLogConfigurationDto(Morph.FSContracts.DiagnosticLog config)
+        private TaskDiagnosticLogConfigurationDto BuildDiagnosticLogConfigurationDto(Morph.Server.FSLogic.Models.DiagnosticLog config)
         {
             if (config == null) throw new ArgumentNullException(nameof(config));
 
@@ -242,13 +242,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 case TaskRunTimeCancelAfter cancel:
                     return new TaskRunTimeLimitConfigDto
                     {
-                        LimitType = TaskRunTimeLimitTypeDto.Cancel,
+                        LimitType = TaskRunTimeLimitTypeDto.CancelAfter,
                         TaskTimeSpan = TaskTimeSpanDtoMapper.BuildTaskTimeSpanDto(cancel.TaskTimeSpan)
                     };
                 case TaskRunTimeFailAfter fail:
                     return new TaskRunTimeLimitConfigDto
                     {
-                        LimitType = TaskRunTimeLimitTypeDto.Fail,
+                        LimitType = TaskRunTimeLimitTypeDto.FailAfter,
                         TaskTimeSpan = TaskTimeSpanDtoMapper.BuildTaskTimeSpanDto(fail.TaskTimeSpan)
                     };
                 default:
@@ -337,8 +337,8 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             return dto.LimitType switch
             {
                 TaskRunTimeLimitTypeDto.NoLimit => new TaskRunTimeNoLimit(),
-                TaskRunTimeLimitTypeDto.Cancel => new TaskRunTimeCancelAfter(TaskTimeSpanDtoMapper.BuildTaskTimeSpan(dto.TaskTimeSpan)),
-                TaskRunTimeLimitTypeDto.Fail => new TaskRunTimeFailAfter(TaskTimeSpanDtoMapper.BuildTaskTimeSpan(dto.TaskTimeSpan)),
+                TaskRunTimeLimitTypeDto.CancelAfter => new TaskRunTimeCancelAfter(TaskTimeSpanDtoMapper.BuildTaskTimeSpan(dto.TaskTimeSpan)),
+                TaskRunTimeLimitTypeDto.FailAfter => new TaskRunTimeFailAfter(TaskTimeSpanDtoMapper.BuildTaskTimeSpan(dto.TaskTimeSpan)),
                 _ => throw new NotSupportedException(),
             };
         }
