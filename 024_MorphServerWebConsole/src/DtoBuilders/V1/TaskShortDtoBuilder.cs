@@ -11,7 +11,6 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.Dto.V1.Tasks.RunTimeLimit;
 using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
-using Morph.Server.FSLogic.Models.TaskPromptResponse;
 
 using static Morph.FSContracts.OptionExt;
 
