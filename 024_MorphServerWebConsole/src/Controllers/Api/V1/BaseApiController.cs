@@ -25,6 +25,16 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             return Challenge(currentContext, DefaultForbiddenMessage);
         }
 
+        /// <summary>
+        /// The same answer for a controller that holds only the initiator of the request (no space).
+        /// </summary>
+        protected virtual IActionResult Challenge(ICurrentInitiatorContext currentContext)
+        {
+            if (currentContext.InitiatorContext != null && currentContext.InitiatorContext.InitiatorAuthentication.IsAnonymous)
+                return ErrorResponseBuilder.Unauthorized("Unauthorized");
+            return ErrorResponseBuilder.Forbidden(DefaultForbiddenMessage);
+        }
+
         protected virtual IActionResult Challenge(ICurrentContext currentContext, string forbiddenMessage)
         {
             if (currentContext.InitiatorContext != null && currentContext.InitiatorContext.InitiatorAuthentication.IsAnonymous)

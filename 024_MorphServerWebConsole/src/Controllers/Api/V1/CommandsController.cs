@@ -6,6 +6,7 @@ using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using AuthorizationInterfaces = Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
