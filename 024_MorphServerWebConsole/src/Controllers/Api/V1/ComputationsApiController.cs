@@ -33,15 +33,15 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     {
         private readonly ICurrentContext _currentContext;
         private readonly IAuthorizationService _authorizationService;
-        private readonly BusinessLogic.Services.ComputationServices.IComputationsManagementService _computationsManagementService;
-        private readonly BusinessLogic.Services.ComputationServices.IComputationsCollection _computationsCollection;
+        private readonly BusinessLogic.Services.IComputationsManagementService _computationsManagementService;
+        private readonly BusinessLogic.Services.IComputationsCollection _computationsCollection;
         private readonly ISpaceTasksService _spaceTasksService;
 
         public ComputationsApiController(
             ICurrentContext currentContext, 
             IAuthorizationService authorizationService,
-            BusinessLogic.Services.ComputationServices.IComputationsManagementService computationsManagementService,
-            BusinessLogic.Services.ComputationServices.IComputationsCollection computationsCollection,
+            BusinessLogic.Services.IComputationsManagementService computationsManagementService,
+            BusinessLogic.Services.IComputationsCollection computationsCollection,
             ISpaceTasksService spaceTasksService)
         {
             _currentContext = currentContext;
