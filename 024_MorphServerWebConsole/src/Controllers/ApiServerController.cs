@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.ViewModels;
-using Morph.Server.BusinessLogic.Services.RemoteClient;
 using Morph.Server.WebConsole.Filters;
 
 namespace Morph.Server.WebConsole.Controllers

@@ -5,11 +5,8 @@ using Microsoft.Extensions.Logging;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.ViewModels;
 
-using Morph.Server.FSLogic.ViewModels;
-using Morph.Server.FSLogic.O365;
 using System;
 
-using Morph.Server.BusinessLogic.Services.RemoteClient;
 using Morph.Server.WebConsole.Filters;
 using Microsoft.AspNetCore.Mvc.ViewFeatures;
 

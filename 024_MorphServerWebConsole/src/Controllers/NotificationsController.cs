@@ -1,8 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Morph.Server.BusinessLogic;
-using Morph.Server.BusinessLogic.Helpers;
-using Morph.Server.BusinessLogic.Services.RemoteClient;
 using Morph.Server.WebConsole.ViewModels;
 using Microsoft.Extensions.Logging;
 using Morph.Server.WebConsole.Helper;

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.ViewModels;
-using Morph.Server.BusinessLogic.Services.RemoteClient;
 
 namespace Morph.Server.WebConsole.Controllers
 {
