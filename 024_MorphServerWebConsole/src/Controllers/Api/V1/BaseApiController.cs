@@ -30,9 +30,14 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         /// </summary>
         protected virtual IActionResult Challenge(ICurrentInitiatorContext currentContext)
         {
+            return Challenge(currentContext, DefaultForbiddenMessage);
+        }
+
+        protected virtual IActionResult Challenge(ICurrentInitiatorContext currentContext, string forbiddenMessage)
+        {
             if (currentContext.InitiatorContext != null && currentContext.InitiatorContext.InitiatorAuthentication.IsAnonymous)
                 return ErrorResponseBuilder.Unauthorized("Unauthorized");
-            return ErrorResponseBuilder.Forbidden(DefaultForbiddenMessage);
+            return ErrorResponseBuilder.Forbidden(forbiddenMessage);
         }
 
         protected virtual IActionResult Challenge(ICurrentContext currentContext, string forbiddenMessage)

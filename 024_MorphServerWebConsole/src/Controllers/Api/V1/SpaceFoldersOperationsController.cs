@@ -10,7 +10,6 @@ using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
-using Morph.Server.Dto.V1.Files;
 using Morph.Server.Dto.V1.Spaces;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;

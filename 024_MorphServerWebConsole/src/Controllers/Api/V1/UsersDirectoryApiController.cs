@@ -7,7 +7,6 @@ using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
-using Morph.Server.FSLogic.Models.CommonModels;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.Server.WebConsole.DtoBuilders.V1.UsersDirectory;
 using Morph.Server.WebConsole.Filters;
