@@ -98,6 +98,15 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The licence context of the server: the key file at the path (read as LoadLicenseFromFile reads it)
+        /// in the server environment of this machine for the product id.
+        /// </summary>
+        public static LicenseContext GetServerLicenseContext(string path, string productId)
+        {
+            return LicenseContext.NewLicenseContext((LicenseSource.NewKeyFile(LoadLicenseFromFile(path)), GetServerEnvironmentInfo(productId)));
+        }
+
+        /// <summary>
         /// The extension of licence key files (the desktop's licence manager saves keys as "License_*.key").
         /// </summary>
         private const string LicenseKeyFileExtension = ".key";

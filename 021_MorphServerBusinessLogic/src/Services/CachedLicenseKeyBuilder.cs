@@ -4,6 +4,7 @@ using System.IO.Abstractions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts.LicensingTypes;
 using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
 
 namespace Morph.Server.BusinessLogic.Services
