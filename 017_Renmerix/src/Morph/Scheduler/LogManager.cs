@@ -19,7 +19,7 @@ namespace Morph.Scheduler
         private readonly object _lock = new object();
         private readonly Dictionary<string, string> _groupFolders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<(string, string), FileLogger> _loggers = new Dictionary<(string, string), FileLogger>();
-        private long _lastEventId;
+        private int _lastEventId;
 
         public void CreateOrChangeGroup(string group, string folder)
         {

@@ -126,7 +126,7 @@ namespace Morph.Scheduler
     [Serializable]
     public sealed class LogRecord
     {
-        public LogRecord(long eventId, DateTime timeStamp, LogRecordType recordType, string message)
+        public LogRecord(int eventId, DateTime timeStamp, LogRecordType recordType, string message)
         {
             EventId = eventId;
             TimeStamp = timeStamp;
@@ -138,7 +138,7 @@ namespace Morph.Scheduler
         /// Grows by one for each record of the same logger, so readers can ask for the records after
         /// the last one they saw.
         /// </summary>
-        public long EventId { get; }
+        public int EventId { get; }
         public DateTime TimeStamp { get; }
         public LogRecordType RecordType { get; }
         public string Message { get; }

@@ -15,7 +15,7 @@ namespace Morph.Scheduler
     {
         internal string logFilePath;
         internal object _lock = new object();
-        internal long lastEventId;
+        internal int lastEventId;
         internal FSharpEvent<FSharpHandler<LogRecord>, LogRecord> logged = new FSharpEvent<FSharpHandler<LogRecord>, LogRecord>();
 
         public TaskLogger(string logFilePath)
