@@ -30,7 +30,7 @@ public interface IApiServerModulesOrchestrator : IApiServerRoutedModules
     /// </summary>
     Task<ApiServerModule> UpdateConfigurationAsync (InitiatorContext initiatorContext, IServerSpace space, UpdateEnvironmentRequest request);
 
-    Task TurnOnOffConfiguration(IServerSpace space, ApiServerFeatureConfiguration apiServerFeatureConfiguration);
+    Task TurnOnOffConfiguration(IServerSpace space, ApiServerFeatureConfiguration apiServerConfiguration);
 
     /// <summary>
     /// Puts the given module in place of the space's current one and returns the module now in use.

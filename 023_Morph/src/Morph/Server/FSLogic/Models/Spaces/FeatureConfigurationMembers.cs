@@ -6,11 +6,11 @@ namespace Morph.Server.FSLogic.Models.Spaces
 
     public sealed partial class ApiServerFeatureConfiguration
     {
-        public ApiServerFeatureConfiguration(SpaceFeatureToggle @switch)
+        public ApiServerFeatureConfiguration(SpaceFeatureToggle value)
         {
-            this.@switch = @switch;
+            this.@switch = value;
             // The base field is the one ToHumanReadable(prevSettings) reads from the other side.
-            ((FeatureConfigurationBase)this).@switch = @switch;
+            ((FeatureConfigurationBase)this).@switch = value;
         }
 
         public SpaceFeatureToggle Switch => this.@switch;
