@@ -24,6 +24,7 @@ using Morph.CSContracts.Encryption;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
@@ -83,9 +84,11 @@ public class Program
         // Transient: each queued hub gets a mailbox of its own, since a mailbox takes only its first consumer.
         builder.Services.AddTransient(typeof(IMailboxQueue<>), typeof(MailboxServiceGeneric<>));
         // The queued hubs whose services the start holds: the multiplexer that marks the server
-        // started once every core service has reported its start, and the result removals.
+        // started once every core service has reported its start, the result removals, and the log
+        // lines the services send through their pipes, written to the server log.
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
