@@ -36,6 +36,16 @@ using Morph.Server.WebConsole.Hubs;
 using Morph.Server.WebConsole.JsonConverters;
 using Morph.Server.WebConsole.RouteConstraints;
 using Morph.Server.WebConsole.Services;
+using Morph.Server.FSLogic.Authorization;
+using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
+using Morph.Server.FSLogic.IdentityManagement;
+using Morph.Server.FSLogic.IdentityManagement.Executors;
+using Morph.Server.FSLogic.IdentityManagement.Interfaces;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.UserPermissions;
+using Morph.Server.FSLogic.UserSignIn;
+using Morph.Server.WebConsole.Helper;
 
 namespace Morph.Server.WebConsole;
 
@@ -115,6 +125,51 @@ public class Program
         builder.Services.AddSingleton<IUserSessionService, UserSessionService>();
         builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
+        // sign-in: the identities database (config/identities.db) with the keys of the server vault, the service
+        // users and their evaluated identities, the effective permissions, the internal password sign-in (its
+        // one-time request tokens, its settings from the IdP manager, the wrong password registration), the
+        // sign-in service and the authorization service with the built handlers (as the 021 users
+        // authentication and authorization modules register them; those modules stay out).
+        builder.Services.AddSingleton<IDbSignaturesVault>(sp => (IDbSignaturesVault)sp.GetRequiredService<IProviderCredentialsVault>());
+        builder.Services.AddSingleton<IDbSignatureKeyConfiguration, DbSignatureKeyConfiguration>();
+        builder.Services.AddSingleton<ICryptoUtil, FSCryptoUtil>();
+        builder.Services.AddSingleton<ISpaceRolePermissionsConfigurationReader, SpaceRolePermissionsConfigurationReader>();
+        builder.Services.AddSingleton(sp => new IdentityManagementDbContext(systemPathResolver.MapGlobalConfigPath("identities.db"),
+            sp.GetRequiredService<IDbSignatureKeyConfiguration>(), sp.GetRequiredService<ICryptoUtil>(), sp.GetRequiredService<ISpaceRolePermissionsConfigurationReader>()));
+        builder.Services.AddSingleton<IIdentityManagementDbContext>(sp => sp.GetRequiredService<IdentityManagementDbContext>());
+        builder.Services.AddSingleton<IServiceUsersCollection, ServiceUsersCollection>();
+        builder.Services.AddSingleton<IUserIdentityFactory, UserIdentityFactory>();
+        builder.Services.AddSingleton<IEffectivePermissionsEvaluatorFactory, DefaultEffectivePermissionsEvaluatorFactory>();
+        builder.Services.AddSingleton<IEvaluatedUserIdentitiesService, EvaluatedUserIdentitiesService>();
+        builder.Services.AddSingleton<RequestOneTimeTokenService>();
+        builder.Services.AddSingleton<IRequestOneTimeTokenService>(sp => sp.GetRequiredService<RequestOneTimeTokenService>());
+        builder.Services.AddSingleton<IRequestTokenService>(sp => sp.GetRequiredService<RequestOneTimeTokenService>());
+        builder.Services.AddSingleton<IntIdPSettingsProvider>();
+        builder.Services.AddSingleton<IIntIdPEnabledStateProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<ILockThresholdsProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<IPasswordHistoryCheckParamsProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<IIdPSignInRegistrationService, IdPSignInRegistrationService>();
+        builder.Services.AddTransient<ISignInContextBuilder, SignInContextBuilder>();
+        builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
+        builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
+        builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
+        foreach (var handler in new[]
+                 {
+                     typeof(CatalogAuthorizationFeatureHandler), typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler),
+                     typeof(BoardsAuthorizationHandler), typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler),
+                     typeof(QuerybooksFeatureAuthorizationHandler), typeof(SftpServerAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler),
+                     typeof(RemoteFilesAuthorizationHandler), typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler),
+                     typeof(CatalogAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler), typeof(SpaceWebConnectorsFeatureAuthorizationHandler),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);
+        }
+        builder.Services.AddSingleton<IAuthorizationHandlerContextFactory, DefaultAuthorizationHandlerContextFactory>();
+        builder.Services.AddSingleton<IAuthorizationHandlerProvider, DefaultAuthorizationHandlerProvider>();
+        // The policy validator and the evaluator the service keeps are read nowhere (and implemented nowhere).
+        builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
+            sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
+
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
@@ -158,6 +213,23 @@ public class Program
         builder.Services.AddSignalR();
 
         var app = builder.Build();
+
+        // sign-in: what the server start does before it serves (the start that runs it stands nowhere): the
+        // identities tables, the keys of the vault, the identity providers, then the identities of the service users.
+        // The vault keeps its keys with Windows data protection: where that is missing (Linux) it throws
+        // PlatformNotSupportedException, the server runs on without identities, and every request that needs one
+        // (the sign-in, the anonymous initiator of the pages) fails.
+        app.Services.GetRequiredService<IdentityManagementDbContext>().Init();
+        try
+        {
+            app.Services.GetRequiredService<IDbSignatureKeyConfiguration>().InitAsync().GetAwaiter().GetResult();
+            app.Services.GetRequiredService<IdPIntegrationProvidersManager>().Initialize();
+            app.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().InitAsync().GetAwaiter().GetResult();
+        }
+        catch (PlatformNotSupportedException exception)
+        {
+            serverLogger.LogCritical(exception, "The server vault does not open on this platform: no user identities, no sign-in");
+        }
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");

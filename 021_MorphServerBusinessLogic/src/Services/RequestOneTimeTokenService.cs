@@ -12,7 +12,7 @@ namespace Morph.Server.BusinessLogic.Services
     /// <summary>
     /// Issues random tokens that each succeed at most once and lapse one hour after issue.
     /// </summary>
-    public class RequestOneTimeTokenService : IDisposable, IRequestOneTimeTokenService
+    public class RequestOneTimeTokenService : IDisposable, IRequestOneTimeTokenService, Interfaces.IRequestTokenService
     {
         private ConcurrentDictionary<string, RequestOneTimeToken> _requestTokens = new ConcurrentDictionary<string, RequestOneTimeToken>();
         private static TimeSpan TokenDuration = TimeSpan.FromHours(1);
@@ -55,6 +55,11 @@ namespace Morph.Server.BusinessLogic.Services
 
             return false;
         }
+
+        /// <summary>The ticketless form: a token for no ticket.</summary>
+        RequestOneTimeToken Interfaces.IRequestTokenService.Generate() => this.Generate(Microsoft.FSharp.Core.FSharpOption<string>.None);
+
+        bool Interfaces.IRequestTokenService.CheckAndRepay(string value) => this.CheckAndRepay(value, Microsoft.FSharp.Core.FSharpOption<string>.None);
 
         private void RemoveExpired(object state)
         {

@@ -15,7 +15,7 @@ namespace Morph.Server.FSLogic.Authorization
     /// Runs every registered handler against an action's requirements and folds their verdicts into
     /// one success or failure result.
     /// </summary>
-    class DefaultAuthorizationService
+    public class DefaultAuthorizationService : IAuthorizationService
     {
         private IAuthorizationPolicyValidator _validator;
 
@@ -209,6 +209,27 @@ namespace Morph.Server.FSLogic.Authorization
                 return Success;
             }
 
+        }
+
+        /// <summary>
+        /// For checks that involve no resource: the context carries none.
+        /// </summary>
+        public Task<AuthorizationResult> AuthorizeAsync(InitiatorContext initiatorContext, IEnumerable<IAuthorizationRequirement> requirements, CancellationToken cancellationToken)
+        {
+            var context = this._contextFactory.CreateContext(requirements, initiatorContext, null);
+            return this.AuthorizeAsync(initiatorContext, context, cancellationToken);
+        }
+
+        /// <summary>
+        /// Refuses with the given message (an AuthorizationException) unless the requirements are authorized.
+        /// </summary>
+        public async Task EnsurePermissionAsync(InitiatorContext initiatorContext, object resource, IEnumerable<IAuthorizationRequirement> requirements, string message, CancellationToken cancellationToken)
+        {
+            var result = await this.AuthorizeAsync(initiatorContext, resource, requirements, cancellationToken).ConfigureAwait(false);
+            if (!result.Succeeded)
+            {
+                throw new AuthorizationException(message);
+            }
         }
     }
 }

@@ -1,5 +1,6 @@
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
 using Microsoft.FSharp.Core;
 using System;
 using System.Collections.Generic;
@@ -20,6 +21,28 @@ namespace Morph.Server.FSLogic.IdentityManagement
     /// </summary>
     internal UserAccountEntity[] serviceUsers;
     internal IDictionary<UserId, UserAccountEntity> dict;
+
+    /// <summary>
+    /// The service accounts every server has (WellKnownUserId): the anonymous user, the system user
+    /// and the one account of the password-protected spaces; held in memory, active, with no
+    /// identity provider and no server-wide permission of their own.
+    /// </summary>
+    public ServiceUsersCollection()
+    {
+      this.serviceUsers = new[]
+      {
+        ServiceUser(WellKnownUserId.Anonymous, "anonymous", UserKind.Anonymous),
+        ServiceUser(WellKnownUserId.System, "system", UserKind.System),
+        ServiceUser(WellKnownUserId.SpacePwdLegacy, "space-password", UserKind.PwdSpaceLegacy),
+      };
+      this.dict = new Dictionary<UserId, UserAccountEntity>();
+      foreach (var user in this.serviceUsers)
+        this.dict.Add(user.UserId, user);
+    }
+
+    private static UserAccountEntity ServiceUser(UserId userId, string userName, UserKind userKind) =>
+      new UserAccountEntity(userId, null, null, UserName.FromString(userName), UserAccountValidatableState.NewVerified(UserAccountState.Active), null,
+        DateTime.MinValue, DocumentVersion.GenerateNew(), Array.Empty<IdPId>(), UserPermissionConfiguration.Empty(), null, userKind);
 
     /// <summary>
     /// Returns the internal dictionary itself, so changes made by a caller affect later lookups.

@@ -21,5 +21,15 @@ namespace Morph.Server.FSLogic.Models
         internal IEffectivePermissions effectivePermissions;
 
         internal ClaimsPrincipal claimsPrincipal;
+
+        /// <summary>
+        /// The claims principal is the identity itself as the web host sees it (the request user).
+        /// </summary>
+        public EvaluatedUserIdentity(MorphUserIdentityBase userIdentity, IEffectivePermissions effectivePermissions)
+        {
+            this.userIdentity = userIdentity;
+            this.effectivePermissions = effectivePermissions;
+            this.claimsPrincipal = new ClaimsPrincipal(userIdentity);
+        }
     }
 }

@@ -29,6 +29,7 @@ namespace Morph.Server.FSLogic.Models
             this.signinIp = signinIp;
             this.sessionTokenHash = sessionTokenHash;
             this.UserIdentity = identity;
+            this.claimsPrincipal = new System.Security.Claims.ClaimsPrincipal(identity);
             this.userProtoContext = userProtoContext;
             this.EffectivePermissions = effectivePermissions;
             this.signInScope = signInScope;
@@ -92,6 +93,7 @@ namespace Morph.Server.FSLogic.Models
             this.signinIp = signinIp;
             this.sessionTokenHash = sessionTokenHash;
             this.UserIdentity = identity;
+            this.claimsPrincipal = new System.Security.Claims.ClaimsPrincipal(identity);
             this.userProtoContext = userProtoContext;
             this.EffectivePermissions = effectivePermissions;
             this.signInScope = signInScope;

@@ -8,8 +8,6 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserIdentities;
 using Morph.Server.FSLogic.Models.UserPermissions;
-using Morph.ServerConfiguration.Models;
-using Morph.ServerConfiguration.Models.Common;
 
 namespace Morph.Server.FSLogic.UserPermissions;
 
@@ -24,6 +22,11 @@ public class UserIdentityFactory : IUserIdentityFactory
 {
     internal IServiceUsersCollection serviceUsersCollection;
 
+    public UserIdentityFactory(IServiceUsersCollection serviceUsersCollection)
+    {
+        this.serviceUsersCollection = serviceUsersCollection;
+    }
+
     /// <summary>
     /// Only Anonymous and System kinds are accepted here; any other kind throws, as does an id
     /// absent from the service users.
@@ -35,12 +38,12 @@ public class UserIdentityFactory : IUserIdentityFactory
         {
             var accountEntity = maybeServiceUser.Value;
             var email = accountEntity.UserName;
-            // The display name falls back to the raw user name when no preferred nickname is set.
-            var username = accountEntity.PreferredNickname is not null ? accountEntity.PreferredNickname.Value : accountEntity.UserName._value;
+            // The display name falls back to the raw user name when no full name is set.
+            var username = accountEntity.FullName is not null ? accountEntity.FullName.Value : accountEntity.UserName._value;
             var userIdentifier = accountEntity.UserId;
             // The identity carries no user groups, so role lookups for service users see no
             // group-assigned roles.
-            MorphUserIdentityBase identity = accountEntity.Kind.Tag switch
+            MorphUserIdentityBase identity = accountEntity.UserKind.Tag switch
             {
                 UserKind.Tags.Anonymous => new AnonymousUserIdentity(email, username, userIdentifier, ArrayModule.Empty<UserGroupId>()),
                 UserKind.Tags.System => new SystemUserIdentity(email, username, userIdentifier, ArrayModule.Empty<UserGroupId>()),
@@ -68,9 +71,9 @@ public class UserIdentityFactory : IUserIdentityFactory
             var userId = accountEntity.UserId;
             // The fixed account must be of Legacy kind; any other kind throws rather than yielding
             // an identity with different rights.
-            MorphUserIdentityBase identity = accountEntity.Kind.Tag switch
+            MorphUserIdentityBase identity = accountEntity.UserKind.Tag switch
             {
-                UserKind.Tags.Legacy => new PasswordProtectedSpaceIdentity(email, userId, serverSpace.Name, ArrayModule.Empty<UserGroupId>()),
+                UserKind.Tags.PwdSpaceLegacy => new PasswordProtectedSpaceIdentity(email, userId, serverSpace.Name, ArrayModule.Empty<UserGroupId>()),
                 _ => throw new Exception("Not supported UserKind")
             };
 
@@ -87,31 +90,32 @@ public class UserIdentityFactory : IUserIdentityFactory
     /// </summary>
     public MorphUserIdentityBase CreateRealIdentity(UserAccountEntity userAccount, IdPType idPType, FSharpOption<UserLoginId> userLoginId, IdPId idPId, UserGroupId[] userGroups)
     {
-        if (!userAccount.State.IsVerifiedAndActive()) throw new Exception("User account is not verified and active. Unable to create identity");
-        var preferredNickname = userAccount.PreferredNickname is not null ? userAccount.PreferredNickname.Value : userAccount.UserName._value;
-        return new RealUserIdentity(userAccount.UserName, preferredNickname, idPType, userLoginId, idPId, userAccount.UserId, userGroups, userAccount.PreferredNickname, userAccount.Names);
+        if (!IsVerifiedAndActive(userAccount)) throw new Exception("User account is not verified and active. Unable to create identity");
+        return new RealUserIdentity(userAccount.UserName, userAccount.UserId, userGroups, idPType, idPId, userAccount.FullName, userAccount.Email);
     }
 
     /// <summary>
-    /// Refreshes account-derived fields (name, nickname, names) while keeping the sign-in details
+    /// Refreshes account-derived fields (name, full name, e-mail) while keeping the sign-in details
     /// (provider type, login id, IdP id, groups) from the existing identity.
     /// </summary>
     public MorphUserIdentityBase RecreateFromAccountWithIdentity(MorphUserIdentityBase identity, UserAccountEntity userAccount)
     {
         // This state check runs before the type check, so a non-real identity also fails here when
         // its account is inactive.
-        if (!userAccount.State.IsVerifiedAndActive()) throw new Exception("User account is not verified and active. Unable to create identity");
+        if (!IsVerifiedAndActive(userAccount)) throw new Exception("User account is not verified and active. Unable to create identity");
         if (identity is RealUserIdentity realUserIdentity)
         {
             // Guards against pairing an identity with another user's account, which would carry
             // the old sign-in's groups over to a different user.
             if (!realUserIdentity.UserId.Equals(userAccount.UserId))
                 throw new Exception($"User account {userAccount.UserId._id.ToString()} does not match identity userId {realUserIdentity.UserId._id.ToString()}");
-            var preferredNickname = userAccount.PreferredNickname is not null ? userAccount.PreferredNickname.Value : userAccount.UserName._value;
-            return new RealUserIdentity(userAccount.UserName, preferredNickname, identity.AuthProviderType, identity.UserLoginId, identity.IdPId, userAccount.UserId, identity.UserGroupIds, userAccount.PreferredNickname, userAccount.Names);
+            return new RealUserIdentity(userAccount.UserName, userAccount.UserId, identity.UserGroupIds, identity.AuthProviderType, identity.IdPId, userAccount.FullName, userAccount.Email);
         }
 
         // Non-real identities carry no account-derived fields and are returned unchanged.
         return identity;
     }
+
+    private static bool IsVerifiedAndActive(UserAccountEntity userAccount) =>
+        userAccount.State.IsVerified && userAccount.State.Item.IsActive;
 }

@@ -16,5 +16,17 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         internal int SystemIdentityFlags;
 
         #endregion Private Data Members
+
+        /// <summary>
+        /// The system service user, under its user name, display name and id (no identity provider
+        /// signs it in).
+        /// </summary>
+        public SystemUserIdentity(UserName userName, string displayName, UserId userId, UserGroupId[] userGroupIds)
+            : base(userName, userId, userGroupIds, IdPType.Unknown)
+        {
+            this.DisplayName = displayName;
+        }
+
+        public string DisplayName { get; }
     }
 }
