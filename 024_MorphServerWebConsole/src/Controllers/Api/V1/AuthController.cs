@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Security.Claims;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Cors;
@@ -10,7 +11,13 @@ using Morph.Server.BusinessLogic.Exceptions;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model.Auth;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.Dto.V1.Auth;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UserSignIn;
+using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
+using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
 
@@ -23,13 +30,17 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         private IRequestTokenService _otpTokenService;
         private readonly ISpacesManager _spacesManager;
         private readonly IAuthService _signInManager;
+        private readonly IUserSignInService _userSignInService;
+        private readonly ISignInContextBuilder _signInContextBuilder;
 
         public AuthController(IRequestTokenService authService, ISpacesManager spacesManager,
-            IAuthService signInManager)
+            IAuthService signInManager, IUserSignInService userSignInService, ISignInContextBuilder signInContextBuilder)
         {
             _otpTokenService = authService;
             _spacesManager = spacesManager;
             _signInManager = signInManager;
+            _userSignInService = userSignInService;
+            _signInContextBuilder = signInContextBuilder;
         }
 
         [AllowNoLicenceAccess]
@@ -49,30 +60,27 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         [HttpPost("login")]
         [AllowNoLicenceAccess]
         [EnableCors("RunTasks")]
-        public async Task<IActionResult> Login([FromBody] LoginRequestDto request)
+        public async Task<IActionResult> Login([FromBody] LoginRequestDto request, CancellationToken cancellationToken)
         {
-            // Enum.Parse ignores case here, but throws when Provider is null or names no
-            // AuthProviderType, so an unknown provider ends as an exception rather than an
-            // Unauthorized response.
-            var authProvider = (AuthProviderType)Enum.Parse(typeof(AuthProviderType), request.Provider, true);
-            // Only password sign-in is accepted on this endpoint; Windows sign-in goes through the
-            // external auth controller.
-            if (authProvider != AuthProviderType.Password)
+            // Only the password sign-in of the internal identity provider is accepted on this
+            // endpoint; Windows sign-in goes through the external auth controller.
+            if (request.Provider != PasswordAuthProviderTypeDto.IntegrationId)
             {
                 throw new UnauthorizedException("Provider not supported");
             }
             
             // The request token is the nonce from GenerateNonce and is passed with the client seed
             // to the sign-in service.
-            var signinResult = await _signInManager.SignInAsync(authProvider,
-                new AuthenticateByPasswordRequest(request.UserName, request.Password, request.RequestToken,
-                    request.ClientSeed));
+            var signinResult = await _userSignInService.SignInAsync(
+                new IntIdPasswordSignInRequest(request.UserName, request.Password, request.RequestToken, request.ClientSeed, request.KeepSignedIn),
+                _signInContextBuilder.FromHttpRequestDetails(HttpContext.GetRequestDetails(), PredefinedSignInScope.GenericFeatures),
+                cancellationToken);
 
-            if (signinResult.Succeeded)
+            if (signinResult is UserSignInResult.Success success)
             {
                 var responseDto = new LoginResponseDto
                 {
-                    Token = signinResult.Token
+                    Token = success.Item.Token
                 };
 
                 return Ok(responseDto);
@@ -89,7 +97,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         [ServiceFilter(typeof(RequireInitiatorContextAttribute))]
         public IActionResult Logout([FromServices] ICurrentInitiatorContext currentContext)
         {
-            _signInManager.Logout(User, currentContext.InitiatorContext);
+            _signInManager.Logout(currentContext.InitiatorContext);
 
             return NoContent();
         }

@@ -123,7 +123,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 UserId = userId,
 
                 PermissionsList = isAdmin
-                    ? new[] {UserMePermissions.Admin}
+                    ? new[] {UserMePermissions.AdminAccess}
                     : new UserMePermissions[0],
                 CurrentHttpConnection = new UserMeCurrentHttpConnectionDto
                 {
