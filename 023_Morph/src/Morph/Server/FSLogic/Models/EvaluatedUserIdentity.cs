@@ -22,6 +22,10 @@ namespace Morph.Server.FSLogic.Models
 
         internal ClaimsPrincipal claimsPrincipal;
 
+        internal EvaluatedUserIdentity()
+        {
+        }
+
         /// <summary>
         /// The claims principal is the identity itself as the web host sees it (the request user).
         /// </summary>

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Encryption;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A user of the server's own identity provider signs in to the web console: the sign-in page, a request
+// token from the nonce endpoint, the password proven against it (never sent itself), the session cookie, and
+// the session token makes the next request the user's. The server vault keeps its keys with Windows data
+// protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
+public class WebConsoleSignInTests
+{
+    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    {
+        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
+        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
+        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
+        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
+        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
+        public void DeleteProviderCredentials(string id) => providers.Remove(id);
+        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
+        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
+        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
+    }
+
+    private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+
+    private static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+
+    private static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
+
+    [Fact]
+    public async Task A_new_user_signs_in_to_the_web_console_with_its_password()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-signin-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
+        using var client = factory.CreateClient();
+        // The user as an administrator makes one: an active account, and its password kept as setting it keeps
+        // it (the lower-case SHA-256 of the password, encrypted with the key of the internal identity provider).
+        var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
+        var keys = factory.Services.GetRequiredService<IDbSignatureKeyConfiguration>();
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var userId = UserId.GenerateNew();
+            scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
+                new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active), "alice", UserPermissionConfiguration.Empty()));
+            scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
+                factory.Services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
+                UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
+            scope.Commit();
+        }
+
+        var page = await client.GetAsync("/Account/Login");
+        var nonce = Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+        var wrong = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s2"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        nonce = Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var signedIn = new HttpRequestMessage(HttpMethod.Get, "/api/v1/user/authenticated") { Headers = { { "X-TordaNix-Auth", token } } };
+        var user = await Json(await client.SendAsync(signedIn));
+        var anonymous = await Json(await client.GetAsync("/api/v1/user/authenticated"));
+
+        Assert.Equal(200, (int)page.StatusCode);
+        Assert.Equal(400, (int)wrong.StatusCode);
+        Assert.Equal(200, (int)login.StatusCode);
+        Assert.Contains(login.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith("X-TordaNix-Auth=" + token));
+        Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
+    }
+}
