@@ -27,6 +27,7 @@ using Morph.Server.FSLogic.Models.UserSignIn;
 using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.UserPermissions;
 using Morph.Server.FSLogic.UserSignIn;
 using Xunit;
 
@@ -69,16 +70,6 @@ public class UserSignInTests : IDisposable
         public bool IsAdminLockApplicable() => true;
     }
 
-    // Effective permissions are evaluated elsewhere; the signed-in user here has no space.
-    private sealed class NoSpaces : IEffectivePermissionsEvaluatorFactory, IEffectivePermissionsEvaluator
-    {
-        public IEffectivePermissionsEvaluator Create() => this;
-        public Task<EffectivePermissions> EvaluateAsync(MorphUserIdentityBase userIdentity, UserAccountEntity userAccount, SignInScopes signInScope) =>
-            Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userAccount.UserId, Array.Empty<SpaceEffectivePermissions>()));
-        public Task<EffectivePermissions> PreEvaluateAsync(UserGroupId[] userGroups, ServerWideUserPermission[] serverWidePermissions, IdPType idPType, SignInScopes signInScope) =>
-            throw new NotSupportedException();
-    }
-
     public class Nothing : DispatchProxy
     {
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
@@ -93,7 +84,7 @@ public class UserSignInTests : IDisposable
         sessions = new UserSessionService(new EventBusPipe<UserSessionService>(bus), initiators, null);
         var registration = new IdPSignInRegistrationService(new Settings(), new EventBusPipe<IdPSignInRegistrationService>(bus), db);
         var provider = new IntIdPPwdAuthenticationProvider(db, crypto, keys, tokens, new Settings(), registration);
-        signIn = new UserSignInService(new IUserSignInHandler[] { provider }, sessions, new NoSpaces(), db, new EventBusPipe<UserSignInService>(bus));
+        signIn = new UserSignInService(new IUserSignInHandler[] { provider }, sessions, new DefaultEffectivePermissionsEvaluatorFactory(db), db, new EventBusPipe<UserSignInService>(bus));
     }
 
     public void Dispose()
@@ -105,12 +96,12 @@ public class UserSignInTests : IDisposable
     private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
 
     // As setting a user's password stores it: the lower-case hash of the password, encrypted.
-    private UserId CreateUser(string name, string password)
+    private UserId CreateUser(string name, string password, UserPermissionConfiguration? permissions = null)
     {
         var userId = UserId.GenerateNew();
         using var scope = db.CreateScope();
         scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
-            new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name, UserPermissionConfiguration.Empty()));
+            new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name, permissions ?? UserPermissionConfiguration.Empty()));
         scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
             crypto.EncryptAes256StringSalted(HexSha256(password).ToLowerInvariant(), keys.GetInternalIdPHashCryptKey()),
             UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
@@ -119,12 +110,12 @@ public class UserSignInTests : IDisposable
     }
 
     // As a client proves the password: the hash of (its password hash, the request token, its seed).
-    private Task<UserSignInResult> SignIn(string name, string password)
+    private Task<UserSignInResult> SignIn(string name, string password, SignInScopes? scope = null)
     {
         var token = tokens.Generate(FSharpOption<string>.None).Value;
         var proof = HexSha256(HexSha256(password).ToLowerInvariant() + token + "seed-1");
         var context = new SignInContextBuilder(new RequestInitiatorTypeEvaluator(), new ClientDetailsEvaluator())
-            .FromExternalSource(IPAddress.Loopback, PredefinedSignInScope.GenericFeaturesAndAdmin);
+            .FromExternalSource(IPAddress.Loopback, scope ?? PredefinedSignInScope.GenericFeaturesAndAdmin);
         return signIn.SignInAsync(new IntIdPasswordSignInRequest(name, proof, token, "seed-1", false), context, CancellationToken.None);
     }
 
@@ -163,5 +154,39 @@ public class UserSignInTests : IDisposable
         var token = tokens.Generate(FSharpOption<string>.None).Value;
         Assert.True(tokens.CheckAndRepay(token, FSharpOption<string>.None));
         Assert.False(tokens.CheckAndRepay(token, FSharpOption<string>.None));
+    }
+
+    // The session carries the user's permissions per space (those of the roles assigned to it there) within the
+    // sign-in scope: an SFTP sign-in keeps the SFTP ones. The web administration the account is allowed reaches
+    // a sign-in for the server administration only.
+    [Fact]
+    public async Task The_session_carries_the_roles_of_the_user_per_space_within_the_sign_in_scope()
+    {
+        var userId = CreateUser("Carol", "pw-carol", new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb }));
+        using (var scope = db.CreateScope())
+        {
+            var sales = RoleScope.ForSpace("Sales");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, sales,
+                new RoleContent("Readers", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.CatalogReadAssets, SpaceRolePermission.SftpServerList }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(userId), sales, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+
+        var web = Session(await SignIn("carol", "pw-carol"));
+        var sftp = Session(await SignIn("carol", "pw-carol", PredefinedSignInScope.SftpFeature));
+
+        var webSales = Assert.Single(Assert.IsType<EffectivePermissions.Success>(web.Permissions).Item2);
+        Assert.Equal("sales", webSales.SpaceNameNormalized);
+        Assert.Contains(SpaceRolePermission.CatalogReadAssets, webSales.EffectivePermissions);
+        Assert.True(web.Permissions.EphemeralPermissions.IsServerWebAdmin);
+        var sftpSales = Assert.Single(Assert.IsType<EffectivePermissions.Success>(sftp.Permissions).Item2);
+        Assert.Equal(new[] { SpaceRolePermission.SftpServerList }, sftpSales.EffectivePermissions);
+        Assert.False(sftp.Permissions.EphemeralPermissions.IsServerWebAdmin);
+    }
+
+    private UserSessionBase Session(UserSignInResult result)
+    {
+        Assert.True(sessions.TryFindSessionByToken(Assert.IsType<UserSignInResult.Success>(result).Item.Token, out var session));
+        return session;
     }
 }

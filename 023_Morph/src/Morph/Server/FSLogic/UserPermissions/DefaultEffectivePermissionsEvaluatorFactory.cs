@@ -14,7 +14,7 @@ namespace Morph.Server.FSLogic.UserPermissions;
 /// <summary>
 /// Evaluates a user's effective permissions from the identities database: for each space, the
 /// permissions of the roles assigned there to the user and (for a real sign-in) to its groups,
-/// within what the sign-in scopes allow.
+/// within what the sign-in scopes allow; and the web administration of an account allowed it.
 /// </summary>
 public sealed class DefaultEffectivePermissionsEvaluatorFactory : IEffectivePermissionsEvaluatorFactory
 {
@@ -51,7 +51,12 @@ public sealed class DefaultEffectivePermissionsEvaluatorFactory : IEffectivePerm
                         .Distinct()
                         .ToArray()))
                 .ToArray();
-            return Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userIdentity.UserId, spaces));
+            // The account's server-wide permission to administer the server through the web reaches a sign-in for the
+            // server administration only.
+            var ephemeral = signInScope.HasScope(SignInScope.ServerAdmin) && userAccount.UserPermissionConfiguration.ServerAdminViaWeb
+                ? new[] { EphemeralUserPermission.ServerWebAdmin }
+                : Array.Empty<EphemeralUserPermission>();
+            return Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userIdentity.UserId, spaces, ephemeral));
         }
 
         /// <summary>

@@ -91,13 +91,13 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
         }
 
         /// <summary>
-        /// Only pre-evaluated permissions carry server-wide ones: administering the server through the
-        /// web console gives the web administrator permission.
+        /// Pre-evaluated permissions carry server-wide ones (administering the server through the web
+        /// console gives the web administrator permission); evaluated ones carry those of their sign-in.
         /// </summary>
         public EphemeralUserPermissions EphemeralPermissions =>
             this is PreEvaluated preEvaluated && preEvaluated.Item.Contains(ServerWideUserPermission.ServerAdminViaWeb)
                 ? new EphemeralUserPermissions(new[] { EphemeralUserPermission.ServerWebAdmin })
-                : none;
+                : this is Success success ? success.Ephemeral : none;
 
         public bool HasSpaceAccess(IServerSpaceLight serverSpace) => this.TryGetForSpaceOption(serverSpace) != null;
 
@@ -115,14 +115,26 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
         public sealed class Success : EffectivePermissions
         {
             public Success(UserId item1, SpaceEffectivePermissions[] item2)
+                : this(item1, item2, Array.Empty<EphemeralUserPermission>())
+            {
+            }
+
+            /// <summary>
+            /// With the ephemeral permissions of the sign-in (the web admin pages for an account allowed them,
+            /// signed in for the server administration).
+            /// </summary>
+            public Success(UserId item1, SpaceEffectivePermissions[] item2, EphemeralUserPermission[] ephemeral)
             {
                 this.Item1 = item1;
                 this.Item2 = item2 ?? Array.Empty<SpaceEffectivePermissions>();
+                this.Ephemeral = new EphemeralUserPermissions(ephemeral);
             }
 
             public UserId Item1 { get; }
 
             public SpaceEffectivePermissions[] Item2 { get; }
+
+            public EphemeralUserPermissions Ephemeral { get; }
 
             public override int Tag => Tags.Success;
         }
