@@ -155,11 +155,16 @@ public class Program
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         foreach (var handler in new[]
                  {
-                     typeof(CatalogAuthorizationFeatureHandler), typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler),
-                     typeof(BoardsAuthorizationHandler), typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler),
-                     typeof(QuerybooksFeatureAuthorizationHandler), typeof(SftpServerAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler),
+                     typeof(WebPagesAuthorizationFeatureHandler), typeof(WebPagesAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler),
                      typeof(RemoteFilesAuthorizationHandler), typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler),
-                     typeof(CatalogAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler), typeof(SpaceWebConnectorsFeatureAuthorizationHandler),
+                     typeof(CustomApiServerAuthorizationHandler), typeof(SpaceAuthorizationHandler), typeof(AdminPolicyServerAuthorizationHandler),
+                     typeof(ElevateUserToWebAdminHandler), typeof(CatalogAuthorizationHandler), typeof(CatalogAuthorizationFeatureHandler),
+                     typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler), typeof(BoardsAuthorizationHandler),
+                     typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler), typeof(QuerybooksFeatureAuthorizationHandler),
+                     typeof(SftpServerAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler), typeof(SpaceWebConnectorsFeatureAuthorizationHandler),
+                     typeof(SpaceWebConnectorsPermissionsAuthorizationHandler), typeof(WebAutomationViewEnvironmentAuthorizationHandler),
+                     typeof(WebSpacePreviewPublicUrlAuthorizationHandler), typeof(CreateWebSpaceAuthorizationHandler), typeof(WebSpaceAclAuthorizationHandler),
+                     typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler), typeof(WebSpacePermittedDomainAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);

@@ -23,9 +23,10 @@ using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// A user of the server's own identity provider signs in to the web console: the sign-in page, a request
-// token from the nonce endpoint, the password proven against it (never sent itself), the session cookie, and
-// the session token makes the next request the user's. The server vault keeps its keys with Windows data
+// A user of the server's own identity provider (here an administrator) signs in to the web console: the sign-in
+// page, a request token from the nonce endpoint, the password proven against it (never sent itself), the session
+// cookie; the session token makes the next request the user's, and opens the admin settings that are refused
+// without it. The server vault keeps its keys with Windows data
 // protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
 public class WebConsoleSignInTests
 {
@@ -56,15 +57,17 @@ public class WebConsoleSignInTests
             .UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
         using var client = factory.CreateClient();
-        // The user as an administrator makes one: an active account, and its password kept as setting it keeps
-        // it (the lower-case SHA-256 of the password, encrypted with the key of the internal identity provider).
+        // The user as the identity management makes one: an active account allowed the web administration, and its
+        // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of
+        // the internal identity provider).
         var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
         var keys = factory.Services.GetRequiredService<IDbSignatureKeyConfiguration>();
         using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var userId = UserId.GenerateNew();
             scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
-                new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active), "alice", UserPermissionConfiguration.Empty()));
+                new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active), "alice",
+                new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb })));
             scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
                 factory.Services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
                 UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
@@ -80,6 +83,8 @@ public class WebConsoleSignInTests
         var signedIn = new HttpRequestMessage(HttpMethod.Get, "/api/v1/user/authenticated") { Headers = { { "X-TordaNix-Auth", token } } };
         var user = await Json(await client.SendAsync(signedIn));
         var anonymous = await Json(await client.GetAsync("/api/v1/user/authenticated"));
+        var settingsRefused = await client.GetAsync("/api/v1/settings");
+        var settings = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1/settings") { Headers = { { "X-TordaNix-Auth", token } } });
 
         Assert.Equal(200, (int)page.StatusCode);
         Assert.Equal(400, (int)wrong.StatusCode);
@@ -87,5 +92,7 @@ public class WebConsoleSignInTests
         Assert.Contains(login.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith("X-TordaNix-Auth=" + token));
         Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
         Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
+        Assert.Equal(401, (int)settingsRefused.StatusCode);
+        Assert.Equal(200, (int)settings.StatusCode);
     }
 }

@@ -12,19 +12,15 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract partial class Policy {
         /// <summary>
-        /// Only the operation check applies here, with no organization-level requirement.
+        /// The administrator access, by the name its callers use: the requirement the admin handler
+        /// checks (AdminRequirements, Policy.2.cs; this copy named it by operation, which no handler reads).
         /// </summary>
-        public static IAuthorizationRequirement[] AdminAccess { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.AdminAccess)
-        ];
+        public static IAuthorizationRequirement[] AdminAccess => AdminRequirements;
 
         /// <summary>
-        /// This set has the same operation check as AdminAccess plus the monitor-integration
-        /// requirement, so both must pass.
+        /// The administrator access signed in via the monitor (the rescue login), by the name its callers
+        /// use: AdminWebSpaceRequirements (Policy.2.cs).
         /// </summary>
-        public static IAuthorizationRequirement[] AdminAccessViaMonitor { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.AdminAccess),
-            new AllowedWhenIntegratedInMonitorRequirement()
-        ];
+        public static IAuthorizationRequirement[] AdminAccessViaMonitor => AdminWebSpaceRequirements;
     }
 }

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
     /// The identity a command runs as (a signed-in user, the system, a password-protected space).
     /// </summary>
     [Serializable]
-    public abstract class MorphUserIdentityBase : IUserIdentity, System.Security.Principal.IIdentity
+    public abstract class MorphUserIdentityBase : System.Security.Claims.ClaimsIdentity, IUserIdentity
     {
         protected MorphUserIdentityBase()
         {
@@ -38,14 +38,15 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         /// refuses accounts that are not verified and active) or for the system itself, so it is
         /// always an authenticated one.
         /// </summary>
-        public bool IsAuthenticated => true;
+        public override bool IsAuthenticated => true;
 
         /// <summary>
-        /// The identity as the web host sees it (the request user): its name is the sign-in user name
-        /// (empty when none is set) and its authentication type the name of the identity provider kind.
+        /// The identity as the web host sees it (the request user, a claims identity of its own, which the
+        /// claims principal of a session keeps as its identity): its name is the sign-in user name (empty
+        /// when none is set) and its authentication type the name of the identity provider kind.
         /// </summary>
-        public string Name => this.UserName?.AsString() ?? string.Empty;
+        public override string Name => this.UserName?.AsString() ?? string.Empty;
 
-        public string AuthenticationType => (this.AuthProviderType ?? IdPType.Unknown).ToString();
+        public override string AuthenticationType => (this.AuthProviderType ?? IdPType.Unknown).ToString();
     }
 }
