@@ -94,13 +94,15 @@ namespace Morph.Server.FSLogic.Models
     {
         public static class Tags
         {
+            // SystemModule is case 6, as the system initiator check (App/Connectors/SystemInitiatorChecks.cs)
+            // reads it.
             public const int Scheduler = 0;
             public const int FileWatcher = 1;
             public const int WebHook = 2;
-            public const int SystemModule = 3;
+            public const int ExtWebTaskExecutionNotification = 3;
             public const int TaskCompleted = 4;
             public const int TaskFailed = 5;
-            public const int ExtWebTaskExecutionNotification = 6;
+            public const int SystemModule = 6;
             public const int TaskTrigger = 7;
         }
 
