@@ -49,42 +49,54 @@ public class WebConsoleSignInTests
 
     private static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
 
+    // The program's own start on a new system folder, with the vault in memory.
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
+
+    // The user as the identity management makes one: an active account allowed the web administration, and its
+    // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of the
+    // internal identity provider). Gives that hash, which a client proves against a request token.
+    private static string CreateUser(IServiceProvider services, string name, string password)
+    {
+        var passwordHash = HexSha256(password).ToLowerInvariant();
+        var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
+        using var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope();
+        var userId = UserId.GenerateNew();
+        scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
+            new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name.ToLowerInvariant(),
+            new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb })));
+        scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
+            services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
+            UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
+        scope.Commit();
+        return passwordHash;
+    }
+
+    private static async Task<string> Nonce(HttpClient client) =>
+        Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+
+    private static HttpRequestMessage Get(string path, string token) =>
+        new HttpRequestMessage(HttpMethod.Get, path) { Headers = { { "X-TordaNix-Auth", token } } };
+
     [Fact]
     public async Task A_new_user_signs_in_to_the_web_console_with_its_password()
     {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-signin-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
+        using var factory = Server();
         using var client = factory.CreateClient();
-        // The user as the identity management makes one: an active account allowed the web administration, and its
-        // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of
-        // the internal identity provider).
-        var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
-        var keys = factory.Services.GetRequiredService<IDbSignatureKeyConfiguration>();
-        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-        {
-            var userId = UserId.GenerateNew();
-            scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
-                new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active), "alice",
-                new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb })));
-            scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
-                factory.Services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
-                UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
-            scope.Commit();
-        }
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
 
         var page = await client.GetAsync("/Account/Login");
-        var nonce = Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+        var nonce = await Nonce(client);
         var wrong = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s2"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
-        nonce = Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+        nonce = await Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var token = Field(await Json(login), "Token");
-        var signedIn = new HttpRequestMessage(HttpMethod.Get, "/api/v1/user/authenticated") { Headers = { { "X-TordaNix-Auth", token } } };
-        var user = await Json(await client.SendAsync(signedIn));
+        var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
         var anonymous = await Json(await client.GetAsync("/api/v1/user/authenticated"));
         var settingsRefused = await client.GetAsync("/api/v1/settings");
-        var settings = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/api/v1/settings") { Headers = { { "X-TordaNix-Auth", token } } });
+        var settings = await client.SendAsync(Get("/api/v1/settings", token));
 
         Assert.Equal(200, (int)page.StatusCode);
         Assert.Equal(400, (int)wrong.StatusCode);
@@ -94,5 +106,27 @@ public class WebConsoleSignInTests
         Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
         Assert.Equal(401, (int)settingsRefused.StatusCode);
         Assert.Equal(200, (int)settings.StatusCode);
+    }
+
+    // The API sign-in (what the desktop and the engine use): the same proof against a nonce gives a session token;
+    // the sign-out closes that session, after which the token is the anonymous caller's.
+    [Fact]
+    public async Task A_user_signs_in_and_out_through_the_api()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+        var logout = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/auth/logout") { Headers = { { "X-TordaNix-Auth", token } } });
+        var after = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+
+        Assert.Equal(200, (int)login.StatusCode);
+        Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        Assert.Equal(204, (int)logout.StatusCode);
+        Assert.NotNull(after.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
     }
 }
