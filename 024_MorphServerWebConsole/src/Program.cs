@@ -155,6 +155,7 @@ public class Program
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         foreach (var handler in new[]
                  {
+                     typeof(SpaceTasksAuthorizationHandler),
                      typeof(WebPagesAuthorizationFeatureHandler), typeof(WebPagesAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler),
                      typeof(RemoteFilesAuthorizationHandler), typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler),
                      typeof(CustomApiServerAuthorizationHandler), typeof(SpaceAuthorizationHandler), typeof(AdminPolicyServerAuthorizationHandler),

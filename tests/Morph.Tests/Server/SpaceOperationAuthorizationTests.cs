@@ -67,4 +67,35 @@ public class SpaceOperationAuthorizationTests
         Assert.True((await Pick(new EffectivePermissions.PreEvaluated(new[] { ServerWideUserPermission.ServerAdminViaWeb }))).Succeeded);
         Assert.False((await Pick(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
     }
+
+    // Running a task of a space (the task run set the controllers ask for) needs the permission to see and run
+    // tasks there: a task runner is allowed, a catalog reader refused.
+    [Fact]
+    public async Task A_task_run_is_allowed_to_a_task_runner_and_refused_to_a_catalog_reader()
+    {
+        static Task<AuthorizationResult> Run(SpaceRolePermission permission) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new SpaceTasksAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null),
+                    new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()), Morph.Server.FSLogic.Authorization.Operations.TasksOperations.TasksRun);
+
+        Assert.True((await Run(SpaceRolePermission.TasksSeeAndRun)).Succeeded);
+        Assert.False((await Run(SpaceRolePermission.CatalogReadAssets)).Succeeded);
+    }
+
+    // The administrator access the admin pages ask for (Policy.AdminAccess) is allowed to a sign-in that carries
+    // the web administration, and refused to one that has only space permissions.
+    [Fact]
+    public async Task The_admin_access_is_allowed_to_a_web_administrator_sign_in_only()
+    {
+        static Task<AuthorizationResult> Admin(IEffectivePermissions permissions) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new AdminPolicyServerAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null),
+                    Morph.Server.FSLogic.Authorization.Operations.Policy.AdminAccess, default);
+
+        Assert.True((await Admin(new EffectivePermissions.Success(UserId.GenerateNew(), Array.Empty<SpaceEffectivePermissions>(),
+            new[] { EphemeralUserPermission.ServerWebAdmin }))).Succeeded);
+        Assert.False((await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
+    }
 }
