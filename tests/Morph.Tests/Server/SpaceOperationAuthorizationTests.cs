@@ -98,4 +98,18 @@ public class SpaceOperationAuthorizationTests
             new[] { EphemeralUserPermission.ServerWebAdmin }))).Succeeded);
         Assert.False((await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
     }
+
+    // The status of a space (the set the spaces discovery asks for) is allowed to a user with access to the space.
+    [Fact]
+    public async Task A_space_status_is_allowed_to_a_user_with_access_to_the_space_only()
+    {
+        static Task<AuthorizationResult> Status(IEffectivePermissions permissions) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new SpaceAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null),
+                    new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()), Morph.Server.FSLogic.Authorization.Operations.SpaceOperations.Status);
+
+        Assert.True((await Status(Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })))).Succeeded);
+        Assert.False((await Status(Permissions())).Succeeded);
+    }
 }

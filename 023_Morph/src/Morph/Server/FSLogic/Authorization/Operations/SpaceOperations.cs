@@ -10,10 +10,9 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract partial class SpaceOperations {
         /// <summary>
-        /// Status is guarded only by its operation check, with no organization-level requirement.
+        /// The space status, by the name its callers use: the space requirement the space handler checks
+        /// (StatusRequirements, SpaceOperations.2.cs; this copy named it by operation, which no handler reads).
         /// </summary>
-        public static IAuthorizationRequirement[] Status { get; } = [
-           new OperationAuthorizationRequirement(OperationSpecific.Operation.Status)
-        ];
+        public static IAuthorizationRequirement[] Status => StatusRequirements;
     }
 }

@@ -10,11 +10,9 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract partial class WebPagesOperations {
         /// <summary>
-        /// Seeing web pages requires just the SeeWebPages operation. No organization-level access
-        /// is checked.
+        /// Seeing web pages, by the name its callers use: the web pages requirement its handlers check
+        /// (SeeWebPagesRequirements, WebPagesOperations.2.cs; this copy named it by operation, which no handler reads).
         /// </summary>
-        public static IAuthorizationRequirement[] SeeWebPages { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.SeeWebPages)
-        ];
+        public static IAuthorizationRequirement[] SeeWebPages => SeeWebPagesRequirements;
     }
 }
