@@ -155,17 +155,18 @@ public class Program
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         foreach (var handler in new[]
                  {
-                     typeof(SpaceTasksAuthorizationHandler),
-                     typeof(WebPagesAuthorizationFeatureHandler), typeof(WebPagesAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler),
-                     typeof(RemoteFilesAuthorizationHandler), typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler),
-                     typeof(CustomApiServerAuthorizationHandler), typeof(SpaceAuthorizationHandler), typeof(AdminPolicyServerAuthorizationHandler),
-                     typeof(ElevateUserToWebAdminHandler), typeof(CatalogAuthorizationHandler), typeof(CatalogAuthorizationFeatureHandler),
-                     typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler), typeof(BoardsAuthorizationHandler),
-                     typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler), typeof(QuerybooksFeatureAuthorizationHandler),
-                     typeof(SftpServerAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler), typeof(SpaceWebConnectorsFeatureAuthorizationHandler),
-                     typeof(SpaceWebConnectorsPermissionsAuthorizationHandler), typeof(WebAutomationViewEnvironmentAuthorizationHandler),
-                     typeof(WebSpacePreviewPublicUrlAuthorizationHandler), typeof(CreateWebSpaceAuthorizationHandler), typeof(WebSpaceAclAuthorizationHandler),
-                     typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler), typeof(WebSpacePermittedDomainAuthorizationHandler),
+                     typeof(SpecificTaskExecutionAuthorizationHandler), typeof(SpaceTasksAuthorizationHandler), typeof(WebPagesAuthorizationFeatureHandler),
+                     typeof(WebPagesAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler), typeof(RemoteFilesAuthorizationHandler),
+                     typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler), typeof(CustomApiServerAuthorizationHandler),
+                     typeof(CustomApiServerAuthorizationFeatureHandler), typeof(SpaceAuthorizationHandler), typeof(AdminPolicyServerAuthorizationHandler),
+                     typeof(ElevateUserToWebAdminHandler), typeof(CatalogItemAuthorizationFeatureHandler), typeof(CatalogAuthorizationHandler),
+                     typeof(CatalogAuthorizationFeatureHandler), typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler),
+                     typeof(BoardsAuthorizationHandler), typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler),
+                     typeof(QuerybooksFeatureAuthorizationHandler), typeof(SftpServerAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler),
+                     typeof(SpaceWebConnectorsFeatureAuthorizationHandler), typeof(SpaceWebConnectorsPermissionsAuthorizationHandler),
+                     typeof(WebAutomationViewEnvironmentAuthorizationHandler), typeof(WebSpacePreviewPublicUrlAuthorizationHandler), typeof(CreateWebSpaceAuthorizationHandler),
+                     typeof(WebSpaceAclAuthorizationHandler), typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler),
+                     typeof(WebSpacePermittedDomainAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);

@@ -68,19 +68,25 @@ public class SpaceOperationAuthorizationTests
         Assert.False((await Pick(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
     }
 
-    // Running a task of a space (the task run set the controllers ask for) needs the permission to see and run
-    // tasks there: a task runner is allowed, a catalog reader refused.
+    // Running the tasks of a space and running one task (the sets the controllers ask for) need the permission
+    // to see and run tasks there: a task runner is allowed, a catalog reader refused.
     [Fact]
     public async Task A_task_run_is_allowed_to_a_task_runner_and_refused_to_a_catalog_reader()
     {
-        static Task<AuthorizationResult> Run(SpaceRolePermission permission) =>
-            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
-                    new IAuthorizationHandler[] { new SpaceTasksAuthorizationHandler() }, null)
-                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null),
-                    new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()), Morph.Server.FSLogic.Authorization.Operations.TasksOperations.TasksRun);
+        static async Task<bool> Run(SpaceRolePermission permission)
+        {
+            var service = new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                new IAuthorizationHandler[] { new SpaceTasksAuthorizationHandler(), new SpecificTaskExecutionAuthorizationHandler() }, null);
+            var initiator = new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null);
+            var space = DispatchProxy.Create<IServerSpace, Space>();
+            var tasks = await service.AuthorizeAsync(initiator, new SpaceResource(space), Morph.Server.FSLogic.Authorization.Operations.TasksOperations.TasksRun);
+            var task = await service.AuthorizeAsync(initiator, new SpaceTaskResource(space, null),
+                Morph.Server.FSLogic.Authorization.Operations.SpecificTaskExecutionOperations.TaskExecution);
+            return tasks.Succeeded && task.Succeeded;
+        }
 
-        Assert.True((await Run(SpaceRolePermission.TasksSeeAndRun)).Succeeded);
-        Assert.False((await Run(SpaceRolePermission.CatalogReadAssets)).Succeeded);
+        Assert.True(await Run(SpaceRolePermission.TasksSeeAndRun));
+        Assert.False(await Run(SpaceRolePermission.CatalogReadAssets));
     }
 
     // The administrator access the admin pages ask for (Policy.AdminAccess) is allowed to a sign-in that carries

@@ -81,19 +81,6 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         }
     }
 
-    /// <summary>
-    /// This handler and CustomApiServerAuthorizationHandler both handle
-    /// CustomApiServerAuthorizationRequirement. This one looks only at the resource, through the
-    /// feature check, and does not use the context.
-    /// </summary>
-    [Serializable]
-    public class CustomApiServerAuthorizationFeatureHandler : AuthorizationHandler<CustomApiServerAuthorizationRequirement, SpaceResource>
-    {
-        public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, CustomApiServerAuthorizationRequirement requirement, SpaceResource resource)
-        {
-            return Ply.TplPrimitives.runAsTask<RequirementResult>(new CustomApiServerChecks.CustomApiServerFeatureCheck(resource));
-        }
-    }
 
     [Serializable]
     public class CatalogItemAuthorizationHandler : AuthorizationHandler<CatalogItemAuthorizationRequirement, CatalogItemResource>

@@ -151,6 +151,19 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
     }
 
     /// <summary>
+    /// This handler and CustomApiServerAuthorizationHandler both handle
+    /// CustomApiServerAuthorizationRequirement. This one looks only at the resource, through the
+    /// feature check, and does not use the context.
+    /// </summary>
+    [Serializable]
+    public class CustomApiServerAuthorizationFeatureHandler : AuthorizationHandler<CustomApiServerAuthorizationRequirement, SpaceResource>
+    {
+        public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, CustomApiServerAuthorizationRequirement requirement, SpaceResource resource)
+        {
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new AuthorizationRequirementHandlers.ApiServerClosures.ApiServerFeatureCheck(resource));
+        }
+    }
+    /// <summary>
     /// Access half of the custom API requirement. It uses SpaceAccessRules, not the
     /// SpaceAccessChecks or SpaceAccessHelpers checks used by the other space handlers.
     /// </summary>

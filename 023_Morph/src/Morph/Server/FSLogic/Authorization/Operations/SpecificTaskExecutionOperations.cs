@@ -10,16 +10,11 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract partial class SpecificTaskExecutionOperations {
         /// <summary>
-        /// Plain execution and execution with parameters are separate operations, so holding one
-        /// does not grant the other. Both need writeable organization-level access.
+        /// Plain execution and execution with parameters, by the names their callers use: the task execution
+        /// requirements the task execution handler checks (SpecificTaskExecutionOperations.2.cs; this copy named
+        /// them by operation, with an organization-level access, which no handler reads).
         /// </summary>
-        public static IAuthorizationRequirement[] TaskExecution { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.TaskExecution),
-            new OrganizationLevelAccessRequirement(OperationSpecific.CanHaveOrgLevelAccess.Writeable)
-        ];
-        public static IAuthorizationRequirement[] TaskExecutionWithParameters { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.TaskExecutionWithParameters),
-            new OrganizationLevelAccessRequirement(OperationSpecific.CanHaveOrgLevelAccess.Writeable)
-        ];
+        public static IAuthorizationRequirement[] TaskExecution => TaskExecutionRequirements;
+        public static IAuthorizationRequirement[] TaskExecutionWithParameters => TaskExecutionWithParametersRequirements;
     }
 }
