@@ -177,7 +177,6 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
-
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
