@@ -153,6 +153,7 @@ public class Program
         builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
         builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.IdPSucceededSigninEventHandler>();
         foreach (var handler in new[]
                  {
                      typeof(SpecificTaskExecutionAuthorizationHandler), typeof(SpaceTasksAuthorizationHandler), typeof(WebPagesAuthorizationFeatureHandler),

@@ -106,6 +106,24 @@ public class WebConsoleSignInTests
         Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
         Assert.Equal(401, (int)settingsRefused.StatusCode);
         Assert.Equal(200, (int)settings.StatusCode);
+        // The succeeded sign-in is registered (through the event bus): the wrong password count starts again.
+        Assert.True(await Eventually(() => Identity(factory.Services, "alice") is { BadLogonCount: 0, LastSignin: not null }));
+    }
+
+    private static IntIdentityEntity Identity(IServiceProvider services, string name)
+    {
+        using var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope();
+        return scope.UserIntIdentitiesRepository.GetUserIntIdentity(scope.UsersRepository.GetByUserName(UserName.FromString(name)).Value.UserId).Value;
+    }
+
+    private static async Task<bool> Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 50 && !condition(); i++)
+        {
+            await Task.Delay(100);
+        }
+
+        return condition();
     }
 
     // The API sign-in (what the desktop and the engine use): the same proof against a nonce gives a session token;
