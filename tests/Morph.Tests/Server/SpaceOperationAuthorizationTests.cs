@@ -67,4 +67,55 @@ public class SpaceOperationAuthorizationTests
         Assert.True((await Pick(new EffectivePermissions.PreEvaluated(new[] { ServerWideUserPermission.ServerAdminViaWeb }))).Succeeded);
         Assert.False((await Pick(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
     }
+
+    // Running the tasks of a space and running one task (the sets the controllers ask for) need the permission
+    // to see and run tasks there: a task runner is allowed, a catalog reader refused.
+    [Fact]
+    public async Task A_task_run_is_allowed_to_a_task_runner_and_refused_to_a_catalog_reader()
+    {
+        static async Task<bool> Run(SpaceRolePermission permission)
+        {
+            var service = new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                new IAuthorizationHandler[] { new SpaceTasksAuthorizationHandler(), new SpecificTaskExecutionAuthorizationHandler() }, null);
+            var initiator = new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null);
+            var space = DispatchProxy.Create<IServerSpace, Space>();
+            var tasks = await service.AuthorizeAsync(initiator, new SpaceResource(space), Morph.Server.FSLogic.Authorization.Operations.TasksOperations.TasksRun);
+            var task = await service.AuthorizeAsync(initiator, new SpaceTaskResource(space, null),
+                Morph.Server.FSLogic.Authorization.Operations.SpecificTaskExecutionOperations.TaskExecution);
+            return tasks.Succeeded && task.Succeeded;
+        }
+
+        Assert.True(await Run(SpaceRolePermission.TasksSeeAndRun));
+        Assert.False(await Run(SpaceRolePermission.CatalogReadAssets));
+    }
+
+    // The administrator access the admin pages ask for (Policy.AdminAccess) is allowed to a sign-in that carries
+    // the web administration, and refused to one that has only space permissions.
+    [Fact]
+    public async Task The_admin_access_is_allowed_to_a_web_administrator_sign_in_only()
+    {
+        static Task<AuthorizationResult> Admin(IEffectivePermissions permissions) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new AdminPolicyServerAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null),
+                    Morph.Server.FSLogic.Authorization.Operations.Policy.AdminAccess, default);
+
+        Assert.True((await Admin(new EffectivePermissions.Success(UserId.GenerateNew(), Array.Empty<SpaceEffectivePermissions>(),
+            new[] { EphemeralUserPermission.ServerWebAdmin }))).Succeeded);
+        Assert.False((await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
+    }
+
+    // The status of a space (the set the spaces discovery asks for) is allowed to a user with access to the space.
+    [Fact]
+    public async Task A_space_status_is_allowed_to_a_user_with_access_to_the_space_only()
+    {
+        static Task<AuthorizationResult> Status(IEffectivePermissions permissions) =>
+            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new SpaceAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null),
+                    new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()), Morph.Server.FSLogic.Authorization.Operations.SpaceOperations.Status);
+
+        Assert.True((await Status(Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })))).Succeeded);
+        Assert.False((await Status(Permissions())).Succeeded);
+    }
 }

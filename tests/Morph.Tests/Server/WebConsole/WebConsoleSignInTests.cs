@@ -1,0 +1,150 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Encryption;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A user of the server's own identity provider (here an administrator) signs in to the web console: the sign-in
+// page, a request token from the nonce endpoint, the password proven against it (never sent itself), the session
+// cookie; the session token makes the next request the user's, and opens the admin settings that are refused
+// without it. The server vault keeps its keys with Windows data
+// protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
+public class WebConsoleSignInTests
+{
+    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    {
+        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
+        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
+        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
+        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
+        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
+        public void DeleteProviderCredentials(string id) => providers.Remove(id);
+        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
+        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
+        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
+    }
+
+    private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+
+    private static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+
+    private static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
+
+    // The program's own start on a new system folder, with the vault in memory.
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
+
+    // The user as the identity management makes one: an active account allowed the web administration, and its
+    // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of the
+    // internal identity provider). Gives that hash, which a client proves against a request token.
+    private static string CreateUser(IServiceProvider services, string name, string password)
+    {
+        var passwordHash = HexSha256(password).ToLowerInvariant();
+        var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
+        using var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope();
+        var userId = UserId.GenerateNew();
+        scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
+            new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name.ToLowerInvariant(),
+            new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb })));
+        scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
+            services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
+            UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
+        scope.Commit();
+        return passwordHash;
+    }
+
+    private static async Task<string> Nonce(HttpClient client) =>
+        Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
+
+    private static HttpRequestMessage Get(string path, string token) =>
+        new HttpRequestMessage(HttpMethod.Get, path) { Headers = { { "X-TordaNix-Auth", token } } };
+
+    [Fact]
+    public async Task A_new_user_signs_in_to_the_web_console_with_its_password()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+
+        var page = await client.GetAsync("/Account/Login");
+        var nonce = await Nonce(client);
+        var wrong = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s2"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+        var anonymous = await Json(await client.GetAsync("/api/v1/user/authenticated"));
+        var settingsRefused = await client.GetAsync("/api/v1/settings");
+        var settings = await client.SendAsync(Get("/api/v1/settings", token));
+
+        Assert.Equal(200, (int)page.StatusCode);
+        Assert.Equal(400, (int)wrong.StatusCode);
+        Assert.Equal(200, (int)login.StatusCode);
+        Assert.Contains(login.Headers.GetValues("Set-Cookie"), cookie => cookie.StartsWith("X-TordaNix-Auth=" + token));
+        Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
+        Assert.Equal(401, (int)settingsRefused.StatusCode);
+        Assert.Equal(200, (int)settings.StatusCode);
+        // The succeeded sign-in is registered (through the event bus): the wrong password count starts again.
+        Assert.True(await Eventually(() => Identity(factory.Services, "alice") is { BadLogonCount: 0, LastSignin: not null }));
+    }
+
+    private static IntIdentityEntity Identity(IServiceProvider services, string name)
+    {
+        using var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope();
+        return scope.UserIntIdentitiesRepository.GetUserIntIdentity(scope.UsersRepository.GetByUserName(UserName.FromString(name)).Value.UserId).Value;
+    }
+
+    private static async Task<bool> Eventually(Func<bool> condition)
+    {
+        for (var i = 0; i < 50 && !condition(); i++)
+        {
+            await Task.Delay(100);
+        }
+
+        return condition();
+    }
+
+    // The API sign-in (what the desktop and the engine use): the same proof against a nonce gives a session token;
+    // the sign-out closes that session, after which the token is the anonymous caller's.
+    [Fact]
+    public async Task A_user_signs_in_and_out_through_the_api()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+        var logout = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/auth/logout") { Headers = { { "X-TordaNix-Auth", token } } });
+        var after = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+
+        Assert.Equal(200, (int)login.StatusCode);
+        Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        Assert.Equal(204, (int)logout.StatusCode);
+        Assert.NotNull(after.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
+    }
+}
