@@ -27,6 +27,7 @@ using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.Spaces;
 using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
@@ -116,6 +117,29 @@ public class Program
         builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
 
+        // spaces: the spaces manager, loaded from the spaces root of the settings when it is first
+        // asked for (nothing else loads it), with the space collection it keeps, the shared connectors
+        // repository each space gets, the features service (the licence is read nowhere: see
+        // NoLicenseServerFeaturesService) and the filter that gives a request its space.
+        builder.Services.AddSingleton<ICryptor>(sp => new Cryptor(sp.GetRequiredService<ISettingsManager>().CurrentSettings));
+        builder.Services.AddSingleton<IServerSpaceAccessConfigReader, ServerSpaceAccessConfigReader>();
+        builder.Services.AddSingleton<IServerSpacesCollectionFactory, ServerSpacesCollectionFactory>();
+        builder.Services.AddSingleton<ISpaceStorageConfigurationFactory, SpaceStorageConfigurationFactory>();
+        builder.Services.AddSingleton<ISpaceSharedConnectorsService, SpaceSharedConnectorsService>();
+        builder.Services.AddSingleton<IServerFeaturesService, NoLicenseServerFeaturesService>();
+        builder.Services.AddSingleton(sp =>
+        {
+            var spacesManager = ActivatorUtilities.CreateInstance<SpacesManager>(sp);
+            spacesManager.LoadSpacesAsync(sp.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
+            return spacesManager;
+        });
+        builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
+        builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
+        builder.Services.AddScoped<RequireSpaceContextAttribute>();
+        // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
+        // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
+        builder.Services.AddCors();
+
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
@@ -164,6 +188,7 @@ public class Program
         app.UseRequestRewriteMiddleware();
         app.UseSignlRCors();
         app.UseRouting();
+        app.UseCors(); // spaces: see AddCors above
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");

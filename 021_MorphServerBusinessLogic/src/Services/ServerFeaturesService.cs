@@ -40,9 +40,9 @@ namespace Morph.Server.BusinessLogic.Services
                 return false;
             }
 
-            // InternalAds is the only feature with a runtime switch; it also needs ADSeamless
+            // ActiveDirectory is the only feature with a runtime switch; it also needs ADSeamless
             // credentials that exist and are enabled.
-            if (serverFeature == ServerFeature.InternalAds)
+            if (serverFeature == ServerFeature.ActiveDirectory)
             {
                 var internalAdsCredentials = _credentialsManager.GetCredentials(WellKnownIdPId.ADSeamless);
                 // Missing credentials count as disabled rather than as an error.
@@ -86,24 +86,24 @@ namespace Morph.Server.BusinessLogic.Services
         /// <returns>true, если возможность лицензирована, false в противном случае</returns>
         public bool IsFeatureLicensed(ServerFeature serverFeature)
         {
-            // InternalAds and ExternalAds share the same licence flag, so licensing one always
+            // ActiveDirectory and ExternalIdentityProviders share the same licence flag, so licensing one always
             // licenses the other.
             var features = _cachedLicenseManager.GetEvaluatedServerLicense().LicenseValidationResult.LicenseFeatures;
             switch (serverFeature)
             {
-                case ServerFeature.InternalAds:
+                case ServerFeature.ActiveDirectory:
                     return features.AreExternalIdentityProvidersAllowed;
-                case ServerFeature.MultiAccount:
+                case ServerFeature.RunAsAccounts:
                     return features.IsMultiAccountAllowed;
                 case ServerFeature.ExternalServerJournal:
                     return features.IsExternalServerJournalAllowed;
-                case ServerFeature.AnyHttpMethodAtApiServerRoute:
+                case ServerFeature.IsAnyApiServerHttpMethod:
                     return features.IsAnyApiServerHttpMethod;
-                case ServerFeature.ExternalAds:
+                case ServerFeature.ExternalIdentityProviders:
                     return features.AreExternalIdentityProvidersAllowed;
-                case ServerFeature.AdvancedTriggers:
+                case ServerFeature.AreAdvancedTriggersAllowed:
                     return features.AreAdvancedTriggersAllowed;
-                case ServerFeature.Sftp:
+                case ServerFeature.SftpServer:
                     return features.IsSftpServerAllowed;
 
                 // New ServerFeature values must be added here, otherwise both IsFeatureLicensed

@@ -2,7 +2,6 @@ using Morph.Server.BusinessLogic;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.Logging;
-using Morph.Server.BusinessLogic.Services.RemoteClient;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.ViewModels;
 
