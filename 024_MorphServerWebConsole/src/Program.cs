@@ -121,6 +121,8 @@ public class Program
         // asked for (nothing else loads it), with the space collection it keeps, the shared connectors
         // repository each space gets, the features service (the licence is read nowhere: see
         // NoLicenseServerFeaturesService) and the filter that gives a request its space.
+        // The bus builds its handlers at its first event, which may be a log line of this load: a handler
+        // that receives the spaces manager would then ask for it again from inside its own factory.
         builder.Services.AddSingleton<ICryptor>(sp => new Cryptor(sp.GetRequiredService<ISettingsManager>().CurrentSettings));
         builder.Services.AddSingleton<IServerSpaceAccessConfigReader, ServerSpaceAccessConfigReader>();
         builder.Services.AddSingleton<IServerSpacesCollectionFactory, ServerSpacesCollectionFactory>();

@@ -27,6 +27,7 @@ using Microsoft.FSharp.Reflection;
 using Morph.Scheduler;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Helpers;
+using Helper = Morph.Server.FSLogic.Helpers.Helper;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.DynamicLicensing;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;

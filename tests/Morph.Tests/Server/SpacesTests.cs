@@ -3,7 +3,9 @@ using System.Data.SQLite;
 using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
+using System.Collections.ObjectModel;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
@@ -15,6 +17,8 @@ using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.DriveMapping;
+using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Services;
 using Morph.Server.FSLogic.Spaces;
@@ -143,5 +147,54 @@ public class SpacesTests : IDisposable
         var stale = new SharedConnectorUpdateRequest(saved.ResultValue.ConnectorData, "tester", saved.ResultValue.LastUpdated.AddSeconds(-1),
             FSharpOption<string>.Some(StringUtil.GetPasswordHash("w-secret")), saved.ResultValue.Id);
         Assert.IsType<ResyncRequiredException>(connectors.UpdateConnector(space, stale, initiator).ErrorValue);
+    }
+
+    // The machine as a computing agent sees it: drives C: and D:, share Z: mapped, share Y: failed to map.
+    private sealed class Drives : IDriveMappingManager
+    {
+        private static NetworkDrive Share(string drive, Func<MappedDriveConfig, NetworkDriveState> state) =>
+            new(new NetworkDriveInfo(drive, @"\\srv\" + drive[0], Guid.NewGuid()), state(new MappedDriveConfig(drive, @"\\srv\" + drive[0])), DriveReachability.Unknown);
+
+        public ReadOnlyCollection<NetworkDrive> Items { get; } = new(new[]
+        {
+            Share("Z:", NetworkDriveState.NewMapped), Share("Y:", c => NetworkDriveState.NewMapFailed(new MappingError("denied"), c)),
+        });
+
+        public Task<LocalDriveInfo[]> GetLocalDrivesAsync(CancellationToken cancellationToken) =>
+            Task.FromResult(new[] { new LocalDriveInfo("D:", @"D:\", ""), new LocalDriveInfo("C:", @"C:\", "") });
+
+        public Task<string[]> GetAvailableDrivesForMappingAsync(CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task<NetworkDrive> MapDriveAsync(MapDriveRequest request, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task<NetworkDrive> UnmapDriveAsync(UnMapDriveRequest request, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task<NetworkDrive> UndoRemovalAsync(UndoDriveRemovalRequest request, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task RefreshDrivesAsync(CancellationToken cancellationToken) => throw new NotSupportedException();
+        public Task PackAllRemovalCandidatesAsync(CancellationToken cancellationToken) => throw new NotSupportedException();
+    }
+
+    [Fact]
+    public async Task Saved_locations_limit_a_space_to_them_and_only_those_that_can_be_reached_are_active()
+    {
+        var manager = await LoadedManager();
+        var space = manager.GetDefaultSpace();
+        ISpaceLocationsService locations = new SpaceLocationsService(space, new Drives());
+        var all = await locations.GetSpaceLocationItemsAsync();
+
+        await manager.UpdateSpaceAsync(new SpaceSaveLocationsRequest
+        {
+            SpaceName = space.Name,
+            Locations = all.Where(x => x.Id != "LocalDrive:D:").Select(x => x.Location.LocationBase).ToList(),
+        });
+        var items = await locations.GetSpaceLocationItemsAsync();
+        var active = await locations.GetSpaceActiveLocationsAsync();
+
+        // A space open to all locations uses every one; the list runs public folder, local drives, network drives.
+        Assert.Equal(new[] { "PublicFolder", "LocalDrive:C:", "LocalDrive:D:", "MappedDrive:Y:", "MappedDrive:Z:" }, all.Select(x => x.Id));
+        Assert.All(all, x => Assert.True(x.IsEnabled));
+        Assert.Equal(LocationsRestrictions.SavedList, space.Locations.LocationsRestrictions);
+        Assert.Equal(new[] { ("PublicFolder", true), ("LocalDrive:C:", true), ("LocalDrive:D:", false), ("MappedDrive:Y:", true), ("MappedDrive:Z:", true) },
+            items.Select(x => (x.Id, x.IsEnabled)));
+        Assert.True(items.Single(x => x.Id == "MappedDrive:Y:").Availability.IsMissing);
+        // The unused drive and the share that failed to map are not active.
+        Assert.Equal(new[] { "PublicFolder", "LocalDrive:C:", "MappedDrive:Z:" }, active.Select(x => x.Location.LocationBase.Id));
     }
 }

@@ -9,7 +9,7 @@ using Ply;
 
 namespace App.Connectors
 {
-    internal static class LocationDriveQueries
+    internal static partial class LocationDriveQueries
     {
         internal static FSharpOption<NetworkDrive> FindNetworkDrive(LocationsServiceBase _this, LocationMappedDrive mappedDrive)
         {
@@ -18,8 +18,8 @@ namespace App.Connectors
             // case-sensitive comparison.
             return SeqModule.TryFind(
                 FuncConvert.FromFunc<NetworkDrive, bool>(x =>
-                    string.Equals(x.Mapping.DriveLetter, mappedDrive.DriveLetter)
-                    && string.Equals(x.Mapping.NetworkPath, mappedDrive.NetworkPath)),
+                    string.Equals(x.Info.Drive, mappedDrive.NetworkDrive)
+                    && string.Equals(x.Info.ResourceUnc, mappedDrive.SharedResourceUnc)),
                 networkDrives);
         }
 
@@ -39,7 +39,7 @@ namespace App.Connectors
         internal static FSharpOption<LocalDriveInfo> FindLocalDrive(LocationLocalDrive localDrive, LocalDriveInfo[] localDrives)
         {
             return SeqModule.TryFind(
-                FuncConvert.FromFunc<LocalDriveInfo, bool>(x => string.Equals(x.DriveLetter, localDrive.DriveLetter)),
+                FuncConvert.FromFunc<LocalDriveInfo, bool>(x => string.Equals(x.DriveLetter, localDrive.LocalDrive)),
                 localDrives);
         }
 
@@ -66,12 +66,12 @@ namespace App.Connectors
                 // Sort keys put other locations (key 1, such as the public folder) first, then
                 // local drives, then network drives. For example, local 'C' gives 102 and network
                 // 'Z' gives 1025. DriveLetter must be non-empty and is expected uppercase.
-                return 100 + localCase.localDrive.DriveLetter[0] - 'A';
+                return 100 + localCase.localDrive.LocalDrive[0] - 'A';
             }
 
             if (item is Location.NetworkDrive networkCase)
             {
-                return 1000 + networkCase.mappedDrive.DriveLetter[0] - 'A';
+                return 1000 + networkCase.mappedDrive.NetworkDrive[0] - 'A';
             }
 
             return 1;
@@ -140,7 +140,7 @@ namespace App.Connectors
             // Hidden items and unavailable items are both dropped from the pointers.
             var visibleItems =
                 from x in items
-                where x.IsVisible && !x.Availability.IsUnavailable
+                where x.IsEnabled && !x.Availability.IsMissing
                 select new LocationPointer(x.Location, x.Availability);
 
             return new Ply<List<LocationPointer>>(visibleItems.ToList());
@@ -154,7 +154,7 @@ namespace App.Connectors
             // Only availability filters here; visibility is not checked for computer locations.
             var validSavedItems =
                 from l in result
-                where !l.Availability.IsUnavailable
+                where !l.Availability.IsMissing
                 select new LocationPointer(l.Location, l.Availability);
 
             return new Ply<List<LocationPointer>>(validSavedItems.ToList());

@@ -5,6 +5,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.CSContracts;
 using Morph.CSContracts.Locations;
+using Location = Morph.CSContracts.Locations.Location;
 using Morph.CSContracts.Errors;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;

@@ -19,6 +19,13 @@ namespace Morph.Server.FSLogic.Spaces
         internal IServerSpace serverSpace;
         
         internal IDriveMappingManager driveMappingManager;
+
+        public SpaceLocationsService(IServerSpace serverSpace, IDriveMappingManager driveMappingManager)
+        {
+            this.serverSpace = serverSpace;
+            this.driveMappingManager = driveMappingManager;
+            base.driveMappingManager = driveMappingManager;
+        }
         
         internal Task<IEnumerable<LocationBase>> GetPossibleSpaceLocationsAsync(global::System.Threading.CancellationToken ct)
         {
@@ -51,6 +58,12 @@ namespace Morph.Server.FSLogic.Spaces
     public class ComputerLocationsService : LocationsServiceBase, IComputerLocationsService
     {        
         internal IDriveMappingManager driveMappingManager;
+
+        public ComputerLocationsService(IDriveMappingManager driveMappingManager)
+        {
+            this.driveMappingManager = driveMappingManager;
+            base.driveMappingManager = driveMappingManager;
+        }
         
         /// For managing a space - providing the object pointers to the active location pointers added to the server
         public Task<List<LocationPointer>> GetComputerActiveLocationsAsync(global::System.Threading.CancellationToken ct)
@@ -143,8 +156,8 @@ namespace Morph.Server.FSLogic.Spaces
                     {
                         // Both a mapping made now and one that already existed count as reachable.
                         // Every other state is Missing.
-                        case NetworkDriveState.Tags.DriveMappedAndHealthy:
-                        case NetworkDriveState.Tags.DriveAlreadyMapped:
+                        case NetworkDriveState.Tags.Mapped:
+                        case NetworkDriveState.Tags.MappedExternally:
                             {
                                 lpa = Morph.Server.FSLogic.Models.Spaces.LocationAvailability.Availabile;
                                 break;
