@@ -9,6 +9,7 @@ namespace Morph.Server.FSLogic.Events.CatalogEvents { }
 namespace Morph.Server.FSLogic.Events.DataETLEvents { }
 namespace Morph.Server.FSLogic.Events.SpaceEvents { }
 namespace Morph.Server.FSLogic.Events.SystemEvents { }
+namespace Morph.Server.FSLogic.Events.SystemEvents.Services { }
 namespace Morph.Server.FSLogic.Events.UserEvents { }
 namespace Morph.Server.FSLogic.Exceptions { }
 namespace Morph.Server.FSLogic.Execution { }
