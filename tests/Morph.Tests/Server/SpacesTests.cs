@@ -197,4 +197,26 @@ public class SpacesTests : IDisposable
         // The unused drive and the share that failed to map are not active.
         Assert.Equal(new[] { "PublicFolder", "LocalDrive:C:", "MappedDrive:Z:" }, active.Select(x => x.Location.LocationBase.Id));
     }
+
+    [Fact]
+    public async Task Access_changes_keep_a_set_password_and_add_none_without_one()
+    {
+        var manager = await LoadedManager();
+        var other = await manager.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Other", SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, initiator);
+        Task<IServerSpace> Save(string space, bool anonymous, bool pwd, string? password) => manager.UpdateSpaceAsync(new SpaceSaveAccessConfigRequest
+        {
+            SpaceName = space, AllowAnonymousAccess = anonymous, AllowPwdProtectedAccess = pwd, PwdProtectedPassword = password,
+        });
+
+        await Save("Default", true, true, "s3cret");
+        await Save("Default", false, false, null);
+        await Save(other.Name, false, true, null);
+
+        var access = (await LoadedManager()).GetDefaultSpace().SpaceAccessConfig;
+        Assert.Equal((false, false, true), (access.AllowAnonymousAccess, access.AllowPwdProtectedAccess, access.IsPwdProtectedPasswordSet));
+        Assert.Empty(manager.GetSpace("Other")!.SpaceAccessConfig.Configured);
+    }
 }
