@@ -60,12 +60,12 @@ namespace Morph.Server.BusinessLogic.Model
 	public class SpaceSaveConfigurationRequest
     {
         public SpaceSaveConfigurationRequest(string spaceName, FSharpOption<RunAsAccountRef> runAsAccountRef, FSharpOption<string> description,
-            ServerSpaceFeatures serverSpaceFeatures)
+            ServerSpaceFeatures featuresConfiguration)
         {
             SpaceName = spaceName ?? throw new ArgumentNullException(nameof(spaceName));
             RunAsAccountRef = runAsAccountRef;
             Description = description;
-            ServerSpaceFeatures = serverSpaceFeatures ?? throw new ArgumentNullException(nameof(serverSpaceFeatures));
+            ServerSpaceFeatures = featuresConfiguration ?? throw new ArgumentNullException(nameof(featuresConfiguration));
         }
 
         public string SpaceName { get; }
