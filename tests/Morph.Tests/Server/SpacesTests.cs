@@ -219,4 +219,19 @@ public class SpacesTests : IDisposable
         Assert.Equal((false, false, true), (access.AllowAnonymousAccess, access.AllowPwdProtectedAccess, access.IsPwdProtectedPasswordSet));
         Assert.Empty(manager.GetSpace("Other")!.SpaceAccessConfig.Configured);
     }
+
+    [Fact]
+    public async Task An_sftp_server_enabled_without_a_root_folder_serves_the_public_folder()
+    {
+        var manager = await LoadedManager();
+        var space = manager.GetDefaultSpace();
+        var features = space.SpaceFeatures.Clone();
+        features.SetSftpServer(new SftpServerFeatureConfiguration(SpaceFeatureToggle.Enabled, FSharpOption<string>.None));
+
+        var saved = await manager.UpdateSpaceAsync(new SpaceSaveConfigurationRequest(space.Name, FSharpOption<RunAsAccountRef>.None,
+            FSharpOption<string>.Some("ops"), features));
+
+        Assert.Equal(space.SpaceSettings.PublicFolder, saved.SpaceFeatures.SftpServer.RootFolder.Value);
+        Assert.Equal("ops", saved.Description.Value);
+    }
 }
