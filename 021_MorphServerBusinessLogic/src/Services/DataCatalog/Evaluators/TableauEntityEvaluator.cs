@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Tableau;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.FSLogic.Interfaces;
