@@ -110,7 +110,7 @@ public class RemoteComputingAgentBridge :
 
                 try
                 {
-                    if (!_serverFeaturesService.IsFeatureLicensed(ServerFeature.MultipleAccounts))
+                    if (!_serverFeaturesService.IsFeatureLicensed(ServerFeature.RunAsAccounts))
                     {
                         throw new AgentLicenseException($"Multiple accounts are not supported by your license.");
                     }
@@ -161,7 +161,7 @@ public class RemoteComputingAgentBridge :
                 ChangeStatus(new AgentStatus.ProcessStarting());
                 try
                 {
-                    if (!_serverFeaturesService.IsFeatureLicensed(ServerFeature.MultipleAccounts))
+                    if (!_serverFeaturesService.IsFeatureLicensed(ServerFeature.RunAsAccounts))
                     {
                         throw new AgentLicenseException($"Multiple accounts are not supported by your license.");
                     }

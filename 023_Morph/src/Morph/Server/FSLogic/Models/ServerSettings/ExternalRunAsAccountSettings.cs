@@ -23,6 +23,21 @@ public sealed class WindowsAccountCredentials
     public string UserAccount { get; }
 
     public string Password { get; }
+
+    /// <summary>
+    /// The password as the process start of a worker under this account takes it.
+    /// </summary>
+    public System.Security.SecureString SecurePassword
+    {
+        get
+        {
+            var securePassword = new System.Security.SecureString();
+            foreach (var ch in Password ?? "")
+                securePassword.AppendChar(ch);
+            securePassword.MakeReadOnly();
+            return securePassword;
+        }
+    }
 }
 
 /// <summary>
