@@ -3,7 +3,6 @@ using Morph.AgentContracts.Grpc.Streaming;
 using Morph.AgentContracts.RPCContracts;
 using Morph.AgentContracts.RPCModels;
 using Morph.Server.BusinessLogic.AgentSdk.FastLine;
-using Morph.Server.BusinessLogic.AgentSdk.Streaming;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.ServicesProxy;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy;
 using System.Collections.Concurrent;
@@ -420,7 +419,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.Benchmarks
 
             return transport switch
             {
-                StreamTransferBenchmarkTransportDto.GrpcStreaming => await ExecuteGrpcPushAsync(
+                StreamTransferBenchmarkTransportDto.Grpc => await ExecuteGrpcPushAsync(
                     agentInstanceId,
                     source,
                     metadata,
