@@ -2,8 +2,10 @@
 // .StartAllAndWaitInitializationCompletedAsync): the orchestrator builds it through the bridge factory
 // (InProcComputingAgentBridgeBuilder), takes the ready-to-initialize stage from its mailbox, hands the agent
 // the server's configuration and data types map and sets it running. The in-process agent shares the agent's
-// own services, taken here from the agent's registrations (003 Startup).
+// own services, taken here from the agent's registrations (003 Startup). An agent whose initialization fails
+// takes the computations on it with it (AgentStoppedEvent to the computations mailbox).
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using System.IO.Abstractions;
 using System.Reflection;
@@ -41,8 +43,7 @@ public class InProcAgentStartTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, true);
 
-    [Fact]
-    public async Task The_server_starts_the_in_process_agent_and_the_orchestrator_sets_it_running()
+    private async Task<(IComputingAgent Agent, AgentsOrchestrator Orchestrator)> StartAsync(string dataTypesMap, ICanConsumeAsync<ComputationMessageBase> computations)
     {
         var fileSystem = new FileSystem();
         var logger = DispatchProxy.Create<IServerLogger, Nothing>();
@@ -53,6 +54,8 @@ public class InProcAgentStartTests : IDisposable
         var settings = new SettingsManager(fileSystem, settingsFile, bus, folders);
         var paths = new SystemPathResolver(fileSystem, _root, _root);
         var mailbox = new AgentsOrchestratorMailBox(new EventBusPipe<MailboxServiceBase<AgentEvent>>(bus));
+        var computationsMailbox = new ComputationsMailboxService(new EventBusPipe<MailboxServiceBase<ComputationMessageBase>>(bus));
+        computationsMailbox.SetConsumer(computations);
 
         var services = new ServiceCollection();
         services.AddLogging();
@@ -66,17 +69,22 @@ public class InProcAgentStartTests : IDisposable
         services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
         services.AddSingleton<IAgentsOrchestratorMailBox>(mailbox);
         services.AddSingleton<IProgress<RunSessionEvent>, InProcAgentRunSessionProgress>();
-        using var provider = services.BuildServiceProvider();
+        var provider = services.BuildServiceProvider();
 
         var orchestrator = new AgentsOrchestrator(
             new ComputingAgentBridgeFactory(new[] { ActivatorUtilities.CreateInstance<InProcComputingAgentBridgeBuilder>(provider) }),
-            mailbox, new ComputationsMailboxService(new EventBusPipe<MailboxServiceBase<ComputationMessageBase>>(bus)),
-            new LeaseManager<IComputingAgent>(new TimerFactory(), new DateTimeProvider()), settings, paths, new DataTypesMapFile(),
-            new TimerFactory(), new EventBusPipe<AgentsOrchestrator>(bus));
+            mailbox, computationsMailbox, new LeaseManager<IComputingAgent>(new TimerFactory(), new DateTimeProvider()), settings, paths,
+            new DataTypesMapFile(dataTypesMap), new TimerFactory(), new EventBusPipe<AgentsOrchestrator>(bus));
         var accounts = new RunAsAccountsManager(orchestrator, settings, mailbox, new ComputingAgentContextBuilderFactory(paths, settings),
             new RemoteRemoteAgentsSessionManager(new DateTimeProvider()), new EventBusPipe<RunAsAccountsManager>(bus));
 
-        var agent = await accounts.StartAllAndWaitInitializationCompletedAsync(new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token);
+        return (await accounts.StartAllAndWaitInitializationCompletedAsync(new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token), orchestrator);
+    }
+
+    [Fact]
+    public async Task The_server_starts_the_in_process_agent_and_the_orchestrator_sets_it_running()
+    {
+        var (agent, orchestrator) = await StartAsync("<DataTypesMaps version=\"1\" />", new Computations());
 
         Assert.Equal(InProcComputingAgentBridge.InstanceId, agent.AgentInstanceId);
         Assert.IsType<AgentStatus.Running>(agent.Status);
@@ -85,10 +93,35 @@ public class InProcAgentStartTests : IDisposable
         Assert.NotNull(agent.RunSessionsClient);
     }
 
-    // The server's data types map as it reads it from its configuration folder.
-    private sealed class DataTypesMapFile : ICachedDatatypesMap
+    [Fact]
+    public async Task An_agent_that_fails_its_initialization_takes_its_computations_with_it()
     {
-        public Stream GetContent() => new MemoryStream(Encoding.UTF8.GetBytes("<DataTypesMaps version=\"1\" />"));
+        var computations = new Computations();
+
+        var (agent, _) = await StartAsync("not a data types map", computations);
+
+        Assert.IsType<AgentStatus.Failed>(agent.Status);
+        Assert.True(computations.Messages.TryTake(out var message, TimeSpan.FromSeconds(30)));
+        Assert.Equal(agent.AgentInstanceId, Assert.IsType<AgentStoppedEvent>(message).AgentInstanceId);
+    }
+
+    private sealed class Computations : ICanConsumeAsync<ComputationMessageBase>
+    {
+        public BlockingCollection<ComputationMessageBase> Messages { get; } = new();
+
+        public Task HandleAsync(ComputationMessageBase value)
+        {
+            Messages.Add(value);
+            return Task.CompletedTask;
+        }
+
+        public Task HandleException(ComputationMessageBase value, Exception ex) => Task.CompletedTask;
+    }
+
+    // The server's data types map as it reads it from its configuration folder.
+    private sealed class DataTypesMapFile(string content) : ICachedDatatypesMap
+    {
+        public Stream GetContent() => new MemoryStream(Encoding.UTF8.GetBytes(content));
 
         public void Initialize() { }
     }
