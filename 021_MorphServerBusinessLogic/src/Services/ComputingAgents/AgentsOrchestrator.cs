@@ -167,10 +167,9 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
             case AgentStageReportEvent { ReportedStage: AgentReportedStage.ReadyToInitialize }:
                 await InitializeAsync(agent).ConfigureAwait(false);
                 break;
-            case AgentStageReportEvent { ReportedStage: AgentReportedStage.ShuttingDown }:
-                agent.ChangeStateToStopped();
-                break;
-            case AgentStageReportEvent:
+            case AgentStageReportEvent stage:
+                // A worker going down is seen by its bridge when its process ends.
+                _eventBusPipe.LogInfo($"Worker '{agent.DisplayName}' reports {stage.ReportedStage?.GetType().Name}");
                 break;
             case AgentRunSessionProviderEvent { RunSessionProviderEvent: RunSessionProviderEvent.RunSessionsCountChanged count }:
                 agent.UpdateRunSessionsCount(count.RunSessionsCount);
