@@ -81,8 +81,9 @@ public class AgentGrpcSessionTests
             (data, metadata) => new LicenseUploadChunk { Data = data, Metadata = metadata },
             new LicenseUploadMetadata()));
 
-        var refused = await Assert.ThrowsAsync<RpcException>(UploadKey);
-        Assert.Equal(StatusCode.Unauthenticated, refused.StatusCode);
+        // The refusal may end the call while the client still sends its chunks: then it comes wrapped.
+        var refused = await Assert.ThrowsAnyAsync<RpcException>(UploadKey);
+        Assert.Equal(StatusCode.Unauthenticated, (refused.InnerException as RpcException ?? refused).StatusCode);
 
         // The agent's start: the server writes the one-time code to its stdin; the agent exchanges it for its session.
         Console.SetIn(new StringReader(serverSessions.CreateBootstrapOtp(parameters.AgentInstanceId) + Environment.NewLine));
