@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Reflection;
 using Morph.Agent.Helpers;
 using Serilog.Events;
 using Xunit;
@@ -39,5 +41,14 @@ public class AgentStartupParametersTests
             new[] { "-AgentInstanceId", Guid.NewGuid().ToString(), "-AgentDispatcherId", Guid.NewGuid().ToString() })));
         Assert.Throws<Exception>(() => ParametersHelper.ExtractParameters(CmdParametersHelper.ParseParams(
             new[] { "-AgentInstanceId", "worker-1", "-AgentDispatcherId", Guid.NewGuid().ToString(), "-ServerInstanceId", Guid.NewGuid().ToString() })));
+    }
+
+    // The server starts the agent as a file of the name RemoteComputingAgentBridge gives it, in its own folder.
+    [Fact]
+    public void The_agent_is_built_under_the_name_the_server_starts_it_by()
+    {
+        var exe = (string)typeof(Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.RemoteComputingAgentBridge)
+            .GetField("MorphAgentEXE", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        Assert.Equal(Path.GetFileNameWithoutExtension(exe), typeof(Morph.Agent.Startup).Assembly.GetName().Name);
     }
 }
