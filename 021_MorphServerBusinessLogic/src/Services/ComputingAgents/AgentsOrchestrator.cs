@@ -89,7 +89,8 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
 
     private void Remove(IComputingAgent agent)
     {
-        if (!_agents.TryRemove(agent.AgentInstanceId, out _))
+        // Only this agent leaves: one started again under the same id (the in-process agent) stays.
+        if (!_agents.TryRemove(KeyValuePair.Create(agent.AgentInstanceId, agent)))
             return;
         _eventBusPipe.EnqueueEvent(new AgentsCollectionChangedEvent());
         // The agent leaves once its work is done: WaitUntilCompleteAndStop blocks until then.
