@@ -31,6 +31,7 @@ using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Services;
 using Xunit;
 using ServerInstanceId = Morph.Agent.Services.ServerInstanceId;
@@ -103,6 +104,25 @@ public class InProcAgentStartTests : IDisposable
         Assert.IsType<AgentStatus.Failed>(agent.Status);
         Assert.True(computations.Messages.TryTake(out var message, TimeSpan.FromSeconds(30)));
         Assert.Equal(agent.AgentInstanceId, Assert.IsType<AgentStoppedEvent>(message).AgentInstanceId);
+    }
+
+    // A worker restarted under the same id (the in-process agent always has one) stays when the old one leaves.
+    [Fact]
+    public async Task The_agent_restarted_under_the_same_id_stays_when_the_old_one_is_removed()
+    {
+        var (old, orchestrator) = await StartAsync("<DataTypesMaps version=\"1\" />", new Computations());
+        var fileSystem = new FileSystem();
+        var settings = new SettingsManager(fileSystem, Path.Combine(_root, "settings.xml"),
+            new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator()),
+            new SystemFolderProvider(fileSystem, _root));
+
+        var restarted = orchestrator.StartAgent(new ComputingAgentContextBuilderFactory(new SystemPathResolver(fileSystem, _root, _root), settings)
+            .BuildAgentTypeConfiguration(new InProcRunAsAccountSettings()));
+        orchestrator.MarkForRemoval(old);
+
+        Assert.NotSame(old, restarted);
+        Assert.True(orchestrator.TryFindAgent(InProcComputingAgentBridge.InstanceId, out var found));
+        Assert.Same(restarted, found);
     }
 
     private sealed class Computations : ICanConsumeAsync<ComputationMessageBase>
