@@ -144,13 +144,13 @@ internal static class DataConnectorRegistry
     {
         _parameterTypeByName.Clear();
 
-        foreach (Pair2<Type, string> att in assembly.GetTypes()
+        foreach (Pair<Type, string> att in assembly.GetTypes()
             .Where(x => typeof(DataConnectorEditor).IsAssignableFrom(x))
             .SelectMany(y =>
             {
                 Type t = y;
                 return t.GetCustomAttributes<LookupNameAttribute>(false)
-                        .Select(e => new Pair2<Type, string>(t, e.GetLookupName()));
+                        .Select(e => new Pair<Type, string>(t, e.GetLookupName()));
             }))
         {
             // Duplicate lookup names are not allowed

@@ -22,5 +22,13 @@ namespace Morph.CSContracts.Util
         {
             return type.GetCustomAttribute<HiddenFeatureAttribute>() != null;
         }
+
+        /// <summary>
+        /// True for a class marked with <see cref="TopmostAttribute"/>.
+        /// </summary>
+        public static bool HasTopmostAttribute(Type type)
+        {
+            return type.GetCustomAttribute<TopmostAttribute>() != null;
+        }
     }
 }

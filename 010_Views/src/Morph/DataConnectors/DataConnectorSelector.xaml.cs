@@ -20,6 +20,9 @@ using Views;
 
 namespace Morph.DataConnectors;
 
+// Morph.ExceptionEventArgs (of 013) would hide the event data that ErrorOccurredHandler carries.
+using ExceptionEventArgs = global::ExceptionEventArgs;
+
 /// <summary>
 /// Represents the control that is used to show/handle choices for a combination
 /// of a named shared <see cref="DataConnectorBase"/> or a parameterized <see cref="DataConnectorBase"/>.
@@ -76,7 +79,7 @@ internal partial class DataConnectorSelector : UserControl
 
         cboDataConnector.SelectionChanged -= cboDataConnector_SelectionChanged;
 
-        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.Data)
+        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.List)
         {
             cboDataConnector.Initialize(_className, _project, DataConnectorDefinition.Name,
                 DataConnectorDefinition.IsShared, filterOutNonEditableCapsuleMappings: false);
@@ -94,7 +97,7 @@ internal partial class DataConnectorSelector : UserControl
 
         // 0 = list
         // 1, 2 = existing
-        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.Data)
+        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.List)
         {
             ctlType.SelectedOptionIndex = 0;
         }
@@ -114,7 +117,7 @@ internal partial class DataConnectorSelector : UserControl
         ShowValueControl();
         ShowNote();
 
-        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.Data)
+        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.List)
         {
             // Preloads the parameter combo's new value with the chosen connector name, so
             // switching to a parameter offers it.
@@ -127,7 +130,7 @@ internal partial class DataConnectorSelector : UserControl
     /// </summary>
     private void ShowValueControl()
     {
-        WpfUtil.SetVisibility(DataConnectorDefinition.Type == DataConnectorDefinitionType.Data, cboDataConnector);
+        WpfUtil.SetVisibility(DataConnectorDefinition.Type == DataConnectorDefinitionType.List, cboDataConnector);
         WpfUtil.SetVisibility(DataConnectorDefinition.Type == DataConnectorDefinitionType.Parameter, cboParameter);
     }
 
@@ -218,7 +221,7 @@ internal partial class DataConnectorSelector : UserControl
             fieldName = Localizer.Localize("Connection");
         }
 
-        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.Data)
+        if (DataConnectorDefinition.Type == DataConnectorDefinitionType.List)
         {
             return cboDataConnector.ValidateRequired(fieldName, null);
         }
@@ -252,7 +255,7 @@ internal partial class DataConnectorSelector : UserControl
     public void SetLastAndRecent(bool setLast = true, bool addToRecent = true)
     {
         // Only direct list selections are remembered; parameter selections are never recorded.
-        if (DataConnectorDefinition != null && DataConnectorDefinition.Type == DataConnectorDefinitionType.Data)
+        if (DataConnectorDefinition != null && DataConnectorDefinition.Type == DataConnectorDefinitionType.List)
         {
             if (setLast)
                 ConnectorSelection.RememberConnector(DataConnectorDefinition.Name, DataConnectorDefinition.IsShared);
@@ -297,7 +300,7 @@ internal partial class DataConnectorSelector : UserControl
 
         if (ctlType.SelectedOptionIndex == 0)
         {
-            DataConnectorDefinition.Type = DataConnectorDefinitionType.Data;
+            DataConnectorDefinition.Type = DataConnectorDefinitionType.List;
 
             SetPropertiesForListType();
         }
