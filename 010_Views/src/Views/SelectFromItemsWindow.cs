@@ -177,7 +177,7 @@ namespace Views
 		public void ApplyFilter(string propertyName)
 		{
 			SetFilterProperty(propertyName);
-			ItemList.Configure(false, propertyName);
+			ItemList.Configure(false, propertyName, null, null, null, null);
 		}
 
 		public static bool ShowPicker(IEnumerable items, ref object selected, string filterProperty, string title, Window owner)

@@ -256,7 +256,7 @@ namespace Morph.DataConnectors
                 // argument; it starts at the current ID so that ID is preselected.
                 object oldProject = this.ProjectId;
                 var projects = await BigQueryConnectorHelpers.GetProjectsListAsync(this.ctlPrivateKey.GetContent(), this._ctsProjects.Token);
-                if (PickerDialog.ShowPicker(projects, ref oldProject, null, this.Localize("Pick Project"), this.GetOwnerWindow()))
+                if (SelectFromItemsWindow.ShowPicker(projects, ref oldProject, null, this.Localize("Pick Project"), this.GetOwnerWindow()))
                 {
                     this.ProjectId = oldProject.ToString()!;
                 }

@@ -240,7 +240,7 @@ internal partial class SchemasControl
 
         // An empty list is rejected only in "only listed" mode. In the other mode it just allows
         // every schema.
-        if (FilterSchemasMode == FilterSchemasMode.IncludeSchemasInTheList && !Schemas.Any())
+        if (FilterSchemasMode == FilterSchemasMode.Whitelist && !Schemas.Any())
         {
             beforeMessageCallback?.Invoke();
 
@@ -259,7 +259,7 @@ internal partial class SchemasControl
             {
                 beforeMessageCallback?.Invoke();
 
-                WpfHelpers.FocusItem(ctlSchemas, schema, "txtSchema");
+                Morph.Util.ControlsUtil.FocusItemControl(ctlSchemas, schema, "txtSchema");
 
                 MessageDialogs.ShowError(MsgSchemaNotSpecified, this);
 
