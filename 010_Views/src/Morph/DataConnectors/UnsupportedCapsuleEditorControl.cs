@@ -2,6 +2,7 @@ namespace Morph.DataConnectors
 {
    using System.Windows;
    using System.Windows.Controls;
+   using Morph.CSContracts;
 
    /// <summary>
    /// Stubb for Capsule Editors we do not support
