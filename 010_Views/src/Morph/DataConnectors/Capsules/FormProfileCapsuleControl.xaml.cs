@@ -46,14 +46,14 @@ internal partial class FormProfileCapsuleControl : DataConnectorEditor
         {
             return false;
         }
-        _router = CapsuleRouterCache.Find(DataConnector.GetType());
+        _router = CapsuleRouterCache.GetRouter(DataConnector.GetType());
         if (_router == null)
         {
             return false;
         }
         // A profile key supplied by the hosting context wins; the router's key for the connector
         // is only the fallback when that is null or empty.
-        var profileKey = GetContextHelper()?.GetUiProfileKey();
+        var profileKey = GetContextHelper()?.GetLabel();
         if (string.IsNullOrEmpty(profileKey))
         {
             profileKey = _router.GetUiProfileKey(DataConnector);
