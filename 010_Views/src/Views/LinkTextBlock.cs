@@ -31,6 +31,15 @@ internal sealed class LinkTextBlock : EllipsisTextBlock
 
    public event RoutedEventHandler Clicked;
 
+   /// <summary>
+   /// The Clicked event under the name most pages wire (Click=).
+   /// </summary>
+   public event RoutedEventHandler Click
+   {
+      add => Clicked += value;
+      remove => Clicked -= value;
+   }
+
    public LinkTextBlock()
    {
       Padding = new Thickness(0);
