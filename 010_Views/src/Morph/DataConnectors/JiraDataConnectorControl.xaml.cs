@@ -305,7 +305,7 @@ namespace Morph.DataConnectors
        
        private void btnOAuthSettings_Click(object sender, RoutedEventArgs e)
        {
-           OAuthAdvancedSettingsDialog.ShowDialog(ref _useCustomClientId, ref _clientId, ref _clientSecret, isASandbox: false, Window.GetWindow(this));
+           OAuthAdvancedSettingsDialog.ShowDialog(ref _useCustomClientId, ref _clientId, ref _clientSecret, false, Window.GetWindow(this));
        }
        
        /// <summary>
