@@ -82,7 +82,7 @@ public partial class OAuthAccessScopesControl : INotifyPropertyChanged
 
         // The resize is queued at Loaded priority so the editor measures after the items have been
         // laid out.
-        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(editor.UpdateSize));
+        Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(editor.OnStateChanged));
     }
 
     private string? _currentDescription;
