@@ -343,7 +343,7 @@ internal partial class AzureBlobStorageDataConnectorControl
 				default:
 					{
 						object container = containers.FirstOrDefault();
-						if (ChoiceDialog.ShowPicker(containers, ref container, null, Localize("choose_default_container"), Window.GetWindow(this)))
+						if (SelectFromItemsWindow.ShowPicker(containers, ref container, null, Localize("choose_default_container"), Window.GetWindow(this)))
 						{
 							// DefaultContainer is changed only when the picker is confirmed.
 							DefaultContainer = container.ToString();
@@ -370,7 +370,7 @@ internal partial class AzureBlobStorageDataConnectorControl
 		{
 			// Reloading the stored state first means IssueDate and the user name reflect the saved
 			// token before they are formatted.
-			await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(true);
+			await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(true, CancellationToken.None);
 
 			// A missing issue date falls back to a message that leaves out the date.
 			string status = CastedDataConnector.IssueDate.HasValue

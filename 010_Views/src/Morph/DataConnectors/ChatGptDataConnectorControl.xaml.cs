@@ -71,7 +71,7 @@ namespace Morph.DataConnectors
 					// The blocking dialog is closed before the picker opens; every catch also
 					// closes it so a failure or cancel never leaves it up.
 					DialogLauncher.OnDialogClosed();
-					if (SelectModelDialog.ShowPicker(items, ref selectedItem, null, "Select Model", System.Windows.Window.GetWindow(this))) {
+					if (SelectFromItemsWindow.ShowPicker(items, ref selectedItem, null, "Select Model", System.Windows.Window.GetWindow(this))) {
 						ModelName = selectedItem.ToString();
 					}
 				}
