@@ -81,7 +81,7 @@ namespace Editors
             if (!this.NameBox.ValidateNotEmpty("SpeedDialSectionDialog_NameRequiredError", false, null)) return false;
 
             // Row count is valid.
-            if (!this.RowCountBox.ValidateSelection("SpeedDialSectionDialog_ColumnsRequiredError", null)) return false;
+            if (!this.RowCountBox.ValidateRequired("SpeedDialSectionDialog_ColumnsRequiredError", null)) return false;
 
             return true;
         }
