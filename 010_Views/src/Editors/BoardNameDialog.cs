@@ -53,7 +53,7 @@ namespace Editors
 
 		private bool ValidateInput()
 		{
-			if (!nameBox.acir(LocalizedStrings.mal(977496443), false, null))
+			if (!nameBox.ValidateRequired(LocalizedStrings.mal(977496443), false, null))
 			{
 				return false;
 			}

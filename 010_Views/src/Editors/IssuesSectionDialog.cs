@@ -60,7 +60,7 @@ namespace Editors
 
 		private bool ValidateInput()
 		{
-			if (!nameBox.acir(LocalizedStrings.mal(977393874), false, null))
+			if (!nameBox.ValidateRequired(LocalizedStrings.mal(977393874), false, null))
 			{
 				return false;
 			}

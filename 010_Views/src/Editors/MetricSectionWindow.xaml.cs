@@ -103,11 +103,11 @@ namespace Editors
         /// <returns>True if validation succeeds.</returns>
         private bool ValidateInput()
         {
-            if (!nameBox.acir(LocalizedStrings.mal(977393874), false, null))
+            if (!nameBox.ValidateRequired(LocalizedStrings.mal(977393874), false, null))
             {
                 return false;
             }
-            if (!rowCountBox.tcv(LocalizedStrings.mal(977489562), null))
+            if (!rowCountBox.ValidateRequired(LocalizedStrings.mal(977489562), null))
             {
                 return false;
             }
