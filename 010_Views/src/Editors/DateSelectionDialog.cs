@@ -29,9 +29,9 @@ namespace Editors {
                 this.InitializeSelection();
             }
             catch (System.Exception ex) {
-                // A failure while seeding the calendar is reported through abga instead of
+                // A failure while seeding the calendar is reported through ReportError instead of
                 // escaping the Loaded event.
-                this.abga(ex, null);
+                ReportError(ex, null);
             }
         }
         
@@ -75,7 +75,7 @@ namespace Editors {
                 return true;
             }
             catch (System.Exception ex) {
-                this.abga(ex, null);
+                ReportError(ex, null);
                 return false;
             }
         }
