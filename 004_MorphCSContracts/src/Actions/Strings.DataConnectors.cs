@@ -12,5 +12,14 @@ namespace Morph.CSContracts
         /// The notice of the editor shown for a capsule connector that the desktop cannot edit.
         /// </summary>
         public const string Info_CannotEditProperties = "The properties of this connector cannot be edited here.";
+
+        /// <summary>
+        /// Texts of the connector dialog (the host of the connector editors).
+        /// </summary>
+        public const string DataConnectors_TextBlock_Loading_Title = "Loading...";
+        public const string DataConnectors_Dialog_Close = "Close";
+        public const string DataConnectors_DCDialogBase_Error_Message = "An error occurred in the data connector dialog.";
+        public const string DataConnectors_Dialog_ErrorCreatingDataConnector = "Error creating the data connector";
+        public const string DataConnectors_Dialog_ErrorUpdatingDataConnector = "Error updating the data connector";
     }
 }

@@ -14,7 +14,6 @@ using Morph.Wpf.Common;
 using Morph.Wpf.Common.Services;
 using Morph.Wpf.Common.Utils;
 using System.Windows.Controls;
-using Morph.Wpf.DataConnectors.Resources;
 using Views;
 
 namespace Morph.DataConnectors;
