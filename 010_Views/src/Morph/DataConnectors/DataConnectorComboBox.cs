@@ -164,7 +164,7 @@ internal class DataConnectorComboBox : MissableComboBox
             return null;
         }
         DataConnectorCollection connectors = item.IsShared ? DataConnectorRepositoryManager.SafeGetDataConnectorCollection() : _project?.DataConnectors;
-        return connectors != null && connectors.Contains(item.Name) ? connectors[item.Name] : null;
+        return connectors?.FindByKey(item.Name);
     }
 
     public T GetDataConnector<T>() where T : DataConnectorBase
