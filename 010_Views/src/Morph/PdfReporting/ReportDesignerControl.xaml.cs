@@ -14,6 +14,7 @@ using Morph.CSContracts.Util;
 using Morph.CSContracts.PdfReporting;
 using Morph.Wpf.Common.Utils;
 using Morph.Workflow.WorkArea;
+using Table = Morph.CSContracts.Table;
 
 namespace Morph.PdfReporting
 {

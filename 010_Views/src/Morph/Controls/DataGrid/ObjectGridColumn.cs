@@ -1,4 +1,3 @@
-using Morph.Wpf.Common.Controls;
 using System.ComponentModel;
 using System.Windows;
 
