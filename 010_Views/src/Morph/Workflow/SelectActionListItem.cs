@@ -3,8 +3,6 @@ using System.Windows.Media;
 
 using IR = Morph.CSContracts;
 using AC = Morph.CSContracts.Actions;
-using MNG = Morph.CSContracts.Managers;
-using MI = Morph.CSContracts.Metadata;
 
 namespace Morph.Workflow
 {
