@@ -6,7 +6,8 @@ namespace Morph.CSContracts
 {
     /// <summary>
     /// A named group of tables in a module (a tab of the module's diagram). Saved as an element with the
-    /// attributes Name and Note and a Tables child.
+    /// attributes Name and Note (and Left, Top, Width, Height once the module diagram has placed it) and a Tables
+    /// child.
     /// </summary>
     public class Group : IXmlPersistable
     {
@@ -42,7 +43,26 @@ namespace Morph.CSContracts
 
         public Project Project => Module?.Project;
 
-        public TableCollection Tables { get; private set; }
+        /// <summary>
+        /// The tables of the group; the workspace and the module diagram set a reordered collection.
+        /// </summary>
+        public TableCollection Tables { get; set; }
+
+        /// <summary>
+        /// The place and size of the group's box in the module diagram, at normal zoom; null until the diagram
+        /// has placed the group.
+        /// </summary>
+        public double? Left { get; set; }
+
+        public double? Top { get; set; }
+
+        public double? Width { get; set; }
+
+        public double? Height { get; set; }
+
+        public double? Bottom => Top + Height;
+
+        public bool HasLocation => Left.HasValue && Top.HasValue;
 
         /// <summary>
         /// The group's objects that hold actions: its tables.
@@ -60,6 +80,10 @@ namespace Morph.CSContracts
         {
             Name = (string)data.Attribute("Name") ?? string.Empty;
             Note = (string)data.Attribute("Note") ?? string.Empty;
+            Left = (double?)data.Attribute("Left");
+            Top = (double?)data.Attribute("Top");
+            Width = (double?)data.Attribute("Width");
+            Height = (double?)data.Attribute("Height");
 
             XElement tables = data.Element("Tables");
             if (tables != null)
@@ -77,6 +101,10 @@ namespace Morph.CSContracts
             return new XElement(name,
                 new XAttribute("Name", Name),
                 new XAttribute("Note", Note),
+                Left.HasValue ? new XAttribute("Left", Left.Value) : null,
+                Top.HasValue ? new XAttribute("Top", Top.Value) : null,
+                Width.HasValue ? new XAttribute("Width", Width.Value) : null,
+                Height.HasValue ? new XAttribute("Height", Height.Value) : null,
                 Tables.Save("Tables"));
         }
 
@@ -85,7 +113,7 @@ namespace Morph.CSContracts
         /// </summary>
         public Group Clone()
         {
-            Group group = new Group(Name) { Note = Note };
+            Group group = new Group(Name) { Note = Note, Left = Left, Top = Top, Width = Width, Height = Height };
             group.Tables = Tables.Clone(group);
             return group;
         }
