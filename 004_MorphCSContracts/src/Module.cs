@@ -71,9 +71,10 @@ namespace Morph.CSContracts
         public Report Report { get; private set; }
 
         /// <summary>
-        /// The tables of all groups, group by group.
+        /// The tables of all groups, group by group, keyed by name (names are unique in a module); the collection
+        /// leaves each table in its group.
         /// </summary>
-        public IReadOnlyList<Table> Tables => Groups.SelectMany(g => g.Tables).ToList();
+        public TableCollection Tables => new TableCollection(null, Groups.SelectMany(g => g.Tables));
 
         public IEnumerable<ModelObject> ModelObjects => Tables;
 
