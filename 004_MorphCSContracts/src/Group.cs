@@ -64,6 +64,8 @@ namespace Morph.CSContracts
 
         public bool HasLocation => Left.HasValue && Top.HasValue;
 
+        public bool HasTables => Tables.Count > 0;
+
         /// <summary>
         /// The group's objects that hold actions: its tables.
         /// </summary>

@@ -7,6 +7,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.PdfReporting;
+using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts
 {
@@ -75,6 +76,36 @@ namespace Morph.CSContracts
         /// leaves each table in its group.
         /// </summary>
         public TableCollection Tables => new TableCollection(null, Groups.SelectMany(g => g.Tables));
+
+        /// <summary>
+        /// The group whose tab the work area shows; set as the user selects a tab.
+        /// </summary>
+        public Group SelectedGroup { get; set; }
+
+        /// <summary>
+        /// Whether every action of every table is calculated (true for a module without actions).
+        /// </summary>
+        public bool AllActionsCalculated => Tables.All(t => t.AllActionsCalculated);
+
+        /// <summary>
+        /// A table name not used in the module: with startWith1 the base name numbered from 1 ("Table 1",
+        /// "Table 2" ...), else the base name itself when free, numbered from 2 when not.
+        /// </summary>
+        public string GetNewTableName(string baseName, bool startWith1)
+        {
+            TableCollection tables = Tables;
+            if (!startWith1)
+            {
+                return ContractsUtil.GetUniqueName(baseName, tables.Names, false);
+            }
+
+            int number = 1;
+            while (tables.KeyExists(baseName + " " + number))
+            {
+                number++;
+            }
+            return baseName + " " + number;
+        }
 
         public IEnumerable<ModelObject> ModelObjects => Tables;
 

@@ -20,6 +20,18 @@ namespace Morph.CSContracts
             Project = project;
         }
 
+        /// <summary>
+        /// A collection of the project's modules in the given order (the module bar reorders a copy and sets it).
+        /// </summary>
+        public ModuleCollection(Project project, IEnumerable<Module> modules)
+            : this(project)
+        {
+            foreach (Module module in modules)
+            {
+                Add(module);
+            }
+        }
+
         public Project Project { get; set; }
 
         public IEnumerable<string> Names => this.Select(m => m.Name);

@@ -85,7 +85,7 @@ namespace Morph.CSContracts
         /// </summary>
         public bool IsChanged { get; set; }
 
-        public ModuleCollection Modules { get; private set; }
+        public ModuleCollection Modules { get; set; }
 
         public DataConnectorCollection DataConnectors { get; set; }
 
@@ -118,6 +118,22 @@ namespace Morph.CSContracts
         public ParameterCollection Parameters => StartModule?.Parameters;
 
         public IEnumerable<Table> Tables => Modules.SelectMany(m => m.Tables);
+
+        public bool HasTables => Tables.Any();
+
+        /// <summary>
+        /// A module name not used in the project: "Module 1", "Module 2", ... (the first module of a new project is
+        /// "Module 1").
+        /// </summary>
+        public string GetNewModuleName()
+        {
+            int number = 1;
+            while (Modules.KeyExists("Module " + number))
+            {
+                number++;
+            }
+            return "Module " + number;
+        }
 
         public List<ActionBase> AllActions => Modules.SelectMany(m => m.Actions).ToList();
 
