@@ -301,6 +301,14 @@ namespace App.Controls
             }
             return result;
         }
+
+        /// <summary>
+        /// <see cref="Show"/> under the name the 010 views call it by.
+        /// </summary>
+        public static bool ShowPicker(IEnumerable itemSource, ref object selection, string filterProperty, string windowTitle, Window owner)
+        {
+            return Show(itemSource, ref selection, filterProperty, windowTitle, owner);
+        }
         #endregion
     }
 }
