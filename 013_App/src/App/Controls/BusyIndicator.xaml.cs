@@ -9,7 +9,7 @@ namespace App.Controls;
 /// <summary>
 /// Interaction logic for BusyIndicator.xaml
 /// </summary>
-internal sealed partial class BusyIndicator : UserControl
+internal partial class BusyIndicator : UserControl
 {
     #region Constructor
 
@@ -48,7 +48,7 @@ internal sealed partial class BusyIndicator : UserControl
     /// Shows the overlay only after the delay, so short work never flashes it; a second call while
     /// pending or visible is ignored.
     /// </summary>
-    public async void ShowLoadingAsync(string loaderLabel, int milliSecLatency, 
+    public async void ShowAfterDelay(string loaderLabel, int milliSecLatency, 
                                         UIElement[] uielements, Action finalOperation)
     {
          if (this.Visibility == Visibility.Visible
@@ -59,7 +59,7 @@ internal sealed partial class BusyIndicator : UserControl
 
         beingShown = true;
 
-        // The elements are kept so SetBusy can show them again later.
+        // The elements are kept so Hide can show them again later.
         uielementsRef = uielements;
 
         if (!string.IsNullOrEmpty(loaderLabel))
@@ -67,7 +67,7 @@ internal sealed partial class BusyIndicator : UserControl
             this.Message = loaderLabel;
         }
 
-        // A fresh source per call; CancelLoading before the delay ends prevents the overlay from
+        // A fresh source per call; CancelPending before the delay ends prevents the overlay from
         // appearing and skips finalOperation.
         cancellationTokenSource = new CancellationTokenSource();
 
@@ -102,9 +102,9 @@ internal sealed partial class BusyIndicator : UserControl
     /// Cancels any pending show, hides the overlay and optionally restores the elements hidden
     /// under it.
     /// </summary>
-    public void SetBusy(bool showBackingUIElements)
+    public void Hide(bool showBackingUIElements)
     {
-        CancelLoading();
+        CancelPending();
 
         WpfUtil.SetVisibility(false, this);
 
@@ -114,11 +114,11 @@ internal sealed partial class BusyIndicator : UserControl
         }
     }
 
-    public void CancelLoading()
+    public void CancelPending()
     {
         cancellationTokenSource?.Cancel();
 
-        // Resetting the flag allows a new ShowLoadingAsync call even if an earlier delay is still
+        // Resetting the flag allows a new ShowAfterDelay call even if an earlier delay is still
         // pending.
         beingShown = false;
     }
