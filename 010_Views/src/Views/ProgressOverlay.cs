@@ -7,4 +7,21 @@ namespace Views
     internal class ProgressOverlay : App.Controls.BusyIndicator
     {
     }
+
+    /// <summary>The same overlay under the other names the 010 pages give it.</summary>
+    internal sealed class ProgressOverlayControl : ProgressOverlay
+    {
+    }
+
+    internal sealed class BusyOverlay : ProgressOverlay
+    {
+    }
+
+    internal sealed class LoadingOverlay : ProgressOverlay
+    {
+    }
+
+    internal sealed class LoaderPanel : ProgressOverlay
+    {
+    }
 }
