@@ -380,6 +380,41 @@ internal static class ControlFactory
         return result;
     }
 
+    /// <summary>
+    /// Creates a new <see cref="SelectableTextBlock" /> instance: a text block whose text can be selected, with the
+    /// arguments of <see cref="CreateTextBlock" /> (a text box has no trimming, so that argument is not used).
+    /// </summary>
+    public static SelectableTextBlock CreateSelectableTextBlock(
+        string? text,
+        Thickness? margin,
+        HorizontalAlignment horizontalAlignment,
+        VerticalAlignment verticalAlignment,
+        bool wrapping,
+        bool trimming,
+        bool highlight,
+        Brush? brush
+    )
+    {
+        SelectableTextBlock result = new SelectableTextBlock()
+        {
+            VerticalAlignment = verticalAlignment,
+            HorizontalAlignment = horizontalAlignment,
+            TextWrapping = wrapping ? TextWrapping.Wrap : TextWrapping.NoWrap,
+            Foreground = brush ?? (Brush)Application.Current.FindResource("6d23ba16-fe5c-4c15-9e47-5eba591d1280")
+        };
+
+        if (!string.IsNullOrEmpty(text))
+            result.Text = text;
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (highlight)
+            result.FontWeight = FontWeights.Bold;
+
+        return result;
+    }
+
     public static EllipsisTextBlock CreateTextLabel(
         string text,
         Thickness? margin,

@@ -8,7 +8,7 @@ namespace Views
     /// Border around a selectable text block whose background shows the highlight brush only while
     /// IsHighlighted is true.
     /// </summary>
-    internal sealed class HighlightedBorder : Border
+    internal class HighlightedBorder : Border
     {
         private readonly SelectableTextBlock _textBlock;
         private Brush _backgroundBrush;
