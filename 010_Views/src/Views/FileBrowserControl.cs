@@ -17,7 +17,7 @@ internal sealed class FileBrowserControl : UserControl
     {
         treeView = new ItemTreeView();
         treeView.SelectedItemChanged += OnSelectedItemChanged;
-        // A double-click is forwarded unchanged as ObjectInvoked.
+        // A double-click is forwarded unchanged as ItemDoubleClick.
         treeView.ItemDoubleClicked += (_, e) => RaiseObjectInvoked(e);
         Content = treeView;
     }
@@ -431,7 +431,7 @@ internal sealed class FileBrowserControl : UserControl
 
     /// <summary>
     /// Because this is async void, errors must not escape; LoadChildrenAsync catches them and
-    /// reports them through ErrorRaised.
+    /// reports them through OperationException.
     /// </summary>
     private async void OnItemExpanded(object sender, RoutedEventArgs e)
     {
@@ -488,9 +488,9 @@ internal sealed class FileBrowserControl : UserControl
     }
 
     public event EventHandler SelectionChanged;
-    public event ObjectEventHandler ObjectInvoked;
+    public event ObjectEventHandler ItemDoubleClick;
     public event EventHandler BrowseCompleted;
-    public event ErrorEventHandler ErrorRaised;
+    public event ErrorEventHandler OperationException;
 
 private readonly ItemTreeView treeView;
 private FileBrowserBase browser;
@@ -514,7 +514,7 @@ protected void RaiseSelectionChanged(EventArgs args)
 
 protected void RaiseObjectInvoked(ObjectEventArgs args)
 {
-    var h = ObjectInvoked;
+    var h = ItemDoubleClick;
     if (h != null)
     {
         h(this, args);
@@ -532,7 +532,7 @@ protected void RaiseBrowseCompleted(EventArgs args)
 
 protected void RaiseErrorRaised(ExceptionEventArgs2 args)
 {
-    var h = ErrorRaised;
+    var h = OperationException;
     if (h != null)
     {
         h(this, args);
