@@ -48,6 +48,22 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The verb that goes with a count, as in the messages that follow QuantityString: "is" for 1, "are" otherwise.
+        /// </summary>
+        public static string IsAreString(this int count)
+        {
+            return count == 1 ? "is" : "are";
+        }
+
+        /// <summary>
+        /// The verb that goes with one thing or with several: "are" when plural, "is" otherwise.
+        /// </summary>
+        public static string IsAreString(bool plural)
+        {
+            return plural ? "are" : "is";
+        }
+
+        /// <summary>
         /// A constant as written in a description: a number or a boolean as it is, any other text (a string or a
         /// date) in double quotes.
         /// </summary>

@@ -323,7 +323,7 @@ public static partial class StringUtil
         var result = FromBase64UrlStringToArray(base64Source);
         return result == null ? null : Encoding.UTF8.GetString(result);
     }
-    public static string RemoveNewLines(string str)
+    public static string RemoveNewLines(this string str)
     {
         str = str.Replace(Environment.NewLine, " ");
         str = str.Replace('\n', ' ');

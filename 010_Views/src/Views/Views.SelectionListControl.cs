@@ -76,7 +76,7 @@ namespace Views
         {
             // Providers are not wired in the designer, so design-time rendering never calls into
             // item lists.
-            if (Utils.WpfUtil.IsDesignMode() == false)
+            if (WpfUtil.IsDesignMode() == false)
             {
                 SetColumnWidth(16.0);
                 SetRowHeight(16.0);
@@ -441,7 +441,7 @@ namespace Views
 
         public static bool CanPasteFromClipboard()
         {
-            return Utils.WpfUtil.ClipboardContainsText();
+            return WpfUtil.ClipboardContainsText();
         }
 
         public Func<string, bool> GetPasteFilter()
