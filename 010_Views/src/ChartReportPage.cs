@@ -52,7 +52,7 @@ internal sealed class ChartReportPage : ReportHostControl
 		WpfUtil.SetVisibility(GetChartView().LegendLocation != ReportChartLegendLocation.Hidden && _MainGrid.ActualHeight > 200, _LegendControl);
 	}
 
-	public async override Task SetupControlAsync()
+	public async override Task LoadContentAsync()
 	{
 		if (GetReportTable().IsTableMissing)
 		{
@@ -95,7 +95,7 @@ internal sealed class ChartReportPage : ReportHostControl
 
 	public override bool IsReportAvailable() => _ImageControl.GetViewport().GetErrorCount() > 0;
 
-	public override void DrawForBitmap(XGraphics g, PageSetupBase pageSetup, double left, double top, double width, double height)
+	public override void DrawPdf(XGraphics g, PageSetupBase pageSetup, double left, double top, double width, double height)
 	{
 		double chartTop = height * GetChartHeightRatio();
 		// The legend gets whatever height the chart does not use. With a height of 800 and a ratio

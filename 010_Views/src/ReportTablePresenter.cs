@@ -105,7 +105,7 @@ internal sealed class ReportTablePresenter : ResizableReportItem
     /// Picks the view from the report's View type; if it is none of the three, the view already
     /// active stays.
     /// </summary>
-    public override async Task InitializeViewerUIAsync()
+    public override async Task RefreshAsync()
     {
         // Get MetaDataset.
         SetMetaDataset(Table?.Output);
@@ -129,12 +129,12 @@ internal sealed class ReportTablePresenter : ResizableReportItem
         // Embed TableView.
         GetBorderHost().Child = GetActiveView();
         // Initialize TableView.
-        await GetActiveView().InitializeViewerUIAsync();
+        await GetActiveView().LoadContentAsync();
     }
 
     public override bool HasContent() => GetActiveView().IsReportAvailable();
 
-    public override void RenderPdfView(XGraphics gfx)
+    public override void Draw(XGraphics gfx)
     {
         // Render title if present.
         if (GetReport().ShowTitle && !string.IsNullOrEmpty(GetReport().ShortDisplayName))
@@ -168,7 +168,7 @@ internal sealed class ReportTablePresenter : ResizableReportItem
         }
 
         // Render TableView.
-        GetActiveView().RenderPdfView(gfx, GetReport().PageSetup, GetContentLeft(), GetContentTop(), GetContentWidth(), GetContentHeight());
+        GetActiveView().DrawPdf(gfx, GetReport().PageSetup, GetContentLeft(), GetContentTop(), GetContentWidth(), GetContentHeight());
     }
 
     public override int GetObjectType() => 76;
