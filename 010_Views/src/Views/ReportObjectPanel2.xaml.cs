@@ -4,7 +4,7 @@ using Morph.Wpf.Common.Utils;
 
 namespace Views;
 
-internal sealed partial class ReportObjectPanel2 : ReportPanelBase
+internal sealed partial class ReportObjectPanel2 : WorkAreaPanelBase
 {
     public ReportObjectPanel2()
     {
