@@ -12,7 +12,7 @@ using Morph.DataDrivers.FileManager.Locations;
 using Morph.Wpf.Common.Utils;
 namespace Views;
 
-internal sealed partial class LocationTilesView : UserControl
+internal sealed partial class LocationsPanel : UserControl
 {
 #region Instance Data
   
@@ -81,7 +81,7 @@ internal sealed partial class LocationTilesView : UserControl
 #endregion /////////////////////////////////////////////////////////////////
 #region Constructors
   
-  public LocationTilesView()
+  public LocationsPanel()
   {
     InitializeComponent();
     scrollViewer.Initialize();
