@@ -16,5 +16,14 @@ namespace Views
         {
             MessageBoxUtil.ErrorMessageBox(message, null, owner == null ? null : Window.GetWindow(owner));
         }
+
+        /// <summary>
+        /// Shows the message in a message box, owned by the window that holds <paramref name="owner"/> (none when it
+        /// is null).
+        /// </summary>
+        public static void ShowMessage(string message, DependencyObject owner)
+        {
+            MessageBoxUtil.InformationMessageBox(message, null, owner == null ? null : Window.GetWindow(owner));
+        }
     }
 }

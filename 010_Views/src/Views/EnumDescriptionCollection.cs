@@ -20,7 +20,7 @@ namespace Views
         /// </summary>
         public void SetCheckedItems<T, TCollection>(TCollection items, T[] excluded) where TCollection : EnumCollection<T>
         {
-            this.Clear();
+            this.ClearItems();
 
             // The check runs after Clear, so a non-enum type leaves the list empty before
             // throwing.
