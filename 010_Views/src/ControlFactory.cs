@@ -57,6 +57,21 @@ internal static class ControlFactory
     }
 
     /// <summary>
+    /// <see cref="CreateTextButton" /> under the name most views call it by, with or without the padding.
+    /// </summary>
+    public static Button CreateButton(string text, double? width, double? height, Thickness? margin, Thickness? padding,
+        HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? clickHandler)
+    {
+        return CreateTextButton(text, width, height, margin, padding, horizontalAlignment, verticalAlignment, clickHandler);
+    }
+
+    public static Button CreateButton(string text, double? width, double? height, Thickness? margin,
+        HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? clickHandler)
+    {
+        return CreateTextButton(text, width, height, margin, null, horizontalAlignment, verticalAlignment, clickHandler);
+    }
+
+    /// <summary>
     /// Creates a new <see cref="IconLabel" /> instance.
     /// </summary>
     public static IconLabel CreateImageTextButton(
@@ -346,8 +361,8 @@ internal static class ControlFactory
         VerticalAlignment verticalAlignment,
         bool wrapping,
         bool trimming,
-        bool highlight,
-        Brush? brush,
+        bool highlight = false,
+        Brush? brush = null,
         double? fontSize = null
     )
     {
