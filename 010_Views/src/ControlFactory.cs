@@ -742,10 +742,10 @@ internal static class ControlFactory
     /// </summary>
     public static StackPanel CreateStackPanel(
         Orientation orientation,
-        Thickness? margin,
-        Brush? bckg,
-        HorizontalAlignment horizontalAlignment,
-        VerticalAlignment verticalAlignment
+        Thickness? margin = null,
+        Brush? bckg = null,
+        HorizontalAlignment horizontalAlignment = HorizontalAlignment.Stretch,
+        VerticalAlignment verticalAlignment = VerticalAlignment.Stretch
     )
     {
         // Focusable is false so the panel never takes keyboard focus itself.
