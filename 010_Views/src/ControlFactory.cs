@@ -57,6 +57,21 @@ internal static class ControlFactory
     }
 
     /// <summary>
+    /// <see cref="CreateTextButton" /> under the name most views call it by, with or without the padding.
+    /// </summary>
+    public static Button CreateButton(string text, double? width, double? height, Thickness? margin, Thickness? padding,
+        HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? clickHandler)
+    {
+        return CreateTextButton(text, width, height, margin, padding, horizontalAlignment, verticalAlignment, clickHandler);
+    }
+
+    public static Button CreateButton(string text, double? width, double? height, Thickness? margin,
+        HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? clickHandler)
+    {
+        return CreateTextButton(text, width, height, margin, null, horizontalAlignment, verticalAlignment, clickHandler);
+    }
+
+    /// <summary>
     /// Creates a new <see cref="IconLabel" /> instance.
     /// </summary>
     public static IconLabel CreateImageTextButton(
@@ -346,8 +361,8 @@ internal static class ControlFactory
         VerticalAlignment verticalAlignment,
         bool wrapping,
         bool trimming,
-        bool highlight,
-        Brush? brush,
+        bool highlight = false,
+        Brush? brush = null,
         double? fontSize = null
     )
     {
@@ -376,6 +391,41 @@ internal static class ControlFactory
 
         if (fontSize.HasValue)
             result.FontSize = fontSize ?? 11.0;
+
+        return result;
+    }
+
+    /// <summary>
+    /// Creates a new <see cref="SelectableTextBlock" /> instance: a text block whose text can be selected, with the
+    /// arguments of <see cref="CreateTextBlock" /> (a text box has no trimming, so that argument is not used).
+    /// </summary>
+    public static SelectableTextBlock CreateSelectableTextBlock(
+        string? text,
+        Thickness? margin,
+        HorizontalAlignment horizontalAlignment,
+        VerticalAlignment verticalAlignment,
+        bool wrapping,
+        bool trimming,
+        bool highlight,
+        Brush? brush
+    )
+    {
+        SelectableTextBlock result = new SelectableTextBlock()
+        {
+            VerticalAlignment = verticalAlignment,
+            HorizontalAlignment = horizontalAlignment,
+            TextWrapping = wrapping ? TextWrapping.Wrap : TextWrapping.NoWrap,
+            Foreground = brush ?? (Brush)Application.Current.FindResource("6d23ba16-fe5c-4c15-9e47-5eba591d1280")
+        };
+
+        if (!string.IsNullOrEmpty(text))
+            result.Text = text;
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (highlight)
+            result.FontWeight = FontWeights.Bold;
 
         return result;
     }
@@ -692,10 +742,10 @@ internal static class ControlFactory
     /// </summary>
     public static StackPanel CreateStackPanel(
         Orientation orientation,
-        Thickness? margin,
-        Brush? bckg,
-        HorizontalAlignment horizontalAlignment,
-        VerticalAlignment verticalAlignment
+        Thickness? margin = null,
+        Brush? bckg = null,
+        HorizontalAlignment horizontalAlignment = HorizontalAlignment.Stretch,
+        VerticalAlignment verticalAlignment = VerticalAlignment.Stretch
     )
     {
         // Focusable is false so the panel never takes keyboard focus itself.
