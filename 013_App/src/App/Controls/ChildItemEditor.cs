@@ -14,12 +14,12 @@ internal sealed class ChildItemEditor : AbstractTaskListEditor
     {
     }
 
-    protected override IEnumerable<CommandBase> GetEntries()
+    protected override IEnumerable<CommandBase> GetCommandsFromTask()
     {
-        return Job().Entries;
+        return Job().LinkedJobs;
     }
 
-    protected override CommandBase CreateEntry()
+    protected override CommandBase GetNewCommand()
     {
         return new JobEntry();
     }
@@ -28,24 +28,24 @@ internal sealed class ChildItemEditor : AbstractTaskListEditor
     {
         // The cast throws if an entry is not a JobEntry, so CreateEntry must keep producing
         // JobEntry.
-        Job().Entries.Add((JobEntry) entry);
+        Job().LinkedJobs.Add((JobEntry) entry);
     }
 
     protected override void RemoveEntry(CommandBase entry)
     {
-        Job().Entries.Remove((JobEntry) entry);
+        Job().LinkedJobs.Remove((JobEntry) entry);
     }
 
     protected override void SetEntries(IEnumerable<CommandBase> entries)
     {
         // Replaces the collection instead of editing it, so references to the old Entries stop
         // seeing changes.
-        Job().Entries = new ElementCollection<JobEntry>(entries.Cast<JobEntry>());
+        Job().LinkedJobs = new ElementCollection<JobEntry>(entries.Cast<JobEntry>());
     }
 
-    protected override string AddItemLabel => Localize("MessageHistory");
+    protected override string GetCommandsListText() => Localize("MessageHistory");
 
-    protected override string GetTitle => Localize("MessageHistoryClearHistoryTip");
+    protected override string GetTitle() => Localize("MessageHistoryClearHistoryTip");
 
-    protected override string RaiseChanged => Localize("MessageHistorySaveTip");
+    protected override string GetNoItemLabel() => Localize("MessageHistorySaveTip");
 }

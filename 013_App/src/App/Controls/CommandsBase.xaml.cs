@@ -211,6 +211,10 @@ namespace App.Controls
 
 
         protected abstract string GetTitle();
+        protected abstract string GetNoItemLabel();
+        protected abstract string GetCommandsListText();
+        protected abstract IEnumerable<CommandBase> GetCommandsFromTask();
+        protected abstract CommandBase GetNewCommand();
         protected abstract void AddEntry(CommandBase cmd);
         protected abstract void RemoveEntry(CommandBase cmd);
         protected abstract void SetEntries(IEnumerable<CommandBase> cmds);

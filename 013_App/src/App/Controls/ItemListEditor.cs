@@ -13,35 +13,35 @@ namespace App.Controls
         /// Entries are the current job's task list; the casts below require every entry to be a
         /// NullParameterEditor and throw otherwise.
         /// </summary>
-        protected override IEnumerable<CommandBase>? GetEntries()
+        protected override IEnumerable<CommandBase>? GetCommandsFromTask()
         {
-            return Job().Tasks;
+            return Job().Steps;
         }
 
-        protected override CommandBase CreateEntry()
+        protected override CommandBase GetNewCommand()
         {
             return new NullParameterEditor();
         }
 
         protected override void AddEntry(CommandBase e)
         {
-            Job().Tasks.Add((NullParameterEditor)e);
+            Job().Steps.Add((NullParameterEditor)e);
         }
 
         protected override void RemoveEntry(CommandBase e)
         {
-            Job().Tasks.Remove((NullParameterEditor)e);
+            Job().Steps.Remove((NullParameterEditor)e);
         }
 
         protected override void SetEntries(IEnumerable<CommandBase>? e)
         {
             // Replaces the whole task collection; a null argument is passed on as null, with the
             // null-forgiving operator hiding it from the compiler.
-            Job().Tasks = new ElementCollection<NullParameterEditor>(e?.Cast<NullParameterEditor>()!);
+            Job().Steps = new ElementCollection<NullParameterEditor>(e?.Cast<NullParameterEditor>()!);
         }
         #endregion Protected Methods
 
-        protected override string GetHeader()
+        protected override string GetCommandsListText()
         {
             return Localizer.Localize(ResourceStrings.Get(-1182733477));
         }
@@ -51,7 +51,7 @@ namespace App.Controls
             return Localizer.Localize(ResourceStrings.Get(-1182733388));
         }
 
-        protected override string RaiseChanged()
+        protected override string GetNoItemLabel()
         {
             return Localizer.Localize(ResourceStrings.Get(-1182733430));
         }

@@ -12,51 +12,6 @@ using System.Windows.Controls;
 
 namespace App.Controls;
 
-#region MultiSelectListBox
-internal sealed partial class MultiSelectListBox : ListBox
-{
-	public MultiSelectListBox()
-	{
-		this.InitializeComponent();
-	}
-
-	protected override void OnMouseDown(System.Windows.Input.MouseButtonEventArgs e)
-	{
-		// A click that lands on the ScrollViewer itself, not on an item, counts as a click on
-		// empty space and clears the selection before the base handling runs.
-		if (this.InputHitTest(e.GetPosition(this)) is ScrollViewer)
-		{
-			this.UnselectAll();
-		}
-		base.OnMouseDown(e);
-	}
-
-	public List<string> GetSelectedValues()
-	{
-		return this.SelectedItems.Cast<ActivatableItem>().Select(o => o.ToString()).ToList();
-	}
-
-	/// <summary>
-	/// Adds matches to the current selection without clearing it first. Values with no item whose
-	/// ToString matches are skipped, and SingleOrDefault throws if two items share the same text.
-	/// </summary>
-	public void SetSelectedValues(List<string> l)
-	{
-		List<ActivatableItem> l1 = this.Items.Cast<ActivatableItem>().ToList();
-		// The cast gives write access to the selection, so each match is selected in the same way
-		// as a user click would select it.
-		System.Collections.IList objectList = (System.Collections.IList)this.SelectedItems;
-		foreach (var itemStr in l)
-		{
-			ActivatableItem? i = l1.SingleOrDefault(s => s.ToString() == itemStr);
-			if (i != null)
-			{
-				objectList.Add(i);
-			}
-		}
-	}
-}
-#endregion
 
 #region FilterComboBox
 /// <summary>
@@ -511,72 +466,7 @@ internal sealed class CheckBoxListControl : UserControl
 }
 #endregion
 
-#region ImageHeaderPanel2
-internal sealed class ImageHeaderPanel2 : ImageTextControl
-{
-	public ImageHeaderPanel2()
-	{
-		this.ContentBorder.Background = (System.Windows.Media.Brush)this.FindResource(ResourceStrings.Get(-1182742203));
-		this.ContentBorder.BorderBrush = (System.Windows.Media.Brush)this.FindResource(ResourceStrings.Get(-1182742177));
-		this.ContentBorder.BorderThickness = new Thickness(1);
-		this.ContentBorder.Padding = new Thickness(5);
-		this.Image = IconLoader.GetImage(ResourceStrings.Get(-1182736765));
-	}
-}
-#endregion
 
-#region StatusBadge
-
-internal sealed partial class StatusBadge : UserControl
-{
-	private bool _isActive;
-
-	public StatusBadge()
-	{
-		this.InitializeComponent();
-		this.IsActive = false;
-		// Hides the content while its width is not below the badge width, keeping it collapsed
-		// when there is too little room.
-		this.SizeChanged += (e, o) =>
-		{
-			WpfUtil.SetVisibility(this.container.ActualWidth < o.NewSize.Width, new[] { this.container });
-		};
-	}
-
-	public string GetLabelText()
-	{
-		return this.label.Text;
-	}
-
-	public void SetLabelText(string val)
-	{
-		this.label.Text = val;
-	}
-
-	public System.Windows.Media.ImageSource Image
-	{
-		get => this.icon.Source;
-		set
-		{
-			this.icon.Source = value;
-			WpfUtil.SetVisibility(this.icon.Source != null, new[] { this.icon });
-		}
-	}
-
-	public bool IsActive
-	{
-		get => this._isActive;
-		set
-		{
-			this._isActive = value;
-			// These resource keys must exist, or FindResource throws. That includes the call from
-			// the constructor.
-			this.Background = (System.Windows.Media.Brush)this.FindResource(this.IsActive ? "ControlHeaderItem.Background.Active" : "ControlHeaderItem.Background");
-		}
-	}
-}
-
-#endregion
 
 #region ParameterListPanel
 
@@ -695,44 +585,3 @@ internal sealed class ParameterListPanel : StackPanel
 }
 #endregion
 
-#region DateTimePicker
-internal sealed partial class DateTimePicker : UserControl
-{
-	public DateTimePicker()
-	{
-		this.InitializeComponent();
-	}
-
-	public DateTime? GetSelectedDateTime()
-	{
-		DateTime? date = this.datePicker.SelectedDate;
-		if (date == null)
-		{
-			return null;
-		}
-		// Seconds and fractions are dropped, so 10:30:45 reads back as 10:30:00.
-		return new DateTime(date.Value.Year, date.Value.Month, date.Value.Day, this.timePicker.GetHour(), this.timePicker.GetMinute(), 0, 0);
-	}
-
-	public void SetSelectedDateTime(DateTime? date)
-	{
-		// Comparison is made at minute precision against the current value, so resetting an equal
-		// value does not touch the pickers.
-		if (date == this.GetSelectedDateTime())
-		{
-			return;
-		}
-		if (date != null)
-		{
-			this.datePicker.SelectedDate = new DateTime?(date.Value.Date);
-			this.timePicker.SetHour(date.Value.Hour);
-			this.timePicker.SetMinute(date.Value.Minute);
-			return;
-		}
-		// A null date also resets the time to 00:00.
-		this.datePicker.SelectedDate = null;
-		this.timePicker.SetHour(0);
-		this.timePicker.SetMinute(0);
-	}
-}
-#endregion

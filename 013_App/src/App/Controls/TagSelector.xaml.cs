@@ -37,7 +37,7 @@ internal sealed partial class TagSelector : UserControl
         {
             tagObj.IsActive = selectedJobs.Any(job =>
                 job.Tags.Contains(Settings.Default.TagForAll, StringComparer.OrdinalIgnoreCase) ||
-                job.Tags.Contains(tagObj.Value));
+                job.Tags.Contains(tagObj.Tag));
         }
     }
 
