@@ -11,4 +11,10 @@ internal static class ApplicationState
     private static DateTime? lastExceptionTime;
     private static MutableStateProviderBase stateProvider;
     private static DataConnectorCollection dataConnectors = new DataConnectorCollection();
+
+    public static Exception GetLastError() => lastException;
+
+    public static MutableStateProviderBase GetStateProvider() => stateProvider;
+
+    public static DataConnectorCollection GetDataConnectors() => dataConnectors;
 }

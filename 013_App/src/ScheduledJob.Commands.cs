@@ -7,14 +7,14 @@ internal sealed partial class ScheduledJob
     public void Disable()
     {
         IsDisabled = true;
-        RaiseStatusChanged();
+        NotifyStateChanged();
         TriggerPropertyChanged("IsDisabled");
     }
 
     public void Enable()
     {
         IsDisabled = false;
-        RaiseStatusChanged();
+        NotifyStateChanged();
         TriggerPropertyChanged("IsDisabled");
     }
 

@@ -7,7 +7,7 @@ internal sealed partial class ScheduledJob
     /// <summary>
     /// The status and its text are computed from the session, errors, schedule and flags, so both are notified.
     /// </summary>
-    private void RaiseStatusChanged()
+    public void NotifyStateChanged()
     {
         TriggerPropertyChanged(nameof(Status));
         TriggerPropertyChanged(nameof(StatusText));

@@ -98,7 +98,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
 
             session = value;
             TriggerPropertyChanged("Session");
-            RaiseStatusChanged();
+            NotifyStateChanged();
         }
     }
 
@@ -204,7 +204,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
     {
         ScheduledTime = Schedule.NextScheduledTime(DateTime.Now);
 
-        RaiseStatusChanged();
+        NotifyStateChanged();
 
         TriggerPropertyChanged("IsDisabled");
     }
@@ -274,7 +274,7 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
             errors = value;
             if (value.Length != 0 || count != 0)
             {
-                RaiseStatusChanged();
+                NotifyStateChanged();
             }
         }
     }

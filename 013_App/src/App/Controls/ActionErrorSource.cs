@@ -27,7 +27,7 @@ internal sealed class ActionErrorSource : ActionErrorSourceBase
     {
         // A bare exception is wrapped as one Error without location so it follows the same path as
         // action errors.
-        HandleProjectCompletionErrors(new SingleItemSequence<RuntimeEvent>(new Error(err, (Location)null)));
+        HandleProjectCompletionErrors(new SingleItemList<RuntimeEvent>(new Error(err, (Location)null)));
     }
 
     protected override EditorControlBase CreateErrorItem(RuntimeEvent action, LauncherPanel viewItem, Project project, string instanceResult)

@@ -115,7 +115,7 @@ namespace App.Controls
             SetName(TaskGroup().Name);
             // The job being edited is left out of the choices so a command cannot point to its own
             // job.
-            var systemTasks = Repository().SpaceTasks.Items.Except(new SingleItemSequence<ScheduledJob>(Task())).OrderBy(systemTask => systemTask.DisplayName);
+            var systemTasks = Repository().SpaceTasks.Items.Except(new SingleItemList<ScheduledJob>(Task())).OrderBy(systemTask => systemTask.DisplayName);
             ScheduledJob autoselection = null;
             if (!string.IsNullOrEmpty(TaskGroup().GetTaskId()))
             {

@@ -909,7 +909,7 @@ namespace App.Controls
         /// </summary>
         private void JobListView_FileDropped(object sender, StringEventArgs e)
         {
-            if (PathHelper.IsProjectFile(e.Value))
+            if (Morph.Workflow.FileSystemActionHelper.IsProjectFile(e.Value))
             {
                 CreateProjectJob(e.Value);
                 return;
@@ -1546,7 +1546,7 @@ namespace App.Controls
                     }
                 }
 
-                foreach (RunSessionTabItem runTab in GetRunTabs().Except(new SingleItemSequence<RunSessionTabItem>(GetSelectedTab())))
+                foreach (RunSessionTabItem runTab in GetRunTabs().Except(new SingleItemList<RunSessionTabItem>(GetSelectedTab())))
                 {
                     runTab.ResetRun(false);
                 }
@@ -1797,7 +1797,7 @@ namespace App.Controls
 
         private void InitializeTrayIcon()
         {
-            trayIcon = new TrayIcon(IconLoader.GetImage(ResourceStrings.Get(-1182732496), ResourceStrings.Get(-1182759483)),
+            trayIcon = new TrayIcon(ResourceLoader.LoadIcon(ResourceStrings.Get(-1182732496), ResourceStrings.Get(-1182759483)),
                 AppUtil.GetApplicationProductName(null), new Action(ShowWindow), new Action(UpdateTrayMenu));
 
             trayIcon.AddMenu(Localize(ResourceStrings.Get(-1182759466)), new Action(ShowWindow));
@@ -1826,7 +1826,7 @@ namespace App.Controls
                 if (oldtrayIconPath != iconName)
                 {
                     oldtrayIconPath = iconName;
-                    trayIcon.SetIcon(IconLoader.GetImage(iconName, ResourceStrings.Get(-1182759483)));
+                    trayIcon.SetIcon(ResourceLoader.LoadIcon(iconName, ResourceStrings.Get(-1182759483)));
                 }
             }
         }
