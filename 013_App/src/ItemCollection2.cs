@@ -34,5 +34,19 @@ internal sealed class JobParameterList
         }
     }
 
+    /// <summary>
+    /// A copy whose settings are copies too (each read from what it saves, into a setting of its own type), so
+    /// values filled into the copy leave these as they are.
+    /// </summary>
+    public JobParameterList Copy()
+    {
+        return new JobParameterList(this.Select(setting =>
+        {
+            var copy = (NameValueSetting)Activator.CreateInstance(setting.GetType());
+            copy.Read(setting.Save("Parameter"));
+            return copy;
+        }));
+    }
+
     public XElement Save(string elementName) => new XElement(elementName, this.Select(setting => setting.Save("Parameter")));
 }

@@ -17,6 +17,10 @@ internal class NameValueSetting : IXmlPersistable
 	private string? value = string.Empty;
 	private string? context = string.Empty;
 	/// <summary>
+	/// The error a run found in this value (App.Controls.MainWindow sets it when a command cannot fill the value).
+	/// </summary>
+	private string? error;
+	/// <summary>
 	/// Name attribute
 	/// </summary>
 	public string? Name
@@ -62,5 +66,12 @@ internal class NameValueSetting : IXmlPersistable
 		// The element name comes from the caller, so one setting type can be saved under different
 		// parent layouts and read back by Read.
 		return new(elementName, XmlUtil.CreateAttribute("Name", Name), XmlUtil.CreateAttribute("Value", Value));
+	}
+	/// <summary>
+	/// Marks this value with the error a run found in it.
+	/// </summary>
+	public void SetError(string? message)
+	{
+		error = message;
 	}
 }

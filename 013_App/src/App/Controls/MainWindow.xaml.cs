@@ -1326,12 +1326,12 @@ namespace App.Controls
         private static void ApplyCommandParameters(DatasetJobContext context, Project project, JobParameterList parameters)
         {
             List<ParameterBase> assignedParameters = new List<ParameterBase>();
-            foreach (CommandParameter commandParameter in context.GetCommand().GetParameters())
+            foreach (CommandParameter commandParameter in context.GetCommand().Parameters)
             {
                 // SingleOrDefault throws if two parameters share a name. If none matches, item is
                 // null and the next line dereferences it, so each command parameter name must
                 // exist in the job's parameters.
-                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
+                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.ParameterName);
                 ParameterBase parameter = project.StartModule.Parameters.FindByName(item.Name);
 
                 if (commandParameter.Value.Type == CommandParameterValueType.Column)

@@ -162,7 +162,7 @@ namespace App.Controls
 
             // The editor works on a clone so that cancelling leaves the job's parameters
             // untouched; SaveTask writes the edited list back.
-            ParameterEditor.SetItems(this.GetTask().Parameters.Clone());
+            ParameterEditor.SetItems(this.GetTask().Parameters.Copy());
             // Subscribed after SetItems so that loading the list itself does not trigger updates,
             // and because only this list instance is watched.
             ParameterEditor.GetItems().CollectionChanged += OnParametersChanged;
