@@ -25,15 +25,22 @@ namespace Morph.CSContracts
 
         public string Value { get; set; } = string.Empty;
 
+        /// <summary>
+        /// The attribute names the pair is read and saved under (013 KeyValuePairXmlCollection uses name and display).
+        /// </summary>
+        public string KeyAttributeName { get; set; } = "Key";
+
+        public string ValueAttributeName { get; set; } = "Value";
+
         public void Read(XElement data)
         {
-            Key = (string)data.Attribute("Key") ?? string.Empty;
-            Value = (string)data.Attribute("Value") ?? string.Empty;
+            Key = (string)data.Attribute(KeyAttributeName) ?? string.Empty;
+            Value = (string)data.Attribute(ValueAttributeName) ?? string.Empty;
         }
 
         public XElement Save(string name)
         {
-            return new XElement(name, new XAttribute("Key", Key ?? string.Empty), new XAttribute("Value", Value ?? string.Empty));
+            return new XElement(name, new XAttribute(KeyAttributeName, Key ?? string.Empty), new XAttribute(ValueAttributeName, Value ?? string.Empty));
         }
 
         public KeyValuePair Clone()
@@ -67,6 +74,13 @@ namespace Morph.CSContracts
         }
 
         protected override string ElementName => "KeyValuePair";
+
+        /// <summary>
+        /// The attribute names the pairs of this collection are read under (see KeyValuePair).
+        /// </summary>
+        public string KeyAttributeName { get; set; } = "Key";
+
+        public string ValueAttributeName { get; set; } = "Value";
 
         public KeyValuePairCollection Clone()
         {
