@@ -21,4 +21,54 @@ internal sealed class ServerConfigurationReader
     public ServerConfigurationReader()
     {
     }
+
+    /// <summary>
+    /// Reads the desktop configuration file that the launcher shares with the desktop (TordaNix.config.xml in the
+    /// desktop data folder, Morph.Global.ConfigurationFilePath): its licence mode and key file, server links and
+    /// network (SSL) settings. A missing file leaves the defaults: no key and no server link.
+    /// </summary>
+    public void LoadConfiguration()
+    {
+        var configuration = new Morph.DesktopConfiguration();
+        configuration.Read(Morph.Global.ConfigurationFilePath);
+        m_keyLeaseState = (KeyLeaseState)configuration.LicenseMode;
+        m_licenseKeyFilePath = configuration.LicenseKeyFilePath ?? string.Empty;
+        m_serverLinks = configuration.ServerLinks;
+        m_connectionOptions = ConnectionOptions.FromSslConfiguration(configuration.SslManagerConfiguration);
+        m_loaded = true;
+    }
+
+    /// <summary>
+    /// The licence key file the configuration names, when its licence mode is to use a key; empty otherwise.
+    /// </summary>
+    public string ReadLicenseKey()
+    {
+        EnsureLoaded();
+        return m_keyLeaseState == KeyLeaseState.UseKey ? m_licenseKeyFilePath : string.Empty;
+    }
+
+    /// <summary>
+    /// The selected server link, when the licence is leased from a server; null otherwise.
+    /// </summary>
+    public ServerLink ReadServerLink()
+    {
+        EnsureLoaded();
+        return m_keyLeaseState == KeyLeaseState.Lease ? m_serverLinks.SelectedServerLink : null;
+    }
+
+    public ConnectionOptions ReadNetworkSettings()
+    {
+        EnsureLoaded();
+        return m_connectionOptions;
+    }
+
+    private void EnsureLoaded()
+    {
+        if (!m_loaded)
+        {
+            LoadConfiguration();
+        }
+    }
+
+    private string m_licenseKeyFilePath = string.Empty;
 }
