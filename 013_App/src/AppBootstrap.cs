@@ -6,14 +6,7 @@ using Morph.CSContracts.Encryption;
 /// </summary>
 internal static partial class AppState
 {
-  private static Morph.Launcher.Configuration configuration;
-  private static ServerConfigurationReader serverConfigurationReader;
   private static App.Controls.MainWindow mainWindow;
-  private static Morph.Scheduler.Scheduler<ScheduledJob> scheduler;
-  private static bool isStarted;
-  private static Morph.CSContracts.Network.SslManagerConfiguration sslConfiguration;
-  private static bool isClosing;
-  private static readonly IDesktopCredentialVault credentialVault = new DesktopCredentialVault(GetCredentialsFolder(), "CredentialVault");
 
   #region MainApp Events
 

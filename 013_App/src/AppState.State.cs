@@ -1,7 +1,7 @@
 /// <summary>
 /// The state AppState holds for the process (its configuration, server configuration reader, main window, scheduler
-/// and SSL configuration): the accessors its start-up and its callers use. GetInstance gives the main window, whose
-/// members (GetTasksRepository, EditTags) its callers call.
+/// and SSL configuration): the accessors its start-up and its callers use. The main window accessors stand in
+/// AppState.MainWindow.cs.
 /// </summary>
 internal static partial class AppState
 {
@@ -18,21 +18,6 @@ internal static partial class AppState
   public static void SetServerConfigurationReader(ServerConfigurationReader value)
   {
     serverConfigurationReader = value;
-  }
-
-  public static App.Controls.MainWindow GetMainWindow()
-  {
-    return mainWindow;
-  }
-
-  public static void SetMainWindow(App.Controls.MainWindow value)
-  {
-    mainWindow = value;
-  }
-
-  public static App.Controls.MainWindow GetInstance()
-  {
-    return GetMainWindow();
   }
 
   public static Morph.Scheduler.Scheduler<ScheduledJob> GetScheduler()

@@ -56,6 +56,16 @@ internal sealed class ServerConfigurationReader
         return m_keyLeaseState == KeyLeaseState.Lease ? m_serverLinks.SelectedServerLink : null;
     }
 
+    /// <summary>
+    /// The selected server link of the configuration, whatever the licence mode; null when no link is configured
+    /// (ConnectionRequest).
+    /// </summary>
+    public ServerLink ReadSelectedServerLink()
+    {
+        EnsureLoaded();
+        return m_serverLinks.SelectedServerLink;
+    }
+
     public ConnectionOptions ReadNetworkSettings()
     {
         EnsureLoaded();

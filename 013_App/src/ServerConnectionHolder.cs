@@ -1,4 +1,3 @@
-using Morph.CSContracts.Diagnostics;
 using Morph.CSContracts.Encryption;
 using Morph.DataDrivers.MorphServer;
 using Microsoft.FSharp.Core;
@@ -15,7 +14,7 @@ public sealed partial class ServerConnectionHolder
     /// </summary>
     private static readonly IPersistentSessionRepository CredVaultSessionRepo =
         new CredVaultSessionRepository(AppState.GetMorphEncryptionCertificate(),
-            SessionConsumer.Morph);
+            SessionConsumer.Launcher);
     private static readonly IPersistentAuthenticator CredVaultNonInteractiveAuthenticator =
         new CredVaultNoninteractiveAuthenticator(AppState.GetMorphEncryptionCertificate());
 

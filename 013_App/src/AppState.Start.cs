@@ -1,0 +1,103 @@
+using System;
+using System.IO;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Encryption;
+using Morph.CSContracts.ServerLink;
+using Morph.FSContracts.LicensingTypes;
+
+/// <summary>
+/// The start-up steps of AppState that OnMainLauncherAppAsync (AppBootstrap.cs) and its callers name: the folders of
+/// the launcher (its data folder in the local application data, as the older launcher had it: logs, tasks and the
+/// credential vault beneath it), the exception handlers, the product version and the licence configuration.
+/// </summary>
+internal static partial class AppState
+{
+  private static string GetAppDataFolder()
+  {
+    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordaNix", "Launcher");
+  }
+
+  public static string GetCredentialsFolder()
+  {
+    return Path.Combine(GetAppDataFolder(), "Credentials");
+  }
+
+  public static string GetLogsFolder()
+  {
+    return Path.Combine(GetAppDataFolder(), "Logs");
+  }
+
+  public static string GetTasksFolder()
+  {
+    return Path.Combine(GetAppDataFolder(), "Tasks");
+  }
+
+  /// <summary>
+  /// The data folder and the folders beneath it exist before anything reads or writes there.
+  /// </summary>
+  public static void InitializeFolders()
+  {
+    Directory.CreateDirectory(GetAppDataFolder());
+    Directory.CreateDirectory(GetLogsFolder());
+    Directory.CreateDirectory(GetTasksFolder());
+  }
+
+  /// <summary>
+  /// The credential vault, which keeps the server sessions and credentials encrypted (ServerConnectionHolder).
+  /// </summary>
+  public static IDesktopCredentialVault GetMorphEncryptionCertificate()
+  {
+    return credentialVault;
+  }
+
+  public static string GetProductVersion()
+  {
+    return AppUtil.GetApplicationVersionString(null);
+  }
+
+  /// <summary>
+  /// An exception nothing caught is shown and ends the program (exit code 1 from another thread), as the older
+  /// launcher did.
+  /// </summary>
+  public static void RegisterExceptionHandlers()
+  {
+    AppDomain.CurrentDomain.UnhandledException += OnDomainUnhandledException;
+    Application.Current.DispatcherUnhandledException += OnDispatcherUnhandledException;
+  }
+
+  private static void OnDomainUnhandledException(object sender, UnhandledExceptionEventArgs e)
+  {
+    Mouse.OverrideCursor = null;
+    MessageDialogs.ShowException((Exception)e.ExceptionObject, (Window)null);
+    Application.Current.Shutdown(1);
+  }
+
+  private static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+  {
+    Mouse.OverrideCursor = null;
+    e.Handled = true;
+    MessageDialogs.ShowException(e.Exception, (Window)null);
+    Application.Current?.Shutdown();
+  }
+
+  /// <summary>
+  /// The licence the configuration names: a key file (ServerConfigurationReader.ReadLicenseKey gives it only in the
+  /// key mode), else a lease from the selected server link (given only in the lease mode), else none. The key or
+  /// the lease is checked by the licensing service; nothing here grants a licence.
+  /// </summary>
+  public static LicenseConfiguration CreateLicenseConfiguration(string licenseKey, ServerLink serverLink)
+  {
+    if (!string.IsNullOrEmpty(licenseKey))
+    {
+      return LicenseConfiguration.NewKeyFilePath(licenseKey);
+    }
+    if (serverLink != null)
+    {
+      return LicenseConfiguration.NewLeaseFromServer(() => ServerLink.CreateServerLinkData(serverLink));
+    }
+    return LicenseConfiguration.NoLicense;
+  }
+}

@@ -1,0 +1,26 @@
+using Morph.CSContracts.ServerLink;
+
+/// <summary>
+/// The server and space the launcher talks to: the selected server link of the configuration (AppState loads it
+/// through ServerConfigurationReader), and the space identifier its connections are opened for
+/// (ServerConnectionHolder, ServerConnectionProvider2).
+/// </summary>
+internal static class ConnectionRequest
+{
+    /// <summary>
+    /// The selected server link; null when no server is configured (the SSL settings then come from the local
+    /// network settings).
+    /// </summary>
+    public static ServerLink GetServerConfiguration()
+    {
+        return AppState.GetServerConfigurationReader()?.ReadSelectedServerLink();
+    }
+
+    /// <summary>
+    /// The selected space on the selected server; ServerSpaceIdentifier.None when no server is configured.
+    /// </summary>
+    public static ServerSpaceIdentifier GetCurrent()
+    {
+        return GetServerConfiguration()?.GetSpaceId() ?? ServerSpaceIdentifier.None;
+    }
+}
