@@ -1,5 +1,11 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Windows.Controls;
+using System.Windows.Markup;
+using System.Windows.Media;
+using Morph.CSContracts.Network;
+using Morph.CSContracts.Util;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
@@ -99,5 +105,58 @@ internal static partial class AppState
       return LicenseConfiguration.NewLeaseFromServer(() => ServerLink.CreateServerLinkData(serverLink));
     }
     return LicenseConfiguration.NoLicense;
+  }
+
+  private static string GetConfigurationFilePath()
+  {
+    return Path.Combine(GetAppDataFolder(), WpfUtil.GetApplicationProductName() + ".config.xml");
+  }
+
+  /// <summary>
+  /// What the process sets before its start-up (SingleInstanceApp.OnStartup), as the older launcher Global.Initialize
+  /// did: the network settings, the user interface language of the system and the default font; and the launcher
+  /// configuration, which GetConfiguration gives from then on (a file that cannot be read is shown, and the
+  /// defaults stay).
+  /// </summary>
+  public static void Initialize()
+  {
+    NetworkUtil.ConfigureNetwork();
+    FrameworkElement.LanguageProperty.OverrideMetadata(typeof(FrameworkElement), new FrameworkPropertyMetadata(
+        XmlLanguage.GetLanguage(CultureInfo.CurrentCulture.IetfLanguageTag)));
+    TextBlock.FontFamilyProperty.OverrideMetadata(typeof(TextBlock), new FrameworkPropertyMetadata(new FontFamily("Segoe UI")));
+
+    configuration = new Morph.Launcher.Configuration();
+    try
+    {
+      configuration.Read(GetConfigurationFilePath());
+    }
+    catch (Exception ex)
+    {
+      MessageDialogs.ShowException(ex, (Window)null);
+    }
+  }
+
+  /// <summary>
+  /// At the exit the configuration is saved, unless the process ends as a second instance (exit code 100), which
+  /// leaves the file of the running one as it is.
+  /// </summary>
+  public static void Exit()
+  {
+    if (Environment.ExitCode != 100)
+    {
+      SaveConfiguration();
+    }
+  }
+
+  public static void SaveConfiguration()
+  {
+    try
+    {
+      configuration?.Save(GetConfigurationFilePath());
+    }
+    catch (Exception ex)
+    {
+      MessageDialogs.ShowException(ex, (Window)null);
+    }
   }
 }

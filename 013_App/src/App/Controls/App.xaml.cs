@@ -21,14 +21,14 @@ namespace App.Controls
             if (!this.AcquireInstanceMutex())
                 return;
             base.OnStartup(e);
-            AppState.dcm();
+            AppState.Initialize();
             await AppState.OnMainLauncherAppAsync(e.Args.Contains(ResourceStrings.aau(-1182738246)));
         }
         protected override void OnExit(ExitEventArgs e)
         {
             ReleaseInstanceMutex();
             base.OnExit(e);
-            AppState.ze();
+            AppState.Exit();
         }
         private bool AcquireInstanceMutex()
         {
@@ -37,7 +37,7 @@ namespace App.Controls
             if (!flag)
             {
                 instanceMutex = null;
-                if (!ControllerCallbacks.apg())
+                if (!ControllerCallbacks.ShowRunningInstance())
                     MessageBoxUtil.ErrorMessageBox(ResourceStrings.aau(-1182738180));
                 Application.Current.Shutdown(100);
                 return false;
