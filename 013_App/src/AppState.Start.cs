@@ -159,4 +159,27 @@ internal static partial class AppState
       MessageDialogs.ShowException(ex, (Window)null);
     }
   }
+
+  /// <summary>
+  /// Opens a project in the desktop program (its path stands in the registry, as the older launcher read it); the
+  /// path is quoted so that a path with spaces stays one argument, and further arguments follow after one space.
+  /// A failure is shown.
+  /// </summary>
+  public static void OpenProject(string projectFileName, string args, Window owner)
+  {
+    try
+    {
+      string desktopExePath = (string)Microsoft.Win32.Registry.GetValue(@"HKEY_CURRENT_USER\Software\TordaNix", "ApplicationPath", string.Empty);
+      string projectArg = StringUtil.InDoubleQuotes(projectFileName);
+      if (!string.IsNullOrEmpty(args))
+      {
+        projectArg += StringUtil.PrependIfNotStartsWith(args, " ");
+      }
+      System.Diagnostics.Process.Start(desktopExePath, projectArg);
+    }
+    catch (Exception ex)
+    {
+      MessageDialogs.ShowException(ex, owner);
+    }
+  }
 }

@@ -7,13 +7,18 @@ internal sealed class ProjectRunTask : App.Controls.RunSessionTabItem
     {
     }
 
+    /// <summary>
+    /// The project the job runs (its task definition); null for a job of another kind.
+    /// </summary>
+    private ProjectReference GetProjectSettings() => GetTaskItem().ProjectTaskDefinition;
+
     protected override void OnBeforeRun()
     {
         // The project is reloaded from settings before each run; with no settings it is cleared to
         // null.
         if (GetProjectSettings() != null)
         {
-            project = GetProjectSettings().LoadProject();
+            project = GetProjectSettings().GetProject();
             return;
         }
 

@@ -13,6 +13,11 @@ internal sealed class ScriptResultTask
 	{}
 
 	/// <summary>
+	/// The Python script the job runs (its task definition); null for a job of another kind.
+	/// </summary>
+	private PythonScriptStep GetScript() => this.GetTaskItem().PythonTaskDefinition;
+
+	/// <summary>
 	/// The project is loaded again from the script before each run, and cleared when there is no
 	/// script.
 	/// </summary>
@@ -20,7 +25,7 @@ internal sealed class ScriptResultTask
 	{
 		if (this.GetScript() != null)
 		{
-			this.project = this.GetScript().LoadProject();
+			this.project = this.GetScript().GetProject();
 		}
 		else
 		{
