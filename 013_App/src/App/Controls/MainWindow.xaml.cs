@@ -996,7 +996,7 @@ namespace App.Controls
             job.TaskType = ScriptKind.Project;
             if (string.IsNullOrEmpty(projectPath))
             {
-                projectPath = FeatureFlags.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182737235)), ResourceStrings.Get(-1182728771),
+                projectPath = Morph.FileDialogHelper.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182737235)), ResourceStrings.Get(-1182728771),
                     Localize(ResourceStrings.Get(-1182729822)) + ResourceStrings.Get(-1182729795), null, true, this);
             }
 
@@ -1024,7 +1024,7 @@ namespace App.Controls
             job.TaskType = ScriptKind.PythonScript;
             if (string.IsNullOrEmpty(scriptPath))
             {
-                scriptPath = FeatureFlags.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182729836)), ResourceStrings.Get(-1182728824),
+                scriptPath = Morph.FileDialogHelper.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182729836)), ResourceStrings.Get(-1182728824),
                     Localize(ResourceStrings.Get(-1182729745)) + ResourceStrings.Get(-1182729790), null, true, this);
             }
 
@@ -1851,7 +1851,7 @@ namespace App.Controls
         /// </summary>
         private void UpdateTrayMenu()
         {
-            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
+            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !Morph.FileDialogHelper.IsFileDialogShown && !MainWindowState.IsDialogShown());
         }
 
         /// <summary>
