@@ -375,10 +375,10 @@ namespace App.Controls
             // The disabled state is applied last, after schedule and tags have been saved.
             if (IsDisabled)
             {
-                job.agx();
+                job.Disable();
                 return;
             }
-            job.agy();
+            job.Enable();
     }
 
     private void SelectProjectTab()
