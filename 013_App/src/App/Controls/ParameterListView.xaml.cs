@@ -20,7 +20,7 @@ namespace App.Controls
         {
             InitializeComponent();
             // The add menu is filled once, with one entry per value kind.
-            AddMenuItems(ListLayout.III1ll1i11lI.Items);
+            AddMenuItems(ListLayout.ItemsList.Items);
         }
 
         private void ItemDeleteRequested(object sender, ObjectEventArgs<NameValueSetting> e)
