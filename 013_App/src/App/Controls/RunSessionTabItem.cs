@@ -645,7 +645,7 @@ namespace App.Controls
                     // thread. That is why CompleteRun goes through Dispatcher.Invoke for
                     // ShowResults and ShowErrors. If the run task faults, task.Result throws and
                     // the catch below logs the failure.
-                    await SessionRunner.Run(runSession).ContinueWith(task => CompleteRun(task.Result));
+                    await SessionRunner.RunAsync(runSession).ContinueWith(task => CompleteRun(task.Result));
                     SessionRunner.RemoveWarningHandler(OnRunWarning);
                 }
                 else
