@@ -1,3 +1,4 @@
+using System.Linq;
 using Morph.CSContracts.CommandParameters;
 using Morph.Scheduler;
 
@@ -18,6 +19,12 @@ internal abstract partial class CommandBase
     }
 
     public CommandParameterCollection Parameters => _parameters;
+
+    /// <summary>
+    /// True when one of the command's parameters takes its value from the named field (the run tab offers the
+    /// command on the cells of that field), as a catalog command UsesColumn tells it.
+    /// </summary>
+    public bool Matches(string fieldName) => _parameters.Any(parameter => parameter.UsesColumn(fieldName));
 
     /// <summary>
     /// The repository whose job this command runs (JobEditorDialog sets it when a job is picked).

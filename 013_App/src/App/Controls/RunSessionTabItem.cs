@@ -522,7 +522,7 @@ namespace App.Controls
             GetTaskItem().Refresh(GetTaskRepository());
             parameterEditor.SetProject(project);
             // Entries passed in take priority over the job's stored parameters.
-            parameterEditor.SetEntries(entries ?? GetTaskItem().Parameters.ToItemCollection());
+            parameterEditor.SetEntries(entries ?? GetTaskItem().Parameters.Copy());
             SetCloseOnSuccess(GetTaskItem().CloseOnSuccess);
             titleText.Text = GetTaskItem().DisplayName;
             titleText.ToolTip = GetTaskItem().DisplayName;
@@ -534,7 +534,7 @@ namespace App.Controls
             // The current editor entries are copied before SetProject and put back afterwards, so
             // values the user typed survive a reload. When the editor is empty, nothing is put
             // back.
-            JobParameterList entries = !CollectionUtil.IsListNullOrEmpty(parameterEditor.GetEntries()) ? parameterEditor.GetEntries().ToItemCollection() : null;
+            JobParameterList entries = !CollectionUtil.IsListNullOrEmpty(parameterEditor.GetEntries()) ? parameterEditor.GetEntries().Copy() : null;
             parameterEditor.SetProject(project);
             if (entries != null)
             {
@@ -618,7 +618,7 @@ namespace App.Controls
                 Dictionary<string, string> values = GetTaskItem().Parameters.ToDictionary(p => p.Name, p => p.Value);
                 if (parameterEditor.GetEntries().Count > 0)
                 {
-                    foreach (NameValueSetting entry in parameterEditor.GetEntries().ToItemCollection())
+                    foreach (NameValueSetting entry in parameterEditor.GetEntries().Copy())
                     {
                         values[entry.Name] = entry.Value;
                     }
