@@ -57,8 +57,10 @@ namespace App.Controls
         /// </summary>
         public void SetHasRunTab(ScheduledJob job, bool hasRunTab)
         {
-            if (hasRunTab ? jobsWithRunTab.Add(job) : jobsWithRunTab.Remove(job))
-                RefreshItem(job);
+            if (hasRunTab)
+                jobsWithRunTab.Add(job);
+            else
+                jobsWithRunTab.Remove(job);
         }
 
         /// <summary>
