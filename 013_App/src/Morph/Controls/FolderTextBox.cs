@@ -126,8 +126,10 @@ namespace Morph.Controls
 
                 // The resolved absolute path only seeds the dialog; the text box keeps its
                 // relative text unless the user confirms a choice.
+                // The built folder dialog always offers a new folder, so the new-folder flag this call
+                // passed has no counterpart; the dialog is owned by this box's window.
                 string filePath = FileDialogHelper.ShowFolderBrowserDialog(
-                    this.DialogPrompt, true, selectedFolderPath
+                    this.DialogPrompt, selectedFolderPath, Window.GetWindow(this)
                 );
                 // A null result means the dialog was cancelled, so the text is left unchanged and
                 // no change event is raised.
