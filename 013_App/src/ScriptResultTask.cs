@@ -63,9 +63,8 @@ internal sealed class ScriptResultTask
 	{
 		if (this.GetScript() != null)
 		{
-			// The script path is registered each time the session changes, and only when a script
-			// is present.
-			PathHelper.RegisterPath(this.GetScript().ScriptPath);
+			// Opens the script in its editor, as the project tab opens its project in the desktop.
+			PathHelper.OpenFile(this.GetScript().ScriptPath);
 		}
 	}
 }
