@@ -49,6 +49,7 @@ internal static partial class AppState
     Directory.CreateDirectory(GetAppDataFolder());
     Directory.CreateDirectory(GetLogsFolder());
     Directory.CreateDirectory(GetTasksFolder());
+    Directory.CreateDirectory(GetCredentialsFolder());
   }
 
   /// <summary>
