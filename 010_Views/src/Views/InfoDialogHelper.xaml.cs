@@ -84,6 +84,17 @@ namespace Views
             // Marks the navigation handled so no other handler acts on the same link.
             e.Handled = true;
         }
+        /// <summary>
+        /// Shows a text under a title, in place of a resource document.
+        /// </summary>
+        public static void ShowInformation(string title, string text, System.Windows.Window owner)
+        {
+            var r = new InfoDialogHelper();
+            r.Title = title;
+            r.Owner = owner;
+            r.ContentViewer.Document = new FlowDocument(new Paragraph(new Run(text)));
+            r.ShowDialog();
+        }
         public static void Show(string resourceName, string title, System.Windows.Window owner)
         {
             var r = new InfoDialogHelper();
