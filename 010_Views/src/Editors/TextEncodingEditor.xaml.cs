@@ -31,8 +31,8 @@ namespace Editors
 
             EncodingCombo.SelectionChanged += EncodingCombo_SelectionChanged;
 
-            // The code page button is shown only for Custom.
-            WpfUtil.SetVisibility(textEncoding.EncodingType == Morph.CSContracts.TextEncodingType.Custom, CodePageButton);
+            // The code page button is shown only for ANSI, the encoding with a code page.
+            WpfUtil.SetVisibility(textEncoding.EncodingType == Morph.CSContracts.TextEncodingType.ANSI, CodePageButton);
         }
 
         public void FocusEncoding() { EncodingCombo.Focus(); }
@@ -49,7 +49,7 @@ namespace Editors
         {
             textEncoding.EncodingType = GetEncodingType();
 
-            WpfUtil.SetVisibility(textEncoding.EncodingType == Morph.CSContracts.TextEncodingType.Custom, CodePageButton);
+            WpfUtil.SetVisibility(textEncoding.EncodingType == Morph.CSContracts.TextEncodingType.ANSI, CodePageButton);
 
             RaiseChanged(EventArgs.Empty);
         }

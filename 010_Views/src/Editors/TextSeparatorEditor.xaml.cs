@@ -39,7 +39,7 @@ namespace Editors
             // Set up the items available in the combobox
             _textEditorFolder.SelectionChanged -= OnTextEditorFolderSelectionChanged;
             _textEditorFolder.Initialize(TextSeparator.SeparatorType, GetSeparatorTypes());
-            int idxCustom = _textEditorFolder.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Other));
+            int idxCustom = _textEditorFolder.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Custom));
             // With no Other entry, the separator line goes before Line instead; with neither, none
             // is inserted.
             if (idxCustom == -1)
@@ -54,7 +54,7 @@ namespace Editors
         {
             // Checks the combo's current choice, not TextSeparator.SeparatorType, though the
             // selection handler keeps the two in step.
-            if (GetCurrentTextSeparatorTypeOption() == TextSeparatorType.Other && string.IsNullOrEmpty(TextSeparator.CustomSeparator))
+            if (GetCurrentTextSeparatorTypeOption() == TextSeparatorType.Custom && string.IsNullOrEmpty(TextSeparator.CustomSeparator))
             {
                 // Called before the dialog, as in the other editors, so earlier status messages
                 // are cleared first.
@@ -68,7 +68,7 @@ namespace Editors
 
         public void ThrowIfInvalid()
         {
-            if (GetCurrentTextSeparatorTypeOption() == TextSeparatorType.Other && string.IsNullOrEmpty(TextSeparator.CustomSeparator))
+            if (GetCurrentTextSeparatorTypeOption() == TextSeparatorType.Custom && string.IsNullOrEmpty(TextSeparator.CustomSeparator))
                 throw new Exception("The custom separator cannot be empty. Click the button with the \"...\" text to enter a custom separator.");
         }
 
@@ -79,7 +79,7 @@ namespace Editors
 
         private void ShowVisibilityForCustomSeparatorButton()
         {
-            Morph.CSContracts.Util.WpfUtil.SetVisibility(TextSeparator.SeparatorType == TextSeparatorType.Other, _customSeparatorButton);
+            Morph.CSContracts.Util.WpfUtil.SetVisibility(TextSeparator.SeparatorType == TextSeparatorType.Custom, _customSeparatorButton);
         }
 
         private void OnCustomSeparatorOnClick(object sender, RoutedEventArgs e)
