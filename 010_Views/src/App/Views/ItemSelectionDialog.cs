@@ -10,7 +10,7 @@ internal sealed partial class ItemSelectionDialog : DialogWindowBase
     public ItemSelectionDialog() 
     {
         // Runs before InitializeComponent and only sets a field.
-        this.SetPromptText(this.GetLocalizedString("IDS_WORKSHEETSELECTION_DEFAULT_{0}"));
+        this.SetPromptText(this.LocalizeText("IDS_WORKSHEETSELECTION_DEFAULT_{0}"));
         this.InitializeComponent();
     }
 
