@@ -48,6 +48,16 @@ namespace App
                 contextMenu.IsOpen = false;
             }
         }
+        /// <summary>
+        /// Raised before the menu opens; a subscriber that sets Cancel keeps it closed.
+        /// </summary>
+        public event CancelEventHandler Opening;
+
+        private void OnOpening(CancelEventArgs e)
+        {
+            Opening?.Invoke(this, e);
+        }
+
         public ContextMenu Menu
         {
             get { return contextMenu; }
