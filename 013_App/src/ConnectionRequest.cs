@@ -13,7 +13,8 @@ internal static class ConnectionRequest
     /// </summary>
     public static ServerLink GetServerConfiguration()
     {
-        return AppState.GetServerConfigurationReader()?.ReadSelectedServerLink();
+        ServerLink serverLink = AppState.GetServerConfigurationReader()?.ReadSelectedServerLink();
+        return serverLink != null && serverLink.IsConfigured ? serverLink : null;
     }
 
     /// <summary>
