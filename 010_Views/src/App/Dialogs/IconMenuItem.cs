@@ -62,7 +62,7 @@ namespace App.Dialogs
             // Without a mnemonic, access-key markers are stripped so they show as plain text.
             if ( !withMnemonic ) value = WpfUtil.RemoveMnemonic( value );
 
-            var textBlock = ControlFactory.CreateStatusLabel(
+            var textBlock = ControlFactory.CreateTextBlock(
                 value, null, HorizontalAlignment.Stretch, VerticalAlignment.Center,
                 false, true, false, null );
 

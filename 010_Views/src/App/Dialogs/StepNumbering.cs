@@ -74,7 +74,7 @@ namespace App.Dialogs
             WpfUtil.AddToGrid(new Path { Fill = (Brush)FindResource("DesignerPathBrush"), Data = _arrowGeometry.Value, HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center }, this, 0, this.RowDefinitions.Count - 1, 1, 1);
           }
 
-          WpfUtil.AddToGrid(ControlFactory.CreateThinTextBlock(this.GetLabels()[i], new Thickness(10), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false), this, 1, this.RowDefinitions.Count - 1, 1, 1);
+          WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(this.GetLabels()[i], new Thickness(10), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false), this, 1, this.RowDefinitions.Count - 1, 1, 1);
         }
       }
     }
