@@ -10,11 +10,8 @@ using Morph.CSContracts.Logging;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
-using Morph.CSContracts.DataConnectors.Repository;
 
-using Morph.Wpf.Common.Dialogs;
 
-using Morph.DataDrivers.Exceptions;
 using Morph.DataDrivers.RepositoryProviders;
 using Morph.CSContracts.ServerLink;
 
@@ -455,13 +452,13 @@ internal static class DataConnectorRepositoryManager
     /// Returns a flag indicating whether the current user is allowed to
     /// create a connector that will be saved in the repository.
     /// </summary>
-    public static bool AllowCreate => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsCreate);
+    public static bool AllowCreate => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.CreateConnector);
 
     /// <summary>
     /// Returns a flag indicating whether the current user is allowed to
     /// edit an existing connector that will be saved in the repository.
     /// </summary>
-    public static bool AllowConfigure => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsUpdate) ||
+    public static bool AllowConfigure => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.UpdateConnector) ||
                                          HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideCreate) ||
                                          HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideUpdate) ||
                                          HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideDelete);
@@ -470,13 +467,13 @@ internal static class DataConnectorRepositoryManager
     /// Returns a flag indicating whether the current user is allowed to
     /// remove a connector that has previously been saved in the repository.
     /// </summary>
-    public static bool AllowRemove => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsDelete);
+    public static bool AllowRemove => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.DeleteConnector);
 
     /// <summary>
     /// Returns a flag indicating whether the current user is allowed to
     /// make a copy or edit a copy of an existing connector that has previously been saved.
     /// </summary>
-    public static bool AllowCopy => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsCopy);
+    public static bool AllowCopy => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.CopyToClipboardConnector);
 
     /// <summary>
     /// False when no provider is connected.
