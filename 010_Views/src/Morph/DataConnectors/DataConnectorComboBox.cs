@@ -17,8 +17,8 @@ namespace Morph.DataConnectors;
 /// (every class when it is empty), that pass <see cref="ExternalIsMatchCallback"/>. A selected connector that
 /// no longer exists stays listed, marked as not found. Unless <see cref="HideCommands"/> was called, the last
 /// item creates a new connector: picking it opens the add dialog with the connector kinds that pass
-/// <see cref="ExternalMappingIsMatchCallback"/> (without the read-only capsule kinds when Initialize was asked
-/// to filter them out); the created connector is listed and selected.
+/// <see cref="ExternalMappingIsMatchCallback"/> (without the capsule kinds that are not editable when Initialize
+/// was asked to filter them out); the created connector is listed and selected.
 /// </summary>
 internal class DataConnectorComboBox : MissableComboBox
 {
@@ -204,7 +204,7 @@ internal class DataConnectorComboBox : MissableComboBox
 
     private bool IsMatch(ConnectorDefinition mapping)
     {
-        return !(_filterOutNonEditableCapsuleMappings && mapping.GetIsReadOnly()) &&
+        return !(_filterOutNonEditableCapsuleMappings && mapping.GetIsReadOnly() && !mapping.IsEditable) &&
                (_className.Length == 0 || mapping.GetTypeName() == _className) &&
                (ExternalMappingIsMatchCallback == null || ExternalMappingIsMatchCallback(mapping));
     }
