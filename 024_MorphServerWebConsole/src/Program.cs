@@ -100,6 +100,11 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
+        // Not added yet: the space tasks and data catalog modules (AddSpaceTask, AddDataCatalog), whose hubs
+        // start those features and report their core start. The hubs take the spaces manager, which the bus
+        // then builds at its first event; building it creates the default space in the name of the system
+        // user, which fails where the service users have no identities (Linux: see sign-in below), and the
+        // bus with it.
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -271,6 +276,14 @@ public class Program
         {
             serverLogger.LogCritical(exception, "The server vault does not open on this platform: no user identities, no sign-in");
         }
+
+        // The start of the server core (the start that would run it stands nowhere): once the host
+        // serves, the core services count as started, and the hubs of the features start theirs on the
+        // ServerCoreServicesStartedEvent this raises; the multiplexer hub marks the server started
+        // when all of them have. The event names the system user as its initiator: where the service
+        // users have no identities (the vault does not open on Linux, see sign-in above) it cannot be
+        // raised, the host logs the failure, and the server stays starting.
+        app.Lifetime.ApplicationStarted.Register(() => app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted));
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
