@@ -1,4 +1,5 @@
 using Morph.Server.BusinessLogic.Helper;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;

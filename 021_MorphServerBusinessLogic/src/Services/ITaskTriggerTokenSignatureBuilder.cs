@@ -1,6 +1,7 @@
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Model.Auth;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UserSignIn;
 
 namespace Morph.Server.BusinessLogic.Services
 {
