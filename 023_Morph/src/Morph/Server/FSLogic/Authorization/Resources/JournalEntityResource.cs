@@ -13,4 +13,10 @@ public sealed class JournalEntityResource
     internal JournalEventFullRecord journalEventRecord;
 
     internal IAuthorizationService authorizationService;
+
+    public JournalEntityResource(JournalEventFullRecord journalEventRecord, IAuthorizationService authorizationService)
+    {
+        this.journalEventRecord = journalEventRecord;
+        this.authorizationService = authorizationService;
+    }
 }
