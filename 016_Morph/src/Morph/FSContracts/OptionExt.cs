@@ -42,6 +42,22 @@ namespace Morph.FSContracts
         public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> onSome, Func<TResult> onNone)
             => option != null ? onSome(option.Value) : onNone();
 
+        public static System.Threading.Tasks.Task<TResult> MatchAsync<T, TResult>(this FSharpOption<T> option, Func<T, System.Threading.Tasks.Task<TResult>> onSome, Func<System.Threading.Tasks.Task<TResult>> onNone)
+            => option != null ? onSome(option.Value) : onNone();
+
+        /// <summary>The match with actions: one of the two runs.</summary>
+        public static void MatchUnit<T>(this FSharpOption<T> option, Action<T> onSome, Action onNone)
+        {
+            if (option != null)
+            {
+                onSome(option.Value);
+            }
+            else
+            {
+                onNone();
+            }
+        }
+
         public static void MatchSome<T>(this FSharpOption<T> option, Action<T> some)
         {
             if (option != null)
