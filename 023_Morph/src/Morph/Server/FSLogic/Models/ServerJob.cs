@@ -50,6 +50,29 @@ namespace Morph.Server.FSLogic.Models
         public CompositeTriggerSourceId[] TriggersIds => triggers.Select(t => t.Id).ToArray();
 
         /// <summary>
+        /// The configuration of the task's trigger of that id; None when the task has no such trigger.
+        /// </summary>
+        public FSharpOption<TriggerSourceConfiguration> TryGetTrigger(CompositeTriggerSourceId id)
+        {
+            var found = triggers.FirstOrDefault(t => t.Id.Equals(id));
+            return found == null ? FSharpOption<TriggerSourceConfiguration>.None : FSharpOption<TriggerSourceConfiguration>.Some(found);
+        }
+
+        /// <summary>
+        /// Takes the trigger of that id off the task and gives its configuration; None (and no change) when the
+        /// task has no such trigger.
+        /// </summary>
+        public FSharpOption<TriggerSourceConfiguration> RemoveTrigger(CompositeTriggerSourceId id)
+        {
+            var found = TryGetTrigger(id);
+            if (found != null)
+            {
+                triggers = triggers.Where(t => !t.Id.Equals(id)).ToArray();
+            }
+            return found;
+        }
+
+        /// <summary>
         /// The next start the schedule gives, or empty when there is none.
         /// </summary>
         public string NextRunText => ScheduledTime is ScheduledTime.Time t && !IsDisabled ? $"Next run {Formatter.date(t.item)}" : "";
