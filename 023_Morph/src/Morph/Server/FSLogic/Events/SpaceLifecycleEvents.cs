@@ -29,6 +29,19 @@ namespace Morph.Server.FSLogic.Events
         public IServerSpace Space { get; }
     }
 
+    /// <summary>A space was deleted; what its services kept for it goes with it.</summary>
+    [Serializable]
+    public sealed class SpaceDeletedEvent : SpaceEventBase
+    {
+        public SpaceDeletedEvent(IServerSpace space)
+            : base(space.Name)
+        {
+            this.Space = space;
+        }
+
+        public IServerSpace Space { get; }
+    }
+
     /// <summary>The shared connectors repository of a space changed; what was read from it is stale.</summary>
     [Serializable]
     public sealed class RepositoryChangedEvent : SpaceEventBase
