@@ -35,6 +35,11 @@ namespace Morph.Server.FSLogic.Models
 
         public FSharpOption<OwnerRef> Owner { get; set; } = FSharpOption<OwnerRef>.None;
 
+        /// <summary>
+        /// Whether the task can be started by a GET request with its trigger token (off: every token is refused).
+        /// </summary>
+        public bool IsGetTriggerEnabled { get; set; }
+
         internal TriggerSourceConfiguration[] triggers = Array.Empty<TriggerSourceConfiguration>();
 
         /// <summary>
@@ -43,6 +48,29 @@ namespace Morph.Server.FSLogic.Models
         public TriggerSourceConfiguration[] GetAllTriggers() => triggers.ToArray();
 
         public CompositeTriggerSourceId[] TriggersIds => triggers.Select(t => t.Id).ToArray();
+
+        /// <summary>
+        /// The configuration of the task's trigger of that id; None when the task has no such trigger.
+        /// </summary>
+        public FSharpOption<TriggerSourceConfiguration> TryGetTrigger(CompositeTriggerSourceId id)
+        {
+            var found = triggers.FirstOrDefault(t => t.Id.Equals(id));
+            return found == null ? FSharpOption<TriggerSourceConfiguration>.None : FSharpOption<TriggerSourceConfiguration>.Some(found);
+        }
+
+        /// <summary>
+        /// Takes the trigger of that id off the task and gives its configuration; None (and no change) when the
+        /// task has no such trigger.
+        /// </summary>
+        public FSharpOption<TriggerSourceConfiguration> RemoveTrigger(CompositeTriggerSourceId id)
+        {
+            var found = TryGetTrigger(id);
+            if (found != null)
+            {
+                triggers = triggers.Where(t => !t.Id.Equals(id)).ToArray();
+            }
+            return found;
+        }
 
         /// <summary>
         /// The next start the schedule gives, or empty when there is none.
