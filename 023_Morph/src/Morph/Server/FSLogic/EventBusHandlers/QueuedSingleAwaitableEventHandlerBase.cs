@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Morph.Scheduler;
 
 using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Interfaces;
 
 using Morph.Server.FSLogic.ServiceObjects;
 using Morph.Server.FSLogic.Execution;
@@ -17,8 +18,8 @@ namespace Morph.Server.FSLogic.EventBusHandlers
     public abstract class QueuedSingleAwaitableEventHandlerBase<TEvent> : QueuedSingleEventHandlerBase<TEvent>
         where TEvent : EventBase
     {
-        protected QueuedSingleAwaitableEventHandlerBase(object ownerComponent)
-            : base(ownerComponent, LogScopeSingleton.Instance)
+        protected QueuedSingleAwaitableEventHandlerBase(IMailboxQueue<TEvent> queue, IServerLogger directLogger, IEventBusService eventBus)
+            : base(queue, directLogger, eventBus)
         {
         }
 

@@ -30,7 +30,7 @@ namespace Morph.Server.FSLogic.EventBusHandlers
 
         protected IEventBusService EventBus { get; }
 
-        protected IEventBusPipe Pipe { get; }
+        protected EventBusPipe Pipe { get; }
 
         protected string HandlerName => this.GetType().Name;
 

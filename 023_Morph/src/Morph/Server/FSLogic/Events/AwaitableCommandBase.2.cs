@@ -18,5 +18,12 @@ namespace Morph.Server.FSLogic.Events
         internal TaskCompletionSource<AwaitableCommandResult<TDataResult>> taskCompletionSource;
 
         public override void TrySetException(Exception e) => this.taskCompletionSource?.TrySetException(e);
+
+        /// <summary>Completes the sender's task with the handler's result (a completed command stays as it is).</summary>
+        public void TrySetResult(TDataResult data) =>
+            this.taskCompletionSource?.TrySetResult(new AwaitableCommandResult<TDataResult> { data = data });
+
+        /// <summary>Completes the sender's task as cancelled, for a command its sender gave up before it ran.</summary>
+        public void TrySetCanceled() => this.taskCompletionSource?.TrySetCanceled();
     }
 }

@@ -14,5 +14,7 @@ namespace Morph.Server.FSLogic.Events
         /// Result payload of the generic type the command was declared with.
         /// </summary>
         internal TResultData data;
+
+        public TResultData Data => this.data;
     }
 }
