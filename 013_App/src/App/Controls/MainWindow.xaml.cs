@@ -909,7 +909,7 @@ namespace App.Controls
         /// </summary>
         private void JobListView_FileDropped(object sender, StringEventArgs e)
         {
-            if (PathHelper.IsProjectFile(e.Value))
+            if (Morph.Workflow.FileSystemActionHelper.IsProjectFile(e.Value))
             {
                 CreateProjectJob(e.Value);
                 return;
@@ -996,7 +996,7 @@ namespace App.Controls
             job.TaskType = ScriptKind.Project;
             if (string.IsNullOrEmpty(projectPath))
             {
-                projectPath = FeatureFlags.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182737235)), ResourceStrings.Get(-1182728771),
+                projectPath = Morph.FileDialogHelper.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182737235)), ResourceStrings.Get(-1182728771),
                     Localize(ResourceStrings.Get(-1182729822)) + ResourceStrings.Get(-1182729795), null, true, this);
             }
 
@@ -1024,7 +1024,7 @@ namespace App.Controls
             job.TaskType = ScriptKind.PythonScript;
             if (string.IsNullOrEmpty(scriptPath))
             {
-                scriptPath = FeatureFlags.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182729836)), ResourceStrings.Get(-1182728824),
+                scriptPath = Morph.FileDialogHelper.ShowOpenFileDialog(Localize(ResourceStrings.Get(-1182729836)), ResourceStrings.Get(-1182728824),
                     Localize(ResourceStrings.Get(-1182729745)) + ResourceStrings.Get(-1182729790), null, true, this);
             }
 
@@ -1326,12 +1326,12 @@ namespace App.Controls
         private static void ApplyCommandParameters(DatasetJobContext context, Project project, JobParameterList parameters)
         {
             List<ParameterBase> assignedParameters = new List<ParameterBase>();
-            foreach (CommandParameter commandParameter in context.GetCommand().GetParameters())
+            foreach (CommandParameter commandParameter in context.GetCommand().Parameters)
             {
                 // SingleOrDefault throws if two parameters share a name. If none matches, item is
                 // null and the next line dereferences it, so each command parameter name must
                 // exist in the job's parameters.
-                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.Name);
+                NameValueSetting item = parameters.SingleOrDefault(p => p.Name == commandParameter.ParameterName);
                 ParameterBase parameter = project.StartModule.Parameters.FindByName(item.Name);
 
                 if (commandParameter.Value.Type == CommandParameterValueType.Column)
@@ -1546,7 +1546,7 @@ namespace App.Controls
                     }
                 }
 
-                foreach (RunSessionTabItem runTab in GetRunTabs().Except(new SingleItemSequence<RunSessionTabItem>(GetSelectedTab())))
+                foreach (RunSessionTabItem runTab in GetRunTabs().Except(new SingleItemList<RunSessionTabItem>(GetSelectedTab())))
                 {
                     runTab.ResetRun(false);
                 }
@@ -1797,7 +1797,7 @@ namespace App.Controls
 
         private void InitializeTrayIcon()
         {
-            trayIcon = new TrayIcon(IconLoader.GetImage(ResourceStrings.Get(-1182732496), ResourceStrings.Get(-1182759483)),
+            trayIcon = new TrayIcon(ResourceLoader.LoadIcon(ResourceStrings.Get(-1182732496), ResourceStrings.Get(-1182759483)),
                 AppUtil.GetApplicationProductName(null), new Action(ShowWindow), new Action(UpdateTrayMenu));
 
             trayIcon.AddMenu(Localize(ResourceStrings.Get(-1182759466)), new Action(ShowWindow));
@@ -1826,7 +1826,7 @@ namespace App.Controls
                 if (oldtrayIconPath != iconName)
                 {
                     oldtrayIconPath = iconName;
-                    trayIcon.SetIcon(IconLoader.GetImage(iconName, ResourceStrings.Get(-1182759483)));
+                    trayIcon.SetIcon(ResourceLoader.LoadIcon(iconName, ResourceStrings.Get(-1182759483)));
                 }
             }
         }
@@ -1851,7 +1851,7 @@ namespace App.Controls
         /// </summary>
         private void UpdateTrayMenu()
         {
-            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !FeatureFlags.IsFileDialogOpen() && !MainWindowState.IsDialogShown());
+            trayIcon?.EnableMenuItem(Localize(ExitCommand), !MessageDialogs.GetDialogOpen() && !Morph.FileDialogHelper.IsFileDialogShown && !MainWindowState.IsDialogShown());
         }
 
         /// <summary>
