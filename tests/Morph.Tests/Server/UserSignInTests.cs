@@ -10,6 +10,9 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic.Events;
+using Morph.Server.BusinessLogic.EventBusHandlers;
+using Morph.Server.BusinessLogic.Authentication;
 using Morph.Server.BusinessLogic.Services.Auth;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
@@ -188,5 +191,32 @@ public class UserSignInTests : IDisposable
     {
         Assert.True(sessions.TryFindSessionByToken(Assert.IsType<UserSignInResult.Success>(result).Item.Token, out var session));
         return session;
+    }
+
+    // Lowering the lock threshold of the internal identity provider caps the wrong password counts of the users it
+    // applies to (the settings change event reaching its handler), so the next wrong password locks them.
+    [Fact]
+    public async Task A_lowered_lock_threshold_caps_the_wrong_password_counts()
+    {
+        var userId = CreateUser("Erin", "pw-erin");
+        using (var scope = db.CreateScope())
+        {
+            scope.UserIntIdentitiesRepository.UpdateSigninCounters(new UpdateSigninCountersDbRequest(userId, null, 5, null, null));
+            scope.Commit();
+        }
+
+        var log = DispatchProxy.Create<IServerLogger, Nothing>();
+        var mailboxBus = new EventBusService(Array.Empty<IEventBusHandler>(), log, new EventIdSequenceGenerator());
+        var handler = new IdPCredentialsChangedEventHandler(db, new MailboxServiceGeneric<EventBase>(new EventBusPipe<MailboxServiceBase<EventBase>>(mailboxBus)), log, mailboxBus);
+        var admin = new InitiatorContext(null, null, null,
+            new RealUserIdentity(UserName.FromString("admin"), UserId.GenerateNew(), null, IdPType.IntIdPPwd, WellKnownIdPId.IntIdPId, null, null), null, null, null);
+        new EventBusService(new IEventBusHandler[] { handler }, log, new EventIdSequenceGenerator()).EnqueueEvent(new IdPCredentialsChangedEvent(admin,
+            WellKnownIdPId.IntIdPId, new IntIdPSettings { GenericUserLockThreshold = 10 }, new IntIdPSettings { GenericUserLockThreshold = 3 }));
+        for (var i = 0; i < 50 && Identity(userId).BadLogonCount != 2; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.Equal(2, Identity(userId).BadLogonCount);
     }
 }
