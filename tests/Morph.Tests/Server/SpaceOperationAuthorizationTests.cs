@@ -89,20 +89,25 @@ public class SpaceOperationAuthorizationTests
         Assert.False(await Run(SpaceRolePermission.CatalogReadAssets));
     }
 
-    // The administrator access the admin pages ask for (Policy.AdminAccess) is allowed to a sign-in that carries
-    // the web administration, and refused to one that has only space permissions.
+    // The administrator access the admin pages ask for (Policy.AdminAccess), and raising a user to web administrator
+    // (the user permissions ask for it), are allowed to a sign-in that carries the web administration, and refused
+    // to one that has only space permissions.
     [Fact]
     public async Task The_admin_access_is_allowed_to_a_web_administrator_sign_in_only()
     {
-        static Task<AuthorizationResult> Admin(IEffectivePermissions permissions) =>
-            new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
-                    new IAuthorizationHandler[] { new AdminPolicyServerAuthorizationHandler() }, null)
-                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, permissions, null),
-                    Morph.Server.FSLogic.Authorization.Operations.Policy.AdminAccess, default);
+        static async Task<bool> Admin(IEffectivePermissions permissions)
+        {
+            var service = new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                new IAuthorizationHandler[] { new AdminPolicyServerAuthorizationHandler(), new ElevateUserToWebAdminHandler() }, null);
+            var initiator = new InitiatorContext(InitiatorType.NewUser(new UserInitiatorDetail(InitiatorUserSubtype.Web, UserRole.Admin)), null, ClientDetails.None(), null, null, permissions, null);
+            var access = await service.AuthorizeAsync(initiator, Morph.Server.FSLogic.Authorization.Operations.Policy.AdminAccess, default);
+            var elevate = await service.AuthorizeAsync(initiator, Morph.Server.FSLogic.Authorization.Operations.UserOperations.ElevateUserToWebAdmin, default);
+            return access.Succeeded && elevate.Succeeded;
+        }
 
-        Assert.True((await Admin(new EffectivePermissions.Success(UserId.GenerateNew(), Array.Empty<SpaceEffectivePermissions>(),
-            new[] { EphemeralUserPermission.ServerWebAdmin }))).Succeeded);
-        Assert.False((await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales")))).Succeeded);
+        Assert.True(await Admin(new EffectivePermissions.Success(UserId.GenerateNew(), Array.Empty<SpaceEffectivePermissions>(),
+            new[] { EphemeralUserPermission.ServerWebAdmin })));
+        Assert.False(await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales"))));
     }
 
     // The status of a space (the set the spaces discovery asks for) is allowed to a user with access to the space.

@@ -11,13 +11,12 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract class UserOperations {
         /// <summary>
-        /// This is the only set with three requirements. WebAdminElevationRequirement must pass on
-        /// top of the operation check and the writeable organization-level check.
+        /// Raising a user to web administrator, by the name its callers use: the requirement the elevation
+        /// handler checks (ElevateToWebAdminRequirements of the other UserOperations copy, UserOperations.cs; this
+        /// copy named it by operation, with requirements no handler reads).
         /// </summary>
         public static IAuthorizationRequirement[] ElevateUserToWebAdmin { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.ElevateUserToWebAdmin),
-            new OrganizationLevelAccessRequirement(OperationSpecific.CanHaveOrgLevelAccess.Writeable),
-            new WebAdminElevationRequirement()
+            new ElevateUserToWebAdminRequirement()
         ];
     }
 

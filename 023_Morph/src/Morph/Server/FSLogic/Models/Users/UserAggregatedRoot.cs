@@ -26,5 +26,14 @@ namespace Morph.Server.FSLogic.Models.Users
         public FSharpOption<IntIdentityEntity> IntIdentity { get; }
 
         public UserLoginEntity[] AllUserLogins { get; }
+
+        /// <summary>
+        /// The state of the account as a whole: the account's own state, Illegal (keeping the raw state) when the
+        /// account or any of its logins fails its signature check.
+        /// </summary>
+        public UserAccountValidatableState AggregatedState =>
+            this.User.State.IsIllegal || System.Linq.Enumerable.Any(this.AllUserLogins, x => x.State.Tag == UserLoginValidatableState.Tags.Illegal)
+                ? UserAccountValidatableState.NewIllegal(this.User.State.GetStateRaw())
+                : this.User.State;
     }
 }
