@@ -10,6 +10,10 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic.Models.UsersManagementModels;
+using Morph.Server.FSLogic.IdentityManagement;
+using Morph.Server.BusinessLogic.Services.IdentityManagement.Exceptions;
+using Morph.Server.BusinessLogic.Services.IdentityManagement;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.BusinessLogic.EventBusHandlers;
 using Morph.Server.BusinessLogic.Authentication;
@@ -64,8 +68,10 @@ public class UserSignInTests : IDisposable
     }
 
     // The internal identity provider settings (enabled, lock after two wrong passwords).
-    private sealed class Settings : ILockThresholdsProvider, IIntIdPEnabledStateProvider
+    private sealed class Settings : ILockThresholdsProvider, IIntIdPEnabledStateProvider, IPasswordHistoryCheckParamsProvider
     {
+        public int GetMaxPasswordsPerUser() => 3;
+        public bool ShouldPasswordHistoryBeChecked() => true;
         public bool IsEnabled() => true;
         public int GenericUserLockThreshold() => 2;
         public bool IsGenericUserLockApplicable() => true;
@@ -218,5 +224,28 @@ public class UserSignInTests : IDisposable
         }
 
         Assert.Equal(2, Identity(userId).BadLogonCount);
+    }
+
+    // A new user as the identity management makes one (the account commands create it, the internal identity
+    // commands set the password hash its client sends) signs in with that password; a name reserved for a service
+    // user and a name with a restricted character are refused.
+    [Fact]
+    public async Task A_user_the_identity_management_creates_signs_in_with_the_password_set_for_it()
+    {
+        var bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
+        var query = new UsersQueryService(db, new ServiceUsersCollection());
+        var accounts = new UserAccountCommandsHandler(new ServiceUsersCollection(), query, db, null, new EventBusPipe<UserAccountCommandsHandler>(bus));
+        var passwords = new UserIntIdentityCommandsHandler(query, crypto, keys, new EventBusPipe<UserIntIdentityCommandsHandler>(bus), db, new Settings());
+        var admin = new InitiatorContext(null, null, null,
+            new RealUserIdentity(UserName.FromString("admin"), UserId.GenerateNew(), null, IdPType.IntIdPPwd, WellKnownIdPId.IntIdPId, null, null), null, null, null);
+        Task<UserAccountEntity> Create(string name) => accounts.CreateUserAsync(admin,
+            new CreateUserAccount(new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), null), CancellationToken.None);
+
+        var frank = await Create("Frank");
+        await passwords.SetUserIntIdentityAsync(admin, new SetUserIntIdentityRequest(frank.UserId, HexSha256("pw-frank")), CancellationToken.None);
+
+        Assert.IsType<UserSignInResult.Success>(await SignIn("frank", "pw-frank"));
+        await Assert.ThrowsAsync<WrongUserNameValue>(() => Create("System"));
+        await Assert.ThrowsAsync<WrongUserNameValue>(() => Create("fr;ank"));
     }
 }

@@ -15,6 +15,7 @@ namespace Morph.Server.FSLogic.Exceptions { }
 namespace Morph.Server.FSLogic.Execution { }
 namespace Morph.Server.FSLogic.Extensions { }
 namespace Morph.Server.FSLogic.IdentityManagement.Models { }
+namespace Morph.Server.FSLogic.IdentityManagement.Models.Users { }
 namespace Morph.Server.FSLogic.Interfaces.Auth { }
 namespace Morph.Server.FSLogic.Models.DTO { }
 namespace Morph.Server.FSLogic.Models.OperationResult { }

@@ -38,6 +38,8 @@ namespace Morph.Server.FSLogic.Models
         /// <summary>The stored state without the outcome of the signature check.</summary>
         public UserAccountState GetStateRaw() => this.item;
 
+        public bool IsSuspendedOrIllegal() => this.IsIllegal || this.item.IsSuspended;
+
         /// <summary>The row's signature matched: the state can be trusted.</summary>
         [Serializable]
         public sealed class Verified : UserAccountValidatableState

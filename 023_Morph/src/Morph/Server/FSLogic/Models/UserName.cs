@@ -30,6 +30,15 @@ namespace Morph.Server.FSLogic.Models
 
         public string NormalizedValue => this._value.ToLowerInvariant();
 
+        public string AsNormalized() => this.NormalizedValue;
+
+        /// <summary>
+        /// A user name may not start with an at sign (@) nor hold a space, a quote, a double quote, a pipe, a
+        /// comma, a semicolon, a tab or a tilde (as the account commands tell the user who tries one).
+        /// </summary>
+        public bool HasRestrictedCharactersOrWrong() =>
+            string.IsNullOrWhiteSpace(this._value) || this._value.StartsWith('@') || this._value.IndexOfAny(new[] { ' ', '\'', '"', '|', ',', ';', '\t', '~' }) >= 0;
+
         public bool Equals(UserName other) => other is not null && string.Equals(this.NormalizedValue, other.NormalizedValue, StringComparison.Ordinal);
 
         public override bool Equals(object obj) => this.Equals(obj as UserName);

@@ -65,6 +65,12 @@ public sealed class UserAccountEntity : IEquatable<UserAccountEntity>, IStructur
 
     public UserKind UserKind => this.userKind;
 
+    /// <summary>The user name as the UserAccounts table keeps it unique (its column UserNameNormalized).</summary>
+    public string UserNameNormalized => this.userName?.NormalizedValue;
+
+    /// <summary>The e-mail as the UserAccounts table compares it (its column EmailNormalized).</summary>
+    public FSharpOption<string> EmailNormalized => this.email == null ? null : FSharpOption<string>.Some(this.email.Value.ToLowerInvariant());
+
     /// <summary>
     /// The user-editable part: name, full name, e-mail, notes and the state without its signature
     /// check.

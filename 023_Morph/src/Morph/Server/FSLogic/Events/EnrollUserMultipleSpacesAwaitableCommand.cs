@@ -1,0 +1,22 @@
+using System;
+using System.Threading;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UsersManagementModels;
+
+namespace Morph.Server.FSLogic.Events
+{
+    /// <summary>
+    /// The command that enrols a new user into the spaces named (<see cref="EnrollUserMultipleSpaces"/>) on the
+    /// event bus, run by the role assignments handler; its sender awaits it for completion alone, so it carries no
+    /// result (Unit).
+    /// </summary>
+    [Serializable]
+    public sealed class EnrollUserMultipleSpacesAwaitableCommand : AwaitableRequest<Unit, EnrollUserMultipleSpaces>
+    {
+        public EnrollUserMultipleSpacesAwaitableCommand(InitiatorContext initiatorContext, EnrollUserMultipleSpaces request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+}
