@@ -50,5 +50,10 @@ namespace Morph.Server.FSLogic.Interfaces
   /// Tries to load a user aggregated root by user id.
   /// </summary>
   Task<FSharpOption<UserAggregatedRoot>> TryFindAggregatedUser(UserId userId, IIdentityManagementDbScope scope);
+
+  /// <summary>
+  /// The aggregates of the users named, by id; ids with no account are left out.
+  /// </summary>
+  Task<System.Collections.Generic.Dictionary<UserId, UserAggregatedRoot>> FindManyAggregatedUsers(UserId[] userIds);
 }
 }

@@ -23,6 +23,8 @@ namespace Morph.Server.FSLogic.Models.Users
 
         public UserAccountEntity User { get; }
 
+        public UserId UserId => this.User.UserId;
+
         public FSharpOption<IntIdentityEntity> IntIdentity { get; }
 
         public UserLoginEntity[] AllUserLogins { get; }

@@ -21,6 +21,22 @@ namespace Morph.Server.FSLogic.Models.UsersManagementModels
         public FSharpOption<HashSet<IServerSpaceLight>> autoEnrollIntoSpaces { get; }
     }
 
+    /// <summary>
+    /// One state for many user accounts (the users routines' batch state change).
+    /// </summary>
+    [Serializable]
+    public sealed class BatchUserAccountStateChangeRequest
+    {
+        public BatchUserAccountStateChangeRequest(UserAccountState state, UserId[] userIds)
+        {
+            this.state = state;
+            this.userIds = userIds ?? Array.Empty<UserId>();
+        }
+
+        public UserAccountState state { get; }
+        public UserId[] userIds { get; }
+    }
+
     [Serializable]
     public sealed class DeleteUserAccountRequest
     {
