@@ -12,4 +12,9 @@ public abstract class ValdelioEventHandlerBaseF<TEvent> : QueuedSingleAwaitableE
     /// Count used to limit how many events are handled.
     /// </summary>
     internal int HandlingThreshold;
+
+    protected ValdelioEventHandlerBaseF(Interfaces.IMailboxQueue<TEvent> queue, Interfaces.IServerLogger directLogger, Interfaces.IEventBusService eventBus)
+        : base(queue, directLogger, eventBus)
+    {
+    }
 }
