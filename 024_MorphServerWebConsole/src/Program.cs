@@ -147,6 +147,7 @@ public class Program
             sp.GetRequiredService<IDbSignatureKeyConfiguration>(), sp.GetRequiredService<ICryptoUtil>(), sp.GetRequiredService<ISpaceRolePermissionsConfigurationReader>()));
         builder.Services.AddSingleton<IIdentityManagementDbContext>(sp => sp.GetRequiredService<IdentityManagementDbContext>());
         builder.Services.AddSingleton<IServiceUsersCollection, ServiceUsersCollection>();
+        builder.Services.AddSingleton<IUsersQueryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UsersQueryService>();
         builder.Services.AddSingleton<IUserIdentityFactory, UserIdentityFactory>();
         builder.Services.AddSingleton<IEffectivePermissionsEvaluatorFactory, DefaultEffectivePermissionsEvaluatorFactory>();
         builder.Services.AddSingleton<IEvaluatedUserIdentitiesService, EvaluatedUserIdentitiesService>();

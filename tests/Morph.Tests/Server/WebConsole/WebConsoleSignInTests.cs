@@ -97,6 +97,8 @@ public class WebConsoleSignInTests
         var anonymous = await Json(await client.GetAsync("/api/v1/user/authenticated"));
         var settingsRefused = await client.GetAsync("/api/v1/settings");
         var settings = await client.SendAsync(Get("/api/v1/settings", token));
+        var userId = Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserId");
+        var password = await client.SendAsync(Get($"/api/v1/identity-management/users/{userId}/internal-identity", token));
 
         Assert.Equal(200, (int)page.StatusCode);
         Assert.Equal(400, (int)wrong.StatusCode);
@@ -106,6 +108,7 @@ public class WebConsoleSignInTests
         Assert.NotNull(anonymous.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
         Assert.Equal(401, (int)settingsRefused.StatusCode);
         Assert.Equal(200, (int)settings.StatusCode);
+        Assert.Equal(200, (int)password.StatusCode);
         // The succeeded sign-in is registered (through the event bus): the wrong password count starts again.
         Assert.True(await Eventually(() => Identity(factory.Services, "alice") is { BadLogonCount: 0, LastSignin: not null }));
     }
