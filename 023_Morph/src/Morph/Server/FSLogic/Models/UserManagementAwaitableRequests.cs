@@ -30,4 +30,17 @@ namespace Morph.Server.FSLogic.Models
         {
         }
     }
+
+    /// <summary>
+    /// Sets one state on many user accounts on the event bus; its result is how many accounts changed (what the
+    /// batch operations' MassUserAccountStateChange gives).
+    /// </summary>
+    [Serializable]
+    public sealed class BatchUserAccountStateChangeAwaitableRequest : AwaitableRequest<int, BatchUserAccountStateChangeRequest>
+    {
+        public BatchUserAccountStateChangeAwaitableRequest(InitiatorContext initiatorContext, BatchUserAccountStateChangeRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
 }
