@@ -1,7 +1,5 @@
 using System.Diagnostics.CodeAnalysis;
-using Morph.Server.FSLogic.IdentityManagement.Exceptions;
-
-namespace Morph.Server.BusinessLogic.Services.IdentityManagement.Exceptions;
+namespace Morph.Server.FSLogic.IdentityManagement.Exceptions;
 
 /// <summary>
 /// Raised when a user name is taken by another account or reserved for a service user; the text comes from
