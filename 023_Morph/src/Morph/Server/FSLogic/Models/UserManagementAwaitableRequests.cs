@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 
@@ -39,6 +40,39 @@ namespace Morph.Server.FSLogic.Models
     public sealed class BatchUserAccountStateChangeAwaitableRequest : AwaitableRequest<int, BatchUserAccountStateChangeRequest>
     {
         public BatchUserAccountStateChangeAwaitableRequest(InitiatorContext initiatorContext, BatchUserAccountStateChangeRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Creates a user account on the event bus; its result is the account created.</summary>
+    [Serializable]
+    public sealed class CreateUserAccountAwaitableRequest : AwaitableRequest<UserAccountEntity, CreateUserAccount>
+    {
+        public CreateUserAccountAwaitableRequest(InitiatorContext initiatorContext, CreateUserAccount request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Patches a user account on the event bus; its result is the account patched, or the validation errors of the
+    /// patch (as the account commands' PatchUserAccountAsync gives them).
+    /// </summary>
+    [Serializable]
+    public sealed class PatchUserAccountAwaitableRequest : AwaitableRequest<FSharpResult<UserAccountEntity, object>, PatchUserAccount>
+    {
+        public PatchUserAccountAwaitableRequest(InitiatorContext initiatorContext, PatchUserAccount request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes a user account on the event bus; its result tells whether there was one to delete.</summary>
+    [Serializable]
+    public sealed class DeleteUserAccountAwaitableRequest : AwaitableRequest<bool, DeleteUserAccountRequest>
+    {
+        public DeleteUserAccountAwaitableRequest(InitiatorContext initiatorContext, DeleteUserAccountRequest request, CancellationToken cancellationToken)
             : base(initiatorContext, request, cancellationToken)
         {
         }
