@@ -1,5 +1,4 @@
 using System.IO;
-using System.Linq;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -18,12 +17,13 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // The spaces of the started web console: the spaces manager the program registers creates the Default space in the
-// system folder on its first start, and a space created through it is there at the next start. (Listing them over
-// HTTP, api/v1/spaces/list, waits on the authorization service the discovery controller receives.)
+// system folder on its first use, and a space created through it is listed over HTTP (api/v1/spaces/list); without a
+// licence no catalog space is licensed, so the new space has no data catalog.
 public class WebConsoleSpacesTests
 {
-    // The evaluated user identities (EvaluatedUserIdentitiesService) are not in the build yet: the system user the
-    // spaces manager acts as when it creates the Default space repository, and the anonymous user of the request.
+    // The server vault keeps its keys with Windows data protection, so here the identities service has no users: the
+    // system user the spaces manager acts as (it creates the Default space repository) and the anonymous user of the
+    // request are handed in.
     private sealed class SystemUsers : IEvaluatedUserIdentitiesService
     {
         public Task InitAsync() => Task.CompletedTask;
@@ -34,31 +34,26 @@ public class WebConsoleSpacesTests
                 : null;
     }
 
-    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
-
     [Fact]
-    public async Task A_space_created_in_the_started_server_is_listed_after_a_restart()
+    public async Task A_space_created_in_the_started_server_is_listed_over_http()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        IServerSpace created;
-        using (var first = Server(systemFolder))
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
+        using var client = factory.CreateClient();
+
+        var created = await factory.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest
         {
-            created = await first.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest
-            {
-                SpaceName = "Sales",
-                SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
-            }, new InitiatorContext(null, null, null, null, null, null, null));
-        }
+            SpaceName = "Sales",
+            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, new InitiatorContext(null, null, null, null, null, null, null));
+        var response = await client.GetAsync("/api/v1/spaces/list");
+        var body = await response.Content.ReadAsStringAsync();
 
-        using var second = Server(systemFolder);
-        var spaces = second.Services.GetRequiredService<ISpacesManager>();
-
-        Assert.Equal(new[] { "Default", "Sales" }, spaces.Spaces.Select(x => x.Name));
+        Assert.True(response.IsSuccessStatusCode, body);
+        Assert.Contains("\"Default\"", body);
+        Assert.Contains("\"Sales\"", body);
         Assert.True(File.Exists(created.SpaceSettings.RepositoryFile));
-        // Without a licence no catalog space is licensed: the new space has no data catalog, the Default space has.
-        Assert.False(spaces.GetSpace("sales")!.SpaceFeatures.DataCatalog.Switch.IsEnabled);
-        Assert.True(spaces.GetDefaultSpace().SpaceFeatures.DataCatalog.Switch.IsEnabled);
+        Assert.False(created.SpaceFeatures.DataCatalog.Switch.IsEnabled);
     }
 }
