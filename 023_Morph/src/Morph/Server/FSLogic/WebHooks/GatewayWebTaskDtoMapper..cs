@@ -1,5 +1,6 @@
 using System;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebTasks;
 using Morph.WebHook.ApiModels.WebTask;
 
