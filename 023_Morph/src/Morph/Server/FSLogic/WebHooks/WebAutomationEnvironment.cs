@@ -34,5 +34,7 @@ namespace Morph.Server.FSLogic.WebHooks
         public bool IsGatewayConfigured => GatewayConfiguredFlag;
         [DebuggerNonUserCode]
         public bool IsWebSpaceConfigured => WebSpaceConfiguredFlag;
+        public FSharpOption<WebSpaceEntity> WebSpaceEntity => webSpaceEntity;
+        public FSharpOption<string> PublicUrl => publicUrl;
     }
 }
