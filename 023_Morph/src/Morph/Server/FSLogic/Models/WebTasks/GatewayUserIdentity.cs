@@ -11,5 +11,7 @@ namespace Morph.Server.FSLogic.Models.WebTasks
         // ReSharper disable InconsistentNaming
         internal string email;
         // ReSharper restore InconsistentNaming
+
+        public string Email => email;
     }
 }
