@@ -1,10 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Gateway = Morph.Server.FSLogic.Models.WebTasks;
-using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 {
+	using Gateway = Morph.Server.FSLogic.Models.WebTasks;
+	using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
+
 	public static class WebSpaceIdentityProvidersDtoMapper
 	{
 		/// <summary>
