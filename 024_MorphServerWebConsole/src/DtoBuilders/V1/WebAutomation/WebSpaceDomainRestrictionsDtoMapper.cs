@@ -1,9 +1,10 @@
 using System;
-using Gateway = Morph.Server.FSLogic.Models.WebTasks;
-using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 {
+	using Gateway = Morph.Server.FSLogic.Models.WebTasks;
+	using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
+
 	/// <summary>
 	/// Converts domain restriction settings between the F# model and the API shape; only the mode
 	/// crosses over, the domain lists are edited through separate commands.
