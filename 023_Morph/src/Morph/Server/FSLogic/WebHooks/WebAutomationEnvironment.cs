@@ -36,5 +36,7 @@ namespace Morph.Server.FSLogic.WebHooks
         public bool IsWebSpaceConfigured => WebSpaceConfiguredFlag;
         public FSharpOption<WebSpaceEntity> WebSpaceEntity => webSpaceEntity;
         public FSharpOption<string> PublicUrl => publicUrl;
+        public FSharpOption<string> TenantId => tenantId;
+        public FSharpOption<GatewayWebSpaceFqn> GatewayWebSpaceFqn => gatewayWebSpaceFqn;
     }
 }

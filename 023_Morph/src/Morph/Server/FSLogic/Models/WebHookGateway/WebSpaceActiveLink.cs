@@ -25,5 +25,15 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// </summary>
         internal GatewayWebSpace gatewayWebSpace;
         // ReSharper restore InconsistentNaming
+
+        public WebSpaceActiveLink(string spaceName, string tenantId, WebSpaceEntity webSpaceEntity, GatewayWebSpace gatewayWebSpace)
+        {
+            this.spaceName = spaceName;
+            this.tenantId = tenantId;
+            this.webSpaceEntity = webSpaceEntity;
+            this.gatewayWebSpace = gatewayWebSpace;
+        }
+
+        public GatewayWebSpace GatewayWebSpace => gatewayWebSpace;
     }
 }
