@@ -1,8 +1,9 @@
 using Morph.Server.Dto.V1.WebAutomation.WebSpaces;
-using Gateway = Morph.Server.FSLogic.Models.WebTasks;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 {
+	using Gateway = Morph.Server.FSLogic.Models.WebTasks;
+
 	/// <summary>
 	/// Builds the read model of a space by delegating each section to its own mapper; a null
 	/// section makes those mappers throw, not produce a partial DTO.
