@@ -1,11 +1,12 @@
 using System;
 using System.Linq;
-using Gateway = Morph.Server.FSLogic.Models.WebTasks;
-using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
-using GatewayAgg = Morph.Server.FSLogic.Models.WebHookGateway;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 {
+	using Gateway = Morph.Server.FSLogic.Models.WebTasks;
+	using Dto = Morph.Server.Dto.V1.WebAutomation.WebSpaces;
+	using GatewayAgg = Morph.Server.FSLogic.Models.WebHookGateway;
+
 	/// <summary>
 	/// Converts between a stored space and its update request, so a client can read the current
 	/// settings, edit them and send them back.

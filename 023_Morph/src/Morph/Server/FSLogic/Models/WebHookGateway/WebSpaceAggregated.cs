@@ -19,5 +19,7 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// </summary>
         internal GatewayWebSpace gatewayWebSpace;
         // ReSharper restore InconsistentNaming
+
+        public GatewayWebSpace GatewayWebSpace => gatewayWebSpace;
     }
 }
