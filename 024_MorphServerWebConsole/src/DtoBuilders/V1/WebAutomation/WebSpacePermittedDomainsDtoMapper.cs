@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Morph.Server.Dto.V1.WebAutomation.WebSpacePermittedDomains;
+using Morph.Server.Dto.V1.WebAutomation.WebSpaces;
 using WebSpaceDomainRestrictionMode = Morph.Server.FSLogic.Models.WebTasks.WebSpaceDomainRestrictionMode;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
