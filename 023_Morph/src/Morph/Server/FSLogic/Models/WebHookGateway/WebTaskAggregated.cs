@@ -34,5 +34,11 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         internal FSharpOption<string> publicUrl;
 
         // ReSharper restore InconsistentNaming
+
+        public WebTaskSyncState WebTaskSyncState => webTaskSyncState;
+        public FSharpOption<GatewayWebTaskMetricsValue> WebTaskMetrics => webTaskMetrics;
+        public WebTaskCrossLinks CrossLinks => webTaskCrossLinks;
+        public WebTaskEntity WebTask => webTask;
+        public FSharpOption<string> PublicUrl => publicUrl;
     }
 }

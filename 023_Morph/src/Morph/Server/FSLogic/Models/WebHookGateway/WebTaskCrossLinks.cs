@@ -15,5 +15,7 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// </summary>
         internal WebTaskEntity[] sameProject;
         // ReSharper restore InconsistentNaming
+
+        public WebTaskEntity[] SameProject => sameProject;
     }
 }

@@ -44,5 +44,13 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// </summary>
         internal string _statusText;
         // ReSharper restore InconsistentNaming
+
+        public string WebTaskName => webTaskName;
+        public FSharpOption<WebTaskEntity> WebTask => webTask;
+        public GatewayUserIdentity GatewayUserIdentity => gatewayUserIdentity;
+        public WebTaskExecutionId ExecutionId => executionId;
+        public DateTime CreationDate => creationDate;
+        public WebTaskExecutionState State => _webTaskExecutionState;
+        public string StatusText => _statusText;
     }
 }
