@@ -123,7 +123,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
             var initiatorContext = _authService.GetInitiatorContext(ServerSession.Current);
             // Every delete first needs the listing permission, then the delete permission for the
             // node type below.
-            if (!_authService.Authorize(initiatorContext, space, SftpServerOperations.ListFileAndDirectories).IsSuccess)
+            if (!_authService.Authorize(initiatorContext, space, SftpServerOperations.ListDirectories).IsSuccess)
             {
                 throw new Exception("Listing files in this space is forbidden");
             }
@@ -182,7 +182,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
         protected override bool Exists(NodePath path, NodeType nodeType)
         {
             var space = GetCurrentSpace();
-            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListFileAndDirectories).IsSuccess)
+            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListDirectories).IsSuccess)
             {
                 throw new Exception("Listing files in this space is forbidden");
             }
@@ -215,7 +215,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
         {
             var space = GetCurrentSpace();
             
-            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListFileAndDirectories).IsSuccess)
+            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListDirectories).IsSuccess)
             {
                 throw new Exception("Listing files in this space is forbidden");
             }
@@ -268,7 +268,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
             
             if (contentParameters.AccessType == NodeContentAccess.Write)
             {
-                if (!_authService.Authorize(initiatorContext, serverSpace, SftpServerOperations.UploadedFile).IsSuccess)
+                if (!_authService.Authorize(initiatorContext, serverSpace, SftpServerOperations.UploadFile).IsSuccess)
                 {
                     throw new Exception("Upload files in this space is forbidden");
                 }
@@ -331,7 +331,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
             }
 
             var space = GetCurrentSpace();
-            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListFileAndDirectories).IsSuccess)
+            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.ListDirectories).IsSuccess)
             {
                 throw new Exception("Listing files in this space is forbidden");
             }
@@ -363,7 +363,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
         {
             var space = GetCurrentSpace();
             var initiatorContext = _authService.GetInitiatorContext(ServerSession.Current);
-            if (!_authService.Authorize(initiatorContext, space, SftpServerOperations.ListFileAndDirectories).IsSuccess)
+            if (!_authService.Authorize(initiatorContext, space, SftpServerOperations.ListDirectories).IsSuccess)
             {
                 throw new Exception("Listing files in this space is forbidden");
             }
@@ -440,7 +440,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
         protected override NodeBase SaveContent(NodeBase node, NodeContent content)
         {
             var space = GetCurrentSpace();
-            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.UploadedFile).IsSuccess)
+            if (!_authService.Authorize(ServerSession.Current, space, SftpServerOperations.UploadFile).IsSuccess)
             {
                 throw new Exception("Upload files in this space is forbidden");
             }
