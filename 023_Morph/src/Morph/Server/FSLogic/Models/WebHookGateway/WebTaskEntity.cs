@@ -32,19 +32,20 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
     }
 
     /// <summary>
-    /// A web task as this server keeps it: its id, settings, project and its last sync with the
-    /// gateway.
+    /// A web task as this server keeps it: its id, settings, project, its last sync with the
+    /// gateway and whether its stored signature is valid.
     /// </summary>
     [Serializable]
     public sealed class WebTaskEntity
     {
         public WebTaskEntity(WebTaskId webTaskId, WebTaskConfiguration configuration, WebTaskProject project,
-            SyncDetails syncDetails)
+            SyncDetails syncDetails, bool isSignatureValid)
         {
             this.WebTaskId = webTaskId;
             this.Configuration = configuration;
             this.Project = project;
             this.SyncDetails = syncDetails;
+            this.isSignatureValid = isSignatureValid;
         }
 
         public WebTaskId WebTaskId { get; }
@@ -54,5 +55,8 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         public WebTaskProject Project { get; }
 
         public SyncDetails SyncDetails { get; }
+
+        // ReSharper disable once InconsistentNaming
+        public bool isSignatureValid { get; }
     }
 }
