@@ -152,6 +152,7 @@ public class Program
             sp.GetRequiredService<IDbSignatureKeyConfiguration>(), sp.GetRequiredService<ICryptoUtil>(), sp.GetRequiredService<ISpaceRolePermissionsConfigurationReader>()));
         builder.Services.AddSingleton<IIdentityManagementDbContext>(sp => sp.GetRequiredService<IdentityManagementDbContext>());
         builder.Services.AddSingleton<IServiceUsersCollection, ServiceUsersCollection>();
+        builder.Services.AddSingleton<IUsersQueryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UsersQueryService>();
         builder.Services.AddSingleton<IUserIdentityFactory, UserIdentityFactory>();
         builder.Services.AddSingleton<IEffectivePermissionsEvaluatorFactory, DefaultEffectivePermissionsEvaluatorFactory>();
         builder.Services.AddSingleton<IEvaluatedUserIdentitiesService, EvaluatedUserIdentitiesService>();
@@ -168,6 +169,7 @@ public class Program
         builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.IdPSucceededSigninEventHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IdPCredentialsChangedEventHandler>();
         foreach (var handler in new[]
                  {
                      typeof(SpecificTaskExecutionAuthorizationHandler), typeof(SpaceTasksAuthorizationHandler), typeof(WebPagesAuthorizationFeatureHandler),
