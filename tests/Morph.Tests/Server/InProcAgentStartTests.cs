@@ -2,7 +2,8 @@
 // .StartAllAndWaitInitializationCompletedAsync): the orchestrator builds it through the bridge factory
 // (InProcComputingAgentBridgeBuilder), takes the ready-to-initialize stage from its mailbox, hands the agent
 // the server's configuration and data types map and sets it running. The in-process agent shares the agent's
-// own services, taken here from the agent's registrations (003 Startup). An agent whose initialization fails
+// own services, taken here from the agent's registrations (003 Startup); it gets the server's licence key (an unlicensed
+// server's: empty). An agent whose initialization fails
 // takes the computations on it with it (AgentStoppedEvent to the computations mailbox).
 using System;
 using System.Collections.Concurrent;
@@ -38,6 +39,7 @@ using ServerInstanceId = Morph.Agent.Services.ServerInstanceId;
 
 namespace Morph.Tests.Server;
 
+[Collection("Licensing service")]
 public class InProcAgentStartTests : IDisposable
 {
     private readonly string _root = Directory.CreateTempSubdirectory("morph-inproc-agent").FullName;
@@ -75,7 +77,7 @@ public class InProcAgentStartTests : IDisposable
         var orchestrator = new AgentsOrchestrator(
             new ComputingAgentBridgeFactory(new[] { ActivatorUtilities.CreateInstance<InProcComputingAgentBridgeBuilder>(provider) }),
             mailbox, computationsMailbox, new LeaseManager<IComputingAgent>(new TimerFactory(), new DateTimeProvider()), settings, paths,
-            new DataTypesMapFile(dataTypesMap), new TimerFactory(), new EventBusPipe<AgentsOrchestrator>(bus));
+            new DataTypesMapFile(dataTypesMap), DispatchProxy.Create<ICachedLicenseManager, NoKey>(), new TimerFactory(), new EventBusPipe<AgentsOrchestrator>(bus));
         var accounts = new RunAsAccountsManager(orchestrator, settings, mailbox, new ComputingAgentContextBuilderFactory(paths, settings),
             new RemoteRemoteAgentsSessionManager(new DateTimeProvider()), new EventBusPipe<RunAsAccountsManager>(bus));
 
@@ -85,6 +87,9 @@ public class InProcAgentStartTests : IDisposable
     [Fact]
     public async Task The_server_starts_the_in_process_agent_and_the_orchestrator_sets_it_running()
     {
+        Morph.Engine.Licensing.LicensingService.CurrentService?.Value.Dispose();
+        Morph.Engine.Licensing.LicensingService.CurrentService = null;
+
         var (agent, orchestrator) = await StartAsync("<DataTypesMaps version=\"1\" />", new Computations());
 
         Assert.Equal(InProcComputingAgentBridge.InstanceId, agent.AgentInstanceId);
@@ -92,6 +97,8 @@ public class InProcAgentStartTests : IDisposable
         Assert.True(orchestrator.TryFindAgent(InProcComputingAgentBridge.InstanceId, out var found));
         Assert.Same(agent, found);
         Assert.NotNull(agent.RunSessionsClient);
+        // The agent got the server's licence key (none here): the engine's licensing service runs with it.
+        Assert.NotNull(Morph.Engine.Licensing.LicensingService.CurrentService);
     }
 
     [Fact]
@@ -144,6 +151,13 @@ public class InProcAgentStartTests : IDisposable
         public Stream GetContent() => new MemoryStream(Encoding.UTF8.GetBytes(content));
 
         public void Initialize() { }
+    }
+
+    // The server's licence manager of an unlicensed server: its key content is empty.
+    public class NoKey : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name == nameof(ICachedLicenseManager.GetLicenseContent) ? new MemoryStream() : null;
     }
 
     public class Nothing : DispatchProxy

@@ -34,6 +34,7 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
     private readonly ISettingsManager _settingsManager;
     private readonly IApplicationPathMappingService _applicationPathMappingService;
     private readonly ICachedDatatypesMap _datatypesMap;
+    private readonly ICachedLicenseManager _licenseManager;
     private readonly ITimerFactory _timerFactory;
     private readonly IEventBusPipe<AgentsOrchestrator> _eventBusPipe;
     private ITimer? _metricsTimer;
@@ -46,6 +47,7 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
         ISettingsManager settingsManager,
         IApplicationPathMappingService applicationPathMappingService,
         ICachedDatatypesMap datatypesMap,
+        ICachedLicenseManager licenseManager,
         ITimerFactory timerFactory,
         IEventBusPipe<AgentsOrchestrator> eventBusPipe)
     {
@@ -55,6 +57,7 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
         _settingsManager = settingsManager;
         _applicationPathMappingService = applicationPathMappingService;
         _datatypesMap = datatypesMap;
+        _licenseManager = licenseManager;
         _timerFactory = timerFactory;
         _eventBusPipe = eventBusPipe;
         _leaseManager.ResourceRemoved += (_, agent) => Remove(agent);
@@ -114,11 +117,29 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
     public Task StopAllAgents() => Task.WhenAll(_agents.Values.Select(agent => agent.CancellAllAndStopSafe()));
 
     /// <summary>
-    /// The server hands its licence to the agents from its licence manager (ICachedLicenseManager),
-    /// which is not built: there is no licence content to hand on.
+    /// Every ready agent gets the server's licence key again (after the key has changed).
     /// </summary>
-    public void ReinstallLicenses() =>
-        throw new NotSupportedException("The server licence manager is not built; no licence is handed to the agents.");
+    public void ReinstallLicenses()
+    {
+        foreach (var agent in _agents.Values.Where(a => a.Status.IsReady))
+        {
+            InstallLicenseAsync(agent).ContinueWith(
+                t => _eventBusPipe.LogException(t.Exception!, $"Licence not installed on worker '{agent.DisplayName}'"),
+                TaskContinuationOptions.OnlyOnFaulted);
+        }
+    }
+
+    /// <summary>
+    /// The agent runs with the server's licence key; a key it refuses is logged, and its runs end in
+    /// the licence refusal.
+    /// </summary>
+    private async Task InstallLicenseAsync(IComputingAgent agent)
+    {
+        using var licenseContent = _licenseManager.GetLicenseContent();
+        var result = await agent.AgentManagement.LicenseInstall(licenseContent).ConfigureAwait(false);
+        if (!result.IsValid)
+            _eventBusPipe.LogError($"Worker '{agent.DisplayName}' holds no valid licence: {result.Message}");
+    }
 
     public void PropagateOutgoingSslSettings(OutgoingSslSettings outgoingSslSettings)
     {
@@ -183,8 +204,8 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
     }
 
     /// <summary>
-    /// The agent gets the server's configuration, data types map and outgoing SSL settings, is set
-    /// running on its side and then on this one; its drive mappings are applied last.
+    /// The agent gets the server's configuration, licence, data types map and outgoing SSL settings, is
+    /// set running on its side and then on this one; its drive mappings are applied last.
     /// </summary>
     private async Task InitializeAsync(IComputingAgent agent)
     {
@@ -193,6 +214,7 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
             var management = agent.AgentManagement;
             var settings = _settingsManager.CurrentSettings;
             await management.Configure(new AgentConfiguration(settings.ProductId, _applicationPathMappingService.OtherLogsFolder)).ConfigureAwait(false);
+            await InstallLicenseAsync(agent).ConfigureAwait(false);
             await management.UploadDataTypesMap(_datatypesMap.GetContent()).ConfigureAwait(false);
             await management.ConfigureOutgoingSsl(settings.OutgoingSsl).ConfigureAwait(false);
             await management.SetAgentInternalStateToRunning().ConfigureAwait(false);
