@@ -1,10 +1,9 @@
 // The in-process computing agent started where the server starts its agents (021 RunAsAccountsManager
 // .StartAllAndWaitInitializationCompletedAsync): the orchestrator builds it through the bridge factory
-// (InProcComputingAgentBridgeBuilder), takes the ready-to-initialize stage from its mailbox, hands the agent
-// the server's configuration and data types map and sets it running. The in-process agent shares the agent's
-// own services, taken here from the agent's registrations (003 Startup); it gets the server's licence key (an unlicensed
-// server's: empty). An agent whose initialization fails
-// takes the computations on it with it (AgentStoppedEvent to the computations mailbox).
+// (InProcComputingAgentBridgeBuilder), takes the ready-to-initialize stage from its mailbox, hands the agent the
+// server's configuration, licence key (an unlicensed server's: empty) and data types map and sets it running. The
+// in-process agent shares the agent's own services, taken here from the agent's registrations (003 Startup). An agent
+// whose initialization fails takes the computations on it with it (AgentStoppedEvent to the computations mailbox).
 using System;
 using System.Collections.Concurrent;
 using System.IO;
