@@ -78,6 +78,8 @@ namespace Morph
 
         public WorkflowEditorConfiguration WorkflowEditorConfiguration { get; } = new WorkflowEditorConfiguration();
 
+        public ModuleDiagramConfiguration ModuleDiagramConfiguration { get; } = new ModuleDiagramConfiguration();
+
         public Location ColorGradientDialogLocation { get; } = new Location();
 
         public SendSaveDialogConfiguration SendSaveDialogConfiguration { get; } = new SendSaveDialogConfiguration();
@@ -243,6 +245,7 @@ namespace Morph
             CatalogConfiguration.Read(config);
             HomeScreenConfiguration.Read(config);
             WorkflowEditorConfiguration.Read(config);
+            ModuleDiagramConfiguration.Read(config);
             ReadLocation(config, nameof(ColorGradientDialogLocation), ColorGradientDialogLocation);
             SendSaveDialogConfiguration.Read(config);
             AddDataDialogConfiguration.Read(config);
@@ -314,6 +317,7 @@ namespace Morph
             CatalogConfiguration.Save(config);
             HomeScreenConfiguration.Save(config);
             WorkflowEditorConfiguration.Save(config);
+            ModuleDiagramConfiguration.Save(config);
             config.Add(ColorGradientDialogLocation.Save(nameof(ColorGradientDialogLocation)));
             SendSaveDialogConfiguration.Save(config);
             AddDataDialogConfiguration.Save(config);
