@@ -16,7 +16,7 @@ using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Views;
 
-internal static class ControlFactory
+internal static partial class ControlFactory
 {
     public static Button CreateTextButton(
         string text,
