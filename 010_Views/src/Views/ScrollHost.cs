@@ -14,5 +14,43 @@ namespace Views
 
         /// <summary>Stops scrolling through the bars: both are hidden.</summary>
         public void SuspendScroll() => HideScrollBars();
+
+        /// <summary>Sets up scrolling at the edges while something is dragged over the viewer (the sidebar's action list).</summary>
+        public void EnableDragScrolling() => InitializeAutoScroll();
+
+        /// <summary>A drag entered: the viewer scrolls while the pointer stays near an edge.</summary>
+        public void BeginAutoScroll() => EnableAutoScroll();
+
+        /// <summary>A drag moved: the edge the pointer is near sets the direction.</summary>
+        public void UpdateAutoScroll(System.Windows.DragEventArgs e) => AutoScroll(e);
+
+        /// <summary>The drag left or dropped: the edge scrolling stops.</summary>
+        public void EndAutoScroll() => DisableAutoScroll();
+
+        /// <summary>Whether the thumb of either scroll bar is being dragged.</summary>
+        public bool IsScrollBarDragged()
+        {
+            return IsThumbDragging("PART_HorizontalScrollBar") || IsThumbDragging("PART_VerticalScrollBar");
+        }
+
+        private bool IsThumbDragging(string partName)
+        {
+            var scrollBar = Template?.FindName(partName, this) as System.Windows.Controls.Primitives.ScrollBar;
+            return scrollBar?.Track?.Thumb?.IsDragging == true;
+        }
+
+        /// <summary>While set, a turn of the mouse wheel scrolls sideways instead of up and down.</summary>
+        public bool UseMouseWheelForHorizontalScrolling { get; set; }
+
+        protected override void OnMouseWheel(System.Windows.Input.MouseWheelEventArgs e)
+        {
+            if (UseMouseWheelForHorizontalScrolling && !e.Handled)
+            {
+                ScrollToHorizontalOffset(HorizontalOffset - e.Delta);
+                e.Handled = true;
+                return;
+            }
+            base.OnMouseWheel(e);
+        }
     }
 }
