@@ -86,6 +86,24 @@ namespace Morph.Controls.TabControlEx
             set => _titleText.Text = value;
         }
 
+        /// <summary>
+        /// The most characters a title can be edited to (0: no limit).
+        /// </summary>
+        public int MaxTitleLength
+        {
+            get => _titleEditor.MaxLength;
+            set => _titleEditor.MaxLength = value;
+        }
+
+        /// <summary>
+        /// The widest the title shows in the header; a longer title is cut.
+        /// </summary>
+        public double MaxTitleWidth
+        {
+            get => _titleText.MaxWidth;
+            set => _titleText.MaxWidth = value;
+        }
+
         public ContextMenu HeaderContextMenu
         {
             get => _header.ContextMenu;
