@@ -8,7 +8,7 @@ namespace Morph.CSContracts.Util
         /// The display format of the column of that name in the dataset; NoFormat while the dataset is not
         /// calculated or has no column of that name.
         /// </summary>
-        public static ColumnFormat GetColumnFormat(MetaDataset metaDataset, string columnName)
+        public static ColumnFormat GetColumnFormat(this MetaDataset metaDataset, string columnName)
         {
             Dataset dataset = metaDataset?.Dataset;
             if (dataset == null || columnName == null)
@@ -18,6 +18,22 @@ namespace Morph.CSContracts.Util
 
             var field = dataset.FindField(columnName);
             return field == null ? ColumnFormat.NoFormat : field.Value.MetaColumn.Format;
+        }
+
+        /// <summary>
+        /// The column of that name in the dataset; null while the dataset is not calculated or has no column of
+        /// that name.
+        /// </summary>
+        public static MetaColumn GetMetaColumn(MetaDataset metaDataset, string columnName)
+        {
+            Dataset dataset = metaDataset?.Dataset;
+            if (dataset == null || columnName == null)
+            {
+                return null;
+            }
+
+            var field = dataset.FindField(columnName);
+            return field == null ? null : field.Value.MetaColumn;
         }
     }
 }
