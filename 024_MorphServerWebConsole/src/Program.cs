@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Morph.CSContracts.Network;
 using Morph.Scheduler;
+using Morph.Server.BusinessLogic.EventBusHandlers;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
@@ -23,10 +24,12 @@ using Morph.CSContracts.Encryption;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.AuthorizationHandlers;
+using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.Spaces;
 using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Authorization;
 using Morph.Server.WebConsole.Binders;
@@ -36,6 +39,16 @@ using Morph.Server.WebConsole.Hubs;
 using Morph.Server.WebConsole.JsonConverters;
 using Morph.Server.WebConsole.RouteConstraints;
 using Morph.Server.WebConsole.Services;
+using Morph.Server.FSLogic.Authorization;
+using Morph.Server.FSLogic.DbAccess.IdentitiesDb;
+using Morph.Server.FSLogic.IdentityManagement;
+using Morph.Server.FSLogic.IdentityManagement.Executors;
+using Morph.Server.FSLogic.IdentityManagement.Interfaces;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.UserPermissions;
+using Morph.Server.FSLogic.UserSignIn;
+using Morph.Server.WebConsole.Helper;
 
 namespace Morph.Server.WebConsole;
 
@@ -81,6 +94,12 @@ public class Program
         builder.Services.AddSingleton(typeof(IEventBusPipe<>), typeof(EventBusPipe<>));
         // Transient: each queued hub gets a mailbox of its own, since a mailbox takes only its first consumer.
         builder.Services.AddTransient(typeof(IMailboxQueue<>), typeof(MailboxServiceGeneric<>));
+        // The queued hubs whose services the start holds: the multiplexer that marks the server
+        // started once every core service has reported its start, the result removals, and the log
+        // lines the services send through their pipes, written to the server log.
+        builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
+        builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -115,6 +134,83 @@ public class Program
         builder.Services.AddSingleton<IUserSessionService, UserSessionService>();
         builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
+        // sign-in: the identities database (config/identities.db) with the keys of the server vault, the service
+        // users and their evaluated identities, the effective permissions, the internal password sign-in (its
+        // one-time request tokens, its settings from the IdP manager, the wrong password registration), the
+        // sign-in service and the authorization service with the built handlers (as the 021 users
+        // authentication and authorization modules register them; those modules stay out).
+        builder.Services.AddSingleton<IDbSignaturesVault>(sp => (IDbSignaturesVault)sp.GetRequiredService<IProviderCredentialsVault>());
+        builder.Services.AddSingleton<IDbSignatureKeyConfiguration, DbSignatureKeyConfiguration>();
+        builder.Services.AddSingleton<ICryptoUtil, FSCryptoUtil>();
+        builder.Services.AddSingleton<ISpaceRolePermissionsConfigurationReader, SpaceRolePermissionsConfigurationReader>();
+        builder.Services.AddSingleton(sp => new IdentityManagementDbContext(systemPathResolver.MapGlobalConfigPath("identities.db"),
+            sp.GetRequiredService<IDbSignatureKeyConfiguration>(), sp.GetRequiredService<ICryptoUtil>(), sp.GetRequiredService<ISpaceRolePermissionsConfigurationReader>()));
+        builder.Services.AddSingleton<IIdentityManagementDbContext>(sp => sp.GetRequiredService<IdentityManagementDbContext>());
+        builder.Services.AddSingleton<IServiceUsersCollection, ServiceUsersCollection>();
+        builder.Services.AddSingleton<IUserIdentityFactory, UserIdentityFactory>();
+        builder.Services.AddSingleton<IEffectivePermissionsEvaluatorFactory, DefaultEffectivePermissionsEvaluatorFactory>();
+        builder.Services.AddSingleton<IEvaluatedUserIdentitiesService, EvaluatedUserIdentitiesService>();
+        builder.Services.AddSingleton<RequestOneTimeTokenService>();
+        builder.Services.AddSingleton<IRequestOneTimeTokenService>(sp => sp.GetRequiredService<RequestOneTimeTokenService>());
+        builder.Services.AddSingleton<IRequestTokenService>(sp => sp.GetRequiredService<RequestOneTimeTokenService>());
+        builder.Services.AddSingleton<IntIdPSettingsProvider>();
+        builder.Services.AddSingleton<IIntIdPEnabledStateProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<ILockThresholdsProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<IPasswordHistoryCheckParamsProvider>(sp => sp.GetRequiredService<IntIdPSettingsProvider>());
+        builder.Services.AddSingleton<IIdPSignInRegistrationService, IdPSignInRegistrationService>();
+        builder.Services.AddTransient<ISignInContextBuilder, SignInContextBuilder>();
+        builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
+        builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
+        builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.IdPSucceededSigninEventHandler>();
+        foreach (var handler in new[]
+                 {
+                     typeof(SpecificTaskExecutionAuthorizationHandler), typeof(SpaceTasksAuthorizationHandler), typeof(WebPagesAuthorizationFeatureHandler),
+                     typeof(WebPagesAuthorizationHandler), typeof(SpaceFilesAuthorizationHandler), typeof(RemoteFilesAuthorizationHandler),
+                     typeof(FilePickerInSpaceAuthorizationHandler), typeof(FilePickerNoSpaceAuthorizationHandler), typeof(CustomApiServerAuthorizationHandler),
+                     typeof(CustomApiServerAuthorizationFeatureHandler), typeof(SpaceAuthorizationHandler), typeof(AdminPolicyServerAuthorizationHandler),
+                     typeof(ElevateUserToWebAdminHandler), typeof(CatalogItemAuthorizationFeatureHandler), typeof(CatalogAuthorizationHandler),
+                     typeof(CatalogAuthorizationFeatureHandler), typeof(IssuesAuthorizationHandler), typeof(IssuesFeatureAuthorizationHandler),
+                     typeof(BoardsAuthorizationHandler), typeof(BoardsFeatureAuthorizationHandler), typeof(QuerybookAuthorizationHandler),
+                     typeof(QuerybooksFeatureAuthorizationHandler), typeof(SftpServerAuthorizationHandler), typeof(SpaceSharedConnectorsAuthorizationHandler),
+                     typeof(SpaceWebConnectorsFeatureAuthorizationHandler), typeof(SpaceWebConnectorsPermissionsAuthorizationHandler),
+                     typeof(WebAutomationViewEnvironmentAuthorizationHandler), typeof(WebSpacePreviewPublicUrlAuthorizationHandler), typeof(CreateWebSpaceAuthorizationHandler),
+                     typeof(WebSpaceAclAuthorizationHandler), typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler),
+                     typeof(WebSpacePermittedDomainAuthorizationHandler),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);
+        }
+        builder.Services.AddSingleton<IAuthorizationHandlerContextFactory, DefaultAuthorizationHandlerContextFactory>();
+        builder.Services.AddSingleton<IAuthorizationHandlerProvider, DefaultAuthorizationHandlerProvider>();
+        // The policy validator and the evaluator the service keeps are read nowhere (and implemented nowhere).
+        builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
+            sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
+
+        // spaces: the spaces manager, loaded from the spaces root of the settings when it is first
+        // asked for (nothing else loads it), with the space collection it keeps, the shared connectors
+        // repository each space gets, the features service (the licence is read nowhere: see
+        // NoLicenseServerFeaturesService) and the filter that gives a request its space.
+        // The bus builds its handlers at its first event, which may be a log line of this load: a handler
+        // that receives the spaces manager would then ask for it again from inside its own factory.
+        builder.Services.AddSingleton<ICryptor>(sp => new Cryptor(sp.GetRequiredService<ISettingsManager>().CurrentSettings));
+        builder.Services.AddSingleton<IServerSpaceAccessConfigReader, ServerSpaceAccessConfigReader>();
+        builder.Services.AddSingleton<IServerSpacesCollectionFactory, ServerSpacesCollectionFactory>();
+        builder.Services.AddSingleton<ISpaceStorageConfigurationFactory, SpaceStorageConfigurationFactory>();
+        builder.Services.AddSingleton<ISpaceSharedConnectorsService, SpaceSharedConnectorsService>();
+        builder.Services.AddSingleton<IServerFeaturesService, NoLicenseServerFeaturesService>();
+        builder.Services.AddSingleton(sp =>
+        {
+            var spacesManager = ActivatorUtilities.CreateInstance<SpacesManager>(sp);
+            spacesManager.LoadSpacesAsync(sp.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
+            return spacesManager;
+        });
+        builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
+        builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
+        builder.Services.AddScoped<RequireSpaceContextAttribute>();
+        // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
+        // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
+        builder.Services.AddCors();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
@@ -159,11 +255,29 @@ public class Program
 
         var app = builder.Build();
 
+        // sign-in: what the server start does before it serves (the start that runs it stands nowhere): the
+        // identities tables, the keys of the vault, the identity providers, then the identities of the service users.
+        // The vault keeps its keys with Windows data protection: where that is missing (Linux) it throws
+        // PlatformNotSupportedException, the server runs on without identities, and every request that needs one
+        // (the sign-in, the anonymous initiator of the pages) fails.
+        app.Services.GetRequiredService<IdentityManagementDbContext>().Init();
+        try
+        {
+            app.Services.GetRequiredService<IDbSignatureKeyConfiguration>().InitAsync().GetAwaiter().GetResult();
+            app.Services.GetRequiredService<IdPIntegrationProvidersManager>().Initialize();
+            app.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().InitAsync().GetAwaiter().GetResult();
+        }
+        catch (PlatformNotSupportedException exception)
+        {
+            serverLogger.LogCritical(exception, "The server vault does not open on this platform: no user identities, no sign-in");
+        }
+
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
         app.UseRequestRewriteMiddleware();
         app.UseSignlRCors();
         app.UseRouting();
+        app.UseCors(); // spaces: see AddCors above
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");
