@@ -325,6 +325,16 @@ internal sealed class GroupTabControl : ReorderableTabControl
 
 
 	/// <summary>
+	/// Adds the group and its tab at the location (-1: at the end), as the module diagram adds a group.
+	/// </summary>
+	public void AddPages(Group group, int insertLocation) => InsertGroup(group, insertLocation);
+
+	/// <summary>
+	/// Removes the selected group and its tab, as the module diagram removes the selected group.
+	/// </summary>
+	public void RemoveSelectedTab() => RemoveSelectedGroup();
+
+	/// <summary>
 	/// Adds a new group to the collection in a wide open location making sure that it occurs at the location
 	/// indicated by the argument.
 	/// </summary>

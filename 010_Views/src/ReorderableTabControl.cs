@@ -512,6 +512,16 @@ internal abstract class ReorderableTabControl : TabControl
     }
 
     /// <summary>
+    /// Ends a tab title edit without renaming (the work area calls it before it changes what the tabs show).
+    /// </summary>
+    public void CancelEditingTabName() => CancelEditing2();
+
+    /// <summary>
+    /// Selects the tab of that title (the module bar reselects the module's last group so).
+    /// </summary>
+    public void ActivateTab(string title) => SelectTabByTitle(title);
+
+    /// <summary>
     /// Determines whether ScrollBar arrows are needed to scroll the tabs.
     /// </summary>
     /// <returns>
@@ -1034,6 +1044,15 @@ internal abstract class ReorderableTabControl : TabControl
     public void UnsubscribeTabSelecting(CancelObjectEventHandler handler)
     {
         tabSelecting -= handler;
+    }
+
+    /// <summary>
+    /// The tab selecting event under the name the work area subscribes to (a handler can cancel the change).
+    /// </summary>
+    public event CancelObjectEventHandler SelectionChanging
+    {
+        add => SubscribeTabSelecting(value);
+        remove => UnsubscribeTabSelecting(value);
     }
 
 
