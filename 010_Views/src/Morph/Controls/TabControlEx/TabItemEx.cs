@@ -83,8 +83,28 @@ namespace Morph.Controls.TabControlEx
         public string Title
         {
             get => _titleText.Text;
-            set => _titleText.Text = value;
+            set
+            {
+                _titleText.Text = value;
+                _header.ToolTip = IsAutoToolTipEnabled ? value : null;
+            }
         }
+
+        /// <summary>
+        /// Whether the header shows the title as its tooltip (a title cut by MaxTitleWidth can be read so); on by
+        /// default, the group tabs turn it off.
+        /// </summary>
+        public bool IsAutoToolTipEnabled
+        {
+            get => _isAutoToolTipEnabled;
+            set
+            {
+                _isAutoToolTipEnabled = value;
+                _header.ToolTip = value ? Title : null;
+            }
+        }
+
+        private bool _isAutoToolTipEnabled = true;
 
         /// <summary>
         /// The most characters a title can be edited to (0: no limit).
