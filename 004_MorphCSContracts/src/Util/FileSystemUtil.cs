@@ -402,7 +402,7 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// The extension of the path, or null when the path is empty or not a valid path.
         /// </summary>
-        public static string SafeGetExtension(string path)
+        public static string SafeGetExtension(this string path)
         {
             if (string.IsNullOrEmpty(path))
             {

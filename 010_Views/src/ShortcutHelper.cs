@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 
-namespace Morph.Workflow;
-
 /// <summary>
 /// Follows a Windows shortcut (.lnk) that the user drops or opens to the file it points at, through the shell's
 /// own shortcut reader (WScript.Shell); any other path, or a shortcut the shell cannot read (no shell on this
