@@ -21,6 +21,19 @@ public class WorkAreaModelTests
     }
 
     [Fact]
+    public void NewTableAndModuleNamesTakeTheFirstFreeNumber()
+    {
+        var project = new Project();
+        Module module = project.Modules[0];
+        module.Groups[0].Tables.Add(new Table { Name = "Table 1" });
+
+        Assert.Equal("Table 2", module.GetNewTableName("Table", startWith1: true));
+        Assert.Equal("Table", module.GetNewTableName("Table", startWith1: false));
+        Assert.Equal("Table 1 2", module.GetNewTableName("Table 1", startWith1: false));
+        Assert.Equal("Module 2", project.GetNewModuleName());
+    }
+
+    [Fact]
     public void GroupPlaceInTheDiagramSurvivesSaveAndRead()
     {
         var placed = new Group("Input") { Left = 40.5, Top = 12, Width = 300, Height = 120 };
