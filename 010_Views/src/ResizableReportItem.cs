@@ -60,6 +60,11 @@ internal abstract class ResizableReportItem : UserControl
 
     public abstract bool HasContent();
 
+    /// <summary>The item's refresh and its PDF drawing under the names the report designer calls.</summary>
+    public Task Refresh() => RefreshAsync();
+
+    public void ExportToPdf(XGraphics graphics) => Draw(graphics);
+
     /// <summary>  Container to hold Thumbs, this helps to manage all thumbs properties in single container. </summary>
     private readonly List<Rectangle> _thumbList = new List<Rectangle>();
 

@@ -25,6 +25,11 @@ namespace Morph.CSContracts.PdfReporting
         public Module Module { get; private set; }
 
         /// <summary>
+        /// The page the report designer shows; its tab is selected when the report is shown again.
+        /// </summary>
+        public ReportPage SelectedPage { get; set; }
+
+        /// <summary>
         /// Setting the pages attaches each of them to this report.
         /// </summary>
         public ReportPageCollection Pages

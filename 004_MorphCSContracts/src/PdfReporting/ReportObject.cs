@@ -71,6 +71,25 @@ namespace Morph.CSContracts.PdfReporting
         public abstract string DisplayName { get; }
 
         /// <summary>
+        /// A new element of the kind its saved element is named after (ReportTable, ReportText, ReportTitle); null
+        /// for a kind this model does not know.
+        /// </summary>
+        public static ReportObject Create(string kind)
+        {
+            switch (kind)
+            {
+                case nameof(ReportTable):
+                    return new ReportTable();
+                case nameof(ReportText):
+                    return new ReportText();
+                case nameof(ReportTitle):
+                    return new ReportTitle();
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
         /// Resolves what the element refers to by name, once the module is read. The base
         /// refers to nothing.
         /// </summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
 
@@ -18,6 +19,18 @@ namespace Morph.CSContracts.PdfReporting
         public ReportObjectCollection(ReportPage page)
         {
             this.Page = page;
+        }
+
+        /// <summary>
+        /// The page's elements in the given order (the report designer sets them in z-order so).
+        /// </summary>
+        public ReportObjectCollection(ReportPage page, IEnumerable<ReportObject> items)
+            : this(page)
+        {
+            foreach (ReportObject item in items)
+            {
+                this.Add(item);
+            }
         }
 
         public ReportPage Page { get; set; }
@@ -47,7 +60,7 @@ namespace Morph.CSContracts.PdfReporting
 
             foreach (XElement element in data.Elements())
             {
-                ReportObject item = Create(element.Name.LocalName);
+                ReportObject item = ReportObject.Create(element.Name.LocalName);
                 if (item != null)
                 {
                     // Added first, so the element knows its page and module while it reads.
@@ -65,21 +78,6 @@ namespace Morph.CSContracts.PdfReporting
                 result.Add(item.Save(item.GetType().Name));
             }
             return result;
-        }
-
-        private static ReportObject Create(string kind)
-        {
-            switch (kind)
-            {
-                case nameof(ReportTable):
-                    return new ReportTable();
-                case nameof(ReportText):
-                    return new ReportText();
-                case nameof(ReportTitle):
-                    return new ReportTitle();
-                default:
-                    return null;
-            }
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Morph.CSContracts.PdfReporting
             get => this.Report?.Module;
         }
 
-        public ReportObjectCollection ReportObjects { get; private set; }
+        public ReportObjectCollection ReportObjects { get; set; }
 
         /// <summary>
         /// The page's own orientation and margin, used when it does not take the report's.

@@ -27,6 +27,9 @@ namespace Views
         /// <summary>The drag left or dropped: the edge scrolling stops.</summary>
         public void EndAutoScroll() => DisableAutoScroll();
 
+        /// <summary>Sets the background the viewer shows around and behind its content (the report designer's margin).</summary>
+        public void OverrideBackground(System.Windows.Media.Brush brush) => InnerBackground = brush;
+
         /// <summary>Whether the thumb of either scroll bar is being dragged.</summary>
         public bool IsScrollBarDragged()
         {
