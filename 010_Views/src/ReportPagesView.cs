@@ -454,6 +454,16 @@ internal sealed class ReportPagesView : ReorderableTabControl
         return controls;
     }
 
+    /// <summary>
+    /// The report views under the names the group tabs, the chart properties panel and the side bar call: a
+    /// refresh of the shown pages, of the tables showing an analysis object, and the selected page object.
+    /// </summary>
+    public void Refresh() => RefreshView();
+
+    public void UpdateReport(Table table, AnalysisObject analysisObject) => RefreshTableAnalysis(table, analysisObject);
+
+    public ReportObject GetAttachedReport() => GetSelectedObject();
+
     public async void RefreshTableAnalysis(Table table, AnalysisObject analysisObject)
     {
         if (GetReport() == null)
