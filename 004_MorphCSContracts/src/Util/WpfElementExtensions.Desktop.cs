@@ -4,9 +4,8 @@ using System.Windows.Controls;
 namespace Morph.CSContracts.Util
 {
     /// <summary>
-    /// The grid and layout helpers of <see cref="WpfUtil"/> in the extension form the desktop controls call them in
-    /// (element.AddToGrid(grid, column, row), grid.AddGridRows(heights), element.ActualHeightWithMargins(),
-    /// tabControl.FocusSelectedItem(), canCopy.EnableControls(button)).
+    /// The grid helpers of <see cref="WpfUtil"/> in the extension form the desktop controls call them in
+    /// (element.AddToGrid(grid, column, row), grid.AddGridRows(heights)).
     /// </summary>
     public static class WpfElementExtensions
     {
@@ -16,11 +15,5 @@ namespace Morph.CSContracts.Util
         public static void AddGridColumns(this Grid grid, params GridLength[] widths) => WpfUtil.AddGridColumns(grid, widths);
 
         public static void AddGridRows(this Grid grid, params GridLength[] heights) => WpfUtil.AddGridRows(grid, heights);
-
-        public static double ActualHeightWithMargins(this FrameworkElement element) => WpfUtil.ActualHeightWithMargins(element);
-
-        public static void FocusSelectedItem(this System.Windows.Controls.Primitives.Selector selector) => WpfUtil.FocusSelectedItem(selector);
-
-        public static void EnableControls(this bool enable, params UIElement[] elements) => WpfUtil.EnableControls(enable, elements);
     }
 }
