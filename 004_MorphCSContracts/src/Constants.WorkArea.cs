@@ -20,6 +20,11 @@ namespace Morph.CSContracts
         public const string CommandMoveGroup = "Move";
         public const string CommandMoveToNewModel = "Move to a new group";
         public const string DeriveTable = "Derive table";
+        public const string MessageShowingLastCalculatedAction = "The table shows the output of the last calculated action.";
+
+        /// <summary>The resource keys of the border brushes the work area splitter takes (the accent while the pointer is over the side bar expander).</summary>
+        public const string BrushControlBorderName = "ControlBorderBrush";
+        public const string BrushControlBorderAccentName = "ControlBorderAccentBrush";
 
         public const string PasteDataFormatOne = "Morph.Table";
         public const string PasteDataFormatMany = "Morph.Actions";

@@ -20,6 +20,18 @@ namespace Morph.CSContracts
             Module = module;
         }
 
+        /// <summary>
+        /// A collection of the module's groups in the given order (the group tabs reorder a copy and set it).
+        /// </summary>
+        public GroupCollection(Module module, IEnumerable<Group> groups)
+            : this(module)
+        {
+            foreach (Group group in groups)
+            {
+                Add(group);
+            }
+        }
+
         public Module Module { get; set; }
 
         public IEnumerable<string> Names => this.Select(g => g.Name);

@@ -64,7 +64,7 @@ namespace Morph.CSContracts
             set { parameters = value ?? new ParameterCollection(); }
         }
 
-        public GroupCollection Groups { get; private set; }
+        public GroupCollection Groups { get; set; }
 
         /// <summary>
         /// The module's PDF report: its pages and the tables, texts and titles on them.
