@@ -17,6 +17,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The number as a column of the given format shows it, with no culture given (as the column profile calls it).
+        /// </summary>
+        public static string FormatNumber(this decimal number, ColumnFormat format)
+        {
+            return FormatNumber(number, format, null);
+        }
+
+        /// <summary>
         /// A number as the column format shows it: date formats read it as an OLE Automation date, the other
         /// formats round it to their decimals. A number outside the date range is written as it is. A null
         /// culture means the current culture; no number (a calculated parameter not evaluated) gives "".
