@@ -10,7 +10,7 @@ namespace Views;
 
 internal abstract class WorkAreaPanelBase
 
-    : UserControl, IDisposable
+    : UserControl, IDisposable, IShowPropertiesView
 {
     private WorkAreaControl workArea;
 
