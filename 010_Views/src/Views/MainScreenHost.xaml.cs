@@ -6,7 +6,7 @@ using Morph.DataDrivers.FileManager.Locations;
 
 namespace Views
 {
-  internal sealed partial class MainScreenHost
+  internal sealed partial class MainScreenHost : HelpHost
     : UserControl
     , HelpHost
   {
