@@ -399,7 +399,7 @@ public static partial class StringUtil
     /// <summary>
     /// Gets a string list and returns comma separated string.
     /// </summary>
-    public static string JoinStringList(IEnumerable<string> list, string separator = ",")
+    public static string JoinStringList(this IEnumerable<string> list, string separator = ",")
     {
         return string.Join(separator, list.ToArray());
     }

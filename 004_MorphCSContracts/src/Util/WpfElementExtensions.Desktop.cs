@@ -5,7 +5,7 @@ namespace Morph.CSContracts.Util
 {
     /// <summary>
     /// The grid helpers of <see cref="WpfUtil"/> in the extension form the desktop controls call them in
-    /// (element.AddToGrid(grid, column, row), grid.AddGridRows(heights)).
+    /// (element.AddToGrid(grid, column, row), grid.AddGridRows(heights), element.ActualHeightWithMargins()).
     /// </summary>
     public static class WpfElementExtensions
     {
@@ -15,5 +15,7 @@ namespace Morph.CSContracts.Util
         public static void AddGridColumns(this Grid grid, params GridLength[] widths) => WpfUtil.AddGridColumns(grid, widths);
 
         public static void AddGridRows(this Grid grid, params GridLength[] heights) => WpfUtil.AddGridRows(grid, heights);
+
+        public static double ActualHeightWithMargins(this FrameworkElement element) => WpfUtil.ActualHeightWithMargins(element);
     }
 }
