@@ -18,6 +18,14 @@ namespace Views
         }
 
         /// <summary>
+        /// <see cref="yc" /> under the name most views call it by.
+        /// </summary>
+        public static void ShowError(string message, DependencyObject owner)
+        {
+            yc(message, owner);
+        }
+
+        /// <summary>
         /// Shows the message in a message box, owned by the window that holds <paramref name="owner"/> (none when it
         /// is null).
         /// </summary>
