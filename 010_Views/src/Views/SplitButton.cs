@@ -139,8 +139,8 @@ namespace Views
 
         public Orientation Layout
         {
-            get { return this.button.LabelOrientation; }
-            set { this.button.LabelOrientation = value; }
+            get { return this.button.Orientation; }
+            set { this.button.Orientation = value; }
         }
 
         public double ArrowSize
