@@ -20,6 +20,11 @@ namespace Views
 
         #endregion
 
+        /// <summary>
+        /// Whether LoadItems puts an empty item first.
+        /// </summary>
+        public bool IncludeEmptyItem { get; set; }
+
         #region constructors
 
         public FilteredItemComboBox()
