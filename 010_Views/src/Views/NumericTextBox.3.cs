@@ -54,6 +54,11 @@ namespace Views
 
         public decimal Increment { get; set; }
 
+        /// <summary>The step of the up and down buttons (<see cref="Increment" />), in the form the dialogs call it.</summary>
+        public decimal GetStep() => Increment;
+
+        public void SetStep(decimal value) => Increment = value;
+
         public bool AllowDecimals { get; set; }
 
         public bool IsRequired { get; set; }
@@ -470,6 +475,12 @@ namespace Views
         {
             get { return (decimal?)GetValue(ValueProperty); }
             set { SetValue(ValueProperty, value); }
+        }
+
+        /// <summary>Shows a whole number (none when null), as the connector pages set it.</summary>
+        public void SetValueFromInt(int? value)
+        {
+            UpdateText(value == null ? null : (decimal)value.Value);
         }
 
         public void UpdateText(decimal? value)
