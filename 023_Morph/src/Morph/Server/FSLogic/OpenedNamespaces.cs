@@ -15,12 +15,14 @@ namespace Morph.Server.FSLogic.Exceptions { }
 namespace Morph.Server.FSLogic.Execution { }
 namespace Morph.Server.FSLogic.Extensions { }
 namespace Morph.Server.FSLogic.IdentityManagement.Models { }
+namespace Morph.Server.FSLogic.IdentityManagement.Models.Users { }
 namespace Morph.Server.FSLogic.Interfaces.Auth { }
 namespace Morph.Server.FSLogic.Models.DTO { }
 namespace Morph.Server.FSLogic.Models.OperationResult { }
 namespace Morph.Server.FSLogic.Models.Projects { }
 namespace Morph.Server.FSLogic.Models.Scheduling { }
 namespace Morph.Server.FSLogic.Models.SettingsEntities { }
+namespace Morph.Server.FSLogic.Models.Shortcuts { }
 namespace Morph.Server.FSLogic.Models.ValueObjects { }
 namespace Morph.Server.FSLogic.Models.WebHooks { }
 namespace Morph.Server.FSLogic.Morphx { }
