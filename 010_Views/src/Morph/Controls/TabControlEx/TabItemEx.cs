@@ -124,15 +124,6 @@ namespace Morph.Controls.TabControlEx
             set => _titleText.MaxWidth = value;
         }
 
-        /// <summary>
-        /// The longest title the header editor takes (its text box MaxLength; 0, the default, sets no limit).
-        /// </summary>
-        public int MaxTitleLength
-        {
-            get => _titleEditor.MaxLength;
-            set => _titleEditor.MaxLength = value;
-        }
-
         public ContextMenu HeaderContextMenu
         {
             get => _header.ContextMenu;
