@@ -6,6 +6,7 @@ namespace Morph.CSContracts.MutableStateProvider
     public enum MissingKeyBehavior
     {
         Throw = 0,
-        UseDefault
+        UseDefault,
+        ThrowIfMissing = Throw
     }
 }

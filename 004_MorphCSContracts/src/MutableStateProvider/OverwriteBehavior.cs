@@ -7,6 +7,7 @@ namespace Morph.CSContracts.MutableStateProvider
     {
         Overwrite = 0,
         ThrowIfExists,
-        IgnoreIfExists
+        IgnoreIfExists,
+        OverwriteExisting = Overwrite
     }
 }

@@ -140,13 +140,13 @@ namespace Morph.CSContracts.MutableStates
 	        
 		    ValidateKey(key, true);
 	        
-            // The provider is told never to fail on a missing key. This method applies
-            // failIfMissing itself from the deleted count, so the delete is attempted first.
+            // The provider never fails on a missing key and deletes for good (no soft delete). This
+            // method applies failIfMissing itself from the deleted count, so the delete is attempted first.
             var result = await _mutableStateProvider.DeleteState(
 	                    MutableStateCompositeKey.ForMutableStateType<SharedMemoryState>(
 		                    MutableStateCompositeKey.GlobalMemoryTag,
 		                    key),
-		            failIfMissing: false,
+		            softDelete: false,
 		            token);
 
             // A result below 1 means nothing was deleted.
@@ -355,7 +355,7 @@ namespace Morph.CSContracts.MutableStates
             List<Tuple<String, SharedMemoryState>>? listOfKeyObjectPairs = await _mutableStateProvider.GetStates<SharedMemoryState>(
                 MutableStateCompositeKey.GlobalMemoryTag,
                 validNames,
-                missingKeyBehavior: false,
+                allowCache: false,
                 token);
 
             var records = new List<SharedMemoryListRecord>();
@@ -394,7 +394,7 @@ namespace Morph.CSContracts.MutableStates
             // Only blank keys are filtered. Under Throw, any blank key fails the whole call before
             // the provider is read.
             var validNames = keys.Where(a => ValidateKey(a)).ToArray();
-            if (validNames.Length != keys.Length && keyNotFoundOption == SharedMemoryRecallKeyNotFoundOption.Throw)
+            if (validNames.Length != keys.Length && keyNotFoundOption == SharedMemoryRecallKeyNotFoundOption.Fail)
                 throw new Exception("Key Not Found.");
 
             // Initialize our return list
@@ -405,14 +405,14 @@ namespace Morph.CSContracts.MutableStates
             List<Tuple<String, SharedMemoryState>> listOfKeyObjectPairs = await _mutableStateProvider.GetStates<SharedMemoryState>(
                 MutableStateCompositeKey.GlobalMemoryTag,
                 validNames,
-                missingKeyBehavior: false,
+                allowCache: false,
                 token);
 
             var returnList = new List<SharedMemoryListRecord>();
 
             // Under Throw, this count check fails the call when the provider returns fewer pairs
             // than distinct valid keys.
-            if (listOfKeyObjectPairs.Count != keyErrorList.Keys.Count && keyNotFoundOption == SharedMemoryRecallKeyNotFoundOption.Throw )
+            if (listOfKeyObjectPairs.Count != keyErrorList.Keys.Count && keyNotFoundOption == SharedMemoryRecallKeyNotFoundOption.Fail )
                 throw new Exception("Key Not Found.");
             
             foreach (var item in listOfKeyObjectPairs)

@@ -5,8 +5,6 @@ using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.MutableStates;
 using Morph.CSContracts.Util;
 using Morph.Server.FSLogic;
-using Morph.Server.FSLogic.Containers;
-using Morph.Server.FSLogic.Cryptography;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Spaces;

@@ -20,6 +20,11 @@ namespace Morph.Server.FSLogic.Models
         /// The value is a cache of one session: the agent fetches it for every request and never
         /// stores it
         /// </summary>
-        Session
+        Session,
+        /// <summary>
+        /// The per-user cache under the name the in-process repository service reads (its connectors are
+        /// projected through the user's credential capsules)
+        /// </summary>
+        ProjectedUserScope = ForUser
     }
 }

@@ -9,7 +9,6 @@ using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using static Microsoft.FSharp.Core.LanguagePrimitives;
 using static Microsoft.FSharp.Core.Operators;
 
-using Morph.Server.FSLogic.FSharpUtils;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Helpers;
@@ -22,6 +21,11 @@ namespace Morph.Server.FSLogic.Spaces
   public class RepositoryCryptoProviderFactory
   {
     internal ICryptor cryptor;
+
+    public RepositoryCryptoProviderFactory(ICryptor cryptor)
+    {
+      this.cryptor = cryptor;
+    }
 
     public FSharpOption<IRepositoryCryptoProvider> Build(RepositoryEncryptionConfig cfg)
     {

@@ -15,7 +15,7 @@ namespace Morph.Server.FSLogic.Spaces
     /// operations take the write password hash the client sends; None stands for a repository
     /// made without a write password.
     /// </summary>
-    public sealed class SpaceSharedConnectorsProvider
+    public sealed partial class SpaceSharedConnectorsProvider
     {
         private readonly object _sync = new object();
         private readonly IDataConnectorBaseSerializer _serializer = new DataConnectorBaseSerializer();
