@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Abstractions;
+using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;
 
 namespace Morph.Server.BusinessLogic.Services
@@ -9,12 +10,14 @@ namespace Morph.Server.BusinessLogic.Services
     {
         private readonly IFileSystem _fileSystem;
         private readonly IServerLogger serverLogger;
+        private readonly ISystemPathResolver _systemPathResolver;
         private byte[] _content = new byte[] { };
 
-        public CachedDatatypesMap(IFileSystem fileSystem, IServerLogger serverLogger)
+        public CachedDatatypesMap(IFileSystem fileSystem, IServerLogger serverLogger, ISystemPathResolver systemPathResolver)
         {
             _fileSystem = fileSystem;
             this.serverLogger = serverLogger;
+            _systemPathResolver = systemPathResolver;
         }
 
         public Stream GetContent()
@@ -26,7 +29,9 @@ namespace Morph.Server.BusinessLogic.Services
         {
             try
             {
-                var filename = @".\config\DataTypesMap.xml";
+                // The config folder of the system folder (the server's working folder, where its start
+                // lays out config/DataTypesMap.xml), named without the Windows-only relative path.
+                var filename = _systemPathResolver.MapGlobalConfigPath("DataTypesMap.xml");
                 var fileinfo = _fileSystem.FileInfo.FromFileName(filename);
                 _content = fileinfo.Length < 1000000 ? _fileSystem.File.ReadAllBytes(filename) : null;
             }

@@ -519,7 +519,7 @@ namespace Morph.Server.FSLogic.Models
     /// permissions and (for signed-in users) the session.
     /// </summary>
     [Serializable]
-    public class InitiatorContext
+    public partial class InitiatorContext
     {
         public InitiatorContext(InitiatorType initiator, InitiatorAuthentication initiatorAuthentication, ClientDetails clientDetails, MorphUserIdentityBase userIdentity, ClaimsPrincipal claimsPrincipal, IEffectivePermissions effectivePermissions, FSharpOption<UserSessionId> userSessionId)
         {
