@@ -7,6 +7,7 @@ namespace Morph.CSContracts.MutableStateProvider
     {
         Throw = 0,
         UseDefault,
-        ThrowIfMissing = Throw
+        ThrowIfMissing = Throw,
+        Fail = Throw
     }
 }

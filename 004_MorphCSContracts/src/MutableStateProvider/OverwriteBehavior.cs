@@ -8,6 +8,9 @@ namespace Morph.CSContracts.MutableStateProvider
         Overwrite = 0,
         ThrowIfExists,
         IgnoreIfExists,
-        OverwriteExisting = Overwrite
+        OverwriteExisting = Overwrite,
+        OverwriteAny = Overwrite,
+        IgnoreUpdate = IgnoreIfExists,
+        WriteOnlyIfDoesNotExist = IgnoreIfExists
     }
 }

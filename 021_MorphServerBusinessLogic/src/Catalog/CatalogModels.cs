@@ -89,7 +89,11 @@ public enum CatalogItemCommandParameterSource
 public enum CatalogItemCommandTargetType
 {
     Item,
-    Module
+    Module,
+    /// <summary>
+    /// A command whose target is not known: it runs the item's default module as the item itself.
+    /// </summary>
+    Unknown
 }
 
 public enum CatalogItemCommandType

@@ -12,8 +12,6 @@ using System.Text.Json;
 using Microsoft.FSharp.Core;
 using System.Threading;
 using System.Threading.Tasks;
-using Morph.Server.BusinessLogic.Catalog.ItemCommandActions;
-using Morph.Server.BusinessLogic.Catalog.ItemCommandQueryParsers;
 using Morph.CSContracts.Util;
 namespace Morph.Server.BusinessLogic.Services.ComputationServices;
 

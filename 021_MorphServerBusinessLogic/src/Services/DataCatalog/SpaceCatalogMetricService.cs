@@ -4,7 +4,6 @@ using Morph.Server.BusinessLogic.Boards.Issues.Events;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Events.Mutables;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;

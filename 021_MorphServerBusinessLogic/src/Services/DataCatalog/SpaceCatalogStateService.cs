@@ -2,6 +2,7 @@ using System.Data;
 using System.Globalization;
 using Morph.CSContracts;
 using Morph.CSContracts.MutableStates;
+using MutableStateProvider = Morph.CSContracts.MutableStateProvider;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Boards.Issues.Events;
 using Morph.Server.BusinessLogic.Catalog;
