@@ -1,6 +1,5 @@
 using Morph.AgentContracts.Grpc.Context;
 using Morph.AgentContracts.RPCContracts.Dispatcher;
-using Morph.AgentContracts.RPCContracts.RunnerSessions;
 using Morph.AgentContracts.RPCModels;
 using Morph.AgentContracts.RPCModels.LogEvents;
 using Morph.FSContracts;
@@ -8,11 +7,7 @@ using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
-using Morph.Server.BusinessLogic.Services.DataSpaces;
-using Morph.Server.BusinessLogic.Services.InputDataset;
-using Morph.Server.BusinessLogic.Services.Tickets;
 using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Interfaces.Auth.Initiators;
 using ProtoBuf.Grpc;
 
 namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers;
