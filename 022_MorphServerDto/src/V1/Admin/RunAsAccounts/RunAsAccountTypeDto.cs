@@ -6,5 +6,9 @@ namespace Morph.Server.Dto.V1.Admin.RunAsAccounts;
 public enum RunAsAccountTypeDto
 {
     InProc = 0,
-    Remote = 1
+    Remote = 1,
+    /// <summary>The default (server-wide) account, whose worker runs in process: InProc under the builder's name.</summary>
+    Global = InProc,
+    /// <summary>An account of its own, whose worker runs apart: Remote under the builder's name.</summary>
+    Custom = Remote
 }

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
-using mpCore = Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
+using mpCore = Morph.Server.FSLogic.Models;
 using dto = Morph.Server.Dto.V1.Admin.RunAsAccounts;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.FSLogic.Models.Exceptions;
@@ -164,7 +164,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         [HttpPost("{id:guid}/memoryLimit")]
         public async Task<IActionResult> SetMemoryLimit(Guid id, [FromBody] dto.MemoryLimitDto requestDto)
         {
-            await _runAsAccountsManager.ChangeMemoryLimit(_currentContext.InitiatorContext, RunAsAccountRef.FromId(id), memoryLimit: 
+            await _runAsAccountsManager.ChangeMemoryLimit(_currentContext.InitiatorContext, RunAsAccountRef.FromId(id), configuration: 
                 WorkerMemoryLimitDtoDtoBuilder.ToModel(requestDto));
             return NoContent();
         }
@@ -172,7 +172,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         [HttpPost("{id:guid}/troubleshooting")]
         public async Task<IActionResult> SetTroubleShooting(Guid id, [FromBody] dto.TroubleshootingDto requestDto)
         {
-            await _runAsAccountsManager.ChangeTroubleshooting(_currentContext.InitiatorContext, RunAsAccountRef.FromId(id), settings: 
+            await _runAsAccountsManager.ChangeTroubleshooting(_currentContext.InitiatorContext, RunAsAccountRef.FromId(id), configuration: 
                 WorkerTroubleShootingDtoBuilder.ToModel(requestDto));
             return NoContent();
         }
