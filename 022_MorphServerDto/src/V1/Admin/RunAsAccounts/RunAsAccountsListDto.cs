@@ -18,4 +18,10 @@ public sealed class RunAsAccountListItemDto
 
     [JsonProperty("runAsAccountStringToken")]
     public string RunAsAccountStringToken { get; set; }
+
+    /// <summary>
+    /// Why the account cannot be used (a space's account the server no longer has); null for a usable one.
+    /// </summary>
+    [JsonProperty("error")]
+    public string Error { get; set; }
 }
