@@ -9,5 +9,7 @@ namespace Morph.CSContracts.Conditions
         Parameter,
         FirstValue,
         Null,
+        // A literal value, as the server journal filters name it.
+        Constant = Value,
     }
 }

@@ -13,6 +13,22 @@ namespace Morph.Server.Dto.V1.Journal
         /// <summary>
         /// The navigation direction is backwards i.e. getting newer.
         /// </summary>
-        Backward = 2
+        Backward = 2,
+
+        /// <summary>
+        /// The first page from the newest records down, as the journal controllers name it (the
+        /// query builder reads Backward from the newest records).
+        /// </summary>
+        Topdown = Backward,
+
+        /// <summary>
+        /// The next page of a listing shown newest first (read Backward, as the query builder does).
+        /// </summary>
+        NEXT = Backward,
+
+        /// <summary>
+        /// The first page read Backward.
+        /// </summary>
+        BackwardFirstPage = Backward
     }
 }

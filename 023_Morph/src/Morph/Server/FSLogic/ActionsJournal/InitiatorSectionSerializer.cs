@@ -23,7 +23,7 @@ namespace Morph.Server.FSLogic.ActionsJournal
 
       // Item1 is the identity. Item2 is the authentication label, reused as the secondary subtype
       // for API and user initiators.
-      Tuple<string, string> identityLabels = ComparisonHelpers.InitiatorLabels.GetInitiatorIdentity(
+      Tuple<string, string> identityLabels = InitiatorLabels.GetInitiatorIdentity(
         initiatorContext.initiatorAuthentication, initiatorContext.userIdentity);
       string identity = identityLabels.Item1;
       string authenticationLabel = identityLabels.Item2;

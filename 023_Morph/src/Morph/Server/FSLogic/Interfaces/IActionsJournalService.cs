@@ -29,6 +29,11 @@ namespace Morph.Server.FSLogic.Interfaces
         Task<FSharpOption<JournalEventFullRecord>> GetEventByIdAsync(long eventId, CancellationToken cancellationToken);
 
         /// <summary>
+        /// One page of the journal records that match the filter, in the order the paging names.
+        /// </summary>
+        Task<JournalEventFullRecord[]> GetEventsAsync(IJournallerEventsFilter filter, JournalPaging paging, CancellationToken cancellationToken);
+
+        /// <summary>
         /// Retries journal storage, applying the new settings first when given.
         /// </summary>
         Task RetryAsync(FSharpOption<SaveActionJournalSettingsRequest> newActionJournalSettings, CancellationToken cancellationToken);

@@ -27,6 +27,10 @@ public interface IJournallerEventsRepository
     /// Attempts to get event by id
     /// </summary>
     Task<FSharpOption<T>> GetEventByIdAsync<T>(CancellationToken cancellationToken, IJournallerEventsMapper<T> mapper, long eventId);
+    /// <summary>
+    /// Reads one page of the events that match the filter (the journal's read side)
+    /// </summary>
+    Task<T[]> GetEventsAsync<T>(CancellationToken cancellationToken, IJournallerEventsMapper<T> mapper, IJournallerEventsFilter filter, JournalPaging paging);
 }
 
 /// <summary>

@@ -327,6 +327,8 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         public CustomRouteParseResult CustomRouteParseResult { get; }
 
         public ApiEndpointId EndpointId => this.Configuration.Definition.EndpointId;
+
+        public ApiServerEndpointDefinition Definition => this.Configuration.Definition;
     }
 
     /// <summary>
