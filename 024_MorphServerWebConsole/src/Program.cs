@@ -234,6 +234,14 @@ public class Program
         builder.Services.AddSingleton<ISslManager>(_ => SslManager.Instance);
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
+        // journal: the actions journal (its internal database is journal.db in the system folder; the start below
+        // opens it), its settings, the hub that tells it of licence changes, and the journal read side the
+        // journal controllers receive (a query builder per request, the records fetcher).
+        builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
+        builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
+        builder.Services.AddSingleton<IEventBusHandler, JournalSignallingControlEventHub>();
+        builder.Services.AddTransient<IWorkflowsJournalQueryBuilder, WorkflowsJournalQueryBuilder>();
+        builder.Services.AddSingleton<IWorkflowsJournalRecordsFetcher, WorkflowsJournalRecordsFetcher>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {
@@ -278,6 +286,9 @@ public class Program
         {
             serverLogger.LogCritical(exception, "The server vault does not open on this platform: no user identities, no sign-in");
         }
+
+        // journal: the start opens the journal databases and starts the writing of queued events (nothing else starts it).
+        app.Services.GetRequiredService<IActionsJournalService>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
 
         // The start of the server core (the start that would run it stands nowhere): once the host
         // serves, the core services count as started, and the hubs of the features start theirs on the

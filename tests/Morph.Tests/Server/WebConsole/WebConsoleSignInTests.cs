@@ -43,14 +43,14 @@ public class WebConsoleSignInTests
         public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
     }
 
-    private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+    internal static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
 
-    private static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
+    internal static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
 
-    private static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
+    internal static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
 
     // The program's own start on a new system folder, with the vault in memory.
-    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+    internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
@@ -58,7 +58,7 @@ public class WebConsoleSignInTests
     // The user as the identity management makes one: an active account allowed the web administration, and its
     // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of the
     // internal identity provider). Gives that hash, which a client proves against a request token.
-    private static string CreateUser(IServiceProvider services, string name, string password)
+    internal static string CreateUser(IServiceProvider services, string name, string password)
     {
         var passwordHash = HexSha256(password).ToLowerInvariant();
         var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
@@ -74,10 +74,10 @@ public class WebConsoleSignInTests
         return passwordHash;
     }
 
-    private static async Task<string> Nonce(HttpClient client) =>
+    internal static async Task<string> Nonce(HttpClient client) =>
         Field(await Json(await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })), "Nonce");
 
-    private static HttpRequestMessage Get(string path, string token) =>
+    internal static HttpRequestMessage Get(string path, string token) =>
         new HttpRequestMessage(HttpMethod.Get, path) { Headers = { { "X-TordaNix-Auth", token } } };
 
     [Fact]

@@ -1,0 +1,63 @@
+using System;
+using System.Linq;
+using System.Net.Http.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The journal read over HTTP: finished workflows that the journal's own write side (the queue of the actions journal
+// the program starts, written to journal.db of the system folder) stores are listed by the journal API newest first,
+// a page at a time with the token of the next page, for an administrator only; a user action beside them is not listed.
+public class WebConsoleJournalTests
+{
+    static JournalEventFullRecord Event(long id, string name, string category) => new(
+        FSharpOption<string>.Some("Default"),
+        new EventMetadataSection(id, name, category, 1, new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Utc)),
+        new SerializedInitiatorContextSection("User", "Web", "alice", null, "UserPassword", null),
+        new SerializedEventSourceSection("RegularTask", "8d0e5c6e-54a8-4d39-9d8c-6d1f0f0b6a11"),
+        FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection("/projects/sales.morph", null)),
+        FSharpOption<RunSessionFinishedEventPayloadSection>.Some(new RunSessionFinishedEventPayloadSection(
+            "Task", null, "Failure", null, null, 1, 0, 1200, null, new DateTime(2026, 3, 4, 5, 6, 5, DateTimeKind.Utc))),
+        null);
+
+    [Fact]
+    public async Task Finished_workflows_written_to_the_journal_are_read_a_page_at_a_time_over_http()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var journal = factory.Services.GetRequiredService<IActionsJournalService>();
+        foreach (var record in new[] { Event(11, "computation.finished", "computation.events"), Event(12, "computation.finished", "computation.events"),
+                     Event(13, "space.created", "events"), Event(14, "computation.finished", "computation.events") })
+        {
+            await journal.EnqueueEventRecordAsync(record);
+        }
+        for (var i = 0; i < 50 && await journal.GetEventByIdAsync(14, CancellationToken.None) == null; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        var refused = await client.GetAsync("/api/v1/journal/workflows/all/Backward?maxItems=2");
+        var first = await Json(await client.SendAsync(Get("/api/v1/journal/workflows/all/Backward?maxItems=2", token)));
+        var next = await Json(await client.SendAsync(Get($"/api/v1/journal/workflows/all/Backward/{(string)first["nextPageToken"]}?maxItems=2", token)));
+
+        Assert.Equal(401, (int)refused.StatusCode);
+        Assert.Equal(new[] { "14", "12" }, first["values"]!.Select(v => Field(v, "Id")));
+        Assert.Equal("12", (string)first["nextPageToken"]);
+        Assert.Equal(JTokenType.Null, first["prevPageToken"]!.Type);
+        Assert.Equal(new[] { "11" }, next["values"]!.Select(v => Field(v, "Id")));
+        Assert.Equal(JTokenType.Null, next["nextPageToken"]!.Type);
+        Assert.Equal("11", (string)next["prevPageToken"]);
+    }
+}
