@@ -12,7 +12,7 @@ public static class WorkflowResultDetailsDtoBuilder
     /// <summary>
     /// Errors remain unset unless the result carries error data.
     /// </summary>
-    public static WorkflowResultDetailsDto ToDto(WorkflowExecutionResult model)
+    public static WorkflowResultDetailsDto ToDto(this WorkflowExecutionResult model)
     {
         if (model == null)
         {
