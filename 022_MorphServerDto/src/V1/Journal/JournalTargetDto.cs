@@ -6,6 +6,12 @@ namespace Morph.Server.Dto.V1.Journal
     public enum JournalTargetDto
     {
         Internal = 0,
-        External = 1
+        External = 1,
+
+        /// <summary>The journal database of the server itself, as the journal configuration controller names it.</summary>
+        internalDb = Internal,
+
+        /// <summary>An external journal database reached through ODBC, as the journal configuration controller names it.</summary>
+        odbc = External
     }
 }

@@ -1,12 +1,9 @@
 using System;
-using System.Linq;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
-using Morph.DataDrivers.Database.DataReaders;
-using Morph.Server.FSLogic.DbAccess.JournallerDb;
 using Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
@@ -31,9 +28,10 @@ namespace Morph.Server.FSLogic.Services
         internal const int ExternalMaxRetryCount = 3;
 
         internal readonly IEventBusPipe pipe;
-        private readonly JournalDbSettings settings;
+        private readonly IJournalConfigurationService journalConfigurationService;
         private readonly IActionJournalSettingsResolver settingsResolver;
         private readonly IServerFeaturesService serverFeaturesService;
+        private readonly IEventIdSequenceGenerator eventIdSequenceGenerator;
         private readonly Channel<JournalEventFullRecord> queue = Channel.CreateUnbounded<JournalEventFullRecord>();
 
         private volatile IJournallerEventsRepository internalJournal;
@@ -42,27 +40,41 @@ namespace Morph.Server.FSLogic.Services
         private volatile ExceptionDispatchInfo[] externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
         private Task consumer;
 
-        public ActionsJournalService(ISystemPathResolver systemPathResolver, IActionJournalSettingsResolver settingsResolver,
-            IServerFeaturesService serverFeaturesService, IEventBusPipe<ActionsJournalService> pipe)
+        public ActionsJournalService(IJournalConfigurationService journalConfigurationService, IActionJournalSettingsResolver settingsResolver,
+            IServerFeaturesService serverFeaturesService, IEventIdSequenceGenerator eventIdSequenceGenerator, IEventBusPipe<ActionsJournalService> pipe)
         {
-            settings = new JournalDbSettings(systemPathResolver.EmbeddedJournalDbPath);
+            this.journalConfigurationService = journalConfigurationService;
             this.settingsResolver = settingsResolver;
             this.serverFeaturesService = serverFeaturesService;
+            this.eventIdSequenceGenerator = eventIdSequenceGenerator;
             this.pipe = pipe;
         }
 
+        /// <summary>
+        /// Opens the internal journal (a failure stops the start) and the external one where it is
+        /// configured and licensed (a failure leaves the journal on its internal database).
+        /// </summary>
         public async Task InitializeAsync(CancellationToken cancellationToken)
         {
-            try
+            var preferred = settingsResolver.ActionJournalSettings.PreferredConfiguration;
+            var configuration = externalJournalLicensed ? preferred : JournalDbConfiguration.Internal;
+            var result = await journalConfigurationService.InitializeJournalDbAsync(cancellationToken, eventIdSequenceGenerator.GenerateNext(DateTime.UtcNow), configuration);
+            switch (result)
             {
-                internalJournal = open(JournalDbConfiguration.Internal, cancellationToken);
+                case JournalDbInitializationResult.InternalJournalError error:
+                    internalJournalErrors = new[] { error.internalJournalError };
+                    error.internalJournalError.Throw();
+                    break;
+                case JournalDbInitializationResult.ExternalJournalError error:
+                    internalJournal = error.internalJournal;
+                    externalJournalErrors = new[] { error.externalJournalError };
+                    pipe.LogException(error.externalJournalError.SourceException, "The external journal database does not open, the journal is written to its internal database");
+                    break;
+                case JournalDbInitializationResult.Success success:
+                    internalJournal = success.internalJournal;
+                    externalJournal = success.externalJournal?.Value;
+                    break;
             }
-            catch (Exception ex)
-            {
-                internalJournalErrors = new[] { ExceptionDispatchInfo.Capture(ex) };
-                throw;
-            }
-            await applyExternalConfigurationAsync(cancellationToken);
             consumer ??= Task.Run(consumeAsync);
         }
 
@@ -78,14 +90,29 @@ namespace Morph.Server.FSLogic.Services
         public Task<JournalEventFullRecord[]> GetEventsAsync(IJournallerEventsFilter filter, JournalPaging paging, CancellationToken cancellationToken) =>
             readJournal.GetEventsAsync(cancellationToken, JournalEventFullRecordMapper.Instance, filter, paging);
 
+        /// <summary>
+        /// Opens the journal database of the new settings (else of the current ones); a database that
+        /// does not open throws and leaves the journal as it was. The settings are not stored here.
+        /// </summary>
         public async Task RetryAsync(FSharpOption<SaveActionJournalSettingsRequest> newActionJournalSettings, CancellationToken cancellationToken)
         {
-            if (newActionJournalSettings != null)
+            var configuration = newActionJournalSettings != null
+                ? newActionJournalSettings.Value.updatedConfiguration
+                : settingsResolver.ActionJournalSettings.PreferredConfiguration;
+            if (configuration is not JournalDbConfiguration.External external)
             {
-                settingsResolver.Update(newActionJournalSettings.Value);
+                externalJournal = null;
+                externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
+                return;
             }
-            externalJournal = null;
-            await applyExternalConfigurationAsync(cancellationToken);
+            var result = await journalConfigurationService.ApplyJournalDbConfigurationAsync(cancellationToken, eventIdSequenceGenerator.GenerateNext(DateTime.UtcNow), external.Item);
+            if (result.IsError)
+            {
+                externalJournalErrors = new[] { result.ErrorValue };
+                result.ErrorValue.Throw();
+            }
+            externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
+            externalJournal = externalJournalLicensed ? result.ResultValue : null;
         }
 
         /// <summary>
@@ -100,49 +127,23 @@ namespace Morph.Server.FSLogic.Services
         /// </summary>
         public void ServerFeaturesChanged()
         {
-            if (!serverFeaturesService.IsFeatureLicensed(ServerFeature.ExternalServerJournal))
+            if (!externalJournalLicensed)
             {
                 externalJournal = null;
             }
-            else if (externalJournal == null && internalJournal != null)
+            else if (externalJournal == null && internalJournal != null && settingsResolver.ActionJournalSettings.PreferredConfiguration.IsExternal)
             {
-                _ = applyExternalConfigurationAsync(CancellationToken.None);
+                _ = RetryAsync(null, CancellationToken.None).ContinueWith(
+                    t => pipe.LogException(t.Exception.InnerException, "The external journal database does not open, the journal is written to its internal database"),
+                    TaskContinuationOptions.OnlyOnFaulted);
             }
         }
+
+        private bool externalJournalLicensed => serverFeaturesService.IsFeatureLicensed(ServerFeature.ExternalServerJournal);
 
         // Events are read back from the journal they are written to.
         private IJournallerEventsRepository readJournal =>
             externalJournal ?? internalJournal ?? throw new InvalidOperationException("The actions journal is not initialized.");
-
-        /// <summary>
-        /// Opens the journal database of the configuration, creating its table where it is missing.
-        /// </summary>
-        private JournallerRepository open(JournalDbConfiguration configuration, CancellationToken cancellationToken)
-        {
-            var connectorAndDialect = ConnectionHelpers.createConnectorAndDialect(settings, configuration);
-            JournallerDbSchema.V1.CreateTablesIfNotExist(cancellationToken, settings, new SqlDataReader(connectorAndDialect.Item1, connectorAndDialect.Item2));
-            return new JournallerRepository(connectorAndDialect.Item1, connectorAndDialect.Item2);
-        }
-
-        private Task applyExternalConfigurationAsync(CancellationToken cancellationToken)
-        {
-            var configuration = settingsResolver.ActionJournalSettings.PreferredConfiguration;
-            if (!configuration.IsExternal || !serverFeaturesService.IsFeatureLicensed(ServerFeature.ExternalServerJournal))
-            {
-                return Task.CompletedTask;
-            }
-            try
-            {
-                externalJournal = open(configuration, cancellationToken);
-                externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
-            }
-            catch (Exception ex)
-            {
-                externalJournalErrors = new[] { ExceptionDispatchInfo.Capture(ex) };
-                pipe.LogException(ex, "The external journal database does not open, the journal is written to its internal database");
-            }
-            return Task.CompletedTask;
-        }
 
         private async Task consumeAsync()
         {
