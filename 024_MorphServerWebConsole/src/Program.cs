@@ -235,14 +235,16 @@ public class Program
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
-        // opens it), its settings and databases, the hub that tells it of licence changes, and the journal read side the
-        // journal controllers receive (a query builder per request, the records fetcher).
+        // opens it), its settings and databases, the hub that tells it of licence changes, the journal read side the
+        // journal controllers receive (a query builder per request, the records fetcher), and the journal view rules.
         builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
         builder.Services.AddSingleton<IJournalConfigurationService, JournalConfigurationService>();
         builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
         builder.Services.AddSingleton<IEventBusHandler, JournalSignallingControlEventHub>();
         builder.Services.AddTransient<IWorkflowsJournalQueryBuilder, WorkflowsJournalQueryBuilder>();
         builder.Services.AddSingleton<IWorkflowsJournalRecordsFetcher, WorkflowsJournalRecordsFetcher>();
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalAdminEntityViewAuthorizationHandler));
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalUserEntityViewAuthorizationHandler));
 
         builder.Services.Configure<RouteOptions>(options =>
         {

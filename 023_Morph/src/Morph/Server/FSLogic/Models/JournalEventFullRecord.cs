@@ -209,5 +209,9 @@ namespace Morph.Server.FSLogic.Models
         public FSharpOption<ProjectDetailsSection> ProjectDetails => projectDetailsSection;
         public FSharpOption<RunSessionFinishedEventPayloadSection> RunSessionFinishedEventPayload => runSessionFinishedEventPayloadSection;
         public FSharpOption<WorkerDetailsSection> WorkerDetails => workerDetailsSection;
+
+        // The names the journal view rules read: the event's metadata, and its space (kept by name).
+        internal EventMetadataSection eventType => metadataSection;
+        internal FSharpOption<string> spaceId => spaceName;
     }
 }

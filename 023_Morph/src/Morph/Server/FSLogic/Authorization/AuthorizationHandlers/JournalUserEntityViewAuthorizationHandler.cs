@@ -29,6 +29,11 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
     {
         internal ISpacesService spacesService;
 
+        public JournalUserEntityViewAuthorizationHandler(ISpacesService spacesService)
+        {
+            this.spacesService = spacesService;
+        }
+
         /// <summary>
         /// Returns NotApplicable unless the event is a finished computation in a known space for
         /// which the user has permissions.
