@@ -5,27 +5,23 @@ using System.Threading.Channels;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.DbAccess.JournallerDb.Mappers;
-using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using JournalWorkflow = App.Connectors.JournalWorkflow;
 
 namespace Morph.Server.FSLogic.Services
 {
     /// <summary>
-    /// The actions journal. Events are queued and written in batches by one loop, to the external
-    /// (ODBC) journal database where the settings name one and the licence allows it, else to the
-    /// internal SQLite file of the system folder. The rules are those of App.Connectors.JournalWorkflow:
-    /// a batch is written again until it is stored; a batch whose command cannot be made is
-    /// discarded (logged); the external journal falls back to the internal one after too many failed
-    /// writes, until a retry; an internal journal that cannot start stops the start.
+    /// The actions journal. Events are queued and written in batches by one loop (App.Connectors.JournalWorkflow)
+    /// to the backend of the current mode: the internal SQLite file of the system folder, or the external
+    /// (ODBC) journal database where the settings name one and the licence allows it, falling back to the
+    /// internal one after a run of failed writes, until a retry. An internal journal that cannot start
+    /// stops the start.
     /// </summary>
     public class ActionsJournalService : IActionsJournalService
     {
-        /// <summary>How long a batch that failed to be written waits before it is written again.</summary>
+        /// <summary>How long an attempt without a journal database waits before it fails.</summary>
         internal TimeSpan retryInterval = TimeSpan.FromSeconds(10);
-
-        /// <summary>How many failed writes in a row the external journal takes before the journal falls back.</summary>
-        internal const int ExternalMaxRetryCount = 3;
 
         internal readonly IEventBusPipe pipe;
         private readonly IJournalConfigurationService journalConfigurationService;
@@ -33,11 +29,7 @@ namespace Morph.Server.FSLogic.Services
         private readonly IServerFeaturesService serverFeaturesService;
         private readonly IEventIdSequenceGenerator eventIdSequenceGenerator;
         private readonly Channel<JournalEventFullRecord> queue = Channel.CreateUnbounded<JournalEventFullRecord>();
-
-        private volatile IJournallerEventsRepository internalJournal;
-        private volatile IJournallerEventsRepository externalJournal;
-        private volatile ExceptionDispatchInfo[] internalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
-        private volatile ExceptionDispatchInfo[] externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
+        private volatile Mode currentMode = Mode.NewNotConfigured(ExceptionDispatchInfo.Capture(new InvalidOperationException("The actions journal is not initialized.")));
         private Task consumer;
 
         public ActionsJournalService(IJournalConfigurationService journalConfigurationService, IActionJournalSettingsResolver settingsResolver,
@@ -50,6 +42,10 @@ namespace Morph.Server.FSLogic.Services
             this.pipe = pipe;
         }
 
+        internal Mode CurrentMode => currentMode;
+
+        internal void SetCurrentMode(Mode mode) => currentMode = mode;
+
         /// <summary>
         /// Opens the internal journal (a failure stops the start) and the external one where it is
         /// configured and licensed (a failure leaves the journal on its internal database).
@@ -59,21 +55,18 @@ namespace Morph.Server.FSLogic.Services
             var preferred = settingsResolver.ActionJournalSettings.PreferredConfiguration;
             var configuration = externalJournalLicensed ? preferred : JournalDbConfiguration.Internal;
             var result = await journalConfigurationService.InitializeJournalDbAsync(cancellationToken, eventIdSequenceGenerator.GenerateNext(DateTime.UtcNow), configuration);
-            switch (result)
+            try
             {
-                case JournalDbInitializationResult.InternalJournalError error:
-                    internalJournalErrors = new[] { error.internalJournalError };
-                    error.internalJournalError.Throw();
-                    break;
-                case JournalDbInitializationResult.ExternalJournalError error:
-                    internalJournal = error.internalJournal;
-                    externalJournalErrors = new[] { error.externalJournalError };
-                    pipe.LogException(error.externalJournalError.SourceException, "The external journal database does not open, the journal is written to its internal database");
-                    break;
-                case JournalDbInitializationResult.Success success:
-                    internalJournal = success.internalJournal;
-                    externalJournal = success.externalJournal?.Value;
-                    break;
+                JournalWorkflow.ApplyInitializedJournalMode(this, configuration, result);
+            }
+            catch (Exception ex)
+            {
+                SetCurrentMode(Mode.NewFatalStartup(ExceptionDispatchInfo.Capture(ex)));
+                throw;
+            }
+            if (currentMode is Mode.ExternalFallbackBackend fallback)
+            {
+                pipe.LogException(fallback._fallbackReason.SourceException, "The external journal database does not open, the journal is written to its internal database");
             }
             consumer ??= Task.Run(consumeAsync);
         }
@@ -91,35 +84,53 @@ namespace Morph.Server.FSLogic.Services
             readJournal.GetEventsAsync(cancellationToken, JournalEventFullRecordMapper.Instance, filter, paging);
 
         /// <summary>
-        /// Opens the journal database of the new settings (else of the current ones); a database that
-        /// does not open throws and leaves the journal as it was. The settings are not stored here.
+        /// Opens the journal database of the new settings (else of the current ones) and writes to it;
+        /// a database that does not open throws and leaves the journal as it was. The settings are not
+        /// stored here. An external database the licence does not allow is not taken.
         /// </summary>
         public async Task RetryAsync(FSharpOption<SaveActionJournalSettingsRequest> newActionJournalSettings, CancellationToken cancellationToken)
         {
             var configuration = newActionJournalSettings != null
                 ? newActionJournalSettings.Value.updatedConfiguration
                 : settingsResolver.ActionJournalSettings.PreferredConfiguration;
+            var internalBackend = internalBackendOf(currentMode);
             if (configuration is not JournalDbConfiguration.External external)
             {
-                externalJournal = null;
-                externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
+                if (internalBackend != null)
+                {
+                    JournalWorkflow.ApplyModeChange(this, Mode.NewInternalNormalBackend(internalBackend));
+                }
                 return;
             }
             var result = await journalConfigurationService.ApplyJournalDbConfigurationAsync(cancellationToken, eventIdSequenceGenerator.GenerateNext(DateTime.UtcNow), external.Item);
-            if (result.IsError)
+            if (!externalJournalLicensed)
             {
-                externalJournalErrors = new[] { result.ErrorValue };
-                result.ErrorValue.Throw();
+                return;
             }
-            externalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
-            externalJournal = externalJournalLicensed ? result.ResultValue : null;
+            var mode = currentMode;
+            var newMode = await Ply.TplPrimitives.runAsTask(FSharpFunc<Unit, Ply.Ply<Mode>>.FromConverter(_ => JournalWorkflow.SwitchToOdbcMode(this, mode, external.Item, result)));
+            JournalWorkflow.ApplyModeChange(this, newMode);
         }
 
         /// <summary>
-        /// The external journal can be retried while it is configured but not written to.
+        /// The external journal can be retried while the journal writes to its internal database in its place.
         /// </summary>
-        public JournalStatus JournalStatus => new JournalStatus(externalJournalErrors, internalJournalErrors,
-            settingsResolver.ActionJournalSettings.PreferredConfiguration.IsExternal && externalJournal == null);
+        public JournalStatus JournalStatus
+        {
+            get
+            {
+                var mode = currentMode;
+                var none = Array.Empty<ExceptionDispatchInfo>();
+                return mode switch
+                {
+                    Mode.ExternalFallbackBackend fallback => new JournalStatus(new[] { fallback._fallbackReason }, none, true),
+                    Mode.InternalRetryMode retry => new JournalStatus(none, new[] { retry._retryReason }, false),
+                    Mode.FatalStartup fatal => new JournalStatus(none, new[] { fatal._ex }, false),
+                    Mode.NotConfigured notConfigured => new JournalStatus(none, new[] { notConfigured._ex }, false),
+                    _ => new JournalStatus(none, none, false)
+                };
+            }
+        }
 
         /// <summary>
         /// A licence that no longer allows the external journal takes it out of use; one that does
@@ -127,11 +138,15 @@ namespace Morph.Server.FSLogic.Services
         /// </summary>
         public void ServerFeaturesChanged()
         {
+            var mode = currentMode;
             if (!externalJournalLicensed)
             {
-                externalJournal = null;
+                if (mode is Mode.ExternalOdbcBackend external)
+                {
+                    SetCurrentMode(Mode.NewInternalNormalBackend(external._internalBackend));
+                }
             }
-            else if (externalJournal == null && internalJournal != null && settingsResolver.ActionJournalSettings.PreferredConfiguration.IsExternal)
+            else if (mode is Mode.InternalNormalBackend && settingsResolver.ActionJournalSettings.PreferredConfiguration.IsExternal)
             {
                 _ = RetryAsync(null, CancellationToken.None).ContinueWith(
                     t => pipe.LogException(t.Exception.InnerException, "The external journal database does not open, the journal is written to its internal database"),
@@ -139,11 +154,27 @@ namespace Morph.Server.FSLogic.Services
             }
         }
 
+        /// <summary>
+        /// Two exceptions of one type and message count as the same error.
+        /// </summary>
+        internal int CalculateErrorHash(Exception ex) => HashCode.Combine(ex.GetType(), ex.Message);
+
         private bool externalJournalLicensed => serverFeaturesService.IsFeatureLicensed(ServerFeature.ExternalServerJournal);
+
+        private static InternalDatabaseBackend internalBackendOf(Mode mode) => mode switch
+        {
+            Mode.InternalNormalBackend normal => normal._internalBackend,
+            Mode.InternalRetryMode retry => retry._internalBackend,
+            Mode.ExternalFallbackBackend fallback => fallback._internalBackend,
+            Mode.ExternalOdbcBackend external => external._internalBackend,
+            _ => null
+        };
 
         // Events are read back from the journal they are written to.
         private IJournallerEventsRepository readJournal =>
-            externalJournal ?? internalJournal ?? throw new InvalidOperationException("The actions journal is not initialized.");
+            currentMode is Mode.ExternalOdbcBackend external
+                ? external._externalBackend.repository
+                : internalBackendOf(currentMode)?.repository ?? throw new InvalidOperationException("The actions journal has no database.");
 
         private async Task consumeAsync()
         {
@@ -154,67 +185,8 @@ namespace Morph.Server.FSLogic.Services
                 {
                     batch.Add(record);
                 }
-                await consumeBatchAsync(batch.ToArray());
+                await Ply.TplPrimitives.runAsTask(new JournalWorkflow.ConsumeBatchLoop { @this = this, values = batch.ToArray() });
             }
         }
-
-        /// <summary>
-        /// Writes one batch until it is stored (or discarded). A repeated exception is logged once.
-        /// </summary>
-        private async Task consumeBatchAsync(JournalEventFullRecord[] records)
-        {
-            var externalFailures = 0;
-            int? lastReportedErrorHash = null;
-            while (true)
-            {
-                try
-                {
-                    var journal = externalJournal ?? internalJournal;
-                    var isExternal = journal == externalJournal;
-                    var result = await journal.AddEventsAsync(CancellationToken.None, records);
-                    if (result is not UnitResult<JournalDbCommandError>.Failure failure)
-                    {
-                        if (!isExternal)
-                        {
-                            internalJournalErrors = Array.Empty<ExceptionDispatchInfo>();
-                        }
-                        return;
-                    }
-                    var error = failure.Item;
-                    if (error.Tag == JournalDbCommandError.Tags.CommandCreationError || error.Tag == JournalDbCommandError.Tags.OtherError)
-                    {
-                        pipe.LogError($"Journal AddEvents failed. {(records.Length == 1 ? "1 entity was discarded" : records.Length + " entities were discarded")}. See debug log for details.");
-                        pipe.LogObject(Morph.Scheduler.LogObject.NewException(Morph.Scheduler.LogLevel.Debug, error.Item.SourceException, "discard reason"));
-                        return;
-                    }
-                    if (isExternal && ++externalFailures > ExternalMaxRetryCount)
-                    {
-                        // The batch is written to the internal journal at once; the external one waits for a retry.
-                        externalJournalErrors = new[] { error.Item };
-                        externalJournal = null;
-                        continue;
-                    }
-                    if (!isExternal)
-                    {
-                        internalJournalErrors = new[] { error.Item };
-                    }
-                }
-                catch (Exception ex)
-                {
-                    var hash = CalculateErrorHash(ex);
-                    if (lastReportedErrorHash != hash)
-                    {
-                        pipe.LogException(ex, lastReportedErrorHash != null ? "Another exception during ConsumeBatch in JournalService, repeating" : "Exception during ConsumeBatch in JournalService, repeating");
-                        lastReportedErrorHash = hash;
-                    }
-                }
-                await Task.Delay(retryInterval);
-            }
-        }
-
-        /// <summary>
-        /// Two exceptions of one type and message count as the same error.
-        /// </summary>
-        internal int CalculateErrorHash(Exception ex) => HashCode.Combine(ex.GetType(), ex.Message);
     }
 }

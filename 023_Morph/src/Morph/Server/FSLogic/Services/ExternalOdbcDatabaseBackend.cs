@@ -16,6 +16,15 @@ public class ExternalOdbcDatabaseBackend : GenericDatabaseBackend
     internal JournalDbOdbcSettings settings;
 
     /// <summary>
+    /// After three failed writes in a row the journal falls back to its internal database.
+    /// </summary>
+    public ExternalOdbcDatabaseBackend(IJournallerEventsRepository repository, IEventBusPipe eventBusPipe, JournalDbOdbcSettings settings)
+        : base(repository, eventBusPipe, FSharpOption<int>.Some(3))
+    {
+        this.settings = settings;
+    }
+
+    /// <summary>
     /// The ODBC write is a separate workflow from the internal one, though both take the same state
     /// and record batch.
     /// </summary>

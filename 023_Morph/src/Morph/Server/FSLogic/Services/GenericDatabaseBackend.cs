@@ -17,6 +17,19 @@ public abstract class GenericDatabaseBackend
     internal DatabaseBackedResult _state;
 
     /// <summary>
+    /// A backend starts from a stored state; a failed write waits retryInterval before the next (ten
+    /// seconds: the time is read nowhere in the tree).
+    /// </summary>
+    protected GenericDatabaseBackend(Morph.Server.FSLogic.Interfaces.IJournallerEventsRepository repository, Morph.Server.FSLogic.Interfaces.IEventBusPipe eventBusPipe, Microsoft.FSharp.Core.FSharpOption<int> maxRetryCount)
+    {
+        this.retryInterval = System.TimeSpan.FromSeconds(10);
+        this.repository = repository;
+        this.maxRetryCount = maxRetryCount;
+        this.eventBusPipe = eventBusPipe;
+        this._state = DatabaseBackedResult.EverythingOk;
+    }
+
+    /// <summary>
     /// Each backend supplies its own write step; it receives the result state of the previous write
     /// and returns the state to pass to the next one.
     /// </summary>

@@ -7,6 +7,14 @@ namespace Morph.Server.FSLogic.Services;
 public class InternalDatabaseBackend : GenericDatabaseBackend
 {
     /// <summary>
+    /// After three failed writes in a row the journal is told to go into its retry mode.
+    /// </summary>
+    public InternalDatabaseBackend(Morph.Server.FSLogic.Interfaces.IJournallerEventsRepository repository, Morph.Server.FSLogic.Interfaces.IEventBusPipe eventBusPipe)
+        : base(repository, eventBusPipe, Microsoft.FSharp.Core.FSharpOption<int>.Some(3))
+    {
+    }
+
+    /// <summary>
     /// Writes the batch to the product's own event repository, carrying the given state into the
     /// returned result.
     /// </summary>
