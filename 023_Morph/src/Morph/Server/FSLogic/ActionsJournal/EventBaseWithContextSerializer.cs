@@ -10,6 +10,12 @@ namespace Morph.Server.FSLogic.ActionsJournal;
 public class EventBaseWithContextSerializer
 {
 	internal ISpacesService spacesService;
+
+	public EventBaseWithContextSerializer(ISpacesService spacesService)
+	{
+		this.spacesService = spacesService;
+	}
+
 	public JournalEventFullRecord ToJournalEventFullRecord(
 		EventBaseWithContext e)
 	{

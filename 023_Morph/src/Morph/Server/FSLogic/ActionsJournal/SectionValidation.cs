@@ -30,5 +30,28 @@ namespace Morph.Server.FSLogic.ActionsJournal
             }
             return data;
         }
+
+        /// <summary>
+        /// Stricter than DataOrFailIfAnyPropertyIsNull: it also fails on an empty text and on a
+        /// value property that holds the default of its type (a zero id or version, a default
+        /// time stamp), which a section that is built from an event never has.
+        /// </summary>
+        public static T DataOrFailIfAnyPropertyIsNotValid<T>(this T data) where T : class
+        {
+            data.DataOrFailIfAnyPropertyIsNull();
+            var notValid = typeof(T).GetProperties()
+                .Where(p => p.GetIndexParameters().Length == 0)
+                .FirstOrDefault(p => p.GetValue(data) switch
+                {
+                    string text => string.IsNullOrWhiteSpace(text),
+                    { } value when p.PropertyType.IsValueType => value.Equals(Activator.CreateInstance(p.PropertyType)),
+                    _ => false
+                });
+            if (notValid != null)
+            {
+                throw new InvalidOperationException($"The journal section {typeof(T).Name} has no valid value for {notValid.Name}.");
+            }
+            return data;
+        }
     }
 }

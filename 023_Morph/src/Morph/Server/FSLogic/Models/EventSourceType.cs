@@ -32,6 +32,7 @@ namespace Morph.Server.FSLogic.Models
             public const int SftpAction = 16;
             public const int MetricAsset = 17;
             public const int WebTask = 18;
+            public const int ODataEndpoint = 19;
         }
 
         private static readonly EventSourceType _unique_System = new System();
@@ -53,7 +54,8 @@ namespace Morph.Server.FSLogic.Models
         public static EventSourceType NewRepository(string repositoryPath) => new Repository(repositoryPath);
         public static EventSourceType NewGatewayEndpoint(string endpointId) => new GatewayEndpoint(endpointId);
         public static EventSourceType NewGateway(string tenantId) => new Gateway(tenantId);
-        public static EventSourceType NewAPIEndpoint(string httpMethod, ApiServerEndpointDefinition endpointDefinition) => new APIEndpoint(httpMethod, endpointDefinition);
+        public static EventSourceType NewAPIEndpoint(string httpMethod, ApiServerEndpointDefinition endpointDefinition) =>
+            new APIEndpoint(httpMethod == null ? null : FSharpOption<string>.Some(httpMethod), endpointDefinition);
         public static EventSourceType NewSqlQuery(string querybookName, string queryName) => new SqlQuery(querybookName, queryName);
         public static EventSourceType NewMetricAsset(Guid entityId) => new MetricAsset(entityId);
 
@@ -81,6 +83,8 @@ namespace Morph.Server.FSLogic.Models
         public bool IsWebTask => this.Tag == Tags.WebTask;
 
         public static EventSourceType NewWebTask(WebTaskId webTaskId) => new WebTask(webTaskId);
+        public static EventSourceType NewODataEndpoint(ODataEndpointDefinition endpointDefinition) => new ODataEndpoint(endpointDefinition);
+        public bool IsODataEndpoint => this.Tag == Tags.ODataEndpoint;
 
         [Serializable]
         public sealed class RegularTask : EventSourceType
@@ -191,11 +195,12 @@ namespace Morph.Server.FSLogic.Models
         [Serializable]
         public sealed class APIEndpoint : EventSourceType
         {
-            internal readonly string _httpMethod;
+            // The method of the request, None where the run had none (the journal serializer reads it so).
+            internal readonly FSharpOption<string> _httpMethod;
             internal readonly ApiServerEndpointDefinition _endpointDefinition;
-            internal APIEndpoint(string httpMethod, ApiServerEndpointDefinition endpointDefinition) { this._httpMethod = httpMethod; this._endpointDefinition = endpointDefinition; }
+            internal APIEndpoint(FSharpOption<string> httpMethod, ApiServerEndpointDefinition endpointDefinition) { this._httpMethod = httpMethod; this._endpointDefinition = endpointDefinition; }
             public override int Tag => Tags.APIEndpoint;
-            public string httpMethod => this._httpMethod;
+            public string httpMethod => this._httpMethod?.Value;
             public ApiServerEndpointDefinition endpointDefinition => this._endpointDefinition;
         }
 
@@ -247,6 +252,16 @@ namespace Morph.Server.FSLogic.Models
             internal WebTask(WebTaskId webTaskId) { this._webTaskId = webTaskId; }
             public override int Tag => Tags.WebTask;
             public WebTaskId webTaskId => this._webTaskId;
+        }
+
+        /// <summary>An OData endpoint of a space's API module (the journal serializer matches it).</summary>
+        [Serializable]
+        public sealed class ODataEndpoint : EventSourceType
+        {
+            internal readonly ODataEndpointDefinition _endpointDefinition;
+            internal ODataEndpoint(ODataEndpointDefinition endpointDefinition) { this._endpointDefinition = endpointDefinition; }
+            public override int Tag => Tags.ODataEndpoint;
+            public ODataEndpointDefinition endpointDefinition => this._endpointDefinition;
         }
     }
 }

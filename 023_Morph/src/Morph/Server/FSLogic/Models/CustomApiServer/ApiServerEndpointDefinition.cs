@@ -21,6 +21,8 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public string UrlPath { get; }
 
+        public string urlPath => this.UrlPath;
+
         public bool Equals(ApiServerEndpointDefinition other) =>
             other is not null && Equals(this.EndpointId, other.EndpointId)
             && string.Equals(this.EndpointName, other.EndpointName, StringComparison.Ordinal)

@@ -22,6 +22,8 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public ODataEndpointId EndpointId { get; }
 
+        public ODataEndpointId endpointId => this.EndpointId;
+
         public string EndpointName { get; }
 
         public string UrlPath { get; }
