@@ -236,7 +236,8 @@ public class Program
         builder.Services.AddTriggerDrivers();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
         // opens it), its settings and databases, the hub that tells it of licence changes, the journal read side the
-        // journal controllers receive (a query builder per request, the records fetcher), and the journal view rules.
+        // journal controllers receive (a query builder per request, the records fetcher), the journal view rules, and the
+        // active user sessions of the administration.
         builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
         builder.Services.AddSingleton<IJournalConfigurationService, JournalConfigurationService>();
         builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
@@ -245,6 +246,7 @@ public class Program
         builder.Services.AddSingleton<IWorkflowsJournalRecordsFetcher, WorkflowsJournalRecordsFetcher>();
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalAdminEntityViewAuthorizationHandler));
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalUserEntityViewAuthorizationHandler));
+        builder.Services.AddSingleton<IJournalUserActionsDashboardService, JournalUserActionsDashboardService>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {
