@@ -39,3 +39,4 @@ namespace Morph.Server.FSLogic.Utils { }
 namespace Morph.Server.FSLogic.Utils.Common { }
 namespace Morph.Server.FSLogic.Utils.Diagnostics.Metrics { }
 namespace Morph.Server.FSLogic.Validators { }
+namespace Morph.DataDrivers.Providers { }
