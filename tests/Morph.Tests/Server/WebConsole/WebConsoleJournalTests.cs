@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
@@ -15,15 +16,16 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The journal read over HTTP: finished workflows that the journal's own write side (the queue of the actions journal
 // the program starts, written to journal.db of the system folder) stores are listed by the journal API newest first,
-// a page at a time with the token of the next page, for an administrator only; a user action beside them is not listed.
+// a page at a time with the token of the next page, for an administrator only, and filtered by their project; a user
+// action beside them is listed with the user actions only.
 public class WebConsoleJournalTests
 {
-    static JournalEventFullRecord Event(long id, string name, string category) => new(
+    static JournalEventFullRecord Event(long id, string name, string category, string project = "/projects/sales.morph") => new(
         FSharpOption<string>.Some("Default"),
         new EventMetadataSection(id, name, category, 1, new DateTime(2026, 3, 4, 5, 6, 7, DateTimeKind.Utc)),
         new SerializedInitiatorContextSection("User", "Web", "alice", null, "UserPassword", null),
         new SerializedEventSourceSection("RegularTask", "8d0e5c6e-54a8-4d39-9d8c-6d1f0f0b6a11"),
-        FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection("/projects/sales.morph", null)),
+        FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection(project, null)),
         FSharpOption<RunSessionFinishedEventPayloadSection>.Some(new RunSessionFinishedEventPayloadSection(
             "Task", null, "Failure", null, null, 1, 0, 1200, null, new DateTime(2026, 3, 4, 5, 6, 5, DateTimeKind.Utc))),
         null);
@@ -38,7 +40,7 @@ public class WebConsoleJournalTests
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var token = Field(await Json(login), "Token");
         var journal = factory.Services.GetRequiredService<IActionsJournalService>();
-        foreach (var record in new[] { Event(11, "computation.finished", "computation.events"), Event(12, "computation.finished", "computation.events"),
+        foreach (var record in new[] { Event(11, "computation.finished", "computation.events"), Event(12, "computation.finished", "computation.events", "/projects/stock.morph"),
                      Event(13, "space.created", "events"), Event(14, "computation.finished", "computation.events") })
         {
             await journal.EnqueueEventRecordAsync(record);
@@ -51,6 +53,12 @@ public class WebConsoleJournalTests
         var refused = await client.GetAsync("/api/v1/journal/workflows/all/Backward?maxItems=2");
         var first = await Json(await client.SendAsync(Get("/api/v1/journal/workflows/all/Backward?maxItems=2", token)));
         var next = await Json(await client.SendAsync(Get($"/api/v1/journal/workflows/all/Backward/{(string)first["nextPageToken"]}?maxItems=2", token)));
+        var filtered = await Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/journal/workflows/filter/Backward")
+        {
+            Headers = { { "X-TordaNix-Auth", token } },
+            Content = JsonContent.Create(new { ProjectPath = new[] { "/projects/stock.morph" } })
+        }));
+        var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
 
         Assert.Equal(401, (int)refused.StatusCode);
         Assert.Equal(new[] { "14", "12" }, first["values"]!.Select(v => Field(v, "Id")));
@@ -59,5 +67,7 @@ public class WebConsoleJournalTests
         Assert.Equal(new[] { "11" }, next["values"]!.Select(v => Field(v, "Id")));
         Assert.Equal(JTokenType.Null, next["nextPageToken"]!.Type);
         Assert.Equal("11", (string)next["prevPageToken"]);
+        Assert.Equal(new[] { "12" }, filtered["values"]!.Select(v => Field(v, "Id")));
+        Assert.Equal(new[] { "13" }, userActions["values"]!.Select(v => Field(v, "Id")));
     }
 }
