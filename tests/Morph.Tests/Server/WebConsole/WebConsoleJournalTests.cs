@@ -17,7 +17,7 @@ namespace Morph.Tests.Server.WebConsole;
 // The journal read over HTTP: finished workflows that the journal's own write side (the queue of the actions journal
 // the program starts, written to journal.db of the system folder) stores are listed by the journal API newest first,
 // a page at a time with the token of the next page, for an administrator only, and filtered by their project; a user
-// action beside them is listed with the user actions only.
+// action beside them is listed with the user actions only. One entry is read by its id (an administrator may view it).
 public class WebConsoleJournalTests
 {
     static JournalEventFullRecord Event(long id, string name, string category, string project = "/projects/sales.morph") => new(
@@ -59,6 +59,7 @@ public class WebConsoleJournalTests
             Content = JsonContent.Create(new { ProjectPath = new[] { "/projects/stock.morph" } })
         }));
         var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
+        var details = await client.SendAsync(Get("/api/v1/journal/details/12", token));
 
         Assert.Equal(401, (int)refused.StatusCode);
         Assert.Equal(new[] { "14", "12" }, first["values"]!.Select(v => Field(v, "Id")));
@@ -69,5 +70,6 @@ public class WebConsoleJournalTests
         Assert.Equal("11", (string)next["prevPageToken"]);
         Assert.Equal(new[] { "12" }, filtered["values"]!.Select(v => Field(v, "Id")));
         Assert.Equal(new[] { "13" }, userActions["values"]!.Select(v => Field(v, "Id")));
+        Assert.Equal("12", Field(await Json(details), "Id"));
     }
 }

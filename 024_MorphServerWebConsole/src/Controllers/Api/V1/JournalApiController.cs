@@ -71,7 +71,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             // Authorization runs only after the record is found, since the check needs the record
             // itself; so a missing id returns 404 even to callers who could not view it.
             var resourceAndRequirement = new JournalEntityResource(record.Value, this._authorizationService);
-            var authResult = await this._authorizationService.AuthorizeAsync(currentInitiatorContext.InitiatorContext, resourceAndRequirement, JournalOperations.JournalEntityView, cancellationToken);
+            var authResult = await this._authorizationService.AuthorizeAsync(currentInitiatorContext.InitiatorContext, resourceAndRequirement, JournalOperations.RetrieveJournalListRequirements, cancellationToken);
             if (!authResult.Succeeded)
             {
                 return Challenge(currentInitiatorContext, "Obtaining the specified journal entity is forbidden.");
