@@ -115,4 +115,54 @@ public class ActionsJournalRepositoryTests
             File.Delete(file);
         }
     }
+
+    static JournalEventFullRecord Run(long id, DateTime time, string result, int warnings, SerializedInitiatorContextSection initiator) => new(
+        FSharpOption<string>.Some("Default"),
+        new EventMetadataSection(id, "computation.finished", "computation.events", 1, time),
+        initiator,
+        new SerializedEventSourceSection("RegularTask", "42"),
+        null,
+        FSharpOption<RunSessionFinishedEventPayloadSection>.Some(new RunSessionFinishedEventPayloadSection("Task", null, result, null, null, 0, warnings, 10, null, time)),
+        null);
+
+    // The journal read side: a search by time range, outcome (a failure counts a time-out too), initiator and warnings
+    // becomes SQL with its values as parameters, read a page at a time.
+    [Fact]
+    public async Task Finished_runs_are_found_by_time_outcome_initiator_and_warnings()
+    {
+        var journal = CreateJournal(out var file);
+        try
+        {
+            var alice = new SerializedInitiatorContextSection("User", "Web", "alice", null, "WindowsIdentity", null);
+            var scheduler = new SerializedInitiatorContextSection("System", "Scheduler", "42", null, "System", null);
+            Assert.True((await journal.AddEventsAsync(CancellationToken.None, new[]
+            {
+                Run(1, new DateTime(2026, 3, 1, 0, 0, 0, DateTimeKind.Utc), "Failure", 0, alice),
+                Run(2, new DateTime(2026, 3, 5, 0, 0, 0, DateTimeKind.Utc), "TimedOut", 2, scheduler),
+                Run(3, new DateTime(2026, 3, 6, 0, 0, 0, DateTimeKind.Utc), "Success", 1, alice),
+                Run(4, new DateTime(2026, 4, 1, 0, 0, 0, DateTimeKind.Utc), "Failure", 0, alice),
+            })).IsSuccess);
+            var paging = new JournalPaging(JournalSortOrder.Descending, 10, null);
+            FinishedWorkflowsFilter Filter(DateRangeFilter[] dates, InitiatorFilter[] initiators, ComputationResultFilter result, bool warnings) =>
+                new(FilterTarget.NewSpace("Default"), dates, Array.Empty<string>(), initiators, result == null ? null : FSharpOption<ComputationResultFilter>.Some(result), warnings);
+
+            var march = new[] { new DateRangeFilter(new DateTime(2026, 3, 2, 0, 0, 0, DateTimeKind.Utc), new DateTime(2026, 3, 31, 0, 0, 0, DateTimeKind.Utc)) };
+            var failedInMarch = await journal.GetEventsAsync(CancellationToken.None, JournalEventFullRecordMapper.Instance,
+                JournalFiltersMappers.mapFinishedWorkflowsFilter(Filter(march, Array.Empty<InitiatorFilter>(), ComputationResultFilter.Failure, false)), paging);
+            var aliceWithWarnings = await journal.GetEventsAsync(CancellationToken.None, JournalEventFullRecordMapper.Instance,
+                JournalFiltersMappers.mapFinishedWorkflowsFilter(Filter(Array.Empty<DateRangeFilter>(), new[] { InitiatorFilter.NewWebUser(FSharpOption<string>.Some("alice")) }, null, true)), paging);
+            var bySchedulerOrAlice = await journal.GetEventsAsync(CancellationToken.None, JournalEventFullRecordMapper.Instance,
+                JournalFiltersMappers.mapFinishedWorkflowsFilter(Filter(Array.Empty<DateRangeFilter>(), new[] { InitiatorFilter.SchedulerAccount, InitiatorFilter.NewWebUser(null) }, null, false)),
+                new JournalPaging(JournalSortOrder.Ascending, 2, FSharpOption<JournalContinuationToken>.Some(JournalContinuationToken.NewGT(1))));
+
+            Assert.Equal(new long[] { 2 }, failedInMarch.Select(r => r.EventMetadata.Id));
+            Assert.Equal(new long[] { 3 }, aliceWithWarnings.Select(r => r.EventMetadata.Id));
+            Assert.Equal(new long[] { 2, 3 }, bySchedulerOrAlice.Select(r => r.EventMetadata.Id));
+        }
+        finally
+        {
+            SQLiteConnection.ClearAllPools();
+            File.Delete(file);
+        }
+    }
 }
