@@ -235,13 +235,14 @@ public class Program
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
-        // opens it), its settings and databases, the hub that tells it of licence changes, the journal read side the
+        // opens it), its settings and databases, the hubs that tell it of licence changes and of finished computations, the journal read side the
         // journal controllers receive (a query builder per request, the records fetcher), the journal view rules, and the
         // active user sessions of the administration.
         builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
         builder.Services.AddSingleton<IJournalConfigurationService, JournalConfigurationService>();
         builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
         builder.Services.AddSingleton<IEventBusHandler, JournalSignallingControlEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, JournalComputationsEventHandlerHub>();
         builder.Services.AddTransient<IWorkflowsJournalQueryBuilder, WorkflowsJournalQueryBuilder>();
         builder.Services.AddSingleton<IWorkflowsJournalRecordsFetcher, WorkflowsJournalRecordsFetcher>();
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalAdminEntityViewAuthorizationHandler));

@@ -6,6 +6,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
+using Morph.Engine.RunSession;
+using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Newtonsoft.Json.Linq;
@@ -15,7 +17,8 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // The journal read over HTTP: finished workflows that the journal's own write side (the queue of the actions journal
-// the program starts, written to journal.db of the system folder) stores are listed by the journal API newest first,
+// the program starts, written to journal.db of the system folder; a computation the server ends reaches it through the
+// event bus) stores are listed by the journal API newest first,
 // a page at a time with the token of the next page, for an administrator only, and filtered by their project; a user
 // action beside them is listed with the user actions only. One entry is read by its id (an administrator may view it).
 public class WebConsoleJournalTests
@@ -41,14 +44,23 @@ public class WebConsoleJournalTests
         var token = Field(await Json(login), "Token");
         var journal = factory.Services.GetRequiredService<IActionsJournalService>();
         foreach (var record in new[] { Event(11, "computation.finished", "computation.events"), Event(12, "computation.finished", "computation.events", "/projects/stock.morph"),
-                     Event(13, "space.created", "events"), Event(14, "computation.finished", "computation.events") })
+                     Event(13, "space.created", "events") })
         {
             await journal.EnqueueEventRecordAsync(record);
         }
-        for (var i = 0; i < 50 && await journal.GetEventByIdAsync(14, CancellationToken.None) == null; i++)
+        // A task run the scheduler started ends (canceled): the server's own event, journaled by the program.
+        var scheduler = new InitiatorContext(InitiatorType.NewSystem(new SystemInitiatorDetail(InitiatorSystemSubtype.NewScheduler(Guid.Empty))),
+            InitiatorAuthentication.System, ClientDetails.None(), null, null, null, null);
+        factory.Services.GetRequiredService<IEventBusService>().EnqueueEvent(new ComputationFinishedEvent(scheduler,
+            FSharpOption<ProjectDetails>.Some(new ProjectDetails("/projects/sales.morph", null)), RunSessionSourceType.NewRegularTask(Guid.Empty), "Default",
+            Array.Empty<RecentStatusItem>(), ComputationResult.Canceled, Array.Empty<AssignedParameter>(), DateTime.UtcNow, Array.Empty<RecentWarningItem>(), 0, null, 0, "run-1"));
+        JObject all = null;
+        for (var i = 0; i < 50 && all?["values"]?.Count() != 3; i++)
         {
             await Task.Delay(100);
+            all = await Json(await client.SendAsync(Get("/api/v1/journal/workflows/all/Backward", token)));
         }
+        var run = Field(all["values"]![0]!, "Id");
 
         var refused = await client.GetAsync("/api/v1/journal/workflows/all/Backward?maxItems=2");
         var first = await Json(await client.SendAsync(Get("/api/v1/journal/workflows/all/Backward?maxItems=2", token)));
@@ -59,10 +71,10 @@ public class WebConsoleJournalTests
             Content = JsonContent.Create(new { ProjectPath = new[] { "/projects/stock.morph" } })
         }));
         var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
-        var details = await client.SendAsync(Get("/api/v1/journal/details/12", token));
+        var details = await Json(await client.SendAsync(Get($"/api/v1/journal/details/{run}", token)));
 
         Assert.Equal(401, (int)refused.StatusCode);
-        Assert.Equal(new[] { "14", "12" }, first["values"]!.Select(v => Field(v, "Id")));
+        Assert.Equal(new[] { run, "12" }, first["values"]!.Select(v => Field(v, "Id")));
         Assert.Equal("12", (string)first["nextPageToken"]);
         Assert.Equal(JTokenType.Null, first["prevPageToken"]!.Type);
         Assert.Equal(new[] { "11" }, next["values"]!.Select(v => Field(v, "Id")));
@@ -70,6 +82,8 @@ public class WebConsoleJournalTests
         Assert.Equal("11", (string)next["prevPageToken"]);
         Assert.Equal(new[] { "12" }, filtered["values"]!.Select(v => Field(v, "Id")));
         Assert.Equal(new[] { "13" }, userActions["values"]!.Select(v => Field(v, "Id")));
-        Assert.Equal("12", Field(await Json(details), "Id"));
+        Assert.Equal(run, Field(details, "Id"));
+        Assert.Contains("Canceled.By_User", details.ToString());
+        Assert.Contains(Guid.Empty.ToString(), details.ToString());
     }
 }
