@@ -249,6 +249,112 @@ public class Program
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalUserEntityViewAuthorizationHandler));
         builder.Services.AddSingleton<IJournalUserActionsDashboardService, JournalUserActionsDashboardService>();
 
+        // in-process computing agent: the agents orchestrator with the bridge builder of the agent that runs in the
+        // server's own process, the run-as accounts (started once the host serves, below), the agent's services (the
+        // server-side ones of 021: the in-process repository, run session progress, result publishing, input data and
+        // shared memory of the spaces), the spaces' mutable states, the computations mailbox, and the licence manager
+        // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs). The run session factory
+        // and the in-process repository are made when first asked for: the space file resolver and the capsule
+        // projection they take are not registered yet.
+        // The computations mailbox: its processing service (made at the start, below) hands the agents' run session
+        // reports to the handlers of the computation they belong to (started, status text, finished, start failed,
+        // the agent stopped) and the results the result manager took for finished computations (ProtoResultManagerEventHub).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.IRunSessionFinishedGenericHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSessionFinishedGenericHandler>();
+        foreach (var handler in new[]
+                 {
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession1Started), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession3StatusTextOccured),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession4Finished), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession5StartFailed),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.ResultUploadedInResultManagerEventHandler),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMessageHandler), handler);
+        }
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.AgentStoppedMessageHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IProtoResultManager, Morph.Server.BusinessLogic.ProtoResultManager>();
+        builder.Services.AddSingleton<IEventBusHandler, ProtoResultManagerEventHub>();
+        builder.Services.AddSingleton<ICachedLicenseKeyBuilder, CachedLicenseKeyBuilder>();
+        builder.Services.AddSingleton<ICachedLicenseManager, NoLicenseCachedLicenseManager>();
+        builder.Services.AddSingleton<ICachedDatatypesMap, CachedDatatypesMap>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Helper.ITimerFactory, Morph.Server.BusinessLogic.Helper.TimerFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider, Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.ILeaseManager<IComputingAgent>, Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.LeaseManager<IComputingAgent>>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.IAgentsOrchestratorMailBox, AgentsOrchestratorMailBox>();
+        builder.Services.AddSingleton<IComputationsMailboxService, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsMailboxService>();
+        builder.Services.AddSingleton<IComputingAgentBridgeBuilder, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcComputingAgentBridgeBuilder>();
+        builder.Services.AddSingleton<IComputingAgentBridgeFactory, ComputingAgentBridgeFactory>();
+        builder.Services.AddSingleton<IAgentsOrchestrator, AgentsOrchestrator>();
+        builder.Services.AddSingleton<IComputingAgentContextBuilderFactory, ComputingAgentContextBuilderFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager, Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.RemoteRemoteAgentsSessionManager>();
+        builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
+        builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
+        builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
+        builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
+        builder.Services.AddSingleton<IFileUtils, FileUtils>();
+        builder.Services.AddSingleton<IAccessAuditService, AccessAuditService>();
+        builder.Services.AddSingleton<IFilePathMapper, FilePathMapper>();
+        builder.Services.AddSingleton<IFolderCompareUtility, FolderCompareUtility>();
+        builder.Services.AddSingleton<IJobRegistrationService, JobRegistrationService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FilesLookup.IFilesLookupUtility, Morph.Server.BusinessLogic.Services.FilesLookup.FilesLookupUtility>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DatasetOperations.IDatasetOperationsUtility, Morph.Server.BusinessLogic.Services.DatasetOperations.DatasetOperationsUtility>();
+        builder.Services.AddSingleton<IAgentLocalDatasetExchangeStore, AgentLocalDatasetExchangeStore>();
+        builder.Services.AddSingleton<IDatasetExchangeTicketResolver, LocalDatasetExchangeTicketResolver>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.ISslManagerConfigurationAdapter, Morph.Server.BusinessLogic.Services.OutgoingSsl.SslManagerConfigurationAdapter>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.IOutgoingSslConfigurationApplier, Morph.Server.BusinessLogic.Services.OutgoingSsl.OutgoingSslConfigurationApplier>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionManagerAdapter>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ILicenseAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.LicenseAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IMorphProjectAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.MorphProjectAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IMorphDocumentationAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.MorphDocumentationAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IFileSystemAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.FileSystemAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IDatatypesMapAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.DatatypesMapAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICurrentAgentConfigurationService, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentConfigurationService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IVirtualProjectRepository, Morph.Server.BusinessLogic.ComputingAgentsProviders.VirtualProjectRepository>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionModelBuilder, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionModelBuilder>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionResultProcessor, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionResultProcessor>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionResultPublisherFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionResultPublisherFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionResultPublishingService, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionResultPublishingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataRetrieveService, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataRetrieveService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataReaderFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataReaderFactory>();
+        builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProgress>();
+        builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionProviderEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProviderProgress>();
+        builder.Services.AddSingleton(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICachedRepositoryService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
+        builder.Services.AddSingleton<ICachedConnectorRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
+        builder.Services.AddSingleton<IServerCatalogShimFactory, ServerCatalogShimFactory>();
+        builder.Services.AddSingleton<IServerIssuesShimFactory, ServerIssuesShimFactory>();
+        builder.Services.AddSingleton<ISharedMemoryShimFactory, SharedMemoryShimFactory>();
+        builder.Services.AddSingleton<IServerCredentialVault>(sp => (IServerCredentialVault)sp.GetRequiredService<IProviderCredentialsVault>());
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IFreezerService, Morph.CSContracts.Util.FreezerService>();
+        builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
+        builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRouterRegistry, Morph.Server.BusinessLogic.Capsules.CapsuleRouterRegistry>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRepositoryProvider, Morph.Server.BusinessLogic.Capsules.CapsuleRepositoryProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataStorage>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionOutputStreamsStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionOutputStreamsStorage>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.IInitiatorContextResolver, Morph.Server.BusinessLogic.InitiatorContextResolvingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.Boards.ISpaceBoardsChartsService, Morph.Server.BusinessLogic.Services.Boards.SpaceBoardsChartsService>();
+        builder.Services.AddSingleton<ResultManagerService>();
+        builder.Services.AddSingleton<IResultManagerService>(sp => sp.GetRequiredService<ResultManagerService>());
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.IDateTimeProvider>(sp => (Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider)sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider>());
+        builder.Services.AddTransient(typeof(ITTLConcurrentDictionary<,>), typeof(TTLConcurrentDictionary<,>));
+        // The trigger host of the in-process agent, with its in-process response sender and data store client, which
+        // hand the executors' messages and data to the server's trigger coordinator side: the router (it takes the
+        // webhook processor of the realtime webhooks, which waits on the web automation services) and the persistence
+        // coordinator (it takes the space tasks service) are made when first asked for.
+        Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggersAgentIoCConfiguration(builder.Services, services =>
+        {
+            services.AddSingleton<Morph.Server.FSLogic.Triggers.IHostedExecutorResponseSender, InProcHostedExecutorResponseSender>();
+            services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggersDataStoreClient, Morph.Server.FSLogic.Triggers.Executors.TriggersDataStoreClientInProc>();
+            Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggerExecutors(services);
+        });
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager, Morph.Server.BusinessLogic.Services.FileMonitorService.FileMonitorService>();
+        builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -303,6 +409,24 @@ public class Program
         // users have no identities (the vault does not open on Linux, see sign-in above) it cannot be
         // raised, the host logs the failure, and the server stays starting.
         app.Lifetime.ApplicationStarted.Register(() => app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted));
+
+        // in-process computing agent: the start of the run-as accounts, once the host serves (as the server's own start
+        // would): the data types map of the system folder is read, and the in-process agent (with the workers of the
+        // settings) is started and handed the server's configuration, licence key (none) and data types map.
+        app.Lifetime.ApplicationStarted.Register(() => _ = Task.Run(async () =>
+        {
+            try
+            {
+                app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
+                app.Services.GetRequiredService<ResultManagerService>().Initialize();
+                app.Services.GetRequiredService<ICachedDatatypesMap>().Initialize();
+                await app.Services.GetRequiredService<IRunAsAccountsManager>().StartAllAndWaitInitializationCompletedAsync(app.Lifetime.ApplicationStopping);
+            }
+            catch (Exception exception)
+            {
+                serverLogger.LogException(exception, "The computing agents did not start");
+            }
+        }));
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");

@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.FSContracts.Catalog;
+using Morph.Server.BusinessLogic;
+using Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
+using Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy;
+using Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators;
+using Morph.Server.BusinessLogic.Services.ComputationServices.RetryStrategies;
+using Morph.Server.BusinessLogic.Services.ComputationServices.RunSessionStartStrategy;
+using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy;
+using Morph.Server.BusinessLogic.Services.ComputationServices.TrackingData;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The in-process computing agent of the started server. Once the host serves, the program starts the run-as accounts:
+// the agent is built in the server's own process, handed the server's configuration, data types map (config of the
+// system folder) and licence key (none), and set running; a run on it goes through the engine, whose licensing service
+// refuses it, and the report reaches the computations, which record the refusal as the run's result.
+// Handed in: a vault in memory (the server vault keeps its keys with Windows data protection, which this machine has
+// not; it holds no space read password); the server's trigger router, whose webhook processor waits on the web
+// automation services (the agent's trigger host takes it); the catalog and issues shims of the engine (their in-process
+// implementations wait on the catalog and boards services).
+[Collection("Licensing service")]
+public class WebConsoleInProcAgentTests
+{
+    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    {
+        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
+        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
+        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
+        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
+        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
+        public void DeleteProviderCredentials(string id) => providers.Remove(id);
+        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
+        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
+        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
+    }
+
+    public class Nothing : DispatchProxy
+    {
+        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
+            targetMethod.Name == "GetProjectedConnectors" ? new Morph.Server.BusinessLogic.Capsules.ProjectedSharedConnectorCollection() : null;
+    }
+
+    private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-inproc-").FullName;
+
+    private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", _systemFolder)
+            .ConfigureTestServices(services => services
+                .AddSingleton<IProviderCredentialsVault>(new MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, Nothing>())
+                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, Nothing>())));
+
+    private static async Task<IComputingAgent> RunningAgent(IServiceProvider services)
+    {
+        var accounts = services.GetRequiredService<IRunAsAccountsManager>();
+        IComputingAgent agent = null;
+        for (var i = 0; i < 100 && agent?.Status is not AgentStatus.Running; i++)
+        {
+            await Task.Delay(100);
+            agent = accounts.GetAll().Count > 0 ? accounts.GetDefaultAgent() : null;
+        }
+
+        return agent;
+    }
+
+    [Fact]
+    public async Task The_started_server_runs_its_in_process_agent()
+    {
+        Morph.Engine.Licensing.LicensingService.CurrentService?.Value.Dispose();
+        Morph.Engine.Licensing.LicensingService.CurrentService = null;
+        using var factory = Server();
+        using var client = factory.CreateClient();
+
+        var agent = await RunningAgent(factory.Services);
+
+        Assert.Equal(InProcComputingAgentBridge.InstanceId, agent?.AgentInstanceId);
+        Assert.IsType<AgentStatus.Running>(agent.Status);
+        Assert.NotNull(Morph.Engine.Licensing.LicensingService.CurrentService);
+    }
+
+    // A scheduled task's run of a project of the Default space, handed to the computations and started on the agent the
+    // space resolves to, as the start handler does (StartRunSessionMessageRequestHandler, which waits on the uploads).
+    [Fact]
+    public async Task A_run_on_the_in_process_agent_ends_in_the_engines_licence_refusal()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var services = factory.Services;
+        Assert.NotNull(await RunningAgent(services));
+        var space = services.GetRequiredService<ISpacesManager>().GetSpace("Default");
+        var project = Path.Combine(_systemFolder, "small" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+
+        var taskId = Guid.NewGuid();
+        var initiator = services.GetRequiredService<IInitiatorContextFactory>().ForSystem(InitiatorSystemSubtype.NewScheduler(taskId));
+        var id = ComputationIdBuilder.Build(RunSessionSourceType.NewRegularTask(taskId), DateTime.UtcNow);
+        var options = new RunSessionOptions(space.Name, false, Morph.Engine.RunSessionTimeLimit.NoLimit, DiagnosticLog.Disabled, FSharpOption<string>.None,
+            Morph.Engine.RunSession.RunSessionExpectedResult.NoResult, services.GetRequiredService<ISpaceSharedConnectorsService>().GetRepositoryCachingDetails(space).ResultValue,
+            true, StartupModule.Default(), null, null, null, RunSessionResultOutput.DevNull, InvocatorDetailsFactory.CreateForComputation(initiator, id));
+        var computation = new Computation("small", FSharpOption<string>.None, initiator, id, space.Name, RunSessionSourceType.NewRegularTask(taskId),
+            FSharpOption<ProjectDetails>.Some(new ProjectDetails(project, FSharpOption<DateTime>.None)), Array.Empty<Morph.Engine.RunSession.AssignedParameter>(),
+            EventSourceType.NewRegularTask(taskId), NoItemTrack.Instance, NoRetryStrategy.Instance, DateTime.UtcNow, options, NoResultValidator.Instance,
+            LocalProjectFileRunSessionStartStrategy.Instance, FSharpOption<IComputationFinishedStrategy>.None, FSharpOption<string>.None,
+            new MutedSignalNotificationStrategy(), UploadContextId.NotSet, CausalityId.None);
+        services.GetRequiredService<IComputationsCollection>().Add(computation);
+        var agent = services.GetRequiredService<IComputingAgentResolvingService>().ResolveAgent(space);
+        await computation.RunSessionStartStrategy.ExecuteAsync(agent, computation, Morph.Engine.UploadRunSessionContext.Empty);
+        computation.SetStartingState(agent);
+
+        var result = computation.AsAwaitable();
+        Assert.Same(result, await Task.WhenAny(result, Task.Delay(TimeSpan.FromSeconds(60))));
+        Assert.IsType<ComputationState.TaskFinished>(computation.ComputationState);
+        var failure = Assert.IsType<ComputationResult.Failure>(await result);
+        Assert.StartsWith("The licence key file does not hold a readable licence key.", Assert.Single(failure.errors).Message);
+    }
+}
