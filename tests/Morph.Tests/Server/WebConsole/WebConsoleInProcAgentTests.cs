@@ -1,7 +1,5 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -45,19 +43,6 @@ namespace Morph.Tests.Server.WebConsole;
 [Collection("Licensing service")]
 public class WebConsoleInProcAgentTests
 {
-    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
-    {
-        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
-        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
-        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
-        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
-        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
-        public void DeleteProviderCredentials(string id) => providers.Remove(id);
-        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
-        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
-        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
-    }
-
     public class Nothing : DispatchProxy
     {
         protected override object Invoke(MethodInfo targetMethod, object[] args) =>
@@ -70,7 +55,7 @@ public class WebConsoleInProcAgentTests
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", _systemFolder)
             .ConfigureTestServices(services => services
-                .AddSingleton<IProviderCredentialsVault>(new MemoryVault())
+                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, Nothing>())
                 .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, Nothing>())

@@ -30,7 +30,7 @@ namespace Morph.Tests.Server.WebConsole;
 // protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
 public class WebConsoleSignInTests
 {
-    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    internal sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
     {
         private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
         private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
