@@ -364,7 +364,9 @@ namespace Morph.CSContracts
         [Description("Single column selector")] SingleColumnSelector,
         [Description("Multiple column selector")] MultipleColumnSelector,
         [Description("Single column selector")] Single = SingleColumnSelector, // the names another version of the catalog client reads
-        [Description("Multiple column selector")] Multiple = MultipleColumnSelector
+        [Description("Multiple column selector")] Multiple = MultipleColumnSelector,
+        [Description("Column data source")] ColumnDataSource = 2, // the modes the server task DTO builder maps (024 TaskDtoBuilder)
+        [Description("Column names source")] ColumnNamesSource = 3
     }
     public enum ComplexityLevel { Beginner, Advanced, Expert }
     public enum ConcatenateColumnsMode

@@ -1,3 +1,5 @@
+using System;
+
 namespace Morph.Engine
 {
     /// <summary>
@@ -15,5 +17,11 @@ namespace Morph.Engine
         /// a forced cancellation, of an AutoRun a plain one.
         /// </summary>
         internal ExecutionMode CancellationMode => ExecutionMode;
+
+        /// <summary>
+        /// The shortest time limit a run takes, as the task validators check it: the run's timer
+        /// (CancellationTokenSource) takes any span from zero on, and no file gives a longer minimum.
+        /// </summary>
+        public static TimeSpan MinimumTimeout => TimeSpan.Zero;
     }
 }

@@ -49,6 +49,21 @@ namespace Morph.Scheduler
             _ => TimeSpan.Zero,
         };
 
+        /// <summary>
+        /// Whether the span stays within the longest time a run session accepts (24 days, the engine's
+        /// RunSessionFactory.MaxTimeLimit), so that ToTimespan gives a limit the run can keep; the
+        /// task validators ask it before they convert ("can't exceed 24 days").
+        /// </summary>
+        public bool IsConvertableIntoTimespan() => this switch
+        {
+            Seconds s => s.value <= MaxSpan.TotalSeconds,
+            Minutes m => m.value <= MaxSpan.TotalMinutes,
+            Hours h => h.value <= MaxSpan.TotalHours,
+            _ => true,
+        };
+
+        private static readonly TimeSpan MaxSpan = TimeSpan.FromDays(24);
+
         public static TaskTimeSpan NewFromXml(XElement element)
         {
             if (element == null) throw new FormatException("The timespan element is missing.");

@@ -13,6 +13,11 @@ namespace Morph.Server.Dto.V1.Journal
         /// <summary>
         /// The navigation direction is backwards i.e. getting newer.
         /// </summary>
-        Backward = 2
+        Backward = 2,
+
+        /// <summary>
+        /// The next page, the name the space tasks journal reads (forwards).
+        /// </summary>
+        NEXT = Forward
     }
 }

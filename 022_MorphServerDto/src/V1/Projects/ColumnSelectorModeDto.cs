@@ -10,6 +10,8 @@ namespace Morph.Server.Dto.V1.Projects
     public enum ColumnSelectorModeDto
     {
         SingleColumn = 0,
-        MultipleColumn = 1
+        MultipleColumn = 1,
+        ColumnDataSource = 2, // the cases 024 TaskDtoBuilder maps the column selector modes of the same names to
+        ColumnNamesSource = 3
     }
 }
