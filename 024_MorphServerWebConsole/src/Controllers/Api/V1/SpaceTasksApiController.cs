@@ -13,7 +13,7 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
-using Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Exceptions;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Model;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.V1;

@@ -38,6 +38,33 @@ namespace Morph.Server.FSLogic.Models
             return job == null ? FSharpOption<ServerJob>.None : FSharpOption<ServerJob>.Some(job);
         }
 
+        /// <summary>
+        /// A copy of the task under a new id, not yet added (the clone of the tasks API adds it and then configures
+        /// its triggers); None when the space has no task with that id. With includeSchedule the copy keeps what
+        /// starts the template by itself, its schedule and its triggers (each under a new hook id, owned by the
+        /// copy); without it the copy has neither.
+        /// </summary>
+        public FSharpOption<ServerJob> BuildFromTemplate(Guid id, bool includeSchedule)
+        {
+            var template = base.GetJobById(id);
+            if (template == null) return FSharpOption<ServerJob>.None;
+            var root = template.ToXml().Root;
+            root.Element(XName.Get("ID")).Value = Guid.NewGuid().ToString();
+            if (includeSchedule)
+            {
+                foreach (var trigger in root.Element(XName.Get("Triggers")).Elements())
+                    trigger.SetAttributeValue(XName.Get("Id"), Guid.NewGuid().ToString("D"));
+            }
+            else
+            {
+                root.Element(XName.Get("Schedule")).ReplaceNodes(new NoSchedule().XmlSerialize());
+                root.Element(XName.Get("Triggers")).RemoveNodes();
+            }
+            var copy = BuildEmptyJob();
+            copy.LoadXml(new XDocument(root));
+            return FSharpOption<ServerJob>.Some(copy);
+        }
+
         public SpaceTaskGroups SpaceTaskGroups
         {
             get
