@@ -49,6 +49,10 @@ using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.UserPermissions;
 using Morph.Server.FSLogic.UserSignIn;
 using Morph.Server.WebConsole.Helper;
+using Morph.Server.BusinessLogic.Services.SpaceTasks;
+using Morph.Server.FSLogic.Interfaces.Triggers;
+using Morph.Server.FSLogic.Triggers;
+using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
 
 namespace Morph.Server.WebConsole;
 
@@ -100,11 +104,8 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
-        // Not added yet: the space tasks and data catalog modules (AddSpaceTask, AddDataCatalog), whose hubs
-        // start those features and report their core start. The hubs take the spaces manager, which the bus
-        // then builds at its first event; building it creates the default space in the name of the system
-        // user, which fails where the service users have no identities (Linux: see sign-in below), and the
-        // bus with it.
+        // Not added yet: the data catalog module (AddDataCatalog), whose hubs start that feature and report its
+        // core start (the space tasks module: see space tasks below).
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -194,30 +195,42 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
-        // spaces: the spaces manager, loaded from the spaces root of the settings when it is first
-        // asked for (nothing else loads it), with the space collection it keeps, the shared connectors
-        // repository each space gets, the features service (the licence is read nowhere: see
-        // NoLicenseServerFeaturesService) and the filter that gives a request its space.
-        // The bus builds its handlers at its first event, which may be a log line of this load: a handler
-        // that receives the spaces manager would then ask for it again from inside its own factory.
+        // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
+        // the shared connectors repository each space gets, the features service (the licence is read
+        // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
         builder.Services.AddSingleton<ICryptor>(sp => new Cryptor(sp.GetRequiredService<ISettingsManager>().CurrentSettings));
         builder.Services.AddSingleton<IServerSpaceAccessConfigReader, ServerSpaceAccessConfigReader>();
         builder.Services.AddSingleton<IServerSpacesCollectionFactory, ServerSpacesCollectionFactory>();
         builder.Services.AddSingleton<ISpaceStorageConfigurationFactory, SpaceStorageConfigurationFactory>();
         builder.Services.AddSingleton<ISpaceSharedConnectorsService, SpaceSharedConnectorsService>();
         builder.Services.AddSingleton<IServerFeaturesService, NoLicenseServerFeaturesService>();
-        builder.Services.AddSingleton(sp =>
-        {
-            var spacesManager = ActivatorUtilities.CreateInstance<SpacesManager>(sp);
-            spacesManager.LoadSpacesAsync(sp.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
-            return spacesManager;
-        });
+        builder.Services.AddSingleton<SpacesManager>();
         builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();
+
+        // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
+        // built for each space when the core services have started), the trigger data store each space gets, the
+        // token of the task start links, and the task trigger mappers that stand (as AddTriggerMappers registers them;
+        // it stays out with the poller mappers of another version). A space's feature also takes a task trigger
+        // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
+        // implements yet: without them the feature of each space fails and the tasks API answers so.
+        builder.Services.AddSpaceTask();
+        builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
+        builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
+        foreach (var mapper in new[]
+                 {
+                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
+                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
+        }
+        builder.Services.AddSingleton<TriggerMapperFactory>();
+        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
@@ -285,7 +298,22 @@ public class Program
         // when all of them have. The event names the system user as its initiator: where the service
         // users have no identities (the vault does not open on Linux, see sign-in above) it cannot be
         // raised, the host logs the failure, and the server stays starting.
-        app.Lifetime.ApplicationStarted.Register(() => app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted));
+        // spaces: before it, the core start loads the spaces from the spaces root of the settings (nothing else
+        // loads them), which creates the Default space in the name of the system user, as the core event does (so
+        // without identities both fail; the step is taken all the same, as the tasks hub reports its start).
+        // Loaded here rather than when the manager is built, the load's events reach the hubs that take the
+        // manager (the space tasks one) once the manager stands.
+        app.Lifetime.ApplicationStarted.Register(() =>
+        {
+            try
+            {
+                app.Services.GetRequiredService<ISpacesManager>().LoadSpacesAsync(app.Services.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
+            }
+            finally
+            {
+                app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted);
+            }
+        });
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
