@@ -214,8 +214,9 @@ public class Program
 
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
-        // token of the task start links, and the task trigger mappers that stand (as AddTriggerMappers registers them;
-        // it stays out with the poller mappers of another version). A space's feature also takes a task trigger
+        // token of the task start links, the task trigger mappers that stand with the services beside them (as
+        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). A space's
+        // feature also takes a task trigger
         // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
         // implements yet: without them the feature of each space fails and the tasks API answers so.
         builder.Services.AddSpaceTask();
@@ -231,6 +232,10 @@ public class Program
         }
         builder.Services.AddSingleton<TriggerMapperFactory>();
         builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
+        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
+        builder.Services.AddSingleton<TriggerRequestDeserializer>();
+        builder.Services.AddSingleton<TriggerTypeMapper>();
+        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
