@@ -16,8 +16,19 @@ namespace Morph.Server.Dto.V1.Journal
         Backward = 2,
 
         /// <summary>
-        /// The next page, the name the space tasks journal reads (forwards).
+        /// The first page from the newest records down, as the journal controllers name it (the
+        /// query builder reads Backward from the newest records).
         /// </summary>
-        NEXT = Forward
+        Topdown = Backward,
+
+        /// <summary>
+        /// The next page of a listing shown newest first (read Backward, as the query builder does).
+        /// </summary>
+        NEXT = Backward,
+
+        /// <summary>
+        /// The first page read Backward.
+        /// </summary>
+        BackwardFirstPage = Backward
     }
 }
