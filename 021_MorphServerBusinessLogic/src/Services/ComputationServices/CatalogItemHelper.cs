@@ -176,7 +176,7 @@ namespace Morph.Server.BusinessLogic.Services.ComputationServices
             return fromBucket is not null && toBucket is not null && fromBucket == toBucket;
         }
 
-        public static CatalogEntityKind GetCatalogEntityKind(CatalogEntity catalogEntity)
+        public static CatalogEntityKind GetCatalogEntityKind(this CatalogEntity catalogEntity)
         {
             if (catalogEntity is null)
             {

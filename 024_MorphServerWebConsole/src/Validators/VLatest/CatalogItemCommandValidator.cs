@@ -1,11 +1,11 @@
 using Morph.Server.FSLogic.Models;
 using System.Collections.Generic;
 using System.Linq;
-using Dto = Morph.Server.Dto.V1;
 using Morph.Server.FSLogic.Models.Exceptions;
 
 namespace Morph.Server.WebConsole.Validators.VLatest
 {
+    using Dto = Morph.Server.Dto.V1; // inside the namespace: from here Morph.Server.Dto would be found first
     class CatalogItemCommandValidator
     {
         public List<FieldError> Errors { get; } = new List<FieldError>();

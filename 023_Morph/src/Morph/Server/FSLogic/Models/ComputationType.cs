@@ -16,6 +16,8 @@ namespace Morph.Server.FSLogic.Models
         ProjectFile = 3,
         CustomApiEndpoint = 4,
         WebTask = 5,
-        SqlQuery = 6
+        SqlQuery = 6,
+        TaskRun = Task, // the names 024 ComputationsApiController reads
+        CatalogItem = Catalog
     }
 }

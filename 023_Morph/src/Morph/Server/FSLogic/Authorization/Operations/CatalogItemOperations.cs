@@ -24,4 +24,9 @@ public class CatalogItemOperations
   /// Executing an item is checked separately from editing it.
   /// </summary>
   public readonly static IAuthorizationRequirement[] CatalogItemsExecute = [new CatalogItemAuthorizationRequirement(CatalogItemOperationName.CatalogItemExecute)];
+
+  /// <summary>
+  /// The name 024 ComputationsApiController checks a catalog item start by (CatalogItemsExecute).
+  /// </summary>
+  public readonly static IAuthorizationRequirement[] CatalogItemExecute = CatalogItemsExecute;
 }
