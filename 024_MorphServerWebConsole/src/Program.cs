@@ -235,9 +235,9 @@ public class Program
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
-        // opens it), its settings and databases, the hubs that tell it of licence changes and of finished computations, the journal read side the
-        // journal controllers receive (a query builder per request, the records fetcher), the journal view rules, and the
-        // active user sessions of the administration.
+        // opens it), its settings and databases, the hubs that tell it of licence changes and of finished
+        // computations, the journal read side the journal controllers receive (a query builder per request, the
+        // records fetcher), the journal view rules, and the active user sessions of the administration.
         builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
         builder.Services.AddSingleton<IJournalConfigurationService, JournalConfigurationService>();
         builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
