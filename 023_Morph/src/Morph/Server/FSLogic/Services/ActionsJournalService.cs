@@ -103,6 +103,10 @@ namespace Morph.Server.FSLogic.Services
                 return;
             }
             var result = await journalConfigurationService.ApplyJournalDbConfigurationAsync(cancellationToken, eventIdSequenceGenerator.GenerateNext(DateTime.UtcNow), external.Item);
+            if (result.IsError)
+            {
+                result.ErrorValue.Throw();
+            }
             if (!externalJournalLicensed)
             {
                 return;
