@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy;
+using Morph.Server.BusinessLogic.Exceptions;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.FSLogic.Models;
@@ -62,7 +63,7 @@ namespace Morph.Server.BusinessLogic.Services
         {
             if (space == null) throw new ArgumentNullException(nameof(space));
             var entity = await _spaceCatalogService.GetItem(space, catalogItemId, CatalogRetrievalOptions.None, token).ConfigureAwait(false)
-                         ?? throw new FileNotFoundException($"Catalog item {catalogItemId} not found");
+                         ?? throw new ItemNotFoundException($"Catalog item {catalogItemId} not found");
             // Only the items whose result is a file of the space carry a file path.
             var serverFilePath = entity.ResultDetail switch
             {

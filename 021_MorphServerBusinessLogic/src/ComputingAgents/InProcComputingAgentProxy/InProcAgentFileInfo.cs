@@ -27,6 +27,8 @@ internal sealed class InProcAgentFile : AgentFileInfoBase
     public override long? Length => _file.Exists ? _file.Length : null;
 
     public override DateTime LastWriteTimeUtc => _file.LastWriteTimeUtc;
+
+    public override Stream OpenRead() => _file.OpenRead();
 }
 
 /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Morph.AgentContracts.RPCModels;
 using Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Model;
 
@@ -29,4 +30,7 @@ public sealed class RemoteAgentFile : AgentFileInfoBase
     public override long? Length => _metadata.FileExists ? _metadata.FileSize : null;
 
     public override DateTime LastWriteTimeUtc => _metadata.LastWriteTimeUtc;
+
+    /// <summary>Read through the memory-mapped file handles of the agent it came from.</summary>
+    public override Stream OpenRead() => new RemoteAgentMMFReadFileStream(FullName, FileSystem);
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Model;
 
@@ -18,6 +19,9 @@ public abstract class AgentFileInfoBase
     public abstract long? Length { get; }
 
     public abstract DateTime LastWriteTimeUtc { get; }
+
+    /// <summary>The content of the file, read from the agent's machine.</summary>
+    public abstract Stream OpenRead();
 }
 
 /// <summary>

@@ -40,6 +40,13 @@ namespace Morph.Server.FSLogic.Models.AuthorizationModels
         public IEnumerable<AuthorizationFailureReason> GetFailureReasons() =>
             this is Failure f ? f.item.Select(x => x.Item2) : Enumerable.Empty<AuthorizationFailureReason>();
 
+        /// <summary>The verdict and the reasons of the failed requirements, for callers that take both at once.</summary>
+        public void Deconstruct(out bool succeeded, out IEnumerable<AuthorizationFailureReason> failureReasons)
+        {
+            succeeded = this.Succeeded;
+            failureReasons = this.GetFailureReasons();
+        }
+
         /// <summary>The message of the first failed requirement, for a refusal told in one line.</summary>
         public string GetSingleFailMessage() =>
             this.GetFailureReasons().Select(x => x?.Message).FirstOrDefault(x => !string.IsNullOrEmpty(x))
