@@ -20,13 +20,13 @@ namespace Morph.Server.BusinessLogic.Services
     public class ServerFileRetrieverService : IServerFileRetrieverService
     {
         private readonly IComputingAgentResolvingService _computingAgentResolvingService;
-        private readonly ISpaceCatalogService _spaceCatalogService;
+        private readonly ISpaceCatalogServicesOrchestrator _catalogOrchestrator;
 
         public ServerFileRetrieverService(IComputingAgentResolvingService computingAgentResolvingService,
-            ISpaceCatalogService spaceCatalogService)
+            ISpaceCatalogServicesOrchestrator catalogOrchestrator)
         {
             _computingAgentResolvingService = computingAgentResolvingService ?? throw new ArgumentNullException(nameof(computingAgentResolvingService));
-            _spaceCatalogService = spaceCatalogService ?? throw new ArgumentNullException(nameof(spaceCatalogService));
+            _catalogOrchestrator = catalogOrchestrator ?? throw new ArgumentNullException(nameof(catalogOrchestrator));
         }
 
         public Task<IFileRetrieval> GetServerFile(InitiatorContext initiatorContext, IServerSpace space, string path,
@@ -62,7 +62,10 @@ namespace Morph.Server.BusinessLogic.Services
         public async Task<string> GetCatalogItemFilePhysicalPath(IServerSpace space, Guid catalogItemId, CancellationToken token)
         {
             if (space == null) throw new ArgumentNullException(nameof(space));
-            var entity = await _spaceCatalogService.GetItem(space, catalogItemId, CatalogRetrievalOptions.None, token).ConfigureAwait(false)
+            // The item is read from the space's catalog repository, as SpaceCatalogService.GetItem reads it (that
+            // service is out of the build).
+            token.ThrowIfCancellationRequested();
+            var entity = _catalogOrchestrator.GetRepository(space).Get(catalogItemId, CatalogRetrievalOptions.None).Item1
                          ?? throw new ItemNotFoundException($"Catalog item {catalogItemId} not found");
             // Only the items whose result is a file of the space carry a file path.
             var serverFilePath = entity.ResultDetail switch

@@ -11,6 +11,11 @@ namespace Morph.Server.FSLogic.Services
     {
         internal IFileSystem fileSystem;
 
+        public FilePathMapper(IFileSystem fileSystem)
+        {
+            this.fileSystem = fileSystem;
+        }
+
         public string Map(string basePath, string relativePath)
         {
             if (string.IsNullOrEmpty(basePath))
