@@ -219,14 +219,12 @@ public class Program
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();
 
-        // space files: the agent a space resolves to (its run-as account's), the temporary file names of the uploads
-        // and listings, the path mapper, and the file retriever with the data catalog repositories it reads catalog item
-        // files from. The catalog is registered without its hub (AddDataCatalog also adds CatalogConfigurationsEventHub,
-        // kept off as told above), so a catalog item file is asked of a catalog that was not started.
-        builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
+        // space files: the temporary file names of the uploads and listings, the path mapper, and the data catalog
+        // repositories the file retriever reads catalog item files from, registered without their hub (AddDataCatalog
+        // also adds CatalogConfigurationsEventHub, kept off as told above). The retriever and the agent resolving
+        // service wait on the run-as accounts manager, which the in-process agent start registers.
         builder.Services.AddSingleton<IFileUtils, FileUtils>();
         builder.Services.AddSingleton<IFilePathMapper, FilePathMapper>();
-        builder.Services.AddSingleton<IServerFileRetrieverService, ServerFileRetrieverService>();
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
 
