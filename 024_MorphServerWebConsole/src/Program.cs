@@ -227,6 +227,16 @@ public class Program
         builder.Services.AddSingleton<IFilePathMapper, FilePathMapper>();
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
+        // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
+        // spaces, over the user data repository (config/userdata.db: no file names its file).
+        builder.Services.AddSingleton(_ => new Morph.Server.BusinessLogic.UserData.UserDataRepository(systemPathResolver.MapGlobalConfigPath("userdata.db")));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
+            new TTLConcurrentDictionary<UserId, object>(), new TTLConcurrentDictionary<string, object>(),
+            sp.GetRequiredService<Morph.Server.BusinessLogic.UserData.UserDataRepository>(), sp.GetRequiredService<IServerLogger>()));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.ISectionUsageTracker>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);

@@ -92,6 +92,12 @@ public class FileSystemAgentProvider : IFileSystemAgentProvider
     /// </summary>
     public string GetLongPathName(string physicalPath)
     {
+        // Short names are a Windows file system feature: elsewhere every path is its long name.
+        if (!OperatingSystem.IsWindows())
+        {
+            return physicalPath;
+        }
+
         var buffer = new StringBuilder(1024);
         var length = NativeMethods.GetLongPathName(physicalPath, buffer, buffer.Capacity);
         if (length > buffer.Capacity)
