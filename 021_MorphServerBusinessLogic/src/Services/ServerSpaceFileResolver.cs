@@ -1,5 +1,6 @@
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.FSLogic.Authorization.Operations;
 using static Morph.Server.FSLogic.Authorization.Operations.FilesOperations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Models;

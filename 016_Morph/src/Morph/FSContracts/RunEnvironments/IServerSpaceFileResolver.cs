@@ -11,6 +11,9 @@ namespace Morph.FSContracts.RunEnvironments
     {
         Read = 0,
         Write = 1,
+        // The server's resolver names the same two modes by what the space grants.
+        Download = Read,
+        Upload = Write,
     }
 
     /// <summary>
