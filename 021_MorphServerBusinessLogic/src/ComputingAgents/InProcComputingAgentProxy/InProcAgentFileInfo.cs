@@ -28,6 +28,8 @@ internal sealed class InProcAgentFile : AgentFileInfoBase
 
     public override DateTime LastWriteTimeUtc => _file.LastWriteTimeUtc;
 
+    public override bool IsHidden => _file.Exists && (_file.Attributes & FileAttributes.Hidden) != 0;
+
     public override Stream OpenRead() => _file.OpenRead();
 }
 

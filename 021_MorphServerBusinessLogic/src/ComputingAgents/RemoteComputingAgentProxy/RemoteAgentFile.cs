@@ -31,6 +31,8 @@ public sealed class RemoteAgentFile : AgentFileInfoBase
 
     public override DateTime LastWriteTimeUtc => _metadata.LastWriteTimeUtc;
 
+    public override bool IsHidden => _metadata.IsHidden;
+
     /// <summary>Read through the memory-mapped file handles of the agent it came from.</summary>
     public override Stream OpenRead() => new RemoteAgentMMFReadFileStream(FullName, FileSystem);
 }

@@ -20,6 +20,8 @@ public abstract class AgentFileInfoBase
 
     public abstract DateTime LastWriteTimeUtc { get; }
 
+    public abstract bool IsHidden { get; }
+
     /// <summary>The content of the file, read from the agent's machine.</summary>
     public abstract Stream OpenRead();
 }
