@@ -1,5 +1,5 @@
 using Morph.Server.BusinessLogic.Services.FileUploads;
-using Morph.Server.Dto.FileUploads;
+using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.WebTasks;
 using System;

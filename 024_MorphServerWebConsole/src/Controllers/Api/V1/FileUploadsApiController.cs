@@ -2,7 +2,7 @@ using System.Threading;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Primitives;
 using Morph.Server.BusinessLogic.Services.FileUploads;
-using Morph.Server.Dto.FileUploads;
+using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Morph.Server.Dto.V1.FileUpload;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
