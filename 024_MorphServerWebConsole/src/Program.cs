@@ -219,12 +219,10 @@ public class Program
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();
 
-        // space files: the temporary file names of the uploads and listings, the path mapper, and the data catalog
-        // repositories the file retriever reads catalog item files from, registered without their hub (AddDataCatalog
-        // also adds CatalogConfigurationsEventHub, kept off as told above). The retriever and the agent resolving
-        // service wait on the run-as accounts manager, which the in-process agent start registers.
-        builder.Services.AddSingleton<IFileUtils, FileUtils>();
-        builder.Services.AddSingleton<IFilePathMapper, FilePathMapper>();
+        // space files: the data catalog repositories the file retriever reads catalog item files from, registered
+        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, kept off as told above). The
+        // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
+        // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
         // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
