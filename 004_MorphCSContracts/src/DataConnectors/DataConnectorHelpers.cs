@@ -16,7 +16,7 @@ namespace Morph.CSContracts.DataConnectors
         /// <summary>
         /// Whether the specified connector type is supported by the FileManager.
         /// </summary>
-        public static bool IsSupportedByFileManager(DataConnectorBase dataConnector)
+        public static bool IsSupportedByFileManager(this DataConnectorBase dataConnector)
         {
             // "is" also matches subclasses, unlike CreateChoice, which needs the exact runtime
             // type. A null connector returns false.

@@ -13,13 +13,13 @@ namespace Morph.DataDrivers.FileManager
         /// repository, connection provider and license filter may be null when not supplied.
         /// </summary>
         Task<FileManagerEngine> BuildEngineAsync(
-            FileManagerEngine.ConnectorProvider resolver,
+            FileManagerEngine.ConnectorProvider connectorProvider,
             FileManagerEngine.ServerLinkProvider serverLinkProvider,
             IFileSessionPool fileSessionPool,
             LocationRepository? locationRepository = null,
-            IServerConnectionProvider? connectionProvider = null,
+            IServerConnectionProvider? serverConnectionProvider = null,
             IFileManagerLicenseFilter? licenseFilter = null,
-            CancellationToken token = default(CancellationToken)
+            CancellationToken cancellationToken = default(CancellationToken)
         );
     }
 }

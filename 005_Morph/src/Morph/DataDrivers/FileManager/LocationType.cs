@@ -54,6 +54,11 @@ namespace Morph.DataDrivers.FileManager
         /// <summary>
         /// Public folder location.
         /// </summary>
-        PublicFolder
+        PublicFolder,
+
+        /// <summary>
+        /// The server names the public folder by where it lies: on the host of its space's computing agent.
+        /// </summary>
+        PrincipalHost = PublicFolder
     }
 }

@@ -17,6 +17,11 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         /// Fail with error
         /// </summary>
         [Description("Fail with an error")]
-        Fail
+        Fail,
+
+        /// <summary>
+        /// The server's public folder names failing by what it does with the missing file.
+        /// </summary>
+        TreatAsError = Fail
     }
 }

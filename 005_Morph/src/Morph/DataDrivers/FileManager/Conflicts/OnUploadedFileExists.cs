@@ -30,6 +30,11 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         /// ask
         /// </summary>
         [Description("Ask me what to do")]
-        Ask
+        Ask,
+
+        /// <summary>
+        /// The server's public folder names failing by what it does with the existing file.
+        /// </summary>
+        TreatAsError = Fail
     }
 }
