@@ -29,6 +29,22 @@ namespace Morph.DataDrivers.FileManager
         /// <summary>
         /// any user input required
         /// </summary>
-        UserActionRequired
+        UserActionRequired,
+
+        /// <summary>
+        /// task cancelled (the server file manager checks for it; this engine ends a cancelled task as Completed with
+        /// IsCancelled on its result)
+        /// </summary>
+        Cancelled,
+
+        /// <summary>
+        /// The server file manager names a completed task by its outcome.
+        /// </summary>
+        Ok = Completed,
+
+        /// <summary>
+        /// The server file manager names a task that ended in an error failed.
+        /// </summary>
+        Failed = Error
     }
 }

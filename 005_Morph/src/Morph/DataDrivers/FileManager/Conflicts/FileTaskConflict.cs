@@ -122,7 +122,7 @@ public class FileTaskConflict : IFileTaskConflict
 	}
 
 	/// <summary>
-	/// A missing file on delete offers only Fail or Ask; no Skip preset exists here.
+	/// A missing file on delete offers Fail, Ignore (the file is passed over) or Ask.
 	/// </summary>
 	public FileTaskConflict WithPredefinedResolution(OnDeletedFileNotFound onDeletedFileNotFound)
 	{
@@ -130,6 +130,9 @@ public class FileTaskConflict : IFileTaskConflict
 		{
 			case OnDeletedFileNotFound.Fail:
 				SetPredefinedResolution(FileTaskChoice.Fail);
+				break;
+			case OnDeletedFileNotFound.Ignore:
+				SetPredefinedResolution(FileTaskChoice.Ignore);
 				break;
 			case OnDeletedFileNotFound.Ask:
 				// No predefined resolution

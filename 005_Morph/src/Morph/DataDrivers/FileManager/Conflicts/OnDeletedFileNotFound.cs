@@ -20,6 +20,12 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         Fail,
 
         /// <summary>
+        /// Pass over the missing file and go on.
+        /// </summary>
+        [Description("Ignore")]
+        Ignore,
+
+        /// <summary>
         /// The server's public folder names failing by what it does with the missing file.
         /// </summary>
         TreatAsError = Fail
