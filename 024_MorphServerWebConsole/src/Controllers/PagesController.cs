@@ -6,7 +6,6 @@ using Morph.CSContracts.Util;
 using System.Security.Claims;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
-using Morph.Server.BusinessLogic.Services.ComputingAgentsProviders.Local;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
