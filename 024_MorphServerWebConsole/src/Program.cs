@@ -225,6 +225,9 @@ public class Program
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // space files (the session of the server SDK client): the space status answers the permissions the caller is
+        // shown on the space, which the client reads once it opened its session.
+        builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
         // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
         // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
         // spaces, over the user data repository (config/userdata.db: no file names its file).
