@@ -237,6 +237,26 @@ public class Program
         builder.Services.AddSingleton<TriggerTypeMapper>();
         builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
+        // space files: the data catalog repositories the file retriever reads catalog item files from, registered
+        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, kept off as told above). The
+        // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
+        // manager, which the in-process agent start registers with them.
+        builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
+        builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // space files (the session of the server SDK client): the space status answers the permissions the caller is
+        // shown on the space, which the client reads once it opened its session.
+        builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
+        // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
+        // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
+        // spaces, over the user data repository (config/userdata.db: no file names its file).
+        builder.Services.AddSingleton(_ => new Morph.Server.BusinessLogic.UserData.UserDataRepository(systemPathResolver.MapGlobalConfigPath("userdata.db")));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
+            new TTLConcurrentDictionary<UserId, object>(), new TTLConcurrentDictionary<string, object>(),
+            sp.GetRequiredService<Morph.Server.BusinessLogic.UserData.UserDataRepository>(), sp.GetRequiredService<IServerLogger>()));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.ISectionUsageTracker>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
+
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
         builder.Services.AddSingleton<ISystemPathResolver>(systemPathResolver);
