@@ -97,6 +97,17 @@ namespace Morph.CSContracts.Util
             return Encoding.UTF8.GetString(plain);
         }
 
+        /// <summary>
+        /// The scope of the current flow in which Save writes secrets in the legacy V1 form that older clients read
+        /// (024 SharedConnectorsSp2WireCompat re-saves shared connectors so for clients that cannot read the current
+        /// form). What the V1 form is, no caller shows: opening the scope fails, and the caller keeps the text it
+        /// was given (its own failure path).
+        /// </summary>
+        public static IDisposable UseLegacyV1EncryptionForCurrentFlow()
+        {
+            throw new NotSupportedException("The legacy V1 encryption of connector secrets is not known here: the text keeps its current encryption.");
+        }
+
         private static void DeriveKeys(string key, byte[] salt, out byte[] encryptionKey, out byte[] macKey)
         {
             byte[] keys = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(key ?? string.Empty), salt, Iterations, HashAlgorithmName.SHA256, 2 * KeySize);

@@ -9,6 +9,7 @@ using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Authorization.DiscoveryEvaluator;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using SharedConnectorsGetListResponse = Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorsGetListResponse;
 
 namespace Morph.Server.BusinessLogic.Capsules
 {
@@ -229,7 +230,7 @@ namespace Morph.Server.BusinessLogic.Capsules
             CapsuleUiProfile profileForExtract = default;
             // Form values are extracted only from a resolved capsule whose UI profile is known and
             // form-shaped. In every other case they stay null.
-            if (resolved && KnownUiProfiles.TryFind(router.GetUiProfileKey(projectedConnector), ref profileForExtract) && profileForExtract.IsFormShaped)
+            if (resolved && KnownUiProfiles.TryFind(router.GetUiProfileKey(projectedConnector), out profileForExtract) && profileForExtract.IsFormShaped)
             {
                 formValues = router.ExtractFormValues(projectedConnector);
             }

@@ -166,7 +166,7 @@ namespace Morph.Server.BusinessLogic.Capsules
                 }
             }
 
-            DataConnectorBase finalShared;
+            SharedConnector finalShared;
             // The shared row is rewritten only when base settings or shared authorization changed.
             // A capsule-only edit leaves the shared row and its LastUpdated untouched, so other
             // users' save tokens stay valid.
@@ -396,7 +396,7 @@ namespace Morph.Server.BusinessLogic.Capsules
             CapsuleUiProfile profile = default;
             // The router's profile key must also be a known profile, and that profile must be
             // form-shaped.
-            if (!KnownUiProfiles.TryFind(activeProfileKey, ref profile) || !profile.IsFormShaped)
+            if (!KnownUiProfiles.TryFind(activeProfileKey, out profile) || !profile.IsFormShaped)
             {
                 return new CapsuleSaveResult
                 {

@@ -18,6 +18,10 @@ public enum CapsuleSaveOutcome
     Conflict = 2,
     NotFound = 3,
     ValidationError = 4,
+    // The names the shared connectors controller matches: an authorization refusal, and a row changed
+    // by someone else (the client reloads and tries again).
+    Forbidden = AuthorizationRequired,
+    ResyncRequired = Conflict,
 }
 
 public enum CredentialResolutionScopeKind
@@ -27,6 +31,10 @@ public enum CredentialResolutionScopeKind
     /// </summary>
     SharedOnly = 0,
     ForUser = 1,
+    // The names the capsule services give a lookup without a user account (a job, a service identity):
+    // it reaches the shared payload only.
+    SystemJob = SharedOnly,
+    AmbientServiceIdentity = SharedOnly,
 }
 
 public interface ICapsuleRouterRegistry

@@ -22,6 +22,11 @@ namespace Morph.CSContracts.DataConnectors.Capsules
         /// <summary>The capsule payload changed.</summary>
         CapsulePayload          = 1 << 2,
         /// <summary>Mutable state stored in the capsule changed.</summary>
-        CapsuleMutableState     = 1 << 3
+        CapsuleMutableState     = 1 << 3,
+        /// <summary>The names the capsule write service uses: the base settings, the shared authorization, and
+        /// anything stored in the capsule (its payload or its mutable state).</summary>
+        BaseSettings            = SharedBase,
+        SharedAuthorization     = SharedAuthShape,
+        Capsule                 = CapsulePayload | CapsuleMutableState
     }
 }

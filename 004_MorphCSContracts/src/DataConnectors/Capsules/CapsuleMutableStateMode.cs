@@ -10,6 +10,9 @@ namespace Morph.CSContracts.DataConnectors.Capsules
 
         Repository  = 1,
 
-        Capsule     = 2
+        Capsule     = 2,
+
+        /// <summary>The name the capsule projection gives a connector that keeps no mutable state.</summary>
+        Stateless   = None
     }
 }

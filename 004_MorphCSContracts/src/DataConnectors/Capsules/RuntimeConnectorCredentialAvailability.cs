@@ -28,6 +28,22 @@ namespace Morph.CSContracts.DataConnectors.Capsules
         /// <summary>
         /// The persisted connector shape is not valid for the selected scope.
         /// </summary>
-        InvalidPerUserConfiguration = 4
+        InvalidPerUserConfiguration = 4,
+
+        /// <summary>
+        /// The names the capsule projection gives these states: the user capsule resolved (usable), the user not
+        /// yet authorized, and a per-user credential asked for in a scope without a user (a job's).
+        /// </summary>
+        UserCredentialResolved = Available,
+
+        NotAuthorized = AuthorizationRequired,
+
+        NotAvailableForJobScope = UnavailableInSharedOnlyScope,
+
+        /// <summary>
+        /// A per-user connector whose capsule state tells nothing (the capsule projection gives it where the
+        /// capsule does not apply).
+        /// </summary>
+        Unknown = 5
     }
 }

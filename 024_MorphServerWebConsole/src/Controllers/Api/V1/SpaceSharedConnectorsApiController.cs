@@ -417,7 +417,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             var deleteResult = _spaceSharedConnectorsService.DeleteConnector(space, deleteRequest,
                 _currentContext.InitiatorContext);
 
-            return deleteResult.Either(
+            return deleteResult.Either<Microsoft.FSharp.Core.Unit, Exception, IActionResult>(
                 ok => NoContent(),
                 errorResult => ErrorResponseBuilder.ComposeSharedConnectorsError("Deleting data connector failed",
                     errorResult));
