@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Morph.CSContracts.Network;
 using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Capsules;
 using Morph.Server.BusinessLogic.EventBusHandlers;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
@@ -215,6 +216,16 @@ public class Program
         builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
+        // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
+        // of a space connector, kept in a capsules database in the space folder, encrypted with a per-space key
+        // that the server vault keeps); the connectors themselves go through the space shared connectors service.
+        builder.Services.AddSingleton<ICapsuleRouterRegistry, CapsuleRouterRegistry>();
+        builder.Services.AddSingleton<ICapsuleRepositoryProvider, CapsuleRepositoryProvider>();
+        builder.Services.AddSingleton<ICapsuleEncryptionKeyProvider, CapsuleEncryptionKeyProvider>();
+        builder.Services.AddSingleton<ICapsulePayloadCodec, CapsulePayloadCodec>();
+        builder.Services.AddSingleton<ICredentialCapsuleStore, CredentialCapsuleStore>();
+        builder.Services.AddSingleton<ICredentialCapsuleProjectionService, CredentialCapsuleProjectionService>();
+        builder.Services.AddSingleton<ICredentialCapsuleWriteService, CredentialCapsuleWriteService>();
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();

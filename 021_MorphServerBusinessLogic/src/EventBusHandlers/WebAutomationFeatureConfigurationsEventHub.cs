@@ -52,7 +52,7 @@ public class WebAutomationFeatureConfigurationsEventHub : QueuedSingleEventHandl
                 {
                     var space = _spacesService.TryGetSpace(spaceFeatureRestartRequestedEvent.SpaceName);
                     // A space removed before this event is handled is skipped without error.
-                    if (space.IsSome())
+                    if (Morph.FSContracts.OptionExt.IsSome(space))
                     {
                         await _spaceWebAutomationServicesOrchestrator.RestartAsync(space.Value, space.Value.SpaceFeatures.WebAutomation).ConfigureAwait(false);
                     }
@@ -61,7 +61,7 @@ public class WebAutomationFeatureConfigurationsEventHub : QueuedSingleEventHandl
                 break;
             case SpaceCreatedEvent spaceCreatedEvent:
                 var createdSpace = _spacesService.TryGetSpace(spaceCreatedEvent.SpaceName);
-                if (createdSpace.IsSome())
+                if (Morph.FSContracts.OptionExt.IsSome(createdSpace))
                 {
                     await _spaceWebAutomationServicesOrchestrator.TurnOnOffConfiguration(createdSpace.Value, createdSpace.Value.SpaceFeatures.WebAutomation).ConfigureAwait(false);
                 }
@@ -73,7 +73,7 @@ public class WebAutomationFeatureConfigurationsEventHub : QueuedSingleEventHandl
                 if (spaceConfigurationChanged.New.SpaceFeatures.WebAutomation.IsEnabled.Equals(spaceConfigurationChanged.Old.SpaceFeatures.WebAutomation.IsEnabled) is false)
                 {
                     var space = _spacesService.TryGetSpace(spaceConfigurationChanged.SpaceName);
-                    if (space.IsSome())
+                    if (Morph.FSContracts.OptionExt.IsSome(space))
                     {
                         // The new configuration from the event is passed, not the one read from
                         // the spaces service.

@@ -32,38 +32,6 @@ using Morph.Server.FSLogic.Models.WebTasks;
 namespace Morph.Server.BusinessLogic.Services
 {
     /// <summary>
-    /// Base of the validation failures raised while the web automation feature is being set up for
-    /// a space; callers can catch this one type to handle every configuration problem.
-    /// </summary>
-    public class WebAutomationConfigurationValidationException : Exception
-    {
-        public WebAutomationConfigurationValidationException(string message, Exception innerException)
-            : base(message, innerException)
-        {
-        }
-    }
-
-    public class LinkedWebSpaceIsMissingException : WebAutomationConfigurationValidationException
-    {
-        public LinkedWebSpaceIsMissingException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-    }
-
-    public class NoLinkedWebSpaceConfigurationException : WebAutomationConfigurationValidationException
-    {
-        public NoLinkedWebSpaceConfigurationException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-    }
-
-    public class GatewayUnreachableException : WebAutomationConfigurationValidationException
-    {
-        public GatewayUnreachableException(string message, Exception innerException) : base(message, innerException)
-        {
-        }
-    }
-    /// <summary>
     /// Brings up the web automation feature for a space by linking it to its web space on the
     /// gateway and starting the task and execution services over that link.
     /// </summary>

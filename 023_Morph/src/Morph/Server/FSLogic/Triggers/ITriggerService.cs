@@ -116,17 +116,6 @@ namespace Morph.Server.FSLogic.WebHooks
 
 namespace Morph.Server.FSLogic.WebHooks.Interfaces
 {
-  public interface IWebAutomationConfigurationRetriever
-  {
-    WebAutomationEnvironment RetrieveEnvironment(IServerSpace space, CancellationToken cancellationToken);
-
-    /// <summary>
-    /// Lookup failure for the space name comes back in the Error case rather than as an exception.
-    /// </summary>
-    Task<FSharpResult<WebSpaceLink, Exception>> RetrieveWebSpaceLinkAsync(string spaceName,
-      CancellationToken cancellationToken);
-  }
-
   public interface ISpaceGatewayCloudService
   {
     IWebAutomationFeature GetCloudServices(IServerSpace space);
