@@ -41,12 +41,12 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors
       // User name and password are the only capsule fields, so only they go into the protected
       // container and onto the user-name/password form.
       b.CapsuleField (
-        KnownUiProfiles.UsernamePassword, "User name:",
+        KnownUiProfiles.UsernamePassword, "username",
         m => m.UserName,
         c => c.UserName);
 
       b.CapsuleField (
-        KnownUiProfiles.UsernamePassword, "Password:",
+        KnownUiProfiles.UsernamePassword, "password",
         m => m.Password,
         c => c.Password);
 

@@ -38,12 +38,12 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors
       // The profile matches the one set above, so both credential fields appear on the same entry
       // form.
       b.CapsuleField (
-        KnownUiProfiles.UsernamePassword, "User name:",
+        KnownUiProfiles.UsernamePassword, "username",
         m => m.UserName,
         c => c.UserName);
 
       b.CapsuleField (
-        KnownUiProfiles.UsernamePassword, "Password:",
+        KnownUiProfiles.UsernamePassword, "password",
         m => m.Password,
         c => c.Password);
 

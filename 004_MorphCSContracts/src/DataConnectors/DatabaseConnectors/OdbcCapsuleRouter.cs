@@ -54,13 +54,13 @@ public sealed class OdbcCapsuleRouter
         // User name and password go to the credential capsule rather than public config.
         b.CapsuleField(
             KnownUiProfiles.UsernamePassword,
-            Strings.DataConnector_UserName,
+            "username",
             c => c.UserName,
             f => f.UserName);
 
         b.CapsuleField(
             KnownUiProfiles.UsernamePassword,
-            Strings.DataConnector_Password,
+            "password",
             c => c.Password,
             f => f.Password);
 

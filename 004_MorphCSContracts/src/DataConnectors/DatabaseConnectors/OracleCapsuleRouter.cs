@@ -67,13 +67,13 @@ public sealed class OracleCapsuleRouter
         // profile.
         b.CapsuleField(
             KnownUiProfiles.UsernamePassword,
-            Strings.DataConnector_UserName,
+            "username",
             c => c.UserName,
             f => f.UserName);
 
         b.CapsuleField(
             KnownUiProfiles.UsernamePassword,
-            Strings.DataConnector_Password,
+            "password",
             c => c.Password,
             f => f.Password);
 

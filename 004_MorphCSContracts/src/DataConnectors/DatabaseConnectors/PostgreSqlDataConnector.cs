@@ -57,15 +57,14 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors
 			// User name and password are held in the credential capsule.
 			b.CapsuleField(
 				KnownUiProfiles.UsernamePassword,
-				"UN",
+				"username",
 				c => c.UserName,
 				capsule => capsule.UserName);
 
-			// Keys "UN" and "PW" must stay as they are; changing one would no longer match values
-			// already stored under the old key.
+			// The field names are those the UI profile declares: the form values are keyed by them.
 			b.CapsuleField(
 				KnownUiProfiles.UsernamePassword,
-				"PW",
+				"password",
 				c => c.Password,
 				capsule => capsule.Password);
 

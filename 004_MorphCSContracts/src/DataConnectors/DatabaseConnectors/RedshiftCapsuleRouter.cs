@@ -37,14 +37,14 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors
 			// User name and password are held in the credential capsule.
 			b.CapsuleField(
 				KnownUiProfiles.UsernamePassword,
-				"UN",
+				"username",
 				c => c.UserName,
 				capsule => capsule.UserName);
 
-			// Keep "UN" and "PW" unchanged, or stored credentials will no longer be found.
+			// The field names are those the UI profile declares: the form values are keyed by them.
 			b.CapsuleField(
 				KnownUiProfiles.UsernamePassword,
-				"PW",
+				"password",
 				c => c.Password,
 				capsule => capsule.Password);
 

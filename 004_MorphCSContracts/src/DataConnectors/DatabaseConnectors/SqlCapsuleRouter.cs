@@ -32,12 +32,12 @@ namespace Morph.CSContracts.DataConnectors.DatabaseConnectors
             // connection to its capsule field.
             b.CapsuleField(
                 KnownUiProfiles.UsernamePassword,
-                "Username",
+                "username",
                 cs => cs.UserName,
                 capsule => capsule.UserName);
             b.CapsuleField(
                 KnownUiProfiles.UsernamePassword,
-                "Password",
+                "password",
                 cs => cs.Password,
                 capsule => capsule.Password);
             b.NoCapsuleMutableState();

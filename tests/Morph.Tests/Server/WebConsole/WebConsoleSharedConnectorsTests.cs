@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Encryption;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A shared connector saved in a space over HTTP (api/v1/space/{space}/connectors, as a current client calls it: the
+// protection headers, a client of 5.9.9, signed in as an administrator) and listed back; the list for an older client
+// (5.5) keeps the connector's text as it is, since the legacy V1 form it would be rewritten to is not known here.
+public class WebConsoleSharedConnectorsTests
+{
+    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    {
+        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
+        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
+        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
+        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
+        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
+        public void DeleteProviderCredentials(string id) => providers.Remove(id);
+        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
+        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
+        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
+    }
+
+    // The test server has no connection: the remote address the controller names an anonymous caller by is the
+    // loopback one here, as under Kestrel on 127.0.0.1.
+    private sealed class LoopbackCaller : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            app.Use((context, nextStep) =>
+            {
+                context.Connection.RemoteIpAddress = System.Net.IPAddress.Loopback;
+                return nextStep(context);
+            });
+            next(app);
+        };
+    }
+
+    private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
+
+    // A user of the server's own identity provider (as WebConsoleSignInTests makes one) given a role in the Default
+    // space that reads and edits its connectors, signed in through the API: gives its session token.
+    private static async Task<string> SignIn(IServiceProvider services, HttpClient client)
+    {
+        var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
+        var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
+        using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var userId = UserId.GenerateNew();
+            scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
+                new UserAccountContent(UserName.FromString("Alice"), null, null, null, UserAccountState.Active), "alice",
+                new UserPermissionConfiguration(Array.Empty<ServerWideUserPermission>())));
+            scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
+                services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
+                UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                new RoleContent("Editors", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryCreateEditDeleteConnectors }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(userId), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+
+        var nonce = (string)JObject.Parse(await (await client.PostAsJsonAsync("/api/v1/auth/nonce", new { UserName = "alice" })).Content.ReadAsStringAsync())
+            .GetValue("Nonce", StringComparison.OrdinalIgnoreCase)!;
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        return (string)JObject.Parse(await login.Content.ReadAsStringAsync()).GetValue("Token", StringComparison.OrdinalIgnoreCase)!;
+    }
+
+    private static HttpRequestMessage Request(HttpMethod method, string token, string clientVersion, HttpContent? content = null) =>
+        new(method, "/api/v1/space/Default/connectors")
+        {
+            Content = content,
+            Headers =
+            {
+                { "X-TordaNix-Auth", token },
+                { "X-Protection-Otp-Type", "StaticV1" }, { "X-Protection-Otp-Value", "<protection-otp-value>" },
+                { "X-Client-Id", "Desktop/" + clientVersion }, { "X-Client-Sdk", "Sdk/" + clientVersion },
+            },
+        };
+
+    [Fact]
+    public async Task A_shared_connector_saved_in_a_space_is_listed()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault()).AddSingleton<IStartupFilter, LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var token = await SignIn(factory.Services, client);
+        var id = Guid.NewGuid();
+        var xml = "<PostgreSqlDataConnector name=\"Sales db\" />";
+
+        var saved = await client.SendAsync(Request(HttpMethod.Post, token, "5.9.9", JsonContent.Create(new
+        {
+            Id = id,
+            ConnectorData = new { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = xml },
+        })));
+        var savedBody = await saved.Content.ReadAsStringAsync();
+        var listed = await client.SendAsync(Request(HttpMethod.Get, token, "5.9.9"));
+        var listedBody = await listed.Content.ReadAsStringAsync();
+        var older = await (await client.SendAsync(Request(HttpMethod.Get, token, "5.5"))).Content.ReadAsStringAsync();
+
+        Assert.True(saved.IsSuccessStatusCode, savedBody);
+        Assert.True(listed.IsSuccessStatusCode, listedBody);
+        Assert.Contains(id.ToString(), listedBody);
+        Assert.Contains("Sales db", listedBody);
+        Assert.Contains(id.ToString(), older);
+    }
+}
