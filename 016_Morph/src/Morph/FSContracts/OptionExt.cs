@@ -120,6 +120,10 @@ namespace Morph.FSContracts
         public static T ValueOrRaiseExceptionAction<T>(this FSharpOption<T> option, Func<Exception> exceptionFactory)
             => option != null ? option.Value : throw exceptionFactory();
 
+        /// <summary>The value of Some; on None the given exception is thrown.</summary>
+        public static T ValueOrRaiseException<T>(this FSharpOption<T> option, Exception exception)
+            => option != null ? option.Value : throw exception;
+
         /// <summary>The text trimmed; null gives the empty text.</summary>
         public static string TrimmedOrEmptyString(this string value) => value?.Trim() ?? string.Empty;
 

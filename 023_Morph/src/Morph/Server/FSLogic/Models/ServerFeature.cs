@@ -21,5 +21,8 @@ namespace Morph.Server.FSLogic.Models
         ExternalIdentityProviders = 0b0000_0111,
         AreAdvancedTriggersAllowed = 0b0000_1000,
         SftpServer = 0b0000_1001,
+
+        /// <summary>The name the SFTP orchestrator gives the SFTP server feature.</summary>
+        Sftp_Server = SftpServer,
     }
 }
