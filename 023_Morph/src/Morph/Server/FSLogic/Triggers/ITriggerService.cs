@@ -106,14 +106,6 @@ namespace Morph.Server.FSLogic.UserPermissions
   }
 }
 
-namespace Morph.Server.FSLogic.WebHooks
-{
-  public interface IWebTaskExecutionFeedbackChannel
-  {
-    void RequestFinalization(GatewayWebTaskExecutionFqn request);
-  }
-}
-
 namespace Morph.Server.FSLogic.WebHooks.Interfaces
 {
   public interface ISpaceGatewayCloudService
