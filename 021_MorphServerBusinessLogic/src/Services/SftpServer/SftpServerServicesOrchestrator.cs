@@ -13,6 +13,7 @@ using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
+using Morph.Server.FSLogic.Models.Spaces.Features;
 
 namespace Morph.Server.BusinessLogic.Services.SftpServer;
 

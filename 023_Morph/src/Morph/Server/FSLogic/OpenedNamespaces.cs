@@ -23,6 +23,7 @@ namespace Morph.Server.FSLogic.Models.Projects { }
 namespace Morph.Server.FSLogic.Models.Scheduling { }
 namespace Morph.Server.FSLogic.Models.SettingsEntities { }
 namespace Morph.Server.FSLogic.Models.Shortcuts { }
+namespace Morph.Server.FSLogic.Models.Spaces.Features { }
 namespace Morph.Server.FSLogic.Models.ValueObjects { }
 namespace Morph.Server.FSLogic.Models.WebHooks { }
 namespace Morph.Server.FSLogic.Morphx { }
