@@ -23,10 +23,10 @@ namespace Morph.CSContracts.DataConnectors.Capsules
         CapsulePayload          = 1 << 2,
         /// <summary>Mutable state stored in the capsule changed.</summary>
         CapsuleMutableState     = 1 << 3,
-        /// <summary>The names the capsule write service uses: the base settings, the shared authorization, and
-        /// anything stored in the capsule (its payload or its mutable state).</summary>
+        /// <summary>The names the capsule write service uses: the base settings, the shared authorization and the
+        /// capsule (its payload, which the router diff marks; the service tests it as one flag).</summary>
         BaseSettings            = SharedBase,
         SharedAuthorization     = SharedAuthShape,
-        Capsule                 = CapsulePayload | CapsuleMutableState
+        Capsule                 = CapsulePayload
     }
 }
