@@ -42,6 +42,10 @@ namespace Morph.FSContracts
         public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> onSome, Func<TResult> onNone)
             => option != null ? onSome(option.Value) : onNone();
 
+        /// <summary>The match of a result: ok for an Ok result's value, error for an Error's.</summary>
+        public static TResult Match<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
+            => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
+
         public static System.Threading.Tasks.Task<TResult> MatchAsync<T, TResult>(this FSharpOption<T> option, Func<T, System.Threading.Tasks.Task<TResult>> onSome, Func<System.Threading.Tasks.Task<TResult>> onNone)
             => option != null ? onSome(option.Value) : onNone();
 

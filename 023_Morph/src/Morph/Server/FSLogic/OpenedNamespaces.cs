@@ -1,6 +1,7 @@
 // Namespaces of the server logic that files open (using) and that no file declares; none of the types
 // those files name is known to belong to one of them, so they stand here empty.
 namespace Morph.Server.FSLogic.Attributors { }
+namespace Morph.Server.FSLogic.Authorization.Parts { }
 namespace Morph.Server.FSLogic.Commands { }
 namespace Morph.Server.FSLogic.Core { }
 namespace Morph.Server.FSLogic.EventBusContracts { }
@@ -17,7 +18,9 @@ namespace Morph.Server.FSLogic.Extensions { }
 namespace Morph.Server.FSLogic.IdentityManagement.Models { }
 namespace Morph.Server.FSLogic.IdentityManagement.Models.Users { }
 namespace Morph.Server.FSLogic.Interfaces.Auth { }
+namespace Morph.Server.FSLogic.Models.Authorization { }
 namespace Morph.Server.FSLogic.Models.DTO { }
+namespace Morph.Server.FSLogic.Models.Jobs { }
 namespace Morph.Server.FSLogic.Models.OperationResult { }
 namespace Morph.Server.FSLogic.Models.Projects { }
 namespace Morph.Server.FSLogic.Models.Scheduling { }
@@ -30,14 +33,22 @@ namespace Morph.Server.FSLogic.Morphx { }
 namespace Morph.Server.FSLogic.Operations { }
 namespace Morph.Server.FSLogic.Parsers { }
 namespace Morph.Server.FSLogic.Reporting { }
+namespace Morph.Server.FSLogic.Repository { }
 namespace Morph.Server.FSLogic.ServiceObjects { }
 namespace Morph.Server.FSLogic.ServiceObjects.Messaging { }
 namespace Morph.Server.FSLogic.ServiceObjects.Messaging.Publication { }
 namespace Morph.Server.FSLogic.Services.EventBusLogic { }
 namespace Morph.Server.FSLogic.Services.SpaceManagement { }
+namespace Morph.Server.FSLogic.Storage.Sqlite { }
 namespace Morph.Server.FSLogic.TaskXml { }
 namespace Morph.Server.FSLogic.Utils { }
 namespace Morph.Server.FSLogic.Utils.Common { }
 namespace Morph.Server.FSLogic.Utils.Diagnostics.Metrics { }
 namespace Morph.Server.FSLogic.Validators { }
+namespace Morph.Server.FSLogic.WebHooks.WebTasks { }
 namespace Morph.DataDrivers.Providers { }
+namespace Morph.Server.BusinessLogic.EventBussEvents.Spaces { }
+namespace Morph.Server.BusinessLogic.Model.Jobs { }
+namespace Morph.CSContracts.Authorization { }
+namespace Morph.CSContracts.Jobs { }
+namespace Morph.CSContracts.Security.AccessControl { }
