@@ -20,7 +20,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
             {
                 if (prevStates.TryGetValue(module.SpaceName, out var prevState) && !Equals(prevState, module.State))
                 {
-                    changes.Add(new SpaceFeatureStateChangedData<object>(module.SpaceName, prevState, module.State));
+                    changes.Add(new SpaceFeatureStateChangedData<object>(module.SpaceName, Morph.Server.FSLogic.SpaceFeatureType.ApiServer, prevState, module.State));
                 }
             }
 

@@ -19,7 +19,7 @@ public abstract partial class BaseSpaceFeatureOrchestrator<TFeatureConfiguration
             var name = module.GetName();
             if (prevStates.TryGetValue(name, out var prevState) && !Equals(prevState, module.FeatureState))
             {
-                changes.Add(new SpaceFeatureStateChangedData<TFeatureModel>(name, prevState, module.FeatureState));
+                changes.Add(new SpaceFeatureStateChangedData<TFeatureModel>(name, SpaceFeatureType, prevState, module.FeatureState));
             }
         }
 
