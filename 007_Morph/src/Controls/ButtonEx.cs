@@ -70,6 +70,11 @@ internal class ButtonEx : Button
     public void AddMouseDownHandler(MouseEventHandler handler) => BigMouseMove += handler;
 
     /// <summary>
+    /// The same press-and-drag handler under the name the drag buttons give it (013 OrientationButtons).
+    /// </summary>
+    public void AddDragStartedHandler(MouseEventHandler handler) => BigMouseMove += handler;
+
+    /// <summary>
     /// Raises the <see cref="BigMouseMove"/> event.
     /// </summary>
     /// <param name="e"></param>
