@@ -3,10 +3,13 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using App.Controls;
 
 /// <summary>
 /// The unnamed Create calls of the 013 dialogs and panels (SelectionDialog, ItemToggleButton): the dock panel,
-/// text button and border makers under the one name their calls use.
+/// text button and border makers under the one name their calls use; and the scroller and check box of the 013
+/// lists (CheckBoxListControl), which are the drag-aware controls of App.Controls where the 010 makers give a
+/// ScrollHost and a CheckBoxEx.
 /// </summary>
 internal static partial class ControlFactory
 {
@@ -20,4 +23,55 @@ internal static partial class ControlFactory
     public static Border Create(UIElement content, string? backgroundResourceKey, string? borderResourceKey,
         Thickness? borderThickness, Thickness? margin, CornerRadius? cornerRadius, Thickness? padding) =>
         CreateBorder(content, backgroundResourceKey, borderResourceKey, borderThickness, margin, cornerRadius, padding);
+
+    public static DragScrollViewer CreateScrollViewer(object content, bool canContentScroll, Thickness? margin,
+        ScrollBarVisibility hbar, ScrollBarVisibility vbar, Brush? bckg)
+    {
+        var result = new DragScrollViewer
+        {
+            HorizontalScrollBarVisibility = hbar,
+            VerticalScrollBarVisibility = vbar,
+            Focusable = false,
+            Content = content,
+            CanContentScroll = canContentScroll
+        };
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (bckg != null)
+            result.Background = bckg;
+
+        return result;
+    }
+
+    public static DragScrollViewer Create(UIElement content, bool canContentScroll, Thickness? margin,
+        ScrollBarVisibility hbar, ScrollBarVisibility vbar, Brush? bckg) =>
+        CreateScrollViewer(content, canContentScroll, margin, hbar, vbar, bckg);
+
+    public static DragCheckBox CreateDragCheckBox(object content, bool? isChecked, Thickness? margin, object? tag,
+        HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? checkHandler,
+        RoutedEventHandler? uncheckHandler)
+    {
+        var result = new DragCheckBox
+        {
+            Content = content,
+            IsChecked = isChecked,
+            Padding = new Thickness(5, 0, 0, 0),
+            HorizontalAlignment = horizontalAlignment,
+            VerticalAlignment = verticalAlignment,
+            Tag = tag
+        };
+
+        if (margin.HasValue)
+            result.Margin = margin.Value;
+
+        if (checkHandler != null)
+            result.Checked += checkHandler;
+
+        if (uncheckHandler != null)
+            result.Unchecked += uncheckHandler;
+
+        return result;
+    }
 }

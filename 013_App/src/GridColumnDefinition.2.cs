@@ -1,7 +1,7 @@
 using System.Windows;
 
 /// <summary>
-/// The setters of the fields the constructors set.
+/// The setters of the fields the constructors set, and the getters the combo box columns read.
 /// </summary>
 internal sealed partial class GridColumnDefinition
 {
@@ -12,4 +12,10 @@ internal sealed partial class GridColumnDefinition
     public void SetBindingPath(string value) => bindingPath = value;
 
     public void SetTextAlignment(TextAlignment value) => textAlignment = value;
+
+    public double GetWidth() => width;
+
+    public string GetBindingPath() => bindingPath;
+
+    public TextAlignment GetTextAlignment() => textAlignment;
 }

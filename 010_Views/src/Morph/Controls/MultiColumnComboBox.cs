@@ -225,6 +225,14 @@ namespace Morph.Controls
             _lvwItems.SetColumns(columns);
         }
 
+        /// <summary>
+        /// The columns as the 013 combo boxes give them (FilterComboBox): the same name, bound path, width and alignment.
+        /// </summary>
+        protected void SetColumns(List<GridColumnDefinition> columns)
+        {
+            SetColumns(columns.ConvertAll(c => new ColumnSpec(c.Name, c.GetBindingPath(), c.GetWidth(), c.GetTextAlignment())));
+        }
+
         public void AddCommand(string name, string toolTip, ImageSource image)
         {
             var b = ControlFactory.CreateImageTextButton(name, image, null, 24, 16, 16, new Thickness(5, 5, 0, 0), null,
