@@ -7,7 +7,7 @@ using App.Controls;
 
 /// <summary>
 /// The unnamed Create calls of the 013 dialogs and panels (SelectionDialog, ItemToggleButton): the dock panel,
-/// text button and border makers under the one name their calls use; and the scroller and check box of the 013
+/// text block, text button and border makers under the one name their calls use; and the scroller and check box of the 013
 /// lists (CheckBoxListControl), which are the drag-aware controls of App.Controls where the 010 makers give a
 /// ScrollHost and a CheckBoxEx.
 /// </summary>
@@ -15,6 +15,10 @@ internal static partial class ControlFactory
 {
     public static DockPanel Create(bool lastChildFill, Thickness? margin, Brush? bckg) =>
         CreateDockPanel(lastChildFill, margin, bckg);
+
+    public static TextBlock Create(string? text, Thickness? margin, HorizontalAlignment horizontalAlignment,
+        VerticalAlignment verticalAlignment, bool wrapping, bool trimming, bool highlight, Brush? brush, double? fontSize) =>
+        CreateTextBlock(text, margin, horizontalAlignment, verticalAlignment, wrapping, trimming, highlight, brush, fontSize);
 
     public static Button Create(string text, double? width, double? height, Thickness? margin, Thickness? padding,
         HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? clickHandler) =>
