@@ -465,4 +465,3 @@ internal sealed class CheckBoxListControl : UserControl
 	}
 }
 #endregion
-
