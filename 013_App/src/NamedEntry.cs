@@ -1,7 +1,7 @@
 /// <summary>
 /// Pairs a name with the text shown for it, plus an optional tag.
 /// </summary>
-sealed class NamedEntry
+sealed partial class NamedEntry
 {
     private string name, displayName;
     private object tag;
