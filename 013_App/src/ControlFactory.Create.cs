@@ -49,10 +49,6 @@ internal static partial class ControlFactory
         return result;
     }
 
-    public static DragScrollViewer Create(UIElement content, bool canContentScroll, Thickness? margin,
-        ScrollBarVisibility hbar, ScrollBarVisibility vbar, Brush? bckg) =>
-        CreateScrollViewer(content, canContentScroll, margin, hbar, vbar, bckg);
-
     public static DragCheckBox CreateDragCheckBox(object content, bool? isChecked, Thickness? margin, object? tag,
         HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, RoutedEventHandler? checkHandler,
         RoutedEventHandler? uncheckHandler)
