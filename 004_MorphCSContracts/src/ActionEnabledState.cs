@@ -9,6 +9,12 @@ namespace Morph.CSContracts
         Enabled,
         Disabled,
         EnabledTemporarily,
-        DisabledTemporarily
+        DisabledTemporarily,
+        // Set by nothing; the work area lets an action in either state be enabled or disabled for good
+        Temporary,
+        Invalid,
+        // The names the action container gives the temporary states (its disable and enable temporarily commands)
+        SkippedToEnd = DisabledTemporarily,
+        SkippedFromBeginning = EnabledTemporarily
     }
 }

@@ -7,6 +7,10 @@ namespace Morph.CSContracts
     {
         Unmodified,
         Created,
-        Modified
+        Modified,
+        // The names the work area and the action container read
+        None = Unmodified,
+        Pristine = Unmodified,
+        Edited = Modified
     }
 }

@@ -26,6 +26,9 @@ namespace Morph.CSContracts
         /// Regular expression
         ///</summary>
         [Description("Regular expression")]
-        RegularExpression
+        RegularExpression,
+        // The search filter preview: the search the added action runs (its default type)
+        [Description("Contains")]
+        Matches = Contains
     }
 }

@@ -18,6 +18,15 @@ namespace Morph.CSContracts
         ///<summary>
         /// CrossTable
         ///</summary>
-        CrossTable
+        CrossTable,
+
+        ///<summary>
+        /// The table shows its actions only (the workspace then offers the abandon and apply buttons); set by nothing yet
+        ///</summary>
+        ActionsOnly,
+
+        // The names the workspace table and the column bar read for the table mode
+        DataGrid = Table,
+        Plain = Table
     }
 }

@@ -57,6 +57,9 @@ namespace Morph.CSContracts
         /// No separator
         /// </summary>
         [Description("No separator")]
-        NoSeparator
+        NoSeparator,
+        // The separator is detected from the file (a dropped delimited file); as a fixed separator it reads as a comma
+        [Description("Automatic")]
+        Automatic
     }
 }

@@ -25,14 +25,21 @@ namespace Morph.CSContracts
         [Description("Delete folder")] DeleteFolder
     }
     /// <summary>
-    /// None is last, so default(AnalysisViewLayoutMode) is FiltersAndObjects, not None.
+    /// None comes after the layouts, so default(AnalysisViewLayoutMode) is FiltersAndObjects, not None.
     /// </summary>
     public enum AnalysisViewLayoutMode
     {
         FiltersAndObjects,
         Filters,
         Objects,
-        None
+        None,
+        // The layout the workspace table sets when it opens an analysis object in a closed analysis panel
+        Free,
+        // The names the work area reads
+        LayoutAnalysis = FiltersAndObjects,
+        LayoutFilters = Filters,
+        LayoutChart = Objects,
+        LayoutNone = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
@@ -358,7 +365,7 @@ namespace Morph.CSContracts
     /// <summary>
     /// Rightmost is value 0 and therefore the default position for a new column.
     /// </summary>
-    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn }
+    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn, [Description("After column")] After = AfterColumn }
     public enum ColumnSelectorParameterMode
     {
         [Description("Single column selector")] SingleColumnSelector,

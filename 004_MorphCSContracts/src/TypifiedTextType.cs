@@ -36,6 +36,8 @@ namespace Morph.CSContracts
         ///</summary>
         Column,
         // The name the parse actions use for a text given as it is
-        PlainText = Text
+        PlainText = Text,
+        // The name the module bar reads for a module name given as it is
+        Constant = Text
     }
 }

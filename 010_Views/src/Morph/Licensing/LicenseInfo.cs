@@ -9,7 +9,6 @@ using Morph.Engine.Licensing;
 using Morph.Engine.Licensing.Types;
 using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 using Morph.FSContracts.LicensingTypes;
-using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 
 namespace Morph.Licensing {
 // The global namespace LicensingHelpers (015 src/LicensingHelpers) would hide the class of that name.

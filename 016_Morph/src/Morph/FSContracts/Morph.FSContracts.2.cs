@@ -39,6 +39,8 @@ namespace Morph.FSContracts
         DateDDMMMYYYYHHMMSS = 11,
         DateDDMMMYYYYHMMSSAMPM = 12,
         DateDDMMYYYY = 13,
+        // The name the work area reads for no format
+        None = NoFormat,
     }
 
     [global::System.Serializable]
