@@ -80,6 +80,8 @@ namespace Morph
 
         public ModuleDiagramConfiguration ModuleDiagramConfiguration { get; } = new ModuleDiagramConfiguration();
 
+        public ActionCatalogConfiguration ActionCatalog { get; } = new ActionCatalogConfiguration();
+
         public Location ColorGradientDialogLocation { get; } = new Location();
 
         public SendSaveDialogConfiguration SendSaveDialogConfiguration { get; } = new SendSaveDialogConfiguration();
@@ -246,6 +248,7 @@ namespace Morph
             HomeScreenConfiguration.Read(config);
             WorkflowEditorConfiguration.Read(config);
             ModuleDiagramConfiguration.Read(config);
+            ActionCatalog.Read(config);
             ReadLocation(config, nameof(ColorGradientDialogLocation), ColorGradientDialogLocation);
             SendSaveDialogConfiguration.Read(config);
             AddDataDialogConfiguration.Read(config);
@@ -318,6 +321,7 @@ namespace Morph
             HomeScreenConfiguration.Save(config);
             WorkflowEditorConfiguration.Save(config);
             ModuleDiagramConfiguration.Save(config);
+            ActionCatalog.Save(config);
             config.Add(ColorGradientDialogLocation.Save(nameof(ColorGradientDialogLocation)));
             SendSaveDialogConfiguration.Save(config);
             AddDataDialogConfiguration.Save(config);
