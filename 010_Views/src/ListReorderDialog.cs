@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Views;
 
-internal sealed class ListReorderDialog<T> : DialogWindowBase where T : class
+internal sealed partial class ListReorderDialog<T> : DialogWindowBase where T : class
 {
     #region Constructor ===================================================================
 
