@@ -23,6 +23,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Error = Morph.CSContracts.Errors.Error;
 using Warning = Morph.CSContracts.Errors.Warning;
+using DiagnosticLog = Morph.Server.FSLogic.Models.DiagnosticLog;
 
 /// <summary>
 /// runs modules and actions and reports their progress to the workflow app control
@@ -60,7 +61,7 @@ internal static class RunController
     /// <summary>
     /// current diagnostic logger
     /// </summary>
-    private static Morph.CSContracts.Logger.DiagnosticLogger r_logger;
+    private static Morph.Server.FSLogic.Services.DiagnosticLogger r_logger;
     /// <summary>
     /// current run progress window instance
     /// </summary>
@@ -493,7 +494,7 @@ internal static class RunController
                     // run may still be the one referenced.
                     var trace_log_path = r_work_area.Project.GetTraceLogFilePath();
                     if (!string.IsNullOrEmpty(trace_log_path))
-                        r_logger = new Morph.CSContracts.Logger.DiagnosticLogger(DiagnosticLog.NewFlushInfoFileInReplaceMode(trace_log_path));
+                        r_logger = new Morph.Server.FSLogic.Services.DiagnosticLogger(DiagnosticLog.NewFlushInfoFileInReplaceMode(trace_log_path));
                 }
 
                 // The engine callbacks and the delayed progress window both fire while this await

@@ -13,7 +13,7 @@ namespace Morph.Server.FSLogic.Models
 {
   [Serializable]
   [DebuggerDisplay("{__DebugDisplay(),nq}")]
-  public abstract class DiagnosticLog : IEquatable<DiagnosticLog>, IStructuralEquatable, IComparable<DiagnosticLog>, IComparable, IStructuralComparable
+  public abstract partial class DiagnosticLog : IEquatable<DiagnosticLog>, IStructuralEquatable, IComparable<DiagnosticLog>, IComparable, IStructuralComparable
   {
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     internal static readonly DiagnosticLog _unique_Disabled = new _Disabled();

@@ -25,6 +25,14 @@ namespace Morph.Server.FSLogic.Services
             streamWriter = null;
         }
 
+        /// <summary>With replace set, the first write starts the file anew instead of appending to it.</summary>
+        public DiagnosticLogWriter(string path, bool replace) : this(path)
+        {
+            this.replace = replace;
+        }
+
+        internal bool replace;
+
         internal void _Write(DateTime timestamp, string message, DiagnosticLogLevel logLevel)
         {
             lock (_lock)
@@ -42,7 +50,7 @@ namespace Morph.Server.FSLogic.Services
                         {
                             Directory.CreateDirectory(folder);
                         }
-                        FileStream stream = new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.Read);
+                        FileStream stream = new FileStream(path, replace ? FileMode.Create : FileMode.Append, FileAccess.Write, FileShare.Read);
                         fileStream = FSharpOption<FileStream>.Some(stream);
                         streamWriter = FSharpOption<StreamWriter>.Some(new StreamWriter(stream, new UTF8Encoding(false)));
                     }

@@ -18,7 +18,7 @@ namespace Morph.Server.FSLogic.Services
         {
             if (configuration is DiagnosticLog.FlushInfoFile flushInfoFile)
             {
-                logWriter = FSharpOption<DiagnosticLogWriter>.Some(new DiagnosticLogWriter(flushInfoFile.fullFilePath));
+                logWriter = FSharpOption<DiagnosticLogWriter>.Some(new DiagnosticLogWriter(flushInfoFile.fullFilePath, flushInfoFile is DiagnosticLog.FlushInfoFileInReplaceMode));
             }
         }
 
