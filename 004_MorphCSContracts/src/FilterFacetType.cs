@@ -16,5 +16,14 @@ namespace Morph.CSContracts
 		[Description("Thresholds")] Thresholds = 3,
 		[Description("Text length")] TextLength = 4,
 		[Description("Regex")] Regex = 5,
+		// The names the filter control and the filters panel read: each facet by the kind of column it filters, and
+		// None for a filter given no facet, which shows the values facet
+		[Description("Values")] Text = Basic,
+		[Description("Profiler")] Number = Profiler,
+		[Description("Time periods")] DateTime = TimePeriods,
+		[Description("Thresholds")] Boolean = Thresholds,
+		[Description("Text length")] Records = TextLength,
+		[Description("Regex")] Expression = Regex,
+		[Description("Values")] None = Basic,
 	}
 }
