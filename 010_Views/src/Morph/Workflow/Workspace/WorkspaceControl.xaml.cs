@@ -79,6 +79,16 @@ namespace Morph.Workflow.Workspace
 
         private bool _needCreateConnectors = false;
 
+        public WorkspaceControl()
+        {
+            InitializeComponent();
+            IsVisibleChanged += control_IsVisibleChanged;
+            // Leaving the application cancels a pending mouse operation.
+            Application.Current.Deactivated += app_Deactivated;
+            // Created last: it takes this control, which is set up by then.
+            DerivePinManager = new WorkspaceMenuController(this);
+        }
+
         public WorkspaceControl(WorkAreaControl workArea, Group tab)
             : this()
         {
