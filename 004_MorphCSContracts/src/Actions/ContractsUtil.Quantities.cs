@@ -19,5 +19,14 @@ namespace Morph.CSContracts.Util
         {
             return QuantityString(items.Count(), item);
         }
+
+        /// <summary>
+        /// A count as a tab or badge shows it: up to max as it is, above max as max with a plus (150 with max 99
+        /// gives "99+").
+        /// </summary>
+        public static string FormatNumberWithPlus(int count, int max)
+        {
+            return count > max ? max + "+" : count.ToString();
+        }
     }
 }

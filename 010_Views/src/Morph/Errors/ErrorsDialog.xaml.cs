@@ -132,8 +132,16 @@ namespace Morph.Errors
       WpfUtil.SetVisibility(IsCalculationError, lblInfo);
     }
 
+    /// <summary>
+    /// Whether a click on an error's action or module goes there (false where the dialog is opened from that
+    /// action's own container).
+    /// </summary>
+    public bool ShowNavigate { get; set; } = true;
+
     private void ctlRuntimeEvents_NavigateToActionRequest(object sender, ObjectEventArgs<ActionBase> e)
     {
+      if (!ShowNavigate)
+        return;
       if (Global.WorkArea.ExtensionsMode)
       {
         // The dialog is hidden first so that the work area can take over the screen during
@@ -155,6 +163,8 @@ namespace Morph.Errors
 
     private void ctlRuntimeEvents_NavigateToModuleRequest(object sender, ObjectEventArgs<Module> e)
     {
+      if (!ShowNavigate)
+        return;
       if (Global.WorkArea.ExtensionsMode)
       {
         this.Hide();
@@ -248,10 +258,11 @@ namespace Morph.Errors
 
     public static void ShowErrorsDialog(IEnumerable<Error> errors, IEnumerable<Warning> warnings, bool isWarningsTabSelected,
                                         bool isCalculationError, Project proj, string tempPath,
-                                        string title = null, Window owner = null)
+                                        string title = null, Window owner = null, bool showNavigate = true)
     {
       var frm = new ErrorsDialog
       {
+        ShowNavigate = showNavigate,
         Errors = errors,
         Warnings = warnings,
         IsWarningsTabSelected = isWarningsTabSelected,
@@ -270,10 +281,10 @@ namespace Morph.Errors
     }
 
     public static void ShowErrorsDialog(Error error, Project proj, string tempPath, bool isCalculationError = true,
-                                        Window owner = null)
+                                        Window owner = null, bool showNavigate = true)
     {
       // A single error is shown with no warnings, under the critical-error title.
-      ShowErrorsDialog(new SingleItemList<Error>(error), null, false, isCalculationError, proj, tempPath, Strings.CriticalError, owner);
+      ShowErrorsDialog(new SingleItemList<Error>(error), null, false, isCalculationError, proj, tempPath, Strings.CriticalError, owner, showNavigate);
     }
 
   }
