@@ -227,6 +227,14 @@ namespace Morph
             OpenPage("https://help.tordanix.com/user-guide-windows/");
         }
 
+        /// <summary>
+        /// Opens the user guide's page of an action (its help topic, ActionInfo.GetCategory); with no topic, the guide.
+        /// </summary>
+        public static void OpenActionHelp(string helpTopic)
+        {
+            OpenPage("https://help.tordanix.com/user-guide-windows/" + (helpTopic ?? string.Empty));
+        }
+
         #endregion
 
         #region Errors
