@@ -11,7 +11,7 @@ namespace Morph.Engine.Licensing
     /// licensing service, the desktop and morph-cmd report them.
     /// </summary>
     [CompilationMapping(SourceConstructFlags.Module)]
-    public static class LicensingHelpers
+    public static partial class LicensingHelpers
     {
         /// <summary>
         /// One line saying why there is no licence.
