@@ -6,7 +6,7 @@ namespace Morph.Properties
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	public class Resources
+	public partial class Resources
 	{
 		private static global::System.Resources.ResourceManager resourceMan;
 		private static global::System.Globalization.CultureInfo resourceCulture;
