@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace Morph.Workflow
+{
+    /// <summary>
+    /// The workflow editor's language texts by key (a resource set the tree does not hold; each text is read off its
+    /// key). An unknown key gives the key.
+    /// </summary>
+    internal static class Res
+    {
+        private static readonly Dictionary<string, string> Texts = new()
+        {
+            ["Text_RenameTable"] = "Rename table",
+        };
+
+        public static string GetLanguageResource(string key) => Texts.TryGetValue(key, out string text) ? text : key;
+    }
+}
