@@ -1,7 +1,7 @@
 namespace Morph.Properties
 {
 	/// <summary>
-	/// Texts of the workflow editor's action catalog and module diagram (the resource set holds no entry for them;
+	/// Texts of the workflow editor's action catalog, module diagram and run progress window (the resource set holds no entry for them;
 	/// each text is read off its name).
 	/// </summary>
 	public partial class Resources
@@ -13,5 +13,11 @@ namespace Morph.Properties
 		public static string FlagResultTableCommand => "Flag as result table";
 
 		public static string UnflagResultTableCommand => "Unflag result table";
+
+		/// <summary>The run progress window's timer: hours, minutes and seconds ("26h 5m 3s").</summary>
+		public static string FormattedTimeSpan => "{0}h {1}m {2}s";
+
+		/// <summary>The item of the run progress window's warning count tool tip ("3 warnings").</summary>
+		public static string WarningAbbreviationOnly => "warning";
 	}
 }
