@@ -55,6 +55,14 @@ namespace Morph.CSContracts.Localization
             }
         }
 
+        /// <summary>
+        /// Each text localized (the tags of an action type); null stays null.
+        /// </summary>
+        public static string[] Localize(string[] texts)
+        {
+            return texts == null ? null : Array.ConvertAll(texts, Localize);
+        }
+
         public static string Localize(string text)
         {
             if (text == null)
