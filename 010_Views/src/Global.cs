@@ -235,6 +235,14 @@ namespace Morph
             OpenPage("https://help.tordanix.com/user-guide-windows/" + (helpTopic ?? string.Empty));
         }
 
+        /// <summary>
+        /// Opens the download page of the WebView2 runtime, which the tutorial and the web pages of the desktop need.
+        /// </summary>
+        public static void OpenWebView2DownloadPage()
+        {
+            OpenPage("https://developer.microsoft.com/microsoft-edge/webview2/");
+        }
+
         #endregion
 
         #region Errors
