@@ -6,7 +6,7 @@ using Morph.DataDrivers.FileManager.Locations;
 
 namespace Views
 {
-  internal sealed partial class MainScreenHost : HelpHost
+  internal sealed partial class MainScreenHost
     : UserControl
     , HelpHost
   {

@@ -25,7 +25,7 @@ namespace Views
   /// its left. Panels are replaced rather than reused unless the same kind is already shown for the
   /// same target.
   /// </summary>
-  internal sealed class SidebarHost : UserControl, IDisposable
+  internal sealed partial class SidebarHost : UserControl, IDisposable
   {
     private bool updateSuspended;
     private WorkAreaPanelBase currentPanel;
@@ -53,6 +53,7 @@ namespace Views
       this.CreateDropHint();
       this.dockPanel.Children.Add((UIElement) this.grid);
       this.Content = (object) this.dockPanel;
+      this.SizeChanged += new SizeChangedEventHandler(this.OnSizeChanged);
     }
 
     public bool IsUpdateSuspended() => this.updateSuspended;
@@ -399,7 +400,7 @@ namespace Views
     /// <summary>
     /// Returns null when no panel is shown, so callers must decide what null means.
     /// </summary>
-    public bool? CanChangeSelection(bool isFinalCheck) => this.GetCurrentPanel()?.AllowSelectionChange(isFinalCheck);
+    public bool? CanChangeSelection(bool isFinalCheck) => this.checksSuppressed ? null : this.GetCurrentPanel()?.AllowSelectionChange(isFinalCheck);
 
     /// <summary>
     /// With no panel there is nothing to apply, so this returns true.
@@ -571,11 +572,13 @@ namespace Views
     protected void OnOpened()
     {
       this.Opened?.Invoke((object) this, EventArgs.Empty);
+      this.ExtenderShownOrHidden?.Invoke((object) this, EventArgs.Empty);
     }
 
     protected void OnClosed()
     {
       this.Closed?.Invoke((object) this, EventArgs.Empty);
+      this.ExtenderShownOrHidden?.Invoke((object) this, EventArgs.Empty);
     }
 
     protected void OnContentChanged()
