@@ -182,13 +182,58 @@ namespace Morph.Server.Sdk.Client
         {
             Items = (dto?["Values"] as JArray ?? dto?["values"] as JArray ?? new JArray())
                 .OfType<JObject>()
-                .Select(x => new SpacesListItem
-                {
-                    SpaceName = Value<string>(x, "SpaceName"),
-                    IsPublic = Value<bool>(x, "IsPublic")
-                })
+                .Select(ToSpacesListItem)
                 .ToList()
         };
+
+        private static SpacesListItem ToSpacesListItem(JObject x) => new SpacesListItem
+        {
+            SpaceName = Value<string>(x, "SpaceName"),
+            IsPublic = Value<bool>(x, "IsPublic"),
+            SpaceAuthenticationProviderTypes = ((x.GetValue("AuthenticationProviders", StringComparison.OrdinalIgnoreCase) as JArray) ?? new JArray())
+                .Select(ToIdPType)
+                .ToList()
+        };
+
+        /// <summary>The server sends a sign-in kind by its name or its number.</summary>
+        private static IdPType ToIdPType(JToken token)
+        {
+            if (token.Type == JTokenType.Integer)
+            {
+                return (IdPType)(int)token;
+            }
+            return Enum.TryParse(token.ToString(), true, out IdPType type) ? type : IdPType.Unknown;
+        }
+
+        /// <summary>
+        /// Looks spaces up by name (POST spaces/list/lookup): one result per requested name, with the space
+        /// or the error that tells why it was not found.
+        /// </summary>
+        public Task<SpacesLookupResponse> SpacesLookupAsync(SpacesLookupRequest request, CancellationToken cancellationToken)
+        {
+            return WrappedNoSession(async t =>
+            {
+                var result = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("spaces", "list", "lookup"),
+                    new JObject { ["SpaceNames"] = new JArray(request.SpaceNames ?? new List<string>()) }, null, null, t).ConfigureAwait(false);
+                return MapOrFail(result, dto => new SpacesLookupResponse
+                {
+                    Values = (dto?.GetValue("Values", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                        .OfType<JObject>()
+                        .Select(x =>
+                        {
+                            var error = x.GetValue("Error", StringComparison.OrdinalIgnoreCase) as JObject;
+                            var data = x.GetValue("Data", StringComparison.OrdinalIgnoreCase) as JObject;
+                            return new SpacesLookupResultItem
+                            {
+                                SpaceName = Value<string>(x, "SpaceName"),
+                                Data = data == null ? null : ToSpacesListItem(data),
+                                Error = error == null ? null : new SpacesLookupError { Code = Value<string>(error, "code"), Message = Value<string>(error, "message") }
+                            };
+                        })
+                        .ToList()
+                });
+            }, cancellationToken, OperationType.ShortOperation);
+        }
 
         public Task<SpaceStatus> GetSpaceStatusAsync(ApiSession apiSession, string spaceName, CancellationToken cancellationToken)
         {

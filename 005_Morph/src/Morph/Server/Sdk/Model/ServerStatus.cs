@@ -8,7 +8,15 @@ namespace Morph.Server.Sdk.Model
         Ready,
         /// <summary>The server is starting or stopping; ask again shortly.</summary>
         Working,
-        Error
+        Error,
+        /// <summary>The server is going down (the desktop server link reads it and does not wait).</summary>
+        ServerIsStopping,
+        /// <summary>The server is not running.</summary>
+        ServerStopped,
+        /// <summary>The names the desktop server link reads for Ready, Working and Error.</summary>
+        Ok = Ready,
+        ServerIsStarting = Working,
+        UnknownError = Error
     }
 
     /// <summary>What the server says about itself (GET server/status).</summary>
