@@ -31,7 +31,13 @@ namespace Morph.CSContracts.ServerLink
             if (!IsConfigured)
                 return null;
 
-            return new UriBuilder(UseHttps ? Uri.UriSchemeHttps : Uri.UriSchemeHttp, Host.Trim(), Port).Uri.GetLeftPart(UriPartial.Authority);
+            return GetServerUrl(Host, Port, UseHttps);
+        }
+
+        /// <summary>The address of the server at a host and port, such as https://host:6330.</summary>
+        public static string GetServerUrl(string host, int port, bool useHttps)
+        {
+            return new UriBuilder(useHttps ? Uri.UriSchemeHttps : Uri.UriSchemeHttp, host.Trim(), port).Uri.GetLeftPart(UriPartial.Authority);
         }
 
         /// <summary>
