@@ -39,6 +39,18 @@ internal sealed class CommandLineParser
         filePath = value;
     }
 
+    /// <summary>
+    /// A project file was given on the command line: the main window opens it in the workflow editor.
+    /// </summary>
+    public bool SpecifiesWorkflow => !string.IsNullOrEmpty(GetFilePath());
+
+    public string SpecifiedWorkflow => GetFilePath();
+
+    /// <summary>
+    /// Read by the main window (no first screen when set); no option of this parser sets it.
+    /// </summary>
+    public bool IsS3Wpf { get; private set; }
+
     public bool IsVerbose()
     {
         return isVerbose;

@@ -32,6 +32,13 @@ static class FreeVersionNotice
     public static double ScaleY(double yWpf) => ConvertHeight(yWpf);
 
     /// <summary>
+    /// ConvertWidth and ConvertHeight under the names the report table calls for its PDF boxes.
+    /// </summary>
+    public static double GetPdfWidth(double xWpf) => ConvertWidth(xWpf);
+
+    public static double GetPdfHeight(double yWpf) => ConvertHeight(yWpf);
+
+    /// <summary>
     /// DrawWrappedText under the name the report text and title elements call.
     /// </summary>
     public static void DrawText(XGraphics g, string sMessage, double dFontSize, bool bFontIsBold, bool bFontIsItalic, TextAlignment txtAlign,

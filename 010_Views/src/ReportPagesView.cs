@@ -409,6 +409,19 @@ internal sealed class ReportPagesView : ReorderableTabControl
         return GetSelectedPageTab()?.GetDesigner();
     }
 
+    /// <summary>GetSelectedDesigner under the name the report object editors call.</summary>
+    public ReportDesignerControl ReportDesigner() => GetSelectedDesigner();
+
+    /// <summary>
+    /// The report object panel's tabs button (kgv at its call): the object selection is dropped and the side bar
+    /// shows the report with its page tabs.
+    /// </summary>
+    public void kgv()
+    {
+        SetSelectedObject(null);
+        GetWorkArea()?.SideBar.ShowReportOverview();
+    }
+
     public ReportTab GetSelectedPageTab()
     {
         return GetSelectedTab() as ReportTab;

@@ -29,6 +29,9 @@ public sealed class ShortcutManager
         return _isEnabled;
     }
 
+    /// <summary>SetEnabled under the name the file manager host calls when it is shown and hidden.</summary>
+    public void SetActive(bool value) => SetEnabled(value);
+
     public void SetEnabled(bool value) {
         _isEnabled = value;
     }

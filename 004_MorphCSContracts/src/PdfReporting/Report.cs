@@ -83,11 +83,11 @@ namespace Morph.CSContracts.PdfReporting
         /// <summary>
         /// Resolves the tables the elements refer to by name, once the module's tables are read.
         /// </summary>
-        public void ReadReferences()
+        public void ReadReferences(bool instantiateBinaryResources = true)
         {
             foreach (ReportPage page in this.Pages)
             {
-                page.ReadReferences();
+                page.ReadReferences(instantiateBinaryResources);
             }
         }
 

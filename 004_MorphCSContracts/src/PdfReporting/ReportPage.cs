@@ -68,11 +68,11 @@ namespace Morph.CSContracts.PdfReporting
             get => this.ReportObjects.OfType<ReportTable>().Any();
         }
 
-        public void ReadReferences()
+        public void ReadReferences(bool instantiateBinaryResources = true)
         {
             foreach (ReportObject item in this.ReportObjects)
             {
-                item.ReadReferences();
+                item.ReadReferences(instantiateBinaryResources);
             }
         }
 

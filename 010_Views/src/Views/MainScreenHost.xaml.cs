@@ -28,6 +28,11 @@ namespace Views
     public global::Morph.MainWindow MainWindow { get; set; }
 
     /// <summary>
+    /// The file manager panel this host shows (the navigation panel adds dropped files to the catalog through it).
+    /// </summary>
+    public global::Morph.FileManager.MainScreenControl YamlFileManagerAppPanel => mainScreen;
+
+    /// <summary>
     /// Initializes the hosted screen and activates its commands.
     /// </summary>
     public void Show()

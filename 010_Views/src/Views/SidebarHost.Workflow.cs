@@ -1,6 +1,7 @@
 using System;
 using System.Windows;
 using Morph.Actions;
+using Morph.CSContracts.PdfReporting;
 using Morph.PdfReporting;
 using Morph.Workflow.WorkArea.Sidebar;
 
@@ -214,9 +215,16 @@ namespace Views
 
     public CrossTableViewPropertiesControl GetLegendsView() => this.GetCrossTableProperties();
 
-    /// <summary>The object selected in the selected table's chart view.</summary>
+    /// <summary>
+    /// The object selected in the report designer (in the report mode) or in the selected table's chart view.
+    /// </summary>
     public void SetSelectedObject(object value)
     {
+      if (this.workArea.ExtensionsMode)
+      {
+        this.workArea.ReportTabControl.SetSelectedObject(value as ReportObject);
+        return;
+      }
       var chartView = this.workArea.SelectedTableControl?.ChartView;
       if (chartView != null)
         chartView.SelectedObject = value;
@@ -250,5 +258,12 @@ namespace Views
     public bool IsAttributeSelectorActivated() => this.IsReportObjectShown();
 
     public void ActivateAttributes() => this.ShowReportObject();
+
+    /// <summary>The report object panel's show-page button calls these under the names alhy, alhi and alht.</summary>
+    public bool? alhy(bool isFinalCheck) => this.CanChangeSelection(isFinalCheck);
+
+    public void alhi(object value) => this.SetSelectedObject(value);
+
+    public void alht(ReportPage page) => this.ShowReportPageOverview(page);
   }
 }

@@ -54,6 +54,11 @@ namespace Morph.DataDrivers.FileManager
         /// <summary>
         /// Public folder location.
         /// </summary>
-        PublicFolder
+        PublicFolder,
+
+        /// <summary>
+        /// Local under the name the desktop file manager reads.
+        /// </summary>
+        LocalFileSystem = Local
     }
 }
