@@ -71,4 +71,17 @@ public enum CatalogResultType
 	WebAPI = 18,
 	[Description("Video lesson")]
 	VideoLesson = 19,
+	// Kinds the desktop main tabs open: a database and a connector repository (the catalog item dialog), a
+	// workflow process (the process item dialog); new values after the last.
+	[Description("Database")]
+	Database = 20,
+	[Description("Connector repository")]
+	DataConnectorRepository = 21,
+	[Description("Workflow process")]
+	WorkflowProcess = 22,
+	// The names the main tabs read for a workflow (opened as a project), a web link (opened as its URL) and a
+	// remote folder (opened in the file manager).
+	WorkflowProject = Workflow,
+	DashboardItem = StaticUrl,
+	Directory = RemoteFolder,
 }

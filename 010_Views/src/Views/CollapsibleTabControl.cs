@@ -40,6 +40,13 @@ namespace Views
         }
 
         /// <summary>
+        /// Expand and Collapse under the names the main tabs call when they leave and show the home tab.
+        /// </summary>
+        public void ExpandContent() => Expand();
+
+        public void CollapseContent() => Collapse();
+
+        /// <summary>
         /// Hides the header column.
         /// </summary>
         public void Collapse()
