@@ -13,6 +13,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// None
         ///</summary>
-        None
+        None,
+
+        /// <summary>
+        /// None under the name the chart report page reads.
+        /// </summary>
+        Hidden = None
     }
 }
