@@ -554,7 +554,14 @@ namespace Morph.CSContracts
         [Description("Calls")] Calls,
         [Description("Connectors")] DataConnectors,
         [Description("Files/folders")] Paths,
-        [Description("Programs")] Programs
+        [Description("Programs")] Programs,
+        // The singular names the dependency editors read
+        Table = Tables,
+        Group = Groups,
+        Call = Calls,
+        Connector = DataConnectors,
+        Path = Paths,
+        Program = Programs
     }
     public enum DistributeTotalGroupingMode
     {

@@ -7,6 +7,11 @@ namespace Morph.CSContracts.Network
     {
         Forbid,
         PermitAll,
-        PermitWhitelisted
+        PermitWhitelisted,
+
+        /// <summary>
+        /// PermitWhitelisted under the name the desktop SSL settings read (the listed certificate fingerprints are accepted).
+        /// </summary>
+        ThumbprintValidation = PermitWhitelisted
     }
 }

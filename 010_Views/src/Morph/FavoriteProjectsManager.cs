@@ -23,6 +23,14 @@ namespace Morph
             return !string.IsNullOrEmpty(path) && RecentItems.Any(item => string.Equals(item, path, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>IsFavorite under the name the recent projects list calls.</summary>
+        public bool Contains(string path) => IsFavorite(path);
+
+        /// <summary>The ItemsChanged subscription in the form the home screen lists use.</summary>
+        public void AddItemsChanged(EventHandler handler) => ItemsChanged += handler;
+
+        public void RemoveItemsChanged(EventHandler handler) => ItemsChanged -= handler;
+
         protected override bool ValidateItem(string item)
         {
             return PathRecentItems.IsValidPath(item);
