@@ -4,6 +4,25 @@ using Morph.CSContracts.Util;
 
 public static class WpfHelpers
 {
+    /// <summary>
+    /// Binds an items control of an action editor to a value (its data context) and, for a selector, selects the
+    /// item shown as chosenItem. The editors' base class calls it with an object or a number; nothing in the tree
+    /// says more about what is bound.
+    /// </summary>
+    public static void BindItemsControl(System.Windows.Controls.ItemsControl owner, object value, string chosenItem)
+    {
+        owner.DataContext = value;
+        if (owner is System.Windows.Controls.Primitives.Selector selector && chosenItem != null)
+        {
+            selector.SelectedItem = owner.Items.Cast<object>().FirstOrDefault(item => string.Equals(item?.ToString(), chosenItem, StringComparison.Ordinal));
+        }
+    }
+
+    public static void BindItemsControl(System.Windows.Controls.ItemsControl owner, int value, string chosenItem)
+    {
+        BindItemsControl(owner, (object)value, chosenItem);
+    }
+
     public static bool IsDragBeyondThreshold(
         System.Windows.Point dragStart,
         System.Windows.Point currentPosition,

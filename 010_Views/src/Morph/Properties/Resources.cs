@@ -62,5 +62,13 @@ namespace Morph.Properties
 				return ResourceManager.GetString("Cookie", resourceCulture);
 			}
 		}
+
+		// Texts the examples list shows and the file extensions it builds paths with, read off the member names
+		// (no resource set holds them).
+		public static string TitleExamples => "Examples";
+
+		public static string MorphProjectExt => ".morph";
+
+		public static string HtmFileExt => ".htm";
 	}
 }
