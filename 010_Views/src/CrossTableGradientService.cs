@@ -6,18 +6,7 @@ using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Configuration;
 using Morph.CSContracts.CrossTables;
 using Morph.CSContracts.Util;
-using Morph.Wpf.Common.Body.DataGrid;
-using Morph.Wpf.Common.CommonControls;
-using Morph.Wpf.Common.Controls.DataGridPaging;
-using Morph.Wpf.Common.Controls.DataGridPaging.DataAccess;
-using Morph.Wpf.Common.Global.Extensions;
-using Morph.Wpf.Common.Primitives;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.Windows;
-using Morph.Wpf.Common.WorkflowAppControl;
-using Morph.Wpf.Common.Body;
-using Morph.Wpf.Common.Controls;
-using Morph.Wpf.Common.Controls.ToolTips;
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
@@ -30,9 +19,6 @@ using System.Windows.Input;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.Attributes;
-using Morph.CSContracts.ColumnAlteration;
-using Morph.Wpf.Common.Commands;
-using Morph.Wpf.Common.Commands.Results;
 
 /// <summary>
 /// Back-end support for CrossTable cell coloring.

@@ -1,13 +1,11 @@
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Preferences;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 
 using SFM = Morph.DataDrivers.Salesforce.SalesforceObjectExplorer;
-using Morph.Wpf.Common.MessageBoxes;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Morph.CSContracts.Actions;

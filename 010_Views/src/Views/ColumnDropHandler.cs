@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Metadata.Datasets;
 using Morph.CSContracts.Util;
 using Morph.Controls.DataGrid;
-using Morph.Utilities.StateUtilities;
-using Morph.Wpf.Common.Types;
 using Morph.Wpf.Common.Utils;
 using Morph.Wpf.Common;
 
