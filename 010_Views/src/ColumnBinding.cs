@@ -3,11 +3,11 @@
 /// </summary>
 internal sealed class ColumnBinding
 {
-    private cp dataType;
+    private ColumnDataType dataType;
     private object value;
     private string columnName = string.Empty;
 
-    public ColumnBinding(string name, cp value, object internalValue = null)
+    public ColumnBinding(string name, ColumnDataType value, object internalValue = null)
     {
         this.ColumnName = name;
         this.SetDataType(value);
@@ -24,12 +24,12 @@ internal sealed class ColumnBinding
         set { this.columnName = value; }
     }
 
-    public cp GetDataType()
+    public ColumnDataType GetDataType()
     {
         return this.dataType;
     }
 
-    public void SetDataType(cp value)
+    public void SetDataType(ColumnDataType value)
     {
         this.dataType = value;
     }
