@@ -70,6 +70,9 @@ internal abstract class ObjectWrapPanel : WrapPanel
         return true;
     }
 
+    /// <summary>OnCanMove under the name the cross table drop targets override (whether a drop may reorder items).</summary>
+    protected virtual bool CanReorder => OnCanMove();
+
     #endregion
     #region Dragging
 
