@@ -300,11 +300,10 @@ public class Program
 
         // in-process computing agent: the agents orchestrator with the bridge builder of the agent that runs in the
         // server's own process, the run-as accounts (started once the host serves, below), the agent's services (the
-        // server-side ones of 021: the in-process repository, run session progress, result publishing, input data and
-        // shared memory of the spaces), the spaces' mutable states, the computations mailbox, and the licence manager
-        // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs). The run session factory
-        // and the in-process repository are made when first asked for: the space file resolver and the capsule
-        // projection they take are not registered yet.
+        // server-side ones of 021: the in-process repository, the space file resolver, run session progress, result
+        // publishing, input data and shared memory of the spaces), the spaces' mutable states, the computations mailbox, and the licence manager
+        // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs); the capsule projection
+        // the in-process repository takes is registered with the shared connectors.
         // The computations mailbox: its processing service (made at the start, below) hands the agents' run session
         // reports to the handlers of the computation they belong to (started, status text, finished, start failed,
         // the agent stopped) and the results the result manager took for finished computations (ProtoResultManagerEventHub).
@@ -358,7 +357,7 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IDatatypesMapAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.DatatypesMapAgentProvider>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICurrentAgentConfigurationService, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentConfigurationService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IVirtualProjectRepository, Morph.Server.BusinessLogic.ComputingAgentsProviders.VirtualProjectRepository>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionModelBuilder, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionModelBuilder>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionResultProcessor, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionResultProcessor>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionResultPublisherFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionResultPublisherFactory>();
@@ -367,7 +366,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataReaderFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataReaderFactory>();
         builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProgress>();
         builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionProviderEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProviderProgress>();
-        builder.Services.AddSingleton(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>();
+        builder.Services.AddSingleton<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, ServerSpaceFileResolver>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICachedRepositoryService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
         builder.Services.AddSingleton<ICachedConnectorRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
         builder.Services.AddSingleton<IServerCatalogShimFactory, ServerCatalogShimFactory>();
@@ -377,11 +377,6 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Util.IFreezerService, Morph.CSContracts.Util.FreezerService>();
         builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
         builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRouterRegistry, Morph.Server.BusinessLogic.Capsules.CapsuleRouterRegistry>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRepositoryProvider, Morph.Server.BusinessLogic.Capsules.CapsuleRepositoryProvider>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionOutputStreamsStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionOutputStreamsStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.IInitiatorContextResolver, Morph.Server.BusinessLogic.InitiatorContextResolvingService>();

@@ -45,8 +45,7 @@ public class WebConsoleInProcAgentTests
 {
     public class Nothing : DispatchProxy
     {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) =>
-            targetMethod.Name == "GetProjectedConnectors" ? new Morph.Server.BusinessLogic.Capsules.ProjectedSharedConnectorCollection() : null;
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
     }
 
     private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-inproc-").FullName;
@@ -59,10 +58,7 @@ public class WebConsoleInProcAgentTests
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, Nothing>())
                 .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, Nothing>())));
+                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, Nothing>())));
 
     private static async Task<IComputingAgent> RunningAgent(IServiceProvider services)
     {
