@@ -386,9 +386,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.IDateTimeProvider>(sp => (Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider)sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider>());
         builder.Services.AddTransient(typeof(ITTLConcurrentDictionary<,>), typeof(TTLConcurrentDictionary<,>));
         // The trigger host of the in-process agent, with its in-process response sender and data store client, which
-        // hand the executors' messages and data to the server's trigger coordinator side: the router (it takes the
-        // webhook processor of the realtime webhooks, which waits on the web automation services) and the persistence
-        // coordinator (it takes the space tasks service) are made when first asked for.
+        // hand the executors' messages and data to the server's trigger coordinator side: the persistence coordinator and
+        // the router (made when first asked for: see its webhook processor below).
         Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggersAgentIoCConfiguration(builder.Services, services =>
         {
             services.AddSingleton<Morph.Server.FSLogic.Triggers.IHostedExecutorResponseSender, InProcHostedExecutorResponseSender>();
@@ -397,7 +396,12 @@ public class Program
         });
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager, Morph.Server.BusinessLogic.Services.FileMonitorService.FileMonitorService>();
         builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
-        builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
+        // The router's webhook processor, and the handler it makes per webhook (each with a mailbox of its own): they
+        // take the webhook gateway's messages service (IWebHookGatewayMessagesService), which the web automation gives.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookProcessor>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookProcessor>(sp));
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookHandler>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookHandler>(sp));
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookMailbox, Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookMailbox>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {

@@ -15,6 +15,8 @@ namespace Morph.FSContracts
     {
         Ack = 1,
         Nack = 0,
+        /// <summary>Ack, under the name the trigger webhook consumer gives a message it has processed.</summary>
+        Completed = Ack,
     }
 
     /// <summary>

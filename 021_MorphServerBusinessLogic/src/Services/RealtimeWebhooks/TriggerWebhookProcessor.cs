@@ -2,6 +2,7 @@ using System;
 using Microsoft.Extensions.DependencyInjection;
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models.Triggers;
 using System.Threading;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
