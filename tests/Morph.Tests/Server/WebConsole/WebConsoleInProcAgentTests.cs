@@ -24,7 +24,6 @@ using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotification
 using Morph.Server.BusinessLogic.Services.ComputationServices.TrackingData;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
-using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
@@ -37,9 +36,9 @@ namespace Morph.Tests.Server.WebConsole;
 // system folder) and licence key (none), and set running; a run on it goes through the engine, whose licensing service
 // refuses it, and the report reaches the computations, which record the refusal as the run's result.
 // Handed in: a vault in memory (the server vault keeps its keys with Windows data protection, which this machine has
-// not; it holds no space read password); the server's trigger router, whose webhook processor waits on the web
-// automation services (the agent's trigger host takes it); the catalog and issues shims of the engine (their in-process
-// implementations wait on the catalog and boards services).
+// not; it holds no space read password); the webhook gateway's messages service of the web automation (the server's
+// trigger router, which the agent's trigger host takes, takes it through its webhook processor); the catalog and issues
+// shims of the engine (their in-process implementations wait on the catalog and boards services).
 [Collection("Licensing service")]
 public class WebConsoleInProcAgentTests
 {
@@ -56,7 +55,7 @@ public class WebConsoleInProcAgentTests
             .ConfigureTestServices(services => services
                 .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, Nothing>())
+                .AddSingleton(DispatchProxy.Create<IWebHookGatewayMessagesService, Nothing>())
                 .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, Nothing>())));
 
