@@ -275,6 +275,21 @@ namespace Morph.CSContracts.DataConnectors
         /// <summary>
         /// True when the exception, or one it wraps, is SQLite refusing to write a read-only file.
         /// </summary>
+        /// <summary>
+        /// The encryption of the mutable states kept beside the connectors in this file (LocalMutableStateProvider.
+        /// ForSqliteRepository): it encrypts and decrypts them with the read key of the open repository.
+        /// </summary>
+        public RepositoryEncryptionService CreateMutableStateEncryption()
+        {
+            EnsureOpen();
+            return new OpenRepositoryEncryption(_readKey);
+        }
+
+        sealed class OpenRepositoryEncryption : RepositoryEncryptionService
+        {
+            public OpenRepositoryEncryption(ReadAccessMasterKey readKey) => ReadKeyProvider = () => readKey;
+        }
+
         public static bool IsAttemptWriteReadOnlyException(Exception ex) => HasSqliteError(ex, SQLiteErrorCode.ReadOnly);
 
         /// <summary>

@@ -224,7 +224,8 @@ namespace Morph.CSContracts.MutableStateProvider
                                 {
                                     new SQLiteParameter("@DynamicId", key.ToString()),
                                     new SQLiteParameter("@ConnectorId", key.ConnectorId.ToString()),
-                                    new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated))
+                                    new SQLiteParameter("@Now", DateTimeUtil.ToUnixTimestampMilliseconds(lastUpdated)),
+                                    new SQLiteParameter("@RetentionTime", (long)TimeSpan.FromHours(DeletedRecordsRetentionTimeHours).TotalMilliseconds)
                                 };
                                 break;
                             case OverwriteBehavior.ThrowIfExists:

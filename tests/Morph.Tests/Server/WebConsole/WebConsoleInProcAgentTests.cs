@@ -8,6 +8,9 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.MutableStates;
+using Morph.FSContracts;
 using Morph.FSContracts.Catalog;
 using Morph.Server.BusinessLogic;
 using Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy;
@@ -121,5 +124,30 @@ public class WebConsoleInProcAgentTests
         Assert.IsType<ComputationState.TaskFinished>(computation.ComputationState);
         var failure = Assert.IsType<ComputationResult.Failure>(await result);
         Assert.StartsWith("The licence key file does not hold a readable licence key.", Assert.Single(failure.errors).Message);
+    }
+    // The shared memory the engine's runs use in a space: kept as mutable states of the space in its connectors
+    // repository; a state read waits while the space is frozen (as a repository swap freezes it).
+    [Fact]
+    public async Task A_space_keeps_what_its_runs_share_and_holds_its_states_while_frozen()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var services = factory.Services;
+        var memory = services.GetRequiredService<Morph.CSContracts.MutableStates.ISharedMemoryShim>();
+        var states = services.GetRequiredService<ISpaceMutableStateService>();
+        var space = services.GetRequiredService<ISpacesManager>().GetSpace("Default");
+
+        await memory.Remember(FSharpOption<string>.Some(space.Name), "batch/last", Cell.NewNumber(42), Morph.CSContracts.MutableStateProvider.OverwriteBehavior.Overwrite, default);
+        Assert.Equal(Cell.NewNumber(42), await memory.Recall(FSharpOption<string>.Some(space.Name), "batch/last", true, default));
+
+        states.Freeze(space.NameNormalized, this, DateTime.UtcNow.AddMinutes(1));
+        var read = states.GetState(space, MutableStateCompositeKey.ForMutableStateType<SharedMemoryState>(MutableStateCompositeKey.GlobalMemoryTag, "batch/last"), default);
+        await Task.Delay(300);
+        Assert.False(read.IsCompleted);
+        states.Unfreeze(space.NameNormalized, this);
+        Assert.Equal(Cell.NewNumber(42), Assert.IsType<SharedMemoryState>(await read).ToCell());
+
+        Assert.Equal(1, await memory.Forget(FSharpOption<string>.Some(space.Name), "batch/last", true, default));
+        Assert.True((await memory.Recall(FSharpOption<string>.Some(space.Name), "batch/last", false, default)).IsError);
     }
 }

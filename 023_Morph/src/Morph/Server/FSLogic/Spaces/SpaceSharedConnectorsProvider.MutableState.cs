@@ -1,5 +1,4 @@
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Encryption;
 using Morph.CSContracts.MutableStateProvider;
 
 namespace Morph.Server.FSLogic.Spaces
@@ -23,13 +22,14 @@ namespace Morph.Server.FSLogic.Spaces
         }
 
         /// <summary>
-        /// One provider per repository opened with the read password of the space; it is made at the first call.
+        /// One provider per repository opened with the read password of the space, its states encrypted with the
+        /// repository's read key; it is made at the first call.
         /// </summary>
         public LocalMutableStateProvider GetMutableStateProvider()
         {
             lock (_sync)
             {
-                return _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(Repository, new RepositoryEncryptionService());
+                return _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(Repository, Repository.CreateMutableStateEncryption());
             }
         }
     }
