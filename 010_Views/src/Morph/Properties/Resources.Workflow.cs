@@ -1,0 +1,23 @@
+namespace Morph.Properties
+{
+	/// <summary>
+	/// Texts of the workflow editor's action catalog, module diagram and run progress window (the resource set holds no entry for them;
+	/// each text is read off its name).
+	/// </summary>
+	public partial class Resources
+	{
+		public static string Favorites => "Favorites";
+
+		public static string NoFavoritesExist => "No favorite actions yet. Mark an action as favorite to find it here.";
+
+		public static string FlagResultTableCommand => "Flag as result table";
+
+		public static string UnflagResultTableCommand => "Unflag result table";
+
+		/// <summary>The run progress window's timer: hours, minutes and seconds ("26h 5m 3s").</summary>
+		public static string FormattedTimeSpan => "{0}h {1}m {2}s";
+
+		/// <summary>The item of the run progress window's warning count tool tip ("3 warnings").</summary>
+		public static string WarningAbbreviationOnly => "warning";
+	}
+}
