@@ -377,6 +377,7 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Util.IFreezerService, Morph.CSContracts.Util.FreezerService>();
         builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
         builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
+        builder.Services.AddSingleton<ISystemScopedConnectorsService, Morph.Server.BusinessLogic.Capsules.SystemScopedConnectorsService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionOutputStreamsStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionOutputStreamsStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.IInitiatorContextResolver, Morph.Server.BusinessLogic.InitiatorContextResolvingService>();

@@ -65,6 +65,6 @@ public class SystemScopedConnectorsService : ISystemScopedConnectorsService
 
         // The runtime guard is applied to the collection that every consumer receives, so no
         // consumer can skip the per-connector status.
-        return new DataConnectorCollection(connectors, statusByConnectorId: statuses).WithRuntimeGuard();
+        return new DataConnectorCollection(connectors, runtimeCredentialStatuses: statuses).WithRuntimeGuard();
     }
 }
