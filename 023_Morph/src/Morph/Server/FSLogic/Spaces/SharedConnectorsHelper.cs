@@ -6,7 +6,8 @@ namespace Morph.Server.FSLogic.Spaces
 {
     /// <summary>
     /// The read password of a space's connectors repository, as the server keeps it in its credential vault
-    /// (per space and repository: IServerCredentialVault.LoadSpaceReadPassword).
+    /// (per space and repository: IServerCredentialVault.LoadSpaceReadPassword, the repository named by its file,
+    /// which is also what tells a cached provider of the space from a stale one).
     /// </summary>
     public static class SharedConnectorsHelper
     {
