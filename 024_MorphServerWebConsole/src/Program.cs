@@ -378,6 +378,10 @@ public class Program
         builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
         builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
         builder.Services.AddSingleton<ISystemScopedConnectorsService, Morph.Server.BusinessLogic.Capsules.SystemScopedConnectorsService>();
+        // The capsules' housekeeping: once the server has started, and when a connector or a user account goes, the
+        // capsules left without their connector or user are deleted.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleHousekeepingService, Morph.Server.BusinessLogic.Capsules.CapsuleHousekeepingService>();
+        builder.Services.AddSingleton<IEventBusHandler, CapsuleCleanupEventHub>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionOutputStreamsStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionOutputStreamsStorage>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.IInitiatorContextResolver, Morph.Server.BusinessLogic.InitiatorContextResolvingService>();
