@@ -6,7 +6,6 @@ using Morph.CSContracts.Logging;
 using Morph.Server.BusinessLogic.Boards.Issues.Events;
 using Morph.Server.BusinessLogic.Services.FileMonitorService;
 using Morph.Server.FSLogic;
-using Morph.Server.FSLogic.DataCatalog;
 using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
