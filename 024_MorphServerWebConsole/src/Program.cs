@@ -257,6 +257,19 @@ public class Program
         // space files (the session of the server SDK client): the space status answers the permissions the caller is
         // shown on the space, which the client reads once it opened its session.
         builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
+        // space files: the file retriever (the files of a space and of its catalog items, through the space's agent), the
+        // resolver through which a run of the agent reaches the files of a server space (the initiator's rights checked), and
+        // the server's file manager of the remote locations (its engine, the sessions of each space, and the service the
+        // remote files controllers call).
+        builder.Services.AddSingleton<IServerFileRetrieverService, ServerFileRetrieverService>();
+        builder.Services.AddSingleton<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, ServerSpaceFileResolver>();
+        builder.Services.AddSingleton<Morph.DataDrivers.FileManager.IFileManagerEngineFactory, Morph.DataDrivers.FileManager.FileManagerEngineFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerServiceFactory, Morph.Server.BusinessLogic.Services.FileManager.FileManagerServiceFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerSessionRepository, Morph.Server.BusinessLogic.Services.FileManager.FileManagerSessionRepository>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerSessionResolver, Morph.Server.BusinessLogic.Services.FileManager.FileManagerSessionResolver>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerService, Morph.Server.BusinessLogic.Services.FileManager.FileManagerService>();
+        // space files (the files pages): their downloads need a valid server licence (the filter answers 403 without one).
+        builder.Services.AddScoped<ForbidNoLicenseAttribute>();
         // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
         // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
         // spaces, over the user data repository (config/userdata.db: no file names its file).

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Encryption;
+using Morph.FSContracts.Catalog;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.Server.Sdk.Client;
+using Morph.Server.Sdk.Model;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The files of a space in the started web console: a file uploaded over the API (api/v1/space/{space}/files) lands in
+// the space's public folder through the space's computing agent (the in-process agent the server starts) and is listed
+// (api/v1/space/{space}/browse); the 005 server SDK client opens a session on the Default space as the engine does (no
+// password: an anonymous session, then the space status) and lists its files. The server vault keeps its keys with
+// Windows data protection, which this machine has not: a vault in memory takes its place.
+[Collection("Licensing service")]
+public class WebConsoleSpaceFilesTests
+{
+    // The program's start on a new system folder, with the vault in memory and, as the in-process agent tests hand them
+    // in, the services the agent's start takes that wait on other features (web automation, catalog, boards, capsules).
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0")
+            .ConfigureTestServices(services => services
+                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, WebConsoleInProcAgentTests.Nothing>())));
+
+    // The server's files go through the space's agent: the in-process agent, running once the host has started it.
+    private static async Task AgentRunning(IServiceProvider services)
+    {
+        var accounts = services.GetRequiredService<IRunAsAccountsManager>();
+        for (var i = 0; i < 100 && (accounts.GetAll().Count == 0 || accounts.GetDefaultAgent().Status is not AgentStatus.Running); i++)
+            await Task.Delay(100);
+    }
+
+    // Anonymous access to the Default space: the anonymous user given a role there with the files permissions (as the
+    // space's role assignments give it), and the identities of the service users rebuilt.
+    private static async Task AllowAnonymousFiles(IServiceProvider services)
+    {
+        using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
+                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.FilesDownload, SpaceRolePermission.FilesUploadAndDelete }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        await services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
+    }
+
+    [Fact]
+    public async Task A_file_uploaded_into_a_space_is_listed()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        await AllowAnonymousFiles(factory.Services);
+        await AgentRunning(factory.Services);
+
+        using var content = new MultipartFormDataContent { { new ByteArrayContent("a,b\n1,2\n"u8.ToArray()), "file", "sales.csv" } };
+        var upload = await client.PostAsync("/api/v1/space/Default/files", content);
+        var listing = await client.GetAsync("/api/v1/space/Default/browse");
+        var body = await listing.Content.ReadAsStringAsync();
+
+        Assert.Equal(HttpStatusCode.Created, upload.StatusCode);
+        Assert.True(listing.IsSuccessStatusCode, body);
+        Assert.Contains("\"sales.csv\"", body);
+    }
+
+    // The two refusals of an upload: without the files permission in the space (the anonymous user has none until a
+    // role gives it) nothing is written; a second upload of a name the folder holds is a conflict (POST does not
+    // replace) and leaves the first file as it was.
+    [Fact]
+    public async Task An_upload_is_refused_without_the_permission_and_over_an_existing_file()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
+        MultipartFormDataContent File(string text) => new() { { new StringContent(text), "file", "sales.csv" } };
+
+        await AgentRunning(factory.Services);
+        var refused = await client.PostAsync("/api/v1/space/Default/files", File("a"));
+        Assert.False(System.IO.File.Exists(Path.Combine(publicFolder, "sales.csv")));
+        await AllowAnonymousFiles(factory.Services);
+        await AgentRunning(factory.Services);
+        await client.PostAsync("/api/v1/space/Default/files", File("first"));
+        var second = await client.PostAsync("/api/v1/space/Default/files", File("second"));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, refused.StatusCode);
+        Assert.Equal(HttpStatusCode.Conflict, second.StatusCode);
+        Assert.Equal("first", System.IO.File.ReadAllText(Path.Combine(publicFolder, "sales.csv")));
+    }
+
+    [Fact]
+    public async Task The_sdk_client_opens_a_session_on_a_space_and_lists_its_files()
+    {
+        using var factory = Start();
+        factory.UseKestrel();
+        factory.StartServer();
+        await AllowAnonymousFiles(factory.Services);
+        await AgentRunning(factory.Services);
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
+        File.WriteAllText(Path.Combine(publicFolder, "orders.csv"), "id\n1\n");
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+        using var sdk = new MorphServerApiClient(new Uri(address));
+
+        var session = await sdk.OpenSessionAsync(new OpenSessionRequest { SpaceName = "Default" }, CancellationToken.None);
+        var status = await sdk.GetSpaceStatusAsync(session, "Default", CancellationToken.None);
+        var browsing = await sdk.SpaceBrowseAsync(session, "Default", "/", CancellationToken.None);
+
+        Assert.Contains(UserSpacePermission.FilesList, status.UserPermissions);
+        Assert.Contains(browsing.Files, f => f.Name == "orders.csv" && f.FileSizeBytes == 5);
+    }
+}
