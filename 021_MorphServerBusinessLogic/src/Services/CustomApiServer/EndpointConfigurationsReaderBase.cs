@@ -26,7 +26,7 @@ public abstract class EndpointConfigurationsReaderBase<TConfiguration, TResult>
     /// Called only when the run reaches the end. The success and error lists hold entries in the
     /// order the agent listed the files.
     /// </summary>
-    protected abstract TResult BuildResult(IReadOnlyList<(string file, TConfiguration cfg)> successes, IReadOnlyList<(string file, Exception ex)> errors);
+    protected abstract TResult BuildResult(IReadOnlyList<(string path, TConfiguration configuration)> successes, IReadOnlyList<(string path, Exception ex)> errors);
     protected abstract TResult BuildFatalErrorResult(Exception fatalError, string locationPath, string spaceName);
     
     protected EndpointConfigurationsReaderBase(IComputingAgentResolvingService agentResolvingService)

@@ -58,7 +58,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
         /// Files that fail to parse are logged and left out, while the other files still load.
         /// </summary>
         protected override ODataEndpointConfiguration[] BuildResult(
-            IReadOnlyList<(string path, ODataEndpointConfiguration config)> successes,
+            IReadOnlyList<(string path, ODataEndpointConfiguration configuration)> successes,
             IReadOnlyList<(string path, Exception ex)> errors)
         {
             foreach(var err in errors)
@@ -66,15 +66,15 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
 
             // Every copy of a duplicated id is dropped, not just the later ones, because it is not
             // known which file is meant to win.
-            var duplicateIds = FindDuplicateIds(successes.Select(x => x.config.Definition.EndpointId));
+            var duplicateIds = FindDuplicateIds(successes.Select(x => x.configuration.Definition.EndpointId));
 
             foreach(var (path, config) in successes)
                 if(duplicateIds.Contains(config.Definition.EndpointId))
                     _eventBusPipe.LogWarn($"Duplicate OData endpoint id '{config.Definition.EndpointId.AsString()}' in '{path}'; endpoint skipped.");
 
             return successes
-                .Where(x => !duplicateIds.Contains(x.config.Definition.EndpointId))
-                .Select(x => x.config)
+                .Where(x => !duplicateIds.Contains(x.configuration.Definition.EndpointId))
+                .Select(x => x.configuration)
                 .ToArray();
         }
     }

@@ -18,6 +18,8 @@ namespace Morph.Server.FSLogic.Models
         RunAsAccounts = 0b0000_0010,
         ExternalServerJournal = 0b0000_0011,
         IsAnyApiServerHttpMethod = 0b0000_0110,
+        /// <summary>The name the API server platform service gives the HTTP methods feature.</summary>
+        ApiServerHttpMethods = IsAnyApiServerHttpMethod,
         ExternalIdentityProviders = 0b0000_0111,
         AreAdvancedTriggersAllowed = 0b0000_1000,
         SftpServer = 0b0000_1001,
