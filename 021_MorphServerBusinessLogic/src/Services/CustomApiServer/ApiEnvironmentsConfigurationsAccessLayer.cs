@@ -36,7 +36,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
             FSharpOption<EnvironmentEntity> entity = scope.EnvironmentsDataService.Get();
             await scope.CommitAsync();
 
-            return OptionMap(entity, Transform);
+            return entity.OptionMap(Transform);
         }
 
         /// <summary>

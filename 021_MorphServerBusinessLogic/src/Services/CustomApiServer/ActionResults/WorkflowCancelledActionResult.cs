@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.ActionExecutors;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers;
+using Morph.Server.BusinessLogic.Services.CustomApiServer.Models;
 
 namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ActionResults
 {

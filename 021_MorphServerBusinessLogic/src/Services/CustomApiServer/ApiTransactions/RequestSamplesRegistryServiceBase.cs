@@ -6,7 +6,6 @@ using Morph.FSContracts;
 using Morph.Scheduler;
 using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions;
-using Morph.Server.FSLogic.Models.CustomApiServer.Modules;
 
 namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions;
 

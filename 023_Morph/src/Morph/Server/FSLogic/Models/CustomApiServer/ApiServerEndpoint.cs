@@ -304,7 +304,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// a URL path with, its state and the parse of its URL path.
     /// </summary>
     [Serializable]
-    public sealed class ApiServerEndpoint
+    public sealed class ApiServerEndpoint : ServerEndpoint<ApiEndpointId, ApiServerEndpointDefinition, ApiServerEndpointConfiguration>
     {
         public ApiServerEndpoint(
             ApiServerEndpointConfiguration configuration,
@@ -326,9 +326,11 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public CustomRouteParseResult CustomRouteParseResult { get; }
 
-        public ApiEndpointId EndpointId => this.Configuration.Definition.EndpointId;
+        public override ApiEndpointId EndpointId => this.Configuration.Definition.EndpointId;
 
-        public ApiServerEndpointDefinition Definition => this.Configuration.Definition;
+        public override ApiServerEndpointDefinition Definition => this.Configuration.Definition;
+
+        public override bool IsEnabled => this.Configuration.Switch.IsEnabled;
     }
 
     /// <summary>

@@ -44,7 +44,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// An OData endpoint of an API server module: its configuration and the parse of its URL path.
     /// </summary>
     [Serializable]
-    public sealed class ODataServerEndpoint
+    public sealed class ODataServerEndpoint : ServerEndpoint<ODataEndpointId, ODataEndpointDefinition, ODataEndpointConfiguration>
     {
         public ODataServerEndpoint(ODataEndpointConfiguration configuration, CustomRouteParseResult customRouteParseResult)
         {
@@ -56,9 +56,11 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public CustomRouteParseResult CustomRouteParseResult { get; }
 
-        public ODataEndpointId EndpointId => this.Configuration.Definition.EndpointId;
+        public override ODataEndpointId EndpointId => this.Configuration.Definition.EndpointId;
 
-        public bool IsEnabled => this.Configuration.Switch.IsEnabled;
+        public override ODataEndpointDefinition Definition => this.Configuration.Definition;
+
+        public override bool IsEnabled => this.Configuration.Switch.IsEnabled;
     }
 
     /// <summary>

@@ -14,6 +14,19 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions
         Succeeded,
         Failed,
         Cancelled,
-        Suppressed
+        Suppressed,
+
+        /// <summary>A request refused for what the caller sent; the metrics count it as a failure beside ServerError.</summary>
+        BadRequest,
+
+        /// <summary>The names the API server services and hubs give the same outcomes.</summary>
+        Success = Succeeded,
+        SUCCESSFULL = Succeeded,
+        Ok = Succeeded,
+        Failure = Failed,
+        FAILED = Failed,
+        Error = Failed,
+        ServerError = Failed,
+        RequestUnhandledException = Failed
     }
 }
