@@ -64,7 +64,9 @@ namespace Morph.CSContracts.ApiServer
         public enum ResponseBodyType
         {                    
             File = 0,
-            Content = 1
+            Content = 1,
+            /// <summary>The name the custom API server gives a body sent as content.</summary>
+            Text = Content
         }
     }
 }

@@ -10,6 +10,7 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.ActionResults;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.Models;
+using Morph.Server.BusinessLogic.Services.CustomApiServer.Models.ApiHttpResponseMappers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;

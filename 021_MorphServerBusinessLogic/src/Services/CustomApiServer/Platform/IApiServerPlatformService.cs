@@ -7,7 +7,9 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.Platform;
 /// </summary>
 public enum HttpMethodUsageRule
 {
-    MethodAllowed, Disabled, NotLicensed 
+    MethodAllowed, Disabled, NotLicensed,
+    /// <summary>The name the platform service gives a method that the licence does not allow.</summary>
+    HiddenMethodNotAllowed = NotLicensed
 }
 
 public interface IApiServerPlatformService

@@ -28,6 +28,10 @@ namespace Morph.Server.FSLogic.Models
 
         public bool IsStreamed => this is Streamed;
 
+        /// <summary>The text of a Text value; None for the other cases.</summary>
+        public Microsoft.FSharp.Core.FSharpOption<string> AsTextOrNone() =>
+            this is Text text ? Microsoft.FSharp.Core.FSharpOption<string>.Some(text.value) : Microsoft.FSharp.Core.FSharpOption<string>.None;
+
         [Serializable]
         internal sealed class _Nothing : ComputationResultRecordValue
         {

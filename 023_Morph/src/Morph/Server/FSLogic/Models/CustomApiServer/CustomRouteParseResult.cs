@@ -16,6 +16,10 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public static CustomRouteParseResult NewError(Exception ex) => new Error(ex);
 
+        public bool IsOk => this is Ok;
+
+        public bool IsError => this is Error;
+
         public sealed class Ok : CustomRouteParseResult
         {
             internal Ok(CustomRoute route)
