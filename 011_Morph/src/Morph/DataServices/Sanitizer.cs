@@ -215,6 +215,24 @@ namespace Morph.DataServices
     {
       return deduplicateName(true, new FSharpRef<FSharpMap<string, int>>(MapModule.Empty<string, int>()), new FSharpSet<string>(names), desiredName);
     }
+    /// <summary>How a name taken already gets its number: "name (2)" or "name_2".</summary>
+    public enum Suffix
+    {
+      Paren,
+      Underscore
+    }
+    /// <summary>
+    /// The desired name where no name of the list holds it (whatever their case), else the first
+    /// numbered form of it (from 2 on) that none holds.
+    /// </summary>
+    public static string DeduplicateIgnoreCase(IEnumerable<string> names, string desiredName, Suffix suffix)
+    {
+      HashSet<string> taken = new HashSet<string>(names, StringComparer.OrdinalIgnoreCase);
+      string newName = desiredName;
+      for (int n = 2; taken.Contains(newName); n++)
+        newName = suffix == Suffix.Paren ? desiredName + " (" + n + ")" : desiredName + "_" + n;
+      return newName;
+    }
     [CompilationArgumentCounts(new int[] {1, 1})]
     public static Morph.FSContracts.Field[] sanitizeNewFieldNames(IList<Morph.FSContracts.Field> existingFields, Morph.FSContracts.Field[] fields)
     {

@@ -206,7 +206,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer
         /// </summary>
         private ODataServerEndpoint BuildEndpoint(ODataEndpointConfiguration config)
         {
-            var routeResult = _customApiRouteParser.Parse(config.Definition.UrlPath, isFolder: false);
+            var routeResult = _customApiRouteParser.Parse(config.Definition.UrlPath, false);
             return new ODataServerEndpoint(config, routeResult);
         }
 

@@ -71,7 +71,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     public static class ApiServerEndpointHelper
     {
         /// <summary>The name without outer white space; no name reads as empty.</summary>
-        public static string TrimName(string endpointName) => (endpointName ?? string.Empty).Trim();
+        public static string TrimName(this string endpointName) => (endpointName ?? string.Empty).Trim();
 
         /// <summary>The form two names are compared in: trimmed, whatever their case.</summary>
         public static string NormalizeName(string endpointName) => TrimName(endpointName).ToLowerInvariant();

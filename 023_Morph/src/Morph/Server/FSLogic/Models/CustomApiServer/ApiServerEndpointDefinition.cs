@@ -19,6 +19,9 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public string EndpointName { get; }
 
+        /// <summary>The name as duplicate checks compare it (ApiServerEndpointHelper.NormalizeName).</summary>
+        public string EndpointNameNormalized => ApiServerEndpointHelper.NormalizeName(this.EndpointName);
+
         public string UrlPath { get; }
 
         public string urlPath => this.UrlPath;
