@@ -404,6 +404,24 @@ public class Program
         builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
         builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
 
+        // custom API server: the module (AddCustomApiServer: route parser, middleware pipeline, endpoint and environment
+        // stores, modules orchestrator, credentials, transaction samples and metrics), the request engine the traffic
+        // entry point hands each request to, the request builder and stream copier of the web host, and the hubs that
+        // start the modules on the core start (ApiServerConfigurationsEventHub) and keep the transaction registry.
+        // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below.
+        Morph.Server.BusinessLogic.Services.CustomApiServer.CustomApiServerIocConfiguration.AddCustomApiServer(builder.Services);
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IApiRequestEngine, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ApiServerConfigurationsEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ApiServerTransactionTrackerEventHub>();
+        // The locks of the API server databases, and the computations service the routed endpoint handler hands a
+        // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
+        // takes are registered with the tasks and catalog modules).
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISyncReadWriteLockFactory, Morph.Server.FSLogic.SyncReadWriteLockFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IComputationsManagementService>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsManagementService>(sp));
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -501,6 +519,9 @@ public class Program
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");
+        // custom API server: every request under web-api/ goes to the traffic entry point (all methods).
+        app.Map("web-api/{" + Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerConstants.CustomUrlPrefixKey + "}/{**path}",
+            context => context.RequestServices.GetRequiredService<Middleware.CustomApiServer.ApiTrafficEntryPoint>().RequestDelegate(context));
         return app;
     }
 }
