@@ -408,7 +408,10 @@ public class Program
         // stores, modules orchestrator, credentials, transaction samples and metrics), the request engine the traffic
         // entry point hands each request to, the request builder and stream copier of the web host, and the hubs that
         // start the modules on the core start (ApiServerConfigurationsEventHub) and keep the transaction registry.
-        // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below.
+        // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below. The entry
+        // point is made at the first request there, with the computations service its endpoint handler hands runs to: that
+        // waits on the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation),
+        // which nothing registers yet, so until then such a request fails (500).
         Morph.Server.BusinessLogic.Services.CustomApiServer.CustomApiServerIocConfiguration.AddCustomApiServer(builder.Services);
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IApiRequestEngine, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
@@ -421,6 +424,10 @@ public class Program
         // takes are registered with the tasks and catalog modules).
         builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISyncReadWriteLockFactory, Morph.Server.FSLogic.SyncReadWriteLockFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IComputationsManagementService>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsManagementService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.IComputationFinishedPolicyFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.ComputationFinishedPolicyFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
 
         builder.Services.Configure<RouteOptions>(options =>
         {
