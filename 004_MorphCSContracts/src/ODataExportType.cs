@@ -12,6 +12,12 @@ namespace Morph.CSContracts
         Decimal,
         Date,
         DateTimeOffset,
-        Guid
+        Guid,
+
+        /// <summary>The names the OData server (its writer, key strategy and endpoint DTOs) gives the same types.</summary>
+        Text = String,
+        Logical = Boolean,
+        Integer = Int64,
+        DateTime = DateTimeOffset
     }
 }

@@ -1,4 +1,5 @@
 using Morph.Server.Dto.V1.CustomApiServer.EndpointRequestSamples;
+using Morph.Server.Dto.V1.CustomApiServer.Endpoints;
 using Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions;
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer;
