@@ -406,8 +406,7 @@ public class Program
 
         // custom API server: the module (AddCustomApiServer: route parser, middleware pipeline, endpoint and environment
         // stores, modules orchestrator, credentials, transaction samples and metrics), the request engine the traffic
-        // entry point hands each request to, the request builder and stream copier of the web host, and the hubs that
-        // start the modules on the core start (ApiServerConfigurationsEventHub) and keep the transaction registry.
+        // entry point hands each request to, and the request builder and stream copier of the web host.
         // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below. The entry
         // point is made at the first request there, with the computations service its endpoint handler hands runs to: that
         // waits on the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation),
@@ -417,8 +416,10 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
-        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ApiServerConfigurationsEventHub>();
-        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ApiServerTransactionTrackerEventHub>();
+        // Not added yet: the hubs that start the modules on the core start (ApiServerConfigurationsEventHub) and keep the
+        // transaction registry (ApiServerTransactionTrackerEventHub). The modules read their endpoint files through the
+        // computing agents, whose run session factory waits on the same missing services: a hub the bus cannot build
+        // stops the bus at its first event (the spaces load among them).
         // The locks of the API server databases, and the computations service the routed endpoint handler hands a
         // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
         // takes are registered with the tasks and catalog modules).
