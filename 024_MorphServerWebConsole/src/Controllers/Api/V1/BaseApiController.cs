@@ -82,6 +82,16 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         }
 
         /// <summary>
+        /// Answers 201 with the location of what was created and the DTO, with the document version of what it
+        /// shows as its ETag (as OkWithDocumentVersionETag does).
+        /// </summary>
+        protected IActionResult CreatedWithDocumentVersionETag(Uri location, object dto, IHasDocumentVersion versionSource)
+        {
+            Response.Headers.ETag = "\"" + versionSource.DocumentVersion.AsString() + "\"";
+            return Created(location, dto);
+        }
+
+        /// <summary>
         /// The document version the request's If-Match header names; without one, no version is asked for.
         /// </summary>
         protected DocumentVersionMatchCondition GetDocumentVersionMatchCondition()

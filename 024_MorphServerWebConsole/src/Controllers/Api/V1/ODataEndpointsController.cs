@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.JsonPatch;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
+using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Services.CustomApiServer;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
