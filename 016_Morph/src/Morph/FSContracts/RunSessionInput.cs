@@ -139,6 +139,9 @@ namespace Morph.FSContracts
         [CompilationMapping(SourceConstructFlags.Field, 0, 0)]
         public RunSessionInputDataRecord[] Item => item;
 
+        /// <summary>The records of the set (its one field), as the API request samples read them.</summary>
+        public RunSessionInputDataRecord[] Records => item;
+
         public RunSessionInputDataRecordsSet Concat(RunSessionInputDataRecord record)
         {
             var records = new RunSessionInputDataRecord[item.Length + 1];
