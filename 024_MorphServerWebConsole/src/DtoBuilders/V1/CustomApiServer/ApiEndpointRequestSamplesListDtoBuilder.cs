@@ -39,4 +39,36 @@ public static class ApiEndpointRequestSamplesListDtoBuilder
       Requests = apiServerTransactions.Select<ApiServerTransaction, ApiEndpointRequestSampleDto>((Func<ApiServerTransaction, ApiEndpointRequestSampleDto>) (x => ApiEndpointRequestSampleDtoBuilder.ToDto(x, settings, segments))).ToArray<ApiEndpointRequestSampleDto>()
     };
   }
+
+  /// <summary>
+  /// The list of an OData endpoint with no samples (the DTO holds the endpoint id as its text).
+  /// </summary>
+  public static ApiEndpointRequestSamplesListDto Empty(
+    FSLogic.Models.ODataEndpointId odataEndpointId)
+  {
+    return new ApiEndpointRequestSamplesListDto()
+    {
+      EndpointId = odataEndpointId.AsString()
+    };
+  }
+
+  /// <summary>
+  /// The samples of an OData endpoint; no include asked for means no segments, as an absent include
+  /// query gives the custom API endpoints.
+  /// </summary>
+  public static ApiEndpointRequestSamplesListDto ToDto(
+    FSLogic.Models.ODataEndpointId odataEndpointId,
+    ApiServerTransaction[] apiServerTransactions,
+    ApiServerEnvironmentSettings settings,
+    ApiEndpointRequestSampleSegmentDto? segments)
+  {
+    if (apiServerTransactions == null)
+      throw new ArgumentNullException(nameof (apiServerTransactions));
+    var include = segments ?? ApiEndpointRequestSampleSegmentDto.None;
+    return new ApiEndpointRequestSamplesListDto()
+    {
+      EndpointId = odataEndpointId.AsString(),
+      Requests = apiServerTransactions.Select(x => ApiEndpointRequestSampleDtoBuilder.ToDto(x, settings, include)).ToArray()
+    };
+  }
 }
