@@ -318,7 +318,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             this.CustomRouteParseResult = customRouteParseResult ?? throw new ArgumentNullException(nameof(customRouteParseResult));
         }
 
-        public ApiServerEndpointConfiguration Configuration { get; }
+        public override ApiServerEndpointConfiguration Configuration { get; }
 
         public ApiEndpointCrossLinks CrossLinks { get; }
 

@@ -55,7 +55,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             this.CustomRouteParseResult = customRouteParseResult ?? throw new ArgumentNullException(nameof(customRouteParseResult));
         }
 
-        public ODataEndpointConfiguration Configuration { get; }
+        public override ODataEndpointConfiguration Configuration { get; }
 
         public CustomRouteParseResult CustomRouteParseResult { get; }
 

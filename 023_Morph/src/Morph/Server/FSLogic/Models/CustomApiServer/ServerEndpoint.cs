@@ -15,6 +15,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
         public abstract TId EndpointId { get; }
         public abstract TDefinition Definition { get; }
         public abstract bool IsEnabled { get; }
+        public abstract TConfiguration Configuration { get; }
         internal CustomRouteParseResult customRouteParseResult;
         internal TConfiguration configuration;
     }
