@@ -249,9 +249,8 @@ public class ApiServerEndpointsController : ApiServerControllerBase
         }
 
         var validator = new ApiServerEndpointCreateRequestValidator(this);
-        // forNewItem: true lets the validator apply the rules for creation, for example checks
-        // that an existing item may not trigger.
-        validator.Validate(moduleOption.Value.Environment, dto, forNewItem: true);
+        // A new item may leave its URL path empty: the service then gives it the default path.
+        validator.Validate(moduleOption.Value.Environment, dto, allowEmptyUrlPath: true);
 
         if (ModelState.IsValid == false)
         {

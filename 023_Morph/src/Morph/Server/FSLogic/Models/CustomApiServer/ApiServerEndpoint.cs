@@ -258,6 +258,14 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public bool IsError => this is Error;
 
+        /// <summary>The compiled model of a configured or disabled endpoint; None for an endpoint in error.</summary>
+        public Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel> EndpointModelOption() => this switch
+        {
+            Configured configured => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.Some(configured.compiledModel),
+            Disabled disabled => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.Some(disabled.compiledModel),
+            _ => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.None,
+        };
+
         public sealed class Configured : CustomApiEndpointState
         {
             internal Configured(ApiEndpointCompiledModel compiledModel)
