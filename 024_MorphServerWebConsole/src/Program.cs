@@ -417,6 +417,32 @@ public class Program
         builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
         builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
 
+        // custom API server: the module (AddCustomApiServer: route parser, middleware pipeline, endpoint and environment
+        // stores, modules orchestrator, credentials, transaction samples and metrics), the request engine the traffic
+        // entry point hands each request to, and the request builder and stream copier of the web host.
+        // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below. The entry
+        // point is made at the first request there, with the computations service its endpoint handler hands runs to: that
+        // waits on the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation),
+        // which nothing registers yet, so until then such a request fails (500).
+        Morph.Server.BusinessLogic.Services.CustomApiServer.CustomApiServerIocConfiguration.AddCustomApiServer(builder.Services);
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IApiRequestEngine, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
+        // Not added yet: the hubs that start the modules on the core start (ApiServerConfigurationsEventHub) and keep the
+        // transaction registry (ApiServerTransactionTrackerEventHub). The modules read their endpoint files through the
+        // computing agents, whose run session factory waits on the same missing services: a hub the bus cannot build
+        // stops the bus at its first event (the spaces load among them).
+        // The locks of the API server databases, and the computations service the routed endpoint handler hands a
+        // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
+        // takes are registered with the tasks and catalog modules).
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISyncReadWriteLockFactory, Morph.Server.FSLogic.SyncReadWriteLockFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IComputationsManagementService>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsManagementService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.IComputationFinishedPolicyFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.ComputationFinishedPolicyFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -514,6 +540,9 @@ public class Program
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");
+        // custom API server: every request under web-api/ goes to the traffic entry point (all methods).
+        app.Map("web-api/{" + Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerConstants.CustomUrlPrefixKey + "}/{**path}",
+            context => context.RequestServices.GetRequiredService<Middleware.CustomApiServer.ApiTrafficEntryPoint>().RequestDelegate(context));
         return app;
     }
 }
