@@ -313,8 +313,9 @@ public class Program
 
         // in-process computing agent: the agents orchestrator with the bridge builder of the agent that runs in the
         // server's own process, the run-as accounts (started once the host serves, below), the agent's services (the
-        // server-side ones of 021: the in-process repository, the space file resolver, run session progress, result
-        // publishing, input data and shared memory of the spaces), the spaces' mutable states, the computations mailbox, and the licence manager
+        // server-side ones of 021: the in-process repository, run session progress, result publishing, input data and
+        // shared memory of the spaces; the space file resolver stands with the space files), the spaces' mutable states,
+        // the computations mailbox, and the licence manager
         // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs); the capsule projection
         // the in-process repository takes is registered with the shared connectors.
         // The computations mailbox: its processing service (made at the start, below) hands the agents' run session
@@ -380,7 +381,6 @@ public class Program
         builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProgress>();
         builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionProviderEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProviderProgress>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>();
-        builder.Services.AddSingleton<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, ServerSpaceFileResolver>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICachedRepositoryService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
         builder.Services.AddSingleton<ICachedConnectorRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
         builder.Services.AddSingleton<IServerCatalogShimFactory, ServerCatalogShimFactory>();
