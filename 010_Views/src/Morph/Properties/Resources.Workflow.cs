@@ -1,7 +1,7 @@
 namespace Morph.Properties
 {
 	/// <summary>
-	/// Texts of the workflow editor's action catalog, module diagram and run progress window (the resource set holds no entry for them;
+	/// Texts of the workflow editor's action catalog, module diagram, go to row dialog and run progress window (the resource set holds no entry for them;
 	/// each text is read off its name).
 	/// </summary>
 	public partial class Resources
@@ -13,6 +13,15 @@ namespace Morph.Properties
 		public static string FlagResultTableCommand => "Flag as result table";
 
 		public static string UnflagResultTableCommand => "Unflag result table";
+
+		public static string RowNumber => "Row number";
+
+		public static string NoRows => "The table has no rows.";
+
+		/// <summary>The go to row dialog's limit: {0} is the row count ("3 rows").</summary>
+		public static string RowNumberCannotBeGreaterThanStar => "The row number cannot be greater than the table's {0}.";
+
+		public static string LabelRow => "row";
 
 		/// <summary>The run progress window's timer: hours, minutes and seconds ("26h 5m 3s").</summary>
 		public static string FormattedTimeSpan => "{0}h {1}m {2}s";
