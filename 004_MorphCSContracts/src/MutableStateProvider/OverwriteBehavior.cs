@@ -7,6 +7,10 @@ namespace Morph.CSContracts.MutableStateProvider
     {
         Overwrite = 0,
         ThrowIfExists,
-        IgnoreIfExists
+        IgnoreIfExists,
+        OverwriteExisting = Overwrite,
+        OverwriteAny = Overwrite,
+        IgnoreUpdate = IgnoreIfExists,
+        WriteOnlyIfDoesNotExist = IgnoreIfExists
     }
 }

@@ -42,6 +42,10 @@ namespace Morph.FSContracts
         public static TResult Match<T, TResult>(this FSharpOption<T> option, Func<T, TResult> onSome, Func<TResult> onNone)
             => option != null ? onSome(option.Value) : onNone();
 
+        /// <summary>The match of a result: ok for an Ok result's value, error for an Error's.</summary>
+        public static TResult Match<T, TError, TResult>(this FSharpResult<T, TError> result, Func<T, TResult> ok, Func<TError, TResult> error)
+            => result.IsOk ? ok(result.ResultValue) : error(result.ErrorValue);
+
         public static System.Threading.Tasks.Task<TResult> MatchAsync<T, TResult>(this FSharpOption<T> option, Func<T, System.Threading.Tasks.Task<TResult>> onSome, Func<System.Threading.Tasks.Task<TResult>> onNone)
             => option != null ? onSome(option.Value) : onNone();
 
@@ -119,6 +123,10 @@ namespace Morph.FSContracts
         /// <summary>The value of Some; on None the exception the factory gives is thrown.</summary>
         public static T ValueOrRaiseExceptionAction<T>(this FSharpOption<T> option, Func<Exception> exceptionFactory)
             => option != null ? option.Value : throw exceptionFactory();
+
+        /// <summary>The value of Some; on None the exception given is thrown.</summary>
+        public static T ValueOrRaiseException<T>(this FSharpOption<T> option, Exception exception)
+            => option != null ? option.Value : throw exception;
 
         /// <summary>The text trimmed; null gives the empty text.</summary>
         public static string TrimmedOrEmptyString(this string value) => value?.Trim() ?? string.Empty;
