@@ -82,6 +82,11 @@ namespace Morph
 
         public ActionCatalogConfiguration ActionCatalog { get; } = new ActionCatalogConfiguration();
 
+        /// <summary>
+        /// The Find Actions window's recent searches. They last for the session: their conditions have no saved form.
+        /// </summary>
+        public Morph.CSContracts.FindActions.ActionSearchCollection RecentActionSearches { get; set; } = new Morph.CSContracts.FindActions.ActionSearchCollection();
+
         public Location ColorGradientDialogLocation { get; } = new Location();
 
         public SendSaveDialogConfiguration SendSaveDialogConfiguration { get; } = new SendSaveDialogConfiguration();
