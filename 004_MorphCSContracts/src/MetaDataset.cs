@@ -19,6 +19,9 @@ namespace Morph.CSContracts
             return mds != null && mds.Dataset != null;
         }
 
+        /// <summary>Whether this holder's Dataset has been computed (the column bar asks its table's output).</summary>
+        public bool IsCalculated() => IsCalculated(this);
+
         public static void Invalidate(MetaDataset mds)
         {
             // Unlike IsCalculated, this does not accept null.

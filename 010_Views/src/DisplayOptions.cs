@@ -56,6 +56,9 @@ internal sealed class DisplayOptions
 
     public bool GetAutoProfileColumn() => GetShowHeaders();
 
+    /// <summary>The trace log preference (the preferences dialog names it CollectTraceLog): the run controller writes a trace log of each run.</summary>
+    public bool WriteInfoLogEntries() => GetShowTotals();
+
     public DecimalSeparator GetNumberSeparator()
     {
         return numberSeparator;

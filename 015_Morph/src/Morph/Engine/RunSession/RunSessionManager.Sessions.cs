@@ -39,6 +39,15 @@ namespace Morph.Engine.RunSession {
                 : TaskScheduler.Default;
         }
 
+        /// <summary>The number of sessions running now (the desktop asks before it starts or closes).</summary>
+        public int ActiveSessionsCount {
+            get {
+                lock (syncRoot) {
+                    return sessions.Count;
+                }
+            }
+        }
+
         internal RunSession[] GetActiveSessions() {
             lock (syncRoot) {
                 var active = new RunSession[sessions.Count];
