@@ -236,6 +236,14 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the help on actions that the add action panel's help command shows: the user guide.
+        /// </summary>
+        public static void OpenActionsHelp()
+        {
+            OpenActionHelp(null);
+        }
+
+        /// <summary>
         /// Opens the download page of the WebView2 runtime, which the tutorial and the web pages of the desktop need.
         /// </summary>
         public static void OpenWebView2DownloadPage()
