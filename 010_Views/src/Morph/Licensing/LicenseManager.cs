@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.ServerLink;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.Engine.Licensing;
 using Morph.FSContracts.LicensingTypes;
@@ -78,7 +79,7 @@ namespace Morph.Licensing
 
         public static async Task ChangeCurrentLicenseAsync(
             LicenseConfiguration configuration,
-            CancellationToken cancellationToken)
+            CancellationToken cancellationToken = default)
         {
             // Applied before saving, so a configuration the service rejects is never written to
             // the settings.
@@ -86,7 +87,7 @@ namespace Morph.Licensing
             SaveConfiguration(configuration); // also to config
         }
 
-        public static async Task RefreshLicenseInfo(CancellationToken cancellationToken)
+        public static async Task RefreshLicenseInfo(CancellationToken cancellationToken = default)
         {
             LicenseInfo = await LicenseInfo.ResolveCurrentLicenseInfoAsync(cancellationToken);
             LicenseInfoUpdated?.Invoke(null, LicenseInfo);
