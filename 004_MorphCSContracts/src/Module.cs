@@ -47,6 +47,12 @@ namespace Morph.CSContracts
 
         public string DisplayName => Name;
 
+        /// <summary>
+        /// The kind of model object a module is, as the chart properties panel names it in its message for a module
+        /// with no tables.
+        /// </summary>
+        public string TypeName => "module";
+
         public string Note
         {
             get { return note; }
