@@ -5,12 +5,20 @@ using System.Windows.Controls;
 using System.Windows.Media;
 
 /// <summary>
-/// The builders under the names the progress bar, the run events panel and the parameter panel call them by.
+/// The builders under the names and in the forms the progress bar, the run events panel, the parameter panel and the
+/// column profile call them by.
 /// </summary>
 internal static partial class ControlFactory
 {
     public static TextBlock NewTextBlock(string? text, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, bool wrapping, bool trimming, bool highlight = false, Brush? brush = null, double? fontSize = null)
         => CreateTextBlock(text, margin, horizontalAlignment, verticalAlignment, wrapping, trimming, highlight, brush, fontSize);
+
+    /// <summary>
+    /// <see cref="CreateTextBox(string, double?, double?, Thickness?, HorizontalAlignment, VerticalAlignment, bool, TextChangedEventHandler?)"/>
+    /// with the change handler before the read-only flag, as the column profile calls it.
+    /// </summary>
+    public static TextBox CreateTextBox(string text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
+        => CreateTextBox(text, width, height, margin, horizontalAlignment, verticalAlignment, readOnly, textChanged);
 
     /// <summary>
     /// A border around the child: thickness and brush given as XAML texts ("1", "Azure"), or a style by its resource key.
