@@ -28,6 +28,7 @@ namespace Morph.Engine
         internal FSharpRef<int> StepCountValue;
         internal List<Error> ErrorList;
         internal string EnvironmentNameValue;
+        internal ParameterCollection ParametersValue;
 
         /// <summary>
         /// A model of the given module, called by no other module.
@@ -35,6 +36,16 @@ namespace Morph.Engine
         public Model(Module module)
             : this(module, FSharpList<ModuleLocation>.Empty)
         {
+        }
+
+        /// <summary>
+        /// A model of the given module that runs with the given parameters in place of the module's (the desktop runs
+        /// with a copy of them, so that a run leaves the module's own parameters as they were).
+        /// </summary>
+        public Model(Module module, ParameterCollection parameters)
+            : this(module, FSharpList<ModuleLocation>.Empty)
+        {
+            ParametersValue = parameters;
         }
 
         /// <summary>
@@ -58,8 +69,8 @@ namespace Morph.Engine
         /// <summary>Gets the project that holds the module.</summary>
         public Morph.CSContracts.Project Project => ModuleValue.Project;
 
-        /// <summary>Gets the parameters of the module.</summary>
-        public ParameterCollection Parameters => ModuleValue.Parameters;
+        /// <summary>Gets the parameters of the module, or those the run was given in their place.</summary>
+        public ParameterCollection Parameters => ParametersValue ?? ModuleValue.Parameters;
 
         /// <summary>Gets where the module stands (project path and module name).</summary>
         public ModuleLocation Location => LocationValue;
