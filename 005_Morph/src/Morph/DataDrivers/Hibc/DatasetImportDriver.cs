@@ -27,5 +27,14 @@ namespace Morph.DataDrivers.Hibc
             var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromFile(path, cancellationToken);
             return file.CreateDataset(warnOnDiffVersion, importModeSettings);
         }
+
+        /// <summary>
+        /// The analysis view stored in a dataset file (null when it holds none), as the desktop reads it when a dataset
+        /// file is dropped on the workspace; the file is read as a whole.
+        /// </summary>
+        public static Morph.CSContracts.Analysis.AnalysisView LoadAnalysisViewFromFile(string path, CancellationToken cancellationToken)
+        {
+            return new DatasetImportDriver(cancellationToken).LoadDatasetFromFile(path, false).AnalysisView;
+        }
     }
 }
