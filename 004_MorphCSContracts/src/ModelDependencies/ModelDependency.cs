@@ -125,6 +125,9 @@ namespace Morph.CSContracts.ModelDependencies
 
         public DataConnectorBase Connector { get; }
 
+        /// <summary>Whether the connector is named by a parameter (the dependency list then shows the parameter).</summary>
+        public bool DefinedByParameter => DataConnectorDefinition?.Type == DataConnectorDefinitionType.Parameter;
+
         public override string Name => name;
     }
 
@@ -156,6 +159,12 @@ namespace Morph.CSContracts.ModelDependencies
         public string FullPath { get; }
 
         public ProgramPathType PathType { get; }
+
+        /// <summary>The full path of the program (the name the dependency list opens it by).</summary>
+        public string FullName => FullPath;
+
+        /// <summary>Whether the program's full path is known, so that the dependency list can show the file.</summary>
+        public bool HasPath => !string.IsNullOrEmpty(FullPath);
 
         public override string Name => ProgramPath;
 
