@@ -127,7 +127,7 @@ namespace Morph.CSContracts.Util
         /// The full path of a path given relative to the folder of the project file (or to the current folder when
         /// there is no project file). Throws for an invalid path.
         /// </summary>
-        public static string GetFullPath(string path, string projectFilePath)
+        public static string GetFullPath(this string path, string projectFilePath)
         {
             if (Path.IsPathRooted(path))
             {

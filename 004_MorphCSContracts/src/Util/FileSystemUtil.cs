@@ -538,7 +538,7 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>Shows the file in the system's file browser (the folder that holds it, the file selected on Windows).</summary>
-        public static void ExploreFile(string path)
+        public static void ExploreFile(this string path)
         {
             if (OperatingSystem.IsWindows())
             {
