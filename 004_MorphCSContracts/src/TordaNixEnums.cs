@@ -190,7 +190,7 @@ namespace Morph.CSContracts
         [Description("Python script's directory")] PythonScript,
         [Description("Other")] Other
     }
-    public enum CallableUnitType { Module, Project }
+    public enum CallableUnitType { Module, Project, Workflow = Project } // Workflow: the name the dependency list reads for a called project
     public delegate void CancelObjectEventHandler(object sender, CancelObjectEventArgs e);
     /// <summary>
     /// Has the same three positions as AssetParameterType: Explicit maps to Text, then Parameter,
