@@ -35,6 +35,12 @@ namespace Morph.CSContracts.Reporting
 
         public string SerializedImage { get; set; }
 
+        /// <summary>
+        /// The image bytes the desktop holds; it turns them into SerializedImage before the module is copied and back
+        /// after it is pasted.
+        /// </summary>
+        public byte[] ImageData { get; set; }
+
         public ReportImageRenderMode RenderMode { get; set; }
 
         public override string DisplayName => Path.GetFileName(FileName);

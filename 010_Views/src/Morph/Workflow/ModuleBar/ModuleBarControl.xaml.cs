@@ -3,6 +3,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.PdfReporting;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 using Morph.CSContracts.Util;
 using Morph.Engine;
 using Morph.PdfReporting;
