@@ -13,7 +13,6 @@ using Morph.Server.BusinessLogic.Services.CustomApiServer.Models;
 using Morph.Server.BusinessLogic.Services.CustomApiServer.Models.ApiHttpResponseMappers;
 using Morph.Server.FSLogic.Helpers;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.ActionParameters;
 using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models.CustomApiServer.ApiTransactions;
 using Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters;

@@ -26,6 +26,9 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public string EndpointName { get; }
 
+        /// <summary>The name as duplicate checks compare it (ApiServerEndpointHelper.NormalizeName).</summary>
+        public string EndpointNameNormalized => ApiServerEndpointHelper.NormalizeName(this.EndpointName);
+
         public string UrlPath { get; }
 
         internal XElement ToXml(string name) =>
@@ -44,7 +47,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// An OData endpoint of an API server module: its configuration and the parse of its URL path.
     /// </summary>
     [Serializable]
-    public sealed class ODataServerEndpoint
+    public sealed class ODataServerEndpoint : ServerEndpoint<ODataEndpointId, ODataEndpointDefinition, ODataEndpointConfiguration>
     {
         public ODataServerEndpoint(ODataEndpointConfiguration configuration, CustomRouteParseResult customRouteParseResult)
         {
@@ -52,13 +55,15 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             this.CustomRouteParseResult = customRouteParseResult ?? throw new ArgumentNullException(nameof(customRouteParseResult));
         }
 
-        public ODataEndpointConfiguration Configuration { get; }
+        public override ODataEndpointConfiguration Configuration { get; }
 
         public CustomRouteParseResult CustomRouteParseResult { get; }
 
-        public ODataEndpointId EndpointId => this.Configuration.Definition.EndpointId;
+        public override ODataEndpointId EndpointId => this.Configuration.Definition.EndpointId;
 
-        public bool IsEnabled => this.Configuration.Switch.IsEnabled;
+        public override ODataEndpointDefinition Definition => this.Configuration.Definition;
+
+        public override bool IsEnabled => this.Configuration.Switch.IsEnabled;
     }
 
     /// <summary>
