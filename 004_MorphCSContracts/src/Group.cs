@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Morph.CSContracts.Actions;
 using System.Xml.Linq;
 
 namespace Morph.CSContracts
@@ -65,6 +67,11 @@ namespace Morph.CSContracts
         public bool HasLocation => Left.HasValue && Top.HasValue;
 
         public bool HasTables => Tables.Count > 0;
+
+        /// <summary>
+        /// The actions of the group's tables, table by table (a group holds no actions of its own).
+        /// </summary>
+        public List<ActionBase> Actions => Tables.SelectMany(t => t.Actions).ToList();
 
         /// <summary>
         /// The group's objects that hold actions: its tables.
