@@ -50,6 +50,10 @@ using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.UserPermissions;
 using Morph.Server.FSLogic.UserSignIn;
 using Morph.Server.WebConsole.Helper;
+using Morph.Server.BusinessLogic.Services.SpaceTasks;
+using Morph.Server.FSLogic.Interfaces.Triggers;
+using Morph.Server.FSLogic.Triggers;
+using Morph.Server.WebConsole.DtoBuilders.V1.Triggers;
 
 namespace Morph.Server.WebConsole;
 
@@ -101,11 +105,8 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
-        // Not added yet: the space tasks and data catalog modules (AddSpaceTask, AddDataCatalog), whose hubs
-        // start those features and report their core start. The hubs take the spaces manager, which the bus
-        // then builds at its first event; building it creates the default space in the name of the system
-        // user, which fails where the service users have no identities (Linux: see sign-in below), and the
-        // bus with it.
+        // Not added yet: the data catalog module (AddDataCatalog), whose hubs start that feature and report its
+        // core start (the space tasks module: see space tasks below).
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -195,40 +196,72 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
-        // spaces: the spaces manager, loaded from the spaces root of the settings when it is first
-        // asked for (nothing else loads it), with the space collection it keeps, the shared connectors
-        // repository each space gets, the features service (the licence is read nowhere: see
-        // NoLicenseServerFeaturesService) and the filter that gives a request its space.
-        // The bus builds its handlers at its first event, which may be a log line of this load: a handler
-        // that receives the spaces manager would then ask for it again from inside its own factory.
+        // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
+        // the shared connectors repository each space gets, the features service (the licence is read
+        // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
         builder.Services.AddSingleton<ICryptor>(sp => new Cryptor(sp.GetRequiredService<ISettingsManager>().CurrentSettings));
         builder.Services.AddSingleton<IServerSpaceAccessConfigReader, ServerSpaceAccessConfigReader>();
         builder.Services.AddSingleton<IServerSpacesCollectionFactory, ServerSpacesCollectionFactory>();
         builder.Services.AddSingleton<ISpaceStorageConfigurationFactory, SpaceStorageConfigurationFactory>();
         builder.Services.AddSingleton<ISpaceSharedConnectorsService, SpaceSharedConnectorsService>();
         builder.Services.AddSingleton<IServerFeaturesService, NoLicenseServerFeaturesService>();
-        builder.Services.AddSingleton(sp =>
-        {
-            var spacesManager = ActivatorUtilities.CreateInstance<SpacesManager>(sp);
-            spacesManager.LoadSpacesAsync(sp.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
-            return spacesManager;
-        });
+        builder.Services.AddSingleton<SpacesManager>();
         builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
-        // of a space connector, kept in a capsules database in the space folder, encrypted with a per-space key
-        // that the server vault keeps); the connectors themselves go through the space shared connectors service.
-        builder.Services.AddSingleton<ICapsuleRouterRegistry, CapsuleRouterRegistry>();
-        builder.Services.AddSingleton<ICapsuleRepositoryProvider, CapsuleRepositoryProvider>();
-        builder.Services.AddSingleton<ICapsuleEncryptionKeyProvider, CapsuleEncryptionKeyProvider>();
-        builder.Services.AddSingleton<ICapsulePayloadCodec, CapsulePayloadCodec>();
-        builder.Services.AddSingleton<ICredentialCapsuleStore, CredentialCapsuleStore>();
+        // of a space connector, read and written through the capsule store that the in-process agent block
+        // registers); the connectors themselves go through the space shared connectors service.
         builder.Services.AddSingleton<ICredentialCapsuleProjectionService, CredentialCapsuleProjectionService>();
         builder.Services.AddSingleton<ICredentialCapsuleWriteService, CredentialCapsuleWriteService>();
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();
+
+        // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
+        // built for each space when the core services have started), the trigger data store each space gets, the
+        // token of the task start links, the task trigger mappers that stand with the services beside them (as
+        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). A space's
+        // feature also takes a task trigger
+        // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
+        // implements yet: without them the feature of each space fails and the tasks API answers so.
+        builder.Services.AddSpaceTask();
+        builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
+        builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
+        foreach (var mapper in new[]
+                 {
+                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
+                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
+        }
+        builder.Services.AddSingleton<TriggerMapperFactory>();
+        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
+        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
+        builder.Services.AddSingleton<TriggerRequestDeserializer>();
+        builder.Services.AddSingleton<TriggerTypeMapper>();
+        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
+
+        // space files: the data catalog repositories the file retriever reads catalog item files from, registered
+        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, kept off as told above). The
+        // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
+        // manager, which the in-process agent start registers with them.
+        builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
+        builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // space files (the session of the server SDK client): the space status answers the permissions the caller is
+        // shown on the space, which the client reads once it opened its session.
+        builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
+        // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
+        // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
+        // spaces, over the user data repository (config/userdata.db: no file names its file).
+        builder.Services.AddSingleton(_ => new Morph.Server.BusinessLogic.UserData.UserDataRepository(systemPathResolver.MapGlobalConfigPath("userdata.db")));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
+            new TTLConcurrentDictionary<UserId, object>(), new TTLConcurrentDictionary<string, object>(),
+            sp.GetRequiredService<Morph.Server.BusinessLogic.UserData.UserDataRepository>(), sp.GetRequiredService<IServerLogger>()));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.ISectionUsageTracker>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
 
         builder.Services.AddSingleton<IFileSystem>(fileSystem);
         builder.Services.AddSingleton<ISystemFolderProvider>(systemFolderProvider);
@@ -246,9 +279,9 @@ public class Program
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
-        // opens it), its settings and databases, the hubs that tell it of licence changes and of finished computations, the journal read side the
-        // journal controllers receive (a query builder per request, the records fetcher), the journal view rules, and the
-        // active user sessions of the administration.
+        // opens it), its settings and databases, the hubs that tell it of licence changes and of finished
+        // computations, the journal read side the journal controllers receive (a query builder per request, the
+        // records fetcher), the journal view rules, and the active user sessions of the administration.
         builder.Services.AddSingleton<IActionJournalSettingsResolver, ActionJournalSettingsResolver>();
         builder.Services.AddSingleton<IJournalConfigurationService, JournalConfigurationService>();
         builder.Services.AddSingleton<IActionsJournalService, ActionsJournalService>();
@@ -259,6 +292,112 @@ public class Program
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalAdminEntityViewAuthorizationHandler));
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(JournalUserEntityViewAuthorizationHandler));
         builder.Services.AddSingleton<IJournalUserActionsDashboardService, JournalUserActionsDashboardService>();
+
+        // in-process computing agent: the agents orchestrator with the bridge builder of the agent that runs in the
+        // server's own process, the run-as accounts (started once the host serves, below), the agent's services (the
+        // server-side ones of 021: the in-process repository, run session progress, result publishing, input data and
+        // shared memory of the spaces), the spaces' mutable states, the computations mailbox, and the licence manager
+        // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs). The run session factory
+        // and the in-process repository are made when first asked for: the space file resolver and the capsule
+        // projection they take are not registered yet.
+        // The computations mailbox: its processing service (made at the start, below) hands the agents' run session
+        // reports to the handlers of the computation they belong to (started, status text, finished, start failed,
+        // the agent stopped) and the results the result manager took for finished computations (ProtoResultManagerEventHub).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.IRunSessionFinishedGenericHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSessionFinishedGenericHandler>();
+        foreach (var handler in new[]
+                 {
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession1Started), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession3StatusTextOccured),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession4Finished), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession5StartFailed),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.ResultUploadedInResultManagerEventHandler),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMessageHandler), handler);
+        }
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.AgentStoppedMessageHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IProtoResultManager, Morph.Server.BusinessLogic.ProtoResultManager>();
+        builder.Services.AddSingleton<IEventBusHandler, ProtoResultManagerEventHub>();
+        builder.Services.AddSingleton<ICachedLicenseKeyBuilder, CachedLicenseKeyBuilder>();
+        builder.Services.AddSingleton<ICachedLicenseManager, NoLicenseCachedLicenseManager>();
+        builder.Services.AddSingleton<ICachedDatatypesMap, CachedDatatypesMap>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Helper.ITimerFactory, Morph.Server.BusinessLogic.Helper.TimerFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider, Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.ILeaseManager<IComputingAgent>, Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.LeaseManager<IComputingAgent>>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.IAgentsOrchestratorMailBox, AgentsOrchestratorMailBox>();
+        builder.Services.AddSingleton<IComputationsMailboxService, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsMailboxService>();
+        builder.Services.AddSingleton<IComputingAgentBridgeBuilder, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcComputingAgentBridgeBuilder>();
+        builder.Services.AddSingleton<IComputingAgentBridgeFactory, ComputingAgentBridgeFactory>();
+        builder.Services.AddSingleton<IAgentsOrchestrator, AgentsOrchestrator>();
+        builder.Services.AddSingleton<IComputingAgentContextBuilderFactory, ComputingAgentContextBuilderFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager, Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.RemoteRemoteAgentsSessionManager>();
+        builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
+        builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
+        builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
+        builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
+        builder.Services.AddSingleton<IFileUtils, FileUtils>();
+        builder.Services.AddSingleton<IAccessAuditService, AccessAuditService>();
+        builder.Services.AddSingleton<IFilePathMapper, FilePathMapper>();
+        builder.Services.AddSingleton<IFolderCompareUtility, FolderCompareUtility>();
+        builder.Services.AddSingleton<IJobRegistrationService, JobRegistrationService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FilesLookup.IFilesLookupUtility, Morph.Server.BusinessLogic.Services.FilesLookup.FilesLookupUtility>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DatasetOperations.IDatasetOperationsUtility, Morph.Server.BusinessLogic.Services.DatasetOperations.DatasetOperationsUtility>();
+        builder.Services.AddSingleton<IAgentLocalDatasetExchangeStore, AgentLocalDatasetExchangeStore>();
+        builder.Services.AddSingleton<IDatasetExchangeTicketResolver, LocalDatasetExchangeTicketResolver>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.ISslManagerConfigurationAdapter, Morph.Server.BusinessLogic.Services.OutgoingSsl.SslManagerConfigurationAdapter>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.IOutgoingSslConfigurationApplier, Morph.Server.BusinessLogic.Services.OutgoingSsl.OutgoingSslConfigurationApplier>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionManagerAdapter>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ILicenseAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.LicenseAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IMorphProjectAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.MorphProjectAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IMorphDocumentationAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.MorphDocumentationAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IFileSystemAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.FileSystemAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IDatatypesMapAgentProvider, Morph.Server.BusinessLogic.ComputingAgentsProviders.DatatypesMapAgentProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICurrentAgentConfigurationService, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentConfigurationService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IVirtualProjectRepository, Morph.Server.BusinessLogic.ComputingAgentsProviders.VirtualProjectRepository>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionModelBuilder, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionModelBuilder>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IAgentRunSessionResultProcessor, Morph.Server.BusinessLogic.ComputingAgentsProviders.AgentRunSessionResultProcessor>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionResultPublisherFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionResultPublisherFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionResultPublishingService, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionResultPublishingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataRetrieveService, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataRetrieveService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataReaderFactory, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataReaderFactory>();
+        builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProgress>();
+        builder.Services.AddSingleton<IProgress<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionProviderEvent>, Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.InProcAgentRunSessionProviderProgress>();
+        builder.Services.AddSingleton(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.ICachedRepositoryService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
+        builder.Services.AddSingleton<ICachedConnectorRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy.CachedInProcRepositoryService>());
+        builder.Services.AddSingleton<IServerCatalogShimFactory, ServerCatalogShimFactory>();
+        builder.Services.AddSingleton<IServerIssuesShimFactory, ServerIssuesShimFactory>();
+        builder.Services.AddSingleton<ISharedMemoryShimFactory, SharedMemoryShimFactory>();
+        builder.Services.AddSingleton<IServerCredentialVault>(sp => (IServerCredentialVault)sp.GetRequiredService<IProviderCredentialsVault>());
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IFreezerService, Morph.CSContracts.Util.FreezerService>();
+        builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
+        builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRouterRegistry, Morph.Server.BusinessLogic.Capsules.CapsuleRouterRegistry>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRepositoryProvider, Morph.Server.BusinessLogic.Capsules.CapsuleRepositoryProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionInputDataStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionInputDataStorage>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.IRunSessionOutputStreamsStorage, Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionOutputStreamsStorage>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.IInitiatorContextResolver, Morph.Server.BusinessLogic.InitiatorContextResolvingService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.Boards.ISpaceBoardsChartsService, Morph.Server.BusinessLogic.Services.Boards.SpaceBoardsChartsService>();
+        builder.Services.AddSingleton<ResultManagerService>();
+        builder.Services.AddSingleton<IResultManagerService>(sp => sp.GetRequiredService<ResultManagerService>());
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.IDateTimeProvider>(sp => (Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider)sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider>());
+        builder.Services.AddTransient(typeof(ITTLConcurrentDictionary<,>), typeof(TTLConcurrentDictionary<,>));
+        // The trigger host of the in-process agent, with its in-process response sender and data store client, which
+        // hand the executors' messages and data to the server's trigger coordinator side: the router (it takes the
+        // webhook processor of the realtime webhooks, which waits on the web automation services) and the persistence
+        // coordinator (it takes the space tasks service) are made when first asked for.
+        Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggersAgentIoCConfiguration(builder.Services, services =>
+        {
+            services.AddSingleton<Morph.Server.FSLogic.Triggers.IHostedExecutorResponseSender, InProcHostedExecutorResponseSender>();
+            services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggersDataStoreClient, Morph.Server.FSLogic.Triggers.Executors.TriggersDataStoreClientInProc>();
+            Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggerExecutors(services);
+        });
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager, Morph.Server.BusinessLogic.Services.FileMonitorService.FileMonitorService>();
+        builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
 
         builder.Services.Configure<RouteOptions>(options =>
         {
@@ -313,7 +452,40 @@ public class Program
         // when all of them have. The event names the system user as its initiator: where the service
         // users have no identities (the vault does not open on Linux, see sign-in above) it cannot be
         // raised, the host logs the failure, and the server stays starting.
-        app.Lifetime.ApplicationStarted.Register(() => app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted));
+        // spaces: before it, the core start loads the spaces from the spaces root of the settings (nothing else
+        // loads them), which creates the Default space in the name of the system user, as the core event does (so
+        // without identities both fail; the step is taken all the same, as the tasks hub reports its start).
+        // Loaded here rather than when the manager is built, the load's events reach the hubs that take the
+        // manager (the space tasks one) once the manager stands.
+        app.Lifetime.ApplicationStarted.Register(() =>
+        {
+            try
+            {
+                app.Services.GetRequiredService<ISpacesManager>().LoadSpacesAsync(app.Services.GetRequiredService<ISettingsManager>().CurrentSettings).GetAwaiter().GetResult();
+            }
+            finally
+            {
+                app.Services.GetRequiredService<IGlobalServerStatusService>().SetStep(GlobalServerStatus.CoreServicesStarted);
+            }
+        });
+
+        // in-process computing agent: the start of the run-as accounts, once the host serves (as the server's own start
+        // would): the data types map of the system folder is read, and the in-process agent (with the workers of the
+        // settings) is started and handed the server's configuration, licence key (none) and data types map.
+        app.Lifetime.ApplicationStarted.Register(() => _ = Task.Run(async () =>
+        {
+            try
+            {
+                app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
+                app.Services.GetRequiredService<ResultManagerService>().Initialize();
+                app.Services.GetRequiredService<ICachedDatatypesMap>().Initialize();
+                await app.Services.GetRequiredService<IRunAsAccountsManager>().StartAllAndWaitInitializationCompletedAsync(app.Lifetime.ApplicationStopping);
+            }
+            catch (Exception exception)
+            {
+                serverLogger.LogException(exception, "The computing agents did not start");
+            }
+        }));
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");

@@ -124,7 +124,7 @@ namespace Morph.FSContracts
         public static T ValueOrRaiseExceptionAction<T>(this FSharpOption<T> option, Func<Exception> exceptionFactory)
             => option != null ? option.Value : throw exceptionFactory();
 
-        /// <summary>The value of Some; on None the given exception is thrown.</summary>
+        /// <summary>The value of Some; on None the exception given is thrown.</summary>
         public static T ValueOrRaiseException<T>(this FSharpOption<T> option, Exception exception)
             => option != null ? option.Value : throw exception;
 

@@ -17,6 +17,17 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         /// Fail with error
         /// </summary>
         [Description("Fail with an error")]
-        Fail
+        Fail,
+
+        /// <summary>
+        /// Pass over the missing file and go on.
+        /// </summary>
+        [Description("Ignore")]
+        Ignore,
+
+        /// <summary>
+        /// The server's public folder names failing by what it does with the missing file.
+        /// </summary>
+        TreatAsError = Fail
     }
 }
