@@ -3,26 +3,33 @@ using System.IO;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.Dto.V1.Server;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
 // The server status in the started program: once each feature core (API server, tasks, data catalog, web
-// automation) has reported its start on the program's event bus, the server counts as started; the status page
-// still answers 503, as its code always does.
+// automation) has reported its start on the program's event bus, the server counts as started and the status API
+// says so (before, it answers with its error code); the status page answers 503 either way, as its code does. The
+// vault in memory gives the anonymous caller of the status API its identity (see WebConsoleSignInTests).
 public class WebConsoleServerStatusTests
 {
     [Fact]
     public async Task The_server_is_started_once_the_feature_cores_report_on_its_bus()
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-status-").FullName));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-status-").FullName)
+                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<IGlobalServerStatusService>();
+        var starting = JObject.Parse(await client.GetStringAsync("/api/v1/server/status"));
         var bus = factory.Services.GetRequiredService<IEventBusService>();
 
         bus.EnqueueEvent(new ApiServerServiceCoreStartedEvent(null));
@@ -37,9 +44,14 @@ public class WebConsoleServerStatusTests
         }
 
         var page = await client.GetAsync("/status/page");
+        var started = JObject.Parse(await client.GetStringAsync("/api/v1/server/status"));
 
         Assert.Equal(GlobalServerStatus.CoreServicesStarted, beforeLast);
         Assert.Equal(GlobalServerStatus.Started, status.GlobalServerStatus);
         Assert.Equal(503, (int)page.StatusCode);
+        Assert.Equal((int)ServerStatusCode.Error, (int)starting["statusCode"]!);
+        Assert.Equal((int)ServerStatusCode.Started, (int)started["statusCode"]!);
+        // Started, the status names the licence check: without a key, its refusal.
+        Assert.Equal(factory.Services.GetRequiredService<ICachedLicenseManager>().CurrentLicenseStatus().Message, (string)started["statusMessage"]);
     }
 }

@@ -29,19 +29,6 @@ namespace Morph.Tests.Server.WebConsole;
 // (5.5) keeps the connector's text as it is, since the legacy V1 form it would be rewritten to is not known here.
 public class WebConsoleSharedConnectorsTests
 {
-    private sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
-    {
-        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
-        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
-        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
-        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
-        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
-        public void DeleteProviderCredentials(string id) => providers.Remove(id);
-        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
-        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
-        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
-    }
-
     // The test server has no connection: the remote address the controller names an anonymous caller by is the
     // loopback one here, as under Kestrel on 127.0.0.1.
     private sealed class LoopbackCaller : IStartupFilter
@@ -104,7 +91,7 @@ public class WebConsoleSharedConnectorsTests
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault()).AddSingleton<IStartupFilter, LoopbackCaller>()));
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault()).AddSingleton<IStartupFilter, LoopbackCaller>()));
         using var client = factory.CreateClient();
         var token = await SignIn(factory.Services, client);
         var id = Guid.NewGuid();
