@@ -105,8 +105,12 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
-        // Not added yet: the data catalog module (AddDataCatalog), whose hubs start that feature and report its
-        // core start (the space tasks module: see space tasks below).
+        // server status: the data catalog core hub, which starts that feature once the core services have started
+        // and then reports its core start (its orchestrator and platform service: see space files below; the space
+        // tasks core: see space tasks below). The API server core (its modules orchestrator waits on the custom API
+        // server module, out) and the web automation core (its orchestrator takes the gateway sync clients, whose
+        // webhook gateway client stands nowhere) report nothing yet: the server stays starting.
+        builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -244,7 +248,7 @@ public class Program
         builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
-        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, kept off as told above). The
+        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The
         // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();

@@ -18,7 +18,9 @@ namespace Morph.Tests.Server.WebConsole;
 // The server status in the started program: once each feature core (API server, tasks, data catalog, web
 // automation) has reported its start on the program's event bus, the server counts as started and the status API
 // says so (before, it answers with its error code); the status page answers 503 either way, as its code does. The
-// vault in memory gives the anonymous caller of the status API its identity (see WebConsoleSignInTests).
+// tasks and data catalog cores report by themselves once the host serves; the API server and web automation cores
+// cannot start here, so the test reports theirs. The vault in memory gives the service users and the anonymous
+// caller of the status API their identities (see WebConsoleSignInTests).
 public class WebConsoleServerStatusTests
 {
     [Fact]
@@ -33,8 +35,6 @@ public class WebConsoleServerStatusTests
         var bus = factory.Services.GetRequiredService<IEventBusService>();
 
         bus.EnqueueEvent(new ApiServerServiceCoreStartedEvent(null));
-        bus.EnqueueEvent(new TasksServiceCoreStartedEvent(null));
-        bus.EnqueueEvent(new DataCatalogServiceCoreStartedEvent(null));
         await Task.Delay(300);
         var beforeLast = status.GlobalServerStatus;
         bus.EnqueueEvent(new WebAutomationServiceCoreStartedEvent(null));
