@@ -22,6 +22,9 @@ namespace Morph.Server.FSLogic.Models
         AreAdvancedTriggersAllowed = 0b0000_1000,
         SftpServer = 0b0000_1001,
 
+        /// <summary>The name the API server platform service gives the licence of every HTTP method for its endpoints.</summary>
+        ApiServerHttpMethods = IsAnyApiServerHttpMethod,
+
         /// <summary>The name the SFTP orchestrator gives the SFTP server feature.</summary>
         Sftp_Server = SftpServer,
     }
