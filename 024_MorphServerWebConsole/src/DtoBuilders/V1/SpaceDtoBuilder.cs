@@ -39,7 +39,7 @@ public static class SpaceDtoBuilder
 		// Recipients are trimmed before de-duplication, so " a@x" and "a@x" count once. A null
 		// list becomes empty, but a null entry inside the list throws.
 		string[] emailRecipients = requestDto.EmailRecipients?.Select((string x) => x.Trim()).Distinct().ToArray() ?? new string[0];
-		NotificationsSuppressionMode suppressionMode = NotificationsSuppressionModeDtoSerializer.ToModel(requestDto.NotificationsSuppression);
+		var suppressionMode = NotificationsSuppressionModeDtoSerializer.ToModel(requestDto.NotificationsSuppression);
 		return new SpaceSaveGeneralRequest(name, publicFolder, uploadsFolder, emailRecipients, suppressionMode, requestDto.DisableProgramsExecution, requestDto.AllowUnsignedProjects);
 	}
 

@@ -11,5 +11,8 @@ namespace Morph.Server.FSLogic.Models.Spaces
     {
         // ReSharper disable once InconsistentNaming
         internal string[] byRepositoryPath;
+
+        /// <summary>The other spaces that share this space's repository file (the space and dashboard views show them).</summary>
+        public string[] ByRepositoryPath => byRepositoryPath;
     }
 }
