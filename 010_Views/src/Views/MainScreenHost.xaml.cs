@@ -6,7 +6,7 @@ using Morph.DataDrivers.FileManager.Locations;
 
 namespace Views
 {
-  internal sealed partial class MainScreenHost : HelpHost
+  internal sealed partial class MainScreenHost
     : UserControl
     , HelpHost
   {
@@ -26,6 +26,11 @@ namespace Views
     /// Gets or sets the MainWindow that contains this control.
     /// </summary>
     public global::Morph.MainWindow MainWindow { get; set; }
+
+    /// <summary>
+    /// The file manager panel this host shows (the navigation panel adds dropped files to the catalog through it).
+    /// </summary>
+    public global::Morph.FileManager.MainScreenControl YamlFileManagerAppPanel => mainScreen;
 
     /// <summary>
     /// Initializes the hosted screen and activates its commands.

@@ -6,7 +6,7 @@ namespace Morph.Properties
 	/// </summary>
 	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
 	[global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
-	public class Resources
+	public partial class Resources
 	{
 		private static global::System.Resources.ResourceManager resourceMan;
 		private static global::System.Globalization.CultureInfo resourceCulture;
@@ -62,5 +62,13 @@ namespace Morph.Properties
 				return ResourceManager.GetString("Cookie", resourceCulture);
 			}
 		}
+
+		// Texts the examples list shows and the file extensions it builds paths with, read off the member names
+		// (no resource set holds them).
+		public static string TitleExamples => "Examples";
+
+		public static string MorphProjectExt => ".morph";
+
+		public static string HtmFileExt => ".htm";
 	}
 }
