@@ -16,4 +16,10 @@ public static class AuthorizationServiceExtensions
 
     public static Task<AuthorizationResult> AuthorizeAsync(this IAuthorizationService service, InitiatorContext initiatorContext, IEnumerable<IAuthorizationRequirement> requirements) =>
         service.AuthorizeAsync(initiatorContext, requirements, CancellationToken.None);
+
+    /// <summary>
+    /// The check under the argument names some controllers give it (principal, resource, operations, token).
+    /// </summary>
+    public static Task<AuthorizationResult> AuthorizeAsync(this IAuthorizationService service, InitiatorContext principal, object resource, IEnumerable<IAuthorizationRequirement> operations, CancellationToken token) =>
+        service.AuthorizeAsync(principal, resource, operations, token);
 }
