@@ -17,7 +17,7 @@ namespace Morph.Server.BusinessLogic.Services
     public sealed class AggregatedSpaceFeatureStateService : IAggregatedSpaceFeatureStateService
     {
         private readonly IApiServerModulesOrchestrator _apiServerModulesOrchestrator;
-        private readonly SpaceCatalogServicesOrchestrator _catalogServicesOrchestrator;
+        private readonly ISpaceCatalogServicesOrchestrator _catalogServicesOrchestrator;
         private readonly ISpaceTasksServicesOrchestrator _tasksServicesOrchestrator;
         private readonly ISpaceWebAutomationServicesOrchestrator _webAutomationServicesOrchestrator;
         private readonly IWebAutomationConfigurationRetriever _webAutomationConfigurationRetriever;
@@ -25,7 +25,7 @@ namespace Morph.Server.BusinessLogic.Services
 
         public AggregatedSpaceFeatureStateService(
             IApiServerModulesOrchestrator apiServerModulesOrchestrator,
-            SpaceCatalogServicesOrchestrator catalogServicesOrchestrator,
+            ISpaceCatalogServicesOrchestrator catalogServicesOrchestrator,
             ISpaceTasksServicesOrchestrator tasksServicesOrchestrator,
             ISpaceWebAutomationServicesOrchestrator webAutomationServicesOrchestrator,
             IWebAutomationConfigurationRetriever webAutomationConfigurationRetriever,

@@ -24,6 +24,12 @@ public interface ISpaceCatalogServicesOrchestrator
     /// </summary>
     Task RestartAsync(IServerSpace space, DataCatalogFeatureConfiguration configuration);
 
+    /// <summary>
+    /// The catalog module of the space (its feature state); None when the space has none. As the tasks and SFTP
+    /// orchestrators give theirs (the aggregated feature state reads it).
+    /// </summary>
+    Microsoft.FSharp.Core.FSharpOption<CatalogRepositoryModule> GetForSpace(IServerSpace serverSpace);
+
     Catalog.CatalogRepository GetRepository(IServerSpace serverSpace);
 
     BoardsRepository GetBoardsRepository(IServerSpace serverSpace);
