@@ -111,6 +111,9 @@ public class WebConsoleSharedConnectorsTests
         Assert.True(listed.IsSuccessStatusCode, listedBody);
         Assert.Contains(id.ToString(), listedBody);
         Assert.Contains("Sales db", listedBody);
+        // What the user may do, as its role in the space gives it: list and edit, but not copy.
+        Assert.Contains("\"CreateConnector\"", listedBody);
+        Assert.DoesNotContain("CopyToClipboardConnector", listedBody);
         Assert.Contains(id.ToString(), older);
     }
 }
