@@ -47,7 +47,7 @@ namespace Morph.Server.BusinessLogic.Services
                     spacesDashboardItems.Add(new SpacesDashboardItem(space, FSContracts.OptionExt.SomeIfNotNull(runAsAccount), FSContracts.OptionExt.SomeIfNotNull(agent), aggregatedState, tasksCount));
                 }else
                 {
-                    spacesDashboardItems.Add(new SpacesDashboardItem(space, Microsoft.FSharp.Core.FSharpOption<Morph.Server.BusinessLogic.Services.ComputingAgents.Models.RunAsAccount>.None, Microsoft.FSharp.Core.FSharpOption<Morph.Server.BusinessLogic.Services.ComputingAgents.IComputingAgent>.None, aggregatedState, tasksCount));
+                    spacesDashboardItems.Add(new SpacesDashboardItem(space, Microsoft.FSharp.Core.FSharpOption<Morph.Server.FSLogic.Models.RunAsAccount>.None, Microsoft.FSharp.Core.FSharpOption<Morph.Server.BusinessLogic.Services.ComputingAgents.IComputingAgent>.None, aggregatedState, tasksCount));
 
                 }
             }

@@ -1,6 +1,7 @@
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Model.Dashboards.Spaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
+using RunAsAccount = Morph.Server.FSLogic.Models.RunAsAccount;
 using Morph.Server.Dto.V1.Admin.RunAsAccounts;
 using Morph.Server.Dto.V1.Admin.Spaces;
 using Morph.Server.FSLogic.Models.Spaces;
