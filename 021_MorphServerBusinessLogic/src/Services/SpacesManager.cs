@@ -431,13 +431,14 @@ namespace Morph.Server.BusinessLogic.Services
 
 
         /// <summary>
-        /// Removes the space by name from the current collection without taking the lock; the
-        /// returned task is already complete.
+        /// Removes the space by name from the current collection without taking the lock, and tells the listeners
+        /// (SpaceDisappearedEvent); the returned task is already complete.
         /// </summary>
         public Task DropSpaceAsync(IServerSpace space)
         {
             if (space == null) throw new ArgumentNullException(nameof(space));
             _serverSpacesCollection.DropSpace(space.Name);
+            eventBusPipe.EnqueueEvent(new SpaceDisappearedEvent(space.Name));
             return Task.FromResult(0);
         }
 

@@ -26,5 +26,11 @@ namespace Morph.Server.FSLogic.Events
         /// </summary>
         internal SignInScopes signInScope;
         internal UserSessionId sessionId;
+
+        public IEffectivePermissions UpdatedPermissions => updatedPermissions;
+
+        public SignInScopes SignInScope => signInScope;
+
+        public UserSessionId SessionId => sessionId;
     }
 }
