@@ -18,10 +18,11 @@ public enum CapsuleSaveOutcome
     Conflict = 2,
     NotFound = 3,
     ValidationError = 4,
-    // The names the shared connectors controller matches: an authorization refusal, and a row changed
-    // by someone else (the client reloads and tries again).
+    // The names the shared and web connectors controllers match: an authorization refusal, and a row changed
+    // by someone else (an optimistic concurrency conflict: the client reloads and tries again).
     Forbidden = AuthorizationRequired,
     ResyncRequired = Conflict,
+    OptimisticConcurrency = Conflict,
 }
 
 public enum CredentialResolutionScopeKind

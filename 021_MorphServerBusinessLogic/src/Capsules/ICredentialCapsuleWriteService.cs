@@ -18,7 +18,7 @@ public interface ICredentialCapsuleWriteService
     /// </summary>
     Task<CapsuleSaveResult> CreateConnectorAsync(IServerSpace space, CapsuleCreateRequest request, InitiatorContext initiatorContext, CancellationToken cancellationToken);
 
-    Task<CapsuleSaveResult> SaveCapsuleByWebFormAsync(IServerSpace space, CapsuleByFormSaveRequest request, InitiatorContext initiatorContext, CancellationToken cancellationToken);
+    Task<CapsuleSaveResult> SaveCapsuleByWebFormAsync(IServerSpace space, CapsuleByFormSaveRequest request, InitiatorContext initiatorContext, CancellationToken cancellationToken = default);
 
-    Task<CapsuleSaveResult> DeleteCapsuleAsync(IServerSpace space, Guid connectorId, InitiatorContext initiatorContext, CancellationToken cancellationToken);
+    Task<CapsuleSaveResult> DeleteCapsuleAsync(IServerSpace space, Guid connectorId, InitiatorContext initiatorContext, CancellationToken cancellationToken = default);
 }
