@@ -15,6 +15,15 @@ namespace Morph.Server.FSLogic.Models.Exceptions
             this.ErrorType = errorType;
         }
 
+        /// <summary>
+        /// A field error without its kind (the web task routines give none; nothing reads the kind): taken as a
+        /// malformed one (Malformed), as the web space routines give for the same slug error.
+        /// </summary>
+        public FieldError(string field, string message)
+            : this(field, message, FieldErrorType.Malformed)
+        {
+        }
+
         public string Field { get; }
 
         public string Message { get; }
