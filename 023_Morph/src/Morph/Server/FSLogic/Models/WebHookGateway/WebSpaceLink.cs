@@ -26,6 +26,9 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         /// This only references the gateway web space; it does not carry its state.
         /// </summary>
         internal GatewayWebSpaceFqn GatewayWebSpaceReference;
+
+        /// <summary>The gateway web space the link names, under the name the web space controller reads.</summary>
+        internal GatewayWebSpaceFqn gatewayWebSpaceFqn => GatewayWebSpaceReference;
         // ReSharper restore InconsistentNaming
     }
 }
