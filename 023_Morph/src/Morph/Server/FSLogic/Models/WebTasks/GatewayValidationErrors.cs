@@ -9,6 +9,13 @@ namespace Morph.Server.FSLogic.Models.WebTasks;
 public sealed class GatewaySyncValidationError : GatewaySyncValidationErrorBase
 {
     internal string field;
+
+    public GatewaySyncValidationError(string field, string[] errorMessage) : base(errorMessage)
+    {
+        this.field = field;
+    }
+
+    public string Field => this.field;
 }
 
 /// <summary>

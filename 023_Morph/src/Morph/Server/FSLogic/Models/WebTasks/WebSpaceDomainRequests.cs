@@ -71,6 +71,18 @@ namespace Morph.Server.FSLogic.Models.WebTasks
     }
 
     /// <summary>
+    /// The gateway refused the emails (or the access entries) of a web space's users (the ACL controller reports
+    /// its first message against the email field).
+    /// </summary>
+    [Serializable]
+    public sealed class GatewayWebSpaceAclEmailValidationError : GatewaySyncValidationErrorBase
+    {
+        public GatewayWebSpaceAclEmailValidationError(string[] errorMessage) : base(errorMessage)
+        {
+        }
+    }
+
+    /// <summary>
     /// The gateway refused a domain of a web space's allow or block list (the controllers report its first
     /// message against the domain field).
     /// </summary>
