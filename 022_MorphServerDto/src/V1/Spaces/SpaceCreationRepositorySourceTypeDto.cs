@@ -13,6 +13,13 @@ namespace Morph.Server.Dto.V1.Spaces
         /// <summary>
         /// If 'CreateNew' is selected, an independent repository will be created for the space.
         /// </summary>
-        CreateNew = 1
+        CreateNew = 1,
+
+        /// <summary>
+        /// The names the spaces controller matches: a space on the repository of the default space, and one with
+        /// a repository of its own.
+        /// </summary>
+        Empty = UseFromDefaultSpace,
+        New = CreateNew
     }
 }
