@@ -84,4 +84,7 @@ public enum CatalogResultType
 	WorkflowProject = Workflow,
 	DashboardItem = StaticUrl,
 	Directory = RemoteFolder,
+	// The names the desktop file manager adds a file or folder to the catalog under.
+	File = StaticFile,
+	Folder = RemoteFolder,
 }

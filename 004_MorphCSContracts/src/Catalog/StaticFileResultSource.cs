@@ -22,5 +22,8 @@ public enum StaticFileResultSource
 	[Description("TordaNix Hub")]
 	ConnectionString = Server,
 	[Description("External file service")]
-	ConnectorName = Connector
+	ConnectorName = Connector,
+	// The name the desktop file manager stores a server location's file or folder under (on the hub).
+	[Description("TordaNix Hub")]
+	Local = Server
 }

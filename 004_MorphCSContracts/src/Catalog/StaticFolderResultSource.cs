@@ -20,5 +20,8 @@ public enum StaticFolderResultSource
 	[Description("TordaNix Hub")]
 	ConnectionString = Server,
 	[Description("External file service")]
-	ConnectorName = Connector
+	ConnectorName = Connector,
+	// The name the desktop file manager stores a server location's file or folder under (on the hub).
+	[Description("TordaNix Hub")]
+	Local = Server
 }

@@ -59,6 +59,11 @@ namespace Morph.DataDrivers.FileManager
         /// <summary>
         /// Local under the name the desktop file manager reads.
         /// </summary>
-        LocalFileSystem = Local
+        LocalFileSystem = Local,
+
+        /// <summary>
+        /// ServerLink under the name the desktop file manager reads (a location on the server the desktop is linked to).
+        /// </summary>
+        ServerConnector = ServerLink
     }
 }
