@@ -25,14 +25,21 @@ namespace Morph.CSContracts
         [Description("Delete folder")] DeleteFolder
     }
     /// <summary>
-    /// None is last, so default(AnalysisViewLayoutMode) is FiltersAndObjects, not None.
+    /// None comes after the layouts, so default(AnalysisViewLayoutMode) is FiltersAndObjects, not None.
     /// </summary>
     public enum AnalysisViewLayoutMode
     {
         FiltersAndObjects,
         Filters,
         Objects,
-        None
+        None,
+        // The layout the workspace table sets when it opens an analysis object in a closed analysis panel
+        Free,
+        // The names the work area reads
+        LayoutAnalysis = FiltersAndObjects,
+        LayoutFilters = Filters,
+        LayoutChart = Objects,
+        LayoutNone = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
@@ -358,13 +365,15 @@ namespace Morph.CSContracts
     /// <summary>
     /// Rightmost is value 0 and therefore the default position for a new column.
     /// </summary>
-    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn }
+    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn, [Description("After column")] After = AfterColumn }
     public enum ColumnSelectorParameterMode
     {
         [Description("Single column selector")] SingleColumnSelector,
         [Description("Multiple column selector")] MultipleColumnSelector,
         [Description("Single column selector")] Single = SingleColumnSelector, // the names another version of the catalog client reads
-        [Description("Multiple column selector")] Multiple = MultipleColumnSelector
+        [Description("Multiple column selector")] Multiple = MultipleColumnSelector,
+        [Description("Column data source")] ColumnDataSource = 2, // the modes the server task DTO builder maps (024 TaskDtoBuilder)
+        [Description("Column names source")] ColumnNamesSource = 3
     }
     public enum ComplexityLevel { Beginner, Advanced, Expert }
     public enum ConcatenateColumnsMode

@@ -6,6 +6,8 @@ namespace Morph.CSContracts.MutableStateProvider
     public enum MissingKeyBehavior
     {
         Throw = 0,
-        UseDefault
+        UseDefault,
+        ThrowIfMissing = Throw,
+        Fail = Throw
     }
 }

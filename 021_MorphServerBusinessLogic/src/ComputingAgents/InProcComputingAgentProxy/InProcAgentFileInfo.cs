@@ -27,6 +27,10 @@ internal sealed class InProcAgentFile : AgentFileInfoBase
     public override long? Length => _file.Exists ? _file.Length : null;
 
     public override DateTime LastWriteTimeUtc => _file.LastWriteTimeUtc;
+
+    public override bool IsHidden => _file.Exists && (_file.Attributes & FileAttributes.Hidden) != 0;
+
+    public override Stream OpenRead() => _file.OpenRead();
 }
 
 /// <summary>

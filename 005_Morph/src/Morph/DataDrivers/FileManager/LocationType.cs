@@ -57,6 +57,11 @@ namespace Morph.DataDrivers.FileManager
         PublicFolder,
 
         /// <summary>
+        /// The server names the public folder by where it lies: on the host of its space's computing agent.
+        /// </summary>
+        PrincipalHost = PublicFolder,
+
+        /// <summary>
         /// Local under the name the desktop file manager reads.
         /// </summary>
         LocalFileSystem = Local,
