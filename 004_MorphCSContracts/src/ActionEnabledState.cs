@@ -15,6 +15,11 @@ namespace Morph.CSContracts
         Invalid,
         // The names the action container gives the temporary states (its disable and enable temporarily commands)
         SkippedToEnd = DisabledTemporarily,
-        SkippedFromBeginning = EnabledTemporarily
+        SkippedFromBeginning = EnabledTemporarily,
+        // The names the action details read: runs this time only (enabled for the session), never runs (disabled)
+        RunOnce = EnabledTemporarily,
+        RunNever = Disabled,
+        // Read by the action details ("only for each run"); set by nothing
+        RunOnForEachRunOnly = 6
     }
 }

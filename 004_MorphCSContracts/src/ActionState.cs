@@ -11,6 +11,10 @@ namespace Morph.CSContracts
         CalculatedFailure,
         None = NotCalculated,
         Calculated = CalculatedSuccess,
-        Error = CalculatedFailure
+        Error = CalculatedFailure,
+        // The name the action details and action views read for a failed calculation
+        Failed = CalculatedFailure,
+        // A calculation stopped by the user (the action details read it); set by nothing yet
+        Cancelled = 3
     }
 }

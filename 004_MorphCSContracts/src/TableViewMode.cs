@@ -27,6 +27,8 @@ namespace Morph.CSContracts
 
         // The names the workspace table and the column bar read for the table mode
         DataGrid = Table,
-        Plain = Table
+        Plain = Table,
+        // The name the side bar reads for the cross table view
+        CrossTableChart = CrossTable
     }
 }

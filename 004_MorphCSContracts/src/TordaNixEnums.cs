@@ -39,7 +39,13 @@ namespace Morph.CSContracts
         LayoutAnalysis = FiltersAndObjects,
         LayoutFilters = Filters,
         LayoutChart = Objects,
-        LayoutNone = None
+        LayoutNone = None,
+        // The names the analysis chart host reads, by the panels they show: filters and objects, the filters
+        // alone, the objects alone, neither
+        FilterAndAccordingOutputTableAndGraphic = FiltersAndObjects,
+        GraphicToFullScreen = Filters,
+        OutputTableAndGraphicToFullScreen = Objects,
+        FilterAndAccordingOutputModuleVoice = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
