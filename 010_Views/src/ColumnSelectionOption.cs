@@ -1,4 +1,5 @@
 using Morph.DataServices.Profiling;
+using Morph.FSContracts.Profiling.Views;
 
 /// <summary>
 /// Pairs a column name with a metadata selection and its mode.
