@@ -7,7 +7,6 @@ using Morph.CSContracts.ModelDependencies;
 using Morph.CSContracts.Util;
 using Morph.DataConnectors;
 using Morph.Engine;
-using Morph.WpfControls.Properties;
 using CoreGroup = Morph.CSContracts.Group;
 
 namespace Views

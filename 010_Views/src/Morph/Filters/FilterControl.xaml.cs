@@ -14,7 +14,6 @@ namespace Morph.Filters
     using Morph.CSContracts.Actions;
     using Morph.CSContracts.Facets;
     using Morph.CSContracts.Filters;
-    using Morph.CSContracts.Json;
     using Morph.CSContracts.Util;
     using Morph.FSContracts;
     using Morph.Wpf.Common.Utils;

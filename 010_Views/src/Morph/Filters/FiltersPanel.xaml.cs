@@ -17,7 +17,6 @@ using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers;
 using Morph.DataServices.Profiling;
-using Morph.Desktop.Util;
 using Morph.FSContracts;
 using Morph.Wpf.Common.Utils;
 using Views;
