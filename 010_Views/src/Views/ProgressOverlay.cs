@@ -6,6 +6,12 @@ namespace Views
     /// </summary>
     internal class ProgressOverlay : App.Controls.BusyIndicator
     {
+        /// <summary>The overlay's message under the name the loading placeholders set.</summary>
+        public string Text
+        {
+            get => Message;
+            set => Message = value;
+        }
     }
 
     /// <summary>The same overlay under the other names the 010 pages give it.</summary>
@@ -22,6 +28,18 @@ namespace Views
     }
 
     internal sealed class LoaderPanel : ProgressOverlay
+    {
+    }
+
+    /// <summary>
+    /// The overlay as the placeholder a table view and an analysis object show while their content
+    /// loads (set as their content with its text).
+    /// </summary>
+    internal sealed class LoadingPlaceholder : ProgressOverlay
+    {
+    }
+
+    internal sealed class ProgressControl : ProgressOverlay
     {
     }
 }
