@@ -53,7 +53,7 @@ internal sealed partial class LocationsPanel : UserControl
   public event ObjectEventHandler<LocationItem> ItemSelected;
   public event ObjectEventHandler<LocationItem> ItemRemoved;
   public event ObjectEventHandler<LocationItem> ItemMoved;
-  public event ContentChangedEventHandler ContentChanged;
+  public event FileDropHandler ContentChanged;
   protected void RaiseItemSelected(ObjectEventArgs<LocationItem> e)
   {
     ItemSelected?.Invoke(this, e);
@@ -74,7 +74,7 @@ internal sealed partial class LocationsPanel : UserControl
     ItemMoved?.Invoke(this, e);
   }
 
-  protected void RaiseContentChanged(ContentChangedEventArgs e)
+  protected void RaiseContentChanged(LocationEventArgs e)
   {
     ContentChanged?.Invoke(this, e);
   }
@@ -264,7 +264,7 @@ internal sealed partial class LocationsPanel : UserControl
     RaiseItemMoved(args);
   }
 
-  private void OnTileFilesDropped(object sender, ContentChangedEventArgs args)
+  private void OnTileFilesDropped(object sender, LocationEventArgs args)
   {
     RaiseContentChanged(args);
   }
