@@ -312,7 +312,7 @@ namespace Morph.Parameters
 
        private void btnManage_Click(object sender, RoutedEventArgs e)
        {          
-          WorkflowSidebarControl sidebar = this.SidebarControl;
+          global::Views.SidebarHost sidebar = this.SidebarControl;
 
           if (sidebar != null)
           {
@@ -337,7 +337,7 @@ namespace Morph.Parameters
 
        #region Helper properties & methods
 
-       private WorkflowSidebarControl SidebarControl => WpfUtil.FindParentByType<WorkflowSidebarControl>(this);
+       private global::Views.SidebarHost SidebarControl => WpfUtil.FindParentByType<global::Views.SidebarHost>(this);
 
        private ParameterDisplayMode Mode
        {
