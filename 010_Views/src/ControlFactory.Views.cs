@@ -3,6 +3,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Effects;
 using Morph.Controls;
 
 /// <summary>
@@ -26,4 +27,7 @@ internal static partial class ControlFactory
 
     public static TextBox CreateTextBox(string? text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
         => CreateTextBox(text ?? string.Empty, width, height, margin, horizontalAlignment, verticalAlignment, readOnly, textChanged);
+
+    /// <summary>CreateDropShadowEffect under the name the notification popup calls.</summary>
+    public static DropShadowEffect CreateShadowEffect(double shadowDepth, double opacity) => CreateDropShadowEffect(shadowDepth, opacity);
 }

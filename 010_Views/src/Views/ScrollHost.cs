@@ -30,6 +30,9 @@ namespace Views
         /// <summary>Sets the background the viewer shows around and behind its content (the report designer's margin).</summary>
         public void OverrideBackground(System.Windows.Media.Brush brush) => InnerBackground = brush;
 
+        /// <summary>The scroll bars read the scrolled content's extent anew (after its scrolling was switched off).</summary>
+        public void RefreshScrollBars() => InvalidateScrollInfo();
+
         /// <summary>Whether the thumb of either scroll bar is being dragged.</summary>
         public bool IsScrollBarDragged()
         {
