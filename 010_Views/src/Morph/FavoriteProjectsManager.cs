@@ -23,6 +23,13 @@ namespace Morph
             return !string.IsNullOrEmpty(path) && RecentItems.Any(item => string.Equals(item, path, StringComparison.OrdinalIgnoreCase));
         }
 
+        /// <summary>The favourite project paths, as the favourites list loads them.</summary>
+        public System.Collections.Generic.List<string> GetList() => RecentItems;
+
+        public bool IsFavoriteProject(string path) => IsFavorite(path);
+
+        public void RemoveFromFavorites(string path) => Remove(path);
+
         /// <summary>IsFavorite under the name the recent projects list calls.</summary>
         public bool Contains(string path) => IsFavorite(path);
 
