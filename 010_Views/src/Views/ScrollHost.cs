@@ -27,6 +27,15 @@ namespace Views
         /// <summary>The drag left or dropped: the edge scrolling stops.</summary>
         public void EndAutoScroll() => DisableAutoScroll();
 
+        /// <summary>The drag scrolling under the names the location tiles panel calls.</summary>
+        public void Initialize() => InitializeAutoScroll();
+
+        public void BeginDragScroll() => EnableAutoScroll();
+
+        public void DragScroll(System.Windows.DragEventArgs e) => AutoScroll(e);
+
+        public void EndDragScroll() => DisableAutoScroll();
+
         /// <summary>Sets the background the viewer shows around and behind its content (the report designer's margin).</summary>
         public void OverrideBackground(System.Windows.Media.Brush brush) => InnerBackground = brush;
 

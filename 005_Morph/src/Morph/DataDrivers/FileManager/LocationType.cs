@@ -69,6 +69,16 @@ namespace Morph.DataDrivers.FileManager
         /// <summary>
         /// ServerLink under the name the desktop file manager reads (a location on the server the desktop is linked to).
         /// </summary>
-        ServerConnector = ServerLink
+        ServerConnector = ServerLink,
+
+        /// <summary>
+        /// Local under the name the location tiles read for a drive of this machine.
+        /// </summary>
+        Drive = Local,
+
+        /// <summary>
+        /// Saved searches (the location tiles offer them no upload); no location of this tree is of this type yet.
+        /// </summary>
+        SavedSearches = 10
     }
 }
