@@ -142,10 +142,19 @@ namespace Views
         /// </summary>
         public override void CloseSelectedTab()
         {
+            // Handlers are detached before the base class closes the tab, while it is still
+            // the selected item.
+            this.DetachSelectedHandlers();
+            base.CloseSelectedTab();
+        }
+
+        /// <summary>
+        /// Detaches the selected tab's handlers (the catalog browser's reload calls it too).
+        /// </summary>
+        public void DetachSelectedHandlers()
+        {
             if (this.SelectedItem is AnalysisTab item)
             {
-                // Handlers are detached before the base class closes the tab, while it is still
-                // the selected item.
                 item.RemoveDatasetChangedHandler(this.ItemOnDatasetChanged);
                 item.RemoveSelectionChangedHandler(this.ItemOnEdited);
                 item.RemoveExportRequestedHandler(this.ItemOnSaved);
@@ -153,8 +162,14 @@ namespace Views
                 item.RemoveComputationRequestedHandler(this.ItemOnExported);
                 item.RemoveResultChangedHandler(this.ItemOnShared);
             }
-            base.CloseSelectedTab();
         }
+
+        /// <summary>RemoveTab, CloseSelectedTab and CanRemove under the names the catalog browser calls.</summary>
+        public void RemoveItem(AnalysisTab tab, bool suppressEvents) => this.RemoveTab(tab, suppressEvents);
+
+        public void RemoveSelected() => this.CloseSelectedTab();
+
+        public bool CanRemoveSelected() => this.CanRemove;
 
         #region Wrapper functions for calling selected AnalysisTab functions.
 
