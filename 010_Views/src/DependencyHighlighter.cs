@@ -292,7 +292,7 @@ internal sealed class DependencyHighlighter
     private List<GroupControl> FindMatchingGroupControls()
     {
         List<GroupControl> groupControls = null;
-        if ( GetDependencyMode() == ModuleDiagramDependencyMode.EntireModuleInGroups )
+        if ( GetDependencyMode() == ModuleDiagramDependencyMode.All )
         {
             groupControls = _moduleDiagram.GroupControls.ToList();
         }

@@ -660,7 +660,7 @@ public sealed class SslSettings
             GetTlsFlags().LoadFromXml(ssl);
             // Fingerprints are read only under thumbprint validation and only when the element is
             // present. Otherwise the existing entries stay.
-            if (GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation && ssl.Element("SslFingerprints") is not null)
+            if (GetCertificateHandling() == InvalidSslCertificateHandling.PermitWhitelisted && ssl.Element("SslFingerprints") is not null)
             {
                 GetCustomEntries().Read(ssl.Element("SslFingerprints"));
             }
@@ -685,7 +685,7 @@ public sealed class SslSettings
         // The fingerprint list is written only under thumbprint validation and only when it has
         // entries. An empty list therefore leaves no element, and reading it back keeps whatever
         // entries were there.
-        if ((GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation) && !CollectionUtil.IsListNullOrEmpty(GetCustomEntries()))
+        if ((GetCertificateHandling() == InvalidSslCertificateHandling.PermitWhitelisted) && !CollectionUtil.IsListNullOrEmpty(GetCustomEntries()))
         {
             ssl.Add(GetCustomEntries().Save("SslFingerprints"));
         }
@@ -720,7 +720,7 @@ public sealed class SslSettings
         configuration.AllowTls11 = GetTlsFlags().GetThirdFlag();
         // Fingerprints are passed only under thumbprint validation. Any other handling passes
         // null, even when entries are stored.
-        IEnumerable<(string, string)>? fingerprints = GetCertificateHandling() == InvalidSslCertificateHandling.ThumbprintValidation ? GetCustomEntries().Select(kvp => (kvp.Key, kvp.Value)) : null;
+        IEnumerable<(string, string)>? fingerprints = GetCertificateHandling() == InvalidSslCertificateHandling.PermitWhitelisted ? GetCustomEntries().Select(kvp => (kvp.Key, kvp.Value)) : null;
         return new SslManagerConfiguration(configuration, GetCertificateHandling(), fingerprints);
     }
 }

@@ -7,11 +7,6 @@ namespace Morph.CSContracts.Network
     {
         Forbid,
         PermitAll,
-        PermitWhitelisted,
-
-        /// <summary>
-        /// PermitWhitelisted under the name the desktop SSL settings read (the listed certificate fingerprints are accepted).
-        /// </summary>
-        ThumbprintValidation = PermitWhitelisted
+        PermitWhitelisted
     }
 }

@@ -11,7 +11,5 @@ internal enum ModuleDiagramDependencyMode {
 	[Description("Selected group only")]
 	SelectedGroup = 1,
 	[Description("Never")]
-	None = 2,
-	// All under the name the diagram's dependency highlighter reads (every group of the module)
-	EntireModuleInGroups = All
+	None = 2
 }
