@@ -336,6 +336,12 @@ namespace Morph.CSContracts.Util
         public static FormattedText FormatText(string text, string fontFamily, double fontSize, bool bold, bool italic, double maxWidth, double maxHeight, TextAlignment alignment, Brush brush, bool trimWithEllipsis = false) =>
             FormatText(text, new Typeface(fontFamily), fontSize, bold, italic, maxWidth, maxHeight, alignment, brush, trimWithEllipsis);
 
+        /// <summary>
+        /// A regular, left-aligned text in the font and brush, within the width and height (the chart ruler's labels).
+        /// </summary>
+        public static FormattedText FormatText(string text, string fontFamily, double fontSize, Brush brush, double maxWidth, double maxHeight, bool trimWithEllipsis) =>
+            FormatText(text, fontFamily, fontSize, false, false, maxWidth, maxHeight, TextAlignment.Left, brush, trimWithEllipsis);
+
         /// <summary>True when the text, set in the font, is no wider than <paramref name="maxWidth"/>.</summary>
         public static bool DoesTextFit(string text, double maxWidth, FontFamily fontFamily, double fontSize, Brush foreground)
         {
