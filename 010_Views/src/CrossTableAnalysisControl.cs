@@ -329,13 +329,13 @@ public async override Task Update()
                     return MetricAggregation.Sum;
                 case PivotAggregation.Count:
                     return MetricAggregation.Count;
-                case PivotAggregation.DistinctCount:
+                case PivotAggregation.CountDistinct:
                     return MetricAggregation.CountDistinct;
                 case PivotAggregation.Min:
                     return MetricAggregation.Min;
                 case PivotAggregation.Max:
                     return MetricAggregation.Max;
-                case PivotAggregation.First:
+                case PivotAggregation.Any:
                     return MetricAggregation.Any;
                 case PivotAggregation.Avg:
                     return MetricAggregation.Avg;
