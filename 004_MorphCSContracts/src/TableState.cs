@@ -20,6 +20,8 @@ namespace Morph.CSContracts
         Sandbox,
         Clutter,
         Initialised,
-        MaximizedForAnalysis
+        MaximizedForAnalysis,
+        // Minimized under the name the cross table view reads (the box shows its placeholder in place of the grid)
+        Collapsed = Minimized
     }
 }

@@ -475,6 +475,8 @@ internal sealed class ReportPagesView : ReorderableTabControl
 
     public void UpdateReport(Table table, AnalysisObject analysisObject) => RefreshTableAnalysis(table, analysisObject);
 
+    public void RefreshTable(Table table, AnalysisObject analysisObject) => RefreshTableAnalysis(table, analysisObject);
+
     public ReportObject GetAttachedReport() => GetSelectedObject();
 
     public async void RefreshTableAnalysis(Table table, AnalysisObject analysisObject)
