@@ -259,6 +259,18 @@ namespace Views
 
     public void ActivateAttributes() => this.ShowReportObject();
 
+    /// <summary>
+    /// After a run the run controller opens the action panel unless an action editor, a table overview (the data)
+    /// or the notes and help area is shown; the action panel is the one the selection calls for.
+    /// </summary>
+    public bool IsActionPanelOpen() => this.IsActionEditorShown();
+
+    public bool IsDataPanelOpen() => this.IsTableOverviewShown();
+
+    public bool IsHelpPanelOpen() => this.GetCurrentPanel() is NotesAndHelpAreaControl;
+
+    public void OpenActionPanel() => this.UpdateForSelection();
+
     /// <summary>The report object panel's show-page button calls these under the names alhy, alhi and alht.</summary>
     public bool? alhy(bool isFinalCheck) => this.CanChangeSelection(isFinalCheck);
 
