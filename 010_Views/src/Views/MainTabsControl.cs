@@ -33,6 +33,9 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
 
     internal CatalogBrowserPanel catalogBrowser;
 
+    /// <summary>The catalog browser panel under the name the window host reads.</summary>
+    public CatalogBrowserPanel CatalogBrowser => this.catalogBrowser;
+
     private bool contentLoaded;
 
     public MainTabsControl()
