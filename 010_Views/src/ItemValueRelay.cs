@@ -15,6 +15,11 @@ internal sealed class ItemValueRelay : ControlGroup
     {
     }
 
+    /// <summary>A named relay of one toggle group (the explorer home screen registers its view mode so).</summary>
+    public ItemValueRelay(string name, UIElement control) : base(name, new System.Collections.Generic.List<UIElement> { control })
+    {
+    }
+
     protected override void BindControlEvents()
     {
         base.BindControlEvents();
