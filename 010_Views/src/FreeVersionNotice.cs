@@ -115,6 +115,9 @@ static class FreeVersionNotice
             g.Restore(state);
     }
 
+    /// <summary>DrawFooterWithLink under the name the report designer calls for a free version's PDF pages.</summary>
+    public static void DrawFreeVersionMessage(PdfPage page, XGraphics g, PageMarin marin) => DrawFooterWithLink(page, g, marin);
+
     public static void DrawFooterWithLink(PdfPage page, XGraphics g, PageMarin marin)
     {
         string linkText = ResourceStrings.ResolveString(548524015) + StringUtil.InParentheses(ResourceStrings.ResolveString(548511560)) + ResourceStrings.ResolveString(548523913);
