@@ -420,13 +420,13 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>The file name of the path, or null when the path is empty or not a valid path.</summary>
-        public static string SafeGetFileName(string path) => Safe(path, Path.GetFileName);
+        public static string SafeGetFileName(this string path) => Safe(path, Path.GetFileName);
 
         /// <summary>The file name of the path without its extension, or null when the path is empty or not valid.</summary>
         public static string SafeGetFileNameWithoutExtension(string path) => Safe(path, Path.GetFileNameWithoutExtension);
 
         /// <summary>The folder of the path, or null when the path is empty or not a valid path.</summary>
-        public static string SafeGetDirectoryPath(string path) => Safe(path, Path.GetDirectoryName);
+        public static string SafeGetDirectoryPath(this string path) => Safe(path, Path.GetDirectoryName);
 
         /// <summary>The length of the file in bytes, or 0 when it is not there or can't be read.</summary>
         public static long SafeGetFileSize(string path)
