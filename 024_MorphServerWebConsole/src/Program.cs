@@ -257,6 +257,19 @@ public class Program
         // space files (the session of the server SDK client): the space status answers the permissions the caller is
         // shown on the space, which the client reads once it opened its session.
         builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
+        // space files: the file retriever (the files of a space and of its catalog items, through the space's agent), the
+        // resolver through which a run of the agent reaches the files of a server space (the initiator's rights checked), and
+        // the server's file manager of the remote locations (its engine, the sessions of each space, and the service the
+        // remote files controllers call).
+        builder.Services.AddSingleton<IServerFileRetrieverService, ServerFileRetrieverService>();
+        builder.Services.AddSingleton<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, ServerSpaceFileResolver>();
+        builder.Services.AddSingleton<Morph.DataDrivers.FileManager.IFileManagerEngineFactory, Morph.DataDrivers.FileManager.FileManagerEngineFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerServiceFactory, Morph.Server.BusinessLogic.Services.FileManager.FileManagerServiceFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerSessionRepository, Morph.Server.BusinessLogic.Services.FileManager.FileManagerSessionRepository>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerSessionResolver, Morph.Server.BusinessLogic.Services.FileManager.FileManagerSessionResolver>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileManager.IFileManagerService, Morph.Server.BusinessLogic.Services.FileManager.FileManagerService>();
+        // space files (the files pages): their downloads need a valid server licence (the filter answers 403 without one).
+        builder.Services.AddScoped<ForbidNoLicenseAttribute>();
         // space files (recent sections): the usage tracker through which the TrackRecentSection filter of the files,
         // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
         // spaces, over the user data repository (config/userdata.db: no file names its file).
@@ -404,6 +417,32 @@ public class Program
         builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
         builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator>(sp => ActivatorUtilities.CreateInstance<Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>(sp));
 
+        // custom API server: the module (AddCustomApiServer: route parser, middleware pipeline, endpoint and environment
+        // stores, modules orchestrator, credentials, transaction samples and metrics), the request engine the traffic
+        // entry point hands each request to, and the request builder and stream copier of the web host.
+        // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below. The entry
+        // point is made at the first request there, with the computations service its endpoint handler hands runs to: that
+        // waits on the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation),
+        // which nothing registers yet, so until then such a request fails (500).
+        Morph.Server.BusinessLogic.Services.CustomApiServer.CustomApiServerIocConfiguration.AddCustomApiServer(builder.Services);
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IApiRequestEngine, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
+        builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
+        // Not added yet: the hubs that start the modules on the core start (ApiServerConfigurationsEventHub) and keep the
+        // transaction registry (ApiServerTransactionTrackerEventHub). The modules read their endpoint files through the
+        // computing agents, whose run session factory waits on the same missing services: a hub the bus cannot build
+        // stops the bus at its first event (the spaces load among them).
+        // The locks of the API server databases, and the computations service the routed endpoint handler hands a
+        // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
+        // takes are registered with the tasks and catalog modules).
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISyncReadWriteLockFactory, Morph.Server.FSLogic.SyncReadWriteLockFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IComputationsManagementService>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsManagementService>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.IComputationFinishedPolicyFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.ComputationFinishedPolicyFactory>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -501,6 +540,9 @@ public class Program
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");
+        // custom API server: every request under web-api/ goes to the traffic entry point (all methods).
+        app.Map("web-api/{" + Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerConstants.CustomUrlPrefixKey + "}/{**path}",
+            context => context.RequestServices.GetRequiredService<Middleware.CustomApiServer.ApiTrafficEntryPoint>().RequestDelegate(context));
         return app;
     }
 }
