@@ -68,9 +68,6 @@ namespace Morph.CSContracts
 
         public bool HasTables => Tables.Count > 0;
 
-        /// <summary>The actions of the group's tables, table by table (the group summary counts them).</summary>
-        public List<global::Morph.CSContracts.Actions.ActionBase> Actions => System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(Tables, table => table.Actions));
-
         /// <summary>
         /// The actions of the group's tables, table by table (a group holds no actions of its own).
         /// </summary>

@@ -25,9 +25,6 @@ internal static partial class ControlFactory
     public static TextBox NewTextBox(string? text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
         => CreateTextBox(text ?? string.Empty, width, height, margin, horizontalAlignment, verticalAlignment, readOnly, textChanged);
 
-    public static TextBox CreateTextBox(string? text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
-        => CreateTextBox(text ?? string.Empty, width, height, margin, horizontalAlignment, verticalAlignment, readOnly, textChanged);
-
     /// <summary>CreateDropShadowEffect under the name the notification popup calls.</summary>
     public static DropShadowEffect CreateShadowEffect(double shadowDepth, double opacity) => CreateDropShadowEffect(shadowDepth, opacity);
 }
