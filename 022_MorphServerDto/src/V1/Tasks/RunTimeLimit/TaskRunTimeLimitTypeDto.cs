@@ -9,9 +9,6 @@ namespace Morph.Server.Dto.V1.Tasks.RunTimeLimit
         CancelAfter = 1,
         FailAfter = 2,
         MaxDurationLimit = 3, // the limits 024 TaskEditValidator checks the time span of
-        MaxIdleTimeLimit = 4,
-        None = NoLimit, // the names 024 TaskSharedSettingsValidation reads: no limit, a run stopped at the time
-        TimeoutSuccess = CancelAfter, // (not reported as failed) and a run failed at the time
-        TimeoutError = FailAfter
+        MaxIdleTimeLimit = 4
     }
 }

@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.FSContracts.Catalog;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.Triggers;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.Server.FSLogic.Models.Triggers;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
+// holds is listed and read back by a user whose role in the space lets it see and run tasks. (A task created over the
+// API is refused: no handler takes the specific task operations' requirements; its start waits on the computations
+// management service, which the program cannot register yet.)
+// Handed in: what the in-process agent tests hand in for the agent the tasks API resolves (the vaults, as the server
+// vault needs Windows data protection; the trigger router, catalog and issues shims, capsule projection and file
+// resolver, which wait on other features), and a trigger coordinator and runtime that hold no triggers (no class
+// implements them yet; the task feature of a space takes them).
+public class WebConsoleSpaceTasksTests
+{
+    public class NoTriggers : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
+        {
+            "GetAll" => Task.FromResult(new Dictionary<CompositeTriggerSourceId, TriggerDataModel>()),
+            "GetMany" => Task.FromResult(Array.Empty<TriggerDataModel>()),
+            _ => Task.CompletedTask,
+        };
+    }
+
+    [Fact]
+    public async Task A_task_of_a_space_is_listed_and_read_over_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
+                .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
+        using var client = factory.CreateClient();
+        var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+            var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        // The feature of the space is built once the core start's event reaches the tasks hub.
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        tasks.AddNewJob(job);
+
+        var list = await client.GetAsync("/api/v1/space/default/tasks");
+        var listBody = await list.Content.ReadAsStringAsync();
+        var read = await client.GetAsync("/api/v1/space/default/tasks/" + job.ID);
+        var readBody = await read.Content.ReadAsStringAsync();
+
+        Assert.True(list.IsSuccessStatusCode, listBody);
+        Assert.Contains(job.ID.ToString(), listBody);
+        Assert.True(read.IsSuccessStatusCode, readBody);
+        Assert.Contains("nightly.morph", readBody);
+    }
+}
