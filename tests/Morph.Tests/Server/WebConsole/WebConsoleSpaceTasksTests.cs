@@ -24,9 +24,10 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
-// holds is listed and read back by a user whose role in the space lets it see and run tasks. (A task created over the
-// API is refused: no handler takes the specific task operations' requirements; its start waits on the computations
-// management service, which the program cannot register yet.)
+// holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
+// file the space has not is refused before anything is stored. (A valid task created over the API is refused: no
+// handler takes the specific task operations' requirements; its start waits on the computations management service,
+// which the program cannot register yet.)
 // Handed in: what the in-process agent tests hand in for the agent the tasks API resolves (the vaults, as the server
 // vault needs Windows data protection; the trigger router, catalog and issues shims, capsule projection and file
 // resolver, which wait on other features), and a trigger coordinator and runtime that hold no triggers (no class
@@ -81,11 +82,14 @@ public class WebConsoleSpaceTasksTests
         job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
         tasks.AddNewJob(job);
 
+        var missing = await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = Path.Combine(systemFolder, "missing.morph") });
         var list = await client.GetAsync("/api/v1/space/default/tasks");
         var listBody = await list.Content.ReadAsStringAsync();
         var read = await client.GetAsync("/api/v1/space/default/tasks/" + job.ID);
         var readBody = await read.Content.ReadAsStringAsync();
 
+        Assert.Equal(400, (int)missing.StatusCode);
+        Assert.Contains("\"projectFile\":\"File not found\"", await missing.Content.ReadAsStringAsync());
         Assert.True(list.IsSuccessStatusCode, listBody);
         Assert.Contains(job.ID.ToString(), listBody);
         Assert.True(read.IsSuccessStatusCode, readBody);
