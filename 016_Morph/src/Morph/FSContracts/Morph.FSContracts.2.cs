@@ -15,6 +15,7 @@ namespace Morph.FSContracts
     {
         Ack = 1,
         Nack = 0,
+        Completed = Ack, // the name the 021 trigger webhook handler acknowledges processed messages by (not redelivered)
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using Morph.Server.FSLogic.Models.WebHooks.Enqueued;
 
 namespace Morph.Server.BusinessLogic.Services.RealtimeWebhooks;
 

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Collections.Generic;
 using Microsoft.FSharp.Core;
 using Morph.FSContracts;
+using Morph.Server.FSLogic.Models.Triggers;
 
 namespace Morph.Server.BusinessLogic.Services.RealtimeWebhooks
 {

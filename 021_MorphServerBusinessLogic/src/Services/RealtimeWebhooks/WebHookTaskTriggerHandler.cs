@@ -1,7 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Models.WebHookGateway.OnPushReceivedAction;
+using static Morph.Server.FSLogic.Models.WebHookGateway.OnPushReceivedAction;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using System.Collections.Generic;
 using Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators;
