@@ -5,14 +5,12 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.FSContracts;
 using Morph.Scheduler;
-using Morph.Server.BusinessLogic.Services.Blobs;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Exceptions;
-using Morph.Server.FSLogic.Tasks;
 
 namespace Morph.Server.BusinessLogic.Services.RealtimeWebhooks;
 
