@@ -10,7 +10,6 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
-using Morph.FSContracts.Catalog;
 using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.Triggers;
@@ -28,10 +27,10 @@ namespace Morph.Tests.Server.WebConsole;
 // file the space has not is refused before anything is stored. (A valid task created over the API is refused: no
 // handler takes the specific task operations' requirements; its start waits on the computations management service,
 // which the program cannot register yet.)
-// Handed in: what the in-process agent tests hand in for the agent the tasks API resolves (the vaults, as the server
-// vault needs Windows data protection; the trigger router, catalog and issues shims, capsule projection and file
-// resolver, which wait on other features), and a trigger coordinator and runtime that hold no triggers (no class
-// implements them yet; the task feature of a space takes them).
+// Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
+// server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
+// features), and a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
+// feature of a space takes them).
 public class WebConsoleSpaceTasksTests
 {
     public class NoTriggers : DispatchProxy
@@ -52,10 +51,6 @@ public class WebConsoleSpaceTasksTests
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
                 .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
