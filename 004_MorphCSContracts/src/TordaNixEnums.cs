@@ -39,7 +39,13 @@ namespace Morph.CSContracts
         LayoutAnalysis = FiltersAndObjects,
         LayoutFilters = Filters,
         LayoutChart = Objects,
-        LayoutNone = None
+        LayoutNone = None,
+        // The names the analysis chart host reads, by the panels they show: filters and objects, the filters
+        // alone, the objects alone, neither
+        FilterAndAccordingOutputTableAndGraphic = FiltersAndObjects,
+        GraphicToFullScreen = Filters,
+        OutputTableAndGraphicToFullScreen = Objects,
+        FilterAndAccordingOutputModuleVoice = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
@@ -190,7 +196,7 @@ namespace Morph.CSContracts
         [Description("Python script's directory")] PythonScript,
         [Description("Other")] Other
     }
-    public enum CallableUnitType { Module, Project }
+    public enum CallableUnitType { Module, Project, Workflow = Project } // Workflow: the name the dependency list reads for a called project
     public delegate void CancelObjectEventHandler(object sender, CancelObjectEventArgs e);
     /// <summary>
     /// Has the same three positions as AssetParameterType: Explicit maps to Text, then Parameter,

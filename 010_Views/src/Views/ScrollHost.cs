@@ -27,8 +27,20 @@ namespace Views
         /// <summary>The drag left or dropped: the edge scrolling stops.</summary>
         public void EndAutoScroll() => DisableAutoScroll();
 
+        /// <summary>The drag scrolling under the names the location tiles panel calls.</summary>
+        public void Initialize() => InitializeAutoScroll();
+
+        public void BeginDragScroll() => EnableAutoScroll();
+
+        public void DragScroll(System.Windows.DragEventArgs e) => AutoScroll(e);
+
+        public void EndDragScroll() => DisableAutoScroll();
+
         /// <summary>Sets the background the viewer shows around and behind its content (the report designer's margin).</summary>
         public void OverrideBackground(System.Windows.Media.Brush brush) => InnerBackground = brush;
+
+        /// <summary>The scroll bars read the scrolled content's extent anew (after its scrolling was switched off).</summary>
+        public void RefreshScrollBars() => InvalidateScrollInfo();
 
         /// <summary>Whether the thumb of either scroll bar is being dragged.</summary>
         public bool IsScrollBarDragged()

@@ -15,8 +15,7 @@ namespace Morph.FSContracts
     {
         Ack = 1,
         Nack = 0,
-        /// <summary>Ack, under the name the trigger webhook consumer gives a message it has processed.</summary>
-        Completed = Ack,
+        Completed = Ack, // the name the 021 trigger webhook handler acknowledges processed messages by (not redelivered)
     }
 
     /// <summary>
