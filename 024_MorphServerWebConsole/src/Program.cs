@@ -389,6 +389,13 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Util.IFreezerService, Morph.CSContracts.Util.FreezerService>();
         builder.Services.AddSingleton<ISpaceMutableStateService, SpaceMutableStateService>();
         builder.Services.AddSingleton<Morph.CSContracts.MutableStates.ISharedMemoryShim, SpaceSharedMemoryService>();
+        // The capsule store of the spaces (the per-user credentials of a connector, in a capsules database in the space
+        // folder, encrypted with a per-space key the server vault keeps), which the capsule projection reads.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRouterRegistry, Morph.Server.BusinessLogic.Capsules.CapsuleRouterRegistry>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleRepositoryProvider, Morph.Server.BusinessLogic.Capsules.CapsuleRepositoryProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
         builder.Services.AddSingleton<ISystemScopedConnectorsService, Morph.Server.BusinessLogic.Capsules.SystemScopedConnectorsService>();
         // The capsules' housekeeping: once the server has started, and when a connector or a user account goes, the
         // capsules left without their connector or user are deleted.
