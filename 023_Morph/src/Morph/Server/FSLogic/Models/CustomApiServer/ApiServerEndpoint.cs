@@ -258,6 +258,14 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public bool IsError => this is Error;
 
+        /// <summary>The compiled model of a configured or disabled endpoint; None for an endpoint in error.</summary>
+        public Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel> EndpointModelOption() => this switch
+        {
+            Configured configured => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.Some(configured.compiledModel),
+            Disabled disabled => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.Some(disabled.compiledModel),
+            _ => Microsoft.FSharp.Core.FSharpOption<ApiEndpointCompiledModel>.None,
+        };
+
         public sealed class Configured : CustomApiEndpointState
         {
             internal Configured(ApiEndpointCompiledModel compiledModel)
@@ -304,7 +312,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
     /// a URL path with, its state and the parse of its URL path.
     /// </summary>
     [Serializable]
-    public sealed class ApiServerEndpoint
+    public sealed class ApiServerEndpoint : ServerEndpoint<ApiEndpointId, ApiServerEndpointDefinition, ApiServerEndpointConfiguration>
     {
         public ApiServerEndpoint(
             ApiServerEndpointConfiguration configuration,
@@ -318,7 +326,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             this.CustomRouteParseResult = customRouteParseResult ?? throw new ArgumentNullException(nameof(customRouteParseResult));
         }
 
-        public ApiServerEndpointConfiguration Configuration { get; }
+        public override ApiServerEndpointConfiguration Configuration { get; }
 
         public ApiEndpointCrossLinks CrossLinks { get; }
 
@@ -326,9 +334,11 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
 
         public CustomRouteParseResult CustomRouteParseResult { get; }
 
-        public ApiEndpointId EndpointId => this.Configuration.Definition.EndpointId;
+        public override ApiEndpointId EndpointId => this.Configuration.Definition.EndpointId;
 
-        public ApiServerEndpointDefinition Definition => this.Configuration.Definition;
+        public override ApiServerEndpointDefinition Definition => this.Configuration.Definition;
+
+        public override bool IsEnabled => this.Configuration.Switch.IsEnabled;
     }
 
     /// <summary>
