@@ -105,8 +105,12 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
-        // Not added yet: the data catalog module (AddDataCatalog), whose hubs start that feature and report its
-        // core start (the space tasks module: see space tasks below).
+        // server status: the data catalog core hub, which starts that feature once the core services have started
+        // and then reports its core start (its orchestrator and platform service: see space files below; the space
+        // tasks core: see space tasks below). The API server core (its modules orchestrator waits on the custom API
+        // server module, out) and the web automation core (its orchestrator takes the gateway sync clients, whose
+        // webhook gateway client stands nowhere) report nothing yet: the server stays starting.
+        builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -210,13 +214,8 @@ public class Program
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
-        // of a space connector, kept in a capsules database in the space folder, encrypted with a per-space key
-        // that the server vault keeps); the connectors themselves go through the space shared connectors service.
-        builder.Services.AddSingleton<ICapsuleRouterRegistry, CapsuleRouterRegistry>();
-        builder.Services.AddSingleton<ICapsuleRepositoryProvider, CapsuleRepositoryProvider>();
-        builder.Services.AddSingleton<ICapsuleEncryptionKeyProvider, CapsuleEncryptionKeyProvider>();
-        builder.Services.AddSingleton<ICapsulePayloadCodec, CapsulePayloadCodec>();
-        builder.Services.AddSingleton<ICredentialCapsuleStore, CredentialCapsuleStore>();
+        // of a space connector, read and written through the capsule store that the in-process agent block
+        // registers); the connectors themselves go through the space shared connectors service.
         builder.Services.AddSingleton<ICredentialCapsuleProjectionService, CredentialCapsuleProjectionService>();
         builder.Services.AddSingleton<ICredentialCapsuleWriteService, CredentialCapsuleWriteService>();
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
@@ -249,7 +248,7 @@ public class Program
         builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
-        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, kept off as told above). The
+        // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The
         // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
