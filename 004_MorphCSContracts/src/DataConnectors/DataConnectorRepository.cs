@@ -273,9 +273,6 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
-        /// True when the exception, or one it wraps, is SQLite refusing to write a read-only file.
-        /// </summary>
-        /// <summary>
         /// The encryption of the mutable states kept beside the connectors in this file (LocalMutableStateProvider.
         /// ForSqliteRepository): it encrypts and decrypts them with the read key of the open repository.
         /// </summary>
@@ -290,6 +287,9 @@ namespace Morph.CSContracts.DataConnectors
             public OpenRepositoryEncryption(ReadAccessMasterKey readKey) => ReadKeyProvider = () => readKey;
         }
 
+        /// <summary>
+        /// True when the exception, or one it wraps, is SQLite refusing to write a read-only file.
+        /// </summary>
         public static bool IsAttemptWriteReadOnlyException(Exception ex) => HasSqliteError(ex, SQLiteErrorCode.ReadOnly);
 
         /// <summary>

@@ -2,6 +2,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.MutableStates;
+using Morph.FSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.RepositoryProviders;
 using Xunit;
@@ -43,5 +47,19 @@ public class FileRepositoryProviderTests : IDisposable
         var read = run.GetDataConnectorCollectionDirect(null, CancellationToken.None);
         Assert.Equal("Sales db", read.Single(c => c.Id == connector.Id).Name);
         Assert.True(run.IsPasswordValidAsync("new-pw", CancellationToken.None).Result);
+    }
+
+    // The shared memory of local runs, kept beside the connectors in the repository file (the desktop's
+    // SetSharedMemory(new LocalSharedMemoryService(fileProvider.GetLocalMutableStateProvider()))).
+    [Fact]
+    public async Task A_value_remembered_in_the_local_shared_memory_is_recalled()
+    {
+        var provider = new FileRepositoryProvider();
+        provider.CreateRepository(_folder, "memory.repo", null, null);
+        var memory = new LocalSharedMemoryService(provider.GetLocalMutableStateProvider());
+
+        await memory.Remember(FSharpOption<string>.None, "batch/last", Cell.NewNumber(42), Morph.CSContracts.MutableStateProvider.OverwriteBehavior.Overwrite, CancellationToken.None);
+
+        Assert.Equal(Cell.NewNumber(42), await memory.Recall(FSharpOption<string>.None, "batch/last", true, CancellationToken.None));
     }
 }

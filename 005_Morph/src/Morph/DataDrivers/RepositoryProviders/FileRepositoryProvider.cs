@@ -57,7 +57,7 @@ namespace Morph.DataDrivers.RepositoryProviders
         /// The mutable states kept beside the connectors in the repository file (the shared memory of local runs).
         /// </summary>
         public LocalMutableStateProvider GetLocalMutableStateProvider() =>
-            _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, new RepositoryEncryptionService());
+            _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, _repository.CreateMutableStateEncryption());
 
         /// <inheritdoc/>
         public override MutableStateProviderBase GetMutableStateProvider() => GetLocalMutableStateProvider();
