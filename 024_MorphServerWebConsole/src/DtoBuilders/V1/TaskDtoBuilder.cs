@@ -69,6 +69,8 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// </summary>
         private static ColumnSelectorModeDto ToDtoMode(ColumnSelectorParameterMode mode) => mode switch
         {
+            ColumnSelectorParameterMode.SingleColumnSelector => ColumnSelectorModeDto.SingleColumn,
+            ColumnSelectorParameterMode.MultipleColumnSelector => ColumnSelectorModeDto.MultipleColumn,
             ColumnSelectorParameterMode.ColumnDataSource => ColumnSelectorModeDto.ColumnDataSource,
             ColumnSelectorParameterMode.ColumnNamesSource => ColumnSelectorModeDto.ColumnNamesSource,
             _ => throw new NotSupportedException($"Unsupported {nameof(ColumnSelectorParameterMode)}: {mode}"),
