@@ -10,7 +10,6 @@ using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.DTO.TaskTemplates;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebTasks;
 using Morph.Server.FSLogic.WebHooks.Interfaces;

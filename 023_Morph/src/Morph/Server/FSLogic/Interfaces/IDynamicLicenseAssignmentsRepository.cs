@@ -1,4 +1,5 @@
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models.DynamicLicenses;
 using Morph.Server.FSLogic.Models.DynamicLicensing;
 using System;
 

@@ -7,6 +7,7 @@ using Microsoft.FSharp.Linq;
 using Microsoft.FSharp.Core;
 using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models.DynamicLicenses;
 using Morph.Server.FSLogic.Models.DynamicLicensing;
 
 namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb;

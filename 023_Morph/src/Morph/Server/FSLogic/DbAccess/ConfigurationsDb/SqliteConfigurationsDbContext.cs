@@ -1,0 +1,47 @@
+using System.Data;
+using System.Data.SQLite;
+using Morph.Server.FSLogic.Interfaces;
+
+namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
+{
+    /// <summary>
+    /// The configurations store of the server (config/configurations.db under the system folder): each
+    /// scope gets a data context of its own over the file, with the repositories on it, all sharing one
+    /// lock. The web spaces, web tasks and advanced space licence repositories are not set: see
+    /// <see cref="CreateScope"/>.
+    /// </summary>
+    public sealed class SqliteConfigurationsDbContext : IConfigurationsDbContext
+    {
+        private readonly string sqlFilePath;
+        private readonly ISyncReadWriteLock @lock = new SyncReadWriteLock();
+
+        public SqliteConfigurationsDbContext(string sqlFilePath)
+        {
+            this.sqlFilePath = sqlFilePath;
+        }
+
+        /// <summary>Creates the tables that the file does not hold yet.</summary>
+        public void Init() => ConfigurationsDbSchema.Create(this.sqlFilePath);
+
+        public IDbConnection CreateConnection() => new SQLiteConnection("Data Source=" + this.sqlFilePath);
+
+        /// <summary>
+        /// The web spaces and web tasks repositories stay unset: how their rows keep the settings
+        /// (webSpaceConfigurationXml, webTaskConfigurationXml, projectMeta) and the row signature that
+        /// isSignatureValid reports has no reader or writer in the tree; nor has the advanced space
+        /// licence repository (dynamic licensing).
+        /// </summary>
+        public IConfigurationsDbScope CreateScope()
+        {
+            var context = new ConfigurationsDataContextResolver(this.sqlFilePath).GetDataContext();
+            return new ConfigurationsDbScope
+            {
+                @lock = this.@lock,
+                context = context,
+                storageVersions = new ConfigurationsStorageVersionsRepository(this.@lock, context),
+                webhookBindings = new WebhookEndpointBindingsRepository(this.@lock, context),
+                dynamicLicenses = new DynamicLicenseAssignmentsRepository { @lock = this.@lock, context = context },
+            };
+        }
+    }
+}
