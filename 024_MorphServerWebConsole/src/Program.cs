@@ -111,6 +111,9 @@ public class Program
         // server module, out) and the web automation core (its orchestrator takes the gateway sync clients, whose
         // webhook gateway client stands nowhere) report nothing yet: the server stays starting.
         builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
+        // configurations database and web automation: the configurations store (config/configurations.db, the file the
+        // post-install names; the start below creates its tables).
+        builder.Services.AddSingleton<IConfigurationsDbContext>(_ => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db")));
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -486,6 +489,7 @@ public class Program
         // PlatformNotSupportedException, the server runs on without identities, and every request that needs one
         // (the sign-in, the anonymous initiator of the pages) fails.
         app.Services.GetRequiredService<IdentityManagementDbContext>().Init();
+        app.Services.GetRequiredService<IConfigurationsDbContext>().Init(); // configurations database
         try
         {
             app.Services.GetRequiredService<IDbSignatureKeyConfiguration>().InitAsync().GetAwaiter().GetResult();

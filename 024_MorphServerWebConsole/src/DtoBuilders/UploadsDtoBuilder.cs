@@ -13,7 +13,7 @@ namespace Morph.Server.WebConsole.DtoBuilders;
 /// </summary>
 public static class UploadsDtoBuilder
 {
-    public static UploadConsumerDefinition ToModel( UploadConsumerDefinitionDto dto, IServerSpace currentContextSpace )
+    public static UploadConsumerDefinition ToModel( this UploadConsumerDefinitionDto dto, IServerSpace currentContextSpace )
     {
         if ( dto == null )
             return null;
@@ -66,7 +66,7 @@ public static class UploadsDtoBuilder
     /// The "O" round-trip format keeps the offset and fractional seconds, e.g.
     /// "2024-01-02T03:04:05.0000000Z".
     /// </summary>
-    public static FileUploadContextDto ToModel( FileUploadContext result )
+    public static FileUploadContextDto ToModel( this FileUploadContext result )
     {
         if ( result == null )
             return null;
@@ -102,7 +102,7 @@ public static class UploadsDtoBuilder
         };
     }
 
-    public static UploadedFileDto ToModel( UploadedFile uploadedFile )
+    public static UploadedFileDto ToModel( this UploadedFile uploadedFile )
     {
         if ( uploadedFile == null )
             return null;
