@@ -42,7 +42,11 @@ namespace Morph.CSContracts.Errors
 			/// <summary>
 			/// The error is from the evaluation phase
 			/// </summary>
-			Evaluation
+			Evaluation,
+			/// <summary>
+			/// The error is in what a user supplied (the files a web user uploaded with a web task)
+			/// </summary>
+			User
 		}
 	}
 }
