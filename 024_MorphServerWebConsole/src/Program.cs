@@ -112,8 +112,9 @@ public class Program
         // webhook gateway client stands nowhere) report nothing yet: the server stays starting.
         builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
         // configurations database and web automation: the configurations store (config/configurations.db, the file the
-        // post-install names; the start below creates its tables).
-        builder.Services.AddSingleton<IConfigurationsDbContext>(_ => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db")));
+        // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
+        builder.Services.AddSingleton<IConfigurationsDbContext>(sp => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db"),
+            sp.GetRequiredService<IDbSignatureKeyConfiguration>()));
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();

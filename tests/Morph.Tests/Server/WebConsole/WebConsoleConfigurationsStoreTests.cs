@@ -6,23 +6,31 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.CSContracts.Encryption;
 using Morph.Server.FSLogic.Interfaces;
+using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Models.DynamicLicenses;
+using Morph.Server.FSLogic.Models.WebHookGateway;
+using Morph.Server.FSLogic.Models.WebTasks;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
 // The configurations store of the started program (config/configurations.db, its tables made at start): a dynamic
 // licence assignment added in one scope is read back in the next once committed, and a change with a stale row
-// version is refused (data access only: no licence is checked here).
+// version is refused (data access only: no licence is checked here); a web space is found by its space name with a
+// valid signature, and a row changed outside the store reads back as tampered.
 public class WebConsoleConfigurationsStoreTests
 {
+    private readonly string system = Directory.CreateTempSubdirectory("morph-config-").FullName;
+
+    private WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", system)
+                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+
     [Fact]
     public void An_assignment_committed_in_one_scope_is_read_in_the_next_and_a_stale_update_is_refused()
     {
-        var system = Directory.CreateTempSubdirectory("morph-config-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", system)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+        using var factory = Start();
         using var client = factory.CreateClient();
         var store = factory.Services.GetRequiredService<IConfigurationsDbContext>();
 
@@ -39,5 +47,36 @@ public class WebConsoleConfigurationsStoreTests
             Assert.Throws<Exception>(() => scope.DynamicLicenseAssignmentsRepository.UpdateUser(id, Guid.NewGuid(), new UpdateUserDbDataRequest("pack-b", "")));
         }
         Assert.True(File.Exists(Path.Combine(system, "config", "configurations.db")));
+    }
+
+    [Fact]
+    public void A_web_space_is_found_by_its_space_name_and_a_row_changed_outside_the_store_reads_as_tampered()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var store = factory.Services.GetRequiredService<IConfigurationsDbContext>();
+
+        using (var scope = store.CreateScope())
+        {
+            scope.WebSpacesRepository.Create(new CreateWebSpaceDbRequest(" Sales ", new GatewayWebSpaceFqn("tenant", "ext-1"),
+                new WebSpaceConfiguration("Sales portal", "sales", "Orders"), new WebSpaceSyncDetails()));
+            scope.Commit();
+        }
+        using (var scope = store.CreateScope())
+        {
+            var stored = scope.WebSpacesRepository.GetBySpaceName("tenant", "sales").Value;
+            Assert.Equal(("Sales portal", "ext-1", true), (stored.WebSpaceConfiguration.Name, stored.GatewayWebSpaceFqn.externalWebSpaceId, stored.isSignatureValid));
+        }
+        using (var connection = store.CreateConnection())
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "UPDATE webSpace SET webSpaceConfigurationXml = replace(webSpaceConfigurationXml, 'Orders', 'Refunds')";
+            command.ExecuteNonQuery();
+        }
+        using (var scope = store.CreateScope())
+        {
+            Assert.False(scope.WebSpacesRepository.GetByExternalId("tenant", "ext-1").Value.isSignatureValid);
+        }
     }
 }

@@ -7,17 +7,19 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
     /// <summary>
     /// The configurations store of the server (config/configurations.db under the system folder): each
     /// scope gets a data context of its own over the file, with the repositories on it, all sharing one
-    /// lock. The web spaces, web tasks and advanced space licence repositories are not set: see
-    /// <see cref="CreateScope"/>.
+    /// lock (the web spaces signed with the gateway local entities key). The web tasks and advanced space licence
+    /// repositories are not set: see <see cref="CreateScope"/>.
     /// </summary>
     public sealed class SqliteConfigurationsDbContext : IConfigurationsDbContext
     {
         private readonly string sqlFilePath;
+        private readonly IDbSignatureKeyConfiguration dbSignatureKeyConfiguration;
         private readonly ISyncReadWriteLock @lock = new SyncReadWriteLock();
 
-        public SqliteConfigurationsDbContext(string sqlFilePath)
+        public SqliteConfigurationsDbContext(string sqlFilePath, IDbSignatureKeyConfiguration dbSignatureKeyConfiguration)
         {
             this.sqlFilePath = sqlFilePath;
+            this.dbSignatureKeyConfiguration = dbSignatureKeyConfiguration;
         }
 
         /// <summary>Creates the tables that the file does not hold yet.</summary>
@@ -26,10 +28,9 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
         public IDbConnection CreateConnection() => new SQLiteConnection("Data Source=" + this.sqlFilePath);
 
         /// <summary>
-        /// The web spaces and web tasks repositories stay unset: how their rows keep the settings
-        /// (webSpaceConfigurationXml, webTaskConfigurationXml, projectMeta) and the row signature that
-        /// isSignatureValid reports has no reader or writer in the tree; nor has the advanced space
-        /// licence repository (dynamic licensing).
+        /// The web tasks repository stays unset: how a web task row keeps its settings (webTaskConfigurationXml:
+        /// the visibility, parameter bindings and success behaviour unions) and its project (projectMeta) has no
+        /// reader or writer in the tree; nor has the advanced space licence repository (dynamic licensing).
         /// </summary>
         public IConfigurationsDbScope CreateScope()
         {
@@ -40,6 +41,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
                 context = context,
                 storageVersions = new ConfigurationsStorageVersionsRepository(this.@lock, context),
                 webhookBindings = new WebhookEndpointBindingsRepository(this.@lock, context),
+                webSpaces = new WebSpacesRepository(this.@lock, this.dbSignatureKeyConfiguration, context),
                 dynamicLicenses = new DynamicLicenseAssignmentsRepository { @lock = this.@lock, context = context },
             };
         }
