@@ -7,8 +7,8 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
     /// <summary>
     /// The configurations store of the server (config/configurations.db under the system folder): each
     /// scope gets a data context of its own over the file, with the repositories on it, all sharing one
-    /// lock (the web spaces signed with the gateway local entities key). The web tasks and advanced space licence
-    /// repositories are not set: see <see cref="CreateScope"/>.
+    /// lock (the web spaces signed with the gateway local entities key). The web tasks repository is not set: see
+    /// <see cref="CreateScope"/>.
     /// </summary>
     public sealed class SqliteConfigurationsDbContext : IConfigurationsDbContext
     {
@@ -30,7 +30,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
         /// <summary>
         /// The web tasks repository stays unset: how a web task row keeps its settings (webTaskConfigurationXml:
         /// the visibility, parameter bindings and success behaviour unions) and its project (projectMeta) has no
-        /// reader or writer in the tree; nor has the advanced space licence repository (dynamic licensing).
+        /// reader or writer in the tree.
         /// </summary>
         public IConfigurationsDbScope CreateScope()
         {
@@ -43,6 +43,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
                 webhookBindings = new WebhookEndpointBindingsRepository(this.@lock, context),
                 webSpaces = new WebSpacesRepository(this.@lock, this.dbSignatureKeyConfiguration, context),
                 dynamicLicenses = new DynamicLicenseAssignmentsRepository { @lock = this.@lock, context = context },
+                advancedSpaceLicenses = new DynamicAdvancedSpaceLicenseAssignmentsRepository(this.@lock, context),
             };
         }
     }
