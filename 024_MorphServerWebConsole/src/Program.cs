@@ -115,6 +115,19 @@ public class Program
         // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
         builder.Services.AddSingleton<IConfigurationsDbContext>(sp => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db"),
             sp.GetRequiredService<IDbSignatureKeyConfiguration>()));
+        // web automation: the webhook gateway: its settings, its key pairs (kept in the vault, read at start), the client
+        // factory (the gateway clients stand in stubs/WebHookClient: there is no gateway here, so every call is refused),
+        // the messages service the trigger webhook processor and the computing agents take, and the API server core hub,
+        // which starts the custom API server on the core start and reports its start.
+        builder.Services.AddSingleton<IWebHookGatewaySettingResolver, WebHookGatewaySettingResolver>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>();
+        builder.Services.AddSingleton<IWebhookGatewayKeystore>(sp => sp.GetRequiredService<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>());
+        builder.Services.AddSingleton<IWebHookApiClientFactory, Morph.Server.FSLogic.WebHooks.WebHookApiClientFactory>();
+        builder.Services.AddSingleton<IWebHookGatewayMessagesStatsService>(sp => new Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesStatsService(
+            sp.GetRequiredService<ITTLConcurrentDictionary<Guid, Morph.FSContracts.GatewayMessagesUsage>>(), TimeSpan.FromDays(1)));
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IAsyncNamedLock<string>, Morph.CSContracts.Util.AsyncNamedLock<string>>();
+        builder.Services.AddSingleton<IWebHookGatewayMessagesService, Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesService>();
+        builder.Services.AddSingleton<IEventBusHandler, ApiServerConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
         builder.Services.AddScoped<ApiFileOpsErrorFilterAttribute>();
@@ -501,6 +514,9 @@ public class Program
         {
             serverLogger.LogCritical(exception, "The server vault does not open on this platform: no user identities, no sign-in");
         }
+
+        // web automation: the gateway key pairs are read out of the vault (a vault that does not open is logged).
+        app.Services.GetRequiredService<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>().Init();
 
         // journal: the start opens the journal databases and starts the writing of queued events (nothing else starts it).
         app.Services.GetRequiredService<IActionsJournalService>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();

@@ -32,14 +32,18 @@ namespace Morph.WebHook.Client
     {
         Task<HasMessagesResponse> HasMessagesAsync(string webHookId, CancellationToken cancellationToken);
 
-        Task<ListResponseDto<HasMessagesResponse>> GetWebHooksWithMessagesAsync(CancellationToken cancellationToken);
+        /// <summary>The webhook endpoints of the client with their counts of messages not processed yet.</summary>
+        Task<ListResponseDto<WebHookResponseDto>> GetWebHooksAsync(CancellationToken cancellationToken);
 
         Task<MessagesResponse> GetMessagesAsync(string webHookId, string webHookSecretKey, int limit, bool peekOnly, CancellationToken cancellationToken);
 
         Task<MarkResponse> MarkMessagesAsync(string webHookId, string webHookSecretKey, MarkMessageRequest request, CancellationToken cancellationToken);
+    }
 
-        /// <summary>The plain payload of a message, opened with the key of the client its public key hash names.</summary>
-        byte[] DecryptPayload(MessageDto message);
+    /// <summary>The payload of a gateway message, opened with the key pair its public key hash names.</summary>
+    public static class SerializationExtensions
+    {
+        public static T DecryptPayload<T>(this IMessageClient client, MessageDto message) => throw new WebHookGatewayNotConfiguredException();
     }
 
     /// <summary>The gateway's web spaces.</summary>
@@ -116,16 +120,14 @@ namespace Morph.WebHook.Client
 
         public Task<HasMessagesResponse> HasMessagesAsync(string webHookId, CancellationToken cancellationToken) => NotConfigured<Task<HasMessagesResponse>>();
 
-        public Task<ListResponseDto<HasMessagesResponse>> GetWebHooksWithMessagesAsync(CancellationToken cancellationToken) =>
-            NotConfigured<Task<ListResponseDto<HasMessagesResponse>>>();
+        public Task<ListResponseDto<WebHookResponseDto>> GetWebHooksAsync(CancellationToken cancellationToken) =>
+            NotConfigured<Task<ListResponseDto<WebHookResponseDto>>>();
 
         public Task<MessagesResponse> GetMessagesAsync(string webHookId, string webHookSecretKey, int limit, bool peekOnly, CancellationToken cancellationToken) =>
             NotConfigured<Task<MessagesResponse>>();
 
         public Task<MarkResponse> MarkMessagesAsync(string webHookId, string webHookSecretKey, MarkMessageRequest request, CancellationToken cancellationToken) =>
             NotConfigured<Task<MarkResponse>>();
-
-        public byte[] DecryptPayload(MessageDto message) => NotConfigured<byte[]>();
     }
 
     public sealed class WebSpaceClient : GatewayClientStandIn, IWebSpaceClient

@@ -21,7 +21,7 @@ namespace Morph.Server.FSLogic.WebHooks
   ///   Consumes WebHook messages via the WebHook Gateway.
   /// </synopsis>
   [Serializable]
-  public class WebHookGatewayMessagesService : IWebHookGatewayMessagesService
+  public partial class WebHookGatewayMessagesService : IWebHookGatewayMessagesService
   {
     /// <inheritdoc />
     public Task<bool> HasPendingMessagesAsync(string webHookEndpointId, CancellationToken cancellationToken)

@@ -7,7 +7,7 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
     /// The local key pair of the current Morph server that is created on the first connection.
     /// </summary>
     [Serializable]
-    public class WebhookGatewayKeyPair
+    public partial class WebhookGatewayKeyPair
     {
         #pragma warning disable CS1591 // Missing XML comment for publicly visible type or member
 
