@@ -18,9 +18,9 @@ namespace Morph.Tests.Server.WebConsole;
 // The server status in the started program: once each feature core (API server, tasks, data catalog, web
 // automation) has reported its start on the program's event bus, the server counts as started and the status API
 // says so (before, it answers with its error code); the status page answers 503 either way, as its code does. The
-// tasks and data catalog cores report by themselves once the host serves; the API server and web automation cores
-// cannot start here, so the test reports theirs. The vault in memory gives the service users and the anonymous
-// caller of the status API their identities (see WebConsoleSignInTests).
+// API server, tasks and data catalog cores report by themselves once the host serves; the web automation core
+// cannot start here (its orchestrator waits on the web tasks services), so the test reports its start. The vault in
+// memory gives the service users and the anonymous caller of the status API their identities (see WebConsoleSignInTests).
 public class WebConsoleServerStatusTests
 {
     [Fact]
@@ -34,8 +34,11 @@ public class WebConsoleServerStatusTests
         var starting = JObject.Parse(await client.GetStringAsync("/api/v1/server/status"));
         var bus = factory.Services.GetRequiredService<IEventBusService>();
 
-        bus.EnqueueEvent(new ApiServerServiceCoreStartedEvent(null));
-        await Task.Delay(300);
+        for (var i = 0; i < 50 && status.GlobalServerStatus != GlobalServerStatus.CoreServicesStarted; i++)
+        {
+            await Task.Delay(100);
+        }
+        await Task.Delay(500);
         var beforeLast = status.GlobalServerStatus;
         bus.EnqueueEvent(new WebAutomationServiceCoreStartedEvent(null));
         for (var i = 0; i < 50 && !status.IsReady(); i++)

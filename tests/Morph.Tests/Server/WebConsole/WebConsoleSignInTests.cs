@@ -30,10 +30,23 @@ namespace Morph.Tests.Server.WebConsole;
 // protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
 public class WebConsoleSignInTests
 {
-    internal sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault
+    internal sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault, IServerCredentialVault
     {
         private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
         private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
+        private readonly Dictionary<string, System.Xml.Linq.XDocument> gatewayKeys = new(), hostKeys = new();
+        private readonly Dictionary<string, string> spacePasswords = new();
+        public string DatabasePath => ":memory:";
+        public KeyValuePair<string, System.Xml.Linq.XDocument>[] ReadAllGatewayKeys() => gatewayKeys.ToArray();
+        public void DeleteGatewayKey(string publicKeyHash) => gatewayKeys.Remove(publicKeyHash);
+        public void SaveGatewayKey(string publicKeyHash, System.Xml.Linq.XDocument body) => gatewayKeys[publicKeyHash] = body;
+        public KeyValuePair<string, System.Xml.Linq.XDocument>[] ReadAllSftpServerHostKeys() => hostKeys.ToArray();
+        public void SaveSftpServerHostKey(string publicKeyHash, System.Xml.Linq.XDocument body) => hostKeys[publicKeyHash] = body;
+        public void DeleteSftpServerHostKey(string publicKeyHash) => hostKeys.Remove(publicKeyHash);
+        public string LoadSpaceReadPassword(string spaceName, string repositoryThumbprint) => spacePasswords.GetValueOrDefault(spaceName + "/" + repositoryThumbprint)!;
+        public void SaveSpaceReadPassword(string spaceName, string repositoryThumbprint, string password) => spacePasswords[spaceName + "/" + repositoryThumbprint] = password;
+        public int DeleteSpacePasswords(string spaceName) => spacePasswords.Keys.Where(k => k.StartsWith(spaceName + "/")).ToList().Count(spacePasswords.Remove);
+        public void CopyDatabaseTo(string backupFilename) => throw new NotSupportedException();
         public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
         public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
         public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
