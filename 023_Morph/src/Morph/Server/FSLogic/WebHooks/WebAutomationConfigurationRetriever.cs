@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.WebHooks
     using Morph.Server.FSLogic.Models.WebHookGateway;
     using Morph.Server.FSLogic.WebHooks.Interfaces;
 
-    public class WebAutomationConfigurationRetriever : IWebAutomationConfigurationRetriever
+    public partial class WebAutomationConfigurationRetriever : IWebAutomationConfigurationRetriever
     {
         internal IWebHookGatewaySettingResolver webHookGatewaySettingResolver;
         internal ISpacesService spacesService;
