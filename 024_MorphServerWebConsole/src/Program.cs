@@ -115,7 +115,7 @@ public class Program
         // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
         builder.Services.AddSingleton<IConfigurationsDbContext>(sp => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db"),
             sp.GetRequiredService<IDbSignatureKeyConfiguration>()));
-        // web automation: the webhook gateway: its settings, its key pairs (kept in the vault, read at start), the client
+        // web automation: the webhook gateway: its settings (and their changes), its key pairs (kept in the vault, read at start), the client
         // factory (the gateway clients stand in stubs/WebHookClient: there is no gateway here, so every call is refused),
         // the messages service the trigger webhook processor and the computing agents take, and the API server core hub,
         // which starts the custom API server on the core start and reports its start.
@@ -123,6 +123,7 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>();
         builder.Services.AddSingleton<IWebhookGatewayKeystore>(sp => sp.GetRequiredService<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>());
         builder.Services.AddSingleton<IWebHookApiClientFactory, Morph.Server.FSLogic.WebHooks.WebHookApiClientFactory>();
+        builder.Services.AddSingleton<IWebHookGatewayConnectionConfigurationService, Morph.Server.FSLogic.WebHooks.GatewayConnectionSettingsService>();
         builder.Services.AddSingleton<IWebHookGatewayMessagesStatsService>(sp => new Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesStatsService(
             sp.GetRequiredService<ITTLConcurrentDictionary<Guid, Morph.FSContracts.GatewayMessagesUsage>>(), TimeSpan.FromDays(1)));
         builder.Services.AddSingleton<Morph.CSContracts.Util.IAsyncNamedLock<string>, Morph.CSContracts.Util.AsyncNamedLock<string>>();

@@ -7,6 +7,7 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.WebHook.ApiModels;
 using Morph.WebHook.ApiModels.Exceptions;
 using Morph.WebHook.Client;
@@ -17,8 +18,8 @@ namespace Morph.Server.FSLogic.WebHooks
   /// <summary>
   /// The flows of the gateway messages service: each builds the messages client of the gateway (the factory refuses
   /// when no gateway is configured) and asks it; reads of one endpoint run one at a time (its named lock), an
-  /// endpoint the gateway told to retry later is answered TooManyRequests until then, and the usage of each read and
-  /// acknowledgement is kept for the run session that asked.
+  /// endpoint the gateway told to retry later is answered TooManyRequests until then, an endpoint the gateway does not
+  /// know is WebhookEndpointNotFound, and the usage of each read and acknowledgement is kept for the run session that asked.
   /// </summary>
   public partial class WebHookGatewayMessagesService
   {
@@ -136,6 +137,10 @@ namespace Morph.Server.FSLogic.WebHooks
             ? WebHookGetMessagesResponse.TooManyRequests
             : WebHookGetMessagesResponse.QuotaExceeded;
         }
+        catch (NotFoundException ex)
+        {
+          throw new WebhookEndpointNotFound(endpointId, ex);
+        }
       }
     }
 
@@ -169,7 +174,15 @@ namespace Morph.Server.FSLogic.WebHooks
           }).ToArray(),
         };
         var (client, _) = this.service.apiClientFactory.BuildMessagesApiClient();
-        var response = await client.MarkMessagesAsync(this.link.WebHookEndpointId, this.link.WebHookSecretKey, markRequest, this.cancellationToken).ConfigureAwait(false);
+        MarkResponse response;
+        try
+        {
+          response = await client.MarkMessagesAsync(this.link.WebHookEndpointId, this.link.WebHookSecretKey, markRequest, this.cancellationToken).ConfigureAwait(false);
+        }
+        catch (NotFoundException ex)
+        {
+          throw new WebhookEndpointNotFound(this.link.WebHookEndpointId, ex);
+        }
         SaveUsage(this.request.SessionId, id => this.service.webHookStatsService.SaveConfirmationInfo(id,
           new ConfirmationMessagesUsageData(this.link.WebHookEndpointId, acknowledgments.Length, acknowledgments.Count(x => x.AcknowledgmentSignal == AcknowledgmentSignal.Ack))));
         return AcknowledgeResultDtoMapper.MapFromDto(response);

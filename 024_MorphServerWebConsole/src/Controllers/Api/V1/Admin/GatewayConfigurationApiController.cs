@@ -163,7 +163,7 @@ public class GatewayConfigurationApiController : BaseApiController
                 // download size.
                 Response.ContentLength = contentBytes.Length;
 
-                return fileResult;
+                return fileResult as IActionResult;
             }, e => ErrorResponseBuilder.GeneralError(e.Message));
     }
 

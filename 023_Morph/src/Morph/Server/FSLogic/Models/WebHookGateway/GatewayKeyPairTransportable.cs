@@ -17,6 +17,9 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
 
         public byte[] Bytes { get; }
 
+        /// <summary>The exported file's content, the name the console's export actions read it by.</summary>
+        public byte[] Content => this.Bytes;
+
         public string MimeType { get; }
 
         public string FileName { get; }
