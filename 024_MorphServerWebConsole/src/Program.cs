@@ -118,7 +118,7 @@ public class Program
         // web automation: the webhook gateway: its settings (and their changes), its key pairs (kept in the vault, read at start), the client
         // factory (the gateway clients stand in stubs/WebHookClient: there is no gateway here, so every call is refused),
         // the messages service the trigger webhook processor and the computing agents take, and the API server core hub,
-        // which starts the custom API server on the core start and reports its start.
+        // which starts the custom API server on the core start (its credentials kept in the server vault) and reports its start.
         builder.Services.AddSingleton<IWebHookGatewaySettingResolver, WebHookGatewaySettingResolver>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>();
         builder.Services.AddSingleton<IWebhookGatewayKeystore>(sp => sp.GetRequiredService<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>());
@@ -128,6 +128,7 @@ public class Program
             sp.GetRequiredService<ITTLConcurrentDictionary<Guid, Morph.FSContracts.GatewayMessagesUsage>>(), TimeSpan.FromDays(1)));
         builder.Services.AddSingleton<Morph.CSContracts.Util.IAsyncNamedLock<string>, Morph.CSContracts.Util.AsyncNamedLock<string>>();
         builder.Services.AddSingleton<IWebHookGatewayMessagesService, Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesService>();
+        builder.Services.AddSingleton<Morph.CSContracts.Encryption.IApiServerCredentialsVault>(sp => (Morph.CSContracts.Encryption.IApiServerCredentialsVault)sp.GetRequiredService<IProviderCredentialsVault>());
         builder.Services.AddSingleton<IEventBusHandler, ApiServerConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
         builder.Services.AddSingleton<IWebConsoleDatasetExchangeStore>(_ => new WebConsoleDatasetExchangeStore(serverLogger));
