@@ -107,9 +107,9 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
         // server status: the data catalog core hub, which starts that feature once the core services have started
         // and then reports its core start (its orchestrator and platform service: see space files below; the space
-        // tasks core: see space tasks below). The API server core (its modules orchestrator waits on the custom API
-        // server module, out) and the web automation core (its orchestrator takes the gateway sync clients, whose
-        // webhook gateway client stands nowhere) report nothing yet: the server stays starting.
+        // tasks core: see space tasks below; the API server core: see web automation below). The web automation core
+        // reports nothing yet (its orchestrator takes the web tasks and executions service factories, whose services
+        // stand nowhere, and gateway sync clients of another version): the server stays starting.
         builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
         // configurations database and web automation: the configurations store (config/configurations.db, the file the
         // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
@@ -117,7 +117,8 @@ public class Program
             sp.GetRequiredService<IDbSignatureKeyConfiguration>()));
         // web automation: the webhook gateway: its settings (and their changes), its key pairs (kept in the vault, read at start), the client
         // factory (the gateway clients stand in stubs/WebHookClient: there is no gateway here, so every call is refused),
-        // the messages service the trigger webhook processor and the computing agents take, and the API server core hub,
+        // the messages service the trigger webhook processor and the computing agents take, the web automation environment
+        // of a space (its gateway settings and stored web space), and the API server core hub,
         // which starts the custom API server on the core start (its credentials kept in the server vault) and reports its start.
         builder.Services.AddSingleton<IWebHookGatewaySettingResolver, WebHookGatewaySettingResolver>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>();
@@ -128,6 +129,7 @@ public class Program
             sp.GetRequiredService<ITTLConcurrentDictionary<Guid, Morph.FSContracts.GatewayMessagesUsage>>(), TimeSpan.FromDays(1)));
         builder.Services.AddSingleton<Morph.CSContracts.Util.IAsyncNamedLock<string>, Morph.CSContracts.Util.AsyncNamedLock<string>>();
         builder.Services.AddSingleton<IWebHookGatewayMessagesService, Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesService>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebAutomationConfigurationRetriever, Morph.Server.FSLogic.WebHooks.WebAutomationConfigurationRetriever>();
         builder.Services.AddSingleton<Morph.CSContracts.Encryption.IApiServerCredentialsVault>(sp => (Morph.CSContracts.Encryption.IApiServerCredentialsVault)sp.GetRequiredService<IProviderCredentialsVault>());
         builder.Services.AddSingleton<IEventBusHandler, ApiServerConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();
@@ -458,10 +460,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
-        // Not added yet: the hubs that start the modules on the core start (ApiServerConfigurationsEventHub) and keep the
-        // transaction registry (ApiServerTransactionTrackerEventHub). The modules read their endpoint files through the
-        // computing agents, whose run session factory waits on the same missing services: a hub the bus cannot build
-        // stops the bus at its first event (the spaces load among them).
+        // The hub that starts the modules on the core start (ApiServerConfigurationsEventHub) is registered with web
+        // automation (above); the one that keeps the transaction registry (ApiServerTransactionTrackerEventHub) is not added yet.
         // The locks of the API server databases, and the computations service the routed endpoint handler hands a
         // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
         // takes are registered with the tasks and catalog modules).
