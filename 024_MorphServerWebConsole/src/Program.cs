@@ -118,7 +118,7 @@ public class Program
         // web automation: the webhook gateway: its settings (and their changes), its key pairs (kept in the vault, read at start), the client
         // factory (the gateway clients stand in stubs/WebHookClient: there is no gateway here, so every call is refused),
         // the messages service the trigger webhook processor and the computing agents take, the web automation environment
-        // of a space (its gateway settings and stored web space), and the API server core hub,
+        // of a space (its gateway settings and stored web space), the task bindings of the gateway endpoints, and the API server core hub,
         // which starts the custom API server on the core start (its credentials kept in the server vault) and reports its start.
         builder.Services.AddSingleton<IWebHookGatewaySettingResolver, WebHookGatewaySettingResolver>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.WebhookGatewayKeystore>();
@@ -130,6 +130,7 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Util.IAsyncNamedLock<string>, Morph.CSContracts.Util.AsyncNamedLock<string>>();
         builder.Services.AddSingleton<IWebHookGatewayMessagesService, Morph.Server.FSLogic.WebHooks.WebHookGatewayMessagesService>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebAutomationConfigurationRetriever, Morph.Server.FSLogic.WebHooks.WebAutomationConfigurationRetriever>();
+        builder.Services.AddSingleton<IWebHookTaskBoundService, Morph.Server.FSLogic.WebHooks.WebHookTaskBoundService>();
         builder.Services.AddSingleton<Morph.CSContracts.Encryption.IApiServerCredentialsVault>(sp => (Morph.CSContracts.Encryption.IApiServerCredentialsVault)sp.GetRequiredService<IProviderCredentialsVault>());
         builder.Services.AddSingleton<IEventBusHandler, ApiServerConfigurationsEventHub>();
         builder.Services.AddSingleton<IGlobalWebhookRegistry, GlobalWebhookRegistry>();

@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.WebHookGateway;
 namespace Morph.Server.FSLogic.WebHooks
 {
     [Serializable]
-    public class WebHookTaskBoundService : IWebHookTaskBoundService
+    public partial class WebHookTaskBoundService : IWebHookTaskBoundService
     {
         internal IConfigurationsDbContext dbContext;
 

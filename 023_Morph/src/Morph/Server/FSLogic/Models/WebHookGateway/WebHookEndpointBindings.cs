@@ -113,6 +113,12 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
             this.OnPushReceivedAction = onPushReceivedAction;
         }
 
+        /// <summary>A binding as it is being set now (the store gives it its time when it writes it).</summary>
+        public WebHookEndpointBindingEntity(string tenantId, string endpointId, OnPushReceivedAction onPushReceivedAction)
+            : this(DateTime.UtcNow, tenantId, endpointId, onPushReceivedAction)
+        {
+        }
+
         public DateTime LastUpdated { get; }
 
         public string TenantId { get; }
