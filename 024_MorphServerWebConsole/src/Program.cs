@@ -230,6 +230,23 @@ public class Program
         // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
         // implements yet: without them the feature of each space fails and the tasks API answers so.
         builder.Services.AddSpaceTask();
+        // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal), with the others.
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceSpecificTaskAuthorizationHandler));
+        // space tasks (a start through the computations): the catalog service of the spaces, which the catalog start
+        // profile builders of the computations take (with the factory of the validators of a run's result), with its
+        // evaluator of catalog assets and the evaluators of each kind.
+        // That of Power BI assets waits on the 005 Power BI asset driver (out): the evaluator is handed none, and the
+        // evaluation of a Power BI asset fails.
+        builder.Services.AddSingleton<ISpaceCatalogService, SpaceCatalogService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.IResultValidatorFactory, Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.ResultValidatorFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.IPartitionEvaluator, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.PartitionEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogTableauAssetResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.TableauEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogStaticServerFileResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.StaticFileEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogFolderResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.StaticFolderEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEvaluatorService>(sp => new Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.CatalogEvaluatorService(
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogTableauAssetResult>>(), null,
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogStaticServerFileResult>>(),
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogFolderResult>>(), sp.GetRequiredService<ISpaceCatalogServicesOrchestrator>()));
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]

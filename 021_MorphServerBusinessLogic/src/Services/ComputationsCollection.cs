@@ -28,6 +28,9 @@ namespace Morph.Server.BusinessLogic.Services
             {
                 throw new InvalidOperationException($"Computation '{computationMetadata.ComputationId}' is already registered");
             }
+
+            // Added, a computation leaves its draft (which is never shown) for the queue of its start.
+            computationMetadata.SetEnqueuedState();
         }
 
         public bool TryRemove(string computationId, out Computation computationMetadata)

@@ -119,9 +119,9 @@ namespace Morph.Server.BusinessLogic.Services
                 // but not passed on.
                 return await _catalogEvaluatorService.EvaluateAsync(
                     space: space,
-                    catalogAsset: asset,
-                    assetParameters: assetParameters,
-                    cancellationToken: cancellationToken);
+                    entity: asset,
+                    overrideParameters: assetParameters,
+                    token: cancellationToken);
             }
             finally
             {
@@ -256,7 +256,7 @@ namespace Morph.Server.BusinessLogic.Services
 
                         return new ParameterInfoResult
                         {
-                            Parameters = tableauAsset.Filters?.Select(filter =>
+                            Parameters = tableauAsset.Filters?.Select<TableauFilter, MorphParameter>(filter =>
                             {
                                 string name;
                                 MorphParameterValueListItem[] options;
@@ -311,7 +311,7 @@ namespace Morph.Server.BusinessLogic.Services
 
                         return new ParameterInfoResult
                         {
-                            Parameters = powerBiAsset.Filters?.Select(filter =>
+                            Parameters = powerBiAsset.Filters?.Select<PowerBiFilter, MorphParameter>(filter =>
                             {
                                 if (filter.MultipleValues && 
                                     !string.IsNullOrWhiteSpace(filter.Separator))
@@ -530,8 +530,8 @@ namespace Morph.Server.BusinessLogic.Services
                 // The item keeps its name, but Fail still guards against any collision the
                 // repository might detect.
                 var result = repo.UpdateExistingItem(updatedEntity, onCollision: CatalogSetItemOptions.OnCollision.Fail,
-                    validationBehavior: CatalogSetItemOptions.ValidationBehavior.Default, 
-                    initiatorUserName: initiatorUserName);
+                    validation: CatalogSetItemOptions.ValidationBehavior.Default, 
+                    userIdentity: initiatorUserName);
                 
                 await NotifyUpdatedIfExistsAsync(result, space, initiatorContext).ConfigureAwait(false);
                 
@@ -627,8 +627,8 @@ namespace Morph.Server.BusinessLogic.Services
                 }
                 
                 var repo = _catalogOrchestrator.GetRepository(space);
-                var item = repo.UpdateExistingItem(entity, onCollision, validationBehavior: validationBehavior,
-                    initiatorUserName: initiatorUserName);
+                var item = repo.UpdateExistingItem(entity, onCollision, validation: validationBehavior,
+                    userIdentity: initiatorUserName);
                 await NotifyUpdatedIfExistsAsync(item, space, initiatorContext).ConfigureAwait(false);
                 return item;
             }
@@ -950,7 +950,7 @@ namespace Morph.Server.BusinessLogic.Services
                 updatedEntity.LastEditedBy = initiatorUserName;
 
                 var updated = repo.UpdateExistingItem(updatedEntity, onCollision: CatalogSetItemOptions.OnCollision.Fail, 
-                    validationBehavior: CatalogSetItemOptions.ValidationBehavior.Default, initiatorUserName: initiatorUserName);
+                    validation: CatalogSetItemOptions.ValidationBehavior.Default, userIdentity: initiatorUserName);
                 
                 await NotifyUpdatedIfExistsAsync(updated, space, initiatorContext).ConfigureAwait(false);
                 // The added related asset is returned, not the updated parent.
@@ -998,7 +998,7 @@ namespace Morph.Server.BusinessLogic.Services
                 updatedEntity.LastEditedBy = initiatorUserName;
 
                 var updated = repo.UpdateExistingItem(updatedEntity, onCollision: CatalogSetItemOptions.OnCollision.Fail, 
-                    validationBehavior: CatalogSetItemOptions.ValidationBehavior.Default, initiatorUserName: initiatorUserName);
+                    validation: CatalogSetItemOptions.ValidationBehavior.Default, userIdentity: initiatorUserName);
                 
                 await NotifyUpdatedIfExistsAsync(updated, space, initiatorContext).ConfigureAwait(false);
                 return true;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -8,8 +9,11 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy;
 using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.Triggers;
@@ -18,19 +22,21 @@ using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
 using Morph.Server.FSLogic.Models.Triggers;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
-// file the space has not is refused before anything is stored. (A valid task created over the API is refused: no
-// handler takes the specific task operations' requirements; its start waits on the computations management service,
-// which the program cannot register yet.)
+// file the space has not is refused before anything is stored; a task created, changed, started and deleted by a user
+// whose role lets it edit the tasks (the start reaches the computations, and the in-process agent's run of it ends in
+// the engine's licence refusal).
 // Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
 // server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
 // features), and a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
 // feature of a space takes them).
+[Collection("Licensing service")]
 public class WebConsoleSpaceTasksTests
 {
     public class NoTriggers : DispatchProxy
@@ -43,24 +49,33 @@ public class WebConsoleSpaceTasksTests
         };
     }
 
-    [Fact]
-    public async Task A_task_of_a_space_is_listed_and_read_over_http()
+    // The signal strategy of the task runs, where the program registers none (it waits on the notifications service).
+    public class TaskSignals : DispatchProxy
     {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == "get_NotificationStrategyType" ? NotificationStrategyType.Task : method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
+    }
+
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
-        using var client = factory.CreateClient();
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
+                .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
+
+    // A client signed in as Alice, whose role in the Default space grants the given permissions.
+    private static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
+    {
+        var client = factory.CreateClient();
         var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
         using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var space = RoleScope.ForSpace("Default");
             var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
-                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(permissions))));
             var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
             scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
             scope.Commit();
@@ -68,11 +83,25 @@ public class WebConsoleSpaceTasksTests
         var nonce = await WebConsoleSignInTests.Nonce(client);
         var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        return client;
+    }
+
+    private static async Task<IComposedServerTaskFeature> TaskFeature(IServiceProvider services)
+    {
         // The feature of the space is built once the core start's event reaches the tasks hub.
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
         for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
-            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
-        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
+            feature = services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        return feature!.Value;
+    }
+
+    [Fact]
+    public async Task A_task_of_a_space_is_listed_and_read_over_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun);
+        var tasks = (await TaskFeature(factory.Services)).ServerTasksRepository.SpaceTasks;
         var job = tasks.BuildEmptyJob();
         job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
         tasks.AddNewJob(job);
@@ -89,5 +118,36 @@ public class WebConsoleSpaceTasksTests
         Assert.Contains(job.ID.ToString(), listBody);
         Assert.True(read.IsSuccessStatusCode, readBody);
         Assert.Contains("nightly.morph", readBody);
+    }
+
+    [Fact]
+    public async Task A_task_is_created_changed_started_and_deleted_over_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        var project = Path.Combine(systemFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath);
+        await TaskFeature(factory.Services);
+
+        var created = await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project, note = "first" });
+        var createdBody = await created.Content.ReadAsStringAsync();
+        Assert.Equal(201, (int)created.StatusCode);
+        var id = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "id");
+        var changed = await client.PutAsJsonAsync("/api/v1/space/default/tasks/" + id, new { projectFile = project, note = "second" });
+        Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.Contains("second", await (await client.GetAsync("/api/v1/space/default/tasks/" + id)).Content.ReadAsStringAsync());
+
+        var started = await client.PostAsync("/api/v1/space/default/computations/start/task/" + id, null);
+        var startedBody = await started.Content.ReadAsStringAsync();
+        Assert.True(started.IsSuccessStatusCode, startedBody);
+        var computationId = WebConsoleSignInTests.Field(JObject.Parse(startedBody), "computationId");
+        Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
+        Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
+
+        var deleted = await client.DeleteAsync("/api/v1/space/default/tasks/" + id);
+        Assert.True(deleted.IsSuccessStatusCode, await deleted.Content.ReadAsStringAsync());
+        var gone = await client.GetAsync("/api/v1/space/default/tasks/" + id);
+        Assert.True(404 == (int)gone.StatusCode, await gone.Content.ReadAsStringAsync());
     }
 }

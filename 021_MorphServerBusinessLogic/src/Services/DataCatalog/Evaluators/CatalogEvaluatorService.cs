@@ -92,8 +92,7 @@ namespace Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators
                         throw new ApiBadRequestException("Section is not associated with any asset yet");
 
                     var repository = _catalogOrchestrator.GetRepository(space);
-                    // The second tuple element is not needed for evaluation.
-                    var (entity, _) = repository.Get(itemId.Value);
+                    var entity = repository.Get(itemId.Value);
                     if (entity == null)
                         throw new ApiBadRequestException("Section is associated with an asset that is not found");
 

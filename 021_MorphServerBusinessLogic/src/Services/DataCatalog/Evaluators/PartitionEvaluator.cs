@@ -37,7 +37,7 @@ public class PartitionEvaluator : IPartitionEvaluator
     private Task<FileManagerEngine> BuildFileManagerEngine(IServerSpace space, CancellationToken token)
     {
         return _fileBrowserEngineFactory.BuildEngineAsync(
-            dataConnectorsProvider: new FileManagerEngine.ConnectorProvider(() =>
+            connectorProvider: new FileManagerEngine.ConnectorProvider(() =>
             {
                 //This should always succeed, it is just a cached thing
                 var collectionResult = _sharedConnectorsService.GetDataConnectorsCollection(space);
@@ -48,7 +48,7 @@ public class PartitionEvaluator : IPartitionEvaluator
             }),
             serverLinkProvider: new FileManagerEngine.ServerLinkProvider(() => null), //Morph links not supported
             //We need connections for file transfers and we don't differentiate target connections, so all can share
-            sessionPool: _fileSessionPool,
+            fileSessionPool: _fileSessionPool,
             locationRepository: null, //No morph connections
             serverConnectionProvider: null, //No morph connections
             licenseFilter: null, //This is not relevant

@@ -14,8 +14,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// controller; the base answers a refused request as the access filters do: 401 to an anonymous
     /// initiator, 403 with a message to a known one. Each request is first authenticated by its session key
     /// (AuthenticateByHeader, the lowest filter order), which stores the initiator the access filters read.
+    /// An exception of an action is answered by the API error filter (which reads the actions'
+    /// ApiErrorHandlingConfiguration), as the controllers outside this base name it themselves.
     /// </summary>
     [AuthenticateByHeader]
+    [ServiceFilter(typeof(ApiErrorFilterAttribute))]
     public abstract class BaseApiController : Controller
     {
         private const string DefaultForbiddenMessage = "Accessing to this resource is forbidden.";
