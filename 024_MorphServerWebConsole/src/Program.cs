@@ -247,6 +247,11 @@ public class Program
             sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogTableauAssetResult>>(), null,
             sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogStaticServerFileResult>>(),
             sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogFolderResult>>(), sp.GetRequiredService<ISpaceCatalogServicesOrchestrator>()));
+        // space tasks (the run of a task on the in-process agent): the catalog shim the engine of the run reaches the
+        // space's catalog through, with the metrics and states of the catalog it reads.
+        builder.Services.AddSingleton<Morph.FSContracts.Catalog.ICatalogServiceShim, InprocCatalogServiceShim>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogMetricService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogMetricService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogStateService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogStateService>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]

@@ -28,4 +28,9 @@ public enum FieldDataRole
 	/// A field the server sends with no role (another version of the catalog client reads it so).
 	/// </summary>
 	Metadata = 4,
+	/// <summary>
+	/// A field the dataset of an item brings that its metadata did not hold yet (the in-process catalog shim of the
+	/// server adds it so).
+	/// </summary>
+	Data = 5,
 }

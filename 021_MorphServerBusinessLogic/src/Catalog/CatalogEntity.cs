@@ -40,6 +40,12 @@ namespace Morph.Server.BusinessLogic.Catalog
         public string SearchLookup { get; set; }
 
         /// <summary>
+        /// The path of the containing directory without its trailing separator (empty at the root); a directory,
+        /// whose path ends in the separator, gives its own path.
+        /// </summary>
+        public string ParentDirectoryPathTrimmed => CatalogRepository.CalculateParentDirectoryPath(FullPath, false);
+
+        /// <summary>
         /// Null when metadata was not read or the item has none.
         /// </summary>
         public List<CatalogMetadataEntity> Metadata { get; set; }

@@ -530,8 +530,8 @@ namespace Morph.Server.BusinessLogic.Services
 
                     if (item.ResultDetail is CatalogDatabaseQueryResult dbResult)
                         return dbResult.AsQuery()?.Model?.TableName?.ToString(
-                            defaultValueText: "",
-                            noSelectionValueText: "specified by the first value in ");
+                            wrap: "",
+                            firstValueText: "specified by the first value in ");
                     
                     if (item.ResultDetail is 
                         CatalogStaticDatasetResult or 
@@ -1023,10 +1023,10 @@ namespace Morph.Server.BusinessLogic.Services
             var tempFilePath = FileSystemUtil.GetRandomTempFileNameInFolder(folderPath);
             try
             {
-                using (var streamToWriteTo = File.Open(tempFilePath, FileMode.Create))
+                using (var streamToWriteTo = System.IO.File.Open(tempFilePath, FileMode.Create))
                     await source.CopyToAsync(streamToWriteTo, 8 * 1024, token);
                 FileSystemUtil.ReplaceTargetFileWithTempFile(outputFilePath,
-                    tempFilePath, FileExistsOptionWithRename.Overwrite, token: token);
+                    tempFilePath, FileExistsOptionWithRename.Overwrite, cancellationToken: token);
                 return RetrievalResult.NewTransparent(result.Warnings);
             }
             catch (Exception)
