@@ -230,8 +230,10 @@ public class Program
         // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
         // implements yet: without them the feature of each space fails and the tasks API answers so.
         builder.Services.AddSpaceTask();
-        // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal), with the others.
+        // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal) and the task
+        // groups handler, with the others.
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceSpecificTaskAuthorizationHandler));
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceTaskGroupsAuthorizationHandler));
         // space tasks (a start through the computations): the catalog service of the spaces, which the catalog start
         // profile builders of the computations take (with the factory of the validators of a run's result), with its
         // evaluator of catalog assets and the evaluators of each kind.

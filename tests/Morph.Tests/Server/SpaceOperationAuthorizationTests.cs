@@ -11,6 +11,8 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
+using Morph.Server.FSLogic.Authorization.Operations;
+using Morph.Server.FSLogic.Models.Spaces;
 using Xunit;
 
 namespace Morph.Tests.Server;
@@ -122,5 +124,53 @@ public class SpaceOperationAuthorizationTests
 
         Assert.True((await Status(Permissions(new SpaceEffectivePermissions("sales", new[] { SpaceRolePermission.BoardsSee })))).Succeeded);
         Assert.False((await Status(Permissions())).Succeeded);
+    }
+
+    // A space whose tasks feature is on or off; the task rules read its name and features.
+    public class TasksSpace : DispatchProxy
+    {
+        public ServerSpaceFeatures Features = new ServerSpaceFeatures();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args) => targetMethod.Name switch
+        {
+            "get_Name" or "get_NameNormalized" => "sales",
+            "get_SpaceFeatures" => Features,
+            _ => throw new NotSupportedException(targetMethod.Name),
+        };
+    }
+
+    // The operations on one task and on the task groups (the sets the tasks controllers ask for) need the task grants
+    // the space shows for them: seeing and running tasks gives the journal, the deletion and the groups list; editing
+    // tasks without their project path gives changes and the groups management, not a new task nor another project
+    // file; editing with the project path gives all; nothing is given while the tasks feature is off.
+    [Fact]
+    public async Task Task_operations_are_allowed_by_the_task_grants_of_the_space()
+    {
+        static async Task<string> Allowed(bool tasksOn, params SpaceRolePermission[] permissions)
+        {
+            var service = new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                new IAuthorizationHandler[] { new SpaceSpecificTaskAuthorizationHandler(), new SpaceTaskGroupsAuthorizationHandler() }, null);
+            var initiator = new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", permissions)), null);
+            var space = DispatchProxy.Create<IServerSpace, TasksSpace>();
+            ((TasksSpace)(object)space).Features.SetTasks(new TasksFeatureConfiguration(SpaceFeatureToggle.FromBool(tasksOn)));
+            var allowed = "";
+            foreach (var (name, requirements) in new[]
+                     {
+                         ("create", SpecificTaskOperations.TaskCreate), ("journal", SpecificTaskOperations.TaskJournalView),
+                         ("modify", SpecificTaskOperations.TaskModify), ("project", SpecificTaskOperations.TaskChangeProjectFile),
+                         ("delete", SpecificTaskOperations.TaskDeletion),
+                     })
+            {
+                if ((await service.AuthorizeAsync(initiator, new SpaceTaskResource(space, null), requirements)).Succeeded) allowed += name + " ";
+            }
+            if ((await service.AuthorizeAsync(initiator, new SpaceResource(space), TaskGroupsOperations.TaskGroupsList)).Succeeded) allowed += "groups ";
+            if ((await service.AuthorizeAsync(initiator, new SpaceResource(space), TaskGroupsOperations.TaskGroupsManage)).Succeeded) allowed += "manage ";
+            return allowed.Trim();
+        }
+
+        Assert.Equal("journal delete groups", await Allowed(true, SpaceRolePermission.TasksSeeAndRun));
+        Assert.Equal("modify manage", await Allowed(true, SpaceRolePermission.TasksEditNotProjectPath));
+        Assert.Equal("create journal modify project delete groups manage", await Allowed(true, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath));
+        Assert.Equal("", await Allowed(false, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath));
     }
 }
