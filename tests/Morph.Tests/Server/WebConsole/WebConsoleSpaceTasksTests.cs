@@ -130,7 +130,7 @@ public class WebConsoleSpaceTasksTests
         using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath);
         await TaskFeature(factory.Services);
 
-        var created = await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project, note = "first" });
+        var created = await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project, note = "first", isGetTriggerEnabled = true });
         var createdBody = await created.Content.ReadAsStringAsync();
         Assert.Equal(201, (int)created.StatusCode);
         var id = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "id");
@@ -144,6 +144,11 @@ public class WebConsoleSpaceTasksTests
         var computationId = WebConsoleSignInTests.Field(JObject.Parse(startedBody), "computationId");
         Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
         Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
+
+        // The start link of the task (its GET trigger, switched off by the change) is refused.
+        var link = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "reloadWebhookUrl");
+        Assert.StartsWith("http://localhost/space/default/tasks/" + id + "/start/", link);
+        Assert.Equal(403, (int)(await new HttpClient(factory.Server.CreateHandler()).GetAsync(link)).StatusCode);
 
         var deleted = await client.DeleteAsync("/api/v1/space/default/tasks/" + id);
         Assert.True(deleted.IsSuccessStatusCode, await deleted.Content.ReadAsStringAsync());
