@@ -29,9 +29,9 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
-// file the space has not is refused before anything is stored; a task created, changed, started and deleted by a user
-// whose role lets it edit the tasks (the start reaches the computations, and the in-process agent's run of it ends in
-// the engine's licence refusal).
+// file the space has not is refused before anything is stored; a task created, changed, started (the computations
+// receive it; its run waits on the start handlers of the computations, which wait on the uploads), its journal read and
+// deleted by a user whose role lets it edit the tasks.
 // Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
 // server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
 // features), and a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
@@ -144,6 +144,9 @@ public class WebConsoleSpaceTasksTests
         var computationId = WebConsoleSignInTests.Field(JObject.Parse(startedBody), "computationId");
         Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
         Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
+
+        var journal = await client.GetAsync("/api/v1/space/default/tasks/" + id + "/workflows/journal/all/NEXT");
+        Assert.True(journal.IsSuccessStatusCode, await journal.Content.ReadAsStringAsync());
 
         // The start link of the task (its GET trigger, switched off by the change) is refused.
         var link = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "reloadWebhookUrl");
