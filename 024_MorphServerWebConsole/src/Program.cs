@@ -230,6 +230,23 @@ public class Program
         // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
         // implements yet: without them the feature of each space fails and the tasks API answers so.
         builder.Services.AddSpaceTask();
+        builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
+        builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
+        foreach (var mapper in new[]
+                 {
+                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
+                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
+                 })
+        {
+            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
+        }
+        builder.Services.AddSingleton<TriggerMapperFactory>();
+        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
+        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
+        builder.Services.AddSingleton<TriggerRequestDeserializer>();
+        builder.Services.AddSingleton<TriggerTypeMapper>();
+        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
+
         // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal) and the task
         // groups handler, with the others.
         builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceSpecificTaskAuthorizationHandler));
@@ -254,22 +271,6 @@ public class Program
         builder.Services.AddSingleton<Morph.FSContracts.Catalog.ICatalogServiceShim, InprocCatalogServiceShim>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogMetricService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogMetricService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogStateService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogStateService>();
-        builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
-        builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
-        foreach (var mapper in new[]
-                 {
-                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
-                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
-                 })
-        {
-            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
-        }
-        builder.Services.AddSingleton<TriggerMapperFactory>();
-        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
-        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
-        builder.Services.AddSingleton<TriggerRequestDeserializer>();
-        builder.Services.AddSingleton<TriggerTypeMapper>();
-        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
         // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The
