@@ -141,7 +141,7 @@ public class AgentCatalogOperationsRpcController(
 
         // Passes no cursor and a limit of int.MaxValue, so all matching issues come back in one
         // call. The include flags choose which of active, archived and snoozed issues are listed.
-        GetIssuesForBoardResult result = await issuesService.GetIssuesForBoard(initiatorContext, space, board.Id, null, request.IncludeActive, request.IncludeArchived, request.IncludeSnoozed, new CursorPaginationParams { Cursor = null, Limit = int.MaxValue }, context.CancellationToken);
+        ListIssueResult result = await issuesService.GetIssuesForBoard(initiatorContext, space, board.Id, null, request.IncludeActive, request.IncludeArchived, request.IncludeSnoozed, new CursorPaginationParams { Cursor = null, Limit = int.MaxValue }, context.CancellationToken);
         return result.Issues.Select(i => new IssueItemDto {
             Slug = i.Slug,
             Title = i.Title ?? string.Empty,
@@ -639,7 +639,7 @@ public class AgentCatalogOperationsRpcController(
         var targetDirectoryItem = await GetDirectoryOrRoot(request.SpaceName, request.TargetDirectoryPath, context.CancellationToken);
         // ConflictBehavior decides what happens when the destination already holds an item with
         // the same name.
-        await catalogService.MoveItem(space, catalogItem.Id, targetDirectoryItem?.Id, request.ConflictBehavior, string.Empty, initiatorContextFactory.ForSystemModule<AgentCatalogOperationsRpcController>(), context.CancellationToken);
+        await catalogService.MoveItem(space, catalogItem.Id, targetDirectoryItem?.Id, (CatalogSetItemOptions.OnCollision)request.ConflictBehavior, string.Empty, initiatorContextFactory.ForSystemModule<AgentCatalogOperationsRpcController>(), context.CancellationToken);
     }
 
     public async Task RenameItem(CatalogRenameItemRpcRequestDto request, ProtoBuf.Grpc.CallContext context = default) {
@@ -654,7 +654,7 @@ public class AgentCatalogOperationsRpcController(
             throw new Exception($"Cannot rename directory '{catalogItem.DisplayName}' as item");
         }
 
-        await catalogService.RenameItem(space, catalogItem.Id, request.DesiredName, request.ConflictBehavior, string.Empty, initiatorContextFactory.ForSystemModule<AgentCatalogOperationsRpcController>(), context.CancellationToken);
+        await catalogService.RenameItem(space, catalogItem.Id, request.DesiredName, (CatalogSetItemOptions.OnCollision)request.ConflictBehavior, string.Empty, initiatorContextFactory.ForSystemModule<AgentCatalogOperationsRpcController>(), context.CancellationToken);
     }
 
     /// <inheritdoc />
