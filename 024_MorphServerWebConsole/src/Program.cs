@@ -269,6 +269,31 @@ public class Program
         builder.Services.AddSingleton<TriggerTypeMapper>();
         builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
 
+        // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal) and the task
+        // groups handler, with the others.
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceSpecificTaskAuthorizationHandler));
+        builder.Services.AddSingleton(typeof(IAuthorizationHandler), typeof(SpaceTaskGroupsAuthorizationHandler));
+        // space tasks (a start through the computations): the catalog service of the spaces, which the catalog start
+        // profile builders of the computations take (with the factory of the validators of a run's result), with its
+        // evaluator of catalog assets and the evaluators of each kind.
+        // That of Power BI assets waits on the 005 Power BI asset driver (out): the evaluator is handed none, and the
+        // evaluation of a Power BI asset fails.
+        builder.Services.AddSingleton<ISpaceCatalogService, SpaceCatalogService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.IResultValidatorFactory, Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.ResultValidatorFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.IPartitionEvaluator, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.PartitionEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogTableauAssetResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.TableauEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogStaticServerFileResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.StaticFileEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogFolderResult>, Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.StaticFolderEntityEvaluator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEvaluatorService>(sp => new Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.CatalogEvaluatorService(
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogTableauAssetResult>>(), null,
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogStaticServerFileResult>>(),
+            sp.GetRequiredService<Morph.Server.BusinessLogic.Services.DataCatalog.Evaluators.ICatalogEntityEvaluator<Morph.Server.BusinessLogic.Catalog.CatalogFolderResult>>(), sp.GetRequiredService<ISpaceCatalogServicesOrchestrator>()));
+        // space tasks (the run of a task on the in-process agent): the catalog shim the engine of the run reaches the
+        // space's catalog through, with the metrics and states of the catalog it reads.
+        builder.Services.AddSingleton<Morph.FSContracts.Catalog.ICatalogServiceShim, InprocCatalogServiceShim>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogMetricService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogMetricService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogStateService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogStateService>();
+
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
         // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The
         // retriever, the agent resolving service, the file names and the path mapper wait on the run-as accounts
