@@ -225,10 +225,9 @@ public class Program
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
         // token of the task start links, the task trigger mappers that stand with the services beside them (as
-        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). A space's
-        // feature also takes a task trigger
-        // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
-        // implements yet: without them the feature of each space fails and the tasks API answers so.
+        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). AddSpaceTask
+        // also registers the task trigger coordinator, triggers runtime and schedule controller each space's feature
+        // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();

@@ -1,6 +1,10 @@
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.EventBusHandlers;
+using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.Triggers;
+using Morph.Server.FSLogic.Triggers;
+using Morph.Server.FSLogic.Triggers.Scheduler;
 
 namespace Morph.Server.BusinessLogic.Services.SpaceTasks
 {
@@ -15,6 +19,16 @@ namespace Morph.Server.BusinessLogic.Services.SpaceTasks
             services.AddSingleton<ISpaceTasksServicesOrchestrator, SpaceTasksServicesOrchestrator>();
             services.AddSingleton<ISpaceTasksService, SpaceTasksService>();
             services.AddSingleton<IEventBusHandler, SpaceTasksConfigurationsEventHub>();
+            // The task feature of each space takes a trigger coordinator and a triggers runtime of its own (made
+            // per space), the coordinator a schedule controller of its own. A raised trigger starts its task through
+            // the bound trigger hub, one triggering handler (with its mailbox) per space and task.
+            services.AddTransient<ITaskTriggerCoordinator, TaskTriggerCoordinator>();
+            services.AddTransient<ITriggersRuntimeService, TriggersRuntimeService>();
+            services.AddTransient<IScheduleController, ScheduleController>();
+            services.AddSingleton<IBoundedTriggerTaskExecutor, BoundedTriggerTaskExecutor>();
+            services.AddTransient<ITaskTriggeringHandler, TaskTriggeringHandler>();
+            services.AddTransient<ITaskTriggerMailbox, TaskTriggerMailbox>();
+            services.AddSingleton<IEventBusHandler, TaskBoundTriggerEventHub>();
             return services;
         }
     }

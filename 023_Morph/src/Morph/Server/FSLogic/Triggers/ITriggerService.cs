@@ -18,12 +18,6 @@ using Morph.Server.FSLogic.Triggers.PollerHost;
 
 namespace Morph.Server.FSLogic.Triggers
 {
-  public sealed partial class TriggersRuntimeService : ITriggersRuntimeService
-  {
-    internal ISystemScopedConnectorsService systemScopedConnectorsService;
-    internal IServerSpace _serverSpace;
-    internal bool _initialized;
-  }
 }
 
 namespace Morph.Server.FSLogic.Triggers.Poller

@@ -1,0 +1,77 @@
+using System;
+using System.IO;
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The triggers of a space's tasks in the started program: the task feature of the space starts with the real trigger
+// coordinator, and a schedule trigger put on a task as the triggers API puts it (the coordinator's CreateTrigger) comes
+// due, fires, and is shown with its last firing in the tasks list of the API. Handed in as in WebConsoleSpaceTasksTests
+// (the vaults need Windows data protection; the trigger host router and the space file resolver wait on other features).
+public class WebConsoleTaskTriggersTests
+{
+    [Fact]
+    public async Task A_schedule_trigger_of_a_task_fires_and_is_listed_over_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())));
+        using var client = factory.CreateClient();
+        var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+            var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        tasks.AddNewJob(job);
+        var trigger = new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(1)), DocumentVersion.NewDocumentVersion("1"));
+
+        var created = await feature.Value.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
+        tasks.UpdateJob(job);
+        string listBody = null!;
+        for (var i = 0; i < 60 && (listBody == null || listBody.Contains("\"lastTriggered\":null")); i++, await Task.Delay(100))
+            listBody = await (await client.GetAsync("/api/v1/space/default/tasks")).Content.ReadAsStringAsync();
+
+        Assert.Equal(trigger, created.Configuration);
+        Assert.Contains(trigger.Id, job.TriggersIds);
+        Assert.Contains(trigger.Id.AsString(), listBody);
+        Assert.Contains("\"lastTriggered\":\"", listBody);
+        Assert.DoesNotContain("Failed to initialize feature", File.ReadAllText(Path.Combine(systemFolder, "Logs", "Server log", "TordaNixServer.log")));
+    }
+}
