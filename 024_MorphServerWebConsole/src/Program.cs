@@ -229,6 +229,8 @@ public class Program
         // also registers the task trigger coordinator, triggers runtime and schedule controller each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
+        // The hub of the server start, which starts the scheduler of the tasks (and the agents' metrics).
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]

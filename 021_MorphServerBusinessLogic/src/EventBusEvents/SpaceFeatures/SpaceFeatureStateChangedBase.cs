@@ -5,18 +5,18 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.BusinessLogic.EventBusEvents.SpaceFeatures;
 
 /// <summary>
-/// A feature module of one space changed its state; the data holds the space and both states.
+/// A feature module of one space changed its state; the data holds the space and both states. It is an event of
+/// that space (the scheduler hub takes it among the space events).
 /// </summary>
-public abstract class SpaceFeatureStateChangedBase<TModel> : EventBase
+public abstract class SpaceFeatureStateChangedBase<TModel> : SpaceEventBase
 {
     protected SpaceFeatureStateChangedBase(SpaceFeatureStateChangedData<TModel> data)
+        : base((data ?? throw new ArgumentNullException(nameof(data))).spaceName)
     {
-        Data = data ?? throw new ArgumentNullException(nameof(data));
+        Data = data;
     }
 
     public SpaceFeatureStateChangedData<TModel> Data { get; }
-
-    public string SpaceName => Data.spaceName;
 
     public SpaceFeatureState<TModel> PrevState => Data.prevState;
 

@@ -29,6 +29,9 @@ namespace Morph.Server.BusinessLogic.Services.SpaceTasks
             services.AddTransient<ITaskTriggeringHandler, TaskTriggeringHandler>();
             services.AddTransient<ITaskTriggerMailbox, TaskTriggerMailbox>();
             services.AddSingleton<IEventBusHandler, TaskBoundTriggerEventHub>();
+            // The scheduler of the tasks' own schedules, with the hub that attaches the tasks of each space to it.
+            services.AddSingleton<SchedulerManager>();
+            services.AddSingleton<IEventBusHandler, SchedulerEventHub>();
             return services;
         }
     }

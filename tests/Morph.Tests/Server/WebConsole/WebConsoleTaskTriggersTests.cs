@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net.Http.Json;
 using System.Reflection;
 using System.Threading;
@@ -29,6 +31,49 @@ namespace Morph.Tests.Server.WebConsole;
 // (the vaults need Windows data protection; the trigger host router and the space file resolver wait on other features).
 public class WebConsoleTaskTriggersTests
 {
+    // The computations service as the scheduler reaches it: each task start asked of it is kept.
+    public class StartedTasks : DispatchProxy
+    {
+        public static readonly ConcurrentQueue<ServerJob> Jobs = new();
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name == "StartTaskAsync") Jobs.Enqueue((ServerJob)args![2]!);
+            return Task.FromResult<Morph.Server.BusinessLogic.Model.Computation>(null!);
+        }
+    }
+
+    // The scheduler of the tasks' own schedules, started with the server and given the tasks of each space as its task
+    // feature starts, starts a task whose schedule comes due through the computations (handed in here, so that the
+    // start asked of them is seen). The server is marked started here as its core events hub marks it once the API
+    // server, tasks, catalog and web automation cores have all started (the first and last are not registered yet).
+    [Fact]
+    public async Task A_task_whose_own_schedule_comes_due_is_started_by_the_scheduler()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())));
+        using var client = factory.CreateClient();
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>().SetStep(Morph.Server.BusinessLogic.Services.GlobalServerStatus.Started);
+        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        job.Schedule = new OnceSchedule(DateTime.Now.AddSeconds(1));
+        tasks.AddNewJob(job);
+
+        for (var i = 0; i < 100 && !StartedTasks.Jobs.Any(j => j.ID == job.ID); i++) await Task.Delay(100);
+
+        Assert.True(StartedTasks.Jobs.Any(j => j.ID == job.ID));
+        Assert.True(job.ScheduledTime.IsNever);
+    }
+
     [Fact]
     public async Task A_schedule_trigger_of_a_task_fires_and_is_listed_over_http()
     {
