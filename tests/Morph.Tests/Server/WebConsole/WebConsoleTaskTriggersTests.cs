@@ -46,7 +46,9 @@ public class WebConsoleTaskTriggersTests
     // The scheduler of the tasks' own schedules, started with the server and given the tasks of each space as its task
     // feature starts, starts a task whose schedule comes due through the computations (handed in here, so that the
     // start asked of them is seen). The server is marked started here as its core events hub marks it once the API
-    // server, tasks, catalog and web automation cores have all started (the first and last are not registered yet).
+    // server, tasks, catalog and web automation cores have all started (the first and last are not registered yet), and
+    // the hub of the server start, which the program cannot build yet (its agents orchestrator waits on the webhook
+    // gateway messages service), is added with the vaults handed in.
     [Fact]
     public async Task A_task_whose_own_schedule_comes_due_is_started_by_the_scheduler()
     {
@@ -56,7 +58,8 @@ public class WebConsoleTaskTriggersTests
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())));
+                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())
+                .AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>()));
         using var client = factory.CreateClient();
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
         for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
