@@ -25,10 +25,12 @@ using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// The triggers of a space's tasks in the started program: the task feature of the space starts with the real trigger
-// coordinator, and a schedule trigger put on a task as the triggers API puts it (the coordinator's CreateTrigger) comes
-// due, fires, and is shown with its last firing in the tasks list of the API. Handed in as in WebConsoleSpaceTasksTests
-// (the vaults need Windows data protection; the trigger host router and the space file resolver wait on other features).
+// What starts the tasks of a space by itself in the started program: the task feature of the space starts with the real
+// trigger coordinator, and a schedule trigger put on a task as the triggers API puts it (the coordinator's CreateTrigger)
+// comes due, fires, is shown with its last firing in the tasks list of the API, and is configured again from the task
+// file when the server starts anew; the scheduler of the tasks' own schedules starts a task whose schedule comes due.
+// Handed in as in WebConsoleSpaceTasksTests (the vaults need Windows data protection; the trigger host router and the
+// space file resolver wait on other features).
 public class WebConsoleTaskTriggersTests
 {
     // The computations service as the scheduler reaches it: each task start asked of it is kept.
@@ -53,19 +55,12 @@ public class WebConsoleTaskTriggersTests
     public async Task A_task_whose_own_schedule_comes_due_is_started_by_the_scheduler()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())
-                .AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>()));
+        using var factory = Server(systemFolder, services => services
+            .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())
+            .AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>());
         using var client = factory.CreateClient();
-        var feature = FSharpOption<IComposedServerTaskFeature>.None;
-        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
-            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        var tasks = (await DefaultSpaceTasks(factory.Services)).ServerTasksRepository.SpaceTasks;
         factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>().SetStep(Morph.Server.BusinessLogic.Services.GlobalServerStatus.Started);
-        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
         var job = tasks.BuildEmptyJob();
         job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
         job.Schedule = new OnceSchedule(DateTime.Now.AddSeconds(1));
@@ -77,49 +72,72 @@ public class WebConsoleTaskTriggersTests
         Assert.True(job.ScheduledTime.IsNever);
     }
 
-    [Fact]
-    public async Task A_schedule_trigger_of_a_task_fires_and_is_listed_over_http()
-    {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder, Action<IServiceCollection>? more = null) =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => (more ?? (_ => { }))(services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())));
-        using var client = factory.CreateClient();
-        var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
-        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-        {
-            var space = RoleScope.ForSpace("Default");
-            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
-                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
-            var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
-            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
-            scope.Commit();
-        }
-        var nonce = await WebConsoleSignInTests.Nonce(client);
-        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
-        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>()))));
+
+    private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services)
+    {
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
         for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
-            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
-        var tasks = feature!.Value.ServerTasksRepository.SpaceTasks;
-        var job = tasks.BuildEmptyJob();
-        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
-        tasks.AddNewJob(job);
-        var trigger = new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
-            FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(1)), DocumentVersion.NewDocumentVersion("1"));
+            feature = services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        return feature!.Value;
+    }
 
-        var created = await feature.Value.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
-        tasks.UpdateJob(job);
-        string listBody = null!;
-        for (var i = 0; i < 60 && (listBody == null || listBody.Contains("\"lastTriggered\":null")); i++, await Task.Delay(100))
-            listBody = await (await client.GetAsync("/api/v1/space/default/tasks")).Content.ReadAsStringAsync();
+    // Then the server is started again on the same system folder: the task feature of the space configures the trigger
+    // the task file keeps.
+    [Fact]
+    public async Task A_schedule_trigger_of_a_task_fires_is_listed_over_http_and_comes_back_with_the_server()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        var log = Path.Combine(systemFolder, "Logs", "Server log", "TordaNixServer.log");
+        SchedulerConfiguration trigger;
+        using (var factory = Server(systemFolder))
+        {
+            using var client = factory.CreateClient();
+            var feature = await DefaultSpaceTasks(factory.Services);
+            var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+            using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+            {
+                var space = RoleScope.ForSpace("Default");
+                var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                    new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+                var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
+                scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
+                scope.Commit();
+            }
+            var nonce = await WebConsoleSignInTests.Nonce(client);
+            var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+            client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+            var tasks = feature.ServerTasksRepository.SpaceTasks;
+            var job = tasks.BuildEmptyJob();
+            job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+            tasks.AddNewJob(job);
+            trigger = new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+                FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(1)), DocumentVersion.NewDocumentVersion("1"));
 
-        Assert.Equal(trigger, created.Configuration);
-        Assert.Contains(trigger.Id, job.TriggersIds);
-        Assert.Contains(trigger.Id.AsString(), listBody);
-        Assert.Contains("\"lastTriggered\":\"", listBody);
-        Assert.DoesNotContain("Failed to initialize feature", File.ReadAllText(Path.Combine(systemFolder, "Logs", "Server log", "TordaNixServer.log")));
+            var created = await feature.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
+            tasks.UpdateJob(job);
+            string listBody = null!;
+            for (var i = 0; i < 60 && (listBody == null || listBody.Contains("\"lastTriggered\":null")); i++, await Task.Delay(100))
+                listBody = await (await client.GetAsync("/api/v1/space/default/tasks")).Content.ReadAsStringAsync();
+
+            Assert.Equal(trigger, created.Configuration);
+            Assert.Contains(trigger.Id, job.TriggersIds);
+            Assert.Contains(trigger.Id.AsString(), listBody);
+            Assert.Contains("\"lastTriggered\":\"", listBody);
+        }
+
+        using (var factory = Server(systemFolder))
+        {
+            factory.CreateClient().Dispose();
+            var triggers = await (await DefaultSpaceTasks(factory.Services)).TriggersCoordinator.GetAll();
+
+            Assert.Equal(trigger.Schedule.Description, Assert.IsType<SchedulerConfiguration>(triggers[trigger.Id].Configuration).Description);
+        }
+        Assert.DoesNotContain("Failed to initialize feature", File.ReadAllText(log));
     }
 }
