@@ -229,6 +229,9 @@ public class Program
         // also registers the task trigger coordinator, triggers runtime and schedule controller each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
+        // The hub of the file monitor service: drops the file watches of a deleted space and notifies the subscribers of
+        // a watch that fired.
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FileMonitorServiceEventHub>();
         // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
         // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
         // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.
