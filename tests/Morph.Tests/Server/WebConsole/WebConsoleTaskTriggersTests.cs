@@ -87,6 +87,59 @@ public class WebConsoleTaskTriggersTests
         return feature!.Value;
     }
 
+    // Alice, given a role in the Default space that lets her see and run its tasks, signed in through the API.
+    private static async Task SignIn(IServiceProvider services, System.Net.Http.HttpClient client)
+    {
+        var passwordHash = WebConsoleSignInTests.CreateUser(services, "Alice", "s3cret-pw");
+        using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+            var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+    }
+
+    // The connectors a trigger type offers (the triggers runtime of the space's task feature, as the trigger type
+    // controllers ask it): of the space's shared connectors, the web response poller offers the web location ones, the
+    // database rows poller the database ones, and a schedule none. (The controllers' routes wait on their poller
+    // mappers, which are out.)
+    [Fact]
+    public async Task The_connectors_a_trigger_type_offers_are_those_its_poller_reads()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = factory.CreateClient();
+        var feature = await DefaultSpaceTasks(factory.Services);
+        var space = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Interfaces.ISpacesManager>().GetSpace("Default");
+        var initiator = factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleTaskTriggersTests>();
+        foreach (var connector in new Morph.CSContracts.DataConnectors.DataConnectorBase[]
+                 {
+                     new Morph.CSContracts.DataConnectors.WebLocationDataConnector { Name = "Orders api" },
+                     new Morph.CSContracts.DataConnectors.PostgreSqlDataConnector { Name = "Sales db" },
+                 })
+        {
+            var className = connector.GetType().Name;
+            var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = className, Name = connector.Name, ProjectVersion = 1, XmlValue = connector.Save(className).ToString() };
+            var created = factory.Services.GetRequiredService<ISpaceSharedConnectorsService>().CreateConnector(space, new SharedConnectorCreateRequest(data, "alice", FSharpOption<string>.None, Guid.NewGuid()), initiator);
+            Assert.True(created.IsOk, created.IsError ? created.ErrorValue.ToString() : "");
+        }
+
+        var runtime = feature.TriggersRuntimeService;
+        var web = await runtime.GetApplicableConnectors(NotificationSourceType.NewPoller(PollerType.WebResponseChangedPoller));
+        var db = await runtime.GetApplicableConnectors(NotificationSourceType.NewPoller(PollerType.DbRowsAddedPoller));
+        var none = await runtime.GetApplicableConnectors(NotificationSourceType.Scheduler);
+
+        Assert.Equal("Orders api", Assert.Single(web).Name);
+        Assert.Equal("Sales db", Assert.Single(db).Name);
+        Assert.Empty(none);
+    }
+
     // Then the server is started again on the same system folder: the task feature of the space configures the trigger
     // the task file keeps.
     [Fact]
@@ -99,19 +152,7 @@ public class WebConsoleTaskTriggersTests
         {
             using var client = factory.CreateClient();
             var feature = await DefaultSpaceTasks(factory.Services);
-            var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
-            using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-            {
-                var space = RoleScope.ForSpace("Default");
-                var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
-                    new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
-                var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
-                scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
-                scope.Commit();
-            }
-            var nonce = await WebConsoleSignInTests.Nonce(client);
-            var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
-            client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+            await SignIn(factory.Services, client);
             var tasks = feature.ServerTasksRepository.SpaceTasks;
             var job = tasks.BuildEmptyJob();
             job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
