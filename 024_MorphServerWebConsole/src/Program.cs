@@ -232,6 +232,9 @@ public class Program
         // The hub of the file monitor service: drops the file watches of a deleted space and notifies the subscribers of
         // a watch that fired.
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FileMonitorServiceEventHub>();
+        // Not added yet: the trigger coordinator of a space's file watches (ISpaceServiceNotificationCoordinator, one per
+        // space, which the file monitor asks for when it first watches a file there): its listener controller
+        // (IEventListenerController) is implemented nowhere yet.
         // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
         // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
         // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.

@@ -1,11 +1,13 @@
 using System;
+using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Models.Triggers;
 
 namespace Morph.Server.FSLogic.Triggers
 {
     /// <summary>
     /// A message of a space's trigger coordinator mailbox (an F# union): a message of a hosted executor, a handover
-    /// request, a failed worker (its agent instance id), or shutdown.
+    /// request, a failed worker (its agent instance id), shutdown, or an event of the server space (as the
+    /// notification coordinator of the file monitor puts one on its mailbox).
     /// </summary>
     [Serializable]
     public abstract class TaskTriggerCoordinatorMessage
@@ -16,6 +18,7 @@ namespace Morph.Server.FSLogic.Triggers
             public const int InitiateHandover = 1;
             public const int WorkerFailed = 2;
             public const int ShutdownCoordinator = 3;
+            public const int ServerEvent = 4;
         }
 
         private static readonly TaskTriggerCoordinatorMessage _unique_ShutdownCoordinator = new _ShutdownCoordinator();
@@ -30,11 +33,13 @@ namespace Morph.Server.FSLogic.Triggers
         public static TaskTriggerCoordinatorMessage NewInitiateHandover(InitiateHandoverReason item) => new InitiateHandover(item);
         public static TaskTriggerCoordinatorMessage NewWorkerFailed(Guid workerId) => new WorkerFailed(workerId);
         public static TaskTriggerCoordinatorMessage ShutdownCoordinator => _unique_ShutdownCoordinator;
+        public static TaskTriggerCoordinatorMessage NewServerEvent(EventBase item) => new ServerEvent(item);
 
         public bool IsHostedExecutorMessage => this.Tag == Tags.HostedExecutorMessage;
         public bool IsInitiateHandover => this.Tag == Tags.InitiateHandover;
         public bool IsWorkerFailed => this.Tag == Tags.WorkerFailed;
         public bool IsShutdownCoordinator => this.Tag == Tags.ShutdownCoordinator;
+        public bool IsServerEvent => this.Tag == Tags.ServerEvent;
 
         [Serializable]
         public sealed class HostedExecutorMessage : TaskTriggerCoordinatorMessage
@@ -67,6 +72,15 @@ namespace Morph.Server.FSLogic.Triggers
         public sealed class _ShutdownCoordinator : TaskTriggerCoordinatorMessage
         {
             public override int Tag => Tags.ShutdownCoordinator;
+        }
+
+        [Serializable]
+        public sealed class ServerEvent : TaskTriggerCoordinatorMessage
+        {
+            internal readonly EventBase item;
+            internal ServerEvent(EventBase item) { this.item = item; }
+            public override int Tag => Tags.ServerEvent;
+            public EventBase Item => this.item;
         }
     }
 }
