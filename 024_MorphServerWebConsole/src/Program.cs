@@ -247,11 +247,19 @@ public class Program
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
         // token of the task start links, the task trigger mappers that stand with the services beside them (as
-        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). A space's
-        // feature also takes a task trigger
-        // coordinator and a triggers runtime (ITaskTriggerCoordinator, ITriggersRuntimeService), which nothing
-        // implements yet: without them the feature of each space fails and the tasks API answers so.
+        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). AddSpaceTask
+        // also registers the task trigger coordinator, triggers runtime and schedule controller each space's feature
+        // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
+        // The hub of the file monitor service: drops the file watches of a deleted space and notifies the subscribers of
+        // a watch that fired.
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FileMonitorServiceEventHub>();
+        // Not added yet: the trigger coordinator of a space's file watches (ISpaceServiceNotificationCoordinator, one per
+        // space, which the file monitor asks for when it first watches a file there): its listener controller
+        // (IEventListenerController) is implemented nowhere yet.
+        // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
+        // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
+        // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]
@@ -497,6 +505,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
+        // The result validators those start profiles (and the web hook task trigger handler) take.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.IResultValidatorFactory, Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.ResultValidatorFactory>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// What starts the tasks of a space by itself in the started program: the task feature of the space starts with the real
+// trigger coordinator, and a schedule trigger put on a task as the triggers API puts it (the coordinator's CreateTrigger)
+// comes due, fires, is shown with its last firing in the tasks list of the API, and is configured again from the task
+// file when the server starts anew; the scheduler of the tasks' own schedules starts a task whose schedule comes due.
+// Handed in as in WebConsoleSpaceTasksTests (the vaults need Windows data protection; the trigger host router and the
+// space file resolver wait on other features).
+public class WebConsoleTaskTriggersTests
+{
+    // The computations service as the scheduler reaches it: each task start asked of it is kept.
+    public class StartedTasks : DispatchProxy
+    {
+        public static readonly ConcurrentQueue<ServerJob> Jobs = new();
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            if (method!.Name == "StartTaskAsync") Jobs.Enqueue((ServerJob)args![2]!);
+            return Task.FromResult<Morph.Server.BusinessLogic.Model.Computation>(null!);
+        }
+    }
+
+    // The scheduler of the tasks' own schedules, started with the server and given the tasks of each space as its task
+    // feature starts, starts a task whose schedule comes due through the computations (handed in here, so that the
+    // start asked of them is seen). The server is marked started here as its core events hub marks it once the API
+    // server, tasks, catalog and web automation cores have all started (the first and last are not registered yet), and
+    // the hub of the server start, which the program cannot build yet (its agents orchestrator waits on the webhook
+    // gateway messages service), is added with the vaults handed in.
+    [Fact]
+    public async Task A_task_whose_own_schedule_comes_due_is_started_by_the_scheduler()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder, services => services
+            .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())
+            .AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>());
+        using var client = factory.CreateClient();
+        var tasks = (await DefaultSpaceTasks(factory.Services)).ServerTasksRepository.SpaceTasks;
+        factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>().SetStep(Morph.Server.BusinessLogic.Services.GlobalServerStatus.Started);
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        job.Schedule = new OnceSchedule(DateTime.Now.AddSeconds(1));
+        tasks.AddNewJob(job);
+
+        for (var i = 0; i < 100 && !StartedTasks.Jobs.Any(j => j.ID == job.ID); i++) await Task.Delay(100);
+
+        Assert.True(StartedTasks.Jobs.Any(j => j.ID == job.ID));
+        Assert.True(job.ScheduledTime.IsNever);
+    }
+
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder, Action<IServiceCollection>? more = null) =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+            .ConfigureTestServices(services => (more ?? (_ => { }))(services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>()))));
+
+    private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services)
+    {
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+            feature = services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        return feature!.Value;
+    }
+
+    // Alice, given a role in the Default space that lets her see and run its tasks, signed in through the API.
+    private static async Task SignIn(IServiceProvider services, System.Net.Http.HttpClient client)
+    {
+        var passwordHash = WebConsoleSignInTests.CreateUser(services, "Alice", "s3cret-pw");
+        using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+            var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+    }
+
+    // The connectors a trigger type offers (the triggers runtime of the space's task feature, as the trigger type
+    // controllers ask it): of the space's shared connectors, the web response poller offers the web location ones, the
+    // database rows poller the database ones, and a schedule none. (The controllers' routes wait on their poller
+    // mappers, which are out.)
+    [Fact]
+    public async Task The_connectors_a_trigger_type_offers_are_those_its_poller_reads()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = factory.CreateClient();
+        var feature = await DefaultSpaceTasks(factory.Services);
+        var space = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Interfaces.ISpacesManager>().GetSpace("Default");
+        var initiator = factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleTaskTriggersTests>();
+        foreach (var connector in new Morph.CSContracts.DataConnectors.DataConnectorBase[]
+                 {
+                     new Morph.CSContracts.DataConnectors.WebLocationDataConnector { Name = "Orders api" },
+                     new Morph.CSContracts.DataConnectors.PostgreSqlDataConnector { Name = "Sales db" },
+                 })
+        {
+            var className = connector.GetType().Name;
+            var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = className, Name = connector.Name, ProjectVersion = 1, XmlValue = connector.Save(className).ToString() };
+            var created = factory.Services.GetRequiredService<ISpaceSharedConnectorsService>().CreateConnector(space, new SharedConnectorCreateRequest(data, "alice", FSharpOption<string>.None, Guid.NewGuid()), initiator);
+            Assert.True(created.IsOk, created.IsError ? created.ErrorValue.ToString() : "");
+        }
+
+        var runtime = feature.TriggersRuntimeService;
+        var web = await runtime.GetApplicableConnectors(NotificationSourceType.NewPoller(PollerType.WebResponseChangedPoller));
+        var db = await runtime.GetApplicableConnectors(NotificationSourceType.NewPoller(PollerType.DbRowsAddedPoller));
+        var none = await runtime.GetApplicableConnectors(NotificationSourceType.Scheduler);
+
+        Assert.Equal("Orders api", Assert.Single(web).Name);
+        Assert.Equal("Sales db", Assert.Single(db).Name);
+        Assert.Empty(none);
+    }
+
+    // Then the server is started again on the same system folder: the task feature of the space configures the trigger
+    // the task file keeps.
+    [Fact]
+    public async Task A_schedule_trigger_of_a_task_fires_is_listed_over_http_and_comes_back_with_the_server()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        var log = Path.Combine(systemFolder, "Logs", "Server log", "TordaNixServer.log");
+        SchedulerConfiguration trigger;
+        using (var factory = Server(systemFolder))
+        {
+            using var client = factory.CreateClient();
+            var feature = await DefaultSpaceTasks(factory.Services);
+            await SignIn(factory.Services, client);
+            var tasks = feature.ServerTasksRepository.SpaceTasks;
+            var job = tasks.BuildEmptyJob();
+            job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+            tasks.AddNewJob(job);
+            trigger = new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+                FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(1)), DocumentVersion.NewDocumentVersion("1"));
+
+            var created = await feature.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
+            tasks.UpdateJob(job);
+            string listBody = null!;
+            for (var i = 0; i < 60 && (listBody == null || listBody.Contains("\"lastTriggered\":null")); i++, await Task.Delay(100))
+                listBody = await (await client.GetAsync("/api/v1/space/default/tasks")).Content.ReadAsStringAsync();
+
+            Assert.Equal(trigger, created.Configuration);
+            Assert.Contains(trigger.Id, job.TriggersIds);
+            Assert.Contains(trigger.Id.AsString(), listBody);
+            Assert.Contains("\"lastTriggered\":\"", listBody);
+        }
+
+        using (var factory = Server(systemFolder))
+        {
+            factory.CreateClient().Dispose();
+            var triggers = await (await DefaultSpaceTasks(factory.Services)).TriggersCoordinator.GetAll();
+
+            Assert.Equal(trigger.Schedule.Description, Assert.IsType<SchedulerConfiguration>(triggers[trigger.Id].Configuration).Description);
+        }
+        Assert.DoesNotContain("Failed to initialize feature", File.ReadAllText(log));
+    }
+}
