@@ -423,7 +423,7 @@ namespace Morph.Server.WebConsole.Hubs
 			var notification = new ComputationAppearedNotification
 			{
 				SpaceName = computation.SpaceName,
-				Computation = ComputationItemDtoBuilder.ToDto(computation, includeMetaInformation: true),
+				Computation = ComputationItemDtoBuilder.ToDto(computation, retryingStateSupported: true),
 				Causality = CausalityIdDtoBuilder.ToDto(computation)
 			};
 

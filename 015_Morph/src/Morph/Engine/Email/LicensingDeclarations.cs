@@ -73,7 +73,10 @@ namespace Morph.Engine.Licensing.Types
 		/// </summary>
 		Team = 0,
 		Enterprise = 1,
-		Basic = 2
+		Basic = 2,
+		// The names the console's edition mapping reads: the team and basic editions.
+		Professional = Team,
+		Essential = Basic
 	}
 
 	[System.Serializable]
@@ -85,7 +88,10 @@ namespace Morph.Engine.Licensing.Types
 		/// so default(DynamicLicenseType) is Professional.
 		/// </summary>
 		Viewer = 1,
-		Professional = 0
+		Professional = 0,
+		// The names the console's licence type mapping reads: the writing and the reading licence.
+		Importer = Professional,
+		Reader = Viewer
 	}
 
 	[Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
