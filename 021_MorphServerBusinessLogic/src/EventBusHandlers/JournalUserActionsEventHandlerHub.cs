@@ -4,8 +4,8 @@ using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Boards.Issues.Events;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.ActionsJournal;
-using Morph.Server.FSLogic.Astroboard.CatalogSchema;
 using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Events.ConnectorEvents;
 using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Interfaces;
 

@@ -3,6 +3,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.AdminDashboard;
 using Morph.Server.FSLogic.EventBusHandlers;
+using Morph.Server.BusinessLogic.EventBusEvents.SelfCheck;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 

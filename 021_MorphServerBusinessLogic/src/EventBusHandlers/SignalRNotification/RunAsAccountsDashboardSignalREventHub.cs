@@ -4,6 +4,7 @@ using Morph.Server.BusinessLogic.EventBusEvents.Agents;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic.EventBusHandlers;
+using Morph.Server.BusinessLogic.EventBusEvents.SelfCheck;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 

@@ -1,7 +1,9 @@
 namespace Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification;
 
+using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.EventBusHandlers;
+using Morph.Server.BusinessLogic.EventBusEvents.SelfCheck;
 using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 

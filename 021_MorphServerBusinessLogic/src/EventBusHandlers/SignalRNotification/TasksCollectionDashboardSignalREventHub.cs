@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.EventBusEvents.SpaceFeatures;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.EventBusHandlers;

@@ -19,6 +19,9 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
 
         public IssueEntity Issue { get; }
 
+        /// <summary>The space of the issue (the notification hubs read its name).</summary>
+        public IServerSpace Space => this.bco;
+
         public override EventSourceType EventSource {
             get {
                 // A null or empty slug yields a source with no slug.

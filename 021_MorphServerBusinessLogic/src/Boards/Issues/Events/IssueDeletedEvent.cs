@@ -20,6 +20,9 @@ namespace Morph.Server.BusinessLogic.Boards.Issues.Events {
 
         public Guid IssueId { get; }
 
+        /// <summary>The space of the issue (the notification hubs read its name).</summary>
+        public IServerSpace Space => this.bco;
+
         public override EventSourceType EventSource {
             get {
                 // The source is always an issue with no slug, so consumers cannot key

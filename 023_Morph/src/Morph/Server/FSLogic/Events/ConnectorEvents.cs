@@ -5,14 +5,11 @@ namespace Morph.Server.FSLogic.Events.ConnectorEvents
 {
     /// <summary>A shared connector of a space was deleted; what was kept for it in the space (its capsules) goes with it.</summary>
     [Serializable]
-    public sealed class ConnectorDeletedEvent : SpaceEventBase
+    public sealed class ConnectorDeletedEvent : ConnectorUserActionEventBase
     {
-        public ConnectorDeletedEvent(IServerSpace space)
-            : base(space.Name)
+        public ConnectorDeletedEvent(InitiatorContext initiatorContext, IServerSpace space, string connectorName)
+            : base(nameof(ConnectorDeletedEvent), initiatorContext, space, connectorName)
         {
-            this.Space = space;
         }
-
-        public IServerSpace Space { get; }
     }
 }

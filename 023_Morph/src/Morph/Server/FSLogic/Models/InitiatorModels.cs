@@ -275,6 +275,8 @@ namespace Morph.Server.FSLogic.Models
             internal System(SystemInitiatorDetail e) { this._e = e; }
             public override int Tag => Tags.System;
             public SystemInitiatorDetail e => this._e;
+            // The name of the case field that the tasks dashboard hub reads.
+            public SystemInitiatorDetail Item => this._e;
         }
     }
 
