@@ -474,6 +474,10 @@ public class Program
                 options.SerializerSettings.Converters.Add(new UserIdJsonConverter());
                 options.SerializerSettings.Converters.Add(new UserLoginIdJsonConverter());
             });
+        // notifications and the user actions journal: the hub that journals the users' actions (sign-in and sign-out,
+        // tasks, files and folders, connectors ...) raised on the bus, through the journal's serializer.
+        builder.Services.AddSingleton<Morph.Server.FSLogic.ActionsJournal.EventBaseWithContextSerializer>();
+        builder.Services.AddSingleton<IEventBusHandler, JournalUserActionsEventHandlerHub>();
         builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
         builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();

@@ -4,18 +4,24 @@ using Morph.Server.FSLogic.Models.UserSignIn;
 
 namespace Morph.Server.FSLogic.Events
 {
-    /// <summary>An event about a user session (the session handlers and hubs take every one of them).</summary>
+    /// <summary>
+    /// An event about a user session (the session handlers and hubs take every one of them); the journal records it
+    /// among the user actions, under its type name.
+    /// </summary>
     [Serializable]
-    public abstract class UserSessionBaseEvent : EventBaseWithInitiator
+    public abstract class UserSessionBaseEvent : EventBaseWithContext
     {
         protected UserSessionBaseEvent()
         {
         }
 
         protected UserSessionBaseEvent(InitiatorContext initiatorContext)
-            : base(initiatorContext)
+            : base(null, "events", initiatorContext)
         {
+            this.fne = this.GetType().Name;
         }
+
+        public override EventSourceType EventSource => EventSourceType.SystemDefault();
     }
 
     /// <summary>Raised when the session service opened a session.</summary>

@@ -1,0 +1,38 @@
+using System.Linq;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The user actions journal of the started program: a sign-in opens a session, the session service raises its start on
+// the event bus, and the user actions hub the program registers journals it; the journal API lists it with the user
+// actions (category "events", a user as initiator).
+public class WebConsoleUserActionsJournalTests
+{
+    [Fact]
+    public async Task A_sign_in_is_journaled_among_the_user_actions()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        // The web console's own client id: its requests are a web user's (other clients are API calls, not user actions).
+        client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix WebUI/1.0");
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+
+        JObject userActions = null;
+        for (var i = 0; i < 50 && !(userActions?["values"]?.Any() ?? false); i++)
+        {
+            await Task.Delay(100);
+            userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
+        }
+
+        var entry = Assert.Single(userActions!["values"]!);
+        Assert.Contains("UserSessionStartedEvent", entry.ToString());
+        Assert.Contains("Alice", entry.ToString());
+    }
+}
