@@ -11,7 +11,7 @@ using static Microsoft.FSharp.Core.ExtraTopLevelOperators;
 namespace Morph.Engine.Licensing.Types
 {
   /// <summary>
-  /// Licence edition as a closed set of seven cases. CaseTag picks the case, and each nested
+  /// Licence edition as a closed set of eight cases. CaseTag picks the case, and each nested
   /// subclass carries that case's single value. Equality, hashing and ordering all look at the tag
   /// first and then at the case value.
   /// </summary>
@@ -101,6 +101,15 @@ namespace Morph.Engine.Licensing.Types
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     public Boolean IsServerBasic { [DebuggerNonUserCode] get { return Tag == 6; } }
 
+    // The starter server edition, which the web console's admin dashboard names beside the other server editions.
+    [DebuggerNonUserCode]
+    [CompilationMapping(SourceConstructFlags.UnionCase, 7)]
+    public static LicenseDetails NewServerStarter(DateTime item) { return new ServerStarter(item); }
+
+    [DebuggerNonUserCode]
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    public Boolean IsServerStarter { [DebuggerNonUserCode] get { return Tag == 7; } }
+
     /// <summary>
     /// Same value as CaseTag. The switches use it to decide which subclass cast is valid.
     /// </summary>
@@ -164,11 +173,13 @@ namespace Morph.Engine.Licensing.Types
                 var r_6 = (ServerBasic)obj;
                 v = Microsoft.FSharp.Core.LanguagePrimitives.GenericComparer;
                 return DateTime.Compare(l_6.BasicExpiry, r_6.BasicExpiry);
+              case 7:
+                return DateTime.Compare(((ServerStarter)this).StarterExpiry, ((ServerStarter)obj).StarterExpiry);
             }
             // Only Free reaches this point, and two Free values carry nothing to compare.
             return 0;
           }
-          // Tags lie in 0..6, so the difference is at most ±6 and cannot overflow. For example,
+          // Tags lie in 0..7, so the difference is at most ±7 and cannot overflow. For example,
           // Plus (1) against ServerBasic (6) gives -5.
           return c1 - c2;
         }
@@ -223,6 +234,8 @@ namespace Morph.Engine.Licensing.Types
                 var l_6 = (ServerBasic)this;
                 var r_6 = (ServerBasic)tobj;
                 return DateTime.Compare(l_6.BasicExpiry, r_6.BasicExpiry);
+              case 7:
+                return DateTime.Compare(((ServerStarter)this).StarterExpiry, ((ServerStarter)tobj).StarterExpiry);
             }
             return 0;
           }
@@ -279,6 +292,10 @@ namespace Morph.Engine.Licensing.Types
             num = 6;
             num = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, x_5.BasicExpiry) + ((num << 6) + (num >> 2)));
             return num;
+          case 7:
+            num = 7;
+            num = -1640531527 + (Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<DateTime>(comp, ((ServerStarter)this).StarterExpiry) + ((num << 6) + (num >> 2)));
+            return num;
         }
         // Only Free gets here, and its hash is its tag, 0.
         return CaseTag;
@@ -330,6 +347,8 @@ namespace Morph.Engine.Licensing.Types
                 var l_6 = (ServerBasic)this;
                 var r_6 = (ServerBasic)obj;
                 return DateTime.Equals(l_6.BasicExpiry, r_6.BasicExpiry);
+              case 7:
+                return DateTime.Equals(((ServerStarter)this).StarterExpiry, ((ServerStarter)obj).StarterExpiry);
             }
             // Free has no payload, so matching tags are enough.
             return true;
@@ -381,6 +400,8 @@ namespace Morph.Engine.Licensing.Types
         case 6:
           var l_5 = (ServerBasic)this;
           return FSharpOption<DateTime>.Some(l_5.BasicExpiry);
+        case 7:
+          return FSharpOption<DateTime>.Some(((ServerStarter)this).StarterExpiry);
         case 2:
           var l_6 = (Professional)this;
           return FSharpOption<DateTime>.Some(l_6.ProfessionalExpiry);
@@ -425,6 +446,8 @@ namespace Morph.Engine.Licensing.Types
                 var l_5 = (ServerBasic)this;
                 var r_5 = (ServerBasic)obj;
                 return DateTime.Equals(l_5.BasicExpiry, r_5.BasicExpiry);
+              case 7:
+                return DateTime.Equals(((ServerStarter)this).StarterExpiry, ((ServerStarter)obj).StarterExpiry);
             }
             return true;
           }
@@ -544,6 +567,20 @@ namespace Morph.Engine.Licensing.Types
       [DebuggerNonUserCode]
       [CompilationMapping(SourceConstructFlags.Field, 5, 0)]
       public DateTime Item { [DebuggerNonUserCode] get { return TeamsExpiry; } }
+    }
+
+    [Serializable]
+    [SpecialName]
+    public class ServerStarter : LicenseDetails
+    {
+      [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+      internal readonly DateTime StarterExpiry;
+      [DebuggerNonUserCode]
+      internal ServerStarter(DateTime v) : base(7) { StarterExpiry = v; }
+
+      [DebuggerNonUserCode]
+      [CompilationMapping(SourceConstructFlags.Field, 7, 0)]
+      public DateTime Item { [DebuggerNonUserCode] get { return StarterExpiry; } }
     }
 
     /// <summary>
