@@ -1,0 +1,56 @@
+using System.Collections.Concurrent;
+using System.Net.Http.Json;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The notification hubs at the service level: the web console's notifications service (024 Hubs/NotificationsService)
+// is not in the build yet, so the started program is given one that records the calls, with the user sessions hub
+// registered as the program would register it. A sign-in opens a session; its start reaches the hub over the event
+// bus, and the hub tells the clients that the session list changed.
+public class WebConsoleNotificationHubsTests
+{
+    public class RecordedNotifications : DispatchProxy
+    {
+        public readonly ConcurrentQueue<string> Calls = new();
+
+        protected override object Invoke(MethodInfo targetMethod, object[] args)
+        {
+            Calls.Enqueue(targetMethod.Name);
+            return null;
+        }
+    }
+
+    [Fact]
+    public async Task A_sign_in_tells_the_clients_that_the_session_list_changed()
+    {
+        var notifications = DispatchProxy.Create<INotificationsService, RecordedNotifications>();
+        using var factory = WebConsoleSignInTests.Server().WithWebHostBuilder(host => host.ConfigureTestServices(services =>
+        {
+            services.AddSingleton(notifications);
+            services.AddSingleton<IEventBusHandler, UsersSessionSignalREventHub>();
+        }));
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var calls = ((RecordedNotifications)(object)notifications).Calls;
+        for (var i = 0; i < 50 && calls.IsEmpty; i++)
+        {
+            await Task.Delay(100);
+        }
+
+        Assert.True(login.IsSuccessStatusCode);
+        Assert.Equal(new[] { nameof(INotificationsService.UserSessionsListChanged) }, calls.ToArray());
+    }
+}
