@@ -60,7 +60,7 @@ public class BoardDatasetChangeMonitor : IBoardFileChangeMonitor,  IDisposable
                 _space.Name,
                 datasetPath,
                 subscription => _boardDatasetChangeHandler(subscription.FilePath, chartsSection.Id, _space),
-                cancellationToken: cancellationToken));
+                token: cancellationToken));
     }
     
     public async Task ListenToTableSourceChanges(TableSection chartsSection, string datasetPath, CancellationToken cancellationToken)
@@ -82,7 +82,7 @@ public class BoardDatasetChangeMonitor : IBoardFileChangeMonitor,  IDisposable
                 _space.Name,
                 datasetPath,
                 subscription => _boardDatasetChangeHandler(subscription.FilePath, chartsSection.Id, _space),
-                cancellationToken: cancellationToken));
+                token: cancellationToken));
     }
     
     public void Dispose()
