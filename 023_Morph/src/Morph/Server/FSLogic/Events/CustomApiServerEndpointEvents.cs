@@ -8,14 +8,14 @@ namespace Morph.Server.FSLogic.Events
     /// A custom API endpoint was created in a space: the endpoint and the rebuilt module.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointCreated : EventBaseWithInitiator
+    public class CustomApiServerEndpointCreated : CustomApiServerEndpointEventBase
     {
         public CustomApiServerEndpointCreated(
             InitiatorContext initiatorContext,
             IServerSpace space,
             ApiServerEndpoint endpoint,
             ApiServerModule apiServerModule)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEndpointCreated), initiatorContext)
         {
             this.Space = space ?? throw new ArgumentNullException(nameof(space));
             this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
@@ -24,7 +24,7 @@ namespace Morph.Server.FSLogic.Events
 
         public IServerSpace Space { get; }
 
-        public ApiServerEndpoint Endpoint { get; }
+        public override ApiServerEndpoint Endpoint { get; }
 
         public ApiServerModule ApiServerModule { get; }
     }
@@ -33,7 +33,7 @@ namespace Morph.Server.FSLogic.Events
     /// A custom API endpoint was changed: the endpoint as it is now, its definition before, and the rebuilt module.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointUpdated : EventBaseWithInitiator
+    public class CustomApiServerEndpointUpdated : CustomApiServerEndpointEventBase
     {
         public CustomApiServerEndpointUpdated(
             InitiatorContext initiatorContext,
@@ -41,7 +41,7 @@ namespace Morph.Server.FSLogic.Events
             ApiServerEndpoint endpoint,
             ApiServerEndpointDefinition prevDefinition,
             ApiServerModule apiServerModule)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEndpointUpdated), initiatorContext)
         {
             this.Space = space ?? throw new ArgumentNullException(nameof(space));
             this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
@@ -51,7 +51,7 @@ namespace Morph.Server.FSLogic.Events
 
         public IServerSpace Space { get; }
 
-        public ApiServerEndpoint Endpoint { get; }
+        public override ApiServerEndpoint Endpoint { get; }
 
         public ApiServerEndpointDefinition PrevDefinition { get; }
 
@@ -62,14 +62,14 @@ namespace Morph.Server.FSLogic.Events
     /// A custom API endpoint was deleted: the endpoint as it was, and the rebuilt module.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointDeleted : EventBaseWithInitiator
+    public class CustomApiServerEndpointDeleted : CustomApiServerEndpointEventBase
     {
         public CustomApiServerEndpointDeleted(
             InitiatorContext initiatorContext,
             IServerSpace space,
             ApiServerEndpoint endpoint,
             ApiServerModule apiServerModule)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEndpointDeleted), initiatorContext)
         {
             this.Space = space ?? throw new ArgumentNullException(nameof(space));
             this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
@@ -78,7 +78,7 @@ namespace Morph.Server.FSLogic.Events
 
         public IServerSpace Space { get; }
 
-        public ApiServerEndpoint Endpoint { get; }
+        public override ApiServerEndpoint Endpoint { get; }
 
         public ApiServerModule ApiServerModule { get; }
     }
