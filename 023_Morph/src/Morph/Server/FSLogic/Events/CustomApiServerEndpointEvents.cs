@@ -5,6 +5,30 @@ using Morph.Server.FSLogic.Models.CustomApiServer;
 namespace Morph.Server.FSLogic.Events
 {
     /// <summary>
+    /// A user action on a custom API endpoint of a space: the space, the endpoint and the rebuilt module; the journal
+    /// records it with the endpoint (without a request method) as its source.
+    /// </summary>
+    [Serializable]
+    public abstract class CustomApiServerEndpointEventBase : EventBaseWithContext
+    {
+        protected CustomApiServerEndpointEventBase(string eventName, InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule)
+            : base(eventName, "events", initiatorContext)
+        {
+            this.Space = space ?? throw new ArgumentNullException(nameof(space));
+            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
+            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
+        }
+
+        public IServerSpace Space { get; }
+
+        public ApiServerEndpoint Endpoint { get; }
+
+        public ApiServerModule ApiServerModule { get; }
+
+        public override EventSourceType EventSource => EventSourceType.NewAPIEndpoint(null, this.Endpoint.Definition);
+    }
+
+    /// <summary>
     /// A custom API endpoint was created in a space: the endpoint and the rebuilt module.
     /// </summary>
     [Serializable]
@@ -15,18 +39,9 @@ namespace Morph.Server.FSLogic.Events
             IServerSpace space,
             ApiServerEndpoint endpoint,
             ApiServerModule apiServerModule)
-            : base(nameof(CustomApiServerEndpointCreated), initiatorContext)
+            : base(nameof(CustomApiServerEndpointCreated), initiatorContext, space, endpoint, apiServerModule)
         {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
         }
-
-        public IServerSpace Space { get; }
-
-        public override ApiServerEndpoint Endpoint { get; }
-
-        public ApiServerModule ApiServerModule { get; }
     }
 
     /// <summary>
@@ -41,21 +56,12 @@ namespace Morph.Server.FSLogic.Events
             ApiServerEndpoint endpoint,
             ApiServerEndpointDefinition prevDefinition,
             ApiServerModule apiServerModule)
-            : base(nameof(CustomApiServerEndpointUpdated), initiatorContext)
+            : base(nameof(CustomApiServerEndpointUpdated), initiatorContext, space, endpoint, apiServerModule)
         {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
             this.PrevDefinition = prevDefinition ?? throw new ArgumentNullException(nameof(prevDefinition));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
         }
 
-        public IServerSpace Space { get; }
-
-        public override ApiServerEndpoint Endpoint { get; }
-
         public ApiServerEndpointDefinition PrevDefinition { get; }
-
-        public ApiServerModule ApiServerModule { get; }
     }
 
     /// <summary>
@@ -69,18 +75,9 @@ namespace Morph.Server.FSLogic.Events
             IServerSpace space,
             ApiServerEndpoint endpoint,
             ApiServerModule apiServerModule)
-            : base(nameof(CustomApiServerEndpointDeleted), initiatorContext)
+            : base(nameof(CustomApiServerEndpointDeleted), initiatorContext, space, endpoint, apiServerModule)
         {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
         }
-
-        public IServerSpace Space { get; }
-
-        public override ApiServerEndpoint Endpoint { get; }
-
-        public ApiServerModule ApiServerModule { get; }
     }
 
     /// <summary>

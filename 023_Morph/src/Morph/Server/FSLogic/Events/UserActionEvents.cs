@@ -101,58 +101,7 @@ namespace Morph.Server.FSLogic.Events
         public string SpaceId { get; }
     }
 
-    /// <summary>
-    /// A user action on a custom API endpoint of a space; the journal records it with the endpoint (without a request
-    /// method) as its source.
-    /// </summary>
-    [Serializable]
-    public abstract class CustomApiServerEndpointEventBase : EventBaseWithContext
-    {
-        protected CustomApiServerEndpointEventBase(string eventName, InitiatorContext initiatorContext)
-            : base(eventName, "events", initiatorContext)
-        {
-        }
-
-        public abstract ApiServerEndpoint Endpoint { get; }
-
-        public override EventSourceType EventSource => EventSourceType.NewAPIEndpoint(null, this.Endpoint.Definition);
-    }
-
-    /// <summary>A custom API endpoint was enabled: the endpoint and the rebuilt module (as CustomApiServerEndpointCreated).</summary>
-    [Serializable]
-    public class CustomApiServerEndpointEnabled : CustomApiServerEndpointEventBase
-    {
-        public CustomApiServerEndpointEnabled(InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule)
-            : base(nameof(CustomApiServerEndpointEnabled), initiatorContext)
-        {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
-        }
-
-        public IServerSpace Space { get; }
-
-        public override ApiServerEndpoint Endpoint { get; }
-
-        public ApiServerModule ApiServerModule { get; }
-    }
-
-    /// <summary>A custom API endpoint was disabled: the endpoint and the rebuilt module.</summary>
-    [Serializable]
-    public class CustomApiServerEndpointDisabled : CustomApiServerEndpointEventBase
-    {
-        public CustomApiServerEndpointDisabled(InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule)
-            : base(nameof(CustomApiServerEndpointDisabled), initiatorContext)
-        {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
-        }
-
-        public IServerSpace Space { get; }
-
-        public override ApiServerEndpoint Endpoint { get; }
-
-        public ApiServerModule ApiServerModule { get; }
-    }
+    /// <summary>A custom API endpoint was enabled, or disabled: the endpoint and the rebuilt module (as CustomApiServerEndpointCreated).</summary>
+    [Serializable] public class CustomApiServerEndpointEnabled : CustomApiServerEndpointEventBase { public CustomApiServerEndpointEnabled(InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule) : base(nameof(CustomApiServerEndpointEnabled), initiatorContext, space, endpoint, apiServerModule) { } }
+    [Serializable] public class CustomApiServerEndpointDisabled : CustomApiServerEndpointEventBase { public CustomApiServerEndpointDisabled(InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule) : base(nameof(CustomApiServerEndpointDisabled), initiatorContext, space, endpoint, apiServerModule) { } }
 }
