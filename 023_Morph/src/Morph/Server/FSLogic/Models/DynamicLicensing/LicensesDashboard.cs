@@ -349,9 +349,9 @@ namespace Morph.Server.FSLogic.Models.DynamicLicensing
         public string StatusAsReadableText() => Status.ToString();
 
         /// <summary>
-        /// An assignment in use or not used yet is in order; every other state is an error.
+        /// The states the dashboard reports as assignment errors: a missing pack and an expired one.
         /// </summary>
-        public bool IsStatusErroneous() => !(Status.IsInUse || Status.IsUnused);
+        public bool IsStatusErroneous() => Status.IsAnMissingPack || Status.IsExpired;
     }
 
     public sealed class ChangeAssignmentResponse
