@@ -5,17 +5,14 @@ using Morph.Server.FSLogic.Models.CustomApiServer;
 namespace Morph.Server.FSLogic.Events
 {
     /// <summary>
-    /// A custom API endpoint was created in a space: the endpoint and the rebuilt module.
+    /// A user action on a custom API endpoint of a space: the space, the endpoint and the rebuilt module; the journal
+    /// records it with the endpoint (without a request method) as its source.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointCreated : EventBaseWithInitiator
+    public abstract class CustomApiServerEndpointEventBase : EventBaseWithContext
     {
-        public CustomApiServerEndpointCreated(
-            InitiatorContext initiatorContext,
-            IServerSpace space,
-            ApiServerEndpoint endpoint,
-            ApiServerModule apiServerModule)
-            : base(initiatorContext)
+        protected CustomApiServerEndpointEventBase(string eventName, InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule)
+            : base(eventName, "events", initiatorContext)
         {
             this.Space = space ?? throw new ArgumentNullException(nameof(space));
             this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
@@ -27,13 +24,31 @@ namespace Morph.Server.FSLogic.Events
         public ApiServerEndpoint Endpoint { get; }
 
         public ApiServerModule ApiServerModule { get; }
+
+        public override EventSourceType EventSource => EventSourceType.NewAPIEndpoint(null, this.Endpoint.Definition);
+    }
+
+    /// <summary>
+    /// A custom API endpoint was created in a space: the endpoint and the rebuilt module.
+    /// </summary>
+    [Serializable]
+    public class CustomApiServerEndpointCreated : CustomApiServerEndpointEventBase
+    {
+        public CustomApiServerEndpointCreated(
+            InitiatorContext initiatorContext,
+            IServerSpace space,
+            ApiServerEndpoint endpoint,
+            ApiServerModule apiServerModule)
+            : base(nameof(CustomApiServerEndpointCreated), initiatorContext, space, endpoint, apiServerModule)
+        {
+        }
     }
 
     /// <summary>
     /// A custom API endpoint was changed: the endpoint as it is now, its definition before, and the rebuilt module.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointUpdated : EventBaseWithInitiator
+    public class CustomApiServerEndpointUpdated : CustomApiServerEndpointEventBase
     {
         public CustomApiServerEndpointUpdated(
             InitiatorContext initiatorContext,
@@ -41,46 +56,28 @@ namespace Morph.Server.FSLogic.Events
             ApiServerEndpoint endpoint,
             ApiServerEndpointDefinition prevDefinition,
             ApiServerModule apiServerModule)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEndpointUpdated), initiatorContext, space, endpoint, apiServerModule)
         {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
             this.PrevDefinition = prevDefinition ?? throw new ArgumentNullException(nameof(prevDefinition));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
         }
 
-        public IServerSpace Space { get; }
-
-        public ApiServerEndpoint Endpoint { get; }
-
         public ApiServerEndpointDefinition PrevDefinition { get; }
-
-        public ApiServerModule ApiServerModule { get; }
     }
 
     /// <summary>
     /// A custom API endpoint was deleted: the endpoint as it was, and the rebuilt module.
     /// </summary>
     [Serializable]
-    public class CustomApiServerEndpointDeleted : EventBaseWithInitiator
+    public class CustomApiServerEndpointDeleted : CustomApiServerEndpointEventBase
     {
         public CustomApiServerEndpointDeleted(
             InitiatorContext initiatorContext,
             IServerSpace space,
             ApiServerEndpoint endpoint,
             ApiServerModule apiServerModule)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEndpointDeleted), initiatorContext, space, endpoint, apiServerModule)
         {
-            this.Space = space ?? throw new ArgumentNullException(nameof(space));
-            this.Endpoint = endpoint ?? throw new ArgumentNullException(nameof(endpoint));
-            this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
         }
-
-        public IServerSpace Space { get; }
-
-        public ApiServerEndpoint Endpoint { get; }
-
-        public ApiServerModule ApiServerModule { get; }
     }
 
     /// <summary>
