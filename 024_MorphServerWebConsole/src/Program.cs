@@ -136,7 +136,16 @@ public class Program
         // The sign-in chain (the registrations of the 021 IdP and users-authentication modules,
         // which stay out): the IdP manager, read from the provider credentials of the server vault
         // (opened as MigrateToV5Strategy says the server opens it), the sessions and IAuthService.
-        builder.Services.AddSingleton<IProviderCredentialsVault>(_ => new ServerCredentialVault(systemPathResolver.PasswordVaultPath, "<server-credentials-vault-password>"));
+        // The vault's master keys are kept with Windows data protection (DPAPI); where that does not exist (Linux), with
+        // ASP.NET Core data protection over a key folder of the server's user alone (--vaultkeys, by default
+        // servervault-keys in the system folder).
+        builder.Services.AddSingleton<IProviderCredentialsVault>(_ => new ServerCredentialVault(systemPathResolver.PasswordVaultPath, "<server-credentials-vault-password>")
+        {
+            KeyProtection = OperatingSystem.IsWindows() ? null : Microsoft.AspNetCore.DataProtection.DataProtectionProvider.Create(
+                System.IO.Directory.CreateDirectory(builder.Configuration["vaultkeys"] ?? System.IO.Path.Combine(systemFolderProvider.Root, "servervault-keys"),
+                    System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserWrite | System.IO.UnixFileMode.UserExecute),
+                protection => Microsoft.AspNetCore.DataProtection.DataProtectionBuilderExtensions.SetApplicationName(protection, "Morph.Server")),
+        });
         builder.Services.AddSingleton<IIdPProvidersFactory, IdPProvidersFactory>();
         builder.Services.AddSingleton<IIdPCredentialsManager, IdPCredentialsManager>();
         builder.Services.AddSingleton<IdPIntegrationProvidersManager>();
@@ -482,8 +491,8 @@ public class Program
 
         // sign-in: what the server start does before it serves (the start that runs it stands nowhere): the
         // identities tables, the keys of the vault, the identity providers, then the identities of the service users.
-        // The vault keeps its keys with Windows data protection: where that is missing (Linux) it throws
-        // PlatformNotSupportedException, the server runs on without identities, and every request that needs one
+        // A vault whose master keys cannot be protected here (Windows data protection and no key folder) throws
+        // PlatformNotSupportedException: the server runs on without identities, and every request that needs one
         // (the sign-in, the anonymous initiator of the pages) fails.
         app.Services.GetRequiredService<IdentityManagementDbContext>().Init();
         try

@@ -1,4 +1,5 @@
 using System.Data.SQLite;
+using Microsoft.AspNetCore.DataProtection;
 using Morph.CSContracts.Util;
 
 namespace Morph.CSContracts.Encryption;
@@ -20,6 +21,12 @@ public abstract partial class CredentialVault
     }
 
     /// <summary>
+    /// Where Windows data protection (DPAPI) does not exist, the protection of the master keys in its place (see
+    /// <see cref="DpapiProtectedKek"/>); read when the vault initializes, so it must be set before. Unused on Windows.
+    /// </summary>
+    public IDataProtectionProvider? KeyProtection { get; set; }
+
+    /// <summary>
     /// The MasterKey rows as DPAPI-protected keys.
     /// </summary>
     private List<DpapiProtectedKek> ReadMasterKeys(SQLiteDataReader reader)
@@ -35,7 +42,8 @@ public abstract partial class CredentialVault
                 EncryptedEntropy = reader[MasterKeyColumnNames.KeyEntropy]?.ToString(),
                 CreatedAt = reader[MasterKeyColumnNames.KeyCreatedAt] is long createdAt ? createdAt.FromUnixTimestampMilliseconds() : default,
                 CreatedBy = reader[MasterKeyColumnNames.CreatedBy]?.ToString(),
-                Source = reader[MasterKeyColumnNames.Source]?.ToString()
+                Source = reader[MasterKeyColumnNames.Source]?.ToString(),
+                Protection = KeyProtection
             });
         }
 

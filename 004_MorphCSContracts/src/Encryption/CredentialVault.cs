@@ -587,7 +587,7 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
     /// </summary>
     private string? InsertMasterKey(SQLiteTransaction tx, KeyEncryptionKey kek)
     {
-        var protectedKek = DpapiProtectedKek.FromKey(kek);
+        var protectedKek = DpapiProtectedKek.FromKey(kek, this.KeyProtection);
 
         using var cmdInsert = new SQLiteCommand(
             $@"INSERT INTO {MasterKeyColumnNames.TableName} ({MasterKeyColumnNames.CipherKeyId}, {MasterKeyColumnNames.Thumbprint}, {MasterKeyColumnNames.KeyData}, {MasterKeyColumnNames.KeyEntropy}, {MasterKeyColumnNames.KeyType}, {MasterKeyColumnNames.InsertedAt}, {MasterKeyColumnNames.KeyCreatedAt}, {MasterKeyColumnNames.CreatedBy}, {MasterKeyColumnNames.Source})

@@ -1,16 +1,20 @@
 using System;
 using System.Security.Cryptography;
+using Microsoft.AspNetCore.DataProtection;
 
 namespace Morph.CSContracts.Encryption
 {
     /// <summary>
     /// A vault master key (<see cref="KeyEncryptionKey"/>) as the MasterKey table stores it: the key bytes protected
     /// with DPAPI for the current Windows user, under an entropy of its own (itself DPAPI-protected for the machine).
-    /// DPAPI exists on Windows only; elsewhere protecting and unprotecting throw PlatformNotSupportedException.
+    /// DPAPI exists on Windows only. Elsewhere the vault's key protection (ASP.NET Core data protection over a key
+    /// folder the server names) takes its place, the two protections and the entropy kept as with DPAPI; without one
+    /// protecting and unprotecting throw PlatformNotSupportedException.
     /// </summary>
     public sealed class DpapiProtectedKek
     {
         const int EntropySize = 16;
+        const string Purpose = "Morph.CSContracts.Encryption.DpapiProtectedKek";
 
         /// <summary>
         /// The cipher key id, the row's key.
@@ -38,14 +42,29 @@ namespace Morph.CSContracts.Encryption
 
         public string Source { get; set; }
 
-        public static DpapiProtectedKek FromKey(KeyEncryptionKey kek)
+        /// <summary>
+        /// The protection that stands for DPAPI off Windows (the vault's <see cref="CredentialVault.KeyProtection"/>).
+        /// </summary>
+        public IDataProtectionProvider Protection { get; set; }
+
+        public static DpapiProtectedKek FromKey(KeyEncryptionKey kek, IDataProtectionProvider protection = null)
         {
             ArgumentNullException.ThrowIfNull(kek);
             var entropy = RandomNumberGenerator.GetBytes(EntropySize);
+            byte[] payload;
+            byte[] encryptedEntropy;
+            if (protection != null && !OperatingSystem.IsWindows())
+            {
+                payload = protection.CreateProtector(Purpose, nameof(DataProtectionScope.CurrentUser), Convert.ToBase64String(entropy)).Protect(kek.ToBytes());
+                encryptedEntropy = protection.CreateProtector(Purpose, nameof(DataProtectionScope.LocalMachine)).Protect(entropy);
+            }
+            else
+            {
 #pragma warning disable CA1416 // DPAPI is Windows-only; elsewhere it throws PlatformNotSupportedException
-            var payload = ProtectedData.Protect(kek.ToBytes(), entropy, DataProtectionScope.CurrentUser);
-            var encryptedEntropy = ProtectedData.Protect(entropy, null, DataProtectionScope.LocalMachine);
+                payload = ProtectedData.Protect(kek.ToBytes(), entropy, DataProtectionScope.CurrentUser);
+                encryptedEntropy = ProtectedData.Protect(entropy, null, DataProtectionScope.LocalMachine);
 #pragma warning restore CA1416
+            }
 
             return new DpapiProtectedKek
             {
@@ -55,7 +74,8 @@ namespace Morph.CSContracts.Encryption
                 EncryptedEntropy = Convert.ToBase64String(encryptedEntropy),
                 CreatedAt = kek.Metadata.CreatedAt,
                 CreatedBy = kek.Metadata.CreatedBy,
-                Source = kek.Metadata.Source
+                Source = kek.Metadata.Source,
+                Protection = protection
             };
         }
 
@@ -64,6 +84,16 @@ namespace Morph.CSContracts.Encryption
         /// </summary>
         public KeyEncryptionKey Unprotect()
         {
+            if (Protection != null && !OperatingSystem.IsWindows())
+            {
+                var storedEntropy = string.IsNullOrEmpty(EncryptedEntropy)
+                    ? Array.Empty<byte>()
+                    : Protection.CreateProtector(Purpose, nameof(DataProtectionScope.LocalMachine)).Unprotect(Convert.FromBase64String(EncryptedEntropy));
+                var storedKey = Protection.CreateProtector(Purpose, nameof(DataProtectionScope.CurrentUser), Convert.ToBase64String(storedEntropy))
+                    .Unprotect(Convert.FromBase64String(Payload ?? string.Empty));
+                return KeyEncryptionKey.FromBytes(storedKey, new KeyEncryptionKeyMetadata { CreatedAt = CreatedAt, CreatedBy = CreatedBy, Source = Source });
+            }
+
 #pragma warning disable CA1416
             var entropy = string.IsNullOrEmpty(EncryptedEntropy)
                 ? null
