@@ -2,5 +2,6 @@
 // files name is known to belong to one of them, so they stand here empty (an empty namespace is seen only by
 // the project that declares it).
 namespace Morph.Server.BusinessLogic.Enums { }
+namespace Morph.Server.FSLogic.DynamicLicensing { }
 namespace Morph.Server.FSLogic.Exceptions { }
 namespace Morph.Server.FSLogic.Models.Enums { }

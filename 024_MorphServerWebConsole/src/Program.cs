@@ -209,6 +209,28 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
+        // first administrator: the administrator rescue login, as the server monitor does it: the route it calls
+        // (api/v1/auth/external/windows/admin-rescue-login: a local caller that the "Windows" scheme signed in gets a
+        // one-time rescue token) and the sign-in with that token (externalAuth/adminRescueLogin), which makes the
+        // caller a server administrator where no account has its login yet. The "Windows" scheme is Windows
+        // authentication (Negotiate) on Windows; elsewhere the administration socket admin/admin.sock of the system
+        // folder (a folder of the server's user alone), whose callers sign in as the server's user.
+        builder.Services.AddSingleton<IAdminRescueAuthService, Morph.Server.BusinessLogic.Services.Auth.AdminRescueAuth.AdminRescueAuthService>();
+        builder.Services.AddSingleton<IUserSignInHandler, RescueAdminSignInAuthenticationProvider>();
+        var authentication = builder.Services.AddAuthentication();
+        if (OperatingSystem.IsWindows())
+        {
+            Authentication.CustomAuthExtensions.AddWindowsAuthPolicy(Authentication.CustomAuthExtensions.AddWindowsNegotiateAuth(authentication));
+        }
+        else
+        {
+            var adminSocket = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(systemFolderProvider.Root, "admin"),
+                System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserWrite | System.IO.UnixFileMode.UserExecute).FullName, "admin.sock");
+            System.IO.File.Delete(adminSocket);
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenUnixSocket(adminSocket));
+            authentication.AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, Authentication.LocalSocketAuthenticationHandler>("Windows", "Windows Authentication", null);
+        }
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
@@ -556,6 +578,8 @@ public class Program
         app.UseSignlRCors();
         app.UseRouting();
         app.UseCors(); // spaces: see AddCors above
+        app.UseAuthentication(); // first administrator: the "Windows" scheme of the rescue route, see above
+        app.UseAuthorization();
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");

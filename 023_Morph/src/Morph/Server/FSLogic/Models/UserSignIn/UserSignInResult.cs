@@ -13,9 +13,15 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         {
             public const int Success = 0;
             public const int Failed = 1;
+            public const int DeviceAuthPending = 2;
         }
 
         public abstract int Tag { get; }
+
+        /// <summary>
+        /// A sign-in that waits on the authorization of a device (the desktop sign-in); no sign-in built here answers so.
+        /// </summary>
+        public bool IsDeviceAuthPending => Tag == Tags.DeviceAuthPending;
 
         public static UserSignInResult NewSuccess(UserSignInSucceeded item) => new Success(item);
         public static UserSignInResult NewFailed(UserSigninFailed item) => new Failed(item);
