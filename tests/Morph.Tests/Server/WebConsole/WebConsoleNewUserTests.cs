@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A new user on this machine (Linux): the program's start on a new system folder, with the server vault as the program
+// makes it (no vault handed in), on Kestrel as the README starts it.
+public class WebConsoleNewUserTests
+{
+    private static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-new-").FullName;
+        var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        return (factory, systemFolder);
+    }
+
+    private static HttpClient Tcp(WebApplicationFactory<Morph.Server.WebConsole.Program> factory) => new()
+    {
+        BaseAddress = new Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(x => x.StartsWith("http://127.0.0.1"))),
+    };
+
+    // The caller of the administration socket: a process of the server's user on this machine.
+    private static HttpClient AdminSocket(string systemFolder) => new(new SocketsHttpHandler
+    {
+        ConnectCallback = async (_, token) =>
+        {
+            var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.Unspecified);
+            await socket.ConnectAsync(new UnixDomainSocketEndPoint(Path.Combine(systemFolder, "admin", "admin.sock")), token);
+            return new NetworkStream(socket, ownsSocket: true);
+        },
+    }) { BaseAddress = new Uri("http://localhost") };
+
+    private static object Rescue(string requestToken) => new { rndM = new string('r', 32), pipeHandle = "0", requestToken };
+
+    // The pages answer without a vault handed in: the program's own vault opens here, so the anonymous user exists.
+    [Fact]
+    public async Task The_login_page_answers_with_the_programs_own_vault()
+    {
+        var (factory, _) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        {
+            Assert.Equal(200, (int)(await client.GetAsync("/Account/Login")).StatusCode);
+        }
+    }
+
+    // The first administrator: the rescue route, as the monitor calls it, answers only a caller of the administration
+    // socket; its rescue token signs in once, and makes that caller a server administrator.
+    [Fact]
+    public async Task The_rescue_login_makes_the_first_administrator_and_signs_it_in()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var admin = AdminSocket(systemFolder))
+        {
+            var nonce = await Nonce(admin);
+            var refused = await client.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce));
+            var rescue = await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce));
+            var rescueToken = Field(await Json(rescue), "Sr");
+            var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
+            var token = signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
+            var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+            var settings = await client.SendAsync(Get("/api/v1/settings", token));
+            var again = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
+
+            Assert.Equal(401, (int)refused.StatusCode);
+            Assert.Equal(200, (int)rescue.StatusCode);
+            Assert.Equal(200, (int)signIn.StatusCode);
+            Assert.Equal(403, (int)again.StatusCode);
+            Assert.Equal(Environment.MachineName + "\\" + Environment.UserName, Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+            Assert.Equal(401, (int)(await client.GetAsync("/api/v1/settings")).StatusCode);
+            Assert.Equal(200, (int)settings.StatusCode);
+        }
+    }
+}
