@@ -244,6 +244,14 @@ public class Program
         builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
+        // spaces (one space opened, api/v1/spaces/{space}: administrators only): the locations of a space (through its
+        // computing agent), the spaces dashboard, and the feature states of a space gathered from the feature
+        // orchestrators (made when first asked for: it takes the SFTP server orchestrator, whose SftpServerService is out,
+        // and the web automation orchestrator and configuration retriever, which wait on the webhook gateway clients;
+        // until they stand, the spaces controller cannot be made and its routes answer 500).
+        builder.Services.AddSingleton<ILocationsResolvingService, LocationsResolvingService>();
+        builder.Services.AddSingleton<ISpacesDashboardService, SpacesDashboardService>();
+        builder.Services.AddSingleton<IAggregatedSpaceFeatureStateService>(sp => ActivatorUtilities.CreateInstance<AggregatedSpaceFeatureStateService>(sp));
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
         // of a space connector, read and written through the capsule store that the in-process agent block
         // registers); the connectors themselves go through the space shared connectors service.

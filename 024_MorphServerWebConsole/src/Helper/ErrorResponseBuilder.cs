@@ -93,6 +93,16 @@ namespace Morph.Server.WebConsole.Helper
         public static ObjectResult BadArguments(FieldError error, string message = null)
             => BadArguments(new[] { error }, message);
 
+        /// <summary>
+        /// The error object of a bad-arguments response for the field errors (as BadArguments gives it); null when
+        /// there are none.
+        /// </summary>
+        public static Error BuildErrorObject(IEnumerable<FieldError> errors)
+        {
+            var list = (errors ?? throw new ArgumentNullException(nameof(errors))).Where(x => x != null).ToList();
+            return list.Count == 0 ? null : ((ErrorResponse)BadArguments(list).Value).error;
+        }
+
         /// <summary>400 for one field whose value can't be used.</summary>
         public static ObjectResult MalformedValue(string fieldName, string message)
         {

@@ -7,6 +7,7 @@ namespace Morph.Server.Dto.V1.Spaces
     {
         PublicFolder = 0,
         LocalDrive = 1,
-        MappedDrive = 2
+        MappedDrive = 2,
+        NetworkDrive = MappedDrive
     }
 }

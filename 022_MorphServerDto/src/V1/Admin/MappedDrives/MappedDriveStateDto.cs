@@ -12,6 +12,10 @@ namespace Morph.Server.Dto.V1.Admin.MappedDrives
         MappedExternally = 3,
         MapFailed = 4,
         Unreachable = 5,
-        Removed = 6
+        Removed = 6,
+        Mapping = 7,
+        Removing = 8,
+        MappingFailed = MapFailed,
+        NotConfigured = Undefined
     }
 }

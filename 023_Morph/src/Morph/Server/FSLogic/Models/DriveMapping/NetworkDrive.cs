@@ -63,6 +63,10 @@ namespace Morph.Server.FSLogic.Models.DriveMapping
             public const int MappedExternally = 2;
             public const int RemovalCandidate = 3;
             public const int Removed = 4;
+            // A mapping or a removal in progress: states the mapped drives DTO builder reads, which no built
+            // code makes.
+            public const int Mapping = 5;
+            public const int Removing = 6;
         }
 
         private static readonly NetworkDriveState _unique_MappedExternally = new _MappedExternally();
