@@ -19,9 +19,9 @@ namespace Morph.Tests.Server.WebConsole;
 // makes it (no vault handed in), on Kestrel as the README starts it.
 public class WebConsoleNewUserTests
 {
-    private static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start()
+    private static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start(string systemFolder = null)
     {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-new-").FullName;
+        systemFolder ??= Directory.CreateTempSubdirectory("morph-new-").FullName;
         var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
         factory.UseKestrel();
@@ -47,13 +47,21 @@ public class WebConsoleNewUserTests
 
     private static object Rescue(string requestToken) => new { rndM = new string('r', 32), pipeHandle = "0", requestToken };
 
-    // The pages answer without a vault handed in: the program's own vault opens here, so the anonymous user exists.
+    // The pages answer without a vault handed in: the program's own vault opens here, so the anonymous user exists;
+    // and it opens again at the next start on the same system folder (its keys kept in the key folder).
     [Fact]
     public async Task The_login_page_answers_with_the_programs_own_vault()
     {
-        var (factory, _) = Start();
+        var (factory, systemFolder) = Start();
         using (factory)
         using (var client = Tcp(factory))
+        {
+            Assert.Equal(200, (int)(await client.GetAsync("/Account/Login")).StatusCode);
+        }
+
+        var (restarted, _) = Start(systemFolder);
+        using (restarted)
+        using (var client = Tcp(restarted))
         {
             Assert.Equal(200, (int)(await client.GetAsync("/Account/Login")).StatusCode);
         }
