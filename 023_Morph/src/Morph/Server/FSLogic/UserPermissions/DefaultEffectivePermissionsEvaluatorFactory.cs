@@ -52,9 +52,13 @@ public sealed class DefaultEffectivePermissionsEvaluatorFactory : IEffectivePerm
                         .ToArray()))
                 .ToArray();
             // The account's server-wide permission to administer the server through the web reaches a sign-in for the
-            // server administration only.
-            var ephemeral = signInScope.HasScope(SignInScope.ServerAdmin) && userAccount.UserPermissionConfiguration.ServerAdminViaWeb
-                ? new[] { EphemeralUserPermission.ServerWebAdmin }
+            // server administration only; such a sign-in through the administrator rescue login is marked as one.
+            var ephemeral = signInScope.HasScope(SignInScope.ServerAdmin)
+                ? new[]
+                    {
+                        userAccount.UserPermissionConfiguration.ServerAdminViaWeb ? EphemeralUserPermission.ServerWebAdmin : EphemeralUserPermission.None,
+                        userIdentity.AuthProviderType.IsRescueLogin ? EphemeralUserPermission.AdminRescueSignedId : EphemeralUserPermission.None,
+                    }.Where(x => x != EphemeralUserPermission.None).ToArray()
                 : Array.Empty<EphemeralUserPermission>();
             return Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userIdentity.UserId, spaces, ephemeral));
         }
