@@ -221,6 +221,8 @@ public class Program
         if (OperatingSystem.IsWindows())
         {
             Authentication.CustomAuthExtensions.AddWindowsAuthPolicy(Authentication.CustomAuthExtensions.AddWindowsNegotiateAuth(authentication));
+            // The identity provider of the rescue login (the local Windows accounts), on Windows only, as the 021 IdP module registers it.
+            builder.Services.AddSingleton<IIdPIntegration, RescueLoginAuthenticationIdP>();
         }
         else
         {
