@@ -68,7 +68,8 @@ public class WebConsoleNewUserTests
     }
 
     // The first administrator: the rescue route, as the monitor calls it, answers only a caller of the administration
-    // socket; its rescue token signs in once, and makes that caller a server administrator.
+    // socket; its rescue token signs in once, with the request token it was issued for, and makes that caller a server
+    // administrator.
     [Fact]
     public async Task The_rescue_login_makes_the_first_administrator_and_signs_it_in()
     {
@@ -79,6 +80,8 @@ public class WebConsoleNewUserTests
         {
             var nonce = await Nonce(admin);
             var refused = await client.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce));
+            var otherRequest = Field(await Json(await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce))), "Sr");
+            var otherRequestSignIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={otherRequest}&requestToken={await Nonce(admin)}");
             var rescue = await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce));
             var rescueToken = Field(await Json(rescue), "Sr");
             var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
@@ -88,6 +91,7 @@ public class WebConsoleNewUserTests
             var again = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
 
             Assert.Equal(401, (int)refused.StatusCode);
+            Assert.Equal(403, (int)otherRequestSignIn.StatusCode);
             Assert.Equal(200, (int)rescue.StatusCode);
             Assert.Equal(200, (int)signIn.StatusCode);
             Assert.Equal(403, (int)again.StatusCode);
