@@ -158,7 +158,16 @@ public class Program
         // The sign-in chain (the registrations of the 021 IdP and users-authentication modules,
         // which stay out): the IdP manager, read from the provider credentials of the server vault
         // (opened as MigrateToV5Strategy says the server opens it), the sessions and IAuthService.
-        builder.Services.AddSingleton<IProviderCredentialsVault>(_ => new ServerCredentialVault(systemPathResolver.PasswordVaultPath, "<server-credentials-vault-password>"));
+        // The vault's master keys are kept with Windows data protection (DPAPI); where that does not exist (Linux), with
+        // ASP.NET Core data protection over a key folder of the server's user alone (--vaultkeys, by default
+        // servervault-keys in the system folder).
+        builder.Services.AddSingleton<IProviderCredentialsVault>(_ => new ServerCredentialVault(systemPathResolver.PasswordVaultPath, "<server-credentials-vault-password>")
+        {
+            KeyProtection = OperatingSystem.IsWindows() ? null : Microsoft.AspNetCore.DataProtection.DataProtectionProvider.Create(
+                System.IO.Directory.CreateDirectory(builder.Configuration["vaultkeys"] ?? System.IO.Path.Combine(systemFolderProvider.Root, "servervault-keys"),
+                    System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserWrite | System.IO.UnixFileMode.UserExecute),
+                protection => Microsoft.AspNetCore.DataProtection.DataProtectionBuilderExtensions.SetApplicationName(protection, "Morph.Server")),
+        });
         builder.Services.AddSingleton<IIdPProvidersFactory, IdPProvidersFactory>();
         builder.Services.AddSingleton<IIdPCredentialsManager, IdPCredentialsManager>();
         builder.Services.AddSingleton<IdPIntegrationProvidersManager>();
@@ -222,6 +231,30 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
+        // first administrator: the administrator rescue login, as the server monitor does it: the route it calls
+        // (api/v1/auth/external/windows/admin-rescue-login: a local caller that the "Windows" scheme signed in gets a
+        // one-time rescue token) and the sign-in with that token (externalAuth/adminRescueLogin), which makes the
+        // caller a server administrator where no account has its login yet. The "Windows" scheme is Windows
+        // authentication (Negotiate) on Windows; elsewhere the administration socket admin/admin.sock of the system
+        // folder (a folder of the server's user alone), whose callers sign in as the server's user.
+        builder.Services.AddSingleton<IAdminRescueAuthService, Morph.Server.BusinessLogic.Services.Auth.AdminRescueAuth.AdminRescueAuthService>();
+        builder.Services.AddSingleton<IUserSignInHandler, RescueAdminSignInAuthenticationProvider>();
+        var authentication = builder.Services.AddAuthentication();
+        if (OperatingSystem.IsWindows())
+        {
+            Authentication.CustomAuthExtensions.AddWindowsAuthPolicy(Authentication.CustomAuthExtensions.AddWindowsNegotiateAuth(authentication));
+            // The identity provider of the rescue login (the local Windows accounts), on Windows only, as the 021 IdP module registers it.
+            builder.Services.AddSingleton<IIdPIntegration, RescueLoginAuthenticationIdP>();
+        }
+        else
+        {
+            var adminSocket = System.IO.Path.Combine(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(systemFolderProvider.Root, "admin"),
+                System.IO.UnixFileMode.UserRead | System.IO.UnixFileMode.UserWrite | System.IO.UnixFileMode.UserExecute).FullName, "admin.sock");
+            System.IO.File.Delete(adminSocket);
+            builder.WebHost.ConfigureKestrel(kestrel => kestrel.ListenUnixSocket(adminSocket));
+            authentication.AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, Authentication.LocalSocketAuthenticationHandler>("Windows", "Windows Authentication", null);
+        }
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
@@ -235,6 +268,14 @@ public class Program
         builder.Services.AddSingleton<ISpacesManager>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddSingleton<ISpacesService>(sp => sp.GetRequiredService<SpacesManager>());
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
+        // spaces (one space opened, api/v1/spaces/{space}: administrators only): the locations of a space (through its
+        // computing agent), the spaces dashboard, and the feature states of a space gathered from the feature
+        // orchestrators (made when first asked for: it takes the SFTP server orchestrator, whose SftpServerService is out,
+        // and the web automation orchestrator and configuration retriever, which wait on the webhook gateway clients;
+        // until they stand, the spaces controller cannot be made and its routes answer 500).
+        builder.Services.AddSingleton<ILocationsResolvingService, LocationsResolvingService>();
+        builder.Services.AddSingleton<ISpacesDashboardService, SpacesDashboardService>();
+        builder.Services.AddSingleton<IAggregatedSpaceFeatureStateService>(sp => ActivatorUtilities.CreateInstance<AggregatedSpaceFeatureStateService>(sp));
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
         // of a space connector, read and written through the capsule store that the in-process agent block
         // registers); the connectors themselves go through the space shared connectors service.
@@ -541,8 +582,8 @@ public class Program
 
         // sign-in: what the server start does before it serves (the start that runs it stands nowhere): the
         // identities tables, the keys of the vault, the identity providers, then the identities of the service users.
-        // The vault keeps its keys with Windows data protection: where that is missing (Linux) it throws
-        // PlatformNotSupportedException, the server runs on without identities, and every request that needs one
+        // A vault whose master keys cannot be protected here (Windows data protection and no key folder) throws
+        // PlatformNotSupportedException: the server runs on without identities, and every request that needs one
         // (the sign-in, the anonymous initiator of the pages) fails.
         app.Services.GetRequiredService<IdentityManagementDbContext>().Init();
         app.Services.GetRequiredService<IConfigurationsDbContext>().Init(); // configurations database
@@ -610,6 +651,8 @@ public class Program
         app.UseSignlRCors();
         app.UseRouting();
         app.UseCors(); // spaces: see AddCors above
+        app.UseAuthentication(); // first administrator: the "Windows" scheme of the rescue route, see above
+        app.UseAuthorization();
         app.MapControllerRoute("statusPage", "status/page", new { controller = "StatusPage", action = "Index" });
         app.MapControllerRoute("default", "{controller=Home}/{action=Index}/{id?}");
         app.MapHub<NotificationsHub>("/computations-hub");
