@@ -105,10 +105,16 @@ namespace Morph.CSContracts
             {
                 return new XElement(
                     name,
-                    Util.XmlUtil.CreateAttribute(XML_ATTR_COMMANDPARAMETERVALUE_TYPE, this.Type),
+                    Util.XmlUtil.CreateAttribute(XML_ATTR_COMMANDPARAMETERVALUE_TYPE, TypeName(this.Type)),
                     Util.XmlUtil.CreateAttribute(XML_ATTR_COMMANDPARAMETERVALUE_VALUE, this.Value)
                 );
             }
+
+            // The enum holds aliases (the names of the editors' copies), and ToString may give any name of a
+            // value: the type is saved under the first name declared for it, as before the aliases.
+            private static string TypeName(CommandParameterValueType type) =>
+                typeof(CommandParameterValueType).GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static)
+                    .First(field => (CommandParameterValueType)field.GetValue(null)! == type).Name;
 
             public CommandParameterValue Clone()
             {

@@ -14,11 +14,12 @@ internal static partial class ControlFactory
         => CreateTextBlock(text, margin, horizontalAlignment, verticalAlignment, wrapping, trimming, highlight, brush, fontSize);
 
     /// <summary>
-    /// <see cref="CreateTextBox(string, double?, double?, Thickness?, HorizontalAlignment, VerticalAlignment, bool, TextChangedEventHandler?)"/>
-    /// with the change handler before the read-only flag, as the column profile calls it.
+    /// The text box with the change handler before the read-only flag, as the column profile and the command parameter
+    /// editors call it: the styled action text box of <see cref="CreateStyledTextBox{T}"/> (the editors keep it as an
+    /// <see cref="App.Controls.ActionTextBox"/> and set its action).
     /// </summary>
-    public static TextBox CreateTextBox(string text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
-        => CreateTextBox(text, width, height, margin, horizontalAlignment, verticalAlignment, readOnly, textChanged);
+    public static App.Controls.ActionTextBox CreateTextBox(string text, double? width, double? height, Thickness? margin, HorizontalAlignment horizontalAlignment, VerticalAlignment verticalAlignment, TextChangedEventHandler? textChanged, bool readOnly)
+        => CreateStyledTextBox<App.Controls.ActionTextBox>(text, width, height ?? double.NaN, margin, horizontalAlignment, verticalAlignment, textChanged, readOnly);
 
     /// <summary>
     /// A border around the child: thickness and brush given as XAML texts ("1", "Azure"), or a style by its resource key.
