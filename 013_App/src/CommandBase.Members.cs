@@ -20,6 +20,23 @@ internal abstract partial class CommandBase
 
     public CommandParameterCollection Parameters => _parameters;
 
+    // The command editor keeps the job a command runs under its two attributes: the job's id in Command and the job's
+    // name in Project (JobEditorDialog stores the picked job's DisplayName, and a job no longer in the repository
+    // comes back as a project job with that name as its path; the launcher window finds the job by it, JobName).
+    public string GetTaskId() => Command;
+
+    public void SetTaskId(string id) => Command = id;
+
+    public string GetTaskName() => Project;
+
+    public void SetTaskName(string name) => Project = name;
+
+    public string JobName => Project;
+
+    public CommandParameterCollection GetParameters() => _parameters;
+
+    public void SetParameters(CommandParameterCollection parameters) => _parameters = parameters;
+
     /// <summary>
     /// True when one of the command's parameters takes its value from the named field (the run tab offers the
     /// command on the cells of that field), as a catalog command UsesColumn tells it.

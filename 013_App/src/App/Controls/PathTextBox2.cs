@@ -180,7 +180,7 @@ namespace App.Controls
                             MessageDialogs.ShowError(ResourceStrings.aau(-1182741409), (DependencyObject)this);
                             return;
                         }
-                        this.SetPathText(s.ld(this.GetPathText(), this.GetBasePath()));
+                        this.SetPathText(Morph.RelativePathHelper.GetRelativePath(this.GetPathText(), this.GetBasePath()));
                     }
                     else
                     {
@@ -341,12 +341,14 @@ namespace App.Controls
                 }
             }
             // onlyFolders chooses between the two pickers; the arguments after it are passed in
-            // order under different names.
-            string newPath = onlyFolders ? FeatureFlags.adv(fileFilter, startingFolder, startingFile, currentValue, useFileDialog, owner) : FeatureFlags.adu(fileFilter, startingFolder, startingFile, currentValue, onlyFiles, owner);
+            // order under different names: by BrowseForPath, fileFilter is the default extension,
+            // startingFolder the filter, startingFile the title, onlyFiles the check that the file
+            // exists and useFileDialog the overwrite prompt.
+            string newPath = onlyFolders ? Morph.FileDialogHelper.ShowSaveFileDialog(startingFile, fileFilter, startingFolder, currentValue, useFileDialog, owner) : Morph.FileDialogHelper.ShowOpenFileDialog(startingFile, fileFilter, startingFolder, currentValue, onlyFiles, owner);
             // Non-short-circuit '&' gives the same result here, because both operands are plain
             // bools.
             if (!string.IsNullOrEmpty(newPath) & convertToRelativePathIfPossible)
-                newPath = s.le(newPath, currentFolder);
+                newPath = Morph.RelativePathHelper.ConvertToRelativePathIfInProjectDirectory(newPath, currentFolder);
             return newPath;
         }
 
