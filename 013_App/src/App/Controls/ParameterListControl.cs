@@ -144,7 +144,7 @@ namespace App.Controls
                 {
                     if (focus != null)
                         focus();
-                    ItemsControlHelpers.yn(this.itemsList, (object)item, ResourceStrings.aau(-1182732013));
+                    Morph.Util.ControlsUtil.FocusItemControl(this.itemsList, (object)item, ResourceStrings.aau(-1182732013));
                     MessageDialogs.ShowError(this.Localize(ResourceStrings.aau(-1182731932)), (DependencyObject)this);
                     return false;
                 }

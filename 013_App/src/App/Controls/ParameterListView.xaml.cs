@@ -63,7 +63,7 @@ namespace App.Controls
                 if (string.IsNullOrWhiteSpace(item.Name))
                 {
                     onInvalid?.Invoke();
-                    ItemsControlHelpers.yn(ItemsHost, item, ResourceStrings.aau(-1182732033));
+                    Morph.Util.ControlsUtil.FocusItemControl(ItemsHost, item, ResourceStrings.aau(-1182732033));
                     MessageDialogs.ShowError(Localize(ResourceStrings.aau(-1182731932)), this);
                     return false;
                 }
