@@ -62,6 +62,15 @@ namespace Morph.CSContracts.Parameters
         }
 
         /// <summary>
+        /// A new collection of the same parameter objects that take a value (IWriteableParameter), as the launcher
+        /// offers the start module parameters a job may set.
+        /// </summary>
+        public ParameterCollection OnlyWriteable()
+        {
+            return new ParameterCollection(this.Where(p => p is IWriteableParameter));
+        }
+
+        /// <summary>
         /// A copy of every parameter, in the same order.
         /// </summary>
         public ParameterCollection Clone()

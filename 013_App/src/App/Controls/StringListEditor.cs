@@ -322,7 +322,9 @@ internal sealed partial class StringListEditor : UserControl
     {
         var dockPanel = ControlFactory.CreateDockPanel(true, null, null);
 
-        var box = ControlFactory.CreateActionTextBox(text, null, 24, new Thickness(0, 3, 0, 3), HorizontalAlignment.Stretch,
+        // The handler-first CreateTextBox gives the App.Controls action text box that the rows are found by (the 010
+        // CreateActionTextBox gives the Views one).
+        var box = ControlFactory.CreateTextBox(text, null, 24, new Thickness(0, 3, 0, 3), HorizontalAlignment.Stretch,
             VerticalAlignment.Center, OnTextChanged, false);
         box.LostFocus += OnLostFocus;
         if (_actionFormatter != null)
