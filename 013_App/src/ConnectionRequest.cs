@@ -24,4 +24,16 @@ internal static class ConnectionRequest
     {
         return GetServerConfiguration()?.GetSpaceId() ?? ServerSpaceIdentifier.None;
     }
+    /// <summary>
+    /// The server link of a launcher run (RunSessionTabItem hands it to the run command): a connection factory for the
+    /// selected space of the configured server, or none when no server is configured (as the desktop's
+    /// ServerLinkManager.GetServerLinkType makes it from its own link and connection provider).
+    /// </summary>
+    public static Morph.Engine.ServerLinkType CreateDefault()
+    {
+        ServerLink serverLink = GetServerConfiguration();
+        return serverLink != null
+            ? Morph.Engine.ServerLinkType.NewConnectionFactory(ServerConnectionHolder.GetConnectionService().GetFactory(serverLink.GetSpaceId()))
+            : Morph.Engine.ServerLinkType.None;
+    }
 }

@@ -128,12 +128,12 @@ namespace App.Controls
             MessageRaised -= handler;
         }
 
-        public void SubscribeItemStateChanged(ObjectEventHandler<DatasetJobContext> handler)
+        public void SubscribeCommandRequested(ObjectEventHandler<DatasetJobContext> handler)
         {
             RunRequested += handler;
         }
 
-        public void UnsubscribeItemStateChanged(ObjectEventHandler<DatasetJobContext> handler)
+        public void UnsubscribeCommandRequested(ObjectEventHandler<DatasetJobContext> handler)
         {
             RunRequested -= handler;
         }
