@@ -325,7 +325,7 @@ namespace App.Controls
       // _loadedProject.
       PopulateTableComboBoxWithProjectStartModuleTables();
       ParameterGrid.SetProject(_loadedProject);
-      ParameterGrid.SetItems(job.Parameters.ass());
+      ParameterGrid.SetItems(job.Parameters.Copy());
       // Subscribes to the collection just set, so adding or removing parameters refreshes the
       // prompt check box state.
       ParameterGrid.GetItems().CollectionChanged += ParametersCollectionChanged;
@@ -401,7 +401,7 @@ namespace App.Controls
     public static bool ShowJobDialog(ScheduledJob job, Window owner)
     {
       // Only project jobs can be edited here; other task types get a message and report false.
-      if (job.TaskType != TaskType.Project)
+      if (job.TaskType != ScriptKind.Project)
       {
         MessageDialogs.ShowError(ResourceStrings.aau(-1182731652), owner);
         return false;
