@@ -13,6 +13,9 @@ namespace Morph.CSContracts
         ///<summary>
         /// Venv
         ///</summary>
-        Venv = 1
+        Venv = 1,
+
+        // The name the launcher's Python job dialog reads (ToString still gives Venv, under which the type is saved).
+        VirtualEnv = Venv
     }
 }
