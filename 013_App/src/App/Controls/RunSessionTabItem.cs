@@ -424,7 +424,7 @@ namespace App.Controls
 
         private void OnShowMessageRequested(object sender, ObjectEventArgs<Tuple<string, string>> e)
         {
-            AppState.ShowMessage(e.Object.Item1, e.Object.Item2, null);
+            AppState.OpenProject(e.Object.Item1, e.Object.Item2, null);
         }
 
         public void ResizeLeftColumn(double width)
