@@ -42,6 +42,16 @@ internal static partial class AppState
   }
 
   /// <summary>
+  /// The context text of the run errors (the run tab hands it to its error list between the project and the events):
+  /// the desktop temp folder beneath the product's local application data, which the desktop and the older launcher
+  /// set on their error lists as TempPath.
+  /// </summary>
+  public static string GetEnvironment()
+  {
+    return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordaNix", "Temp");
+  }
+
+  /// <summary>
   /// The data folder and the folders beneath it exist before anything reads or writes there.
   /// </summary>
   public static void InitializeFolders()
