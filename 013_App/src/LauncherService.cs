@@ -25,7 +25,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
 
         // The job is handed to the UI thread; Ok = true means only that it was handed over, not
         // that it was added.
-        InvokeOnUiThread(() => ProcessMorph.AddJob(request.Path));
+        InvokeOnUiThread(() => AppState.GetInstance().OpenProjectJob(request.Path));
         return Task.FromResult(new AddJobReply { Ok = true });
     }
 
@@ -67,7 +67,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
         {
             return Task.FromResult(new Empty());
         }
-        InvokeOnUiThread(AppState.GetInstance().BringToFront);
+        InvokeOnUiThread(AppState.GetInstance().ShowWindow);
         return Task.FromResult(new Empty());
     }
 }
