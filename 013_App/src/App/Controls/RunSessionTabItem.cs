@@ -128,12 +128,12 @@ namespace App.Controls
             MessageRaised -= handler;
         }
 
-        public void SubscribeItemStateChanged(ObjectEventHandler<DatasetJobContext> handler)
+        public void SubscribeCommandRequested(ObjectEventHandler<DatasetJobContext> handler)
         {
             RunRequested += handler;
         }
 
-        public void UnsubscribeItemStateChanged(ObjectEventHandler<DatasetJobContext> handler)
+        public void UnsubscribeCommandRequested(ObjectEventHandler<DatasetJobContext> handler)
         {
             RunRequested -= handler;
         }
@@ -424,7 +424,7 @@ namespace App.Controls
 
         private void OnShowMessageRequested(object sender, ObjectEventArgs<Tuple<string, string>> e)
         {
-            AppState.ShowMessage(e.Object.Item1, e.Object.Item2, null);
+            AppState.OpenProject(e.Object.Item1, e.Object.Item2, null);
         }
 
         public void ResizeLeftColumn(double width)
