@@ -73,6 +73,9 @@ internal abstract class ObjectWrapPanel : WrapPanel
     /// <summary>OnCanMove under the name the cross table drop targets override (whether a drop may reorder items).</summary>
     protected virtual bool CanReorder => OnCanMove();
 
+    /// <summary>Whether the panel's own chips may be dragged out of it (the chart category panel keeps them in).</summary>
+    protected virtual bool AcceptsDragItems => true;
+
     #endregion
     #region Dragging
 
@@ -115,7 +118,7 @@ internal abstract class ObjectWrapPanel : WrapPanel
         ItemChipControl dataGridPane = (ItemChipControl)sender;
         // Only the selected chip can start a drag; a cancelled ItemSelecting leaves another chip
         // selected and stops the drag here.
-        if (this.GetSelectedItem() != dataGridPane)
+        if (this.GetSelectedItem() != dataGridPane || !AcceptsDragItems)
         {
             return;
         }

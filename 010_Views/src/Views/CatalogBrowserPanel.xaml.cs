@@ -1793,7 +1793,7 @@ namespace Views
         /// </returns>
         public bool IsSplitterOn()
         {
-            return this.splitter.IsExpanded();
+            return this.splitter.IsExpanded;
         }
 
         /// <summary>

@@ -20,6 +20,12 @@ namespace Views
         protected Geometry CollapsedIcon;
 
         protected Geometry ExpandedIcon;
+
+        /// <summary>The icon shown while expanded, under the name the sort arrow sets (its current direction).</summary>
+        protected Geometry Icon { get => ExpandedIcon; set => ExpandedIcon = value; }
+
+        /// <summary>The icon shown while collapsed, under the name the sort arrow sets (the opposite direction).</summary>
+        protected Geometry Icon2 { get => CollapsedIcon; set => CollapsedIcon = value; }
         
         private System.Windows.Shapes.Path iconPath;
 
@@ -54,7 +60,7 @@ namespace Views
             // aimed at other elements are not taken. The event is marked handled so it is not
             // processed twice.
             if (e.Key.IsOneOf(Key.Enter, Key.Space) && this.IsKeyboardFocused) {
-                this.SetExpanded(!this.IsExpanded());
+                this.SetExpanded(!this.IsExpanded);
                 e.Handled = true;
             }
             base.OnPreviewKeyDown(e);
@@ -71,7 +77,7 @@ namespace Views
 
         protected override void OnMouseUp(MouseButtonEventArgs e)
         {
-            this.SetExpanded(!this.IsExpanded());
+            this.SetExpanded(!this.IsExpanded);
             base.OnMouseUp(e);
         }
 
@@ -95,9 +101,21 @@ namespace Views
             this.iconPath.Data = this.expanded ? this.ExpandedIcon : this.CollapsedIcon;
         }
 
-        public bool IsExpanded()
+        /// <summary>Whether the border shows its expanded state; setting it goes through SetExpanded.</summary>
+        public bool IsExpanded
         {
-            return this.expanded;
+            get { return this.expanded; }
+            set { this.SetExpanded(value); }
+        }
+
+        public bool GetIsExpanded()
+        {
+            return this.IsExpanded;
+        }
+
+        public void SetIsExpanded(bool value)
+        {
+            this.SetExpanded(value);
         }
 
         /// <summary>
