@@ -77,6 +77,26 @@ namespace Morph.DataDrivers.FileManager
         Drive = Local,
 
         /// <summary>
+        /// AmazonS3 under the name the file manager icons read (any S3-compatible storage).
+        /// </summary>
+        AmazonS3Storage = AmazonS3,
+
+        /// <summary>
+        /// Sftp under the name the file manager icons read (an SSH data connector).
+        /// </summary>
+        SshSftp = Sftp,
+
+        /// <summary>
+        /// Local under the name the file manager icons read (the local folders of this machine).
+        /// </summary>
+        ActualDevice = Local,
+
+        /// <summary>
+        /// ServerLink under the name the file manager icons read: the location that has a path only within a partition (a space) of the linked server.
+        /// </summary>
+        Logical = ServerLink,
+
+        /// <summary>
         /// Saved searches (the location tiles offer them no upload); no location of this tree is of this type yet.
         /// </summary>
         SavedSearches = 10
