@@ -111,7 +111,7 @@ namespace Views
         }
 
         /// <inheritdoc />
-        protected override List<NamedItemList> LoadProcessDependencies()
+        protected override List<NamedItemList> LoadGroupDependencies()
         {
             // GetTargetGroup() is dereferenced here for its Module, so a target group must be set
             // before this runs.

@@ -178,7 +178,7 @@ namespace Views
 		{
 		}
 
-		protected override bool __n0b487bf6feff3409255e4035()
+		protected override bool OnCanMove()
 		{
 			return false;
 		}
