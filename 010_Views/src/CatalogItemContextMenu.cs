@@ -168,7 +168,7 @@ internal sealed class CatalogItemContextMenu : Views.AnalysisWorkspace
     /// Rebuilds the per-column command lists before the base load, so menus and selection checks
     /// during loading already see the new dataset.
     /// </summary>
-    public override async Task LoadDatasetAsync(Dataset? dataset)
+    public override async Task SetDataset(Dataset? dataset)
     {
         if (GetCatalogItem() == null || dataset == null)
         {
@@ -210,7 +210,7 @@ internal sealed class CatalogItemContextMenu : Views.AnalysisWorkspace
             }
         }
 
-        await base.LoadDatasetAsync(dataset);
+        await base.SetDataset(dataset);
     }
 
     /// <summary>

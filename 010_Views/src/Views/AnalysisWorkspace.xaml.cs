@@ -688,6 +688,10 @@ namespace Views
       RoutedEventArgs e)
     {
       this.UpdateMenuState();
+      this.UpdateColumnContextMenuItems(
+        this.ColumnContextMenu.Items,
+        this.GetActiveDataset(),
+        this.AnalysisGrid.GetCurrentColumn());
 
       if (!string.IsNullOrEmpty(this.AnalysisGrid.GetCurrentCellText()))
       {
@@ -713,6 +717,14 @@ namespace Views
         ItemCollection items,
         IDataset copyableDataset,
         int copyableRecordIndex)
+    {
+    }
+
+    /// <summary>Lets a subclass put the commands of the current column into the column menu as it opens.</summary>
+    protected virtual void UpdateColumnContextMenuItems(
+        ItemCollection items,
+        IDataset dataset,
+        int columnIndex)
     {
     }
 
