@@ -45,7 +45,13 @@ namespace Morph.CSContracts
         FilterAndAccordingOutputTableAndGraphic = FiltersAndObjects,
         GraphicToFullScreen = Filters,
         OutputTableAndGraphicToFullScreen = Objects,
-        FilterAndAccordingOutputModuleVoice = None
+        FilterAndAccordingOutputModuleVoice = None,
+        // The names the analysis workspace reads, by the panels it shows: both, the top (objects) alone, the bottom
+        // (filters) alone, only the data grid
+        All = FiltersAndObjects,
+        TopOnly = Objects,
+        BottomOnly = Filters,
+        DataGrid = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
