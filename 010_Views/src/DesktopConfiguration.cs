@@ -177,6 +177,8 @@ namespace Morph
         public LayoutSettings3 SuggestionsDialogConfiguration { get; } = new LayoutSettings3("SuggestionsDialogConfiguration");
         public AutoSaveSettings ExpressionDialogConfiguration { get; } = new AutoSaveSettings("ExpressionDialogConfiguration");
         public WindowLayoutSettings3 QueryWindowConfiguration { get; } = new WindowLayoutSettings3("QueryWindowConfiguration");
+        /// <summary>The analysis panel of the work area: its height and splitter width, the chart and cross table dialog placements.</summary>
+        public WindowLayoutSettings AnalysisViewConfiguration { get; } = new WindowLayoutSettings("AnalysisViewConfiguration");
         public WindowSettings3 ParameterizedTextDialogConfiguration { get; } = new WindowSettings3("ParameterizedTextDialogConfiguration");
 
         /// <summary>
@@ -289,6 +291,7 @@ namespace Morph
             SuggestionsDialogConfiguration.LoadFromXml(config);
             ExpressionDialogConfiguration.LoadFromXml(config);
             QueryWindowConfiguration.LoadFromXml(config);
+            AnalysisViewConfiguration.LoadFromXml(config);
             ParameterizedTextDialogConfiguration.Load(config);
         }
 
@@ -355,6 +358,7 @@ namespace Morph
             SuggestionsDialogConfiguration.SaveToXml(config);
             ExpressionDialogConfiguration.SaveToXml(config);
             QueryWindowConfiguration.SaveToXml(config);
+            AnalysisViewConfiguration.SaveToXml(config);
             ParameterizedTextDialogConfiguration.Save5(config);
             return config;
         }

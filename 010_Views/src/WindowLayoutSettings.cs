@@ -32,6 +32,18 @@ internal sealed class WindowLayoutSettings
     public Morph.CSContracts.Configuration.LocationAndSize? GetSecondaryLocation() => _SecondaryLocation;
     private void SetSecondaryLocation(Morph.CSContracts.Configuration.LocationAndSize? val) => _SecondaryLocation = val;
 
+    /// <summary>The primary location under the name the analysis objects panel reads (the chart dialog placement).</summary>
+    public Morph.CSContracts.Configuration.LocationAndSize? ChartWindowLocationAndSize => GetPrimaryLocation();
+
+    /// <summary>The secondary location under the name the analysis objects panel reads (the cross table dialog placement).</summary>
+    public Morph.CSContracts.Configuration.LocationAndSize? CrossTableWindowLocationAndSize => GetSecondaryLocation();
+
+    /// <summary>The chart dialog placement the catalog browser hands on to new tabs (the primary location).</summary>
+    public Morph.CSContracts.Configuration.LocationAndSize? GetSavedLocation() => GetPrimaryLocation();
+
+    /// <summary>The cross table dialog placement the catalog browser hands on to new tabs (the secondary location).</summary>
+    public Morph.CSContracts.Configuration.LocationAndSize? GetSavedSize() => GetSecondaryLocation();
+
     /// <summary>
     /// Both locations are reset to 400×600 defaults. LoadFromXml reads into these objects, so they
     /// must exist before it is called.
