@@ -37,6 +37,29 @@ internal static class ValidationHelper
 		return true;
 	}
 
+	/// <summary>
+	/// Checks that no name of the list occurs twice (compared as written). At the first repeated name it runs the fix
+	/// callback, focuses the control that shows that name and shows the error (its title above its text), and fails.
+	/// </summary>
+	public static bool ValidateUnique(IList<string> names, Func<string, Control> findControl, string title, string message,
+	                                  Action onFixFunction)
+	{
+		var seen = new HashSet<string>();
+		foreach (var name in names)
+		{
+			if (seen.Add(name))
+				continue;
+
+			onFixFunction?.Invoke();
+			var control = findControl(name);
+			control?.Focus();
+			MessageDialogs.ShowError(title + Environment.NewLine + Environment.NewLine + message, control);
+			return false;
+		}
+
+		return true;
+	}
+
 	public static bool ValidateComboBox(ComboBox  comboBoxControl, string fieldName, Action onFixFunction)
 	{
 		var selectedIndex = comboBoxControl.SelectedIndex;
