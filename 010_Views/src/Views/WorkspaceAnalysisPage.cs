@@ -93,4 +93,31 @@ internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
     {
         GetWorkspaceFiltersPanel().ShowTableMetadata();
     }
+
+    // The members the work area, its table overview and its workflow panel read under their own names.
+
+    public Morph.CSContracts.Analysis.AnalysisView AnalysisView => GetAnalysisView();
+
+    public bool HasFilters => HasActiveFilters();
+
+    /// <summary>The analysis panel height saved in the layout settings (320 without settings).</summary>
+    public double LayoutHeight => GetPreferredWidth();
+
+    public event Morph.CSContracts.ObjectEventHandler<Morph.FSContracts.IDataset> DataChanged
+    {
+        add => DatasetChanged += value;
+        remove => DatasetChanged -= value;
+    }
+
+    /// <summary>Selects the value of a cell in the basic filter of its column (adding that filter); unselect deselects it.</summary>
+    public System.Threading.Tasks.Task UpdateFilterValue(string columnName, int column, int row, bool unselect) =>
+        AddOrSelectValueAsync(columnName, column, row, unselect);
+
+    /// <summary>Updates the panel for the current data (the work area calls it whenever the analysis view changes).</summary>
+    public System.Threading.Tasks.Task InitializeAsync() => RefreshAsync();
+
+    public System.Threading.Tasks.Task RecalculateAsync() => RefreshAsync();
+
+    /// <summary>Saves the panel height after the user dragged the splitter above it.</summary>
+    public void CheckSize() => SaveLayoutHeight();
 }
