@@ -518,6 +518,22 @@ namespace Views
       }
     }
 
+    // The names the workspace analysis host calls on the analysis panel's objects panel.
+
+    public void PasteAnalysisObject() => Paste();
+
+    public void NewChart() => AddChart();
+
+    public void NewCrossTab() => AddCrossTable();
+
+    /// <summary>Makes the object the active one of the panel.</summary>
+    public void SetAnalysisContent(AnalysisObject analysisObject) => SetSelectedObject(analysisObject);
+
+    /// <summary>Moves the keyboard focus to the control of the active object.</summary>
+    public void FocusOnAnalysisContent() => GetSelectedObjectControl()?.Focus();
+
+    public void RemoveAnalysisObject(AnalysisObject analysisObject) => RemoveObject(analysisObject);
+
     public void ShowTabForObject(AnalysisObject analysisObject)
     {
       // The tab is passed to RemoveTab with false; this method removes nothing else itself.

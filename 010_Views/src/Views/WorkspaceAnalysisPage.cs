@@ -118,6 +118,9 @@ internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
 
     public System.Threading.Tasks.Task RecalculateAsync() => RefreshAsync();
 
+    /// <summary>The objects panel (charts and cross tables) of the analysis panel.</summary>
+    public Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel TableViewAnalysisControl() => GetObjectsPanel();
+
     /// <summary>Saves the panel height after the user dragged the splitter above it.</summary>
     public void CheckSize() => SaveLayoutHeight();
 }
