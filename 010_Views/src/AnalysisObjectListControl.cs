@@ -110,6 +110,10 @@ internal abstract class AnalysisObjectListControl : UserControl
     {
         return true;
     }
+
+    /// <summary>RefreshRows under the name the table overview calls.</summary>
+    public void RefreshList() => RefreshRows();
+
     //*******************************************************************************
     //                             DISPLAY PREVIEW
     //*******************************************************************************

@@ -321,6 +321,11 @@ internal abstract class DependencyEditorBase : UserControl {
     #region Public Methods (2)
 
     /// <summary>
+    /// LoadDependencies under the name the table overview calls.
+    /// </summary>
+    public void RefreshList() => LoadDependencies();
+
+    /// <summary>
     /// Refreshes the dependent actions.
     /// </summary>
     public void LoadDependencies() {
