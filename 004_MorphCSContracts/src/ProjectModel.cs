@@ -59,6 +59,9 @@ namespace Morph.CSContracts
 
         public string FileNameWithExtension => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileName(FilePath);
 
+        // The folder of the project file, which the desktop's item details show.
+        public string FolderPath => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetDirectoryName(FilePath) ?? string.Empty;
+
         public string Name => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
 
         public string Directory => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetDirectoryName(FilePath);
