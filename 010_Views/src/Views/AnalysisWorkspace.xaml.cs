@@ -529,6 +529,11 @@ namespace Views
     }
 
     /// <summary>
+    /// SetDataset under the name the catalog execution tab calls.
+    /// </summary>
+    public Task ShowDatasetAsync(Dataset dataset) => this.SetDataset(dataset);
+
+    /// <summary>
     /// Sets the specified dataset to the control.
     /// </summary>
     /// <param name="dataset"></param>
