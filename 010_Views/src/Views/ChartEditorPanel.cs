@@ -257,6 +257,11 @@ namespace Views
             legendControl.InsertSeriesMenuItem(menuItem, groupIndex, raiseCommandOnly);
         }
 
+        // The drop filters under the names the analysis tab control sets them.
+        public void SetCanDropDataGridColumnsToSeriesPanelCallback(Func<List<DataGridColumn>, bool> value) => SetCanDropToSeries(value);
+
+        public void SetCanDropDataGridColumnsToCategoriesPanelCallback(Func<List<DataGridColumn>, bool> value) => SetCanDropToCategories(value);
+
         public Func<List<DataGridColumn>, bool> GetCanDropToSeries()
         {
             return legendControl.CanDropDataGridColumnsToSeriesPanelCallback;

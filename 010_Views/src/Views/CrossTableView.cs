@@ -297,6 +297,13 @@ internal sealed class CrossTableView : UserControl
         return legend.CanDropDataGridColumnsToColumnsPanelCallback;
     }
 
+    // The drop filters under the names the analysis tab control sets them.
+    public void SetCanDropDataGridColumnsToColumnsPanelCallback(Func<List<DataGridColumn>, bool> value) => SetCanDropToColumns(value);
+
+    public void SetCanDropDataGridColumnsToRowsPanelCallback(Func<List<DataGridColumn>, bool> value) => SetCanDropToRows(value);
+
+    public void SetCanDropDataGridColumnsToMetricsPanelCallback(Func<List<DataGridColumn>, bool> value) => SetCanDropToMetrics(value);
+
     public void SetCanDropToColumns(Func<List<DataGridColumn>, bool> value)
     {
         legend.CanDropDataGridColumnsToColumnsPanelCallback = value;
