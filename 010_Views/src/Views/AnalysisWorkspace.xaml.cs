@@ -529,6 +529,11 @@ namespace Views
     }
 
     /// <summary>
+    /// SetDataset under the name the catalog execution tab calls.
+    /// </summary>
+    public Task ShowDatasetAsync(Dataset dataset) => this.SetDataset(dataset);
+
+    /// <summary>
     /// Sets the specified dataset to the control.
     /// </summary>
     /// <param name="dataset"></param>
@@ -688,6 +693,10 @@ namespace Views
       RoutedEventArgs e)
     {
       this.UpdateMenuState();
+      this.UpdateColumnContextMenuItems(
+        this.ColumnContextMenu.Items,
+        this.GetActiveDataset(),
+        this.AnalysisGrid.GetCurrentColumn());
 
       if (!string.IsNullOrEmpty(this.AnalysisGrid.GetCurrentCellText()))
       {
@@ -713,6 +722,14 @@ namespace Views
         ItemCollection items,
         IDataset copyableDataset,
         int copyableRecordIndex)
+    {
+    }
+
+    /// <summary>Lets a subclass put the commands of the current column into the column menu as it opens.</summary>
+    protected virtual void UpdateColumnContextMenuItems(
+        ItemCollection items,
+        IDataset dataset,
+        int columnIndex)
     {
     }
 
