@@ -20,6 +20,11 @@ namespace Morph.CSContracts
         RunOnce = EnabledTemporarily,
         RunNever = Disabled,
         // Read by the action details ("only for each run"); set by nothing
-        RunOnForEachRunOnly = 6
+        RunOnForEachRunOnly = 6,
+        // The names the action icons read: disabled for good by the user, skipped for this session, enabled for
+        // this session
+        ExplicitlyDisabled = Disabled,
+        SkippedInCheckpoint = DisabledTemporarily,
+        TemporarilyEnabled = EnabledTemporarily
     }
 }

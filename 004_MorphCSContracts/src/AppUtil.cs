@@ -28,6 +28,13 @@ namespace Morph.CSContracts
             var attribute = currentAssembly.GetCustomAttributes(false).SingleOrDefault(o => o is AssemblyProductAttribute) as AssemblyProductAttribute;
             return attribute?.Product;
         }
+        /// <summary>
+        /// The title the application shows on its main window and dialogs: its product name (empty without one).
+        /// </summary>
+        public static string GetApplicationMainTitle(Assembly? assembly = null)
+        {
+            return GetApplicationProductName(assembly) ?? string.Empty;
+        }
         public static string GetApplicationVersionString(Assembly? assembly = null)
         {
             // Returns an empty string rather than null when no version is available, so callers

@@ -18,7 +18,7 @@ namespace Morph.CSContracts
     /// and the element PageSetup (how the tabs' report pages are laid out). A file without them reads with no tabs
     /// and the default page setup.
     /// </summary>
-    public partial class Project
+    public partial class Project : System.ComponentModel.INotifyPropertyChanged
     {
         public const string STR_FileExtension = ".morph";
         public const string RootElementName = "Project";
@@ -81,9 +81,37 @@ namespace Morph.CSContracts
         public bool IsMissing { get; set; }
 
         /// <summary>
-        /// Set by every edit, cleared by reading and saving.
+        /// Set by every edit, cleared by reading and saving; a change of it raises PropertyChanged (the workflow
+        /// editor updates its save commands).
         /// </summary>
-        public bool IsChanged { get; set; }
+        public bool IsChanged
+        {
+            get => isChanged;
+            set
+            {
+                if (isChanged == value)
+                    return;
+                isChanged = value;
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(nameof(IsChanged)));
+            }
+        }
+
+        private bool isChanged;
+
+        public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// The path of the project on the server (a space or the catalog) it was opened from; empty for a local
+        /// project.
+        /// </summary>
+        public string ServerFilePath { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The format version of the project file as read (its Version attribute; empty for a project not read from
+        /// a file or a file that does not tell); saving writes the version this program writes
+        /// (ContractsUtil.GetProjectVersion).
+        /// </summary>
+        public string OriginalVersion { get; private set; } = string.Empty;
 
         public ModuleCollection Modules { get; set; }
 
@@ -221,6 +249,7 @@ namespace Morph.CSContracts
             UseExpressionForPdfExportFileName = (bool?)data.Attribute("UseExpressionForPdfExportFileName") ?? false;
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
             AppVersion = (string)data.Attribute("AppVersion") ?? string.Empty;
+            OriginalVersion = (string)data.Attribute("Version") ?? string.Empty;
 
             DataConnectors = new DataConnectorCollection(this);
             XElement connectors = data.Element("DataConnectors");
@@ -292,6 +321,7 @@ namespace Morph.CSContracts
                 new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
                 new XAttribute("PdfExportFileName", PdfExportFileName),
                 new XAttribute("AppVersion", AppUtil.GetApplicationVersionString()),
+                new XAttribute("Version", Util.ContractsUtil.GetProjectVersion()),
                 new XAttribute("SelectedTab", SelectedTab?.Name ?? string.Empty),
                 new XElement("DocumentationHeadInsertText", DocumentationHeadInsertText),
                 new XElement("DocumentationBodyInsertText", DocumentationBodyInsertText),

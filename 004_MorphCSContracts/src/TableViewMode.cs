@@ -28,6 +28,8 @@ namespace Morph.CSContracts
         // The names the workspace table and the column bar read for the table mode
         DataGrid = Table,
         Plain = Table,
+        // The name the workflow app control derives a plain table with (beside Chart)
+        File = Table,
         // The name the side bar reads for the cross table view
         CrossTableChart = CrossTable
     }

@@ -45,7 +45,12 @@ namespace Morph.CSContracts
         FilterAndAccordingOutputTableAndGraphic = FiltersAndObjects,
         GraphicToFullScreen = Filters,
         OutputTableAndGraphicToFullScreen = Objects,
-        FilterAndAccordingOutputModuleVoice = None
+        FilterAndAccordingOutputModuleVoice = None,
+        // The names the workflow app control sets from its filters and objects panel buttons
+        MultipleObjectsWithFilters = FiltersAndObjects,
+        OnlyFilters = Filters,
+        OnlyObjects = Objects,
+        NoFiltersNoObjects = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as

@@ -13,6 +13,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// Constant
         ///</summary>
-        Constant
+        Constant,
+
+        ///<summary>
+        /// The name the desktop reads for a precalculated expression: its value is stored as is (a constant)
+        ///</summary>
+        percalculated = Constant
     }
 }

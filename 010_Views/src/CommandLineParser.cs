@@ -51,6 +51,22 @@ internal sealed class CommandLineParser
     /// </summary>
     public bool IsS3Wpf { get; private set; }
 
+    /// <summary>
+    /// The file the workflow editor opens at its start: the project file given on the command line.
+    /// </summary>
+    public string GetInputFile() => GetFilePath();
+
+    /// <summary>
+    /// Whether the workflow editor may act on the command line: every option on it was recognised.
+    /// </summary>
+    public bool IsWhitelisted() => HasValidInput();
+
+    /// <summary>
+    /// The input state file (module, table, action and parameters to select) the workflow editor applies after
+    /// opening the input file; no option of this parser sets one, so it is empty.
+    /// </summary>
+    public string GetInputStatePath() => string.Empty;
+
     public bool IsVerbose()
     {
         return isVerbose;

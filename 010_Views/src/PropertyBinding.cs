@@ -1,3 +1,4 @@
+using Morph.CSContracts.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 
@@ -48,6 +49,19 @@ public sealed class PropertyBinding
   public void ApplyOriginalValue() => ReflectionUtil.SetPropertyValue(GetTarget(), GetPropertyName(), GetOriginalValue());
 
   public void ApplyUpdatedValue() => ReflectionUtil.SetPropertyValue(GetTarget(), GetPropertyName(), GetUpdatedValue());
+
+  /// <summary>
+  /// The display name of the module the changed object belongs to (the module itself, or the module of its group,
+  /// table or action); empty for an object outside a module.
+  /// </summary>
+  public string GetModuleDisplayName() => GetTarget() switch
+  {
+    Module module => module.DisplayName,
+    Group group => group.Module?.DisplayName ?? string.Empty,
+    Table table => table.Module?.DisplayName ?? string.Empty,
+    ActionBase action => action.Table?.Module?.DisplayName ?? string.Empty,
+    _ => string.Empty
+  };
 
   public string GetOriginalValueText() => GetValueText(GetOriginalValue());
 

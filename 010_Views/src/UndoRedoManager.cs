@@ -73,7 +73,7 @@ internal static class UndoRedoManager
 		{
 			GetWorkArea().AppControl.SwitchFromDiagramMode();
 		}
-		GetWorkArea().AppControl.ShowStatus(refresh: true);
+		GetWorkArea().AppControl.ShowStatus(calculateErrorAndUncalculatedActionCounts: true);
 		if (GetWorkArea().Module.AutoRun)
 		{
 			RunController.RunOnMainWindowThread();
@@ -99,7 +99,7 @@ internal static class UndoRedoManager
 		{
 			GetWorkArea().AppControl.SwitchFromDiagramMode();
 		}
-		GetWorkArea().AppControl.ShowStatus(refresh: true);
+		GetWorkArea().AppControl.ShowStatus(calculateErrorAndUncalculatedActionCounts: true);
 		if (GetWorkArea().Module.AutoRun)
 		{
 			RunController.RunOnMainWindowThread();

@@ -188,8 +188,8 @@ internal static class WindowHelper
 
 	public static bool TryGetTextEncoding(TypifiedPath path, Project project, Module module, CharsetDefinitionControl control, MetaDataset metaDataset)
 	{
-		TextEncodingType encoding = TextEncodingType.Unknown;
-		bool num = DataDriversUtil.TryGetEncoding(path, project, module.Parameters, ref encoding, metaDataset);
+		TextEncodingType encoding;
+		bool num = DataDriversUtil.TryGetEncoding(path, project, module.Parameters, out encoding, metaDataset);
 		if (num)
 		{
 			control.EncodingType = encoding;
@@ -199,8 +199,8 @@ internal static class WindowHelper
 
 	public static bool TryGetTextEncoding(TypifiedPath path, Project project, Module module, Morph.Controls.TextEncodingControl control, MetaDataset metaDataset)
 	{
-		TextEncodingType encodingType = TextEncodingType.Unknown;
-		bool num = DataDriversUtil.TryGetEncoding(path, project, module.Parameters, ref encodingType, metaDataset);
+		TextEncodingType encodingType;
+		bool num = DataDriversUtil.TryGetEncoding(path, project, module.Parameters, out encodingType, metaDataset);
 		if (num)
 		{
 			control.EncodingType = encodingType;
@@ -210,8 +210,8 @@ internal static class WindowHelper
 
 	public static bool TryGetTextEncoding(string path, Morph.Controls.TextEncodingControl control)
 	{
-		TextEncodingType encodingType = TextEncodingType.Unknown;
-		bool num = DataDriversUtil.TryGetEncoding(path, ref encodingType);
+		TextEncodingType encodingType;
+		bool num = DataDriversUtil.TryGetEncoding(path, out encodingType);
 		if (num)
 		{
 			control.EncodingType = encodingType;
@@ -246,6 +246,16 @@ internal static class WindowHelper
 		catch
 		{
 		}
+	}
+
+	/// <summary>
+	/// Draws the eye to a control that was just shown or chosen: its background fades from the system
+	/// highlight colour back to its own colour (transparent where it has no solid one) in half a second.
+	/// </summary>
+	public static void FadeBackground(Control control)
+	{
+		Color to = (control.Background as SolidColorBrush)?.Color ?? Colors.Transparent;
+		FadeBackground(control, SystemColors.HighlightColor, to, 500);
 	}
 
 	public static void FadeBackground(Control control, Color from, Color to, int milliseconds)

@@ -42,6 +42,11 @@ internal sealed class XmlPersistedOptions
     public void SetEnabled(bool value) => enabled = value;
 
     /// <summary>
+    /// Whether the feed of this option is downloaded: while the option is enabled.
+    /// </summary>
+    public bool ShouldDownloadFeed() => GetEnabled();
+
+    /// <summary>
     /// The settings attached to the option.
     /// </summary>
     public ListSetting GetChildOptions() => condition;

@@ -9,6 +9,12 @@ namespace Morph.CSContracts.Util
         /// through ContractsExtensions.GetDisplayName).
         /// </summary>
         public static string GetDisplayName(this object obj) => ContractsUtil.GetDisplayName(obj.GetType());
+
+        /// <summary>
+        /// The Description attribute of the object's class (HelperUtil.GetDescription), empty without one; the
+        /// dependency lists show it as a tooltip.
+        /// </summary>
+        public static string GetDescription(this object obj) => HelperUtil.GetDescription(obj);
     }
 
     public static class BoolTextExtensions

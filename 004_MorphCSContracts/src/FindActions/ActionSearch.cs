@@ -35,6 +35,9 @@ namespace Morph.CSContracts.FindActions
                 .All(p => Equals(p.GetValue(a), p.GetValue(b)));
         }
 
+        /// <summary>The search as the find window names it in its messages (ToString).</summary>
+        public string DisplayName => ToString();
+
         /// <summary>
         /// The conditions as the recent searches list shows them: each by its class name in words ("Is of type"),
         /// "not" before a negated one.

@@ -189,7 +189,20 @@ namespace Morph.CSContracts.ModelDependencies
             Path = path ?? string.Empty;
         }
 
+        /// <summary>
+        /// The dependency on the path an action evaluated (the engine groups the actions by it); it shows the absolute
+        /// path, or the configured first part where no absolute path was evaluated.
+        /// </summary>
+        public PathDependency(PathInfo pathInfo, ActionDependencyKind[] usedFrom)
+            : this(string.IsNullOrEmpty(pathInfo.AbsolutePath) ? pathInfo.FirstPartDefinition?.ConfigPath : pathInfo.AbsolutePath, usedFrom)
+        {
+            PathInfo = pathInfo;
+        }
+
         public string Path { get; }
+
+        /// <summary>The evaluated path (absolute path, configured parts, file or folder) the dependency lists open.</summary>
+        public PathInfo PathInfo { get; }
 
         public override string Name => Path;
     }

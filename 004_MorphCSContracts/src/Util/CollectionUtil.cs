@@ -46,6 +46,14 @@ namespace Morph.CSContracts.Util
             return IsListNullOrEmpty((IEnumerable)list);
         }
 
+        /// <summary>
+        /// The name the desktop calls IsListNullOrEmpty by (a conversion report, a list of names).
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T> list)
+        {
+            return IsListNullOrEmpty((IEnumerable)list);
+        }
+
         public static bool IsEnumerableNullOrEmpty<T>(this IEnumerable<T> enumerable)
         {
             return IsListNullOrEmpty((IEnumerable)enumerable);

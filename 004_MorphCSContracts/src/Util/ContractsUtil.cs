@@ -48,6 +48,14 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// QuantityString for a count shown in a small space: above max, the count reads max+ (99+ warnings).
+        /// </summary>
+        public static string QuantityWithPlus(int count, int max, string item)
+        {
+            return count > max ? max + "+ " + item + "s" : QuantityString(count, item);
+        }
+
+        /// <summary>
         /// The verb that goes with a count, as in the messages that follow QuantityString: "is" for 1, "are" otherwise.
         /// </summary>
         public static string IsAreString(this int count)

@@ -38,11 +38,17 @@ using Morph.Workflow.ModuleDiagram;
 using Morph.Workflow.WorkArea;
 using Morph.Wpf.Common.Utils;
 using Morph.Workflow.Workspace;
+using LicenseManager = Morph.Licensing.LicenseManager;
+using Table = Morph.CSContracts.Table;
 
 using Views;
 
 namespace Morph.Workflow
 {
+    // The drop arguments with the dropped files (ControlFactory.cs), which the FileDropEventHandler delegate
+    // takes; the namespace Morph holds another FileDropEventArgs (a single file name)
+    using FileDropEventArgs = global::FileDropEventArgs;
+
  internal partial class WorkflowAppControl : UserControl, HelpHost
  {
   public WorkflowAppControl()

@@ -34,6 +34,11 @@ namespace Morph.CSContracts.ServerLink
             return GetServerUrl(Host, Port, UseHttps);
         }
 
+        /// <summary>
+        /// What the link reaches, for status bars and tooltips: the selected space and the server's address.
+        /// </summary>
+        public string Description => $"Space {SelectedSpaceName} on {GetServerUrl() ?? Host}";
+
         /// <summary>The address of the server at a host and port, such as https://host:6330.</summary>
         public static string GetServerUrl(string host, int port, bool useHttps)
         {

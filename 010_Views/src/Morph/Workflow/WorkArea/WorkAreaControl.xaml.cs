@@ -34,6 +34,10 @@ using Views;
 
 namespace Morph.Workflow.WorkArea
 {
+    // The drop arguments with the dropped files (ControlFactory.cs), which the FileDropEventHandler delegate
+    // takes; the namespace Morph holds another FileDropEventArgs (a single file name)
+    using FileDropEventArgs = global::FileDropEventArgs;
+
   /// <summary>
   /// Interaction logic for WorkAreaControl.xaml
   /// </summary>

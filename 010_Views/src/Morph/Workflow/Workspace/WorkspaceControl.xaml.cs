@@ -19,6 +19,10 @@ using Raw = System.Windows;
 
 namespace Morph.Workflow.Workspace
 {
+    // The drop arguments with the dropped files (ControlFactory.cs), which the FileDropEventHandler delegate
+    // takes; the namespace Morph holds another FileDropEventArgs (a single file name)
+    using FileDropEventArgs = global::FileDropEventArgs;
+
     internal partial class WorkspaceControl
     {
         private const double ResizeOffset = 5; // Needs to be at least 4.5 because of rendering.
