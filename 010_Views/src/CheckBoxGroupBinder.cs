@@ -7,6 +7,14 @@ using Views;
 /// Binds the toggle buttons of a control group to a single boolean value.
 /// </summary>
 internal sealed class CheckBoxGroupBinder : ControlGroup {
+    /// <summary>
+    /// The binding of a command name to one control (the command managers register it so).
+    /// </summary>
+    public CheckBoxGroupBinder(string name, UIElement control)
+        : base(name, new System.Collections.Generic.List<UIElement> { control })
+    {
+    }
+
     protected override void BindControlEvents() {
         base.BindControlEvents();
         if (!CollectionUtil.IsListNullOrEmpty(GetControls())) {

@@ -177,6 +177,7 @@ namespace Morph
         public LayoutSettings3 SuggestionsDialogConfiguration { get; } = new LayoutSettings3("SuggestionsDialogConfiguration");
         public AutoSaveSettings ExpressionDialogConfiguration { get; } = new AutoSaveSettings("ExpressionDialogConfiguration");
         public WindowLayoutSettings3 QueryWindowConfiguration { get; } = new WindowLayoutSettings3("QueryWindowConfiguration");
+        public LayoutSettings FindActionsWindowConfiguration { get; } = new LayoutSettings("FindActionsWindowConfiguration");
         public WindowSettings3 ParameterizedTextDialogConfiguration { get; } = new WindowSettings3("ParameterizedTextDialogConfiguration");
 
         /// <summary>
@@ -289,6 +290,7 @@ namespace Morph
             SuggestionsDialogConfiguration.LoadFromXml(config);
             ExpressionDialogConfiguration.LoadFromXml(config);
             QueryWindowConfiguration.LoadFromXml(config);
+            FindActionsWindowConfiguration.LoadFromXml(config);
             ParameterizedTextDialogConfiguration.Load(config);
         }
 
@@ -355,6 +357,7 @@ namespace Morph
             SuggestionsDialogConfiguration.SaveToXml(config);
             ExpressionDialogConfiguration.SaveToXml(config);
             QueryWindowConfiguration.SaveToXml(config);
+            FindActionsWindowConfiguration.SaveToXml(config);
             ParameterizedTextDialogConfiguration.Save5(config);
             return config;
         }

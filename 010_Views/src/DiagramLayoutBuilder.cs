@@ -178,6 +178,18 @@ internal sealed class DiagramLayoutBuilder (ModuleDiagramControl diagram)
     }
 
     /// <summary>
+    /// The connectors drawn again after a table of a group moved (the group control calls it): every shape renders
+    /// against the new positions.
+    /// </summary>
+    public void RefreshConnectors () => RefreshLayout();
+
+    /// <summary>
+    /// The connectors drawn again after the selected table changed; rendering every shape also renders those of
+    /// the selected table.
+    /// </summary>
+    public void RefreshSelectedConnectors () => RefreshLayout();
+
+    /// <summary>
     /// Each path is moved to index 0, which is the bottom of the canvas z-order. This keeps arrows
     /// drawn beneath the tables and actions.
     /// </summary>

@@ -10,6 +10,14 @@ using Morph.Workflow.ModuleDiagram;
 /// </summary>
 internal sealed class DiagramZoomBinding : ControlGroup
 {
+    /// <summary>
+    /// The binding of a command name to one control (the command managers register it so).
+    /// </summary>
+    public DiagramZoomBinding(string name, UIElement control)
+        : base(name, new System.Collections.Generic.List<UIElement> { control })
+    {
+    }
+
     protected override void BindControlEvents()
     {
         base.BindControlEvents();

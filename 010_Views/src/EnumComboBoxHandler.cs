@@ -16,6 +16,14 @@ internal sealed class EnumComboBoxHandler<T> : ControlGroup where T : Enum
     {
     }
 
+    /// <summary>
+    /// The binding of a command name to one enum combo box (the command managers register it so).
+    /// </summary>
+    public EnumComboBoxHandler(string name, UIElement control)
+        : base(name, new System.Collections.Generic.List<UIElement> { control })
+    {
+    }
+
     public override void SetControlValue(object value)
     {
         // Only a boxed T is accepted; null or any other enum type throws instead of being

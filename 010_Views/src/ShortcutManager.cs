@@ -45,6 +45,10 @@ public sealed class ShortcutManager
         Register(new ControlGroup(name, controls.ToList(), (List<KeyGesture>?) null));
     }
 
+    public void Register(string name, UIElement control) {
+        Register(name, control, (KeyGesture?) null);
+    }
+
     public void Register(string name, KeyGesture keyGesture) {
         Register(name, (UIElement?) null, keyGesture);
     }

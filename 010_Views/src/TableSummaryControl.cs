@@ -96,6 +96,12 @@ internal sealed class TableSummaryControl : TooltipPopup
         }
     }
 
+    /// <summary>
+    /// Closes the table tooltip, or cancels its delayed opening (the work area does so when the table's last action
+    /// changes).
+    /// </summary>
+    public void HideTableToolTip() => Hide();
+
     public void UpdateView()
     {
         if (Table == null)

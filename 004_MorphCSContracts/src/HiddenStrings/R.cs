@@ -11,4 +11,10 @@ public static class R
 	public const string TextPreValidationPostfix = "_TextPreValidationPostfix";
 	public const string LabelCore = "_LabelCore";
 	public const string LabelData = "_LabelData";
+
+	/// <summary>
+	/// The text of a resource key as the panels read it (R.ChartPropertiesTitle.Resource()): the key is already the
+	/// marker, which is returned as it is; nothing is looked up or decoded.
+	/// </summary>
+	public static string Resource(this string key) => key;
 }

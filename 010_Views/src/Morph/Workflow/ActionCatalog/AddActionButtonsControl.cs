@@ -15,6 +15,7 @@ using Morph.Wpf.Common.Utils;
 using Morph.Workflow.WorkArea;
 using Morph.Workflow.Workspace;
 using Views;
+using Table = Morph.CSContracts.Table;
 
 namespace Morph.Workflow.ActionCatalog
 {
@@ -721,6 +722,48 @@ namespace Morph.Workflow.ActionCatalog
     }
 
     /// <summary>
+    /// An internal drag (a tile of this panel, ActionInfo data) over a tile shows the insertion marker before or
+    /// after it, by the half of the tile the pointer is in.
+    /// </summary>
+    private void btnAdd_DragOver(object sender, DragEventArgs e)
+    {
+      if (!AllowInternalDragDrop || !e.Data.GetDataPresent(typeof(ActionInfo))) return;
+
+      var borderButton = (ActionTile)sender;
+      bool afterItem = e.GetPosition(borderButton).Y > borderButton.ActualHeight / 2;
+      RemoveInsertionAdorner();
+      AddInsertionAdorner(borderButton, afterItem);
+      e.Effects = DragDropEffects.Move;
+      e.Handled = true;
+    }
+
+    /// <summary>
+    /// An internal drop on a tile moves the dragged tile before or after it (the side the marker showed).
+    /// </summary>
+    private void btnAdd_Drop(object sender, DragEventArgs e)
+    {
+      if (!AllowInternalDragDrop || !e.Data.GetDataPresent(typeof(ActionInfo))) return;
+
+      _dragInProgress = false;
+      RemoveInsertionAdorner();
+      _scrollViewer.RemoveDragEnterStyle();
+
+      var target = (ActionTile)sender;
+      var mapping = (ActionInfo)e.Data.GetData(typeof(ActionInfo));
+      var dragged = ActionButtons.FirstOrDefault(b => b.Tag == mapping);
+      if (dragged != null && dragged != target)
+      {
+        bool afterItem = e.GetPosition(target).Y > target.ActualHeight / 2;
+        int oldIndex = ActionButtons.IndexOf(dragged);
+        int newIndex = ActionButtons.IndexOf(target) + (afterItem ? 1 : 0);
+        // Taking the dragged tile out shifts the tiles after it one place up.
+        if (oldIndex < newIndex) newIndex--;
+        Move(dragged, newIndex);
+      }
+      e.Handled = true;
+    }
+
+    /// <summary>
     /// Returns false without changing anything when the tile is not among the main panel's tiles or
     /// newIndex is past the last tile.
     /// </summary>
@@ -815,7 +858,12 @@ namespace Morph.Workflow.ActionCatalog
       {
         Default,
         Minimum,
-        Custom
+        Custom,
+        // The names the search results give their buttons: primary results at full size, secondary and
+        // external ones sized by their score
+        Primary = Default,
+        Secondary = Custom,
+        External = Minimum
       }
 
       private DescriptionMode _sizeOptions;

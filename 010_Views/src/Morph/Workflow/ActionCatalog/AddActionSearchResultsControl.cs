@@ -242,10 +242,10 @@ namespace Morph.Workflow.ActionCatalog
 
         #region Events
 
-        public event ObjectEventHandler<Tuple<string, CategoryInfo>> ItemStateChanged;
+        public event ObjectEventHandler<Tuple<string, ActionItemState>> ItemStateChanged;
         public event ObjectEventHandler<bool> SearchOptionsChanged;
 
-        protected void OnItemStateChanged(ObjectEventArgs<Tuple<string, CategoryInfo>> e)
+        protected void OnItemStateChanged(ObjectEventArgs<Tuple<string, ActionItemState>> e)
         {
             ItemStateChanged?.Invoke(this, e);
         }

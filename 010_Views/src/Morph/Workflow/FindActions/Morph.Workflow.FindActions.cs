@@ -7,6 +7,7 @@ namespace Morph.Workflow.FindActions
     using Morph.Engine;
     using Morph.Workflow.WorkArea;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.Wpf.Common.Utils.WpfUtil;
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;

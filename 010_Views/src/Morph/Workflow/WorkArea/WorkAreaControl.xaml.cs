@@ -2768,7 +2768,7 @@ namespace Morph.Workflow.WorkArea
       }
       catch (Exception ex)
       {
-        Global.HandleException(ex, strMessageBoxTitle: "");
+        Global.HandleException(ex);
       }
       return true;
     }
