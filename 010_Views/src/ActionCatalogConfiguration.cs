@@ -41,6 +41,25 @@ namespace Morph
         }
 
         /// <summary>
+        /// The favorite action types in their saved order, as the favorites palette lists them (ActionCatalogPanel).
+        /// </summary>
+        public List<NamedStyle> GetItems() => FavoriteActions.Select(b => new NamedStyle(b, CategoryInfo.Favorite)).ToList();
+
+        /// <summary>
+        /// The settings the favorites palette stores its order in: this configuration (SetOrder).
+        /// </summary>
+        public ActionCatalogConfiguration GetSettings() => this;
+
+        /// <summary>
+        /// Stores the order of the favorites after the user moved one in the palette.
+        /// </summary>
+        public void SetOrder(List<ActionInfo> order)
+        {
+            FavoriteActions.Clear();
+            FavoriteActions.AddRange(order.Select(b => b.GetTypeName()));
+        }
+
+        /// <summary>
         /// Shows a hidden action type in the catalog again.
         /// </summary>
         public void RestoreMapping(string typeName) => HiddenActions.Remove(typeName);

@@ -17,7 +17,7 @@ using Views;
 internal sealed class ActionCatalogControl : UserControl {
     private readonly ToggleGroup groupSelector;
     private readonly AddActionButtonsControl actionButtons;
-    private ObjectEventHandler<Tuple<string, CategoryInfo>> itemChosen;
+    private ObjectEventHandler<Tuple<string, ActionItemState>> itemChosen;
     private readonly string category = string.Empty;
     private string selectedGroup = string.Empty;
 
@@ -107,13 +107,13 @@ internal sealed class ActionCatalogControl : UserControl {
         this.actionButtons.ShowDescriptions = value;
     }
 
-    public void AddItemChosenHandler(ObjectEventHandler<Tuple<string, CategoryInfo>> value) {
-        ObjectEventHandler<Tuple<string, CategoryInfo>> oldHandler;
-        ObjectEventHandler<Tuple<string, CategoryInfo>> currentHandler = this.itemChosen;
+    public void AddItemChosenHandler(ObjectEventHandler<Tuple<string, ActionItemState>> value) {
+        ObjectEventHandler<Tuple<string, ActionItemState>> oldHandler;
+        ObjectEventHandler<Tuple<string, ActionItemState>> currentHandler = this.itemChosen;
         // Lock-free add: retries until no other thread replaced the handler between read and swap.
         do {
             oldHandler = currentHandler;
-            ObjectEventHandler<Tuple<string, CategoryInfo>> newHandler = (ObjectEventHandler<Tuple<string, CategoryInfo>>)Delegate.Combine(oldHandler, value);
+            ObjectEventHandler<Tuple<string, ActionItemState>> newHandler = (ObjectEventHandler<Tuple<string, ActionItemState>>)Delegate.Combine(oldHandler, value);
             currentHandler = Interlocked.CompareExchange(ref this.itemChosen, newHandler, oldHandler);
         } while (currentHandler != oldHandler);
     }
@@ -122,25 +122,25 @@ internal sealed class ActionCatalogControl : UserControl {
     /// Same compare-and-swap retry as adding; removing an unregistered handler leaves the list
     /// unchanged.
     /// </summary>
-    public void RemoveItemChosenHandler(ObjectEventHandler<Tuple<string, CategoryInfo>> value) {
-        ObjectEventHandler<Tuple<string, CategoryInfo>> oldHandler;
-        ObjectEventHandler<Tuple<string, CategoryInfo>> currentHandler = this.itemChosen;
+    public void RemoveItemChosenHandler(ObjectEventHandler<Tuple<string, ActionItemState>> value) {
+        ObjectEventHandler<Tuple<string, ActionItemState>> oldHandler;
+        ObjectEventHandler<Tuple<string, ActionItemState>> currentHandler = this.itemChosen;
         do {
             oldHandler = currentHandler;
-            ObjectEventHandler<Tuple<string, CategoryInfo>> newHandler = (ObjectEventHandler<Tuple<string, CategoryInfo>>)Delegate.Remove(oldHandler, value);
+            ObjectEventHandler<Tuple<string, ActionItemState>> newHandler = (ObjectEventHandler<Tuple<string, ActionItemState>>)Delegate.Remove(oldHandler, value);
             currentHandler = Interlocked.CompareExchange(ref this.itemChosen, newHandler, oldHandler);
         } while (currentHandler != oldHandler);
     }
 
-    protected void RaiseItemChosen(ObjectEventArgs<Tuple<string, CategoryInfo>> e) {
+    protected void RaiseItemChosen(ObjectEventArgs<Tuple<string, ActionItemState>> e) {
         this.itemChosen?.Invoke(this, e);
     }
 
-    protected void RaiseItemChosen(string name, CategoryInfo categoryInfo) {
-        this.RaiseItemChosen(new ObjectEventArgs<Tuple<string, CategoryInfo>>(new Tuple<string, CategoryInfo>(name, categoryInfo)));
+    protected void RaiseItemChosen(string name, ActionItemState categoryInfo) {
+        this.RaiseItemChosen(new ObjectEventArgs<Tuple<string, ActionItemState>>(new Tuple<string, ActionItemState>(name, categoryInfo)));
     }
 
-    private void OnItemStateChanged(object sender, ObjectEventArgs<Tuple<string, CategoryInfo>> e) {
+    private void OnItemStateChanged(object sender, ObjectEventArgs<Tuple<string, ActionItemState>> e) {
         this.RaiseItemChosen(e);
     }
 }

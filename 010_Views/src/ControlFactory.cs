@@ -772,8 +772,8 @@ internal static partial class ControlFactory
     /// </summary>
     public static DockPanel CreateDockPanel(
         bool lastChildFill,
-        Thickness? margin,
-        Brush? bckg
+        Thickness? margin = null,
+        Brush? bckg = null
     )
     {
         // Focusable is false so the panel is never a tab stop. With LastChildFill, the final child

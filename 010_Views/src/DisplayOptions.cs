@@ -57,12 +57,16 @@ internal sealed class DisplayOptions
     public bool GetAutoProfileColumn() => GetShowHeaders();
 
     /// <summary>
-    /// The preferences the workflow editor reads that no preferences page of this tree stores: the table shows
-    /// its column suggestions, and pasted data is taken to start with a header row.
+    /// The preference the workflow editor reads that no preferences page of this tree stores: the table shows its
+    /// column suggestions.
     /// </summary>
     public bool ShowSuggestions => true;
 
-    public bool HasHeaders() => true;
+    /// <summary>
+    /// The number separator under the name the workflow editor reads it by: the paste data dialog takes it as the
+    /// default decimal separator of the pasted data.
+    /// </summary>
+    public DecimalSeparator HasHeaders() => GetNumberSeparator();
 
     /// <summary>The trace log preference (the preferences dialog names it CollectTraceLog): the run controller writes a trace log of each run.</summary>
     public bool WriteInfoLogEntries() => GetShowTotals();

@@ -23,13 +23,13 @@ namespace Morph.CSContracts.Suggestions
         /// <summary>The number of rows with the issue, as counted by the last Run.</summary>
         public int IssueCount { get; private set; }
 
-        public bool FoundIssues => IssueCount > 0;
+        public override bool FoundIssues => IssueCount > 0;
 
         public abstract string Message { get; }
 
         public abstract string Description { get; }
 
-        public void Run(CancellationToken cancellationToken)
+        public override void Run(CancellationToken cancellationToken)
         {
             IssueCount = CountIssues(cancellationToken);
         }

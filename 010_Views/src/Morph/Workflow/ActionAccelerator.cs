@@ -6,9 +6,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Values;
 using Morph.Engine;
-using Morph.Environment;
 using Morph.FSContracts;
 using Morph.Workflow.WorkArea;
 using Morph.Actions;
@@ -972,7 +970,7 @@ static class ActionAccelerator
 	/// <param name="conversion">The conversion.</param>
 	/// <param name="columnFormat">The number format.</param>
 	public static void AddConvertDataTypesAction(List<string> columnNames, DataTypeConversion conversion,
-		ColumnFormat columnFormat = ColumnFormat.Messy)
+		ColumnFormat columnFormat = ColumnFormat.NoFormat)
 	{
 		// With no valid output, the conversion formats cannot be detected, so nothing is added.
 		if (!ActiveAction.IsOutputValid)
@@ -982,7 +980,7 @@ static class ActionAccelerator
 
 		switch (conversion)
 		{
-			case DataTypeConversion.Text:
+			case DataTypeConversion.TextToDate:
 				//toText
 				//detect if any dates or times
 				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(((MetaDataset)ActiveAction.FirstOutput).Dataset,
@@ -1007,7 +1005,7 @@ static class ActionAccelerator
 				
 				break;
 
-			case DataTypeConversion.Decimal:
+			case DataTypeConversion.TextToNumber:
 				//toDecimal
 				DecimalSeparator separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == Resources.DecimalSeparatorComma
 					? DecimalSeparator.Comma
@@ -1018,13 +1016,13 @@ static class ActionAccelerator
 				});
 				break;
 
-			case DataTypeConversion.Number:
+			case DataTypeConversion.EverythingToText:
 				//toNumber
 				AddAndRun(new ConvertDataTypesAction(columnNames, conversion) { NumberFormat = columnFormat });
 				break;
 			
 			// Conversions not listed in this switch add nothing.
-			case DataTypeConversion.Boolean:
+			case DataTypeConversion.EmptyToTextOrNumber:
 				Add(new ConvertDataTypesAction(columnNames, conversion));
 				break;
 		}

@@ -43,5 +43,10 @@ namespace Morph.FSContracts
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public abstract class SuggestionBase
     {
+        /// <summary>Checks the column's values (the desktop's suggestion runner calls it on every kind).</summary>
+        public abstract void Run(System.Threading.CancellationToken cancellationToken);
+
+        /// <summary>Whether the last Run found values with the issue (only those suggestions are kept).</summary>
+        public abstract bool FoundIssues { get; }
     }
 }

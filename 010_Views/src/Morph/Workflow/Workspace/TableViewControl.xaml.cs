@@ -1636,7 +1636,7 @@ namespace Morph.Workflow.Workspace
                 // Columns without an active column fall back to the Generic format.
                 if (this.ActiveTableColumn == null)
                 {
-                    return ColumnFormat.Generic;
+                    return ColumnFormat.NoFormat;
                 }
 
                 return this.ActiveTableColumn.Format;
@@ -2446,10 +2446,10 @@ namespace Morph.Workflow.Workspace
                     ActionAccelerator.AddConcatenateTextAction(this.SelectedColumnNames);
                     break;
                 case ColumnConvertTextToDateCommandName:
-                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToDate, ColumnFormat.Generic);
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToDate, ColumnFormat.NoFormat);
                     break;
                 case ColumnConvertTextToNumberCommandName:
-                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToNumber, ColumnFormat.Generic);
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToNumber, ColumnFormat.NoFormat);
                     break;
                 case ColumnConvertEverythingToTextCommandName:
                     // Everything to text keeps the active column's format; the other conversions
@@ -2457,7 +2457,7 @@ namespace Morph.Workflow.Workspace
                     ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.EverythingToText, this.ActiveColumnFormat);
                     break;
                 case ColumnConvertEmptyToTextOrNumberCommandName:
-                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.EmptyToTextOrNumber, ColumnFormat.Generic);
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.EmptyToTextOrNumber, ColumnFormat.NoFormat);
                     break;
                 case ColumnModifyUppercaseCommandName:
                     ActionAccelerator.AddReplaceColumnsAction(this.SelectedColumnNames, "Uppercase");
