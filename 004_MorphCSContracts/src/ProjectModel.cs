@@ -107,6 +107,12 @@ namespace Morph.CSContracts
         public string ServerFilePath { get; set; } = string.Empty;
 
         /// <summary>
+        /// The path of the shadow copy last written of the project (the desktop's auto-save deletes it after a real
+        /// save); empty before the first copy.
+        /// </summary>
+        public string LastShadowCopyPath { get; set; } = string.Empty;
+
+        /// <summary>
         /// The format version of the project file as read (its Version attribute; empty for a project not read from
         /// a file or a file that does not tell); saving writes the version this program writes
         /// (ContractsUtil.GetProjectVersion).

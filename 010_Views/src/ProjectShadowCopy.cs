@@ -1,0 +1,28 @@
+using System;
+using System.Xml.Linq;
+using Morph.CSContracts;
+
+/// <summary>
+/// The shadow copies the auto-save writes of the open project (AutoSaveManager saves one into its shadow folder
+/// and LogHelpers logs its path first): a saved project's copy is named after its file, an unsaved project's after
+/// the process id, the sequence by which copies of other running instances are told apart (FileVersionEntry); the
+/// path itself is AutoSaveManager.BuildShadowCopyPath's.
+/// </summary>
+internal static class ProjectShadowCopy
+{
+    extension(Project project)
+    {
+        public string GetShadowCopyPath(string folder)
+            => AutoSaveManager.BuildShadowCopyPath(folder, string.IsNullOrEmpty(project.FileName) ? "_" + Environment.ProcessId : project.FileName);
+
+        /// <summary>
+        /// Writes the project's file into the copy path, leaving its own path and changed flag as they are.
+        /// </summary>
+        public void SaveShadowCopy(string folder)
+        {
+            string path = project.GetShadowCopyPath(folder);
+            new XDocument(project.Save(Project.RootElementName)).Save(path);
+            project.LastShadowCopyPath = path;
+        }
+    }
+}
