@@ -33,6 +33,12 @@ namespace Morph.CSContracts
         {
         }
 
+        /// <summary>The set of one cell (the selection filter of a single value).</summary>
+        public CellSet(Cell cell)
+            : base(new[] { cell })
+        {
+        }
+
         /// <summary>
         /// Replaces the contents with the cells saved under data; a null element leaves the set empty.
         /// </summary>

@@ -89,6 +89,8 @@ namespace Morph.CSContracts
             get => isChanged;
             set
             {
+                if (value)
+                    ChangedDateTime = DateTime.Now;
                 if (isChanged == value)
                     return;
                 isChanged = value;
@@ -97,6 +99,12 @@ namespace Morph.CSContracts
         }
 
         private bool isChanged;
+
+        /// <summary>
+        /// When the project was last edited (each edit sets IsChanged); null before the first edit. The auto-save
+        /// writes no copy of a project not edited since its last copy.
+        /// </summary>
+        public DateTime? ChangedDateTime { get; private set; }
 
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
 

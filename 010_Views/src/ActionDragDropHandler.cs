@@ -9,6 +9,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.Workflow.WorkArea;
 using Morph.Workflow.Workspace;
+using Table = Morph.CSContracts.Table;
 
 /// <summary>
 /// The class contains logic for drag and drop.

@@ -16,27 +16,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
-/// <summary>
-/// Clone copies each entry through its own Clone, so editing the copy's entries leaves the
-/// original's entries untouched.
-/// </summary>
-internal sealed class CloneableObservableCollection : ObservableCollection<FileVersionEntry>
-{
-    public CloneableObservableCollection() { }
-
-    public CloneableObservableCollection(IEnumerable<FileVersionEntry> items)
-    {
-        foreach (var item in items)
-        {
-            this.Add(item);
-        }
-    }
-
-    public CloneableObservableCollection Clone()
-    {
-        return new CloneableObservableCollection(this.Select(i => i.Clone()));
-    }
-}
 
 /// <summary>
 /// Base for command editors; subclasses show, collect and apply properties, while the optional

@@ -10,6 +10,7 @@ using Morph.Engine;
 using Morph.FSContracts;
 using Morph.Workflow.WorkArea;
 using Morph.Actions;
+using TypifiedExpression = Morph.CSContracts.TypifiedExpression;
 
 namespace Morph.Workflow;
 
@@ -294,7 +295,7 @@ static class ActionAccelerator
 		if (ActiveAction.IsOutputValid && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields.Length > 0 && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields[^1].Name == afterColumnName)
 		{
 			//what was the last column before added columns, add at end
-			action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Last };
+			action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Rightmost };
 		}
 		else
 		{
@@ -344,11 +345,11 @@ static class ActionAccelerator
 			if (i == 0)
 			{
 				action.Columns[0].Name = name;
-				action.Columns[0].Expression = new TypifiedExpression(expr, TypifiedExpressionType.Formulae);
+				action.Columns[0].Expression = new TypifiedExpression(expr, TypifiedExpressionType.Expression);
 			}
 			else
 			{
-				action.Columns.Add(new NameExpressionPair(name, expr, TypifiedExpressionType.Formulae));
+				action.Columns.Add(new NameExpressionPair(name, expr, TypifiedExpressionType.Expression));
 			}
 		}
 
@@ -391,7 +392,7 @@ static class ActionAccelerator
 		}
 
 		action.Columns[0].Name = name;
-		action.Columns[0].Expression = new TypifiedExpression(string.Empty, TypifiedExpressionType.Formulae);
+		action.Columns[0].Expression = new TypifiedExpression(string.Empty, TypifiedExpressionType.Expression);
 		
 		action.InsertPosition = insertPosition;
 		// This uses Add rather than AddAndRun, so nothing runs until the user enters an
@@ -444,7 +445,7 @@ static class ActionAccelerator
 	/// <c>true</c> to have the selected cell(s) removed;
 	/// <c>false</c> to only have the selected cell(s) kept.
 	/// </param>
-	public static void AddSelectionFilterAction(string columnName, Cell selectedValue, bool removeSelectedValues)
+	public static void AddSelectionFilterAction(string columnName, Cell selectedValue, bool removeSelectedValues = false)
 	{
 		if (string.IsNullOrEmpty(columnName) || selectedValue == null)
 		{
@@ -496,7 +497,7 @@ static class ActionAccelerator
 		AddAndRun(new SearchFilterAction
 		{
 			ColumnName = columnName,
-			SearchString = new TypifiedText(searchString, TypifiedTextType.SearchFilter),
+			SearchString = new TypifiedText(searchString, TypifiedTextType.Text),
 			RemoveMatching = removeMatching
 		});
 	}
@@ -993,7 +994,7 @@ static class ActionAccelerator
 					//add and run
 					AddAndRun(new ConvertDataTypesAction(columnNames, conversion)
 					{
-						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Datetime)
+						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Text)
 					});
 				}
 				else
