@@ -51,7 +51,12 @@ namespace Morph.CSContracts
         All = FiltersAndObjects,
         TopOnly = Objects,
         BottomOnly = Filters,
-        DataGrid = None
+        DataGrid = None,
+        // The names the workflow app control sets from its filters and objects panel buttons
+        MultipleObjectsWithFilters = FiltersAndObjects,
+        OnlyFilters = Filters,
+        OnlyObjects = Objects,
+        NoFiltersNoObjects = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as

@@ -179,6 +179,7 @@ namespace Morph
         public WindowLayoutSettings3 QueryWindowConfiguration { get; } = new WindowLayoutSettings3("QueryWindowConfiguration");
         /// <summary>The analysis panel of the work area: its height and splitter width, the chart and cross table dialog placements.</summary>
         public WindowLayoutSettings AnalysisViewConfiguration { get; } = new WindowLayoutSettings("AnalysisViewConfiguration");
+        public LayoutSettings FindActionsWindowConfiguration { get; } = new LayoutSettings("FindActionsWindowConfiguration");
         public WindowSettings3 ParameterizedTextDialogConfiguration { get; } = new WindowSettings3("ParameterizedTextDialogConfiguration");
 
         /// <summary>
@@ -292,6 +293,7 @@ namespace Morph
             ExpressionDialogConfiguration.LoadFromXml(config);
             QueryWindowConfiguration.LoadFromXml(config);
             AnalysisViewConfiguration.LoadFromXml(config);
+            FindActionsWindowConfiguration.LoadFromXml(config);
             ParameterizedTextDialogConfiguration.Load(config);
         }
 
@@ -359,6 +361,7 @@ namespace Morph
             ExpressionDialogConfiguration.SaveToXml(config);
             QueryWindowConfiguration.SaveToXml(config);
             AnalysisViewConfiguration.SaveToXml(config);
+            FindActionsWindowConfiguration.SaveToXml(config);
             ParameterizedTextDialogConfiguration.Save5(config);
             return config;
         }

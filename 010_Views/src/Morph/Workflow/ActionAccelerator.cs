@@ -6,12 +6,11 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Values;
 using Morph.Engine;
-using Morph.Environment;
 using Morph.FSContracts;
 using Morph.Workflow.WorkArea;
 using Morph.Actions;
+using TypifiedExpression = Morph.CSContracts.TypifiedExpression;
 
 namespace Morph.Workflow;
 
@@ -296,7 +295,7 @@ static class ActionAccelerator
 		if (ActiveAction.IsOutputValid && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields.Length > 0 && ((MetaDataset)ActiveAction.FirstOutput).Dataset.Fields[^1].Name == afterColumnName)
 		{
 			//what was the last column before added columns, add at end
-			action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Last };
+			action.InsertPosition = new ColumnPositionRule(false) { Position = ColumnPosition.Rightmost };
 		}
 		else
 		{
@@ -346,11 +345,11 @@ static class ActionAccelerator
 			if (i == 0)
 			{
 				action.Columns[0].Name = name;
-				action.Columns[0].Expression = new TypifiedExpression(expr, TypifiedExpressionType.Formulae);
+				action.Columns[0].Expression = new TypifiedExpression(expr, TypifiedExpressionType.Expression);
 			}
 			else
 			{
-				action.Columns.Add(new NameExpressionPair(name, expr, TypifiedExpressionType.Formulae));
+				action.Columns.Add(new NameExpressionPair(name, expr, TypifiedExpressionType.Expression));
 			}
 		}
 
@@ -393,7 +392,7 @@ static class ActionAccelerator
 		}
 
 		action.Columns[0].Name = name;
-		action.Columns[0].Expression = new TypifiedExpression(string.Empty, TypifiedExpressionType.Formulae);
+		action.Columns[0].Expression = new TypifiedExpression(string.Empty, TypifiedExpressionType.Expression);
 		
 		action.InsertPosition = insertPosition;
 		// This uses Add rather than AddAndRun, so nothing runs until the user enters an
@@ -446,7 +445,7 @@ static class ActionAccelerator
 	/// <c>true</c> to have the selected cell(s) removed;
 	/// <c>false</c> to only have the selected cell(s) kept.
 	/// </param>
-	public static void AddSelectionFilterAction(string columnName, Cell selectedValue, bool removeSelectedValues)
+	public static void AddSelectionFilterAction(string columnName, Cell selectedValue, bool removeSelectedValues = false)
 	{
 		if (string.IsNullOrEmpty(columnName) || selectedValue == null)
 		{
@@ -498,7 +497,7 @@ static class ActionAccelerator
 		AddAndRun(new SearchFilterAction
 		{
 			ColumnName = columnName,
-			SearchString = new TypifiedText(searchString, TypifiedTextType.SearchFilter),
+			SearchString = new TypifiedText(searchString, TypifiedTextType.Text),
 			RemoveMatching = removeMatching
 		});
 	}
@@ -972,7 +971,7 @@ static class ActionAccelerator
 	/// <param name="conversion">The conversion.</param>
 	/// <param name="columnFormat">The number format.</param>
 	public static void AddConvertDataTypesAction(List<string> columnNames, DataTypeConversion conversion,
-		ColumnFormat columnFormat = ColumnFormat.Messy)
+		ColumnFormat columnFormat = ColumnFormat.NoFormat)
 	{
 		// With no valid output, the conversion formats cannot be detected, so nothing is added.
 		if (!ActiveAction.IsOutputValid)
@@ -982,7 +981,7 @@ static class ActionAccelerator
 
 		switch (conversion)
 		{
-			case DataTypeConversion.Text:
+			case DataTypeConversion.TextToDate:
 				//toText
 				//detect if any dates or times
 				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(((MetaDataset)ActiveAction.FirstOutput).Dataset,
@@ -995,7 +994,7 @@ static class ActionAccelerator
 					//add and run
 					AddAndRun(new ConvertDataTypesAction(columnNames, conversion)
 					{
-						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Datetime)
+						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Text)
 					});
 				}
 				else
@@ -1007,7 +1006,7 @@ static class ActionAccelerator
 				
 				break;
 
-			case DataTypeConversion.Decimal:
+			case DataTypeConversion.TextToNumber:
 				//toDecimal
 				DecimalSeparator separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == Resources.DecimalSeparatorComma
 					? DecimalSeparator.Comma
@@ -1018,13 +1017,13 @@ static class ActionAccelerator
 				});
 				break;
 
-			case DataTypeConversion.Number:
+			case DataTypeConversion.EverythingToText:
 				//toNumber
 				AddAndRun(new ConvertDataTypesAction(columnNames, conversion) { NumberFormat = columnFormat });
 				break;
 			
 			// Conversions not listed in this switch add nothing.
-			case DataTypeConversion.Boolean:
+			case DataTypeConversion.EmptyToTextOrNumber:
 				Add(new ConvertDataTypesAction(columnNames, conversion));
 				break;
 		}
