@@ -546,8 +546,6 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
-        // The result validators those start profiles (and the web hook task trigger handler) take.
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.IResultValidatorFactory, Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.ResultValidatorFactory>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {

@@ -1,5 +1,4 @@
 using System.IO;
-using System.Reflection;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -51,26 +50,24 @@ public class WebConsoleCustomApiTests
     }
 
     // A call of the custom API route reaches the traffic entry point (its engine and the computations it hands runs to,
-    // with the trigger webhook processor of the trigger host): before the platform runs it answers 503, and once the
-    // platform runs, without a licence no space's API server is runnable, so the environment prefix is not found (404).
-    // Handed in: the webhook gateway messages service and the space catalog service, which other features give.
+    // with the trigger webhook processor of the trigger host): the API server core hub starts the platform on the core
+    // start, and without a licence no space's API server is runnable, so the environment prefix is not found (404).
     [Fact]
     public async Task A_custom_api_call_of_the_started_server_finds_no_runnable_api_server_without_a_licence()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()
-                .AddSingleton(DispatchProxy.Create<IWebHookGatewayMessagesService, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.ISpaceCatalogService, WebConsoleInProcAgentTests.Nothing>())));
+            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
+        for (var wait = 0; wait < 100 && !platform.IsRunning; wait++)
+        {
+            await Task.Delay(100);
+        }
 
-        var beforeStart = await client.GetAsync("/web-api/sales/orders");
-        await platform.InitAsync();
-        await platform.StartAsync();
-        var afterStart = await client.GetAsync("/web-api/sales/orders");
+        var response = await client.GetAsync("/web-api/sales/orders");
 
-        Assert.Equal(503, (int)beforeStart.StatusCode);
-        Assert.Equal(404, (int)afterStart.StatusCode);
+        Assert.True(platform.IsRunning);
+        Assert.Equal(404, (int)response.StatusCode);
     }
 }
