@@ -565,9 +565,10 @@ public class SpanDatasetBuilder :
             bool foundAnySpaceToWriteColumn = false;
             if (0 < currentSegment.GetValueCount())
             {
-                readyBlocks.Enqueue(currentSegment);
-
+                // The callback sizes the column's rows on its first block: it runs before the block is queued, while no
+                // worker can be writing that column.
                 afterWrittenCallback(this, SegmentCount == 0, currentSegment.GetValueCount());
+                readyBlocks.Enqueue(currentSegment);
                 SegmentCount++;
 
                 foundAnySpaceToWriteColumn = true;
@@ -585,8 +586,8 @@ public class SpanDatasetBuilder :
             var stringValue = new string(buffer, range.Start, range.Length);
             var currentRetired = new TextBlock(stringValue);
 
-            readyBlocks.Enqueue(currentRetired);
             afterWrittenCallback(this, SegmentCount == 0, 1);
+            readyBlocks.Enqueue(currentRetired);
             SegmentCount++;
 
             // The current block was queued above, so a fresh empty one is needed. Otherwise the
@@ -623,8 +624,8 @@ public class SpanDatasetBuilder :
         {
             // The last block is queued even when it is empty. WriteTo on an empty block adds
             // nothing.
-            readyBlocks.Enqueue(currentSegment);
             afterWrittenCallback(this, SegmentCount == 0, currentSegment.GetValueCount());
+            readyBlocks.Enqueue(currentSegment);
             SegmentCount++;
 
             currentSegment = null;
