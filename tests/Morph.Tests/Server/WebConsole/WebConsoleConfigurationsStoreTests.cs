@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Morph.CSContracts.Encryption;
 using Morph.Server.FSLogic.Interfaces;
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.DynamicLicenses;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebTasks;
@@ -17,7 +18,8 @@ namespace Morph.Tests.Server.WebConsole;
 // The configurations store of the started program (config/configurations.db, its tables made at start): a dynamic
 // licence assignment added in one scope is read back in the next once committed, and a change with a stale row
 // version is refused (data access only: no licence is checked here); a web space is found by its space name with a
-// valid signature, and a row changed outside the store reads back as tampered.
+// valid signature, and a row changed outside the store reads back as tampered; a web task reads back with its
+// settings (visibility, parameter bindings, success message) as it was created.
 public class WebConsoleConfigurationsStoreTests
 {
     private readonly string system = Directory.CreateTempSubdirectory("morph-config-").FullName;
@@ -77,6 +79,39 @@ public class WebConsoleConfigurationsStoreTests
         using (var scope = store.CreateScope())
         {
             Assert.False(scope.WebSpacesRepository.GetByExternalId("tenant", "ext-1").Value.isSignatureValid);
+        }
+    }
+
+    [Fact]
+    public void A_web_task_reads_back_with_its_settings()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var store = factory.Services.GetRequiredService<IConfigurationsDbContext>();
+        var webSpace = WebSpaceId.NewWebSpaceId(Guid.NewGuid());
+        var bindings = new WebTaskParametersConfiguration(true, new[]
+        {
+            new WebTaskParameterBinding(new MorphParameterText("City", "City", "", "Oslo", false), WebTaskParameterBindingSource.NewAssignedByUser("Oslo")),
+            new WebTaskParameterBinding(new MorphParameterUploads("Files", "Files", "", "", new[] { "csv" }, true, 3, 1, 512), WebTaskParameterBindingSource.WebUserEmail),
+        });
+
+        using (var scope = store.CreateScope())
+        {
+            scope.WebTasksRepository.Create(new CreateWebTaskDbRequest(webSpace,
+                new WebTaskConfiguration("Load Sales", MessageText.NewPlainText("Loads"), WebTaskVisibility.UsersAndDevelopers, bindings,
+                    WebTaskSuccessBehaviour.NewRenderMessage(MessageText.NewHtml("<b>Done</b>"))),
+                new WebTaskProject(FSharpOption<string>.Some("sales.morph"), FSharpOption<WebTaskProjectMetadata>.None), new WebTaskSyncDetails()));
+            scope.Commit();
+        }
+        using (var scope = store.CreateScope())
+        {
+            var task = scope.WebTasksRepository.GetByName(webSpace, "load sales").Value;
+            var read = task.Configuration.ParameterBindings.ParametersBindings;
+            Assert.True(task.isSignatureValid && task.Configuration.Visibility.IsUsersAndDevelopers);
+            Assert.Equal("Oslo", ((WebTaskParameterBindingSource.AssignedByUser)read[0].BindingSource).defaultValue);
+            Assert.Equal((3, 1, 512), (((MorphParameterUploads)read[1].Parameter).MaxFileCount, ((MorphParameterUploads)read[1].Parameter).MinFileCount,
+                ((MorphParameterUploads)read[1].Parameter).MaxFileSizeKB));
+            Assert.Equal("<b>Done</b>", ((MessageText.Html)((WebTaskSuccessBehaviour.RenderMessage)task.Configuration.SuccessBehaviour).messageText).html);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
         {
             using var connection = new SQLiteConnection("Data Source=" + sqlFilePath);
             connection.Open();
-            foreach (var table in new[] { StorageVersions, DynamicLicenseAssignments, WebhookEndpointBindingsRepository.Table, WebSpacesRepository.Table, DynamicAdvancedSpaceLicenseAssignmentsRepository.Table })
+            foreach (var table in new[] { StorageVersions, DynamicLicenseAssignments, WebhookEndpointBindingsRepository.Table, WebSpacesRepository.Table, WebTasksRepository.Table, DynamicAdvancedSpaceLicenseAssignmentsRepository.Table })
             {
                 using var command = new SQLiteCommand(table, connection);
                 command.ExecuteNonQuery();

@@ -7,8 +7,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
     /// <summary>
     /// The configurations store of the server (config/configurations.db under the system folder): each
     /// scope gets a data context of its own over the file, with the repositories on it, all sharing one
-    /// lock (the web spaces signed with the gateway local entities key). The web tasks repository is not set: see
-    /// <see cref="CreateScope"/>.
+    /// lock (the web spaces and web tasks signed with the gateway local entities key).
     /// </summary>
     public sealed class SqliteConfigurationsDbContext : IConfigurationsDbContext
     {
@@ -27,11 +26,6 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
 
         public IDbConnection CreateConnection() => new SQLiteConnection("Data Source=" + this.sqlFilePath);
 
-        /// <summary>
-        /// The web tasks repository stays unset: how a web task row keeps its settings (webTaskConfigurationXml:
-        /// the visibility, parameter bindings and success behaviour unions) and its project (projectMeta) has no
-        /// reader or writer in the tree.
-        /// </summary>
         public IConfigurationsDbScope CreateScope()
         {
             var context = new ConfigurationsDataContextResolver(this.sqlFilePath).GetDataContext();
@@ -42,6 +36,7 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
                 storageVersions = new ConfigurationsStorageVersionsRepository(this.@lock, context),
                 webhookBindings = new WebhookEndpointBindingsRepository(this.@lock, context),
                 webSpaces = new WebSpacesRepository(this.@lock, this.dbSignatureKeyConfiguration, context),
+                webTasks = new WebTasksRepository(this.@lock, this.dbSignatureKeyConfiguration, context),
                 dynamicLicenses = new DynamicLicenseAssignmentsRepository { @lock = this.@lock, context = context },
                 advancedSpaceLicenses = new DynamicAdvancedSpaceLicenseAssignmentsRepository(this.@lock, context),
             };
