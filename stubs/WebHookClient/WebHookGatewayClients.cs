@@ -49,6 +49,18 @@ namespace Morph.WebHook.Client
     /// <summary>The gateway's web spaces.</summary>
     public interface IWebSpaceClient
     {
+        Task<WebSpaceDto> Create(WebSpaceDto webSpace, CancellationToken cancellationToken);
+
+        Task<WebSpaceDto> Update(string webSpaceId, WebSpaceDto webSpace, CancellationToken cancellationToken);
+
+        /// <summary>The public URL a web space of the slug would have.</summary>
+        Task<string> PreviewPublicUrl(string slug, CancellationToken cancellationToken);
+
+        Task<WebSpaceDto> GetById(string webSpaceId, CancellationToken cancellationToken);
+
+        Task<WebSpaceDto> UploadLogo(string webSpaceId, Stream logo, CancellationToken cancellationToken);
+
+        Task<WebSpaceDto> RemoveLogo(string webSpaceId, CancellationToken cancellationToken);
     }
 
     /// <summary>The web tasks of a tenant on the gateway.</summary>
@@ -136,6 +148,18 @@ namespace Morph.WebHook.Client
             : base(connectionConfiguration, credentials, httpClient)
         {
         }
+
+        public Task<WebSpaceDto> Create(WebSpaceDto webSpace, CancellationToken cancellationToken) => NotConfigured<Task<WebSpaceDto>>();
+
+        public Task<WebSpaceDto> Update(string webSpaceId, WebSpaceDto webSpace, CancellationToken cancellationToken) => NotConfigured<Task<WebSpaceDto>>();
+
+        public Task<string> PreviewPublicUrl(string slug, CancellationToken cancellationToken) => NotConfigured<Task<string>>();
+
+        public Task<WebSpaceDto> GetById(string webSpaceId, CancellationToken cancellationToken) => NotConfigured<Task<WebSpaceDto>>();
+
+        public Task<WebSpaceDto> UploadLogo(string webSpaceId, Stream logo, CancellationToken cancellationToken) => NotConfigured<Task<WebSpaceDto>>();
+
+        public Task<WebSpaceDto> RemoveLogo(string webSpaceId, CancellationToken cancellationToken) => NotConfigured<Task<WebSpaceDto>>();
     }
 
     public sealed class WebTaskClient : GatewayClientStandIn, IWebTaskClient

@@ -19,6 +19,11 @@ namespace Morph.WebHook.ApiModels.WebTask
         /// A list of email domains which cannot be added to web space, except if enumerated in the list of exclusions.
         /// If list is empty, no emails will be accepted unless enumerated in the list of exclusions. 
         /// </summary>
-        BlackList
+        BlackList,
+
+        // The names the server's web space mappers give the modes.
+        Inactive = Any,
+        Whitelist = WhiteList,
+        Blacklist = BlackList
     }
 }

@@ -7,6 +7,8 @@ namespace Morph.WebHook.ApiModels.WebTask
     {
         None = 0,
         Active = 1,
-        Deactivated = 0x010000
+        Deactivated = 0x010000,
+        // The name the server's web space mappers give the active state.
+        Enabled = Active
     }
 }

@@ -82,5 +82,14 @@ namespace Morph.Server.FSLogic.Models.WebTasks
         public WebSpaceDomainList AllowList { get; }
 
         public WebSpaceDomainList BlockList { get; }
+
+        // The names the gateway web space mappers read.
+        // ReSharper disable InconsistentNaming
+        internal WebSpaceDomainRestrictionMode mode => Mode;
+
+        internal WebSpaceDomainList whiteList => AllowList;
+
+        internal WebSpaceDomainList blackList => BlockList;
+        // ReSharper restore InconsistentNaming
     }
 }

@@ -33,6 +33,21 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
     /// </summary>
     internal IWebHookApiClientFactory webHookApiClientFactory;
 
+    public WebSpaceSyncClient(IWebHookApiClientFactory webHookApiClientFactory, IEventBusPipe<WebSpaceSyncClient> eventPipe)
+    {
+      this.webHookApiClientFactory = webHookApiClientFactory;
+      this.eventPipe = eventPipe;
+    }
+
+    // The names IWebSpaceSyncClient gives the calls below.
+    public Task<FSharpResult<GatewayWebSpace, GatewayWebSyncError>> CreateWebSpaceAsync(CreateGatewayWebSpace syncCommand, CancellationToken cancellationToken) => CreateWebSpace(syncCommand, cancellationToken);
+
+    public Task<FSharpResult<string, GatewayWebSyncError>> PreviewPublicUrlAsync(PreviewWebSpacePublicUrl syncCommand, CancellationToken cancellationToken) => PreviewPublicUrl(syncCommand, cancellationToken);
+
+    public Task<FSharpResult<GatewayWebSpace, GatewayWebSyncError>> GetWebSpaceAsync(GatewayWebSpaceFqn gatewayWebSpaceFqn, CancellationToken cancellationToken) => GetWebSpace(gatewayWebSpaceFqn, cancellationToken);
+
+    public Task<FSharpResult<GatewayWebSpace, GatewayWebSyncError>> RemoveLogoAsync(GatewayWebSpaceFqn gatewayWebSpaceFqn, CancellationToken cancellationToken) => RemoveLogo(gatewayWebSpaceFqn, cancellationToken);
+
     public Task<FSharpResult<GatewayWebSpace, GatewayWebSyncError>> CreateWebSpace(CreateGatewayWebSpace syncCommand, CancellationToken cancellationToken) => TplPrimitives.runAsTask<FSharpResult<GatewayWebSpace, GatewayWebSyncError>>(new WebSpaceSyncFlows.CreateWebSpaceRunner(this, syncCommand, cancellationToken));
 
     public Task<FSharpResult<GatewayWebSpace, GatewayWebSyncError>> UpdateAsync(UpdateGatewayWebSpace syncCommand, CancellationToken cancellationToken) => TplPrimitives.runAsTask<FSharpResult<GatewayWebSpace, GatewayWebSyncError>>(new WebSpaceSyncFlows.UpdateWebSpaceRunner(this, syncCommand, cancellationToken));
