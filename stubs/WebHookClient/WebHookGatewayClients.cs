@@ -89,6 +89,22 @@ namespace Morph.WebHook.Client
 
         Task<DecryptedStreamResponse> DownloadAndDecryptFile(string webSpaceId, string webTaskId, string executionId, string publicKeyHash,
             byte[] payloadEncryptionKey, UploadedFile file, CancellationToken cancellationToken);
+        Task<WebTaskExecutionDto> Start(string webSpaceId, string webTaskId, string executionId, CancellationToken cancellationToken);
+
+        Task<string> Complete(string webSpaceId, string webTaskId, string executionId, WebTaskResultDto result, CancellationToken cancellationToken);
+
+        Task<string> Fail(string webSpaceId, string webTaskId, string executionId, WebTaskFailureDto failure, CancellationToken cancellationToken);
+
+        Task<string> SetStatusText(string webSpaceId, string webTaskId, string executionId, string statusText, CancellationToken cancellationToken);
+
+        Task<string> Cancel(string webSpaceId, string webTaskId, string executionId, CancellationToken cancellationToken);
+
+        Task<WebTaskExecutionDto[]> GetAll(string webSpaceId, CancellationToken cancellationToken);
+
+        Task<WebTaskExecutionDto[]> GetAllActive(string webSpaceId, CancellationToken cancellationToken);
+
+        /// <summary>Fails the executions of the web space still in progress.</summary>
+        Task<WebTaskExecutionsFailResponse> FailAllInProgress(string webSpaceId, CancellationToken cancellationToken);
     }
 
     /// <summary>The gateway's record of the client (tenant) itself.</summary>
@@ -196,6 +212,27 @@ namespace Morph.WebHook.Client
 
         public Task<DecryptedStreamResponse> DownloadAndDecryptFile(string webSpaceId, string webTaskId, string executionId, string publicKeyHash,
             byte[] payloadEncryptionKey, UploadedFile file, CancellationToken cancellationToken) => NotConfigured<Task<DecryptedStreamResponse>>();
+
+        public Task<WebTaskExecutionDto> Start(string webSpaceId, string webTaskId, string executionId, CancellationToken cancellationToken) =>
+            NotConfigured<Task<WebTaskExecutionDto>>();
+
+        public Task<string> Complete(string webSpaceId, string webTaskId, string executionId, WebTaskResultDto result, CancellationToken cancellationToken) =>
+            NotConfigured<Task<string>>();
+
+        public Task<string> Fail(string webSpaceId, string webTaskId, string executionId, WebTaskFailureDto failure, CancellationToken cancellationToken) =>
+            NotConfigured<Task<string>>();
+
+        public Task<string> SetStatusText(string webSpaceId, string webTaskId, string executionId, string statusText, CancellationToken cancellationToken) =>
+            NotConfigured<Task<string>>();
+
+        public Task<string> Cancel(string webSpaceId, string webTaskId, string executionId, CancellationToken cancellationToken) => NotConfigured<Task<string>>();
+
+        public Task<WebTaskExecutionDto[]> GetAll(string webSpaceId, CancellationToken cancellationToken) => NotConfigured<Task<WebTaskExecutionDto[]>>();
+
+        public Task<WebTaskExecutionDto[]> GetAllActive(string webSpaceId, CancellationToken cancellationToken) => NotConfigured<Task<WebTaskExecutionDto[]>>();
+
+        public Task<WebTaskExecutionsFailResponse> FailAllInProgress(string webSpaceId, CancellationToken cancellationToken) =>
+            NotConfigured<Task<WebTaskExecutionsFailResponse>>();
     }
 
     public sealed class ClientClient : GatewayClientStandIn, IClientClient

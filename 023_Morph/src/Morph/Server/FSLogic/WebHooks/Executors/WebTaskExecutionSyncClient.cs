@@ -33,6 +33,25 @@ namespace Morph.Server.FSLogic.WebHooks.Executors
     /// </summary>
     internal IWebHookApiClientFactory webHookApiClientFactory;
 
+    public WebTaskExecutionSyncClient(IWebHookApiClientFactory webHookApiClientFactory, IEventBusPipe<WebTaskExecutionSyncClient> eventPipe)
+    {
+      this.webHookApiClientFactory = webHookApiClientFactory;
+      this.eventPipe = eventPipe;
+    }
+
+    /// <summary>
+    /// A failed call is logged and left: the executions it could not fail stay as the gateway keeps them.
+    /// </summary>
+    public async Task FailAllInProgressAsync(GatewayWebSpaceFqn GatewayWebSpaceFqn, CancellationToken cancellationToken)
+    {
+      var result = await TplPrimitives.runAsTask<FSharpResult<WebTaskExecutionsFailResponse, GatewayWebSyncError>>(
+        new WebTaskExecutionSyncFlows.FailAllInProgressOperation(this, GatewayWebSpaceFqn, cancellationToken)).ConfigureAwait(false);
+      if (result.IsError)
+      {
+        eventPipe?.LogWarn($"Web task executions in progress of {GatewayWebSpaceFqn} not failed: {result.ErrorValue.AsMessage()}");
+      }
+    }
+
     public Task<FSharpResult<GatewayWebTaskExecution, GatewayWebSyncError>> GetByIdAsync(GatewayWebTaskExecutionFqn gatewayWebTaskExecutionFqn, CancellationToken cancellationToken) => TplPrimitives.runAsTask<FSharpResult<GatewayWebTaskExecution, GatewayWebSyncError>>(new WebTaskExecutionSyncFlows.GetWebTaskExecutionByIdOperation(this, gatewayWebTaskExecutionFqn, cancellationToken));
 
     public Task<FSharpResult<GatewayWebTaskExecution[], GatewayWebSyncError>> GetAllAsync(GatewayWebSpaceFqn gatewayWebSpaceFqn, CancellationToken cancellationToken) => TplPrimitives.runAsTask<FSharpResult<GatewayWebTaskExecution[], GatewayWebSyncError>>(new WebTaskExecutionSyncFlows.GetAllWebTaskExecutionsOperation(this, gatewayWebSpaceFqn, cancellationToken));
