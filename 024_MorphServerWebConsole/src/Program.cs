@@ -107,10 +107,19 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
         // server status: the data catalog core hub, which starts that feature once the core services have started
         // and then reports its core start (its orchestrator and platform service: see space files below; the space
-        // tasks core: see space tasks below; the API server core: see web automation below). The web automation core
-        // reports nothing yet (its orchestrator takes the web tasks and executions service factories, whose services
-        // stand nowhere, and gateway sync clients of another version): the server stays starting.
+        // tasks core: see space tasks below; the API server core: see web automation below; the web automation core:
+        // next block).
         builder.Services.AddSingleton<IEventBusHandler, CatalogConfigurationsEventHub>();
+        // web automation core: the gateway sync clients of web spaces and web task executions (refused by the stand-in
+        // gateway, so a space linked to a web space fails to bring the feature up, as a failed sync does), the web tasks
+        // and executions service factories, the orchestrator and its hub, which starts the feature on the core start
+        // and reports its core start.
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebSpaceSyncClient, Morph.Server.FSLogic.WebHooks.Executors.WebSpaceSyncClient>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebTaskExecutionSyncClient, Morph.Server.FSLogic.WebHooks.Executors.WebTaskExecutionSyncClient>();
+        builder.Services.AddSingleton<IWebTasksServiceFactory, Morph.Server.FSLogic.WebHooks.WebTasksServiceFactory>();
+        builder.Services.AddSingleton<IWebTaskExecutionsServiceFactory, Morph.Server.FSLogic.WebHooks.WebTaskExecutionsServiceFactory>();
+        builder.Services.AddSingleton<ISpaceWebAutomationServicesOrchestrator, SpaceWebAutomationServicesOrchestrator>();
+        builder.Services.AddSingleton<IEventBusHandler, WebAutomationFeatureConfigurationsEventHub>();
         // configurations database and web automation: the configurations store (config/configurations.db, the file the
         // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
         builder.Services.AddSingleton<IConfigurationsDbContext>(sp => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db"),

@@ -8,7 +8,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.Dto.V1.Server;
-using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,10 +16,9 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The server status in the started program: once each feature core (API server, tasks, data catalog, web
 // automation) has reported its start on the program's event bus, the server counts as started and the status API
-// says so (before, it answers with its error code); the status page answers 503 either way, as its code does. The
-// API server, tasks and data catalog cores report by themselves once the host serves; the web automation core
-// cannot start here (its orchestrator waits on the web tasks services), so the test reports its start. The vault in
-// memory gives the service users and the anonymous caller of the status API their identities (see WebConsoleSignInTests).
+// says so; the status page answers 503 either way, as its code does. Every core reports by itself once the host
+// serves (the web automation one once its orchestrator has brought up the spaces that use it: none here). The vault in memory gives the service users and the anonymous caller
+// of the status API their identities (see WebConsoleSignInTests).
 public class WebConsoleServerStatusTests
 {
     [Fact]
@@ -31,17 +29,8 @@ public class WebConsoleServerStatusTests
                 .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<IGlobalServerStatusService>();
-        var starting = JObject.Parse(await client.GetStringAsync("/api/v1/server/status"));
-        var bus = factory.Services.GetRequiredService<IEventBusService>();
 
-        for (var i = 0; i < 50 && status.GlobalServerStatus != GlobalServerStatus.CoreServicesStarted; i++)
-        {
-            await Task.Delay(100);
-        }
-        await Task.Delay(500);
-        var beforeLast = status.GlobalServerStatus;
-        bus.EnqueueEvent(new WebAutomationServiceCoreStartedEvent(null));
-        for (var i = 0; i < 50 && !status.IsReady(); i++)
+        for (var i = 0; i < 100 && !status.IsReady(); i++)
         {
             await Task.Delay(100);
         }
@@ -49,10 +38,8 @@ public class WebConsoleServerStatusTests
         var page = await client.GetAsync("/status/page");
         var started = JObject.Parse(await client.GetStringAsync("/api/v1/server/status"));
 
-        Assert.Equal(GlobalServerStatus.CoreServicesStarted, beforeLast);
         Assert.Equal(GlobalServerStatus.Started, status.GlobalServerStatus);
         Assert.Equal(503, (int)page.StatusCode);
-        Assert.Equal((int)ServerStatusCode.Error, (int)starting["statusCode"]!);
         Assert.Equal((int)ServerStatusCode.Started, (int)started["statusCode"]!);
         // Started, the status names the licence check: without a key, its refusal.
         Assert.Equal(factory.Services.GetRequiredService<ICachedLicenseManager>().CurrentLicenseStatus().Message, (string)started["statusMessage"]);
