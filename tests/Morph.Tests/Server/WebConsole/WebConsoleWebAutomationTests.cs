@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.WebHookGateway;
+using Morph.Server.FSLogic.Models.WebTasks;
+using Morph.Server.FSLogic.WebHooks.Interfaces;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The web automation services of the started program: the web tasks service a space linked to its web space gets
+// reads the web tasks of that web space from the configurations store (each cross-linked to the others of its
+// project), and a sync it remembers makes the web task published and found by its gateway name, which the executions
+// service then ties a new execution to (removed only once completed); the gateway sync clients, against the stand-in
+// gateway, answer a failed sync instead of throwing.
+public class WebConsoleWebAutomationTests
+{
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName)
+                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+
+    private static WebTaskEntity AddWebTask(IConfigurationsDbScope scope, WebSpaceId webSpace, string name) =>
+        scope.WebTasksRepository.Create(new CreateWebTaskDbRequest(webSpace,
+            new WebTaskConfiguration(name, MessageText.NewPlainText(""), WebTaskVisibility.UsersAndDevelopers,
+                new WebTaskParametersConfiguration(true, Array.Empty<WebTaskParameterBinding>()), WebTaskSuccessBehaviour.NewRenderMessage(MessageText.NewPlainText("ok"))),
+            new WebTaskProject(FSharpOption<string>.Some("sales.morph"), FSharpOption<WebTaskProjectMetadata>.None), new WebTaskSyncDetails()));
+
+    [Fact]
+    public async Task The_web_tasks_of_a_linked_web_space_are_read_synced_and_run()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var store = factory.Services.GetRequiredService<IConfigurationsDbContext>();
+        var webSpaceFqn = new GatewayWebSpaceFqn("tenant", "ext-1");
+        WebSpaceEntity webSpace;
+        WebTaskEntity load, report;
+        using (var scope = store.CreateScope())
+        {
+            webSpace = scope.WebSpacesRepository.Create(new CreateWebSpaceDbRequest("Default", webSpaceFqn, new WebSpaceConfiguration("Sales", "sales", ""), new WebSpaceSyncDetails()));
+            load = AddWebTask(scope, webSpace.WebSpaceId, "Load");
+            report = AddWebTask(scope, webSpace.WebSpaceId, "Report");
+            scope.Commit();
+        }
+        var link = new WebSpaceActiveLink("Default", "tenant", webSpace, new GatewayWebSpace(webSpaceFqn, "Sales", "sales", "", Array.Empty<WebSpaceIdentityProvider>(), null, null, null));
+        var webTasks = factory.Services.GetRequiredService<IWebTasksServiceFactory>().CreateNew(link);
+        await webTasks.InitAsync(CancellationToken.None);
+
+        var all = await webTasks.GetAllAsync(CancellationToken.None);
+        Assert.Equal(2, all.Length);
+        Assert.All(all, webTask => Assert.True(webTask.WebTaskSyncState.IsNotPublished));
+        Assert.Equal(report.WebTaskId, Assert.Single((await webTasks.TryGetByIdAsync(load.WebTaskId, CancellationToken.None)).Value.CrossLinks.SameProject).WebTaskId);
+        Assert.Equal(report.WebTaskId, Assert.Single(webTasks.WebTasksByProjectFile("sales.morph", FSharpOption<WebTaskId>.Some(load.WebTaskId))).WebTask.WebTaskId);
+
+        await webTasks.RememberSyncSuccessAsync(load.WebTaskId, new WebTaskSyncDetails
+        {
+            gatewayWebTaskId = "gw-1", syncTag = SyncTag.FromString("tag-1"), syncDate = FSharpOption<DateTime>.Some(new DateTime(2026, 1, 2))
+        });
+        var synced = (await webTasks.TryGetByFqnAsync(new GatewayWebTaskFqn("tenant", "ext-1", "gw-1"), CancellationToken.None)).Value;
+        Assert.Equal(load.WebTaskId, synced.WebTask.WebTaskId);
+        Assert.True(synced.WebTaskSyncState.IsSynchronized);
+
+        var executions = factory.Services.GetRequiredService<IWebTaskExecutionsServiceFactory>().CreateNew(webTasks);
+        var fqn = new GatewayWebTaskExecutionFqn("tenant", "ext-1", "gw-1", "ex-1");
+        var execution = await executions.AddNewPendingAsync(new GatewayWebTaskExecution(fqn, new GatewayUserIdentity { email = "ann@example.com" }), CancellationToken.None);
+        Assert.Equal(("Load", true), (execution.WebTaskName, execution.State.IsPending));
+        await executions.RemoveCompletedAsync(execution.ExecutionId, CancellationToken.None);
+        Assert.Single(await executions.GetAllAsync(CancellationToken.None));
+        await executions.SetStateAsync(fqn, WebTaskExecutionState.NewGatewayFinalFailed("gone"), CancellationToken.None);
+        await executions.RemoveCompletedAsync(execution.ExecutionId, CancellationToken.None);
+        Assert.Empty(await executions.GetAllAsync(CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task A_sync_against_the_stand_in_gateway_answers_a_failed_sync()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var webSpaceFqn = new GatewayWebSpaceFqn("tenant", "ext-1");
+
+        var webSpace = await factory.Services.GetRequiredService<IWebSpaceSyncClient>().GetWebSpaceAsync(webSpaceFqn, CancellationToken.None);
+        var execution = await factory.Services.GetRequiredService<IWebTaskExecutionSyncClient>()
+            .MarkStartedAsync(new GatewayWebTaskExecutionFqn("tenant", "ext-1", "gw-1", "ex-1"), CancellationToken.None);
+
+        Assert.True(webSpace.IsError && webSpace.ErrorValue.IsUnreachable);
+        Assert.True(execution.IsError && execution.ErrorValue.IsUnreachable);
+    }
+}
