@@ -113,13 +113,16 @@ public class Program
         // web automation core: the gateway sync clients of web spaces and web task executions (refused by the stand-in
         // gateway, so a space linked to a web space fails to bring the feature up, as a failed sync does), the web tasks
         // and executions service factories, the orchestrator and its hub, which starts the feature on the core start
-        // and reports its core start.
+        // and reports its core start; the feature of a space as the orchestrator holds it (by space, space name or web
+        // space name).
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebSpaceSyncClient, Morph.Server.FSLogic.WebHooks.Executors.WebSpaceSyncClient>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebTaskExecutionSyncClient, Morph.Server.FSLogic.WebHooks.Executors.WebTaskExecutionSyncClient>();
         builder.Services.AddSingleton<IWebTasksServiceFactory, Morph.Server.FSLogic.WebHooks.WebTasksServiceFactory>();
         builder.Services.AddSingleton<IWebTaskExecutionsServiceFactory, Morph.Server.FSLogic.WebHooks.WebTaskExecutionsServiceFactory>();
         builder.Services.AddSingleton<ISpaceWebAutomationServicesOrchestrator, SpaceWebAutomationServicesOrchestrator>();
         builder.Services.AddSingleton<IEventBusHandler, WebAutomationFeatureConfigurationsEventHub>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.ISpaceGatewayCloudService, Morph.Server.FSLogic.WebHooks.SpaceGatewayCloudService>();
+        builder.Services.AddSingleton<Morph.Server.FSLogic.WebHooks.Interfaces.IWebAutomationFeatureResolver, Morph.Server.FSLogic.WebHooks.WebAutomationFeatureServicesResolver>();
         // configurations database and web automation: the configurations store (config/configurations.db, the file the
         // post-install names; the start below creates its tables; its web spaces are signed with a key of the vault).
         builder.Services.AddSingleton<IConfigurationsDbContext>(sp => new Morph.Server.FSLogic.DbAccess.ConfigurationsDb.SqliteConfigurationsDbContext(systemPathResolver.MapGlobalConfigPath("configurations.db"),

@@ -13,18 +13,6 @@ using Morph.WebHook.Client;
 
 namespace AuthorizationStateMachines;
 
-internal static class WebSpaceLookup
-{
-    internal sealed class WebSpaceByFqnQuery(GatewayWebSpaceFqn gatewayWebSpaceFqn)
-    {
-        /// <summary>
-        /// Yields None when no web space matches the tenant and external web space id of the FQN.
-        /// </summary>
-        internal FSharpOption<WebSpaceEntity> Invoke(IConfigurationsDbScope context)
-            => context.WebSpacesRepository.GetByExternalId(gatewayWebSpaceFqn.tenantId, gatewayWebSpaceFqn.externalWebSpaceId);
-    }
-}
-
 internal static class EndpointBindingQueries
 {
     internal sealed class TenantEndpointBindingsQuery(string tenantId)

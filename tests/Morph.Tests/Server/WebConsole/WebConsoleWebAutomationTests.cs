@@ -95,3 +95,36 @@ public class WebConsoleWebAutomationTests
         Assert.True(execution.IsError && execution.ErrorValue.IsUnreachable);
     }
 }
+
+public class WebConsoleWebAutomationResolverTests
+{
+    // The feature resolver of the started program: the Default space, its web automation off, has no
+    // feature (by space name and by the name of a web space linked to it) and answers its state instead.
+    [Fact]
+    public async Task A_space_without_a_running_feature_resolves_to_none_and_its_state()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName)
+                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+        using var client = factory.CreateClient();
+        var status = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>();
+        for (var i = 0; i < 100 && !status.IsReady(); i++)
+        {
+            await Task.Delay(100);
+        }
+        using (var scope = factory.Services.GetRequiredService<IConfigurationsDbContext>().CreateScope())
+        {
+            scope.WebSpacesRepository.Create(new CreateWebSpaceDbRequest("Default", new GatewayWebSpaceFqn("tenant", "ext-1"), new WebSpaceConfiguration("Sales", "sales", ""), new WebSpaceSyncDetails()));
+            scope.Commit();
+        }
+        var resolver = factory.Services.GetRequiredService<IWebAutomationFeatureResolver>();
+        var space = factory.Services.GetRequiredService<ISpacesService>().GetSpace("Default");
+
+        Assert.Null(resolver.TryResolve("Default"));
+        Assert.Null(resolver.TryResolve(new GatewayWebSpaceFqn("tenant", "ext-1")));
+        var state = resolver.GetFeatureState(space);
+        Assert.False(space.SpaceFeatures.WebAutomation.IsEnabled);
+        Assert.True(state.IsDisabled);
+        Assert.ThrowsAny<Exception>(() => resolver.Resolve("Default"));
+    }
+}

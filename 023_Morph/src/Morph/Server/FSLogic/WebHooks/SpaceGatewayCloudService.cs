@@ -18,6 +18,16 @@ namespace Morph.Server.FSLogic.WebHooks
   {
     internal ISpaceWebAutomationServicesOrchestrator orchestrator;
 
+    public SpaceGatewayCloudService(ISpaceWebAutomationServicesOrchestrator orchestrator)
+    {
+      this.orchestrator = orchestrator;
+    }
+
+    // The names ISpaceGatewayCloudService gives the two lookups below.
+    public IWebAutomationFeature GetCloudServices(IServerSpace space) => getModuleModel(space);
+
+    public FSharpOption<IWebAutomationFeature> TryGetCloudServices(IServerSpace space) => getModuleModelOption(space);
+
     /// <summary>
     /// Reports the web automation state for a space. A loaded module's own state wins; without a
     /// module, a switched-on feature is reported as initializing and a switched-off one as

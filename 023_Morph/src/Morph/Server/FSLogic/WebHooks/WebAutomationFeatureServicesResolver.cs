@@ -17,6 +17,35 @@ namespace Morph.Server.FSLogic.WebHooks
         internal ISpaceGatewayCloudService spaceGatewayCloudService;
         internal IConfigurationsDbContext dbContext;
 
+        public WebAutomationFeatureServicesResolver(ISpacesService spacesService, ISpaceGatewayCloudService spaceGatewayCloudService, IConfigurationsDbContext dbContext)
+        {
+            this.spacesService = spacesService;
+            this.spaceGatewayCloudService = spaceGatewayCloudService;
+            this.dbContext = dbContext;
+        }
+
+        // The lookups IWebAutomationFeatureResolver asks besides the one by web space name: by space, through the
+        // space's gateway cloud services.
+        public FSharpOption<IWebAutomationFeature> TryResolve(GatewayWebSpaceFqn gatewayWebSpaceFqn) => TryResolveByFqn(gatewayWebSpaceFqn);
+
+        public FSharpOption<IWebAutomationFeature> TryResolve(IServerSpace space) => spaceGatewayCloudService.TryGetCloudServices(space);
+
+        public IWebAutomationFeature Resolve(IServerSpace space) => spaceGatewayCloudService.GetCloudServices(space);
+
+        public Tuple<IWebAutomationFeature, IServerSpace> Resolve(string spaceName)
+        {
+            IServerSpace space = spacesService.GetSpace(spaceName);
+            return Tuple.Create(spaceGatewayCloudService.GetCloudServices(space), space);
+        }
+
+        public FSharpOption<IWebAutomationFeature> TryResolve(string spaceName)
+        {
+            FSharpOption<IServerSpace> space = spacesService.TryGetSpace(spaceName);
+            return space == null ? null : spaceGatewayCloudService.TryGetCloudServices(space.Value);
+        }
+
+        public SpaceFeatureState<IWebAutomationFeature> GetFeatureState(IServerSpace space) => spaceGatewayCloudService.GetFeatureState(space);
+
         /// <summary>
         /// Each step needs the previous result, so the lookup stops with None at the first one that
         /// finds nothing: web space, then server space, then cloud services.

@@ -143,7 +143,10 @@ namespace Morph.Server.FSLogic.DbAccess.ConfigurationsDb
             };
             return new WebSpaceEntity(WebSpaceId.NewWebSpaceId(Guid.Parse(columns.GetColumn<string>("webSpaceId"))), configuration, syncDetails,
                 new GatewayWebSpaceFqn(columns.GetColumn<string>("tenantId"), externalWebSpaceId),
-                this.signature(sqldbEntity).IsSignatureValid(columns.GetColumn<string>("signature")));
+                this.signature(sqldbEntity).IsSignatureValid(columns.GetColumn<string>("signature")))
+            {
+                SpaceId = columns.GetColumn<string>("spaceNameNormalized")
+            };
         }
     }
 }

@@ -33,6 +33,8 @@ namespace Morph.Server.FSLogic.Models.Spaces
         public bool IsEnabled => tag == Tags.Enabled;
 
         public bool IsDisabled => tag == Tags.Disabled;
+        /// <summary>Switched off: the name the web automation feature state reads (a switched feature with no module is disabled).</summary>
+        internal bool IsSwitched => IsDisabled;
 
         public static SpaceFeatureToggle FromBool(bool enabled) => enabled ? Enabled : Disabled;
 

@@ -28,6 +28,9 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
 
         public GatewayWebSpaceFqn GatewayWebSpaceFqn { get; }
 
+        /// <summary>The space the web space is linked to (its name as the store keeps it).</summary>
+        public string SpaceId { get; init; }
+
         // ReSharper disable once InconsistentNaming
         public bool isSignatureValid { get; }
     }
