@@ -9,6 +9,8 @@ using Morph.Server.FSLogic.Models.WebTasks;
 using Morph.Server.FSLogic.WebHooks.Executors;
 using Morph.WebHook.ApiModels;
 using Morph.WebHook.ApiModels.WebTask;
+using AuthorizationStateMachines;
+using Morph.Server.FSLogic.WebHooks;
 using Ply;
 
 namespace App.Connectors;
@@ -37,10 +39,6 @@ static class WebTaskExecutionSyncFlows
   private static Morph.WebHook.Client.IWebTaskExecutionClient ApiClient(WebTaskExecutionSyncClient client) =>
     client.webHookApiClientFactory.BuildWebTaskExecutionClient().Item1;
 
-  /// <summary>An execution the gateway answers, under the tenant of the name it was asked by.</summary>
-  internal static GatewayWebTaskExecution ToModel(string tenantId, WebTaskExecutionDto dto) =>
-    new GatewayWebTaskExecution(new GatewayWebTaskExecutionFqn(tenantId, dto.WebSpaceId, dto.WebTaskId, dto.Id), new GatewayUserIdentity { email = dto.UserEmail });
-
   internal abstract class ExecutionOperation<T> : FSharpFunc<Unit, Ply<FSharpResult<T, GatewayWebSyncError>>>
   {
     protected readonly WebTaskExecutionSyncClient client;
@@ -63,8 +61,12 @@ static class WebTaskExecutionSyncFlows
   {
     internal GetWebTaskExecutionByIdOperation(WebTaskExecutionSyncClient client, GatewayWebTaskExecutionFqn fqn, CancellationToken cancellationToken) : base(client, fqn, cancellationToken) { }
 
-    protected override async Task<GatewayWebTaskExecution> Request() =>
-      ToModel(fqn.TenantId, await ApiClient(client).GetById(fqn.GatewayWebSpaceId, fqn.GatewayWebTaskId, fqn.GatewayWebTaskExecutionId, cancellationToken).ConfigureAwait(false));
+    protected override async Task<GatewayWebTaskExecution> Request()
+    {
+      var apiClient = ApiClient(client);
+      var execution = await apiClient.GetById(fqn.GatewayWebSpaceId, fqn.GatewayWebTaskId, fqn.GatewayWebTaskExecutionId, cancellationToken).ConfigureAwait(false);
+      return GatewayWebTaskExecutionModelMapper.ToModel(fqn, apiClient, execution);
+    }
   }
 
   internal sealed class MarkWebTaskStartedOperation : ExecutionOperation<WebTaskExecutionDto>
@@ -186,9 +188,13 @@ static class WebTaskExecutionSyncFlows
     internal GetAllWebTaskExecutionsOperation(WebTaskExecutionSyncClient client, GatewayWebSpaceFqn gatewayWebSpaceFqn, CancellationToken cancellationToken)
       : base(client, gatewayWebSpaceFqn, cancellationToken) { }
 
-    protected override async Task<GatewayWebTaskExecution[]> Request() =>
-      (await ApiClient(client).GetAll(gatewayWebSpaceFqn.externalWebSpaceId, cancellationToken).ConfigureAwait(false))
-        .Select(dto => ToModel(gatewayWebSpaceFqn.tenantId, dto)).ToArray();
+    protected override async Task<GatewayWebTaskExecution[]> Request()
+    {
+      var apiClient = ApiClient(client);
+      return (await apiClient.GetAll(gatewayWebSpaceFqn.externalWebSpaceId, cancellationToken).ConfigureAwait(false))
+        .Select(new WebTaskSyncWorkflows.WebSpaceIdMatcher(gatewayWebSpaceFqn).Invoke)
+        .Select(new WebTaskSyncWorkflows.TaskExecutionToModelMapper(gatewayWebSpaceFqn, apiClient).Invoke).ToArray();
+    }
   }
 
   internal sealed class GetAllActiveWebTaskExecutionsOperation : WebSpaceOperation<GatewayWebTaskExecution[]>
@@ -196,9 +202,13 @@ static class WebTaskExecutionSyncFlows
     internal GetAllActiveWebTaskExecutionsOperation(WebTaskExecutionSyncClient client, GatewayWebSpaceFqn gatewayWebSpaceFqn, CancellationToken cancellationToken)
       : base(client, gatewayWebSpaceFqn, cancellationToken) { }
 
-    protected override async Task<GatewayWebTaskExecution[]> Request() =>
-      (await ApiClient(client).GetAllActive(gatewayWebSpaceFqn.externalWebSpaceId, cancellationToken).ConfigureAwait(false))
-        .Select(dto => ToModel(gatewayWebSpaceFqn.tenantId, dto)).ToArray();
+    protected override async Task<GatewayWebTaskExecution[]> Request()
+    {
+      var apiClient = ApiClient(client);
+      return (await apiClient.GetAllActive(gatewayWebSpaceFqn.externalWebSpaceId, cancellationToken).ConfigureAwait(false))
+        .Select(new WebTaskSyncWorkflows.WebSpaceIdGuard(gatewayWebSpaceFqn).Invoke)
+        .Select(new WebTaskSyncWorkflows.TaskExecutionMapperWithSpace(gatewayWebSpaceFqn, apiClient).Invoke).ToArray();
+    }
   }
 
   internal sealed class FailAllInProgressOperation : WebSpaceOperation<WebTaskExecutionsFailResponse>
@@ -210,12 +220,12 @@ static class WebTaskExecutionSyncFlows
       ApiClient(client).FailAllInProgress(gatewayWebSpaceFqn.externalWebSpaceId, cancellationToken);
   }
 
-  /// <summary>Turns one field validation error of an execution call into a gateway validation error of that field.</summary>
+  /// <summary>Turns one field validation error of an execution call into a gateway validation error of that field (the execution sync workflows map it).</summary>
   [Serializable]
   internal sealed class WebTaskExecutionSyncErrorTranslator : FSharpFunc<ValidationErrorDto, GatewaySyncValidationErrorBase>
   {
     internal static readonly WebTaskExecutionSyncErrorTranslator Instance = new WebTaskExecutionSyncErrorTranslator();
 
-    public override GatewaySyncValidationErrorBase Invoke(ValidationErrorDto dto) => new GatewayWebTaskValidationError(dto.ErrorsMessages.ToArray(), dto.Field);
+    public override GatewaySyncValidationErrorBase Invoke(ValidationErrorDto dto) => WebTaskSyncWorkflows.ValidationErrorMapper.Instance.Invoke(dto);
   }
 }

@@ -6,7 +6,7 @@ namespace Morph.Server.FSLogic.WebHooks
     using Morph.WebHook.ApiModels.WebTask;
     using Morph.WebHook.Client;
 
-    internal static class GatewayWebTaskExecutionModelMapper
+    internal static partial class GatewayWebTaskExecutionModelMapper
     {
         /// <summary>
         /// Returns None when the execution has no encrypted parameters, so DecryptForm is never
