@@ -66,6 +66,8 @@ namespace Morph.WebHook.Client
     /// <summary>The web tasks of a tenant on the gateway.</summary>
     public interface IWebTaskClient
     {
+        /// <summary>The web tasks of a web space.</summary>
+        Task<WebTaskDto[]> GetAll(string webSpaceId, CancellationToken cancellationToken);
     }
 
     /// <summary>The web users of a tenant's web spaces on the gateway.</summary>
@@ -184,6 +186,8 @@ namespace Morph.WebHook.Client
             : base(connectionConfiguration, credentials, httpClient)
         {
         }
+
+        public Task<WebTaskDto[]> GetAll(string webSpaceId, CancellationToken cancellationToken) => NotConfigured<Task<WebTaskDto[]>>();
     }
 
     public sealed class WebSpaceUserClient : GatewayClientStandIn, IWebSpaceUserClient

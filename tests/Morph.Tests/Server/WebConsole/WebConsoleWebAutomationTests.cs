@@ -19,7 +19,8 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The web automation services of the started program: the web tasks service a space linked to its web space gets
 // reads the web tasks of that web space from the configurations store (each cross-linked to the others of its
-// project), and a sync it remembers makes the web task published and found by its gateway name, which the executions
+// project), and a sync it remembers makes the web task published and found by its gateway name (its state: the
+// gateway web tasks cannot be read from the stand-in gateway, so no orphans either), which the executions
 // service then ties a new execution to (removed only once completed); the gateway sync clients, against the stand-in
 // gateway, answer a failed sync instead of throwing.
 public class WebConsoleWebAutomationTests
@@ -67,7 +68,8 @@ public class WebConsoleWebAutomationTests
         });
         var synced = (await webTasks.TryGetByFqnAsync(new GatewayWebTaskFqn("tenant", "ext-1", "gw-1"), CancellationToken.None)).Value;
         Assert.Equal(load.WebTaskId, synced.WebTask.WebTaskId);
-        Assert.True(synced.WebTaskSyncState.IsSynchronized);
+        Assert.True(synced.WebTaskSyncState.IsGatewayRetrievalError);
+        Assert.Empty(await webTasks.GetAllOrphanWebTasksAsync(CancellationToken.None));
 
         var executions = factory.Services.GetRequiredService<IWebTaskExecutionsServiceFactory>().CreateNew(webTasks);
         var fqn = new GatewayWebTaskExecutionFqn("tenant", "ext-1", "gw-1", "ex-1");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -8,25 +9,28 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebTasks;
-using Morph.WebHook.Client;
 
 namespace Morph.Server.FSLogic.WebHooks
 {
     /// <summary>
     /// The web tasks of one space linked to its web space: read from the web tasks table of the configurations
     /// store (through its web tasks repository) and kept as a collection of aggregates, each with its sync state
-    /// and the other web tasks of the same project. The last sync a web task records gives its sync state; a sync
-    /// error remembered for it replaces that state until its next successful sync.
+    /// and the other web tasks of the same project. The sync state is the web task state evaluator's, over the web
+    /// tasks of the web space on the gateway (read on each reload; the gateway web tasks no local one is synced to
+    /// are the orphans); a sync error remembered for a web task replaces its state until its next successful sync.
     /// </summary>
     public sealed class WebTasksService : IWebTasksService
     {
         private readonly IConfigurationsDbContext _configurationsDbContext;
         private readonly ConcurrentDictionary<WebTaskId, GatewayWebSyncError> _syncErrors = new ConcurrentDictionary<WebTaskId, GatewayWebSyncError>();
+        private readonly GatewayWebTasksReader _gatewayWebTasksReader;
         private volatile WebTasksCollection _webTasksCollection = new WebTasksCollection(Array.Empty<WebTaskAggregated>());
+        private WebTaskStateEvaluator _stateEvaluator;
 
-        public WebTasksService(IConfigurationsDbContext configurationsDbContext, WebSpaceActiveLink webSpaceActiveLink)
+        public WebTasksService(IConfigurationsDbContext configurationsDbContext, IWebHookApiClientFactory webHookApiClientFactory, WebSpaceActiveLink webSpaceActiveLink)
         {
             _configurationsDbContext = configurationsDbContext;
+            _gatewayWebTasksReader = new GatewayWebTasksReader(webHookApiClientFactory);
             WebSpaceActiveLink = webSpaceActiveLink;
         }
 
@@ -34,7 +38,7 @@ namespace Morph.Server.FSLogic.WebHooks
 
         public Task InitAsync(CancellationToken cancellationToken) => ReloadAsync(cancellationToken);
 
-        public Task<WebTasksCollection> ReloadAsync(CancellationToken cancellationToken)
+        public async Task<WebTasksCollection> ReloadAsync(CancellationToken cancellationToken)
         {
             WebTaskEntity[] webTasks;
             using (var scope = _configurationsDbContext.CreateScope())
@@ -42,8 +46,11 @@ namespace Morph.Server.FSLogic.WebHooks
                 webTasks = scope.WebTasksRepository.GetAllByWebSpaceId(WebSpaceActiveLink.webSpaceEntity.WebSpaceId);
             }
 
+            var gatewayWebTasks = await _gatewayWebTasksReader.ReadAsync(WebSpaceActiveLink, cancellationToken).ConfigureAwait(false);
+            _stateEvaluator = new WebTaskStateEvaluator(gatewayWebTasks,
+                new HashSet<string>(gatewayWebTasks.IsOk ? gatewayWebTasks.ResultValue.Keys : Array.Empty<string>()));
             _webTasksCollection = new WebTasksCollection(webTasks.Select(webTask => Aggregate(webTask, webTasks)).ToArray());
-            return Task.FromResult(_webTasksCollection);
+            return _webTasksCollection;
         }
 
         /// <summary>The metrics of a web task are kept on the gateway; the collection is read again.</summary>
@@ -60,9 +67,9 @@ namespace Morph.Server.FSLogic.WebHooks
             Task.FromResult(ToOption(_webTasksCollection.webTaskAggregated.FirstOrDefault(webTask =>
                 webTask.webTaskFqn != null && webTask.webTaskFqn.Value.Equals(gatewayWebTaskFqn))));
 
-        /// <summary>The orphans are the gateway web tasks of the web space that no local web task is synced to: they are read from the gateway.</summary>
+        /// <summary>The gateway web tasks of the web space that no local web task is synced to (none when the gateway read failed).</summary>
         public Task<GatewayWebTask[]> GetAllOrphanWebTasksAsync(CancellationToken cancellationToken) =>
-            Task.FromException<GatewayWebTask[]>(new WebHookGatewayNotConfiguredException());
+            Task.FromResult(_stateEvaluator?.GetOrphanGatewayWebTasks() ?? Array.Empty<GatewayWebTask>());
 
         public WebTaskAggregated[] WebTasksByProjectFile(string absoluteProjectPath, FSharpOption<WebTaskId> except) =>
             _webTasksCollection.webTaskAggregated
@@ -85,8 +92,9 @@ namespace Morph.Server.FSLogic.WebHooks
         public Task RememberSyncErrorAsync(WebTaskId webTaskId, GatewayWebSyncError syncErrors)
         {
             _syncErrors[webTaskId] = syncErrors;
-            var webTasks = _webTasksCollection.webTaskAggregated.Select(webTask => webTask.WebTask).ToArray();
-            _webTasksCollection = new WebTasksCollection(webTasks.Select(webTask => Aggregate(webTask, webTasks)).ToArray());
+            _webTasksCollection = new WebTasksCollection(_webTasksCollection.webTaskAggregated
+                .Select(webTask => webTask.WebTask.WebTaskId.Equals(webTaskId) ? WithState(webTask, WebTaskSyncState.NewGatewayRetrievalError(syncErrors)) : webTask)
+                .ToArray());
             return Task.CompletedTask;
         }
 
@@ -98,28 +106,15 @@ namespace Morph.Server.FSLogic.WebHooks
                 ? FSharpOption<GatewayWebTaskFqn>.None
                 : FSharpOption<GatewayWebTaskFqn>.Some(new GatewayWebTaskFqn(webSpaceFqn.tenantId, webSpaceFqn.externalWebSpaceId, gatewayWebTaskId));
 
-            WebTaskSyncState syncState;
-            if (_syncErrors.TryGetValue(webTask.WebTaskId, out var syncError))
-            {
-                syncState = WebTaskSyncState.NewGatewayRetrievalError(syncError);
-            }
-            else if (webTaskFqn == null)
-            {
-                syncState = WebTaskSyncState.NotPublished;
-            }
-            else if (webTask.SyncDetails.SyncDate != null)
-            {
-                syncState = WebTaskSyncState.NewSynchronized(webTask.SyncDetails.SyncDate.Value);
-            }
-            else
-            {
-                syncState = WebTaskSyncState.OutOfSync;
-            }
+            var syncState = _syncErrors.TryGetValue(webTask.WebTaskId, out var syncError)
+                ? WebTaskSyncState.NewGatewayRetrievalError(syncError)
+                : _stateEvaluator.Evaluate(webTask, FSharpOption<DateTime>.None);
+            var gatewayWebTask = webTaskFqn == null ? null : _stateEvaluator.TryGetGatewayWebTask(webTaskFqn.Value);
 
             return new WebTaskAggregated
             {
                 webTaskSyncState = syncState,
-                webTaskMetrics = FSharpOption<GatewayWebTaskMetricsValue>.None,
+                webTaskMetrics = gatewayWebTask == null || gatewayWebTask.Value.metrics == null ? FSharpOption<GatewayWebTaskMetricsValue>.None : FSharpOption<GatewayWebTaskMetricsValue>.Some(gatewayWebTask.Value.metrics),
                 webTaskFqn = webTaskFqn,
                 webTaskCrossLinks = new WebTaskCrossLinks
                 {
@@ -129,8 +124,46 @@ namespace Morph.Server.FSLogic.WebHooks
                                                           && IsProject(other, webTask.Project.ProjectPath.Value)).ToArray()
                 },
                 webTask = webTask,
-                publicUrl = FSharpOption<string>.None
+                publicUrl = gatewayWebTask == null ? FSharpOption<string>.None : FSharpOption<string>.Some(gatewayWebTask.Value.publicUrl)
             };
+        }
+
+        private static WebTaskAggregated WithState(WebTaskAggregated webTask, WebTaskSyncState syncState) => new WebTaskAggregated
+        {
+            webTaskSyncState = syncState,
+            webTaskMetrics = webTask.webTaskMetrics,
+            webTaskFqn = webTask.webTaskFqn,
+            webTaskCrossLinks = webTask.webTaskCrossLinks,
+            webTask = webTask.webTask,
+            publicUrl = webTask.publicUrl
+        };
+
+        /// <summary>The web tasks of the linked web space on the gateway, keyed by their gateway id; a failed read is its sync error.</summary>
+        private sealed class GatewayWebTasksReader : Executors.SyncClientBase
+        {
+            private readonly IWebHookApiClientFactory _webHookApiClientFactory;
+
+            internal GatewayWebTasksReader(IWebHookApiClientFactory webHookApiClientFactory)
+            {
+                _webHookApiClientFactory = webHookApiClientFactory;
+            }
+
+            internal async Task<FSharpResult<IDictionary<string, GatewayWebTask>, GatewayWebSyncError>> ReadAsync(WebSpaceActiveLink link, CancellationToken cancellationToken)
+            {
+                var webSpaceFqn = link.GatewayWebSpace.gatewayWebSpaceFqn;
+                try
+                {
+                    var webTasks = await _webHookApiClientFactory.BuildWebTasksApiClient(link.tenantId).GetAll(webSpaceFqn.externalWebSpaceId, cancellationToken).ConfigureAwait(false);
+                    IDictionary<string, GatewayWebTask> byId = webTasks.Select(dto => GatewayWebTaskDtoMapper.ToModelFromWebTaskDto(webSpaceFqn, dto))
+                        .ToDictionary(webTask => webTask.gatewayWebTaskFqn.externalWebTaskId);
+                    return FSharpResult<IDictionary<string, GatewayWebTask>, GatewayWebSyncError>.NewOk(byId);
+                }
+                catch (Exception ex)
+                {
+                    return FSharpResult<IDictionary<string, GatewayWebTask>, GatewayWebSyncError>.NewError(
+                        TranslateApiSyncError2(ex, App.Connectors.WebSpaceSyncFlows.ValidationErrorMapper.Instance, null, cancellationToken));
+                }
+            }
         }
 
         private static bool IsProject(WebTaskEntity webTask, string absoluteProjectPath) =>
@@ -140,16 +173,19 @@ namespace Morph.Server.FSLogic.WebHooks
             webTask == null ? FSharpOption<WebTaskAggregated>.None : FSharpOption<WebTaskAggregated>.Some(webTask);
     }
 
-    /// <summary>Makes the web tasks service of a space over the configurations store.</summary>
+    /// <summary>Makes the web tasks service of a space over the configurations store and the gateway.</summary>
     public sealed class WebTasksServiceFactory : IWebTasksServiceFactory
     {
         private readonly IConfigurationsDbContext _configurationsDbContext;
 
-        public WebTasksServiceFactory(IConfigurationsDbContext configurationsDbContext)
+        private readonly IWebHookApiClientFactory _webHookApiClientFactory;
+
+        public WebTasksServiceFactory(IConfigurationsDbContext configurationsDbContext, IWebHookApiClientFactory webHookApiClientFactory)
         {
             _configurationsDbContext = configurationsDbContext;
+            _webHookApiClientFactory = webHookApiClientFactory;
         }
 
-        public IWebTasksService CreateNew(WebSpaceActiveLink webSpaceActiveLink) => new WebTasksService(_configurationsDbContext, webSpaceActiveLink);
+        public IWebTasksService CreateNew(WebSpaceActiveLink webSpaceActiveLink) => new WebTasksService(_configurationsDbContext, _webHookApiClientFactory, webSpaceActiveLink);
     }
 }

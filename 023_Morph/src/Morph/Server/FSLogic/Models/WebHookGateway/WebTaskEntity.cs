@@ -58,5 +58,30 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
 
         // ReSharper disable once InconsistentNaming
         public bool isSignatureValid { get; }
+
+        /// <summary>The last sync as the web task state evaluator reads it (the gateway web task id None while the web task is not published).</summary>
+        // ReSharper disable once InconsistentNaming
+        internal WebTaskSync webTaskSync => new WebTaskSync(
+            string.IsNullOrEmpty((SyncDetails as WebTaskSyncDetails)?.GatewayWebTaskId) ? null : Microsoft.FSharp.Core.FSharpOption<string>.Some(((WebTaskSyncDetails)SyncDetails).GatewayWebTaskId),
+            SyncDetails?.SyncDate, SyncDetails?.SyncTag);
+    }
+
+    /// <summary>The last sync of a web task with the gateway: the gateway web task, its date and tag.</summary>
+    internal sealed class WebTaskSync
+    {
+        internal WebTaskSync(Microsoft.FSharp.Core.FSharpOption<string> gatewayWebTaskId, Microsoft.FSharp.Core.FSharpOption<DateTime> syncDate, SyncTag syncTag)
+        {
+            this.gatewayWebTaskId = gatewayWebTaskId;
+            this.syncDate = syncDate;
+            this.syncTag = syncTag;
+        }
+
+        // ReSharper disable InconsistentNaming
+        internal Microsoft.FSharp.Core.FSharpOption<string> gatewayWebTaskId { get; }
+
+        internal Microsoft.FSharp.Core.FSharpOption<DateTime> syncDate { get; }
+
+        internal SyncTag syncTag { get; }
+        // ReSharper restore InconsistentNaming
     }
 }
