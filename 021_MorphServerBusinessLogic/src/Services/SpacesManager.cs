@@ -336,6 +336,8 @@ namespace Morph.Server.BusinessLogic.Services
             newSpace.SetSpaceSecurity(spaceSecurity);
             newSpace.SetNotificationsSuppression(NotificationsSuppression.NoSuppression);
             await _serverSpacesCollection.AddSpaceAsync(newSpace).ConfigureAwait(false);
+            // The feature hubs set up the features of the new space on it (as they set up the loaded ones on the core start).
+            eventBusPipe.EnqueueEvent(new SpaceCreatedEvent(newSpace.Name));
             return newSpace;
         }
 

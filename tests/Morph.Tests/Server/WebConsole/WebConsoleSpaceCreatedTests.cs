@@ -1,0 +1,63 @@
+using System.IO;
+using System.Reflection;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy;
+using Morph.Server.BusinessLogic.Services.Triggers;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces.Triggers;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSpaceTasksTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A space created in the started program: the spaces manager tells the bus, and the feature hubs set up the features
+// of the new space as they set up the loaded ones on the core start; its task feature stands. Handed in as the space
+// tasks tests hand them in.
+[Collection("Licensing service")]
+public class WebConsoleSpaceCreatedTests
+{
+    [Fact]
+    public async Task A_space_created_gets_its_task_feature()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
+                .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
+                .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
+        using var client = factory.CreateClient();
+        var tasks = factory.Services.GetRequiredService<ISpaceTasksService>();
+        for (var i = 0; i < 100 && tasks.TryGetComposedServerTaskFeature("Default") == null; i++)
+        {
+            await Task.Delay(50);
+        }
+
+        await factory.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Sales",
+            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, new InitiatorContext(null, null, null, null, null, null, null));
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+        {
+            feature = tasks.TryGetComposedServerTaskFeature("Sales");
+        }
+
+        Assert.NotNull(feature);
+    }
+}
