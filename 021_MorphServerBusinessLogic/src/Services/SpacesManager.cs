@@ -231,8 +231,10 @@ namespace Morph.Server.BusinessLogic.Services
             if (string.IsNullOrWhiteSpace(configurationRequest.SpaceName)) throw new ArgumentNullException(nameof(configurationRequest.SpaceName));
             // The description is taken from the outer request, and the run-as account changes only
             // when the request supplies one.
-            return await _serverSpacesCollection.UpdateSpaceAsync(configurationRequest.SpaceName, configurationRequest, (space, request) =>
+            SpaceConfigurationsData old = null;
+            var updated = await _serverSpacesCollection.UpdateSpaceAsync(configurationRequest.SpaceName, configurationRequest, (space, request) =>
             {
+                old = ConfigurationsOf(space);
                 space.SetDescription(configurationRequest.Description);
                 // Security and features are cloned, changed, then set back, so the stored objects
                 // are never changed in place.
@@ -253,7 +255,13 @@ namespace Morph.Server.BusinessLogic.Services
 #pragma warning restore CS0618 // Type or member is obsolete
                 return Task.CompletedTask;
             }).ConfigureAwait(false);
+            // The feature hubs switch the features whose setting changed (the source of the change is told by nothing).
+            eventBusPipe.EnqueueEvent(new SpaceConfigurationChangedEvent(old, ConfigurationsOf(updated), DateTime.UtcNow, updated.Name, null));
+            return updated;
         }
+
+        private static SpaceConfigurationsData ConfigurationsOf(IServerSpace space) =>
+            new SpaceConfigurationsData(space.SpaceSettings, space.SpaceSecurity, space.SpaceFeatures, space.SpaceAccessConfig);
 
         public async Task<IServerSpace> UpdateSpaceAsync(SpaceUpdateRepositoryRequest generalRequest)
         {

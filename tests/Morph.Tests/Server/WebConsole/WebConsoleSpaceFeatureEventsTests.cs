@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -22,16 +24,14 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSpaceTasksTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// A space created in the started program: the spaces manager tells the bus, and the feature hubs set up the features
-// of the new space as they set up the loaded ones on the core start; its task feature stands. Handed in as the space
-// tasks tests hand them in.
+// A space created or its features changed in the started program: the spaces manager tells the bus, and the feature
+// hubs set up the features of the new space as they set up the loaded ones on the core start, and switch a feature
+// whose setting changed. Handed in as the space tasks tests hand them in.
 [Collection("Licensing service")]
-public class WebConsoleSpaceCreatedTests
+public class WebConsoleSpaceFeatureEventsTests
 {
-    [Fact]
-    public async Task A_space_created_gets_its_task_feature()
-    {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
@@ -40,24 +40,46 @@ public class WebConsoleSpaceCreatedTests
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
                 .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
                 .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
-        using var client = factory.CreateClient();
-        var tasks = factory.Services.GetRequiredService<ISpaceTasksService>();
-        for (var i = 0; i < 100 && tasks.TryGetComposedServerTaskFeature("Default") == null; i++)
+
+    // Whether the space's task feature stands (true) or not (false) within five seconds.
+    private static async Task<bool> TaskFeatureBecomes(IServiceProvider services, string spaceName, bool standing)
+    {
+        var tasks = services.GetRequiredService<ISpaceTasksService>();
+        for (var i = 0; i < 100 && (tasks.TryGetComposedServerTaskFeature(spaceName) != null) != standing; i++)
         {
             await Task.Delay(50);
         }
+        return (tasks.TryGetComposedServerTaskFeature(spaceName) != null) == standing;
+    }
+
+    [Fact]
+    public async Task A_space_created_gets_its_task_feature()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        await TaskFeatureBecomes(factory.Services, "Default", true);
 
         await factory.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest
         {
             SpaceName = "Sales",
             SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
         }, new InitiatorContext(null, null, null, null, null, null, null));
-        var feature = FSharpOption<IComposedServerTaskFeature>.None;
-        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
-        {
-            feature = tasks.TryGetComposedServerTaskFeature("Sales");
-        }
 
-        Assert.NotNull(feature);
+        Assert.True(await TaskFeatureBecomes(factory.Services, "Sales", true));
+    }
+
+    [Fact]
+    public async Task A_space_whose_tasks_are_switched_off_loses_its_task_feature()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        Assert.True(await TaskFeatureBecomes(factory.Services, "Default", true));
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+        var features = spaces.Spaces.Single(s => s.Name == "Default").SpaceFeatures.Clone();
+        features.SetTasks(new TasksFeatureConfiguration(SpaceFeatureToggle.Disabled));
+
+        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
+
+        Assert.True(await TaskFeatureBecomes(factory.Services, "Default", false));
     }
 }
