@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Events
     /// records it with the endpoint (without a request method) as its source.
     /// </summary>
     [Serializable]
-    public abstract class CustomApiServerEndpointEventBase : EventBaseWithContext
+    public abstract class CustomApiServerEndpointEventBase : EventBaseWithContext, IHasServerSpace
     {
         protected CustomApiServerEndpointEventBase(string eventName, InitiatorContext initiatorContext, IServerSpace space, ApiServerEndpoint endpoint, ApiServerModule apiServerModule)
             : base(eventName, "events", initiatorContext)

@@ -6,10 +6,11 @@ namespace Morph.Server.FSLogic.Events
 {
     /// <summary>
     /// A space's API environment settings were changed: the rebuilt module, and the settings and
-    /// endpoints it had before, so the samples and metrics of what went away can be dropped.
+    /// endpoints it had before, so the samples and metrics of what went away can be dropped. The journal
+    /// records it among the user actions (the environment is no single endpoint: the system as source).
     /// </summary>
     [Serializable]
-    public class CustomApiServerEnvironmentChangedEvent : EventBaseWithInitiator
+    public class CustomApiServerEnvironmentChangedEvent : EventBaseWithContext, IHasServerSpace
     {
         public CustomApiServerEnvironmentChangedEvent(
             InitiatorContext initiatorContext,
@@ -18,7 +19,7 @@ namespace Morph.Server.FSLogic.Events
             ApiServerEnvironmentSettings prevEnvironmentSettings,
             ApiServerEndpointsCollection prevEndpoints,
             ODataEndpointsCollection prevODataEndpoints)
-            : base(initiatorContext)
+            : base(nameof(CustomApiServerEnvironmentChangedEvent), "events", initiatorContext)
         {
             this.Space = space ?? throw new ArgumentNullException(nameof(space));
             this.ApiServerModule = apiServerModule ?? throw new ArgumentNullException(nameof(apiServerModule));
@@ -36,5 +37,7 @@ namespace Morph.Server.FSLogic.Events
         public ApiServerEndpointsCollection PrevEndpoints { get; }
 
         public ODataEndpointsCollection PrevODataEndpoints { get; }
+
+        public override EventSourceType EventSource => EventSourceType.SystemDefault();
     }
 }
