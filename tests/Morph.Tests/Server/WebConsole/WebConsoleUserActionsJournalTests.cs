@@ -1,6 +1,13 @@
+using System;
 using System.Linq;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.FSLogic.ActionsJournal;
+using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Models;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
@@ -9,7 +16,7 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The user actions journal of the started program: a sign-in opens a session, the session service raises its start on
 // the event bus, and the user actions hub the program registers journals it; the journal API lists it with the user
-// actions (category "events", a user as initiator).
+// actions (category "events", a user as initiator); a user action in a space is journaled with its space.
 public class WebConsoleUserActionsJournalTests
 {
     [Fact]
@@ -34,5 +41,23 @@ public class WebConsoleUserActionsJournalTests
         var entry = Assert.Single(userActions!["values"]!);
         Assert.Contains("UserSessionStartedEvent", entry.ToString());
         Assert.Contains("Alice", entry.ToString());
+    }
+
+    // A user action in a space is journaled with its space (the journal filters the user actions by it).
+    [Fact]
+    public void A_user_action_in_a_space_is_journaled_with_its_space()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var space = factory.Services.GetRequiredService<ISpacesManager>().Spaces.Single(s => s.Name == "Default");
+        var scheduler = new InitiatorContext(InitiatorType.NewSystem(new SystemInitiatorDetail(InitiatorSystemSubtype.NewScheduler(Guid.Empty))),
+            InitiatorAuthentication.System, ClientDetails.None(), null, null, null, null);
+
+        // The bus numbers an event as it takes it.
+        var folderCreated = new FolderCreatedEvent(scheduler, space, "/reports") { _eventId = FSharpOption<long>.Some(1) };
+
+        var record = factory.Services.GetRequiredService<EventBaseWithContextSerializer>().ToJournalEventFullRecord(folderCreated);
+
+        Assert.Equal("Default", record.SpaceName.Value);
     }
 }

@@ -8,7 +8,7 @@ namespace Morph.Server.FSLogic.Events
     /// user and the space.
     /// </summary>
     [Serializable]
-    public abstract class UserActionsSpaceRelatedEvent : EventBaseWithContext
+    public abstract class UserActionsSpaceRelatedEvent : EventBaseWithContext, IHasServerSpace
     {
         /// <summary>The space the action was taken in.</summary>
         internal IServerSpace bco;
@@ -25,5 +25,8 @@ namespace Morph.Server.FSLogic.Events
 
         /// <summary>The user (or caller) who took the action.</summary>
         internal InitiatorContext bcn => this.initiatorContext;
+
+        /// <summary>The space the journal records the action in.</summary>
+        IServerSpace IHasServerSpace.Space => this.bco;
     }
 }
