@@ -108,7 +108,7 @@ namespace Morph.Server.FSLogic.Events
 
     /// <summary>The result dataset of a catalog entity was read.</summary>
     [Serializable]
-    public sealed class CatalogResultDatasetRetrievedEvent : EventBaseWithContext
+    public sealed class CatalogResultDatasetRetrievedEvent : EventBaseWithContext, IHasServerSpaceNameOrSpaceId
     {
         public CatalogResultDatasetRetrievedEvent(InitiatorContext initiatorContext, string spaceName, string path)
             : base(nameof(CatalogResultDatasetRetrievedEvent), "events", initiatorContext)
@@ -119,6 +119,8 @@ namespace Morph.Server.FSLogic.Events
 
         public string SpaceName { get; }
 
+        string IHasServerSpaceNameOrSpaceId.SpaceId => this.SpaceName;
+
         public string Path { get; }
 
         public override EventSourceType EventSource => EventSourceType.NewCatalog(this.Path);
@@ -126,7 +128,7 @@ namespace Morph.Server.FSLogic.Events
 
     /// <summary>The result dataset of a query of a querybook was read.</summary>
     [Serializable]
-    public sealed class SqlQueryResultDatasetRetrievedEvent : EventBaseWithContext
+    public sealed class SqlQueryResultDatasetRetrievedEvent : EventBaseWithContext, IHasServerSpaceNameOrSpaceId
     {
         public SqlQueryResultDatasetRetrievedEvent(InitiatorContext initiatorContext, string spaceName, string queryBookPath, string queryName)
             : base(nameof(SqlQueryResultDatasetRetrievedEvent), "events", initiatorContext)
@@ -137,6 +139,8 @@ namespace Morph.Server.FSLogic.Events
         }
 
         public string SpaceName { get; }
+
+        string IHasServerSpaceNameOrSpaceId.SpaceId => this.SpaceName;
 
         public string QueryBookPath { get; }
 

@@ -47,7 +47,7 @@ namespace Morph.Server.FSLogic.Events
 
     /// <summary>A download of a result of a catalog entity began, by the entity path (as CatalogResultDatasetRetrievedEvent).</summary>
     [Serializable]
-    public abstract class CatalogResultDownloadStartedEventBase : EventBaseWithContext
+    public abstract class CatalogResultDownloadStartedEventBase : EventBaseWithContext, IHasServerSpaceNameOrSpaceId
     {
         protected CatalogResultDownloadStartedEventBase(string eventName, InitiatorContext initiatorContext, string spaceName, string path)
             : base(eventName, "events", initiatorContext)
@@ -57,6 +57,8 @@ namespace Morph.Server.FSLogic.Events
         }
 
         public string SpaceName { get; }
+
+        string IHasServerSpaceNameOrSpaceId.SpaceId => this.SpaceName;
 
         public string Path { get; }
 
