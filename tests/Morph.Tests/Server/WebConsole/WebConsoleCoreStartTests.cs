@@ -9,7 +9,8 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // Once the host serves, the program starts the server core: the status leaves its first step (the features then
-// start on the event it raises; the status page keeps answering 503 until all of them have).
+// start on the event it raises, and may all have reported by the time it is read; the status page answers 503 as its
+// code does).
 public class WebConsoleCoreStartTests
 {
     [Fact]
@@ -23,6 +24,7 @@ public class WebConsoleCoreStartTests
         var response = await client.GetAsync("/status/page");
 
         Assert.Equal(503, (int)response.StatusCode);
-        Assert.Equal(GlobalServerStatus.CoreServicesStarted, factory.Services.GetRequiredService<IGlobalServerStatusService>().GlobalServerStatus);
+        Assert.Contains(factory.Services.GetRequiredService<IGlobalServerStatusService>().GlobalServerStatus,
+            new[] { GlobalServerStatus.CoreServicesStarted, GlobalServerStatus.Started });
     }
 }
