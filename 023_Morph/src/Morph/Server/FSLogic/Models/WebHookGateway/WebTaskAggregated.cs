@@ -39,6 +39,9 @@ namespace Morph.Server.FSLogic.Models.WebHookGateway
         public FSharpOption<GatewayWebTaskMetricsValue> WebTaskMetrics => webTaskMetrics;
         public WebTaskCrossLinks CrossLinks => webTaskCrossLinks;
         public WebTaskEntity WebTask => webTask;
+
+        /// <summary>The id of the web task (its entity holds it).</summary>
+        public WebTaskId WebTaskId => webTask.WebTaskId;
         public FSharpOption<string> PublicUrl => publicUrl;
     }
 }
