@@ -135,7 +135,7 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
     {
         // Hovering shows the formatted count; otherwise the helper text set by the derived button
         // shows.
-        text.Text = IsMouseOver ? Views.CountFormatter.FormatCount(numMorphed) : textHelper;
+        text.Text = IsMouseOver ? Views.ColumnProfileButton.FormatCount(numMorphed) : textHelper;
     }
     /// <summary>
     /// Handles the tool tip for this plugin button.

@@ -22,17 +22,17 @@ namespace Views {
         /// Both headers carry the same null count, so the non-empty item shows the count of empty
         /// values, not of non-empty ones.
         /// </summary>
-        protected override void UpdateFromProfile(ColumnProfile dataColumns) {
+        protected override void OnColumnProfileChanged(ColumnProfile dataColumns) {
             SetNullCountValue(dataColumns.NullCount);
             _emptyItem.Header = GetMenuItemText("Where Name is empty", dataColumns.NullCount);
             _nonEmptyItem.Header = GetMenuItemText("Where Name is not empty", dataColumns.NullCount);
         }
 
         /// <summary>
-        /// The items are kept in fields so UpdateFromProfile can relabel them; it needs this method
+        /// The items are kept in fields so OnColumnProfileChanged can relabel them; it needs this method
         /// to have run first, or the fields are still null.
         /// </summary>
-        protected override void BuildContextMenu(ContextMenu cm) {
+        protected override void OnCreateContextMenu(ContextMenu cm) {
             _emptyItem = ControlFactory.CreateMenuItem("Where Name is empty", (_, _) => {
                 ActionAccelerator.AddFilterByTypeAction(ColumnName,
                     false, false, false, false, true, false);
