@@ -9,23 +9,20 @@ internal sealed class WorkspaceTableColumnSource : AutoCompleteTextBox
 {
     private WorkspaceTableControl? _tableControl;
 
-    protected override GridHostControl? GetColumnSource
+    protected override GridHostControl? GetColumnSource()
     {
-        get { return _tableControl?.TableView.DataGrid; }
+        return _tableControl?.TableView.DataGrid;
     }
 
-    protected override string GetDefaultText
+    protected override string GetDefaultText()
     {
-        get
+        // Before a table is attached, or with no active column, the default text is empty.
+        if (_tableControl == null || _tableControl.ActiveTableColumn == null)
         {
-            // Before a table is attached, or with no active column, the default text is empty.
-            if (_tableControl == null || _tableControl.ActiveTableColumn == null)
-            {
-                return string.Empty;
-            }
-
-            return _tableControl.ActiveTableColumn.Name;
+            return string.Empty;
         }
+
+        return _tableControl.ActiveTableColumn.Name;
     }
 
     public void SetTableControl(WorkspaceTableControl tableControl)
