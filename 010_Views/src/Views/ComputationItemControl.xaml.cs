@@ -9,7 +9,6 @@ using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Computations;
 using static Morph.Global;
-using Morph.Services.Api.Widgets;
 using Morph.Wpf.Common.Utils;
 
 namespace Views

@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.Wpf.Common;
-using Morph.Wpf.Common.Messages;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Morph.Engine;
