@@ -23,9 +23,9 @@ namespace Views {
         /// values, not of non-empty ones.
         /// </summary>
         protected override void OnColumnProfileChanged(ColumnProfile dataColumns) {
-            SetNullCountValue(dataColumns.NullCount);
-            _emptyItem.Header = GetMenuItemText("Where Name is empty", dataColumns.NullCount);
-            _nonEmptyItem.Header = GetMenuItemText("Where Name is not empty", dataColumns.NullCount);
+            SetNumMorphed(dataColumns.NullCount);
+            _emptyItem.Header = FormatCounter("Where Name is empty", dataColumns.NullCount);
+            _nonEmptyItem.Header = FormatCounter("Where Name is not empty", dataColumns.NullCount);
         }
 
         /// <summary>
