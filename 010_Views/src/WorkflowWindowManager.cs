@@ -259,6 +259,11 @@ internal sealed class WorkflowWindowManager {
   public void RefreshFilterColumn() {
     FilterColumnWindow()?.Update(WorkArea().SelectedTableControl);
   }
+  /// <summary>Refreshes the open tool windows that show the work area's selection: the cell profiler and the filter column window.</summary>
+  public void RefreshToolWindows() {
+    RefreshCellProfiler();
+    RefreshFilterColumn();
+  }
   public void UpdateFilterColumnWidth(Morph.FSContracts.MetaColumn column) {
     FilterColumnWindow()?.UpdateMetaColumnWidth(column);
   }
