@@ -169,6 +169,9 @@ abstract class ParameterEditorBase2 : UserControl
 
 	public virtual ParameterCollection GetParameters() => _Mapper;
 
+	/// <summary>SetParameterCollection under the name the parameter values panel calls.</summary>
+	public void SetAllParameters(ParameterCollection parameters) => SetParameterCollection(parameters);
+
 	public virtual void SetParameterCollection(ParameterCollection parameterCollection)
 	{
 		_Mapper = parameterCollection;

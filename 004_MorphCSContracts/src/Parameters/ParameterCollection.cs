@@ -53,6 +53,9 @@ namespace Morph.CSContracts.Parameters
 
         public bool HasCalculated() => this.Any(p => p.IsCalculated);
 
+        // Whether any parameter is not calculated (a constant value the user sets); the parameter values panel reads it.
+        public bool HasConstant() => this.Any(p => !p.IsCalculated);
+
         /// <summary>
         /// A new collection of the same parameter objects, without the calculated ones.
         /// </summary>
