@@ -38,6 +38,16 @@ namespace Morph.CSContracts.Util
             }
         }
 
+        /// <summary>Removes the given elements from the collection (a title bar takes its buttons out while it edits); null elements are skipped.</summary>
+        public static void RemoveControls(UIElementCollection children, params UIElement[] elements)
+        {
+            foreach (UIElement element in elements)
+            {
+                if (element != null)
+                    children.Remove(element);
+            }
+        }
+
         public static void EnableControls(bool enable, params UIElement[] elements)
         {
             foreach (UIElement element in elements)
