@@ -13,22 +13,22 @@ namespace Views {
         private MenuItem excludeErrorsItem;
         
         public ColumnProfileMenu() {
-            base.SetColumnName(ResourceStrings.ResolveString(548637386));
-            base.SetTitle(ResourceStrings.ResolveString(548499249));
-            base.SetIndicatorBrush(ColumnProfileControl.ErrorCountBrush);
+            base.SetHelper(ResourceStrings.ResolveString(548637386));
+            base.SetToolTipHelper(ResourceStrings.ResolveString(548499249));
+            base.SetIconBrush(ColumnProfileControl.ErrorCountBrush);
         }
         
         /// <summary>
         /// Both menu headers show the error count, so they are rebuilt on each profile update;
-        /// BuildMenu must have run first or the items are null.
+        /// OnCreateContextMenu must have run first or the items are null.
         /// </summary>
-        protected override void UpdateProfile(ColumnProfile profile) {
-            base.SetCount(profile.ErrorCount);
-            this.keepErrorsItem.Header = this.FormatHeader(ResourceStrings.ResolveString(548428414), profile.ErrorCount);
-            this.excludeErrorsItem.Header = this.FormatHeader(ResourceStrings.ResolveString(548428318), profile.ErrorCount);
+        protected override void OnColumnProfileChanged(ColumnProfile profile) {
+            base.SetNumMorphed(profile.ErrorCount);
+            this.keepErrorsItem.Header = this.FormatCounter(ResourceStrings.ResolveString(548428414), profile.ErrorCount);
+            this.excludeErrorsItem.Header = this.FormatCounter(ResourceStrings.ResolveString(548428318), profile.ErrorCount);
         }
         
-        protected override void BuildMenu(
+        protected override void OnCreateContextMenu(
                     ContextMenu menu) {
             // Both items pass the same flags except the last, so the last argument alone chooses
             // between keeping and excluding error values.

@@ -13,9 +13,9 @@ namespace Views {
         private MenuItem _nonEmptyItem;
         
         public NullCountContextMenu() {
-            SetColumnName("Name");
-            SetTypeName("Type");
-            SetNullColumnBrush(ColumnProfileControl.NullCountBrush);
+            SetHelper("Name");
+            SetToolTipHelper("Type");
+            SetIconBrush(ColumnProfileControl.NullCountBrush);
         }
 
         /// <summary>
