@@ -407,7 +407,7 @@ namespace Views
 
                 // The category sort is reset because SortSeries could point at a series that has
                 // just been removed.
-                GetChart().Category.SortType = CategorySortType.AscendingColumns;
+                GetChart().Category.SortType = CategorySortType.Values;
                 GetChart().Category.SortColumnName = string.Empty;
                 GetChart().Category.SortSeries = null;
 
@@ -534,8 +534,8 @@ namespace Views
             // column or series that is gone.
             GetChart().Category.ColumnNames = new StringCollection();
             GetChart().Category.SelectedColumnIndex = 0;
-            GetChart().Category.SortType = CategorySortType.AscendingColumns;
-            GetChart().Category.SortOrder = SortOrder.None;
+            GetChart().Category.SortType = CategorySortType.Values;
+            GetChart().Category.SortOrder = SortOrder.Ascending;
             GetChart().Category.SortSeries = null;
             GetChart().Category.SortColumnName = string.Empty;
             GetChart().Category.SortColumnAggregation = Aggregation.Count;
@@ -552,7 +552,7 @@ namespace Views
             // save the prev config for the undo:
             var prevConfig = GetChart().Clone();
 
-            GetChart().Category.SortType = CategorySortType.AscendingColumns;
+            GetChart().Category.SortType = CategorySortType.Values;
             GetChart().Category.SortOrder = order;
 
             RaiseSelectionChangedWithEdit(new PropertyBinding(GetTag(), ResourceStrings.ResolveString(548664106), prevConfig, GetChart().Clone()), true);
@@ -573,9 +573,9 @@ namespace Views
             // save the prev config for the undo:
             var prevConfig = GetChart().Clone();
 
-            // RowValues sorting uses SortSeries. The column-based sorts below reset the type to
-            // AscendingColumns.
-            GetChart().Category.SortType = CategorySortType.RowValues;
+            // Sorting by a series uses SortSeries. The value sorts above reset the type to
+            // Values.
+            GetChart().Category.SortType = CategorySortType.Series;
             GetChart().Category.SortSeries = series; 
             GetChart().Category.SortOrder = order;
 

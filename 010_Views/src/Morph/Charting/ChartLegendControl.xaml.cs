@@ -450,11 +450,11 @@ namespace Morph.Charting
 				case CategoriesSortAscCommandName:
 					// This check is only on when the categories are sorted by height; a sort by
 					// series in the same order leaves it off.
-					e.SetHandled(ChartCore?.Category.SortType == CategorySortType.Height && ChartCore?.Category.SortOrder == SortOrder.Ascending);
+					e.SetHandled(ChartCore?.Category.SortType == CategorySortType.Values && ChartCore?.Category.SortOrder == SortOrder.Ascending);
 					break;
 
 				case CategoriesSortDescCommandName:
-					e.SetHandled(ChartCore?.Category.SortType == CategorySortType.Height && ChartCore?.Category.SortOrder == SortOrder.Descending);
+					e.SetHandled(ChartCore?.Category.SortType == CategorySortType.Values && ChartCore?.Category.SortOrder == SortOrder.Descending);
 					break;
 
 				case SeriesTypeLineCommandName:
