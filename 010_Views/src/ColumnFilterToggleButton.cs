@@ -281,6 +281,14 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
         SetColumnProfile(null);
     }
     /// <summary>
+    /// SetColumnProfile under the name the column bar calls (a null profile: no data).
+    /// </summary>
+    public void Update(ColumnProfile profile) => SetColumnProfile(profile);
+    /// <summary>
+    /// Deconfigure under the name the column bar calls.
+    /// </summary>
+    public void Clear() => Deconfigure();
+    /// <summary>
     /// Sets the Button's Context Menu.
     /// </summary>
     private void CreateContextMenu()
