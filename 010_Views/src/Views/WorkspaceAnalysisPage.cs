@@ -9,7 +9,23 @@ internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
     public WorkspaceAnalysisPage()
     {
         GetWorkspaceFiltersPanel().DataChanged += HandleDatasetChangedAsync;
+        // Any change to the analysis objects (added, removed, renamed, reordered) is reported as ObjectsChanged.
+        GetObjectsPanel().AddObjectAddedHandler((sender, e) => RaiseObjectsChanged());
+        GetObjectsPanel().AddObjectRemovedHandler((sender, e) => RaiseObjectsChanged());
+        GetObjectsPanel().AddObjectRenamedHandler((sender, e) => RaiseObjectsChanged());
+        GetObjectsPanel().AddObjectsReorderedHandler((sender, e) => RaiseObjectsChanged());
     }
+
+    /// <summary>Raised when the analysis objects of the panel change (the table overview lists them).</summary>
+    public event System.EventHandler? ObjectsChanged;
+
+    private void RaiseObjectsChanged() => ObjectsChanged?.Invoke(this, System.EventArgs.Empty);
+
+    /// <summary>Whether the analysis panel is shown.</summary>
+    public bool IsOpen => IsVisible;
+
+    /// <summary>The objects panel under the name the workflow app control calls (it applies the filters to the objects).</summary>
+    public Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel GetAnalysisCollectionControl() => GetObjectsPanel();
 
     public Morph.Workflow.Analysis.WorkspaceFiltersPanel GetWorkspaceFiltersPanel() => filtersPanel;
 
