@@ -42,6 +42,9 @@ namespace Views
         /// <summary>The scroll bars read the scrolled content's extent anew (after its scrolling was switched off).</summary>
         public void RefreshScrollBars() => InvalidateScrollInfo();
 
+        /// <summary>Whether the mouse is down on a scroll bar (its thumb is dragged); the module diagram keeps its selection then.</summary>
+        public bool IsMouseDown => IsScrollBarDragged();
+
         /// <summary>Whether the thumb of either scroll bar is being dragged.</summary>
         public bool IsScrollBarDragged()
         {
