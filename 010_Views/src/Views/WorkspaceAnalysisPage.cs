@@ -24,8 +24,8 @@ internal sealed class WorkspaceAnalysisPage : AnalysisChartHostBase
     /// <summary>Whether the analysis panel is shown.</summary>
     public bool IsOpen => IsVisible;
 
-    /// <summary>The objects panel under the name the workflow app control calls (it applies the filters to the objects).</summary>
-    public Morph.Workflow.Analysis.WorkspaceAnalysisObjectsPanel GetAnalysisCollectionControl() => GetObjectsPanel();
+    /// <summary>The filters panel under the name the workflow app control calls (it applies the pending filter edits before a save).</summary>
+    public Morph.Workflow.Analysis.WorkspaceFiltersPanel GetAnalysisCollectionControl() => GetWorkspaceFiltersPanel();
 
     public Morph.Workflow.Analysis.WorkspaceFiltersPanel GetWorkspaceFiltersPanel() => filtersPanel;
 
