@@ -236,6 +236,12 @@ internal sealed class WorkflowWindowManager {
     }
   }
 
+  /// <summary>ShowLineage2 under the name the column bar calls: the lineage of the active column.</summary>
+  public void ShowLineage() => ShowLineage2();
+
+  /// <summary>ShowSearchDataset under the name the work area's dataset search calls.</summary>
+  public void ShowTextSearch(Morph.Workflow.Workspace.WorkspaceTableControl tableControl) => ShowSearchDataset(tableControl);
+
   public void ShowSearchDataset(Morph.Workflow.Workspace.WorkspaceTableControl tableControl) {
     if (SearchDatasetWindow() != null) {
       SearchDatasetWindow().ApplyWorkspaceTable(tableControl);
