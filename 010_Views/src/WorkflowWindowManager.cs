@@ -273,6 +273,11 @@ internal sealed class WorkflowWindowManager {
   public void UpdateFilterColumnWidth(Morph.FSContracts.MetaColumn column) {
     FilterColumnWindow()?.UpdateMetaColumnWidth(column);
   }
+  /// <summary>UpdateFilterColumnWidth under the name the work area calls after a column of its tables was resized.</summary>
+  public void UpdateColumnMetadata(Morph.FSContracts.MetaColumn column) => UpdateFilterColumnWidth(column);
+
+  /// <summary>After the work area added, removed or changed a table: the filter column window, the one tool window that shows the columns of the selected table, is refreshed.</summary>
+  public void UpdateTableMetadata() => RefreshFilterColumn();
 
   private void OnDialogOpening(object sender, System.EventArgs e) {
     DisableWindows();
