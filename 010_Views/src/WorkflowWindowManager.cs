@@ -142,6 +142,9 @@ internal sealed class WorkflowWindowManager {
   /// An open window is reused; otherwise one is created, owned by the main window so it stays above
   /// it.
   /// </summary>
+  /// <summary>ShowFindActions under the name the chart view's find commands call (the actions that use the category or series column).</summary>
+  public void ShowTool(string searchText) => ShowFindActions(searchText);
+
   public void ShowFindActions(string searchText) {
     if (FindActionsWindow() != null) {
       FindActionsWindow().ShowAndFind(searchText);
