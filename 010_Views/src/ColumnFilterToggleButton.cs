@@ -135,7 +135,7 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
     {
         // Hovering shows the formatted count; otherwise the helper text set by the derived button
         // shows.
-        text.Text = IsMouseOver ? Views.CountFormatter.FormatCount(numMorphed) : textHelper;
+        text.Text = IsMouseOver ? Views.ColumnProfileButton.FormatCount(numMorphed) : textHelper;
     }
     /// <summary>
     /// Handles the tool tip for this plugin button.
@@ -280,6 +280,14 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
         ColumnName = string.Empty;
         SetColumnProfile(null);
     }
+    /// <summary>
+    /// SetColumnProfile under the name the column bar calls (a null profile: no data).
+    /// </summary>
+    public void Update(ColumnProfile profile) => SetColumnProfile(profile);
+    /// <summary>
+    /// Deconfigure under the name the column bar calls.
+    /// </summary>
+    public void Clear() => Deconfigure();
     /// <summary>
     /// Sets the Button's Context Menu.
     /// </summary>

@@ -142,6 +142,9 @@ internal sealed class WorkflowWindowManager {
   /// An open window is reused; otherwise one is created, owned by the main window so it stays above
   /// it.
   /// </summary>
+  /// <summary>ShowFindActions under the name the chart view's find commands call (the actions that use the category or series column).</summary>
+  public void ShowTool(string searchText) => ShowFindActions(searchText);
+
   public void ShowFindActions(string searchText) {
     if (FindActionsWindow() != null) {
       FindActionsWindow().ShowAndFind(searchText);
@@ -236,6 +239,12 @@ internal sealed class WorkflowWindowManager {
     }
   }
 
+  /// <summary>ShowLineage2 under the name the column bar calls: the lineage of the active column.</summary>
+  public void ShowLineage() => ShowLineage2();
+
+  /// <summary>ShowSearchDataset under the name the work area's dataset search calls.</summary>
+  public void ShowTextSearch(Morph.Workflow.Workspace.WorkspaceTableControl tableControl) => ShowSearchDataset(tableControl);
+
   public void ShowSearchDataset(Morph.Workflow.Workspace.WorkspaceTableControl tableControl) {
     if (SearchDatasetWindow() != null) {
       SearchDatasetWindow().ApplyWorkspaceTable(tableControl);
@@ -259,9 +268,19 @@ internal sealed class WorkflowWindowManager {
   public void RefreshFilterColumn() {
     FilterColumnWindow()?.Update(WorkArea().SelectedTableControl);
   }
+  /// <summary>Refreshes the open tool windows that show the work area's selection: the cell profiler and the filter column window.</summary>
+  public void RefreshToolWindows() {
+    RefreshCellProfiler();
+    RefreshFilterColumn();
+  }
   public void UpdateFilterColumnWidth(Morph.FSContracts.MetaColumn column) {
     FilterColumnWindow()?.UpdateMetaColumnWidth(column);
   }
+  /// <summary>UpdateFilterColumnWidth under the name the work area calls after a column of its tables was resized.</summary>
+  public void UpdateColumnMetadata(Morph.FSContracts.MetaColumn column) => UpdateFilterColumnWidth(column);
+
+  /// <summary>After the work area added, removed or changed a table: the filter column window, the one tool window that shows the columns of the selected table, is refreshed.</summary>
+  public void UpdateTableMetadata() => RefreshFilterColumn();
 
   private void OnDialogOpening(object sender, System.EventArgs e) {
     DisableWindows();
