@@ -118,12 +118,12 @@ namespace App.Controls
 
         public void AddImageItem(string text, ImageSource normalImage, ImageSource checkedImage, ImageSource focusImage, double? width, double? height, double? imageWidth, double? imageHeight, bool showText, Orientation orientation, object? tag)
         {
-            ImageToggleButton toggle = new ();
+            global::Views.ImageToggleButton2 toggle = new ();
 
-            toggle.SetImage(normalImage);
+            toggle.UncheckedImage = normalImage;
 
             toggle.SetCheckedImage(checkedImage);
-            toggle.SetFocusImage(focusImage);
+            toggle.SetHoverImage(focusImage);
 
             toggle.Padding = buttonPadding;
             toggle.Margin = buttonMargin;
@@ -131,13 +131,13 @@ namespace App.Controls
             toggle.VerticalAlignment = VerticalAlignment.Center;
             toggle.HorizontalAlignment = HorizontalAlignment.Stretch;
 
-            toggle.SetImageOrientation(orientation);
+            toggle.LayoutOrientation = orientation;
 
             toggle.Template = (ControlTemplate)FindResource(buttonTemplate);
             toggle.Tag = tag;
             toggle.FocusVisualStyle = (Style)FindResource(focusVisualStyle);
 
-            toggle.SetType(2);
+            toggle.SetLabelMargin(2);
 
             var s = toggle;
 
@@ -145,25 +145,25 @@ namespace App.Controls
             // focus one. An explicit imageWidth or imageHeight further down overrides it.
             if (checkedImage != null)
             {
-                s.SetImageWidth(checkedImage.Width);
-                s.SetImageHeight(checkedImage.Height);
+                s.IconWidth = checkedImage.Width;
+                s.IconHeight = checkedImage.Height;
             }
             else if (normalImage != null)
             {
-                s.SetImageWidth(normalImage.Width);
-                s.SetImageHeight(normalImage.Height);
+                s.IconWidth = normalImage.Width;
+                s.IconHeight = normalImage.Height;
             }
             else if (focusImage != null)
             {
-                s.SetImageWidth(focusImage.Width);
-                s.SetImageHeight(focusImage.Height);
+                s.IconWidth = focusImage.Width;
+                s.IconHeight = focusImage.Height;
             }
 
             if (buttonBackground != null)
                 s.Background = buttonBackground;
 
             if (buttonFontSize != null)
-                s.SetFontSize(buttonFontSize.Value);
+                s.LabelFontSize = buttonFontSize.Value;
 
             if (width != null)
                 s.Width = width.Value;
@@ -172,14 +172,14 @@ namespace App.Controls
                 s.Height = height.Value;
 
             if (imageWidth != null)
-                s.SetImageWidth(imageWidth.Value);
+                s.IconWidth = imageWidth.Value;
             if (imageHeight != null)
-                s.SetImageHeight(imageHeight.Value);
+                s.IconHeight = imageHeight.Value;
 
             // With the text hidden, it is still reachable as a tooltip.
             if (showText)
             {
-                s.SetText(text);
+                s.Text = text;
             }
             else
             {
