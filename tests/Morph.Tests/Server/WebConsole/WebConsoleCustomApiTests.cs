@@ -16,9 +16,9 @@ using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// The custom API server of the started web console: its platform service, started as the configuration hub starts it
-// on the core start, runs and follows the licence: without a key no HTTP method of an endpoint is allowed (the
-// licensing middleware answers 405 for each).
+// The custom API server of the started web console: its platform service, started by the configuration hub on the core
+// start (a start of its own beside it raced the hub's), runs and follows the licence: without a key no HTTP method of an
+// endpoint is allowed (the licensing middleware answers 405 for each).
 public class WebConsoleCustomApiTests
 {
     private sealed class SystemUsers : IEvaluatedUserIdentitiesService
@@ -29,24 +29,6 @@ public class WebConsoleCustomApiTests
             userId.Equals(UserId.FromString("usr_848caeaf106d4ab1b86694c85303690f")) || userId.Equals(UserId.FromString("usr_cc778c90c65b4d5bbc83b84901751199"))
                 ? FSharpOption<EvaluatedUserIdentity>.Some(new EvaluatedUserIdentity { claimsPrincipal = new ClaimsPrincipal() })
                 : null;
-    }
-
-    [Fact]
-    public async Task The_custom_api_platform_of_the_started_server_allows_no_method_without_a_licence()
-    {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
-        using var client = factory.CreateClient();
-        var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
-
-        await platform.InitAsync();
-        await platform.StartAsync();
-
-        Assert.True(platform.IsRunning);
-        Assert.Equal(0, platform.MaxCustomApiServerSpaces);
-        Assert.False(platform.IsHttpMethodAllowed("GET"));
-        Assert.False(platform.IsHttpMethodAllowed("DELETE"));
     }
 
     // A call of the custom API route reaches the traffic entry point (its engine and the computations it hands runs to,
@@ -68,6 +50,9 @@ public class WebConsoleCustomApiTests
         var response = await client.GetAsync("/web-api/sales/orders");
 
         Assert.True(platform.IsRunning);
+        Assert.Equal(0, platform.MaxCustomApiServerSpaces);
+        Assert.False(platform.IsHttpMethodAllowed("GET"));
+        Assert.False(platform.IsHttpMethodAllowed("DELETE"));
         Assert.Equal(404, (int)response.StatusCode);
     }
 }
