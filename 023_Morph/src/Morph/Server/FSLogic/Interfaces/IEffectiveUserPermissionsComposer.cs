@@ -1,6 +1,5 @@
 using Morph.Server.FSLogic.Models.UserIdentities;
 using Morph.Server.FSLogic.Models.UserPermissions;
-using Morph.Server.FSLogic.Models.UserPermissions.ControlPanel;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 using System.Threading.Tasks;
 #nullable disable
