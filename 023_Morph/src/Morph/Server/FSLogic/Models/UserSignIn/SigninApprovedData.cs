@@ -28,5 +28,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         public UserGroupId[] UserGroupIds { get; }
 
         public int GetHashCode(IEqualityComparer comp) => UserId.GetHashCode();
+
+        public bool Equals(SigninApprovedData obj, IEqualityComparer comp) => obj != null && UserId.Equals(obj.UserId);
     }
 }

@@ -4,9 +4,9 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
 {
     /// <summary>
     /// What a sign-in handler answers: NotLicensed (message), Reject (a reason the user may see),
-    /// Failure (an exception) or Approve (the approved sign-in). The tags are the ones the result
-    /// comparers switch on (App.Connectors.UserSignInResultOps); the no-account approval (tag 4)
-    /// is not built here.
+    /// Failure (an exception), Approve (the approved sign-in) or ApproveButNoUserAccount (approved by
+    /// an identity provider for a user without an account yet). The tags are the ones the result
+    /// comparers switch on (App.Connectors.UserSignInResultOps).
     /// </summary>
     [Serializable]
     public abstract class UserSignInHandlerResult
@@ -17,6 +17,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
             public const int Reject = 1;
             public const int Failure = 2;
             public const int Approve = 3;
+            public const int ApproveButNoUserAccount = 4;
         }
 
         internal readonly int _tag;
@@ -32,6 +33,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         public static UserSignInHandlerResult NewReject(string userVisibleReason) => new Reject(userVisibleReason);
         public static UserSignInHandlerResult NewFailure(Exception item) => new Failure(item);
         public static UserSignInHandlerResult NewApprove(SigninApprovedData item) => new Approve(item);
+        public static UserSignInHandlerResult NewApproveButNoUserAccount(ApproveButNoUserAccountData item) => new ApproveButNoUserAccount(item);
 
         public bool IsApprove => _tag == Tags.Approve;
         public bool IsReject => _tag == Tags.Reject;
@@ -62,6 +64,13 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
             internal readonly SigninApprovedData item;
             internal Approve(SigninApprovedData item) : base(Tags.Approve) { this.item = item; }
             public SigninApprovedData Item => item;
+        }
+
+        public sealed class ApproveButNoUserAccount : UserSignInHandlerResult
+        {
+            internal readonly ApproveButNoUserAccountData item;
+            internal ApproveButNoUserAccount(ApproveButNoUserAccountData item) : base(Tags.ApproveButNoUserAccount) { this.item = item; }
+            public ApproveButNoUserAccountData Item => item;
         }
     }
 }
