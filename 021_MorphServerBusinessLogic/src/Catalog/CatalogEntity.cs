@@ -46,6 +46,11 @@ namespace Morph.Server.BusinessLogic.Catalog
         public string ParentDirectoryPathTrimmed => CatalogRepository.CalculateParentDirectoryPath(FullPath, false);
 
         /// <summary>
+        /// The path of the containing directory with its trailing separator (what a search result names).
+        /// </summary>
+        public string ParentDirectoryPath => CatalogRepository.CalculateParentDirectoryPath(FullPath);
+
+        /// <summary>
         /// Null when metadata was not read or the item has none.
         /// </summary>
         public List<CatalogMetadataEntity> Metadata { get; set; }

@@ -1,4 +1,3 @@
-using Morph.DataDrivers.ExtendedMorphSdk.Dto;
 using Newtonsoft.Json;
 
 namespace Morph.Server.Dto.Boards;

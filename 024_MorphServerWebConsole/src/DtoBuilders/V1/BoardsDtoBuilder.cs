@@ -14,6 +14,9 @@ using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.Dto.Catalog;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;
+using BoardShortcutParameterDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.BoardShortcutParameterDto;
+using CatalogTableauRenderedFilterDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogTableauRenderedFilterDto;
+using FreeBoardCodeDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.FreeBoardCodeDto;
 
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1;
@@ -349,10 +352,10 @@ public static class BoardsDtoBuilder
                 // back to a default.
                 switch (serverPath.PathType)
                 {
-                    case SpeedDialServerPathType.Folder:
+                    case SpeedDialServerPathType.ServerFolder:
                         result.ServerPathType = "folder";
                         break;
-                    case SpeedDialServerPathType.File:
+                    case SpeedDialServerPathType.ServerFile:
                         result.ServerPathType = "file";
                         break;
                     default:
@@ -786,14 +789,14 @@ public static class BoardsDtoBuilder
                         result = new SpeedDialServerPathItem()
                         {
                             ServerPath = dto.ServerPath,
-                            PathType = SpeedDialServerPathType.Folder
+                            PathType = SpeedDialServerPathType.ServerFolder
                         };
                         break;
                     case "file":
                         result = new SpeedDialServerPathItem()
                         {
                             ServerPath = dto.ServerPath,
-                            PathType = SpeedDialServerPathType.File
+                            PathType = SpeedDialServerPathType.ServerFile
                         };
                         break;
                     // A missing path type defaults to File. Unknown strings throw.
@@ -801,7 +804,7 @@ public static class BoardsDtoBuilder
                         result = new SpeedDialServerPathItem()
                         {
                             ServerPath = dto.ServerPath,
-                            PathType = SpeedDialServerPathType.File
+                            PathType = SpeedDialServerPathType.ServerFile
                         };
                         break;
                     default:

@@ -8,6 +8,18 @@ using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;
 using static Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemHelper;
+using CatalogDatabaseQueryDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogDatabaseQueryDto;
+using CatalogEvaluateItemParameterDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogEvaluateItemParameterDto;
+using CatalogMetricDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogMetricDto;
+using CatalogMetricFormatDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogMetricFormatDto;
+using CatalogMetricThresholdDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogMetricThresholdDto;
+using CatalogMetricZoneDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogMetricZoneDto;
+using CatalogRelatedEntityDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogRelatedEntityDto;
+using CatalogSearchHitDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.CatalogSearchHitDto;
+using PowerBiAssetDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.PowerBiAssetDto;
+using PowerBiAssetFilterDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.PowerBiAssetFilterDto;
+using TableauAssetDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.TableauAssetDto;
+using TableauAssetFilterDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.TableauAssetFilterDto;
 
 
 namespace Morph.Server.WebConsole.DtoBuilders.V1
@@ -55,7 +67,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             {
                 ModuleName = info.ModuleName,
                 IsDefault = info.IsDefault,
-                Parameters = DataCatalogItemParametersInfoDtoBuilder.ToDto(info.Parameters)
+                Parameters = DataCatalogItemParametersInfoDtoBuilder.ToDto(info.Parameters, null, null)
             };
         }
         
@@ -213,7 +225,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 // if any is missing the configuration stays whatever Parse returned for the empty
                 // string.
                 if (dto.Result?.StaticFilePartition != null &&
-                    result.Type == CatalogEntityType.ServerFile &&
+                    result.Type == CatalogEntityType.StaticFile &&
                     !string.IsNullOrWhiteSpace(dto.Result.StaticFileConnectorName))
                 {
                     result.Configuration = dto.Result.StaticFilePartition != null
@@ -227,7 +239,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 // Same rule for folders: partition set, type Folder, and a non-blank connector
                 // name. Type is exclusive, so at most one of the two blocks runs.
                 if (dto.Result?.StaticFolderPartition != null &&
-                    result.Type == CatalogEntityType.Folder &&
+                    result.Type == CatalogEntityType.RemoteFolder &&
                     !string.IsNullOrWhiteSpace(dto.Result.StaticFolderConnectorName))
                 {
                     result.Configuration = dto.Result.StaticFolderPartition != null
@@ -243,7 +255,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         }
         
 
-        public static CatalogComputedMetricDto ToComputedMetricDto(CatalogEntityComputedMetric computedMetric)
+        public static CatalogComputedMetricDto ToComputedMetricDto(this CatalogEntityComputedMetric computedMetric)
         {
             if (computedMetric == null)
             {
@@ -278,7 +290,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         }
         
         
-        public static CatalogComputedStateDto ToComputedStateDto(CatalogEntityComputedState computedState)
+        public static CatalogComputedStateDto ToComputedStateDto(this CatalogEntityComputedState computedState)
         {
             if (computedState == null)
             {
@@ -342,7 +354,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     result.StaticFileConnectorName = static_serverfile_result.ConnectorName;
                     // The partition is read only for connector-backed files; server files never
                     // report one even if a partition configuration is stored.
-                    if (static_serverfile_result.FileSource == CatalogStaticServerFileResult.Source.ConnectorFileSystem)
+                    if (static_serverfile_result.FileSource == CatalogStaticServerFileResult.Source.Connector)
                     {
                         // A configuration of any other type gives a null partition rather than an
                         // error.
@@ -355,7 +367,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     result.StaticFolderSource = catalog_folder_result.FolderSource.ToString();
                     result.StaticFolderConnectorName = catalog_folder_result.ConnectorName;
                     // Mirrors the file case: only connector-backed folders report a partition.
-                    if (catalog_folder_result.FolderSource == CatalogFolderResult.Source.ConnectorFileSystem)
+                    if (catalog_folder_result.FolderSource == CatalogFolderResult.Source.Connector)
                     {
                         result.StaticFolderPartition = (entity.Configuration as ConnectorPartitionConfiguration)?.PartitionName;
                     }
@@ -430,7 +442,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             return result;
         }
 
-        public static CatalogMetricFormatDto ToFormattingDto(CatalogMetricFormat format)
+        public static CatalogMetricFormatDto ToFormattingDto(this CatalogMetricFormat format)
         {
             if (format == null)
             {
@@ -506,7 +518,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             };
         }
         
-        public static CatalogMetricFormat FromMetricFormatDto(CatalogMetricFormatDto catalogMetricFormatDto)
+        public static CatalogMetricFormat FromMetricFormatDto(this CatalogMetricFormatDto catalogMetricFormatDto)
         {
             if (catalogMetricFormatDto == null)
             {
@@ -524,7 +536,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 ThousandSeparator = Enum.TryParse<CSContracts.ThousandSeparator>(catalogMetricFormatDto.ThousandSeparator ?? string.Empty, out var thousandSeparator) ? 
                     thousandSeparator : CSContracts.ThousandSeparator.Comma,
                 NegativeNumberFormat = Enum.TryParse<CSContracts.NegativeNumberFormat>(catalogMetricFormatDto.NegativeNumberFormat ?? string.Empty, out var negativeFormat) ? 
-                    negativeFormat : CSContracts.NegativeNumberFormat.MinusBefore,
+                    negativeFormat : CSContracts.NegativeNumberFormat.Minus,
                 NoScaling = catalogMetricFormatDto.NoScaling,
                 ThousandsScalingPrefix = catalogMetricFormatDto.ThousandsScalingPrefix,
                 MillionsScalingPrefix = catalogMetricFormatDto.MillionsScalingPrefix,
@@ -568,7 +580,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 
             return new CatalogStateRule
             {
-                Predicate = Enum.TryParse<Morph.Server.BusinessLogic.Catalog.CatalogStatePredicateType>(rule.Predicate ?? string.Empty, ignoreCase: true, out var predicate) ? predicate : Morph.Server.BusinessLogic.Catalog.CatalogStatePredicateType.Error,
+                Predicate = Enum.TryParse<Morph.Server.BusinessLogic.Catalog.CatalogStatePredicateType>(rule.Predicate ?? string.Empty, ignoreCase: true, out var predicate) ? predicate : Morph.Server.BusinessLogic.Catalog.CatalogStatePredicateType.Equals,
                 Value = rule.Value,
                 MeaningKey = rule.MeaningKey
             };
@@ -615,20 +627,20 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             // contains; an unknown type throws. dtoOptions must not be null here.
             switch (FromCommandTypeCode(dtoCommandType))
             {
-                case CatalogItemCommandType.ItemRow:
+                case CatalogItemCommandType.Row:
                     return new CatalogItemRowCommandOptions
                     {
                         AlwaysPromptForParameters = dtoOptions.AlwaysPromptForParameters,
                         ReloadOnCompletion = dtoOptions.ReloadOnCompletion.GetValueOrDefault()
                     };
-                case CatalogItemCommandType.ItemColumn:
+                case CatalogItemCommandType.Column:
                     return new CatalogItemColumnCommandOptions
                     {
                         AlwaysPromptForParameters = dtoOptions.AlwaysPromptForParameters,
                         ReloadOnCompletion = dtoOptions.ReloadOnCompletion.GetValueOrDefault(),
                         ColumnValueSeparator = dtoOptions.ColumnValueSeparator
                     };
-                case CatalogItemCommandType.Dataset:
+                case CatalogItemCommandType.General:
                     return new CatalogItemGeneralCommandOptions
                     {
                         ReloadOnCompletion = dtoOptions.ReloadOnCompletion.GetValueOrDefault(),
@@ -703,11 +715,11 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 
         private static CatalogItemCommandEntityType FromCommandEntityTypeCode(string entityType)
         {
-            // A blank entity type defaults to Folder; every other parser in this file throws on
+            // A blank entity type defaults to Directory; every other parser in this file throws on
             // null or blank input.
             if (string.IsNullOrWhiteSpace(entityType))
             {
-                return CatalogItemCommandEntityType.Folder;
+                return CatalogItemCommandEntityType.Directory;
             }
             if (!Enum.TryParse<CatalogItemCommandEntityType>(entityType, ignoreCase: true, out var result))
             {
@@ -782,8 +794,8 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 DisplayName = entity.DisplayName,
                 ShortDescription = entity.ShortDescription,
                 Icon = entity.Icon,
-                ParameterNames = CanBeComputed(entity) ? entity.ParameterNames : Array.Empty<string>(),
-                ProjectPath = HasProjectFile(entity) ? entity.ProjectPath : null,
+                ParameterNames = entity.CanBeComputed() ? entity.ParameterNames : Array.Empty<string>(),
+                ProjectPath = entity.HasProjectFile() ? entity.ProjectPath : null,
                 StaticLinkUrl = (entity.ResultDetail as CatalogStaticUriResult)?.URL,
                 StaticDatasetFileName = (entity.ResultDetail as CatalogStaticDatasetResult)?.ServerFilePath,
             };
@@ -792,7 +804,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 result.StaticFileName = catalogStaticServerFileResult.ServerFilePath;
                 result.StaticFileConnectorName = catalogStaticServerFileResult.ConnectorName;
                 result.StaticFileSource = catalogStaticServerFileResult.FileSource.ToString();
-                if (catalogStaticServerFileResult.FileSource == CatalogStaticServerFileResult.Source.ConnectorFileSystem)
+                if (catalogStaticServerFileResult.FileSource == CatalogStaticServerFileResult.Source.Connector)
                 {
                     result.StaticFilePartition = (entity.Configuration as ConnectorPartitionConfiguration)?.PartitionName;
                 }
@@ -802,7 +814,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 result.StaticFolderName = catalogStaticFolderResult.FolderPath;
                 result.StaticFolderConnectorName = catalogStaticFolderResult.ConnectorName;
                 result.StaticFolderSource = catalogStaticFolderResult.FolderSource.ToString();
-                if (catalogStaticFolderResult.FolderSource == CatalogFolderResult.Source.ConnectorFileSystem)
+                if (catalogStaticFolderResult.FolderSource == CatalogFolderResult.Source.Connector)
                 {
                     result.StaticFolderPartition = (entity.Configuration as ConnectorPartitionConfiguration)?.PartitionName;
                 }
@@ -825,7 +837,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             entity.Icon = patchDto.Icon;
             // ProjectPath is copied even when null for entities with a project file; for other
             // types a non-blank value is an error and a blank one is ignored.
-            if (HasProjectFile(entity))
+            if (entity.HasProjectFile())
             {
                 entity.ProjectPath = patchDto.ProjectPath;
             }
@@ -834,7 +846,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 modelStateDictionary.AddModelError(nameof(patchDto.ProjectPath), $"Can't set project path for entity of type `{entity.Type}`");
             }
 
-            if (CanBeComputed(entity))
+            if (entity.CanBeComputed())
             {
                 // A null list clears the parameters rather than keeping the old ones.
                 entity.ParameterNames = patchDto.ParameterNames ?? Array.Empty<string>();
@@ -908,7 +920,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     entity.Configuration = CatalogEntityConfiguration.None;
                     catalogStaticServerFileResult.ConnectorName = null;
                 }
-                if (catalogStaticServerFileResult.FileSource == CatalogStaticServerFileResult.Source.ConnectorFileSystem)
+                if (catalogStaticServerFileResult.FileSource == CatalogStaticServerFileResult.Source.Connector)
                 {
                     // For connector files the configuration is replaced on every patch: a null
                     // partition clears it to None. A blank connector name keeps the existing one.
@@ -968,7 +980,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     entity.Configuration = CatalogEntityConfiguration.None;
                     catalogStaticFolderResult.ConnectorName = null;
                 }
-                if (catalogStaticFolderResult.FolderSource == CatalogFolderResult.Source.ConnectorFileSystem)
+                if (catalogStaticFolderResult.FolderSource == CatalogFolderResult.Source.Connector)
                 {
                     // The folder configuration is replaced on every patch, and a null partition
                     // resets it to None.
@@ -1099,7 +1111,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             // including a change to or from null, is checked.
             if (original.ProjectPath == modified.ProjectPath)
             {
-                validation.SkipProperties.Add(CatalogSetItemOptions.ValidationBehavior.SkipProperty.ProjectFileExistenceCheck);
+                validation.SkipProperties.Add(CatalogSetItemOptions.ValidationBehavior.SkipProperty.ItemProject);
             }
             return validation;
         }

@@ -34,7 +34,7 @@ public static class IssuesDtoBuilder
 		HasMore = false,
 	};
 
-	public static IssueListCursorDto ToCursorListDto(ListIssueResult result)
+	public static IssueListCursorDto ToCursorListDto(this ListIssueResult result)
 	{
 		var items = result.Issues.Select(ToDto).ToList();
 

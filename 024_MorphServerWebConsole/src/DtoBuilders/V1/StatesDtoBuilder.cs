@@ -85,15 +85,15 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 
         /// <summary>
         /// Missing or unrecognised predicate names, matched case-insensitively, fall back to
-        /// LessThan, so a typo is stored as LessThan rather than rejected. A null rule list becomes
-        /// an empty array.
+        /// Equals (the default the catalog and board readers take), so a typo is stored as Equals
+        /// rather than rejected. A null rule list becomes an empty array.
         /// </summary>
-        public static CatalogStateRule[] FromRuleDtos(CatalogStateRuleDto[]? rules)
+        public static CatalogStateRule[] FromRuleDtos(this CatalogStateRuleDto[]? rules)
         {
             return rules?.Select(r => new CatalogStateRule
             {
                 Predicate = Enum.TryParse<CatalogStatePredicateType>(r.Predicate ?? string.Empty, true, out var p)
-                    ? p : CatalogStatePredicateType.LessThan,
+                    ? p : CatalogStatePredicateType.Equals,
                 Value = r.Value,
                 MeaningKey = r.MeaningKey
             }).ToArray() ?? Array.Empty<CatalogStateRule>();
@@ -103,7 +103,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// Unlike FromRuleDtos, a null rule list stays null here. Predicates are written by enum
         /// name, which FromRuleDtos reads back.
         /// </summary>
-        public static CatalogStateRuleDto[]? ToRuleDtos(CatalogStateRule[]? rules)
+        public static CatalogStateRuleDto[]? ToRuleDtos(this CatalogStateRule[]? rules)
         {
             return rules?.Select(r => new CatalogStateRuleDto
             {
