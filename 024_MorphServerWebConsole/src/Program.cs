@@ -588,6 +588,34 @@ public class Program
         builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();
 
+        // notifications: the web console's notifications service (one instance for both of its interfaces), which
+        // queues each notification and sends it through the hub context from its consumer; the signal notification
+        // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
+        // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
+        // and the closing of a signed-out session's connections). Not registered: the admin dashboard hub (no
+        // IAdminDashboardService stands); the spaces dashboard hub, whose dashboard service takes the aggregated feature
+        // states, which take the SFTP server orchestrator (its SftpServerService is out): the bus makes all its hubs at
+        // once, so one that cannot be made stops every hub (the hang of the start seen before); and
+        // UserSessionEventHandler, a second copy of the user sessions hub.
+        builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
+        builder.Services.AddSingleton<SignalRNotificationConsumer>();
+        builder.Services.AddSingleton<NotificationsService>();
+        builder.Services.AddSingleton<INotificationsService>(sp => sp.GetRequiredService<NotificationsService>());
+        builder.Services.AddSingleton<ISignalNotifications>(sp => sp.GetRequiredService<NotificationsService>());
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.IComputationSignalNotificationStrategy, Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.GenericSignalNotificationStrategy>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.IComputationSignalNotificationStrategy, Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.TaskSignalNotificationStrategy>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.IComputationSignalNotificationStrategy, Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.MutedSignalNotificationStrategy>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IFailedComputationsManager, Morph.Server.BusinessLogic.FailedComputationsManager>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.ServerGlobalDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.RunAsAccountsDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.TasksCollectionDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.CustomApiServerEndpointsDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.WebTasksDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpaceIssuesServiceEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
+
         var app = builder.Build();
 
         // sign-in: what the server start does before it serves (the start that runs it stands nowhere): the
