@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces;
 using Xunit;
@@ -13,10 +12,9 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// The notification hubs at the service level: the web console's notifications service (024 Hubs/NotificationsService)
-// is not in the build yet, so the started program is given one that records the calls, with the user sessions hub
-// registered as the program would register it. A sign-in opens a session; its start reaches the hub over the event
-// bus, and the hub tells the clients that the session list changed.
+// The notification hubs the started program registers, at the service level: the program's notifications service is
+// replaced by one that records the calls. A sign-in opens a session; its start reaches the user sessions hub over the
+// event bus, and the hub tells the clients that the session list changed.
 public class WebConsoleNotificationHubsTests
 {
     public class RecordedNotifications : DispatchProxy
@@ -34,23 +32,19 @@ public class WebConsoleNotificationHubsTests
     public async Task A_sign_in_tells_the_clients_that_the_session_list_changed()
     {
         var notifications = DispatchProxy.Create<INotificationsService, RecordedNotifications>();
-        using var factory = WebConsoleSignInTests.Server().WithWebHostBuilder(host => host.ConfigureTestServices(services =>
-        {
-            services.AddSingleton(notifications);
-            services.AddSingleton<IEventBusHandler, UsersSessionSignalREventHub>();
-        }));
+        using var factory = WebConsoleSignInTests.Server().WithWebHostBuilder(host => host.ConfigureTestServices(services => services.AddSingleton(notifications)));
         using var client = factory.CreateClient();
         var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
         var nonce = await Nonce(client);
 
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var calls = ((RecordedNotifications)(object)notifications).Calls;
-        for (var i = 0; i < 50 && calls.IsEmpty; i++)
+        for (var i = 0; i < 50 && !calls.Contains(nameof(INotificationsService.UserSessionsListChanged)); i++)
         {
             await Task.Delay(100);
         }
 
         Assert.True(login.IsSuccessStatusCode);
-        Assert.Equal(new[] { nameof(INotificationsService.UserSessionsListChanged) }, calls.ToArray());
+        Assert.Single(calls, nameof(INotificationsService.UserSessionsListChanged));
     }
 }

@@ -7,13 +7,11 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
-using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy;
 using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.Triggers;
@@ -38,8 +36,7 @@ public class WebConsoleSpaceFeatureEventsTests
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
-                .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
 
     // Whether the space's task feature stands (true) or not (false) within five seconds.
     private static async Task<bool> TaskFeatureBecomes(IServiceProvider services, string spaceName, bool standing)

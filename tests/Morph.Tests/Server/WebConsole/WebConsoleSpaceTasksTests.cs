@@ -9,11 +9,9 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Services;
-using Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy;
 using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.Triggers;
@@ -49,13 +47,6 @@ public class WebConsoleSpaceTasksTests
         };
     }
 
-    // The signal strategy of the task runs, where the program registers none (it waits on the notifications service).
-    public class TaskSignals : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
-            method!.Name == "get_NotificationStrategyType" ? NotificationStrategyType.Task : method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
-    }
-
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
@@ -63,8 +54,7 @@ public class WebConsoleSpaceTasksTests
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
-                .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
 
     // A client signed in as Alice, whose role in the Default space grants the given permissions.
     private static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
