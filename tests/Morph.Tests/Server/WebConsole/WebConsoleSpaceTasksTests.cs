@@ -11,6 +11,7 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
@@ -28,12 +29,12 @@ namespace Morph.Tests.Server.WebConsole;
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
 // file the space has not is refused before anything is stored; a task created, changed, started (the computations
-// receive it; its run waits on the start handlers of the computations, which wait on the uploads), its journal read and
-// deleted by a user whose role lets it edit the tasks.
+// receive it and run it on the in-process agent, where it ends in the engine's licence refusal, read from the task's
+// journal) and deleted by a user whose role lets it edit the tasks.
 // Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
 // server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
-// features), and a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
-// feature of a space takes them).
+// features), a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
+// feature of a space takes them), and the engine's catalog and issues shims as the in-process agent tests hand them in.
 [Collection("Licensing service")]
 public class WebConsoleSpaceTasksTests
 {
@@ -47,17 +48,19 @@ public class WebConsoleSpaceTasksTests
         };
     }
 
-    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
+    internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
                 .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
                 .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
+                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
+                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.Catalog.ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())));
 
     // A client signed in as Alice, whose role in the Default space grants the given permissions.
-    private static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
+    internal static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
     {
         var client = factory.CreateClient();
         var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
@@ -76,7 +79,7 @@ public class WebConsoleSpaceTasksTests
         return client;
     }
 
-    private static async Task<IComposedServerTaskFeature> TaskFeature(IServiceProvider services)
+    internal static async Task<IComposedServerTaskFeature> TaskFeature(IServiceProvider services)
     {
         // The feature of the space is built once the core start's event reaches the tasks hub.
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
@@ -128,6 +131,10 @@ public class WebConsoleSpaceTasksTests
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
         Assert.Contains("second", await (await client.GetAsync("/api/v1/space/default/tasks/" + id)).Content.ReadAsStringAsync());
 
+        var space = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
+        var security = space.SpaceSecurity.Clone();
+        security.SetUnsignedProjectsAllowance(true); // the project saved here carries no signature
+        space.SetSpaceSecurity(security);
         var started = await client.PostAsync("/api/v1/space/default/computations/start/task/" + id, null);
         var startedBody = await started.Content.ReadAsStringAsync();
         Assert.True(started.IsSuccessStatusCode, startedBody);
@@ -135,8 +142,12 @@ public class WebConsoleSpaceTasksTests
         Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
         Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
 
-        var journal = await client.GetAsync("/api/v1/space/default/tasks/" + id + "/workflows/journal/all/NEXT");
-        Assert.True(journal.IsSuccessStatusCode, await journal.Content.ReadAsStringAsync());
+        // The run ends on the in-process agent in the engine's licence refusal, which the task's journal keeps.
+        JObject? journal = null;
+        for (var i = 0; i < 100 && !(journal?["values"]?.HasValues ?? false); i++, await Task.Delay(100))
+            journal = JObject.Parse(await (await client.GetAsync("/api/v1/space/default/tasks/" + id + "/workflows/journal/all/NEXT")).Content.ReadAsStringAsync());
+        var details = await (await client.GetAsync("/api/v1/journal/details/" + journal!["values"]![0]!["id"])).Content.ReadAsStringAsync();
+        Assert.Contains("The licence key file does not hold a readable licence key.", details);
 
         // The start link of the task (its GET trigger, switched off by the change) is refused.
         var link = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "reloadWebhookUrl");
