@@ -29,4 +29,10 @@ public class CatalogItemOperations
   /// The name 024 ComputationsApiController checks a catalog item start by (CatalogItemsExecute).
   /// </summary>
   public readonly static IAuthorizationRequirement[] CatalogItemExecute = CatalogItemsExecute;
+
+  /// <summary>
+  /// The names 024 SpaceStatesApiController checks a state's creation and change by (CatalogItemsCreate, CatalogItemsEdit).
+  /// </summary>
+  public readonly static IAuthorizationRequirement[] CatalogItemCreate = CatalogItemsCreate;
+  public readonly static IAuthorizationRequirement[] CatalogItemUpdate = CatalogItemsEdit;
 }
