@@ -13,7 +13,6 @@ using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
-using Morph.Server.FSLogic.Models.Boards;
 using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.Filters;
