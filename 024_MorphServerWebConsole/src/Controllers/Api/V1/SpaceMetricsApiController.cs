@@ -26,6 +26,8 @@ using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
 using IAuthorizationService = Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces.IAuthorizationService;
+using IncrementMetricValueDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.IncrementMetricValueDto;
+using SetMetricValueDto = Morph.DataDrivers.ExtendedMorphSdk.Dto.SetMetricValueDto;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
 {
