@@ -40,8 +40,9 @@ public class WebConsoleCustomApiTests
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
 
-        await platform.InitAsync();
-        await platform.StartAsync();
+        // The core start's hub starts it (stopping it first): starting it here as well would race with that.
+        for (var i = 0; i < 100 && !platform.IsRunning; i++)
+            await Task.Delay(50);
 
         Assert.True(platform.IsRunning);
         Assert.Equal(0, platform.MaxCustomApiServerSpaces);
