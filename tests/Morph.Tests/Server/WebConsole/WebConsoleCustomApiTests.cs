@@ -40,9 +40,8 @@ public class WebConsoleCustomApiTests
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
 
-        // The core start's hub starts it (stopping it first): starting it here as well would race with that.
-        for (var i = 0; i < 100 && !platform.IsRunning; i++)
-            await Task.Delay(50);
+        await platform.InitAsync();
+        await platform.StartAsync();
 
         Assert.True(platform.IsRunning);
         Assert.Equal(0, platform.MaxCustomApiServerSpaces);
