@@ -559,6 +559,24 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
 
+        // file uploads by upload ticket: the uploads service (the upload contexts of a task, catalog item or web task, and
+        // their files, kept in the uploads folder of the settings), the quarantine with its scanner (Windows Defender: where
+        // it is not, a file goes unscanned), the transfer into the space and the pull of a web task's uploads, and the
+        // orchestrator (a queued hub of finished computations) that runs a computation's upload flow; with them the start
+        // handlers of the computations mailbox (a queued computation's upload flow or its run session on the space's agent),
+        // which take them, and the memory barrier of the run-as accounts. The start below initializes them.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IFileUploadsService, Morph.Server.BusinessLogic.Services.FileUploads.FileUploadsService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IQuarantineFileScanner, Morph.Server.BusinessLogic.Services.FileUploads.WindowsDefenderScanner>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadsQuarantineService, Morph.Server.BusinessLogic.Services.FileUploads.UploadsQuarantineService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadTransferService, Morph.Server.BusinessLogic.Services.FileUploads.UploadTransferService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IWebTaskUploadPuller, Morph.Server.BusinessLogic.Services.FileUploads.WebTaskUploadPuller>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadOrchestrator>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>());
+        builder.Services.AddSingleton<IComputationsMemoryBarrier, ComputationsMemoryBarrier>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartComputationMessageRequestHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartRunSessionMessageRequestHandler>();
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -613,6 +631,11 @@ public class Program
 
         // journal: the start opens the journal databases and starts the writing of queued events (nothing else starts it).
         app.Services.GetRequiredService<IActionsJournalService>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
+
+        // file uploads by upload ticket: the uploads and quarantine folders, and the orchestrator's pump.
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IFileUploadsService>().Initialize();
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IUploadsQuarantineService>().Initialize();
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IUploadOrchestrator>().Initialize();
 
         // The start of the server core (the start that would run it stands nowhere): once the host
         // serves, the core services count as started, and the hubs of the features start theirs on the

@@ -56,7 +56,7 @@ public class WebConsoleSpaceTasksTests
             method!.Name == "get_NotificationStrategyType" ? NotificationStrategyType.Task : method.ReturnType == typeof(Task) ? Task.CompletedTask : null;
     }
 
-    private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
+    internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
                 .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
@@ -67,7 +67,7 @@ public class WebConsoleSpaceTasksTests
                 .TryAddSingleton(DispatchProxy.Create<IComputationSignalNotificationStrategy, TaskSignals>())));
 
     // A client signed in as Alice, whose role in the Default space grants the given permissions.
-    private static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
+    internal static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
     {
         var client = factory.CreateClient();
         var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
@@ -86,7 +86,7 @@ public class WebConsoleSpaceTasksTests
         return client;
     }
 
-    private static async Task<IComposedServerTaskFeature> TaskFeature(IServiceProvider services)
+    internal static async Task<IComposedServerTaskFeature> TaskFeature(IServiceProvider services)
     {
         // The feature of the space is built once the core start's event reaches the tasks hub.
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
