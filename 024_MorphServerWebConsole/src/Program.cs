@@ -267,6 +267,14 @@ public class Program
             authentication.AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, Authentication.LocalSocketAuthenticationHandler>("Windows", "Windows Authentication", null);
         }
 
+        // users of the administration (api/v1/identity-management/user-accounts and .../internal-identity: an account and its
+        // password): the handler of their awaitable requests with the account, internal password and batch state commands
+        // (as the 021 users module registers them; that module stays out).
+        builder.Services.AddSingleton<IUserAccountCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountCommandsHandler>();
+        builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
+        builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.

@@ -100,4 +100,31 @@ public class WebConsoleNewUserTests
             Assert.Equal(200, (int)settings.StatusCode);
         }
     }
+
+    // The first administrator makes a user and sets its password (the client sends the lower-case SHA-256 of it) over the
+    // administration API; the user then signs in with the proof of that password.
+    [Fact]
+    public async Task The_first_administrator_makes_a_user_with_a_password_who_signs_in()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var admin = AdminSocket(systemFolder))
+        {
+            var nonce = await Nonce(admin);
+            var rescueToken = Field(await Json(await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce))), "Sr");
+            var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
+            var token = signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
+            HttpRequestMessage Post(string path, object body) => new(HttpMethod.Post, path) { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(body) };
+            var user = Field(await Json(await client.SendAsync(Post("/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active" }))), "UserId");
+            var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
+            var password = await client.SendAsync(Post($"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = passwordHash }));
+            var aliceNonce = await Nonce(client);
+            var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + aliceNonce + "s1"), RequestToken = aliceNonce, ClientSeed = "s1", Provider = 1 });
+            var alice = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", Field(await Json(login), "Token"))));
+
+            Assert.Equal(200, (int)password.StatusCode);
+            Assert.Equal("alice", Field(alice.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        }
+    }
 }
