@@ -290,12 +290,14 @@ public class Program
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
         // spaces (one space opened, api/v1/spaces/{space}: administrators only): the locations of a space (through its
         // computing agent), the spaces dashboard, and the feature states of a space gathered from the feature
-        // orchestrators (made when first asked for: it takes the SFTP server orchestrator, whose SftpServerService is out,
-        // and the web automation orchestrator and configuration retriever, which wait on the webhook gateway clients;
-        // until they stand, the spaces controller cannot be made and its routes answer 500).
+        // orchestrators (made when first asked for; the SFTP server one: next block).
         builder.Services.AddSingleton<ILocationsResolvingService, LocationsResolvingService>();
         builder.Services.AddSingleton<ISpacesDashboardService, SpacesDashboardService>();
         builder.Services.AddSingleton<IAggregatedSpaceFeatureStateService>(sp => ActivatorUtilities.CreateInstance<AggregatedSpaceFeatureStateService>(sp));
+        // spaces created and opened over the API: the SFTP server module (its service, settings, host keys, authorization,
+        // the orchestrator of the spaces' SFTP features, and its hub, which starts the server on the core start if the
+        // settings enable it: it runs on the Rebex stand-in, whose start fails), as the 021 module registers it.
+        Morph.Server.BusinessLogic.Services.SftpServer.SftpServerIoCConfiguration.AddSftpServerService(builder.Services);
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
         // of a space connector, read and written through the capsule store that the in-process agent block
         // registers); the connectors themselves go through the space shared connectors service.

@@ -224,11 +224,11 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
                 InitiatorType.NewUser(
                     new UserInitiatorDetail(InitiatorUserSubtype.SFTP)),
                 new ClientDetails(
-                    applicationVersion: FSharpOption<Version>.None,
-                    webRtvVersion: FSharpOption<Version>.None,
-                    ipAddress: e.ClientAddress,
-                    usingHttps: false,
-                    supportedFeatures: ClientSupportedFeatures.None().WithForceUnauthorizedForWrongSession()),
+                    clientSdkVersion: FSharpOption<Version>.None,
+                    clientVersion: FSharpOption<Version>.None,
+                    clientIp: e.ClientAddress,
+                    isLocalRequest: false,
+                    features: ClientSupportedFeatures.None().WithForceUnauthorizedForWrongSession()),
                     PredefinedSignInScope.SftpFeature);
             // Rebex raises this event synchronously, so the async sign-in is run on the thread
             // pool and blocked on; this avoids deadlocking on a captured context.
@@ -366,7 +366,7 @@ namespace Morph.Server.BusinessLogic.Services.SftpServer
                     fileServer.Dispose();
                 },
                 millisecondsTimeout,
-                timeoutException: null, useTcsToMonitorCancellationOfOriginalTask: false, cancellationToken);
+                timeoutException: null, waitForWorkerCancellation: false, cancellationToken);
         }
 
         public async Task StartServerIfEnabled(CancellationToken cancellationToken)

@@ -47,6 +47,18 @@ public class WebConsoleNewUserTests
 
     private static object Rescue(string requestToken) => new { rndM = new string('r', 32), pipeHandle = "0", requestToken };
 
+    // The first administrator signed in through the rescue login (see below): its token.
+    private static async Task<string> Administrator(HttpClient client, HttpClient admin)
+    {
+        var nonce = await Nonce(admin);
+        var rescueToken = Field(await Json(await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce))), "Sr");
+        var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
+        return signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
+    }
+
+    private static HttpRequestMessage Post(string token, string path, object body) =>
+        new(HttpMethod.Post, path) { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(body) };
+
     // The pages answer without a vault handed in: the program's own vault opens here, so the anonymous user exists;
     // and it opens again at the next start on the same system folder (its keys kept in the key folder).
     [Fact]
@@ -111,20 +123,34 @@ public class WebConsoleNewUserTests
         using (var client = Tcp(factory))
         using (var admin = AdminSocket(systemFolder))
         {
-            var nonce = await Nonce(admin);
-            var rescueToken = Field(await Json(await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce))), "Sr");
-            var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
-            var token = signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
-            HttpRequestMessage Post(string path, object body) => new(HttpMethod.Post, path) { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(body) };
-            var user = Field(await Json(await client.SendAsync(Post("/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active" }))), "UserId");
+            var token = await Administrator(client, admin);
+            var user = Field(await Json(await client.SendAsync(Post(token, "/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active" }))), "UserId");
             var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
-            var password = await client.SendAsync(Post($"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = passwordHash }));
+            var password = await client.SendAsync(Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = passwordHash }));
             var aliceNonce = await Nonce(client);
             var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + aliceNonce + "s1"), RequestToken = aliceNonce, ClientSeed = "s1", Provider = 1 });
             var alice = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", Field(await Json(login), "Token"))));
 
             Assert.Equal(200, (int)password.StatusCode);
             Assert.Equal("alice", Field(alice.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        }
+    }
+
+    // The first administrator creates a space (on the default worker, with a new repository), which the spaces list shows.
+    [Fact]
+    public async Task The_first_administrator_creates_a_space_that_is_listed()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var admin = AdminSocket(systemFolder))
+        {
+            var token = await Administrator(client, admin);
+            var created = await client.SendAsync(Post(token, "/api/v1/spaces/create",
+                new { SpaceName = "Sales", RunAsAccountStringToken = Guid.Empty.ToString(), RepositorySourceType = "New" }));
+
+            Assert.True(201 == (int)created.StatusCode, await created.Content.ReadAsStringAsync());
+            Assert.Contains("\"Sales\"", await client.GetStringAsync("/api/v1/spaces/list"));
         }
     }
 }

@@ -32,6 +32,17 @@ namespace Morph.Server.FSLogic.Models.UserSignIn.SignInRequests
         /// </summary>
         internal ClientDetails clientDetails;
 
+        public SignInContext()
+        {
+        }
+
+        public SignInContext(InitiatorType initiatorType, ClientDetails clientDetails, SignInScopes signInScope)
+        {
+            this.initiatorType = initiatorType;
+            this.clientDetails = clientDetails;
+            this.signInScope = signInScope;
+        }
+
         public SignInScopes SignInScope => signInScope;
 
         public InitiatorType InitiatorType => initiatorType;
