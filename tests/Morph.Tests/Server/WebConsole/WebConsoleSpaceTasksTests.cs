@@ -30,7 +30,7 @@ namespace Morph.Tests.Server.WebConsole;
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
 // file the space has not is refused before anything is stored; a task created, changed, started (the computations
-// receive it; its run waits on the start handlers of the computations, which wait on the uploads), its journal read and
+// receive it), its journal read and
 // deleted by a user whose role lets it edit the tasks.
 // Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
 // server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other

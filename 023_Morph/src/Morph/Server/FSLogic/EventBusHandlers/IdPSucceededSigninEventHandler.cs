@@ -8,8 +8,7 @@ namespace Morph.Server.FSLogic.EventBusHandlers
 {
     /// <summary>
     /// Hands a succeeded sign-in (raised when its session opens) to the sign-in registration, which records it on
-    /// the account and starts the wrong password count of an internal identity again; the users management
-    /// handler of another version (021 UserManagementAwaitableHandler, out) routed it there.
+    /// the account and starts the wrong password count of an internal identity again.
     /// </summary>
     public sealed class IdPSucceededSigninEventHandler : QueuedSingleEventHandlerBase<IdPSucceededSigninEvent>
     {
