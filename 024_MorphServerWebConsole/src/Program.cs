@@ -586,6 +586,9 @@ public class Program
         builder.Services.AddSingleton<IComputationsMemoryBarrier, ComputationsMemoryBarrier>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartComputationMessageRequestHandler>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartRunSessionMessageRequestHandler>();
+        // A user's cancel or dismiss of a computation (the upload flow's cancellation first, where it applies).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.Uploads.IUploadCancellationStrategy, Morph.Server.BusinessLogic.Services.ComputationServices.Uploads.UploadCancellationStrategy>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.UserRequestedComputationCancellationOrDismissEventHandler>();
 
         builder.Services.Configure<RouteOptions>(options =>
         {

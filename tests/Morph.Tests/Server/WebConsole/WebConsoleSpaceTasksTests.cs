@@ -30,7 +30,7 @@ namespace Morph.Tests.Server.WebConsole;
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
 // file the space has not is refused before anything is stored; a task created, changed, started (the computations
-// receive it), its journal read and
+// hand its run to the space's agent, and its end is journaled), its journal read and
 // deleted by a user whose role lets it edit the tasks.
 // Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
 // server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
@@ -145,8 +145,11 @@ public class WebConsoleSpaceTasksTests
         Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
         Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
 
-        var journal = await client.GetAsync("/api/v1/space/default/tasks/" + id + "/workflows/journal/all/NEXT");
-        Assert.True(journal.IsSuccessStatusCode, await journal.Content.ReadAsStringAsync());
+        // The run goes to the space's agent; its end (a failure here: the server has no licence key) is in the task's journal.
+        var journal = "";
+        for (var i = 0; i < 100 && !journal.Contains("computation.finished"); i++, await Task.Delay(100))
+            journal = await client.GetStringAsync("/api/v1/space/default/tasks/" + id + "/workflows/journal/all/NEXT");
+        Assert.Contains("\"result\":\"Failure\"", journal);
 
         // The start link of the task (its GET trigger, switched off by the change) is refused.
         var link = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "reloadWebhookUrl");

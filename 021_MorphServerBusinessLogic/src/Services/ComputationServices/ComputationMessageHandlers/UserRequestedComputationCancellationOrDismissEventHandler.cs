@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using System.Threading;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers;
 using Morph.Server.BusinessLogic.Services.ComputationServices.Uploads;
@@ -55,9 +56,9 @@ public sealed class UserRequestedComputationCancellationOrDismissEventHandler :
     {
         // An upload that is in progress takes priority over the state switch. When the strategy
         // applies, it alone handles the request, and no TaskCanceledEvent is published from here.
-        if (await _uploadCancellationStrategy.IsApplicable(computation, message))
+        if (await _uploadCancellationStrategy.IsApplicable(computation, message, CancellationToken.None))
         {
-            await _uploadCancellationStrategy.CancelAsync(computation, message);
+            await _uploadCancellationStrategy.CancelAsync(computation, message, CancellationToken.None);
         }
         else
         {
@@ -84,9 +85,9 @@ public sealed class UserRequestedComputationCancellationOrDismissEventHandler :
                 case ComputationState.RetryPending:
                     {
                         await _runSessionFinishedGenericHandler.HandleAsync(computation, new
-                            ComputingAgentsProviders.Model.RunSession.RunSessionEvent.Finished(DateTime.UtcNow,
+                            BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionEvent.Finished(DateTime.UtcNow,
                                 computation.ComputationId,
-                                new ComputingAgentsProviders.Model.RunSession.RunSessionStateModel.Canceled()));
+                                new BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionStateModel.Canceled()));
 
                         _eventBusPipe.EnqueueEvent(new TaskCanceledEvent(message.InitiatorContext,
                             message.ServerSpace,
@@ -102,9 +103,9 @@ public sealed class UserRequestedComputationCancellationOrDismissEventHandler :
         UserRequestedComputationCancellationOrDismiss message,
         RunSessionSourceType.WebTask webTask)
     {
-        if (await _uploadCancellationStrategy.IsApplicable(computation, message))
+        if (await _uploadCancellationStrategy.IsApplicable(computation, message, CancellationToken.None))
         {
-            await _uploadCancellationStrategy.CancelAsync(computation, message);
+            await _uploadCancellationStrategy.CancelAsync(computation, message, CancellationToken.None);
         }
         else
         {
