@@ -267,6 +267,14 @@ public class Program
             authentication.AddScheme<Microsoft.AspNetCore.Authentication.AuthenticationSchemeOptions, Authentication.LocalSocketAuthenticationHandler>("Windows", "Windows Authentication", null);
         }
 
+        // users of the administration (api/v1/identity-management/user-accounts and .../internal-identity: an account and its
+        // password): the handler of their awaitable requests with the account, internal password and batch state commands
+        // (as the 021 users module registers them; that module stays out).
+        builder.Services.AddSingleton<IUserAccountCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountCommandsHandler>();
+        builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
+        builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
@@ -282,12 +290,14 @@ public class Program
         builder.Services.AddScoped<RequireSpaceContextAttribute>();
         // spaces (one space opened, api/v1/spaces/{space}: administrators only): the locations of a space (through its
         // computing agent), the spaces dashboard, and the feature states of a space gathered from the feature
-        // orchestrators (made when first asked for: it takes the SFTP server orchestrator, whose SftpServerService is out,
-        // and the web automation orchestrator and configuration retriever, which wait on the webhook gateway clients;
-        // until they stand, the spaces controller cannot be made and its routes answer 500).
+        // orchestrators (made when first asked for; the SFTP server one: next block).
         builder.Services.AddSingleton<ILocationsResolvingService, LocationsResolvingService>();
         builder.Services.AddSingleton<ISpacesDashboardService, SpacesDashboardService>();
         builder.Services.AddSingleton<IAggregatedSpaceFeatureStateService>(sp => ActivatorUtilities.CreateInstance<AggregatedSpaceFeatureStateService>(sp));
+        // spaces created and opened over the API: the SFTP server module (its service, settings, host keys, authorization,
+        // the orchestrator of the spaces' SFTP features, and its hub, which starts the server on the core start if the
+        // settings enable it: it runs on the Rebex stand-in, whose start fails), as the 021 module registers it.
+        Morph.Server.BusinessLogic.Services.SftpServer.SftpServerIoCConfiguration.AddSftpServerService(builder.Services);
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
         // of a space connector, read and written through the capsule store that the in-process agent block
         // registers); the connectors themselves go through the space shared connectors service.
@@ -559,6 +569,27 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
 
+        // file uploads by upload ticket: the uploads service (the upload contexts of a task, catalog item or web task, and
+        // their files, kept in the uploads folder of the settings), the quarantine with its scanner (Windows Defender: where
+        // it is not, a file goes unscanned), the transfer into the space and the pull of a web task's uploads, and the
+        // orchestrator (a queued hub of finished computations) that runs a computation's upload flow; with them the start
+        // handlers of the computations mailbox (a queued computation's upload flow or its run session on the space's agent),
+        // which take them, and the memory barrier of the run-as accounts. The start below initializes them.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IFileUploadsService, Morph.Server.BusinessLogic.Services.FileUploads.FileUploadsService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IQuarantineFileScanner, Morph.Server.BusinessLogic.Services.FileUploads.WindowsDefenderScanner>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadsQuarantineService, Morph.Server.BusinessLogic.Services.FileUploads.UploadsQuarantineService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadTransferService, Morph.Server.BusinessLogic.Services.FileUploads.UploadTransferService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IWebTaskUploadPuller, Morph.Server.BusinessLogic.Services.FileUploads.WebTaskUploadPuller>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileUploads.IUploadOrchestrator>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.UploadOrchestrator>());
+        builder.Services.AddSingleton<IComputationsMemoryBarrier, ComputationsMemoryBarrier>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartComputationMessageRequestHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMailboxMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.StartRunSessionMessageRequestHandler>();
+        // A user's cancel or dismiss of a computation (the upload flow's cancellation first, where it applies).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.Uploads.IUploadCancellationStrategy, Morph.Server.BusinessLogic.Services.ComputationServices.Uploads.UploadCancellationStrategy>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.IComputationMessageHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.UserRequestedComputationCancellationOrDismissEventHandler>();
+
         builder.Services.Configure<RouteOptions>(options =>
         {
             options.ConstraintMap[IdNotationConstants.identity_provider_id.Item] = typeof(IdPIdRouteRouteConstraint);
@@ -641,6 +672,11 @@ public class Program
 
         // journal: the start opens the journal databases and starts the writing of queued events (nothing else starts it).
         app.Services.GetRequiredService<IActionsJournalService>().InitializeAsync(CancellationToken.None).GetAwaiter().GetResult();
+
+        // file uploads by upload ticket: the uploads and quarantine folders, and the orchestrator's pump.
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IFileUploadsService>().Initialize();
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IUploadsQuarantineService>().Initialize();
+        app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.FileUploads.IUploadOrchestrator>().Initialize();
 
         // The start of the server core (the start that would run it stands nowhere): once the host
         // serves, the core services count as started, and the hubs of the features start theirs on the
