@@ -88,7 +88,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
             // calls; only offset and limit come from the request.
             var pagingParams = new OrderedSkipTakePaging<UsersLookupListOrderBy>(
                 UsersLookupListOrderBy.UserName,
-                SortOrder.Asc,
+                SortOrder.Ascending,
                 advancedSearchUsersRequest.offset,
                 advancedSearchUsersRequest.limit);
 
@@ -189,7 +189,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
 
             var pagingParams = new OrderedSkipTakePaging<UsersLookupListOrderBy>(
                 UsersLookupListOrderBy.UserName,
-                SortOrder.Asc,
+                SortOrder.Ascending,
                 searchRequest.offset,
                 searchRequest.limit);
 

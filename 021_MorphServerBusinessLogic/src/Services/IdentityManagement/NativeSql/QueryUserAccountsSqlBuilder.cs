@@ -61,24 +61,22 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
             }
             
             return new UserAccountEntityNativeRepresentation(
-                UserId: dataReader.GetString(0),
-                FullName: NullableString(1),
-                UserName: dataReader.GetString(2),
-                Email: NullableString(3),
-                EmailNormalized: NullableString(4),
-                State: dataReader.GetString(5),
-                LastSignin: dataReader.IsDBNull(6) ? FSharpOption<DateTime>.None : FSharpOption<DateTime>.Some(DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(6))),
-                LastSigninMillis: dataReader.IsDBNull(6) ? FSharpOption<long>.None : FSharpOption<long>.Some(dataReader.GetInt64(6)),
-                UserNameNormalized: dataReader.GetString(7),
-                Notes: NullableString(8),
-                RowVersion: dataReader.GetString(9),
-                DocumentRev: dataReader.GetString(10),
-                LastUpdated: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(11)),
-                LastUpdatedMillis: dataReader.GetInt64(11),
-                SearchLookup: dataReader.GetString(12),
-                Signature: dataReader.GetString(13),
-                IdentityProviders: NullableString(14),
-                PermissionsXml: dataReader.GetString(15)
+                id: dataReader.GetString(0),
+                fullName: NullableString(1),
+                userName: dataReader.GetString(2),
+                email: NullableString(3),
+                emailNormalized: NullableString(4),
+                state: dataReader.GetString(5),
+                lastSignin: dataReader.IsDBNull(6) ? FSharpOption<DateTime>.None : FSharpOption<DateTime>.Some(DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(6))),
+                userNameNormalized: dataReader.GetString(7),
+                notes: NullableString(8),
+                rowVersion: dataReader.GetString(9),
+                documentRev: dataReader.GetString(10),
+                lastUpdated: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(11)),
+                searchLookup: dataReader.GetString(12),
+                signature: dataReader.GetString(13),
+                identityProviders: NullableString(14),
+                permissionsXml: dataReader.GetString(15)
                 );
         }
 
@@ -122,9 +120,9 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
                 // narrow the result set.
                 AppendAndCondition(BuildLikeConditionOnMultipleTerms(
                     dbCommand, 
-                    field: "[item].[SearchLookup]", 
-                    values: stemmedSearchTerms, 
-                    parameterCounter: ref sqlParamCounter, 
+                    lookupFieldName: "[item].[SearchLookup]", 
+                    searchTerms: stemmedSearchTerms, 
+                    paramNo: ref sqlParamCounter, 
                     LikeConditionRule.And));
             }
 
@@ -170,13 +168,13 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
                     ThenBy(sb, "[item].[Id] ASC");
                     break;
                 
-                case UsersDashboardListOrderBy.LastLogin:
+                case UsersDashboardListOrderBy.LastSignin:
                     sb.Append("[item].[LastSignin]");
                     AddDirection(sb, paging);
                     ThenBy(sb, "[item].[Id] ASC");
                     break;
 
-                case UsersDashboardListOrderBy.State:
+                case UsersDashboardListOrderBy.UserAccountState:
                     sb.Append("[item].[State]");
                     AddDirection(sb, paging);
                     ThenBy(sb, "[item].[Id] ASC");
@@ -184,7 +182,6 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
 
                 // With no sort field, or an unknown one, the order is Id with no direction
                 // applied, so SortOrder is ignored.
-                case UsersDashboardListOrderBy.IfNoneProvided:
                 default:
                     sb.Append("[item].[Id]");
                     break;
@@ -197,7 +194,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
         private static void AddDirection(StringBuilder sb, OrderedSkipTakePaging<UsersDashboardListOrderBy> paging)
         {
             // Only Desc adds a keyword. Anything else relies on SQLite's default ascending order.
-            if (paging.SortOrder == SortOrder.Desc)
+            if (paging.SortOrder == SortOrder.Descending)
             {
                 sb.Append(" DESC ");
             }

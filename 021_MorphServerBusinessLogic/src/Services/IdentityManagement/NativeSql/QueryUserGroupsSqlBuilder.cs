@@ -58,24 +58,22 @@ FROM main.UserGroups as [item] ";
             }
 
             return new UserGroupEntityNativeRepresentation(
-                UserGroupId: dataReader.GetString(0),
-                DisplayName: dataReader.GetString(1),
-                NameNormalized: dataReader.GetString(2),
-                IdentityProviderId: dataReader.GetString(3),
-                ExtGroupObjectId: dataReader.GetString(4),
-                ExtGroupPrincipalName: NullableString(5),
-                State: dataReader.GetString(6),
-                Notes: NullableString(7),
-                RowVersion: dataReader.GetString(8),
-                LastUpdated: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(9)),
-                LastUpdatedMillis: dataReader.GetInt64(9),
-                CreatedOn: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(10)),
-                CreatedOnMillis: dataReader.GetInt64(10),
-                LinkedByUserId: NullableString(11),
-                LinkedByUserName: NullableString(12),
-                Signature: dataReader.GetString(13),
-                SearchLookup: dataReader.GetString(14),
-                DocumentRev: dataReader.GetString(15)
+                userGroupId: dataReader.GetString(0),
+                displayName: dataReader.GetString(1),
+                nameNormalized: dataReader.GetString(2),
+                idpId: dataReader.GetString(3),
+                extGroupObjectId: dataReader.GetString(4),
+                extGroupPrincipalName: NullableString(5),
+                state: dataReader.GetString(6),
+                notes: NullableString(7),
+                rowVersion: dataReader.GetString(8),
+                lastUpdated: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(9)),
+                createdOn: DateTimeUtil.FromUnixTimestampMilliseconds(dataReader.GetInt64(10)),
+                linkedByUserId: NullableString(11),
+                linkedByUserName: NullableString(12),
+                signature: dataReader.GetString(13),
+                searchLookup: dataReader.GetString(14),
+                documentRev: dataReader.GetString(15)
                 );
         }
 
@@ -113,9 +111,9 @@ FROM main.UserGroups as [item] ";
             {
                 AppendAndCondition(BuildLikeConditionOnMultipleTerms(
                     dbCommand,
-                    field: "[item].[SearchLookup]",
-                    values: stemmedSearchTerms,
-                    parameterCounter: ref sqlParamCounter,
+                    lookupFieldName: "[item].[SearchLookup]",
+                    searchTerms: stemmedSearchTerms,
+                    paramNo: ref sqlParamCounter,
                     LikeConditionRule.And));
 
             }
@@ -135,7 +133,7 @@ FROM main.UserGroups as [item] ";
             sb.Append("ORDER BY ");
             switch (paging.OrderByField)
             {
-                case UserGroupsDashboardOrderBy.DisplayName:
+                case UserGroupsDashboardOrderBy.GroupName:
                     sb.Append("[item].[DisplayName]");
                     CollateNoCase(sb);
                     AddDirection(sb, paging);
@@ -152,7 +150,7 @@ FROM main.UserGroups as [item] ";
                     ThenBy(sb, "[item].[UserGroupId] ASC");
                     break;
 
-                case UserGroupsDashboardOrderBy.State:
+                case UserGroupsDashboardOrderBy.Status:
                     sb.Append("[item].[State]");
                     AddDirection(sb, paging);
                     NullsLast(sb);
@@ -160,7 +158,7 @@ FROM main.UserGroups as [item] ";
                     break;
 
                 // The default order is UserGroupId alone, which also ignores SortOrder.
-                case UserGroupsDashboardOrderBy.IfNoneProvided:
+                case UserGroupsDashboardOrderBy.UserGroupId:
                 default:
                     sb.Append("[item].[UserGroupId]");
                     break;
