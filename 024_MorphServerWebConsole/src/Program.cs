@@ -243,6 +243,14 @@ public class Program
         builder.Services.AddSingleton<IAuthorizationService>(sp => new DefaultAuthorizationService(null,
             sp.GetRequiredService<IAuthorizationHandlerContextFactory>(), sp.GetServices<IAuthorizationHandler>().ToArray(), null));
 
+        // identity management: the users directory, the user groups, the external logins with their groups, and the
+        // role assignments a user or a group holds (its access audit), over the identities database (as the 021 users
+        // module registers them; that module stays out).
+        builder.Services.AddSingleton<IUsersDirectoryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UsersDirectoryService>();
+        builder.Services.AddSingleton<IUserGroupsQueryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupsQueryService>();
+        builder.Services.AddSingleton<IExtLoginAndGroupsQueryService, Morph.Server.FSLogic.IdentityManagement.AggregatedQuery.ExtLoginAndGroupsQueryService>();
+        builder.Services.AddSingleton<IAggregatedAssignedRolesQueryService, Morph.Server.FSLogic.IdentityManagement.AggregatedQuery.RoleAssignmentsQueryService>();
+
         // first administrator: the administrator rescue login, as the server monitor does it: the route it calls
         // (api/v1/auth/external/windows/admin-rescue-login: a local caller that the "Windows" scheme signed in gets a
         // one-time rescue token) and the sign-in with that token (externalAuth/adminRescueLogin), which makes the
