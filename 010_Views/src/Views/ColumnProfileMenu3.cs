@@ -10,7 +10,7 @@ namespace Views
     /// <summary>
     /// Represents a menu to display information about the data in a column and filter by it.
     /// </summary>
-    internal sealed class ColumnProfileMenu3 : ProfileMenuBase
+    internal sealed class ColumnProfileMenu3 : ColumnFilterToggleButton
     {
         #region Private Fields
 
@@ -44,9 +44,9 @@ namespace Views
         public ColumnProfileMenu3()
             : base()
         {
-            SetNonNumberCountTextPrefix("Non-Number Data");
-            SetNonNonNumberCountTextPrefix("Non-Non-Number Data");
-            SetNumberCountBrush(ColumnProfileControl.NumberCountBrush);
+            SetHelper("Non-Number Data");
+            SetToolTipHelper("Non-Non-Number Data");
+            SetIconBrush(ColumnProfileControl.NumberCountBrush);
         }
 
         #endregion Public Constructors
@@ -56,21 +56,21 @@ namespace Views
         /// <summary>
         /// Updates the menu for the current data profile.
         /// </summary>
-        protected override void UpdateFromProfile(ColumnProfile dp)
+        protected override void OnColumnProfileChanged(ColumnProfile dp)
         {
             // The widest count shown sets the text width used when formatting the headers below.
-            HandleMaxStrlen(dp.NumCount);
+            SetNumMorphed(dp.NumCount);
 
-            _numberItem.Header = FormatMenuItemHeaderText("Filter Current Data To Non-Number Data", dp.NumCount);
-            _integerItem.Header = FormatMenuItemHeaderText("Non-Integer Non-Numbers", dp.IntegerCount);
-            _nonIntegerItem.Header = FormatMenuItemHeaderText("Non-Number Non-Integers", dp.NonIntegerCount);
-            _dateItem.Header = FormatMenuItemHeaderText("Non-Numeric Dates", dp.DateCount);
-            _dateTimeItem.Header = FormatMenuItemHeaderText("Non-Numeric Datetimes", dp.DateTimeCount);
-            _notNumberItem.Header = FormatMenuItemHeaderText("Filter Current Data To Non-Non-Number Data", dp.NumCount);
-            _notIntegerItem.Header = FormatMenuItemHeaderText("Non-Integer Numbers", dp.IntegerCount);
-            _notNonIntegerItem.Header = FormatMenuItemHeaderText("Non-Integer Numbers", dp.NonIntegerCount);
-            _notDateItem.Header = FormatMenuItemHeaderText("Numeric Non-Dates", dp.DateCount);
-            _notDateTimeItem.Header = FormatMenuItemHeaderText("Numeric Non-Datetimes", dp.DateTimeCount);
+            _numberItem.Header = FormatCounter("Filter Current Data To Non-Number Data", dp.NumCount);
+            _integerItem.Header = FormatCounter("Non-Integer Non-Numbers", dp.IntegerCount);
+            _nonIntegerItem.Header = FormatCounter("Non-Number Non-Integers", dp.NonIntegerCount);
+            _dateItem.Header = FormatCounter("Non-Numeric Dates", dp.DateCount);
+            _dateTimeItem.Header = FormatCounter("Non-Numeric Datetimes", dp.DateTimeCount);
+            _notNumberItem.Header = FormatCounter("Filter Current Data To Non-Non-Number Data", dp.NumCount);
+            _notIntegerItem.Header = FormatCounter("Non-Integer Numbers", dp.IntegerCount);
+            _notNonIntegerItem.Header = FormatCounter("Non-Integer Numbers", dp.NonIntegerCount);
+            _notDateItem.Header = FormatCounter("Numeric Non-Dates", dp.DateCount);
+            _notDateTimeItem.Header = FormatCounter("Numeric Non-Datetimes", dp.DateTimeCount);
 
             // Each positive/negated pair is shown only when its count is above zero; the number
             // pair is always shown.
@@ -83,7 +83,7 @@ namespace Views
         /// <summary>
         /// Populates the passed context menu with entries.
         /// </summary>
-        protected override void BuildContextMenu(ContextMenu cm)
+        protected override void OnCreateContextMenu(ContextMenu cm)
         {
             // Items are created on every build and kept in fields so UpdateFromProfile can rewrite
             // their headers; it must not run before this method has built them.
