@@ -29,7 +29,7 @@ namespace Views
         /// Gets the analysis page.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
-        public override AnalysisWorkspaceView GetWorkspaceView()
+        public override AnalysisWorkspaceView GetAnalysisWorkspaceView()
         {
             // Created once as an AnalysisPage, so the cast in GetTypedPanel always succeeds while
             // this field is not replaced.
@@ -42,7 +42,7 @@ namespace Views
         public global::AnalysisPage GetTypedPanel()
         {
             // Gives callers the page type without casting it themselves.
-            return ((global::AnalysisPage)(this.GetWorkspaceView()));
+            return ((global::AnalysisPage)(this.GetAnalysisWorkspaceView()));
         }
     }
 }
