@@ -1,3 +1,6 @@
+// Stand-in for the client of the maker's AI service (a service elsewhere, not rebuilt): the desktop's expression
+// assistant, the AI feedback panels and the action search reach it. It answers as a client whose service cannot be
+// reached: feedback is not available and a generation fails; it sends nothing anywhere.
 using System;
 using System.Threading;
 using System.Threading.Tasks;
