@@ -307,9 +307,9 @@ public class Program
         // The hub of the file monitor service: drops the file watches of a deleted space and notifies the subscribers of
         // a watch that fired.
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FileMonitorServiceEventHub>();
-        // Not added yet: the trigger coordinator of a space's file watches (ISpaceServiceNotificationCoordinator, one per
-        // space, which the file monitor asks for when it first watches a file there): its listener controller
-        // (IEventListenerController) is implemented nowhere yet.
+        // The trigger coordinator of a space's file watches (one per space, which the file monitor asks for when it first
+        // watches a file there), with the listener controller AddSpaceTask registers.
+        builder.Services.AddTransient<Morph.Server.FSLogic.Interfaces.Triggers.ISpaceServiceNotificationCoordinator, Morph.Server.FSLogic.Triggers.SpaceServiceNotificationCoordinator>();
         // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
         // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
         // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.
@@ -527,6 +527,7 @@ public class Program
             Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggerExecutors(services);
         });
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager, Morph.Server.BusinessLogic.Services.FileMonitorService.FileMonitorService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorService>(sp => (Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorService)sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager>());
         builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
         // The router's webhook processor, and the handler it makes per webhook (each with a mailbox of its own): they
         // take the webhook gateway's messages service (IWebHookGatewayMessagesService), which the web automation gives.
@@ -647,6 +648,8 @@ public class Program
                 app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
                 app.Services.GetRequiredService<ResultManagerService>().Initialize();
                 app.Services.GetRequiredService<ICachedDatatypesMap>().Initialize();
+                // The trigger host of the in-process agent takes commands once started (as the agent's own start does it).
+                await app.Services.GetRequiredService<Morph.Server.FSLogic.Triggers.HostedExecutors.ITriggerExecutorsHostingService>().StartAsync(app.Lifetime.ApplicationStopping);
                 await app.Services.GetRequiredService<IRunAsAccountsManager>().StartAllAndWaitInitializationCompletedAsync(app.Lifetime.ApplicationStopping);
             }
             catch (Exception exception)

@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.Encryption;
+using Morph.FSContracts.Catalog;
+using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Services.ComputingAgents;
+using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
+using Morph.Server.BusinessLogic.Services.FileMonitorService;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The listener triggers in the started program: a listener is registered on the trigger host of the in-process agent
+// leased for its space, and its executor's messages come back through the trigger router to the coordinator that holds
+// it. Handed in as in WebConsoleInProcAgentTests (the vault, the webhook gateway's messages service the router takes).
+[Collection("Licensing service")]
+public class WebConsoleListenerTriggersTests
+{
+    private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-listeners-").FullName;
+
+    private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", _systemFolder)
+            .ConfigureTestServices(services => services
+                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
+                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<IWebHookGatewayMessagesService, WebConsoleInProcAgentTests.Nothing>())
+                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())));
+
+    private static async Task RunningAgent(IServiceProvider services)
+    {
+        var accounts = services.GetRequiredService<IRunAsAccountsManager>();
+        for (var i = 0; i < 100 && !(accounts.GetAll().Count > 0 && accounts.GetDefaultAgent()?.Status is AgentStatus.Running); i++)
+            await Task.Delay(100);
+    }
+
+    // A file watch of the file monitor (the service triggers of a space): the file is changed, the in-process trigger host's
+    // file listener reports it after its delay, and the subscriber is notified.
+    [Fact]
+    public async Task A_file_watch_notifies_its_subscriber_when_the_file_changes()
+    {
+        using var factory = Server();
+        factory.CreateClient().Dispose();
+        await RunningAgent(factory.Services);
+        var file = Path.Combine(_systemFolder, "orders.csv");
+        File.WriteAllText(file, "a");
+        var notified = new TaskCompletionSource();
+
+        using var subscription = await factory.Services.GetRequiredService<IFileMonitorService>()
+            .SubscribeToFileChangesAsync("Default", file, _ => { notified.TrySetResult(); return Task.CompletedTask; });
+        await Task.Delay(500);
+        File.AppendAllText(file, "b");
+
+        Assert.Same(notified.Task, await Task.WhenAny(notified.Task, Task.Delay(TimeSpan.FromSeconds(15))));
+    }
+
+    // A task's listener trigger needs the advanced triggers of the licence: on a server without one it is not registered,
+    // and the trigger reports why.
+    [Fact]
+    public async Task A_task_listener_is_refused_without_the_advanced_triggers_licence()
+    {
+        using var factory = Server();
+        factory.CreateClient().Dispose();
+        await RunningAgent(factory.Services);
+        var feature = FSharpOption<IComposedServerTaskFeature>.None;
+        for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
+            feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+        var job = feature.Value.ServerTasksRepository.SpaceTasks.BuildEmptyJob();
+        var trigger = new FakeListenerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewSeconds(1), new FakeListenerFilter(new FilterOptionalStringValue(FSharpOption<string>.Some("x"), true)),
+            DocumentVersion.NewDocumentVersion("1"));
+
+        var created = await feature.Value.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
+
+        Assert.Contains("licence", created.Metrics.LastErrorMessage.Value);
+    }
+}
