@@ -5,6 +5,7 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.Triggers;
 using Morph.Server.FSLogic.Triggers;
 using Morph.Server.FSLogic.Triggers.Listener;
+using Morph.Server.FSLogic.Triggers.Poller;
 using Morph.Server.FSLogic.Triggers.Scheduler;
 
 namespace Morph.Server.BusinessLogic.Services.SpaceTasks
@@ -26,9 +27,10 @@ namespace Morph.Server.BusinessLogic.Services.SpaceTasks
             services.AddTransient<ITaskTriggerCoordinator, TaskTriggerCoordinator>();
             services.AddTransient<ITriggersRuntimeService, TriggersRuntimeService>();
             services.AddTransient<IScheduleController, ScheduleController>();
-            // Its listener controller (one per coordinator) registers the listeners on the trigger host of a worker
-            // leased for the space, through the trigger host command dispatcher.
+            // Its listener and poller controllers (one each per coordinator) register the listeners and pollers on the
+            // trigger host of a worker leased for the space, through the trigger host command dispatcher.
             services.AddTransient<IEventListenerController, ListenerController>();
+            services.AddTransient<IPollerController, PollerController>();
             services.AddSingleton<ITriggerHostCommandDispatcher, TriggerHostCommandDispatcher>();
             services.AddSingleton<IBoundedTriggerTaskExecutor, BoundedTriggerTaskExecutor>();
             services.AddTransient<ITaskTriggeringHandler, TaskTriggeringHandler>();

@@ -68,10 +68,10 @@ public class WebConsoleListenerTriggersTests
         Assert.Same(notified.Task, await Task.WhenAny(notified.Task, Task.Delay(TimeSpan.FromSeconds(15))));
     }
 
-    // A task's listener trigger needs the advanced triggers of the licence: on a server without one it is not registered,
-    // and the trigger reports why.
+    // A task's listener and poller triggers need the advanced triggers of the licence: on a server without one the task
+    // trigger coordinator hands each to its controller, which does not register it, and the trigger reports why.
     [Fact]
-    public async Task A_task_listener_is_refused_without_the_advanced_triggers_licence()
+    public async Task A_task_listener_and_poller_are_refused_without_the_advanced_triggers_licence()
     {
         using var factory = Server();
         factory.CreateClient().Dispose();
@@ -80,12 +80,17 @@ public class WebConsoleListenerTriggersTests
         for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
             feature = factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
         var job = feature.Value.ServerTasksRepository.SpaceTasks.BuildEmptyJob();
-        var trigger = new FakeListenerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
-            FSharpOption<string>.None, TaskTimeSpan.NewSeconds(1), new FakeListenerFilter(new FilterOptionalStringValue(FSharpOption<string>.Some("x"), true)),
+        var precondition = new FilterOptionalStringValue(FSharpOption<string>.Some("x"), true);
+        var listener = new FakeListenerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewSeconds(1), new FakeListenerFilter(precondition), DocumentVersion.NewDocumentVersion("1"));
+        var poller = new FakePollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Enabled,
+            FSharpOption<string>.None, TaskTimeSpan.NewSeconds(1), ConnectorName.FromString("Orders api"), new FakePollerFilter(precondition),
             DocumentVersion.NewDocumentVersion("1"));
 
-        var created = await feature.Value.TriggersCoordinator.CreateTrigger(job, trigger, CancellationToken.None);
+        var listening = await feature.Value.TriggersCoordinator.CreateTrigger(job, listener, CancellationToken.None);
+        var polling = await feature.Value.TriggersCoordinator.CreateTrigger(job, poller, CancellationToken.None);
 
-        Assert.Contains("licence", created.Metrics.LastErrorMessage.Value);
+        Assert.Contains("licence", listening.Metrics.LastErrorMessage.Value);
+        Assert.Contains("licence", polling.Metrics.LastErrorMessage.Value);
     }
 }
