@@ -293,6 +293,8 @@ public class Program
         // registers); the connectors themselves go through the space shared connectors service.
         builder.Services.AddSingleton<ICredentialCapsuleProjectionService, CredentialCapsuleProjectionService>();
         builder.Services.AddSingleton<ICredentialCapsuleWriteService, CredentialCapsuleWriteService>();
+        // the tables and columns of a space's database connector (api/v1/space/{space}/connectors/{name}/tables, columns).
+        Morph.Server.BusinessLogic.Services.Connectors.ConnectorsIoCConfiguration.AddConnectorServices(builder.Services);
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();

@@ -1,4 +1,5 @@
 using Morph.Server.FSLogic.Models;
+using Morph.CSContracts;
 using Morph.CSContracts.Database;
 using Morph.DataDrivers.Database.DataReaders;
 using Morph.CSContracts.Database.SqlDialects;
@@ -68,11 +69,10 @@ public class ConnectorIntrospectionService : IConnectorIntrospectionService
         columnType switch
         {
             DbColumnType.Boolean => FieldDataType.Boolean,
-            DbColumnType.Numeric => FieldDataType.Number,
-            DbColumnType.DateTime => FieldDataType.DateTime,
+            DbColumnType.Number => FieldDataType.Number,
+            DbColumnType.Date or DbColumnType.DateTime or DbColumnType.DateTimeForceTimeMode => FieldDataType.Date,
             DbColumnType.Text => FieldDataType.Text,
-            DbColumnType.Guid => FieldDataType.Text,
-            DbColumnType.Binary => FieldDataType.Other,
+            DbColumnType.UUID => FieldDataType.Text,
             _ => FieldDataType.Unknown
         };
 }

@@ -23,6 +23,7 @@ namespace Morph.Server.FSLogic.Models.DTO { }
 namespace Morph.Server.FSLogic.Models.Jobs { }
 namespace Morph.Server.FSLogic.Models.OperationResult { }
 namespace Morph.Server.FSLogic.Models.Projects { }
+namespace Morph.Server.FSLogic.Models.Services { }
 namespace Morph.Server.FSLogic.Models.Scheduling { }
 namespace Morph.Server.FSLogic.Models.SettingsEntities { }
 namespace Morph.Server.FSLogic.Models.Shortcuts { }
@@ -46,6 +47,7 @@ namespace Morph.Server.FSLogic.Utils.Common { }
 namespace Morph.Server.FSLogic.Utils.Diagnostics.Metrics { }
 namespace Morph.Server.FSLogic.Validators { }
 namespace Morph.Server.FSLogic.WebHooks.WebTasks { }
+namespace Morph.DataDrivers.Contracts.Connectors { }
 namespace Morph.DataDrivers.Providers { }
 namespace Morph.Server.BusinessLogic.EventBussEvents.Spaces { }
 namespace Morph.Server.BusinessLogic.Model.Jobs { }
