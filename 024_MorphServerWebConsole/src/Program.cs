@@ -295,6 +295,9 @@ public class Program
         builder.Services.AddSingleton<ICredentialCapsuleWriteService, CredentialCapsuleWriteService>();
         // the tables and columns of a space's database connector (api/v1/space/{space}/connectors/{name}/tables, columns).
         Morph.Server.BusinessLogic.Services.Connectors.ConnectorsIoCConfiguration.AddConnectorServices(builder.Services);
+        // where a shared connector is used (api/v1/space/{space}/web-connectors/{name}/usages): tasks, web tasks, catalog,
+        // API endpoints, pollers and boards.
+        Morph.Server.BusinessLogic.Services.ConnectorUsages.ConnectorUsagesIocConfiguration.AddConnectorUsages(builder.Services);
         // The spaces list (like the task runs) names the CORS policy "RunTasks", which no file defines: the
         // CORS middleware runs, and with no such policy it adds no CORS headers (same-origin callers only).
         builder.Services.AddCors();

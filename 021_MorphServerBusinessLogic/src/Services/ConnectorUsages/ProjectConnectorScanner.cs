@@ -117,7 +117,7 @@ public sealed class ProjectConnectorScanner
             cancellationToken.ThrowIfCancellationRequested();
             try
             {
-                var model = new Model(module);
+                var model = new Morph.Engine.Model(module);
                 var deps = ModelDependencies.GetConnectorsForModule(config, model, module);
                 // Only shared connectors match, and names are compared case-sensitively.
                 if (deps.Any(dep => dep.IsShared && string.Equals(dep.Name, connectorName, StringComparison.Ordinal)))

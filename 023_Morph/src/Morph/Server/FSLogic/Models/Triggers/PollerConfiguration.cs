@@ -27,4 +27,9 @@ public abstract class PollerConfiguration : TriggerSourceConfiguration
     /// Gets the type of poller.
     /// </summary>
     public abstract PollerType PollerType { get; }
+
+    public FSharpOption<ConnectorName> ConnectorName => this.connectorName;
+
+    /// <summary>What the poller watches, in a few words (the connector usages list it).</summary>
+    public abstract string Description { get; }
 }

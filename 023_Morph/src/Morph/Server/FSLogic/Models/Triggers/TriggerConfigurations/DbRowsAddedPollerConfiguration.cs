@@ -32,15 +32,13 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         public TaskTimeSpan PollingInterval => this.pollingInterval;
 
-        public FSharpOption<ConnectorName> ConnectorName => this.connectorName;
-
         public DbRowsAddedPollerFilter Filter { get; }
 
         public string TableName { get; }
 
         public DbRowsAddedTriggerCondition Condition { get; }
 
-        public string Description => "Rows added to " + this.TableName;
+        public override string Description => "Rows added to " + this.TableName;
 
         public override PollerType PollerType => PollerType.DbRowsAddedPoller;
     }

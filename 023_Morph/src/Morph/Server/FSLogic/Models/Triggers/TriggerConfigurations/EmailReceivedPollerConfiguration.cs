@@ -31,13 +31,11 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         public TaskTimeSpan PollingInterval => this.pollingInterval;
 
-        public FSharpOption<ConnectorName> ConnectorName => this.connectorName;
-
         public EmailReceivedPollerFilter Filter { get; }
 
         public EmailReceivedPolledFolder Folder { get; }
 
-        public string Description => "E-mail received in " + (this.Folder is EmailReceivedPolledFolder.Custom custom ? custom.folderName : "Inbox");
+        public override string Description => "E-mail received in " + (this.Folder is EmailReceivedPolledFolder.Custom custom ? custom.folderName : "Inbox");
 
         public override PollerType PollerType => PollerType.EmailReceivedPoller;
     }

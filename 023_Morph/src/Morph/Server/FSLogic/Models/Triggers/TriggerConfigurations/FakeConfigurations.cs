@@ -60,11 +60,9 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         public TaskTimeSpan PollingInterval => this.pollingInterval;
 
-        public FSharpOption<ConnectorName> ConnectorName => this.connectorName;
-
         public FakePollerFilter Filter { get; }
 
-        public string Description => "Fake poller";
+        public override string Description => "Fake poller";
 
         public override PollerType PollerType => PollerType.FakePoller;
     }

@@ -34,8 +34,6 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         public TaskTimeSpan PollingInterval => this.pollingInterval;
 
-        public FSharpOption<ConnectorName> ConnectorName => this.connectorName;
-
         public UrlMode UrlMode { get; }
 
         public WebRequestMethod RequestMethod { get; }
@@ -53,7 +51,7 @@ namespace Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations
 
         internal WebResponseChangedPollerFilter filter => this.Filter;
 
-        public string Description => $"{this.RequestMethod} {this.RequestPath}";
+        public override string Description => $"{this.RequestMethod} {this.RequestPath}";
 
         public override PollerType PollerType => PollerType.WebResponseChangedPoller;
     }
