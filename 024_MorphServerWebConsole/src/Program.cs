@@ -306,7 +306,7 @@ public class Program
         // built for each space when the core services have started), the trigger data store each space gets, the
         // token of the task start links, the task trigger mappers that stand with the services beside them (as
         // AddTriggerMappers registers them; it stays out with the poller mappers of another version). AddSpaceTask
-        // also registers the task trigger coordinator, triggers runtime and schedule controller each space's feature
+        // also registers the task trigger coordinator, triggers runtime and schedule, listener and poller controllers each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
         // The hub of the file monitor service: drops the file watches of a deleted space and notifies the subscribers of
