@@ -35,37 +35,37 @@ public class RoleAssignmentAwaitableHandler : ValdelioEventHandlerBase<Awaitable
 
             case SetUserRoleAssignmentAwaitableCommand setRoleAssignmentV2Request:
                 await Q(setRoleAssignmentV2Request,
-                    _roleAssignmentCommandsHandler.SetUserRoleAssignmentV2Async).ConfigureAwait(false);
+                    _roleAssignmentCommandsHandler.SetUserRoleAssignmentAsync).ConfigureAwait(false);
                 break;
 
             case SetUserGroupRoleAssignmentAwaitableCommand setUserGroupRoleAssignmentV2Request:
-                await Q(setUserGroupRoleAssignmentV2Request, _roleAssignmentCommandsHandler.SetUserGroupRoleAssignmentV2Async)
+                await Q(setUserGroupRoleAssignmentV2Request, _roleAssignmentCommandsHandler.SetUserGroupRoleAssignmentAsync)
                     .ConfigureAwait(false);
                 break;
 
             case DeleteUserRoleAssignmentAwaitableCommand deleteRoleAssignmentV2Request:
-                await Q(deleteRoleAssignmentV2Request, _roleAssignmentCommandsHandler.DeleteUserRoleAssignmentV2Async)
+                await Q(deleteRoleAssignmentV2Request, _roleAssignmentCommandsHandler.DeleteUserRoleAssignmentAsync)
                     .ConfigureAwait(false);
                 break;
 
             case DeleteUserGroupRoleAssignmentAwaitableCommand deleteUserGroupRoleAssignmentV2Request:
                 await Q(deleteUserGroupRoleAssignmentV2Request,
-                    _roleAssignmentCommandsHandler.DeleteUserGroupRoleAssignmentV2Async).ConfigureAwait(false);
+                    _roleAssignmentCommandsHandler.DeleteUserGroupRoleAssignmentAsync).ConfigureAwait(false);
                 break;
 
             case DeleteEntireSpaceRoleAssignmentsAwaitableCommand deleteEntireSpaceRoleAssignmentsV2Request:
                 await Q(deleteEntireSpaceRoleAssignmentsV2Request,
-                    _roleAssignmentCommandsHandler.DeleteEntireSpaceRoleAssignmentsV2Async).ConfigureAwait(false);
+                    _roleAssignmentCommandsHandler.DeleteEntireSpaceRoleAssignmentsAsync).ConfigureAwait(false);
                 break;
 
             // Q infers its generic types from the command and the method group, so each command's
             // request and result types have to match the handler method's signature.
             case EnrollUserMultipleSpacesAwaitableCommand request:
-                await Q(request, _roleAssignmentCommandsHandler.EnrollUserMultipleSpacesAsync).ConfigureAwait(false);
+                await Q(request, _roleAssignmentCommandsHandler.EnrollUserIntoMultipleSpacesAsync).ConfigureAwait(false);
                 break;
 
             case DeleteUserGroupRoleAssignmentInAllSpacesAwaitableCommand request:
-                await Q(request, _roleAssignmentCommandsHandler.DeleteUserGroupRoleAssignmentInAllSpacesAsync).ConfigureAwait(false);
+                await Q(request, _roleAssignmentCommandsHandler.DeleteUserGroupAssignmentInAllSpacesAsync).ConfigureAwait(false);
                 break;
         }
     }

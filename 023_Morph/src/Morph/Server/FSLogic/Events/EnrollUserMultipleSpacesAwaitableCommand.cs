@@ -8,11 +8,11 @@ namespace Morph.Server.FSLogic.Events
 {
     /// <summary>
     /// The command that enrols a new user into the spaces named (<see cref="EnrollUserMultipleSpaces"/>) on the
-    /// event bus, run by the role assignments handler; its sender awaits it for completion alone, so it carries no
-    /// result (Unit).
+    /// event bus, run by the role assignments handler; its result is how many spaces the user was enrolled into
+    /// (what EnrollUserIntoMultipleSpacesAsync gives); its sender awaits it for completion alone.
     /// </summary>
     [Serializable]
-    public sealed class EnrollUserMultipleSpacesAwaitableCommand : AwaitableRequest<Unit, EnrollUserMultipleSpaces>
+    public sealed class EnrollUserMultipleSpacesAwaitableCommand : AwaitableRequest<int, EnrollUserMultipleSpaces>
     {
         public EnrollUserMultipleSpacesAwaitableCommand(InitiatorContext initiatorContext, EnrollUserMultipleSpaces request, CancellationToken cancellationToken)
             : base(initiatorContext, request, cancellationToken)
