@@ -275,6 +275,15 @@ public class Program
         builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
 
+        // space roles: the roles and role assignments commands with the handlers of their awaitable commands (a new
+        // user's enrolment into spaces among them), and the hub that gives each space that appears, is created or has
+        // its access settings changed its built-in roles (as the 021 users module registers them; it stays out).
+        builder.Services.AddSingleton<IRolesCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.RolesCommandsHandler>();
+        builder.Services.AddSingleton<IRoleAssignmentCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.RoleAssignmentCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.RoleManagementAwaitableHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.RoleAssignmentAwaitableHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAclAutoAssigner>();
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.

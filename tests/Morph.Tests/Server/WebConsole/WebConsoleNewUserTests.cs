@@ -153,4 +153,34 @@ public class WebConsoleNewUserTests
             Assert.Contains("\"Sales\"", await client.GetStringAsync("/api/v1/spaces/list"));
         }
     }
+
+    // The administrator gives a new user the Default role of a space by enrolling it there as the account is made
+    // (EnrollIntoSpaces); that user then lists the space's files, which a user not enrolled is refused.
+    [Fact]
+    public async Task A_user_the_administrator_enrolled_into_a_space_lists_its_files()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var admin = AdminSocket(systemFolder))
+        {
+            var token = await Administrator(client, admin);
+            async Task<HttpResponseMessage> Browse(string userName, params string[] spaces)
+            {
+                var user = Field(await Json(await client.SendAsync(Post(token, "/api/v1/identity-management/user-accounts", new { UserName = userName, UserAccountState = "Active", EnrollIntoSpaces = spaces }))), "UserId");
+                var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
+                await client.SendAsync(Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = passwordHash }));
+                var nonce = await Nonce(client);
+                var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = userName, Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+                return await client.SendAsync(Get("/api/v1/space/Default/browse", Field(await Json(login), "Token")));
+            }
+
+            var enrolled = await Browse("alice", "Default");
+            var notEnrolled = await Browse("bob");
+
+            Assert.True(200 == (int)enrolled.StatusCode, await enrolled.Content.ReadAsStringAsync());
+            Assert.Contains("\"spaceName\":\"Default\"", await enrolled.Content.ReadAsStringAsync());
+            Assert.Equal(403, (int)notEnrolled.StatusCode);
+        }
+    }
 }
