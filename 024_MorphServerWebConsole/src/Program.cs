@@ -284,6 +284,12 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.RoleAssignmentAwaitableHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAclAutoAssigner>();
 
+        // the schemes the web pages and the API controllers name (the requests themselves are signed in by the
+        // AuthenticateBy* filters): "cookie" sends a page's challenge to the sign-in page and answers its forbid with 403
+        // (the web error filter forbids through it), "apiSite" answers them with the API's JSON errors.
+        Authentication.CustomAuthExtensions.AddCustomCookieAuth(authentication, null);
+        Authentication.CustomAuthExtensions.AddApiKeyAuth(authentication, null);
+
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read
         // nowhere: see NoLicenseServerFeaturesService) and the filter that gives a request its space.
