@@ -8,6 +8,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     using Dto.V1.IdentityManagement.GroupsResolve;
     using Helper;
     using DtoBuilders.V1.IdentityManagement.GroupResolving;
+    using FSLogic.Models;
     using FSLogic.Models.UsersManagementModels;
     using Filters;
     using BusinessLogic.Services.IdentityManagement.Exceptions;

@@ -77,4 +77,47 @@ namespace Morph.Server.FSLogic.Models
         {
         }
     }
+
+    /// <summary>Links a group of an identity provider as a user group on the event bus; its result is the group stored.</summary>
+    [Serializable]
+    public sealed class AddExtUserGroupAwaitableRequest : AwaitableRequest<UserGroupEntity, AddExtUserGroupRequest>
+    {
+        public AddExtUserGroupAwaitableRequest(InitiatorContext initiatorContext, AddExtUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Patches a user group on the event bus; its result is the group patched, or the validation errors of the patch
+    /// (as the group commands' PatchUserGroupAsync gives them).
+    /// </summary>
+    [Serializable]
+    public sealed class PatchUserGroupAwaitableRequest : AwaitableRequest<FSharpResult<UserGroupEntity, object>, PatchUserGroupRequest>
+    {
+        public PatchUserGroupAwaitableRequest(InitiatorContext initiatorContext, PatchUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes a user group on the event bus; its result tells whether there was one to delete.</summary>
+    [Serializable]
+    public sealed class DeleteUserGroupAwaitableRequest : AwaitableRequest<bool, DeleteUserGroupRequest>
+    {
+        public DeleteUserGroupAwaitableRequest(InitiatorContext initiatorContext, DeleteUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes the user groups of one identity provider on the event bus; its result is how many were removed.</summary>
+    [Serializable]
+    public sealed class DeleteUserGroupsByIdPAwaitableRequest : AwaitableRequest<int, DeleteUserGroupsByIdPRequest>
+    {
+        public DeleteUserGroupsByIdPAwaitableRequest(InitiatorContext initiatorContext, DeleteUserGroupsByIdPRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
 }
