@@ -120,4 +120,37 @@ namespace Morph.Server.FSLogic.Models
         {
         }
     }
+
+    /// <summary>Adds a login of an identity provider's user to a user account on the event bus; its result is the login stored.</summary>
+    [Serializable]
+    public sealed class AddUserLoginAwaitableRequest : AwaitableRequest<UserLoginEntity, CreateUserLogin>
+    {
+        public AddUserLoginAwaitableRequest(InitiatorContext initiatorContext, CreateUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Adds a deferred login (an identity provider's user not resolved yet) to a user account on the event bus; its
+    /// result is the login stored.
+    /// </summary>
+    [Serializable]
+    public sealed class AddDeferredUserLoginAwaitableRequest : AwaitableRequest<UserLoginEntity, CreateDeferredUserLogin>
+    {
+        public AddDeferredUserLoginAwaitableRequest(InitiatorContext initiatorContext, CreateDeferredUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes a login of a user account on the event bus; its result tells whether there was one to delete.</summary>
+    [Serializable]
+    public sealed class DeleteUserLoginAwaitableRequest : AwaitableRequest<bool, DeleteUserLogin>
+    {
+        public DeleteUserLoginAwaitableRequest(InitiatorContext initiatorContext, DeleteUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
 }
