@@ -587,6 +587,10 @@ public class Program
         builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
         builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();
+        // mail settings: the spaceless repository (spacelessrepo in the system folder) that keeps the connector an
+        // administrator imports from a space to send the server's e-mail, and its manager.
+        builder.Services.AddSingleton<ISpacelessRepository, SpacelessRepository>();
+        builder.Services.AddSingleton<ISpacelessConnectorManager, SpacelessConnectorManager>();
 
         var app = builder.Build();
 

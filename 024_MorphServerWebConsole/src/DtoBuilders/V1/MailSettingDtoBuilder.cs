@@ -124,7 +124,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 			SendersEmail sendersEmail;
 			switch (dto.SendersEmailType)
 			{
-				case SendersEmailType.Account: sendersEmail = SendersEmail.SameAsAccount; break;
+				case SendersEmailType.SameAsAccount: sendersEmail = SendersEmail.SameAsAccount; break;
 				case SendersEmailType.Other: sendersEmail = SendersEmail.NewOther(dto.SenderEmailValue); break;
 				default: throw new NotImplementedException();
 			}
@@ -163,7 +163,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 			switch (settings.ActiveProviderConfig.ProviderConfigType)
 			{
 				case ProviderConfigType.MSExchange: result.MailServerType = MailServerType.MsExchange; break;
-				case ProviderConfigType.SMTP: result.MailServerType = MailServerType.Smtp; break;
+				case ProviderConfigType.Smtp: result.MailServerType = MailServerType.Smtp; break;
 				case ProviderConfigType.None: result.MailServerType = MailServerType.None; break;
 				case ProviderConfigType.ImportedConnector: result.MailServerType = MailServerType.ImportedConnector; break;
 				default: throw new NotImplementedException();
@@ -243,7 +243,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
 					break;
 
 				case var x when x.IsSameAsAccount:
-					result.SendersEmailType = SendersEmailType.Account;
+					result.SendersEmailType = SendersEmailType.SameAsAccount;
 					break;
 					
 				default: throw new NotImplementedException();
