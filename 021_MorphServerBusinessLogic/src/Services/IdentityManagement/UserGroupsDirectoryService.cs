@@ -52,7 +52,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
             using UserDbScope scope = _dbContext.CreateScope();
             (UserGroupEntity[] entries, bool hasMore) = scope.UserGroupsRepository.GetManyByIdPId(
                 searchRequest.idPId, 
-                new OrderedSkipTakePaging<UserGroupsDashboardOrderBy>(UserGroupsDashboardOrderBy.ByFullyQualifiedName, SortOrder.Ascending, searchRequest.offset, searchRequest.limit));
+                new OrderedSkipTakePaging<UserGroupsDashboardOrderBy>(UserGroupsDashboardOrderBy.GroupName, SortOrder.Ascending, searchRequest.offset, searchRequest.limit));
             return new SearchUserGroupsResult(entries, hasMore);
         }
 
