@@ -9,7 +9,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
     /// This is an identity provider offered on the sign-in page.
     /// </summary>
     [Serializable]
-    public sealed class DiscoveredAuthProvider
+    public sealed partial class DiscoveredAuthProvider
     {
         // ReSharper disable InconsistentNaming
 
