@@ -69,9 +69,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             var userAuthCheckResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, new SpaceResource(space), CatalogOperations.CatalogItemsList, CancellationToken.None);
             if (!userAuthCheckResult.Succeeded)
                 return AuthorizationChallengeResponse(_currentContext, userAuthCheckResult, AuthorizationFailedMessage);
-            // A null assigneeId means the board's issues are not filtered by assignee. The cursor
+            // A null section id means the board's issues are not filtered by section. The cursor
             // and limit are passed through unchanged, and limit stays within 1 to 1000.
-            var issues = await _issuesService.GetIssuesForBoard(_currentContext.InitiatorContext, space, boardId, assigneeId: null, includeActive, includeArchived, includeSnoozed, new CursorPaginationParams { Limit = limit, Cursor = cursor }, token);
+            var issues = await _issuesService.GetIssuesForBoard(_currentContext.InitiatorContext, space, boardId, sectionId: null, includeActive, includeArchived, includeSnoozed, new CursorPaginationParams { Limit = limit, Cursor = cursor }, token);
             return Ok(IssuesDtoBuilder.ToCursorListDto(issues));
         }
 
@@ -116,7 +116,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             [FromQuery(Name = "noDueDate")] bool noDueDate = false,
             [FromQuery(Name = "noAssignee")] bool noAssignee = false,
             [FromQuery(Name = "q")] string[] textQueries = null,
-            [FromQuery(Name = "orderBy")] SearchIssueQuery.OrderByField orderBy = SearchIssueQuery.OrderByField.DateUpdated,
+            [FromQuery(Name = "orderBy")] SearchIssueQuery.OrderByField orderBy = SearchIssueQuery.OrderByField.LastUpdated,
             [FromQuery(Name = "offset")] int offset = 0,
             [FromQuery(Name = "limit")] int limit = 150,
             CancellationToken token = default)

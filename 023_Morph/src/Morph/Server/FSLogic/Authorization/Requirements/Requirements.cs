@@ -252,6 +252,8 @@ namespace Morph.Server.FSLogic.Authorization.Requirements
 
         public IssuesOperationName operationName { get; }
 
+        public IssuesOperationName OperationName => operationName;
+
         public bool Equals(IssueAuthorizationRequirement other) => other is not null && Equals(this.operationName, other.operationName);
         public override bool Equals(object obj) => this.Equals(obj as IssueAuthorizationRequirement);
         public override int GetHashCode() => this.operationName?.GetHashCode() ?? 0;
