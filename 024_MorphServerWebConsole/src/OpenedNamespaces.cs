@@ -3,5 +3,6 @@
 // the project that declares it).
 namespace Morph.Server.BusinessLogic.Enums { }
 namespace Morph.Server.FSLogic.DynamicLicensing { }
+namespace Morph.Server.FSLogic.DynamicLicensing.Implementation { }
 namespace Morph.Server.FSLogic.Exceptions { }
 namespace Morph.Server.FSLogic.Models.Enums { }
