@@ -47,7 +47,7 @@ public static class ActiveDirectoryDtoBuilder
     /// Unlike ToDto, this copies the stored password, so the result must not be returned to clients
     /// as is.
     /// </summary>
-    public static UpsertActiveDirectorySettingsDto AsUpsertDto(ActiveDirectorySeamlessIdP idP)
+    public static UpsertActiveDirectorySettingsDto AsUpsertDto(this ActiveDirectorySeamlessIdP idP)
     {
         var credentials = idP.Credentials;
 
@@ -64,7 +64,7 @@ public static class ActiveDirectoryDtoBuilder
     /// <summary>
     /// Clearing the credentials when no server is given also modifies the incoming request object.
     /// </summary>
-    public static ActiveDirectoryConnectionSettings ToModel(UpsertActiveDirectorySettingsDto requestDto)
+    public static ActiveDirectoryConnectionSettings ToModel(this UpsertActiveDirectorySettingsDto requestDto)
     {
         // To avoid confusion with entering a domain username/password without specifying the domain itself.
         if (string.IsNullOrWhiteSpace(requestDto.Server))

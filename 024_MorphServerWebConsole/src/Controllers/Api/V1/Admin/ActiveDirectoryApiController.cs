@@ -73,7 +73,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1.Admin
             {
                 // Reached when a password is stored, none was sent, reuse was refused and the new
                 // settings still need one.
-                return ErrorResponseBuilder.MalformedValue(nameof(ActiveDirectorySettingsDto.Password),
+                return ErrorResponseBuilder.MalformedValue(nameof(UpsertActiveDirectorySettingsDto.Password),
                     "Connection test failed. The Server or Account has been changed, but no new password was provided. Please fill in the password field.");
             }
 
