@@ -17,7 +17,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// encodes it. The identity type is not set here, so it comes from the content DTO itself.
         /// </summary>
         public static Morph.Server.WebConsole.Models.Handle BuildGroupHandle(
-            Morph.Server.BusinessLogic.Model.ADGroup adgroup,
+            Morph.Server.BusinessLogic.Model.WindowsIdentities.AdGroup adgroup,
             Morph.Server.WebConsole.Services.IHandleEncoder handleEncoder)
         {
             if (adgroup == null) throw new ArgumentNullException(nameof(adgroup));
@@ -37,7 +37,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// Decodes a handle and accepts it only as a group. A user handle passed here throws
         /// instead of yielding an ADGroup with mismatched fields.
         /// </summary>
-        public static ADGroup DecodeGroup(Morph.Server.WebConsole.Models.Handle handle,
+        public static Morph.Server.BusinessLogic.Model.WindowsIdentities.AdGroup DecodeGroup(Morph.Server.WebConsole.Models.Handle handle,
             Morph.Server.WebConsole.Services.IHandleEncoder handleEncoder)
         {
             if (handle == null) throw new ArgumentNullException(nameof(handle));
@@ -50,12 +50,12 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
             // This type check is what stops a handle for one kind of identity from being read as
             // the other kind.
             if (decoded.DomainIdentityType !=
-                Morph.Server.Dto.Types.Spaces.DomainIdentityType.AdGroup)
+                Morph.Server.Dto.Types.Spaces.DomainIdentityType.Group)
             {
                 throw new Exception("Wrong handle");
             }
 
-            return new Morph.Server.BusinessLogic.Model.ADGroup()
+            return new Morph.Server.BusinessLogic.Model.WindowsIdentities.AdGroup()
             {
                 FullyQualifiedName = decoded.FullyQualifiedName,
                 Guid = decoded.Guid,
@@ -69,7 +69,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// Same as BuildGroupHandle, but a user handle carries FullName in place of Name.
         /// </summary>
         public static Morph.Server.WebConsole.Models.Handle BuildUserHandle(
-            Morph.Server.BusinessLogic.Model.ADUser aduser,
+            Morph.Server.BusinessLogic.Model.WindowsIdentities.AdUser aduser,
             Morph.Server.WebConsole.Services.IHandleEncoder handleEncoder)
         {
             if (aduser == null) throw new ArgumentNullException(nameof(aduser));
@@ -89,7 +89,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
         /// <summary>
         /// The mirror of DecodeGroup. A handle whose type is not AdUser throws "Wrong handle".
         /// </summary>
-        public static Morph.Server.BusinessLogic.Model.ADUser DecodeUser(
+        public static Morph.Server.BusinessLogic.Model.WindowsIdentities.AdUser DecodeUser(
             Morph.Server.WebConsole.Models.Handle handle,
             Morph.Server.WebConsole.Services.IHandleEncoder handleEncoder)
         {
@@ -101,12 +101,12 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                     .DecodeHandle<Morph.Server.Dto.V1.Admin.ActiveDirectory.ADUserIdentityHandleContentDto>(
                         handle);
             if (decoded.DomainIdentityType !=
-                Morph.Server.Dto.Types.Spaces.DomainIdentityType.AdUser)
+                Morph.Server.Dto.Types.Spaces.DomainIdentityType.User)
             {
                 throw new Exception("Wrong handle");
             }
 
-            return new Morph.Server.BusinessLogic.Model.ADUser()
+            return new Morph.Server.BusinessLogic.Model.WindowsIdentities.AdUser()
             {
                 FullName = decoded.FullName,
                 FullyQualifiedName = decoded.FullyQualifiedName,
