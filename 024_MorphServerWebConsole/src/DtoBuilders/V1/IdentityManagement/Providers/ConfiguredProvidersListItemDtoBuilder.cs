@@ -59,9 +59,9 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Providers
         {
             switch (fieldConfigurationFieldId)
             {
-                case ConfiguredProviderFormFieldId.UserConfigurationName:
+                case ConfiguredProviderFormFieldId.UserPrincipalName:
                     return ConfiguredProviderFormFieldIdDto.UserConfigurationName;
-                case ConfiguredProviderFormFieldId.GroupConfigurationName:
+                case ConfiguredProviderFormFieldId.GroupPrincipalName:
                     return ConfiguredProviderFormFieldIdDto.GroupConfigurationName;
                 default:
                     throw new NotImplementedException();
