@@ -591,6 +591,8 @@ public class Program
         // administrator imports from a space to send the server's e-mail, and its manager.
         builder.Services.AddSingleton<ISpacelessRepository, SpacelessRepository>();
         builder.Services.AddSingleton<ISpacelessConnectorManager, SpacelessConnectorManager>();
+        // The server's e-mail sender (the notifications and the test message of the mail settings).
+        builder.Services.AddSingleton<IEmailSender, Morph.Server.BusinessLogic.Services.EmailSender>();
 
         var app = builder.Build();
 
