@@ -72,14 +72,14 @@ public static class WebSpaceAclItemDtoMapper
             yield return new WebSpaceUserRestrictionDto
             {
                 Reason = OptionExt.NoneAsEmptyString(aclItem.State.SuspensionReason),
-                Type = WebSpaceUserRestrictionTypeDto.SuspendedByAdministrator
+                Type = WebSpaceUserRestrictionTypeDto.UserSuspended
             };
             
         if (aclItem.State.IsBlockedByDomain)
             yield return new WebSpaceUserRestrictionDto
             {
                 Reason = string.Empty,
-                Type = WebSpaceUserRestrictionTypeDto.UnauthorizedDomain
+                Type = WebSpaceUserRestrictionTypeDto.EmailDomainBlock
             };
     }
 
