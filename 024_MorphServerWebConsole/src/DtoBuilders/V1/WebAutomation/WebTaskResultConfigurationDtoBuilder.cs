@@ -20,7 +20,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
                     SuccessMessage =
                         MessageTextDtoMapper.ToDto(nothing.preservedText),
                     SuccessMessageType =
-                        WebTaskSuccessMessageTypeDto.StayOnPage
+                        WebTaskSuccessMessageTypeDto.NoMessage
                 };
             }
 
@@ -31,7 +31,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
                     SuccessMessage =
                         MessageTextDtoMapper.ToDto(renderMessage.messageText),
                     SuccessMessageType =
-                        WebTaskSuccessMessageTypeDto.ShowMessage
+                        WebTaskSuccessMessageTypeDto.PredefinedSuccessMessage
                 };
             }
 
@@ -42,7 +42,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
                     SuccessMessage =
                         MessageTextDtoMapper.ToDto(useLast.preservedText),
                     SuccessMessageType =
-                        WebTaskSuccessMessageTypeDto.UseLastStatusMessage
+                        WebTaskSuccessMessageTypeDto.LastStatusMessage
                 };
             }
 
@@ -62,13 +62,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 
             switch (dto.SuccessMessageType)
             {
-                case WebTaskSuccessMessageTypeDto.StayOnPage:
+                case WebTaskSuccessMessageTypeDto.NoMessage:
                     return WebTaskSuccessBehaviour.NewNothing(
                         MessageTextDtoMapper.ToModel(dto.SuccessMessage));
-                case WebTaskSuccessMessageTypeDto.ShowMessage:
+                case WebTaskSuccessMessageTypeDto.PredefinedSuccessMessage:
                     return WebTaskSuccessBehaviour.NewRenderMessage(
                         MessageTextDtoMapper.ToModel(dto.SuccessMessage));
-                case WebTaskSuccessMessageTypeDto.UseLastStatusMessage:
+                case WebTaskSuccessMessageTypeDto.LastStatusMessage:
                     return WebTaskSuccessBehaviour.NewUseLastStatusMessage(
                         MessageTextDtoMapper.ToModel(dto.SuccessMessage));
                 default:
