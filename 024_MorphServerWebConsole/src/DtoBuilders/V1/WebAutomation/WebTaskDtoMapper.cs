@@ -34,7 +34,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 
 			// Each check tests one bit, so callers may combine several segments in one mask; a
 			// zero mask returns only the base fields.
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentPublicUrl) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.PublicUrl) != 0)
 			{
 				dto.PublicUrl = new WebTaskPublicUrlDto
 				{
@@ -42,40 +42,40 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 				};
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentDescription) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.Description) != 0)
 			{
 				dto.Description = MessageTextDtoMapper.ToDto(webTask.Configuration.Description);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentParameters) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.Parameters) != 0)
 			{
 				dto.Parameters =
 					WebTaskParametersConfigurationDtoBuilder.ToDto(webTask.Configuration.ParameterBindings);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentProject) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.Project) != 0)
 			{
 				dto.Project = WebTaskProjectDtoBuilder.ToDto(webTask.Project);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentProjectSharing) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.ProjectSharing) != 0)
 			{
 				// Lists the other tasks of the same project as id and name pairs.
 				dto.ProjectSharing = ToProjectSharingDto(webTaskAggregated.CrossLinks);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentResultConfiguration) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.ResultConfiguration) != 0)
 			{
 				dto.ResultConfiguration =
 					WebTaskResultConfigurationDtoBuilder.ToDto(webTask.Configuration.SuccessBehaviour);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentSyncStatus) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.SyncStatus) != 0)
 			{
 				dto.SyncStatus = ToSyncStatus(webTaskAggregated.WebTaskSyncState);
 			}
 
-			if ((webTaskDataSegment & WebTaskDataSegment.SegmentMetrics) != 0)
+			if ((webTaskDataSegment & WebTaskDataSegment.Metrics) != 0)
 			{
 				// With no metrics recorded yet an empty metrics object is still sent, so clients
 				// asking for this segment never get null.
@@ -150,7 +150,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 				case WebTaskSyncState.Synchronized _:
 					return new WebTaskSyncStatusDto
 					{
-						SyncState = WebTaskSyncStateDto.Ok,
+						SyncState = WebTaskSyncStateDto.Synchronized,
 						SyncErrors = new WebTaskSyncErrorDto[] { }
 					};
 
