@@ -647,6 +647,12 @@ public class Program
         builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
         builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
         builder.Services.AddSignalR();
+        // mail settings: the spaceless repository (spacelessrepo in the system folder) that keeps the connector an
+        // administrator imports from a space to send the server's e-mail, and its manager.
+        builder.Services.AddSingleton<ISpacelessRepository, SpacelessRepository>();
+        builder.Services.AddSingleton<ISpacelessConnectorManager, SpacelessConnectorManager>();
+        // The server's e-mail sender (the notifications and the test message of the mail settings).
+        builder.Services.AddSingleton<IEmailSender, Morph.Server.BusinessLogic.Services.EmailSender>();
 
         // notifications: the web console's notifications service (one instance for both of its interfaces), which
         // queues each notification and sends it through the hub context from its consumer; the signal notification

@@ -77,4 +77,80 @@ namespace Morph.Server.FSLogic.Models
         {
         }
     }
+
+    /// <summary>Links a group of an identity provider as a user group on the event bus; its result is the group stored.</summary>
+    [Serializable]
+    public sealed class AddExtUserGroupAwaitableRequest : AwaitableRequest<UserGroupEntity, AddExtUserGroupRequest>
+    {
+        public AddExtUserGroupAwaitableRequest(InitiatorContext initiatorContext, AddExtUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Patches a user group on the event bus; its result is the group patched, or the validation errors of the patch
+    /// (as the group commands' PatchUserGroupAsync gives them).
+    /// </summary>
+    [Serializable]
+    public sealed class PatchUserGroupAwaitableRequest : AwaitableRequest<FSharpResult<UserGroupEntity, object>, PatchUserGroupRequest>
+    {
+        public PatchUserGroupAwaitableRequest(InitiatorContext initiatorContext, PatchUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes a user group on the event bus; its result tells whether there was one to delete.</summary>
+    [Serializable]
+    public sealed class DeleteUserGroupAwaitableRequest : AwaitableRequest<bool, DeleteUserGroupRequest>
+    {
+        public DeleteUserGroupAwaitableRequest(InitiatorContext initiatorContext, DeleteUserGroupRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes the user groups of one identity provider on the event bus; its result is how many were removed.</summary>
+    [Serializable]
+    public sealed class DeleteUserGroupsByIdPAwaitableRequest : AwaitableRequest<int, DeleteUserGroupsByIdPRequest>
+    {
+        public DeleteUserGroupsByIdPAwaitableRequest(InitiatorContext initiatorContext, DeleteUserGroupsByIdPRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Adds a login of an identity provider's user to a user account on the event bus; its result is the login stored.</summary>
+    [Serializable]
+    public sealed class AddUserLoginAwaitableRequest : AwaitableRequest<UserLoginEntity, CreateUserLogin>
+    {
+        public AddUserLoginAwaitableRequest(InitiatorContext initiatorContext, CreateUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
+    /// Adds a deferred login (an identity provider's user not resolved yet) to a user account on the event bus; its
+    /// result is the login stored.
+    /// </summary>
+    [Serializable]
+    public sealed class AddDeferredUserLoginAwaitableRequest : AwaitableRequest<UserLoginEntity, CreateDeferredUserLogin>
+    {
+        public AddDeferredUserLoginAwaitableRequest(InitiatorContext initiatorContext, CreateDeferredUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>Deletes a login of a user account on the event bus; its result tells whether there was one to delete.</summary>
+    [Serializable]
+    public sealed class DeleteUserLoginAwaitableRequest : AwaitableRequest<bool, DeleteUserLogin>
+    {
+        public DeleteUserLoginAwaitableRequest(InitiatorContext initiatorContext, DeleteUserLogin request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
 }
