@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
-using Morph.CSContracts.Types.OIDs;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers;
 using Morph.FSContracts;
