@@ -26,9 +26,6 @@ namespace Morph.CSContracts
         /// Regular expression
         ///</summary>
         [Description("Regular expression")]
-        RegularExpression,
-        // The search filter preview: the search the added action runs (its default type)
-        [Description("Contains")]
-        Matches = Contains
+        RegularExpression
     }
 }

@@ -106,7 +106,7 @@ internal partial class SearchFilterControl : UserControl, IFilterHost
     // Writes _field and _uniqueValues, which the cell provider reads to fill the grid.
     void work()
     {
-      Field[] result = SearchFilter.RunWith(columnName, searchString, false, SearchType.Matches, removeMatching, _cts.Token, _mds.Dataset);
+      Field[] result = SearchFilter.RunWith(columnName, searchString, false, SearchType.Contains, removeMatching, _cts.Token, _mds.Dataset);
       _field = result.SingleOrDefault(b => b.Name == columnName);
       _uniqueValues = _field.GetUniqueValues(_cts.Token);
     };
