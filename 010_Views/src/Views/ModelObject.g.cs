@@ -3,25 +3,6 @@ using System.Windows;
 using System.Windows.Markup;
 
 namespace Views {
-    internal sealed partial class TextBlockView : global::System.Windows.Controls.UserControl {
-        
-        public TextBlockView() {
-            this.InitializeComponent();
-        }
-        
-        public string Text
-        {
-            get
-            {
-                return this.Label.Text;
-            }
-            set
-            {
-                this.Label.Text = value;
-            }
-        }
-    }
-    
     internal sealed partial class ModelItemsView : System.Windows.Controls.UserControl {
         
         public static readonly DependencyProperty ModelObjectProperty =
