@@ -30,11 +30,11 @@ namespace Morph.Parameters
             _txt.FontSize = 12;
             // Tab is typed into the text instead of moving focus.
             _txt.AcceptsTab = true;
-            WpfUtil.AddToGrid(_txt, this, rowIndex: 0, colIndex: 0, rowSpan: 2, colSpan: 1);
+            WpfUtil.AddToGrid(_txt, this, row: 0, column: 0, rowSpan: 2, columnSpan: 1);
 
             WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(ResourceStrings.GetString(548533110), null, HorizontalAlignment.Stretch,
                                                              VerticalAlignment.Center, false, false, false, null, null),                                                   
-                              this, rowIndex: 0, colIndex: 1, rowSpan: 1, colSpan: 1);
+                              this, row: 0, column: 1, rowSpan: 1, columnSpan: 1);
                         
             _btn = ControlFactory.CreateImageTextButton(
                Localizer.Localize("PopupText"), ResourceLoader.GetImage("Images/16x16_Popup.png"),
@@ -51,7 +51,7 @@ namespace Morph.Parameters
                new RoutedEventHandler(btnPopUp_Click));
                         
             _btn.TextMargin = 3;
-            WpfUtil.AddToGrid(_btn, this, rowIndex: 1, colIndex: 1, rowSpan: 1, colSpan: 1);
+            WpfUtil.AddToGrid(_btn, this, row: 1, column: 1, rowSpan: 1, columnSpan: 1);
         }
 
         #region Events
