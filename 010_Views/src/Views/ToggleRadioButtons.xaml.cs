@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.Collections;
 
 namespace Views
 {
