@@ -200,7 +200,7 @@ internal sealed class AnnotationConditionRow : SearchConditionRowBase
 
 	private void SetTextBoxVisibility()
 	{
-		Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetCriteria() == Morph.CSContracts.FindActions.AnnotationConditionType.Text, new System.Windows.UIElement[] { _textBox });
+		Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetCriteria() == Morph.CSContracts.FindActions.AnnotationConditionType.Contains, new System.Windows.UIElement[] { _textBox });
 	}
 
 	/// <summary>
@@ -219,7 +219,7 @@ internal sealed class AnnotationConditionRow : SearchConditionRowBase
 	/// </summary>
 	public override bool Validate()
 	{
-		if (GetCriteria() != Morph.CSContracts.FindActions.AnnotationConditionType.Text)
+		if (GetCriteria() != Morph.CSContracts.FindActions.AnnotationConditionType.Contains)
 		{
 			return true;
 		}
@@ -232,7 +232,7 @@ internal sealed class AnnotationConditionRow : SearchConditionRowBase
 	public override void SaveToCondition()
 	{
 		GetCondition2().ConditionType = GetCriteria();
-		if (GetCriteria() == Morph.CSContracts.FindActions.AnnotationConditionType.Text)
+		if (GetCriteria() == Morph.CSContracts.FindActions.AnnotationConditionType.Contains)
 		{
 			GetCondition2().Text = GetUserText();
 		}

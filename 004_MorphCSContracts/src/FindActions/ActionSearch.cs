@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text.RegularExpressions;
 
 namespace Morph.CSContracts.FindActions
 {
@@ -31,7 +30,7 @@ namespace Morph.CSContracts.FindActions
             if (a.GetType() != b.GetType())
                 return false;
             return a.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0)
+                .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.Name != nameof(ActionSearchConditionBase.IsSelected))
                 .All(p => Equals(p.GetValue(a), p.GetValue(b)));
         }
 
@@ -44,16 +43,7 @@ namespace Morph.CSContracts.FindActions
         /// </summary>
         public override string ToString()
         {
-            return string.Join("; ", Conditions.Select(c =>
-            {
-                string name = c.GetType().Name;
-                const string prefix = "ActionSearchCondition";
-                if (name.StartsWith(prefix, StringComparison.Ordinal))
-                    name = name.Substring(prefix.Length);
-                string words = Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
-                words = words.Length > 1 ? words[0] + words.Substring(1).ToLowerInvariant() : words;
-                return c.IsNegated ? "not " + words.ToLowerInvariant() : words;
-            }));
+            return string.Join("; ", Conditions.Select(c => c.IsNegated ? "not " + c.Name.ToLowerInvariant() : c.Name));
         }
     }
 

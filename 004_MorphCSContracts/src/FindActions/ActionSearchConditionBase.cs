@@ -12,6 +12,28 @@ namespace Morph.CSContracts.FindActions
         public bool IsNegated { get; set; }
 
         /// <summary>
+        /// Whether the condition's row is selected in the find window (its row mirrors its selection here); no
+        /// setting of the search, so two searches that differ only in it are equal.
+        /// </summary>
+        public bool IsSelected { get; set; }
+
+        /// <summary>
+        /// The condition as its row and the recent searches list name it: its class name in words ("Is of type").
+        /// </summary>
+        public string Name
+        {
+            get
+            {
+                string name = GetType().Name;
+                const string prefix = "ActionSearchCondition";
+                if (name.StartsWith(prefix, StringComparison.Ordinal))
+                    name = name.Substring(prefix.Length);
+                string words = System.Text.RegularExpressions.Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
+                return words.Length > 1 ? words[0] + words.Substring(1).ToLowerInvariant() : words;
+            }
+        }
+
+        /// <summary>
         /// A new condition of the class of that name in this namespace, or null for an unknown name.
         /// </summary>
         public static ActionSearchConditionBase Create(string typeName)
