@@ -139,9 +139,9 @@ internal sealed class TableIterationSettings
         // of adding an error.
         GetCallableUnit2().ValidateProperties(errors, GetModule(), GetProject(), ResourceStrings.GetString(548625017));
 
-        // Target name is required only in Loop mode, and the check can be skipped with
+        // Target name is required only when the results are appended, and the check can be skipped with
         // SkipNameCheck.
-        if (GetIterationMode() == IterationMode.Loop && !GetSkipNameCheck())
+        if (GetIterationMode() == IterationMode.IterateAndAppendResults && !GetSkipNameCheck())
         {
             ValidationUtil.ValidateRequiredStringProperty(errors, GetTargetName(), ResourceStrings.GetString(548624908), false);
         }
