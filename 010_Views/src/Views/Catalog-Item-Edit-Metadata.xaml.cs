@@ -53,7 +53,7 @@ namespace Views
             DescriptionText.Text = string.IsNullOrEmpty(value: GetCatalogItem().LongDescription)
                 ? "Unspecified"
                 : GetCatalogItem().LongDescription;
-            WpfUtil.SetVisibility(condition: !string.IsNullOrEmpty(value: GetCatalogItem().LongDescription),
+            WpfUtil.SetVisibility(visible: !string.IsNullOrEmpty(value: GetCatalogItem().LongDescription),
                 elements: DescriptionLabel);
 
             RelatedItemsList.SetItems(GetCatalogItem().RelatedItems);
@@ -61,11 +61,11 @@ namespace Views
             // keeps whatever fields it was last given.
             if (CollectionUtil.IsListNullOrEmpty(list: GetCatalogItem().Fields))
             {
-                WpfUtil.SetVisibility(condition: false, elements: FieldsTab);
+                WpfUtil.SetVisibility(visible: false, elements: FieldsTab);
                 return;
             }
 
-            WpfUtil.SetVisibility(condition: true, elements: FieldsTab);
+            WpfUtil.SetVisibility(visible: true, elements: FieldsTab);
             FieldsView.SetFields(GetCatalogItem().Fields);
         }
 
