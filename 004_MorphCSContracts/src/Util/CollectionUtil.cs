@@ -80,9 +80,9 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
-        /// The numbers from start to end (inclusive) in steps of step: IntList(0, 55, 5) gives 0, 5, ..., 55.
+        /// The numbers from start to end (inclusive) in steps of step (1 when not given): IntList(0, 55, 5) gives 0, 5, ..., 55.
         /// </summary>
-        public static List<int> IntList(int start, int end, int step)
+        public static List<int> IntList(int start, int end, int step = 1)
         {
             if (step <= 0)
             {
