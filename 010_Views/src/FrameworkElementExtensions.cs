@@ -12,4 +12,9 @@ internal static class FrameworkElementExtensions
     public static void FocusSelectedItem(this Selector selector) => WpfUtil.FocusSelectedItem(selector);
 
     public static void EnableControls(this bool enable, params UIElement[] elements) => WpfUtil.EnableControls(enable, elements);
+
+    /// <summary>
+    /// Moves the keyboard focus to the element, as the dialogs and editors focus their first control (btnOK.SetFocus()).
+    /// </summary>
+    public static void SetFocus(this UIElement element) => element.Focus();
 }
