@@ -35,7 +35,7 @@ public class WebConsoleNewUserTests
     };
 
     // The caller of the administration socket: a process of the server's user on this machine.
-    private static HttpClient AdminSocket(string systemFolder) => new(new SocketsHttpHandler
+    internal static HttpClient AdminSocket(string systemFolder) => new(new SocketsHttpHandler
     {
         ConnectCallback = async (_, token) =>
         {
@@ -48,7 +48,7 @@ public class WebConsoleNewUserTests
     private static object Rescue(string requestToken) => new { rndM = new string('r', 32), pipeHandle = "0", requestToken };
 
     // The first administrator signed in through the rescue login (see below): its token.
-    private static async Task<string> Administrator(HttpClient client, HttpClient admin)
+    internal static async Task<string> Administrator(HttpClient client, HttpClient admin)
     {
         var nonce = await Nonce(admin);
         var rescueToken = Field(await Json(await admin.PostAsJsonAsync("/api/v1/auth/external/windows/admin-rescue-login", Rescue(nonce))), "Sr");
@@ -56,7 +56,7 @@ public class WebConsoleNewUserTests
         return signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
     }
 
-    private static HttpRequestMessage Post(string token, string path, object body) =>
+    internal static HttpRequestMessage Post(string token, string path, object body) =>
         new(HttpMethod.Post, path) { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(body) };
 
     // The pages answer without a vault handed in: the program's own vault opens here, so the anonymous user exists;

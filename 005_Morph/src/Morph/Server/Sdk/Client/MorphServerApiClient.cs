@@ -8,6 +8,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts.Util;
 using Morph.Server.Sdk.Dto;
 using Morph.Server.Sdk.Events;
 using Morph.Server.Sdk.Exceptions;
@@ -310,7 +311,7 @@ namespace Morph.Server.Sdk.Client
             {
                 throw new ArgumentException("The user name is empty", nameof(userName));
             }
-            var token = await SignInWithPasswordAsync(userName, password ?? string.Empty, "LocalUser", cancellationToken).ConfigureAwait(false);
+            var token = await SignInWithPasswordAsync(userName, password ?? string.Empty, "IntegrationId", cancellationToken).ConfigureAwait(false);
             return ApiSession.Create(token, this);
         }
 
@@ -381,7 +382,7 @@ namespace Morph.Server.Sdk.Client
             {
                 var nonce = await GetNonceAsync(userName, t).ConfigureAwait(false);
                 var clientSeed = Guid.NewGuid().ToString("N");
-                var passwordHash = HexSha256(HexSha256(password) + nonce + clientSeed);
+                var passwordHash = HexSha256(StringUtil.GetPasswordHash(password) + nonce + clientSeed);
                 var loginResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "login"), new JObject
                 {
                     ["RequestToken"] = nonce,
