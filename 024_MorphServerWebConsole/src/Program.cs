@@ -233,6 +233,7 @@ public class Program
                      typeof(WebAutomationViewEnvironmentAuthorizationHandler), typeof(WebSpacePreviewPublicUrlAuthorizationHandler), typeof(CreateWebSpaceAuthorizationHandler),
                      typeof(WebSpaceAclAuthorizationHandler), typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler),
                      typeof(WebSpacePermittedDomainAuthorizationHandler),
+                     typeof(UsersDirectoryAuthorizationHandler), typeof(UserGroupsDirectoryAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);

@@ -71,7 +71,7 @@ public class WebConsoleSignInTests
     // The user as the identity management makes one: an active account allowed the web administration, and its
     // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of the
     // internal identity provider). Gives that hash, which a client proves against a request token.
-    internal static string CreateUser(IServiceProvider services, string name, string password)
+    internal static string CreateUser(IServiceProvider services, string name, string password, bool webAdmin = true)
     {
         var passwordHash = HexSha256(password).ToLowerInvariant();
         var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
@@ -79,7 +79,7 @@ public class WebConsoleSignInTests
         var userId = UserId.GenerateNew();
         scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(userId,
             new UserAccountContent(UserName.FromString(name), null, null, null, UserAccountState.Active), name.ToLowerInvariant(),
-            new UserPermissionConfiguration(new[] { ServerWideUserPermission.ServerAdminViaWeb })));
+            new UserPermissionConfiguration(webAdmin ? new[] { ServerWideUserPermission.ServerAdminViaWeb } : Array.Empty<ServerWideUserPermission>())));
         scope.UserIntIdentitiesRepository.SetUserIntIdentity(new SetUserIntIdentityDbRequest(userId,
             services.GetRequiredService<ICryptoUtil>().EncryptAes256StringSalted(passwordHash, keys.GetInternalIdPHashCryptKey()),
             UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));

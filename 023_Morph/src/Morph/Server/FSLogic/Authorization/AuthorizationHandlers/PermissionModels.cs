@@ -150,6 +150,28 @@ namespace Morph.Server.FSLogic.Authorization.AuthorizationHandlers
         }
     }
 
+    [Serializable]
+    public class UsersDirectoryAuthorizationHandler : AuthorizationHandler<UsersDirectoryAuthorizationRequirement, UsersDirectoryResource>
+    {
+        public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, UsersDirectoryAuthorizationRequirement requirement, UsersDirectoryResource resource)
+        {
+            // The users directory resource is not used. Access depends on the caller and the
+            // operation carried by the requirement.
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new UsersDirectoryChecks.UsersDirectoryCheck(context, requirement));
+        }
+    }
+
+    [Serializable]
+    public class UserGroupsDirectoryAuthorizationHandler : AuthorizationHandler<UserGroupsDirectoryAuthorizationRequirement, UserGroupsDirectoryResource>
+    {
+        public override Task<RequirementResult> HandleRequirementAsync(AuthorizationHandlerContext context, UserGroupsDirectoryAuthorizationRequirement requirement, UserGroupsDirectoryResource resource)
+        {
+            // As with the users directory, the group directory resource is ignored and only the
+            // requirement's operation and the caller matter.
+            return Ply.TplPrimitives.runAsTask<RequirementResult>(new UserGroupsDirectoryChecks.UserGroupsDirectoryCheck(context, requirement));
+        }
+    }
+
     /// <summary>
     /// This handler and CustomApiServerAuthorizationHandler both handle
     /// CustomApiServerAuthorizationRequirement. This one looks only at the resource, through the

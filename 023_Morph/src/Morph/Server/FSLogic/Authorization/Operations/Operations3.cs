@@ -1,4 +1,5 @@
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Requirements;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using System;
@@ -28,26 +29,26 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     public abstract class UsersDirectoryOperations {
         /// <summary>
         /// Directory lookups carry only the operation check, with no organization-level
-        /// requirement.
+        /// requirement: the users directory requirement of the operation, which its handler checks.
         /// </summary>
         public static IAuthorizationRequirement[] SearchUsers { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.SearchUsers),
+            new UsersDirectoryAuthorizationRequirement(UsersDirectoryOperationName.SearchUsers),
         ];
 
         public static IAuthorizationRequirement[] AutoSuggest { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.AutoSuggest),
+            new UsersDirectoryAuthorizationRequirement(UsersDirectoryOperationName.AutoSuggest),
         ];
 
         public static IAuthorizationRequirement[] QueryUsersDashboard { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.QueryUsersDashboard),
+            new UsersDirectoryAuthorizationRequirement(UsersDirectoryOperationName.QueryUsersDashboard),
         ];
 
         public static IAuthorizationRequirement[] FindByIdPId { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.FindByIdPId),
+            new UsersDirectoryAuthorizationRequirement(UsersDirectoryOperationName.FindByIdPId),
         ];
 
         public static IAuthorizationRequirement[] RetrieveMetrics { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.RetrieveMetrics),
+            new UsersDirectoryAuthorizationRequirement(UsersDirectoryOperationName.RetrieveMetrics),
         ];
     }
 
@@ -58,15 +59,15 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract class UserGroupsDirectoryOperations {
         /// <summary>
-        /// These use the same operation values as UsersDirectoryOperations, so a right to
-        /// FindByIdPId or RetrieveMetrics covers both users and user groups.
+        /// The operations of UsersDirectoryOperations of the same name, on the user groups directory
+        /// requirement, which its handler checks.
         /// </summary>
         public static IAuthorizationRequirement[] FindByIdPId { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.FindByIdPId),
+            new UserGroupsDirectoryAuthorizationRequirement(UserGroupsDirectoryOperationName.FindByIdPId),
         ];
 
         public static IAuthorizationRequirement[] RetrieveMetrics { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.RetrieveMetrics),
+            new UserGroupsDirectoryAuthorizationRequirement(UserGroupsDirectoryOperationName.RetrieveMetrics),
         ];
     }
 }
