@@ -24,6 +24,9 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.DataDrivers.MorphServer;
+using IssueAttachmentParameterValue = Morph.Server.BusinessLogic.Boards.Issues.IssueAttachmentParameterValue;
+using IssuesSection = Morph.Server.BusinessLogic.Boards.Issues.IssuesSection;
+using IssueSystemState = Morph.Server.BusinessLogic.Boards.Issues.IssueSystemState;
 
 namespace Morph.Server.BusinessLogic.Services
 {
@@ -141,12 +144,12 @@ namespace Morph.Server.BusinessLogic.Services
                 // attachment type throws.
                 attachments.Add(await (definition.Type switch
                 {
-                    IssueAttachmentType.File => Task.FromResult<SetIssueAttachmentRequest>(
+                    IssueAttachmentType.ServerFile => Task.FromResult<SetIssueAttachmentRequest>(
                         new SetIssueAttachmentRequest.SetFileReference
                         {
                             Path = definition.ServerFilePath.GetTextValue(action),
                         }),
-                    IssueAttachmentType.Folder => Task.FromResult<SetIssueAttachmentRequest>(
+                    IssueAttachmentType.ServerFolder => Task.FromResult<SetIssueAttachmentRequest>(
                         new SetIssueAttachmentRequest.SetFolderReference
                         {
                             Path = definition.ServerFolderPath.GetTextValue(action),
@@ -157,7 +160,7 @@ namespace Morph.Server.BusinessLogic.Services
                             Url = definition.Url.GetTextValue(action),
                             Text = null,
                         }),
-                    IssueAttachmentType.Asset => MaterializeAssetAttachment(definition),
+                    IssueAttachmentType.CatalogAsset => MaterializeAssetAttachment(definition),
                     IssueAttachmentType.ServerTask => Task.FromResult<SetIssueAttachmentRequest>(
                         new SetIssueAttachmentRequest.SetServerTaskReference
                         {
@@ -327,7 +330,7 @@ namespace Morph.Server.BusinessLogic.Services
             // The section id is null and the limit is int.MaxValue, so all matching issues on the
             // board come back in one request, with no paging.
             var loadedIssues = await _issuesService.GetIssuesForBoard(
-                in initiatorContext, space, board.Id, sectionId: null, includeActive, includeArchived, includeSnoozed,
+                initiatorContext, space, board.Id, sectionId: null, includeActive, includeArchived, includeSnoozed,
                 new CursorPaginationParams { Limit = int.MaxValue }, cancellationToken);
 
             // Column order here is the column order of the resulting dataset.
@@ -341,7 +344,7 @@ namespace Morph.Server.BusinessLogic.Services
                 ("Assigned to", (IssueEntity item) => item.AssignedTo.UserName, null),
                 ("Deadline", (IssueEntity item) =>
                 {
-                    // Dates are emitted as OLE Automation day numbers, which the DateTime column
+                    // Dates are emitted as OLE Automation day numbers, which the date and time column
                     // format renders. For example, noon on 1899-12-31 becomes 1.5. A missing date
                     // becomes an empty string rather than a number.
                     if (item.DueDateLocal.HasValue)
@@ -349,7 +352,7 @@ namespace Morph.Server.BusinessLogic.Services
                         return (decimal?)item.DueDateLocal.Value.ToOADate();
                     }
                     return string.Empty;
-                }, ColumnFormat.DateTime),
+                }, ColumnFormat.DateDDMMMYYYYHHMMSS),
                 ("Last updated", (IssueEntity item) =>
                 {
                     // The last update time is stored in UTC and is converted as-is, with no shift
@@ -359,7 +362,7 @@ namespace Morph.Server.BusinessLogic.Services
                         return (decimal?)item.UpdatedUTC.Value.ToOADate();
                     }
                     return string.Empty;
-                }, ColumnFormat.DateToTheSecond),
+                }, ColumnFormat.DateDDMMMYYYYHHMMSS),
             ]);
             return RetrievalResult.NewDataset(mapper.Map(loadedIssues.Issues), []);
         }
@@ -411,7 +414,7 @@ namespace Morph.Server.BusinessLogic.Services
                 throw new Exception("No board with such Code or Name: " + boardCodeOrName);
             }
 
-            var issueGetItem = await _issuesService.GetIssue(in initiatorContext, space, issueSlag, cancellationToken);
+            var issueGetItem = await _issuesService.GetIssue(initiatorContext, space, issueSlag, cancellationToken);
             if (issueGetItem == null)
             {
                 throw new Exception("Failed to find issue: " + issueSlag);
