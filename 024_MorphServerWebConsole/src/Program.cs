@@ -392,6 +392,10 @@ public class Program
         builder.Services.AddSingleton<Morph.FSContracts.Catalog.ICatalogServiceShim, InprocCatalogServiceShim>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogMetricService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogMetricService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DataCatalog.ISpaceCatalogStateService, Morph.Server.BusinessLogic.Services.DataCatalog.SpaceCatalogStateService>();
+        // ... and the issues shim it raises, lists and archives the space's issues through, over the boards and issues services.
+        builder.Services.AddSingleton<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, InprocIssuesServiceShim>();
+        builder.Services.AddSingleton<ISpaceBoardsService, SpaceBoardsService>();
+        builder.Services.AddSingleton<ISpaceIssuesService, SpaceIssuesService>();
 
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
         // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The
