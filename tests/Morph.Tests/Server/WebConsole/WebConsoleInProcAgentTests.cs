@@ -4,14 +4,11 @@ using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Encryption;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.MutableStates;
 using Morph.FSContracts;
-using Morph.FSContracts.Catalog;
 using Morph.Server.BusinessLogic;
 using Morph.Server.BusinessLogic.ComputingAgents.InProcComputingAgentProxy;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
@@ -38,10 +35,6 @@ namespace Morph.Tests.Server.WebConsole;
 // the agent is built in the server's own process, handed the server's configuration, data types map (config of the
 // system folder) and licence key (none), and set running; a run on it goes through the engine, whose licensing service
 // refuses it, and the report reaches the computations, which record the refusal as the run's result.
-// Handed in: a vault in memory (the server vault keeps its keys with Windows data protection, which this machine has
-// not; it holds no space read password); the webhook gateway's messages service of the web automation (the server's
-// trigger router, which the agent's trigger host takes, takes it through its webhook processor); the catalog and issues
-// shims of the engine (their in-process implementations wait on the catalog and boards services).
 [Collection("Licensing service")]
 public class WebConsoleInProcAgentTests
 {
@@ -54,13 +47,7 @@ public class WebConsoleInProcAgentTests
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", _systemFolder)
-            .ConfigureTestServices(services => services
-                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, Nothing>())
-                .AddSingleton(DispatchProxy.Create<IWebHookGatewayMessagesService, Nothing>())
-                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, Nothing>())));
+            .UseSetting("sysfolder", _systemFolder));
 
     private static async Task<IComputingAgent> RunningAgent(IServiceProvider services)
     {

@@ -1,15 +1,11 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Encryption;
-using Morph.FSContracts.Catalog;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
@@ -26,7 +22,7 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The listener triggers in the started program: a listener is registered on the trigger host of the in-process agent
 // leased for its space, and its executor's messages come back through the trigger router to the coordinator that holds
-// it. Handed in as in WebConsoleInProcAgentTests (the vault, the webhook gateway's messages service the router takes).
+// it.
 [Collection("Licensing service")]
 public class WebConsoleListenerTriggersTests
 {
@@ -34,12 +30,7 @@ public class WebConsoleListenerTriggersTests
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", _systemFolder)
-            .ConfigureTestServices(services => services
-                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<IWebHookGatewayMessagesService, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())));
+            .UseSetting("sysfolder", _systemFolder));
 
     private static async Task RunningAgent(IServiceProvider services)
     {

@@ -1,42 +1,30 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
-using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Interfaces.Triggers;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
 using Xunit;
-using static Morph.Tests.Server.WebConsole.WebConsoleSpaceTasksTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
 // A space created or its features changed in the started program: the spaces manager tells the bus, and the feature
 // hubs set up the features of the new space as they set up the loaded ones on the core start, and switch a feature
-// whose setting changed. Handed in as the space tasks tests hand them in.
+// whose setting changed.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFeatureEventsTests
 {
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
-                .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())));
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName));
 
     // Whether the space's task feature stands (true) or not (false) within five seconds.
     private static async Task<bool> TaskFeatureBecomes(IServiceProvider services, string spaceName, bool standing)

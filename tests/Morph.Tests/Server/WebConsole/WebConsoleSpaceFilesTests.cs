@@ -3,21 +3,16 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
-using Morph.CSContracts.Encryption;
-using Morph.FSContracts.Catalog;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
-using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
@@ -32,24 +27,14 @@ namespace Morph.Tests.Server.WebConsole;
 // The files of a space in the started web console: a file uploaded over the API (api/v1/space/{space}/files) lands in
 // the space's public folder through the space's computing agent (the in-process agent the server starts) and is listed
 // (api/v1/space/{space}/browse); the 005 server SDK client opens a session on the Default space as the engine does (no
-// password: an anonymous session, then the space status) and lists its files. The server vault keeps its keys with
-// Windows data protection, which this machine has not: a vault in memory takes its place.
+// password: an anonymous session, then the space status) and lists its files.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFilesTests
 {
-    // The program's start on a new system folder, with the vault in memory and, as the in-process agent tests hand them
-    // in, the services the agent's start takes that wait on other features (web automation, catalog, boards, capsules).
+    // The program's start on a new system folder.
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0")
-            .ConfigureTestServices(services => services
-                .AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleProjectionService, WebConsoleInProcAgentTests.Nothing>())));
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
 
     // The server's files go through the space's agent: the in-process agent, running once the host has started it.
     private static async Task AgentRunning(IServiceProvider services)

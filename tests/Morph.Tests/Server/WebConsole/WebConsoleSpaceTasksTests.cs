@@ -1,26 +1,19 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
-using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Encryption;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services;
-using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Interfaces.Triggers;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
-using Morph.Server.FSLogic.Models.Triggers;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -31,33 +24,12 @@ namespace Morph.Tests.Server.WebConsole;
 // file the space has not is refused before anything is stored; a task created, changed, started (the computations
 // receive it and run it on the in-process agent, where it ends in the engine's licence refusal, read from the task's
 // journal) and deleted by a user whose role lets it edit the tasks.
-// Handed in: the vaults, the space file resolver and the trigger router as the in-process agent tests hand them in (the
-// server vault needs Windows data protection; the agent the tasks API resolves takes the other two, which wait on other
-// features), a trigger coordinator and runtime that hold no triggers (no class implements them yet; the task
-// feature of a space takes them), and the engine's catalog and issues shims as the in-process agent tests hand them in.
+// Nothing is handed in: the program's own vault, agent, trigger coordinator and catalog and issues shims of the engine.
 [Collection("Licensing service")]
 public class WebConsoleSpaceTasksTests
 {
-    public class NoTriggers : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name switch
-        {
-            "GetAll" => Task.FromResult(new Dictionary<CompositeTriggerSourceId, TriggerDataModel>()),
-            "GetMany" => Task.FromResult(Array.Empty<TriggerDataModel>()),
-            _ => Task.CompletedTask,
-        };
-    }
-
     internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>())
-                .AddTransient(_ => DispatchProxy.Create<ITaskTriggerCoordinator, NoTriggers>())
-                .AddTransient(_ => DispatchProxy.Create<ITriggersRuntimeService, NoTriggers>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.Catalog.ICatalogServiceShim, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, WebConsoleInProcAgentTests.Nothing>())));
+        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
 
     // A client signed in as Alice, whose role in the Default space grants the given permissions.
     internal static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)
