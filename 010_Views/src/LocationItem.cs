@@ -567,19 +567,19 @@ internal sealed class LocationItem
     }
 
     /// <summary>
-    /// This only refreshes the browser's rows.
+    /// This selects every row in the browser (the Select all command).
     /// </summary>
     public void BeginOperation()
     {
-        GetListingState().RefreshRows();
+        GetListingState().SelectAllRows();
     }
 
     /// <summary>
-    /// This selects every row in the browser.
+    /// This clears the browser's selection (the Unselect all command).
     /// </summary>
     public void EndOperation()
     {
-        GetListingState().SelectAllRows();
+        GetListingState().UnselectAllRows();
     }
 
     /// <summary>

@@ -1517,15 +1517,15 @@ namespace Morph.FileManager
         /// </summary>
         private void SubscribeListView(LocationItem location)
         {
-            FileListView lvw = location?.GetListingState();
+            LocationBrowser lvw = location?.GetListingState();
             if (lvw != null)
             {
                 lvw.AddLocationChangedHandler(lvwItems_FolderChanged);
-                lvw.AddRefreshedHandler(lvwItems_SelectionChanged);
+                lvw.AddSelectionChangedHandler(lvwItems_SelectionChanged);
                 lvw.ListingFailed += lvwItems_ShowFilesError;
                 lvw.ListingCompleted += lvwItems_ShowFilesCompleted;
                 lvw.AddDragDataHandler(lvwItems_ItemsDragStarting);
-                lvw.AddSelectionChangedHandler(lvwItems_ItemsDragCompleted);
+                lvw.AddDragCompletedHandler(lvwItems_ItemsDragCompleted);
 
                 lvw.SetFileContextMenu(_cmnuFile);
                 lvw.SetFolderContextMenu(_cmnuFolder);
@@ -1534,15 +1534,15 @@ namespace Morph.FileManager
 
         private void UnsubscribeListView(LocationItem location)
         {
-            FileListView lvw = location?.GetListingState();
+            LocationBrowser lvw = location?.GetListingState();
             if (lvw != null)
             {
                 lvw.RemoveLocationChangedHandler(lvwItems_FolderChanged);
-                lvw.RemoveRefreshedHandler(lvwItems_SelectionChanged);
+                lvw.RemoveSelectionChangedHandler(lvwItems_SelectionChanged);
                 lvw.ListingFailed -= lvwItems_ShowFilesError;
                 lvw.ListingCompleted -= lvwItems_ShowFilesCompleted;
                 lvw.RemoveDragDataHandler(lvwItems_ItemsDragStarting);
-                lvw.RemoveSelectionChangedHandler(lvwItems_ItemsDragCompleted);
+                lvw.RemoveDragCompletedHandler(lvwItems_ItemsDragCompleted);
                 lvw.SetFileContextMenu(null);
                 lvw.SetFolderContextMenu(null);
             }
