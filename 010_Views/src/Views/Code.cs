@@ -478,7 +478,7 @@ namespace Views
                 Morph.DataDrivers.FileManager.Partition partition = Morph.DataDrivers.FileManager.Locations.LocalFileSystemLocation.PartitionForDrive(Morph.CSContracts.Util.FileSystemUtil.GetDrivePath(folderPath));
                 // The options open the common source folder as a location on that partition.
                 Morph.DataDrivers.FileManager.OpenLocationOptions options = Morph.DataDrivers.FileManager.OpenLocationOptions.ForPath(folderPath).WithPartition(partition.Name).AddTag<string>(ResourceStrings.ResolveString(548516699), ResourceStrings.ResolveString(548516686));
-                Morph.DataDrivers.FileManager.Locations.ILocation sourceLocation = await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(Morph.DataDrivers.FileManager.LocationType.LocalFileSystem, options, System.Threading.CancellationToken.None);
+                Morph.DataDrivers.FileManager.Locations.ILocation sourceLocation = await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(Morph.DataDrivers.FileManager.LocationType.Local, options, System.Threading.CancellationToken.None);
                 // The dropped files, the local source and the current remote Location go to the
                 // conflict window, owned by this panel's window.
                 UploadConflictWindow.Open(sourceLocation, filePaths, fileNames, Location, System.Windows.Window.GetWindow(this));
@@ -500,7 +500,7 @@ namespace Views
             folderPath = string.Empty;
             // A drop is rejected with no location, onto a local file-system location, or without
             // file-drop data.
-            if(Location == null || Location.LocationType == Morph.DataDrivers.FileManager.LocationType.LocalFileSystem || !data.GetDataPresent(System.Windows.DataFormats.FileDrop))
+            if(Location == null || Location.LocationType == Morph.DataDrivers.FileManager.LocationType.Local || !data.GetDataPresent(System.Windows.DataFormats.FileDrop))
             {
                 return false;
             }

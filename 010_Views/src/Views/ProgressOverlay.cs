@@ -42,4 +42,8 @@ namespace Views
     internal sealed class ProgressControl : ProgressOverlay
     {
     }
+
+    internal sealed class LoadingIndicator : ProgressOverlay
+    {
+    }
 }
