@@ -242,6 +242,18 @@ namespace Views
             return GetMissingText();
         }
 
+        /// <summary>
+        /// The host's first-row focus (its ClearRows), as the required-selection check uses it.
+        /// </summary>
+        public void FocusList() => ClearRows();
+
+        /// <summary>
+        /// Whether rows show their image: the host's flag that missing rows also switch on.
+        /// </summary>
+        public bool GetHasImages() => GetAllowsSorting();
+
+        public void SetHasImages(bool value) => SetAllowsSorting(value);
+
         public bool HasItems()
         {
             return allItems.IsListNullOrEmpty() == false;
