@@ -8,6 +8,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.WpfContracts;
 
 namespace Morph.AdvancedDataTypes
 {
@@ -21,9 +22,9 @@ namespace Morph.AdvancedDataTypes
 			InitializeComponent();
 		}
 
-		public List<ColumnItem> Columns { get; set; }
+		public List<ColumnViewModel> Columns { get; set; }
 
-		public ColumnItem Column { get; set; }
+		public ColumnViewModel Column { get; set; }
 
 		public SqlDialectBase Dialect { get; set; }
 
@@ -230,7 +231,7 @@ namespace Morph.AdvancedDataTypes
 
 		#region Public methods
 
-		public static bool ShowAdvancedColumnsDialog(ColumnItem column, List<ColumnItem> columns, SqlDialectBase dialect, Window owner = null)
+		public static bool ShowAdvancedColumnsDialog(ColumnViewModel column, List<ColumnViewModel> columns, SqlDialectBase dialect, Window owner = null)
 		{
 			var dialog = new AdvancedColumnsDialog
 			{
