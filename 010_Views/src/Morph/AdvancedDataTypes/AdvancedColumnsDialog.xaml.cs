@@ -88,7 +88,7 @@ namespace Morph.AdvancedDataTypes
 			{
 				if (!cboDataType.ValidateNotEmpty(Localize(Error.DataTypeNameIsMissing)))
 					return false;
-				if (!ctlProperties.ValidateEdits())
+				if (!ctlProperties.ValidateAll())
 					return false;
 			}
 
@@ -110,7 +110,7 @@ namespace Morph.AdvancedDataTypes
 				Column.IsUnique = IsUnique;
 				// Edits are written into _propertyValues before that collection is assigned to the
 				// column.
-				ctlProperties.ApplyEdits();
+				ctlProperties.CommitAll();
 				Column.PropertyValues = _propertyValues;
 			}
 
@@ -149,7 +149,7 @@ namespace Morph.AdvancedDataTypes
 		private void ShowDataTypeProperties()
 		{
 			if (DataType != null)
-				ctlProperties.Initialize(DataType.Props, _propertyValues);
+				ctlProperties.LoadProperties(DataType.Props, _propertyValues);
 			else
 				ctlProperties.Clear();
 		}

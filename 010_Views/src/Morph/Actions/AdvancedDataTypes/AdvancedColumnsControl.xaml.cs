@@ -7,6 +7,7 @@ using System.Windows.Controls;
 
 using Morph.CSContracts;
 using Morph.CSContracts.AdvancedDataTypes;
+using Morph.AdvancedDataTypes;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Localization;
@@ -258,7 +259,7 @@ namespace Morph.Actions.AdvancedDataTypes
                 // empty type.
                 if (!item.IsMissing)
                 {
-                    var detectedType = ContractsUtil.SuggestColumnType(_metaDataset.Dataset, item.FieldIndex);
+                    var detectedType = Morph.FSContracts.TypeDetector.SuggestColumnType(_metaDataset.Dataset.Fields[item.FieldIndex]);
                     var typeDef = _dialect.GetTableColumnDefaultType(detectedType);
                     item.DataTypeName = typeDef.DataType.Name;
                     item.PropertyValues = typeDef.PropertyValues;
@@ -300,7 +301,7 @@ namespace Morph.Actions.AdvancedDataTypes
                     {
                         // The limited list is refreshed so its rows show the values copied back
                         // from the dialog.
-                        lstColumns.RefreshItemsControl();
+                        WpfUtil.RefreshItemsControl(lstColumns);
                     }
 
                     OnDataChanged(EventArgs.Empty);
