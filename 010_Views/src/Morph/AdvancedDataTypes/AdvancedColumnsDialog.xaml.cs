@@ -8,6 +8,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.AdvancedDataTypes;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.WpfContracts;
 
 namespace Morph.AdvancedDataTypes
 {
@@ -21,9 +22,9 @@ namespace Morph.AdvancedDataTypes
 			InitializeComponent();
 		}
 
-		public List<ColumnItem> Columns { get; set; }
+		public List<ColumnViewModel> Columns { get; set; }
 
-		public ColumnItem Column { get; set; }
+		public ColumnViewModel Column { get; set; }
 
 		public SqlDialectBase Dialect { get; set; }
 
@@ -87,7 +88,7 @@ namespace Morph.AdvancedDataTypes
 			{
 				if (!cboDataType.ValidateNotEmpty(Localize(Error.DataTypeNameIsMissing)))
 					return false;
-				if (!ctlProperties.ValidateEdits())
+				if (!ctlProperties.ValidateAll())
 					return false;
 			}
 
@@ -109,7 +110,7 @@ namespace Morph.AdvancedDataTypes
 				Column.IsUnique = IsUnique;
 				// Edits are written into _propertyValues before that collection is assigned to the
 				// column.
-				ctlProperties.ApplyEdits();
+				ctlProperties.CommitAll();
 				Column.PropertyValues = _propertyValues;
 			}
 
@@ -148,7 +149,7 @@ namespace Morph.AdvancedDataTypes
 		private void ShowDataTypeProperties()
 		{
 			if (DataType != null)
-				ctlProperties.Initialize(DataType.Props, _propertyValues);
+				ctlProperties.LoadProperties(DataType.Props, _propertyValues);
 			else
 				ctlProperties.Clear();
 		}
@@ -230,7 +231,7 @@ namespace Morph.AdvancedDataTypes
 
 		#region Public methods
 
-		public static bool ShowAdvancedColumnsDialog(ColumnItem column, List<ColumnItem> columns, SqlDialectBase dialect, Window owner = null)
+		public static bool ShowAdvancedColumnsDialog(ColumnViewModel column, List<ColumnViewModel> columns, SqlDialectBase dialect, Window owner = null)
 		{
 			var dialog = new AdvancedColumnsDialog
 			{
