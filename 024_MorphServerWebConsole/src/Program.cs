@@ -496,6 +496,10 @@ public class Program
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
+        // the computer's memory (the memory usage service over the platform's memory figures) and the admin dashboard.
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.Server.BusinessLogic.ComputingAgents.MemoryInfoRetriever>();
+        builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
         builder.Services.AddSingleton<IFileUtils, FileUtils>();
         builder.Services.AddSingleton<IAccessAuditService, AccessAuditService>();
@@ -658,8 +662,7 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // and the closing of a signed-out session's connections). Not registered: the admin dashboard hub (no
-        // IAdminDashboardService stands); the spaces dashboard hub, whose dashboard service takes the aggregated feature
+        // and the closing of a signed-out session's connections). Not registered: the spaces dashboard hub, whose dashboard service takes the aggregated feature
         // states, which take the SFTP server orchestrator (its SftpServerService is out): the bus makes all its hubs at
         // once, so one that cannot be made stops every hub (the hang of the start seen before); and
         // UserSessionEventHandler, a second copy of the user sessions hub.
@@ -674,6 +677,7 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IFailedComputationsManager, Morph.Server.BusinessLogic.FailedComputationsManager>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.ServerGlobalDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.RunAsAccountsDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.TasksCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.CustomApiServerEndpointsDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
