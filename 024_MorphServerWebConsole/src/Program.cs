@@ -281,7 +281,12 @@ public class Program
         builder.Services.AddSingleton<IUserAccountCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountCommandsHandler>();
         builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
         builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
+        builder.Services.AddSingleton<IUserLoginsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserLoginsCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
+        // the user groups' requests, and the removal of the logins and groups of a deleted identity provider.
+        builder.Services.AddSingleton<IUserGroupCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserGroupManagementAwaitableHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IdPDeletedEventHandler>();
 
         // space roles: the roles and role assignments commands with the handlers of their awaitable commands (a new
         // user's enrolment into spaces among them), and the hub that gives each space that appears, is created or has

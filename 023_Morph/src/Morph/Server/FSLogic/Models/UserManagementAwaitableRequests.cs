@@ -153,4 +153,14 @@ namespace Morph.Server.FSLogic.Models
         {
         }
     }
+
+    /// <summary>Deletes the logins of one identity provider on the event bus; its result is how many were removed.</summary>
+    [Serializable]
+    public sealed class DeleteUserLoginsByIdPAwaitableRequest : AwaitableRequest<int, DeleteUserLoginsByIdP>
+    {
+        public DeleteUserLoginsByIdPAwaitableRequest(InitiatorContext initiatorContext, DeleteUserLoginsByIdP request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
 }
