@@ -353,9 +353,8 @@ public class Program
         // The trigger coordinator of a space's file watches (one per space, which the file monitor asks for when it first
         // watches a file there), with the listener controller AddSpaceTask registers.
         builder.Services.AddTransient<Morph.Server.FSLogic.Interfaces.Triggers.ISpaceServiceNotificationCoordinator, Morph.Server.FSLogic.Triggers.SpaceServiceNotificationCoordinator>();
-        // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
-        // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
-        // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.
+        // The hub of the server start, which starts the scheduler of the tasks' own schedules and the agents' metrics.
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]
@@ -501,9 +500,11 @@ public class Program
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
-        // the computer's memory (the memory usage service over the platform's memory figures) and the admin dashboard.
+        // the computer's memory (the memory usage service over the platform's memory figures, refreshed by its hub from the
+        // agents' metrics) and the admin dashboard.
         builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.Server.BusinessLogic.ComputingAgents.MemoryInfoRetriever>();
         builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentsMemoryUsageEventHub>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
         builder.Services.AddSingleton<IFileUtils, FileUtils>();

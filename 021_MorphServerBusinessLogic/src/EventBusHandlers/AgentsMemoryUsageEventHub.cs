@@ -1,3 +1,5 @@
+using Morph.Server.BusinessLogic.EventBusEvents.Agents;
+using Morph.Server.BusinessLogic.EventBusEvents.SelfCheck;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.EventBusHandlers;
 using Morph.Server.FSLogic.Events;

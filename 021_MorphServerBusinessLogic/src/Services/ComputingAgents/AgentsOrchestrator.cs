@@ -155,9 +155,14 @@ public class AgentsOrchestrator : IAgentsOrchestrator, ICanConsumeAsync<AgentEve
     {
         _metricsTimer ??= _timerFactory.CreateTimer(_ =>
         {
+            var agentMetrics = new List<Morph.Server.FSLogic.Models.AgentMetrics>();
             foreach (var agent in _agents.Values)
-                agent.RefreshMetrics();
-            _eventBusPipe.EnqueueEvent(new AgentsMetricsUpdatedEvent());
+            {
+                var metrics = agent.RefreshMetrics();
+                if (metrics != null)
+                    agentMetrics.Add(new Morph.Server.FSLogic.Models.AgentMetrics(agent.AgentInstanceId, (ulong)metrics.RAMMemory));
+            }
+            _eventBusPipe.EnqueueEvent(new AgentsMetricsUpdatedEvent(agentMetrics.ToArray()));
         }, null, TimeSpan.Zero, MetricsInterval);
     }
 

@@ -38,4 +38,24 @@ public class WebConsoleAdminDashboardTests
         Assert.Equal(factory.Services.GetRequiredService<ISystemFolderProvider>().Root, (string)dashboard["systemFolderDisk"]!["path"]!);
         Assert.Equal("None", (string)dashboard["license"]!["licenseType"]!);
     }
+
+    // The memory of a space (what the space's usage metrics API gives): its worker's, once the agents' metrics
+    // (collected every few seconds once the server has started) have reached the memory usage hub with the run-as
+    // accounts and the spaces.
+    [Fact]
+    public async Task The_memory_of_a_space_is_known_once_the_agents_report_their_metrics()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var memory = factory.Services.GetRequiredService<IAgentsMemoryUsageService>();
+        await client.GetAsync("/api/v1/server/status");
+
+        for (var i = 0; i < 100 && memory.GetSpaceMemoryUsageInfo("Default") == null; i++)
+        {
+            await Task.Delay(200);
+        }
+
+        Assert.NotNull(memory.GetSpaceMemoryUsageInfo("Default"));
+        Assert.True(memory.GetSpaceMemoryUsageInfo("Default").Value.ram.TotalPhys > 0);
+    }
 }
