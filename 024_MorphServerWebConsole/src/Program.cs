@@ -689,6 +689,9 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.WebTasksDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpaceIssuesServiceEventHub>();
+        // the issues and the boards of a space (the boards read their metrics, states and issues from the space's catalog).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ISpaceIssuesService, Morph.Server.BusinessLogic.Services.SpaceIssuesService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ISpaceBoardsService, Morph.Server.BusinessLogic.Services.SpaceBoardsService>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
 

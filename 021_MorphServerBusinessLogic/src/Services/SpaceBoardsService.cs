@@ -603,7 +603,7 @@ namespace Morph.Server.BusinessLogic.Services
                 var source = GetSectionSource(section);
                 string? analysisViewXml = null;
                 // Only catalog-item sources can carry a stored AnalysisView; server-file sources
-                // always get IsHibc false.
+                // always get no custom analysis view.
                 if (source is SectionSource.CatalogItem ci)
                 {
                     // This throws KeyNotFoundException when the catalog item was removed, and that
@@ -611,22 +611,22 @@ namespace Morph.Server.BusinessLogic.Services
                     analysisViewXml = GetCatalogItemAnalysisView(space, ci.ItemId);
                 }
 
-                // A null or empty view XML counts as no view, so the request falls back to IsHibc
-                // false.
+                // A null or empty view XML counts as no view, so the request falls back to no custom
+                // analysis view.
                 if (!string.IsNullOrEmpty(analysisViewXml))
                 {
                     return new BoardChartDatasetRequest(
                         physicalFilePathResult.ResultValue,
-                        IsHibc: true,
-                        AnalysisViewXml: analysisViewXml,
-                        ChartName: chartName);
+                        useCustomAnalysisView: true,
+                        customAnalysisView: analysisViewXml,
+                        chartName: chartName);
                 }
 
                 return new BoardChartDatasetRequest(
                     physicalFilePathResult.ResultValue,
-                    IsHibc: false,
-                    AnalysisViewXml: null,
-                    ChartName: chartName);
+                    useCustomAnalysisView: false,
+                    customAnalysisView: null,
+                    chartName: chartName);
             }
             finally
             {
@@ -913,7 +913,7 @@ namespace Morph.Server.BusinessLogic.Services
                     }
                     // A null id is looked up as Guid.Empty and is expected to find nothing. The
                     // item is then flagged IsMissing rather than failing.
-                    var item = catalogRepository.Get(metricSectionItem.CatalogItemId ?? Guid.Empty).Item1;
+                    var item = catalogRepository.Get(metricSectionItem.CatalogItemId ?? Guid.Empty);
                     if (item is not null)
                     {
                         // force so we don't need separate dto model
@@ -943,7 +943,7 @@ namespace Morph.Server.BusinessLogic.Services
                     {
                         break;
                     }
-                    var stateItem = catalogRepository.Get(stateSectionItem.CatalogItemId ?? Guid.Empty).Item1;
+                    var stateItem = catalogRepository.Get(stateSectionItem.CatalogItemId ?? Guid.Empty);
                     if (stateItem is not null)
                     {
                         // force so we don't need separate dto model
@@ -971,7 +971,7 @@ namespace Morph.Server.BusinessLogic.Services
                     {
                         break;
                     }
-                    var catalogItem = catalogRepository.Get(speedDialItem.CatalogItemId ?? Guid.Empty).Item1;
+                    var catalogItem = catalogRepository.Get(speedDialItem.CatalogItemId ?? Guid.Empty);
                     // A null id also marks the speed-dial item missing, even if the Guid.Empty
                     // lookup returned something.
                     if (catalogItem is not null && speedDialItem.CatalogItemId is not null)

@@ -31,7 +31,7 @@ public class WebConsoleSharedConnectorsTests
 {
     // The test server has no connection: the remote address the controller names an anonymous caller by is the
     // loopback one here, as under Kestrel on 127.0.0.1.
-    private sealed class LoopbackCaller : IStartupFilter
+    internal sealed class LoopbackCaller : IStartupFilter
     {
         public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
         {
@@ -47,8 +47,9 @@ public class WebConsoleSharedConnectorsTests
     private static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
 
     // A user of the server's own identity provider (as WebConsoleSignInTests makes one) given a role in the Default
-    // space that reads and edits its connectors, signed in through the API: gives its session token.
-    private static async Task<string> SignIn(IServiceProvider services, HttpClient client)
+    // space that reads and edits its connectors (or has the permissions given), signed in through the API: gives its
+    // session token.
+    internal static async Task<string> SignIn(IServiceProvider services, HttpClient client, params SpaceRolePermission[] permissions)
     {
         var passwordHash = HexSha256("s3cret-pw").ToLowerInvariant();
         var keys = services.GetRequiredService<IDbSignatureKeyConfiguration>();
@@ -63,7 +64,7 @@ public class WebConsoleSharedConnectorsTests
                 UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew()), DateTime.UtcNow));
             var space = RoleScope.ForSpace("Default");
             var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
-                new RoleContent("Editors", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryCreateEditDeleteConnectors }))));
+                new RoleContent("Editors", null, new SpaceRolePermissionsConfiguration(permissions.Length > 0 ? permissions : new[] { SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryCreateEditDeleteConnectors }))));
             scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(userId), space, new[] { role.RoleId }, DateTime.UtcNow));
             scope.Commit();
         }
