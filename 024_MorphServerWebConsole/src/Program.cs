@@ -668,10 +668,9 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // and the closing of a signed-out session's connections). Not registered: the spaces dashboard hub, whose dashboard service takes the aggregated feature
-        // states, which take the SFTP server orchestrator (its SftpServerService is out): the bus makes all its hubs at
-        // once, so one that cannot be made stops every hub (the hang of the start seen before); and
-        // UserSessionEventHandler, a second copy of the user sessions hub.
+        // and the closing of a signed-out session's connections, the spaces dashboard). Not registered:
+        // UserSessionEventHandler, a second copy of the user sessions hub (the bus makes all its hubs at once, so one
+        // that cannot be made stops every hub).
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
         builder.Services.AddSingleton<SignalRNotificationConsumer>();
         builder.Services.AddSingleton<NotificationsService>();
@@ -684,6 +683,7 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.ServerGlobalDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.RunAsAccountsDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.SpacesCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.TasksCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.CustomApiServerEndpointsDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
@@ -692,6 +692,14 @@ public class Program
         // the issues and the boards of a space (the boards read their metrics, states and issues from the space's catalog).
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ISpaceIssuesService, Morph.Server.BusinessLogic.Services.SpaceIssuesService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ISpaceBoardsService, Morph.Server.BusinessLogic.Services.SpaceBoardsService>();
+        // the issues' lifecycle (its periodic checks of the spaces' issues, run by its hub); the hubs that drop a space's
+        // mutable state provider when its repository changes, hand the outgoing SSL settings to the agents, and take the
+        // agents' messages the server ignores.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.Boards.IIssuesLifecycleService, Morph.Server.BusinessLogic.Services.Boards.IssuesLifecycleService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IssuesLifecycleEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.RepositoryChangedEventHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.OutgoingSslSettingEventsHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IgnoredCsMessagesEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
 
