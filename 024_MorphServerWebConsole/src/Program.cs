@@ -282,7 +282,12 @@ public class Program
         builder.Services.AddSingleton<IUserAccountCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountCommandsHandler>();
         builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
         builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
+        builder.Services.AddSingleton<IUserLoginsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserLoginsCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
+        // the user groups' requests, and the removal of the logins and groups of a deleted identity provider.
+        builder.Services.AddSingleton<IUserGroupCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserGroupManagementAwaitableHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IdPDeletedEventHandler>();
 
         // space roles: the roles and role assignments commands with the handlers of their awaitable commands (a new
         // user's enrolment into spaces among them), and the hub that gives each space that appears, is created or has
@@ -349,9 +354,8 @@ public class Program
         // The trigger coordinator of a space's file watches (one per space, which the file monitor asks for when it first
         // watches a file there), with the listener controller AddSpaceTask registers.
         builder.Services.AddTransient<Morph.Server.FSLogic.Interfaces.Triggers.ISpaceServiceNotificationCoordinator, Morph.Server.FSLogic.Triggers.SpaceServiceNotificationCoordinator>();
-        // Not added yet: the hub of the server start (ServerStartedEventHandler), which starts the scheduler of the
-        // tasks' own schedules and the agents' metrics: it takes the agents orchestrator, whose chain waits on the webhook
-        // gateway messages service (IWebHookGatewayMessagesService), and a hub the bus cannot build stops the bus.
+        // The hub of the server start, which starts the scheduler of the tasks' own schedules and the agents' metrics.
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
         foreach (var mapper in new[]
@@ -501,6 +505,12 @@ public class Program
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
+        // the computer's memory (the memory usage service over the platform's memory figures, refreshed by its hub from the
+        // agents' metrics) and the admin dashboard.
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.Server.BusinessLogic.ComputingAgents.MemoryInfoRetriever>();
+        builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentsMemoryUsageEventHub>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
         builder.Services.AddSingleton<IFileUtils, FileUtils>();
         builder.Services.AddSingleton<IAccessAuditService, AccessAuditService>();
@@ -663,11 +673,9 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // and the closing of a signed-out session's connections). Not registered: the admin dashboard hub (no
-        // IAdminDashboardService stands); the spaces dashboard hub, whose dashboard service takes the aggregated feature
-        // states, which take the SFTP server orchestrator (its SftpServerService is out): the bus makes all its hubs at
-        // once, so one that cannot be made stops every hub (the hang of the start seen before); and
-        // UserSessionEventHandler, a second copy of the user sessions hub.
+        // and the closing of a signed-out session's connections, the spaces dashboard). Not registered:
+        // UserSessionEventHandler, a second copy of the user sessions hub (the bus makes all its hubs at once, so one
+        // that cannot be made stops every hub).
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
         builder.Services.AddSingleton<SignalRNotificationConsumer>();
         builder.Services.AddSingleton<NotificationsService>();
@@ -679,11 +687,21 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IFailedComputationsManager, Morph.Server.BusinessLogic.FailedComputationsManager>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.ServerGlobalDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.RunAsAccountsDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.SpacesCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.TasksCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.CustomApiServerEndpointsDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.WebTasksDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpaceIssuesServiceEventHub>();
+        // the issues' lifecycle (its periodic checks of the spaces' issues, run by its hub); the hubs that drop a space's
+        // mutable state provider when its repository changes, hand the outgoing SSL settings to the agents, and take the
+        // agents' messages the server ignores.
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.Boards.IIssuesLifecycleService, Morph.Server.BusinessLogic.Services.Boards.IssuesLifecycleService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IssuesLifecycleEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.RepositoryChangedEventHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.OutgoingSslSettingEventsHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IgnoredCsMessagesEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
 
