@@ -282,6 +282,11 @@ public class Program
         builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
         builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
+        // the logins of a user (.../users/{userId}/user-logins) and the user groups (.../group-identities), each with its
+        // commands (the login ones taken by the handler above).
+        builder.Services.AddSingleton<IUserLoginsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserLoginsCommandsHandler>();
+        builder.Services.AddSingleton<IUserGroupCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupCommandsHandler>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserGroupManagementAwaitableHandler>();
 
         // space roles: the roles and role assignments commands with the handlers of their awaitable commands (a new
         // user's enrolment into spaces among them), and the hub that gives each space that appears, is created or has

@@ -11,22 +11,24 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers;
 
 /// <summary>
-/// Routes the account and internal password requests to their command handlers and completes each waiting
+/// Routes the account, login and internal password requests to their command handlers and completes each waiting
 /// request with the handler's result. Messages not in KnownMessageTypes are ignored; succeeded sign-ins are
 /// registered by IdPSucceededSigninEventHandler, wrong passwords by the password provider itself.
 /// </summary>
 public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase>
 {
     private readonly IUserAccountCommandsHandler           _userAccountCommandsHandler;
+    private readonly IUserLoginsCommandsHandler            _userLoginsCommandsHandler;
     private readonly IUserIntIdentityCommandsHandler       _userIntIdentityCommandsHandler;
     private readonly IUserAccountBatchOperationsCommandsHandler _userAccountBatchOperationsCommandsHandler;
 
     public UserManagementAwaitableHandler(IUserAccountCommandsHandler userAccountCommandsHandler,
-        IUserIntIdentityCommandsHandler userIntIdentityCommandsHandler,
+        IUserLoginsCommandsHandler userLoginsCommandsHandler, IUserIntIdentityCommandsHandler userIntIdentityCommandsHandler,
         IUserAccountBatchOperationsCommandsHandler userAccountBatchOperationsCommandsHandler,
         IMailboxQueue<EventBase> queue, IServerLogger directLogger, IEventBusService eventBus) : base(queue, directLogger, eventBus)
     {
         _userAccountCommandsHandler   = userAccountCommandsHandler;
+        _userLoginsCommandsHandler    = userLoginsCommandsHandler;
         _userIntIdentityCommandsHandler = userIntIdentityCommandsHandler;
         _userAccountBatchOperationsCommandsHandler = userAccountBatchOperationsCommandsHandler;
     }
@@ -47,6 +49,15 @@ public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase
                 break;
             case BatchUserAccountStateChangeAwaitableRequest request:
                 await Q(request, _userAccountBatchOperationsCommandsHandler.MassUserAccountStateChange).ConfigureAwait(false);
+                break;
+            case AddUserLoginAwaitableRequest request:
+                await Q(request, _userLoginsCommandsHandler.AddUserLoginAsync).ConfigureAwait(false);
+                break;
+            case AddDeferredUserLoginAwaitableRequest request:
+                await Q(request, _userLoginsCommandsHandler.AddDeferredUserLogin).ConfigureAwait(false);
+                break;
+            case DeleteUserLoginAwaitableRequest request:
+                await Q(request, _userLoginsCommandsHandler.DeleteUserLoginAsync).ConfigureAwait(false);
                 break;
             case SetUserIntIdentityAwaitableRequest request:
                 await Q(request, _userIntIdentityCommandsHandler.SetUserIntIdentityAsync).ConfigureAwait(false);
@@ -87,6 +98,7 @@ public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase
     [SuppressMessage("ReSharper", "CoVariantArrayConversion")]
     public override Type[] KnownMessageTypes => new Type[] {
         typeof(DeleteUserAccountAwaitableRequest), typeof(CreateUserAccountAwaitableRequest), typeof(PatchUserAccountAwaitableRequest),
-        typeof(BatchUserAccountStateChangeAwaitableRequest), typeof(SetUserIntIdentityAwaitableRequest), typeof(RemoveUserIntIdentityAwaitableRequest)
+        typeof(BatchUserAccountStateChangeAwaitableRequest), typeof(AddUserLoginAwaitableRequest), typeof(DeleteUserLoginAwaitableRequest),
+        typeof(AddDeferredUserLoginAwaitableRequest), typeof(SetUserIntIdentityAwaitableRequest), typeof(RemoveUserIntIdentityAwaitableRequest)
     }; 
 }

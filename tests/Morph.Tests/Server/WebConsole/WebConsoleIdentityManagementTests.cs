@@ -1,0 +1,81 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// An administrator manages the identities an external provider gave (its groups, a user's logins) in identity management:
+// what it deletes over the API is gone from the identities database.
+public class WebConsoleIdentityManagementTests
+{
+    private static async Task<(HttpClient Client, string Token)> SignIn(Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Morph.Server.WebConsole.Program> factory)
+    {
+        var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        return (client, Field(await Json(login), "Token"));
+    }
+
+    private static HttpRequestMessage Delete(string path, string token) => new(HttpMethod.Delete, path) { Headers = { { "X-TordaNix-Auth", token } } };
+
+    [Fact]
+    public async Task An_administrator_deletes_a_group_of_an_external_provider()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        var groupId = UserGroupId.GenerateNew();
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            scope.UserGroupsRepository.AddExtUserGroup(new AddExtUserGroupDbRequest(groupId, "Analysts", IdPId.FromString("idp_azure"),
+                StrictIdPObjectId.FromString("3f2a-analysts"), null, UserAccountRef.NewUserAccountRef(UserName.FromString("alice"), UserId.GenerateNew()),
+                new UserGroupContent(null), "analysts"));
+            scope.Commit();
+        }
+        var path = $"/api/v1/identity-management/group-identities/{groupId.AsString()}";
+
+        var before = await client.SendAsync(Get(path, token));
+        var deleted = await client.SendAsync(Delete(path, token));
+
+        Assert.Equal(200, (int)before.StatusCode);
+        Assert.Equal(204, (int)deleted.StatusCode);
+        Assert.Equal(404, (int)(await client.SendAsync(Get(path, token))).StatusCode);
+    }
+
+    [Fact]
+    public async Task An_administrator_deletes_a_login_of_a_user()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        var bob = UserId.GenerateNew();
+        var loginId = UserLoginId.GenerateNew();
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(bob,
+                new UserAccountContent(UserName.FromString("bob"), null, null, null, UserAccountState.Active), "bob", new UserPermissionConfiguration(Array.Empty<ServerWideUserPermission>())));
+            scope.UserLoginsRepository.AddUserLogin(new AddUserLoginDbRequest(IdPId.FromString("idp_azure"), bob, loginId,
+                FSharpOption<StrictIdPObjectId>.Some(StrictIdPObjectId.FromString("7c1e-bob")), null, null, "bob@example.org",
+                UserAccountRef.NewUserAccountRef(UserName.FromString("bob"), bob)));
+            scope.Commit();
+        }
+        var path = $"/api/v1/identity-management/users/{bob.AsString()}/user-logins";
+
+        var before = await Json(await client.SendAsync(Get(path, token)));
+        var deleted = await client.SendAsync(Delete($"{path}/{loginId.AsString()}", token));
+        var after = await Json(await client.SendAsync(Get(path, token)));
+
+        Assert.Single((JArray)before.GetValue("Values", StringComparison.OrdinalIgnoreCase)!);
+        Assert.Equal(204, (int)deleted.StatusCode);
+        Assert.Empty((JArray)after.GetValue("Values", StringComparison.OrdinalIgnoreCase)!);
+    }
+}
