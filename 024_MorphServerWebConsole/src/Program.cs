@@ -404,6 +404,9 @@ public class Program
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // the issues of a space's boards (api/v1/space/{space}/issues), kept in the space's catalog through its orchestrator:
+        // without the catalog licence they answer its refusal. (The boards service, 021 SpaceBoardsService, is out.)
+        builder.Services.AddSingleton<ISpaceIssuesService, SpaceIssuesService>();
         // space files (the session of the server SDK client): the space status answers the permissions the caller is
         // shown on the space, which the client reads once it opened its session.
         builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
