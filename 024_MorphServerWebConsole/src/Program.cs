@@ -188,6 +188,9 @@ public class Program
         builder.Services.AddSingleton<IUserSessionService, UserSessionService>();
         builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
+        // the test of the Active Directory settings (api/v1/admin/activedirectory/validatesettings, api/v1/admin/idp/activedirectory/{idp}/settings/test):
+        // a bind to the domain (Windows only: elsewhere the test reports that the platform does not support it).
+        builder.Services.AddSingleton<IActiveDirectoryIntegrationService, ActiveDirectoryIntegrationService>();
         // sign-in: the identities database (config/identities.db) with the keys of the server vault, the service
         // users and their evaluated identities, the effective permissions, the internal password sign-in (its
         // one-time request tokens, its settings from the IdP manager, the wrong password registration), the
