@@ -430,9 +430,10 @@ public class Program
         // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
         // spaces, over the user data repository (config/userdata.db: no file names its file).
         builder.Services.AddSingleton(_ => new Morph.Server.BusinessLogic.UserData.UserDataRepository(systemPathResolver.MapGlobalConfigPath("userdata.db")));
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
+        builder.Services.AddSingleton(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
             new TTLConcurrentDictionary<UserId, object>(), new TTLConcurrentDictionary<string, object>(),
             sp.GetRequiredService<Morph.Server.BusinessLogic.UserData.UserDataRepository>(), sp.GetRequiredService<IServerLogger>()));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.ISectionUsageTracker>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
         builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
@@ -692,6 +693,17 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpaceIssuesServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
+
+        // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
+        // tracker's service above), the server's debug info file, the repository hot swap of a space, the HTTP context of
+        // the Windows sign-in, and the OData endpoints of the custom API server (their handler, DTO builder and request samples).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
+        builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
+        builder.Services.AddSingleton<IRepositoryHotSwapService, RepositoryHotSwapService>();
+        builder.Services.AddHttpContextAccessor();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.ODataHandler>();
+        builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.IODataEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ODataEndpointDtoBuilder>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions.IODataRequestSamplesRegistryService, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions.ODataRequestSamplesRegistryService>();
 
         var app = builder.Build();
 

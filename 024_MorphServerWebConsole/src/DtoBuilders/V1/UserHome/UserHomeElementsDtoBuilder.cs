@@ -87,7 +87,13 @@ public static class UserHomeElementsDtoBuilder
             ( TrackedFeature.Observers, SpaceFeatureTypeDto.Observers ),
             ( TrackedFeature.Notebooks, SpaceFeatureTypeDto.Notebooks ),
             ( TrackedFeature.AccessControl, SpaceFeatureTypeDto.AccessControl ),
-            ( TrackedFeature.Datasources, SpaceFeatureTypeDto.Datasources )
+            ( TrackedFeature.Datasources, SpaceFeatureTypeDto.Datasources ),
+            ( TrackedFeature.Tasks, SpaceFeatureTypeDto.SpaceTasks ),
+            ( TrackedFeature.WebFiles, SpaceFeatureTypeDto.WebFiles ),
+            ( TrackedFeature.Pages, SpaceFeatureTypeDto.WebPages ),
+            ( TrackedFeature.WebAutomation, SpaceFeatureTypeDto.WebAutomation ),
+            ( TrackedFeature.ApiServer, SpaceFeatureTypeDto.ApiServer ),
+            ( TrackedFeature.DataCatalog, SpaceFeatureTypeDto.DataCatalog )
         };
 
         /// <summary>

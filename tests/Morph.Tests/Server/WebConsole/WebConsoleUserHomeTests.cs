@@ -1,0 +1,39 @@
+using System.IO;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A user's home page (api/v1/user-home) lists the features of the spaces the user worked with lately in the web console: a
+// visit of the task groups of a space is recorded (by the TrackRecentSection filter) and shown there.
+[Collection("Licensing service")]
+public class WebConsoleUserHomeTests
+{
+    private static JToken Recent(JObject home) => home.GetValue("RecentlyUsedFeatures", System.StringComparison.OrdinalIgnoreCase)!;
+
+    [Fact]
+    public async Task The_home_page_lists_the_tasks_of_a_space_the_user_opened()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(Directory.CreateTempSubdirectory("morph-server-").FullName);
+        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun);
+        // Alice signs in again from the web console (its client id), and browses from there.
+        client.DefaultRequestHeaders.Remove("X-TordaNix-Auth");
+        client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix WebUI/1.0.0.0");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        var before = await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home"));
+
+        Assert.Equal(200, (int)(await client.GetAsync("/api/v1/space/default/task-groups")).StatusCode);
+        JToken recent = new JArray();
+        for (var i = 0; i < 100 && !recent.HasValues; i++, await Task.Delay(50))
+            recent = Recent(await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home")));
+
+        Assert.Empty(Recent(before));
+        var feature = Assert.Single(recent);
+        Assert.Equal("Default", WebConsoleSignInTests.Field(feature, "SpaceName"), ignoreCase: true);
+    }
+}
