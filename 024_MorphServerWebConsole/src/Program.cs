@@ -695,10 +695,13 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
 
         // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
-        // tracker's service above), the server's debug info file, the repository hot swap of a space, the HTTP context of
+        // tracker's service above), the server's debug info file, the memory of the computer and of the spaces' agents
+        // (the server and space usage pages), the repository hot swap of a space, the HTTP context of
         // the Windows sign-in, and the OData endpoints of the custom API server (their handler, DTO builder and request samples).
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
         builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.CSContracts.Util.MemoryInfoRetriever>();
+        builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
         builder.Services.AddSingleton<IRepositoryHotSwapService, RepositoryHotSwapService>();
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.ODataHandler>();
