@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Catalog;
-using Morph.Server.BusinessLogic.Model.Catalog;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.Dto.Catalog;
