@@ -670,10 +670,9 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // and the closing of a signed-out session's connections). Not registered: the admin dashboard hub (no
-        // IAdminDashboardService stands); the spaces dashboard hub, whose dashboard service takes the aggregated feature
-        // states, which take the SFTP server orchestrator (its SftpServerService is out): the bus makes all its hubs at
-        // once, so one that cannot be made stops every hub (the hang of the start seen before); and
+        // the closing of a signed-out session's connections, and the admin dashboard). Not registered: the spaces dashboard
+        // hub, whose dashboard service takes the aggregated feature states, which take the SFTP server orchestrator (its
+        // SftpServerService is out): the bus makes all its hubs at once, so one that cannot be made stops every hub (the hang of the start seen before); and
         // UserSessionEventHandler, a second copy of the user sessions hub.
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
         builder.Services.AddSingleton<SignalRNotificationConsumer>();
@@ -693,16 +692,18 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpaceIssuesServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
 
         // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
         // tracker's service above), the server's debug info file, the memory of the computer and of the spaces' agents
-        // (the server and space usage pages), the repository hot swap of a space, the user groups directory (refused, as the
+        // (the server and space usage pages), the admin dashboard, the repository hot swap of a space, the user groups directory (refused, as the
         // users directory is, until its authorization handler stands), the catalog environment of a space, the HTTP context of
         // the Windows sign-in, and the OData endpoints of the custom API server (their handler, DTO builder and request samples).
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
         builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
         builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.CSContracts.Util.MemoryInfoRetriever>();
         builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IRepositoryHotSwapService, RepositoryHotSwapService>();
         builder.Services.AddSingleton<IUserGroupsDirectoryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupsDirectoryService>();
         builder.Services.AddHttpContextAccessor();
