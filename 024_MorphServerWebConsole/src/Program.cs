@@ -670,10 +670,9 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // the closing of a signed-out session's connections, and the admin dashboard). Not registered: the spaces dashboard
-        // hub, whose dashboard service takes the aggregated feature states, which take the SFTP server orchestrator (its
-        // SftpServerService is out): the bus makes all its hubs at once, so one that cannot be made stops every hub (the hang of the start seen before); and
-        // UserSessionEventHandler, a second copy of the user sessions hub.
+        // the closing of a signed-out session's connections, the admin dashboard and the spaces dashboard). Not registered:
+        // UserSessionEventHandler, a second copy of the user sessions hub (the bus makes all its hubs at once, so one that
+        // cannot be made stops every hub).
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
         builder.Services.AddSingleton<SignalRNotificationConsumer>();
         builder.Services.AddSingleton<NotificationsService>();
@@ -693,6 +692,7 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.SpacesCollectionDashboardSignalREventHub>();
 
         // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
         // tracker's service above), the server's debug info file, the memory of the computer and of the spaces' agents
