@@ -696,15 +696,17 @@ public class Program
 
         // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
         // tracker's service above), the server's debug info file, the memory of the computer and of the spaces' agents
-        // (the server and space usage pages), the admin dashboard, the repository hot swap of a space, the user groups directory (refused, as the
-        // users directory is, until its authorization handler stands), the catalog environment of a space, the HTTP context of
-        // the Windows sign-in, and the OData endpoints of the custom API server (their handler, DTO builder and request samples).
+        // (the server and space usage pages), the admin dashboard, the repository hot swap of a space, the agents' stream
+        // transfer check, the user groups directory (refused, as the users directory is, until its authorization handler
+        // stands), the catalog environment of a space, the HTTP context of the Windows sign-in, and the OData endpoints of
+        // the custom API server (their handler, DTO builder and request samples).
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
         builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
         builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.CSContracts.Util.MemoryInfoRetriever>();
         builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IRepositoryHotSwapService, RepositoryHotSwapService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.AgentSdk.Benchmarks.IStreamTransferBenchmarkService, Morph.Server.BusinessLogic.AgentSdk.Benchmarks.StreamTransferBenchmarkService>();
         builder.Services.AddSingleton<IUserGroupsDirectoryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupsDirectoryService>();
         builder.Services.AddHttpContextAccessor();
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.ICatalogEnvironmentDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CatalogEnvironmentDtoBuilder>();
