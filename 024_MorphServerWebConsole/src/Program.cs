@@ -188,6 +188,9 @@ public class Program
         builder.Services.AddSingleton<IUserSessionService, UserSessionService>();
         builder.Services.AddSingleton<IAuthService, AuthService>();
         builder.Services.AddSingleton<IGlobalServerStatusService, GlobalServerStatusService>();
+        // the test of the Active Directory settings (api/v1/admin/activedirectory/validatesettings, api/v1/admin/idp/activedirectory/{idp}/settings/test):
+        // a bind to the domain (Windows only: elsewhere the test reports that the platform does not support it).
+        builder.Services.AddSingleton<IActiveDirectoryIntegrationService, ActiveDirectoryIntegrationService>();
         // sign-in: the identities database (config/identities.db) with the keys of the server vault, the service
         // users and their evaluated identities, the effective permissions, the internal password sign-in (its
         // one-time request tokens, its settings from the IdP manager, the wrong password registration), the
@@ -428,9 +431,10 @@ public class Program
         // browse and other controllers records a visit, a queued hub that also drops the visits of deleted users and
         // spaces, over the user data repository (config/userdata.db: no file names its file).
         builder.Services.AddSingleton(_ => new Morph.Server.BusinessLogic.UserData.UserDataRepository(systemPathResolver.MapGlobalConfigPath("userdata.db")));
-        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
+        builder.Services.AddSingleton(sp => new Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService(
             new TTLConcurrentDictionary<UserId, object>(), new TTLConcurrentDictionary<string, object>(),
             sp.GetRequiredService<Morph.Server.BusinessLogic.UserData.UserDataRepository>(), sp.GetRequiredService<IServerLogger>()));
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsService>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.ISectionUsageTracker>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
         builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.SectionUsageTrackerCoordinator>());
@@ -673,9 +677,9 @@ public class Program
         // queues each notification and sends it through the hub context from its consumer; the signal notification
         // strategies the computations take (Generic, Task and Muted, by their type); and the hubs that turn the
         // bus's events into notifications (the dashboards, user sessions, web tasks, issues, failed computations,
-        // and the closing of a signed-out session's connections, the spaces dashboard). Not registered:
-        // UserSessionEventHandler, a second copy of the user sessions hub (the bus makes all its hubs at once, so one
-        // that cannot be made stops every hub).
+        // the closing of a signed-out session's connections, the admin dashboard and the spaces dashboard). Not registered:
+        // UserSessionEventHandler, a second copy of the user sessions hub (the bus makes all its hubs at once, so one that
+        // cannot be made stops every hub).
         builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ICustomApiEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.CustomApiEndpointDtoBuilder>();
         builder.Services.AddSingleton<SignalRNotificationConsumer>();
         builder.Services.AddSingleton<NotificationsService>();
@@ -687,8 +691,6 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.IFailedComputationsManager, Morph.Server.BusinessLogic.FailedComputationsManager>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.ServerGlobalDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.RunAsAccountsDashboardSignalREventHub>();
-        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
-        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.SpacesCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.TasksCollectionDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.CustomApiServerEndpointsDashboardSignalREventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.UsersSessionSignalREventHub>();
@@ -704,6 +706,24 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IgnoredCsMessagesEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.FailedComputationSessionsServiceEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, SignalRConnectionShutdownHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.AdminDashboardSignalREventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SignalRNotification.SpacesCollectionDashboardSignalREventHub>();
+
+        // what the in-build controllers take that nothing registered: the recent sections a user's home page lists (the
+        // tracker's service above), the server's debug info file, the repository hot swap of a space, the agents' stream
+        // transfer check, the user groups directory (refused, as the users directory is, until its authorization handler
+        // stands), the catalog environment of a space, the HTTP context of the Windows sign-in, and the OData endpoints of
+        // the custom API server (their handler, DTO builder and request samples).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.UsageTracker.IRecentSectionsRetriever>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.UsageTracker.RecentSectionsService>());
+        builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
+        builder.Services.AddSingleton<IRepositoryHotSwapService, RepositoryHotSwapService>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.AgentSdk.Benchmarks.IStreamTransferBenchmarkService, Morph.Server.BusinessLogic.AgentSdk.Benchmarks.StreamTransferBenchmarkService>();
+        builder.Services.AddSingleton<IUserGroupsDirectoryService, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupsDirectoryService>();
+        builder.Services.AddHttpContextAccessor();
+        builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.ICatalogEnvironmentDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CatalogEnvironmentDtoBuilder>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.ODataHandler>();
+        builder.Services.AddSingleton<Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.IODataEndpointDtoBuilder, Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer.ODataEndpointDtoBuilder>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions.IODataRequestSamplesRegistryService, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions.ODataRequestSamplesRegistryService>();
 
         var app = builder.Build();
 
