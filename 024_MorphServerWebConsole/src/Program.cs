@@ -298,6 +298,12 @@ public class Program
         // (the web error filter forbids through it), "apiSite" answers them with the API's JSON errors.
         Authentication.CustomAuthExtensions.AddCustomCookieAuth(authentication, null);
         Authentication.CustomAuthExtensions.AddApiKeyAuth(authentication, null);
+        // The policy the web pages' [Authorize] names (the BaseWebController pages, signed in by the "cookie" scheme),
+        // told as AuthorizeAccessRolesAttribute tells it: the 023 admin requirements on the request's initiator context.
+        builder.Services.AddAuthorization(options => options.AddPolicy(AccessPolicies.AdminAccess, policy => policy.RequireAssertion(async context =>
+            context.Resource is Microsoft.AspNetCore.Http.HttpContext http && http.Items["InitiatorContext"] is InitiatorContext initiatorContext &&
+            (await http.RequestServices.GetRequiredService<IAuthorizationService>().AuthorizeAsync(initiatorContext,
+                Morph.Server.FSLogic.Authorization.Operations.Policy.AdminAccess, http.RequestAborted)).Succeeded)));
 
         // spaces: the spaces manager (the start loads it, see below), with the space collection it keeps,
         // the shared connectors repository each space gets, the features service (the licence is read

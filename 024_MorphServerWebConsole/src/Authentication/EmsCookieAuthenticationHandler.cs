@@ -3,6 +3,8 @@ using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Morph.Server.BusinessLogic.Services.Auth;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.WebConsole.Extensions;
 using System.Text.Encodings.Web;
 
 namespace Morph.Server.WebConsole.Authentication;
@@ -27,9 +29,22 @@ public class EmsCookieAuthenticationHandler : AuthenticationHandler<EmsCookieAut
         _authService = authService;
     }
 
+    /// <summary>
+    /// Signs the page request in from the site cookie as the AuthenticateBy* filters do (which run only after the
+    /// authorization middleware that asks this scheme), keeping the initiator context where they keep it.
+    /// </summary>
     protected override Task<AuthenticateResult> HandleAuthenticateAsync()
     {
-        return Task.FromResult(AuthenticateResult.NoResult());
+        var details = Context.GetRequestDetails();
+        if (!Request.Cookies.TryGetValue(AuthOptions.SiteCookieName, out var apiKey) || string.IsNullOrWhiteSpace(apiKey) ||
+            !_authService.TryAuthenticateAndRenew(apiKey, details, out var session))
+        {
+            return Task.FromResult(AuthenticateResult.NoResult());
+        }
+
+        var initiatorContext = Context.RequestServices.GetRequiredService<IInitiatorContextFactory>().BuildFromSession(details, session);
+        Context.Items["InitiatorContext"] = initiatorContext;
+        return Task.FromResult(AuthenticateResult.Success(new AuthenticationTicket(initiatorContext.ClaimsPrincipal, Scheme.Name)));
     }
 
     protected override Task HandleChallengeAsync(AuthenticationProperties properties)

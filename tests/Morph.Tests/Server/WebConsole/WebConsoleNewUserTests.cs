@@ -183,4 +183,23 @@ public class WebConsoleNewUserTests
             Assert.Equal(403, (int)notEnrolled.StatusCode);
         }
     }
+
+    // An administrator's web page (the pages that name the AdminAccess policy): the first administrator's site cookie
+    // opens it; without the cookie the page sends the caller to the sign-in page.
+    [Fact]
+    public async Task The_spaces_page_answers_the_administrators_cookie()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var admin = AdminSocket(systemFolder))
+        {
+            var token = await Administrator(client, admin);
+            var page = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, "/spaces") { Headers = { { "Cookie", "X-TordaNix-Auth=" + token } } });
+            var anonymous = await new HttpClient { BaseAddress = client.BaseAddress }.GetAsync("/spaces");
+
+            Assert.Equal(200, (int)page.StatusCode);
+            Assert.Equal("/account/login", anonymous.RequestMessage!.RequestUri!.AbsolutePath);
+        }
+    }
 }
