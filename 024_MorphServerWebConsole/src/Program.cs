@@ -501,8 +501,6 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ProtoResultManagerEventHub>();
         builder.Services.AddSingleton<ICachedLicenseKeyBuilder, CachedLicenseKeyBuilder>();
         builder.Services.AddSingleton<ICachedLicenseManager, NoLicenseCachedLicenseManager>();
-        // The server's debug info (server/debuginfo): the stored file and the licence manager's (which the stand-in has not).
-        builder.Services.AddSingleton<IServerDebugInfoService, ServerDebugInfoService>();
         builder.Services.AddSingleton<ICachedDatatypesMap, CachedDatatypesMap>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Helper.ITimerFactory, Morph.Server.BusinessLogic.Helper.TimerFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.IDateTimeProvider, Morph.Server.BusinessLogic.ComputingAgents.LeaseManager.DateTimeProvider>();
