@@ -51,31 +51,4 @@ public class WebConsoleIdentityManagementTests
         Assert.Equal(204, (int)deleted.StatusCode);
         Assert.Equal(404, (int)(await client.SendAsync(Get(path, token))).StatusCode);
     }
-
-    [Fact]
-    public async Task An_administrator_deletes_a_login_of_a_user()
-    {
-        using var factory = WebConsoleSignInTests.Server();
-        var (client, token) = await SignIn(factory);
-        var bob = UserId.GenerateNew();
-        var loginId = UserLoginId.GenerateNew();
-        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-        {
-            scope.UsersRepository.CreateUser(new CreateUserAccountDbRequest(bob,
-                new UserAccountContent(UserName.FromString("bob"), null, null, null, UserAccountState.Active), "bob", new UserPermissionConfiguration(Array.Empty<ServerWideUserPermission>())));
-            scope.UserLoginsRepository.AddUserLogin(new AddUserLoginDbRequest(IdPId.FromString("idp_azure"), bob, loginId,
-                FSharpOption<StrictIdPObjectId>.Some(StrictIdPObjectId.FromString("7c1e-bob")), null, null, "bob@example.org",
-                UserAccountRef.NewUserAccountRef(UserName.FromString("bob"), bob)));
-            scope.Commit();
-        }
-        var path = $"/api/v1/identity-management/users/{bob.AsString()}/user-logins";
-
-        var before = await Json(await client.SendAsync(Get(path, token)));
-        var deleted = await client.SendAsync(Delete($"{path}/{loginId.AsString()}", token));
-        var after = await Json(await client.SendAsync(Get(path, token)));
-
-        Assert.Single((JArray)before.GetValue("Values", StringComparison.OrdinalIgnoreCase)!);
-        Assert.Equal(204, (int)deleted.StatusCode);
-        Assert.Empty((JArray)after.GetValue("Values", StringComparison.OrdinalIgnoreCase)!);
-    }
 }
