@@ -18,6 +18,7 @@ using System.Windows.Controls;
 using Views;
 
 namespace Morph.ServerLink;
+using Logging = Morph.CSContracts.Logging;
 
 /// <summary>
 /// Interaction logic for ConnectToServerExternalAccountDialog.xaml
@@ -152,12 +153,12 @@ internal partial class ConnectToServerExternalAccountDialog : DialogWindowBase
     {
         // Runs after BuildProviderList has checked the first option, and overrides it only when a
         // matching provider exists. Otherwise the first option stays selected.
-        if (Credentials.Type == ServerCredentialsContainer.CredentialType.ADSeamless)
+        if (Credentials.Type == ServerCredentialsContainer.CredentialType.AdSeamlessIdP)
         {
             var rb = _providerRadioButtons.FirstOrDefault(b => ExtendedMorphServerApiClientHelpers.IsAdSeamlessIdP((AuthProviderDto)b.Tag));
             if (rb != null) rb.IsChecked = true;
         }
-        else if (Credentials.Type == ServerCredentialsContainer.CredentialType.ExternalAccount &&
+        else if (Credentials.Type == ServerCredentialsContainer.CredentialType.ExternalInteractive &&
                  !string.IsNullOrEmpty(Credentials.ExternalIdPId))
         {
             // Both conditions must hold: an interactive provider whose IdPId equals the saved one.
@@ -205,7 +206,7 @@ internal partial class ConnectToServerExternalAccountDialog : DialogWindowBase
                 txtStatus.Text = "Connecting seamlessly using Windows credentials...";
                 // The type is set before OpenSession, so it stays ADSeamless even when the session
                 // attempt throws.
-                Credentials.Type = ServerCredentialsContainer.CredentialType.ADSeamless;
+                Credentials.Type = ServerCredentialsContainer.CredentialType.AdSeamlessIdP;
 
                 Session = await ServerConnections.GetConnectionProvider().OpenSession(_serverId, Credentials, _ctsConnect.Token);
             }
@@ -251,7 +252,7 @@ internal partial class ConnectToServerExternalAccountDialog : DialogWindowBase
                 // Credentials are updated only after the session is obtained. A failed or
                 // cancelled browser sign-in leaves the stored IdP id unchanged for the next
                 // pre-selection.
-                Credentials.Type = ServerCredentialsContainer.CredentialType.ExternalAccount;
+                Credentials.Type = ServerCredentialsContainer.CredentialType.ExternalInteractive;
                 Credentials.ExternalIdPId = prov.IdPId;
             }
 

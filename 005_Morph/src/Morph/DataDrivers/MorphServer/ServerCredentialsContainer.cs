@@ -19,4 +19,7 @@ public class ServerCredentialsContainer {
 	public string InternalIdpUsername { get; set; }
 
 	public string InternalIdpPassword { get; set; }
+
+	// The external provider (its IdPId) of the last interactive sign-in, which the sign-in dialog selects again.
+	public string ExternalIdPId { get; set; }
 }
