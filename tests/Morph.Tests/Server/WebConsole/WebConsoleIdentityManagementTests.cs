@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
@@ -50,6 +51,26 @@ public class WebConsoleIdentityManagementTests
         Assert.Equal(200, (int)before.StatusCode);
         Assert.Equal(204, (int)deleted.StatusCode);
         Assert.Equal(404, (int)(await client.SendAsync(Get(path, token))).StatusCode);
+    }
+
+    [Fact]
+    public async Task An_administrator_lists_the_groups_by_their_display_name()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            foreach (var name in new[] { "Zeta", "Alpha", "Mid" })
+                scope.UserGroupsRepository.AddExtUserGroup(new AddExtUserGroupDbRequest(UserGroupId.GenerateNew(), name, IdPId.FromString("idp_azure"),
+                    StrictIdPObjectId.FromString("3f2a-" + name), null, UserAccountRef.NewUserAccountRef(UserName.FromString("alice"), UserId.GenerateNew()),
+                    new UserGroupContent(null), name.ToLowerInvariant()));
+            scope.Commit();
+        }
+
+        var page = await client.SendAsync(Get("/api/v1/identity-management/groups-dashboard?orderBy=DisplayName&order=Descending", token));
+
+        Assert.Equal(200, (int)page.StatusCode);
+        Assert.Equal(new[] { "Zeta", "Mid", "Alpha" }, ((JArray)(await Json(page))["values"]!).Select(x => (string)x["displayName"]!));
     }
 
     [Fact]

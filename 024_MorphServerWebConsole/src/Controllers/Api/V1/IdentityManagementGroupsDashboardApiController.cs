@@ -47,7 +47,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             CancellationToken cancellationToken,
             [FromServices] IIdPDefinitionResolver idPDefinitionResolver,
             [FromQuery(Name = "q")] string? queryTerm = null,
-            [FromQuery(Name = "order")] SortOrderDto sortOrderDto = SortOrderDto.Asc,
+            [FromQuery(Name = "order")] SortOrderDto sortOrderDto = SortOrderDto.Ascending,
             [FromQuery(Name = "orderBy")] UserGroupsDashboardOrderByDto sortOrderByDto = UserGroupsDashboardOrderByDto.DisplayName,
             [FromQuery(Name = "offset"), System.ComponentModel.DataAnnotations.Range(0, int.MaxValue)] int offset = 0,
             [FromQuery(Name = "limit"), System.ComponentModel.DataAnnotations.Range(10, int.MaxValue)] int limit = 20)

@@ -15,9 +15,9 @@ public static class UserGroupsDashboardOrderByDtoBuilder
     switch (dto)
     {
       case UserGroupsDashboardOrderByDto.DisplayName:
-        return UserGroupsDashboardOrderBy.DisplayName;
+        return UserGroupsDashboardOrderBy.GroupName;
       case UserGroupsDashboardOrderByDto.GroupId:
-        return UserGroupsDashboardOrderBy.GroupId;
+        return UserGroupsDashboardOrderBy.UserGroupId;
       // Any enum value not listed, including an undefined cast integer, is rejected rather than
       // given a default order.
       default:
