@@ -375,6 +375,8 @@ public class Program
         {
             builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
         }
+        // The e-mail poller trigger mapper (its DTO mapper names the 022 enum cases it stood under another name).
+        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(EmailReceivedPollerTriggerMapper));
         builder.Services.AddSingleton<TriggerMapperFactory>();
         builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
         builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();

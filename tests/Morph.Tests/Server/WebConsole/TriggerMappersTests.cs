@@ -45,4 +45,24 @@ public class TriggerMappersTests
         var patchedDto = (FakePollerTriggerDto)mapper.ConvertToDto(TriggerSegmentDto.Filter, patched, new TriggerDataModel(metrics, patched, null));
         Assert.Equal("ready", patchedDto.Filter.PreconditionString1!.Value);
     }
+    // An e-mail poller as the client sends it (the wire names of the 022 enums): the stored configuration keeps the
+    // custom folder, the unread state and "without attachments", and answers with them.
+    [Fact]
+    public async Task An_email_poller_request_is_stored_with_its_folder_and_filter_and_answered_back()
+    {
+        var mapper = new EmailReceivedPollerTriggerMapper();
+        var request = mapper.Deserialize("{\"switch\":\"Enabled\",\"connectorName\":\"mailbox\",\"pollingInterval\":{\"value\":5,\"measurement\":\"Minutes\"}," +
+            "\"folder\":{\"folderKind\":1,\"name\":\"Invoices\"},\"filter\":{\"readState\":{\"value\":\"unread\",\"isChecked\":true},\"attachmentState\":{\"value\":\"none\",\"isChecked\":true}}}");
+
+        var config = (Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations.EmailReceivedPollerConfiguration)await mapper.CreateConfiguration(Guid.NewGuid(), request, null);
+        var metrics = new TriggerMetrics(FSharpOption<DateTime>.None, FSharpOption<DateTime>.None, FSharpOption<string>.None, FSharpOption<string>.None, false);
+        var dto = (Morph.Server.Dto.V1.Tasks.TaskTriggers.EmailReceivedPoller.EmailReceivedPollerTriggerDto)mapper.ConvertToDto(TriggerSegmentDto.Filter, config, new TriggerDataModel(metrics, config, null));
+
+        Assert.Equal("Invoices", Assert.IsType<Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations.EmailReceivedPolledFolder.Custom>(config.Folder).folderName);
+        Assert.True(config.Filter.ReadState.RawValue.IsUnRead);
+        Assert.True(config.Filter.Attachments.RawValue.IsWithoutAttachments);
+        Assert.Equal("Invoices", dto.Folder!.Name);
+        Assert.Equal(Morph.Server.Dto.V1.Tasks.TaskTriggers.EmailReceivedPoller.AttachmentStateDto.None, dto.Filter.AttachmentState!.Value);
+        Assert.Equal(Morph.Server.Dto.V1.Tasks.TaskTriggers.EmailReceivedPoller.ReadStateDto.Unread, dto.Filter.ReadState!.Value);
+    }
 }

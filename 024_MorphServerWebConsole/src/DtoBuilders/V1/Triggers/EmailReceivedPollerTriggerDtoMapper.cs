@@ -43,7 +43,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
         return folder.FolderKind switch
         {
             FolderKindDto.Inbox => EmailReceivedPolledFolder.Inbox,
-            FolderKindDto.Custom => EmailReceivedPolledFolder.NewCustom(folder.Name!),
+            FolderKindDto.Other => EmailReceivedPolledFolder.NewCustom(folder.Name!),
             _ => throw new NotSupportedException("FolderKind is not supported")
         };
     }
@@ -57,7 +57,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
         if (folder is EmailReceivedPolledFolder.Custom custom)
             return new FolderDto
             {
-                FolderKind = FolderKindDto.Custom,
+                FolderKind = FolderKindDto.Other,
                 Name = custom.folderName
             };
 
@@ -111,7 +111,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
     {
         return arg switch
         {
-            ReadStateDto.UnRead => ReadState.UnRead,
+            ReadStateDto.Unread => ReadState.UnRead,
             ReadStateDto.Read => ReadState.Read,
             _ => throw new NotSupportedException($"ReadState {arg} is not supported")
         };
@@ -122,7 +122,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
         return arg switch
         {
             AttachmentStateDto.Any => AttachmentState.Any,
-            AttachmentStateDto.WithoutAttachments => AttachmentState.WithoutAttachments,
+            AttachmentStateDto.None => AttachmentState.WithoutAttachments,
             AttachmentStateDto.NoneOrImages => AttachmentState.NoneOrImages,
             AttachmentStateDto.NonImage => AttachmentState.NonImage,
             _ => throw new NotSupportedException($"AttachmentState {arg} is not supported")
@@ -154,7 +154,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
             return ReadStateDto.Read;
 
         if (readState.IsUnRead)
-            return ReadStateDto.UnRead;
+            return ReadStateDto.Unread;
 
         throw new NotSupportedException($"ReadState {arg} is not supported");
     }
@@ -176,7 +176,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
             return AttachmentStateDto.NonImage;
 
         if (state.IsWithoutAttachments)
-            return AttachmentStateDto.WithoutAttachments;
+            return AttachmentStateDto.None;
 
         throw new NotSupportedException($"AttachmentStateDto {arg} is not supported");
     }
@@ -216,7 +216,7 @@ public static class EmailReceivedPollerTriggerDtoMapper
             Description = emailReceivedPollerConfiguration.Description,
             Notes = emailReceivedPollerConfiguration.Notes.AsNullableString(),
             TriggerId = emailReceivedPollerConfiguration.Id.AsString(),
-            Status = TriggerStatusDtoMapper.ToListenerStatusDto(triggerDataModel),
+            Status = TriggerStatusDtoMapper.ToListenerStatusDto(Microsoft.FSharp.Core.FSharpOption<TriggerDataModel>.Some(triggerDataModel)),
             Folder = ToFolderDto(emailReceivedPollerConfiguration.Folder)
         };
     }
