@@ -34,7 +34,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.CustomApiServer
                 metrics
                     .Select(
                         x => new DocumentPatch(
-                                    x.EndpointId,
+                                    x.EndpointId.AsString(),
                                     Build(x.Metrics)
                         )
                     ).ToArray();
