@@ -2,16 +2,16 @@ using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using Renmerix.AgentContracts.FastLine;
-using Renmerix.AgentContracts.RPCModels;
-using Renmerix.Server.BusinessLogic.Services;
-using Renmerix.Server.FSLogic.Interfaces;
-using Renmerix.Scheduler;
-using Renmerix.CSContracts.Logging;
-using Renmerix.FSContracts.RunEnvironments;
+using Morph.AgentContracts.FastLine;
+using Morph.AgentContracts.RPCModels;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Scheduler;
+using Morph.CSContracts.Logging;
+using Morph.FSContracts.RunEnvironments;
 
 
-namespace Renmerix.Server.BusinessLogic.AgentSdk.FastLine
+namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
 {
 	/// <summary>
 	/// Handles catalog computation-result downloads.
