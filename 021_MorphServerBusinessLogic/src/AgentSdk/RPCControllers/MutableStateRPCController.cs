@@ -155,8 +155,8 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             // availability check reads from the workspace's own store, including
             // CapsuleNoProvider, unlike the write and delete paths.
             var mutableState = resolution.Kind == EffectiveMutableStateProviderResolutionKind.Capsule
-                ? await resolution.Provider!.GetState(compositeKey.ConnectorId, compositeKey.StaticTypeId, compositeKey.DynamicId, false).ConfigureAwait(false)
-                : await _mutableStateService.GetState(serverSpace, compositeKey).ConfigureAwait(false);
+                ? await resolution.Provider!.GetState(compositeKey.ConnectorId, compositeKey.StaticTypeId, compositeKey.DynamicId, false, context.CancellationToken).ConfigureAwait(false)
+                : await _mutableStateService.GetState(serverSpace, compositeKey, context.CancellationToken).ConfigureAwait(false);
             var response = MutableStateDtoBuilder.ToDto(compositeKey, mutableState);
             Loggers.MutableState.Verbose("Worker {agentInstanceId} mutable state {ConnectorId}@{@TypeId}/{DynamicId} ready", agentInstanceId, key.ConnectorId, key.TypeId, key.DynamicId);
             return response;
@@ -222,9 +222,9 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             long affected = resolution.Kind switch
             {
                 EffectiveMutableStateProviderResolutionKind.Capsule =>
-                    await resolution.Provider!.DeleteState(key, forceDelete).ConfigureAwait(false),
+                    await resolution.Provider!.DeleteState(key, forceDelete, context.CancellationToken).ConfigureAwait(false),
                 EffectiveMutableStateProviderResolutionKind.CapsuleNoProvider => 0L,
-                _ => await _mutableStateService.DeleteState(serverSpace, key, forceDelete).ConfigureAwait(false)
+                _ => await _mutableStateService.DeleteState(serverSpace, key, forceDelete, context.CancellationToken).ConfigureAwait(false)
             };
             var dto = new DeleteMutableStateResponseDto
             {
@@ -248,9 +248,9 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             long affected = resolution.Kind switch
             {
                 EffectiveMutableStateProviderResolutionKind.Capsule =>
-                    await resolution.Provider!.DeleteStates(connectorId).ConfigureAwait(false),
+                    await resolution.Provider!.DeleteStates(connectorId, context.CancellationToken).ConfigureAwait(false),
                 EffectiveMutableStateProviderResolutionKind.CapsuleNoProvider => 0L,
-                _ => await _mutableStateService.DeleteAllStates(serverSpace, connectorId).ConfigureAwait(false)
+                _ => await _mutableStateService.DeleteAllStates(serverSpace, connectorId, context.CancellationToken).ConfigureAwait(false)
             };
             var dto = new DeleteMutableStateResponseDto
             {
@@ -281,8 +281,8 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             // enlarged count, but in a different argument order, so keep each call's order as it
             // stands.
             var result = resolution.Kind == EffectiveMutableStateProviderResolutionKind.Capsule
-                ? await resolution.Provider!.ListStates(key.ConnectorId, key.StaticTypeId, key.DynamicId, offset, limit + 1).ConfigureAwait(false)
-                : await _mutableStateService.ListStates(serverSpace, key.ConnectorId, key.StaticTypeId, key.DynamicId, limit + 1, offset).ConfigureAwait(false);
+                ? await resolution.Provider!.ListStates(key.ConnectorId, key.StaticTypeId, key.DynamicId, offset, limit + 1, context.CancellationToken).ConfigureAwait(false)
+                : await _mutableStateService.ListStates(serverSpace, key.ConnectorId, key.StaticTypeId, key.DynamicId, limit + 1, offset, context.CancellationToken).ConfigureAwait(false);
             var dto = MutableStateDtoBuilder.ToDto(result, limit);
             
             return dto;
@@ -302,8 +302,8 @@ namespace Morph.Server.BusinessLogic.AgentSdk.RPCControllers
             // As with the single read, CapsuleNoProvider falls through to the workspace store
             // here.
             var snapshot = resolution.Kind == EffectiveMutableStateProviderResolutionKind.Capsule
-                ? await resolution.Provider!.GetStatesSnapshot(connectorId).ConfigureAwait(false)
-                : await _mutableStateService.GetSnapshot(serverSpace, connectorId).ConfigureAwait(false);
+                ? await resolution.Provider!.GetStatesSnapshot(connectorId, context.CancellationToken).ConfigureAwait(false)
+                : await _mutableStateService.GetSnapshot(serverSpace, connectorId, context.CancellationToken).ConfigureAwait(false);
             var dto = MutableStateDtoBuilder.ToDto(snapshot);
             
             return dto;
