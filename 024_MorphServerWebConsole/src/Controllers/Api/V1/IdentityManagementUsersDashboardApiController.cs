@@ -41,7 +41,7 @@ public class IdentityManagementUsersDashboardApiController : BaseApiController
         CancellationToken cancellationToken,
         [FromQuery(Name = "q")] string? queryTerm = null,
         [FromQuery(Name = "order")] SortOrderDto sortOrderDto = SortOrderDto.Ascending,
-        [FromQuery(Name = "orderBy")] UsersDashboardOrderByDto sortOrderByDto = UsersDashboardOrderByDto.LoginName,
+        [FromQuery(Name = "orderBy")] UsersDashboardOrderByDto sortOrderByDto = UsersDashboardOrderByDto.UserName,
         [FromQuery(Name = "offset")][Range(0, int.MaxValue)] int offset = 0,
         [FromQuery(Name = "limit")][Range(10, int.MaxValue)] int limit = 20)
     {
