@@ -33,7 +33,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// anything.
     /// </summary>
     [Route("api/v1/space/{spaceid}/web-automation/web-tasks")]
-    [TrackRecentSection(UsageTracker.TrackedFeature.WebTaskGateway)]
+    [TrackRecentSection(TrackedFeature.WebTaskGateway)]
     public class GatewayWebTasksApiController : FeatureBaseApiController
     {
         private readonly ICurrentContext _currentContext;

@@ -39,7 +39,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.WebAutomation
 
             return new WebTaskUpdateData(
                 dto.Name,
-                WebTaskVisibilityDtoBuilder.ToModel(dto.Visibility),
+                WebTaskVisibilityDtoBuilder.ToModel(dto.Visibility.Value),
                 MessageTextDtoMapper.ToModel(dto.Description),
                 UpdateParametersConfigurationMapper.ToModel(dto.Project, dto.Parameters),
                 WebTaskResultConfigurationDtoBuilder.ToModel(dto.ResultConfiguration)

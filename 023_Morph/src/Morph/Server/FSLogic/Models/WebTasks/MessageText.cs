@@ -22,6 +22,7 @@ namespace Morph.Server.FSLogic.Models.WebTasks
 
         public static MessageText NewPlainText(string text) => new PlainText(text);
         public static MessageText NewHtml(string html) => new Html(html);
+        public static MessageText PlainTextEmpty() => NewPlainText(string.Empty);
 
         public bool IsPlainText => this.Tag == Tags.PlainText;
         public bool IsHtml => this.Tag == Tags.Html;

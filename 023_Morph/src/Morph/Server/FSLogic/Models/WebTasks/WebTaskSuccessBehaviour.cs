@@ -26,6 +26,8 @@ namespace Morph.Server.FSLogic.Models.WebTasks
         public static WebTaskSuccessBehaviour NewRenderMessage(MessageText messageText) => new RenderMessage(messageText);
         public static WebTaskSuccessBehaviour NewUseLastStatusMessage(MessageText preservedText) => new UseLastStatusMessage(preservedText);
 
+        public static WebTaskSuccessBehaviour DoNothing() => NewNothing(MessageText.PlainTextEmpty());
+
         public bool IsNothing => this.Tag == Tags.Nothing;
         public bool IsRenderMessage => this.Tag == Tags.RenderMessage;
         public bool IsUseLastStatusMessage => this.Tag == Tags.UseLastStatusMessage;
