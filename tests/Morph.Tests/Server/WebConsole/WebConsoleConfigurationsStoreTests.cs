@@ -26,8 +26,7 @@ public class WebConsoleConfigurationsStoreTests
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", system)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", system));
 
     [Fact]
     public void An_assignment_committed_in_one_scope_is_read_in_the_next_and_a_stale_update_is_refused()

@@ -21,16 +21,6 @@ namespace Morph.Tests.Server.WebConsole;
 // endpoint is allowed (the licensing middleware answers 405 for each).
 public class WebConsoleCustomApiTests
 {
-    private sealed class SystemUsers : IEvaluatedUserIdentitiesService
-    {
-        public Task InitAsync() => Task.CompletedTask;
-        public Task RebuildSystemUsersAsync() => Task.CompletedTask;
-        public FSharpOption<EvaluatedUserIdentity> TryGet(UserId userId) =>
-            userId.Equals(UserId.FromString("usr_848caeaf106d4ab1b86694c85303690f")) || userId.Equals(UserId.FromString("usr_cc778c90c65b4d5bbc83b84901751199"))
-                ? FSharpOption<EvaluatedUserIdentity>.Some(new EvaluatedUserIdentity { claimsPrincipal = new ClaimsPrincipal() })
-                : null;
-    }
-
     // A call of the custom API route reaches the traffic entry point (its engine and the computations it hands runs to,
     // with the trigger webhook processor of the trigger host): the API server core hub starts the platform on the core
     // start, and without a licence no space's API server is runnable, so the environment prefix is not found (404).
@@ -38,8 +28,7 @@ public class WebConsoleCustomApiTests
     public async Task A_custom_api_call_of_the_started_server_finds_no_runnable_api_server_without_a_licence()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
         for (var wait = 0; wait < 100 && !platform.IsRunning; wait++)

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// The webhook gateway key pairs of the started program, kept in the server vault (in memory here): a generated pair
+// The webhook gateway key pairs of the started program, kept in the server vault: a generated pair
 // exported, removed and imported again is back under its hash; an export whose public key was changed is refused.
 public class WebConsoleGatewayKeystoreTests
 {
@@ -19,8 +19,7 @@ public class WebConsoleGatewayKeystoreTests
     public void An_exported_key_pair_imports_back_and_a_changed_one_is_refused()
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-keys-").FullName)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-keys-").FullName));
         using var client = factory.CreateClient();
         var keystore = factory.Services.GetRequiredService<IWebhookGatewayKeystore>();
 

@@ -38,11 +38,6 @@ namespace Morph.Tests.Server.WebConsole;
 [Collection("Licensing service")]
 public class WebConsoleInProcAgentTests
 {
-    public class Nothing : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-inproc-").FullName;
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>

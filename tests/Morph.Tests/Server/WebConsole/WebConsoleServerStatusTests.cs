@@ -17,16 +17,14 @@ namespace Morph.Tests.Server.WebConsole;
 // The server status in the started program: once each feature core (API server, tasks, data catalog, web
 // automation) has reported its start on the program's event bus, the server counts as started and the status API
 // says so; the status page answers 503 either way, as its code does. Every core reports by itself once the host
-// serves (the web automation one once its orchestrator has brought up the spaces that use it: none here). The vault in memory gives the service users and the anonymous caller
-// of the status API their identities (see WebConsoleSignInTests).
+// serves (the web automation one once its orchestrator has brought up the spaces that use it: none here).
 public class WebConsoleServerStatusTests
 {
     [Fact]
     public async Task The_server_is_started_once_the_feature_cores_report_on_its_bus()
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-status-").FullName)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-status-").FullName));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<IGlobalServerStatusService>();
 

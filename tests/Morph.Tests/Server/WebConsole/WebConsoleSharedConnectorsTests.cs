@@ -92,7 +92,7 @@ public class WebConsoleSharedConnectorsTests
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault()).AddSingleton<IStartupFilter, LoopbackCaller>()));
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
         using var client = factory.CreateClient();
         var token = await SignIn(factory.Services, client);
         var id = Guid.NewGuid();

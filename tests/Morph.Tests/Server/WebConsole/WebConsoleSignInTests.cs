@@ -26,47 +26,19 @@ namespace Morph.Tests.Server.WebConsole;
 // A user of the server's own identity provider (here an administrator) signs in to the web console: the sign-in
 // page, a request token from the nonce endpoint, the password proven against it (never sent itself), the session
 // cookie; the session token makes the next request the user's, and opens the admin settings that are refused
-// without it. The server vault keeps its keys with Windows data
-// protection, which this machine has not: a vault in memory takes its place; the rest is the program's start.
+// without it. Nothing is handed in: the program's start, with its own server vault.
 public class WebConsoleSignInTests
 {
-    internal sealed class MemoryVault : IProviderCredentialsVault, IDbSignaturesVault, IServerCredentialVault
-    {
-        private readonly Dictionary<string, ProviderCredentialsContainer> providers = new();
-        private readonly Dictionary<string, DbSignatureCredentialContainer> signatures = new();
-        private readonly Dictionary<string, System.Xml.Linq.XDocument> gatewayKeys = new(), hostKeys = new();
-        private readonly Dictionary<string, string> spacePasswords = new();
-        public string DatabasePath => ":memory:";
-        public KeyValuePair<string, System.Xml.Linq.XDocument>[] ReadAllGatewayKeys() => gatewayKeys.ToArray();
-        public void DeleteGatewayKey(string publicKeyHash) => gatewayKeys.Remove(publicKeyHash);
-        public void SaveGatewayKey(string publicKeyHash, System.Xml.Linq.XDocument body) => gatewayKeys[publicKeyHash] = body;
-        public KeyValuePair<string, System.Xml.Linq.XDocument>[] ReadAllSftpServerHostKeys() => hostKeys.ToArray();
-        public void SaveSftpServerHostKey(string publicKeyHash, System.Xml.Linq.XDocument body) => hostKeys[publicKeyHash] = body;
-        public void DeleteSftpServerHostKey(string publicKeyHash) => hostKeys.Remove(publicKeyHash);
-        public string LoadSpaceReadPassword(string spaceName, string repositoryThumbprint) => spacePasswords.GetValueOrDefault(spaceName + "/" + repositoryThumbprint)!;
-        public void SaveSpaceReadPassword(string spaceName, string repositoryThumbprint, string password) => spacePasswords[spaceName + "/" + repositoryThumbprint] = password;
-        public int DeleteSpacePasswords(string spaceName) => spacePasswords.Keys.Where(k => k.StartsWith(spaceName + "/")).ToList().Count(spacePasswords.Remove);
-        public void CopyDatabaseTo(string backupFilename) => throw new NotSupportedException();
-        public ProviderCredentialsContainer GetProviderCredentials(string id) => providers.GetValueOrDefault(id)!;
-        public ProviderCredentialsContainer[] GetAllProviderCredentials() => providers.Values.ToArray();
-        public void UpsertProviderCredentials(ProviderCredentialsContainer container) => providers[container.Id] = container;
-        public void DeleteProviderCredentials(string id) => providers.Remove(id);
-        public DbSignatureCredentialContainer[] ReadAllDbSignatureCredentials() => signatures.Values.ToArray();
-        public void SaveDbSignatureCredential(string credentialId, DbSignatureCredentialContainer container) => signatures[credentialId] = container;
-        public void DeleteDbSignature(string credentialId) => signatures.Remove(credentialId);
-    }
-
     internal static string HexSha256(string text) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text)));
 
     internal static async Task<JObject> Json(HttpResponseMessage response) => JObject.Parse(await response.Content.ReadAsStringAsync());
 
     internal static string Field(JToken json, string name) => (string)((JObject)json).GetValue(name, StringComparison.OrdinalIgnoreCase)!;
 
-    // The program's own start on a new system folder, with the vault in memory.
+    // The program's own start on a new system folder.
     internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
-            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())));
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName));
 
     // The user as the identity management makes one: an active account allowed the web administration, and its
     // password kept as setting it keeps it (the lower-case SHA-256 of the password, encrypted with the key of the

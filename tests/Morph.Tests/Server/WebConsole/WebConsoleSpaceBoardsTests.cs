@@ -23,8 +23,7 @@ public class WebConsoleSpaceBoardsTests
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-boards-").FullName)
-            .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new MemoryVault())
-                .AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         using var client = factory.CreateClient();
         var token = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.BoardsSee, SpaceRolePermission.BoardsCreateEditDelete);
 

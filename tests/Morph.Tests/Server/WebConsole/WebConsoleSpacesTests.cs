@@ -21,25 +21,11 @@ namespace Morph.Tests.Server.WebConsole;
 // licence no catalog space is licensed, so the new space has no data catalog.
 public class WebConsoleSpacesTests
 {
-    // The server vault keeps its keys with Windows data protection, so here the identities service has no users: the
-    // system user the spaces manager acts as (it creates the Default space repository) and the anonymous user of the
-    // request are handed in.
-    private sealed class SystemUsers : IEvaluatedUserIdentitiesService
-    {
-        public Task InitAsync() => Task.CompletedTask;
-        public Task RebuildSystemUsersAsync() => Task.CompletedTask;
-        public FSharpOption<EvaluatedUserIdentity> TryGet(UserId userId) =>
-            userId.Equals(UserId.FromString("usr_848caeaf106d4ab1b86694c85303690f")) || userId.Equals(UserId.FromString("usr_cc778c90c65b4d5bbc83b84901751199"))
-                ? FSharpOption<EvaluatedUserIdentity>.Some(new EvaluatedUserIdentity { claimsPrincipal = new ClaimsPrincipal() })
-                : null;
-    }
-
     [Fact]
     public async Task A_space_created_in_the_started_server_is_listed_over_http()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => services.AddSingleton<IEvaluatedUserIdentitiesService, SystemUsers>()));
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
 
         var created = await factory.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest

@@ -29,8 +29,6 @@ namespace Morph.Tests.Server.WebConsole;
 // trigger coordinator, and a schedule trigger put on a task as the triggers API puts it (the coordinator's CreateTrigger)
 // comes due, fires, is shown with its last firing in the tasks list of the API, and is configured again from the task
 // file when the server starts anew; the scheduler of the tasks' own schedules starts a task whose schedule comes due.
-// Handed in as in WebConsoleSpaceTasksTests (the vaults need Windows data protection; the trigger host router and the
-// space file resolver wait on other features).
 public class WebConsoleTaskTriggersTests
 {
     // The computations service as the scheduler reaches it: each task start asked of it is kept.
@@ -47,20 +45,15 @@ public class WebConsoleTaskTriggersTests
 
     // The scheduler of the tasks' own schedules, started with the server and given the tasks of each space as its task
     // feature starts, starts a task whose schedule comes due through the computations (handed in here, so that the
-    // start asked of them is seen). The server is marked started here as its core events hub marks it once the API
-    // server, tasks, catalog and web automation cores have all started (the first and last are not registered yet), and
-    // the hub of the server start, which the program cannot build yet (its agents orchestrator waits on the webhook
-    // gateway messages service), is added with the vaults handed in.
+    // start asked of them is seen) once the server counts as started.
     [Fact]
     public async Task A_task_whose_own_schedule_comes_due_is_started_by_the_scheduler()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
         using var factory = Server(systemFolder, services => services
-            .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>())
-            .AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>());
+            .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>()));
         using var client = factory.CreateClient();
         var tasks = (await DefaultSpaceTasks(factory.Services)).ServerTasksRepository.SpaceTasks;
-        factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>().SetStep(Morph.Server.BusinessLogic.Services.GlobalServerStatus.Started);
         var job = tasks.BuildEmptyJob();
         job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
         job.Schedule = new OnceSchedule(DateTime.Now.AddSeconds(1));
@@ -74,10 +67,7 @@ public class WebConsoleTaskTriggersTests
 
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder, Action<IServiceCollection>? more = null) =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
-            .ConfigureTestServices(services => (more ?? (_ => { }))(services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())
-                .AddSingleton(DispatchProxy.Create<IServerCredentialVault, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<ITriggerHostToCoordinatorRouter, WebConsoleInProcAgentTests.Nothing>())
-                .AddSingleton(DispatchProxy.Create<Morph.FSContracts.RunEnvironments.IServerSpaceFileResolver, WebConsoleInProcAgentTests.Nothing>()))));
+            .ConfigureTestServices(services => more?.Invoke(services)));
 
     private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services)
     {

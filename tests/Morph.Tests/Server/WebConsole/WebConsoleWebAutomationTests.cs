@@ -27,8 +27,7 @@ public class WebConsoleWebAutomationTests
 {
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
         new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName));
 
     private static WebTaskEntity AddWebTask(IConfigurationsDbScope scope, WebSpaceId webSpace, string name) =>
         scope.WebTasksRepository.Create(new CreateWebTaskDbRequest(webSpace,
@@ -106,8 +105,7 @@ public class WebConsoleWebAutomationResolverTests
     public async Task A_space_without_a_running_feature_resolves_to_none_and_its_state()
     {
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
-            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName)
-                .ConfigureTestServices(services => services.AddSingleton<IProviderCredentialsVault>(new WebConsoleSignInTests.MemoryVault())));
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>();
         for (var i = 0; i < 100 && !status.IsReady(); i++)
