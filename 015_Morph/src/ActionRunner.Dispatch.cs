@@ -244,6 +244,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnFieldCopier.CopyInputFields(Context, inputAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.DropboxCommandAction dropboxCommandAction)
+        {
+            return AwaitResult(global::DropboxCommandRunner.RunCommandAsync(Context, dropboxCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
         {
             return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
@@ -527,7 +531,6 @@ internal static partial class ActionRunner
 //   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
-//   DropboxCommandAction -> AwaitResult(DropboxCommandRunner.RunCommandAsync(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))

@@ -35,7 +35,7 @@ internal static partial class DropboxCommandRunner
             var cancel = context.CancellationToken;
             var connector = context.RequireConnector<DropboxDataConnector>(
                 (IActionWithDataConnector<DropboxDataConnector>)action);
-            var driver = new DropboxDriver(connector, context.engineSettings.driverSettings);
+            var driver = new DropboxDriver(connector, context.RunSessionConfig.FileSessionPool);
 
             // The driver is disposed whether the command completes or throws.
             return Ply.TplPrimitives.tryFinally<ActionResult>(
