@@ -106,7 +106,7 @@ internal static class ChartHelpers
                 var field = dataset.FindField(columnName);
                 if (OptionExt.IsSome(field))
                 {
-                    ColumnFormat format = TypeDetector.SuggestNumberFormat(field.Value);
+                    ColumnFormat format = TypeDetector.SuggestNumberFormat((Field)field.Value);
                     // Date-formatted category columns get line charts, all others get bars.
                     series.Style = ContractsUtil.IsDateColumnFormat(format) ? SeriesStyle.Line : SeriesStyle.Bar;
                 }
@@ -121,7 +121,7 @@ internal static class ChartHelpers
             var field = dataset.FindField(series.ColumnName);
             if (OptionExt.IsSome(field))
             {
-                ColumnType columnType = TypeDetector.SuggestColumnType(field.Value);
+                ColumnType columnType = TypeDetector.SuggestColumnType((Field)field.Value);
                 // Text and date columns can only be counted; other types are summed.
                 series.Aggregation = columnType == ColumnType.Text || columnType == ColumnType.Date
                     ? SeriesAggregation.Count
@@ -138,7 +138,7 @@ internal static class ChartHelpers
         {
             if (renderer.GetScaleFactor() >= 50d)
             {
-                series.Size = SeriesPlotSize.Large;
+                series.Size = SeriesPlotSize.Big;
                 return;
             }
             if (renderer.GetScaleFactor() >= 10d)
@@ -154,14 +154,10 @@ internal static class ChartHelpers
     {
         switch (style)
         {
-            case SeriesStyle.Area:
-                return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537213));
             case SeriesStyle.Bar:
                 return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537181));
             case SeriesStyle.Line:
                 return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537278));
-            case SeriesStyle.Scatter:
-                return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537116));
             default:
                 return null;
         }

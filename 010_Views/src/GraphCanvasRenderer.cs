@@ -4,6 +4,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
+using ChartStyleMode = Morph.CSContracts.ChartStyle;
+using SeriesDataSource = Morph.CSContracts.BarCompositionType;
+using SeriesKind = Morph.CSContracts.SeriesStyle;
 
 /// <summary>
 /// Renders a chart with its axis, header and plot area, a cursor line and the values under the mouse.
@@ -684,7 +687,7 @@ internal sealed class GraphCanvasRenderer
             foreach (SeriesRenderer dataSeries in GetPlotArea().GetSeries())
             {
                 // A series with no value at this index is left out of the list.
-                decimal? value = dataSeries.GetData().GetValue(index);
+                decimal? value = dataSeries.GetData().GetNumberValue(index);
                 if (!value.HasValue)
                 {
                     continue;
@@ -716,7 +719,7 @@ internal sealed class GraphCanvasRenderer
                     items.Add(new Tuple<string, Color, string>(
                         dataSeries.Name,
                         dataSeries.GetColor(),
-                        ContractsUtil.FormatNumber(truncated, dataSeries.GetFormat(), null)));
+                        ContractsUtil.FormatNumber(truncated, dataSeries.GetFormat().GetValueOrDefault(), null)));
                 }
             }
 
@@ -729,7 +732,7 @@ internal sealed class GraphCanvasRenderer
                 items.Add(new Tuple<string, Color, string>(
                     GetRuler().Name,
                     Colors.Transparent,
-                    GetRuler().GetSource().GetLabel(index)));
+                    GetRuler().GetSource().GetCellText(index)));
             }
         }
 
@@ -758,7 +761,7 @@ internal sealed class GraphCanvasRenderer
 
             foreach (SeriesRenderer dataSeries in GetPlotArea().GetSeries())
             {
-                decimal? value = dataSeries.GetData().GetValue(index);
+                decimal? value = dataSeries.GetData().GetNumberValue(index);
                 if (!value.HasValue)
                 {
                     continue;
@@ -785,7 +788,7 @@ internal sealed class GraphCanvasRenderer
                     items.Add(new Tuple<string, Color, string>(
                         dataSeries.Name,
                         dataSeries.GetColor(),
-                        ContractsUtil.FormatNumber(truncated, dataSeries.GetFormat(), null)));
+                        ContractsUtil.FormatNumber(truncated, dataSeries.GetFormat().GetValueOrDefault(), null)));
                 }
             }
 
@@ -797,7 +800,7 @@ internal sealed class GraphCanvasRenderer
                 items.Add(new Tuple<string, Color, string>(
                     GetRuler().Name,
                     Colors.Transparent,
-                    GetRuler().GetSource().GetLabel(index)));
+                    GetRuler().GetSource().GetCellText(index)));
             }
         }
 
@@ -888,11 +891,11 @@ internal sealed class GraphCanvasRenderer
         GetPlotArea().SetBounds(new Rect(viewBoundLeft, viewBoundTop, viewBoundWidth, viewBoundHeight));
 
         // With no header source or no samples, the scale factor keeps its previous value.
-        if (GetRuler().GetSource() is not null && GetRuler().GetSource().GetCount() > 0)
+        if (GetRuler().GetSource() is not null && GetRuler().GetSource().GetRowCount() > 0)
         {
             // Example: a plot area 350 wide with 100 samples in a vertical chart gives 3.5 pixels
             // per sample.
-            SetScaleFactor((IsVertical() ? viewBoundWidth : viewBoundHeight) / GetRuler().GetSource().GetCount());
+            SetScaleFactor((IsVertical() ? viewBoundWidth : viewBoundHeight) / GetRuler().GetSource().GetRowCount());
         }
 
         if (IsIntegerStep())
@@ -945,7 +948,7 @@ internal sealed class GraphCanvasRenderer
             return 0;
         }
 
-        return GetRuler().GetSource().GetCount();
+        return GetRuler().GetSource().GetRowCount();
     }
 
     /// <summary>

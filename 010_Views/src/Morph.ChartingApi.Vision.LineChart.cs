@@ -94,7 +94,7 @@ internal sealed class ChartSeriesBuilder
 		HashSet<string?> fieldNames = GetDataset() is null
 			? new HashSet<string?>()
 			: new HashSet<string?>(GetDataset()!.FieldNames);
-		GetChartView()!.SetOrientation(GetChartModel()!.Style == ChartStyle.Bars ? ChartStyleMode.Columns : ChartStyleMode.Lines);
+		GetChartView()!.SetOrientation(GetChartModel()!.Style);
 		GetChartView()!.SetSeriesData(GetChartModel()!.BarCompositionType);
 		GetChartView()!.GetPlotArea()!.SetIncludesZero(GetChartModel()!.YAxisIncludes0);
 		GetChartView()!.SetIntegerStep(GetChartModel()!.AutoScroll);
@@ -112,10 +112,10 @@ internal sealed class ChartSeriesBuilder
 				)
 			];
 			GetChartView()!.GetRuler()!.Name = GetChartModel()!.Category!.ColumnName;
-			GetChartView()!.GetRuler()!.SetCellReader(new DatasetCellReader(GetCategoryDataset()!, categoryColumn));
+			GetChartView()!.GetRuler()!.SetSource(new DatasetCellReader(GetCategoryDataset()!, categoryColumn));
 			// rowCount stays 0 without a category dataset, so the size limit below cannot trip in
 			// that case.
-			rowCount = GetChartView()!.GetRuler()!.GetCellReader()!.GetRowCount();
+			rowCount = GetChartView()!.GetRuler()!.GetSource()!.GetRowCount();
 		}
 		foreach (Series series in GetChartModel()!.Series!)
 		{
@@ -172,16 +172,12 @@ internal sealed class ChartSeriesBuilder
 				// Maps the series size through HelperUtil.Choose with the choices 1, 3 and 5.
 				renderer.SetDotSize(HelperUtil.Choose((int)series.Size, [1, 3, 5]));
 				renderer.Tag = series;
-				renderer.SetFormat(ColumnFormat.Text);
-				// Maximum and minimum series keep the text format; the others take the column's
-				// format unless it is a date format.
-				if (!HelperUtil.IsOneOf(series.Aggregation, SeriesAggregation.Maximum, SeriesAggregation.Minimum))
+				renderer.SetFormat(ColumnFormat.NoFormat);
+				// A series takes the column's format unless it is a date format.
+				ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, columnName);
+				if (!ContractsUtil.IsDateColumnFormat(format))
 				{
-					ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, columnName);
-					if (!ContractsUtil.IsDateColumnFormat(format))
-					{
-						renderer.SetFormat(format);
-					}
+					renderer.SetFormat(format);
 				}
 				// Ranges are calculated before the renderer is added to the plot area's series.
 				renderer.GetData()!.CalculateRange();
@@ -201,7 +197,7 @@ internal sealed class ChartSeriesBuilder
 	/// </summary>
 	public void BuildChartSeries()
 	{
-		GetChartView()!.SetOrientation(GetChartModel()!.Style == ChartStyle.Bars ? ChartStyleMode.Columns : ChartStyleMode.Lines);
+		GetChartView()!.SetOrientation(GetChartModel()!.Style);
 		GetChartView()!.SetSeriesData(GetChartModel()!.BarCompositionType);
 		GetChartView()!.GetPlotArea()!.SetIncludesZero(GetChartModel()!.YAxisIncludes0);
 		GetChartView()!.SetIntegerStep(GetChartModel()!.AutoScroll);
@@ -215,8 +211,8 @@ internal sealed class ChartSeriesBuilder
 					Tuple.Create<object, string>(GetChartModel()!.Category, ResourceStrings.GetString(548613856))
 				];
 			GetChartView()!.GetRuler()!.Name = GetChartModel()!.Category!.ColumnName;
-			GetChartView()!.GetRuler()!.SetCellReader(new DatasetCellReader(GetCategoryDataset()!, categoryColumn));
-			rowCount = GetChartView()!.GetRuler()!.GetCellReader()!.GetRowCount();
+			GetChartView()!.GetRuler()!.SetSource(new DatasetCellReader(GetCategoryDataset()!, categoryColumn));
+			rowCount = GetChartView()!.GetRuler()!.GetSource()!.GetRowCount();
 		}
 		List<Series> presentSeries = GetChartModel()!.Series!
 			.Where(item => !item.IsMissing)
@@ -257,14 +253,11 @@ internal sealed class ChartSeriesBuilder
 				renderer.SetKind(series.Style);
 				renderer.SetDotSize(HelperUtil.Choose((int)series.Size, [1, 3, 5]));
 				renderer.Tag = series;
-				renderer.SetFormat(ColumnFormat.Text);
-				if (!HelperUtil.IsOneOf(series.Aggregation, SeriesAggregation.Maximum, SeriesAggregation.Minimum))
+				renderer.SetFormat(ColumnFormat.NoFormat);
+				ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, columnName);
+				if (!ContractsUtil.IsDateColumnFormat(format))
 				{
-					ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, columnName);
-					if (!ContractsUtil.IsDateColumnFormat(format))
-					{
-						renderer.SetFormat(format);
-					}
+					renderer.SetFormat(format);
 				}
 				renderer.GetData()!.CalculateRange();
 				GetChartView()!.GetPlotArea()!.GetSeries()!.Add(renderer);
@@ -278,12 +271,12 @@ internal sealed class ChartSeriesBuilder
 	/// </summary>
 	public void UpdateSeriesStyles()
 	{
-		GetChartView()!.SetOrientation(GetChartModel()!.Style == ChartStyle.Bars ? ChartStyleMode.Columns : ChartStyleMode.Lines);
+		GetChartView()!.SetOrientation(GetChartModel()!.Style);
 		GetChartView()!.SetSeriesData(GetChartModel()!.BarCompositionType);
 		GetChartView()!.GetPlotArea()!.SetIncludesZero(GetChartModel()!.YAxisIncludes0);
 		GetChartView()!.SetIntegerStep(GetChartModel()!.AutoScroll);
 		GetChartView()!.SetMinimumStep(GetChartModel()!.MinPointDistance);
-		GetChartView()!.GetRuler()!.Refresh();
+		GetChartView()!.GetRuler()!.ResetMeasure();
 		if (GetChartView()!.IsActive())
 		{
 			List<Series> presentSeries = GetChartModel()!.Series!
@@ -305,16 +298,13 @@ internal sealed class ChartSeriesBuilder
 					renderer.SetColor(Color.FromArgb(series.Color.A, series.Color.R, series.Color.G, series.Color.B));
 					renderer.SetKind(series.Style);
 					renderer.SetDotSize(HelperUtil.Choose((int)series.Size, [1, 3, 5]));
-					renderer.SetFormat(ColumnFormat.Text);
-					if (!HelperUtil.IsOneOf(series.Aggregation, SeriesAggregation.Maximum, SeriesAggregation.Minimum))
+					renderer.SetFormat(ColumnFormat.NoFormat);
+					// Reads the format by the series column name, not by the mapped name that
+					// the build methods use.
+					ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, series.ColumnName!);
+					if (!ContractsUtil.IsDateColumnFormat(format))
 					{
-						// Reads the format by the series column name, not by the mapped name that
-						// the build methods use.
-						ColumnFormat format = ContractsUtil.GetColumnFormat(GetCategoryDataset()!, series.ColumnName!);
-						if (!ContractsUtil.IsDateColumnFormat(format))
-						{
-							renderer.SetFormat(format);
-						}
+						renderer.SetFormat(format);
 					}
 				}
 			}

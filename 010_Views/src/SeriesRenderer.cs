@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Morph.CSContracts;
+using SeriesKind = Morph.CSContracts.SeriesStyle;
 /// <summary>
 /// Draws one data series onto a chart as bars, lines, dots or dashes, in vertical or horizontal
 /// layout. The chart is fixed at construction, while data, kind, colour and dot size can change
@@ -146,10 +148,10 @@ internal sealed class SeriesRenderer
     /// </summary>
     public double GetBarWidth()
     {
-        if (GetChart().GetSeriesData() == BarLayout.Grouped)
+        if (GetChart().GetSeriesData() == BarCompositionType.Neighbors)
             return GetChart().GetPlotArea().GetGroupedBarWidth();
 
-        if (GetChart().GetSeriesData() == BarLayout.Stacked)
+        if (GetChart().GetSeriesData() == BarCompositionType.Bullet)
             return GetChart().GetPlotArea().BarWidth();
 
         var r = GetChart().GetPlotArea().BarWidth() - GetSeriesIndex() * GetChart().GetPlotArea().GetChartOverlayOffset() * 2;
@@ -162,11 +164,11 @@ internal sealed class SeriesRenderer
         // The slot centre is shifted left by half the bar width, which gives the bar's left edge.
         // Grouped series then step right by one grouped width per index.
         var eX = ChartHelpers.IndexToCoordinate(pos, start, GetChart().GetPlotArea().Bounds().Left + GetChart().GetHalfScaleFactor(), GetChart().GetScaleFactor()) - GetChart().GetPlotArea().BarWidth() / 2;
-        if (GetChart().GetSeriesData() == BarLayout.Grouped)
+        if (GetChart().GetSeriesData() == BarCompositionType.Neighbors)
         {
             eX += GetChart().GetPlotArea().GetGroupedBarWidth() * GetSeriesIndex();
         }
-        else if (GetChart().GetSeriesData() == BarLayout.Overlapped)
+        else if (GetChart().GetSeriesData() == BarCompositionType.Overlap)
         {
             // Overlapped bars shift by the overlay offset per index, but never past the slot
             // centre, so deep series stay inside their slot.
@@ -181,11 +183,11 @@ internal sealed class SeriesRenderer
     {
         // This mirrors GetBarOffsetX along the vertical axis, for horizontal bars.
         var eY = ChartHelpers.IndexToCoordinate(pos, start, GetChart().GetPlotArea().Bounds().Top + GetChart().GetHalfScaleFactor(), GetChart().GetScaleFactor()) - GetChart().GetPlotArea().BarWidth() / 2;
-        if (GetChart().GetSeriesData() == BarLayout.Grouped)
+        if (GetChart().GetSeriesData() == BarCompositionType.Neighbors)
         {
             eY += GetChart().GetPlotArea().GetGroupedBarWidth() * GetSeriesIndex();
         }
-        else if (GetChart().GetSeriesData() == BarLayout.Overlapped)
+        else if (GetChart().GetSeriesData() == BarCompositionType.Overlap)
         {
             var limit = eY + GetChart().GetPlotArea().BarWidth() / 2;
             eY += GetSeriesIndex() * GetChart().GetPlotArea().GetChartOverlayOffset();

@@ -1,4 +1,8 @@
-internal sealed class TileLayout {
+using SeriesKind = Morph.CSContracts.SeriesStyle;
+/// <summary>
+/// The plot area of a GraphCanvasRenderer: its bounds, its series and the bar widths they share.
+/// </summary>
+internal sealed class PlotArea {
     private System.Windows.Rect bounds;
     private GraphCanvasRenderer host;
     private bool isActive;
@@ -8,7 +12,9 @@ internal sealed class TileLayout {
     private double itemOffset;
     private ChartItemCollection items = new ChartItemCollection();
 
-    public TileLayout(GraphCanvasRenderer b) {
+    private bool includesZero;
+
+    public PlotArea(GraphCanvasRenderer b) {
         SetHost(b);
     }
 
@@ -23,6 +29,25 @@ internal sealed class TileLayout {
     public System.Windows.Rect GetBounds() {
         return bounds;
     }
+
+    public System.Windows.Rect Bounds() => GetBounds();
+
+    public ChartItemCollection GetSeries() => GetItems();
+
+    public SeriesRenderer CreateSeries() => CreateItem();
+
+    public double BarWidth() => GetContentWidth();
+
+    public double GetGroupedBarWidth() => GetItemWidth();
+
+    public double GetChartOverlayOffset() => GetItemOffset();
+
+    /// <summary>
+    /// Whether the value range of every series takes in 0 (the chart's "Y axis includes 0").
+    /// </summary>
+    public bool IsZeroBased() => includesZero;
+
+    public void SetIncludesZero(bool b) => includesZero = b;
 
     public void SetBounds(System.Windows.Rect b) {
         bounds = b;

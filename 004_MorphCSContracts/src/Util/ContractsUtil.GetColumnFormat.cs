@@ -21,6 +21,16 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The display format of the column of that name in a calculated dataset (the chart's category dataset);
+        /// NoFormat when it has no column of that name.
+        /// </summary>
+        public static ColumnFormat GetColumnFormat(IDataset dataset, string columnName)
+        {
+            var field = dataset == null || columnName == null ? null : dataset.FindField(columnName);
+            return field == null ? ColumnFormat.NoFormat : field.Value.MetaColumn.Format;
+        }
+
+        /// <summary>
         /// The column of that name in the dataset; null while the dataset is not calculated or has no column of
         /// that name.
         /// </summary>
