@@ -50,8 +50,8 @@ internal sealed class AnalysisChartControl : AnalysisObjectControlBase
         {
             this.ModelChangedCallback?.Invoke();
         });
-        this.GetModel().ViewPropertiesRequested += new ObjectEventHandler<Tuple<NamedItemCollection, List<DataGridColumn>>>(this.UIControl_ViewPropertiesRequested);
-        this.GetModel().OpenSeriesPropertiesRequested += new ObjectEventHandler<int>(this.UIControl_OpenSeriesPropertiesRequested);
+        this.GetModel().SeriesDropped += new ObjectEventHandler<Tuple<NamedItemCollection, List<DataGridColumn>>>(this.UIControl_ViewPropertiesRequested);
+        this.GetModel().SeriesDoubleClick += new ObjectEventHandler<int>(this.UIControl_OpenSeriesPropertiesRequested);
         this.GetModel().CategoryDropped += new ObjectEventHandler<Tuple<NamedItemCollection, List<DataGridColumn>>>(this.UIControl_CategoryDropped);
         this.GetModel().SelectionChanged += new ObjectEventHandler<Tuple<NamedItemCollection, bool>>(this.UIControl_SelectionChanged);
         // The pending selection is pushed into the model before the change completes and is never
@@ -81,7 +81,7 @@ internal sealed class AnalysisChartControl : AnalysisObjectControlBase
 
     public GraphCanvasRenderer GetChartSource()
     {
-        return this.GetModel().GetChartState().GetRenderer();
+        return this.GetModel().GetChartHistory();
     }
 
     #endregion Properties

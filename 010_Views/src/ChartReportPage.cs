@@ -57,8 +57,8 @@ internal sealed class ChartReportPage : ReportHostControl
 		if (GetReportTable().IsTableMissing)
 		{
 			_ExpressionProvider = null;
-			_ImageControl.GetViewport().SetIsImageVisible(false);
-			_ImageControl.GetViewport().SetMessage(ResourceStrings.GetString(548522725));
+			_ImageControl.GetViewport().SetActive(false);
+			_ImageControl.GetViewport().SetDisplayText(ResourceStrings.GetString(548522725));
 			_ImageControl.RefreshScroll();
 			_LegendControl.SetChart(null);
 			_LegendControl.Refresh();
@@ -66,8 +66,8 @@ internal sealed class ChartReportPage : ReportHostControl
 		else if (GetReportTable().IsAnalysisObjectMissing)
 		{
 			_ExpressionProvider = null;
-			_ImageControl.GetViewport().SetIsImageVisible(false);
-			_ImageControl.GetViewport().SetMessage(ResourceStrings.GetString(548522625));
+			_ImageControl.GetViewport().SetActive(false);
+			_ImageControl.GetViewport().SetDisplayText(ResourceStrings.GetString(548522625));
 			_ImageControl.RefreshScroll();
 			_LegendControl.SetChart(null);
 			_LegendControl.Refresh();
@@ -93,7 +93,7 @@ internal sealed class ChartReportPage : ReportHostControl
 		return 1;
 	}
 
-	public override bool IsReportAvailable() => _ImageControl.GetViewport().GetErrorCount() > 0;
+	public override bool IsReportAvailable() => _ImageControl.GetViewport().GetSampleCount() > 0;
 
 	public override void DrawPdf(XGraphics g, PageSetupBase pageSetup, double left, double top, double width, double height)
 	{
@@ -104,9 +104,17 @@ internal sealed class ChartReportPage : ReportHostControl
 
 		if (_ImageControl.GetSnapshot() != null)
 		{
-			using (XImage image = XImage.FromBitmapSource(_ImageControl.GetSnapshot()))
+			// PDFsharp reads the snapshot as a PNG stream.
+			using (var png = new System.IO.MemoryStream())
 			{
-				g.DrawImage(image, new XRect(PageLayoutHelper.GetHeightWithMargin(left, pageSetup), PageLayoutHelper.GetWidthWithMargin(top, pageSetup), FreeVersionNotice.ConvertWidth(width), FreeVersionNotice.ConvertHeight(chartTop)));
+				var encoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
+				encoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(_ImageControl.GetSnapshot()));
+				encoder.Save(png);
+				png.Position = 0;
+				using (XImage image = XImage.FromStream(png))
+				{
+					g.DrawImage(image, new XRect(PageLayoutHelper.GetHeightWithMargin(left, pageSetup), PageLayoutHelper.GetWidthWithMargin(top, pageSetup), FreeVersionNotice.ConvertWidth(width), FreeVersionNotice.ConvertHeight(chartTop)));
+				}
 			}
 		}
 

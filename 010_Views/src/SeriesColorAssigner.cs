@@ -67,9 +67,9 @@ internal sealed class SeriesColorAssigner
                 series.Color = GetOddPalette()[i];
                 break;
             }
-            case SeriesStyle.Spline:
+            case SeriesStyle.Line:
             {
-                // Works like the bar case, but over the even palette, so splines and bars never
+                // Works like the bar case, but over the even palette, so lines and bars never
                 // share a colour.
                 var i = ColorFromIndex_spline();
                 if (i == -1)
@@ -86,8 +86,8 @@ internal sealed class SeriesColorAssigner
             }
             default:
             {
-                // Every other style falls back to the full 12-colour palette. Only point-scatter
-                // and line-scatter series are counted for the index.
+                // Every other style falls back to the full 12-colour palette. Only dot
+                // and dash series are counted for the index.
                 var i = ColorFromIndex_other();
                 if (i == -1)
                 {
@@ -105,12 +105,12 @@ internal sealed class SeriesColorAssigner
     }
 
     private int BarCount() { return seriesCollection.Count(b => b.Style == SeriesStyle.Bar); }
-    private int SplineCount() { return seriesCollection.Count(b => b.Style == SeriesStyle.Spline); }
+    private int SplineCount() { return seriesCollection.Count(b => b.Style == SeriesStyle.Line); }
     private int OtherCount()
     {
-        // Counts only the two scatter styles, even though the default branch also handles any
+        // Counts only the dot and dash styles, even though the default branch also handles any
         // other style.
-        return seriesCollection.Count(b => HelperUtil.IsOneOf(b.Style, SeriesStyle.PointScatter, SeriesStyle.LineScatter));
+        return seriesCollection.Count(b => HelperUtil.IsOneOf(b.Style, SeriesStyle.Dot, SeriesStyle.Dash));
     }
 
     private int ColorFromIndex_bar()
@@ -122,13 +122,13 @@ internal sealed class SeriesColorAssigner
     }
     private int ColorFromIndex_spline()
     {
-        var series = seriesCollection.LastOrDefault(b => b.Style == SeriesStyle.Spline);
+        var series = seriesCollection.LastOrDefault(b => b.Style == SeriesStyle.Line);
         if (series == null) { return -1; }
         return GetEvenPalette().IndexOf(series.Color);
     }
     private int ColorFromIndex_other()
     {
-        var series = seriesCollection.LastOrDefault(b => HelperUtil.IsOneOf(b.Style, SeriesStyle.PointScatter, SeriesStyle.LineScatter));
+        var series = seriesCollection.LastOrDefault(b => HelperUtil.IsOneOf(b.Style, SeriesStyle.Dot, SeriesStyle.Dash));
         if (series == null) { return -1; }
         return GetColorStructPalette().IndexOf(series.Color);
     }

@@ -97,7 +97,7 @@ namespace Morph.Charting
 		/// <summary>Gets the <see cref="ChartLegendControl"/>'s <see cref="ChartEditorPanel"/>.</summary>
 		public ChartEditorPanel ChartCoreControl { get; private set; }
 
-		private ScrollHostControl ChartControl => ChartCoreControl?.GetChartState();
+		private ScrollHostControl ChartControl => ChartCoreControl?.GetScrollHost();
 
 		private Morph.CSContracts.Charting.ChartCore ChartCore => ChartCoreControl?.GetChart();
 

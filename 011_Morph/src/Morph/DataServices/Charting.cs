@@ -17,6 +17,14 @@ namespace Morph.DataServices
     /// </summary>
     public static class Charting
     {
+        /// <summary>
+        /// The chart's data from a dataset the views hold as IDataset (a built Dataset as it is, another one copied).
+        /// </summary>
+        public static Field[] Execute(IDataset dataset, ChartConfig config, CancellationToken token)
+        {
+            return Execute(dataset as Dataset ?? new Dataset(dataset.ToFields(token)), config, token);
+        }
+
         public static Field[] Execute(Dataset dataset, ChartConfig config, CancellationToken token)
         {
             var category = config.Category;
