@@ -44,7 +44,7 @@ namespace Morph.Charting
             cboSortColumnName.LoadItemsFromStrings(null, this.Category.SortColumnName, false);  // (ColumnNames don't exist)
 
          this.SortType = this.Category.SortType;
-         cboSortSeries.LoadItemsFromObjects(this.ChartCore.Series, this.Category.SortSeries, new SeriesComparer(ignoreDisplayNames: false));
+         cboSortSeries.LoadItemsFromObjects(this.ChartCore.Series, this.Category.SortSeries, new SeriesComparer(false));
          // The default value and Concatenate are passed as excluded choices, so neither can be
          // chosen for sorting.
          cboAggregation.Initialize(this.Category.SortColumnAggregation, new[] { default(Aggregation), Aggregation.Concatenate });
@@ -72,7 +72,7 @@ namespace Morph.Charting
             this.Category.SortSeries = null;
          }
 
-         cboSortSeries.LoadItemsFromObjects(this.ChartCore.Series, this.Category.SortSeries, new SeriesComparer(ignoreDisplayNames: false));
+         cboSortSeries.LoadItemsFromObjects(this.ChartCore.Series, this.Category.SortSeries, new SeriesComparer(false));
       }
 
       /// <summary>
@@ -86,7 +86,7 @@ namespace Morph.Charting
             if (!cboSortColumnName.ValidateRequired("Sort Column", beforeMessageCallback))
                return false;
 
-            if (!cboAggregation.ValidateNotNone("Aggregation", beforeMessageCallback))
+            if (!cboAggregation.ValidateRequired("Aggregation", beforeMessageCallback))
                return false;
          }
 
