@@ -67,7 +67,7 @@ namespace Views
 			for (var index = 0; index <= this.palette.Count - 1; index++)
 			{
 				var swatch = new ColorSwatchButton();
-				swatch.SetCornerStyle(Morph.CSContracts.Util.NumberUtil.IsEvenNumber(index + 1) ? CornerStyle.DEFAULT : CornerStyle.BORDERED);
+				swatch.SetCornerStyle(Morph.CSContracts.Util.NumberUtil.IsEvenNumber(index + 1) ? CornerStyle.Right : CornerStyle.Left);
 				swatch.Width = 12;
 				swatch.Height = 24;
 				swatch.SetColor(this.palette[index]);
