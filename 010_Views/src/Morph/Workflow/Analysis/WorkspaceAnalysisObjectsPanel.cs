@@ -97,7 +97,7 @@ namespace Morph.Workflow.Analysis
         {
             // Modal dialog owned by this panel's window; its result is the return value, which the
             // base class uses to decide the edit happened.
-            return ChartPropertiesDialog.EditChart(_tblCtl, GetSelectedChartControl().DataPlot, GetSelectedChartControl().MetaDataset, AnalysisView, AnalysisChartDialogLocationAndSize, Window.GetWindow(this));
+            return ChartPropertiesDialog.EditChart(_tblCtl, GetSelectedChartControl().AnalysisObject, GetSelectedChartControl().MetaDataset, AnalysisView, AnalysisChartDialogLocationAndSize, Window.GetWindow(this));
         }
 
         protected override bool ShowCrossTablePropertiesDialog()
