@@ -463,11 +463,12 @@ internal abstract class ObjectWrapPanel : WrapPanel
             Point position = e.GetPosition(target);
             isContainer = isContainer || position.X > target.ActualWidth / 2;
         }
-        // If the visible indicator matches the drop target, its corrected index and marker state
-        // decide the position; otherwise the index is worked out again from the target.
+        // If the visible indicator matches the drop target, the position of the chip it marks (0 on
+        // the panel itself) and its marker state decide the position; otherwise the index is worked
+        // out again from the target.
         if (this._dragAdorner != null && ((target != null && this._dragAdorner.AdornedElement == target) || (target == null && this._dragAdorner.AdornedElement == this)))
         {
-            OnItemDropped(format, _dragAdorner.GetCorrectedIndex(), this._dragAdorner.AreMarkersShown(), true);
+            OnItemDropped(format, target == null ? 0 : GetItems().IndexOf(target), this._dragAdorner.AreMarkersShown(), true);
         }
         else
         {
