@@ -23,20 +23,22 @@ namespace Morph.Charting
 
          // Button order must match SeriesStyle numbering, because the SeriesStyle property casts
          // SelectedIndex straight to the enum.
-         this.ctlStyle.AddImageButton(SeriesStyle.Column.ToString(), ResourceLoader.GetImage("ChartColumn"), null, null, null, null, true, Orientation.Vertical, null);
          this.ctlStyle.AddImageButton(SeriesStyle.Line.ToString(), ResourceLoader.GetImage("ChartLine"), null, null, null, null, true, Orientation.Vertical, null);
-         this.ctlStyle.AddImageButton(SeriesStyle.Area.ToString(), ResourceLoader.GetImage("ChartArea"), null, null, null, null, true, Orientation.Vertical, null);
-         this.ctlStyle.AddImageButton(SeriesStyle.Point.ToString(), ResourceLoader.GetImage("ChartPoint"), null, null, null, null, true, Orientation.Vertical, null);
+         this.ctlStyle.AddImageButton(SeriesStyle.Bar.ToString(), ResourceLoader.GetImage("ChartColumn"), null, null, null, null, true, Orientation.Vertical, null);
+         this.ctlStyle.AddImageButton(SeriesStyle.Dot.ToString(), ResourceLoader.GetImage("ChartPoint"), null, null, null, null, true, Orientation.Vertical, null);
+         this.ctlStyle.AddImageButton(SeriesStyle.Dash.ToString(), null, null, null, null, null, true, Orientation.Vertical, null);
 
          // Aggregation.
-         this.ctlAggregation.AddItems(new[] { "Sum", "Average", "Minimum", "Maximum" });
+         // Item order must match SeriesAggregation numbering; the Aggregation property casts
+         // SelectedIndex to the enum.
+         this.ctlAggregation.AddItems(new[] { "Sum", "Count", "Count Distinct", "Average" });
 
          // Size.
          this.ctlSize.AddButton(SeriesPlotSize.Small.ToString(), new Path { Fill = Brushes.Black, Data = new EllipseGeometry(new Point(1, 1), 1, 1) }, 24, 24, null);  // (New instances for each one...)
          // Button order must match SeriesPlotSize numbering; the Size property casts SelectedIndex
          // to the enum.
-         this.ctlSize.AddButton(SeriesPlotSize.Regular.ToString(), new Path { Fill = Brushes.Black, Data = new EllipseGeometry(new Point(3, 3), 3, 3) }, 24, 24, null);
-         this.ctlSize.AddButton(SeriesPlotSize.Large.ToString(), new Path { Fill = Brushes.Black, Data = new EllipseGeometry(new Point(5, 5), 5, 5) }, 24, 24, null);
+         this.ctlSize.AddButton(SeriesPlotSize.Medium.ToString(), new Path { Fill = Brushes.Black, Data = new EllipseGeometry(new Point(3, 3), 3, 3) }, 24, 24, null);
+         this.ctlSize.AddButton(SeriesPlotSize.Big.ToString(), new Path { Fill = Brushes.Black, Data = new EllipseGeometry(new Point(5, 5), 5, 5) }, 24, 24, null);
       }
 
       public MetaDataset MetaDataset { get; private set; }
@@ -84,7 +86,7 @@ namespace Morph.Charting
             cboColumnName.LoadItemsFromStrings(null, this.Series.ColumnName, false);  // (ColumnNames don't exist)
 
          this.Aggregation = this.Series.Aggregation;
-         this.Color = this.Series.Color.ToWindowsColor();
+         this.Color = WpfColorMapper.ToWindowsColor(this.Series.Color);
          this.Size = this.Series.Size;
       }
 
@@ -108,7 +110,7 @@ namespace Morph.Charting
          this.Series.Style = this.SeriesStyle;
          this.Series.ColumnName = this.ColumnName;
          this.Series.Aggregation = this.Aggregation;
-         this.Series.Color = this.Color.ToColorContainer();
+         this.Series.Color = WpfColorMapper.ToColorContainer(this.Color);
          this.Series.Size = this.Size;
 
          return true;
