@@ -295,7 +295,9 @@ public class Program
         // space roles: the roles and role assignments commands with the handlers of their awaitable commands (a new
         // user's enrolment into spaces among them), and the hub that gives each space that appears, is created or has
         // its access settings changed its built-in roles (as the 021 users module registers them; it stays out).
+        // The roles query serves the space ACL roles API.
         builder.Services.AddSingleton<IRolesCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.RolesCommandsHandler>();
+        builder.Services.AddSingleton<IRolesQueryService, Morph.Server.BusinessLogic.Services.IdentityManagement.RolesQueryService>();
         builder.Services.AddSingleton<IRoleAssignmentCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.RoleAssignmentCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.RoleManagementAwaitableHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.RoleAssignmentAwaitableHandler>();

@@ -19,7 +19,7 @@ namespace Morph.Tests.Server.WebConsole;
 // makes it (no vault handed in), on Kestrel as the README starts it.
 public class WebConsoleNewUserTests
 {
-    private static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start(string systemFolder = null)
+    internal static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start(string systemFolder = null)
     {
         systemFolder ??= Directory.CreateTempSubdirectory("morph-new-").FullName;
         var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
@@ -29,7 +29,7 @@ public class WebConsoleNewUserTests
         return (factory, systemFolder);
     }
 
-    private static HttpClient Tcp(WebApplicationFactory<Morph.Server.WebConsole.Program> factory) => new()
+    internal static HttpClient Tcp(WebApplicationFactory<Morph.Server.WebConsole.Program> factory) => new()
     {
         BaseAddress = new Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(x => x.StartsWith("http://127.0.0.1"))),
     };

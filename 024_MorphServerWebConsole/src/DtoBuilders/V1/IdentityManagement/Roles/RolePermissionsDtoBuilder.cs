@@ -19,35 +19,13 @@ public static class RolePermissionsDtoBuilder
     /// </summary>
     private static readonly List<(SpaceRolePermission Model, RolePermissionDto Dto)> Array1 = new()
     {
-        (SpaceRolePermission.LauncherView, RolePermissionDto.ApplicationLaunchEditLauncherLinksPermission),
-        (SpaceRolePermission.TasksTriggerManually, RolePermissionDto.ApplicationLaunchExecuteTasksPermission),
-        (SpaceRolePermission.TasksCreateUpdateAndDelete, RolePermissionDto.ApplicationLaunchManageTaskTemplatesPermission),
-        (SpaceRolePermission.TasksView, RolePermissionDto.DataIntegrationTaskTemplatesViewPermission),
-        (SpaceRolePermission.TasksAndQueuesView, RolePermissionDto.DataIntegrationExecutedTasksPermission),
-        (SpaceRolePermission.TasksAndQueuesCancel, RolePermissionDto.DataIntegrationExecutedTasksCancelTasksCommandsPermission),
-        (SpaceRolePermission.TasksAndQueuesAssignWorkers, RolePermissionDto.DataIntegrationExecutedTasksAssignWorkersCommandsPermission),
-        (SpaceRolePermission.AutomationView, RolePermissionDto.SchedulingViewAutomationConfigurationPermission),
-        (SpaceRolePermission.AutomationCreateUpdateAndDelete, RolePermissionDto.SchedulingManageAutomationConfigurationPermission),
-        (SpaceRolePermission.TaskDefinitionsCreateUpdateAndDelete, RolePermissionDto.ApplicationLaunchManageTaskTemplateConfigurationPermission),
-        (SpaceRolePermission.AgentsInstall, RolePermissionDto.DataIntegrationWorkerInstallationPermission),
-        (SpaceRolePermission.AgentsView, RolePermissionDto.DataIntegrationWorkersPermission),
-        (SpaceRolePermission.AgentsCreateGroups, RolePermissionDto.DataIntegrationWorkersCreateGroupsPermission),
-        (SpaceRolePermission.AgentsRenameGroups, RolePermissionDto.DataIntegrationWorkersRenameGroupsPermission),
-        (SpaceRolePermission.AgentsRemoveAgents, RolePermissionDto.DataIntegrationWorkersRemoveAgentsFromGroupPermission),
-        (SpaceRolePermission.AgentsAssignAgentGroups, RolePermissionDto.DataIntegrationWorkersAssignAgentsToGroupPermission),
-        (SpaceRolePermission.SpaceRolesView, RolePermissionDto.IdentityManagementRolesViewPermission),
-        (SpaceRolePermission.SpaceRolesCreateUpdateAndDelete, RolePermissionDto.IdentityManagementRolesManagePermission),
-        (SpaceRolePermission.SpaceRolesAssign, RolePermissionDto.IdentityManagementRolesAssignRolesPermission),
-        (SpaceRolePermission.SpaceRolesUsersView, RolePermissionDto.IdentityManagementUsersViewPermission),
-        (SpaceRolePermission.SpaceRolesUsersManage, RolePermissionDto.IdentityManagementUsersManagePermission),
-        (SpaceRolePermission.SpaceRolesUsersManagePrivileged, RolePermissionDto.IdentityManagementUsersManageAdvancedAuthenticationSchemesPermission),
-        (SpaceRolePermission.SpaceRolesUserGroupsView, RolePermissionDto.IdentityManagementUserGroupsViewPermission),
-        (SpaceRolePermission.SpaceRolesUserGroupsManage, RolePermissionDto.IdentityManagementUserGroupsManagePermission),
-        (SpaceRolePermission.SpaceSettingsView, RolePermissionDto.ConfigurationViewPermission),
-        (SpaceRolePermission.SpaceSettingsViewSpaceConfigurationAdvanced, RolePermissionDto.ConfigurationAdvancedSettingsPermission),
-        (SpaceRolePermission.SpaceSettingsConfigureSpace, RolePermissionDto.ConfigurationManagePermission),
-        (SpaceRolePermission.SpaceSettingsConfigureSpaceAdvanced, RolePermissionDto.ConfigurationManageAdvancedSettingsPermission),
-        (SpaceRolePermission.SpaceSettingsManagePwdSpaceCatalogs, RolePermissionDto.ConfigurationManageCatalogsPermission),
+        // The pairs both enums hold: the task permissions. The other DTO values (launcher links, queues,
+        // schedules, workers, users and groups, space configuration) have no space role permission, and
+        // the connectors, catalog, files, web automation, SFTP, boards, issues and querybooks permissions
+        // no DTO value: both conversions throw for them.
+        (SpaceRolePermission.TasksSeeAndRun, RolePermissionDto.ApplicationLaunchExecuteTasksPermission),
+        (SpaceRolePermission.TasksEditNotProjectPath, RolePermissionDto.ApplicationLaunchManageTaskTemplatesPermission),
+        (SpaceRolePermission.TasksEditProjectPath, RolePermissionDto.ApplicationLaunchManageTaskTemplateConfigurationPermission),
     };
 
     /// <summary>

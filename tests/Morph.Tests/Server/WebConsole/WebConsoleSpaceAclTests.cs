@@ -1,0 +1,79 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleNewUserTests;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// The space ACL API: the administrator gives a space role to a user who exists already (made without a space), and
+// that user then works in the space as the role allows.
+public class WebConsoleSpaceAclTests
+{
+    private static async Task<string> NewUser(HttpClient client, string admin, string userName)
+    {
+        var user = Field(await Json(await client.SendAsync(Post(admin, "/api/v1/identity-management/user-accounts", new { UserName = userName, UserAccountState = "Active" }))), "UserId");
+        await client.SendAsync(Post(admin, $"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = HexSha256("s3cret-pw").ToLowerInvariant() }));
+        return user;
+    }
+
+    // A session holds the permissions its user had when it was opened.
+    private static async Task<string> SignIn(HttpClient client, string userName)
+    {
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = userName, Password = HexSha256(HexSha256("s3cret-pw").ToLowerInvariant() + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        return Field(await Json(login), "Token");
+    }
+
+    private static Task<HttpResponseMessage> Assign(HttpClient client, string admin, string userId, string roleId) =>
+        client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/v1/space/Default/space-acl/assignments/{userId}")
+            { Headers = { { "X-TordaNix-Auth", admin } }, Content = JsonContent.Create(new { RoleIds = new[] { roleId } }) });
+
+    // The space's built-in Default role, found in the space's roles list, given to an existing user: the user, signed in
+    // again, lists the files that were refused before.
+    [Fact]
+    public async Task A_user_given_the_Default_role_lists_the_spaces_files()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var bob = await NewUser(client, admin, "bob");
+            var before = await client.SendAsync(Get("/api/v1/space/Default/browse", await SignIn(client, "bob")));
+            var roles = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/roles", admin)));
+            var assigned = await Assign(client, admin, bob, Field(roles["values"]!.Single(x => Field(x, "Name") == "Default"), "RoleId"));
+            var after = await client.SendAsync(Get("/api/v1/space/Default/browse", await SignIn(client, "bob")));
+
+            Assert.Equal(403, (int)before.StatusCode);
+            Assert.Equal(204, (int)assigned.StatusCode);
+            Assert.True(200 == (int)after.StatusCode, await after.Content.ReadAsStringAsync());
+        }
+    }
+
+    // A role made over the API with the one task permission the DTO and the space roles share (tasks: see and run)
+    // lets its user list the space's tasks, and not its files.
+    [Fact]
+    public async Task A_role_made_with_the_run_tasks_permission_lists_tasks_and_not_files()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var carol = await NewUser(client, admin, "carol");
+            var role = await client.SendAsync(Post(admin, "/api/v1/space/Default/space-acl/roles",
+                new { Name = "Runners", RoleType = "Regular", Permissions = new { Set = new[] { "ApplicationLaunchExecuteTasksPermission" } } }));
+            await Assign(client, admin, carol, Field(await Json(role), "RoleId"));
+            var carolToken = await SignIn(client, "carol");
+
+            Assert.Equal(200, (int)(await client.SendAsync(Get("/api/v1/space/Default/tasks", carolToken))).StatusCode);
+            Assert.Equal(403, (int)(await client.SendAsync(Get("/api/v1/space/Default/browse", carolToken))).StatusCode);
+        }
+    }
+}
