@@ -32,7 +32,8 @@ public class PagesController: WebController
         _computingAgentResolvingService = computingAgentResolvingService;
     }
     
-    [HttpGet]
+    // The route the pages list (SpacePagesApiController) builds its frame links on, under the space's web routes.
+    [HttpGet("space/{spaceid}/pages/doccontent/{**path}", Name = "pagesdoccontent")]
     [ResponseCache(NoStore = true, Location = ResponseCacheLocation.None)]
     public async Task<IActionResult> doccontent(string path, CancellationToken cancellationToken, [FromQuery] bool encoded = false)
     {

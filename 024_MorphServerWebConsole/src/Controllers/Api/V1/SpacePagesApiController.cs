@@ -74,7 +74,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 				
 				var files = await agentFileSystem.DirectoryGetFilesInfoAsync(rootFolderNormalized, filter, true);
 				var result = new SpacePagesListDto {SpaceName = space.Name};
-				var routePath = Url.RouteUrl("pagesdoccontent", new {frameUrl = ""});
+				// The space is handed on: ASP.NET Core takes no ambient route value once the controller and action differ.
+				var routePath = Url.RouteUrl("pagesdoccontent", new {frameUrl = "", spaceid = space.Name});
 				if (files.Length > 0)
 				{
 					foreach (var fileInfo in files)
