@@ -414,6 +414,8 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Boards.Issues.IIssuesServiceShim, InprocIssuesServiceShim>();
         builder.Services.AddSingleton<ISpaceBoardsService, SpaceBoardsService>();
         builder.Services.AddSingleton<ISpaceIssuesService, SpaceIssuesService>();
+        // a space's querybooks, kept in its data catalog (the querybooks API).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.Querybooks.ISpaceQuerybooksService, Morph.Server.BusinessLogic.Services.Querybooks.SpaceQuerybooksService>();
 
         // space files: the data catalog repositories the file retriever reads catalog item files from, registered
         // without their hub (AddDataCatalog also adds CatalogConfigurationsEventHub, which the server status block registers). The

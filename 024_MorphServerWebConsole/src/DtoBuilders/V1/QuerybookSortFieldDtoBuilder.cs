@@ -15,8 +15,8 @@ public static class QuerybookSortFieldDtoBuilder
         {
             QuerybookSortFieldDto.Name => QuerybookSortField.Name,
             QuerybookSortFieldDto.ConnectorName => QuerybookSortField.ConnectorName,
-            QuerybookSortFieldDto.UpdatedAt => QuerybookSortField.UpdatedAt,
-            QuerybookSortFieldDto.LastEditedBy => QuerybookSortField.LastEditedBy,
+            QuerybookSortFieldDto.QueryCount => QuerybookSortField.QueryCount,
+            QuerybookSortFieldDto.UpdatedUtc => QuerybookSortField.UpdatedUtc,
             _ => throw new System.NotSupportedException($"Unsupported querybook sort field: {dto}")
         };
     }

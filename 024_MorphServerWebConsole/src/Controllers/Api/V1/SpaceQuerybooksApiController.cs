@@ -77,9 +77,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     space: currentContext.Space,
                     offset: offset,
                     limit: limit,
-                    orderField: QuerybookSortFieldDtoBuilder.ToModel(orderBy),
-                    order: SortOrderDtoBuilder.ToModel(order),
-                    ctx: currentContext.InitiatorContext,
+                    sortField: QuerybookSortFieldDtoBuilder.ToModel(orderBy),
+                    sortOrder: SortOrderDtoBuilder.ToModel(order),
+                    initiatorContext: currentContext.InitiatorContext,
                     token: token
                 );
 
