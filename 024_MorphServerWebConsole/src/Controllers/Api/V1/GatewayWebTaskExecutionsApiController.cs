@@ -3,6 +3,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Morph.FSContracts;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.V1.WebAutomation.WebTaskExecutions;
@@ -24,7 +25,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
     /// parameter of these actions.
     /// </summary>
     [Route("api/v1/space/{spaceid}/web-automation/web-task-executions")]
-    [TrackRecentSection(UsageTracker.TrackedFeature.WebTaskGateway)]
+    [TrackRecentSection(TrackedFeature.WebTaskGateway)]
     public class GatewayWebTaskExecutionsApiController : FeatureBaseApiController
     {
         private readonly ICurrentContext _currentContext;
