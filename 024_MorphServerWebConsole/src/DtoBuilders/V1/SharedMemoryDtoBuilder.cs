@@ -18,17 +18,17 @@ public static class SharedMemoryDtoBuilder
 		{
 			throw new global::System.ArgumentNullException("dto");
 		}
-		OverwriteBehavior overwriteBehavior = OverwriteBehavior.OverwriteExistingValue;
+		OverwriteBehavior overwriteBehavior = OverwriteBehavior.Overwrite;
 		switch (dto.OverwriteBehavior)
 		{
 		case "overwrite":
-			overwriteBehavior = OverwriteBehavior.OverwriteExistingValue;
+			overwriteBehavior = OverwriteBehavior.Overwrite;
 			break;
 		case "ignore":
-			overwriteBehavior = OverwriteBehavior.IgnoreIfKeyAlreadyExists;
+			overwriteBehavior = OverwriteBehavior.IgnoreIfExists;
 			break;
 		case "fail":
-			overwriteBehavior = OverwriteBehavior.FailIfKeyAlreadyExists;
+			overwriteBehavior = OverwriteBehavior.ThrowIfExists;
 			break;
 		}
 		return new ShareMemoryRememberRequest
@@ -160,7 +160,7 @@ public static class SharedMemoryDtoBuilder
 		return dto switch
 		{
 			SharedMemoryRecallKeyNotFoundOptionDto.Fail => SharedMemoryRecallKeyNotFoundOption.Fail, 
-			SharedMemoryRecallKeyNotFoundOptionDto.Ignore => SharedMemoryRecallKeyNotFoundOption.Ignore, 
+			SharedMemoryRecallKeyNotFoundOptionDto.ReturnError => SharedMemoryRecallKeyNotFoundOption.ReturnError, 
 			_ => throw new global::System.ArgumentOutOfRangeException("dto", dto, "Unknown SharedMemoryRecallKeyNotFoundOptionDto value"), 
 		};
 	}

@@ -1,0 +1,37 @@
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// A space's shared memory over HTTP (api/v1/space/{space}/sharedmemory) by a user whose role configures the space's
+// connectors: a value set, a number added to it, and the value read back.
+public class WebConsoleSharedMemoryTests
+{
+    [Fact]
+    public async Task A_value_set_and_incremented_is_read_back()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-shm-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var token = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryConfigureBaseSettings);
+        HttpRequestMessage Put(string path, object body) => new(HttpMethod.Put, "/api/v1/space/Default/sharedmemory/" + path) { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(body) };
+
+        var set = await client.SendAsync(Put("item", new { key = "orders", value = new { typeCode = "Number", contents = "41" }, overwriteBehavior = "fail" }));
+        var added = await client.SendAsync(Put("number/increment", new { key = "orders", value = 1, missingKeyBehavior = "Throw" }));
+        var read = await client.SendAsync(Get("/api/v1/space/Default/sharedmemory/item?key=orders", token));
+
+        Assert.Equal(200, (int)set.StatusCode);
+        Assert.Equal(200, (int)added.StatusCode);
+        Assert.Equal("{\"contents\":\"42\",\"typeCode\":\"Number\"}", await read.Content.ReadAsStringAsync());
+    }
+}
