@@ -33,7 +33,7 @@ public class WebConsoleSpaceAclTests
             { Headers = { { "X-TordaNix-Auth", admin } }, Content = JsonContent.Create(new { RoleIds = new[] { roleId } }) });
 
     // The space's built-in Default role, found in the space's roles list, given to an existing user: the user, signed in
-    // again, lists the files that were refused before.
+    // again, lists the files that were refused before, and the space's access list shows the user with that role.
     [Fact]
     public async Task A_user_given_the_Default_role_lists_the_spaces_files()
     {
@@ -48,10 +48,12 @@ public class WebConsoleSpaceAclTests
             var roles = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/roles", admin)));
             var assigned = await Assign(client, admin, bob, Field(roles["values"]!.Single(x => Field(x, "Name") == "Default"), "RoleId"));
             var after = await client.SendAsync(Get("/api/v1/space/Default/browse", await SignIn(client, "bob")));
+            var list = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/assignments", admin)));
 
             Assert.Equal(403, (int)before.StatusCode);
             Assert.Equal(204, (int)assigned.StatusCode);
             Assert.True(200 == (int)after.StatusCode, await after.Content.ReadAsStringAsync());
+            Assert.Equal("Default", Field(list["values"]!.Single(x => Field(x["identity"]!["userAccount"]!, "UserName") == "bob")["roles"]!.Single(), "Name"));
         }
     }
 

@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserIdentities;
 using Morph.Server.FSLogic.Models.UsersManagementModels;
 
@@ -18,9 +19,12 @@ public sealed class RoleAssignmentsQueryService : IAggregatedAssignedRolesQueryS
 {
     private readonly IIdentityManagementDbContext dbContext;
 
-    public RoleAssignmentsQueryService(IIdentityManagementDbContext dbContext)
+    private readonly IServiceUsersCollection serviceUsers;
+
+    public RoleAssignmentsQueryService(IIdentityManagementDbContext dbContext, IServiceUsersCollection serviceUsers)
     {
         this.dbContext = dbContext ?? throw new ArgumentNullException(nameof(dbContext));
+        this.serviceUsers = serviceUsers;
     }
 
     public Task<UserSpaceExplicitAccess> GetAllForUserAsync(UserId userId) =>
@@ -42,10 +46,39 @@ public sealed class RoleAssignmentsQueryService : IAggregatedAssignedRolesQueryS
             .ToArray();
     }
 
-    // The members below are called by no built code (the space access list controller and the effective
-    // permissions evaluator that call them are out: another version); what they return can't be told from here.
-    public Task<QuerySpaceAggregatedRoleAssignmentsResult> QuerySpaceAggregatedRoleAssignments(IServerSpace serverSpace) =>
-        throw new NotSupportedException();
+    /// <summary>
+    /// The access list of a space (024 SpaceAclAssignmentsApiController): a line per user, system account (the service
+    /// users of the server, or an account of another kind) or group with roles assigned there, and the ids of assigned roles that no longer stand. A user's groups come with its
+    /// sign-in identity, not with its account, so the list tells no roles held through groups.
+    /// </summary>
+    public Task<QuerySpaceAggregatedRoleAssignmentsResult> QuerySpaceAggregatedRoleAssignments(IServerSpace serverSpace)
+    {
+        using var scope = this.dbContext.CreateScope();
+        var roleScope = RoleScope.ForSpace(serverSpace.Name);
+        var grouped = scope.RoleAssignmentsRepository.GetAllByRoleScopeGrouped(roleScope);
+        var roles = scope.RolesRepository.GetByIds(roleScope, grouped.roleIds).ToDictionary(x => x.RoleId);
+        RoleAssignmentsResultLineIdentity Identity(RoleIdentity roleIdentity) => roleIdentity switch
+        {
+            RoleIdentity.User user when this.serviceUsers.TryGetUser(user.Item) is { } serviceUser => RoleAssignmentsResultLineIdentity.NewSystemAccount(serviceUser.Value),
+            RoleIdentity.User user => scope.UsersRepository.GetById(user.Item) is { } account
+                ? account.Value.UserKind.IsRegular ? RoleAssignmentsResultLineIdentity.NewUser(account.Value) : RoleAssignmentsResultLineIdentity.NewSystemAccount(account.Value)
+                : RoleAssignmentsResultLineIdentity.NewMissingUser(user.Item),
+            RoleIdentity.Group group => scope.UserGroupsRepository.GetById(group.Item) is { } userGroup
+                ? RoleAssignmentsResultLineIdentity.NewUserGroup(userGroup.Value) : RoleAssignmentsResultLineIdentity.NewMissingUserGroup(group.Item),
+            _ => throw new NotSupportedException(),
+        };
+        var lines = grouped.assignments.Select(assignment =>
+        {
+            var roleIds = assignment.RoleAssignments.Select(x => x.RoleId).Distinct().ToArray();
+            return new AggregatedRoleAssignmentsResultLine(Identity(assignment.RoleIdentity),
+                roleIds.Where(roles.ContainsKey).Select(x => roles[x]).ToArray(), roleIds.Where(x => !roles.ContainsKey(x)).ToArray(),
+                Array.Empty<RoleEntity>(), assignment.RoleAssignments.All(x => x.State.IsSignatureValid()), FSharpOption<DateTime>.Some(assignment.FirstlyAssignedOn));
+        }).ToArray();
+        return Task.FromResult(new QuerySpaceAggregatedRoleAssignmentsResult(lines));
+    }
+
+    // The members below are called by no built code (the effective permissions evaluator that calls them is out:
+    // another version); what they return can't be told from here.
 
     public Task<UserRolesPerScope> GetAllValidForGroupsAsync(UserGroupId[] userGroups, IEnumerable<RoleKind> additionalRoleKinds) =>
         throw new NotSupportedException();
