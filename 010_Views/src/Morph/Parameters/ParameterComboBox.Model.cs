@@ -38,7 +38,7 @@ namespace Morph.Parameters
                 handled = true;
                 return;
             }
-            if (SelectedIndex < 0 || SelectedIndex != Items.Count - 1)
+            if (SelectedIndex < 0 || SelectedIndex != Items.Count - 1 || _listedParameters != null)
             {
                 _lastSelectedIndex = SelectedIndex;
                 return;

@@ -33,7 +33,7 @@ namespace Morph.Parameters
 
         public void Initialize(string selectedName)
         {
-            Initialize(null, selectedName);
+            Initialize((Type)null, selectedName);
         }
 
         /// <summary>

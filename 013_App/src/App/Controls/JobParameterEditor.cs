@@ -4,7 +4,6 @@ using System.Windows.Media;
 using Morph.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
-using Morph.Launcher.Jobs;
 using Morph.Parameters;
 using Morph.Wpf.Common.Utils;
 
@@ -44,7 +43,7 @@ internal sealed class JobParameterEditor : UserControl
         WpfUtil.AddGridRows(_mainGrid, GridLength.Auto, GridLength.Auto);
 
         //Popisek
-        var label = ControlFactory.acn(Localize(ResourceStrings.aau(-1182743407)), new Thickness(5),
+        var label = ControlFactory.CreateTextBlock(Localize(ResourceStrings.aau(-1182743407)), new Thickness(5),
             HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, (Brush)null, (double?)null);
 
         WpfUtil.AddToGrid(label, _mainGrid, 0, 0);
@@ -61,7 +60,7 @@ internal sealed class JobParameterEditor : UserControl
         WpfUtil.AddToGrid(_parameterComboBox, _mainGrid, 1, 0);
 
         //Tlacitko pro uchovani
-        var keepButton = ControlFactory.acn(IconLoader.Load(ResourceStrings.aau(-1182736589)),
+        var keepButton = ControlFactory.CreateImageButton(IconLoader.Load(ResourceStrings.aau(-1182736589)),
             Localize(ResourceStrings.aau(-1182731530)), 24, 24, 16d, 16d, new Thickness(5), (Thickness?)null,
             (double?)null, true, HorizontalAlignment.Left, VerticalAlignment.Top, (string)null, (object)null,
             new RoutedEventHandler(OnKeepButtonClick));
@@ -71,13 +70,13 @@ internal sealed class JobParameterEditor : UserControl
         WpfUtil.AddToGrid(keepButton, _mainGrid, 2, 0);
 
         //Border pro parametr
-        _parameterBorder = ControlFactory.acn((UIElement)null, ResourceStrings.aau(-1182742828), ResourceStrings.aau(-1182743248),
+        _parameterBorder = ControlFactory.CreateBorder((UIElement)null, ResourceStrings.aau(-1182742828), ResourceStrings.aau(-1182743248),
             new Thickness(0, 1, 0, 0), (Thickness?)null, (CornerRadius?)null, (Thickness?)null);
         // The parameter border spans three columns and one row, starting at column 0, row 1.
         WpfUtil.AddToGrid(_parameterBorder, _mainGrid, 0, 1, 3, 1);
 
         //Vnejsi border
-        _outerBorder = ControlFactory.acn(_mainGrid, ResourceStrings.aau(-1182731569), ResourceStrings.aau(-1182743248),
+        _outerBorder = ControlFactory.CreateBorder(_mainGrid, ResourceStrings.aau(-1182731569), ResourceStrings.aau(-1182743248),
             new Thickness(1, 1, 1, 0), new Thickness(0, 0, 5, 0), (CornerRadius?)null, (Thickness?)null);
         // The outer border has no bottom edge by default so stacked editors do not draw a double
         // line; SetBottomBorderVisible adds it for the last one.
@@ -146,7 +145,7 @@ internal sealed class JobParameterEditor : UserControl
         {
             // The handler is detached before the old editor is dropped so it can no longer write
             // its value into the job parameter.
-            _valueControl.akc(OnParameterValueChanged);
+            _valueControl.RemoveValueChanged(OnParameterValueChanged);
             _parameterBorder.Child = null;
             _valueControl = null;
         }
@@ -159,14 +158,14 @@ internal sealed class JobParameterEditor : UserControl
             {
                 _valueControl = CreateValueEditor(param);
                 _valueControl.SetParameterForAdditionalData(param);
-                _valueControl.__nc842fe06fa6474d3dd232038(param.DisplayName);
-                _valueControl.__nd62277fc923ed8a28e9cb7d7(_project.FilePath);
+                _valueControl.SetLabel(param.DisplayName);
+                _valueControl.SetProjectPath(_project.FilePath);
                 _valueControl.Margin = new Thickness(10);
-                _valueControl.akb(param.Note);
+                _valueControl.SetNote(param.Note);
                 // The stored value is loaded before the change handler is attached, so loading it
                 // does not trigger a write-back.
                 _valueControl.Value = _jobParameter.Value;
-                _valueControl.akb(OnParameterValueChanged);
+                _valueControl.AddValueChanged(OnParameterValueChanged);
                 _parameterBorder.Child = _valueControl;
             }
         }
@@ -183,7 +182,7 @@ internal sealed class JobParameterEditor : UserControl
 
             if (_jobParameter != null)
             {
-                _valueControl.__nc842fe06fa6474d3dd232038(_jobParameter.Name);
+                _valueControl.SetLabel(_jobParameter.Name);
             }
 
             _parameterBorder.Child = _valueControl;

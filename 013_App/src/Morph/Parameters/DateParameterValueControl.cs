@@ -7,7 +7,7 @@ namespace Morph.Parameters
     /// <summary>
     /// Управляет редактированием значения соответствующего примитива.
     /// </summary>
-    internal class DateParameterValueControl : ParameterValueControlBase
+    internal class DateParameterValueControl : App.Controls.ParameterValueControl
     {
         #region Fields
 

@@ -6,7 +6,7 @@ namespace Morph.Parameters
     /// <summary>
     /// Управляет редактированием значения соответствующего примитива.
     /// </summary>
-    internal class FilePathParameterValueControl : ParameterValueControlBase
+    internal class FilePathParameterValueControl : App.Controls.ParameterValueControl
     {
         #region Fields
 

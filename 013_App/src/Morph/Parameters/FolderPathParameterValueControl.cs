@@ -6,7 +6,7 @@ namespace Morph.Parameters
     /// <summary>
     /// Управляет редактированием значения соответствующего примитива.
     /// </summary>
-    internal class FolderPathParameterValueControl : ParameterValueControlBase
+    internal class FolderPathParameterValueControl : App.Controls.ParameterValueControl
     {
         #region Fields
 

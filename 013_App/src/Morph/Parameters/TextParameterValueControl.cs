@@ -6,7 +6,7 @@ namespace Morph.Parameters
     /// <summary>
     /// Управляет редактированием значения соответствующего примитива.
     /// </summary>
-    internal class TextParameterValueControl : ParameterValueControlBase
+    internal class TextParameterValueControl : App.Controls.ParameterValueControl
     {
         #region Fields
 
