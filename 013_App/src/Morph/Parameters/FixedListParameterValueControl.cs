@@ -41,12 +41,17 @@ namespace Morph.Parameters
         }
 
         /// <summary>
-        /// A value that is not in the list selects nothing.
+        /// A value is given as the value or the label of a choice (as the parameter takes it); one that is neither
+        /// selects nothing.
         /// </summary>
         public override string Value
         {
             get { return _cboValue.SelectedItem == null ? string.Empty : _values.GetValue((string)_cboValue.SelectedItem); }
-            set { _cboValue.SelectedItem = _values.Contains(value) ? _values.GetValueOrLabel(value) : null; }
+            set
+            {
+                string choice = _values.GetValue(value);
+                _cboValue.SelectedItem = choice == null ? null : _values.GetValueOrLabel(choice);
+            }
         }
     }
 }

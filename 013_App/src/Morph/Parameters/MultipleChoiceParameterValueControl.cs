@@ -65,7 +65,9 @@ namespace Morph.Parameters
             }
             set
             {
-                List<string> selected = string.IsNullOrEmpty(value) ? new List<string>() : MultipleChoiceParameter.GetSelectedValuesFromValue(value, _separator);
+                // Each selected choice is given by its value or its label, as the parameter takes it.
+                List<string> selected = string.IsNullOrEmpty(value) ? new List<string>()
+                    : MultipleChoiceParameter.GetSelectedValuesFromValue(value, _separator).Select(v => _values.GetValue(v) ?? v).ToList();
                 _loading = true;
                 foreach (CheckBox checkBox in _pnlValues.Children.OfType<CheckBox>())
                 {
