@@ -223,7 +223,7 @@ namespace Morph.HomeScreen
         /// </summary>
         public void UpdateNews(NewsFeedLoader newsFeed)
         {
-            ctlNews.Populate(newsFeed, Global.Configuration.News.GetViewSettings());
+            ctlNews.Populate(newsFeed, Global.Configuration.News.GetChildOptions());
         }
 
         /// <summary>
@@ -340,9 +340,9 @@ namespace Morph.HomeScreen
             }
             else
             {
-                // The non-hover icon depends on the compact-view setting. That is why the settings
+                // The non-hover icon depends on the news setting (on or off). That is why the settings
                 // dialog resets it after a confirmed change.
-                imgNews.Source = Global.Configuration.News.GetCompactView()
+                imgNews.Source = Global.Configuration.News.GetEnabled()
                     ? ResourceLoader.GetImage("setIc.png")
                     : ResourceLoader.GetImage("setIcNormal.png");
             }
