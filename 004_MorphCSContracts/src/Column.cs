@@ -51,6 +51,16 @@ namespace Morph.CSContracts
             Format = format;
         }
 
+        /// <summary>
+        /// A column of the given width (the report table's grids keep their column widths so).
+        /// </summary>
+        public Column(string name, int width)
+            : this()
+        {
+            Name = name;
+            Width = width;
+        }
+
         public void Read(System.Xml.Linq.XElement data)
         {
             Name = Util.XmlUtil.GetXAttributeValue(data, "Name", true, true);

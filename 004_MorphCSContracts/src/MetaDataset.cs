@@ -8,10 +8,21 @@ namespace Morph.CSContracts
 {
     /// <summary>
     /// Holds a computed Dataset (an action's input or output); a null Dataset means not yet calculated.
+    /// A plain holder (new MetaDataset(dataset), as the report views make one for their query result)
+    /// keeps the dataset it is given; the model's holders read theirs from the model.
     /// </summary>
-    public abstract class MetaDataset
+    public class MetaDataset
     {
-        public abstract Dataset Dataset { get; set; }
+        public MetaDataset()
+        {
+        }
+
+        public MetaDataset(Dataset dataset)
+        {
+            Dataset = dataset;
+        }
+
+        public virtual Dataset Dataset { get; set; }
 
         public static bool IsCalculated(MetaDataset mds)
         {

@@ -16,6 +16,7 @@ using System.Threading.Tasks;
 using System.Windows.Media;
 using static Morph.DataServices.CrossTable;
 using TextAlignment = System.Windows.TextAlignment;
+using SortOrder = Morph.FSContracts.SortTypes.SortOrder;
 
 /// <summary>
 /// Grid for a cross table. Grid columns before the count of row fields hold row keys; every later

@@ -63,7 +63,7 @@ internal sealed class ReportGridAdapter : ReportElement
                     var total = columnTotal.Result;
                     // Only a Sum keeps the column's own format; any other aggregation is shown as
                     // an integer.
-                    var format = columnTotal.Aggregation == Aggregation.Sum ? columnFormat : ColumnFormat.integerColumn;
+                    var format = columnTotal.Aggregation == Aggregation.Sum ? columnFormat : ColumnFormat.Number;
 
                     if (!total.IsNothing)
                     {
