@@ -32,15 +32,15 @@ internal sealed class TemplateSelector : DataTemplateSelector
   CatalogItemViewModel2 viewModel = item as CatalogItemViewModel2;
   if(viewModel != null)
   {
-   if(viewModel.iwe())
+   if(viewModel.IsUnknown())
    {
     return(m_template4);
    }
-   if(viewModel.iwf())
+   if(viewModel.IsMetricResult())
    {
     return(m_template2);
    }
-   if(viewModel.iwl())
+   if(viewModel.IsStateResult())
    {
     return(m_template3);
    }

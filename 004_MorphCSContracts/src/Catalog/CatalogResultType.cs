@@ -79,6 +79,13 @@ public enum CatalogResultType
 	DataConnectorRepository = 21,
 	[Description("Workflow process")]
 	WorkflowProcess = 22,
+	// The analysis results the catalog browser's item list previews (CatalogItemViewModel2.IsPreviewable); new values after the last.
+	[Description("Table")]
+	Table = 23,
+	[Description("Chart")]
+	Chart = 24,
+	[Description("Cross table")]
+	CrossTable = 25,
 	// The names the main tabs read for a workflow (opened as a project), a web link (opened as its URL) and a
 	// remote folder (opened in the file manager).
 	WorkflowProject = Workflow,

@@ -112,15 +112,15 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
             }
             else if (name == ResourceStrings.ResolveString(548658876))
             {
-                d.SetIsHandled(selectedItem?.iwh() ?? false);
+                d.SetIsHandled(selectedItem?.IsPreviewable() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658857))
             {
-                d.SetIsHandled(selectedItem?.iwg() ?? false);
+                d.SetIsHandled(selectedItem?.HasProject() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658775))
             {
-                d.SetIsHandled(selectedItem?.iwi() ?? false);
+                d.SetIsHandled(selectedItem?.IsCrossTable() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658757))
             {
@@ -141,15 +141,15 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
             }
             else if (name == ResourceStrings.ResolveString(548658876))
             {
-                d.SetProceed(selectedItem?.iwh() ?? false);
+                d.SetProceed(selectedItem?.IsPreviewable() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658857))
             {
-                d.SetProceed(selectedItem?.iwg() ?? false);
+                d.SetProceed(selectedItem?.HasProject() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658775))
             {
-                d.SetProceed(selectedItem?.iwi() ?? false);
+                d.SetProceed(selectedItem?.IsCrossTable() ?? false);
             }
             else if (name == ResourceStrings.ResolveString(548658757))
             {
@@ -216,7 +216,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null))
             {
-                RaiseItemOpen(selectedItem.ivx());
+                RaiseItemOpen(selectedItem.GetCatalogItem());
             }
         }
 
@@ -224,7 +224,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null))
             {
-                RaiseItemEdit(selectedItem.ivx());
+                RaiseItemEdit(selectedItem.GetCatalogItem());
             }
         }
 
@@ -232,7 +232,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null))
             {
-                RaiseItemCopy(selectedItem.ivx());
+                RaiseItemCopy(selectedItem.GetCatalogItem());
             }
         }
 
@@ -240,7 +240,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null))
             {
-                RaiseItemMove(selectedItem.ivx());
+                RaiseItemMove(selectedItem.GetCatalogItem());
             }
         }
 
@@ -248,7 +248,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null))
             {
-                RaiseItemExport(selectedItem.ivx());
+                RaiseItemExport(selectedItem.GetCatalogItem());
             }
         }
 
@@ -256,7 +256,7 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         {
             if ((selectedItem != null) && MessageDialogs.ConfirmYesNo(string.Format(ResourceStrings.ResolveString(548658677), selectedItem.Name), this))
             {
-                RaiseItemDelete(selectedItem.ivx());
+                RaiseItemDelete(selectedItem.GetCatalogItem());
             }
         }
 
@@ -333,13 +333,13 @@ internal sealed class CatalogItemsPanel : System.Windows.Controls.UserControl, S
         private void SelectItem(object b)
         {
             var d = GetItemFromSender(b);
-            RaiseItemSelected(d.ivx());
+            RaiseItemSelected(d.GetCatalogItem());
         }
 
         private void ActivateItem(object b)
         {
             var d = GetItemFromSender(b);
-            RaiseItemActivated(d.ivx());
+            RaiseItemActivated(d.GetCatalogItem());
         }
 
         public static System.Collections.Generic.KeyValuePair<string, string>[] ToNameValuePairs(Morph.CSContracts.Parameters.ParameterBase[] b)
