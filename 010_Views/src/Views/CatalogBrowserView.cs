@@ -82,7 +82,7 @@ namespace Views
             MessageLabel label = resultsList;
             string text = ResourceStrings.ResolveString(548666039);
             RoutedEventHandler handler = new RoutedEventHandler(OnRetryClick);
-            label.ConfigureRetryButton(text, 75d, handler);
+            label.AddColumnButton(text, 75d, handler);
         }
 
         private async void OnItemLocated(object sender, ObjectEventArgs<CatalogItem> e)
@@ -117,38 +117,38 @@ namespace Views
                 List<CatalogItemViewModel2> visibleItems = itemEntries.Where(((entry) => entry.GetParentId() == CurrentFolderId())).ToList();
                 switch (GetViewMode())
                 {
-                    case CatalogViewMode.SpaceBrowsing:
+                    case CatalogViewMode.All:
                         {
                             itemList.SetItems(visibleItems);
                         }
                         break;
                     case CatalogViewMode.Datasets:
                         {
-                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsDataset(entry.GetItem()))).ToList());
+                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsDataset(entry.GetResultType()))).ToList());
                         }
                         break;
                     case CatalogViewMode.Files:
                         {
-                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsFile(entry.GetItem()))).ToList());
+                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsFile(entry.GetResultType()))).ToList());
                         }
                         break;
                     case CatalogViewMode.Urls:
                         {
-                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsUrl(entry.GetItem()))).ToList());
+                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsUrl(entry.GetResultType()))).ToList());
                         }
                         break;
                     case CatalogViewMode.Workflows:
                         {
-                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsWorkflow(entry.GetItem()))).ToList());
+                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsWorkflow(entry.GetResultType()))).ToList());
                         }
                         break;
                     case CatalogViewMode.Metrics:
                         {
-                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsMetric(entry.GetItem()))).ToList());
+                            itemList.SetItems(visibleItems.Where(((entry) => CatalogResultBase.IsMetric(entry.GetResultType()))).ToList());
                         }
                         break;
                 }
-                resultsList.SetError(null, null, string.Empty);
+                resultsList.ShowError(null, null, string.Empty);
             }
             isLoaded = true;
             UpdateVisibility();
@@ -203,13 +203,13 @@ namespace Views
             if (isLoaded)
             {
                 WpfUtil.SetVisibility(HasContent(), emptyPanel);
-                WpfUtil.SetVisibility(!HasContent() && !resultsList.HasError(), placeholderGrid);
+                WpfUtil.SetVisibility(!HasContent() && !resultsList.HasMessage(), placeholderGrid);
             }
             else
             {
                 WpfUtil.SetVisibility(false, placeholderGrid, emptyPanel);
             }
-            WpfUtil.SetVisibility(resultsList.HasError(), resultsList);
+            WpfUtil.SetVisibility(resultsList.HasMessage(), resultsList);
         }
         public bool CanNavigateUp()
         {
@@ -320,7 +320,7 @@ namespace Views
         }
         public bool IsFilterActive()
         {
-            return resultsList.HasError();
+            return resultsList.HasMessage();
         }
         private async void OnNavigateUpClick(object sender, EventArgs e)
         {
@@ -567,7 +567,7 @@ namespace Views
         private void OnLoadError(Exception error)
         {
             ShowSearchPanel();
-            resultsList.SetError(error, null, string.Empty);
+            resultsList.ShowError(error, null, string.Empty);
             SetAccessDenied(error is MorphApiForbiddenException);
         }
         public event EventHandler Loaded
