@@ -237,6 +237,7 @@ public class Program
                      typeof(WebSpaceAclAuthorizationHandler), typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler),
                      typeof(WebSpacePermittedDomainAuthorizationHandler),
                      typeof(UsersDirectoryAuthorizationHandler), typeof(UserGroupsDirectoryAuthorizationHandler),
+                     typeof(ListAllWebTasksAuthorizationHandler), typeof(ListAllOrphanWebTasksAuthorizationHandler), typeof(CreateWebTaskAuthorizationHandler), typeof(WebTaskManagementAuthorizationHandler), typeof(OrphanWebTaskManagementAuthorizationHandler), typeof(CatalogItemAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);

@@ -9,8 +9,7 @@ namespace App.Connectors
     internal static class CatalogItemRules
     {
         /// <summary>
-        /// Authorizes catalog item operations. The fields are assigned directly because there is no
-        /// constructor, so each must be set before Invoke or it throws.
+        /// Authorizes catalog item operations.
         /// </summary>
         [System.Serializable]
         internal sealed class CatalogItemPermissionCheck : Microsoft.FSharp.Core.FSharpFunc<Microsoft.FSharp.Core.Unit, Ply.Ply<Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult>>
@@ -19,6 +18,14 @@ namespace App.Connectors
             public CatalogItemResource resource;
             public Morph.Server.FSLogic.Authorization.AuthorizationHandlers.CatalogItemAuthorizationHandler @this;
             public CatalogItemAuthorizationRequirement requirement;
+
+            internal CatalogItemPermissionCheck(Morph.Server.FSLogic.Authorization.AuthorizationHandlers.CatalogItemAuthorizationHandler @this, AuthorizationHandlerContext context, CatalogItemAuthorizationRequirement requirement, CatalogItemResource resource)
+            {
+                this.@this = @this;
+                this.context = context;
+                this.requirement = requirement;
+                this.resource = resource;
+            }
 
             public override Ply.Ply<Morph.Server.FSLogic.Models.AuthorizationModels.RequirementResult> Invoke(Microsoft.FSharp.Core.Unit unitVar)
             {

@@ -80,6 +80,13 @@ namespace Morph.Server.FSLogic.Authorization.OperationNames
         public bool IsCatalogItemUpdate => this.Tag == Tags.CatalogItemUpdate;
         public bool IsCatalogItemExecute => this.Tag == Tags.CatalogItemExecute;
 
+        // The names the catalog item handler (PermissionModels.Pending.cs) reads the cases by; it
+        // reads running an item (Execute) as Read.
+        public bool IsCreate => this.IsCatalogItemCreate;
+        public bool IsUpdate => this.IsCatalogItemUpdate;
+        public bool IsRead => this.IsCatalogItemExecute;
+        public bool IsDelete => this.IsCatalogItemDelete;
+
         public bool Equals(CatalogItemOperationName other) => other is not null && other.Tag == this.Tag;
         public override bool Equals(object obj) => this.Equals(obj as CatalogItemOperationName);
         public override int GetHashCode() => this.Tag;
