@@ -219,6 +219,7 @@ public class Program
         builder.Services.AddTransient<ISignInContextBuilder, SignInContextBuilder>();
         builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
         builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
+        builder.Services.AddSingleton<IUserSignInHandler, LegacySpacePwdAuthenticationProvider>();
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.IdPSucceededSigninEventHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IdPCredentialsChangedEventHandler>();

@@ -40,6 +40,14 @@ public sealed class DefaultEffectivePermissionsEvaluatorFactory : IEffectivePerm
         {
             // Only real identities pass their user groups, so group-assigned roles reach real sign-ins alone.
             var userGroups = userIdentity is RealUserIdentity ? userIdentity.UserGroupIds : Array.Empty<UserGroupId>();
+            // A space password sign-in (the legacy identity) may do anything in its one space.
+            if (userIdentity is PasswordProtectedSpaceIdentity legacy)
+            {
+                var all = Enum.GetValues<SpaceRolePermission>().Where(x => x != SpaceRolePermission.None && IsInSignInScope(x, signInScope)).ToArray();
+                return Task.FromResult<EffectivePermissions>(new EffectivePermissions.Success(userIdentity.UserId,
+                    new[] { new SpaceEffectivePermissions(legacy.SpaceNameNormalized, all) }, Array.Empty<EphemeralUserPermission>()));
+            }
+
             using var scope = this.dbContext.CreateScope();
             var assigned = scope.RoleAssignmentsRepository.GetUserRolesAndGroupRolesGrouped(FSharpOption<UserId>.Some(userAccount.UserId), userGroups);
             var spaces = assigned.Items

@@ -10,7 +10,7 @@ namespace Morph.Server.FSLogic.UserSignIn
     [System.Serializable]
     [Microsoft.FSharp.Core.Sealed]
     [Microsoft.FSharp.Core.CompilationMapping(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public sealed class LegacySpacePwdAuthenticationProvider : UserAuthenticationProviderBase<Morph.Server.FSLogic.Models.UserSignIn.SignInRequests.LegacySpacePwdSignInRequest>
+    public sealed partial class LegacySpacePwdAuthenticationProvider : UserAuthenticationProviderBase<Morph.Server.FSLogic.Models.UserSignIn.SignInRequests.LegacySpacePwdSignInRequest>
     {
         /// <summary>
         /// Used together with spacesService to produce the sign-in result for a shared workspace

@@ -24,11 +24,13 @@ namespace Morph.Server.FSLogic.UserSignIn
         private readonly IEffectivePermissionsEvaluatorFactory effectivePermissionsEvaluatorFactory;
         private readonly IIdentityManagementDbContext dbContext;
         private readonly IEventBusPipe<UserSignInService> eventBusPipe;
+        private readonly IdentityManagement.IServiceUsersCollection serviceUsers;
 
         public UserSignInService(IEnumerable<IUserSignInHandler> handlers, IUserSessionService userSessionService,
             IEffectivePermissionsEvaluatorFactory effectivePermissionsEvaluatorFactory, IIdentityManagementDbContext dbContext,
-            IEventBusPipe<UserSignInService> eventBusPipe)
+            IEventBusPipe<UserSignInService> eventBusPipe, IdentityManagement.IServiceUsersCollection serviceUsers = null)
         {
+            this.serviceUsers = serviceUsers;
             this.handlers = handlers.OrderBy(x => x.Order).ToArray();
             this.userSessionService = userSessionService;
             this.effectivePermissionsEvaluatorFactory = effectivePermissionsEvaluatorFactory;
@@ -82,7 +84,8 @@ namespace Morph.Server.FSLogic.UserSignIn
             Models.IdentitiesEntities.UserAccountEntity account;
             using (var scope = this.dbContext.CreateScope())
             {
-                var found = scope.UsersRepository.GetById(approved.UserId);
+                // A service account (the shared account of the space password sign-in) is not stored.
+                var found = scope.UsersRepository.GetById(approved.UserId) ?? this.serviceUsers?.TryGetUser(approved.UserId);
                 if (found == null)
                 {
                     return Failed("The user account is not found");
