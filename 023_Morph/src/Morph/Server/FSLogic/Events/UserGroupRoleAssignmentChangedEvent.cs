@@ -1,4 +1,5 @@
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using System;
 
@@ -23,5 +24,10 @@ namespace Morph.Server.FSLogic.Events
         /// None when the group had no previous assignment, so the change created one.
         /// </summary>
         internal FSharpOption<global::Morph.Server.FSLogic.Models.Users.GroupedRoleAssignment> originalAssignments;
+
+        /// <summary>
+        /// A role assignment belongs to no task, file or other source of a space: the system.
+        /// </summary>
+        public override EventSourceType EventSource => EventSourceType.SystemDefault();
     }
 }
