@@ -563,12 +563,30 @@ namespace Reporting
       {
         this.Awaiter = awaiter;
       }
+
+      /// <summary>
+      /// Resumes once the awaited task is done: its failure is rethrown, its unit result ends the step.
+      /// </summary>
+      public override Ply.Ply<Unit> Invoke(Unit unitVar)
+      {
+        Awaiter.GetResult();
+        return new Ply.Ply<Unit>(null);
+      }
     }
 
     [Serializable]
     internal sealed class TaskScopeContinuation : FSharpFunc<Unit, Ply.Ply<Unit>>
     {
       public ConfigurationsDbScope @this;
+
+      /// <summary>
+      /// The step of the scope's task: its pending changes are saved (Commit).
+      /// </summary>
+      public override Ply.Ply<Unit> Invoke(Unit unitVar)
+      {
+        this.@this.Commit();
+        return new Ply.Ply<Unit>(null);
+      }
     }
   }
 }
