@@ -239,6 +239,7 @@ public class Program
                      typeof(WebSpacePermittedDomainAuthorizationHandler),
                      typeof(UsersDirectoryAuthorizationHandler), typeof(UserGroupsDirectoryAuthorizationHandler),
                      typeof(ListAllWebTasksAuthorizationHandler), typeof(ListAllOrphanWebTasksAuthorizationHandler), typeof(CreateWebTaskAuthorizationHandler), typeof(WebTaskManagementAuthorizationHandler), typeof(OrphanWebTaskManagementAuthorizationHandler), typeof(CatalogItemAuthorizationHandler),
+                     typeof(DatasetsAuthorizationHandler), typeof(DatasetsFeatureAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);
