@@ -30,5 +30,11 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
         internal bool fww => this.IsServerWebAdmin;
 
         internal bool fwv => this.IsServerWebAdmin;
+
+        /// <summary>
+        /// The flag the admin issues rule grants the issue settings by (IssueRequirementRules.2.cs: the setting of
+        /// them no space role grants): of the sign-in's permissions, the web administration is the one that grants.
+        /// </summary>
+        internal bool boardsRead => this.IsServerWebAdmin;
     }
 }
