@@ -239,7 +239,7 @@ public class Program
                      typeof(WebSpacePermittedDomainAuthorizationHandler),
                      typeof(UsersDirectoryAuthorizationHandler), typeof(UserGroupsDirectoryAuthorizationHandler),
                      typeof(ListAllWebTasksAuthorizationHandler), typeof(ListAllOrphanWebTasksAuthorizationHandler), typeof(CreateWebTaskAuthorizationHandler), typeof(WebTaskManagementAuthorizationHandler), typeof(OrphanWebTaskManagementAuthorizationHandler), typeof(CatalogItemAuthorizationHandler),
-                     typeof(DatasetsAuthorizationHandler), typeof(DatasetsFeatureAuthorizationHandler), typeof(AdminIssuesAuthorizationHandler),
+                     typeof(DatasetsAuthorizationHandler), typeof(DatasetsFeatureAuthorizationHandler), typeof(AdminIssuesAuthorizationHandler), typeof(ComputationItemAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);

@@ -54,6 +54,14 @@ namespace App.Connectors
             public ComputationItemAuthorizationRequirement requirement;
             public ComputationItemResource resource;
 
+            internal ComputationItemRequirementFunc(ComputationItemAuthorizationHandler handler, AuthorizationHandlerContext context, ComputationItemAuthorizationRequirement requirement, ComputationItemResource resource)
+            {
+                this.handler = handler;
+                this.context = context;
+                this.requirement = requirement;
+                this.resource = resource;
+            }
+
             public override Ply<RequirementResult> Invoke(Unit unit)
             {
                 FSharpOption<SpaceEffectivePermissions> permsOpt = context.effectivePermissions.TryGetForSpaceOption(resource.serverSpace);

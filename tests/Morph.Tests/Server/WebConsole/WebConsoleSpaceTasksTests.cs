@@ -113,6 +113,7 @@ public class WebConsoleSpaceTasksTests
         var computationId = WebConsoleSignInTests.Field(JObject.Parse(startedBody), "computationId");
         Assert.True(factory.Services.GetRequiredService<IComputationsCollection>().TryGet(computationId, out var computation));
         Assert.Equal(RunSessionSourceType.NewRegularTask(Guid.Parse(id)), computation.RunSessionSourceType);
+        Assert.Equal(200, (int)(await client.GetAsync("/api/v1/space/default/computations/" + computationId)).StatusCode);
 
         // The run ends on the in-process agent in the engine's licence refusal, which the task's journal keeps.
         JObject? journal = null;

@@ -10,22 +10,12 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract partial class ComputationItemOperations {
         /// <summary>
-        /// Computation item sets check only the operation, without organization-level access.
+        /// Reading one item, reading its extended information and cancelling it, by the names their callers use: the
+        /// computation item requirements the computation item handler checks (ComputationItemOperations.2.cs; this
+        /// copy named them by operation, which no handler reads).
         /// </summary>
-        public static IAuthorizationRequirement[] ComputationItemGetSingle { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.ComputationItemGetSingle),
-        ];
-
-        public static IAuthorizationRequirement[] ComputationItemGetExtendedInfo { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.ComputationItemGetExtendedInfo),
-        ];
-
-        /// <summary>
-        /// Cancellation changes state, yet like the read operations above it has no writeable
-        /// organization-level requirement.
-        /// </summary>
-        public static IAuthorizationRequirement[] ComputationItemCancellation { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.ComputationItemCancellation),
-        ];
+        public static IAuthorizationRequirement[] ComputationItemGetSingle => GetSingleRequirements;
+        public static IAuthorizationRequirement[] ComputationItemGetExtendedInfo => GetExtendedInfoRequirements;
+        public static IAuthorizationRequirement[] ComputationItemCancellation => CancellationRequirements;
     }
 }
