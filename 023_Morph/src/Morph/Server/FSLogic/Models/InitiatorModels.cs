@@ -221,6 +221,9 @@ namespace Morph.Server.FSLogic.Models
         internal readonly InitiatorSystemSubtype fxs;
 
         public InitiatorSystemSubtype Subtype => this.fxs;
+
+        // The subtype under the compiled name the initiator closures of AuthorizationRequirementHandlers read.
+        internal InitiatorSystemSubtype dbm => this.fxs;
     }
 
     /// <summary>
