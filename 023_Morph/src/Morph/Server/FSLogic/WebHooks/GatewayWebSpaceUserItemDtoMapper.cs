@@ -39,5 +39,15 @@ namespace Morph.Server.FSLogic.WebHooks
             }
             return new WebSpaceUserIdentity(webSpaceUserDto.Id, webSpaceUserDto.Email);
         }
+
+        /// <summary>
+        /// A user of the gateway web space as an ACL item of it: its gateway id, its identity and role (as above) and its
+        /// state (suspension with its reason, blocking by domain). The item does not keep the web space it was read from.
+        /// </summary>
+        internal static WebSpaceAclItem ToWebSpaceAclItem(GatewayWebSpaceFqn gatewayWebSpaceFqn, WebSpaceUserDto dto)
+        {
+            var suspensionReason = string.IsNullOrEmpty(dto.SuspensionReason) ? Microsoft.FSharp.Core.FSharpOption<string>.None : Microsoft.FSharp.Core.FSharpOption<string>.Some(dto.SuspensionReason);
+            return new WebSpaceAclItem(dto.Id, toUserIdentity(dto), ToModel(dto.Role), new WebSpaceUserState(dto.IsSuspended, suspensionReason, dto.IsBlockedByDomain));
+        }
     }
 }
