@@ -11,8 +11,8 @@ namespace Morph.Server.FSLogic.Models.WebTasks
     public sealed class GatewayWebTaskMetricsValue
     {
         /// <summary>
-        /// The second and fourth values are given as null by the only caller that builds one; no
-        /// caller reads them.
+        /// The counts of executions of the last 24 hours and 30 days with their last dates (None
+        /// where the gateway gave no counters: ToModelFromWebTaskDto).
         /// </summary>
         public GatewayWebTaskMetricsValue(long executionsPer24h, FSharpOption<DateTime> executionsPer24hDate,
             long executionsPerLast30d, FSharpOption<DateTime> executionsPerLast30dDate)
