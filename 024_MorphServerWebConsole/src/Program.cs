@@ -219,6 +219,7 @@ public class Program
         builder.Services.AddTransient<ISignInContextBuilder, SignInContextBuilder>();
         builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
         builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
+        builder.Services.AddSingleton<IUserSignInHandler, LegacySpacePwdAuthenticationProvider>();
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.IdPSucceededSigninEventHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.IdPCredentialsChangedEventHandler>();
@@ -237,6 +238,8 @@ public class Program
                      typeof(WebSpaceAclAuthorizationHandler), typeof(WebSpaceManagementAuthorizationHandler), typeof(WebSpaceAclItemAuthorizationHandler),
                      typeof(WebSpacePermittedDomainAuthorizationHandler),
                      typeof(UsersDirectoryAuthorizationHandler), typeof(UserGroupsDirectoryAuthorizationHandler),
+                     typeof(ListAllWebTasksAuthorizationHandler), typeof(ListAllOrphanWebTasksAuthorizationHandler), typeof(CreateWebTaskAuthorizationHandler), typeof(WebTaskManagementAuthorizationHandler), typeof(OrphanWebTaskManagementAuthorizationHandler), typeof(CatalogItemAuthorizationHandler),
+                     typeof(DatasetsAuthorizationHandler), typeof(DatasetsFeatureAuthorizationHandler), typeof(AdminIssuesAuthorizationHandler), typeof(ComputationItemAuthorizationHandler),
                  })
         {
             builder.Services.AddSingleton(typeof(IAuthorizationHandler), handler);
