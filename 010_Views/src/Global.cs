@@ -244,6 +244,15 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the help on describing expressions in words (the AI expression tab and the about console's link): no page
+        /// of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenDescribeExpressionsHelpPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the download page of the WebView2 runtime, which the tutorial and the web pages of the desktop need.
         /// </summary>
         public static void OpenWebView2DownloadPage()

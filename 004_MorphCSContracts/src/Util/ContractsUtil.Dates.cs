@@ -44,5 +44,13 @@ namespace Morph.CSContracts.Util
 
             return null;
         }
+
+        /// <summary>
+        /// The date part of a date and time in ISO 8601 form (yyyy-MM-dd), as the expression editors insert it.
+        /// </summary>
+        public static string FormatDateTimeAsIsoDate(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 }

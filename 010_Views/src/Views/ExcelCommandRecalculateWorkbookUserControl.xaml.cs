@@ -35,7 +35,7 @@ namespace Views
         {
             if (RebuildAllRelationships != GetCommand().RebuildingAllRelationships)
             {
-                changes.AddItem(GetCommand(), Morph.Language.LanguageResources.CommandRecalculateWorkbook_RebuildAllRelationships, GetCommand().RebuildingAllRelationships, RebuildAllRelationships);
+                changes.AddItem(GetCommand(), LanguageResources.CommandRecalculateWorkbook_RebuildAllRelationships, GetCommand().RebuildingAllRelationships, RebuildAllRelationships);
             }
 
         }

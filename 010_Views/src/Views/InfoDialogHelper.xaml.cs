@@ -92,7 +92,7 @@ namespace Views
             var r = new InfoDialogHelper();
             r.Title = title;
             r.Owner = owner;
-            r.ContentViewer.Document = new FlowDocument(new Paragraph(new Run(text)));
+            r.ContentViewer.Document = new FlowDocument(new System.Windows.Documents.Paragraph(new Run(text)));
             r.ShowDialog();
         }
         public static void Show(string resourceName, string title, System.Windows.Window owner)

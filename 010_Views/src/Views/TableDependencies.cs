@@ -24,11 +24,11 @@ namespace Views
             // We are only dealing with tables here
             FillTypes(new DependencyType[]
             {
-                        DependencyType.Table_Call,
-                        DependencyType.Table_OpenExtData,
-                        DependencyType.Table_OpenExtData_FromShared,
-                        DependencyType.Table_OpenExtData_FromSpecific,
-                        DependencyType.Table_SaveExtData
+                        DependencyType.Call,
+                        DependencyType.Connector,
+                        DependencyType.Path,
+                        DependencyType.Program,
+                        DependencyType.Table
             });
         }
 

@@ -24,11 +24,11 @@ namespace Views
         public GroupDependencies()
         {
             // Only these five kinds are filled in, so the base view works from this set alone.
-            FillTypes(new[] { DependencyType.ReverseLink,
-                              DependencyType.ConnectorShared,
-                              DependencyType.ConnectorNamed,
+            FillTypes(new[] { DependencyType.Call,
+                              DependencyType.Connector,
                               DependencyType.Path,
-                              DependencyType.ExternalProgram });
+                              DependencyType.Program,
+                              DependencyType.Group });
         }
 
         #endregion

@@ -55,5 +55,15 @@ namespace Morph.Engine.Expressions
             var context = createContext( FSharpOption<ActionBase>.Some( action ), dataset, model );
             return FormulaModule.handleError( FormulaModule.fromColumnName( context, columnName ) );
         }
+
+        /// <summary>
+        /// The parse error of an expression text with its message, or None when it parses (the expression editors
+        /// show it while the text is typed; nothing is compiled, so unknown columns are not reported here).
+        /// </summary>
+        public static FSharpOption<FormulaErrorInfo<string>> getParseError( string expression )
+        {
+            var error = FormulaModule.getParseError( expression );
+            return error == null ? null : FSharpOption<FormulaErrorInfo<string>>.Some( FormulaModule.getErrorInfo.Invoke( error.Value ) );
+        }
     }
 }
