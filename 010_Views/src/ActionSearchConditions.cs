@@ -53,7 +53,7 @@ internal static class ActionSearchConditions
         Add(
             ResourceStrings.ResolveString(548448928),
             typeof(ActionSearchConditionCreatedModified),
-            typeof(ActionSearchEditorDateTime),
+            typeof(ActionSearchConditionCreatedModifiedControl),
             useFirst: true
         );
         Add(
@@ -83,7 +83,7 @@ internal static class ActionSearchConditions
         Add(
             ResourceStrings.ResolveString(548448709),
             typeof(ActionSearchConditionIsOfType),
-            typeof(ActionSearchEditorText),
+            typeof(ActionSearchConditionIsOfTypeControl),
             useFirst: true
         );
     }
