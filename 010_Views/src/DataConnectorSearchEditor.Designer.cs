@@ -9,7 +9,7 @@ using System.Windows;
 internal sealed class DataConnectorSearchEditor : SearchConditionRowBase
 {
     private Views.ActionTextBox _tbxDataConnectorName;
-    private Views.LabeledCheckBox _tglIsEmbedded;
+    private Morph.Controls.CheckBoxEx _tglIsEmbedded;
 
     public DataConnectorSearchEditor(ActionSearchConditionBase condition) : base(condition)
     {
@@ -79,7 +79,7 @@ internal sealed class DataConnectorSearchEditor : SearchConditionRowBase
         if (!Morph.CSContracts.Util.CollectionUtil.IsEnumerableNullOrEmpty(connectors))
         {
             object o = value;
-            if (Views.PickerDialog.ShowPicker(connectors, ref o, null, ResourceStrings.ResolveString(548448742), Window.GetWindow(this)))
+            if (Views.SelectFromItemsWindow.ShowPicker(connectors, ref o, null, ResourceStrings.ResolveString(548448742), Window.GetWindow(this)))
             {
                 return o.ToString();
             }
