@@ -46,4 +46,9 @@ namespace Views
     internal sealed class LoadingIndicator : ProgressOverlay
     {
     }
+
+    /// <summary>The overlay as the connector repository's progress window shows it while it connects.</summary>
+    internal sealed class CtlOperationProgress : ProgressOverlay
+    {
+    }
 }
