@@ -8,8 +8,9 @@ namespace Morph.CSContracts
         Unmodified,
         Created,
         Modified,
-        // The names the work area and the action container read
+        // The names the work area, the action container and the navigation list read
         None = Unmodified,
+        Unchanged = Unmodified,
         Pristine = Unmodified,
         Edited = Modified
     }
