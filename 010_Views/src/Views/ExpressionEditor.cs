@@ -24,7 +24,7 @@ namespace Views
 		{
 			// Quote and padding handling take priority; plain insertion happens only when neither
 			// applies, and either way the editor ends up focused.
-			if (!TextEditHelper.ApplyQuote(ExpressionBox, text) && !TextEditHelper.ApplyPadding(ExpressionBox, text))
+			if (!TextEditHelper.ApplyQuote(ExpressionBox, text) && !TextEditHelper.ApplyPadding(this, text))
 			{
 				InsertIntoEditor(text);
 			}
@@ -37,6 +37,49 @@ namespace Views
 		public void Refresh()
 		{
 			ExpressionBox.FocusEditor();
+		}
+
+		/// <summary>
+		/// The character just before the caret (empty at the start): the neighbour TextEditHelper pads against.
+		/// </summary>
+		public string GetTextBeforeCaret()
+		{
+			int caret = ExpressionBox.CaretIndex;
+			return caret > 0 ? ExpressionBox.Text.Substring(caret - 1, 1) : string.Empty;
+		}
+
+		/// <summary>
+		/// The character just after the caret (empty at the end).
+		/// </summary>
+		public string GetTextAfterCaret()
+		{
+			int caret = ExpressionBox.CaretIndex;
+			return caret < ExpressionBox.Text.Length ? ExpressionBox.Text.Substring(caret, 1) : string.Empty;
+		}
+
+		public void InsertText(string text)
+		{
+			ExpressionBox.InsertText(text);
+		}
+
+		/// <summary>
+		/// Moves the caret as the left and right keys do (by word with control, extending the selection with shift);
+		/// other keys are not sent.
+		/// </summary>
+		public void SendKey(System.Windows.Input.Key key, bool shift, bool control)
+		{
+			System.Windows.Input.RoutedUICommand command = null;
+			if (key == System.Windows.Input.Key.Left)
+			{
+				command = shift ? (control ? System.Windows.Documents.EditingCommands.SelectLeftByWord : System.Windows.Documents.EditingCommands.SelectLeftByCharacter)
+					: (control ? System.Windows.Documents.EditingCommands.MoveLeftByWord : System.Windows.Documents.EditingCommands.MoveLeftByCharacter);
+			}
+			else if (key == System.Windows.Input.Key.Right)
+			{
+				command = shift ? (control ? System.Windows.Documents.EditingCommands.SelectRightByWord : System.Windows.Documents.EditingCommands.SelectRightByCharacter)
+					: (control ? System.Windows.Documents.EditingCommands.MoveRightByWord : System.Windows.Documents.EditingCommands.MoveRightByCharacter);
+			}
+			command?.Execute(null, ExpressionBox);
 		}
 
 		private void OnInsertDateClick(object sender, System.Windows.RoutedEventArgs e)
