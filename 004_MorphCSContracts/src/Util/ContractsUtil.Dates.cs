@@ -8,7 +8,7 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// True for the column formats that show numbers as dates (with or without the time).
         /// </summary>
-        public static bool IsDateColumnFormat(ColumnFormat format)
+        public static bool IsDateColumnFormat(this ColumnFormat format)
         {
             return format >= ColumnFormat.DateMDYY && format <= ColumnFormat.DateDDMMYYYY;
         }

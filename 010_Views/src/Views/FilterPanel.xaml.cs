@@ -17,6 +17,7 @@ using Morph.FSContracts;
 using Microsoft.FSharp.Core;
 using Morph.Workflow;
 using System.Windows.Media;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 
 namespace Views
 {

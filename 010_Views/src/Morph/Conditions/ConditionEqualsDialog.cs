@@ -20,6 +20,8 @@ internal partial class ConditionEqualsDialog : DialogWindowBase
     public ConditionEqualsDialog()
     {
         InitializeComponent();
+        // The selector's own Loaded (its values are shown), not the layout event a page attribute would bind.
+        ctlValues.Loaded += ctlValues_PrepareAndShowValuesCompleted;
     }
 
     public Func<ConditionToken, bool, Task<Dataset>>? GetValuesCallback { get; set; }
