@@ -25,6 +25,8 @@ namespace Morph.Workflow.Workspace
     using Morph.Wpf.Common.Utils;
 
     using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
+    using Table = Morph.CSContracts.Table;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     /// <summary>
     /// Interaction logic for TableViewControl.xaml
