@@ -8,7 +8,7 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// True for the column formats that show numbers as dates (with or without the time).
         /// </summary>
-        public static bool IsDateColumnFormat(ColumnFormat format)
+        public static bool IsDateColumnFormat(this ColumnFormat format)
         {
             return format >= ColumnFormat.DateMDYY && format <= ColumnFormat.DateDDMMYYYY;
         }
@@ -43,6 +43,14 @@ namespace Morph.CSContracts.Util
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// The date part of a date and time in ISO 8601 form (yyyy-MM-dd), as the expression editors insert it.
+        /// </summary>
+        public static string FormatDateTimeAsIsoDate(DateTime date)
+        {
+            return date.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }
