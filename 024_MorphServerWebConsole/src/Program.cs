@@ -263,6 +263,12 @@ public class Program
         // folder (a folder of the server's user alone), whose callers sign in as the server's user.
         builder.Services.AddSingleton<IAdminRescueAuthService, Morph.Server.BusinessLogic.Services.Auth.AdminRescueAuth.AdminRescueAuthService>();
         builder.Services.AddSingleton<IUserSignInHandler, RescueAdminSignInAuthenticationProvider>();
+
+        // the sign-in handlers of the Entra and OpenID identity providers (an authorization code their redirect brings
+        // back), as the 021 users authentication module registers them; that module stays out.
+        builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticationProvider>();
+        builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.OpenIdAuthenticationProvider>();
+
         var authentication = builder.Services.AddAuthentication();
         if (OperatingSystem.IsWindows())
         {

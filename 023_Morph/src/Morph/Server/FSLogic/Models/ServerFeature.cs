@@ -21,6 +21,9 @@ namespace Morph.Server.FSLogic.Models
         /// <summary>The name the API server platform service gives the HTTP methods feature.</summary>
         ApiServerHttpMethods = IsAnyApiServerHttpMethod,
         ExternalIdentityProviders = 0b0000_0111,
+
+        /// <summary>The name the OAuth (Entra and OpenID) sign-in handlers give the external identity providers feature.</summary>
+        Entra = ExternalIdentityProviders,
         AreAdvancedTriggersAllowed = 0b0000_1000,
         SftpServer = 0b0000_1001,
 

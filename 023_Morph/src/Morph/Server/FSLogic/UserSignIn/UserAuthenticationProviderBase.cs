@@ -22,6 +22,8 @@ namespace Morph.Server.FSLogic.UserSignIn
         {
             // The cast throws InvalidCastException when the request is not a TSignInRequest, so
             // the caller must pick this handler by KnownMessageType first.
+            var license = ValidateLicense((TSignInRequest) signInRequest, signinContext, cancellationToken);
+            if (license.IsError) return UserSignInHandlerResult.NewNotLicensed(license.ErrorValue);
             return await HandleInternal((TSignInRequest) signInRequest, signinContext, cancellationToken);
         }
 

@@ -12,7 +12,8 @@ namespace Morph.Server.FSLogic.UserSignIn
 {
     /// <summary>
     /// Signs users in: the request goes to the sign-in handler whose KnownMessageType is the
-    /// request's type (the lowest Order first where several take it); an approved sign-in gets the
+    /// request's type (the lowest Order first where several take it, the next where one finds the
+    /// request not applicable); an approved sign-in gets the
     /// user's effective permissions for the sign-in scope and a session from the session service,
     /// whose token the result carries. Every other answer is a failed sign-in with a reason the
     /// user may see.
@@ -44,21 +45,25 @@ namespace Morph.Server.FSLogic.UserSignIn
             if (signInContext == null) throw new ArgumentNullException(nameof(signInContext));
 
             var requestType = signInRequest.GetType();
-            var handler = this.handlers.FirstOrDefault(x => x.KnownMessageType == requestType
-                || (requestType.IsGenericType && x.KnownMessageType == requestType.GetGenericTypeDefinition()));
-            if (handler == null)
+            UserSignInHandlerResult handlerResult = UserSignInHandlerResult.NotApplicable;
+            foreach (var handler in this.handlers.Where(x => x.KnownMessageType == requestType
+                || (requestType.IsGenericType && x.KnownMessageType == requestType.GetGenericTypeDefinition())))
             {
-                return Failed("This sign-in method is not supported");
+                try
+                {
+                    handlerResult = await handler.Authenticate(signInRequest, signInContext, cancellationToken).ConfigureAwait(false);
+                }
+                catch (Exception ex)
+                {
+                    handlerResult = UserSignInHandlerResult.NewFailure(ex);
+                }
+
+                if (handlerResult.Tag != UserSignInHandlerResult.Tags.NotApplicable) break;
             }
 
-            UserSignInHandlerResult handlerResult;
-            try
+            if (handlerResult.Tag == UserSignInHandlerResult.Tags.NotApplicable)
             {
-                handlerResult = await handler.Authenticate(signInRequest, signInContext, cancellationToken).ConfigureAwait(false);
-            }
-            catch (Exception ex)
-            {
-                handlerResult = UserSignInHandlerResult.NewFailure(ex);
+                return Failed("This sign-in method is not supported");
             }
 
             switch (handlerResult)

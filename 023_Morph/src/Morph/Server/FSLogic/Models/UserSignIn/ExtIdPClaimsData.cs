@@ -29,5 +29,22 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
 
         internal string displayName;
         // ReSharper restore InconsistentNaming
+
+        public ExtIdPClaimsData()
+        {
+        }
+
+        public ExtIdPClaimsData(IdPId idPId, string userFqn, string displayName, StrictIdPObjectId userObjectId,
+            FSharpOption<DeferredIdPObjectId> userDeferredObjectId, StrictIdPObjectId[] groupsObjectIds)
+        {
+            this.idPId = idPId;
+            this.userFqn = userFqn;
+            this.displayName = displayName;
+            this.userObjectId = userObjectId;
+            this.userDeferredObjectId = userDeferredObjectId;
+            this.groupsObjectIds = groupsObjectIds;
+        }
+
+        public string UserFullyQualifiedName => this.userFqn;
     }
 }

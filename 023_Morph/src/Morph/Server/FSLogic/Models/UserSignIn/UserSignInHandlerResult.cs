@@ -18,6 +18,7 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
             public const int Failure = 2;
             public const int Approve = 3;
             public const int ApproveButNoUserAccount = 4;
+            public const int NotApplicable = 5;
         }
 
         internal readonly int _tag;
@@ -35,8 +36,16 @@ namespace Morph.Server.FSLogic.Models.UserSignIn
         public static UserSignInHandlerResult NewApprove(SigninApprovedData item) => new Approve(item);
         public static UserSignInHandlerResult NewApproveButNoUserAccount(ApproveButNoUserAccountData item) => new ApproveButNoUserAccount(item);
 
+        /// <summary>The request is not one this handler takes (another handler of its type may).</summary>
+        public static UserSignInHandlerResult NotApplicable { get; } = new NotApplicableCase();
+
         public bool IsApprove => _tag == Tags.Approve;
         public bool IsReject => _tag == Tags.Reject;
+
+        private sealed class NotApplicableCase : UserSignInHandlerResult
+        {
+            internal NotApplicableCase() : base(Tags.NotApplicable) { }
+        }
 
         public sealed class NotLicensed : UserSignInHandlerResult
         {
