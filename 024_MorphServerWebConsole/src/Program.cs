@@ -265,9 +265,11 @@ public class Program
         builder.Services.AddSingleton<IUserSignInHandler, RescueAdminSignInAuthenticationProvider>();
 
         // the sign-in handlers of the Entra and OpenID identity providers (an authorization code their redirect brings
-        // back), as the 021 users authentication module registers them; that module stays out.
+        // back), as the 021 users authentication module registers them, and the OAuth sign-in service that sends the
+        // user to the provider and takes its callback, as the 021 IdP module does; those modules stay out.
         builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticationProvider>();
         builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.OpenIdAuthenticationProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Interfaces.IOAuthService, Morph.Server.BusinessLogic.Services.Auth.OAuthService>();
 
         var authentication = builder.Services.AddAuthentication();
         if (OperatingSystem.IsWindows())

@@ -2,6 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserSignIn;
@@ -26,5 +27,18 @@ public class WebConsoleOAuthSignInTests
 
         var failed = Assert.IsType<UserSignInResult.Failed>(result);
         Assert.StartsWith("Unable to sign in using this method", failed.Item.UserVisibleReason);
+    }
+
+    // A provider's callback with a state the program never sent (or sent and already took) signs no one in.
+    [Fact]
+    public async Task A_callback_with_an_unknown_state_is_refused()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var oAuth = factory.Services.GetRequiredService<IOAuthService>();
+
+        var result = await oAuth.SignInAsync(new SignInContext(), "unknown-state", "code", CancellationToken.None);
+
+        var failed = Assert.IsType<UserSignInResult.Failed>(result.SigInResult);
+        Assert.Equal("Invalid or expired state provided.", failed.Item.UserVisibleReason);
     }
 }
