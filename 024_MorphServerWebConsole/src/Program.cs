@@ -522,6 +522,22 @@ public class Program
         builder.Services.AddSingleton<IAgentsOrchestrator, AgentsOrchestrator>();
         builder.Services.AddSingleton<IComputingAgentContextBuilderFactory, ComputingAgentContextBuilderFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager, Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.RemoteRemoteAgentsSessionManager>();
+
+        // the dispatcher's FastLine server: the pipe of the dispatcher's id through which an agent with a session the
+        // server gave it uploads its results and downloads its input, with the upload and download handlers, as the 021
+        // gRPC dispatcher module registers them (that module stays out, on AgentDispatcherStreamingRpcController).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.AgentSdk.Model.AgentDispatcherConfiguration>();
+        builder.Services.AddSingleton(sp => (Morph.AgentContracts.Authentication.IRemoteAgentsSessions)sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager>());
+        foreach (var handler in new[] { typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.RunSessionResultUploadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.RunSessionResultWithPreviewUploadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.PartialResultUploadHandler) })
+        {
+            builder.Services.AddSingleton(typeof(Morph.AgentContracts.FastLine.IFastLineUploadHandler), handler);
+        }
+        foreach (var handler in new[] { typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.InputDataDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.BenchmarkDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.CatalogResultDatasetDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.InputDatasetByTicketDownloadHandler) })
+        {
+            builder.Services.AddSingleton(typeof(Morph.AgentContracts.FastLine.IFastLineDownloadHandler), handler);
+        }
+        builder.Services.AddHostedService<Morph.Server.BusinessLogic.AgentSdk.FastLine.DispatcherFastLineService>();
+
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
