@@ -56,7 +56,11 @@ namespace Morph.CSContracts
         MultipleObjectsWithFilters = FiltersAndObjects,
         OnlyFilters = Filters,
         OnlyObjects = Objects,
-        NoFiltersNoObjects = None
+        NoFiltersNoObjects = None,
+        // The names the server's analysis view layouts read: the default of a view (the default of the document, its
+        // filters), and the data grid alone that a client's layout gets where it names none
+        Standard = Filters,
+        table = None
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as
