@@ -23,6 +23,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
         private readonly IRemoteAgentsSessions _remoteAgentsSessions;
         private readonly FastLineHandlerRouter _router;
         private FastLineServer? _server;
+        private Task? _stopping;
 
         public DispatcherFastLineService(
             AgentDispatcherConfiguration agentDispatcherConfiguration,
@@ -48,16 +49,21 @@ namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
             await _server.StartAsync(cancellationToken).ConfigureAwait(false);
         }
 
-        public async Task StopAsync(CancellationToken cancellationToken)
+        public Task StopAsync(CancellationToken cancellationToken)
         {
-            if (_server != null)
-                await _server.StopAsync(cancellationToken).ConfigureAwait(false);
+            // The host's stop and the container's disposal of the service may overlap: the server is disposed once its
+            // stop has ended, and a disposed server is not stopped again.
+            return _stopping ??= _server?.StopAsync(cancellationToken) ?? Task.CompletedTask;
         }
 
         public async ValueTask DisposeAsync()
         {
-            if (_server != null)
-                await _server.DisposeAsync().ConfigureAwait(false);
+            var server = Interlocked.Exchange(ref _server, null);
+            if (server == null)
+                return;
+            if (_stopping != null)
+                await _stopping.ConfigureAwait(false);
+            await server.DisposeAsync().ConfigureAwait(false);
         }
 
         /// <summary>
