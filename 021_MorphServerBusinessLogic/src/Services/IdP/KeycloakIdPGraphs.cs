@@ -303,8 +303,8 @@ public class KeycloakRestIdPGraph : IOpenIdIdPGraph
 
     private async Task<OpenIdClientToken> GetClientTokenAsync(CancellationToken cancellationToken)
     {
-        // Reuses a cached client token when one is available instead of forcing a new one.
-        return await _openIdClient.GetClientTokenAsync(forceNewToken: false, cancellationToken: cancellationToken);
+        // The client token is one for the Keycloak admin API, whose audience is not this client: it is not checked.
+        return await _openIdClient.GetClientTokenAsync(validateAudience: false, cancellationToken: cancellationToken);
     }
 
     private IKeycloakClient GetClient(OpenIdClientToken token)
@@ -324,7 +324,7 @@ public class KeycloakRestIdPGraph : IOpenIdIdPGraph
         return new KeycloakClient(
             _httpClientFactory.CreateClient(),
             url,
-            accessTokenProvider: () => token.AccessToken);
+            tokenProvider: () => token.AccessToken);
     }
 
     private async Task<IKeycloakClient> GetClientAsync(CancellationToken cancellationToken)

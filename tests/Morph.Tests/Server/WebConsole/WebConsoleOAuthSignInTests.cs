@@ -1,3 +1,5 @@
+using System.Net.Http;
+using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
@@ -8,6 +10,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserSignIn;
 using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
 using Xunit;
+using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
@@ -40,5 +43,26 @@ public class WebConsoleOAuthSignInTests
 
         var failed = Assert.IsType<UserSignInResult.Failed>(result.SigInResult);
         Assert.Equal("Invalid or expired state provided.", failed.Item.UserVisibleReason);
+    }
+
+    // An administrator adds an OpenID identity provider over HTTP: the program makes it (its OpenID Connect client and
+    // its default user graph) and answers its settings.
+    [Fact]
+    public async Task An_administrator_adds_an_OpenID_provider()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+
+        var add = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/idp")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { Type = 6, Name = "Company SSO" }) });
+        var id = Field(await Json(add), "Id");
+        var settings = await Json(await client.SendAsync(Get($"/api/v1/admin/idp/openid/{id}/settings", token)));
+
+        Assert.Equal("Company SSO", Field(settings, "Name"));
+        Assert.Equal("Default", Field(settings, "GraphType"));
     }
 }
