@@ -270,13 +270,14 @@ public class Program
         builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticationProvider>();
         builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.OpenIdAuthenticationProvider>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Interfaces.IOAuthService, Morph.Server.BusinessLogic.Services.Auth.OAuthService>();
-        // the OpenID providers an administrator adds are made over the OpenID Connect client and the user graph of their
-        // kind (Keycloak, basic, default), as the 021 IdP module registers them; the Entra providers also need the
-        // Microsoft Graph clients, whose factory (GraphClientFactory) stands nowhere.
+        // the OpenID and Entra providers an administrator adds are made over the OpenID Connect client and the user graph
+        // of their kind (Keycloak, basic, default), and over the Entra authenticator and the Microsoft Graph clients, as
+        // the 021 IdP module (AddIdPIoCConfiguration) registers them.
         builder.Services.AddHttpClient();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IdP.OpenId.IOpenIdClientFactory, Morph.Server.BusinessLogic.Services.IdP.OpenId.OpenIdClientFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IdP.OpenId.IOpenIdGraphFactory, Morph.Server.BusinessLogic.Services.IdP.OpenId.OpenIdGraphFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Authentication.Entra.IEntraAuthenticator, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Clients.Graph.IGraphClientFactory, Morph.Server.BusinessLogic.Clients.Graph.GraphClientFactory>();
 
         var authentication = builder.Services.AddAuthentication();
         if (OperatingSystem.IsWindows())

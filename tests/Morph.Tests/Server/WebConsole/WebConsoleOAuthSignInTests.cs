@@ -45,10 +45,11 @@ public class WebConsoleOAuthSignInTests
         Assert.Equal("Invalid or expired state provided.", failed.Item.UserVisibleReason);
     }
 
-    // An administrator adds an OpenID identity provider over HTTP: the program makes it (its OpenID Connect client and
-    // its default user graph) and answers its settings.
+    // An administrator adds an OpenID and an Entra identity provider over HTTP: the program makes them (over the OpenID
+    // Connect client and its default user graph, and over the Entra authenticator and the Microsoft Graph clients) and
+    // answers their settings.
     [Fact]
-    public async Task An_administrator_adds_an_OpenID_provider()
+    public async Task An_administrator_adds_OpenID_and_Entra_providers()
     {
         using var factory = WebConsoleSignInTests.Server();
         using var client = factory.CreateClient();
@@ -62,7 +63,12 @@ public class WebConsoleOAuthSignInTests
         var id = Field(await Json(add), "Id");
         var settings = await Json(await client.SendAsync(Get($"/api/v1/admin/idp/openid/{id}/settings", token)));
 
+        var entra = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/idp")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { Type = 5, Name = "Company Entra" }) });
+        var entraSettings = await Json(await client.SendAsync(Get($"/api/v1/admin/idp/entra/{Field(await Json(entra), "Id")}/settings", token)));
+
         Assert.Equal("Company SSO", Field(settings, "Name"));
         Assert.Equal("Default", Field(settings, "GraphType"));
+        Assert.Equal("Company Entra", Field(entraSettings, "Name"));
     }
 }
