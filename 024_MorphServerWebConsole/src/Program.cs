@@ -266,6 +266,22 @@ public class Program
         // folder (a folder of the server's user alone), whose callers sign in as the server's user.
         builder.Services.AddSingleton<IAdminRescueAuthService, Morph.Server.BusinessLogic.Services.Auth.AdminRescueAuth.AdminRescueAuthService>();
         builder.Services.AddSingleton<IUserSignInHandler, RescueAdminSignInAuthenticationProvider>();
+
+        // the sign-in handlers of the Entra and OpenID identity providers (an authorization code their redirect brings
+        // back), as the 021 users authentication module registers them, and the OAuth sign-in service that sends the
+        // user to the provider and takes its callback, as the 021 IdP module does; those modules stay out.
+        builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticationProvider>();
+        builder.Services.AddSingleton<IUserSignInHandler, Morph.Server.BusinessLogic.Authentication.OpenIdAuthenticationProvider>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Interfaces.IOAuthService, Morph.Server.BusinessLogic.Services.Auth.OAuthService>();
+        // the OpenID and Entra providers an administrator adds are made over the OpenID Connect client and the user graph
+        // of their kind (Keycloak, basic, default), and over the Entra authenticator and the Microsoft Graph clients, as
+        // the 021 IdP module (AddIdPIoCConfiguration) registers them.
+        builder.Services.AddHttpClient();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IdP.OpenId.IOpenIdClientFactory, Morph.Server.BusinessLogic.Services.IdP.OpenId.OpenIdClientFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IdP.OpenId.IOpenIdGraphFactory, Morph.Server.BusinessLogic.Services.IdP.OpenId.OpenIdGraphFactory>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Authentication.Entra.IEntraAuthenticator, Morph.Server.BusinessLogic.Authentication.Entra.EntraAuthenticator>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Clients.Graph.IGraphClientFactory, Morph.Server.BusinessLogic.Clients.Graph.GraphClientFactory>();
+
         var authentication = builder.Services.AddAuthentication();
         if (OperatingSystem.IsWindows())
         {
@@ -521,6 +537,22 @@ public class Program
         builder.Services.AddSingleton<IAgentsOrchestrator, AgentsOrchestrator>();
         builder.Services.AddSingleton<IComputingAgentContextBuilderFactory, ComputingAgentContextBuilderFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager, Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.RemoteRemoteAgentsSessionManager>();
+
+        // the dispatcher's FastLine server: the pipe of the dispatcher's id through which an agent with a session the
+        // server gave it uploads its results and downloads its input, with the upload and download handlers, as the 021
+        // gRPC dispatcher module registers them (that module stays out, on AgentDispatcherStreamingRpcController).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.AgentSdk.Model.AgentDispatcherConfiguration>();
+        builder.Services.AddSingleton(sp => (Morph.AgentContracts.Authentication.IRemoteAgentsSessions)sp.GetRequiredService<Morph.Server.BusinessLogic.ComputingAgents.WorkerSessions.IRemoteRemoteAgentsSessionManager>());
+        foreach (var handler in new[] { typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.RunSessionResultUploadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.RunSessionResultWithPreviewUploadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.PartialResultUploadHandler) })
+        {
+            builder.Services.AddSingleton(typeof(Morph.AgentContracts.FastLine.IFastLineUploadHandler), handler);
+        }
+        foreach (var handler in new[] { typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.InputDataDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.BenchmarkDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.CatalogResultDatasetDownloadHandler), typeof(Morph.Server.BusinessLogic.AgentSdk.FastLine.InputDatasetByTicketDownloadHandler) })
+        {
+            builder.Services.AddSingleton(typeof(Morph.AgentContracts.FastLine.IFastLineDownloadHandler), handler);
+        }
+        builder.Services.AddHostedService<Morph.Server.BusinessLogic.AgentSdk.FastLine.DispatcherFastLineService>();
+
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
