@@ -27,11 +27,5 @@ namespace Morph
         public static Module Module => WorkflowAppControl?.Module;
 
         public static Views.SidebarHost SideBar => WorkflowAppControl?.SideBar;
-
-        /// <summary>
-        /// The campaign the desktop was installed from, which the licence environment carries (LicenseManager).
-        /// Nothing in this tree records one (no installer setting; the command-line runner passes none), so none.
-        /// </summary>
-        public static string Campaign => null;
     }
 }

@@ -97,6 +97,12 @@ namespace Morph
             get { return AppUtil.GetApplicationProductName(null); }
         }
 
+        /// <summary>
+        /// The campaign the desktop was installed from, which the licence environment carries (LicenseManager).
+        /// Nothing in this tree records one (no installer setting; the command-line runner passes none), so none.
+        /// </summary>
+        public static string Campaign => null;
+
         private static void InitializeDirectories()
         {
             foreach (string path in new[] { AppDataPath, TempPath, DebugLogPath, LicenseKeysPath })

@@ -28,7 +28,7 @@ namespace Morph.Licensing
         private static TimeSpan LicenseRefreshInterval = TimeSpan.FromDays(1);
 
         public static EnvironmentInfo EnvironmentInfo { get; }
-            = LicensingUtil.GetDesktopEnvironmentInfo(Global.LicenseKeysPath, Global.Campaign);
+            = LicensingUtil.GetDesktopEnvironmentInfo(AppUtil.GetApplicationVersionString(null), Global.Campaign);
 
         private static LicenseConfiguration Configuration { get; set; }
             = LicenseConfiguration.NoLicense;
@@ -54,10 +54,11 @@ namespace Morph.Licensing
 
             await ApplyConfigurationAsync(configuration, CancellationToken.None);
 
-            // In command line mode, or before the main window exists, there is no title to update.
-            if (commandLineMode == false && Global.MainWindow != null)
+            // In command line mode, or before the main window exists (nothing listens yet), there is no title to
+            // update; the workflow app control updates it when told of the licence.
+            if (commandLineMode == false)
             {
-                Global.WorkflowAppControl.UpdateTitle();
+                LicenseInfoUpdated?.Invoke(null, LicenseInfo);
             }
         }
 
@@ -172,7 +173,7 @@ namespace Morph.Licensing
                 // The server link is passed as a function, so the link selected at the time the
                 // lease is requested is used, not the one selected now.
                 return LicenseConfiguration.NewLeaseFromServer(
-                    () => ServerLink.CreateServerLinkData(ServerLinkManager.GetSelectedServerLink()));
+                    () => Morph.CSContracts.ServerLink.ServerLink.CreateServerLinkData(ServerLinkManager.GetSelectedServerLink()));
             }
             else
             {

@@ -2191,6 +2191,7 @@ namespace Morph.Workflow
    Dispatcher.Invoke(() =>
    {
     ctlHomeScreen.RefreshLicenseInfo();
+    UpdateTitle();
     WorkArea.UpdateActionOverlays();
     if (SideBar.IsTableOverviewShown())
     {
