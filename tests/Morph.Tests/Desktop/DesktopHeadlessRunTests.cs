@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.Network;
+using Morph.Engine;
+using Morph.Engine.RunSession;
+using Morph.FSContracts.LicensingTypes;
+using Xunit;
+
+namespace Morph.Tests.Desktop;
+
+// The engine half of the desktop's headless run (010 Program.RunProjectAsync and CreateRunCommand): a saved project
+// read back, a run session made for the desktop engine client and run by the RunSessionManager. The desktop
+// environment without a key holds the free licence, which the engine runs under (the headless run itself stops on it
+// before it gets here, see LicenseManager); the command line runner's client is refused (RunSessionFactoryTests).
+[Collection("Licensing service")]
+public class DesktopHeadlessRunTests : IDisposable
+{
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-desktop-run").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
+    [Fact]
+    public async Task A_saved_project_runs_through_the_desktop_engine_client_to_its_export()
+    {
+        string input = Path.Combine(_folder, "sales.csv");
+        string output = Path.Combine(_folder, "copy.csv");
+        File.WriteAllText(input, "Region,Amount\nNorth,10\nSouth,5\n");
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, input);
+        table.Actions.Add(import);
+        table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+        string projectFile = Path.Combine(_folder, "sales" + Project.STR_FileExtension);
+        project.SaveFile(projectFile);
+        var read = new Project();
+        read.ReadFile(projectFile, true);
+
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var (result, _) = await RunSessionFactory.create(command);
+
+        Assert.True(result.IsOk);
+        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+        Assert.IsNotType<RunSessionState.Failure>(state);
+        Assert.Equal(new[] { "Region,Amount", "North,10", "South,5" }, File.ReadAllLines(output));
+    }
+}
