@@ -75,32 +75,32 @@ namespace App.Dialogs
 
     public Decimal? GetMinimum()
     {
-      return this.decimalInput.Minimum;
+      return this.decimalInput.MinValue;
     }
 
     public void SetMinimum(Decimal? value)
     {
-      this.decimalInput.Minimum = value;
+      this.decimalInput.MinValue = value;
     }
 
     public Decimal? GetMaximum()
     {
-      return this.decimalInput.Maximum;
+      return this.decimalInput.MaxValue;
     }
 
     public void SetMaximum(Decimal? value)
     {
-      this.decimalInput.Maximum = value;
+      this.decimalInput.MaxValue = value;
     }
 
     public Decimal GetIncrement()
     {
-      return this.decimalInput.GetIncrement();
+      return this.decimalInput.Increment;
     }
 
     public void SetIncrement(Decimal value)
     {
-      this.decimalInput.SetIncrement(value);
+      this.decimalInput.Increment = value;
     }
 
     public bool GetIsRequired()
