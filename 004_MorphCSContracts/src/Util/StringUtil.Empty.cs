@@ -6,4 +6,9 @@ public static partial class StringUtil
     /// The empty text, as the connectors pass it for the default of an attribute they read.
     /// </summary>
     public const string Empty = "";
+
+    /// <summary>
+    /// The line break of the platform, as the error window puts it between the lines of an exception's details.
+    /// </summary>
+    public static readonly string NEWLINE = System.Environment.NewLine;
 }
