@@ -2,7 +2,10 @@ using System;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
+using System.Text;
 using System.Threading.Tasks;
+using Morph.Server.Dto.V1.IdentityManagement.RolePermissionsConfiguration;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleNewUserTests;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
@@ -76,6 +79,29 @@ public class WebConsoleSpaceAclTests
 
             Assert.Equal(200, (int)(await client.SendAsync(Get("/api/v1/space/Default/tasks", carolToken))).StatusCode);
             Assert.Equal(403, (int)(await client.SendAsync(Get("/api/v1/space/Default/browse", carolToken))).StatusCode);
+        }
+    }
+
+    // The Default role holds permissions of every area (connectors, catalog, files ...): the roles list shows them, a
+    // change of its notes keeps them all, and the permissions' dependencies answer.
+    [Fact]
+    public async Task The_Default_roles_permissions_are_listed_and_kept_by_a_patch()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var roles = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/roles?include=Permissions", admin)));
+            var role = roles["values"]!.Single(x => Field(x, "Name") == "Default");
+            var patched = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/space/Default/space-acl/roles/{Field(role, "RoleId")}?include=Permissions")
+                { Headers = { { "X-TordaNix-Auth", admin } }, Content = new StringContent("[{\"op\":\"replace\",\"path\":\"/Notes\",\"value\":\"all\"}]", Encoding.UTF8, "application/json-patch+json") });
+            var dependencies = await client.SendAsync(Get("/api/v1/space/Default/space-acl/permissions-deps", admin));
+
+            Assert.Contains((int)RolePermissionDto.CatalogReadAssetsPermission, role["permissions"]!["set"]!.Values<int>());
+            Assert.Equal(role["permissions"]!.ToString(), (await Json(patched))["permissions"]!.ToString());
+            Assert.Equal(200, (int)dependencies.StatusCode);
         }
     }
 }

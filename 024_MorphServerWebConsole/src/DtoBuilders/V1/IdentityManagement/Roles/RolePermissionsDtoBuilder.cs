@@ -19,13 +19,38 @@ public static class RolePermissionsDtoBuilder
     /// </summary>
     private static readonly List<(SpaceRolePermission Model, RolePermissionDto Dto)> Array1 = new()
     {
-        // The pairs both enums hold: the task permissions. The other DTO values (launcher links, queues,
-        // schedules, workers, users and groups, space configuration) have no space role permission, and
-        // the connectors, catalog, files, web automation, SFTP, boards, issues and querybooks permissions
-        // no DTO value: both conversions throw for them.
+        // The task permissions stand in the DTO under their earlier names; every other space role permission has the
+        // DTO case of its own name. The other DTO values (launcher links, queues, schedules, workers, users and
+        // groups, space configuration) have no space role permission: ToModel throws for them.
         (SpaceRolePermission.TasksSeeAndRun, RolePermissionDto.ApplicationLaunchExecuteTasksPermission),
         (SpaceRolePermission.TasksEditNotProjectPath, RolePermissionDto.ApplicationLaunchManageTaskTemplatesPermission),
         (SpaceRolePermission.TasksEditProjectPath, RolePermissionDto.ApplicationLaunchManageTaskTemplateConfigurationPermission),
+        (SpaceRolePermission.RepositoryReadConnectors, RolePermissionDto.RepositoryReadConnectorsPermission),
+        (SpaceRolePermission.RepositoryCreateEditDeleteConnectors, RolePermissionDto.RepositoryCreateEditDeleteConnectorsPermission),
+        (SpaceRolePermission.RepositoryCopyConnectors, RolePermissionDto.RepositoryCopyConnectorsPermission),
+        (SpaceRolePermission.RepositoryConfigureBaseSettings, RolePermissionDto.RepositoryConfigureBaseSettingsPermission),
+        (SpaceRolePermission.RepositoryAuthorizePerSpace, RolePermissionDto.RepositoryAuthorizePerSpacePermission),
+        (SpaceRolePermission.RepositoryAuthorizePerUser, RolePermissionDto.RepositoryAuthorizePerUserPermission),
+        (SpaceRolePermission.CatalogReadAssets, RolePermissionDto.CatalogReadAssetsPermission),
+        (SpaceRolePermission.CatalogCreateStaticAssets, RolePermissionDto.CatalogCreateStaticAssetsPermission),
+        (SpaceRolePermission.CatalogCreateComputedAssets, RolePermissionDto.CatalogCreateComputedAssetsPermission),
+        (SpaceRolePermission.CatalogDownloadDatasetFiles, RolePermissionDto.CatalogDownloadDatasetFilesPermission),
+        (SpaceRolePermission.FilesDownload, RolePermissionDto.FilesDownloadPermission),
+        (SpaceRolePermission.FilesUploadAndDelete, RolePermissionDto.FilesUploadAndDeletePermission),
+        (SpaceRolePermission.FilesSeeHideUnHideFolders, RolePermissionDto.FilesSeeHideUnHideFoldersPermission),
+        (SpaceRolePermission.WebAutomationManageExternalUsers, RolePermissionDto.WebAutomationManageExternalUsersPermission),
+        (SpaceRolePermission.WebAutomationViewAddEditDeleteWebTasks, RolePermissionDto.WebAutomationViewAddEditDeleteWebTasksPermission),
+        (SpaceRolePermission.RemoteFilesLocationsAccess, RolePermissionDto.RemoteFilesLocationsAccessPermission),
+        (SpaceRolePermission.SftpServerList, RolePermissionDto.SftpServerListPermission),
+        (SpaceRolePermission.SftpServerDownload, RolePermissionDto.SftpServerDownloadPermission),
+        (SpaceRolePermission.SftpServerUploadAndDelete, RolePermissionDto.SftpServerUploadAndDeletePermission),
+        (SpaceRolePermission.BoardsSee, RolePermissionDto.BoardsSeePermission),
+        (SpaceRolePermission.BoardsCreateEditDelete, RolePermissionDto.BoardsCreateEditDeletePermission),
+        (SpaceRolePermission.IssuesCreateModifyForwardSnooze, RolePermissionDto.IssuesCreateModifyForwardSnoozePermission),
+        (SpaceRolePermission.IssuesArchiveAndRestore, RolePermissionDto.IssuesArchiveAndRestorePermission),
+        (SpaceRolePermission.QuerybooksOpenAndRunQueries, RolePermissionDto.QuerybooksOpenAndRunQueriesPermission),
+        (SpaceRolePermission.QuerybooksModify, RolePermissionDto.QuerybooksModifyPermission),
+        (SpaceRolePermission.QuerybooksModifyAndSave, RolePermissionDto.QuerybooksModifyAndSavePermission),
     };
 
     /// <summary>
