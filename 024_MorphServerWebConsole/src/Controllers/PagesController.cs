@@ -56,9 +56,9 @@ public class PagesController: WebController
         var computingAgent = _computingAgentResolvingService.ResolveAgent(space);
         var fileSystem = computingAgent.FileSystem;
 
-        // A trailing backslash on the root makes the prefix check below match only paths inside
+        // A trailing separator on the root makes the prefix check below match only paths inside
         // the folder, not a sibling folder sharing the prefix.
-        var rootFolder = webPagesSpaceFeatures.RootFolder.NoneAsEmptyString().AppendIfNotEndsWith("\\");
+        var rootFolder = webPagesSpaceFeatures.RootFolder.NoneAsEmptyString().AppendIfNotEndsWith(System.IO.Path.DirectorySeparatorChar.ToString());
 
         var fullPath = await fileSystem.MapPathAsync(rootFolder, path);
         // Rejects any mapped path that escapes the root folder, such as one built with "..".

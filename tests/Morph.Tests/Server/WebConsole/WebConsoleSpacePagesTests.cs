@@ -1,32 +1,43 @@
+using System.IO;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
+using Morph.Server.FSLogic.Models.UserPermissions;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleNewUserTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// A space's web page (PagesController.doccontent) on the route the pages list builds its frame links on: the page of a
-// space answers from the space's web pages (none turned on here: the page's own not-found answer), an unknown space is
-// not found.
+// A space's web page (PagesController.doccontent) on the route the pages list builds its frame links on: with the
+// space's web pages turned on over a folder of this machine, a page in a subfolder answers a user of the space with its
+// file; the same page of an unknown space is not found.
 public class WebConsoleSpacePagesTests
 {
     [Fact]
-    public async Task The_page_route_gives_the_page_its_space()
+    public async Task The_page_route_serves_the_spaces_page()
     {
         var (factory, systemFolder) = Start();
         using (factory)
         using (var client = Tcp(factory))
+        using (var browser = Tcp(factory))
         using (var adminSocket = AdminSocket(systemFolder))
         {
             var admin = await Administrator(client, adminSocket);
-            HttpRequestMessage Page(string space) => new(HttpMethod.Get, $"/space/{space}/pages/doccontent/index.html") { Headers = { { "Cookie", "X-TordaNix-Auth=" + admin } } };
-            var page = await client.SendAsync(Page("Default"));
-            var unknown = await client.SendAsync(Page("Nowhere"));
+            var pages = Directory.CreateTempSubdirectory("morph-pages-").FullName;
+            Directory.CreateDirectory(Path.Combine(pages, "docs"));
+            File.WriteAllText(Path.Combine(pages, "docs", "index.html"), "<p>sales</p>");
+            var patch = "[{\"op\":\"replace\",\"path\":\"/FeaturesConfiguration/WebPages/Enabled\",\"value\":true},"
+                + $"{{\"op\":\"replace\",\"path\":\"/FeaturesConfiguration/WebPages/RootFolder\",\"value\":\"{pages}\"}}]";
+            var turnedOn = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/api/v1/spaces/Default")
+                { Headers = { { "X-TordaNix-Auth", admin } }, Content = new StringContent(patch, Encoding.UTF8, "application/json-patch+json") });
+            var user = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
+            HttpRequestMessage Page(string space) => new(HttpMethod.Get, $"/space/{space}/pages/doccontent/docs/index.html") { Headers = { { "Cookie", "X-TordaNix-Auth=" + user } } };
+            var page = await browser.SendAsync(Page("Default"));
+            var unknown = await browser.SendAsync(Page("Nowhere"));
 
-            Assert.Equal(404, (int)page.StatusCode);
-            Assert.Equal("The requested page was not found or couldn't be accessed.", await page.Content.ReadAsStringAsync());
+            Assert.True(turnedOn.IsSuccessStatusCode, await turnedOn.Content.ReadAsStringAsync());
+            Assert.Equal("<p>sales</p>", await page.Content.ReadAsStringAsync());
             Assert.Equal(404, (int)unknown.StatusCode);
-            Assert.NotEqual(await page.Content.ReadAsStringAsync(), await unknown.Content.ReadAsStringAsync());
         }
     }
 }

@@ -15,6 +15,7 @@ namespace Morph.Server.BusinessLogic.Helper {
 			// Only the public entry point checks for null; IsPartiallyQualified assumes a non-null
 			// path.
 			if (path == null) throw new ArgumentNullException(nameof(path));
+			if (!OperatingSystem.IsWindows()) return Path.IsPathFullyQualified(path);
 			return !IsPartiallyQualified(path);
 		}
 

@@ -38,7 +38,7 @@ namespace Morph.Server.FSLogic.Services
                 throw new Exception("Wrong relative path format");
             }
 
-            string p = fileSystem.Path.Combine(basePath, part);
+            string p = fileSystem.Path.Combine(basePath, part.Replace('\\', fileSystem.Path.DirectorySeparatorChar));
             return fileSystem.Path.GetFullPath(p);
         }
     }
