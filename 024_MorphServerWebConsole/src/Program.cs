@@ -283,12 +283,13 @@ public class Program
         }
 
         // users of the administration (api/v1/identity-management/user-accounts and .../internal-identity: an account and its
-        // password): the handler of their awaitable requests with the account, internal password and batch state commands
-        // (as the 021 users module registers them; that module stays out).
+        // password; .../user-permissions): the handler of their awaitable requests with the account, internal password,
+        // batch state and server-wide permissions commands (as the 021 users module registers them; that module stays out).
         builder.Services.AddSingleton<IUserAccountCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountCommandsHandler>();
         builder.Services.AddSingleton<IUserIntIdentityCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserIntIdentityCommandsHandler>();
         builder.Services.AddSingleton<IUserAccountBatchOperationsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserAccountBatchOperationsCommandsHandler>();
         builder.Services.AddSingleton<IUserLoginsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserLoginsCommandsHandler>();
+        builder.Services.AddSingleton<IUserPermissionsCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserPermissionsCommandsHandler>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers.UserManagementAwaitableHandler>();
         // the user groups' requests, and the removal of the logins and groups of a deleted identity provider.
         builder.Services.AddSingleton<IUserGroupCommandsHandler, Morph.Server.BusinessLogic.Services.IdentityManagement.UserGroupCommandsHandler>();

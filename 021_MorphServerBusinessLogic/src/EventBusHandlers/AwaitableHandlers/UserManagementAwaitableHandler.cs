@@ -11,7 +11,7 @@ using Morph.Server.FSLogic.Models;
 namespace Morph.Server.BusinessLogic.EventBusHandlers.AwaitableHandlers;
 
 /// <summary>
-/// Routes the account, login and internal password requests to their command handlers and completes each waiting
+/// Routes the account, login, internal password and server-wide permissions requests to their command handlers and completes each waiting
 /// request with the handler's result. Messages not in KnownMessageTypes are ignored; succeeded sign-ins are
 /// registered by IdPSucceededSigninEventHandler, wrong passwords by the password provider itself.
 /// </summary>
@@ -21,17 +21,20 @@ public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase
     private readonly IUserLoginsCommandsHandler            _userLoginsCommandsHandler;
     private readonly IUserIntIdentityCommandsHandler       _userIntIdentityCommandsHandler;
     private readonly IUserAccountBatchOperationsCommandsHandler _userAccountBatchOperationsCommandsHandler;
+    private readonly IUserPermissionsCommandsHandler       _userPermissionsCommandsHandler;
 
     public UserManagementAwaitableHandler(IUserAccountCommandsHandler userAccountCommandsHandler,
         IUserLoginsCommandsHandler userLoginsCommandsHandler,
         IUserIntIdentityCommandsHandler userIntIdentityCommandsHandler,
         IUserAccountBatchOperationsCommandsHandler userAccountBatchOperationsCommandsHandler,
+        IUserPermissionsCommandsHandler userPermissionsCommandsHandler,
         IMailboxQueue<EventBase> queue, IServerLogger directLogger, IEventBusService eventBus) : base(queue, directLogger, eventBus)
     {
         _userAccountCommandsHandler   = userAccountCommandsHandler;
         _userLoginsCommandsHandler    = userLoginsCommandsHandler;
         _userIntIdentityCommandsHandler = userIntIdentityCommandsHandler;
         _userAccountBatchOperationsCommandsHandler = userAccountBatchOperationsCommandsHandler;
+        _userPermissionsCommandsHandler = userPermissionsCommandsHandler;
     }
 
 
@@ -69,6 +72,9 @@ public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase
             case RemoveUserIntIdentityAwaitableRequest request:
                 await Q(request, _userIntIdentityCommandsHandler.DeleteUserIntIdentityAsync).ConfigureAwait(false);
                 break;
+            case SetUserPermissionsAwaitableRequest request:
+                await Q(request, _userPermissionsCommandsHandler.SetUserPermissionsAsync).ConfigureAwait(false);
+                break;
             default:
                 break;
         }
@@ -104,6 +110,6 @@ public class UserManagementAwaitableHandler : ValdelioEventHandlerBase<EventBase
         typeof(DeleteUserAccountAwaitableRequest), typeof(CreateUserAccountAwaitableRequest), typeof(PatchUserAccountAwaitableRequest),
         typeof(BatchUserAccountStateChangeAwaitableRequest), typeof(AddUserLoginAwaitableRequest), typeof(DeleteUserLoginAwaitableRequest),
         typeof(AddDeferredUserLoginAwaitableRequest), typeof(DeleteUserLoginsByIdPAwaitableRequest),
-        typeof(SetUserIntIdentityAwaitableRequest), typeof(RemoveUserIntIdentityAwaitableRequest)
+        typeof(SetUserIntIdentityAwaitableRequest), typeof(RemoveUserIntIdentityAwaitableRequest), typeof(SetUserPermissionsAwaitableRequest)
     }; 
 }

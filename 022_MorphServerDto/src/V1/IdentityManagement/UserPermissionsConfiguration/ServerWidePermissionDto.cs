@@ -2,5 +2,6 @@ namespace Morph.Server.Dto.V1.IdentityManagement.UserPermissionsConfiguration;
 
 public enum ServerWidePermissionDto
 {
-    ReadOnlyAccess
+    ReadOnlyAccess,
+    ServerAdminViaWeb
 }

@@ -3,10 +3,10 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement
     using System;
     using Morph.FSContracts;
     using Morph.Server.Dto.V1.IdentityManagement.InternalIdentity;
-    using Morph.Server.Dto.V1.IdentityManagement.UserAccounts;
+    using Morph.Server.Dto.V1.IdentityManagement.Users;
     using Morph.Server.Dto.V1.IdentityManagement.UserAggregated;
     using Morph.Server.Dto.V1.IdentityManagement.UserLogins;
-    using Morph.Server.Dto.V1.IdentityManagement.UserPermissions;
+    using Morph.Server.Dto.V1.IdentityManagement.UserPermissionsConfiguration;
     using Morph.Server.FSLogic.Interfaces.IdP;
     using Morph.Server.FSLogic.Models.Users;
 

@@ -7,6 +7,19 @@ using Morph.Server.FSLogic.Models.UsersManagementModels;
 namespace Morph.Server.FSLogic.Models
 {
     /// <summary>
+    /// Sets a user's server-wide permissions on the event bus; its result is the account as stored (what the user
+    /// permissions commands' SetUserPermissionsAsync gives).
+    /// </summary>
+    [Serializable]
+    public sealed class SetUserPermissionsAwaitableRequest : AwaitableRequest<UserAccountEntity, SetUserPermissionsRequest>
+    {
+        public SetUserPermissionsAwaitableRequest(InitiatorContext initiatorContext, SetUserPermissionsRequest request, CancellationToken cancellationToken)
+            : base(initiatorContext, request, cancellationToken)
+        {
+        }
+    }
+
+    /// <summary>
     /// Sets the password of a user's internal identity on the event bus; its result is the identity as stored
     /// (what the internal identity commands' SetUserIntIdentityAsync gives).
     /// </summary>

@@ -24,14 +24,14 @@ public class UserPermissionsConfigurationDtoBuilder
     }
 
     /// <summary>
-    /// ReadOnlyAccess is the only permission mapped in either direction; adding a permission needs
-    /// a case in both ToEnumDto and ToEnum or conversion throws.
+    /// ServerAdminViaWeb (the one server-wide permission) is the only permission mapped in either
+    /// direction; adding a permission needs a case in both ToEnumDto and ToEnum or conversion throws.
     /// </summary>
     public static Dtos.ServerWidePermissionDto ToEnumDto(Model.ServerWideUserPermission permission)
     {
         return permission switch
         {
-            Model.ServerWideUserPermission.ReadOnlyAccess => Dtos.ServerWidePermissionDto.ReadOnlyAccess,
+            Model.ServerWideUserPermission.ServerAdminViaWeb => Dtos.ServerWidePermissionDto.ServerAdminViaWeb,
             _ => throw new NotSupportedException(),
         };
     }
@@ -40,7 +40,7 @@ public class UserPermissionsConfigurationDtoBuilder
     {
         return permission switch
         {
-            Dtos.ServerWidePermissionDto.ReadOnlyAccess => Model.ServerWideUserPermission.ReadOnlyAccess,
+            Dtos.ServerWidePermissionDto.ServerAdminViaWeb => Model.ServerWideUserPermission.ServerAdminViaWeb,
             _ => throw new NotSupportedException(),
         };
     }
