@@ -9,15 +9,59 @@ namespace Morph.CSContracts.Facets;
 /// Core of the basic (values) facet: which entries of the field's used vocabulary are selected, and the sort
 /// the list is to be shown in.
 /// </summary>
-public sealed class BasicFacetCore : FacetCore
+public sealed class BasicFacetCore : FacetCore, IFacetRowFilter
 {
     private BitSet selection;
+    private BitSet applied;
 
     public BasicFacetCore(IFacetFieldProxy field)
         : base(field)
     {
         selection = new BitSet(field.UsedVocabularySize);
+        applied = new BitSet(field.UsedVocabularySize);
     }
+
+    /// <summary>
+    /// The core of a view whose field is gone: invalid, over no field.
+    /// </summary>
+    public static BasicFacetCore Invalid => new BasicFacetCore(new NullFieldProxy()) { IsInvalid = true };
+
+    public bool IsInvalid { get; private set; }
+
+    /// <summary>
+    /// Selects or unselects one entry of the used vocabulary (pending until applied).
+    /// </summary>
+    public void Select(int usedVocabIndex, bool value) => selection.Set(usedVocabIndex, value);
+
+    public bool HasSelection => selection.Any();
+
+    public bool Changed => !selection.Equals(applied);
+
+    /// <summary>
+    /// Nothing selected keeps every row.
+    /// </summary>
+    public bool AffectsFilteredDataset => applied.Any();
+
+    public void Reset() => selection = new BitSet(UsedFields.UsedVocabularySize);
+
+    public void Revert() => selection = Copy(applied);
+
+    public Cell[] AllSelectedCells() => FacetUtils.CollectSelectedCellsUsingSelection(UsedFields, selection);
+
+    public Cell[] AppliedSelectedCells() => FacetUtils.CollectSelectedCellsUsingSelection(UsedFields, applied);
+
+    private static BitSet Copy(BitSet bits)
+    {
+        var copy = new BitSet(bits.BitCount);
+        bits.CopyTo(copy);
+        return copy;
+    }
+
+    bool IFacetRowFilter.AffectsRows => AffectsFilteredDataset;
+
+    void IFacetRowFilter.Commit() => applied = Copy(selection);
+
+    BitSet IFacetRowFilter.AppliedVocabSelection() => applied;
 
     /// <summary>
     /// The sort order and column to show the list in.
@@ -35,6 +79,7 @@ public sealed class BasicFacetCore : FacetCore
         cancellationToken.ThrowIfCancellationRequested();
         var core = new BasicFacetCore(field) { PreSetSelection = (sortOrder, sortColumn) };
         core.RestoreState(state?.SelectedCells);
+        ((IFacetRowFilter)core).Commit();
         return core;
     }
 

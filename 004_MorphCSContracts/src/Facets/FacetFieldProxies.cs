@@ -1,6 +1,7 @@
 namespace Morph.CSContracts.Facets
 {
     using System.Collections.Generic;
+    using Morph.FSContracts;
 
     /// <summary>
     /// The field proxies of a set of facets, with their memory cache.
@@ -28,6 +29,35 @@ namespace Morph.CSContracts.Facets
         {
             this.memoryCache = memoryCache;
             this.proxies = proxies;
+        }
+
+        /// <summary>
+        /// The proxy of the dataset's field of that name, made once per field and shared by every facet over it;
+        /// null when the dataset has no such field.
+        /// </summary>
+        public IFacetFieldProxy getFieldProxy(Dataset dataset, string name)
+        {
+            var found = dataset.FindField(name);
+            if (found == null) return null;
+            var field = found.Value;
+            lock (syncRoot)
+            {
+                var proxy = proxies.Find(p => ReferenceEquals(p.ReferencedField, field));
+                if (proxy == null)
+                {
+                    proxy = FacetUtils.CreateProxyForField(field, memoryCache);
+                    proxies.Add(proxy);
+                }
+                return proxy;
+            }
+        }
+
+        /// <summary>
+        /// The proxies made so far.
+        /// </summary>
+        public IFacetFieldProxy[] GetProxies()
+        {
+            lock (syncRoot) return proxies.ToArray();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace Morph.CSContracts.Facets
         protected abstract void ResetImpl();
         public abstract void Revert();
 
-        internal abstract void Restore(Dataset original, BackingFieldRegistry backingFieldRegistry,
+        internal abstract void Restore(Dataset original, FacetFieldProxies backingFieldRegistry,
                                        DefaultMemoryCache cache,
                                        CancellationToken cancel = default(CancellationToken));
 

@@ -20,4 +20,9 @@ public interface IFacetBackingField
     Field[] UsedFieldArray { get; }
 
     FacetSavedStateBase SaveState(bool withData);
+
+    /// <summary>
+    /// A bit per used field name (its hash modulo 64): a quick test whether the facet may read a field.
+    /// </summary>
+    ulong NameMask => System.Linq.Enumerable.Aggregate(UsedFieldArray, 0UL, (mask, f) => mask | 1UL << (f.Name.GetHashCode() & 63));
 }

@@ -85,7 +85,7 @@ namespace Morph.CSContracts.Facets
             return facet?.getAppliedSelectedCells();
         }
 
-        internal override void Restore(Dataset original, BackingFieldRegistry backingFieldRegistry,
+        internal override void Restore(Dataset original, FacetFieldProxies backingFieldRegistry,
                                        DefaultMemoryCache cache,
                                        CancellationToken cancel = default(CancellationToken))
         {

@@ -93,7 +93,7 @@ namespace Morph.CSContracts.Facets
             return new RegexFacetView(owner, cf);
         }
 
-        internal override void Restore(Dataset original, BackingFieldRegistry backingFieldRegistry,
+        internal override void Restore(Dataset original, FacetFieldProxies backingFieldRegistry,
                                        DefaultMemoryCache cache,
                                        CancellationToken cancel = default(CancellationToken))
         {
@@ -109,7 +109,7 @@ namespace Morph.CSContracts.Facets
             var pf = RegExFacet.Create(prx, state, true, cancel);
             facet = pf;
             if (state?.State?.Options != null) {
-                facet.setPattern(state.State.Options.Value);
+                facet.setPattern(state.State.Options);
             }
         }
 

@@ -1,0 +1,42 @@
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Morph.CSContracts.Facets;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+/// <summary>
+/// A values facet over a small dataset: a grid cell's value selected in it and applied filters the rows and
+/// recounts the other fields.
+/// </summary>
+public class DatasetFacetServiceTests
+{
+    private static Field Field(string name, params Cell[] cells) => new Field(name, Compression.compressCells(CancellationToken.None, cells));
+
+    [Fact]
+    public async Task A_value_selected_in_a_basic_facet_and_applied_keeps_its_rows()
+    {
+        var dataset = new Dataset(new[]
+        {
+            Field("City", Cell.NewText("Oslo"), Cell.NewText("Rome"), Cell.NewText("Oslo"), Cell.NewText("Lima")),
+            Field("Sales", Cell.NewNumber(1), Cell.NewNumber(-2), Cell.NewNumber(3), Cell.NewNumber(4)),
+        });
+        using var service = new DatasetFacetService(dataset);
+        var city = await service.CreateFilterFacetViewAsync(0);
+        var sales = await service.CreateProfilerFacetViewAsync(1);
+
+        service.SelectInBasicViews(0, 2, true);
+        Assert.True(city.HasChanges);
+        Assert.Equal(4, service.FilteredDataset.Length);
+
+        var filtered = service.ApplyOne(city, null);
+
+        Assert.Equal(new[] { 1m, 3m }, Enumerable.Range(0, filtered.Length).Select(r => ((Cell.Number)filtered.RefCell(1, r)).Item));
+        Assert.Equal(new[] { "Oslo" }, city.GetAppliedSelectedCells().Select(c => ((Cell.Text)c).Item));
+        var counts = sales.GetDisplayData();
+        Assert.Equal((4, 2), (counts.GetTotal(CellCategory.Number_All), counts.GetCurrent(CellCategory.Number_All)));
+        Assert.Equal(0, counts.GetCurrent(CellCategory.Number_Negative));
+    }
+}
