@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using System.Windows;
@@ -143,6 +144,28 @@ internal abstract class FacetColumnControl : UserControl
     public virtual void SetDefaultPresentationInfo(FacetPresentationInfo? info)
     {
 
+    }
+
+    /// <summary>
+    /// Called when the column's dataset changed: the control shows its facet again.
+    /// </summary>
+    public virtual void UpdateFacet() => Refresh();
+
+    /// <summary>
+    /// Copies the values the facet has selected to the clipboard, one a line.
+    /// </summary>
+    public virtual void CopySelectedCells()
+    {
+        Cell[]? cells = GetFacetView() switch
+        {
+            BasicFacetView basic => basic.GetAllSelectedCells(),
+            ProfilerFacetView profiler => profiler.GetAllSelectedCells(),
+            _ => null,
+        };
+        if (cells != null && cells.Length > 0)
+        {
+            Clipboard.SetText(string.Join(Environment.NewLine, cells.Select(c => c.ToString())));
+        }
     }
 
     /// <summary>

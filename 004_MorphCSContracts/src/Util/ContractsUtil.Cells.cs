@@ -5,6 +5,14 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
+        /// The same dataset, or two datasets of the very same fields (a facet service kept over either stays valid).
+        /// </summary>
+        public static bool IsSameDataset(Dataset a, Dataset b)
+        {
+            return ReferenceEquals(a, b) || (a != null && b != null && System.MemoryExtensions.SequenceEqual<Field>(a.Fields, b.Fields));
+        }
+
+        /// <summary>
         /// The cell at column col and row row of the dataset; null for no dataset or a position outside it.
         /// </summary>
         public static Cell GetCell(IDataset dataset, int col, int row)

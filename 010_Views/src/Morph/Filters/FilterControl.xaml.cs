@@ -18,6 +18,7 @@ namespace Morph.Filters
     using Morph.FSContracts;
     using Morph.Wpf.Common.Utils;
     using Views;
+    using WpfUtil = Morph.Wpf.Common.Utils.WpfUtil;
 
     /// <summary>
     /// Interaction logic for FilterControl.xaml
@@ -330,7 +331,7 @@ namespace Morph.Filters
             {
                 // The saved facet state takes the column name from this control, so the state
                 // follows the column it is shown on.
-                view = this.FacetView.SerializeFacetStateIfNeeded(withValues);
+                view = this.FacetView.SerializeFacetState(withValues);
 
                 if (view is ISingleFieldSavedState fld)
                     fld.FieldName = this.ColumnName;

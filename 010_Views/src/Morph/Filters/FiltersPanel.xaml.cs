@@ -20,6 +20,7 @@ using Morph.DataServices.Profiling;
 using Morph.FSContracts;
 using Morph.Wpf.Common.Utils;
 using Views;
+using TableMetadataSelectionMode = Morph.FSContracts.Profiling.Views.TableMetadataSelectionMode;
 
 namespace Morph.Filters;
 
