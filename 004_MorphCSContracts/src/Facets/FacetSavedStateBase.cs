@@ -55,21 +55,26 @@ public abstract class FacetSavedStateBase
 		switch (factoryTag)
 		{
 			case "PROFILER":
+			case "Profiler":
 				fectSavedState = new ProfilerSavedState();
 				break;
 			case "THRESHOLDS":
+			case "Numeric thresholds":
 				fectSavedState = new ThresholdsSavedState();
 				break;
 			case "BASIC":
 				fectSavedState = new BasicFilterSavedState();
 				break;
 			case "TIME_PERIODS":
+			case "TimePeriodsSavedState":
 				fectSavedState = new TimePeriodsSavedState();
 				break;
 			case "TEXT_LENGTH":
+			case "Text length":
 				fectSavedState = new TextLengthSavedState();
 				break;
 			case "REGEX":
+			case "Regex":
 				fectSavedState = new RegexSavedState();
 				break;
 			default:

@@ -214,7 +214,7 @@ namespace Morph.CSContracts.Facets
 
         /// <summary>
         /// Replaces the views by those of the saved states, in their order; a state whose kind has no view of the
-        /// built model, or whose field is missing, gives null.
+        /// built model gives null.
         /// </summary>
         public Task<FacetViewBase[]> RestorePersistentSelectionState(FacetCollectionState savedData, bool restoreData = true, CancellationToken token = default)
         {
@@ -225,9 +225,10 @@ namespace Morph.CSContracts.Facets
             var dataset = original;
             return Task.Run(() => savedData.SavedFacetStates.Select(state =>
             {
-                var proxy = state is ISingleFieldSavedState s ? proxies.getFieldProxy(dataset, s.FieldName) : null;
-                if (proxy == null) return null;
-                FacetViewBase view = state.SpecificRestore(new RestoreFacetArgs { BackingField = proxy }, restoreData, _memoryCache, token) switch
+                if (state is not ISingleFieldSavedState s) return null;
+                var proxy = proxies.getFieldProxy(dataset, s.FieldName);
+                var args = new RestoreFacetArgs { BackingField = proxy ?? new NullFieldProxy(s.FieldName) };
+                FacetViewBase view = state.SpecificRestore(args, restoreData, _memoryCache, token) switch
                 {
                     BasicFacetCore basic => BasicFacetView.Create(this, basic),
                     ProfileFacet profile => ProfilerFacetView.Create(this, profile),
@@ -237,6 +238,11 @@ namespace Morph.CSContracts.Facets
                 if (view != null)
                 {
                     view.latestState = state;
+                    if (proxy == null)
+                    {
+                        // the field is missing: the view stays, invalid, until a dataset has the field again
+                        view.Restore(dataset, proxies, _memoryCache, token);
+                    }
                     lock (_lock) allFacetViews.Add(view);
                 }
                 return view;

@@ -24,6 +24,8 @@ namespace Morph.CSContracts.Filters
             ColumnName = XmlUtil.GetXAttributeValue(data, "ColumnName", true, true);
             Width = XmlUtil.GetXAttributeIntValue(data, "Width");
             FacetData = FacetSavedStateBase.ReadItem(data.Element("FacetSavedState"), withValues);
+            // the saved facet states keep no field name: theirs is the filter's column (as FilterControl.GetFilter sets it)
+            if (FacetData is ISingleFieldSavedState single) single.FieldName = ColumnName;
 
             PresentationInfo = null;
             var presentation = data.Element("PresentationInfo");

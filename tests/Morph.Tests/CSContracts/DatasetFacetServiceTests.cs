@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts.Facets;
+using Morph.CSContracts.Filters;
 using Morph.FSContracts;
 using Xunit;
 
@@ -38,5 +39,25 @@ public class DatasetFacetServiceTests
         var counts = sales.GetDisplayData();
         Assert.Equal((4, 2), (counts.GetTotal(CellCategory.Number_All), counts.GetCurrent(CellCategory.Number_All)));
         Assert.Equal(0, counts.GetCurrent(CellCategory.Number_Negative));
+    }
+
+    [Fact]
+    public async Task A_profiler_filter_saved_with_the_project_comes_back_as_a_profiler_filter()
+    {
+        var dataset = new Dataset(new[] { Field("Sales", Cell.NewNumber(1), Cell.NewNumber(-2), Cell.NewText("n/a"), Cell.NewNumber(-4)) });
+        using var service = new DatasetFacetService(dataset);
+        var sales = await service.CreateProfilerFacetViewAsync(0);
+        sales.SetSelectionState(new ProfilerFacetOptions { Numbers = true, NumbersMode = ProfilerFacetOptions.NumberCategory.Negative });
+        service.ApplyAll(null);
+        var saved = new Filter { ColumnName = "Sales", FacetData = sales.SerializeFacetState(true) }.Save("Filter", true);
+
+        var read = new Filter();
+        read.Read(saved, true);
+        using var reopened = new DatasetFacetService(dataset);
+        var views = await reopened.RestorePersistentSelectionState(new FacetCollectionState(new() { read.FacetData }));
+        var filtered = reopened.ApplyAll(null);
+
+        Assert.IsType<ProfilerFacetView>(Assert.Single(views));
+        Assert.Equal(new[] { -2m, -4m }, Enumerable.Range(0, filtered.Length).Select(r => ((Cell.Number)filtered.RefCell(0, r)).Item));
     }
 }
