@@ -10,8 +10,8 @@ using Morph.FSContracts;
 namespace Morph.CSContracts.Facets
 {
     /// <summary>
-    /// The facet service of one dataset for the views of the built facet model (FacetViewBase: basic, profiler and
-    /// pattern views over their cores): it makes the views, combines their applied selections into the filtered
+    /// The facet service of one dataset for the views of the built facet model (FacetViewBase: basic, profiler,
+    /// pattern, thresholds, text length and time periods views over their cores): it makes the views, combines their applied selections into the filtered
     /// rows and keeps the field counts in step with them. DatasetFacetService.cs is the service of another version
     /// (views made from FacetState objects).
     /// </summary>
@@ -67,6 +67,15 @@ namespace Morph.CSContracts.Facets
 
         public Task<RegexFacetView> CreateRegexFacetViewAsync(int fieldIndex, string pattern, bool caseInsensitive, CancellationToken token = default) =>
             AddView(fieldIndex, token, p => RegexFacetView.Create(this, RegExFacet.Create(p, new RegexSavedState { Pattern = pattern, CaseInsensitive = caseInsensitive }, false, token)));
+
+        public Task<ThresholdsFacetView> CreateThresholdsFacetViewAsync(int fieldIndex, CancellationToken token = default) =>
+            AddView(fieldIndex, token, p => ThresholdsFacetView.Create(this, new ThresholdsFacet(p)));
+
+        public Task<TextLengthFacetView> CreateTextLengthFacetViewAsync(int fieldIndex, CancellationToken token = default) =>
+            AddView(fieldIndex, token, p => TextLengthFacetView.Create(this, new TextLengthFacet(p)));
+
+        public Task<TimePeriodsFacetView> CreateTimePeriodsFacetViewAsync(int fieldIndex, CancellationToken token = default) =>
+            AddView(fieldIndex, token, p => TimePeriodsFacetView.Create(this, new SpecialFacets.TimePeriodsFacet(p, TimePeriodsMode.Year)));
 
         private Task<TView> AddView<TView>(int fieldIndex, CancellationToken token, Func<IFacetFieldProxy, TView> create) where TView : FacetViewBase
         {
@@ -133,7 +142,8 @@ namespace Morph.CSContracts.Facets
                 rows = sorted.ToArray();
             }
             filteredIndexes = rows;
-            foreach (var proxy in proxies.GetProxies())
+            // the text length and time periods cores count over proxies of their own
+            foreach (var proxy in proxies.GetProxies().Union(GetViewListCopy().Select(v => v.internalBackingField()?.UsedFields).Where(p => p != null)))
             {
                 if (rows == null)
                     FacetUtils.ResetFieldVocabCounts(proxy);
@@ -213,8 +223,7 @@ namespace Morph.CSContracts.Facets
         }
 
         /// <summary>
-        /// Replaces the views by those of the saved states, in their order; a state whose kind has no view of the
-        /// built model gives null.
+        /// Replaces the views by those of the saved states, in their order.
         /// </summary>
         public Task<FacetViewBase[]> RestorePersistentSelectionState(FacetCollectionState savedData, bool restoreData = true, CancellationToken token = default)
         {
@@ -233,6 +242,9 @@ namespace Morph.CSContracts.Facets
                     BasicFacetCore basic => BasicFacetView.Create(this, basic),
                     ProfileFacet profile => ProfilerFacetView.Create(this, profile),
                     RegExFacet regex => RegexFacetView.Create(this, regex),
+                    ThresholdsFacet thresholds => ThresholdsFacetView.Create(this, thresholds),
+                    TextLengthFacet textLength => TextLengthFacetView.Create(this, textLength),
+                    SpecialFacets.TimePeriodsFacet periods => TimePeriodsFacetView.Create(this, periods),
                     _ => null,
                 };
                 if (view != null)

@@ -5,15 +5,35 @@ using Morph.FSContracts;
 namespace Morph.CSContracts.Facets;
 
 /// <summary>
-/// Core of the text-length facet over one field: the selected cells of its list, and the sort the list is
-/// to be shown in.
+/// Core of the text-length facet over one field: the selected cells of its list (the lengths of the texts, a
+/// number each, and Nothing for the cells that are no text), and the sort the list is to be shown in.
 /// </summary>
-public sealed class TextLengthFacet : IBasicFacet
+public sealed class TextLengthFacet : IBasicFacet, IFacetRowFilter
 {
-    private TextLengthFacet(IFacetFieldProxy field)
+    private DerivedCellSelection selection;
+
+    internal TextLengthFacet(IFacetFieldProxy field, IEnumerable<Cell> selected = null)
     {
         UsedFields = field;
+        selection = new DerivedCellSelection(field, LengthOf, selected);
     }
+
+    private static Cell LengthOf(Cell cell) => cell is Cell.Text t ? Cell.NewNumber(t.Item.Length) : Cell.Nothing;
+
+    /// <summary>
+    /// The core of a view whose field is gone: invalid, over no field.
+    /// </summary>
+    public static TextLengthFacet Invalid => new TextLengthFacet(new NullFieldProxy()) { IsInvalid = true };
+
+    public bool IsInvalid { get; private set; }
+
+    internal DerivedCellSelection Selection => selection;
+
+    bool IFacetRowFilter.AffectsRows => selection.Applied.Count > 0;
+
+    void IFacetRowFilter.Commit() => selection.Commit();
+
+    Morph.DataServices.Aux.BitSet IFacetRowFilter.AppliedVocabSelection() => selection.AppliedVocabSelection();
 
     public IFacetFieldProxy UsedFields { get; }
 
@@ -25,7 +45,7 @@ public sealed class TextLengthFacet : IBasicFacet
 
     public FilterSortColumn SortMode { get; private set; }
 
-    public HashSet<Cell> SelectedCells { get; private set; } = new HashSet<Cell>(CellEqualityComparer.Instance);
+    public HashSet<Cell> SelectedCells => selection.Pending;
 
     /// <summary>
     /// Builds the core over the field itself (its proxy is made here, from the memory cache); the saved cells
@@ -35,15 +55,12 @@ public sealed class TextLengthFacet : IBasicFacet
                                            IFacetMemoryCache cache, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
-        var facet = new TextLengthFacet(FacetUtils.CreateProxyForField(field, cache))
+        var selected = restoreSelection ? state.State?.SelectedCells : null;
+        var facet = new TextLengthFacet(FacetUtils.CreateProxyForField(field, cache), selected)
         {
             SortOrder = state.SortOrder,
             SortMode = state.SortColumn,
         };
-        if (restoreSelection && state.State?.SelectedCells != null)
-        {
-            facet.SelectedCells = new HashSet<Cell>(state.State.SelectedCells, CellEqualityComparer.Instance);
-        }
         return facet;
     }
 

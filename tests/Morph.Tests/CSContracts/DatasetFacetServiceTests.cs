@@ -60,4 +60,19 @@ public class DatasetFacetServiceTests
         Assert.IsType<ProfilerFacetView>(Assert.Single(views));
         Assert.Equal(new[] { -2m, -4m }, Enumerable.Range(0, filtered.Length).Select(r => ((Cell.Number)filtered.RefCell(0, r)).Item));
     }
+
+    [Fact]
+    public async Task A_thresholds_zone_keeps_the_values_between_its_thresholds_with_the_lower_one_included()
+    {
+        var dataset = new Dataset(new[] { Field("Sales", Cell.NewNumber(-1), Cell.NewNumber(0), Cell.NewNumber(5), Cell.NewNumber(10), Cell.NewText("n/a")) });
+        using var service = new DatasetFacetService(dataset);
+        var sales = await service.CreateThresholdsFacetViewAsync(0);
+        sales.SetThresholds(ThresholdsMode.LowerInclusiveUpperExclusive, new() { 10, 0 });
+        sales.Select(Cell.NewNumber(1), true);
+
+        var filtered = service.ApplyAll(null);
+
+        Assert.Equal(new[] { 0m, 5m }, Enumerable.Range(0, filtered.Length).Select(r => ((Cell.Number)filtered.RefCell(0, r)).Item));
+        Assert.Equal(new[] { (0, 1), (2, 2), (0, 1), (0, 1) }, sales.GetLines().Select(l => (l.Count, l.TotalCount)));
+    }
 }
