@@ -2085,5 +2085,76 @@ internal partial class FiltersPanel : UserControl
         e.Handled = true;
     }
 
+    private void dzRemove_Drop(object sender, DragEventArgs e)
+    {
+        ActivateRemovalDropZone(false);
+        if (e.Data.GetData(typeof(FilterColumn)) is FilterColumn info)
+        {
+            RemoveFilter(info.Id);
+        }
+        e.Handled = true;
+    }
+
+    /// <summary>
+    /// The removal zone takes a dragged filter (its FilterColumn); the drag is told so.
+    /// </summary>
+    private bool CanDropOnRemovalDropZone(object sender, DragEventArgs e)
+    {
+        bool canDrop = e.Data.GetDataPresent(typeof(FilterColumn));
+        e.Effects = canDrop ? DragDropEffects.Move : DragDropEffects.None;
+        return canDrop;
+    }
+
+    /// <summary>
+    /// The addition zone takes dragged grid columns (the drag data's formats are their headers) of the dataset
+    /// that have no filter yet; the drag is told so.
+    /// </summary>
+    private bool CanDropOnAdditionDropZone(object sender, DragEventArgs e)
+    {
+        bool canDrop = _ds != null && e.Data.GetFormats().Any(f => _ds.Fields.Any(field => field.Name == f) && !FilterExists(f));
+        e.Effects = canDrop ? DragDropEffects.Copy : DragDropEffects.None;
+        return canDrop;
+    }
+
+    /// <summary>
+    /// A filter dragged over another shows where it would go: before it, or after it over its right half.
+    /// </summary>
+    private void HandleDragOver(FilterControl? target, DragEventArgs e)
+    {
+        RemoveInsertionAdorner();
+        if (target != null && e.Data.GetDataPresent(typeof(FilterColumn)))
+        {
+            AddInsertionAdorner(target, IsAfter(target, e));
+            e.Effects = DragDropEffects.Move;
+        }
+        else
+        {
+            e.Effects = DragDropEffects.None;
+        }
+        e.Handled = true;
+    }
+
+    /// <summary>
+    /// A filter dropped on another moves to its place, or after it over its right half.
+    /// </summary>
+    private void HandleDrop(FilterControl? target, DragEventArgs e)
+    {
+        RemoveInsertionAdorner();
+        if (target != null && e.Data.GetData(typeof(FilterColumn)) is FilterColumn info &&
+            FindById(info.Id) is FilterControl dragged && dragged != target)
+        {
+            int index = pnlFilters.Children.IndexOf(target) + (IsAfter(target, e) ? 1 : 0);
+            // the dragged filter leaves its place first
+            if (pnlFilters.Children.IndexOf(dragged) < index)
+            {
+                index--;
+            }
+            Move(dragged, index);
+        }
+        e.Handled = true;
+    }
+
+    private static bool IsAfter(FilterControl target, DragEventArgs e) => e.GetPosition(target).X > target.ActualWidth / 2;
+
     #endregion
 }
