@@ -36,23 +36,6 @@ namespace Morph.Server.WebConsole.Controllers{
         private readonly ISignInContextBuilder _signInContextBuilder;
         private readonly IUserSessionService _userSessionService;
 
-        /// <summary>
-        /// The constructor of the half that is built (the administrator rescue sign-in); the whole controller's
-        /// constructor stands with the OpenID Connect half, out of the build, as it takes IOAuthService.
-        /// </summary>
-        public ExternalAuthController(IUserSignInService userSignInService,
-            ITordaNixAuthCookieBuilder authCookieBuilder,
-            IInitiatorContextFactory initiatorContextFactory,
-            ISignInContextBuilder signInContextBuilder,
-            IUserSessionService userSessionService)
-        {
-            _userSignInService = userSignInService;
-            _authCookieBuilder = authCookieBuilder;
-            _initiatorContextFactory = initiatorContextFactory;
-            _signInContextBuilder = signInContextBuilder;
-            _userSessionService = userSessionService;
-        }
-
         [HttpGet("adminRescueLogin")]
         [TreatWrongSessionAsAnonymous]
         public async Task<IActionResult> AdminRescueLogin([FromQuery] string rescueToken, [FromQuery] string requestToken , CancellationToken cancellationToken)

@@ -13,15 +13,14 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserSignIn;
-using Morph.Server.FSLogic.Models.UserSignIn.SignInLimits;
 using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
 using Morph.Server.FSLogic.UserSignIn.Exceptions;
-using Morph.Server.WebConsole.Dto.V1.DesktopLogin;
 using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.ViewModels;
+using UserPermissions = Morph.Server.FSLogic.Models.UserPermissions;
 
 namespace Morph.Server.WebConsole.Controllers{
     public partial class ExternalAuthController
@@ -166,7 +165,7 @@ namespace Morph.Server.WebConsole.Controllers{
                 return provider.Credentials.PkceMethod switch
                 {
                     var x when x == PkceMethod.Plain => FSharpOption<string>.Some("plain"),
-                    var x when x == PkceMethod.SHA256 => FSharpOption<string>.Some("S256"),
+                    var x when x == PkceMethod.S256 => FSharpOption<string>.Some("S256"),
                     _ => FSharpOption<string>.None
                 };
             }

@@ -14,7 +14,7 @@ namespace Morph.Tests.Drivers;
 
 public class WebRequestDriverTests
 {
-    private static int FreePort()
+    internal static int FreePort()
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();

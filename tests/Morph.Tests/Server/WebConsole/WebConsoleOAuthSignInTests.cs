@@ -1,35 +1,58 @@
+using System.Linq;
+using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
-using System.Threading;
+using System.Text;
 using System.Threading.Tasks;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.FSharp.Core;
-using Morph.Server.BusinessLogic.Interfaces;
-using Morph.Server.FSLogic.Interfaces;
-using Morph.Server.FSLogic.Models;
-using Morph.Server.FSLogic.Models.UserSignIn;
-using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.WebUtilities;
+using Morph.Tests.Drivers;
+using Newtonsoft.Json;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 
 namespace Morph.Tests.Server.WebConsole;
 
-// The sign-in of an Entra or OpenID identity provider (the code its redirect brings back) is a licensed feature: the
-// started program takes it to its OAuth sign-in handlers, which refuse it without a licence key, before any provider
-// is asked.
+// The sign-in of an OpenID provider as a user takes it: the sign-in route sends the browser to the provider with a state,
+// and the provider's redirect brings a code back to the callback. That sign-in is a licensed feature: the started program
+// takes it to its OAuth sign-in handlers, which refuse it without a licence key, before the provider is asked for a token.
 public class WebConsoleOAuthSignInTests
 {
+    // A value of the query of the address a redirect sends the browser to.
+    private static string Query(HttpResponseMessage redirect, string name) =>
+        QueryHelpers.ParseQuery(redirect.Headers.Location!.OriginalString.Split('?')[1])[name].ToString();
+
     [Fact]
     public async Task An_OAuth_sign_in_is_refused_without_a_licence()
     {
         using var factory = WebConsoleSignInTests.Server();
-        var signIn = factory.Services.GetRequiredService<IUserSignInService>();
+        using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var id = Field(await Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/idp")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { Type = 6, Name = "Company SSO" }) })), "Id");
+        // The provider's discovery document, on a local port.
+        var port = WebRequestDriverTests.FreePort();
+        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
+        provider.Start();
+        _ = provider.GetContextAsync().ContinueWith(async request =>
+        {
+            using var response = request.Result.Response;
+            await response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes($"{{\"issuer\":\"http://localhost:{port}\",\"authorization_endpoint\":\"http://localhost:{port}/authorize\"}}"));
+        });
+        var patch = new[] { ("IsEnabled", (object)true), ("AuthorityUrl", $"http://localhost:{port}"), ("ClientId", "console"), ("ClientSecret", "secret"), ("RedirectHost", "localhost") }
+            .Select(p => new { op = "replace", path = "/" + p.Item1, value = p.Item2 });
+        await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/admin/idp/openid/{id}/settings")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = new StringContent(JsonConvert.SerializeObject(patch), Encoding.UTF8, "application/json-patch+json") });
 
-        var result = await signIn.SignInAsync(new OAuthSignInRequest(IdPId.FromString("idp_openid"), "token", "code", false,
-            FSharpOption<string>.None, null), new SignInContext(), CancellationToken.None);
+        var toProvider = await client.GetAsync($"/externalAuth/oidc/{id}?requestToken=request-token");
+        var state = Query(toProvider, "state");
+        var callback = await client.GetAsync($"/externalAuth/callback?code=code&state={System.Uri.EscapeDataString(state)}");
 
-        var failed = Assert.IsType<UserSignInResult.Failed>(result);
-        Assert.StartsWith("Unable to sign in using this method", failed.Item.UserVisibleReason);
+        Assert.StartsWith($"http://localhost:{port}/authorize", toProvider.Headers.Location!.ToString());
+        Assert.StartsWith("Unable to sign in using this method", Query(callback, "errorMessage"));
     }
 
     // A provider's callback with a state the program never sent (or sent and already took) signs no one in.
@@ -37,12 +60,12 @@ public class WebConsoleOAuthSignInTests
     public async Task A_callback_with_an_unknown_state_is_refused()
     {
         using var factory = WebConsoleSignInTests.Server();
-        var oAuth = factory.Services.GetRequiredService<IOAuthService>();
+        using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
 
-        var result = await oAuth.SignInAsync(new SignInContext(), "unknown-state", "code", CancellationToken.None);
+        var callback = await client.GetAsync("/externalAuth/callback?code=code&state=unknown-state");
 
-        var failed = Assert.IsType<UserSignInResult.Failed>(result.SigInResult);
-        Assert.Equal("Invalid or expired state provided.", failed.Item.UserVisibleReason);
+        Assert.StartsWith("/Account/Login?", callback.Headers.Location!.OriginalString);
+        Assert.Equal("Invalid or expired state provided.", Query(callback, "errorMessage"));
     }
 
     // An administrator adds an OpenID and an Entra identity provider over HTTP: the program makes them (over the OpenID
