@@ -120,8 +120,8 @@ public static class AnalysisViewDtoBuilder
                 ?? 120,
             CountColumnWidth = ToWidth(dto.CountColumnWidth, prefix + ".countColumnWidth")
                 ?? 80,
-            SortColumn = ParseEnum(dto.SortColumn, prefix + ".sortColumn", FilterSortColumn.value),
-            SortOrder = ParseEnum(dto.SortOrder, prefix + ".sortOrder", SortOrderWithNone.none)
+            SortColumn = ParseEnum(dto.SortColumn, prefix + ".sortColumn", FilterSortColumn.Value),
+            SortOrder = ParseEnum(dto.SortOrder, prefix + ".sortOrder", SortOrderWithNone.None)
         };
     }
 
@@ -146,7 +146,7 @@ public static class AnalysisViewDtoBuilder
         return new AnalysisViewSortLayout
         {
             ColumnName = RequireColumnName(dto.ColumnName, "layout.sort"),
-            SortOrder = ParseEnum(dto.SortOrder, "layout.sort.sortOrder", SortOrder.asc)
+            SortOrder = ParseEnum(dto.SortOrder, "layout.sort.sortOrder", SortOrder.Ascending)
         };
     }
 
