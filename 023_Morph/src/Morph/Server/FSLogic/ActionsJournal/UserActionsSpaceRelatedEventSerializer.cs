@@ -23,8 +23,8 @@ namespace Morph.Server.FSLogic.ActionsJournal
         {
             // In F#, a null FSharpOption is None, so events without project details get no project
             // section rather than an empty one.
-            var projectMetadata = e is IHasProjectDetails hasProjDetails
-                ? FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection(hasProjDetails.ProjectDetails.projectPath, hasProjDetails.ProjectDetails.projectLastEditedTimestamp))
+            var projectMetadata = e is IHasProjectDetails hasProjDetails && hasProjDetails.ProjectDetails is { } details
+                ? FSharpOption<ProjectDetailsSection>.Some(new ProjectDetailsSection(details.Value.projectPath, details.Value.projectLastEditedTimestamp))
                 : null;
             var generalSection = EventMetadataSectionSerializer.Serialize(e);
             var initiatorContextSection = InitiatorSectionSerializer.Serialize(e.bcn);
