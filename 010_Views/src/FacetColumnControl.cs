@@ -147,11 +147,6 @@ internal abstract class FacetColumnControl : UserControl
     }
 
     /// <summary>
-    /// Called when the column's dataset changed: the control shows its facet again.
-    /// </summary>
-    public virtual void UpdateFacet() => Refresh();
-
-    /// <summary>
     /// Copies the values the facet has selected to the clipboard, one a line.
     /// </summary>
     public virtual void CopySelectedCells()

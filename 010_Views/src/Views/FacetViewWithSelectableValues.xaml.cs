@@ -49,14 +49,14 @@ internal sealed partial class FacetFilterView : FacetColumnControl
         // binding.
         SetVocabularyBusyState();
         FacetList.Bind(GetFacetView(), column);
-        SetPresentationInfo(presentationInfo);
+        SetDefaultPresentationInfo(presentationInfo);
 
         UpdateFacetTexts();
     }
 
 
 
-    public override void UpdateView()
+    public override void Apply()
     {
         FacetList.RefreshGrid();
         UpdateFacetTexts();
@@ -156,7 +156,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
         await ((VocabularyFacetView)GetFacetView()).SetSearchString(SearchBox.Text);
 
         WpfUtil.EnableControls(true, FacetList, FacetButton);
-        UpdateView();
+        Apply();
     }
 
 
@@ -219,7 +219,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
         return FacetList.GetPresentationInfo();
     }
 
-    public override void SetPresentationInfo(FacetPresentationInfo fpi)
+    public override void SetDefaultPresentationInfo(FacetPresentationInfo fpi)
     {
         FacetList.ApplyPresentationInfo(fpi);
     }
@@ -246,7 +246,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
 
 
 
-    public override void CommitSelection()
+    public override void CopySelectedCells()
     {
         FacetList.ShowSelectedCells();
     }

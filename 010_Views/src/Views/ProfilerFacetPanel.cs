@@ -36,14 +36,14 @@ namespace Views
         // load
         //--------------------------------
 
-        public async override Task InitializeFacetAsync(string name,
+        public async override Task BindAsync(string name,
             int columnIndex,
             MetaColumn column,
             FacetViewBase facetView,
             FacetPresentationInfo presentation,
             DatasetFacetService datasetService)
         {
-            await base.InitializeFacetAsync(name, columnIndex, column, facetView, presentation, datasetService);
+            await base.BindAsync(name, columnIndex, column, facetView, presentation, datasetService);
 
             // With no view supplied, controls are disabled first and stay disabled while the
             // dataset service builds the profiler view asynchronously.
@@ -60,7 +60,7 @@ namespace Views
             // Group names are assigned after the view exists and before the first refresh. Radios
             // restored by ApplyDisplayData then already belong to their per-instance groups.
             AssignGroupNames();
-            RefreshView();
+            Apply();
 
             UpdateControlStates();
             UpdateFooter();
@@ -68,13 +68,13 @@ namespace Views
 
         //--------------------------------
 
-        public override void RefreshView()
+        public override void Apply()
         {
-            ScheduleRefresh();
+            Refresh();
             UpdateControlStates();
         }
 
-        public override void ScheduleRefresh()
+        public override void Refresh()
         {
             // The work is queued on the dispatcher instead of running inline, so it happens after
             // the current layout or event pass finishes. ApplyDisplayData also rechecks the view
@@ -82,9 +82,9 @@ namespace Views
             Dispatcher.BeginInvoke(new Action(ApplyDisplayData));
         }
 
-        public override void ResetSelection()
+        public override void OnActivated()
         {
-            base.ResetSelection();
+            base.OnActivated();
 
             SetNumbersChecked(false);
             SetTextChecked(false);
@@ -100,9 +100,9 @@ namespace Views
         }
 
         /// <summary>
-        /// This panel always refreshes on its own.
+        /// A profiler filter can always be turned into an action.
         /// </summary>
-        public override bool IsAutoRefresh => true;
+        public override bool CanApply() => true;
 
         //--------------------------------
 
@@ -260,17 +260,17 @@ namespace Views
 
             if (NumbersTwoRadio.IsChecked.Value)
             {
-                return ProfilerFacetOptions.NumberCategory.Decimal;
+                return ProfilerFacetOptions.NumberCategory.NonInteger;
             }
 
             if (NumbersFiveRadio.IsChecked.Value)
             {
-                return ProfilerFacetOptions.NumberCategory.Zero;
+                return ProfilerFacetOptions.NumberCategory.Date;
             }
 
             if (NumbersSixRadio.IsChecked.Value)
             {
-                return ProfilerFacetOptions.NumberCategory.NotANumber;
+                return ProfilerFacetOptions.NumberCategory.DateWithTime;
             }
 
             // This is reached when no number radio is checked, for example before ApplyDisplayData
@@ -285,13 +285,13 @@ namespace Views
                 case ProfilerFacetOptions.NumberCategory.Integer:
                     NumbersOneRadio.IsChecked = true;
                     break;
-                case ProfilerFacetOptions.NumberCategory.Decimal:
+                case ProfilerFacetOptions.NumberCategory.NonInteger:
                     NumbersTwoRadio.IsChecked = true;
                     break;
-                case ProfilerFacetOptions.NumberCategory.Zero:
+                case ProfilerFacetOptions.NumberCategory.Date:
                     NumbersFiveRadio.IsChecked = true;
                     break;
-                case ProfilerFacetOptions.NumberCategory.NotANumber:
+                case ProfilerFacetOptions.NumberCategory.DateWithTime:
                     NumbersSixRadio.IsChecked = true;
                     break;
                 // Any value not listed, including All, selects the "All" radio.
@@ -310,7 +310,7 @@ namespace Views
 
             if (TextTwoRadio.IsChecked.Value)
             {
-                return ProfilerFacetOptions.TextCategory.Whitespace;
+                return ProfilerFacetOptions.TextCategory.NonEmpty;
             }
 
             if (TextOneRadio.IsChecked.Value)
@@ -330,7 +330,7 @@ namespace Views
                 case ProfilerFacetOptions.TextCategory.Empty:
                     TextOneRadio.IsChecked = true;
                     break;
-                case ProfilerFacetOptions.TextCategory.Whitespace:
+                case ProfilerFacetOptions.TextCategory.NonEmpty:
                     TextTwoRadio.IsChecked = true;
                     break;
                 default:
@@ -365,23 +365,23 @@ namespace Views
         {
             switch (category)
             {
-                case CellCategory.Number:
+                case CellCategory.Number_All:
                     return CategoryMeter6;
-                case CellCategory.Integer:
+                case CellCategory.Number_Integer:
                     return CategoryMeter7;
-                case CellCategory.Decimal:
+                case CellCategory.Number_Fractional:
                     return CategoryMeter8;
-                case CellCategory.Zero:
+                case CellCategory.Number_DateWithoutTime:
                     return CategoryMeter11;
-                case CellCategory.NotANumber:
+                case CellCategory.Number_DateWithTime:
                     return CategoryMeter12;
-                case CellCategory.Text:
+                case CellCategory.Text_All:
                     return CategoryMeter3;
-                case CellCategory.Whitespace:
+                case CellCategory.Text_NonEmpty:
                     return CategoryMeter5;
-                case CellCategory.EmptyText:
+                case CellCategory.Text_Empty:
                     return CategoryMeter4;
-                case CellCategory.Boolean:
+                case CellCategory.Bool:
                     return CategoryMeter2;
                 case CellCategory.Null:
                     return CategoryMeter0;
@@ -415,15 +415,15 @@ namespace Views
                 SetNumbersMode(options.NumbersMode);
                 SetTextMode(options.TextMode);
 
-                UpdateCategoryMeter(state, CellCategory.Number);
-                UpdateCategoryMeter(state, CellCategory.Integer);
-                UpdateCategoryMeter(state, CellCategory.Decimal);
-                UpdateCategoryMeter(state, CellCategory.Zero);
-                UpdateCategoryMeter(state, CellCategory.NotANumber);
-                UpdateCategoryMeter(state, CellCategory.Text);
-                UpdateCategoryMeter(state, CellCategory.Whitespace);
-                UpdateCategoryMeter(state, CellCategory.EmptyText);
-                UpdateCategoryMeter(state, CellCategory.Boolean);
+                UpdateCategoryMeter(state, CellCategory.Number_All);
+                UpdateCategoryMeter(state, CellCategory.Number_Integer);
+                UpdateCategoryMeter(state, CellCategory.Number_Fractional);
+                UpdateCategoryMeter(state, CellCategory.Number_DateWithoutTime);
+                UpdateCategoryMeter(state, CellCategory.Number_DateWithTime);
+                UpdateCategoryMeter(state, CellCategory.Text_All);
+                UpdateCategoryMeter(state, CellCategory.Text_NonEmpty);
+                UpdateCategoryMeter(state, CellCategory.Text_Empty);
+                UpdateCategoryMeter(state, CellCategory.Bool);
                 UpdateCategoryMeter(state, CellCategory.Null);
                 UpdateCategoryMeter(state, CellCategory.Error);
             }
@@ -433,14 +433,14 @@ namespace Views
 
         //--------------------------------
 
-        public override bool HasActiveSelection => GetFacetView()?.HasSelection ?? false;
+        public override bool IsFiltered() => GetFacetView()?.HasSelection ?? false;
 
-        public override bool HasPendingChanges => GetFacetView()?.HasChanges ?? false;
+        public override bool HasSelection() => GetFacetView()?.HasChanges ?? false;
 
-        public override string DescribeState()
+        public override string GetTitle()
         {
             // With no active selection, a fixed message replaces the count.
-            if (HasActiveSelection == false)
+            if (IsFiltered() == false)
             {
                 return ResourceStrings.ResolveString(548506871);
             }
@@ -452,8 +452,8 @@ namespace Views
         {
             var ctrl = FooterStatus;
 
-            var hasSelection = HasActiveSelection;
-            var hasChanged = HasPendingChanges;
+            var hasSelection = IsFiltered();
+            var hasChanged = HasSelection();
             // Counts only the five top-level kinds. Number and text sub-modes do not add to it, so
             // the value ranges from 0 to 5.
             var selectedCount = CountSelected();
@@ -514,7 +514,7 @@ namespace Views
 
         private void FooterStatus_Cleared(object sender, EventArgs e)
         {
-            OnCleared(e);
+            OnRefreshed(e);
         }
     }
 }

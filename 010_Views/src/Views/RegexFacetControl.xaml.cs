@@ -15,7 +15,7 @@ namespace Views
    /// <summary>
    /// Interaction logic for RegexFacetControl.xaml
    /// </summary>
-   internal sealed partial class RegexFacetControl : FacetControlBase
+   internal sealed partial class RegexFacetControl : FacetColumnControl
    {
       protected RegexSelection SelectedMode;
       private bool isEditingRegex = false;
@@ -30,10 +30,10 @@ namespace Views
          return (RegexFacetView)base.GetFacetView();
       }
 
-      public override async Task InitializeFacetAsync(string title, int columnIndex, MetaColumn column, FacetViewBase facetView, FacetPresentationInfo facetPresentationInfo, 
+      public override async Task BindAsync(string title, int columnIndex, MetaColumn column, FacetViewBase facetView, FacetPresentationInfo facetPresentationInfo, 
          DatasetFacetService facetService)
       {
-         await base.InitializeFacetAsync(title, columnIndex, column, facetView, facetPresentationInfo, facetService);
+         await base.BindAsync(title, columnIndex, column, facetView, facetPresentationInfo, facetService);
 
          // With no view supplied, an empty, case-insensitive regex view is created for this
          // column, so the steps below always have a view to work with.
@@ -45,35 +45,35 @@ namespace Views
          }
 
          ConfigureRadioButtons();
-         OnUpdateFacetDisplay();
+         Apply();
          UpdateVisibility();
          UpdateEditorUI();
          SetPattern2(GetFacetView().Pattern);
          SetCaseSensitiveChecked(!GetFacetView().CaseInsensitive);
-         ApplyFacetPresentationInfo(facetPresentationInfo);
+         SetDefaultPresentationInfo(facetPresentationInfo);
          SetInitializationMode();
       }
 
-      public override void OnUpdateFacetDisplay()
+      public override void Apply()
       {
          // The refresh is queued on the dispatcher, so UpdateVisibility below runs before the
          // counts are redrawn.
-         RefreshOnDispatcher();
+         Refresh();
          UpdateVisibility();
       }
 
-      public override void RefreshOnDispatcher()
+      public override void Refresh()
       {
          Dispatcher.BeginInvoke(new Action(RefreshDisplay));
       }
 
-      public override void ResetSelection()
+      public override void OnActivated()
       {
-         SetFacetSelection(RegexSelection.ViewAll);
-         base.ResetSelection();
+         SetFacetSelection(RegexSelection.All);
+         base.OnActivated();
       }
 
-      public override bool CanConvertToAction()
+      public override bool CanApply()
       {
          return GetFacetView().SupportsToActionConversion;
       }
@@ -124,7 +124,7 @@ namespace Views
          // first three is checked, NotText is returned.
          if (AllRadio.IsChecked.Value)
          {
-            return RegexSelection.ViewAll;
+            return RegexSelection.All;
          }
          else if (MatchedRadio.IsChecked.Value)
          {
@@ -142,7 +142,7 @@ namespace Views
       {
          switch (rowType)
          {
-            case RegexSelection.ViewAll:
+            case RegexSelection.All:
                AllRadio.IsChecked = true;
                break;
             case RegexSelection.Matched:
@@ -161,24 +161,24 @@ namespace Views
          }
       }
 
-      public override bool HasActiveSelection()
+      public override bool IsFiltered()
       {
          return GetFacetView()?.HasSelection ?? false;
       }
 
-      public override bool HasPendingChanges()
+      public override bool HasSelection()
       {
          return GetFacetView()?.HasChanges ?? false;
       }
 
-      public override string GetModeDescription()
+      public override string GetTitle()
       {
          return EnumUtil.GetEnumDescription(SelectedMode);
       }
 
       private void UpdateEditorUI()
       {
-         StatusBar.ShowMessage(HasActiveSelection(), HasPendingChanges(), EnumUtil.GetEnumDescription(GetFacetSelection()), null);
+         StatusBar.ShowMessage(IsFiltered(), HasSelection(), EnumUtil.GetEnumDescription(GetFacetSelection()), null);
       }
 
       private void UpdateFacetDisplay(RegexFacetState rf, RegexSelection selection)
@@ -187,7 +187,7 @@ namespace Views
          int displayCount = 0;
          switch (selection)
          {
-            case RegexSelection.ViewAll:
+            case RegexSelection.All:
                displayCount = rf.AllCount;
                break;
             case RegexSelection.Matched:
@@ -215,7 +215,7 @@ namespace Views
       {
          switch (selection)
          {
-            case RegexSelection.ViewAll:
+            case RegexSelection.All:
                return AllBar;
             case RegexSelection.Matched:
                return MatchedBar;
@@ -268,7 +268,7 @@ namespace Views
             // Runs on success, cancellation and failure alike, so the description label and the
             // counts always follow the latest edit.
             DescriptionText.Text = Description;
-            OnUpdateFacetDisplay();
+            Apply();
          }
       }
 
@@ -300,12 +300,12 @@ namespace Views
          await SetRegexPatternAsync();
       }
 
-      public override FacetPresentationInfo CreatePresentationInfo()
+      public override FacetPresentationInfo GetDefaultPresentationInfo()
       {
          return new RegexFacetPresentationInfo() { Description = Description };
       }
 
-      public override void ApplyFacetPresentationInfo(FacetPresentationInfo pinfo)
+      public override void SetDefaultPresentationInfo(FacetPresentationInfo pinfo)
       {
          RegexFacetPresentationInfo info = pinfo as RegexFacetPresentationInfo;
          if (info != null)
@@ -325,7 +325,7 @@ namespace Views
             // Checking the radio button raises FacetSelection_Click, which sends the same
             // selection back to the view.
             SetFacetSelection(data.Mode);
-            UpdateFacetDisplay(data, RegexSelection.ViewAll);
+            UpdateFacetDisplay(data, RegexSelection.All);
             UpdateFacetDisplay(data, RegexSelection.Matched);
             UpdateFacetDisplay(data, RegexSelection.NotMatched);
             UpdateFacetDisplay(data, RegexSelection.NotText);

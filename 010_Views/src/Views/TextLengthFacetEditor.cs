@@ -47,11 +47,11 @@ namespace Views
 
             //Update details
             this.Model.Bind(this.GetFacetView(), metaColumn);
-            this.SetPresentationInfo(facetPresentationInfo);
+            this.SetDefaultPresentationInfo(facetPresentationInfo);
             this.UpdateUI();//This will update controls regarding clear filter and updated count
         }
 
-        public override void ReloadFacet()
+        public override void Apply()
         {
             this.Model.RefreshGrid();
             this.UpdateUI();
@@ -178,7 +178,7 @@ namespace Views
             return this.Model.GetPresentationInfo();
         }
 
-        public override void SetPresentationInfo(FacetPresentationInfo presentationInfo)
+        public override void SetDefaultPresentationInfo(FacetPresentationInfo presentationInfo)
         {
             this.Model.ApplyPresentationInfo(presentationInfo);
         }
@@ -200,7 +200,7 @@ namespace Views
             return this.Model.HasSelection();
         }
 
-        public override void ShowSelection()
+        public override void CopySelectedCells()
         {
             this.Model.ShowSelectedCells();
         }

@@ -48,11 +48,11 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
         // view.
         EnableEditing();
         Editor.Bind(GetThresholdsView(), column);
-        SetPresentationInfo(presentation);
+        SetDefaultPresentationInfo(presentation);
         UpdateStatus();
     }
 
-    public override void ApplyChanges()
+    public override void Apply()
     {
         Editor.RefreshGrid();
         UpdateStatus();
@@ -71,11 +71,11 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
         Dispatcher.BeginInvoke(RefreshAndUpdateStatus);
     }
 
-    public override bool CanApply => Editor.IsFiltered();
+    public override bool CanApply() => Editor.IsFiltered();
 
-    public override bool IsFiltered => Editor.HasAppliedSelection();
+    public override bool IsFiltered() => Editor.HasAppliedSelection();
 
-    public override bool HasSelection => Editor.HasChanges();
+    public override bool HasSelection() => Editor.HasChanges();
 
 
     public override string GetTitle()
@@ -99,9 +99,9 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
             return;
         }
 
-        if (IsFiltered)
+        if (IsFiltered())
         {
-            StatusBar.ShowMessage(IsFiltered, HasSelection,
+            StatusBar.ShowMessage(IsFiltered(), HasSelection(),
                 Editor.FormatSelectionSummary("Versatile Removal Kit"), null);
         }
         else
@@ -116,7 +116,7 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
 
             var message =
                 string.Format(Localizer.Localize("TTTTTTT, 01DDWSSSS  N"), count.ToString());
-            StatusBar.ShowMessage(IsFiltered, HasSelection,
+            StatusBar.ShowMessage(IsFiltered(), HasSelection(),
                 message, null);
         }
     }
@@ -181,7 +181,7 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
             GetThresholdsView().SetThresholds(ValuesEditor.GetMode(),
                  selection.ToList());
             // Refreshes the grid and the status bar after the new thresholds are stored.
-            ApplyChanges();
+            Apply();
         }
     }
 
@@ -225,14 +225,14 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
         return Editor.GetPresentationInfo();
     }
 
-    public override void SetPresentationInfo(FacetPresentationInfo presentation)
+    public override void SetDefaultPresentationInfo(FacetPresentationInfo presentation)
     {
         Editor.ApplyPresentationInfo(presentation);
     }
 
-    public override bool IsEnabled => Editor.HasSelection();
+    public override bool IsEnabled() => Editor.HasSelection();
 
-    public override void ShowSelectedCells()
+    public override void CopySelectedCells()
     {
         Editor.ShowSelectedCells();
     }

@@ -3,7 +3,6 @@ using Morph.CSContracts.Filters;
 using Morph.CSContracts.Facets;
 using Morph.CSContracts.Localization;
 using Morph.FSContracts;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Threading;
@@ -51,11 +50,11 @@ namespace Views
             this.UpdateView();
             this.SetSelectedMode(this.GetFacetView().Mode);
             this.ViewModel.Bind(this.GetFacetView(), dataset);
-            this.OnMaxValuesChanged(filterInfo);
+            this.SetDefaultPresentationInfo(filterInfo);
             this.EnsureProperOkTooltip();
         }
 
-        public override void RefreshGrid()
+        public override void Apply()
         {
             this.ViewModel.RefreshGrid();
             this.EnsureProperOkTooltip();
@@ -171,9 +170,9 @@ namespace Views
 
         public override MetaColumn? GetMetaColumn() => base.GetMetaColumn();
 
-        public override void SetColumn(MetaColumn? column)
+        public override void SetMetaColumn(MetaColumn? column)
         {
-            base.SetColumn(column);
+            base.SetMetaColumn(column);
             this.ViewModel.SetMetaColumn(column);
         }
         
@@ -195,7 +194,7 @@ namespace Views
                 this.StatusPresenter);
 
             // The grid and status line are refreshed only after the new mode has been applied.
-            this.RefreshGrid();
+            this.Apply();
             this.OnCollapsed(EventArgs.Empty);
         }
 
@@ -212,7 +211,7 @@ namespace Views
             WpfUtil.EnableControls(true, this.ViewModel,
                 this.StatusPresenter);
 
-            this.RefreshGrid();
+            this.Apply();
         }
 
         private void OnChildValueChanged(object sender, EventArgs e)
@@ -262,7 +261,7 @@ namespace Views
             return this.ViewModel.GetPresentationInfo();
         }
 
-        public override void OnMaxValuesChanged(FacetPresentationInfo filterInfo)
+        public override void SetDefaultPresentationInfo(FacetPresentationInfo filterInfo)
         {
             this.ViewModel.ApplyPresentationInfo(filterInfo);
         }
@@ -272,7 +271,7 @@ namespace Views
             return this.ViewModel.HasSelection();
         }
 
-        public override void ShowSelectedCells()
+        public override void CopySelectedCells()
         {
             this.ViewModel.ShowSelectedCells();
         }

@@ -259,7 +259,7 @@ namespace Morph.Filters
                     if (this._facetControl != null)
                     {
                         this._facetControl.SetMetaColumn(this.MetaColumn);
-                        this._facetControl.UpdateFacet();
+                        this._facetControl.Apply();
                     }
                 }
                 else

@@ -20,6 +20,7 @@ using Morph.DataServices.Profiling;
 using Morph.FSContracts;
 using Morph.Wpf.Common.Utils;
 using Views;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 using TableMetadataSelectionMode = Morph.FSContracts.Profiling.Views.TableMetadataSelectionMode;
 
 namespace Morph.Filters;
@@ -1702,7 +1703,7 @@ internal partial class FiltersPanel : UserControl
     /// <param name="e">Event data.</param>
     protected override void OnDragEnter(DragEventArgs e)
     {
-        scrollViewer.AllowDropIndicator();
+        scrollViewer.BeginAutoScroll();
         base.OnDragEnter(e);
     }
 
@@ -1712,7 +1713,7 @@ internal partial class FiltersPanel : UserControl
     /// <param name="e">Event data.</param>
     protected override void OnDragLeave(DragEventArgs e)
     {
-        scrollViewer.PreventDropIndicator();
+        scrollViewer.EndAutoScroll();
         base.OnDragLeave(e);
     }
 
@@ -1732,7 +1733,7 @@ internal partial class FiltersPanel : UserControl
         }
         else
         {
-            scrollViewer.AllowScrolling(e);
+            scrollViewer.UpdateAutoScroll(e);
             base.OnPreviewDragOver(e);
         }
     }
@@ -1962,14 +1963,12 @@ internal partial class FiltersPanel : UserControl
     /// <param name="e">The event data.</param>
     private async void dzAdd_Drop(object sender, DragEventArgs e)
     {
-        // Each draggable grid column whose header is present in the drag data gets a filter,
-        // unless one already exists for it.
-        foreach (DataGridColumn col in MorphWindow.Active!.DataGridExtender.DataGrid!.Columns.Where(b => b.IsDraggable))
+        // Each dragged grid column of the dataset gets a filter, unless one already exists for it.
+        foreach (DataGridColumn col in DraggedColumns(e))
         {
-            if (e.Data.GetDataPresent(col.Header.ToString()!) &&
-                !FilterExists(col.Header.ToString()!))
+            if (!FilterExists(col.Name))
             {
-                await AddFilterControl(col.Header.ToString()!);
+                await AddFilterControl(col.Name);
             }
         }
     }
@@ -2106,12 +2105,20 @@ internal partial class FiltersPanel : UserControl
     }
 
     /// <summary>
-    /// The addition zone takes dragged grid columns (the drag data's formats are their headers) of the dataset
+    /// The grid columns dragged from a table (the grid puts them in the drag data) that are fields of the dataset.
+    /// </summary>
+    private IEnumerable<DataGridColumn> DraggedColumns(DragEventArgs e) =>
+        _ds != null && e.Data.GetData(typeof(List<DataGridColumn>)) is List<DataGridColumn> columns
+            ? columns.Where(col => _ds.Fields.Any(field => field.Name == col.Name))
+            : Enumerable.Empty<DataGridColumn>();
+
+    /// <summary>
+    /// The addition zone takes dragged grid columns of the dataset
     /// that have no filter yet; the drag is told so.
     /// </summary>
     private bool CanDropOnAdditionDropZone(object sender, DragEventArgs e)
     {
-        bool canDrop = _ds != null && e.Data.GetFormats().Any(f => _ds.Fields.Any(field => field.Name == f) && !FilterExists(f));
+        bool canDrop = DraggedColumns(e).Any(col => !FilterExists(col.Name));
         e.Effects = canDrop ? DragDropEffects.Copy : DragDropEffects.None;
         return canDrop;
     }
