@@ -36,7 +36,7 @@ internal sealed class TableWindow : TableWindowBase
         var d = new NamedItemCollection(this.GetCrossTable());
         if (this.CrossTablePropertiesControl.HasPropertyChanges(this.core!))
         {
-            d.AddItem(this.GetCrossTable(), nameof(CrossTableAnalysis.CrossTableCore), this.core!, this.CrossTablePropertiesControl.CrossTableCore);
+            d.AddItem(this.GetCrossTable(), nameof(AnalysisCrossTable.Core), this.core!, this.CrossTablePropertiesControl.CrossTableCore);
         }
 
         return d;

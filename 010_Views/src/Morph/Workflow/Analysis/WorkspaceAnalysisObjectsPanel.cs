@@ -102,7 +102,7 @@ namespace Morph.Workflow.Analysis
 
         protected override bool ShowCrossTablePropertiesDialog()
         {
-            return TableWindow.ShowCrossTableDialog(_tblCtl, GetSelectedCrossTableControl().CrossTable, GetSelectedCrossTableControl().MetaDataset, AnalysisView, AnalysisCrossTableDialogLocationAndSize, Window.GetWindow(this));
+            return TableWindow.ShowCrossTableDialog(_tblCtl, GetSelectedCrossTableControl().GetAnalysisTable(), GetSelectedCrossTableControl().MetaDataset, AnalysisView, AnalysisCrossTableDialogLocationAndSize, Window.GetWindow(this));
         }
 
         /// <summary>
