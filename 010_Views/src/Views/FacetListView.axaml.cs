@@ -380,7 +380,7 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
             else if (isEmp)
                 bsh = GetEmptyBrush();
 
-            var cft = GetMetaColumn() != null && UseColumnFormat ? GetMetaColumn().Format : ColumnFormat.Text;
+            var cft = GetMetaColumn() != null && UseColumnFormat ? GetMetaColumn().Format : ColumnFormat.NoFormat;
             return new Tuple<string, TextAlignment, Brush, Brush>(ContractsUtil.GetCellText(flo.Value, cft), CellFormatting.GetCellAlignment(flo.Value), bsh, null);
         }
 
@@ -405,8 +405,8 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
 
     private void InitializeGrid()
     {
-        grid.Columns.Add(ResourceStrings.ResolveString(548617303), 120);
-        grid.Columns.Add(ResourceStrings.ResolveString(548628981), 80);
+        grid.Columns.AddColumn(ResourceStrings.ResolveString(548617303), 120);
+        grid.Columns.AddColumn(ResourceStrings.ResolveString(548628981), 80);
 
         grid.SetCellStyleProvider(GetCellStyle);
         grid.SetBeginEditHandler(UpdateCellContextMenu);

@@ -184,11 +184,8 @@ namespace Views
             WpfUtil.EnableControls(false, this.ViewModel,
                 this.StatusPresenter);
             this.OnMaxValuesChanged(EventArgs.Empty);
-            // With no facet view the conditional access yields a null task, and awaiting it
-            // throws.
-            await this.GetFacetView()?.SetMode(
-                this.ModeSelector.SelectedEnumValue<TimePeriodsMode>(),
-                CancellationToken.None);
+            this.GetFacetView()?.SetMode(
+                this.ModeSelector.SelectedEnumValue<TimePeriodsMode>());
             
             WpfUtil.EnableControls(true, this.ViewModel,
                 this.StatusPresenter);
