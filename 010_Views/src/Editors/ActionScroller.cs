@@ -85,10 +85,10 @@ namespace Editors
                 }
                 else if (this.m_TempMovePoint != null)
                 {
-                    // The first move for which IsInBlurPoint holds against the press point decides
+                    // The first move for which IsBigMouseMove holds against the press point decides
                     // once whether panning starts. m_TempMovePoint is cleared whichever way it
                     // goes, so the check is not repeated until the next press.
-                    if (PointProximity.IsInBlurPoint(p, this.m_TempMovePoint.Value, 10, 10))
+                    if (Morph.Util.ControlsUtil.IsBigMouseMove(p, this.m_TempMovePoint.Value, 10, 10))
                     {
                         this.m_TempMovePoint = null;
                         if (this.CanMouseMove(p))

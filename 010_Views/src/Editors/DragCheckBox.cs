@@ -42,7 +42,7 @@ namespace Editors
             {
                 // ewk is passed a 20 by 20 threshold. Clearing dragStart first means one press
                 // raises DragDetected at most once.
-                if (DragHelper.ewk(dragStart.Value, d.GetPosition(this), 20, 20))
+                if (Morph.Util.ControlsUtil.IsBigMouseMove(dragStart.Value, d.GetPosition(this), 20, 20))
                 {
                     dragStart = null;
                     OnDragDetected(d);

@@ -38,7 +38,7 @@ namespace Editors
         {
             if (e.LeftButton == MouseButtonState.Pressed && _DragStartPosition.HasValue)
             {
-                if (PointProximity.HasDragOccurred(_DragStartPosition.Value, e.GetPosition(this), 20, 20))
+                if (Morph.Util.ControlsUtil.IsBigMouseMove(_DragStartPosition.Value, e.GetPosition(this), 20, 20))
                 {
                     // Cleared before raising, so one press fires at most one drag.
                     _DragStartPosition = null;

@@ -40,7 +40,7 @@ namespace Editors
             // A drag starts only after the pointer moves past a 20 by 20 unit threshold from the
             // press point, so ordinary clicks still reach the button.
             if (e.LeftButton == MouseButtonState.Pressed && this.dragStart.HasValue
-                && ControlHelpers.HasMovedBeyond(this.dragStart.Value, e.GetPosition(this), 20d, 20d))
+                && Morph.Util.ControlsUtil.IsBigMouseMove(this.dragStart.Value, e.GetPosition(this), 20d, 20d))
             {
                 this.dragStart = null;
                 this.OnDragStarted(e);

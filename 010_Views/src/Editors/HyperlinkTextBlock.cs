@@ -76,7 +76,7 @@ namespace Editors
         {
             // The start point is relative to the hyperlink but the current point is relative to
             // this block; both arguments of 20 are passed to the proximity test as they stand.
-            if (s.LeftButton == MouseButtonState.Pressed && dragStart.HasValue && PointProximity.bli(dragStart.Value, s.GetPosition(this), 20.0, 20.0))
+            if (s.LeftButton == MouseButtonState.Pressed && dragStart.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStart.Value, s.GetPosition(this), 20.0, 20.0))
             {
                 // Clearing the start point first makes a single press raise the drag event at most
                 // once.

@@ -85,7 +85,7 @@ namespace Editors
                 this.Focus();
                 // errorMessage is inserted into the resource format string; it is not shown on its
                 // own.
-                Morph.CSContracts.Util.MessageBoxUtil.ErrorMessageBox(
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox(
                     string.Format(
                         Morph.Properties.Resources.FIELD_CANNOT_BE_EMPTY_MESSAGE,
                         errorMessage),
