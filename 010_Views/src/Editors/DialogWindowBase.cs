@@ -15,5 +15,13 @@ namespace Editors
         {
             return Localizer.Localize(this, text);
         }
+
+        /// <summary>
+        /// Focuses the control of the given type and name, when the dialog holds one.
+        /// </summary>
+        protected void FocusControl<T>(string name) where T : System.Windows.Controls.Control
+        {
+            (FindName(name) as T)?.Focus();
+        }
     }
 }

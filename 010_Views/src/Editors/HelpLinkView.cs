@@ -15,8 +15,8 @@ namespace Editors
 
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
-            // Opens a fixed help page through Launcher when the link is clicked.
-            Launcher.OpenUrl("https://docs.example/pu-learning");
+            // Opens a fixed help page through ProcessLauncher when the link is clicked.
+            ProcessLauncher.OpenTarget("https://docs.example/pu-learning", this);
         }
     }
 }
