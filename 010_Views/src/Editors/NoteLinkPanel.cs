@@ -42,7 +42,7 @@ namespace Editors {
         /// <summary>
         /// The link.
         /// </summary>
-        private HyperlinkTextBlock linkBlock;
+        private Views.LinkTextBlock linkBlock;
 
         /// <summary>
         /// Zero shows the whole note wrapped; any other value shows only the first line and puts
@@ -67,7 +67,7 @@ namespace Editors {
             // Caps the note height so a long wrapped note cannot grow the panel without limit.
             noteBlock.MaxHeight = 60;
             WpfUtil.AddToGrid(noteBlock, grid, 1, 0, 1, 1);
-            linkBlock = ControlFactory.CreateHyperlink(string.Empty, new Thickness(10, 5, 5, 5), OnLinkClick, HorizontalAlignment.Left,
+            linkBlock = ControlFactory.CreateLinkTextBlock(string.Empty, new Thickness(10, 5, 5, 5), OnLinkClick, HorizontalAlignment.Left,
                 VerticalAlignment.Center, null, null, false, true, null);
             // The link stays hidden until SetLink supplies a link with a URL.
             WpfUtil.SetVisibility(false, new UIElement[] { linkBlock });
@@ -92,7 +92,7 @@ namespace Editors {
             // SetLink runs in between.
             var currentLink = link;
             if (currentLink != null) {
-                BrowserLauncher.Open(currentLink.Url, null);
+                ProcessLauncher.OpenTarget(currentLink.Url, null);
             }
         }
 

@@ -52,7 +52,7 @@ namespace Editors
         /// </summary>
         private void OnOkClick(object sender, RoutedEventArgs e)
         {
-            if (!SeparatorValidator.kxh(this.GetDecimalSeparator(), this.GetThousandSeparator(), this.decimalSeparatorBox))
+            if (!ValidationHelper.ValidateSeparators(this.GetDecimalSeparator(), this.GetThousandSeparator(), this.decimalSeparatorBox))
                 return;
             this.DialogResult = new bool?(true);
         }

@@ -43,7 +43,7 @@ namespace Editors
             // With no Other entry, the separator line goes before Line instead; with neither, none
             // is inserted.
             if (idxCustom == -1)
-                idxCustom = _textEditorFolder.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.Line));
+                idxCustom = _textEditorFolder.Items.IndexOf(EnumUtil.GetEnumDescription(TextSeparatorType.LineBreak));
             if (idxCustom != -1)
                 _textEditorFolder.InsertSeparator(idxCustom);
             _textEditorFolder.SelectionChanged += OnTextEditorFolderSelectionChanged;
@@ -60,7 +60,7 @@ namespace Editors
                 // are cleared first.
                 statusBarMessageSeenByUser?.Invoke();
                 _customSeparatorButton.Focus();
-                DialogHelper.ShowError("The custom separator cannot be empty. Click the button with the \"...\" text to enter a custom separator.", this);
+                MessageDialogs.ShowError("The custom separator cannot be empty. Click the button with the \"...\" text to enter a custom separator.", this);
                 return false;
             }
             return true;
@@ -87,7 +87,7 @@ namespace Editors
             string customSeparator = TextSeparator.CustomSeparator;
             // The stored value changes only when the dialog is confirmed; cancelling leaves it and
             // raises nothing.
-            if (CustomSeparatorWindow.ShowDialogFor(ref customSeparator, Window.GetWindow(this)))
+            if (Views.CharSequenceDialog.EditHexString(ref customSeparator, Window.GetWindow(this)))
             {
                 TextSeparator.CustomSeparator = customSeparator;
                 RaiseValueChanged(EventArgs.Empty);
