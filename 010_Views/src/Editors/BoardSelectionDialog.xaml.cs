@@ -15,7 +15,7 @@ namespace Editors {
 	internal sealed partial class BoardSelectionDialog : DialogWindowBase {
 		private List<Issue> _issues;
 		private Board _board;
-		private readonly BoardRepository _boardRepository = new BoardRepository();
+		private readonly BoardService _boardRepository = new BoardService();
 
 		public BoardSelectionDialog() {
 			InitializeComponent();
@@ -49,7 +49,7 @@ namespace Editors {
 		protected override void OnClosing(CancelEventArgs e) {
 			// Pending board requests are cancelled so that they do not complete after the dialog
 			// has closed.
-			_boardRepository?.CancelRequests();
+			_boardRepository?.CancelLoading();
 			base.OnClosing(e);
 		}
 
@@ -60,7 +60,7 @@ namespace Editors {
 		#endregion
 
 		private async Task LoadBoardNamesAsync() {
-			Tuple<List<Board>, Exception> result = await _boardRepository.LoadBoardsAsync(ConnectionManager.GetActiveConnection());
+			Tuple<List<Board>, Exception> result = await _boardRepository.LoadBoardsAsync();
 			// The list is filled only when there is no error and a board list came back; otherwise
 			// it stays empty.
 			if (result.Item2 == null && result.Item1 != null) {
