@@ -7,7 +7,7 @@ namespace Editors {
     /// </summary>
     internal sealed class IconHeaderControl : IconLabel {
         public IconHeaderControl() {
-            this.Image = AppActions.alq();
+            this.Image = Morph.Global.Icon;
             this.ContentBorder.Background          = (System.Windows.Media.Brush)this.FindResource(ResourceStrings.ade(-272431823));
             this.ContentBorder.BorderBrush         = (System.Windows.Media.Brush)this.FindResource(ResourceStrings.ade(-272431829));
             this.ContentBorder.BorderThickness = new System.Windows.Thickness(1);
