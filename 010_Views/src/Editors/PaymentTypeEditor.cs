@@ -81,7 +81,7 @@ namespace Editors
 
             // The label is localized for the validation message about the other payment type's
             // name.
-            return OtherValueBox.yhr(this.GetWord("Name of the other payment type"), false, null);
+            return ValidationHelper.ValidateTextBox(OtherValueBox, this.GetWord("Name of the other payment type"), false, null, true);
         }
 
         /// <summary>
