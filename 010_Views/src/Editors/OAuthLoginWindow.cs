@@ -22,7 +22,7 @@ namespace Editors
         public OAuthLoginWindow()
         {
             InitializeComponent();
-            UserInputBox.yho(abfy(StringTable.bgw(1647198962)));
+            UserInputBox.ConfigureWaterMark(Localize(StringTable.bgw(1647198962)));
             Loaded += OnLoaded;
         }
 
@@ -98,7 +98,7 @@ namespace Editors
             }
             catch (Exception ex)
             {
-                MessageBoxService.lro(HelperUtil.FlattenException(ex).Message, this);
+                MessageDialogs.ShowError(HelperUtil.FlattenException(ex).Message, this);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Editors
                 Window owner = e.CanRetry ? this : Owner;
                 if (!e.CanRetry)
                     Close();
-                MessageBoxService.lro(HelperUtil.FlattenException(e.Error).Message, owner);
+                MessageDialogs.ShowError(HelperUtil.FlattenException(e.Error).Message, owner);
             });
         }
 
@@ -130,7 +130,7 @@ namespace Editors
 
         private async void OnContinueClick(object sender, RoutedEventArgs e)
         {
-            if (!UserInputBox.yhr(StringTable.bgw(1647198930), false, null))
+            if (!UserInputBox.ValidateRequired(StringTable.bgw(1647198930), false, null))
                 return;
 
             try
@@ -141,7 +141,7 @@ namespace Editors
             }
             catch (Exception ex)
             {
-                MessageBoxService.lro(HelperUtil.FlattenException(ex).Message, this);
+                MessageDialogs.ShowError(HelperUtil.FlattenException(ex).Message, this);
             }
         }
 

@@ -227,8 +227,8 @@ namespace Editors
             // invalid characters and a path that is not rooted.
             var newImageSource = String.IsNullOrEmpty(GetProjectPath()) || String.IsNullOrEmpty(GetTrimmedText())
                                  || !IsValidPath() || System.IO.Path.IsPathRooted(GetTrimmedText())
-                                     ? AppActions.LoadImage("Morph.DataDrivers.Base/ItemEdit/reset-relative-path-disabled.png")
-                                     : AppActions.LoadImage("Morph.DataDrivers.Base/ItemEdit/reset-relative-path.png");
+                                     ? Morph.Global.GetImageSource("Morph.DataDrivers.Base/ItemEdit/reset-relative-path-disabled.png")
+                                     : Morph.Global.GetImageSource("Morph.DataDrivers.Base/ItemEdit/reset-relative-path.png");
 
             // ApplyTemplate is forced because this can run from SetProject or the text setter
             // before the template is applied, when GetTemplateChild would return null.
@@ -260,11 +260,11 @@ namespace Editors
             {
                 // Save mode passes no initial path, while open mode starts the dialog from the
                 // current text.
-                result = FileSystemUtil.ShowSaveFileDialog(DialogTitle, Filter, DialogFilter, null, true, null);
+                result = Morph.FileDialogHelper.ShowSaveFileDialog(DialogTitle, Filter, DialogFilter, null, true, null);
             }
             else
             {
-                result = FileSystemUtil.ShowOpenFileDialog(DialogTitle, Filter, DialogFilter, GetTrimmedText(), null);
+                result = Morph.FileDialogHelper.ShowOpenFileDialog(DialogTitle, Filter, DialogFilter, GetTrimmedText(), owner: null);
             }
 
             // A null result means the dialog was cancelled, so the text stays as it was and
@@ -301,7 +301,7 @@ namespace Editors
 
             if (string.IsNullOrEmpty(GetProjectPath()))
             {
-                MessageBoxUtil.ErrorMessageBox("Project source is not set", null);
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox("Project source is not set", null);
                 return;
             }
 
@@ -312,7 +312,7 @@ namespace Editors
 
             if (!IsValidPath())
             {
-                MessageBoxUtil.ErrorMessageBox("Path contains invalid chars", null);
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox("Path contains invalid chars", null);
                 return;
             }
 
@@ -381,7 +381,7 @@ namespace Editors
                     onInvalid();
                 }
                 Focus();
-                MessageBoxUtil.ErrorMessageBox("Path must have a value", null);
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox("Path must have a value", null);
                 return false;
             }
 
@@ -392,7 +392,7 @@ namespace Editors
                     onInvalid();
                 }
                 Focus();
-                MessageBoxUtil.ErrorMessageBox("Path contains invalid characters", null);
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox("Path contains invalid characters", null);
                 return false;
             }
 
