@@ -86,5 +86,15 @@ namespace Morph.CSContracts
         {
             return new KeyValuePairCollection(this.Select(p => p.Clone()));
         }
+
+        /// <summary>
+        /// The names of the pairs, in order (a repeated name is listed each time).
+        /// </summary>
+        public IList<string> Keys => this.Select(p => p.Key).ToList();
+
+        public bool ContainsKey(string key, bool ignoreCase)
+        {
+            return this.Any(p => string.Equals(p.Key, key, ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal));
+        }
     }
 }

@@ -47,10 +47,10 @@ namespace Editors
             // button.
             foreach (KeyValuePair entry in GetEntries())
             {
-                InputTextBox keyText = WpfUtil.FindItemControl<InputTextBox>(EntryList, entry, StringTable.bgw(1647216873), true);
+                TextBox keyText = WpfUtil.FindItemControl<TextBox>(EntryList, entry, StringTable.bgw(1647216873), true);
                 if (keyText != null)
                     keyText.IsReadOnly = IsReadOnly();
-                InputTextBox valueText = WpfUtil.FindItemControl<InputTextBox>(EntryList, entry, StringTable.bgw(1647216868), false);
+                TextBox valueText = WpfUtil.FindItemControl<TextBox>(EntryList, entry, StringTable.bgw(1647216868), false);
                 if (valueText != null)
                     valueText.IsReadOnly = IsReadOnly();
 
@@ -68,15 +68,15 @@ namespace Editors
                 {
                     if (onInvalid != null)
                         onInvalid();
-                    PointProximity.bll(EntryList, entry, StringTable.bgw(1647216873));
-                    MessageBoxService.lro(ItemName + StringTable.bgw(1647238876), this);
+                    Morph.Util.ControlsUtil.FocusItemControl(EntryList, entry, StringTable.bgw(1647216873));
+                    MessageDialogs.ShowError(ItemName + StringTable.bgw(1647238876), this);
                     return false;
                 }
             }
 
             // Keys are checked for blank names first, so the duplicate check below only runs once
             // every key is non-blank. It runs only when duplicates are disallowed.
-            if (!AllowDuplicateKeys && !SeparatorValidator.kxf(GetEntries().Keys, FindKeyControl, ItemName.ToLower() + StringTable.bgw(1647216919), ItemName.ToLower(), onInvalid))
+            if (!AllowDuplicateKeys && !ValidationHelper.ValidateUnique(GetEntries().Keys, FindKeyControl, ItemName.ToLower() + StringTable.bgw(1647216919), ItemName.ToLower(), onInvalid))
                 return false;
 
             // A key still left in the input box counts as a failure, so that a typed but unadded
@@ -86,7 +86,7 @@ namespace Editors
                 if (onInvalid != null)
                     onInvalid();
                 KeyBox.Focus();
-                MessageBoxService.lro(StringTable.bgw(1647216943) + ListName.ToLower() + StringTable.bgw(1647217000), this);
+                MessageDialogs.ShowError(StringTable.bgw(1647216943) + ListName.ToLower() + StringTable.bgw(1647217000), this);
                 return false;
             }
 
@@ -106,9 +106,9 @@ namespace Editors
             // have changed.
             if (!args.Cancel)
             {
-                InputTextBox keyText = WpfUtil.FindItemControl<InputTextBox>(EntryList, entry, StringTable.bgw(1647216873), true);
+                TextBox keyText = WpfUtil.FindItemControl<TextBox>(EntryList, entry, StringTable.bgw(1647216873), true);
                 keyText.Text = entry.Key;
-                InputTextBox valueText = WpfUtil.FindItemControl<InputTextBox>(EntryList, entry, StringTable.bgw(1647216868), true);
+                TextBox valueText = WpfUtil.FindItemControl<TextBox>(EntryList, entry, StringTable.bgw(1647216868), true);
                 valueText.Text = entry.Value;
             }
 
@@ -285,7 +285,7 @@ namespace Editors
                 return false;
             }
 
-            if (!KeyBox.yhr(ItemName, false, null))
+            if (!KeyBox.ValidateRequired(ItemName, false, null))
             {
                 return false;
             }
@@ -295,7 +295,7 @@ namespace Editors
             if (!AllowDuplicateKeys && GetEntries().Any(r => StringUtil.AreStringsEqualCaseInsensitive(r.Key, GetKeyText())))
             {
                 KeyBox.Focus();
-                MessageBoxService.lro(StringTable.bgw(1647217024) + ItemName.ToLower() + StringTable.bgw(1647217067), this);
+                MessageDialogs.ShowError(StringTable.bgw(1647217024) + ItemName.ToLower() + StringTable.bgw(1647217067), this);
                 return false;
             }
 
