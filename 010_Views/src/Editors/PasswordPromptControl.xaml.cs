@@ -158,7 +158,7 @@ namespace Editors
                 if (!isHashMatch)
                 {
                     this.currentPasswordBox.Focus();
-                    MessageBoxUtil.ErrorMessageBox(ResourceKeys.PasswordPasswordDoesNotMatchHash);
+                    Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox(ResourceKeys.PasswordPasswordDoesNotMatchHash);
                     return false;
                 }
             }
@@ -169,7 +169,7 @@ namespace Editors
                 this.newPasswordBox.Password != this.confirmBox.Password)
             {
                 this.newPasswordBox.Focus();
-                MessageBoxUtil.ErrorMessageBox(ResourceKeys.PasswordEqualPasswords);
+                Morph.Wpf.Common.Utils.MessageBoxUtil.ErrorMessageBox(ResourceKeys.PasswordEqualPasswords);
                 return false;
             }
 
