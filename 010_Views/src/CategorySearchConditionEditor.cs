@@ -16,7 +16,7 @@ internal sealed class CategorySearchConditionEditor : SearchConditionRowBase
 
     private Views.GroupedComboBox categoryList;
     private Views.GroupedComboBox subCategoryList;
-    private Views.OptionCheckBox anySubCategory;
+    private Morph.Controls.CheckBoxEx anySubCategory;
 
     // Constructors
 
