@@ -217,6 +217,15 @@ internal sealed class WorkflowWindowManager {
     ShowFilterColumn(4);
   }
 
+  /// <summary>ShowFilterColumn under the name the table view's column commands call (mode = tab index, null as there).</summary>
+  public void ShowColumnProfile(int? mode) => ShowFilterColumn(mode);
+  /// <summary>The column bar's Values, Suggestions and Metadata buttons: the filter column window on that tab.</summary>
+  public void ShowDataProfiler() => ShowFilterColumn(Morph.Workflow.FilterProfileColumn.FilterProfileColumnWindow.TabIndexValues);
+  public void ShowSuggestions() => ShowFilterColumn(Morph.Workflow.FilterProfileColumn.FilterProfileColumnWindow.TabIndexSuggestions);
+  public void ShowMetadataEditor() => ShowFilterColumn(Morph.Workflow.FilterProfileColumn.FilterProfileColumnWindow.TabIndexMetadata);
+  /// <summary>ShowCellProfiler under the name the table view's cell command calls.</summary>
+  public void ShowProfiler() => ShowCellProfiler();
+
   public void ShowLineage2() {
     Morph.CSContracts.Actions.ActionBase activeAction = WorkArea().ActiveAction;
     if (activeAction == null) {
