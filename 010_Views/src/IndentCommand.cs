@@ -43,13 +43,14 @@ internal sealed class IndentCommand : DragOperation
         {
             // Puts the given number of spaces in front of the line, and each line's size is
             // recalculated after its text changes.
-            GetView().GetDocument().GetEditableLines()[tuple.Item1].Text =
-                new string(' ', tuple.Item2) + GetView().GetDocument().GetEditableLines()[tuple.Item1].Text;
-            GetView().GetDocument().GetEditableLines()[tuple.Item1].CalculateAutoSize();
+            GetView().GetDocument().GetLines()[tuple.Item1].Text =
+                new string(' ', tuple.Item2) + GetView().GetDocument().GetLines()[tuple.Item1].Text;
+            GetView().GetDocument().GetLines()[tuple.Item1].Tokenize();
         }
 
         // The document is invalidated once after all lines change, not once per line.
-        GetView().GetDocument().Invalidate();
+        GetView().GetDocument().InvalidateSegments();
+        GetView().ReflowDocument();
         GetView().MoveCaret(_undoCaretPosition);
     }
 
@@ -57,12 +58,13 @@ internal sealed class IndentCommand : DragOperation
     {
         foreach (var tuple in _linesActioned)
         {
-            GetView().GetDocument().GetEditableLines()[tuple.Item1].Text =
-                StringUtil.RemoveLeft(GetView().GetDocument().GetEditableLines()[tuple.Item1].Text, tuple.Item2);
-            GetView().GetDocument().GetEditableLines()[tuple.Item1].CalculateAutoSize();
+            GetView().GetDocument().GetLines()[tuple.Item1].Text =
+                StringUtil.RemoveLeft(GetView().GetDocument().GetLines()[tuple.Item1].Text, tuple.Item2);
+            GetView().GetDocument().GetLines()[tuple.Item1].Tokenize();
         }
 
-        GetView().GetDocument().Invalidate();
+        GetView().GetDocument().InvalidateSegments();
+        GetView().ReflowDocument();
         GetView().MoveCaret(_redoCaretPosition);
     }
 

@@ -8,9 +8,9 @@ internal sealed class RangeTextEditor:DragOperation{private int firstLine;privat
 /// Removes 4 characters from the left of every line in the range, so the prefix added in OnEnd is
 /// taken to be 4 characters long.
 /// </summary>
-public override void OnStart(){for(int i=firstLine;i<=lastLine;i++){GetView().GetDocument().GetLineItems()[i].Text=StringUtil.RemoveLeft(GetView().GetDocument().GetLineItems()[i].Text,4);GetView().GetDocument().GetLineItems()[i].UpdateFormattedText();}GetView().GetDocument().MeasureItems();GetView().MoveCaret(startCaret);}
+public override void OnStart(){for(int i=firstLine;i<=lastLine;i++){GetView().GetDocument().GetLines()[i].Text=StringUtil.RemoveLeft(GetView().GetDocument().GetLines()[i].Text,4);GetView().GetDocument().GetLines()[i].Tokenize();}GetView().GetDocument().InvalidateSegments();GetView().ReflowDocument();GetView().MoveCaret(startCaret);}
 /// <summary>
 /// Prepends the resolved prefix to each line; every line's formatted text is rebuilt before
 /// MeasureItems so layout uses the new text.
 /// </summary>
-public override void OnEnd(){for(int i=firstLine;i<=lastLine;i++){GetView().GetDocument().GetLineItems()[i].Text=ResourceStrings.ResolveString(548538600)+GetView().GetDocument().GetLineItems()[i].Text;GetView().GetDocument().GetLineItems()[i].UpdateFormattedText();}GetView().GetDocument().MeasureItems();GetView().MoveCaret(endCaret);}}
+public override void OnEnd(){for(int i=firstLine;i<=lastLine;i++){GetView().GetDocument().GetLines()[i].Text=ResourceStrings.ResolveString(548538600)+GetView().GetDocument().GetLines()[i].Text;GetView().GetDocument().GetLines()[i].Tokenize();}GetView().GetDocument().InvalidateSegments();GetView().ReflowDocument();GetView().MoveCaret(endCaret);}}

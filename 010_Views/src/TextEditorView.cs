@@ -283,8 +283,8 @@ internal sealed class TextEditorView : AutoSizeCanvas, IScrollInfo
     {
         // The scroll owner is a ScrollHost, and its two settings are applied once the control is
         // loaded. The scroll owner is only available after loading.
-        GetScrollOwnerAdapter().afxl(1);
-        GetScrollOwnerAdapter().afxp(1);
+        GetScrollOwnerAdapter().VerticalSmallChange = 1;
+        GetScrollOwnerAdapter().HorizontalSmallChange = 1;
 
         GetScrollOwnerAdapter().ScrollChanged += (scrollSender, args) =>
         {

@@ -32,9 +32,9 @@ internal sealed class TextInsertAction : DragOperation
         this.GetView().GetDocument().SetText(existingText);
 
         // The document is marked clean after the edit, so the change does not leave it dirty.
-        if (this.GetView().GetDocument().IsDirty())
+        if (this.GetView().GetDocument().GetIsWrapped())
         {
-            this.GetView().GetDocument().MarkClean();
+            this.GetView().GetDocument().ApplyWrapWidth();
         }
 
         if (this._placeCaretAfterInsertion)
@@ -65,9 +65,9 @@ internal sealed class TextInsertAction : DragOperation
 
         this.GetView().GetDocument().SetText(existingText);
 
-        if (this.GetView().GetDocument().IsDirty())
+        if (this.GetView().GetDocument().GetIsWrapped())
         {
-            this.GetView().GetDocument().MarkClean();
+            this.GetView().GetDocument().ApplyWrapWidth();
         }
 
         this.GetView().MoveCaret(this._characterIndex);

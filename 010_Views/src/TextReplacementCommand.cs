@@ -50,9 +50,9 @@ internal sealed class TextReplacementCommand : DragOperation
         string right = StringUtil.RightFrom(text, this.colToDropAt + this.pencilStringToDrop.Length);
         text = left + this.pencilStringToRemove + right;
         this.GetView().GetDocument().SetText(text);
-        if (this.GetView().GetDocument().NeedsRefresh())
+        if (this.GetView().GetDocument().GetIsWrapped())
         {
-            this.GetView().GetDocument().Refresh();
+            this.GetView().GetDocument().ApplyWrapWidth();
         }
         // Caret goes to the start of the replaced span.
         this.GetView().MoveCaret(this.colToDropAt);
@@ -74,9 +74,9 @@ internal sealed class TextReplacementCommand : DragOperation
         right = StringUtil.RightFrom(text, this.colToDropAt);
         text = left + this.pencilStringToDrop + right;
         this.GetView().GetDocument().SetText(text);
-        if (this.GetView().GetDocument().NeedsRefresh())
+        if (this.GetView().GetDocument().GetIsWrapped())
         {
-            this.GetView().GetDocument().Refresh();
+            this.GetView().GetDocument().ApplyWrapWidth();
         }
         // Caret lands just after the inserted text.
         this.GetView().MoveCaret(this.colToDropAt + this.pencilStringToDrop.Length);

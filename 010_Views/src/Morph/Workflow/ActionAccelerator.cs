@@ -919,16 +919,16 @@ static class ActionAccelerator
 		}
 		else
 		{
-			Option<Field> field;
+			Microsoft.FSharp.Core.FSharpOption<Field> field;
 			foreach (string colName in columnNames)
 			{
 				//get column type and validate datatype first
 				field = ((MetaDataset)ActiveAction.FirstOutput).Dataset.FindField(colName);
-				if (field != null && field != Option<Field>.None)
+				if (field != null && field != Microsoft.FSharp.Core.FSharpOption<Field>.None)
 				{
 					// Columns that look like text are flagged invalid and left out of the
 					// aggregate.
-					if (DataServices.TypeDetector.SuggestColumnType(field.Value) == DataServices.ColumnType.Text)
+					if (TypeDetector.SuggestColumnType(field.Value) == DataServices.ColumnType.Text)
 					{
 						invalidColumns.Add(colName);
 						continue;
