@@ -15,7 +15,7 @@ namespace Morph.CSContracts.Util
         /// <summary>
         /// The cell at column col and row row of the dataset; null for no dataset or a position outside it.
         /// </summary>
-        public static Cell GetCell(IDataset dataset, int col, int row)
+        public static Cell GetCell(this IDataset dataset, int col, int row)
         {
             if (dataset == null || col < 0 || row < 0 || col >= dataset.Width || row >= dataset.Length)
             {
