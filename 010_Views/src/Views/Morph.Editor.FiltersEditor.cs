@@ -26,6 +26,11 @@ namespace Views
         }
 
         /// <summary>
+        /// GetFiltersPanel under the name the analysis workspace and the catalog execution tab call.
+        /// </summary>
+        public global::Morph.Filters.FiltersPanel GetFilters() => this.GetFiltersPanel();
+
+        /// <summary>
         /// Gets the analysis page.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
