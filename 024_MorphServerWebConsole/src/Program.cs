@@ -375,7 +375,7 @@ public class Program
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
         // token of the task start links, the task trigger mappers that stand with the services beside them (as
-        // AddTriggerMappers registers them; it stays out with the poller mappers of another version). AddSpaceTask
+        // AddTriggerMappers registers them; it stays out with the database rows poller mapper of another version). AddSpaceTask
         // also registers the task trigger coordinator, triggers runtime and schedule, listener and poller controllers each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
@@ -399,6 +399,8 @@ public class Program
         }
         // The e-mail poller trigger mapper (its DTO mapper names the 022 enum cases it stood under another name).
         builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(EmailReceivedPollerTriggerMapper));
+        // The web response poller trigger mapper (the unions it reads are matched by their Is cases, as built without Tags).
+        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(WebResponseChangedPollerTriggerMapper));
         builder.Services.AddSingleton<TriggerMapperFactory>();
         builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
         builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();

@@ -78,14 +78,14 @@ public class WebConsoleTaskTriggersTests
     }
 
     // Alice, given a role in the Default space that lets her see and run its tasks, signed in through the API.
-    private static async Task SignIn(IServiceProvider services, System.Net.Http.HttpClient client)
+    private static async Task SignIn(IServiceProvider services, System.Net.Http.HttpClient client, params SpaceRolePermission[] permissions)
     {
         var passwordHash = WebConsoleSignInTests.CreateUser(services, "Alice", "s3cret-pw");
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var space = RoleScope.ForSpace("Default");
             var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.UserDefined, space,
-                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }))));
+                new RoleContent("Runners", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun }.Concat(permissions).ToArray()))));
             var alice = scope.UsersRepository.GetByUserName(UserName.FromString("Alice")).Value.UserId;
             scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(alice), space, new[] { role.RoleId }, DateTime.UtcNow));
             scope.Commit();
@@ -97,8 +97,8 @@ public class WebConsoleTaskTriggersTests
 
     // The connectors a trigger type offers (the triggers runtime of the space's task feature, as the trigger type
     // controllers ask it): of the space's shared connectors, the web response poller offers the web location ones, the
-    // database rows poller the database ones, and a schedule none. (The controllers' routes wait on their poller
-    // mappers, which are out.)
+    // database rows poller the database ones, and a schedule none. (The database rows poller's route waits on its
+    // mapper, which is out.)
     [Fact]
     public async Task The_connectors_a_trigger_type_offers_are_those_its_poller_reads()
     {
@@ -128,6 +128,37 @@ public class WebConsoleTaskTriggersTests
         Assert.Equal("Orders api", Assert.Single(web).Name);
         Assert.Equal("Sales db", Assert.Single(db).Name);
         Assert.Empty(none);
+    }
+
+    // A web response poller put on a task over the triggers API (its type in the query, its request as the client sends
+    // it) is stored with its URL mode and condition and answered back with them, also when read again.
+    [Fact]
+    public async Task A_web_response_poller_trigger_is_created_over_http_and_read_back()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = factory.CreateClient();
+        var tasks = (await DefaultSpaceTasks(factory.Services)).ServerTasksRepository.SpaceTasks;
+        await SignIn(factory.Services, client, SpaceRolePermission.TasksEditNotProjectPath);
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "orders.morph");
+        tasks.AddNewJob(job);
+
+        var created = await client.PostAsync($"/api/v1/space/default/tasks/{job.ID}/triggers?triggerType=WebResponseChangedPoller",
+            new System.Net.Http.StringContent("{\"switch\":\"Enabled\",\"urlMode\":1,\"requestMethod\":0,\"requestPath\":\"http://127.0.0.1:9/orders\"," +
+                "\"pollingInterval\":{\"value\":5,\"measurement\":\"Minutes\"},\"filter\":{\"triggerCondition\":{\"type\":\"responseStatusChanged\",\"responseStatus\":\"noResponse\"}}}"));
+        var body = await created.Content.ReadAsStringAsync();
+        Assert.True(created.IsSuccessStatusCode, body);
+        var id = WebConsoleSignInTests.Field(Newtonsoft.Json.Linq.JObject.Parse(body), "triggerId");
+        var read = await client.GetStringAsync($"/api/v1/space/default/tasks/{job.ID}/triggers/{id}");
+
+        foreach (var answer in new[] { body, read })
+        {
+            Assert.Contains("\"urlMode\":\"fullUrl\"", answer);
+            Assert.Contains("\"requestPath\":\"http://127.0.0.1:9/orders\"", answer);
+            Assert.Contains("\"type\":\"responseStatusChanged\"", answer);
+            Assert.Contains("\"responseStatus\":\"noResponse\"", answer);
+        }
     }
 
     // Then the server is started again on the same system folder: the task feature of the space configures the trigger

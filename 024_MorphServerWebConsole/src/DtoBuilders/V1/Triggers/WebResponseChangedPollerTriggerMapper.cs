@@ -77,7 +77,7 @@ public class WebResponseChangedPollerTriggerMapper
             RequestPath = config.RequestPath,
             RequestBody = config.RequestBody.AsNullableString(),
             Filter = segments.HasFlag(TriggerSegmentDto.Filter) ? ToDto(config.Filter) : null,
-            Status = TriggerStatusDtoMapper.ToListenerStatusDto(model)
+            Status = TriggerStatusDtoMapper.ToListenerStatusDto(Microsoft.FSharp.Core.FSharpOption<TriggerDataModel>.Some(model))
         };
     }
 
@@ -99,7 +99,7 @@ public class WebResponseChangedPollerTriggerMapper
         // The trigger id is carried over unchanged, but a new document version is always
         // generated, so every applied patch counts as a new version even if nothing changed.
         return Task.FromResult<(TriggerSourceConfiguration, CreateTriggerRequestBaseDto)>
-        (
+        ((
             new WebResponseChangedPollerConfiguration(
                 config.Id,
                 TriggerSwitchDtoMapper.ToModel(requestDto.Switch),
@@ -113,7 +113,7 @@ public class WebResponseChangedPollerTriggerMapper
                 ToModel(requestDto.Filter),
                 DocumentVersion.GenerateNew()),
             requestDto
-        );
+        ));
     }
 
     /// <summary>
@@ -162,10 +162,10 @@ public class WebResponseChangedPollerTriggerMapper
     /// The model cases are matched on Tag; a new case added to the model type needs a matching arm
     /// here and in ToModel, or it throws at runtime.
     /// </summary>
-    private static UrlModeDto ToDto(UrlMode model) => model.Tag switch
+    private static UrlModeDto ToDto(UrlMode model) => model switch
     {
-        UrlMode.Tags.Connector => UrlModeDto.Connector,
-        UrlMode.Tags.FullUrl => UrlModeDto.FullUrl,
+        { IsConnector: true } => UrlModeDto.Connector,
+        { IsFullUrl: true } => UrlModeDto.FullUrl,
         _ => throw new NotSupportedException($"Unsupported {nameof(UrlMode)}: {model}.")
     };
 
@@ -218,10 +218,10 @@ public class WebResponseChangedPollerTriggerMapper
         _ => throw new NotSupportedException($"Unsupported {nameof(BodyStatusDto)}: {dto}.")
     };
 
-    private static BodyStatusDto ToDto(BodyStatus model) => model.Tag switch
+    private static BodyStatusDto ToDto(BodyStatus model) => model switch
     {
-        BodyStatus.Tags.Empty => BodyStatusDto.Empty,
-        BodyStatus.Tags.NotEmpty => BodyStatusDto.NotEmpty,
+        { IsEmpty: true } => BodyStatusDto.Empty,
+        { IsNotEmpty: true } => BodyStatusDto.NotEmpty,
         _ => throw new NotSupportedException($"Unsupported {nameof(BodyStatus)}: {model}.")
     };
 
@@ -270,10 +270,10 @@ public class WebResponseChangedPollerTriggerMapper
         _ => throw new NotSupportedException($"Unsupported {nameof(MissingBehaviorDto)}: {dto}.")
     };
 
-    private static MissingBehaviorDto ToDto(MissingBehavior model) => model.Tag switch
+    private static MissingBehaviorDto ToDto(MissingBehavior model) => model switch
     {
-        MissingBehavior.Tags.Ignore => MissingBehaviorDto.Ignore,
-        MissingBehavior.Tags.Fail => MissingBehaviorDto.Fail,
+        { IsIgnore: true } => MissingBehaviorDto.Ignore,
+        { IsFail: true } => MissingBehaviorDto.Fail,
         _ => throw new NotSupportedException($"Unsupported {nameof(MissingBehavior)}: {model}.")
     };
 
@@ -301,11 +301,11 @@ public class WebResponseChangedPollerTriggerMapper
         _ => throw new NotSupportedException($"Unsupported {nameof(TriggerActionDto)}: {dto}.")
     };
 
-    private static TriggerActionDto ToDto(TriggerAction model) => model.Tag switch
+    private static TriggerActionDto ToDto(TriggerAction model) => model switch
     {
-        TriggerAction.Tags.Fire => TriggerActionDto.Fire,
-        TriggerAction.Tags.NotFire => TriggerActionDto.NotFire,
-        TriggerAction.Tags.Ignore => TriggerActionDto.Ignore,
+        { IsFire: true } => TriggerActionDto.Fire,
+        { IsNotFire: true } => TriggerActionDto.NotFire,
+        { IsIgnore: true } => TriggerActionDto.Ignore,
         _ => throw new NotSupportedException($"Unsupported {nameof(TriggerAction)}: {model}.")
     };
 
@@ -339,7 +339,7 @@ public class WebResponseChangedPollerTriggerMapper
 
         return dto.Type switch
         {
-            TriggerConditionTypeDto.RequestStatus =>
+            TriggerConditionTypeDto.ResponseStatusChanged =>
                 WebResponseTriggerCondition.NewRequestStatus(ToModel(dto.ResponseStatus.GetValueOrDefault())),
             TriggerConditionTypeDto.StatusCodeChanged =>
                 WebResponseTriggerCondition.NewStatusCodeChanged(ToModel(dto.StatusCodeMap)),
@@ -367,7 +367,7 @@ public class WebResponseChangedPollerTriggerMapper
         WebResponseTriggerCondition.Tags.RequestStatus =>
             new WebResponseTriggerConditionDto
             {
-                Type = TriggerConditionTypeDto.RequestStatus,
+                Type = TriggerConditionTypeDto.ResponseStatusChanged,
                 ResponseStatus = ToDto(((WebResponseTriggerCondition.RequestStatus)model).condition),
             },
         WebResponseTriggerCondition.Tags.StatusCodeChanged =>
