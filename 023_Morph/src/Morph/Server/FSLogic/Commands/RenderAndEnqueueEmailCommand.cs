@@ -14,4 +14,10 @@ public class RenderAndEnqueueEmailCommand : CommandBase
     internal FSharpOption<Models.Mail.EmailRecipient[]> recipients;
 
     internal EmailTemplate emailTemplate;
+
+    public RenderAndEnqueueEmailCommand(EmailTemplate emailTemplate, FSharpOption<Models.Mail.EmailRecipient[]> recipients)
+    {
+        this.emailTemplate = emailTemplate;
+        this.recipients = recipients;
+    }
 }

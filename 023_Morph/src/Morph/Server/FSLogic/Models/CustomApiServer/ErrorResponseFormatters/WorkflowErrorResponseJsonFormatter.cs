@@ -19,7 +19,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer.ErrorResponseFormatters
                     .Select(error =>
                         new WorkflowErrorItem(
                             error.message,
-                            error.details,
+                            error.innerMessages,
                             error.location == null ? null : FSharpOption<string>.Some(error.location.Description)
                         )
                     )
