@@ -15,6 +15,11 @@ namespace Morph.Server.FSLogic.EventBusHandlers;
 [Serializable]
 public sealed class UnsupportedMessageEventHandler : QueuedSingleEventHandlerBase<Morph.Server.FSLogic.Events.UnsupportedMessageEvent>
 {
+    public UnsupportedMessageEventHandler(Interfaces.IMailboxQueue<Morph.Server.FSLogic.Events.UnsupportedMessageEvent> queue, Interfaces.IServerLogger directLogger, Interfaces.IEventBusService eventBus)
+        : base(queue, directLogger, eventBus)
+    {
+    }
+
     public override System.Threading.Tasks.Task HandleAsync(Morph.Server.FSLogic.Events.UnsupportedMessageEvent env)
     {
         // Only awaitable commands have a waiter; any other unsupported message is dropped without
@@ -23,7 +28,7 @@ public sealed class UnsupportedMessageEventHandler : QueuedSingleEventHandlerBas
         {
             var @event = env.Event;
             var error = $"This kind of command ({@event.GetType().Name})  has no handler.";
-            logError.Invoke(error);
+            Logger.LogError(error);
             // Fails the waiting command with the logged text, so its awaiter gets an error instead
             // of waiting on a handler that doesn't exist.
             cmdAwaitable.TrySetException(new Exception(error));
