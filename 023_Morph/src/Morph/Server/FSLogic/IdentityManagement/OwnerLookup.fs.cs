@@ -13,6 +13,11 @@ internal sealed class OwnerLookup : IOwnerLookup
 {
 	internal IReadOnlyDictionary<UserId, OwnerView> views;
 
+	public OwnerLookup(IReadOnlyDictionary<UserId, OwnerView> views)
+	{
+		this.views = views;
+	}
+
 	/// <summary>
 	/// An F# None arrives as null and is passed back as None. Some(owner) always yields Some(view).
 	/// </summary>

@@ -14,7 +14,7 @@ namespace Morph.Server.FSLogic.IdentityManagement;
 [Serializable]
 [global::Microsoft.FSharp.Core.SealedAttribute]
 [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-public sealed class OwnerPresentationService : IOwnerPresentationService
+public sealed partial class OwnerPresentationService : IOwnerPresentationService
 {
 	internal IUsersQueryService usersQueryService;
 
@@ -35,7 +35,7 @@ public sealed class OwnerPresentationService : IOwnerPresentationService
 			try
 			{
 				IUsersQueryService usersQueryService = this.usersQueryService;
-				array2 = usersQueryService.FindManyUsers(array);
+				array2 = global::System.Linq.Enumerable.ToArray(global::System.Linq.Enumerable.Select(usersQueryService.FindManyAggregatedUsers(array).GetAwaiter().GetResult().Values, user => user.User));
 			}
 			catch (Exception ex)
 			{
@@ -61,7 +61,7 @@ public sealed class OwnerPresentationService : IOwnerPresentationService
 			{
 				// If the same id is returned more than once, the later account overwrites the
 				// earlier one.
-				dictionary[userAccountEntity.id] = userAccountEntity.ToOwnerView();
+				dictionary[userAccountEntity.UserId] = userAccountEntity.ToOwnerView();
 			}
 		}
 		return new OwnerLookup(dictionary);
