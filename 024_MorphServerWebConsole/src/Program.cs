@@ -105,6 +105,7 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, ServerServicesCoreEventMultiplexerHub>();
         builder.Services.AddSingleton<IEventBusHandler, ResultManagerEventHub>();
         builder.Services.AddSingleton<IEventBusHandler, ServerLogEventHub>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.FSLogic.EventBusHandlers.UnsupportedMessageEventHandler>();
         // server status: the data catalog core hub, which starts that feature once the core services have started
         // and then reports its core start (its orchestrator and platform service: see space files below; the space
         // tasks core: see space tasks below; the API server core: see web automation below; the web automation core:
