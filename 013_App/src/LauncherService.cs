@@ -13,12 +13,12 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     }
 
     /// <summary>
-    /// Refused while job addition is suppressed, a message box is open or an update is running,
+    /// Refused while job addition is suppressed, a message box is open or a file dialog is open,
     /// replying Ok = false so the caller knows the file was not queued.
     /// </summary>
     public override Task<AddJobReply> AddJob(AddJobRequest request, ServerCallContext context)
     {
-        if (IsJobAdditionSuppressed() || MessageBoxHelper.IsMessageBoxShown || FeatureFlags.IsUpdateInProgress())
+        if (IsJobAdditionSuppressed() || Morph.MessageBoxHelper.IsMessageBoxShown || Morph.FileDialogHelper.IsFileDialogShown)
         {
             return Task.FromResult(new AddJobReply { Ok = false });
         }
@@ -63,7 +63,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     /// </summary>
     public override Task<Empty> ShowMainWindow(Empty request, ServerCallContext context)
     {
-        if (IsJobAdditionSuppressed() || MessageBoxHelper.IsMessageBoxShown || FeatureFlags.IsUpdateInProgress())
+        if (IsJobAdditionSuppressed() || Morph.MessageBoxHelper.IsMessageBoxShown || Morph.FileDialogHelper.IsFileDialogShown)
         {
             return Task.FromResult(new Empty());
         }
