@@ -36,4 +36,29 @@ internal static class ConnectionRequest
             ? Morph.Engine.ServerLinkType.NewConnectionFactory(ServerConnectionHolder.GetConnectionService().GetFactory(serverLink.GetSpaceId()))
             : Morph.Engine.ServerLinkType.None;
     }
+
+    /// <summary>
+    /// The server link the launcher works with, which its status bar describes (App.Controls.MainWindow): the
+    /// desktop's selected link while the launcher follows the desktop's link (Configuration.UseDefaultServerLink),
+    /// otherwise the desktop's link of the host and port the launcher configuration names, on the space it names (as
+    /// the older launcher's ServerLinkManager picks it; here on a copy, so that the desktop's link keeps its own
+    /// space). Null when no such link is configured.
+    /// </summary>
+    public static ServerLink GetCurrentServer()
+    {
+        if (AppState.GetConfiguration().UseDefaultServerLink)
+        {
+            return GetServerConfiguration();
+        }
+
+        ServerLink serverLink = AppState.GetServerConfigurationReader()?.ReadServerLinks().Find(AppState.GetConfiguration().ServerHostAndPort);
+        if (serverLink == null)
+        {
+            return null;
+        }
+
+        serverLink = serverLink.Clone();
+        serverLink.SelectedSpaceName = AppState.GetConfiguration().SpaceName;
+        return serverLink.IsConfigured ? serverLink : null;
+    }
 }

@@ -66,6 +66,16 @@ internal sealed class ServerConfigurationReader
         return m_serverLinks.SelectedServerLink;
     }
 
+    /// <summary>
+    /// The server links of the configuration (ConnectionRequest.GetCurrentServer picks the launcher's own one among
+    /// them; ServerLinkDialog lists their spaces).
+    /// </summary>
+    public ServerLinkCollection ReadServerLinks()
+    {
+        EnsureLoaded();
+        return m_serverLinks;
+    }
+
     public ConnectionOptions ReadNetworkSettings()
     {
         EnsureLoaded();

@@ -38,7 +38,7 @@ namespace App.Controls
                 serverList.SelectionChanged -= OnServerListSelectionChanged;
                 // When the default link is used, empty host and space names are passed so no list
                 // entry is preselected.
-                serverList.LoadServers(AppState.GetApplicationInfo().GetServerLinks(), AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().ServerHostAndPort, AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().SpaceName);
+                serverList.LoadServers(AppState.GetServerConfigurationReader().ReadServerLinks(), AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().ServerHostAndPort, AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().SpaceName);
 
                 // hook event after init call
                 serverList.SelectionChanged += OnServerListSelectionChanged;
