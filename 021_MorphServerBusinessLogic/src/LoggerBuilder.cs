@@ -58,9 +58,7 @@ namespace Morph.Server.BusinessLogic
                 Environment.Exit(-1);
             }
 
-            // The result is discarded; only the creation call on the debug logger with the logging
-            // settings is needed here.
-            _ = ServerLogSink.Create(serverDebugLog, settings.LoggingSettings);
+            ServerLogSink.Create(serverDebugLog, settings.LoggingSettings);
 
             var serverLogger = serverLog;
             // The main log is passed both as the server log and as the logger the multiplexer
