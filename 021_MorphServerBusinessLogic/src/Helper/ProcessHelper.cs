@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.IO;
+using Morph.Server.BusinessLogic.Services;
 
 namespace Morph.Server.BusinessLogic.Helper
 {
@@ -40,6 +42,47 @@ namespace Morph.Server.BusinessLogic.Helper
 
             process.WaitForExit();
             return new ProcessResult(process.ExitCode == 0, output.Result);
+        }
+
+        /// <summary>
+        /// Runs a script the administrator put in the system scripts folder (the server's on-start or on-stop
+        /// script) through the command interpreter, hidden. A missing script is no error: nothing runs. What the
+        /// script prints goes to the server log; a script that fails, or cannot be started, is reported to the
+        /// server log and to the Windows event log.
+        /// </summary>
+        public static void ExecuteStartupCmdFile(IWindowsEventLogger windowsEventLogger, Morph.Scheduler.ILogger logger, string cmdFilePath)
+        {
+            if (!File.Exists(cmdFilePath))
+            {
+                return;
+            }
+
+            var fullPath = Path.GetFullPath(cmdFilePath);
+            logger.LogInfo($"Executing '{fullPath}'...");
+            try
+            {
+                var result = ExcecuteProcessHidden("cmd.exe", $"/c \"{fullPath}\"");
+                if (!string.IsNullOrWhiteSpace(result.StandartOutput))
+                {
+                    logger.LogInfo(result.StandartOutput.TrimEnd());
+                }
+
+                if (result.Succeed)
+                {
+                    logger.LogInfo($"'{fullPath}' completed.");
+                }
+                else
+                {
+                    var message = $"'{fullPath}' failed.";
+                    logger.LogError(message);
+                    windowsEventLogger.Write(Morph.Scheduler.LogLevel.Error, message);
+                }
+            }
+            catch (Exception ex)
+            {
+                logger.LogException(ex, $"Unable to execute '{fullPath}'.");
+                windowsEventLogger.WriteException(ex, new[] { fullPath });
+            }
         }
     }
 
