@@ -19,7 +19,7 @@ namespace Morph.Server.BusinessLogic.Logging
 
             var text = new StringBuilder();
             Unwind(logEvent.Exception, 0, text);
-            logEvent.AddPropertyIfAbsent(new LogEventProperty(PropertyName, new ScalarValue(new UnwoundText(text.ToString()))));
+            logEvent.AddPropertyIfAbsent(new LogEventProperty(PropertyName, new ScalarValue(text.ToString())));
         }
 
         // Each exception on its own line, its inner ones (all those of an aggregate) indented below it.
@@ -46,16 +46,6 @@ namespace Morph.Server.BusinessLogic.Logging
             {
                 Unwind(exception.InnerException, depth + 1, text);
             }
-        }
-
-        // Rendered as it stands: a plain string property would be written in quotes.
-        private sealed class UnwoundText
-        {
-            private readonly string _text;
-
-            public UnwoundText(string text) => _text = text;
-
-            public override string ToString() => _text;
         }
     }
 }
