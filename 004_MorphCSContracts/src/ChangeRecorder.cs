@@ -15,6 +15,11 @@ namespace Morph.CSContracts
         {
         }
 
+        /// <summary>A recorder that holds the one given change (the chart editors wrap each chart change so).</summary>
+        public ChangeRecorder(ChangeItem item) : base(item)
+        {
+        }
+
         /// <summary>The object the editor belongs to (set by the editor base before the subclass adds its changes).</summary>
         public object Tag { get; set; }
 
