@@ -9,4 +9,4 @@ public override void Restore(){WorkAreaAction.GetWorkArea().AddGroup(group,group
 /// Description reads group.Module.Name, so the group must belong to a module.
 /// </summary>
 public override string Description{get{return ResourceStrings.ResolveString(548436177)+group.Name+ResourceStrings.ResolveString(548436160)+group.Module.Name;}}
-public override bool IsGrouped{get{return true;}}}
+public override bool IsGrouped(){return true;}}
