@@ -23,7 +23,7 @@ internal sealed class ReportObjectMove : WorkAreaAction
 	{
 		GetModuleBar().SelectModule(_TargetPage.Report.Module);
 		GetAppControl().SwitchToExtensionsMode();
-		GetWorkArea().ReportTabControl.MoveObjectToPage(_ReportObject, _SourcePage);
+		GetWorkArea().ReportTabControl.MoveObjectBetweenPages(_ReportObject, _SourcePage);
 		if (_TargetPageCreated)
 		{
 			// The page is removed only after the object has moved back off it.
@@ -41,7 +41,7 @@ internal sealed class ReportObjectMove : WorkAreaAction
 			// so the target exists; the position passed is -1.
 			GetWorkArea().ReportTabControl.InsertPage(_TargetPage, -1);
 		}
-		GetWorkArea().ReportTabControl.MoveObjectToPage(_ReportObject, _TargetPage);
+		GetWorkArea().ReportTabControl.MoveObjectBetweenPages(_ReportObject, _TargetPage);
 	}
 
 	public override string Description
