@@ -153,7 +153,7 @@ internal partial class MorphServerCommandRunTaskControl
 
         // SequenceEqual compares in order, so the same parameters in another order count as a
         // change.
-        if (!CastedCommand.TaskParameters.SequenceEqual(ctlParameters.TaskParameters, new MorphServerTaskParameterComparer()))
+        if (!CastedCommand.TaskParameters.SequenceEqual(ctlParameters.TaskParameters, new Morph.CSContracts.Commands.MorphServerTaskParameterComparer()))
             propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.TaskParameters), CastedCommand.TaskParameters, ctlParameters.TaskParameters);
 
         if (IsAsyncRun != CastedCommand.IsAsyncRun)
