@@ -656,10 +656,10 @@ internal static partial class ControlFactory
     /// </summary>
     public static MenuItem CreateMenuItem(
         string header,
-        RoutedEventHandler? clickHandler,
-        dynamic? tag,
-        string? tooltip,
-        string? templateKey
+        RoutedEventHandler? clickHandler = null,
+        dynamic? tag = null,
+        string? tooltip = null,
+        string? templateKey = null
     )
     {
         // The header goes through WpfUtil.RemoveMnemonic, the same as in CreateIconMenuItem.
