@@ -88,6 +88,8 @@ public class Program
         var serverLog = logManager.CreateLogger("serverLOG", "TordaNixServer.log");
         var serverDebugLog = logManager.CreateLogger("debugLOG", "TordaNixServerDebug.log");
         var serverLogger = new ServerLoggerMultiplexed(logManager, serverLog, serverDebugLog, serverLog);
+        // The server's Serilog loggers (Loggers.WebConsole and the others) write to the debug log, as LoggerBuilder sets them.
+        Morph.Server.BusinessLogic.Logging.ServerLogSink.Create(serverDebugLog, settings.LoggingSettings);
 
         builder.Services.AddSingleton<ILogManager>(logManager);
         builder.Services.AddSingleton<IServerLogger>(serverLogger);
@@ -192,6 +194,8 @@ public class Program
         // the test of the Active Directory settings (api/v1/admin/activedirectory/validatesettings, api/v1/admin/idp/activedirectory/{idp}/settings/test):
         // a bind to the domain (Windows only: elsewhere the test reports that the platform does not support it).
         builder.Services.AddSingleton<IActiveDirectoryIntegrationService, ActiveDirectoryIntegrationService>();
+        // the look-up of a user or group of an Active Directory identity provider (its IdP is made by the IdP providers factory).
+        builder.Services.AddSingleton<IActiveDirectorySearchService, ActiveDirectorySearchService>();
         // sign-in: the identities database (config/identities.db) with the keys of the server vault, the service
         // users and their evaluated identities, the effective permissions, the internal password sign-in (its
         // one-time request tokens, its settings from the IdP manager, the wrong password registration), the
@@ -359,6 +363,10 @@ public class Program
         // the orchestrator of the spaces' SFTP features, and its hub, which starts the server on the core start if the
         // settings enable it: it runs on the Rebex stand-in, whose start fails), as the 021 module registers it.
         Morph.Server.BusinessLogic.Services.SftpServer.SftpServerIoCConfiguration.AddSftpServerService(builder.Services);
+        // the hub that validates the locations of a space that appears or changes (once its agent has started) and
+        // disposes a finalized space.
+        builder.Services.AddSingleton<ISpaceValidationService, SpaceValidationService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.SpacesListenerEventHub>();
         // shared connectors: the capsule services the shared connectors controller takes (the per-user credentials
         // of a space connector, read and written through the capsule store that the in-process agent block
         // registers); the connectors themselves go through the space shared connectors service.
@@ -565,6 +573,14 @@ public class Program
         builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.Server.BusinessLogic.ComputingAgents.MemoryInfoRetriever>();
         builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentsMemoryUsageEventHub>();
+        // the agents' workload: a memory rule triggered or released on an agent is handed to the rule handlers (fail the
+        // running computations, reject new ones).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.IAgentMemoryRuleHandler, Morph.Server.BusinessLogic.ComputingAgents.FailRunningComputationsAgentRuleHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.IAgentMemoryRuleHandler, Morph.Server.BusinessLogic.ComputingAgents.RejectNewComputationsAgentRuleHandler>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgents.IAgentsWorkloadManagementService, Morph.Server.BusinessLogic.ComputingAgents.AgentsWorkloadManagementService>();
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentWorkloadManagementEventHub>();
+        // the agents' log events, written to the server log (the in-process agent's through its Serilog sink, set at the start below).
+        builder.Services.AddSingleton<IAgentSerilogLogEventRoutingService, AgentSerilogLogEventRoutingService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AdminDashboard.IAdminDashboardService, Morph.Server.BusinessLogic.Services.AdminDashboard.AdminDashboardService>();
         builder.Services.AddSingleton<IServiceAccountResolver, ServiceAccountResolver>();
         builder.Services.AddSingleton<IFileUtils, FileUtils>();
@@ -642,6 +658,9 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookProcessor>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookProcessor>(sp));
         builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookHandler>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookHandler>(sp));
         builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookMailbox, Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookMailbox>();
+        // The handler of a gateway endpoint bound to a task (one per endpoint, each with a mailbox of its own).
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.IWebHookTaskTriggerHandler, Morph.Server.BusinessLogic.Services.RealtimeWebhooks.WebHookTaskTriggerHandler>();
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.IWebHookTaskTriggerMailbox, Morph.Server.BusinessLogic.Services.RealtimeWebhooks.WebHookTaskTriggerMailbox>();
         builder.Services.AddSingleton<Morph.Server.FSLogic.Triggers.ITriggerDataPersistenceCoordinator, Morph.Server.FSLogic.Triggers.TriggerDataPersistenceCoordinator>();
 
         // custom API server: the module (AddCustomApiServer: route parser, middleware pipeline, endpoint and environment
@@ -656,14 +675,34 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.IAdaptedHttpRequestBuilder, Middleware.CustomApiServer.AdaptedHttpRequestBuilder>();
         builder.Services.AddSingleton<Middleware.CustomApiServer.ApiTrafficEntryPoint>();
+        // The OData endpoints of an API server (odata/{environment-url-prefix}/{path}, the public URL their DTO builder gives,
+        // mapped below): the OData routing and execution middleware (AddODataApiServer) with the handler of their requests, in
+        // a pipeline of their own (BuildPipelineExecutor) run by a request engine and an entry point of their own, which also
+        // serves the empty path (the service document).
+        Morph.Server.BusinessLogic.Services.CustomApiServer.ODataServerIocConfiguration.AddODataApiServer(builder.Services);
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.IODataEndpointHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.ODataHandler>());
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.IODataModuleHandler>(sp => sp.GetRequiredService<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRouteMatchHandlers.ODataHandler>());
+        builder.Services.AddKeyedSingleton("odata", (sp, _) =>
+        {
+            var odataEngine = ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>(sp, Morph.Server.BusinessLogic.Services.CustomApiServer.ODataServerIocConfiguration.BuildPipelineExecutor(sp));
+            var odataEntryPoint = ActivatorUtilities.CreateInstance<Middleware.CustomApiServer.ApiTrafficEntryPoint>(sp, odataEngine);
+            odataEntryPoint.AllowEmptyUrlSegment = true;
+            return odataEntryPoint;
+        });
         // The hub that starts the modules on the core start (ApiServerConfigurationsEventHub) is registered with web
-        // automation (above); the one that keeps the transaction registry (ApiServerTransactionTrackerEventHub) is not added yet.
+        // automation (above); the one that keeps the transaction registry (the request samples of the endpoints, dropped
+        // with their endpoint, environment or space) here.
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ApiServerTransactionTrackerEventHub>();
         // The locks of the API server databases, and the computations service the routed endpoint handler hands a
         // task run to (made when first asked for: the finished policies, catalog start profiles and signal strategies it
         // takes are registered with the tasks and catalog modules).
         builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISyncReadWriteLockFactory, Morph.Server.FSLogic.SyncReadWriteLockFactory>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.IComputationsManagementService>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationsManagementService>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.IComputationFinishedPolicyFactory>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.ComputationFinishedPolicyFactory>(sp));
+        // What the finished policies and the result validators fetch from the container, one per computation (each is
+        // initialized for it): the dismissal of the run a new one replaces, and the message usage check of a gateway endpoint.
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.ComputationServices.FinishedStrategy.DismissLinkedComputationFinishedStrategy>();
+        builder.Services.AddTransient<Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators.GatewayEndpointUsageValidator>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.ISignalNotificationStrategyResolver>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.SignalNotificationStrategy.SignalNotificationStrategyResolver>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.StartItem>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogItemStartProfileBuilder>(sp));
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ICatalogItemStartProfileBuilder<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogStartOptions.RunCommand>>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.ComputationServices.CatalogCommandStartProfileBuilder>(sp));
@@ -837,6 +876,8 @@ public class Program
         {
             try
             {
+                // The in-process agent's Serilog events (its scope) are also written to the server log, marked with the agent.
+                Morph.Server.BusinessLogic.Logging.ServerLogSink.ConfigureInProcAgentLogging(app.Services.GetRequiredService<IAgentSerilogLogEventRoutingService>(), app.Services.GetRequiredService<IAgentsOrchestrator>());
                 app.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
                 app.Services.GetRequiredService<ResultManagerService>().Initialize();
                 app.Services.GetRequiredService<ICachedDatatypesMap>().Initialize();
@@ -864,6 +905,9 @@ public class Program
         // custom API server: every request under web-api/ goes to the traffic entry point (all methods).
         app.Map("web-api/{" + Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerConstants.CustomUrlPrefixKey + "}/{**path}",
             context => context.RequestServices.GetRequiredService<Middleware.CustomApiServer.ApiTrafficEntryPoint>().RequestDelegate(context));
+        // the OData endpoints: every request under odata/ goes to the OData entry point.
+        app.Map("odata/{" + Morph.Server.BusinessLogic.Services.CustomApiServer.ApiServerConstants.CustomUrlPrefixKey + "}/{**path}",
+            context => context.RequestServices.GetRequiredKeyedService<Middleware.CustomApiServer.ApiTrafficEntryPoint>("odata").RequestDelegate(context));
         return app;
     }
 }
