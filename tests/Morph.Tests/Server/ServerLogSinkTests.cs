@@ -13,6 +13,7 @@ namespace Morph.Tests.Server;
 
 // The server's Serilog logger (ServerLogSink.Create) writes what the server logs through Loggers into the debug log,
 // with the scope, the message and, below it, the exception and its inner exceptions.
+[Collection(WebConsole.SerilogLoggerCollection.Name)]
 public class ServerLogSinkTests
 {
     public class LineCapture : DispatchProxy
