@@ -367,7 +367,7 @@ internal sealed class QueryBuilderItemCollection :
         // Resets the aggregation on every item, whether included or not.
         foreach (var item in this)
         {
-            item.Aggregation = SqlAggregationType.Undefined;
+            item.Aggregation = SqlAggregationType.None;
         }
     }
 
