@@ -61,12 +61,12 @@ namespace Views
 			{
 				// A drag starts only after a press recorded on this tree, with a selection, once
 				// the pointer has moved past the drag distance.
-				if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed && this.dragStartPoint.HasValue && this.SelectedItem != null && ItemNavigator.IsDragDistanceExceeded(this.dragStartPoint.Value, args.GetPosition((System.Windows.IInputElement)this), default(System.Nullable<double>), default(System.Nullable<double>)))
+				if (args.LeftButton == System.Windows.Input.MouseButtonState.Pressed && this.dragStartPoint.HasValue && this.SelectedItem != null && WpfHelpers.IsDragBeyondThreshold(this.dragStartPoint.Value, args.GetPosition((System.Windows.IInputElement)this), default(System.Nullable<double>), default(System.Nullable<double>)))
 				{
 					// Cleared before raising so further moves during the same press do not raise
 					// again.
 					this.dragStartPoint = default(System.Nullable<System.Windows.Point>);
-					this.RaiseItemDragged(new ConnectorSelectedEventArgs(this.SelectedItem));
+					this.RaiseItemDragged(new Editors.ItemEventArgs(this.SelectedItem));
 				}
 			});
 			panel.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(this.HandleItemMouseLeftButtonDown);
@@ -132,19 +132,19 @@ namespace Views
 			// a drag.
 			if (args.ClickCount == 2)
 			{
-				this.RaiseItemDoubleClicked(new ConnectorSelectedEventArgs(this.SelectedItem));
+				this.RaiseItemDoubleClicked(new Editors.ItemEventArgs(this.SelectedItem));
 				return;
 			}
 			this.dragStartPoint = new System.Nullable<System.Windows.Point>(args.GetPosition((System.Windows.IInputElement)this));
 		}
 
-		public event ItemEventHandler ItemDoubleClicked;
+		public event Editors.ItemEventHandler ItemDoubleClicked;
 
-		public event ItemEventHandler ItemDragged;
+		public event Editors.ItemEventHandler ItemDragged;
 
-		protected void RaiseItemDoubleClicked(ConnectorSelectedEventArgs e)
+		protected void RaiseItemDoubleClicked(Editors.ItemEventArgs e)
 		{
-			ItemEventHandler handler = this.ItemDoubleClicked;
+			Editors.ItemEventHandler handler = this.ItemDoubleClicked;
 			if (handler == null)
 			{
 				return;
@@ -152,9 +152,9 @@ namespace Views
 			handler(this, e);
 		}
 
-		protected void RaiseItemDragged(ConnectorSelectedEventArgs e)
+		protected void RaiseItemDragged(Editors.ItemEventArgs e)
 		{
-			ItemEventHandler handler = this.ItemDragged;
+			Editors.ItemEventHandler handler = this.ItemDragged;
 			if (handler == null)
 			{
 				return;
