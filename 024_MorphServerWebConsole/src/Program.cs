@@ -668,8 +668,7 @@ public class Program
         // entry point hands each request to, and the request builder and stream copier of the web host.
         // Its route (web-api/{environment-url-prefix}/{path}, the public URL of an endpoint) is mapped below. The entry
         // point is made at the first request there, with the computations service its endpoint handler hands runs to: that
-        // waits on the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation),
-        // which nothing registers yet, so until then such a request fails (500).
+        // takes the agents' space file resolver (in-process agent) and the trigger webhook processor (web automation).
         Morph.Server.BusinessLogic.Services.CustomApiServer.CustomApiServerIocConfiguration.AddCustomApiServer(builder.Services);
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IApiRequestEngine, Morph.Server.BusinessLogic.Services.CustomApiServer.ApiRequestEngine>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.CustomApiServer.IHttpStreamCopierAdapter, Middleware.CustomApiServer.HttpStreamCopierAdapter>();
