@@ -28,5 +28,19 @@ namespace Morph.CSContracts.ServerLink
         {
             return FindByName(name) != null;
         }
+
+        /// <summary>The position of the space of that name (as Names lists it), or -1.</summary>
+        public int IndexOfName(string name)
+        {
+            return FindIndex(space => string.Equals(space.Name, name, StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>
+        /// A copy with a copy of each space, for the space editors: edits to it leave this collection as it is.
+        /// </summary>
+        public ServerSpaceCollection Clone()
+        {
+            return new ServerSpaceCollection(this.Select(space => space.Clone()));
+        }
     }
 }

@@ -115,7 +115,7 @@ namespace Morph.ServerLink
 
             // Duplicate names are matched across all rows; the callback locates the first row with
             // a given name so the dialog can point at its combo box.
-            if (!ValidationHelper.CheckNoDuplicates(Spaces.Select(spaceName => spaceName.Name), GetFirstMatchingSpaceComboBox, Localizer.Localize("ServerSpacesControl.ErrorSpaceBindingsDuplicate"), Localizer.Localize("ServerSpacesControl.ErrorDuplicatePasswordSpaces"), null))
+            if (!ValidationHelper.ValidateUnique(Spaces.Select(spaceName => spaceName.Name).ToList(), GetFirstMatchingSpaceComboBox, Localizer.Localize("ServerSpacesControl.ErrorSpaceBindingsDuplicate"), Localizer.Localize("ServerSpacesControl.ErrorDuplicatePasswordSpaces"), null))
                 return false;
             
             return true;

@@ -3,12 +3,17 @@ using System;
 namespace Morph.CSContracts.ServerLink
 {
     /// <summary>
-    /// A copy of a link, and the two comparisons a catalog tab makes to see whether the selected server or space
+    /// A copy of a link (with a copy of its spaces), and the two comparisons a catalog tab makes to see whether the selected server or space
     /// changed since the tab was opened.
     /// </summary>
     public partial class ServerLink
     {
-        public ServerLink Clone() => (ServerLink)MemberwiseClone();
+        public ServerLink Clone()
+        {
+            var clone = (ServerLink)MemberwiseClone();
+            clone.Spaces = Spaces?.Clone();
+            return clone;
+        }
 
         /// <summary>
         /// The same server reached the same way: host (without regard to case), port, scheme and the accepted
