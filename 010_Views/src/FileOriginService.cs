@@ -340,7 +340,7 @@ public sealed class FileOriginService
             if (serverLink == null) throw new ArgumentNullException(nameof(serverLink));
 
             ServerContext context = new ServerContext();
-            context.SetServerUrl(serverLink.GetServerUrl());
+            context.SetServerUrl(serverLink.ServerUrl);
             context.SetSpaceName(serverLink.SelectedSpaceName);
             return context;
         }

@@ -375,7 +375,7 @@ internal static class ServerLinkManager
         {
             // The pinned fingerprint is passed only when the link allows invalid certificates;
             // otherwise null goes to the validation callback.
-            return CreateClientConfiguration(serverLink.GetServerUrl(), serverLink.AllowInvalidSslCertificate ? serverLink.CertificateFingerprint : null);
+            return CreateClientConfiguration(serverLink.ServerUrl, serverLink.AllowInvalidSslCertificate ? serverLink.CertificateFingerprint : null);
         }
 
         return null;

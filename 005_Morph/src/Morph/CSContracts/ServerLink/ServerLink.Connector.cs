@@ -13,7 +13,7 @@ namespace Morph.CSContracts.ServerLink
         {
             return new MorphServerDataConnector
             {
-                ServerUrl = GetServerUrl(),
+                ServerUrl = ServerUrl,
                 Space = SelectedSpaceName ?? string.Empty,
                 AllowedIncorrectCertificateFingerprint = AllowInvalidSslCertificate ? CertificateFingerprint : null
             };

@@ -12,7 +12,7 @@ namespace Morph.CSContracts.ServerLink
     {
         public static ServerLinkData CreateServerLinkData(ServerLink serverLink)
         {
-            return new ServerLinkData(serverLink.GetServerUrl(),
+            return new ServerLinkData(serverLink.ServerUrl,
                 serverLink.AllowInvalidSslCertificate && !string.IsNullOrEmpty(serverLink.CertificateFingerprint)
                     ? FSharpOption<string>.Some(serverLink.CertificateFingerprint)
                     : FSharpOption<string>.None);

@@ -42,18 +42,12 @@ namespace Morph.CSContracts.ServerLink
         public bool IsConfigured => !string.IsNullOrWhiteSpace(Host) && Port > 0 && Port <= 65535;
 
         /// <summary>The server's address, such as https://host:6330; null for a link that is not configured.</summary>
-        public string GetServerUrl()
-        {
-            if (!IsConfigured)
-                return null;
-
-            return GetServerUrl(Host, Port, UseHttps);
-        }
+        public string ServerUrl => IsConfigured ? GetServerUrl(Host, Port, UseHttps) : null;
 
         /// <summary>
         /// What the link reaches, for status bars and tooltips: the selected space and the server's address.
         /// </summary>
-        public string Description => $"Space {SelectedSpaceName} on {GetServerUrl() ?? Host}";
+        public string Description => $"Space {SelectedSpaceName} on {ServerUrl ?? Host}";
 
         /// <summary>The address of the server at a host and port, such as https://host:6330.</summary>
         public static string GetServerUrl(string host, int port, bool useHttps)
@@ -71,7 +65,7 @@ namespace Morph.CSContracts.ServerLink
                 return ServerSpaceIdentifier.None;
 
             return ServerSpaceIdentifier.PersistentOrAnonymous(
-                GetServerUrl(),
+                ServerUrl,
                 SelectedSpaceName ?? string.Empty,
                 AllowInvalidSslCertificate ? CertificateFingerprint : null);
         }
