@@ -47,17 +47,6 @@ using System.Web;
 
 internal static partial class ExportActions
 {
-    internal static Field[] ExportQlikView(EvaluationContext v, ExportQlikViewAction ad)
-    {
-        Project projectInfo = v.Model.Project;
-        Dataset dataset = ad.FirstInput.Dataset;
-        string fileName = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo, v.Model.Parameters, true, ad.FirstInput), ".qvd");
-        QvdExportDriverOptions options = new QvdExportDriverOptions(ad, v.Model.Parameters);
-        QvdExportDriver dataDriver = new QvdExportDriver(fileName, options, dataset, v.CancellationToken);
-        dataDriver.Export();
-        return dataset.Fields;
-    }
-
     internal static Ply<ActionResult> BuildTableauResult(ExportTableauAction v, string[] ad, Unit @as)
     {
         return new Ply<ActionResult>(new ActionResult(v.FirstInput.Dataset.Fields, ad, new Warning[0], null));

@@ -12,6 +12,7 @@ using Morph.DataDrivers.Tableau;
 using Morph.DataDrivers.Text;
 using Morph.FSContracts;
 using Morph.DataServices;
+using File = System.IO.File;
 
 namespace Morph.Server.BusinessLogic.Services
 {
