@@ -24,6 +24,7 @@ namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
         private readonly FastLineHandlerRouter _router;
         private FastLineServer? _server;
         private Task? _stopping;
+        private readonly object _gate = new();
 
         public DispatcherFastLineService(
             AgentDispatcherConfiguration agentDispatcherConfiguration,
@@ -52,17 +53,25 @@ namespace Morph.Server.BusinessLogic.AgentSdk.FastLine
         public Task StopAsync(CancellationToken cancellationToken)
         {
             // The host's stop and the container's disposal of the service may overlap: the server is disposed once its
-            // stop has ended, and a disposed server is not stopped again.
-            return _stopping ??= _server?.StopAsync(cancellationToken) ?? Task.CompletedTask;
+            // stop has ended, and a disposed server is not stopped again (the two decide under one lock).
+            lock (_gate)
+                return _stopping ??= _server?.StopAsync(cancellationToken) ?? Task.CompletedTask;
         }
 
         public async ValueTask DisposeAsync()
         {
-            var server = Interlocked.Exchange(ref _server, null);
+            FastLineServer? server;
+            Task? stopping;
+            lock (_gate)
+            {
+                server = _server;
+                _server = null;
+                stopping = _stopping;
+            }
             if (server == null)
                 return;
-            if (_stopping != null)
-                await _stopping.ConfigureAwait(false);
+            if (stopping != null)
+                await stopping.ConfigureAwait(false);
             await server.DisposeAsync().ConfigureAwait(false);
         }
 
