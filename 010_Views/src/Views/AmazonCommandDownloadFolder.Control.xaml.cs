@@ -37,7 +37,7 @@ internal sealed partial class AmazonCommandDownloadFolderControl: AmazonCommandC
       UpdateRemoteFolderBox();
    }
 
-   public override void GetPropertyChanges(PropertyChangeList propertyChanges) {
+   public override void GetPropertyChanges(NamedItemCollection propertyChanges) {
       commandControl.GetPropertyChanges(propertyChanges);
 
       // A change is recorded only when the edited value differs, with the old and new values kept

@@ -43,7 +43,7 @@ namespace Views
         }
 
         /// <inheritdoc />
-        public override void GetPropertyChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             // A change is recorded only when the value differs, so an unchanged editor adds no
             // entries.

@@ -43,7 +43,7 @@ namespace Views {
         }
 
 
-        public override void GetPropertyChanges(PropertyChangeList visitor) {
+        public override void GetPropertyChanges(NamedItemCollection visitor) {
 
             // Only differing values are recorded, so an unchanged page adds nothing to the change
             // list.

@@ -33,7 +33,7 @@ internal sealed partial class DeleteServerFileEditor : PropertyEditorBase
         SetFileNotFoundOption(TargetCommand().FileNotFoundOption);
     }
 
-    public override void GetPropertyChanges(PropertyChangeList changes)
+    public override void GetPropertyChanges(NamedItemCollection changes)
     {
         // Changes are recorded only for values that differ from the command's, so an unedited
         // panel adds nothing.

@@ -63,16 +63,16 @@ namespace Views
         /// Get changes between current command and form
         /// </summary>
         /// <param name="changes"></param>
-        public override void GetPropertyChanges(PropertyChangeCollector changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             // Each property is compared on its own, so only the values that actually differ are
             // recorded as changes, with the command's value as old and the form's value as new.
             if (!this.ServerFilePath.Equals(GetDownloadCommand().ServerFilePath))
-                changes.Add(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.ServerFilePath), GetDownloadCommand().ServerFilePath, this.ServerFilePath);
+                changes.AddItem(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.ServerFilePath), GetDownloadCommand().ServerFilePath, this.ServerFilePath);
             if (!this.LocalFolderPath.Equals(GetDownloadCommand().LocalFolderPath))
-                changes.Add(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.LocalFolderPath), GetDownloadCommand().LocalFolderPath, this.LocalFolderPath);
+                changes.AddItem(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.LocalFolderPath), GetDownloadCommand().LocalFolderPath, this.LocalFolderPath);
             if (this.FileExistsOption != GetDownloadCommand().FileExistsOption)
-                changes.Add(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.FileExistsOption), GetDownloadCommand().FileExistsOption, this.FileExistsOption);
+                changes.AddItem(GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.FileExistsOption), GetDownloadCommand().FileExistsOption, this.FileExistsOption);
         }
 
         /// <summary>

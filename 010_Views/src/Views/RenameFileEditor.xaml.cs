@@ -51,11 +51,11 @@ namespace Views
         /// Records only the fields that differ from the command, with the old and new values, and
         /// leaves the command itself unchanged.
         /// </summary>
-        public override void GetPropertyChanges(PropertyChangeCollector changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             if (!this.GetOldFilePath().Equals(this.GetRenameCommand().OldFilePath))
             {
-                changes.AddChange(
+                changes.AddItem(
                     this.GetRenameCommand(),
                     nameof(MorphServerCommandRenameFile.OldFilePath),
                     this.GetRenameCommand().OldFilePath,
@@ -64,7 +64,7 @@ namespace Views
 
             if (!this.GetNewName().Equals(this.GetRenameCommand().NewName))
             {
-                changes.AddChange(
+                changes.AddItem(
                     this.GetRenameCommand(),
                     nameof(MorphServerCommandRenameFile.NewName),
                     this.GetRenameCommand().NewName,
@@ -73,7 +73,7 @@ namespace Views
 
             if (this.GetFileNotFoundOption() != this.GetRenameCommand().FileNotFoundOption)
             {
-                changes.AddChange(
+                changes.AddItem(
                     this.GetRenameCommand(),
                     nameof(MorphServerCommandRenameFile.FileNotFoundOption),
                     this.GetRenameCommand().FileNotFoundOption,
@@ -82,7 +82,7 @@ namespace Views
 
             if (this.GetFileExistsOption() != this.GetRenameCommand().FileExistsOption)
             {
-                changes.AddChange(
+                changes.AddItem(
                     this.GetRenameCommand(),
                     nameof(MorphServerCommandRenameFile.FileExistsOption),
                     this.GetRenameCommand().FileExistsOption,

@@ -52,7 +52,7 @@ namespace Views
             this.RefreshPathValidation();
         }
 
-        public override void GetPropertyChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             // Compared with Equals on the typified text rather than by reference, since the box
             // holds a clone.

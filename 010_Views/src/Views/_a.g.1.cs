@@ -43,7 +43,7 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
     /// <summary>
     /// The GetPropertyChanges method gets the details of property changes by comparing the UI values against the original properties.
     /// </summary>
-    public override void GetPropertyChanges(PropertyChangeList collector) {
+    public override void GetPropertyChanges(NamedItemCollection collector) {
         // Each field is recorded only when it differs from the command's current value, so an
         // unchanged editor adds nothing to the collector.
         if (!this.GetSourcePath().Equals(this.GetCopyCommand().FolderPath)) {

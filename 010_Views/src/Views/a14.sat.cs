@@ -51,7 +51,7 @@ namespace Views
             this.UpdateEnabledState();
         }
 
-        public override void GetPropertyChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             this.commandControl.GetPropertyChanges(changes);
 

@@ -351,14 +351,14 @@ namespace Views
             UpdateControlsEnabled();
         }
 
-        public override void GetPropertyChanges(PropertyChangeCollector log)
+        public override void GetPropertyChanges(NamedItemCollection log)
         {
             if (GetFileListColumnName() != GetCommand().FileListColumnName)
-                log.LogPropertyChange(GetCommand(), nameof(OneDriveCommandDownloadFiles.FileListColumnName), GetCommand().FileListColumnName, GetFileListColumnName());
+                log.AddItem(GetCommand(), nameof(OneDriveCommandDownloadFiles.FileListColumnName), GetCommand().FileListColumnName, GetFileListColumnName());
 
             if (!GetLocalFolderPath().Equals(GetCommand().LocalFolderPath))
             {
-                log.LogPropertyChange(
+                log.AddItem(
                   GetCommand(),
                   nameof(OneDriveCommandDownloadFiles.LocalFolderPath),
                   GetCommand().LocalFolderPath,
@@ -438,18 +438,18 @@ namespace Views
         /// This must run before Apply. After Apply the command already holds the edited values and
         /// no differences would be logged.
         /// </summary>
-        public override void GetPropertyChanges(PropertyChangeCollector log)
+        public override void GetPropertyChanges(NamedItemCollection log)
         {
             s3Control.GetPropertyChanges(log);
 
             if (!GetLocalFilePath().Equals(GetCommand().LocalFilePath))
-                log.LogPropertyChange(GetCommand(), nameof(AmazonCommandUploadFile.LocalFilePath), GetCommand().LocalFilePath, GetLocalFilePath());
+                log.AddItem(GetCommand(), nameof(AmazonCommandUploadFile.LocalFilePath), GetCommand().LocalFilePath, GetLocalFilePath());
 
             if (!GetDestinationFolderPath().Equals(GetCommand().RemoteFolderPath))
-                log.LogPropertyChange(GetCommand(), nameof(AmazonCommandUploadFile.RemoteFolderPath), GetCommand().RemoteFolderPath, GetDestinationFolderPath());
+                log.AddItem(GetCommand(), nameof(AmazonCommandUploadFile.RemoteFolderPath), GetCommand().RemoteFolderPath, GetDestinationFolderPath());
 
             if (GetFileExistsOption() != GetCommand().FileExistsOption)
-                log.LogPropertyChange(GetCommand(), nameof(AmazonCommandUploadFile.FileExistsOption), GetCommand().FileExistsOption, GetFileExistsOption());
+                log.AddItem(GetCommand(), nameof(AmazonCommandUploadFile.FileExistsOption), GetCommand().FileExistsOption, GetFileExistsOption());
         }
 
         public override void Apply()
