@@ -1,13 +1,13 @@
 using Morph.CSContracts.AdvancedDataTypes;
 using Morph.Wpf.Common.Utils;
 
-using static Views.ResourceStrings;
+using static ResourceStrings;
 namespace Views
 {
     /// <summary>
     /// Interaction logic for IntegerPropertyEditor.xaml
     /// </summary>
-    internal sealed partial class IntegerPropertyEditor : PropertyEditorBase2
+    internal sealed partial class IntegerPropertyEditor : DataTypePropertyEditorBase
     {
         #region Constructors
 
@@ -22,19 +22,19 @@ namespace Views
 
         /// <summary>
         /// Copies the name and the min/max limits from the property definition into the input box.
-        /// The value itself is loaded by SaveFields.
+        /// The value itself is loaded by LoadFromCondition.
         /// </summary>
-        public override void LoadFields()
+        public override void InitializeView()
         {
             nameText.Text = GetProperty().Name;
-            valueBox.MinValue = GetProperty().MinValue;
-            valueBox.MaxValue = GetProperty().MaxValue;
+            valueBox.Minimum = GetProperty().MinValue;
+            valueBox.Maximum = GetProperty().MaxValue;
         }
 
         /// <summary>
-        /// Despite its name, this method moves the stored value into the input box.
+        /// Moves the stored value into the input box.
         /// </summary>
-        public override void SaveFields()
+        public override void LoadFromCondition()
         {
             SetEnteredValue(GetPropertyValue().Value);
         }
@@ -43,21 +43,21 @@ namespace Views
         /// Returns the result of validating the entered value against the box limits, with the
         /// property name passed for messages.
         /// </summary>
-        public override bool HasChanges()
+        public override bool IsValid()
         {
-            return valueBox.Validate(GetProperty().Name);
+            return valueBox.Validate(GetProperty().Name, null);
         }
 
-        public override void ApplyChanges()
+        public override void SaveToCondition()
         {
             // Uses .Value on the nullable entered value, so an empty or unparsable entry throws
-            // InvalidOperationException. ApplyChanges should follow a successful HasChanges.
+            // InvalidOperationException. SaveToCondition should follow a successful IsValid.
             GetPropertyValue().Value = GetEnteredValue().Value;
         }
 
         private int? GetEnteredValue()
         {
-            return valueBox.GetIntValue();
+            return valueBox.GetValueAsInt();
         }
 
         private void SetEnteredValue(int? value)
@@ -65,14 +65,14 @@ namespace Views
             valueBox.Value = value;
         }
 
-        private IntegerProperty GetProperty()
+        private new IntegerProperty GetProperty()
         {
-            return (IntegerProperty)GetDataTypeProperty();
+            return (IntegerProperty)base.GetProperty();
         }
 
-        private IntegerPropertyValue GetPropertyValue()
+        private new IntegerPropertyValue GetPropertyValue()
         {
-            return (IntegerPropertyValue)GetDataTypePropertyValue();
+            return (IntegerPropertyValue)base.GetPropertyValue();
         }
 
         #endregion

@@ -61,7 +61,7 @@ namespace Views
 
 				if (propertyConfig is IntegerPropertyWithFlag)
 				{
-					uiControl	= new IntegerWithFlagPropertyEditor();
+					uiControl	= new IntegerPropertyWithFlagUserControl();
 				}
 				else if (propertyConfig is IntegerProperty)
 				{
