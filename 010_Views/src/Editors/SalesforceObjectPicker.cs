@@ -8,7 +8,6 @@ namespace Editors
     using System.Windows;
     using System.Windows.Input;
     using Morph.DataDrivers.Salesforce;
-    using Morph.Resources;
     using Morph.CSContracts;
     using Morph.CSContracts.Util;
 

@@ -6,13 +6,12 @@ using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Errors;
-using Morph.Wpf.Common.Utils.UI;
 
 namespace Views;
 
 internal sealed partial class AmazonCommandDownloadFolderControl: AmazonCommandControlBase {
 
-   public new AmazonCommandDownloadFolder Command() => (AmazonCommandDownloadFolder)base.Command;
+   public AmazonCommandDownloadFolder Command() => (AmazonCommandDownloadFolder)GetCommand();
 
    public AmazonCommandDownloadFolderControl() {
       InitializeComponent();

@@ -3,6 +3,7 @@ using System.Linq;
 using Morph;
 using Morph.Actions;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Resources = Morph.Workflow.Properties.Resources;
 
@@ -26,9 +27,9 @@ internal sealed partial class AmazonListFoldersEditor : AmazonCommandControlBase
         PathTextBox.SetInputPlaceholder(ResourceStrings.ResolveString(548544428));
     }
 
-    public AmazonCommandListFolders GetCommand()
+    public new AmazonCommandListFolders GetCommand()
     {
-        return (AmazonCommandListFolders) GetCommandBase();
+        return (AmazonCommandListFolders) base.GetCommand();
     }
 
     public override void Initialize(AmazonCommandBase commandBase, Project project, ActionContainer owner)
@@ -37,6 +38,15 @@ internal sealed partial class AmazonListFoldersEditor : AmazonCommandControlBase
         // The same command object is handed to the S3 control, which must be an
         // AmazonS3CommandBase or the cast throws.
         S3CommandControl.Initialize((AmazonS3CommandBase) commandBase, project, owner);
+    }
+
+    public override void ShowProperties()
+    {
+        // The S3 control shows its connection settings first; the path is a clone, so edits stay
+        // off the command until Apply.
+        S3CommandControl.ShowProperties();
+        Path = GetCommand().RemoteFolderPath.Clone();
+        SetColumns(GetCommand().Columns);
     }
 
     public override void GetPropertyChanges(NamedItemCollection builder)
@@ -83,6 +93,16 @@ internal sealed partial class AmazonListFoldersEditor : AmazonCommandControlBase
     private TypifiedText Path
     {
         get { return PathTextBox.TypifiedText; }
-        set { PathTextBox.SetValueWithColumns(value, GetFirstInput()); }
+        set { PathTextBox.SetValueWithColumns(value, GetDatasetInput()); }
+    }
+
+    private FolderColumnCollection GetColumns()
+    {
+        return StatusPanelView.LoadEnumCollection<FolderColumn, FolderColumnCollection>();
+    }
+
+    private void SetColumns(FolderColumnCollection columns)
+    {
+        StatusPanelView.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(columns, null);
     }
 }

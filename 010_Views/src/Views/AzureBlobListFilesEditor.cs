@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 
 namespace Views;
@@ -26,6 +27,15 @@ internal sealed partial class AzureBlobListFilesEditor : BlobCommandEditorBase
     /// <summary>Gets the command object to which the interface is bound.</summary>
     /// <returns>The command object.</returns>
     public new AzureBlobStorageCommandListFiles GetCommand() => (AzureBlobStorageCommandListFiles)base.GetCommand();
+
+    /// <summary>Show the command's values in the controls (the path as a clone, so edits stay off
+    /// the command until Apply).</summary>
+    public override void ShowProperties()
+    {
+        RemoteFolderPath_Set(GetCommand().RemoteFolderPath.Clone());
+        Columns_Set(GetCommand().Columns);
+        IncludeSubfolders_Set(GetCommand().IncludeSubfolders);
+    }
 
     /// <summary>Record the differences between the controls and the command object.</summary>
     /// <param name="propertyChanges">The object in which to record the changes.</param>
@@ -69,6 +79,14 @@ internal sealed partial class AzureBlobListFilesEditor : BlobCommandEditorBase
     /// <param name="value">The value to set.</param>
     void RemoteFolderPath_Set(TypifiedText value) =>
         FolderPathEditor.SetValueWithColumns(value, GetFirstInput());
+
+    /// <summary>Gets the checked columns.</summary>
+    FileColumnCollection Columns => ColumnsEditor.LoadEnumCollection<FileColumn, FileColumnCollection>();
+
+    /// <summary>Lists every column, checking the given ones.</summary>
+    /// <param name="value">The columns to check.</param>
+    void Columns_Set(FileColumnCollection value) =>
+        ColumnsEditor.AddUnselectedEnumValues<FileColumn, FileColumnCollection>(value, null);
 
     /// <summary>Gets a value indicating whether subfolders are included.</summary>
     bool IncludeSubfolders => IncludeSubfoldersToggle.IsChecked.Value;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 
-using Morph.Catalog.Results;
 using Morph.CSContracts;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.DataConnectors;

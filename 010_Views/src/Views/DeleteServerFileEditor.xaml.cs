@@ -2,7 +2,6 @@ namespace Views;
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Commands.Wpf;
 using Morph.DataDrivers.MorphServer;
 
 internal sealed partial class DeleteServerFileEditor : PropertyEditorBase

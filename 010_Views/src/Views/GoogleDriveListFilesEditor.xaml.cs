@@ -1,5 +1,6 @@
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using System.Linq;
 
@@ -25,6 +26,16 @@ namespace Views
         /// Get the associated command.
         /// </summary>
         public new GoogleDriveCommandListFiles GetCommand() => (GoogleDriveCommandListFiles)base.GetCommand();
+
+        /// <summary>
+        /// Show the command's properties in the controls; the path is a clone, so edits stay off
+        /// the command until Apply.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            SetRemotePath(GetCommand().RemoteFolderPath.Clone());
+            SetColumns(GetCommand().Columns);
+        }
 
         /// <summary>
         /// Get the command's dirty state comparing the command 
@@ -66,5 +77,9 @@ namespace Views
         private TypifiedText GetRemotePath() => remotePathBox.TypifiedText;
 
         private void SetRemotePath(TypifiedText path) => remotePathBox.SetValueWithColumns(path, GetFirstInput());
+
+        private FileColumnCollection GetColumns() => columnsEditor.LoadEnumCollection<FileColumn, FileColumnCollection>();
+
+        private void SetColumns(FileColumnCollection columns) => columnsEditor.AddUnselectedEnumValues<FileColumn, FileColumnCollection>(columns, null);
     }
 }

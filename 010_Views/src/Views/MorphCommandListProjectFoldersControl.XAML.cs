@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.DataDrivers.MorphServer;
 using Morph.FileBrowser;
@@ -43,6 +44,13 @@ internal sealed partial class MorphServerListFoldersEditor : PropertyEditorBase
     public MorphServerCommandListFolders GetCommand9()
     {
         return (MorphServerCommandListFolders) GetCommand();
+    }
+
+    public override void ShowProperties()
+    {
+        // A clone is shown, so edits stay off the command until Apply.
+        Path = GetCommand9().FolderPath.Clone();
+        SetColumns(GetCommand9().Columns);
     }
 
     public override void GetPropertyChanges(NamedItemCollection builder)
@@ -89,5 +97,15 @@ internal sealed partial class MorphServerListFoldersEditor : PropertyEditorBase
     {
         get { return ServerPathBox.TypifiedText; }
         set { ServerPathBox.SetValueWithColumns(value, GetFirstInput()); }
+    }
+
+    FolderColumnCollection GetColumns()
+    {
+        return ServerStatusPanel.LoadEnumCollection<FolderColumn, FolderColumnCollection>();
+    }
+
+    void SetColumns(FolderColumnCollection columns)
+    {
+        ServerStatusPanel.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(columns, null);
     }
 }

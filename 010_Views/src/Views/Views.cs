@@ -387,6 +387,16 @@ namespace Views
 		}
 
 		/// <summary>
+		/// Shows the command's values; the path is a clone, so edits stay off the command until
+		/// Apply.
+		/// </summary>
+		public override void ShowProperties()
+		{
+			SetRemoteFolderPath(GetCommand().RemoteFolderPath.Clone());
+			SetColumns(GetCommand().Columns);
+		}
+
+		/// <summary>
 		/// Records a change entry only for a value that differs from the command: the path by
 		/// Equals, and the columns by order and element.
 		/// </summary>
@@ -425,6 +435,16 @@ namespace Views
 		private void SetRemoteFolderPath(TypifiedText value)
 		{
 			pathInput.SetValueWithColumns(value, GetFirstInput());
+		}
+
+		private FolderColumnCollection GetColumns()
+		{
+			return columnsEditor.LoadEnumCollection<FolderColumn, FolderColumnCollection>();
+		}
+
+		private void SetColumns(FolderColumnCollection columns)
+		{
+			columnsEditor.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(columns, null);
 		}
 	}
 

@@ -2,7 +2,6 @@ using System;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Commands;
 
 namespace Views
 {

@@ -9,10 +9,8 @@ using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.FileSystemAbstraction;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using Morph.Controls;
 

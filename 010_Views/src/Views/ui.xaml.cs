@@ -1,7 +1,6 @@
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Ui;
 using Morph.Wpf.Common.Utils;
 using System.Windows;
 using System.Windows.Controls;

@@ -322,17 +322,17 @@ namespace Views
     /// Records an old/new pair only for properties that differ from the command. Paths and names
     /// are compared with Equals and options by value.
     /// </summary>
-    public override void GetPropertyChanges(NamedItemCollection changes)
+    public override void GetPropertyChanges(ChangeCollector changes)
     {
       if (!this.GetFolderPath().Equals(this.GetCommand().FolderPath))
-        changes.AddItem((object) this.GetCommand(), LocalizedText.htr(-1438931378), (object) this.GetCommand().FolderPath, (object) this.GetFolderPath());
+        changes.jeu((object) this.GetCommand(), LocalizedText.htr(-1438931378), (object) this.GetCommand().FolderPath, (object) this.GetFolderPath());
       if (!this.GetNewName().Equals(this.GetCommand().NewName))
-        changes.AddItem((object) this.GetCommand(), LocalizedText.htr(-1438983791), (object) this.GetCommand().NewName, (object) this.GetNewName());
+        changes.jeu((object) this.GetCommand(), LocalizedText.htr(-1438983791), (object) this.GetCommand().NewName, (object) this.GetNewName());
       if (this.GetNotFoundOption() != this.GetCommand().FolderNotFoundOption)
-        changes.AddItem((object) this.GetCommand(), LocalizedText.htr(-1438995567), (object) this.GetCommand().FolderNotFoundOption, (object) this.GetNotFoundOption());
+        changes.jeu((object) this.GetCommand(), LocalizedText.htr(-1438995567), (object) this.GetCommand().FolderNotFoundOption, (object) this.GetNotFoundOption());
       if (this.GetConflictOption() == this.GetCommand().FolderExistsOption)
         return;
-      changes.AddItem((object) this.GetCommand(), LocalizedText.htr(-1438995819), (object) this.GetCommand().FolderExistsOption, (object) this.GetConflictOption());
+      changes.jeu((object) this.GetCommand(), LocalizedText.htr(-1438995819), (object) this.GetCommand().FolderExistsOption, (object) this.GetConflictOption());
     }
 
     /// <summary>
