@@ -34,6 +34,17 @@ namespace Views
             return ((CSContracts.Commands.DropboxCommandListFiles)GetCommand());
         }
 
+        /// <summary>
+        /// Shows the command's values; the path is a clone, so edits stay off the command until
+        /// Apply.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            SetRemoteFolderPath(GetDropboxCommandListFiles().RemoteFolderPath.Clone());
+            SetColumns(GetDropboxCommandListFiles().Columns);
+            SetIncludeSubfolders(GetDropboxCommandListFiles().IncludeSubfolders);
+        }
+
         public override void GetPropertyChanges(NamedItemCollection changes)
         {
             // Equals is called on the connector's value, so that value must not be null here.
@@ -73,6 +84,16 @@ namespace Views
         private void SetRemoteFolderPath(CSContracts.TypifiedText value)
         {
             DropboxConnector.SetValueWithColumns(value, GetFirstInput());
+        }
+
+        private CSContracts.Actions.FileColumnCollection GetColumns()
+        {
+            return ColumnsEditor.LoadEnumCollection<CSContracts.FileColumn, CSContracts.Actions.FileColumnCollection>();
+        }
+
+        private void SetColumns(CSContracts.Actions.FileColumnCollection value)
+        {
+            ColumnsEditor.AddUnselectedEnumValues<CSContracts.FileColumn, CSContracts.Actions.FileColumnCollection>(value, null);
         }
 
         private bool GetIncludeSubfolders()

@@ -41,7 +41,7 @@ namespace Views
     }
     
     public abstract void ShowProperties();
-    public abstract void GetPropertyChanges(PropertyChangeList pPropertyChanges);
+    public abstract void GetPropertyChanges(NamedItemCollection pPropertyChanges);
 
     public abstract void Apply();
 

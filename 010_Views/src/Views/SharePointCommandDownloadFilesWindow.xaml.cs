@@ -81,7 +81,7 @@ namespace Views
     /// <summary>
     /// Called when setting properties
     /// </summary>
-    public override void GetPropertyChanges(PropertyChangeList changes)
+    public override void GetPropertyChanges(NamedItemCollection changes)
     {
       // Only values that differ from the command are recorded, so an unchanged editor adds no
       // entries to the change list.

@@ -50,6 +50,16 @@ namespace Views
             return ((global::Morph.CSContracts.Commands.SharePointCommandListFiles)(base.GetCommand()));
         }
         
+        /// <summary>
+        /// Shows the command's values; the path is a clone, so edits stay off the command until
+        /// Apply.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            this.SetRemoteFolderPath(this.GetCommand().RemoteFolderPath.Clone());
+            this.Columns = this.GetCommand().Columns;
+        }
+        
         public override void GetPropertyChanges(global::NamedItemCollection p)
         {
             // Only a changed path is recorded, so an unchanged value adds no undo entry.
@@ -92,6 +102,21 @@ namespace Views
             get
             {
                 return this.PathEditor.TypifiedText;
+            }
+        }
+        
+        /// <summary>
+        /// The checked columns; setting lists every column and checks the given ones.
+        /// </summary>
+        private global::Morph.CSContracts.Actions.FileColumnCollection Columns
+        {
+            get
+            {
+                return this.SelectFileColumns.LoadEnumCollection<global::Morph.CSContracts.FileColumn, global::Morph.CSContracts.Actions.FileColumnCollection>();
+            }
+            set
+            {
+                this.SelectFileColumns.AddUnselectedEnumValues<global::Morph.CSContracts.FileColumn, global::Morph.CSContracts.Actions.FileColumnCollection>(value, null);
             }
         }
         

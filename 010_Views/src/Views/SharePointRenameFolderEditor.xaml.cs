@@ -49,7 +49,7 @@ namespace Views
 
             // Runs after the path is set so the input mode reflects whether a browser is available
             // for the shown value.
-            this.RefreshPathValidation();
+            this.OnContentReady();
         }
 
         public override void GetPropertyChanges(NamedItemCollection changes)
@@ -89,7 +89,7 @@ namespace Views
             GetCommand().FolderExistsOption = GetComboBoxExistsItem();
         }
 
-        public override void RefreshPathValidation()
+        public override void OnContentReady()
         {
             textBoxTypifiedFolderPath.SetInputDateMode(this.HasBrowser());
         }

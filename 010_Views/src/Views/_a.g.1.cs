@@ -37,7 +37,7 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
         this.SetSourcePath(this.GetCopyCommand().FolderPath.Clone());
         this.SetDestinationPath(this.GetCopyCommand().DestinationPath.Clone());
         this.SetExistsOption(this.GetCopyCommand().CopyFolderExistsOption);
-        this.RefreshPathChoices();
+        this.OnContentReady();
     }
     
     /// <summary>
@@ -72,7 +72,7 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
     /// Only the source box switches input mode depending on whether a browser is available; the
     /// destination box is left unchanged.
     /// </summary>
-    public override void RefreshPathChoices() {
+    public override void OnContentReady() {
         this.sourcePathBox.SetInputDateMode(this.HasBrowser());
     }
     
