@@ -10,7 +10,7 @@ namespace Views {
         private readonly ScrollHost scrollHost;
         private readonly System.Windows.Controls.Border border;
         private readonly System.Windows.Controls.Grid grid;
-        private System.Collections.Generic.List<ItemCheckBox> checkBoxes = new System.Collections.Generic.List<ItemCheckBox>();
+        private System.Collections.Generic.List<Morph.Controls.CheckBoxEx> checkBoxes = new System.Collections.Generic.List<Morph.Controls.CheckBoxEx>();
         private System.Windows.Thickness checkBoxMargin = new System.Windows.Thickness(5d, 0d, 0d, 0d);
         public CheckListControl() {
             grid = new System.Windows.Controls.Grid();
@@ -49,8 +49,8 @@ namespace Views {
             var label = ControlFactory.CreateTextBlock(caption, new System.Windows.Thickness(3d), System.Windows.HorizontalAlignment.Stretch, System.Windows.VerticalAlignment.Center, false, true, false, null, null);
             // The item text is stored as the check box Tag, and the tag-based methods and both
             // events report that text, so two items with the same text can't be told apart by tag.
-            ItemCheckBox checkBox = ControlFactory.CreateCheckBox(label, isChecked, checkBoxMargin, text, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, (object sender, System.Windows.RoutedEventArgs args) => {
-                string tag = ((ItemCheckBox)sender).Tag as string;
+            Morph.Controls.CheckBoxEx checkBox = ControlFactory.CreateCheckBox(label, isChecked, checkBoxMargin, text, System.Windows.HorizontalAlignment.Left, System.Windows.VerticalAlignment.Center, (object sender, System.Windows.RoutedEventArgs args) => {
+                string tag = ((Morph.Controls.CheckBoxEx)sender).Tag as string;
                 OnItemActivated(tag);
             }, HandleItemToggled);
             checkBoxes.Add(checkBox);
@@ -68,7 +68,7 @@ namespace Views {
             }
         }
         private void HandleItemToggled(object sender, System.Windows.RoutedEventArgs args) {
-            string tag = ((ItemCheckBox)sender).Tag as string;
+            string tag = ((Morph.Controls.CheckBoxEx)sender).Tag as string;
             OnItemToggled(tag);
         }
         public void Clear() {
@@ -76,10 +76,10 @@ namespace Views {
             grid.RowDefinitions.Clear();
             // A new list replaces the old one, so a list obtained earlier keeps the removed check
             // boxes.
-            checkBoxes = new System.Collections.Generic.List<ItemCheckBox>();
+            checkBoxes = new System.Collections.Generic.List<Morph.Controls.CheckBoxEx>();
         }
         public void CheckAll() {
-            foreach (ItemCheckBox checkBox in checkBoxes) {
+            foreach (Morph.Controls.CheckBoxEx checkBox in checkBoxes) {
                 // Unchecked and indeterminate (null) states are both set to checked; comparing
                 // with false does not match null, so an indeterminate box stays as it is.
                 if (checkBox.IsChecked == false) {
@@ -88,7 +88,7 @@ namespace Views {
             }
         }
         public void UncheckAll() {
-            foreach (ItemCheckBox checkBox in checkBoxes) {
+            foreach (Morph.Controls.CheckBoxEx checkBox in checkBoxes) {
                 // Null counts as unchecked here, so indeterminate boxes are left untouched.
                 if (checkBox.IsChecked.GetValueOrDefault()) {
                     checkBox.IsChecked = false;
@@ -97,7 +97,7 @@ namespace Views {
         }
         public System.Collections.Generic.List<string> GetCheckedTags() {
             System.Collections.Generic.List<string> tags = new System.Collections.Generic.List<string>();
-            foreach (ItemCheckBox checkBox in checkBoxes) {
+            foreach (Morph.Controls.CheckBoxEx checkBox in checkBoxes) {
                 if (checkBox.IsChecked.GetValueOrDefault()) {
                     tags.Add((string)checkBox.Tag);
                 }
@@ -105,7 +105,7 @@ namespace Views {
             return tags;
         }
         public void SetCheckedTags(System.Collections.Generic.List<string> tags) {
-            foreach (ItemCheckBox checkBox in checkBoxes) {
+            foreach (Morph.Controls.CheckBoxEx checkBox in checkBoxes) {
                 string tag = checkBox.Tag.ToString();
                 // Every box is set, so tags not in the list end up unchecked. A null tags list
                 // throws.

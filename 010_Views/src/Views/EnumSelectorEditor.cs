@@ -27,7 +27,7 @@ namespace Views
                 {
                     continue;
                 }
-                this.AddItem(enumerationValue.GetEnumDescription(), eventHandlers.Contains(enumerationValue), null, null);
+                this.AddItem(((Enum)(object)enumerationValue).GetEnumDescription(), eventHandlers.Contains(enumerationValue), null, null);
             }
         }
 
@@ -46,7 +46,7 @@ namespace Views
                 {
                     continue;
                 }
-                this.AddItem(enumerationValue.GetEnumDescription(), eventHandlers.Contains(enumerationValue), null, null);
+                this.AddItem(((Enum)(object)enumerationValue).GetEnumDescription(), eventHandlers.Contains(enumerationValue), null, null);
             }
         }
 
@@ -60,7 +60,7 @@ namespace Views
 
             foreach (string selectedValue in GetCheckedTags())
             {
-                eventHandlers.Add((T)selectedValue.GetEnumFromDescription(typeof(T)));
+                eventHandlers.Add((T)EnumUtil.GetEnumFromDescription(selectedValue, typeof(T)));
             }
 
             return eventHandlers;
