@@ -10,7 +10,7 @@ namespace Views
     {
         /// <summary>
         /// Editor panel for a DatesVerification. Values are loaded into controls, compared against
-        /// the model in ValidateChanges, and written back only in SaveToModel.
+        /// the model in ApplyPropertyChanges, and written back only in Reset.
         /// </summary>
         public DatesVerificationEditor(VerificationBase verification)
             : base(verification)
@@ -27,11 +27,11 @@ namespace Views
             return (DatesVerification)GetVerification();
         }
 
-        public override void LoadFromModel()
+        public override void Initialize()
         {
             SetDateKind(GetDatesVerification().DateKind);
             // The editor gets Format.Clone() rather than the model's instance. The model's Format
-            // is only assigned in SaveToModel.
+            // is only assigned in Reset.
             SetFormat(GetDatesVerification().Format.Clone());
             OnlyDatesOption.SetCondition(GetDatesVerification().OnlyDates);
             LaterOption.SetCondition(GetDatesVerification().Later);
@@ -45,10 +45,10 @@ namespace Views
 
         /// <summary>
         /// Records each difference between the controls and the model as model, label, old value
-        /// and new value, without changing the model. It must run before SaveToModel, since it
+        /// and new value, without changing the model. It must run before Reset, since it
         /// compares against the model's current values.
         /// </summary>
-        public override void ValidateChanges(NamedItemCollection changes)
+        public override void ApplyPropertyChanges(NamedItemCollection changes)
         {
             if (GetDateKind() != GetDatesVerification().DateKind)
             {
@@ -60,7 +60,7 @@ namespace Views
             {
                 changes.AddItem(GetDatesVerification(), ResourceStrings.ResolveString(548615341), GetDatesVerification().Format, GetFormat());
             }
-            OnlyDatesOption.RecordChanges(changes);
+            OnlyDatesOption.LogChanges(changes);
             LaterOption.ReadIntoCondition(changes);
             EarlierOption.ReadIntoCondition(changes);
             TimePartOption.ApplyPropertyChanges(changes);
@@ -76,14 +76,14 @@ namespace Views
             }
         }
 
-        public override void SaveToModel()
+        public override void Reset()
         {
             GetDatesVerification().DateKind = GetDateKind();
             if (GetDateKind() == VerificationDateKind.Standard)
             {
                 GetDatesVerification().Format = GetFormat();
             }
-            OnlyDatesOption.ApplyChanges();
+            OnlyDatesOption.SaveState();
             LaterOption.WriteFromControls();
             EarlierOption.WriteFromControls();
             TimePartOption.Reset();

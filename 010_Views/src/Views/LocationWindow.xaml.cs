@@ -112,12 +112,12 @@ namespace Views
             OnStarted();
         }
 
-        protected override void CustomizeFileNameBox(string text)
+        protected override void OnStatusMessage(string text)
         {
             FileNameInput.SetTexts(text, string.Empty);
         }
 
-        protected override void OnFileTaskCreated(FileTask fileTask)
+        protected override void OnWaitingForInput(FileTask fileTask)
         {
             FileTaskView.ShowConflict(fileTask);
             WpfUtil.SetVisibility(FileTaskView.HasChoices(), FileTaskView);

@@ -181,7 +181,7 @@ namespace Views
             StatusPanel.SetTexts(message, string.Empty);
         }
 
-        protected override void OnTaskRun(FileTask task)
+        protected override void OnWaitingForInput(FileTask task)
         {
             ConflictChoices.ShowConflict(task);
             // The conflict dialog is shown only when the task presents choices, and it is hidden
