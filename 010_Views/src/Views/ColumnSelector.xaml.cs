@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;

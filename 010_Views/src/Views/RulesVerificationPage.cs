@@ -46,12 +46,12 @@ internal sealed partial class RulesVerificationPage : VerifyActionPanelBase
 	    GetDialog()?.Resize();
 	}
 
-    private Morph.CSContracts.RuleCollection GetEditorRules()
+    private Morph.CSContracts.Actions.RuleCollection GetEditorRules()
     {
         return this.Editor.GetRules();
     }
 
-    private void SetEditorRules(Morph.CSContracts.RuleCollection rules)
+    private void SetEditorRules(Morph.CSContracts.Actions.RuleCollection rules)
     {
         this.Editor.SetRules(rules);
     }
