@@ -176,7 +176,7 @@ internal sealed class CrossTableView : UserControl
     public void ResetView()
     {
         grid.ClearGrid();
-        gradientService?.iww();
+        gradientService?.CancelGradients();
     }
 
     public void ShowErrors(Error[] errors)
@@ -425,7 +425,7 @@ internal sealed class CrossTableView : UserControl
             // The copy is taken before the gradient service runs because that service may edit the
             // metric on the live cross table. A command is only raised when it reports a change.
             CrossTableCore copy = GetCrossTable().Clone();
-            if (await gradientService.iwv(GetCrossTable(), GetCrossTable().Metric, GetMetricDataset(), this))
+            if (await gradientService.ConfigureGradients(GetCrossTable(), GetCrossTable().Metric, GetMetricDataset(), this))
             {
                 // The gradient is recalculated before the refresh so the redrawn cells use the new
                 // colours and range.
