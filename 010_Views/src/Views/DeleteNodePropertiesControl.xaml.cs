@@ -33,7 +33,7 @@ namespace Views
     /// <summary>
     /// Records only fields that differ from the command, each with its old and new value.
     /// </summary>
-    public override void ApplyLink(PropertyChangeList pPropertyChanges)
+    public override void ApplyLink(NamedItemCollection pPropertyChanges)
     {
       if (GetJsonPath() != GetCommand3().JsonPath)
         pPropertyChanges.AddItem(GetCommand3(), StringTable.ResolveString(548605982), GetCommand3().JsonPath, GetJsonPath());

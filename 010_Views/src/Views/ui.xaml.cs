@@ -37,7 +37,7 @@ namespace Views
 			OnContentReady();
 		}
 
-		public override void GetPropertyChanges(PropertyChangeList change)
+		public override void GetPropertyChanges(NamedItemCollection change)
 		{
 			// Only changed values are recorded, so an untouched panel adds nothing to the change
 			// list.
