@@ -66,7 +66,7 @@ namespace Views
 
         public void ResetSeparatorEditor()
         {
-            separatorEditor.FocusComboBox();
+            separatorEditor.FocusSeparator();
         }
 
         /// <summary>

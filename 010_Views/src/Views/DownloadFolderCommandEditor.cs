@@ -9,7 +9,7 @@ namespace Views
     /// <summary>
     /// Edits a command that downloads a remote folder.
     /// </summary>
-    internal sealed partial class DownloadFolderCommandEditor : ActionEditorBase3
+    internal sealed partial class DownloadFolderCommandEditor : BlobCommandEditorBase
     {
         #region Constructors and Destructors
 
@@ -68,7 +68,7 @@ namespace Views
         /// <param name="changes">
         /// The list that is filled with the changes that the user has made.
         /// </param>
-        public override void GetPropertyChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             // Value equality is used; with the clone above, an unchanged path records no change.
             if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath))

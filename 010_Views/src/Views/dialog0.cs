@@ -138,6 +138,15 @@ namespace Views
         {
             return (MorphServerCommandListFiles)GetCommand();
         }
+        /// <summary>
+        /// Shows the command's values; the path is a clone, so edits stay off the command until
+        /// Apply.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            SetFolderPath(GetListFilesCommand().FolderPath.Clone());
+            SetColumns(GetListFilesCommand().Columns);
+        }
         public override void GetPropertyChanges(NamedItemCollection b)
         {
             if (!GetFolderPath().Equals(GetListFilesCommand().FolderPath))
@@ -174,6 +183,14 @@ namespace Views
         void SetFolderPath(TypifiedText b)
         {
             folderPathBox.SetValueWithColumns(b, GetFirstInput());
+        }
+        Morph.CSContracts.Actions.FileColumnCollection GetColumns()
+        {
+            return columnsSelector.LoadEnumCollection<FileColumn, Morph.CSContracts.Actions.FileColumnCollection>();
+        }
+        void SetColumns(Morph.CSContracts.Actions.FileColumnCollection b)
+        {
+            columnsSelector.AddUnselectedEnumValues<FileColumn, Morph.CSContracts.Actions.FileColumnCollection>(b, null);
         }
     }
 }
