@@ -5,7 +5,6 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Util;
 using System.ComponentModel;
 using Morph.CSContracts.Actions;
-using Morph.Actions.PowerBi;
 
 namespace Views
 {

@@ -37,7 +37,7 @@ internal sealed partial class PowerBiRefreshDatasetCommandEditor
         SetRefreshNotifyOption(RefreshCommand().RefreshNotifyOption);
     }
 
-    public override void GetPropertyChanges(PropertyChangeList propertyChanges)
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
         // The workspace picker records its own changes, so the workspace is never added here.
         WorkspacePicker.CollectChanges(propertyChanges);
