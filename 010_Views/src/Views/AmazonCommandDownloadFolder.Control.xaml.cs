@@ -6,13 +6,12 @@ using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Errors;
-using Morph.Wpf.Common.Utils.UI;
 
 namespace Views;
 
 internal sealed partial class AmazonCommandDownloadFolderControl: AmazonCommandControlBase {
 
-   public new AmazonCommandDownloadFolder Command() => (AmazonCommandDownloadFolder)base.Command;
+   public AmazonCommandDownloadFolder Command() => (AmazonCommandDownloadFolder)GetCommand();
 
    public AmazonCommandDownloadFolderControl() {
       InitializeComponent();
@@ -37,7 +36,7 @@ internal sealed partial class AmazonCommandDownloadFolderControl: AmazonCommandC
       UpdateRemoteFolderBox();
    }
 
-   public override void GetPropertyChanges(PropertyChangeList propertyChanges) {
+   public override void GetPropertyChanges(NamedItemCollection propertyChanges) {
       commandControl.GetPropertyChanges(propertyChanges);
 
       // A change is recorded only when the edited value differs, with the old and new values kept

@@ -2,7 +2,6 @@ namespace Views;
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.CSContracts.Commands.Wpf;
 using Morph.DataDrivers.MorphServer;
 
 internal sealed partial class DeleteServerFileEditor : PropertyEditorBase
@@ -33,7 +32,7 @@ internal sealed partial class DeleteServerFileEditor : PropertyEditorBase
         SetFileNotFoundOption(TargetCommand().FileNotFoundOption);
     }
 
-    public override void GetPropertyChanges(PropertyChangeList changes)
+    public override void GetPropertyChanges(NamedItemCollection changes)
     {
         // Changes are recorded only for values that differ from the command's, so an unedited
         // panel adds nothing.

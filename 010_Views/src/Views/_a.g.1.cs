@@ -37,13 +37,13 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
         this.SetSourcePath(this.GetCopyCommand().FolderPath.Clone());
         this.SetDestinationPath(this.GetCopyCommand().DestinationPath.Clone());
         this.SetExistsOption(this.GetCopyCommand().CopyFolderExistsOption);
-        this.RefreshPathChoices();
+        this.OnContentReady();
     }
     
     /// <summary>
     /// The GetPropertyChanges method gets the details of property changes by comparing the UI values against the original properties.
     /// </summary>
-    public override void GetPropertyChanges(PropertyChangeList collector) {
+    public override void GetPropertyChanges(NamedItemCollection collector) {
         // Each field is recorded only when it differs from the command's current value, so an
         // unchanged editor adds nothing to the collector.
         if (!this.GetSourcePath().Equals(this.GetCopyCommand().FolderPath)) {
@@ -72,7 +72,7 @@ internal sealed partial class CopyFolderEditor : PropertyEditorBase2 {
     /// Only the source box switches input mode depending on whether a browser is available; the
     /// destination box is left unchanged.
     /// </summary>
-    public override void RefreshPathChoices() {
+    public override void OnContentReady() {
         this.sourcePathBox.SetInputDateMode(this.HasBrowser());
     }
     

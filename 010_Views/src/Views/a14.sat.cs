@@ -2,7 +2,6 @@ using System;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Commands;
 
 namespace Views
 {
@@ -51,7 +50,7 @@ namespace Views
             this.UpdateEnabledState();
         }
 
-        public override void GetPropertyChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             this.commandControl.GetPropertyChanges(changes);
 

@@ -1,7 +1,6 @@
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
-using Morph.Wpf.Common.Ui;
 using Morph.Wpf.Common.Utils;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,7 +37,7 @@ namespace Views
 			OnContentReady();
 		}
 
-		public override void GetPropertyChanges(PropertyChangeList change)
+		public override void GetPropertyChanges(NamedItemCollection change)
 		{
 			// Only changed values are recorded, so an untouched panel adds nothing to the change
 			// list.
