@@ -1,7 +1,6 @@
 using Views;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
-using Morph.Wpf.Common.Dialogs;
 using Morph.Wpf.Common.Services;
 using Morph.Wpf.Common.Utils;
 using System;
@@ -21,7 +20,7 @@ namespace Morph
         {
             InitializeComponent();
 
-            cboSeparator.Initialize(TextSeparatorType.Space, [TextSeparatorType.CopyPaste, TextSeparatorType.Tab]);
+            cboSeparator.Initialize(TextSeparatorType.Space, [TextSeparatorType.Tab]);
             cboDecimalSeparator.Initialize(defaultDecimalSeparator);
             cboThousandSeparator.Initialize(ThousandSeparator.None);
 
