@@ -74,7 +74,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(TextFileDialogTitle), TextFileExtension, TextFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, TextFileExtension) + TextFileExtension, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(TextFileDialogTitle), TextFileExtension, TextFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, TextFileExtension) + TextFileExtension, true, owner);
                 // A null or empty path means the dialog was cancelled, so nothing is written and
                 // no dialog is shown.
                 if (string.IsNullOrEmpty(path))
@@ -105,7 +105,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(ExcelFileDialogTitle), ExcelFileExtension, ExcelFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, ExcelFileExtension) + ExcelFileExtension, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(ExcelFileDialogTitle), ExcelFileExtension, ExcelFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, ExcelFileExtension) + ExcelFileExtension, true, owner);
                 if (string.IsNullOrEmpty(path))
                 {
                     return;
@@ -131,7 +131,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(TableauFileDialogTitle), TableauDialogExtension, TableauFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, TableauFileExtension) + TableauFileExtension, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(TableauFileDialogTitle), TableauDialogExtension, TableauFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, TableauFileExtension) + TableauFileExtension, true, owner);
                 if (string.IsNullOrEmpty(path))
                 {
                     return;
@@ -157,7 +157,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(QlikFileDialogTitle), QlikFileExtension, QlikFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, QlikFileExtension) + QlikFileExtension, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(QlikFileDialogTitle), QlikFileExtension, QlikFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, QlikFileExtension) + QlikFileExtension, true, owner);
                 if (string.IsNullOrEmpty(path))
                 {
                     return;
@@ -185,7 +185,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(DatasetFileDialogTitle), DatasetFileExtension, DatasetFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, DatasetFileExtension) + DatasetFileExtension, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(DatasetFileDialogTitle), DatasetFileExtension, DatasetFileFilter, ContractsUtil.SanitizeNameForFileSystem(tableName, DatasetFileExtension) + DatasetFileExtension, true, owner);
                 if (string.IsNullOrEmpty(path))
                 {
                     return;
@@ -219,7 +219,7 @@ namespace Morph
             }
             try
             {
-                string path = FileDialogs.ShowSaveFileDialog(Localizer.Localize(DatasetFileWithPathDialogTitle), DatasetFileExtension, DatasetFileFilter, filePath, true, owner);
+                string path = FileDialogHelper.ShowSaveFileDialog(Localizer.Localize(DatasetFileWithPathDialogTitle), DatasetFileExtension, DatasetFileFilter, filePath, true, owner);
                 if (string.IsNullOrEmpty(path))
                 {
                     return string.Empty;
