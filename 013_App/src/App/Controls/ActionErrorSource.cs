@@ -4,10 +4,11 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
+using Views;
 
 namespace App.Controls;
 
-internal sealed class ActionErrorSource : ActionErrorSourceBase
+internal sealed class ActionErrorSource : RuntimeEventPanel
 {
     private ObjectEventHandler<Tuple<Error, Project>> errorHandlers;
 
@@ -20,20 +21,20 @@ internal sealed class ActionErrorSource : ActionErrorSourceBase
         var errors = action.GetErrors();
         // Cast rather than conversion: GetErrors must already return a sequence of RuntimeEvent or
         // this throws.
-        HandleProjectCompletionErrors((IEnumerable<RuntimeEvent>)errors);
+        ShowEvents((IEnumerable<RuntimeEvent>)errors);
     }
 
     public void OnException(Exception err)
     {
         // A bare exception is wrapped as one Error without location so it follows the same path as
         // action errors.
-        HandleProjectCompletionErrors(new SingleItemList<RuntimeEvent>(new Error(err, (Location)null)));
+        ShowEvents(new SingleItemList<RuntimeEvent>(new Error(err, (Location)null)));
     }
 
-    protected override EditorControlBase CreateErrorItem(RuntimeEvent action, LauncherPanel viewItem, Project project, string instanceResult)
+    protected override RuntimeEventPanelBase CreateControlFor(RuntimeEvent action, ErrorDisplayTarget viewItem, Project project, string instanceResult)
     {
-        var errorItem = new ProjectErrorItem(action as Error, viewItem, project, instanceResult);
-        errorItem.AddDoubleClickHandler(OnPackageDoubleClick);
+        var errorItem = new ErrorPanel(action as Error, viewItem, project, instanceResult);
+        errorItem.AddErrorHandler(OnPackageDoubleClick);
         return errorItem;
     }
 

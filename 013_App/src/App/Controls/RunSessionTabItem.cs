@@ -821,9 +821,9 @@ namespace App.Controls
         private void ShowErrors()
         {
             statusLabel.Content = "Errors";
-            errorList.Load(project);
-            errorList.Load(AppState.GetEnvironment());
-            errorList.Load((IEnumerable<RuntimeEvent>)runErrors);
+            errorList.SetProject(project);
+            errorList.SetContextText(AppState.GetEnvironment());
+            errorList.ShowEvents((IEnumerable<RuntimeEvent>)runErrors);
             if (HasRunErrors())
             {
                 statusImage.ToolTip = ContractsUtil.QuantityString(runErrors.Count, "error");
