@@ -9,6 +9,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
 using Microsoft.FSharp.Core;
+using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
@@ -1185,7 +1186,7 @@ namespace App.Controls
                     // The foreach variable is a fresh variable on each iteration, so each menu
                     // item's handler captures its own command. The dataset and current row are
                     // read when the item is clicked, not when the menu is built.
-                    IconMenuItem menuItem = ControlFactory.CreateMenuItem(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentRow())));
+                    IconMenuItem menuItem = ControlFactory.acn(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentRow())));
                     menuItem.IsEnabled = AppState.CanExecuteCommands();
                     if (menuItem.IsEnabled)
                     {
