@@ -212,6 +212,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ExportActions.ExportPlainText(Context, exportPlainTextAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportExcelAction exportExcelAction)
+        {
+            return Finish(global::ExportActions.ExportExcel(Context, exportExcelAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ExportQlikViewAction exportQlikViewAction)
         {
             return Finish(FieldsResult(global::ExportActions.ExportQlikView(Context, exportQlikViewAction)));
@@ -537,7 +541,6 @@ internal static partial class ActionRunner
 //   DeriveTableAction -> Finish(DeriveTableActionRunner.Run(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
-//   ExportExcelAction -> Finish(ExportActions.ExportExcel(Context, action))
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))  (action type out)

@@ -57,16 +57,6 @@ internal static partial class ExportActions
         return TplPrimitives.runAsTask<ActionResult>(new TableauExportClosure(v, ad));
     }
 
-    internal static ActionResult ExportExcel(EvaluationContext v, ExportExcelAction ad)
-    {
-        Dataset dataset = ad.FirstInput.Dataset;
-        string path = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(v.Model.Project, v.Model.Parameters, true, ad.FirstInput), ".xlsx");
-        ExcelExportDriverOptions options = new ExcelExportDriverOptions(ad);
-        ExcelExportDriver dataDriver = new ExcelExportDriver(path, options, dataset, v.CancellationToken);
-        string[] array = dataDriver.Export();
-        return new ActionResult(dataset.Fields, array, new Warning[0], null);
-    }
-
     /// <summary>
     /// Writes the dataset to a local path. Append mode ignores ServerFileExistsOption entirely, and
     /// only the append branch returns driver output; every other path returns an empty array.
