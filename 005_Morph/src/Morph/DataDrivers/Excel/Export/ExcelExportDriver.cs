@@ -226,6 +226,14 @@ namespace Morph.DataDrivers.Excel.Export
                     worksheet.Append(newData);
                 }
                 WriteBlock(newData, 1, 1, null, strings, styles);
+                // A table of the sheet stood on the cells that are gone; it goes with them (its header
+                // cells would no longer name its columns).
+                foreach (TableDefinitionPart tablePart in worksheetPart.TableDefinitionParts.ToList())
+                {
+                    messages.Add($"The table '{tablePart.Table?.Name?.Value}' of the sheet '{sheet.Name?.Value}' was removed with the cells it stood on.");
+                    worksheetPart.DeletePart(tablePart);
+                }
+                worksheet.RemoveAllChildren<X.TableParts>();
                 SetDimension(worksheet);
                 worksheet.Save();
                 return;
@@ -809,11 +817,22 @@ namespace Morph.DataDrivers.Excel.Export
                     formats.Count = (uint)formats.Elements<X.NumberingFormat>().Count();
                 }
                 X.CellFormats cellFormats = stylesheet.CellFormats ??= new X.CellFormats(new X.CellFormat { NumberFormatId = 0, FontId = 0, FillId = 0, BorderId = 0, FormatId = 0 });
-                cellFormats.Append(new X.CellFormat { NumberFormatId = format.NumberFormatId.Value, FontId = 0, FillId = 0, BorderId = 0, FormatId = 0, ApplyNumberFormat = true });
-                index = (uint)cellFormats.Elements<X.CellFormat>().Count() - 1;
-                cellFormats.Count = index + 1;
+                // A plain style of that format that an earlier export added is used again.
+                List<X.CellFormat> existing = cellFormats.Elements<X.CellFormat>().ToList();
+                int found = existing.FindIndex(f => f.NumberFormatId?.Value == format.NumberFormatId.Value && (f.FontId?.Value ?? 0) == 0
+                    && (f.FillId?.Value ?? 0) == 0 && (f.BorderId?.Value ?? 0) == 0 && (f.FormatId?.Value ?? 0) == 0 && !f.HasChildren);
+                if (found >= 0)
+                {
+                    index = (uint)found;
+                }
+                else
+                {
+                    cellFormats.Append(new X.CellFormat { NumberFormatId = format.NumberFormatId.Value, FontId = 0, FillId = 0, BorderId = 0, FormatId = 0, ApplyNumberFormat = true });
+                    index = (uint)existing.Count;
+                    cellFormats.Count = index + 1;
+                    changed = true;
+                }
                 styleIndexes.Add(formatCode, index);
-                changed = true;
                 return index;
             }
 
