@@ -12,6 +12,7 @@ using Morph.DataDrivers.Qvd;
 using Morph.DataDrivers.Tableau;
 using Morph.DataDrivers.Text;
 using Morph.FSContracts;
+using FileDialogs = Morph.Wpf.Common.Services.FileDialog;
 
 namespace Morph
 {
