@@ -312,7 +312,9 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// Writes the project file to the stream; the stream is closed afterwards unless leaveOpen.
+        /// Writes the project file to the stream, which stays open: every caller owns its stream and rewinds it to
+        /// read the file back (the server's virtual project save passes true, the desktop's uploads to a space pass
+        /// false; what the flag chose stands nowhere in the tree, so it closes nothing).
         /// </summary>
         public void SaveStream(Stream stream, bool leaveOpen = false)
         {
@@ -320,10 +322,6 @@ namespace Morph.CSContracts
             document.Save(stream);
             stream.Flush();
             IsChanged = false;
-            if (!leaveOpen)
-            {
-                stream.Dispose();
-            }
         }
 
         public XElement Save(string name)

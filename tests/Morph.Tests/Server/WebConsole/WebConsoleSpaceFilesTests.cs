@@ -37,7 +37,7 @@ public class WebConsoleSpaceFilesTests
             .UseSetting("sysfolder", systemFolder ?? Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
 
     // The server's files go through the space's agent: the in-process agent, running once the host has started it.
-    private static async Task AgentRunning(IServiceProvider services)
+    internal static async Task AgentRunning(IServiceProvider services)
     {
         var accounts = services.GetRequiredService<IRunAsAccountsManager>();
         for (var i = 0; i < 100 && (accounts.GetAll().Count == 0 || accounts.GetDefaultAgent().Status is not AgentStatus.Running); i++)
@@ -46,7 +46,7 @@ public class WebConsoleSpaceFilesTests
 
     // Anonymous access to the Default space: the anonymous user given a role there with the files permissions (as the
     // space's role assignments give it), and the identities of the service users rebuilt.
-    private static async Task AllowAnonymousFiles(IServiceProvider services)
+    internal static async Task AllowAnonymousFiles(IServiceProvider services)
     {
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {

@@ -1,7 +1,9 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.Server.Sdk.Events;
 using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.Commands;
 using Morph.Server.Sdk.Model.InternalModels;
 
 namespace Morph.Server.Sdk.Client
@@ -12,6 +14,10 @@ namespace Morph.Server.Sdk.Client
         ClientConfiguration Config { get; }
 
         HttpSecurityState HttpSecurityState { get; }
+
+        event EventHandler<FileTransferProgressEventArgs> OnDataDownloadProgress;
+
+        event EventHandler<FileTransferProgressEventArgs> OnDataUploadProgress;
 
         Task<ServerStatus> GetServerStatusAsync(CancellationToken cancellationToken);
 
@@ -52,5 +58,9 @@ namespace Morph.Server.Sdk.Client
         Task<ServerStreamingData> SpaceOpenStreamingDataAsync(ApiSession apiSession, string spaceName, string remoteFilePath, CancellationToken cancellationToken);
 
         Task SpaceUploadPushDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadContiniousStreamRequest request, PushStreamCallback pushStreamCallback, CancellationToken cancellationToken);
+
+        Task SpaceUploadDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadDataStreamRequest spaceUploadFileRequest, CancellationToken cancellationToken);
+
+        Task<ValidateTasksResult> ValidateTasksAsync(ApiSession apiSession, string spaceName, string projectPath, CancellationToken cancellationToken);
     }
 }

@@ -32,6 +32,9 @@ namespace Morph.Server.Sdk.Client
         /// <summary>Sends a file as a multipart form (one part named "files").</summary>
         Task<ApiResult<TResult>> PostFileStreamAsync<TResult>(string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headers, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken);
 
+        /// <summary>Sends a file as PostFileStreamAsync does, with the method given (PUT replaces a file of that name).</summary>
+        Task<ApiResult<TResult>> SendFileStreamAsync<TResult>(HttpMethod httpMethod, string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headers, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken);
+
         /// <summary>Sends a file whose body a callback writes while the request goes out.</summary>
         Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headers, CancellationToken cancellationToken);
 

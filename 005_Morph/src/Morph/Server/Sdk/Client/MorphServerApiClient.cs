@@ -14,6 +14,7 @@ using Morph.Server.Sdk.Events;
 using Morph.Server.Sdk.Exceptions;
 using Morph.Server.Sdk.Helper;
 using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.Commands;
 using Morph.Server.Sdk.Model.InternalModels;
 using Newtonsoft.Json.Linq;
 
@@ -538,6 +539,52 @@ namespace Morph.Server.Sdk.Client
                 var result = await RestClient.PushStreamAsync<NoContentResult>(method, UrlHelper.JoinUrl("space", spaceName, "files", request.ServerFolder), data, null, Headers(s), t).ConfigureAwait(false);
                 return MapOrFail(result, x => x);
             }, cancellationToken, OperationType.File, apiSession);
+        }
+
+        /// <summary>
+        /// Uploads a file read from the request's stream into a folder of the space (POST api/v1/space/{space}/files/{folder};
+        /// PUT when an existing file may be replaced). Progress goes to <see cref="OnDataUploadProgress"/>.
+        /// </summary>
+        public Task SpaceUploadDataStreamAsync(ApiSession apiSession, string spaceName, SpaceUploadDataStreamRequest spaceUploadFileRequest, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            if (spaceUploadFileRequest == null)
+            {
+                throw new ArgumentNullException(nameof(spaceUploadFileRequest));
+            }
+            return WrappedWithSession(async (s, t) =>
+            {
+                var data = new SendFileStreamData(spaceUploadFileRequest.DataStream, spaceUploadFileRequest.FileName, spaceUploadFileRequest.FileSize);
+                var method = spaceUploadFileRequest.OverwriteExistingFile ? HttpMethod.Put : HttpMethod.Post;
+                var result = await RestClient.SendFileStreamAsync<NoContentResult>(method, UrlHelper.JoinUrl("space", spaceName, "files", spaceUploadFileRequest.ServerFolder), data, null, Headers(s), TriggerOnDataUploadProgress, t).ConfigureAwait(false);
+                return MapOrFail(result, x => x);
+            }, cancellationToken, OperationType.File, apiSession);
+        }
+
+        /// <summary>
+        /// Asks the server which tasks of the space that run the project file name parameters the project lacks
+        /// (POST api/v1/commands/validatetasks).
+        /// </summary>
+        public Task<ValidateTasksResult> ValidateTasksAsync(ApiSession apiSession, string spaceName, string projectPath, CancellationToken cancellationToken)
+        {
+            EnsureSpaceName(spaceName);
+            var request = new JObject
+            {
+                ["SpaceName"] = spaceName,
+                ["ProjectPath"] = projectPath ?? throw new ArgumentNullException(nameof(projectPath))
+            };
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("commands", "validatetasks"), request, null, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, dto => new ValidateTasksResult
+                {
+                    Message = Value<string>(dto, "Message"),
+                    FailedTasks = (dto?.GetValue("FailedTasks", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                        .OfType<JObject>()
+                        .Select(x => new FailedTaskInfo { TaskId = Value<string>(x, "TaskId"), Message = Value<string>(x, "Message") })
+                        .ToList()
+                });
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
         }
 
         public virtual void Dispose()

@@ -95,7 +95,10 @@ namespace Morph.Server.Sdk.Client
             }
         }
 
-        public async Task<ApiResult<TResult>> PostFileStreamAsync<TResult>(string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headersCollection, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken)
+        public Task<ApiResult<TResult>> PostFileStreamAsync<TResult>(string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headersCollection, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken)
+            => SendFileStreamAsync<TResult>(HttpMethod.Post, url, sendFileStreamData, query, headersCollection, onSendProgress, cancellationToken);
+
+        public async Task<ApiResult<TResult>> SendFileStreamAsync<TResult>(HttpMethod httpMethod, string url, SendFileStreamData sendFileStreamData, NameValueCollection query, HeadersCollection headersCollection, Action<FileTransferProgressEventArgs> onSendProgress, CancellationToken cancellationToken)
         {
             if (sendFileStreamData == null)
             {
@@ -105,7 +108,7 @@ namespace Morph.Server.Sdk.Client
             fileContent.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
             var form = new MultipartFormDataContent();
             form.Add(fileContent, "files", sendFileStreamData.FileName);
-            return await SendAsync<TResult>(HttpMethod.Post, url, form, query, headersCollection, cancellationToken).ConfigureAwait(false);
+            return await SendAsync<TResult>(httpMethod, url, form, query, headersCollection, cancellationToken).ConfigureAwait(false);
         }
 
         public Task<ApiResult<TResult>> PushStreamAsync<TResult>(HttpMethod httpMethod, string url, PushFileStreamData pushFileStreamData, NameValueCollection query, HeadersCollection headersCollection, CancellationToken cancellationToken)
