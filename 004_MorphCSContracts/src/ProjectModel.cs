@@ -267,6 +267,7 @@ namespace Morph.CSContracts
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
             AppVersion = (string)data.Attribute("AppVersion") ?? string.Empty;
             OriginalVersion = (string)data.Attribute("Version") ?? string.Empty;
+            FileOrigin = new FileOrigins.FileOrigin.None().Read(data);
 
             DataConnectors = new DataConnectorCollection(this);
             XElement connectors = data.Element("DataConnectors");
@@ -326,7 +327,7 @@ namespace Morph.CSContracts
 
         public XElement Save(string name)
         {
-            return new XElement(name,
+            var element = new XElement(name,
                 new XAttribute("Id", Id),
                 new XAttribute("StartModule", StartModule?.Name ?? string.Empty),
                 new XAttribute("Note", Note),
@@ -344,6 +345,8 @@ namespace Morph.CSContracts
                 Modules.Save("Modules"),
                 Tabs.Save("Tabs"),
                 PageSetup.Save("PageSetup"));
+            FileOrigin.Save(element);
+            return element;
         }
 
         #endregion

@@ -19,8 +19,9 @@ namespace Views
     using Morph.Wpf.Common.Utils;
 
     using CSContracts = Morph.CSContracts;
-    using CSContractsResources = Morph.CSContracts.Resources;
+    using CSContractsResources = Morph.CSContracts.Properties.Resources;
     using Project = Morph.CSContracts.Project;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     /// <summary>
     /// Interaction logic for SaveFileDialog.xaml
@@ -151,17 +152,17 @@ namespace Views
                     relPath += CSContracts.FileBrowser.FileBrowserItemConstants.PathSeparator;
                 }
 
-                UploadProgress.Text = relPath + fileName + CSContracts.Resources.MorphDotExtension;
+                UploadProgress.Text = relPath + fileName + CSContractsResources.MorphDotExtension;
             }
             else if (FileSelector.SelectedFolder is not null)
             {
                 if (FileSelector.SelectedFolder.IsRoot)
                 {
-                    UploadProgress.Text = fileName + CSContracts.Resources.MorphDotExtension;
+                    UploadProgress.Text = fileName + CSContractsResources.MorphDotExtension;
                 }
                 else
                 {
-                    UploadProgress.Text = FileSelector.SelectedFolder.FullPath + CSContracts.FileBrowser.FileBrowserItemConstants.PathSeparator + fileName + CSContracts.Resources.MorphDotExtension;
+                    UploadProgress.Text = FileSelector.SelectedFolder.FullPath + CSContracts.FileBrowser.FileBrowserItemConstants.PathSeparator + fileName + CSContractsResources.MorphDotExtension;
                 }
             }
             else
@@ -200,7 +201,7 @@ namespace Views
         {
             if (!string.IsNullOrWhiteSpace(NameBox.Text))
             {
-                return NameBox.Text.Trim() + CSContracts.Resources.MorphDotExtension;
+                return NameBox.Text.Trim() + CSContractsResources.MorphDotExtension;
             }
 
             return GetProject().FileNameWithExtension;
@@ -220,7 +221,7 @@ namespace Views
 
         public string GetFullServerPath()
         {
-            return CSContracts.FileBrowser.FileBrowserItem.CombinePath(GetServerFolder(), GetUploadFileName(), FileSelector.PathSeparator, isRemote: false);
+            return CSContracts.FileBrowser.FileBrowserItem.CombinePath(GetServerFolder(), GetUploadFileName(), FileSelector.PathSeparator, pathSeparatorInNames: false);
         }
 
         public async Task<bool> UploadAsync()
@@ -297,7 +298,7 @@ namespace Views
                         connection.ApiSession,
                         connection.SpaceName,
                         GetProject().FileOrigin,
-                        FileSelector.ctlConnection.GridSettings,
+                        FileSelector.GetOriginDescriptor(),
                         GetFullServerPath(),
                         _cts.Token).ConfigureAwait(true);
 
@@ -365,7 +366,7 @@ namespace Views
                         var saveUpdatedOrigin = await fileOriginService.FetchOriginAsync(
                             connection.ApiClient,
                             connection.ApiSession,
-                            FileSelector.ctlConnection.GridSettings,
+                            FileSelector.GetOriginDescriptor(),
                             GetFullServerPath(),
                             _cts.Token).ConfigureAwait(true);
 

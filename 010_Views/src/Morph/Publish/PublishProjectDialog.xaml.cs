@@ -83,12 +83,12 @@ namespace Morph.Publish
 
         private void ReadSettings()
         {
-            this.ReadWindowLocationAndSize(Global.Configuration.PublishProjectDialogLocationAndSize);
+            ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.PublishProjectDialogLocationAndSize);
         }
 
         private void SaveSettings()
         {
-            this.SaveWindowLocationAndSize(Global.Configuration.PublishProjectDialogLocationAndSize);
+            ConfigurationUtil.SaveWindowLocationAndSize(this, Global.Configuration.PublishProjectDialogLocationAndSize);
         }
 
         #endregion

@@ -356,10 +356,10 @@ namespace Morph.Publish
 
             string folderName = string.Empty;
 
-            // A cancelled dialog returns before any server call, and acceptEmptyValue: false keeps
-            // an empty name from being accepted.
-            if (!InputDialog.ShowDialog(ref folderName, PublishStrings.NEW_FOLDER_NAME_CAPTION, 100, acceptEmptyValue: false,
-                    controlState: null, tag: null, owner: Window.GetWindow(this)))
+            // A cancelled dialog returns before any server call; a dialog without the remove button
+            // keeps an empty name from being accepted.
+            if (!InputDialog.ShowDialog(ref folderName, PublishStrings.NEW_FOLDER_NAME_CAPTION, 100, true, false,
+                    null, null, Window.GetWindow(this)))
             {
                 return;
             }
@@ -373,7 +373,7 @@ namespace Morph.Publish
                 IServerConnection connection = await ctlConnection.GetServerConnectionAsync();
 
                 await connection.ApiClient.SpaceCreateFolderAsync(connection.ApiSession, connection.SpaceName,
-                    parentFolderName, folderName, true);
+                    parentFolderName, folderName, true, CancellationToken.None);
 
                 ServerFileBrowser fileBrowserObjectConfiguration =
                     new ServerFileBrowser(connection, true, _allowedExtensions);

@@ -423,6 +423,57 @@ namespace Morph.Server.Sdk.Client
             }, cancellationToken, OperationType.ShortOperation, apiSession);
         }
 
+        /// <summary>
+        /// Finds the files of a space whose names hold the lookup string, in the folder asked and below
+        /// (POST space/{space}/files-search/quick?offset=&amp;limit=), grouped by folder.
+        /// </summary>
+        public Task<SpaceFilesQuickSearchResponse> SpaceFilesQuickSearchAsync(ApiSession apiSession, string spaceName, SpaceFilesQuickSearchRequest request, CancellationToken cancellationToken, int offset = 0, int limit = 100)
+        {
+            EnsureSpaceName(spaceName);
+            if (request == null)
+            {
+                throw new ArgumentNullException(nameof(request));
+            }
+            var body = new JObject
+            {
+                ["LookupString"] = request.LookupString,
+                ["FolderPath"] = request.FolderPath,
+                ["FileExtensions"] = request.FileExtensions == null ? null : new JArray(request.FileExtensions)
+            };
+            var query = new System.Collections.Specialized.NameValueCollection
+            {
+                ["offset"] = offset.ToString(CultureInfo.InvariantCulture),
+                ["limit"] = limit.ToString(CultureInfo.InvariantCulture)
+            };
+            return WrappedWithSession(async (s, t) =>
+            {
+                var result = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("space", spaceName, "files-search", "quick"), body, query, Headers(s), t).ConfigureAwait(false);
+                return MapOrFail(result, dto => new SpaceFilesQuickSearchResponse
+                {
+                    HasMore = Value<bool>(dto, "HasMore"),
+                    Values = (dto?.GetValue("Values", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                        .OfType<JObject>()
+                        .Select(folder => new FoundSpaceFolderItem
+                        {
+                            Name = Value<string>(folder, "Name"),
+                            Path = Value<string>(folder, "Path"),
+                            LastModified = Value<DateTime>(folder, "LastModified"),
+                            Files = (folder.GetValue("Files", StringComparison.OrdinalIgnoreCase) as JArray ?? new JArray())
+                                .OfType<JObject>()
+                                .Select(file => new FoundSpaceFileItem
+                                {
+                                    Name = Value<string>(file, "Name"),
+                                    Extension = Value<string>(file, "Extension"),
+                                    FileSizeBytes = Value<long>(file, "FileSizeBytes"),
+                                    LastModified = Value<DateTime>(file, "LastModified")
+                                })
+                                .ToArray()
+                        })
+                        .ToArray()
+                });
+            }, cancellationToken, OperationType.ShortOperation, apiSession);
+        }
+
         public Task<bool> SpaceFileExistsAsync(ApiSession apiSession, string spaceName, string serverFilePath, CancellationToken cancellationToken)
         {
             EnsureSpaceName(spaceName);
