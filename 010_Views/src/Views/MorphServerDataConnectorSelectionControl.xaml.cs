@@ -151,7 +151,7 @@ internal sealed partial class ServerLinkSettingsControl : UserControl
             return new DataConnectorDefinition(
                 morphServerDataConnector!.Name,
                 morphServerDataConnector.IsShared,
-                DataConnectorDefinitionType.Default
+                DataConnectorDefinitionType.List
             );
         }
         // A connector definition exists only in connector mode.
@@ -288,7 +288,7 @@ internal sealed partial class ServerLinkSettingsControl : UserControl
         // The combo box is shown only in connector mode.
         WpfUtil.SetVisibility(!IsServerLinkSelected(), [dataConnectorComboBox]);
         // The error panel stays hidden while IsConnecting returns true, even if an error is held.
-        WpfUtil.SetVisibility(!IsConnecting() && errorPanel.HasError(), [errorPanel]);
+        WpfUtil.SetVisibility(!IsConnecting() && errorPanel.HasMessage(), [errorPanel]);
     }
 
     private MorphServerDataConnector? GetMorphServerDataConnector()
