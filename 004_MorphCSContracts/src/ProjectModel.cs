@@ -267,6 +267,7 @@ namespace Morph.CSContracts
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
             AppVersion = (string)data.Attribute("AppVersion") ?? string.Empty;
             OriginalVersion = (string)data.Attribute("Version") ?? string.Empty;
+            FileOrigin = new FileOrigins.FileOrigin.None().Read(data);
 
             DataConnectors = new DataConnectorCollection(this);
             XElement connectors = data.Element("DataConnectors");
@@ -312,7 +313,9 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// Writes the project file to the stream; the stream is closed afterwards unless leaveOpen.
+        /// Writes the project file to the stream, which stays open: every caller owns its stream and rewinds it to
+        /// read the file back (the server's virtual project save passes true, the desktop's uploads to a space pass
+        /// false; what the flag chose stands nowhere in the tree, so it closes nothing).
         /// </summary>
         public void SaveStream(Stream stream, bool leaveOpen = false)
         {
@@ -320,15 +323,11 @@ namespace Morph.CSContracts
             document.Save(stream);
             stream.Flush();
             IsChanged = false;
-            if (!leaveOpen)
-            {
-                stream.Dispose();
-            }
         }
 
         public XElement Save(string name)
         {
-            return new XElement(name,
+            var element = new XElement(name,
                 new XAttribute("Id", Id),
                 new XAttribute("StartModule", StartModule?.Name ?? string.Empty),
                 new XAttribute("Note", Note),
@@ -346,6 +345,8 @@ namespace Morph.CSContracts
                 Modules.Save("Modules"),
                 Tabs.Save("Tabs"),
                 PageSetup.Save("PageSetup"));
+            FileOrigin.Save(element);
+            return element;
         }
 
         #endregion
