@@ -5,13 +5,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
-using Morph.CSContracts.ErrorReporting;
 using Morph.CSContracts.Logging;
 using Morph.FSContracts;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.MutableStates;
 using Morph.CSContracts.ServerLink;
-using Morph.CSContracts.Utilities;
 using Morph.DataDrivers.MorphServer.Requests;
 
 namespace Morph.DataDrivers.MorphServer
@@ -37,10 +35,10 @@ namespace Morph.DataDrivers.MorphServer
 
 		public async Task<Cell> Refactor_MoveToREST_SharedmemSvc_SharedMemoryAdd(string key, SharedMemoryState value, MissingKeyBehavior missingKeyBehavior, CancellationToken token)
 		{
-			var conn = await connectionProvider.GetConnection(token);
-			var res = await conn.SharedMemoryAdd(key, value, missingKeyBehavior, token);
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var res = await conn.ApiClient.SharedMemoryIncrement(conn.ApiSession, conn.SpaceName, key, ((Cell.Number)value.ToCell()).Item, missingKeyBehavior, token);
 
-			return res.OkValue;
+			return res.GetOrThrow();
 		}
 
 		public static MutableStateProviderBase UsingConnectionProvider(IServerConnectionProvider connectionProvider, ServerSpaceIdentifier spaceIdentifier)
@@ -58,36 +56,31 @@ namespace Morph.DataDrivers.MorphServer
 
 		public override async Task<TMutableState> GetState<TMutableState>(Guid connectorId, string dynamicId, bool allowCache, CancellationToken token)
 		{
-			var identifier = new MutableStateCompositeKey(connectorId, dynamicId);
+			var identifier = MutableStateCompositeKey.ForMutableStateType<TMutableState>(connectorId, dynamicId);
 
 			// A cache hit skips the server round trip; the cached object is cast to the requested
 			// type, so a mismatched type throws InvalidCastException.
-			if (allowCache && myCache.Contains(identifier))
-				return (TMutableState)myCache.Get(identifier);
+			if (allowCache && myCache.TryGet(identifier, out var cached))
+				return (TMutableState)cached;
 
 			// Passes the CLR type and a null type id, unlike the non-generic overload, which
 			// passes a type id and a null type.
-			var res = await (await connectionProvider.GetConnection(token))
-				.GetServerState(typeof(TMutableState), connectorId, null, dynamicId, token);
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var res = await conn.ApiClient.MutableStateGet(conn.ApiSession, conn.SpaceName, identifier, token);
 
-			return (TMutableState)res.OkValue;
+			return (TMutableState)res.GetOrThrow();
 		}
 
 		public override async Task<MutableState> GetState(Guid connectorId, string typeId, string dynamicId, bool allowCache, CancellationToken token)
 		{
-			var identifier = new MutableStateCompositeKey(connectorId, dynamicId);
-			if (allowCache && myCache.Contains(identifier))
-				return (MutableState)myCache.Get(identifier);
+			var identifier = MutableStateCompositeKey.ForTypeId(connectorId, typeId, dynamicId);
+			if (allowCache && myCache.TryGet(identifier, out var cached))
+				return cached;
 
-			var res = await (await connectionProvider.GetConnection(token))
-				.GetServerState(
-					null,
-					connectorId,
-					typeId,
-					dynamicId,
-					token);
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var res = await conn.ApiClient.MutableStateGet(conn.ApiSession, conn.SpaceName, identifier, token);
 
-			return res.OkValue;
+			return res.GetOrThrow();
 		}
 
 		public override async Task<List<Tuple<string, TMutableState>>> GetStates<TMutableState>
@@ -110,27 +103,25 @@ namespace Morph.DataDrivers.MorphServer
 
 		public override async Task<long> DeleteStates(Guid connectorId, CancellationToken token)
 		{
-			var res = await (await connectionProvider.GetConnection(token))
-				.DeleteAllStatesInConnector(connectorId, token);
-			return res.OkValue;
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var res = await conn.ApiClient.MutableStatesDelete(conn.ApiSession, conn.SpaceName, connectorId, token);
+			return res.GetOrThrow();
 		}
 
 		public override async Task<long> DeleteState(MutableStateCompositeKey stateKey, bool softDelete, CancellationToken token)
 		{
-			var stateKeyAsTuple = new Tuple<Int64, string>(stateKey.ConnectorId.ToInteger64(), stateKey.DynamicId);
-
 			// The local copy is removed before any server call, so it is gone even when the server
 			// delete is skipped or fails.
-			MutableStateProviderBase.DeleteMutableState(connectionProvider.ServerState, stateKeyAsTuple);
+			myCache.Invalidate(stateKey);
 
 			// The dynamic ids "null" (any case) and "<unknown>" are never sent to the server, and
 			// 0 is returned for them. A null DynamicId throws here.
 			if (stateKey.DynamicId.ToLower() != "null" && stateKey.DynamicId != "<unknown>")
 			{
-				var res = await (await connectionProvider.GetConnection(token))
-					.DeleteState(stateKey.ConnectorId, stateKey.DynamicId, softDelete, token);
+				var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+				var res = await conn.ApiClient.MutableStateDelete(conn.ApiSession, conn.SpaceName, stateKey, softDelete, token);
 
-				return res.OkValue;
+				return res.GetOrThrow();
 			}
 
 			return 0;
@@ -140,11 +131,12 @@ namespace Morph.DataDrivers.MorphServer
 			GetStatesListPage(Guid connectorId, string typeId, string dynamicIdPrefix,
 				int startOffset, int maxCount, CancellationToken token)
 		{
-			var result = (await (await connectionProvider.GetConnection(token))
-				.GetStatesListPage(connectorId, typeId, dynamicIdPrefix,
-					startOffset, maxCount, token));
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var result = (await conn.ApiClient.MutableStateGetListAsync(conn.ApiSession, conn.SpaceName, connectorId, typeId, dynamicIdPrefix,
+					startOffset, maxCount, token)).GetOrThrow();
 
-			return result.OkValue;
+			// The server tells the last page; the base asks for more while hasMore.
+			return (result.states, !result.isLastPortion);
 		}
 
 		public override async Task<MutableState> SetState(
@@ -153,59 +145,26 @@ namespace Morph.DataDrivers.MorphServer
 			string dynamicId,
 			OverwriteBehavior overwriteBehavior,
 			CancellationToken token,
-			UpdateStrategy updateStrategy = UpdateStrategy.UpdateThenCreate)
+			UpdateStrategy updateStrategy = UpdateStrategy.OnlyIfNewer)
 		{
-			var cache = connectionProvider.ServerState;
-			var id = new MutableStateCompositeKey(connectorId, dynamicId);
-			var mmutableState = cache.MutableStates
-				.Find(existing => existing.Item1.ConnectorId.ToGuid() == connectorId && existing.Item1.DynamicId == dynamicId);
-
-			// Only when an entry for this connector and dynamic id already exists locally does the
-			// new state take over the existing id.
-			if (updateStrategy == UpdateStrategy.UpdateThenCreate && mmutableState != null)
-			{
-				var connector = cache.Subscribers.Find(s => s.Id.ToGuid() == connectorId);
-				// A cached state with no matching subscriber means the subscriber is being
-				// removed, so the write is refused.
-				if (connector == null)
-					throw new MorphExceptionEx(
-						RefitClientUtilities.CreateError(ErrorType.StateCacheIntegrityViolatedOnLocalClient),
-						"Cannot set state on a subscriber being removed");
-
-				var registeredStates = connector.RegisteredStates;
-				var stateid = mmutableState.Item2.Id.ToString();
-				if (registeredStates.Contains(stateid))
-				{
-					// When both states are FromPreviousRunDisposableState, the new state takes the
-					// old id and the old entry gets a fresh one, so the two are not confused
-					// later.
-					if (state is FromPreviousRunDisposableState && mmutableState.Item2 is FromPreviousRunDisposableState)
-					{
-						state.Id = mmutableState.Item2.Id;
-						mmutableState.Item2.Id = Guid.NewGuid();
-					}
-					else if (state is DisposableState || mmutableState.Item2 is DisposableState)
-					{
-						state.Id = mmutableState.Item2.Id;
-					}
-				}
-			}
+			var id = MutableStateCompositeKey.ForMutableState(state, connectorId, dynamicId);
 
 			// The local cache is updated before the server write, and the state it returns is the
-			// one sent on.
-			state = MutableStateProviderBase.SetMutableState(cache, state, id);
+			// one sent on. (The ids of disposable states were carried over from a locally kept copy
+			// for an update-then-create write: a strategy and a subscriber cache this version has not.)
+			myCache.Set(id, state);
 
-			var conn = await connectionProvider.GetConnection(token);
-			return (await conn.SetServerState(state, connectorId, dynamicId,
-				overwriteBehavior, updateStrategy, token)).OkValue;
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			return (await conn.ApiClient.MutableStateSet(conn.ApiSession, conn.SpaceName, state, connectorId, dynamicId,
+				updateStrategy, overwriteBehavior, token)).GetOrThrow();
 		}
 
 		public override async Task<MutableStateSnapshot> GetStatesSnapshot(Guid connectorId, CancellationToken token)
 		{
-			var res = await (await connectionProvider.GetConnection(token))
-				.GetStatesSnapshot(connectorId, token);
+			var conn = await connectionProvider.GetOrOpenConnectionAsync(spaceIdentifier, token);
+			var res = await conn.ApiClient.MutableStateGetSnapshot(conn.ApiSession, conn.SpaceName, connectorId, token);
 
-			return res.OkValue;
+			return res.GetOrThrow();
 		}
 
 		/// <summary>

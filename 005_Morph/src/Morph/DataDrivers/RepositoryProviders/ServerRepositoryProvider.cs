@@ -1,4 +1,3 @@
-using EasyMorph.DatabaseConnectors;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.DataConnectors.Capsules;
@@ -59,9 +58,10 @@ namespace Morph.DataDrivers.RepositoryProviders
 
         async Task<TResult> RequestApiCallAsync<TResult>(ApiOperation<TResult> requestFunction, CancellationToken cancellationToken)
         {
-            using (IServerConnection connection = await _connectionProvider.GetConnectionAsync(cancellationToken))
+            // The repository lives in its space: the provider keeps one connection per space (it is pooled, not disposed here).
+            IServerConnection connection = await _connectionProvider.GetOrOpenConnectionAsync(_spaceIdentifier, cancellationToken);
             {
-                var response = await connection.MakeApiCallAsync(requestFunction.Invoke, cancellationToken);
+                var response = await requestFunction(connection.ApiClient, connection.ApiSession, connection.SpaceName);
                 var result = response.Either(
                     x => FSharpResult<TResult, Exception>.NewOk(x),
                     ex => FSharpResult<TResult, Exception>.NewError(TransformKnownException(ex)));
@@ -159,19 +159,20 @@ namespace Morph.DataDrivers.RepositoryProviders
         {
             // A missing policy, or any scope other than per-capsule (compared ignoring case), is
             // treated as shared credentials.
-            if (!string.Equals(policy?.CredentialScope, ConnectorEditorPolicy.PerCapsuleScope, StringComparison.OrdinalIgnoreCase))
+            if (!string.Equals(policy?.CredentialScope, ConnectorEditorPolicy.CredentialScopes.PerUser, StringComparison.OrdinalIgnoreCase))
             {
                 return RuntimeConnectorCredentialStatus.Shared(connector);
             }
 
-            // A capsule status outside the three known values, including a null policy that
-            // reaches here, maps to Unknown.
+            // A capsule status outside the three known values (NotApplicable), including a null policy that
+            // reaches here, maps to Unknown. A user who must authorize is told apart from an anonymous
+            // session, which has no user to authorize (as a job's scope has none).
             var availability = policy?.CapsuleStatus switch
             {
-                ConnectorEditorPolicy.CapsuleStatusHasSavedCredentials => RuntimeConnectorCredentialAvailability.CapsuleCredentialsSaved,
-                ConnectorEditorPolicy.CapsuleStatusHasUsableCredentials => RuntimeConnectorCredentialAvailability.CapsuleCredentialsRequired,
-                ConnectorEditorPolicy.CapsuleStatusMissingCredentials when isAdministrator => RuntimeConnectorCredentialAvailability.CapsuleCredentialsNeeded,
-                ConnectorEditorPolicy.CapsuleStatusMissingCredentials => RuntimeConnectorCredentialAvailability.CapsuleCredentialsSaveRequired,
+                ConnectorEditorPolicy.CapsuleStatuses.Resolved => RuntimeConnectorCredentialAvailability.UserCredentialResolved,
+                ConnectorEditorPolicy.CapsuleStatuses.Stale => RuntimeConnectorCredentialAvailability.Stale,
+                ConnectorEditorPolicy.CapsuleStatuses.AuthorizationRequired when isAdministrator => RuntimeConnectorCredentialAvailability.NotAuthorized,
+                ConnectorEditorPolicy.CapsuleStatuses.AuthorizationRequired => RuntimeConnectorCredentialAvailability.NotAvailableForJobScope,
                 _ => RuntimeConnectorCredentialAvailability.Unknown
             };
 
