@@ -1599,6 +1599,92 @@ internal sealed class ExtendedApiEndpoints
 	}
 
 	/// <summary>
+	/// Sets a shared memory value (the overwrite behavior: "overwrite", "ignore" or "fail") and returns the value kept
+	/// </summary>
+	public Task<ApiResult<SharedMemoryValueDto>> SetSharedMemoryValue(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, SetSharedMemoryValueDto requestDto, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(Routes.Space, spaceName, Routes.SharedMemoryValues, Routes.Item);
+
+		return restClient.PutAsync<SetSharedMemoryValueDto, SharedMemoryValueDto>(
+			url, requestDto, null, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// Gets the shared memory value of a key (a missing key is an error)
+	/// </summary>
+	public Task<ApiResult<SharedMemoryValueDto>> GetSharedMemoryValue(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, string key, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(Routes.Space, spaceName, Routes.SharedMemoryValues, Routes.Item);
+
+		return restClient.GetAsync<SharedMemoryValueDto>(
+			url, new NameValueCollection { { "key", key } }, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// Deletes the shared memory value of a key and returns how many were deleted
+	/// </summary>
+	public Task<ApiResult<DeleteSharedMemoryResponseDto>> DeleteSharedMemoryValue(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, string key, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(Routes.Space, spaceName, Routes.SharedMemoryValues, Routes.Item);
+
+		return restClient.DeleteAsync<DeleteSharedMemoryResponseDto>(
+			url, new NameValueCollection { { "key", key } }, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
+	/// Lists a page of the shared memory values whose keys start with the prefix
+	/// </summary>
+	public Task<ApiResult<SharedMemoryListResponseDto>> ListSharedMemoryValues(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, string keyPrefix, int offset, int limit, CancellationToken ct)
+	{
+		if (session == null)
+		{
+			throw new ArgumentNullException(nameof(session));
+		}
+		if (string.IsNullOrEmpty(spaceName))
+		{
+			throw new ArgumentException($"{nameof(spaceName)} cannot be empty", nameof(spaceName));
+		}
+
+		var url = UrlHelper.JoinUrl(Routes.Space, spaceName, Routes.SharedMemoryValues, Routes.List);
+		var query = new NameValueCollection
+		{
+			{ "startsWith", keyPrefix ?? string.Empty },
+			{ "offset", offset.ToString(CultureInfo.InvariantCulture) },
+			{ "limit", limit.ToString(CultureInfo.InvariantCulture) }
+		};
+
+		return restClient.GetAsync<SharedMemoryListResponseDto>(
+			url, query, ApiSessionExtensions.BuildHeaders(session, protectionOtpToken), ct);
+	}
+
+	/// <summary>
 	/// Gets shared memory items list by the pattern
 	/// </summary>
 	public Task<ApiResult<SharedMemoryListResponseDto>> GetSharedMemoryRecallList(ApiSession session, string spaceName, ProtectionOtpToken protectionOtpToken, SharedMemoryRecallListRequestDto requestDto, CancellationToken ct)

@@ -620,6 +620,24 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
             CancellationToken cancellationToken);
 
         /// <summary>
+        /// Sets a key of the space's shared memory and returns the value kept. These four throw what the server
+        /// answers (a missing key: not found; a key there under FailIfKeyExists: already exists).
+        /// </summary>
+        Task<Morph.Server.Sdk.Model.SharedMemory.SharedMemoryValue> SharedMemoryRemember(
+            ApiSession session, string spaceName, string key, Morph.Server.Sdk.Model.SharedMemory.SharedMemoryValue value,
+            Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior overwriteBehavior, CancellationToken cancellationToken);
+
+        Task<Morph.Server.Sdk.Model.SharedMemory.SharedMemoryValue> SharedMemoryRecall(
+            ApiSession session, string spaceName, string key, CancellationToken cancellationToken);
+
+        /// <summary>How many values were removed (0: the key was not there).</summary>
+        Task<int> SharedMemoryForget(ApiSession session, string spaceName, string key, CancellationToken cancellationToken);
+
+        /// <summary>A page (offset, limit up to 100) of the values whose keys start with the prefix.</summary>
+        Task<Morph.Server.Sdk.Model.SharedMemory.SharedMemoryListResponse> SharedMemoryList(
+            ApiSession session, string spaceName, string keyPrefix, int offset, int limit, CancellationToken cancellationToken);
+
+        /// <summary>
         /// Creates the upload context whose id FileUploadAddFileAsync needs. Call this first.
         /// </summary>
         Task<FSharpResult<FileUploadContext, Exception>> FileUploadCreateContextAsync(

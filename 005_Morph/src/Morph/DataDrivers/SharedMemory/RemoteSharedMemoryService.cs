@@ -42,14 +42,14 @@ namespace Morph.DataDrivers.SharedMemory
       Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior serverBehavior;
       switch (overwriteBehavior)
       {
-        case OverwriteBehavior.Upsert:
+        case OverwriteBehavior.Overwrite:
           serverBehavior = Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior.Upsert;
           break;
-        case OverwriteBehavior.FailIfKeyExists:
+        case OverwriteBehavior.ThrowIfExists:
           serverBehavior = Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior.FailIfKeyExists;
           break;
-        case OverwriteBehavior.AllowKeyOverwriteIfExists:
-          serverBehavior = Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior.AllowKeyOverwriteIfExists;
+        case OverwriteBehavior.IgnoreIfExists:
+          serverBehavior = Morph.Server.Sdk.Model.SharedMemory.OverwriteBehavior.IgnoreIfKeyExists;
           break;
         default:
           throw new ArgumentOutOfRangeException("overwriteBehavior", overwriteBehavior, null);
@@ -60,7 +60,7 @@ namespace Morph.DataDrivers.SharedMemory
         SharedMemoryValue result = await connection.ApiClient.SharedMemoryRemember(connection.ApiSession, connection.SpaceName, key, serverValue, serverBehavior, token);
         return ToCell(result);
       }
-      catch (MorphClientGeneralException ex) when (ex.Message.Contains("already exists") && overwriteBehavior == OverwriteBehavior.FailIfKeyExists)
+      catch (MorphClientGeneralException ex) when (ex.Message.Contains("already exists") && overwriteBehavior == OverwriteBehavior.ThrowIfExists)
       {
         throw new KeyAlreadyExistsException();
       }
