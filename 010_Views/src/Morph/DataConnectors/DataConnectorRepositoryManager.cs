@@ -457,11 +457,14 @@ internal static class DataConnectorRepositoryManager
     /// <summary>
     /// Returns a flag indicating whether the current user is allowed to
     /// edit an existing connector that will be saved in the repository.
+    /// The connector overrides are what the server grants as the editor permissions short of updating the
+    /// connector: its base settings, and its credentials authorized per space or per user (the editor policy
+    /// then tells which part the editor opens).
     /// </summary>
     public static bool AllowConfigure => HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.UpdateConnector) ||
-                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideCreate) ||
-                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideUpdate) ||
-                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConnectorsOverrideDelete);
+                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.ConfigureBaseSettings) ||
+                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.AuthorizePerSpace) ||
+                                         HasPermission(Morph.DataDrivers.RepositoryProviders.Model.RepositoryAccessPermission.AuthorizePerUser);
 
     /// <summary>
     /// Returns a flag indicating whether the current user is allowed to
