@@ -245,8 +245,8 @@ internal partial class AddDataConnectorDialog : DialogWindowBase
     try
     {
       DataConnectorRepositoryManager.Add(DataConnector);
-      Loggers.Ui.Debug(Resources.Messages.Information.PROCESS_FAILED,
-                       Resources.Messages.Information.DataConnectors.ADD_DATA_CONNECTOR_FAILED,
+      Loggers.Ui.Debug(Morph.Contracts.Resources.Messages.Information.PROCESS_FAILED,
+                       Morph.Contracts.Resources.Messages.Information.DataConnectors.ADD_DATA_CONNECTOR_FAILED,
                        DataConnector.Name);
 
       LauncherClient.ReloadDataConnectors();
@@ -261,8 +261,8 @@ internal partial class AddDataConnectorDialog : DialogWindowBase
         ex = aggregateException.InnerExceptions[0];
       }
 
-      Loggers.Connectors.Error(ex, Resources.Messages.Error.FAILED_TO_ADD_DATA_CONNECTOR);
-      ExceptionDialog.ShowException(ex, LocalizeText(Resources.Messages.Dialog.
+      Loggers.Connectors.Error(ex, Morph.Contracts.Resources.Messages.Error.FAILED_TO_ADD_DATA_CONNECTOR);
+      ExceptionDialog.ShowException(ex, LocalizeText(Morph.Contracts.Resources.Messages.Dialog.
                                                      DataConnectors.FAILED_TO_ADD_DATA_CONNECTOR),
                                     this);
       return false;
@@ -274,7 +274,7 @@ internal partial class AddDataConnectorDialog : DialogWindowBase
   /// </summary>
   private bool Validate(bool forTest = false)
   {
-    if (!forTest && !txtName.ValidateInput(LocalizeText(Resources.Messages.Dialog.NAME_CANNOT_BE_EMPTY),
+    if (!forTest && !txtName.ValidateInput(LocalizeText(Morph.Contracts.Resources.Messages.Dialog.NAME_CANNOT_BE_EMPTY),
                                            false, null, false))
     {
       return false;
