@@ -72,9 +72,9 @@ namespace Morph.Catalog.Results
 				// The number branch runs only after Validate has accepted the text as a whole
 				// number.
 				FSContracts.Cell value = AllowTextValue ? Cell.NewText(Value) : Cell.NewNumber(Convert.ToDecimal(Value));
-				// The entry is stored under the selected space name, and OverwriteValue replaces
+				// The entry is stored under the selected space name, and Overwrite replaces
 				// any value already held for this key.
-				await SharedMemoryProvider.GetSharedMemory().Remember((FSharpOption<string>)ServerLinkManager.GetSelectedSpaceName(), Key, value, CSContracts.MutableStateProvider.OverwriteBehavior.OverwriteValue, System.Threading.CancellationToken.None);
+				await SharedMemoryProvider.GetSharedMemory().Remember((FSharpOption<string>)ServerLinkManager.GetSelectedSpaceName(), Key, value, CSContracts.MutableStateProvider.OverwriteBehavior.Overwrite, System.Threading.CancellationToken.None);
 				return true;
 			}
 			catch (Exception ex)
