@@ -31,6 +31,10 @@ namespace Morph.CSContracts
         // The name the workflow app control derives a plain table with (beside Chart)
         File = Table,
         // The name the side bar reads for the cross table view
-        CrossTableChart = CrossTable
+        CrossTableChart = CrossTable,
+        // The names the workspace menu derives with: its three derive pairs (data, columns, chart) match the
+        // table's own derive menu (table, cross table, chart)
+        Data = Table,
+        Columns = CrossTable
     }
 }

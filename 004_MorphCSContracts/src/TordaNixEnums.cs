@@ -386,7 +386,9 @@ namespace Morph.CSContracts
     /// <summary>
     /// Rightmost is value 0 and therefore the default position for a new column.
     /// </summary>
-    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn, [Description("After column")] After = AfterColumn }
+    public enum ColumnPosition { [Description("Rightmost")] Rightmost, [Description("Leftmost")] Leftmost, [Description("After column")] AfterColumn, [Description("After column")] After = AfterColumn,
+        // The names the workspace table reads when columns are dropped before the first or after the last column
+        First = Leftmost, Last = Rightmost }
     public enum ColumnSelectorParameterMode
     {
         [Description("Single column selector")] SingleColumnSelector,

@@ -14,5 +14,9 @@ namespace Morph.FSContracts
         Unaffected = 0,
         Created = 1,
         Modified = 2,
+        // The names the workspace table highlights columns by: added (created by the action) and overwritten
+        // (modified by it)
+        Added = Created,
+        Overwritten = Modified,
     }
 }
