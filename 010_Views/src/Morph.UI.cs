@@ -44,7 +44,7 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
         GetModuleBar().SelectModule(reportObject.Module);
 
         GetAppControl().SwitchToExtensionsMode();
-        GetWorkArea().ReportTabControl.SelectTabPage(GetWorkArea().ReportTabControl.GetTabPageFor(reportPage));
+        GetWorkArea().ReportTabControl.SelectPage(reportPage);
         GetWorkArea().ReportTabControl.HighlightVisual(reportObject, reportPage, true);
     }
 
@@ -56,7 +56,7 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
         GetModuleBar().SelectModule(reportObject.Module);
 
         GetAppControl().SwitchToExtensionsMode();
-        GetWorkArea().ReportTabControl.SelectTabPage(GetWorkArea().ReportTabControl.GetTabPageFor(reportPage));
+        GetWorkArea().ReportTabControl.SelectPage(reportPage);
         GetWorkArea().ReportTabControl.DrawGhostImage(reportObject, reportPage);
     }
 

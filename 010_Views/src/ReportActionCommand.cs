@@ -29,7 +29,7 @@ internal class ReportActionCommand : WorkAreaAction
         // ReportTabControl.
         WorkAreaAction.GetModuleBar().SelectModule(reportObject.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
-        WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(WorkAreaAction.GetWorkArea().ReportTabControl.FindPage(reportPage));
+        WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(reportPage);
         WorkAreaAction.GetWorkArea().ReportTabControl.SetActiveObject(reportObject, reportPage);
     }
 
@@ -37,7 +37,7 @@ internal class ReportActionCommand : WorkAreaAction
     {
         WorkAreaAction.GetModuleBar().SelectModule(reportObject.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
-        WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(WorkAreaAction.GetWorkArea().ReportTabControl.FindPage(reportPage));
+        WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(reportPage);
         // This differs from Remove2 only in the extra true argument passed to SetActiveObject.
         WorkAreaAction.GetWorkArea().ReportTabControl.SetActiveObject(reportObject, reportPage, true);
     }

@@ -42,7 +42,7 @@ internal sealed class ReportPageAction2 : WorkAreaAction
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetModuleBar().SelectModule(this._reportPage.Module);
         // Restoring selects by the report page itself, with no node index and no refresh.
-        WorkAreaAction.GetWorkArea().ReportTabControl.SelectReportUsingReport(this._reportPage);
+        WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(this._reportPage);
     }
 
     /// <summary>

@@ -62,7 +62,7 @@ internal static class ReportPdfExporter
         
         // Writes the dialog's page choice back onto every tab, so unselected pages are cleared as
         // well as selected ones set.
-        foreach (var page in workArea.ReportTabControl.TabItems())
+        foreach (var page in workArea.ReportTabControl.GetPageTabs())
         {
             page.GetPage().IncludeInReport = includedPages.Contains(page.GetPage().Name);
         }
@@ -113,7 +113,7 @@ internal static class ReportPdfExporter
             // Store selected pages.
             var selectedPages = new List<ReportTab>();
 
-            foreach (var page in workArea.ReportTabControl.TabItems())
+            foreach (var page in workArea.ReportTabControl.GetPageTabs())
             {
                 // Pages with no data are skipped even when they are included in the report.
                 if (page.GetPage().IncludeInReport && page.GetDesigner().HasData())
@@ -131,17 +131,17 @@ internal static class ReportPdfExporter
             // Set cursor
             Mouse.OverrideCursor = Cursors.Wait;
 
-            var selectedPage = workArea.ReportTabControl.SelectedTab;
+            var selectedPage = workArea.ReportTabControl.GetSelectedPageTab();
 
             // Each page is selected and refreshed in turn so its designer is laid out before
             // export; the user's tab is then selected again.
             foreach (var page in selectedPages)
             {
-                workArea.ReportTabControl.SelectedTab = page;
+                workArea.ReportTabControl.SelectPageTab(page);
                 WpfUtil.Refresh(page);
             }
 
-            workArea.ReportTabControl.SelectedTab = selectedPage;
+            workArea.ReportTabControl.SelectPageTab(selectedPage);
 
             var document = new PdfDocument();
             

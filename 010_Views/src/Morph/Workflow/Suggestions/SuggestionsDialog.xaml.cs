@@ -187,7 +187,7 @@ namespace Morph.Workflow.Suggestions {
                 // list may be filtered and its indices would not match. A missing name gives -1.
                 int idx = this.Dataset.FieldNames.ToList().IndexOf(item.ColumnName);
                 this.TableViewControl.DataGrid.RightClickColumnHandler(idx, -1);
-                Global.WorkflowAppControl.ToolWindowManager.ShowColumnProfileToolWindow();
+                Global.WorkflowAppControl.ToolWindowManager.ShowColumnProfile(null);
             }
         }
 

@@ -2406,7 +2406,7 @@ namespace Morph.Workflow.Workspace
                     this.GetWorkArea().AppControl.ToolWindowManager.ShowColumnProfile(null);
                     break;
                 case ColumnFindCommandName:
-                    this.GetWorkArea().AppControl.ToolWindowManager.ShowFindColumn(this.ActiveColumnName);
+                    this.GetWorkArea().AppControl.ToolWindowManager.ShowFindActions(this.ActiveColumnName);
                     break;
                 case ColumnCopyHeadersCommandName:
                     ClipboardActions.CopySelectedRows(this.DataGrid);
