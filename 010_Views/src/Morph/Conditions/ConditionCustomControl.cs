@@ -93,7 +93,7 @@ namespace Morph.Conditions
         {
             // Requires the builder's ParametersProvider to be set; the parameter insertion is
             // delegated to it.
-            return GetContext().Builder.ParametersProvider.GetParameters().InsertInText(text, true, null);
+            return GetContext().GetBuilder().ParametersProvider.GetParameters().InsertInText(text, true, null);
         }
 
         public override void ShowProperties()
@@ -107,7 +107,7 @@ namespace Morph.Conditions
             {
                 //parameterized text dialog
                 string newValue = ParameterizedTextDialog.ShowParameterizedTextDialog(Value,
-                    GetContext().Builder.ParametersProvider,
+                    GetContext().GetBuilder().ParametersProvider,
                     InsertParameters,
                     Window.GetWindow(this));
 
