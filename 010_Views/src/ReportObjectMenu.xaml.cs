@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using Morph.CSContracts.PdfReporting;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 using Views;
 
 #region Types

@@ -12,6 +12,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.PdfReporting;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 using Morph.CSContracts.Util;
 using Morph.PdfReporting;
 using Morph.Util;

@@ -15,6 +15,7 @@ using Morph.CSContracts.PdfReporting;
 using Morph.Wpf.Common.Utils;
 using Morph.Workflow.WorkArea;
 using Table = Morph.CSContracts.Table;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 
 namespace Morph.PdfReporting
 {

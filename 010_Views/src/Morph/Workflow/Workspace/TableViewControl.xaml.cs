@@ -516,7 +516,7 @@ namespace Morph.Workflow.Workspace
             // With several actions selected, right-clicking one of them keeps the selection and
             // opens the multi-action menu. Any other right-click first selects just that action.
             // Neither menu opens while the side bar is visible.
-            if (this.SelectedActions.Count > 1 && this.SelectedActions.Contains(action) && !this.GetWorkArea().SideBar.Visible)
+            if (this.SelectedActions.Count > 1 && this.SelectedActions.Contains(action) && !this.GetWorkArea().SideBar.Visible())
             {
                 this.OpenMultipleActionsContextMenu();
             }
@@ -524,7 +524,7 @@ namespace Morph.Workflow.Workspace
             {
                 this.SelectAction(action);
 
-                if (this.ActiveAction != null && !this.GetWorkArea().SideBar.Visible)
+                if (this.ActiveAction != null && !this.GetWorkArea().SideBar.Visible())
                 {
                     this.OpenActionContextMenu();
                 }
@@ -608,7 +608,7 @@ namespace Morph.Workflow.Workspace
                 btn.PreviewMouseDown -= this.btnAction_PreviewMouseDown;
                 btn.PreviewMouseLeftButtonUp -= this.btnAction_PreviewMouseLeftButtonUp;
                 btn.MouseRightButtonDown -= this.btnAction_MouseRightButtonDown;
-                btn.BigMouseMove -= this.btnAction_BigMouseMove;
+                btn.RemoveDragMoved(this.btnAction_BigMouseMove);
                 btn.Click -= this.btnAction_Click;
                 btn.DragOver -= this.btnAction_DragOver;
                 btn.DragEnter -= this.btnAction_DragEnter;
@@ -697,7 +697,7 @@ namespace Morph.Workflow.Workspace
             button.PreviewMouseDown += this.btnAction_PreviewMouseDown;
             button.PreviewMouseLeftButtonUp += this.btnAction_PreviewMouseLeftButtonUp;
             button.MouseRightButtonDown += this.btnAction_MouseRightButtonDown;
-            button.BigMouseMove += this.btnAction_BigMouseMove;
+            button.AddDragMoved(this.btnAction_BigMouseMove);
             button.Click += this.btnAction_Click;
             button.DragOver += this.btnAction_DragOver;
             button.DragEnter += this.btnAction_DragEnter;
@@ -732,7 +732,7 @@ namespace Morph.Workflow.Workspace
             Tuple<string, TextAlignment, Brush, Brush> err = new (string.Empty, TextAlignment.Left, null, null);
 
             Morph.FSContracts.IDataset dataset = this.GetActiveOrOverrideDataset();
-            if (dataset.IsCellLocationValid(col, row))
+            if (ContractsUtil.IsCellLocationValid(dataset, col, row))
             {
                 Brush errForeground = null;
                 // Error text uses the output brush when override or computed output is shown, and
@@ -2333,7 +2333,7 @@ namespace Morph.Workflow.Workspace
                     this.EditActionNote();
                     break;
                 case ActionHelpCommandName:
-                    Global.OpenActionHelp(this.ActiveAction);
+                    Global.OpenActionHelp(ActionRegistry.GetActionCategory(this.ActiveAction));
                     break;
                 case TableMetadataCommandName:
                     this.GetWorkArea().ShowTableMetadata();
