@@ -235,7 +235,7 @@ internal partial class SharedDataConnectorsControl
         _isLoading = false;
         _isError = false;
         SetAvailabilityOfControls();
-        lblError.Show(null, null, string.Empty);
+        lblError.ShowError(null, null, string.Empty);
 
         ctlList.ShowDataConnectors();
         ctlList.Select(selectedName);
@@ -248,7 +248,7 @@ internal partial class SharedDataConnectorsControl
         SetAvailabilityOfControls();
 
         ctlList.Clear();
-        lblError.Show(null, null, string.Empty);
+        lblError.ShowError(null, null, string.Empty);
     }
 
     private void ShowError(Exception ex)
@@ -258,7 +258,7 @@ internal partial class SharedDataConnectorsControl
         SetAvailabilityOfControls();
 
         ctlList.Clear();
-        lblError.Show(ex, null, string.Empty);
+        lblError.ShowError(ex, null, string.Empty);
     }
 
     #region Public method
