@@ -259,6 +259,15 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the help on data connectors that the data connector dialogs' help buttons show (the shared and the
+        /// embedded connectors): no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenDataConnectorsHelp()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the download page of the WebView2 runtime, which the tutorial and the web pages of the desktop need.
         /// </summary>
         public static void OpenWebView2DownloadPage()
