@@ -129,6 +129,12 @@ namespace Morph
         public static IFileSessionPool FileSessionPool { get; } = new InMemorySessionPool();
 
         /// <summary>
+        /// The product news feed the home screen lists and the news settings dialog edits; the workflow editor starts
+        /// its download when the news settings ask for it.
+        /// </summary>
+        public static NewsFeedLoader NewsFeed { get; } = new NewsFeedLoader();
+
+        /// <summary>
         /// The database types map of DataTypesMaps.xml beside the program; set by InitializeDataTypesMap.
         /// </summary>
         public static DataTypesMap DataTypesMap { get; private set; }

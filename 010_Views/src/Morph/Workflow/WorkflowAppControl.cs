@@ -204,11 +204,11 @@ namespace Morph.Workflow
    ctlHomeScreen.Refresh();
    ProcessCommandLine();
    ShowStatus();
-   Global.NewsFeed.GetAll().CollectionChanged += newsfeed_Changed;
+   Global.NewsFeed.GetItems().CollectionChanged += newsfeed_Changed;
 
    if (Global.Configuration.News.ShouldDownloadFeed())
    {
-    Global.NewsFeed.StartDownload();
+    Global.NewsFeed.StartRefresh();
    }
 
    // Offer to restore unsaved copies once, and only in the workflow editor. When a file was opened
