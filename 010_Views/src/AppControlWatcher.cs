@@ -149,7 +149,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tve.ValueChanged += ValueChanged;
                     tve.TypeChanged += ValueChanged;
                     break;
-                case ParameterEditor2 pe:
+                case Views.ParameterEditor2 pe:
                     pe.ValueChanged += ValueChanged;
                     pe.Changed += ValueChanged;
                     break;
@@ -524,7 +524,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tve.ValueChanged -= ValueChanged;
                     tve.TypeChanged -= ValueChanged;
                     break;
-                case ParameterEditor2 pe:
+                case Views.ParameterEditor2 pe:
                     pe.ValueChanged -= ValueChanged;
                     pe.Changed -= ValueChanged;
                     break;

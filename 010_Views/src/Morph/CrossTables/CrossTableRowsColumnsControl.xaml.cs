@@ -69,7 +69,7 @@ namespace Morph.CrossTables
                 }
             }
             // The callback is not passed to the duplicate check, so it runs only for blank names.
-            if (!ValidationHelper.CheckDuplicateValues(Rows.Names, this.FindFirstColumnNameControl, "rows/columns", "the same column", null))
+            if (!ValidationHelper.ValidateUnique(Rows.Names.ToList(), this.FindFirstColumnNameControl, "rows/columns", "the same column", null))
                 return false;
             return true;
         }
