@@ -28,5 +28,5 @@ internal sealed class TableGroupRelation : TableGroupAction
         }            
     }
 
-    public override bool IsGrouped => true;
+    public override bool IsGrouped() => true;
 }

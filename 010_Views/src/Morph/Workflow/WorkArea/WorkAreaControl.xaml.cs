@@ -2014,7 +2014,7 @@ namespace Morph.Workflow.WorkArea
         var newTable = WindowHelper.CreateTableAt(SelectedWorkspace, location, null, Constants.NewTableName, true, null);
         LogHelpers.LogActionsTableMove(actions, table, newTable);
         MoveOutActions(actions, newTable);
-        UndoRedoManager.Push2(new MoveOutActionsUndo(actions, newTable, table, idx));
+        UndoRedoManager.Push2(new ActionMoveCommand(actions, newTable, table, idx));
 
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
