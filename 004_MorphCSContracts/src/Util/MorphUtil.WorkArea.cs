@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.PdfReporting;
@@ -23,6 +24,18 @@ namespace Morph.CSContracts.Util
         {
             Report report = table?.Group?.Module?.Report;
             return report != null && report.Pages.Any(page => page.ReportObjects.OfType<ReportTable>().Any(t => t.Table == table));
+        }
+
+        /// <summary>
+        /// The report tables on the pages of the PDF report of the table's module that show the table (the ones
+        /// ModelTableHasPdfReportTables looks for); none without a report.
+        /// </summary>
+        public static List<ReportTable> FindPdfReportTablesForModelTable(Table table)
+        {
+            Report report = table?.Group?.Module?.Report;
+            return report == null
+                ? new List<ReportTable>()
+                : report.Pages.SelectMany(page => page.ReportObjects.OfType<ReportTable>()).Where(t => t.Table == table).ToList();
         }
     }
 }
