@@ -338,7 +338,7 @@ internal sealed class ConditionBetweenEditor : ConditionEditorBase
 
     private void MinValue_OnChanged(Object? sender, EventArgs e)
     {
-        OnChanged(e);
+        OnConditionChanged(e);
     }
 
     private void MinValue_OnReset(Object? sender, EventArgs e)
@@ -353,7 +353,7 @@ internal sealed class ConditionBetweenEditor : ConditionEditorBase
 
     private void MaxVal_OnChanged(Object? sender, EventArgs e)
     {
-        OnChanged(e);
+        OnConditionChanged(e);
     }
 
     private void MaxVal_OnValidated(Object? sender, EventArgs e)
@@ -372,7 +372,7 @@ internal sealed class ConditionBetweenEditor : ConditionEditorBase
     /// </summary>
     private void IncludeMinInputCheckBox_Toggled(Object sender, RoutedEventArgs e)
     {
-        OnChanged(EventArgs.Empty);
+        OnConditionChanged(EventArgs.Empty);
         // IsChecked is assumed non-null, which holds as long as the check box is not set to allow
         // a third state.
         GetCondition3().IsMinInclusive = includeMinInputCheckBox.IsChecked!.Value;
@@ -381,7 +381,7 @@ internal sealed class ConditionBetweenEditor : ConditionEditorBase
 
     private void IncludeMaxInputCheckBox_Toggled(Object sender, RoutedEventArgs e)
     {
-        OnChanged(EventArgs.Empty);
+        OnConditionChanged(EventArgs.Empty);
         GetCondition3().IsMaxInclusive = includeMaxInputCheckBox.IsChecked!.Value;
         OnValidated(EventArgs.Empty);
     }
