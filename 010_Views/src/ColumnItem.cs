@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.DataDrivers.PowerBi;
 
 /// <summary>
 /// One column offered for BI export, with its selection, missing state, type and position.
