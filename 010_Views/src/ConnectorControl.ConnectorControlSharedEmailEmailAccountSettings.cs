@@ -62,7 +62,7 @@ internal static class FolderPicker
 				// the ref argument.
 				object selectedFolderNameAsObject = currentMailboxName;
 
-				if (PickListDialog.ShowPicker(folderNames, ref selectedFolderNameAsObject, null, ResourceStrings.ResolveString(548542927), ownerWindow))
+				if (SelectFromItemsWindow.ShowPicker(folderNames, ref selectedFolderNameAsObject, null, ResourceStrings.ResolveString(548542927), ownerWindow))
 				{
 					return selectedFolderNameAsObject.ToString();
 				}
