@@ -1247,7 +1247,7 @@ namespace Morph.Controls.CellSelectors
 
             try
             {
-                DecimalSeparator decimalSep = Global.Configuration.Preferences.GetDecimalSeparator();
+                DecimalSeparator decimalSep = Global.Configuration.Preferences.GetNumberSeparator();
 
                 // Show dialog
                 TextSeparatorType textSeparator;
