@@ -16,6 +16,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        // The names the typified value editor (010 Views.TypifiedValueEditor2) gives the same three kinds:
+        // a fixed value, a project parameter, a value of a result column.
+        FixedValue = Text,
+        ProjectParameter = Parameter,
+        ResultColumn = FirstValue
     }
 }
