@@ -38,6 +38,9 @@ namespace Morph.CSContracts
         // The name the parse actions use for a text given as it is
         PlainText = Text,
         // The name the module bar reads for a module name given as it is
-        Constant = Text
+        Constant = Text,
+        // The names the JSON editors read for a text given as it is (the new node value, the new node name)
+        InputStringEscaped = Text,
+        Value = Text
     }
 }

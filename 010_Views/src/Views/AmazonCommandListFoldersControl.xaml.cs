@@ -55,13 +55,13 @@ internal sealed partial class AmazonListFoldersEditor : AmazonCommandControlBase
         S3CommandControl.GetPropertyChanges(builder);
         if (!Path.Equals(GetCommand().RemoteFolderPath))
         {
-            builder.AddItem(GetCommand(), Resources.DisplayPathProperty, GetCommand().RemoteFolderPath, Path);
+            builder.AddItem(GetCommand(), Morph.Workflow.Properties.Resources.DisplayPathProperty, GetCommand().RemoteFolderPath, Path);
         }
 
         // Columns are compared in order, so a reordering alone counts as a change.
         if (!GetCommand().Columns.SequenceEqual(GetColumns()))
         {
-            builder.AddItem(GetCommand(), Resources.DisplayColumnsProperty, GetCommand().Columns, GetColumns());
+            builder.AddItem(GetCommand(), Morph.Workflow.Properties.Resources.DisplayColumnsProperty, GetCommand().Columns, GetColumns());
         }
     }
 

@@ -119,7 +119,7 @@ internal sealed partial class AmazonCopyFolderCommandControl : AmazonCommandCont
 
    private void SetSourcePath( TypifiedText path )
    {
-      SourcePathBox.SetValueWithColumns( path, GetMetaDataset() );
+      SourcePathBox.SetValueWithColumns( path, GetDatasetInput() );
    }
 
    private TypifiedText GetDestinationPath()
@@ -129,7 +129,7 @@ internal sealed partial class AmazonCopyFolderCommandControl : AmazonCommandCont
 
    private void SetDestinationPath( TypifiedText path )
    {
-      DestinationPathBox.SetValueWithColumns( path, GetMetaDataset() );
+      DestinationPathBox.SetValueWithColumns( path, GetDatasetInput() );
    }
 
    private CopyFolderExistsOption GetExistsOption()

@@ -130,7 +130,7 @@ namespace Views
         /// </summary>
         void SetRemoteFolderPath(Morph.CSContracts.TypifiedText value)
         {
-            this.PathPicker.SetValueWithColumns(value, this.GetFirstInput());
+            this.PathPicker.SetValueWithColumns(value, this.GetDatasetInput());
         }
 
         /// <summary>

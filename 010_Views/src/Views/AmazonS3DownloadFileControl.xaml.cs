@@ -119,7 +119,7 @@ namespace Views
 
         private void SetRemoteFilePath(TypifiedText b)
         {
-            remoteFileEditor.SetValueWithColumns(b, GetMetaDataset());
+            remoteFileEditor.SetValueWithColumns(b, GetDatasetInput());
         }
 
         private TypifiedPath GetLocalFolderPath()
@@ -129,7 +129,7 @@ namespace Views
 
         private void SetLocalFolderPath(TypifiedPath b)
         {
-            localFolderControl.SetTypifiedPathWithColumnNames(b, GetMetaDataset());
+            localFolderControl.SetTypifiedPathWithColumnNames(b, GetDatasetInput());
         }
 
         /// <summary>

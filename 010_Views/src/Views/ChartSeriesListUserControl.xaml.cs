@@ -107,7 +107,7 @@ namespace Views
                             LanguageResources.ChartSeriesListUserControl_ClickToAdd,
                             new Thickness(0, 10, 0, 5),
                             HorizontalAlignment.Stretch,
-                            VerticalAlignment.Center
+                            VerticalAlignment.Center, false, false
                         )
                         .AddToGrid(m_contentGrid
                         , 0

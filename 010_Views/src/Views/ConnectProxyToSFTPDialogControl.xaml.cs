@@ -102,7 +102,7 @@ internal sealed class UploadFileCommandPage : AmazonCommandControlBase, System.W
     /// Sets the TypifiedPath value for the file path in the GUI.
     /// </summary>
     private void SetLocalFilePath(Morph.CSContracts.TypifiedPath path) {
-        FilePathControl.SetTypifiedPathWithColumnNames(path, GetInputMetadata());
+        FilePathControl.SetTypifiedPathWithColumnNames(path, GetDatasetInput());
     }
 
     /// <summary>
@@ -117,7 +117,7 @@ internal sealed class UploadFileCommandPage : AmazonCommandControlBase, System.W
     /// Sets the TypifiedText value for the remote folder path in the GUI.
     /// </summary>
     private void SetRemoteFolderPath(Morph.CSContracts.TypifiedText path) {
-        RemoteFolderControl.SetValueWithColumns(path, GetInputMetadata());
+        RemoteFolderControl.SetValueWithColumns(path, GetDatasetInput());
     }
     
     /// <summary>

@@ -18,7 +18,7 @@ internal sealed partial class DeleteServerFileEditor : PropertyEditorBase
             return fileBrowser == null ? string.Empty : Morph.FileBrowser.FileBrowserDialog.ShowDialog(fileBrowser, path, null, null, null, false, true, false, string.Empty, System.Windows.Window.GetWindow(this));
 
         });
-        notFoundOptionSelector.SetEnumOptionsExcept<FileNotFoundOption>();
+        notFoundOptionSelector.SetEnumOptionsExcept<FileNotFoundOption>(null);
     }
 
     public MorphServerCommandDeleteFile TargetCommand()

@@ -8,6 +8,8 @@ namespace Views
 	{
 		Normal,
 		ParametersOnly,
-		ParametersExceptCurrent
+		ParametersExceptCurrent,
+		// The name the rule editor and the column selector read for the scope that includes everything
+		Default = Normal
 	}
 }

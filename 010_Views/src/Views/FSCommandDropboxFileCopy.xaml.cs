@@ -49,11 +49,11 @@ namespace Views
         {
             // Equals is called on the connector's value, so that value must not be null here.
             if (!(GetRemoteFolderPath()).Equals(GetDropboxCommandListFiles().RemoteFolderPath))
-                changes.AddItem(GetDropboxCommandListFiles(), nameof(GetDropboxCommandListFiles().RemoteFolderPath), GetDropboxCommandListFiles().RemoteFolderPath, GetRemoteFolderPath());
+                changes.AddItem(GetDropboxCommandListFiles(), nameof(CSContracts.Commands.DropboxCommandListFiles.RemoteFolderPath), GetDropboxCommandListFiles().RemoteFolderPath, GetRemoteFolderPath());
             // SequenceEqual makes column order matter: reordering the same columns counts as a
             // change.
             if (!GetDropboxCommandListFiles().Columns.SequenceEqual(GetColumns()))
-                changes.AddItem(GetDropboxCommandListFiles(), nameof(GetDropboxCommandListFiles().Columns), GetDropboxCommandListFiles().Columns, GetColumns());
+                changes.AddItem(GetDropboxCommandListFiles(), nameof(CSContracts.Commands.DropboxCommandListFiles.Columns), GetDropboxCommandListFiles().Columns, GetColumns());
             if (GetIncludeSubfolders() != GetDropboxCommandListFiles().IncludeSubfolders)
                 changes.AddItem(nameof(IncludeSubfoldersCheckBox), GetDropboxCommandListFiles().IncludeSubfolders, GetIncludeSubfolders());
         }

@@ -70,7 +70,7 @@ namespace Views
     {
       if (serverSession.IsAlive)
       {
-        this._fileBrowser = new ServerFileBrowser(serverSession, true, (string) null);
+        this._fileBrowser = new ServerFileBrowser(serverSession, true, (string[]) null);
         this.TargetPathTextBox.SetInputDateMode(true);
       }
       else

@@ -57,12 +57,12 @@ internal sealed partial class MorphServerListFoldersEditor : PropertyEditorBase
     {
         if (!Path.Equals(GetCommand9().FolderPath))
         {
-            builder.AddItem(GetCommand9(), Resources.DisplayPathProperty, GetCommand9().FolderPath, Path);
+            builder.AddItem(GetCommand9(), Morph.Workflow.Properties.Resources.DisplayPathProperty, GetCommand9().FolderPath, Path);
         }
 
         if (!GetCommand9().Columns.SequenceEqual(GetColumns()))
         {
-            builder.AddItem(GetCommand9(), Resources.DisplayColumnsProperty, GetCommand9().Columns, GetColumns());
+            builder.AddItem(GetCommand9(), Morph.Workflow.Properties.Resources.DisplayColumnsProperty, GetCommand9().Columns, GetColumns());
         }
     }
 

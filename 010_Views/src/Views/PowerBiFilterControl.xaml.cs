@@ -104,10 +104,10 @@ namespace Views
             if (_powerBiFilter.MultipleValues != GetHasMultipleValues())
                 changes.AddItem(_powerBiFilter, ResourceStrings.ResolveString(548647692), _powerBiFilter.MultipleValues, GetHasMultipleValues());
 
-            // Without multiple values, the expected separator is the string for Undefined, so a
+            // Without multiple values, the expected separator is the string for NoSeparator (empty), so a
             // leftover separator on the filter counts as a change. The comparison ignores case.
             // The same rule is used in SaveToFilter and must stay in sync with it.
-            var separator = GetHasMultipleValues() ? TextSeparator.TextSeparatorToString(GetTextSeparatorType()) : TextSeparator.TextSeparatorToString(TextSeparatorType.Undefined);
+            var separator = GetHasMultipleValues() ? TextSeparator.TextSeparatorToString(GetTextSeparatorType()) : TextSeparator.TextSeparatorToString(TextSeparatorType.NoSeparator);
             if (!StringUtil.AreStringsEqualCaseInsensitive(_powerBiFilter.Separator, separator))
                 changes.AddItem(_powerBiFilter, ResourceStrings.ResolveString(548614252), _powerBiFilter.Separator, separator);
         }
@@ -119,8 +119,8 @@ namespace Views
             _powerBiFilter.Value = GetValueIn();
             _powerBiFilter.MultipleValues = GetHasMultipleValues();
             // The separator is stored only when multiple values are enabled; otherwise it is reset
-            // to the Undefined string. This mirrors the comparison in CollectFilterChanges.
-            _powerBiFilter.Separator = _powerBiFilter.MultipleValues ? TextSeparator.TextSeparatorToString(GetTextSeparatorType()) : TextSeparator.TextSeparatorToString(TextSeparatorType.Undefined);
+            // to the NoSeparator string. This mirrors the comparison in CollectFilterChanges.
+            _powerBiFilter.Separator = _powerBiFilter.MultipleValues ? TextSeparator.TextSeparatorToString(GetTextSeparatorType()) : TextSeparator.TextSeparatorToString(TextSeparatorType.NoSeparator);
         }
 
         TypifiedText GetTabelName() => _tableNameTextBox.TypifiedText;

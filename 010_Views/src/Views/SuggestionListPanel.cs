@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Suggestions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 

@@ -109,7 +109,7 @@ namespace Views
 
         private void SetParentFolderPath(TypifiedText text)
         {
-            this.parentFolderEditor.SetValueWithColumns(text, this.GetMetaDataset());
+            this.parentFolderEditor.SetValueWithColumns(text, this.GetDatasetInput());
         }
 
         private TypifiedText GetFolderName()
@@ -119,7 +119,7 @@ namespace Views
 
         private void SetFolderName(TypifiedText text)
         {
-            this.folderNameEditor.SetValueWithColumns(text, this.GetMetaDataset());
+            this.folderNameEditor.SetValueWithColumns(text, this.GetDatasetInput());
         }
 
         private FailDoNothingOption GetFolderExistsOption()
