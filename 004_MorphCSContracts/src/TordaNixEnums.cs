@@ -219,7 +219,10 @@ namespace Morph.CSContracts
     /// </summary>
     public enum CatalogAssetDefinitionType
     {
-        Text, Parameter, FirstValue
+        Text, Parameter, FirstValue,
+        // The names the catalog asset editor (010 Views.CatalogAssetEditor) gives them: an item asked for by its path,
+        // a value of a column
+        Path = Text, Column = FirstValue
     }
     public enum CatalogCommandActionType
     {

@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.Util;
 
 namespace Views
 {

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 namespace Views
 {
-    internal sealed class ReportObjectPanel : LayoutPage
+    internal sealed class ReportObjectPanel : WorkAreaPanelBase
     {
         #region Fields
 
@@ -56,7 +56,7 @@ namespace Views
             {
                 foreach (var reportObject in reportObjects)
                 {
-                    var button = ControlFactory.CreateImageTextButton(reportObject.DisplayName, ObjectIconProvider.GetImageByName(reportObject.GetType().Name),
+                    var button = ControlFactory.CreateImageTextButton(reportObject.DisplayName, PageLayoutHelper.GetImageByName(reportObject.GetType().Name),
                         null, 35, 24, 24, new Thickness(5, 2, 5, 2), new Thickness(3), HorizontalAlignment.Stretch, VerticalAlignment.Center,
                         null, Orientation.Horizontal, reportObject, ReportObjectButton_Click);
                     button.ToolTip = GetToolTip(reportObject);
@@ -98,11 +98,11 @@ namespace Views
             // selecting it again.
             if (ReferenceEquals(GetReportTabs().GetSelectedObject(), reportObject))
             {
-                GetSideBar().Toggle();
+                GetSideBar().SetSidebarOpen(!GetSideBar().IsSidebarOpen());
                 return;
             }
 
-            GetReportTabs().SelectObject(reportObject);
+            GetReportTabs().SetSelectedObject(reportObject);
         }
 
         private void _addButton_Clicked(object sender, RoutedEventArgs e)
@@ -122,7 +122,7 @@ namespace Views
 
         private void ShowSideBar()
         {
-            GetSideBar().Show();
+            GetSideBar().SetSidebarOpen(true);
         }
 
         private string GetToolTip(ReportObject reportObject)
@@ -137,7 +137,7 @@ namespace Views
             {
                 // Title text is evaluated against the project, so the tooltip shows the resolved
                 // title rather than the raw expression.
-                toolTip = ExpressionEvaluator.EvaluateExpression(title.Text, reportObject.Project);
+                toolTip = WindowHelper.EvaluateExpression(title.Text, reportObject.Project);
             }
             else
             {

@@ -8,7 +8,7 @@ namespace Views {
     /// <summary>
     /// The page that lists the tables of a report page.
     /// </summary>
-    internal sealed class ReportTablesPage : ReportDesignerPageBase
+    internal sealed class ReportTablesPage : WorkAreaPanelBase
     {
         private Morph.CSContracts.PdfReporting.ReportPage reportPage;
         readonly Grid grid;
@@ -147,11 +147,11 @@ namespace Views {
             // its property panel instead.
             if ((GetReportTabs().GetSelectedObject() != t))
             {
-                GetReportTabs().SelectObject(t);
+                GetReportTabs().SetSelectedObject(t);
             }
             else
             {
-                GetSideBar().ActivatePropertyPanel();
+                GetSideBar().ShowReportObject();
             }
         }
 
@@ -159,7 +159,7 @@ namespace Views {
         {
             var t = (Morph.CSContracts.PdfReporting.ReportObject)((FrameworkElement)sender).Tag;
 
-            GetReportTabs().DeleteReportObject(t);
+            GetReportTabs().DeleteObject(t);
             // The list is rebuilt at once so the deleted table's row disappears; adding a table
             // does not refresh here.
             Refresh();
@@ -167,7 +167,7 @@ namespace Views {
 
         private void OnNewTableClick(object sender, RoutedEventArgs e)
         {
-            GetReportTabs().AddReportTable(null);
+            GetReportTabs().AddTableAt(null);
         }
 
         private void OnLoaded(object sender, RoutedEventArgs e) {

@@ -20,41 +20,41 @@ namespace Views {
         }
         
         public override void Initialize() {
-            this.NoDuplicatesRule.SetRule(this.GetGeneralVerification().NoDuplicates);
-            this.HasNonEmptyValuesRule.SetRule(this.GetGeneralVerification().HasNonEmptyValues);
-            this.NoEmptyValuesRule.SetRule(this.GetGeneralVerification().NoEmptyValues);
-            this.NoErrorsRule.SetRule(this.GetGeneralVerification().NoErrors);
+            this.NoDuplicatesRule.SetCondition(this.GetGeneralVerification().NoDuplicates);
+            this.HasNonEmptyValuesRule.SetCondition(this.GetGeneralVerification().HasNonEmptyValues);
+            this.NoEmptyValuesRule.SetCondition(this.GetGeneralVerification().NoEmptyValues);
+            this.NoErrorsRule.SetCondition(this.GetGeneralVerification().NoErrors);
             this.MatchesRegExRule.SetRule(this.GetGeneralVerification().MatchesRegEx);
             this.ValuesFromColumnRule.SetRule(this.GetGeneralVerification().ValuesFromColumn);
-            this.TableNotEmptyRule.SetRule(this.GetGeneralVerification().TableNotEmpty);
+            this.TableNotEmptyRule.SetCondition(this.GetGeneralVerification().TableNotEmpty);
         }
         
         /// <summary>
-        /// Toggle editors record their state with RecordChanges while the other editors use
-        /// CollectChanges; every rule editor must be listed here or its edits are lost.
+        /// The toggle and item editors (ActionEditorBase2) log their changes with LogChanges while the
+        /// other editors use CollectChanges; every rule editor must be listed here or its edits are lost.
         /// </summary>
         public override void ApplyPropertyChanges(NamedItemCollection changes) {
-            this.NoDuplicatesRule.RecordChanges(changes);
-            this.HasNonEmptyValuesRule.RecordChanges(changes);
-            this.NoEmptyValuesRule.RecordChanges(changes);
-            this.NoErrorsRule.RecordChanges(changes);
+            this.NoDuplicatesRule.LogChanges(changes);
+            this.HasNonEmptyValuesRule.LogChanges(changes);
+            this.NoEmptyValuesRule.LogChanges(changes);
+            this.NoErrorsRule.LogChanges(changes);
             this.MatchesRegExRule.CollectChanges(changes);
             this.ValuesFromColumnRule.CollectChanges(changes);
-            this.TableNotEmptyRule.CollectChanges(changes);
+            this.TableNotEmptyRule.LogChanges(changes);
         }
         
         /// <summary>
-        /// Reset calls ApplyChanges on every editor, so a new rule editor added to the markup also
+        /// Reset saves every editor (SaveState or ApplyChanges), so a new rule editor added to the markup also
         /// needs a line here.
         /// </summary>
         public override void Reset() {
-            this.NoDuplicatesRule.ApplyChanges();
-            this.HasNonEmptyValuesRule.ApplyChanges();
-            this.NoEmptyValuesRule.ApplyChanges();
-            this.NoErrorsRule.ApplyChanges();
+            this.NoDuplicatesRule.SaveState();
+            this.HasNonEmptyValuesRule.SaveState();
+            this.NoEmptyValuesRule.SaveState();
+            this.NoErrorsRule.SaveState();
             this.MatchesRegExRule.ApplyChanges();
             this.ValuesFromColumnRule.ApplyChanges();
-            this.TableNotEmptyRule.ApplyChanges();
+            this.TableNotEmptyRule.SaveState();
         }
     }
 }
