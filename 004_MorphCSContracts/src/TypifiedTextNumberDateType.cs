@@ -26,6 +26,9 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        // The names the typified value editor (010 Views.TypifiedValueEditor) gives a parameter and a column value
+        ParameterName = Parameter,
+        Column = FirstValue
     }
 }

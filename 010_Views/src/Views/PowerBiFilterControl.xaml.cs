@@ -5,6 +5,7 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Util;
 using System.ComponentModel;
 using Morph.CSContracts.Actions;
+using Morph.Actions.PowerBi;
 
 namespace Views
 {

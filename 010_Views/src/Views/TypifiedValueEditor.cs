@@ -571,12 +571,12 @@ namespace Views
             }
         }
 
-        public ParameterProvider GetParametersProvider()
+        public ParameterEditorBase GetParametersProvider()
         {
             return this.parameterCombo.ParametersProvider;
         }
 
-        public void SetParametersProvider(ParameterProvider provider)
+        public void SetParametersProvider(ParameterEditorBase provider)
         {
             this.parameterCombo.ParametersProvider = provider;
         }

@@ -478,12 +478,12 @@ namespace Views
             }
         }
 
-        public ParameterProvider GetParametersProvider()
+        public ParameterEditorBase GetParametersProvider()
         {
             return parameterBox.ParametersProvider;
         }
 
-        public void SetParametersProvider(ParameterProvider provider)
+        public void SetParametersProvider(ParameterEditorBase provider)
         {
             parameterBox.ParametersProvider = provider;
         }
