@@ -20,6 +20,8 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        // The name the typified text/date editor (010 Views.TypifiedTextDateEditor) gives a value of a column
+        ColumnName = FirstValue
     }
 }

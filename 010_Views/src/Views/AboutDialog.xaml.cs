@@ -3,7 +3,7 @@ using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
-using Keys = System.Windows.Input.Key;
+using Key = System.Windows.Input.Key;
 using ModifierKeys = System.Windows.Input.ModifierKeys;
 using KeyGesture = System.Windows.Input.KeyGesture;
 using Keyboard = System.Windows.Input.Keyboard;
@@ -45,10 +45,10 @@ namespace Views {
 			// otherwise register the same names twice.
 			ContextMenu.Reset();
 			ContextMenu.Register("Return", ProductLogo, null);
-			ContextMenu.Register("Help", HelpItem, new KeyGesture(Keys.F1));
+			ContextMenu.Register("Help", HelpItem, new KeyGesture(Key.F1));
 			// The registered name is the key the handler below switches on, so it must match the
 			// case label exactly; the gesture is Shift+F1.
-			ContextMenu.Register("Control + Back", CommunityItem, new KeyGesture(Keys.F1, ModifierKeys.Shift));
+			ContextMenu.Register("Control + Back", CommunityItem, new KeyGesture(Key.F1, ModifierKeys.Shift));
 			ContextMenu.Register("Control + Enter", CheckUpdatesItem, null);
 			ContextMenu.Register("Control + Space", DiagnosticsItem, null);
 			ContextMenu.Register("Control + E", PreferencesItem, null);

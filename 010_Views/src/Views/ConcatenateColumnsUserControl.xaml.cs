@@ -23,7 +23,7 @@ namespace Views
         {
             InitializeComponent();
             // Offers the separator editor the newline separator type.
-            separatorEditor.SetSeparatorTypes(new[] { TextSeparatorType.NewLine });
+            separatorEditor.SetSeparatorTypes(new[] { TextSeparatorType.LineBreak });
             columnsModeBox.SetEnumOptionsExcept<ConcatenateColumnsMode>(null);
         }
 
@@ -109,11 +109,11 @@ namespace Views
             GetSettings().DontRemoveConcatenatedColumns = GetKeepColumns();
             GetSettings().ColumnsMode = CCMode;
 
-            // Columns are written only for the Regex and ExcludingRegex modes, where the selector
+            // Columns are written only for the Selected and AllExceptSelected modes, where the selector
             // is shown; other modes keep the stored list.
             if (CCMode.IsOneOf(
-                  ConcatenateColumnsMode.Regex
-                , ConcatenateColumnsMode.ExcludingRegex))
+                  ConcatenateColumnsMode.Selected
+                , ConcatenateColumnsMode.AllExceptSelected))
                 GetSettings().Columns = new StringCollection(columnsSelector.SelectedItems);
         }
 
@@ -158,8 +158,8 @@ namespace Views
             // The selector is visible only in the modes whose columns ApplySettings saves.
             WpfUtil.SetVisibility(
                 CCMode.IsOneOf(
-                        ConcatenateColumnsMode.Regex
-                      , ConcatenateColumnsMode.ExcludingRegex),
+                        ConcatenateColumnsMode.Selected
+                      , ConcatenateColumnsMode.AllExceptSelected),
                 columnsSelector);
             // The container may not be set yet, and then no resize happens.
             GetActionContainer()?.Resize();
