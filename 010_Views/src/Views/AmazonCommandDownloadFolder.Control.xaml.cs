@@ -70,8 +70,8 @@ internal sealed partial class AmazonCommandDownloadFolderControl: AmazonCommandC
       RemoteFolderBox.SetInputDateMode(commandControl.CanConnect);
    }
 
-   private TypifiedText RemoteFolderPath { get => RemoteFolderBox.TypifiedText; set => RemoteFolderBox.SetValueWithColumns(value, Project); }
+   private TypifiedText RemoteFolderPath { get => RemoteFolderBox.TypifiedText; set => RemoteFolderBox.SetValueWithColumns(value, GetDatasetInput()); }
 
-   private TypifiedPath LocalFolderPath { get => typifiedFolderPathControl.TypifiedPath; set => typifiedFolderPathControl.SetTypifiedPathWithColumnNames(value, Project); }
+   private TypifiedPath LocalFolderPath { get => typifiedFolderPathControl.TypifiedPath; set => typifiedFolderPathControl.SetTypifiedPathWithColumnNames(value, GetDatasetInput()); }
 
 }

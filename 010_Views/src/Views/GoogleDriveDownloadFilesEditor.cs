@@ -22,7 +22,7 @@ namespace Views {
         private bool contentLoaded;
         
         public GoogleDriveDownloadFilesEditor(GoogleDriveCommandDownloadFiles command) : 
-                base(((Morph.CSContracts.Commands.CommandBase)(command))) {
+                base(((Morph.CSContracts.Commands.GoogleDriveCommandBase)(command))) {
             this.InitializeComponent();
         }
         

@@ -17,7 +17,7 @@ namespace Views {
         private bool contentLoaded;
         
         public PowerBiListDatasetsEditor(PowerBiCommandListDatasets command) : 
-                base(((Morph.CSContracts.Commands.CommandBase)(command))) {
+                base(((Morph.CSContracts.Commands.PowerBiCommandBase)(command))) {
             this.InitializeComponent();
         }
         
