@@ -98,7 +98,7 @@ namespace Editors
 
     protected void ReportError( Exception exception )
     {
-      AppActions.ShowAlert( exception, null );
+      Morph.Global.HandleException( exception, null );
     }
 
     #endregion

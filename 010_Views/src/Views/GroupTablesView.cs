@@ -106,7 +106,7 @@ internal sealed class GroupTablesView : UserControl
                     if (group.Module.IsResultTable(newTable))
                     {
                         // Show an icon indicating that it is a result file.
-                        AddToGrid
+                        WpfUtil.AddToGrid
                         (
                             ControlFactory.CreateImage
                             (
@@ -119,7 +119,7 @@ internal sealed class GroupTablesView : UserControl
                                 ResourceStrings.ResolveString(548454220)
                             ),
                             grid: _grid,
-                            columnIndex: 0,
+                            column: 0,
                             row: _grid.RowDefinitions.Count - 1,
                             columnSpan: 1,
                             rowSpan: 1
@@ -175,11 +175,11 @@ internal sealed class GroupTablesView : UserControl
                 );
                 // The tooltip shows the full name even when the button clips it.
                 button.ToolTip = table.Name;
-                AddToGrid
+                WpfUtil.AddToGrid
                 (
                     button,
                     grid: _grid,
-                    columnIndex: 1,
+                    column: 1,
                     row: _grid.RowDefinitions.Count - 1,
                     columnSpan: 1,
                     rowSpan: 1
@@ -191,7 +191,7 @@ internal sealed class GroupTablesView : UserControl
                     // The row is added directly instead of through AddGridRow; its Auto height
                     // fits the note.
                     _grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                    AddToGrid
+                    WpfUtil.AddToGrid
                     (
                         new NoteLinkView
                         {
@@ -199,7 +199,7 @@ internal sealed class GroupTablesView : UserControl
                             Margin = new Thickness(39, 3, 0, 0),
                         },
                         grid: _grid,
-                        columnIndex: 1,
+                        column: 1,
                         row: _grid.RowDefinitions.Count - 1,
                         columnSpan: 1,
                         rowSpan: 1
@@ -211,7 +211,7 @@ internal sealed class GroupTablesView : UserControl
         {
             // An empty or null table list gets one message row that spans both columns.
             _grid.AddGridRow();
-            AddToGrid
+            WpfUtil.AddToGrid
             (
                 ControlFactory.CreateTextBlock
                 (
@@ -226,7 +226,7 @@ internal sealed class GroupTablesView : UserControl
                     null
                 ),
                 grid: _grid,
-                columnIndex: 0,
+                column: 0,
                 row: _grid.RowDefinitions.Count - 1,
                 columnSpan: 2,
                 rowSpan: 1

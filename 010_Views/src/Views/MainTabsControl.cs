@@ -62,7 +62,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         ServerLinkHub.GetComputationMonitor().ComputationsReloaded += this.OnComputationsReloaded;
         ServerLinkManager.AddConnectionStateChanged(this.OnConnectionStateChanged);
         ServerLinkManager.AddSelectedSpaceChanged(this.OnSelectedSpaceChanged);
-        GlobalAccessor.GetRecentItems().AddItemsChanged(this.OnRecentItemsChanged);
+        GlobalAccessor.GetRecentItems().AddChangedHandler(this.OnRecentItemsChanged);
     }
 
     public global::Morph.MainWindow MainWindow
@@ -242,7 +242,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         {
             // The file is recorded in the recent items before it is opened, so it appears there
             // even if opening later fails.
-            GlobalAccessor.GetRecentItems().Add(
+            GlobalAccessor.GetRecentItems().MoveToFront(
                 new ExternalFileReference(
                     OpenSource.LocalFile,
                     path));
@@ -252,7 +252,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
             extension,
             "gjh(548664351)"))
         {
-            GlobalAccessor.GetRecentItems().Add(
+            GlobalAccessor.GetRecentItems().MoveToFront(
                 new ExternalFileReference(
                     OpenSource.LocalProject,
                     path));

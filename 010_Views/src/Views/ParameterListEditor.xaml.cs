@@ -34,7 +34,7 @@ internal sealed partial class ParameterListEditor : UserControl
         ioSetup.ItemContainerGenerator.StatusChanged += StackPanel_StatusChanged;
         // Listens to the Items view, so adds and removes made directly on the bound collection
         // also refresh the header buttons.
-        ioSetup.Items.CollectionChanged += IoSetup_ItemsChanged;
+        ((INotifyCollectionChanged)ioSetup.Items).CollectionChanged += IoSetup_ItemsChanged;
     }
 
     public IEnumerable<string>? GetOptions()

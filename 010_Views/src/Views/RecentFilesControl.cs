@@ -178,15 +178,15 @@ namespace Views
         }
 
         /// <summary>
-        /// Refresh runs before the list is read, so the view shows the current recent-items state.
+        /// Entries whose paths are no longer valid are dropped (RemoveInvalid) before the list is read, so the view shows the current recent-items state.
         /// </summary>
         public void ReloadFiles()
         {
-            GlobalAccessor.GetRecentItems().Refresh();
-            if (!CollectionUtil.IsListNullOrEmpty(GlobalAccessor.GetRecentItems().GetDocuments()))
+            GlobalAccessor.GetRecentItems().RemoveInvalid();
+            if (!CollectionUtil.IsListNullOrEmpty(GlobalAccessor.GetRecentItems().GetItems()))
             {
                 List<FileItem> list = new List<FileItem>();
-                foreach (ExternalFileReference catalogDocument in GlobalAccessor.GetRecentItems().GetDocuments())
+                foreach (ExternalFileReference catalogDocument in GlobalAccessor.GetRecentItems().GetItems())
                 {
                     DateTime? dateTime = null;
                     // A missing or unreadable file leaves the time null instead of failing the
@@ -281,7 +281,7 @@ namespace Views
         {
             if (this.selectedItem != null)
             {
-                GlobalAccessor.GetRecentItems().Remove(this.selectedItem.GetSource());
+                GlobalAccessor.GetRecentItems().RemoveItem(this.selectedItem.GetSource());
                 this.ReloadFiles();
             }
         }
