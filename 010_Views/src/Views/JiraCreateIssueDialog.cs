@@ -31,7 +31,7 @@ namespace Views
                         // The current value is handed in so the picker can preselect it; the
                         // picker may replace it through the ref argument.
                         object result = issueTypesJson;
-                        if (ListPickerDialog.ShowPicker(items, ref result, null, "Jira Issue Types", Window.GetWindow(this)))
+                        if (SelectFromItemsWindow.ShowPicker(items, ref result, null, "Jira Issue Types", Window.GetWindow(this)))
                             return result.ToString();
                     }
                 }
@@ -61,7 +61,7 @@ namespace Views
                     if (!Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(items))
                     {
                         object result = projectKeysJson;
-                        if (ListPickerDialog.ShowPicker(items, ref result, null, "Jira Projects", Window.GetWindow(this)))
+                        if (SelectFromItemsWindow.ShowPicker(items, ref result, null, "Jira Projects", Window.GetWindow(this)))
                             return result.ToString();
                     }
                 }

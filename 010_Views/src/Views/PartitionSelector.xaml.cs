@@ -145,10 +145,10 @@ namespace Views
             get
             {
                 var partition = (DataConnector as IHasDefaultPartition)?.DefaultPartition;
-                partition = string.IsNullOrWhiteSpace(partition) ? Localizer.Localize<PartitionSelector>(nameof(Generic.Default)) : partition;
+                partition = string.IsNullOrWhiteSpace(partition) ? Localizer.Localize<PartitionSelector>("Default") : partition;
                 // The connector's DefaultPartition "dbo" gives "Default ('dbo')". A null, empty or
                 // whitespace name falls back to the localized "Default" inside the quotes.
-                return Localizer.Localize<PartitionSelector>(nameof(Generic.Default)) + " ('" + partition + "')";
+                return Localizer.Localize<PartitionSelector>("Default") + " ('" + partition + "')";
             }
         }
 
@@ -191,7 +191,7 @@ namespace Views
                 // The old value seeds the picker through the ref argument, and the picker writes
                 // the chosen item back into it. The title is the resolved prefix followed by the
                 // label in lower case.
-                var selectWindow = SelectValueWindow.ShowPicker(candidates, ref textValue, null, ResourceStrings.ResolveString(548649318) + PartitionLabel.ToLower(), Window.GetWindow(this));
+                var selectWindow = SelectFromItemsWindow.ShowPicker(candidates, ref textValue, null, ResourceStrings.ResolveString(548649318) + PartitionLabel.ToLower(), Window.GetWindow(this));
                 if (selectWindow)
                     return textValue?.ToString();
             }
