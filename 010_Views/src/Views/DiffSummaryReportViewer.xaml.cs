@@ -160,14 +160,14 @@ internal sealed partial class ActionHelp : UserControl
             }
 
             statusText.Text = string.Empty;
-            _ = Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: false, statusText);
-            _ = Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: true, webViewBorder, webView);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: false, statusText);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: true, webViewBorder, webView);
         }
         catch (Exception ex)
         {
             statusText.Text = ex.Message;
-            _ = Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: true, statusText);
-            _ = Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: false, webViewBorder, webView);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: true, statusText);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(visible: false, webViewBorder, webView);
         }
     }
 
