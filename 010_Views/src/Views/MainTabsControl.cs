@@ -555,7 +555,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
             // when its contents load.
             GlobalAccessor.GetMainWindow().AppMode = AppMode.FileManager;
             await
-                GlobalAccessor.GetMainWindow().FileManagerAppControl.OpenDirectoryAsync(item);
+                GlobalAccessor.GetMainWindow().FileManagerAppControl.OpenCatalogItemAsync(item);
         }
     }
 
