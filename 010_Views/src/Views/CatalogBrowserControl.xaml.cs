@@ -323,7 +323,7 @@ namespace Views
                     {
                         HideLoading();
                         ErrorPanel.ShowException(e1, null, string.Empty);
-                        WpfUtil.SetVisibility(ErrorPanel.HasError(), [ErrorPanel]);
+                        WpfUtil.SetVisibility(ErrorPanel.HasMessage(), [ErrorPanel]);
                     }
                 }, _cts.Token);
 
@@ -407,13 +407,13 @@ namespace Views
             {
                 HideLoading();
                 ErrorPanel.ShowException(e, null, string.Empty);
-                WpfUtil.SetVisibility(ErrorPanel.HasError(), [ErrorPanel]);
+                WpfUtil.SetVisibility(ErrorPanel.HasMessage(), [ErrorPanel]);
             }
         }
 
         private bool IsBusy()
         {
-            return ErrorPanel.HasError();
+            return ErrorPanel.HasMessage();
         }
 
         #endregion

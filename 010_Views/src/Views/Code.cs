@@ -363,7 +363,7 @@ namespace Views
                 locationBrowser});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(true, new System.Windows.UIElement[] {
                 messagePanel});
-            statusPanel.SetError(exception, null, string.Empty);
+            statusPanel.ShowError(exception, null, string.Empty);
             SetBusy(true);
         }
 
@@ -410,7 +410,7 @@ namespace Views
                 locationBrowser});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, new System.Windows.UIElement[] {
                 messagePanel});
-            statusPanel.SetError(null, null, string.Empty);
+            statusPanel.ShowError(null, null, string.Empty);
             locationBrowser.FocusGrid();
             SetBusy(false);
         }

@@ -13,6 +13,7 @@ using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Xaml;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.DataConnectors;
 
 namespace Views
 {
@@ -67,13 +68,13 @@ namespace Views
             // Determine property change:
 
             if (!GetFolderPathTextBox().Equals(GetCommand().FolderPath))
-                changes.AddItem(GetCommand(), GetCommand().GetPropertyName(i => i.FolderPath), GetCommand().FolderPath, GetFolderPathTextBox());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandCopyFolder.FolderPath), GetCommand().FolderPath, GetFolderPathTextBox());
 
             if (!GetDestinationPathTextBox().Equals(GetCommand().DestinationPath))
-                changes.AddItem(GetCommand(), GetCommand().GetPropertyName(i => i.DestinationPath), GetCommand().DestinationPath, GetDestinationPathTextBox());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandCopyFolder.DestinationPath), GetCommand().DestinationPath, GetDestinationPathTextBox());
 
             if (GetExistsAction() != GetCommand().CopyFolderExistsOption)
-                changes.AddItem(GetCommand(), GetCommand().GetPropertyName(i => i.CopyFolderExistsOption), GetCommand().CopyFolderExistsOption, GetExistsAction());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandCopyFolder.CopyFolderExistsOption), GetCommand().CopyFolderExistsOption, GetExistsAction());
         }
 
         public override void Apply()
