@@ -38,7 +38,7 @@ internal sealed partial class AmazonDeleteFilePage : AmazonCommandControlBase
 
     public AmazonCommandDeleteFile GetCommand()
     {
-        return (AmazonCommandDeleteFile)Command;
+        return (AmazonCommandDeleteFile)base.GetCommand();
     }
 
     public override void Initialize(AmazonCommandBase amazonCommand, Project project, ActionContainer controller)
@@ -114,7 +114,7 @@ internal sealed partial class AmazonDeleteFilePage : AmazonCommandControlBase
         }
         set
         {
-            this.RemotePathBox.SetValueWithColumns(value, GetForm());
+            this.RemotePathBox.SetValueWithColumns(value, GetDatasetInput());
         }
     }
 
