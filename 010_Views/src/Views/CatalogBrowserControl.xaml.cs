@@ -42,7 +42,7 @@ namespace Views
             _workArea = Global.WorkArea;
 
             Breadcrumb.HideAction();
-            ErrorPanel.AddActionButton(ResourceStrings.ResolveString(548666039), 75, 10, HorizontalAlignment.Center, ErrorPanelRetry_Click);
+            ErrorPanel.AddRowButton(ResourceStrings.ResolveString(548666039), 75, 10, HorizontalAlignment.Center, ErrorPanelRetry_Click);
         }
 
         #region Properties
@@ -248,7 +248,7 @@ namespace Views
 
         private void ActionCatalogItem_click(object sender, RoutedEventArgs e)
         {
-            var item = (CatalogItem)((ActionCatalogItemControl)sender).Tag;
+            var item = (CatalogItem)((InfoTile)sender).Tag;
             AddActionButtonsControl.AddAction(new AssetAction
             {
                 AssetId = item.Id,
@@ -261,7 +261,7 @@ namespace Views
 
         private void Item_MouseMove(object sender, MouseEventArgs e)
         {
-            var itemControl = (ActionCatalogItemControl)sender;
+            var itemControl = (InfoTile)sender;
 
             var catalogItem = (CatalogItem)itemControl.Tag;
             var dataObject = new List<ActionBase> { new AssetAction
@@ -364,7 +364,7 @@ namespace Views
 
                 foreach (var catalogItem in _allItems)
                 {
-                    var actionCatalogItemControl = new ActionCatalogItemControl
+                    var actionCatalogItemControl = new InfoTile
                     {
                         Image = IconLibrary.FindIcon(catalogItem.IconName)?.Image,
                         Title = catalogItem.Name,

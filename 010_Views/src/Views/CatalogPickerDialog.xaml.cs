@@ -40,7 +40,7 @@ namespace Views {
             CatalogTree.SetFileIconKey(ResourceStrings.ResolveString(548657239));
             CatalogTree.Focus();
             CatalogTree.SetCancellationToken(_runCancellationTokenSource.Token);
-            StatusText.SetRetryMessage(ResourceStrings.ResolveString(548651664), 75, 10, HorizontalAlignment.Center, OnDialogFailedRetry);
+            StatusText.AddRowButton(ResourceStrings.ResolveString(548651664), 75, 10, HorizontalAlignment.Center, OnDialogFailedRetry);
         }
 
         #endregion

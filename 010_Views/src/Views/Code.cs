@@ -314,7 +314,7 @@ namespace Views
         public FileDropPanel()
         {
             InitializeComponent();
-            statusPanel.ApplyLayout(default(System.Nullable<System.Windows.Thickness>), true);
+            statusPanel.AddCopyButton(default(System.Nullable<System.Windows.Thickness>), true);
         }
 
         #endregion Constructors

@@ -38,7 +38,7 @@ namespace Views
         /// </summary>
         public ColumnFormatTable()
         {
-            ItemsSource = ColumnFormatComboBox.AvailableColumnFormats;
+            ItemsSource = ColumnFormatComboBox.FormatNames;
             AddFormatChangedListener(ColumnFormatComboBox_ColumnStateChanged);
             Unloaded += ColumnFormatComboBox_Unloaded;
         }
