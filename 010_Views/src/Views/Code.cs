@@ -314,7 +314,7 @@ namespace Views
         public FileDropPanel()
         {
             InitializeComponent();
-            statusPanel.ApplyLayout(default(System.Nullable<System.Windows.Thickness>), true);
+            statusPanel.AddCopyButton(default(System.Nullable<System.Windows.Thickness>), true);
         }
 
         #endregion Constructors
@@ -363,7 +363,7 @@ namespace Views
                 locationBrowser});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(true, new System.Windows.UIElement[] {
                 messagePanel});
-            statusPanel.SetError(exception, null, string.Empty);
+            statusPanel.ShowError(exception, null, string.Empty);
             SetBusy(true);
         }
 
@@ -410,7 +410,7 @@ namespace Views
                 locationBrowser});
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, new System.Windows.UIElement[] {
                 messagePanel});
-            statusPanel.SetError(null, null, string.Empty);
+            statusPanel.ShowError(null, null, string.Empty);
             locationBrowser.FocusGrid();
             SetBusy(false);
         }
