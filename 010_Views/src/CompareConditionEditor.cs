@@ -44,7 +44,7 @@ internal sealed class CompareConditionEditor : ConditionEditorBase
 
     private void ConditionValueControlRtn(object sender, System.EventArgs e)
     {
-        base.OnRefreshNeeded(e);
+        base.OnConditionChanged(e);
     }
     private void ConditionValueControlLtr(object sender, System.EventArgs e)
     {
@@ -86,7 +86,7 @@ internal sealed class CompareConditionEditor : ConditionEditorBase
         sl.AddIfNotNullOrEmpty(_conditionValueControl.GetValidationError(Loc._ReferenceData));
     }
 
-    public override ConditionValue[] GetConditionValues()
+    public override ConditionValue[] GetValues()
     {
         // This editor always reports exactly one value.
         return new[] { _conditionValueControl.ConditionValue };

@@ -62,7 +62,7 @@ internal static class ConditionCatalog
                 ResourceStrings.ResolveString(548578827)
             };
         }
-        else if (HelperUtil.IsOneOf(columnType, DbColumnType.Decimal, DbColumnType.DateTime, DbColumnType.Integer))
+        else if (HelperUtil.IsOneOf(columnType, DbColumnType.Number, DbColumnType.DateTime))
         {
             allowedNames = new List<string>
             {
@@ -75,9 +75,9 @@ internal static class ConditionCatalog
             };
         }
 
-        // A separate if rather than else-if; Boolean and numeric types never match Guid or String,
+        // A separate if rather than else-if; Boolean and numeric types never match UUID or Text,
         // so the earlier choice stands.
-        if (columnType == DbColumnType.Guid)
+        if (columnType == DbColumnType.UUID)
         {
             allowedNames = new List<string>
             {
@@ -86,7 +86,7 @@ internal static class ConditionCatalog
                 ResourceStrings.ResolveString(548578827)
             };
         }
-        else if (columnType == DbColumnType.String)
+        else if (columnType == DbColumnType.Text)
         {
             allowedNames = new List<string>
             {

@@ -10,10 +10,6 @@ using Morph.Conditions;
 using Morph.CSContracts;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.DataConversion;
-using Morph.CSContracts.Util.Extensions;
-using Morph.CSContracts.Util.Logging;
-using Morph.CSContracts.Util.Mapping;
 using Morph.DataServices;
 using Morph.Wpf.Common.Utils;
 using Views;
@@ -217,7 +213,7 @@ internal sealed class ConditionItemControl : UserControl
     {
         if (_conditionControl != null)
         {
-            var valueArray = _conditionControl.GetRequiredValue();
+            var valueArray = _conditionControl.GetValues();
 
             if (!CollectionUtil.IsListNullOrEmpty(valueArray))
             {

@@ -156,7 +156,7 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
     }
 
     //---------------------------------------------------------------------
-    public override ConditionValue[] GetConditionValues()
+    public override ConditionValue[] GetValues()
     {
         return new ConditionValue[] { currentParameterView.ConditionValue };
     }

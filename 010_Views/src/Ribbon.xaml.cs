@@ -78,7 +78,7 @@ internal sealed class SubstringConditionEditor : ConditionEditorBase
  /// Gets the UI's ConditionValue
  /// </summary>
  /// <returns>The ConditionValue</returns>
- public override Morph.CSContracts.Conditions.ConditionValue[] __n0fbed1c4291618c1088bb4f4()
+ public override Morph.CSContracts.Conditions.ConditionValue[] GetValues()
  {
   return(new Morph.CSContracts.Conditions.ConditionValue[] { m_conditionStringsUI.ConditionValue });
  }
@@ -101,7 +101,7 @@ internal sealed class SubstringConditionEditor : ConditionEditorBase
  #region Handlers
  void Editor_Changed(object sender, EventArgs e)
  {
-  __ncf22e18d9a6fedce89323a77(e);
+  OnConditionChanged(e);
  }
 
  void Editor_Validated(object sender, EventArgs e)

@@ -39,7 +39,7 @@ namespace Morph.Actions
         public ActionContainer Container { get; set; }
         public Project Project { get; private set; }
         public Module Module { get; private set; }
-        private Workflow.ModuleBar.ModuleBarControl ModuleBar => Container.CallableUnitContainer.AppControl.ModuleBar;
+        private Workflow.ModuleBar.ModuleBarControl ModuleBar => Container.GetWorkArea().AppControl.ModuleBar;
 
 
         //METHODS
@@ -59,11 +59,11 @@ namespace Morph.Actions
             _isShowingProperties = true;
 
             //module
-            var _modules = Container.Project.Modules.Names;
+            var _modules = Container.GetProject().Modules.Names.ToList();
             // The current module is left out of the list, so a module cannot pick itself as the
             // unit to call.
-            if (_modules.Contains(Container.Module.Name))
-                _modules.Remove(Container.Module.Name);
+            if (_modules.Contains(Container.GetModule().Name))
+                _modules.Remove(Container.GetModule().Name);
             ctlModuleName.SetListValues(_modules);
 
             this.Type = _callableUnitDefinition.Type;
@@ -153,7 +153,7 @@ namespace Morph.Actions
             {
                 try
                 {
-                    string _path = MorphUtil.GetTypifiedPathValue(fileName, Container.Project, Container.Module.Parameters, true);
+                    string _path = MorphUtil.GetTypifiedPathValue(fileName, Container.GetProject(), Container.GetModule().Parameters, true);
 
                     Project = new Project();
                     // A failed resolve or read leaves Project null, so IsEmpty reports true and
@@ -175,10 +175,10 @@ namespace Morph.Actions
             {
                 try
                 {
-                    string _name = moduleName.GetTextValue(Container.Module.Parameters, null, false);
+                    string _name = moduleName.GetTextValue(Container.GetModule().Parameters, null, false);
                     // SingleOrDefault throws when two modules share the name. The catch below then
                     // leaves Module null, as it does for a name that matches nothing.
-                    Module = Enumerable.SingleOrDefault<Module>(Container.Project.Modules, b => b.Name == _name);
+                    Module = Enumerable.SingleOrDefault<Module>(Container.GetProject().Modules, b => b.Name == _name);
                 }
                 catch (Exception)
                 {
@@ -334,7 +334,7 @@ namespace Morph.Actions
             {
                 // The module bar is expanded only when the project now holds exactly two modules
                 // and the bar is collapsed.
-                if (Container.Project.Modules.Count == 2 && !ModuleBar.IsExpanded)
+                if (Container.GetProject().Modules.Count == 2 && !ModuleBar.IsExpanded)
                     ModuleBar.IsExpanded = true;
 
                 // This cast requires GetListValues to return a List<string>. Any other type throws
@@ -355,7 +355,7 @@ namespace Morph.Actions
 
         private void ctlProjectFileName_ValueOrTypeChanged(object sender, EventArgs e)
         {
-            string _path = MorphUtil.SafeGetTypifiedPathValue(ProjectFileName, Container.Project, Container.Module.Parameters, true);
+            string _path = MorphUtil.SafeGetTypifiedPathValue(ProjectFileName, Container.GetProject(), Container.GetModule().Parameters, true);
             // The path already resolves to the loaded project, so only the change is reported and
             // nothing is read again.
             if (Project != null && StringUtil.AreStringsEqualCaseInsensitive(Project.FilePath, _path))
@@ -365,7 +365,7 @@ namespace Morph.Actions
             }
             // The path resolves to the same file as the last one handled, so the project is not
             // read again.
-            if (_prevProjectFileName != null && StringUtil.AreStringsEqualCaseInsensitive(MorphUtil.SafeGetTypifiedPathValue(_prevProjectFileName, Container.Project, Container.Module.Parameters, true), _path))
+            if (_prevProjectFileName != null && StringUtil.AreStringsEqualCaseInsensitive(MorphUtil.SafeGetTypifiedPathValue(_prevProjectFileName, Container.GetProject(), Container.GetModule().Parameters, true), _path))
             {
                 OnPropertyChanged(EventArgs.Empty);
                 return;
@@ -384,11 +384,11 @@ namespace Morph.Actions
             {
                 var _module = Module;
 
-                var _selectModule= Container.CallableUnitContainer.SideBar.HideOrShowLibraryBar(true);
+                var _selectModule= Container.GetWorkArea().SideBar.HideOrShowLibraryBar(true);
                 // A null result is treated like true, so the module is selected unless the call
                 // returns false.
                 if(_selectModule == null || _selectModule == true)
-                    Container.CallableUnitContainer.ModuleBar.SelectModule(_module);
+                    Container.GetWorkArea().ModuleBar.SelectModule(_module);
             }
         }
     }
