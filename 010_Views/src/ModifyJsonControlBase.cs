@@ -99,7 +99,7 @@ internal abstract class ModifyJsonControlBase : UserControl, IDisposable
             // The picker writes back through a ref argument, and the current path is used as the
             // initial selection.
             object? column = selectedPath;
-            if (SelectionPickerDialog.ShowPicker(jsonPathsList, ref column, null, "Select JSON Path(s)", Window.GetWindow(this)))
+            if (Views.SelectFromItemsWindow.ShowPicker(jsonPathsList, ref column, null, "Select JSON Path(s)", Window.GetWindow(this)))
             {
                 return column.ToString();
             }

@@ -36,8 +36,8 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
     }
 
     /// <summary>
-    /// The steps run in order: select the module, switch mode, open the page's tab, then highlight
-    /// the object. The object can only be highlighted on a tab that is already open.
+    /// Undo of a deleted object. The steps run in order: select the module, switch mode, open the page's tab,
+    /// then put the object back on the page, selected (its designer is found through the open tab).
     /// </summary>
     public override void Remove2()
     {
@@ -45,11 +45,11 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
 
         GetAppControl().SwitchToExtensionsMode();
         GetWorkArea().ReportTabControl.SelectPage(reportPage);
-        GetWorkArea().ReportTabControl.HighlightVisual(reportObject, reportPage, true);
+        GetWorkArea().ReportTabControl.AddObjectToPage(reportObject, reportPage, true);
     }
 
     /// <summary>
-    /// This follows the same navigation as Remove2 but draws a ghost image instead of a highlight.
+    /// Redo: the same navigation as Remove2, then the object is taken off the page again.
     /// </summary>
     public override void Restore()
     {
@@ -57,7 +57,7 @@ internal sealed class ReportObjectNavigator : WorkAreaAction
 
         GetAppControl().SwitchToExtensionsMode();
         GetWorkArea().ReportTabControl.SelectPage(reportPage);
-        GetWorkArea().ReportTabControl.DrawGhostImage(reportObject, reportPage);
+        GetWorkArea().ReportTabControl.RemoveObjectFromPage(reportObject, reportPage);
     }
 
     public override string Description

@@ -16,7 +16,7 @@ internal sealed class NegatedActionDescriptor : NavigationCommand
 	/// The wording follows the item's current value.
 	/// </summary>
 	public override string Description =>
-		(Convert.ToBoolean(this.Items[0].GetValue())
+		(Convert.ToBoolean(this.Items[0].GetUpdatedValue())
 			? ResourceStrings.ResolveString(548612810)
 			: ResourceStrings.ResolveString(548612824))
 		+ ResourceStrings.ResolveString(548435989)

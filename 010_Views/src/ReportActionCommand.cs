@@ -8,8 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 
 /// <summary>
-/// A work-area action that brings a report object back into view: it selects its module, switches
-/// to extensions mode, opens its page and activates the object.
+/// The undo entry of a report object placed on a page: it selects its module, switches to extensions
+/// mode, opens its page and takes the object off it (undo) or puts it back, selected (redo).
 /// </summary>
 internal class ReportActionCommand : WorkAreaAction
 {
@@ -30,7 +30,7 @@ internal class ReportActionCommand : WorkAreaAction
         WorkAreaAction.GetModuleBar().SelectModule(reportObject.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(reportPage);
-        WorkAreaAction.GetWorkArea().ReportTabControl.SetActiveObject(reportObject, reportPage);
+        WorkAreaAction.GetWorkArea().ReportTabControl.RemoveObjectFromPage(reportObject, reportPage);
     }
 
     public override void Restore()
@@ -38,8 +38,8 @@ internal class ReportActionCommand : WorkAreaAction
         WorkAreaAction.GetModuleBar().SelectModule(reportObject.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetWorkArea().ReportTabControl.SelectPage(reportPage);
-        // This differs from Remove2 only in the extra true argument passed to SetActiveObject.
-        WorkAreaAction.GetWorkArea().ReportTabControl.SetActiveObject(reportObject, reportPage, true);
+        // Redo puts the object back on the page and selects it; undo (Remove2) takes it off again.
+        WorkAreaAction.GetWorkArea().ReportTabControl.AddObjectToPage(reportObject, reportPage, true);
     }
 
     public override string Description

@@ -30,14 +30,14 @@ internal sealed class ReportModuleExtensionsCommand : WorkAreaAction
         GetModuleBar().SelectModule(report.Module);
         GetAppControl().SwitchToExtensionsMode();
         // Applies the list captured for this direction.
-        GetWorkArea().ReportTabControl.ShowExtensions(extensionsOnRemove);
+        GetWorkArea().ReportTabControl.ReorderPages(extensionsOnRemove);
     }
 
     public override void Restore()
     {
         GetModuleBar().SelectModule(report.Module);
         GetAppControl().SwitchToExtensionsMode();
-        GetWorkArea().ReportTabControl.ShowExtensions(extensionsOnRestore);
+        GetWorkArea().ReportTabControl.ReorderPages(extensionsOnRestore);
     }
 
     public override string Description => ResourceStrings.ResolveString(548434308) + report.Module.DisplayName;

@@ -92,12 +92,12 @@ internal sealed class ReportToolbox : MorphPdfReportObjectSelector
         // Every click creates a fresh instance of the tagged type, so placed objects never share
         // state.
         var obj = (ReportObject)Activator.CreateInstance((Type)((Button)sender).Tag);
-        var pos = WindowHelper.GetRandomPosition(GetReportTabs().GetSheetGrid(), null);
+        var pos = WindowHelper.GetRandomPosition(GetReportTabs().GetSelectedDesigner(), null);
         // Positions are snapped to multiples of 19 on both axes, so a random point such as 50
         // lands on a grid line near it.
         obj.Left = WindowHelper.RoundToMultiple(pos.X, 19);
         obj.Top = WindowHelper.RoundToMultiple(pos.Y, 19);
-        GetReportTabs().CreateReportObject(obj, null, true);
+        GetReportTabs().PlaceReportObject(obj, null, true);
     }
 
     private void OnReportObjectDragMoved(object sender, MouseEventArgs e)
@@ -117,7 +117,7 @@ internal sealed class ReportToolbox : MorphPdfReportObjectSelector
 
     protected void ApplySelection()
     {
-        GetSideBar().CreateNewDocument(GetReportTabs().GetSelectedReport());
+        GetSideBar().CreateNewDocument(GetReportTabs().GetReport());
     }
 
     private void Window_Loaded(object sender, RoutedEventArgs e)

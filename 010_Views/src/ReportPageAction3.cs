@@ -1,8 +1,8 @@
 using Morph.CSContracts.PdfReporting;
 
 /// <summary>
-/// Undoable change of a report page's history; both directions switch to the page's module and
-/// extensions mode before focusing the page with the matching history.
+/// Undoable rename of a report page (ReportPagesView pushes it with the old and new name); both directions
+/// switch to the page's module and extensions mode before giving the page the matching name.
 /// </summary>
 internal sealed class ReportPageAction3 : WorkAreaAction
 {
@@ -21,7 +21,7 @@ internal sealed class ReportPageAction3 : WorkAreaAction
     {
         WorkAreaAction.GetModuleBar().SelectModule(_reportPage.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
-        WorkAreaAction.GetWorkArea().ReportTabControl.FocusReportPageAndReportRun(
+        WorkAreaAction.GetWorkArea().ReportTabControl.RenamePage(
             _reportPage,
             _originalReportHistory);
     }
@@ -30,7 +30,7 @@ internal sealed class ReportPageAction3 : WorkAreaAction
     {
         WorkAreaAction.GetModuleBar().SelectModule(_reportPage.Module);
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
-        WorkAreaAction.GetWorkArea().ReportTabControl.FocusReportPageAndReportRun(
+        WorkAreaAction.GetWorkArea().ReportTabControl.RenamePage(
             _reportPage,
             _revisedReportHistory);
     }

@@ -98,7 +98,7 @@ namespace Morph.PdfReporting
             if (WorkArea != null)
             {
                 WorkArea.Project.IsChanged = true;
-                await WorkArea.ReportTabControl.SelectedMorphReport.Refresh();
+                await WorkArea.ReportTabControl.GetSelectedDesigner().Refresh();
             }
         }
     }

@@ -87,7 +87,7 @@ namespace Morph.PdfReporting
             if (WorkArea != null)
             {
                 WorkArea.Project.IsChanged = true;
-                WorkArea.ReportTabControl.RefreshSelectedReport();
+                WorkArea.ReportTabControl.RefreshView();
             }
         }
 

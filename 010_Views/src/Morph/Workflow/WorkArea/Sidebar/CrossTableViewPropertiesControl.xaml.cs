@@ -364,7 +364,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
             // both the old and the new core.
             UndoRedoManager.Push2(new NavigationCommand(propertyChanges, this.AnalysisCrossTable));
             this.TableControl.Refresh();
-            this.GetWorkArea().ReportTabControl.UpdateReportAnalysisObject(this.TableControl.Table, this.AnalysisCrossTable);
+            this.GetWorkArea().ReportTabControl.RefreshTableAnalysis(this.TableControl.Table, this.AnalysisCrossTable);
             // Takes a new baseline from the applied core, which leaves no pending changes and
             // disables Apply and Revert.
             this.ShowProperties();
