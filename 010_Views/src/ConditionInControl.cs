@@ -28,7 +28,7 @@ internal sealed class ConditionInControl : ConditionEditorBase
         Content = _mainGrid;
 
         _propertiesTextBlock = ControlFactory.CreateLinkTextBlock(string.Empty, new Thickness(5d),
-            PropertiesTextBlock_Click);
+            PropertiesTextBlock_Click, HorizontalAlignment.Left, VerticalAlignment.Center, null, null, false, false, null);
         WpfUtil.AddToGrid(_propertiesTextBlock, _mainGrid, 0, 0);
     }
 
@@ -143,10 +143,10 @@ internal sealed class ConditionInControl : ConditionEditorBase
         {
             // Prefilter values are stored on confirm even when no property changed.
             GetContext().GetModule().PreFilterValues = preFilterValues;
-            // The configuration-started event is raised before the token is replaced, and the
+            // The condition-changed event is raised before the token is replaced, and the
             // refresh only after validation.
             if (propertiesChanged)
-                RaiseConfigurationStartedEvent(EventArgs.Empty);
+                OnConditionChanged(EventArgs.Empty);
             GetConditionToken().Condition = toToken.Condition;
             ShowProperties();
             OnValidated(EventArgs.Empty);

@@ -108,7 +108,7 @@ internal class NavigationCommand : WorkAreaAction {
             WorkAreaAction.GetWorkArea().UpdateActionOverlays();
             WorkAreaAction.GetWorkArea().RefreshTableControls();
             if (WorkAreaAction.GetWorkArea().ExtensionsMode) {
-                WorkAreaAction.GetWorkArea().ReportTabControl.kgs();
+                WorkAreaAction.GetWorkArea().ReportTabControl.RefreshView();
             }
 
             // Re-activates only when another action is active or the active one lost selection, to
@@ -224,7 +224,7 @@ internal class NavigationCommand : WorkAreaAction {
                 if (!WorkAreaAction.GetWorkArea().ExtensionsMode) {
                     WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
                 }
-                WorkAreaAction.GetWorkArea().ReportTabControl.kgs();
+                WorkAreaAction.GetWorkArea().ReportTabControl.RefreshView();
                 return;
             }
 
@@ -242,7 +242,7 @@ internal class NavigationCommand : WorkAreaAction {
                 if (!WorkAreaAction.GetWorkArea().ExtensionsMode) {
                     WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
                 }
-                WorkAreaAction.GetWorkArea().ReportTabControl.kgs();
+                WorkAreaAction.GetWorkArea().ReportTabControl.RefreshView();
                 return;
             }
 

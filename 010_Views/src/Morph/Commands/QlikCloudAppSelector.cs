@@ -283,7 +283,7 @@ namespace Morph.Commands
             if (AppDefinition.Type == QlikCloudAppDefinitionType.List)
                 return _cboValue.EnsureSelected(Localize("Value"), null);
 
-            return _cboParameter.ValidateRequired(Localize("Value"));
+            return _cboParameter.ValidateRequired(Localize("Value"), null);
         }
 
         public async Task ShowApps()

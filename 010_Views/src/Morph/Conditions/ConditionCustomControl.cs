@@ -33,9 +33,9 @@ namespace Morph.Conditions
             _txtValue.LostFocus += new RoutedEventHandler(txtValue_LostFocus);
             _txtValue.AddToGrid(_grid, 0, 0);
 
-            _btnPopUp = ControlFactory.CreateImageTextButton(Localizer.Localize("Edit expression"), ResourceLoader.GetImage("expr"), btnHeight: 24, 
-                imgWidth: 16, imgHeight: 16, borderMargin: new Thickness(0, 0, 10, 0), 
-                orientation: Orientation.Horizontal, click: btnPopUp_Click);
+            _btnPopUp = ControlFactory.CreateImageTextButton(Localizer.Localize("Edit expression"), ResourceLoader.GetImage("expr"), null, 24, 
+                16, 16, new Thickness(0, 0, 10, 0), null, HorizontalAlignment.Left, VerticalAlignment.Center, null,
+                Orientation.Horizontal, null, btnPopUp_Click);
             _btnPopUp.IconSpacing = 3;
             _btnPopUp.AddToGrid(_grid, 1, 0);
 
@@ -78,7 +78,7 @@ namespace Morph.Conditions
         /// </summary>
         private void SetConditionValue()
         {
-            OnParameterChanged(EventArgs.Empty);
+            OnConditionChanged(EventArgs.Empty);
             // The committed value is the trimmed text, so surrounding whitespace is never stored.
             CastedCondition.Value = _value;
             OnValidated(EventArgs.Empty);
