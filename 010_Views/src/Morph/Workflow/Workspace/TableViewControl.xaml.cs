@@ -1130,7 +1130,7 @@ namespace Morph.Workflow.Workspace
         /// rows. Example: toolbar 32, margins 2 and 2, borders 1 and 1 give 38; fractions are
         /// truncated by the cast.
         /// </summary>
-        public int MinContentHeight => (int)(this.tbrActions.GetElementHeight() + this.bdrGrid.Margin.Top + this.bdrGrid.Margin.Bottom + this.bdrGrid.BorderThickness.Top + this.bdrGrid.BorderThickness.Bottom);
+        public int MinContentHeight => (int)(this.tbrActions.ActualHeight + this.bdrGrid.Margin.Top + this.bdrGrid.Margin.Bottom + this.bdrGrid.BorderThickness.Top + this.bdrGrid.BorderThickness.Bottom);
 
         public Action ColumnsDragStartingCallback
         {
