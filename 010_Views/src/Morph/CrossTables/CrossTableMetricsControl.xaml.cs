@@ -190,7 +190,7 @@ namespace Morph.CrossTables
         private async Task<bool> ShowGradientDialog(CrossTableMetric metric)
         {
             // A null metadataset passes a null dataset on to the gradient service.
-            return await _colorGradientHelper.ShowGradientDialogAsync(CrossTableCore, metric, _metaDataset?.Dataset, this);
+            return await _colorGradientHelper.ConfigureGradients(CrossTableCore, metric, _metaDataset?.Dataset, this);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace Morph.CrossTables
         /// </summary>
         public void Close()
         {
-            _colorGradientHelper?.Close();
+            _colorGradientHelper?.CancelGradients();
         }
 
         /// <summary>

@@ -49,6 +49,21 @@ namespace Morph.PdfReporting
 
         #region Private methods
 
+        /// <summary>
+        /// Copies the model into the controls (the page sizes are listed here, with the model's size selected), as
+        /// PageSetupControl does for its page setup; the flag keeps the change handlers from writing back.
+        /// </summary>
+        private void ShowProperties()
+        {
+            _isShowingProperties = true;
+
+            cboPageSize.Initialize(_pageSetup.Size);
+            ctlOrientation.SelectedIndex = (int)_pageSetup.Orientation;
+            ctlMargin.SelectedIndex = (int)_pageSetup.Margin;
+
+            _isShowingProperties = false;
+        }
+
         private void cboPageSize_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (!_isShowingProperties)
