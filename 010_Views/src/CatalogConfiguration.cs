@@ -14,6 +14,8 @@ namespace Morph
         private const string ElementName = "CatalogConfiguration";
 
         private readonly LocationAndSize metricThresholdDialogSettings = new LocationAndSize("MetricThresholdDialog", 600, 450);
+        // The placement of the dialog that opens a project from the catalog (OpenProjectFromCatalogDialog).
+        private readonly LocationAndSize windowSettings = new LocationAndSize("OpenProjectFromCatalogDialog", 600, 450);
         private bool closeOnSuccess;
         private bool openResultOnSuccess;
         private bool openUrlOnSuccess;
@@ -21,6 +23,8 @@ namespace Morph
         public LocationAndSize FormatSpecifierWindow { get; } = new LocationAndSize("FormatSpecifierWindow", 600, 450);
 
         public LocationAndSize GetMetricThresholdDialogSettings() => metricThresholdDialogSettings;
+
+        public LocationAndSize GetWindowSettings() => windowSettings;
 
         public bool GetCloseOnSuccess() => closeOnSuccess;
 
@@ -43,6 +47,7 @@ namespace Morph
             }
             FormatSpecifierWindow.Read(element);
             metricThresholdDialogSettings.Read(element);
+            windowSettings.Read(element);
             closeOnSuccess = XmlUtil.GetXElementBoolValue(element, "CloseOnSuccess", false);
             openResultOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenResultOnSuccess", false);
             openUrlOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenUrlOnSuccess", false);
@@ -56,6 +61,7 @@ namespace Morph
                 new XElement("OpenUrlOnSuccess", openUrlOnSuccess));
             FormatSpecifierWindow.Save(element);
             metricThresholdDialogSettings.Save(element);
+            windowSettings.Save(element);
             config.Add(element);
         }
     }
