@@ -97,6 +97,8 @@ namespace Morph
 
         public DataConnectorsDialogConfiguration DataConnectorsDialogConfiguration { get; } = new DataConnectorsDialogConfiguration();
 
+        public EmbeddedDataConnectorsDialogConfiguration EmbeddedDataConnectorsDialogConfiguration { get; } = new EmbeddedDataConnectorsDialogConfiguration();
+
         public FileManagerConfiguration FileManagerConfiguration { get; } = new FileManagerConfiguration();
 
         /// <summary>
@@ -262,6 +264,7 @@ namespace Morph
             AddDataDialogConfiguration.Read(config);
             ParametersDialogConfiguration.Read(config);
             DataConnectorsDialogConfiguration.Read(config);
+            EmbeddedDataConnectorsDialogConfiguration.ReadConfiguration(config);
             FileManagerConfiguration.Read(config);
             CustomColors.Read(config);
             QuickTutorialConfiguration.Read(config);
@@ -337,6 +340,7 @@ namespace Morph
             AddDataDialogConfiguration.Save(config);
             ParametersDialogConfiguration.Save(config);
             DataConnectorsDialogConfiguration.Save(config);
+            EmbeddedDataConnectorsDialogConfiguration.SaveConfiguration(config);
             FileManagerConfiguration.Save(config);
             CustomColors.Save(config);
             QuickTutorialConfiguration.Save(config);

@@ -154,6 +154,43 @@ namespace Morph
     }
 
     /// <summary>
+    /// The embedded (project) data connectors dialog's part of the desktop configuration: the object is the
+    /// dialog's placement itself (EmbeddedDataConnectorsDialog reads and saves its window through it) and holds the
+    /// column widths of its connector list (GetDialogConfiguration), as DataConnectorsDialogConfiguration does for
+    /// the shared connectors dialog.
+    /// </summary>
+    internal sealed class EmbeddedDataConnectorsDialogConfiguration : LocationAndSize
+    {
+        private const string ElementName = "EmbeddedDataConnectorsDialogConfiguration";
+
+        private readonly IntListConfiguration dialogConfiguration = new IntListConfiguration("DataControlSettings");
+
+        public EmbeddedDataConnectorsDialogConfiguration() : base("EmbeddedDataConnectorsDialog", 800, 550)
+        {
+        }
+
+        public IntListConfiguration GetDialogConfiguration() => dialogConfiguration;
+
+        public void ReadConfiguration(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                Read(element);
+                dialogConfiguration.Read(element);
+            }
+        }
+
+        public void SaveConfiguration(XElement config)
+        {
+            var element = new XElement(ElementName);
+            Save(element);
+            dialogConfiguration.Save(element);
+            config.Add(element);
+        }
+    }
+
+    /// <summary>
     /// The file manager's part of the desktop configuration: the placement of its file task windows.
     /// </summary>
     internal sealed class FileManagerConfiguration
