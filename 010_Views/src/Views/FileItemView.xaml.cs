@@ -100,8 +100,8 @@ namespace Views
         /// </summary>
         public void RefreshSizeText()
         {
-            int b = GetEntry().GetListingState().ygg();
-            int d = GetEntry().GetListingState().ygh();
+            int b = GetEntry().GetListingState().GetFolderCount();
+            int d = GetEntry().GetListingState().GetFileCount();
             string e = b > 0 ? Morph.CSContracts.Util.ContractsUtil.QuantityString(b, "folder") + ", " : string.Empty;
             string r = d > 0 ? Morph.CSContracts.Util.ContractsUtil.QuantityString(d, "file") : string.Empty;
             sizeText.Text = e + r;

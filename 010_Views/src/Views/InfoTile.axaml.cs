@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Media;
 using Morph.Wpf.Common.Utils;
 
@@ -84,6 +85,11 @@ internal sealed class InfoTile : DragInitiatingButton, System.Windows.Markup.ICo
     /// Sets the visibility of the description.
     /// </summary>
     public void ApplyDescriptionVisibility(bool visible) => WpfUtil.SetVisibility(visible, descriptionText);
+
+    /// <summary>
+    /// Clears any cursor override, so that the normal cursor returns after a drag of the tile ends.
+    /// </summary>
+    public void ResetDragCursor() => Mouse.OverrideCursor = null;
 
     /// <summary>
     /// InitializeComponent

@@ -151,6 +151,22 @@ namespace Views
             return isBusy;
         }
 
+        /// <summary>
+        /// Number of folders in the last listing (0 before the first one).
+        /// </summary>
+        public int GetFolderCount()
+        {
+            return (grid.ItemsSource as IEnumerable<FileListItem>)?.Count(item => item.IsFolder) ?? 0;
+        }
+
+        /// <summary>
+        /// Number of files in the last listing (0 before the first one).
+        /// </summary>
+        public int GetFileCount()
+        {
+            return (grid.ItemsSource as IEnumerable<FileListItem>)?.Count(item => !item.IsFolder) ?? 0;
+        }
+
         #endregion
 
         #region Navigation

@@ -187,7 +187,7 @@ internal sealed partial class LocationsPanel : UserControl
   }
 
   /// <summary>
-  /// async void: exceptions from ProcessAsync are not observable by the caller and surface on the
+  /// async void: exceptions from ListAsync are not observable by the caller and surface on the
   /// dispatcher.
   /// </summary>
   public async void ProcessLocationAsync(ILocation location)
@@ -195,7 +195,7 @@ internal sealed partial class LocationsPanel : UserControl
     var view = GetTile(location);
     if (view != null)
     {
-      await view.GetEntry().GetListingState().ProcessAsync();
+      await view.GetEntry().GetListingState().ListAsync();
     }
   }
 
@@ -432,6 +432,39 @@ internal sealed partial class LocationsPanel : UserControl
       isDragInside = false;
       // execute asynchronously
       view.Dispatcher.BeginInvoke(new Action(HideDropIndicatorIfOutside));
+
+      x.Handled = true;
+    }
+  }
+
+  private void OnTileDragOver(object sender, DragEventArgs x)
+  {
+    // Only internal tile drags are handled, as in OnTileDragLeave.
+    if (x.Data.GetDataPresent(typeof(LocationItem)))
+    {
+      var view = (FileItemView)sender;
+      // The indicator goes on the upper or lower edge of the tile under the pointer; the dragged
+      // tile itself gets none.
+      if (view.GetEntry() != x.Data.GetData(typeof(LocationItem)))
+      {
+        ShowDropIndicator(view, x.GetPosition(view).Y < view.ActualHeight / 2);
+      }
+
+      x.Effects = DragDropEffects.Move;
+      x.Handled = true;
+    }
+  }
+
+  private void OnTileDrop(object sender, DragEventArgs x)
+  {
+    if (x.Data.GetDataPresent(typeof(LocationItem)))
+    {
+      var view = (FileItemView)sender;
+      var dragged = (LocationItem)x.Data.GetData(typeof(LocationItem));
+      scrollViewer.EndDragScroll();
+      HideDropIndicator();
+      // The dragged tile takes the place of the tile it was dropped on.
+      MoveItem(dragged, GetItems().IndexOf(view.GetEntry()));
 
       x.Handled = true;
     }
