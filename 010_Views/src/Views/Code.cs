@@ -514,7 +514,7 @@ namespace Views
                 {
                     // Shortcuts are resolved first, so the checks below apply to the target, not
                     // the link file.
-                    string path = Morph.CSContracts.Util.ShortcutHelper.ResolveShortcut(files[i]);
+                    string path = ShortcutHelper.ResolveShortcut(files[i]);
                     // A single folder anywhere in the drop rejects the whole drop.
                     if(Morph.CSContracts.Util.FileSystemUtil.IsDirectoryPath(path))
                     {
