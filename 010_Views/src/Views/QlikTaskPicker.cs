@@ -39,7 +39,7 @@ namespace Views
             WpfUtil.AddGridColumns(grid, new GridLength(1, GridUnitType.Star), GridLength.Auto);
 
             qlikTaskPickerBox = new QlikTaskList { Height = 24 };
-            qlikTaskPickerBox.SelectionChanged += QlikTaskPickerBoxSelectionChanged;
+            qlikTaskPickerBox.SelectedItemChanged += QlikTaskPickerBoxSelectionChanged;
             WpfUtil.AddToGrid(qlikTaskPickerBox, grid, 0, 0, 1, 1);
 
             refreshButton = new IconImageButton { Focusable = false };
@@ -107,7 +107,7 @@ namespace Views
         /// </summary>
         public async void LoadTasks()
         {
-            qlikTaskPickerBox.SelectionChanged -= QlikTaskPickerBoxSelectionChanged;
+            qlikTaskPickerBox.SelectedItemChanged -= QlikTaskPickerBoxSelectionChanged;
             // Before the server answers, the list shows only the current task (or the default
             // preselection), so the selection stays visible during the load.
             if (QlikTask.IsNullOrEmpty(GetSelectedTask()))
@@ -122,7 +122,7 @@ namespace Views
             // Without a connector, only the local list is shown and nothing is loaded.
             if (DataConnector == null)
             {
-                qlikTaskPickerBox.SelectionChanged += QlikTaskPickerBoxSelectionChanged;
+                qlikTaskPickerBox.SelectedItemChanged += QlikTaskPickerBoxSelectionChanged;
                 return;
             }
 
@@ -157,7 +157,7 @@ namespace Views
                 refreshButton.DeactivateIcon();
                 Mouse.OverrideCursor = null;
             }
-            qlikTaskPickerBox.SelectionChanged += QlikTaskPickerBoxSelectionChanged;
+            qlikTaskPickerBox.SelectedItemChanged += QlikTaskPickerBoxSelectionChanged;
         }
 
         /// <summary>
