@@ -17,6 +17,7 @@ using Morph.CSContracts;
 using Morph.DataConnectors;
 using Morph.Parameters;
 using Views;
+using Editors;
 
 /// <summary>
 /// Walks a tree of editor controls and hooks every known change event to one callback, so the host
@@ -84,8 +85,17 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                         GrabControlSubscribe(new[] {ti.Content});
                     }
                     break;
+                case ParameterComboBox pcb:
+                    pcb.SelectionChanged += ValueChanged;
+                    break;
                 case ComboBox cb:
                     cb.SelectionChanged += ValueChanged;
+                    break;
+                case ExpressionTextBox etb:
+                    etb.ExpressionChanged += ValueChanged;
+                    break;
+                case Views.NumericTextBox ntb:
+                    ntb.TextChanged += TextValueChanged;
                     break;
                 case TextBox textBox:
                     textBox.TextChanged += TextValueChanged;
@@ -108,12 +118,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case Slider slider:
                     slider.ValueChanged += ValueChanged;
-                    break;
-                case ExpressionTextBox etb:
-                    etb.ExpressionChanged += ValueChanged;
-                    break;
-                case NumericTextBox ntb:
-                    ntb.TextChanged += TextValueChanged;
                     break;
                 case CheckListControl clc:
                     clc.ItemActivated += StringValueChanged;
@@ -235,11 +239,11 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataConnectorSelector dcs:
                     dcs.SelectionChanged += ValueChanged;
                     break;
+                case FilteredItemComboBox ficb:
+                    ficb.SelectionChanged += ValueChanged;
+                    break;
                 case MissableItemComboBox micb:
                     micb.SelectionChanged += ValueChanged;
-                    break;
-                case ParameterComboBox pcb:
-                    pcb.SelectionChanged += ValueChanged;
                     break;
                 case InputFileEditor ife:
                     ife.Changed += ValueChanged;
@@ -251,7 +255,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     wldc.PropertyChanged += ValueChanged;
                     break;
                 case TextSeparatorEditor tse:
-                    tse.SeparatorChanged += ValueChanged;
+                    tse.ValueChanged += ValueChanged;
                     break;
                 case TextEncodingControl tec:
                     tec.PropertyChanged += ValueChanged;
@@ -263,10 +267,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     rc.PropertyChanged += ValueChanged;
                     break;
                 case TableauTaskList ttl:
-                    ttl.SelectionChanged += ValueChanged;
+                    ttl.SelectedItemChanged += ValueChanged;
                     break;
                 case TableListModel tlm:
-                    tlm.SelectionChanged += ValueChanged;
+                    tlm.SelectedItemChanged += ValueChanged;
                     break;
                 case ServerTaskEditor ste:
                     ste.ConfigurationChanged += ValueChanged;
@@ -331,7 +335,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     pbwe.WorkspaceChanged += ValueChanged;
                     break;
                 case DatasetControl dsc:
-                    dsc.DatasetChanged += ValueChanged;
+                    dsc.DataChanged += ValueChanged;
                     break;
                 case PowerBiCommandExportReportToFileControl pcerf:
                     pcerf.PropertyChanged += ValueChanged;
@@ -366,9 +370,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ServiceNowColumnMappingEditor sncme:
                     sncme.AddChanged(ValueChanged);
                     break;
-                case FilteredItemComboBox ficb:
-                    ficb.SelectionChanged += ValueChanged;
-                    break;
                 case ImportServiceNowCommandTableControl iscmdtblc:
                     iscmdtblc.PropertyChanged += ValueChanged;
                     break;
@@ -380,7 +381,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                         GrabControlSubscribe(new[] {ctlncntnr.Child});
                     break;
                 case ParameterListEditor prle:
-                    prle.AddParameterChangedHandler(ValueChanged);
+                    prle.AddChanged(ValueChanged);
                     break;
                 // Panel.Children is already an enumerable of elements, so it is passed directly
                 // without wrapping.
@@ -461,8 +462,17 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                         GrabControlUnsubscribe(new[] {ti.Content});
                     }
                     break;
+                case ParameterComboBox pcb:
+                    pcb.SelectionChanged -= ValueChanged;
+                    break;
                 case ComboBox cb:
                     cb.SelectionChanged -= ValueChanged;
+                    break;
+                case ExpressionTextBox etb:
+                    etb.ExpressionChanged -= ValueChanged;
+                    break;
+                case Views.NumericTextBox ntb:
+                    ntb.TextChanged -= TextValueChanged;
                     break;
                 case TextBox textBox:
                     textBox.TextChanged -= TextValueChanged;
@@ -483,12 +493,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case Slider slider:
                     slider.ValueChanged -= ValueChanged;
-                    break;
-                case ExpressionTextBox etb:
-                    etb.ExpressionChanged -= ValueChanged;
-                    break;
-                case NumericTextBox ntb:
-                    ntb.TextChanged -= TextValueChanged;
                     break;
                 case CheckListControl clc:
                     clc.ItemActivated -= StringValueChanged;
@@ -602,11 +606,11 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case DataConnectorSelector dcs:
                     dcs.SelectionChanged -= ValueChanged;
                     break;
+                case FilteredItemComboBox ficb:
+                    ficb.SelectionChanged -= ValueChanged;
+                    break;
                 case MissableItemComboBox micb:
                     micb.SelectionChanged -= ValueChanged;
-                    break;
-                case ParameterComboBox pcb:
-                    pcb.SelectionChanged -= ValueChanged;
                     break;
                 case InputFileEditor ife:
                     ife.Changed -= ValueChanged;
@@ -618,7 +622,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     wldc.PropertyChanged -= ValueChanged;
                     break;
                 case TextSeparatorEditor tse:
-                    tse.SeparatorChanged -= ValueChanged;
+                    tse.ValueChanged -= ValueChanged;
                     break;
                 case TextEncodingControl url:
                     url.PropertyChanged -= ValueChanged;
@@ -630,10 +634,10 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     rc.PropertyChanged -= ValueChanged;
                     break;
                 case TableauTaskList ttl:
-                    ttl.SelectionChanged -= ValueChanged;
+                    ttl.SelectedItemChanged -= ValueChanged;
                     break;
                 case TableListModel tlm:
-                    tlm.SelectionChanged -= ValueChanged;
+                    tlm.SelectedItemChanged -= ValueChanged;
                     break;
                 case ServerTaskEditor ste:
                     ste.ConfigurationChanged -= ValueChanged;
@@ -698,7 +702,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     pbwe.WorkspaceChanged -= ValueChanged;
                     break;
                 case DatasetControl dsc:
-                    dsc.DatasetChanged -= ValueChanged;
+                    dsc.DataChanged -= ValueChanged;
                     break;
                 case PowerBiCommandExportReportToFileControl pcerf:
                     pcerf.PropertyChanged -= ValueChanged;
@@ -733,9 +737,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ServiceNowColumnMappingEditor sncme:
                     sncme.RemoveChanged(ValueChanged);
                     break;
-                case FilteredItemComboBox ficb:
-                    ficb.SelectionChanged -= ValueChanged;
-                    break;
                 case ImportServiceNowCommandTableControl iscmdtblc:
                     iscmdtblc.PropertyChanged -= ValueChanged;
                     break;
@@ -747,7 +748,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                         GrabControlUnsubscribe(new[] {ctlncntnr.Child});
                     break;
                 case ParameterListEditor prle:
-                    prle.RemoveParameterChangedHandler(ValueChanged);
+                    prle.RemoveChanged(ValueChanged);
                     break;
                 case Panel panel:
                     GrabControlUnsubscribe(panel.Children);

@@ -96,9 +96,17 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
 
     protected override string InvalidPathMessage => "Please enter a valid file name.";
 
-    protected override void OnPathTypeChanged() => OnTypifiedPathChanged(EventArgs.Empty);
+    protected override void OnPathTypeChanged()
+        {
+        base.OnPathTypeChanged();
+        OnTypifiedPathChanged(EventArgs.Empty);
+        }
 
-    protected override void OnPathValueChanged() => OnTypifiedPathChanged(EventArgs.Empty);
+    protected override void OnPathValueChanged()
+        {
+        base.OnPathValueChanged();
+        OnTypifiedPathChanged(EventArgs.Empty);
+        }
 
     protected override string ValueToStore(TypifiedPath path, string text) =>
         AllowAutoFormat && path.Type == TypifiedPathType.Path ? text.Trim() : text;

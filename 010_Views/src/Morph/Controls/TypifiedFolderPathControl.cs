@@ -12,23 +12,6 @@ namespace Morph.Controls;
 /// </summary>
 public class TypifiedFolderPathControl : TypifiedPathControlBase
     {
-    #region -- Evs
-
-    public event EventHandler ValueChanged;
-    public event EventHandler TypeChanged;
-
-    protected virtual void OnValueChanged(EventArgs e)
-        {
-        ValueChanged?.Invoke(this, e);
-        }
-
-    protected virtual void OnTypeChanged(EventArgs e)
-        {
-        TypeChanged?.Invoke(this, e);
-        }
-
-    #endregion
-
     #region -- Cons
 
     public TypifiedFolderPathControl() : base(0)
@@ -42,10 +25,6 @@ public class TypifiedFolderPathControl : TypifiedPathControlBase
     protected override bool IsFolder => true;
 
     protected override string InvalidPathMessage => "Please enter a valid folder name.";
-
-    protected override void OnPathTypeChanged() => OnTypeChanged(EventArgs.Empty);
-
-    protected override void OnPathValueChanged() => OnValueChanged(EventArgs.Empty);
 
     protected override void Browse()
         {

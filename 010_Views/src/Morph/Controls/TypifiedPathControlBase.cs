@@ -32,6 +32,23 @@ public abstract class TypifiedPathControlBase : UserControl
 
     #endregion
 
+    #region -- Evs
+
+    public event EventHandler ValueChanged;
+    public event EventHandler TypeChanged;
+
+    protected virtual void OnValueChanged(EventArgs e)
+        {
+        ValueChanged?.Invoke(this, e);
+        }
+
+    protected virtual void OnTypeChanged(EventArgs e)
+        {
+        TypeChanged?.Invoke(this, e);
+        }
+
+    #endregion
+
     #region -- Cons
 
     // extraColumns: the auto-sized columns a derived control adds after the browse button.
@@ -76,9 +93,10 @@ public abstract class TypifiedPathControlBase : UserControl
     // Opens the dialog of the kind and puts the picked path into the text box.
     protected abstract void Browse();
 
-    protected abstract void OnPathTypeChanged();
+    // Raise TypeChanged and ValueChanged (the events the change watchers hook); a derived control adds its own.
+    protected virtual void OnPathTypeChanged() => OnTypeChanged(EventArgs.Empty);
 
-    protected abstract void OnPathValueChanged();
+    protected virtual void OnPathValueChanged() => OnValueChanged(EventArgs.Empty);
 
     // The value stored for what is typed into the box.
     protected virtual string ValueToStore(TypifiedPath path, string text) => text;
