@@ -406,7 +406,7 @@ internal static class CatalogOperations
 
             // The local file is created before the stream is opened, so a failed request leaves an
             // empty or partial file behind.
-            using (FileStream fileStream = File.Open(downloadPath, FileMode.Create))
+            using (FileStream fileStream = System.IO.File.Open(downloadPath, FileMode.Create))
             {
                 using ServerStreamingData streamingData = await conn.ApiClient.CatalogOpenStaticFileDownloadStreamingAsync(conn.ApiSession,
                                                                                                                            ServerLinkManager.GetSelectedServerLink().SelectedSpaceName,
@@ -445,7 +445,7 @@ internal static class CatalogOperations
             // local name.
             string downloadPath = Path.Combine(targetFolder, Path.GetFileName(fileData.Value));
 
-            using (FileStream fileStream = File.Open(downloadPath, FileMode.Create))
+            using (FileStream fileStream = System.IO.File.Open(downloadPath, FileMode.Create))
             {
                 using ServerStreamingData streamingData = await conn.ApiClient.CatalogOpenComputedFileDownloadStreamingAsync(conn.ApiSession,
                                                                                                                              ServerLinkManager.GetSelectedServerLink().SelectedSpaceName,
