@@ -231,7 +231,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     mstpc.PropertyChanged += ValueChanged;
                     break;
                 case IssueAttachmentsEditor iae:
-                    iae.AddChangedHandler(ValueChanged);
+                    iae.AddAttachmentsChanged(ValueChanged);
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
@@ -536,7 +536,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     soc.SelectionChanged -= ValueChanged;
                     break;
                 case RuleListEditor rle:
-                    rle.AddItemsChangedHandler(ValueChanged);
+                    rle.RemoveItemsChangedHandler(ValueChanged);
                     rle.RulesChanged -= ValueChanged;
                     break;
                 case ExportColumnsControl ecc:
@@ -598,7 +598,7 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     mstpc.PropertyChanged -= ValueChanged;
                     break;
                 case IssueAttachmentsEditor iae:
-                    iae.RemoveChangedHandler(ValueChanged);
+                    iae.RemoveAttachmentsChanged(ValueChanged);
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
