@@ -1,29 +1,10 @@
 /// <summary>
 /// The catalog's named texts, read by name (CatalogOperations): the errors shown when an entry is not of the kind
-/// asked for, and the icon names (IconLibrary keys, compared without case) given to the entries by result kind.
-/// Each text is the one its name spells.
+/// asked for. Each text is the one its name spells.
 /// </summary>
 internal static class Catalog_Strings
 {
     public static string Error_CatalogEntryNotDataset => "The catalog entry is not a dataset.";
 
     public static string Error_CatalogEntryNotFile => "The catalog entry is not a file.";
-
-    public static string Icon_Table => "Table";
-
-    public static string Icon_Document => "Document";
-
-    public static string Icon_Link => "Link";
-
-    public static string Icon_Workflow => "Workflow";
-
-    public static string Icon_Folder => "Folder";
-
-    public static string Icon_Calculation => "Calculation";
-
-    public static string Icon_Checklist => "Checklist";
-
-    public static string Icon_DataSheet => "DataSheet";
-
-    public static string Icon_BarCode => "BarCode";
 }
