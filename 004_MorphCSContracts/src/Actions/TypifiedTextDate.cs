@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
@@ -32,6 +33,33 @@ namespace Morph.CSContracts
 		public TypifiedTextDateType Type { get; set; }
 
 		public Boolean HasValue => !String.IsNullOrEmpty(Value);
+
+		/// <summary>
+		/// The date of a Date value, kept in Value as TypifiedDate.DateFormat text (as TypifiedDate
+		/// keeps it): null for another type or text that is no such date; setting it is ignored
+		/// unless Type is Date, and null clears the text.
+		/// </summary>
+		public DateTime? DateValue
+		{
+			get
+			{
+				DateTime date;
+				if (Type == TypifiedTextDateType.Date && DateTime.TryParseExact(Value, TypifiedDate.DateFormat,
+				                                                                CultureInfo.InvariantCulture,
+				                                                                DateTimeStyles.None, out date))
+				{
+					return date;
+				}
+				return null;
+			}
+			set
+			{
+				if (Type == TypifiedTextDateType.Date)
+				{
+					Value = value.HasValue ? value.Value.ToString(TypifiedDate.DateFormat, CultureInfo.InvariantCulture) : String.Empty;
+				}
+			}
+		}
 
 		/// <summary>
 		/// The text the value stands for: the literal text or date text as stored, the parameter's

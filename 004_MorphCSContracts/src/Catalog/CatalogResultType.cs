@@ -86,6 +86,9 @@ public enum CatalogResultType
 	Chart = 24,
 	[Description("Cross table")]
 	CrossTable = 25,
+	// An OpenDocument spreadsheet sheet, which the catalog picker adds to its types on request; new value after the last.
+	[Description("ODS sheet")]
+	OdsSheet = 26,
 	// The names the main tabs read for a workflow (opened as a project), a web link (opened as its URL) and a
 	// remote folder (opened in the file manager).
 	WorkflowProject = Workflow,

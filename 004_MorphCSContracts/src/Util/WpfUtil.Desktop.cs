@@ -128,7 +128,7 @@ namespace Morph.CSContracts.Util
             return FindItemControl<Control>(itemsControl, itemOrIndex, controlName, isItem);
         }
 
-        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName = null, bool isItem = true) where T : FrameworkElement
+        public static T FindItemControl<T>(ItemsControl itemsControl, object itemOrIndex, string controlName = null, bool isItem = true) where T : DependencyObject
         {
             if (itemsControl == null)
                 return null;
@@ -141,10 +141,24 @@ namespace Morph.CSContracts.Util
                 element.ApplyTemplate();
             foreach (T child in FindVisualChildren<T>(container))
             {
-                if (controlName == null || child.Name == controlName)
+                if (controlName == null || ElementName(child) == controlName)
                     return child;
             }
+            // A row or column definition stands in no visual tree: it is a logical child of the grid that holds it.
+            foreach (FrameworkElement panel in FindVisualChildren<FrameworkElement>(container))
+            {
+                foreach (object logical in LogicalTreeHelper.GetChildren(panel))
+                {
+                    if (logical is T found && !(logical is Visual) && (controlName == null || ElementName(found) == controlName))
+                        return found;
+                }
+            }
             return null;
+        }
+
+        private static string ElementName(DependencyObject element)
+        {
+            return element is FrameworkElement frameworkElement ? frameworkElement.Name : (element as FrameworkContentElement)?.Name;
         }
 
         public static T FindFirstVisualChild<T>(DependencyObject parent) where T : DependencyObject
