@@ -56,7 +56,7 @@ namespace Views
                 // gets a single 24-unit line.
                 if (p is TextParameter parameter && parameter.MultiLine)
                 {
-                    panel.Children.Add(ControlFactory.CreateMultiLineTextBox(value, null, 72, null, HorizontalAlignment.Stretch, VerticalAlignment.Stretch, true, null));
+                    panel.Children.Add(ControlFactory.CreateTextBox(value, null, 72, null, HorizontalAlignment.Stretch, VerticalAlignment.Stretch, true, null));
                 }
                 else
                 {

@@ -68,7 +68,7 @@ internal sealed class ParameterPanel2 : UserControl
             }
             else
             {
-                _PropertiesPanel.Children.Add(global::ControlFactory.CreateSingleLineTextBox(parameter.Value, null, 24,
+                _PropertiesPanel.Children.Add(global::ControlFactory.CreateTextBox(parameter.Value, null, 24,
                     null, HorizontalAlignment.Stretch, VerticalAlignment.Center, null, true));
             }
         }
