@@ -20,7 +20,7 @@ namespace ActionViews
         {
             // The timer is created stopped and keeps the interval read here; later changes to
             // Interval do not reach it.
-            timer = ControlFactory.ixz(Interval, false, OnTimerTick);
+            timer = ControlFactory.CreateTimer(Interval, false, OnTimerTick);
         }
 
         public List<ImageSource> GetFrames() => frames;
