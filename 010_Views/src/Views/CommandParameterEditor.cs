@@ -86,10 +86,10 @@ namespace Views
         _value.Value = _text;
         RaiseValueChanged(System.EventArgs.Empty);
       };
-      _textBox = ControlFactory.CreateTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, onTextChanged, false);
+      _textBox = ControlFactory.CreateActionTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, onTextChanged, false);
       _textBox.ConfigureSyncAction(ResourceLoader.GetImage(ResourceStrings.ResolveString(548606018)), ResourceStrings.ResolveString(548637944), OnEditBoxTextChanged);
       _textBox.AddToGrid(grid, 0, 0);
-      _variableBox = ControlFactory.CreateTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, OnVariableBoxOnTextChanged, false);
+      _variableBox = ControlFactory.CreateActionTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, OnVariableBoxOnTextChanged, false);
       _variableBox.AddToGrid(grid, 0, 0);
       _arrayComboBox = new MissableItemComboBox {Height = 24};
       _arrayComboBox.SelectionChanged += OnArrayComboBoxOnSelectionChanged;
@@ -314,7 +314,7 @@ namespace Views
       if (!_supportedTextEditorVariables.IsEnumerableNullOrEmpty())
       {
         object textItem = text;
-        var result = VariablePickerDialog.ShowPicker(_supportedTextEditorVariables, ref textItem, null, Localizer.Localize("VariableList"), Window.GetWindow(this));
+        var result = SelectFromItemsWindow.ShowPicker(_supportedTextEditorVariables, ref textItem, null, Localizer.Localize("VariableList"), Window.GetWindow(this));
         // A cancelled picker returns an empty string.
         return result ? textItem.ToString() : string.Empty;
       }
