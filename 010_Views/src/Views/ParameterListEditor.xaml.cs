@@ -190,7 +190,7 @@ internal sealed partial class ParameterListEditor : UserControl
                 return false;
         }
 
-        if (!ValidationHelper.ValidateContent(GetParameters().Select(s => s.ParameterName), GetControl, Localizer.Localize(ResourceStrings.ResolveString(548569492)), Localizer.Localize(ResourceStrings.ResolveString(548616523)), takeFocus))
+        if (!ValidationHelper.ValidateUnique(GetParameters().Select(s => s.ParameterName).ToList(), GetControl, Localizer.Localize(ResourceStrings.ResolveString(548569492)), Localizer.Localize(ResourceStrings.ResolveString(548616523)), takeFocus))
             return false;
 
         return true;
