@@ -14,7 +14,7 @@ namespace ActionViews
             DisplayValuePropertyName = "EnglishNameFormatted";
 
             SetColumns([
-                new ColumnDefinition(string.Empty, "EnglishNameFormatted")
+                new ColumnSpec(string.Empty, "EnglishNameFormatted")
                 ]);
         }
 

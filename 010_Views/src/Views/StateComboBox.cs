@@ -22,7 +22,7 @@ namespace Views
             AllowFilter = true;
             ShowColumnHeaders = false;
             DisplayValuePropertyName = ResourceStrings.GetString(-1197617730);
-            var columns = new List<ColumnInfo>() { new ColumnInfo(string.Empty, ResourceStrings.GetString(-1197617730)), };
+            var columns = new List<ColumnSpec>() { new ColumnSpec(string.Empty, ResourceStrings.GetString(-1197617730)), };
             SetColumns(columns);
         }
 
