@@ -37,7 +37,7 @@ namespace AnalysisPanels
 
             if (e.ClickCount == 2)
             {
-                DialogHelper.ShowInfo(ResourceStrings.GetString(930878641), this);
+                Views.MessageService.ShowInfo(ResourceStrings.GetString(930878641), this);
             }
         }
 
@@ -87,7 +87,7 @@ namespace AnalysisPanels
             }
             catch (Exception ex)
             {
-                DialogHelper.ShowError(string.Format(ResourceStrings.GetString(930878477), ex.Message), this);
+                Views.MessageService.ShowError(string.Format(ResourceStrings.GetString(930878477), ex.Message), this);
             }
         }
 

@@ -68,8 +68,8 @@ namespace App {
     private void OnLinkPreviewMouseMove(object e, System.Windows.Input.MouseEventArgs s)
     {
       // A drag starts only while the left button is still held and a press was recorded on the
-      // link; LayoutHelper.iyz is given the start point, the current point and 20 for both axes.
-      if(s.LeftButton == System.Windows.Input.MouseButtonState.Pressed && dragStartPoint.HasValue && LayoutHelper.iyz(dragStartPoint.Value, s.GetPosition((System.Windows.IInputElement) this), new System.Nullable<double>(20), new System.Nullable<double>(20)))
+      // link; ControlsUtil.IsBigMouseMove is given the start point, the current point and 20 for both axes.
+      if(s.LeftButton == System.Windows.Input.MouseButtonState.Pressed && dragStartPoint.HasValue && Morph.Util.ControlsUtil.IsBigMouseMove(dragStartPoint.Value, s.GetPosition((System.Windows.IInputElement) this), new System.Nullable<double>(20), new System.Nullable<double>(20)))
       {
         // Clearing the start point first means one press raises at most one drag start, however
         // far the mouse moves afterwards.

@@ -87,7 +87,7 @@ namespace Views
                     {
                         // A drag counts once the pointer has moved past 3 units horizontally or
                         // vertically from the press point.
-                        if (ItemHighlighter.HasDragOccurred(lastMouseDown.Value, v.GetPosition(this), 3, 3))
+                        if (Morph.Util.ControlsUtil.IsBigMouseMove(lastMouseDown.Value, v.GetPosition(this), 3, 3))
                         {
                             // Cleared before raising DragMoved so that one press raises the event
                             // at most once, even while the mouse keeps moving.

@@ -44,7 +44,7 @@ namespace App.Views
             {
                 // 20 is the threshold in device-independent units passed as both the horizontal
                 // and the vertical limit; movement within it does not start a drag.
-                if(this.dragStartPoint != null && ControlFinder.jlp(this.dragStartPoint.Value, e.GetPosition(this), 20d, 20d))
+                if(this.dragStartPoint != null && Morph.Util.ControlsUtil.IsBigMouseMove(this.dragStartPoint.Value, e.GetPosition(this), 20d, 20d))
                 {
                     this.dragStartPoint = null;
                     this.OnDragStarted(e);
