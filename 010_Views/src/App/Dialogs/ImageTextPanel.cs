@@ -163,7 +163,7 @@ namespace App.Dialogs
         public void AddIconButton( Thickness? buttonMargin, bool isFocusable )
         {
             AddImageButton(
-                ResourceKeys.GetImage( "MenuButtonSmall.png" ),
+                ResourceLoader.GetImage( "MenuButtonSmall.png" ),
                 "Copy text to clipboard",
                 24, 24,
                 buttonMargin, new Thickness( 0 ),
