@@ -356,7 +356,7 @@ namespace Views
                     DbColumnComboBox comboBox = WpfUtil.FindItemControl<DbColumnComboBox>(mappingItemsControl, item, "DbColumnComboBox", true);
                     if (comboBox != null && comboBox.GetCurrentSelection() == null && comboBox.GetGridItems() != null)
                     {
-                        List<DbColumn> availableColumns = comboBox.GetGridItems().ToList();
+                        List<DbColumn> availableColumns = comboBox.GetGridItems().Cast<DbColumn>().ToList();
                         DbColumn column = availableColumns.SingleOrDefault(c => c.Name == item.ColumnName) ??
                                      availableColumns.FirstOrDefault(c => StringUtil.AreStringsEqualCaseInsensitive(c.Name, item.ColumnName));
                         comboBox.SelectItem(column);
@@ -501,14 +501,14 @@ namespace Views
             columnsLoaded?.Invoke(this, args);
         }
 
-        protected virtual void OnErrorOccurred(ErrorEventArgs args)
+        protected virtual void OnErrorOccurred(ExceptionEventArgs2 args)
         {
             errorOccurred?.Invoke(this, args);
         }
 
         protected virtual void OnErrorOccurred(Exception exception)
         {
-            OnErrorOccurred(new ErrorEventArgs(exception));
+            OnErrorOccurred(new ExceptionEventArgs2(exception));
         }
 
         protected virtual void OnMessageRaised(StringEventArgs args)
