@@ -5,6 +5,7 @@ namespace Workbench {
     using System.Windows.Controls;
     using System.Windows.Media;
     using System.Windows.Media.TextFormatting;
+    using Morph.CSContracts;
     using Morph.CSContracts.Util;
 
     /// <summary>

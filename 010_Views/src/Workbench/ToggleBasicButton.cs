@@ -4,6 +4,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Controls;
 using System.Windows.Shapes;
+using Morph.CSContracts;
 using Morph.CSContracts.Util;
 
 namespace Workbench {
