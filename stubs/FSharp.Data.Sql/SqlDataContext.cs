@@ -164,6 +164,16 @@ namespace FSharp.Data.Sql.Runtime
             public ISqlDataContext DataContext { get; }
         }
 
+        // The server's services share the database file, each on a connection of its own: a read or write that meets
+        // another connection's lock waits for it (as a database server would) instead of failing at once.
+        private static void Open(SQLiteConnection connection)
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "PRAGMA busy_timeout = 10000";
+            command.ExecuteNonQuery();
+        }
+
         private static string TableName(string table) => table.StartsWith("main.", StringComparison.OrdinalIgnoreCase) ? table.Substring(5) : table;
 
         private static string Quote(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
@@ -173,7 +183,7 @@ namespace FSharp.Data.Sql.Runtime
             var rows = new List<SqlEntity>();
             using (var connection = new SQLiteConnection(this.connectionString))
             {
-                connection.Open();
+                Open(connection);
                 using var command = connection.CreateCommand();
                 command.CommandText = "SELECT rowid AS \"__rowid\", * FROM " + Quote(TableName(table));
                 using var reader = command.ExecuteReader();
@@ -212,7 +222,7 @@ namespace FSharp.Data.Sql.Runtime
             lock (this.sync) entities = this.pending.ToArray();
             using (var connection = new SQLiteConnection(this.connectionString))
             {
-                connection.Open();
+                Open(connection);
                 using var transaction = connection.BeginTransaction();
                 foreach (var entity in entities)
                 {
