@@ -795,7 +795,7 @@ namespace Morph.Workflow.WorkArea
 
     public bool CanFitColumns => SelectedTableControl != null && SelectedTableControl.CanFitColumns;
 
-    public bool CanGoToRow => SelectedTableControl?.TableView.DataGrid.RowsCount > 0;
+    public bool CanGoToRow => SelectedTableControl?.TableView.DataGrid.GetRowCount() > 0;
 
     /// <summary>
     /// Shows GoToRow dialog
@@ -814,7 +814,7 @@ namespace Morph.Workflow.WorkArea
     /// <summary>
     /// Indicates whether search dataset command is available
     /// </summary>
-    public bool CanSearchDataset => SelectedTableControl?.TableView.DataGrid.RowsCount > 0;
+    public bool CanSearchDataset => SelectedTableControl?.TableView.DataGrid.GetRowCount() > 0;
 
     /// <summary>
     /// Shows the text search for the selected table
