@@ -126,7 +126,7 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
         if (GetContext() != null && GetCondition() != null && GetCondition().Column != null)
         {
             // This can return null when the context has no integration schema.
-            return GetContext().GetIntegrationSchema()?.GetValuesCallback(ct, makeRequest);
+            return GetContext().GetBuilder()?.GetValuesCallback(ct, makeRequest);
         }
 
         // When there is no context, condition or column, this returns a task that is created but
@@ -139,7 +139,7 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
     {
         if (GetContext() != null && GetCondition() != null && GetCondition().Column != null)
         {
-            GetContext().GetIntegrationSchema()?.CancelGetValuesCallback();
+            GetContext().GetBuilder()?.CancelGetValuesCallback();
         }
     }
 
@@ -218,12 +218,12 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
 
         // The pre-filter flag is passed by ref so the dialog can change it; it is written back to
         // the schema only when the dialog returns true.
-        bool preFilterValues = GetContext().GetIntegrationSchema().PreFilterValues;
+        bool preFilterValues = GetContext().GetBuilder().PreFilterValues;
 
         if (Morph.Conditions.ConditionEqualsDialog.ShowConditionEqualsDialog(
-            GetConditionToken(), tmp, ref v, GetValues, GetValuesCancelled, GetContext().GetIntegrationSchema().GetValuesErrorDescription, Window.GetWindow(GetContext()), ref preFilterValues))
+            GetConditionToken(), tmp, ref v, GetValues, GetValuesCancelled, GetContext().GetBuilder().GetValuesErrorDescription, Window.GetWindow(GetContext()), ref preFilterValues))
         {
-            GetContext().GetIntegrationSchema().PreFilterValues = preFilterValues;
+            GetContext().GetBuilder().PreFilterValues = preFilterValues;
 
             string z = GetValueAsString(v);
             // A null string from the dialog means no value was picked or the cell was empty, so it

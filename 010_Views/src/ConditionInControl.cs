@@ -59,7 +59,7 @@ internal sealed class ConditionInControl : ConditionEditorBase
 
         // Yields null when the module is null, so callers must handle a null task as well as a
         // null result.
-        return GetContext().GetModule()?.GetValuesCallback.Invoke(tokenToFilter, tokenFilterChanged);
+        return GetContext().GetBuilder()?.GetValuesCallback.Invoke(tokenToFilter, tokenFilterChanged);
     }
 
     /// <summary>
@@ -74,7 +74,7 @@ internal sealed class ConditionInControl : ConditionEditorBase
             return;
         }
 
-        GetContext().GetModule()?.CancelGetValuesCallback.Invoke();
+        GetContext().GetBuilder()?.CancelGetValuesCallback.Invoke();
     }
 
     public ConditionIn Condition()
@@ -126,23 +126,23 @@ internal sealed class ConditionInControl : ConditionEditorBase
         var toToken = (ConditionToken)GetConditionToken().Clone();
 
         var propertiesChanged = false;
-        var preFilterValues = GetContext().GetModule().PreFilterValues;
+        var preFilterValues = GetContext().GetBuilder().PreFilterValues;
         // For a missing column, no value callbacks are passed, so the dialog cannot fetch values.
         var confirmed = !GetConditionToken().Column.IsMissing
             ? ConditionInDialog.ShowConditionInDialog(toToken, columnFormat,
-                GetContext().GetModule().ParametersProvider, GetConditionInValuesAsync,
+                GetContext().GetBuilder().ParametersProvider, GetConditionInValuesAsync,
                 CancelGetConditionInValuesAsync,
-                GetContext().GetModule().GetValuesErrorDescription,
+                GetContext().GetBuilder().GetValuesErrorDescription,
                 owner, ref propertiesChanged, ref preFilterValues)
             : ConditionInDialog.ShowConditionInDialog(toToken, columnFormat,
-                GetContext().GetModule().ParametersProvider, null, null,
-                GetContext().GetModule().GetValuesErrorDescription,
+                GetContext().GetBuilder().ParametersProvider, null, null,
+                GetContext().GetBuilder().GetValuesErrorDescription,
                 owner, ref propertiesChanged, ref preFilterValues);
 
         if (confirmed)
         {
             // Prefilter values are stored on confirm even when no property changed.
-            GetContext().GetModule().PreFilterValues = preFilterValues;
+            GetContext().GetBuilder().PreFilterValues = preFilterValues;
             // The condition-changed event is raised before the token is replaced, and the
             // refresh only after validation.
             if (propertiesChanged)

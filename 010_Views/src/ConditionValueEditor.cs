@@ -75,7 +75,7 @@ internal sealed class ConditionValueEditor : UserControl
 
     public ConditionValueEditor(ConditionItemControl item, Boolean includeNow = false)
     {
-        mConditionToken = item.GetConditionToken();
+        mConditionToken = item.GetToken();
         Grid lOuterGrid = new Grid();
         // Column 0 takes the remaining width for whichever input is shown, and column 1 is sized
         // to the type selector.
@@ -124,7 +124,7 @@ internal sealed class ConditionValueEditor : UserControl
         {
             Height = 24,
             Margin = new Thickness(0),
-            ParametersProvider = item.GetContext().ParametersProvider
+            ParametersProvider = item.GetBuilder().ParametersProvider
         };
         mParameterComboBox.SelectionChanged += On_ParameterComboBox_SelectionChanged;
         WpfUtil.AddToGrid(mParameterComboBox, lOuterGrid, 0, 0, 1, 1);
