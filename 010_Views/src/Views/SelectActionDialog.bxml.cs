@@ -73,7 +73,7 @@ internal sealed partial class SelectActionDialog : DialogWindowBase
         {
           // Windows line breaks in notes become a marker the list displays; a null Note would
           // throw here.
-          SelectActionListItem actionListItem = new SelectActionListItem(ActionSettings.GetActionImage(action1), action1.LongDisplayName, action1.Table?.Name, action1.Module?.Name, action1.Note.Replace("\r\n", "<LINE_BREAK>"), action1);
+          SelectActionListItem actionListItem = new SelectActionListItem(ActionRegistry.GetActionImage(action1), action1.LongDisplayName, action1.Table?.Name, action1.Module?.Name, action1.Note.Replace("\r\n", "<LINE_BREAK>"), action1);
           selectActionListItemList.Add(actionListItem);
         }
       }
