@@ -147,7 +147,7 @@ namespace Views
             var row = ControlFactory.CreateDockPanel(true, null, null);
 
             // TextBox
-            var textBox = ControlFactory.hgy(text, null, 24,
+            var textBox = ControlFactory.CreateActionTextBox(text, null, 24,
                 new Thickness(0, 3, 0, 3), HorizontalAlignment.Stretch,
                 VerticalAlignment.Center,
                 OnItemTextChanged, false);
@@ -235,7 +235,7 @@ namespace Views
             // Skipping is the default, because skipItemValidation starts as true.
             if (!SkipItemValidation)
             {
-                if (!ValidationHelper.pcq(items, FindTextBox, itemName, listName, onInvalid))
+                if (!ValidationHelper.ValidateUnique(items, FindTextBox, itemName, listName, onInvalid))
                 {
                     return false;
                 }
@@ -471,7 +471,7 @@ namespace Views
 
         public bool EditItemsInDialog()
         {
-            return ListReorderDialog<string>.pix(GetItems(), string.Empty,
+            return ListReorderDialog<string>.Show(GetItems(), string.Empty,
                 ResourceStrings.ResolveString(548604040),
                 ResourceStrings.ResolveString(548604086),
                 null, null, Window.GetWindow(this));
