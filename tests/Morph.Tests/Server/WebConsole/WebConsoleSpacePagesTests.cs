@@ -32,7 +32,14 @@ public class WebConsoleSpacePagesTests
                 { Headers = { { "X-TordaNix-Auth", admin } }, Content = new StringContent(patch, Encoding.UTF8, "application/json-patch+json") });
             var user = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
             HttpRequestMessage Page(string space) => new(HttpMethod.Get, $"/space/{space}/pages/doccontent/docs/index.html") { Headers = { { "Cookie", "X-TordaNix-Auth=" + user } } };
+            // The changed features may reach the page route a moment after the PATCH answers: wait for it (up to ten
+            // seconds).
             var page = await browser.SendAsync(Page("Default"));
+            for (var i = 0; i < 100 && !page.IsSuccessStatusCode; i++)
+            {
+                await Task.Delay(100);
+                page = await browser.SendAsync(Page("Default"));
+            }
             var unknown = await browser.SendAsync(Page("Nowhere"));
 
             Assert.True(turnedOn.IsSuccessStatusCode, await turnedOn.Content.ReadAsStringAsync());
