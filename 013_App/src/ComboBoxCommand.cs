@@ -36,8 +36,6 @@ internal abstract partial class CommandBase
         return copy;
     }
 
-    public System.Windows.Media.ImageSource Image { get; private set; }
-
     /// <summary>
     /// Name, command and project come from attributes; Element must not be null, because its
     /// parameters child is read directly.
