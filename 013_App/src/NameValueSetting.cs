@@ -74,4 +74,12 @@ internal class NameValueSetting : IXmlPersistable
 	{
 		error = message;
 	}
+	/// <summary>
+	/// The error a run found in this value (SetError), which the run tab's ParameterListPanel shows on the value's
+	/// editor (the older launcher's ParameterPanel reads JobParameter.ErrorMessage at the same step).
+	/// </summary>
+	public string? GetMissingReplacementOption()
+	{
+		return error;
+	}
 }

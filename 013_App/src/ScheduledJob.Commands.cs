@@ -1,6 +1,9 @@
+using System;
+using Morph.CSContracts.Errors;
+
 /// <summary>
 /// The job commands the launcher window calls: disabling and enabling set IsDisabled and notify the status, as
-/// Reschedule does; cancelling cancels the job's run session, if it has one.
+/// Reschedule does; cancelling cancels the job's run session, if it has one; refreshing clears its errors.
 /// </summary>
 internal sealed partial class ScheduledJob
 {
@@ -21,5 +24,14 @@ internal sealed partial class ScheduledJob
     public void Cancel()
     {
         Session?.Cancel();
+    }
+
+    /// <summary>
+    /// Clears the job's errors (the run tab calls it when it discards a run's outcome, at the step where the older
+    /// launcher's run tab calls Job.ClearErrors); the status is notified when errors were held.
+    /// </summary>
+    public void Refresh()
+    {
+        Errors = Array.Empty<Error>();
     }
 }

@@ -11,8 +11,8 @@ namespace App.Controls;
 /// <summary>
 /// The value editor of one job parameter in the launcher, as JobParameterEditor.CreateValueEditor makes it for the
 /// project job dialog and the run tab's ParameterListPanel: one of the Morph.Parameters value controls, shown under
-/// the parameter's label and above its note. A value control sets its inner editor as Content; this control keeps
-/// that editor in the middle row of its own layout.
+/// the parameter's label and above its note, and above the error a run found in the value, if any. A value control
+/// sets its inner editor as Content; this control keeps that editor in the second row of its own layout.
 /// </summary>
 internal abstract class ParameterValueControl : ParameterValueControlBase
 {
@@ -20,11 +20,12 @@ internal abstract class ParameterValueControl : ParameterValueControlBase
     private readonly Border _editorHost = new Border();
     private readonly TextBlock _label;
     private readonly NoteViewControl _note;
+    private readonly TextBlock _error;
     private ParameterBase _parameter;
 
     protected ParameterValueControl()
     {
-        WpfUtil.AddGridRows(_layout, GridLength.Auto, GridLength.Auto, GridLength.Auto);
+        WpfUtil.AddGridRows(_layout, GridLength.Auto, GridLength.Auto, GridLength.Auto, GridLength.Auto);
 
         _label = ControlFactory.CreateTextBlock(string.Empty, new Thickness(0, 0, 0, 5), HorizontalAlignment.Stretch,
             VerticalAlignment.Center, false, true, false, null, null);
@@ -36,6 +37,12 @@ internal abstract class ParameterValueControl : ParameterValueControlBase
         _note = new NoteViewControl { Margin = new Thickness(0, 3, 0, 0) };
         WpfUtil.SetVisibility(false, _note);
         WpfUtil.AddToGrid(_note, _layout, 0, 2);
+
+        _error = ControlFactory.CreateTextBlock(string.Empty, new Thickness(0, 3, 0, 0), HorizontalAlignment.Stretch,
+            VerticalAlignment.Center, false, true, false, null, null);
+        _error.Foreground = System.Windows.Media.Brushes.Red;
+        WpfUtil.SetVisibility(false, _error);
+        WpfUtil.AddToGrid(_error, _layout, 0, 3);
 
         Content = _layout;
     }
@@ -78,6 +85,16 @@ internal abstract class ParameterValueControl : ParameterValueControlBase
     {
         _note.SetNote(note);
         WpfUtil.SetVisibility(!string.IsNullOrEmpty(note), _note);
+    }
+
+    /// <summary>
+    /// Shows the error a run found in the value (NameValueSetting.GetMissingReplacementOption: App.Controls.MainWindow
+    /// sets it when a command cannot fill the value, or the value does not evaluate) under the editor.
+    /// </summary>
+    public void SetMissingReplacementType(string message)
+    {
+        _error.Text = message;
+        WpfUtil.SetVisibility(!string.IsNullOrEmpty(message), _error);
     }
 
     public void SetProjectPath(string projectFilePath)
