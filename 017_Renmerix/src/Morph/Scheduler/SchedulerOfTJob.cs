@@ -9,7 +9,7 @@ namespace Morph.Scheduler
 {
     /// <summary>
     /// The desktop scheduler: watches the jobs of the attached collections and raises
-    /// <see cref="OnScheduledStart"/> with each job whose scheduled time has come; the handler runs it.
+    /// <see cref="OnScheduledStart"/> with each job whose scheduled time has come.
     /// </summary>
     public class Scheduler<TJob> where TJob : class, ISchedulable<TJob>
     {
