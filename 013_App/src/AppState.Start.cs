@@ -77,7 +77,7 @@ internal static partial class AppState
 
   /// <summary>
   /// An exception nothing caught is shown and ends the program (exit code 1 from another thread), as the older
-  /// launcher did.
+  /// launcher did; the configuration is then read-only (IsConfigurationReadOnly).
   /// </summary>
   public static void RegisterExceptionHandlers()
   {
@@ -89,6 +89,7 @@ internal static partial class AppState
   {
     Mouse.OverrideCursor = null;
     MessageDialogs.ShowException((Exception)e.ExceptionObject, (Window)null);
+    isErrorShutdown = true;
     Application.Current.Shutdown(1);
   }
 
@@ -97,6 +98,7 @@ internal static partial class AppState
     Mouse.OverrideCursor = null;
     e.Handled = true;
     MessageDialogs.ShowException(e.Exception, (Window)null);
+    isErrorShutdown = true;
     Application.Current?.Shutdown();
   }
 

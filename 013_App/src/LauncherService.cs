@@ -35,13 +35,13 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     /// </summary>
     public override Task<Empty> ReloadDataConnectors(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppState.GetInstance().LoadDataConnectors);
+        InvokeOnUiThread(AppState.GetInstance().RefreshServer);
         return Task.FromResult(new Empty());
     }
 
     public override Task<Empty> ReloadServerLinks(Empty request, ServerCallContext context)
     {
-        InvokeOnUiThread(AppState.GetInstance().LoadServerLinks);
+        InvokeOnUiThread(AppState.GetInstance().RefreshServerAsync);
         return Task.FromResult(new Empty());
     }
 

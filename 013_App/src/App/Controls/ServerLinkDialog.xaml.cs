@@ -35,13 +35,13 @@ namespace App.Controls
                 SetRadioDefaultServer(AppState.GetConfiguration().UseDefaultServerLink);
 
                 // init space combo
-                serverList.SelectionChanged -= OnServerListSelectionChanged;
+                serverList.SelectedItemChanged -= OnServerListSelectionChanged;
                 // When the default link is used, empty host and space names are passed so no list
                 // entry is preselected.
                 serverList.LoadServers(AppState.GetServerConfigurationReader().ReadServerLinks(), AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().ServerHostAndPort, AppState.GetConfiguration().UseDefaultServerLink ? string.Empty : AppState.GetConfiguration().SpaceName);
 
                 // hook event after init call
-                serverList.SelectionChanged += OnServerListSelectionChanged;
+                serverList.SelectedItemChanged += OnServerListSelectionChanged;
             }
             catch (Exception e)
             {
@@ -74,17 +74,14 @@ namespace App.Controls
                 var settingsChanged = SaveServerSpaceSelection();
 
                 // store in settings class
-                AppState.DeserializeSettingsFileAndGetModified();
+                AppState.SaveConfiguration();
 
                 // The monitor is only restarted when the server link actually changed; changing
                 // only the tags option or autodial keeps the current connection.
                 if (settingsChanged)
                 {
-                    // dispose connection
-                    AppState.GetDispatcherMonitor().Disconnect();
-
-                    // invoke monitor
-                    AppState.GetDispatcherMonitor().StartMonitor();
+                    // dispose connection and connect again
+                    AppState.GetInstance().SyncServerAsync();
                 }
 
                 DialogResult = true;
@@ -101,9 +98,9 @@ namespace App.Controls
         /// <returns>True if the default server is used or a server space is selected.</returns>
         private bool ValidateComboSpace()
         {
-            // RequireSelection only runs when the other server option is chosen, so the default
+            // EnsureSelected only runs when the other server option is chosen, so the default
             // link never needs a selected space.
-            return RadioDefaultServer() || serverList.RequireSelection("Selection server space", null);
+            return RadioDefaultServer() || serverList.EnsureSelected("Selection server space", null);
         }
 
         /// <summary>
@@ -245,7 +242,7 @@ namespace App.Controls
         /// <returns>The value.</returns>
         private ServerSpace GetServerSpace()
         {
-            return serverList.GetSelectedItem();
+            return serverList.GetCurrentSelection();
         }
 
         /// <summary>

@@ -4,18 +4,18 @@ using Morph.CSContracts.ServerLink;
 
 namespace App.Controls
 {
-	internal sealed class ServerSpaceList : LookupControl<ServerSpace>
+	internal sealed class ServerSpaceList : FilterableDropDown<ServerSpace>
 	{
 		private readonly ServerSpaceComparer comparer = new ServerSpaceComparer { CompareServerHostAndPort = true };
 
 		public ServerSpaceList()
 		{
-			SetValueHeader(ResourceStrings.Get(-1182760389));
-			SetFallbackValuePath(ResourceStrings.Get(-1182743528));
-			SetLabelHeader(ResourceStrings.Get(-1182760441));
-			SetLabelBindingPath(ResourceStrings.Get(-1182734815));
-			SetSummaryText(ResourceStrings.Get(-1182760421));
-			SetGridFlag(true);
+			SetItemHeader(ResourceStrings.Get(-1182760389));
+			SetItemProperty(ResourceStrings.Get(-1182743528));
+			SetGroupHeader(ResourceStrings.Get(-1182760441));
+			SetGroupProperty(ResourceStrings.Get(-1182734815));
+			SetHeaderText(ResourceStrings.Get(-1182760421));
+			SetIsMultiSelect(true);
 		}
 
 		/// <summary>
@@ -46,7 +46,7 @@ namespace App.Controls
 			}
 			// The comparer also checks host and port, so spaces with the same name on different
 			// servers stay distinct.
-			LoadItems(spaces, selected, comparer, false, 0);
+			SetItems(spaces, selected, comparer, false, 0);
 		}
 	}
 }
