@@ -8,7 +8,7 @@ using System.Windows;
 
 namespace App.Controls
 {
-    public sealed class SingleInstanceApp : Application
+    public sealed partial class SingleInstanceApp : Application
     {
         private Mutex instanceMutex;
         private bool contentLoaded;
