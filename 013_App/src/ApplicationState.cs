@@ -39,8 +39,9 @@ internal static class ApplicationState
     /// </summary>
     public static void RefreshState()
     {
+        // The previous provider is not disposed (as the older launcher left its providers): a run started before may
+        // still use the state provider it handed out.
         lastException = null;
-        repositoryProvider?.Dispose();
         repositoryProvider = null;
         stateProvider = null;
         try
