@@ -2,10 +2,8 @@ using Morph.CSContracts;
 using Morph.CSContracts.FileBrowser;
 using Morph.CSContracts.FileOrigins;
 using Morph.CSContracts.Logging;
-using Morph.CSContracts.Project.FileOrigin;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.MorphServer;
-using Morph.MorphClient;
 using Morph.Server.Sdk.Events;
 using Morph.Wpf.Common.Utils;
 using System;
@@ -164,7 +162,7 @@ namespace Morph.Publish
                     try
                     {
                         var serverFileName = this.ctlFileSelector.SelectedFile.FullPath;
-                        fileOrigin = await new FileOriginService().FetchOriginAsync(connection.ApiClient, connection.ApiSession, this.ctlFileSelector.ctlConnection.SelectedDataConnector, serverFileName, _cts.Token);
+                        fileOrigin = await new FileOriginService().FetchOriginAsync(connection.ApiClient, connection.ApiSession, this.ctlFileSelector.ctlConnection.GetServerLinkTarget(), serverFileName, _cts.Token);
                         XDocument doc;
                         // PreserveWhitespace keeps the downloaded file's whitespace as the server
                         // sent it.
