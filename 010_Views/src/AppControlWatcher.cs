@@ -160,12 +160,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case SelectionOptionControl soc:
                     soc.SelectionChanged += ValueChanged;
                     break;
-                case RuleListEditor rle:
-                    // These editors expose add and remove methods instead of events. Detach has to
-                    // call the matching remove method to undo them.
-                    rle.AddItemsChangedHandler(ValueChanged);
-                    rle.RulesChanged += ValueChanged;
-                    break;
                 case ExportColumnsControl ecc:
                     ecc.DataChanged += ValueChanged;
                     break;
@@ -204,9 +198,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged += ValueChanged;
-                    break;
-                case ItemSelectionControl isc:
-                    isc.SelectionChanged += ValueChanged;
                     break;
                 // A data panel has no change event of its own, so only its Content is walked.
                 case DataPanelBase dpb:
@@ -250,9 +241,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case CallableUnitDefinitionControl cudc:
                     cudc.PropertyChanged += ValueChanged;
-                    break;
-                case WebLocationDefinitionControl wldc:
-                    wldc.PropertyChanged += ValueChanged;
                     break;
                 case TextSeparatorEditor tse:
                     tse.ValueChanged += ValueChanged;
@@ -298,9 +286,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextListEditor ttle:
                     ttle.AddChangedListener(ValueChanged);
                     break;
-                case ValueListEditor vle:
-                    vle.AddChangedHandler(ValueChanged);
-                    break;
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged += ValueChanged;
                     break;
@@ -316,17 +301,8 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case KeyValuePairCollectionEditor kvpcc:
                     kvpcc.PropertyChanged += ValueChanged;
                     break;
-                case CreateListItemCollectionEditor clicc:
-                    clicc.PropertyChanged += ValueChanged;
-                    break;
-                case ContentEditor ce:
-                    ce.ContentChanged += ValueChanged;
-                    break;
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged += TextValueChanged;
-                    break;
-                case OptionsEditor oe:
-                    oe.AddChangeHandler(ValueChanged);
                     break;
                 case ImportODataEditor iode:
                     iode.AddStateChanged(ValueChanged);
@@ -348,9 +324,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ColumnMappingView cmv:
                     cmv.AddMappingChanged(ValueChanged);
-                    break;
-                case SettingsView sv:
-                    sv.AddChangedHandler(ValueChanged);
                     break;
                 case ColumnSelectionView csv:
                     csv.AddChangeListener(ValueChanged);
@@ -535,10 +508,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case SelectionOptionControl soc:
                     soc.SelectionChanged -= ValueChanged;
                     break;
-                case RuleListEditor rle:
-                    rle.RemoveItemsChangedHandler(ValueChanged);
-                    rle.RulesChanged -= ValueChanged;
-                    break;
                 case ExportColumnsControl ecc:
                     ecc.DataChanged -= ValueChanged;
                     break;
@@ -572,9 +541,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ToggleGroup tg:
                     tg.SelectionChanged -= ValueChanged;
-                    break;
-                case ItemSelectionControl isc:
-                    isc.SelectionChanged -= ValueChanged;
                     break;
                 case DataPanelBase dpb:
                     GrabControlUnsubscribe(new[] {dpb.Content});
@@ -617,9 +583,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case CallableUnitDefinitionControl cudc:
                     cudc.PropertyChanged -= ValueChanged;
-                    break;
-                case WebLocationDefinitionControl wldc:
-                    wldc.PropertyChanged -= ValueChanged;
                     break;
                 case TextSeparatorEditor tse:
                     tse.ValueChanged -= ValueChanged;
@@ -665,9 +628,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextListEditor ttle:
                     ttle.RemoveChangedListener(ValueChanged);
                     break;
-                case ValueListEditor vle:
-                    vle.RemoveChangedHandler(ValueChanged);
-                    break;
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged -= ValueChanged;
                     break;
@@ -683,17 +643,8 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case KeyValuePairCollectionEditor kvpcc:
                     kvpcc.PropertyChanged -= ValueChanged;
                     break;
-                case CreateListItemCollectionEditor clicc:
-                    clicc.PropertyChanged -= ValueChanged;
-                    break;
-                case ContentEditor ce:
-                    ce.ContentChanged -= ValueChanged;
-                    break;
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged -= TextValueChanged;
-                    break;
-                case OptionsEditor oe:
-                    oe.RemoveChangeHandler(ValueChanged);
                     break;
                 case ImportODataEditor iode:
                     iode.RemoveStateChanged(ValueChanged);
@@ -715,9 +666,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ColumnMappingView cmv:
                     cmv.RemoveMappingChanged(ValueChanged);
-                    break;
-                case SettingsView sv:
-                    sv.RemoveChangedHandler(ValueChanged);
                     break;
                 case ColumnSelectionView csv:
                     csv.RemoveChangeListener(ValueChanged);
