@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.Conditions;
+using Morph.Wpf.Common.Utils;
 #endregion
 
 
