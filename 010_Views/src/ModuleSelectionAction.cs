@@ -21,9 +21,9 @@ internal sealed class ModuleSelectionAction(Module module, List<string> configBT
         GetAppControl().SwitchFromDiagramMode();
 
         GetModuleBar().SelectModule(TargetModule);
-        // Undo selects the tab by the first path list and redo by the second, so the two lists
-        // must match tabs in the same module.
-        GetWorkArea().TabControl.SelectTabItem(BulletSectionName);
+        // Undo puts the tabs back in the order of the first name list and redo in that of the
+        // second, so both lists must name the groups of the same module.
+        GetWorkArea().TabControl.RestoreGroupOrder(BulletSectionName);
     }
 
     public override void Restore()
@@ -33,7 +33,7 @@ internal sealed class ModuleSelectionAction(Module module, List<string> configBT
         GetAppControl().SwitchFromDiagramMode();
 
         GetModuleBar().SelectModule(TargetModule);
-        GetWorkArea().TabControl.SelectTabItem(BulletSectionText);
+        GetWorkArea().TabControl.RestoreGroupOrder(BulletSectionText);
     }
 
     public override string Description =>
