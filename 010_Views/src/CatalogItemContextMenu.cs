@@ -26,7 +26,7 @@ internal sealed class CatalogItemContextMenu : Views.AnalysisWorkspace
 
     public CatalogItemContextMenu()
     {
-        AnalysisGrid.SetCanSelectCell(CanSelectCell);
+        AnalysisGrid.SetCanSelectCellProvider(CanSelectCell);
     }
 
     private static readonly Brush headerBrushWhenMouseOver;
@@ -225,7 +225,7 @@ internal sealed class CatalogItemContextMenu : Views.AnalysisWorkspace
     {
         // Only cells in the current row can be selected, and only where row commands exist for
         // that column.
-        return AnalysisGrid.GetCurrentRowIndex() == childIndex &&
+        return AnalysisGrid.GetCurrentRow() == childIndex &&
                !CollectionUtil.IsListNullOrEmpty(GetRowCommands(columnIndex));
     }
 
