@@ -7,6 +7,7 @@ using Morph.CSContracts.Logging;
 using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Util;
 using Morph.Workflow.WorkArea;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 
 /// <summary>
 /// Base class for property control on the report designer WorkAreaTabControl.
