@@ -16,6 +16,7 @@ using Morph.FSContracts.Utils;
 using MetaDataset = Morph.CSContracts.MetaDataset;
 
 namespace Morph.Engine
+{
     internal static partial class ExportDb
     {
         /// <summary>
