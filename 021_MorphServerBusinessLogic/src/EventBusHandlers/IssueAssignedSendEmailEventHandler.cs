@@ -5,6 +5,7 @@ using Morph.Server.BusinessLogic.Boards.Issues.Events;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Commands;
 using Morph.Server.FSLogic.EventBusHandlers;
+using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.EmailModels;
@@ -77,7 +78,7 @@ public sealed class IssueAssignedSendEmailEventHandler : QueuedSingleEventHandle
         ServerNameSetting serverName = _emailSendingResolver.SystemCoreSettings.ServerNameSetting;
 
         // Space name and slug are escaped so they form single path segments.
-        FSharpOption<Uri> url = ServerUrlHelper.BuildServerUrl(useSslForServerUrl, serverName, $"space/{Uri.EscapeDataString(message.Space.Name)}/explorer/issue/{Uri.EscapeDataString(issue.Slug)}");
+        FSharpOption<Uri> url = ServerUrlHelper.BuildServerUrl(useSslForServerUrl, serverName, $"space/{Uri.EscapeDataString(((IHasServerSpace)message).Space.Name)}/explorer/issue/{Uri.EscapeDataString(issue.Slug)}");
 
         var emailModel = new IssueAssignedEmailModel(fullName, issue.Slug, issue.Title, description, url);
 

@@ -122,6 +122,11 @@ namespace Morph.Server.BusinessLogic.Services
             return File.OpenRead(_tempFileName);
         }
 
+        /// <summary>
+        /// Each conversion hands out a new read stream over the converter's temp file, so the caller owns it.
+        /// </summary>
+        public bool CallerMustDisposeStream => true;
+
         public void Dispose()
         {
             if (string.IsNullOrWhiteSpace(_tempFileName) || !File.Exists(_tempFileName))

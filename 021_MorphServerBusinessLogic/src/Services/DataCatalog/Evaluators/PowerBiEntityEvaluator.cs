@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Catalog;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.PowerBi;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.FSLogic.Interfaces;
