@@ -56,26 +56,26 @@ public static partial class WebAutomationEnvironmentDtoMapper
         {
             switch (permission)
             {
-                case WebAutomationEvaluatedPermission.AllowViewSpaceDynamicModels:
-                    return WebAutomationPermissionDto.AllowViewSpaceDynamicModels;
+                case WebAutomationEvaluatedPermission.ManageExternalUsers:
+                    return WebAutomationPermissionDto.ManageExternalUsers;
                 
-                case WebAutomationEvaluatedPermission.AllowViewTask:
-                    return WebAutomationPermissionDto.AllowViewTask;
+                case WebAutomationEvaluatedPermission.WebTasksView:
+                    return WebAutomationPermissionDto.WebTasksView;
                 
-                case WebAutomationEvaluatedPermission.AllowViewPublicTask:
-                    return WebAutomationPermissionDto.AllowViewPublicTask;
+                case WebAutomationEvaluatedPermission.WebTaskAdd:
+                    return WebAutomationPermissionDto.WebTaskAdd;
                 
-                case WebAutomationEvaluatedPermission.AllowEditTask:
-                    return WebAutomationPermissionDto.AllowEditTask;
+                case WebAutomationEvaluatedPermission.WebTaskEdit:
+                    return WebAutomationPermissionDto.WebTaskEdit;
                 
-                case WebAutomationEvaluatedPermission.AllowEditPublicTask:
-                    return WebAutomationPermissionDto.AllowEditPublicTask;
+                case WebAutomationEvaluatedPermission.WebTaskDelete:
+                    return WebAutomationPermissionDto.WebTaskDelete;
                 
-                case WebAutomationEvaluatedPermission.AllowViewCtl:
-                    return WebAutomationPermissionDto.AllowViewCtl;
+                case WebAutomationEvaluatedPermission.WebTasksSync:
+                    return WebAutomationPermissionDto.WebTasksSync;
                 
-                case WebAutomationEvaluatedPermission.AllowViewPublicTaskPage:
-                    return WebAutomationPermissionDto.AllowViewPublicTaskPage;
+                case WebAutomationEvaluatedPermission.OrphanWebTaskRemove:
+                    return WebAutomationPermissionDto.OrphanWebTaskRemove;
                 
                 default:
                     throw new NotSupportedException();
