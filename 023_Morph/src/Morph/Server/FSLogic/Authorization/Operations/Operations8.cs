@@ -14,7 +14,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
         /// Viewing the environment needs only the ViewEnvironment operation.
         /// </summary>
         public static IAuthorizationRequirement[] ViewEnvironment { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.ViewEnvironment),
+            new WebAutomationViewEnvironmentAuthorizationRequirement(),
         ];
     }
 
@@ -29,11 +29,11 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
         /// checked on its own, with no organization-level requirement.
         /// </summary>
         public static IAuthorizationRequirement[] PreviewPublicUrl { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.PreviewPublicUrl),
+            new WebSpacePreviewPublicUrlAuthorizationRequirement(),
         ];
 
         public static IAuthorizationRequirement[] CreateWebSpace { get; } = [
-            new OperationAuthorizationRequirement(OperationSpecific.Operation.CreateWebSpace),
+            new CreateWebSpaceAuthorizationRequirement(),
         ];
     }
 }
