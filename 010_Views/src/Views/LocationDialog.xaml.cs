@@ -7,7 +7,6 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Locations;
-using Morph.Global.Configuration;
 using Morph.Wpf.Common.Utils;
 using static Morph.Wpf.Common.Utils.WpfUtil;
 
@@ -268,12 +267,12 @@ namespace Views
 
     private void ReadConfiguration()
     {
-      ConfigurationUtil.ReadWindowLocation(this, FileManagerConfiguration.GetDialogWindowLocation());
+      ConfigurationUtil.ReadWindowLocation(this, Morph.Global.Configuration.FileManagerConfiguration.GetDialogWindowLocation());
     }
 
     private void SaveConfiguration()
     {
-      ConfigurationUtil.SaveWindowLocation(this, FileManagerConfiguration.GetDialogWindowLocation());
+      ConfigurationUtil.SaveWindowLocation(this, Morph.Global.Configuration.FileManagerConfiguration.GetDialogWindowLocation());
     }
 
     public static ILocation ShowLocationDialog(Window pOwner)
