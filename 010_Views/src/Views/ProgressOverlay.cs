@@ -47,6 +47,11 @@ namespace Views
     {
     }
 
+    /// <summary>The overlay as the asset action panel (OpenActionControl) shows it over its tabs while it searches.</summary>
+    internal sealed class StatusOverlay : ProgressOverlay
+    {
+    }
+
     /// <summary>The overlay as the connector repository's progress window shows it while it connects.</summary>
     internal sealed class CtlOperationProgress : ProgressOverlay
     {
