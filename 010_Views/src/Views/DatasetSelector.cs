@@ -112,8 +112,8 @@ namespace Views
 
             AnalysisTab item = tab;
             // The tab's events are not mapped one to one by name: selection changes raise
-            // ItemEdited, an export request raises ItemSaved, a status change raises ItemDeleted
-            // and so on. Keep this mapping in step with the removals in CloseSelectedTab.
+            // CurrentCellChanged, an export request raises NotesChanged, a status change raises
+            // ItemRefreshed and so on. Keep this mapping in step with the removals in CloseSelectedTab.
             item.AddDatasetChangedHandler(this.ItemOnDatasetChanged);
             item.AddSelectionChangedHandler(this.ItemOnEdited);
             item.AddExportRequestedHandler(this.ItemOnSaved);
@@ -396,21 +396,21 @@ namespace Views
         /// </summary>
         public event ObjectEventHandler<Tuple<AnalysisTab, IDataset>> DatasetChanged;
 
-        public event ObjectEventHandler<AnalysisTab> ItemEdited;
+        public event ObjectEventHandler<AnalysisTab> CurrentCellChanged;
 
-        public event ObjectEventHandler<AnalysisTab> ItemSaved;
-
-        public event ObjectEventHandler<AnalysisTab> ItemDeleted;
-
-        public event ObjectEventHandler<AnalysisTab> ItemExported;
-
-        public event ObjectEventHandler<AnalysisTab> ItemShared;
+        public event ObjectEventHandler<AnalysisTab> NotesChanged;
 
         public event ObjectEventHandler<AnalysisTab> ItemRefreshed;
 
-        public event ObjectEventHandler<AnalysisTab> ItemClosed;
+        public event ObjectEventHandler<AnalysisTab> RefreshRequested;
 
-        public event ObjectEventHandler<AnalysisTab> ItemPrinted;
+        public event ObjectEventHandler<AnalysisTab> ResultChanged;
+
+        public event ObjectEventHandler<AnalysisTab> UsageChanged;
+
+        public event ObjectEventHandler<AnalysisTab> ColumnsChanged;
+
+        public event ObjectEventHandler<AnalysisTab> ParametersChanged;
 
 
         #endregion Tab control events.
@@ -429,42 +429,42 @@ namespace Views
 
         protected void OnItemEdited(AnalysisTab tab)
         {
-            this.ItemEdited?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.CurrentCellChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemSaved(AnalysisTab tab)
         {
-            this.ItemSaved?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.NotesChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemDeleted(AnalysisTab tab)
         {
-            this.ItemDeleted?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.ItemRefreshed?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemExported(AnalysisTab tab)
         {
-            this.ItemExported?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.RefreshRequested?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemShared(AnalysisTab tab)
         {
-            this.ItemShared?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.ResultChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemRefreshed(AnalysisTab tab)
         {
-            this.ItemRefreshed?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.UsageChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemClosed(AnalysisTab tab)
         {
-            this.ItemClosed?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.ColumnsChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         protected void OnItemPrinted(AnalysisTab tab)
         {
-            this.ItemPrinted?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
+            this.ParametersChanged?.Invoke(this, new ObjectEventArgs<AnalysisTab>(tab));
         }
 
         #endregion Invoke events.
