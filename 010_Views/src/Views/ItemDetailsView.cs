@@ -29,6 +29,17 @@ sealed partial class ItemDetailsView : UserControl
         this.InitializeComponent();
     }
 
+    /// <summary>
+    /// Raised when one of the related items the details show is clicked; the catalog browser
+    /// opens that item.
+    /// </summary>
+    public event ObjectEventHandler<CatalogRelatedItemInfo> RelatedItemClick;
+
+    private void RelatedItemsList_ItemClicked(object sender, ObjectEventArgs<CatalogRelatedItemInfo> e)
+    {
+        RelatedItemClick?.Invoke(this, e);
+    }
+
     public string GetFilePath() => filePath;
 
     public void SetFilePath(string path) => filePath = path;
