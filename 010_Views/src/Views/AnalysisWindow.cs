@@ -3,6 +3,7 @@ namespace Views
     using Morph.CSContracts;
     using Morph.CSContracts.Util;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     using System;
     using System.CodeDom.Compiler;
     using System.ComponentModel;

@@ -8,7 +8,7 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.Wpf.Common.Utils;
-using static Morph.Wpf.Common.Utils.WpfUtil;
+using static Morph.CSContracts.Util.WpfUtil;
 
 namespace Views
 {
@@ -32,8 +32,8 @@ namespace Views
     public LocationDialog()
     {
       InitializeComponent();
-      connectorCombo.ExternalIsMatchCallback = ConnectorMatcher.IsSupportedByFileManager;
-      connectorCombo.ExternalMappingIsMatchCallback = ConnectorMatcher.IsCloudConnector;
+      connectorCombo.ExternalIsMatchCallback = ActionIcons.IsSupportedByFileManager;
+      connectorCombo.ExternalMappingIsMatchCallback = ActionIcons.IsCloudConnector;
       connectorCombo.Initialize(string.Empty, null, null, false, false);
       serverIndicator.Initialize();
 
@@ -220,14 +220,14 @@ namespace Views
               else
                 lOptions = lOptions.WithAnyPartition();
 
-              var lResult = await LocationProvider.GetEngine().GetOrOpenLocation(lType.Value, lDataConnector, lOptions, mCancellationTokenSource.Token);
+              var lResult = await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(lType.Value, lDataConnector, lOptions, mCancellationTokenSource.Token);
 
               Location = lResult;
             }
             break;
           case SourceKind.Server:
             {
-              var lResult = await LocationProvider.GetEngine().GetOrOpenLocation(LocationType.Server, OpenLocationOptions.ForAnyPath().WithAnyPartition(), mCancellationTokenSource.Token);
+              var lResult = await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(LocationType.ServerLink, OpenLocationOptions.ForAnyPath().WithAnyPartition(), mCancellationTokenSource.Token);
               Location = lResult;
             }
             break;
@@ -239,7 +239,7 @@ namespace Views
               var lPartition = LocalFileSystemLocation.PartitionForDrive(lDrivePath);
               var lOptions = OpenLocationOptions.ForPath(pathSelector.GetPathText()).WithPartition(lPartition.Name);
 
-              var lResult = await LocationProvider.GetEngine().GetOrOpenLocation(LocationType.LocalFileSystem, lOptions, mCancellationTokenSource.Token);
+              var lResult = await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(LocationType.LocalFileSystem, lOptions, mCancellationTokenSource.Token);
               Location = lResult;
             }
             break;

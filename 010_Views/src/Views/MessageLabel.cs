@@ -78,6 +78,11 @@ namespace Views
         public void ShowException(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
 
         /// <summary>
+        /// The name the location dialog and the tree views call <see cref="ShowError"/> by.
+        /// </summary>
+        public void SetError(Exception ex, Morph.CSContracts.Project project, string heading) => ShowError(ex, project, heading);
+
+        /// <summary>
         /// Whether a message (an error or a plain text) is shown.
         /// </summary>
         public bool HasMessage() => HasText();
