@@ -89,6 +89,11 @@ public enum CatalogResultType
 	// An OpenDocument spreadsheet sheet, which the catalog picker adds to its types on request; new value after the last.
 	[Description("ODS sheet")]
 	OdsSheet = 26,
+	// The automations the desktop's add-action panel offers from the catalog (OpenActionControl.ResultTypes); new values after the last.
+	[Description("Automation")]
+	Automation = 27,
+	[Description("Embedded automation")]
+	EmbeddedAutomation = 28,
 	// The names the main tabs read for a workflow (opened as a project), a web link (opened as its URL) and a
 	// remote folder (opened in the file manager).
 	WorkflowProject = Workflow,

@@ -33,6 +33,8 @@ namespace Views
         public OpenActionControl()
         {
             InitializeComponent();
+            // The error label's retry button, as the catalog search panel adds it.
+            ErrorLabel.AddRowButton(ResourceStrings.ResolveString(548666039), 75.0, 10.0, HorizontalAlignment.Center, OnRetryClick);
         }
 
         private void OnRetryClick(object sender, RoutedEventArgs e)
