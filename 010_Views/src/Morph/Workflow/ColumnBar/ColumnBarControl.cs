@@ -85,7 +85,7 @@ namespace Morph.Workflow.ColumnBar
 
                 // A new name typed into the finder shows only the add button. The early return
                 // skips the indicator and enable setup below.
-                if (columnFinder.HasNewColumnName())
+                if (columnFinder.HasNoMatch())
                 {
                     WpfUtil.SetVisibility(true, btnAddColumn);
                     WpfUtil.SetVisibility(false, pnlExistingColumn);
@@ -118,7 +118,7 @@ namespace Morph.Workflow.ColumnBar
                 WpfUtil.SetVisibility(true, columnFinder, sepAfterColumnFinder);
                 WpfUtil.SetVisibility(false, tbNoColumns, tbMultiple, sepAfterMultiple, pnlExistingColumn);
                 Background = (Brush)FindResource(UtilTableV2.PlainTableColumnHandleBackgroundEnableKey);
-                WpfUtil.SetVisibility(columnFinder.HasNewColumnName(), btnAddColumn);
+                WpfUtil.SetVisibility(columnFinder.HasNoMatch(), btnAddColumn);
             }
             else
             {
@@ -277,7 +277,7 @@ namespace Morph.Workflow.ColumnBar
         /// </summary>
         private void AddColumn()
         {
-            if (_tblCtl != null && columnFinder.HasNewColumnName())
+            if (_tblCtl != null && columnFinder.HasNoMatch())
             {
                 // The new column goes after the active column.
                 ActionAccelerator.AddAddColumnsAction(columnFinder.Text,

@@ -313,8 +313,8 @@ internal partial class WorkspaceTableControl : UserControl {
         if (WorkArea.AnalysisMode) {
           // Filters are applied first so the override dataset is current. It is passed only when
           // the filter list has a projection; otherwise the dialog gets null for it.
-          WorkArea.AnalysisPanel.FilterList.ApplyFilters();
-          outputDataset = WorkArea.AnalysisPanel.FilterList.HasProjection ? OverrideDataset : null;
+          WorkArea.AnalysisPanel.GetWorkspaceFiltersPanel().ApplyFilters();
+          outputDataset = WorkArea.AnalysisPanel.GetWorkspaceFiltersPanel().HasProjection ? OverrideDataset : null;
         }
         SendSaveDialog.Open(activeDataset, outputDataset, Table.AnalysisView, Table.Name, Table.Group.Project.FilePath, Window.GetWindow(this));
       }
