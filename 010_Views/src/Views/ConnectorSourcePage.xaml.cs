@@ -26,9 +26,9 @@ namespace Views
             this.ConnectorComboBox.HideCommands();
             this.ConnectorComboBox.Initialize(ResourceStrings.ResolveString(548605450), null, null, false, false);
             // Selecting the first connector up front keeps Existing usable without a further pick.
-            if (this.ConnectorComboBox.GetMappings().Count > 0)
+            if (this.ConnectorComboBox.GetItems().Count > 0)
             {
-                this.ConnectorComboBox.SelectIndex(0);
+                this.ConnectorComboBox.SetSelectedIndex(0);
             }
 
             this.LoadRecentConnectors();
@@ -39,7 +39,7 @@ namespace Views
             {
                 this.SetSelectedSource(ConnectorSource.Recent);
             }
-            else if (this.ConnectorComboBox.GetMappings().Count > 0)
+            else if (this.ConnectorComboBox.GetItems().Count > 0)
             {
                 this.SetSelectedSource(ConnectorSource.Existing);
             }
@@ -69,7 +69,7 @@ namespace Views
                     break;
                 case ConnectorSource.Existing:
                     // With no selected mapping the query window gets a null connector name.
-                    OpenQuery(this.ConnectorComboBox.GetSelectedMapping()?.Name);
+                    OpenQuery(this.ConnectorComboBox.GetSelectedItem()?.Name);
                     result = true;
                     break;
                 case ConnectorSource.New:
