@@ -52,7 +52,7 @@ namespace Morph.Workflow.ActionCatalog
       _stackPanelContainer = ControlFactory.CreateStackPanel(Orientation.Vertical, new Thickness(5, 0, 5, 0), null, HorizontalAlignment.Stretch, VerticalAlignment.Stretch);
       _scrollViewer = ControlFactory.CreateContentScroller(_stackPanelContainer, false, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto, null);
 
-      _scrollViewer.AddSmoothScroll();
+      _scrollViewer.EnableDragScrolling();
 
       _nonExtendedActionsPanel = ControlFactory.CreateStackPanel(Orientation.Vertical, new Thickness(5, 0, 5, 0), null, HorizontalAlignment.Stretch, VerticalAlignment.Stretch);
       _stackPanelContainer.Children.Add(_nonExtendedActionsPanel);
@@ -636,13 +636,13 @@ namespace Morph.Workflow.ActionCatalog
     protected override void OnDragEnter(System.Windows.DragEventArgs e)
     {
       // The drag-enter style is applied only while internal drag-drop is switched on.
-      if (AllowInternalDragDrop) _scrollViewer.AddDragEnterStyle();
+      if (AllowInternalDragDrop) _scrollViewer.BeginAutoScroll();
       base.OnDragEnter(e);
     }
 
     protected override void OnDragLeave(System.Windows.DragEventArgs e)
     {
-      if (AllowInternalDragDrop) _scrollViewer.RemoveDragEnterStyle();
+      if (AllowInternalDragDrop) _scrollViewer.EndAutoScroll();
       base.OnDragLeave(e);
     }
 
@@ -654,7 +654,7 @@ namespace Morph.Workflow.ActionCatalog
         // internal drag-drop is on.
         if (!e.Data.GetDataPresent(typeof(ActionInfo))) return;
 
-        _scrollViewer.AddScrollDirectionForDragOver(e);
+        _scrollViewer.UpdateAutoScroll(e);
       }
 
       base.OnPreviewDragOver(e);
@@ -700,7 +700,7 @@ namespace Morph.Workflow.ActionCatalog
     {
       if (!AllowInternalDragDrop) return;
 
-      _scrollViewer.RemoveDragEnterStyle();
+      _scrollViewer.EndAutoScroll();
 
       if (e.Data.GetDataPresent(typeof(ActionInfo)))
       {
@@ -746,7 +746,7 @@ namespace Morph.Workflow.ActionCatalog
 
       _dragInProgress = false;
       RemoveInsertionAdorner();
-      _scrollViewer.RemoveDragEnterStyle();
+      _scrollViewer.EndAutoScroll();
 
       var target = (ActionTile)sender;
       var mapping = (ActionInfo)e.Data.GetData(typeof(ActionInfo));
