@@ -165,7 +165,7 @@ namespace Morph.Workflow.ModuleDiagram
             {
                 // Dependency indicator labels can extend past the control, so the extent is the
                 // larger of the two. With no indicators it is just ActualWidth.
-                var extents = ModuleDiagram.DependencyIndicatorManager.GetDependencyIndicatorExtents(this);
+                var extents = ModuleDiagram.DependencyIndicatorManager.GetHighlightsForGroup(this);
                 double w = 0;
                 if (extents.Any())
                     w = extents.Max(b => Canvas.GetLeft(b.GetLabelBorder()) + b.GetLabelBorder().ActualWidth);
@@ -180,7 +180,7 @@ namespace Morph.Workflow.ModuleDiagram
         {
             get
             {
-                var extents = ModuleDiagram.DependencyIndicatorManager.GetDependencyIndicatorExtents(this);
+                var extents = ModuleDiagram.DependencyIndicatorManager.GetHighlightsForGroup(this);
                 double h = 0;
                 if (extents.Any())
                     h = extents.Max(b => Canvas.GetTop(b.GetLabelBorder()) + b.GetLabelBorder().ActualHeight);
@@ -260,7 +260,7 @@ namespace Morph.Workflow.ModuleDiagram
             // layout.
             CalculateFitSize();
             ModuleDiagram.ConnectorManager.RefreshConnectors();
-            ModuleDiagram.DependencyIndicatorManager.RefreshDependencyIndicators();
+            ModuleDiagram.DependencyIndicatorManager.RefreshAll();
             WorkArea.Project.IsChanged = true;
         }
 
@@ -642,7 +642,7 @@ namespace Morph.Workflow.ModuleDiagram
                     _selectedTableControl.BringIntoView();
                     _selectedTableControl.Focus();
                     ModuleDiagram.ConnectorManager.RefreshSelectedConnectors();
-                    ModuleDiagram.DependencyIndicatorManager.RefreshSelectedDependencyIndicators();
+                    ModuleDiagram.DependencyIndicatorManager.RefreshAll();
 
                     // Rebuilds Group.Tables in canvas child order. A table with no control gets
                     // index -1 and sorts first.
