@@ -1,13 +1,23 @@
 namespace Morph.Workflow.Properties
 {
 	/// <summary>
-	/// Names under which the list-folders editors record their property changes (the resource set holds no entry for them;
-	/// each text is read off its name, as in Morph.Properties.Resources).
+	/// Names under which the list-folders editors record their property changes, and the texts the Workflow files read as
+	/// Properties.Resources (which names this class from their namespaces): the action catalog's favorites and the module
+	/// diagram's result-table command (the resource set holds no entry for them; each text is read off its name, as in
+	/// Morph.Properties.Resources).
 	/// </summary>
 	public class Resources
 	{
 		public static string DisplayPathProperty => "Path";
 
 		public static string DisplayColumnsProperty => "Columns";
+
+		public static string Favorites => "Favorites";
+
+		public static string NoFavoritesExist => "No favorite actions yet. Mark an action as favorite to find it here.";
+
+		public static string FlagResultTableCommand => "Flag as result table";
+
+		public static string UnflagResultTableCommand => "Unflag result table";
 	}
 }
