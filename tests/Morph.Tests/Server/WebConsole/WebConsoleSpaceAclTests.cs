@@ -16,7 +16,7 @@ namespace Morph.Tests.Server.WebConsole;
 // that user then works in the space as the role allows.
 public class WebConsoleSpaceAclTests
 {
-    private static async Task<string> NewUser(HttpClient client, string admin, string userName)
+    internal static async Task<string> NewUser(HttpClient client, string admin, string userName)
     {
         var user = Field(await Json(await client.SendAsync(Post(admin, "/api/v1/identity-management/user-accounts", new { UserName = userName, UserAccountState = "Active" }))), "UserId");
         await client.SendAsync(Post(admin, $"/api/v1/identity-management/users/{user}/internal-identity/password", new { PasswordHash = HexSha256("s3cret-pw").ToLowerInvariant() }));
@@ -24,14 +24,14 @@ public class WebConsoleSpaceAclTests
     }
 
     // A session holds the permissions its user had when it was opened.
-    private static async Task<string> SignIn(HttpClient client, string userName)
+    internal static async Task<string> SignIn(HttpClient client, string userName)
     {
         var nonce = await Nonce(client);
         var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = userName, Password = HexSha256(HexSha256("s3cret-pw").ToLowerInvariant() + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         return Field(await Json(login), "Token");
     }
 
-    private static Task<HttpResponseMessage> Assign(HttpClient client, string admin, string userId, string roleId) =>
+    internal static Task<HttpResponseMessage> Assign(HttpClient client, string admin, string userId, string roleId) =>
         client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/v1/space/Default/space-acl/assignments/{userId}")
             { Headers = { { "X-TordaNix-Auth", admin } }, Content = JsonContent.Create(new { RoleIds = new[] { roleId } }) });
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -8,11 +9,13 @@ using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Encryption;
+using Morph.Server.Dto.V1.WebAutomation.Environment;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebTasks;
 using Morph.Server.FSLogic.WebHooks.Interfaces;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
@@ -94,6 +97,36 @@ public class WebConsoleWebAutomationTests
 
         Assert.True(webSpace.IsError && webSpace.ErrorValue.IsUnreachable);
         Assert.True(execution.IsError && execution.ErrorValue.IsUnreachable);
+    }
+
+    // The environment of a space's web automation (api/v1/space/{space}/web-automation/environment): a user given a
+    // role with the web tasks permission of web automation reads it, with the web task permissions the evaluator
+    // gives for that role (not the external users'); a user without a role in the space is refused.
+    [Fact]
+    public async Task The_web_automation_environment_answers_a_role_holder_its_permissions_and_refuses_others()
+    {
+        var (factory, systemFolder) = WebConsoleNewUserTests.Start();
+        using (factory)
+        using (var client = WebConsoleNewUserTests.Tcp(factory))
+        using (var adminSocket = WebConsoleNewUserTests.AdminSocket(systemFolder))
+        {
+            var admin = await WebConsoleNewUserTests.Administrator(client, adminSocket);
+            var carol = await WebConsoleSpaceAclTests.NewUser(client, admin, "carol");
+            await WebConsoleSpaceAclTests.NewUser(client, admin, "bob");
+            var role = await client.SendAsync(WebConsoleNewUserTests.Post(admin, "/api/v1/space/Default/space-acl/roles",
+                new { Name = "Web tasks", RoleType = "Regular", Permissions = new { Set = new[] { "WebAutomationViewAddEditDeleteWebTasksPermission" } } }));
+            await WebConsoleSpaceAclTests.Assign(client, admin, carol, WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(role), "RoleId"));
+
+            var granted = await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/space/Default/web-automation/environment", await WebConsoleSpaceAclTests.SignIn(client, "carol")));
+            var refused = await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/space/Default/web-automation/environment", await WebConsoleSpaceAclTests.SignIn(client, "bob")));
+
+            var body = await granted.Content.ReadAsStringAsync();
+            Assert.True(200 == (int)granted.StatusCode, body);
+            Assert.Equal(new[] { WebAutomationPermissionDto.WebTasksView, WebAutomationPermissionDto.WebTaskAdd, WebAutomationPermissionDto.WebTaskEdit,
+                    WebAutomationPermissionDto.WebTaskDelete, WebAutomationPermissionDto.WebTasksSync, WebAutomationPermissionDto.OrphanWebTaskRemove },
+                JObject.Parse(body).GetValue("Permissions", StringComparison.OrdinalIgnoreCase)!.Select(x => (WebAutomationPermissionDto)x.Value<int>()));
+            Assert.Equal(403, (int)refused.StatusCode);
+        }
     }
 }
 
