@@ -11,7 +11,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations {
     [Serializable]
     public abstract class WebAutomationOperations {
         /// <summary>
-        /// Viewing the environment needs only the ViewEnvironment operation.
+        /// Viewing the environment needs only the web automation view-environment requirement.
         /// </summary>
         public static IAuthorizationRequirement[] ViewEnvironment { get; } = [
             new WebAutomationViewEnvironmentAuthorizationRequirement(),
