@@ -199,7 +199,7 @@ internal sealed class ConditionGroupView: UserControl
     }
 
     /// <summary>
-    /// Condition groups use the red brushes and other types the purple ones; the full brushes apply
+    /// And groups use the red brushes and Or groups the purple ones; the full brushes apply
     /// while selected or hovered. Requires a non-null group.
     /// </summary>
     public void UpdateBarFill()
@@ -208,12 +208,12 @@ internal sealed class ConditionGroupView: UserControl
 
         if (this._isSelected || _isMouseOver)
         {
-            brush = _conditionGroup.Type == ConditionGroupType.Condition 
+            brush = _conditionGroup.Type == ConditionGroupType.And 
                 ? (Brush)this.FindResource(BaseColorKeys.RedFullBrushKey) : (Brush)this.FindResource(BaseColorKeys.PurpleFullBrushKey);
         }
         else
         {
-            brush = _conditionGroup.Type == ConditionGroupType.Condition
+            brush = _conditionGroup.Type == ConditionGroupType.And
                 ? (Brush)this.FindResource(BaseColorKeys.RedBrushKey) : (Brush)this.FindResource(BaseColorKeys.PurpleBrushKey);
         }
 

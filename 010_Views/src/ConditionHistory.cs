@@ -90,7 +90,7 @@ sealed class ConditionHistory
 
         // Selection is taken from the restored tree, because items from the replaced tree no
         // longer belong to the editor.
-        GetEditor().SetLastSelected(GetEditor().GetConditionTree().FindSelectedItem());
+        GetEditor().SetSelectedItem(GetEditor().GetConditionTree().FindSelectedItem());
     }
 
     /// <summary>
@@ -105,7 +105,7 @@ sealed class ConditionHistory
         GetUndoStack().Push(GetEditor().GetConditionTree().Clone());
         GetEditor().SetConditionTree(ct.Clone());
 
-        GetEditor().SetLastSelected(GetEditor().GetConditionTree().FindSelectedItem());
+        GetEditor().SetSelectedItem(GetEditor().GetConditionTree().FindSelectedItem());
 
     }
 

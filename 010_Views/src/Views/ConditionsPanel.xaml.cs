@@ -29,10 +29,10 @@ namespace Views
         private Dictionary<Tuple<string, bool>, Morph.CSContracts.Conditions.ConditionColumn>
             columns;
 
-        private UndoManager history;
+        private ConditionHistory history;
 
-        private readonly Dictionary<Tuple<Morph.CSContracts.Conditions.ConditionTreeItem, bool>, DropSlot> dropSlots
-            = new Dictionary<Tuple<Morph.CSContracts.Conditions.ConditionTreeItem, bool>, DropSlot>();
+        private readonly Dictionary<Tuple<Morph.CSContracts.Conditions.ConditionTreeItem, bool>, DropIndicatorCanvas> dropSlots
+            = new Dictionary<Tuple<Morph.CSContracts.Conditions.ConditionTreeItem, bool>, DropIndicatorCanvas>();
 
         private Morph.CSContracts.Conditions.ConditionTreeItem selectedItem;
 
@@ -41,9 +41,9 @@ namespace Views
 
         private double contentBottom;
 
-        private DropSlot activeDropSlot;
-        private GroupDropZone andDropZone;
-        private GroupDropZone orDropZone;
+        private DropIndicatorCanvas activeDropSlot;
+        private ConditionGroupHeader andDropZone;
+        private ConditionGroupHeader orDropZone;
 
         public event EventHandler SelectionChanged;
 
@@ -51,7 +51,7 @@ namespace Views
 
         public event EventHandler ActionRequested;
 
-        public event ErrorEventHandler2 ErrorOccurred;
+        public event ErrorEventHandler ErrorOccurred;
 
         private List<Control> externalDropTargets = new List<Control>();
 
@@ -112,7 +112,7 @@ namespace Views
                 ScrollBarVisibility.Auto, null);
             Content = scrollHost;
             scrollHost.Initialize();
-            this.history = new UndoManager(this);
+            this.history = new ConditionHistory(this);
         }
 
         public Morph.Conditions.ConditionBuilder GetConditionBuilder()
@@ -162,11 +162,11 @@ namespace Views
             var changed = false;
             foreach (var tokenControl in GetTokenControls())
             {
-                var before = tokenControl.GetConditions().ToDelimitedString(StringTable.GetString(548604065));
-                tokenControl.RefreshConditions();
+                var before = tokenControl.GetErrorMessages().JoinStringList(StringTable.GetString(548604065));
+                tokenControl.ShowErrorMessage();
                 if (!changed)
                 {
-                    changed = before != tokenControl.GetConditions().ToDelimitedString(StringTable.GetString(548604065));
+                    changed = before != tokenControl.GetErrorMessages().JoinStringList(StringTable.GetString(548604065));
                 }
             }
 
@@ -176,19 +176,19 @@ namespace Views
             }
         }
 
-        private IEnumerable<TokenControl> GetTokenControls()
+        private IEnumerable<ConditionItemControl> GetTokenControls()
         {
-            return canvas.Children.OfType<TokenControl>();
+            return canvas.Children.OfType<ConditionItemControl>();
         }
 
-        private IEnumerable<GroupControl2> GetGroupControls()
+        private IEnumerable<ConditionGroupView> GetGroupControls()
         {
-            return canvas.Children.OfType<GroupControl2>();
+            return canvas.Children.OfType<ConditionGroupView>();
         }
 
         public bool HasNoConditions()
         {
-            return GetTokenControls().All(control => Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(control.GetConditions()));
+            return GetTokenControls().All(control => Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(control.GetErrorMessages()));
         }
 
         /// <summary>
@@ -244,10 +244,10 @@ namespace Views
 
                 if (itemControls.ContainsKey(conditionToken))
                 {
-                    var tokenControl = (TokenControl) itemControls[conditionToken];
-                    tokenControl.RefreshState();
-                    tokenControl.RefreshImageState();
-                    tokenControl.RefreshColumn();
+                    var tokenControl = (ConditionItemControl) itemControls[conditionToken];
+                    tokenControl.ShowAvailableConditionTypes();
+                    tokenControl.ShowColumnIcon();
+                    tokenControl.OptionUpdate();
                 }
             }
 
@@ -262,7 +262,7 @@ namespace Views
                 {
                     if (itemControls.ContainsKey(conditionToken))
                     {
-                        ((TokenControl) itemControls[conditionToken]).RefreshExpandedState();
+                        ((ConditionItemControl) itemControls[conditionToken]).ValueExtraAreaCheckpoint();
                     }
                 }
             }
@@ -326,7 +326,7 @@ namespace Views
         {
             try
             {
-                var tokenControl = (TokenControl) sender;
+                var tokenControl = (ConditionItemControl) sender;
                 SetSelectedItem(tokenControl.GetToken());
                 foreach (var otherTokenControl in GetTokenControls().Except(new[]
                 {
@@ -405,7 +405,7 @@ namespace Views
             OnActionRequested(args);
         }
 
-        private void OnTokenError(object sender, ErrorEventArgs2 args)
+        private void OnTokenError(object sender, ExceptionEventArgs2 args)
         {
             OnError(args);
         }
@@ -414,7 +414,7 @@ namespace Views
         {
             try
             {
-                var groupControl = (GroupControl2) sender;
+                var groupControl = (ConditionGroupView) sender;
                 SetSelectedItem(groupControl.GetConditionGroup());
                 foreach (var tokenControl in GetTokenControls())
                 {
@@ -1337,16 +1337,16 @@ namespace Views
                     groupLeft += 40;
                 }
 
-                GroupControl2 groupControl = null;
+                ConditionGroupView groupControl = null;
                 if (itemControls.ContainsKey(conditionGroup))
                 {
-                    groupControl = (GroupControl2) itemControls[conditionGroup];
+                    groupControl = (ConditionGroupView) itemControls[conditionGroup];
                     groupControl.UpdateBarFill();
                     groupControl.UpdateNoteRow();
                 }
                 else
                 {
-                    groupControl = new GroupControl2(conditionGroup)
+                    groupControl = new ConditionGroupView(conditionGroup)
                     {
                         ContextMenu = GroupContextMenu
                     };
@@ -1489,26 +1489,26 @@ namespace Views
         /// Returns null only when token is null; callers in RenderItem use the result without a
         /// null check.
         /// </summary>
-        private TokenControl RenderToken(Morph.CSContracts.Conditions.ConditionToken token, double left, ref double top)
+        private ConditionItemControl RenderToken(Morph.CSContracts.Conditions.ConditionToken token, double left, ref double top)
         {
             if (token != null)
             {
-                TokenControl tokenControl = null;
+                ConditionItemControl tokenControl = null;
                 if (itemControls.ContainsKey(token))
                 {
-                    tokenControl = (TokenControl) itemControls[token];
+                    tokenControl = (ConditionItemControl) itemControls[token];
                 }
                 else
                 {
-                    tokenControl = new TokenControl(GetConditionBuilder());
+                    tokenControl = new ConditionItemControl(GetConditionBuilder());
                     tokenControl.SetToken(token);
                     tokenControl.ContextMenu = TokenContextMenu;
-                    tokenControl.AddSelected(OnTokenSelected);
-                    tokenControl.AddChangeStarting(OnTokenChangeStarting);
-                    tokenControl.AddChangeCompleted(OnTokenChangeCompleted);
-                    tokenControl.AddEditStarting(OnTokenEditStarting);
-                    tokenControl.AddActionRequested(OnTokenActionRequested);
-                    tokenControl.AddValueChanging(delegate(object sender, EventArgs args)
+                    tokenControl.ConditionSelected += OnTokenSelected;
+                    tokenControl.TypeChanged += OnTokenChangeStarting;
+                    tokenControl.RequiredValueChanged += OnTokenChangeCompleted;
+                    tokenControl.ValueExtraAreaShown += OnTokenEditStarting;
+                    tokenControl.ValueExtraAreaHidden += OnTokenActionRequested;
+                    tokenControl.ConditionChanged += delegate(object sender, EventArgs args)
                     {
                         try
                         {
@@ -1518,15 +1518,15 @@ namespace Views
                         {
                             OnError(ex, null);
                         }
-                    });
-                    tokenControl.AddValueChanged(OnTokenValueChanged);
-                    tokenControl.AddError(OnTokenError);
-                    tokenControl.AddDragStarted(OnTokenDragStarted);
+                    };
+                    tokenControl.SettingChanged += OnTokenValueChanged;
+                    tokenControl.UnhandledExceptionHasHappened += OnTokenError;
+                    tokenControl.StartingDragAndDrop += OnTokenDragStarted;
                     tokenControl.DragOver += delegate(object sender, DragEventArgs args)
                     {
                         try
                         {
-                            var target = (TokenControl) sender;
+                            var target = (ConditionItemControl) sender;
                             var dropSlot = GetDropSlot(target, args);
                             HandleDragOver(dropSlot, args);
                         }
@@ -1555,7 +1555,7 @@ namespace Views
                     {
                         try
                         {
-                            var target = (TokenControl) sender;
+                            var target = (ConditionItemControl) sender;
                             var dropSlot = GetDropSlot(target, args);
                             HandleDrop(dropSlot, args);
                         }
@@ -1567,8 +1567,8 @@ namespace Views
                     itemControls.Add(token, tokenControl);
                 }
 
-                tokenControl.RefreshColumn();
-                tokenControl.RefreshConditions();
+                tokenControl.OptionUpdate();
+                tokenControl.ShowErrorMessage();
                 if (token.IsNegated)
                 {
                     var negatedLabel = new TextBlock
@@ -1580,7 +1580,7 @@ namespace Views
                     Canvas.SetLeft(negatedLabel, left);
                     // Vertically centres the negation label on the token, using the token's
                     // desired height since it has not been measured yet.
-                    var negatedTop = top + (tokenControl.GetDesiredHeight() - negatedLabel.Height) / 2;
+                    var negatedTop = top + (tokenControl.GetPreferredHeight() - negatedLabel.Height) / 2;
                     Canvas.SetTop(negatedLabel, negatedTop);
                 }
 
@@ -1589,7 +1589,7 @@ namespace Views
                 Canvas.SetLeft(tokenControl, token.IsNegated ? left + 40 : left);
                 Canvas.SetTop(tokenControl, top);
                 Panel.SetZIndex(tokenControl, 1);
-                top += tokenControl.GetDesiredHeight();
+                top += tokenControl.GetPreferredHeight();
                 return tokenControl;
             }
 
@@ -1628,10 +1628,10 @@ namespace Views
                 AddDropZone(Morph.CSContracts.Conditions.ConditionGroupType.Or, 40d + zoneWidth, zoneWidth, zoneHeight);
         }
 
-        private GroupDropZone AddDropZone(Morph.CSContracts.Conditions.ConditionGroupType type, double left, double width,
+        private ConditionGroupHeader AddDropZone(Morph.CSContracts.Conditions.ConditionGroupType type, double left, double width,
             double height)
         {
-            var zone = new GroupDropZone(type)
+            var zone = new ConditionGroupHeader(type)
             {
                 Height = height,
                 Width = width
@@ -1651,7 +1651,7 @@ namespace Views
         private void AddDropSlot(Morph.CSContracts.Conditions.ConditionTreeItem item, bool isMatch, double left,
             double top)
         {
-            var dropSlot = new DropSlot(item, isMatch)
+            var dropSlot = new DropIndicatorCanvas(item, isMatch)
             {
                 Background = canvas.Background
             };
@@ -1660,7 +1660,7 @@ namespace Views
             {
                 try
                 {
-                    var target = (DropSlot) sender;
+                    var target = (DropIndicatorCanvas) sender;
                     HandleDragOver(target, args);
                 }
                 catch (Exception ex)
@@ -1676,7 +1676,7 @@ namespace Views
             {
                 try
                 {
-                    ((DropSlot) sender).UpdateDropLine(false);
+                    ((DropIndicatorCanvas) sender).UpdateDropLine(false);
                     activeDropSlot = null;
                     args.Handled = true;
                 }
@@ -1700,6 +1700,23 @@ namespace Views
             ClearSelection();
         }
 
+        /// <summary>
+        /// Selects the first condition of the tree, so that a drop from outside has a target; an
+        /// empty tree leaves the selection as it is.
+        /// </summary>
+        public void SelectFirstItem()
+        {
+            var firstToken = GetConditionTree()?.GetAllTokens().FirstOrDefault();
+            if (firstToken == null || !itemControls.ContainsKey(firstToken))
+            {
+                return;
+            }
+
+            var tokenControl = (ConditionItemControl) itemControls[firstToken];
+            tokenControl.IsSelected = true;
+            OnTokenSelected(tokenControl, EventArgs.Empty);
+        }
+
         public void Refresh()
         {
             RefreshTree();
@@ -1714,7 +1731,7 @@ namespace Views
         {
             try
             {
-                var tokenControl = (TokenControl) sender;
+                var tokenControl = (ConditionItemControl) sender;
                 AttachExternalDropTargets();
                 DragDrop.DoDragDrop(this, tokenControl.GetToken(), DragDropEffects.Move | DragDropEffects.Copy);
                 DetachExternalDropTargets();
@@ -1738,7 +1755,7 @@ namespace Views
         {
             try
             {
-                var groupControl = (GroupControl2) sender;
+                var groupControl = (ConditionGroupView) sender;
                 AttachExternalDropTargets();
                 DragDrop.DoDragDrop(this, groupControl.GetConditionGroup(), DragDropEffects.Move | DragDropEffects.Copy);
                 DetachExternalDropTargets();
@@ -1872,7 +1889,7 @@ namespace Views
         {
             try
             {
-                var dropSlot = (DropSlot) sender;
+                var dropSlot = (DropIndicatorCanvas) sender;
                 HandleDrop(dropSlot, args);
             }
             catch (Exception e)
@@ -1891,7 +1908,7 @@ namespace Views
                     return;
                 }
 
-                ((GroupDropZone) sender).ApplyNormalStyle();
+                ((ConditionGroupHeader) sender).ApplyNormalStyle();
             }
             catch (Exception e)
             {
@@ -1909,7 +1926,7 @@ namespace Views
                     return;
                 }
 
-                ((GroupDropZone) sender).ApplyDimmedStyle();
+                ((ConditionGroupHeader) sender).ApplyDimmedStyle();
             }
             catch (Exception e)
             {
@@ -1926,7 +1943,7 @@ namespace Views
         {
             try
             {
-                var groupControl = (GroupControl2) sender;
+                var groupControl = (ConditionGroupView) sender;
                 var dropSlot = GetDropSlot(groupControl, args);
                 HandleDragOver(dropSlot, args);
             }
@@ -1945,7 +1962,7 @@ namespace Views
         {
             try
             {
-                var groupControl = (GroupControl2) sender;
+                var groupControl = (ConditionGroupView) sender;
                 var dropSlot = GetDropSlot(groupControl, args);
                 HandleDrop(dropSlot, args);
             }
@@ -1955,7 +1972,7 @@ namespace Views
             }
         }
 
-        private DropSlot LookupDropSlot(Morph.CSContracts.Conditions.ConditionTreeItem item, bool isMatch)
+        private DropIndicatorCanvas LookupDropSlot(Morph.CSContracts.Conditions.ConditionTreeItem item, bool isMatch)
         {
             var key = new Tuple<Morph.CSContracts.Conditions.ConditionTreeItem, bool>(item,
                 isMatch);
@@ -1972,7 +1989,7 @@ namespace Views
         /// it: the group's leading slot for a first child, otherwise the slot after the previous
         /// sibling. A root token has no slot, so null is returned.
         /// </summary>
-        private DropSlot GetDropSlot(TokenControl tokenControl, DragEventArgs args)
+        private DropIndicatorCanvas GetDropSlot(ConditionItemControl tokenControl, DragEventArgs args)
         {
             var conditionToken = tokenControl.GetToken();
             var position = args.GetPosition(tokenControl);
@@ -2004,7 +2021,7 @@ namespace Views
         /// The lower half of a group bar maps to the slot after its last child, and the upper half
         /// to its leading slot.
         /// </summary>
-        private DropSlot GetDropSlot(GroupControl2 groupControl, DragEventArgs args)
+        private DropIndicatorCanvas GetDropSlot(ConditionGroupView groupControl, DragEventArgs args)
         {
             var conditionGroup = groupControl.GetConditionGroup();
             if (args.GetPosition(groupControl).Y > groupControl.ActualHeight / 2.0)
@@ -2123,6 +2140,282 @@ namespace Views
             }
         }
 
+        /// <summary>
+        /// A token or group dropped on an outside target is removed from the tree.
+        /// </summary>
+        private void OnExternalDrop(object sender, DragEventArgs args)
+        {
+            try
+            {
+                var item = GetDraggedItem(args);
+                if (item != null)
+                {
+                    DeleteItem(item);
+                    args.Handled = true;
+                }
+            }
+            catch (Exception e)
+            {
+                OnError(e, null);
+            }
+        }
+
+        /// <summary>
+        /// The column a drag from outside carries (the builder makes the condition column of it),
+        /// or null.
+        /// </summary>
+        private Morph.CSContracts.Conditions.ConditionColumn GetDraggedColumn(DragEventArgs args)
+        {
+            if (!args.Data.GetDataPresent(StringTable.GetString(548577411)))
+            {
+                return null;
+            }
+
+            var dragColumn = args.Data.GetData(StringTable.GetString(548577411)) as DragColumn;
+            return dragColumn == null ? null : GetConditionBuilder().ColumnFromDragObject(dragColumn);
+        }
+
+        private Morph.CSContracts.Conditions.ConditionTreeItem GetDraggedItem(DragEventArgs args)
+        {
+            return (Morph.CSContracts.Conditions.ConditionTreeItem)
+                (args.Data.GetData(typeof(Morph.CSContracts.Conditions.ConditionToken)) as Morph.CSContracts.Conditions.ConditionToken)
+                ?? args.Data.GetData(typeof(Morph.CSContracts.Conditions.ConditionGroup)) as Morph.CSContracts.Conditions.ConditionGroup;
+        }
+
+        /// <summary>
+        /// A column dropped on the empty canvas becomes the root condition.
+        /// </summary>
+        private void OnCanvasDrop(object sender, DragEventArgs args)
+        {
+            try
+            {
+                var column = GetDraggedColumn(args);
+                if (column != null)
+                {
+                    AddConditionToEmpty(column);
+                }
+
+                args.Handled = true;
+            }
+            catch (Exception e)
+            {
+                OnError(e, null);
+            }
+        }
+
+        /// <summary>
+        /// A column can always be dropped on a zone; a token or group can be moved there unless it
+        /// is the root itself, and copied (Ctrl) always.
+        /// </summary>
+        private void OnDropZoneDragOver(object sender, DragEventArgs args)
+        {
+            try
+            {
+                args.Effects = DragDropEffects.None;
+                args.Handled = true;
+                var isCopy = Keyboard.Modifiers == ModifierKeys.Control;
+                if (GetDraggedColumn(args) != null)
+                {
+                    args.Effects = DragDropEffects.Move;
+                    return;
+                }
+
+                var item = GetDraggedItem(args);
+                if (item == null || (item == GetConditionTree().Root && !isCopy))
+                {
+                    return;
+                }
+
+                args.Effects = isCopy ? DragDropEffects.Copy : DragDropEffects.Move;
+            }
+            catch (Exception e)
+            {
+                OnError(e, null);
+            }
+        }
+
+        /// <summary>
+        /// Dropping on a zone puts the whole current root and the dropped column or item under a
+        /// new root group of the zone's type. A move takes the item out of its group first.
+        /// </summary>
+        private void OnDropZoneDrop(object sender, DragEventArgs args)
+        {
+            try
+            {
+                var zone = (ConditionGroupHeader) sender;
+                var isCopy = Keyboard.Modifiers == ModifierKeys.Control;
+                var column = GetDraggedColumn(args);
+                var item = column == null ? GetDraggedItem(args) : null;
+                if (column == null && item == null)
+                {
+                    return;
+                }
+
+                history.Record();
+                if (item != null)
+                {
+                    if (isCopy)
+                    {
+                        item = item.Clone();
+                    }
+                    else
+                    {
+                        item.ParentGroup.Remove(item);
+                    }
+                }
+
+                var newGroup = new Morph.CSContracts.Conditions.ConditionGroup(zone.GetGroupType());
+                newGroup.AddItem(GetConditionTree().Root);
+                if (column != null)
+                {
+                    AddTokenToGroup(newGroup, column, -1);
+                }
+                else
+                {
+                    AddItemToGroup(newGroup, item, -1);
+                }
+
+                GetConditionTree().Root = newGroup;
+                CoalesceGroups();
+                RefreshTree();
+                OnTreeChanged(EventArgs.Empty);
+                args.Handled = true;
+            }
+            catch (Exception e)
+            {
+                OnError(e, null);
+            }
+        }
+
+        /// <summary>
+        /// Sets the drag effect over a slot and shows its drop line. A move is refused onto the item
+        /// itself, onto the leading slot of its own group when it is already first, into its own
+        /// descendants, or right after the item before it: those would change nothing or make a
+        /// cycle. A copy (Ctrl) is always allowed. Only one slot shows its line at a time.
+        /// </summary>
+        private void HandleDragOver(DropIndicatorCanvas dropSlot, DragEventArgs args)
+        {
+            args.Handled = true;
+            args.Effects = DragDropEffects.None;
+            if (dropSlot == null)
+            {
+                return;
+            }
+
+            var isCopy = Keyboard.Modifiers == ModifierKeys.Control;
+            var slotItem = dropSlot.GetConditionItem();
+            if (GetDraggedColumn(args) != null)
+            {
+                args.Effects = DragDropEffects.Move;
+            }
+            else
+            {
+                var item = GetDraggedItem(args);
+                if (item != null)
+                {
+                    if (isCopy)
+                    {
+                        args.Effects = DragDropEffects.Copy;
+                    }
+                    else
+                    {
+                        var slotGroup = slotItem as Morph.CSContracts.Conditions.ConditionGroup;
+                        var refused = slotItem == item
+                                      || (slotGroup != null && !dropSlot.IsGroup() && slotGroup.Items.Count > 0 &&
+                                          slotGroup.Items[0] == item)
+                                      || (item is Morph.CSContracts.Conditions.ConditionGroup &&
+                                          GetConditionTree().IsChildOf(slotItem, (Morph.CSContracts.Conditions.ConditionGroup) item))
+                                      || GetConditionTree().IsPreviousTo(slotItem, item);
+                        if (!refused)
+                        {
+                            args.Effects = DragDropEffects.Move;
+                        }
+                    }
+                }
+            }
+
+            if (activeDropSlot != null && activeDropSlot != dropSlot)
+            {
+                activeDropSlot.UpdateDropLine(false);
+                activeDropSlot = null;
+            }
+
+            dropSlot.UpdateDropLine(args.Effects != DragDropEffects.None);
+            if (dropSlot.IsDropLineShown())
+            {
+                activeDropSlot = dropSlot;
+            }
+        }
+
+        /// <summary>
+        /// Drops on a slot: a trailing slot inserts right after its item in that item's group, a
+        /// group's leading slot inserts as its first child. A move takes the item out first, so the
+        /// index is read from the list without it; single-child groups are collapsed afterwards.
+        /// </summary>
+        private void HandleDrop(DropIndicatorCanvas dropSlot, DragEventArgs args)
+        {
+            args.Handled = true;
+            scrollHost.EndAutoScroll();
+            if (dropSlot == null)
+            {
+                return;
+            }
+
+            var isCopy = Keyboard.Modifiers == ModifierKeys.Control;
+            var slotItem = dropSlot.GetConditionItem();
+            var column = GetDraggedColumn(args);
+            Morph.CSContracts.Conditions.ConditionTreeItem item;
+            if (column != null)
+            {
+                history.Record();
+                item = new Morph.CSContracts.Conditions.ConditionToken(column);
+            }
+            else
+            {
+                item = GetDraggedItem(args);
+                if (item == null || item == slotItem)
+                {
+                    return;
+                }
+
+                if (!isCopy && item is Morph.CSContracts.Conditions.ConditionGroup &&
+                    (item.ParentGroup == null || GetConditionTree().IsChildOf(slotItem, (Morph.CSContracts.Conditions.ConditionGroup) item)))
+                {
+                    return;
+                }
+
+                if (slotItem is Morph.CSContracts.Conditions.ConditionToken && slotItem.ParentGroup == null)
+                {
+                    return;
+                }
+
+                history.Record();
+                if (isCopy)
+                {
+                    item = item.Clone();
+                }
+                else
+                {
+                    item.ParentGroup.Remove(item);
+                }
+            }
+
+            var slotGroup = slotItem as Morph.CSContracts.Conditions.ConditionGroup;
+            if (slotGroup != null && !dropSlot.IsGroup())
+            {
+                slotGroup.InsertItem(0, item);
+            }
+            else
+            {
+                var index = slotItem.ParentGroup.Items.IndexOf(slotItem);
+                slotItem.ParentGroup.InsertItem(index + 1, item);
+            }
+
+            CoalesceGroups();
+            RefreshTree();
+            OnTreeChanged(EventArgs.Empty);
+        }
+
         public bool CanUndo()
         {
             return history.CanUndo();
@@ -2171,7 +2464,7 @@ namespace Views
             }
         }
 
-        protected void OnError(ErrorEventArgs2 args)
+        protected void OnError(ExceptionEventArgs2 args)
         {
             if (ErrorOccurred != null)
             {
@@ -2181,7 +2474,7 @@ namespace Views
 
         protected void OnError(Exception exception, string message)
         {
-            OnError(new ErrorEventArgs2(exception, message));
+            OnError(new ExceptionEventArgs2(exception, message));
         }
     }
 }

@@ -47,9 +47,13 @@ namespace Morph.Conditions
         {
             InitializeComponent();
 
-            workArea.Builder = this;
+            workArea.SetConditionBuilder(this);
+            // The page keeps the token and group menus among the work area's resources, under the
+            // names of the work area's menu properties.
+            workArea.TokenContextMenu = (ContextMenu)workArea.Resources["TokenContextMenu"];
+            workArea.GroupContextMenu = (ContextMenu)workArea.Resources["GroupContextMenu"];
             // Registration reads CanAdd and workArea queries through UpdateCommands, so
-            // workArea.Builder is set first.
+            // the work area's builder is set first.
             InitializeCommands();
         }
 
@@ -110,7 +114,7 @@ namespace Morph.Conditions
                     e.SetIsHandled(CanAdd && CanAddCustomCondition);
                     break;
                 case GroupCommandName:
-                    e.SetIsHandled(workArea.CanCreateGroup());
+                    e.SetIsHandled(workArea.CanGroupItems());
                     break;
                 case UngroupCommandName:
                     e.SetIsHandled(workArea.CanUngroup());
@@ -121,16 +125,16 @@ namespace Morph.Conditions
                     e.SetIsHandled(true);
                     break;
                 case NegateCommandName:
-                    e.SetIsHandled(workArea.CanNegate());
+                    e.SetIsHandled(workArea.CanNegateSelectedItem());
                     break;
                 case RemoveCommandName:
-                    e.SetIsHandled(workArea.CanRemoveToken());
+                    e.SetIsHandled(workArea.CanDeleteSelectedItem());
                     break;
                 case MoveCommandName:
-                    e.SetIsHandled(workArea.CanMoveElements());
+                    e.SetIsHandled(workArea.CanDeleteItem());
                     break;
                 case ChangeTypeCommandName:
-                    e.SetIsHandled(workArea.CanChangeType());
+                    e.SetIsHandled(workArea.CanConvertGroup());
                     break;
                 case UndoCommandName:
                     e.SetIsHandled(CanUndo);
@@ -139,13 +143,13 @@ namespace Morph.Conditions
                     e.SetIsHandled(CanRedo);
                     break;
                 case CopyCommandName:
-                    e.SetIsHandled(workArea.CanCopyTokens());
+                    e.SetIsHandled(workArea.CanCopyConditions());
                     break;
                 case PasteCommandName:
-                    e.SetIsHandled(workArea.CanPasteTokens());
+                    e.SetIsHandled(workArea.CanPasteConditions());
                     break;
                 case ClearCommandName:
-                    e.SetIsHandled(workArea.CanClearConditionTree());
+                    e.SetIsHandled(workArea.CanClear());
                     break;
                 default: e.SetIsHandled(true);
                     break;
@@ -169,13 +173,13 @@ namespace Morph.Conditions
                         AddCustomCondition();
                         break;
                     case GroupCommandName:
-                        workArea.CreateGroup();
+                        workArea.GroupItems();
                         break;
                     case UngroupCommandName:
                         workArea.Ungroup();
                         break;
                     case AnnotateCommandName:
-                        workArea.Annotate();
+                        workArea.EditNote();
                         break;
                     case NegateCommandName:
                         Negate();
@@ -184,10 +188,10 @@ namespace Morph.Conditions
                         Remove();
                         break;
                     case MoveCommandName:
-                        workArea.MoveConditions();
+                        workArea.MoveSelectedItem();
                         break;
                     case ChangeTypeCommandName:
-                        workArea.ChangeGroupType();
+                        workArea.ConvertSelectedGroup();
                         break;
                     case UndoCommandName:
                         Undo();
@@ -219,11 +223,11 @@ namespace Morph.Conditions
         public void UpdateControls()
         {
             //mnuGroupChange
-            if (workArea.SelectedGroup != null)
+            if (workArea.GetSelectedGroup() != null)
             {
                 // The header names the opposite of the current type: an And group shows "OR",
                 // anything else shows "AND".
-                mnuGroupChange.Header = "Switch to make " + (workArea.SelectedGroup.Type == ConditionGroupType.And ? "OR" : "AND");
+                mnuGroupChange.Header = "Switch to make " + (workArea.GetSelectedGroup().Type == ConditionGroupType.And ? "OR" : "AND");
             }
         }
 
@@ -289,13 +293,13 @@ namespace Morph.Conditions
 
         public ConditionTree ConditionTree
         {
-            get { return workArea.ConditionTree; }
-            set { workArea.ConditionTree = value; }
+            get { return workArea.GetConditionTree(); }
+            set { workArea.SetConditionTree(value); }
         }
 
         public bool IsValid
         {
-            get { return workArea.IsValid(); }
+            get { return workArea.HasNoConditions(); }
         }
 
         private bool CanAdd
@@ -320,14 +324,14 @@ namespace Morph.Conditions
 
         public void Remove()
         {
-            workArea.RemoveCondition();
+            workArea.DeleteSelectedItem();
             UpdateCommands();
             UpdateControls();
         }
 
         public void Negate()
         {
-            workArea.Negate();
+            workArea.NegateSelectedItem();
             UpdateCommands();
             UpdateControls();
         }
@@ -341,13 +345,13 @@ namespace Morph.Conditions
 
         public void Copy()
         {
-            workArea.Copy();
+            workArea.CopyConditions();
             UpdateCommands();
         }
 
         public void Paste()
         {
-            workArea.Paste();
+            workArea.PasteConditions();
             UpdateCommands();
             UpdateControls();
         }
@@ -360,8 +364,8 @@ namespace Morph.Conditions
         public void Update()
         {
             // The tree is refreshed before validation so the errors reflect the current model.
-            workArea.Update();
-            workArea.Validate();
+            workArea.RefreshTree();
+            workArea.RefreshConditionsState();
             UpdateCommands();
         }
 
@@ -371,8 +375,8 @@ namespace Morph.Conditions
         /// </summary>
         public bool Validate()
         {
-            workArea.Validate();
-            return workArea.IsValid();
+            workArea.RefreshConditionsState();
+            return workArea.HasNoConditions();
         }
 
         /// <summary>
@@ -385,13 +389,13 @@ namespace Morph.Conditions
 
         public void UpdateAfterDragDrop()
         {
-            workArea.Update();
+            workArea.RefreshTree();
             UpdateCommands();
         }
 
         public void SetOutsideDragControls(params Control[] controls)
         {
-            workArea.SetOutsideDragControls(controls);
+            workArea.SetExternalDropTargets(controls);
         }
 
         /// <summary>
