@@ -585,7 +585,7 @@ namespace Views
 
         private void OpenDatasetResult()
         {
-            ExplorerAppControl.abmt(GetComputation(), string.Empty);
+            ExplorerAppControl.OpenComputation(GetComputation(), string.Empty);
             // The control repaints after the result opens, so the expand area is evaluated again
             // against the shared predicate.
             UpdateStatus2();

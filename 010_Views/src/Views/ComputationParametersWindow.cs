@@ -12,8 +12,7 @@ namespace Views {
     using Morph.CSContracts.Parameters;
     using Morph.CSContracts.Util;
     using Morph.DataDrivers.ExtendedMorphSdk;
-    using Morph.Global;
-    using Morph.Global.Configuration;
+    using static Morph.Global;
     using Morph.Wpf.Common.Utils;
 
     internal sealed partial class ComputationParametersWindow : DialogWindowBase {
@@ -425,13 +424,13 @@ namespace Views {
         }
 
         private void LoadSettings() {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, CatalogConfiguration.GetComputationDialog().GetSettingsKey());
-            SetCloseOnSuccessChecked(CatalogConfiguration.GetCloseOnSuccess());
+            ConfigurationUtil.ReadWindowLocationAndSize(this, Configuration.CatalogConfiguration.GetComputationDialogSettings().GetWindowPlacement());
+            SetCloseOnSuccessChecked(Configuration.CatalogConfiguration.GetCloseOnSuccess());
         }
 
         private void SaveSettings() {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, CatalogConfiguration.GetComputationDialog().GetSettingsKey());
-            CatalogConfiguration.SetCloseOnSuccess(IsCloseOnSuccessChecked());
+            ConfigurationUtil.SaveWindowLocationAndSize(this, Configuration.CatalogConfiguration.GetComputationDialogSettings().GetWindowPlacement());
+            Configuration.CatalogConfiguration.SetCloseOnSuccess(IsCloseOnSuccessChecked());
         }
 
         public Action<string> GetResultCallback() {

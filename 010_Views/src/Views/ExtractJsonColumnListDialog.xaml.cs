@@ -26,9 +26,9 @@ namespace Views {
                         TextBlock dataDriverLabel = Morph.Wpf.Common.Utils.WpfUtil.FindItemControl<TextBlock>(columnsList, col, ResourceStrings.ResolveString(548606087), false)!;
                         ColumnDefinition dataDriverColumn = Morph.Wpf.Common.Utils.WpfUtil.FindItemControl<ColumnDefinition>(columnsList, col, ResourceStrings.ResolveString(548606136), false)!;
                         ColumnDefinition dataDriverSpacingColumn = Morph.Wpf.Common.Utils.WpfUtil.FindItemControl<ColumnDefinition>(columnsList, col, ResourceStrings.ResolveString(548606116), false)!;
-                        dataDriverColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Automatic ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
-                        dataDriverSpacingColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Automatic ? new GridLength(20) : new GridLength(0);
-                        Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetNamesMode() == ExtractJsonColumnNamesMode.Automatic, valueTextBox, dataDriverLabel);
+                        dataDriverColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Explicit ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
+                        dataDriverSpacingColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Explicit ? new GridLength(20) : new GridLength(0);
+                        Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetNamesMode() == ExtractJsonColumnNamesMode.Explicit, valueTextBox, dataDriverLabel);
 
                         ActionTextBox colTextBox = Morph.Wpf.Common.Utils.WpfUtil.FindItemControl<ActionTextBox>(columnsList, col, ResourceStrings.ResolveString(548606036), true)!;
                         colTextBox.ConfigureSyncAction(ResourceLoader.GetImage(ResourceStrings.ResolveString(548606018)), ResourceStrings.ResolveString(548606067), GetColumnNameTransform());
@@ -163,9 +163,9 @@ namespace Views {
 
         private void UpdateLayoutState() {
             removeButton.IsEnabled = columnsList.Items.Count > 1;
-            nameColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Automatic ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
-            valueColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Automatic ? new GridLength(20) : new GridLength(0);
-            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetNamesMode() == ExtractJsonColumnNamesMode.Automatic, emptyHintText);
+            nameColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Explicit ? new GridLength(1, GridUnitType.Star) : new GridLength(0);
+            valueColumn.Width = GetNamesMode() == ExtractJsonColumnNamesMode.Explicit ? new GridLength(20) : new GridLength(0);
+            Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(GetNamesMode() == ExtractJsonColumnNamesMode.Explicit, emptyHintText);
         }
 
         public Morph.CSContracts.Actions.ExtractJsonColumnCollection GetColumns() {

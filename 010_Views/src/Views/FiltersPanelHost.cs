@@ -16,7 +16,7 @@ namespace Views
     public AnalysisWorkspace GetFiltersHost() => this.filtersHost;
     public void SetFiltersHost(AnalysisWorkspace value) => filtersHost = value;
 
-    protected override FiltersPanel GetFiltersPanel() => this.GetFiltersHost()?.FiltersControl.GetFiltersPanel();
+    protected override FiltersPanel GetFiltersPanel() => this.GetFiltersHost()?._filtersEditor.GetFiltersPanel();
 
     protected override void ResetFilterState() => this.GetFiltersHost()?.ToggleBottomPanel();
 
