@@ -13,6 +13,7 @@ namespace Views {
     using Morph.CSContracts.Util;
     using Morph.DataDrivers.ExtendedMorphSdk;
     using static Morph.Global;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     using Morph.Wpf.Common.Utils;
 
     internal sealed partial class ComputationParametersWindow : DialogWindowBase {

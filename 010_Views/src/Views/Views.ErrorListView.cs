@@ -3,8 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using Morph.CSContracts.Computations;
-using static Morph.CSContracts.Util.CollectionUtil;
-using static Morph.Wpf.Common.Utils.WpfUtil;
+using Morph.CSContracts.Util;
+using static Morph.CSContracts.Util.WpfUtil;
 using static Morph.Util.ClipboardHelper;
 using jo = Morph.CSContracts;
 using System.Collections;
@@ -19,7 +19,7 @@ namespace Views {
             // list is non-empty. The last error's border gets a uniform margin of 5, so the list
             // ends with the bottom gap that the template margin "5,5,5,0" leaves out.
             errorItems.ItemContainerGenerator.StatusChanged += (b, d) => {
-                if (errorItems.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated && !IsListNullOrEmpty((IList)GetErrors())) {
+                if (errorItems.ItemContainerGenerator.Status == GeneratorStatus.ContainersGenerated && !CollectionUtil.IsListNullOrEmpty((IList)GetErrors())) {
                     Border e = FindItemControl<Border>(errorItems, Enumerable.Last(GetErrors()), ResourceStrings.ResolveString(548652791), true);
                     // The container for the last item may not be found, so a null result is
                     // skipped.
@@ -43,7 +43,7 @@ namespace Views {
             }
         }
         private void UpdateControls() {
-            EnableControls(!IsListNullOrEmpty((IList)GetErrors()), copyAllButton);
+            EnableControls(!CollectionUtil.IsListNullOrEmpty((IList)GetErrors()), copyAllButton);
         }
         /// <summary>
         /// Errors are joined by one blank line, with none after the last. For example, three errors
