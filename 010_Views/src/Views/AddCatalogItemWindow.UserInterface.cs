@@ -106,6 +106,11 @@ namespace Views
         {
             return cmbResultType.SelectedEnumValue<CatalogResultType>();
         }
+
+        private void SetSelectedResultType(CatalogResultType value)
+        {
+            cmbResultType.SelectedValue = value;
+        }
         #endregion Methods
     }
 }

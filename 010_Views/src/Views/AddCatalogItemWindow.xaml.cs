@@ -9,7 +9,7 @@ using Morph.Controls;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Util;
-using Morph.Global.Configuration;
+using static Morph.Global;
 using Morph.Wpf.Common.Utils;
 
 namespace Views
@@ -301,7 +301,7 @@ namespace Views
 
         private void LoadFromConfigFile()
         {
-            MainWindowSettings2 catalogConfiguration = CatalogConfiguration.GetSettings();
+            MainWindowSettings2 catalogConfiguration = Configuration.CatalogConfiguration.GetSettings();
 
             ConfigurationUtil.ReadWindowLocationAndSize(this, catalogConfiguration.GetLayout());
             this.mInputControlPerspective.SetColumnWidth(catalogConfiguration.GetAttributeValue());
@@ -399,7 +399,7 @@ namespace Views
 
         private void SaveToConfigFile()
         {
-            MainWindowSettings2 catalogConfiguration = CatalogConfiguration.GetSettings();
+            MainWindowSettings2 catalogConfiguration = Configuration.CatalogConfiguration.GetSettings();
 
             ConfigurationUtil.SaveWindowLocationAndSize(this, catalogConfiguration.GetLayout());
             // Written after the layout, but nothing here persists the settings object; that

@@ -652,7 +652,7 @@ namespace Views
                     // Edit the item and keep the reloading flag it reports.
                     bool runningStateChanged = this.GetSelectedTab().GetIsReloading();
 
-                    if (CatalogEvents.EditItem(loadedItem, ref runningStateChanged, true, this.GetSelectedDataset(), this.GetSelectedTab().GetAnalysisView(), (Window)GlobalAccessor.GetMainWindow()))
+                    if (CatalogEvents.ShowWindow(loadedItem, ref runningStateChanged, true, this.GetSelectedDataset(), this.GetSelectedTab().GetAnalysisView(), (Window)GlobalAccessor.GetMainWindow()))
                     {
                         this.GetSelectedTab().SetIsReloading(runningStateChanged);
                     }

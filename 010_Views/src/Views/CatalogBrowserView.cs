@@ -78,7 +78,7 @@ namespace Views
         public CatalogBrowserView()
         {
             InitializeComponent();
-            CatalogEvents.AddItemLocatedHandler(new ObjectEventHandler<CatalogItem>(OnItemLocated));
+            CatalogEvents.AddCatalogItemEventHandler(new ObjectEventHandler<CatalogItem>(OnItemLocated));
             MessageLabel label = resultsList;
             string text = ResourceStrings.ResolveString(548666039);
             RoutedEventHandler handler = new RoutedEventHandler(OnRetryClick);

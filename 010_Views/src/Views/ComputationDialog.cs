@@ -409,7 +409,7 @@ namespace Views
                     if (hasFileUploads) {
                         ShowPreparingIndicator();
                         Microsoft.FSharp.Core.FSharpResult<Morph.DataDrivers.ExtendedMorphSdk.Model.FileUploadContext, System.Exception> contextResult = await connection.ApiClient.FileUploadCreateContextAsync(connection.ApiSession, ServerLinkManager.GetSelectedServerLink().SelectedSpaceName, new Morph.DataDrivers.ExtendedMorphSdk.Model.UploadConsumerDefinition {
-                                TargetType = Morph.DataDrivers.ExtendedMorphSdk.Model.UploadConsumerDefinition.ConsumerTypes.Computation,
+                                TargetType = Morph.DataDrivers.ExtendedMorphSdk.Model.UploadConsumerDefinition.ConsumerTypes.CatalogItem,
                                 CatalogEntityId = ((Morph.CSContracts.Catalog.CatalogItemBase)GetCatalogItem()).Id.ToString()
                             }, System.Threading.CancellationToken.None);
                         if (contextResult.IsError) {
@@ -620,7 +620,7 @@ namespace Views
             SetViewState(ComputationDialog.ViewState.Error);
         }
         protected void ShowError(System.Exception exception) {
-            errorPanel.DisplayException(exception, null, string.Empty);
+            errorPanel.ShowError(exception, null, string.Empty);
             SetViewState(ComputationDialog.ViewState.Error);
         }
         /// <summary>
