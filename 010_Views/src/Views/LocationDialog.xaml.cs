@@ -93,7 +93,7 @@ namespace Views
 
       // The server choice needs a live server connection before opening; the check fails early
       // with a message instead of inside the open call.
-      if (GetSelectedDataSourceType() == SourceKind.Server && ServerIdentity.GetConnectionState() != ConnectionState.Connected)
+      if (GetSelectedDataSourceType() == SourceKind.Server && ServerLinkManager.GetConnectionState() != ConnectionState.Connected)
       {
         MessageDialogs.ShowError(StringTable.ResolveString(548519488), this);
         return false;
