@@ -9,6 +9,7 @@ using System.Windows.Input;
 
 using Morph.CSContracts;
 using Morph.CSContracts.Catalog.Results;
+using Morph.Catalog.Results;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Tableau.ItemSelector;
 using Morph.Wpf.Common.Utils;
