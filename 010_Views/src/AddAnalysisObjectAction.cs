@@ -38,14 +38,14 @@ sealed class AddAnalysisObjectAction : WorkAreaAction
                 if (this._go is AnalysisChart goc)
                 {
                     GetWorkArea().AnalysisPanel.
-                  GetMaximizedAnalysisPane().
-                  AddGraph(goc);
+                  GetAnalysisWorkspaceView().
+                  AddChart(goc);
                 }
                 else if (this._go is AnalysisCrossTable ct)
                 {
                     GetWorkArea().AnalysisPanel.
-                  GetMaximizedAnalysisPane().
-                  Add(ct);
+                  GetAnalysisWorkspaceView().
+                  AddCrossTable(ct);
                 }
             }
         }
@@ -75,8 +75,8 @@ sealed class AddAnalysisObjectAction : WorkAreaAction
                 MaximizedTableControl.Table)
             {
                 GetWorkArea().AnalysisPanel.
-                  GetMaximizedAnalysisPane().
-                  Remove(this._go);
+                  GetAnalysisWorkspaceView().
+                  RemoveObject(this._go);
             }
         }
         else

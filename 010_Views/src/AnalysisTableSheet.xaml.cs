@@ -4,8 +4,8 @@ using Morph.Wpf.Common.Utils;
 using System.Collections.Generic;
 
 /// <summary>
-/// Undo/redo entry that returns the work area to the analysis table view and reselects sidebar
-/// items; Remove2 applies the transfers list, Restore the deductions list.
+/// Undo/redo entry of a reorder of the analysis objects: it returns the work area to the analysis table view
+/// and puts the object tabs in order; Remove2 applies the transfers list, Restore the deductions list.
 /// </summary>
 internal sealed class AnalysisTableAction : WorkAreaAction
 {
@@ -39,7 +39,7 @@ internal sealed class AnalysisTableAction : WorkAreaAction
             // Items are reselected only when the maximized table is this action's table, so
             // another table's list is never changed.
             GetWorkArea().AnalysisPanel
-                .GetTableViewPanel().SelectTableListboxItems(_transfers);
+                .GetAnalysisWorkspaceView().ReorderObjects(_transfers);
         }
     }
 
@@ -53,7 +53,7 @@ internal sealed class AnalysisTableAction : WorkAreaAction
         if (GetWorkArea().AnalysisMode && _view.Table == GetWorkArea().MaximizedTableControl.Table)
         {
             GetWorkArea().AnalysisPanel
-                .GetTableViewPanel().SelectTableListboxItems(_deductions);
+                .GetAnalysisWorkspaceView().ReorderObjects(_deductions);
         }
     }
 }

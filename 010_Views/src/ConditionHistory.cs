@@ -69,7 +69,7 @@ sealed class ConditionHistory
     {
         // Call this before changing the tree, so the pre-change state is saved. Clearing redo
         // follows the usual rule that a new edit discards the redo branch.
-        GetUndoStack().Push(GetEditor().GetConditionTree().Clone());
+        GetUndoStack().Push(GetEditor().GetTree().Clone());
         GetRedoStack().Clear();
     }
 
@@ -83,14 +83,14 @@ sealed class ConditionHistory
 
         ConditionTree ct = GetUndoStack().Pop();
         // The current tree is saved to redo before it is replaced, so Redo can bring it back.
-        GetRedoStack().Push(GetEditor().GetConditionTree().Clone());
+        GetRedoStack().Push(GetEditor().GetTree().Clone());
 
         // A clone is applied, so later edits never change the snapshot in the popped state.
-        GetEditor().SetConditionTree(ct.Clone());
+        GetEditor().SetTree(ct.Clone());
 
         // Selection is taken from the restored tree, because items from the replaced tree no
         // longer belong to the editor.
-        GetEditor().SetLastSelected(GetEditor().GetConditionTree().FindSelectedItem());
+        GetEditor().SetSelectedItem(GetEditor().GetTree().FindSelectedItem());
     }
 
     /// <summary>
@@ -102,10 +102,10 @@ sealed class ConditionHistory
 
         ConditionTree ct = GetRedoStack().Pop();
         // Mirrors Undo: the current state goes back onto undo, and redo is not cleared here.
-        GetUndoStack().Push(GetEditor().GetConditionTree().Clone());
-        GetEditor().SetConditionTree(ct.Clone());
+        GetUndoStack().Push(GetEditor().GetTree().Clone());
+        GetEditor().SetTree(ct.Clone());
 
-        GetEditor().SetLastSelected(GetEditor().GetConditionTree().FindSelectedItem());
+        GetEditor().SetSelectedItem(GetEditor().GetTree().FindSelectedItem());
 
     }
 

@@ -146,13 +146,13 @@ internal class NavigationCommand : WorkAreaAction {
                 Table table = analysisCrossTable.AnalysisView.Table;
                 WorkAreaAction.GetModuleBar().SelectModule(table.Module);
                 if (WorkAreaAction.GetWorkArea().AnalysisMode) {
-                    WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocp(analysisCrossTable);
+                    WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().SetSelectedObject(analysisCrossTable);
                     // Only a change of this particular property needs the core-changed handling
                     // before the update.
                     if (this.Items[0].GetPropertyName() == ResourceStrings.ResolveString(548664106)) {
-                        WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocq().HandleCoreChanged();
+                        WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().GetSelectedObjectControl().HandleCoreChanged();
                     }
-                    WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocq().Update();
+                    WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().GetSelectedObjectControl().Update();
                 } else {
                     WorkAreaAction.GetWorkArea().SelectedTable = table;
                     WorkAreaAction.GetWorkArea().SelectedTableControl.SetView(analysisCrossTable);
@@ -166,11 +166,11 @@ internal class NavigationCommand : WorkAreaAction {
                 Table table = analysisChart.AnalysisView.Table;
                 WorkAreaAction.GetModuleBar().SelectModule(table.Module);
                 if (WorkAreaAction.GetWorkArea().AnalysisMode) {
-                    WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocp(analysisChart);
+                    WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().SetSelectedObject(analysisChart);
                     if (this.Items[0].GetPropertyName() == ResourceStrings.ResolveString(548664106)) {
-                        WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocq().HandleCoreChanged();
+                        WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().GetSelectedObjectControl().HandleCoreChanged();
                     }
-                    WorkAreaAction.GetWorkArea().AnalysisPanel.__n6b0c70add6c7933ca64bf224().aocq().Update();
+                    WorkAreaAction.GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().GetSelectedObjectControl().Update();
                 } else {
                     WorkAreaAction.GetWorkArea().SelectedTable = table;
                     WorkAreaAction.GetWorkArea().SelectedTableControl.SetView(analysisChart);

@@ -30,7 +30,7 @@ internal sealed class ObjectRenamedNotice : WorkAreaAction
 			// one.
 			if (analysisObject.AnalysisView.Table == GetWorkArea().MaximizedTableControl.Table)
 			{
-				GetWorkArea().AnalysisPanel.RefreshAnalysisView().EditAnalysisObject(analysisObject);
+				GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().UpdateTabTitle(analysisObject);
 			}
 		}
 		else
@@ -48,7 +48,7 @@ internal sealed class ObjectRenamedNotice : WorkAreaAction
 		{
 			if (analysisObject.AnalysisView.Table == GetWorkArea().MaximizedTableControl.Table)
 			{
-				GetWorkArea().AnalysisPanel.RefreshAnalysisView().EditAnalysisObject(analysisObject);
+				GetWorkArea().AnalysisPanel.GetAnalysisWorkspaceView().UpdateTabTitle(analysisObject);
 			}
 		}
 		else
