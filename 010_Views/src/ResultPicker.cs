@@ -74,7 +74,7 @@ internal sealed class ResultPicker {
     public static ResultPicker CreateForTypeFilter(string searchText, Window window) {
         ResultPicker picker = new();
         picker.SetWindow(window);
-        picker.SetFilter(type => type == CatalogResultType.Type);
+        picker.SetFilter(CatalogResultBase.IsFile);
         picker.SetSearchText(searchText);
         return picker;
     }

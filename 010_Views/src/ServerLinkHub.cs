@@ -119,7 +119,7 @@ public static class ServerLinkHub
 
         // The result reflects the monitor state after the attempt, so it can be true even when the
         // reload failed.
-        return monitor.State == ComputationMonitor.MonitorState.Connected;
+        return monitor.State == ComputationMonitor.MonitorState.Ready;
     }
 
     public static Task ShutdownAsync()
