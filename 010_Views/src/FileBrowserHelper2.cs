@@ -106,7 +106,7 @@ internal static class FileBrowserHelper2
     /// action button. Date input stays off after a cancel or a failure.
     /// </summary>
     private static async Task<ServerFileBrowser> ConnectAsync(
-      ParameterEditor2 owner)
+      Views.ParameterEditor2 owner)
     {
         ServerFileBrowser browser = null;
         try
@@ -127,7 +127,7 @@ internal static class FileBrowserHelper2
     }
 
     public static async Task<string> PickAnyFileAsync(string initialPath, 
-      ParameterEditor2 owner)
+      Views.ParameterEditor2 owner)
     {
         ServerFileBrowser browser = await ConnectAsync(owner);
         if (browser is not null)
@@ -140,7 +140,7 @@ internal static class FileBrowserHelper2
     }
 
     public static async Task<string> PickDirectoryAsync(string initialPath, 
-      ParameterEditor2 owner, 
+      Views.ParameterEditor2 owner, 
       bool allowMultiple)
     {
         ServerFileBrowser browser = await ConnectAsync(owner);
