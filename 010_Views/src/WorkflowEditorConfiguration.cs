@@ -5,8 +5,9 @@ namespace Morph
 {
     /// <summary>
     /// The workflow editor's part of the desktop configuration (Global.Configuration.WorkflowEditorConfiguration): the
-    /// side bar and module bar as the work area left them, the table font size, and which parameters the parameter
-    /// values list shows. Saved under one WorkflowEditorConfiguration element.
+    /// side bar and module bar as the work area left them, the table font size, which parameters the parameter
+    /// values list shows, and how the action tiles show their help on hover. Saved under one WorkflowEditorConfiguration
+    /// element.
     /// </summary>
     internal sealed class WorkflowEditorConfiguration
     {
@@ -25,6 +26,18 @@ namespace Morph
 
         public ParameterDisplayMode PropertiesCategory { get; set; } = ParameterDisplayMode.All;
 
+        /// <summary>
+        /// The hover help of the action tiles (ActionTile reads it, HoverHelpSettingsView sets it); the help button,
+        /// the mode the settings view falls back to.
+        /// </summary>
+        public HoverMode ToolTipBehavior { get; set; } = HoverMode.HoverHelpButton;
+
+        public HoverMode GetToolTipBehavior() => ToolTipBehavior;
+
+        public HoverMode GetHoverBehaviourMode() => ToolTipBehavior;
+
+        public void SetHoverBehaviourMode(HoverMode mode) => ToolTipBehavior = mode;
+
         public void Read(XElement config)
         {
             XElement element = config.Element(ElementName);
@@ -37,6 +50,7 @@ namespace Morph
             ModelBarExpanded = XmlUtil.GetXElementBoolValue(element, "ModelBarExpanded", true);
             TableFontSize = XmlUtil.GetXElementEnumValue(element, "TableFontSize", FontSizeSetting.Medium);
             PropertiesCategory = XmlUtil.GetXElementEnumValue(element, "PropertiesCategory", ParameterDisplayMode.All);
+            ToolTipBehavior = XmlUtil.GetXElementEnumValue(element, "ToolTipBehavior", HoverMode.HoverHelpButton);
         }
 
         public void Save(XElement config)
@@ -46,7 +60,8 @@ namespace Morph
                 new XElement("SideBarWidth", SideBarWidth ?? string.Empty),
                 new XElement("ModelBarExpanded", ModelBarExpanded),
                 new XElement("TableFontSize", TableFontSize),
-                new XElement("PropertiesCategory", PropertiesCategory)));
+                new XElement("PropertiesCategory", PropertiesCategory),
+                new XElement("ToolTipBehavior", ToolTipBehavior)));
         }
     }
 }
