@@ -27,12 +27,14 @@ namespace Morph
         public ParameterDisplayMode PropertiesCategory { get; set; } = ParameterDisplayMode.All;
 
         /// <summary>
-        /// The hover help of the action tiles (ActionTile reads it, HoverHelpSettingsView sets it); the help button,
-        /// the mode the settings view falls back to.
+        /// The hover help of the action tiles and buttons (ActionTile and ActionButton read it, HoverHelpSettingsView sets
+        /// it); by default the standard tooltips, the default value ActionButton opens its flyout on.
         /// </summary>
-        public HoverMode ToolTipBehavior { get; set; } = HoverMode.HoverHelpButton;
+        public HoverMode ToolTipBehavior { get; set; } = HoverMode.StandardToolTips;
 
         public HoverMode GetToolTipBehavior() => ToolTipBehavior;
+
+        public HoverMode GetHoverTooltipMode() => ToolTipBehavior;
 
         public HoverMode GetHoverBehaviourMode() => ToolTipBehavior;
 
@@ -50,7 +52,7 @@ namespace Morph
             ModelBarExpanded = XmlUtil.GetXElementBoolValue(element, "ModelBarExpanded", true);
             TableFontSize = XmlUtil.GetXElementEnumValue(element, "TableFontSize", FontSizeSetting.Medium);
             PropertiesCategory = XmlUtil.GetXElementEnumValue(element, "PropertiesCategory", ParameterDisplayMode.All);
-            ToolTipBehavior = XmlUtil.GetXElementEnumValue(element, "ToolTipBehavior", HoverMode.HoverHelpButton);
+            ToolTipBehavior = XmlUtil.GetXElementEnumValue(element, "ToolTipBehavior", HoverMode.StandardToolTips);
         }
 
         public void Save(XElement config)
