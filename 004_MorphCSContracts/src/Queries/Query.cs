@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.DataConnectors;
@@ -7,6 +8,7 @@ using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
+using Morph.Converters.Query;
 
 namespace Morph.CSContracts.Queries
 {
@@ -72,6 +74,56 @@ namespace Morph.CSContracts.Queries
         public bool UseEmbeddedParameters { get; set; }
 
         public ParameterCollection Parameters { get; set; } = new ParameterCollection();
+
+        /// <summary>
+        /// The saved widths of the result columns of a custom SQL statement, by field name.
+        /// </summary>
+        public QueryColumnCollection Columns { get; set; } = new QueryColumnCollection();
+
+        #region File
+
+        /// <summary>
+        /// The query file this query was read from or last saved to; empty for a query never saved.
+        /// </summary>
+        public string FilePath { get; set; } = string.Empty;
+
+        public string FileName => string.IsNullOrEmpty(FilePath) ? string.Empty : Path.GetFileNameWithoutExtension(FilePath);
+
+        /// <summary>
+        /// The project the query file was saved with (the query window sets it on save).
+        /// </summary>
+        public string ProjectPath { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Writes the query file to filePath, which becomes the query's path. The file carries the query
+        /// format version, which <see cref="ReadFile"/> checks.
+        /// </summary>
+        public void SaveFile(string filePath)
+        {
+            var element = Save(nameof(Query));
+            element.Add(new XAttribute("version", ContractsUtil.GetQueryVersion()),
+                new XAttribute(nameof(ProjectPath), ProjectPath ?? string.Empty));
+            new XDocument(element).Save(filePath);
+            FilePath = filePath;
+        }
+
+        /// <summary>
+        /// Reads a query file, first brought to the format of this version; what the conversion reports
+        /// goes to warnings. A file of a newer format than this program reads throws.
+        /// </summary>
+        public static Query ReadFile(string filePath, out List<string> warnings)
+        {
+            var element = XDocument.Load(filePath).Root;
+            if (!QueryConverter.ParseEnsureQueryVersion(element, Convert.ToInt32(ContractsUtil.GetQueryVersion()), out _, out warnings))
+                throw new FormatException(warnings.Count > 0 ? string.Join(Environment.NewLine, warnings) : "The file holds no query.");
+            var query = new Query();
+            query.Read(element);
+            query.ProjectPath = (string)element.Attribute(nameof(ProjectPath)) ?? string.Empty;
+            query.FilePath = filePath;
+            return query;
+        }
+
+        #endregion
 
         #region Editor layout
 
@@ -183,6 +235,7 @@ namespace Morph.CSContracts.Queries
             res.DataConnectorDefinition = DataConnectorDefinition.Clone();
             res.Model = Model?.Clone();
             res.Parameters = Parameters.Clone();
+            res.Columns = Columns?.Clone();
             return res;
         }
 
@@ -204,6 +257,8 @@ namespace Morph.CSContracts.Queries
             Parameters = new ParameterCollection();
             if (data.Element(nameof(Parameters)) != null)
                 Parameters.Read(data.Element(nameof(Parameters)));
+            Columns = new QueryColumnCollection();
+            Columns.Read(data.Element(nameof(Columns)));
             WindowWidth = (int?)data.Attribute(nameof(WindowWidth)) ?? 0;
             WindowHeight = (int?)data.Attribute(nameof(WindowHeight)) ?? 0;
             QueryBuilderObjectsAreaWidth = (string)data.Attribute(nameof(QueryBuilderObjectsAreaWidth));
@@ -223,7 +278,8 @@ namespace Morph.CSContracts.Queries
                 DataConnectorDefinition.Save(nameof(DataConnectorDefinition)),
                 (Model ?? new SqlQueryModel()).Save(nameof(Model)),
                 new XElement(nameof(Statement), Statement ?? string.Empty),
-                Parameters.Save(nameof(Parameters)));
+                Parameters.Save(nameof(Parameters)),
+                (Columns ?? new QueryColumnCollection()).Save(nameof(Columns)));
             AddAttributeIfSet(res, nameof(QueryBuilderObjectsAreaWidth), QueryBuilderObjectsAreaWidth);
             AddAttributeIfSet(res, nameof(QueryBuilderConditionAreaHeight), QueryBuilderConditionAreaHeight);
             AddAttributeIfSet(res, nameof(QueryBuilderFiltersAreaHeight), QueryBuilderFiltersAreaHeight);

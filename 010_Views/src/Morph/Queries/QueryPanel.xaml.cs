@@ -162,7 +162,7 @@ namespace Morph.Queries
             // Results and search text belong to the previous connection, so they are cleared
             // before the tree is rebuilt.
             grdQuery.ClearGrid();
-            grdQuery.SetSearchText(GridHostControl.EmptySearchText);
+            grdQuery.SetSearchText(string.Empty);
 
             InitializeTreeView();
         }
@@ -551,7 +551,7 @@ namespace Morph.Queries
                 // With no dataset loaded, every cell is formatted as a string.
                 if (_dbDataset?.Dataset == null)
                 {
-                    return ColumnFormat.String;
+                    return ColumnFormat.NoFormat;
                 }
 
                 return _dbDataset.Dataset.Fields[col].MetaColumn.Format;
@@ -559,7 +559,7 @@ namespace Morph.Queries
             catch (Exception ex)
             {
                 OnOperationException(ex);
-                return ColumnFormat.String;
+                return ColumnFormat.NoFormat;
             }
         }
 

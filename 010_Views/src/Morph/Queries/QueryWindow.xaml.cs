@@ -21,6 +21,9 @@ using System.Windows.Input;
 
 namespace Morph.Queries
 {
+    // Morph.ExceptionEventArgs (of 013) would hide the event data that ErrorOccurredHandler carries.
+    using ExceptionEventArgs = global::ExceptionEventArgs;
+
     /// <summary>
     /// Interaction logic for QueryWindow.xaml
     /// </summary>
@@ -80,7 +83,7 @@ namespace Morph.Queries
             this.Icon = Global.Icon;
 
             // for good measure
-            this.QueryType = CSContracts.SqlQueryType.OdbcQuery;
+            this.QueryType = CSContracts.SqlQueryType.QueryBuilder;
 
             this.SetAvailabilityOfControls();
 
@@ -203,7 +206,7 @@ namespace Morph.Queries
         private void InitializeCommands()
         {
             this.CommandManager.Register(NewCommandName, this.btnNew, null);
-            this.CommandManager.Register(new ElementHandlerBinder(OpenCommandName, this.btnOpen));
+            this.CommandManager.Register(new ElementHandlerBinder(OpenCommandName, this.btnOpen, null));
             this.CommandManager.Register(SaveCommandName, this.btnSave, null);
             this.CommandManager.Register(SaveAsCommandName, this.btnSaveAs, null);
             this.CommandManager.Register(AutoPreviewCommandName, this.btnAutoPreview, null);
@@ -567,7 +570,7 @@ namespace Morph.Queries
                 // note: do not clone, we want to keep the same reference to keep track of the changed property
                 query.DataConnectorDefinition = this.DataConnectorDefinition;
                 query.QueryType = this.QueryType;
-                if (query.QueryType == CSContracts.SqlQueryType.OdbcQuery)
+                if (query.QueryType == CSContracts.SqlQueryType.QueryBuilder)
                 {
                     this.ctlQuery.UpdateModel(query.Model, false);
                 }
@@ -598,7 +601,7 @@ namespace Morph.Queries
             }
 
             // next set of validations
-            if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
             {
                 return this.pnlQuery.Validate();
             }
@@ -656,7 +659,7 @@ namespace Morph.Queries
         }
         private void RunQuery()
         {
-            if (this.QueryType == CSContracts.SqlQueryType.OdbcQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.QueryBuilder)
             {
                 this.ctlQuery.RunQuery();
             }
@@ -667,7 +670,7 @@ namespace Morph.Queries
         }
         private void StopQuery()
         {
-            if (this.QueryType == CSContracts.SqlQueryType.OdbcQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.QueryBuilder)
             {
                 this.ctlQuery.StopQuery();
             }
@@ -677,7 +680,7 @@ namespace Morph.Queries
             }
         }
 
-        private bool CanToggleAutoPreview { get { return this.QueryType == CSContracts.SqlQueryType.OdbcQuery; } }
+        private bool CanToggleAutoPreview { get { return this.QueryType == CSContracts.SqlQueryType.QueryBuilder; } }
         private void ToggleAutoPreview()
         {
             this.Query.Model.AutoPreview = !this.Query.Model.AutoPreview;
@@ -688,7 +691,7 @@ namespace Morph.Queries
 
         private void FitColumns()
         {
-            if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
             {
                 this.pnlQuery.FitColumns();
             }
@@ -700,7 +703,7 @@ namespace Morph.Queries
 
         private void ViewSql()
         {
-            if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
             {
                 this.pnlQuery.ViewSql();
             }
@@ -773,8 +776,8 @@ namespace Morph.Queries
             WpfUtil.SetVisibility(this.IsDataConnectorSelected && !this.IsOtherSqlConnectorSelected, new UIElement[] { this.tbQueryType });
             WpfUtil.SetVisibility(this.IsDataConnectorSelected && !this.IsOtherSqlConnectorSelected, new UIElement[] { this.tsQueryType });
             WpfUtil.SetVisibility(this.IsDataConnectorSelected && this.IsOtherSqlConnectorSelected, new UIElement[] { this.lblOtherSqlMessage });
-            WpfUtil.SetVisibility(this.IsDataConnectorSelected && this.QueryType == CSContracts.SqlQueryType.OdbcQuery, new UIElement[] { this.ctlQuery });
-            WpfUtil.SetVisibility(this.IsDataConnectorSelected && this.QueryType == CSContracts.SqlQueryType.CustomQuery, new UIElement[] { this.pnlQuery });
+            WpfUtil.SetVisibility(this.IsDataConnectorSelected && this.QueryType == CSContracts.SqlQueryType.QueryBuilder, new UIElement[] { this.ctlQuery });
+            WpfUtil.SetVisibility(this.IsDataConnectorSelected && this.QueryType == CSContracts.SqlQueryType.CustomSql, new UIElement[] { this.pnlQuery });
         }
 
         private void SetUpDocumentationLink()
@@ -842,11 +845,11 @@ namespace Morph.Queries
                 // initialise below.
                 if (this.IsOtherSqlConnectorSelected)
                 {
-                    this.QueryType = CSContracts.SqlQueryType.CustomQuery;
+                    this.QueryType = CSContracts.SqlQueryType.CustomSql;
                 }
 
                 // make sure control is loaded regardless of possible error
-                if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+                if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
                 {
                     this.pnlQuery.SetDataConnector(this._dataConnector);
                 }
@@ -941,7 +944,7 @@ namespace Morph.Queries
             try
             {
                 this.ShowMessage(string.Empty);
-                if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+                if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
                 {
                     this.ctlQuery.StopQuery();
                 }
@@ -950,7 +953,7 @@ namespace Morph.Queries
                     this.pnlQuery.StopQuery();
                 }
                 await this.SetDataConnector();
-                if (this.QueryType == CSContracts.SqlQueryType.CustomQuery)
+                if (this.QueryType == CSContracts.SqlQueryType.CustomSql)
                 {
                     this.pnlQuery.SwitchToDataTab();
                     // When switching into custom mode, the SQL generated by the visual builder is
@@ -1016,7 +1019,7 @@ namespace Morph.Queries
                 return;
             }
 
-            if (this.QueryType == CSContracts.SqlQueryType.OdbcQuery)
+            if (this.QueryType == CSContracts.SqlQueryType.QueryBuilder)
             {
                 this.btnAutoPreview.Image = this.Query.Model.AutoPreview ? ResourceLoader.GetImage("AutoPreview.png") : ResourceLoader.GetImage("NoAutoPreview.png");
             }
@@ -1068,7 +1071,7 @@ namespace Morph.Queries
             }
 
             // set a default name to help the user with inserting visual queries in the workflow
-            var name = this.QueryType == CSContracts.SqlQueryType.OdbcQuery && this.Query.Model.TableName.Type == TypifiedTextType.Text ? this.Query.Model.TableName.Value : string.Format(Localizer.Localize("WFAUI71"), this.Query.DataConnectorDefinition.Name);
+            var name = this.QueryType == CSContracts.SqlQueryType.QueryBuilder && this.Query.Model.TableName.Type == TypifiedTextType.Text ? this.Query.Model.TableName.Value : string.Format(Localizer.Localize("WFAUI71"), this.Query.DataConnectorDefinition.Name);
 
             // needed to pass on project
             this.ctlDataConnector.SetLastAndRecent(false, true);
@@ -1078,7 +1081,7 @@ namespace Morph.Queries
             // only pass the data set if the currently loaded query was not modified from the meta object query
             if (this._query.Equals(this._datasetComparisonQuery))
             {
-                if (this.QueryType == CSContracts.SqlQueryType.OdbcQuery)
+                if (this.QueryType == CSContracts.SqlQueryType.QueryBuilder)
                 {
                     // should only use the locally loaded copy when data completely fits within preview mode; otherwise the copy is irrelevant since we must read directly from source
                     if (this.ctlQuery.Dataset != null && this.ctlQuery.Dataset.Length < this._datasetComparisonQuery.Model.PreviewRows)
@@ -1136,11 +1139,11 @@ namespace Morph.Queries
 
         public DataConnectorDefinition DataConnectorDefinition { get { return this.ctlDataConnector.DataConnectorDefinition; } }
         /// <summary>
-        /// The two query modes map onto toggle positions: index 0 means OdbcQuery (visual builder)
-        /// and any other index means CustomQuery. Setting any non-Odbc value selects index 1, so
+        /// The two query modes map onto toggle positions: index 0 means QueryBuilder (visual builder)
+        /// and any other index means CustomSql. Setting any other value selects index 1, so
         /// the setter and getter round-trip only for these two types.
         /// </summary>
-        public CSContracts.SqlQueryType QueryType { get { return this.tsQueryType.SelectedIndex != 0 ? CSContracts.SqlQueryType.CustomQuery : CSContracts.SqlQueryType.OdbcQuery; } set { this.tsQueryType.SelectedIndex = value != CSContracts.SqlQueryType.OdbcQuery ? 1 : 0; } }
+        public CSContracts.SqlQueryType QueryType { get { return this.tsQueryType.SelectedIndex != 0 ? CSContracts.SqlQueryType.CustomSql : CSContracts.SqlQueryType.QueryBuilder; } set { this.tsQueryType.SelectedIndex = value != CSContracts.SqlQueryType.QueryBuilder ? 1 : 0; } }
 
         /// <summary>
         /// Assigning a query resets the dirty flag and rebuilds the embedded parameter editor for
@@ -1180,7 +1183,7 @@ namespace Morph.Queries
         /// </summary>
         private void SaveDatasetComparisonQuery()
         {
-            var dataset = this.QueryType == CSContracts.SqlQueryType.OdbcQuery ? this.ctlQuery.Dataset : this.pnlQuery.Dataset;
+            var dataset = this.QueryType == CSContracts.SqlQueryType.QueryBuilder ? this.ctlQuery.Dataset : this.pnlQuery.Dataset;
 
             if (dataset != null)
             {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
-using Morph.CSContracts.CSTypes;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.DataConnectors;
@@ -71,10 +70,10 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                     var token = getTablesCancellation.Token;
 
                     return await TaskUtil.AddCancellationAndRun(
-                        function: () => DataReader.GetFilteredAndOrderedTablesAndViews(token),
+                        func: () => DataReader.GetFilteredAndOrderedTablesAndViews(token),
                         token: token,
-                        taskCreationOptions: TaskCreationOptions.None,
-                        delay: delay
+                        creationOptions: TaskCreationOptions.None,
+                        millisecondsDelay: delay
                     );
                 } finally {
                     // Clearing the field here, before the using block disposes the source, keeps
@@ -99,10 +98,10 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                 try {
                     var token = getColumnsCancellation.Token;
                     return await TaskUtil.AddCancellationAndRun(
-                        function: () => DataReader.GetColumns(table, token),
+                        func: () => DataReader.GetColumns(table, token),
                         token: token,
-                        taskCreationOptions: TaskCreationOptions.None,
-                        delay: delay
+                        creationOptions: TaskCreationOptions.None,
+                        millisecondsDelay: delay
                     );
                 } finally {
                     getColumnsCancellation = null;
@@ -117,10 +116,10 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                     var token = getExpressionTypesCancellation.Token;
                     var sqlQueryModelWrapper = new SqlQueryModelWrapper(model, parameters, null);
                     return await TaskUtil.AddCancellationAndRun(
-                        function: () => DataReader.GetExpressionTypes(sqlQueryModelWrapper, token),
+                        func: () => DataReader.GetExpressionTypes(sqlQueryModelWrapper, token),
                         token: token,
-                        taskCreationOptions: TaskCreationOptions.None,
-                        delay: delay
+                        creationOptions: TaskCreationOptions.None,
+                        millisecondsDelay: delay
                     );
                 } finally {
                     getExpressionTypesCancellation = null;
@@ -138,7 +137,7 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                 try {
                     var token = runQueryCancellation.Token;
                     return await TaskUtil.AddCancellationAndRun(
-                        function: () => {
+                        func: () => {
                             // Options and the import driver are built inside the delegate, so the
                             // work runs under the same token and delay as the import itself.
                             var options = DatabaseImportDriverOptions.Create(query, parameters, metaDataset);
@@ -146,8 +145,8 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                             return importDriver.RunImportAsync(token);
                         },
                         token: token,
-                        taskCreationOptions: TaskCreationOptions.None,
-                        delay: delay
+                        creationOptions: TaskCreationOptions.None,
+                        millisecondsDelay: delay
                     );
                 } finally {
                     runQueryCancellation = null;
@@ -169,10 +168,10 @@ namespace Morph.DataDrivers.Database.Dispatchers {
                     var token = getConditionValuesCancellation.Token;
                     var sqlQueryModelWrapper = new SqlQueryModelWrapper(sqlQueryModel, parameters, metaDataset);
                     return await TaskUtil.AddCancellationAndRun(
-                        function: () => DataReader.GetConditionValues(sqlQueryModelWrapper, conditionToken, applyFilters, isHavingCondition, token),
+                        func: () => DataReader.GetConditionValues(sqlQueryModelWrapper, conditionToken, applyFilters, isHavingCondition, token),
                         token: token,
-                        taskCreationOptions: TaskCreationOptions.None,
-                        delay: delay
+                        creationOptions: TaskCreationOptions.None,
+                        millisecondsDelay: delay
                     );
                 } finally {
                     getConditionValuesCancellation = null;
@@ -317,14 +316,14 @@ namespace Morph.DataDrivers.Database.Dispatchers {
 
         public string GenerateWhere(SqlQueryModel model, ParameterCollection parameters, MetaDataset metadataset, bool insertParameters) {
             return DataReader.GenerateWhere(
-                model: new SqlQueryModelWrapper(model, parameters, metadataset),
+                modelWrapper: new SqlQueryModelWrapper(model, parameters, metadataset),
                 insertParameters: insertParameters
             );
         }
 
         public string GenerateHaving(SqlQueryModel model, ParameterCollection parameters, MetaDataset metadataset, bool insertParameters) {
             return DataReader.GenerateHaving(
-                model: new SqlQueryModelWrapper(model, parameters, metadataset),
+                modelWrapper: new SqlQueryModelWrapper(model, parameters, metadataset),
                 insertParameters: insertParameters
             );
         }

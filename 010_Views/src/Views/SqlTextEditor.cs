@@ -1,0 +1,82 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using Morph.CSContracts.Localization;
+
+namespace Views
+{
+    /// <summary>
+    /// The SQL statement box of the query window (the custom SQL panel's statement, the query builder's custom
+    /// WHERE and HAVING conditions): a multi-line text box in a fixed-width font that takes returns and tabs.
+    /// The panel inserts column names at the caret, clears it, requires a statement before a run, and learns of a
+    /// failed drop on it through OperationException.
+    /// </summary>
+    internal class SqlTextEditor : TextBox
+    {
+        public SqlTextEditor()
+        {
+            AcceptsReturn = true;
+            AcceptsTab = true;
+            TextWrapping = TextWrapping.NoWrap;
+            FontFamily = new FontFamily("Consolas, Courier New");
+            HorizontalScrollBarVisibility = ScrollBarVisibility.Auto;
+            VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+        }
+
+        public void ClearText()
+        {
+            Clear();
+        }
+
+        /// <summary>
+        /// Puts the text in place of the selection (at the caret when nothing is selected) and moves the caret
+        /// behind it.
+        /// </summary>
+        public void InsertText(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return;
+            int start = SelectionStart;
+            SelectedText = text;
+            CaretIndex = start + text.Length;
+            Focus();
+        }
+
+        /// <summary>
+        /// Returns false when the text is empty, or blank unless whitespace is allowed: onEmpty runs, the box
+        /// takes the focus and the message of fieldName is shown.
+        /// </summary>
+        public bool ValidateText(string fieldName, bool allowWhitespace, Action onEmpty)
+        {
+            if (string.IsNullOrEmpty(allowWhitespace ? Text : Text.Trim()))
+            {
+                onEmpty?.Invoke();
+                Focus();
+                MessageDialogs.ShowError(Localizer.Localize(fieldName), this);
+                return false;
+            }
+
+            return true;
+        }
+
+        protected override void OnDrop(DragEventArgs e)
+        {
+            try
+            {
+                base.OnDrop(e);
+            }
+            catch (Exception ex)
+            {
+                OnOperationException(new ExceptionEventArgs2(ex));
+            }
+        }
+
+        public event ErrorEventHandler OperationException;
+
+        protected virtual void OnOperationException(ExceptionEventArgs2 e)
+        {
+            OperationException?.Invoke(this, e);
+        }
+    }
+}
