@@ -43,6 +43,25 @@ namespace Morph.CSContracts.Queries
         }
 
         /// <summary>
+        /// The item of that name that is a calculated field (an expression), or null.
+        /// </summary>
+        public SqlSelectItem FindExpression(string name)
+        {
+            return this.FirstOrDefault(i => i.Type == SqlSelectItemType.Expression && string.Equals(i.Name, name, StringComparison.Ordinal));
+        }
+
+        /// <summary>
+        /// Gives the expression item of oldName the name newName (the query builder renames the output of a
+        /// calculated field when its name is edited); nothing happens when no such item is selected.
+        /// </summary>
+        public void RenameExpression(string oldName, string newName)
+        {
+            var item = FindExpression(oldName);
+            if (item != null)
+                item.Name = newName;
+        }
+
+        /// <summary>
         /// The items that are table columns.
         /// </summary>
         public IEnumerable<SqlSelectItem> Columns => this.Where(i => i.Type == SqlSelectItemType.Column);

@@ -2,13 +2,10 @@ using Morph.CSContracts;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database;
-using Morph.CSContracts.Enums;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.IO;
 using Morph.DataDrivers.Database.Dispatchers;
-using Morph.Queries.Controls;
 using Morph.Queries.Helpers;
 using Morph.Wpf.Common.Utils;
 using System;
@@ -24,6 +21,9 @@ using System.Windows.Media;
 
 namespace Morph.Queries
 {
+  // Morph.ExceptionEventArgs (of 013) would hide the event data that ErrorOccurredHandler carries.
+  using ExceptionEventArgs = global::ExceptionEventArgs;
+
   /// Interaction logic for QueryBuilder.xaml
   partial class QueryBuilder : UserControl
   {
@@ -59,7 +59,7 @@ namespace Morph.Queries
         ctlColumns.IsColumnTypeSupportedInFilterCallback = IsColumnTypeSupportedInFilter;
         ctlColumns.RefreshCallback = RefreshColumns;
 
-        // Item order sets the QueryConditionType values: Visual first, then Custom.
+        // Item order sets the QueryConditionType values: Visual (ConditionBuilder) first, then Custom.
         tsWhereConditionType.AddItems(new[] {
           Localizer.Localize("Visual"),
           Localizer.Localize("Custom") });
@@ -315,7 +315,7 @@ namespace Morph.Queries
     {
       WpfUtil.SetVisibility(DbTable != null, ctlColumns, ctlExpressions, gridRight);
       WpfUtil.SetVisibility(!SelectAllRows, numRows, tbRows);
-      WpfUtil.SetVisibility(WhereConditionType == QueryConditionType.Visual, lnkConditionEditorInfo);
+      WpfUtil.SetVisibility(WhereConditionType == QueryConditionType.ConditionBuilder, lnkConditionEditorInfo);
       WpfUtil.SetVisibility(_items != null && _items.HasAggregations, lnkRemoveAggregations);
       WpfUtil.SetVisibility(_items != null && _items.CanReorder, btnReorder);
 
@@ -339,10 +339,10 @@ namespace Morph.Queries
       if (!SelectAllRows)
         if (strict && !numRows.Validate("'Top rows' field", null)) return false;
 
-      if (WhereConditionType == QueryConditionType.Visual)
+      if (WhereConditionType == QueryConditionType.ConditionBuilder)
         ctlWhere.Validate();
 
-      if (HavingConditionType == QueryConditionType.Visual)
+      if (HavingConditionType == QueryConditionType.ConditionBuilder)
         ctlHaving.Validate();
 
       return true;
@@ -542,7 +542,7 @@ namespace Morph.Queries
     {
       // Reports an error only for a table-name parameter that has a value but resolves to an empty
       // table, and only when the name is not flagged missing.
-      if (ctlTableName.GetTypifiedText().Type == TypifiedTextType.TableNamePar && ctlTableName.GetTypifiedText().HasValue && DbTable.IsEmpty && !ctlTableName.IsMissing)
+      if (ctlTableName.GetTypifiedText().Type == TypifiedTextType.Parameter && ctlTableName.GetTypifiedText().HasValue && DbTable.IsEmpty && !ctlTableName.IsMissing)
         OnErrorOccurred(new Exception(Localizer.Localize("Insert a table name.")));
     }
 
@@ -608,8 +608,8 @@ namespace Morph.Queries
         // A null builder means the active tab is in Custom mode. Add-condition and drag requests
         // are then ignored.
         if (tabFilters.SelectedItem == tbiFilter)
-          return WhereConditionType != QueryConditionType.Visual ? null : ctlWhere;
-        return HavingConditionType != QueryConditionType.Visual ? null : ctlHaving;
+          return WhereConditionType != QueryConditionType.ConditionBuilder ? null : ctlWhere;
+        return HavingConditionType != QueryConditionType.ConditionBuilder ? null : ctlHaving;
       }
     }
 
@@ -1178,7 +1178,7 @@ namespace Morph.Queries
       set
       {
         tsWhereConditionType.SelectedIndex = (int)value;
-        WpfUtil.SetVisibility(value == QueryConditionType.Visual, ctlWhere);
+        WpfUtil.SetVisibility(value == QueryConditionType.ConditionBuilder, ctlWhere);
         WpfUtil.SetVisibility(value == QueryConditionType.Custom, bdrWhere, txtWhere, tbWhere);
       }
     }
@@ -1277,7 +1277,7 @@ namespace Morph.Queries
       set
       {
         tsHavingConditionType.SelectedIndex = (int)value;
-        WpfUtil.SetVisibility(value == QueryConditionType.Visual, ctlHaving);
+        WpfUtil.SetVisibility(value == QueryConditionType.ConditionBuilder, ctlHaving);
         WpfUtil.SetVisibility(value == QueryConditionType.Custom, bdrHaving, txtHaving, tbHaving);
       }
     }
@@ -1381,10 +1381,10 @@ namespace Morph.Queries
       // The user is allowed to type in new names for the expression. Conditions are then defunct. So update Conditions here.
       if (e.Object.Item1.Name != e.Object.Item2)
       {
-        if (WhereConditionType == QueryConditionType.Visual)
+        if (WhereConditionType == QueryConditionType.ConditionBuilder)
           ctlWhere.RenameExpression(e.Object.Item2, e.Object.Item1.Name);
 
-        if (HavingConditionType == QueryConditionType.Visual)
+        if (HavingConditionType == QueryConditionType.ConditionBuilder)
           ctlHaving.RenameExpression(e.Object.Item2, e.Object.Item1.Name);
 
         _model.SelectItems.RenameExpression(e.Object.Item2, e.Object.Item1.Name);

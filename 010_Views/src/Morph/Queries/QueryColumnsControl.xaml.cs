@@ -1,19 +1,10 @@
 using Views;
-using Morph.Client.Windows;
-using Morph.Client.Windows.Items;
-using Morph.Client.Windows.Options;
 using Morph.CSContracts;
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Database;
-using Morph.CSContracts.Database.ModelCommands;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.StringCase;
-using Morph.Wpf.Common.Commanding;
-using Morph.Wpf.Common.Util;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.Windows;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -249,10 +240,10 @@ namespace Morph.Queries
             case SortAscCommandName:
                // The null-conditional makes the check false when no item has been targeted yet, so
                // no sort entry is checked.
-               e.SetHandled(this._item?.SortOrder == SqlSortOrder.Asc);
+               e.SetHandled(this._item?.SortOrder == SqlSortOrder.Ascending);
                break;
             case SortDescCommandName:
-               e.SetHandled(this._item?.SortOrder == SqlSortOrder.Desc);
+               e.SetHandled(this._item?.SortOrder == SqlSortOrder.Descending);
                break;
             case SortNoneCommandName:
                e.SetHandled(this._item?.SortOrder == SqlSortOrder.None);
@@ -307,10 +298,10 @@ namespace Morph.Queries
                this.AddCondition();
                break;
             case SortAscCommandName:
-               this.Sort(SqlSortOrder.Asc);
+               this.Sort(SqlSortOrder.Ascending);
                break;
             case SortDescCommandName:
-               this.Sort(SqlSortOrder.Desc);
+               this.Sort(SqlSortOrder.Descending);
                break;
             case SortNoneCommandName:
                this.Sort(SqlSortOrder.None);
