@@ -30,6 +30,17 @@ namespace Morph.CSContracts.Queries
         }
 
         /// <summary>
+        /// Gives the expression of oldName the name newName (the query expression dialog renames an edited
+        /// expression); nothing happens when there is none of that name.
+        /// </summary>
+        public void Rename(string oldName, string newName)
+        {
+            var expression = FindByKey(oldName);
+            if (expression != null)
+                expression.Name = newName;
+        }
+
+        /// <summary>
         /// A copy holding copies of the expressions.
         /// </summary>
         public SqlExpressionCollection Clone()

@@ -8,7 +8,7 @@ namespace Views
 {
     /// <summary>
     /// The SQL statement box of the query window (the custom SQL panel's statement, the query builder's custom
-    /// WHERE and HAVING conditions): a multi-line text box in a fixed-width font that takes returns and tabs.
+    /// WHERE and HAVING conditions, the text of a calculated field in the query expression dialog): a multi-line text box in a fixed-width font that takes returns and tabs.
     /// The panel inserts column names at the caret, clears it, requires a statement before a run, and learns of a
     /// failed drop on it through OperationException.
     /// </summary>
@@ -41,6 +41,23 @@ namespace Views
             SelectedText = text;
             CaretIndex = start + text.Length;
             Focus();
+        }
+
+        /// <summary>
+        /// As InsertText: the query expression dialog puts a double-clicked column or parameter in place of the
+        /// selection, or at the caret.
+        /// </summary>
+        public void ReplaceCaretSelection(string text)
+        {
+            InsertText(text);
+        }
+
+        /// <summary>
+        /// As ValidateText (the query expression dialog's name for it).
+        /// </summary>
+        public bool ValidateNotEmpty(string fieldName, bool allowWhitespace, Action onEmpty)
+        {
+            return ValidateText(fieldName, allowWhitespace, onEmpty);
         }
 
         /// <summary>

@@ -10,18 +10,12 @@ using System.Windows.Input;
 using Views;
 using Morph.CSContracts;
 using Morph.CSContracts.Database;
-using Morph.CSContracts.Database.DataNavigation;
-using Morph.CSContracts.Server.Messages;
 using Morph.CSContracts.Database.SqlDialects;
-using CSUtil = Morph.CSContracts.Utils.CSUtil;
-using Morph.CSContracts.Utils;
 using Morph.CSContracts.Queries;
 using Morph.Wpf.Common;
-using Morph.Wpf.Common.Commands;
 using Morph.Wpf.Common.Utils;
 using Morph.Server.Sdk.Client;
 using Microsoft.Win32;
-using Morph.Ai.Ai;
 
 namespace Morph.Queries
 {

@@ -10,6 +10,7 @@ using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Morph.Controls.DataGrid;
 using Views;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 
 namespace Morph.Queries;
 
@@ -151,8 +152,8 @@ internal partial class QueryGrid : UserControl {
     switch (e.GetMessage()) {
       // When there is no active column, the null comparison is false, so nothing is shown as
       // checked.
-      case SortAscCommandName: e.SetHandled(ActiveColumnItem?.SortOrder == SqlSortOrder.Asc); break;
-      case SortDescCommandName: e.SetHandled(ActiveColumnItem?.SortOrder == SqlSortOrder.Desc); break;
+      case SortAscCommandName: e.SetHandled(ActiveColumnItem?.SortOrder == SqlSortOrder.Ascending); break;
+      case SortDescCommandName: e.SetHandled(ActiveColumnItem?.SortOrder == SqlSortOrder.Descending); break;
       case SortNoneCommandName: e.SetHandled(ActiveColumnItem?.SortOrder == SqlSortOrder.None); break;
       case AggregateNoneCommandName: e.SetHandled(ActiveColumnItem?.Aggregation == SqlAggregationType.None); break;
       case AggregateSumCommandName: e.SetHandled(ActiveColumnItem?.Aggregation == SqlAggregationType.Sum); break;
@@ -181,8 +182,8 @@ internal partial class QueryGrid : UserControl {
       case RemoveCellCommandName: RemoveCell(); break;
       case AddFilterCommandName: AddFilter(); break;
       case AddConditionCommandName: AddCondition(); break;
-      case SortAscCommandName: Sort(SqlSortOrder.Asc); break;
-      case SortDescCommandName: Sort(SqlSortOrder.Desc); break;
+      case SortAscCommandName: Sort(SqlSortOrder.Ascending); break;
+      case SortDescCommandName: Sort(SqlSortOrder.Descending); break;
       case SortNoneCommandName: Sort(SqlSortOrder.None); break;
       case AggregateNoneCommandName: Aggregate(SqlAggregationType.None); break;
       case AggregateSumCommandName: Aggregate(SqlAggregationType.Sum); break;
@@ -374,7 +375,7 @@ internal partial class QueryGrid : UserControl {
           && NumberUtil.IsBetween(col, 0, Dataset.Width - 1, true, true)
           && NumberUtil.IsBetween(row, 0, Dataset.Length - 1, true, true)) {
         // Get the column format
-        var format = ColumnFormat.Text;
+        var format = ColumnFormat.NoFormat;
         if (_items != null) {
           var item = dataGrid.Columns[col].Tag as QueryBuilderItem;
           // Count and CountDistinct produce counts rather than values of the column's own type, so
@@ -469,10 +470,10 @@ internal partial class QueryGrid : UserControl {
       foreach (var item in _items.IncludedItems) {
         if (item != null) {
           var col = new DataGridColumn(item.Name) { Tag = item };
-          if (item.SortOrder == SqlSortOrder.Asc) {
-            col.SortIndicatorType = SortIndicator.Up;
-          } else if (item.SortOrder == SqlSortOrder.Desc) {
-            col.SortIndicatorType = SortIndicator.Down;
+          if (item.SortOrder == SqlSortOrder.Ascending) {
+            col.SortIndicatorType = SortIndicator.Ascending;
+          } else if (item.SortOrder == SqlSortOrder.Descending) {
+            col.SortIndicatorType = SortIndicator.Descending;
           } else {
             col.SortIndicatorType = SortIndicator.None;
           }
@@ -628,7 +629,7 @@ internal partial class QueryGrid : UserControl {
         _items.SuppressPropertyChanged = true;
         lst.ForEach(b => b.SortOrder = sortOrder);
         _items.SuppressPropertyChanged = false;
-        _items.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(_items.SortedItems)));
+        _items.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(QueryBuilderItem.SortOrder)));
       }
     } catch (Exception ex) {
       OnOperationException(ex);
@@ -657,7 +658,7 @@ internal partial class QueryGrid : UserControl {
           _items.SuppressPropertyChanged = true;
           lst.ForEach(b => b.Aggregation = aggregation);
           _items.SuppressPropertyChanged = false;
-          _items.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(_items.ColumnPropertyPath)));
+          _items.OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(nameof(QueryBuilderItem.Aggregation)));
         }
       }
     } catch (Exception ex) {
