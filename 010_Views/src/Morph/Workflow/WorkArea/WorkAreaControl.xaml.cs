@@ -269,7 +269,7 @@ namespace Morph.Workflow.WorkArea
         OnSelectionChanged();
       }
 
-      AppControl.ToolWindowManager.UpdateActionProperties();
+      SideBar.UpdateForSelection();
 
       UpdateSelectionBar();
     }
@@ -283,7 +283,6 @@ namespace Morph.Workflow.WorkArea
     {
       UpdateSelectionBar();
       UpdateAnalysisView();
-      AppControl.ToolWindowManager.UpdateActionProperties();
       OnSelectionChanged();
     }
 
@@ -452,8 +451,7 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              AppControl.ToolWindowManager.UpdateActionProperties();
-              AppControl.ToolWindowManager.UpdateActionWarnings();
+              SideBar.RefreshPanel();
               UpdateSelectionBar(tblCtl);
               tblCtl.UpdateCommands();
             }
@@ -463,7 +461,7 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              AppControl.ToolWindowManager.UpdateActionWarnings();
+              SideBar.RefreshPanel();
               UpdateSelectionBar(tblCtl);
             }
           }
@@ -578,7 +576,7 @@ namespace Morph.Workflow.WorkArea
     {
       UpdateTableControlsThatUseMetaColumns(metaColumns);
 
-      AppControl.ToolWindowManager.ColumnProperties?.UpdateControls();
+      AppControl.ToolWindowManager.RefreshToolWindows();
     }
 
     public void HandleTableColumnResized(MetaColumn metaColumn)

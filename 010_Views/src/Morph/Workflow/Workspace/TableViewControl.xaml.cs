@@ -840,7 +840,7 @@ namespace Morph.Workflow.Workspace
 
         private void HandleColumnClick(int col)
         {
-            this.GetWorkArea().AppControl.ToolWindowManager.RequestClearColumnPropertiesDialog();
+            this.GetWorkArea().AppControl.ToolWindowManager.RefreshFilterColumn();
         }
 
         private async void HandleColumnDoubleClick(int col)
@@ -872,7 +872,7 @@ namespace Morph.Workflow.Workspace
         private void HandleActiveCellChanged()
         {
             this.GetWorkArea().UpdateSelectionBar(this.GetTableControl());
-            this.GetWorkArea().AppControl.ToolWindowManager.UpdateColumnPropertiesDialog();
+            this.GetWorkArea().AppControl.ToolWindowManager.RefreshToolWindows();
             this.GetWorkArea().AppControl.ShowStatus(false);
         }
 
@@ -880,11 +880,11 @@ namespace Morph.Workflow.Workspace
         {
             this.GetWorkArea().UpdateSelectionBar(this.GetTableControl());
 
-            // The column properties window is cleared when it shows a column other than the active
+            // The column window is refreshed when it shows a column other than the active
             // one.
-            if (this.GetWorkArea().AppControl.ToolWindowManager.CurrentColumnProperties != null && this.ActiveColumnName != this.GetWorkArea().AppControl.ToolWindowManager.CurrentColumnProperties.ColumnName)
+            if (this.GetWorkArea().AppControl.ToolWindowManager.FilterColumnWindow() != null && this.ActiveColumnName != this.GetWorkArea().AppControl.ToolWindowManager.FilterColumnWindow().ColumnName)
             {
-                this.GetWorkArea().AppControl.ToolWindowManager.RequestClearColumnPropertiesDialog();
+                this.GetWorkArea().AppControl.ToolWindowManager.RefreshFilterColumn();
             }
         }
 
