@@ -519,9 +519,7 @@ namespace Morph.Workflow.ModuleBar
 
       // update tool windows
       WorkArea.UpdateSelectionBar(WorkArea.SelectedTableControl);
-      AppControl.ToolWindowManager.ShowSearchToolWindow();
-      AppControl.ToolWindowManager.ShowParametersToolWindow();
-      AppControl.ToolWindowManager.ShowProcessFilterToolWindow();
+      AppControl.ToolWindowManager.RefreshToolWindows();
 
       // must do this after loading the module
       Items.ForEach(i => i.UpdateVisuals());
