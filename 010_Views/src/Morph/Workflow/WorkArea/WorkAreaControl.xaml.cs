@@ -1389,8 +1389,8 @@ namespace Morph.Workflow.WorkArea
         {
           var groupName = Module.GetNewGroupName();
 
-          if (!useDefaultGroupName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, addIndentation: true, showInputValidation: false,
-            label: Constants.LabelGroupName, button1Text: Constants.ButtonOK, owner: Window.GetWindow(this)))
+          if (!useDefaultGroupName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, isSingleLine: true, hasRemoveButton: false,
+            okButtonText: Constants.ButtonOK, owner: Window.GetWindow(this)))
             return;
           
           newGroup = new Group(ContractsUtil.GetUniqueName(groupName, Module.Groups.Names, false));
@@ -1840,8 +1840,8 @@ namespace Morph.Workflow.WorkArea
 
         var groupName = Module.GetNewGroupName();
 
-        if (!useDefaultName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, addIndentation: true, showInputValidation: false,
-          label: Constants.LabelNewGroupName, button1Text: Constants.ButtonOK, owner: Window.GetWindow(this)))
+        if (!useDefaultName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, isSingleLine: true, hasRemoveButton: false,
+          okButtonText: Constants.ButtonOK, owner: Window.GetWindow(this)))
           return;
 
         var newGroup = new Group(ContractsUtil.GetUniqueName(groupName, Module.Groups.Names, false));
