@@ -269,7 +269,7 @@ namespace Morph.Workflow.WorkArea
         OnSelectionChanged();
       }
 
-      AppControl.ToolWindowManager.UpdateActionProperties();
+      SideBar.UpdateForSelection();
 
       UpdateSelectionBar();
     }
@@ -283,7 +283,6 @@ namespace Morph.Workflow.WorkArea
     {
       UpdateSelectionBar();
       UpdateAnalysisView();
-      AppControl.ToolWindowManager.UpdateActionProperties();
       OnSelectionChanged();
     }
 
@@ -452,8 +451,7 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              AppControl.ToolWindowManager.UpdateActionProperties();
-              AppControl.ToolWindowManager.UpdateActionWarnings();
+              SideBar.RefreshPanel();
               UpdateSelectionBar(tblCtl);
               tblCtl.UpdateCommands();
             }
@@ -463,7 +461,7 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              AppControl.ToolWindowManager.UpdateActionWarnings();
+              SideBar.RefreshPanel();
               UpdateSelectionBar(tblCtl);
             }
           }
@@ -578,7 +576,7 @@ namespace Morph.Workflow.WorkArea
     {
       UpdateTableControlsThatUseMetaColumns(metaColumns);
 
-      AppControl.ToolWindowManager.ColumnProperties?.UpdateControls();
+      AppControl.ToolWindowManager.RefreshToolWindows();
     }
 
     public void HandleTableColumnResized(MetaColumn metaColumn)
@@ -1391,8 +1389,8 @@ namespace Morph.Workflow.WorkArea
         {
           var groupName = Module.GetNewGroupName();
 
-          if (!useDefaultGroupName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, addIndentation: true, showInputValidation: false,
-            label: Constants.LabelGroupName, button1Text: Constants.ButtonOK, owner: Window.GetWindow(this)))
+          if (!useDefaultGroupName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, isSingleLine: true, hasRemoveButton: false,
+            okButtonText: Constants.ButtonOK, owner: Window.GetWindow(this)))
             return;
           
           newGroup = new Group(ContractsUtil.GetUniqueName(groupName, Module.Groups.Names, false));
@@ -1842,8 +1840,8 @@ namespace Morph.Workflow.WorkArea
 
         var groupName = Module.GetNewGroupName();
 
-        if (!useDefaultName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, addIndentation: true, showInputValidation: false,
-          label: Constants.LabelNewGroupName, button1Text: Constants.ButtonOK, owner: Window.GetWindow(this)))
+        if (!useDefaultName && !InputDialog.ShowDialog(ref groupName, Constants.DialogTitleGroupName, isSingleLine: true, hasRemoveButton: false,
+          okButtonText: Constants.ButtonOK, owner: Window.GetWindow(this)))
           return;
 
         var newGroup = new Group(ContractsUtil.GetUniqueName(groupName, Module.Groups.Names, false));
