@@ -222,7 +222,7 @@ namespace Morph.DataConnectors
 			lvwItems.SetItemType(typeof(DataConnectorBase));
 			lvwItems.AddColumn(Localizer.Localize("Column Header;Name of connection to data source"), nameof(DataConnectorBase.Name), 250);
 			lvwItems.AddColumn(Localizer.Localize("Column Header;Type of connection"), nameof(DataConnectorBase.Class), 150);
-			lvwItems.AddColumn(Localizer.Localize(nameof(DataConnectorBase.Description)), nameof(DataConnectorBase.Description), 370);
+			lvwItems.AddColumn(Localizer.Localize(nameof(DataConnectorBase.Note)), nameof(DataConnectorBase.Note), 370);
 			lvwItems.SetRowClickHandler(lvwItems_ItemDoubleClick);
 			lvwItems.SetEmptyAction(lvwItems_SelectionChanged);
 		}
