@@ -132,8 +132,8 @@ internal partial class ServiceNowFilterControl : UserControl, System.ComponentMo
             return;
         }
 
-        var isSimpleFilter = FilterType == ServiceNowFilterType.Filter;
-        var isCustomFilter = FilterType == ServiceNowFilterType.CustomFilterCondition;
+        var isSimpleFilter = FilterType == ServiceNowFilterType.SimpleFilter;
+        var isCustomFilter = FilterType == ServiceNowFilterType.CustomFilter;
 
         WpfUtil.SetVisibility(isSimpleFilter, cbSelectedField, cbCondition);
         WpfUtil.SetVisibility(isSimpleFilter && RequiresComparisonValue(), ctlComparisonValue);
@@ -151,8 +151,8 @@ internal partial class ServiceNowFilterControl : UserControl, System.ComponentMo
     private bool RequiresComparisonValue()
     {
         // isEmpty and isNotEmpty take no operand, so the value editor is hidden for them.
-        return Condition != ServiceNowFilterComparisonOperator.isEmpty &&
-               Condition != ServiceNowFilterComparisonOperator.isNotEmpty;
+        return Condition != ServiceNowFilterComparisonOperator.IsEmpty &&
+               Condition != ServiceNowFilterComparisonOperator.IsNotEmpty;
     }
 
     #region Public Properties

@@ -840,7 +840,7 @@ namespace Morph.Analysis
       get
       {
         return
-          Clipboard.ContainsData(Constants.AnalysisObjectDataFormat) &&
+          Clipboard.ContainsData(ClipboardFormatConstants.ClipboardFormatAnalysisObject) &&
           this.AnalysisObjectsPanel?.IsBusy() == false;
       }
     }
@@ -859,7 +859,7 @@ namespace Morph.Analysis
         xd.Add(SelectedObject.Save(this.SelectedObject.GetType().Name));
         string xml = xd.ToString();
 
-        ClipboardHelper.Copy(Constants.AnalysisObjectDataFormat, xml, Window.GetWindow(this));
+        ClipboardHelper.Copy(ClipboardFormatConstants.ClipboardFormatAnalysisObject, xml, Window.GetWindow(this));
       }
       catch (Exception ex)
       {
@@ -880,7 +880,7 @@ namespace Morph.Analysis
       {
         // The clipboard payload is the XML written by Copy: the root element's name picks the
         // object type and the root itself carries the object's data.
-        var xd = XDocument.Parse(Clipboard.GetData(Constants.AnalysisObjectDataFormat).ToString());
+        var xd = XDocument.Parse(Clipboard.GetData(ClipboardFormatConstants.ClipboardFormatAnalysisObject).ToString());
 
         var aObject = AnalysisObject.Create(xd.Root.Name.LocalName);
         aObject.Read(xd.Root);

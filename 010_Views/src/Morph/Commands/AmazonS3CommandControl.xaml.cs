@@ -121,11 +121,11 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
     // to propertyChanges.
     if (this.DataConnectorDefinition.Equals(this.Command.DataConnectorDefinition) == false) 
     { 
-        propertyChanges.AddItem(this.Command, PropertyNames.ConnProps, this.Command.DataConnectorDefinition, this.DataConnectorDefinition);
+        propertyChanges.AddItem(this.Command, nameof(AmazonS3CommandBase.DataConnectorDefinition), this.Command.DataConnectorDefinition, this.DataConnectorDefinition);
     }
 
-    if (this.ctlPartitionPicker.CustomPartitionName.Equals(this.Command.Bucket) == false) { propertyChanges.AddItem(PropertyNames.CommandTableName, this.Command.Bucket, this.ctlPartitionPicker.CustomPartitionName); }
-    if (this.ctlPartitionPicker.UseDefaultPartition.Equals(this.Command.UseDefaultBucket) == false) { propertyChanges.AddItem(PropertyNames.CommandUseDefault, this.Command.UseDefaultBucket, this.ctlPartitionPicker.UseDefaultPartition); }
+    if (this.ctlPartitionPicker.CustomPartitionName.Equals(this.Command.Bucket) == false) { propertyChanges.AddItem(nameof(AmazonS3CommandBase.Bucket), this.Command.Bucket, this.ctlPartitionPicker.CustomPartitionName); }
+    if (this.ctlPartitionPicker.UseDefaultPartition.Equals(this.Command.UseDefaultBucket) == false) { propertyChanges.AddItem(nameof(AmazonS3CommandBase.UseDefaultBucket), this.Command.UseDefaultBucket, this.ctlPartitionPicker.UseDefaultPartition); }
     }
 
     /// <summary>
@@ -264,14 +264,10 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
             return FileBrowserDialog.ShowDialog(
                 fileBrowser,
                 path,
-                initialLibrarySelection: null,
-                itemMustExistMessage: null,
-                itemCannotBeALibraryMessage: null,
-                canLibraryContainersBeCreated: false,
-                allowFiles: allowFiles,
-                allowGoUpBeyondRoot: false,
-                folderDescriptionTemplate: string.Empty,
-                ownerWindow: Window.GetWindow(this));
+                requireFile: allowFiles,
+                allowEmptyRoot: false,
+                defaultName: string.Empty,
+                owner: Window.GetWindow(this));
         }
         catch (Exception excep)
         {

@@ -6,6 +6,7 @@ using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Mappers;
 using Morph.Wpf.Common.Utils;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 
 namespace Morph.PdfReporting
 {

@@ -9,6 +9,7 @@ using Morph.Wpf.Common.Utils;
 using System;
 using System.Diagnostics;
 using System.IO;
+using File = System.IO.File;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -52,7 +53,7 @@ namespace Morph.Publish
 
         private void window_Loaded(object sender, RoutedEventArgs e)
         {
-            this.ctlFileSelector.Initialize(Props.Server, string.Empty);
+            this.ctlFileSelector.Initialize(Project.STR_FileExtension, string.Empty);
             this.SetAvailabilityOfControls();
         }
 
@@ -173,7 +174,7 @@ namespace Morph.Publish
                         fileOrigin!.Save(doc.Root!);
                         using (var stream = File.Open(this._tempFilePath, FileMode.Create))
                             doc.Save(stream);
-                        FileSystemUtil.ReplaceTargetFileWithTempFile(path, this._tempFilePath, FileExistsOptionWithRename.Replace, _cts.Token);
+                        FileSystemUtil.ReplaceTargetFileWithTempFile(path, this._tempFilePath, FileExistsOptionWithRename.Overwrite, _cts.Token);
                         this.ServerFilePath = this.ctlFileSelector.SelectedFile.FullPath;
                     }
                     catch (OperationCanceledException)
@@ -250,7 +251,7 @@ namespace Morph.Publish
         
         private void ReadSettings()
         {
-            this.ReadWindowLocationAndSize(Global.Configuration.OpenProjectFromServerDialogLocationAndSize);
+            ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.OpenProjectFromServerDialogLocationAndSize);
             // Falls back to My Documents when no working directory has been saved yet.
             this.ctlWorkingDirectory.SetPathText(String.IsNullOrEmpty(Global.Configuration.WorkingDirectory)
                 ? Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments)
@@ -259,7 +260,7 @@ namespace Morph.Publish
 
         private void SaveSettings()
         {
-            this.SaveWindowLocationAndSize(Global.Configuration.OpenProjectFromServerDialogLocationAndSize);
+            ConfigurationUtil.SaveWindowLocationAndSize(this, Global.Configuration.OpenProjectFromServerDialogLocationAndSize);
         }
 
         #endregion
