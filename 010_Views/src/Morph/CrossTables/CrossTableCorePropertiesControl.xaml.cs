@@ -201,7 +201,7 @@ internal partial class CrossTableCorePropertiesControl : System.Windows.Controls
     else
     {
       CrossTableCore.RowsSortColumn = string.Empty;
-      CrossTableCore.RowsSortAggregation = PivotAggregation.Key;
+      CrossTableCore.RowsSortAggregation = default(PivotAggregation);
       CrossTableCore.RowsSortOrder = SortOrder.Ascending;
     }
 

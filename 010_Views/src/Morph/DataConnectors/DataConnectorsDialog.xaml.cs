@@ -93,7 +93,7 @@ namespace Morph.DataConnectors
                 // shown under a modal owner that is going away.
                 Close();
                 ConnectorSelection.RememberConnector(ActiveConnector.Name, true);
-                Queries.QueryWindow.ShowQueryWindow(ActiveConnector.Name, true);
+                Queries.QueryWindow.ShowQueryWindow(ActiveConnector.Name, true, false);
             }
         }
 

@@ -60,7 +60,7 @@ internal partial class LineageWindow : Window
         // moved to since.
         _action = action;
 
-        tbInfo.Text = S._("Column:   ") + columnName;
+        tbInfo.Text = Morph.CSContracts.Localization.Localizer.Localize("Column:   ") + columnName;
         ctlLineage.ShowLineage(action, columnName);
     }
 

@@ -98,7 +98,7 @@ class CalculatedParameterValueControl : ParameterEditorBase2
     {
         ApplyTemplate();
         // Shows the localized Auto text when the parameter is not calculated or not yet evaluated.
-        Value = CastedParameter != null && CastedParameter.IsEvaluated ? CastedParameter.EvaluatedValueToString() : Localize(Resources.Auto);
+        Value = CastedParameter != null && CastedParameter.IsEvaluated ? CastedParameter.EvaluatedValueToString() : Localize(Properties.Resources.Auto);
     }
 
     /// <summary>
