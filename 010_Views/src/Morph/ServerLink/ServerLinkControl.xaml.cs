@@ -1,12 +1,8 @@
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.ServerLink;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSSharedWpf.Connections;
 using Morph.DataConnectors;
-using Morph.DataDrivers.MorphServer.Helpers;
 using Morph.Licensing;
 using Morph.Server.Sdk.Model;
 using Morph.Wpf.Common.Utils;
@@ -394,7 +390,7 @@ internal partial class ServerLinkControl
             if (sessionInfo?.IsWrongSession == true)
             {
                 // The text is the resource key name, not a localized string.
-                lblSessionError.Text = nameof(Resources.MorphServerSessionActivityMessage);
+                lblSessionError.Text = nameof(Properties.Resources.MorphServerSessionActivityMessage);
                 WpfUtil.SetVisibility(true, lblSessionError);
             }
             else
@@ -410,7 +406,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, "ShowLogonStateInfoAsync");
 
-            lblSessionError.ShowProtocol(ex, null, nameof(Resources.MorphServerError));
+            lblSessionError.ShowProtocol(ex, null, nameof(Properties.Resources.MorphServerError));
             WpfUtil.SetVisibility(
                 true, lblSessionError, btnConnectToServer);
 
@@ -486,7 +482,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, $"ConnectToServer");
             MessageDialogs.ShowError(
-                $"{nameof(Resources.ConnectToServerFailed)}:\n" +
+                $"{nameof(Properties.Resources.ConnectToServerFailed)}:\n" +
                 ex.Message, this);
         }
         finally
@@ -525,7 +521,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, $"DisconnectFromServer");
             MessageDialogs.ShowError(
-                $"{nameof(Resources.DisconnectFromServerFailed)}:\n" +
+                $"{nameof(Properties.Resources.DisconnectFromServerFailed)}:\n" +
                 ex.Message, this);
         }
     }
