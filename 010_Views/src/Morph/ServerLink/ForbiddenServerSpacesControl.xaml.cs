@@ -10,9 +10,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.ServerLink;
 using Morph.CSContracts.Util;
 using Morph.Server.Sdk.Client;
-using Morph.Server.Sdk.ServerLink;
 using Morph.Wpf.Common.Utils;
-using Morph.Server.Sdk.Api;
 using Views;
 
 namespace Morph.ServerLink
@@ -83,7 +81,7 @@ namespace Morph.ServerLink
             {
                 if (string.IsNullOrWhiteSpace(space.Name))
                 {
-                    WpfHelpers.HighlightItemControl(ctlItems, space, STR_SpaceName);
+                    WpfHelpers.EnsureItemVisible(ctlItems, space, STR_SpaceName);
                     MessageDialogs.ShowError("The" + " " + ServerConstants.SPACE_WORD + " name cannot be empty", this);
                     return false;
                 }
@@ -92,7 +90,7 @@ namespace Morph.ServerLink
                 {
                     if (string.IsNullOrWhiteSpace(space.Password))
                     {
-                        WpfHelpers.HighlightItemControl(ctlItems, space, STR_Password);
+                        WpfHelpers.EnsureItemVisible(ctlItems, space, STR_Password);
                         MessageDialogs.ShowError("The" + " " + ServerConstants.SPACE_WORD + " password cannot be empty.", this);
                         return false;
                     }
@@ -101,7 +99,7 @@ namespace Morph.ServerLink
                     // "abc12" fails here; "abc123" passes.
                     if (space.Password.Length < 6)
                     {
-                        WpfHelpers.HighlightItemControl(ctlItems, space, STR_Password);
+                        WpfHelpers.EnsureItemVisible(ctlItems, space, STR_Password);
                         MessageDialogs.ShowError($"The {ServerConstants.SPACE_WORD} password must be at least {6} characters long.", this);
                         return false;
                     }
@@ -109,7 +107,7 @@ namespace Morph.ServerLink
             }
 
             // Duplicate names are checked only after every item passed its own checks.
-            if (!ValidationHelper.CheckDuplicateStrings(Spaces.Select(b => b.Name), GetFirstMatchingSpaceTextBox, ServerConstants.SPACE_WORD, "has already", null))
+            if (!ValidationHelper.ValidateUnique(Spaces.Select(b => b.Name).ToList(), GetFirstMatchingSpaceTextBox, ServerConstants.SPACE_WORD, "has already", null))
             {
                 return false;
             }
@@ -201,17 +199,17 @@ namespace Morph.ServerLink
         private Control GetFirstMatchingSpaceTextBox(string spaceName)
         {
             ServerSpace space = Spaces.First(b => b.Name == spaceName);
-            return ctlItems.FindItemControl<ActionTextBox>(space, STR_SpaceName, false);
+            return WpfUtil.FindItemControl<ActionTextBox>(ctlItems, space, STR_SpaceName, false);
         }
 
         private void SetUpItemControls(ServerSpace space)
         {
-            ActionTextBox txtSpaceName = ctlItems.FindItemControl<ActionTextBox>(space, STR_SpaceName, true);
-            TextBlock lblMessage = ctlItems.FindItemControl<TextBlock>(space, STR_Message, false);
-            TextBlock lblPassword = ctlItems.FindItemControl<TextBlock>(space, STR_SpacePassword, false);
-            PasswordBox pwdPassword = ctlItems.FindItemControl<PasswordBox>(space, STR_Password, false);
-            StyledImageTile lblError = ctlItems.FindItemControl<StyledImageTile>(space, STR_Error, false);
-            Button btnCheck = ctlItems.FindItemControl<Button>(space, STR_Check, false);
+            ActionTextBox txtSpaceName = WpfUtil.FindItemControl<ActionTextBox>(ctlItems, space, STR_SpaceName, true);
+            TextBlock lblMessage = WpfUtil.FindItemControl<TextBlock>(ctlItems, space, STR_Message, false);
+            TextBlock lblPassword = WpfUtil.FindItemControl<TextBlock>(ctlItems, space, STR_SpacePassword, false);
+            PasswordBox pwdPassword = WpfUtil.FindItemControl<PasswordBox>(ctlItems, space, STR_Password, false);
+            StyledImageTile lblError = WpfUtil.FindItemControl<StyledImageTile>(ctlItems, space, STR_Error, false);
+            Button btnCheck = WpfUtil.FindItemControl<Button>(ctlItems, space, STR_Check, false);
 
             // This returns silently while the item's container or template parts are not built
             // yet. The StatusChanged handler runs the setup again later.

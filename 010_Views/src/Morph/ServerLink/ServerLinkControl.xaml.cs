@@ -4,6 +4,7 @@ using Morph.CSContracts.ServerLink;
 using Morph.CSContracts.Util;
 using Morph.DataConnectors;
 using Morph.Licensing;
+using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
 using Morph.Wpf.Common.Utils;
 using System;
@@ -365,7 +366,7 @@ internal partial class ServerLinkControl
     /// <returns>True if control is connected to the server; False otherwise.</returns>
     private async Task<bool> ShowSessionInfoAsync()
     {
-        lblSessionError.ShowProtocol(null, null, string.Empty);
+        lblSessionError.ShowError(null, null, string.Empty);
         WpfUtil.SetVisibility(false, lblSessionError);
 
         try
@@ -406,7 +407,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, "ShowLogonStateInfoAsync");
 
-            lblSessionError.ShowProtocol(ex, null, nameof(Properties.Resources.MorphServerError));
+            lblSessionError.ShowError(ex, null, nameof(Properties.Resources.MorphServerError));
             WpfUtil.SetVisibility(
                 true, lblSessionError, btnConnectToServer);
 
@@ -611,7 +612,7 @@ internal partial class ServerLinkControl
         }
         catch (Exception ex)
         {
-            lblMessage.ShowProtocol(ex, null, string.Empty);
+            lblMessage.ShowError(ex, null, string.Empty);
 
             ctlSpaces.Clear();
 
@@ -703,7 +704,7 @@ internal partial class ServerLinkControl
         }
         catch (Exception ex)
         {
-            lblMessage.ShowProtocol(ex, null, string.Empty);
+            lblMessage.ShowError(ex, null, string.Empty);
 
             WpfUtil.SetVisibility(false, ctlSpaces, ctlSpacesForbidden);
             WpfUtil.SetVisibility(true, lblMessage);
