@@ -24,6 +24,11 @@ namespace Morph.PdfReporting
         /// </summary>
         private readonly ReportImage _reportImage;
 
+        /// <summary>
+        /// The file types the browse button offers (the images the report designer's image editors open).
+        /// </summary>
+        private const string ImageFileFilter = "All images|*.bmp;*.jpg;*.png;*.gif";
+
         #endregion
 
         #region Constructor
@@ -110,9 +115,9 @@ namespace Morph.PdfReporting
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
             var imagePath = FileDialogService.ShowOpenFile(
-                ImageFileFilter,
-                null,
                 "Select Image File",
+                null,
+                ImageFileFilter,
                 null,
                 true,
                 Window.GetWindow(this));
