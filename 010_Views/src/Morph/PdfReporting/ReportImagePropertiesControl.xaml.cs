@@ -6,6 +6,7 @@ using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Mappers;
 using Morph.Wpf.Common.Utils;
+using ReportImage = Morph.CSContracts.Reporting.ReportImage;
 
 namespace Morph.PdfReporting
 {
@@ -22,6 +23,11 @@ namespace Morph.PdfReporting
         /// swapped.
         /// </summary>
         private readonly ReportImage _reportImage;
+
+        /// <summary>
+        /// The file types the browse button offers (the images the report designer's image editors open).
+        /// </summary>
+        private const string ImageFileFilter = "All images|*.bmp;*.jpg;*.png;*.gif";
 
         #endregion
 
@@ -109,9 +115,9 @@ namespace Morph.PdfReporting
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {
             var imagePath = FileDialogService.ShowOpenFile(
-                ImageFileFilter,
-                null,
                 "Select Image File",
+                null,
+                ImageFileFilter,
                 null,
                 true,
                 Window.GetWindow(this));

@@ -1,13 +1,10 @@
-using Morph.CSContracts.Data;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.ServerLink;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Workflows;
-using Morph.CSSharedWpf.Connections;
 using Morph.DataConnectors;
-using Morph.DataDrivers.MorphServer.Helpers;
 using Morph.Licensing;
+using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
 using Morph.Wpf.Common.Utils;
 using System;
@@ -369,7 +366,7 @@ internal partial class ServerLinkControl
     /// <returns>True if control is connected to the server; False otherwise.</returns>
     private async Task<bool> ShowSessionInfoAsync()
     {
-        lblSessionError.ShowProtocol(null, null, string.Empty);
+        lblSessionError.ShowError(null, null, string.Empty);
         WpfUtil.SetVisibility(false, lblSessionError);
 
         try
@@ -394,7 +391,7 @@ internal partial class ServerLinkControl
             if (sessionInfo?.IsWrongSession == true)
             {
                 // The text is the resource key name, not a localized string.
-                lblSessionError.Text = nameof(Resources.MorphServerSessionActivityMessage);
+                lblSessionError.Text = nameof(Properties.Resources.MorphServerSessionActivityMessage);
                 WpfUtil.SetVisibility(true, lblSessionError);
             }
             else
@@ -410,7 +407,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, "ShowLogonStateInfoAsync");
 
-            lblSessionError.ShowProtocol(ex, null, nameof(Resources.MorphServerError));
+            lblSessionError.ShowError(ex, null, nameof(Properties.Resources.MorphServerError));
             WpfUtil.SetVisibility(
                 true, lblSessionError, btnConnectToServer);
 
@@ -486,7 +483,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, $"ConnectToServer");
             MessageDialogs.ShowError(
-                $"{nameof(Resources.ConnectToServerFailed)}:\n" +
+                $"{nameof(Properties.Resources.ConnectToServerFailed)}:\n" +
                 ex.Message, this);
         }
         finally
@@ -525,7 +522,7 @@ internal partial class ServerLinkControl
         {
             Loggers.Network.Error(ex, $"DisconnectFromServer");
             MessageDialogs.ShowError(
-                $"{nameof(Resources.DisconnectFromServerFailed)}:\n" +
+                $"{nameof(Properties.Resources.DisconnectFromServerFailed)}:\n" +
                 ex.Message, this);
         }
     }
@@ -615,7 +612,7 @@ internal partial class ServerLinkControl
         }
         catch (Exception ex)
         {
-            lblMessage.ShowProtocol(ex, null, string.Empty);
+            lblMessage.ShowError(ex, null, string.Empty);
 
             ctlSpaces.Clear();
 
@@ -707,7 +704,7 @@ internal partial class ServerLinkControl
         }
         catch (Exception ex)
         {
-            lblMessage.ShowProtocol(ex, null, string.Empty);
+            lblMessage.ShowError(ex, null, string.Empty);
 
             WpfUtil.SetVisibility(false, ctlSpaces, ctlSpacesForbidden);
             WpfUtil.SetVisibility(true, lblMessage);
