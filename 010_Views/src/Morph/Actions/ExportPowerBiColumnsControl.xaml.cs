@@ -2,6 +2,7 @@ using Morph.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
+using Morph.DataDrivers.PowerBi;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -140,7 +141,7 @@ namespace Morph.Actions
                 return;
             }
 
-            var pnl = this.ctlItems.FindFirstVisualChild<VirtualizingStackPanel>();
+            var pnl = WpfUtil.FindFirstVisualChild<VirtualizingStackPanel>(this.ctlItems);
 
             if (pnl == null)
             {
@@ -156,7 +157,7 @@ namespace Morph.Actions
             // containers are generated.
             foreach (ContentPresenter cp in pnl.Children)
             {
-                var chk = cp.FindFirstVisualChild<CheckBox>();
+                var chk = WpfUtil.FindFirstVisualChild<CheckBox>(cp);
 
                 if (chk != null)
                 {
@@ -168,7 +169,7 @@ namespace Morph.Actions
 
                         if (col.IsSelected)
                         {
-                            var cbo = cp.FindFirstVisualChild<EnumComboBox>();
+                            var cbo = WpfUtil.FindFirstVisualChild<EnumComboBox>(cp);
 
                             if (cbo != null)
                             {
