@@ -84,7 +84,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
     public System.Nullable<System.Guid> GetSelectedCatalogId()
     {
         return
-            this.homeScreen.CatalogControl.ViewModel.GetSelectedFolderId();
+            this.homeScreen.CatalogControl.client.CurrentFolderId();
     }
 
     private void OnLoaded(object sender, global::System.Windows.RoutedEventArgs e)
@@ -488,13 +488,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
     {
         var item
             = await
-            CatalogOperations.GetItemAsync(
-                id,
-                includeResultSummary: true,
-                checkResultFine: true,
-                showErrorMessages: true,
-                allowCreatingScriptResults: false,
-                GlobalAccessor.GetMainWindow());
+            CatalogOperations.GetItemAsync(id, true, true, true, true, GlobalAccessor.GetMainWindow());
         // GetItemAsync returns null when the item cannot be loaded, and nothing further is opened.
         if (item == null)
         {
@@ -564,13 +558,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         // Errors are not shown here, unlike the other lookups, so a missing item ends quietly.
         var item
             = await
-            CatalogOperations.GetItemAsync(
-                id,
-                includeResultSummary: true,
-                checkResultFine: true,
-                showErrorMessages: false,
-                allowCreatingScriptResults: false,
-                GlobalAccessor.GetMainWindow());
+            CatalogOperations.GetItemWithCallbacksAsync(id, null, null, null, null);
         if (item == null)
         {
             return;
@@ -651,13 +639,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
     {
         var item =
             await
-            CatalogOperations.GetItemAsync(
-                id,
-                includeResultSummary: true,
-                checkResultFine: true,
-                showErrorMessages: true,
-                allowCreatingScriptResults: false,
-                GlobalAccessor.GetMainWindow());
+            CatalogOperations.GetItemAsync(id, true, true, true, true, GlobalAccessor.GetMainWindow());
         if (item == null)
         {
             return;
@@ -682,17 +664,9 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
 
     public static async void OpenFileManagerItemAsync(System.Guid id)
     {
-        // Unlike the other lookups, result checking is skipped and script results may be created,
-        // so the editor can open items whose results are not ready.
         var item =
             await
-            CatalogOperations.GetItemAsync(
-                id,
-                includeResultSummary: true,
-                checkResultFine: false,
-                showErrorMessages: true,
-                allowCreatingScriptResults: true,
-                GlobalAccessor.GetMainWindow());
+            CatalogOperations.GetItemAsync(id, true, true, true, true, GlobalAccessor.GetMainWindow());
         if (item == null)
         {
             return;

@@ -82,7 +82,7 @@ namespace Views
         {
             try
             {
-                string text = parameterEditor.TypifiedText.GetTextValue(Global.Module.Parameters, GetMetaDataset(), exact: false);
+                string text = parameterEditor.TypifiedText.GetTextValue(Global.Module.Parameters, GetMetaDataset());
                 if (string.IsNullOrEmpty(text))
                 {
                     MessageDialogs.ShowError(ResourceStrings.ResolveString(548650140), this);

@@ -86,7 +86,7 @@ namespace Views
         return;
       if (this.optionSelector.SelectedOptionText == TableSourceSelector.TableOptionText)
       {
-        this.typifiedText.Type = TypifiedTextType.Static;
+        this.typifiedText.Type = TypifiedTextType.Text;
         this.typifiedText.Value = this.tableComboBox.GetSelectedValue();
       }
       else if (this.optionSelector.SelectedOptionText == TableSourceSelector.ParameterOptionText)
@@ -104,7 +104,7 @@ namespace Views
     {
       // Table list changes count only in table mode; in parameter mode they come from clearing or
       // filling the hidden list.
-      if (this.typifiedText == null || this.typifiedText.Type != TypifiedTextType.Static)
+      if (this.typifiedText == null || this.typifiedText.Type != TypifiedTextType.Text)
         return;
       this.typifiedText.Value = this.tableComboBox.GetSelectedValue();
       this.OnValueChanged();
@@ -122,7 +122,7 @@ namespace Views
     {
       if (this.typifiedText == null)
         return;
-      if (this.typifiedText.Type == TypifiedTextType.Static)
+      if (this.typifiedText.Type == TypifiedTextType.Text)
       {
         WpfUtil.SetVisibility(true, (UIElement) this.tableComboBox, (UIElement) this.reloadButton);
         WpfUtil.SetVisibility(false, (UIElement) this.parameterComboBox);
@@ -153,14 +153,14 @@ namespace Views
         return false;
       if (string.IsNullOrEmpty(fieldName))
         fieldName = ResourceStrings.ResolveString(548609304);
-      return this.typifiedText.Type == TypifiedTextType.Static ? this.tableComboBox.Validate(fieldName, onInvalid) : this.parameterComboBox.ValidateRequired(fieldName, onInvalid);
+      return this.typifiedText.Type == TypifiedTextType.Text ? this.tableComboBox.Validate(fieldName, onInvalid) : this.parameterComboBox.ValidateRequired(fieldName, onInvalid);
     }
 
     public void FocusInput()
     {
       if (this.typifiedText == null)
         return;
-      if (this.typifiedText.Type == TypifiedTextType.Static)
+      if (this.typifiedText.Type == TypifiedTextType.Text)
       {
         this.tableComboBox.FocusInput();
         return;
@@ -181,13 +181,13 @@ namespace Views
         // Detached while setting the option so restoring a saved value does not run OnModeChanged,
         // which would overwrite Value from the combo boxes and raise ValueChanged.
         this.optionSelector.SelectionChanged -= new EventHandler(this.OnModeChanged);
-        this.optionSelector.SelectedOptionText = this.typifiedText.Type == TypifiedTextType.Static ? TableSourceSelector.TableOptionText : TableSourceSelector.ParameterOptionText;
+        this.optionSelector.SelectedOptionText = this.typifiedText.Type == TypifiedTextType.Text ? TableSourceSelector.TableOptionText : TableSourceSelector.ParameterOptionText;
         this.optionSelector.SelectionChanged += new EventHandler(this.OnModeChanged);
         // Both selection handlers are detached while the combo boxes are filled from the new
         // value, so the restore is not written back into typifiedText as a user edit.
         this.tableComboBox.SelectionChanged -= new SelectionChangedEventHandler(this.OnTableSelectionChanged);
         this.parameterComboBox.SelectionChanged -= new SelectionChangedEventHandler(this.OnParameterSelectionChanged);
-        if (this.typifiedText.Type == TypifiedTextType.Static)
+        if (this.typifiedText.Type == TypifiedTextType.Text)
         {
           this.tableComboBox.SetSelectedValue(this.typifiedText.Value);
           this.parameterComboBox.SelectedIndex = -1;
@@ -223,7 +223,7 @@ namespace Views
       {
         if (this.typifiedText != null)
         {
-          if (this.typifiedText.Type == TypifiedTextType.Static)
+          if (this.typifiedText.Type == TypifiedTextType.Text)
             return this.tableComboBox.GetSelectedTable();
           if (this.typifiedText.Type == TypifiedTextType.Parameter)
             return !this.typifiedText.HasValue ? new DbTable(string.Empty) : new DbTable(this.typifiedText.SafeGetTextValue(this.GetParametersProvider().GetParameters(), (MetaDataset) null, false));
@@ -241,7 +241,7 @@ namespace Views
       {
         if (this.typifiedText != null)
         {
-          if (this.typifiedText.Type == TypifiedTextType.Static)
+          if (this.typifiedText.Type == TypifiedTextType.Text)
             return this.tableComboBox.GetSelectedTable().IsMissing;
           if (this.typifiedText.Type == TypifiedTextType.Parameter)
             return this.parameterComboBox.SelectedItem.IsMissing;
@@ -280,7 +280,7 @@ namespace Views
         }
         // Tables are read only when the table option is active; otherwise loading is deferred to
         // ApplyModeAsync by setting loadPending.
-        if (this.typifiedText != null && this.typifiedText.Type == TypifiedTextType.Static)
+        if (this.typifiedText != null && this.typifiedText.Type == TypifiedTextType.Text)
         {
           await this.LoadTablesAsync();
           this.loadPending = false;
@@ -299,7 +299,7 @@ namespace Views
 
     public async Task<bool> LoadTablesAsync()
     {
-      if (this.typifiedText == null || this.typifiedText.Type != TypifiedTextType.Static)
+      if (this.typifiedText == null || this.typifiedText.Type != TypifiedTextType.Text)
         return false;
       // Filling the list changes the combo box selection; the handler is detached so those changes
       // do not overwrite typifiedText.Value, and it is reattached in finally on every exit path.
