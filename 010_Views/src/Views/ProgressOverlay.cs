@@ -56,4 +56,9 @@ namespace Views
     internal sealed class CtlOperationProgress : ProgressOverlay
     {
     }
+
+    /// <summary>The overlay as the computation dialog (its page Views/WorkflowDefaults.xaml) shows it while it loads and runs.</summary>
+    internal sealed class DelayedBusyIndicator : ProgressOverlay
+    {
+    }
 }

@@ -23,8 +23,8 @@ namespace Views
         {
             // The base builder gets values and cancels through these callbacks, which route to the
             // query builder below.
-            this.GetValuesCallback = this.GetValuesAsync;
-            this.CancelGetValuesCallback = this.CancelValues;
+            this.GetValuesCallback = this.LoadDatasetAsync;
+            this.CancelGetValuesCallback = this.RefreshValues;
         }
 
         #endregion
@@ -34,7 +34,7 @@ namespace Views
         public override bool CanAddCondition
         {
             // A condition can only be added when there is at least one column to choose from.
-            get { return !CollectionUtil.IsListNullOrEmpty(this.ColumnSelectorSource); }
+            get { return !CollectionUtil.IsListNullOrEmpty(this.GetFilterArea()); }
         }
 
         public override bool CanAddCustomCondition
@@ -51,7 +51,7 @@ namespace Views
         /// </summary>
         /// <param name="source">The source.</param>
         /// <returns>True if there is an item; otherwise false.</returns>
-        public override bool CanAddQueryItem(QueryBuilderItem? source)
+        public override bool IsItemSupported(QueryBuilderItem? source)
         {
             return source != null;
         }
@@ -60,17 +60,17 @@ namespace Views
         /// Adds the item to the condition tree or selects it among the available columns.
         /// </summary>
         /// <param name="source">The source to insert in to the tree.</param>
-        public override void AddQueryItem(QueryBuilderItem? source)
+        public override void AddConditionFor(QueryBuilderItem? source)
         {
             // The first column placed in an empty tree becomes its root, and no column list is
             // shown.
             if (this.ConditionTree.Root == null && source != null)
             {
-                this.workArea.PopulateTreeRoot(source.ToConditionColumn(false));
+                this.workArea.AddConditionToEmpty(source.ToConditionColumn(false));
                 return;
             }
 
-            List<ConditionColumn> cols = this.ColumnSelectorSource.Select(t => t.ToConditionColumn(false)).ToList();
+            List<ConditionColumn> cols = this.GetFilterArea().Select(t => t.ToConditionColumn(false)).ToList();
 
             if (source != null)
             {
@@ -86,7 +86,7 @@ namespace Views
                 cols[0].IsSelected = true;
             }
 
-            this.workArea.PopulateAvailableColumns(cols);
+            this.workArea.AddCondition(cols);
         }
 
         /// <summary>
@@ -94,7 +94,7 @@ namespace Views
         /// </summary>
         /// <param name="item">The item to create the column from.</param>
         /// <returns>The condition column.</returns>
-        public override ConditionColumn ToConditionColumn2(QueryBuilderItem item)
+        public override ConditionColumn CreateConditionColumn(QueryBuilderItem item)
         {
             return item.ToConditionColumn(false);
         }
@@ -105,25 +105,25 @@ namespace Views
         /// <param name="item">The QueryBuilderItem.</param>
         /// <param name="value">The value.</param>
         /// <param name="isValueExpression">Whether the value is an expression.</param>
-        public override void UpdateCondition(QueryBuilderItem item, string value, bool isValueExpression)
+        public override void ApplyItemFilter(QueryBuilderItem item, string value, bool isValueExpression)
         {
             this.workArea.UpdateCondition(item.ToConditionColumn(false), value, isValueExpression);
         }
 
-        public override async Task<Morph.FSContracts.Dataset?> GetValuesAsync(ConditionToken token, bool isDetailed)
+        public override async Task<Morph.FSContracts.Dataset?> LoadDatasetAsync(ConditionToken token, bool isDetailed)
         {
-            if (this.GetGeneralizedSqlQueryBuilder() != null && this.GetConditionTree() != null)
+            if (this.GetDataReaderDispatcher() != null && this.ConditionTree != null)
             {
                 try
                 {
                     // A cancelled fetch returns null the same way as a builder or tree that is not
                     // set.
-                    return await this.GetGeneralizedSqlQueryBuilder().GetConditionValuesAsync(
-                                  this.GetGeneralizedSqlQuery(),
+                    return await this.GetDataReaderDispatcher().GetConditionValuesAsync(
+                                  this.GetQueryModel(),
                                   token,
                                   isDetailed,
                                   false,
-                                  this.ParametersProvider.AsFSharpFuncCallback(),
+                                  this.ParametersProvider.GetParameters(),
                                   this.MetaDataset);
                 }
                 catch (OperationCanceledException)
@@ -134,10 +134,10 @@ namespace Views
             return null;
         }
 
-        public override void CancelValues()
+        public override void RefreshValues()
         {
-            // This dereferences the builder without a null check, unlike GetValuesAsync.
-            this.GetGeneralizedSqlQueryBuilder().CancelGetConditionValues();
+            // This dereferences the builder without a null check, unlike LoadDatasetAsync.
+            this.GetDataReaderDispatcher().CancelGetConditionValues();
         }
 
         #endregion Private Methods
@@ -147,26 +147,26 @@ namespace Views
         public bool TryGenerateWhere(out string clauseForAnalysis)
         {
             clauseForAnalysis = string.Empty;
-            if (this.GetGeneralizedSqlQueryBuilder() == null || this.GetGeneralizedSqlQuery() == null)
+            if (this.GetDataReaderDispatcher() == null || this.GetQueryModel() == null)
             {
                 return false; // valid state for not-yet-fully-initialized UI forms
             }
 
             try
             {
-                // The condition type is switched to Where only for generation, then restored so
+                // The condition type is switched to the condition builder only for generation, then restored so
                 // the query's stored type stays the same.
-                QueryConditionType oldConditionType = this.GetGeneralizedSqlQuery().WhereConditionType;
-                this.GetGeneralizedSqlQuery().WhereConditionType = Morph.CSContracts.QueryConditionType.Where;
-                this.GetGeneralizedSqlQuery().WhereConditionTree = this.ConditionTree;
-                // If generation throws, the restore below is skipped and the query keeps Where
+                QueryConditionType oldConditionType = this.GetQueryModel().WhereConditionType;
+                this.GetQueryModel().WhereConditionType = Morph.CSContracts.QueryConditionType.ConditionBuilder;
+                this.GetQueryModel().WhereConditionTree = this.ConditionTree;
+                // If generation throws, the restore below is skipped and the query keeps the condition builder type
                 // together with this tree.
-                clauseForAnalysis = this.GetGeneralizedSqlQueryBuilder().GenerateWhere(
-                                         this.GetGeneralizedSqlQuery(),
-                                         this.ParametersProvider.AsFSharpFuncCallback(),
+                clauseForAnalysis = this.GetDataReaderDispatcher().GenerateWhere(
+                                         this.GetQueryModel(),
+                                         this.ParametersProvider.GetParameters(),
                                          this.MetaDataset,
                                          false);
-                this.GetGeneralizedSqlQuery().WhereConditionType = oldConditionType;
+                this.GetQueryModel().WhereConditionType = oldConditionType;
                 return true;
             }
             catch (Exception)
@@ -190,9 +190,9 @@ namespace Views
             Dictionary<Tuple<string, bool>, ConditionColumn> dic =
                 new Dictionary<Tuple<string, bool>, ConditionColumn>();
 
-            if (!CollectionUtil.IsListNullOrEmpty(this.ColumnSelectorSource))
+            if (!CollectionUtil.IsListNullOrEmpty(this.GetFilterArea()))
             {
-                foreach (QueryBuilderItem item in this.ColumnSelectorSource)
+                foreach (QueryBuilderItem item in this.GetFilterArea())
                 {
                     ConditionColumn col = item.ToConditionColumn(false);
 
