@@ -615,7 +615,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
                 new global::Morph.CSContracts.Catalog.CatalogItem(resultType)
                     { ParentId = parentId };
             CatalogOperations.ApplyIconName(item);
-            CatalogEvents.OpenItem(
+            CatalogEvents.ShowWindow(
                 item,
                 false,
                 null,
@@ -627,7 +627,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
     public static void OpenCatalogItemWindow(
      global::Morph.CSContracts.Catalog.CatalogItem item)
     {
-        CatalogEvents.OpenItem(
+        CatalogEvents.ShowWindow(
             item,
             false,
             null,
@@ -654,7 +654,7 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
                 GlobalAccessor.GetMainWindow());
             return;
         }
-        CatalogEvents.OpenItem(
+        CatalogEvents.ShowWindow(
             item,
             false,
             null,
