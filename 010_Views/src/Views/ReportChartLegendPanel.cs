@@ -29,9 +29,9 @@ sealed partial class ReportChartLegendPanel {
     /// current value, so only real user edits mark the page dirty.
     /// </summary>
     private void LegendLocationComboBox_OnSelectionChanged(object sender, StringEventArgs e) {
-        if (!GetPageContext().AreThisControlsValueChangeEventsDisabled() &&
+        if (!GetPageContext().IsUpdating() &&
             GetSelectedLegendLocation() != GetChartView().LegendLocation) {
-            GetPageContext().SetToBeDirtyWithPropertyChangesSupport(GetChartView(), nameof(ReportChartView.LegendLocation),
+            GetPageContext().SetPropertyValue(GetChartView(), nameof(ReportChartView.LegendLocation),
                 GetChartView().LegendLocation, GetSelectedLegendLocation());
         }
     }

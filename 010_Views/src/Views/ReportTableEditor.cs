@@ -79,8 +79,8 @@ namespace Views
         SetProperty<ReportTable, Table>(_ => _.Table, table.Table, comboInputTable_SelectedTable());
         // Both panels are refreshed for the new table, even the hidden one, so switching views
         // later shows current data.
-        tableReportViewTableView.ShowPropertiesImpl(comboInputTable_SelectedTable());
-        tableReportViewChartView.ShowPropertiesImpl(comboInputTable_SelectedTable());
+        tableReportViewTableView.TableChanged(comboInputTable_SelectedTable());
+        tableReportViewChartView.TableChanged(comboInputTable_SelectedTable());
         OnCancelled(EventArgs.Empty);
       }
     }
