@@ -443,7 +443,7 @@ namespace Morph.Workflow.ActionCatalog
       // Both right-click and the tile's menu button pass through HandleContextMenuOpening, so
       // _menu.Tag is set whichever way the menu opens.
       actionWrapper.SubscribeMenuRequested(btnAdd_MenuButtonClick);
-      actionWrapper.SubscribeBigMouseMove(btnAdd_BigMouseMove);
+      actionWrapper.AddDragMoved(btnAdd_BigMouseMove);
       actionWrapper.DragEnter += btnAdd_DragEnter;
       actionWrapper.DragLeave += btnAdd_DragLeave;
       actionWrapper.DragOver += btnAdd_DragOver;
@@ -601,7 +601,7 @@ namespace Morph.Workflow.ActionCatalog
       //if no tables were defined, or we have a start action, we always create a new table
       if (isStartAction || tableControl == null)
       {
-        workArea.AddTableToSelectedWorkspace(new List<ActionBase> { action }, null, showEditOnLoad: true);
+        workArea.AddTableToSelectedWorkspace(new List<ActionBase> { action }, null);
       }
       else
       {

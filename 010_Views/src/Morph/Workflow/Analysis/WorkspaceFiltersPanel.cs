@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.DataServices;
 using Morph.Filters;
 using Morph.FSContracts;
 using Morph.Workflow.Workspace;
@@ -188,7 +189,7 @@ namespace Morph.Workflow.Analysis
 			if( _tblCtl != null )
 				this.ShowAdditionDropZone
 				(
-					_tblCtl.TableView.DataGrid.GetAllColumns().Count() > 1
+					_tblCtl.TableView.DataGrid.Columns.Count() > 1
 				);
 		}
 
@@ -251,7 +252,7 @@ namespace Morph.Workflow.Analysis
 		{
 			base.InitializeCommands();
 
-			CommandManager.RegisterCommand( AddActionCommandName, _mnuAddAction );
+			CommandManager.Register( AddActionCommandName, _mnuAddAction );
 		}
 
 		protected override bool     CanExecuteCommand( string commandName )
@@ -335,12 +336,9 @@ namespace Morph.Workflow.Analysis
 
 				if( FacetSelectionDialog.SelectNames( colNames, out var defaultColumnNames, out var filterFacetType, Window.GetWindow( this ) ) )
 				{
-					// A combined or workplace layout switches to the view that shows the filters.
-					// Other layouts are left as they are.
-					if( this.WorkArea.AnalysisViewLayoutMode == AnalysisViewLayoutMode.Both )
-						this.WorkArea.AnalysisViewLayoutMode = AnalysisViewLayoutMode.FilterPanel;
-					else if( this.WorkArea.AnalysisViewLayoutMode == AnalysisViewLayoutMode.WorkPlace )
-						this.WorkArea.AnalysisViewLayoutMode = AnalysisViewLayoutMode.WorkTable;
+					// The layout switches to one that shows the filters. Layouts that already
+					// show them are left as they are.
+					this.WorkArea.ShowFiltersPanel();
 
 					var newFilterId = await this.AddFilters( defaultColumnNames, filterFacetType );
 					if( newFilterId.HasValue )

@@ -670,7 +670,7 @@ namespace Morph.Workflow.ModuleBar
       Mouse.OverrideCursor = null;
 
       // setup evaluation of module in current ui to be able to show parameters in the tables
-      Parameters.EvaluateInModule(Module);
+      Engine.Parameters.EvaluateInModule(Module);
 
       // validate the action properties of the module
       MorphUtil.ValidateActionProperties(Module);
@@ -685,7 +685,7 @@ namespace Morph.Workflow.ModuleBar
     {
       const string title = "Select a Morph project to import";
 
-      var fileName = FileDialogService.ShowOpenFile(title, MorphSchema.FilePattern, MorphSchema.FileExtensionLegacy, null, true, Window.GetWindow(this));
+      var fileName = FileDialogService.ShowOpenFile(title, Morph.Properties.Resources.CFG_ProjectFileExtension, Morph.Properties.Resources.SFILTER_PROJECT_FILE, null, true, Window.GetWindow(this));
 
       if (string.IsNullOrEmpty(fileName))
       {

@@ -45,7 +45,7 @@ internal partial class GroupOverviewControl : WorkAreaPanelBase
         this.ctlNote.Note = this.Group.Note;
         this.ctlTables.SetWorkArea(this.GetWorkArea());
         this.ctlTables.ShowGroup(this.Group);
-        this.ctlDependencies.Refresh();
+        this.ctlDependencies.RefreshList();
     }
 
     public override bool HasLineAtBottom

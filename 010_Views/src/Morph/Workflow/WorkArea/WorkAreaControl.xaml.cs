@@ -569,7 +569,7 @@ namespace Morph.Workflow.WorkArea
         tblCtl.Refresh();
 
       if (AnalysisMode)
-        AnalysisPanel.GetFiltersPanel().UpdateColumns(metaColumns);
+        AnalysisPanel.GetFiltersPanel().HandleColumnFormatChanged(metaColumns);
     }
 
     public void HandleColumnFormatChanged(IEnumerable<MetaColumn> metaColumns)

@@ -549,7 +549,7 @@ internal partial class WorkspaceTableControl : UserControl {
   }
 
   private void SetUpViewMenu() {
-    ContextMenu cmnu = titleBar.cmnuView;
+    ContextMenu cmnu = titleBar.Menu;
     // Remove all (but first items) analysis objects:
     for (int i = cmnu.Items.Count - 1; i >= 0; i--) {
       if (cmnu.Items[i] is MenuItem mnuItem && mnuItem.Tag is AnalysisObject) {

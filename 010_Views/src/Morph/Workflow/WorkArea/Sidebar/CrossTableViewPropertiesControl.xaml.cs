@@ -18,7 +18,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
             InitializeComponent();
 
             this.TableControl = tableControl;
-            this.AnalysisCrossTable = this.TableControl.CrossTableView.GetAnalysisCrossTable();
+            this.AnalysisCrossTable = this.TableControl.CrossTableView.GetAnalysisTable();
             this.InitializeHeader();
             // The watcher only reports edits in the core properties control. ShowProperties
             // detaches it while it refills that control.

@@ -362,7 +362,7 @@ internal class ConnectorManager
                 dest = choices.Cast<object>().First();
 
                 // show menu
-                if (!Views.UiCoordinationHelper.ShowPicker(choices, ref dest, null, Localizer.Localize("Navigating to destination in from connector"), null))
+                if (!Views.SelectFromItemsWindow.ShowPicker(choices, ref dest, null, Localizer.Localize("Navigating to destination in from connector"), null))
                 {
                     // if cancelled, stop here
                     return;
