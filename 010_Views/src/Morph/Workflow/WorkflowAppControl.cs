@@ -2292,7 +2292,7 @@ namespace Morph.Workflow
    WorkArea.SwitchFromAnalysisMode();
    tabCommands.SelectedItem = this.tbiMain;
 
-   AddDataCommands.ShowAddDataDialog(Window.GetWindow(this));
+   EditDataCommandControl.ShowAddDataDialog(Window.GetWindow(this));
   }
 
   #endregion
