@@ -206,6 +206,11 @@ namespace Morph.CSContracts
 
         public string DocumentationBodyInsertText { get; set; } = string.Empty;
 
+        /// <summary>
+        /// The order of the tables in the project's documentation, as the documentation dialog sets it.
+        /// </summary>
+        public DocumentationTableOrder DocumentationTableOrder { get; set; }
+
         public bool UseCustomFileNameForPdfExport { get; set; }
 
         public bool UseExpressionForPdfExportFileName { get; set; }
@@ -262,6 +267,7 @@ namespace Morph.CSContracts
             DocumentationQueryAppendixLineCount = (int?)data.Attribute("DocumentationQueryAppendixLineCount") ?? DefaultDocumentationQueryAppendixLineCount;
             DocumentationHeadInsertText = (string)data.Element("DocumentationHeadInsertText") ?? string.Empty;
             DocumentationBodyInsertText = (string)data.Element("DocumentationBodyInsertText") ?? string.Empty;
+            DocumentationTableOrder = Enum.TryParse((string)data.Attribute("DocumentationTableOrder"), out DocumentationTableOrder tableOrder) ? tableOrder : default;
             UseCustomFileNameForPdfExport = (bool?)data.Attribute("UseCustomFileNameForPdfExport") ?? false;
             UseExpressionForPdfExportFileName = (bool?)data.Attribute("UseExpressionForPdfExportFileName") ?? false;
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
@@ -333,6 +339,7 @@ namespace Morph.CSContracts
                 new XAttribute("Note", Note),
                 new XAttribute("DocumentationAppendixThreshold", DocumentationAppendixThreshold),
                 new XAttribute("DocumentationQueryAppendixLineCount", DocumentationQueryAppendixLineCount),
+                new XAttribute("DocumentationTableOrder", DocumentationTableOrder),
                 new XAttribute("UseCustomFileNameForPdfExport", UseCustomFileNameForPdfExport),
                 new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
                 new XAttribute("PdfExportFileName", PdfExportFileName),

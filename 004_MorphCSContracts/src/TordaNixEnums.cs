@@ -60,7 +60,12 @@ namespace Morph.CSContracts
         // The names the server's analysis view layouts read: the default of a view (the default of the document, its
         // filters), and the data grid alone that a client's layout gets where it names none
         Standard = Filters,
-        table = None
+        table = None,
+        // The names the analysis window's two toggles set (the list toggle shows its facet list, the filters; the
+        // grid toggle the objects): both, the grid alone, the list alone
+        Both = FiltersAndObjects,
+        Grid = Objects,
+        List = Filters
     }
     /// <summary>
     /// Unknown is value 0, so a column type that was never assigned reads as Unknown rather than as

@@ -41,6 +41,9 @@ namespace Morph.CSContracts
         Constant = Text,
         // The names the JSON editors read for a text given as it is (the new node value, the new node name)
         InputStringEscaped = Text,
-        Value = Text
+        Value = Text,
+        // The name the catalog browser gives the item path and parameter values of the retrieve action it builds
+        // (the retrieve dialog gives the same values as Text)
+        PossibleNumberExpressionOrString = Text
     }
 }

@@ -16,6 +16,18 @@ namespace Morph.CSContracts.DataConnectors
     [Capabilities.SystemAttribute(new[] { Capabilities.KnownSystem.DuckDb })]
     public class DuckDbDataConnector : DbDataConnectorBase
     {
+        /// <summary>
+        /// The extensions of a DuckDB database file: the one a new file is given (the connection editor appends it
+        /// to a name that has neither), and the general one the editor accepts as well.
+        /// </summary>
+        public const string DefaultDucDbExtension = ".duckdb";
+        public const string DefaultDbExtension = ".db";
+
+        /// <summary>
+        /// The filter of the file dialog that names a new database file (both extensions, then all files).
+        /// </summary>
+        public const string DefaultDataFileFilter = "DuckDB files (*.duckdb *.db)|*.duckdb;*.db|All files (*.*)|*.*";
+
         private string _fileName = string.Empty;
 
         /// <summary>

@@ -5,6 +5,13 @@ namespace Morph.CSContracts.Util
     public static partial class ContractsUtil
     {
         /// <summary>
+        /// What the text of an error cell carries before its message: the value pickers strip it to show the
+        /// message alone. Cell.Content (and so ToString) gives an error's message with nothing before it, and the
+        /// grids mark errors by colour, so there is none.
+        /// </summary>
+        public const string CellErrorPrefix = "";
+
+        /// <summary>
         /// The same dataset, or two datasets of the very same fields (a facet service kept over either stays valid).
         /// </summary>
         public static bool IsSameDataset(Dataset a, Dataset b)

@@ -14,6 +14,15 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// True for the column formats that show numbers as numbers or percentages (with or without thousand
+        /// separators and decimals): those between Number and PercentageWithDecimalPoint.
+        /// </summary>
+        public static bool IsNumericColumnFormat(this ColumnFormat format)
+        {
+            return format >= ColumnFormat.Number && format <= ColumnFormat.PercentageWithDecimalPoint;
+        }
+
+        /// <summary>
         /// True for the date column formats that show no time of day.
         /// </summary>
         public static bool IsDateWithoutTimeColumnFormat(ColumnFormat format)

@@ -329,6 +329,22 @@ namespace Morph.CSContracts.Util
             return (UIElement)hit;
         }
 
+        /// <summary>
+        /// The bitmap as the bytes of a PNG file (lossless), as the report images keep it; null gives null.
+        /// </summary>
+        public static byte[] BitmapToByteArray(BitmapSource bitmap)
+        {
+            if (bitmap == null)
+                return null;
+            var encoder = new PngBitmapEncoder();
+            encoder.Frames.Add(BitmapFrame.Create(bitmap));
+            using (var stream = new System.IO.MemoryStream())
+            {
+                encoder.Save(stream);
+                return stream.ToArray();
+            }
+        }
+
         /// <summary>The image at the URI (a pack URI for the application's resources).</summary>
         public static ImageSource UriToImageSource(string uri)
         {

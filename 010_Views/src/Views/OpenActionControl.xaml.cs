@@ -92,7 +92,7 @@ namespace Views
                 {
                     // SearchHits is overwritten on the result object itself, so other matches are
                     // gone from it once this filter has run.
-                    searchResult.SearchHits = searchResult.SearchHits.Where(hit => hit.MatchedIn == CatalogSearchMatch.NameOrDescription).ToList();
+                    searchResult.SearchHits = searchResult.SearchHits.Where(hit => hit.MatchedIn is CatalogSearchMatch.Name or CatalogSearchMatch.Description).ToList();
                     
                     // A result whose only hits were in other fields ends up with an empty hit list
                     // and is hidden.
@@ -264,7 +264,7 @@ namespace Views
                 var visibleResults = new List<CatalogSearchResult>();
                 foreach (var searchResult in catalogSearchResults) //Include results where the Name or Description matched the search term
                 {
-                    searchResult.SearchHits = searchResult.SearchHits.Where(hit => hit.MatchedIn == CatalogSearchMatch.NameOrDescription).ToList();
+                    searchResult.SearchHits = searchResult.SearchHits.Where(hit => hit.MatchedIn is CatalogSearchMatch.Name or CatalogSearchMatch.Description).ToList();
                     
                     if (searchResult.SearchHits.Count > 0) //results that matched name or description
                     {

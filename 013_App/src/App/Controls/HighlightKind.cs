@@ -7,5 +7,10 @@ internal enum HighlightKind
 	None,
 	Selected,
 	Filtered,
-	Inactive
+	Inactive,
+	// The kinds the workspace table sets by a column's lineage (an added column: its background, an overwritten one: its
+	// text) and the query grid on an aggregated column; each comes with the column's HighlightColor
+	Background,
+	Foreground,
+	HighlightColumn
 }

@@ -34,5 +34,32 @@ namespace Morph.FSContracts
                     return values.ToArray();
             }
         }
+
+        /// <summary>
+        /// The distinct cells of the field, in order of first appearance, and beside each (same index) the number of
+        /// rows that hold it.
+        /// </summary>
+        public Tuple<Cell[], int[]> GetUniqueValuesWithCounts(CancellationToken token)
+        {
+            Dictionary<Cell, int> indexes = new Dictionary<Cell, int>(CellEqualityComparer.Instance);
+            List<Cell> values = new List<Cell>();
+            List<int> counts = new List<int>();
+            for (int i = 0; i < column.Length; i++)
+            {
+                token.ThrowIfCancellationRequested();
+                Cell cell = column.GetItem(i);
+                if (indexes.TryGetValue(cell, out int index))
+                {
+                    counts[index]++;
+                }
+                else
+                {
+                    indexes.Add(cell, values.Count);
+                    values.Add(cell);
+                    counts.Add(1);
+                }
+            }
+            return Tuple.Create(values.ToArray(), counts.ToArray());
+        }
     }
 }

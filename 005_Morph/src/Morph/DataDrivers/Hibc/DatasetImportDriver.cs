@@ -1,5 +1,8 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
+using Morph.DataDrivers.MorphServer;
+using Morph.Server.Sdk.Model;
 
 namespace Morph.DataDrivers.Hibc
 {
@@ -26,6 +29,35 @@ namespace Morph.DataDrivers.Hibc
         {
             var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromFile(path, cancellationToken);
             return file.CreateDataset(warnOnDiffVersion, importModeSettings);
+        }
+
+        /// <summary>
+        /// Reads a dataset file of the connection's space (its path in the space), as LoadDatasetFromFile reads a
+        /// local one: the file is streamed from the server and read as it comes.
+        /// </summary>
+        public async Task<DatasetImportResult> LoadDatasetFromServerAsync(IServerConnection connection, string path, bool warnOnDiffVersion)
+        {
+            using (ServerStreamingData serverData = await connection.ApiClient.SpaceOpenStreamingDataAsync(connection.ApiSession, connection.SpaceName, path, cancellationToken).ConfigureAwait(false))
+            {
+                var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromStream(serverData.Stream, cancellationToken);
+                return file.CreateDataset(warnOnDiffVersion, importModeSettings);
+            }
+        }
+
+        /// <summary>
+        /// A dataset file read whole, with no password and no column choice (the desktop's quick open of a file).
+        /// </summary>
+        public static DatasetImportResult RunQuickImport(string path, bool warnOnDiffVersion, CancellationToken cancellationToken)
+        {
+            return new DatasetImportDriver(cancellationToken).LoadDatasetFromFile(path, warnOnDiffVersion);
+        }
+
+        /// <summary>
+        /// RunQuickImport for a dataset file of the connection's space.
+        /// </summary>
+        public static Task<DatasetImportResult> RunQuickImportFromServerAsync(IServerConnection connection, string path, bool warnOnDiffVersion, CancellationToken cancellationToken)
+        {
+            return new DatasetImportDriver(cancellationToken).LoadDatasetFromServerAsync(connection, path, warnOnDiffVersion);
         }
 
         /// <summary>

@@ -335,12 +335,9 @@ namespace Morph.Workflow.Analysis
 
 				if( FacetSelectionDialog.SelectNames( colNames, out var defaultColumnNames, out var filterFacetType, Window.GetWindow( this ) ) )
 				{
-					// A combined or workplace layout switches to the view that shows the filters.
+					// A layout without the filters switches to one that shows them.
 					// Other layouts are left as they are.
-					if( this.WorkArea.AnalysisViewLayoutMode == AnalysisViewLayoutMode.Both )
-						this.WorkArea.AnalysisViewLayoutMode = AnalysisViewLayoutMode.FilterPanel;
-					else if( this.WorkArea.AnalysisViewLayoutMode == AnalysisViewLayoutMode.WorkPlace )
-						this.WorkArea.AnalysisViewLayoutMode = AnalysisViewLayoutMode.WorkTable;
+					this.WorkArea.ShowFiltersPanel();
 
 					var newFilterId = await this.AddFilters( defaultColumnNames, filterFacetType );
 					if( newFilterId.HasValue )
