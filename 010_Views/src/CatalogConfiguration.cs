@@ -16,6 +16,9 @@ namespace Morph
         private readonly LocationAndSize metricThresholdDialogSettings = new LocationAndSize("MetricThresholdDialog", 600, 450);
         // The placement of the dialog that opens a project from the catalog (OpenProjectFromCatalogDialog).
         private readonly LocationAndSize windowSettings = new LocationAndSize("OpenProjectFromCatalogDialog", 600, 450);
+        private readonly ComputationDialogSettings computationDialogSettings = new ComputationDialogSettings();
+        // The placement of the window that adds a result to the catalog (AddCatalogItemWindow) and its column widths.
+        private readonly MainWindowSettings2 settings = new MainWindowSettings2("AddCatalogItemWindow");
         private bool closeOnSuccess;
         private bool openResultOnSuccess;
         private bool openUrlOnSuccess;
@@ -25,6 +28,10 @@ namespace Morph
         public LocationAndSize GetMetricThresholdDialogSettings() => metricThresholdDialogSettings;
 
         public LocationAndSize GetWindowSettings() => windowSettings;
+
+        public ComputationDialogSettings GetComputationDialogSettings() => computationDialogSettings;
+
+        public MainWindowSettings2 GetSettings() => settings;
 
         public bool GetCloseOnSuccess() => closeOnSuccess;
 
@@ -48,6 +55,8 @@ namespace Morph
             FormatSpecifierWindow.Read(element);
             metricThresholdDialogSettings.Read(element);
             windowSettings.Read(element);
+            computationDialogSettings.Read(element);
+            settings.Load(element);
             closeOnSuccess = XmlUtil.GetXElementBoolValue(element, "CloseOnSuccess", false);
             openResultOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenResultOnSuccess", false);
             openUrlOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenUrlOnSuccess", false);
@@ -62,6 +71,8 @@ namespace Morph
             FormatSpecifierWindow.Save(element);
             metricThresholdDialogSettings.Save(element);
             windowSettings.Save(element);
+            computationDialogSettings.Save(element);
+            settings.Save9(element);
             config.Add(element);
         }
     }

@@ -199,7 +199,12 @@ namespace Morph
 
         private readonly LocationAndSize taskWindowSettings = new LocationAndSize("FileTaskWindow", 600, 450);
 
+        // The place of the dialog that picks a file manager location (Views.LocationDialog).
+        private readonly Location dialogWindowLocation = new Location("LocationDialog");
+
         public LocationAndSize GetTaskWindowSettings() => taskWindowSettings;
+
+        public Location GetDialogWindowLocation() => dialogWindowLocation;
 
         public void Read(XElement config)
         {
@@ -207,6 +212,7 @@ namespace Morph
             if (element != null)
             {
                 taskWindowSettings.Read(element);
+                dialogWindowLocation.Read(element);
             }
         }
 
@@ -214,6 +220,7 @@ namespace Morph
         {
             var element = new XElement(ElementName);
             taskWindowSettings.Save(element);
+            dialogWindowLocation.Save(element);
             config.Add(element);
         }
     }
