@@ -265,6 +265,24 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the help on a function of the expression language that the function picker's reference link shows
+        /// (the selected function's name): no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenFunctionHelp(string functionName)
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the help on the functions of the expression language that the function picker's help link shows: no
+        /// page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenFunctionsHelp()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the help on data connectors that the data connector dialogs' help buttons show (the shared and the
         /// embedded connectors): no page of its own is named, so the user guide.
         /// </summary>
