@@ -68,6 +68,12 @@ internal sealed class DisplayOptions
     /// </summary>
     public DecimalSeparator HasHeaders() => GetNumberSeparator();
 
+    /// <summary>
+    /// The number separator under the name the condition list dialog reads it by: values pasted into its manual list
+    /// are read with it.
+    /// </summary>
+    public DecimalSeparator GetDecimalSeparator() => GetNumberSeparator();
+
     /// <summary>The trace log preference (the preferences dialog names it CollectTraceLog): the run controller writes a trace log of each run.</summary>
     public bool WriteInfoLogEntries() => GetShowTotals();
 
