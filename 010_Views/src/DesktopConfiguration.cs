@@ -93,6 +93,8 @@ namespace Morph
 
         public AddDataDialogConfiguration AddDataDialogConfiguration { get; } = new AddDataDialogConfiguration();
 
+        public DatasetEditorWindowConfiguration DatasetEditorWindowConfiguration { get; } = new DatasetEditorWindowConfiguration();
+
         public ParametersDialogConfiguration ParametersDialogConfiguration { get; } = new ParametersDialogConfiguration();
 
         public DataConnectorsDialogConfiguration DataConnectorsDialogConfiguration { get; } = new DataConnectorsDialogConfiguration();
@@ -262,6 +264,7 @@ namespace Morph
             ReadLocation(config, nameof(ColorGradientDialogLocation), ColorGradientDialogLocation);
             SendSaveDialogConfiguration.Read(config);
             AddDataDialogConfiguration.Read(config);
+            DatasetEditorWindowConfiguration.Read(config);
             ParametersDialogConfiguration.Read(config);
             DataConnectorsDialogConfiguration.Read(config);
             EmbeddedDataConnectorsDialogConfiguration.ReadConfiguration(config);
@@ -338,6 +341,7 @@ namespace Morph
             config.Add(ColorGradientDialogLocation.Save(nameof(ColorGradientDialogLocation)));
             SendSaveDialogConfiguration.Save(config);
             AddDataDialogConfiguration.Save(config);
+            DatasetEditorWindowConfiguration.Save(config);
             ParametersDialogConfiguration.Save(config);
             DataConnectorsDialogConfiguration.Save(config);
             EmbeddedDataConnectorsDialogConfiguration.SaveConfiguration(config);

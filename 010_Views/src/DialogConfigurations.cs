@@ -193,6 +193,50 @@ namespace Morph
     /// <summary>
     /// The file manager's part of the desktop configuration: the placement of its file task windows.
     /// </summary>
+    /// <summary>
+    /// The dataset editor window's part of the desktop configuration (Views.DatasetEditorWindow and the catalog's
+    /// DatasetEditorDialog read and save it): its placement, whether its cell edit bar is expanded and that bar's
+    /// height as ConfigurationUtil.GridLengthToString writes it (empty for the window's default).
+    /// </summary>
+    internal sealed class DatasetEditorWindowConfiguration
+    {
+        private const string ElementName = "DatasetEditorWindowConfiguration";
+
+        private readonly LocationAndSize windowSettings = new LocationAndSize("DatasetEditorWindow", 800, 600);
+        private bool cellEditBarExpanded = true;
+        private string cellEditBarHeight = string.Empty;
+
+        public LocationAndSize GetWindowSettings() => windowSettings;
+
+        public bool IsCellEditBarExpanded() => cellEditBarExpanded;
+
+        public void SetCellEditBarExpanded(bool value) => cellEditBarExpanded = value;
+
+        public string GetCellEditBarHeight() => cellEditBarHeight;
+
+        public void SetCellEditBarHeight(string value) => cellEditBarHeight = value ?? string.Empty;
+
+        public void Read(XElement config)
+        {
+            XElement element = config.Element(ElementName);
+            if (element != null)
+            {
+                windowSettings.Read(element);
+                cellEditBarExpanded = XmlUtil.GetXElementBoolValue(element, "CellEditBarExpanded", true);
+                cellEditBarHeight = XmlUtil.GetXElementValue(element, "CellEditBarHeight", string.Empty);
+            }
+        }
+
+        public void Save(XElement config)
+        {
+            var element = new XElement(ElementName,
+                new XElement("CellEditBarExpanded", cellEditBarExpanded),
+                new XElement("CellEditBarHeight", cellEditBarHeight));
+            windowSettings.Save(element);
+            config.Add(element);
+        }
+    }
+
     internal sealed class FileManagerConfiguration
     {
         private const string ElementName = "FileManagerConfiguration";
