@@ -415,6 +415,12 @@ namespace Morph
         public static ImageSource OverlayEnabledTemporarilyImageSource => GetImageSource("OverlayEnabledTemporarily");
 
         /// <summary>
+        /// The name of the folder image that the folder path boxes of the file commands show on their picker button
+        /// (Global.GetImageSource(Global.ImageFolder4)), named after the member as the images above.
+        /// </summary>
+        public static string ImageFolder4 => "Folder4";
+
+        /// <summary>
         /// The cursor over a drag handle, and the one while dragging.
         /// </summary>
         public static Cursor DragCursor => Cursors.Hand;
