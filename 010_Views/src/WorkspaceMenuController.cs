@@ -43,6 +43,12 @@ internal sealed class WorkspaceMenuController
         ShowCanvasMenu();
     }
 
+    /// <summary>
+    /// After the work area put the table controls back at their tables' places (leaving the diagram mode): the pin,
+    /// which is drawn from its table's place when attached, is drawn again beside the selected table.
+    /// </summary>
+    public void SetConnectorLocations() => ShowMenuForSelection();
+
     public void ShowCanvasMenu()
     {
         tableConnector.Detach(workspace.canvas);
