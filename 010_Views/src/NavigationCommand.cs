@@ -117,7 +117,7 @@ internal class NavigationCommand : WorkAreaAction {
                 WorkAreaAction.GetWorkArea().SetActiveAction(action, true);
             }
             WorkAreaAction.GetWorkArea().CreateConnectors();
-            WorkAreaAction.GetWorkArea().AppControl.ToolWindowManager.ito();
+            WorkAreaAction.GetWorkArea().AppControl.ToolWindowManager.RefreshToolWindows();
             // Temporary tables stay in analysis mode; only other tables switch back out of it.
             if (action.Table != null && action.Table.State != TableState.Temporary) {
                 WorkAreaAction.GetWorkArea().SwitchFromAnalysisMode();
