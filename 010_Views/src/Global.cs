@@ -265,6 +265,24 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the help on a function of the expression language that the function picker's reference link shows
+        /// (the selected function's name): no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenFunctionHelp(string functionName)
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the help on the functions of the expression language that the function picker's help link shows: no
+        /// page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenFunctionsHelp()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the help on data connectors that the data connector dialogs' help buttons show (the shared and the
         /// embedded connectors): no page of its own is named, so the user guide.
         /// </summary>
@@ -395,6 +413,12 @@ namespace Morph
         public static ImageSource OverlayNoteMarkImageSource => GetImageSource("OverlayNoteMark");
 
         public static ImageSource OverlayEnabledTemporarilyImageSource => GetImageSource("OverlayEnabledTemporarily");
+
+        /// <summary>
+        /// The name of the folder image that the folder path boxes of the file commands show on their picker button
+        /// (Global.GetImageSource(Global.ImageFolder4)), named after the member as the images above.
+        /// </summary>
+        public static string ImageFolder4 => "Folder4";
 
         /// <summary>
         /// The cursor over a drag handle, and the one while dragging.
