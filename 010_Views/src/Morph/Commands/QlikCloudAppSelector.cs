@@ -363,14 +363,14 @@ namespace Morph.Commands
             ShowAppsSuccess?.Invoke(this, e);
         }
 
-        protected virtual void OnShowAppsError(ExceptionEventArgs e)
+        protected virtual void OnShowAppsError(global::ExceptionEventArgs e)
         {
             ShowAppsError?.Invoke(this, e);
         }
 
         protected virtual void OnShowAppsError(Exception ex)
         {
-            OnShowAppsError(new ExceptionEventArgs(ex));
+            OnShowAppsError(new global::ExceptionEventArgs(ex));
         }
 
         #endregion
