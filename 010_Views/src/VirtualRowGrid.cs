@@ -338,8 +338,8 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
                     cb.Tag = itemIdx;
                     // A checked row shows the editable text box, and an unchecked row shows the
                     // read-only text.
-                    WpfUtil.SetVisibility(cb.IsChecked, txt);
-                    WpfUtil.SetVisibility(!cb.IsChecked, tbk);
+                    WpfUtil.SetVisibility(cb.IsChecked == true, txt);
+                    WpfUtil.SetVisibility(cb.IsChecked == false, tbk);
                 }
             }
             else
@@ -383,12 +383,12 @@ internal sealed class VirtualRowGrid : Grid, IScrollInfo
         TextBlock tbk = this.Children.OfType<TextBlock>().SingleOrDefault(b => Convert.ToInt32(b.Tag) == row);
         if (txt != null)
         {
-            WpfUtil.SetVisibility(chk.IsChecked, txt);
+            WpfUtil.SetVisibility(chk.IsChecked == true, txt);
         }
 
         if (tbk != null)
         {
-            WpfUtil.SetVisibility(!chk.IsChecked, tbk);
+            WpfUtil.SetVisibility(chk.IsChecked == false, tbk);
         }
     }
 
