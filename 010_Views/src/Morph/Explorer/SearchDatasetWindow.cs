@@ -24,8 +24,8 @@ namespace Morph.Explorer
 		/// Yields null until Update supplies a viewer, or while no tab or document is selected.
 		/// </summary>
 		protected override IDataset GetDataset ( ) =>
-			_datasetViewer?.GetSelectedTab ()?.GetDocument ()?.GetDataset ();
+			_datasetViewer?.GetSelectedTab ()?.GetDatasetInterface ();
 
-		protected override GridHostControl DataGrid => _datasetViewer?.GetSelectedTab ()?.GetGridManager ().DataGrid;
+		protected override GridHostControl DataGrid => _datasetViewer?.GetSelectedTab ()?.GetSecondaryAdapter ()?.Grid;
 	}
 }
