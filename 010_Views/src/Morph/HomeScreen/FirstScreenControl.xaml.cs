@@ -468,7 +468,7 @@ namespace Morph.HomeScreen
                 }
 
                 // Show the country prompt.
-                bool isSelected = ObjectPickerDialog.ShowPicker(countries, ref value, null, Localizer.Localize("Select Country"), Window.GetWindow(this));
+                bool isSelected = ItemPickerDialog.ShowPicker(countries, ref value, null, Localizer.Localize("Select Country"), Window.GetWindow(this));
 
                 // If a country was selected...
                 if (isSelected)
