@@ -45,7 +45,7 @@ namespace Morph.AdvancedDataTypes
 			}
 			catch (Exception ex)
 			{
-				HandleException(ex);
+				Global.HandleException(ex);
 			}
 		}
 
@@ -81,12 +81,12 @@ namespace Morph.AdvancedDataTypes
 		{
 			if (IsCustom)
 			{
-				if (!txtDefinition.ValidateNotEmpty(Localize(Error.DefinitionIsBlank)))
+				if (!txtDefinition.ValidateNotEmpty(Localize("Definition")))
 					return false;
 			}
 			else
 			{
-				if (!cboDataType.ValidateNotEmpty(Localize(Error.DataTypeNameIsMissing)))
+				if (!cboDataType.ValidateRequired(Localize("Data type")))
 					return false;
 				if (!ctlProperties.ValidateAll())
 					return false;
@@ -212,7 +212,7 @@ namespace Morph.AdvancedDataTypes
 			}
 			catch (Exception ex)
 			{
-				HandleException(ex);
+				Global.HandleException(ex);
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace Morph.AdvancedDataTypes
 			}
 			catch (Exception ex)
 			{
-				HandleException(ex);
+				Global.HandleException(ex);
 			}
 		}
 
