@@ -7,7 +7,6 @@ namespace Morph.Parameters
     using Morph.CSContracts.Parameters;
     using Morph.CSContracts.Util;
     using Morph.Controls;
-    using Morph.Wpf.Common.Iconography;
     using Morph.Wpf.Common.Utils;
     using Views;
 
@@ -153,7 +152,7 @@ namespace Morph.Parameters
                     {
                         // Without a callback, only parameters that have values are filled in; a
                         // callback, when given, does all the substitution itself.
-                        ctlText.Text = InsertParametersCallback == null ? Parameters.InsertInText(_text, onlyDefined : true)
+                        ctlText.Text = InsertParametersCallback == null ? Parameters.InsertInText(_text, ignoreMissingParams : true)
                             : InsertParametersCallback(_text);	
                     }
                     ctlText.SetReadOnly(true);
@@ -167,7 +166,7 @@ namespace Morph.Parameters
                 }
                 // Insertion is disabled in preview because the editor is read-only and its content
                 // would be thrown away.
-                WpfUtil.EnableControls(!IsPreviewMode, btnInsert);
+                Morph.Wpf.Common.Utils.WpfUtil.EnableControls(!IsPreviewMode, btnInsert);
             }
             catch (Exception ex)
             {
