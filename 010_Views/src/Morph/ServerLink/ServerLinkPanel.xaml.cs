@@ -207,11 +207,11 @@ namespace Morph.ServerLink
                             {
                                 // The stored space is no longer offered by the server: fall back
                                 // to the Default entry if present, otherwise to the first entry.
-                                if (ServerLinkManager.GetSelectedServerLink().Spaces.ContainsName(DataDictionaryConstants.Default))
+                                if (ServerLinkManager.GetSelectedServerLink().Spaces.ContainsName(Morph.CSContracts.ServerLink.ServerSpace.Root))
                                 {
                                     cboSpace.SelectedIndex = ServerLinkManager.GetSelectedServerLink()
                                         .Spaces
-                                        .IndexOfName(DataDictionaryConstants.Default);
+                                        .IndexOfName(Morph.CSContracts.ServerLink.ServerSpace.Root);
                                 }
                                 else
                                 {
