@@ -21,8 +21,8 @@ namespace Views
 
         public AggregationConditionEditor()
         {
-            GetValuesCallback = LoadConditionValuesAsync;
-            CancelGetValuesCallback = CancelConditionValues;
+            GetValuesCallback = LoadDatasetAsync;
+            CancelGetValuesCallback = RefreshValues;
             InitializeAggregationMenu();
         }
 
@@ -32,15 +32,15 @@ namespace Views
         /// </summary>
         public override bool CanAddCondition
         {
-            get { return !CollectionUtil.IsListNullOrEmpty(QueryItems) && QueryItems.HasAggregations; }
+            get { return !CollectionUtil.IsListNullOrEmpty(GetFilterArea()) && GetFilterArea().HasAggregations; }
         }
 
         public override bool CanAddCustomCondition
         {
-            get { return !CollectionUtil.IsListNullOrEmpty(QueryItems); }
+            get { return !CollectionUtil.IsListNullOrEmpty(GetFilterArea()); }
         }
 
-        public override bool IsAggregationItem(QueryBuilderItem item)
+        public override bool IsItemSupported(QueryBuilderItem item)
         {
             return item != null && item.HasAggregation;
         }
@@ -50,7 +50,7 @@ namespace Views
             if (CanUndo)
             {
                 base.Undo();
-                RefreshView();
+                RefreshColumnMap();
             }
         }
 
@@ -59,21 +59,21 @@ namespace Views
             if (CanRedo)
             {
                 base.Redo();
-                RefreshView();
+                RefreshColumnMap();
             }
         }
 
-        public override void AddColumnCondition(QueryBuilderItem item)
+        public override void AddConditionFor(QueryBuilderItem item)
         {
             // With an empty tree, the given item becomes the root column directly, with no picker
             // shown.
             if (ConditionTree.Root == null && item != null)
             {
-                workArea.AddRootColumn(item.ToConditionColumn(true));
+                workArea.AddConditionToEmpty(item.ToConditionColumn(true));
                 return;
             }
 
-            List<ConditionColumn> columns = QueryItems
+            List<ConditionColumn> columns = GetFilterArea()
                 .Where(i => i.HasAggregation)
                 .Select(i => i.ToConditionColumn(true))
                 .ToList();
@@ -96,7 +96,7 @@ namespace Views
                 columns[0].IsSelected = true;
             }
 
-            workArea.ShowColumnPicker(columns);
+            workArea.AddCondition(columns);
         }
 
         public override ConditionColumn CreateConditionColumn(QueryBuilderItem item)
@@ -104,23 +104,23 @@ namespace Views
             return item.ToConditionColumn(true);
         }
 
-        public override void AddColumnWithValue(QueryBuilderItem item, string value, bool isExpression)
+        public override void ApplyItemFilter(QueryBuilderItem item, string value, bool isInclude)
         {
-            workArea.AddColumnWithValue(item.ToConditionColumn(true), value, isExpression);
+            workArea.AddSimpleCondition(item.ToConditionColumn(true), value, isInclude);
         }
 
-        public override async Task<Dataset> LoadConditionValuesAsync(ConditionToken token, bool forceReload)
+        public override async Task<Dataset> LoadDatasetAsync(ConditionToken token, bool forceReload)
         {
             // With no engine or no query, null means no values are available. A cancelled load
             // also returns null instead of throwing to the caller.
-            if (GetQueryEngine() == null || GetQuery() == null)
+            if (GetDataReaderDispatcher() == null || GetQueryModel() == null)
             {
                 return null;
             }
 
             try
             {
-                return await GetQueryEngine().GetConditionValuesAsync(GetQuery(), token, forceReload, true, ParametersProvider.GetParameters(), MetaDataset);
+                return await GetDataReaderDispatcher().GetConditionValuesAsync(GetQueryModel(), token, forceReload, true, ParametersProvider.GetParameters(), MetaDataset);
             }
             catch (OperationCanceledException)
             {
@@ -128,28 +128,28 @@ namespace Views
             }
         }
 
-        public override void CancelConditionValues()
+        public override void RefreshValues()
         {
-            GetQueryEngine().CancelGetConditionValues();
+            GetDataReaderDispatcher().CancelGetConditionValues();
         }
 
         public bool TryGenerateHaving(out string having)
         {
             having = string.Empty;
-            if (GetQueryEngine() == null || GetQuery() == null)
+            if (GetDataReaderDispatcher() == null || GetQueryModel() == null)
             {
                 return false;
             }
 
-            // The query's condition type is switched to Tree only for generation and restored in
+            // The query's condition type is switched to ConditionBuilder only for generation and restored in
             // finally, even when generation throws. HavingConditionTree stays set to this editor's
             // tree afterwards.
-            QueryConditionType savedType = GetQuery().HavingConditionType;
+            QueryConditionType savedType = GetQueryModel().HavingConditionType;
             try
             {
-                GetQuery().HavingConditionType = QueryConditionType.Tree;
-                GetQuery().HavingConditionTree = ConditionTree;
-                having = GetQueryEngine().GenerateHaving(GetQuery(), ParametersProvider.GetParameters(), MetaDataset, false);
+                GetQueryModel().HavingConditionType = QueryConditionType.ConditionBuilder;
+                GetQueryModel().HavingConditionTree = ConditionTree;
+                having = GetDataReaderDispatcher().GenerateHaving(GetQueryModel(), ParametersProvider.GetParameters(), MetaDataset, false);
                 return true;
             }
             catch (Exception)
@@ -159,20 +159,31 @@ namespace Views
             }
             finally
             {
-                GetQuery().HavingConditionType = savedType;
+                GetQueryModel().HavingConditionType = savedType;
             }
         }
 
-        protected override Dictionary<Tuple<string, bool>, ConditionColumn> BuildColumnLookup()
+        /// <summary>
+        /// The query builder calls this when items were included or their aggregations changed:
+        /// the tokens of the tree take the columns as they now stand (an aggregated item's
+        /// condition type is its aggregated type), and columns no longer among the items are
+        /// marked missing.
+        /// </summary>
+        public void SetHavingAvailabilityOfColumns()
+        {
+            RefreshColumnMap();
+        }
+
+        protected override Dictionary<Tuple<string, bool>, ConditionColumn> BuildColumnMap()
         {
             Dictionary<Tuple<string, bool>, ConditionColumn> lookup = new Dictionary<Tuple<string, bool>, ConditionColumn>();
-            if (!CollectionUtil.IsListNullOrEmpty(QueryItems))
+            if (!CollectionUtil.IsListNullOrEmpty(GetFilterArea()))
             {
-                foreach (QueryBuilderItem item in QueryItems)
+                foreach (QueryBuilderItem item in GetFilterArea())
                 {
                     ConditionColumn column = item.ToConditionColumn(true);
                     // The key is (name, isExpression), the same pair used when matching in
-                    // AddColumnCondition. Dictionary.Add throws if two query items share both.
+                    // AddConditionFor. Dictionary.Add throws if two query items share both.
                     lookup.Add(new Tuple<string, bool>(item.Name, item.Type == SqlSelectItemType.Expression), column);
                 }
             }
@@ -199,7 +210,7 @@ namespace Views
             aggregationMenuItem.Items.Add(new Separator());
             AddAggregationItem(ResourceStrings.ResolveString(548537093), SqlAggregationType.Sum);
             AddAggregationItem(ResourceStrings.ResolveString(548628981), SqlAggregationType.Count);
-            AddAggregationItem(ResourceStrings.ResolveString(548537147), SqlAggregationType.Average);
+            AddAggregationItem(ResourceStrings.ResolveString(548537147), SqlAggregationType.Avg);
             AddAggregationItem(ResourceStrings.ResolveString(548417356), SqlAggregationType.Min);
             AddAggregationItem(ResourceStrings.ResolveString(548417346), SqlAggregationType.Max);
             AddAggregationItem(ResourceStrings.ResolveString(548417400), SqlAggregationType.CountDistinct);
@@ -210,9 +221,9 @@ namespace Views
                 Image = ResourceLoader.GetImage(ResourceStrings.ResolveString(548417386)),
                 Menu = aggregationMenu,
                 Height = 25d,
-                IconWidth = 16d,
-                IconHeight = 16d,
-                IconSpacing = 2,
+                ImageWidth = 16d,
+                ImageHeight = 16d,
+                ImageMargin = 2,
                 TextMargin = 2
             };
             AddToolbarItem(aggregationButton, 1);
@@ -234,10 +245,10 @@ namespace Views
         {
             // Supported aggregations depend on the dialect and on the selected item's column type.
             // Without a dialect, the items keep their previous visibility and checks.
-            if (GetQueryEngine() != null && GetQueryEngine().SqlDialect != null)
+            if (GetDataReaderDispatcher() != null && GetDataReaderDispatcher().SqlDialect != null)
             {
                 QueryBuilderItem item = GetSelectedItem();
-                SqlAggregationType[] supported = GetQueryEngine().SqlDialect.GetSupportedAggregations(item.ColumnType);
+                SqlAggregationType[] supported = GetDataReaderDispatcher().SqlDialect.GetSupportedAggregations(item.ColumnType);
                 UpdateAggregationItems(aggregationMenu.Items, supported, item.Aggregation);
                 UpdateAggregationItems(aggregationMenuItem.Items, supported, item.Aggregation);
             }
@@ -266,7 +277,7 @@ namespace Views
 
         private QueryBuilderItem GetSelectedItem()
         {
-            if (QueryItems == null || workArea.GetSelectedToken() == null || workArea.GetSelectedToken().Column == null)
+            if (GetFilterArea() == null || workArea.GetSelectedToken() == null || workArea.GetSelectedToken().Column == null)
             {
                 return null;
             }
@@ -274,9 +285,9 @@ namespace Views
             // matching the name/expression key used elsewhere.
             if (!workArea.GetSelectedToken().Column.IsExpression)
             {
-                return QueryItems.FindColumn(workArea.GetSelectedToken().Column.Name);
+                return GetFilterArea().FindColumn(workArea.GetSelectedToken().Column.Name);
             }
-            return QueryItems.FindExpression(workArea.GetSelectedToken().Column.Name);
+            return GetFilterArea().FindExpression(workArea.GetSelectedToken().Column.Name);
         }
 
         private void AggregationItem_Click(object sender, RoutedEventArgs e)
