@@ -30,7 +30,7 @@ namespace Views
 
 
         private void OnItemClick(int index) =>
-            DataConnectorDialog.Show(
+            DataConnectorEditDialog2.ShowEditDialog(
                 popupList.GetDataConnector(index),
                 System.Windows.Window.GetWindow(this));
 

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Morph.Global.Configuration;
 
 namespace Views;
 
@@ -29,12 +28,12 @@ internal sealed partial class HoverHelpSettingsView : UserControl
     /// </summary>
     public void LoadSetting() // public so we can explicity reload if cancel pressed
     {
-        SetSelectedMode(WorkflowEditorConfiguration.GetHoverBehaviourMode());
+        SetSelectedMode(Morph.Global.Configuration.WorkflowEditorConfiguration.GetHoverBehaviourMode());
     }
 
     public void SaveSetting()
     {
-        WorkflowEditorConfiguration.SetHoverBehaviourMode(GetSelectedMode());
+        Morph.Global.Configuration.WorkflowEditorConfiguration.SetHoverBehaviourMode(GetSelectedMode());
     }
 
     public HoverMode GetSelectedMode()
