@@ -65,38 +65,36 @@ internal sealed partial class CatalogSearchResultsView : UserControl
         // Use the first item to get this information.
         foreach (var hitGroup in catalogHits.GroupBy(ch => ch.DirectoryId))
         {
-            var panel = new CatalogDirectoryGroup
-            {
-                DirectoryId = hitGroup.Key,
-                DirectoryPath = hitGroup.First().DirectoryPath,
-                MatchHits = hitGroup.ToList()
-            };
+            var panel = new CatalogDirectoryGroup();
+            panel.SetActionId(hitGroup.Key);
+            panel.SetLinkText(hitGroup.First().DirectoryPath);
+            panel.SetItemSource(hitGroup.ToList());
             ResultsPanel
                .Children.Add(panel);
             // Handlers are attached to new panels only; the cleared panels are not unsubscribed,
             // so they remain referenced by this view.
-            panel.DirectoryOpened += OnGroupDirectoryOpened;
-            panel.DirectoryChosen += OnGroupDirectoryChosen;
+            panel.AddWantsActionSettings(OnGroupDirectoryOpened);
+            panel.AddWantsActionParameters(OnGroupDirectoryChosen);
         }
     }
 
-    /// <summary>Event with parameter <see cref="Guid"/> of Id of the Catalog Directory that was opened.</summary>
-    public event ObjectEventHandler<Guid> DirectoryOpened;
+    /// <summary>Event with parameter <see cref="Guid"/> of Id of the catalog item whose link was clicked in a group (the page hooks it as ItemSelected).</summary>
+    public event ObjectEventHandler<Guid> ItemSelected;
 
     /// <summary>Event with the Id of the Catalog Directory that was chosen.</summary>
-    public event ObjectEventHandler<Guid?> DirectoryChosen;
+    public event ObjectEventHandler<Guid?> FolderSelected;
 
-    /// <summary>Fire the <see cref="DirectoryOpened"/> event.</summary>
+    /// <summary>Fire the <see cref="ItemSelected"/> event.</summary>
     /// <param name="e">The event arguments.</param>
     protected void RaiseDirectoryOpened(ObjectEventArgs<Guid> e)
     {
-        DirectoryOpened?.Invoke(this, e);
+        ItemSelected?.Invoke(this, e);
     }
 
-    /// <summary>Fire the <see cref="DirectoryChosen"/> event.</summary>
+    /// <summary>Fire the <see cref="FolderSelected"/> event.</summary>
     /// <param name="e">The event arguments.</param>
     protected void RaiseDirectoryChosen(ObjectEventArgs<Guid?> e) =>
-        DirectoryChosen?.Invoke(this, e);
+        FolderSelected?.Invoke(this, e);
 
     /// <summary>Pass on a directory opened in one of the result groups.</summary>
     /// <param name="sender">The result group.</param>
