@@ -260,7 +260,7 @@ namespace Views {
                     // The run button is disabled for the duration of the start request. The
                     // finally block re-enables it whether the start succeeded or threw.
                     WpfUtil.EnableControls(false, new UIElement[] { runLabel });
-                    using (ApiScope.Begin()) {
+                    using (BusyCursorScope.Begin()) {
                         ComputationStartOptions options = ComputationStartOptions.FromParameters(values).ReplaceComputation(GetReplacedComputationId()).RetrieveExtInfoOnFinish();
                         // The causality id is stored and handed to the caller before awaiting
                         // StartProject. Updates raised while the start is still in flight can then
