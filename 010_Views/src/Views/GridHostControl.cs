@@ -15,6 +15,11 @@ internal class GridHostControl: UserControl
     private readonly VirtualGrid _virtualGrid;
     private readonly ScrollHost _scrollHost;
     public static string _title = Localizer.Localize("DataGrid");
+    /// <summary>
+    /// The text a grid with no data shows (the query grid sets it when it is cleared); the same text as the data
+    /// grid's own no data message.
+    /// </summary>
+    public static string DefaultNoDataMessage => "No data to display.";
 
     public GridHostControl()
     {
@@ -52,6 +57,10 @@ internal class GridHostControl: UserControl
     public void HandlePointClick(Point point) => _virtualGrid.ScrollTo(point.X, point.Y);
     public void ScrollToRow(int index) => _virtualGrid.ScrollToColumn(index);
     public void ScrollToColumn(int index) => _virtualGrid.ScrollToRow(index);
+    /// <summary>The row of the focused cell; -1 when no cell is focused (the status bar then hides its row item).</summary>
+    public int GetActiveRow() => _virtualGrid.GetFocusedRow();
+    /// <summary>All columns of the grid, shown or not.</summary>
+    public DataGridColumnCollection GetAllColumns() => Columns;
 
     /// <summary>
     /// Both the grid's scroll flags and the host are switched off. Setting only one of them would
