@@ -575,7 +575,7 @@ namespace Views
 
     private void PasteData()
     {
-      Morph.FSContracts.Dataset dataset = Morph.PasteDataDialog.ShowPasteDataDialog(Morph.Global.Configuration.Preferences.qim(), false, (System.Windows.Window) this);
+      Morph.FSContracts.Dataset dataset = Morph.PasteDataDialog.ShowPasteDataDialog(Morph.Global.Configuration.Preferences.GetNumberSeparator(), false, (System.Windows.Window) this);
       // A null dataset means the paste dialog was dismissed, and nothing is pasted.
       if (dataset == null)
         return;
@@ -707,20 +707,20 @@ namespace Views
 
     private void LoadSettings()
     {
-      ConfigurationUtil.ReadWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmt());
-      System.Nullable<System.Windows.GridLength> gridLength = ConfigurationUtil.GridLengthFromString(Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmx());
+      ConfigurationUtil.ReadWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
+      System.Nullable<System.Windows.GridLength> gridLength = ConfigurationUtil.GridLengthFromString(Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetCellEditBarHeight());
       // The default is 100 when no stored height exists or it cannot be parsed.
       this.editBarHeight = gridLength.HasValue ? gridLength.GetValueOrDefault() : new System.Windows.GridLength(100.0);
       // SetEditBarExpanded also refreshes commands and layout, so settings must load before the
       // first UpdateControls matters.
-      this.SetEditBarExpanded(Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmv());
+      this.SetEditBarExpanded(Morph.Global.Configuration.DatasetEditorWindowConfiguration.IsCellEditBarExpanded());
     }
 
     private void SaveSettings()
     {
-      ConfigurationUtil.SaveWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmt());
-      Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmw(this.IsEditBarExpanded());
-      Morph.Global.Configuration.DatasetEditorWindowConfiguration.gmy(ConfigurationUtil.GridLengthToString(this.editBarHeight));
+      ConfigurationUtil.SaveWindowLocationAndSize((Window) this, Morph.Global.Configuration.DatasetEditorWindowConfiguration.GetWindowSettings());
+      Morph.Global.Configuration.DatasetEditorWindowConfiguration.SetCellEditBarExpanded(this.IsEditBarExpanded());
+      Morph.Global.Configuration.DatasetEditorWindowConfiguration.SetCellEditBarHeight(ConfigurationUtil.GridLengthToString(this.editBarHeight));
     }
 
     /// <summary>
