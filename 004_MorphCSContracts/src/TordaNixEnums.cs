@@ -586,7 +586,7 @@ namespace Morph.CSContracts
     {
         public const string FourSpaces = "    ";
     }
-    public enum DependencyKind { Inbound, Outbound, Command, Call, CallAndReturn, Read, Write }
+    public enum DependencyKind { Inbound, Outbound, Command, Call, CallAndReturn, Read, Write, UseToDepend } // UseToDepend: an action takes another table as input (ModelDependencies' table and group dependencies)
     public enum DependencyType
     {
         [Description("Tables")] Tables,

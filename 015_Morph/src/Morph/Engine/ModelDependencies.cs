@@ -460,7 +460,7 @@ namespace Morph.Engine
             // name and the flag says whether that name is a constant. For other unit types the
             // text is the project file path and the flag says whether the path comes from a
             // parameter. The meaning of the flag therefore depends on the unit type.
-            if (definition.Type == CallableUnitType.Procedure)
+            if (definition.Type == CallableUnitType.Module)
             {
                 return new Tuple<CallableUnitType, bool, string>(definition.Type, definition.ModuleName.Type == TypifiedTextType.Constant, definition.ModuleName.Value);
             }
@@ -501,7 +501,7 @@ namespace Morph.Engine
                 // stands for the whole group.
                 CallableUnitDefinition callableUnitDefinition = callers[0].CallableUnitDefinition;
                 string callableUnitFilePathOrUnitName;
-                if (callableUnitDefinition.Type == CallableUnitType.Procedure)
+                if (callableUnitDefinition.Type == CallableUnitType.Module)
                 {
                     // The name is resolved against the current parameters with no dataset. A
                     // parameter-driven name therefore reflects the values at the time of the call.
@@ -590,12 +590,78 @@ namespace Morph.Engine
                 ActionDependencyKind[] kinds = new ActionDependencyKind[dependingActions.Length];
                 for (int j = 0; j < kinds.Length; j++)
                 {
-                    // Table dependencies always get the kind USE_TO_DEPEND, whatever the action
+                    // Table dependencies always get the kind UseToDepend, whatever the action
                     // is.
-                    kinds[j] = new ActionDependencyKind(dependingActions[j], DependencyKind.USE_TO_DEPEND);
+                    kinds[j] = new ActionDependencyKind(dependingActions[j], DependencyKind.UseToDepend);
                 }
 
                 result[i] = new TableDependency(table, kinds);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Gets the tables whose actions take the specified table as input
+        /// </summary>
+        /// <param name="table"></param>
+        /// <param name="tables"></param>
+        /// <returns></returns>
+        internal static TableDependency[] FindDependentTables(Table table, Table[] tables)
+        {
+            List<ActionBase> actions = new List<ActionBase>();
+            foreach (Table candidate in tables)
+            {
+                actions.AddRange(candidate.Actions);
+            }
+
+            // The actions that read the table are grouped by the name of the table they belong
+            // to, so each dependent table gives one entry.
+            Tuple<string, ActionBase[]>[] groups = ArrayModule.GroupBy<ActionBase, string>(ActionTableNameSelector.Instance, ArrayModule.Filter<ActionBase>(new ActionTableMatcher(table), actions.ToArray()));
+            TableDependency[] result = new TableDependency[groups.Length];
+            for (int i = 0; i < result.Length; i++)
+            {
+                ActionBase[] dependingActions = groups[i].Item2;
+                ActionDependencyKind[] kinds = new ActionDependencyKind[dependingActions.Length];
+                for (int j = 0; j < kinds.Length; j++)
+                {
+                    kinds[j] = new ActionDependencyKind(dependingActions[j], DependencyKind.UseToDepend);
+                }
+
+                result[i] = new TableDependency(dependingActions[0].Table, kinds);
+            }
+
+            return result;
+        }
+
+        /// <summary>
+        /// Gets the groups whose actions take a table of the specified group as input
+        /// </summary>
+        /// <param name="group"></param>
+        /// <param name="groups"></param>
+        /// <returns></returns>
+        internal static GroupDependency[] FindDependentGroups(Group group, Group[] groups)
+        {
+            List<ActionBase> actions = new List<ActionBase>();
+            foreach (Group candidate in groups)
+            {
+                actions.AddRange(candidate.Actions);
+            }
+
+            // The actions that read a table of the group are grouped by the name of the group
+            // their own table belongs to, so each dependent group gives one entry.
+            Tuple<string, ActionBase[]>[] buckets = ArrayModule.GroupBy<ActionBase, string>(ActionGroupNameSelector.Instance, ArrayModule.Filter<ActionBase>(new ActionGroupMatcher(group), actions.ToArray()));
+            GroupDependency[] result = new GroupDependency[buckets.Length];
+            for (int i = 0; i < result.Length; i++)
+            {
+                ActionBase[] dependingActions = buckets[i].Item2;
+                ActionDependencyKind[] kinds = new ActionDependencyKind[dependingActions.Length];
+                for (int j = 0; j < kinds.Length; j++)
+                {
+                    kinds[j] = new ActionDependencyKind(dependingActions[j], DependencyKind.UseToDepend);
+                }
+
+                result[i] = new GroupDependency(dependingActions[0].Table.Group, kinds);
             }
 
             return result;
@@ -640,7 +706,7 @@ namespace Morph.Engine
                 {
                     // A constant path is shown by file name only, with the resolved absolute path
                     // alongside. For example, C:\tools\run.exe is shown as run.exe.
-                    case TypifiedPathType.Constant:
+                    case TypifiedPathType.Path:
                         // The project used for resolving the path is taken from the first action
                         // passed in, not from the group's own action.
                         paths = new Tuple<string, string>(System.IO.Path.GetFileName(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, (MetaDataset)null));
@@ -649,11 +715,6 @@ namespace Morph.Engine
                         // A parameter path is shown as the parameter name in curly braces. The
                         // absolute path is resolved from the current parameter values.
                         paths = new Tuple<string, string>(StringUtil.InCurlyBraces(typifiedProgramPath.Value), typifiedProgramPath.GetAbsolutePathValue(actions[0].Project, parameters, (MetaDataset)null));
-                        break;
-                    case TypifiedPathType.EnvironmentParameter:
-                        // An environment parameter is shown in brackets and is not resolved here,
-                        // so its full path is always empty.
-                        paths = new Tuple<string, string>(StringUtil.InBrackets(typifiedProgramPath.Value), string.Empty);
                         break;
                     default:
                         // Any other path type fails hard.
@@ -682,8 +743,8 @@ namespace Morph.Engine
                 ActionDependencyKind[] usedFrom = new ActionDependencyKind[callers.Length];
                 for (int j = 0; j < usedFrom.Length; j++)
                 {
-                    // Every program dependency is recorded with the kind CALLS.
-                    usedFrom[j] = new ActionDependencyKind(callers[j], DependencyKind.CALLS);
+                    // Every program dependency is recorded with the kind Call.
+                    usedFrom[j] = new ActionDependencyKind(callers[j], DependencyKind.Call);
                 }
 
                 result[i] = new ProgramDependency(programPath, fullPath, usedFrom, ProgramDependency.ConvertPathType(typifiedProgramPath.Type));
@@ -711,7 +772,7 @@ namespace Morph.Engine
             else
             {
                 secondPart = string.Empty;
-                secondPartType = PathDefinitionType.Constant;
+                secondPartType = PathDefinitionType.Path;
             }
 
             return new Tuple<string, PathDefinitionType, bool, string, PathDefinitionType>(pathInfo.FirstPartDefinition.ConfigValue, pathInfo.FirstPartDefinition.Type, pathInfo.IsFolder, secondPart, secondPartType);
@@ -770,7 +831,7 @@ namespace Morph.Engine
         /// <returns></returns>
         public static CallDependency[] GetCallsForTable(Model model, Table table)
         {
-            var parameters = model.Parameter;
+            var parameters = model.parameters;
             ActionCollection availableActions = table.Actions;
 
             // Parameters come from the model, not from the table, so parameter-driven unit names
@@ -780,7 +841,7 @@ namespace Morph.Engine
 
         public static CallDependency[] GetCallsForGroup(Model model, Group group)
         {
-            var parameters = model.Parameter;
+            var parameters = model.parameters;
             var availableActions = group.Actions;
 
             return BuildCallDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -788,7 +849,7 @@ namespace Morph.Engine
 
         public static CallDependency[] GetCallsForModule(Model model, Module modul)
         {
-            var parameters = model.Parameter;
+            var parameters = model.parameters;
             var availableActions = modul.Actions;
 
             return BuildCallDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -905,7 +966,7 @@ namespace Morph.Engine
 
             // Local connectors come from the model's project. Shared connectors are supplied by
             // the caller.
-            return BuildConnectorDependencies(sharedConnectors, model.Project.DataConnectors, model.Parameter, actions);
+            return BuildConnectorDependencies(sharedConnectors, model.Project.DataConnectors, model.parameters, actions);
         }
 
         /// <summary>
@@ -926,7 +987,7 @@ namespace Morph.Engine
             var availableActions = group.Actions;
             ActionBase[] actions = SeqModule.ToArray<ActionBase>(availableActions);
 
-            return BuildConnectorDependencies(sharedConnectors, model.Project.DataConnectors, model.Parameter, actions);
+            return BuildConnectorDependencies(sharedConnectors, model.Project.DataConnectors, model.parameters, actions);
         }
 
         /// <summary>
@@ -942,7 +1003,7 @@ namespace Morph.Engine
         })]
         public static ProgramDependency[] GetExternalProgramsForTable(Model model, Table table)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             ActionCollection availableActions = table.Actions;
 
             return BuildProgramDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -961,7 +1022,7 @@ namespace Morph.Engine
         })]
         public static ProgramDependency[] GetExternalProgramsForGroup(Model model, Group group)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             var availableActions = group.Actions;
 
             return BuildProgramDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -980,7 +1041,7 @@ namespace Morph.Engine
         })]
         public static ProgramDependency[] GetExternalProgramsForModule(Model model, Module modul)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             var availableActions = modul.Actions;
 
             return BuildProgramDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -999,7 +1060,7 @@ namespace Morph.Engine
         })]
         public static PathDependency[] GetPathsForTable(Model model, Table table)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             ActionCollection availableActions = table.Actions;
 
             return BuildPathDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -1018,7 +1079,7 @@ namespace Morph.Engine
         })]
         public static PathDependency[] GetPathsForGroup(Model model, Group group)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             var availableActions = group.Actions;
 
             return BuildPathDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
@@ -1037,7 +1098,7 @@ namespace Morph.Engine
         })]
         public static PathDependency[] GetPathsForModule(Model model, Module modul)
         {
-            ParameterCollection parameters = model.Parameter;
+            ParameterCollection parameters = model.parameters;
             var availableActions = modul.Actions;
 
             return BuildPathDependencies(parameters, SeqModule.ToArray<ActionBase>(availableActions));
