@@ -1,7 +1,9 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Windows;
 using Morph.CSContracts;
+using Morph.CSContracts.Network;
 using Morph.Wpf.Common.Utils;
 using Views;
 
@@ -193,7 +195,7 @@ internal partial class PreferencesDialog : DialogWindowBase
             ThirdPartyServicesConsentGiven = Global.Configuration.ThirdPartyServicesConsentGiven;
             // If loading fails before this line, the copy stays null, and both the security
             // settings button and Apply would then work with null.
-            _sslManagerConfiguration = Global.Configuration.SslManagerConfiguration.Clone();
+            _sslManagerConfiguration = ToSslSettings(Global.Configuration.SslManagerConfiguration);
         }
         catch (Exception ex)
         {
@@ -201,6 +203,24 @@ internal partial class PreferencesDialog : DialogWindowBase
             // opens, and pressing OK would save those defaults.
             Global.HandleException(ex, LocalizeText("Could not load your preferences. This might be caused by a corrupt configuration file."));
         }
+    }
+
+    /// <summary>
+    ///     The editable copy of the configuration's SSL settings that the security settings dialog works on
+    ///     (its flags in the order SSL 3.0, TLS 1.0, TLS 1.1, as SslSettings.ToManagerConfiguration reads them back)
+    /// </summary>
+    private static SslSettings ToSslSettings(SslManagerConfiguration configuration)
+    {
+        var settings = new SslSettings();
+        settings.GetTlsFlags().SetFirstFlag(configuration.SslProtocols.AllowSsl30);
+        settings.GetTlsFlags().SetSecondFlag(configuration.SslProtocols.AllowTls10);
+        settings.GetTlsFlags().SetThirdFlag(configuration.SslProtocols.AllowTls11);
+        settings.SetCertificateHandling(configuration.InvalidCertificateHandling);
+        if(configuration.CertificatesWhilelist != null)
+        {
+            settings.SetCustomEntries(new KeyValuePairList(configuration.CertificatesWhilelist.Entries.Select(entry => new Morph.CSContracts.KeyValuePair(entry.Host, entry.FingerprintSha256))));
+        }
+        return settings;
     }
 
     #endregion
@@ -238,10 +258,10 @@ internal partial class PreferencesDialog : DialogWindowBase
             Preferences.SetShowEmptyCells(AutoCalculateFullDatasetInsights);
             // The live configuration is replaced only when the edited copy differs, and the slower
             // SSL reload further down is triggered only in that case.
-            var hasSslManagerConfigurationChanged = !Global.Configuration.SslManagerConfiguration.IsEquivalentTo(_sslManagerConfiguration);
+            var hasSslManagerConfigurationChanged = !ToSslSettings(Global.Configuration.SslManagerConfiguration).IsEquivalentTo(_sslManagerConfiguration);
             if(hasSslManagerConfigurationChanged)
             {
-                Global.Configuration.SslManagerConfiguration = _sslManagerConfiguration;
+                Global.Configuration.SslManagerConfiguration = _sslManagerConfiguration.ToManagerConfiguration();
             }
 
             Global.Configuration.ThirdPartyServicesConsentGiven = ThirdPartyServicesConsentGiven;

@@ -50,9 +50,9 @@ namespace Morph
       {
          try
          {
-            AllowSsl30 = Configuration.GetTlsFlags().GetAllowSslProtocolVersion30();
-            AllowTls10 = Configuration.GetTlsFlags().GetAllowTlsProtocolVersion10();
-            AllowTls11 = Configuration.GetTlsFlags().GetAllowTlsProtocolVersion11();
+            AllowSsl30 = Configuration.GetTlsFlags().GetFirstFlag();
+            AllowTls10 = Configuration.GetTlsFlags().GetSecondFlag();
+            AllowTls11 = Configuration.GetTlsFlags().GetThirdFlag();
             InvalidSslCertificateHandling = Configuration.GetCertificateHandling();
 
             // Edits go to a clone, so Cancel leaves the stored whitelist untouched until Apply.
@@ -70,7 +70,7 @@ namespace Morph
       {
          // Whitelist entries are only checked when the whitelist is in use; otherwise invalid rows
          // do not block OK.
-         return InvalidSslCertificateHandling != InvalidSslCertificateHandling.UseWhitelist
+         return InvalidSslCertificateHandling != InvalidSslCertificateHandling.PermitWhitelisted
                 || ctlWhitelist.Validate(null);
       }
 
@@ -96,9 +96,9 @@ namespace Morph
             if (!Validate())
                return;
 
-            Configuration.GetTlsFlags().SetAllowSslProtocolVersion30(AllowSsl30);
-            Configuration.GetTlsFlags().SetAllowTlsProtocolVersion10(AllowTls10);
-            Configuration.GetTlsFlags().SetAllowTlsProtocolVersion11(AllowTls11);
+            Configuration.GetTlsFlags().SetFirstFlag(AllowSsl30);
+            Configuration.GetTlsFlags().SetSecondFlag(AllowTls10);
+            Configuration.GetTlsFlags().SetThirdFlag(AllowTls11);
             Configuration.SetCertificateHandling(InvalidSslCertificateHandling);
             // Written even when whitelisting is not selected, so hidden edits are kept too.
             Configuration.SetCustomEntries(CertificatesWhitelist);
@@ -114,7 +114,7 @@ namespace Morph
 
       private void SetAvailabilityOfControls()
       {
-         WpfUtil.SetVisibility(InvalidSslCertificateHandling == InvalidSslCertificateHandling.UseWhitelist,
+         WpfUtil.SetVisibility(InvalidSslCertificateHandling == InvalidSslCertificateHandling.PermitWhitelisted,
             ctlWhitelist);
       }
 

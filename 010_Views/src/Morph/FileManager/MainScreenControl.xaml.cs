@@ -696,7 +696,7 @@ namespace Morph.FileManager
 
             if (_activeItem?.IsFolderSelected() ?? false)
             {
-                DeleteFolderDialog.ShowLocationDialog(_activeItem, Window.GetWindow(this));
+                DeleteFolderWindow.ShowLocationDialog(_activeItem, Window.GetWindow(this));
             }
             else if (_activeItem?.IsItemSelected() ?? false)
             {
@@ -765,7 +765,7 @@ namespace Morph.FileManager
             if (this.CanUnzip == false)
                 return;
 
-            UnzipDialog.Open(_activeItem, Window.GetWindow(this));
+            UnzipFileDialog.Open(_activeItem, Window.GetWindow(this));
         }
         #endregion ====================================================================================================
 
@@ -966,7 +966,7 @@ namespace Morph.FileManager
             }
             else if (e.GetPayload() == DropAction.CopyFolder)
             {
-                CopyFolderWindow.OpenWindowForItem(this._activeItem, e.Location, Window.GetWindow(this));
+                Control_CopyDirectory_Target.OpenWindowForItem(this._activeItem, e.Location, Window.GetWindow(this));
             }
         }
 

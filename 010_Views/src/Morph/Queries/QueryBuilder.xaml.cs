@@ -615,12 +615,12 @@ namespace Morph.Queries
 
     private bool CanAddConditions(QueryBuilderItem item)
     {
-      return ActiveConditionBuilder != null && ActiveConditionBuilder.CanAddConditions(item);
+      return ActiveConditionBuilder != null && ActiveConditionBuilder.IsItemSupported(item);
     }
 
     private bool IsColumnTypeSupportedInFilter(DbColumnType type)
     {
-      return ActiveConditionBuilder != null && ActiveConditionBuilder.IsColumnTypeSupportedInFilter(type);
+      return ActiveConditionBuilder != null && ActiveConditionBuilder.IsSupportedColumnType(type);
     }
 
     /// <summary>
@@ -1038,8 +1038,8 @@ namespace Morph.Queries
 
       ctlExpressions.QueryBuilderItems = _items;
 
-      ctlWhere.SetQueryBuilderItems(_items);
-      ctlHaving.SetQueryBuilderItems(_items);
+      ctlWhere.SetFilterArea(_items);
+      ctlHaving.SetFilterArea(_items);
 
       grdQuery.SetItems(_items);
 
@@ -1314,7 +1314,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.AddCondition((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.AddConditionFor((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
@@ -1326,7 +1326,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.FilterColumn((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.ShowInConditionDialog((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
@@ -1455,7 +1455,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.AddCondition((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.AddConditionFor((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
@@ -1467,7 +1467,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.FilterColumn((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.ShowInConditionDialog((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
@@ -1523,7 +1523,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.AddCondition((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.AddConditionFor((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
@@ -1535,7 +1535,7 @@ namespace Morph.Queries
     {
       try
       {
-        ActiveConditionBuilder?.FilterColumn((QueryBuilderItem)e.Object);
+        ActiveConditionBuilder?.ShowInConditionDialog((QueryBuilderItem)e.Object);
       }
       catch (Exception ex)
       {
