@@ -1512,6 +1512,22 @@ namespace Morph.FileManager
         }
 
         /// <summary>
+        /// Shows the item's view in place of the active one (the reverse of what RemoveItem does when the active
+        /// item is removed): the list view handlers move to the new item, and the folder path follows its location.
+        /// </summary>
+        private void SetActiveItem(LocationItem item)
+        {
+            UnsubscribeListView(_activeItem);
+            _activeItem = item;
+            SubscribeListView(_activeItem);
+            this.bdrView.Child = _activeItem?.GetLocationModel();
+            this.FolderPath = _activeItem?.Location.Path ?? String.Empty;
+
+            UpdateCommands();
+            SetAvailabilityOfControls();
+        }
+
+        /// <summary>
         /// Every handler attached here is detached in UnsubscribeListView, and the context menus
         /// are cleared there too. The two methods must be kept in step.
         /// </summary>
