@@ -696,7 +696,7 @@ namespace Morph.FileManager
 
             if (_activeItem?.IsFolderSelected() ?? false)
             {
-                DeleteFolderDialog.ShowLocationDialog(_activeItem, Window.GetWindow(this));
+                DeleteFolderWindow.ShowLocationDialog(_activeItem, Window.GetWindow(this));
             }
             else if (_activeItem?.IsItemSelected() ?? false)
             {
@@ -765,7 +765,7 @@ namespace Morph.FileManager
             if (this.CanUnzip == false)
                 return;
 
-            UnzipDialog.Open(_activeItem, Window.GetWindow(this));
+            UnzipFileDialog.Open(_activeItem, Window.GetWindow(this));
         }
         #endregion ====================================================================================================
 
@@ -966,7 +966,7 @@ namespace Morph.FileManager
             }
             else if (e.GetPayload() == DropAction.CopyFolder)
             {
-                CopyFolderWindow.OpenWindowForItem(this._activeItem, e.Location, Window.GetWindow(this));
+                Control_CopyDirectory_Target.OpenWindowForItem(this._activeItem, e.Location, Window.GetWindow(this));
             }
         }
 
@@ -1509,6 +1509,22 @@ namespace Morph.FileManager
         {
             // An entry that is not a Partition is passed on as null.
             await _activeItem?.SwitchPartitionAsync(cboPartition.SelectedItem as Partition);
+        }
+
+        /// <summary>
+        /// Shows the item's view in place of the active one (the reverse of what RemoveItem does when the active
+        /// item is removed): the list view handlers move to the new item, and the folder path follows its location.
+        /// </summary>
+        private void SetActiveItem(LocationItem item)
+        {
+            UnsubscribeListView(_activeItem);
+            _activeItem = item;
+            SubscribeListView(_activeItem);
+            this.bdrView.Child = _activeItem?.GetLocationModel();
+            this.FolderPath = _activeItem?.Location.Path ?? String.Empty;
+
+            UpdateCommands();
+            SetAvailabilityOfControls();
         }
 
         /// <summary>
