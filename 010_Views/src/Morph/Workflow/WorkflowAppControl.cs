@@ -1535,11 +1535,11 @@ namespace Morph.Workflow
     {
      return;
     }
-    if (ReceiveDatasetFromServerDialog.ShowReceiveDatasetFromServerDialog(Module, out ImportMode mode, out string title, out Dataset? data, out Morph.CSContracts.Analysis.AnalysisView? analysisObject, out string existentSandbox, out DataConnectorDefinition? dataConnector, out var isLink))
+    if (ServerLink.ReceiveDatasetFromServerDialog.ShowReceiveDatasetFromServerDialog(Module, out ServerLink.SourceMode mode, out string title, out Dataset? data, out Morph.CSContracts.Analysis.AnalysisView? analysisObject, out string existentSandbox, out DataConnectorDefinition? dataConnector, out var isLink))
     {
      // Update mode with no sandbox name creates a new sandbox. Otherwise the data is sent to the
      // named sandbox.
-     if (mode == ImportMode.UpdateSandbox)
+     if (mode == ServerLink.SourceMode.Sandbox)
      {
       if (String.IsNullOrEmpty(existentSandbox))
       {
@@ -1554,7 +1554,7 @@ namespace Morph.Workflow
      {
       // New mode imports the dataset by title. Other modes keep the link flag and the data
       // connector.
-      ActionBase action = mode == ImportMode.New
+      ActionBase action = mode == ServerLink.SourceMode.File
                           ? new ImportDatasetAction(title)
                           : new ImportDatasetAction(isLink, dataConnector, title);
 
