@@ -95,7 +95,7 @@ internal sealed class ActionStateChange : WorkAreaAction
         GetWorkArea().UpdateActionOverlays();
         GetAppControl().ShowUncalculatedActionStatus(true);
         GetAppControl().ShowErrorsAndWarningsStatus(true);
-        GetWorkArea().SideBar.UpdateTab();
+        GetWorkArea().SideBar.UpdateForSelection();
         GetWorkArea().UpdateAnalysisView();
         if (GetWorkArea().ExtensionsMode)
             GetWorkArea().ReportTabControl.UpdateNavigationListBox();

@@ -384,7 +384,7 @@ namespace Morph.Actions
             {
                 var _module = Module;
 
-                var _selectModule= Container.GetWorkArea().SideBar.HideOrShowLibraryBar(true);
+                var _selectModule= Container.GetWorkArea().SideBar.HideExtenderIfAny(true);
                 // A null result is treated like true, so the module is selected unless the call
                 // returns false.
                 if(_selectModule == null || _selectModule == true)
