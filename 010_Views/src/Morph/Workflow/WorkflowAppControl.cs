@@ -2326,7 +2326,7 @@ namespace Morph.Workflow
     if (WorkArea.AnalysisViewLayoutMode == AnalysisViewLayoutMode.MultipleObjectsWithFilters)
     {
      // Focus the first filter box only when objects are also shown.
-     await WorkArea.AnalysisPanel.GetFilterPanel().FocusFirstAnalysisTextBoxAsync();
+     await WorkArea.AnalysisPanel.GetFiltersPanel().FocusFirstAnalysisTextBoxAsync();
     }
    }
    else
@@ -2340,7 +2340,7 @@ namespace Morph.Workflow
    if (isVisible)
    {
     WorkArea.AnalysisViewLayoutMode = btnFiltersPanel.IsChecked ?? false ? AnalysisViewLayoutMode.MultipleObjectsWithFilters : AnalysisViewLayoutMode.OnlyObjects;
-    await WorkArea.AnalysisPanel.GetFilterPanel().FocusFirstAnalysisTextBoxAsync();
+    await WorkArea.AnalysisPanel.GetFiltersPanel().FocusFirstAnalysisTextBoxAsync();
    }
    else
    {
