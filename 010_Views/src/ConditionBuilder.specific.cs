@@ -74,9 +74,9 @@ internal abstract class ConditionBuilderBase : ConditionBuilder
         var conditionToken = new ConditionToken(new ConditionCustom());
         // The first condition becomes the tree root; every later one is added as a descendant.
         if (ConditionTree.Root == null)
-            workArea.AddRoot(conditionToken);
+            workArea.AddConditionToEmpty(conditionToken);
         else
-            workArea.AddDescendant(conditionToken);
+            workArea.AppendCondition(conditionToken);
     }
 
     public bool IsSupportedColumnType(DbColumnType columnType)
@@ -86,7 +86,7 @@ internal abstract class ConditionBuilderBase : ConditionBuilder
 
     public void RefreshColumnMap()
     {
-        workArea.SetColumns(BuildColumnMap());
+        workArea.RefreshColumns(BuildColumnMap());
     }
 
     public QueryBuilderItemCollection GetFilterArea()

@@ -105,24 +105,26 @@ internal sealed class LocationItem
     /// </summary>
     public void ApplyCapabilities(ISet<FileManagerCapability> capabilities)
     {
-        SetBrowseAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Browse));
-        SetWriteAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Write));
-        SetDeleteAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Delete));
-        SetRenameAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Rename));
-        SetCreateAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Create));
-        SetCopyAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Copy));
-        SetMoveAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Move));
-        SetUploadAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Upload));
-        SetDownloadAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Download));
-        SetShareAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Share));
-        SetEditAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Edit));
-        SetLinkAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Link));
-        SetCompressAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Compress));
-        SetExtractAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Extract));
-        SetPreviewAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Preview));
-        SetSyncAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Sync));
-        SetPropertiesAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Properties));
-        SetRefreshAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.Refresh));
+        SetBrowseAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.CanNavigateDirectoryStructure));
+        // FileManagerKnownCapability holds no code for write, share, edit, link, preview, sync,
+        // properties or refresh: no capability set carries one, so these stay false.
+        SetWriteAllowed(false);
+        SetDeleteAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.DeleteFile));
+        SetRenameAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.RenameFile));
+        SetCreateAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.CreateFolder));
+        SetCopyAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.CopyFolder));
+        SetMoveAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.MoveFile));
+        SetUploadAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.UploadFile));
+        SetDownloadAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.DownloadFiles));
+        SetShareAllowed(false);
+        SetEditAllowed(false);
+        SetLinkAllowed(false);
+        SetCompressAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.ZipFiles));
+        SetExtractAllowed(capabilities.Any(c => c.CapabilityCode == FileManagerKnownCapability.UnzipFile));
+        SetPreviewAllowed(false);
+        SetSyncAllowed(false);
+        SetPropertiesAllowed(false);
+        SetRefreshAllowed(false);
         // This is set after every flag is written, so a true IsInitialized means all flags reflect
         // one capability set.
         SetIsInitialized(true);

@@ -1,0 +1,16 @@
+/// <summary>
+/// Shared texts of the desktop's root classes: the log message templates of the object edit dialogs (the same
+/// "{type} {name}" form the embedded connectors list logs with) and the file extensions they build paths with.
+/// </summary>
+internal static class Const
+{
+    public const string AddedObject = "Added: {type} {name}";
+
+    public const string UpdatedObject = "Updated: {type} {name}";
+
+    /// <summary>The output file extensions (the report's PDF export).</summary>
+    internal static class OData
+    {
+        public const string PdfDotExt = ".pdf";
+    }
+}
