@@ -61,7 +61,7 @@ internal sealed class ImageCarousel : UserControl
     16, 16, new Thickness(10, 0, 0, 0), null,
     HorizontalAlignment.Left, VerticalAlignment.Center, "MorphGlobalSizeLabel", Orientation.Horizontal,
     null, new RoutedEventHandler(Forward_Handler));
-  m_btnForward.dje_z6FFURFN73KGVRM2_ejd = true;
+  m_btnForward.IconAfterText = true;
   WpfUtil.AddToGrid(m_btnForward, stackPanel, 1, 0, 1, 1);
 
   m_tlMain = ControlFactory.CreateLinkTextBlock(string.Empty, new Thickness(10, 0, 10, 0), new RoutedEventHandler(Link_Handler), HorizontalAlignment.Right,
