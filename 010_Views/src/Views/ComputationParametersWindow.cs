@@ -310,7 +310,7 @@ namespace Views {
         }
 
         private void OpenResult(string id) {
-            ExplorerAppControl.OpenComputationResult(GetComputation(), id);
+            ExplorerAppControl.OpenComputation(GetComputation(), id);
             Close();
         }
 
