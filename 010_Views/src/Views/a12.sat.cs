@@ -144,7 +144,7 @@ namespace Views
 
         private void OnColumnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (this.typifiedNumber.Type == TypifiedNumberType.Column)
+            if (this.typifiedNumber.Type == TypifiedNumberType.FirstValue)
             {
                 columnName = columnBox.SelectedValue;
                 StoreValue();
@@ -168,7 +168,7 @@ namespace Views
                 {
                     this.typifiedNumber.Value = parameterBox.SelectedValue;
                 }
-                else if (this.typifiedNumber.Type == TypifiedNumberType.Column)
+                else if (this.typifiedNumber.Type == TypifiedNumberType.FirstValue)
                 {
                     this.typifiedNumber.Value = columnBox.SelectedValue;
                 }
@@ -204,7 +204,7 @@ namespace Views
                 parameterBox.Initialize(this.parameterName);
                 parameterBox.SelectionChanged += this.OnParameterSelectionChanged;
             }
-            else if (this.typifiedNumber.Type == TypifiedNumberType.Column)
+            else if (this.typifiedNumber.Type == TypifiedNumberType.FirstValue)
             {
                 WpfUtil.SetVisibility(true, columnBox);
                 WpfUtil.SetVisibility(false, numberBox, parameterBox);
@@ -455,7 +455,7 @@ namespace Views
             columnNames = names;
             // The column list is reloaded at once only while Column is the active type. Otherwise
             // it is loaded the next time UpdateEditors switches to Column.
-            if (this.typifiedNumber != null && this.typifiedNumber.Type == TypifiedNumberType.Column)
+            if (this.typifiedNumber != null && this.typifiedNumber.Type == TypifiedNumberType.FirstValue)
             {
                 LoadColumns();
             }
@@ -474,7 +474,7 @@ namespace Views
                 // The current column name is passed in only when the model holds a column, so a
                 // parameter or number string is never mistaken for a column name.
                 SetColumnNames(MetaDataset.GetKnownColumnNames(dataset,
-                    TypifiedNumber.Type == TypifiedNumberType.Column ? TypifiedNumber.Value : null));
+                    TypifiedNumber.Type == TypifiedNumberType.FirstValue ? TypifiedNumber.Value : null));
             }
         }
 
