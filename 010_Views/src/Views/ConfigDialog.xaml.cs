@@ -10,7 +10,7 @@ internal sealed partial class ConfigDialog : DialogWindowBase
 {
     #region Fields
 
-    InsertionSettings _settings = new();
+    InsertionPoint _settings = new();
     #endregion
 
     #region Ctor
@@ -24,12 +24,12 @@ internal sealed partial class ConfigDialog : DialogWindowBase
 
     #region Methods
 
-    public InsertionSettings GetSettings()
+    public InsertionPoint GetSettings()
     {
         return _settings;
     }
 
-    void SetSettings(InsertionSettings value)
+    void SetSettings(InsertionPoint value)
     {
         _settings = value;
     }
@@ -77,7 +77,7 @@ internal sealed partial class ConfigDialog : DialogWindowBase
     void UpdatePositionLabels()
     {
         // Button labels depend on the target, so they are refreshed whenever the mode changes.
-        if (GetSelectedTarget() == InsertionSettings.InsertionTarget.Column)
+        if (GetSelectedTarget() == InsertionPoint.InsertionTarget.Columns)
         {
             positionSelector.SetButtonContent(0, ResourceStrings.ResolveString(548470847));
             positionSelector.SetButtonContent(1, ResourceStrings.ResolveString(548470835));
@@ -99,24 +99,24 @@ internal sealed partial class ConfigDialog : DialogWindowBase
         valueInput.Value = value;
     }
 
-    InsertionSettings.InsertionTarget GetSelectedTarget()
+    InsertionPoint.InsertionTarget GetSelectedTarget()
     {
         // The selector index maps directly to the enum, so the button order must follow the enum's
         // numeric values.
-        return (InsertionSettings.InsertionTarget)modeSelector.SelectedIndex;
+        return (InsertionPoint.InsertionTarget)modeSelector.SelectedIndex;
     }
 
-    void SetSelectedTarget(InsertionSettings.InsertionTarget value)
+    void SetSelectedTarget(InsertionPoint.InsertionTarget value)
     {
         modeSelector.SelectedIndex = (int)value;
     }
 
-    InsertionSettings.InsertionSide GetSelectedSide()
+    InsertionPoint.InsertionSide GetSelectedSide()
     {
-        return (InsertionSettings.InsertionSide)positionSelector.SelectedIndex;
+        return (InsertionPoint.InsertionSide)positionSelector.SelectedIndex;
     }
 
-    void SetSelectedSide(InsertionSettings.InsertionSide value)
+    void SetSelectedSide(InsertionPoint.InsertionSide value)
     {
         positionSelector.SelectedIndex = (int)value;
     }
@@ -125,7 +125,7 @@ internal sealed partial class ConfigDialog : DialogWindowBase
     /// Returns the same settings object, modified in place, when confirmed; returns null on cancel,
     /// though the object may be unchanged then because saving only happens on OK.
     /// </summary>
-    public static InsertionSettings? ShowSettings(InsertionSettings settings, Window owner)
+    public static InsertionPoint? ShowSettings(InsertionPoint settings, Window owner)
     {
         var dialog = new ConfigDialog();
         dialog.SetSettings(settings);

@@ -55,7 +55,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 	/// </summary>
 	private global::System.Threading.CancellationTokenSource? cancellationSource;
 
-	private InsertSettings insertSettings = new InsertSettings();
+	private InsertionPoint insertSettings = new InsertionPoint();
 
 	private global::Morph.CSContracts.EditableDataset.EditableDataset? dataset;
 
@@ -1048,7 +1048,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		{
 			return;
 		}
-		InsertSettings? settings = ConfigDialog.ShowSettings(insertSettings, global::System.Windows.Window.GetWindow(this));
+		InsertionPoint? settings = ConfigDialog.ShowSettings(insertSettings, global::System.Windows.Window.GetWindow(this));
 		if (settings == null)
 		{
 			return;
@@ -1057,7 +1057,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 		{
 			CancelPendingEdit();
 			GetOnEditStarting()?.Invoke();
-			if (settings.GetTarget() == InsertSettings.InsertionTarget.Rows)
+			if (settings.GetTarget() == InsertionPoint.InsertionTarget.Rows)
 			{
 				int num = 0;
 				if (!GetGridView().IsIdle())
@@ -1073,7 +1073,7 @@ internal sealed class DatasetView : global::System.Windows.Controls.UserControl
 					Position = num
 				}, cancellationSource.Token);
 			}
-			else if (settings.GetTarget() == InsertSettings.InsertionTarget.Columns)
+			else if (settings.GetTarget() == InsertionPoint.InsertionTarget.Columns)
 			{
 				int position = 0;
 				if (!GetGridView().IsIdle())

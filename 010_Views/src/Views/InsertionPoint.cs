@@ -46,6 +46,16 @@ namespace Views
         }
 
         /// <summary>
+        /// What an insertion adds: rows (the default) or columns. The insert dialog's mode selector
+        /// maps its button index to these values.
+        /// </summary>
+        public enum InsertionTarget
+        {
+            Rows = 0,
+            Columns = 1,
+        }
+
+        /// <summary>
         /// Each value covers both layouts: "above" for rows and "left" for columns, and likewise
         /// "below" and "right".
         /// </summary>
