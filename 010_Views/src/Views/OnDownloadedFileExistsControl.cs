@@ -14,7 +14,7 @@ namespace Views
     {
         public UnfilteredItemComboBox()
         {
-            IsFilteringEnabled = false;
+            AllowFilter = false;
         }
     }
 
@@ -29,7 +29,7 @@ namespace Views
 
         public ColumnFormatSelector()
         {
-            ItemsSource = ColumnFormatComboBox.FormatItems;
+            ItemsSource = ColumnFormatComboBox.FormatNames;
         }
         private List<MetaColumn> GetColumns()
         {
