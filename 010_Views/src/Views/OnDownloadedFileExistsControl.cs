@@ -63,7 +63,7 @@ namespace Views
             // clear the selection to -1.
             if (metaColumns.All(c => c.Format == metaColumns[0].Format))
             {
-                // Relies on the ColumnFormat numeric values matching the positions in FormatItems.
+                // Relies on the ColumnFormat numeric values matching the positions in FormatNames.
                 SelectedIndex = (int)metaColumns[0].Format;
             }
             else
