@@ -143,7 +143,7 @@ namespace Views
         {
             // Set before UpdateControlState, which does nothing until this flag is true.
             _initialized = true;
-            fileSelector.Initialize(new[] { Constants.TelvoTrasetFileExt });
+            fileSelector.Initialize(new[] { Import.DatasetFileExtension });
             // Built once per Setup from the current name and today's date, e.g. name "sales" on 5
             // March 2025 gives "sales_20250305"; SetExportName must be called before Setup for the
             // name to take part.
@@ -203,14 +203,14 @@ namespace Views
             {
                 if (fileSelector.SelectedFolder.IsRoot)
                 {
-                    targetPathBox.Text = _defaultDatasetName + Constants.TelvoTrasetFileExt;
+                    targetPathBox.Text = _defaultDatasetName + Import.DatasetFileExtension;
                 }
                 else
                 {
                     targetPathBox.Text = ((FileBrowserItem)fileSelector.SelectedFolder).FullPath 
-                        + Constants.ForwardSlash 
+                        + FileBrowserItemConstants.PathSeparator 
                         + _defaultDatasetName 
-                        + Constants.TelvoTrasetFileExt; 
+                        + Import.DatasetFileExtension; 
                 }
                 // Selecting a folder resets the name to the dated default, discarding any name the
                 // user typed.
@@ -271,21 +271,21 @@ namespace Views
                 // added, e.g. "" + "data" + extension gives "data" followed by the extension.
                 if (!string.IsNullOrEmpty(path))
                 {
-                    path += Constants.ForwardSlash;
+                    path += FileBrowserItemConstants.PathSeparator;
                 }
-                targetPathBox.Text = path + name + Constants.TelvoTrasetFileExt;
+                targetPathBox.Text = path + name + Import.DatasetFileExtension;
             }
             else if (fileSelector.SelectedFolder != null)
             {
                 if (fileSelector.SelectedFolder.IsRoot)
                 {
-                    targetPathBox.Text = name + Constants.TelvoTrasetFileExt;
+                    targetPathBox.Text = name + Import.DatasetFileExtension;
                 }
                 else
                 {
                     targetPathBox.Text 
-                        = ((FileBrowserItem)fileSelector.SelectedFolder).FullPath + Constants.ForwardSlash 
-                        + name + Constants.TelvoTrasetFileExt;
+                        = ((FileBrowserItem)fileSelector.SelectedFolder).FullPath + FileBrowserItemConstants.PathSeparator 
+                        + name + Import.DatasetFileExtension;
                 }
             }
             else
@@ -337,7 +337,7 @@ namespace Views
 
             try
             {
-                string filename = $"{GetDatasetName()}{Constants.TelvoTrasetFileExt}";
+                string filename = $"{GetDatasetName()}{Import.DatasetFileExtension}";
                 // With a file selected, its parent path is the target folder and the file's own
                 // name is ignored in favour of the typed name; otherwise the selected folder is
                 // used and must not be null, which the SelectedItem check above relies on.
