@@ -1,3 +1,5 @@
+using Morph.CSContracts.Localization;
+
 namespace Views;
 
 /// <summary>
@@ -8,10 +10,10 @@ internal sealed class ActionHelpInfo : ReportPanelBase
     /// <summary>
     /// Gets the title property
     /// </summary>
-    public override string Title => _("With copied string");
+    public override string Title => Localizer.Localize("With copied string");
 
     /// <summary>
     /// Gets the hint
     /// </summary>
-    public override string MiniHelp => _("The string in the clipboard is to be shown");
+    public override string MiniHelp => Localizer.Localize("The string in the clipboard is to be shown");
 }
