@@ -223,5 +223,12 @@ internal sealed class ApplicationWindowHost {
         // so the catalog browser is not touched.
         GetProfilerWindow()?.ShowData(GetCatalogBrowser()!.GetSelectedCell(), GetCatalogBrowser()!.GetSelectedColumnFormat());
     }
+
+    /// <summary>
+    /// Refreshes the commands of the analysis window, which act on the catalog browser's tabs.
+    /// </summary>
+    public void RefreshCommands() {
+        GetApplication()?.analysisWindow.RefreshCommands();
+    }
    #endregion Public Methods
 }

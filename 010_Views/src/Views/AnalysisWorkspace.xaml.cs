@@ -371,7 +371,7 @@ namespace Views
 
     public WindowLayoutSettings GetPanelSettings()
     {
-      return this._filtersEditor.GetPanelSettings();
+      return this._filtersEditor.GetLayoutSettings();
     }
 
     /// <summary>
@@ -379,8 +379,8 @@ namespace Views
     /// </summary>
     public void SetPanelSettings(WindowLayoutSettings settings)
     {
-      this._filtersEditor.SetPanelSettings(settings);
-      this._dataGridRowHeight = this._filtersEditor.GetPanelHeight();
+      this._filtersEditor.SetLayoutSettings(settings);
+      this._dataGridRowHeight = this._filtersEditor.GetPreferredWidth();
     }
     #endregion
 
@@ -673,7 +673,7 @@ namespace Views
     {
       this._dataGridRowHeight =
         this._filtersEditor.ActualHeight;
-      this._filtersEditor.RefreshIsMaximumHeight();
+      this._filtersEditor.SaveLayoutHeight();
     }
 
     private void FiltersPanel_FilterPropertiesChanged(object sender,

@@ -550,7 +550,7 @@ namespace Morph.Workflow.WorkArea
     {
       foreach (var workspace in TabControl.GetWorkspaces())
         foreach (var tableCtl in workspace.WorkspaceTableControls)
-          tableCtl.titleBar.HideTipButtons();
+          tableCtl.titleBar.HideExpandButton();
     }
 
     public void UpdateTableControlsThatUseMetaColumns(IEnumerable<MetaColumn> metaColumns)
