@@ -158,7 +158,7 @@ internal sealed class AnalysisTab : TabItemEx
     public void NotifyColumnFormatChanged(IEnumerable<MetaColumn> columns)
     {
         this.GetViewAdapter().GetFilters().HandleColumnFormatChanged(columns);
-        this.GetViewAdapter().GetSummaryPanel().ApplyColumnFormats(columns);
+        this.GetViewAdapter().GetTypedPanel().UpdateControlsUsingColumns(columns);
     }
 
     public Dataset GetDataset() => this.GetView().GetLoadedDataset();

@@ -671,8 +671,8 @@ internal partial class WorkspaceTableControl : UserControl {
       // the object is shown.
       if (!WorkArea.AnalysisPanel.IsOpen)
         WorkArea.AnalysisViewLayoutMode = AnalysisViewLayoutMode.Free;
-      WorkArea.AnalysisPanel.ChartPanel.ShowAnalysisObject(analysisObject);
-      await WorkArea.AnalysisPanel.ChartPanel.RefreshScatterChart();
+      WorkArea.AnalysisPanel.GetObjectsPanel().SetSelectedObject(analysisObject);
+      await WorkArea.AnalysisPanel.GetObjectsPanel().UpdateControlsAsync();
     }
   }
 
