@@ -68,7 +68,7 @@ namespace Morph.Controls
             {
                // Only the key lookup passes true as the third argument; the value and button
                // lookups use the default.
-               ActionTextBox? txtKey = ctlItems.FindItemControl<ActionTextBox>(item, nameof(txtKey), true);
+               ActionTextBox? txtKey = WpfUtil.FindItemControl<ActionTextBox>(ctlItems, item, nameof(txtKey), true);
 
                // A row may not have a container yet (for example while virtualized), so a missing
                // control is skipped rather than treated as an error.
@@ -78,7 +78,7 @@ namespace Morph.Controls
                   txtKey.MaxLength = KeyMaxLength;
                }
 
-               ActionTextBox? txtValue = ctlItems.FindItemControl<ActionTextBox>(item, nameof(txtValue));
+               ActionTextBox? txtValue = WpfUtil.FindItemControl<ActionTextBox>(ctlItems, item, nameof(txtValue));
 
                if (txtValue != null)
                {
@@ -86,8 +86,8 @@ namespace Morph.Controls
                   txtValue.MaxLength = ValueMaxLength;
                }
 
-               ImageButton? btnEdit = ctlItems.FindItemControl<ImageButton>(item, nameof(btnEdit));
-               ImageButton? btnRemove = ctlItems.FindItemControl<ImageButton>(item, nameof(btnRemove));
+               ImageButton? btnEdit = WpfUtil.FindItemControl<ImageButton>(ctlItems, item, nameof(btnEdit));
+               ImageButton? btnRemove = WpfUtil.FindItemControl<ImageButton>(ctlItems, item, nameof(btnRemove));
 
                // Edit and Remove follow IsReadOnly row by row; the add panel is handled separately
                // in the IsReadOnly setter.
@@ -115,7 +115,7 @@ namespace Morph.Controls
                // The callback runs only before the empty-key and pending-add messages; the
                // callback failures below show their message without calling it.
                beforeMessageCallback?.Invoke();
-               WpfHelpers.FocusItemControl(ctlItems, item, "txtKey");
+               Morph.Util.ControlsUtil.FocusItemControl(ctlItems, item, "txtKey");
                MessageDialogs.ShowError($"{KeyName} cannot be empty.", this);
                return false;
             }
@@ -126,7 +126,7 @@ namespace Morph.Controls
             // text passed.
             if (!String.IsNullOrEmpty(keyErrorMessage))
             {
-               WpfHelpers.FocusItemControl(ctlItems, item, "txtKey");
+               Morph.Util.ControlsUtil.FocusItemControl(ctlItems, item, "txtKey");
                MessageDialogs.ShowError(keyErrorMessage, this);
                return false;
             }
@@ -135,7 +135,7 @@ namespace Morph.Controls
             string? valueErrorMessage = ValueValidationCallback?.Invoke(item.Value);
             if (!String.IsNullOrEmpty(valueErrorMessage))
             {
-               WpfHelpers.FocusItemControl(ctlItems, item, "txtValue");
+               Morph.Util.ControlsUtil.FocusItemControl(ctlItems, item, "txtValue");
                MessageDialogs.ShowError(valueErrorMessage, this);
                return false;
             }
@@ -145,7 +145,7 @@ namespace Morph.Controls
          if (!AllowDuplicates)
          {
             // GetFirstKeyTextBox lets the duplicate check focus the offending key box.
-            if (!ValidationHelper.ValidateDuplicates(KeyValuePairCollection!.Keys, GetFirstKeyTextBox, KeyName.ToLower() + " cannot have duplicates.", KeyName.ToLower(), beforeMessageCallback))
+            if (!ValidationHelper.ValidateUnique(KeyValuePairCollection!.Keys, GetFirstKeyTextBox, KeyName.ToLower() + " cannot have duplicates.", KeyName.ToLower(), beforeMessageCallback))
             {
                return false;
             }
@@ -181,8 +181,8 @@ namespace Morph.Controls
          OnEditRequest(args);
          if (!args.Cancel)
          {
-            ctlItems.FindItemControl<ActionTextBox>(item, "txtKey", true)!.Text = item.Key;
-            ctlItems.FindItemControl<ActionTextBox>(item, "txtValue", true)!.Text = item.Value;
+            WpfUtil.FindItemControl<ActionTextBox>(ctlItems, item, "txtKey", true)!.Text = item.Key;
+            WpfUtil.FindItemControl<ActionTextBox>(ctlItems, item, "txtValue", true)!.Text = item.Value;
          }
          // Raised even when the edit was cancelled.
          OnPropertyChanged(EventArgs.Empty);
@@ -292,7 +292,8 @@ namespace Morph.Controls
       private Control? GetFirstKeyTextBox(string key)
       {
          // Given the key string, looks up the txtKey box of the row that holds it.
-         return ctlItems.FindItemControl<TextBox>(key, "txtKey");
+         KeyValuePair? item = KeyValuePairCollection?.FirstOrDefault(p => p.Key == key);
+         return item == null ? null : WpfUtil.FindItemControl<TextBox>(ctlItems, item, "txtKey");
       }
 
       #endregion Methods 
