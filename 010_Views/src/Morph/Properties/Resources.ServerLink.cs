@@ -14,5 +14,8 @@ namespace Morph.Properties
 		public static string ConnectToServerFailed => "Failed to connect to the server";
 
 		public static string DisconnectFromServerFailed => "Failed to disconnect from the server";
+
+		/// <summary>The message of the error dialog that the link's security settings dialog shows when its settings cannot be read or stored.</summary>
+		public static string ServerErrorDialogMessage => "A server settings error occurred.";
 	}
 }

@@ -175,7 +175,7 @@ namespace Morph.ServerLink
 
                 // The overwrite question is asked before anything is transferred, so answering No
                 // leaves the local file and the dialog state untouched.
-                if (File.Exists(txtFileName.Text) && !MessageDisplay.ShowYesNoQuestion($"This file already exists on your local storage:\r\n\r\n{txtFileName.Text}\r\n\r\nReplace?", this))
+                if (System.IO.File.Exists(txtFileName.Text) && !MessageDialogs.ConfirmYesNo($"This file already exists on your local storage:\r\n\r\n{txtFileName.Text}\r\n\r\nReplace?", this))
                 {
                     return;
                 }
@@ -231,7 +231,7 @@ namespace Morph.ServerLink
                         // the whole download has succeeded, and the user already agreed to replace
                         // it above.
                         await new DataTransferUtility(this.ctlFileSelector.ApiClient, this.ctlFileSelector.Session).SpaceDownloadFileIntoFileAsync(ctlFileSelector.SelectedFile.FullPath, _tempFilePath, _cts.Token, true);
-                        File.Copy(_tempFilePath, filePath, true);
+                        System.IO.File.Copy(_tempFilePath, filePath, true);
                         this.AnalysisView = DatasetImportDriver.LoadAnalysisViewFromFile(filePath, _cts.Token);
 
                         this.FilePath = filePath;
@@ -274,7 +274,7 @@ namespace Morph.ServerLink
                 SetAvailabilityOfControls();
                 Mouse.OverrideCursor = null;
                 Loggers.App.Error(ex, errorLogText);
-                MessageDisplay.ShowError($"Error receiving data from the link.\r\n\r\n{ex.Message}", this);
+                MessageDialogs.ShowError($"Error receiving data from the link.\r\n\r\n{ex.Message}", this);
             }
             finally
             {
@@ -479,12 +479,12 @@ namespace Morph.ServerLink
 
         private void ReadSettings()
         {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.ReceiveDatasetFromServerDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.ReceiveDatasetFromServerDialogLocationAndSize);
         }
 
         private void SaveSettings()
         {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, Global.Configuration.ReceiveDatasetFromServerDialogLocationAndSize);
+            Morph.Wpf.Common.Utils.ConfigurationUtil.SaveWindowLocationAndSize(this, Global.Configuration.ReceiveDatasetFromServerDialogLocationAndSize);
         }
 
         #endregion
