@@ -108,18 +108,11 @@ internal static class IconLibrary
     {
         switch (actionType)
         {
-            case CatalogItemCommandActionType.RunProject:
-            case CatalogItemCommandActionType.RunProjectWithParameters:
+            case CatalogItemCommandActionType.RunWorkflow:
                 return GetImageByName(ResourceStrings.ResolveString(548649332));
-            case CatalogItemCommandActionType.DownloadFile:
+            case CatalogItemCommandActionType.RetrieveFile:
                 return GetImageByName(ResourceStrings.ResolveString(548657087));
-            case CatalogItemCommandActionType.OpenUrl:
-                return GetImageByName(ResourceStrings.ResolveString(548657076));
-            case CatalogItemCommandActionType.RunTask:
-            case CatalogItemCommandActionType.RunTaskWithParameters:
-                return GetImageByName(ResourceStrings.ResolveString(548657065));
-            case CatalogItemCommandActionType.OpenFile:
-            case CatalogItemCommandActionType.OpenFolder:
+            case CatalogItemCommandActionType.OpenWebLink:
                 return GetImageByName(ResourceStrings.ResolveString(548657076));
             default:
                 return null;
