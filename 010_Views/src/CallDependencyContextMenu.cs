@@ -75,7 +75,7 @@ internal sealed class CallDependencyContextMenu : DependencyConnectorBase
         {
             var functionName = StringUtil.UppercaseFirst(this.CallDependency!.CallableUnitDefinition.TypeName);
             return new Tuple<string, string>(
-                (this.CallDependency.CallableUnitDefinition.Type == CallableUnitType.File ? string.Empty : this.GetNote()),
+                (this.CallDependency.CallableUnitDefinition.Type == CallableUnitType.Project ? string.Empty : this.GetNote()),
                 functionName);
         }
         catch
@@ -92,7 +92,7 @@ internal sealed class CallDependencyContextMenu : DependencyConnectorBase
     /// </summary>
     protected override void OnContextMenuBuilt(ContextMenu menu)
     {
-        if (this.CallDependency!.CallableUnitDefinition.Type == CallableUnitType.File)
+        if (this.CallDependency!.CallableUnitDefinition.Type == CallableUnitType.Project)
         {
             menu.Items.Add(ControlFactory.CreateMenuItem(ResourceStrings.ResolveString(548475276), this.OnOpenProject, null, null, null));
             menu.Items.Add(ControlFactory.CreateMenuItem(ResourceStrings.ResolveString(548446627), this.OnExploreProject, null, null, null));

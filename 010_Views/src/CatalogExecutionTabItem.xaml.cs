@@ -182,9 +182,9 @@ internal sealed class AnalysisTab : TabItemEx
         this.GetView().ApplyLayoutMode(mode);
     }
 
-    public FiltersEditor GetViewAdapter() => this.GetView().FiltersPanel;
+    public FiltersEditor GetViewAdapter() => this.GetView()._filtersEditor;
 
-    public void SetViewAdapter(FiltersEditor value) => this.GetView().FiltersPanel = value;
+    public void SetViewAdapter(FiltersEditor value) => this.GetView()._filtersEditor = value;
 
     public IDataset GetDatasetInterface() => this.GetView().GetCurrentDataset();
 
