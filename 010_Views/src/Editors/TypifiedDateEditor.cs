@@ -4,12 +4,13 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
+using Morph.Controls.DateTimeControls;
 using Morph.Parameters;
 
 namespace Editors {
 	internal sealed class TypifiedDateEditor : UserControl {
 		private readonly RadioSelectionControl typeSelector;
-		private readonly TypifiedDatePicker datePicker;
+		private readonly DatePickerEx datePicker;
 		private readonly ParameterComboBox parameterBox;
 		private DateTime? dateValue;
 		private string parameterValue = string.Empty;
@@ -45,7 +46,7 @@ namespace Editors {
 			typeSelector.SelectionChanged += OnTypeSelectionChanged;
 			WpfUtil.AddToGrid(typeSelector, grid, 1, 0, 1, 1);
 
-			datePicker = new TypifiedDatePicker {
+			datePicker = new DatePickerEx {
 				Height = 24
 			};
 
