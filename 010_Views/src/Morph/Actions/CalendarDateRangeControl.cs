@@ -61,22 +61,22 @@ namespace Morph.Actions
         {
             _dateFrom.Type = this.FromDateType;
 
-            if (_dateFrom.Type == CalendarDateType.FixedDate)
+            if (_dateFrom.Type == CalendarDateType.Date)
             {
                 _dateFrom.Date = ctlFromDate.TypifiedDate;
             }
-            else if (_dateFrom.Type == CalendarDateType.RelativeDate)
+            else if (_dateFrom.Type == CalendarDateType.Days)
             {
                 _dateFrom.Days = ctlFromDays.TypifiedNumber;
             }
 
             _dateTo.Type = this.ToDateType;
 
-            if (_dateTo.Type == CalendarDateType.FixedDate)
+            if (_dateTo.Type == CalendarDateType.Date)
             {
                 _dateTo.Date = ctlToDate.TypifiedDate;
             }
-            else if (_dateTo.Type == CalendarDateType.RelativeDate)
+            else if (_dateTo.Type == CalendarDateType.Days)
             {
                 _dateTo.Days = ctlToDays.TypifiedNumber;
             }
@@ -284,7 +284,7 @@ namespace Morph.Actions
                 // (null) state.
                 if (rbFromDate.IsChecked.Value)
                 {
-                    return CalendarDateType.FixedDate;
+                    return CalendarDateType.Date;
                 }
                 else if (rbFromToday.IsChecked.Value)
                 {
@@ -292,16 +292,16 @@ namespace Morph.Actions
                 }
                 else
                 {
-                    return CalendarDateType.RelativeDate;
+                    return CalendarDateType.Days;
                 }
             }
             set
             {
                 // Assigning false to the other buttons matters, because setting a type that
                 // matches none of the three leaves the group with no button checked.
-                rbFromDate.IsChecked = (value == CalendarDateType.FixedDate);
+                rbFromDate.IsChecked = (value == CalendarDateType.Date);
                 rbFromToday.IsChecked = (value == CalendarDateType.Today);
-                rbFromDays.IsChecked = (value == CalendarDateType.RelativeDate);
+                rbFromDays.IsChecked = (value == CalendarDateType.Days);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Morph.Actions
             {
                 if (rbToDate.IsChecked.Value)
                 {
-                    return CalendarDateType.FixedDate;
+                    return CalendarDateType.Date;
                 }
                 else if (rbToToday.IsChecked.Value)
                 {
@@ -319,14 +319,14 @@ namespace Morph.Actions
                 }
                 else
                 {
-                    return CalendarDateType.RelativeDate;
+                    return CalendarDateType.Days;
                 }
             }
             set
             {
-                rbToDate.IsChecked = (value == CalendarDateType.FixedDate);
+                rbToDate.IsChecked = (value == CalendarDateType.Date);
                 rbToToday.IsChecked = (value == CalendarDateType.Today);
-                rbToDays.IsChecked = (value == CalendarDateType.RelativeDate);
+                rbToDays.IsChecked = (value == CalendarDateType.Days);
             }
         }
 
