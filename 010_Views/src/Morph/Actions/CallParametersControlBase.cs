@@ -10,6 +10,7 @@ using Morph.CSContracts.Localization;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
+using Morph.Util;
 using Views;
 
 namespace Morph.Actions
@@ -52,7 +53,7 @@ namespace Morph.Actions
 					MissableItemComboBox pns = WpfUtil.FindItemControl<MissableItemComboBox>(ctlParameters, parameter, "pnsParameterName", true);
 					pns.LoadItemsFromStrings(CallParametersControlBase.GetKnownParameterNames(_parameters, parameter.ParameterName), parameter.ParameterName, false);
 
-					ParameterEditor2 ctl = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, parameter, "ctlValue", true);
+					Views.ParameterEditor2 ctl = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, parameter, "ctlValue", true);
 					ctl.SetFilePath(Container != null ? Container.GetFilePath() : string.Empty);
 					if (_allowColumns)
 					{
@@ -115,7 +116,7 @@ namespace Morph.Actions
 		{
 			MissableItemComboBox cbo = (MissableItemComboBox)sender;
 			CallParameterBase cp = (CallParameterBase)cbo.Tag;
-			ParameterEditor2 ctlValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, cp, "ctlValue", true);
+			Views.ParameterEditor2 ctlValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, cp, "ctlValue", true);
 			if (ctlValue != null)
 			{
 				ctlValue.ParameterName = cbo.SelectedValue;
@@ -167,10 +168,10 @@ namespace Morph.Actions
 
 		protected virtual HelperKind GetHelperTypeForParameter(ParameterBase parameter)
 		{
-			return ParameterEditor2.GetParameterKind(parameter);
+			return Views.ParameterEditor2.GetParameterKind(parameter);
 		}
 
-		protected virtual void ConfigureCustomHelper(ParameterEditor2 ctlValue, ParameterBase parameter)
+		protected virtual void ConfigureCustomHelper(Views.ParameterEditor2 ctlValue, ParameterBase parameter)
 		{
 		}
 
@@ -286,7 +287,7 @@ namespace Morph.Actions
 				// shown. Uniqueness is checked only after every row has passed.
 				if (string.IsNullOrWhiteSpace(call.ParameterName))
 				{
-					WpfHelpers.FocusItemControl(ctlParameters, call, "pnsParameterName");
+					ControlsUtil.FocusItemControl(ctlParameters, call, "pnsParameterName");
 					MessageDialogs.ShowError(Localizer.Localize(ValidationParameterMessage), this);
 					return false;
 				}
@@ -295,7 +296,7 @@ namespace Morph.Actions
 				// empty. Text gets the text message and Calculation gets the calculation message.
 				if (HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.Calculation) && string.IsNullOrWhiteSpace(call.Value.Value))
 				{
-					WpfHelpers.FocusItemControl(ctlParameters, call, "ctlValue");
+					ControlsUtil.FocusItemControl(ctlParameters, call, "ctlValue");
 					MessageDialogs.ShowError(
 						HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.Unknown) ?
 							Localizer.Localize("Please provide a text value or select a value from the list") :

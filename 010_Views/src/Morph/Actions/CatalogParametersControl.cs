@@ -98,7 +98,7 @@ namespace Morph.Actions
         /// <summary>
         /// Configures the custom helper for the given underlying parameter
         /// </summary>
-        protected override void ConfigureCustomHelper(ParameterEditor2 ctlValue, ParameterBase parameter)
+        protected override void ConfigureCustomHelper(Views.ParameterEditor2 ctlValue, ParameterBase parameter)
         {
             if (parameter is FilePathParameter)
             {

@@ -25,7 +25,7 @@ partial class HttpHeaderCollectionControl
     {
         InitializeComponent();
         ctlItems.ItemContainerGenerator.StatusChanged += ctlItems_ItemContainerGenerator_StatusChanged;
-        ctlItems.Items.CollectionChanged += ctlItems_CollectionChanged;
+        ((System.Collections.Specialized.INotifyCollectionChanged)ctlItems.Items).CollectionChanged += ctlItems_CollectionChanged;
     }
     public ActionContainer? Container { get; set; }
     public bool AllowColumns { get; set; }
@@ -39,7 +39,7 @@ partial class HttpHeaderCollectionControl
         {
             foreach (HttpHeader item in ctlItems.Items)
             {
-                var itemCtl = WpfUtil.FindItemControl<ParameterEditor2>(ctlItems, item, ResourceStrings.ResolveString(548616783), true);
+                var itemCtl = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlItems, item, ResourceStrings.ResolveString(548616783), true);
                 itemCtl!.SetFilePath(Container?.GetProjectFilePath());
                 // Without columns the value can't bind to a list, so the editor offers dataset
                 // column names instead. With columns, the list option binds to the given names and
@@ -87,7 +87,7 @@ partial class HttpHeaderCollectionControl
         if (HttpHeaderDialog.ShowDialog(item, AllowColumns, ColumnNames, Container?.Action?.FirstInput, FrequentHeaders, System.Windows.Window.GetWindow(this)))
         {
             WpfUtil.FindItemControl<ActionTextBox>(ctlItems, item, ResourceStrings.ResolveString(548627161), true)!.Text = item.Header;
-            WpfUtil.FindItemControl<ParameterEditor2>(ctlItems, item, ResourceStrings.ResolveString(548616783), true)!.ReloadValue();
+            WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlItems, item, ResourceStrings.ResolveString(548616783), true)!.ReloadValue();
             OnPropertyChanged(EventArgs.Empty);
         }
     }

@@ -60,7 +60,7 @@ internal partial class MorphServerTaskParametersControl : UserControl, IDisposab
   {
     var cboName = (MissableItemComboBox) sender;
     var taskParameter = (MorphServerTaskParameter) cboName.Tag;
-    var taskParameterControl = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, taskParameter, "_ctlValue", true);
+    var taskParameterControl = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, taskParameter, "_ctlValue", true);
     if (taskParameterControl != null)
     {
       // This keeps the row's value editor tied to the chosen parameter name.
@@ -105,7 +105,7 @@ internal partial class MorphServerTaskParametersControl : UserControl, IDisposab
           cboName.LoadItemsFromStrings(_task.TaskParameters.Select(b => b.Name), taskParameter.Name, false);
         }
 
-        var taskParameterControl = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, taskParameter, "_ctlValue", true);
+        var taskParameterControl = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, taskParameter, "_ctlValue", true);
         taskParameterControl!.HideListOption();
         taskParameterControl.LoadColumnNames(MetaDataset);
       }

@@ -147,7 +147,7 @@ internal partial class NameTextPairCollectionControl : UserControl
             // set up before.
             foreach (NameTextPair nameTargetPair in ctlItems.Items)
             {
-                var ctlText = WpfUtil.FindItemControl<ParameterEditor2>
+                var ctlText = WpfUtil.FindItemControl<Views.ParameterEditor2>
                     (ctlItems, nameTargetPair, "TextType", true);
 
                 ctlText.SetFilePath(Container?.GetFilePath());

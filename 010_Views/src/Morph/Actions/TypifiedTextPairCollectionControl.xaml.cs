@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
+using Morph.Util;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -53,7 +54,7 @@ namespace Morph.Actions
             {
                 foreach (TypifiedTextPair item in ctlItems.Items)
                 {
-                    var uiItem1 = WpfUtil.FindItemControl<ParameterEditor2>(ctlItems, item, "Item1", true);
+                    var uiItem1 = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlItems, item, "Item1", true);
 
                     uiItem1.SetFilePath(Container.GetProjectFilePath());
 
@@ -81,7 +82,7 @@ namespace Morph.Actions
                         uiItem1.LoadColumnNames(Container?.Action?.FirstInput);
                     }
 
-                    var uiItem2 = WpfUtil.FindItemControl<ParameterEditor2>(ctlItems, item, "Item2", true);
+                    var uiItem2 = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlItems, item, "Item2", true);
 
                     uiItem2.SetFilePath(Container.GetProjectFilePath());
 
@@ -183,17 +184,17 @@ namespace Morph.Actions
                 {
                     beforeMessageCallback?.Invoke();
 
-                    WpfHelpers.FocusItemControl(ctlItems, item, "Item1");
+                    ControlsUtil.FocusItemControl(ctlItems, item, "Item1");
 
                     MessageDialogs.ShowError(Localizer.Localize("__e("), this);
 
                     return false;
                 }
-                else if (item.Item2.Type == TypifiedTextType.Literal && string.IsNullOrWhiteSpace(item.Item2.Value))
+                else if (item.Item2.Type == TypifiedTextType.Text && string.IsNullOrWhiteSpace(item.Item2.Value))
                 {
                     beforeMessageCallback?.Invoke();
 
-                    WpfHelpers.FocusItemControl(ctlItems, item, "Item2");
+                    ControlsUtil.FocusItemControl(ctlItems, item, "Item2");
 
                     MessageDialogs.ShowError(Localizer.Localize("__e("), this);
 

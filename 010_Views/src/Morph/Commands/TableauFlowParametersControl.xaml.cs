@@ -31,7 +31,7 @@ internal partial class TableauFlowParametersControl : UserControl
 		InitializeComponent();
 
 		ctlParameters.ItemContainerGenerator.StatusChanged += ctlParameters_ItemContainerGenerator_StatusChanged;
-		ctlParameters.Items.CollectionChanged += ctlParameters_CollectionChanged;
+		((INotifyCollectionChanged)ctlParameters.Items).CollectionChanged += ctlParameters_CollectionChanged;
 	}
 
 	public ActionContainer Container { get; set; }
@@ -48,7 +48,7 @@ internal partial class TableauFlowParametersControl : UserControl
 				MissableItemComboBox ctlName = WpfUtil.FindItemControl<MissableItemComboBox>(ctlParameters, parameter, "ctlName", true);
 				ctlName.LoadItemsFromStrings(CallParametersControlBase.GetKnownParameterNames(_parameters, parameter.ParameterName), parameter.ParameterName, false);
 
-				ParameterEditor2 ctlValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, parameter, "ctlValue", true);
+				Views.ParameterEditor2 ctlValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, parameter, "ctlValue", true);
 				SetUpValueControl(ctlValue, parameter.ParameterName);
 			}
 		}
@@ -103,7 +103,7 @@ internal partial class TableauFlowParametersControl : UserControl
 		MissableItemComboBox cboParameterName = (MissableItemComboBox)sender;
 		CallParameterBase param = (CallParameterBase)cboParameterName.Tag;
 
-		ParameterEditor2 ctlValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlParameters, param, "ctlValue", true);
+		Views.ParameterEditor2 ctlValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, param, "ctlValue", true);
 		if (ctlValue != null)
 		{
 			ctlValue.ParameterName = cboParameterName.SelectedValue;
@@ -115,7 +115,7 @@ internal partial class TableauFlowParametersControl : UserControl
 				ParameterBase? parameter = _parameters.FindByName(cboParameterName.SelectedValue);
 				if (parameter != null)
 				{
-					ctlValue.SetParameterKind(ParameterEditor2.GetParameterKind(parameter));
+					ctlValue.SetParameterKind(Views.ParameterEditor2.GetParameterKind(parameter));
 				}
 			}
 
@@ -147,7 +147,7 @@ internal partial class TableauFlowParametersControl : UserControl
 		return null;
 	}
 
-	private void SetUpValueControl(ParameterEditor2 ctlValue, string parameterName)
+	private void SetUpValueControl(Views.ParameterEditor2 ctlValue, string parameterName)
 	{
 		if (_flowParameters != null)
 		{
