@@ -163,19 +163,19 @@ internal sealed class TeamsBotChannelEditor : UserControl
         {
             if (typeOptions.SelectedOptionText == SelectFromListText)
             {
-                selection.Type = TeamsBotChannelSelectionType.SelectFromList;
+                selection.Type = TeamsBotChannelSelectionType.PickFromList;
             }
             else if (typeOptions.SelectedOptionText == EnterUrlText)
             {
-                selection.Type = TeamsBotChannelSelectionType.EnterUrl;
+                selection.Type = TeamsBotChannelSelectionType.ChannelUrl;
             }
             else if (typeOptions.SelectedOptionText == FromParameterText)
             {
-                selection.Type = TeamsBotChannelSelectionType.FromParameter;
+                selection.Type = TeamsBotChannelSelectionType.IdAsParameter;
             }
             else if (typeOptions.SelectedOptionText == FromColumnText)
             {
-                selection.Type = TeamsBotChannelSelectionType.FromColumn;
+                selection.Type = TeamsBotChannelSelectionType.IdAsFirstColumnValue;
             }
 
             // Visibility is refreshed before listeners hear of the type change, so they see the
@@ -225,12 +225,12 @@ internal sealed class TeamsBotChannelEditor : UserControl
         }
 
         // Both the channel name box and its browse button are shown only for list selection.
-        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.SelectFromList, channelTextBox, channelButton);
-        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.EnterUrl, urlTextBox);
-        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.FromParameter, parameterComboBox);
-        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.FromColumn, columnComboBox);
+        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.PickFromList, channelTextBox, channelButton);
+        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.ChannelUrl, urlTextBox);
+        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.IdAsParameter, parameterComboBox);
+        WpfUtil.SetVisibility(selection.Type == TeamsBotChannelSelectionType.IdAsFirstColumnValue, columnComboBox);
 
-        if (selection.Type == TeamsBotChannelSelectionType.EnterUrl)
+        if (selection.Type == TeamsBotChannelSelectionType.ChannelUrl)
         {
             labelText.Text = ResourceStrings.ResolveString(548581214);
         }
@@ -240,11 +240,11 @@ internal sealed class TeamsBotChannelEditor : UserControl
         }
 
         // Parameter and column options are reloaded only when their input becomes the visible one.
-        if (selection.Type == TeamsBotChannelSelectionType.FromParameter)
+        if (selection.Type == TeamsBotChannelSelectionType.IdAsParameter)
         {
             UpdateParameterOptions();
         }
-        else if (selection.Type == TeamsBotChannelSelectionType.FromColumn)
+        else if (selection.Type == TeamsBotChannelSelectionType.IdAsFirstColumnValue)
         {
             UpdateColumnOptions();
         }
@@ -284,25 +284,25 @@ internal sealed class TeamsBotChannelEditor : UserControl
             return;
         }
 
-        if (selection.Type == TeamsBotChannelSelectionType.SelectFromList)
+        if (selection.Type == TeamsBotChannelSelectionType.PickFromList)
         {
             ((UIElement)channelTextBox).Focus();
             return;
         }
 
-        if (selection.Type == TeamsBotChannelSelectionType.EnterUrl)
+        if (selection.Type == TeamsBotChannelSelectionType.ChannelUrl)
         {
             ((UIElement)urlTextBox).Focus();
             return;
         }
 
-        if (selection.Type == TeamsBotChannelSelectionType.FromParameter)
+        if (selection.Type == TeamsBotChannelSelectionType.IdAsParameter)
         {
             parameterComboBox.Focus();
             return;
         }
 
-        if (selection.Type == TeamsBotChannelSelectionType.FromColumn)
+        if (selection.Type == TeamsBotChannelSelectionType.IdAsFirstColumnValue)
         {
             columnComboBox.Focus();
         }
@@ -334,7 +334,7 @@ internal sealed class TeamsBotChannelEditor : UserControl
     {
         // The current column is passed only in column mode so a saved column missing from the
         // metadata is still kept in the list.
-        knownColumnNames = MetaDataset.GetKnownColumnNames(previousMetaDataset, selection!.Type == TeamsBotChannelSelectionType.FromColumn ? selection.ColumnName : null);
+        knownColumnNames = MetaDataset.GetKnownColumnNames(previousMetaDataset, selection!.Type == TeamsBotChannelSelectionType.IdAsFirstColumnValue ? selection.ColumnName : null);
         // Called outside UpdateVisibility, so the column list refreshes even when another type is
         // shown; requires Item to be set first.
         UpdateColumnOptions();
@@ -394,19 +394,19 @@ internal sealed class TeamsBotChannelEditor : UserControl
             UpdateTypeOption();
             UpdateVisibility();
 
-            if (selection.Type == TeamsBotChannelSelectionType.SelectFromList)
+            if (selection.Type == TeamsBotChannelSelectionType.PickFromList)
             {
                 channelTextBox.Text = selection.ChannelName;
             }
-            else if (selection.Type == TeamsBotChannelSelectionType.EnterUrl)
+            else if (selection.Type == TeamsBotChannelSelectionType.ChannelUrl)
             {
                 urlTextBox.Text = selection.ChannelUrl;
             }
-            else if (selection.Type == TeamsBotChannelSelectionType.FromParameter)
+            else if (selection.Type == TeamsBotChannelSelectionType.IdAsParameter)
             {
                 parameterComboBox.SelectedValue = selection.ParameterName;
             }
-            else if (selection.Type == TeamsBotChannelSelectionType.FromColumn)
+            else if (selection.Type == TeamsBotChannelSelectionType.IdAsFirstColumnValue)
             {
                 columnComboBox.SelectedValue = selection.ColumnName;
             }
