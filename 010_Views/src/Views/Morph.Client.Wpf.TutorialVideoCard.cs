@@ -141,15 +141,15 @@ namespace Views {
             if ((this.selection == null)) {
                 return;
             }
-            if ((this.selection.Type == SlackBotChannelSelectionType.Fixed)) {
+            if ((this.selection.Type == SlackBotChannelSelectionType.PickFromList)) {
                 this.channelTextBox.Focus();
             }
             else {
-                if ((this.selection.Type == SlackBotChannelSelectionType.Dynamic)) {
+                if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsParameter)) {
                     this.parameterComboBox.Focus();
                 }
                 else {
-                    if ((this.selection.Type == SlackBotChannelSelectionType.Columns)) {
+                    if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue)) {
                         this.columnComboBox.Focus();
                     }
                 }
@@ -166,7 +166,7 @@ namespace Views {
         public void SetDataset(MetaDataset dataset) {
             // In column mode the current column name is passed along with the dataset, so a saved
             // column can still be listed and reselected even if the dataset does not report it.
-            this.knownColumnNames = MetaDataset.GetKnownColumnNames(dataset, ((this.selection.Type == SlackBotChannelSelectionType.Columns) 
+            this.knownColumnNames = MetaDataset.GetKnownColumnNames(dataset, ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue) 
                             ? (this.selection.ColumnName) : null));
             this.LoadColumns();
         }
@@ -197,15 +197,15 @@ namespace Views {
             if ((this.selection != null)) {
                 this.UpdateSelectionTypeOption();
                 this.UpdateControls();
-                if ((this.selection.Type == SlackBotChannelSelectionType.Fixed)) {
+                if ((this.selection.Type == SlackBotChannelSelectionType.PickFromList)) {
                     this.channelTextBox.Text = this.selection.ChannelName;
                 }
                 else {
-                    if ((this.selection.Type == SlackBotChannelSelectionType.Dynamic)) {
+                    if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsParameter)) {
                         this.parameterComboBox.SelectedValue = this.selection.ParameterName;
                     }
                     else {
-                        if ((this.selection.Type == SlackBotChannelSelectionType.Columns)) {
+                        if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue)) {
                             this.columnComboBox.SelectedValue = this.selection.ColumnName;
                         }
                     }
@@ -309,15 +309,15 @@ namespace Views {
                 return;
             }
             if ((this.selectionTypeOption.SelectedOptionText == FixedChannelTypeText)) {
-                this.selection.Type = SlackBotChannelSelectionType.Fixed;
+                this.selection.Type = SlackBotChannelSelectionType.PickFromList;
             }
             else {
                 if ((this.selectionTypeOption.SelectedOptionText == DynamicChannelTypeText)) {
-                    this.selection.Type = SlackBotChannelSelectionType.Dynamic;
+                    this.selection.Type = SlackBotChannelSelectionType.ChannelNameAsParameter;
                 }
                 else {
                     if ((this.selectionTypeOption.SelectedOptionText == ColumnChannelTypeText)) {
-                        this.selection.Type = SlackBotChannelSelectionType.Columns;
+                        this.selection.Type = SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue;
                     }
                 }
             }
@@ -369,19 +369,19 @@ namespace Views {
             if ((this.selection == null)) {
                 return;
             }
-            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.Fixed), new UIElement[] {
+            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.PickFromList), new UIElement[] {
                         this.channelTextBox,
                         this.selectButton});
-            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.Dynamic), new UIElement[] {
+            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsParameter), new UIElement[] {
                         this.parameterComboBox});
-            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.Columns), new UIElement[] {
+            WpfUtil.SetVisibility((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue), new UIElement[] {
                         this.columnComboBox});
             this.channelLabel.Text = "CardSlackMessageChannel.Channel";
-            if ((this.selection.Type == SlackBotChannelSelectionType.Dynamic)) {
+            if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsParameter)) {
                 this.InitializeParameterComboBox();
             }
             else {
-                if ((this.selection.Type == SlackBotChannelSelectionType.Columns)) {
+                if ((this.selection.Type == SlackBotChannelSelectionType.ChannelNameAsFirstColumnValue)) {
                     this.LoadColumns();
                 }
             }
