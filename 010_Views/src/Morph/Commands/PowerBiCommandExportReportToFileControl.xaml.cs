@@ -308,8 +308,8 @@ namespace Morph.Commands
             WpfUtil.SetVisibility(visible, tbFileType);
             // Only the combo box matching the report type is shown: rendered and paginated reports
             // have different export formats.
-            WpfUtil.SetVisibility(visible && reportType == PowerBiReportType.Rendered, cboRenderedFileType);
-            WpfUtil.SetVisibility(visible && reportType == PowerBiReportType.Paginated, cboPaginatedFileType);
+            WpfUtil.SetVisibility(visible && reportType == PowerBiReportType.PowerBiReport, cboRenderedFileType);
+            WpfUtil.SetVisibility(visible && reportType == PowerBiReportType.PaginatedReport, cboPaginatedFileType);
         }
 
         private void SetVisibilityOfMessages()
