@@ -1,0 +1,13 @@
+using System.Globalization;
+
+/// <summary>
+/// The desktop's language texts by key as the report exporter and the file browser launcher read them: Get gives a
+/// text, Build gives a text with its values filled in. The texts are the workflow editor's resource set
+/// (Morph.Workflow.Res), where an unknown key gives the key.
+/// </summary>
+internal static class Res
+{
+    public static string Get(string key) => Morph.Workflow.Res.GetLanguageResource(key);
+
+    public static string Build(string key, params object[] args) => string.Format(CultureInfo.CurrentCulture, Get(key), args);
+}
