@@ -4,7 +4,6 @@ using Morph.CSContracts.Localization;
 using Morph.CSContracts.PdfReporting;
 
 using MorphModule = Morph.CSContracts.Module;
-using ModuleHost = Morph.Engine.ModuleHost.ModuleHost;
 
 /// <summary>
 /// Action that selects a report page of a module.
