@@ -104,7 +104,7 @@ internal static class FileOperationService
 			FileOperationService.GetEngine().mainScreen.UpdateOperationCount();
 			// A cancelled task may still have changed files, so its source and secondary locations
 			// are refreshed as well.
-			if (task.State == FileTaskState.Cancelled || task.State == FileTaskState.Finished)
+			if (task.State == FileTaskState.Cancelled || task.State == FileTaskState.Completed)
 			{
 				await FileOperationService.GetEngine().RefreshLocationAsync(job.Location);
 				if (job.GetSecondaryLocation() != null)
@@ -113,7 +113,7 @@ internal static class FileOperationService
 				}
 			}
 			// Extra refreshes depend on the job kind and run only after a successful finish.
-			if (task.State == FileTaskState.Finished)
+			if (task.State == FileTaskState.Completed)
 			{
 				// Downloads with a known target location refresh it; otherwise, when an argument
 				// path was recorded and the task lacks the marker tag, the local folder is opened
@@ -153,7 +153,7 @@ internal static class FileOperationService
 		Application.Current.Dispatcher.Invoke((Action)delegate
 		{
 			// The progress sink may be absent, so the state is passed on only when present.
-			job.GetProgressSink()?.ReportState(state);
+			job.GetProgressSink()?.OnTaskPropertyChanged(state);
 			job.GetRegistry()?.OnStatusChanged(state);
 			// Moves the item to the front only when this particular state arrives while the task
 			// is actually running.
@@ -188,8 +188,8 @@ internal static class FileOperationService
 		CancellationTokenSource cts = new CancellationTokenSource();
 		// UseTagBuilder returns an engine whose next task is tagged by this builder; the builder
 		// runs when the engine creates the FileTask.
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DownloadFiles, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetDestination()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DownloadFiles, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetDestination()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.DownloadFiles(location, dlg2.GetFilePaths().ToArray(), dlg2.GetDestination(), dlg2.GetConflictOption(), cts.Token);
 	}
@@ -204,13 +204,13 @@ internal static class FileOperationService
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
 		string targetNixPath = ActionIcons.GetLocationPath(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)
 		{
 			FileTransferJob job = new FileTransferJob(fileTask, DropAction.DownloadFiles, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, targetNixPath);
 			job.SetTargetLocation(dlg2.GetLocation());
 			return job;
 		});
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.DownloadFiles(location, dlg2.GetPaths().ToArray(), targetNixPath, dlg2.GetConflictOption(), cts.Token);
 	}
@@ -250,7 +250,7 @@ internal static class FileOperationService
 		// Server locations are opened without a data connector, every other type with the dialog's
 		// connector. GetLocationType().Value throws if no type is set, since this method does not
 		// check HasValue first.
-		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.Server ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
+		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.ServerLink ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
 		string targetNixPath = ActionIcons.GetLocationPath(dlg.Location);
 		return FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)
 		{
@@ -274,7 +274,7 @@ internal static class FileOperationService
 		OpenLocationOptions openLocationOptions = OpenLocationOptions.ForPath(dlg.GetServerPath()).WithPartition(dlg.GetSelectedPartition()).AddTag<string>(ResourceStrings.ResolveString(548516699), ResourceStrings.ResolveString(548516686));
 		// The location is opened before the task exists, so cancelling cts cannot stop this step
 		// once it has completed.
-		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.Server ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
+		ILocation location = dlg.GetLocationType().GetValueOrDefault() == LocationType.ServerLink ? await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, openLocationOptions, cts.Token) : await FileManagerEngineProvider.GetEngine().GetOrOpenLocation(dlg.GetLocationType().Value, dlg.DataConnector, openLocationOptions, cts.Token);
 		return FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg.Location, (ILocation)null, dlg, new Views.FileTaskStatusView(GetTasksControl()), cts, location)).UploadFiles(location, dlg.GetSelectedPaths().ToArray(), dlg.GetConflictOption(), cts.Token);
 	}
 
@@ -283,8 +283,8 @@ internal static class FileOperationService
 		Views.UploadConflictWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		return fileTasksRunner.UploadFiles(location, dlg2.GetFileNames().ToArray(), dlg2.GetConflictOption(), cts.Token);
 	}
@@ -294,8 +294,8 @@ internal static class FileOperationService
 		Views.LocationDialog2 dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		string[] removableDrivePaths = new string[1] { dlg2.GetPath() };
 		return fileTasksRunner.UploadFiles(location, removableDrivePaths, dlg2.GetConflictOption(), cts.Token);
@@ -305,8 +305,8 @@ internal static class FileOperationService
 	{
 		Views.FileTaskWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileManagerEngine = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileManagerEngine = taggedEngine;
 		var location = dlg2.Location;
 		string[] filesToDelete = dlg2.GetFiles().ToArray();
 		// Files already gone are ignored, so deleting a selection that was partly removed
@@ -318,18 +318,18 @@ internal static class FileOperationService
 	{
 		Views.NewFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CreateFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CreateFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.CreateFolder(location, dlg2.GetFolderName(), cts.Token);
 	}
 
-	public static FileTask? DeleteFolder2(Views.DeleteFolderDialog dlg)
+	public static FileTask? DeleteFolder2(Views.DeleteFolderWindow dlg)
 	{
-		Views.DeleteFolderDialog dlg2 = dlg;
+		Views.DeleteFolderWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFolder, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetCurrentPath()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.DeleteFolder, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetCurrentPath()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.DeleteFolder(location, dlg2.GetCurrentPath(), cts.Token);
 	}
@@ -338,8 +338,8 @@ internal static class FileOperationService
 	{
 		Views.EditNameWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.RenameFolder(location, dlg2.GetCurrentName(), dlg2.GetNameText(), cts.Token);
 	}
@@ -348,8 +348,8 @@ internal static class FileOperationService
 	{
 		Views.FileNameDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFile, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.RenameFile, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.RenameFile(location, dlg2.GetOriginalName(), dlg2.GetNameInput(), cts.Token);
 	}
@@ -362,8 +362,8 @@ internal static class FileOperationService
 		// then combined with the location's display path.
 		string zipFilePath = StringUtil.AppendIfNotEndsWith(dlg2.GetFileName(), ResourceStrings.ResolveString(548516731), false);
 		zipFilePath = System.IO.Path.Combine(dlg2.Location.DisplayPath, zipFilePath);
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFiles, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		string[] itemsToAddToTheZip = dlg2.GetSelectedFiles().ToArray();
 		return fileTasksRunner.ZipFiles(location, itemsToAddToTheZip, zipFilePath, dlg2.GetCollisionResolution(), cts.Token);
@@ -375,8 +375,8 @@ internal static class FileOperationService
 		CancellationTokenSource cts = new CancellationTokenSource();
 		string zipFilePath = StringUtil.AppendIfNotEndsWith(dlg2.GetFileName(), ResourceStrings.ResolveString(548516731), false);
 		zipFilePath = System.IO.Path.Combine(dlg2.Location.DisplayPath, zipFilePath);
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		var pathsToZip = dlg2.GetInitialText();
 		return fileTasksRunner.ZipFolder(location, pathsToZip, zipFilePath, cts.Token);
@@ -387,8 +387,8 @@ internal static class FileOperationService
 		Views.UnzipFileDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		// Tagged as ZipFolder, so a finished unzip refreshes the same location as a zip.
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.ZipFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		string zipFilePath = dlg2.GetTargetPath();
 		string folderToZipItsContent = dlg2.GetSourcePath();
@@ -396,15 +396,15 @@ internal static class FileOperationService
 		return fileTasksRunner.UnzipFile(location, zipFilePath, folderToZipItsContent, property, cts.Token);
 	}
 
-	public static FileTask? CopyFolder2(Views.CopyFolderDialog dlg)
+	public static FileTask? CopyFolder2(Views.Control_CopyDirectory_Target dlg)
 	{
-		Views.CopyFolderDialog dlg2 = dlg;
+		Views.Control_CopyDirectory_Target dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
 		// The second location is the copy destination; it is refreshed as the secondary location
 		// when the task ends.
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CopyFolder, dlg2.Location, dlg2.GetLocation(), dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CopyFolder, dlg2.Location, dlg2.GetLocation(), dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.CopyFolder(location, dlg2.GetLocation(), dlg2.GetDisplayPath(), dlg2.GetConflictOption(), cts.Token);
 	}
@@ -414,8 +414,8 @@ internal static class FileOperationService
 		Views.FileLocationWindow dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CopyListOfFiles, dlg2.Location, dlg2.GetLocation(), dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.CopyListOfFiles, dlg2.Location, dlg2.GetLocation(), dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		var destinationFolder = dlg2.GetLocation();
 		string[] filesToCopy = dlg2.GetPathsToCopy().ToArray();
@@ -427,8 +427,8 @@ internal static class FileOperationService
 		Views.DownloadFolderDialog dlg2 = dlg;
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder((FileTask fileTask) => new FileTransferJob(fileTask, DropAction.UploadFolder, dlg2.Location, (ILocation)null, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, dlg2.GetLocation()));
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.GetLocation();
 		return fileTasksRunner.UploadFolder(location, dlg2.GetDestinationPath(), dlg2.GetConflictOption(), cts.Token);
 	}
@@ -439,13 +439,13 @@ internal static class FileOperationService
 		CancellationTokenSource cts = new CancellationTokenSource();
 		GetEngine().SelectLocation(dlg2.GetLocation());
 		string targetNixPath = ActionIcons.GetLocationPath(dlg2.GetLocation());
-		IFileManagerEngine taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)
+		FileTaskBuilder taggedEngine = FileManagerEngineProvider.GetEngine().UseTagBuilder(delegate(FileTask fileTask)
 		{
 			FileTransferJob job = new FileTransferJob(fileTask, DropAction.DownloadFolder, dlg2.Location, dlg2, new Views.FileTaskStatusView(GetTasksControl()), cts, targetNixPath);
 			job.SetTargetLocation(dlg2.GetLocation());
 			return job;
 		});
-		IFileManagerEngine fileTasksRunner = taggedEngine;
+		FileTaskBuilder fileTasksRunner = taggedEngine;
 		var location = dlg2.Location;
 		return fileTasksRunner.DownloadFolder(location, targetNixPath, dlg2.GetFolderName(), dlg2.GetSelectedChoice(), cts.Token);
 	}

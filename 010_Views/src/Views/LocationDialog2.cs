@@ -104,6 +104,10 @@ namespace Views {
             this.pathBox.Text = path;
         }
         
+        public OnUploadedFileExists GetConflictOption() {
+            return this.conflictOptions.GetSelectedEnum<OnUploadedFileExists>();
+        }
+        
         private void UpdateFileName(FilePreview preview) {
             // An empty file name, for example from a path that ends in a separator, clears both
             // preview texts.

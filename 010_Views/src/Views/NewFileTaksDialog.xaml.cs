@@ -56,6 +56,12 @@ namespace Views
         }
 
         //--------------------------------------------------------------------------
+        public OnUploadedFileExists GetConflictOption()
+        {
+            return conflictOptions.GetSelectedEnum<OnUploadedFileExists>();
+        }
+
+        //--------------------------------------------------------------------------
         public List<string> GetConflictNames()
         {
             return itsAllDisplayPaths;
