@@ -1489,8 +1489,8 @@ namespace Morph.FileManager
             WpfUtil.SetVisibility(true, this.btnOpenLocation);
 
             LocationBar.UpdateAllTiles();
-            AppControl.MainWindow.AppBar.HideAndDisableAppBarFilesDragFromButton();
-            AppControl.MainWindow.AppBar.HideAndDisableAppBarFileManagerDropToButton();
+            AppControl.MainWindow.AppBar.HideFileManagerDropHint();
+            AppControl.MainWindow.AppBar.HideExplorerDropHint();
         }
 
         private void tsView_SelectedIndexChanged(object sender, EventArgs e)
@@ -1678,14 +1678,14 @@ namespace Morph.FileManager
                 if (e.Object.GetDataPresent(DataFormats.FileDrop) &&
                     FileSystemActionHelper.CanFolderOrFilesBeOpened(((String[])e.Object.GetData(DataFormats.FileDrop))))
                 {
-                    AppControl.MainWindow.AppBar.FileManagerDropToButton(paths);
+                    AppControl.MainWindow.AppBar.ShowExplorerDropHint(paths);
                 }
             }
             else if (_activeItem?.IsLocalType() == false)
             {
                 if (_activeItem?.GetSelectionCount() == 1)
                 {
-                    AppControl.MainWindow.AppBar.FilesDragFromButton();
+                    AppControl.MainWindow.AppBar.ShowFileManagerDropHint();
                 }
             }
         }
