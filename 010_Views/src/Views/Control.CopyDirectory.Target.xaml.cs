@@ -90,10 +90,10 @@ internal sealed partial class Control_CopyDirectory_Target
         OnStarted();
     }
 
-    protected override void OnStatusText(string text)
+    protected override void OnStatusMessage(string text)
         => preview.SetTexts(text, string.Empty);
 
-    protected override void OnConflictDetected(FileTask fileTask)
+    protected override void OnWaitingForInput(FileTask fileTask)
     {
         conflictChoice.ShowConflict(fileTask);
         // The conflict panel is shown only when the task offers choices.

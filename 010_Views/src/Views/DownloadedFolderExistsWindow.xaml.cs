@@ -100,14 +100,14 @@ namespace Views
             this.OnStarted();
         }
 
-        protected override void UpdatePlanMessage(string message)
+        protected override void OnStatusMessage(string message)
         {
             // Puts the message in the first text and clears the second, replacing the destination
             // path shown at load.
             this.PathInput.SetTexts(message, string.Empty);
         }
 
-        protected override void UpdatePlanPath(FileTask fileTask)
+        protected override void OnWaitingForInput(FileTask fileTask)
         {
             this.PlanLocationControl.ShowConflict(fileTask);
 

@@ -52,12 +52,12 @@ internal sealed partial class EditNameWindow : FileTaskWindowBase
         this.OnStarted();
     }
 
-    protected override void OnStatusText(System.String text)
+    protected override void OnStatusMessage(System.String text)
     {
         this.StatusLine.SetTexts(text, System.String.Empty);
     }
 
-    protected override void OnConflict(Morph.DataDrivers.FileManager.FileTask task)
+    protected override void OnWaitingForInput(Morph.DataDrivers.FileManager.FileTask task)
     {
         this.ConflictChoice.ShowConflict(task);
         Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.ConflictChoice.HasChoices(), this.ConflictChoice);

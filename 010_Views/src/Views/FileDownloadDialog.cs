@@ -87,12 +87,12 @@ namespace Views
             OnStarted();
         }
 
-        protected override void CurrentInfo(string info)
+        protected override void OnStatusMessage(string info)
         {
             OutputLog.SetTexts(info, string.Empty);
         }
 
-        protected override void OnConflict(FileTask task)
+        protected override void OnWaitingForInput(FileTask task)
         {
             TaskView.ShowConflict(task);
             // Conflict panel stays hidden when the task offers no choices.

@@ -90,7 +90,7 @@ namespace Views
         /// <summary>
         /// Called when the header text of the task changes.
         /// </summary>
-        protected override void OnHeaderChanged(string value)
+        protected override void OnStatusMessage(string value)
         {
             this.headerPanel.SetTexts (value, string.Empty);
         }
@@ -99,7 +99,7 @@ namespace Views
         /// <summary>
         /// Called when the task runs into a conflict.
         /// </summary>
-        protected override void OnConflictDetected(Morph.DataDrivers.FileManager.FileTask task)
+        protected override void OnWaitingForInput(Morph.DataDrivers.FileManager.FileTask task)
         {
             this.conflictView.ShowConflict (task);
             // Conflict view appears only when the conflict offers choices.

@@ -76,12 +76,12 @@ internal sealed partial class FileTaskWindow
         OnStarted();
     }
 
-    protected override void OnMessage(string message)
+    protected override void OnStatusMessage(string message)
     {
         MessageSection.SetTexts(message, string.Empty);
     }
 
-    protected override void OnConflict(FileTask task)
+    protected override void OnWaitingForInput(FileTask task)
     {
         FileTaskSection.ShowConflict(task);
         // The conflict panel stays hidden when the task offers no choices.

@@ -95,12 +95,12 @@ internal sealed partial class DownloadConflictWindow
         OnStarted();
     }
 
-    protected override void SetTextContent(string t)
+    protected override void OnStatusMessage(string t)
     {
         StatusMessage.SetTexts(t, string.Empty);
     }
 
-    protected override void FileTaskFinished(FileTask t)
+    protected override void OnWaitingForInput(FileTask t)
     {
         // The conflict panel is only shown when the finished task leaves choices for the user.
         TaskPanel.ShowConflict(t);

@@ -122,12 +122,12 @@ internal sealed partial class FileLocationWindow : FileTaskWindowBase
         OnStarted();
     }
 
-    protected override void OnInputTextChanged(string input)
+    protected override void OnStatusMessage(string input)
     {
         MessagePanel.SetTexts(input, string.Empty);
     }
 
-    protected override void OnPreparationStatisticsChanged(Morph.DataDrivers.FileManager.FileTask fileTask)
+    protected override void OnWaitingForInput(Morph.DataDrivers.FileManager.FileTask fileTask)
     {
         fileTaskView.ShowConflict(fileTask);
         WpfUtil.SetVisibility(fileTaskView.HasChoices(), fileTaskView);

@@ -57,11 +57,11 @@ namespace Views {
             this.OnStarted();
         }
         
-        protected override void OnTaskNameChanged(string name) {
+        protected override void OnStatusMessage(string name) {
             this.fileNameInput.SetTexts(name, string.Empty);
         }
         
-        protected override void OnConflict(FileTask task) {
+        protected override void OnWaitingForInput(FileTask task) {
             this.taskProgress.ShowConflict(task);
             // The conflict dialog stays hidden when the task offers no choices.
             WpfUtil.SetVisibility(this.taskProgress.HasChoices(), this.taskProgress);

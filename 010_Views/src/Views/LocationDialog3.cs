@@ -84,13 +84,13 @@ namespace Views
         }
 
 
-        protected override void ShowMessage(string message) =>
+        protected override void OnStatusMessage(string message) =>
             ResultMessage.SetTexts(
                 message,
                 string.Empty);
 
 
-        protected override void OnConflict(FileTask task)
+        protected override void OnWaitingForInput(FileTask task)
         {
             ConflictPanel.ShowConflict(task);
             WpfUtil.SetVisibility(ConflictPanel.HasChoices(), ConflictPanel);

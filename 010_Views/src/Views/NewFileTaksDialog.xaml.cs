@@ -130,13 +130,13 @@ namespace Views
         }
 
         //--------------------------------------------------------------------------
-        protected override void StatusTextChanged(string aText)
+        protected override void OnStatusMessage(string aText)
         {
             previewPanel.SetTexts(aText, string.Empty);
         }
 
         //--------------------------------------------------------------------------
-        protected override void TaskChanged(FileTask? aTask)
+        protected override void OnWaitingForInput(FileTask? aTask)
         {
             taskPanel.ShowConflict(aTask);
             // The conflict panel stays hidden when the current task offers no choices.

@@ -44,7 +44,7 @@ namespace Views
             OnStarted();
         }
 
-        protected override void OnProgress(string text)
+        protected override void OnStatusMessage(string text)
         {
             StatusView.SetTexts(text, string.Empty);
         }

@@ -60,11 +60,11 @@ namespace Views {
             OnStarted();
         }
 
-        protected override void OnFilePathChanged(string value) {
+        protected override void OnStatusMessage(string value) {
             NewFolderName.SetTexts(value, string.Empty);
         }
 
-        protected override void OnTaskChanged(FileTask task) {
+        protected override void OnWaitingForInput(FileTask task) {
             Body.ShowConflict(task);
             WpfUtil.SetVisibility(Body.HasChoices(), Body);
         }

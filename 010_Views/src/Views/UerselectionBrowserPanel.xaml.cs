@@ -61,7 +61,7 @@ namespace Views
             OnStarted();
         }
 
-        protected override void ShowStatus(string status)
+        protected override void OnStatusMessage(string status)
         {
             PathInput.SetTexts(status, string.Empty);
         }

@@ -52,7 +52,7 @@ namespace Views
             OnStarted();
         }
 
-        protected override void OnProgress(string text)
+        protected override void OnStatusMessage(string text)
         {
             StatusView.SetTexts(text, string.Empty);
         }
@@ -60,7 +60,7 @@ namespace Views
         /// <summary>
         /// The conflict panel stays hidden when the conflict offers no choices.
         /// </summary>
-        protected override void OnConflict(FileTask text)
+        protected override void OnWaitingForInput(FileTask text)
         {
             ConflictDialog.ShowConflict(text);
 

@@ -56,11 +56,11 @@ internal sealed partial class ZipFileDialog
         // Refreshes the layout so the failure text placed in the output tile becomes visible.
         OnStarted();
     }
-    protected override void OnStatusChanged(string value)
+    protected override void OnStatusMessage(string value)
     {
         tblWpfStatus.SetTexts(value, string.Empty);
     }
-    protected override void OnConflict(FileTask value)
+    protected override void OnWaitingForInput(FileTask value)
     {
         dlgWpfConflictChoice.ShowConflict(value);
         // The conflict panel stays hidden when the task offers no choices.
