@@ -8,6 +8,7 @@ using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileManager.Progress;
 using Morph.Wpf.Common.Utils;
+using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
 /// <summary>
 /// Interaction logic for ImportIntoFileManager.xaml

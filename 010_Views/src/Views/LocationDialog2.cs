@@ -7,6 +7,7 @@ namespace Views {
     using Morph.DataDrivers.FileManager.Locations;
     using Morph.DataDrivers.FileManager.Progress;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     
     
     internal sealed partial class LocationDialog2 : FileTaskWindowBase {
