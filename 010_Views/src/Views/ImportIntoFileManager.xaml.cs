@@ -8,6 +8,7 @@ using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileManager.Progress;
 using Morph.Wpf.Common.Utils;
+using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
 /// <summary>
 /// Interaction logic for ImportIntoFileManager.xaml
@@ -95,12 +96,12 @@ internal sealed partial class DownloadConflictWindow
         OnStarted();
     }
 
-    protected override void SetTextContent(string t)
+    protected override void OnStatusMessage(string t)
     {
         StatusMessage.SetTexts(t, string.Empty);
     }
 
-    protected override void FileTaskFinished(FileTask t)
+    protected override void OnWaitingForInput(FileTask t)
     {
         // The conflict panel is only shown when the finished task leaves choices for the user.
         TaskPanel.ShowConflict(t);

@@ -7,6 +7,7 @@ namespace Views {
     using Morph.DataDrivers.FileManager.Locations;
     using Morph.DataDrivers.FileManager.Progress;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
     
     
     internal sealed partial class LocationDialog2 : FileTaskWindowBase {
@@ -57,11 +58,11 @@ namespace Views {
             this.OnStarted();
         }
         
-        protected override void OnTaskNameChanged(string name) {
+        protected override void OnStatusMessage(string name) {
             this.fileNameInput.SetTexts(name, string.Empty);
         }
         
-        protected override void OnConflict(FileTask task) {
+        protected override void OnWaitingForInput(FileTask task) {
             this.taskProgress.ShowConflict(task);
             // The conflict dialog stays hidden when the task offers no choices.
             WpfUtil.SetVisibility(this.taskProgress.HasChoices(), this.taskProgress);
@@ -102,6 +103,10 @@ namespace Views {
         
         public void SetPath(string path) {
             this.pathBox.Text = path;
+        }
+        
+        public OnUploadedFileExists GetConflictOption() {
+            return this.conflictOptions.GetSelectedEnum<OnUploadedFileExists>();
         }
         
         private void UpdateFileName(FilePreview preview) {
