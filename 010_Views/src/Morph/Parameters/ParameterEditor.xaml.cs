@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;

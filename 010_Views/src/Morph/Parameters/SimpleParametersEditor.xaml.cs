@@ -7,6 +7,7 @@ using Morph.Controls;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
+using Morph.Util;
 using Morph.Wpf.Common.Utils;
 
 namespace Morph.Parameters;
@@ -69,7 +70,7 @@ partial class SimpleParametersEditor : UserControl
         // Order or content differing from the provider's stored parameters counts as a change,
         // values included; each row's control is then asked about edits it has not yet written
         // back.
-        if (!_parameters.SequenceEqual(_parametersProvider.GetParameters(), new ParameterComparer(ignoreValues: false)))
+        if (!_parameters.SequenceEqual(_parametersProvider.GetParameters(), new ParameterComparer(compareResults: false)))
             return true;
 
         foreach (ParameterBase parameter in ctlItems.Items)
@@ -183,12 +184,12 @@ partial class SimpleParametersEditor : UserControl
         // Names are matched with trimming and case-sensitively; First throws when no parameter has
         // that name.
         var parameter = _parameters.First(b => string.Compare(b.Name.Trim(), name, ignoreCase: false) == 0);
-        return ctlItems.FindItemControl<TextBox>(parameter, "txtName");
+        return WpfUtil.FindItemControl<TextBox>(ctlItems, parameter, "txtName");
     }
 
     SimpleParameterControl? GetParameterControl(ParameterBase parameter)
     {
-        return ctlItems.FindItemControl<SimpleParameterControl>(parameter, "ctlParameter", parents: true);
+        return WpfUtil.FindItemControl<SimpleParameterControl>(ctlItems, parameter, "ctlParameter");
     }
 
     void AddNewParameter(Type type)
@@ -201,7 +202,8 @@ partial class SimpleParametersEditor : UserControl
             parameter.Name = ContractsUtil.GetUniqueName(parameter.NewParameterName, _parameters.Names, lowercase: false);
             _parameters.Add(parameter);
             // Brings the new row into view at its name box so it can be renamed at once.
-            WpfHelpers.ScrollToIndex(ctlItems, parameter, "txtName");
+            WpfUtil.ScrollToItem(ctlItems, parameter);
+            ControlsUtil.FocusItemControl(ctlItems, parameter, "txtName");
             SetAvailabilityOfControls();
         }
         catch (Exception ex)
@@ -218,13 +220,15 @@ partial class SimpleParametersEditor : UserControl
             // error shows.
             if (string.IsNullOrWhiteSpace(parameter.Name))
             {
-                WpfHelpers.ScrollToIndex(ctlItems, parameter, "txtName");
+                WpfUtil.ScrollToItem(ctlItems, parameter);
+                ControlsUtil.FocusItemControl(ctlItems, parameter, "txtName");
                 MessageDialogs.ShowError(Localizer.Localize("Name is required."), this);
                 return false;
             }
             else if (!ValidationUtil.IsValidParameterName(parameter.Name))
             {
-                WpfHelpers.ScrollToIndex(ctlItems, parameter, "txtName");
+                WpfUtil.ScrollToItem(ctlItems, parameter);
+                ControlsUtil.FocusItemControl(ctlItems, parameter, "txtName");
                 MessageDialogs.ShowError("Name can only contain letters, numbers, underscores and hyphens.", this);
                 return false;
             }
@@ -237,7 +241,7 @@ partial class SimpleParametersEditor : UserControl
         }
 
         //Validate uniqueness
-        if (!ValidationHelper.DisplayErrorIn(_parameters.Names, GetFirstNameTextBox, Localizer.Localize("name"), "is used more than once.", null))
+        if (!ValidationHelper.ValidateUnique(_parameters.Names.ToList(), GetFirstNameTextBox, Localizer.Localize("name"), "is used more than once.", null))
             return false;
 
 
