@@ -208,7 +208,7 @@ namespace Morph.ServerLink
                         {
                             // A connector definition is produced only when the result will not use
                             // the server link. Otherwise it stays null.
-                            this.DataConnectorDefinition = new DataConnectorDefinition(ctlFileSelector.DataConnector.Name, ctlFileSelector.DataConnector.IsShared, DataConnectorDefinitionType.Standard);
+                            this.DataConnectorDefinition = new DataConnectorDefinition(ctlFileSelector.DataConnector.Name, ctlFileSelector.DataConnector.IsShared, DataConnectorDefinitionType.List);
                         }
 
                         this.AnalysisView = await DatasetImportDriver.LoadAnalysisViewFromServerAsync(new MorphServerConnection(ctlFileSelector.ApiClient, ctlFileSelector.Session, ctlFileSelector.DataConnector), ctlFileSelector.SelectedFile.FullPath, _cts.Token);
