@@ -33,7 +33,7 @@ namespace Morph.PdfReporting
 
         public override Task RefreshAsync()
         {
-            image.Source = HasContent() ? ToBitmapImage(GetReportImage().ImageData) : null;
+            image.Source = Morph.Wpf.Common.Mappers.ReportImageMapper.ToBitmapImage(GetReportImage());
             if (GetReportImage().RenderMode == ReportImageRenderMode.Clip)
             {
                 image.Stretch = Stretch.None;
@@ -80,20 +80,6 @@ namespace Morph.PdfReporting
         {
             var data = GetReportImage()?.ImageData;
             return data != null && data.Length > 0;
-        }
-
-        private static BitmapImage ToBitmapImage(byte[] data)
-        {
-            var bitmap = new BitmapImage();
-            using (var stream = new MemoryStream(data))
-            {
-                bitmap.BeginInit();
-                bitmap.CacheOption = BitmapCacheOption.OnLoad;
-                bitmap.StreamSource = stream;
-                bitmap.EndInit();
-            }
-            bitmap.Freeze();
-            return bitmap;
         }
     }
 }

@@ -1665,7 +1665,7 @@ namespace Morph.Workflow.WorkArea
         int idx = SelectedTable.ActiveActionIndex;
         var actions = CollapseSandbox(SelectedTable, idx, false);
         Loggers.Ui.Debug(Constants.LogStartCollapseSandbox, SelectedTable.Name, SelectedTable.Module.DisplayName);
-        UndoRedoManager.Push2(new CollapseSandboxUndo(SelectedTable, actions, idx));
+        UndoRedoManager.Push2(new ActionGroupCollapseExpandCommand(SelectedTable, actions, idx));
         if (Module.AutoRun)
           RunController.RunOnMainWindowThread();
       }
