@@ -23,6 +23,9 @@ public class WebConsoleSpacePagesTests
         using (var adminSocket = AdminSocket(systemFolder))
         {
             var admin = await Administrator(client, adminSocket);
+            // The user signs in before the PATCH: the PATCH sets the server recreating the space's roles in the
+            // background, which the user's own writes to the identities store would race.
+            var user = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
             var pages = Directory.CreateTempSubdirectory("morph-pages-").FullName;
             Directory.CreateDirectory(Path.Combine(pages, "docs"));
             File.WriteAllText(Path.Combine(pages, "docs", "index.html"), "<p>sales</p>");
@@ -30,7 +33,6 @@ public class WebConsoleSpacePagesTests
                 + $"{{\"op\":\"replace\",\"path\":\"/FeaturesConfiguration/WebPages/RootFolder\",\"value\":\"{pages}\"}}]";
             var turnedOn = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/api/v1/spaces/Default")
                 { Headers = { { "X-TordaNix-Auth", admin } }, Content = new StringContent(patch, Encoding.UTF8, "application/json-patch+json") });
-            var user = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
             HttpRequestMessage Page(string space) => new(HttpMethod.Get, $"/space/{space}/pages/doccontent/docs/index.html") { Headers = { { "Cookie", "X-TordaNix-Auth=" + user } } };
             // The changed features may reach the page route a moment after the PATCH answers: wait for it (up to ten
             // seconds).
@@ -43,7 +45,7 @@ public class WebConsoleSpacePagesTests
             var unknown = await browser.SendAsync(Page("Nowhere"));
 
             Assert.True(turnedOn.IsSuccessStatusCode, await turnedOn.Content.ReadAsStringAsync());
-            Assert.Equal("<p>sales</p>", await page.Content.ReadAsStringAsync());
+            Assert.Equal("200 <p>sales</p>", $"{(int)page.StatusCode} {await page.Content.ReadAsStringAsync()}");
             Assert.Equal(404, (int)unknown.StatusCode);
         }
     }
