@@ -145,10 +145,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged += ValueChanged;
                     tpc.TypeChanged += ValueChanged;
                     break;
-                case TypifiedDateEditor tde:
-                    tde.ValueChanged += ValueChanged;
-                    tde.TypeChanged += ValueChanged;
-                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged += ValueChanged;
                     tve.TypeChanged += ValueChanged;
@@ -159,9 +155,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case SelectionOptionControl soc:
                     soc.SelectionChanged += ValueChanged;
-                    break;
-                case ExportColumnsControl ecc:
-                    ecc.DataChanged += ValueChanged;
                     break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged += ValueChanged;
@@ -190,9 +183,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged += ValueCollectionChanged;
                     break;
-                case CalendarDateRangeControl cdrc:
-                    cdrc.PropertyChanged += ValueChanged;
-                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged += ValueChanged;
                     break;
@@ -202,27 +192,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 // A data panel has no change event of its own, so only its Content is walked.
                 case DataPanelBase dpb:
                     GrabControlSubscribe(new[] {dpb.Content});
-                    break;
-                case MatchingColumnsControl mcc:
-                    mcc.PropertyChanged += ValueChanged;
-                    break;
-                case MatchingDbColumnsControl mdbcc:
-                    mdbcc.PropertyChanged += ValueChanged;
-                    break;
-                case CallParametersControl cpc:
-                    cpc.PropertyChanged += ValueChanged;
-                    break;
-                case CatalogParametersControl cpc:
-                    cpc.PropertyChanged += ValueChanged;
-                    break;
-                case TableauFlowParametersControl tcfpc:
-                    tcfpc.PropertyChanged += ValueChanged;
-                    break;
-                case MorphServerTaskParametersControl mstpc:
-                    mstpc.PropertyChanged += ValueChanged;
-                    break;
-                case IssueAttachmentsEditor iae:
-                    iae.AddAttachmentsChanged(ValueChanged);
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged += ValueChanged;
@@ -235,9 +204,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case MissableItemComboBox micb:
                     micb.SelectionChanged += ValueChanged;
-                    break;
-                case InputFileEditor ife:
-                    ife.Changed += ValueChanged;
                     break;
                 case CallableUnitDefinitionControl cudc:
                     cudc.PropertyChanged += ValueChanged;
@@ -259,12 +225,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case TableListModel tlm:
                     tlm.SelectedItemChanged += ValueChanged;
-                    break;
-                case ServerTaskEditor ste:
-                    ste.ConfigurationChanged += ValueChanged;
-                    break;
-                case QlikTaskPicker qtp:
-                    qtp.AddChangedHandler(ValueChanged);
                     break;
                 case QlikCloudAppSelector qcas:
                     qcas.SelectionChanged += ValueChanged;
@@ -289,9 +249,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged += ValueChanged;
                     break;
-                case NameTextPairCollectionControl nomtcc:
-                    nomtcc.PropertyChanged += ValueChanged;
-                    break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged += ValueChanged;
                     break;
@@ -304,47 +261,22 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged += TextValueChanged;
                     break;
-                case ImportODataEditor iode:
-                    iode.AddStateChanged(ValueChanged);
-                    break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged += ValueChanged;
                     break;
                 case DatasetControl dsc:
-                    dsc.DataChanged += ValueChanged;
-                    break;
-                case PowerBiCommandExportReportToFileControl pcerf:
-                    pcerf.PropertyChanged += ValueChanged;
+                    dsc.DatasetChanged += ValueChanged;
                     break;
                 case PowerBiImportView pbiv:
                     pbiv.AddChangedHandler(ValueChanged);
-                    break;
-                case SalesforceQueryPage sqp:
-                    sqp.QueryChanged += ValueChanged;
-                    break;
-                case ColumnMappingView cmv:
-                    cmv.AddMappingChanged(ValueChanged);
-                    break;
-                case ColumnSelectionView csv:
-                    csv.AddChangeListener(ValueChanged);
                     break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged += ValueChanged;
                     cae.TypeChanged += ValueChanged;
                     break;
-                case TeamsBotChannelEditor tbce:
-                    tbce.AddChannelChangedHandler(ValueChanged);
-                    tbce.AddModeChangedHandler(ValueChanged);
-                    break;
                 case SlackChannelSelectionControl scsc:
                     scsc.AddChannelSelectionChanged(ValueChanged);
                     scsc.AddSelectionTypeChanged(ValueChanged);
-                    break;
-                case ServiceNowColumnMappingEditor sncme:
-                    sncme.AddChanged(ValueChanged);
-                    break;
-                case ImportServiceNowCommandTableControl iscmdtblc:
-                    iscmdtblc.PropertyChanged += ValueChanged;
                     break;
                 // The verdict handler covers the editor itself. Its inner controls are reached
                 // only when Content is a Border, and any other content shape is not walked.
@@ -493,10 +425,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     tpc.ValueChanged -= ValueChanged;
                     tpc.TypeChanged -= ValueChanged;
                     break;
-                case TypifiedDateEditor tde:
-                    tde.ValueChanged -= ValueChanged;
-                    tde.TypeChanged -= ValueChanged;
-                    break;
                 case TypifiedValueEditor tve:
                     tve.ValueChanged -= ValueChanged;
                     tve.TypeChanged -= ValueChanged;
@@ -507,9 +435,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case SelectionOptionControl soc:
                     soc.SelectionChanged -= ValueChanged;
-                    break;
-                case ExportColumnsControl ecc:
-                    ecc.DataChanged -= ValueChanged;
                     break;
                 case ExportPowerBiColumnsControl ecc:
                     ecc.DataChanged -= ValueChanged;
@@ -533,9 +458,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     ItemsControl ic = (ItemsControl)element;
                     ((INotifyCollectionChanged)ic.Items).CollectionChanged -= ValueCollectionChanged;
                     break;
-                case CalendarDateRangeControl cdrc:
-                    cdrc.PropertyChanged -= ValueChanged;
-                    break;
                 case ColumnPositionRuleControl cprc:
                     cprc.PropertyChanged -= ValueChanged;
                     break;
@@ -544,27 +466,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case DataPanelBase dpb:
                     GrabControlUnsubscribe(new[] {dpb.Content});
-                    break;
-                case MatchingColumnsControl mcc:
-                    mcc.PropertyChanged -= ValueChanged;
-                    break;
-                case MatchingDbColumnsControl mdbcc:
-                    mdbcc.PropertyChanged -= ValueChanged;
-                    break;
-                case CallParametersControl cpc:
-                    cpc.PropertyChanged -= ValueChanged;
-                    break;
-                case CatalogParametersControl cpc:
-                    cpc.PropertyChanged -= ValueChanged;
-                    break;
-                case TableauFlowParametersControl tcfpc:
-                    tcfpc.PropertyChanged -= ValueChanged;
-                    break;
-                case MorphServerTaskParametersControl mstpc:
-                    mstpc.PropertyChanged -= ValueChanged;
-                    break;
-                case IssueAttachmentsEditor iae:
-                    iae.RemoveAttachmentsChanged(ValueChanged);
                     break;
                 case TableSourceSelector tss:
                     tss.ValueChanged -= ValueChanged;
@@ -577,9 +478,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case MissableItemComboBox micb:
                     micb.SelectionChanged -= ValueChanged;
-                    break;
-                case InputFileEditor ife:
-                    ife.Changed -= ValueChanged;
                     break;
                 case CallableUnitDefinitionControl cudc:
                     cudc.PropertyChanged -= ValueChanged;
@@ -601,12 +499,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case TableListModel tlm:
                     tlm.SelectedItemChanged -= ValueChanged;
-                    break;
-                case ServerTaskEditor ste:
-                    ste.ConfigurationChanged -= ValueChanged;
-                    break;
-                case QlikTaskPicker qtp:
-                    qtp.RemoveChangedHandler(ValueChanged);
                     break;
                 case QlikCloudAppSelector qcas:
                     qcas.SelectionChanged -= ValueChanged;
@@ -631,9 +523,6 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case TypifiedTextPairCollectionControl ttpcc:
                     ttpcc.PropertyChanged -= ValueChanged;
                     break;
-                case NameTextPairCollectionControl nomtcc:
-                    nomtcc.PropertyChanged -= ValueChanged;
-                    break;
                 case HttpHeaderCollectionControl hhcc:
                     hhcc.PropertyChanged -= ValueChanged;
                     break;
@@ -646,47 +535,22 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterizedTextControl ptc:
                     ptc.TextChanged -= TextValueChanged;
                     break;
-                case ImportODataEditor iode:
-                    iode.RemoveStateChanged(ValueChanged);
-                    break;
                 case PowerBiWorkspaceEditor pbwe:
                     pbwe.WorkspaceChanged -= ValueChanged;
                     break;
                 case DatasetControl dsc:
-                    dsc.DataChanged -= ValueChanged;
-                    break;
-                case PowerBiCommandExportReportToFileControl pcerf:
-                    pcerf.PropertyChanged -= ValueChanged;
+                    dsc.DatasetChanged -= ValueChanged;
                     break;
                 case PowerBiImportView pbiv:
                     pbiv.RemoveChangedHandler(ValueChanged);
-                    break;
-                case SalesforceQueryPage sqp:
-                    sqp.QueryChanged -= ValueChanged;
-                    break;
-                case ColumnMappingView cmv:
-                    cmv.RemoveMappingChanged(ValueChanged);
-                    break;
-                case ColumnSelectionView csv:
-                    csv.RemoveChangeListener(ValueChanged);
                     break;
                 case CatalogAssetEditor cae:
                     cae.ValueChanged -= ValueChanged;
                     cae.TypeChanged -= ValueChanged;
                     break;
-                case TeamsBotChannelEditor tbce:
-                    tbce.RemoveChannelChangedHandler(ValueChanged);
-                    tbce.RemoveModeChangedHandler(ValueChanged);
-                    break;
                 case SlackChannelSelectionControl scsc:
                     scsc.RemoveChannelSelectionChanged(ValueChanged);
                     scsc.RemoveSelectionTypeChanged(ValueChanged);
-                    break;
-                case ServiceNowColumnMappingEditor sncme:
-                    sncme.RemoveChanged(ValueChanged);
-                    break;
-                case ImportServiceNowCommandTableControl iscmdtblc:
-                    iscmdtblc.PropertyChanged -= ValueChanged;
                     break;
                 // Removes the verdict handler and walks the Border child only, matching the path
                 // used in subscribe.
