@@ -451,7 +451,7 @@ internal partial class ServerLinkControl
             // A credential-less login or an anonymous session leaves nothing to persist, so any
             // earlier persisted session for this server is removed instead of kept.
             if (credentials.Type == ServerCredentialsContainer.CredentialType.None ||
-                session is AnonymousSession)
+                session is { IsAnonymous: true })
             {
                 // no session to persist
                 ServerConnections.GetSessionRepository().DeletePersistedSession(serverId);

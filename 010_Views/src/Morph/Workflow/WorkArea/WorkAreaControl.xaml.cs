@@ -3777,7 +3777,7 @@ namespace Morph.Workflow.WorkArea
       var tblCtl = MaximizedTableControl;
       if (tblCtl != null)
       {
-        AnalysisPanel.OnLoaded();
+        AnalysisPanel.CloseAll();
         WpfUtil.SetVisibility(false, bdrAnalysis, splitterAnalysis);
         // The row goes back to Auto height with no minimum, undoing the 200-pixel minimum set in
         // SetUpAnalysisLayout.
