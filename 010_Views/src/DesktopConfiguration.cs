@@ -210,6 +210,26 @@ namespace Morph
             yield return (nameof(CellProfilerWindowLocationAndSize), CellProfilerWindowLocationAndSize);
         }
 
+        /// <summary>
+        /// Puts the plain window placements back to the defaults a new configuration holds; the main window's only when
+        /// asked (the preferences dialog resets the dialogs' placements).
+        /// </summary>
+        public void ResetWindowLocationsAndSizes(bool includeMainWindow)
+        {
+            var defaults = new DesktopConfiguration().LocationsAndSizes().ToDictionary(x => x.Name, x => x.Value);
+            foreach (var (name, value) in LocationsAndSizes())
+            {
+                if (!includeMainWindow && name == nameof(MainWindowLocationAndSize))
+                {
+                    continue;
+                }
+                value.Left = defaults[name].Left;
+                value.Top = defaults[name].Top;
+                value.Width = defaults[name].Width;
+                value.Height = defaults[name].Height;
+            }
+        }
+
         #endregion
 
         #region Read and save

@@ -61,6 +61,16 @@ namespace Morph
         public static FavoriteProjectsManager FavoriteProjectsManager { get; private set; }
 
         /// <summary>
+        /// Puts the saved window placements back to their defaults and saves the configuration (the preferences
+        /// dialog's reset of the dialog positions passes false: the main window keeps its placement).
+        /// </summary>
+        public static void ResetWindowLocationsAndSizes(bool includeMainWindow)
+        {
+            Configuration.ResetWindowLocationsAndSizes(includeMainWindow);
+            SaveConfiguration();
+        }
+
+        /// <summary>
         /// Saves the configuration; a failure is shown and logged (HandleException), the settings in memory stay.
         /// </summary>
         public static void SaveConfiguration()

@@ -299,6 +299,33 @@ namespace Morph
             OpenPage("https://developer.microsoft.com/microsoft-edge/webview2/");
         }
 
+        /// <summary>
+        /// Opens the user community that the about dialog, the help center and the home screen link to: no page of its
+        /// own is named, so the user guide (as OpenDescribeExpressionsHelpPage).
+        /// </summary>
+        public static void OpenCommunity()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the maker's LinkedIn page that the about dialog, the help center and the home screen link to: no page of
+        /// its own is named, so the user guide.
+        /// </summary>
+        public static void OpenLinkedInPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the tutorial on expressions that the expression dialog's tutorial link shows: no page of its own is
+        /// named, so the user guide.
+        /// </summary>
+        public static void OpenExpressionsTutorial()
+        {
+            OpenHelp();
+        }
+
         #endregion
 
         #region Errors
