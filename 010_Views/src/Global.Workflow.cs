@@ -27,5 +27,11 @@ namespace Morph
         public static Module Module => WorkflowAppControl?.Module;
 
         public static Views.SidebarHost SideBar => WorkflowAppControl?.SideBar;
+
+        /// <summary>
+        /// The check for new versions that the main window runs when it is loaded (the daily automatic check) and from its
+        /// update command (the manual check).
+        /// </summary>
+        public static UpdateChecker2 UpdateChecker { get; } = new UpdateChecker2();
     }
 }

@@ -300,6 +300,15 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the page to download a new version from, which the update window's download link shows: no page of its
+        /// own is named, so the user guide.
+        /// </summary>
+        public static void OpenDownloadPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the user community that the about dialog, the help center and the home screen link to: no page of its
         /// own is named, so the user guide (as OpenDescribeExpressionsHelpPage).
         /// </summary>

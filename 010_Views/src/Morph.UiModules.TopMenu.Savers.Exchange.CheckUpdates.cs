@@ -31,7 +31,7 @@ internal sealed class UpdateChecker2
 	}
 
 	[System.Runtime.CompilerServices.SpecialName]
-	protected override Action GetDownloadPageAction()
+	protected override Action GetAutoUpdate()
 	{
 		return Global.OpenDownloadPage;
 	}

@@ -119,8 +119,8 @@ internal abstract class UpdateChecker3
             PlatformCatalog giteaInfoParser = new PlatformCatalog(infoString);
             info = giteaInfoParser.FindByArchitecture();
 
-            // Each mode uses its own version comparison. Any other mode leaves show false.
-            if (GetSettings().GetMode() == UpdateMode.OnStartup)
+            // Each mode uses its own version comparison (the bug-fix mode down to the build). Any other mode leaves show false.
+            if (GetSettings().GetMode() == UpdateMode.AutoBugFixes)
                 show = info.IsOlderThanApp();
             else if (GetSettings().GetMode() == UpdateMode.AutoNewVersions)
                 show = info.IsNewerThanApp();

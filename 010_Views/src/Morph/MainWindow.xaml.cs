@@ -50,7 +50,7 @@ namespace Morph
         // window
         private void window_Loaded(object sender, RoutedEventArgs e)
         {
-            Global.UpdateChecker.CheckOnStartupAndShowDialog();
+            Global.UpdateChecker.CheckForUpdates();
         }
 
         private void window_SizeChanged(object sender, SizeChangedEventArgs e)
@@ -253,7 +253,7 @@ namespace Morph
         {
             Loggers.Ui.Debug($"{nameof(this.CheckUpdates)} called");
 
-            Global.UpdateChecker.CheckAndShowDialog();
+            Global.UpdateChecker.ShowCheckUpdates();
         }
 
         #endregion
