@@ -77,7 +77,7 @@ internal sealed class ActionStateChange : WorkAreaAction
         var allInTable = table != null && _actions.All(a => a.Table == table);
         if (allInTable)
         {
-            if (table.State != TableState.Calculated)
+            if (!table.AllActionsCalculated)
             {
                 GetWorkArea().AnalysisMode = false;
             }
@@ -98,7 +98,7 @@ internal sealed class ActionStateChange : WorkAreaAction
         GetWorkArea().SideBar.UpdateForSelection();
         GetWorkArea().UpdateAnalysisView();
         if (GetWorkArea().ExtensionsMode)
-            GetWorkArea().ReportTabControl.UpdateNavigationListBox();
+            GetWorkArea().ReportTabControl.RefreshView();
     }
 
     public override string Description
