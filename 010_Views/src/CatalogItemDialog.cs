@@ -16,6 +16,7 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers;
+using ExtendedMorphSdk = Morph.DataDrivers.ExtendedMorphSdk;
 using Morph.FSContracts;
 using Views;
 
