@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.ModelDependencies;
@@ -37,9 +38,9 @@ internal abstract partial class DependencyConnectorBase
 	{
 		Action = action;
 		SetDependency(dependency);
-		// .Value throws if the dependency has no kind for this action, so a connector can only be
+		// First throws if the dependency has no kind for this action, so a connector can only be
 		// built for an action the dependency actually covers.
-		SetDependencyKind(GetDependency().GetDependencyKindByAction(Action).Value);
+		SetDependencyKind(GetDependency().UsedFrom.First(u => u.Action == Action).Kind);
 		SetTableControl(tableControl);
 		SetCanvas(GetGroupControl().canvas);
 		SetMetrics(metrics);
