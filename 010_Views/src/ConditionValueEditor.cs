@@ -241,7 +241,7 @@ internal sealed class ConditionValueEditor : UserControl
                 return label + ResourceStrings.ResolveString(548578393);
             }
         }
-        else if (mConditionValue.Type == ConditionValueType.List)
+        else if (mConditionValue.Type == ConditionValueType.FirstValue)
         {
             if (String.IsNullOrEmpty(label))
             {
@@ -280,7 +280,7 @@ internal sealed class ConditionValueEditor : UserControl
             mParameterComboBox.Focus();
             return;
         }
-        if (mConditionValue.Type == ConditionValueType.List)
+        if (mConditionValue.Type == ConditionValueType.FirstValue)
         {
             mListComboBox.Focus();
             return;
@@ -322,7 +322,7 @@ internal sealed class ConditionValueEditor : UserControl
     public void SetOptionValues(IEnumerable<String> itemSourceNames)
     {
         mItemSourceNames = itemSourceNames;
-        if (mConditionValue != null && mConditionValue.Type == ConditionValueType.List)
+        if (mConditionValue != null && mConditionValue.Type == ConditionValueType.FirstValue)
         {
             PopulateListComboBox();
         }
@@ -408,7 +408,7 @@ internal sealed class ConditionValueEditor : UserControl
                 }
                 else if (mTypeSelector.SelectedOptionText == mList)
                 {
-                    mConditionValue.Type = ConditionValueType.List;
+                    mConditionValue.Type = ConditionValueType.FirstValue;
                     mConditionValue.Value = mListText;
                 }
                 else if (mTypeSelector.SelectedOptionText == mNow)
@@ -567,7 +567,7 @@ internal sealed class ConditionValueEditor : UserControl
             {
                 return;
             }
-            if (mConditionValue.Type == ConditionValueType.List && mConditionValue.Value == mListText)
+            if (mConditionValue.Type == ConditionValueType.FirstValue && mConditionValue.Value == mListText)
             {
                 return;
             }
@@ -580,7 +580,7 @@ internal sealed class ConditionValueEditor : UserControl
             {
                 mConditionValue.Value = mParameterText;
             }
-            else if (mConditionValue.Type == ConditionValueType.List)
+            else if (mConditionValue.Type == ConditionValueType.FirstValue)
             {
                 mConditionValue.Value = mListText;
             }
@@ -680,7 +680,7 @@ internal sealed class ConditionValueEditor : UserControl
             mParameterComboBox.Initialize(mParameterText);
             mParameterComboBox.SelectionChanged += On_ParameterComboBox_SelectionChanged;
         }
-        else if (mConditionValue.Type == ConditionValueType.List)
+        else if (mConditionValue.Type == ConditionValueType.FirstValue)
         {
             WpfUtil.SetVisibility(true, mListComboBox);
             WpfUtil.SetVisibility(false,
@@ -746,7 +746,7 @@ internal sealed class ConditionValueEditor : UserControl
             {
                 mParameterText = mConditionValue.Value;
             }
-            else if (mConditionValue.Type == ConditionValueType.List)
+            else if (mConditionValue.Type == ConditionValueType.FirstValue)
             {
                 mListText = mConditionValue.Value;
             }
