@@ -105,11 +105,11 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
     public override void ShowProperties()
     {
         currentParameterView.ConditionValue = GetEqualsCondition().Value;
-        // A value is required only for SmallDateTime, DateTime and DateTime2 columns; a missing
-        // column means not required.
+        // A value is required only for date-with-time columns (DbColumnType.DateTime, which here
+        // also holds SQL Server's smalldatetime and datetime2); a missing column means not required.
         currentParameterView.SetRequired(GetEqualsCondition().Column != null && 
             HelperUtil.IsOneOf(GetEqualsCondition().Column.Type,
-                DbColumnType.SmallDateTime, DbColumnType.DateTime, DbColumnType.DateTime2));
+                DbColumnType.DateTime));
 
         EnableSelectButton();
     }
@@ -210,11 +210,11 @@ internal sealed class ConditionEqualsEditor : ConditionEditorBase
         // The dialog starts from the current value, with a Null condition shown as Cell.Nothing.
         Cell v = GetValueAsCell(GetEqualsCondition().Value);
 
-        // Only DateTime and DateTime2 get date formatting in the dialog; SmallDateTime falls back
-        // to General even though it is treated as a date when marking the value required.
+        // Only date-with-time columns get date formatting in the dialog (the format
+        // TypeConverter.DbColumnTypeToFormat gives them); every other column is shown unformatted.
         var tmp = (HelperUtil.IsOneOf(GetEqualsCondition().Column.Type, 
-                    DbColumnType.DateTime, DbColumnType.DateTime2) ?
-                        ColumnFormat.DateTime : ColumnFormat.General);
+                    DbColumnType.DateTime) ?
+                        ColumnFormat.DateDDMMMYYYYHHMMSS : ColumnFormat.NoFormat);
 
         // The pre-filter flag is passed by ref so the dialog can change it; it is written back to
         // the schema only when the dialog returns true.

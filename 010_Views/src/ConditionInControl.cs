@@ -116,11 +116,9 @@ internal sealed class ConditionInControl : ConditionEditorBase
         }
 
         var owner = Window.GetWindow(this);
-        // Date and DateTime columns are edited in date format; every other type is edited as a
-        // string.
-        var columnFormat = Condition().Column.Type.IsOneOf(DbColumnType.Date, DbColumnType.DateTime)
-            ? ColumnFormat.DateFormat
-            : ColumnFormat.StringFormat;
+        // Date and DateTime columns are edited in their date format; every other type is edited
+        // unformatted, as a string.
+        var columnFormat = Morph.CSContracts.DataConnectors.TypeConverter.DbColumnTypeToFormat(Condition().Column.Type);
 
         // The dialog edits a clone, so cancelling leaves the live token untouched.
         var toToken = (ConditionToken)GetConditionToken().Clone();
