@@ -64,6 +64,9 @@ public sealed class ReportPageDto
 
     [JsonProperty("displayName")]
     public string DisplayName { get; set; }
+
+    [JsonProperty("order")]
+    public int Order { get; set; }
 }
 
 /// <summary>
