@@ -123,7 +123,79 @@ public sealed class PowerBiUIHelper
         }, cancellationToken);
     }
 
-    private async Task<T> RunAsync<T>(Func<PowerBiClient, Common.Azure.IAzureAuthenticator, Task<T>> work, CancellationToken cancellationToken)
+    /// <summary>
+    /// The semantic model a report reads: its tables (INFO.TABLES()) with their columns (INFO.COLUMNS()),
+    /// hidden ones included.
+    /// </summary>
+    public Task<PowerBiSemanticModelDescriptor> GetSemanticModelDescriptorForReportAsync(WorkspaceId workspaceId, string reportName, CancellationToken cancellationToken)
+    {
+        return RunAsync(async (client, authenticator) =>
+        {
+            StringUtil.EnsureNonEmptyStringArgument(reportName, nameof(reportName));
+            var workspace = await ResolveWorkspaceAsync(client, authenticator, workspaceId, cancellationToken);
+            var reports = await GetResultOrFailAsync(client, authenticator,
+                c => c.ReportClient.GetReportsListAsync(workspace.WorkspaceGuid, cancellationToken), cancellationToken);
+            var report = SingleByName(reports?.Value, r => r.Name, reportName)
+                ?? throw new Exception($"Report '{reportName}' not found in workspace '{workspace.WorkspaceId}'.");
+            if (string.IsNullOrEmpty(report.DatasetId))
+                throw new Exception($"Report '{reportName}' reads no semantic model.");
+            var dataset = await GetResultOrFailAsync(client, authenticator,
+                c => c.DatasetClient.GetDatasetAsync(workspace.WorkspaceGuid, report.DatasetId, cancellationToken), cancellationToken);
+
+            var tablesQuery = PowerBiExecuteQueryRequestDto.FromDaxQuery(new DaxQuery.EvaluateInfoTables());
+            var tables = await GetResultOrFailAsync(client, authenticator,
+                c => c.DatasetClient.ExecuteQueryToDtoAsync<SemanticModelTableInfoDto>(workspace.WorkspaceGuid, report.DatasetId, tablesQuery, cancellationToken),
+                cancellationToken) ?? new List<SemanticModelTableInfoDto>();
+            var columnsQuery = PowerBiExecuteQueryRequestDto.FromDaxQuery(new DaxQuery.EvaluateInfoColumns());
+            var columns = await GetResultOrFailAsync(client, authenticator,
+                c => c.DatasetClient.ExecuteQueryToDtoAsync<SemanticModelColumnInfoDto>(workspace.WorkspaceGuid, report.DatasetId, columnsQuery, cancellationToken),
+                cancellationToken) ?? new List<SemanticModelColumnInfoDto>();
+
+            var descriptor = new PowerBiSemanticModelDescriptor { Id = report.DatasetId, Name = dataset?.Name ?? string.Empty };
+            foreach (var table in tables)
+            {
+                descriptor.Tables.Add(new PowerBiTableDescriptor
+                {
+                    Id = (int)table.Id,
+                    Name = table.Name,
+                    Columns = columns.Where(col => col.TableId == table.Id).Select(col => new PowerBiColumnDescriptor
+                    {
+                        Id = (int)col.Id,
+                        TableId = (int)col.TableId,
+                        Name = string.IsNullOrEmpty(col.ExplicitName) ? col.InferredName ?? string.Empty : col.ExplicitName,
+                        IsHidden = col.IsHidden,
+                        ExplicitDataType = ToColumnType(col.ExplicitDataType),
+                        InferredDataType = ToColumnType(col.InferredDataType)
+                    }).ToList()
+                });
+            }
+            return descriptor;
+        }, cancellationToken);
+    }
+
+    /// <summary>
+    /// The model's data type codes (String 2, Int64 6, Double 8, DateTime 9, Decimal 10, Boolean 11); the
+    /// others (Automatic, Binary, Variant, Unknown) are Unknown.
+    /// </summary>
+    private static PowerBiColumnType ToColumnType(int dataType)
+    {
+        return dataType switch
+        {
+            2 => PowerBiColumnType.String,
+            6 => PowerBiColumnType.Int64,
+            8 => PowerBiColumnType.Double,
+            9 => PowerBiColumnType.DateTime,
+            10 => PowerBiColumnType.Decimal,
+            11 => PowerBiColumnType.Boolean,
+            _ => PowerBiColumnType.Unknown
+        };
+    }
+
+    /// <summary>
+    /// Signs in from the connector and runs the requests on one client (PowerBiAssetDriver runs its own
+    /// lists through it too).
+    /// </summary>
+    internal async Task<T> RunAsync<T>(Func<PowerBiClient, Common.Azure.IAzureAuthenticator, Task<T>> work, CancellationToken cancellationToken)
     {
         cancellationToken.ThrowIfCancellationRequested();
         using var authenticator = PowerBiAuthenticator.BuildFrom(dataConnector);
@@ -135,7 +207,7 @@ public sealed class PowerBiUIHelper
     /// <summary>
     /// An expired token is renewed once and the request repeated; any other failure is thrown.
     /// </summary>
-    private static async Task<T> GetResultOrFailAsync<T>(PowerBiClient client, Common.Azure.IAzureAuthenticator authenticator,
+    internal static async Task<T> GetResultOrFailAsync<T>(PowerBiClient client, Common.Azure.IAzureAuthenticator authenticator,
         Func<PowerBiClient, Task<ApiResult<T>>> request, CancellationToken cancellationToken)
     {
         var result = await request(client);
@@ -170,7 +242,7 @@ public sealed class PowerBiUIHelper
         return groups.Values.ToList();
     }
 
-    private static async Task<ResolvedWorkspaceId> ResolveWorkspaceAsync(PowerBiClient client, Common.Azure.IAzureAuthenticator authenticator,
+    internal static async Task<ResolvedWorkspaceId> ResolveWorkspaceAsync(PowerBiClient client, Common.Azure.IAzureAuthenticator authenticator,
         WorkspaceId workspaceId, CancellationToken cancellationToken)
     {
         switch (workspaceId ?? throw new ArgumentNullException(nameof(workspaceId)))

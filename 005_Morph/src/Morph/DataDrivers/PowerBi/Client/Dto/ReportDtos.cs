@@ -43,6 +43,10 @@ public sealed class ReportMetadataDto
 
     [JsonProperty("embedUrl")]
     public string EmbedUrl { get; set; }
+
+    /// <summary>The semantic model (dataset) the report reads.</summary>
+    [JsonProperty("datasetId")]
+    public string DatasetId { get; set; }
 }
 
 /// <summary>
