@@ -11,6 +11,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
+using Morph.DataDrivers.PowerBi;
 using Morph.DataDrivers.PowerBi.Model;
 using Morph.Wpf.Common.Utils;
 
