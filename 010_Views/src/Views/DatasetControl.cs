@@ -158,7 +158,7 @@ namespace Views
 			{
 				// Resolves the selection against the module parameters and the meta dataset; an
 				// empty result is reported and null returned.
-				var v	= dataConnectorView.TypifiedText.GetTextValue(Module.Parameters, GetMetaDataset(), false);
+				var v	= dataConnectorView.TypifiedText.GetTextValue(Morph.Global.Module.Parameters, GetMetaDataset(), false);
 
 				if (string.IsNullOrEmpty(v))
 				{
