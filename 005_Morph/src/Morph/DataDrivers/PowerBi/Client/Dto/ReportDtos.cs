@@ -43,6 +43,10 @@ public sealed class ReportMetadataDto
 
     [JsonProperty("embedUrl")]
     public string EmbedUrl { get; set; }
+
+    /// <summary>The semantic model (dataset) the report reads.</summary>
+    [JsonProperty("datasetId")]
+    public string DatasetId { get; set; }
 }
 
 /// <summary>
@@ -64,6 +68,9 @@ public sealed class ReportPageDto
 
     [JsonProperty("displayName")]
     public string DisplayName { get; set; }
+
+    [JsonProperty("order")]
+    public int Order { get; set; }
 }
 
 /// <summary>
