@@ -126,8 +126,8 @@ namespace Views
 
             // Pass the current settings on to the new tab.
             item.SetViewSettings(this.GetItemOptions());
-            item.GetViewAdapter().SetLocation(this.GetSavedLocation());
-            item.GetViewAdapter().SetSize(this.GetSavedSize());
+            item.GetViewAdapter().SetChartDialogLocation(this.GetSavedLocation());
+            item.GetViewAdapter().SetCrossTableDialogLocation(this.GetSavedSize());
             this.AddChild(item);
 
             // Selecting the tab only after it has been added makes it the current tab for the Save
