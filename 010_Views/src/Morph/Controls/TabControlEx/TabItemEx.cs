@@ -132,8 +132,19 @@ namespace Morph.Controls.TabControlEx
 
         public bool IsEditing { get; private set; }
 
+        /// <summary>
+        /// Whether the title may be edited (a double click on it, or the tab control's rename); the catalog browser's
+        /// dataset tabs turn it off.
+        /// </summary>
+        public bool AllowEditing { get; set; } = true;
+
         public void StartEditing()
         {
+            if (!AllowEditing)
+            {
+                return;
+            }
+
             _titleEditor.Text = Title;
             _titleText.Visibility = Visibility.Collapsed;
             _titleEditor.Visibility = Visibility.Visible;
