@@ -91,6 +91,8 @@ namespace Views
                     ControlFactory.CreateImageButton(
                                 ResourceLoader.GetImage(IconResources.ITEM_REMOVE),
                                                                     LanguageResources.ChartSeriesListUserControl_Remove,
+                                null, null, 16, 16, null, null, null, true,
+                                HorizontalAlignment.Left, VerticalAlignment.Center, null,
                                 tag: series,
                                 clickHandler: removeButton_Handler
                         )
