@@ -3,7 +3,9 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 
-namespace Views;
+using Views;
+
+namespace Morph.Parameters;
 
 /// <summary>
 /// Interaction logic for FileOperationCommandContentsControl.xaml

@@ -366,7 +366,7 @@ namespace Morph.Parameters
           if (parameter is TextParameter)
              ctlParameterValue = new TextParameterEditor2();
           else if (parameter is FilePathParameter)
-             ctlParameterValue = new TextParameterEditor();
+             ctlParameterValue = new global::TextParameterEditor();
           else if (parameter is FolderPathParameter)
              ctlParameterValue = new ParameterTextBoxControl();
           else if (parameter is DateParameter)
