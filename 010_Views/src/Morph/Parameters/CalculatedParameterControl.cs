@@ -29,7 +29,7 @@ internal partial class CalculatedParameterControl
         // Resolve names lazily so the factory sees whatever collection is assigned later; it
         // yields null while Parameters is unset.
         this.etbValue.SetParameterFactory(name => this.Parameters?.FindByName(name));
-        this.cboNumberFormat.ItemsSource = ColumnFormatComboBox.AllCalculatedParameterFormats;
+        this.cboNumberFormat.ItemsSource = ColumnFormatComboBox.FormatNames;
 
         WpfUtil.SetVisibility(!onlyValue, this.tbValue, this.tbNumberFormat, this.cboNumberFormat);
         etbValue.Margin = onlyValue ? new Thickness(0) : new Thickness(0, 5, 0, 5);
@@ -133,7 +133,7 @@ internal partial class CalculatedParameterControl
 
     private void HandleExpressionChange()
     {
-        var error = Formula.getParseError(etbValue.Expression)?.Value;
+        var error = Morph.Engine.Expressions.Formula.getParseError(etbValue.Expression)?.Value;
         WpfUtil.SetVisibility(error != null, tbError);
         if (error != null)
             tbError.Text = error.Error;

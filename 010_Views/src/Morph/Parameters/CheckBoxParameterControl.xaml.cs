@@ -43,7 +43,7 @@ partial class CheckBoxParameterControl : ParameterEditor2
     public override void Apply()
     {
         CastedParameter!.ValueType = ValueType;
-        CastedParameter!.Value = BoolValue ? CheckBoxParameter.TrueValue : CheckBoxParameter.FalseValue;
+        CastedParameter!.Value = BoolValue ? Constants.CheckBoxParameter_True_OnText : Constants.CheckBoxParameter_False_OnText;
     }
 
     /// <summary>
@@ -108,13 +108,13 @@ partial class CheckBoxParameterControl : ParameterEditor2
     {
         get
         {
-            return cboValue.SelectedIndex == 1 ? CheckBoxParameter.TrueValue : CheckBoxParameter.FalseValue;
+            return cboValue.SelectedIndex == 1 ? Constants.CheckBoxParameter_True_OnText : Constants.CheckBoxParameter_False_OnText;
         }
 
         set
         {
             // Any string other than TrueValue, including null, shows as Unchecked.
-            cboValue.SelectedIndex = value == CheckBoxParameter.TrueValue ? 1 : 0;
+            cboValue.SelectedIndex = value == Constants.CheckBoxParameter_True_OnText ? 1 : 0;
         }
     }
 

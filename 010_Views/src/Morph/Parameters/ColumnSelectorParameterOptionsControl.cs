@@ -17,7 +17,7 @@ internal partial class ColumnSelectorParameterOptionsControl
 
         // A null exclusion offers every ColumnSelectorParameterMode as an option.
         this.rsMode.SetEnumOptionsExcept<ColumnSelectorParameterMode>(null);
-        this.ctlSeparator.SetSeparatorTypes(new[] { TextSeparatorType.Comma, TextSeparatorType.Pipe, TextSeparatorType.Space, TextSeparatorType.Tab, TextSeparatorType.CustomText });
+        this.ctlSeparator.SetSeparatorTypes(new[] { TextSeparatorType.Comma, TextSeparatorType.Pipe, TextSeparatorType.Space, TextSeparatorType.Tab, TextSeparatorType.Custom });
     }
 
     public ColumnSelectorParameter CastedParameter => this.GetParameter() as ColumnSelectorParameter;
@@ -39,7 +39,7 @@ internal partial class ColumnSelectorParameterOptionsControl
     {
         // Only the separator is validated, even when it is hidden because the mode is not
         // Separator.
-        if (!this.ctlSeparator.TryValidate(null))
+        if (!this.ctlSeparator.Validate(null))
         {
             return false;
         }
@@ -48,7 +48,7 @@ internal partial class ColumnSelectorParameterOptionsControl
 
     void SetAvailabilityOfControls()
     {
-        WpfUtil.SetVisibility(this.Mode == ColumnSelectorParameterMode.Separator, ctlSeparator, tbValueSeparator);
+        WpfUtil.SetVisibility(this.Mode == ColumnSelectorParameterMode.MultipleColumnSelector, ctlSeparator, tbValueSeparator);
     }
 
     public override bool HasChanges(ParameterBase savedParameter)

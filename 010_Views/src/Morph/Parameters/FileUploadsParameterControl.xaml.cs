@@ -4,6 +4,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Parameters;
+using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Views;
 
@@ -21,7 +22,7 @@ partial class FileUploadsParameterControl : ParameterEditor2
     {
         InitializeComponent();
         // Only newline, tab and custom separators are offered.
-        ctlSeparator.SetSeparatorTypes(new[] { TextSeparatorType.New_line, TextSeparatorType.Tab, TextSeparatorType.Custom });
+        ctlSeparator.SetSeparatorTypes(new[] { TextSeparatorType.LineBreak, TextSeparatorType.Tab, TextSeparatorType.Custom });
         // The file list is display-only; Apply never writes files back.
         ctlFiles.SetReadOnly(true);
     }

@@ -414,7 +414,7 @@ namespace Morph.Parameters
             }
             else if (parameter is CalculatedParameter)
             {
-                valueEditor = new CalculatedParameterControl(checkedSyntax: false); // Allow parameters with prompting
+                valueEditor = new CalculatedParameterControl(onlyValue: false);
             }
             else if (parameter is CheckBoxParameter)
             {
