@@ -38,7 +38,7 @@ internal partial class ColumnSelectorParameterOptionsControl
     public override bool Validate(Action beforeMessageCallback = null)
     {
         // Only the separator is validated, even when it is hidden because the mode is not
-        // Separator.
+        // MultipleColumnSelector.
         if (!this.ctlSeparator.Validate(null))
         {
             return false;
