@@ -11,7 +11,7 @@ using Morph.CSContracts.Util;
 /// </summary>
 internal sealed class CheckBoxParameterEditor : ParameterEditorBase2
 {
-    private readonly Views.ColoredCheckBox toggleParameter;
+    private readonly Morph.Controls.CheckBoxEx toggleParameter;
     public CheckBoxParameterEditor()
     {
         // The same handler is passed for both check and uncheck, so every toggle writes the new
@@ -81,9 +81,9 @@ internal sealed class CheckBoxParameterEditor : ParameterEditorBase2
 
     public override void OnBrushChanged(Brush newBrush)
     {
-        toggleParameter.SetBackground(newBrush);
+        toggleParameter.SetCustomBackground(newBrush);
     }
-    public override void ChangeContent(string newContent)
+    public void ChangeContent(string newContent)
     {
         toggleParameter.Content = newContent;
     }
