@@ -13,7 +13,7 @@ internal sealed class ColumnSelectorEditor : ParameterEditorBase2
 {
     private ActionTextBox _textbox;
     private FilterSortHost _combobox;
-    private FieldSelector _fieldSelector;
+    private Morph.Controls.NameSelector.NameSelector _fieldSelector;
     private MetaDataset _prevMetaDataset;
 
     public ColumnSelectorEditor(MetaDataset prevMetaDataset)
@@ -54,7 +54,7 @@ internal sealed class ColumnSelectorEditor : ParameterEditorBase2
             }
             else
             {
-                this._fieldSelector = new FieldSelector();
+                this._fieldSelector = new Morph.Controls.NameSelector.NameSelector();
 
                 this._fieldSelector.SelectionChanged += (_, e) =>
                 {
@@ -68,7 +68,7 @@ internal sealed class ColumnSelectorEditor : ParameterEditorBase2
         }
         else
         {
-            this._textbox = ControlFactory.GetTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, OnTextChanged, false);
+            this._textbox = ControlFactory.CreateActionTextBox(null, null, 24, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, OnTextChanged, false);
             this.BuildLayout(true, this._textbox);
         }
     }
