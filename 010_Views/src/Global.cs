@@ -309,6 +309,62 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the tutorials that the help center, the help panel and the about console link to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenTutorials()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the maker's video channel that the help center links to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenYouTube()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the product's page that the about dialog and the about toolbar link to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenProductPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the server product's page that the help center links to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenServerPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the viewer product's page that the help center links to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenCSViewerPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the gateway product's page that the help center links to: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenGatewayPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
+        /// Opens the overview of the data catalog that the catalog browser's help link shows: no page of its own is named, so the user guide.
+        /// </summary>
+        public static void OpenCatalogOverviewPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the user community that the about dialog, the help center and the home screen link to: no page of its
         /// own is named, so the user guide (as OpenDescribeExpressionsHelpPage).
         /// </summary>
