@@ -4,10 +4,10 @@ using Morph.DataDrivers.BridaRen;
 using Morph.DataDrivers.BridaRen.Dto;
 using Morph.DataDrivers.BridaRen.Model;
 using Morph.DataDrivers.BridaRen.Models;
-using Morph.Engine.Licensing.Extensions;
 using Morph.Engine.Licensing.Types;
 using Morph.Licensing;
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Morph
@@ -31,7 +31,7 @@ namespace Morph
                 1)
             {
                 AccessKey = "TordaNix-Desktop-UEl8tXULiR6dufEB-s3VpD"
-            });
+            }, CancellationToken.None);
 
         public static async Task RequestTrialKey(string emailAddress, string firstName, string lastName)
         {
@@ -44,7 +44,7 @@ namespace Morph
                         FirstName = firstName,
                         LastName = lastName,
                         LicenseSignature = LicenseManager.GetSignature()
-                    });
+                    }, CancellationToken.None);
             }
             catch (DataValidationException e)
             {
@@ -64,11 +64,11 @@ namespace Morph
             {
                 using var client = await Connect();
                 // Any failure of the ping propagates before the subscription request is sent.
-                await client.PingAsync();
+                await client.PingAsync(CancellationToken.None);
                 await client.MaillistsSubscribe(new MaillistSubscribeRequestDto()
                     {
                         Email = emailAddress,
-                    });
+                    }, CancellationToken.None);
             }
             catch (DataValidationException e)
             {
@@ -86,7 +86,7 @@ namespace Morph
                 // Same validation rewrap as the other requests; the user's current UTC offset
                 // travels with the request.
                 using var client = await Connect();
-                await client.PingAsync();
+                await client.PingAsync(CancellationToken.None);
                 await client.RequestSalesCallbackAsync(new CustomerRequestSalesCallbackRequestDto()
                     {
                         Name = name,
@@ -94,8 +94,8 @@ namespace Morph
                         Email = email,
                         PhoneNumber = phone,
                         Message = message,
-                        UserTimeZone = DateTimeUtil.GetCurrentTimezoneUTC()
-                    });
+                        UserTimeZone = HelperUtil.FormatUtcOffset()
+                    }, CancellationToken.None);
             }
             catch (DataValidationException e)
             {
@@ -113,19 +113,20 @@ namespace Morph
             using var client = await Connect();
             return await new EmInAppPurchaseService(client).RequestOfferAsync(
                 email,
-                _GetCurrentLicenseKeyAttributes());
+                _GetCurrentLicenseKeyAttributes(),
+                CancellationToken.None);
         }
 
         public static async Task<PlaceOrderResult> PlaceOrder(PlaceOrderRequest request)
         {
             using var client = await Connect();
-            return await new EmInAppPurchaseService(client).PlaceOrderAsync(request);
+            return await new EmInAppPurchaseService(client).PlaceOrderAsync(request, CancellationToken.None);
         }
 
         public static async Task<PurchasedLicenseResult> DownloadPurchasedLicense(PlaceOrderResult placedOrder)
         {
             using var client = await Connect();
-            return await new EmInAppPurchaseService(client).DownloadPurchasedLicenseAsync(placedOrder);
+            return await new EmInAppPurchaseService(client).DownloadPurchasedLicenseAsync(placedOrder, CancellationToken.None);
         }
 
         public static async Task<FallbackEmailModel> BuildFallbackEmail(
@@ -147,7 +148,7 @@ namespace Morph
         {
             using var client = await Connect();
             var request = NewRecommendationRequestDto.FromModel(model);
-            await client.SubmitNewRecommendation(request);
+            await client.SubmitNewRecommendation(request, CancellationToken.None);
         }
 
         private static LicenseKeyAttributes _GetCurrentLicenseKeyAttributes()

@@ -15,7 +15,7 @@ using Morph.DataDrivers.BridaRen.Models;
 /// An injected HttpClient is used as is and skips InitializeBridaRenClient, so it must already
 /// carry its base address and auth headers.
 /// </summary>
-public class BridaRenWebApiClient(
+public partial class BridaRenWebApiClient(
     BridaRenConnectionOptions connectionOptions,
     BridaRenSession session,
     HttpClient httpClientForInjection = default) : IBridaRenWebApiClient
@@ -32,7 +32,7 @@ public class BridaRenWebApiClient(
         var httpClient = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
         // Relative paths such as "windows/login/offer" resolve against this address, which usually
         // needs a trailing slash to keep its last path segment.
-        httpClient.BaseAddress = new Uri(connectionOptions.BaseApiUrl);
+        httpClient.BaseAddress = connectionOptions.ServerEndpoint;
         httpClient.DefaultRequestHeaders.Accept.Add(
             new MediaTypeWithQualityHeaderValue("application/json")); //ACCEPT header
         // The token is captured once. A session renewed later does not reach an existing client.
@@ -164,16 +164,16 @@ public class BridaRenWebApiClient(
     }
 
     /// <summary>
-    /// Guid formatting produces only hex digits and hyphens, so the query value needs no escaping.
+    /// The purchase session id is the string the order placement returned, escaped for the query.
     /// </summary>
     public async Task<DownloadContentLicenseResultDto> ContentDeliveryDownloadLicenseAsync(
-        Guid purchaseSessionId,
+        string purchaseSessionId,
         CancellationToken cancellationToken)
     {
         using var response =
             await httpClient
                 .GetAsync(
-                    $"content/delivery/download-license?purchase-session-id={purchaseSessionId}", 
+                    $"content/delivery/download-license?purchase-session-id={Uri.EscapeDataString(purchaseSessionId)}", 
                     cancellationToken);
         if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
         {
@@ -201,5 +201,13 @@ public class BridaRenWebApiClient(
         // ResultType is checked by the caller. This method does not validate the payload.
         var downloadLicenseResultDto = JsonSerializer.Deserialize<DownloadContentLicenseResultDto>(responseContent, JsonHelper.GetCommonOptions());
         return downloadLicenseResultDto;
+    }
+
+    /// <summary>
+    /// Releases the HTTP client; every helper call builds its own client and disposes it.
+    /// </summary>
+    public void Dispose()
+    {
+        httpClient.Dispose();
     }
 }

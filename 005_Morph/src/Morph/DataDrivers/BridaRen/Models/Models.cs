@@ -67,5 +67,11 @@ namespace Morph.DataDrivers.BridaRen.Models
   /// </summary>
   public class BridaRenSession
   {
+    /// <summary>
+    /// The scheme and token of the Authorization header the client sends.
+    /// </summary>
+    public string TokenType { get; set; }
+
+    public string AccessToken { get; set; }
   }
 }
