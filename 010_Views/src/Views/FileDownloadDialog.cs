@@ -8,7 +8,7 @@ using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileManager.Progress;
-using Morph.Global;
+using static Morph.Global;
 using Morph.Wpf.Common.Utils;
 
 namespace Views

@@ -109,7 +109,7 @@ namespace Views {
             return this.conflictOptions.GetSelectedEnum<OnUploadedFileExists>();
         }
         
-        private void UpdateFileName(FilePreview preview) {
+        private void UpdateFileName(PreviewHeader preview) {
             // An empty file name, for example from a path that ends in a separator, clears both
             // preview texts.
             string fileName = FileSystemUtil.SafeGetFileName(this.GetPath());

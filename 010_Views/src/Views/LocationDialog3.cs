@@ -16,8 +16,8 @@ namespace Views
         internal System.Windows.Controls.TextBlock PathLabel;
         internal ActionTextBox NameBox;
         internal System.Windows.Controls.Grid ResultGrid;
-        internal MessageTextPanel ResultMessage;
-        internal OptionsPanel OptionsView;
+        internal PreviewHeader ResultMessage;
+        internal ProgressPanel OptionsView;
         internal ConflictChoiceDialog ConflictPanel;
         internal StyledImageTile StatusTile;
         internal System.Windows.Controls.Button DefaultButton;
@@ -190,10 +190,10 @@ namespace Views
                     ResultGrid = (System.Windows.Controls.Grid)target;
                     return;
                 case 5:
-                    ResultMessage = (MessageTextPanel)target;
+                    ResultMessage = (PreviewHeader)target;
                     return;
                 case 6:
-                    OptionsView = (OptionsPanel)target;
+                    OptionsView = (ProgressPanel)target;
                     return;
                 case 7:
                     ConflictPanel = (ConflictChoiceDialog)target;

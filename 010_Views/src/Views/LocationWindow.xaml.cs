@@ -128,7 +128,7 @@ namespace Views
             ApplyProgress(ProgressStatus, counters);
         }
 
-        private void CustomizeFileNameBox(FilePreviewPanel fileNameControl)
+        private void CustomizeFileNameBox(PreviewHeader fileNameControl)
         {
             string fileName = FileSystemUtil.SafeGetFileName(GetFileName());
             fileNameControl.ShowImages(ResourceStrings.ResolveString(548518056), 7);
