@@ -114,13 +114,13 @@ internal sealed class TypifiedNumberEditor : PopupToggleButton
     }
 
     /// <summary>
-    /// Picking a preset counts as the Local type. It stores the preset as Value and raises
+    /// Picking a preset counts as the Number type. It stores the preset as Value and raises
     /// SelectionChanged rather than ValueChanged, so listeners can tell a preset pick from a plain
     /// radio change.
     /// </summary>
     private void CloudOptionSelectorOnItemClicked(object sender, ObjectEventArgs e)
     {
-        SetSelectedType(TypifiedNumberType.Local);
+        SetSelectedType(TypifiedNumberType.Number);
         // The cast succeeds because SetChoices stores each item's payload as a boxed decimal.
         Value = (decimal?)e.Object;
 
@@ -185,23 +185,23 @@ internal sealed class TypifiedNumberEditor : PopupToggleButton
     public TypifiedNumberType GetSelectedType()
     {
         if (LocalOptionRadio.IsChecked!.Value)
-            return TypifiedNumberType.Local;
+            return TypifiedNumberType.Number;
 
         if (HttpOption.IsChecked!.Value)
-            return TypifiedNumberType.Http;
+            return TypifiedNumberType.Parameter;
 
-        return TypifiedNumberType.Ftp;
+        return TypifiedNumberType.FirstValue;
     }
 
     /// <summary>
-    /// Any value other than Local or Http checks the third radio, whether or not it is currently
+    /// Any value other than Number or Parameter checks the third radio, whether or not it is currently
     /// visible.
     /// </summary>
     public void SetSelectedType(TypifiedNumberType option)
     {
-        if (option == TypifiedNumberType.Local)
+        if (option == TypifiedNumberType.Number)
             LocalOptionRadio.IsChecked = true;
-        else if (option == TypifiedNumberType.Http)
+        else if (option == TypifiedNumberType.Parameter)
             HttpOption.IsChecked = true;
         else
             FtpOption.IsChecked = true;

@@ -42,6 +42,15 @@ namespace Views
             this.location = value;
         }
 
+        /// <summary>
+        /// The choice offered under the folder-exists options; the upload reads it as its own
+        /// (the two enums hold the same choices under the same descriptions).
+        /// </summary>
+        public OnUploadedFolderExists GetConflictOption()
+        {
+            return this.ConflictOptions.GetSelectedEnum<OnUploadedFolderExists>();
+        }
+
         public string GetDestinationPath()
         {
             return this.folderPath;

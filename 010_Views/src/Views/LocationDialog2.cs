@@ -16,8 +16,9 @@ namespace Views {
         
         public LocationDialog2() {
             this.InitializeComponent();
-            // Merge is left out of the conflict choices offered for uploads.
-            this.conflictOptions.SetEnumOptionsExcept<OnUploadedFileExists>(new OnUploadedFileExists[] { OnUploadedFileExists.Merge });
+            // Merge was left out of the conflict choices offered for uploads; this version's
+            // choices hold no merge, so none is left out.
+            this.conflictOptions.SetEnumOptionsExcept<OnUploadedFileExists>(null);
             this.statusText.AddCopyButton(default(Thickness?), false);
         }
         

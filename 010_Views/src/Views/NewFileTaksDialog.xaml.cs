@@ -25,8 +25,9 @@ namespace Views
         {
             InitializeComponent();
 
-            // Leaves out the option to store the upload under a new unique name.
-            conflictOptions.SetEnumOptionsExcept(new[] { OnUploadedFileExists.NewWithUniqueName });
+            // The option to store the upload under a new unique name was left out; this version's
+            // choices hold no such option, so none is left out.
+            conflictOptions.SetEnumOptionsExcept<OnUploadedFileExists>(null);
 
             errorTile.AddCopyButton(null, false);
         }

@@ -51,7 +51,7 @@ namespace Views
 
             // GenerateError is left out, so the user can choose only policies that resolve
             // existing files without failing the upload.
-            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.GenerateError });
+            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.Fail });
 
             // Checking the radio raises OnDataConnectorModeChecked, which starts the first
             // partition query while the window is still being constructed.
@@ -70,6 +70,11 @@ namespace Views
         public List<string> GetSelectedPaths()
         {
             return _selectedPaths;
+        }
+
+        public OnUploadedFileExists GetConflictOption()
+        {
+            return ConflictPolicy.GetSelectedEnum<OnUploadedFileExists>();
         }
 
         public void SetSelectedPaths(List<string> selectedPaths)
@@ -238,9 +243,9 @@ namespace Views
             try
             {
                 Partition[] partitions;
-                // Local file locations list partitions without a connector, while every other type
+                // Server link locations list partitions without a connector, while every other type
                 // queries through the selected DataConnector.
-                if (locationType.Value == LocationType.File)
+                if (locationType.Value == LocationType.ServerLink)
                 {
                     partitions =
                         await FileManagerEngineProvider
