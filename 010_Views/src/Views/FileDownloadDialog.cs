@@ -49,11 +49,11 @@ namespace Views
 
             if (GetFilePaths().Count > 1)
             {
-                OutputLog.SetTexts(Local.Downloading_Files + ContractsUtil.QuantityString(GetFilePaths().Count, Morph.CSContracts.Localization.Local.Files), string.Empty);
+                OutputLog.SetTexts(Localizer.Localize("Downloading files ") + ContractsUtil.QuantityString(GetFilePaths().Count, Localizer.Localize("file")), string.Empty);
             }
             else
             {
-                OutputLog.SetTexts(Local.Downloading_File, GetFilePaths()[0]);
+                OutputLog.SetTexts(Localizer.Localize("Downloading file"), GetFilePaths()[0]);
             }
 
             // Falls back to MyDocuments when no working directory has been remembered.

@@ -2,6 +2,7 @@ namespace Views;
 
 using System.Collections.Generic;
 using System.Windows;
+using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Conflicts;
@@ -57,14 +58,14 @@ internal sealed partial class DownloadConflictWindow
     protected override void RunOnLoaded()
     {
         SourceLocationPanel.ShowLocation(Location);
-        StatusMessage.ShowImages(_("You are about to import the"), 7);
+        StatusMessage.ShowImages(Localizer.Localize("You are about to import the"), 7);
         if (GetPaths().Count > 1)
         {
-            StatusMessage.SetTexts(_("You are about to import the") + ContractsUtil.QuantityString(GetPaths().Count, "path"), string.Empty);
+            StatusMessage.SetTexts(Localizer.Localize("You are about to import the") + ContractsUtil.QuantityString(GetPaths().Count, "path"), string.Empty);
         }
         else
         {
-            StatusMessage.SetTexts(_("You are about to import the"), GetPaths()[0]);
+            StatusMessage.SetTexts(Localizer.Localize("You are about to import the"), GetPaths()[0]);
         }
 
         ResultLocationPanel.ShowLocation(GetLocation());

@@ -120,10 +120,10 @@ namespace Views
 
         private bool CheckSelections()
         {
-            // SaveCurrentDataConnector returning false stops the upload; the combo box is left to
+            // ValidateRequired returning false stops the upload; the combo box is left to
             // report the reason.
             if (GetLocationSource() == LocationSource.DataConnector
-                && !ConnectorComboBox.SaveCurrentDataConnector(ResourceStrings.ResolveString(548551038), null))
+                && !ConnectorComboBox.ValidateRequired(ResourceStrings.ResolveString(548551038), null))
             {
                 return false;
             }
@@ -309,7 +309,7 @@ namespace Views
 
                 // With no endpoint selected, the typed path is returned unchanged instead of
                 // opening a browser.
-                if (ConnectorComboBox.GetSelectedEndpointComboBoxItem() == null)
+                if (ConnectorComboBox.GetSelectedItem() == null)
                 {
                     return path;
                 }
@@ -499,8 +499,8 @@ namespace Views
             {
                 Open(
                     item.Location,
-                    item.GetListingState().GetPaths(),
-                    item.GetListingState().GetNames(),
+                    item.GetListingState().GetSelectedFilePaths(),
+                    item.GetListingState().GetSelectedFileNames(),
                     owner);
             }
         }
