@@ -8,7 +8,7 @@ using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.DataDrivers.FileManager.Locations;
 using Morph.DataDrivers.FileManager.Progress;
-using Morph.Global;
+using static Morph.Global;
 using Morph.Wpf.Common.Utils;
 
 namespace Views
@@ -49,11 +49,11 @@ namespace Views
 
             if (GetFilePaths().Count > 1)
             {
-                OutputLog.SetTexts(Local.Downloading_Files + ContractsUtil.QuantityString(GetFilePaths().Count, Morph.CSContracts.Localization.Local.Files), string.Empty);
+                OutputLog.SetTexts(Localizer.Localize("Downloading files ") + ContractsUtil.QuantityString(GetFilePaths().Count, Localizer.Localize("file")), string.Empty);
             }
             else
             {
-                OutputLog.SetTexts(Local.Downloading_File, GetFilePaths()[0]);
+                OutputLog.SetTexts(Localizer.Localize("Downloading file"), GetFilePaths()[0]);
             }
 
             // Falls back to MyDocuments when no working directory has been remembered.

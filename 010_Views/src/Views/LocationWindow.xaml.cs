@@ -128,7 +128,7 @@ namespace Views
             ApplyProgress(ProgressStatus, counters);
         }
 
-        private void CustomizeFileNameBox(FilePreviewPanel fileNameControl)
+        private void CustomizeFileNameBox(PreviewHeader fileNameControl)
         {
             string fileName = FileSystemUtil.SafeGetFileName(GetFileName());
             fileNameControl.ShowImages(ResourceStrings.ResolveString(548518056), 7);
@@ -335,7 +335,7 @@ namespace Views
                 Partition[] partitions;
                 // Server partitions are queried without a connector. Every other location type
                 // needs the selected DataConnector.
-                if (locationType == LocationType.Server)
+                if (locationType == LocationType.ServerLink)
                 {
                     partitions = await FileManagerEngineProvider.GetEngine().QueryPartitions(locationType.Value,
                                 _cancellationTokenSource.Token);

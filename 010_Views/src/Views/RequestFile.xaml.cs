@@ -51,7 +51,7 @@ namespace Views
 
             // GenerateError is left out, so the user can choose only policies that resolve
             // existing files without failing the upload.
-            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.GenerateError });
+            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.Fail });
 
             // Checking the radio raises OnDataConnectorModeChecked, which starts the first
             // partition query while the window is still being constructed.
@@ -70,6 +70,11 @@ namespace Views
         public List<string> GetSelectedPaths()
         {
             return _selectedPaths;
+        }
+
+        public OnUploadedFileExists GetConflictOption()
+        {
+            return ConflictPolicy.GetSelectedEnum<OnUploadedFileExists>();
         }
 
         public void SetSelectedPaths(List<string> selectedPaths)
@@ -115,10 +120,10 @@ namespace Views
 
         private bool CheckSelections()
         {
-            // SaveCurrentDataConnector returning false stops the upload; the combo box is left to
+            // ValidateRequired returning false stops the upload; the combo box is left to
             // report the reason.
             if (GetLocationSource() == LocationSource.DataConnector
-                && !ConnectorComboBox.SaveCurrentDataConnector(ResourceStrings.ResolveString(548551038), null))
+                && !ConnectorComboBox.ValidateRequired(ResourceStrings.ResolveString(548551038), null))
             {
                 return false;
             }
@@ -238,9 +243,9 @@ namespace Views
             try
             {
                 Partition[] partitions;
-                // Local file locations list partitions without a connector, while every other type
+                // Server link locations list partitions without a connector, while every other type
                 // queries through the selected DataConnector.
-                if (locationType.Value == LocationType.File)
+                if (locationType.Value == LocationType.ServerLink)
                 {
                     partitions =
                         await FileManagerEngineProvider
@@ -304,7 +309,7 @@ namespace Views
 
                 // With no endpoint selected, the typed path is returned unchanged instead of
                 // opening a browser.
-                if (ConnectorComboBox.GetSelectedEndpointComboBoxItem() == null)
+                if (ConnectorComboBox.GetSelectedItem() == null)
                 {
                     return path;
                 }
@@ -494,8 +499,8 @@ namespace Views
             {
                 Open(
                     item.Location,
-                    item.GetListingState().GetPaths(),
-                    item.GetListingState().GetNames(),
+                    item.GetListingState().GetSelectedFilePaths(),
+                    item.GetListingState().GetSelectedFileNames(),
                     owner);
             }
         }
