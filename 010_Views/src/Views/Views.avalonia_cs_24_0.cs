@@ -202,7 +202,7 @@ namespace Views {
             await this.client.CreateFolderAsync();
         }
         public void OpenSelectedItem() {
-            System.Tuple<string, bool> b = SearchDialog.Prompt(System.Windows.Window.GetWindow(this));
+            System.Tuple<string, bool> b = SearchAndReplaceDialog.Prompt(System.Windows.Window.GetWindow(this));
             if (b != null) {
                 this.SearchAsync(b.Item1, b.Item2);
             }
