@@ -8,6 +8,9 @@ internal static class Const
 
     public const string UpdatedObject = "Updated: {type} {name}";
 
+    /// <summary>The filter the server file browser gets by resource name (FileBrowserLauncher passes its name).</summary>
+    public const string QueryFilesFilterResource = nameof(QueryFilesFilterResource);
+
     /// <summary>The output file extensions (the report's PDF export).</summary>
     internal static class OData
     {
