@@ -16,6 +16,8 @@ namespace Morph
         private readonly LocationAndSize metricThresholdDialogSettings = new LocationAndSize("MetricThresholdDialog", 600, 450);
         // The placement of the dialog that opens a project from the catalog (OpenProjectFromCatalogDialog).
         private readonly LocationAndSize windowSettings = new LocationAndSize("OpenProjectFromCatalogDialog", 600, 450);
+        // The placement of the catalog's search dialog (SearchAndReplaceDialog, which the catalog page opens).
+        private readonly LocationAndSize searchDialogSettings = new LocationAndSize("SearchAndReplaceDialog", 600, 450);
         private readonly ComputationDialogSettings computationDialogSettings = new ComputationDialogSettings();
         // The placement of the window that adds a result to the catalog (AddCatalogItemWindow) and its column widths.
         private readonly MainWindowSettings2 settings = new MainWindowSettings2("AddCatalogItemWindow");
@@ -28,6 +30,8 @@ namespace Morph
         public LocationAndSize GetMetricThresholdDialogSettings() => metricThresholdDialogSettings;
 
         public LocationAndSize GetWindowSettings() => windowSettings;
+
+        public LocationAndSize GetSearchDialogSettings() => searchDialogSettings;
 
         public ComputationDialogSettings GetComputationDialogSettings() => computationDialogSettings;
 
@@ -55,6 +59,7 @@ namespace Morph
             FormatSpecifierWindow.Read(element);
             metricThresholdDialogSettings.Read(element);
             windowSettings.Read(element);
+            searchDialogSettings.Read(element);
             computationDialogSettings.Read(element);
             settings.Load(element);
             closeOnSuccess = XmlUtil.GetXElementBoolValue(element, "CloseOnSuccess", false);
@@ -71,6 +76,7 @@ namespace Morph
             FormatSpecifierWindow.Save(element);
             metricThresholdDialogSettings.Save(element);
             windowSettings.Save(element);
+            searchDialogSettings.Save(element);
             computationDialogSettings.Save(element);
             settings.Save9(element);
             config.Add(element);

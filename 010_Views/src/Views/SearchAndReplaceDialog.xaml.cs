@@ -1,4 +1,4 @@
-using Morph.Global.Configuration;
+using Morph;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -113,12 +113,12 @@ namespace Views
 
         private void ReadConfiguration()
         {
-            ConfigurationUtil.ReadWindowLocationAndSize(this, CatalogConfiguration.Instance);
+            ConfigurationUtil.ReadWindowLocationAndSize(this, Global.Configuration.CatalogConfiguration.GetSearchDialogSettings());
         }
 
         private void SaveConfiguration()
         {
-            ConfigurationUtil.SaveWindowLocationAndSize(this, CatalogConfiguration.Instance);
+            ConfigurationUtil.SaveWindowLocationAndSize(this, Global.Configuration.CatalogConfiguration.GetSearchDialogSettings());
         }
          
         /// <summary>
