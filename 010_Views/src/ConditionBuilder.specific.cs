@@ -153,6 +153,15 @@ internal abstract class ConditionBuilderBase : ConditionBuilder
         }
     }
 
+    /// <summary>
+    /// The query grid's keep and remove cell commands: a condition on the item's column that keeps
+    /// (keep true) or removes (keep false, the negated token) the rows holding the value.
+    /// </summary>
+    public void KeepRemoveValue(QueryBuilderItem item, string value, bool keep)
+    {
+        workArea.AddSimpleCondition(CreateConditionColumn(item), value, keep);
+    }
+
     public abstract void RefreshValues();
 
     public abstract void AddConditionFor(QueryBuilderItem item);

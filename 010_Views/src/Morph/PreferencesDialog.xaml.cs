@@ -272,7 +272,7 @@ internal partial class PreferencesDialog : DialogWindowBase
             if(autoProfileColumnChanged)
             {
                 Global.WorkArea.ColumnBar.HandleAutoProfileColumnChanged(AutoProfileColumn);
-                Global.ExplorerAppControl.UiService.SetAutoProfileColumn(AutoProfileColumn);
+                Global.ExplorerAppControl.CatalogBrowser.SetAutoProfileColumn(AutoProfileColumn);
             }
 
             // if the empty cell background has changed, refresh the table controls.

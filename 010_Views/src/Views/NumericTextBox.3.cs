@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
 
 namespace Views
 {
@@ -61,11 +62,83 @@ namespace Views
 
         public bool AllowDecimals { get; set; }
 
+        private bool showButtons = true;
+
+        private bool stepEnabled;
+
+        private RepeatButton upButton;
+
+        private RepeatButton downButton;
+
+        /// <summary>
+        /// Shows or hides the up and down buttons of the template.
+        /// </summary>
+        public bool ShowButtons
+        {
+            get { return showButtons; }
+            set
+            {
+                ApplyTemplate();
+
+                showButtons = value;
+
+                if (upButton != null)
+                {
+                    WpfUtil.SetVisibility(showButtons, upButton);
+                }
+
+                if (downButton != null)
+                {
+                    WpfUtil.SetVisibility(showButtons, downButton);
+                }
+            }
+        }
+
+        /// <summary>
+        /// With stepping enabled, a button or arrow key steps by 1, by 10 with Ctrl, by 100 with
+        /// Shift and by 1000 with Ctrl+Shift; disabled, it steps by Increment.
+        /// </summary>
+        public bool IsStepEnabled()
+        {
+            return stepEnabled;
+        }
+
+        public void SetStepEnabled(bool enabled)
+        {
+            stepEnabled = enabled;
+        }
+
+        private decimal GetIncrement()
+        {
+            if (!IsStepEnabled())
+            {
+                return Increment;
+            }
+
+            if (Keyboard.Modifiers == ModifierKeys.Control)
+            {
+                return new decimal(10);
+            }
+
+            if (Keyboard.Modifiers == ModifierKeys.Shift)
+            {
+                return new decimal(100);
+            }
+
+            if (Keyboard.Modifiers == (ModifierKeys.Control | ModifierKeys.Shift))
+            {
+                return new decimal(1000);
+            }
+
+            return 1;
+        }
+
         public bool IsRequired { get; set; }
 
         public override void OnApplyTemplate()
         {
             RepeatButton button = (RepeatButton)GetTemplateChild("PART_IncreaseNumericValue");
+            upButton = button;
 
             if (button != null)
             {
@@ -75,6 +148,7 @@ namespace Views
                   };
             }
             RepeatButton buttonDown = (RepeatButton)GetTemplateChild("PART_DecreaseNumericValue");
+            downButton = buttonDown;
             if(buttonDown != null)
             {
                 buttonDown.Click += delegate (object e, RoutedEventArgs v)
@@ -433,24 +507,24 @@ namespace Views
 
         private void increase()
         {
-            // With no Value, the new Value is Minimum plus Increment. It stays null when Minimum
+            // With no Value, the new Value is Minimum plus the increment. It stays null when Minimum
             // is null, and Maximum is not checked on this path.
             if (this.Value == null)
             {
-                this.Value = Minimum + Increment;
+                this.Value = Minimum + GetIncrement();
             }
             else
             {
                 if (Maximum != null)
                 {
-                    if (this.Value + Increment > Maximum)
+                    if (this.Value + GetIncrement() > Maximum)
                     {
                         this.Value = Maximum;
                         return;
                     }
                 }
 
-                this.Value += Increment;
+                this.Value += GetIncrement();
             }
         }
 
@@ -459,7 +533,7 @@ namespace Views
             // A null Value, or a step that would go below Minimum, snaps to Minimum. A null Value
             // with no Minimum stays null.
             if (Minimum != null && (
-                this.Value == null || this.Value - Increment < Minimum))
+                this.Value == null || this.Value - GetIncrement() < Minimum))
             {
                 this.Value = Minimum;
                 return;
@@ -467,7 +541,7 @@ namespace Views
 
             if (this.Value != null)
             {
-                this.Value -= Increment;
+                this.Value -= GetIncrement();
             }
         }
 
