@@ -302,6 +302,18 @@ namespace Views
         }
 
         /// <summary>
+        /// GetSelectedFilePaths under the name the upload window's opener reads (RequestFile), as
+        /// LocationItem.GetItemPaths hands them on.
+        /// </summary>
+        public List<string> GetPaths() => GetSelectedFilePaths();
+
+        /// <summary>
+        /// GetSelectedFileNames under the name the upload window's opener reads, in the order of
+        /// GetPaths.
+        /// </summary>
+        public List<string> GetNames() => GetSelectedFileNames();
+
+        /// <summary>
         /// Paths of every selected item, files and folders.
         /// </summary>
         public List<string> GetSelectedPaths()
