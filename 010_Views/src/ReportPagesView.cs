@@ -387,6 +387,16 @@ internal sealed class ReportPagesView : ReorderableTabControl
         SelectPageTab(FindPageTab(page));
     }
 
+    /// <summary>
+    /// Puts a deleted page back at the index it had (the undo of DeleteSelectedPage, which pushes the
+    /// page with that index) and selects it, as ReportPageAction.Restore does.
+    /// </summary>
+    public void SelectReportAtNodeIndex(ReportPage page, int nodeIndex)
+    {
+        InsertPage(page, nodeIndex);
+        SelectPage(page);
+    }
+
     internal ReportObject GetSelectedObject()
     {
         return GetSelectedDesigner()?.SelectedObject;
