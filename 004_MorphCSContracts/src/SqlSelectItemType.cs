@@ -17,6 +17,12 @@ namespace Morph.CSContracts
         /// Expression
         ///</summary>
         [Description("Expression")]
-        Expression
+        Expression,
+
+        ///<summary>
+        /// The name the query builder's result grid reads for an expression item (one that can always be
+        /// aggregated); declared after Expression so that Expression stays the name saved
+        ///</summary>
+        Condition = Expression
     }
 }

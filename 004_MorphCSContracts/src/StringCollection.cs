@@ -110,6 +110,24 @@ namespace Morph.CSContracts
         #endregion
 
         /// <summary>
+        /// The cells as the strings a list editor shows, one per cell (its content; Nothing gives an empty string).
+        /// </summary>
+        public static StringCollection FromCellSet(CellSet cells)
+        {
+            return new StringCollection(cells?.ToStrings());
+        }
+
+        /// <summary>
+        /// The typed-in strings as a cell set (the values of a manual "in" list). For a text column each string is
+        /// kept as text; otherwise each is read as Cell.New reads a typed-in value ("12.5" a Number, "" Nothing,
+        /// anything else Text), so number columns get number literals.
+        /// </summary>
+        public CellSet ToCellSet(bool asText)
+        {
+            return new CellSet(this.Select(item => asText ? Morph.FSContracts.Cell.ToText(item) : Morph.FSContracts.Cell.New(item)));
+        }
+
+        /// <summary>
         /// A copy of the strings with the same element name; handlers of this collection are not carried over.
         /// </summary>
         public StringCollection Clone()

@@ -74,6 +74,12 @@ internal sealed class DisplayOptions
     /// </summary>
     public DecimalSeparator GetDecimalSeparator() => GetNumberSeparator();
 
+    /// <summary>
+    /// The preferences dialog's "Run queries on open" (AutoRunQueries, kept in the auto-fit-columns slot) under the
+    /// name the query window reads it by: a new query builder query starts with auto preview (its AutoRunQuery) on.
+    /// </summary>
+    public bool GetEnableAutoPreviewOnQueryConnectorBuilderByDefault() => GetAutoFitColumns();
+
     /// <summary>The trace log preference (the preferences dialog names it CollectTraceLog): the run controller writes a trace log of each run.</summary>
     public bool WriteInfoLogEntries() => GetShowTotals();
 

@@ -288,6 +288,11 @@ internal sealed class WorkflowWindowManager {
   /// <summary>UpdateFilterColumnWidth under the name the work area calls after a column of its tables was resized.</summary>
   public void UpdateColumnMetadata(Morph.FSContracts.MetaColumn column) => UpdateFilterColumnWidth(column);
 
+  /// <summary>RefreshToolWindows under the name the action editor calls after it applied a step's properties or
+  /// note (the undo of that change, NavigationCommand, calls RefreshToolWindows): the cell profiler and the filter
+  /// column window show the step's output anew, or that it is not available until the step runs again.</summary>
+  public void UpdateEnabledStates() => RefreshToolWindows();
+
   /// <summary>After the work area added, removed or changed a table: the filter column window, the one tool window that shows the columns of the selected table, is refreshed.</summary>
   public void UpdateTableMetadata() => RefreshFilterColumn();
 

@@ -21,5 +21,12 @@ namespace Morph.CSContracts
         public const string DataConnectors_DCDialogBase_Error_Message = "An error occurred in the data connector dialog.";
         public const string DataConnectors_Dialog_ErrorCreatingDataConnector = "Error creating the data connector";
         public const string DataConnectors_Dialog_ErrorUpdatingDataConnector = "Error updating the data connector";
+
+        /// <summary>
+        /// Texts of the DuckDB connector editor: the title of the dialog in which a new database file is named, and the
+        /// message when that file cannot be created ({0}: the error's message).
+        /// </summary>
+        public const string SaveDatabaseFileDialogTitle = "Save Database File";
+        public const string CreatingDuckDbErrorMessage = "Error creating the DuckDB database file: {0}";
     }
 }

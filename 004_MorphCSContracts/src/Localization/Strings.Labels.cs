@@ -8,5 +8,8 @@ namespace Morph.CSContracts
         public const string Label_YouMustChooseADataset = nameof(Label_YouMustChooseADataset);
         public const string Label_NoFilters = nameof(Label_NoFilters);
         public const string Label_NoValuesForFilters = nameof(Label_NoValuesForFilters);
+
+        // The key of the filter panel's context menu item that turns the selected filter into steps of the workflow.
+        public const string MenuItem_AddAction = nameof(MenuItem_AddAction);
     }
 }

@@ -122,6 +122,18 @@ internal class GridHostControl: UserControl
     public void ClearSelection() => _virtualGrid.ClearFocus();
 
     /// <summary>
+    /// Moves to the cell of the given column in the focused row (the column header while no row is focused), as
+    /// the filter column window does when another column is picked in its list.
+    /// </summary>
+    public void SelectCell(int col) => SelectRange(col, GetActiveRow());
+
+    /// <summary>
+    /// What a right click at a cell (row -1: the column header) does before its menu opens: the focus moves
+    /// there and the column is selected, as the suggestions dialog does before it opens the column profile.
+    /// </summary>
+    public void RightClickColumnHandler(int col, int row) => SelectRange(col, row);
+
+    /// <summary>
     /// This returns whatever the grid reports from HasColumns. IsIdle below depends on it.
     /// </summary>
     public bool IsBusy() => _virtualGrid.HasColumns();

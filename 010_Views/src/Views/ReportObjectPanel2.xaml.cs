@@ -92,6 +92,15 @@ internal sealed partial class ReportObjectPanel2 : WorkAreaPanelBase
         }
     }
 
+    /// <summary>
+    /// Called by a hosted part after a property change that shows or hides some of its controls (the image part
+    /// swaps its preview and its "no image" text): the part's height is fitted again.
+    /// </summary>
+    public void HandlePropertyChanged()
+    {
+        this.UpdateContentHeight();
+    }
+
     private void PageButton_Click(object sender, RoutedEventArgs e)
     {
         this.ShowReportPage();

@@ -68,5 +68,15 @@ namespace Morph.DataDrivers.Hibc
         {
             return new DatasetImportDriver(cancellationToken).LoadDatasetFromFile(path, false).AnalysisView;
         }
+
+        /// <summary>
+        /// LoadAnalysisViewFromFile for a dataset file of the connection's space (its path in the space): the analysis
+        /// view stored in it, null when it holds none.
+        /// </summary>
+        public static async Task<Morph.CSContracts.Analysis.AnalysisView> LoadAnalysisViewFromServerAsync(IServerConnection connection, string path, CancellationToken cancellationToken)
+        {
+            var result = await new DatasetImportDriver(cancellationToken).LoadDatasetFromServerAsync(connection, path, false).ConfigureAwait(false);
+            return result.AnalysisView;
+        }
     }
 }

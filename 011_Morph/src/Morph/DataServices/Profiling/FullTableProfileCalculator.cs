@@ -106,6 +106,19 @@ namespace Morph.DataServices.Profiling
     public FullTableProfileCalculator() : base()
     {
     }
+
+    /// <summary>
+    /// A calculator of the profiles of every field of the dataset that reports the fields done every refreshPeriod
+    /// (the table metadata dialog gives 10 ms); Start begins the calculation.
+    /// </summary>
+    public FullTableProfileCalculator(Dataset dataset, TimeSpan refreshPeriod) : base()
+    {
+      this.refreshPeriod = refreshPeriod;
+      originalDataset = dataset;
+      profileCalculated = new FSharpEvent<ProfileCalculatedEventHandler, ProfileCalculatedEventArgs>();
+      totalCount = dataset.Fields.Length;
+      calculatedCount = 0;
+    }
     
     internal ValueTuple<bool, Field[]> sendProfilesOfCalculatedFields2<src>(src source, BlockingCollection<Field> blockingCollection)
     {

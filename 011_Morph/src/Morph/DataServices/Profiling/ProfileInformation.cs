@@ -18,6 +18,12 @@ namespace Morph.DataServices.Profiling
             this.calculatedCount = calculatedCount;
             this.totalCount = totalCount;
         }
+
+        /// <summary>The fields whose profile was calculated since the previous event.</summary>
+        public Field[] CalculatedFields => fields;
+
+        /// <summary>The number of fields profiled so far, this event's included.</summary>
+        public int CalculatedCount => calculatedCount;
     }
 
     [Serializable]
