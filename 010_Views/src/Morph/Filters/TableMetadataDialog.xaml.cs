@@ -3,6 +3,7 @@ using Morph.CSContracts.Configuration;
 using Morph.CSContracts.Util;
 using Morph.DataServices.Profiling;
 using Morph.FSContracts;
+using Morph.FSContracts.Profiling.Views;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -64,6 +65,23 @@ namespace Morph.Filters {
         private CancellationTokenSource _cts;
         #endregion
 
+
+        /// <summary>
+        /// The dialog over the dataset's fields, at the location and size saved under locationAndSize (none: the
+        /// default size). Its page names no handlers: the load, the filter box and the remove-all link are hooked here.
+        /// </summary>
+        public TableMetadataDialog(Dataset ds, LocationAndSize locationAndSize) {
+            InitializeComponent();
+            _ds = ds;
+            this.LocationAndSize = locationAndSize;
+            this.Width = DefaultWidth;
+            this.Height = DefaultHeight;
+            ReadSettings();
+
+            this.Loaded += window_Loaded;
+            ctlFilter.TextChanged += ctlFilter_TextChanged;
+            lnkRemoveAll.Click += lnkRemoveAll_Click;
+        }
 
         #region Public properties
 
