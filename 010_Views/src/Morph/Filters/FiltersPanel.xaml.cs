@@ -753,6 +753,36 @@ internal partial class FiltersPanel : UserControl
         await (FacetService?.SortDatasetByField(fieldIndex, sortOrder, token) ?? Task.CompletedTask);
     }
 
+    /// <summary>
+    /// Moves the keyboard focus to the first text box of the filters (the first filter's search or value box), as
+    /// the workflow editor does when it shows the filters panel beside the analysis objects. The panel has just been
+    /// made visible, so its layout is awaited first: a box that is not laid out yet takes no focus. Without filters,
+    /// or without a visible and enabled text box among them, the focus stays where it is.
+    /// </summary>
+    public async Task FocusFirstAnalysisTextBoxAsync()
+    {
+        await Dispatcher.InvokeAsync(UpdateLayout, System.Windows.Threading.DispatcherPriority.Loaded);
+        FindFirstTextBox(pnlFilters)?.Focus();
+    }
+
+    private static TextBox? FindFirstTextBox(DependencyObject parent)
+    {
+        for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+        {
+            DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+            if (child is TextBox textBox && textBox.IsVisible && textBox.IsEnabled)
+            {
+                return textBox;
+            }
+            TextBox? found = FindFirstTextBox(child);
+            if (found != null)
+            {
+                return found;
+            }
+        }
+        return null;
+    }
+
     ///////////////////////////////////////////////////
     #region Event handlers for the actual filter panel
     ///////////////////////////////////////////////////
