@@ -312,6 +312,16 @@ internal class GridHostControl: UserControl
         set => _virtualGrid.SetHeaderContextMenu(value);
     }
 
+    /// <summary>
+    /// The column header menu under the name the query builder's result grid sets in its page (the filter, sort,
+    /// aggregate and move commands of a column).
+    /// </summary>
+    public ContextMenu ColumnContextMenu
+    {
+        get => ColumnHeaderContextMenu;
+        set => ColumnHeaderContextMenu = value;
+    }
+
     public ContextMenu RowContextMenu
     {
         get => _virtualGrid.GetColumnContextMenu();

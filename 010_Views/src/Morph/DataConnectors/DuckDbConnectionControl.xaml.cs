@@ -1,3 +1,4 @@
+using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common;
