@@ -21,6 +21,8 @@ namespace Morph.CSContracts
         Clutter,
         Initialised,
         MaximizedForAnalysis,
+        // A table the navigation keeps in analysis mode when it is reached (after the last).
+        Temporary,
         // Minimized under the name the cross table view reads (the box shows its placeholder in place of the grid)
         Collapsed = Minimized
     }

@@ -586,7 +586,9 @@ namespace Morph.CSContracts
     {
         public const string FourSpaces = "    ";
     }
-    public enum DependencyKind { Inbound, Outbound, Command, Call, CallAndReturn, Read, Write, UseToDepend } // UseToDepend: an action takes another table as input (ModelDependencies' table and group dependencies)
+    public enum DependencyKind { Inbound, Outbound, Command, Call, CallAndReturn, Read, Write, UseToDepend, Source, Union, UnionTo, UnionFrom, Composite, ComposedOf, ModuleCallable } // UseToDepend: an action takes another table as input (ModelDependencies' table and group dependencies)
+    // The last seven (Source ... ModuleCallable) are the kinds the module diagram's
+    // dependency connectors draw (upper route, crossing, split, bars; a callable module's subtitle); this engine sets none of them yet.
     public enum DependencyType
     {
         [Description("Tables")] Tables,

@@ -16,6 +16,11 @@ namespace Morph.CSContracts
         ///<summary>
         /// First value of a named value
         ///</summary>
-        FirstValue
+        FirstValue,
+        // The names the number's type popup (TypifiedNumberEditor in 010 FileLocationTaskies.cs) reads for its
+        // three options: the typed or picked number, a parameter and a first value.
+        Local = Number,
+        Http = Parameter,
+        Ftp = FirstValue
     }
 }

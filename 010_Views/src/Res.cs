@@ -10,4 +10,12 @@ internal static class Res
     public static string Get(string key) => Morph.Workflow.Res.GetLanguageResource(key);
 
     public static string Build(string key, params object[] args) => string.Format(CultureInfo.CurrentCulture, Get(key), args);
+
+    // The texts the upload editors' folder picker, the table list's placeholder table and the table selection
+    // page read by name.
+    public static string FileCommandOpenFieldHelper => Get(nameof(FileCommandOpenFieldHelper));
+
+    public static string AddDatasetVirtualTable => Get(nameof(AddDatasetVirtualTable));
+
+    public static string AddDatasetTableSelectionPageTitle => Get(nameof(AddDatasetTableSelectionPageTitle));
 }

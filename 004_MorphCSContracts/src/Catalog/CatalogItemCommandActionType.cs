@@ -80,4 +80,15 @@ public enum CatalogItemCommandActionType
 	Delete = 15,
 	[Description("Run next")]
 	RunNext = 16,
+	// The actions the desktop's catalog item menu and command list read (new values after the last): a new
+	// dataset command (listed, not enabled), the two that open the item dialog with a new Morph script or a
+	// script reference, and a unit (its editing is not offered).
+	[Description("New dataset command")]
+	NewDatasetCommand = 17,
+	[Description("New Morph script dataset")]
+	DatasetNewMorphScript = 18,
+	[Description("New script reference dataset")]
+	DatasetNewScriptReferenceCommand = 19,
+	[Description("Unit")]
+	Unit = 20,
 }

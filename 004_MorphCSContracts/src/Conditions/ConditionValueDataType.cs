@@ -12,6 +12,9 @@ namespace Morph.CSContracts.Conditions
         DateTime    = 4,
         UUID        = 5,
         // Values of another type; ConditionIn lets such lists pass its compatibility check.
-        Other       = 6
+        Other       = 6,
+        // Values the condition value editor edits as plain text (after the last).
+        Boolean     = 7,
+        Any         = 8
     }
 }

@@ -9,6 +9,8 @@ namespace Morph.CSContracts.Conditions
         Parameter,
         FirstValue,
         Null,
+        // The current date and time, which the condition value editor offers when asked to (after the last).
+        Now,
         // A literal value, as the server journal filters name it.
         Constant = Value,
     }

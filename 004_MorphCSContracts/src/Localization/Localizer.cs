@@ -79,6 +79,31 @@ namespace Morph.CSContracts.Localization
         }
 
         /// <summary>
+        /// The resources' entry under the key (see LocalizedStringMorph), or the key itself.
+        /// </summary>
+        public static string LocalizeString(string key)
+        {
+            return Localize(key);
+        }
+
+        /// <summary>
+        /// Resource keys the desktop's file copy page localizes by name (LocalizeString): its texts and the names of
+        /// its images. Each is its own key.
+        /// </summary>
+        public static class LocalizedStringMorph
+        {
+            public const string MultiDirectoryPathCount = nameof(MultiDirectoryPathCount);
+            public const string MultipleConversions = nameof(MultipleConversions);
+            public const string OneConversion = nameof(OneConversion);
+            public const string files = nameof(files);
+            public const string CopyFilesPreparationStatus = nameof(CopyFilesPreparationStatus);
+        }
+
+        // Hidden strings the report step's description reads (each the marker "_" + name; nothing is decoded).
+        public const string St_01884 = "_St_01884";
+        public const string St_01910 = "_St_01910";
+
+        /// <summary>
         /// As Localize(text); the context (the object asking) does not change the result.
         /// </summary>
         public static string Localize(object context, string text)

@@ -8,5 +8,6 @@ namespace Morph.CSContracts.PdfReporting
     {
         public static string StandardTextWrite => "Write your text here";
         public static string ReportTitle => "Report title";
+        public static string prop_Report => "Report";
     }
 }

@@ -79,6 +79,12 @@ namespace Morph.CSContracts.Queries
         public bool AutoPreview { get; set; }
 
         /// <summary>
+        /// True when the value lists of the designer's condition dialogs offer only the values left by the
+        /// query's other conditions.
+        /// </summary>
+        public bool PreFilterColumnValues { get; set; }
+
+        /// <summary>
         /// The database types of columns and calculated fields, by name.
         /// </summary>
         public KnownDataTypeCollection KnownDataTypes { get; set; } = new KnownDataTypeCollection();
@@ -294,6 +300,7 @@ namespace Morph.CSContracts.Queries
             Having = (string)data.Element(nameof(Having)) ?? string.Empty;
             PreviewRows = (int?)data.Attribute(nameof(PreviewRows)) ?? DefaultPreviewRows;
             AutoPreview = (bool?)data.Attribute(nameof(AutoPreview)) ?? false;
+            PreFilterColumnValues = (bool?)data.Attribute(nameof(PreFilterColumnValues)) ?? false;
             // Types are not saved: they are read from the database again before the query runs.
             KnownDataTypes = new KnownDataTypeCollection();
             AreColumnAndExpressionTypesValid = false;
@@ -308,6 +315,7 @@ namespace Morph.CSContracts.Queries
                 new XAttribute(nameof(HavingConditionType), HavingConditionType),
                 new XAttribute(nameof(PreviewRows), PreviewRows),
                 new XAttribute(nameof(AutoPreview), AutoPreview),
+                new XAttribute(nameof(PreFilterColumnValues), PreFilterColumnValues),
                 TableName.Save(nameof(TableName)),
                 Rows.Save(nameof(Rows)),
                 SelectItems.Save(nameof(SelectItems)),

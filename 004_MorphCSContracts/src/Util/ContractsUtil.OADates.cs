@@ -21,6 +21,15 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The date as the numeric text of its OLE Automation date (invariant culture), as a condition keeps a date
+        /// value and DateTimeUtil.ParseOADateNullable reads it back.
+        /// </summary>
+        public static string FormatDateTimeAsOADate(DateTime value)
+        {
+            return ((decimal)value.ToOADate()).ToString(CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// The OLE Automation date a number stands for, written with the format in the culture (the current one
         /// when null); a number outside the date range is written as a plain number.
         /// </summary>

@@ -335,7 +335,7 @@ namespace Views
                 Partition[] partitions;
                 // Server partitions are queried without a connector. Every other location type
                 // needs the selected DataConnector.
-                if (locationType == LocationType.Server)
+                if (locationType == LocationType.ServerLink)
                 {
                     partitions = await FileManagerEngineProvider.GetEngine().QueryPartitions(locationType.Value,
                                 _cancellationTokenSource.Token);

@@ -240,7 +240,7 @@ namespace Views
                 Partition[] partitions;
                 // Local file locations list partitions without a connector, while every other type
                 // queries through the selected DataConnector.
-                if (locationType.Value == LocationType.File)
+                if (locationType.Value == LocationType.Local)
                 {
                     partitions =
                         await FileManagerEngineProvider

@@ -11,6 +11,9 @@ namespace Morph.Workflow
         private static readonly Dictionary<string, string> Texts = new()
         {
             ["Text_RenameTable"] = "Rename table",
+            ["FileCommandOpenFieldHelper"] = "Open field helper",
+            ["AddDatasetVirtualTable"] = " (virtual table)",
+            ["AddDatasetTableSelectionPageTitle"] = "Add dataset: table selection",
         };
 
         public static string GetLanguageResource(string key) => Texts.TryGetValue(key, out string text) ? text : key;

@@ -1,6 +1,8 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts.Catalog;
+using Morph.DataDrivers.ExtendedMorphSdk.Model;
 using Morph.DataDrivers.MorphServer;
 using Morph.Server.Sdk.Model;
 
@@ -41,6 +43,32 @@ namespace Morph.DataDrivers.Hibc
             {
                 var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromStream(serverData.Stream, cancellationToken);
                 return file.CreateDataset(warnOnDiffVersion, importModeSettings);
+            }
+        }
+
+        /// <summary>
+        /// Reads the dataset a computation of the space gave (the result the computation's success state names), as
+        /// LoadDatasetFromServerAsync reads a dataset file of the space.
+        /// </summary>
+        public async Task<DatasetImportResult> LoadComputedDatasetFromServerAsync(IServerConnection connection, string spaceName, string resultId, bool warnOnDiffVersion)
+        {
+            using (ServerStreamingData serverData = await connection.ApiClient.CatalogOpenResultStreamingAsync(connection.ApiSession, spaceName, resultId, cancellationToken).ConfigureAwait(false))
+            {
+                var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromStream(serverData.Stream, cancellationToken);
+                return file.CreateDataset(warnOnDiffVersion, importModeSettings);
+            }
+        }
+
+        /// <summary>
+        /// Reads the stored (pre-computed) dataset of a catalog item whose result is a dataset, with the time the
+        /// server last changed its file (null when the server does not tell).
+        /// </summary>
+        public async Task<Tuple<DatasetImportResult, DateTime?>> LoadStaticDatasetFromServerAsync(IServerConnection connection, string spaceName, CatalogItem item, bool warnOnDiffVersion)
+        {
+            using (StaticDatasetStreamingData serverData = await connection.ApiClient.CatalogOpenStaticDatasetStreamingAsync(connection.ApiSession, spaceName, item, cancellationToken).ConfigureAwait(false))
+            {
+                var file = HIBCDeserializer.CreateDefault(password, columnsToLoad).ReadFromStream(serverData.Stream, cancellationToken);
+                return Tuple.Create(file.CreateDataset(warnOnDiffVersion, importModeSettings), serverData.LastModified);
             }
         }
 
