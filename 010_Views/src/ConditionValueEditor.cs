@@ -91,7 +91,7 @@ internal sealed class ConditionValueEditor : UserControl
             ItemsText = $"{mValue}{separator}{mParameter}{separator}{mList}"
         };
         // Appending keeps the option order Value, Parameter, List, Now. SelectTypeOption and
-        // SyncConditionValue map options to and from ConditionValueType by that position.
+        // SyncConditionValue map options to and from ConditionValueType through OptionTypes, in that order.
         if (includeNow)
         {
             mTypeSelector.ItemsText = mTypeSelector.ItemsText + separator + mNow;
@@ -329,12 +329,18 @@ internal sealed class ConditionValueEditor : UserControl
     }
 
     /// <summary>
-    /// The type is cast from the option index, so option order must match the enum order. This
-    /// throws if ConditionValue is null.
+    /// The types of the options, in option order (ConditionValueType holds Null before Now).
+    /// </summary>
+    private static readonly ConditionValueType[] OptionTypes =
+        { ConditionValueType.Value, ConditionValueType.Parameter, ConditionValueType.FirstValue, ConditionValueType.Now };
+
+    /// <summary>
+    /// The type is read from the option index through OptionTypes. This throws if ConditionValue
+    /// is null.
     /// </summary>
     public ConditionValue SyncConditionValue()
     {
-        mConditionValue.Type = (ConditionValueType)mTypeSelector.SelectedOptionIndex;
+        mConditionValue.Type = OptionTypes[mTypeSelector.SelectedOptionIndex];
         CommitValue();
         return mConditionValue;
     }
@@ -722,9 +728,11 @@ internal sealed class ConditionValueEditor : UserControl
             return;
         }
         mTypeSelector.SelectionChanged -= On_TypeSelector_SelectionChanged;
-        // Selects the option by enum position while the handler is detached, so showing a stored
-        // value does not raise type events.
-        mTypeSelector.SelectedOptionText = HelperUtil.Choose((int)mConditionValue.Type,
+        // Selects the option of the type (OptionTypes) while the handler is detached, so showing a
+        // stored value does not raise type events. A type that is no option (Null, which
+        // ConditionEqualsEditor sets on its own) keeps its enum position.
+        int option = Array.IndexOf(OptionTypes, mConditionValue.Type);
+        mTypeSelector.SelectedOptionText = HelperUtil.Choose(option >= 0 ? option : (int)mConditionValue.Type,
             new String[] { mValue, mParameter, mList, mNow });
         mTypeSelector.SelectionChanged += On_TypeSelector_SelectionChanged;
     }
