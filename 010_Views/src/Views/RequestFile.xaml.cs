@@ -49,9 +49,9 @@ namespace Views
                 ResourceStrings.ResolveString(548614936),
                 ResolvePathAsync);
 
-            // GenerateError is left out, so the user can choose only policies that resolve
+            // Fail is left out, so the user can choose only policies that resolve
             // existing files without failing the upload.
-            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.GenerateError });
+            ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.Fail });
 
             // Checking the radio raises OnDataConnectorModeChecked, which starts the first
             // partition query while the window is still being constructed.

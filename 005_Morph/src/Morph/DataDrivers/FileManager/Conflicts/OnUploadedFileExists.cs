@@ -35,11 +35,6 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         /// <summary>
         /// The server's public folder names failing by what it does with the existing file.
         /// </summary>
-        TreatAsError = Fail,
-
-        /// <summary>
-        /// Fail under the name the file request window leaves out of its conflict choices.
-        /// </summary>
-        GenerateError = Fail
+        TreatAsError = Fail
     }
 }
