@@ -49,7 +49,7 @@ namespace Views
                 ResourceStrings.ResolveString(548614936),
                 ResolvePathAsync);
 
-            // GenerateError is left out, so the user can choose only policies that resolve
+            // Fail is left out, so the user can choose only policies that resolve
             // existing files without failing the upload.
             ConflictPolicy.SetEnumOptionsExcept(new[] { OnUploadedFileExists.Fail });
 
@@ -243,9 +243,9 @@ namespace Views
             try
             {
                 Partition[] partitions;
-                // Server link locations list partitions without a connector, while every other type
+                // Local file locations list partitions without a connector, while every other type
                 // queries through the selected DataConnector.
-                if (locationType.Value == LocationType.ServerLink)
+                if (locationType.Value == LocationType.Local)
                 {
                     partitions =
                         await FileManagerEngineProvider
