@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 
 using Morph.DataDrivers.FileManager;
-using Morph.Global.Configuration;
 
 #region ConfigurationRepository
 public sealed class ConfigurationRepository : LocationRepository
@@ -24,14 +23,14 @@ public sealed class ConfigurationRepository : LocationRepository
  {
   // ToArray runs the whole enumeration now, so a lazy sequence is read once, before the
   // configuration is set.
-  FileManagerConfiguration.SetFileManager(b.ToArray());
+  Morph.Global.Configuration.FileManagerConfiguration.SetFileManager(b.ToArray());
   return Task.CompletedTask;
  }
 
  public override Task<XElement[]> Restore(CancellationToken b)
  {
   // A null result from the configuration becomes an empty array, so callers never get null back.
-  return(Task.FromResult(FileManagerConfiguration.GetFileManager() ?? Array.Empty<XElement>()));
+  return(Task.FromResult(Morph.Global.Configuration.FileManagerConfiguration.GetFileManager() ?? Array.Empty<XElement>()));
  }
  #endregion LocationRepository Members
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Xml.Linq;
 using Morph.CSContracts.Configuration;
 using Morph.CSContracts.Util;
@@ -250,6 +251,14 @@ namespace Morph
 
         public Location GetDialogWindowLocation() => dialogWindowLocation;
 
+        // The file manager's open locations, each as the XML its ILocation.Save gave (ConfigurationRepository, the
+        // engine's location repository, sets and reads them); null until some are read or set.
+        private XElement[] fileManager;
+
+        public XElement[] GetFileManager() => fileManager;
+
+        public void SetFileManager(XElement[] locations) => fileManager = locations;
+
         public void Read(XElement config)
         {
             XElement element = config.Element(ElementName);
@@ -257,6 +266,7 @@ namespace Morph
             {
                 taskWindowSettings.Read(element);
                 dialogWindowLocation.Read(element);
+                fileManager = element.Element("Locations")?.Elements().ToArray();
             }
         }
 
@@ -265,6 +275,10 @@ namespace Morph
             var element = new XElement(ElementName);
             taskWindowSettings.Save(element);
             dialogWindowLocation.Save(element);
+            if (fileManager != null)
+            {
+                element.Add(new XElement("Locations", fileManager));
+            }
             config.Add(element);
         }
     }

@@ -18,7 +18,8 @@ public sealed class LicenseFileManagerFilter : IFileManagerLicenseFilter
 
 	/// <summary>
 	/// Returns to allow the operation and throws to reject it; unlicensed use allows only listing
-	/// and reading anywhere, plus anything on local or network locations.
+	/// and reading anywhere (reading a file is the task that streams its contents, DownloadFileStream),
+	/// plus anything on local or network locations.
 	/// </summary>
 	public void FilterOperation(ILocation location, FileTask task)
 	{
@@ -27,11 +28,13 @@ public sealed class LicenseFileManagerFilter : IFileManagerLicenseFilter
 		{
 			return;
 		}
-		if (task.Kind == FileTaskKind.List || task.Kind == FileTaskKind.Read)
+		if (task.Kind == FileTaskKind.List || task.Kind == FileTaskKind.DownloadFileStream)
 		{
 			return;
 		}
-		if (location.LocationType == LocationType.Local || location.LocationType == LocationType.Network)
+		// Network shares are browsed as part of the local file system (LocationType.Local): this version has no
+		// location type of their own.
+		if (location.LocationType == LocationType.Local)
 		{
 			return;
 		}
