@@ -82,7 +82,7 @@ namespace Views
             locationView.ShowLocation(Location);
 
             previewPanel.ShowImages(
-               S._Files_being_processed,
+               ResourceStrings.ResolveString(548518056),
                7);
 
             // Assumes at least one display name; an empty list fails on index 0 in the else
@@ -92,7 +92,7 @@ namespace Views
                 // With several files only a count is shown, e.g. 3 files; a single file shows its
                 // own display name.
                 previewPanel.SetTexts(
-                    S._Files_selected + S2.CIW + ContractsUtil.QuantityString(GetConflictNames().Count, S2._files), 
+                    S._Files_selected + S2.CIW + ContractsUtil.QuantityString(GetConflictNames().Count, ResourceStrings.ResolveString(548655183)), 
                     string.Empty);
             }
             else
