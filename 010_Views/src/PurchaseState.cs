@@ -91,7 +91,7 @@ internal sealed class PurchaseState
         if (!GetUsesDesktopProLicense())
             return Morph.DataDrivers.BridaRen.Model.ProductFactory.GetByProductSKU(GetProductSku());
 
-        return Morph.DataDrivers.BridaRen.Model.ProductFactory.GetTordaNixDesktopPro(GetDesktopProQuantity());
+        return Morph.DataDrivers.BridaRen.Model.ProductFactory.GetEasyMorphDesktopPro(GetDesktopProQuantity());
     }
 
     /// <summary>

@@ -15,6 +15,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
+using Run = System.Windows.Documents.Run;
 
 namespace Morph.Purchase
 {

@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.DataDrivers.BridaRen.Model.PlaceOrderResult;
+using static Morph.DataDrivers.BridaRen.Model.PlaceOrderResult;
 using Morph.Wpf.Common.Utils;
 using System.Windows;
 

@@ -13,6 +13,7 @@ using Morph.Wpf.Common.Utils;
 using Views;
 using static Morph.Wpf.Common.Utils.WpfUtil;
 using Window = System.Windows.Window;
+using Run = System.Windows.Documents.Run;
 
 namespace Morph.Purchase;
 
