@@ -1,4 +1,5 @@
 using Morph.Licensing;
+using static Morph.DataDrivers.BridaRen.Model.Offer;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
@@ -41,7 +42,7 @@ namespace Morph.Purchase
         {
             // An e-mail already in the wizard state wins over the one from the installed licence,
             // so going back does not overwrite what the user typed.
-            if(string.IsNullOrEmpty(GetWizardState().Email))
+            if(string.IsNullOrEmpty(GetWizardState().GetEmailAddress()))
             {
                 var customerInfo = LicenseManager.LicenseInfo.GetCustomerInfo();
 
@@ -50,7 +51,7 @@ namespace Morph.Purchase
             }
             else
             {
-                Email = GetWizardState().Email;
+                Email = GetWizardState().GetEmailAddress();
             }
         }
 
@@ -61,7 +62,7 @@ namespace Morph.Purchase
 
         public override void Apply()
         {
-            GetWizardState().Email = Email;
+            GetWizardState().SetEmailAddress(Email);
         }
 
         /// <summary>
@@ -73,15 +74,15 @@ namespace Morph.Purchase
         {
             try
             {
-                var receivedOffer = await MorphServicesHelper.RequestOffer(GetWizardState().Email);
+                var receivedOffer = await MorphServicesHelper.RequestOffer(GetWizardState().GetEmailAddress());
 
-                GetWizardState().Offer = receivedOffer;
+                GetWizardState().SetReceivedOffer(receivedOffer);
 
                 var collectOffer = receivedOffer.Offer as CollectIntentOffer;
 
                 if (collectOffer != null)
                 {
-                    GetWizardState().RequestCustomerDetails = collectOffer.RequestCustomerDetails;
+                    GetWizardState().SetIsTermsAccepted(collectOffer.RequestCustomerDetails);
 
                     return new CollectIntentStepControl();
                 }
@@ -90,7 +91,7 @@ namespace Morph.Purchase
 
                 if(purchaseOffer != null)
                 {
-                    GetWizardState().RequestCustomerDetails = purchaseOffer.RequestCustomerDetails;
+                    GetWizardState().SetIsTermsAccepted(purchaseOffer.RequestCustomerDetails);
 
                     return new NewExtendLicenseStepControl();
                 }
@@ -126,7 +127,7 @@ namespace Morph.Purchase
             {
                 // Enter starts the same async request as the Next button. Marking the key handled
                 // stops it from reaching other handlers.
-                OnAsyncRequestStarted(EventArgs.Empty);
+                OnActivated(EventArgs.Empty);
 
                 e.Handled = true;
             }

@@ -22,7 +22,7 @@ namespace Morph.Purchase
         {
             ctlLicenseKey.PurchaseData = GetWizardState();
 
-            tbPrompt.Text = string.Format(LocalizeText(Strings.EmailVerificationPrompt), GetWizardState().Email);
+            tbPrompt.Text = string.Format(LocalizeText(Strings.EmailVerificationPrompt), GetWizardState().GetEmailAddress());
         }
 
         #endregion
@@ -57,13 +57,13 @@ namespace Morph.Purchase
         {
             try
             {
-                var fallbackEmail = await MorphServicesHelper.BuildFallbackEmail(FallbackEmailReason.NotReceivedEmail, GetWizardState().RequestCustomerDetails);
+                var fallbackEmail = await MorphServicesHelper.BuildFallbackEmail(FallbackEmailReason.VerificationEmailNotReceived, GetWizardState().GetOrderRequest());
 
                 ctlFallbackEmail.SetModel(fallbackEmail);
             }
             catch(Exception ex)
             {
-                ctlFallbackEmail.SetDefaultProperties(GetWizardState().Email);
+                ctlFallbackEmail.SetDefaultProperties(GetWizardState().GetEmailAddress());
 
                 Global.HandleException(ex);
             }

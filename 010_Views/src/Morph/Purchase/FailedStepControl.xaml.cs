@@ -28,13 +28,13 @@ namespace Morph.Purchase
         {
             try
             {
-                var fallbackEmail = await MorphServicesHelper.BuildFallbackEmail(FallbackEmailReason.FailedPayment, GetWizardState().RequestCustomerDetails);
+                var fallbackEmail = await MorphServicesHelper.BuildFallbackEmail(FallbackEmailReason.BridaRenUnreachable, GetWizardState().GetOrderRequest());
 
                 ctlFallbackEmail.SetModel(fallbackEmail);
             }
             catch(Exception ex)
             {
-                ctlFallbackEmail.SetDefaultProperties(GetWizardState().Email);
+                ctlFallbackEmail.SetDefaultProperties(GetWizardState().GetEmailAddress());
 
                 Global.HandleException(ex);
             }

@@ -15,7 +15,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
-using Run = System.Windows.Documents.Run;
 
 namespace Morph.Purchase
 {
@@ -103,7 +102,7 @@ namespace Morph.Purchase
                 TextBlock textBlock = ControlFactory.CreateTextBlock(null, null, HorizontalAlignment.Left, VerticalAlignment.Center, false, false, false, null, null);
                 textBlock.Inlines.Add(string.Format(this.LocalizeText("Wo1GuATEV0OOUizSRwNUYw"), productItem.Product.HintName));
 
-                Run run = new Run(productItem.StandardPrice.Value.ToString("xPlsmnjl10W7NSRw0H0b3Q"))
+                System.Windows.Documents.Run run = new System.Windows.Documents.Run(productItem.StandardPrice.Value.ToString("xPlsmnjl10W7NSRw0H0b3Q"))
                 {
                     TextDecorations = TextDecorations.Strikethrough,
                     Foreground = (Brush)base.FindResource("ci7K5026bUKFIzPbJu9_VQ")
