@@ -7,6 +7,8 @@ internal sealed class PurchaseState
     private string _FirstName = string.Empty;
     private bool _UsesDesktopProLicense;
     private int _DesktopProQuantity;
+    private string _LicensesCountText = string.Empty;
+    private string _Notes = string.Empty;
     private string _LastName = string.Empty;
     private string _ProductSku = string.Empty;
     private Morph.DataDrivers.BridaRen.Model.OfferProductListItem? _SelectedProduct;
@@ -16,11 +18,15 @@ internal sealed class PurchaseState
     private string _CardHolder = string.Empty;
     private string _ExpiryDate = string.Empty;
     private string _SecurityCode = string.Empty;
+    private string _PersonFullName = string.Empty;
+    private string _Organization = string.Empty;
+    private string _TaxId = string.Empty;
     private string _AddressLine1 = string.Empty;
     private string _AddressLine2 = string.Empty;
     private string _City = string.Empty;
     private Morph.CSContracts.ReferenceBooks.Countries.Country? _Country;
     private Morph.CSContracts.ReferenceBooks.Countries.State? _State;
+    private string _StateCaption = string.Empty;
     private string _PostalCode = string.Empty;
     private string _PhoneNumber = string.Empty;
     private string _EmailAddress = string.Empty;
@@ -39,6 +45,10 @@ internal sealed class PurchaseState
     public void SetUsesDesktopProLicense(bool val) => _UsesDesktopProLicense = val;
     public int GetDesktopProQuantity() => _DesktopProQuantity;
     public void SetDesktopProQuantity(int val) => _DesktopProQuantity = val;
+    public string GetLicensesCountText() => _LicensesCountText;
+    public void SetLicensesCountText(string val) => _LicensesCountText = val;
+    public string GetNotes() => _Notes;
+    public void SetNotes(string val) => _Notes = val;
     public string GetLastName() => _LastName;
     public void SetLastName(string val) => _LastName = val;
     public string GetProductSku() => _ProductSku;
@@ -57,6 +67,12 @@ internal sealed class PurchaseState
     public void SetExpiryDate(string val) => _ExpiryDate = val;
     public string GetSecurityCode() => _SecurityCode;
     public void SetSecurityCode(string val) => _SecurityCode = val;
+    public string GetPersonFullName() => _PersonFullName;
+    public void SetPersonFullName(string val) => _PersonFullName = val;
+    public string GetOrganization() => _Organization;
+    public void SetOrganization(string val) => _Organization = val;
+    public string GetTaxId() => _TaxId;
+    public void SetTaxId(string val) => _TaxId = val;
     public string GetAddressLine1() => _AddressLine1;
     public void SetAddressLine1(string val) => _AddressLine1 = val;
     public string GetAddressLine2() => _AddressLine2;
@@ -67,6 +83,8 @@ internal sealed class PurchaseState
     public void SetCountry(Morph.CSContracts.ReferenceBooks.Countries.Country? val) => _Country = val;
     public Morph.CSContracts.ReferenceBooks.Countries.State? GetState() => _State;
     public void SetState(Morph.CSContracts.ReferenceBooks.Countries.State? val) => _State = val;
+    public string GetStateCaption() => _StateCaption;
+    public void SetStateCaption(string val) => _StateCaption = val;
     public string GetPostalCode() => _PostalCode;
     public void SetPostalCode(string val) => _PostalCode = val;
     public string GetPhoneNumber() => _PhoneNumber;

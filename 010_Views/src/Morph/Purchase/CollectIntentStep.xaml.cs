@@ -30,12 +30,12 @@ namespace Morph.Purchase
         /// </summary>
         public override void ShowProperties()
         {
-            this.LicenseDuration = this.GetWizardState().LicenseDurationInMonths;
-            this.LicensesCountText = this.GetWizardState().LicensesCountText;
-            this.PaymentType = this.GetWizardState().PaymentType;
-            this.UsePurchaseOrder = this.GetWizardState().UsePurchaseOrder;
-            this.PurchaseOrder = this.GetWizardState().PurchaseOrder;
-            this.Notes = this.GetWizardState().Notes;
+            this.LicenseDuration = this.GetWizardState().GetDesktopProQuantity();
+            this.LicensesCountText = this.GetWizardState().GetLicensesCountText();
+            this.PaymentType = this.GetWizardState().GetPaymentType();
+            this.UsePurchaseOrder = this.GetWizardState().GetIsOptedIn();
+            this.PurchaseOrder = this.GetWizardState().GetCardNumber();
+            this.Notes = this.GetWizardState().GetNotes();
         }
 
         public override bool Validate()
@@ -68,21 +68,21 @@ namespace Morph.Purchase
             // state below.
             this.ctlPaymentType.Apply();
 
-            this.GetWizardState().LicenseDurationInMonths = this.LicenseDuration;
-            this.GetWizardState().LicensesCountText = this.LicensesCountText;
-            this.GetWizardState().PaymentType = this.PaymentType;
-            this.GetWizardState().UsePurchaseOrder = this.UsePurchaseOrder;
-            this.GetWizardState().PurchaseOrder = this.PurchaseOrder;
-            this.GetWizardState().Notes = this.Notes;
+            this.GetWizardState().SetDesktopProQuantity(this.LicenseDuration);
+            this.GetWizardState().SetLicensesCountText(this.LicensesCountText);
+            this.GetWizardState().SetPaymentType(this.PaymentType);
+            this.GetWizardState().SetIsOptedIn(this.UsePurchaseOrder);
+            this.GetWizardState().SetCardNumber(this.PurchaseOrder);
+            this.GetWizardState().SetNotes(this.Notes);
 
             // This step always marks the licences as being delivered, whatever was entered.
-            this.GetWizardState().AreLicensesBeingDelivered = true;
+            this.GetWizardState().SetUsesDesktopProLicense(true);
         }
 
         public override WizardPage MoveNext()
         {
             // Customer details are skipped only when the state says they are not needed.
-            if (!this.GetWizardState().NeedCustomerDetails)
+            if (!this.GetWizardState().GetIsTermsAccepted())
             {
                 return new ReviewSubmitStepControl();
             }

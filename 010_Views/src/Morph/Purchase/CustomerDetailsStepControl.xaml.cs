@@ -1,5 +1,6 @@
+using Morph.CSContracts;
 using Morph.CSContracts.ReferenceBooks.Countries;
-using Morph.CSContracts.ReferenceBooks.Countries.CountryStates;
+using static Morph.CSContracts.ReferenceBooks.Countries.CountryStates;
 using Morph.Wpf.Common.Utils;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,7 +17,7 @@ namespace Morph.Purchase
         {
             InitializeComponent();
 
-            cboCountry.SetItems(CountriesList.GetAll());
+            cboCountry.SetCountries(CountriesList.GetAll());
         }
 
         #region IStepControl Properties
@@ -37,22 +38,22 @@ namespace Morph.Purchase
 
         public override void ShowProperties()
         {
-            PersonFullName = GetWizardState().PersonFullName;
-            Organization = GetWizardState().Organization;
-            TaxId = GetWizardState().TaxId;
-            AddressLine1 = GetWizardState().AddressLine1;
-            AddressLine2 = GetWizardState().AddressLine2;
+            PersonFullName = GetWizardState().GetPersonFullName();
+            Organization = GetWizardState().GetOrganization();
+            TaxId = GetWizardState().GetTaxId();
+            AddressLine1 = GetWizardState().GetAddressLine1();
+            AddressLine2 = GetWizardState().GetAddressLine2();
             // Country is set before City, State and Zip so that HandleCountryChanged fills the
             // state list first; otherwise the saved State would not be found among the combo box
             // items.
-            Country = GetWizardState().Country;
+            Country = GetWizardState().GetCountry();
             // Called explicitly because setting the selection from code may not raise
             // SelectionChanged when the value is unchanged, and the state caption and list must
             // match the restored country.
             HandleCountryChanged();
-            City = GetWizardState().City;
-            State = GetWizardState().State;
-            Zip = GetWizardState().Zip;
+            City = GetWizardState().GetCity();
+            State = GetWizardState().GetState();
+            Zip = GetWizardState().GetPostalCode();
         }
 
         /// <summary>
@@ -83,18 +84,18 @@ namespace Morph.Purchase
 
         public override void Apply()
         {
-            GetWizardState().PersonFullName = PersonFullName;
-            GetWizardState().Organization = Organization;
-            GetWizardState().TaxId = TaxId;
-            GetWizardState().AddressLine1 = AddressLine1;
-            GetWizardState().AddressLine2 = AddressLine2;
-            GetWizardState().Country = Country;
-            GetWizardState().City = City;
-            GetWizardState().State = State;
-            GetWizardState().Zip = Zip;
+            GetWizardState().SetPersonFullName(PersonFullName);
+            GetWizardState().SetOrganization(Organization);
+            GetWizardState().SetTaxId(TaxId);
+            GetWizardState().SetAddressLine1(AddressLine1);
+            GetWizardState().SetAddressLine2(AddressLine2);
+            GetWizardState().SetCountry(Country);
+            GetWizardState().SetCity(City);
+            GetWizardState().SetState(State);
+            GetWizardState().SetPostalCode(Zip);
             // The caption is saved together with the state so later steps can label the value the
             // same way as this page. For a country without known states it is stored as empty.
-            GetWizardState().StateCaption = runState.Text;
+            GetWizardState().SetStateCaption(runState.Text);
         }
 
         public override WizardPage MoveNext()
@@ -131,7 +132,7 @@ namespace Morph.Purchase
                 if(knownStates != null)
                 {
                     runState.Text = knownStates.Caption;
-                    cboState.SetItems(knownStates.States);
+                    cboState.SetStates(knownStates.States);
 
                     return;
                 }

@@ -1,3 +1,4 @@
+using Morph.CSContracts;
 using Morph.Licensing;
 using static Morph.DataDrivers.BridaRen.Model.Offer;
 using System;

@@ -1,3 +1,4 @@
+using Morph.CSContracts;
 using Morph.DataDrivers.BridaRen.Model;
 using Morph.Wpf.Common.Utils;
 using System;

@@ -1,19 +1,18 @@
+using Morph.CSContracts;
 using System;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Microsoft.FSharp.Core;
-using Morph.CSContracts.Model;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.BridaRen.Helpers;
 using Morph.DataDrivers.BridaRen.Model;
 using Morph.Licensing;
 using Morph.Wpf.Common.Utils;
 using Views;
-using static Morph.Wpf.Common.Utils.WpfUtil;
+using static Morph.CSContracts.Util.WpfUtil;
 using Window = System.Windows.Window;
-using Run = System.Windows.Documents.Run;
 
 namespace Morph.Purchase;
 
@@ -24,12 +23,12 @@ internal partial class ReviewSubmitStepControl : WizardPage
         this.InitializeComponent();
         // The support email link is built in code between two localized runs, so the label text
         // surrounds a clickable address.
-        this.lblAddressInfo.GetInlines().Add(new Run(LocalizeText(nameof(Strings.Purchase_AddressInfoBefore))));
-        var lnk = new System.Windows.Documents.Hyperlink(new Run(Strings.Common_SupportEmail));
+        this.lblAddressInfo.GetInlines().Add(new System.Windows.Documents.Run(LocalizeText(nameof(Strings.Purchase_AddressInfoBefore))));
+        var lnk = new System.Windows.Documents.Hyperlink(new System.Windows.Documents.Run(Strings.Common_SupportEmail));
         lnk.Click += this.lnkEmail_Click;
         lnk.KeyDown += this.lnkEmail_KeyDown;
         this.lblAddressInfo.GetInlines().Add(lnk);
-        this.lblAddressInfo.GetInlines().Add(new Run(LocalizeText(nameof(Strings.Purchase_AddressInfoAfter))));
+        this.lblAddressInfo.GetInlines().Add(new System.Windows.Documents.Run(LocalizeText(nameof(Strings.Purchase_AddressInfoAfter))));
     }
 
     public override bool HasBackButton => true;
@@ -53,7 +52,7 @@ internal partial class ReviewSubmitStepControl : WizardPage
         this.CreateReview();
         // The support address note is hidden in the embassy flow, where the address is entered in
         // the wizard instead.
-        SetVisibility(!this.GetWizardState().IsUsEmbassy, this.lblAddressInfo);
+        SetVisibility(!this.GetWizardState().GetIsTermsAccepted(), this.lblAddressInfo);
     }
 
     public override async Task<WizardPage> MoveNextAsync()
@@ -63,7 +62,7 @@ internal partial class ReviewSubmitStepControl : WizardPage
             var result = await this.PlaceOrder();
             // The result is stored before choosing the next step, so the following page can read
             // it from the wizard state.
-            this.GetWizardState().PlaceOrderResult = result;
+            this.GetWizardState().SetOrderResult(result);
 
             // A result type not listed here yields null, so the wizard gets no next page rather
             // than an error step.
@@ -89,14 +88,14 @@ internal partial class ReviewSubmitStepControl : WizardPage
         // review.
         this.ctlReview.ClearRows();
         this.ctlReview.AddHeaderRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitOrderHeader)));
-        if (this.GetWizardState().ReceivedOffer is not null)
+        if (this.GetWizardState().GetReceivedOffer() is not null)
         {
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitOfferFromVendor)), OfferProductUIHelper.GetOrderReviewUILicenseText(this.GetWizardState().ReceivedOffer));
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitOfferFromVendor)), OfferProductUIHelper.GetOrderReviewUILicenseText(this.GetWizardState().GetProduct()));
         }
 
-        if (this.GetWizardState().PlaceOrderForAnotherUser)
+        if (this.GetWizardState().GetUsesDesktopProLicense())
         {
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitPlacedFor)), this.GetWizardState().LicensesText);
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitPlacedFor)), this.GetWizardState().GetLicensesCountText());
         }
         else
         {
@@ -104,58 +103,58 @@ internal partial class ReviewSubmitStepControl : WizardPage
             this.ctlReview.AddHighlightedRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitPlacedForVoluntierDescription)));
         }
 
-        this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitEmail)), this.GetWizardState().Email);
-        if (this.GetWizardState().IsUsEmbassy)
+        this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitEmail)), this.GetWizardState().GetEmailAddress());
+        if (this.GetWizardState().GetIsTermsAccepted())
         {
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitFullName)), this.GetWizardState().FullName);
-            if (!string.IsNullOrEmpty(this.GetWizardState().Organization))
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitFullName)), this.GetWizardState().GetPersonFullName());
+            if (!string.IsNullOrEmpty(this.GetWizardState().GetOrganization()))
             {
-                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitOrganization)), this.GetWizardState().Organization);
+                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitOrganization)), this.GetWizardState().GetOrganization());
             }
 
             // Country is assumed to be set in the embassy flow; a null country throws here.
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitCountry)), this.GetWizardState().Country!.Name);
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitAddress1)), this.GetWizardState().Address1);
-            if (!string.IsNullOrEmpty(this.GetWizardState().Address2))
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitCountry)), this.GetWizardState().GetCountry()!.Name);
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitAddress1)), this.GetWizardState().GetAddressLine1());
+            if (!string.IsNullOrEmpty(this.GetWizardState().GetAddressLine2()))
             {
                 // The second address line has an empty label so it reads as a continuation of the
                 // first.
-                this.ctlReview.AddTextPairRow(string.Empty, this.GetWizardState().Address2);
+                this.ctlReview.AddTextPairRow(string.Empty, this.GetWizardState().GetAddressLine2());
             }
 
-            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitCity)), this.GetWizardState().City);
-            if (!string.IsNullOrEmpty(this.GetWizardState().Zip))
+            this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitCity)), this.GetWizardState().GetCity());
+            if (!string.IsNullOrEmpty(this.GetWizardState().GetPostalCode()))
             {
-                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitZipCode)), this.GetWizardState().Zip);
+                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitZipCode)), this.GetWizardState().GetPostalCode());
             }
 
-            if (this.GetWizardState().State is not null)
+            if (this.GetWizardState().GetState() is not null)
             {
                 // The state row uses the label from the wizard state, since the label for a state
                 // may differ by country.
-                this.ctlReview.AddTextPairRow(this.GetWizardState().StateLabel, this.GetWizardState().State.Name);
+                this.ctlReview.AddTextPairRow(this.GetWizardState().GetStateCaption(), this.GetWizardState().GetState().Name);
             }
 
-            if (!string.IsNullOrEmpty(this.GetWizardState().TaxId))
+            if (!string.IsNullOrEmpty(this.GetWizardState().GetTaxId()))
             {
-                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitTaxId)), this.GetWizardState().TaxId);
+                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitTaxId)), this.GetWizardState().GetTaxId());
             }
         }
 
-        if (this.GetWizardState().IsPurchaseOrder)
+        if (this.GetWizardState().GetIsOptedIn())
         {
-            this.ctlReview.AddTextPairRow(Strings.Purchase_ReviewSubmitPurchaseOrder, this.GetWizardState().PurchaseOrder);
+            this.ctlReview.AddTextPairRow(Strings.Purchase_ReviewSubmitPurchaseOrder, this.GetWizardState().GetCardNumber());
         }
 
-        this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitPaymentType)), this.GetWizardState().PaymentType.ToString());
+        this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitPaymentType)), this.GetWizardState().GetPaymentType().ToString());
 
         // Notes are listed only when ordering for another user, because they are sent to the
         // vendor only in that case.
-        if (this.GetWizardState().PlaceOrderForAnotherUser)
+        if (this.GetWizardState().GetUsesDesktopProLicense())
         {
-            if (!string.IsNullOrEmpty(this.GetWizardState().Notes))
+            if (!string.IsNullOrEmpty(this.GetWizardState().GetNotes()))
             {
-                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitVendorNote)), this.GetWizardState().Notes);
+                this.ctlReview.AddTextPairRow(LocalizeText(nameof(Strings.Purchase_ReviewSubmitVendorNote)), this.GetWizardState().GetNotes());
             }
         }
     }
@@ -164,50 +163,50 @@ internal partial class ReviewSubmitStepControl : WizardPage
     {
         var request = new PlaceOrderRequest
         {
-            Email = this.GetWizardState().Email,
-            OrderLine = new OrderLine(this.GetWizardState().ProductId, LicenseManager.GetSignature()),
-            PaymentType = this.GetWizardState().PaymentType,
-            PurchaseOrder = this.GetWizardState().IsPurchaseOrder ? this.GetWizardState().PurchaseOrder : FSharpOption<string>.None,
-            ReceivedOffer = this.GetWizardState().SubmittedOffer,
+            Email = this.GetWizardState().GetEmailAddress(),
+            OrderLine = new OrderLine(this.GetWizardState().GetProduct(), LicenseManager.GetSignature()),
+            PaymentType = this.GetWizardState().GetPaymentType(),
+            PurchaseOrder = this.GetWizardState().GetIsOptedIn() ? this.GetWizardState().GetCardNumber() : FSharpOption<string>.None,
+            ReceivedOffer = this.GetWizardState().GetReceivedOffer(),
         };
         // Customer details and address are sent only in the US embassy flow, matching the rows
         // shown in the review.
-        if (this.GetWizardState().IsUsEmbassy)
+        if (this.GetWizardState().GetIsTermsAccepted())
         {
             request.CustomerDetails = new CustomerDetails
             {
-                PersonFullName = this.GetWizardState().FullName,
-                Organization = this.GetWizardState().Organization,
-                TaxId = this.GetWizardState().TaxId,
+                PersonFullName = this.GetWizardState().GetPersonFullName(),
+                Organization = this.GetWizardState().GetOrganization(),
+                TaxId = this.GetWizardState().GetTaxId(),
                 CustomerAddress = new CustomerAddress
                 {
-                    AddressLine1 = this.GetWizardState().Address1,
-                    AddressLine2 = this.GetWizardState().Address2,
-                    City = this.GetWizardState().City,
+                    AddressLine1 = this.GetWizardState().GetAddressLine1(),
+                    AddressLine2 = this.GetWizardState().GetAddressLine2(),
+                    City = this.GetWizardState().GetCity(),
                     // it should always be us, but we still send it
-                    Country = this.GetWizardState().Country,
-                    State = this.GetWizardState().State is not null ?
-                        new CustomerCountryState.StateTwoLetterISOCode(this.GetWizardState().State.TwoLetterCode) :
+                    Country = this.GetWizardState().GetCountry(),
+                    State = this.GetWizardState().GetState() is not null ?
+                        new CustomerCountryState.StateTwoLetterISOCode(this.GetWizardState().GetState().TwoLetterCode) :
                         new CustomerCountryState.None(),
-                    Zip = this.GetWizardState().Zip,
+                    Zip = this.GetWizardState().GetPostalCode(),
                 }
             };
         }
 
         // The intent payload, with the licence count text and notes, is attached only when
         // ordering for another user.
-        if (this.GetWizardState().PlaceOrderForAnotherUser)
+        if (this.GetWizardState().GetUsesDesktopProLicense())
         {
             request.Intent = new IntentPayload
             {
-                LicensesCountText = this.GetWizardState().LicensesText,
-                Notes = this.GetWizardState().Notes
+                LicensesCountText = this.GetWizardState().GetLicensesCountText(),
+                Notes = this.GetWizardState().GetNotes()
             };
         }
 
         // The request is kept in the wizard state before sending, so it is recorded even if the
         // call throws.
-        this.GetWizardState().UploadedOrderRequest = request;
+        this.GetWizardState().SetOrderRequest(request);
         return await MorphServicesHelper.PlaceOrder(request);
     }
 
