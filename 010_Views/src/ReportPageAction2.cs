@@ -31,9 +31,9 @@ internal sealed class ReportPageAction2 : WorkAreaAction
         // that module's pages before a page is selected.
         WorkAreaAction.GetAppControl().SwitchToExtensionsMode();
         WorkAreaAction.GetModuleBar().SelectModule(this._reportPage.Module);
-        // Removal selects by the stored node index and then refreshes the page.
+        // Removal selects by the stored node index and then refreshes the page (its designer).
         WorkAreaAction.GetWorkArea().ReportTabControl.SelectReportAtNodeIndex(this._reportPage, this._nodeIndex);                       
-        WorkAreaAction.GetWorkArea().ReportTabControl.Refresh(this._reportPage);
+        WorkAreaAction.GetWorkArea().ReportTabControl.FindDesigner(this._reportPage)?.Refresh();
     }
 
     public override void Restore()

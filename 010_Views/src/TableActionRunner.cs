@@ -43,7 +43,7 @@ internal sealed class TableActionRunner : WorkAreaAction
 	{
 		get
 		{
-			return Morph.Resources.Engine.CommandDescription_Action_SplitActions + _sourceTable.Name + Morph.Resources.Engine.CommandDescription_Action_SplitActions_From + _targetTable.Name;
+			return Morph.Properties.Resources.CommandDescription_Action_SplitActions + _sourceTable.Name + Morph.Properties.Resources.CommandDescription_Action_SplitActions_From + _targetTable.Name;
 		}
 	}
 

@@ -65,7 +65,7 @@ namespace Views
       WpfUtil.SetVisibility(table.View is ReportTableView, tableReportViewTableView);
       WpfUtil.SetVisibility(table.View is ReportChartView, tableReportViewChartView);
       WpfUtil.SetVisibility(table.View is ReportCrossTableView, tableReportViewCrosstableView);
-      GetHost()?.InvokeObjectForPropertyGridChangeIfVisible();
+      GetHost()?.HandlePropertyChanged();
       GetHost()?.CallPropertiesChangedWhenObjectChanged();
     }
 

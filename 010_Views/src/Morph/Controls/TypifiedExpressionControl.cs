@@ -157,17 +157,17 @@ internal class TypifiedExpressionControl : System.Windows.Controls.UserControl
     public void SetTypifiedExpression(TypifiedExpression value)
         {
         _typifiedExpression = value;
-        // The input is editable only for ExplicitValue. The option index is the enum's numeric
+        // The input (the expression editor button) shows only for Expression. The option index is the enum's numeric
         // value, so the order of the options must match the enum.
         if (_typifiedExpression != null) {
-            _txtExpression.SetInputEnabled(_typifiedExpression.Type == TypifiedExpressionType.ExplicitValue);
+            _txtExpression.SetInputEnabled(_typifiedExpression.Type == TypifiedExpressionType.Expression);
             _txtExpression.Expression = _typifiedExpression.Value;
             _ctlType.SelectedOptionIndex = (int)_typifiedExpression.Type;
             }
         else {
             _txtExpression.SetInputEnabled(true);
             _txtExpression.Expression = "";
-            _ctlType.SelectedOptionIndex = (int)TypifiedExpressionType.ExplicitValue;
+            _ctlType.SelectedOptionIndex = (int)TypifiedExpressionType.Expression;
             }
         }
 
@@ -189,7 +189,7 @@ internal class TypifiedExpressionControl : System.Windows.Controls.UserControl
             // The text is trimmed when stored. Whether input is enabled decides the type, so the
             // type always follows the enabled state.
             _typifiedExpression.Value = _txtExpression.Expression.Trim();
-            _typifiedExpression.Type = _txtExpression.IsInputEnabled() ? TypifiedExpressionType.ExplicitValue : TypifiedExpressionType.Parameter;
+            _typifiedExpression.Type = _txtExpression.IsInputEnabled() ? TypifiedExpressionType.Expression : TypifiedExpressionType.Constant;
             }
         }
 
@@ -253,8 +253,8 @@ internal class TypifiedExpressionControl : System.Windows.Controls.UserControl
 
     private void ctlType_SelectionChanged(object sender, EventArgs e)
         {
-        // Option 0 is taken to be the explicit value. Any other option turns input off and marks
-        // the expression as a parameter.
+        // Option 0 is taken to be the expression. Any other option turns input off and marks
+        // the expression as a constant.
         _txtExpression.SetInputEnabled(_ctlType.SelectedOptionIndex == 0);
         // Called for its side effect of syncing the type into the held expression. The return
         // value is not used.

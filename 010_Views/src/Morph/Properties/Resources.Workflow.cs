@@ -28,5 +28,11 @@ namespace Morph.Properties
 
 		/// <summary>The item of the run progress window's warning count tool tip ("3 warnings").</summary>
 		public static string WarningAbbreviationOnly => "warning";
+
+		/// <summary>The undo entry of a split of a table's actions into a derived table (TableActionRunner):
+		/// the two parts around the source and the derived table's names.</summary>
+		public static string CommandDescription_Action_SplitActions => "Split actions of ";
+
+		public static string CommandDescription_Action_SplitActions_From => " from ";
 	}
 }

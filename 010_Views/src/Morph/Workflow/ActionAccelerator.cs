@@ -912,7 +912,7 @@ static class ActionAccelerator
 			//do the aggregation anyway, so user will see error
 			collection.Add(new AggregateColumn(columnNames[0], aggregation));
 			// Concatenate aggregations on a single column are also listed as invalid.
-			if (aggregation.IsOneOf(Aggregation.Concatenate, Aggregation.ConcatenateWithEmpty))
+			if (aggregation.IsOneOf(Aggregation.Concatenate))
 			{
 				invalidColumns.Add(columnNames[0]);
 			}
