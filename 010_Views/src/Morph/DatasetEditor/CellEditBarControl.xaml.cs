@@ -40,7 +40,7 @@ internal partial class CellEditBarControl : UserControl
         SetAvailabilityOfControls();
     }
 
-    public DatasetView? DatasetEditorGrid { get; set; }
+    public Views.DatasetView? DatasetEditorGrid { get; set; }
 
     /// <summary>
     /// Loads a cell into the controls without reporting it back; a number in a date-formatted
