@@ -726,7 +726,7 @@ namespace Morph.Workflow.ModuleBar
           // ask the user to select modules
           selectedModuleNames = [];
 
-          if (!StringListPickerWindow.ShowPicker(newProject.Modules.Names, ref selectedModuleNames, "Modules", title, true, true, false, Window.GetWindow(this)))
+          if (!StringListPickerWindow.ShowPicker(newProject.Modules.Names.ToList(), ref selectedModuleNames, "Modules", title, true, true, false, Window.GetWindow(this)))
           {
             // Cancelling the picker imports nothing and records no undo entry.
             return;
