@@ -27,6 +27,15 @@ namespace Views
          this.analysisHost = host;
       }
 
+      /// <summary>
+      /// The host's analysis object panel (the page of its filters editor), where this version keeps
+      /// the charts and cross tables and their selection.
+      /// </summary>
+      private AnalysisWorkspaceView GetObjectPanel()
+      {
+         return this.GetAnalysisHost()._filtersEditor.GetAnalysisWorkspaceView();
+      }
+
       protected override AnalysisView GetAnalysisView()
       {
          return this.GetAnalysisHost()?.GetAnalysisView();
@@ -35,7 +44,7 @@ namespace Views
       protected override bool IsObjectSelected()
       {
          // With no host, reports that nothing is selected.
-         return this.GetAnalysisHost()?.ObjectPanel.GetObjectController().HasSelection() ?? false;
+         return this.GetAnalysisHost() != null && this.GetObjectPanel().GetSelectedObject() != null;
       }
 
       /// <summary>
@@ -44,7 +53,7 @@ namespace Views
       protected override void OnDeleteRequested()
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().DeleteSelection();
+         this.GetObjectPanel().RemoveObject(this.GetObjectPanel().GetSelectedObject());
       }
 
       /// <summary>
@@ -53,15 +62,15 @@ namespace Views
       protected override void OnAddChartRequested()
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().AddChart();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().Refresh();
+         this.GetObjectPanel().AddChart();
+         this.RefreshList();
       }
 
       protected override void OnAddCrossTableRequested()
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().AddCrossTable();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().Refresh();
+         this.GetObjectPanel().AddCrossTable();
+         this.RefreshList();
       }
 
       /// <summary>
@@ -70,20 +79,21 @@ namespace Views
       protected override void OnObjectDeleteRequested(AnalysisObject analysisObject)
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().SelectObject(analysisObject);
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().Refresh();
+         this.GetObjectPanel().SetSelectedObject(analysisObject);
+         this.RefreshList();
       }
 
       protected override void OnObjectEditRequested(AnalysisObject analysisObject)
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().EditObject(analysisObject);
+         this.GetObjectPanel().SetSelectedObject(analysisObject);
+         this.GetObjectPanel().EditObjectPropertiesAsync();
       }
 
       protected override void OnObjectOpenRequested(AnalysisObject analysisObject)
       {
          this.GetAnalysisHost().ToggleTopPanel();
-         this.GetAnalysisHost().ObjectPanel.GetObjectController().SelectObject(analysisObject);
+         this.GetObjectPanel().SetSelectedObject(analysisObject);
       }
    }
 }
