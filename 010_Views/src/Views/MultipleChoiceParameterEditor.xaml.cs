@@ -12,10 +12,10 @@ using System.Windows.Documents;
 
 namespace Views
 {
-    internal sealed partial class MultipleChoiceParameterEditor : ParameterEditorBase
+    internal sealed partial class MultipleChoiceParameterEditor : ParameterEditor2
     { 
         /// <summary>
-        /// Set by AttachHost; Value and ValidateValues dereference it, so the host must be attached
+        /// Set by OnContextChanged; Value and CanNavigateAway dereference it, so the host must be attached
         /// before either is called.
         /// </summary>
         private MultipleChoiceParameterOptionsControl myOptionsControl;
@@ -39,15 +39,15 @@ namespace Views
             SetSelectedValues(MultipleChoiceParameter.GetSelectedItemsFromValue(MyParameter.Value, MyParameter.Separator, GetValues()));
         }
 
-        public override void TrimValues()
+        public override void OnDeactivated()
         {
             this.ValueListControl.TrimAll();
         }
 
-        public override bool ValidateValues(Action clickAction = null)
+        public override bool CanNavigateAway(Action clickAction = null)
         {
-            // Numeric values are trimmed during validation only when the host's option is Trim.
-            return this.ValueListControl.Validate(clickAction, myOptionsControl.IsRequired, myOptionsControl.Separator, (myOptionsControl.NumericValuesTreatmentOption == NumericValuesTreatmentOption.Trim));
+            // Numeric values are checked as numbers only when the options say AlwaysAsNumbers.
+            return this.ValueListControl.Validate(clickAction, myOptionsControl.IsRequired, myOptionsControl.Separator, (myOptionsControl.NumericValuesTreatmentOption == NumericValuesTreatmentOption.AlwaysAsNumbers));
         }
 
         public override void Apply()
@@ -131,7 +131,7 @@ namespace Views
 
         #endregion
 
-        public override void AttachHost(ParameterEditorHost optionsControl)
+        public override void OnContextChanged(ParameterEditor3 optionsControl)
         { 
             this.myOptionsControl = optionsControl as MultipleChoiceParameterOptionsControl;
         }

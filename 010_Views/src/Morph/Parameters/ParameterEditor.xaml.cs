@@ -422,7 +422,7 @@ namespace Morph.Parameters
             }
             else if (parameter is FixedListParameter)
             {
-                valueEditor = new FixedListParameterControl();
+                valueEditor = new FixedListValuesEditor();
             }
             else if (parameter is MultipleChoiceParameter)
             {
@@ -474,7 +474,7 @@ namespace Morph.Parameters
         }
 
         // Sets Header property of the validation tab
-        public static void SetValidationTabHeader(ValidationRulesControl ctlValidationRules, TabItem tbiValidation)
+        public static void SetValidationTabHeader(ColumnSelector ctlValidationRules, TabItem tbiValidation)
         {
             // With no rules the header is plain; otherwise the count is added, e.g. "Validatie 2
             // regels" style text from QuantityString.

@@ -1,0 +1,48 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Parameters;
+
+namespace Morph.Parameters;
+
+/// <summary>
+/// The options tab of a fixed list parameter: how numeric values of the list are treated. The values editor
+/// (Views.FixedListValuesEditor) reads the unsaved choice when it checks the list.
+/// </summary>
+internal sealed partial class FixedListParameterEditor
+{
+    public FixedListParameterEditor()
+    {
+        InitializeComponent();
+    }
+
+    public new FixedListParameter GetParameter()
+    {
+        return base.GetParameter() as FixedListParameter;
+    }
+
+    public override void ShowProperties()
+    {
+        SetSelectedValue(GetParameter().NumericValuesTreatmentOption);
+    }
+
+    public override void Apply()
+    {
+        GetParameter().NumericValuesTreatmentOption = GetSelectedValue();
+    }
+
+    public override bool HasChanges(ParameterBase parameter)
+    {
+        FixedListParameter fixedList = parameter as FixedListParameter;
+        return fixedList != null && GetSelectedValue() != fixedList.NumericValuesTreatmentOption;
+    }
+
+    public NumericValuesTreatmentOption GetSelectedValue()
+    {
+        return ValueSelector.SelectedEnumValue<NumericValuesTreatmentOption>();
+    }
+
+    public void SetSelectedValue(NumericValuesTreatmentOption value)
+    {
+        // GuessType is the text drivers' own treatment, which a parameter has no use for.
+        ValueSelector.Initialize(value, new NumericValuesTreatmentOption[] { NumericValuesTreatmentOption.GuessType });
+    }
+}
