@@ -36,7 +36,7 @@ sealed partial class PathPickerControl : UserControl
         // Prepends the default-source option, shifting every existing option up by one index.
         SourceSelector.SetOptions([ResourceStrings.ResolveString(548658171), .. SourceSelector.GetOptions()]);
         SourceSelector.SelectedIndex = 0;
-        SourceSelector.SelectIndex(0);
+        SourceSelector.ApplyAllProperties(0);
         UpdateMode();
     }
 
