@@ -232,7 +232,7 @@ namespace Views
                 // A rule whose THEN is a plain value equal to its IF string does nothing; the
                 // comparison is ordinal and case-sensitive, so "a" to "A" is accepted.
                 bool isConditionNotHandled = string.Compare(rule.If, rule.Then.Value, ignoreCase: false) == 0 &&
-                        rule.Then.Type == TypifiedExpressionType.Value;
+                        rule.Then.Type == TypifiedExpressionType.Constant;
                 if (isConditionNotHandled)
                 {
                     if (invalidAction != null)
