@@ -7,6 +7,9 @@ internal enum ColumnDataType
     Column,
     Metric,
 
+    // No part: the column drop handler lets such a binding through without checking it against the rows
+    None,
+
     // The plural names one legend switch reads
     Rows = Row,
     Columns = Column,

@@ -38,7 +38,7 @@ if (row != null) {
         var getter = value as ColumnBinding;
         // Bindings with data type None are never checked against rows and always fall through to
         // Copy. The same holds for any unrecognized payload.
-        if (getter != null && getter.GetDataType() != CoverageTypeEnum.None) {
+        if (getter != null && getter.GetDataType() != ColumnDataType.None) {
             if (GetCrossTable().Rows.Contains(getter.ColumnName)) {
                 return DragDropEffects.None;
             }
