@@ -12,7 +12,7 @@ namespace Morph.CSContracts
 {
     /// <summary>
     /// A project: its modules (one of them the start module, which a run starts from) and the data connectors its
-    /// actions share. A project file is XML: a root element Project with the attributes Id, StartModule, Note and
+    /// actions share. A project file is XML: a root element Project with the attributes Id, StartModule, Note, ComplexityLevel and
     /// the documentation settings, holding DataConnectors (one element per connector, named after its class),
     /// Modules (one Module element per module) and the worksheet tabs: the attribute SelectedTab, the element Tabs
     /// and the element PageSetup (how the tabs' report pages are laid out). A file without them reads with no tabs
@@ -268,6 +268,7 @@ namespace Morph.CSContracts
             DocumentationHeadInsertText = (string)data.Element("DocumentationHeadInsertText") ?? string.Empty;
             DocumentationBodyInsertText = (string)data.Element("DocumentationBodyInsertText") ?? string.Empty;
             DocumentationTableOrder = Enum.TryParse((string)data.Attribute("DocumentationTableOrder"), out DocumentationTableOrder tableOrder) ? tableOrder : default;
+            ComplexityLevel = Enum.TryParse((string)data.Attribute("ComplexityLevel"), out ComplexityLevel complexity) ? complexity : default;
             UseCustomFileNameForPdfExport = (bool?)data.Attribute("UseCustomFileNameForPdfExport") ?? false;
             UseExpressionForPdfExportFileName = (bool?)data.Attribute("UseExpressionForPdfExportFileName") ?? false;
             PdfExportFileName = (string)data.Attribute("PdfExportFileName") ?? string.Empty;
@@ -340,6 +341,7 @@ namespace Morph.CSContracts
                 new XAttribute("DocumentationAppendixThreshold", DocumentationAppendixThreshold),
                 new XAttribute("DocumentationQueryAppendixLineCount", DocumentationQueryAppendixLineCount),
                 new XAttribute("DocumentationTableOrder", DocumentationTableOrder),
+                new XAttribute("ComplexityLevel", ComplexityLevel),
                 new XAttribute("UseCustomFileNameForPdfExport", UseCustomFileNameForPdfExport),
                 new XAttribute("UseExpressionForPdfExportFileName", UseExpressionForPdfExportFileName),
                 new XAttribute("PdfExportFileName", PdfExportFileName),
