@@ -474,7 +474,7 @@ namespace Views
             try
             {
                 // Cancelling the separator dialog leaves the selection unchanged.
-                if (TextSeparatorDialog2.Prompt(out var separator, out var replaceSelection, GetDialogTitle(), GetDialogMessage(),
+                if (App.Controls.TextSeparatorDialog.PromptSeparator(out var separator, out var replaceSelection, GetDialogTitle(), GetDialogMessage(),
                     Window.GetWindow(this)) == false) return;
 
                 var text = Clipboard.GetText();

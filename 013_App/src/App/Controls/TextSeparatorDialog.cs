@@ -7,6 +7,26 @@ namespace App.Controls;
 
 internal sealed partial class TextSeparatorDialog : BaseWindow
 {
+    public TextSeparatorDialog()
+    {
+        InitializeComponent();
+
+        // The separators offered, the line break chosen (the list the paste prompt of the check list offers).
+        SeparatorCombo.InitializeInclude(TextSeparatorType.LineBreak, new[]
+        {
+            TextSeparatorType.LineBreak,
+            TextSeparatorType.Comma,
+            TextSeparatorType.Semicolon,
+            TextSeparatorType.Tab,
+            TextSeparatorType.Space,
+            TextSeparatorType.Pipe,
+            TextSeparatorType.Custom
+        });
+
+        // Registered here, removed in OnClosed.
+        ClipboardMonitor.Instance.ClipboardChanged += OnClipboardChanged;
+    }
+
     #region Events
 
     /// <summary>
@@ -82,9 +102,9 @@ internal sealed partial class TextSeparatorDialog : BaseWindow
         string defaultText, Window owner)
     {
         // The out values are set before showing the dialog so that a cancelled dialog still
-        // returns defined values: NewLine and not single value.
+        // returns defined values: LineBreak and not single value.
         singleValue = false;
-        separator = TextSeparatorType.NewLine;
+        separator = TextSeparatorType.LineBreak;
 
         var win = new TextSeparatorDialog
         {
