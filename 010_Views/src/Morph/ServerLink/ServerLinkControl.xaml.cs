@@ -569,7 +569,7 @@ internal partial class ServerLinkControl
             SetAvailabilityOfControls();
 
             Mouse.OverrideCursor = Cursors.Wait;
-            btnRefreshSpaces.StartTool();
+            btnRefreshSpaces.ActivateIcon();
 
             // Cancels any listing or space check still running, so only the newest request updates
             // the controls; the cancelled one lands in the OperationCanceledException branch and
@@ -621,7 +621,7 @@ internal partial class ServerLinkControl
         }
         finally
         {
-            btnRefreshSpaces.StopTool();
+            btnRefreshSpaces.DeactivateIcon();
             Mouse.OverrideCursor = null;
             _isUpdatingSpaces = false;
             SetAvailabilityOfControls();
