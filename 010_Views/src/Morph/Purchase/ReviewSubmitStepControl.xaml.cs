@@ -10,6 +10,7 @@ using Morph.DataDrivers.BridaRen.Helpers;
 using Morph.DataDrivers.BridaRen.Model;
 using Morph.Licensing;
 using Morph.Wpf.Common.Utils;
+using Morph.WebHook.Client;
 using Views;
 using static Morph.CSContracts.Util.WpfUtil;
 using Window = System.Windows.Window;
@@ -232,11 +233,6 @@ internal partial class ReviewSubmitStepControl : WizardPage
         // CanMoveNext and refresh the Next button.
         this.OnCancelled(EventArgs.Empty);
     }
-
-    private void lnkTerms_Click(object sender, RoutedEventArgs e)
-    {
-        InfoDialogHelper.OpenDialog(AboutMorphHelper.TERMS_AND_CONDITIONS_URL, LocalizeText(nameof(Strings.Common_TermsConditions)), Window.GetWindow(this));
-    }
 }
 
 internal class SentForManualProcessingStepControl : WizardPage
@@ -245,8 +241,8 @@ internal class SentForManualProcessingStepControl : WizardPage
     {
         var t = ControlFactory.CreateTextBlock(null, new Thickness(10), HorizontalAlignment.Stretch, VerticalAlignment.Top, true, false, false, null, null);
         // The contact URI is used both as the navigation target and as the visible link text.
-        var lnk = new Hyperlink { NavigateUri = new Uri(Strings.Common_ContactUsUri) };
-        lnk.Inlines.Add(Strings.Common_ContactUsUri);
+        var lnk = new Hyperlink { NavigateUri = new Uri(Consts.ContactUsUrl) };
+        lnk.Inlines.Add(Consts.ContactUsUrl);
         lnk.RequestNavigate += this.link_RequestNavigate;
         t.Inlines.Add(LocalizeText(nameof(Strings.SentForManualProcessing_AfterDescription)));
         t.Inlines.Add(lnk);
