@@ -299,12 +299,9 @@ internal abstract class ColumnFilterToggleButton : ToggleButton
             Placement = PlacementMode.Bottom
         };
 
-        // Derived items go first, then a separator and the shared item, so the shared item always
-        // closes the menu.
+        // The items come from the derived button.
         OnCreateContextMenu(contextMenu);
 
-        contextMenu.Items.Add(new Separator());
-        contextMenu.Items.Add(ControlFactory.CreateMenuItem("Clear changes", (s, e) => Morph.Global.WorkflowAppControl.ToolWindowManager.AddDocumentAndShow(), null, null, null));
         contextMenu.Closed += ContextMenuClosed;
     }
     private void ContextMenuClosed(object sender, RoutedEventArgs e)

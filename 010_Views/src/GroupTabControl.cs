@@ -369,14 +369,6 @@ internal sealed class GroupTabControl : ReorderableTabControl
 		_WorkAreaControl.SwitchFromAnalysisMode();
 		_WorkAreaControl.AppControl.SwitchFromExtensionsMode();
 
-		// deselect tool window table
-		_WorkAreaControl.AppControl.ToolWindowManager.DeselectToolWindowTable();
-
-	    _WorkAreaControl.AppControl.ToolWindowManager.DeselectColumnLists();
-
-		// deselect derive table
-	    _WorkAreaControl.AppControl.ToolWindowManager.DeselectMapGroupControls();
-
 		// recalculate refs
 		GetModule().Report.ReadReferences(true);
 
@@ -504,13 +496,8 @@ internal sealed class GroupTabControl : ReorderableTabControl
 		_WorkAreaControl.SwitchFromAnalysisMode();
 		_WorkAreaControl.AppControl.SwitchFromExtensionsMode();
 
-		// update pad and tool windows
+		// update pad
 		_WorkAreaControl.AppControl.ShowStatus(true);
-		_WorkAreaControl.AppControl.ToolWindowManager.DeselectToolWindowTable();
-
-	    _WorkAreaControl.AppControl.ToolWindowManager.DeselectColumnLists();
-
-		_WorkAreaControl.AppControl.ToolWindowManager.DeselectMapGroupControls();
 
 		// recalculate refs
 		GetModule().Report.ReadReferences(true);

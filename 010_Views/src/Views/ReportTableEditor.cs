@@ -66,7 +66,6 @@ namespace Views
       WpfUtil.SetVisibility(table.View is ReportChartView, tableReportViewChartView);
       WpfUtil.SetVisibility(table.View is ReportCrossTableView, tableReportViewCrosstableView);
       GetHost()?.HandlePropertyChanged();
-      GetHost()?.CallPropertiesChangedWhenObjectChanged();
     }
 
 

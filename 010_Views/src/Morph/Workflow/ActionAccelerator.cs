@@ -398,9 +398,6 @@ static class ActionAccelerator
 		// This uses Add rather than AddAndRun, so nothing runs until the user enters an
 		// expression.
 		Add(action);
-
-		//focus expression
-		(WorkArea.SideBar.ActionEditor as AddColumnsActionControl)?.FocusFirstExpression();
 	}
 
 	/// <summary>

@@ -616,10 +616,6 @@ namespace Morph.Workflow.ModuleBar
               TableActions.InvalidateAllOutputs(module);
             }
           }
-          foreach (GroupTabControl tabControl in _tabControls.Values)
-          {
-            tabControl.ClearSelectionHistory();
-          }
           _tabControls.Clear();
           _project = value;
           Refresh();

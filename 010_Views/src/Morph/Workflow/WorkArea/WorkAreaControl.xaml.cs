@@ -2118,9 +2118,7 @@ namespace Morph.Workflow.WorkArea
 
         if (SideBar.IsTableOverviewShown())
           SideBar.RefreshPanel();
-        
-        if(SideBar.IsActionEditorShown() && SideBar.GetActionContent() is DeriveTableActionControl)
-          SideBar.RefreshPanel();
+
         AppControl.ToolWindowManager.UpdateTableMetadata();
         RefreshTableControls();
         CreateConnectors();
@@ -3712,9 +3710,7 @@ namespace Morph.Workflow.WorkArea
       _wasSwitchedToAnalysisFromDiagram = DiagramMode;
       DiagramMode = false;
 
-      // The analysis tab item is added before SelectedWorkspace is read. The workspace read then
-      // is kept as AnalysisWorkspace until the switch back.
-      TabControl.AddAnalysisTabItem();
+      // The selected workspace is kept as AnalysisWorkspace until the switch back.
       AnalysisWorkspace = SelectedWorkspace;
       AnalysisWorkspace.AnalysisMode = true;
 
@@ -3791,8 +3787,6 @@ namespace Morph.Workflow.WorkArea
         tblCtl.UpdateTitleBar();
       }
 
-      // The tab item is removed before the workspace loses its analysis flag and reference.
-      TabControl.RemoveAnalysisTabItem();
       AnalysisWorkspace.AnalysisMode = false;
       AnalysisWorkspace = null;
 

@@ -456,7 +456,6 @@ namespace Morph.Workflow.Workspace
             // This is recorded so that MouseUp clears the selection only for a press that started
             // on the canvas.
             _wasMouseDownOnCanvas = true;
-            ParentTabControl?.HideTheTabId();
 
             canvas.Focus();
 
