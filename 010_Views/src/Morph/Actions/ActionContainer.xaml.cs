@@ -881,12 +881,6 @@ namespace Morph.Actions
             }
 
             foreach (var control in
-                     WpfUtil.FindLogicalChildren<InputFileEditor>(dependencyObject))
-            {
-                control.SetContext(GetProject(), GetModule(), Action?.FirstInput);
-            }
-
-            foreach (var control in
                      WpfUtil.FindLogicalChildren<CallableUnitDefinitionControl>(dependencyObject))
             {
                 control.InitializeOpenButton(GetProject(), GetModule(), Action?.FirstInput);
