@@ -398,9 +398,6 @@ static class ActionAccelerator
 		// This uses Add rather than AddAndRun, so nothing runs until the user enters an
 		// expression.
 		Add(action);
-
-		//focus expression
-		(WorkArea.SideBar.ActionEditor as AddColumnsActionControl)?.FocusFirstExpression();
 	}
 
 	/// <summary>
@@ -962,71 +959,6 @@ static class ActionAccelerator
 		}
 
 		Add(new ConcatenateTextAction(collection));
-	}
-
-	/// <summary>
-	/// Adds a new ConvertDataTypes action that replaces the active one, or adds a new one before.
-	/// </summary>
-	/// <param name="columnNames">Name of the columns.</param>
-	/// <param name="conversion">The conversion.</param>
-	/// <param name="columnFormat">The number format.</param>
-	public static void AddConvertDataTypesAction(List<string> columnNames, DataTypeConversion conversion,
-		ColumnFormat columnFormat = ColumnFormat.NoFormat)
-	{
-		// With no valid output, the conversion formats cannot be detected, so nothing is added.
-		if (!ActiveAction.IsOutputValid)
-		{
-			return;
-		}
-
-		switch (conversion)
-		{
-			case DataTypeConversion.TextToDate:
-				//toText
-				//detect if any dates or times
-				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(((MetaDataset)ActiveAction.FirstOutput).Dataset,
-					columnNames, conversion);
-				// If a date or time format is detected, it is used and the action is run.
-				// Otherwise the user is told, and the action is only added so they can choose a
-				// format.
-				if (formatDetection.Item1)
-				{
-					//add and run
-					AddAndRun(new ConvertDataTypesAction(columnNames, conversion)
-					{
-						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Text)
-					});
-				}
-				else
-				{
-					MessageDialogs.ShowInformation(Resources.Morph_ActionAccelerator_NoFormatDetected);
-					//just add so the user is prompted for format
-					Add(new ConvertDataTypesAction(columnNames, conversion));
-				}
-				
-				break;
-
-			case DataTypeConversion.TextToNumber:
-				//toDecimal
-				DecimalSeparator separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == Resources.DecimalSeparatorComma
-					? DecimalSeparator.Comma
-					: DecimalSeparator.Period;
-				Add(new ConvertDataTypesAction(columnNames, conversion)
-				{
-					DecimalSeparator = separator
-				});
-				break;
-
-			case DataTypeConversion.EverythingToText:
-				//toNumber
-				AddAndRun(new ConvertDataTypesAction(columnNames, conversion) { NumberFormat = columnFormat });
-				break;
-			
-			// Conversions not listed in this switch add nothing.
-			case DataTypeConversion.EmptyToTextOrNumber:
-				Add(new ConvertDataTypesAction(columnNames, conversion));
-				break;
-		}
 	}
 
 	/// <summary>
