@@ -122,9 +122,7 @@ internal sealed class CatalogItemDialog : ComputationDialog
 				}
 				else
 				{
-					// A DataDictionary result counts as having parameters even when HasParameters
-					// is false, so the query parameters still get bound.
-					flag = GetCatalogItem().HasParameters || GetCatalogItem().ResultType == CatalogResultType.DataDictionary;
+					flag = GetCatalogItem().HasParameters;
 				}
 			}
 			// An input dataset always forces the parameter view, even for commands with no
@@ -179,18 +177,18 @@ internal sealed class CatalogItemDialog : ComputationDialog
 					ShowError(message);
 					return;
 				}
-				parameterInput.xno(message);
+				parameterInput.ShowMessage(message);
 			}
-			parameterInput.xny(list, GetCatalogItem().Query, true);
+			parameterInput.Load(list, GetCatalogItem().Query, true);
 			// With no forced prompt, the view is shown only if the input reports it needs the
 			// user; otherwise the computation inputs are prepared immediately.
 			if (GetCommand().AlwaysPromptForParameters || GetCatalogItem().AcceptsInputDataset)
 			{
 				SetViewState(ViewState.Parameters);
 			}
-			else if (parameterInput.xnn(ShowParameters))
+			else if (parameterInput.ValidateEditors(ShowParameters))
 			{
-				await PrepareInputsAsync(parameterInput.xnq(), parameterInput.xnu());
+				await PrepareInputsAsync(parameterInput.GetParameterValues(), parameterInput.GetParameters());
 			}
 		}
 		catch (Exception ex)

@@ -87,9 +87,7 @@ namespace Views
                 if (name == null)
                     return;
 
-                if (name == ResourceStrings.ResolveString(548496184))
-                    GetViewModel().GetHost().TogglePrimary();
-                else if (name == ResourceStrings.ResolveString(548496173))
+                if (name == ResourceStrings.ResolveString(548496173))
                     GetViewModel().GroupItems();
                 else if (name == ResourceStrings.ResolveString(548498969))
                     GetViewModel().OpenOrImport();
@@ -109,8 +107,6 @@ namespace Views
                     GetViewModel().ClearFilter();
                 else if (name == ResourceStrings.ResolveString(548474254))
                     GetViewModel().RefreshSelectedTab();
-                else if (name == ResourceStrings.ResolveString(548496009))
-                    GetViewModel().GetHost().GetDetailsPane().Show();
                 else if (name == ResourceStrings.ResolveString(548496053))
                     GetViewModel().ShowGoToRowDialog();
                 else if (name == ResourceStrings.ResolveString(548581793))
@@ -287,8 +283,6 @@ namespace Views
             if (enabled)
             {
                 GetViewModel().SetLayoutMode(ListModeToggle.IsChecked.Value ? AnalysisViewLayoutMode.Both : AnalysisViewLayoutMode.Grid);
-                if (GetViewModel().GetLayoutMode() == AnalysisViewLayoutMode.Both)
-                    await GetViewModel().GetViewOptions().GetLayoutSettings().ApplyAsync();
             }
             else
             {
@@ -301,7 +295,6 @@ namespace Views
             if (enabled)
             {
                 GetViewModel().SetLayoutMode(GridModeToggle.IsChecked.Value ? AnalysisViewLayoutMode.Both : AnalysisViewLayoutMode.List);
-                await GetViewModel().GetViewOptions().GetLayoutSettings().ApplyAsync();
             }
             else
             {

@@ -329,8 +329,6 @@ namespace Views
         private void OnColumnFormatChanged(object sender, ObjectEventArgs<IEnumerable<MetaColumn>> e)
         {
             this.GetSelectedTab().NotifyColumnFormatChanged(e.Object);
-
-            this.GetHost().GetViewModel().GetActiveWorkspace()?.RefreshLayout();
         }
 
         /// <summary>
@@ -943,19 +941,6 @@ namespace Views
         public void ClearFilter()
         {
             this.itemList.SaveSelected();
-        }
-
-        /// <summary>
-        /// Checks if the view of the selected tab is locked.
-        /// </summary>
-        /// <returns>
-        /// True if it is locked, False if not.
-        /// </returns>
-        public bool IsSelectedLocked()
-        {
-            AnalysisTab tab = this.itemList.SelectedItem as AnalysisTab;
-
-            return tab != null && tab.GetViewAdapter().IsLocked();
         }
 
         /// <summary>
@@ -1718,11 +1703,9 @@ namespace Views
         /// </param>
         private void AddDefaultMenuItems(ContextMenu contextMenu)
         {
-            // A separator and the tab command are appended to each new tab's row menu. They follow
-            // any items the menu already holds.
+            // A separator is appended to each new tab's row menu. It follows any items the menu
+            // already holds.
             contextMenu.Items.Add(new Separator());
-
-            contextMenu.Items.Add(ControlFactory.CreateMenuItem(ResourceStrings.ResolveString(548498917), (sender, e) => { this.GetHost().GetViewModel().RunTabMenuCommand(); }, null, null, null));
         }
         #endregion
 

@@ -248,13 +248,7 @@ namespace Views
                 ShowStatus(Strings.dje_zMQ2_zSearchingBe0zbe2zMyCatalogElement ?? "");
                 
                 cancellationTokenSource = new CancellationTokenSource();
-                // This search is limited to the user's own catalog and its results go to the first
-                // browser tab, not to the results panel.
-                var catalogSearchResults = await CatalogOperations.SearchRecordsAsync(
-                    GetSearchTerm(),
-                    isMyCatalogSearch: true,
-                    linkedCancellationTokenSource: cancellationTokenSource
-                    );
+                var catalogSearchResults = await CatalogOperations.SearchRecordsAsync(GetSearchTerm(), null, null, cancellationTokenSource);
         
                 if (ResultTypes.Length > 0)
                 {
@@ -271,10 +265,6 @@ namespace Views
                         visibleResults.Add(searchResult);
                     }
                 }
-
-                // hasResults and UpdateVisibility are left untouched here, so which panel is
-                // visible does not change.
-                FirstCatalogBrowser.ShowSearchResults(visibleResults);
             }
             catch (OperationCanceledException)
             {
