@@ -21,6 +21,8 @@ namespace Morph
         private readonly ComputationDialogSettings computationDialogSettings = new ComputationDialogSettings();
         // The placement of the window that adds a result to the catalog (AddCatalogItemWindow) and its column widths.
         private readonly MainWindowSettings2 settings = new MainWindowSettings2("AddCatalogItemWindow");
+        // The placement of the catalog item dialog (Views.CatalogItemDialog) and the fields text of its details view.
+        private readonly MainWindowSettings2 catalogUiStateConfiguration = new MainWindowSettings2("CatalogItemDialog");
         private bool closeOnSuccess;
         private bool openResultOnSuccess;
         private bool openUrlOnSuccess;
@@ -36,6 +38,8 @@ namespace Morph
         public ComputationDialogSettings GetComputationDialogSettings() => computationDialogSettings;
 
         public MainWindowSettings2 GetSettings() => settings;
+
+        public MainWindowSettings2 GetCatalogUiStateConfiguration() => catalogUiStateConfiguration;
 
         public bool GetCloseOnSuccess() => closeOnSuccess;
 
@@ -62,6 +66,7 @@ namespace Morph
             searchDialogSettings.Read(element);
             computationDialogSettings.Read(element);
             settings.Load(element);
+            catalogUiStateConfiguration.Load(element);
             closeOnSuccess = XmlUtil.GetXElementBoolValue(element, "CloseOnSuccess", false);
             openResultOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenResultOnSuccess", false);
             openUrlOnSuccess = XmlUtil.GetXElementBoolValue(element, "OpenUrlOnSuccess", false);
@@ -79,6 +84,7 @@ namespace Morph
             searchDialogSettings.Save(element);
             computationDialogSettings.Save(element);
             settings.Save9(element);
+            catalogUiStateConfiguration.Save9(element);
             config.Add(element);
         }
     }

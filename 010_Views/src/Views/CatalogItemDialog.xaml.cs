@@ -17,6 +17,7 @@ namespace Views
     using Morph.DataDrivers.ExtendedMorphSdk.Model;
     using Morph.FSContracts;
     using Morph.Wpf.Common.Utils;
+    using WpfUtil = Morph.CSContracts.Util.WpfUtil;
 
     #endregion
 
@@ -409,7 +410,7 @@ namespace Views
 
         private void SetErrorMessage(Exception e)
         {
-            this.errorText.AppendException(e, null, string.Empty);
+            this.errorText.ShowError(e, null, string.Empty);
 
 
             this.SetPage(ViewState.Error);
@@ -471,14 +472,14 @@ namespace Views
         private void ReadSettings()
         {
             var catalogConfiguration = Morph.Global.Configuration.CatalogConfiguration.GetCatalogUiStateConfiguration();
-            ConfigurationUtil.ReadWindowLocationAndSize(this, catalogConfiguration.GetLocationAndSize());
+            ConfigurationUtil.ReadWindowLocationAndSize(this, catalogConfiguration.GetLayout());
             this.detailsView.SetFieldsText(catalogConfiguration.GetAttributeValue());
         }
 
         private void SaveSettings()
         {
             var catalogConfiguration = Morph.Global.Configuration.CatalogConfiguration.GetCatalogUiStateConfiguration();
-            ConfigurationUtil.SaveWindowLocationAndSize(this, catalogConfiguration.GetLocationAndSize());
+            ConfigurationUtil.SaveWindowLocationAndSize(this, catalogConfiguration.GetLayout());
             catalogConfiguration.SetAttributeValue(this.detailsView.GetFieldsText());
         }
         #endregion
@@ -505,12 +506,13 @@ namespace Views
         }
 
         /// <summary>
-        /// Accepts only edit-and-view or create-and-view commands that target an asset with an id.
+        /// Accepts only the commands that open the item dialog with a new Morph script or a script
+        /// reference (the catalog item menu sends those two here) and that target an asset with an id.
         /// Every other case shows an error to the owner and opens nothing.
         /// </summary>
         public static async void OpenItemAsync(CatalogItem item, KeyValuePair<string, string>[] immediateParameterValues, CatalogItemCommandBase postPrompt, IDataset dependent, int? column, int? row, Window owner)
         {
-            if (!HelperUtil.IsOneOf(postPrompt.Action, CatalogItemCommandActionType.EditAndView, CatalogItemCommandActionType.CreateAndView))
+            if (!HelperUtil.IsOneOf(postPrompt.Action, CatalogItemCommandActionType.DatasetNewMorphScript, CatalogItemCommandActionType.DatasetNewScriptReferenceCommand))
             {
                 MessageDialogs.ShowError("Expected catalog command to edit or create with view.", owner);
                 return;
@@ -527,7 +529,7 @@ namespace Views
             }
 
             CatalogItem target;
-            if (postPrompt.Target.TargetType == CatalogItemCommandTargetType.Asset)
+            if (postPrompt.Target.TargetType == CatalogItemCommandTargetType.Item)
             {
                 if (postPrompt.Target.ItemId.HasValue)
                 {
