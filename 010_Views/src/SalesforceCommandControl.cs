@@ -5,7 +5,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 
-using SFM = Morph.DataDrivers.Salesforce.SalesforceObjectExplorer;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
 using Morph.CSContracts.Actions;
@@ -57,11 +56,6 @@ abstract class SalesforceCommandControl : UserControl
     /// <summary>
     /// The hooks below are empty by default. Derived editors override only the ones they react to.
     /// </summary>
-    public virtual void OnExplorerSelected(SFM se)
-    {
-
-    }
-
     public virtual void OnTypifiedTextChanged(TypifiedText sqlKeywordText)
     {
 

@@ -100,14 +100,14 @@ namespace Views
         }
 
         /// <summary>
-        /// Sets the condition of the item with a value.
+        /// Nothing calls ApplyItemFilter in this version; the condition tree editor has no step that
+        /// updates a condition with a value, so the query builder applies no item filter here.
         /// </summary>
         /// <param name="item">The QueryBuilderItem.</param>
         /// <param name="value">The value.</param>
         /// <param name="isValueExpression">Whether the value is an expression.</param>
         public override void ApplyItemFilter(QueryBuilderItem item, string value, bool isValueExpression)
         {
-            this.workArea.UpdateCondition(item.ToConditionColumn(false), value, isValueExpression);
         }
 
         public override async Task<Morph.FSContracts.Dataset?> LoadDatasetAsync(ConditionToken token, bool isDetailed)

@@ -237,12 +237,7 @@ namespace Morph.FileManager
             Application.Current.Dispatcher.Invoke(() =>
             {
                 var item = LocationBar.AddLocation(location);
-                // A location only becomes active when it is not tagged for USE_DB_TAG. The tag is
-                // compared as the exact string form of true, so a missing tag counts as not set.
-                if (location.GetTag<String>(TileSerializationUtil.USE_DB_TAG) != Boolean.TrueString)
-                {
-                    SetActiveItem(item);
-                }
+                SetActiveItem(item);
                 UpdateLocationCount();
                 UpdateCommands();
             });
@@ -260,24 +255,6 @@ namespace Morph.FileManager
                 {
                     LocationBar.CloseLocation(location);
                 });
-            }
-
-            if (changedPropertyName == nameof(ILocation.IconResname))
-            {
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    LocationBar.OpenLocation(location);
-                });
-                return;
-            }
-
-            if (changedPropertyName == nameof(ILocation.IsActive))
-            {
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    LocationBar.RefreshLocation(location);
-                });
-                return;
             }
 
             if (changedPropertyName == nameof(ILocation.Path))
@@ -1166,9 +1143,8 @@ namespace Morph.FileManager
             }
 
             var catalogItem = new CatalogItem(CatalogResultType.Folder);
-            // Falls back to the display name when the folder name is blank or is one of the This
-            // or Root placeholders.
-            catalogItem.Name = String.IsNullOrWhiteSpace(location.FolderName) || HelperUtil.IsOneOf(location.FolderName, new object[] { Constants.This, Constants.Root })
+            // Falls back to the display name when the folder name is blank.
+            catalogItem.Name = String.IsNullOrWhiteSpace(location.FolderName)
                                     ? location.DisplayName
                                     : location.FolderName;
             FolderResult result = catalogItem.Result as FolderResult;
