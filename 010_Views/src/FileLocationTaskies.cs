@@ -647,8 +647,6 @@ public static class FileBrowserRouter
 
         LocationTaskies.Add(typeof(AzureBlobStorageDataConnector), FileLocationTaskyAzureBlobStorage);
 
-        LocationTaskies.Add(typeof(OneDriveDataConnector), FileLocationTaskyOneDrive);
-
         LocationTaskies.Add(typeof(GoogleDriveDataConnector), FileLocationTaskyGoogleDrive);
 
         LocationTaskies.Add(typeof(SharePointDataConnector), FileLocationTaskySharePoint);
@@ -756,29 +754,6 @@ public static class FileBrowserRouter
                                             args.CanNavigate(),
                                             string.Empty,
                                             args.GetOwnerWindow());
-    }
-
-    /// <summary>
-    /// The dialog is modal and runs synchronously. Task.FromResult only wraps the already chosen
-    /// path, and the token is not used.
-    /// </summary>
-    private static Task<string> FileLocationTaskyOneDrive(DataConnectorBase locationConnector,
-                                                          BrowseOptions args,
-                                                          CancellationToken cancellationToken)
-    {
-        return Task.FromResult(FileBrowserDialog.ShowDialog(
-                                                            new OneDriveFileBrowser(locationConnector as OneDriveDataConnector,
-                                                                                    Global.FileSessionPool,
-                                                                                    args.IsFileSelectionAllowed()),
-                                                            args.GetTitle(),
-                                                            null,
-                                                            null,
-                                                            null,
-                                                            false,
-                                                            args.IsFileSelectionAllowed(),
-                                                            args.CanNavigate(),
-                                                            string.Empty,
-                                                            args.GetOwnerWindow()));
     }
 
     private static Task<string> FileLocationTaskyS3Compatible(DataConnectorBase locationConnector,

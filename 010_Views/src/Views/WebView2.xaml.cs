@@ -93,7 +93,7 @@ namespace Views
         {
             // PreviewFileName must be set before the control loads; with an empty name the path is
             // the videos folder itself, which File.Exists rejects.
-            String filePath = Path.Combine(Morph.Global.ExeFolderPath, Morph.Constants.VIDEOS_FOLDER_NAME, PreviewFileName);
+            String filePath = Path.Combine(Morph.Global.ExeFolderPath, Morph.CSContracts.Constants.VIDEOS_FOLDER_NAME, PreviewFileName);
 
             if (File.Exists(filePath))
             {
