@@ -25,8 +25,7 @@ internal sealed class TextPropertyEditor2 : ParameterEditor2
         
         this.textBox = new FilePathTextBox
         {
-            Height = 24,
-            PlaceholderText = Localizer.Localize(StringsTwoQuadrants.SELECT_A_PROPERTY_TO_DISPLAY)
+            Height = 24
         };
 
         // Existence is not checked, so any text is accepted, including text that is not a path.

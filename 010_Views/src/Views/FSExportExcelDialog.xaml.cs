@@ -41,7 +41,7 @@ namespace Views
             return r;
         }
 
-        public void SetComputationItem(ComputationItem value)
+        public void SetComputation(ComputationItem value)
         {
             _ComputationItem = value;
         }
