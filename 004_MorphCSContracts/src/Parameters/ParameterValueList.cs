@@ -10,9 +10,22 @@ namespace Morph.CSContracts.Parameters
     /// </summary>
     public class ParameterValueListItem
     {
+        public ParameterValueListItem(string value = "", string label = "", bool isSelected = false)
+        {
+            Value = value ?? string.Empty;
+            Label = label ?? string.Empty;
+            IsSelected = isSelected;
+        }
+
         public string Value { get; set; } = string.Empty;
 
         public string Label { get; set; } = string.Empty;
+
+        /// <summary>
+        /// Whether the value list editor shows the choice as selected (the default of a fixed list, the chosen ones of
+        /// a multiple choice); not saved and not compared: the parameter's value keeps the selection.
+        /// </summary>
+        public bool IsSelected { get; set; }
 
         public ParameterValueListItem Clone()
         {
@@ -54,6 +67,21 @@ namespace Morph.CSContracts.Parameters
             : base(items)
         {
         }
+
+        /// <summary>
+        /// The values of the choices, in order.
+        /// </summary>
+        public IList<string> Values => this.Select(item => item.Value).ToList();
+
+        /// <summary>
+        /// The labels of the choices that have one, in order.
+        /// </summary>
+        public IList<string> NonEmptyLabels => this.Where(item => !string.IsNullOrEmpty(item.Label)).Select(item => item.Label).ToList();
+
+        /// <summary>
+        /// The values of the choices read as cells (so "1.0" and "1" are the same number), in order.
+        /// </summary>
+        public IEnumerable<Cell> GetCells() => this.Select(item => Cell.New(item.Value)).ToList();
 
         /// <summary>
         /// True when a choice has this value (compared as text, ordinal).

@@ -348,7 +348,7 @@ public static partial class StringUtil
         return str ?? string.Empty;
     }
 
-    public static string FormatStrings(IEnumerable<string> list, string separator = ", ")
+    public static string FormatStrings(this IEnumerable<string> list, string separator = ", ")
     {
         return string.Join(separator, list.ToArray());
     }

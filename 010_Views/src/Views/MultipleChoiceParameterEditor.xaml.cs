@@ -10,7 +10,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-namespace Views
+namespace Morph.Parameters
 {
     internal sealed partial class MultipleChoiceParameterEditor : ParameterEditor2
     { 

@@ -1,4 +1,4 @@
-namespace Views
+namespace Morph.Parameters
 {
     using Morph.CSContracts;
     using Morph.CSContracts.Localization;

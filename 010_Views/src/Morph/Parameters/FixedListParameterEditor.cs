@@ -5,7 +5,7 @@ namespace Morph.Parameters;
 
 /// <summary>
 /// The options tab of a fixed list parameter: how numeric values of the list are treated. The values editor
-/// (Views.FixedListValuesEditor) reads the unsaved choice when it checks the list.
+/// (Morph.Parameters.FixedListValuesEditor) reads the unsaved choice when it checks the list.
 /// </summary>
 internal sealed partial class FixedListParameterEditor
 {

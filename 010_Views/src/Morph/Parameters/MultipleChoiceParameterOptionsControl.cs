@@ -8,7 +8,7 @@ namespace Morph.Parameters;
 /// <summary>
 /// The options tab of a multiple choice parameter: whether a selection is required, the separator that joins the
 /// selected values into the parameter's value, and how numeric values are treated. The values editor
-/// (Views.MultipleChoiceParameterEditor) reads these while the options are still unsaved.
+/// (Morph.Parameters.MultipleChoiceParameterEditor) reads these while the options are still unsaved.
 /// </summary>
 internal partial class MultipleChoiceParameterOptionsControl
 {

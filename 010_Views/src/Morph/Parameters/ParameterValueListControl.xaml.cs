@@ -152,14 +152,14 @@ namespace Morph.Parameters
             #region Check not duplicate
             // Exact duplicates are caught here. Numeric equivalents are only caught by the later
             // check when treatNumbersAlwaysAsNumber is set.
-            if (!ValidationHelper.CheckDuplicateInList(Values.Values, p => FindValueTextBox(p), Localizer.Localize("The value is already in the list."), "Please remove or edit one of them.", beforeMessageCallback))
+            if (!ValidationHelper.ValidateUnique(Values.Values, p => FindValueTextBox(p), Localizer.Localize("The value is already in the list."), "Please remove or edit one of them.", beforeMessageCallback))
             {
                 return false;
             }
             #endregion
 
             #region Check not duplicate label
-            if (!ValidationHelper.CheckDuplicateInList(Values.NonEmptyLabels, p => FindLabelTextBox(p), Localizer.Localize("The label is already in the list."), "Please remove or edit one of them.", beforeMessageCallback))
+            if (!ValidationHelper.ValidateUnique(Values.NonEmptyLabels, p => FindLabelTextBox(p), Localizer.Localize("The label is already in the list."), "Please remove or edit one of them.", beforeMessageCallback))
             {
                 return false;
             }
@@ -241,7 +241,7 @@ namespace Morph.Parameters
                     {
                         beforeMessageCallback();
                     }
-                    var item = Values.GetFirstItemByCellValue(valuesAreNotUnique.First());
+                    var item = Values.GetItemByCellValue(valuesAreNotUnique.First());
                     if (item != null)
                     {
                         WpfHelpers.SetFocusOnTextBoxOfItemByName(ctlValues, item, nameof(ParameterValueListItem.Value));
@@ -389,7 +389,7 @@ namespace Morph.Parameters
                         rb.IsChecked = paramValueListItem.IsSelected;
                     }
 
-                    var chk = WpfUtil.FindItemControl<SelectionCheckBox>(ctlValues, paramValueListItem, nameof(CheckBox), false);
+                    var chk = WpfUtil.FindItemControl<CheckBox>(ctlValues, paramValueListItem, nameof(CheckBox), false);
                     if (chk != null)
                     {
                         WpfUtil.SetVisibility(AllowMultiSelect, chk);
@@ -437,7 +437,7 @@ namespace Morph.Parameters
 
         private void chkDef_CheckedUnchecked(object sender, RoutedEventArgs e)
         {
-            var cb = (SelectionCheckBox)sender;
+            var cb = (CheckBox)sender;
             ((ParameterValueListItem)cb.Tag).IsSelected = cb.IsChecked!.Value;
         }
 
@@ -533,7 +533,7 @@ namespace Morph.Parameters
         {
             try
             {
-                var decimalSeparator = Global.Configuration.Preferences.GetInputDecimalSeparator();
+                var decimalSeparator = Global.Configuration.Preferences.GetDecimalSeparator();
                 // show1 is passed by ref. After the dialog it decides whether dataset row 0
                 // becomes a value.
                 var show1 = true;
@@ -552,11 +552,11 @@ namespace Morph.Parameters
                         // calling context, where Values and dialogs are touched.
                         var dataset = await Task.Run(() =>
                         {
-                            if (Global.Configuration.Preferences.ExperimentalImportEngine())
+                            if (Morph.Engine.FeatureFlags.UseLegacyCsvParser)
                             {
-                                return ClipboardTextImportDriver.ParseDataset(clipboardText, expectHeaders: true, separator: new TextSeparator(TextSeparatorType.Tab), decimalSeparator: decimalSeparator, thousandSeparator: thousandSeparator);
+                                return ClipboardTextImportDriver.ParseDataset(clipboardText, noColumnHeaders: true, textSeparator: new TextSeparator(TextSeparatorType.Tab), decimalSeparator: decimalSeparator, thousandSeparator: thousandSeparator);
                             }
-                            return NewClipboardTextImportDriver.ParseDataset(clipboardText, expectHeaders: true, separator: new TextSeparator(TextSeparatorType.Tab), decimalSeparator: decimalSeparator, thousandSeparator: thousandSeparator);
+                            return NewClipboardTextImportDriver.ParseDataset(clipboardText, noColumnHeaders: true, textSeparator: new TextSeparator(TextSeparatorType.Tab), decimalSeparator: decimalSeparator, thousandSeparator: thousandSeparator);
                         });
 
                         // The blocking dialog is closed here only on the success path. If parsing
