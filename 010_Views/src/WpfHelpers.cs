@@ -323,6 +323,16 @@ public static class WpfHelpers
     }
 
     /// <summary>
+    /// Scrolls the list until the item is in view, then focuses the named control in its container
+    /// (the rules list shows the rule a validation message is about).
+    /// </summary>
+    public static void ScrollToItem(System.Windows.Controls.ItemsControl host, object item, string controlName)
+    {
+        Morph.CSContracts.Util.WpfUtil.ScrollToItem(host, item);
+        SetFocusOnFirstAccessibleControl(host, item, controlName);
+    }
+
+    /// <summary>
     /// Focuses the text box of the given name in the container of an item.
     /// </summary>
     public static void SetFocusOnTextBoxOfItemByName(System.Windows.Controls.ItemsControl host, object item, string textBoxName)

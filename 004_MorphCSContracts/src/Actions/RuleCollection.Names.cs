@@ -28,6 +28,34 @@ namespace Morph.CSContracts.Actions
         }
 
         /// <summary>
+        /// Moves the rule one place up; false when it is first or not in the list (nothing moved).
+        /// </summary>
+        public bool MoveUp(Rule rule)
+        {
+            int index = IndexOf(rule);
+            if (index <= 0)
+            {
+                return false;
+            }
+            Move(index, index - 1);
+            return true;
+        }
+
+        /// <summary>
+        /// Moves the rule one place down; false when it is last or not in the list (nothing moved).
+        /// </summary>
+        public bool MoveDown(Rule rule)
+        {
+            int index = IndexOf(rule);
+            if (index < 0 || index >= Count - 1)
+            {
+                return false;
+            }
+            Move(index, index + 1);
+            return true;
+        }
+
+        /// <summary>
         /// ValidateProperties in the form the steps call it, with the label of their rules property; the rules'
         /// own messages name what is wrong, so the label is not added to them.
         /// </summary>
