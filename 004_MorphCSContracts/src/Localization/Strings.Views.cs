@@ -9,5 +9,8 @@ namespace Morph.CSContracts
         public const string Undefined = "Undefined";
         public const string Trying = "Trying ";
         public const string Again = " again";
+
+        // The button of the computation parameter panel that opens the query of the item in the query window.
+        public const string EditQueryButtonText = "Edit query";
     }
 }

@@ -1,9 +1,9 @@
 using Microsoft.Win32;
+using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.Queries;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -268,7 +268,7 @@ namespace Views
 			// can put back the unedited query even if the dialog changed it in place.
 			var oldQuery = Query.Clone();
 
-			if (!QueryWindow.ShowQueryDialog(ref Query, owner: Window.GetWindow(this)))
+			if (!QueryWindow.ShowQueryDialog(ref Query, null, owner: Window.GetWindow(this)))
 			{
 				Query = oldQuery;
 				return;
