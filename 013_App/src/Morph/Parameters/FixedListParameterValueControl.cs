@@ -2,13 +2,13 @@ using System.Linq;
 using System.Windows.Controls;
 using Morph.CSContracts.Parameters;
 
-namespace Morph.Parameters
+namespace App.Controls
 {
     /// <summary>
     /// Edits a fixed list parameter: a drop-down of its allowed values, each shown by its label (its value when it has
     /// none).
     /// </summary>
-    internal class FixedListParameterValueControl : App.Controls.ParameterValueControl
+    internal class FixedListParameterValueControl : ParameterValueControl
     {
         private readonly ComboBox _cboValue;
         private ParameterValueList _values = new ParameterValueList();

@@ -5,13 +5,13 @@ using System.Windows.Controls;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 
-namespace Morph.Parameters
+namespace App.Controls
 {
     /// <summary>
     /// Edits a multiple choice parameter: a check box for each of its allowed values (shown by label); the value is
     /// the checked values joined with the parameter's separator.
     /// </summary>
-    internal class MultipleChoiceParameterValueControl : App.Controls.ParameterValueControl
+    internal class MultipleChoiceParameterValueControl : ParameterValueControl
     {
         private readonly StackPanel _pnlValues;
         private ParameterValueList _values = new ParameterValueList();
