@@ -65,9 +65,9 @@ namespace Views
 
 					// Parameter must be assigned before Value, because GetParameterValues later
 					// reads Parameter.Name from each editor.
-					var userEntryControl = AssetParameterEditor.CreateValueControl(p, null, true);
+					var userEntryControl = Morph.Parameters.ParameterValuesControl.CreateForParameter(p, null);
 
-					userEntryControl.SetLocale(p.DisplayName);
+					userEntryControl.RefreshDisplayedData(p.DisplayName);
 					userEntryControl.SetParameterForAdditionalData(p);
 					userEntryControl.Parameter = p;
 					userEntryControl.Margin = new(10, 5, 10, 5);
