@@ -314,6 +314,19 @@ namespace Morph.CSContracts.Parameters
         }
 
         /// <summary>
+        /// A new parameter of the given class that keeps a name, a note and validation rules (the add parameter
+        /// dialog changes the type of the parameter it makes); its label and value start empty.
+        /// </summary>
+        public static ParameterBase Create(Type type, string name, string note, RuleCollection validationRules)
+        {
+            ParameterBase parameter = Create(type);
+            parameter.Name = name;
+            parameter.Note = note;
+            parameter.ValidationRules = validationRules;
+            return parameter;
+        }
+
+        /// <summary>
         /// A new parameter whose class is named by the element name it is saved under.
         /// </summary>
         public static ParameterBase Create(string typeName)

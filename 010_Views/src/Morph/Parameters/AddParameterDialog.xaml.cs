@@ -1,11 +1,11 @@
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.WpfControls;
 using static Morph.Global;
 
 namespace Morph.Parameters
