@@ -1,9 +1,9 @@
 using Microsoft.Win32;
+using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.Queries;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -65,9 +65,9 @@ namespace Views
 
 					// Parameter must be assigned before Value, because GetParameterValues later
 					// reads Parameter.Name from each editor.
-					var userEntryControl = AssetParameterEditor.CreateValueControl(p, null, true);
+					var userEntryControl = Morph.Parameters.ParameterValuesControl.CreateForParameter(p, null);
 
-					userEntryControl.SetLocale(p.DisplayName);
+					userEntryControl.RefreshDisplayedData(p.DisplayName);
 					userEntryControl.SetParameterForAdditionalData(p);
 					userEntryControl.Parameter = p;
 					userEntryControl.Margin = new(10, 5, 10, 5);
@@ -268,7 +268,7 @@ namespace Views
 			// can put back the unedited query even if the dialog changed it in place.
 			var oldQuery = Query.Clone();
 
-			if (!QueryWindow.ShowQueryDialog(ref Query, owner: Window.GetWindow(this)))
+			if (!QueryWindow.ShowQueryDialog(ref Query, null, owner: Window.GetWindow(this)))
 			{
 				Query = oldQuery;
 				return;
