@@ -25,13 +25,6 @@ namespace Views
 
         //------------------------------------------------------------------------------------------------
 
-        private void OnShowCapabilitiesClick(Object eventSender, System.Windows.RoutedEventArgs eventArgs)
-        {
-            CapabilitiesDialog.ShowCapabilitiesDialog(System.Windows.Window.GetWindow(this));
-        }
-
-        //------------------------------------------------------------------------------------------------
-
         private void OnRegisteredActionsChanged(Object eventSender, Morph.CSContracts.ObjectEventArgs<Tuple<String, CategoryInfo>> eventArgs)
         {
             RefreshCategories();

@@ -531,9 +531,10 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         else if (item.ResultType == global::Morph.CSContracts.Catalog
             .CatalogResultType.WorkflowProcess)
         {
-            CatalogItemDialog2.ShowItemDialog(
+            CatalogItemDialog.ShowCatalogItem(
                 item,
-                true,
+                false,
+                null,
                 GlobalAccessor.GetMainWindow());
         }
         else if (item.ResultType == global::Morph.CSContracts.Catalog
@@ -584,9 +585,10 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         }
         else
         {
-            CatalogItemDialog2.ShowItemDialog(
+            CatalogItemDialog.ShowCatalogItem(
                 item,
                 false,
+                null,
                 GlobalAccessor.GetMainWindow());
         }
     }
@@ -671,8 +673,10 @@ internal sealed class MainTabsControl : global::System.Windows.Controls.UserCont
         {
             return;
         }
-        CatalogItemEditor.ShowEditor(
+        CatalogItemDialog.ShowCatalogItem(
             item,
+            false,
+            null,
             GlobalAccessor.GetMainWindow());
     }
 

@@ -364,7 +364,6 @@ namespace Morph.Workflow
    CommandManager.Register(AddRemoveFavoritesCommandName, btnFavorite);
    CommandManager.Register(GenerateDocumentationCommandName, btnGenerateDocumentation);
    CommandManager.Register(PublishCommandName, btnPublish);
-   CommandManager.Register(PublishToCatalogCommandName, btnPublishToCatalog);
    CommandManager.Register(ScheduleCommandName, btnSchedule);
    CommandManager.Register(EmbeddedConnectorsCommandName, btnEmbeddedConnectors);
 
@@ -484,7 +483,6 @@ namespace Morph.Workflow
     case ReloadRunCommandName: e.SetIsHandled(WorkArea.CanReloadRun); break;
     case PublishCommandName: e.SetIsHandled(CanPublishProject); break;
     case GenerateDocumentationCommandName: e.SetIsHandled(CanPublishProject); break;
-    case PublishToCatalogCommandName: e.SetIsHandled(CanPublishProject); break;
     case AddRemoveFavoritesCommandName: e.SetIsHandled(CanAddRemoveFavorite); break;
     case ScheduleCommandName: e.SetIsHandled(CanScheduleProject); break;
     case RunActionCommandName: e.SetIsHandled(WorkArea.CanRunAction); break;
@@ -632,7 +630,6 @@ namespace Morph.Workflow
     case AddRemoveFavoritesCommandName: AddRemoveFavorite(); break;
     case GenerateDocumentationCommandName: GenerateDocumentation(); break;
     case PublishCommandName: PublishProject(); break;
-    case PublishToCatalogCommandName: PublishProjectToCatalog(); break;
     case ScheduleCommandName: ScheduleProject(); break;
     case RemoveCommandName: WorkArea.RemoveSelectedTable(); break;
     case DeriveTableCommandName:
@@ -1515,16 +1512,6 @@ namespace Morph.Workflow
    RepositoryProgressController.LoadRepository(() => PublishProjectDialog.ShowPublishProjectDialog(Project, MainWindow), true, null);
   }
 
-  private void PublishProjectToCatalog()
-  {
-   if (!CanPublishProject)
-   {
-    return;
-   }
-
-   PublishWindow.Open(Project, MainWindow);
-  }
-
   public void ReceiveDatasetFromServer()
   {
    RepositoryProgressController.LoadRepository(() =>
@@ -2291,8 +2278,6 @@ namespace Morph.Workflow
 
    WorkArea.SwitchFromAnalysisMode();
    tabCommands.SelectedItem = this.tbiMain;
-
-   EditDataCommandControl.ShowAddDataDialog(Window.GetWindow(this));
   }
 
   #endregion
