@@ -77,14 +77,81 @@ namespace Morph.Workflow.ActionCatalog
         private readonly SemaphoreSlim _debounceSemaphore = new SemaphoreSlim(1, 1);
         private System.Threading.CancellationTokenSource _pendingSearch = new System.Threading.CancellationTokenSource();
         private const int DebounceDelayMs = 300;
+        /// <summary>
+        /// After every tenth button added, the fill loops pause for 1 ms so the UI can draw and
+        /// take keystrokes that may cancel this search.
+        /// </summary>
+        private const int YieldThreshold = 10;
+
         private async System.Threading.Tasks.Task RefreshCore(string filter, System.Threading.CancellationToken token)
         {
+            int count = 0;
             // Clears before the length check, so a one-character filter still removes the old
             // results.
             _actionButtonsControl.Clear();
             if (filter?.Length < 2)
             {
                 return;
+            }
+
+            var searchResult = await ActionSearchCoordinator.GetInstance().SearchAsync(filter, token);
+            if (searchResult == null)
+            {
+                return;
+            }
+
+            // This wait takes no token, so cancellation is checked right after it.
+            var primaryResults = await searchResult.GetPrimaryResults().Task;
+            token.ThrowIfCancellationRequested();
+            // With no primary hits and extended search off, nothing is shown, not even the
+            // hidden-action link.
+            if (!primaryResults.Any() && !Global.Configuration.UseExtendedSearch)
+            {
+                return;
+            }
+
+            // All primary buttons get full size. Extended buttons are sized by their score below.
+            var resultButtonSetup = default(AddActionButtonsControl.ActionButtonDescriptor);
+            resultButtonSetup.SetSize(1f);
+            resultButtonSetup.SetMode(AddActionButtonsControl.ActionButtonDescriptor.DescriptionMode.Primary);
+            foreach (var resultItem in primaryResults)
+            {
+                _actionButtonsControl.AddActionButton(resultItem.GetHelpTopic(), resultButtonSetup);
+                count++;
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                // The count runs across both loops, so the pauses stay ten buttons apart, e.g.
+                // after buttons 10, 20 and 30.
+                if (count >= YieldThreshold && count % YieldThreshold == 0)
+                {
+                    await System.Threading.Tasks.Task.Delay(1, token);
+                }
+            }
+
+            // These are awaited only after the primary buttons are added, so primary results show
+            // before the extended ones.
+            var secondaryResults = await searchResult.GetSecondaryResults().Task;
+            var externalResults = await searchResult.GetExternalResults().Task;
+            foreach (var resultItem in secondaryResults.Concat(externalResults))
+            {
+                var buttonSetup = default(AddActionButtonsControl.ActionButtonDescriptor);
+                buttonSetup.SetSize(resultItem.GetScore());
+                buttonSetup.SetMode(resultItem.GetSource() == ActionSearchCoordinator.SearchResultItem.SearchItemKind.Secondary
+                    ? AddActionButtonsControl.ActionButtonDescriptor.DescriptionMode.Secondary
+                    : AddActionButtonsControl.ActionButtonDescriptor.DescriptionMode.External);
+                _actionButtonsControl.AddExtendedActionButton(resultItem.GetHelpTopic(), buttonSetup);
+
+                count++;
+                if (token.IsCancellationRequested)
+                {
+                    return;
+                }
+                if (count >= YieldThreshold && count % YieldThreshold == 0)
+                {
+                    await System.Threading.Tasks.Task.Delay(1, token);
+                }
             }
 
             // add hint for hidden actions
