@@ -49,9 +49,6 @@ namespace Views
       SetIncludeTitle(table.ShowTitle);
       SetIncludeAnnotation(table.ShowAnnotation);
 
-      tableReportViewTableView.SetPageContext(this);
-      tableReportViewTableView.View = table.TableView;
-
       tableReportViewChartView.SetPageContext(this);
       tableReportViewChartView.View = table.ChartView;
 
@@ -60,9 +57,8 @@ namespace Views
 
     private void showSelectedTableViewGrid()
     {
-      // Exactly one of the three panels is visible, chosen by the runtime type of table.View. If
-      // it matches none, all three are hidden.
-      WpfUtil.SetVisibility(table.View is ReportTableView, tableReportViewTableView);
+      // One of the two panels is visible, chosen by the runtime type of table.View. If it matches
+      // neither (a table view: its panel Views.ReportView is of another version), both are hidden.
       WpfUtil.SetVisibility(table.View is ReportChartView, tableReportViewChartView);
       WpfUtil.SetVisibility(table.View is ReportCrossTableView, tableReportViewCrosstableView);
       GetHost()?.HandlePropertyChanged();
@@ -76,22 +72,19 @@ namespace Views
       if( !IsUpdating() && comboInputTable_SelectedTable() != table.Table)
       {
         SetProperty<ReportTable, Table>(_ => _.Table, table.Table, comboInputTable_SelectedTable());
-        // Both panels are refreshed for the new table, even the hidden one, so switching views
+        // The chart panel is refreshed for the new table, even when hidden, so switching views
         // later shows current data.
-        tableReportViewTableView.TableChanged(comboInputTable_SelectedTable());
         tableReportViewChartView.TableChanged(comboInputTable_SelectedTable());
         OnCancelled(EventArgs.Empty);
       }
     }
 
     /// <summary>
-    /// This returns null when the view type is unknown, which is why Title and MiniHelp use
+    /// This returns null when the view type is unknown or a table view, which is why Title and MiniHelp use
     /// null-conditional access.
     /// </summary>
     public ReportPanelBase GetActiveView()
     {
-      if(table.View is ReportTableView)
-        return tableReportViewTableView;
       if(table.View is ReportChartView)
         return tableReportViewChartView;
       if(table.View is ReportCrossTableView)

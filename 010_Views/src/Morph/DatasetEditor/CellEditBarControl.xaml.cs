@@ -84,7 +84,6 @@ internal partial class CellEditBarControl : UserControl
 
         // Wrapping depends on the new cell type, so this must run after CellType is set.
         SetIsExpanded();
-        SetTextForeground();
 
         SetAvailabilityOfControls();
 
@@ -127,8 +126,6 @@ internal partial class CellEditBarControl : UserControl
             }
         }
 
-        SetTextForeground();
-
         _isShowingProperties = false;
     }
 
@@ -137,9 +134,6 @@ internal partial class CellEditBarControl : UserControl
         if (!_isShowingProperties)
         {
             ChangeCellType();
-            // Reselects the item through the same lookup SetCell uses, so the combo box shows the
-            // current type's item.
-            cboCellType.SelectItem(CellValueView.GetCellTypeItem(CellType));
             SetIsExpanded();
             SetAvailabilityOfControls();
 
@@ -294,8 +288,6 @@ internal partial class CellEditBarControl : UserControl
                 cboCellType.Initialize(value.Value);
             else
                 cboCellType.Clear();
-
-            cboCellType.SelectItem(CellValueView.GetCellTypeItem(value));
         }
     }
 
@@ -329,16 +321,12 @@ internal partial class CellEditBarControl : UserControl
             txtValue.TextWrapping = TextWrapping.Wrap;
             txtValue.AcceptsReturn = true;
             txtValue.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
-            btnExpand.Image = MorphImages.DialogViewGreen;
-            btnExpand.ToolTip = ProductInformation.TxtDialogViewNormalText;
         }
         else
         {
             txtValue.TextWrapping = TextWrapping.NoWrap;
             txtValue.AcceptsReturn = false;
             txtValue.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
-            btnExpand.Image = MorphImages.DialogViewMulti;
-            btnExpand.ToolTip = ProductInformation.TxtDialogViewMultiText;
         }
     }
 
