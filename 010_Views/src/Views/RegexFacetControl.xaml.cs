@@ -242,7 +242,6 @@ namespace Views
             // one, so a change to the case-sensitivity switch alone is not applied here.
             if (GetFacetView().Pattern != GetPattern())
             {
-               PatternChanged(EventArgs.Empty);
                await GetFacetView().SetPattern(
                   GetPattern(), 
                   !GetCaseSensitiveChecked(), 
@@ -291,7 +290,6 @@ namespace Views
 
       private void Editor_TextChanged(object sender, EventArgs e)
       {
-         PatternChanged(e);
          SetInitializationMode();
       }
 
