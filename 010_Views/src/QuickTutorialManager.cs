@@ -52,14 +52,15 @@ internal static class QuickTutorialManager
     }
 
     /// <summary>
-    /// When WebView2 is available the dialog is shown and nothing is asked; otherwise the user is
-    /// offered the download page, and declining does nothing.
+    /// When WebView2 is available the tutorial window is shown at its first step (this version's
+    /// Views.TutorialWindow) and nothing is asked; otherwise the user is offered the download page,
+    /// and declining does nothing.
     /// </summary>
     public static void ShowTip(Window owner)
     {
         if (WindowHelper.IsWebView2Available())
         {
-            Views.SlackChannelSelectionDialog.Present(owner);
+            ShowTip(TutorialStep.Introduction, null, owner);
             return;
         }
 

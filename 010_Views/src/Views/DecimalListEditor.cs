@@ -167,6 +167,27 @@ internal sealed partial class DecimalListEditor : UserControl
         return null;
     }
 
+    /// <summary>
+    /// Fails when a value stands more than once in the list (1.0 and 1.00 being the same value): it runs the issue
+    /// callback, focuses the first box holding the first repeated value and names the repeated values.
+    /// </summary>
+    private static bool CheckForDuplicateValues(IEnumerable<decimal> values, Func<decimal, Control?> valueToControl,
+        string itemName, string listName, Action? onIssueFound)
+    {
+        var duplicates = values.GroupBy(v => v).Where(g => g.Count() > 1).Select(g => g.Key).ToList();
+        if (duplicates.Count == 0)
+        {
+            return true;
+        }
+
+        onIssueFound?.Invoke();
+        Control? control = valueToControl(duplicates[0]);
+        control?.Focus();
+        MessageDialogs.ShowError(StringUtil.UppercaseFirst(listName) + " holds the same " + itemName + " more than once: " +
+            string.Join(", ", duplicates), control);
+        return false;
+    }
+
     private void ButtonAdd_Click(object sender, RoutedEventArgs e)
     {
         // Same detach and reattach as in Ctrl_TextChanged, so the control's own add is not seen as
@@ -398,12 +419,12 @@ internal sealed partial class DecimalListEditor : UserControl
                 if (IsLegacyImportEnabled())
                 {
                     return ClipboardTextImportDriver.ParseDataset(text, true,
-                        new TextSeparator(TextSeparatorType.CommaDelimited), decimalSeparator, thousandsSeparator);
+                        new TextSeparator(TextSeparatorType.Comma), decimalSeparator, thousandsSeparator);
                 }
                 else
                 {
                     return NewClipboardTextImportDriver.ParseDataset(text, true,
-                    new TextSeparator(TextSeparatorType.CommaDelimited), decimalSeparator, thousandsSeparator);
+                    new TextSeparator(TextSeparatorType.Comma), decimalSeparator, thousandsSeparator);
                 }
             });
 

@@ -294,7 +294,7 @@ internal partial class SharedDataConnectorsControl
 
     private void btnBrowse_Click(object sender, RoutedEventArgs e)
     {
-        string fileName = FileDialogService.ShowOpenFile(Localize("Select Data Connector File"), WpfLocalization.Keys.AllFilesFilter, WpfLocalization.Keys.MorphFilesFilter,
+        string fileName = FileDialogService.ShowOpenFile(Localize("Select Data Connector File"), null, Morph.Wpf.Common.Services.FileDialog.FilterAllFiles,
             RepositoryFileName, true, Window.GetWindow(this));
         if (!string.IsNullOrEmpty(fileName))
         {

@@ -1249,12 +1249,14 @@ namespace Morph.Controls.CellSelectors
             {
                 DecimalSeparator decimalSep = Global.Configuration.Preferences.GetNumberSeparator();
 
-                // Show dialog
+                // Show dialog: this version's separator prompt (App.Controls.TextSeparatorDialog) asks for the
+                // separator and whether to replace; the numbers keep the preferences' decimal separator,
+                // the default thousand separator, and no header row.
                 TextSeparatorType textSeparator;
-                ThousandSeparator thousandSeparator;
-                bool isRowZeroHeaders;
+                ThousandSeparator thousandSeparator = ThousandSeparator.Default;
+                bool isRowZeroHeaders = false;
                 bool replaceValues;
-                if (TextSeparatorDialog.ShowTextSeparatorDialog(out textSeparator, ref decimalSep, out thousandSeparator, out isRowZeroHeaders, out replaceValues, Window.GetWindow(this)))
+                if (App.Controls.TextSeparatorDialog.PromptSeparator(out textSeparator, out replaceValues, null, null, Window.GetWindow(this)))
                 {
                     var text = Clipboard.GetText();
                     if (!string.IsNullOrEmpty(text))
