@@ -1535,33 +1535,6 @@ namespace Morph.Workflow
     {
      return;
     }
-    if (ServerLink.ReceiveDatasetFromServerDialog.ShowReceiveDatasetFromServerDialog(Module, out ServerLink.SourceMode mode, out string title, out Dataset? data, out Morph.CSContracts.Analysis.AnalysisView? analysisObject, out string existentSandbox, out DataConnectorDefinition? dataConnector, out var isLink))
-    {
-     // Update mode with no sandbox name creates a new sandbox. Otherwise the data is sent to the
-     // named sandbox.
-     if (mode == ServerLink.SourceMode.Sandbox)
-     {
-      if (String.IsNullOrEmpty(existentSandbox))
-      {
-       WorkArea.AddSandbox(data, analysisObject, String.Empty);
-      }
-      else
-      {
-       WorkArea.SendToSandbox(existentSandbox, data);
-      }
-     }
-     else
-     {
-      // New mode imports the dataset by title. Other modes keep the link flag and the data
-      // connector.
-      ActionBase action = mode == ServerLink.SourceMode.File
-                          ? new ImportDatasetAction(title)
-                          : new ImportDatasetAction(isLink, dataConnector, title);
-
-      action.IsEdited = true;
-      WorkArea.AddTableToSelectedWorkspace(new List<ActionBase>() { action }, null, Path.GetFileName(title), true, false, analysisObject);
-     }
-    }
    }, true, null);
   }
 
