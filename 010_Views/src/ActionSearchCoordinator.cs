@@ -103,13 +103,13 @@ internal sealed partial class ActionSearchCoordinator
 
             this.actionSearchWindow.Closed += this.OnActionSearchWindowClosed;
             this.actionSearchWindow.Show();
-            this.actionSearchWindow.ViewModel.PerformSearch(new ActionSearchService.SearchOptions());
+            this.actionSearchWindow.ViewModel.ApplySearchOptions(new ActionSearchService.SearchOptions());
             this.actionSearchWindow.PlaceAtMouse();
         }
         else
         {
             this.actionSearchWindow.Activate();
-            this.actionSearchWindow.ViewModel.PerformSearch(new ActionSearchService.SearchOptions());
+            this.actionSearchWindow.ViewModel.ApplySearchOptions(new ActionSearchService.SearchOptions());
             this.actionSearchWindow.PlaceAtMouse();
         }
     }
@@ -121,7 +121,7 @@ internal sealed partial class ActionSearchCoordinator
     private List<SearchResultItem> ConvertSearchHitsToFilteredSuggestions(
         IEnumerable<ActionSearchService.SearchHit> hits,
         HashSet<string> seenHelpLogEntries,
-        SearchResultItem.SearchType searchType)
+        SearchResultItem.SearchItemKind searchType)
     {
         var searchResults = new List<SearchResultItem>();
 
@@ -136,13 +136,13 @@ internal sealed partial class ActionSearchCoordinator
                 suggestion.SetSource(searchType);
                 switch (searchType)
                 {
-                    case SearchResultItem.SearchType.Text:
+                    case SearchResultItem.SearchItemKind.Primary:
                         suggestion.SetScore(hit.ScoreTextMatch);
                         break;
-                    case SearchResultItem.SearchType.Community:
+                    case SearchResultItem.SearchItemKind.Secondary:
                         suggestion.SetScore(hit.ScoreCommunityMatch);
                         break;
-                    case SearchResultItem.SearchType.Vector:
+                    case SearchResultItem.SearchItemKind.External:
                         suggestion.SetScore(hit.ScoreVectorMatch);
                         break;
                 }
@@ -156,8 +156,19 @@ internal sealed partial class ActionSearchCoordinator
 
     public sealed partial class SearchResultItem
     {
+        /// <summary>
+        /// The search stage that found an item, as the result channels name them: text (primary), community
+        /// (secondary), vector (external).
+        /// </summary>
+        public enum SearchItemKind
+        {
+            Primary,
+            Secondary,
+            External
+        }
+
         private ActionInfo logEntry = null!;
-        private SearchType searchType;
+        private SearchItemKind searchType;
         private float score;
 
         public SearchResultItem()
@@ -174,12 +185,12 @@ internal sealed partial class ActionSearchCoordinator
             this.logEntry = value;
         }
 
-        public SearchType GetSource()
+        public SearchItemKind GetSource()
         {
             return this.searchType;
         }
 
-        public void SetSource(SearchType value)
+        public void SetSource(SearchItemKind value)
         {
             this.searchType = value;
         }
@@ -280,7 +291,7 @@ internal sealed partial class ActionSearchCoordinator
             //============= Text Search =============
             var textStopwatch = Stopwatch.StartNew();
             var textHits = this.actionSearchService!.SearchTextHits(text, ActionSearchService.SearchOptions.Default, cancellationToken);
-            searchSession.GetPrimaryResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(textHits, seenHelpLogEntries, SearchResultItem.SearchType.Text));
+            searchSession.GetPrimaryResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(textHits, seenHelpLogEntries, SearchResultItem.SearchItemKind.Primary));
             var textEndMs = textStopwatch.ElapsedMilliseconds;
 
             // Without extended search only text results are produced and the other two channels
@@ -297,7 +308,7 @@ internal sealed partial class ActionSearchCoordinator
             // The short delay separates the text and community stages; cancellation during it
             // cancels the pending channels through the continuation.
             await Task.Delay(SequencingDelayMs, cancellationToken);
-            searchSession.GetSecondaryResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(Array.Empty<ActionSearchService.SearchHit>(), seenHelpLogEntries, SearchResultItem.SearchType.Community));
+            searchSession.GetSecondaryResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(Array.Empty<ActionSearchService.SearchHit>(), seenHelpLogEntries, SearchResultItem.SearchItemKind.Secondary));
             var communityEndMs = textStopwatch.ElapsedMilliseconds;
 
             //============= Vector Search =============
@@ -305,7 +316,7 @@ internal sealed partial class ActionSearchCoordinator
             // An exception here faults the task; the continuation then completes the remaining
             // channels empty rather than faulted.
             var vectorHits = await this.actionSearchService!.SearchExternalAiLookup(text, cancellationToken);
-            searchSession.GetExternalResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(vectorHits, seenHelpLogEntries, SearchResultItem.SearchType.Vector));
+            searchSession.GetExternalResults().TrySetResult(ConvertSearchHitsToFilteredSuggestions(vectorHits, seenHelpLogEntries, SearchResultItem.SearchItemKind.External));
             var vectorEndMs = textStopwatch.ElapsedMilliseconds;
         }
 

@@ -1,7 +1,6 @@
 using System.Windows;
 using Morph.Ai.ActionSearch;
 using Morph.CSContracts.Actions;
-using Morph.CSContracts.Collections;
 using System.ComponentModel;
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common.Utils;
