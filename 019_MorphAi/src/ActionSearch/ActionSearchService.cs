@@ -130,8 +130,7 @@ public sealed class ActionSearchService
 				});
 			}
 
-			if (AiResourcesRoot.Assembly.GetManifestResourceInfo(AiResourcesRoot.GetModelResourceName(KnownVectorModels.BPEWord2Vec25Dimensions100k)) != null
-				&& AiResourcesRoot.Assembly.GetManifestResourceInfo(AiResourcesRoot.GetModelResourceName(KnownVectorModels.BPEWord2Vec100kVocab)) != null)
+			if (ModelResourceShips(KnownVectorModels.BPEWord2Vec25Dimensions100k) && ModelResourceShips(KnownVectorModels.BPEWord2Vec100kVocab))
 			{
 				var model = new BPEmbEmbeddings(KnownVectorModels.BPEWord2Vec25Dimensions100k, KnownVectorModels.BPEWord2Vec100kVocab);
 				foreach (var action in index)
@@ -216,6 +215,12 @@ public sealed class ActionSearchService
 
 			return scored.OrderByDescending(h => h.ScoreVectorMatch).Take(VectorTopK).ToList();
 		}, cancellationToken);
+	}
+
+	private static bool ModelResourceShips(string modelName)
+	{
+		using var stream = AiResourcesRoot.OpenModelResourceStream(modelName);
+		return stream != null;
 	}
 
 	private static string[] SplitWords(string text) =>
