@@ -33,6 +33,8 @@ public sealed class BasicFacetCore : FacetCore, IFacetRowFilter
     /// </summary>
     public void Select(int usedVocabIndex, bool value) => selection.Set(usedVocabIndex, value);
 
+    public bool IsSelected(int usedVocabIndex) => selection.Get(usedVocabIndex);
+
     public bool HasSelection => selection.Any();
 
     public bool Changed => !selection.Equals(applied);

@@ -13,13 +13,15 @@ namespace Morph.CSContracts.Facets
     /// are kept. ThresholdsFacetView.cs, TextLengthFacetView.cs and TimePeriodsFacetView.cs are the list views of
     /// another version.
     /// </summary>
-    public abstract class DerivedCellFacetView : FacetViewBase
+    public abstract class DerivedCellFacetView : VocabularyFacetView
     {
         internal abstract DerivedCellSelection Selection { get; }
 
         public override bool AffectsFilteredDataset => ((IFacetRowFilter)internalBackingField()).AffectsRows;
 
-        public bool HasChanges => Selection.Changed;
+        private FacetViewLine[] lines;
+
+        public override bool HasChanges => Selection.Changed;
 
         public bool HasSelection => Selection.Pending.Count > 0;
 
@@ -27,9 +29,36 @@ namespace Morph.CSContracts.Facets
 
         public void Select(Cell value, bool selected) => Selection.Select(value, selected);
 
-        public Cell[] GetAllSelectedCells() => Selection.Pending.ToArray();
+        public override Cell[] GetAllSelectedCells() => Selection.Pending.ToArray();
 
-        public Cell[] GetAppliedSelectedCells() => Selection.Applied.ToArray();
+        public override Cell[] GetAppliedSelectedCells() => Selection.Applied.ToArray();
+
+        private FacetViewLine[] Lines() => lines ??= Selection.GetLines();
+
+        /// <summary>
+        /// The derived values are counted anew when the list is (another mode, other thresholds, a restored facet).
+        /// </summary>
+        protected override void RefreshValues() => lines = null;
+
+        protected override int ValueCount => Lines().Length;
+
+        protected override FacetViewLine ValueLine(int valueIdx)
+        {
+            var line = Lines()[valueIdx];
+            line.Selected = Selection.Pending.Contains(line.Value);
+            return line;
+        }
+
+        protected override void SelectValue(int valueIdx, bool selected) => Selection.Select(Lines()[valueIdx].Value, selected);
+
+        /// <summary>
+        /// The values changed (another mode, other thresholds, a restored facet): listed anew at the next read.
+        /// </summary>
+        protected void ValuesChanged()
+        {
+            lines = null;
+            InvalidateList();
+        }
 
         protected override void ResetImpl() => Selection.Reset();
 
@@ -61,6 +90,7 @@ namespace Morph.CSContracts.Facets
                                        CancellationToken cancel = default(CancellationToken))
         {
             var prx = backingFieldRegistry.getFieldProxy(original, _usedFieldNames[0]);
+            ValuesChanged();
             facet = TextLengthFacet.Invalid;
             if (prx == null) return;
             facet = latestState is TextLengthSavedState state
@@ -93,7 +123,11 @@ namespace Morph.CSContracts.Facets
         /// <summary>
         /// Groups the dates by another period; the selection is dropped.
         /// </summary>
-        public void SetMode(TimePeriodsMode mode) => facet.Mode = mode;
+        public void SetMode(TimePeriodsMode mode)
+        {
+            facet.Mode = mode;
+            ValuesChanged();
+        }
 
         public override void Dispose() => facet = null;
 
@@ -102,6 +136,7 @@ namespace Morph.CSContracts.Facets
         {
             var mode = facet?.Mode ?? TimePeriodsMode.Year;
             var prx = backingFieldRegistry.getFieldProxy(original, _usedFieldNames[0]);
+            ValuesChanged();
             facet = TimePeriodsFacet.Invalid;
             if (prx == null) return;
             facet = latestState is TimePeriodsSavedState state
@@ -135,6 +170,7 @@ namespace Morph.CSContracts.Facets
         public decimal[] SetThresholds(ThresholdsMode mode, List<decimal> thresholds)
         {
             facet.SetThresholds(mode, thresholds);
+            ValuesChanged();
             return facet.Thresholds;
         }
 
@@ -146,6 +182,7 @@ namespace Morph.CSContracts.Facets
                                        CancellationToken cancel = default(CancellationToken))
         {
             var prx = backingFieldRegistry.getFieldProxy(original, _usedFieldNames[0]);
+            ValuesChanged();
             facet = ThresholdsFacet.Invalid;
             if (prx == null) return;
             facet = latestState is ThresholdsSavedState state ? ThresholdsFacet.Create(prx, true, state) : new ThresholdsFacet(prx);

@@ -20,17 +20,15 @@ public abstract class ListBasedFacetView : FacetViewBase
     /// </summary>
     public FacetViewLine[] GetLineRange(int startInclusive, int count)
     {
-        __ensure_initialized();
-        
         if (startInclusive < 0 ||
-            startInclusive >= __ensure_unsafe_get_filtered_ordering().Length)
+            startInclusive >= Length)
         {
             return [ ];
         }
 
         // Clamps the end to the filtered length, so a count running past the end yields a shorter
         // array rather than an error.
-        var stopInclusive = Math.Min(__ensure_unsafe_get_filtered_ordering().Length, startInclusive + count);
+        var stopInclusive = Math.Min(Length, startInclusive + count);
         // A zero or negative count lands here and returns an empty array.
         if (stopInclusive - startInclusive <= 0)
         {
@@ -51,8 +49,6 @@ public abstract class ListBasedFacetView : FacetViewBase
     /// </summary>
     public int FillLineBuffer(int startInclusive, FacetViewLine[] buffer)
     {
-        __ensure_initialized();
-        
         // A start past the end is not rejected here; the computed count then goes negative, the
         // loop does not run and that negative count is returned.
         if (startInclusive < 0 ||
@@ -63,7 +59,7 @@ public abstract class ListBasedFacetView : FacetViewBase
 
         // Example: with 10 filtered values, start 8 and a buffer of 5, stop is 10 and 2 lines are
         // copied; the rest of the buffer is left as it was.
-        var stopInclusive = Math.Min(__ensure_unsafe_get_filtered_ordering().Length, startInclusive + buffer.Length);
+        var stopInclusive = Math.Min(Length, startInclusive + buffer.Length);
         var cnt = (stopInclusive - startInclusive);
         for (var i = 0; i < cnt; ++i)
         {

@@ -9,7 +9,7 @@ namespace Morph.CSContracts.Facets
     /// distinct values of one field, of which the selected ones are kept. BasicFacetView.cs is the list view of
     /// another version (over VocabularyFacetView).
     /// </summary>
-    public class BasicFacetView : FacetViewBase
+    public class BasicFacetView : VocabularyFacetView
     {
         private BasicFacetCore facet;
 
@@ -34,7 +34,7 @@ namespace Morph.CSContracts.Facets
 
         public override bool IsInvalid => facet == null || facet.IsInvalid;
 
-        public bool HasChanges => facet.Changed;
+        public override bool HasChanges => facet.Changed;
 
         public bool HasSelection => facet.HasSelection;
 
@@ -46,14 +46,36 @@ namespace Morph.CSContracts.Facets
             facet.Select(usedVocabIndex, value);
         }
 
-        public Cell[] GetAllSelectedCells()
+        public override Cell[] GetAllSelectedCells()
         {
             return facet?.AllSelectedCells();
         }
 
-        public Cell[] GetAppliedSelectedCells()
+        public override Cell[] GetAppliedSelectedCells()
         {
             return facet?.AppliedSelectedCells();
+        }
+
+        protected override int ValueCount => facet.UsedFields.UsedVocabularySize;
+
+        /// <summary>
+        /// The value's rows in the filtered dataset and in all of it.
+        /// </summary>
+        protected override FacetViewLine ValueLine(int valueIdx)
+        {
+            var field = facet.UsedFields;
+            return new FacetViewLine(field.UsedVocabCellByIdx(valueIdx), field.CurrentCounts[valueIdx], field.TotalCounts[valueIdx], facet.IsSelected(valueIdx));
+        }
+
+        protected override void SelectValue(int valueIdx, bool selected) => facet.Select(valueIdx, selected);
+
+        /// <summary>
+        /// Kept in the core, so that the saved state keeps it.
+        /// </summary>
+        protected override (SortOrderWithNone, FilterSortColumn) SortSetting
+        {
+            get => facet.PreSetSelection;
+            set => facet.PreSetSelection = value;
         }
 
         internal override void Restore(Dataset original, FacetFieldProxies backingFieldRegistry,
@@ -61,6 +83,7 @@ namespace Morph.CSContracts.Facets
                                        CancellationToken cancel = default(CancellationToken))
         {
             var prx = backingFieldRegistry.getFieldProxy(original, _usedFieldNames[0]);
+            InvalidateList();
             facet = BasicFacetCore.Invalid;
             if (prx == null) return;
             var state = latestState as BasicFilterSavedState;
