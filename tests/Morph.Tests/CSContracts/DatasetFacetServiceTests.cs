@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts;
 using Morph.CSContracts.Facets;
 using Morph.CSContracts.Filters;
 using Morph.FSContracts;
@@ -74,5 +75,21 @@ public class DatasetFacetServiceTests
 
         Assert.Equal(new[] { 0m, 5m }, Enumerable.Range(0, filtered.Length).Select(r => ((Cell.Number)filtered.RefCell(0, r)).Item));
         Assert.Equal(new[] { (0, 1), (2, 2), (0, 1), (0, 1) }, sales.GetLines().Select(l => (l.Count, l.TotalCount)));
+    }
+
+    [Fact]
+    public async Task The_value_list_shows_a_columns_values_with_counts_and_reads_back_the_row_selected()
+    {
+        var dataset = new Dataset(new[] { Field("City", Cell.NewText("Oslo"), Cell.NewText("Rome"), Cell.NewText("Oslo"), Cell.NewText("Lima")) });
+        using var service = new DatasetFacetService(dataset);
+        ListBasedFacetView city = await service.CreateFilterFacetViewAsync(0);
+        await city.Sort(FilterSortColumn.Count, SortOrderWithNone.Descending);
+
+        city.Select(new SelectOperation.SingleRow(0, true));
+
+        Assert.Equal(3, city.Length);
+        var top = city.GetLine(0);
+        Assert.Equal(("Oslo", 2, 2, true), (((Cell.Text)top.Value).Item, top.Count, top.TotalCount, top.Selected));
+        Assert.Equal(new[] { "Oslo" }, city.GetAllSelectedCells().Select(c => ((Cell.Text)c).Item));
     }
 }
