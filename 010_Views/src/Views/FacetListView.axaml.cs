@@ -106,7 +106,7 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
     {
         if (GetFacetView()?.IsInvalid != false)
             return false;
-        var fac = GetFacetView()?.FetchState();
+        var fac = GetFacetView().FetchState();
         var apo = fac.AppliedSelectedCount;
         return apo > 0;
     }
@@ -119,7 +119,7 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
     {
         if (GetFacetView()?.IsInvalid != false)
             return false;
-        var fac = GetFacetView()?.FetchState();
+        var fac = GetFacetView().FetchState();
         var aps = fac.Changed;
         return aps;
     }

@@ -202,7 +202,7 @@ internal sealed partial class FacetFilterView : FacetColumnControl
 
     private void OnSelectionChanged(object sender, EventArgs e)
     {
-        OnCellSelectionChanged(EventArgs.Empty);
+        OnSelectionChanged(EventArgs.Empty);
     }
 
 
