@@ -17,7 +17,6 @@ using Morph.DataDrivers.ExtendedMorphSdk;
 
 using Morph.DataDrivers.MorphServer;
 
-using Morph.Server.Sdk.Api;
 using Morph.Server.Sdk.Model;
 
 using Views;
@@ -37,11 +36,11 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
         // server-user mode.
         _selectedMode = Credentials.Type switch
         {
-            ServerCredentialsContainer.CredentialType.InternalUser => LoginMode.SelectedInternalIdp,
-            ServerCredentialsContainer.CredentialType.ExternalAccount => LoginMode.SelectedExternalIdp,
-            ServerCredentialsContainer.CredentialType.AdSeamless => LoginMode.SelectedExternalIdp,
+            ServerCredentialsContainer.CredentialType.InternalIdP => LoginMode.SelectedInternalIdp,
+            ServerCredentialsContainer.CredentialType.ExternalInteractive => LoginMode.SelectedExternalIdp,
+            ServerCredentialsContainer.CredentialType.AdSeamlessIdP => LoginMode.SelectedExternalIdp,
 
-            ServerCredentialsContainer.CredentialType.Anonymous => LoginMode.SelectedAnonymous,
+            ServerCredentialsContainer.CredentialType.None => LoginMode.SelectedAnonymous,
             _ => LoginMode.SelectedInternalIdp,
         };
         // This runs after the mode is restored, so the self-bound radio buttons show the saved
@@ -53,7 +52,7 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
 
     ServerInfo? _serverInfo;
 
-    ExtendedMorphSdk.Dto.AuthProviderDto[]? _externalProviders = null;
+    Morph.DataDrivers.ExtendedMorphSdk.Dto.AuthProviderDto[]? _externalProviders = null;
 
     /// <summary>
     /// A null provider array, meaning not fetched yet or the fetch failed, counts as none. AD
@@ -263,11 +262,11 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
             _credentials = value;
             _selectedMode = _credentials?.Type switch
             {
-                ServerCredentialsContainer.CredentialType.InternalUser => LoginMode.SelectedInternalIdp,
-                ServerCredentialsContainer.CredentialType.ExternalAccount => LoginMode.SelectedExternalIdp,
-                ServerCredentialsContainer.CredentialType.AdSeamless => LoginMode.SelectedExternalIdp,
+                ServerCredentialsContainer.CredentialType.InternalIdP => LoginMode.SelectedInternalIdp,
+                ServerCredentialsContainer.CredentialType.ExternalInteractive => LoginMode.SelectedExternalIdp,
+                ServerCredentialsContainer.CredentialType.AdSeamlessIdP => LoginMode.SelectedExternalIdp,
 
-                ServerCredentialsContainer.CredentialType.Anonymous => LoginMode.SelectedAnonymous,
+                ServerCredentialsContainer.CredentialType.None => LoginMode.SelectedAnonymous,
                 _ => LoginMode.SelectedInternalIdp,
             };
 
@@ -312,12 +311,12 @@ internal partial class ConnectToServerDialog : DialogWindowBase, INotifyProperty
             _ctsConnect = new();
             // Type is changed on the live container and stays Anonymous even if opening the
             // session fails.
-            Credentials.Type = ServerCredentialsContainer.CredentialType.Anonymous;
+            Credentials.Type = ServerCredentialsContainer.CredentialType.None;
 
             // Session is assigned only when OpenSession completes without throwing.
             Session = await ServerConnections.GetConnectionProvider().OpenSession(_serverId, Credentials, _ctsConnect.Token);
 
-            Loggers.Network.Information($"Connected to {_serverId.GetHost()}.", _serverId, Session.GetType().Name);
+            Loggers.Network.Information($"Connected to {_serverId}.", _serverId, Session.GetType().Name);
             return true;
         }
         catch (Exception ex)
