@@ -42,6 +42,8 @@ internal partial class ServerLinkControl
 
     private CancellationTokenSource _ctsSessionState = new CancellationTokenSource();
 
+    private readonly SemaphoreSlim _connectToServerSemaphore = new(1, 1);
+
     /// <summary>
     /// Placeholder so the field is never null before the constructor runs; the real cache is set in
     /// InitializeSessionStateMonitor, and calling this one would fault.
@@ -293,6 +295,11 @@ internal partial class ServerLinkControl
         }
     }
 
+    private async void btnConnectToServer_Click(object sender, RoutedEventArgs e)
+    {
+        await ConnectToServer();
+    }
+
     private async void btnDisconnectFromServer_Click(object sender, RoutedEventArgs e)
     {
         await DisconnectFromServer();
@@ -373,6 +380,7 @@ internal partial class ServerLinkControl
                 lblConnectedAs.Text = $"[{sessionInfo.UserName}]";
 
             WpfUtil.SetVisibility(isConnectedToServer, lblConnectedAs, btnDisconnect);
+            WpfUtil.SetVisibility(!isConnectedToServer, btnConnectToServer);
 
             if (sessionInfo?.IsWrongSession == true)
             {
@@ -395,7 +403,7 @@ internal partial class ServerLinkControl
 
             lblSessionError.ShowError(ex, null, nameof(Properties.Resources.MorphServerError));
             WpfUtil.SetVisibility(
-                true, lblSessionError);
+                true, lblSessionError, btnConnectToServer);
 
             WpfUtil.SetVisibility(
                 false, lblConnectedAs, btnDisconnect);
@@ -408,11 +416,83 @@ internal partial class ServerLinkControl
 
     #region Login handling
 
+    private async Task ConnectToServer()
+    {
+        if (!Validate(withSpaces: false))
+            return;
+
+        btnConnectToServer.IsEnabled = false;
+
+        // ReSharper disable once MethodSupportsCancellation
+        await _connectToServerSemaphore.WaitAsync();
+        try
+        {
+            // Copies the spaces being edited onto the link before reconnecting, because ShowSpaces
+            // afterwards reads _serverLink.Spaces ahead of the control's collection; without this,
+            // unsaved space edits would be replaced.
+            _serverLink.Spaces = _forbiddenMode
+                ? ctlSpacesForbidden.Spaces
+                : ctlSpaces.Spaces;
+
+            var serverId = GetCurrentServerId();
+            if (!ConnectToServerDialog.ShowDialog(
+                    out ServerCredentialsContainer credentials, out ApiSession session, serverId,
+                    Window.GetWindow(this)))
+            {
+                return;
+            }
+
+            // A credential-less login or an anonymous session leaves nothing to persist, so any
+            // earlier persisted session for this server is removed instead of kept.
+            if (credentials.Type == ServerCredentialsContainer.CredentialType.None ||
+                session is { IsAnonymous: true })
+            {
+                // no session to persist
+                ServerConnections.GetSessionRepository().DeletePersistedSession(serverId);
+                Loggers.Persistence.Information(
+                    "No session credentials available for {Id}", serverId);
+            }
+            else
+            {
+                await ServerConnections.GetSessionRepository().PersistSessionAsync(
+                    session, serverId, CancellationToken.None);
+
+                Loggers.Persistence.Information(
+                    "Persisted current login session for {Id}", serverId);
+            }
+
+            Global.CredentialVault.SaveServerCredentials(
+                serverId, credentials);
+
+            // Clears the cached session, so ShowSessionInfoAsync asks the server again rather than
+            // returning the result cached before login.
+            _cachedSessionInfo.Invalidate();
+
+            await ServerLinkManager.ReconnectAsync(CancellationToken.None);
+
+            await ShowSessionInfoAsync();
+            ShowSpaces();
+        }
+        catch (Exception ex)
+        {
+            Loggers.Network.Error(ex, $"ConnectToServer");
+            MessageDialogs.ShowError(
+                $"{nameof(Properties.Resources.ConnectToServerFailed)}:\n" +
+                ex.Message, this);
+        }
+        finally
+        {
+            _connectToServerSemaphore.Release();
+            // Re-enabled even when the dialog was cancelled or the connect failed.
+            btnConnectToServer.IsEnabled = true;
+        }
+    }
+
     private async Task DisconnectFromServer()
     {
         try
         {
-            // Keeps space edits across the refresh: ShowSpaces afterwards reads _serverLink.Spaces ahead of the control's collection.
+            // Keeps space edits across the refresh, for the same reason as in ConnectToServer.
             _serverLink.Spaces = _forbiddenMode
                 ? ctlSpacesForbidden.Spaces
                 : ctlSpaces.Spaces;
