@@ -8,7 +8,8 @@ namespace Views
 {
     /// <summary>
     /// The SQL statement box of the query window (the custom SQL panel's statement, the query builder's custom
-    /// WHERE and HAVING conditions, the text of a calculated field in the query expression dialog): a multi-line text box in a fixed-width font that takes returns and tabs.
+    /// WHERE and HAVING conditions, the text of a calculated field in the query expression dialog) and the text box
+    /// of the parameterized text dialog: a multi-line text box in a fixed-width font that takes returns and tabs.
     /// The panel inserts column names at the caret, clears it, requires a statement before a run, and learns of a
     /// failed drop on it through OperationException.
     /// </summary>
@@ -27,6 +28,34 @@ namespace Views
         public void ClearText()
         {
             Clear();
+        }
+
+        /// <summary>
+        /// The parameterized text dialog's "Wrap lines" box: long lines wrap at the box's edge.
+        /// </summary>
+        public bool WrapLines
+        {
+            get { return TextWrapping != TextWrapping.NoWrap; }
+            set { TextWrapping = value ? TextWrapping.Wrap : TextWrapping.NoWrap; }
+        }
+
+        /// <summary>
+        /// The parameterized text dialog shows its preview (parameters put in) read-only and edits the text again
+        /// after it.
+        /// </summary>
+        public void SetReadOnly(bool readOnly)
+        {
+            IsReadOnly = readOnly;
+        }
+
+        /// <summary>
+        /// Forgets every undo step (switching undo off empties the box's undo stack), so the text set or inserted
+        /// till now cannot be undone.
+        /// </summary>
+        public void ResetUndoHistory()
+        {
+            IsUndoEnabled = false;
+            IsUndoEnabled = true;
         }
 
         /// <summary>
