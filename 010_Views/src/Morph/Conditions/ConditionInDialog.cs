@@ -315,8 +315,8 @@ namespace Morph.Conditions
         private bool Validate()
         {
             // Only parameter mode has a required field to check here; manual values are validated
-            // inside Accept.
-            return ListType != ConditionListType.Parameter || cboParameter.ValidateRequired(MorphParameter.ParameterNameCaption, null);
+            // inside Accept. A missing parameter name is told under the caption ConditionIn's own check gives it.
+            return ListType != ConditionListType.Parameter || cboParameter.ValidateRequired("Parameter", null);
         }
 
         private void Accept()
