@@ -52,6 +52,72 @@ static internal partial class FileDropHelper
     }
 
     /// <summary>
+    /// The import action of several files (dropped files, or the files of a dropped folder): the first kind in the
+    /// order of the single-file drop (FileSystemActionHelper.OpenFileOrFolder) of which a file is among them takes all
+    /// its files, by name, from the folder (a dropped folder, else the first file's folder); files of other kinds are
+    /// left out. JSON has no import of several files: its first file is taken. No kind that imports gives no action.
+    /// </summary>
+    static private ActionBase CreateActionFromPaths(string[] filePaths, string folderPath, bool isFolder, Project project, Module module, Window owner)
+    {
+        if (filePaths.IsNullOrEmpty())
+        {
+            return null;
+        }
+
+        string currentPath = isFolder ? folderPath : Path.GetDirectoryName(filePaths[0]);
+        string[] extensions = filePaths.Select(r => Path.GetExtension(r).ToLower()).Distinct().ToArray();
+
+        ActionBase action = null;
+        if (ContainsAnyExtension(extensions, new[] { ".csv", ".txt" }))
+        {
+            action = new ImportDelimitedTextAction(currentPath, GetFileNamesWithExtensions(filePaths, new[] { ".csv", ".txt" }), TextSeparatorType.Automatic);
+        }
+        else if (ContainsExtension(extensions, ".tsv"))
+        {
+            action = new ImportDelimitedTextAction(currentPath, GetFileNamesWithExtension(filePaths, ".tsv"), TextSeparatorType.Tab);
+        }
+        else if (ContainsExtension(extensions, ".ssv"))
+        {
+            action = new ImportDelimitedTextAction(currentPath, GetFileNamesWithExtension(filePaths, ".ssv"), TextSeparatorType.Semicolon);
+        }
+        else if (ContainsAnyExtension(extensions, new[] { ".xls", ".xlsx", ".xlsm" }))
+        {
+            action = new ImportExcelAction(currentPath, GetFileNamesWithExtensions(filePaths, new[] { ".xls", ".xlsx", ".xlsm" }));
+        }
+        else if (ContainsExtension(extensions, ".qvd"))
+        {
+            action = new ImportQlikViewAction(currentPath, GetFileNamesWithExtension(filePaths, ".qvd"));
+        }
+        else if (ContainsExtension(extensions, ".sas7bdat"))
+        {
+            action = new ImportSasAction(currentPath, GetFileNamesWithExtension(filePaths, ".sas7bdat"));
+        }
+        else if (ContainsExtension(extensions, ".xml"))
+        {
+            action = new ImportXmlAction(currentPath, GetFileNamesWithExtension(filePaths, ".xml"));
+        }
+        else if (ContainsExtension(extensions, ".json"))
+        {
+            action = new ImportJsonAction(GetFirstPath(currentPath, GetFileNamesWithExtension(filePaths, ".json")));
+        }
+        else if (ContainsExtension(extensions, ".sav"))
+        {
+            action = new ImportSpssAction(currentPath, GetFileNamesWithExtension(filePaths, ".sav"));
+        }
+        else if (ContainsExtension(extensions, ".parquet"))
+        {
+            action = new ImportApacheParquetAction(currentPath, GetFileNamesWithExtension(filePaths, ".parquet"));
+        }
+
+        if (action != null)
+        {
+            // As for one dropped file: the import's settings are filled from its first file.
+            FileSystemActionHelper.TryInitialize(action, project, module, owner);
+        }
+        return action;
+    }
+
+    /// <summary>
     /// The extension is compared after lower-casing, so it must be given in lower case with its dot
     /// (".csv"). Only file names are returned, without directories.
     /// </summary>
