@@ -649,8 +649,6 @@ public static class FileBrowserRouter
 
         LocationTaskies.Add(typeof(GoogleDriveDataConnector), FileLocationTaskyGoogleDrive);
 
-        LocationTaskies.Add(typeof(SharePointDataConnector), FileLocationTaskySharePoint);
-
         LocationTaskies.Add(typeof(SshDataConnector), FileLocationTaskySshFtp);
 
         LocationTaskies.Add(typeof(DropboxDataConnector), FileLocationTaskyDropbox);
@@ -694,40 +692,6 @@ public static class FileBrowserRouter
         return result;
     }
 
-    private static Task<string> FileLocationTaskySharePoint(DataConnectorBase locationConnector,
-                                                            BrowseOptions args,
-                                                            CancellationToken cancellationToken)
-    {
-        // This browser needs a starting path. A blank path shows an error and returns null instead
-        // of opening the dialog.
-        if (string.IsNullOrWhiteSpace(args.GetPath()))
-        {
-            MessageDialogs.ShowError(Localizer.Localize<FileBrowserDialog>("Parameter <args.LocationString> is not set"));
-
-            return Task.FromResult<string>(null);
-        }
-
-        var fileBrowser =
-            new FileBrowser2(locationConnector as SharePointDataConnector,
-                             Global.FileSessionPool,
-                             args.GetPath(),
-                             args.IsFileSelectionAllowed(),
-                             args.GetFilters());
-
-        var result = FileBrowserDialog.ShowDialog(fileBrowser,
-                                                  args.GetTitle(),
-                                                  null,
-                                                  null,
-                                                  null,
-                                                  false,
-                                                  args.IsFileSelectionAllowed(),
-                                                  args.CanNavigate(),
-                                                  string.Empty,
-                                                  args.GetOwnerWindow());
-
-        return Task.FromResult(result);
-    }
-
     private static async Task<string> FileLocationTaskyGoogleDrive(DataConnectorBase locationConnector,
                                                                    BrowseOptions args,
                                                                    CancellationToken cancellationToken)
@@ -760,7 +724,7 @@ public static class FileBrowserRouter
                                                               BrowseOptions args,
                                                               CancellationToken cancellationToken)
     {
-        // As with SharePoint, a blank path shows an error and returns null without opening a
+        // A blank path shows an error and returns null without opening a
         // browser.
         if (string.IsNullOrWhiteSpace(args.GetPath()))
         {

@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using Morph.Actions;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.FileBrowser;
 using Morph.FileBrowser;
 using Morph.Wpf.Common.Utils;
 
@@ -45,7 +46,7 @@ internal abstract class PropertyEditorBase2 : UserControl
     {
         // The default factory returns null, so until SetBrowserFactory is called this method
         // returns null without opening anything.
-        FileBrowser2? fileBrowser = mBrowserFactory();
+        FileBrowserBase? fileBrowser = mBrowserFactory();
         if (fileBrowser == null)
         {
             return null;
@@ -68,7 +69,7 @@ internal abstract class PropertyEditorBase2 : UserControl
 
     public bool HasBrowser() => mBrowserFactory() != null;
 
-    public void SetBrowserFactory(Func<FileBrowser2?> value)
+    public void SetBrowserFactory(Func<FileBrowserBase?> value)
     {
         mBrowserFactory = value;
         // Subclasses override OnContentReady to react once browsing is available, for example to
@@ -103,7 +104,7 @@ internal abstract class PropertyEditorBase2 : UserControl
         mActionContainer?.AutoInitializeProperties(Content);
     }
 
-    private Func<FileBrowser2?> mBrowserFactory = () => null;
+    private Func<FileBrowserBase?> mBrowserFactory = () => null;
 
     private SharePointCommandBase? mCommand;
 
