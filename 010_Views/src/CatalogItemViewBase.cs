@@ -116,38 +116,19 @@ internal abstract class CatalogItemViewBase : UserControl
     }
 
     /// <summary>
-    /// Picks the editor control for a result type; the scalar and outlier types share one row
-    /// control and need a ComputedResultBase, otherwise the cast throws. Unknown types give null.
+    /// Picks the editor control for a result type: a pre-computed dataset, a web link and a
+    /// remote folder each have one. Other types give null (no editor).
     /// </summary>
     public static CatalogItemViewBase CreateForResult(CatalogItem item, CatalogResultType type, CatalogResultBase result)
     {
         switch (type)
         {
-            case CatalogResultType.Number:
-            case CatalogResultType.Bool:
-            case CatalogResultType.String:
-            case CatalogResultType.NumericOutlier:
-            case CatalogResultType.StringOutlier:
-            case CatalogResultType.Date:
-                return new ProjectParameterRow(item, (ComputedResultBase)result);
-            case CatalogResultType.Dataset:
+            case CatalogResultType.StaticDataset:
                 return new DatasetFilePathEditor(item, result);
-            case CatalogResultType.File:
-                return new FileResultEditor(item, result);
-            case CatalogResultType.Url:
+            case CatalogResultType.StaticUrl:
                 return new UrlEditor(item, result);
-            case CatalogResultType.DatabaseQuery:
-                return new DatabaseQueryEditor(item, result);
-            case CatalogResultType.Folder:
+            case CatalogResultType.RemoteFolder:
                 return new FolderSourcePage(item, result);
-            case CatalogResultType.SharedMemoryDataset:
-                return new SharedMemoryValueEditor2(item, result);
-            case CatalogResultType.SharedMemoryValue:
-                return new SharedMemoryValueEditor(item, result);
-            case CatalogResultType.TableauAsset:
-                return new TableauAssetEditor(item, result);
-            case CatalogResultType.PowerBiAsset:
-                return new PowerBiAssetPage(item, result);
             default:
                 return null;
         }

@@ -27,6 +27,14 @@ internal abstract class CatalogResultControl : UserControl
 	}
 
    /// <summary>
+   /// The header of the control's tab in the catalog item window; none by default.
+   /// </summary>
+   public virtual string GetDescription()
+   {
+      return string.Empty;
+   }
+
+   /// <summary>
    /// Shows result
    /// </summary>
    public virtual void ShowResult(CatalogItemViewBase item)
@@ -77,16 +85,9 @@ internal abstract class CatalogResultControl : UserControl
    {
       switch (resultType)
       {
-         case CatalogResultType.String:
-            return new ComputedMetricEditor();
-         case CatalogResultType.StringList:
-            return new StateEditorPage();
-         case CatalogResultType.Array:
-            return new ArrayResultControl();
-         case CatalogResultType.Object:
-            return new ObjectResultControl();
          default:
             // Result types without a matching view return null, so callers must check before use.
+            // No result type of this version has a view here yet.
             return null;
       }
    }

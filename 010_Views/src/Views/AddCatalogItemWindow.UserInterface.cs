@@ -62,7 +62,7 @@ namespace Views
                 return false;
             }
 
-            if (mResultControl?.TryRun(this.SelectResultTab) == false)
+            if (mResultControl?.Validate(this.SelectResultTab) == false)
             {
                 return false;
             }

@@ -20,7 +20,7 @@ namespace Views
             // Both are reset before the result is assigned, so whatever their Reset writes into
             // the shared result is saved with the item.
             mResultView?.Reset();
-            mResultControl?.Reset();
+            mResultControl?.ShowProperties();
 
             this.AddedItem.Result = mResult;
 

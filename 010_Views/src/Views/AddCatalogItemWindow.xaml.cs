@@ -196,7 +196,7 @@ namespace Views
                     // to the control.
                     await Task.Delay(1);
 
-                    this.mResultControl.SetResultView(this.mResultView);
+                    this.mResultControl.ShowResult(this.mResultView);
                 }
             }
         }
@@ -268,7 +268,7 @@ namespace Views
         {
             // Built from the item's stored result type, not the combo selection, so it is created
             // once on load and does not follow later type changes.
-            this.mResultControl = CatalogResultControl.Create(this.AddedItem.ResultType);
+            this.mResultControl = CatalogResultControl.CreateCatalogResult(this.AddedItem.ResultType);
 
             if (this.mResultControl != null)
             {
@@ -281,7 +281,7 @@ namespace Views
                 // general tab.
                 this.tcmView.Items.Insert(this.mResultViewTabItem == null ? 1 : 2, this.mResultTabItem);
                 this.mResultControl.Margin = new Thickness(10);
-                this.mResultControl.Load(this.AddedItem.Result);
+                this.mResultControl.SetCatalogResult(this.AddedItem.Result);
             }
         }
 

@@ -69,9 +69,9 @@ namespace Views
         /// </summary>
         public override bool TryRun(Action validationFailureAction = null)
         {
-            if (this.RadioResultSource == StaticFolderResultSource.PartitionFolder)
+            if (this.RadioResultSource == StaticFolderResultSource.Connector)
             {
-                if (!this.comboPartitions.ValidatePartition(ResourceStrings.ResolveString(548551038), null))
+                if (!this.comboPartitions.ValidateSelection(ResourceStrings.ResolveString(548551038), null))
                 {
                     return false;
                 }
@@ -107,14 +107,14 @@ namespace Views
         {
             try
             {
-                if (this.RadioResultSource == StaticFolderResultSource.ServerPath)
+                if (this.RadioResultSource == StaticFolderResultSource.Server)
                 {
                     return await FileBrowserHelper2.PickDirectoryAsync(path, this.txtFolderPath, true);
                 }
 
                 // Without a selected mapping there is no connector to browse, so the typed path is
                 // kept.
-                if (this.comboPartitions.GetSelectedMapping() == null)
+                if (this.comboPartitions.GetSelectedItem() == null)
                 {
                     return path;
                 }

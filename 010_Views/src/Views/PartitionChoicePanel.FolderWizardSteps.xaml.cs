@@ -16,13 +16,13 @@ namespace Views
             {
                 if (radioChosenAConnector.IsChecked.Value)
                 {
-                    return StaticFolderResultSource.PartitionFolder;
+                    return StaticFolderResultSource.Connector;
                 }
-                return StaticFolderResultSource.ServerPath;
+                return StaticFolderResultSource.Server;
             }
             set
             {
-                if (value == StaticFolderResultSource.PartitionFolder)
+                if (value == StaticFolderResultSource.Connector)
                 {
                     radioChosenAConnector.IsChecked = true;
                 }
@@ -37,7 +37,7 @@ namespace Views
         {
             get
             {
-                return this.comboPartitions.GetDataConnectorName();
+                return this.comboPartitions.GetSelectedItem()?.Name;
             }
             set
             {
@@ -67,8 +67,8 @@ namespace Views
         /// </summary>
         private void OnSourceChanged()
         {
-            WpfUtil.SetVisibility(this.RadioResultSource == StaticFolderResultSource.PartitionFolder, this.comboPartitions);
-            if (this.RadioResultSource != StaticFolderResultSource.PartitionFolder)
+            WpfUtil.SetVisibility(this.RadioResultSource == StaticFolderResultSource.Connector, this.comboPartitions);
+            if (this.RadioResultSource != StaticFolderResultSource.Connector)
             {
                 WpfUtil.SetVisibility(false, this.Description, this.ServerLinkErrorLine);
             }
@@ -97,7 +97,7 @@ namespace Views
         /// </summary>
         private void OnMarkChanged(Exception ex)
         {
-            this.ServerLinkErrorLine.UpdateMarks(ex, null, string.Empty);
+            this.ServerLinkErrorLine.ShowError(ex, null, string.Empty);
 
             this.OnSourceChanged();
         }

@@ -15,7 +15,9 @@ namespace Morph.Controls
     {
         public ImageComboBox()
         {
-            SetPaths("ComboBoxImageItemTemplateSelector", "ComboBoxTextItemTemplate");
+            // The item template binds the image and the text of each tuple.
+            SetIconSource("Item1");
+            SetLabelText("Item2");
         }
 
         public void AddItem(ImageSource image, string text, object tag = null)
