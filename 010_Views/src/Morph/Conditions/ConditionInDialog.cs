@@ -28,6 +28,8 @@ namespace Morph.Conditions
         public ConditionInDialog()
         {
             InitializeComponent();
+            // The list editor offers no ItemsChanged event to hook in the page, only this method.
+            ctlManual.AddItemsChangedHandler(ctlValues_ItemsChanged);
             cboParameter.NewParameterType = typeof(MultipleChoiceParameter);
             rsNoValuesOption.SetEnumOptionsExcept<ConditionInParameterWithNoValuesOption>(null);
         }
