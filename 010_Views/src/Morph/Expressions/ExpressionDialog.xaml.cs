@@ -415,7 +415,7 @@ namespace Morph.Expressions
             ctlExpression.DisableEditing();
         }
 
-        private void ctlAiPrompt_OperationException(object sender, ExceptionEventArgs2 e)
+        private void ctlAiPrompt_OperationException(object sender, ErrorEventArgs2 e)
         {
             ctlAiError.OnTextChanged(e.GetException().Message);
             WpfUtil.SetVisibility(false, ctlAiFeedback, ctlAiFailure);
