@@ -83,18 +83,6 @@ namespace Views
 
 		#region Control event procs
 
-		/// <summary>
-		/// The category list must be replaced before filtering, so that the search text is
-		/// re-applied to the new category instead of the old one.
-		/// </summary>
-		private void PART_TypifiedTextFilter_ValueChanged(object sender, StringEventArgs args)
-		{
-			// change functions to filtered namespace
-			SetFunctions(LocalizedTextCatalog.GetKeysByCategory(args.Value));
-
-			// show filtered functions
-			FunctionList.ItemsSource = FilteredFunctions(SearchBox.Text.Trim());
-		}
 		private void PART_ItemsControlFUnctions_SelectionChanged(object sender, SelectionChangedEventArgs args)
 		{
 			// With no selection, the description is cleared and its block hidden, so the Reference

@@ -86,7 +86,7 @@ namespace Views
             }
         }
         
-        private void OnModuleListSelectedItemChanged(object sender, ObjectEventArgs e)
+        private void OnModuleListSelectedItemChanged(object sender, SelectionChangedEventArgs e)
         {
             this.OnSelectionChanged();
         }

@@ -208,18 +208,6 @@ namespace Views
             ValidateButtons();
             SetContractType();
         }
-        private void OnSandboxAccepted(object? sender, EventArgs e)
-        {
-            SendSave();
-        }
-        private void OnModuleAccepted(object? sender, EventArgs e)
-        {
-            SendSave();
-        }
-        private void OnModuleCompleted(object? sender, EventArgs e)
-        {
-            DialogResult = true;
-        }
         /// <summary>
         /// The choice is applied by replacing _InitialDataset, because every panel reads only
         /// _InitialDataset. From here on the original dataset is no longer held by this dialog.
