@@ -23,7 +23,7 @@ internal sealed partial class RulesVerificationPage : VerifyActionPanelBase
 
     public override void ApplyPropertyChanges(NamedItemCollection changes)
     {
-        if (!GetEditorRules().SequenceEqual(GetRulesVerification().Rules, new Morph.CSContracts.RuleComparer()))
+        if (!GetEditorRules().SequenceEqual(GetRulesVerification().Rules, new Morph.CSContracts.Actions.RuleComparer()))
         {
             changes.AddItem(GetRulesVerification(), ResourceStrings.ResolveString(548638294), GetRulesVerification().Rules, GetEditorRules());
         }
