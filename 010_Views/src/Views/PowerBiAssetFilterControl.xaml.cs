@@ -255,7 +255,7 @@ namespace Views
         {
             // The first argument is the preselected value; only Comma, Semicolon and Tab are
             // offered as choices.
-            enumComboSeparator.Initialize(value, TextSeparatorType.Comma, TextSeparatorType.Semicolon, TextSeparatorType.Tab);
+            enumComboSeparator.InitializeInclude(value, new[] { TextSeparatorType.Comma, TextSeparatorType.Semicolon, TextSeparatorType.Tab });
         }
 
         #endregion Enum Combo - Separator

@@ -217,7 +217,7 @@ namespace Views {
          if (GetItemsLoader() is not null) {
             object selected;
             selected = this.Text;
-            if (ItemPickerDialog.ShowPicker(GetItemsLoader(), GetSelectionCallback(), ref selected, GetPropertyPath(), GetFilterText(), GetDialogTitle(), (System.Windows.Window.GetWindow(this)))) {
+            if (ItemPickerWindow.ShowPicker(GetItemsLoader(), GetSelectionCallback(), ref selected, GetPropertyPath(), GetFilterText(), GetDialogTitle(), (System.Windows.Window.GetWindow(this)))) {
                OnValueSelected(new Morph.CSContracts.ObjectEventArgs(selected));
                if (!(string.IsNullOrEmpty(GetPropertyPath()))) {
                   return ((Morph.CSContracts.Util.ReflectionUtil.GetPropertyValue(selected, GetPropertyPath())) as string);
