@@ -2,6 +2,7 @@ using System;
 using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Database.SqlDialects;
+using Morph.CSContracts.Localization;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.Parameters;
@@ -43,7 +44,7 @@ namespace Editors
     public bool ValidateText(Action afterValidationOperation)
     {
       // Only a non-empty value is required; the SQL text itself is not checked.
-      return ValidateRequired("ParameterRequiredFieldName".Loc(), afterValidationOperation);
+      return ValidateRequired(Localizer.LocalizeString("ParameterRequiredFieldName"), afterValidationOperation);
     }
 
   }
