@@ -15,8 +15,8 @@ namespace Editors
             InitializeComponent();
             // The main window is the default owner; ShowLines replaces it when a caller passes a
             // non-null owner.
-            this.Owner = (System.Windows.Window)Editors.AppIcons.GetMainWindow();
-            this.Icon = Editors.AppIcons.GetIcon();
+            this.Owner = (System.Windows.Window)Morph.Global.MainWindow;
+            this.Icon = Morph.Global.Icon;
         }
         public System.Collections.Generic.List<string> GetLines() {
             return lines;
@@ -37,7 +37,7 @@ namespace Editors
                     // give "a\r\nb\r\n".
                     builder.AppendLine(line);
                 }
-                ClipboardHelper.SetText(builder.ToString());
+                Morph.Util.ClipboardHelper.Copy(builder.ToString(), this);
             }
         }
         public static void ShowLines(System.Collections.Generic.List<string> values, System.Windows.Window owner) {

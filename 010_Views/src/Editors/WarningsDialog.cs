@@ -17,8 +17,8 @@ namespace Editors
       {
          InitializeComponent();
 
-         Owner = AppActions.iif();
-         Icon = AppActions.ijm();
+         Owner = Morph.Global.MainWindow;
+         Icon = Morph.Global.Icon;
 
          this.Loaded += new System.Windows.RoutedEventHandler(this.Window_Loaded);
          this.SizeChanged += new System.Windows.SizeChangedEventHandler(this.Window_SizeChanged);
@@ -78,7 +78,7 @@ namespace Editors
             messageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
             WpfUtil.AddToGrid(
-               new Image { Source = AppActions.iit(), Width = 16, Height = 16, Margin = new Thickness(5), VerticalAlignment = System.Windows.VerticalAlignment.Top },
+               new Image { Source = Morph.Global.WarningImageSource, Width = 16, Height = 16, Margin = new Thickness(5), VerticalAlignment = System.Windows.VerticalAlignment.Top },
                messageGrid, 0, i, 1, 1);
 
             WpfUtil.AddToGrid(
@@ -112,7 +112,7 @@ namespace Editors
          }
 
          // Each message goes on its own line, ending with a newline.
-         ClipboardHelper.iyq(sb.ToString());
+         Morph.Util.ClipboardHelper.Copy(sb.ToString(), this);
       }
 
       private void BtnClose_Click(object sender, RoutedEventArgs e)
