@@ -51,12 +51,12 @@ namespace Editors
 			base.Content = this.grid;
 			// Both buttons share one image and differ only in tooltip text and click handler; both
 			// report hovering through the same ButtonHovered event.
-			this.firstButton = ControlFactory.hzr(ImageLoader.esq("FolderOpenLargeHS.png"), "Browse for input file", null, null, 16.0, 16.0, null, null, HorizontalAlignment.Left, VerticalAlignment.Center, null, null, new RoutedEventHandler(this.FirstButtonClick));
+			this.firstButton = ControlFactory.NewImageButton(ImageLoader.Load("FolderOpenLargeHS.png"), "Browse for input file", null, null, 16.0, 16.0, null, null, HorizontalAlignment.Left, VerticalAlignment.Center, null, null, new RoutedEventHandler(this.FirstButtonClick));
 			this.firstButton.ImageMargin = 2.0;
-			this.firstButton.rju(new MouseEventHandler(this.ButtonHover));
-			this.secondButton = ControlFactory.hzr(ImageLoader.esq("FolderOpenLargeHS.png"), "Browse for input folder", null, null, 16.0, 16.0, null, null, HorizontalAlignment.Left, VerticalAlignment.Center, null, null, new RoutedEventHandler(this.SecondButtonClick));
+			this.firstButton.MouseEnter += new MouseEventHandler(this.ButtonHover);
+			this.secondButton = ControlFactory.NewImageButton(ImageLoader.Load("FolderOpenLargeHS.png"), "Browse for input folder", null, null, 16.0, 16.0, null, null, HorizontalAlignment.Left, VerticalAlignment.Center, null, null, new RoutedEventHandler(this.SecondButtonClick));
 			this.secondButton.ImageMargin = 2.0;
-			this.secondButton.rju(new MouseEventHandler(this.ButtonHover));
+			this.secondButton.MouseEnter += new MouseEventHandler(this.ButtonHover);
 			this.ArrangeButtons(this.orientation);
 		}
 
