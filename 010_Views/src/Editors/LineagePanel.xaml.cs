@@ -1,5 +1,5 @@
 using Morph.Controls;
-using Morph.Controls.WorkArea;
+using Morph.Workflow.WorkArea;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
