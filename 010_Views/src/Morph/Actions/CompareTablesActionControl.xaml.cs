@@ -54,7 +54,7 @@ namespace Morph.Actions
         /// </summary>
         public override void SetInitialFocus()
         {
-            cboOtherTable.SetInitialFocus();
+            cboOtherTable.FocusDropDown();
         }
 
         /// <summary>

@@ -106,7 +106,7 @@ internal partial class ReorderColumnsWithListActionControl : ActionEditorBase
 
     public override void SetInitialFocus()
     {
-        this.cboSecondTable.SetInitialFocus();
+        this.cboSecondTable.FocusDropDown();
     }
 
     public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)

@@ -106,7 +106,7 @@ partial class CatalogCommandGetStateValueControl : CatalogCommandControl2
     SetControlsVisibility()
     {
         // Nothing here toggles visibility; the call only re-fits the dialog to its content.
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>

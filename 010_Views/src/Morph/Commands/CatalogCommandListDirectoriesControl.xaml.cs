@@ -107,7 +107,7 @@ partial class CatalogCommandListDirectoriesControl : CatalogCommandControl2
         // The folder editor is shown only while listing inside a folder is checked.
         Common.Utils.WpfUtil.SetVisibility(InDirectory, ctlDirectory);
 
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>

@@ -96,7 +96,7 @@ partial class CatalogCommandListFieldsControl : CatalogCommandControl2
     private void
     SetAvailabilityOfControls()
     {
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>

@@ -105,7 +105,7 @@ partial class CatalogCommandListItemsControl : CatalogCommandControl2
         // The folder editor is visible only while InDirectory is checked.
         Common.Utils.WpfUtil.SetVisibility(InDirectory, ctlDirectory);
 
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>

@@ -108,7 +108,7 @@ partial class CatalogCommandMoveDirectoryControl : CatalogCommandControl2
     SetControlsVisibility()
     {
         // No control visibility is changed here; the dialog is only re-fitted.
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>

@@ -108,7 +108,7 @@ partial class CatalogCommandMoveItemControl : CatalogCommandControl2
     private void
     SetControlsVisibility()
     {
-        this.Resize();
+        GetActionContainer()?.Resize();
     }
 
     /// <summary>
