@@ -90,7 +90,7 @@ namespace Morph.Commands
             WpfUtil.SetVisibility(IsMessageIdChangedByMove(), new UIElement[] { lblMessageIDs });
             // Showing or hiding the folder editor changes the panel height, so the host is resized
             // after each toggle.
-            GetEditorHost().Resize();
+            GetActionContainer().Resize();
         }
 
         private void rbUseInbox_Checked(object sender, RoutedEventArgs e)

@@ -121,7 +121,7 @@ namespace Morph.Commands
             WpfUtil.SetVisibility(!UseInboxAsDestination, new UIElement[] { ctlDestinationFolderName });
             // The host is resized after visibility changes because each hidden folder editor
             // shrinks the panel.
-            GetEditorHost().Resize();
+            GetActionContainer().Resize();
         }
 
         /// <summary>

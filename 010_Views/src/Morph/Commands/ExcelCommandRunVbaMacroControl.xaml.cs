@@ -69,7 +69,7 @@ namespace Morph.Commands
 
         private void ctlMacroArguments_ResizeRequest(object sender, EventArgs e)
         {
-            GetEditorHost()?.Resize();
+            GetActionContainer()?.Resize();
         }
 
         #region properties synced with GUI
