@@ -60,7 +60,7 @@ sealed partial class ConnectionWidget : UserControl
         {
             // The text is resolved against the module parameters and the dataset's columns; any
             // failure is shown to the user and yields null.
-            string targetPath = editor.TypifiedText.GetTextValue(Module.Parameters, GetMetaDataset(), false);
+            string targetPath = editor.TypifiedText.GetTextValue(Morph.Global.Module.Parameters, GetMetaDataset(), false);
 
             // An empty resolved path is reported as an error rather than returned.
             if (string.IsNullOrEmpty(targetPath))

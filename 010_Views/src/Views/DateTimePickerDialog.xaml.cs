@@ -37,7 +37,7 @@ namespace Views
 			}
 			catch (Exception ex)
 			{
-				this.ShowError(ex, null);
+				this.ReportError(ex, null);
 			}
 		}
 
@@ -49,7 +49,7 @@ namespace Views
 			}
 			catch (Exception ex)
 			{
-				this.ShowError(ex, null);
+				this.ReportError(ex, null);
 			}
 		}
 
@@ -64,7 +64,7 @@ namespace Views
 			}
 			catch (Exception ex)
 			{
-				this.ShowError(ex, null);
+				this.ReportError(ex, null);
 			}
 		}
 
@@ -84,7 +84,7 @@ namespace Views
 			// Decided once per load from the current culture, and reused later by ResetTime and
 			// TryApplyValues.
 			this.useTwelveHourClock = this.IsTwelveHourClock();
-			this.useTwelveHourClock.SetVisibility(new UIElement[]
+			WpfUtil.SetVisibility(this.useTwelveHourClock, new UIElement[]
 			{
 				this.amPmBox
 			});

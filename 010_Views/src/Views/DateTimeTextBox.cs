@@ -38,7 +38,7 @@ namespace Views
     {
       // Unparsable or empty text opens the picker with no date rather than failing.
       DateTime? date = ParseDate();
-      if (DateTimePickerDialog.ShowPicker(ref date, WpfUtil.FindParentByType<Window>(this)))
+      if (DateTimePickerDialog.PickDateTime(ref date, WpfUtil.FindParentByType<Window>(this)))
       {
         SetDate(date);
       }

@@ -384,7 +384,7 @@ namespace Views
                 // that disappeared since the last listing simply drops out of the selection.
                 this.RestoreSelection();
 
-                if (this.grid.GetCurrentItem() != null)
+                if (this.grid.GetSelectedItem() != null)
                     this.ResetSelection();
                 else
                     this.InvalidateLayout();

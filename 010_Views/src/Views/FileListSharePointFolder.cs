@@ -19,7 +19,7 @@ namespace Views
                     global::Morph.CSContracts.DependencyType.Calls,
                     global::Morph.CSContracts.DependencyType.DataConnectors,
                     global::Morph.CSContracts.DependencyType.Paths,
-                    global::Morph.CSContracts.DependencyType.ExternalPrograms
+                    global::Morph.CSContracts.DependencyType.Programs
                 });
         }
 
