@@ -1,6 +1,7 @@
 namespace Views
 {
     using System.Collections.Generic;
+    using Morph.CSContracts.Database;
     using System.Windows.Media;
     using Morph.CSContracts.DataConnectors;
 

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
 
 namespace Views
 {
