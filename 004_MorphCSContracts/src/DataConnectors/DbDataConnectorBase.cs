@@ -108,6 +108,16 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
+        /// Opens and closes a connection to the database (the connection test of the connector editors and the
+        /// repository's thumbprint read); any failure is thrown to the caller as it is.
+        /// </summary>
+        public void TestUnsafe()
+        {
+            using var connection = CreateConnection();
+            connection.Open();
+        }
+
+        /// <summary>
         /// Adds each CustomProperties entry to the builder, replacing a value the connector set.
         /// </summary>
         protected void AddCustomPropertiesToBuilder(DbConnectionStringBuilder builder)
