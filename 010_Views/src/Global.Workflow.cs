@@ -1,6 +1,13 @@
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
 using Morph.Workflow;
 using Morph.Workflow.WorkArea;
 using Morph.CSContracts;
+using Morph.DataConnectors;
+using Morph.DataDrivers;
+using Morph.DataDrivers.ExtendedMorphSdk;
+using Morph.Licensing;
 
 namespace Morph
 {
@@ -33,5 +40,54 @@ namespace Morph
         /// update command (the manual check).
         /// </summary>
         public static UpdateChecker2 UpdateChecker { get; } = new UpdateChecker2();
+
+        /// <summary>
+        /// The splash screen of a plain launch (ShowSplashScreen); Start closes it once the main window shows.
+        /// </summary>
+        private static Window _splashScreen;
+
+        /// <summary>
+        /// Shown by Bootstrapper.OnStartup for a launch with no arguments, before the start-up work: a small borderless
+        /// window with the product name (the tree holds no splash image and no splash page of this version).
+        /// </summary>
+        public static void ShowSplashScreen()
+        {
+            _splashScreen = new Window
+            {
+                WindowStyle = WindowStyle.None,
+                ResizeMode = ResizeMode.NoResize,
+                ShowInTaskbar = false,
+                SizeToContent = SizeToContent.WidthAndHeight,
+                WindowStartupLocation = WindowStartupLocation.CenterScreen,
+                Content = new TextBlock { Text = AppUtil.GetApplicationProductName(null), FontSize = 24, Margin = new Thickness(48, 32, 48, 32) }
+            };
+            _splashScreen.Show();
+        }
+
+        /// <summary>
+        /// Opens the desktop after Initialize (Bootstrapper.OnStartup): the configuration, the start-up steps of a run that
+        /// the headless run (Program.RunAsync3) takes too (data drivers, server client, SSL settings, data types map,
+        /// licence from the configuration, connector repository), then the main window. A project named on the command
+        /// line is opened by the workflow editor when it loads (WorkflowAppControl.ProcessCommandLine).
+        /// </summary>
+        public static async Task Start()
+        {
+            ReadConfiguration();
+            ApplyPreferences();
+            DataDriversBootstrap.Initialize();
+            ExtendedMorphSdkGlobalConfigurator.ConfigureDesktopClient();
+            await UpdateSslManagerConfiguration();
+            InitializeDataTypesMap();
+            await LicenseManager.InitializeFromConfigAsync();
+            DataConnectorRepositoryManager.Connect();
+
+            MainWindow = new MainWindow();
+            Application.Current.MainWindow = MainWindow;
+            Dialog.MainWindow = MainWindow;
+            MainWindow.Show();
+
+            _splashScreen?.Close();
+            _splashScreen = null;
+        }
     }
 }
