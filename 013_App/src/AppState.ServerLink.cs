@@ -1,4 +1,5 @@
 using System.Reflection;
+using System.Threading.Tasks;
 
 /// <summary>
 /// The members of AppState that the launcher window and its server link dialog call beside the start-up: the
@@ -13,6 +14,29 @@ internal static partial class AppState
   public static LauncherRepositoryLink GetServerLink()
   {
     return serverLink;
+  }
+
+  /// <summary>
+  /// True when the desktop keeps its connectors on the server and that server answered when its status was asked last
+  /// (the launcher window starts its scheduler and runs its Python jobs only then).
+  /// </summary>
+  public static bool IsServerAvailable()
+  {
+    return serverLink.IsServerMode() && serverLink.IsServerReachable();
+  }
+
+  /// <summary>
+  /// What the mode the link was switched to needs, off the UI thread: the server status asked again and the shared
+  /// connectors loaded from the server repository or the local one (ApplicationState.RefreshState); the link is not
+  /// read again from the file, which would undo the switch.
+  /// </summary>
+  public static async Task ApplyServerModeAsync()
+  {
+    await Task.Run(() =>
+    {
+      serverLink.RefreshStatus();
+      ApplicationState.RefreshState();
+    });
   }
 
   /// <summary>

@@ -70,6 +70,15 @@ internal static partial class AppState
     return credentialVault;
   }
 
+  /// <summary>
+  /// Opens the credential vault at the start (its database file, schema and master keys), as the server monitor opens
+  /// its vault with Touch, so that a vault that cannot be opened shows under the exception handlers registered first.
+  /// </summary>
+  public static void InitializeCredentials()
+  {
+    ((CredentialVault)credentialVault).Touch();
+  }
+
   public static string GetProductVersion()
   {
     return AppUtil.GetApplicationVersionString(null);

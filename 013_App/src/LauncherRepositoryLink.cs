@@ -58,6 +58,32 @@ internal sealed class LauncherRepositoryLink
     }
 
     /// <summary>
+    /// Forgets the server status asked last (until RefreshStatus asks again, the server counts as not reachable).
+    /// </summary>
+    public void ResetCache()
+    {
+        isServerReachable = false;
+    }
+
+    /// <summary>
+    /// Reads the link again from the desktop's configuration and asks the server for its status again.
+    /// </summary>
+    public void Reconnect()
+    {
+        ReloadLink();
+        RefreshStatus();
+    }
+
+    /// <summary>
+    /// Switches between the server repository and the repository file (the mode IsServerMode gives), until the link
+    /// is read again from the desktop's configuration.
+    /// </summary>
+    public void SwitchMode()
+    {
+        useServerRepository = !useServerRepository;
+    }
+
+    /// <summary>
     /// In the server mode, asks the server of the desktop's selected link for its status (reachable when it is
     /// ready); a server that does not answer, or no configured link, is not reachable. A repository file needs no
     /// server.

@@ -12,6 +12,8 @@ public sealed partial class LauncherService
 
     public static void SetModalDialogOpen(bool open) => _modalDialogOpen = open;
 
+    public static bool IsModalDialogOpen() => _modalDialogOpen;
+
     private static bool IsJobAdditionSuppressed() => _modalDialogOpen;
 
     private static void InvokeOnUiThread(Action action) => Application.Current.Dispatcher.BeginInvoke(action);

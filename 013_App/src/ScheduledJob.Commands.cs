@@ -34,4 +34,15 @@ internal sealed partial class ScheduledJob
     {
         Errors = Array.Empty<Error>();
     }
+
+    /// <summary>
+    /// Puts the job's commands (its steps and its linked jobs) in the repository the job stands in, as
+    /// ElementCollection.ScheduleAll does for each command: the commands dialog calls it before its two lists load
+    /// them, so that the commands it shows and edits know the repository of the jobs they run.
+    /// </summary>
+    public void CloneTo(Morph.Scheduler.TasksRepository<ScheduledJob> repository)
+    {
+        Steps.ScheduleAll(repository);
+        LinkedJobs.ScheduleAll(repository);
+    }
 }

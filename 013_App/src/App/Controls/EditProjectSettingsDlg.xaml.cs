@@ -173,7 +173,7 @@ namespace App.Controls
 
     private void SecondaryPickerLinkClicked(object sender, RoutedEventArgs e)
     {
-      AppState.ddb();
+      AppState.ShowHelp();
     }
 
     private void ShowResultTableCheckBoxChanged(object sender, RoutedEventArgs e)
