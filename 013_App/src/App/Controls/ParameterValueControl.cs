@@ -111,4 +111,16 @@ internal abstract class ParameterValueControl : ParameterValueControlBase
     {
         ValueChanged -= handler;
     }
+
+    /// <summary>
+    /// Writes the value into the entry this editor stands for in its parent's entries (the NameValueSetting its Tag
+    /// holds, in the list the run takes): ParameterListPanel.Validate calls it on each editor that passed its check.
+    /// </summary>
+    public void AppendControlToParent()
+    {
+        if (Tag is NameValueSetting entry)
+        {
+            entry.Value = Value;
+        }
+    }
 }
