@@ -14,4 +14,22 @@ public sealed class ServerConnectionProvider2
         // through to that call.
         return await ServerConnectionHolder.GetConnectionService().GetOrOpenConnectionAsync(ConnectionRequest.GetCurrent(), ct);
     }
+
+    /// <summary>
+    /// The shared memory of a launcher run, on the repository its state provider comes from (as the desktop's
+    /// SharedMemoryProvider.ConfigureSharedMemory makes it): the local one over a repository file's state provider, the
+    /// server's over a server repository (its connection opened as above, on the same space), none without one.
+    /// </summary>
+    public static Morph.CSContracts.MutableStates.ISharedMemoryShim CreateSharedMemory(Morph.CSContracts.MutableStateProvider.MutableStateProviderBase stateProvider)
+    {
+        if (stateProvider is Morph.CSContracts.MutableStateProvider.LocalMutableStateProvider localProvider)
+        {
+            return new Morph.CSContracts.MutableStates.LocalSharedMemoryService(localProvider);
+        }
+        if (stateProvider is MorphServerMutableStateProvider)
+        {
+            return new Morph.DataDrivers.SharedMemory.RemoteSharedMemoryService(AppGetServerConnectionAsync);
+        }
+        return Morph.CSContracts.MutableStates.NoSharedMemory.Instance;
+    }
 }

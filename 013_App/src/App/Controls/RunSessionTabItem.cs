@@ -75,6 +75,11 @@ namespace App.Controls
 
         public ShortcutManager commandBinder = new ShortcutManager();
 
+        // The result grid is the 010 dataset grid, set into its host on the page (the page cannot name a type of the
+        // namespace Views). That grid gives the focused row by GetCurrentColumn and the focused column by
+        // GetCurrentRow, so the calls below ask it crosswise.
+        private readonly global::Views.DatasetGridControl actionSelector = new global::Views.DatasetGridControl();
+
         #endregion
 
         #region Events
@@ -171,11 +176,12 @@ namespace App.Controls
         public RunSessionTabItem(ScheduledJob job, TasksRepository<ScheduledJob> repository, JobParameterList entries = null)
         {
             InitializeComponent();
+            actionSelectorHost.Content = actionSelector;
             SetTaskItem(job);
             SetTaskRepository(repository);
             LoadItem(entries);
-            actionSelector.SetCanSortValidator(HasCommandsAt);
-            actionSelector.GetCellMenu().Opened += (sender, e) => RebuildActionMenu();
+            actionSelector.SetCanCopyCellProvider(HasCommandsAt);
+            actionSelector.GetRowContextMenu().Opened += (sender, e) => RebuildActionMenu();
             InitializeActionButton(exportQlikButton);
             AddCommandItems(((ItemsControl)parameterList.ItemsList).Items, GetTaskItem().LinkedJobs, false);
             RegisterCommands();
@@ -876,7 +882,7 @@ namespace App.Controls
             statusImage.Source = null;
             statusImage.ToolTip = null;
             messageBox.Clear();
-            actionSelector.ClearDataset();
+            actionSelector.ClearGrid();
             resultDataset = null;
             runErrors = null;
             warningsShown = 0;
@@ -891,7 +897,7 @@ namespace App.Controls
             StopRefreshTimer();
             GetTaskItem().Refresh();
             statusImage.Source = null;
-            actionSelector.ClearDataset();
+            actionSelector.ClearGrid();
             resultDataset = null;
             runErrors = null;
             warningsShown = 0;
@@ -906,7 +912,7 @@ namespace App.Controls
             {
                 // All columns are copied. With 4 fields the indexes are 0, 1, 2, 3. The method is
                 // guarded by CanViewResults, so FieldNames is never read without a dataset.
-                await ClipboardOperations.CopyColumnsAsync(actionSelector.Grid, true, CollectionUtil.IntList(0, resultDataset.FieldNames.Length - 1, 1));
+                await ClipboardActions.CopyRowsAsync(actionSelector.Grid, true, CollectionUtil.IntList(0, resultDataset.FieldNames.Length - 1, 1));
             }
         }
 
@@ -1156,18 +1162,18 @@ namespace App.Controls
         {
             // Command markers show only on the current row, and only in columns that have at least
             // one matching step.
-            return actionSelector.GetCurrentRow() == row && !CollectionUtil.IsListNullOrEmpty(GetStepsForField(column));
+            return actionSelector.GetCurrentColumn() == row && !CollectionUtil.IsListNullOrEmpty(GetStepsForField(column));
         }
 
         protected void RebuildActionMenu()
         {
-            List<NullParameterEditor> steps = GetStepsForField(actionSelector.GetCurrentColumn());
+            List<NullParameterEditor> steps = GetStepsForField(actionSelector.GetCurrentRow());
             if (GetTaskItem() != null && !CollectionUtil.IsListNullOrEmpty(steps))
             {
-                AddCommandItems(actionSelector.GetCellMenu().Items, new ElementCollection<NullParameterEditor>(steps), true);
+                AddCommandItems(actionSelector.GetRowContextMenu().Items, new ElementCollection<NullParameterEditor>(steps), true);
                 return;
             }
-            RemoveCommandItems(actionSelector.GetCellMenu().Items);
+            RemoveCommandItems(actionSelector.GetRowContextMenu().Items);
         }
 
         private void AddCommandItems<TCommand>(ItemCollection items, ElementCollection<TCommand> commands, bool withSeparator) where TCommand : CommandBase, new()
@@ -1186,7 +1192,7 @@ namespace App.Controls
                     // The foreach variable is a fresh variable on each iteration, so each menu
                     // item's handler captures its own command. The dataset and current row are
                     // read when the item is clicked, not when the menu is built.
-                    IconMenuItem menuItem = ControlFactory.acn(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentRow())));
+                    IconMenuItem menuItem = ControlFactory.acn(command.Name, command.Image, null, command, (sender, e) => OnRunRequested(new DatasetJobContext(GetTaskItem(), command, resultDataset, actionSelector.GetCurrentColumn())));
                     menuItem.IsEnabled = AppState.CanExecuteCommands();
                     if (menuItem.IsEnabled)
                     {
