@@ -51,6 +51,7 @@ internal static partial class AppState
 
     // The launcher service starts only after the window is shown or hidden.
     LauncherService.Start();
+    isStarted = true;
   }
 
   #endregion

@@ -164,6 +164,7 @@ internal static partial class AppState
   /// </summary>
   public static void Exit()
   {
+    isClosing = true;
     if (Environment.ExitCode != 100)
     {
       SaveConfiguration();
