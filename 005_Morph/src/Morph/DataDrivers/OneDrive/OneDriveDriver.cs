@@ -88,7 +88,7 @@ namespace Morph.DataDrivers.OneDrive
 		/// <summary>
 		/// Top level resource path.
 		/// </summary>
-		public string TopLevelResource => "/me/drive/root";
+		public string TopLevelResource => "/me/drive";
 
 		/// <summary>
 		/// Download single file. 
@@ -166,7 +166,7 @@ namespace Morph.DataDrivers.OneDrive
 				localFile,
 				remoteFolder,
 				command.FileExistsOption,
-				overwriteOptionSessionOnly: false,
+				false,
 				cancellationToken);
 
 			return input?.Dataset?.Fields ?? Array.Empty<Field>();
@@ -196,8 +196,7 @@ namespace Morph.DataDrivers.OneDrive
 			var list = await cloudClient.ListFilesAsync(
 				FileTransferCommandContextBase.DefaultContext,
 				remoteFolder,
-				cancellationToken,
-				includeStatisticFor_FileTransport: false);
+				cancellationToken);
 
 			var answer = CloudFilesHelper.ConvertCloudFilesListToFiledSet(
 				list,
@@ -842,7 +841,8 @@ namespace Morph.DataDrivers.OneDrive
 			}
 
 			// Value is appended as raw text after a slash. Callers pass action segments and query
-			// strings such as "children?select=...", so it goes through UriBuilder.Path unchanged.
+			// strings such as "children?select=...": the part after "?" (a character OneDrive names
+			// cannot hold) goes to UriBuilder.Query, since UriBuilder.Path would escape the "?".
 			if (!string.IsNullOrWhiteSpace(value))
 			{
 				answer += $"/{value}";
@@ -850,9 +850,11 @@ namespace Morph.DataDrivers.OneDrive
 
 			// UriBuilder takes scheme and host from ServiceBaseUri, and the whole relative path is
 			// assigned at once.
+			var queryStart = answer.IndexOf('?');
 			return new UriBuilder(ServiceBaseUri)
 			{
-				Path = $"/{ServiceVersion}{answer}"
+				Path = $"/{ServiceVersion}{(queryStart < 0 ? answer : answer.Substring(0, queryStart))}",
+				Query = queryStart < 0 ? string.Empty : answer.Substring(queryStart + 1)
 			}.Uri;
 		}
 
@@ -884,8 +886,8 @@ namespace Morph.DataDrivers.OneDrive
 		{
 			// Only the listed properties are requested. Items are collected from the "value" array
 			// across all pages.
-			var url = BuildUri(relativeItemPath, "children?select=name,size,file,folder,id,lastModifiedDateTime");
-			var chunks = await pager.ResourceSingle("value").GetTokens(url.ToString(), token);
+			var url = BuildUri(relativeItemPath, "children?select=name,size,file,folder,id,lastModifiedDateTime,createdDateTime,webUrl,createdBy,parentReference");
+			var chunks = (await pager.GetTokensAsync(QueryArgs.RawQuery(url.ToString()), RequestBodyFactory.Get, FilterArgs.None, token)).SelectMany(page => page.SelectTokens("value[*]"));
 
 			var items = chunks.Select(i => i.ToObject<OneDriveItem>()).ToArray();
 			return items;

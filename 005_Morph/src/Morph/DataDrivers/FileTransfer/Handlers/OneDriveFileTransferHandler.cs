@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.FileTransfer.Exceptions;
 using Morph.DataDrivers.FileTransfer.Models;
@@ -230,7 +231,7 @@ namespace Morph.DataDrivers.FileTransfer.Handlers
 			// A session whose owner asked to close is refused before any driver call, so no new
 			// remote operation starts on it.
 			if (context.Session.IsSessionCloseRequested)
-				throw new Exception($"Session owner {context.FileHandlerId} requested close");
+				throw new Exception($"Session owner {_connector.Id} requested close");
 
 			// The pooled session must hold a OneDriveDriver; any other or missing payload is an
 			// error rather than a silent null.
