@@ -1,5 +1,6 @@
 using System.Linq;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 
 namespace Views
@@ -40,5 +41,15 @@ namespace Views
             => remotePathInput.TypifiedText;
         private void SetRemoteFolderPath(TypifiedText value)
             => remotePathInput.SetValueWithColumns(value, GetFirstInput());
+        /// <summary>
+        /// Shows the command's path (a clone, so edits stay off the command until Apply) and columns.
+        /// </summary>
+        public override void ShowProperties()
+        {
+            SetRemoteFolderPath(GetCommand().RemoteFolderPath.Clone());
+            columnSelector.AddUnselectedEnumValues<FileColumn, FileColumnCollection>(GetCommand().Columns, null);
+        }
+        private FileColumnCollection GetColumns()
+            => columnSelector.LoadEnumCollection<FileColumn, FileColumnCollection>();
     }
 }

@@ -1,6 +1,7 @@
 using System.Linq;
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 
 namespace Views;
@@ -61,5 +62,17 @@ sealed partial class OneDriveFolderEditor {
 
     private void SetRemoteFolderPathText(TypifiedText remoteFolderPath) {
         PathEditor.SetValueWithColumns(remoteFolderPath, GetFirstInput());
+    }
+
+    /// <summary>
+    /// Shows the command's path (a clone, so edits stay off the command until Apply) and columns.
+    /// </summary>
+    public override void ShowProperties() {
+        SetRemoteFolderPathText(GetCommand().RemoteFolderPath.Clone());
+        ColumnsEditor.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(GetCommand().Columns, null);
+    }
+
+    private FolderColumnCollection GetListFolderColumns() {
+        return ColumnsEditor.LoadEnumCollection<FolderColumn, FolderColumnCollection>();
     }
 }
