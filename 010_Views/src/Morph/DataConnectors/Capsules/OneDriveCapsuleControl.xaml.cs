@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.MutableStates;
 using Morph.DataDrivers.Common.Azure.Model;
+using Morph.DataDrivers.OneDrive;
 using Morph.Wpf.Common;
 using Morph.Wpf.Common.Auth;
 using Morph.Wpf.Common.Utils;
