@@ -41,13 +41,13 @@ public abstract partial class FileTransferClient : IDisposable
   /// Downloads an entire folder
   /// </summary>
   /// <param name="commandContext">Context</param>
-  /// <param name="remoteFolderPath">Folder to download from the server</param>
   /// <param name="destinationFolderPath">Local folder where to save the content downloaded</param>
+  /// <param name="remoteFolderPath">Folder to download from the server</param>
   /// <param name="downloadFolderExistsOption">What do if the local folder exists</param>
   public virtual async Task DownloadFolderAsync(
     FileTransferCommandContextBase commandContext,
-    string remoteFolderPath,
     string destinationFolderPath,
+    string remoteFolderPath,
     DownloadFolderExistsOption downloadFolderExistsOption,
     CancellationToken cancellationToken = default
     )
