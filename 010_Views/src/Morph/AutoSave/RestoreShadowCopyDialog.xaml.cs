@@ -64,8 +64,8 @@ internal partial class RestoreShadowCopyDialog
     var    shadCopyLastModified = ShadowCopyFile.LastWriteTime.ToString("d-MMM-yyyy HH:mm");
     var    initialFileName      = fileName + " (Autosaved version last modified on " + shadCopyLastModified + ")";
     string fileToSave;
-    fileToSave = FileDialogService.ShowSaveFile(Properties.Resources.SFILTER_PROJECT_FILE, Properties.Resources.CFG_ProjectFileExtension,
-                                         Properties.Resources.SSAVE_FILE, initialFileName, true, this);
+    fileToSave = FileDialogService.ShowSaveFile(Properties.Resources.SSAVE_FILE, Properties.Resources.CFG_ProjectFileExtension,
+                                         Properties.Resources.SFILTER_PROJECT_FILE, initialFileName, true, this);
     // An empty path means the save dialog was cancelled, which returns false and keeps this dialog
     // open.
     if (!string.IsNullOrEmpty(fileToSave))

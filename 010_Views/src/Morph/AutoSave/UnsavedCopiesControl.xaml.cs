@@ -61,8 +61,8 @@ internal partial class UnsavedCopiesControl
   {
     var btn = (ImageButton)sender;
     var item = (FileVersionEntry)btn.Tag;
-    var fileName = FileDialogService.ShowSaveFile(Properties.Resources.SFILTER_PROJECT_FILE, Properties.Resources.CFG_ProjectFileExtension,
-                                  Properties.Resources.SSAVE_FILE, item.GetFileName(), true, Window.GetWindow(this));
+    var fileName = FileDialogService.ShowSaveFile(Properties.Resources.SSAVE_FILE, Properties.Resources.CFG_ProjectFileExtension,
+                                  Properties.Resources.SFILTER_PROJECT_FILE, item.GetFileName(), true, Window.GetWindow(this));
     if (!string.IsNullOrEmpty(fileName))
     {
       try

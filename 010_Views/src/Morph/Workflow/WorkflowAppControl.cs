@@ -61,6 +61,7 @@ namespace Morph.Workflow
    ToolWindowManager = new WorkflowWindowManager(this);
 
    WorkArea.AppControl = this;
+   RunController.SetAppControl(this);
    WorkAreaAction.SetWorkArea(WorkArea);
    UndoRedoManager.SetWorkArea(WorkArea);
    ActionAccelerator.WorkArea = WorkArea;
@@ -844,7 +845,7 @@ namespace Morph.Workflow
     return false;
    }
 
-   string? fileName = FileDialogService.ShowOpenFile(Localize("Open"), Global.ProjectFileExtension, AppUtil.GetApplicationMainTitle(), null, true, Window.GetWindow(this));
+   string? fileName = FileDialogService.ShowOpenFile(Localize("Open"), Global.ProjectFileExtension, Morph.Properties.Resources.SFILTER_PROJECT_FILE, null, true, Window.GetWindow(this));
    if (fileName != null)
    {
     AutoSaveManager.GetInstance().MarkSaved();
@@ -894,7 +895,7 @@ namespace Morph.Workflow
     }
     else
     {
-     fileName = FileDialogService.ShowSaveFile(Localize("Save"), Global.ProjectFileExtension, AppUtil.GetApplicationMainTitle(), Project.FilePath, true, Window.GetWindow(this));
+     fileName = FileDialogService.ShowSaveFile(Localize("Save"), Global.ProjectFileExtension, Morph.Properties.Resources.SFILTER_PROJECT_FILE, Project.FilePath, true, Window.GetWindow(this));
     }
 
     if (fileName == null)
