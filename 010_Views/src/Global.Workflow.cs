@@ -67,7 +67,9 @@ namespace Morph
         /// <summary>
         /// Opens the desktop after Initialize (Bootstrapper.OnStartup): the configuration, the start-up steps of a run that
         /// the headless run (Program.RunAsync3) takes too (data drivers, server client, SSL settings, data types map,
-        /// licence from the configuration, connector repository), then the main window. A project named on the command
+        /// licence from the configuration, connector repository), the catalogues of actions and connectors (ActionRegistry,
+        /// DataConnectorRegistry: the add-action panel, the action editors and the connector dialogs read them; nothing
+        /// else loads them), then the main window. A project named on the command
         /// line is opened by the workflow editor when it loads (WorkflowAppControl.ProcessCommandLine).
         /// </summary>
         public static async Task Start()
@@ -80,6 +82,8 @@ namespace Morph
             InitializeDataTypesMap();
             await LicenseManager.InitializeFromConfigAsync();
             DataConnectorRepositoryManager.Connect();
+            ActionRegistry.LoadActions();
+            DataConnectorRegistry.Initialize();
 
             MainWindow = new MainWindow();
             Application.Current.MainWindow = MainWindow;
