@@ -256,6 +256,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::DropboxCommandRunner.RunCommandAsync(Context, dropboxCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.OneDriveCommandAction oneDriveCommandAction)
+        {
+            return AwaitResult(global::Morph.Engine.OneDrive.dvh(Context, oneDriveCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.IssueCommandAction issueCommandAction)
         {
             return AwaitResult(global::IssueCommandRunner.RunAsync(Context, issueCommandAction));
@@ -559,7 +563,6 @@ internal static partial class ActionRunner
 //   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
-//   OneDriveCommandAction -> AwaitResult(Morph.Engine.OneDrive.dvh(Context, action))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))

@@ -24,13 +24,13 @@ namespace Morph.Engine
 		#region *** OneDriveCommand ***
 
 		/// <summary>
-		/// Applies GetMetadata
+		/// Applies the listings
 		/// </summary>
 		internal static Ply.Ply<ActionResult> dvh(OneDriveCommandAction action, Field[] resultFields)
 		{
-			// Only GetMetadata adds the action's own fields; other commands return the driver's
-			// fields as they are.
-			var fields = action.CommandType == Morph.CSContracts.OneDriveCommandType.GetMetadata
+			// Only the file and folder listings add the action's own fields; other commands return
+			// the driver's fields as they are.
+			var fields = action.CommandType == Morph.CSContracts.OneDriveCommandType.ListFiles || action.CommandType == Morph.CSContracts.OneDriveCommandType.ListFolders
 						? action.NewFields(resultFields) 
 						: resultFields;
 			return new Ply.Ply<ActionResult>(new ActionResult(fields, new string[0], new Warning[0], null));		
@@ -69,7 +69,7 @@ namespace Morph.Engine
 				// Resolves the connector from the defined connections, the project's connectors
 				// and the module parameters.
 				var odConnection = action.DataConnectorDefinition.GetDataConnector<OneDriveDataConnector>(connections, project.DataConnectors, action.Module.Parameters);
-                var driver = new OneDriveDriver(odConnection);
+                var driver = new OneDriveDriver(odConnection, context.RunSessionConfig.FileSessionPool);
 				// The driver is created before the try, and bfj receives it, so the driver is
 				// released whether the command succeeds, fails or is cancelled.
 				return Ply.TplPrimitives.tryFinally<ActionResult>(new bfi(context, action, token, driver) ,
