@@ -89,7 +89,7 @@ sealed partial class AssetParameterEditor : UserControl
         // newly chosen type.
         GetAssetParameter().Type = GetValueType();
 
-        if (GetAssetParameter().Type == AssetParameterType.FixedValue)
+        if (GetAssetParameter().Type == AssetParameterType.Explicit)
         {
             GetAssetParameter().Value = _fixedValue;
         }
@@ -97,7 +97,7 @@ sealed partial class AssetParameterEditor : UserControl
         {
             GetAssetParameter().Value = _listValue;
         }
-        else if (GetAssetParameter().Type == AssetParameterType.Column)
+        else if (GetAssetParameter().Type == AssetParameterType.FirstValue)
         {
             GetAssetParameter().Value = _columnValue;
         }
@@ -120,11 +120,11 @@ sealed partial class AssetParameterEditor : UserControl
 
     private void UpdateValueControls()
     {
-        WpfUtil.SetVisibility(GetValueType() != AssetParameterType.FixedValue, TypeDescriptionText);
+        WpfUtil.SetVisibility(GetValueType() != AssetParameterType.Explicit, TypeDescriptionText);
         // Only the non-fixed types show a description, taken from the enum value's description.
-        TypeDescriptionText.Text = GetValueType() != AssetParameterType.FixedValue ? EnumUtil.GetEnumDescription(GetValueType()) : string.Empty;
+        TypeDescriptionText.Text = GetValueType() != AssetParameterType.Explicit ? EnumUtil.GetEnumDescription(GetValueType()) : string.Empty;
 
-        if (GetValueType() == AssetParameterType.FixedValue)
+        if (GetValueType() == AssetParameterType.Explicit)
         {
             AddValueControl();
             // The fixed-value editor is rebuilt on every refresh, then filled from the asset
@@ -141,7 +141,7 @@ sealed partial class AssetParameterEditor : UserControl
             ListValueBox.SelectedValue = GetAssetParameter().Value;
         }
 
-        if (GetValueType() == AssetParameterType.Column)
+        if (GetValueType() == AssetParameterType.FirstValue)
         {
             // The current value is passed in along with the known column names so that a value not
             // among them can still be kept as the selection.
@@ -156,7 +156,7 @@ sealed partial class AssetParameterEditor : UserControl
         }
 
         WpfUtil.SetVisibility(GetValueType() == AssetParameterType.Parameter, ListValueBox);
-        WpfUtil.SetVisibility(GetValueType() == AssetParameterType.Column, ColumnValueSelector);
+        WpfUtil.SetVisibility(GetValueType() == AssetParameterType.FirstValue, ColumnValueSelector);
     }
 
     private void AddValueControl()
@@ -186,7 +186,7 @@ sealed partial class AssetParameterEditor : UserControl
 
             if (GetAssetParameter() != null)
             {
-                _val.SetDisplayName(_parameter.DisplayName);
+                _val.RefreshDisplayedData(_parameter.DisplayName);
             }
         }
     }

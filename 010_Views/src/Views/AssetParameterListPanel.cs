@@ -59,7 +59,7 @@ namespace Views {
                     if ((parameter == null)) {
                         parameter = new Morph.CSContracts.Actions.AssetParameter() {
                             Name = definition.Name, 
-                            Type = AssetParameterType.Value, 
+                            Type = AssetParameterType.Explicit, 
                             Note = definition.Note, 
                             Value = definition.Value};
                         this.GetParameters().Add(parameter);

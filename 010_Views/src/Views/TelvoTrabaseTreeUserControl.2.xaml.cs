@@ -40,7 +40,7 @@ internal sealed partial class TelvoTrabaseTreeUserControl
         InitializeComponent();
 
 
-        errorPanel.Initialize("Add_Data_Browse_Morph_Database", 75,
+        errorPanel.AddRowButton("Add_Data_Browse_Morph_Database", 75,
             10, HorizontalAlignment.Center, OnRetryClicked);
 
 

@@ -17,7 +17,7 @@ internal sealed class UseDataConnectorListView : GridHost {
         this.SetGroupingEnabled(true);
         this.SetFilterBarVisible(false);
         // The highlight colour comes from a resource and FindResource throws if it is missing.
-        this.grid.SetHighlightColor(((System.Windows.Media.Color)(this.FindResource(StringTable.ResolveString(548654231)))));
+        this.grid.SetHoverColor(((System.Windows.Media.Color)(this.FindResource(StringTable.ResolveString(548654231)))));
         this.AddColumn(StringTable.ResolveString(548654264), StringTable.ResolveString(548613903), 250);
         this.AddColumn(StringTable.ResolveString(548611484), StringTable.ResolveString(548654243), 200);
         // The list starts sorted ascending by its first column.
