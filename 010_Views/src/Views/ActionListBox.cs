@@ -20,10 +20,10 @@ internal sealed partial class ActionListBox : ListBox
 		// throw.
 		ActionListItem actionListItem = (ActionListItem)((ImageButton)sender).Tag;
 		// Items without a help topic swallow the click without opening help.
-		if (!string.IsNullOrEmpty(actionListItem.Mapping.GetHelpTopic()))
+		if (!string.IsNullOrEmpty(actionListItem.Mapping.GetCategory()))
 		{
 			ExpandSideBarFlyout.Hide2();
-			Morph.Global.OpenActionHelp(actionListItem.Mapping.GetHelpTopic());
+			Morph.Global.OpenActionHelp(actionListItem.Mapping.GetCategory());
 		}
 		// Marked handled so the click does not also select the list item underneath.
 		e.Handled = true;
@@ -47,7 +47,7 @@ internal sealed partial class ActionListBox : ListBox
 		WpfUtil.SetVisibility(true, new UIElement[1] { helpButton });
 		// Only element information view 0 shows the flyout on hover; any other value hides a
 		// flyout already open.
-		if (Morph.Global.Configuration.WorkflowEditorConfiguration.GetElementInformationView() == 0)
+		if (Morph.Global.Configuration.WorkflowEditorConfiguration.GetHoverTooltipMode() == 0)
 		{
 			ExpandSideBarFlyout.Show2(actionListItem.Mapping, body, null, ArrowPlacement.Right);
 		}

@@ -17,7 +17,7 @@ namespace Views
     public SelectionDialog()
     {
       InitializeComponent();
-      Icon = AppContext.GetApplicationIcon();
+      Icon = Morph.Global.Icon;
       // Default prompt. PromptSelection replaces it only when given a non-empty text.
       SetPrompt(StringResources.TFEMCW_Title_1);
     }
