@@ -92,7 +92,7 @@ namespace Views
             {
                 // The information message is shown only after the clipboard has been set, and the
                 // dialog closes when the user dismisses it.
-                ClipboardHelper.SetText(this.GetText());
+                Morph.Util.ClipboardHelper.Copy(this.GetText(), this);
                 MessageService.ShowInformation(ResourceStrings.Lookup(1419682535), this);
             }
 
@@ -116,7 +116,7 @@ namespace Views
             TextDisplayDialog inputDialog = new TextDisplayDialog();
 
             inputDialog.SetText(message);
-            inputDialog.Icon = AppServices.GetApplicationIcon();
+            inputDialog.Icon = Morph.Global.Icon;
 
             // With a null owner, no Owner is set, so CenterOwner has no window to center on.
             if (owner != null)

@@ -84,12 +84,12 @@ CommitIfChanged();
 };
 textBox.KeyDown += OnTextBoxKeyDown;
 textBox.LostFocus += OnTextBoxLostFocus;
-textBox.AddTransformedHandler(OnTextTransformed);
+textBox.AddCompletedHandler(OnTextTransformed);
 WpfUtil.AddToGrid(textBox, grid, 0, 0);
 // Parameter combo box.
 parameterComboBox = new ParameterComboBox();
 parameterComboBox.Height = 24.0;
-parameterComboBox.AddSelectionChangedHandler(OnParameterSelectionChanged);
+parameterComboBox.SelectionChanged += OnParameterSelectionChanged;
 WpfUtil.AddToGrid(parameterComboBox, grid, 0, 0);
 // Non-editable combo box.
 choiceComboBox = new MissableComboBox();
@@ -225,10 +225,10 @@ ApplyTypifiedText(typifiedText);
 {
 // Detach the handler while initializing, so filling the box and reselecting the held name does not
 // raise a commit.
-parameterComboBox.RemoveSelectionChangedHandler(OnParameterSelectionChanged);
+parameterComboBox.SelectionChanged -= OnParameterSelectionChanged;
 parameterComboBox.Initialize(parameterValue);
 // Reattach only after Initialize, so later user selections commit again.
-parameterComboBox.AddSelectionChangedHandler(OnParameterSelectionChanged);
+parameterComboBox.SelectionChanged += OnParameterSelectionChanged;
 }
 void InitializeChoiceComboBox()
 /* Sets the choices to display in the non-editable combo box.*/
@@ -250,7 +250,7 @@ if (typifiedText.Type == TypifiedTextType.Parameter)
 {
 // The given error text is kept unless it is null or empty.
 if (string.IsNullOrEmpty(errorText)) errorText = "Type name...";
-return ValidationHelper.ValidateEditor(textBox, errorText, false, onError);
+return ValidationHelper.ValidateTextBox(textBox, errorText, false, onError, false);
 }
 if (typifiedText.Type == TypifiedTextType.Expression)
 {
@@ -273,7 +273,7 @@ if (typifiedText == null) return;
 if (typifiedText.Type == TypifiedTextType.Parameter)
 textBox.Focus();
 else if (typifiedText.Type == TypifiedTextType.Expression)
-parameterComboBox.FocusEditor();
+parameterComboBox.Focus();
 else choiceComboBox.Focus();
 }
 public IEnumerable<string>
@@ -333,7 +333,7 @@ new FontFamily(ResourceStrings.Lookup(1419671699));
 }
 public void SetAdornment(ImageSource image, string toolTip, Func<string, string> transform)
 {
-textBox.SetAction(image, toolTip, transform);
+textBox.ConfigureSyncAction(image, toolTip, transform);
 }
 public void SetTextBoxState(bool enabled)
 {
