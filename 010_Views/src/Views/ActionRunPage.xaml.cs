@@ -57,7 +57,7 @@ namespace Views
             WpfUtil.SetVisibility(true, this.ConfigurationGrid);
             // A fresh action is created on each open, so any settings from an earlier open are
             // discarded.
-            this.selectedAction = (ActionBase)Activator.CreateInstance(this.ActionSelector.GetSelectedActionType().GetActionType())!;
+            this.selectedAction = (ActionBase)Activator.CreateInstance(this.ActionSelector.GetSelectedActionType().GetItemType())!;
             this.selectedAction.AutoStatus = ActionRegistry.IsInSpecialGroup(this.ActionSelector.GetSelectedActionType());
 
             if (this.selectedAction is IActionWithInputFile inputFileAction)

@@ -134,7 +134,7 @@ namespace Views
                 return;
             }
 
-            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Asset)
+            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.CatalogAsset)
             {
                 this.EditAssetParameters();
             }
@@ -189,7 +189,7 @@ namespace Views
             // The null-conditional makes a null attachment fall through to the empty text at the
             // end. Example: three asset parameters show "3 items"; a null or empty list shows
             // nothing.
-            if (this.attachment?.Type == Morph.CSContracts.IssueAttachmentType.Asset)
+            if (this.attachment?.Type == Morph.CSContracts.IssueAttachmentType.CatalogAsset)
             {
                 this.ParametersText.Text = Morph.CSContracts.Util.CollectionUtil.IsListNullOrEmpty(this.attachment.AssetParameters) ? string.Empty : $"{this.attachment.AssetParameters.Count} items";
                 return;
@@ -218,12 +218,12 @@ namespace Views
                 // All type editors share one grid cell, so exactly one of them must be visible or
                 // they would draw on top of each other.
                 Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(true, this.TypeImage);
-                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.File, this.ServerFileEditor);
-                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Folder, this.ServerFolderEditor);
-                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Url, this.UrlEditor);
-                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Asset, this.AssetEditor);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFile, this.ServerFileEditor);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFolder, this.ServerFolderEditor);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.WebLink, this.UrlEditor);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.CatalogAsset, this.AssetEditor);
                 Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerTask, this.TaskEditor);
-                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf(this.attachment.Type, Morph.CSContracts.IssueAttachmentType.Asset, Morph.CSContracts.IssueAttachmentType.ServerTask), this.ParametersGrid);
+                Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(Morph.CSContracts.Util.HelperUtil.IsOneOf(this.attachment.Type, Morph.CSContracts.IssueAttachmentType.CatalogAsset, Morph.CSContracts.IssueAttachmentType.ServerTask), this.ParametersGrid);
             }
             else
             {
@@ -274,28 +274,28 @@ namespace Views
 
             // Only the editor for the current type is given the columns; if the type changes
             // later, this must be called again so the newly shown editor gets them.
-            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.File)
+            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFile)
             {
                 this.ServerFileEditor.LoadColumnNames(dataset);
 
                 return;
             }
 
-            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Folder)
+            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFolder)
             {
                 this.ServerFolderEditor.LoadColumnNames(dataset);
 
                 return;
             }
 
-            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Url)
+            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.WebLink)
             {
                 this.UrlEditor.LoadColumnNames(dataset);
 
                 return;
             }
 
-            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Asset)
+            if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.CatalogAsset)
             {
                 this.AssetEditor.LoadKnownColumns(dataset);
 
@@ -349,21 +349,21 @@ namespace Views
             {
                 // Only the editor for the current type is filled; the others keep whatever they
                 // held before, hidden by UpdateVisibility.
-                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.File)
+                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFile)
                 {
                     this.ServerFileEditor.TypifiedText = this.attachment.ServerFilePath;
                 }
                 else
-                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Folder)
+                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.ServerFolder)
                 {
                     this.ServerFolderEditor.TypifiedText = this.attachment.ServerFolderPath;
                 }
                 else
-                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Url)
+                if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.WebLink)
                 {
                     this.UrlEditor.TypifiedText = this.attachment.Url;
                 }
-                else if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.Asset)
+                else if (this.attachment.Type == Morph.CSContracts.IssueAttachmentType.CatalogAsset)
                 {
                     this.AssetEditor.Asset = this.attachment.Asset;
                 }
@@ -404,16 +404,16 @@ namespace Views
         {
             switch (attachment.Type)
             {
-                case Morph.CSContracts.IssueAttachmentType.File:
+                case Morph.CSContracts.IssueAttachmentType.ServerFile:
                     return ImageLoader.GetImage("document.png");
 
-                case Morph.CSContracts.IssueAttachmentType.Folder:
+                case Morph.CSContracts.IssueAttachmentType.ServerFolder:
                     return ImageLoader.GetImage("folder_16xLG.png");
 
-                case Morph.CSContracts.IssueAttachmentType.Url:
+                case Morph.CSContracts.IssueAttachmentType.WebLink:
                     return ImageLoader.GetImage("Web_16xLG.png");
 
-                case Morph.CSContracts.IssueAttachmentType.Asset:
+                case Morph.CSContracts.IssueAttachmentType.CatalogAsset:
                 {
                     // Only result assets vary by result kind; every other asset type, and a result
                     // without a kind, gets the dataset image.
