@@ -10,6 +10,8 @@ using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.Dispatchers;
+using Morph.CSContracts.Database;
 using Morph.FSContracts;
 using Morph.Queries;
 using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;

@@ -6,6 +6,8 @@ namespace Views {
 	using Morph.CSContracts.Queries;
 	using Morph.CSContracts.DataConnectors;
 	using Morph.DataDrivers.Database;
+	using Morph.DataDrivers.Database.Dispatchers;
+	using Morph.CSContracts.Database;
 	using Morph.Queries;
 
 	internal sealed class ExpressionListBox : ParameterListBox {

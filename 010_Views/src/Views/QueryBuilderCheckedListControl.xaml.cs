@@ -9,6 +9,8 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.Dispatchers;
+using Morph.CSContracts.Database;
 using Morph.Queries;
 
 namespace Views

@@ -4,6 +4,8 @@ using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.Dispatchers;
+using Morph.CSContracts.Database;
 using System;
 using System.Collections.Generic;
 using System.Linq;
