@@ -104,7 +104,7 @@ namespace Views
 
         private void UpdateUI()
         {
-            WpfUtil.SetVisibility(GetTargetType() == CatalogItemCommandTargetType.Catalog, textBox1);
+            WpfUtil.SetVisibility(GetTargetType() == CatalogItemCommandTargetType.CatalogItem, textBox1);
             WpfUtil.SetVisibility(GetTargetType() == CatalogItemCommandTargetType.Module, cbModules);
         }
 
@@ -137,7 +137,7 @@ namespace Views
         private async void StartLoadItem()
         {
             _cancellationTokenSource?.Cancel();
-            if (_targetDefinition.TargetType != CatalogItemCommandTargetType.Catalog || 
+            if (_targetDefinition.TargetType != CatalogItemCommandTargetType.CatalogItem || 
                 _targetDefinition.ItemId == null)
             {
                 return;
@@ -199,7 +199,7 @@ namespace Views
 
         public CatalogResultType? GetResultType()
         {
-            if (GetTargetType() != CatalogItemCommandTargetType.Catalog)
+            if (GetTargetType() != CatalogItemCommandTargetType.CatalogItem)
             {
                 return null;
             }
@@ -275,7 +275,7 @@ namespace Views
         #region VALIDATIONS
         public bool Validate()
         {
-            if (GetTargetType() == CatalogItemCommandTargetType.Catalog)
+            if (GetTargetType() == CatalogItemCommandTargetType.CatalogItem)
             {
                 if (!textBox1.ValidateInput("Path/Description", false, null, false))
                 {
@@ -296,7 +296,7 @@ namespace Views
 
         public void SetFocus()
         {
-            if (GetTargetType() == CatalogItemCommandTargetType.Catalog)
+            if (GetTargetType() == CatalogItemCommandTargetType.CatalogItem)
             {
                 textBox1.Focus();
             }
