@@ -6,10 +6,9 @@ using System.Windows.Shapes;
 
 using Morph.CSContracts.Util;
 using Morph.Wpf.Common;
-using Morph.Wpf.Common.Controls;
 using Morph.Wpf.Common.Utils;
 
-using static Views.ResourceStrings;
+using static global::ResourceStrings;
 namespace Views
 {
     internal sealed class NumberedRowGrid : Grid
@@ -99,7 +98,7 @@ namespace Views
 
                     // Labels sit in the star column with a margin of 10 on every side.
                     // RowDefinitions.Count - 1 is the row added in this iteration.
-                    var label = ControlFactory.CreateTextBlock(GetLabels()[index], new Thickness(10));                    
+                    var label = ControlFactory.CreateTextBlock(GetLabels()[index], new Thickness(10), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false);                    
                     WpfUtil.AddToGrid(label, this, 1, RowDefinitions.Count - 1, 1, 1);
                 }
             } 
