@@ -3,7 +3,6 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Catalog;
 using Morph.CSContracts.Util;
 using System.Windows;
-using Morph.Wpf.Common.Ui;
 using Morph.Wpf.Common.Utils;
 using System.Windows.Controls;
 using Morph.Wpf.Common;
@@ -38,7 +37,7 @@ namespace Views
       SetAvailabilityOfControls();
     }
 
-    public override void GetPropertyChanges(PropertyChangeList change)
+    public override void GetPropertyChanges(NamedItemCollection change)
     {      
     }
 
