@@ -36,7 +36,7 @@ internal sealed partial class ForgetFromSharedMemoryActionEditor
         SetKeyNotFoundOption(ForgetCommand().KeyNotFoundOption);
     }
 
-    public override void GetPropertyChanges(PropertyChangeList propertyChanges)
+    public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
         // Only changed values are recorded, so an unchanged editor adds nothing to the change
         // list.
