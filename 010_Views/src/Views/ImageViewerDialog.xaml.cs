@@ -125,7 +125,7 @@ namespace Views
             {
                 // The prefix is inserted as given and the page number is formatted with the
                 // current culture's integer format.
-                this.ImageGrid.AddImage(WpfUtil.UriToImageSource(@"Url='" + this.GetImageNamePrefix() + "_Page_" + i + @".jpg'"));
+                this.ImageGrid.AddImage(WpfUtil.UriToImageSource(@"Url='" + this.GetImageNamePrefix() + "_Page_" + i + @".jpg'"), null, null);
             }
         }
 
