@@ -102,7 +102,7 @@ internal sealed class ThresholdEditor : UserControl {
             return false;
         }
 
-        if (threshold.ThresholdType == CatalogMetricThresholdType.ValuePath && string.IsNullOrWhiteSpace(valuePath)) {
+        if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory && string.IsNullOrWhiteSpace(valuePath)) {
             beforeFocus?.Invoke();
             valuePathTextBox.Focus();
             MessageDialogs.ShowError(Localizer.Localize(ResourceStrings.ResolveString(548552383)), this);
@@ -122,7 +122,7 @@ internal sealed class ThresholdEditor : UserControl {
 
         if (threshold.ThresholdType == CatalogMetricThresholdType.Fixed) {
             fixedValueTextBox.Focus();
-        } else if (threshold.ThresholdType == CatalogMetricThresholdType.ValuePath) {
+        } else if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory) {
             valuePathTextBox.Focus();
         }
     }
@@ -162,7 +162,7 @@ internal sealed class ThresholdEditor : UserControl {
                 fixedValue = threshold.FixedValue.HasValue
                     ? (decimal?)DecimalHelper.normalize(threshold.FixedValue.Value)
                     : null;
-            } else if (threshold.ThresholdType == CatalogMetricThresholdType.ValuePath) {
+            } else if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory) {
                 valuePath = threshold.ValuePath;
             }
 
@@ -196,7 +196,7 @@ internal sealed class ThresholdEditor : UserControl {
                 threshold.ThresholdType = CatalogMetricThresholdType.Fixed;
                 threshold.FixedValue = fixedValue;
             } else if (thresholdTypeSelector.SelectedOptionText == ValuePathOptionText) {
-                threshold.ThresholdType = CatalogMetricThresholdType.ValuePath;
+                threshold.ThresholdType = CatalogMetricThresholdType.SharedMemory;
                 threshold.ValuePath = valuePath;
             }
 
@@ -230,7 +230,7 @@ internal sealed class ThresholdEditor : UserControl {
             // Setting the box value raises the text-changed handler, which writes fixedValue back
             // into the threshold and raises ValueChanged.
             fixedValueTextBox.Value = fixedValue;
-        } else if (threshold.ThresholdType == CatalogMetricThresholdType.ValuePath) {
+        } else if (threshold.ThresholdType == CatalogMetricThresholdType.SharedMemory) {
             WpfUtil.SetVisibility(true, valuePathTextBox);
             WpfUtil.SetVisibility(false, fixedValueTextBox);
             valuePathTextBox.Text = threshold.ValuePath;
