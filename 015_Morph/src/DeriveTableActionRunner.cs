@@ -16,32 +16,32 @@ internal static class DeriveTableActionRunner
     /// <summary>
     /// Builds the conditional action for the execution condition of the action
     /// </summary>
-    internal static BreakpointConditions.ConditionalAction CreateConditionalAction(EvaluationContext context, DeriveTableAction action)
+    internal static TableCondition.TableConditionConfig CreateConditionalAction(EvaluationContext context, DeriveTableAction action)
     {
         string condition = action.ExecutionCondition.Condition;
-        BreakpointConditions.ConditionKind kind;
+        TableCondition.TableConditionMode kind;
         switch (action.ExecutionCondition.ConditionType)
         {
-            case ExecutionConditionType.IfTrue:
-                kind = BreakpointConditions.ConditionKind.IfTrue;
+            case ExecutionConditionType.TableEmpty:
+                kind = TableCondition.TableConditionMode.TableEmpty;
                 break;
-            case ExecutionConditionType.IfFalse:
-                kind = BreakpointConditions.ConditionKind.IfFalse;
+            case ExecutionConditionType.TableNotEmpty:
+                kind = TableCondition.TableConditionMode.TableNotEmpty;
                 break;
-            case ExecutionConditionType.IfTableIsEmpty:
-                kind = BreakpointConditions.ConditionKind.NewIfTableIsEmpty(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.ConditionAllRows:
+                kind = TableCondition.TableConditionMode.NewConditionAllRows(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
-            case ExecutionConditionType.IfTableIsNotEmpty:
-                // The table-not-empty kind is also given the ExecuteIfTableIsEmpty flag from the
+            case ExecutionConditionType.ConditionAnyRow:
+                // The any-row kind is also given the ExecuteIfTableIsEmpty flag from the
                 // condition.
-                kind = BreakpointConditions.ConditionKind.NewIfTableIsNotEmpty(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+                kind = TableCondition.TableConditionMode.NewConditionAnyRow(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
             default:
                 // Any condition type not listed above stops the action instead of defaulting to a
                 // kind.
                 throw new Exception("Unknown execution condition type.");
         }
-        return new BreakpointConditions.ConditionalAction(kind, condition, action, context, BreakpointConditions.ExecutionMode2.Regular);
+        return new TableCondition.TableConditionConfig(kind, condition, action, context, TableCondition.TableCondutionInput.First);
     }
 
     /// <summary>
@@ -56,11 +56,11 @@ internal static class DeriveTableActionRunner
         if (action.IsConditional)
         {
             var conditionalAction = CreateConditionalAction(context, action);
-            var evaluation = BreakpointConditions.Evaluate(conditionalAction);
+            var evaluation = TableCondition.getResult(conditionalAction);
             messages.AddRange(evaluation.Item2);
-            // Only a Failed result skips the action; any other result lets it run, and the
+            // Only a Negative result skips the action; any other result lets it run, and the
             // evaluation messages are kept either way.
-            shouldExecute = !(evaluation.Item1 is BreakpointConditions.ConditionResult.Failed);
+            shouldExecute = !(evaluation.Item1 is TableCondition.ConditionResult._Negative);
         }
         else
         {

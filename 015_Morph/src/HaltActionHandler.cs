@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Exceptions;
 using Morph.DataServices.Expressions;
 using Morph.Engine;
 using Morph.Engine.Expressions;
@@ -12,34 +13,34 @@ using Morph.FSContracts;
 [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Module)]
 internal static class HaltActionHandler
 {
-    internal static BreakpointConditions.ConditionalAction BuildExecutionCondition(EvaluationContext context, HaltAction action)
+    internal static TableCondition.TableConditionConfig BuildExecutionCondition(EvaluationContext context, HaltAction action)
     {
         string condition = action.ExecutionCondition.Condition;
-        BreakpointConditions.ConditionKind conditionKind;
+        TableCondition.TableConditionMode conditionKind;
         switch (action.ExecutionCondition.ConditionType)
         {
-            case ExecutionConditionType.Expression:
-                conditionKind = BreakpointConditions.ConditionKind.ooq;
+            case ExecutionConditionType.TableEmpty:
+                conditionKind = TableCondition.TableConditionMode.TableEmpty;
                 break;
-            case ExecutionConditionType.Parameter:
-                conditionKind = BreakpointConditions.ConditionKind.oos;
+            case ExecutionConditionType.TableNotEmpty:
+                conditionKind = TableCondition.TableConditionMode.TableNotEmpty;
                 break;
-            case ExecutionConditionType.InputTable:
-                conditionKind = BreakpointConditions.ConditionKind.hss(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.ConditionAllRows:
+                conditionKind = TableCondition.TableConditionMode.NewConditionAllRows(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
-            case ExecutionConditionType.DerivedTable:
-                conditionKind = BreakpointConditions.ConditionKind.hst(action.ExecutionCondition.ExecuteIfTableIsEmpty);
+            case ExecutionConditionType.ConditionAnyRow:
+                conditionKind = TableCondition.TableConditionMode.NewConditionAnyRow(action.ExecutionCondition.ExecuteIfTableIsEmpty);
                 break;
             default:
                 throw new Exception(StringLookup.LookupString(-1667695732));
         }
-        return new BreakpointConditions.ConditionalAction(conditionKind, condition, action, context, BreakpointConditions.ExecutionMode2.onr);
+        return new TableCondition.TableConditionConfig(conditionKind, condition, action, context, TableCondition.TableCondutionInput.First);
     }
 
-    internal static string GetHaltWarnMessage(BreakpointConditions.HaltReason reason, HaltWarnMode mode)
+    internal static string GetHaltWarnMessage(TableCondition.PositiveResultReason reason, HaltWarnMode mode)
     {
         string str;
-        switch (reason.onv)
+        switch (reason.Tag)
         {
             case 1:
                 str = StringLookup.LookupString(-1667719780);
@@ -69,30 +70,30 @@ internal static class HaltActionHandler
     internal static ActionResult ExecuteHaltAction(EvaluationContext context, HaltAction action)
     {
         Field[] fields = action.Properties.Item2;
-        BreakpointConditions.ConditionalAction conditionalAction = BuildExecutionCondition(context, action);
-        Tuple<BreakpointConditions.ConditionResult, string[]> evaluation = BreakpointConditions.hrj(conditionalAction);
+        TableCondition.TableConditionConfig conditionalAction = BuildExecutionCondition(context, action);
+        Tuple<TableCondition.ConditionResult, string[]> evaluation = TableCondition.getResult(conditionalAction);
         string[] warnings = evaluation.Item2;
-        BreakpointConditions.ConditionResult conditionResult = evaluation.Item1;
+        TableCondition.ConditionResult conditionResult = evaluation.Item1;
 
-        if (!(conditionResult is BreakpointConditions.ConditionResult.axk triggered))
+        if (!(conditionResult is TableCondition.ConditionResult.Positive triggered))
             return new ActionResult(fields, warnings, Array.Empty<Warning>(), null);
 
-        BreakpointConditions.HaltReason haltReason = triggered.hsg;
+        TableCondition.PositiveResultReason haltReason = triggered.Item;
         List<string> renamed = new List<string>(warnings);
         string errorMessage;
         switch (action.ErrorMessageType)
         {
-            case HaltWarnMessageType.Constant:
+            case HaltWarnMessageType.Text:
                 errorMessage = action.ErrorMessage;
                 break;
-            case HaltWarnMessageType.Formula:
-                Tuple<GlobalFormula, string[]> tuple = Formula.parseGlobalWithWarnings(action, context.Model, action.ErrorExpression);
+            case HaltWarnMessageType.Expression:
+                Tuple<GlobalFormula, string[]> tuple = Morph.Engine.Expressions.Formula.parseGlobalWithWarnings(action, context.Model, action.ErrorExpression);
                 string[] item = tuple.Item2;
                 GlobalFormula globalFormula = tuple.Item1;
                 renamed.AddRange(item);
                 errorMessage = globalFormula.Execute.Invoke().Content;
                 break;
-            case HaltWarnMessageType.Dynamic:
+            case HaltWarnMessageType.FirstValue:
                 errorMessage = MetaDataset.GetFirstValue((MetaDataset)((ActionBase)action).FirstInput, action.ErrorColumnName).Content;
                 break;
             default:

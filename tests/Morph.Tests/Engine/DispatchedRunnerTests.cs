@@ -1,0 +1,76 @@
+using System;
+using System.Threading;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.Engine;
+using Morph.Engine.Types;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// Runners brought back into the engine's dispatch, each run through the dispatch step (ActionRunWithContext) as a
+// run session calls it, on a one-table project whose action input is a small table.
+public class DispatchedRunnerTests
+{
+    internal static ActionResult Dispatch(ActionBase action, EvaluationContext context) =>
+        Ply.TplPrimitives.runPlyAsTask(new ActionRunner.ActionRunWithContext(null, action, context)).GetAwaiter().GetResult();
+
+    private static EvaluationContext Place(ActionBase action, params decimal[] amounts)
+    {
+        var context = ConnectorRunnerTests.Place(action, null, null);
+        var cells = Array.ConvertAll(amounts, Cell.NewNumber);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("Amount", Compression.compressCells(CancellationToken.None, cells)) }),
+        };
+        return context;
+    }
+
+    private static HaltAction NewHalt(HaltWarnMode mode, string condition)
+    {
+        var action = new HaltAction { HaltWarnMode = mode, ErrorMessageType = HaltWarnMessageType.Text, ErrorMessage = "too large" };
+        action.ExecutionCondition = new ExecutionCondition(ExecutionConditionType.ConditionAnyRow) { Condition = condition };
+        return action;
+    }
+
+    [Fact]
+    public void Halt_stops_the_run_with_its_message_when_any_row_meets_the_condition()
+    {
+        var halt = NewHalt(HaltWarnMode.Halt, "[Amount] > 5");
+
+        var error = Assert.Throws<Exception>(() => Dispatch(halt, Place(halt, 1m, 7m)));
+
+        Assert.Equal("too large", error.Message);
+    }
+
+    [Fact]
+    public void Halt_in_warn_mode_passes_the_table_through_with_a_warning_and_says_nothing_when_no_row_meets_it()
+    {
+        var warn = NewHalt(HaltWarnMode.Warn, "[Amount] > 5");
+        var quiet = NewHalt(HaltWarnMode.Warn, "[Amount] > 50");
+
+        var warned = Dispatch(warn, Place(warn, 1m, 7m));
+        var passed = Dispatch(quiet, Place(quiet, 1m, 7m));
+
+        Assert.Equal(new[] { "too large" }, warned.Warnings);
+        Assert.Equal(2, new Dataset(warned.Fields).Length);
+        Assert.Empty(passed.Warnings);
+    }
+
+    [Fact]
+    public void Derive_table_runs_when_its_table_condition_holds_and_is_skipped_with_its_table_when_not()
+    {
+        var whenNotEmpty = new DeriveTableAction { IsConditional = true };
+        var whenEmpty = new DeriveTableAction { IsConditional = true, ExecutionCondition = new ExecutionCondition(ExecutionConditionType.TableEmpty) };
+
+        var derived = Dispatch(whenNotEmpty, Place(whenNotEmpty, 1m, 2m));
+        var skipped = Dispatch(whenEmpty, Place(whenEmpty, 1m, 2m));
+
+        Assert.False(whenNotEmpty.IsConditionFailed);
+        Assert.Equal(new[] { "Amount" }, Array.ConvertAll(derived.Fields, f => f.Name));
+        Assert.True(whenEmpty.IsConditionFailed);
+        Assert.True(whenEmpty.Table.IsSkipped);
+        Assert.Empty(skipped.Fields);
+    }
+}
