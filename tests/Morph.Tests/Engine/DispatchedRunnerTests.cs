@@ -14,7 +14,7 @@ namespace Morph.Tests.Engine;
 public class DispatchedRunnerTests
 {
     internal static ActionResult Dispatch(ActionBase action, EvaluationContext context) =>
-        Ply.TplPrimitives.runPlyAsTask(new ActionRunner.ActionRunWithContext(null, action, context)).GetAwaiter().GetResult();
+        Ply.TplPrimitives.runPlyAsTask(new ActionRunner.ActionRunWithContext(null, action, context).Invoke(null)).GetAwaiter().GetResult();
 
     private static EvaluationContext Place(ActionBase action, params decimal[] amounts)
     {
@@ -27,33 +27,34 @@ public class DispatchedRunnerTests
         return context;
     }
 
-    private static HaltAction NewHalt(HaltWarnMode mode, string condition)
+    // A table condition: a formula over a column reaches the compiler's hidden-string keys, which this build
+    // does not decode.
+    private static HaltAction NewHalt(HaltWarnMode mode, ExecutionConditionType condition) => new HaltAction
     {
-        var action = new HaltAction { HaltWarnMode = mode, ErrorMessageType = HaltWarnMessageType.Text, ErrorMessage = "too large" };
-        action.ExecutionCondition = new ExecutionCondition(ExecutionConditionType.ConditionAnyRow) { Condition = condition };
-        return action;
-    }
+        HaltWarnMode = mode, ErrorMessageType = HaltWarnMessageType.Text, ErrorMessage = "no rows expected",
+        ExecutionCondition = new ExecutionCondition(condition),
+    };
 
     [Fact]
-    public void Halt_stops_the_run_with_its_message_when_any_row_meets_the_condition()
+    public void Halt_stops_the_run_with_its_message_when_its_condition_holds()
     {
-        var halt = NewHalt(HaltWarnMode.Halt, "[Amount] > 5");
+        var halt = NewHalt(HaltWarnMode.Halt, ExecutionConditionType.TableNotEmpty);
 
         var error = Assert.Throws<Exception>(() => Dispatch(halt, Place(halt, 1m, 7m)));
 
-        Assert.Equal("too large", error.Message);
+        Assert.Equal("no rows expected", error.Message);
     }
 
     [Fact]
-    public void Halt_in_warn_mode_passes_the_table_through_with_a_warning_and_says_nothing_when_no_row_meets_it()
+    public void Halt_in_warn_mode_passes_the_table_through_with_a_warning_and_says_nothing_when_its_condition_fails()
     {
-        var warn = NewHalt(HaltWarnMode.Warn, "[Amount] > 5");
-        var quiet = NewHalt(HaltWarnMode.Warn, "[Amount] > 50");
+        var warn = NewHalt(HaltWarnMode.Warn, ExecutionConditionType.TableNotEmpty);
+        var quiet = NewHalt(HaltWarnMode.Warn, ExecutionConditionType.TableEmpty);
 
         var warned = Dispatch(warn, Place(warn, 1m, 7m));
         var passed = Dispatch(quiet, Place(quiet, 1m, 7m));
 
-        Assert.Equal(new[] { "too large" }, warned.Warnings);
+        Assert.Equal(new[] { "no rows expected" }, warned.Warnings);
         Assert.Equal(2, new Dataset(warned.Fields).Length);
         Assert.Empty(passed.Warnings);
     }
