@@ -524,6 +524,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::HaltActionHandler.ExecuteHaltAction(Context, haltAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsAction deleteDbRowsAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.ExportDb.onDeleteDbRows(Context, deleteDbRowsAction)));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -548,7 +552,6 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
-//   DeleteDbRowsAction -> Finish(FieldsResult(Morph.Engine.ExportDb.onDeleteDbRows(Context, action)))
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)

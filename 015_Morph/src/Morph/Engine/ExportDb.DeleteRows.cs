@@ -36,21 +36,6 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Deletes rows that match the action's condition, then returns the input fields unchanged,
-        /// since deleting rows does not change the schema.
-        /// </summary>
-        internal static Field[] onDeleteDbRows(EvaluationContext context, DeleteDbRowsAction action)
-        {
-            DbDataConnectorBase dataConnector = context.GetDataConnector<DbDataConnectorBase>((IActionWithDataConnector)action);
-            DataReaderBase dataReader = DataAccessorsFactory.CreateReader(dataConnector);
-            // The read-only mode factory and the operational mode are passed so the driver can
-            // decide whether the delete really runs.
-            DatabaseDeleteRowsOnConditionDriver conditionDriver = new DatabaseDeleteRowsOnConditionDriver(dataReader, context.ReadonlyModeFactory);
-            conditionDriver.RunDelete(action, context.RunSessionState.OperationalMode, (MetaDataset)((ActionBase)action).FirstInput);
-            return ((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields;
-        }
-
-        /// <summary>
         /// Closure for the delete-by-keys step.
         /// </summary>
         [Serializable]

@@ -88,9 +88,9 @@ namespace Morph.DataDrivers.Database
 			);
 
 			int commandTimeout = Connector.CommandTimeout;
-			// A select-type query would produce the wrong command shape, so it is rejected before
+			// A custom SQL query (no query model) would produce the wrong command shape, so it is rejected before
 			// preprocessing and delete-command generation.
-			if(tran.Query.QueryType == SqlQueryType.Select)
+			if(tran.Query.QueryType == SqlQueryType.CustomSql)
 				throw new Exception("For a DELETE ROWS query, use DataQuery.ForDelete method (not ForSelect) to create input");
 			// Preprocessing must come before generation, because the command is built from the
 			// query model.
