@@ -4,7 +4,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Queries;
 using Morph.Engine;
 using Morph.DataServices;
 using Morph.FSContracts;
@@ -38,6 +40,22 @@ public class DatabaseExportRunnerTests : IDisposable
         }) };
         var config = new RunSessionConfig(new DataConnectorCollection { _connector }, null, null, null, null, null);
         return new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test");
+    }
+
+    [Fact]
+    public void A_delete_on_condition_run_through_the_dispatch_removes_the_matching_rows_and_passes_the_input_through()
+    {
+        var model = new SqlQueryModel { TableName = new TypifiedText("people") };
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("name", DbColumnType.Text, false),
+            new ConditionEquals { Value = new ConditionValue("Bob", ConditionValueType.Value, ConditionValueDataType.Text) });
+        var action = new DeleteDbRowsAction { Query = new Query(model) };
+        var context = Place(action, "insert into people values (1, 'Ann'), (2, 'Bob'), (3, 'Bob')");
+
+        var result = DispatchedRunnerTests.Dispatch(action, context);
+
+        Assert.Equal(new[] { "id", "name" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(1L, _connector.ExecuteScalar("select count(*) from people"));
+        Assert.Equal("Ann", _connector.ExecuteScalar("select name from people"));
     }
 
     [Fact]
