@@ -9,10 +9,10 @@ using Views;
 internal sealed class NodeView : ConnectorItem
 {
     private IconLabelGrid header;
-    private HighlightPanel body;
+    private HighlightLabel body;
     private ElementGroup connector;
 
-    public NodeView(ConnectorKind kind, IconLabelGrid header, HighlightPanel body, ElementGroup connector = null)
+    public NodeView(ConnectorKind kind, IconLabelGrid header, HighlightLabel body, ElementGroup connector = null)
         : base(kind)
     {
         SetHeader(header);
@@ -43,12 +43,12 @@ internal sealed class NodeView : ConnectorItem
         header = value;
     }
 
-    public HighlightPanel GetBody()
+    public HighlightLabel GetBody()
     {
         return body;
     }
 
-    private void SetBody(HighlightPanel value)
+    private void SetBody(HighlightLabel value)
     {
         body = value;
     }

@@ -6,11 +6,11 @@ internal sealed class ObjectItemView : ConnectorItem {
   private System.Windows.Controls.TextBlock titleBlock;
 
   private System.Windows.Controls.TextBlock subtitleBlock;
-  private Views.HighlightPanel contentElement;
+  private Views.HighlightLabel contentElement;
 
   private System.Windows.Shapes.Rectangle selectionBorder;
 
-  public ObjectItemView(ConnectorKind kind, System.Windows.Controls.TextBlock title, System.Windows.Controls.TextBlock subtitle, Views.HighlightPanel content, System.Windows.Shapes.Rectangle border) : base(kind) {
+  public ObjectItemView(ConnectorKind kind, System.Windows.Controls.TextBlock title, System.Windows.Controls.TextBlock subtitle, Views.HighlightLabel content, System.Windows.Shapes.Rectangle border) : base(kind) {
     SetTitleBlock(title);
     SetSubtitleBlock(subtitle);
     SetContentElement(content);
@@ -41,10 +41,10 @@ internal sealed class ObjectItemView : ConnectorItem {
     subtitleBlock = block;
   }
 
-  public Views.HighlightPanel ContentElement() {
+  public Views.HighlightLabel ContentElement() {
     return contentElement;
   }
-  private void SetContentElement(Views.HighlightPanel element) {
+  private void SetContentElement(Views.HighlightLabel element) {
     contentElement = element;
   }
 
