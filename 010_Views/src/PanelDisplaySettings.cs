@@ -12,7 +12,7 @@ internal sealed class PanelDisplaySettings
 
 	private FontSizeSetting sizeMode;
 
-	private HoverBehavior hoverMode;
+	private HoverMode hoverMode;
 
 	private string elementName = ResourceStrings.ResolveString(548571914);
 
@@ -80,12 +80,12 @@ internal sealed class PanelDisplaySettings
 		this.sizeMode = sizeMode;
 	}
 
-	public HoverBehavior GetHoverMode()
+	public HoverMode GetHoverMode()
 	{
 		return hoverMode;
 	}
 
-	public void SetHoverMode(HoverBehavior hoverMode)
+	public void SetHoverMode(HoverMode hoverMode)
 	{
 		this.hoverMode = hoverMode;
 	}
@@ -103,7 +103,7 @@ internal sealed class PanelDisplaySettings
 			// Missing enum values fall back to fixed defaults, not to the current values.
 			SetLayoutMode(XmlUtil.GetXElementEnumValue(element, ResourceStrings.ResolveString(548571943), ParameterDisplayMode.All));
 			SetSizeMode(XmlUtil.GetXElementEnumValue(element, ResourceStrings.ResolveString(548581793), FontSizeSetting.Small));
-			SetHoverMode(XmlUtil.GetXElementEnumValue(element, ResourceStrings.ResolveString(548571850), HoverBehavior.HoverAction));
+			SetHoverMode(XmlUtil.GetXElementEnumValue(element, ResourceStrings.ResolveString(548571850), HoverMode.HoverAction));
 		}
 	}
 

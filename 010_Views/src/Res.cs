@@ -18,4 +18,15 @@ internal static class Res
     public static string AddDatasetVirtualTable => Get(nameof(AddDatasetVirtualTable));
 
     public static string AddDatasetTableSelectionPageTitle => Get(nameof(AddDatasetTableSelectionPageTitle));
+
+    // The exception dialog's (AnalysisViews.ExceptionWindow) detail labels and its default title and message.
+    public static string ExceptionTypeColon => Get(nameof(ExceptionTypeColon));
+
+    public static string ExceptionStackTraceColon => Get(nameof(ExceptionStackTraceColon));
+
+    public static string ExceptionInnerException => Get(nameof(ExceptionInnerException));
+
+    public static string ERRORExceptionEncountered => Get(nameof(ERRORExceptionEncountered));
+
+    public static string ERRORExceptionEncounteredDetails => Get(nameof(ERRORExceptionEncounteredDetails));
 }
