@@ -18,7 +18,7 @@ namespace Workbench
             WpfUtil.AddGridColumns(mainGrid, GridLength.Auto, new GridLength(1, GridUnitType.Star));
             // Vertical scrolling only; horizontal scrolling is disabled so long text stays within
             // the panel width.
-            Content = MenuItemFactory.CreateStackPanel(mainGrid, false, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto);
+            Content = ControlFactory.CreateContentScroller(mainGrid, false, null, ScrollBarVisibility.Disabled, ScrollBarVisibility.Auto, null);
         }
 
         public void Clear()
@@ -36,7 +36,7 @@ namespace Workbench
             {
                 mainGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
-                WpfUtil.AddToGrid(MenuItemFactory.CreateTextBlock(error, new Thickness(5, 0, 5, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, true, null),
+                WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(error, new Thickness(5, 0, 5, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, true, null),
                                 mainGrid,
                                 0, mainGrid.RowDefinitions.Count - 1,
                                 2, 1);
@@ -55,7 +55,7 @@ namespace Workbench
             {
                 // A colon is added unless the label already ends with one, so "Name" and "Name:"
                 // both show as "Name:".
-                WpfUtil.AddToGrid(MenuItemFactory.CreateTextBlock(StringUtil.AppendIfNotEndsWith(columns, ":", false), new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, null),
+                WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(StringUtil.AppendIfNotEndsWith(columns, ":", false), new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, false, false, null),
                                     mainGrid,
                                         0, mainGrid.RowDefinitions.Count - 1,
                                         1, 1);
@@ -63,7 +63,7 @@ namespace Workbench
 
             if (string.IsNullOrEmpty(mappedColumns) == false)
             {
-                WpfUtil.AddToGrid(MenuItemFactory.CreateTextBlock(mappedColumns, new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null),
+                WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(mappedColumns, new Thickness(5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null),
                                     mainGrid,
                                         1, mainGrid.RowDefinitions.Count - 1,
                                         1, 1);
@@ -77,7 +77,7 @@ namespace Workbench
                 // A note sits under the value column, leaving the label column empty for that row.
                 mainGrid.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
 
-                WpfUtil.AddToGrid(MenuItemFactory.CreateTextBlock(message, new Thickness(5, 0, 5, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, (Brush)FindResource(ResourceKeys.Get(155906386))),
+                WpfUtil.AddToGrid(ControlFactory.CreateTextBlock(message, new Thickness(5, 0, 5, 5), HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, (Brush)FindResource(ResourceKeys.Get(155906386))),
                                          mainGrid,
                                          1, mainGrid.RowDefinitions.Count - 1,
                                          1, 1);
