@@ -101,7 +101,7 @@ internal abstract class QlikCloudPropertyPanel : UserControl, IDisposable
     /// Does nothing when no connector is set or the editor holds no typed text, so the list keeps
     /// whatever values it had.
     /// </summary>
-    public async Task LoadSpacesAsync(ParameterEditor2 input, MessageLabel callback)
+    public async Task LoadSpacesAsync(Views.ParameterEditor2 input, MessageLabel callback)
     {
         if (DataConnector == null || input.TypifiedText == null)
             return;
