@@ -23,13 +23,15 @@ static class ColumnLabeler
     {
         switch(ts.SeparatorType)
         {
-            case TextSeparatorType.CapitalChange:
-            case TextSeparatorType.Dash:
-            case TextSeparatorType.Dot:
-            case TextSeparatorType.Plus:
+            case TextSeparatorType.Comma:
+            case TextSeparatorType.Semicolon:
+            case TextSeparatorType.Tab:
+            case TextSeparatorType.Pipe:
+            case TextSeparatorType.Tilde:
             case TextSeparatorType.Space:
-            case TextSeparatorType.Underscore:
-            case TextSeparatorType.CustomString:
+            case TextSeparatorType.LineBreak:
+            case TextSeparatorType.Custom:
+            case TextSeparatorType.NoSeparator:
                 return ts.ToString();
         }
 
