@@ -520,6 +520,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
+        {
+            return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -575,6 +579,5 @@ internal static partial class ActionRunner
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
-//   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
