@@ -516,6 +516,16 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
         }
+        // An iteration runs its module once per input row (both task classes call RunModelAsync);
+        // the module of IterateTableAction reads the second input as its input dataset.
+        if (Action is global::Morph.CSContracts.Actions.IterateAction iterateAction)
+        {
+            return AwaitResult(global::Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, iterateAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateTableAction iterateTableAction)
+        {
+            return AwaitResult(global::Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, iterateTableAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.LabelColumnsAction labelColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
@@ -566,9 +576,7 @@ internal static partial class ActionRunner
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
 //   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
-//   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))

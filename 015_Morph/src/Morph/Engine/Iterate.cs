@@ -34,9 +34,9 @@ namespace Morph.Engine
         {
             switch (iterationModeEnum)
             {
-                case IterationMode.DoNotCollectResult:
+                case IterationMode.Iterate:
                     return Iterate.ResultAggregationMode.Ignore;
-                case IterationMode.CollectResultAsTable:
+                case IterationMode.IterateAndAppendResults:
                     FSharpOption<string> resultTableName;
                     if (isDefaultResultTable)
                     {
@@ -53,16 +53,14 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Only Fail and Continue are accepted; any other enum value fails.
+        /// Halt (the one 004 case) is Fail; any other enum value fails.
         /// </summary>
         internal static FailureOption TranslateFailureOption(IterationFailureOption failureOption)
         {
             switch (failureOption)
             {
-                case IterationFailureOption.Fail:
+                case IterationFailureOption.Halt:
                     return Iterate.FailureOption.Fail;
-                case IterationFailureOption.Continue:
-                    return Iterate.FailureOption.Continue;
                 default:
                     return Helper.systemfail<Iterate.FailureOption>(FSharpString.Create(-1604481944));
             }
@@ -83,7 +81,7 @@ namespace Morph.Engine
             {
                 switch (valueType)
                 {
-                    case TypifiedTextType.Field:
+                    case TypifiedTextType.List:
                         {
                             ParameterBase currentAssignedParameter = oppar.Value;
                             FSharpOption<Field> parameterFieldIfAny = inputDataset.FindField(parameterValue.Value);
@@ -101,7 +99,7 @@ namespace Morph.Engine
                             FSharpFunc<string, FSharpFunc<string, ParameterConfiguration>> fail = PrintfModule.PrintFormatToStringThenFail<FSharpFunc<string, FSharpFunc<string, ParameterConfiguration>>, ParameterConfiguration>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, ParameterConfiguration>>, Unit, string, ParameterConfiguration, Tuple<string, string>>(FSharpString.Create(-1604481848)));
                             return FSharpFunc<string, string>.InvokeFast<ParameterConfiguration>(fail, parameterValue.Value, parameterName);
                         }
-                    case TypifiedTextType.Literal:
+                    case TypifiedTextType.Text:
                         {
                             ParameterBase currentAssignedParameter = oppar.Value;
                             // Literals are parsed with the invariant culture and '.' as the
@@ -197,7 +195,7 @@ namespace Morph.Engine
                     // row index inside the field's length; no bounds check is made here.
                     value = fieldValue.item1[rowIndex];
                 }
-                FSharpResult<ParameterBase, Error> validation = calledModel.ValidateParameter(parameterConfiguration.parameter, value);
+                FSharpResult<ParameterBase, Error> validation = calledModel.BindParameter(parameterConfiguration.parameter.Name, value);
                 if (validation.IsError)
                 {
                     Error error = validation.ErrorValue;
@@ -248,8 +246,8 @@ namespace Morph.Engine
                         array[num] = parametersWithValues[num].parameter;
                     }
                     ParameterBase[] parametersCallSortOrder = array;
-                    ParameterBase[] parametersSortOrder = calledModel.SortParameters(parametersCallSortOrder);
-                    throw new CallException(arg, errors, calledModel.Location, parametersCallSortOrder, parametersSortOrder);
+                    ParameterBase[] parametersSortOrder = calledModel.ApplyParameters(ListModule.OfArray(parametersCallSortOrder));
+                    throw new Morph.CSContracts.CallException(arg, errors, calledModel.Location, parametersCallSortOrder, parametersSortOrder);
                 }
             }
 
@@ -541,7 +539,7 @@ namespace Morph.Engine
 
                 // The line-number override is the current model's body value offset by the input
                 // length, set before any row runs.
-                options.context.SetLineNumberOverride(options.context.CurrentModel.Body.Value + length);
+                options.context.SetStepCount(options.context.CurrentModel.StepCount.Value + length);
 
                 var subModel = options.calledModel;
                 var context = options.context;
@@ -553,7 +551,7 @@ namespace Morph.Engine
                 {
                     var appendRows = (Iterate.ResultAggregationMode.AppendRows)options.ResultAggregationMode;
                     FSharpOption<string> resultTableName = appendRows._resultTableName;
-                    Call.markTablesOfModelAsResult(subModel, resultTableName);
+                    CallActionHelpers.SelectTable(subModel, resultTableName);
                     markResultTables = TplPrimitives.zero;
                 }
                 else
@@ -569,7 +567,7 @@ namespace Morph.Engine
         {
             Model currentModel = context.CurrentModel;
             CallableUnitDefinition cup = iterateAction.CallableUnitDefinition;
-            Model invokedModel = Call.PrepareCallModel(currentModel, cup);
+            Model invokedModel = CallActionHelpers.LoadCallableModel(currentModel, cup);
             // The prepared model is cut down to its tables before iterating; RunIteration then
             // reuses this one model for every row.
             invokedModel.KeepOnlyTables();
@@ -582,13 +580,13 @@ namespace Morph.Engine
         {
             Model currentModel = context.CurrentModel;
             CallableUnitDefinition cup = iterateTableAction.CallableUnitDefinition;
-            Model invokedModel = Call.PrepareCallModel(currentModel, cup);
+            Model invokedModel = CallActionHelpers.LoadCallableModel(currentModel, cup);
             invokedModel.KeepOnlyTables();
 
             var inputDataset = ((MetaDataset)((ActionBase)iterateTableAction).SecondInput).Dataset;
             // For table iteration, the second input's dataset becomes the called model's dataset
             // argument.
-            invokedModel.CurrentDatasetArgument = FSharpOption<Dataset>.Some(inputDataset);
+            invokedModel.InputDataset = FSharpOption<Dataset>.Some(inputDataset);
 
             // Table iteration always uses Fail, whatever failure option the action carries.
             Iterate.IterateOptions options = new Iterate.IterateOptions(context, invokedModel, TranslateAggregationMode(iterateTableAction.UseDefaultResultTable, iterateTableAction.ResultTableName, iterateTableAction.IterationMode), iterateTableAction.CallParameters, Iterate.FailureOption.Fail);
@@ -1182,7 +1180,7 @@ namespace Morph.Engine
                     num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<CallParameterCollection>(comp, incomingCallParameters) + ((num << 6) + (num >> 2)));
                     num = -1640531527 + (aggregationMode.GetHashCode(comp) + ((num << 6) + (num >> 2)));
                     num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<Model>(comp, calledModel) + ((num << 6) + (num >> 2)));
-                    num = -1640531527 + (context.GetHashCode(comp) + ((num << 6) + (num >> 2)));
+                    num = -1640531527 + (LanguagePrimitives.HashCompare.GenericHashWithComparerIntrinsic<EvaluationContext>(comp, context) + ((num << 6) + (num >> 2)));
                     return num;
                 }
                 return 0;
@@ -1200,7 +1198,7 @@ namespace Morph.Engine
                     Iterate.IterateOptions iterateOptions = obj as Iterate.IterateOptions;
                     if (iterateOptions != null)
                     {
-                        if (this.context.Equals(iterateOptions.context, comp))
+                        if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<EvaluationContext>(comp, this.context, iterateOptions.context))
                         {
                             if (LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Model>(comp, this.calledModel, iterateOptions.calledModel))
                             {

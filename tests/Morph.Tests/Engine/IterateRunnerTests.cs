@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The Iterate and IterateTable runners as the dispatch calls them. The dispatch hands them the run
+// session's module runner (RunModelAsync), which needs a licensed session; here the module run is the
+// function given to the runner, which notes what the called module was given for each row.
+public class IterateRunnerTests
+{
+    private static Dataset Cities() =>
+        new Dataset(new[] { new Field("City", new UncompressedColumn(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") })) });
+
+    /// <summary>A project whose start module holds the action and whose module "Sub" has a text parameter P.</summary>
+    private static EvaluationContext Place(ActionBase action)
+    {
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        var sub = new Module("Sub");
+        sub.Parameters.Add(new TextParameter("P", "none"));
+        project.Modules.Add(sub);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = Cities() };
+        return new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+    }
+
+    private static FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>> Noting(List<(Cell value, Dataset input)> seen) =>
+        FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            seen.Add((model.Parameters.FindByName("P").ResultOverride.Value, model.InputDataset?.Value));
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), (FSharpOption<Table>)null));
+        });
+
+    private static CallableUnitDefinition SubModule() =>
+        new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) };
+
+    [Fact]
+    public async Task Iterate_runs_the_module_once_per_row_with_the_column_value_and_passes_the_input_through()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        var seen = new List<(Cell value, Dataset input)>();
+
+        var result = await Iterate.RunIterateAction(Noting(seen), context, action);
+
+        Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
+        Assert.Equal(new[] { "City" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(2, result.Fields[0].Length);
+    }
+
+    [Fact]
+    public async Task Iterate_table_gives_the_module_the_second_input_on_every_row()
+    {
+        var action = new IterateTableAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        var other = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(7m) })) });
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = other };
+        var seen = new List<(Cell value, Dataset input)>();
+
+        await Iterate.RunIterateTableAction(Noting(seen), context, action);
+
+        Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
+        Assert.All(seen, s => Assert.Same(other, s.input));
+    }
+}
