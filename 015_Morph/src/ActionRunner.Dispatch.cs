@@ -526,6 +526,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, iterateTableAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.IterateColumnAction iterateColumnAction)
+        {
+            return AwaitResult(global::Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, iterateColumnAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.LabelColumnsAction labelColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
@@ -576,7 +580,6 @@ internal static partial class ActionRunner
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Morph.Tests.Engine;
 
-// The Iterate and IterateTable runners as the dispatch calls them. The dispatch hands them the run
+// The Iterate, IterateTable and IterateColumn runners as the dispatch calls them. The dispatch hands them the run
 // session's module runner (RunModelAsync), which needs a licensed session; here the module run is the
 // function given to the runner, which notes what the called module was given for each row.
 public class IterateRunnerTests
@@ -75,5 +75,35 @@ public class IterateRunnerTests
 
         Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
         Assert.All(seen, s => Assert.Same(other, s.input));
+    }
+
+    [Fact]
+    public async Task Iterate_column_hands_each_column_not_excluded_to_the_module_under_the_column_name()
+    {
+        var action = new IterateColumnAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate, ColumnName = "Value", ExcludeColumns = true };
+        action.ExcludeColumnNames.Add("Id");
+        var context = Place(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })),
+                new Field("A", new UncompressedColumn(new[] { Cell.NewText("a") })),
+                new Field("B", new UncompressedColumn(new[] { Cell.NewText("b") })),
+            }),
+        };
+        var handed = new List<(string name, Cell first)>();
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Field field = Assert.Single(model.InputDataset.Value.Fields);
+            handed.Add((field.Name, field[0]));
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), (FSharpOption<Table>)null));
+        });
+
+        var result = await IterateColumn.Run(run, context, action);
+
+        Assert.Equal(new[] { ("Value", Cell.NewText("a")), ("Value", Cell.NewText("b")) }, handed);
+        // Without appending, the input comes back as it was.
+        Assert.Equal(new[] { "Id", "A", "B" }, result.Fields.Select(f => f.Name));
     }
 }

@@ -181,7 +181,7 @@ namespace Morph.Engine
         Cell result;
         switch (valueType)
         {
-          case Morph.CSContracts.TypifiedTextType.Field:
+          case Morph.CSContracts.TypifiedTextType.List:
             parameter = parameterOption.Value;
             // A field reference cannot be bound to a parameter here, because each run gets a
             // single value and not a column. It is reported as an assignment error rather than
@@ -258,7 +258,7 @@ namespace Morph.Engine
         // The parameters not assigned by this call are captured so the error can show the full
         // parameter state of the failed run.
         Morph.CSContracts.Parameters.ParameterBase[] otherParameters = calledModel.GetRemainingParameters(parametersWithValues);
-        result = FSharpResult<Tuple<IterationResult, Morph.CSContracts.Errors.Warning[]>, IterateColumnError>.NewError(IterateColumnError.NewErrorDuringIteration(calledModel.CallSource, errors, field, parametersWithValues, otherParameters));
+        result = FSharpResult<Tuple<IterationResult, Morph.CSContracts.Errors.Warning[]>, IterateColumnError>.NewError(IterateColumnError.NewErrorDuringIteration(calledModel.Location, errors, field, parametersWithValues, otherParameters));
       }
       else
       {
@@ -312,7 +312,7 @@ namespace Morph.Engine
       int missingRows = longestField._field.Length - resultField._field.Length;
       if (missingRows > 0)
       {
-        ColumnBase column = Morph.DataServices.ColumnCombinator.addColumns(config._context.Settings, resultField._field.Column, new ConstantColumn(missingRows, Cell.Nothing));
+        ColumnBase column = Morph.DataServices.ColumnCombinator.addColumns(config._context.CancellationToken, resultField._field.Column, new ConstantColumn(missingRows, Cell.Nothing));
         // The new Field is built from the old one, so it keeps that field's identity with the
         // padded column. The ResultFieldType is carried over unchanged.
         return new ResultField(resultField._type, new Morph.FSContracts.Field(resultField._field, column));
@@ -344,7 +344,7 @@ namespace Morph.Engine
       // The step count is raised before any run starts, so progress counts against the full total
       // from the first iteration.
       context.SetStepCount(context.CurrentModel.StepCount.contents + iterationCount);
-      calledModel = Call.CreateCalledModel(config._context.CurrentModel, config._callableUnitDefinition);
+      calledModel = CallActionHelpers.LoadCallableModel(config._context.CurrentModel, config._callableUnitDefinition);
       // The called model is reduced before its result table is set. Setting the table first could
       // be undone by this reduction.
       calledModel.KeepOnlyTables();
@@ -361,13 +361,13 @@ namespace Morph.Engine
         ResultAggregationMode.AppendColumns appendColumns = (ResultAggregationMode.AppendColumns)aggregationMode;
         // A None table name is passed through as is, which is the "use default result table"
         // choice made in createConfig.
-        Call.SetResultTable(calledModel, appendColumns._resultTableName);
+        CallActionHelpers.SelectTable(calledModel, appendColumns._resultTableName);
         isAppend = true;
       }
       context = config._context;
       // If parameter assignment fails, no column is iterated and the assignment error becomes the
       // whole result. Parameters are assigned from the current model's ParametersToEvaluate.
-      return Morph.FSContracts.Helper.taskResult.Bind<Morph.CSContracts.Parameters.ParameterBase[], IterateColumnError, Tuple<ResultField[], Morph.CSContracts.Errors.Warning[]>>(ResultModule.MapError<ParameterAssignError, IterateColumnError, Morph.CSContracts.Parameters.ParameterBase[]>(ToParameterAssignError.Instance, assignParameters(calledModel, context.CurrentModel.ParametersToEvaluate, config._iterationParameters, config._metaDataset)), new IterateFields(config, warnings, excludedFieldsSet, fields, calledModel, isAppend));
+      return Morph.FSContracts.Helper.taskResult.Bind<Morph.CSContracts.Parameters.ParameterBase[], IterateColumnError, Tuple<ResultField[], Morph.CSContracts.Errors.Warning[]>>(ResultModule.MapError<ParameterAssignError, IterateColumnError, Morph.CSContracts.Parameters.ParameterBase[]>(ToParameterAssignError.Instance, assignParameters(calledModel, context.CurrentModel.Parameters, config._iterationParameters, config._metaDataset)), new IterateFields(config, warnings, excludedFieldsSet, fields, calledModel, isAppend));
     }
 
     /// <summary>
@@ -387,10 +387,10 @@ namespace Morph.Engine
       ResultAggregationMode resultAggregationMode;
       switch (action.IterationMode)
       {
-        case Morph.CSContracts.IterationMode.Ignore:
+        case Morph.CSContracts.IterationMode.Iterate:
           resultAggregationMode = ResultAggregationMode.Ignore;
           break;
-        case Morph.CSContracts.IterationMode.AppendColumns:
+        case Morph.CSContracts.IterationMode.IterateAndAppendResults:
           FSharpOption<string> resultTableName;
           if (action.UseDefaultResultTable)
           {
@@ -2481,7 +2481,7 @@ namespace Morph.Engine
         Morph.CSContracts.Parameters.ParameterCollection pars_1;
         name = a.ParameterName;
         value = a.Value;
-        pars_1 = calledModel.ParametersToEvaluate;
+        pars_1 = calledModel.Parameters;
         parameterBaseOption = SeqModule.TryFind<Morph.CSContracts.Parameters.ParameterBase>(new HasParameterName(name), pars_1);
         NewParameterResultOrError bindParameter = new NewParameterResultOrError(calledModel);
         Morph.CSContracts.TypifiedTextType valueType = value.Type;
@@ -2502,7 +2502,7 @@ namespace Morph.Engine
         {
           // The location in this error is the called model's call site, so the message points at
           // the call and not at the parameter definition.
-          parameterResult = FSharpResult<Tuple<Morph.CSContracts.Parameters.ParameterBase, Cell>, ParameterAssignError>.NewError(ParameterAssignError.NewCannotFindParameterInProject(name, calledModel.CallSource.Description));
+          parameterResult = FSharpResult<Tuple<Morph.CSContracts.Parameters.ParameterBase, Cell>, ParameterAssignError>.NewError(ParameterAssignError.NewCannotFindParameterInProject(name, calledModel.Location.Description));
         }
         return ResultModule.Bind<Tuple<Morph.CSContracts.Parameters.ParameterBase, Cell>, Morph.CSContracts.Parameters.ParameterBase, ParameterAssignError>(bindParameter, parameterResult);
       }
@@ -2560,7 +2560,7 @@ namespace Morph.Engine
         Cell result;
         parameter = a.Item1;
         result = a.Item2;
-        return ResultModule.MapError<Morph.CSContracts.Errors.Error, ParameterAssignError, Morph.CSContracts.Parameters.ParameterBase>(ToErrorWhenAssigningParameter.Instance, calledModel.NewParameterResult(parameter, result));
+        return ResultModule.MapError<Morph.CSContracts.Errors.Error, ParameterAssignError, Morph.CSContracts.Parameters.ParameterBase>(ToErrorWhenAssigningParameter.Instance, calledModel.BindParameter(parameter.Name, result));
       }
     }
 
@@ -2843,7 +2843,7 @@ namespace Morph.Engine
             // the call site. In Ignore mode a missing table is expected.
             if (isAppend)
             {
-              return FSharpResult<FSharpOption<ResultField>, IterateColumnError>.NewError(IterateColumnError.NewNoResultTableDefined(calledModel.CallSource.Description));
+              return FSharpResult<FSharpOption<ResultField>, IterateColumnError>.NewError(IterateColumnError.NewNoResultTableDefined(calledModel.Location.Description));
             }
             else
             {

@@ -197,5 +197,14 @@ namespace Morph.Engine
                 .Select(p => boundParameters.FirstOrDefault(b => string.Equals(b.Name, p.Name)) ?? p)
                 .ToArray();
         }
+
+        /// <summary>
+        /// The parameters of this model that a call did not assign (those not among the given ones), in the
+        /// model's order: an iteration's error shows them beside the assigned ones.
+        /// </summary>
+        public ParameterBase[] GetRemainingParameters(ParameterBase[] assignedParameters)
+        {
+            return Parameters.Where(p => !assignedParameters.Contains(p)).ToArray();
+        }
     }
 }
