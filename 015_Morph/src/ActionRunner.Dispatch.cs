@@ -530,6 +530,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, iterateColumnAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.RepeatAction repeatAction)
+        {
+            return AwaitResult(global::Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, repeatAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.LabelColumnsAction labelColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
@@ -583,7 +587,6 @@ internal static partial class ActionRunner
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
-//   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))

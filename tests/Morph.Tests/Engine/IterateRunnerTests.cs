@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Morph.Tests.Engine;
 
-// The Iterate, IterateTable and IterateColumn runners as the dispatch calls them. The dispatch hands them the run
+// The Iterate, IterateTable, IterateColumn and Repeat runners as the dispatch calls them. The dispatch hands them the run
 // session's module runner (RunModelAsync), which needs a licensed session; here the module run is the
 // function given to the runner, which notes what the called module was given for each row.
 public class IterateRunnerTests
@@ -22,7 +22,7 @@ public class IterateRunnerTests
     private static Dataset Cities() =>
         new Dataset(new[] { new Field("City", new UncompressedColumn(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") })) });
 
-    /// <summary>A project whose start module holds the action and whose module "Sub" has a text parameter P.</summary>
+    /// <summary>A project whose start module holds the action and whose module "Sub" has a text parameter P and one table.</summary>
     private static EvaluationContext Place(ActionBase action)
     {
         var project = new Project();
@@ -31,6 +31,10 @@ public class IterateRunnerTests
         table.Actions.Add(action);
         var sub = new Module("Sub");
         sub.Parameters.Add(new TextParameter("P", "none"));
+        var subTable = new Table("R");
+        sub.Groups.Add(new Group("G"));
+        sub.Groups[0].Tables.Add(subTable);
+        subTable.Actions.Add(new TestAAction());
         project.Modules.Add(sub);
         action.FirstInput = new ActionMetaDataset(null) { Dataset = Cities() };
         return new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
@@ -105,5 +109,36 @@ public class IterateRunnerTests
         Assert.Equal(new[] { ("Value", Cell.NewText("a")), ("Value", Cell.NewText("b")) }, handed);
         // Without appending, the input comes back as it was.
         Assert.Equal(new[] { "Id", "A", "B" }, result.Fields.Select(f => f.Name));
+    }
+
+    [Fact]
+    public async Task Repeat_until_empty_feeds_each_run_the_last_result_and_appends_all_results()
+    {
+        var action = new RepeatAction
+        {
+            CallableUnitDefinition = SubModule(),
+            RepeatType = RepeatType.RepeatUntil,
+            UntilRepeatMode = UntilRepeatMode.AppendAndReturnAllResults,
+        };
+        var context = Place(action);
+        var inputs = new List<Dataset>();
+        int runs = 0;
+        // Each run returns one row fewer: 2, 1, then none, which ends the repeat.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            inputs.Add(model.InputDataset?.Value);
+            Table result = model.Tables[0];
+            Cell[] cells = Enumerable.Range(0, 2 - runs).Select(i => Cell.NewNumber(10m * runs + i)).ToArray();
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(cells)) });
+            runs++;
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var fields = (await Repeat.Run(run, context, action)).Fields;
+
+        Assert.Equal(3, runs);
+        Assert.Equal(new[] { "City" }, inputs[0].Fields.Select(f => f.Name));
+        Assert.Equal(new[] { "N" }, inputs[1].Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(1m), Cell.NewNumber(10m) }, Enumerable.Range(0, 3).Select(i => fields[0][i]));
     }
 }

@@ -2,10 +2,11 @@
 // (RunIterationBody), one run of the called model (RunSubModelOnceBody) and the row steps of the two
 // loops (RunRow, RunRowIntoColumn), written from their callers and the members beside them in
 // Iterate.cs, after the built call runner (CallActionHelpers.Invoke.cs). For each input row the call
-// parameters take their row values (validateCallParametersIfAny), the called model runs through the
-// session's function, and its outcome is turned into the row's fields (ProcessRunResult); the rows are
-// then collected as the aggregation mode and the failure option say (Finish or AppendResultField per
-// row and the rows appended, CollectErrors into a status column, or CollectWarnings only).
+// parameters take their row values (validateCallParametersIfAny), the called model's cached outputs
+// are dropped (Utils.InvalidateOutputs), it runs through the session's function, and its outcome is
+// turned into the row's fields (ProcessRunResult); the rows are then collected as the aggregation
+// mode and the failure option say (Finish or AppendResultField per row and the rows appended,
+// CollectErrors into a status column, or CollectWarnings only).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,6 +90,9 @@ namespace Morph.Engine
                 {
                     return ProcessRunResult(TranBase, Options, CalledModel, ParametersWithValues, RowIndex, false, refused, new Warning[0], null);
                 }
+                // The same called model runs once per row: what it computed for the previous row
+                // (with other parameter values) is dropped first.
+                Utils.InvalidateOutputs(CalledModel.Actions);
                 TaskAwaiter<Tuple<bool, Error[], Warning[], FSharpOption<Table>>> awaiter = Run.Invoke(CalledModel).GetAwaiter();
                 TaskAwaiter<Tuple<bool, Error[], Warning[], FSharpOption<Table>>> held = awaiter;
                 return TplPrimitives.Binder<Tuple<FSharpOption<Field[]>, Error[], Warning[]>>.Await<TaskAwaiter<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>, Tuple<bool, Error[], Warning[], FSharpOption<Table>>>(ref awaiter, FSharpFunc<Unit, Ply<Tuple<FSharpOption<Field[]>, Error[], Warning[]>>>.FromConverter(u =>

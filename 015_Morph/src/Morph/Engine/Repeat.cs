@@ -34,13 +34,13 @@ namespace Morph.Engine
                 config(runFn, context, action),
                 FSharpFunc<RepeatConfig, Task<FSharpResult<ActionResult, RepeatError>>>.FromConverter(repeatConfig =>
                 {
-                    Model calledModel = Call.prepareCalledModel(repeatConfig.Context.Model, repeatConfig.CallableUnitDefinition);
+                    Model calledModel = CallActionHelpers.LoadCallableModel(repeatConfig.Context.Model, repeatConfig.CallableUnitDefinition);
                     calledModel.KeepOnlyTables();
-                    Call.applyResultTableName(calledModel, repeatConfig.ResultTableName);
+                    CallActionHelpers.SelectTable(calledModel, repeatConfig.ResultTableName);
                     return Helper.taskResult.Bind<ParameterBase[], RepeatError, ActionResult>(
                         ResultModule.MapError<IterateColumn.ParameterAssignError, RepeatError, ParameterBase[]>(
                             FSharpFunc<IterateColumn.ParameterAssignError, RepeatError>.FromConverter(RepeatError.NewParameterAssignError),
-                            IterateColumn.assignParametersToModel(
+                            IterateColumn.assignParameters(
                                 calledModel,
                                 repeatConfig.Context.Model.Parameters,
                                 repeatConfig.IterationParameters,
@@ -1104,7 +1104,7 @@ namespace Morph.Engine
                         // NoResultTableDefined throw instead of returning a message, so callers
                         // must be prepared for exceptions from this method.
                         string message = string.Format("An error occurred during iteration in {0}", location.Description);
-                        throw new CallException(message, errorDuringIteration.item2, location, errorDuringIteration.item3, errorDuringIteration.item4);
+                        throw new Morph.CSContracts.CallException(message, errorDuringIteration.item2, location, errorDuringIteration.item3, errorDuringIteration.item4);
                     }
 
                 case 3:
@@ -1189,7 +1189,7 @@ namespace Morph.Engine
             {
                 // Both the assigned parameters and the values the model actually evaluated are
                 // kept in the error for reporting.
-                ParameterBase[] modelParameters = calledModel.GetParameterValues(parametersWithValues);
+                ParameterBase[] modelParameters = calledModel.ApplyParameters(ListModule.OfArray(parametersWithValues));
                 result = FSharpResult<Tuple<FSharpOption<Dataset>, Warning[]>, RepeatError>.NewError(RepeatError.NewErrorDuringIteration(
                     calledModel.Location,
                     executionErrors,
@@ -1393,12 +1393,14 @@ namespace Morph.Engine
                     // Warnings from every iteration are collected, including those from a run that
                     // ends the repeat or precedes a failure.
                     allWarnings.AddRange(warnings);
-                    return Helper.taskResult.Bind<RepeatState, RepeatState, RepeatError>(
+                    // The next state is a plain task; it is bound as an Ok result (an exception, the
+                    // cancelled delay among them, passes as it is).
+                    return Helper.taskResult.Bind<RepeatState, RepeatError, RepeatState>(
                         determineIterationState(
                             config.Context.CancellationToken,
                             config.RepeatWhile,
                             resultDataset,
-                            runningState),
+                            runningState).ContinueWith(t => FSharpResult<RepeatState, RepeatError>.NewOk(t.GetAwaiter().GetResult()), TaskContinuationOptions.ExecuteSynchronously),
                         FSharpFunc<RepeatState, Task<FSharpResult<RepeatState, RepeatError>>>.FromConverter(nextState =>
                         {
                             RepeatState repeatState;
@@ -1503,18 +1505,18 @@ namespace Morph.Engine
             FSharpResult<RepeatWhile, RepeatError> result;
             switch (repeatType)
             {
-                case RepeatType.RepeatUntilEmpty:
+                case RepeatType.RepeatUntil:
                     {
                         RepeatWhile repeatWhile2;
                         switch (action.UntilRepeatMode)
                         {
-                            case UntilRepeatMode.WhenNotEmpty:
+                            case UntilRepeatMode.DontReturnResult:
                                 repeatWhile2 = Repeat.RepeatWhile.NotEmpty;
                                 break;
-                            case UntilRepeatMode.WhenNotEmptyReturn:
+                            case UntilRepeatMode.ReturnLastNotEmptyResult:
                                 repeatWhile2 = Repeat.RepeatWhile.NotEmptyReturn;
                                 break;
-                            case UntilRepeatMode.WhenNotEmptyAppend:
+                            case UntilRepeatMode.AppendAndReturnAllResults:
                                 repeatWhile2 = Repeat.RepeatWhile.NotEmptyAppend;
                                 break;
                             default:
@@ -1524,15 +1526,15 @@ namespace Morph.Engine
                         result = FSharpResult<RepeatWhile, RepeatError>.NewOk(repeatWhile2);
                         break;
                     }
-                case RepeatType.RepeatWhileNotEmpty:
+                case RepeatType.RepeatWhile:
                     {
                         FSharpFunc<FSharpOption<TimeSpan>, RepeatWhile> f = FSharpFunc<FSharpOption<TimeSpan>, RepeatWhile>.FromConverter(a =>
                         {
                             switch (action.WhileRepeatMode)
                             {
-                                case WhileRepeatMode.WhenIsEmpty:
+                                case WhileRepeatMode.DontReturnResult:
                                     return RepeatWhile.NewIsEmpty(a);
-                                case WhileRepeatMode.WhenIsEmptyReturn:
+                                case WhileRepeatMode.ReturnFirstNotEmptyResult:
                                     return RepeatWhile.NewIsEmptyReturn(a);
                                 default:
                                     return Helper.systemfail<RepeatWhile>("Invalid RepeatMode");
