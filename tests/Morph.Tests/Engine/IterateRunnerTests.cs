@@ -141,4 +141,25 @@ public class IterateRunnerTests
         Assert.Equal(new[] { "N" }, inputs[1].Fields.Select(f => f.Name));
         Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(1m), Cell.NewNumber(10m) }, Enumerable.Range(0, 3).Select(i => fields[0][i]));
     }
+
+    [Fact]
+    public async Task Iterate_and_append_results_puts_each_row_value_beside_the_rows_its_run_returned()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.IterateAndAppendResults, UseDefaultResultTable = true };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        // Each run returns two rows.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Table result = model.Tables[0];
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) })) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var fields = (await Iterate.RunIterateAction(run, context, action)).Fields;
+
+        Assert.Equal(new[] { "City", "N" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { "Oslo", "Oslo", "Rome", "Rome" }, Enumerable.Range(0, 4).Select(i => fields[0][i].Content));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Enumerable.Range(0, 4).Select(i => fields[1][i]));
+    }
 }
