@@ -528,6 +528,32 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.ExportDb.onDeleteDbRows(Context, deleteDbRowsAction)));
         }
+        // An iteration runs its module once per input row (both task classes call RunModelAsync);
+        // the module of IterateTableAction reads the second input as its input dataset.
+        if (Action is global::Morph.CSContracts.Actions.IterateAction iterateAction)
+        {
+            return AwaitResult(global::Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, iterateAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateTableAction iterateTableAction)
+        {
+            return AwaitResult(global::Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, iterateTableAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.IterateColumnAction iterateColumnAction)
+        {
+            return AwaitResult(global::Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, iterateColumnAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RepeatAction repeatAction)
+        {
+            return AwaitResult(global::Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, repeatAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.LabelColumnsAction labelColumnsAction)
+        {
+            return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
+        {
+            return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));
+        }
             return ThrowUnsupported<Ply.Ply<ActionResult>>(null);
         }
 
@@ -567,20 +593,14 @@ internal static partial class ActionRunner
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   IterateAction -> AwaitResult(Morph.Engine.Iterate.RunIterateAction(new RunModelTask(RunContext), Context, action))
-//   IterateColumnAction -> AwaitResult(Morph.Engine.IterateColumn.Run(new ProcessModelTask(RunContext), Context, action))
-//   IterateTableAction -> AwaitResult(Morph.Engine.Iterate.RunIterateTableAction(new ValidateModelTask(RunContext), Context, action))
-//   LabelColumnsAction -> Finish(FieldsResult(ColumnLabeler.LabelColumns(Context, action)))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
-//   RepeatAction -> AwaitResult(Morph.Engine.Repeat.Run(new RunTableTask(RunContext), Context, action))
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
-//   TestAAction -> AwaitResult(TestActionHandlers.RunTestA(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))

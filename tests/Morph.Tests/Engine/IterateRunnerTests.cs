@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.CSContracts.Parameters;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The Iterate, IterateTable, IterateColumn and Repeat runners as the dispatch calls them. The dispatch hands them the run
+// session's module runner (RunModelAsync), which needs a licensed session; here the module run is the
+// function given to the runner, which notes what the called module was given for each row.
+public class IterateRunnerTests
+{
+    private static Dataset Cities() =>
+        new Dataset(new[] { new Field("City", new UncompressedColumn(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") })) });
+
+    /// <summary>A project whose start module holds the action and whose module "Sub" has a text parameter P and one table.</summary>
+    private static EvaluationContext Place(ActionBase action)
+    {
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        var sub = new Module("Sub");
+        sub.Parameters.Add(new TextParameter("P", "none"));
+        var subTable = new Table("R");
+        sub.Groups.Add(new Group("G"));
+        sub.Groups[0].Tables.Add(subTable);
+        subTable.Actions.Add(new TestAAction());
+        project.Modules.Add(sub);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = Cities() };
+        return new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+    }
+
+    private static FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>> Noting(List<(Cell value, Dataset input)> seen) =>
+        FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            seen.Add((model.Parameters.FindByName("P").ResultOverride.Value, model.InputDataset?.Value));
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), (FSharpOption<Table>)null));
+        });
+
+    private static CallableUnitDefinition SubModule() =>
+        new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) };
+
+    [Fact]
+    public async Task Iterate_runs_the_module_once_per_row_with_the_column_value_and_passes_the_input_through()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        var seen = new List<(Cell value, Dataset input)>();
+
+        var result = await Iterate.RunIterateAction(Noting(seen), context, action);
+
+        Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
+        Assert.Equal(new[] { "City" }, result.Fields.Select(f => f.Name));
+        Assert.Equal(2, result.Fields[0].Length);
+    }
+
+    [Fact]
+    public async Task Iterate_table_gives_the_module_the_second_input_on_every_row()
+    {
+        var action = new IterateTableAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        var other = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(7m) })) });
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = other };
+        var seen = new List<(Cell value, Dataset input)>();
+
+        await Iterate.RunIterateTableAction(Noting(seen), context, action);
+
+        Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
+        Assert.All(seen, s => Assert.Same(other, s.input));
+    }
+
+    [Fact]
+    public async Task Iterate_column_hands_each_column_not_excluded_to_the_module_under_the_column_name()
+    {
+        var action = new IterateColumnAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate, ColumnName = "Value", ExcludeColumns = true };
+        action.ExcludeColumnNames.Add("Id");
+        var context = Place(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })),
+                new Field("A", new UncompressedColumn(new[] { Cell.NewText("a") })),
+                new Field("B", new UncompressedColumn(new[] { Cell.NewText("b") })),
+            }),
+        };
+        var handed = new List<(string name, Cell first)>();
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Field field = Assert.Single(model.InputDataset.Value.Fields);
+            handed.Add((field.Name, field[0]));
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), (FSharpOption<Table>)null));
+        });
+
+        var result = await IterateColumn.Run(run, context, action);
+
+        Assert.Equal(new[] { ("Value", Cell.NewText("a")), ("Value", Cell.NewText("b")) }, handed);
+        // Without appending, the input comes back as it was.
+        Assert.Equal(new[] { "Id", "A", "B" }, result.Fields.Select(f => f.Name));
+    }
+
+    [Fact]
+    public async Task Repeat_until_empty_feeds_each_run_the_last_result_and_appends_all_results()
+    {
+        var action = new RepeatAction
+        {
+            CallableUnitDefinition = SubModule(),
+            RepeatType = RepeatType.RepeatUntil,
+            UntilRepeatMode = UntilRepeatMode.AppendAndReturnAllResults,
+        };
+        var context = Place(action);
+        var inputs = new List<Dataset>();
+        int runs = 0;
+        // Each run returns one row fewer: 2, 1, then none, which ends the repeat.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            inputs.Add(model.InputDataset?.Value);
+            Table result = model.Tables[0];
+            Cell[] cells = Enumerable.Range(0, 2 - runs).Select(i => Cell.NewNumber(10m * runs + i)).ToArray();
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(cells)) });
+            runs++;
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var fields = (await Repeat.Run(run, context, action)).Fields;
+
+        Assert.Equal(3, runs);
+        Assert.Equal(new[] { "City" }, inputs[0].Fields.Select(f => f.Name));
+        Assert.Equal(new[] { "N" }, inputs[1].Fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(1m), Cell.NewNumber(10m) }, Enumerable.Range(0, 3).Select(i => fields[0][i]));
+    }
+
+    [Fact]
+    public async Task Iterate_and_append_results_puts_each_row_value_beside_the_rows_its_run_returned()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.IterateAndAppendResults, UseDefaultResultTable = true };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        // Each run returns two rows.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Table result = model.Tables[0];
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) })) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var fields = (await Iterate.RunIterateAction(run, context, action)).Fields;
+
+        Assert.Equal(new[] { "City", "N" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { "Oslo", "Oslo", "Rome", "Rome" }, Enumerable.Range(0, 4).Select(i => fields[0][i].Content));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Enumerable.Range(0, 4).Select(i => fields[1][i]));
+    }
+}
