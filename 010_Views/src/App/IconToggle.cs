@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using ToggleControlBase = System.Windows.Controls.Primitives.ToggleButton;
 using System.Windows.Media;
 using Morph.CSContracts.Util;
 
@@ -37,7 +38,7 @@ namespace App
                 VerticalAlignment = VerticalAlignment.Center
             };
 
-            _textBlock = ScrollFactory.CreateTextBlock(string.Empty, null, System.Windows.HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null);
+            _textBlock = ControlFactory.CreateTextBlock(string.Empty, null, System.Windows.HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null);
 
             _stackPanel.Children.Add(_image);
             _stackPanel.Children.Add(_textBlock);
