@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using Morph.CSContracts.Util;
+using StatusLabel = Views.EllipsisTextBlock;
 
 namespace App.Dialogs
 {
