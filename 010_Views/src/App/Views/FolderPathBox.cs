@@ -144,7 +144,7 @@ namespace App.Views
                 }
 
                 //b. Now that we have recalculated the absolute path, or retained it in the case that the input folder wasn't available, show the dialog box.
-                string newFilePath = FileDialogs.ShowOpenFileDialog(_extensionFilter, true, filePath);
+                string newFilePath = Morph.FileDialogHelper.ShowOpenFileDialog(null, null, _extensionFilter, filePath, true);
                 // A null result means the dialog was cancelled, so the text and PathChanged are
                 // left untouched.
                 if (newFilePath != null)
