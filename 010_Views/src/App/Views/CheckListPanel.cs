@@ -8,6 +8,7 @@ namespace App.Views
     using System.Windows.Controls;
     using System.Windows.Media;
     using Morph.CSContracts.Util;
+    using CollapsiblePanel = global::Views.ScrollHost;
 
     /// <summary>
     /// Panel of check boxes, one per grid row: column 0 holds an optional icon, column 1 the check
@@ -31,9 +32,9 @@ namespace App.Views
             this.grid = new Grid();
             WpfUtil.AddGridColumns(this.grid, new GridLength[] { GridLength.Auto, new GridLength(1, GridUnitType.Star) });
 
-            this.scrollHost = ScrollHostFactory.dca(this.grid, false, new Thickness(1), ScrollBarVisibility.Auto, ScrollBarVisibility.Auto);
+            this.scrollHost = ControlFactory.CreateContentScroller(this.grid, false, new Thickness(1), ScrollBarVisibility.Auto, ScrollBarVisibility.Auto, null);
 
-            this.border = ScrollHostFactory.dcc(this.scrollHost, StringResources.bcp(1620361212), StringResources.bcp(1620361172), null, null, new CornerRadius(2), null);
+            this.border = ControlFactory.CreateBorder(this.scrollHost, StringResources.bcp(1620361212), StringResources.bcp(1620361172), null, null, new CornerRadius(2), null);
 
             this.Content = this.border;
         }
@@ -73,8 +74,8 @@ namespace App.Views
 
             // The tag is the bare text without the detail suffix, so GetCheckedTags and
             // SetCheckedTags match on the text passed in here.
-            DragCheckBox checkBox = ScrollHostFactory.dci(
-                ScrollHostFactory.dbx(text + (string.IsNullOrWhiteSpace(detail) ? string.Empty : StringResources.bcp(1620355980) + detail), new Thickness(3), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null), 
+            DragCheckBox checkBox = ControlFactory.CreateCheckBox<DragCheckBox>(
+                ControlFactory.CreateTextBlock(text + (string.IsNullOrWhiteSpace(detail) ? string.Empty : StringResources.bcp(1620355980) + detail), new Thickness(3), HorizontalAlignment.Stretch, VerticalAlignment.Center, false, true, false, null), 
                 isChecked, 
                 this.checkBoxMargin, 
                 text, 
@@ -91,7 +92,7 @@ namespace App.Views
             // icon in any row.
             if (image != null)
             {
-                WpfUtil.AddToGrid(ScrollHostFactory.dcb(image, image.Width, image.Height, new Thickness(0, 0, 3, 0), HorizontalAlignment.Left, VerticalAlignment.Center, null), this.grid, 0, this.grid.RowDefinitions.Count - 1, 1, 1);
+                WpfUtil.AddToGrid(ControlFactory.CreateImage(image, image.Width, image.Height, new Thickness(0, 0, 3, 0), HorizontalAlignment.Left, VerticalAlignment.Center, null), this.grid, 0, this.grid.RowDefinitions.Count - 1, 1, 1);
             }
         }
 
@@ -227,7 +228,7 @@ namespace App.Views
             if (this.IsRequired && CollectionUtil.IsListNullOrEmpty(this.GetCheckedTags()))
             {
                 this.FocusFirstItem();
-                MessageDialogs.fae(StringResources.bcp(1620411190) + fieldName + StringResources.bcp(1620413658), this);
+                MessageDialogs.ShowError(StringResources.bcp(1620411190) + fieldName + StringResources.bcp(1620413658), this);
                 return false;
             }
 
