@@ -31,6 +31,9 @@ internal static partial class AppState
     // string.
     Morph.Engine.Licensing.LicensingService.Initialize(System.TimeSpan.FromHours(24),
         Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo(GetProductVersion(), environmentInfo: string.Empty));
+    // The handler is async void in effect, so exceptions from OnLicenseUpdatedAsync do not return
+    // to the caller that raised the event.
+    Morph.Engine.Licensing.LicensingService.GetInstance().LicenseUpdated += async (id, serverLicenseLinkDataFunc) => await OnLicenseUpdatedAsync();
 
     // Get SSL configuration from the server.
     await UpdateSslConfigurationAsync();

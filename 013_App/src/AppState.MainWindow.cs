@@ -30,6 +30,26 @@ internal static partial class AppState
   }
 
   /// <summary>
+  /// When the licensing service reports a new licence (LicenseUpdated, hooked at the start-up), the window starts its
+  /// scheduler if it may run now and shows its status again: the steps the older launcher took after its licence reload
+  /// (ReloadLicenseInformation, then StartScheduler). The licence configuration is not applied again here: that would
+  /// raise the same event again. Before the window exists there is nothing to refresh.
+  /// </summary>
+  private static async System.Threading.Tasks.Task OnLicenseUpdatedAsync()
+  {
+    App.Controls.MainWindow window = GetMainWindow();
+    if (window == null)
+    {
+      return;
+    }
+    await window.Dispatcher.InvokeAsync(() =>
+    {
+      window.StartSchedulerService();
+      window.ShowStatusMessage(string.Empty);
+    });
+  }
+
+  /// <summary>
   /// True while the main window shows one of its job dialogs (the modal dialog flag the window sets through
   /// LauncherService.SetModalDialogOpen, under which the launcher refuses jobs handed to it): the commands dialog
   /// then hides its header panel.

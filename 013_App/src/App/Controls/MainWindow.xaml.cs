@@ -318,7 +318,7 @@ namespace App.Controls
         /// The scheduler is fed from the repository and started only when the server is available.
         /// The IsRunning check keeps a second call from attaching the items twice.
         /// </summary>
-        private void StartSchedulerService()
+        internal void StartSchedulerService()
         {
             if (AppState.IsServerAvailable() && !AppState.GetScheduler().IsRunning)
             {
