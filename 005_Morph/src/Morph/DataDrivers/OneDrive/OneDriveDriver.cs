@@ -848,8 +848,8 @@ namespace Morph.DataDrivers.OneDrive
 				answer += $"/{value}";
 			}
 
-			// UriBuilder takes scheme and host from ServiceBaseUri, and the whole relative path is
-			// assigned at once.
+			// UriBuilder takes scheme and host from ServiceBaseUri; the relative path and the query
+			// after "?" are assigned apart.
 			var queryStart = answer.IndexOf('?');
 			return new UriBuilder(ServiceBaseUri)
 			{
