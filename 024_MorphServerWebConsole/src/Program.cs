@@ -566,6 +566,8 @@ public class Program
         builder.Services.AddHostedService<Morph.Server.BusinessLogic.AgentSdk.FastLine.DispatcherFastLineService>();
 
         builder.Services.AddSingleton<IRunAsAccountsManager, RunAsAccountsManager>();
+        // the watchdog: a worker that fails while running gets its restart scheduled (and the admin a mail).
+        builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentsWatchdogEventHub>();
         builder.Services.AddSingleton<IComputingAgentResolvingService, ComputingAgentResolvingService>();
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
         // the computer's memory (the memory usage service over the platform's memory figures, refreshed by its hub from the

@@ -26,6 +26,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
         private readonly IEmailSender _emailSender;
         private readonly IEmailSendingSettingsResolver _emailSendingResolver;
         private readonly IRunAsAccountsManager _runAsAccountsManager;
+        private readonly IInitiatorContextFactory _initiatorContextFactory;
 
         private DelayedEventEmitter _delayedEventEmitter;
 
@@ -44,7 +45,8 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
             IEventBusService eventBus,
             IEmailSender emailSender,
             IEmailSendingSettingsResolver emailSendingResolver,
-            IRunAsAccountsManager runAsAccountsManager) :
+            IRunAsAccountsManager runAsAccountsManager,
+            IInitiatorContextFactory initiatorContextFactory) :
             base(
                 queue: queue,
                 directLogger: directLogger,
@@ -53,6 +55,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
             _emailSender = emailSender;
             _emailSendingResolver = emailSendingResolver;
             _runAsAccountsManager = runAsAccountsManager;
+            _initiatorContextFactory = initiatorContextFactory;
             _delayedEventEmitter = new DelayedEventEmitter(eventBus);
         }
 
@@ -76,12 +79,12 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
                     // event fires at the failure timestamp plus the delay, not at the time it is
                     // handled.
                     await _delayedEventEmitter.EmitDelayedAsync(
-                        payload: new AgentScheduledRestartEvent(
+                        @event: new AgentScheduledRestartEvent(
                             message.ComputingAgent.RunAsAccountId,
                             _restartDelay,
                             message.Timestamp.Add(_restartDelay)),
-                        timeStamp: message.Timestamp.Add(_restartDelay),
-                        key: message.ComputingAgent.RunAsAccountId.ToString())
+                        emitOnUtc: message.Timestamp.Add(_restartDelay),
+                        userTag: message.ComputingAgent.RunAsAccountId.ToString())
                         .ConfigureAwait(false);
 
                     Pipe.LogWarn($"The worker '{message.ComputingAgent.DisplayName}' suddenly stopped — a restart is scheduled in {_restartDelay.TotalSeconds} seconds. Сheck the Windows Event log for Application errors.");
@@ -149,6 +152,15 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
                     }
 
                     break;
+
+                // The scheduled restart is due: the manager restarts the account's worker only if
+                // it is still failed, on behalf of this hub.
+                case AgentScheduledRestartEvent restart:
+                    await _runAsAccountsManager.RestartFailedAccountAsync(
+                            _initiatorContextFactory.ForSystemModule<AgentsWatchdogEventHub>(),
+                            RunAsAccountRef.FromId(restart.RunAsAccountId))
+                        .ConfigureAwait(false);
+                    break;
             }
         }
 
@@ -157,7 +169,8 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
             new[]
             {
                 typeof(AgentStatusChangedEvent),
-                typeof(RunAsAccountConfigurationDeletedEvent)
+                typeof(RunAsAccountConfigurationDeletedEvent),
+                typeof(AgentScheduledRestartEvent)
             };
     }
 
