@@ -61,7 +61,7 @@ namespace Editors
     {
       if ( Morph.Global.MainWindow != null && Morph.Global.MainWindow.IsLoaded == true )
       {
-        Morph.Global.MainWindow.UnregisterMediatorBusyStateChanging();
+        ( Morph.Global.MainWindow as global::App.IDialogOwner )?.OnMorphWindowDeactivated();
       }
 
       base.OnClosed( e );
@@ -76,7 +76,7 @@ namespace Editors
     {
       if ( Morph.Global.MainWindow != null && Morph.Global.MainWindow.IsLoaded == true ) // btw "IsLoaded" is not the same as "Loaded"!
       {
-        Morph.Global.MainWindow.RegisterMediatorBusyStateChanging();
+        ( Morph.Global.MainWindow as global::App.IDialogOwner )?.OnMorphWindowActivated();
       }
     }
     #endregion
@@ -85,14 +85,15 @@ namespace Editors
     #region Utility methods
 
     /// <summary>
-    /// Calls ControlHelpers.AddErrorBehavior with this window as first parameter.
+    /// Gives every control of type T in this window the template of the given resource key, except the named ones
+    /// (the callers pass a button style key, such as "DialogButtonStyle").
     /// </summary>
-    /// <typeparam name="T">Control type the ErrorBehavior will be added to.</typeparam>
-    /// <param name="nameOfDataContextContainerProperty">The name of the property in the DataContext that is the source of the binding.</param>
-    /// <param name="namesOfExceptionPaths">Data paths of the exceptions shown in this Control.</param>
+    /// <typeparam name="T">Control type whose template is replaced.</typeparam>
+    /// <param name="nameOfDataContextContainerProperty">The resource key of the template.</param>
+    /// <param name="namesOfExceptionPaths">Names of the controls that keep their template.</param>
     protected void BindControl<T>( string nameOfDataContextContainerProperty, string[] namesOfExceptionPaths ) where T : System.Windows.Controls.Control
     {
-      ControlHelpers.AddErrorBehavior<T>( this, nameOfDataContextContainerProperty, namesOfExceptionPaths );
+      WpfHelpers.ReplaceTemplatesExcept<T>( this, nameOfDataContextContainerProperty, namesOfExceptionPaths );
     }
 
 
