@@ -27,7 +27,7 @@ namespace Editors {
         }
 
         private void NewConnectorDialog_Loaded(object sender, EventArgs e) {
-            BindControl<Button>(ResourceStrings.ade(-272419773));
+            BindControl<Button>(ResourceStrings.ade(-272419773), new string[0]);
         }
 
         private void OkButton_Click(object sender, RoutedEventArgs e) {

@@ -123,16 +123,16 @@ namespace Editors
         /// <summary>
         /// Records the changes made in the control into the given change tracker.
         /// </summary>
-        public void ValidateDefinition(ChangeTracker d)
+        public void ValidateDefinition(ChangeRecorder d)
         {
             // A change is recorded only when the toggle differs from the stored value, with the
             // old value first and the new value second.
             if (IsSharedWorkspaceUsed() != definition.UseSharedWorkspace)
-                d.jxg(definition, "SelectPowerBiWorkspace", definition.UseSharedWorkspace, IsSharedWorkspaceUsed());
+                d.Add(definition, "SelectPowerBiWorkspace", definition.UseSharedWorkspace, IsSharedWorkspaceUsed());
             // A name change is recorded only while the shared workspace is in use, but
             // SaveDefinition writes the name regardless of the toggle.
             if (IsSharedWorkspaceUsed() && !GetSelectedName().Equals(definition.SharedWorkspaceName))
-                d.jxg(definition, "SelectPowerBiWorkspaceName", (object)definition.SharedWorkspaceName, (object)GetSelectedName());
+                d.Add(definition, "SelectPowerBiWorkspaceName", (object)definition.SharedWorkspaceName, (object)GetSelectedName());
         }
 
         /// <summary>
