@@ -56,13 +56,13 @@ namespace Editors {
         /// Nothing is written before the first load or when no edit was made since the last Reset
         /// or Commit.
         /// </summary>
-        public void WriteChanges(ButtonState e) {
+        public void WriteChanges(ChangeRecorder e) {
             if (originalDict == null) {
                 return;
             }
 
             if (hasReplacements) {
-                e.cxn(StringTable.bgw(1647299783), originalDict, additionDict);
+                e.Add(StringTable.bgw(1647299783), originalDict, additionDict);
             }
         }
 
