@@ -16,12 +16,12 @@ namespace Editors
 	{
         private TableauDataConnectorBase dataConnector;
         private TableauCommandBase command;
-		private EventBinding contentBinding;
+		private AppControlWatcher contentBinding;
 		protected Action<EventArgs> EventCallback;
         private ActionContainer actionContainer;
 
         public abstract void ShowProperties();
-        public abstract void GetPropertyChanges(ChangeTracker p0);
+        public abstract void GetPropertyChanges(ChangeRecorder p0);
         public abstract void Apply();
 
 		public TableauCommandEditorBase(TableauCommandBase d)
@@ -75,8 +75,8 @@ namespace Editors
 		public void Attach(Action<EventArgs> callback)
 		{
 			EventCallback = callback;
-			contentBinding = new EventBinding(new object[] { this.Content }, EventCallback, Array.Empty<string>());
-			contentBinding.KeepObserving();
+			contentBinding = new AppControlWatcher(new object[] { this.Content }, EventCallback, Array.Empty<string>());
+			contentBinding.Attach();
 		}
 
 		/// <summary>
@@ -85,7 +85,7 @@ namespace Editors
 		public void Detach()
 		{
 			if (contentBinding != null)
-				contentBinding.StopObserving();
+				contentBinding.Detach();
 			EventCallback = null;
 		}
 
