@@ -15,7 +15,7 @@ namespace Editors
         /// <summary>
         /// Stays null until the options constructor runs; UpdateView then does nothing.
         /// </summary>
-        private StatusIconOptions _options;
+        private ProgressStep _options;
 
         /// <summary>
         /// Default ctor
@@ -26,7 +26,7 @@ namespace Editors
         }
 
         public TaskItemView(
-            StatusIconOptions options)
+            ProgressStep options)
             : this()
         {
             // The options must be stored before UpdateView runs, because UpdateView reads them
@@ -35,12 +35,12 @@ namespace Editors
             this.UpdateView();
         }
 
-        public StatusIconOptions GetTaskItem()
+        public ProgressStep GetTaskItem()
         {
             return this._options;
         }
 
-        private void SetBack(StatusIconOptions options)
+        private void SetBack(ProgressStep options)
         {
             this._options = options;
         }
@@ -60,22 +60,22 @@ namespace Editors
             this.TitleText.Text = this.GetTaskItem().Title;
             // Completed steps use the completed dashboard brush and every other status uses the
             // default one. FindResource throws if either key is missing from the resource scope.
-            this.StatusBar.Fill = this.GetTaskItem().Status == StatusIconOptions.DialogStatus.Completed ? (System.Windows.Media.Brush)this.FindResource("DashboardBackgroundColorCompleted") : (System.Windows.Media.Brush)this.FindResource("DashboardBackgroundColor");
+            this.StatusBar.Fill = this.GetTaskItem().Status == ProgressStep.DialogStatus.Completed ? (System.Windows.Media.Brush)this.FindResource("DashboardBackgroundColorCompleted") : (System.Windows.Media.Brush)this.FindResource("DashboardBackgroundColor");
             WpfUtil.SetVisibility(
                 this.GetTaskItem().IsCancelable(), 
                 this.CheckMark);
             WpfUtil.SetVisibility(
-                this.GetTaskItem().Status == StatusIconOptions.DialogStatus.NotCompleted, 
+                this.GetTaskItem().Status == ProgressStep.DialogStatus.NotCompleted, 
                 this.NotCompletedIcon);
             WpfUtil.SetVisibility(
-                this.GetTaskItem().Status == StatusIconOptions.DialogStatus.Active, 
+                this.GetTaskItem().Status == ProgressStep.DialogStatus.Active, 
                 this.ActiveOuterDot, 
                 this.ActiveInnerDot);
             WpfUtil.SetVisibility(
-                this.GetTaskItem().Status == StatusIconOptions.DialogStatus.Completed, 
+                this.GetTaskItem().Status == ProgressStep.DialogStatus.Completed, 
                 this.CompletedIcon);
             WpfUtil.SetVisibility(
-                this.GetTaskItem().Status == StatusIconOptions.DialogStatus.Active, 
+                this.GetTaskItem().Status == ProgressStep.DialogStatus.Active, 
                 this.TitleText);
             // The margin is only cleared here and never restored. A view whose options later stop
             // being cancelable keeps zero margin.
