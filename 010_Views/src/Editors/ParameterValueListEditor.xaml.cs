@@ -389,26 +389,26 @@ namespace Editors
     }
 
 
-    private InputTextBox FindValueControl(string searchValue)
+    private TextBoxEx FindValueControl(string searchValue)
     {
       ParameterValueListItem item = GetItems().FirstOrDefault(f => f.Value == searchValue);
 
       if (item != null)
       {
-        return WpfUtil.FindItemControl<InputTextBox>(ItemList, item, "tbxValue", false);
+        return WpfUtil.FindItemControl<TextBoxEx>(ItemList, item, "tbxValue", false);
       }
 
       return null;
     }
 
 
-    private InputTextBox FindLabelControl(string searchLabel)
+    private TextBoxEx FindLabelControl(string searchLabel)
     {
       ParameterValueListItem item = GetItems().FirstOrDefault(f => f.Label == searchLabel);
 
       if (item != null)
       {
-        return WpfUtil.FindItemControl<InputTextBox>(ItemList, item, "tbxLabel", false);
+        return WpfUtil.FindItemControl<TextBoxEx>(ItemList, item, "tbxLabel", false);
       }
 
       return null;
@@ -494,7 +494,7 @@ namespace Editors
 
     private void tbxValueOrDescription_LostFocus(object sender, RoutedEventArgs e)
     {
-      InputTextBox tb = (InputTextBox)sender;
+      TextBoxEx tb = (TextBoxEx)sender;
       // Whitespace is trimmed when focus leaves the box, so values are compared without
       // surrounding spaces.
       tb.Text = tb.Text.Trim();
