@@ -13,6 +13,7 @@ internal static class FieldReaderBuilderNames
     public static FieldReader MapRows(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader ReadPagesUsingJsonPath(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader WithColumns(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
+    public static FieldReader Iterate(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
 
     public static FieldReader OnRecord(this IFieldProvider provider, FieldReader.TokenCallback callback) => provider.AddFromOptions(callback);
 

@@ -172,6 +172,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::DataverseImportActions.ExecuteAsync(Context, importMicrosoftDataverseAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportGoogleAnalyticsAction importGoogleAnalyticsAction)
+        {
+            return AwaitResult(global::GoogleAnalyticsImport.RunImportAsync(Context, importGoogleAnalyticsAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ImportDelimitedTextAction importDelimitedTextAction)
         {
             return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));
@@ -585,7 +589,6 @@ internal static partial class ActionRunner
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
-//   ImportGoogleAnalyticsAction -> AwaitResult(GoogleAnalyticsImport.RunImportAsync(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))

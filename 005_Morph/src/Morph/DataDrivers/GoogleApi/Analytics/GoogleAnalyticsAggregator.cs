@@ -216,7 +216,7 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
                         // GA4 returns only a success flag and a cause text, with no column names,
                         // so the result becomes OtherError rather than IncompatibleColumns.
                         var result = await v4Driver.GetIncompatibleColumns(metrics, dimensions, token);
-                        return result.success ? ColumnCheckResult.AllOk() : ColumnCheckResult.OtherError(result.cause);
+                        return result.Success ? ColumnCheckResult.AllOk() : ColumnCheckResult.OtherError(result.Message);
 
                     default:
                         throw new ArgumentOutOfRangeException();
