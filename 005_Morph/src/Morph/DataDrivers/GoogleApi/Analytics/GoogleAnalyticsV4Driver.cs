@@ -36,8 +36,9 @@ namespace Morph.DataDrivers.GoogleApi.Analytics
         {
             this.connector = connector ?? throw new ArgumentNullException(nameof(connector));
 
-            // Gzip responses are decompressed by the handler before the JSON is read.
-            client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip });
+            // Gzip responses are decompressed by the handler before the JSON is read. The requests name
+            // their paths relative to the Data API's address (properties/{id}:runReport, .../metadata).
+            client = new HttpClient(new HttpClientHandler { AutomaticDecompression = DecompressionMethods.GZip }) { BaseAddress = new Uri(AnalyticsV4Uri + "/") };
             service = IntegratorRequestService.ForClient(client)
                 .ConfigureAuth(auth => auth.UseOAuth2(connector))
                 .WithThrottle(connector.Throttle.Value)
