@@ -11,5 +11,10 @@ namespace Morph.CSContracts
         /// True when Value names a parameter.
         /// </summary>
         public bool IsParameter => Type == TypifiedTextType.Parameter;
+
+        /// <summary>
+        /// Empties the value in place (the type stays), as the e-mail move editor does for a folder the inbox replaces.
+        /// </summary>
+        public void Clear() => Value = string.Empty;
     }
 }

@@ -387,7 +387,7 @@ namespace Morph.Actions
 		{
 			// The Checked events also fire while ShowPropertiesOverride assigns the radio buttons.
 			// They are skipped then, and visibility is worked out once at the end of that method.
-			if (!this.IsInitializing)
+			if (!this.isRefreshing)
 			{
 				this.SetAvailabilityOfControls();
 			}
@@ -395,7 +395,7 @@ namespace Morph.Actions
 
 		private void rbPythonEnvironment_Checked(object sender, RoutedEventArgs e)
 		{
-			if (!this.IsInitializing)
+			if (!this.isRefreshing)
 			{
 				this.SetAvailabilityOfControls();
 			}

@@ -171,7 +171,7 @@ namespace Morph.Actions
         {
             // Skipped while the combo is being initialised. Otherwise Initialize would rebuild the
             // panel a second time.
-            if (!IsInitializing) LoadCommandControl();
+            if (!isRefreshing) LoadCommandControl();
         }
     }
 }

@@ -189,9 +189,9 @@ namespace Morph.Actions
             {
                 _commandControl = new EmailCommandMoveToFolderControl();
             }
-            else if (this.CommandType == EmailCommandType.None)
+            else if (this.CommandType == EmailCommandType.ListFolders)
             {
-                // None has no settings to edit, so the old control is dropped and nothing is added
+                // Listing folders has no settings to edit, so the old control is dropped and nothing is added
                 // to the grid.
                 _commandControl = null;
             }
@@ -265,7 +265,7 @@ namespace Morph.Actions
             EventArgs e)
         {
             // During loading, ShowPropertiesOverride calls GetDataConnector itself.
-            if (!this.IsLoading)
+            if (!this.isRefreshing)
             {
                 this.GetDataConnector();
             }
@@ -294,7 +294,7 @@ namespace Morph.Actions
         {
             // Skipped while loading because ShowPropertiesOverride loads the command control
             // directly.
-            if (!this.IsLoading)
+            if (!this.isRefreshing)
             {
                 this.LoadCommandControl();
                 Container.Resize();

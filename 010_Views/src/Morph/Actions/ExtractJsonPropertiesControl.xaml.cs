@@ -115,7 +115,7 @@ namespace Morph.Actions
         {
             // Changes raised while properties are loading are ignored; ShowPropertiesOverride sets
             // the naming mode on the editor itself once loading ends.
-            if (IsLoading)
+            if (isRefreshing)
             {
                 return;
             }
@@ -161,7 +161,7 @@ namespace Morph.Actions
             if (!CollectionUtil.IsListNullOrEmpty(jsonPaths))
             {
                 object jsonPath = value;
-                if (ListSelectorDialog.ShowPicker(jsonPaths, ref jsonPath, null, "Select JSON Path", Window.GetWindow(this)))
+                if (SelectFromItemsWindow.ShowPicker(jsonPaths, ref jsonPath, null, "Select JSON Path", Window.GetWindow(this)))
                 {
                     return jsonPath.ToString();
                 }

@@ -72,7 +72,7 @@ namespace Morph.Actions
 			}
 			// LabelsColumnName is compared only in label mode, so a label column picked while key
 			// paths are selected is never recorded as a change.
-			if (this.PathType == HierarchyPathType.Names && this.LabelsColumnName != this.CastedAction.LabelsColumnName)
+			if (this.PathType == HierarchyPathType.Labels && this.LabelsColumnName != this.CastedAction.LabelsColumnName)
 			{
 				propertyChanges.AddItem("LabelsColumnName", this.CastedAction.LabelsColumnName, this.LabelsColumnName);
 			}
@@ -90,7 +90,7 @@ namespace Morph.Actions
 			this.CastedAction.PathType = this.PathType;
 			// The label column is written only in label mode, which keeps the step's stored label
 			// column when switching to key paths.
-			if (this.PathType == HierarchyPathType.Names)
+			if (this.PathType == HierarchyPathType.Labels)
 			{
 				this.CastedAction.LabelsColumnName = this.LabelsColumnName;
 			}
@@ -103,7 +103,7 @@ namespace Morph.Actions
 			// while the first record has not been received.
 			WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation.Text), new UIElement[] {this.lblPrevalidation});
 
-			WpfUtil.SetVisibility(this.PathType == HierarchyPathType.Names, new UIElement[] {this.cboLabelsColumnName});
+			WpfUtil.SetVisibility(this.PathType == HierarchyPathType.Labels, new UIElement[] {this.cboLabelsColumnName});
 		}
 
 		private string PrimaryKeyColumnName => this.cboPrimaryKeyColumnName.SelectedValue;
@@ -113,12 +113,12 @@ namespace Morph.Actions
 		private HierarchyPathType PathType
 		{
 			// Key paths are the fallback: any state other than a checked label button, including
-			// an unset one, reads as Keys. IsChecked.Value throws if the button is indeterminate.
-			get => (this.rbLabels.IsChecked.Value) ? HierarchyPathType.Names : HierarchyPathType.Keys;
+			// an unset one, reads as PrimaryKeys. IsChecked.Value throws if the button is indeterminate.
+			get => (this.rbLabels.IsChecked.Value) ? HierarchyPathType.Labels : HierarchyPathType.PrimaryKeys;
 			set
 			{
 				// Both buttons share the PathType group, so checking one unchecks the other.
-				if (value == HierarchyPathType.Names)
+				if (value == HierarchyPathType.Labels)
 					this.rbLabels.IsChecked = true;
 				else
 					this.rbKeys.IsChecked = true;
@@ -137,7 +137,7 @@ namespace Morph.Actions
 		{
 			// While properties are being loaded, setting PathType raises Checked, so the refresh
 			// is skipped here and done once by ShowPropertiesOverride.
-			if (!IsShowingProperties)
+			if (!isRefreshing)
 			{
 				this.SetAvailabilityOfControls();
 			}
@@ -145,7 +145,7 @@ namespace Morph.Actions
 
 		private void rbKeys_Checked(object sender, RoutedEventArgs e)
 		{
-			if (!IsShowingProperties)
+			if (!isRefreshing)
 			{
 				this.SetAvailabilityOfControls();
 			}

@@ -89,7 +89,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
    {
       // Selection events fired while the editor is being filled must not connect or report a
       // change.
-      if (!this.IsLoading)
+      if (!this.isRefreshing)
       {
          Connect();
          RaisePropertyChanged(EventArgs.Empty);
@@ -139,7 +139,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
 
    private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
    {
-      if (!this.IsLoading)
+      if (!this.isRefreshing)
       {
          LoadCommandControl();
          this.Container.Resize();

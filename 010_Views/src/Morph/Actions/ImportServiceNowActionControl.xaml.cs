@@ -79,7 +79,7 @@ namespace Morph.Actions
         {
             // Selection events raised while the panel fills its controls must not connect again or
             // report an edit.
-            if (!IsInitializing)
+            if (!isRefreshing)
             {
                 Connect();
                 RaisePropertyChanged(EventArgs.Empty);
@@ -122,7 +122,7 @@ namespace Morph.Actions
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!IsInitializing)
+            if (!isRefreshing)
             {
                 LoadCommandControl();
                 Container.Resize();

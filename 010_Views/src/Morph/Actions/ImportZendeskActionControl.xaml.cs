@@ -103,8 +103,8 @@ internal partial class ImportZendeskActionControl: ActionEditorBase
 
     private void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
     {
-        // Selection changes made while lockCount is set neither connect nor report a change.
-        if (!lockCount)
+        // Selection changes made while isRefreshing is set neither connect nor report a change.
+        if (!isRefreshing)
         {
             Connect();
             RaisePropertyChanged(EventArgs.Empty);
@@ -122,11 +122,11 @@ internal partial class ImportZendeskActionControl: ActionEditorBase
             grid.Children.Remove(_commandControl);
         }
 
-        if (ImportMode == ZendeskImportMode.Tickets)
+        if (ImportMode == ZendeskImportMode.ListTickets)
         {
             _commandControl = new ListTicketsCommandControl(CastedAction.CommandListTickets);
         }
-        else if (ImportMode == ZendeskImportMode.Users)
+        else if (ImportMode == ZendeskImportMode.ListUsers)
         {
             _commandControl = new ZendeskListUsersEditor(CastedAction.CommandListUsers);
         }
@@ -151,7 +151,7 @@ internal partial class ImportZendeskActionControl: ActionEditorBase
     /// </summary>
     private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        if (!lockCount)
+        if (!isRefreshing)
         {
             LoadCommandControl();
             Container.Resize();

@@ -145,8 +145,8 @@ namespace Morph.Actions
 
         private void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
         {
-            // Selection changes are ignored while IsBusy is set.
-            if (!IsBusy)
+            // Selection changes are ignored while isRefreshing is set.
+            if (!isRefreshing)
             {
                 _ = Connect();
                 RaisePropertyChanged(EventArgs.Empty);
@@ -209,7 +209,7 @@ namespace Morph.Actions
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!IsBusy)
+            if (!isRefreshing)
             {
                 LoadCommandControl();
                 Container.Resize();

@@ -36,7 +36,7 @@ internal partial class PlaySoundActionControl
         // A clone, so edits in the path control don't touch the action's own path before Apply.
         FilePath = CastedAction.FilePath.Clone();
         SystemSound = CastedAction.SystemSound;
-        // Radio buttons set above don't refresh visibility while IsInitializing, so it is done
+        // Radio buttons set above don't refresh visibility while isRefreshing, so it is done
         // once here.
         SetAvailabilityOfControls();
     }
@@ -116,7 +116,7 @@ internal partial class PlaySoundActionControl
     private void rbSystem_Checked(object sender, RoutedEventArgs e)
     {
         // Skipped during initialization; ShowPropertiesOverride refreshes visibility itself.
-        if (!IsInitializing)
+        if (!isRefreshing)
         {
             SetAvailabilityOfControls();
         }
@@ -124,7 +124,7 @@ internal partial class PlaySoundActionControl
 
     private void rbFile_Checked(object sender, RoutedEventArgs e)
     {
-        if (!IsInitializing)
+        if (!isRefreshing)
         {
             SetAvailabilityOfControls();
         }

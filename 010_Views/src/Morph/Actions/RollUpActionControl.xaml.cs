@@ -48,7 +48,7 @@ namespace Morph.Actions {
             this.ResultType = this.CastedAction.ResultType;
             // The text box is filled only in new-column mode. In update mode it keeps whatever
             // text it had, and that text is ignored until new-column mode is chosen.
-            if (this.ResultType == RollUpResultType.AsNewColumn) {
+            if (this.ResultType == RollUpResultType.NewColumn) {
                 this.NewColumnName = this.CastedAction.NewColumnName;
             }
            
@@ -87,7 +87,7 @@ namespace Morph.Actions {
                                     this.ResultType);
             // The new column name is recorded only in new-column mode. After switching to update
             // mode, the stored name is left alone rather than logged as cleared.
-            if (this.ResultType == RollUpResultType.AsNewColumn 
+            if (this.ResultType == RollUpResultType.NewColumn 
                     && this.NewColumnName != this.CastedAction.NewColumnName) {
                 propertyChanges.AddItem(nameof(this.NewColumnName), this.CastedAction.NewColumnName, this.NewColumnName);
             }
@@ -103,7 +103,7 @@ namespace Morph.Actions {
             this.CastedAction.ResultType = this.ResultType;
             // Apply also writes the name only in new-column mode, so the action keeps its earlier
             // name if the user switches back later.
-            if (this.ResultType == RollUpResultType.AsNewColumn) {
+            if (this.ResultType == RollUpResultType.NewColumn) {
                 this.CastedAction.NewColumnName = this.NewColumnName;
             }
         }
@@ -115,7 +115,7 @@ namespace Morph.Actions {
             // The warning tile is shown only when it has text, which here happens only when the
             // first input was not calculated.
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation.Text), this.lblPrevalidation);
-            WpfUtil.SetVisibility(this.ResultType == RollUpResultType.AsNewColumn, this.txtNewColumnName);
+            WpfUtil.SetVisibility(this.ResultType == RollUpResultType.NewColumn, this.txtNewColumnName);
         }
 
         private string PrimaryKeyColumnName => cboPrimaryKeyColumnName.SelectedValue;
@@ -126,13 +126,13 @@ namespace Morph.Actions {
 
         private RollUpResultType ResultType {
             // Only the update radio button is tested, so any state where it is not checked,
-            // including neither button checked, reads as AsNewColumn.
+            // including neither button checked, reads as NewColumn.
             get => this.rbUpdateColumn.IsChecked.Value
-                   ? RollUpResultType.UpdatedInputColumn : RollUpResultType.AsNewColumn;
+                   ? RollUpResultType.UpdateColumn : RollUpResultType.NewColumn;
             set {
-                // Any value other than UpdatedInputColumn checks the new-column button. Both
+                // Any value other than UpdateColumn checks the new-column button. Both
                 // buttons share the ResultType group, so checking one unchecks the other.
-                if (value == RollUpResultType.UpdatedInputColumn) {
+                if (value == RollUpResultType.UpdateColumn) {
                     this.rbUpdateColumn.IsChecked = true;
                 } else {
                     this.rbNewColumn.IsChecked = true;
@@ -155,7 +155,7 @@ namespace Morph.Actions {
         private void rbUpdateColumn_Checked(object sender, RoutedEventArgs e) {
             // While properties are being loaded, programmatic checks are ignored.
             // ShowPropertiesOverride refreshes the controls once at the end.
-            if (this.IsLoading) {
+            if (this.isRefreshing) {
                 return;
             }
             this.SetAvailabilityOfControls();
@@ -167,7 +167,7 @@ namespace Morph.Actions {
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="RoutedEventArgs" /> instance containing the event data.</param>
         private void rbNewColumn_Checked(object sender, RoutedEventArgs e) {
-            if (this.IsLoading) {
+            if (this.isRefreshing) {
                 return;
             }
             this.SetAvailabilityOfControls();

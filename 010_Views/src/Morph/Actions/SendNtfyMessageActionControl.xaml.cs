@@ -53,7 +53,7 @@ namespace Morph.Actions
             UseConnector = CastedAction.UseConnector;
 
             // Visibility is set once here because the checkbox and radio handlers skip it while
-            // PropertiesLoading is true.
+            // isRefreshing is true.
             SetAvailabilityOfControls();
             RaisePropertyChanged(EventArgs.Empty);
         }
@@ -138,13 +138,13 @@ namespace Morph.Actions
 
         private void chkUseTitle_CheckedUnchecked(object sender, RoutedEventArgs e)
         {
-            if (!PropertiesLoading)
+            if (!isRefreshing)
                 SetAvailabilityOfControls();
         }
 
         private void rbContentType_Checked(object sender, RoutedEventArgs e)
         {
-            if (!PropertiesLoading)
+            if (!isRefreshing)
                 SetAvailabilityOfControls();
         }
 

@@ -35,7 +35,7 @@ namespace Morph.Actions
             // Runs before the selector is initialized so that it receives any connector picked
             // automatically.
             ConnectorSelection.AutoSelectConnector<PushoverDataConnector>(CastedAction.DataConnectorDefinition, false);
-            ctlDataConnector.Initialize(DataConnectorTypeNames.Pushover, GetProject(), CastedAction.DataConnectorDefinition.Clone());
+            ctlDataConnector.Initialize(PushoverDataConnector.ClassName, GetProject(), CastedAction.DataConnectorDefinition.Clone());
             // Recipient and title are cloned so that edits stay in the panel until Apply.
             Recipient = CastedAction.Recipient.Clone();
             UseTitle = CastedAction.UseTitle;
@@ -45,7 +45,7 @@ namespace Morph.Actions
             ParameterizedText = CastedAction.ParameterizedText;
 
             // Visibility is set once here because the checkbox and radio handlers skip it while
-            // PropertiesLoading is true.
+            // isRefreshing is true.
             SetAvailabilityOfControls();
             RaisePropertyChanged(EventArgs.Empty);
         }
@@ -116,13 +116,13 @@ namespace Morph.Actions
 
         private void chkUseTitle_CheckedUnchecked(object sender, RoutedEventArgs e)
         {
-            if (!PropertiesLoading)
+            if (!isRefreshing)
                 SetAvailabilityOfControls();
         }
 
         private void rbContentType_Checked(object sender, RoutedEventArgs e)
         {
-            if (!PropertiesLoading)
+            if (!isRefreshing)
                 SetAvailabilityOfControls();
         }
 

@@ -155,10 +155,10 @@ internal partial class ServiceNowFilterCollectionControl : UserControl
         switch (mi.Tag as string)
         {
             case "AddFilter":
-                newFilter.FilterType = ServiceNowFilterType.Filter;
+                newFilter.FilterType = ServiceNowFilterType.SimpleFilter;
                 break;
             case "AddQuery":
-                newFilter.FilterType = ServiceNowFilterType.CustomFilterCondition;
+                newFilter.FilterType = ServiceNowFilterType.CustomFilter;
                 break;
             default:
                 // An unknown tag adds nothing and raises no change.

@@ -37,7 +37,7 @@ internal partial class SlackBotActionControl
         // Picks a matching connector before the selector is initialized, so the selector starts
         // with a usable definition.
         ConnectorSelection.AutoSelectConnector<SlackBotDataConnector>(CastedAction.DataConnectorDefinition, false);
-        ctlDataConnector.Initialize(DataConnectorTypeIdConfigCategories.SlackBot,
+        ctlDataConnector.Initialize(SlackBotDataConnector.ClassName,
                                     GetProject(),
                                     CastedAction.DataConnectorDefinition.Clone());
         Channel = CastedAction.Channel.Clone();
@@ -96,7 +96,7 @@ internal partial class SlackBotActionControl
 
     private void rbContentType_Checked(object sender, RoutedEventArgs e)
     {
-        if (!IsInitializing)
+        if (!isRefreshing)
         {
             SetAvailabilityOfControls();
         }

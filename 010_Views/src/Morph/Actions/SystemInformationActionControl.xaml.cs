@@ -14,6 +14,9 @@ internal partial class SystemInformationActionControl : ActionEditorBase
 
     public SystemInformationAction CastedAction => (SystemInformationAction)Action;
 
+    /// <summary>The checked items.</summary>
+    SystemInformationEnumCollection Items => ctlItems.LoadEnumCollection<SystemInformation, SystemInformationEnumCollection>();
+
     public override void ShowPropertiesOverride()
     {
         // Hand the editor a clone so edits don't touch the step's items before Apply, and line 37

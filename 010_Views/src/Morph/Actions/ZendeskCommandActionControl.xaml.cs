@@ -124,7 +124,7 @@ namespace Morph.Actions
         private void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
         {
             // Selection events raised while the control is loading are ignored.
-            if (!_loading)
+            if (!isRefreshing)
             {
                 Connect();
                 RaisePropertyChanged(EventArgs.Empty);
@@ -174,7 +174,7 @@ namespace Morph.Actions
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!_loading)
+            if (!isRefreshing)
             {
                 LoadCommandControl();
                 Container.Resize();

@@ -53,9 +53,9 @@ namespace Morph.Commands
 
         public override void GetPropertyChanges(NamedItemCollection propertyChanges)
         {
-            if (this.LocalFolderPath.Equals(this.CastedCommand.LocalFolderPath) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandLocalFolderPath, this.CastedCommand.LocalFolderPath, this.LocalFolderPath); }
-            if (this.RemoteFolderPath.Equals(this.CastedCommand.RemoteFolderPath) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandRemoteFolderPath, this.CastedCommand.RemoteFolderPath, this.RemoteFolderPath); }
-            if (this.UploadFolderExistsOption != this.CastedCommand.UploadFolderExistsOption) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandIncludeSubDirectories, this.CastedCommand.UploadFolderExistsOption, this.UploadFolderExistsOption); }
+            if (this.LocalFolderPath.Equals(this.CastedCommand.LocalFolderPath) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(AzureBlobStorageCommandUploadFolder.LocalFolderPath), this.CastedCommand.LocalFolderPath, this.LocalFolderPath); }
+            if (this.RemoteFolderPath.Equals(this.CastedCommand.RemoteFolderPath) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(AzureBlobStorageCommandUploadFolder.RemoteFolderPath), this.CastedCommand.RemoteFolderPath, this.RemoteFolderPath); }
+            if (this.UploadFolderExistsOption != this.CastedCommand.UploadFolderExistsOption) { propertyChanges.AddItem(this.CastedCommand, nameof(AzureBlobStorageCommandUploadFolder.UploadFolderExistsOption), this.CastedCommand.UploadFolderExistsOption, this.UploadFolderExistsOption); }
         }
 
         public override void Apply()

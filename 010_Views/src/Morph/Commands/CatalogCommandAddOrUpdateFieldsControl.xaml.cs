@@ -46,9 +46,9 @@ namespace Morph.Commands
 
             // Each combo gets the known column names of the first input plus the saved name, which
             // is also passed as the selection.
-            this.cboFieldNames.InitializeComboBox(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.FieldNameColumnName), this.CastedCommand.FieldNameColumnName, false);
-            this.cboDescriptions.InitializeComboBox(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.DescriptionsColumnName), this.CastedCommand.DescriptionsColumnName, false);
-            this.cboIsOptional.InitializeComboBox(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.IsOptionalColumnName), this.CastedCommand.IsOptionalColumnName, false);
+            this.cboFieldNames.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.FieldNameColumnName), this.CastedCommand.FieldNameColumnName, false);
+            this.cboDescriptions.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.DescriptionsColumnName), this.CastedCommand.DescriptionsColumnName, false);
+            this.cboIsOptional.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames((MetaDataset)this.Action.FirstInput!, this.CastedCommand.IsOptionalColumnName), this.CastedCommand.IsOptionalColumnName, false);
 
             // Called explicitly because WPF raises no Checked or Unchecked event when IsChecked is
             // set to the value it already has.
@@ -57,15 +57,15 @@ namespace Morph.Commands
 
         public override void GetPropertyChanges(NamedItemCollection propertyChanges)
         {
-            if (this.ItemPath.Equals(this.CastedCommand.Item) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandItem, this.CastedCommand.Item, this.ItemPath); }
+            if (this.ItemPath.Equals(this.CastedCommand.Item) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.Item), this.CastedCommand.Item, this.ItemPath); }
            
-            if (this.FieldNamesColName.Equals(this.CastedCommand.FieldNameColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandFieldNameColumnName, this.CastedCommand.FieldNameColumnName, this.FieldNamesColName); }
-            if (this.DesciptionColName.Equals(this.CastedCommand.DescriptionsColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandDescriptionColumnName, this.CastedCommand.DescriptionsColumnName, this.DesciptionColName); }
-            if (this.IsOptionalColName.Equals(this.CastedCommand.IsOptionalColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandIsRequiredColumnName, this.CastedCommand.IsOptionalColumnName, this.IsOptionalColName); }
+            if (this.FieldNamesColName.Equals(this.CastedCommand.FieldNameColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.FieldNameColumnName), this.CastedCommand.FieldNameColumnName, this.FieldNamesColName); }
+            if (this.DesciptionColName.Equals(this.CastedCommand.DescriptionsColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.DescriptionsColumnName), this.CastedCommand.DescriptionsColumnName, this.DesciptionColName); }
+            if (this.IsOptionalColName.Equals(this.CastedCommand.IsOptionalColumnName) == false) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.IsOptionalColumnName), this.CastedCommand.IsOptionalColumnName, this.IsOptionalColName); }
 
-            if (this.UseDescription != this.CastedCommand.UseDescriptionColumn) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandEncoding, this.CastedCommand.UseDescriptionColumn, this.UseDescription); }
-            if (this.UseIsOptional != this.CastedCommand.UseIsOptionalColumn) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandNoOfHeaderLines, this.CastedCommand.UseIsOptionalColumn, this.UseIsOptional); }
-            if (this.DeleteNotOnList != this.CastedCommand.DeleteItemFieldsNotOnList) { propertyChanges.AddItem(this.CastedCommand, PropertyNames.CommandUseHeader, this.CastedCommand.DeleteItemFieldsNotOnList, this.DeleteNotOnList); }
+            if (this.UseDescription != this.CastedCommand.UseDescriptionColumn) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.UseDescriptionColumn), this.CastedCommand.UseDescriptionColumn, this.UseDescription); }
+            if (this.UseIsOptional != this.CastedCommand.UseIsOptionalColumn) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.UseIsOptionalColumn), this.CastedCommand.UseIsOptionalColumn, this.UseIsOptional); }
+            if (this.DeleteNotOnList != this.CastedCommand.DeleteItemFieldsNotOnList) { propertyChanges.AddItem(this.CastedCommand, nameof(CatalogCommandAddOrUpdateFields.DeleteItemFieldsNotOnList), this.CastedCommand.DeleteItemFieldsNotOnList, this.DeleteNotOnList); }
         }
 
         private void SetControlsVisibility()
@@ -74,7 +74,7 @@ namespace Morph.Commands
             // the command.
             WpfUtil.SetVisibility(this.UseDescription, this.cboDescriptions);
             WpfUtil.SetVisibility(this.UseIsOptional, this.cboIsOptional);
-            this.GetContainer().Resize();
+            this.GetActionContainer().Resize();
         }
 
         public override void Apply()

@@ -73,6 +73,11 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
     public string DefaultExt { get; set; } = string.Empty;
 
     /// <summary>
+    /// The folder the browse dialog starts in while the box is empty (the play-sound editor gives the system sounds folder).
+    /// </summary>
+    public string DefaultInitialPath { get; set; } = string.Empty;
+
+    /// <summary>
     /// The name offered for a new parameter when the path is given by a parameter.
     /// </summary>
     public string NewParameterName { get; set; }
@@ -113,7 +118,11 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
 
     protected override void Browse()
         {
-        string file = FileTextBox.ShowFileDialog(false, true, ProjectFilePath, DefaultExt, Filter, _txtPath.Text.Trim(), true, true, DialogTitle, Window.GetWindow(this));
+        string initialPath = _txtPath.Text.Trim();
+        if (string.IsNullOrEmpty(initialPath)) {
+            initialPath = DefaultInitialPath;
+            }
+        string file = FileTextBox.ShowFileDialog(false, true, ProjectFilePath, DefaultExt, Filter, initialPath, true, true, DialogTitle, Window.GetWindow(this));
         if (!string.IsNullOrEmpty(file)) {
             _txtPath.Text = file; // raises the change through txtPath_TextChanged
             }
@@ -144,6 +153,22 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
         _openCallback = openCallback;
         _btnOpen.ToolTip = toolTip;
         _btnOpen.Visibility = Visibility.Visible;
+        }
+
+    /// <summary>
+    /// Shows the file of a literal path in the system's file browser; a relative path is taken from the project's folder.
+    /// </summary>
+    public void OpenFileLocation()
+        {
+        var path = TypifiedPath;
+        if (path == null || path.Type != TypifiedPathType.Path || string.IsNullOrWhiteSpace(path.Value)) {
+            return;
+            }
+        string file = path.Value.Trim();
+        if (!Path.IsPathRooted(file) && !string.IsNullOrEmpty(ProjectFilePath)) {
+            file = Path.Combine(Path.GetDirectoryName(ProjectFilePath), file);
+            }
+        file.ExploreFile();
         }
 
     /// <summary>

@@ -267,7 +267,7 @@ internal partial class SchemasControl
             }
         }
 
-        if (!ValidationHelper.ValidateTextBoxList(Schemas, GetFirstSchemaTextBox, SchemasText, SchemaText, beforeMessageCallback))
+        if (!ValidationHelper.ValidateUnique(Schemas.Cast<string>().ToList(), GetFirstSchemaTextBox, SchemasText, SchemaText, beforeMessageCallback))
         {
             return false;
         }

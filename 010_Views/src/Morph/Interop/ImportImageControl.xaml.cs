@@ -14,7 +14,7 @@ namespace Morph.Interop
 
         public void ShowLocation(ILocation location)
         {
-            this.imageIcon.Source = IconProvider.GetImageSourceFromLocationType(location.LocationType);
+            this.imageIcon.Source = ActionIcons.GetLocationIcon(location.LocationType);
             this.nameTextBlock.Text = location.DisplayName;
             this.PathText.Text = location.DisplayPath;
         }
@@ -27,7 +27,7 @@ namespace Morph.Interop
         {
             // Any location uses the icon for its type; the placeholder always uses the
             // local-machine one.
-            this.imageIcon.Source = IconProvider.GetImageSourceFromLocationType(Morph.DataDrivers.FileManager.LocationType.LocalMachine);
+            this.imageIcon.Source = ActionIcons.GetLocationIcon(Morph.DataDrivers.FileManager.LocationType.Local);
             this.nameTextBlock.Text = text;
             this.nameTextBlock.FontWeight = System.Windows.FontWeights.Normal;
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, this.PathText);
