@@ -93,7 +93,7 @@ namespace Morph.Actions
                 case CatalogCommandActionType.ListDirectories:
                     _commandControl = new CatalogCommandListDirectoriesControl(CastedAction.CommandListDirectories);
                     break;
-                case CatalogCommandActionType.GetFields:
+                case CatalogCommandActionType.ListFields:
                     _commandControl = new CatalogCommandListFieldsControl(CastedAction.CommandListFields);
                     break;
                 case CatalogCommandActionType.ListItems:
@@ -123,19 +123,19 @@ namespace Morph.Actions
                 case CatalogCommandActionType.DeleteFields:
                     _commandControl = new CatalogCommandDeleteFieldsControl(CastedAction.CommandDeleteFields);
                     break;
-                case CatalogCommandActionType.SetMetricValue:
+                case CatalogCommandActionType.SetMetric:
                     _commandControl = new CatalogCommandSetMetricValueControl(CastedAction.CommandSetMetricValue);
                     break;
-                case CatalogCommandActionType.GetMetricValue:
+                case CatalogCommandActionType.GetMetric:
                     _commandControl = new CatalogCommandGetMetricValueControl(CastedAction.CommandGetMetricValue);
                     break;
                 case CatalogCommandActionType.IncrementMetric:
                     _commandControl = new CatalogCommandIncrementMetricControl(CastedAction.CommandIncrementMetric);
                     break;
-                case CatalogCommandActionType.SetStateValue:
+                case CatalogCommandActionType.SetState:
                     _commandControl = new CatalogCommandSetStateValueControl(CastedAction.CommandSetStateValue);
                     break;
-                case CatalogCommandActionType.GetStateValue:
+                case CatalogCommandActionType.GetState:
                     _commandControl = new CatalogCommandGetStateValueControl(CastedAction.CommandGetStateValue);
                     break;
                 default:

@@ -109,9 +109,9 @@ namespace Morph.Actions
 
                 if (_dataConnector != null)
                 {
-                    // A bearer-token connection that has not been authorized yet only shows the
+                    // An OAuth 2 connection that has not been authorized yet only shows the
                     // sign-in notice; data still loads.
-                    if (_dataConnector.AuthenticationType == CSContracts.JiraAuthenticationType.BearerToken && !_dataConnector.WasAuthorized)
+                    if (_dataConnector.AuthenticationType == CSContracts.DataConnectors.JiraAuthenticationType.OAuth2 && !_dataConnector.WasAuthorized)
                     {
                         lblMessage.Text = Localize(ResourceStrings.ResolveString(548609620));
                     }
@@ -125,7 +125,7 @@ namespace Morph.Actions
             }
             catch (Exception ex)
             {
-                lblMessage.DisplayError(ex);
+                lblMessage.ShowError(ex, GetProject(), null);
                 // After a failure no connector is kept, so later code sees the same state as when
                 // none is selected.
                 _dataConnector = null;

@@ -145,7 +145,7 @@ namespace Morph.Actions
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
             }
-            if (CommandType == ZendeskCommandType.NewTicket)
+            if (CommandType == ZendeskCommandType.CreateTicket)
             {
                 _commandControl = new ZendeskCreateTicketView(CastedAction.CommandCreateTicket);
             }
