@@ -1,3 +1,4 @@
+using Morph.WpfCommon.Utilities;
 using Morph.CSContracts;
 using Morph.CSContracts.Commands;
 using System.Windows;
