@@ -44,7 +44,7 @@ partial class CatalogCommandCreateDirectoryControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMCREATEITEMPARENTPATH_ACTNCOMMANDCREATEDIRECTORYCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandCreateDirectory.ParentPath),
                 this.CastedCommand.ParentPath,
                 this.ItemLocation);
         }
@@ -53,7 +53,7 @@ partial class CatalogCommandCreateDirectoryControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMCREATEITEMNAME_ACTNCOMMANDCREATEDIRECTORYCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandCreateDirectory.DirectoryName),
                 this.CastedCommand.DirectoryName,
                 this.ItemName);
         }
@@ -62,7 +62,7 @@ partial class CatalogCommandCreateDirectoryControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMCREATEITEMFAILIFEXISTS_ACTNCOMMANDCREATEDIRECTORYCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandCreateDirectory.FailIfExists),
                 this.CastedCommand.FailIfExists,
                 this.FailIfExists);
         }
@@ -70,7 +70,7 @@ partial class CatalogCommandCreateDirectoryControl
 
     private void SetControlsVisibility()
     {
-        this.ParentOrNullOfType<PopupEditorContainer>().Resize();
+        this.GetActionContainer().Resize();
     }
 
     public override void Apply()

@@ -33,7 +33,7 @@ partial class CatalogCommandDeleteDirectoryControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMDELETEITEMDIRECTORYPATH_ACTNCOMMANDDELETEDIRECTORYCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandDeleteDirectory.DirectoryPath),
                 this.CastedCommand.DirectoryPath,
                 this.DirectoryPath);
         }
@@ -42,7 +42,7 @@ partial class CatalogCommandDeleteDirectoryControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMNEWFILENAMINGFAILIFNOTEXISTS_ACTNCOMMANDDELETEDIRECTORYCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandDeleteDirectory.FailIfNotExists),
                 this.CastedCommand.FailIfNotExists,
                 this.FailIfNotExists);
         }
@@ -50,7 +50,7 @@ partial class CatalogCommandDeleteDirectoryControl
     
     private void SetControlsVisibility()
     {
-        this.ParentOrNullOfType<PopupEditorContainer>().Resize();
+        this.GetActionContainer().Resize();
     }
 
     public override void Apply()

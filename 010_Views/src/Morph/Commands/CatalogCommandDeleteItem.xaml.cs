@@ -33,7 +33,7 @@ partial class CatalogCommandDeleteItemControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMDELETEITEMITEMNAME_ACTNCOMMANDDELETEITEMCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandDeleteItem.ItemPath),
                 this.CastedCommand.ItemPath,
                 this.ItemPath);
         }
@@ -42,7 +42,7 @@ partial class CatalogCommandDeleteItemControl
         {
             propertyChanges.AddItem(
                 this.CastedCommand,
-                Resources.COMMNEWFILENAMINGFAILIFNOTEXISTS_ACTNCOMMANDDELETEITEMCONTROL_GETPROPERTYCHANGES,
+                nameof(CatalogCommandDeleteItem.FailIfNotExists),
                 this.CastedCommand.FailIfNotExists,
                 this.FailIfNotExists);
         }
@@ -50,7 +50,7 @@ partial class CatalogCommandDeleteItemControl
 
     private void SetControlsVisibility()
     {
-        this.ParentOrNullOfType<PopupEditorContainer>().Resize();
+        this.GetActionContainer().Resize();
     }
 
     public override void Apply()
