@@ -22,7 +22,7 @@ namespace Morph.Commands {
 		}
 
 		public AmazonCommandUploadFolder CastedCommand {
-			get { return (AmazonCommandUploadFolder)this.Command; }
+			get { return (AmazonCommandUploadFolder)this.GetCommand(); }
 		}
 
 		public override void Initialize(AmazonCommandBase command, Morph.CSContracts.Project proj, Morph.Actions.ActionContainer container) {
@@ -114,9 +114,9 @@ namespace Morph.Commands {
 
 			WpfUtil.EnableControls(this.UseFileFilter, this.txtFileFilterCondition, this.tbFileFilterCondition);
 
-			// Enabling or disabling controls can change the required height, so the dialog is
+			// Enabling or disabling controls can change the required height, so the editor container is
 			// resized.
-			this.GetDialog().Resize();
+			this.GetActionContainer().Resize();
 		}
 
 		private string ShowFileBrowserDialog(string path) {
@@ -128,12 +128,12 @@ namespace Morph.Commands {
 
 		private TypifiedPath LocalFolderPath {
 			get { return this.ctlLocalFolderPath.TypifiedPath; }
-			set { this.ctlLocalFolderPath.SetTypifiedPathWithColumnNames(value, this.GetColumnNamesForPathControl()); }
+			set { this.ctlLocalFolderPath.SetTypifiedPathWithColumnNames(value, this.GetDatasetInput()); }
 		}
 
 		private TypifiedText RemoteFolderPath {
 			get { return this.ctlRemoteFolderPath.TypifiedText; }
-			set { this.ctlRemoteFolderPath.SetValueWithColumns(value, this.GetColumnNamesForPathControl()); }
+			set { this.ctlRemoteFolderPath.SetValueWithColumns(value, this.GetDatasetInput()); }
 		}
 
 		private bool UploadSubfoldersRecursively {
