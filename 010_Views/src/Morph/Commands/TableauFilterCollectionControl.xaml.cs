@@ -23,7 +23,7 @@ namespace Morph.Commands
             InitializeComponent();
 
             ctlItems.ItemContainerGenerator.StatusChanged += ctlItems_ItemContainerGenerator_StatusChanged;
-            ctlItems.Items.CollectionChanged += ctlItems_CollectionChanged;
+            ((INotifyCollectionChanged)ctlItems.Items).CollectionChanged += ctlItems_CollectionChanged;
         }
 
         //-------------------------------------------------------------------------
@@ -40,7 +40,7 @@ namespace Morph.Commands
                 {
                     //Set MetaDataset in each ctlValue, and finish off its init.
 
-                    var ctlValue = WpfUtil.FindItemControl<ParameterEditor2>(ctlItems, filter
+                    var ctlValue = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlItems, filter
                         , "ctlNames", true);
                     if (ctlValue != null)
                     {
@@ -139,7 +139,7 @@ namespace Morph.Commands
 
             if (image != null)
             {
-                image.Source = AgnosticDataType.GetTypeHintIcon(filter.TypeHint);
+                image.Source = TableauAssetFilterControl.GetTypeHintIcon(filter.TypeHint);
             }
         }
         
