@@ -27,7 +27,7 @@ namespace Morph.FileBrowserApp
       // A file without a known size shows an empty size text rather than zero.
       this.SizeStr = size.HasValue ? ContractsUtil.FormatSizeInBytes(size.Value) : string.Empty;
       this.ModifiedStr = this.Modified.ToString();
-      this.Image = ImageProvider.GetImageSource("triangle");
+      this.Image = Global.GetImageSource("triangle");
     }
 
     /// <summary>
@@ -39,7 +39,7 @@ namespace Morph.FileBrowserApp
       this.Path = folderPath;
       this.Name = System.IO.Path.GetFileName(folderPath);
       this.IsFolder = true;
-      this.Image = ImageProvider.GetImageSource("trianglegreen");
+      this.Image = Global.GetImageSource("trianglegreen");
     }
 
     public long? Size { get; private set; }
