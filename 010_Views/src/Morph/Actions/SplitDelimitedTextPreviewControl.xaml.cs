@@ -49,7 +49,7 @@ namespace Morph.Actions
 
         private IDelimitedTextSplitDriver _CreateDriverInstance(MetaDataset input, DelimitedTextSplitDriverOptions options, CancellationToken cancellationToken)
         {
-            if (!FeatureFlags.UseLegacyCsvParser)
+            if (!Morph.Engine.FeatureFlags.UseLegacyCsvParser)
             {
                 return new NewDelimitedTextSplitDriver(input.Dataset, options, CancellationToken.None);
             }
@@ -132,7 +132,7 @@ namespace Morph.Actions
 
                 // Resets the placeholder, which an earlier call may have replaced with the
                 // missing-names message.
-                grdPreview.SetPlaceholderText(GridHostControl.EmptyMessage);
+                grdPreview.SetPlaceholderText(GridHostControl.DefaultNoDataMessage);
 
                 // Columns are rebuilt from the new dataset each time, so a changed split never
                 // keeps old headers.
