@@ -29,7 +29,7 @@ internal partial class IncomingWebhooksCommandConfirmControl
         // The prevalidation label shows only when the first input is not calculated.
         WpfUtil.SetVisibility(!CastedCommand.Action.IsFirstInputCalculated, lblPrevalidation);
 
-        cboMessageIdsColumnName.ReplaceItems(MetaDataset.GetKnownColumnNames(CastedCommand.Action.FirstInput, CastedCommand.MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
+        cboMessageIdsColumnName.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(CastedCommand.Action.FirstInput, CastedCommand.MessageIdsColumnName), CastedCommand.MessageIdsColumnName, false);
         MessagesConfirmationOption = CastedCommand.MessagesConfirmationOption;
     }
 
@@ -125,7 +125,7 @@ internal partial class IncomingWebhooksCommandReceiveControl
             if (RequestBodyType != CastedCommand.RequestBodyType)
                 propertyChanges.AddItem(nameof(CastedCommand.RequestBodyType), CastedCommand.RequestBodyType, RequestBodyType);
 
-            if (RequestBodyType == WebhookRequestBodyType.File)
+            if (RequestBodyType == WebhookRequestBodyType.SaveToFile)
             {
                 if (!FolderPath.Equals(CastedCommand.FolderPath))
                     propertyChanges.AddItem(nameof(CastedCommand.FolderPath), CastedCommand.FolderPath, FolderPath);
@@ -148,7 +148,7 @@ internal partial class IncomingWebhooksCommandReceiveControl
         {
             CastedCommand.RequestBodyType = RequestBodyType;
 
-            if (RequestBodyType == WebhookRequestBodyType.File) 
+            if (RequestBodyType == WebhookRequestBodyType.SaveToFile) 
                 CastedCommand.FolderPath = FolderPath.Clone();
         }
     }
@@ -161,7 +161,7 @@ internal partial class IncomingWebhooksCommandReceiveControl
     private void SetAvailabilityOfControls()
     {
         WpfUtil.SetVisibility(RequestBody, tbRequestBody, rsRequestBodyType);
-        WpfUtil.SetVisibility(RequestBody && RequestBodyType == WebhookRequestBodyType.File, gridFolderPath);
+        WpfUtil.SetVisibility(RequestBody && RequestBodyType == WebhookRequestBodyType.SaveToFile, gridFolderPath);
         GetActionContainer().Resize();
     }
 
