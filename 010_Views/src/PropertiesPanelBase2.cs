@@ -47,7 +47,7 @@ internal abstract class PropertiesPanelBase2 : UserControl
     /// Sets up an editor as a key picker whose items load asynchronously and whose pick action
     /// cancels any pending load.
     /// </summary>
-    protected void ConfigurePicker(ParameterEditor2 editor)
+    protected void ConfigurePicker(Views.ParameterEditor2 editor)
     {
         editor.SetParameterKind(HelperKind.Pick);
         editor.SetTitle(ResourceStrings.GetString(548552441));
