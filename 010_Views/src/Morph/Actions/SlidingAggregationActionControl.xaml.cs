@@ -26,7 +26,7 @@ namespace Morph.Actions
             WpfUtil.SetVisibility(Action.IsFirstInputCalculated == false, lblPrevalidation);
 
             NewColumnName = CastedAction.NewColumnName;
-            cboTargetColumnName.Initialize(GetKnownColumns(CastedAction.TargetColumnName), CastedAction.TargetColumnName, false);
+            cboTargetColumnName.LoadItemsFromStrings(GetKnownColumns(CastedAction.TargetColumnName), CastedAction.TargetColumnName, false);
             Aggregation = CastedAction.Aggregation;
             // A copy is edited so the action's own WindowSize stays untouched until Apply, and
             // GetPropertyChangesOverride can still compare against it.
