@@ -124,7 +124,7 @@ internal partial class ImportZendeskActionControl: ActionEditorBase
 
         if (ImportMode == ZendeskImportMode.ListTickets)
         {
-            _commandControl = new ListTicketsCommandControl(CastedAction.CommandListTickets);
+            _commandControl = new ZendeskCommandListTicketsControl(CastedAction.CommandListTickets);
         }
         else if (ImportMode == ZendeskImportMode.ListUsers)
         {
