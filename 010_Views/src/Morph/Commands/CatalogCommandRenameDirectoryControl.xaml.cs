@@ -54,7 +54,7 @@ internal partial class CatalogCommandRenameDirectoryControl
     private void SetControlsVisibility()
     {
         // Called after loading so the dialog fits whatever the loaded values show.
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public override void Apply()

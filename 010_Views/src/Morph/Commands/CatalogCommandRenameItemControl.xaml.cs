@@ -51,7 +51,7 @@ internal partial class CatalogCommandRenameItemControl
 
     private void SetControlsVisibility()
     {
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public override void Apply()

@@ -46,7 +46,7 @@ internal partial class CatalogCommandSetMetricValueControl
 
     private void SetControlsVisibility()
     {
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public override void Apply()

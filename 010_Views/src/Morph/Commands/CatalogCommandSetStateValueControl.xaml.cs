@@ -46,7 +46,7 @@ internal partial class CatalogCommandSetStateValueControl
 
     private void SetControlsVisibility()
     {
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public override void Apply()

@@ -31,7 +31,7 @@ internal partial class CatalogCommandUpdateAssetDescriptionControl
 
     private void CtlLongDescriptionOnTypeChanged(object? sender, EventArgs e)
     {
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public CatalogCommandUpdateAssetDescription CastedCommand => (CatalogCommandUpdateAssetDescription) this.GetCommand();
@@ -78,7 +78,7 @@ internal partial class CatalogCommandUpdateAssetDescriptionControl
         WpfUtil.EnableControls(UpdateShortDescription, this.ctlShortDescription);
         WpfUtil.EnableControls(UpdateLongDescription, this.ctlLongDescription);
             
-        GetHostDialog().Resize();
+        GetActionContainer().Resize();
     }
 
     public override void Apply()
