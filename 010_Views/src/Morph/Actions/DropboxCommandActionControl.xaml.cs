@@ -233,7 +233,7 @@ namespace Morph.Actions
         {
             // Skipped during loading because ShowPropertiesOverride connects itself once the
             // controls are set up.
-            if (!IsLoading)
+            if (!isRefreshing)
             {
                 await Connect();
                 // Raised after the connection attempt finishes so listeners see the new file
@@ -296,7 +296,7 @@ namespace Morph.Actions
             }
             else if (this.CommandType == DropboxCommandType.UploadFiles)
             {
-                _commandControl = new DropboxUploadFilesEditor(
+                _commandControl = new DropboxUploadUserControl(
                     this.CastedAction.CommandUploadFiles);
             }
             else if (this.CommandType == DropboxCommandType.UploadFolder)
@@ -369,7 +369,7 @@ namespace Morph.Actions
         {
             // During loading, ShowPropertiesOverride calls LoadCommandControl directly, so
             // reloading here would build the control twice.
-            if (!this.IsLoading)
+            if (!this.isRefreshing)
             {
                 this.LoadCommandControl();
                 Container.Resize();
