@@ -33,7 +33,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
    {
       ConnectorSelection.AutoSelectConnector<MicrosoftDataverseDataConnector>(CastedAction.DataConnectorDefinition, false);
       // The selector gets a clone, so the action's own definition is replaced only in Apply.
-      ctlDataConnector.Initialize(Constants.DataConnectionActions.MIP2_STUDIO_TITEL, GetProject(), CastedAction.DataConnectorDefinition.Clone());
+      ctlDataConnector.Initialize(MicrosoftDataverseDataConnector.ClassName, GetProject(), CastedAction.DataConnectorDefinition.Clone());
       // The command control is rebuilt only on first show or when the stored command type differs
       // from the box; otherwise the existing control is kept in the grid and only its content is
       // reloaded.
@@ -60,11 +60,11 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
       // command control's own changes.
       if (!this.DataConnectorDefinition.Equals(this.CastedAction.DataConnectorDefinition))
       {
-         propertyChanges.AddItem(Constants.DataConnectionActions.DATA_CONNECTOR, this.CastedAction.DataConnectorDefinition, this.DataConnectorDefinition);
+         propertyChanges.AddItem(nameof(ImportMicrosoftDataverseAction.DataConnectorDefinition), this.CastedAction.DataConnectorDefinition, this.DataConnectorDefinition);
       }
       if (this.CommandType != this.CastedAction.CommandType)
       {
-         propertyChanges.AddItem(Constants.DATA_ACTIONS_COMMAND_TYPE, this.CastedAction.CommandType, this.CommandType);
+         propertyChanges.AddItem(nameof(ImportMicrosoftDataverseAction.CommandType), this.CastedAction.CommandType, this.CommandType);
       }
       _commandControl?.GetPropertyChanges(propertyChanges);
    }
@@ -117,7 +117,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntity)
       {
-         this._commandControl = new ImportMicrosoftDataverseEntityCommandControl(this.CastedAction.ImportEntity);
+         this._commandControl = new ImportMicrosoftDataverseCommandPage(this.CastedAction.ImportEntity);
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntityAttributes)
       {
