@@ -219,7 +219,7 @@ internal abstract class DataConnectorEditor2<TEditor> : DataConnectorEditor wher
     private async Task<List<string>> LoadDatabaseNamesAsync()
     {
         List<string> databaseNames = new List<string>();
-        DbDataConnectorBase connector = DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
+        DbDataConnectorBase connector = (DbDataConnectorBase)DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
         try
         {
             // Any lookup still running is cancelled before a new token source replaces it.
@@ -261,7 +261,7 @@ internal abstract class DataConnectorEditor2<TEditor> : DataConnectorEditor wher
         {
             return Task.CompletedTask;
         }
-        DbDataConnectorBase connector = DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
+        DbDataConnectorBase connector = (DbDataConnectorBase)DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
         connector.Project = DataConnector.Project;
         ApplyTo(connector);
         return ConnectionTester.TestConnectionAsync(connector, this);
@@ -275,7 +275,7 @@ internal abstract class DataConnectorEditor2<TEditor> : DataConnectorEditor wher
         {
             return null;
         }
-        DbDataConnectorBase connector = DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
+        DbDataConnectorBase connector = (DbDataConnectorBase)DbDataConnectorBase.Create(DataConnector.GetType().Name, Guid.NewGuid());
         connector.Project = DataConnector.Project;
         ApplyTo(connector);
         return connector;
@@ -286,6 +286,6 @@ internal abstract class DataConnectorEditor2<TEditor> : DataConnectorEditor wher
     }
     private void OnEditorValueChanged(object sender, StringEventArgs e)
     {
-        OnValueChanged(e);
+        OnChanged(e);
     }
 }
