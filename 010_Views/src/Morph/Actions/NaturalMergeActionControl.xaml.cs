@@ -83,7 +83,7 @@ internal partial class NaturalMergeActionControl : ActionEditorBase
     /// </summary>
     public override void SetInitialFocus()
     {
-        cboOtherTable.SetFocus();
+        cboOtherTable.FocusDropDown();
     }
 
     /// <summary>
