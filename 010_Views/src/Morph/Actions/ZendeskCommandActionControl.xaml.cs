@@ -124,7 +124,7 @@ namespace Morph.Actions
         private void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
         {
             // Selection events raised while the control is loading are ignored.
-            if (!_loading)
+            if (!isRefreshing)
             {
                 Connect();
                 RaisePropertyChanged(EventArgs.Empty);
@@ -145,7 +145,7 @@ namespace Morph.Actions
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
             }
-            if (CommandType == ZendeskCommandType.NewTicket)
+            if (CommandType == ZendeskCommandType.CreateTicket)
             {
                 _commandControl = new ZendeskCreateTicketView(CastedAction.CommandCreateTicket);
             }
@@ -174,7 +174,7 @@ namespace Morph.Actions
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!_loading)
+            if (!isRefreshing)
             {
                 LoadCommandControl();
                 Container.Resize();
