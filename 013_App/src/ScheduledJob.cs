@@ -258,6 +258,8 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
         get => tags;
         set
         {
+            // The windows give their tag collections other item names; the job keeps the one LoadXml reads them by.
+            value.ElementName = tags.ElementName;
             tags = value;
             TriggerPropertyChanged("Tags");
         }

@@ -96,4 +96,19 @@ public sealed class LauncherSchedulingTests : IDisposable
         Assert.Equal("Mail the totals", loaded.LinkedJobs.Single().Name);
         Assert.Equal("/jobs/clean.py", read.SpaceTasks.GetJobById(python.ID).PythonTaskDefinition.ScriptPath);
     }
+
+    [Fact]
+    public void Tags_set_as_the_job_dialogs_set_them_read_back_from_the_tasks_repository()
+    {
+        var repository = OpenRepository();
+        ScheduledJob job = AddProjectJob(repository, "/jobs/sales.morph", new NoSchedule(), "North");
+        // The tag editor of the job dialogs (TagEditorPanel.SaveTags) gives its collection the item name "tags".
+        job.Tags = new Morph.CSContracts.StringCollection(new[] { "finance" }) { ElementName = "tags" };
+        repository.SpaceTasks.UpdateJob(job);
+
+        var read = OpenRepository();
+        read.SpaceTasks.LoadTasks();
+
+        Assert.Equal(new[] { "finance" }, read.SpaceTasks.GetJobById(job.ID).Tags);
+    }
 }
