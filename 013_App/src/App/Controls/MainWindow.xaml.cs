@@ -424,10 +424,15 @@ namespace App.Controls
             jobListViewContextMenuItemEditCommands = (MenuItem)LogicalTreeHelper.FindLogicalNode(jobListViewContextMenu, ResourceStrings.Get(-1182729382));
             jobListViewContextMenuItemCopy = (MenuItem)LogicalTreeHelper.FindLogicalNode(jobListViewContextMenu, ResourceStrings.Get(-1182729300));
             jobListViewContextMenuItemDelete = (MenuItem)LogicalTreeHelper.FindLogicalNode(jobListViewContextMenu, ResourceStrings.Get(-1182729283));
+            // The job menu is the menu of the job list's rows (the older launcher: list.ItemContextMenu).
+            JobListView.ContextMenu = jobListViewContextMenu;
 
             newJobContextMenu = (ContextMenu)FindResource(ResourceStrings.Get(-1182729331));
             newJobContextMenuItemProject = (MenuItem)LogicalTreeHelper.FindLogicalNode(newJobContextMenu, ResourceStrings.Get(-1182729313));
             newJobContextMenuItemPython = (MenuItem)LogicalTreeHelper.FindLogicalNode(newJobContextMenu, ResourceStrings.Get(-1182729233));
+            // The new job menu drops down from the new job split button, whose own click adds a project job (its command).
+            ShortcutHost.Menu = newJobContextMenu;
+            ShortcutHost.AddClick((sender, e) => CreateProjectJob(string.Empty));
 
             tabItemContextMenu = (ContextMenu)FindResource(ResourceStrings.Get(-1182729275));
             tabItemContextMenuItemClose = (MenuItem)LogicalTreeHelper.FindLogicalNode(tabItemContextMenu, ResourceStrings.Get(-1182729261));
@@ -690,13 +695,15 @@ namespace App.Controls
         }
 
         /// <summary>
-        /// Called on the UI thread when the scheduler starts a job. A tab is added only for a job
-        /// that is actually running and has no tab yet. Scheduled runs close their tab on success.
+        /// Called on the UI thread when the scheduler starts a job. The scheduler only raises the
+        /// start, so a job not yet running is run here, as scheduled, in its tab; a running job
+        /// gets a tab only if it has none yet. Scheduled runs close their tab on success.
         /// </summary>
         private void AttachRunTab(ScheduledJob job)
         {
             if (job.Status != JobStatus.Running)
             {
+                RunJob(job, true, false, true, null);
                 return;
             }
 
