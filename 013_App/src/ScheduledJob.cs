@@ -184,7 +184,13 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
     public ScheduleBase Schedule
     {
         get => schedule;
-        set => schedule = value;
+        // A new schedule gives the job its next time at once (the launcher's repository does not reschedule the jobs
+        // it adds or updates, and the scheduler starts a job only at its scheduled time).
+        set
+        {
+            schedule = value;
+            Reschedule();
+        }
     }
 
     

@@ -111,4 +111,21 @@ public sealed class LauncherSchedulingTests : IDisposable
 
         Assert.Equal(new[] { "finance" }, read.SpaceTasks.GetJobById(job.ID).Tags);
     }
+
+    [Fact]
+    public async Task A_job_added_while_the_scheduler_runs_is_fired_at_its_time()
+    {
+        var repository = OpenRepository();
+        var scheduler = new Scheduler<ScheduledJob>();
+        var first = new TaskCompletionSource<ScheduledJob>();
+        scheduler.OnScheduledStart += (_, e) => first.TrySetResult(e.SchedulableItem);
+        scheduler.AttachSchedulableItems(new SchedulableItemAdapter(repository));
+        scheduler.Start();
+
+        ScheduledJob job = AddProjectJob(repository, "/jobs/sales.morph", new OnceSchedule(DateTime.Now.AddMilliseconds(500)), "North");
+        ScheduledJob started = await first.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        scheduler.Stop();
+
+        Assert.Same(job, started);
+    }
 }
