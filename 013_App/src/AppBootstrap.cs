@@ -37,6 +37,9 @@ internal static partial class AppState
 
     // Get SSL configuration from the server.
     await UpdateSslConfigurationAsync();
+    // The licence the configuration names is applied (the licensing service holds no licence until then), after the
+    // SSL configuration, with which a lease is taken from the server.
+    await ChangeLicenseConfigurationAsync();
 
     SetMainWindow(new App.Controls.MainWindow());
     // The main window becomes the default owner for windows created later.
