@@ -131,15 +131,16 @@ namespace App.Controls
                 AppState.SetScheduler(new Scheduler<ScheduledJob>());
                 AppState.GetScheduler().OnScheduledStart += Schduler_OnScheduledStart;
 
-                StartSchedulerService();
                 ImplementFilterPannel();
 
                 this.TagsPanelView.AddSelectionChangedHandler(ImplementFilter);
 
                 UpdateJobListView();
                 UpdateServerWarning();
-                ShowStatusMessage(string.Empty);
                 RefreshServer();
+                // After RefreshServer, which reads the link and asks the server's status that IsServerAvailable reads.
+                ShowStatusMessage(string.Empty);
+                StartSchedulerService();
                 InitializeTrayIcon();
                 InitializeCommands();
             }
