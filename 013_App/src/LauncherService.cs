@@ -18,7 +18,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     /// </summary>
     public override Task<AddJobReply> AddJob(AddJobRequest request, ServerCallContext context)
     {
-        if (IsJobAdditionSuppressed() || Morph.MessageBoxHelper.IsMessageBoxShown || Morph.FileDialogHelper.IsFileDialogShown)
+        if (IsJobAdditionSuppressed() || MessageDialogs.GetDialogOpen() || Morph.FileDialogHelper.IsFileDialogShown)
         {
             return Task.FromResult(new AddJobReply { Ok = false });
         }
@@ -63,7 +63,7 @@ public sealed partial class LauncherService : LauncherController.LauncherControl
     /// </summary>
     public override Task<Empty> ShowMainWindow(Empty request, ServerCallContext context)
     {
-        if (IsJobAdditionSuppressed() || Morph.MessageBoxHelper.IsMessageBoxShown || Morph.FileDialogHelper.IsFileDialogShown)
+        if (IsJobAdditionSuppressed() || MessageDialogs.GetDialogOpen() || Morph.FileDialogHelper.IsFileDialogShown)
         {
             return Task.FromResult(new Empty());
         }
