@@ -184,7 +184,13 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
     public ScheduleBase Schedule
     {
         get => schedule;
-        set => schedule = value;
+        // A new schedule gives the job its next time at once (the launcher's repository does not reschedule the jobs
+        // it adds or updates, and the scheduler starts a job only at its scheduled time).
+        set
+        {
+            schedule = value;
+            Reschedule();
+        }
     }
 
     
@@ -258,6 +264,8 @@ internal sealed partial class ScheduledJob : IJob, INotifyPropertyChanged, ISche
         get => tags;
         set
         {
+            // The windows give their tag collections other item names; the job keeps the one LoadXml reads them by.
+            value.ElementName = tags.ElementName;
             tags = value;
             TriggerPropertyChanged("Tags");
         }

@@ -96,4 +96,36 @@ public sealed class LauncherSchedulingTests : IDisposable
         Assert.Equal("Mail the totals", loaded.LinkedJobs.Single().Name);
         Assert.Equal("/jobs/clean.py", read.SpaceTasks.GetJobById(python.ID).PythonTaskDefinition.ScriptPath);
     }
+
+    [Fact]
+    public void Tags_set_as_the_job_dialogs_set_them_read_back_from_the_tasks_repository()
+    {
+        var repository = OpenRepository();
+        ScheduledJob job = AddProjectJob(repository, "/jobs/sales.morph", new NoSchedule(), "North");
+        // The tag editor of the job dialogs (TagEditorPanel.SaveTags) gives its collection the item name "tags".
+        job.Tags = new Morph.CSContracts.StringCollection(new[] { "finance" }) { ElementName = "tags" };
+        repository.SpaceTasks.UpdateJob(job);
+
+        var read = OpenRepository();
+        read.SpaceTasks.LoadTasks();
+
+        Assert.Equal(new[] { "finance" }, read.SpaceTasks.GetJobById(job.ID).Tags);
+    }
+
+    [Fact]
+    public async Task A_job_added_while_the_scheduler_runs_is_fired_at_its_time()
+    {
+        var repository = OpenRepository();
+        var scheduler = new Scheduler<ScheduledJob>();
+        var first = new TaskCompletionSource<ScheduledJob>();
+        scheduler.OnScheduledStart += (_, e) => first.TrySetResult(e.SchedulableItem);
+        scheduler.AttachSchedulableItems(new SchedulableItemAdapter(repository));
+        scheduler.Start();
+
+        ScheduledJob job = AddProjectJob(repository, "/jobs/sales.morph", new OnceSchedule(DateTime.Now.AddMilliseconds(500)), "North");
+        ScheduledJob started = await first.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        scheduler.Stop();
+
+        Assert.Same(job, started);
+    }
 }
