@@ -101,7 +101,7 @@ namespace Morph.DataConnectors
     {
       cboAccount.ItemsSource = _accounts;
 
-      if (!_accounts.IsGenericListNullOrEmpty())
+      if (!CollectionUtil.IsGenericListNullOrEmpty(_accounts))
       {
         // Selecting the first account raises SelectionChanged, which fills the properties. Those
         // in turn fill the views, so the whole chain fills from one selection.
@@ -205,7 +205,7 @@ namespace Morph.DataConnectors
     {
       string validation = "Specify the view";
       // Returns early when no view is chosen, so the dialog stays open.
-      if (!cboView.ExecuteWithGrouping(validation, null))
+      if (!cboView.ValidateSelection(validation, null))
       {
         return;
       }
