@@ -36,6 +36,7 @@ namespace Morph.Server.Monitor
 			lstTimes.SetColumns([new("", "Timestamp")]);
 			lstTimes.SelectionChangedCallback = HandleTimeChanged;
 			lstTimes.GetImageCallback = GetTimesListItemImage;
+			lstTimes.ImageCount = 1;
       
 			ReadSettings();
 		}
