@@ -20,6 +20,7 @@ namespace Morph.Scheduler
         private readonly Dictionary<string, string> _groupFolders = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private readonly Dictionary<(string, string), FileLogger> _loggers = new Dictionary<(string, string), FileLogger>();
         private int _lastEventId;
+        private static readonly ILogRecordFormatter Formatter = new LogRecordFormatter();
 
         public void CreateOrChangeGroup(string group, string folder)
         {
@@ -95,7 +96,7 @@ namespace Morph.Scheduler
                 if (!string.IsNullOrEmpty(group))
                     text = $"[{group}] {text}";
                 var record = new LogRecord(++_lastEventId, dt, RecordTypeOf(obj.Level), text);
-                var args = new LoggedEventArgs(record, record.ToString());
+                var args = new LoggedEventArgs(record, Formatter.FormatLogRecord(record));
                 logger.LoggerSink.Write(args.LogLine);
                 logger.cached.Enqueue(args);
                 while (logger.cached.Count > CachedRecordsPerLogger)

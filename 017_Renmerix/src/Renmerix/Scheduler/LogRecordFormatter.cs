@@ -8,8 +8,15 @@ namespace Morph.Scheduler
     /// The layout of a server log line; the log search reads its timestamps back with <see cref="DateTimePattern"/>
     /// when it cannot detect their format.
     /// </summary>
-    public class LogRecordFormatter
+    public class LogRecordFormatter : ILogRecordFormatter
     {
+        /// <summary>
+        /// The time padded to 22, the event number zero-filled to 6, the level padded to 10, then the message: the
+        /// columns the server's log search reads (021 LogFileSearcher), as the diagnostic log writer lays them out.
+        /// </summary>
+        public string FormatLogRecord(LogRecord record) =>
+            record.TimeStamp.ToString(DateTimePattern).PadRight(22) + " " + record.EventId.ToString().PadLeft(6, '0') + " " + record.RecordType.ToString().PadRight(10) + record.Message;
+
         /// <summary>
         /// The current culture's short date, its parts joined by the culture's date separator when that is one
         /// character (else '-'), then the time with seconds: 24-hour when the culture's short time uses "H", else
