@@ -1514,6 +1514,7 @@ namespace Morph.FileManager
             {
                 lvw.AddLocationChangedHandler(lvwItems_FolderChanged);
                 lvw.AddSelectionChangedHandler(lvwItems_SelectionChanged);
+                lvw.ListingStarted += lvwItems_ShowFilesStarted;
                 lvw.ListingFailed += lvwItems_ShowFilesError;
                 lvw.ListingCompleted += lvwItems_ShowFilesCompleted;
                 lvw.AddDragDataHandler(lvwItems_ItemsDragStarting);
@@ -1531,6 +1532,7 @@ namespace Morph.FileManager
             {
                 lvw.RemoveLocationChangedHandler(lvwItems_FolderChanged);
                 lvw.RemoveSelectionChangedHandler(lvwItems_SelectionChanged);
+                lvw.ListingStarted -= lvwItems_ShowFilesStarted;
                 lvw.ListingFailed -= lvwItems_ShowFilesError;
                 lvw.ListingCompleted -= lvwItems_ShowFilesCompleted;
                 lvw.RemoveDragDataHandler(lvwItems_ItemsDragStarting);
