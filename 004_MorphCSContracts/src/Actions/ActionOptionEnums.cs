@@ -272,7 +272,9 @@ namespace Morph.CSContracts
     }
     public enum IterationFailureOption
     {
-        [Description("Halt")] Halt
+        [Description("Halt")] Halt,
+        // The engine's other arm (a failed run moves on to the next row) and the module page read it
+        [Description("Continue")] Continue
     }
     public enum IterationMode
     {

@@ -53,7 +53,7 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Halt (the one 004 case) is Fail; any other enum value fails.
+        /// Only Halt (Fail) and Continue are accepted; any other enum value fails.
         /// </summary>
         internal static FailureOption TranslateFailureOption(IterationFailureOption failureOption)
         {
@@ -61,6 +61,8 @@ namespace Morph.Engine
             {
                 case IterationFailureOption.Halt:
                     return Iterate.FailureOption.Fail;
+                case IterationFailureOption.Continue:
+                    return Iterate.FailureOption.Continue;
                 default:
                     return Helper.systemfail<Iterate.FailureOption>(FSharpString.Create(-1604481944));
             }
