@@ -539,8 +539,8 @@ namespace Morph.Engine
                 List<Warning> warnings = new List<Warning>();
                 bool appendMode = options.ResultAggregationMode.IsAppendRows;
 
-                // The line-number override is the current model's body value offset by the input
-                // length, set before any row runs.
+                // The step count is the current model's step count raised by the input length, set
+                // before any row runs.
                 options.context.SetStepCount(options.context.CurrentModel.StepCount.Value + length);
 
                 var subModel = options.calledModel;

@@ -366,7 +366,7 @@ namespace Morph.Engine
       }
       context = config._context;
       // If parameter assignment fails, no column is iterated and the assignment error becomes the
-      // whole result. Parameters are assigned from the current model's ParametersToEvaluate.
+      // whole result. Parameters are assigned from the current model's Parameters.
       return Morph.FSContracts.Helper.taskResult.Bind<Morph.CSContracts.Parameters.ParameterBase[], IterateColumnError, Tuple<ResultField[], Morph.CSContracts.Errors.Warning[]>>(ResultModule.MapError<ParameterAssignError, IterateColumnError, Morph.CSContracts.Parameters.ParameterBase[]>(ToParameterAssignError.Instance, assignParameters(calledModel, context.CurrentModel.Parameters, config._iterationParameters, config._metaDataset)), new IterateFields(config, warnings, excludedFieldsSet, fields, calledModel, isAppend));
     }
 
