@@ -53,7 +53,7 @@ namespace Morph.Engine
         }
 
         /// <summary>
-        /// Halt (the one 004 case) is Fail; any other enum value fails.
+        /// Only Halt (Fail) and Continue are accepted; any other enum value fails.
         /// </summary>
         internal static FailureOption TranslateFailureOption(IterationFailureOption failureOption)
         {
@@ -61,6 +61,8 @@ namespace Morph.Engine
             {
                 case IterationFailureOption.Halt:
                     return Iterate.FailureOption.Fail;
+                case IterationFailureOption.Continue:
+                    return Iterate.FailureOption.Continue;
                 default:
                     return Helper.systemfail<Iterate.FailureOption>(FSharpString.Create(-1604481944));
             }
@@ -537,8 +539,8 @@ namespace Morph.Engine
                 List<Warning> warnings = new List<Warning>();
                 bool appendMode = options.ResultAggregationMode.IsAppendRows;
 
-                // The line-number override is the current model's body value offset by the input
-                // length, set before any row runs.
+                // The step count is the current model's step count raised by the input length, set
+                // before any row runs.
                 options.context.SetStepCount(options.context.CurrentModel.StepCount.Value + length);
 
                 var subModel = options.calledModel;
