@@ -292,7 +292,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 					if( e is UnauthorizedAccessException )
 						return Helper.ErrorResponseBuilder.Forbidden( "Writing to this folder is denied." );
 
-					if( e is DirectoryNotFoundException )
+					if( e is DirectoryNotFoundException || e is ApiNotFoundException )
 						return Helper.ErrorResponseBuilder.NotFound( "Folder '" + path + "' not found" );
 
 					return Helper.ErrorResponseBuilder.GeneralError( "An error occured while uploading a file" );

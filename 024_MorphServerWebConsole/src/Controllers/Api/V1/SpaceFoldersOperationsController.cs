@@ -186,10 +186,10 @@ public class SpaceFoldersOperationsController : FeatureBaseApiController
         {
             var agent = _computingAgentResolvingService.ResolveAgent(space);
             var folderFullPath = await agent.FileSystem.MapPathAsync(space.SpaceSettings.PublicFolder, request.FolderPath);
-            // A trailing backslash is added to both paths so the root comparison is not thrown off
+            // A trailing separator is added to both paths so the root comparison is not thrown off
             // by one side ending in a separator and the other not.
-            var folderPhyPath = StringUtil.AppendIfNotEndsWith(folderFullPath, "\\");
-            var publicFolderPath = StringUtil.AppendIfNotEndsWith(space.SpaceSettings.PublicFolder, "\\");
+            var folderPhyPath = StringUtil.AppendIfNotEndsWith(folderFullPath, System.IO.Path.DirectorySeparatorChar.ToString());
+            var publicFolderPath = StringUtil.AppendIfNotEndsWith(space.SpaceSettings.PublicFolder, System.IO.Path.DirectorySeparatorChar.ToString());
             // The comparison ignores case, so a differently cased path to the public folder is
             // still refused.
             if (string.Equals(folderPhyPath, publicFolderPath, StringComparison.InvariantCultureIgnoreCase))
@@ -220,7 +220,7 @@ public class SpaceFoldersOperationsController : FeatureBaseApiController
             }
             
             await agent.FileSystem.DirectoryDeleteAsync(folderPhyPath);
-            // The deleted event carries the path with the trailing backslash added above.
+            // The deleted event carries the path with the trailing separator added above.
             _eventBusPipe.EnqueueEvent(new FolderDeletedEvent(_currentContext.InitiatorContext, _currentContext.Space, folderPhyPath));
             return NoContent();
         }
