@@ -50,4 +50,20 @@ public class WebConsoleSpaceFoldersTests
 
         Assert.Equal(HttpStatusCode.NotFound, upload.StatusCode);
     }
+
+    // The listing of a folder two levels down names each folder of its way from the space's root, one by one.
+    [Fact]
+    public async Task A_subfolder_listing_names_its_way_from_the_root()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        await WebConsoleSpaceFilesTests.AllowAnonymousFiles(factory.Services);
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        Directory.CreateDirectory(Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default").SpaceSettings.PublicFolder, "a", "b"));
+
+        var body = await client.GetStringAsync("/api/v1/space/Default/browse/a/b");
+
+        Assert.Contains("\"navigationChain\":[{\"name\":\"a\"", body);
+        Assert.Contains("{\"name\":\"b\"", body);
+    }
 }

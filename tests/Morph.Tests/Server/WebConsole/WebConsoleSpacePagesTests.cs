@@ -49,4 +49,38 @@ public class WebConsoleSpacePagesTests
             Assert.Equal(404, (int)unknown.StatusCode);
         }
     }
+
+    // The space's pages list (api/v1/space/{space}/pages) over a folder of this machine names its pages by their
+    // path in the folder and links them on the page route.
+    [Fact]
+    public async Task The_pages_list_lists_the_spaces_pages()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var user = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
+            var pages = Directory.CreateTempSubdirectory("morph-pages-").FullName;
+            Directory.CreateDirectory(Path.Combine(pages, "docs"));
+            File.WriteAllText(Path.Combine(pages, "docs", "index.html"), "<p>sales</p>");
+            var patch = "[{\"op\":\"replace\",\"path\":\"/FeaturesConfiguration/WebPages/Enabled\",\"value\":true},"
+                + $"{{\"op\":\"replace\",\"path\":\"/FeaturesConfiguration/WebPages/RootFolder\",\"value\":\"{pages}\"}}]";
+            await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/api/v1/spaces/Default")
+                { Headers = { { "X-TordaNix-Auth", admin } }, Content = new StringContent(patch, Encoding.UTF8, "application/json-patch+json") });
+            HttpRequestMessage List() => new(HttpMethod.Get, "/api/v1/space/Default/pages") { Headers = { { "X-TordaNix-Auth", user } } };
+            var list = await client.SendAsync(List());
+            for (var i = 0; i < 100 && !list.IsSuccessStatusCode; i++)
+            {
+                await Task.Delay(100);
+                list = await client.SendAsync(List());
+            }
+            var body = await list.Content.ReadAsStringAsync();
+
+            Assert.True(list.IsSuccessStatusCode, body);
+            Assert.Contains("\"docs/index.html\"", body);
+            Assert.Contains("/space/Default/pages/doccontent/docs/index.html", body);
+        }
+    }
 }

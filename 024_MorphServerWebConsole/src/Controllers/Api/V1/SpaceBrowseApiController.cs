@@ -83,8 +83,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 // list.
                 var folderChain = new List<string>(physicalPath2
                     .Remove(0, spaceFolderPath.Length)
-                    .Trim('\\')
-                    .Split(new[] { '\\' }, StringSplitOptions.RemoveEmptyEntries));
+                    .Trim(Path.DirectorySeparatorChar)
+                    .Split(new[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries));
 
                 var driveInfoMetadata = await agent.FileSystem.GetDriveMetadataAsync(physicalPath);
                 var freeBytesAvailable = driveInfoMetadata.FreeBytesAvailable;

@@ -48,9 +48,9 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 				var computingAgent = _computingAgentResolvingService.ResolveAgent(space);
 				var agentFileSystem = computingAgent.FileSystem;
 
-				// The trailing backslash makes the root a folder URI, so MakeRelativeUri yields
+				// The trailing separator makes the root a folder URI, so MakeRelativeUri yields
 				// paths inside it rather than paths relative to its parent.
-				var rootFolderNormalized = StringUtil.AppendIfNotEndsWith(OptionExt.NoneAsEmptyString(webPagesConfig.RootFolder), "\\");
+				var rootFolderNormalized = StringUtil.AppendIfNotEndsWith(OptionExt.NoneAsEmptyString(webPagesConfig.RootFolder), System.IO.Path.DirectorySeparatorChar.ToString());
 				var rootFolderNormalizedUri = new Uri(rootFolderNormalized);
 				if (!await agentFileSystem.DirectoryExistsAsync(rootFolderNormalized))
 				{
