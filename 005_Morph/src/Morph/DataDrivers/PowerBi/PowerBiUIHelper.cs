@@ -111,12 +111,8 @@ public sealed class PowerBiUIHelper
     {
         return RunAsync(async (client, authenticator) =>
         {
-            StringUtil.EnsureNonEmptyStringArgument(reportName, nameof(reportName));
             var workspace = await ResolveWorkspaceAsync(client, authenticator, workspaceId, cancellationToken);
-            var reports = await GetResultOrFailAsync(client, authenticator,
-                c => c.ReportClient.GetReportsListAsync(workspace.WorkspaceGuid, cancellationToken), cancellationToken);
-            var report = SingleByName(reports?.Value, r => r.Name, reportName)
-                ?? throw new Exception($"Report '{reportName}' not found in workspace '{workspace.WorkspaceId}'.");
+            var report = await GetReportByNameAsync(client, authenticator, workspace, reportName, cancellationToken);
             var pages = await GetResultOrFailAsync(client, authenticator,
                 c => c.ReportClient.GetReportPagesAsync(workspace.WorkspaceGuid, report.Id, cancellationToken), cancellationToken);
             return (pages?.Value ?? []).Select(p => new PowerBiReportPageMetadata { Name = p.Name, DisplayName = p.DisplayName, Order = p.Order }).ToArray();
@@ -131,12 +127,8 @@ public sealed class PowerBiUIHelper
     {
         return RunAsync(async (client, authenticator) =>
         {
-            StringUtil.EnsureNonEmptyStringArgument(reportName, nameof(reportName));
             var workspace = await ResolveWorkspaceAsync(client, authenticator, workspaceId, cancellationToken);
-            var reports = await GetResultOrFailAsync(client, authenticator,
-                c => c.ReportClient.GetReportsListAsync(workspace.WorkspaceGuid, cancellationToken), cancellationToken);
-            var report = SingleByName(reports?.Value, r => r.Name, reportName)
-                ?? throw new Exception($"Report '{reportName}' not found in workspace '{workspace.WorkspaceId}'.");
+            var report = await GetReportByNameAsync(client, authenticator, workspace, reportName, cancellationToken);
             if (string.IsNullOrEmpty(report.DatasetId))
                 throw new Exception($"Report '{reportName}' reads no semantic model.");
             var dataset = await GetResultOrFailAsync(client, authenticator,
@@ -274,6 +266,16 @@ public sealed class PowerBiUIHelper
         var datasets = await GetDatasetsAsync(client, authenticator, workspace, cancellationToken);
         return SingleByName(datasets, d => d.Name, datasetName)
             ?? throw new Exception($"Dataset '{datasetName}' not found in workspace '{workspace.WorkspaceId}'.");
+    }
+
+    private static async Task<ReportMetadataDto> GetReportByNameAsync(PowerBiClient client, Common.Azure.IAzureAuthenticator authenticator,
+        ResolvedWorkspaceId workspace, string reportName, CancellationToken cancellationToken)
+    {
+        StringUtil.EnsureNonEmptyStringArgument(reportName, nameof(reportName));
+        var reports = await GetResultOrFailAsync(client, authenticator,
+            c => c.ReportClient.GetReportsListAsync(workspace.WorkspaceGuid, cancellationToken), cancellationToken);
+        return SingleByName(reports?.Value, r => r.Name, reportName)
+            ?? throw new Exception($"Report '{reportName}' not found in workspace '{workspace.WorkspaceId}'.");
     }
 
     /// <summary>The one item of that name (ignoring case), null for none; two of one name are an error.</summary>
