@@ -1,4 +1,5 @@
 using Morph.CSContracts;
+using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;
@@ -127,9 +128,9 @@ namespace Editors
         {
             WpfUtil.RemoveWindowMinimizeButton(this);
             WpfUtil.RemoveWindowMaximizeButton(this);
-            this.FindByName<Button>("btnOK", new string[0]);
+            WpfUtil.FindElementByName<Button>(this, "btnOK");
 
-            newValueBox.SetHint(string.Format(ReadLocale("gs_L2"), GetObjectNoun()));
+            newValueBox.SetPlaceholder(string.Format(Localizer.LocalizeString("gs_L2"), GetObjectNoun()));
             // The radio captions hold a {0} placeholder filled with the lower-cased noun, e.g.
             // "Select an existing column" for "Column". The noun must not be null, since ToLower
             // is called on it.

@@ -87,7 +87,7 @@ namespace Editors
             iconImage = CreateIconImage();
             iconImage.Stretch = Stretch.Fill;
 
-            labelText = ControlFactory.lsd(String.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null, null);
+            labelText = ControlFactory.NewTextBlock(String.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, true, false, null, null);
 
             // LabelOffset has to be set after labelText exists, because its setter writes the text
             // block's margin.
@@ -155,7 +155,7 @@ namespace Editors
         /// <returns>Image.</returns>
         protected virtual Image CreateIconImage()
         {
-            return ControlFactory.lsh(null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null);
+            return ControlFactory.NewImage(null, 16, 16, null, HorizontalAlignment.Left, VerticalAlignment.Center, null);
         }
 
         #endregion
@@ -372,7 +372,7 @@ namespace Editors
 
                 if (badgeImage == null)
                 {
-                    badgeImage = ControlFactory.lsh(image, 16, 16, margin, HorizontalAlignment.Left, VerticalAlignment.Center, null);
+                    badgeImage = ControlFactory.NewImage(image, 16, 16, margin, HorizontalAlignment.Left, VerticalAlignment.Center, null);
                     // The badge goes into cell 0,0 and lines up with the icon only when the icon
                     // is also in that cell, meaning not when the icon is placed after the label.
                     badgeImage.AddToGrid(layoutGrid, 0, 0);

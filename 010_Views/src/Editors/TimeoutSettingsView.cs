@@ -38,20 +38,20 @@ namespace Editors {
             // Boxes are checked in the order select, command, export. The first one that fails
             // returns false at once, so the boxes after it are not checked and the callback is not
             // passed to them.
-            if ((SelectTimeoutBox.osu(@"pnm", e) == false)) {
+            if ((SelectTimeoutBox.Validate(@"pnm", e) == false)) {
                 return false;
             }
-            if ((CommandTimeoutBox.osu(@"pnn", e) == false)) {
+            if ((CommandTimeoutBox.Validate(@"pnn", e) == false)) {
                 return false;
             }
-            if ((ExportTimeoutBox.osu(@"pno", e) == false)) {
+            if ((ExportTimeoutBox.Validate(@"pno", e) == false)) {
                 return false;
             }
             return true;
         }
 
         private int GetSelectTimeout() {
-            return SelectTimeoutBox.osv().Value;
+            return SelectTimeoutBox.GetValueAsInt().Value;
         }
 
         private void SetSelectTimeout(int e) {
@@ -59,7 +59,7 @@ namespace Editors {
         }
 
         private int GetCommandTimeout() {
-            return CommandTimeoutBox.osv().Value;
+            return CommandTimeoutBox.GetValueAsInt().Value;
         }
 
         private void SetCommandTimeout(int e) {
@@ -67,7 +67,7 @@ namespace Editors {
         }
 
         private int GetExportTimeout() {
-            return ExportTimeoutBox.osv().Value;
+            return ExportTimeoutBox.GetValueAsInt().Value;
         }
 
         private void SetExportTimeout(int e) {
