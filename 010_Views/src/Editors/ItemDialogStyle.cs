@@ -1,4 +1,5 @@
 using System.Windows.Media;
+using Morph.CSContracts.Util;
 
 namespace Editors
 {
@@ -7,7 +8,7 @@ namespace Editors
     /// <summary>CTOR</summary>
     public ItemDialogStyle()
     {
-      Image = ImageResources.GetImageSource(LocalizedStrings.GetString(977438247));
+      Image = ImageLoader.GetImageSource(LocalizedStrings.GetString(977438247));
       // FindResource throws if a key is missing. With no parent yet, lookup falls back to the
       // application resources.
       contentBorder.Background = (Brush)this.FindResource(LocalizedStrings.GetString(977433596));
