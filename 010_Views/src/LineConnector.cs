@@ -7,6 +7,17 @@ internal sealed class LineConnector
     private ElementGroup m_target = null!;
     private ArrowLine m_lineShape = null!;
 
+    /// <summary>
+    /// Joins the source zone's bars to the target zone's bars with a new line; the merge zones view places the
+    /// line on its canvas and sets its ends through UpdateLineGeometry.
+    /// </summary>
+    public LineConnector(ElementGroup source, ElementGroup target)
+    {
+        SetSource(source);
+        SetTarget(target);
+        SetLineShape(new ArrowLine());
+    }
+
     public ElementGroup GetSource()
     {
         return m_source;

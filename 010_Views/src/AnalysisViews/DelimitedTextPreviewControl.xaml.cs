@@ -21,7 +21,7 @@ namespace AnalysisViews
             InitializeComponent();
             // The grid pulls cell values through this callback from oDataset. oDataset must
             // therefore be null or match the row count the grid was given.
-            PreviewGrid.SetRetrieveCellColorsFunc(GetCellValueWithAlignment);
+            PreviewGrid.SetCellStyleProvider(GetCellValueWithAlignment);
         }
 
         public void ShowMessage(string Msg)
@@ -31,7 +31,7 @@ namespace AnalysisViews
             oDataset = null;
 
             PreviewText.Text = Msg;
-            PreviewGrid.SetColumnsAndValues(true, true);
+            PreviewGrid.ApplyOptions(true, true);
         }
 
         public void LoadPreview(string SourceText, ColumnFormat columnFormat, TextSeparator separator, DecimalSeparator decimalSeparator, ThousandSeparator thousandSeparator, bool IncludeFieldNames, bool OmitEmptyFieldNames, StringCollection customSeparators, bool optionFlag, string optionText, MetaDataset Src)
@@ -77,30 +77,30 @@ namespace AnalysisViews
                 if (!customSeparators.Any())
                 {
                     oDataset = null;
-                    PreviewGrid.SetEmptyText(Localize("(All text will be shown in the source text box.)"));
-                    PreviewGrid.SetColumnsAndValues(true, true);
+                    PreviewGrid.SetPlaceholderText(Localize("(All text will be shown in the source text box.)"));
+                    PreviewGrid.ApplyOptions(true, true);
                 }
                 else
                 {
-                    PreviewGrid.SetEmptyText(AnalysisViews.Resources.GetString(-1667720927));
+                    PreviewGrid.SetPlaceholderText(AnalysisViews.Resources.GetString(-1667720927));
 
                     // Old columns are removed before loading so that a failed or null dataset
                     // leaves no stale columns in the grid.
-                    PreviewGrid.GetGridColumns().Clear();
+                    PreviewGrid.Columns.Clear();
                     oDataset = driver.LoadPreviewDataset();
 
                     if (oDataset != null)
                     {
                         foreach (string field in oDataset.FieldNames)
                         {
-                            PreviewGrid.GetGridColumns().Add(new Morph.Controls.DataGrid.DataGridColumn() { Name = field });
+                            PreviewGrid.Columns.Add(new Morph.Controls.DataGrid.DataGridColumn() { Name = field });
                         }
-                        PreviewGrid.SetNumRows(oDataset.Length);
+                        PreviewGrid.SetRowCount(oDataset.Length);
                     }
                     else
-                        PreviewGrid.SetNumRows(0);
+                        PreviewGrid.SetRowCount(0);
 
-                    PreviewGrid.UpdateRows();
+                    PreviewGrid.Refresh();
                 }
             }
             catch (Exception Ex)
@@ -111,7 +111,7 @@ namespace AnalysisViews
 
         private Tuple<string, System.Windows.TextAlignment, System.Windows.Media.Brush, System.Windows.Media.Brush> GetCellValueWithAlignment(int row, int col)
         {
-            return ContractsUtil.GetCellTextAlignmentColor(oDataset, row, col, null, null);
+            return Morph.Wpf.Common.Utils.CellFormatting.GetCellTextAlignmentColor(oDataset, row, col, null, null);
         }
 
         protected string Localize(string en)
