@@ -70,7 +70,7 @@ namespace Views
         {
             // Each row's selector is tagged with its column name through Tag="{Binding}" in the
             // template.
-            var combobox = (ReportTotalSelection)sender;
+            var combobox = (ToggleGroup)sender;
             var colname = (string)combobox.Tag;
             var aggregation = (Aggregation)combobox.GetSelectedTag();
             var existingAgg = _ReportColumnTotals.FindByKey(colname);
@@ -108,20 +108,20 @@ namespace Views
             }
             // With a VirtualizingStackPanel only realized rows are children, so rows off screen
             // are filled when their containers are generated.
-            var itemspresenter = ColumnList.FindFirstVisualChild<VirtualizingStackPanel>();
+            var itemspresenter = WpfUtil.FindFirstVisualChild<VirtualizingStackPanel>(ColumnList);
             this._Invalidating = true;
             foreach (var objitem in itemspresenter.Children)
             {
                 var contpresenter = (ContentPresenter)objitem;
-                var columnName = contpresenter.FindFirstVisualChild<TextBlock>().Text;
-                var combobox = contpresenter.FindFirstVisualChild<ReportTotalSelection>();
+                var columnName = WpfUtil.FindFirstVisualChild<TextBlock>(contpresenter).Text;
+                var combobox = WpfUtil.FindFirstVisualChild<ToggleGroup>(contpresenter);
                 // The three options are added only the first time, so a recycled or refreshed row
                 // does not collect duplicate entries.
                 if (combobox.GetItemCount() == 0)
                 {
-                    combobox.AddToggle("(none)", null, null, null, Aggregation.None);
-                    combobox.AddToggle("Total", null, null, null, Aggregation.Sum);
-                    combobox.AddToggle("Average", null, null, null, Aggregation.Avg);
+                    combobox.AddButton("(none)", null, null, null, Aggregation.None);
+                    combobox.AddButton("Total", null, null, null, Aggregation.Sum);
+                    combobox.AddButton("Average", null, null, null, Aggregation.Average);
                 }
                 // Columns with no entry show "(none)".
                 var colagg = _ReportColumnTotals.FindByKey(columnName);

@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataConnectors;
-using CSUtils = Morph.CSContracts.Util.Utils;
 
 namespace Views;
 

@@ -11,7 +11,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for DbTableSelector.xaml
     /// </summary>
-    internal sealed partial class DbTableSelector : BlockDefinition
+    internal sealed partial class DbTableSelector : DialogWindowBase
     {
         /// <summary>
         /// Dialog that prompts for a password and checks it against a stored expected value.
@@ -35,7 +35,7 @@ namespace Views
 
         private void DbTableSelector_Loaded(object sender, EventArgs e)
         {
-            this.LoadStyles<Button>(ResourceStrings.Lookup(1419669679), Array.Empty<string>());
+            this.ApplyStyles<Button>(ResourceStrings.Lookup(1419669679), Array.Empty<string>());
         }
 
         private void okBtn_Click(object sender, RoutedEventArgs e)
