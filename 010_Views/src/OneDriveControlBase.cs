@@ -99,4 +99,10 @@ internal abstract class OneDriveControlBase : System.Windows.Controls.UserContro
     }
 
     public abstract void Apply();
+
+    /// <summary>
+    /// The label of a field as its editor writes it (the create-folder editor labels its input
+    /// picker and its changes through it); there are no translations, so the text is its own.
+    /// </summary>
+    protected static string _(string text) => text;
 }
