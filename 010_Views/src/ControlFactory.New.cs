@@ -35,4 +35,11 @@ internal static partial class ControlFactory
             result.SetResourceReference(FrameworkElement.StyleProperty, style);
         return result;
     }
+
+    /// <summary>
+    /// A scroll viewer around the content with the two bar visibilities, as the run events panel calls it: the
+    /// <see cref="CreateScrollViewer(object, bool, ScrollBarVisibility, ScrollBarVisibility)"/> one, scrolling by pixels.
+    /// </summary>
+    public static Views.AutoScrollViewer NewScrollViewer(object content, ScrollBarVisibility scrollX, ScrollBarVisibility scrollY)
+        => CreateScrollViewer(content, false, scrollX, scrollY);
 }

@@ -7,6 +7,7 @@ using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
+using RecentFileItem = SearchResultItem;
 
 namespace Views
 {
@@ -91,8 +92,8 @@ namespace Views
                     }
 
                     var item = new RecentFileItem(isFavorite ? _favoriteImage : _projectImage, Path.GetFileNameWithoutExtension(file), file, isFavorite);
-                    // 300 is the width passed to PrepareDisplay for the item layout.
-                    item.PrepareDisplay(300, FontFamily, FontSize, _textBrush);
+                    // 300 is the width passed to UpdateLocation for the item layout.
+                    item.UpdateLocation(300, FontFamily, FontSize, _textBrush);
                     items.Add(item);
                     // Reads the project's note and complexity from disk for each new or changed
                     // item; cached items skip this read.

@@ -5,7 +5,7 @@ using Morph.CSContracts.Util;
 namespace Views
 {
     internal sealed partial class TableSelectDialog
-        : BaseDialogWindow
+        : DialogWindowBase
     {
         private List<ParameterChange> _columnsWindows;
 

@@ -1,0 +1,19 @@
+/// <summary>
+/// One parameter's change, as the main windows record it for the confirmation dialog: the
+/// parameter's name, its value before and its value after.
+/// </summary>
+internal sealed class ParameterChange
+{
+    public ParameterChange(string name, string oldValue, string newValue)
+    {
+        Name = name;
+        OldValue = oldValue;
+        NewValue = newValue;
+    }
+
+    public string Name { get; }
+
+    public string OldValue { get; }
+
+    public string NewValue { get; }
+}
