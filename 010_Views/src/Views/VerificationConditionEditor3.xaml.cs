@@ -1,6 +1,5 @@
 using System.Windows;
 using Morph.CSContracts.Actions.Verify;
-using Morph.Wpf.Common.Base;
 using Morph.Wpf.Common.Utils;
 
 
