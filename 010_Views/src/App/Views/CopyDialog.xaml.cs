@@ -50,7 +50,7 @@ namespace App.Views
     {
       // If the separator check fails, DialogResult stays unset so the dialog remains open for
       // correction.
-      if (!Confirmations.VerifyDestinationSeparators(GetDecimalSeparator(), ThousandSeparator, DecimalSeparatorBox))
+      if (!ValidationHelper.ValidateSeparators(GetDecimalSeparator(), ThousandSeparator, DecimalSeparatorBox))
         return;
       DialogResult = true;
     }

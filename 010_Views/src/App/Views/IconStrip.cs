@@ -1,8 +1,9 @@
 using System.Windows.Controls;
+using Morph.CSContracts.Util;
 
 namespace App.Views
 {
-    sealed class IconStrip : ImageStripControl
+    sealed class IconStrip : global::Views.AnimatedImage
     {
         public IconStrip() : base()
         {

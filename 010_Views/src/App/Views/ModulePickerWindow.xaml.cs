@@ -50,7 +50,7 @@ namespace App.Views
             {
                 // A project with exactly one module gets the single-module wording; otherwise the
                 // module's display name fills the multi-module format.
-                tb1Overview.Text = GetModule().Project.Modules.Count == 1 ? Localize("Browse_Overview_single_") : string.Format(Localize("Browse_Overview_multi_"), GetModule().DisplayName);
+                tb1Overview.Text = GetModule().Project.Modules.Count == 1 ? LocalizeText("Browse_Overview_single_") : string.Format(LocalizeText("Browse_Overview_multi_"), GetModule().DisplayName);
             }
             moduleList.ItemsSource = GetModules();
         }
