@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Morph.CSContracts.Util;
+using StatusLabel = Views.EllipsisTextBlock;
 
 namespace App.Dialogs
 {
@@ -35,7 +36,7 @@ namespace App.Dialogs
             // their setters use it and the text block.
             this._image = this.NewImage();
             this._image.Stretch = Stretch.Fill;
-            this._textBlock = ControlFactory.NewStatusLabel(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null);
+            this._textBlock = ControlFactory.CreateTextLabel(string.Empty, null, HorizontalAlignment.Stretch, VerticalAlignment.Center, true, false, false, null);
             this.MarginBesideText = 5;
             this.Template = (ControlTemplate)this.FindResource("ImageButtonStandardTemplate");
             this.FocusVisualStyle = (Style)this.FindResource("ImageButtonFocusVisual");
@@ -63,7 +64,7 @@ namespace App.Dialogs
             // A disabled control dims the image and switches the text to the disabled brush;
             // enabling restores both.
             this._image.Opacity = this.IsEnabled ? 1 : 0.3;
-            this._textBlock.Foreground = this.IsEnabled ? StatusLabel.GetTextBrush() : StatusLabel.GetDisabledTextBrush();
+            this._textBlock.Foreground = this.IsEnabled ? StatusLabel.GetEnabledForeground() : StatusLabel.GetDisabledForeground();
         }
 
         /// <summary>
