@@ -7,9 +7,5 @@ namespace App.Views
     /// </summary>
     internal sealed class OptionGroup : ListBox
     {
-        public OptionGroup()
-        {
-            this.SelectionMode = SelectionMode.Single;
-        }
     }
 }
