@@ -16,5 +16,9 @@ namespace Morph.CSContracts
         public const string ViewTheWarningsIndicated = "The module was calculated with ";
         public const string ViewTheWarningsIndicated2 = "; see the";
         public const string ViewTheWarningsIndicated3 = " They are listed below.";
+
+        // The unhandled-exception window's (010 Views.ErrorDialog) title and header when its caller gives none.
+        public const string UnhandledException = "Unhandled exception";
+        public const string AnUnhandledExceptionHasOccured = "An unhandled exception has occurred.";
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Imaging;
+using Morph.CSContracts;
 using Morph.CSContracts.Util;
 
 namespace Views
