@@ -251,7 +251,7 @@ namespace Morph.Actions
         private void btnReorder_Click(object sender, RoutedEventArgs e)
         {
             ListReorderDialog<NtfyButton>.ShowReorderDialog(NtfyButtons, Captions.Items, null, Localize("Buttons"),
-                window: Window.GetWindow(this));
+                null, null, Window.GetWindow(this));
         }
         
         /// <summary>

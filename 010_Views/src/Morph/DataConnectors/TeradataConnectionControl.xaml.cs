@@ -135,7 +135,7 @@ namespace Morph.DataConnectors
       {
          get { return this.cboAuthenticationType.SelectedEnumValue<TeradataAuthenticationType>(); }
          // Initializing with no default item means the combo shows exactly the stored method.
-         set { this.cboAuthenticationType.Initialize(value, defaultItem: null); }
+         set { this.cboAuthenticationType.Initialize(value); }
       }
 
       private string UserName

@@ -76,7 +76,7 @@ internal partial class NtfyAddEditButtonDialog : DialogWindowBase
 
     /// <summary>
     /// Returning without setting DialogResult keeps the dialog open so the field can be corrected.
-    /// Label is always required. URL is required only for ViewUrl and HttpPost, and intent only for
+    /// Label is always required. URL is required only for OpenUrl and WebRequest, and intent only for
     /// AndroidIntent with UseIntent checked. Any other type is rejected with an error.
     /// </summary>
     private void Accept()
@@ -90,8 +90,8 @@ internal partial class NtfyAddEditButtonDialog : DialogWindowBase
 
         switch (ButtonType)
         {
-            case NtfyButtonType.ViewUrl:
-            case NtfyButtonType.HttpPost:
+            case NtfyButtonType.OpenUrl:
+            case NtfyButtonType.WebRequest:
                 if (!txtUrl.ValidateValue(
                         RequiredMessage,
                         null))
@@ -199,14 +199,14 @@ internal partial class NtfyAddEditButtonDialog : DialogWindowBase
     }
 
     /// <summary>
-    /// HttpPost shows both the URL group and the request group. txtIntent follows UseIntent alone;
+    /// WebRequest shows both the URL group and the request group. txtIntent follows UseIntent alone;
     /// it sits inside grdAndroidIntent, so it stays hidden for other types.
     /// </summary>
     private void SetAvailabilityOfControls()
     {
-        WpfUtil.SetVisibility(ButtonType is NtfyButtonType.ViewUrl or NtfyButtonType.HttpPost, grdOpenUrl);
+        WpfUtil.SetVisibility(ButtonType is NtfyButtonType.OpenUrl or NtfyButtonType.WebRequest, grdOpenUrl);
         WpfUtil.SetVisibility(ButtonType is NtfyButtonType.AndroidIntent, grdAndroidIntent, tbIntentHyperlink);
-        WpfUtil.SetVisibility(ButtonType is NtfyButtonType.HttpPost, grdWebRequest);
+        WpfUtil.SetVisibility(ButtonType is NtfyButtonType.WebRequest, grdWebRequest);
 
         WpfUtil.SetVisibility(UseIntent, txtIntent);
     }
