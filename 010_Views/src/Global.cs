@@ -383,6 +383,15 @@ namespace Morph
         }
 
         /// <summary>
+        /// Opens the maker's Twitter page that the about bar links to: no page of its own is named, so the user guide
+        /// (as OpenLinkedInPage).
+        /// </summary>
+        public static void OpenTwitterPage()
+        {
+            OpenHelp();
+        }
+
+        /// <summary>
         /// Opens the tutorial on expressions that the expression dialog's tutorial link shows: no page of its own is
         /// named, so the user guide.
         /// </summary>
