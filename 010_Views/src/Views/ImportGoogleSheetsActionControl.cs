@@ -6,7 +6,7 @@ namespace Views;
 /// <summary>
 /// Interaction logic for ActGoogleSheetImport_ImportActionControl.xaml
 /// </summary>
-internal sealed partial class ImportGoogleSheetsActionControl : ActionPropertiesPageBase
+internal sealed partial class ImportGoogleSheetsActionControl : ActionItemBase
 {
     /// <summary>
     /// Options page for the spreadsheet import action: the offset-range flag and how floating-point
