@@ -158,7 +158,7 @@ sealed partial class DataConnectorPicker {
         Continued?.Invoke(this, e);
     }
 
-    private enum ConnectorSource {
+    internal enum ConnectorSource {
         New,
         Existing
     }
