@@ -14,7 +14,7 @@ namespace Editors
 	{
 		private DispatcherTimer _popupDebounceTimer;
 		private Canvas _canvas;
-		private ColorSwatch _rainbowButton;
+		private ColorSwatchButton _rainbowButton;
 		private Color _selectedColor;
 		private List<Color> _recentColorList = new List<Color>();
 		private int[] _customColors;
@@ -23,7 +23,7 @@ namespace Editors
 
 		public ColorPalette()
 		{
-			_popupDebounceTimer = ControlFactory.MakeDebounceTimer(20, false, this.OnPopupDebounceTimerElapsed);
+			_popupDebounceTimer = ControlFactory.CreateTimer(20, false, this.OnPopupDebounceTimerElapsed);
 			Loaded += this.OnLoaded;
 			Unloaded += OnUnloaded;
 			_canvas = new Canvas()
@@ -62,10 +62,10 @@ namespace Editors
 			var x = 0.0;
 			for (var i = 0; i <= _recentColorList.Count - 1; i++)
 			{
-				var btn = new ColorSwatch();
+				var btn = new ColorSwatchButton();
 				// Odd positions (i = 0, 2, ...) are Left halves and even ones Right halves, so
 				// swatches form pairs.
-				btn.SetKind(NumberUtil.IsEvenNumber(i + 1) ? SwatchKind.Right : SwatchKind.Left);
+				btn.SetCornerStyle(NumberUtil.IsEvenNumber(i + 1) ? CornerStyle.Right : CornerStyle.Left);
 				btn.Margin = new Thickness(2, 4, 2, 0);
 				btn.VerticalAlignment = VerticalAlignment.Center;
 				btn.HorizontalAlignment = HorizontalAlignment.Left;
@@ -83,7 +83,7 @@ namespace Editors
 				_canvas.Children.Add(button);
 			}
 
-			var rainbow = new ColorSwatch()
+			var rainbow = new ColorSwatchButton()
 			{
 				ToolTip = StringTable.Get(1647243199),
 				Margin = new Thickness(2, 4, 2, 0),
@@ -106,17 +106,17 @@ namespace Editors
 		private void OnColorButtonMouseEnter(object sender, MouseEventArgs e)
 		{
 			// Lowers all swatches first so only the hovered one stays raised by 4.
-			this.CopyOfColorButtons().ForEach((ColorSwatch b) =>
+			this.CopyOfColorButtons().ForEach((ColorSwatchButton b) =>
 			{
 				Canvas.SetTop(b, 4);
 			});
-			Canvas.SetTop((ColorSwatch)sender, 0);
+			Canvas.SetTop((ColorSwatchButton)sender, 0);
 			e.Handled = true;
 		}
 
 		private void OnColorButtonClick(object sender, System.Windows.RoutedEventArgs e)
 		{
-			this.SetSelectedColor(((ColorSwatch)sender).GetColor());
+			this.SetSelectedColor(((ColorSwatchButton)sender).GetColor());
 			this.OnSelectionChanged(EventArgs.Empty);
 		}
 
@@ -124,7 +124,7 @@ namespace Editors
 		{
 			// The dialog can change the custom colour list through the ref argument;
 			// SelectionChanged fires whether or not the user picked a new colour.
-			this.SetSelectedColor(WinFormsUtil.ShowColorDialog(this.GetSelectedColor(), ref _customColors));
+			this.SetSelectedColor(Morph.Wpf.Common.Utils.WinFormsUtil.ShowColorDialog(this.GetSelectedColor(), ref _customColors));
 			// Also trigger the event
 			this.OnSelectionChanged(EventArgs.Empty);
 		}
@@ -148,9 +148,9 @@ namespace Editors
 			this.CopyOfColorButtons().ForEach(b => Canvas.SetTop(b, 4));
 		}
 
-		private List<ColorSwatch> CopyOfColorButtons()
+		private List<ColorSwatchButton> CopyOfColorButtons()
 		{
-			return _canvas.Children.OfType<ColorSwatch>().ToList();
+			return _canvas.Children.OfType<ColorSwatchButton>().ToList();
 		}
 
 		public Color GetSelectedColor()
@@ -161,20 +161,20 @@ namespace Editors
 		public void SetSelectedColor(Color e)
 		{
 			_selectedColor = e;
-			this.CopyOfColorButtons().ForEach(b => b.SetSelected(false));
+			this.CopyOfColorButtons().ForEach(b => b.IsChecked = false);
 			var i = _recentColorList.IndexOf(_selectedColor);
 			if (i >= 0)
 			{
 				// Valid because the first _recentColorList.Count children are the recent swatches
 				// in list order.
 				var ctrl = this.CopyOfColorButtons()[i];
-				ctrl.SetSelected(true);
+				ctrl.IsChecked = true;
 			}
 			else if (_rainbowButton != null)
 			{
 				// A colour that is not in the recent list is shown on the rainbow button.
 				_rainbowButton.SetColor(_selectedColor);
-				_rainbowButton.SetSelected(true);
+				_rainbowButton.IsChecked = true;
 			}
 		}
 
