@@ -71,22 +71,22 @@ namespace Editors {
             // Sections are added in this fixed order regardless of the order items were picked;
             // each label must match the strings passed to AddItems exactly or that section is
             // silently skipped.
-            if (this.sectionSelector.GetItems().Contains("Metric"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Metric"))
                 this.GetBoard().Sections.Add(new MetricSection() { DisplayName = "Metric" });
 
-            if (this.sectionSelector.GetItems().Contains("Speed Dial"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Speed Dial"))
                 this.GetBoard().Sections.Add(new SpeedDialSection() { DisplayName = "Speed Dial" });
 
-            if (this.sectionSelector.GetItems().Contains("Table"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Table"))
                 this.GetBoard().Sections.Add(new TableSection() { DisplayName = "Table" });
 
-            if (this.sectionSelector.GetItems().Contains("Charts"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Charts"))
                 this.GetBoard().Sections.Add(new ChartsSection() { DisplayName = "Charts" });
 
-            if (this.sectionSelector.GetItems().Contains("Text"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Text"))
                 this.GetBoard().Sections.Add(new TextSection() { DisplayName = "Text" });
 
-            if (this.sectionSelector.GetItems().Contains("Issues"))
+            if (this.sectionSelector.GetCheckedItems().Contains("Issues"))
                 this.GetBoard().Sections.Add(new IssuesSection() { DisplayName = "Issues" });
 
             // Setting DialogResult closes the modal dialog and makes ShowDialog return true.

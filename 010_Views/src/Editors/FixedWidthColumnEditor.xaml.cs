@@ -4,6 +4,7 @@ using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
+using Views;
 
 namespace Editors
 {
