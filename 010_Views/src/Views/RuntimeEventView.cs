@@ -37,25 +37,5 @@ namespace Views
         /// Gets the event's text as it is copied (GetAllEventsText joins these with blank lines).
         /// </summary>
         public abstract object GetCopiedData();
-
-        protected void RaiseActionExecuted(ObjectEventArgs<ActionBase> e)
-        {
-            ActionExecuted?.Invoke(this, e);
-        }
-
-        protected void RaiseModuleExecuted(ObjectEventArgs<Module> e)
-        {
-            ModuleExecuted?.Invoke(this, e);
-        }
-
-        protected void RaiseModuleOptionChanged(ObjectEventArgs<Tuple<string, string>> e)
-        {
-            ModuleOptionChanged?.Invoke(this, e);
-        }
-
-        protected void RaiseInputStateChange(ObjectEventArgs<Tuple<string, InputState>> e)
-        {
-            OnDoneInputStateChange?.Invoke(this, e);
-        }
     }
 }
