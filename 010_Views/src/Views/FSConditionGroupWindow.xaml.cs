@@ -11,7 +11,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for FSConditionGroupWindow.xaml
     /// </summary>
-    internal sealed partial class FSConditionGroupWindow : ICleverWindow
+    internal sealed partial class FSConditionGroupWindow : DialogWindowBase
     {
         /// <summary>
         /// Null until SetConditionGroup is called; AfterLoaded tolerates null, but DoAndOrAndLogIt
@@ -111,7 +111,7 @@ namespace Views
                     this.ConditionList.SetCheckedIndexes(new global::System.Collections.Generic.List<int>(this.GetSelectedItems().Select(ConditionItemToIndex)));
                 }
             } catch(Exception ex) {
-                this.ReportError(ex, null);
+                ReportError(ex, null);
             }
         }
 
@@ -120,7 +120,7 @@ namespace Views
             try {
                 this.DoAndOrAndLogIt(ConditionGroupType.And);
             } catch(Exception ex) {
-                this.ReportError(ex, null);
+                ReportError(ex, null);
             }
         }
 
@@ -129,7 +129,7 @@ namespace Views
             try {
                 this.DoAndOrAndLogIt(ConditionGroupType.Or);
             } catch(Exception ex) {
-                this.ReportError(ex, null);
+                ReportError(ex, null);
             }
         }
 
@@ -143,12 +143,12 @@ namespace Views
             // well, so a valid choice has from 2 to Items.Count - 1 entries; with 5 conditions
             // that is 2 to 4.
             if (this.ConditionList.GetCheckedIndexes().Count < 2) {
-                this.ConditionList.FocusFirst();
+                this.ConditionList.FocusFirstItem();
                 MessageService.ShowError("Select at least two from the condition tree.", this);
                 return;
 
             } else if(this.ConditionList.GetCheckedIndexes().Count == this.GetConditionGroup().Items.Count) {
-                this.ConditionList.FocusFirst();
+                this.ConditionList.FocusFirstItem();
                 MessageService.ShowError(string.Format("It's not valid to {0} all of the condition tree together. Select a subset.", EnumUtil.GetEnumDescription(this.GetGroupType())), this);
                 return;
             }

@@ -3,7 +3,7 @@ namespace Views {
     /// <summary>
     /// Field selector with filtering and sorting turned on.
     /// </summary>
-    internal sealed class FilterableFieldSelector : FieldSelector {
+    internal sealed class FilterableFieldSelector : Morph.Controls.NameSelector.NameSelector {
 
         public FilterableFieldSelector() {
             AllowFilter = true;

@@ -78,7 +78,7 @@ namespace Views
 
         #region Controls
 
-        private ChartTooltip _hoverPopup;
+        private HoverPopup _hoverPopup;
         private Grid _hoverPopupContentGrid;
         private Color _backColor;
         private Color _textColor;
@@ -812,7 +812,7 @@ namespace Views
                                                              Width = new GridLength(1, GridUnitType.Star),
                                                              MaxWidth = 500
                                                          });
-            _hoverPopup = new ChartTooltip(this, _hoverPopupContentGrid);
+            _hoverPopup = new HoverPopup(this, _hoverPopupContentGrid);
         }
 
         /// <summary>

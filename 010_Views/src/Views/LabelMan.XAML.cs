@@ -37,7 +37,7 @@ namespace Views
 
         public event EventHandler LoadCompleted;
 
-        public event BrowserErrorHandler ErrorOccurred;
+        public event ErrorEventHandler2 ErrorOccurred;
 
         public FileBrowserTree()
         {
@@ -512,14 +512,14 @@ namespace Views
             this.LoadCompleted?.Invoke(this, obj);
         }
 
-        protected void OnError(BrowserErrorArgs obj)
+        protected void OnError(ErrorEventArgs2 obj)
         {
             this.ErrorOccurred?.Invoke(this, obj);
         }
 
         protected void OnError(Exception exp, string msg)
         {
-            OnError(new BrowserErrorArgs(exp, msg));
+            OnError(new ErrorEventArgs2(exp, msg));
         }
 
         private void Tree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

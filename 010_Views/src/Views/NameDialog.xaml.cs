@@ -9,7 +9,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for NameDialog.xaml
     /// </summary>
-    internal sealed partial class NameDialog : StandardWindow
+    internal sealed partial class NameDialog : DialogWindowBase
     {
         public NameDialog()
         {

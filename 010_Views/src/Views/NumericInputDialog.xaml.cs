@@ -5,7 +5,7 @@ using Morph.CSContracts.Util;
 
 namespace Views
 {
-  internal sealed partial class NumericInputDialog : dje_q3UW9YPTE9Q4LV4MYEZAUG2SAPZ_ejd
+  internal sealed partial class NumericInputDialog : DialogWindowBase
   {
     /// <summary>
     /// Modal dialog asking for a single number. It closes with DialogResult true only when
