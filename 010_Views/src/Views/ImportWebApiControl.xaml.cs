@@ -18,7 +18,7 @@ using UserControl = System.Windows.Controls.UserControl;
 
 namespace Views;
 
-internal sealed partial class ImportWebApiPreviewPage: UserControl, IPropertiesControl {
+internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEditor {
    private ImportWebApiPreviewer previewer;
    private ImportWebApiAction webApiAction;
    private CancellationTokenSource previewRequestAsyncCancellationTokenSource;
@@ -44,9 +44,9 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IPropertiesC
 
          previewRequestAsyncCancellationTokenSource = new CancellationTokenSource();
          webApiAction.ValidateProperties(errors);
-         // An OTHER web location with no connector supplied cannot render data, so a configured
+         // A base URL web location with no connector supplied cannot render data, so a configured
          // connector definition is reported as a validation error.
-         if (webApiAction.WebLocationDefinition.Type == WebLocationType.OTHER && dataConnector == null && !webApiAction.DataConnectorDefinition.IsEmpty) {
+         if (webApiAction.WebLocationDefinition.Type == WebLocationType.BaseUrl && dataConnector == null && !webApiAction.DataConnectorDefinition.IsEmpty) {
             errors.Add(new Error(Localizer.Localize("The Action is configured for Data Connector but Action doesn't render any data")));
          }
          if (!errors.IsSuccess) {
@@ -138,7 +138,7 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IPropertiesC
       RequestPreview();
    }
 
-   public FontSizeValue TableFontSize { get => DatasetPanel.GetGridSettings(); set => DatasetPanel.SetGridSettings(value); }
+   public FontSizeSetting TableFontSize { get => DatasetPanel.GetGridSettings(); set => DatasetPanel.SetGridSettings(value); }
 
    private void SetQueryMessage(Warning[] warnings) {
       if (!CollectionUtil.IsListNullOrEmpty(warnings)) {
