@@ -5,7 +5,7 @@ namespace Views {
 	internal sealed partial class FixedWidthColumnEditControl {
 		private bool viewLength;
 
-		public event Morph.CSContracts.ObjectEventHandler<Morph.CSContracts.Transformations.FixedWidthColumn> ColumnRemoved;
+		public event Morph.CSContracts.ObjectEventHandler<Morph.CSContracts.Actions.FixedWidthColumn> ColumnRemoved;
 
 		public event System.EventHandler EditCommitted;
 
@@ -47,22 +47,22 @@ namespace Views {
 			Morph.CSContracts.Util.WpfUtil.RefreshItemsControl(this.columnList);
 		}
 
-		public Morph.CSContracts.Transformations.FixedWidthColumnCollection GetColumns() {
+		public Morph.CSContracts.Actions.FixedWidthColumnCollection GetColumns() {
 			// Throws if ItemsSource was set to any other collection type.
-			return (Morph.CSContracts.Transformations.FixedWidthColumnCollection)this.columnList.ItemsSource;
+			return (Morph.CSContracts.Actions.FixedWidthColumnCollection)this.columnList.ItemsSource;
 		}
 
-		public void SetColumns(Morph.CSContracts.Transformations.FixedWidthColumnCollection columns) {
+		public void SetColumns(Morph.CSContracts.Actions.FixedWidthColumnCollection columns) {
 			this.columnList.ItemsSource = columns;
 			this.UpdateEmptyState();
 		}
 
 		private void AddColumnButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-			this.GetColumns().Add(new Morph.CSContracts.Transformations.FixedWidthColumn());
+			this.GetColumns().Add(new Morph.CSContracts.Actions.FixedWidthColumn());
 		}
 
 		private void RemoveColumnButton_Click(object sender, System.Windows.RoutedEventArgs e) {
-			var column = (Morph.CSContracts.Transformations.FixedWidthColumn)((Morph.Controls.ImageButton)sender).Tag;
+			var column = (Morph.CSContracts.Actions.FixedWidthColumn)((Morph.Controls.ImageButton)sender).Tag;
 			// Raised before removal, so handlers still find the column in the collection.
 			this.RaiseColumnRemoved(column);
 			this.GetColumns().Remove(column);
@@ -106,12 +106,12 @@ namespace Views {
 			Morph.CSContracts.Util.WpfUtil.SetVisibility(System.Linq.Enumerable.Any(this.GetColumns()), this.columnList);
 		}
 
-		protected void OnColumnRemoved(Morph.CSContracts.ObjectEventArgs<Morph.CSContracts.Transformations.FixedWidthColumn> e) {
+		protected void OnColumnRemoved(Morph.CSContracts.ObjectEventArgs<Morph.CSContracts.Actions.FixedWidthColumn> e) {
 			this.ColumnRemoved?.Invoke(this, e);
 		}
 
-		protected void RaiseColumnRemoved(Morph.CSContracts.Transformations.FixedWidthColumn column) {
-			this.OnColumnRemoved(new Morph.CSContracts.ObjectEventArgs<Morph.CSContracts.Transformations.FixedWidthColumn>(column));
+		protected void RaiseColumnRemoved(Morph.CSContracts.Actions.FixedWidthColumn column) {
+			this.OnColumnRemoved(new Morph.CSContracts.ObjectEventArgs<Morph.CSContracts.Actions.FixedWidthColumn>(column));
 		}
 
 		protected void OnEditCommitted(System.EventArgs e) {
