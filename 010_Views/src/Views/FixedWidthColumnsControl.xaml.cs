@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Morph.Controls;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 
@@ -34,7 +35,7 @@ namespace Views
         /// <summary>
         /// Occurs when a column is removed.
         /// </summary>
-        public event ItemEventHandler2<FixedWidthColumn> ColumnRemoved;
+        public event Morph.CSContracts.ObjectEventHandler<FixedWidthColumn> ColumnRemoved;
 
         /// <summary>
         /// Occurs when a column was edited.
@@ -123,13 +124,13 @@ namespace Views
         /// Raises the <see cref="ColumnRemoved"/> event.
         /// </summary>
         /// <param name="e">The event data.</param>
-        private void RaiseColumnRemoved( ItemEventArgs<FixedWidthColumn> e ) => ColumnRemoved?.Invoke( this, e );
+        private void RaiseColumnRemoved( Morph.CSContracts.ObjectEventArgs<FixedWidthColumn> e ) => ColumnRemoved?.Invoke( this, e );
 
         /// <summary>
         /// Raises the <see cref="ColumnRemoved"/> event for the given column.
         /// </summary>
         /// <param name="column">The removed column.</param>
-        private void OnColumnRemoved( FixedWidthColumn column ) => RaiseColumnRemoved( new ItemEventArgs<FixedWidthColumn>( column ) );
+        private void OnColumnRemoved( FixedWidthColumn column ) => RaiseColumnRemoved( new Morph.CSContracts.ObjectEventArgs<FixedWidthColumn>( column ) );
 
         /// <summary>
         /// Raises the <see cref="ColumnEdited"/> event.
