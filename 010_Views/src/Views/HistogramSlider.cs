@@ -123,7 +123,7 @@ namespace Views
 
             // Resizes restart this 500 ms timer so the label step is recomputed once after
             // resizing settles, not on every size change.
-            _redrawDelayTimer = ControlFactory.CreateDispatcherTimer(500, true, this.OnRedrawDelayTimerTicked);
+            _redrawDelayTimer = Morph.Util.ControlFactories.CreateDispatcherTimer(500, true, this.OnRedrawDelayTimerTicked);
             // Runs one tick now so the timer starts stopped and the label step is computed once up
             // front; at this point the size is zero, so the draw areas keep their defaults.
             OnRedrawDelayTimerTicked(this, EventArgs.Empty);
