@@ -78,7 +78,7 @@ namespace Views
 
         #region Controls
 
-        private ChartTooltip _hoverPopup;
+        private HoverPopup _hoverPopup;
         private Grid _hoverPopupContentGrid;
         private Color _backColor;
         private Color _textColor;
@@ -123,7 +123,7 @@ namespace Views
 
             // Resizes restart this 500 ms timer so the label step is recomputed once after
             // resizing settles, not on every size change.
-            _redrawDelayTimer = ControlFactory.CreateDispatcherTimer(500, true, this.OnRedrawDelayTimerTicked);
+            _redrawDelayTimer = Morph.Util.ControlFactories.CreateDispatcherTimer(500, true, this.OnRedrawDelayTimerTicked);
             // Runs one tick now so the timer starts stopped and the label step is computed once up
             // front; at this point the size is zero, so the draw areas keep their defaults.
             OnRedrawDelayTimerTicked(this, EventArgs.Empty);
@@ -812,7 +812,7 @@ namespace Views
                                                              Width = new GridLength(1, GridUnitType.Star),
                                                              MaxWidth = 500
                                                          });
-            _hoverPopup = new ChartTooltip(this, _hoverPopupContentGrid);
+            _hoverPopup = new HoverPopup(this, _hoverPopupContentGrid);
         }
 
         /// <summary>
