@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Util;
+using Morph.Wpf.Common.Utils;
 
 namespace Editors
 {
@@ -80,7 +81,7 @@ namespace Editors
                 {
                     // Items are shown by their single-line text, so checked positions map back to
                     // Items by index.
-                    this.conditionSelector.AddItems(this.GetConditionGroup().Items.Select(ci => ci.ToSingleLineString()));
+                    this.conditionSelector.AddItems(this.GetConditionGroup().Items.Select(ci => ci.DisplayName));
                 }
 
                 // Conditions already selected

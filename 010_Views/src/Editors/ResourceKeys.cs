@@ -1,7 +1,7 @@
 namespace Editors
 {
     /// <summary>
-    /// Texts of the editors' password prompt (the resource set holds no entry for them; each text is read off its
+    /// Texts of the editors' password prompt and condition group checks (the resource set holds no entry for them; each text is read off its
     /// name).
     /// </summary>
     internal static class ResourceKeys
@@ -17,5 +17,11 @@ namespace Editors
         public static string PasswordPasswordDoesNotMatchHash => "The current password is not correct.";
 
         public static string PasswordEqualPasswords => "The two passwords are not equal.";
+
+        /// <summary>Shown when fewer than two conditions are checked for a group.</summary>
+        public static string RuleSelectMoreThan => "Select more than one condition.";
+
+        /// <summary>Shown when every condition is checked; {0} is the group type.</summary>
+        public static string RuleNotAllFor => "Not all the conditions can be grouped for {0}.";
     }
 }
