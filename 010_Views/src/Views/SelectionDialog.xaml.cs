@@ -10,7 +10,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for SelectionDialog.xaml
     /// </summary>
-    internal sealed partial class SelectionDialog : BaseDialogWindow
+    internal sealed partial class SelectionDialog : DialogWindowBase
     {
         IEnumerable _items;
         object _pickedObject;
