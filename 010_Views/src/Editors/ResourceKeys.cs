@@ -22,6 +22,6 @@ namespace Editors
         public static string RuleSelectMoreThan => "Select more than one condition.";
 
         /// <summary>Shown when every condition is checked; {0} is the group type.</summary>
-        public static string RuleNotAllFor => "Not all the conditions can be grouped for {0}.";
+        public static string RuleNotAllFor => "Not all the conditions can be selected for {0}.";
     }
 }
