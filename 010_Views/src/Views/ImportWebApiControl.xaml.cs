@@ -44,9 +44,9 @@ internal sealed partial class ImportWebApiPreviewPage: UserControl, IActionEdito
 
          previewRequestAsyncCancellationTokenSource = new CancellationTokenSource();
          webApiAction.ValidateProperties(errors);
-         // A base URL web location with no connector supplied cannot render data, so a configured
+         // A connector web location with no connector supplied cannot render data, so a configured
          // connector definition is reported as a validation error.
-         if (webApiAction.WebLocationDefinition.Type == WebLocationType.BaseUrl && dataConnector == null && !webApiAction.DataConnectorDefinition.IsEmpty) {
+         if (webApiAction.WebLocationDefinition.Type == WebLocationType.DataConnector && dataConnector == null && !webApiAction.DataConnectorDefinition.IsEmpty) {
             errors.Add(new Error(Localizer.Localize("The Action is configured for Data Connector but Action doesn't render any data")));
          }
          if (!errors.IsSuccess) {
