@@ -293,7 +293,7 @@ namespace Views
             decimal maxCount = this.data.Max( e => e.Count );
             // This is the pixel row for a count of zero. Every bar runs from its own top down to
             // this row, so all bars share one baseline.
-            double barBottom = (int)ScaleMath.MapValueToPixel( minCount, minCount, maxCount, this.histogramRect.Top, this.histogramRect.Height );
+            double barBottom = (int)ChartHelpers.InterpolateCoordinate( minCount, minCount, maxCount, this.histogramRect.Top, this.histogramRect.Height );
 
             for ( int i = 0; i < this.data.Length; ++i )
             {
@@ -302,7 +302,7 @@ namespace Views
                 if ( segment != 0 )
                 {
                     double left = this.histogramRect.Left + (i * this.segmentWidth);
-                    double top = (int)ScaleMath.MapValueToPixel( segment, minCount, maxCount, this.histogramRect.Top, this.histogramRect.Height );
+                    double top = (int)ChartHelpers.InterpolateCoordinate( segment, minCount, maxCount, this.histogramRect.Top, this.histogramRect.Height );
                     // Each bar is one pixel narrower than its segment, which leaves a one-pixel
                     // gap between neighbouring bars.
                     Rect bar = new Rect( left, top, this.segmentWidth - 1, barBottom - top );
@@ -618,14 +618,14 @@ namespace Views
                 // Converts the mouse position to a bar index and a count value. The tooltip is
                 // shown only when the pointer is inside the drawn part of a bar, not in the empty
                 // space above it.
-                int barIndex = ScaleMath.MapPixelToIndex( pt.X, 0, this.histogramRect.Left, this.segmentWidth, this.data.Length );
+                int barIndex = ChartHelpers.CoordinateToIndex( pt.X, 0, this.histogramRect.Left, this.segmentWidth, this.data.Length );
 
                 if ( barIndex.IsBetween( 0, this.data.Length - 1 ) )
                 {
                     decimal min = 0;
                     decimal max = this.data.Max( e => e.Count );
 
-                    decimal mouseDataValue = ScaleMath.MapPixelToValue( pt.Y, this.histogramRect.Top, this.histogramRect.Height, min, max );
+                    decimal mouseDataValue = ChartHelpers.ReverseInterpolateFromEnd( pt.Y, this.histogramRect.Top, this.histogramRect.Height, min, max );
                     if ( mouseDataValue.IsBetween( 0, this.data[barIndex].Count ) )
                     {
                         resultList.Add( new Tuple<string, string>( "Value From: ", this.data[barIndex].Lower.ToString() ) );

@@ -245,7 +245,7 @@ namespace Views
 
             // The guide line is snapped to a physical pixel so a 1-pixel pen draws crisp rather
             // than blurred across two rows.
-            var yPos = DragGesture.PointToPhysicalPixel(_arrowInfoAreaLow.Top);
+            var yPos = WpfHelpers.RoundToHalfPixel(_arrowInfoAreaLow.Top);
 
             dc.DrawLine(
                 _guidePen,
@@ -338,7 +338,7 @@ namespace Views
                         = new Rect(lowValPixel, _actualBarsRect.Top,
                                    highValPixel - lowValPixel, _actualBarsRect.Height);
 
-                    selectedRangeArea = DragGesture.PointsToPhysicalPixel(selectedRangeArea);
+                    selectedRangeArea = WpfHelpers.SnapRectToPixels(selectedRangeArea);
 
                     dc.DrawRectangle(_selectedRangeColorBrush,
                                      null,
@@ -356,7 +356,7 @@ namespace Views
                                    _actualBarsRect.Top,
                                    lowValPixel - _actualBarsRect.Left, _actualBarsRect.Height);
 
-                    selectedRangeArea = DragGesture.PointsToPhysicalPixel(selectedRangeArea);
+                    selectedRangeArea = WpfHelpers.SnapRectToPixels(selectedRangeArea);
 
                     dc.DrawRectangle(_selectedRangeColorBrush,
                                      null,
@@ -369,7 +369,7 @@ namespace Views
                         = new Rect(highValPixel, _actualBarsRect.Top,
                                    _actualBarsRect.Right - highValPixel, _actualBarsRect.Height);
 
-                    selectedRangeArea = DragGesture.PointsToPhysicalPixel(selectedRangeArea);
+                    selectedRangeArea = WpfHelpers.SnapRectToPixels(selectedRangeArea);
 
                     dc.DrawRectangle(_selectedRangeColorBrush,
                                      null,
@@ -382,7 +382,7 @@ namespace Views
 
             // Pixel row of count 0, the common bottom edge for every bar.
             double barValueBottomPixel
-                = (int)ScaleMath.MapValueToPixel(yMin,
+                = (int)ChartHelpers.InterpolateCoordinate(yMin,
                                                  yMin, yMax,
                                                  _actualBarsRect.Top,
                                                  _actualBarsRect.Height);
@@ -398,7 +398,7 @@ namespace Views
                     // Each bar is drawn one pixel narrower than its slot so neighbouring bars keep
                     // a one-pixel gap.
                     var xPos = _actualBarsRect.Left + i * _barWidth;
-                    double yPos = (int)ScaleMath.MapValueToPixel(yVal, yMin, yMax,
+                    double yPos = (int)ChartHelpers.InterpolateCoordinate(yVal, yMin, yMax,
                                                                  _actualBarsRect.Top,
                                                                  _actualBarsRect.Height);
 
@@ -470,7 +470,7 @@ namespace Views
             decimal value,
             bool selected)
         {
-            valuePixel = DragGesture.PointToPhysicalPixel(valuePixel);
+            valuePixel = WpfHelpers.RoundToHalfPixel(valuePixel);
 
             // Create a copy of the arrow geometry so that we can translate it.
             Geometry arrowCopy = this._arrowGeometry.Clone();
@@ -525,7 +525,7 @@ namespace Views
 
             Rect rect = new Rect(tmpX, tmpY, tmpW, tmpH);
 
-            rect = DragGesture.PointsToPhysicalPixel(rect);
+            rect = WpfHelpers.SnapRectToPixels(rect);
 
             dc.DrawRectangle(Brushes.White,
                              _outlinePen,
@@ -839,7 +839,7 @@ namespace Views
             {
                 // Setting these will then be used for the popup.
                 int barIndex =
-                    ScaleMath.MapPixelToIndex(hotPoint.X,
+                    ChartHelpers.CoordinateToIndex(hotPoint.X,
                                               0, _actualBarsRect.Left,
                                               this._barWidth,
                                               this._items.Length);
@@ -857,7 +857,7 @@ namespace Views
                     // The pointer Y is turned into a count on the bar scale; the popup shows only
                     // when the pointer is within the bar's height, not above it.
                     var yVal
-                        = ScaleMath.MapPixelToValue(
+                        = ChartHelpers.ReverseInterpolateFromEnd(
                                                     hotPoint.Y,
                                                     _actualBarsRect.Top,
                                                     _actualBarsRect.Height,
