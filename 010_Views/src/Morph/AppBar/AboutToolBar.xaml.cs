@@ -50,8 +50,8 @@ namespace Morph.AppBar
         /// </summary>
         private void ShowAbout()
         {
-            this.tbProductName.Text = Morph.CSContracts.Util.WpfUtil.GetApplicationProductName();
-            this.tbCopyright.Text = Morph.CSContracts.Util.WpfUtil.GetApplicationCopyright();
+            this.tbProductName.Text = AppUtil.GetApplicationProductName();
+            this.tbCopyright.Text = AppUtil.GetApplicationCopyright();
             // Only the format pattern is localized; the version string fills the {0} slot, so a
             // translated pattern must keep that placeholder.
             this.tbVersion.Text = string.Format(Localizer.Localize(this, "Версия {0}"),
