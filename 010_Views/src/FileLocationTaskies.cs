@@ -647,6 +647,8 @@ public static class FileBrowserRouter
 
         LocationTaskies.Add(typeof(AzureBlobStorageDataConnector), FileLocationTaskyAzureBlobStorage);
 
+        LocationTaskies.Add(typeof(OneDriveDataConnector), FileLocationTaskyOneDrive);
+
         LocationTaskies.Add(typeof(GoogleDriveDataConnector), FileLocationTaskyGoogleDrive);
 
         LocationTaskies.Add(typeof(SshDataConnector), FileLocationTaskySshFtp);
@@ -776,6 +778,29 @@ public static class FileBrowserRouter
                                                   args.GetOwnerWindow());
 
         return Task.FromResult(result);
+    }
+
+    /// <summary>
+    /// The dialog is modal and runs synchronously. Task.FromResult only wraps the already chosen
+    /// path, and the token is not used.
+    /// </summary>
+    private static Task<string> FileLocationTaskyOneDrive(DataConnectorBase locationConnector,
+                                                          BrowseOptions args,
+                                                          CancellationToken cancellationToken)
+    {
+        return Task.FromResult(FileBrowserDialog.ShowDialog(
+                                                            new OneDriveFileBrowser(locationConnector as OneDriveDataConnector,
+                                                                                    Global.FileSessionPool,
+                                                                                    args.IsFileSelectionAllowed()),
+                                                            args.GetTitle(),
+                                                            null,
+                                                            null,
+                                                            null,
+                                                            false,
+                                                            args.IsFileSelectionAllowed(),
+                                                            args.CanNavigate(),
+                                                            string.Empty,
+                                                            args.GetOwnerWindow()));
     }
 
     /// <summary>
