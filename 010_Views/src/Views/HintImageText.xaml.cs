@@ -7,6 +7,7 @@ namespace Views
 
    using Morph.CSContracts;
    using Morph.CSContracts.Localization;
+   using Morph.FileBrowser;
 
    /// <summary>
    /// Interaction logic for HintImageText.xaml

@@ -8,6 +8,7 @@ using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Events;
 using Morph.Server.Sdk.Helper;
 using Morph.Server.Sdk.Model;
+using Morph.Server.Sdk.Model.Commands;
 using System;
 using System.IO;
 using System.Linq;
