@@ -12,6 +12,7 @@ namespace Morph.CSContracts.Actions
   using Morph.CSContracts.Capabilities;
   using Morph.CSContracts.Parameters;
   using Morph.CSContracts.DataConnectors;
+  using Morph.CSContracts.Interfaces;
 
 
 

@@ -1,6 +1,7 @@
 using Morph.CSContracts.Attributes;
 using Morph.CSContracts.Capabilities;
 using Morph.CSContracts.Documentation;
+using Morph.CSContracts.Interfaces;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using System;
 using System.Threading.Tasks;
+using Morph.Server.Sdk.Model;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.Actions;
 using Morph.Engine.RunSession;

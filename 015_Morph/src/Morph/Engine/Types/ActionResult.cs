@@ -7,6 +7,7 @@ using Morph.CSContracts.Locations;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Errors;
+using Morph.FSContracts.Translation;
 
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;

@@ -6,6 +6,7 @@ using Morph.CSContracts.Locations;
 using Morph.CSContracts.PdfReporting;
 using Morph.CSContracts.Actions;
 using Morph.FSContracts;
+using Morph.FSContracts.Translation;
 using Morph.CSContracts.Errors;
 
 using Microsoft.FSharp.Collections;
