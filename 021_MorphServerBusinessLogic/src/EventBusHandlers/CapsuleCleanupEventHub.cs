@@ -5,6 +5,9 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
     using Morph.Server.FSLogic.EventBusHandlers;
     using Morph.Server.FSLogic.Events;
     using Morph.Server.FSLogic.Events.ConnectorEvents;
+    using Morph.Server.FSLogic.Events.SpaceEvents;
+    using Morph.Server.FSLogic.Events.SystemEvents.Services;
+    using Morph.Server.FSLogic.Events.UserEvents;
     using Morph.Server.FSLogic.Interfaces;
     using Morph.Server.FSLogic.Models;
     using System;

@@ -5,6 +5,7 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
     using Morph.Server.FSLogic.Events;
     using Morph.Server.FSLogic.Events.CatalogEvents;
     using Morph.Server.FSLogic.Events.SpaceEvents;
+    using Morph.Server.FSLogic.Events.SystemEvents.Services;
     using Morph.Server.FSLogic.Events.UserEvents;
     using Morph.Server.FSLogic.Extensions;
     using Morph.FSContracts;

@@ -2,6 +2,7 @@ namespace Morph.Server.BusinessLogic.Model
 {
 	using System;
     using System.Diagnostics.CodeAnalysis;
+    using Morph.Server.FSLogic.Exceptions;
     using Morph.CSContracts.Util;
 
     /// <summary>

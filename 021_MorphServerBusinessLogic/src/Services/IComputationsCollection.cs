@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.ValueObjects;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 
 namespace Morph.Server.BusinessLogic.Services

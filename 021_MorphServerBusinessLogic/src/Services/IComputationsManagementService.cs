@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Helper;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.ValueObjects;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.ComputationServices.ResultValidators;
 using System.Threading;

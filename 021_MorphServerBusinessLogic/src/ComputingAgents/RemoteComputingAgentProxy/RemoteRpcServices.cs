@@ -18,6 +18,7 @@ using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
 using Morph.Server.BusinessLogic.Services.DatasetOperations;
 using Morph.Server.FSLogic;
+using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.Triggers;
 

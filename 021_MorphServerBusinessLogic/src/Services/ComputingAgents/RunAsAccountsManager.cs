@@ -6,6 +6,7 @@ using Morph.Server.BusinessLogic.ComputingAgents;
 using Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Extensions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.ServerSettings;

@@ -1,5 +1,6 @@
 using System;
 using Morph.CSContracts.ApiServer;
+using Morph.DataDrivers.Providers;
 using Morph.FSContracts;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Models;

@@ -4,6 +4,7 @@ using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Services.IdentityManagement.Exceptions;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Extensions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.IdentityManagement.Executors;
 using Morph.Server.FSLogic.IdentityManagement.Interfaces;

@@ -1,6 +1,7 @@
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Services;
+using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Triggers
 {

@@ -5,6 +5,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     using System.Text.Json;
     using Microsoft.FSharp.Core;
     using Microsoft.FSharp.Collections;
+    using FSharp.Data.Sql;
     using Morph.Server.FSLogic;
     using Morph.Server.FSLogic.Models.AuthorizationModels;
 

@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.FSLogic.Models.WebHookGateway;
 using Morph.Server.FSLogic.Triggers;
+using Morph.Server.FSLogic.Utils;
+using Morph.Server.FSLogic.Utils.Common;
 
 
 namespace Morph.Server.FSLogic.Models.Triggers;

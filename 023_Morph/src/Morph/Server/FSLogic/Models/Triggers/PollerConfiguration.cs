@@ -2,8 +2,11 @@ namespace Morph.Server.FSLogic.Models.Triggers;
 
 using System;
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.TaskXml;
+using Morph.Server.FSLogic.Utils;
 using Scheduler;
 
 /// <summary>

@@ -1,6 +1,9 @@
 using System;
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Exceptions;
 using Morph.Server.FSLogic.Models.Exceptions;
+using Morph.Server.FSLogic.Utils;
+using Morph.Server.FSLogic.Utils.Common;
 
 
 namespace Morph.Server.FSLogic.Models.Triggers;

@@ -1,5 +1,7 @@
 using System;
 using Microsoft.FSharp.Core;
+using Morph.Server.FSLogic.Exceptions;
+using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {

@@ -1,4 +1,6 @@
 using System;
+using Morph.Server.FSLogic.Exceptions;
+using Morph.Server.FSLogic.Utils;
 using Microsoft.FSharp.Core;
 
 

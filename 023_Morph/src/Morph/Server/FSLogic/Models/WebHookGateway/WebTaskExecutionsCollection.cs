@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using Morph.Server.FSLogic.Models.Shortcuts;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {

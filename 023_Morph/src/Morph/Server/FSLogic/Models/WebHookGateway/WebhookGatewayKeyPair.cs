@@ -1,5 +1,7 @@
 using System;
 using System.Security.Cryptography;
+using Morph.Server.FSLogic.Exceptions;
+using Morph.Server.FSLogic.Utils;
 
 namespace Morph.Server.FSLogic.Models.WebHookGateway
 {
