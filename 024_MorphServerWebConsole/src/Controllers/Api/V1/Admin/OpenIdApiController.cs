@@ -7,6 +7,7 @@ using Morph.Server.Dto.V1.IdentityManagement.Providers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdPIntegration;
 using Morph.Server.WebConsole.DtoBuilders.V1.IdentityManagement.Providers;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
