@@ -946,6 +946,16 @@ namespace Morph.Workflow.Workspace
 
         public event MouseButtonEventHandler VScrollBarPreviewMouseDown;
 
+        private void dataGrid_HScrollBarPreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            this.OnHScrollBarPreviewMouseDown(e);
+        }
+
+        private void dataGrid_VScrollBarPreviewMouseDown(object sender, MouseButtonEventArgs e)
+        {
+            this.OnVScrollBarPreviewMouseDown(e);
+        }
+
         private void dataGrid_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
             if (this.ActiveAction != null)
