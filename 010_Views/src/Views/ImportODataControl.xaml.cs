@@ -5,7 +5,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for ImportODataControl.xaml
     /// </summary>
-    internal sealed partial class ImportFromODataControl : ImportControlBase
+    internal sealed partial class ImportFromODataControl : ImportODataPageBase
     {
         public ImportFromODataControl(ImportODataCommandEntities cmd)
             : base(cmd)

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Views;
 
-internal sealed partial class ODataImportPage : ImportCommandPageBase
+internal sealed partial class ODataImportPage : ImportODataPageBase
 {
     private Morph.DataDrivers.OData.ODataDriver driver = null;
     private Microsoft.FSharp.Core.FSharpChoice<Morph.CSContracts.DataConnectors.MicrosoftODataConnector,
