@@ -21,7 +21,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for ImportODataCommandControl.xaml
     /// </summary>
-    internal sealed partial class ImportODataEditor : CommandControl
+    internal sealed partial class ImportODataEditor : ImportODataPageBase
     {
 
         #region Fields
