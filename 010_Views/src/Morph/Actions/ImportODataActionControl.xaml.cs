@@ -26,7 +26,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
    };
 
    private DataConnectorBase _dataConnector = null;
-   private BaseAutoImportODataCommandControl _commandControl = null;
+   private ImportODataPageBase _commandControl = null;
 
    public ImportODataActionControl()
    {
@@ -96,7 +96,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
 
    private void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
    {
-      if (!this.IsLoading)
+      if (!this.isRefreshing)
       {
          Connect();
          RaisePropertyChanged(EventArgs.Empty);
@@ -120,7 +120,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
 
       if (this.CommandType == ImportODataCommandType.ImportEntities)
       {
-         this._commandControl = new ImportODataEntitiesCommandControl(this.CastedAction.ImportEntities);
+         this._commandControl = new ImportFromODataControl(this.CastedAction.ImportEntities);
       }
       else if (this.CommandType == ImportODataCommandType.ImportEntity)
       {
@@ -145,7 +145,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
 
    private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
    {
-      if (!this.IsLoading)
+      if (!this.isRefreshing)
       {
          LoadCommandControl();
          this.Container.Resize();
