@@ -60,6 +60,30 @@ internal static class ValidationHelper
 		return true;
 	}
 
+	/// <summary>
+	/// Checks that no value of the list occurs twice, compared trimmed and ignoring case (as the key/value editor's
+	/// add button compares a new key). At the first repeated value it runs the fix callback, focuses the control that
+	/// shows that value and shows the error, and fails; <paramref name="itemsName"/> names the items in the plural.
+	/// </summary>
+	public static bool DoControlsHaveDuplicateValue(IList<string> values, Func<string, Control> findControl,
+	                                                string itemsName, Action onFixFunction)
+	{
+		var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+		foreach (var value in values)
+		{
+			if (seen.Add((value ?? string.Empty).Trim()))
+				continue;
+
+			onFixFunction?.Invoke();
+			var control = findControl(value);
+			control?.Focus();
+			MessageDialogs.ShowError(string.Format("The list is not allowed to contain any duplicate {0}.", itemsName), control);
+			return false;
+		}
+
+		return true;
+	}
+
 	public static bool ValidateComboBox(ComboBox  comboBoxControl, string fieldName, Action onFixFunction)
 	{
 		var selectedIndex = comboBoxControl.SelectedIndex;

@@ -6,6 +6,7 @@ namespace Editors
     using Morph.Controls;
     using Morph.CSContracts;
     using Morph.CSContracts.Util;
+    using MessageBoxUtil = Morph.Wpf.Common.Utils.MessageBoxUtil;
 
     /// <summary>Editor for a list of key/value pairs.</summary>
     internal sealed partial class KeyValueEditor : UserControl
@@ -66,7 +67,7 @@ namespace Editors
         private void AddValueButton_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             // The add flow rejects a blank key first, then a duplicate.
-            if (!ValidationHelper.ValidateTextBox(this.KeyTextBox, this.GetItemName(), false, null))
+            if (!ValidationHelper.ValidateTextBox(this.KeyTextBox, this.GetItemName(), false, null, true))
             {
                 return;
             }
