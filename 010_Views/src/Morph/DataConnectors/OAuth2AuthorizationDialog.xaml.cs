@@ -25,7 +25,7 @@ internal partial class OAuth2AuthorizationDialog
     public OAuth2AuthorizationDialog()
     {
         InitializeComponent();
-        txtAuthCode.SetPlaceholder(LocalizeText(Resources.Pleaseenterauthorizationcodehere));
+        txtAuthCode.SetPlaceholder(LocalizeText(Properties.Resources.Pleaseenterauthorizationcodehere));
     }
 
     public OAuth2Configuration Configuration { get; private set; } = null!;
@@ -108,7 +108,7 @@ internal partial class OAuth2AuthorizationDialog
 
     private async void btnContinue_Click(object sender, RoutedEventArgs e)
     {
-        if (!txtAuthCode.ValidateInput(Resources.Pleaseenterauthorizationcodehere, false, null, false))
+        if (!txtAuthCode.ValidateInput(Properties.Resources.Pleaseenterauthorizationcodehere, false, null, false))
         {
             return;
         }
