@@ -12,7 +12,6 @@ using Morph.CSContracts.Catalog.Results;
 using Morph.CSContracts.Parameters;
 using Morph.DataDrivers.MorphServer;
 using Morph.Server.Sdk.Exceptions;
-using Morph.Wpf.Common.Parameters;
 using Morph.Wpf.Common.Utils;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
@@ -256,7 +255,7 @@ namespace Morph.Actions
 			{
 				// Runs on every exit, including success and cancellation: shows the label only
 				// when an error was set, hides the progress and resizes.
-				WpfUtil.SetVisibility(lblMessage.HasError(), lblMessage);
+				WpfUtil.SetVisibility(lblMessage.HasMessage(), lblMessage);
 				ctlProgress.Hide(true);
 				Container?.Resize();
 			}
