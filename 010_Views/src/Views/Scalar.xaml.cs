@@ -226,7 +226,7 @@ namespace Views
                 // Passed by ref so the picker opens on the current key and hands back the user's
                 // choice.
                 object selection = arg;
-                if (ValuePickerDialog.ShowPicker(keys, ref selection, null, ResourceStrings.ResolveString(548552687), Window.GetWindow(this)))
+                if (SelectFromItemsWindow.ShowPicker(keys, ref selection, null, ResourceStrings.ResolveString(548552687), Window.GetWindow(this)))
                 {
                     return selection.ToString();
                 }

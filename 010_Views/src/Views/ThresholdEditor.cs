@@ -137,7 +137,7 @@ internal sealed class ThresholdEditor : UserControl {
         // cancelled pick.
         if (!CollectionUtil.IsListNullOrEmpty(keys)) {
             object selected = initialValue;
-            if (ValuePickerDialog.ShowPicker(keys, ref selected, null, ResourceStrings.ResolveString(548552687), Window.GetWindow(this))) {
+            if (SelectFromItemsWindow.ShowPicker(keys, ref selected, null, ResourceStrings.ResolveString(548552687), Window.GetWindow(this))) {
                 // The picker returns the choice through the ref argument, so the initial value is
                 // only replaced on confirm.
                 return selected.ToString();
