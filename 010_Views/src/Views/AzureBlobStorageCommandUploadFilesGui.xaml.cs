@@ -13,7 +13,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for AzureBlobUploadEditor2.xaml
     /// </summary>
-    internal sealed partial class AzureBlobUploadEditor2 : ActionEditorBase3
+    internal sealed partial class AzureBlobUploadEditor2 : BlobCommandEditorBase
     {
         #region FIELDS
         // none
@@ -27,16 +27,16 @@ namespace Views
             this.RemoteClientFolderPathControl.HideListOption();
             // The picker is asynchronous, unlike the synchronous picker in the Google Drive
             // editor.
-            this.RemoteClientFolderPathControl.ShowAsyncInputPicker(Global.GetImageSource("Open_16x.png"), ConfigurationConst.BROWSE_DIRECTORY_AZUREBLOBSTORAGE_UPLOADFILES, this.PickFolderAsync);
+            this.RemoteClientFolderPathControl.ShowAsyncInputPicker(Global.GetImageSource("Open_16x.png"), Res.FileCommandOpenFieldHelper, this.PickFolderAsync);
         }
 
         #endregion
 
         #region FUNCTIONS
 
-        public AzureBlobStorageCommandUploadFiles GetCommand()
+        public new AzureBlobStorageCommandUploadFiles GetCommand()
         {
-            return (AzureBlobStorageCommandUploadFiles)this.GetActionCommand();
+            return (AzureBlobStorageCommandUploadFiles)base.GetCommand();
         }
 
         #endregion
@@ -52,20 +52,20 @@ namespace Views
             ColumnSelector.LoadItemsFromStrings(MetaDataset.GetKnownColumnNames(Action.FirstInput, GetCommand().FileListColumnName), GetCommand().FileListColumnName, false);
             // A clone is edited, so the command keeps its path until Apply.
             this.SetRemoteFolderPath(GetCommand().RemoteFolderPath.Clone());
-            RefreshDisplay();
+            OnFileBrowserChanged();
         }
 
         // Collect changes.
-        public override void GetPropertyChanges(PropertyChangeList changes) // Commit CommandBase property changes
+        public override void GetPropertyChanges(NamedItemCollection changes) // Commit CommandBase property changes
         {
             // This is an ordinal string comparison; a change is recorded with the old value first,
             // then the new.
             if (GetSelectedFileListColumnName() != GetCommand().FileListColumnName) {
-                changes.AddItem(GetCommand(), ConfigurationConst.CMD_PROP_HEADING_NAME_INPUT_FILE_LIST_COLUMN, GetCommand().FileListColumnName, this.GetSelectedFileListColumnName());
+                changes.AddItem(GetCommand(), "FileListColumnName", GetCommand().FileListColumnName, this.GetSelectedFileListColumnName());
             }
             // The comparison relies on TypifiedText.Equals.
             if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath)) {
-                changes.AddItem(GetCommand(), ConfigurationConst.CMD_PROP_HEADING_NAME_TARGET_FOLDER, GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
+                changes.AddItem(GetCommand(), "RemoteFolderPath", GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
             }
         }
 
@@ -78,7 +78,7 @@ namespace Views
         }
 
         // Synchronize the GUI with the object(s) it is editing.
-        public override void RefreshDisplay()
+        public override void OnFileBrowserChanged()
         {
             // The box's input mode follows HasFileBrowser and is rechecked on every refresh.
             this.RemoteClientFolderPathControl.SetInputDateMode(this.HasFileBrowser());
