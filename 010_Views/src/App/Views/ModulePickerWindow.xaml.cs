@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+// The parameter change the module picker lists is the one the main windows record (ParameterChange).
+using ModuleEntry = ParameterChange;
 
 namespace App.Views
 {
