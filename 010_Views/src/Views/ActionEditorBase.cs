@@ -63,6 +63,12 @@ if (isRefreshing) {
 // The collection is tagged with the action so consumers know which action the changes belong to.
 changes.Tag = Action;
 GetPropertyChangesOverride(changes);
+// The editors that record into a PropertyChangeList hand their changes on in the same collection.
+var list = new PropertyChangeList(Action);
+GetPropertyChangesOverride(list);
+foreach (ChangeItem item in list) {
+    changes.AddItem(item.Target, item.PropertyName, item.OldValue, item.NewValue);
+}
 }
 
 /// <summary>
@@ -84,6 +90,33 @@ public virtual void Apply() {
 /// Gets the changes applied by the user using the property editor.
 /// </summary>
 public virtual void GetPropertyChangesOverride(NamedItemCollection changes) {
+}
+
+/// <summary>
+/// Gets the changes applied by the user, recorded into a PropertyChangeList.
+/// </summary>
+public virtual void GetPropertyChangesOverride(PropertyChangeList changes) {
+}
+
+/// <summary>
+/// Checks, before the changes are applied, that everything in the editor is okay.
+/// </summary>
+public virtual bool Validate() {
+return true;
+}
+
+/// <summary>
+/// Checks the input and output paths that are only valid in a data connector if they are relative.
+/// </summary>
+public virtual bool ValidateRelativePath() {
+return true;
+}
+
+/// <summary>
+/// Whether the editor shows the "Use Data Connectors" choice.
+/// </summary>
+public virtual bool UsesDataConnectors {
+    get { return false; }
 }
 
 public virtual void Revert() {

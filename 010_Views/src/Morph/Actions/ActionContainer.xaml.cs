@@ -470,9 +470,9 @@ namespace Morph.Actions
         /// <summary>
         /// Collects the editor's pending changes against the action; when there are none, the
         /// property write, undo entry, validation and invalidation are skipped, but the work area
-        /// is still refreshed and a run or status update still happens. Returns false only when the
-        /// editor's own Apply throws, and in that case nothing after it runs, so Apply and Revert
-        /// stay enabled.
+        /// is still refreshed and a run or status update still happens. Returns false when the editor's
+        /// Validate refuses its values or its own Apply throws, and in that case nothing after it
+        /// runs, so Apply and Revert stay enabled.
         /// </summary>
         public bool Apply(bool showTableActionsControl, bool runAsync)
         {
@@ -483,6 +483,11 @@ namespace Morph.Actions
 
             if (changes.HasItems())
             {
+                if (!_contentControl.Validate())
+                {
+                    return false;
+                }
+
                 Loggers.Ui.Debug("Applied {title}: {displayName} / {module} / {properties}",
                     _contentControl.Action.DisplayNameAndLocation, _contentControl.Action.Module.DisplayName,
                     changes.SelectNames().JoinStringList(", "));
