@@ -1,14 +1,15 @@
 using System.Windows.Controls;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>Form with controls for calculation of column metadata</summary>
-    internal partial class MetadataTransformationControl : ActionEditorBase
+    internal partial class MetadataActionControl : ActionEditorBase
     {
         /// <summary>Constructor</summary>
-        public MetadataTransformationControl()
+        public MetadataActionControl()
         {
             InitializeComponent();
         }
@@ -16,7 +17,7 @@ namespace Morph.Controls.Transformations
         #region Public properties
 
         /// <summary>Castet transformation</summary>
-        public MetadataTransformation CastedTransformation => (MetadataTransformation)GetAction();
+        public MetadataAction CastedTransformation => (MetadataAction)Action;
 
         #endregion
 
