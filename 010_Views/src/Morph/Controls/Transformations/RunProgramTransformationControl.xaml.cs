@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,23 +7,23 @@ using Views;
 
 namespace Morph.Controls.Transformations
 {
-   internal partial class RunProgramTransformationControl : ActionEditorBase
+   internal partial class RunProgramActionControl : ActionEditorBase
    {
       #region Constructors..................................................
 
       /// <summary>
       /// Editor panel for running an outside program with static or calculated arguments.
       /// </summary>
-      public RunProgramTransformationControl()
+      public RunProgramActionControl()
       {
          InitializeComponent();
       }
 
       #endregion
 
-      public RunProgramTransformation CastedTransformation
+      public RunProgramAction CastedTransformation
       {
-         get { return (RunProgramTransformation)GetAction(); }
+         get { return (RunProgramAction)Action; }
       }
       #region Public Methods................................................
 
@@ -109,7 +109,7 @@ namespace Morph.Controls.Transformations
       void btnPopup_Click(object sender, RoutedEventArgs e)
       {
          // A null result means the dialog was cancelled, so the current arguments are kept.
-         string enlargedValue = ParameterizedTextDialog.EditText(Arguments, GetProject());
+         string enlargedValue = Morph.Parameters.ParameterizedTextDialog.ShowParameterizedTextDialog(Arguments, null, null, Window.GetWindow(this));
          if (enlargedValue != null)
             Arguments = enlargedValue;
       }
