@@ -59,16 +59,16 @@ namespace Morph.Controls.Transformations
             // Only flags that differ from the transformation are recorded, so an unchanged form
             // yields an empty change list.
             if (TotalRows != CastedTransformation.TotalRows)
-                propertyChanges.SetChange("total_rows", CastedTransformation.TotalRows, TotalRows);
+                propertyChanges.SetChange(nameof(MetadataAction.TotalRows), CastedTransformation.TotalRows, TotalRows);
             if (TotalColumns != CastedTransformation.TotalColumns)
-                propertyChanges.SetChange("total_columns", CastedTransformation.TotalColumns, TotalColumns);
+                propertyChanges.SetChange(nameof(MetadataAction.TotalColumns), CastedTransformation.TotalColumns, TotalColumns);
             if (ColumnNames != CastedTransformation.ColumnNames)
-                propertyChanges.SetChange("column_names", CastedTransformation.ColumnNames, ColumnNames);
+                propertyChanges.SetChange(nameof(MetadataAction.ColumnNames), CastedTransformation.ColumnNames, ColumnNames);
             if (VocabularySymbolCount != CastedTransformation.VocabularySymbolCount)
-                propertyChanges.SetChange("vocabulary_symbol_count", CastedTransformation.VocabularySymbolCount,
+                propertyChanges.SetChange(nameof(MetadataAction.VocabularySymbolCount), CastedTransformation.VocabularySymbolCount,
                     VocabularySymbolCount);
             if (IsVocabularyExact != CastedTransformation.IsVocabularyExact)
-                propertyChanges.SetChange("is_vocabulary_exact", CastedTransformation.IsVocabularyExact, IsVocabularyExact);
+                propertyChanges.SetChange(nameof(MetadataAction.IsVocabularyExact), CastedTransformation.IsVocabularyExact, IsVocabularyExact);
         }
 
         #endregion

@@ -49,13 +49,13 @@ namespace Morph.Controls.Transformations
       public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
       {
          if (!this.ProgramPath.Equals(CastedTransformation.ProgramPath))
-            propertyChanges.Add("Program Path", CastedTransformation.ProgramPath, ProgramPath); // No translation required
+            propertyChanges.Add(nameof(RunProgramAction.ProgramPath), CastedTransformation.ProgramPath, ProgramPath); // No translation required
 
          if (!this.WorkingDirectory.Equals(CastedTransformation.WorkingDirectory))
-            propertyChanges.Add("Working Directory", CastedTransformation.WorkingDirectory, WorkingDirectory); // No translation required
+            propertyChanges.Add(nameof(RunProgramAction.WorkingDirectory), CastedTransformation.WorkingDirectory, WorkingDirectory); // No translation required
 
          if (this.UseCalculatedArguments != CastedTransformation.UseCalculatedArguments)
-            propertyChanges.Add("Use Calculated Arguments", CastedTransformation.UseCalculatedArguments, UseCalculatedArguments); // No translation required
+            propertyChanges.Add(nameof(RunProgramAction.UseCalculatedArguments), CastedTransformation.UseCalculatedArguments, UseCalculatedArguments); // No translation required
 
          // Arguments are compared as strings, so switching mode and back with the same text counts
          // as no change.
@@ -63,10 +63,10 @@ namespace Morph.Controls.Transformations
             propertyChanges.Add("Arguments", CastedTransformation.Arguments, Arguments); // No translation required
 
          if (this.HaltIfExitCodeIsNotZero != CastedTransformation.HaltIfExitCodeIsNotZero)
-            propertyChanges.Add("Halt If Exit Code Is Not Zero", CastedTransformation.HaltIfExitCodeIsNotZero, HaltIfExitCodeIsNotZero); // No translation required
+            propertyChanges.Add(nameof(RunProgramAction.HaltIfExitCodeIsNotZero), CastedTransformation.HaltIfExitCodeIsNotZero, HaltIfExitCodeIsNotZero); // No translation required
 
          if (this.CaptureOutput != CastedTransformation.CaptureOutput)
-            propertyChanges.Add("Capture Output", CastedTransformation.CaptureOutput, CaptureOutput); // No translation required
+            propertyChanges.Add(nameof(RunProgramAction.CaptureOutput), CastedTransformation.CaptureOutput, CaptureOutput); // No translation required
       }
 
 
