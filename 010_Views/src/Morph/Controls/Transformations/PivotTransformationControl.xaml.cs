@@ -5,7 +5,7 @@ namespace Morph.Controls.Transformations
     using Morph.Engine;
 
     using Morph.CSContracts;
-    using Morph.CSContracts.Transformations;
+    using Morph.CSContracts.Actions;
     using Morph.CSContracts.Util;
 
     using Views;
@@ -13,28 +13,28 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Interaction logic for PivotTransformationControl.xaml
     /// </summary>
-    internal partial class PivotTransformationControl : ActionEditorBase
+    internal partial class PivotActionControl : ActionEditorBase
     {
-        public PivotTransformationControl()
+        public PivotActionControl()
         {
             InitializeComponent();
         }
 
-        public PivotTransformation CastedTransformation
+        public PivotAction CastedTransformation
         {
-            get { return (PivotTransformation)this.GetAction(); }
+            get { return (PivotAction)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
         {
             // The header text is fixed in XAML, so it only needs showing while the first input is
             // uncalculated.
-            WpfUtil.SetVisibility(!this.GetAction().IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(!this.Action.IsFirstInputCalculated, lblPrevalidation);
 
-            // GetInputValues receives the saved name, so the list keeps that column even if it is
+            // GetKnownColumns receives the saved name, so the list keeps that column even if it is
             // no longer in the input.
-            this.cboLabelsColumnName.Initialize(this.GetInputValues(this.CastedTransformation.LabelsColumnName), this.CastedTransformation.LabelsColumnName);
-            this.cboDataColumnName.Initialize(this.GetInputValues(this.CastedTransformation.DataColumnName), this.CastedTransformation.DataColumnName);
+            this.cboLabelsColumnName.Initialize(this.GetKnownColumns(this.CastedTransformation.LabelsColumnName), this.CastedTransformation.LabelsColumnName);
+            this.cboDataColumnName.Initialize(this.GetKnownColumns(this.CastedTransformation.DataColumnName), this.CastedTransformation.DataColumnName);
             this.cboAggregation.Initialize(this.CastedTransformation.Aggregation);
         }
 
