@@ -1,14 +1,14 @@
 using System;
 using Views;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using System.Windows;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class ExportXmlTransformationControl : ActionEditorBase
+    internal partial class ExportXmlActionControl : ActionEditorBase
     {
-        public ExportXmlTransformationControl()
+        public ExportXmlActionControl()
         {
             this.InitializeComponent();
             Loaded += control_Loaded;
@@ -16,20 +16,20 @@ namespace Morph.Controls.Transformations
             // the SelectedIndex setters below need the items in place.
             this.rsFileLayout.LoadEnumItems<ExportXmlFileLayout>();
             this.rsProhibitedCharacterOption.LoadEnumItems<ExportXmlProhibitedCharacterOption>();
-            this.rsFileExistsAction.LoadEnumItems<FileExistsActionWithRename>();
+            this.rsFileExistsAction.LoadEnumItems<FileExistsOptionWithRename>();
         }
 
         private void control_Loaded(object sender, EventArgs e)
         {
             // The open button is set up on Loaded rather than in the constructor, since it takes
             // the project from GetProject.
-            this.ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), this.GetProject(), null);
+            this.ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), this.GetProject(), this.GetModule(), this.GetFirstInput(), null);
         }
 
-        public ExportXmlTransformation CastedTransformation
+        public ExportXmlAction CastedTransformation
         {
-            // The cast throws if the edited action is not an ExportXmlTransformation.
-            get { return (ExportXmlTransformation)(object)this.GetAction(); }
+            // The cast throws if the edited action is not an ExportXmlAction.
+            get { return (ExportXmlAction)(object)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -41,7 +41,7 @@ namespace Morph.Controls.Transformations
             this.ProhibitedCharacterOption = this.CastedTransformation.ProhibitedCharacterOption;
             this.IndentElements = this.CastedTransformation.IndentElements;
             this.OmitXmlDeclaration = this.CastedTransformation.OmitXmlDeclaration;
-            this.FileExistsAction = this.CastedTransformation.FileExistsAction;
+            this.FileExistsAction = this.CastedTransformation.FileExistsOption;
         }
 
         public override void SetInitialFocus()
@@ -59,7 +59,7 @@ namespace Morph.Controls.Transformations
             if (this.ProhibitedCharacterOption != this.CastedTransformation.ProhibitedCharacterOption) { propertyChanges.Add(ResourceStrings.Lookup(1419705239), this.CastedTransformation.ProhibitedCharacterOption, this.ProhibitedCharacterOption); }
             if (this.IndentElements != this.CastedTransformation.IndentElements) { propertyChanges.Add(ResourceStrings.Lookup(1419705271), this.CastedTransformation.IndentElements, this.IndentElements); }
             if (this.OmitXmlDeclaration != this.CastedTransformation.OmitXmlDeclaration) { propertyChanges.Add(ResourceStrings.Lookup(1419705418), this.CastedTransformation.OmitXmlDeclaration, this.OmitXmlDeclaration); }
-            if (this.FileExistsAction != this.CastedTransformation.FileExistsAction) { propertyChanges.Add(ResourceStrings.Lookup(1419665189), this.CastedTransformation.FileExistsAction, this.FileExistsAction); }
+            if (this.FileExistsAction != this.CastedTransformation.FileExistsOption) { propertyChanges.Add(ResourceStrings.Lookup(1419665189), this.CastedTransformation.FileExistsOption, this.FileExistsAction); }
         }
 
         public override void Apply()
@@ -69,7 +69,7 @@ namespace Morph.Controls.Transformations
             this.CastedTransformation.ProhibitedCharacterOption = this.ProhibitedCharacterOption;
             this.CastedTransformation.IndentElements = this.IndentElements;
             this.CastedTransformation.OmitXmlDeclaration = this.OmitXmlDeclaration;
-            this.CastedTransformation.FileExistsAction = this.FileExistsAction;
+            this.CastedTransformation.FileExistsOption = this.FileExistsAction;
         }
 
         public override bool Validate()
@@ -120,9 +120,9 @@ namespace Morph.Controls.Transformations
             set { this.chkOmitXmlDeclaration.IsChecked = value; }
         }
 
-        private FileExistsActionWithRename FileExistsAction
+        private FileExistsOptionWithRename FileExistsAction
         {
-            get { return (FileExistsActionWithRename)this.rsFileExistsAction.SelectedIndex; }
+            get { return (FileExistsOptionWithRename)this.rsFileExistsAction.SelectedIndex; }
             set { this.rsFileExistsAction.SelectedIndex = (int)value; }
         }
     }
