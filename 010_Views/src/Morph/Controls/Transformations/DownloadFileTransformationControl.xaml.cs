@@ -1,6 +1,6 @@
 namespace Morph.Controls.Transformations {
     using CSContracts;
-    using CSContracts.Transformations;
+    using CSContracts.Actions;
     using CSContracts.Util;
     using System;
     using System.Diagnostics.CodeAnalysis;
@@ -9,22 +9,22 @@ namespace Morph.Controls.Transformations {
     using Views;
 
     /// <summary>
-    /// Control for the DownloadFileTransformation property sheet
+    /// Control for the DownloadFileAction property sheet
     /// </summary>
-    internal partial class DownloadFileTransformationControl: ActionEditorBase {
+    internal partial class DownloadFileActionControl: ActionEditorBase {
 
         #region Constructors
 
         /// <summary>
         /// Default constructor.
         /// </summary>
-        public DownloadFileTransformationControl():
+        public DownloadFileActionControl():
             base() {
             // This call is required by the Visual Studio WPF Designer
             InitializeComponent();
             // Adding ad hoc items on the XAML code doesn't seem
             // to work and we have to resort to this workaround
-            this.rsFileExistsAction.LoadEnumItems<FileExistsActionWithRename>();
+            this.rsFileExistsAction.LoadEnumItems<FileExistsOptionWithRename>();
         }
 
         #endregion
@@ -34,9 +34,9 @@ namespace Morph.Controls.Transformations {
         /// <summary>
         /// Gets the transformation casted in the correct type.
         /// </summary>
-        public DownloadFileTransformation/*!*/ CastedTransformation {
+        public DownloadFileAction/*!*/ CastedTransformation {
             get {
-                return (DownloadFileTransformation)GetAction();
+                return (DownloadFileAction)Action;
             }
         }
         
@@ -54,7 +54,7 @@ namespace Morph.Controls.Transformations {
                 this.UserName = CastedTransformation.UserName;
                 this.Password = CastedTransformation.Password;
             }
-            this.FileExistsAction = CastedTransformation.FileExistsAction;
+            this.FileExistsAction = CastedTransformation.FileExistsOption;
             // This has to run after UseCredentials is set, so that the credential fields match the
             // loaded value.
             SetVisibilityOfControls();
@@ -64,7 +64,7 @@ namespace Morph.Controls.Transformations {
         /// See inherited documentation.
         /// </summary>
         public override void SetInitialFocus() {
-            this.ctlUrl.FocusExpression();
+            this.ctlUrl.Focus();
         }
 
         /// <summary>
@@ -101,9 +101,9 @@ namespace Morph.Controls.Transformations {
                         CastedTransformation.Password, this.Password);
                 }
             }
-            if (this.FileExistsAction != CastedTransformation.FileExistsAction) {
+            if (this.FileExistsAction != CastedTransformation.FileExistsOption) {
                 propertyChanges.Add(ResourceStrings.Lookup(1419665189),
-                    CastedTransformation.FileExistsAction, this.FileExistsAction);
+                    CastedTransformation.FileExistsOption, this.FileExistsAction);
             }
         }
         
@@ -123,7 +123,7 @@ namespace Morph.Controls.Transformations {
                 CastedTransformation.Password = this.Password;
             }
 
-            CastedTransformation.FileExistsAction = this.FileExistsAction;
+            CastedTransformation.FileExistsOption = this.FileExistsAction;
         }
         
         /// <summary>
@@ -132,7 +132,7 @@ namespace Morph.Controls.Transformations {
         public override bool Validate() {
             // Validation stops at the first failure, so the file path is checked only once the URL
             // is valid.
-            if (!this.ctlUrl.IsValidExpression(ResourceStrings.Lookup(1419641110))) {
+            if (!this.ctlUrl.ValidateRequired(ResourceStrings.Lookup(1419641110))) {
                 return false;
             }
             if (!this.ctlFileName.Validate(null, null)) {
@@ -164,7 +164,7 @@ namespace Morph.Controls.Transformations {
                 new UIElement[] { this.tbUserName, this.txtUserName, this.tbPassword, this.pwdPassword });
             // The context is refreshed after the fields are shown or hidden so that it picks up
             // the new layout.
-            GetContext().Refresh();
+            Container?.Resize();
         }
 
         #endregion
@@ -242,12 +242,12 @@ namespace Morph.Controls.Transformations {
         /// Gets or sets the behaviour to follow when the filename
         /// already exists.
         /// </summary>
-        private FileExistsActionWithRename FileExistsAction {
+        private FileExistsOptionWithRename FileExistsAction {
             get {
                 // The radio list was filled in enum declaration order, so the selected index is
                 // cast straight to the enum value; this holds only while the enum's values run 0,
                 // 1, 2... in that order.
-                return (FileExistsActionWithRename)this.rsFileExistsAction.SelectedIndex;
+                return (FileExistsOptionWithRename)this.rsFileExistsAction.SelectedIndex;
             }
             set {
                 // An enum value with no matching item gives an index outside the list, so no
