@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
@@ -11,13 +11,13 @@ namespace Morph.Controls.Transformations
 	/// <summary>
 	/// Interaction logic for RegExpTransformationControl.xaml
 	/// </summary>
-	internal partial class RegExpTransformationControl : ActionEditorBase
+	internal partial class RegExpActionControl : ActionEditorBase
 	{
 		// --------------------------------------------------------------------------------------------------------------
 		// Constructor
 		// --------------------------------------------------------------------------------------------------------------
 
-		public RegExpTransformationControl()
+		public RegExpActionControl()
 		{
 			InitializeComponent();
 			this.ctlRegExp.SelectParameterLabel();
@@ -27,14 +27,14 @@ namespace Morph.Controls.Transformations
 		// Public
 		// --------------------------------------------------------------------------------------------------------------
 
-		public RegExpTransformation CastedTransformation => (RegExpTransformation)this.GetAction();
+		public RegExpAction CastedTransformation => (RegExpAction)this.Action;
 
 		public override void ShowPropertiesOverride()
 		{
 			// The prevalidation image is shown only while the first input is not calculated.
-			WpfUtil.SetVisibility(!this.GetAction().IsFirstInputCalculated, this.lblPrevalidation);
+			WpfUtil.SetVisibility(!this.Action.IsFirstInputCalculated, this.lblPrevalidation);
 
-			this.cboColumnName.Initialize(this.GetInputValues(this.CastedTransformation.ColumnName), this.CastedTransformation.ColumnName);
+			this.cboColumnName.Initialize(this.GetKnownColumns(this.CastedTransformation.ColumnName), this.CastedTransformation.ColumnName);
 			// Work on a copy so that edits in the panel leave the stored transformation untouched
 			// until Apply, and so GetPropertyChangesOverride can compare against the original.
 			this.RegExp = this.CastedTransformation.RegExp.Clone();
@@ -44,7 +44,7 @@ namespace Morph.Controls.Transformations
 			this.cboCaptureMode.Initialize(this.CastedTransformation.CaptureMode);
 			this.ValueNotFoundOption = this.CastedTransformation.ValueNotFoundOption;
 			// Field names can only be suggested once the first input has been calculated.
-			if (this.GetAction().IsFirstInputCalculated) this.ctlDefaultValue.SetSuggestions(this.GetAction().FirstInput.Dataset.FieldNames);
+			if (this.Action.IsFirstInputCalculated) this.ctlDefaultValue.ColumnNames = this.Action.FirstInput.Dataset.FieldNames;
 			// Copied for the same reason as RegExp, because its Equals comparison only detects
 			// edits if the two objects are separate.
 			this.DefaultValue = this.CastedTransformation.DefaultValue.Clone();
@@ -71,7 +71,7 @@ namespace Morph.Controls.Transformations
 				propertyChanges.Add("Mode", this.CastedTransformation.Mode, this.Mode);
 			// Capture mode is recorded only in capture-group mode, matching Apply, so a hidden
 			// combo box never shows up as a change.
-			if (this.Mode == RegExpMode.CaptureGroups && this.CaptureMode != this.CastedTransformation.CaptureMode)
+			if (this.Mode == RegExpMode.AllMatches && this.CaptureMode != this.CastedTransformation.CaptureMode)
 				propertyChanges.Add("CaptureMode", this.CastedTransformation.CaptureMode, this.CaptureMode);
 			if (this.ValueNotFoundOption != this.CastedTransformation.ValueNotFoundOption)
 				propertyChanges.Add("ValueNotFoundOption", this.CastedTransformation.ValueNotFoundOption, this.ValueNotFoundOption);
@@ -88,7 +88,7 @@ namespace Morph.Controls.Transformations
 			this.CastedTransformation.Mode = this.Mode;
 			// In other modes the stored capture mode is kept, so it comes back if the user
 			// switches back to capture groups.
-			if (this.Mode == RegExpMode.CaptureGroups)
+			if (this.Mode == RegExpMode.AllMatches)
 				this.CastedTransformation.CaptureMode = this.CaptureMode;
 			this.CastedTransformation.ValueNotFoundOption = this.ValueNotFoundOption;
 			this.CastedTransformation.DefaultValue = this.DefaultValue;
@@ -98,10 +98,10 @@ namespace Morph.Controls.Transformations
 		{
 			if (!this.cboColumnName.ValidateSelection("Column name", null)) return false;
 			if (!this.ctlRegExp.Validate("Regular expression", null)) return false;
-			if (!ValidationHelper.ValidateName(this.txtNewColumnName, "New column name", false, null)) return false;
+			if (!ValidationHelper.ValidateColumnName(this.txtNewColumnName, "New column name")) return false;
 			// The default value is validated only when it will be used, so leftover text is
 			// ignored otherwise.
-			if (this.ValueNotFoundOption == NoMatchOption.UseDefaultValue && !this.ctlDefaultValue.IsValidExpression("Default value")) return false;
+			if (this.ValueNotFoundOption == NoMatchOption.UseDefault && !this.ctlDefaultValue.ValidateRequired("Default value")) return false;
 			return true;
 		}
 
@@ -113,10 +113,10 @@ namespace Morph.Controls.Transformations
 		{
 			// Capture mode only applies to capture groups, so its label and combo box are hidden
 			// in other modes.
-			WpfUtil.SetVisibility(this.Mode == RegExpMode.CaptureGroups, this.tbCaptureMode, this.cboCaptureMode);
+			WpfUtil.SetVisibility(this.Mode == RegExpMode.AllMatches, this.tbCaptureMode, this.cboCaptureMode);
 			// Re-evaluated after every visibility change so enabled states stay in step with the
 			// mode.
-			this.GetContext().EnableControls();
+			this.RaisePropertyChanged(EventArgs.Empty);
 		}
 
 		private string ColumnName => this.cboColumnName.SelectedValue;
@@ -155,19 +155,19 @@ namespace Morph.Controls.Transformations
 		{
 			get
 			{
-				// Checking the other options first lets UseDefaultValue serve as the fallback,
+				// Checking the other options first lets UseDefault serve as the fallback,
 				// including when no radio button is checked.
-				if (this.rbValueNotFoundKeepOriginal.IsChecked.Value) return NoMatchOption.KeepOriginalValue;
+				if (this.rbValueNotFoundKeepOriginal.IsChecked.Value) return NoMatchOption.KeepOriginal;
 				if (this.rbValueNotFoundMakeEmpty.IsChecked.Value) return NoMatchOption.MakeEmpty;
-				return NoMatchOption.UseDefaultValue;
+				return NoMatchOption.UseDefault;
 			}
 			set
 			{
 				// All three buttons are set so that the group always reflects exactly the given
 				// option.
-				this.rbValueNotFoundKeepOriginal.IsChecked = value == NoMatchOption.KeepOriginalValue;
+				this.rbValueNotFoundKeepOriginal.IsChecked = value == NoMatchOption.KeepOriginal;
 				this.rbValueNotFoundMakeEmpty.IsChecked = value == NoMatchOption.MakeEmpty;
-				this.rbValueNotFoundUseDefault.IsChecked = value == NoMatchOption.UseDefaultValue;
+				this.rbValueNotFoundUseDefault.IsChecked = value == NoMatchOption.UseDefault;
 			}
 		}
 
@@ -189,13 +189,13 @@ namespace Morph.Controls.Transformations
 		}
 
 		/// <summary>
-		/// Typing a default value selects UseDefaultValue. Clearing the value from the checked
+		/// Typing a default value selects UseDefault. Clearing the value from the checked
 		/// handler leaves it empty, so the two handlers do not re-trigger each other.
 		/// </summary>
 		private void ctlDefaultValue_ValueOrTypeChanged(object sender, EventArgs e)
 		{
-			// Select UseDefaultValue if there is a default value
-			if (!string.IsNullOrEmpty(this.ctlDefaultValue.Value)) this.ValueNotFoundOption = NoMatchOption.UseDefaultValue;
+			// Select UseDefault if there is a default value
+			if (!string.IsNullOrEmpty(this.ctlDefaultValue.Value)) this.ValueNotFoundOption = NoMatchOption.UseDefault;
 		}
 
 		private void rsMode_SelectionChanged(object sender, ConnectorErrorEventArgs e)
