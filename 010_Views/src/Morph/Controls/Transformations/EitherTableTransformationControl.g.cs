@@ -4,16 +4,16 @@ namespace Morph.Controls.Transformations {
     
     
     /// <summary>
-    /// EitherTableTransformationControl
+    /// EitherTableActionControl
     /// </summary>
-    internal partial class EitherTableTransformationControl : global::Views.ActionEditorBase, global::System.Windows.Markup.IComponentConnector {
+    internal partial class EitherTableActionControl : global::Views.ActionEditorBase, global::System.Windows.Markup.IComponentConnector {
         
         #pragma warning disable 649
         internal global::Views.ThemedImageControl lblPrevalidation;
         #pragma warning restore 649
         
         #pragma warning disable 649
-        internal global::Views.TableChooserViewModel cboOtherTable;
+        internal global::Views.TableListModel cboOtherTable;
         #pragma warning restore 649
         
         #pragma warning disable 649
@@ -58,7 +58,7 @@ namespace Morph.Controls.Transformations {
             this.lblPrevalidation = ((global::Views.ThemedImageControl)(target));
             return;
             case 2:
-            this.cboOtherTable = ((global::Views.TableChooserViewModel)(target));
+            this.cboOtherTable = ((global::Views.TableListModel)(target));
             return;
             case 3:
             this.rsMode = ((global::Views.RadioButtonListControl)(target));

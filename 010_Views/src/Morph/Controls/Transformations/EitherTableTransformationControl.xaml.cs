@@ -1,44 +1,44 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System.Windows;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class EitherTableTransformationControl
+    internal partial class EitherTableActionControl
     {
         /// <summary>
         /// Editor for taking either the current table or another table, chosen by priority.
         /// </summary>
-        public EitherTableTransformationControl()
+        public EitherTableActionControl()
         {
             InitializeComponent();
         }
 
-        public EitherTableTransformation CastedTransformation
+        public EitherTableAction CastedTransformation
         {
-            get { return (EitherTableTransformation)GetAction(); }
+            get { return (EitherTableAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
         {
-            WpfUtil.SetVisibility(GetProject().Tables.Count == 1, new UIElement[] { lblPrevalidation });
+            WpfUtil.SetVisibility(GetModule().Tables.Count == 1, new UIElement[] { lblPrevalidation });
             // A stored table name with no resolved table is offered as a new table under that
             // name; otherwise the existing tables are listed.
             if (!string.IsNullOrEmpty(CastedTransformation.TableName) && CastedTransformation.OtherTable is null)
             {
-                cboOtherTable.BeginNewTable(GetProject().Tables, CastedTransformation.TableName, ((ActionBase)CastedTransformation).Table, true, null);
+                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.TableName, ((ActionBase)CastedTransformation).Table, true, null);
             }
             else
             {
-                cboOtherTable.LoadTables(GetProject().Tables, CastedTransformation.OtherTable, ((ActionBase)CastedTransformation).Table, null);
+                cboOtherTable.LoadTables(GetModule().Tables, CastedTransformation.OtherTable, ((ActionBase)CastedTransformation).Table, null);
             }
             PrimaryPriority = CastedTransformation.PrimaryPriority;
         }
 
         public override void SetInitialFocus()
         {
-            cboOtherTable.SetFocus();
+            cboOtherTable.FocusDropDown();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -68,11 +68,11 @@ namespace Morph.Controls.Transformations
 
         public override bool Validate()
         {
-            if (!cboOtherTable.ValidateSelection(ResourceStrings.Lookup(1419641246), null))
+            if (!cboOtherTable.EnsureSelected(ResourceStrings.Lookup(1419641246), null))
             {
                 return false;
             }
-            if (!(OtherTable is null) && !ValidationHelper.ValidateTable(GetAction(), OtherTable, cboOtherTable, ResourceStrings.Lookup(1419641260)))
+            if (!(OtherTable is null) && !ValidationHelper.ValidateTableDependency(Action, OtherTable, cboOtherTable, ResourceStrings.Lookup(1419641260)))
             {
                 return false;
             }
