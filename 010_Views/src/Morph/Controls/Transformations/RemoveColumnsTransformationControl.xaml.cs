@@ -1,26 +1,24 @@
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Extensions;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.Resources;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for RemoveColumnsTransformationControl.xaml
+    /// Interaction logic for RemoveColumnsActionControl.xaml
     /// </summary>
-    internal partial class RemoveColumnsTransformationControl
+    internal partial class RemoveColumnsActionControl
     {
-        public RemoveColumnsTransformationControl()
+        public RemoveColumnsActionControl()
         {
             InitializeComponent();
         }
 
-        public RemoveColumnsTransformation CastedTransformation
+        public RemoveColumnsAction CastedTransformation
         {
-            get { return (RemoveColumnsTransformation)GetAction(); }
+            get { return (RemoveColumnsAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -31,35 +29,35 @@ namespace Morph.Controls.Transformations
             if (!CastedTransformation.IsFirstInputCalculated)
             {
                 WpfUtil.SetVisibility(true, lblPrevalidation);
-                ctlColumns.SetLocalMode(true);
-                ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+                ctlColumns.LimitedMode = true;
+                ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
                 tbTitle.Text = Strings.ColumnsToRemove;
             }
             else
             {
                 WpfUtil.SetVisibility(false, lblPrevalidation);
-                ctlColumns.SetLocalMode(false);
-                ctlColumns.Load(CastedTransformation.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+                ctlColumns.LimitedMode = false;
+                ctlColumns.Initialize(CastedTransformation.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
                 tbTitle.Text = Strings.ColumnsToRetain;
             }
         }
 
         public override void SetInitialFocus()
         {
-            ctlColumns.FocusInput();
+            ctlColumns.Focus();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             // Compared as sets, so reordering the same names records no change.
-            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems()))
-                propertyChanges.AddProperty("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
+                propertyChanges.AddProperty("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
         }
 
         public override void Apply()
         {
             // Stores a new collection built from the picker's current items.
-            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
         }
 
         public override bool Validate()
