@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System.Collections.Generic;
 using System.Windows;
@@ -7,18 +7,18 @@ using Views;
 
 namespace Morph.Controls.Transformations
 {
-  internal partial class DeduplicateTransformationControl : ActionEditorBase
+  internal partial class DeduplicateActionControl : ActionEditorBase
   {
-    public DeduplicateTransformationControl()
+    public DeduplicateActionControl()
     {
       this.InitializeComponent();
     }
 
-    public DeduplicateTransformation CastedTransformation
+    public DeduplicateAction CastedTransformation
     {
       get
       {
-        return (DeduplicateTransformation) this.GetAction();
+        return (DeduplicateAction) this.Action;
       }
     }
 
@@ -39,8 +39,8 @@ namespace Morph.Controls.Transformations
         propertyChanges.Add(ResourceStrings.Lookup(1419644444), (object) this.CastedTransformation.CompareAllColumns, (object) this.CompareAllColumns);
       // The column lists are compared even when all columns are compared, so a picker holding
       // different names records a change that Apply then replaces with an empty list.
-      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.ColumnNames, (IEnumerable<string>) this.ctlColumns.GetItems(), (IEqualityComparer<string>) null))
-        propertyChanges.Add(ResourceStrings.Lookup(1419643843), (object) this.CastedTransformation.ColumnNames, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems()));
+      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.ColumnNames, (IEnumerable<string>) this.ctlColumns.SelectedItems, (IEqualityComparer<string>) null))
+        propertyChanges.Add(ResourceStrings.Lookup(1419643843), (object) this.CastedTransformation.ColumnNames, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems));
     }
 
     public override void Apply()
@@ -54,7 +54,7 @@ namespace Morph.Controls.Transformations
       }
       else
       {
-        this.CastedTransformation.ColumnNames = new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems());
+        this.CastedTransformation.ColumnNames = new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems);
       }
     }
 
@@ -74,20 +74,20 @@ namespace Morph.Controls.Transformations
         WpfUtil.SetVisibility(true, (UIElement) this.ctlColumns);
         // With an uncalculated first input there are no field names to offer, so the warning is
         // shown and the picker works in local mode on the saved names.
-        if (!this.GetAction().IsFirstInputCalculated)
+        if (!this.Action.IsFirstInputCalculated)
         {
           WpfUtil.SetVisibility(true, (UIElement) this.lblPrevalidation);
-          this.ctlColumns.SetLocalMode(true);
-          this.ctlColumns.Load(null, this.CastedTransformation.ColumnNames, true);
+          this.ctlColumns.LimitedMode = true;
+          this.ctlColumns.Initialize(null, this.CastedTransformation.ColumnNames, true);
         }
         else
         {
           WpfUtil.SetVisibility(false, (UIElement) this.lblPrevalidation);
-          this.ctlColumns.SetLocalMode(false);
-          this.ctlColumns.Load(this.GetAction().FirstInput.Dataset.FieldNames, this.CastedTransformation.ColumnNames, true);
+          this.ctlColumns.LimitedMode = false;
+          this.ctlColumns.Initialize(this.Action.FirstInput.Dataset.FieldNames, this.CastedTransformation.ColumnNames, true);
         }
       }
-      this.GetContext().RefreshLayout();
+      this.Container?.Resize();
     }
 
     private void rsColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
