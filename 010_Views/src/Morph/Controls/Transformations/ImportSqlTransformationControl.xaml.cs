@@ -2,31 +2,31 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Queries;
 using Morph.CSContracts.Util;
-using Morph.DataDrivers;
+using Morph.DataDrivers.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class ImportSqlTransformationControl : ActionEditorBase
+    internal partial class ImportSqlActionControl : ActionEditorBase
     {
         Query _query;
         string _prevFullPath = String.Empty;
 
         
-        public ImportSqlTransformationControl() 
+        public ImportSqlActionControl() 
         {
             this.InitializeComponent();
         }
         
-        public ImportSqlTransformation CastedTransformation
+        public ImportSqlAction CastedTransformation
         {
             get
             {
-                return (ImportSqlTransformation)GetAction();
+                return (ImportSqlAction)Action;
             }
         }
 
@@ -52,10 +52,10 @@ namespace Morph.Controls.Transformations
 
             DataConnectorDefinition cloneDataConnectorDefinition = CastedTransformation.FileDataConnectorDefinition.Clone();
 
-            // The file-mode connector is expected not to be a SqlDataConnector, since it only
-            // supplies the file that holds the query text.
-            ArgumentGuard.AssertIs<SqlDataConnector>(cloneDataConnectorDefinition, false);
-            ctlDataConnector.ShowControl(ResourceStrings.Lookup(1419644558), GetProject(), cloneDataConnectorDefinition);
+            // An empty file-mode connector is filled with the one SQL connector there is, before the
+            // selector shows it.
+            ConnectorSelection.AutoSelectConnector<SqlDataConnector>(cloneDataConnectorDefinition, false);
+            ctlDataConnector.Initialize(ResourceStrings.Lookup(1419644558), GetProject(), cloneDataConnectorDefinition);
 
             SetAvalabilityOfControls();
         }
@@ -69,7 +69,7 @@ namespace Morph.Controls.Transformations
 
             // Only the settings of the chosen location type are compared and applied; values
             // edited for the other type are neither listed nor saved.
-            if (QueryLocationType == QueryLocationType.Explicit)
+            if (QueryLocationType == QueryLocationType.VisualEditor)
             {
                 if (!_query.Equals(CastedTransformation.Query))
                 {
@@ -104,7 +104,7 @@ namespace Morph.Controls.Transformations
         {
             CastedTransformation.QueryLocationType = QueryLocationType;
 
-            if (QueryLocationType == QueryLocationType.Explicit)
+            if (QueryLocationType == QueryLocationType.VisualEditor)
             {
                 CastedTransformation.Query = _query;
             }
@@ -124,7 +124,7 @@ namespace Morph.Controls.Transformations
         {
             if (QueryLocationType == QueryLocationType.File)
             {
-                if (!ctlDataConnector.Validate(null))
+                if (!ctlDataConnector.ValidateRequired(null))
                 {
                     return false;
                 }
@@ -145,14 +145,14 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            if (QueryLocationType == QueryLocationType.Explicit)
+            if (QueryLocationType == QueryLocationType.VisualEditor)
             {
                 btnQuery.Focus();
             }
             
             else
             {
-                ctlDataConnector.SetInitialFocus();
+                ctlDataConnector.Focus();
             }
         }
 
@@ -164,11 +164,11 @@ namespace Morph.Controls.Transformations
         {
             TextEncodingType textEncodingType;
 
-            bool rc = DataDriversUtil.TryGetEncoding(FileName, GetProject(), out textEncodingType);
+            bool rc = DataDriversUtil.TryGetEncoding(FileName, GetProject(), GetModule().Parameters, out textEncodingType);
 
             if (rc)
             {
-                ctlFileEncoding.SetSelectedEncodingType(textEncodingType);
+                ctlFileEncoding.EncodingType = textEncodingType;
             }
 
             return rc;
@@ -197,11 +197,11 @@ namespace Morph.Controls.Transformations
                      ctlFileEncoding
                  });
 
-            btnQuery.IsEnabled = QueryLocationType == QueryLocationType.Explicit;
+            btnQuery.IsEnabled = QueryLocationType == QueryLocationType.VisualEditor;
 
             // Showing or hiding the file controls changes the panel's height, which the hosting
             // context must be told about.
-            GetContext().OnTransformationHeightChanged();
+            Container?.Resize();
         }
 
         void EditQuery()
@@ -210,9 +210,9 @@ namespace Morph.Controls.Transformations
             // dialog returns false.
             Query oldQuery = _query.Clone();
 
-            if (QueryEditorWindow.EditQueryDialog(ref _query, null))
+            if (Morph.Queries.QueryWindow.ShowQueryDialog(ref _query, null, null, null))
             {
-                OnChildChanged(EventArgs.Empty);
+                RaisePropertyChanged(EventArgs.Empty);
             }
 
             else
@@ -221,16 +221,16 @@ namespace Morph.Controls.Transformations
             }
         }
 
-        void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
-            lblConnectorMessage.Text = ResourceStrings.Lookup(1419661881) + e.Value;
+            lblConnectorMessage.Text = ResourceStrings.Lookup(1419661881) + e.GetException().Message;
             // The message label takes space, so the layout and the reported height are refreshed.
             SetAvalabilityOfControls();
         }
 
         void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().OnTransformationHeightChanged();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -239,7 +239,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         void ctlFileName_ValueOrTypeChanged(object sender, EventArgs e)
         {
-            string path = MorphUtil.SafeGetTypifiedPathValue(FileName, GetProject(), true);
+            string path = MorphUtil.SafeGetTypifiedPathValue(FileName, GetProject(), GetModule().Parameters, true);
 
             if (!StringUtil.AreStringsEqualCaseInsensitive(_prevFullPath, path))
             {
@@ -259,12 +259,12 @@ namespace Morph.Controls.Transformations
             {
                 // IsChecked is a nullable bool; .Value assumes the radio button is never in the
                 // indeterminate state.
-                return rbVisualEditor.IsChecked.Value ? QueryLocationType.Explicit : QueryLocationType.File;
+                return rbVisualEditor.IsChecked.Value ? QueryLocationType.VisualEditor : QueryLocationType.File;
             }
 
             set
             {
-                if (value == QueryLocationType.Explicit)
+                if (value == QueryLocationType.VisualEditor)
                 {
                     rbVisualEditor.IsChecked = true;
                 }
@@ -293,12 +293,12 @@ namespace Morph.Controls.Transformations
         {
             get
             {
-                return ctlFileEncoding.GetEncoding();
+                return ctlFileEncoding.TextEncoding;
             }
 
             set
             {
-                ctlFileEncoding.SetEncoding(value);
+                ctlFileEncoding.TextEncoding = value;
             }
         }
 
@@ -306,7 +306,7 @@ namespace Morph.Controls.Transformations
         {
             get
             {
-                return ctlDataConnector.GetDataConnectorDefinition();
+                return ctlDataConnector.DataConnectorDefinition;
             }
         }
     }
