@@ -1,6 +1,6 @@
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Views;
@@ -8,20 +8,20 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for KeepDuplicatesTransformationControl.xaml
+    /// Interaction logic for KeepDuplicatesActionControl.xaml
     /// </summary>
-    internal partial class KeepDuplicatesTransformationControl : ActionEditorBase
+    internal partial class KeepDuplicatesActionControl : ActionEditorBase
     {
         /// <summary>
         /// Editor for a keep-duplicates transformation that compares either all columns or a chosen
         /// subset.
         /// </summary>
-        public KeepDuplicatesTransformationControl()
+        public KeepDuplicatesActionControl()
         {
             InitializeComponent();
         }
 
-        public KeepDuplicatesTransformation CastedTransformation => (KeepDuplicatesTransformation) GetAction();
+        public KeepDuplicatesAction CastedTransformation => (KeepDuplicatesAction) Action;
 
         public override void ShowPropertiesOverride()
         {
@@ -42,9 +42,9 @@ namespace Morph.Controls.Transformations
                 propertyChanges.Add("CompareAllColumns", CastedTransformation.CompareAllColumns, CompareAllColumns);
             }
             // Columns are compared as sets, so reordering the same columns records no change.
-            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems()))
+            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
             {
-                propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+                propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
             }
         }
 
@@ -59,7 +59,7 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
             }
         }
 
@@ -80,20 +80,20 @@ namespace Morph.Controls.Transformations
                 WpfUtil.SetVisibility(true, ctlColumns);
                 // Before the input is calculated, no field names are known, so the list runs in
                 // local mode and shows only the stored names.
-                if (!GetAction().IsFirstInputCalculated)
+                if (!Action.IsFirstInputCalculated)
                 {
                     WpfUtil.SetVisibility(true, lblPrevalidation);
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
                 }
                 else
                 {
                     WpfUtil.SetVisibility(false, lblPrevalidation);
-                    ctlColumns.SetLocalMode(false);
-                    ctlColumns.Load(GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = false;
+                    ctlColumns.Initialize(Action.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
                 }
             }
-            GetContext().ResizeAndCenterWindow();
+            Container?.Resize();
         }
 
         private void rsColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
