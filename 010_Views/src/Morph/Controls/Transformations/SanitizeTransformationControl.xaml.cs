@@ -1,20 +1,21 @@
+using System;
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for SanitizeTransformationControl.xaml
+    /// Interaction logic for SanitizeActionControl.xaml
     /// </summary>
-    internal partial class SanitizeTransformationControl : ActionEditorBase
+    internal partial class SanitizeActionControl : ActionEditorBase
     {
         #region Constructors
 
         /// ------------------------------------------------------------------------------------
-        public SanitizeTransformationControl()
+        public SanitizeActionControl()
         {
             InitializeComponent();
         }
@@ -24,9 +25,9 @@ namespace Morph.Controls.Transformations
         #region Public properties, events and methods
 
         /// ------------------------------------------------------------------------------------
-        public SanitizeTransformation CastedTransformation
+        public SanitizeAction CastedTransformation
         {
-            get { return (SanitizeTransformation) GetAction(); }
+            get { return (SanitizeAction) Action; }
         }
 
         /// ------------------------------------------------------------------------------------
@@ -34,7 +35,7 @@ namespace Morph.Controls.Transformations
         {
             // The header is shown only while the first input is uncalculated, warning that the
             // column list may be incomplete.
-            WpfUtil.SetVisibility(!GetAction().IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, lblPrevalidation);
 
             RemoveSystemCharacters = CastedTransformation.RemoveSystemCharacters;
             cboTabsMode.Initialize(CastedTransformation.TabsMode);
@@ -47,15 +48,15 @@ namespace Morph.Controls.Transformations
 
             // With no calculated input the picker runs in local mode and lists only the saved
             // columns. After calculation, the input's field names are offered.
-            if (!GetAction().IsFirstInputCalculated)
+            if (!Action.IsFirstInputCalculated)
             {
-                ctlColumns.SetLocalMode(true);
-                ctlColumns.Load(null, CastedTransformation.Columns, true);
+                ctlColumns.LimitedMode = true;
+                ctlColumns.Initialize(null, CastedTransformation.Columns, true);
             }
             else
             {
-                ctlColumns.SetLocalMode(false);
-                ctlColumns.Load(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
+                ctlColumns.LimitedMode = false;
+                ctlColumns.Initialize(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
                     CastedTransformation.Columns, true);
             }
 
@@ -118,7 +119,7 @@ namespace Morph.Controls.Transformations
             // Columns are compared only when specific columns are chosen, and as sets, so order
             // does not matter. A stale list behind "all columns" is never reported.
             if (!SanitizeAllColumns &&
-                !CollectionUtil.AreSetsEqual(CastedTransformation.Columns, ctlColumns.GetItems()))
+                !CollectionUtil.AreSetsEqual(CastedTransformation.Columns, ctlColumns.SelectedItems))
             {
                 // The new value is a fresh copy of the picker items, not the picker's own list.
                 propertyChanges.Add("Columns", CastedTransformation.Columns, Columns);
@@ -163,7 +164,7 @@ namespace Morph.Controls.Transformations
             // The column list and its caption are shown only for specific-column mode. Button
             // states are then refreshed because validity depends on this choice.
             WpfUtil.SetVisibility(!SanitizeAllColumns, tbColumns, ctlColumns);
-            GetContext().UpdateButtonStates();
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         #endregion
@@ -235,7 +236,7 @@ namespace Morph.Controls.Transformations
         {
             // A new collection is built on each read, so assigning it to the transformation does
             // not tie it to the picker.
-            get { return new StringCollection(ctlColumns.GetItems()); }
+            get { return new StringCollection(ctlColumns.SelectedItems); }
         }
         #endregion
 
