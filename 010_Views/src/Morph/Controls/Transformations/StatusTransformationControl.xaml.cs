@@ -1,11 +1,6 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Domain;
-using Morph.CSContracts.Domain.NLP;
-using Morph.CSContracts.Domain.Tabular;
-using Morph.CSContracts.Services.Data;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.Exceptions;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -13,24 +8,24 @@ using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class StatusTransformationControl : ActionEditorBase
+    internal partial class StatusActionControl : ActionEditorBase
     {
         /// <summary>
         /// Editor for a status step: one of three modes, each with its own inputs; only the active
         /// mode's inputs are validated, applied and reported as changes.
         /// </summary>
-        public StatusTransformationControl()
+        public StatusActionControl()
         {
             InitializeComponent();
 
-            ctlExpression.Context = ExpressionContext.ParametersOnly;
+            ctlExpression.Context = ExportScope.ParametersOnly;
         }
 
-        public Morph.CSContracts.Transformations.StatusTransformation CastedTransformation
+        public Morph.CSContracts.Actions.StatusAction CastedTransformation
         {
             get
             {
-                return (Morph.CSContracts.Transformations.StatusTransformation)GetAction();
+                return (Morph.CSContracts.Actions.StatusAction)Action;
             }
         }
 
@@ -39,7 +34,7 @@ namespace Morph.Controls.Transformations
             Mode = CastedTransformation.Mode;
             Text = CastedTransformation.Text;
             Expression = CastedTransformation.Expression;
-            cboColumnName.Initialize(GetInputValues(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
+            cboColumnName.Initialize(GetKnownColumns(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
             // Cloned so edits in the number editor do not change the stored row number before
             // Apply; the comparison in GetPropertyChangesOverride relies on this copy.
             RowNumber = CastedTransformation.RowNumber.Clone();
@@ -70,7 +65,7 @@ namespace Morph.Controls.Transformations
                 if (Expression != CastedTransformation.Expression)
                     propertyChanges.Add(nameof(CastedTransformation.Expression), CastedTransformation.Expression, Expression);
             }
-            else if (Mode == StatusMode.RowNumberInColumn)
+            else if (Mode == StatusMode.CellValue)
             {
                 if (ColumnName != CastedTransformation.ColumnName)
                     propertyChanges.Add(nameof(CastedTransformation.ColumnName), CastedTransformation.ColumnName, ColumnName);
@@ -103,7 +98,7 @@ namespace Morph.Controls.Transformations
         {
             if (Mode == StatusMode.Text)
             {
-                if (!ValidationHelper.ValidateRequired(txtText, nameof(CastedTransformation.Text), false, null))
+                if (!ValidationHelper.ValidateTextBox(txtText, nameof(CastedTransformation.Text), false, null, false))
                     return false;
             }
             else if (Mode == StatusMode.Expression)
@@ -111,13 +106,13 @@ namespace Morph.Controls.Transformations
                 if (!ctlExpression.ValidateNotEmpty(nameof(CastedTransformation.Expression), false))
                     return false;
             }
-            else if (Mode == StatusMode.RowNumberInColumn)
+            else if (Mode == StatusMode.CellValue)
             {
                 if (!cboColumnName.ValidateSelection(nameof(CastedTransformation.ColumnName), null))
                     return false;
                 // Besides validating, this binds the entered row number, so a failure stops
                 // validation before the remaining checks.
-                if (!numRowNumber.BindAction(nameof(CastedTransformation.RowNumber), null))
+                if (!numRowNumber.Validate(nameof(CastedTransformation.RowNumber), null))
                     return false;
             }
             return true;
@@ -127,14 +122,14 @@ namespace Morph.Controls.Transformations
         {
             WpfUtil.SetVisibility(Mode == StatusMode.Text, txtText);
             WpfUtil.SetVisibility(Mode == StatusMode.Expression, ctlExpression);
-            WpfUtil.SetVisibility(Mode == StatusMode.RowNumberInColumn, tbColumnName, cboColumnName, tbRowNumber, numRowNumber);
+            WpfUtil.SetVisibility(Mode == StatusMode.CellValue, tbColumnName, cboColumnName, tbRowNumber, numRowNumber);
 
             // The prevalidation image appears only in cell-value mode and only when the first
             // input is not calculated.
-            WpfUtil.SetVisibility(Mode == StatusMode.RowNumberInColumn && !CastedTransformation.IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(Mode == StatusMode.CellValue && !CastedTransformation.IsFirstInputCalculated, lblPrevalidation);
 
             // Layout is refreshed because showing or hiding controls changes the dialog's size.
-            GetContext().UpdateLayout();
+            Container?.Resize();
         }
 
 
@@ -167,7 +162,7 @@ namespace Morph.Controls.Transformations
 
                 // With neither of the first two buttons checked, including before any is set, the
                 // mode reads as RowNumberInColumn.
-                return StatusMode.RowNumberInColumn;
+                return StatusMode.CellValue;
             }
             set
             {
