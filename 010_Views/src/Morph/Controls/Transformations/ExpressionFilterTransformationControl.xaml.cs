@@ -1,25 +1,26 @@
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-	internal partial class ExpressionFilterTransformationControl : ActionEditorBase
+	internal partial class ExpressionFilterActionControl : ActionEditorBase
 	{
-		public ExpressionFilterTransformationControl()
+		public ExpressionFilterActionControl()
 		{
 			InitializeComponent();
 		}
 
-		public ExpressionFilterTransformation CastedTransformation => (ExpressionFilterTransformation)(object)GetAction();
+		public ExpressionFilterAction CastedTransformation => (ExpressionFilterAction)(object)Action;
 
 		public override void ShowPropertiesOverride()
 		{
 			Condition = CastedTransformation.Condition;
 			// Field names are offered only once the input dataset has been calculated. Otherwise
 			// the editor gets none.
-			if (GetAction().IsFirstInputCalculated)
+			if (Action.IsFirstInputCalculated)
 			{
-				ctlCondition.SetFieldNames(GetAction().FirstInput.Dataset.FieldNames);
+				ctlCondition.SetColumnNames(Action.FirstInput.Dataset.FieldNames);
 			}
 		}
 
