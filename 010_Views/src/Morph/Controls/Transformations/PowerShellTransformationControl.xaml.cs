@@ -1,6 +1,6 @@
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.Engine;
 using Views;
@@ -8,18 +8,18 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for PowerShellTransformationControl.xaml
+    /// Interaction logic for PowerShellActionControl.xaml
     /// </summary>
-    internal partial class PowerShellTransformationControl : ActionEditorBase
+    internal partial class PowerShellActionControl : ActionEditorBase
     {
-        public PowerShellTransformationControl()
+        public PowerShellActionControl()
         {
             InitializeComponent();
         }
 
-        public PowerShellTransformation CastedTransformation
+        public PowerShellAction CastedTransformation
         {
-            get { return (PowerShellTransformation)this.GetAction(); }
+            get { return (PowerShellAction)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -35,7 +35,7 @@ namespace Morph.Controls.Transformations
 
             this.Commands = this.CastedTransformation.Commands;
             this.InputPipelineType = this.CastedTransformation.InputPipelineType;
-            this.cboColumnName.Initialize(this.GetInputValues(this.CastedTransformation.ColumnName), this.CastedTransformation.ColumnName);
+            this.cboColumnName.Initialize(this.GetKnownColumns(this.CastedTransformation.ColumnName), this.CastedTransformation.ColumnName);
             // SelectedIndex 1 means capture output and 0 means not, matching the CaptureOutput
             // getter below.
             this.CaptureOutput = this.CastedTransformation.CaptureOutput;
@@ -101,7 +101,7 @@ namespace Morph.Controls.Transformations
                 return false;
             }
             // The commands box is always validated, whatever the pipeline mode.
-            if (!ValidationHelper.Validate(this.txtCommands, "Commands", false, null))
+            if (!ValidationHelper.ValidateTextBox(this.txtCommands, "Commands", false, null, false))
             {
                 return false;
             }
@@ -111,7 +111,7 @@ namespace Morph.Controls.Transformations
 
         public void SetVisibilityOfControls()
         {
-            WpfUtil.SetVisibility(!this.GetAction().IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(!this.Action.IsFirstInputCalculated, lblPrevalidation);
             WpfUtil.SetVisibility(this.InputPipelineType == PowerShellInputPipelineType.Column, cboColumnName);
         }
 
@@ -171,7 +171,7 @@ namespace Morph.Controls.Transformations
 
         private void btnPopup_Click(object sender, RoutedEventArgs e)
         {
-            string resultCommands = ParameterizedTextDialog.EditText(this.Commands, this.GetProject());
+            string resultCommands = Morph.Parameters.ParameterizedTextDialog.ShowParameterizedTextDialog(this.Commands, null, null, Window.GetWindow(this));
             // A null result means the dialog was cancelled, so the current commands are left as
             // they are.
             if (resultCommands != null)
