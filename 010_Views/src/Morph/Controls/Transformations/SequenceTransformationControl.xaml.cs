@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Views;
 
 #pragma warning disable 1591
@@ -12,19 +12,19 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for SequenceTransformationControl.xaml
+    /// Interaction logic for SequenceActionControl.xaml
     /// </summary>
-    internal partial class SequenceTransformationControl : ActionEditorBase
+    internal partial class SequenceActionControl : ActionEditorBase
     {
-        public SequenceTransformationControl()
+        public SequenceActionControl()
         {
             this.InitializeComponent();
         }
 
         /// <summary>
-        /// Throws InvalidCastException if the bound action is not a SequenceTransformation.
+        /// Throws InvalidCastException if the bound action is not a SequenceAction.
         /// </summary>
-        public SequenceTransformation CastedTransformation => (SequenceTransformation) GetAction();
+        public SequenceAction CastedTransformation => (SequenceAction) Action;
 
         public override void ShowPropertiesOverride()
         {
@@ -35,7 +35,7 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            this.numCount.FocusInput();
+            this.numCount.FocusEditor();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -54,9 +54,9 @@ namespace Morph.Controls.Transformations
         }
         public override bool Validate()
         {
-            // Returns the result of BindAction on the count editor, which decides whether the
+            // Returns the result of Validate on the count editor, which decides whether the
             // panel's input is accepted.
-            return this.numCount.BindAction("Count", null);
+            return this.numCount.Validate("Count", null);
         }
 
         private TypifiedNumber Count
