@@ -76,43 +76,43 @@ namespace Morph.Controls.Transformations
         {
             if (RemoveSystemCharacters != CastedTransformation.RemoveSystemCharacters)
             {
-                propertyChanges.Add("Remove System Characters", CastedTransformation.RemoveSystemCharacters,
+                propertyChanges.Add(nameof(SanitizeAction.RemoveSystemCharacters), CastedTransformation.RemoveSystemCharacters,
                     RemoveSystemCharacters);
             }
 
             if (TabsMode != CastedTransformation.TabsMode)
-                propertyChanges.Add("Tabs Mode", CastedTransformation.TabsMode, TabsMode);
+                propertyChanges.Add(nameof(SanitizeAction.TabsMode), CastedTransformation.TabsMode, TabsMode);
 
             if (LineBreaksMode != CastedTransformation.LineBreaksMode)
-                propertyChanges.Add("Line Breaks Mode", CastedTransformation.LineBreaksMode, LineBreaksMode);
+                propertyChanges.Add(nameof(SanitizeAction.LineBreaksMode), CastedTransformation.LineBreaksMode, LineBreaksMode);
 
             if (RemoveAsciiFeFf != CastedTransformation.RemoveAsciiFeFf)
             {
-                propertyChanges.Add("Remove Ascii FeFf", CastedTransformation.RemoveAsciiFeFf,
+                propertyChanges.Add(nameof(SanitizeAction.RemoveAsciiFeFf), CastedTransformation.RemoveAsciiFeFf,
                     RemoveAsciiFeFf);
             }
 
             if (TrimLeadingSpaces != CastedTransformation.TrimLeadingSpaces)
             {
-                propertyChanges.Add("Trim Leading Spaces", CastedTransformation.TrimLeadingSpaces,
+                propertyChanges.Add(nameof(SanitizeAction.TrimLeadingSpaces), CastedTransformation.TrimLeadingSpaces,
                     TrimLeadingSpaces);
             }
 
             if (TrimTrailingSpaces != CastedTransformation.TrimTrailingSpaces)
             {
-                propertyChanges.Add("Trim Trailing Spaces", CastedTransformation.TrimTrailingSpaces,
+                propertyChanges.Add(nameof(SanitizeAction.TrimTrailingSpaces), CastedTransformation.TrimTrailingSpaces,
                     TrimTrailingSpaces);
             }
 
             if (RemoveRepeatingSpaces != CastedTransformation.RemoveRepeatingSpaces)
             {
-                propertyChanges.Add("Remove Repeating Spaces", CastedTransformation.RemoveRepeatingSpaces,
+                propertyChanges.Add(nameof(SanitizeAction.RemoveRepeatingSpaces), CastedTransformation.RemoveRepeatingSpaces,
                     RemoveRepeatingSpaces);
             }
 
             if (SanitizeAllColumns != CastedTransformation.SanitizeAllColumns)
             {
-                propertyChanges.Add("Sanitize All Columns", CastedTransformation.SanitizeAllColumns,
+                propertyChanges.Add(nameof(SanitizeAction.SanitizeAllColumns), CastedTransformation.SanitizeAllColumns,
                     SanitizeAllColumns);
             }
 
