@@ -4,9 +4,9 @@ namespace Morph.Controls.Transformations {
     
     
     /// <summary>
-    /// ExcelMetadataTransformationControl
+    /// ExcelMetadataActionControl
     /// </summary>
-    internal partial class ExcelMetadataTransformationControl : global::Views.ActionEditorBase, global::System.Windows.Markup.IComponentConnector {
+    internal partial class ExcelMetadataActionControl : global::Views.ActionEditorBase, global::System.Windows.Markup.IComponentConnector {
         
         #pragma warning disable 649
         internal TypifiedFilePathControl ctlFileName;

@@ -1,15 +1,15 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using System.Windows;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class ExcelMetadataTransformationControl
+    internal partial class ExcelMetadataActionControl
     {
         /// <summary>
         /// Editor for reading sheet metadata from a spreadsheet file.
         /// </summary>
-        public ExcelMetadataTransformationControl()
+        public ExcelMetadataActionControl()
         {
             InitializeComponent();
         }
@@ -17,12 +17,12 @@ namespace Morph.Controls.Transformations
         private void control_Loaded(object sender, RoutedEventArgs e)
         {
             // The open button is set up on load, once GetProject is available to the path control.
-            ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), GetProject(), null);
+            ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), GetProject(), GetModule(), GetFirstInput(), null);
         }
 
-        public ExcelMetadataTransformation CastedTransformation
+        public ExcelMetadataAction CastedTransformation
         {
-            get { return (ExcelMetadataTransformation)GetAction(); }
+            get { return (ExcelMetadataAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
