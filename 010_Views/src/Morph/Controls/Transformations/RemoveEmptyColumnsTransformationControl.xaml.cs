@@ -1,20 +1,19 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
-using Morph.CSContracts.Extensions;
+using Morph.CSContracts.Actions;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
     /// Interaction logic for RemoveEmptyColumnsTransformationControl.xaml
     /// </summary>
-    internal partial class RemoveEmptyColumnsTransformationControl
+    internal partial class RemoveEmptyColumnsActionControl
     {
-        public RemoveEmptyColumnsTransformationControl()
+        public RemoveEmptyColumnsActionControl()
         {
             InitializeComponent();
         }
 
-        public RemoveEmptyColumnsTransformation CastedTransformation { get { return (RemoveEmptyColumnsTransformation)GetAction(); } }
+        public RemoveEmptyColumnsAction CastedTransformation { get { return (RemoveEmptyColumnsAction)Action; } }
 
         public override void ShowPropertiesOverride()
         {
