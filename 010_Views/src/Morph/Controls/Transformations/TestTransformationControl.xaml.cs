@@ -1,19 +1,20 @@
 namespace Morph.Controls.Transformations {
     using System.Windows.Controls;
 
-    using Morph.CSContracts.Transformations;
+    using Morph.CSContracts;
+    using Morph.CSContracts.Actions;
 
     using Views;
 
     /// <summary>
     /// Interaction logic for TestTransformationControl.xaml
     /// </summary>
-    internal partial class TestTransformationControl : ActionEditorBase {
+    internal partial class TestActionControl : ActionEditorBase {
         /// <summary>
         /// Fills the dataset list before any value is shown. The DatasetName setter can only select
         /// an entry that is already in the list.
         /// </summary>
-        public TestTransformationControl() {
+        public TestActionControl() {
             InitializeComponent();
             this.cboDatasetName.Items.Add(ResourceStrings.Lookup(1419688086));
             this.cboDatasetName.Items.Add(ResourceStrings.Lookup(1419688101));
@@ -23,10 +24,10 @@ namespace Morph.Controls.Transformations {
             this.cboDatasetName.Items.Add(ResourceStrings.Lookup(1419688318));
         }
 
-        public TestTransformation CastedTransformation {
+        public TestAction CastedTransformation {
             get {
-                // Throws an invalid cast exception if the action isn't a TestTransformation.
-                return (TestTransformation)this.GetAction();
+                // Throws an invalid cast exception if the action isn't a TestAction.
+                return (TestAction)this.Action;
             }
         }
 
