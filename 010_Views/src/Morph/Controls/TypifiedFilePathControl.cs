@@ -73,6 +73,11 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
     public string DefaultExt { get; set; } = string.Empty;
 
     /// <summary>
+    /// When set, the browse button opens the save-file dialog instead of the open-file dialog (as FileTextBox.UseSaveDialog).
+    /// </summary>
+    public bool UseSaveDialog { get; set; }
+
+    /// <summary>
     /// The folder the browse dialog starts in while the box is empty (the play-sound editor gives the system sounds folder).
     /// </summary>
     public string DefaultInitialPath { get; set; } = string.Empty;
@@ -122,7 +127,7 @@ public class TypifiedFilePathControl : TypifiedPathControlBase
         if (string.IsNullOrEmpty(initialPath)) {
             initialPath = DefaultInitialPath;
             }
-        string file = FileTextBox.ShowFileDialog(false, true, ProjectFilePath, DefaultExt, Filter, initialPath, true, true, DialogTitle, Window.GetWindow(this));
+        string file = FileTextBox.ShowFileDialog(UseSaveDialog, true, ProjectFilePath, DefaultExt, Filter, initialPath, true, true, DialogTitle, Window.GetWindow(this));
         if (!string.IsNullOrEmpty(file)) {
             _txtPath.Text = file; // raises the change through txtPath_TextChanged
             }

@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Excel.Import;
 using System;
@@ -14,28 +14,28 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Interaction logic for ExportExcelTransformationControl.xaml
     /// </summary>
-    internal partial class ExportExcelTransformationControl : ActionEditorBase
+    internal partial class ExportExcelActionControl : ActionEditorBase
     {
         /// <summary>
         /// Panel for the Excel export settings. Unlike the delimited-text panel, it reacts to the
         /// chosen mode by listing worksheets, switching the worksheet-name type and hiding the
         /// named-range fields.
         /// </summary>
-        public ExportExcelTransformationControl()
+        public ExportExcelActionControl()
         {
             InitializeComponent();
             Loaded += control_Loaded;
-            rsFileExistsAction.LoadEnumItems<FileExistsActionWithRename>();
+            rsFileExistsAction.LoadEnumItems<FileExistsOptionWithRename>();
         }
 
         private void control_Loaded(object sender, EventArgs e)
         {
-            ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), GetProject(), null);
+            ctlFileName.ShowOpenButton(ResourceStrings.Lookup(1419656241), GetProject(), GetModule(), GetFirstInput(), null);
         }
 
-        public ExportExcelTransformation CastedTransformation
+        public ExportExcelAction CastedTransformation
         {
-            get { return (ExportExcelTransformation)GetAction(); }
+            get { return (ExportExcelAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -43,18 +43,18 @@ namespace Morph.Controls.Transformations
             FileName = CastedTransformation.FileName.Clone();
             WorksheetName = CastedTransformation.WorksheetName.Clone();
             CreateNamedRange = CastedTransformation.CreateNamedRange;
-            RangeName = CastedTransformation.RangeName;
+            RangeName = CastedTransformation.RangeName.Value;
             // ExportMode here still holds the combo's earlier selection, not the stored one. The
             // ExportMode setter on the next line lists the worksheets again itself when the stored
             // mode is ToExistingWorksheet.
-            if (ExportMode == ExcelExportMode.ToExistingWorksheet) ShowWorksheets();
+            if (ExportMode == ExcelExportMode.Replace) ShowWorksheets();
             // The export mode is assigned after the file name, worksheet name and range fields.
             // Its setter reads the file name to list worksheets, and in ToExistingWorksheet mode
             // it clears the named range and changes the worksheet-name type.
             ExportMode = CastedTransformation.ExportMode;
             // The file-exists action is only loaded for ToNew, the only mode in which its controls
             // are shown.
-            if (ExportMode == ExcelExportMode.ToNew) FileExistsAction = CastedTransformation.FileExistsAction;
+            if (ExportMode == ExcelExportMode.Create) FileExistsAction = CastedTransformation.FileExistsOption;
             SetVisibilityOfControls();
         }
 
@@ -66,11 +66,11 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (ExportMode != CastedTransformation.ExportMode) propertyChanges.Add(ResourceStrings.Lookup(1419642745), CastedTransformation.ExportMode, ExportMode);
-            if (ExportMode == ExcelExportMode.ToNew && FileExistsAction != CastedTransformation.FileExistsAction) propertyChanges.Add(ResourceStrings.Lookup(1419665189), CastedTransformation.FileExistsAction, FileExistsAction);
+            if (ExportMode == ExcelExportMode.Create && FileExistsAction != CastedTransformation.FileExistsOption) propertyChanges.Add(ResourceStrings.Lookup(1419665189), CastedTransformation.FileExistsOption, FileExistsAction);
             if (!FileName.Equals(CastedTransformation.FileName)) propertyChanges.Add(ResourceStrings.Lookup(1419656565), CastedTransformation.FileName, FileName);
             if (!WorksheetName.Equals(CastedTransformation.WorksheetName)) propertyChanges.Add(ResourceStrings.Lookup(1419642632), CastedTransformation.WorksheetName, WorksheetName);
             if (CreateNamedRange != CastedTransformation.CreateNamedRange) propertyChanges.Add(ResourceStrings.Lookup(1419642652), CastedTransformation.CreateNamedRange, CreateNamedRange);
-            if (RangeName != CastedTransformation.RangeName) propertyChanges.Add(ResourceStrings.Lookup(1419642677), CastedTransformation.RangeName, RangeName);
+            if (RangeName != CastedTransformation.RangeName.Value) propertyChanges.Add(ResourceStrings.Lookup(1419642677), CastedTransformation.RangeName, new TypifiedText(RangeName, TypifiedTextType.Text));
         }
 
         public override void Apply()
@@ -79,8 +79,8 @@ namespace Morph.Controls.Transformations
             CastedTransformation.FileName = FileName;
             CastedTransformation.WorksheetName = WorksheetName;
             CastedTransformation.CreateNamedRange = CreateNamedRange;
-            CastedTransformation.RangeName = RangeName;
-            if (ExportMode == ExcelExportMode.ToNew) CastedTransformation.FileExistsAction = FileExistsAction;
+            CastedTransformation.RangeName = new TypifiedText(RangeName, TypifiedTextType.Text);
+            if (ExportMode == ExcelExportMode.Create) CastedTransformation.FileExistsOption = FileExistsAction;
         }
 
         public override bool Validate()
@@ -91,11 +91,11 @@ namespace Morph.Controls.Transformations
             if (!ctlWorksheetName.Validate("Worksheet name", null)) return false;
             // The name must be a valid new worksheet name only when a sheet is being created. An
             // existing sheet is picked by whatever name or expression the user chose.
-            if (ExportMode != ExcelExportMode.ToExistingWorksheet)
+            if (ExportMode != ExcelExportMode.Replace)
             {
                 // A parameterised name is resolved against the project parameters before it is
                 // checked.
-                string msg = ExportExcelTransformation.ValidateWorksheetName(WorksheetName.GetTextValue(GetProject().Parameters));
+                string msg = ExportExcelAction.ValidateWorksheetName(WorksheetName.GetTextValue(GetProject().Parameters));
                 if (!string.IsNullOrEmpty(msg))
                 {
                     ctlWorksheetName.FocusEditor();
@@ -109,8 +109,8 @@ namespace Morph.Controls.Transformations
             {
                 // The emptiness check runs first, so an empty range name reports that it is
                 // missing rather than a format error.
-                if (!ValidationHelper.ValidateNotEmpty(txtRangeName, "Named range", false, null)) return false;
-                string msg = ExportExcelTransformation.ValidateRangeName(RangeName);
+                if (!ValidationHelper.ValidateTextBox(txtRangeName, "Named range", false, null, true)) return false;
+                string msg = ExportExcelAction.ValidateRangeName(RangeName);
                 if (!string.IsNullOrEmpty(msg))
                 {
                     txtRangeName.Focus();
@@ -129,7 +129,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlFileName_ValueChanged(object sender, EventArgs e)
         {
-            if (ExportMode == ExcelExportMode.ToExistingWorksheet) ShowWorksheets();
+            if (ExportMode == ExcelExportMode.Replace) ShowWorksheets();
         }
 
         private void cboExportMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -157,10 +157,10 @@ namespace Morph.Controls.Transformations
                 List<string> names = null;
                 // When the path is empty or whitespace, names stays null and the choices are set
                 // from null.
-                string path = CSContracts.Util.MorphUtil.GetTypifiedPathValue(FileName, GetProject(), true);
+                string path = CSContracts.Util.MorphUtil.GetTypifiedPathValue(FileName, GetProject(), GetModule().Parameters, true);
                 if (!string.IsNullOrWhiteSpace(path))
                 {
-                    ExcelImportDriverBase driver = ExcelImportDriverFactory.OpenFile(path, CancellationToken.None);
+                    ExcelImportDriver driver = ExcelImportDriverFactory.OpenFile(path, CancellationToken.None);
                     try
                     {
                         names = driver.GetWorksheetAndRangeNames(CancellationToken.None);
@@ -190,13 +190,13 @@ namespace Morph.Controls.Transformations
                 WpfUtil.SetVisibility(true, lblMsgFile);
             }
 
-            GetContext().ReevaluateWindowSize();
+            Container?.Resize();
         }
 
         private void SetVisibilityOfControls()
         {
-            WpfUtil.SetVisibility(ExportMode == ExcelExportMode.ToNew, tbFileExistsAction, rsFileExistsAction);
-            GetContext().ReevaluateWindowSize();
+            WpfUtil.SetVisibility(ExportMode == ExcelExportMode.Create, tbFileExistsAction, rsFileExistsAction);
+            Container?.Resize();
         }
 
         #region Properties
@@ -215,7 +215,7 @@ namespace Morph.Controls.Transformations
                 // cboExportMode_SelectionChanged would call back into this setter.
                 cboExportMode.SelectionChanged -= cboExportMode_SelectionChanged;
                 cboExportMode.Initialize(value);
-                bool toExisting = value == ExcelExportMode.ToExistingWorksheet;
+                bool toExisting = value == ExcelExportMode.Replace;
                 if (toExisting)
                     ShowWorksheets();
                 else
@@ -234,7 +234,7 @@ namespace Morph.Controls.Transformations
                 if (toExisting)
                 {
                     // apply default type for selecting by name
-                    if (WorksheetName.Type == TypifiedTextType.Literal)
+                    if (WorksheetName.Type == TypifiedTextType.Text)
                         WorksheetName.Type = TypifiedTextType.Expression;
 
                     ctlWorksheetName.SelectLiteralLabel();
@@ -243,7 +243,7 @@ namespace Morph.Controls.Transformations
                 {
                     // apply default type for creation
                     if (WorksheetName.Type == TypifiedTextType.Expression)
-                        WorksheetName.Type = TypifiedTextType.Literal;
+                        WorksheetName.Type = TypifiedTextType.Text;
 
                     ctlWorksheetName.SelectParameterLabel();
                 }
@@ -251,7 +251,7 @@ namespace Morph.Controls.Transformations
                 // an existing workbook is targeted.
                 ctlFileName.UseSaveDialog = !toExisting;
                 cboExportMode.SelectionChanged += cboExportMode_SelectionChanged;
-                GetContext().ReevaluateWindowSize();
+                Container?.Resize();
             }
         }
 
@@ -291,9 +291,9 @@ namespace Morph.Controls.Transformations
             set { txtRangeName.Text = value; }
         }
 
-        private FileExistsActionWithRename FileExistsAction
+        private FileExistsOptionWithRename FileExistsAction
         {
-            get { return (FileExistsActionWithRename)rsFileExistsAction.SelectedIndex; }
+            get { return (FileExistsOptionWithRename)rsFileExistsAction.SelectedIndex; }
             set { rsFileExistsAction.SelectedIndex = (int)value; }
         }
 
