@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Views;
 
 namespace Morph.Controls.Transformations
@@ -10,18 +10,18 @@ namespace Morph.Controls.Transformations
   using System.Windows;
   using System.Windows.Controls;
 
-  partial class FileListTransformationControl : ActionEditorBase
+  partial class FileListActionControl : ActionEditorBase
   {
-    public FileListTransformationControl()
+    public FileListActionControl()
     {
       InitializeComponent();
     }
 
-    public FileListTransformation CastedTransformation
+    public FileListAction CastedTransformation
     {
       get
       {
-        return (FileListTransformation) GetAction();
+        return (FileListAction) Action;
       }
     }
 
@@ -30,9 +30,9 @@ namespace Morph.Controls.Transformations
       // Clone gives the editor its own copy, so edits are not written to the transformation before
       // Apply.
       FolderPath = CastedTransformation.FolderPath.Clone();
-      // FilePath is passed to SetCheckedItems along with the stored columns.
+      // FileNameWithPath is passed to SetCheckedItems along with the stored columns.
       ctlColumns.SetCheckedItems(CastedTransformation.Columns, 
-        FileColumn.FilePath);
+        new[] { FileColumn.FileNameWithPath });
       ScanSubfolders = CastedTransformation.ScanSubfolders;
       ScanDepth = CastedTransformation.ScanDepth.Clone();
       IgnoreScanErrors = CastedTransformation.IgnoreScanErrors;
@@ -100,7 +100,7 @@ namespace Morph.Controls.Transformations
       // Scan depth is checked only when it is used; a hidden depth never blocks saving.
       if (ScanSubfolders)
       {
-        if (!numScanDepth.BindAction(Texts.PROPERTY_SCAN_DEPTH, null))
+        if (!numScanDepth.Validate(Texts.PROPERTY_SCAN_DEPTH, null))
         {
           return false;
         }
@@ -115,7 +115,7 @@ namespace Morph.Controls.Transformations
     private void SetVisibilityOfControls()
     {
       WpfUtil.SetVisibility(ScanSubfolders, tbScanDepth, numScanDepth, chkIgnoreScanErrors);
-      GetContext().ResizeCurrentTransformationControl();
+      Container?.Resize();
     }
 
     private TypifiedPath FolderPath
