@@ -1,15 +1,17 @@
+using Morph.CSContracts.Actions;
+
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Names of the edited properties, as the older action editors of this folder show them in their change lists and
-    /// validation messages (each text is read off its name; the file list editor's page labels the same settings so).
+    /// Names of the edited properties, as the older action editors of this folder record them in their change lists (the
+    /// container's undo sets each recorded property back by that name) and name them in their validation messages.
     /// </summary>
     internal static partial class Texts
     {
-        public const string PROPERTY_FOLDER_PATH = "Folder path";
-        public const string PROPERTY_SELECTED_COLUMNS = "Selected columns";
-        public const string PROPERTY_SCAN_SUBFOLDERS = "Scan subfolders";
-        public const string PROPERTY_SCAN_DEPTH = "Scan depth";
-        public const string PROPERTY_IGNORE_SCAN_ERRORS = "Ignore scan errors";
+        public const string PROPERTY_FOLDER_PATH = nameof(FileListAction.FolderPath);
+        public const string PROPERTY_SELECTED_COLUMNS = nameof(FileListAction.Columns);
+        public const string PROPERTY_SCAN_SUBFOLDERS = nameof(FileListAction.ScanSubfolders);
+        public const string PROPERTY_SCAN_DEPTH = nameof(FileListAction.ScanDepth);
+        public const string PROPERTY_IGNORE_SCAN_ERRORS = nameof(FileListAction.IgnoreScanErrors);
     }
 }
