@@ -18,7 +18,7 @@ internal partial class ToDoActionControl
     // Widths cannot be set until rows exist, so this handler reapplies them once containers are
     // ready.
     ctlColumns.ItemContainerGenerator.StatusChanged += ctlItems_ItemContainerGenerator_StatusChanged;
-    ctlColumns.Items.CollectionChanged += ctlColumns_CollectionChanged;
+    ((System.Collections.Specialized.INotifyCollectionChanged)ctlColumns.Items).CollectionChanged += ctlColumns_CollectionChanged;
   }
 
   public ToDoAction CastedAction => (ToDoAction)Action;
@@ -39,27 +39,27 @@ internal partial class ToDoActionControl
   public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
   {
     if (Text != CastedAction.Text)
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionText), CastedAction.Text, Text);
+      propertyChanges.AddItem(nameof(ToDoAction.Text), CastedAction.Text, Text);
 
     if (UseDueDate != CastedAction.UseDueDate)
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionUseDueDate), CastedAction.UseDueDate, UseDueDate);
+      propertyChanges.AddItem(nameof(ToDoAction.UseDueDate), CastedAction.UseDueDate, UseDueDate);
 
     if (!Equals(DueDate, CastedAction.DueDate))
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionDueDate), CastedAction.DueDate, DueDate);
+      propertyChanges.AddItem(nameof(ToDoAction.DueDate), CastedAction.DueDate, DueDate);
 
     if (UseAssignTo != CastedAction.UseAssignTo)
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionUseAssignedTo), CastedAction.UseAssignTo, UseAssignTo);
+      propertyChanges.AddItem(nameof(ToDoAction.UseAssignTo), CastedAction.UseAssignTo, UseAssignTo);
 
     if (!Equals(AssignTo, CastedAction.AssignTo))
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionAssignedTo), CastedAction.AssignTo, AssignTo);
+      propertyChanges.AddItem(nameof(ToDoAction.AssignTo), CastedAction.AssignTo, AssignTo);
 
     if (DummyValuesEnabled != CastedAction.DummyValuesEnabled)
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionTestDataEnabled_ToDo), CastedAction.DummyValuesEnabled, DummyValuesEnabled);
+      propertyChanges.AddItem(nameof(ToDoAction.DummyValuesEnabled), CastedAction.DummyValuesEnabled, DummyValuesEnabled);
 
     // Columns are compared in order with NamePairComparer, so a reorder alone counts as a change.
     // Columns is assumed non-null here because ShowPropertiesOverride always assigns it.
     if (!Columns.SequenceEqual(CastedAction.Columns, new NamePairComparer()))
-      propertyChanges.AddItem(GlobalInstances.Language.GetMessage(MessageId.PropertyName_ActionFieldsToWrite_Email), CastedAction.Columns, Columns);
+      propertyChanges.AddItem(nameof(ToDoAction.Columns), CastedAction.Columns, Columns);
   }
 
   public override void Apply()
@@ -156,7 +156,7 @@ internal partial class ToDoActionControl
   {
     // While properties are being loaded, ShowPropertiesOverride makes its own layout call at the
     // end.
-    if (!InitializingProperties)
+    if (!isRefreshing)
       SetAvailabilityOfControls();
   }
 
@@ -171,7 +171,7 @@ internal partial class ToDoActionControl
 
   private void btnReorder_Click(object? sender, RoutedEventArgs e)
   {
-    ListReorderDialog<NamePair>.ReOrder(Columns!, GlobalInstances.Language.GetMessage(MessageId.CaptionChooseOrder), null,
+    ListReorderDialog<NamePair>.ReOrder(Columns!, nameof(NamePair.Name1), null,
       Localize(ResourceStrings.ResolveString(548613892)), null, null, Window.GetWindow(this));
   }
 
@@ -179,13 +179,13 @@ internal partial class ToDoActionControl
   {
     // Row edits only mark the panel as changed; the comparison happens later in
     // GetPropertyChangesOverride.
-    if (!InitializingProperties)
+    if (!isRefreshing)
       RaisePropertyChanged(EventArgs.Empty);
   }
 
   private void txtValue_TextChanged(object sender, TextChangedEventArgs e)
   {
-    if (!InitializingProperties)
+    if (!isRefreshing)
       RaisePropertyChanged(EventArgs.Empty);
   }
 
@@ -205,7 +205,7 @@ internal partial class ToDoActionControl
 
   private void chkDummyValues_CheckedUnchecked(object sender, RoutedEventArgs e)
   {
-    if (!InitializingProperties)
+    if (!isRefreshing)
     {
       SetAvailabilityOfControls();
       RaisePropertyChanged(EventArgs.Empty);
@@ -214,13 +214,13 @@ internal partial class ToDoActionControl
 
   private void chkAssignedTo_CheckedUnchecked(object sender, RoutedEventArgs e)
   {
-    if (!InitializingProperties)
+    if (!isRefreshing)
       SetAvailabilityOfControls();
   }
 
   private void chkDueDate_CheckedUnchecked(object sender, RoutedEventArgs e)
   {
-    if (!InitializingProperties)
+    if (!isRefreshing)
       SetAvailabilityOfControls();
   }
 }
