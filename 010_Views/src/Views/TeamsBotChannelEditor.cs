@@ -134,7 +134,7 @@ internal sealed class TeamsBotChannelEditor : UserControl
 
                 // The picker is seeded with a ValueTuple but its result is cast to a Tuple, so a
                 // confirmed choice is expected to come back as a Tuple of id and name.
-                if (PickerDialog.ShowPicker(list, ref value, ResourceStrings.ResolveString(548581290), GetDialogTitle(), Window.GetWindow(this)))
+                if (ItemPickerDialog.ShowPicker(list, ref value, ResourceStrings.ResolveString(548581290), GetDialogTitle(), Window.GetWindow(this)))
                 {
                     Tuple<string, string> validatedValue = (Tuple<string, string>)value;
                     // Item2 is the display name and Item1 the id, matching the order of the pairs

@@ -31,7 +31,7 @@ namespace Morph.Actions
         public TeamsBotActionControl()
         {
             InitializeComponent();
-            ctlSelectedChannel.SetItemPicker(PickChannelFromList);
+            ctlSelectedChannel.SetChannelsProvider(PickChannelFromList);
         }
 
         public TeamsBotAction CastedAction => (TeamsBotAction)Action;
@@ -118,7 +118,7 @@ namespace Morph.Actions
             get => ctlSelectedChannel.Item;
             // The channel editor also receives the first input so it can show the selection in
             // that context.
-            set => ctlSelectedChannel.SetItem(value, GetFirstInput());
+            set => ctlSelectedChannel.Initialize(value, GetFirstInput());
         }
 
         private void ctlDataConnector_LayoutChanged(object? sender, EventArgs e)
@@ -130,7 +130,7 @@ namespace Morph.Actions
         {
             // Skipped while the action is loading, since ShowPropertiesOverride calls
             // SetAvailabilityOfControls itself afterwards.
-            if (!IsInitializingAction)
+            if (!isRefreshing)
                 SetAvailabilityOfControls();
         }
 
