@@ -10,6 +10,13 @@ namespace Views
         public const string _Files_selected = "__Files_selected";
 
         public const string _Path_next_to_Binoculars_selected = "__Path_next_to_Binoculars_selected";
+
+        // The date editor's option tooltip and field names (Views/TypifiedDateEditor.cs).
+        public const string _Substitution_Parameter = "__Substitution_Parameter";
+
+        public const string _Date = "__Date";
+
+        public const string _Parameter = "__Parameter";
     }
 
     /// <summary>
@@ -18,5 +25,14 @@ namespace Views
     internal static class S2
     {
         public const string CIW = "_CIW";
+    }
+
+    /// <summary>
+    /// Hidden strings read as RB.&lt;key&gt; (the date editor's option list): each is the marker made from its key alone
+    /// ("_" + key); no text is decoded.
+    /// </summary>
+    internal static class RB
+    {
+        public const string DateEditor_Placeholder = "_DateEditor_Placeholder";
     }
 }

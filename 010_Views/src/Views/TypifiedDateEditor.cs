@@ -2,7 +2,6 @@ using Morph;
 using Morph.CSContracts;
 using Morph.CSContracts.Parameters;
 using Morph.Parameters;
-using Morph.Wpf.Common.Parameters;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Collections.Generic;
@@ -141,7 +140,7 @@ namespace Views
             itsTypifiedDate = aValue;
             if (itsTypifiedDate != null)
             {
-                if (itsTypifiedDate.Type == TypifiedDateType.Absolute)
+                if (itsTypifiedDate.Type == TypifiedDateType.Date)
                 {
                     itsSelectedDate = itsTypifiedDate.DateValue;
                 }
@@ -184,7 +183,7 @@ namespace Views
         //--------------------------------------------------------------------------
         void itsColumnPicker_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
-            if (itsTypifiedDate!.Type == TypifiedDateType.Column)
+            if (itsTypifiedDate!.Type == TypifiedDateType.FirstValue)
             {
                 itsColumn = itsColumnPicker!.SelectedValue;
                 SetTypifiedDate();
@@ -211,7 +210,7 @@ namespace Views
         {
             if (itsTypifiedDate != null)
             {
-                if (itsTypifiedDate.Type == TypifiedDateType.Absolute)
+                if (itsTypifiedDate.Type == TypifiedDateType.Date)
                 {
                     itsTypifiedDate.DateValue = itsSelectedDate;
                 }
@@ -229,7 +228,7 @@ namespace Views
         //--------------------------------------------------------------------------
         void UpdateViewState()
         {
-            if (itsTypifiedDate!.Type == TypifiedDateType.Absolute)
+            if (itsTypifiedDate!.Type == TypifiedDateType.Date)
             {
                 WpfUtil.SetVisibility(true, itsDatePicker!);
                 WpfUtil.SetVisibility(false, itsParameterPicker!, itsColumnPicker!);
@@ -245,7 +244,7 @@ namespace Views
                 itsParameterPicker!.Initialize(itsVariable);
                 itsParameterPicker!.SelectionChanged += itsParameterPicker_SelectionChanged;
             }
-            else if (itsTypifiedDate.Type == TypifiedDateType.Column)
+            else if (itsTypifiedDate.Type == TypifiedDateType.FirstValue)
             {
                 WpfUtil.SetVisibility(true, itsColumnPicker!);
                 WpfUtil.SetVisibility(false, itsDatePicker!, itsParameterPicker!);
@@ -267,7 +266,7 @@ namespace Views
         public bool ValidateInput(string? aName, Action aNameAction)
         {
             // Assumes a TypifiedDate has been loaded; calling it before that throws.
-            if (itsTypifiedDate!.Type == TypifiedDateType.Absolute)
+            if (itsTypifiedDate!.Type == TypifiedDateType.Date)
             {
                 // aName gets a default here, but only the column branch below passes aName on to
                 // validation.
@@ -295,7 +294,7 @@ namespace Views
             if (itsTypifiedDate == null)
                 return;
 
-            if (itsTypifiedDate.Type == TypifiedDateType.Absolute)
+            if (itsTypifiedDate.Type == TypifiedDateType.Date)
             {
                 itsDatePicker!.Focus();
             }
@@ -328,7 +327,7 @@ namespace Views
             itsColumns = aColumns;
             // The column list is only rebuilt while column mode is shown; otherwise it is rebuilt
             // when the mode switches to column.
-            if (itsTypifiedDate!= null && itsTypifiedDate.Type == TypifiedDateType.Column)
+            if (itsTypifiedDate!= null && itsTypifiedDate.Type == TypifiedDateType.FirstValue)
             {
                 UpdateColumns();
             }
@@ -351,7 +350,7 @@ namespace Views
                 // In column mode the current column name is passed so it can be kept among the
                 // known names.
                 SetKnownColumns(MetaDataset.GetKnownColumnNames(aMetaDataset, 
-                    TypifiedDate.Type == TypifiedDateType.Column ? TypifiedDate.Value : null));
+                    TypifiedDate.Type == TypifiedDateType.FirstValue ? TypifiedDate.Value : null));
             }
         }
 
