@@ -155,7 +155,7 @@ namespace Morph.Actions
             }
             else if (CommandType == ZendeskCommandType.DeleteTicket)
             {
-                _commandControl = new ZendeskDeleteTicketControl(CastedAction.CommandDeleteTicket);
+                _commandControl = new ZendeskEditIssueDialog(CastedAction.CommandDeleteTicket);
             }
 
 
