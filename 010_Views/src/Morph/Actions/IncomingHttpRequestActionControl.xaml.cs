@@ -18,7 +18,7 @@ internal partial class IncomingHttpRequestActionControl: ActionEditorBase
     {
         InitializeComponent();
 
-        lblServerLink.CreateServerLink(ResourceStrings.GetString(548619133), 75, 5, HorizontalAlignment.Center,
+        lblServerLink.AddRowButton(ResourceStrings.GetString(548619133), 75, 5, HorizontalAlignment.Center,
                                        btnServerLink_Click);
     }
 
