@@ -1,19 +1,19 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Views;
 using Morph.CSContracts.Util;
 using static Views.MessageService;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class FilterByTypeTransformationControl
+    internal partial class FilterByTypeActionControl
     {
-        public FilterByTypeTransformationControl()
+        public FilterByTypeActionControl()
         {
             InitializeComponent();
         }
 
-        public FilterByTypeTransformation CastedTransformation => (FilterByTypeTransformation)GetAction();
+        public FilterByTypeAction CastedTransformation => (FilterByTypeAction)Action;
 
         public override void ShowPropertiesOverride()
         {
@@ -55,8 +55,8 @@ namespace Morph.Controls.Transformations
                 propertyChanges.Add(nameof(CastedTransformation.FilterAllColumns), CastedTransformation.FilterAllColumns, FilterAllColumns);
             // When all columns are filtered the picker is hidden and its items are ignored, so the
             // saved ColumnNames is neither compared nor changed.
-            if (!FilterAllColumns && !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems(), null))
-                propertyChanges.Add(nameof(CastedTransformation.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+            if (!FilterAllColumns && !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems, null))
+                propertyChanges.Add(nameof(CastedTransformation.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
         }
 
         public override void Apply()
@@ -71,7 +71,7 @@ namespace Morph.Controls.Transformations
             // ColumnNames keeps its previous value when all columns are selected, so switching
             // back to chosen columns shows the earlier list again.
             if (!FilterAllColumns)
-                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
         }
 
         public override bool Validate()
@@ -96,18 +96,18 @@ namespace Morph.Controls.Transformations
                 // Both controls are made visible first; the branch below then hides the header
                 // again when the input is already calculated.
                 WpfUtil.SetVisibility(true, lblPrevalidation, ctlColumns);
-                if (!GetAction().IsFirstInputCalculated)
+                if (!Action.IsFirstInputCalculated)
                 {
                     WpfUtil.SetVisibility(true, lblPrevalidation);
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
                 }
                 else
                 {
                     WpfUtil.SetVisibility(false, lblPrevalidation);
-                    ctlColumns.SetLocalMode(false);
-                    ctlColumns.Load(
-                        GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = false;
+                    ctlColumns.Initialize(
+                        Action.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
                 }
             }
             else
@@ -116,7 +116,7 @@ namespace Morph.Controls.Transformations
             }
             // Showing or hiding the picker changes the editor's height, so the host is told to
             // resize.
-            GetContext().OnResize();
+            Container?.Resize();
         }
 
         private void rsFilterAllColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
