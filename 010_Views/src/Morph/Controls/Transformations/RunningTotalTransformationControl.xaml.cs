@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.Engine;
 using Views;
@@ -10,14 +10,14 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for RunningTotalTransformationControl.xaml
+    /// Interaction logic for RunningTotalTransformationControl.xaml (the editor of RunningTotalAction)
     /// </summary>
-    internal partial class RunningTotalTransformationControl : ActionEditorBase
+    internal partial class RunningTotalActionControl : ActionEditorBase
     {
         #region Constructors
 
         /// ------------------------------------------------------------------------------------
-        public RunningTotalTransformationControl()
+        public RunningTotalActionControl()
         {
             // The control only builds its visual tree here; settings are loaded later by
             // ShowPropertiesOverride.
@@ -29,9 +29,9 @@ namespace Morph.Controls.Transformations
         #region Public properties, events and methods
 
         /// ------------------------------------------------------------------------------------
-        public RunningTotalTransformation CastedTransformation
+        public RunningTotalAction CastedTransformation
         {
-            get { return (RunningTotalTransformation) GetAction(); }
+            get { return (RunningTotalAction) Action; }
         }
 
         /// ------------------------------------------------------------------------------------
@@ -39,12 +39,12 @@ namespace Morph.Controls.Transformations
         {
             // The prevalidation header is shown only while the first input has not been
             // calculated, so the user knows the column list may be incomplete.
-            WpfUtil.SetVisibility(!GetAction().IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, lblPrevalidation);
 
             NewColumnName = CastedTransformation.NewColumnName;
 
             cboTargetColumnName.Initialize(
-                GetInputValues(CastedTransformation.TargetColumnName), CastedTransformation.TargetColumnName);
+                GetKnownColumns(CastedTransformation.TargetColumnName), CastedTransformation.TargetColumnName);
 
             cboMode.Initialize(CastedTransformation.Mode);
             cboRankingType.Initialize(CastedTransformation.RankingType);
@@ -53,15 +53,15 @@ namespace Morph.Controls.Transformations
             // Without a calculated input there is no field list to offer, so the picker runs in
             // local mode and shows only the group columns already saved. Once the input is
             // calculated, the input's field names become the choices.
-            if (!GetAction().IsFirstInputCalculated)
+            if (!Action.IsFirstInputCalculated)
             {
-                ctlGroupColumns.SetLocalMode(true);
-                ctlGroupColumns.Load(null, CastedTransformation.GroupColumns, true);
+                ctlGroupColumns.LimitedMode = true;
+                ctlGroupColumns.Initialize(null, CastedTransformation.GroupColumns, true);
             }
             else
             {
-                ctlGroupColumns.SetLocalMode(false);
-                ctlGroupColumns.Load(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
+                ctlGroupColumns.LimitedMode = false;
+                ctlGroupColumns.Initialize(((ActionBase) CastedTransformation).FirstInput.Dataset.FieldNames,
                     CastedTransformation.GroupColumns, true);
             }
 
@@ -80,32 +80,32 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (NewColumnName != CastedTransformation.NewColumnName)
-                propertyChanges.Add("New Column Name", CastedTransformation.NewColumnName, NewColumnName);
+                propertyChanges.Add(nameof(RunningTotalAction.NewColumnName), CastedTransformation.NewColumnName, NewColumnName);
 
             if (TargetColumnName != CastedTransformation.TargetColumnName)
-                propertyChanges.Add("Target Column", CastedTransformation.TargetColumnName, TargetColumnName);
+                propertyChanges.Add(nameof(RunningTotalAction.TargetColumnName), CastedTransformation.TargetColumnName, TargetColumnName);
 
             if (Mode != CastedTransformation.Mode)
-                propertyChanges.Add("Mode", CastedTransformation.Mode, Mode);
+                propertyChanges.Add(nameof(RunningTotalAction.Mode), CastedTransformation.Mode, Mode);
 
-            // Ranking type only counts for Sum and RowNumber. For other modes a differing combo
+            // Ranking type only counts for Rank and RankDescending. For other modes a differing combo
             // value is not reported, which matches Apply leaving the stored ranking type alone.
-            if (Mode.IsOneOf(RunningTotalMode.Sum, RunningTotalMode.RowNumber) &&
+            if (Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending) &&
                 RankingType != CastedTransformation.RankingType)
             {
-                propertyChanges.Add("Ranking Type", CastedTransformation.RankingType, RankingType);
+                propertyChanges.Add(nameof(RunningTotalAction.RankingType), CastedTransformation.RankingType, RankingType);
             }
 
             if (ResetInsideGroups != CastedTransformation.ResetInsideGroups)
             {
-                propertyChanges.Add("Reset Inside Groups", CastedTransformation.ResetInsideGroups,
+                propertyChanges.Add(nameof(RunningTotalAction.ResetInsideGroups), CastedTransformation.ResetInsideGroups,
                     ResetInsideGroups);
             }
 
             // Compared as sets, so reordering the group columns is not reported as a change.
             if (!CollectionUtil.AreSetsEqual(CastedTransformation.GroupColumns, GroupColumns))
             {
-                propertyChanges.Add("Inside Groups Columns", CastedTransformation.GroupColumns,
+                propertyChanges.Add(nameof(RunningTotalAction.GroupColumns), CastedTransformation.GroupColumns,
                     GroupColumns);
             }
         }
@@ -117,9 +117,9 @@ namespace Morph.Controls.Transformations
             CastedTransformation.TargetColumnName = TargetColumnName;
 
             CastedTransformation.Mode = Mode;
-            // In other modes the stored ranking type is kept, so switching back to Sum or
-            // RowNumber restores it.
-            if (Mode.IsOneOf(RunningTotalMode.Sum, RunningTotalMode.RowNumber))
+            // In other modes the stored ranking type is kept, so switching back to Rank or
+            // RankDescending restores it.
+            if (Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending))
                 CastedTransformation.RankingType = RankingType;
 
             CastedTransformation.ResetInsideGroups = ResetInsideGroups;
@@ -131,20 +131,20 @@ namespace Morph.Controls.Transformations
         /// ------------------------------------------------------------------------------------
         public override bool Validate()
         {
-            if (!ValidationHelper.Validate(txtNewColumnName,
-                Locale.Current.Caption.NewColumnName, false, null))
+            if (!ValidationHelper.ValidateTextBox(txtNewColumnName,
+                RunningTotalActionStrings.SectionNewColumnName, false, null, false))
             {
                 return false;
             }
 
             // This identifier check runs only after the name has passed the non-empty check above.
-            if (!ValidationHelper.ValidateStringIsIdentifier(txtNewColumnName,
-                Locale.Current.Caption.NewColumnName))
+            if (!ValidationHelper.ValidateColumnName(txtNewColumnName,
+                RunningTotalActionStrings.SectionNewColumnName))
             {
                 return false;
             }
 
-            if (!cboTargetColumnName.ValidateSelection(Locale.Current.Caption.TargetColumnName, null))
+            if (!cboTargetColumnName.ValidateSelection(RunningTotalActionStrings.SectionTargetColumnName, null))
                 return false;
 
             // The group column picker is validated only when resetting inside groups; otherwise
@@ -164,12 +164,12 @@ namespace Morph.Controls.Transformations
         {
             WpfUtil.SetVisibility(ResetInsideGroups, tbGroupColumns, ctlGroupColumns);
 
-            WpfUtil.SetVisibility(Mode.IsOneOf(RunningTotalMode.Sum, RunningTotalMode.RowNumber),
+            WpfUtil.SetVisibility(Mode.IsOneOf(RunningTotalMode.Rank, RunningTotalMode.RankDescending),
                 grdRankingType);
 
             // Button states are refreshed on every mode or group change, since these can change
             // what is valid.
-            GetContext().UpdateButtonStates();
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         #endregion
@@ -224,7 +224,7 @@ namespace Morph.Controls.Transformations
                 if (!ResetInsideGroups)
                     return new StringCollection();
 
-                return new StringCollection(ctlGroupColumns.GetItems());
+                return new StringCollection(ctlGroupColumns.SelectedItems);
             }
         }
 
