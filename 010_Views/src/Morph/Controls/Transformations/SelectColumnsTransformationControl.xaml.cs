@@ -1,16 +1,16 @@
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Morph.Controls.Transformations
 {
   /// <summary>
-  ///   Interaction logic for SelectColumnsTransformationControl.xaml
+  ///   Interaction logic for SelectColumnsActionControl.xaml
   /// </summary>
-  internal partial class SelectColumnsTransformationControl
+  internal partial class SelectColumnsActionControl
   {
-    public SelectColumnsTransformationControl()
+    public SelectColumnsActionControl()
     {
       InitializeComponent();
     }
@@ -18,9 +18,9 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Neemt de Transformation in gecast-de vorm (geen conversietijd)
     /// </summary>
-    public SelectColumnsTransformation CastedTransformation
+    public SelectColumnsAction CastedTransformation
     {
-      get { return (SelectColumnsTransformation) GetAction(); }
+      get { return (SelectColumnsAction) Action; }
     }
 
     /// <summary>
@@ -31,19 +31,19 @@ namespace Morph.Controls.Transformations
       // When the first input has not been calculated its field names are unknown, so the picker
       // runs in local mode with only the stored names and the user may type names that need not
       // exist.
-      if (!GetAction().IsFirstInputCalculated)
+      if (!Action.IsFirstInputCalculated)
       {
         WpfUtil.SetVisibility(true, lblPrevalidation);
-        ctlColumns.SetLocalMode(true);
-        ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+        ctlColumns.LimitedMode = true;
+        ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
         tbTitle.Text = "Kies één of meer kolommen om te behouden (als ze bestaan)";
         return;
       }
       WpfUtil.SetVisibility(false, lblPrevalidation);
-      ctlColumns.SetLocalMode(false);
+      ctlColumns.LimitedMode = false;
       // With a calculated input the picker offers the input's field names and preselects the
       // stored ones.
-      ctlColumns.Load(GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+      ctlColumns.Initialize(Action.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
       tbTitle.Text = "Kies één of meer van deze kolommen om te behouden";
     }
 
@@ -52,7 +52,7 @@ namespace Morph.Controls.Transformations
     /// </summary>
     public override void SetInitialFocus()
     {
-      ctlColumns.FocusInput();
+      ctlColumns.Focus();
     }
 
     /// <summary>
@@ -63,10 +63,10 @@ namespace Morph.Controls.Transformations
     public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
     {
       // Compared as sets, so reordering the same names records no change.
-      if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems()))
+      if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
       {
         // A fresh collection is recorded so the new value does not share the picker's list.
-        propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+        propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
       }
     }
 
@@ -76,7 +76,7 @@ namespace Morph.Controls.Transformations
     public override void Apply()
     {
       // Must store the same content that GetPropertyChangesOverride recorded as the new value.
-      CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+      CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
     }
 
     /// <summary>
