@@ -1,16 +1,16 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System.Linq;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class MassReplaceTransformationControl : ActionEditorBase
+    internal partial class MassReplaceActionControl : ActionEditorBase
     {
         #region Constructor
 
-        public MassReplaceTransformationControl()
+        public MassReplaceActionControl()
         {
             InitializeComponent();
         }
@@ -22,7 +22,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// Throws an invalid cast if the editor is bound to an action of another type.
         /// </summary>
-        public MassReplaceTransformation CastedTransformation => (MassReplaceTransformation)GetAction();
+        public MassReplaceAction CastedTransformation => (MassReplaceAction)Action;
 
         #endregion
 
@@ -34,24 +34,24 @@ namespace Morph.Controls.Transformations
             {
                 // Without a calculated first input there are no field names to offer, so the
                 // picker switches to local mode and shows only the stored column names.
-                if (!GetAction().IsFirstInputCalculated)
+                if (!Action.IsFirstInputCalculated)
                 {
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
                 }
                 else
                 {
-                    ctlColumns.SetLocalMode(false);
-                    ctlColumns.Load(GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = false;
+                    ctlColumns.Initialize(Action.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
                 }
             }
 
             // The prevalidation label shows only when columns are picked by hand and the input is
             // not yet calculated, matching the local-mode branch above.
-            WpfUtil.SetVisibility(!ReplaceInAllColumns && !GetAction().IsFirstInputCalculated, lblPrevalidation);
+            WpfUtil.SetVisibility(!ReplaceInAllColumns && !Action.IsFirstInputCalculated, lblPrevalidation);
             WpfUtil.SetVisibility(!ReplaceInAllColumns, ctlColumns);
 
-            GetContext().UpdateLayout();
+            Container?.Resize();
         }
         #endregion
 
@@ -78,36 +78,36 @@ namespace Morph.Controls.Transformations
         {
             if (SearchValue != CastedTransformation.SearchValue)
             {
-                propertyChanges.Add(Texts.SearchValue, CastedTransformation.SearchValue, SearchValue);
+                propertyChanges.Add(nameof(MassReplaceAction.SearchValue), CastedTransformation.SearchValue, SearchValue);
             }
 
             if (AllowPartialMatch != CastedTransformation.AllowPartialMatch)
             {
-                propertyChanges.Add(Texts.AllowPartialMatch, CastedTransformation.AllowPartialMatch, AllowPartialMatch);
+                propertyChanges.Add(nameof(MassReplaceAction.AllowPartialMatch), CastedTransformation.AllowPartialMatch, AllowPartialMatch);
             }
 
             if (ReplaceValue != CastedTransformation.ReplaceValue)
             {
-                propertyChanges.Add(Texts.ReplaceValue, CastedTransformation.ReplaceValue, ReplaceValue);
+                propertyChanges.Add(nameof(MassReplaceAction.ReplaceValue), CastedTransformation.ReplaceValue, ReplaceValue);
             }
 
             if (ReplaceMatchingPart != CastedTransformation.ReplaceMatchingPart)
             {
-                propertyChanges.Add(Texts.ReplacePartialMatch, CastedTransformation.ReplaceMatchingPart, ReplaceMatchingPart);
+                propertyChanges.Add(nameof(MassReplaceAction.ReplaceMatchingPart), CastedTransformation.ReplaceMatchingPart, ReplaceMatchingPart);
             }
 
             if (ReplaceInAllColumns != CastedTransformation.ReplaceInAllColumns)
             {
-                propertyChanges.Add(Texts.ReplaceInAllColumns, CastedTransformation.ReplaceInAllColumns, ReplaceInAllColumns);
+                propertyChanges.Add(nameof(MassReplaceAction.ReplaceInAllColumns), CastedTransformation.ReplaceInAllColumns, ReplaceInAllColumns);
             }
 
             // The picker list is compared in order, so a reordering of the same columns also
             // counts as a change.
-            if (!CastedTransformation.ColumnNames.SequenceEqual(ctlColumns.GetItems()))
+            if (!CastedTransformation.ColumnNames.SequenceEqual(ctlColumns.SelectedItems))
             {
                 // A new collection is stored so the recorded value does not share the picker's
                 // list.
-                propertyChanges.Add(Texts.Columns, CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+                propertyChanges.Add(nameof(MassReplaceAction.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
             }
         }
 
@@ -120,12 +120,12 @@ namespace Morph.Controls.Transformations
             CastedTransformation.ReplaceInAllColumns = ReplaceInAllColumns;
             // Column names are saved even in all-columns mode, so a picked list survives switching
             // back and forth.
-            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
         }
 
         public override bool Validate()
         {
-            if (!ValidationHelper.ValidateNotEmpty(txtSearchValue, Texts.SearchValue, true, null))
+            if (!ValidationHelper.ValidateTextBox(txtSearchValue, nameof(MassReplaceAction.SearchValue), true, null, false))
                 return false;
 
             // Column selection is checked only when replacing in picked columns; the all-columns
