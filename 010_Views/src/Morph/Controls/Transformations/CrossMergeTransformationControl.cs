@@ -1,25 +1,26 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using System.Windows.Controls;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-  internal partial class CrossMergeTransformationControl : ActionEditorBase
+  internal partial class CrossMergeActionControl : ActionEditorBase
   {
-    public CrossMergeTransformationControl()
+    public CrossMergeActionControl()
     {
       this.InitializeComponent();
     }
 
-    public CrossMergeTransformation CastedTransformation
+    public CrossMergeAction CastedTransformation
     {
       get
       {
-        return (CrossMergeTransformation) this.GetAction();
+        return (CrossMergeAction) this.Action;
       }
     }
 
@@ -28,12 +29,12 @@ namespace Morph.Controls.Transformations
       // Both handlers are detached while the controls are filled from the saved action, so loading
       // the table list and the radio selection does not run ShowColumns several times against a
       // half-loaded state; they are attached again just before the one explicit ShowColumns call.
-      this.cboSecondTable.SelectionChanged -= new EventHandler(this.cboSecondTable_SelectionChanged);
+      this.cboSecondTable.SelectedItemChanged -= new SelectionChangedEventHandler(this.cboSecondTable_SelectionChanged);
       this.rsMergeAllColumns.SelectionChanged -= new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
       this.lblPrevalidation1.Text = (string) null;
       // The warning shows only when the project has a single table and no second table name is
       // saved yet, meaning no other table is available to merge in.
-      if (this.GetProject().Tables.Count == 1 && string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName))
+      if (this.GetModule().Tables.Count == 1 && string.IsNullOrEmpty(((ActionBase) this.CastedTransformation).SecondTableName))
         this.lblPrevalidation1.Text = ResourceStrings.Lookup(1419644155);
       WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblPrevalidation1.Text), (UIElement) this.lblPrevalidation1);
       ActionBase castedTransformation1 = (ActionBase) this.CastedTransformation;
@@ -42,18 +43,18 @@ namespace Morph.Controls.Transformations
       // so the chooser starts a new table entry under that name instead of selecting an existing
       // one.
       if (!string.IsNullOrEmpty(secondTableName1) && (object) castedTransformation1.SecondTable == null)
-        this.cboSecondTable.BeginNewTable(this.GetProject().Tables, secondTableName1, castedTransformation1.Table, true, (Table) null);
+        this.cboSecondTable.LoadTables(this.GetModule().Tables, secondTableName1, castedTransformation1.Table, true, (Table) null);
       else
-        this.cboSecondTable.LoadTables(this.GetProject().Tables, castedTransformation1.SecondTable, castedTransformation1.Table, (Table) null);
+        this.cboSecondTable.LoadTables(this.GetModule().Tables, castedTransformation1.SecondTable, castedTransformation1.Table, (Table) null);
       this.MergeAllColumns = this.CastedTransformation.MergeAllColumns;
-      this.cboSecondTable.SelectionChanged += new EventHandler(this.cboSecondTable_SelectionChanged);
+      this.cboSecondTable.SelectedItemChanged += new SelectionChangedEventHandler(this.cboSecondTable_SelectionChanged);
       this.rsMergeAllColumns.SelectionChanged += new SelectionChangedHandler(this.rsMergeAllColumns_SelectionChanged);
       this.ShowColumns();
     }
 
     public override void SetInitialFocus()
     {
-      this.cboSecondTable.FocusInput();
+      this.cboSecondTable.FocusDropDown();
     }
 
     public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -74,8 +75,8 @@ namespace Morph.Controls.Transformations
       // the stored list untouched, so it survives a switch back to chosen columns.
       if (this.MergeAllColumns)
         return;
-      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.Columns, (IEnumerable<string>) this.ctlColumns.GetItems(), (IEqualityComparer<string>) null))
-        propertyChanges.Add(ResourceStrings.Lookup(1419661507), (object) this.CastedTransformation.Columns, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems()));
+      if (!CollectionUtil.AreSetsEqual<string>((IEnumerable<string>) this.CastedTransformation.Columns, (IEnumerable<string>) this.ctlColumns.SelectedItems, (IEqualityComparer<string>) null))
+        propertyChanges.Add(ResourceStrings.Lookup(1419661507), (object) this.CastedTransformation.Columns, (object) new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems));
     }
 
     public override void Apply()
@@ -83,17 +84,17 @@ namespace Morph.Controls.Transformations
       ((ActionBase) this.CastedTransformation).SecondTable = this.SecondTable;
       this.CastedTransformation.MergeAllColumns = this.MergeAllColumns;
       if (!this.MergeAllColumns)
-        this.CastedTransformation.Columns = new StringCollection((IEnumerable<string>) this.ctlColumns.GetItems());
+        this.CastedTransformation.Columns = new StringCollection((IEnumerable<string>) this.ctlColumns.SelectedItems);
     }
 
     public override bool Validate()
     {
-      if (!this.cboSecondTable.ValidateSelection(ResourceStrings.Lookup(1419644281), null))
+      if (!this.cboSecondTable.EnsureSelected(ResourceStrings.Lookup(1419644281), null))
         return false;
       Table secondTable = this.SecondTable;
       // Schema compatibility is checked only once a table is selected; an empty selection has
       // already been judged by ValidateSelection above.
-      if ((object) secondTable != null && !ValidationHelper.ValidateSchemaCompatibility(this.GetAction(), secondTable, this.cboSecondTable, ResourceStrings.Lookup(1419644174)))
+      if ((object) secondTable != null && !ValidationHelper.ValidateTableDependency(this.Action, secondTable, this.cboSecondTable, ResourceStrings.Lookup(1419644174)))
         return false;
       return this.MergeAllColumns || this.ctlColumns.Validate();
     }
@@ -129,20 +130,20 @@ namespace Morph.Controls.Transformations
           // editing.
           if ((object) this.SecondTable != null && MetaDataset.IsCalculated((MetaDataset) this.SecondTable.Output))
           {
-            this.ctlColumns.SetLocalMode(false);
-            this.ctlColumns.Load(((MetaDataset) this.SecondTable.Output).Dataset.FieldNames, this.CastedTransformation.Columns, true);
+            this.ctlColumns.LimitedMode = false;
+            this.ctlColumns.Initialize(((MetaDataset) this.SecondTable.Output).Dataset.FieldNames, this.CastedTransformation.Columns, true);
           }
           else
           {
-            this.ctlColumns.SetLocalMode(true);
-            this.ctlColumns.Load(null, this.CastedTransformation.Columns, true);
+            this.ctlColumns.LimitedMode = true;
+            this.ctlColumns.Initialize(null, this.CastedTransformation.Columns, true);
           }
         }
       }
-      this.GetContext().RefreshLayout();
+      this.Container?.Resize();
     }
 
-    private void cboSecondTable_SelectionChanged(object sender, EventArgs e)
+    private void cboSecondTable_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       this.ShowColumns();
     }
