@@ -1,36 +1,36 @@
 using System;
 
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Views;
 using Morph.CSContracts.Util;
 using static Views.MessageService;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class FillRightTransformationControl
+    internal partial class FillRightActionControl
     {
-        public FillRightTransformationControl()
+        public FillRightActionControl()
         {
             InitializeComponent();
         }
 
-        public FillRightTransformation CastedTransformation => (FillRightTransformation)GetAction();
+        public FillRightAction CastedTransformation => (FillRightAction)Action;
 
         public override void ShowPropertiesOverride()
         {
-            if (!GetAction().IsFirstInputCalculated)
+            if (!Action.IsFirstInputCalculated)
             {
                 WpfUtil.SetVisibility(true, lblPrevalidation);
-                ctlIgnoreColumns.SetLocalMode(true);
-                ctlIgnoreColumns.Load(null, CastedTransformation.IgnoreColumnNames, true);
+                ctlIgnoreColumns.LimitedMode = true;
+                ctlIgnoreColumns.Initialize(null, CastedTransformation.IgnoreColumnNames, true);
             }
             else
             {
                 WpfUtil.SetVisibility(false, lblPrevalidation);
-                ctlIgnoreColumns.SetLocalMode(false);
-                ctlIgnoreColumns.Load(
-                    GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.IgnoreColumnNames, true);
+                ctlIgnoreColumns.LimitedMode = false;
+                ctlIgnoreColumns.Initialize(
+                    Action.FirstInput.Dataset.FieldNames, CastedTransformation.IgnoreColumnNames, true);
             }
             // A clone is edited, so changes in the editor stay off the transformation until Apply,
             // and the comparison in GetPropertyChangesOverride can still see the saved value.
@@ -39,7 +39,7 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            numRowNumber.FocusInput();
+            numRowNumber.FocusEditor();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -52,10 +52,10 @@ namespace Morph.Controls.Transformations
                     CastedTransformation.RowNumber, RowNumber);
             }
             // Ignored columns are compared as sets, so order alone does not count as a change.
-            if (!CollectionUtil.AreSetsEqual(CastedTransformation.IgnoreColumnNames, ctlIgnoreColumns.GetItems(), null))
+            if (!CollectionUtil.AreSetsEqual(CastedTransformation.IgnoreColumnNames, ctlIgnoreColumns.SelectedItems, null))
             {
                 propertyChanges.Add(nameof(CastedTransformation.IgnoreColumnNames),
-                    CastedTransformation.IgnoreColumnNames, new StringCollection(ctlIgnoreColumns.GetItems()));
+                    CastedTransformation.IgnoreColumnNames, new StringCollection(ctlIgnoreColumns.SelectedItems));
             }
         }
 
@@ -64,13 +64,13 @@ namespace Morph.Controls.Transformations
             // The editor's number is assigned as is; the next ShowPropertiesOverride clones it
             // again before editing.
             CastedTransformation.RowNumber = RowNumber;
-            CastedTransformation.IgnoreColumnNames = new StringCollection(ctlIgnoreColumns.GetItems());
+            CastedTransformation.IgnoreColumnNames = new StringCollection(ctlIgnoreColumns.SelectedItems);
         }
 
         public override bool Validate()
         {
             // ReSharper disable once SimplifyConditionalTernaryExpression
-            return numRowNumber.BindAction("Row number", null) ? true : false;
+            return numRowNumber.Validate("Row number", null) ? true : false;
         }
 
         private TypifiedNumber RowNumber
