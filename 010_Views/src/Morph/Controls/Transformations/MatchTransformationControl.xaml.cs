@@ -1,39 +1,39 @@
 using System;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Morph.Controls.Transformations {
-    internal partial class MatchTransformationControl {
-        public MatchTransformationControl() {
+    internal partial class MatchActionControl {
+        public MatchActionControl() {
             InitializeComponent();
             // Offers distances 0 through 9.
-            cboEditDistance.ItemsSource = CollectionUtil.IntList(firstValue: 0, count: 10, step: 1);
+            cboEditDistance.ItemsSource = CollectionUtil.IntList(0, 9, 1);
         }
 
-        public MatchTransformation CastedTransformation => (MatchTransformation)GetAction();
+        public MatchAction CastedTransformation => (MatchAction)Action;
 
         public override void ShowPropertiesOverride() {
             // Reset first, because both messages below are built onto this value.
-            lblPrevalidation1.StaticTextMessage = null;
-            if (GetProject().Tables.Count == 1 && string.IsNullOrEmpty(CastedTransformation.LookupTableName)) {
-                lblPrevalidation1.StaticTextMessage = Cxs.LookupTableIsNotSetWhereExactlyOneAreAvailableForLookup;
+            lblPrevalidation1.Text = null;
+            if (GetModule().Tables.Count == 1 && string.IsNullOrEmpty(CastedTransformation.LookupTableName)) {
+                lblPrevalidation1.Text = Cxs.LookupTableIsNotSetWhereExactlyOneAreAvailableForLookup;
             }
             if (!CastedTransformation.IsFirstInputCalculated) {
                 // Appends to the lookup-table message if there is one. When the first message is
                 // null, concatenation yields just this text.
-                lblPrevalidation1.StaticTextMessage += Cxs.PreviousBlockHasNotBeenRunYet(GetAction().DisplayName);
+                lblPrevalidation1.Text += Cxs.PreviousBlockHasNotBeenRunYet(Action.DisplayName);
             }
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation1.StaticTextMessage), lblPrevalidation1);
-            cboColumnName.Initialize(GetInputValues(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation1.Text), lblPrevalidation1);
+            cboColumnName.Initialize(GetKnownColumns(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
             // A table name is saved but no table object resolves to it. The name is kept and
             // offered, so the reference isn't silently dropped.
             if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null) {
-                cboLookupTable.BeginNewTable(GetProject().Tables, CastedTransformation.LookupTableName, CastedTransformation.Table, false);  // false = CastedTransformation.Table is currently not in the project's tables but this could change when transformation editor is open (e.g. preview was invoked). Earlier tables may have been changed...
+                cboLookupTable.LoadTables(GetModule().Tables, CastedTransformation.LookupTableName, CastedTransformation.Table, false, null);  // false = CastedTransformation.Table is currently not in the project's tables but this could change when transformation editor is open (e.g. preview was invoked). Earlier tables may have been changed...
             }
             else {
-                cboLookupTable.LoadTables(GetProject().Tables, CastedTransformation.LookupTable, CastedTransformation.Table);
+                cboLookupTable.LoadTables(GetModule().Tables, CastedTransformation.LookupTable, CastedTransformation.Table, null);
             }
             ShowLookupColumns();
             cboMatchMode.Initialize(CastedTransformation.MatchMode);
@@ -44,7 +44,7 @@ namespace Morph.Controls.Transformations {
             // or Empty and would wipe a value loaded earlier.
             NoMatchOption = CastedTransformation.NoMatchOption;
             if (CastedTransformation.IsFirstInputCalculated) {
-                ctlDefaultValue.SetSuggestions(CastedTransformation.FirstInput.Dataset.FieldNames);
+                ctlDefaultValue.ColumnNames = CastedTransformation.FirstInput.Dataset.FieldNames;
             }
             // Cloned so that edits in the editor don't change the transformation's own expression
             // before Apply. Without the copy, the Equals check in GetPropertyChangesOverride would
@@ -58,36 +58,36 @@ namespace Morph.Controls.Transformations {
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges) {
             if (ColumnName != CastedTransformation.ColumnName) {
-                propertyChanges.Append(Cxs.ColumnName, CastedTransformation.ColumnName, ColumnName);
+                propertyChanges.Append(nameof(MatchAction.ColumnName), CastedTransformation.ColumnName, ColumnName);
             }
             if (LookupTable != CastedTransformation.LookupTable) {
-                propertyChanges.Append(Cxs.LookupTable, CastedTransformation.LookupTable, LookupTable);
+                propertyChanges.Append(nameof(MatchAction.LookupTable), CastedTransformation.LookupTable, LookupTable);
                 // The name is recorded only for a real table. Clearing the selection reports the
                 // table change but leaves the saved name out of the change list.
                 if (LookupTable != null) {
-                    propertyChanges.Append(Cxs.LookupTableName, CastedTransformation.LookupTableName, LookupTable.Name);
+                    propertyChanges.Append(nameof(MatchAction.LookupTableName), CastedTransformation.LookupTableName, LookupTable.Name);
                 }
             }
             if (LookupColumnName != CastedTransformation.LookupColumnName) {
-                propertyChanges.Append(Cxs.LookupColumnName, CastedTransformation.LookupColumnName, LookupColumnName);
+                propertyChanges.Append(nameof(MatchAction.LookupColumnName), CastedTransformation.LookupColumnName, LookupColumnName);
             }
             if (MatchMode != CastedTransformation.MatchMode) {
-                propertyChanges.Append(Cxs.MatchMode, CastedTransformation.MatchMode, MatchMode);
+                propertyChanges.Append(nameof(MatchAction.MatchMode), CastedTransformation.MatchMode, MatchMode);
             }
             if (CaseSensitive != CastedTransformation.CaseSensitive) {
-                propertyChanges.Append(Cxs.CaseSensitive, CastedTransformation.CaseSensitive, CaseSensitive);
+                propertyChanges.Append(nameof(MatchAction.CaseSensitive), CastedTransformation.CaseSensitive, CaseSensitive);
             }
             if (NoMatchOption != CastedTransformation.NoMatchOption) {
-                propertyChanges.Append(Cxs.NoMatchOption, CastedTransformation.NoMatchOption, NoMatchOption);
+                propertyChanges.Append(nameof(MatchAction.NoMatchOption), CastedTransformation.NoMatchOption, NoMatchOption);
             }
             if (!DefaultValue.Equals(CastedTransformation.DefaultValue)) {
-                propertyChanges.Append(Cxs.DefaultValue, CastedTransformation.DefaultValue, DefaultValue);
+                propertyChanges.Append(nameof(MatchAction.DefaultValue), CastedTransformation.DefaultValue, DefaultValue);
             }
             // The edit distance only counts as a change in the edit-distance mode. In other modes
             // the stored distance is left as it was, so switching modes back and forth doesn't
             // report or lose it.
-            if (MatchMode == MatchMode.ContainsEditDistance && EditDistance != CastedTransformation.EditDistance) {
-                propertyChanges.Append(Cxs.EditDistance, CastedTransformation.EditDistance, EditDistance);
+            if (MatchMode == MatchMode.Fuzzy && EditDistance != CastedTransformation.EditDistance) {
+                propertyChanges.Append(nameof(MatchAction.EditDistance), CastedTransformation.EditDistance, EditDistance);
             }
         }
 
@@ -101,7 +101,7 @@ namespace Morph.Controls.Transformations {
             CastedTransformation.DefaultValue = DefaultValue;
             // Only the edit-distance mode writes the distance. Any other mode keeps the previously
             // saved value on the transformation.
-            if (MatchMode == MatchMode.ContainsEditDistance) {
+            if (MatchMode == MatchMode.Fuzzy) {
                 CastedTransformation.EditDistance = EditDistance;
             }
         }
@@ -109,26 +109,26 @@ namespace Morph.Controls.Transformations {
         public override bool Validate() {
             // Checks run in field order and stop at the first failure, so only one problem is
             // reported at a time.
-            if (!cboColumnName.ValidateSelection(Cxs.Column)) {
+            if (!cboColumnName.ValidateSelection(Cxs.Column, null)) {
                 return false;
             }
-            if (!cboLookupTable.ValidateTableReference(Cxs.LookupTable)) {
+            if (!cboLookupTable.EnsureSelected(Cxs.LookupTable, null)) {
                 return false;
             }
-            if (!cboLookupColumnName.ValidateSelection(Cxs.LookupColumn)) {
+            if (!cboLookupColumnName.ValidateSelection(Cxs.LookupColumn, null)) {
                 return false;
             }
             // The compile check of earlier blocks needs a chosen table. A missing table was
             // already handled by the reference check above.
             if (LookupTable != null) {
-                if (!ValidationHelper.PreviousFlowBlocksAreCompilingOk(GetAction(), LookupTable, cboLookupTable, Cxs.MatchTransformation)) {
+                if (!ValidationHelper.ValidateTableDependency(Action, LookupTable, cboLookupTable, Cxs.MatchTransformation)) {
                     return false;
                 }
             }
             // The default expression matters only when it will be used. For the other options it
             // was emptied and is not checked.
             if (NoMatchOption == NoMatchOption.UseDefault) {
-                if (!ctlDefaultValue.IsValidExpression(Cxs.DefaultValue)) {
+                if (!ctlDefaultValue.ValidateRequired(Cxs.DefaultValue)) {
                     return false;
                 }
             }
@@ -137,16 +137,16 @@ namespace Morph.Controls.Transformations {
 
         private void ShowLookupColumns() {
             WpfUtil.SetVisibility(LookupTable != null || !string.IsNullOrEmpty(CastedTransformation.LookupTableName), tbLookupColumnName, cboLookupColumnName);
-            lblPrevalidation2.StaticTextMessage = null;
+            lblPrevalidation2.Text = null;
             // A saved name with no resolved table and the first entry still selected means the
             // user has not yet picked a replacement.
-            if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null && cboLookupTable.SelectedIndex==0) {
-                lblPrevalidation2.StaticTextMessage = Cxs.LookupTableMustBeSelected;
+            if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null && cboLookupTable.GetSelectedIndex()==0) {
+                lblPrevalidation2.Text = Cxs.LookupTableMustBeSelected;
             }
             else if (LookupTable != null && !LookupTable.Output.IsCalculated()) {
-                lblPrevalidation2.StaticTextMessage = Cxs.LookupTableIsNotCalculatedYet;
+                lblPrevalidation2.Text = Cxs.LookupTableIsNotCalculatedYet;
             }
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation2.StaticTextMessage), lblPrevalidation2);
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblPrevalidation2.Text), lblPrevalidation2);
             if (LookupTable != null && LookupTable.Output.IsCalculated()) {
                 cboLookupColumnName.Initialize(LookupTable.Output.Dataset.FieldNames, CastedTransformation.LookupColumnName);
             }
@@ -156,7 +156,7 @@ namespace Morph.Controls.Transformations {
                 cboLookupColumnName.Initialize(new[] {CastedTransformation.LookupColumnName}, CastedTransformation.LookupColumnName);
             }
             // Shown or hidden rows change the needed height, so the window is regrown.
-            GetContext().GrowWindowInUserNormalizingFontSizes();
+            Container?.Resize();
         }
 
         public string ColumnName => cboColumnName.SelectedValue;
@@ -183,7 +183,7 @@ namespace Morph.Controls.Transformations {
                     return NoMatchOption.KeepOriginal;
                 }
                 else if (rbValueNotFoundMakeEmpty.IsChecked.Value) {
-                    return NoMatchOption.Empty;
+                    return NoMatchOption.MakeEmpty;
                 }
                 else {
                     return NoMatchOption.UseDefault;
@@ -193,7 +193,7 @@ namespace Morph.Controls.Transformations {
                 // All three are assigned so that exactly one button ends up checked for any
                 // defined value.
                 rbValueNotFoundKeepOriginal.IsChecked = value == NoMatchOption.KeepOriginal;
-                rbValueNotFoundMakeEmpty.IsChecked = value == NoMatchOption.Empty;
+                rbValueNotFoundMakeEmpty.IsChecked = value == NoMatchOption.MakeEmpty;
                 rbValueNotFoundUseDefault.IsChecked = value == NoMatchOption.UseDefault;
             }
         }
@@ -222,8 +222,8 @@ namespace Morph.Controls.Transformations {
         }
 
         private void cboMatchMode_SelectionChanged(object sender, SelectionChangedEventArgs e) {
-            WpfUtil.SetVisibility(MatchMode == MatchMode.ContainsEditDistance, pnlEditDistance);
-            GetContext().GrowWindowInUserNormalizingFontSizes();                 // Avoid buggy scrollbar appearing when edtDistance is displayed
+            WpfUtil.SetVisibility(MatchMode == MatchMode.Fuzzy, pnlEditDistance);
+            Container?.Resize();                 // Avoid buggy scrollbar appearing when edtDistance is displayed
         }
     }
 }
