@@ -8,14 +8,14 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// DeleteDbRowsTransformationControl.xaml の相互作用ロジック
+    /// DeleteDbRowsActionControl.xaml の相互作用ロジック
     /// </summary>
-    internal partial class DeleteDbRowsTransformationControl : ActionEditorBase
+    internal partial class DeleteDbRowsActionControl : ActionEditorBase
     {
         private Query _query;
         private bool _isEdited;
 
-        public DeleteDbRowsTransformationControl()
+        public DeleteDbRowsActionControl()
         {
             InitializeComponent();
         }
@@ -23,7 +23,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// 対象の変換を取得する
         /// </summary>
-        public Morph.CSContracts.Transformations.DeleteDbRowsTransformation CastedTransformation { get { return (Morph.CSContracts.Transformations.DeleteDbRowsTransformation)this.GetAction(); } }
+        public Morph.CSContracts.Actions.DeleteDbRowsAction CastedTransformation { get { return (Morph.CSContracts.Actions.DeleteDbRowsAction)this.Action; } }
 
         /// <summary>
         /// 画面表示項目を設定する
@@ -60,11 +60,11 @@ namespace Morph.Controls.Transformations
 
         /// <summary>
         /// These are left empty because the query changes only through the dialog, and EditQuery
-        /// raises OnChildChanged itself.
+        /// raises RaisePropertyChanged itself.
         /// </summary>
-        protected override void SubscribePropertyChangedHandlers() { }
+        protected override void SubscribePropertyChanged() { }
 
-        protected override void UnsubscribePropertyChangedHandlers() { }
+        protected override void UnsubscribePropertyChanged() { }
 
         /// <summary>
         /// フォーカスを設定する
@@ -89,7 +89,7 @@ namespace Morph.Controls.Transformations
         {
             // A plain query is rejected first. A delete must also have conditions, so a query
             // without conditions, which could remove every row, is reported as an error.
-            if (this._query.QueryType == SqlQueryType.Normal)
+            if (this._query.QueryType == SqlQueryType.CustomSql)
                 this.lblMessage.Text = Res.Get(StringRes.ErrorNormalQuery);
             else if (!this._query.IsConditionDefined)
                 this.lblMessage.Text = Res.Get(StringRes.ErrorDeleteDbRowsQueryRequireConditions);
@@ -97,7 +97,7 @@ namespace Morph.Controls.Transformations
                 this.lblMessage.Text = string.Empty;
             
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblMessage.Text), this.lblMessage);
-            this.GetContext().Notify();
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         /// <summary>
@@ -108,11 +108,11 @@ namespace Morph.Controls.Transformations
             // The dialog takes the field by ref and may change it even when cancelled, so a copy
             // is kept and put back on cancel.
             var bqQuery = this._query.Clone();
-            if (QueryEditorWindow.EditQueryDialog(ref this._query, null))
+            if (Morph.Queries.QueryWindow.ShowQueryDialog(ref this._query, null))
             {
                 this._isEdited = true;
                 ValidateQuery();
-                this.OnChildChanged(EventArgs.Empty);
+                this.RaisePropertyChanged(EventArgs.Empty);
             }
             else
             {
