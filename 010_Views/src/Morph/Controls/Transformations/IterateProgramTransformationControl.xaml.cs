@@ -3,24 +3,24 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class IterateProgramTransformationControl : Views.ActionEditorBase
+    internal partial class IterateProgramActionControl : Views.ActionEditorBase
     {
-        public IterateProgramTransformationControl()
+        public IterateProgramActionControl()
         {
             this.InitializeComponent();
         }
 
 
-        public IterateProgramTransformation CastedTransformation
+        public IterateProgramAction CastedTransformation
         {
             get
             {
-                return (IterateProgramTransformation)this.GetAction();
+                return (IterateProgramAction)this.Action;
             }
         }
 
@@ -32,10 +32,10 @@ namespace Morph.Controls.Transformations
 
             this.Arguments = this.CastedTransformation.Arguments;
             this.HaltIfExitCodeIsNotZero = this.CastedTransformation.HaltIfExitCodeIsNotZero;
-            if (this.GetAction().IsFirstInputCalculated)
+            if (this.Action.IsFirstInputCalculated)
             {
-                this.ctlArguments.SetFieldNames(this.GetAction().FirstInput.Dataset.FieldNames);
-                this.ctlWorkingDirectory.SetSuggestions(this.GetAction().FirstInput.Dataset.FieldNames);
+                this.ctlArguments.SetVariableNames(this.Action.FirstInput.Dataset.FieldNames);
+                this.ctlWorkingDirectory.ColumnNames = this.Action.FirstInput.Dataset.FieldNames;
             }
         }
         
@@ -81,7 +81,7 @@ namespace Morph.Controls.Transformations
 
         public override bool Validate()
         {
-            if (!this.ctlProgramPath.Validate())
+            if (!this.ctlProgramPath.Validate(null))
             {
                 return false;
             }
@@ -107,7 +107,7 @@ namespace Morph.Controls.Transformations
         {
             get
             {
-                return this.ctlWorkingDirectory.TypifiedExpression;
+                return this.ctlWorkingDirectory.GetTypifiedExpression();
             }
             set
             {
