@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Views {
@@ -14,7 +14,7 @@ namespace Views {
         /// <summary>
         ///     text encoding options
         /// </summary>
-        private Morph.CSContracts.Transformations.TextEncoding encoding;
+        private Morph.CSContracts.Actions.TextEncoding encoding;
 
         /// <summary>
         ///     event handler for when the selected encoding changes
@@ -44,7 +44,7 @@ namespace Views {
             // The code page button is only meaningful for the code page type, so it stays hidden
             // for every other type.
             WpfUtil.SetVisibility(
-                this.encoding.EncodingType == TextEncodingType.CodePage,
+                this.encoding.EncodingType == TextEncodingType.ANSI,
                 this.codePageButton);
         }
 
@@ -63,7 +63,7 @@ namespace Views {
             // inside RefreshSelector after that check passes.
             this.encoding.EncodingType = this.GetSelectedEncodingType();
             WpfUtil.SetVisibility(
-                this.encoding.EncodingType == TextEncodingType.CodePage,
+                this.encoding.EncodingType == TextEncodingType.ANSI,
                 this.codePageButton);
             // Every type change is reported, including a switch to code page before any code page
             // has been picked.
@@ -79,7 +79,7 @@ namespace Views {
             // The current code page is passed by reference so the picker can start from it; a null
             // value means none has been chosen yet.
             int? codePage = this.encoding.CodePage;
-            if(CodePageDialog.TrySelectCodePage(ref codePage)) {
+            if(Morph.CodePageDialog.ShowCodePageDialog(ref codePage, Window.GetWindow(this))) {
                 // The encoding and the host only change when the picker reports success; a
                 // cancelled picker leaves everything untouched.
                 this.encoding.CodePage = codePage;
@@ -105,13 +105,13 @@ namespace Views {
         ///     Gets the encoding
         /// </summary>
         /// <returns>The edited encoding</returns>
-        public Morph.CSContracts.Transformations.TextEncoding GetEncoding() { return this.encoding; }
+        public Morph.CSContracts.Actions.TextEncoding GetEncoding() { return this.encoding; }
 
         /// <summary>
         ///     Initializes the encoding
         /// </summary>
         /// <param name="value">The encoding to edit</param>
-        public void SetEncoding(Morph.CSContracts.Transformations.TextEncoding value) {
+        public void SetEncoding(Morph.CSContracts.Actions.TextEncoding value) {
             // The panel edits the given object in place, so the caller sees later changes through
             // its own reference as well as through GetEncoding.
             this.encoding = value;

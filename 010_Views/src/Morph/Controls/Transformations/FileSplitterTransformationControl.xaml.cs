@@ -1,10 +1,8 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers;
 using Morph.DataDrivers.FileSplitter;
-using Morph.WPF.Controls;
-using Morph.WPF.Controls.Transformations;
 using System;
 using System.Collections.Generic;
 using System.Windows;
@@ -14,11 +12,11 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for FileSplitterTransformationControl.xaml
+    /// Interaction logic for FileSplitterActionControl.xaml
     /// </summary>
-    internal partial class FileSplitterTransformationControl : ActionEditorBase
+    internal partial class FileSplitterActionControl : ActionEditorBase
     {
-        public FileSplitterTransformationControl()
+        public FileSplitterActionControl()
         {
             InitializeComponent();
 
@@ -27,12 +25,12 @@ namespace Morph.Controls.Transformations
 
         private void control_Loaded(object sender, EventArgs e)
         {
-            this.ctlFileName.ShowOpenButton(UiStrings.FileExplorer, this.GetProject(), null);
+            this.ctlFileName.ShowOpenButton(UiStrings.FileExplorer, this.GetProject(), this.GetModule(), this.GetFirstInput(), null);
         }
 
         private string _prevFullPath = string.Empty;
 
-        public Morph.CSContracts.Transformations.FileSplitterTransformation CastedTransformation => (Morph.CSContracts.Transformations.FileSplitterTransformation)(this.GetAction());
+        public Morph.CSContracts.Actions.FileSplitterAction CastedTransformation => (Morph.CSContracts.Actions.FileSplitterAction)(this.Action);
 
         /// <summary>
         /// Values are cloned so that edits in the controls never touch the transformation until
@@ -58,10 +56,10 @@ namespace Morph.Controls.Transformations
 
             // The separator listener is detached for the same reason. The allowed types are set
             // before the stored separator, so that the stored value is shown among them.
-            ctlSeparator.RemoveChangedListener(ctlSeparator_PropertyChanged);
+            ctlSeparator.ValueChanged -= ctlSeparator_PropertyChanged;
             this.ctlSeparator.SetSeparatorTypes(new TextSeparatorType[] { TextSeparatorType.Comma });
             this.Separator = CastedTransformation.Separator.Clone();
-            ctlSeparator.AddChangedListener(ctlSeparator_PropertyChanged);
+            ctlSeparator.ValueChanged += ctlSeparator_PropertyChanged;
 
             // Columns are loaded once at the end, after every input they depend on is in place.
             this.ShowColumns();
@@ -92,7 +90,7 @@ namespace Morph.Controls.Transformations
             // Column name and separator are reported only in column-value mode, and chunk size
             // only in row-count mode. Apply writes back the same subsets, so a hidden field's
             // edits are neither reported nor saved.
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByColumnValue)
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByColumnValue)
             {
                 if (ColumnName != this.CastedTransformation.ColumnName)
                 {
@@ -103,7 +101,7 @@ namespace Morph.Controls.Transformations
                     propertyChanges.Add("Separator", CastedTransformation.Separator, this.Separator);
                 }
             }
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByRowCount)
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByRowCount)
             {
                 if (!this.ChunkSize.Equals(this.CastedTransformation.ChunkSize))
                 {
@@ -121,11 +119,11 @@ namespace Morph.Controls.Transformations
             CastedTransformation.Mode = Mode;
             // In the mode that is not selected, the stored values are left as they were, not
             // cleared.
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByRowCount)
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByRowCount)
             {
                 CastedTransformation.ChunkSize = ChunkSize;
             }
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByColumnValue)
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByColumnValue)
             {
                 CastedTransformation.ColumnName = ColumnName;
                 CastedTransformation.Separator = Separator;
@@ -142,23 +140,23 @@ namespace Morph.Controls.Transformations
             {
                 return false;
             }
-            if (!this.numSkip.BindAction(UiStrings.SkipRows, null))
+            if (!this.numSkip.Validate(UiStrings.SkipRows, null))
             {
                 return false;
             }
             // Fields hidden by the current mode are not validated, so they never block saving.
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByRowCount &&
-                !this.numChunkSize.BindAction(UiStrings.ChunkSize, null))
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByRowCount &&
+                !this.numChunkSize.Validate(UiStrings.ChunkSize, null))
             {
                 return false;
             }
-            if (Mode == Morph.CSContracts.FileSplitterMode.ByColumnValue)
+            if (Mode == Morph.CSContracts.FileSplitterMode.SplitByColumnValue)
             {
                 if (!this.cboColumnName.ValidateSelection(UiStrings.ColumnName, null))
                 {
                     return false;
                 }
-                if (!this.ctlSeparator.Validate())
+                if (!this.ctlSeparator.Validate(null))
                 {
                     return false;
                 }
@@ -174,7 +172,7 @@ namespace Morph.Controls.Transformations
         private bool TryGetEncoding()
         {
             TextEncodingType enc;
-            bool suc = DataDriversUtil.TryGetEncoding(FileName, this.GetProject(), out enc);
+            bool suc = Morph.DataDrivers.Util.DataDriversUtil.TryGetEncoding(FileName, this.GetProject(), this.GetModule().Parameters, out enc);
             if (suc)
             {
                 ctlEncoding.SetSelectedEncodingType(enc);
@@ -190,7 +188,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private bool ShowColumns()
         {
-            if (Mode != Morph.CSContracts.FileSplitterMode.ByColumnValue)
+            if (Mode != Morph.CSContracts.FileSplitterMode.SplitByColumnValue)
             {
                 // Row-count mode hides the error label and leaves the combo box contents
                 // untouched.
@@ -201,7 +199,7 @@ namespace Morph.Controls.Transformations
 
             try
             {
-                string fullPath = this.FileName.GetTypifiedPathValue(this.GetProject(), true);
+                string fullPath = this.FileName.GetTypifiedPathValue(this.GetProject(), this.GetModule().Parameters, true);
                 // The skip count is resolved through project parameters. A missing or unresolvable
                 // value is treated as an error, so the failure message is shown rather than a
                 // guessed count.
@@ -212,9 +210,9 @@ namespace Morph.Controls.Transformations
                 }
                 // This can throw for an invalid separator, and the catch below turns that into a
                 // visible message.
-                this.ctlSeparator.EnsureValid();
+                this.ctlSeparator.ThrowIfInvalid();
                 List<string> columnNames = FileSplitterDriver.GetColumnNames(
-                    fullPath, Separator, Encoding, skip.Value, System.Threading.CancellationToken.None);
+                    fullPath, Separator, Encoding, skip.Value, this.CastedTransformation.IgnoreQuoting, System.Threading.CancellationToken.None);
                 if (CollectionUtil.IsListNullOrEmpty(columnNames))
                 {
                     this.lblNoColumns.Text = UiStrings.ColumnsNotFound;
@@ -233,7 +231,7 @@ namespace Morph.Controls.Transformations
                 // The message gets a closing period unless it already ends with one, so the format
                 // string always reads as a sentence.
                 this.lblNoColumns.Text = string.Format(UiStrings.ColumnRetrievalErrorMessageFormat,
-                    ex.Message.AppendIfNotEndsWith(CharConstants.PERIOD, ignoreTrailingSpaces: false));
+                    ex.Message.AppendIfNotEndsWith(CharConstants.Dot.ToString()));
                 WpfUtil.SetVisibility(true, this.lblNoColumns);
 
                 this.cboColumnName.Initialize(null, this.CastedTransformation.ColumnName);
@@ -243,7 +241,7 @@ namespace Morph.Controls.Transformations
             {
                 // Runs on success, failure and the empty case alike, so every column refresh marks
                 // the editor as modified.
-                this.GetContext().MarkModified();
+                RaisePropertyChanged(EventArgs.Empty);
             }
         }
 
@@ -251,7 +249,7 @@ namespace Morph.Controls.Transformations
         {
             // The safe variant is used here because the path may be only partly typed. Its result
             // is only compared, never opened.
-            string newFullPath = this.FileName.SafeGetTypifiedPathValue(this.GetProject(), true);
+            string newFullPath = this.FileName.SafeGetTypifiedPathValue(this.GetProject(), this.GetModule().Parameters, true);
             // Encoding detection and column reload run only when the resolved path really changed,
             // ignoring case. Retyping the same path, or changing only its case, does no file
             // access.
@@ -285,12 +283,12 @@ namespace Morph.Controls.Transformations
 
         private void rbModeRowCount_Checked(object sender, RoutedEventArgs e)
         {
-            Mode = Morph.CSContracts.FileSplitterMode.ByRowCount;
+            Mode = Morph.CSContracts.FileSplitterMode.SplitByRowCount;
         }
 
         private void rbModeColumnValue_Checked(object sender, RoutedEventArgs e)
         {
-            Mode = Morph.CSContracts.FileSplitterMode.ByColumnValue;
+            Mode = Morph.CSContracts.FileSplitterMode.SplitByColumnValue;
         }
 
         #region Properties
@@ -329,16 +327,16 @@ namespace Morph.Controls.Transformations
             {
                 if (this.rbModeRowCount.IsChecked.Value)
                 {
-                    return Morph.CSContracts.FileSplitterMode.ByRowCount;
+                    return Morph.CSContracts.FileSplitterMode.SplitByRowCount;
                 }
-                return Morph.CSContracts.FileSplitterMode.ByColumnValue;
+                return Morph.CSContracts.FileSplitterMode.SplitByColumnValue;
             }
             // Setting the mode checks a radio button, which raises its Checked handler and
             // re-enters this setter with the same value. The second pass only redoes the same
             // visibility and column work.
             set
             {
-                if (value == Morph.CSContracts.FileSplitterMode.ByRowCount)
+                if (value == Morph.CSContracts.FileSplitterMode.SplitByRowCount)
                 {
                     this.rbModeRowCount.IsChecked = true;
                 }
@@ -347,19 +345,19 @@ namespace Morph.Controls.Transformations
                     this.rbModeColumnValue.IsChecked = true;
                 }
 
-                WpfUtil.SetVisibility((value == Morph.CSContracts.FileSplitterMode.ByRowCount), pnlChunkSize);
-                WpfUtil.SetVisibility((value == Morph.CSContracts.FileSplitterMode.ByColumnValue), tbColumnName, cboColumnName, tbSeparator, ctlSeparator);
+                WpfUtil.SetVisibility((value == Morph.CSContracts.FileSplitterMode.SplitByRowCount), pnlChunkSize);
+                WpfUtil.SetVisibility((value == Morph.CSContracts.FileSplitterMode.SplitByColumnValue), tbColumnName, cboColumnName, tbSeparator, ctlSeparator);
 
-                if (value == Morph.CSContracts.FileSplitterMode.ByRowCount)
+                if (value == Morph.CSContracts.FileSplitterMode.SplitByRowCount)
                 {
                     WpfUtil.SetVisibility(false, this.lblNoColumns);
 
                 }
-                if (value == Morph.CSContracts.FileSplitterMode.ByColumnValue)
+                if (value == Morph.CSContracts.FileSplitterMode.SplitByColumnValue)
                 {
                     ShowColumns();
                 }
-                this.GetContext().MarkModified();
+                RaisePropertyChanged(EventArgs.Empty);
             }
         }
 
@@ -373,8 +371,8 @@ namespace Morph.Controls.Transformations
 
         private TextSeparator Separator
         {
-            get { return this.ctlSeparator.GetSeparator(); }
-            set { this.ctlSeparator.SetSeparator(value); }
+            get { return this.ctlSeparator.TextSeparator; }
+            set { this.ctlSeparator.TextSeparator = value; }
         }
     }
 
