@@ -47,4 +47,8 @@ public static class Cs
 	public const string g7 = "_g7";
 	public const string g8 = "_g8";
 	public const string g9 = "_g9";
+	public const string LookupSelectedColumnName = "_LookupSelectedColumnName";
+	public const string LookupTableDependsOnArrivingEarlier = "_LookupTableDependsOnArrivingEarlier";
+	public const string SelectedTable = "_SelectedTable";
+	public const string TableNotCalculated = "_TableNotCalculated";
 }

@@ -1,16 +1,16 @@
 using System.Windows.Controls;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Morph.Controls.Transformations
 {
   /// <summary>
-  /// Interaction logic for SelectColumnsWithLookupTransformationControl.xaml
+  /// Interaction logic for SelectColumnsWithLookupActionControl.xaml
   /// </summary>
-  internal partial class SelectColumnsWithLookupTransformationControl
+  internal partial class SelectColumnsWithLookupActionControl
   {
-    public SelectColumnsWithLookupTransformationControl()
+    public SelectColumnsWithLookupActionControl()
     {
       InitializeComponent();
     }
@@ -18,9 +18,9 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Neemt de Transformation in gecast-de vorm (geen conversietijd)
     /// </summary>
-    public SelectColumnsWithLookupTransformation CastedTransformation
+    public SelectColumnsWithLookupAction CastedTransformation
     {
-      get { return (SelectColumnsWithLookupTransformation) GetAction(); }
+      get { return (SelectColumnsWithLookupAction) Action; }
     }
 
     /// <summary>
@@ -65,17 +65,17 @@ namespace Morph.Controls.Transformations
     {
       // The header shows only when the project has a single table and no lookup table name is
       // stored yet.
-      WpfUtil.SetVisibility(GetProject().Tables.Count == 1 && string.IsNullOrEmpty(CastedTransformation.LookupTableName), lblPrevalidation1);
+      WpfUtil.SetVisibility(GetModule().Tables.Count == 1 && string.IsNullOrEmpty(CastedTransformation.LookupTableName), lblPrevalidation1);
       // Detached while the chooser is reloaded so loading does not run ShowLookupTableColumns; it
       // runs once explicitly after reattaching.
-      cboLookupTable.SelectionChanged -= cboLookupTable_SelectionChanged;
+      cboLookupTable.SelectedItemChanged -= cboLookupTable_SelectionChanged;
       // A stored name without a resolved table is kept as a pending new table entry instead of
       // being lost.
       if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null)
-        cboLookupTable.BeginNewTable(GetProject().Tables, CastedTransformation.LookupTableName, CastedTransformation.Table, true, null);
+        cboLookupTable.LoadTables(GetModule().Tables, CastedTransformation.LookupTableName, CastedTransformation.Table, true, null);
       else
-        cboLookupTable.LoadTables(GetProject().Tables, CastedTransformation.LookupTable, CastedTransformation.Table, null);
-      cboLookupTable.SelectionChanged += cboLookupTable_SelectionChanged;
+        cboLookupTable.LoadTables(GetModule().Tables, CastedTransformation.LookupTable, CastedTransformation.Table, null);
+      cboLookupTable.SelectedItemChanged += cboLookupTable_SelectionChanged;
       // Must follow loading the chooser, because the column list depends on the selected table.
       ShowLookupTableColumns();
       IgnoreCase = CastedTransformation.IgnoreCase;
@@ -86,7 +86,7 @@ namespace Morph.Controls.Transformations
     /// </summary>
     public override void SetInitialFocus()
     {
-      cboLookupTable.SetInitialFocus();
+      cboLookupTable.FocusDropDown();
     }
 
     /// <summary>
@@ -137,11 +137,11 @@ namespace Morph.Controls.Transformations
     /// <returns>True als de invoerwaarden kloppen. De eigenschappen mogen dan gewijzigd zijn.</returns>
     public override bool Validate()
     {
-      if (!cboLookupTable.ValidateFields(Cs.SelectedTable, null)) return false;
+      if (!cboLookupTable.EnsureSelected(Cs.SelectedTable, null)) return false;
       if (!cboLookupColumnName.ValidateSelection(Cs.LookupSelectedColumnName, null)) return false; 
       // Dependency checking only applies once a table is selected; an empty selection is left to
       // the earlier checks.
-      if (LookupTable != null && !ValidationHelper.ValidateTableDependency(GetAction(), LookupTable, cboLookupTable, Cs.LookupTableDependsOnArrivingEarlier))
+      if (LookupTable != null && !ValidationHelper.ValidateTableDependency(Action, LookupTable, cboLookupTable, Cs.LookupTableDependsOnArrivingEarlier))
         return false; 
       return true;
     }
@@ -165,7 +165,7 @@ namespace Morph.Controls.Transformations
       else
         cboLookupColumnName.Initialize(new[] { CastedTransformation.LookupColumnName }, CastedTransformation.LookupColumnName);
       // Visibility changes above alter the layout, so children are positioned again.
-      GetContext().PositionChildren();
+      Container?.Resize();
     }
 
     private void cboLookupTable_SelectionChanged(object sender, System.EventArgs e)
