@@ -157,6 +157,22 @@ internal static class ValidationHelper
 		return true;
 	}
 
+	/// <summary>
+	/// Checks that the chosen table is still one of the tables of the action's module (one chosen earlier may have
+	/// been removed since); otherwise focuses the control and shows the message.
+	/// </summary>
+	public static bool ValidateTableExists(ActionBase action, Table table, Control control, string message)
+	{
+		if (action.Table?.Module != null && !action.Table.Module.Tables.Contains(table))
+		{
+			control?.Focus();
+			MessageDialogs.ShowError(message);
+			return false;
+		}
+
+		return true;
+	}
+
 	public static bool ValidateCalculatedColumn(TextBox textBoxControl, MetaDataset metaDataset, string fieldName, string refName)
 	{
 		// Only calculated datasets are checked for a clashing column name.

@@ -5,24 +5,24 @@ namespace Morph.Controls.Transformations
     using Morph.Engine;
 
     using Morph.CSContracts;
-    using Morph.CSContracts.Transformations;
+    using Morph.CSContracts.Actions;
     using Morph.CSContracts.Util;
 
     using Views;
 
     /// <summary>
-    /// Interaction logic for PeekTransformationControl.xaml
+    /// Interaction logic for PeekActionControl.xaml
     /// </summary>
-    internal partial class PeekTransformationControl : ActionEditorBase
+    internal partial class PeekActionControl : ActionEditorBase
     {
-        public PeekTransformationControl()
+        public PeekActionControl()
         {
             InitializeComponent();
         }
 
-        public PeekTransformation CastedTransformation
+        public PeekAction CastedTransformation
         {
-            get { return (PeekTransformation)this.GetAction(); }
+            get { return (PeekAction)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -32,12 +32,12 @@ namespace Morph.Controls.Transformations
             this.lblPrevalidation1.Content = null;
             // The warning applies only when the project has a single table and no second table is
             // named, since Peek then has no other table to read from.
-            if (this.GetProject().Tables.Count == 1 && string.IsNullOrEmpty(this.CastedTransformation.TableName2))
+            if (this.GetModule().Tables.Count == 1 && string.IsNullOrEmpty(this.CastedTransformation.TableName2))
             {
                 this.lblPrevalidation1.Content = "There is only one table. Morph will not be able to run this transformation unless there are earlier commands that change the table structure. The first command that reads from the table cannot be 'Peek'.";
             }
 
-            if (!this.GetAction().IsFirstInputCalculated)
+            if (!this.Action.IsFirstInputCalculated)
             {
                 // This is appended with "+=" so that it joins the single-table warning when both
                 // apply; appending to null yields just this text.
@@ -51,11 +51,11 @@ namespace Morph.Controls.Transformations
             // only, so the chooser is started with that name instead of loading a selection.
             if (!string.IsNullOrEmpty(this.CastedTransformation.TableName2) && this.CastedTransformation.Table2 == null)
             {
-                this.cboTable2.BeginNewTable(this.GetProject().Tables, this.CastedTransformation.TableName2, this.CastedTransformation.Table, true, null);
+                this.cboTable2.LoadTables(this.GetModule().Tables, this.CastedTransformation.TableName2, this.CastedTransformation.Table, true, null);
             }
             else
             {
-                this.cboTable2.LoadTables(this.GetProject().Tables, this.CastedTransformation.Table2, this.CastedTransformation.Table, null);
+                this.cboTable2.LoadTables(this.GetModule().Tables, this.CastedTransformation.Table2, this.CastedTransformation.Table, null);
             }
             // This must follow the chooser setup, because the column list and its visibility
             // depend on the table now selected.
@@ -122,7 +122,7 @@ namespace Morph.Controls.Transformations
 
         public override bool Validate()
         {
-            if (!this.cboTable2.Validate("Please select a table.", null))
+            if (!this.cboTable2.EnsureSelected("Please select a table.", null))
             {
                 return false;
             }
@@ -132,13 +132,13 @@ namespace Morph.Controls.Transformations
             }
             // This existence check runs only once a table is selected; an empty selection has
             // already been rejected by the chooser check above.
-            if (this.Table2 != null && !ValidationHelper.ValidateTableExists(this.GetAction(), this.Table2, this.cboTable2, "The table does not exist."))
+            if (this.Table2 != null && !ValidationHelper.ValidateTableExists(this.Action, this.Table2, this.cboTable2, "The table does not exist."))
             {
                 return false;
             }
             // The row number is checked only when "Row number" is chosen, because the box is
             // disabled otherwise.
-            if (!this.UseLastRow && !this.numRowNumber.BindAction("Please enter a row number", null))
+            if (!this.UseLastRow && !this.numRowNumber.Validate("Please enter a row number", null))
             {
                 return false;
             }
@@ -154,7 +154,7 @@ namespace Morph.Controls.Transformations
             this.lblPrevalidation2.Content = null;
             // "Cannot be found" is reported only for a saved name that resolves to no table while
             // the chooser has no items at all.
-            if (!string.IsNullOrEmpty(this.CastedTransformation.TableName2) && this.CastedTransformation.Table2 == null && this.cboTable2.Items.Count == 0)
+            if (!string.IsNullOrEmpty(this.CastedTransformation.TableName2) && this.CastedTransformation.Table2 == null && this.cboTable2.HasNoItems())
             {
                 this.lblPrevalidation2.Content = "The Table cannot be found.";
             }
@@ -177,7 +177,7 @@ namespace Morph.Controls.Transformations
             }
 
             // The visible controls can change here, so the window is resized to fit them.
-            this.GetContext().SizeAndPositionWindow();
+            Container?.Resize();
         }
 
         public string ColumnName2
