@@ -90,6 +90,12 @@ namespace Morph.CSContracts
 
         public void AddChange(string propertyName, object oldValue, object newValue) => Add(propertyName, oldValue, newValue);
 
+        /// <summary>
+        /// The property named by a member lambda (() => action.Mode): recorded under the member's name.
+        /// </summary>
+        public void AddChange<T>(System.Linq.Expressions.Expression<Func<T>> property, object oldValue, object newValue) =>
+            Add(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name, oldValue, newValue);
+
         public void AddItem(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
 
         public void AddPropertyChange(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);

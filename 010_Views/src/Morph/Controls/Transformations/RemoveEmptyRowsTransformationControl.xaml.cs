@@ -1,21 +1,21 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations {
   //------------------------------------------------------------------------
-  internal partial class RemoveEmptyRowsTransformationControl : ActionEditorBase {
+  internal partial class RemoveEmptyRowsActionControl : ActionEditorBase {
     //------------------------------
-    public RemoveEmptyRowsTransformationControl() {
+    public RemoveEmptyRowsActionControl() {
       InitializeComponent();
       // Fills the list from the enum, so each item's index must equal the enum value; the Mode
       // property casts SelectedIndex straight to RemoveEmptyRowsMode.
       rsMode.LoadEnumItems<RemoveEmptyRowsMode>();
     }
     //------------------------------
-    public RemoveEmptyRowsTransformation CastedAction {
-      get { return (RemoveEmptyRowsTransformation)GetAction(); }
+    public RemoveEmptyRowsAction CastedAction {
+      get { return (RemoveEmptyRowsAction)Action; }
     }
     public override void ShowPropertiesOverride() {
       Mode = CastedAction.Mode;
@@ -26,12 +26,12 @@ namespace Morph.Controls.Transformations {
       // mode with a null source and the prevalidation header is shown.
       if (!CastedAction.IsFirstInputCalculated) {
         WpfUtil.SetVisibility(true, lblPrevalidation);
-        ctlIgnoreColumnNames.SetLocalMode(true);
-        ctlIgnoreColumnNames.Load(null, CastedAction.IgnoreColumnNames, true);
+        ctlIgnoreColumnNames.LimitedMode = true;
+        ctlIgnoreColumnNames.Initialize(null, CastedAction.IgnoreColumnNames, true);
       } else {
         WpfUtil.SetVisibility(false, lblPrevalidation);
-        ctlIgnoreColumnNames.SetLocalMode(false);
-        ctlIgnoreColumnNames.Load(CastedAction.FirstInput.Dataset.FieldNames, CastedAction.IgnoreColumnNames, true);
+        ctlIgnoreColumnNames.LimitedMode = false;
+        ctlIgnoreColumnNames.Initialize(CastedAction.FirstInput.Dataset.FieldNames, CastedAction.IgnoreColumnNames, true);
       }
     }
     public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges) {
@@ -82,7 +82,7 @@ namespace Morph.Controls.Transformations {
     private StringCollection IgnoreColumnNames {
       // Builds a new collection on every read, so Apply stores a copy rather than the picker's
       // live list.
-      get { return new StringCollection(ctlIgnoreColumnNames.GetItems()); }
+      get { return new StringCollection(ctlIgnoreColumnNames.SelectedItems); }
     }
   }
 }
