@@ -93,7 +93,7 @@ namespace Morph.CSContracts
         /// <summary>
         /// The property named by a member lambda (() => action.Mode): recorded under the member's name.
         /// </summary>
-        public void AddChange<T>(System.Linq.Expressions.Expression<Func<T>> property, object oldValue, object newValue) =>
+        public void AddChange<T>(System.Linq.Expressions.Expression<System.Func<T>> property, object oldValue, object newValue) =>
             Add(((System.Linq.Expressions.MemberExpression)property.Body).Member.Name, oldValue, newValue);
 
         public void AddItem(object target, string propertyName, object oldValue, object newValue) => Add(target, propertyName, oldValue, newValue);
