@@ -1,6 +1,6 @@
 using System;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System.Windows;
 using System.Windows.Controls;
@@ -16,10 +16,10 @@ namespace Views
         private InputFileDefinition mInputFile;
         private string mSearchExtensions = string.Empty;
         /// <summary>
-        /// Mode and flag that selector index 1 restores; they start as MultipleCsvFiles so the
+        /// Mode and flag that selector index 1 restores; they start as MultipleSelect so the
         /// first switch to that index has a defined mode.
         /// </summary>
-        private InputFileDefinitionMode mModeAtLastValuedState = InputFileDefinitionMode.MultipleCsvFiles;
+        private InputFileDefinitionMode mModeAtLastValuedState = InputFileDefinitionMode.MultipleSelect;
         private bool mIncludeFilePathsAtLastValuedState;
         /// <summary>
         /// IncludeFilePaths value for the column-name mode, kept apart from the dialog value
@@ -34,7 +34,7 @@ namespace Views
             InitializeComponent();
             SetFilter(ResourceStrings.Lookup(1419658009));
             SetNewParameterName(ResourceStrings.Lookup(1419656225));
-            FilePathControl.ShowOpenButton(ResourceStrings.Lookup(1419656241), global::AppServices.GetDefault(), null);
+            FilePathControl.ShowOpenButton(ResourceStrings.Lookup(1419656241), null, null, null, null);
         }
         #endregion
 
@@ -57,19 +57,19 @@ namespace Views
             // Only modes reachable through the multi-file dialog are remembered here, so switching
             // back to selector index 1 restores the last dialog result instead of a single-file or
             // column mode.
-            if (!HelperUtil.IsOneOf(mInputFile.Mode, InputFileDefinitionMode.AllCsv, InputFileDefinitionMode.OutputFieldCsvFile))
+            if (!HelperUtil.IsOneOf(mInputFile.Mode, InputFileDefinitionMode.Single, InputFileDefinitionMode.ListOfFiles))
             {
                 mModeAtLastValuedState = mInputFile.Mode;
                 mIncludeFilePathsAtLastValuedState = mInputFile.IncludeFilePaths;
             }
-            else if (mInputFile.Mode == InputFileDefinitionMode.OutputFieldCsvFile)
+            else if (mInputFile.Mode == InputFileDefinitionMode.ListOfFiles)
                 mAllFolderIncludeFilePathsAtLastValuedState = mInputFile.IncludeFilePaths;
 
-            if (mInputFile.Mode == InputFileDefinitionMode.AllCsv)
+            if (mInputFile.Mode == InputFileDefinitionMode.Single)
                 SourceModeSelector.SelectedIndex = 0;
-            else if (HelperUtil.IsOneOf(mInputFile.Mode, InputFileDefinitionMode.SchemaCsvFiles, InputFileDefinitionMode.MultipleCsvFiles))
+            else if (HelperUtil.IsOneOf(mInputFile.Mode, InputFileDefinitionMode.MultipleSearch, InputFileDefinitionMode.MultipleSelect))
                 SourceModeSelector.SelectedIndex = 1;
-            else if (mInputFile.Mode == InputFileDefinitionMode.OutputFieldCsvFile) 
+            else if (mInputFile.Mode == InputFileDefinitionMode.ListOfFiles) 
                 SourceModeSelector.SelectedIndex = 2;
 
             TypifiedPath = mInputFile.FileName;
@@ -86,7 +86,7 @@ namespace Views
             // Initialize replaces the items and selection; with the handler detached, loading does
             // not write ColumnName back or raise ValueChanged.
             ColumnNameBox.SelectionChanged -= ColumnNameBox_SelectionChanged;
-            ColumnNameBox.Initialize(ClipboardHelper.Format(mInputFile.Action.FirstInput, mInputFile.ColumnName), mInputFile.ColumnName);
+            ColumnNameBox.Initialize(MetaDataset.GetKnownColumnNames(mInputFile.Action.FirstInput, mInputFile.ColumnName), mInputFile.ColumnName);
             ColumnNameBox.SelectionChanged += ColumnNameBox_SelectionChanged;
 
             SetVisibilityDependingToMode();
@@ -113,7 +113,7 @@ namespace Views
         public bool IsRelativePathValid()
         {
             // Only the single-file mode has a relative path to check; every other mode passes.
-            return GetDefinition().Mode != InputFileDefinitionMode.AllCsv || FilePathControl.ValidateRelativePath();
+            return GetDefinition().Mode != InputFileDefinitionMode.Single || FilePathControl.ValidateRelativePath();
         }
 
         /// <summary>
@@ -121,9 +121,9 @@ namespace Views
         /// </summary>
         public bool ValidateSource()
         {
-            if (GetDefinition().Mode == InputFileDefinitionMode.AllCsv)
+            if (GetDefinition().Mode == InputFileDefinitionMode.Single)
                 return FilePathControl.Validate(ResourceStrings.Lookup(1419656225), null);
-            if (GetDefinition().Mode == InputFileDefinitionMode.OutputFieldCsvFile)
+            if (GetDefinition().Mode == InputFileDefinitionMode.ListOfFiles)
                 return ColumnNameBox.ValidateSelection(ResourceStrings.Lookup(1419673030), null);
             return true;
         }
@@ -218,17 +218,17 @@ namespace Views
         private void SourceModeSelector_SelectionChanged(object sender, EventArgs e)
         {
             if (SourceModeSelector.SelectedIndex == 0)
-                mInputFile.Mode = InputFileDefinitionMode.AllCsv;
+                mInputFile.Mode = InputFileDefinitionMode.Single;
             else if (SourceModeSelector.SelectedIndex == 1)
             {
-                // Index 1 covers both SchemaCsvFiles and MultipleCsvFiles, so the concrete mode
+                // Index 1 covers both MultipleSearch and MultipleSelect, so the concrete mode
                 // comes from the remembered state rather than a fixed value.
                 mInputFile.Mode = mModeAtLastValuedState;
                 mInputFile.IncludeFilePaths = mIncludeFilePathsAtLastValuedState;
             }
             else if (SourceModeSelector.SelectedIndex == 2)
             {
-                mInputFile.Mode = InputFileDefinitionMode.OutputFieldCsvFile;
+                mInputFile.Mode = InputFileDefinitionMode.ListOfFiles;
                 mInputFile.IncludeFilePaths = mAllFolderIncludeFilePathsAtLastValuedState;
                 // Same detach as in Refresh: setting the box from the remembered value must not
                 // count as a user edit.
@@ -276,7 +276,7 @@ namespace Views
             // as it was before the dialog.
             try
             {
-                if (InputFileDefinitionDialog.Edit(GetDefinition(), GetSearchExtensions(), global::AppServices.GetMainWindow()))
+                if (InputFileDefinitionDialog.Edit(GetDefinition(), GetSearchExtensions(), Window.GetWindow(this)))
                 {
                     // After the dialog accepts, its result becomes the state that selector index 1
                     // restores later.
@@ -287,19 +287,19 @@ namespace Views
             }
             catch (Exception error)
             {
-                global::AppServices.ShowError(error, null);
+                MessageDialogs.ShowException(error, this);
             }
         }
         #endregion
 
         public string GetFirstFile2()
         {
-            return GetDefinition().GetFirstFile(global::AppServices.GetDefault());
+            return GetDefinition().GetFirstFile(GetDefinition().Action.Module?.Project, GetDefinition().Action.Module?.Parameters);
         }
 
         public string GetSafeFirstFile()
         {
-            return GetDefinition().SafeGetFirstFile(global::AppServices.GetDefault());
+            return GetDefinition().SafeGetFirstFile(GetDefinition().Action.Module?.Project, GetDefinition().Action.Module?.Parameters);
         }
 
         #region Events

@@ -1,22 +1,23 @@
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using System;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for ImportQlikViewTransformationControl.xaml
+    /// Interaction logic for ImportQlikViewActionControl.xaml
     /// </summary>
-    internal partial class ImportQlikViewTransformationControl : ActionEditorBase
+    internal partial class ImportQlikViewActionControl : ActionEditorBase
     {
-        public ImportQlikViewTransformationControl()
+        public ImportQlikViewActionControl()
         {
             InitializeComponent();
         }
 
-        public ImportQlikViewTransformation CastedTransformation
+        public ImportQlikViewAction CastedTransformation
         {
-            get { return (ImportQlikViewTransformation)GetAction(); }
+            get { return (ImportQlikViewAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -69,7 +70,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().Fit();
+            Container?.Resize();
         }
     }
 }

@@ -1,4 +1,5 @@
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -7,18 +8,18 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for ImportSasTransformationControl.xaml
+    /// Interaction logic for ImportSasActionControl.xaml
     /// </summary>
-    internal partial class ImportSasTransformationControl : ActionEditorBase
+    internal partial class ImportSasActionControl : ActionEditorBase
     {
-        public ImportSasTransformationControl()
+        public ImportSasActionControl()
         {
             InitializeComponent();
         }
 
-        public ImportSasTransformation CastedTransformation
+        public ImportSasAction CastedTransformation
         {
-            get { return (ImportSasTransformation)GetAction(); }
+            get { return (ImportSasAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -85,7 +86,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().Fit();
+            Container?.Resize();
         }
     }
 }

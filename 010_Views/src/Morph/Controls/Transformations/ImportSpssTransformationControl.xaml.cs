@@ -1,23 +1,24 @@
 using System;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Views;
 
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for ImportSpssTransformationControl.xaml
+    /// Interaction logic for ImportSpssActionControl.xaml
     /// </summary>
-    internal partial class ImportSpssTransformationControl : ActionEditorBase
+    internal partial class ImportSpssActionControl : ActionEditorBase
     {
-        public ImportSpssTransformationControl()
+        public ImportSpssActionControl()
         {
             InitializeComponent();
         }
 
-        public ImportSpssTransformation CastedTransformation
+        public ImportSpssAction CastedTransformation
         {
-            get { return (ImportSpssTransformation)this.GetAction(); }
+            get { return (ImportSpssAction)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -100,7 +101,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            this.GetContext().RefreshLayout();
+            this.Container?.Resize();
         }
     }
 }
