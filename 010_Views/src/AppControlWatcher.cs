@@ -284,6 +284,11 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                 case ParameterListEditor prle:
                     prle.AddChanged(ValueChanged);
                     break;
+                // The input file box reports every change of its definition, the multi-file
+                // dialog's result among them, so its own controls are not walked.
+                case Views.InputFileDefinitionEditor ifde:
+                    ifde.ValueChanged += ValueChanged;
+                    break;
                 // Panel.Children is already an enumerable of elements, so it is passed directly
                 // without wrapping.
                 case Panel panel:
@@ -554,6 +559,9 @@ internal sealed class AppControlWatcher(IEnumerable? control, Action<EventArgs> 
                     break;
                 case ParameterListEditor prle:
                     prle.RemoveChanged(ValueChanged);
+                    break;
+                case Views.InputFileDefinitionEditor ifde:
+                    ifde.ValueChanged -= ValueChanged;
                     break;
                 case Panel panel:
                     GrabControlUnsubscribe(panel.Children);
