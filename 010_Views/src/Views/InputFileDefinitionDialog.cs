@@ -32,6 +32,9 @@ namespace Views
 
         private InputFileDefinitionDialog(InputFileDefinition definition, string searchExtensions)
         {
+            // Built in code, so the initialization that a page's InitializeComponent marks is marked here: EndInit
+            // runs DialogWindowBase.OnInitialized (size to content, no resize, owner, centring).
+            BeginInit();
             mDefinition = definition;
             Title = "Input files";
             // The box hands its extensions as one string ("csv;tsv", ".sas7bdat", "*.xls?"); each becomes a "*.ext"
@@ -68,6 +71,7 @@ namespace Views
             RefreshFileList(definition.FileNames);
             Content = CreateLayout();
             ShowModePanels();
+            EndInit();
         }
 
         /// <summary>
