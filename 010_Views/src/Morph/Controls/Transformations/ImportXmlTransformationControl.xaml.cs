@@ -5,9 +5,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Xml;
-using Morph.Controls.Util;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Xml;
 using Views;
@@ -16,7 +15,7 @@ using XmlDocument = Morph.DataDrivers.Xml.XmlDocument;
 namespace Morph.Controls.Transformations
 {
     // ReSharper disable once RedundantExtendsListEntry
-    internal partial class ImportXmlTransformationControl : ActionEditorBase
+    internal partial class ImportXmlActionControl : ActionEditorBase
     {
         #region Data
 
@@ -28,7 +27,7 @@ namespace Morph.Controls.Transformations
         #region Constructors
         /// <summary> Constructs the object
         /// </summary>
-        public ImportXmlTransformationControl()
+        public ImportXmlActionControl()
         {
             InitializeComponent();
         }
@@ -39,9 +38,9 @@ namespace Morph.Controls.Transformations
         /// <summary> Gets the underlying transformation
         /// </summary>
         /// <value>Underlying transformation</value>
-        public ImportXmlTransformation CastedTransformation
+        public ImportXmlAction CastedTransformation
         {
-            get { return (ImportXmlTransformation)GetAction(); }
+            get { return (ImportXmlAction)Action; }
         }
 
         /// <summary>
@@ -58,10 +57,10 @@ namespace Morph.Controls.Transformations
             // Both flags compare the editor against the transformation, so they must be computed
             // before the assignment below overwrites the editor's input file definition with the
             // saved one.
-            var isPathChanged = Path != CastedTransformation.Path;
+            var isPathChanged = Path != CastedTransformation.Path.Value;
             var isLoadAllColumnsOrAnyColumnsChanged =
                 LoadAllColumns != CastedTransformation.LoadAllColumns ||
-                !CollectionUtil.AreSetsEqual<string>(CastedTransformation.ColumnNames, ctlColumns.GetItems());
+                !CollectionUtil.AreSetsEqual<string>(CastedTransformation.ColumnNames, ctlColumns.SelectedItems);
 
             // The editor works on a clone, so changes made in the panel reach the transformation
             // only through Apply.
@@ -100,23 +99,23 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!InputFileDefinition.Equals(CastedTransformation.InputFileDefinition))
-                propertyChanges.Add("InputFileDefinition", CastedTransformation.InputFileDefinition, InputFileDefinition);
+                propertyChanges.Add(nameof(ImportXmlAction.InputFileDefinition), CastedTransformation.InputFileDefinition, InputFileDefinition);
 
-            if (Path != CastedTransformation.Path)
-                propertyChanges.Add("Path", CastedTransformation.Path, Path);
+            if (Path != CastedTransformation.Path.Value)
+                propertyChanges.Add(nameof(ImportXmlAction.Path), CastedTransformation.Path, new TypifiedText(Path));
             if (DecimalSeparator != CastedTransformation.DecimalSeparator)
-                propertyChanges.Add("DecimalSeparator", CastedTransformation.DecimalSeparator, DecimalSeparator);
+                propertyChanges.Add(nameof(ImportXmlAction.DecimalSeparator), CastedTransformation.DecimalSeparator, DecimalSeparator);
             if (DtdProcessing != CastedTransformation.DtdProcessing)
-                propertyChanges.Add("DtdProcessing", CastedTransformation.DtdProcessing, DtdProcessing);
+                propertyChanges.Add(nameof(ImportXmlAction.DtdProcessing), CastedTransformation.DtdProcessing, DtdProcessing);
 
             if (LoadAllColumns != CastedTransformation.LoadAllColumns)
-                propertyChanges.Add("LoadAllColumns", CastedTransformation.LoadAllColumns, LoadAllColumns);
+                propertyChanges.Add(nameof(ImportXmlAction.LoadAllColumns), CastedTransformation.LoadAllColumns, LoadAllColumns);
             // Column sets are compared only when the picker reports pending changes. Otherwise no
             // column change is recorded, even if the sets differ.
-            if (ctlColumns.HasPendingChanges())
-                if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems()))
-                    propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames,
-                        new StringCollection(ctlColumns.GetItems()));
+            if (ctlColumns.AreItemsInitialized)
+                if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
+                    propertyChanges.Add(nameof(ImportXmlAction.ColumnNames), CastedTransformation.ColumnNames,
+                        new StringCollection(ctlColumns.SelectedItems));
         }
 
         /// <summary>
@@ -125,11 +124,11 @@ namespace Morph.Controls.Transformations
         public override void Apply()
         {
             CastedTransformation.InputFileDefinition = InputFileDefinition;
-            CastedTransformation.Path = Path;
+            CastedTransformation.Path = new TypifiedText(Path);
             CastedTransformation.DecimalSeparator = DecimalSeparator;
             CastedTransformation.DtdProcessing = DtdProcessing;
             CastedTransformation.LoadAllColumns = LoadAllColumns;
-            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
         }
 
 
@@ -186,7 +185,7 @@ namespace Morph.Controls.Transformations
                 // holds only the saved path, so that value stays visible while the real list is
                 // read.
                 cboPath.SelectionChanged -= cboPath_SelectionChanged;
-                cboPath.Initialize(new[] {CastedTransformation.Path}, CastedTransformation.Path);
+                cboPath.Initialize(new[] {CastedTransformation.Path.Value}, CastedTransformation.Path.Value);
                 cboPath.SelectionChanged += cboPath_SelectionChanged;
 
                 var pathList = await GetPaths();
@@ -194,15 +193,15 @@ namespace Morph.Controls.Transformations
                 var isPathListEmpty = CollectionUtil.IsListNullOrEmpty(pathList);
                 // When no path is saved, the first path found becomes the default. This writes
                 // straight to the transformation, not through Apply.
-                if (string.IsNullOrEmpty(CastedTransformation.Path) && !isPathListEmpty)
-                    CastedTransformation.Path = pathList[0];
+                if (!CastedTransformation.Path.HasValue && !isPathListEmpty)
+                    CastedTransformation.Path = new TypifiedText(pathList[0]);
                 // An empty list is only reported when a file is actually named. With no file, an
                 // empty list is expected and shows no message.
                 var shouldShowNoPaths = !string.IsNullOrWhiteSpace(ctlInputFile.GetSafeFirstFile()) && isPathListEmpty;
                 WpfUtil.SetVisibility(shouldShowNoPaths, lblNoPaths);
 
                 cboPath.SelectionChanged -= cboPath_SelectionChanged;
-                cboPath.Initialize(pathList, CastedTransformation.Path);
+                cboPath.Initialize(pathList, CastedTransformation.Path.Value);
                 cboPath.SelectionChanged += cboPath_SelectionChanged;
 
                 // The columns depend on the selected path, so they are read only after the combo
@@ -228,20 +227,20 @@ namespace Morph.Controls.Transformations
 
                 // In these modes the file cannot be read until a folder path is given. The saved
                 // path is returned so the combo keeps showing it.
-                if (InputFileDefinition.Mode.IsOneOf(InputFileDefinitionMode.FileByExpression,
-                        InputFileDefinitionMode.FileByPath) &&
+                if (InputFileDefinition.Mode.IsOneOf(InputFileDefinitionMode.MultipleSelect,
+                        InputFileDefinitionMode.MultipleSearch) &&
                     !InputFileDefinition.FolderPath.HasValue)
                 {
                     lblMsgFile.Text = Constants.StrEnterFileToLoadPaths;
                     WpfUtil.SetVisibility(true, lblMsgFile);
-                    result = new List<string> {CastedTransformation.Path};
+                    result = new List<string> {CastedTransformation.Path.Value};
                 }
                 else
                 {
                     var inputFilePath = ctlInputFile.GetFirstFile2();
                     if (string.IsNullOrWhiteSpace(inputFilePath))
                     {
-                        // This would happen if the mode was FileByExpression and they were specifying the input file path 
+                        // This would happen if the mode was a multiple-file mode and they were specifying the input file path 
                         // in another transformation
                         WpfUtil.SetVisibility(false, lblMsgFile, tbPath, cboPath, rsColumns, lblNoColumns, ctlColumns);
                         // A null result is treated as empty by the caller, so the "no paths" label
@@ -263,13 +262,13 @@ namespace Morph.Controls.Transformations
                                 // DTD handlers set it to null, so the next call parses again with
                                 // the current file and settings.
                                 if (_xmlDocument == null)
-                                    _xmlDocument = new XmlDocument(inputFilePath, dtdProcessing);
+                                    _xmlDocument = XmlDocument.ReadFile(inputFilePath, dtdProcessing);
                                 list = _xmlDocument.GetPaths();
                             });
                             BusyIndicator.Hide();
                         }
                         else
-                            list = new List<string> {CastedTransformation.Path};
+                            list = new List<string> {CastedTransformation.Path.Value};
 
                         WpfUtil.SetVisibility(false, lblMsgFile);
                         WpfUtil.SetVisibility(true, tbPath, cboPath, rsColumns);
@@ -290,13 +289,13 @@ namespace Morph.Controls.Transformations
                 WpfUtil.SetVisibility(false, tbPath, cboPath, rsColumns);
                 // The saved path is returned so the combo still shows it while the error message
                 // is visible.
-                return new List<string> {CastedTransformation.Path};
+                return new List<string> {CastedTransformation.Path.Value};
             }
             finally
             {
                 // Every branch above changes the visibility of some controls, so the layout is
                 // refreshed in all cases, including errors.
-                GetContext().LayoutChanged();
+                Container?.Resize();
             }
         }
 
@@ -312,7 +311,7 @@ namespace Morph.Controls.Transformations
             if (string.IsNullOrEmpty(ctlInputFile.GetSafeFirstFile()) || LoadAllColumns)
             {
                 WpfUtil.SetVisibility(false, lblNoColumns, ctlColumns);
-                GetContext().LayoutChanged();
+                Container?.Resize();
                 return;
             }
 
@@ -337,17 +336,17 @@ namespace Morph.Controls.Transformations
                 {
                     lblNoColumns.Text = Constants.StrNoColumnsCheckSelectedPath;
                     WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
-                    ctlColumns.SetLocalMode(true);
+                    ctlColumns.LimitedMode = true;
                     // The saved column names are still loaded, so the user's earlier choice is not
                     // lost when the file gives no columns for this path.
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                 }
                 else
                 {
                     WpfUtil.SetVisibility(false, lblNoColumns);
                     WpfUtil.SetVisibility(true, ctlColumns);
-                    ctlColumns.SetLocalMode(false);
-                    ctlColumns.Load(columns, CastedTransformation.ColumnNames, false);
+                    ctlColumns.LimitedMode = false;
+                    ctlColumns.Initialize(columns, CastedTransformation.ColumnNames, false);
                 }
             }
             catch (Exception ex)
@@ -358,14 +357,14 @@ namespace Morph.Controls.Transformations
                                     ex.Message.AppendIfNotEndsWith(".", false) +
                                     Constants.StrErrorsEnd;
                 WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
-                ctlColumns.SetLocalMode(true);
+                ctlColumns.LimitedMode = true;
                 // On error the saved column names are kept in the picker, the same way as when no
                 // columns are found.
-                ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
             }
             finally
             {
-                GetContext().LayoutChanged();
+                Container?.Resize();
             }
        }
 
@@ -375,7 +374,7 @@ namespace Morph.Controls.Transformations
 
         private async void ctlInputFile_PropertyChanged(object sender, EventArgs e)
         {
-            if (!SuppressChanges)
+            if (!isRefreshing)
             {
                 // A changed input file makes the cached document stale. Dropping it forces a new
                 // parse.
@@ -386,24 +385,24 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().LayoutChanged();
+            Container?.Resize();
         }
 
         private async void rsColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
         {
-            if (!SuppressChanges)
+            if (!isRefreshing)
                 await ShowColumns();
         }
 
         private async void cboPath_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!SuppressChanges)
+            if (!isRefreshing)
                 await ShowColumns();
         }
 
         private async void cboDtdProcessing_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (!SuppressChanges)
+            if (!isRefreshing)
             {
                 // Recreating the document and showing paths also shows columns
                 _xmlDocument = null;
