@@ -3,30 +3,32 @@ using System.Linq;
 using System.Windows;
 using Views;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.DataConnectors;
 using Morph.CSContracts.Util;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class SshCommandTransformationControl
+    internal partial class SshCommandActionControl
     {
-        public SshCommandTransformationControl()
+        public SshCommandActionControl()
         {
             InitializeComponent();
         }
 
-        public SshCommandTransformation CastedTransformation
+        public SshCommandAction CastedTransformation
         {
-            get { return (SshCommandTransformation)GetAction(); }
+            get { return (SshCommandAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
         {
-            // Throws unless the stored definition is an SshDataConnector; the selector then edits
-            // a clone, so the transformation stays untouched until Apply.
-            ArgumentGuard.CheckType<SshDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+            // Runs before the selector is initialized, so it starts from the definition after any
+            // automatic choice; the selector then edits a clone, so the action stays untouched until Apply.
+            ConnectorSelection.AutoSelectConnector<SshDataConnector>(CastedTransformation.DataConnectorDefinition, false);
 
-            ctlDataConnector.ShowProperties(ResourceStrings.Lookup(1419702627), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
+            ctlDataConnector.Initialize(ResourceStrings.Lookup(1419702627), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
 
             // UseCalculatedCommands must be set before Commands, because the Commands setter
             // writes to whichever editor the radio buttons currently select.
@@ -42,7 +44,7 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            ctlDataConnector.SetInitialFocus();
+            ctlDataConnector.Focus();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -75,7 +77,7 @@ namespace Morph.Controls.Transformations
         public override bool Validate()
         {
             // The connector is checked first so its error is reported before any command error.
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
                 return false;
 
             if (UseCalculatedCommands)
@@ -87,7 +89,7 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                if (!ValidationHelper.ValidateTextBox(txtCommandsStatic, ResourceStrings.Lookup(1419695338), false, null))
+                if (!ValidationHelper.ValidateTextBox(txtCommandsStatic, ResourceStrings.Lookup(1419695338), false, null, false))
                     return false;
             }
 
@@ -98,7 +100,7 @@ namespace Morph.Controls.Transformations
 
         private DataConnectorDefinition DataConnectorDefinition
         {
-            get { return ctlDataConnector.GetDataConnectorDefinition(); }
+            get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
         private bool UseCalculatedCommands
@@ -151,17 +153,17 @@ namespace Morph.Controls.Transformations
 
         #region Event handlers
 
-        void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
             // The message accumulates the error detail after a fixed prefix; a non-empty label is
             // what makes it visible below.
-            lblConnectorMessage.Text = ResourceStrings.Lookup(1419661881) + e.Value;
+            lblConnectorMessage.Text = ResourceStrings.Lookup(1419661881) + e.GetException()?.Message;
             SetAvailabilityOfControls();
         }
 
         void ctlDataConnector_LayoutChanged(object sender, System.EventArgs e)
         {
-            GetContext().SizeToContent();
+            Container?.Resize();
         }
 
         private void rbCommandsCalculated_Checked(object sender, RoutedEventArgs e)
@@ -177,7 +179,7 @@ namespace Morph.Controls.Transformations
         private void btnPopup_Click(object sender, RoutedEventArgs e)
         {
             // A null result means the dialog was cancelled and the current commands are kept.
-            string text = ParameterizedTextDialog.EditText(Commands, GetProject());
+            string text = Morph.Parameters.ParameterizedTextDialog.ShowParameterizedTextDialog(Commands, null, null, Window.GetWindow(this));
 
             if (text != null)
                 Commands = text;
