@@ -36,7 +36,7 @@ namespace Morph.Controls.Transformations
             // 変換前データソースの計算後のマッピングが解決できない場合にメッセージを表示する
             WpfUtil.SetVisibility(!this.GetAction().IsFirstInputCalculated, this.lblPrevalidation);
 
-            ArgumentGuard.CheckDataConnector<DbDataConnectorBase>(CastedTransformation.DataConnectorDefinition, true);
+            ConnectorSelection.AutoSelectConnector<DbDataConnectorBase>(CastedTransformation.DataConnectorDefinition, true);
 
             // Detaching the handler during Initialize keeps the initial selection from raising
             // SelectionChanged, which would cancel requests and rebuild the reader dispatcher
@@ -69,7 +69,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void SetInitialFocus()
         {
-            this.ctlDataConnector.SetInitialFocus();
+            this.ctlDataConnector.Focus();
         }
 
         /// <summary>
@@ -110,7 +110,7 @@ namespace Morph.Controls.Transformations
             this.CastedTransformation.MatchingColumns = this.MatchingColumns;
             // Apply writes the edited values into the transformation; the connector selector is
             // told to stop editing only after the definition has been read from it.
-            this.ctlDataConnector.StopEditing(true, true);
+            this.ctlDataConnector.SetLastAndRecent(true, true);
         }
 
         /// <summary>
@@ -120,7 +120,7 @@ namespace Morph.Controls.Transformations
         {
             // The checks run in a fixed order and stop at the first failure, so only the first
             // invalid area is reported.
-            if (!this.ctlDataConnector.Validate(null))
+            if (!this.ctlDataConnector.ValidateRequired(null))
                 return false;
             if (!this.ctlTableName.TryInsertParameter(null, null))
                 return false;
@@ -229,7 +229,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// データコネクタ定義を取得する
         /// </summary>
-        public DataConnectorDefinition DataConnectorDefinition { get { return this.ctlDataConnector.GetSelectedDataConnectorDefinition(); } }
+        public DataConnectorDefinition DataConnectorDefinition { get { return this.ctlDataConnector.DataConnectorDefinition; } }
 
         /// <summary>
         /// データコネクタを取得する
@@ -240,7 +240,7 @@ namespace Morph.Controls.Transformations
             // into null rather than thrown; visibility is refreshed on both paths.
             try
             {
-                DbDataConnectorBase dataConnector = this.ctlDataConnector.GetDataConnectorDefinitionParts<DbDataConnectorBase>();
+                DbDataConnectorBase dataConnector = this.ctlDataConnector.GetDataConnector<DbDataConnectorBase>();
                 this.lblMessage2.Text = string.Empty;
                 return dataConnector;
             }
@@ -335,9 +335,9 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// 共有データコネクタの取得に失敗した場合
         /// </summary>
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
-            this.lblMessage.Text = Res.Get(StringRes.GetSharedDataConnectorsError) + e.Value;
+            this.lblMessage.Text = Res.Get(StringRes.GetSharedDataConnectorsError) + e.GetException()?.Message;
             this.SetAvailabilityOfControls();
         }
 

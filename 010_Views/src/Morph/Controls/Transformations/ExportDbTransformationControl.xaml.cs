@@ -40,13 +40,13 @@ namespace Morph.Controls.Transformations
 		{
 			lblMessage.Message = string.Empty;
 			
-			ArgumentGuard.EnsureValidDataConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
+			ConnectorSelection.AutoSelectConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
 
 			// Handlers are detached while saved values are loaded, so that filling the controls
 			// does not trigger the reactions meant for user edits. The same applies to the table
 			// name and mapping mode below.
 			ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
-			ctlDataConnector.ShowProperties (ResourceStrings.Lookup (1419644558), GetProject (), CastedTransformation.DataConnectorDefinition.Clone ());
+			ctlDataConnector.Initialize (ResourceStrings.Lookup (1419644558), GetProject (), CastedTransformation.DataConnectorDefinition.Clone ());
 			ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
 
 			ctlTableName.ValueChanged -= ctlTableName_SelectionChanged;
@@ -81,7 +81,7 @@ namespace Morph.Controls.Transformations
 
 		public override void SetInitialFocus ()
 		{
-			ctlDataConnector.SetInitialFocus ();
+			ctlDataConnector.Focus ();
 		}
 
 		public override void GetPropertyChangesOverride (PropertyChangeList propertyChanges)
@@ -154,12 +154,12 @@ namespace Morph.Controls.Transformations
 
 			// Runs after the transformation fields are set. The connector selector applies its own
 			// pending state last.
-			ctlDataConnector.Apply (true, true);
+			ctlDataConnector.SetLastAndRecent (true, true);
 		}
 
 		public override bool Validate ()
 		{
-			if (!ctlDataConnector.Validate (null))
+			if (!ctlDataConnector.ValidateRequired (null))
 			{
 				return false;
 			}
@@ -246,9 +246,9 @@ namespace Morph.Controls.Transformations
 			SetVisibilityOfInfoMessages ();
 		}
 
-		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, ConnectorErrorEventArgs e)
+		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, global::ExceptionEventArgs e)
 		{
-			lblMessage.Message = "ctlDataConnector_GetSharedDataConnectorsError: " + e.Value;
+			lblMessage.Message = "ctlDataConnector_GetSharedDataConnectorsError: " + e.GetException()?.Message;
 			SetVisibilityOfErrorMessages ();
 		}
 
@@ -347,7 +347,7 @@ namespace Morph.Controls.Transformations
 		{
 			get
 			{
-				return ctlDataConnector.GetDataConnectorDefinition ();
+				return ctlDataConnector.DataConnectorDefinition;
 			}
 		}
 

@@ -38,10 +38,10 @@ namespace Morph.Controls.Transformations
 			ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
 			tsMode.SelectionChanged -= tsMode_SelectedIndexChanged;
 
-			ArgumentGuard.Enforce<GoogleDriveDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+			ConnectorSelection.AutoSelectConnector<GoogleDriveDataConnector>(CastedTransformation.DataConnectorDefinition, false);
 			// The connector selector gets a clone, so edits in the panel stay off the step until
 			// Apply copies DataConnectorDefinition back.
-			ctlDataConnector.Show(ResourceStrings.Lookup(1419704370), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
+			ctlDataConnector.Initialize(ResourceStrings.Lookup(1419704370), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
 			this.BatchSize = CastedTransformation.BatchSize;
 			this.Mode = CastedTransformation.Mode;
 			SetVisibilityOfControls();
@@ -105,7 +105,7 @@ namespace Morph.Controls.Transformations
 
 		public override bool Validate()
 		{
-			if (!ctlDataConnector.Validate(null))
+			if (!ctlDataConnector.ValidateRequired(null))
 				return false;
 
 			if ((Mode == ExportGoogleSheetsMode.New) && !ctlNew.IsValid())
@@ -149,9 +149,9 @@ namespace Morph.Controls.Transformations
 			await Connect();
 		}
 
-		void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+		void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
 		{
-			lblMessage.Text = "Error getting shared data connectors: " + e.Value;
+			lblMessage.Text = "Error getting shared data connectors: " + e.GetException()?.Message;
 			SetVisibilityOfControls();
 		}
 
@@ -212,7 +212,7 @@ namespace Morph.Controls.Transformations
 
 		public DataConnectorDefinition DataConnectorDefinition
 		{
-			get { return ctlDataConnector.GetDataConnectorDefinition(); }
+			get { return ctlDataConnector.DataConnectorDefinition; }
 		}
 
 		int BatchSize

@@ -24,13 +24,13 @@ namespace Morph.Controls.Transformations
 		public override void ShowPropertiesOverride()
 		{
 			lblMessage.Text = string.Empty;
-			ArgumentGuard.EnsureConnectorType<TenTenDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+			ConnectorSelection.AutoSelectConnector<TenTenDataConnector>(CastedTransformation.DataConnectorDefinition, false);
 			// Detach the handler while the selector is reloaded, so that loading the saved
 			// connector does not raise a selection change as if the user made it.
 			ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
 			// The selector receives a clone, so edits in the panel do not alter the
 			// transformation's own definition until Apply.
-			ctlDataConnector.LoadSharedDataConnectors(ResourceStrings.Lookup(1419704996), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
+			ctlDataConnector.Initialize(ResourceStrings.Lookup(1419704996), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
 			ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
 			Mode = CastedTransformation.Mode;
 			GetDataConnector();
@@ -41,7 +41,7 @@ namespace Morph.Controls.Transformations
 
 		public override void SetInitialFocus()
 		{
-			ctlDataConnector.FocusComboBoxWithSingleInterface();
+			ctlDataConnector.Focus();
 		}
 
 		public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -74,7 +74,7 @@ namespace Morph.Controls.Transformations
 
 		public override bool Validate()
 		{
-			if (!ctlDataConnector.IsValid(null))
+			if (!ctlDataConnector.ValidateRequired(null))
 			{
 				return false;
 			}
@@ -102,9 +102,9 @@ namespace Morph.Controls.Transformations
 			GetDataConnector();
 		}
 
-		private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+		private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
 		{
-			lblMessage.Text = ResourceStrings.Lookup(1419661881) + e.Value;
+			lblMessage.Text = ResourceStrings.Lookup(1419661881) + e.GetException()?.Message;
 			SetAvailabilityOfControls();
 		}
 
@@ -113,7 +113,7 @@ namespace Morph.Controls.Transformations
 			GetContext().SetAvailability();
 		}
 
-		public DataConnectorDefinition DataConnectorDefinition => ctlDataConnector.GetDefinition();
+		public DataConnectorDefinition DataConnectorDefinition => ctlDataConnector.DataConnectorDefinition;
 
 		private TenTenDataConnector GetDataConnector()
 		{
@@ -121,7 +121,7 @@ namespace Morph.Controls.Transformations
 			{
 				// A failure to resolve the connector is shown in lblMessage2 and yields null. A
 				// non-empty lblMessage2 also hides the preview link.
-				TenTenDataConnector result = ctlDataConnector.Get<TenTenDataConnector>();
+				TenTenDataConnector result = ctlDataConnector.GetDataConnector<TenTenDataConnector>();
 				lblMessage2.Text = string.Empty;
 				return result;
 			}

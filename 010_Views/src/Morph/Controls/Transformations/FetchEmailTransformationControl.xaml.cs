@@ -52,13 +52,13 @@ namespace Morph.Controls.Transformations
             rbFetchFromInbox.Checked -= rbFetchFromInbox_Checked;
             rbFetchFromFolder.Checked -= rbFetchFromFolder_Checked;
 
-            // Fails early if the stored definition is not for an e-mail connector, before any
+            // An empty stored definition is filled with an e-mail connector, before any
             // control is filled from it.
-            ArgumentGuard.AssertTypeOfDataConnectorDefinition<EmailDataConnector>(
+            ConnectorSelection.AutoSelectConnector<EmailDataConnector>(
                 CastedTransformation.DataConnectorDefinition, false);
             // Sets the connector without raising selection events so the form is not refreshed
             // halfway through loading; a clone is passed so edits stay in the editor until Apply.
-            ctlDataConnector.SetDataConnectorDefinitionWithoutFiringEvents(
+            ctlDataConnector.Initialize(
                 ResourceStrings.Lookup(1419705490), GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
             FetchFromInbox = CastedTransformation.FetchFromInbox;
             FolderName = CastedTransformation.FolderName;
@@ -99,7 +99,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override void SetInitialFocus()
         {
-            ctlDataConnector.SetFocus();
+            ctlDataConnector.Focus();
         }
 
         /// <summary>
@@ -209,7 +209,7 @@ namespace Morph.Controls.Transformations
         {
             // Checks run in on-screen order and stop at the first failure, so only one message is
             // shown and the matching tab is brought forward.
-            if (!(ctlDataConnector.ValidateForModal(null)))
+            if (!(ctlDataConnector.ValidateRequired(null)))
                 return false;
             if (!(FetchFromInbox) &&
                 !(ValidationHelper.ValidateIsNotEmpty(txtFolderName, "Please enter a folder name.", false, null)))
@@ -285,7 +285,7 @@ namespace Morph.Controls.Transformations
 
         public DataConnectorDefinition DataConnectorDefinition
         {
-            get { return ctlDataConnector.GetDataConnectorDefinition(); }
+            get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
         private bool FetchFromInbox
@@ -439,11 +439,11 @@ namespace Morph.Controls.Transformations
             GetDataConnector();
         }
 
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
             // Reports the load failure in the same label used by GetDataConnector.
             lblMessage.Message = "Error while loading shared data connectors from the solution. Error message: " +
-                e.Value;
+                e.GetException()?.Message;
             SetAvailabilityOfControls();
         }
 

@@ -62,8 +62,8 @@ namespace Morph.Controls.Transformations
             rbSelectedColumns.Checked -= rbSelectedColumns_Checked;
 
             // set values
-            ArgumentGuard.MakeSureDataConnectorIsOfCorrectType<SharePointDataConnector>(CastedTransformation.DataConnectorDefinition, false);
-            ctlDataConnector.ShowPropertiesOverride(nameof(CastedTransformation.DataConnectorDefinition),
+            ConnectorSelection.AutoSelectConnector<SharePointDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+            ctlDataConnector.Initialize(nameof(CastedTransformation.DataConnectorDefinition),
                 GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
             if (CastedTransformation.ListTitle.HasValue &&
                 CastedTransformation.ListTitle.Type == TypifiedTextType.Constant)
@@ -157,7 +157,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override bool Validate()
         {
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
             {
                 return false;
             }
@@ -207,7 +207,7 @@ namespace Morph.Controls.Transformations
             try
             {
                 lblMessage.Text = string.Empty;
-                _dataConnector = ctlDataConnector.GetSelectedDataConnector() as SharePointDataConnector;
+                _dataConnector = ctlDataConnector.GetDataConnector() as SharePointDataConnector;
 
                 if (_dataConnector != null)
                 {
@@ -507,9 +507,9 @@ namespace Morph.Controls.Transformations
             await ConnectAndShowData();
         }
 
-        void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
-            lblMessage.Text = Res.Get(StringID.CannotGetDataConnectorsError) + e.Value;
+            lblMessage.Text = Res.Get(StringID.CannotGetDataConnectorsError) + e.GetException()?.Message;
             SetVisibilityOfMessages();
         }
 
@@ -557,7 +557,7 @@ namespace Morph.Controls.Transformations
         {
             // The definition is read from the selector each time. Comparisons with the
             // transformation's own definition therefore reflect the current selection.
-            get { return ctlDataConnector.GetDataConnectorDefinition(); }
+            get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
         TypifiedText ListTitle

@@ -33,7 +33,7 @@ namespace Morph.Controls.Transformations
             WpfUtil.SetVisibility(!CastedTransformation.IsFirstInputCalculated, lblPrevalidation);
             WpfUtil.SetVisibility(CastedTransformation.IsFirstInputCalculated && CastedTransformation.FirstInput.Dataset.IsEmpty, lblEmptyDataset);
 
-            ArgumentGuard.EnsureConnectorType<DbDataConnectorBase>(CastedTransformation.DataConnectorDefinition, true);
+            ConnectorSelection.AutoSelectConnector<DbDataConnectorBase>(CastedTransformation.DataConnectorDefinition, true);
 
             // Unhook the handler while initializing so loading the saved definition does not run
             // SetDataConnector; it runs once explicitly below.
@@ -66,7 +66,7 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            ctlDataConnector.SetInitialFocus();
+            ctlDataConnector.Focus();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -103,7 +103,7 @@ namespace Morph.Controls.Transformations
             CastedTransformation.DbColumnNames = new StringCollection(ctlColumns.GetItems());
 
             // Called only after the definition is written back to the transformation.
-            ctlDataConnector.MarkDefinitionAsUsed(true, true);
+            ctlDataConnector.SetLastAndRecent(true, true);
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override bool Validate()
         {
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
             {
                 return false;
             }
@@ -246,9 +246,9 @@ namespace Morph.Controls.Transformations
             SetDataConnector();
         }
 
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
-            lblMessage.Text = "Could not get the shared connections: " + e.Value;
+            lblMessage.Text = "Could not get the shared connections: " + e.GetException()?.Message;
             SetAvailabilityOfControls();
         }
 
@@ -320,7 +320,7 @@ namespace Morph.Controls.Transformations
 
         public DataConnectorDefinition DataConnectorDefinition
         {
-            get { return ctlDataConnector.GetDataConnectorDefinition(); }
+            get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
         public NamePairCollection MatchingColumns

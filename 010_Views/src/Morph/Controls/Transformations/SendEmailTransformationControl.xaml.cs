@@ -26,13 +26,13 @@ namespace Morph.Controls.Transformations
 
         public override void ShowPropertiesOverride()
         {
-            // The step's connector definition must be an email connector before any field is
+            // An empty connector definition is filled with an email connector before any field is
             // loaded.
-            ArgumentGuard.Cast<EmailDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+            ConnectorSelection.AutoSelectConnector<EmailDataConnector>(CastedTransformation.DataConnectorDefinition, false);
 
             // The editor works on clones so edits stay local until Apply;
             // GetPropertyChangesOverride compares these copies against the step's own values.
-            ctlDataConnector.SetProperties("Data Connector", GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
+            ctlDataConnector.Initialize("Data Connector", GetProject(), CastedTransformation.DataConnectorDefinition.Clone());
             Recipients = CastedTransformation.Recipients.Clone();
             Bcc = CastedTransformation.Bcc.Clone();
             Subject = CastedTransformation.Subject.Clone();
@@ -48,7 +48,7 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            ctlDataConnector.SetInitialFocus();
+            ctlDataConnector.Focus();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
@@ -109,7 +109,7 @@ namespace Morph.Controls.Transformations
 
         public override bool Validate()
         {
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
             {
                 return false;
             }
@@ -151,7 +151,7 @@ namespace Morph.Controls.Transformations
 
         public DataConnectorDefinition DataConnectorDefinition
         {
-            get { return ctlDataConnector.GetDataConnectorDefinition(); }
+            get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
         TypifiedText Recipients
@@ -236,10 +236,10 @@ namespace Morph.Controls.Transformations
             GetDataConnector();
         }
         
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
             // Overwrites any connector error with the shared-connector failure text.
-            lblMessage.Text = "Failed to access file: " + e.Value;
+            lblMessage.Text = "Failed to access file: " + e.GetException()?.Message;
             SetVisibilityOfControls();
         }
 
