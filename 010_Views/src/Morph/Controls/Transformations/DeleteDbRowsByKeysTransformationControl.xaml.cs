@@ -160,7 +160,7 @@ namespace Morph.Controls.Transformations
             catch (OperationCanceledException) { }
             catch (Exception ex)
             {
-                this.lblMessage.ShowError(ex, null);
+                this.lblMessage.ShowError(ex, null, null);
             }
             this.SetAvailabilityOfControls();
         }
@@ -207,7 +207,7 @@ namespace Morph.Controls.Transformations
             catch (OperationCanceledException) { }
             catch (Exception ex)
             {
-                this.lblMessage.ShowError(ex, null);
+                this.lblMessage.ShowError(ex, null, null);
             }
             this.SetAvailabilityOfControls();
         }
@@ -307,7 +307,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private void ctlTableName_ShowTablesException(object sender, ExceptionEventArgs e)
         {
-            this.lblMessage.ShowError(e.GetException(), null);
+            this.lblMessage.ShowError(e.GetException(), null, null);
             this.SetAvailabilityOfControls();
         }
 

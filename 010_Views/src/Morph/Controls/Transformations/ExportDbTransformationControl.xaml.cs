@@ -38,7 +38,7 @@ namespace Morph.Controls.Transformations
 
 		public override void ShowPropertiesOverride ()
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			
 			ConnectorSelection.AutoSelectConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
 
@@ -217,7 +217,7 @@ namespace Morph.Controls.Transformations
 
 		private void SetVisibilityOfErrorMessages ()
 		{
-			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Message), lblMessage);
+			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Text), lblMessage);
 			GetContext ().RaiseLayoutChanged ();
 		}
 
@@ -248,7 +248,7 @@ namespace Morph.Controls.Transformations
 
 		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, global::ExceptionEventArgs e)
 		{
-			lblMessage.Message = "ctlDataConnector_GetSharedDataConnectorsError: " + e.GetException()?.Message;
+			lblMessage.Text = "ctlDataConnector_GetSharedDataConnectorsError: " + e.GetException()?.Message;
 			SetVisibilityOfErrorMessages ();
 		}
 
@@ -265,25 +265,25 @@ namespace Morph.Controls.Transformations
 
 		private void ctlTableName_ShowTablesSuccess (object sender, EventArgs e)
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlTableName_ShowTablesException (object sender, ExceptionEventArgs e)
 		{
-			lblMessage.ShowError (e.GetException (), null);
+			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlColumnMappings_ShowDbColumnsSuccess (object sender, EventArgs e)
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlColumnMappings_ShowDbColumnsException (object sender, ExceptionEventArgs e)
 		{
-			lblMessage.ShowError (e.GetException (), null);
+			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
 		}
 
@@ -381,13 +381,13 @@ namespace Morph.Controls.Transformations
 			try
 			{
 				DbDataConnectorBase DataConnector	= ctlDataConnector.GetDataConnector <DbDataConnectorBase> ();
-				lblMessage.Message					= string.Empty;
+				lblMessage.Text					= string.Empty;
 
 				return DataConnector;
 			}
 			catch (Exception e)
 			{
-				lblMessage.Message = e.Message;
+				lblMessage.Text = e.Message;
 				return null;
 			}
 			finally
@@ -417,7 +417,7 @@ namespace Morph.Controls.Transformations
 			}
 			catch (Exception e)
 			{
-				lblMessage.Message = e.Message;
+				lblMessage.Text = e.Message;
 				return null;
 			}
 			finally

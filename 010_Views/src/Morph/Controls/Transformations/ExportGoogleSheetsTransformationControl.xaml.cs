@@ -194,7 +194,7 @@ namespace Morph.Controls.Transformations
 
 		public void SetError(Exception ex)
 		{
-			lblMessage.ShowError(ex, null);
+			lblMessage.ShowError(ex, null, null);
 			SetVisibilityOfControls();
 		}
 

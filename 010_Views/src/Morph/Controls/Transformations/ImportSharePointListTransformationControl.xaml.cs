@@ -223,7 +223,7 @@ namespace Morph.Controls.Transformations
             {
                 // On failure the connection state is cleared, and the connector snapshot too, so
                 // the next call to IsListChanged forces another attempt.
-                lblMessage.ShowError(exc, null);
+                lblMessage.ShowError(exc, null, null);
                 _driver = null;
                 _dataConnector = null;
                 _prevDataConnectorDefinition = null;

@@ -168,7 +168,7 @@ namespace Morph.Controls.Transformations
             }
             catch (Exception e)
             {
-                lblMessage.ShowError(e, null);
+                lblMessage.ShowError(e, null, null);
             }
 
             SetAvailabilityOfControls();
@@ -275,7 +275,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlTableName_ShowTablesException(object sender, ExceptionEventArgs e)
         {
-            lblMessage.ShowError(e.GetException(), null);
+            lblMessage.ShowError(e.GetException(), null, null);
             SetAvailabilityOfControls();
         }
 
