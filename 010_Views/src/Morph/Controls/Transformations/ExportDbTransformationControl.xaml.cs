@@ -38,15 +38,15 @@ namespace Morph.Controls.Transformations
 
 		public override void ShowPropertiesOverride ()
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			
-			ArgumentGuard.EnsureValidDataConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
+			ConnectorSelection.AutoSelectConnector <DbDataConnectorBase> (CastedTransformation.DataConnectorDefinition, true);
 
 			// Handlers are detached while saved values are loaded, so that filling the controls
 			// does not trigger the reactions meant for user edits. The same applies to the table
 			// name and mapping mode below.
 			ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
-			ctlDataConnector.ShowProperties (ResourceStrings.Lookup (1419644558), GetProject (), CastedTransformation.DataConnectorDefinition.Clone ());
+			ctlDataConnector.Initialize (ResourceStrings.Lookup (1419644558), GetProject (), CastedTransformation.DataConnectorDefinition.Clone ());
 			ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
 
 			ctlTableName.ValueChanged -= ctlTableName_SelectionChanged;
@@ -81,7 +81,7 @@ namespace Morph.Controls.Transformations
 
 		public override void SetInitialFocus ()
 		{
-			ctlDataConnector.SetInitialFocus ();
+			ctlDataConnector.Focus ();
 		}
 
 		public override void GetPropertyChangesOverride (PropertyChangeList propertyChanges)
@@ -154,12 +154,12 @@ namespace Morph.Controls.Transformations
 
 			// Runs after the transformation fields are set. The connector selector applies its own
 			// pending state last.
-			ctlDataConnector.Apply (true, true);
+			ctlDataConnector.SetLastAndRecent (true, true);
 		}
 
 		public override bool Validate ()
 		{
-			if (!ctlDataConnector.Validate (null))
+			if (!ctlDataConnector.ValidateRequired (null))
 			{
 				return false;
 			}
@@ -217,7 +217,7 @@ namespace Morph.Controls.Transformations
 
 		private void SetVisibilityOfErrorMessages ()
 		{
-			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Message), lblMessage);
+			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Text), lblMessage);
 			GetContext ().RaiseLayoutChanged ();
 		}
 
@@ -246,9 +246,9 @@ namespace Morph.Controls.Transformations
 			SetVisibilityOfInfoMessages ();
 		}
 
-		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, ConnectorErrorEventArgs e)
+		private void ctlDataConnector_GetSharedDataConnectorsError (object sender, global::ExceptionEventArgs e)
 		{
-			lblMessage.Message = "ctlDataConnector_GetSharedDataConnectorsError: " + e.Value;
+			lblMessage.Text = "ctlDataConnector_GetSharedDataConnectorsError: " + e.GetException()?.Message;
 			SetVisibilityOfErrorMessages ();
 		}
 
@@ -265,25 +265,25 @@ namespace Morph.Controls.Transformations
 
 		private void ctlTableName_ShowTablesSuccess (object sender, EventArgs e)
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlTableName_ShowTablesException (object sender, ExceptionEventArgs e)
 		{
-			lblMessage.ShowError (e.GetException (), null);
+			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlColumnMappings_ShowDbColumnsSuccess (object sender, EventArgs e)
 		{
-			lblMessage.Message = string.Empty;
+			lblMessage.Text = string.Empty;
 			SetVisibilityOfErrorMessages ();
 		}
 
 		private void ctlColumnMappings_ShowDbColumnsException (object sender, ExceptionEventArgs e)
 		{
-			lblMessage.ShowError (e.GetException (), null);
+			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
 		}
 
@@ -347,7 +347,7 @@ namespace Morph.Controls.Transformations
 		{
 			get
 			{
-				return ctlDataConnector.GetDataConnectorDefinition ();
+				return ctlDataConnector.DataConnectorDefinition;
 			}
 		}
 
@@ -381,13 +381,13 @@ namespace Morph.Controls.Transformations
 			try
 			{
 				DbDataConnectorBase DataConnector	= ctlDataConnector.GetDataConnector <DbDataConnectorBase> ();
-				lblMessage.Message					= string.Empty;
+				lblMessage.Text					= string.Empty;
 
 				return DataConnector;
 			}
 			catch (Exception e)
 			{
-				lblMessage.Message = e.Message;
+				lblMessage.Text = e.Message;
 				return null;
 			}
 			finally
@@ -417,7 +417,7 @@ namespace Morph.Controls.Transformations
 			}
 			catch (Exception e)
 			{
-				lblMessage.Message = e.Message;
+				lblMessage.Text = e.Message;
 				return null;
 			}
 			finally
