@@ -1,11 +1,9 @@
 /// <summary>
-/// The keys under which the action editors read their texts through Res.Get (the property name shown in the
-/// change list and the messages of the delete-rows query check).
+/// The keys under which the action editors read their texts through Res.Get (the messages of the delete-rows
+/// query check).
 /// </summary>
 internal static class StringRes
 {
-    public const string TransformationPropertyQuery = nameof(TransformationPropertyQuery);
-
     public const string ErrorNormalQuery = nameof(ErrorNormalQuery);
 
     public const string ErrorDeleteDbRowsQueryRequireConditions = nameof(ErrorDeleteDbRowsQueryRequireConditions);

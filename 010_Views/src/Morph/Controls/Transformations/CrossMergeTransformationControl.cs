@@ -93,7 +93,7 @@ namespace Morph.Controls.Transformations
         return false;
       Table secondTable = this.SecondTable;
       // Schema compatibility is checked only once a table is selected; an empty selection has
-      // already been judged by ValidateSelection above.
+      // already been judged by EnsureSelected above.
       if ((object) secondTable != null && !ValidationHelper.ValidateTableDependency(this.Action, secondTable, this.cboSecondTable, ResourceStrings.Lookup(1419644174)))
         return false;
       return this.MergeAllColumns || this.ctlColumns.Validate();

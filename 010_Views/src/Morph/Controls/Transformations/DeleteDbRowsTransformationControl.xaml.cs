@@ -46,7 +46,7 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!this._query.Equals(this.CastedTransformation.Query))
-                propertyChanges.Add(Res.Get(StringRes.TransformationPropertyQuery),
+                propertyChanges.Add(nameof(Morph.CSContracts.Actions.DeleteDbRowsAction.Query),
                     this.CastedTransformation.Query, this._query);
         }
 

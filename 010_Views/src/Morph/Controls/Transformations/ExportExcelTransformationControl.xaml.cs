@@ -46,13 +46,13 @@ namespace Morph.Controls.Transformations
             RangeName = CastedTransformation.RangeName.Value;
             // ExportMode here still holds the combo's earlier selection, not the stored one. The
             // ExportMode setter on the next line lists the worksheets again itself when the stored
-            // mode is ToExistingWorksheet.
+            // mode is Replace.
             if (ExportMode == ExcelExportMode.Replace) ShowWorksheets();
             // The export mode is assigned after the file name, worksheet name and range fields.
-            // Its setter reads the file name to list worksheets, and in ToExistingWorksheet mode
+            // Its setter reads the file name to list worksheets, and in Replace mode
             // it clears the named range and changes the worksheet-name type.
             ExportMode = CastedTransformation.ExportMode;
-            // The file-exists action is only loaded for ToNew, the only mode in which its controls
+            // The file-exists action is only loaded for Create, the only mode in which its controls
             // are shown.
             if (ExportMode == ExcelExportMode.Create) FileExistsAction = CastedTransformation.FileExistsOption;
             SetVisibilityOfControls();

@@ -30,9 +30,9 @@ namespace Morph.Controls.Transformations
       // Clone gives the editor its own copy, so edits are not written to the transformation before
       // Apply.
       FolderPath = CastedTransformation.FolderPath.Clone();
-      // FileNameWithPath is passed to SetCheckedItems along with the stored columns.
+      // The column the older editor left out (FilePath) is no case of the built FileColumn, so none is left out.
       ctlColumns.SetCheckedItems(CastedTransformation.Columns, 
-        new[] { FileColumn.FileNameWithPath });
+        (FileColumn[])null);
       ScanSubfolders = CastedTransformation.ScanSubfolders;
       ScanDepth = CastedTransformation.ScanDepth.Clone();
       IgnoreScanErrors = CastedTransformation.IgnoreScanErrors;

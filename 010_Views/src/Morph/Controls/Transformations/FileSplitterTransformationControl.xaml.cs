@@ -69,19 +69,19 @@ namespace Morph.Controls.Transformations
         {
             if (!FileName.Equals(this.CastedTransformation.FileName))
             {
-                propertyChanges.Add("File Name", CastedTransformation.FileName, FileName);
+                propertyChanges.Add(nameof(FileSplitterAction.FileName), CastedTransformation.FileName, FileName);
             }
             if (!OutputFolderPath.Equals(this.CastedTransformation.OutputFolderPath))
             {
-                propertyChanges.Add("Output Folder", CastedTransformation.OutputFolderPath, OutputFolderPath);
+                propertyChanges.Add(nameof(FileSplitterAction.OutputFolderPath), CastedTransformation.OutputFolderPath, OutputFolderPath);
             }
             if (!this.Encoding.Equals(CastedTransformation.Encoding))
             {
-                propertyChanges.Add("Encoding", CastedTransformation.Encoding, this.Encoding);
+                propertyChanges.Add(nameof(FileSplitterAction.Encoding), CastedTransformation.Encoding, this.Encoding);
             }
             if (!SkipLines.Equals(CastedTransformation.SkipLines))
             {
-                propertyChanges.Add("Rows to Skip", CastedTransformation.SkipLines, SkipLines);
+                propertyChanges.Add(nameof(FileSplitterAction.SkipLines), CastedTransformation.SkipLines, SkipLines);
             }
             if (Mode != CastedTransformation.Mode)
             {
@@ -94,18 +94,18 @@ namespace Morph.Controls.Transformations
             {
                 if (ColumnName != this.CastedTransformation.ColumnName)
                 {
-                    propertyChanges.Add("Column Name", CastedTransformation.ColumnName, ColumnName);
+                    propertyChanges.Add(nameof(FileSplitterAction.ColumnName), CastedTransformation.ColumnName, ColumnName);
                 }
                 if (!this.Separator.Equals(CastedTransformation.Separator))
                 {
-                    propertyChanges.Add("Separator", CastedTransformation.Separator, this.Separator);
+                    propertyChanges.Add(nameof(FileSplitterAction.Separator), CastedTransformation.Separator, this.Separator);
                 }
             }
             if (Mode == Morph.CSContracts.FileSplitterMode.SplitByRowCount)
             {
                 if (!this.ChunkSize.Equals(this.CastedTransformation.ChunkSize))
                 {
-                    propertyChanges.Add("Chunk Size", CastedTransformation.ChunkSize, this.ChunkSize);
+                    propertyChanges.Add(nameof(FileSplitterAction.ChunkSize), CastedTransformation.ChunkSize, this.ChunkSize);
                 }
             }
         }

@@ -152,7 +152,7 @@ namespace Morph.Controls.Transformations
       // are unknown.
       WpfUtil.SetVisibility((LookupTable != null || !string.IsNullOrEmpty(CastedTransformation.LookupTableName)), tbLookupColumnName, cboLookupColumnName);
       lblPrevalidation2.Text = null;
-      // Index 0 is the pending entry created by BeginNewTable, whose output cannot be calculated
+      // Index 0 is the pending entry that LoadTables adds (its placeholder), whose output cannot be calculated
       // yet.
       if (!string.IsNullOrEmpty(CastedTransformation.LookupTableName) && CastedTransformation.LookupTable == null && cboLookupTable.GetSelectedIndex() == 0)
         lblPrevalidation2.Text = Cs.TableNotCalculated;
