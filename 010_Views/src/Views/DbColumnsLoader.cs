@@ -48,13 +48,13 @@ protected override void OnConnectorChanged(Morph.CSContracts.DataConnectors.Data
             }
         }
 
-        protected override bool HasReader()
+        protected override bool CanLoadColumns()
         {
             return columnsReader != null;
         }
 
         /// <summary>
-        /// Expects HasReader to be true; with a null reader this throws NullReferenceException.
+        /// Expects CanLoadColumns to be true; with a null reader this throws NullReferenceException.
         /// </summary>
         protected override async Task<List<DbColumn>> GetColumnsAsync(DbTable table)
         {
