@@ -2,7 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
+using Morph.Actions;
 using Morph.CSContracts.Util;
 using System.Windows;
 using System.Collections.Specialized;
@@ -36,13 +37,13 @@ namespace Views
 			};
 		}
 
-		private ColumnMappingHost _hostPanel;
-		public ColumnMappingHost GetHostPanel()
+		private ActionContainer _hostPanel;
+		public ActionContainer GetHostPanel()
 		{
 			return _hostPanel;
 		}
 
-		public void SetHostPanel(ColumnMappingHost value)
+		public void SetHostPanel(ActionContainer value)
 		{
 			_hostPanel = value;
 		}
@@ -307,7 +308,7 @@ namespace Views
             RaiseMappingChanged(System.EventArgs.Empty);
 			if (GetHostPanel() != null)
 			{
-				GetHostPanel().DummyReceiveMessage();
+				GetHostPanel().Resize();
 			}
         }
 
@@ -328,7 +329,7 @@ namespace Views
 
 			if (GetHostPanel() != null)
 			{
-				GetHostPanel().DummyReceiveMessage();
+				GetHostPanel().Resize();
 			}
 		}
 

@@ -5,6 +5,7 @@ using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.Dispatchers;
 using Morph.CSContracts.Transformations;
 using Views;
 

@@ -7,7 +7,7 @@ using System.Windows.Controls;
 
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.DataConnectors.SqlDialects;
+using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts;
 using Morph.DataDrivers.Database;
 using Views;

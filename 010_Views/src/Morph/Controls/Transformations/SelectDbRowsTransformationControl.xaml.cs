@@ -7,6 +7,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Transformations;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
+using Morph.DataDrivers.Database.Dispatchers;
 
 namespace Morph.Controls.Transformations
 {
