@@ -92,7 +92,7 @@ namespace Morph.Controls.Transformations
       if (!this.cboSecondTable.EnsureSelected(ResourceStrings.Lookup(1419644281), null))
         return false;
       Table secondTable = this.SecondTable;
-      // Schema compatibility is checked only once a table is selected; an empty selection has
+      // The second table is checked (it must not depend on this one) only once a table is selected; an empty selection has
       // already been judged by EnsureSelected above.
       if ((object) secondTable != null && !ValidationHelper.ValidateTableDependency(this.Action, secondTable, this.cboSecondTable, ResourceStrings.Lookup(1419644174)))
         return false;
