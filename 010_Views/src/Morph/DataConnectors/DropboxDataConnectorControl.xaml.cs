@@ -1,11 +1,10 @@
+using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Dropbox;
 using Morph.DataDrivers.OAuth2;
 using Morph.DataDrivers.OAuth2.Model;
-using Morph.Resources;
-using Morph.Server.Sdk.External.Pool;
 using Morph.Wpf.Common.Utils;
 using System;
 using System.Threading;
@@ -113,8 +112,8 @@ namespace Morph.DataConnectors
                 return;
             }
 
-            dataConnector.ClientId = _useCustomClientId ? _clientId : Strings.DropboxClientId;
-            dataConnector.ClientSecret = _useCustomClientId ? _clientSecret : Strings.DropboxClientSecret;
+            dataConnector.ClientId = _useCustomClientId ? _clientId : DropboxDataConnector.DefaultClientId;
+            dataConnector.ClientSecret = _useCustomClientId ? _clientSecret : DropboxDataConnector.DefaultClientSecret;
             dataConnector.FullAccess = FullAccess;
             if (includeSession)
             {
