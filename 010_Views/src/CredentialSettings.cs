@@ -110,6 +110,16 @@ internal sealed class CredentialSettings
     }
 
     /// <summary>
+    /// Whether the server's policy lets this user authorize the connector, for the space or for himself: the
+    /// policy's CanAuthorizePerSpace and CanAuthorizePerUser, which DataConnectorRepositoryManager.ToDesktopPolicy
+    /// stores as IsTemplate and IsDefault. The OneDrive capsule editor enables its Authorize and Reset buttons on it.
+    /// </summary>
+    public bool CanAuthorize()
+    {
+        return this.isTemplate || this.isDefault;
+    }
+
+    /// <summary>
     /// Preset with engine scope and default mode; the token is saved.
     /// </summary>
     public static CredentialSettings CreateDefault()

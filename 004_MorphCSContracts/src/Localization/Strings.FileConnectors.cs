@@ -5,7 +5,8 @@ namespace Morph.CSContracts
         // Texts of the Dropbox connector editor (010 Morph.DataConnectors.DropboxDataConnectorControl), each read off
         // its name: the status line with and without an authorization, the title of the error when signing in
         // fails, the text of the wait dialog while the connection is tested, the message when the test passes, the
-        // log line and the error title when it fails.
+        // log line and the error title when it fails. The last four are also the texts of the OneDrive editors'
+        // shared connection test (010 Morph.DataConnectors.OneDriveDataConnectorControl.RunTestAsync).
         public const string AuthorizedLabel = "Authorized";
         public const string NotAuthorizedLabel = "Not authorized";
         public const string DropboxAuthorizationFailed = "Dropbox authorization failed";
