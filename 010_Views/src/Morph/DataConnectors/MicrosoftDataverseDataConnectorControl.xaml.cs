@@ -112,7 +112,7 @@ namespace Morph.DataConnectors
             dataConnector.Url = Url;
             // When the box is unchecked, the default ID is stored and any text in the client ID
             // box is ignored.
-            dataConnector.ClientId = (UseCustomClientId) ? ClientId : MicrosoftDataverseDataConnector.ClientIdDefault;
+            dataConnector.ClientId = (UseCustomClientId) ? ClientId : MicrosoftDataverseDataConnector.DefaultClientId;
             dataConnector.Tenant = Tenant;
         }
 
@@ -258,7 +258,7 @@ namespace Morph.DataConnectors
         {
             if (CastedDataConnector.WasAuthorized)
             {
-                var mutableState = await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(true);
+                var mutableState = await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(true, CancellationToken.None);
                 // prefer live state (is the general concept), fallback to data connector (for backward compatibility)
                 DateTime? issueDate = mutableState?.IssueDate ?? CastedDataConnector.IssueDate;
                 
