@@ -4,23 +4,16 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
-using Morph.Context.Config;
 using Morph.CSContracts;
-using Morph.CSContracts.Config;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.FormArtifacts;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.MutableStates;
-using Morph.CSContracts.Schema;
 using Morph.DataDrivers.Common.Azure.Model;
 using Morph.DataDrivers.OData;
 using Morph.DataServices;
 using Morph.Server.Sdk.Helper;
 using Morph.Wpf.Common.Auth;
-using Morph.Wpf.Common.Dialogs;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.WpfX;
-using Morph.Wpf.Common.WpfX.WpfValidation;
 using Views;
 
 namespace Morph.DataConnectors
@@ -246,7 +239,7 @@ namespace Morph.DataConnectors
         // date.
         var lastMsalMutableState = CastedDataConnector.IssueDate is null
           ? null
-          : await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(mayBeDiscarted: true);
+          : await CastedDataConnector.GetMutableStateAsync<MsalMutableState>(allowCache: true, CancellationToken.None);
         if (lastMsalMutableState is not null && lastMsalMutableState.IssueDate is not null)
         {
           // A stored issue date replaces the one held on the connector.
