@@ -1,5 +1,4 @@
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Extensions;
 using Morph.CSContracts.Logging;
 using Morph.CSContracts.OAuth2;
 using Morph.DataDrivers.OAuth2;

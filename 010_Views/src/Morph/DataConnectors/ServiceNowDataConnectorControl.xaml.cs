@@ -31,7 +31,7 @@ internal partial class ServiceNowDataConnectorControl
 
     private bool IsBasicAuthentication => AuthenticationType == ServiceNowAuthenticationType.Basic;
 
-    private bool IsAuthorizationCode => AuthenticationType == ServiceNowAuthenticationType.AuthorizationCode;
+    private bool IsAuthorizationCode => AuthenticationType == ServiceNowAuthenticationType.OAuth2AuthorizationCode;
 
     private bool IsOAuth2Authentication => !IsBasicAuthentication;
 
@@ -249,7 +249,7 @@ internal partial class ServiceNowDataConnectorControl
         {
             // Copies the values the user signed in with onto the bound connector. The saved
             // settings then match the session even if Apply is never called.
-            CastedDataConnector!.AuthenticationType = ServiceNowAuthenticationType.AuthorizationCode;
+            CastedDataConnector!.AuthenticationType = ServiceNowAuthenticationType.OAuth2AuthorizationCode;
             CastedDataConnector.InstanceUrl = InstanceUrl;
             CastedDataConnector.ClientId = ClientId;
             CastedDataConnector.ClientSecret = ClientSecret;
