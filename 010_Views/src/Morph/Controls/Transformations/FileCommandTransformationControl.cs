@@ -1,5 +1,6 @@
+using Morph.Commands;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Views;
 
 namespace Morph.Controls.Transformations
@@ -8,20 +9,20 @@ namespace Morph.Controls.Transformations
   using System.Windows;
   using System.Windows.Controls;
 
-  partial class FileCommandTransformationControl : ActionEditorBase
+  partial class FileCommandActionControl : ActionEditorBase
   {
-    private CommandEditorBase _commandControl;
+    private PropertiesPanelBase _commandControl;
 
-    public FileCommandTransformationControl()
+    public FileCommandActionControl()
     {
       InitializeComponent();
     }
 
-    public FileCommandTransformation CastedTransformation
+    public FileCommandAction CastedTransformation
     {
       get
       {
-        return (FileCommandTransformation) GetAction();
+        return (FileCommandAction) Action;
       }
     }
 
@@ -53,13 +54,13 @@ namespace Morph.Controls.Transformations
       cboCommandType.Focus();
     }
 
-    public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+    public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
     {
       // Compares the combo box with the stored type, so a change is reported even if the editor
       // for the new type was already loaded.
       if (CommandType != CastedTransformation.CommandType)
       {
-        propertyChanges.Add(Texts.PROPERTY_COMMAND_TYPE, CastedTransformation.CommandType, CommandType);
+        propertyChanges.AddItem(nameof(CastedTransformation.CommandType), CastedTransformation.CommandType, CommandType);
       }
 
       if (_commandControl != null)
@@ -76,93 +77,89 @@ namespace Morph.Controls.Transformations
       // The editor applies its own fields first, and its command is then stored on the
       // transformation.
       _commandControl.Apply();
-      CastedTransformation.Command = _commandControl.Command;
-    }
-
-    public override bool Validate()
-    {
-      return _commandControl.Validate();
-    }
-
-    public override bool ValidateRelativePath()
-    {
-        return _commandControl.ValidateRelativePath();
+      CastedTransformation.Command = _commandControl.GetCommand();
     }
 
     /// <summary>
     /// Replaces the current command editor with one for the selected command type, unhooking the
-    /// old one first so a discarded editor no longer raises CurrentFolderPathChanged.
+    /// old one first so a discarded editor no longer reports its changes.
     /// </summary>
     private void LoadCommandControl()
     {
       if (_commandControl != null)
       {
-        _commandControl.CurrentFolderPathChanged -= OnChildChanged;
+        _commandControl.StopObserving();
         grid.Children.Remove(_commandControl);
+        _commandControl = null;
       }
 
-      // A command type with no branch here leaves the previous editor in _commandControl even
-      // though it was removed from the grid.
-      if (CommandType == FileCommandType.CopyMove)
+      // A command type with no branch here (CopyMoveFiles: no built editor edits it) leaves
+      // _commandControl null.
+      if (CommandType == FileCommandType.CopyMoveFile)
       {
         _commandControl = new FileCopyMoveEditor(CastedTransformation.CommandCopyMove);
       }
-      else if (CommandType == FileCommandType.CopyMoveFiles)
+      else if (CommandType == FileCommandType.RenameFile)
       {
-        _commandControl = new CommandControlForCopyMoveFiles(CastedTransformation.CommandCopyMoveFiles);
-      }
-      else if (CommandType == FileCommandType.Rename)
-      {
-        _commandControl = new FileRenameEditor(CastedTransformation.CommandRename);
+        _commandControl = new FileCommandRenameFileControl(CastedTransformation.CommandRename);
       }
       else if (CommandType == FileCommandType.RenameFiles)
       {
-        _commandControl = new RenameFilesEditor(CastedTransformation.CommandRenameFiles);
+        _commandControl = new FileCommandRenameFilesControl(CastedTransformation.CommandRenameFiles);
       }
-      else if (CommandType == FileCommandType.Delete)
+      else if (CommandType == FileCommandType.DeleteFile)
       {
-        _commandControl = new FileDeleteEditor(CastedTransformation.CommandDelete);
+        _commandControl = new DeleteFileEditor(CastedTransformation.CommandDelete);
       }
       else if (CommandType == FileCommandType.DeleteFiles)
       {
-        _commandControl = new DeleteFilesEditor(CastedTransformation.CommandDeleteFiles);
+        _commandControl = new FileCommandDeleteFilesControl(CastedTransformation.CommandDeleteFiles);
       }
       else if (CommandType == FileCommandType.CreateFolder)
       {
-        _commandControl = new CreateFolderDialog(CastedTransformation.CommandCreateFolder);
+        _commandControl = new FileCommandCreateFolderControl(CastedTransformation.CommandCreateFolder);
       }
       else if (CommandType == FileCommandType.CleanFolder)
       {
-        _commandControl = new CleanFolderDialog(CastedTransformation.CommandCleanFolder);
+        _commandControl = new FileCommandCleanFolderControl(CastedTransformation.CommandCleanFolder);
       }
       else if (CommandType == FileCommandType.DeleteFolder)
       {
-        _commandControl = new DeleteFolderCommandControl(CastedTransformation.CommandDeleteFolder);
+        _commandControl = new FileCommandDeleteFolderControl(CastedTransformation.CommandDeleteFolder);
       }
       else if (CommandType == FileCommandType.ZipFile)
       {
-        _commandControl = new CommandControlForZipFile(CastedTransformation.CommandZipFile);
+        _commandControl = new ZipFileCommandEditor(CastedTransformation.CommandZipFile);
+      }
+      else if (CommandType == FileCommandType.ZipListOfFiles)
+      {
+        _commandControl = new ZipFileListEditor(CastedTransformation.CommandZipListOfFiles);
       }
       else if (CommandType == FileCommandType.ZipFolder)
       {
-        _commandControl = new ZipFolderCommandControl(CastedTransformation.CommandZipFolder);
+        _commandControl = new FileCommandZipFolderControl(CastedTransformation.CommandZipFolder);
       }
       else if (CommandType == FileCommandType.Unzip)
       {
-        _commandControl = new UnzipCommandEditor(CastedTransformation.CommandUnzip);
+        _commandControl = new FileCommandUnzipControl(CastedTransformation.CommandUnzip);
+      }
+
+      if (_commandControl == null)
+      {
+        return;
       }
 
       // The editor spans both columns of the second row, under the command type combo box.
       WpfUtil.AddToGrid(_commandControl, grid, 0, 1, 2, 1);
 
-      // Variable info is set before ShowProperties so the editor can show its values with the
-      // variables of this context.
-      _commandControl.SetVariableInfo(GetContext());
+      // The container is set before ShowProperties so the editor's path boxes have their project
+      // context when its values are shown.
+      _commandControl.SetActionContainer(Container);
       _commandControl.ShowProperties();
       // The panel is resized after the new editor is added, since editors for different command
       // types differ in size.
-      GetContext().ResizeCurrentTransformationControl();
-      _commandControl.CurrentFolderPathChanged += OnChildChanged;
+      Container?.Resize();
+      _commandControl.StartObserving(RaisePropertyChanged);
     }
 
     public FileCommandType CommandType
