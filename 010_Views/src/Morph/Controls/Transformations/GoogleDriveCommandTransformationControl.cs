@@ -7,8 +7,11 @@ using Morph.DataDrivers.GoogleApi.Drive;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.Controls;
+using Morph.Commands;
+using Morph.DataConnectors;
 using Views;
 
 namespace Morph.Controls.Transformations
@@ -16,7 +19,7 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Interaction logic for GoogleDriveCommandTransformationControl.xaml
     /// </summary>
-    internal partial class GoogleDriveCommandTransformationControl
+    internal partial class GoogleDriveCommandActionControl
     {
         #region Fields
 
@@ -34,13 +37,13 @@ namespace Morph.Controls.Transformations
         /// The editor for the current command type; rebuilt only when the type changes, otherwise
         /// reloaded from the command.
         /// </summary>
-        private ActionEditorBase _commandControl;
+        private GoogleDriveCommandEditor _commandControl;
 
         #endregion 
 
         #region Construction
 
-        public GoogleDriveCommandTransformationControl()
+        public GoogleDriveCommandActionControl()
         {
             InitializeComponent();
         }
@@ -49,11 +52,11 @@ namespace Morph.Controls.Transformations
 
         #region Properties
 
-        public GoogleDriveCommandTransformation CastedAction
+        public GoogleDriveCommandAction CastedAction
         {
             get
             {
-                return (GoogleDriveCommandTransformation)GetAction();
+                return (GoogleDriveCommandAction)Action;
             }
         }
         #endregion
@@ -67,12 +70,12 @@ namespace Morph.Controls.Transformations
         /// </summary>
         public override async void ShowPropertiesOverride()
         {
-            ArgumentGuard.CheckDataConnectorType<GoogleDriveDataConnector>(CastedAction.DataConnectorDefinition, false);
+            ConnectorSelection.AutoSelectConnector<GoogleDriveDataConnector>(CastedAction.DataConnectorDefinition, false);
 
             // we need to de-register and re-register the selection changed because we can set the 
             // shared data connector and trigger an event within this control
             ctlDataConnector.SelectionChanged -= ctlDataConnector_SelectionChanged;
-            ctlDataConnector.ShowProperties(ResourceStrings.Lookup(1419704370), GetProject(), CastedAction.DataConnectorDefinition.Clone());
+            ctlDataConnector.Initialize(ResourceStrings.Lookup(1419704370), GetProject(), CastedAction.DataConnectorDefinition.Clone());
             ctlDataConnector.SelectionChanged += ctlDataConnector_SelectionChanged;
 
             cboCommandType.SelectionChanged -= cboCommandType_SelectionChanged;
@@ -85,14 +88,14 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                _commandControl.LoadFromCommand();
+                _commandControl.ShowProperties();
             }
             cboCommandType.SelectionChanged += cboCommandType_SelectionChanged;
 
             // Async void: layout is set only after the connect attempt finishes, and exceptions
             // from Connect are caught inside it.
             await Connect();
-            GetContext().SetLayout();
+            Container?.Resize();
         }
 
         public override void SetInitialFocus()
@@ -100,22 +103,22 @@ namespace Morph.Controls.Transformations
             cboCommandType.Focus();
         }
 
-        public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
             // The selector was loaded with a clone, so an unchanged definition still needs an
             // Equals check rather than a reference check.
             if (!DataConnectorDefinition.Equals(CastedAction.DataConnectorDefinition))
             {
-                propertyChanges.AddPropertyChange(ResourceStrings.Lookup(1419661836), CastedAction.DataConnectorDefinition, DataConnectorDefinition);
+                propertyChanges.AddItem(nameof(CastedAction.DataConnectorDefinition), CastedAction.DataConnectorDefinition, DataConnectorDefinition);
             }
             if (CommandType != CastedAction.CommandType)
             {
-                propertyChanges.AddPropertyChange(Resources.PropertyActionCommandType, CastedAction.CommandType, CommandType);
+                propertyChanges.AddItem(nameof(CastedAction.CommandType), CastedAction.CommandType, CommandType);
             }
             
-            // Null-conditional here, but Apply and Validate assume the editor exists, so
+            // Null-conditional here, but Apply assumes the editor exists, so
             // ShowPropertiesOverride must run first.
-            _commandControl?.CollectChanges(propertyChanges);
+            _commandControl?.GetPropertyChanges(propertyChanges);
 
         }
 
@@ -124,21 +127,17 @@ namespace Morph.Controls.Transformations
             CastedAction.DataConnectorDefinition = DataConnectorDefinition;
             CastedAction.CommandType = CommandType;
             // The editor writes its fields into the command before the full command is read back.
-            _commandControl.ApplyToCommand();
-            CastedAction.Command = _commandControl.GetFullCommand();
+            _commandControl.Apply();
+            CastedAction.Command = _commandControl.GetCommand();
         }
         
         public override bool Validate()
         {
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
             {
                 return false;
             }
             
-            if(!_commandControl.ValidateInput())
-            {
-                return false;
-            }
             return true;
         }
 
@@ -151,19 +150,20 @@ namespace Morph.Controls.Transformations
             lblConnectorMessage.Text = string.Empty;
             _fileBrowser = null;
 
-            _dataConnector = ctlDataConnector.SelectedDataConnector<GoogleDriveDataConnector>();
+            _dataConnector = ctlDataConnector.GetDataConnector<GoogleDriveDataConnector>();
             if(_dataConnector == null)
             {
                 return false;
             }
             try
             {
-                _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleDriveActions(_dataConnector, CancellationToken.None);
+                // No drive name: the browser opens the connector's default partition.
+                _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleDriveActions(_dataConnector, null, true, CancellationToken.None);
                 return true;
             }
             catch(Exception exc)
             {
-                lblConnectorMessage.ShowError(exc, null);
+                lblConnectorMessage.ShowError(exc, null, string.Empty);
                 _fileBrowser = null;
                 _dataConnector = null;
                 return false;
@@ -171,8 +171,9 @@ namespace Morph.Controls.Transformations
             finally
             {
                 // Runs on every path except the early return for no connector, so the editor shows
-                // pickers for a live browser or drops them for null.
-                _commandControl.ShowPickers(_fileBrowser);
+                // pickers for a live browser or drops them for null; a command type without an
+                // editor has none to tell.
+                _commandControl?.SetFileBrowser(_fileBrowser);
                 SetAvailabilityOfControls();
             }
 
@@ -181,25 +182,25 @@ namespace Morph.Controls.Transformations
 
         #region Events
         /// <summary>
-        /// OnChildChanged is raised after the connect attempt, whether it succeeds or fails.
+        /// RaisePropertyChanged is raised after the connect attempt, whether it succeeds or fails.
         /// </summary>
         private async void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
         {
             await Connect();
-            OnChildChanged(EventArgs.Empty);
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
             // This text makes the message panel visible through SetAvailabilityOfControls; the
             // next Connect clears it.
-            lblConnectorMessage.Text = "Error loading shared data connectors:" + e.Value;
+            lblConnectorMessage.Text = "Error loading shared data connectors:" + e.GetException()?.Message;
             SetAvailabilityOfControls();
         }
 
         private void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().SetLayout();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -208,7 +209,7 @@ namespace Morph.Controls.Transformations
         private void SetAvailabilityOfControls()
         {
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblConnectorMessage.Text), lblConnectorMessage);
-            GetContext().SetLayout();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -220,30 +221,31 @@ namespace Morph.Controls.Transformations
             //unshow existing command control before showing new
             if(_commandControl != null)
             {
-                _commandControl.SetupCommandChangedEvent -= OnChildChanged;
+                _commandControl.StopWatchingContent();
                 grid.Children.Remove((UIElement)_commandControl);
+                _commandControl = null;
             }
-            // A command type with no branch here keeps the previous editor, which has already been
-            // removed from the grid.
+            // A command type with no branch here (ListFolders, DownloadFolder, UploadFiles: no
+            // built editor edits them) leaves _commandControl null.
             if (CommandType == GoogleDriveCommandType.ListFiles)
             {
                 _commandControl = new GoogleDriveListFilesEditor(CastedAction.CommandListFiles);
             }
             else if (CommandType == GoogleDriveCommandType.DownloadFile)
             {
-                _commandControl = new GoogleDriveDownloadFileEditor(CastedAction.CommandDownloadFile);
+                _commandControl = new GoogleDriveDownloadFilePage(CastedAction.CommandDownloadFile);
             }
             else if (CommandType == GoogleDriveCommandType.DownloadFiles)
             {
-                _commandControl = new GoogleDriveDownloadFilesPage(CastedAction.CommandDownloadFiles);
+                _commandControl = new GoogleDriveDownloadFilesEditor(CastedAction.CommandDownloadFiles);
             }
             else if (CommandType == GoogleDriveCommandType.UploadFile)
             {
-                _commandControl = new GoogleDriveUploadPage(CastedAction.CommandUploadFile);
+                _commandControl = new GoogleDriveUploadPropertyPage(CastedAction.CommandUploadFile);
             }
-            else if (CommandType == GoogleDriveCommandType.UploadFiles)
+            else if (CommandType == GoogleDriveCommandType.UploadFolder)
             {
-                _commandControl = new GoogleDriveUploadFilesDialog(CastedAction.CommandUploadFiles);
+                _commandControl = new GoogleDriveCommandUploadFolderControl(CastedAction.CommandUploadFolder);
             }
             else if (CommandType == GoogleDriveCommandType.DeleteFile)
             {
@@ -251,21 +253,44 @@ namespace Morph.Controls.Transformations
             }
             else if (CommandType == GoogleDriveCommandType.DeleteFiles)
             {
-                _commandControl = new DeleteFilesEditor2(CastedAction.CommandDeleteFiles);
+                _commandControl = new GoogleDriveDeleteFilesEditor(CastedAction.CommandDeleteFiles);
+            }
+            else if (CommandType == GoogleDriveCommandType.CreateFolder)
+            {
+                _commandControl = new GoogleDriveCommandCreateFolderControl(CastedAction.CommandCreateFolder);
+            }
+            else if (CommandType == GoogleDriveCommandType.RenameFolder)
+            {
+                _commandControl = new GoogleDriveRenameFolderEditor(CastedAction.CommandRenameFolder);
+            }
+            else if (CommandType == GoogleDriveCommandType.CopyFolder)
+            {
+                _commandControl = new GoogleDriveCopyFolderEditor(CastedAction.CommandCopyFolder);
+            }
+            else if (CommandType == GoogleDriveCommandType.DeleteFolder)
+            {
+                _commandControl = new GoogleDriveDeleteFolderEditor(CastedAction.CommandDeleteFolder);
+            }
+            if (_commandControl == null)
+            {
+                return;
             }
             WpfUtil.AddToGrid((UIElement)_commandControl, this.grid, row: 0, column: 3, columnSpan: 2);
-            _commandControl.LoadFromCommand();
-            _commandControl.ShowPickers(_fileBrowser);
-            // The handler is attached after loading, so filling the editor from the command does
+            // The container is set before the editor is filled, so its path boxes have their
+            // project context.
+            _commandControl.SetActionContainer(Container);
+            _commandControl.ShowProperties();
+            _commandControl.SetFileBrowser(_fileBrowser);
+            // The watcher is attached after loading, so filling the editor from the command does
             // not count as a user change.
-            _commandControl.SetupCommandChangedEvent += OnChildChanged;
+            _commandControl.StartWatchingContent(RaisePropertyChanged);
 
         }
 
         private void cboCommandType_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             LoadCommandControl();
-            GetContext().SetLayout();
+            Container?.Resize();
         }
 
 
@@ -273,7 +298,7 @@ namespace Morph.Controls.Transformations
         {
             get
             {
-                return ctlDataConnector.GetSelectedDataConnectorDefinition();
+                return ctlDataConnector.DataConnectorDefinition;
             }
         }
 
