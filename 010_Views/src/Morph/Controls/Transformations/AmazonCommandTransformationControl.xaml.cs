@@ -1,8 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using Morph.Commands;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
@@ -11,20 +12,20 @@ namespace Morph.Controls.Transformations
     /// <summary>
     /// Interaction logic for AmazonCommandTransformationControl.xaml
     /// </summary>
-    internal partial class AmazonCommandTransformationControl : ActionEditorBase
+    internal partial class AmazonCommandActionControl : ActionEditorBase
     {
-        private CommandEditorBase2 _commandControl;
+        private AmazonCommandControlBase _commandControl;
 
 
-        public AmazonCommandTransformationControl()
+        public AmazonCommandActionControl()
         {
             InitializeComponent();
         }
 
 
-        public AmazonCommandTransformation CastedTransformation
+        public AmazonCommandAction CastedTransformation
         {
-            get { return (AmazonCommandTransformation)GetAction(); }
+            get { return (AmazonCommandAction)Action; }
         }
 
 
@@ -44,7 +45,7 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                _commandControl.LoadValues();
+                _commandControl.ShowProperties();
             }
 
             // Reattach only after loading, so that from here on only user selections rebuild the
@@ -59,18 +60,18 @@ namespace Morph.Controls.Transformations
         }
 
 
-        public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
             if (CommandType != CastedTransformation.CommandType)
             {
                 // The old value comes from the transformation and the new value from the combo
                 // box, so nothing is reported until the user picks a different type.
-                propertyChanges.Add("commandType", CastedTransformation.CommandType, CommandType);
+                propertyChanges.AddItem(nameof(CastedTransformation.CommandType), CastedTransformation.CommandType, CommandType);
             }
 
             if (_commandControl != null)
             {
-                _commandControl.ReportChanges(propertyChanges);
+                _commandControl.GetPropertyChanges(propertyChanges);
             }
         }
 
@@ -80,27 +81,14 @@ namespace Morph.Controls.Transformations
             // Save the child editor's values before reading its command, so the command reflects
             // the latest edits.
             CastedTransformation.CommandType = CommandType;
-            _commandControl.SaveValues();
+            _commandControl.Apply();
             CastedTransformation.Command = _commandControl.GetCommand();
-        }
-
-
-        public override bool Validate()
-        {
-            // Validation goes to the child editor, which assumes one was loaded by
-            // ShowPropertiesOverride.
-            if (!_commandControl.IsValid())
-            {
-                return false;
-            }
-            
-            return true;
         }
 
 
         public override void Dispose()
         {
-            _commandControl.Dispose();
+            _commandControl?.Dispose();
         }
 
 
@@ -110,33 +98,53 @@ namespace Morph.Controls.Transformations
             // discarded editor can no longer raise change notifications through this control.
             if (_commandControl != null)
             {
-                _commandControl.RemoveChangeHandler(new Action<EventArgs>(OnChildChanged));
+                _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
+                _commandControl = null;
             }
 
-            if (this.CommandType == AmazonCommandType.ListFiles)
+            // A command type with no branch here (ListFiles: no built editor edits it) leaves
+            // _commandControl null.
+            if (this.CommandType == AmazonCommandType.ListFolders)
             {
-                _commandControl = new AmazonListFilesCommandControl();
+                _commandControl = new AmazonListFoldersEditor();
             }
             else if (this.CommandType == AmazonCommandType.DownloadFile)
             {
-                _commandControl = new AmazonDownloadFileEditor();
+                _commandControl = new AmazonS3DownloadFileControl();
             }
             else if (this.CommandType == AmazonCommandType.DownloadFolder)
             {
-                _commandControl = new AmazonDownloadFolderCommandControl();
+                _commandControl = new AmazonCommandDownloadFolderControl();
             }
             else if (this.CommandType == AmazonCommandType.UploadFile)
             {
-                _commandControl = new AmazonUploadFileCommandControl();
+                _commandControl = new UploadFileCommandPage();
             }
             else if (this.CommandType == AmazonCommandType.UploadFolder)
             {
-                _commandControl = new UploadFolderCommandControl();
+                _commandControl = new AmazonCommandUploadFolderControl();
             }
             else if (this.CommandType == AmazonCommandType.DeleteFile)
             {
-                _commandControl = new AmazonDeleteFileCommandControl();
+                _commandControl = new AmazonDeleteFilePage();
+            }
+            else if (this.CommandType == AmazonCommandType.CreateFolder)
+            {
+                _commandControl = new AmazonCreateFolderControl();
+            }
+            else if (this.CommandType == AmazonCommandType.CopyFolder)
+            {
+                _commandControl = new AmazonCopyFolderCommandControl();
+            }
+            else if (this.CommandType == AmazonCommandType.DeleteFolder)
+            {
+                _commandControl = new AmazonDeleteFolderEditor();
+            }
+
+            if (_commandControl == null)
+            {
+                return;
             }
 
             // The child editor spans both columns of the last, star-sized row, below the command
@@ -145,42 +153,54 @@ namespace Morph.Controls.Transformations
 
             // Each command type has its own stored command object, so the editor for that type is
             // initialized with the matching property.
-            if (this.CommandType == AmazonCommandType.ListFiles)
+            if (this.CommandType == AmazonCommandType.ListFolders)
             {
-                _commandControl.Initialize(CastedTransformation.CommandListFiles, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandListFolders, GetProject(), Container);
             }
             else if (this.CommandType == AmazonCommandType.DownloadFile)
             {
-                _commandControl.Initialize(CastedTransformation.CommandDownloadFile, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandDownloadFile, GetProject(), Container);
             }
             else if (this.CommandType == AmazonCommandType.DownloadFolder)
             {
-                _commandControl.Initialize(CastedTransformation.CommandDownloadFolder, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandDownloadFolder, GetProject(), Container);
             }
             else if (this.CommandType == AmazonCommandType.UploadFile)
             {
-                _commandControl.Initialize(CastedTransformation.CommandUploadFile, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandUploadFile, GetProject(), Container);
             }
             else if (this.CommandType == AmazonCommandType.UploadFolder)
             {
-                _commandControl.Initialize(CastedTransformation.CommandUploadFolder, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandUploadFolder, GetProject(), Container);
             }
             else if (this.CommandType == AmazonCommandType.DeleteFile)
             {
-                _commandControl.Initialize(CastedTransformation.CommandDeleteFile, GetProject(), GetContext());
+                _commandControl.Initialize(CastedTransformation.CommandDeleteFile, GetProject(), Container);
+            }
+            else if (this.CommandType == AmazonCommandType.CreateFolder)
+            {
+                _commandControl.Initialize(CastedTransformation.CommandCreateFolder, GetProject(), Container);
+            }
+            else if (this.CommandType == AmazonCommandType.CopyFolder)
+            {
+                _commandControl.Initialize(CastedTransformation.CommandCopyFolder, GetProject(), Container);
+            }
+            else if (this.CommandType == AmazonCommandType.DeleteFolder)
+            {
+                _commandControl.Initialize(CastedTransformation.CommandDeleteFolder, GetProject(), Container);
             }
 
-            _commandControl.LoadValues();
+            _commandControl.ShowProperties();
 
-            _commandControl.AddChangeHandler(new Action<EventArgs>(OnChildChanged));
+            _commandControl.StartWatching(RaisePropertyChanged);
         }
 
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             LoadCommandControl();
-            // Notify the context only after the new child editor is in place.
-            GetContext().TransformationCommandTypeSelectionChanged();
+            // The container is resized only after the new child editor is in place.
+            Container?.Resize();
         }
 
 
