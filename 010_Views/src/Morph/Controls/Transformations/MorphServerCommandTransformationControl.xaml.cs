@@ -1,42 +1,49 @@
 namespace Morph.Controls.Transformations
 {
     using System;
+    using System.Threading;
     using System.Threading.Tasks;
     using System.Windows;
     using System.Windows.Controls;
     using Morph.CSContracts;
     using Morph.CSContracts.DataConnectors;
-    using Morph.CSContracts.Transformations;
+    using Morph.CSContracts.Actions;
     using Morph.CSContracts.Util;
+    using Morph.DataConnectors;
+    using Morph.DataDrivers.MorphServer;
     using Views;
 
     /// <summary>
     /// Interaction logic for MorphServerCommandTransformationControl.xaml
     /// </summary>
-    internal partial class MorphServerCommandTransformationControl : ActionEditorBase
+    internal partial class MorphServerCommandActionControl : ActionEditorBase
     {
-        private CommandControl3 _commandControl;
-        private ConnectionHelper _connectionHelper = new ConnectionHelper();
+        private PropertyEditorBase _commandControl;
+        /// <summary>
+        /// The server connection of the selected connector, from the shared provider
+        /// (ServerConnections); null while none is open.
+        /// </summary>
+        private IServerConnection _connection;
 
-        public MorphServerCommandTransformationControl()
+        public MorphServerCommandActionControl()
         {
             this.InitializeComponent();
         }
 
-        public MorphServerCommandTransformation CastedTransformation
+        public MorphServerCommandAction CastedTransformation
         {
-            get { return (MorphServerCommandTransformation)this.GetAction(); }
+            get { return (MorphServerCommandAction)this.Action; }
         }
 
         public override async void ShowPropertiesOverride()
         {
-            ArgumentGuard.EnsureType<MorphServerDataConnector>(this.CastedTransformation.DataConnectorDefinition, false);
+            ConnectorSelection.AutoSelectConnector<MorphServerDataConnector>(this.CastedTransformation.DataConnectorDefinition, false);
 
             // Handlers are detached while the controls are repopulated so that loading saved
             // values does not fire a reconnect or rebuild the command control; they are reattached
             // once loading is done.
             this.ctlDataConnector.SelectionChanged -= this.ctlDataConnector_SelectionChanged;
-            this.ctlDataConnector.ShowDataConnectorSelectionControl(
+            this.ctlDataConnector.Initialize(
                 ResourceStrings.Lookup(1419641861),
                 this.GetProject(),
                 this.CastedTransformation.DataConnectorDefinition.Clone());
@@ -53,7 +60,7 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                this._commandControl.LoadFromCommand(this._connectionHelper.IsConnected);
+                this._commandControl.ShowProperties();
             }
 
             this.cboCommandType.SelectionChanged += this.cboCommandType_SelectionChanged;
@@ -67,21 +74,21 @@ namespace Morph.Controls.Transformations
 
         public override void SetInitialFocus()
         {
-            this.ctlDataConnector.SetInitialFocus();
+            this.ctlDataConnector.Focus();
         }
 
-        public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
             // The selector works on a clone of the definition, so comparing by Equals detects
             // edits without the original having been touched.
             if (!this.DataConnectorDefinition.Equals(this.CastedTransformation.DataConnectorDefinition))
-                propertyChanges.Change("DataConnector", this.CastedTransformation.DataConnectorDefinition, this.DataConnectorDefinition);
+                propertyChanges.AddItem(nameof(this.CastedTransformation.DataConnectorDefinition), this.CastedTransformation.DataConnectorDefinition, this.DataConnectorDefinition);
 
             if (this.CommandType != this.CastedTransformation.CommandType)
-                propertyChanges.Change("Command", this.CastedTransformation.CommandType, this.CommandType);
+                propertyChanges.AddItem(nameof(this.CastedTransformation.CommandType), this.CastedTransformation.CommandType, this.CommandType);
 
             if (this._commandControl != null)
-                this._commandControl.CollectChanges(propertyChanges);
+                this._commandControl.GetPropertyChanges(propertyChanges);
         }
 
         /// <summary>
@@ -92,34 +99,31 @@ namespace Morph.Controls.Transformations
         {
             this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition;
             this.CastedTransformation.CommandType = this.CommandType;
-            this._commandControl.ApplyToCommand();
+            this._commandControl.Apply();
             this.CastedTransformation.Command = this._commandControl.GetCommand();
         }
 
         public override bool Validate()
         {
-            if (!this.ctlDataConnector.IsValidSelection(null))
-                return false;
-
-            if (!this._commandControl.ValidateInput())
+            if (!this.ctlDataConnector.ValidateRequired(null))
                 return false;
 
             return true;
         }
 
         /// <summary>
-        /// The command control is disposed before the server connection is closed; the disconnect
+        /// The command control is disposed before the server connection is let go; the disconnect
         /// is awaited without blocking the caller.
         /// </summary>
         public async override void Dispose()
         {
-            this._commandControl.Dispose();
+            this._commandControl?.Dispose();
             await this.Disconnect();
         }
 
         public DataConnectorDefinition DataConnectorDefinition
         {
-            get { return this.ctlDataConnector.GetCurrentDataConnectorDefinition(); }
+            get { return this.ctlDataConnector.DataConnectorDefinition; }
         }
 
         private async void ctlDataConnector_SelectionChanged(object sender, EventArgs e)
@@ -127,21 +131,21 @@ namespace Morph.Controls.Transformations
             await this.Connect();
         }
 
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
-            this.lblConnectorMessage.Text = "Unable to retrieve Morph Server connection details. Error: " + e.Value;
+            this.lblConnectorMessage.Text = "Unable to retrieve Morph Server connection details. Error: " + e.GetException()?.Message;
             this.SetVisibilityOfControls();
         }
 
         private void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
         {
-            this.GetContext().ResizeParentWindow();
+            this.Container?.Resize();
         }
 
         private void cboCommandType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             this.LoadCommandControl();
-            this.GetContext().ResizeParentWindow();
+            this.Container?.Resize();
         }
 
         public MorphServerCommandType CommandType
@@ -155,66 +159,65 @@ namespace Morph.Controls.Transformations
             // The error panel is shown only while it has text, and the parent window is resized to
             // fit the change.
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblConnectorMessage.Text), this.lblConnectorMessage);
-            this.GetContext().ResizeParentWindow();
+            this.Container?.Resize();
         }
 
         private async Task Connect()
         {
-            // Any previous connection is closed first, so switching connectors never leaves two
-            // sessions open on the shared helper.
+            // Any previous connection is let go first, so switching connectors never hands the
+            // command control a session of the former one.
             await this.Disconnect();
 
             MorphServerDataConnector dataConnector = null;
             try
             {
-                dataConnector = this.ctlDataConnector.GetSelectedDataConnector<MorphServerDataConnector>();
+                dataConnector = this.ctlDataConnector.GetDataConnector<MorphServerDataConnector>();
             }
             catch (Exception ex)
             {
-                this.lblConnectorMessage.ShowError(ex, null);
+                this.lblConnectorMessage.ShowError(ex, null, string.Empty);
                 this.SetVisibilityOfControls();
                 return;
             }
 
             try
             {
-                await this._connectionHelper.TryConnectAsync(dataConnector);
+                // The shared provider opens a connection or reuses an open one; with no connector
+                // selected there is none to open.
+                if (dataConnector != null)
+                    this._connection = await ServerConnections.GetConnectionFromConnectorAsync(dataConnector, CancellationToken.None);
                 // Clearing the message on success lets SetVisibilityOfControls hide the error
                 // panel, since visibility depends only on whether the text is empty.
                 this.lblConnectorMessage.Text = string.Empty;
             }
             catch (Exception ex)
             {
-                this.lblConnectorMessage.ShowError(ex, null);
+                this.lblConnectorMessage.ShowError(ex, null, string.Empty);
             }
             finally
             {
                 // Runs whether or not the connection succeeded, so the child control is refreshed
-                // with whatever state the helper ended in; LoadFromCommand(true) is passed even
-                // after a failed connect.
-                if (this._commandControl.CanEdit())
+                // with whatever connection there is (the built editors read IsAlive from it, so
+                // they are handed none while none is open); a command type without an editor has
+                // none to refresh.
+                if (this._commandControl != null && this._commandControl.RequiresConnection && this._connection != null)
                 {
-                    this._commandControl.ApplyContext(this._connectionHelper);
-                    this._commandControl.LoadFromCommand(true);
+                    this._commandControl.SetServerSession(this._connection);
+                    this._commandControl.ShowProperties();
                 }
 
                 this.SetVisibilityOfControls();
             }
         }
 
-        private async Task Disconnect()
+        /// <summary>
+        /// The connection belongs to the shared provider (ServerConnections), which hands it to
+        /// every server call of the program and keeps it open; the editor only lets go of it.
+        /// </summary>
+        private Task Disconnect()
         {
-            if (this._connectionHelper.IsConnected)
-            {
-                try
-                {
-                    await this._connectionHelper.DisconnectAsync();
-                }
-                catch (Exception ex)
-                {
-                    this.lblConnectorMessage.ShowError(ex, null);
-                }
-            }
+            this._connection = null;
+            return Task.CompletedTask;
         }
 
         private void LoadCommandControl()
@@ -223,22 +226,33 @@ namespace Morph.Controls.Transformations
             // longer report changes to this editor.
             if (this._commandControl != null)
             {
-                this._commandControl.RemoveChangedHandler(this.OnChildChanged);
+                this._commandControl.StopWatching();
                 this.grid.Children.Remove((UIElement)this._commandControl);
+                this._commandControl = null;
             }
 
-            // If the command type matches none of these branches, the previous control stays
-            // assigned and is added back to the grid.
-            if (this.CommandType == MorphServerCommandType.RunTask)
-                this._commandControl = new RunTaskCommandControl();
-            else if (this.CommandType == MorphServerCommandType.UploadFile)
-                this._commandControl = new UploadFileCommandControl();
-            else if (this.CommandType == MorphServerCommandType.DownloadFile)
-                this._commandControl = new DownloadFileDialog();
+            // If the command type matches none of these branches (RunTask, EnableDisableTask,
+            // ListTasks, ListConnectors, DownloadFile, UploadFile: no built editor edits them),
+            // no control is shown.
+            if (this.CommandType == MorphServerCommandType.ListFiles)
+                this._commandControl = new ListFilesPage();
+            else if (this.CommandType == MorphServerCommandType.ListFolders)
+                this._commandControl = new MorphServerListFoldersEditor();
+            else if (this.CommandType == MorphServerCommandType.FindFilesRecursively)
+                this._commandControl = new FileSearchControl();
             else if (this.CommandType == MorphServerCommandType.DeleteFile)
-                this._commandControl = new DeleteFileCommandControl();
-            else if (this.CommandType == MorphServerCommandType.ListFiles)
-                this._commandControl = new ListFilesDialog();
+                this._commandControl = new DeleteServerFileEditor();
+            else if (this.CommandType == MorphServerCommandType.RenameFile)
+                this._commandControl = new RenameFileEditor();
+            else if (this.CommandType == MorphServerCommandType.CreateFolder)
+                this._commandControl = new ServerCreateFolderEditor();
+            else if (this.CommandType == MorphServerCommandType.RenameFolder)
+                this._commandControl = new RenameFolderEditor();
+            else if (this.CommandType == MorphServerCommandType.DeleteFolder)
+                this._commandControl = new DeleteFolderEditor();
+
+            if (this._commandControl == null)
+                return;
 
             // Placed in row 3 spanning both columns, below the connector selector, error panel and
             // command type box.
@@ -246,24 +260,30 @@ namespace Morph.Controls.Transformations
 
             // Each control type is given the command object of its own kind from the
             // transformation, so switching types keeps each kind's settings separate.
-            if (this.CommandType == MorphServerCommandType.RunTask)
-                this._commandControl.SetCommand(this.CastedTransformation.CommandRunTask);
-            else if (this.CommandType == MorphServerCommandType.UploadFile)
-                this._commandControl.SetCommand(this.CastedTransformation.CommandUploadFile);
-            else if (this.CommandType == MorphServerCommandType.DownloadFile)
-                this._commandControl.SetCommand(this.CastedTransformation.CommandDownloadFile);
+            if (this.CommandType == MorphServerCommandType.ListFiles)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandListFiles);
+            else if (this.CommandType == MorphServerCommandType.ListFolders)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandListFolders);
+            else if (this.CommandType == MorphServerCommandType.FindFilesRecursively)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandFindFilesRecursively);
             else if (this.CommandType == MorphServerCommandType.DeleteFile)
                 this._commandControl.SetCommand(this.CastedTransformation.CommandDeleteFile);
-            else if (this.CommandType == MorphServerCommandType.ListFiles)
-                this._commandControl.SetCommand(this.CastedTransformation.CommandListFiles);
+            else if (this.CommandType == MorphServerCommandType.RenameFile)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandRenameFile);
+            else if (this.CommandType == MorphServerCommandType.CreateFolder)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandCreateFolder);
+            else if (this.CommandType == MorphServerCommandType.RenameFolder)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandRenameFolder);
+            else if (this.CommandType == MorphServerCommandType.DeleteFolder)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandDeleteFolder);
 
-            this._commandControl.SetContext(this.GetContext());
-            // Only editable controls receive the connection helper; LoadFromCommand is still told
-            // whether a connection is currently open.
-            if (this._commandControl.CanEdit())
-                this._commandControl.ApplyContext(this._connectionHelper);
-            this._commandControl.LoadFromCommand(this._connectionHelper.IsConnected);
-            this._commandControl.AddChangedHandler(this.OnChildChanged);
+            this._commandControl.Container = this.Container;
+            // Only controls that browse the server receive the connection, and only while one is
+            // open (they read IsAlive from it).
+            if (this._commandControl.RequiresConnection && this._connection != null)
+                this._commandControl.SetServerSession(this._connection);
+            this._commandControl.ShowProperties();
+            this._commandControl.StartWatching(this.RaisePropertyChanged);
         }
     }
 }
