@@ -6,6 +6,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
+using Morph.Controls;
 
 #endregion
 
@@ -78,6 +79,32 @@ internal static class ValidationHelper
 			var control = findControl(value);
 			control?.Focus();
 			MessageDialogs.ShowError(string.Format("The list is not allowed to contain any duplicate {0}.", itemsName), control);
+			return false;
+		}
+
+		return true;
+	}
+
+	/// <summary>
+	/// Checks that every referenced name can still be found: the control that shows a name (a
+	/// Morph.Controls.MissableComboBox) must not list it as "not found" (the entry it adds for a value missing from its
+	/// list). At the first such name it runs the fix callback, focuses that control and shows the message, and fails.
+	/// Read from the column mapping grid (Views.MappingGrid), which hands it the mapped names, the row box of each and
+	/// Strings.ReferencedColumnCantBeFound.
+	/// </summary>
+	public static bool ValidateAll(IEnumerable<string> names, Func<string, Control> findControl, string message,
+	                               Action onFixFunction)
+	{
+		foreach (var name in names)
+		{
+			var control = findControl(name);
+			if (!(control is MissableComboBox box && box.SelectedItem is MissableListItem<string> item &&
+			      item.AdditionalText == StringsEnUs.NotFound))
+				continue;
+
+			onFixFunction?.Invoke();
+			control.Focus();
+			MessageDialogs.ShowError(message, control);
 			return false;
 		}
 

@@ -138,6 +138,18 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// The names two column lists have in common, each paired with itself, in the first list's order (compared
+        /// as written, as the overload over two inputs does).
+        /// </summary>
+        public static Actions.NamePairCollection InitializeMatchingColumns(IEnumerable<string> first, IEnumerable<string> second)
+        {
+            var secondNames = new HashSet<string>(second, StringComparer.Ordinal);
+            return new Actions.NamePairCollection(first
+                .Where(secondNames.Contains)
+                .Select(name => new Actions.NamePair(name, name)));
+        }
+
+        /// <summary>
         /// name made a clean column name (Sanitizer.sanitizeColumnName) and then, when it stands among
         /// existingNames, given a number suffix until it does not (Sanitizer.Deduplicate).
         /// </summary>
