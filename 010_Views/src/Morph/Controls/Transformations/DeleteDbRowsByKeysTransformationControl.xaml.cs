@@ -6,19 +6,21 @@ using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
 using Morph.DataDrivers.Database.Dispatchers;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Database;
+using Morph.DataConnectors;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// DeleteDbRowsByKeysTransformationControl.xaml の相互作用ロジック
+    /// DeleteDbRowsByKeysActionControl.xaml の相互作用ロジック
     /// </summary>
-    internal partial class DeleteDbRowsByKeysTransformationControl : ActionEditorBase
+    internal partial class DeleteDbRowsByKeysActionControl : ActionEditorBase
     {
         private DataReaderDispatcher _dataReaderDispatcher;
 
-        public DeleteDbRowsByKeysTransformationControl()
+        public DeleteDbRowsByKeysActionControl()
         {
             InitializeComponent();
         }
@@ -26,7 +28,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// 対象の変換を取得する
         /// </summary>
-        public Morph.CSContracts.Transformations.DeleteDbRowsByKeysTransformation CastedTransformation { get { return (Morph.CSContracts.Transformations.DeleteDbRowsByKeysTransformation)this.GetAction(); } }
+        public DeleteDbRowsByKeysAction CastedTransformation { get { return (DeleteDbRowsByKeysAction)this.Action; } }
 
         /// <summary>
         /// 画面表示項目を設定する
@@ -35,7 +37,7 @@ namespace Morph.Controls.Transformations
         public override void ShowPropertiesOverride()
         {
             // 変換前データソースの計算後のマッピングが解決できない場合にメッセージを表示する
-            WpfUtil.SetVisibility(!this.GetAction().IsFirstInputCalculated, this.lblPrevalidation);
+            WpfUtil.SetVisibility(!this.Action.IsFirstInputCalculated, this.lblPrevalidation);
 
             ConnectorSelection.AutoSelectConnector<DbDataConnectorBase>(CastedTransformation.DataConnectorDefinition, true);
 
@@ -51,7 +53,7 @@ namespace Morph.Controls.Transformations
             this.TableName = CastedTransformation.TableName.Clone();
             this.DeleteNotMatching = CastedTransformation.DeleteNotMatching;
             this.DisableWhenNothingMatched = CastedTransformation.DisableWhenNothingMatched;
-            this.ctlMatchingColumns.SetHostPanel(this.GetContext());
+            this.ctlMatchingColumns.SetHostPanel(this.Container);
             this.ctlMatchingColumns.SetSourceMetaDataset(((ActionBase)CastedTransformation).FirstInput);
             this.ctlMatchingColumns.SetSourceName(Res.Get(StringRes.DeleteDbRowsByKeysTransformationDescription4));
             // The stored pair names are offered as target columns before the table is read, so the
@@ -81,21 +83,21 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!this.DataConnectorDefinition.Equals(this.CastedTransformation.DataConnectorDefinition))
-                propertyChanges.Add(Res.Get(StringRes.TransformationPropertyDataConnector),
+                propertyChanges.Add(nameof(DeleteDbRowsByKeysAction.DataConnectorDefinition),
                     this.CastedTransformation.DataConnectorDefinition, this.DataConnectorDefinition);
             if (!this.TableName.Equals(this.CastedTransformation.TableName))
-                propertyChanges.Add(this.CastedTransformation, Res.Get(StringRes.TransformationPropertyTableName),
+                propertyChanges.Add(this.CastedTransformation, nameof(DeleteDbRowsByKeysAction.TableName),
                     this.CastedTransformation.TableName, this.TableName);
             if (this.DeleteNotMatching != this.CastedTransformation.DeleteNotMatching)
-                propertyChanges.Add(Res.Get(StringRes.DeleteDbRowsByKeysTransformationNotMatching),
+                propertyChanges.Add(nameof(DeleteDbRowsByKeysAction.DeleteNotMatching),
                     this.CastedTransformation.DeleteNotMatching, this.DeleteNotMatching);
             // Collections are compared element by element, in order, with NamePairComparer, so a
             // reordered mapping counts as a change.
             if (!this.MatchingColumns.SequenceEqual(this.CastedTransformation.MatchingColumns, new NamePairComparer()))
-                propertyChanges.Add(Res.Get(StringRes.TransformationPropertyMatchingColumns),
+                propertyChanges.Add(nameof(DeleteDbRowsByKeysAction.MatchingColumns),
                     this.CastedTransformation.MatchingColumns, this.MatchingColumns);
             if (this.DisableWhenNothingMatched != this.CastedTransformation.DisableWhenNothingMatched)
-                propertyChanges.Add(Res.Get(StringRes.DeleteDbRowsByKeysTransformationDisableWhenNothingMatched),
+                propertyChanges.Add(nameof(DeleteDbRowsByKeysAction.DisableWhenNothingMatched),
                     this.CastedTransformation.DisableWhenNothingMatched, this.DisableWhenNothingMatched);
         }
 
@@ -123,7 +125,7 @@ namespace Morph.Controls.Transformations
             // invalid area is reported.
             if (!this.ctlDataConnector.ValidateRequired(null))
                 return false;
-            if (!this.ctlTableName.TryInsertParameter(null, null))
+            if (!this.ctlTableName.Validate(null, null))
                 return false;
             if (!this.ctlMatchingColumns.ValidateMappings())
                 return false;
@@ -155,7 +157,7 @@ namespace Morph.Controls.Transformations
                     // The earlier dispatcher is cancelled but not disposed here; disposal happens
                     // only in control_Unloaded.
                     _dataReaderDispatcher = new DataReaderDispatcher(dataConnector);
-                    this.ctlTableName.SetDataConnector(dataConnector, _dataReaderDispatcher);
+                    _ = this.ctlTableName.InitializeAsync(dataConnector, _dataReaderDispatcher);
                 }
             }
             catch (OperationCanceledException) { }
@@ -224,7 +226,7 @@ namespace Morph.Controls.Transformations
         private TypifiedText TableName
         {
             get { return this.ctlTableName.GetTypifiedText(); }
-            set { this.ctlTableName.SetTypifiedText(value); }
+            set { _ = this.ctlTableName.SetTypifiedTextAsync(value); }
         }
 
         /// <summary>
@@ -270,9 +272,9 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// キーを同一と判断するキーのマッピングを取得または設定する
         /// </summary>
-        public Morph.CSContracts.Transformations.NamePairCollection MatchingColumns
+        public MatchingColumnCollection MatchingColumns
         {
-            get { return this.ctlMatchingColumns.GetPairs(); }
+            get { return new MatchingColumnCollection(this.ctlMatchingColumns.GetPairs()); }
             set { this.ctlMatchingColumns.SetPairs(value); }
         }
 
@@ -306,7 +308,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// テーブル名入力コントロールの準備でエラー
         /// </summary>
-        private void ctlTableName_ShowTablesException(object sender, ExceptionEventArgs e)
+        private void ctlTableName_ShowTablesException(object sender, global::ExceptionEventArgs e)
         {
             this.lblMessage.ShowError(e.GetException(), null, null);
             this.SetAvailabilityOfControls();
@@ -347,7 +349,7 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
         {
-            this.GetContext().Notify();
+            this.Container?.Resize();
         }
 
         /// <summary>
@@ -377,7 +379,7 @@ namespace Morph.Controls.Transformations
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(this.lblMessage2.Text), this.lblMessage2);
 
             // The host is notified after each visibility change so it can redo its layout.
-            this.GetContext().Notify();
+            this.Container?.Resize();
         }
     }
 }
