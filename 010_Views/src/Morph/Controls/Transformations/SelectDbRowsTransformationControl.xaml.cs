@@ -4,14 +4,15 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Database;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database;
 using Morph.DataDrivers.Database.Dispatchers;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class SelectDbRowsTransformationControl
+    internal partial class SelectDbRowsActionControl
     {
         /// <summary>
         /// Dispatcher for the current connection; replaced whenever the connection changes and null
@@ -19,14 +20,14 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private DataReaderDispatcher _dataReaderDispatcher;
 
-        public SelectDbRowsTransformationControl()
+        public SelectDbRowsActionControl()
         {
             InitializeComponent();
         }
 
-        public SelectDbRowsTransformation CastedTransformation
+        public SelectDbRowsAction CastedTransformation
         {
-            get { return (SelectDbRowsTransformation)GetAction(); }
+            get { return (SelectDbRowsAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -46,7 +47,7 @@ namespace Morph.Controls.Transformations
             // GetPropertyChangesOverride compares them against the stored values.
             TableName = CastedTransformation.TableName.Clone();
 
-            ctlMatchingColumns.SetHostPanel(GetContext());
+            ctlMatchingColumns.SetHostPanel(Container);
             ctlMatchingColumns.SetSourceMetaDataset(CastedTransformation.FirstInput);
             ctlMatchingColumns.SetSourceName("Recordset");
             // Seeds the target list with the saved names so existing mappings show before the
@@ -55,10 +56,10 @@ namespace Morph.Controls.Transformations
 
             MatchingColumns = CastedTransformation.MatchingColumns.Clone();
 
-            ctlColumns.SetLocalMode(true);
+            ctlColumns.LimitedMode = true;
             // Local mode with no available list shows only the saved column names; ShowColumns
             // reloads with the table's columns once they arrive.
-            ctlColumns.Load(null, CastedTransformation.DbColumnNames, true);
+            ctlColumns.Initialize(null, CastedTransformation.DbColumnNames, true);
 
             SetDataConnector();
 
@@ -76,23 +77,23 @@ namespace Morph.Controls.Transformations
             // untouched panel yields no changes.
             if (!DataConnectorDefinition.Equals(CastedTransformation.DataConnectorDefinition))
             {
-                propertyChanges.Edit("DataConnectionDefinition", CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
+                propertyChanges.Edit(nameof(SelectDbRowsAction.DataConnectorDefinition), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
             }
 
             if (!TableName.Equals(CastedTransformation.TableName))
             {
-                propertyChanges.Edit(CastedTransformation, "TableName", CastedTransformation.TableName, TableName);
+                propertyChanges.Edit(CastedTransformation, nameof(SelectDbRowsAction.TableName), CastedTransformation.TableName, TableName);
             }
 
             if (!MatchingColumns.SequenceEqual(CastedTransformation.MatchingColumns, new NamePairComparer()))
             {
-                propertyChanges.Edit("MatchingColumns", CastedTransformation.MatchingColumns, MatchingColumns);
+                propertyChanges.Edit(nameof(SelectDbRowsAction.MatchingColumns), CastedTransformation.MatchingColumns, MatchingColumns);
             }
 
             // Compared as sets, so reordering the same columns is not reported as a change.
-            if (!CollectionUtil.AreSetsEqual(CastedTransformation.DbColumnNames, ctlColumns.GetItems()))
+            if (!CollectionUtil.AreSetsEqual(CastedTransformation.DbColumnNames, ctlColumns.SelectedItems))
             {
-                propertyChanges.Edit("Columns", CastedTransformation.DbColumnNames, new StringCollection(ctlColumns.GetItems()));
+                propertyChanges.Edit(nameof(SelectDbRowsAction.DbColumnNames), CastedTransformation.DbColumnNames, new StringCollection(ctlColumns.SelectedItems));
             }
         }
 
@@ -101,7 +102,7 @@ namespace Morph.Controls.Transformations
             CastedTransformation.DataConnectorDefinition = DataConnectorDefinition;
             CastedTransformation.TableName = TableName;
             CastedTransformation.MatchingColumns = MatchingColumns;
-            CastedTransformation.DbColumnNames = new StringCollection(ctlColumns.GetItems());
+            CastedTransformation.DbColumnNames = new StringCollection(ctlColumns.SelectedItems);
 
             // Called only after the definition is written back to the transformation.
             ctlDataConnector.SetLastAndRecent(true, true);
@@ -118,7 +119,7 @@ namespace Morph.Controls.Transformations
                 return false;
             }
 
-            if (!ctlTableName.TryInsertParameter(null, null))
+            if (!ctlTableName.Validate(null, null))
             {
                 return false;
             }
@@ -161,7 +162,7 @@ namespace Morph.Controls.Transformations
                     _dataReaderDispatcher = new DataReaderDispatcher(connection);
                 }
                 // Also called with null so the table editor drops the previous connection.
-                ctlTableName.SetDataConnector(connection, _dataReaderDispatcher);
+                _ = ctlTableName.InitializeAsync(connection, _dataReaderDispatcher);
             }
             catch (OperationCanceledException)
             {
@@ -208,10 +209,10 @@ namespace Morph.Controls.Transformations
                         }
 
                         lblMessage.Text = string.Empty;
-                        ctlColumns.SetLocalMode(false);
+                        ctlColumns.LimitedMode = false;
                         // Switches to full mode with the fetched columns available while keeping
                         // the saved selection.
-                        ctlColumns.Load(columnNames, CastedTransformation.DbColumnNames, true);
+                        ctlColumns.Initialize(columnNames, CastedTransformation.DbColumnNames, true);
                     }
                 }
             }
@@ -255,7 +256,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().ResizeToContent();
+            Container?.Resize();
         }
 
         private void rsMode_SelectionChanged(object sender, ConnectorErrorEventArgs e)
@@ -274,7 +275,7 @@ namespace Morph.Controls.Transformations
             ShowColumns();
         }
 
-        private void ctlTableName_ShowTablesException(object sender, ExceptionEventArgs e)
+        private void ctlTableName_ShowTablesException(object sender, global::ExceptionEventArgs e)
         {
             lblMessage.ShowError(e.GetException(), null, null);
             SetAvailabilityOfControls();
@@ -289,13 +290,13 @@ namespace Morph.Controls.Transformations
             // stay hidden.
             WpfUtil.SetVisibility(TableName.HasValue, ctlMatchingColumns, tbColumns, ctlColumns);
 
-            GetContext().ResizeToContent();
+            Container?.Resize();
         }
 
         private TypifiedText TableName
         {
             get { return ctlTableName.GetTypifiedText(); }
-            set { ctlTableName.SetTypifiedText(value); }
+            set { _ = ctlTableName.SetTypifiedTextAsync(value); }
         }
 
         private DbDataConnectorBase GetDataConnector()
@@ -324,9 +325,9 @@ namespace Morph.Controls.Transformations
             get { return ctlDataConnector.DataConnectorDefinition; }
         }
 
-        public NamePairCollection MatchingColumns
+        public MatchingColumnCollection MatchingColumns
         {
-            get { return ctlMatchingColumns.GetPairs(); }
+            get { return new MatchingColumnCollection(ctlMatchingColumns.GetPairs()); }
             set { ctlMatchingColumns.SetPairs(value); }
         }
     }
