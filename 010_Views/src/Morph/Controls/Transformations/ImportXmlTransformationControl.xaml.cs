@@ -255,17 +255,20 @@ namespace Morph.Controls.Transformations
                             // DtdProcessing reads a WPF combo box. It is captured here on the UI
                             // thread because the lambda below runs on a worker thread.
                             var dtdProcessing = DtdProcessing;
-                            BusyIndicator.Show(ResourceStrings.Lookup(1419699048), 500);
-                            await Task.Run(() =>
+                            // The wait cursor shows while the file is read (after a short delay);
+                            // the scope ends on every exit, errors included.
+                            using (BusyCursorScope.Begin())
                             {
-                                // The parsed document is cached across calls. The input file and
-                                // DTD handlers set it to null, so the next call parses again with
-                                // the current file and settings.
-                                if (_xmlDocument == null)
-                                    _xmlDocument = XmlDocument.ReadFile(inputFilePath, dtdProcessing);
-                                list = _xmlDocument.GetPaths();
-                            });
-                            BusyIndicator.Hide();
+                                await Task.Run(() =>
+                                {
+                                    // The parsed document is cached across calls. The input file and
+                                    // DTD handlers set it to null, so the next call parses again with
+                                    // the current file and settings.
+                                    if (_xmlDocument == null)
+                                        _xmlDocument = XmlDocument.ReadFile(inputFilePath, dtdProcessing);
+                                    list = _xmlDocument.GetPaths();
+                                });
+                            }
                         }
                         else
                             list = new List<string> {CastedTransformation.Path.Value};
@@ -281,9 +284,6 @@ namespace Morph.Controls.Transformations
             }
             catch (Exception ex)
             {
-                // An exception skips the Hide call after the await, so the busy indicator is
-                // hidden here instead.
-                BusyIndicator.Hide();
                 lblMsgFile.Text = string.Format(Constants.StrFileErrors, ex.Message.AppendIfNotEndsWith(".", false));
                 WpfUtil.SetVisibility(true, lblMsgFile);
                 WpfUtil.SetVisibility(false, tbPath, cboPath, rsColumns);
@@ -327,9 +327,8 @@ namespace Morph.Controls.Transformations
                 // that case columns stays null and the branch for no columns is taken.
                 if (_xmlDocument != null)
                 {
-                    BusyIndicator.Show(ResourceStrings.Lookup(1419699048), 500);
-                    await Task.Run(() => columns = _xmlDocument.GetColumnsListForPath(path));
-                    BusyIndicator.Hide();
+                    using (BusyCursorScope.Begin())
+                        await Task.Run(() => columns = _xmlDocument.GetColumnsListForPath(path));
                 }
 
                 if (CollectionUtil.IsListNullOrEmpty(columns))
@@ -351,8 +350,6 @@ namespace Morph.Controls.Transformations
             }
             catch (Exception ex)
             {
-                // As in GetPaths, a failure skips the Hide after the await.
-                BusyIndicator.Hide();
                 lblNoColumns.Text = Constants.StrErrorsStart +
                                     ex.Message.AppendIfNotEndsWith(".", false) +
                                     Constants.StrErrorsEnd;
