@@ -81,8 +81,12 @@ namespace Morph.Controls.Transformations
             // Save the child editor's values before reading its command, so the command reflects
             // the latest edits.
             CastedTransformation.CommandType = CommandType;
-            _commandControl.Apply();
-            CastedTransformation.Command = _commandControl.GetCommand();
+            // A command type without an editor (ListFiles) keeps the command the type selects.
+            if (_commandControl != null)
+            {
+                _commandControl.Apply();
+                CastedTransformation.Command = _commandControl.GetCommand();
+            }
         }
 
 

@@ -76,8 +76,12 @@ namespace Morph.Controls.Transformations
       CastedTransformation.CommandType = CommandType;
       // The editor applies its own fields first, and its command is then stored on the
       // transformation.
-      _commandControl.Apply();
-      CastedTransformation.Command = _commandControl.GetCommand();
+      // A command type without an editor (CopyMoveFiles) keeps the command the type selects.
+      if (_commandControl != null)
+      {
+        _commandControl.Apply();
+        CastedTransformation.Command = _commandControl.GetCommand();
+      }
     }
 
     /// <summary>

@@ -116,8 +116,7 @@ namespace Morph.Controls.Transformations
                 propertyChanges.AddItem(nameof(CastedAction.CommandType), CastedAction.CommandType, CommandType);
             }
             
-            // Null-conditional here, but Apply assumes the editor exists, so
-            // ShowPropertiesOverride must run first.
+            // Null when the command type has no editor.
             _commandControl?.GetPropertyChanges(propertyChanges);
 
         }
@@ -126,9 +125,13 @@ namespace Morph.Controls.Transformations
         {
             CastedAction.DataConnectorDefinition = DataConnectorDefinition;
             CastedAction.CommandType = CommandType;
-            // The editor writes its fields into the command before the full command is read back.
-            _commandControl.Apply();
-            CastedAction.Command = _commandControl.GetCommand();
+            // The editor writes its fields into the command before the full command is read back;
+            // a command type without an editor keeps the command the type selects.
+            if (_commandControl != null)
+            {
+                _commandControl.Apply();
+                CastedAction.Command = _commandControl.GetCommand();
+            }
         }
         
         public override bool Validate()

@@ -99,8 +99,12 @@ namespace Morph.Controls.Transformations
         {
             this.CastedTransformation.DataConnectorDefinition = this.DataConnectorDefinition;
             this.CastedTransformation.CommandType = this.CommandType;
-            this._commandControl.Apply();
-            this.CastedTransformation.Command = this._commandControl.GetCommand();
+            // A command type without an editor keeps the command the type selects.
+            if (this._commandControl != null)
+            {
+                this._commandControl.Apply();
+                this.CastedTransformation.Command = this._commandControl.GetCommand();
+            }
         }
 
         public override bool Validate()
