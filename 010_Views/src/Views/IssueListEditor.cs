@@ -40,16 +40,16 @@ namespace Views
       // Each setting is recorded only when it differs from the command, so unchanged fields
       // produce no change entries.
       if (!comboInputBoardSelectedValue().Equals(GetIssueCommand().Board))
-        propertyChanges.AddItem("Input board", GetIssueCommand().Board, comboInputBoardSelectedValue());
+        propertyChanges.AddItem(GetIssueCommand(), nameof(IssueCommandListIssues.Board), GetIssueCommand().Board, comboInputBoardSelectedValue());
 
       if (IsActiveChecked != GetIssueCommand().IncludeActive)
-        propertyChanges.AddItem("Include active", GetIssueCommand().IncludeActive, IsActiveChecked);
+        propertyChanges.AddItem(GetIssueCommand(), nameof(IssueCommandListIssues.IncludeActive), GetIssueCommand().IncludeActive, IsActiveChecked);
 
       if (IsSnoozedChecked != GetIssueCommand().IncludeSnoozed)
-        propertyChanges.AddItem("Include snoozed", GetIssueCommand().IncludeSnoozed, IsSnoozedChecked);
+        propertyChanges.AddItem(GetIssueCommand(), nameof(IssueCommandListIssues.IncludeSnoozed), GetIssueCommand().IncludeSnoozed, IsSnoozedChecked);
 
       if (IsArchivedChecked != GetIssueCommand().IncludeArchived)
-        propertyChanges.AddItem("Include archived", GetIssueCommand().IncludeArchived, IsArchivedChecked);
+        propertyChanges.AddItem(GetIssueCommand(), nameof(IssueCommandListIssues.IncludeArchived), GetIssueCommand().IncludeArchived, IsArchivedChecked);
     }
 
     public override void ResetEditor()

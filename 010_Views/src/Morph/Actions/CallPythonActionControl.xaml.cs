@@ -319,53 +319,53 @@ namespace Morph.Actions
 		{
 			if (!this.ScriptPath.Equals(this.CastedAction.ScriptPath))
 			{
-				propertyChanges.AddItem("Script path", this.CastedAction.ScriptPath, this.ScriptPath);
+				propertyChanges.AddItem(nameof(CallPythonAction.ScriptPath), this.CastedAction.ScriptPath, this.ScriptPath);
 			}
 
 			if (this.PassInputDatasetToScript != this.CastedAction.PassInputDatasetToScript)
 			{
-				propertyChanges.AddItem("Pass input dataset to script", this.CastedAction.PassInputDatasetToScript, this.PassInputDatasetToScript);
+				propertyChanges.AddItem(nameof(CallPythonAction.PassInputDatasetToScript), this.CastedAction.PassInputDatasetToScript, this.PassInputDatasetToScript);
 			}
 
 			if (this.Mode != this.CastedAction.Mode)
 			{
-				propertyChanges.AddItem("Mode", this.CastedAction.Mode, this.Mode);
+				propertyChanges.AddItem(nameof(CallPythonAction.Mode), this.CastedAction.Mode, this.Mode);
 			}
 
 			if (this.HasSideEffects != this.CastedAction.HasSideEffects)
 			{
-				propertyChanges.AddItem("Has side effects", this.CastedAction.HasSideEffects, this.HasSideEffects);
+				propertyChanges.AddItem(nameof(CallPythonAction.HasSideEffects), this.CastedAction.HasSideEffects, this.HasSideEffects);
 			}
 
 			if (this.PythonEnvironmentType != this.CastedAction.PythonEnvironmentType)
 			{
-				propertyChanges.AddItem("Python environment type", this.CastedAction.PythonEnvironmentType, this.PythonEnvironmentType);
+				propertyChanges.AddItem(nameof(CallPythonAction.PythonEnvironmentType), this.CastedAction.PythonEnvironmentType, this.PythonEnvironmentType);
 			}
 
 			// As in Apply, the path is compared only when it would be stored.
 			if (this.PythonEnvironmentType == PythonEnvironmentType.Venv && !this.VirtualEnvPath.Equals(this.CastedAction.VirtualEnvPath))
 			{
-				propertyChanges.AddItem("Virtual environment path", this.CastedAction.VirtualEnvPath, this.VirtualEnvPath);
+				propertyChanges.AddItem(nameof(CallPythonAction.VirtualEnvPath), this.CastedAction.VirtualEnvPath, this.VirtualEnvPath);
 			}
 
 			if (this.WorkingDirectoryMode != this.CastedAction.WorkingDirectoryMode)
 			{
-				propertyChanges.AddItem("Working directory mode", this.CastedAction.WorkingDirectoryMode, this.WorkingDirectoryMode);
+				propertyChanges.AddItem(nameof(CallPythonAction.WorkingDirectoryMode), this.CastedAction.WorkingDirectoryMode, this.WorkingDirectoryMode);
 			}
 
 			if (this.WorkingDirectoryMode == CallPythonWorkingDirectoryMode.Other && !this.WorkingDirectory.Equals(this.CastedAction.WorkingDirectory))
 			{
-				propertyChanges.AddItem("Working directory", this.CastedAction.WorkingDirectory, this.WorkingDirectory);
+				propertyChanges.AddItem(nameof(CallPythonAction.WorkingDirectory), this.CastedAction.WorkingDirectory, this.WorkingDirectory);
 			}
 
 			if (!this.Arguments.Equals(this.CastedAction.Arguments))
 			{
-				propertyChanges.AddItem("Arguments", this.CastedAction.Arguments, this.Arguments);
+				propertyChanges.AddItem(nameof(CallPythonAction.Arguments), this.CastedAction.Arguments, this.Arguments);
 			}
 			
 			if (!this.ConvertStdoutIntoStatusMessages.Equals(this.CastedAction.ConvertStdoutIntoStatusMessages))
 			{
-				propertyChanges.AddItem("Convert stdout into status messages", this.CastedAction.ConvertStdoutIntoStatusMessages, this.ConvertStdoutIntoStatusMessages);
+				propertyChanges.AddItem(nameof(CallPythonAction.ConvertStdoutIntoStatusMessages), this.CastedAction.ConvertStdoutIntoStatusMessages, this.ConvertStdoutIntoStatusMessages);
 			}
 		}
 		#endregion
