@@ -27,4 +27,16 @@ public class PropertyChangeUndoTests
         recorder.Redo();
         Assert.Equal(("final", "Sales 2024"), (project.Note, table.Name));
     }
+
+    [Fact]
+    public void A_change_recorded_under_the_property_title_is_undone()
+    {
+        var project = new Project { ServerFilePath = "/a.morph" };
+        var recorder = new ChangeRecorder(project);
+        recorder.Record("Server file path", "/a.morph", "/b.morph");
+        project.ServerFilePath = "/b.morph";
+
+        recorder.Undo();
+        Assert.Equal("/a.morph", project.ServerFilePath);
+    }
 }
