@@ -43,7 +43,7 @@ namespace Morph.Actions
         {
             // The command type is recorded as a change only when it differs from the saved action.
             // The panel then adds its own changes.
-            if (CommandType != CastedAction.CommandType) propertyChanges.AddItem("CommandType", CastedAction.CommandType, CommandType);
+            if (CommandType != CastedAction.CommandType) propertyChanges.AddItem(nameof(CastedAction.CommandType), CastedAction.CommandType, CommandType);
             _commandControl?.GetPropertyChanges(propertyChanges);
         }
 
@@ -121,7 +121,9 @@ namespace Morph.Actions
                     _commandControl = new CatalogCommandDeleteItemControl(CastedAction.CommandDeleteItem);
                     break;
                 case CatalogCommandActionType.DeleteFields:
-                    _commandControl = new CatalogCommandDeleteFieldsControl(CastedAction.CommandDeleteFields);
+                    // Its panel, CatalogCommandDeleteFieldsControl (Morph/Commands), is of another
+                    // version and out of the build: the type gets no panel for now.
+                    _commandControl = null;
                     break;
                 case CatalogCommandActionType.SetMetric:
                     _commandControl = new CatalogCommandSetMetricValueControl(CastedAction.CommandSetMetricValue);
