@@ -83,8 +83,11 @@ internal partial class ImportODataActionControl : ActionEditorBase
    {
       this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
       this.CastedAction.CommandType = this.CommandType;
-      _commandControl.OnPageLoaded();
-      CastedAction.Command = _commandControl.GetImportCommand();
+      if (_commandControl != null)
+      {
+         _commandControl.OnPageLoaded();
+         CastedAction.Command = _commandControl.GetImportCommand();
+      }
    }
 
    private void SetAvailabilityOfControls()
@@ -124,7 +127,10 @@ internal partial class ImportODataActionControl : ActionEditorBase
       }
       else if (this.CommandType == ImportODataCommandType.ImportEntity)
       {
-         this._commandControl = new ImportODataEditor(this.CastedAction.ImportEntity);
+         // Its page, Views.ImportODataEditor (Views/ImportODataCommandControl.xaml.cs), is out of
+         // the build: the type gets no page for now (the CommandType setter still points Command
+         // at the action's own ImportEntity command).
+         this._commandControl = null;
       }
       else if (this.CommandType == ImportODataCommandType.ImportEntityAttributes)
       {
@@ -167,7 +173,7 @@ internal partial class ImportODataActionControl : ActionEditorBase
          _dataConnector = ctlDataConnector.GetDataConnector<DataConnectorBase>();
          if (_dataConnector != null)
          {
-            _commandControl.OnPageUnloaded();
+            _commandControl?.OnPageUnloaded();
             return true;
          }
 
