@@ -73,8 +73,11 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
    {
       this.CastedAction.DataConnectorDefinition = this.DataConnectorDefinition;
       this.CastedAction.CommandType = this.CommandType;
-      _commandControl.ShowProperties();
-      CastedAction.Command = _commandControl.GetCommand();
+      if (_commandControl != null)
+      {
+         _commandControl.ShowProperties();
+         CastedAction.Command = _commandControl.GetCommand();
+      }
    }
 
    private void SetAvailabilityOfControls()
@@ -117,7 +120,10 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntity)
       {
-         this._commandControl = new ImportMicrosoftDataverseCommandPage(this.CastedAction.ImportEntity);
+         // Its page, Views.ImportMicrosoftDataverseCommandPage, is out of the build: the type gets
+         // no page for now (the CommandType setter still points Command at the action's own
+         // ImportEntity command).
+         this._commandControl = null;
       }
       else if (this.CommandType == ImportMicrosoftDataverseCommandType.ImportEntityAttributes)
       {
@@ -161,7 +167,7 @@ internal partial class ImportMicrosoftDataverseActionControl : ActionEditorBase
          _dataConnector = ctlDataConnector.GetDataConnector<MicrosoftDataverseDataConnector>();
          if (_dataConnector != null)
          {
-            _commandControl.Apply();
+            _commandControl?.Apply();
             return true;
          }
 
