@@ -84,7 +84,7 @@ namespace Morph.Actions
 
         private void SetAvailabilityOfControls()
         {
-            _commandControl.OnLoaded();
+            _commandControl?.OnLoaded();
             WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage.Text), lblMessage);
             Container.Resize();
         }
@@ -97,7 +97,7 @@ namespace Morph.Actions
                 _dataConnector = ctlDataConnector.GetDataConnector<ZendeskDataConnector>();
                 if (_dataConnector != null)
                 {
-                    _commandControl.Refresh();
+                    _commandControl?.Refresh();
                     return true;
                 }
                 else
@@ -145,13 +145,16 @@ namespace Morph.Actions
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
             }
+            // The create and update pages (Views.ZendeskCreateTicketView, ZendeskUpdateTicketControl)
+            // are out of the build: those types get no page for now (the CommandType setter still
+            // points Command at the action's own command of that type).
             if (CommandType == ZendeskCommandType.CreateTicket)
             {
-                _commandControl = new ZendeskCreateTicketView(CastedAction.CommandCreateTicket);
+                _commandControl = null;
             }
             else if (CommandType == ZendeskCommandType.UpdateTicket)
             {
-                _commandControl = new ZendeskUpdateTicketControl(CastedAction.CommandUpdateTicket);
+                _commandControl = null;
             }
             else if (CommandType == ZendeskCommandType.DeleteTicket)
             {
