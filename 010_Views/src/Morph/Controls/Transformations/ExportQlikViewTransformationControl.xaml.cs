@@ -1,27 +1,27 @@
 using System;
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for ExportQlikViewTransformationControl.xaml
+    /// Interaction logic for ExportQlikViewTransformationControl.xaml (the editor of the built ExportQlikViewAction)
     /// </summary>
-    internal partial class ExportQlikViewTransformationControl : ActionEditorBase
+    internal partial class ExportQlikViewActionControl : ActionEditorBase
     {
         /// <summary>
-        /// Initializes a new instance of ExportQlikViewTransformationControl.  Control constructor.
+        /// Initializes a new instance of ExportQlikViewActionControl.  Control constructor.
         /// </summary>
-        public ExportQlikViewTransformationControl()
+        public ExportQlikViewActionControl()
         {
             InitializeComponent();
             Loaded += control_Loaded;
             // The items are loaded in enum declaration order, which the FileExistsAction property
             // relies on.
-            rsFileExistsAction.LoadEnumItems<FileExistsActionWithRename>();
+            rsFileExistsAction.LoadEnumItems<FileExistsOptionWithRename>();
             ctlTableName.SelectParameterLabel();
         }
 
@@ -29,15 +29,15 @@ namespace Morph.Controls.Transformations
         {
             // Runs on Loaded rather than in the constructor because it needs the project from
             // GetProject.
-            ctlFileName.ShowOpenButton(MorphGlobalResources.MorphResourceStrings.StrProject, GetProject(), null);
+            ctlFileName.ShowOpenButton(MorphGlobalResources.MorphResourceStrings.StrProject, GetProject(), GetModule(), GetFirstInput(), null);
         }
 
         /// <summary>
         /// Casts the transformation
         /// </summary>
-        public ExportQlikViewTransformation CastedTransformation
+        public ExportQlikViewAction CastedTransformation
         {
-            get { return (ExportQlikViewTransformation)GetAction(); }
+            get { return (ExportQlikViewAction)Action; }
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Morph.Controls.Transformations
             // was until Apply, and GetPropertyChangesOverride can compare the two.
             FileName = CastedTransformation.FileName.Clone();
             TableName = CastedTransformation.TableName.Clone();
-            FileExistsAction = CastedTransformation.FileExistsAction;
+            FileExistsAction = CastedTransformation.FileExistsOption;
         }
 
         /// <summary>
@@ -68,15 +68,15 @@ namespace Morph.Controls.Transformations
         {
             if (!FileName.Equals(CastedTransformation.FileName))
             {
-                propertyChanges.AddChange(MorphGlobalResources.MorphResourceStrings.STR_FileName, CastedTransformation.FileName, FileName);
+                propertyChanges.AddChange(nameof(CastedTransformation.FileName), CastedTransformation.FileName, FileName);
             }
             if (!TableName.Equals(CastedTransformation.TableName))
             {
-                propertyChanges.AddChange(MorphGlobalResources.MorphResourceStrings.STR_TableName, CastedTransformation.TableName, TableName);
+                propertyChanges.AddChange(nameof(CastedTransformation.TableName), CastedTransformation.TableName, TableName);
             }
-            if (FileExistsAction != CastedTransformation.FileExistsAction)
+            if (FileExistsAction != CastedTransformation.FileExistsOption)
             {
-                propertyChanges.AddChange(MorphGlobalResources.MorphResourceStrings.STR_FileExistsAction, CastedTransformation.FileExistsAction, FileExistsAction);
+                propertyChanges.AddChange(nameof(CastedTransformation.FileExistsOption), CastedTransformation.FileExistsOption, FileExistsAction);
             }
         }
 
@@ -87,7 +87,7 @@ namespace Morph.Controls.Transformations
         {
             CastedTransformation.FileName = FileName;
             CastedTransformation.TableName = TableName;
-            CastedTransformation.FileExistsAction = FileExistsAction;
+            CastedTransformation.FileExistsOption = FileExistsAction;
         }
 
         /// <summary>
@@ -189,11 +189,11 @@ namespace Morph.Controls.Transformations
             set { ctlTableName.TypifiedText = value; }
         }
 
-        private FileExistsActionWithRename FileExistsAction
+        private FileExistsOptionWithRename FileExistsAction
         {
             // The selected index is the enum's numeric value, so the radio list has to stay in the
-            // order loaded from FileExistsActionWithRename.
-            get { return (FileExistsActionWithRename)rsFileExistsAction.SelectedIndex; }
+            // order loaded from FileExistsOptionWithRename.
+            get { return (FileExistsOptionWithRename)rsFileExistsAction.SelectedIndex; }
             set { rsFileExistsAction.SelectedIndex = (int)value; }
         }
 
