@@ -2,22 +2,22 @@ using System;
 using System.Linq;
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class FilterMinMaxTransformationControl : ActionEditorBase
+    internal partial class FilterMinMaxActionControl : ActionEditorBase
     {
-        public FilterMinMaxTransformationControl()
+        public FilterMinMaxActionControl()
         {
             InitializeComponent();
         }
 
-        public FilterMinMaxTransformation CastedTransformation
+        public FilterMinMaxAction CastedTransformation
         {
-            get { return (FilterMinMaxTransformation)GetAction(); }
+            get { return (FilterMinMaxAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -30,8 +30,8 @@ namespace Morph.Controls.Transformations
             chkProcessInsideGroups.Checked -= chkProcessInsideGroups_CheckedUnchecked;
             chkProcessInsideGroups.Unchecked -= chkProcessInsideGroups_CheckedUnchecked;
 
-            WpfUtil.SetVisibility(!GetAction().IsFirstInputCalculated, lblPrevalidation);
-            cboColumnName.Initialize(GetInputValues(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
+            WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, lblPrevalidation);
+            cboColumnName.Initialize(GetKnownColumns(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
             RemoveRows = CastedTransformation.RemoveRows;
             ProcessBottomRows = CastedTransformation.ProcessBottomRows;
             UsePercent = CastedTransformation.UsePercent;
@@ -44,15 +44,15 @@ namespace Morph.Controls.Transformations
             // Without a calculated first input there are no field names to offer, so the group
             // list is loaded in local mode with no candidate columns and keeps the stored names as
             // they are.
-            if (GetAction().IsFirstInputCalculated == false)
+            if (Action.IsFirstInputCalculated == false)
             {
-                ctlGroupColumns.SetLocalMode(true);
-                ctlGroupColumns.Load(null, CastedTransformation.GroupColumns, true);
+                ctlGroupColumns.LimitedMode = true;
+                ctlGroupColumns.Initialize(null, CastedTransformation.GroupColumns, true);
             }
             else
             {
-                ctlGroupColumns.SetLocalMode(false);
-                ctlGroupColumns.Load(CastedTransformation.FirstInput.Dataset.FieldNames, CastedTransformation.GroupColumns, true);
+                ctlGroupColumns.LimitedMode = false;
+                ctlGroupColumns.Initialize(CastedTransformation.FirstInput.Dataset.FieldNames, CastedTransformation.GroupColumns, true);
             }
 
             SetVisibilityOfControls();
@@ -73,22 +73,22 @@ namespace Morph.Controls.Transformations
         {
             if (this.ColumnName != CastedTransformation.ColumnName)
             {
-                propertyChanges.Add("ColumnName", CastedTransformation.ColumnName, this.ColumnName);
+                propertyChanges.Add(nameof(CastedTransformation.ColumnName), CastedTransformation.ColumnName, this.ColumnName);
             }
 
             if (this.RemoveRows != CastedTransformation.RemoveRows)
             {
-                propertyChanges.Add("RemoveRows", CastedTransformation.RemoveRows, this.RemoveRows);
+                propertyChanges.Add(nameof(CastedTransformation.RemoveRows), CastedTransformation.RemoveRows, this.RemoveRows);
             }
 
             if (this.ProcessBottomRows != CastedTransformation.ProcessBottomRows)
             {
-                propertyChanges.Add("ProcessBottomRows", CastedTransformation.ProcessBottomRows, this.ProcessBottomRows);
+                propertyChanges.Add(nameof(CastedTransformation.ProcessBottomRows), CastedTransformation.ProcessBottomRows, this.ProcessBottomRows);
             }
 
             if (this.UsePercent != CastedTransformation.UsePercent)
             {
-                propertyChanges.Add("UsePercent", CastedTransformation.UsePercent, this.UsePercent);
+                propertyChanges.Add(nameof(CastedTransformation.UsePercent), CastedTransformation.UsePercent, this.UsePercent);
             }
 
             // Only the active measure is compared; an edit to the hidden box (Count while Percent
@@ -97,27 +97,27 @@ namespace Morph.Controls.Transformations
             {
                 if (!this.Percent.Equals(CastedTransformation.Percent))
                 {
-                    propertyChanges.Add("Percent", CastedTransformation.Percent, this.Percent);
+                    propertyChanges.Add(nameof(CastedTransformation.Percent), CastedTransformation.Percent, this.Percent);
                 }
             }
             else
             {
                 if (!this.Count.Equals(CastedTransformation.Count))
                 {
-                    propertyChanges.Add("Count", CastedTransformation.Count, this.Count);
+                    propertyChanges.Add(nameof(CastedTransformation.Count), CastedTransformation.Count, this.Count);
                 }
             }
 
             if (this.ProcessInsideGroups != CastedTransformation.ProcessInsideGroups)
             {
-                propertyChanges.Add("ProcessInsideGroups", CastedTransformation.ProcessInsideGroups, this.ProcessInsideGroups);
+                propertyChanges.Add(nameof(CastedTransformation.ProcessInsideGroups), CastedTransformation.ProcessInsideGroups, this.ProcessInsideGroups);
             }
 
             // Compared as sets, so picking the same group columns in a different order is not
             // recorded as a change.
             if (CollectionUtil.AreSetsEqual(CastedTransformation.GroupColumns, GroupColumns) == false)
             {
-                propertyChanges.Add("GroupColumns", CastedTransformation.GroupColumns, this.GroupColumns);
+                propertyChanges.Add(nameof(CastedTransformation.GroupColumns), CastedTransformation.GroupColumns, this.GroupColumns);
             }
         }
 
@@ -158,14 +158,14 @@ namespace Morph.Controls.Transformations
 
             if (this.UsePercent)
             {
-                if (!numPercent.BindAction("Percent", null))
+                if (!numPercent.Validate("Percent", null))
                 {
                     return false;
                 }
             }
             else
             {
-                if (!numCount.BindAction("Count", null))
+                if (!numCount.Validate("Count", null))
                 {
                     return false;
                 }
@@ -204,7 +204,7 @@ namespace Morph.Controls.Transformations
             WpfUtil.SetVisibility(!this.UsePercent, numCount);
             WpfUtil.SetVisibility(this.ProcessInsideGroups, tbGroupColumns, ctlGroupColumns);
 
-            GetContext().SetControlContainerHeight();
+            Container.Resize();
         }
 
         #region Property Handling
@@ -272,7 +272,7 @@ namespace Morph.Controls.Transformations
                     return new StringCollection(); 
                 }
 
-                return new StringCollection(ctlGroupColumns.GetItems());
+                return new StringCollection(ctlGroupColumns.SelectedItems);
             }
         }
         #endregion
