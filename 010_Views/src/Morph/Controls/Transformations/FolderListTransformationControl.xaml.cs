@@ -2,22 +2,22 @@ using System;
 using System.Linq;
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class FolderListTransformationControl : ActionEditorBase
+    internal partial class FolderListActionControl : ActionEditorBase
     {
-        public FolderListTransformationControl()
+        public FolderListActionControl()
         {
             InitializeComponent();
         }
 
-        public FolderListTransformation CastedTransformation
+        public FolderListAction CastedTransformation
         {
-            get { return (FolderListTransformation)GetAction(); }
+            get { return (FolderListAction)Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -25,7 +25,7 @@ namespace Morph.Controls.Transformations
             // Clones keep the stored path and depth unchanged until Apply, so
             // GetPropertyChangesOverride can still detect edits.
             this.FolderPath = CastedTransformation.FolderPath.Clone();
-            this.ctlColumns.SetCheckedItems<FolderColumn, FolderColumnCollection>(CastedTransformation.Columns);
+            this.ctlColumns.SetCheckedItems<FolderColumn, FolderColumnCollection>(CastedTransformation.Columns, null);
             this.ScanSubfolders = CastedTransformation.ScanSubfolders;
             this.ScanDepth = CastedTransformation.ScanDepth.Clone();
             this.IgnoreScanErrors = CastedTransformation.IgnoreScanErrors;
@@ -42,19 +42,19 @@ namespace Morph.Controls.Transformations
         {
             if (!this.FolderPath.Equals(CastedTransformation.FolderPath))
             {
-                propertyChanges.Add("FolderPath", CastedTransformation.FolderPath, this.FolderPath);
+                propertyChanges.Add(nameof(CastedTransformation.FolderPath), CastedTransformation.FolderPath, this.FolderPath);
             }
 
             // SequenceEqual is order-sensitive: checking the same columns in another order counts
             // as a change.
             if (!CastedTransformation.Columns.SequenceEqual(this.Columns))
             {
-                propertyChanges.Add("Columns", CastedTransformation.Columns, this.Columns);
+                propertyChanges.Add(nameof(CastedTransformation.Columns), CastedTransformation.Columns, this.Columns);
             }
 
             if (this.ScanSubfolders != CastedTransformation.ScanSubfolders)
             {
-                propertyChanges.Add("ScanSubfolders", CastedTransformation.ScanSubfolders, this.ScanSubfolders);
+                propertyChanges.Add(nameof(CastedTransformation.ScanSubfolders), CastedTransformation.ScanSubfolders, this.ScanSubfolders);
             }
 
             // Depth and error handling count only while subfolder scanning is on; edits to them
@@ -63,12 +63,12 @@ namespace Morph.Controls.Transformations
             {
                 if (!this.ScanDepth.Equals(CastedTransformation.ScanDepth))
                 {
-                    propertyChanges.Add("ScanDepth", CastedTransformation.ScanDepth, this.ScanDepth);
+                    propertyChanges.Add(nameof(CastedTransformation.ScanDepth), CastedTransformation.ScanDepth, this.ScanDepth);
                 }
 
                 if (this.IgnoreScanErrors != CastedTransformation.IgnoreScanErrors)
                 {
-                    propertyChanges.Add("IgnoreScanErrors", CastedTransformation.IgnoreScanErrors, this.IgnoreScanErrors);
+                    propertyChanges.Add(nameof(CastedTransformation.IgnoreScanErrors), CastedTransformation.IgnoreScanErrors, this.IgnoreScanErrors);
                 }
             }
         }
@@ -102,7 +102,7 @@ namespace Morph.Controls.Transformations
 
             // The depth box is bound only when it is visible, that is when ScanSubfolders is
             // checked.
-            if ((this.ScanSubfolders == true) && !numScanDepth.BindAction("ScanDepth", null))
+            if ((this.ScanSubfolders == true) && !numScanDepth.Validate("ScanDepth", null))
             {
                 return false;
             }
@@ -116,7 +116,7 @@ namespace Morph.Controls.Transformations
             // hidden together with it.
             WpfUtil.SetVisibility(this.ScanSubfolders, tbScanDepth, numScanDepth, chkIgnoreScanErrors);
 
-            GetContext().SetControlContainerHeight();
+            Container.Resize();
         }
 
         private void chkScanSubfolders_CheckedUnchecked(object sender, RoutedEventArgs e)
