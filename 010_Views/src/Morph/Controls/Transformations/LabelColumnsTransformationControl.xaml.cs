@@ -1,6 +1,6 @@
 using System.Windows;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
 using Views;
@@ -8,20 +8,20 @@ using Views;
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for LabelColumnsTransformationControl.xaml
+    /// Interaction logic for LabelColumnsTransformationControl.xaml (the editor of the built LabelColumnsAction)
     /// </summary>
-    internal partial class LabelColumnsTransformationControl : ActionEditorBase
+    internal partial class LabelColumnsActionControl : ActionEditorBase
     {
         /// <summary>
         /// Editor for a label-columns transformation: the number of leading rows to use as labels,
         /// applied to all columns or to chosen ones.
         /// </summary>
-        public LabelColumnsTransformationControl()
+        public LabelColumnsActionControl()
         {
             InitializeComponent();
         }
 
-        public LabelColumnsTransformation CastedTransformation => (LabelColumnsTransformation)GetAction();
+        public LabelColumnsAction CastedTransformation => (LabelColumnsAction)Action;
 
         public override void ShowPropertiesOverride()
         {
@@ -41,16 +41,16 @@ namespace Morph.Controls.Transformations
         {
             if (RowCount != CastedTransformation.RowCount)
             {
-                propertyChanges.Add("RowCount", CastedTransformation.RowCount, RowCount);
+                propertyChanges.Add(nameof(CastedTransformation.RowCount), CastedTransformation.RowCount, RowCount);
             }
             if (RenameAllColumns != CastedTransformation.RenameAllColumns)
             {
-                propertyChanges.Add("RenameAllColumns", CastedTransformation.RenameAllColumns, RenameAllColumns);
+                propertyChanges.Add(nameof(CastedTransformation.RenameAllColumns), CastedTransformation.RenameAllColumns, RenameAllColumns);
             }
             // Columns are compared as sets, so reordering the same columns records no change.
-            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems()))
+            if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
             {
-                propertyChanges.Add("ColumnNames", CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
+                propertyChanges.Add(nameof(CastedTransformation.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
             }
         }
 
@@ -66,7 +66,7 @@ namespace Morph.Controls.Transformations
             }
             else
             {
-                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+                CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
             }
         }
 
@@ -87,20 +87,20 @@ namespace Morph.Controls.Transformations
                 WpfUtil.SetVisibility(true, ctlColumns);
                 // Before the input is calculated, no field names are known, so the list runs in
                 // local mode and shows only the stored names.
-                if (!GetAction().IsFirstInputCalculated)
+                if (!Action.IsFirstInputCalculated)
                 {
                     WpfUtil.SetVisibility(true, lblPrevalidation);
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, true);
                 }
                 else
                 {
                     WpfUtil.SetVisibility(false, lblPrevalidation);
-                    ctlColumns.SetLocalMode(false);
-                    ctlColumns.Load(GetAction().FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
+                    ctlColumns.LimitedMode = false;
+                    ctlColumns.Initialize(Action.FirstInput.Dataset.FieldNames, CastedTransformation.ColumnNames, true);
                 }
             }
-            GetContext().ResizeAndCenterWindow();
+            Container.Resize();
        }
 
         private void rsColumns_SelectionChanged(object sender, ConnectorErrorEventArgs e)
