@@ -143,6 +143,24 @@ namespace Morph.Actions
         }
 
         /// <summary>
+        /// Checks, before Apply, the editor of each end's chosen option (its date, or its day count), as the older range
+        /// editor's Validate did; a Today end has nothing to check. The names are the built CalendarAction's own
+        /// validation names for a date and the page's labels for a day count.
+        /// </summary>
+        public bool Validate()
+        {
+            if (this.FromDateType == CalendarDateType.Date && !ctlFromDate.ValidateInput("Specified start date", null))
+                return false;
+            if (this.FromDateType == CalendarDateType.Days && !ctlFromDays.Validate("Days before end date", null))
+                return false;
+            if (this.ToDateType == CalendarDateType.Date && !ctlToDate.ValidateInput("Specified end date", null))
+                return false;
+            if (this.ToDateType == CalendarDateType.Days && !ctlToDays.Validate("Days after start date", null))
+                return false;
+            return true;
+        }
+
+        /// <summary>
         /// Raised for every edit in an editor and every option change, with no details. Listeners
         /// read the state again through GetPropertyChanges.
         /// </summary>

@@ -14,6 +14,7 @@ namespace Morph.Workflow
             ["FileCommandOpenFieldHelper"] = "Open field helper",
             ["AddDatasetVirtualTable"] = " (virtual table)",
             ["AddDatasetTableSelectionPageTitle"] = "Add dataset: table selection",
+            ["CastedTransformationMustSpecifyAtLeastOneColumn"] = "at least one calendar column",
         };
 
         public static string GetLanguageResource(string key) => Texts.TryGetValue(key, out string text) ? text : key;

@@ -3,34 +3,34 @@ using System.Windows;
 using System.Windows.Controls;
 
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for CalendarTransformationControl.xaml
+    /// Interaction logic for CalendarTransformationControl.xaml (the editor of the built CalendarAction)
     /// </summary>
-    internal partial class CalendarTransformationControl : ActionEditorBase
+    internal partial class CalendarActionControl : ActionEditorBase
     {
-        public CalendarTransformationControl()
+        public CalendarActionControl()
         {
             InitializeComponent();
         }
 
 
-        public CalendarTransformation CastedTransformation
+        public CalendarAction CastedTransformation
         {
-            get { return (CalendarTransformation)GetAction(); }
+            get { return (CalendarAction)Action; }
         }
 
 
         public override void ShowPropertiesOverride()
         {
-            this.ctlDateRange.SetDates(CastedTransformation.FromDate, CastedTransformation.ToDate);
+            this.ctlDateRange.Initialize(CastedTransformation.FromDate, CastedTransformation.ToDate, GetFirstInput());
             // The checked items in the column list come from the stored column collection.
-            this.ctlColumns.SetCheckedItems<CalendarColumn, CalendarColumnCollection>(CastedTransformation.Columns);
+            this.ctlColumns.SetCheckedItems<CalendarColumn, CalendarColumnCollection>(CastedTransformation.Columns, null);
             this.cboDateFormat.Initialize(CastedTransformation.DateFormat);
         }
 
@@ -41,20 +41,20 @@ namespace Morph.Controls.Transformations
         }
 
 
-        public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
-            this.ctlDateRange.ReportChanges(propertyChanges);
+            this.ctlDateRange.GetPropertyChanges(propertyChanges);
 
             // The comparison is ordered, so the same columns in a different order still count as a
             // change.
             if (!CastedTransformation.Columns.SequenceEqual(this.Columns))
             {
-                propertyChanges.Add("columns", CastedTransformation.Columns, this.Columns);
+                propertyChanges.AddItem(nameof(CastedTransformation.Columns), CastedTransformation.Columns, this.Columns);
             }
 
             if (this.DateFormat != CastedTransformation.DateFormat)
             {
-                propertyChanges.Add("dateFormat", CastedTransformation.DateFormat, this.DateFormat);
+                propertyChanges.AddItem(nameof(CastedTransformation.DateFormat), CastedTransformation.DateFormat, this.DateFormat);
             }
         }
 
@@ -63,7 +63,7 @@ namespace Morph.Controls.Transformations
         {
             // The date range control writes its own dates back, as it also reports its own
             // changes.
-            this.ctlDateRange.ApplyToDates();
+            this.ctlDateRange.Apply();
             CastedTransformation.Columns = this.Columns;
             CastedTransformation.DateFormat = this.DateFormat;
         }
@@ -75,7 +75,7 @@ namespace Morph.Controls.Transformations
                 return false;
 
             // At least one calendar column must be checked.
-            if (!this.ctlColumns.Validate(Captions.CastedTransformationMustSpecifyAtLeastOneColumn))
+            if (!this.ctlColumns.Validate(Morph.Actions.Captions.CastedTransformationMustSpecifyAtLeastOneColumn))
                 return false;
 
             return true;
