@@ -150,6 +150,11 @@ namespace Morph.Actions
                 _commandControl = new SharedMemoryCommandRecallListControl(
                     this.CastedAction.CommandRecallList);
             }
+            else if (this.CommandType == SharedMemoryCommandType.Increment)
+            {
+                _commandControl = new SharedMemoryCommandIncrementControl(
+                    this.CastedAction.CommandIncrement);
+            }
             else if (this.CommandType == SharedMemoryCommandType.Forget)
             {
                 _commandControl = new ForgetFromSharedMemoryActionEditor(

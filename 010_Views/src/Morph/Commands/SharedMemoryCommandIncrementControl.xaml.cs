@@ -60,15 +60,15 @@ namespace Morph.Commands
             // add nothing.
             if (!this.Key.Equals(this.CastedCommand.Key))
             {
-                propertyChanges.AddItem(this.CastedCommand, Constants.XML_ATTRIBUTE_KEY, this.CastedCommand.Key, this.Key);
+                propertyChanges.AddItem(this.CastedCommand, nameof(SharedMemoryCommandIncrement.Key), this.CastedCommand.Key, this.Key);
             }
             if (!this.Value.Equals(this.CastedCommand.Value))
             {
-                propertyChanges.AddItem(this.CastedCommand, Constants.XML_ATTRIBUTE_VALUE, this.CastedCommand.Value, this.Value);
+                propertyChanges.AddItem(this.CastedCommand, nameof(SharedMemoryCommandIncrement.Value), this.CastedCommand.Value, this.Value);
             }
             if (this.KeyNotExistsOption != this.CastedCommand.KeyNotExistsOption)
             {
-                propertyChanges.AddItem(this.CastedCommand, Constants.XML_ATTRIBUTE_KEYNOTEXISTSOPTION, this.CastedCommand.KeyNotExistsOption, this.KeyNotExistsOption);
+                propertyChanges.AddItem(this.CastedCommand, nameof(SharedMemoryCommandIncrement.KeyNotExistsOption), this.CastedCommand.KeyNotExistsOption, this.KeyNotExistsOption);
             }
         }
 
