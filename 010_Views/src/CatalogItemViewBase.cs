@@ -116,8 +116,8 @@ internal abstract class CatalogItemViewBase : UserControl
     }
 
     /// <summary>
-    /// Picks the editor control for a result type: a pre-computed dataset, a web link and a
-    /// remote folder each have one. Other types give null (no editor).
+    /// Picks the editor control for a result type: a pre-computed dataset, a web link, a
+    /// remote folder and a state (a shared memory value) each have one. Other types give null (no editor).
     /// </summary>
     public static CatalogItemViewBase CreateForResult(CatalogItem item, CatalogResultType type, CatalogResultBase result)
     {
@@ -129,6 +129,8 @@ internal abstract class CatalogItemViewBase : UserControl
                 return new UrlEditor(item, result);
             case CatalogResultType.RemoteFolder:
                 return new FolderSourcePage(item, result);
+            case CatalogResultType.State:
+                return new SharedMemoryValueEditor(item, result);
             default:
                 return null;
         }

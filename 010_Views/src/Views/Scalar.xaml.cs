@@ -219,7 +219,13 @@ namespace Views
         /// </summary>
         private async Task<string> ds_SelectSharedMemory(string arg)
         {
-            var keys = await SharedMemoryValueEditor2.LoadKeysAsync(Window.GetWindow(this));
+            // The built KeyListLoader lists the keys, sorted; an empty list or a failure comes back as its error.
+            var loaded = await new KeyListLoader().LoadKeysAsync();
+            if (loaded.Item2 != null)
+            {
+                MessageDialogs.ShowError(loaded.Item2.Message, Window.GetWindow(this));
+            }
+            var keys = loaded.Item1 as System.Collections.Generic.List<string>;
 
             if (!CollectionUtil.IsListNullOrEmpty(keys))
             {
