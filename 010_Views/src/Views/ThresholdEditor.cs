@@ -131,7 +131,12 @@ internal sealed class ThresholdEditor : UserControl {
     /// Lets the user pick a value path from the available keys.
     /// </summary>
     public async Task<string> PickValueAsync(string initialValue) {
-        List<string> keys = await SharedMemoryValueEditor2.LoadKeysAsync(Window.GetWindow(this));
+        // The built KeyListLoader lists the keys, sorted; an empty list or a failure comes back as its error.
+        var loaded = await new KeyListLoader().LoadKeysAsync();
+        if (loaded.Item2 != null) {
+            MessageDialogs.ShowError(loaded.Item2.Message, Window.GetWindow(this));
+        }
+        List<string> keys = loaded.Item1 as List<string>;
 
         // An empty or missing key list opens no picker and yields an empty string, just like a
         // cancelled pick.
