@@ -119,16 +119,22 @@ public static class ReflectionUtil
     }
 
     /// <summary>
-    /// Sets the public instance property of the given name (or display title) on the target to the value. A missing
-    /// property throws a MissingMemberException; an exception the setter throws is rethrown as it is.
+    /// Sets the public instance property (or field) of the given name (or display title) on the target to the value. A
+    /// missing property throws a MissingMemberException; an exception the setter throws is rethrown as it is.
     /// </summary>
     public static void SetPropertyValue(object target, string propertyName, object value)
     {
         // Editors record some changes under the property's display title, its words spaced ("Script path" for
         // ScriptPath); such a title names the property too.
         var property = target.GetType().GetProperty(propertyName, BindingFlags.Public | BindingFlags.Instance)
-            ?? target.GetType().GetProperty(propertyName.Replace(" ", string.Empty), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
-            ?? FindProperty(target, propertyName);
+            ?? target.GetType().GetProperty(propertyName.Replace(" ", string.Empty), BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+        // A few settings are public fields (ImportSqlAction.FileDataConnectorDefinition); their changes are set back so too.
+        if (property == null && target.GetType().GetField(propertyName, BindingFlags.Public | BindingFlags.Instance) is FieldInfo field)
+        {
+            field.SetValue(target, value);
+            return;
+        }
+        property ??= FindProperty(target, propertyName);
         try
         {
             property.SetValue(target, value);
