@@ -55,19 +55,19 @@ internal sealed partial class ExcelImportOptionsDialog : ActionItemBase
         // value first and new value second.
         if (GetOffsetRange() != GetImportAction().OffsetRange)
         {
-            propertyChanges.AddItem(Strings.OffsetRangeCsvRangeText, GetImportAction().OffsetRange, GetOffsetRange());
+            propertyChanges.AddItem(nameof(ImportExcelAction.OffsetRange), GetImportAction().OffsetRange, GetOffsetRange());
         }
 
         if (GetFloatingPointOption() != GetImportAction().FloatingPointConversionErrorOption)
         {
-            propertyChanges.AddItem(Strings.FloatingPointConversionErrorOptionText, GetImportAction().FloatingPointConversionErrorOption, GetFloatingPointOption());
+            propertyChanges.AddItem(nameof(ImportExcelAction.FloatingPointConversionErrorOption), GetImportAction().FloatingPointConversionErrorOption, GetFloatingPointOption());
         }
     }
 
     /// <summary>
     /// Only the width is localised; the height stays fixed at 220.
     /// </summary>
-    public override Size DialogSize => new(450.0.LocalizeDouble(), 220.0);
+    public override Size DialogSize => new(Localizer.LocalizeDouble(this, "Width", 450.0), 220.0);
 
     public bool GetOffsetRange()
     {
