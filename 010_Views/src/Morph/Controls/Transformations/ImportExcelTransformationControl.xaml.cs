@@ -8,9 +8,11 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media.Animation;
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Excel.Import;
+using Morph.AdvancedOptions;
+using Morph.Wpf.Common.Utils;
 using Views;
 
 namespace Morph.Controls.Transformations
@@ -23,7 +25,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// Excel import driver that deals the Excel file identified by <see cref="InputFileDefinition"/>.
         /// </summary>
-        private ExcelImportDriverBase _importDriver;
+        private ExcelImportDriver _importDriver;
 
         /// <summary>
         /// Cancellation token source to cancel async operations unrelated to the column ListBox UI displaying progress.
@@ -43,7 +45,7 @@ namespace Morph.Controls.Transformations
         /// <summary>
         /// Control holding the additional import options.
         /// </summary>
-        private ImportExcelOptionsControl _ctlOptions = new ImportExcelOptionsControl();
+        private ExcelImportOptionsDialog _ctlOptions = new ExcelImportOptionsDialog();
 
         /// <summary>
         /// Initializes a new instance of the <see cref="ImportExcelTransformationControl"/> class.
@@ -59,9 +61,9 @@ namespace Morph.Controls.Transformations
         /// As such, this instance does only reflect the last values this control was initialized with in ShowPropertiesOverride(),
         /// but never the new values assigned by user input.
         /// </summary>
-        public ImportExcelTransformation CastedTransformation
+        public ImportExcelAction CastedTransformation
         {
-            get { return (ImportExcelTransformation)GetAction(); }
+            get { return (ImportExcelAction)Action; }
         }
 
         /// <summary>
@@ -72,7 +74,7 @@ namespace Morph.Controls.Transformations
             // detach control event handlers here and attach again at the very end,
             // in order to prevent that prior registrations are executed and interfer with the initialization here
             ctlInputFile.ValueChanged -= ctlInputFile_PropertyChanged;
-            ctlWorksheetName.ValueOrTypeChanged -= ctlWorksheetName_ValueOrTypeChanged;
+            ctlWorksheetName.ValueCommitted -= ctlWorksheetName_ValueOrTypeChanged;
             ctlWorksheetName.Modified -= ctlWorksheetName_ValueOrTypeChanged;
             numSkip.ValueChanged -= numSkip_ValueOrTypeChanged;
             numSkip.TypeChanged -= numSkip_ValueOrTypeChanged;
@@ -88,7 +90,7 @@ namespace Morph.Controls.Transformations
 
             // determine whether the column ListBox needs a refresh - that is, whether the column selection changed
             var needsColumnListBoxRefresh = LoadAllColumns != CastedTransformation.LoadAllColumns
-                        || !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems(), null);
+                        || !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems);
 
             // initialize the controls
             InputFileDefinition = CastedTransformation.InputFileDefinition.Clone();
@@ -98,8 +100,8 @@ namespace Morph.Controls.Transformations
             SkipLines = CastedTransformation.SkipLines.Clone();
             ColumnsDontHaveHeaders = CastedTransformation.ColumnsDontHaveHeaders;
             LoadAllColumns = CastedTransformation.LoadAllColumns;
-            _ctlOptions.SetData(GetAction());
-            _ctlOptions.InitializeControl();
+            _ctlOptions.Action = Action;
+            _ctlOptions.ShowProperties();
 
             // refresh dependent fields
             SetAvailabilityOfRefreshButtons();
@@ -125,7 +127,7 @@ namespace Morph.Controls.Transformations
 
             // attach control event handlers
             ctlInputFile.ValueChanged += ctlInputFile_PropertyChanged;
-            ctlWorksheetName.ValueOrTypeChanged += ctlWorksheetName_ValueOrTypeChanged;
+            ctlWorksheetName.ValueCommitted += ctlWorksheetName_ValueOrTypeChanged;
             ctlWorksheetName.Modified += ctlWorksheetName_ValueOrTypeChanged;
             numSkip.ValueChanged += numSkip_ValueOrTypeChanged;
             numSkip.TypeChanged += numSkip_ValueOrTypeChanged;
@@ -149,21 +151,29 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!InputFileDefinition.Equals(CastedTransformation.InputFileDefinition))
-                propertyChanges.Add(ResourceStrings.Lookup(1419704106), CastedTransformation.InputFileDefinition, InputFileDefinition);
+                propertyChanges.Add(nameof(ImportExcelAction.InputFileDefinition), CastedTransformation.InputFileDefinition, InputFileDefinition);
             if (!WorksheetName.Equals(CastedTransformation.WorksheetName))
                 propertyChanges.Add(ResourceStrings.Lookup(1419642632), CastedTransformation.WorksheetName, WorksheetName);
             if (!SkipLines.Equals(CastedTransformation.SkipLines))
-                propertyChanges.Add(ResourceStrings.Lookup(1419706283), CastedTransformation.SkipLines, SkipLines);
+                propertyChanges.Add(nameof(ImportExcelAction.SkipLines), CastedTransformation.SkipLines, SkipLines);
             if (ColumnsDontHaveHeaders != CastedTransformation.ColumnsDontHaveHeaders)
-                propertyChanges.Add(ResourceStrings.Lookup(1419700720), CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
+                propertyChanges.Add(nameof(ImportExcelAction.ColumnsDontHaveHeaders), CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
             if (LoadAllColumns != CastedTransformation.LoadAllColumns)
-                propertyChanges.Add(ResourceStrings.Lookup(1419700627), CastedTransformation.LoadAllColumns, LoadAllColumns);
+                propertyChanges.Add(nameof(ImportExcelAction.LoadAllColumns), CastedTransformation.LoadAllColumns, LoadAllColumns);
             // Columns count as changed only when the picker reports pending edits and the set
             // differs. Order is ignored, since sets are compared.
-            if (ctlColumns.HasPendingChanges())
-                if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems(), null))
-                    propertyChanges.Add(ResourceStrings.Lookup(1419643843), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.GetItems()));
-            _ctlOptions.Update(propertyChanges);
+            if (ctlColumns.AreItemsInitialized)
+                if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
+                    propertyChanges.Add(nameof(ImportExcelAction.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
+        }
+
+        /// <summary>
+        /// Adds the changes of the import options, which the options page records in this kind of list.
+        /// </summary>
+        /// <param name="propertyChanges">List to add the changes to.</param>
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
+        {
+            _ctlOptions.GetPropertyChanges(propertyChanges);
         }
 
         /// <summary>
@@ -177,8 +187,8 @@ namespace Morph.Controls.Transformations
             CastedTransformation.SkipLines = SkipLines;
             CastedTransformation.ColumnsDontHaveHeaders = ColumnsDontHaveHeaders;
             CastedTransformation.LoadAllColumns = LoadAllColumns;
-            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
-            _ctlOptions.UpdateControlledTransformation();
+            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
+            _ctlOptions.Apply();
         }
 
         /// <summary>
@@ -191,7 +201,7 @@ namespace Morph.Controls.Transformations
                 return false;
             if (!ctlWorksheetName.Validate(ResourceStrings.Lookup(1419701309), null))
                 return false;
-            if (!numSkip.BindAction(ResourceStrings.Lookup(1419702347), null))
+            if (!numSkip.Validate(ResourceStrings.Lookup(1419702347), null))
                 return false;
             // The column picker is validated only when a subset of columns is to be loaded.
             if (!LoadAllColumns && !ctlColumns.Validate())
@@ -273,7 +283,7 @@ namespace Morph.Controls.Transformations
         {
             // The refresh button is enabled only for a literal worksheet name, because a
             // parameter-based name cannot be resolved into choices from the file.
-            btnRefreshWorksheets.IsEnabled = (WorksheetName.Type == TypifiedTextType.UsualText);
+            btnRefreshWorksheets.IsEnabled = (WorksheetName.Type == TypifiedTextType.Text);
         }
 
         /// <summary>
@@ -315,12 +325,12 @@ namespace Morph.Controls.Transformations
             // show worksheet name and its refresh button, and hide other controls
             WpfUtil.SetVisibility(true, tbWorksheetName, ctlWorksheetName, btnRefreshWorksheets);
             WpfUtil.SetVisibility(false, tbSkip, numSkip, btnOptions, chkColumnsDontHaveHeaders, rsColumns, lblNoColumns, ctlColumns, lblMsgFile);
-            GetContext().UpdateLayout();
+            Container.Resize();
 
             try
             {
                 // at least worksheet name is shown
-                if (InputFileDefinition.Mode == InputFileDefinitionMode.Files || InputFileDefinition.Mode == InputFileDefinitionMode.Folder)
+                if (InputFileDefinition.Mode == InputFileDefinitionMode.MultipleSelect || InputFileDefinition.Mode == InputFileDefinitionMode.MultipleSearch)
                     if (!InputFileDefinition.FolderPath.HasValue)
                     {   // for file definitions based on a folder, we need a folderKey since we only can show the names of worksheets in a particular file
                         lblMsgFile.Text = ResourceStrings.Lookup(1419701366);
@@ -332,7 +342,7 @@ namespace Morph.Controls.Transformations
                 // is still attempted.
                 if (string.IsNullOrEmpty(filePath))
                     return true;
-                btnRefreshWorksheets.ShowWaitCursor();
+                btnRefreshWorksheets.ActivateIcon();
                 // if the task fails (or just gets canceled which we don't do here), get out immediately without further handling this transformation
                 _cts = new CancellationTokenSource();
                 // The driver is created lazily inside the background task and cached for later
@@ -371,8 +381,8 @@ namespace Morph.Controls.Transformations
                 // in error case, show the options so that the user can create another input driver
                 WpfUtil.SetVisibility(true, tbSkip, numSkip, btnOptions, chkColumnsDontHaveHeaders, rsColumns);
                 WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMsgFile.Text), lblMsgFile);
-                btnRefreshWorksheets.HideWaitCursor();
-                GetContext().UpdateLayout();
+                btnRefreshWorksheets.DeactivateIcon();
+                Container.Resize();
             }
 
             return true;
@@ -397,8 +407,8 @@ namespace Morph.Controls.Transformations
             {
                 _ctsProgress?.Cancel();
                 HideColumnsProgressIndicator();
-                ctlColumns.SetLocalMode(true);
-                ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                ctlColumns.LimitedMode = true;
+                ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                 lblNoColumns.Text = ResourceStrings.Lookup(1419701206);
                 WpfUtil.SetVisibility(true, lblNoColumns);
             }
@@ -407,16 +417,16 @@ namespace Morph.Controls.Transformations
                 try
                 {
                     // worksheet name and lines to skip can be based on parameters
-                    var skipLines = SkipLines.GetIntValue(GetProject().Parameters);
+                    var skipLines = SkipLines.GetIntValue(GetModule().Parameters);
                     // A skip count that cannot be resolved from the parameters is turned into an
                     // ordinary exception. It then shows in the column message label, the same as
                     // driver errors.
                     if (!skipLines.HasValue)
                         throw new Exception(ResourceStrings.Lookup(1419702388));
-                    var worksheetName = WorksheetName.GetTextValue(GetProject().Parameters);
+                    var worksheetName = WorksheetName.GetTextValue(GetModule().Parameters);
                     var filePath = ctlInputFile.GetFirstFile2();
                     var columnsDontHaveHeaders = ColumnsDontHaveHeaders;
-                    var conversionOption = _ctlOptions.GetFloatingPointConversionErrorOption();
+                    var conversionOption = _ctlOptions.GetFloatingPointOption();
                     var offsetRange = _ctlOptions.GetOffsetRange();
 
                     // show column progress indicator and column
@@ -450,15 +460,15 @@ namespace Morph.Controls.Transformations
                     {   // empty worksheet or no column names in first row
                         lblNoColumns.Text = ResourceStrings.Lookup(1419700808);
                         WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
-                        ctlColumns.SetLocalMode(true);
-                        ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                        ctlColumns.LimitedMode = true;
+                        ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                     }
                     else
                     {
                         WpfUtil.SetVisibility(false, lblNoColumns);
                         WpfUtil.SetVisibility(true, ctlColumns);
-                        ctlColumns.SetLocalMode(false);
-                        ctlColumns.Load(columnNames, CastedTransformation.ColumnNames, false);
+                        ctlColumns.LimitedMode = false;
+                        ctlColumns.Initialize(columnNames, CastedTransformation.ColumnNames, false);
                     }
                 }
                 catch (OperationCanceledException)
@@ -470,8 +480,8 @@ namespace Morph.Controls.Transformations
                     // message above ListBox notifying the user about the problem instead of the list of columns
                     lblNoColumns.Text = ResourceStrings.Lookup(1419701164) + StringUtil.AppendIfNotEndsWith(ex.Message, ResourceStrings.Lookup(1419654059)) + ResourceStrings.Lookup(1419701325);
                     WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                 }
                 finally
                 {
@@ -482,7 +492,7 @@ namespace Morph.Controls.Transformations
                 }
             }
 
-            GetContext().UpdateLayout();
+            Container.Resize();
         }
 
         /// <summary>
@@ -555,7 +565,7 @@ namespace Morph.Controls.Transformations
         /// <param name="e">Event arguments.</param>
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().UpdateLayout();
+            Container.Resize();
         }
 
         /// <summary>
@@ -607,18 +617,18 @@ namespace Morph.Controls.Transformations
         private async void btnOptions_Click(object sender, RoutedEventArgs e)
         {
             // show the options
-            if (!DialogHelper.ShowContentDialog(_ctlOptions, null))
+            if (!AdvancedOptionsDialog.ShowDialog(_ctlOptions, String.Empty, Window.GetWindow(this)))
                 return;
 
             // refresh the list of columns only if the options changed
-            var optionChanges = new PropertyChangeList();
-            _ctlOptions.Update(optionChanges);
-            if (!optionChanges.HasChanges())
+            var optionChanges = new NamedItemCollection();
+            _ctlOptions.GetPropertyChanges(optionChanges);
+            if (optionChanges.Count == 0)
                 return;
 
             CancelShowColumns();
             await ShowColumns();
-            OnChildChanged(EventArgs.Empty);
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         /// <summary>
@@ -673,7 +683,7 @@ namespace Morph.Controls.Transformations
                     // show progress indicator instead of the column list
                     WpfUtil.SetVisibility(true, ctlProgress);
                     WpfUtil.SetVisibility(false, ctlColumns, lblNoColumns);
-                    GetContext().UpdateLayout();
+                    Container.Resize();
                 }
             }
             catch (OperationCanceledException)
