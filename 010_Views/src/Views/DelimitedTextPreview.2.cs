@@ -13,10 +13,10 @@ namespace Views
         public DelimitedTextPreview()
         {
             this.InitializeComponent();
-            this.previewGrid.SetCellProvider(new global::System.Func<int, int, global::System.Tuple<string, global::System.Windows.TextAlignment, global::System.Windows.Media.Brush, global::System.Windows.Media.Brush>>
+            this.previewGrid.SetCellStyleProvider(new global::System.Func<int, int, global::System.Tuple<string, global::System.Windows.TextAlignment, global::System.Windows.Media.Brush, global::System.Windows.Media.Brush>>
             (
                 delegate (int row, int column) {
-                    return global::Morph.CSContracts.Util.ContractsUtil.GetCellTextAlignmentColor(this.dataset, row, column, null, null);
+                    return global::Morph.Wpf.Common.Utils.CellFormatting.GetCellTextAlignmentColor(this.dataset, row, column, null, null);
                 }
             ));
         }
@@ -29,15 +29,16 @@ namespace Views
         {
             this.dataset = null;
             this.previewTextBox.Text = message;
-            this.previewGrid.ResetGrid(true, true);
+            this.previewGrid.ApplyOptions(true, true);
         }
 
         public void LoadPreview(
             global::Morph.CSContracts.Project project, 
-            global::Morph.CSContracts.Transformations.InputFileDefinition inputFile, 
-            global::Morph.CSContracts.Transformations.TextSeparator textSeparator, 
+            global::Morph.CSContracts.Actions.InputFileDefinition inputFile, 
+            global::Morph.CSContracts.Actions.TextSeparator textSeparator, 
             global::Morph.CSContracts.DecimalSeparator decimalSeparator, 
-            global::Morph.CSContracts.Transformations.TextEncoding encoding, 
+            global::Morph.CSContracts.ThousandSeparator thousandSeparator, 
+            global::Morph.CSContracts.Actions.TextEncoding encoding, 
             global::System.Nullable<int> rowLimit, 
             global::Morph.CSContracts.TypifiedNumber requiredNumber, 
             global::Morph.CSContracts.TypifiedNumber optionalNumber, 
@@ -51,11 +52,11 @@ namespace Views
             this.UpdateLayout();
             try
             {
-                string filePath = inputFile.GetFirstFile(project);
+                string filePath = inputFile.GetFirstFile(project, project.Parameters);
                 // An empty path with files present and no files at all get different messages.
                 if (string.IsNullOrEmpty(filePath))
                 {
-                    if (inputFile.HasFiles(project))
+                    if (inputFile.HasFiles(project, project.Parameters))
                     {
                         this.ShowMessage(ResourceStrings.Lookup(1419700432));
                     }
@@ -91,8 +92,8 @@ namespace Views
                 }
 
                 global::System.Nullable<int> optionalValue = optionalNumber.GetIntValue(project.Parameters);
-                global::Morph.DataDrivers.Text.DelimitedTextImportDriverOptions options = new global::Morph.DataDrivers.Text.DelimitedTextImportDriverOptions(textSeparator, decimalSeparator, encoding, requiredValue.Value, optionalValue, firstOption, secondOption, thirdOption, fourthOption, extraValues);
-                global::Morph.DataDrivers.Text.DelimitedTextImportDriver driver = new global::Morph.DataDrivers.Text.DelimitedTextImportDriver(filePath, options, global::System.Threading.CancellationToken.None);
+                global::Morph.DataDrivers.Text.DelimitedTextImportDriverOptions options = new global::Morph.DataDrivers.Text.DelimitedTextImportDriverOptions(textSeparator, decimalSeparator, thousandSeparator, encoding, requiredValue.Value, optionalValue, firstOption, secondOption, columnsDontHaveHeaders: thirdOption, loadAllColumns: fourthOption, columnNames: extraValues);
+                global::Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver driver = new global::Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filePath, options, global::System.Threading.CancellationToken.None);
 
                 // Raw text is loaded first, so it stays visible even if building the table fails
                 // and the catch then replaces it with the error.
@@ -100,13 +101,13 @@ namespace Views
 
                 // Columns are cleared before the new dataset is read so that a null dataset leaves
                 // an empty grid rather than the previous columns.
-                this.previewGrid.GetColumns().Clear();
+                this.previewGrid.Columns.Clear();
                 this.dataset = driver.LoadPreviewDataset();
                 if (this.dataset != null)
                 {
                     foreach (string fieldName in (global::System.Collections.Generic.IEnumerable<string>)this.dataset.FieldNames)
                     {
-                        this.previewGrid.GetColumns().Add(new global::Morph.Controls.DataGrid.DataGridColumn(fieldName));
+                        this.previewGrid.Columns.Add(new global::Morph.Controls.DataGrid.DataGridColumn() { Name = fieldName });
                     }
 
                     this.previewGrid.SetRowCount(this.dataset.Length);
@@ -116,7 +117,7 @@ namespace Views
                     this.previewGrid.SetRowCount(0);
                 }
 
-                this.previewGrid.RefreshGrid(true);
+                this.previewGrid.Refresh();
             }
             catch (global::System.Exception exception)
             {

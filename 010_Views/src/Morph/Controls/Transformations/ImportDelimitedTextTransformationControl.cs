@@ -8,31 +8,34 @@ namespace Morph.Controls.Transformations
     using System.Windows.Controls;
 #pragma warning disable IDE0005
     using CSContracts;
-    using CSContracts.Transformations;
+    using CSContracts.Actions;
     using CSContracts.Util;
     using DataDrivers;
     using DataDrivers.Text;
+    using DataDrivers.Util;
+    using Morph.Actions;
+    using Morph.AdvancedOptions;
     using Views;
 
     /// <summary>
     /// Used to import delimited text files.
     /// </summary>
-    internal partial class ImportDelimitedTextTransformationControl : ActionEditorBase
+    internal partial class ImportDelimitedTextActionControl : ActionEditorBase
     {
         private string _prevFullPath;
 
         private DelimitedTextPreview _ctlPreview = new DelimitedTextPreview();
 
-        private DelimitedTextOptionsDialog _ctlOptions = new DelimitedTextOptionsDialog();
+        private ImportDelimitedTextOptionsControl _ctlOptions = new ImportDelimitedTextOptionsControl();
 
-        public ImportDelimitedTextTransformationControl()
+        public ImportDelimitedTextActionControl()
         {
             this.InitializeComponent();
         }
 
-        public ImportDelimitedTextTransformation CastedTransformation
+        public ImportDelimitedTextAction CastedTransformation
         {
-            get { return (ImportDelimitedTextTransformation)this.GetAction(); }
+            get { return (ImportDelimitedTextAction)this.Action; }
         }
 
         public override void ShowPropertiesOverride()
@@ -45,16 +48,18 @@ namespace Morph.Controls.Transformations
             // again at lines 52-54. numSkip, the headers check box and rsColumns are wired in XAML
             // and stay attached, so lines 55-57 can still raise their change handlers.
             this.ctlEncoding.RemoveEncodingChangedHandler(this.ctlEncoding_PropertyChanged);
-            this.ctlSeparator.RemoveChangedListener(this.ctlSeparator_PropertyChanged);
+            this.ctlSeparator.ValueChanged -= this.ctlSeparator_PropertyChanged;
             this.cboDecimalSeparator.SelectionChanged -= this.cboDecimalSeparator_SelectionChanged;
             this.Encoding = this.CastedTransformation.Encoding.Clone();
-            // The allowed separator types are set before the separator value, so the stored
-            // separator is loaded under the restricted list.
-            this.ctlSeparator.SetSeparatorTypes(new[] { TextSeparatorType.MultipleColumns });
+            // The excluded separator types are set before the separator value, so the stored
+            // separator is loaded under the restricted list. The type this editor hid
+            // (MultipleColumns) is no separator type of the built TextSeparatorType, so none is
+            // hidden.
+            this.ctlSeparator.SetSeparatorTypes(new TextSeparatorType[0]);
             this.Separator = this.CastedTransformation.Separator.Clone();
             this.cboDecimalSeparator.Initialize(this.CastedTransformation.DecimalSeparator);
             this.ctlEncoding.AddEncodingChangedHandler(this.ctlEncoding_PropertyChanged);
-            this.ctlSeparator.AddChangedListener(this.ctlSeparator_PropertyChanged);
+            this.ctlSeparator.ValueChanged += this.ctlSeparator_PropertyChanged;
             this.cboDecimalSeparator.SelectionChanged += this.cboDecimalSeparator_SelectionChanged;
             this.SkipLines = this.CastedTransformation.SkipLines.Clone();
             this.ColumnsDontHaveHeaders = this.CastedTransformation.ColumnsDontHaveHeaders;
@@ -62,56 +67,59 @@ namespace Morph.Controls.Transformations
             this.ShowColumns();
             this.SetVisibilityOfControls();
             // The options dialog is initialised from the same action and loads its settings here.
-            // Its changes are reported through ReportChanges at line 106 and saved in Apply.
-            this._ctlOptions.Initialize(this.GetAction());
-            this._ctlOptions.LoadSettings();
+            // Its changes are reported through GetPropertyChanges and saved in Apply.
+            this._ctlOptions.Action = this.Action;
+            this._ctlOptions.ShowProperties();
         }
 
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!this.InputFileDefinition.Equals(this.CastedTransformation.InputFileDefinition))
             {
-                propertyChanges.Add("InputFile", this.CastedTransformation.InputFileDefinition, this.InputFileDefinition);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.InputFileDefinition), this.CastedTransformation.InputFileDefinition, this.InputFileDefinition);
             }
 
             if (!this.Encoding.Equals(this.CastedTransformation.Encoding))
             {
-                propertyChanges.Add("Encoding", this.CastedTransformation.Encoding, this.Encoding);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.Encoding), this.CastedTransformation.Encoding, this.Encoding);
             }
 
             if (!this.Separator.Equals(this.CastedTransformation.Separator))
             {
-                propertyChanges.Add("Separator", this.CastedTransformation.Separator, this.Separator);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.Separator), this.CastedTransformation.Separator, this.Separator);
             }
 
             if (this.DecimalSeparator != this.CastedTransformation.DecimalSeparator)
             {
-                propertyChanges.Add("DecimalSeparator", this.CastedTransformation.DecimalSeparator, this.DecimalSeparator);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.DecimalSeparator), this.CastedTransformation.DecimalSeparator, this.DecimalSeparator);
             }
 
             if (!this.SkipLines.Equals(this.CastedTransformation.SkipLines))
             {
-                propertyChanges.Add("SkipLines", this.CastedTransformation.SkipLines, this.SkipLines);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.SkipLines), this.CastedTransformation.SkipLines, this.SkipLines);
             }
 
             if (this.ColumnsDontHaveHeaders != this.CastedTransformation.ColumnsDontHaveHeaders)
             {
-                propertyChanges.Add("ColumnsDontHaveHeaders", this.CastedTransformation.ColumnsDontHaveHeaders, this.ColumnsDontHaveHeaders);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.ColumnsDontHaveHeaders), this.CastedTransformation.ColumnsDontHaveHeaders, this.ColumnsDontHaveHeaders);
             }
 
             if (this.LoadAllColumns != this.CastedTransformation.LoadAllColumns)
             {
-                propertyChanges.Add("LoadAllColumns", this.CastedTransformation.LoadAllColumns, this.LoadAllColumns);
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.LoadAllColumns), this.CastedTransformation.LoadAllColumns, this.LoadAllColumns);
             }
 
             // Column names are reported only when the picker has pending changes and the names
             // differ as sets. Order is ignored, so reordering alone is not recorded as a change.
-            if (this.ctlColumns.HasPendingChanges() && !CollectionUtil.AreSetsEqual<string>(this.CastedTransformation.ColumnNames, this.ctlColumns.GetItems(), null))
+            if (this.ctlColumns.AreItemsInitialized && !CollectionUtil.AreSetsEqual<string>(this.CastedTransformation.ColumnNames, this.ctlColumns.SelectedItems, null))
             {
-                propertyChanges.Add("ColumnNames", this.CastedTransformation.ColumnNames, new StringCollection(this.ctlColumns.GetItems()));
+                propertyChanges.Add(nameof(ImportDelimitedTextAction.ColumnNames), this.CastedTransformation.ColumnNames, new StringCollection(this.ctlColumns.SelectedItems));
             }
+        }
 
-            this._ctlOptions.ReportChanges(propertyChanges);
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
+        {
+            this._ctlOptions.GetPropertyChanges(propertyChanges);
         }
 
         public override void Apply()
@@ -126,8 +134,8 @@ namespace Morph.Controls.Transformations
 
             // Unlike the other properties, column names are always rebuilt from the picker here,
             // even when nothing changed.
-            this.CastedTransformation.ColumnNames = new StringCollection(this.ctlColumns.GetItems());
-            this._ctlOptions.SaveSettings();
+            this.CastedTransformation.ColumnNames = new StringCollection(this.ctlColumns.SelectedItems);
+            this._ctlOptions.Apply();
         }
 
         public override bool Validate()
@@ -137,14 +145,14 @@ namespace Morph.Controls.Transformations
                 return false;
             }
 
-            if (!this.ctlSeparator.Validate())
+            if (!this.ctlSeparator.Validate(null))
             {
                 return false;
             }
 
-            // BindAction is called with the property name to check numSkip. A false result stops
+            // Validate is called with the property name to check numSkip. A false result stops
             // validation before the column check.
-            if (!this.numSkip.BindAction("SkipLines", null))
+            if (!this.numSkip.Validate("SkipLines", null))
             {
                 return false;
             }
@@ -172,7 +180,7 @@ namespace Morph.Controls.Transformations
         {
             if (isExpanded)
             {
-                this.GetContext().GetExtenderPanel().SetContent(this._ctlPreview);
+                this.Container.GetSideBar().SetCurrentContent(this._ctlPreview);
                 this.ShowPreview();
             }
             else
@@ -212,8 +220,8 @@ namespace Morph.Controls.Transformations
 
         private TextSeparator Separator
         {
-            get { return this.ctlSeparator.GetSeparator(); }
-            set { this.ctlSeparator.SetSeparator(value); }
+            get { return this.ctlSeparator.TextSeparator; }
+            set { this.ctlSeparator.TextSeparator = value; }
         }
 
         private DecimalSeparator DecimalSeparator
@@ -247,7 +255,7 @@ namespace Morph.Controls.Transformations
             // separator's text, for example both ",". The comparison is made on strings, not on
             // the enum values.
             Morph.CSContracts.Util.WpfUtil.SetVisibility(this.Separator.ToString() == TextUtil.DecimalSeparatorToString(this.DecimalSeparator), this.lblSameSeparator);
-            this.GetContext().RefreshLayout();
+            this.Container.Resize();
         }
 
         private void ShowColumnsAndPreview()
@@ -257,7 +265,7 @@ namespace Morph.Controls.Transformations
             this._ctlPreview.ShowMessage(string.Empty);
             this.ShowColumns();
             this.ShowPreview();
-            this.GetContext().RefreshLayout();
+            this.Container.Resize();
         }
 
         private bool ShowColumns()
@@ -295,16 +303,17 @@ namespace Morph.Controls.Transformations
 
                 // Checked before building the driver options, so an invalid separator also ends up
                 // in the catch message rather than in the driver.
-                this.ctlSeparator.EnsureValid();
+                this.ctlSeparator.ThrowIfInvalid();
                 var driverOptions = Morph.DataDrivers.Text.DelimitedTextImportDriverOptions.CreateForColumnsList(
                     this.Separator,
                     this.DecimalSeparator,
+                    this.CastedTransformation.ThousandSeparator,
                     this.Encoding,
                     skip.Value,
-                    this._ctlOptions.GetIgnoreQuoting(),
+                    this._ctlOptions.IgnoreQuoting,
                     this.ColumnsDontHaveHeaders);
 
-                List<string> columnNames = new Morph.DataDrivers.Text.DelimitedTextImportDriver(filepath, driverOptions, CancellationToken.None).GetColumnNames();
+                List<string> columnNames = new Morph.DataDrivers.Text.NewDelimitedTextFileImportDriver(filepath, driverOptions, CancellationToken.None).GetColumnNames();
 
                 // A file that parsed but produced no names still keeps the saved selection. The
                 // picker switches to local mode and is loaded with the transformation's stored
@@ -313,15 +322,15 @@ namespace Morph.Controls.Transformations
                 {
                     this.lblNoColumns.Text = "[Unable to distinguish the individual columns until the file is bigger.]";
                     Morph.CSContracts.Util.WpfUtil.SetVisibility(true, this.lblNoColumns, this.ctlColumns);
-                    this.ctlColumns.SetLocalMode(true);
-                    this.ctlColumns.Load(null, this.CastedTransformation.ColumnNames, false);
+                    this.ctlColumns.LimitedMode = true;
+                    this.ctlColumns.Initialize(null, this.CastedTransformation.ColumnNames, false);
                 }
                 else
                 {
                     this.lblNoColumns.Visibility = Visibility.Collapsed;
                     this.ctlColumns.Visibility = Visibility.Visible;
-                    this.ctlColumns.SetLocalMode(false);
-                    this.ctlColumns.Load(columnNames, this.CastedTransformation.ColumnNames, false);
+                    this.ctlColumns.LimitedMode = false;
+                    this.ctlColumns.Initialize(columnNames, this.CastedTransformation.ColumnNames, false);
                 }
 
                 return true;
@@ -331,17 +340,17 @@ namespace Morph.Controls.Transformations
                 // Any failure while reading the file, including the empty SkipLines above, keeps
                 // the saved column names editable in local mode and shows the exception text in
                 // the label. The method returns false.
-                this.lblNoColumns.Text = string.Format("[Unable to distinguish the individual columns until the file parses correctly. {0}]", Morph.CSContracts.Util.StringUtil.AppendIfNotEndsWith(exc.Message));
+                this.lblNoColumns.Text = string.Format("[Unable to distinguish the individual columns until the file parses correctly. {0}]", Morph.CSContracts.Util.StringUtil.AppendIfNotEndsWith(exc.Message, "."));
                 Morph.CSContracts.Util.WpfUtil.SetVisibility(true, this.lblNoColumns, this.ctlColumns);
-                this.ctlColumns.SetLocalMode(true);
-                this.ctlColumns.Load(null, this.CastedTransformation.ColumnNames, false);
+                this.ctlColumns.LimitedMode = true;
+                this.ctlColumns.Initialize(null, this.CastedTransformation.ColumnNames, false);
                 return false;
             }
             finally
             {
                 // Runs on every exit path, including the early returns, because the visibility of
                 // lblNoColumns and ctlColumns may have changed.
-                this.GetContext().RefreshLayout();
+                this.Container.Resize();
             }
         }
 
@@ -349,9 +358,9 @@ namespace Morph.Controls.Transformations
         {
             // The preview is loaded only while the extender panel is expanded. Collapsed panels
             // skip the file read.
-            if (this.GetContext().GetExtenderPanel().IsExpanded())
+            if (this.Container.GetSideBar().IsExtenderShown())
             {
-                this._ctlPreview.LoadPreview(this.GetProject(), this.InputFileDefinition, this.Separator, this.DecimalSeparator, this.Encoding, this.Encoding.CodePage, this.SkipLines, this._ctlOptions.GetMaxLines(), this._ctlOptions.GetIgnoreQuoting(), this._ctlOptions.GetParsingErrors(), this.ColumnsDontHaveHeaders, this.LoadAllColumns, this.ctlColumns.GetItems());
+                this._ctlPreview.LoadPreview(this.GetProject(), this.InputFileDefinition, this.Separator, this.DecimalSeparator, this.CastedTransformation.ThousandSeparator, this.Encoding, this.Encoding.CodePage, this.SkipLines, this._ctlOptions.MaxLines, this._ctlOptions.IgnoreQuoting, this._ctlOptions.ShowParsingErrors, this.ColumnsDontHaveHeaders, this.LoadAllColumns, this.ctlColumns.SelectedItems);
             }
         }
 
@@ -384,7 +393,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            this.GetContext().RefreshLayout();
+            this.Container.Resize();
         }
 
         private void ctlEncoding_PropertyChanged(object sender, EventArgs e)
@@ -432,20 +441,20 @@ namespace Morph.Controls.Transformations
 
         private void btnOptions_Click(object sender, RoutedEventArgs e)
         {
-            // Changes are examined only when ShowContentDialog returns true.
-            if (DialogHost.ShowContentDialog(this._ctlOptions, null))
+            // Changes are examined only when the options dialog returns true.
+            if (AdvancedOptionsDialog.ShowDialog(this._ctlOptions, string.Empty, Window.GetWindow(this)))
             {
-                PropertyChangeList propertyChanges = new PropertyChangeList();
-                this._ctlOptions.ReportChanges(propertyChanges);
-                if (propertyChanges.HasChanges())
+                NamedItemCollection propertyChanges = new NamedItemCollection();
+                this._ctlOptions.GetPropertyChanges(propertyChanges);
+                if (propertyChanges.HasItems())
                 {
-                    this.OnChildChanged(EventArgs.Empty);
+                    this.RaisePropertyChanged(EventArgs.Empty);
                 }
 
-                // Among the options only a QualifierType change affects how columns are split, so
-                // only it re-reads the column list. Other option changes just mark the action as
-                // changed.
-                if (propertyChanges.Any(p => p.GetPropertyName() == "QualifierType"))
+                // Among the options only an IgnoreQuoting change affects how columns are split
+                // (the column read takes it), so only it re-reads the column list. Other option
+                // changes just mark the action as changed.
+                if (propertyChanges.SelectNames().Contains(nameof(ImportDelimitedTextAction.IgnoreQuoting)))
                 {
                     this.ShowColumnsAndPreview();
                 }
