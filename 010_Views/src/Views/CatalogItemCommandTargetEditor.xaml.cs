@@ -346,12 +346,14 @@ namespace Views
                 return;
             case 2:
                 this.catalogItemCommandTargetType = ((SelectionOptionControl)(target));
+                this.catalogItemCommandTargetType.SelectionChanged += new System.EventHandler(this.catalogItemCommandTargetType_Changed);
                 return;
             case 3:
                 this.textBox1 = ((ActionTextBox)(target));
                 return;
             case 4:
                 this.cbModules = ((MissableItemComboBox)(target));
+                this.cbModules.SelectionChanged += new System.Windows.Controls.SelectionChangedEventHandler(this.cbModules_SelectionChanged);
                 return;
             }
             this._contentLoaded = true;

@@ -161,6 +161,7 @@ internal sealed class UploadFileCommandPage : AmazonCommandControlBase, System.W
         {
         case 1:
             this.CommandControl = ((Morph.Commands.AmazonS3CommandControl)(target));
+            this.CommandControl.PropertyChanged += new System.EventHandler(this.dje_zWNKKSWG53CEYJL2_ejd);
             return;
         case 2:
             this.FilePathControl = ((Morph.Controls.TypifiedFilePathControl)(target));

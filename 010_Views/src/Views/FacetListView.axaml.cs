@@ -643,18 +643,22 @@ internal sealed class FacetListView : UserControl, System.Windows.Markup.ICompon
 
             case 5:
                 this.allSelectButton = ((LinkTextBlock)(target));
+                this.allSelectButton.Click += new System.Windows.RoutedEventHandler(OnSelectAllClick);
                 return;
 
             case 6:
                 this.possibleSelectButton = ((LinkTextBlock)(target));
+                this.possibleSelectButton.Click += new System.Windows.RoutedEventHandler(OnSelectPossibleClick);
                 return;
 
             case 7:
                 this.noneSelectButton = ((LinkTextBlock)(target));
+                this.noneSelectButton.Click += new System.Windows.RoutedEventHandler(OnSelectNoneClick);
                 return;
 
             case 8:
                 this.excludedSelectButton = ((LinkTextBlock)(target));
+                this.excludedSelectButton.Click += new System.Windows.RoutedEventHandler(OnSelectExcludedClick);
                 return;
 
             case 9:

@@ -191,6 +191,7 @@ internal sealed class HomePanel : UserControl, System.Windows.Markup.IComponentC
 			break;
 		case 3:
 			ModeSource = (ToggleGroup)target;
+			ModeSource.SelectionChanged += dje_zFCKX47A5ZPZVCHVFRWJPX_ejd;
 			break;
 		case 4:
 			LearnToolbar = (ToolBarTray)target;

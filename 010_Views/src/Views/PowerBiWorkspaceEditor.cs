@@ -246,9 +246,11 @@ internal sealed class PowerBiWorkspaceEditor : System.Windows.Controls.UserContr
 			break;
 		case 2:
 			sharedWorkspaceToggle = (ToggleSwitch)d;
+			sharedWorkspaceToggle.Click += OnSharedWorkspaceToggled;
 			break;
 		case 3:
 			workspaceNameBox = (ParameterEditor2)d;
+			workspaceNameBox.ValueChanged += OnWorkspaceNameChanged;
 			break;
 		default:
 			contentLoaded = true;

@@ -36,6 +36,7 @@ namespace Views
 		public SelectFromItemsWindow()
 		{
 			InitializeComponent();
+			Loaded += dje_z6PHPTE8FC3ETRDA_ejd;
 		}
 
 		public IEnumerable GetSourceItems()
@@ -231,9 +232,12 @@ namespace Views
 			{
 			case 1:
 				FilterBox = (global::Views.ValidatedTextBox)target;
+				FilterBox.TextChanged += dje_zHQAHK2UXNF55U4Z_ejd;
 				break;
 			case 2:
 				ItemList = (global::Views.CheckableListBox)target;
+				ItemList.ItemDoubleClick += dje_zRBD9XLCSRD6H9SB4E9TR3_ejd;
+				ItemList.SelectionChanged += dje_zNRQPKWJMPD4K6TUFDAHNW_ejd;
 				break;
 			case 3:
 				OkButton = (global::System.Windows.Controls.Button)target;

@@ -137,10 +137,12 @@ internal sealed class VerificationItemView : ActionEditorBase2, System.Windows.M
 
             case 3:
                 this.usageSelector = ((RadioButtonGroup)(target));
+                this.usageSelector.SelectionChanged += this.OnUsageSelectionChanged;
                 return;
 
             case 4:
                 this.editButton = ((ImageButton)(target));
+                this.editButton.Click += new System.Windows.RoutedEventHandler(this.OnEditClick);
                 return;
         }
         this.contentLoaded = true;

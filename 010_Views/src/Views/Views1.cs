@@ -138,6 +138,8 @@ namespace Views {
       void System.Windows.Markup.IComponentConnector.Connect(int b, object d) {
          if (b == 1) {
             this.ActionTypeListControl = (ActionTypeListControl)d;
+            this.ActionTypeListControl.ItemDoubleClick += this.OnActionTypeActivated;
+            this.ActionTypeListControl.SelectionChanged += this.OnActionTypeSelected;
          }
          else {
             this.__contentLoaded = true;
