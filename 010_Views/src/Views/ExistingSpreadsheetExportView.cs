@@ -8,6 +8,7 @@ using Morph.Controls.Transformations;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.GoogleApi.Drive;
 

@@ -3,6 +3,7 @@ using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.Controls.Transformations;
 using Morph.DataDrivers.GoogleApi.Drive;
 
