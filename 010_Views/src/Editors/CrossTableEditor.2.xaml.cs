@@ -6,6 +6,8 @@ namespace Editors
     using System.Windows.Controls;
     using Morph.CSContracts;
     using Morph.CSContracts.Util;
+    using Morph.CSContracts.CrossTables;
+    using CrossTable = Morph.CSContracts.CrossTables.CrossTableCore;
     internal sealed partial class CrossTableEditor : UserControl
     {
         private CrossTableQueryViewer _parentViewer;

@@ -4,6 +4,8 @@ using System.Windows;
 using System.Windows.Controls;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
+using Morph.CSContracts.CrossTables;
+using CrossTable = Morph.CSContracts.CrossTables.CrossTableCore;
 
 namespace Editors
 {

@@ -8,6 +8,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.Charting;
 using Morph.CSContracts.Reporting;
 using Morph.CSContracts.Util;
+using CrossTable = Morph.CSContracts.CrossTables.CrossTableCore;
 
 namespace Editors
 {

@@ -2,7 +2,6 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Localization;
 using Morph.CSContracts.Util;
-using Morph.CSContracts.Util.Validation;
 using Morph.FSContracts;
 using System.Windows.Controls;
 

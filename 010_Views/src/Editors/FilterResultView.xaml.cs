@@ -8,7 +8,7 @@ using System.Windows.Media;
 using Morph.CSContracts;
 using Morph.CSContracts.Util;
 using Morph.FSContracts;
-using DataGridColumn = Morph.Controls.DataGridColumn;
+using DataGridColumn = Morph.Controls.DataGrid.DataGridColumn;
 
 namespace Editors
 {

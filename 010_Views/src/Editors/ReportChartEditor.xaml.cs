@@ -6,6 +6,7 @@ namespace Editors
 
     using Morph.CSContracts;
     using Morph.CSContracts.PdfReporting;
+    using ReportChart = Morph.CSContracts.Reporting.ReportChart;
 
     internal sealed partial class ReportChartEditor : ReportEditorBase
     {

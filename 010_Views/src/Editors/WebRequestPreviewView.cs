@@ -17,6 +17,8 @@ namespace Editors
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Markup;
+    using ActionButton = Views.ActionButton;
+    using BusyIndicator = App.Controls.BusyIndicator;
 
     /// <summary>
     /// Control for generating web request preview
@@ -26,7 +28,7 @@ namespace Editors
         /// <summary>
         /// Request-previewer instance.
         /// </summary>
-        private WebRequestPreviewerBase previewer;
+        private WebRequestPreviewerBase<string> previewer;
 
         /// <summary>
         /// Action-instance.
