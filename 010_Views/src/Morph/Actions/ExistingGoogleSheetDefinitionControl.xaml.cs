@@ -44,8 +44,8 @@ namespace Morph.Actions
             this.SheetNotFoundOption = ExistingSheetDefinition.SheetNotFoundOption;
             SetAvailabilityOfControls();
 
-            if( ActionControl.Mode == ExportGoogleSheetsMode.Sheet &&
-                SpreadsheetDefinitionControl.SheetMode == ExportGoogleSheetsSheetMode.ExistingName &&
+            if( ActionControl.Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet &&
+                SpreadsheetDefinitionControl.SheetMode == ExportGoogleSheetsSheetMode.SelectExisting &&
                 SheetName.Type == TypifiedTextType.Constant
               )
                 await ShowSheets(true);
@@ -55,12 +55,12 @@ namespace Morph.Actions
         {
             if (!this.SheetName.Equals(ExistingSheetDefinition.SheetName))
             {
-                propertyChanges.AddItem(ExistingSheetDefinition, PropertyKey.SheetName, ExistingSheetDefinition.SheetName, this.SheetName);
+                propertyChanges.AddItem(ExistingSheetDefinition, nameof(ExistingSheetDefinition.SheetName), ExistingSheetDefinition.SheetName, this.SheetName);
             }
 
             if (this.SheetNotFoundOption != ExistingSheetDefinition.SheetNotFoundOption)
             {
-                propertyChanges.AddItem(ExistingSheetDefinition, PropertyKey.SheetNotFoundOption, ExistingSheetDefinition.SheetNotFoundOption, this.SheetNotFoundOption);
+                propertyChanges.AddItem(ExistingSheetDefinition, nameof(ExistingSheetDefinition.SheetNotFoundOption), ExistingSheetDefinition.SheetNotFoundOption, this.SheetNotFoundOption);
             }
         }
 
@@ -82,8 +82,8 @@ namespace Morph.Actions
 
             _dataConnector = dataConnector;
 
-            if (ActionControl.Mode == ExportGoogleSheetsMode.Sheet &&
-                SpreadsheetDefinitionControl.SheetMode == ExportGoogleSheetsSheetMode.ExistingName &&
+            if (ActionControl.Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet &&
+                SpreadsheetDefinitionControl.SheetMode == ExportGoogleSheetsSheetMode.SelectExisting &&
                 SheetName.Type == TypifiedTextType.Constant)
                 await ShowSheets(true);
         }
@@ -118,7 +118,7 @@ namespace Morph.Actions
             {
                 // The file path may depend on parameters and the first input, so it is resolved on
                 // every load. An empty path skips the driver call but still counts as loaded.
-                string fileName = this.SpreadsheetDefinitionControl.FilePath.HasValue ? this.SpreadsheetDefinitionControl.FilePath.GetTextValue(this.ActionControl.GetDefaultedParameters().Parameters, this.ActionControl?.Action?.FirstInput, false) : string.Empty;
+                string fileName = this.SpreadsheetDefinitionControl.FilePath.HasValue ? this.SpreadsheetDefinitionControl.FilePath.GetTextValue(this.ActionControl.GetModule().Parameters, this.ActionControl?.Action?.FirstInput, false) : string.Empty;
                 if (!string.IsNullOrEmpty(fileName))
                 {
                     this.btnRefreshSheets.ActivateIcon();
@@ -130,7 +130,7 @@ namespace Morph.Actions
                     {
                         List<string> names = driver.GetWorksheetAndRangeNames();
                         // An empty result keeps the existing list instead of clearing it.
-                        if (!Util.CollectionUtil.IsListNullOrEmpty(names))
+                        if (!CSContracts.Util.CollectionUtil.IsListNullOrEmpty(names))
                         {
                             this.ctlSheetName.SetListValues(names);
                         }
@@ -146,7 +146,7 @@ namespace Morph.Actions
             }
             catch (Exception ex)
             {
-                this.ActionControl.SetError(string.Format(Localization.Localizer.Localize("LoadingSheets"), ex.Message));
+                this.ActionControl.SetError(string.Format(CSContracts.Localization.Localizer.Localize("LoadingSheets"), ex.Message));
             }
             finally
             {

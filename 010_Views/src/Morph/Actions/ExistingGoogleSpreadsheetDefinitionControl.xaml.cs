@@ -35,6 +35,8 @@ namespace Morph.Actions
       ctlExisting.SpreadsheetDefinitionControl = this;
 
       rsSpreadsheetNotFoundOption.SetEnumOptionsExcept<ExistingGoogleSpreadsheetNotFoundOption>(null);
+      // One toggle per sheet mode, in the enum's order, as SheetMode casts the toggle index.
+      tsSheetMode.AddItems(Enum.GetNames(typeof(ExportGoogleSheetsSheetMode)));
     }
 
     #endregion
@@ -105,11 +107,11 @@ namespace Morph.Actions
         propertyChanges.AddItem(ExistingGoogleSpreadsheetDefinition, "SheetMode", ExistingGoogleSpreadsheetDefinition.SheetMode, SheetMode);
       }
 
-      if (SheetMode == ExportGoogleSheetsSheetMode.NewSheet)
+      if (SheetMode == ExportGoogleSheetsSheetMode.CreateNew)
       {
         ctlNew.GetPropertyChanges(propertyChanges);
       }
-      else if (SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet)
+      else if (SheetMode == ExportGoogleSheetsSheetMode.SelectExisting)
       {
         ctlExisting.GetPropertyChanges(propertyChanges);
       }
@@ -126,11 +128,11 @@ namespace Morph.Actions
       ExistingGoogleSpreadsheetDefinition.SpreadsheetNotFoundOption = SpreadsheetNotFoundOption;
       ExistingGoogleSpreadsheetDefinition.SheetMode = SheetMode;
 
-      if (SheetMode == ExportGoogleSheetsSheetMode.NewSheet)
+      if (SheetMode == ExportGoogleSheetsSheetMode.CreateNew)
       {
         ctlNew.Apply();
       }
-      else if (SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet)
+      else if (SheetMode == ExportGoogleSheetsSheetMode.SelectExisting)
       {
         ctlExisting.Apply();
       }
@@ -143,8 +145,8 @@ namespace Morph.Actions
 
     private void SetAvailabilityOfControls()
     {
-      WpfUtil.SetVisibility(SheetMode == ExportGoogleSheetsSheetMode.NewSheet, ctlNew);
-      WpfUtil.SetVisibility(SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet, ctlExisting);
+      WpfUtil.SetVisibility(SheetMode == ExportGoogleSheetsSheetMode.CreateNew, ctlNew);
+      WpfUtil.SetVisibility(SheetMode == ExportGoogleSheetsSheetMode.SelectExisting, ctlExisting);
 
       // Resize dialog
       ActionControl?.Container?.Resize();
@@ -162,9 +164,9 @@ namespace Morph.Actions
     private async void ctlFilePath_ValueOrTypeChanged(object sender, EventArgs e)
     {
       // Reload sheet names when showing existing sheet
-      if (SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet)
+      if (SheetMode == ExportGoogleSheetsSheetMode.SelectExisting)
       {
-        await ctlExisting.ShowSheets(toggleProgress: true);
+        await ctlExisting.ShowSheets(forceReloadIfAlreadyLoaded: true);
       }
     }
 
@@ -174,10 +176,10 @@ namespace Morph.Actions
       SetAvailabilityOfControls();
 
       // Load sheet names when showing existing sheet
-      if (SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet)
+      if (SheetMode == ExportGoogleSheetsSheetMode.SelectExisting)
       {
-        // No progress toggle here, unlike a path change or ShowSheets.
-        await ctlExisting.ShowSheets(toggleProgress: false);
+        // No forced reload here, unlike a path change or ShowSheets: a finished load is kept.
+        await ctlExisting.ShowSheets(forceReloadIfAlreadyLoaded: false);
       }
       else
       {
@@ -189,9 +191,9 @@ namespace Morph.Actions
     public async Task ShowSheets()
     {
       // Show sheets
-      if (SheetMode == ExportGoogleSheetsSheetMode.ExistingSheet)
+      if (SheetMode == ExportGoogleSheetsSheetMode.SelectExisting)
       {
-        await ctlExisting.ShowSheets(toggleProgress: true);
+        await ctlExisting.ShowSheets(forceReloadIfAlreadyLoaded: true);
       }
     }
 
@@ -206,7 +208,7 @@ namespace Morph.Actions
         try
         {
           // Try to create file browser
-          _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleSheetsActions(dataConnector);
+          _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleSheetsActions(dataConnector, null, System.Threading.CancellationToken.None);
 
           // Set data connector for control with existing sheet such that sheet names can be retrieved
           await ctlExisting.SetDataConnector(dataConnector);

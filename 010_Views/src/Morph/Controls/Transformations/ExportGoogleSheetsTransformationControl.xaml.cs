@@ -1,33 +1,34 @@
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
+using Morph.DataConnectors;
 using Views;
 
-namespace Morph.Controls.Transformations
+namespace Morph.Actions
 {
 	/// <summary>
-	/// Interaction logic for ExportGoogleSheetsTransformationControl.xaml
+	/// Interaction logic for ExportGoogleSheetsTransformationControl.xaml: the editor of the built ExportGoogleSheetsAction
 	/// </summary>
-	internal partial class ExportGoogleSheetsTransformationControl : ActionEditorBase
+	internal partial class ExportGoogleSheetsActionControl : ActionEditorBase
 	{
-		public ExportGoogleSheetsTransformationControl()
+		public ExportGoogleSheetsActionControl()
 		{
 			InitializeComponent();
 
 			// Give the "Existing" and "New" views a reference to this control
-			ctlExisting.SetTransformationControl(this);
-			ctlNew.SetExportControl(this);
+			ctlExisting.ActionControl = this;
+			ctlNew.ActionControl = this;
 		}
 
-		public ExportGoogleSheetsTransformation CastedTransformation
+		public ExportGoogleSheetsAction CastedTransformation
 		{
-			get { return (ExportGoogleSheetsTransformation)GetAction(); }
+			get { return (ExportGoogleSheetsAction)Action; }
 		}
 
 		public async override void ShowPropertiesOverride()
@@ -49,40 +50,40 @@ namespace Morph.Controls.Transformations
 			tsMode.SelectionChanged += tsMode_SelectedIndexChanged;
 
 			// Give the two modes their settings
-			ctlNew.SetDefinition(CastedTransformation.NewSpreadsheetDefinition);
-			ctlExisting.SetDefinition(CastedTransformation.ExistingSpreadsheetDefinition);
-			ctlNew.LoadFromDefinition();
-			ctlExisting.ApplyDefinition();
+			ctlNew.NewGoogleSpreadsheetDefinition = CastedTransformation.NewSpreadsheetDefinition;
+			ctlExisting.ExistingGoogleSpreadsheetDefinition = CastedTransformation.ExistingSpreadsheetDefinition;
+			ctlNew.ShowProperties();
+			ctlExisting.ShowProperties();
 
 			// Connect runs last, after both mode views have their definitions loaded, because it
 			// loads the drive file or file browser for whichever mode is active.
 			await Connect();
 		}
 
-		public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
+		public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
 		{
 			// Apply and this method compare against the step's stored values, so while changes are
 			// suppressed no entries are reported.
-			if (SuppressChanges)
+			if (isRefreshing)
 				return;
 
 			// Data connector definition
 			if (!DataConnectorDefinition.Equals(CastedTransformation.DataConnectorDefinition))
-				propertyChanges.Add("DataConnectorDefinition", CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
+				propertyChanges.AddItem(nameof(CastedTransformation.DataConnectorDefinition), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
 
 			// Batch
 			if (BatchSize != CastedTransformation.BatchSize)
-				propertyChanges.Add("BatchSize", CastedTransformation.BatchSize, BatchSize);
+				propertyChanges.AddItem(nameof(CastedTransformation.BatchSize), CastedTransformation.BatchSize, BatchSize);
 
 			// Mode
 			if (Mode != CastedTransformation.Mode)
-				propertyChanges.Add("Mode", CastedTransformation.Mode, Mode);
+				propertyChanges.AddItem(nameof(CastedTransformation.Mode), CastedTransformation.Mode, Mode);
 
 			// Pass property change operation to the children
-			if (this.Mode == ExportGoogleSheetsMode.New)
-				ctlNew.CollectChanges(propertyChanges);
-			else if (this.Mode == ExportGoogleSheetsMode.Existing)
-				ctlExisting.RecordChanges(propertyChanges);
+			if (this.Mode == ExportGoogleSheetsMode.CreateNewSpreadsheet)
+				ctlNew.GetPropertyChanges(propertyChanges);
+			else if (this.Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet)
+				ctlExisting.GetPropertyChanges(propertyChanges);
 		}
 
 		public override void Apply()
@@ -97,10 +98,10 @@ namespace Morph.Controls.Transformations
 			CastedTransformation.Mode = Mode;
 
 			// Pass to the mode that's active
-			if (this.Mode == ExportGoogleSheetsMode.New)
-				ctlNew.SaveToDefinition();
-			else if (this.Mode == ExportGoogleSheetsMode.Existing)
-				ctlExisting.SaveDefinition();
+			if (this.Mode == ExportGoogleSheetsMode.CreateNewSpreadsheet)
+				ctlNew.Apply();
+			else if (this.Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet)
+				ctlExisting.Apply();
 		}
 
 		public override bool Validate()
@@ -108,37 +109,31 @@ namespace Morph.Controls.Transformations
 			if (!ctlDataConnector.ValidateRequired(null))
 				return false;
 
-			if ((Mode == ExportGoogleSheetsMode.New) && !ctlNew.IsValid())
-				return false;
-
-			if ((Mode == ExportGoogleSheetsMode.Existing) && !ctlExisting.IsReadyToExport())
-				return false;
-
 			return true;
 		}
 
 		public override void Dispose()
 		{
-			this.ctlExisting.ResetExistingSheet();
+			this.ctlExisting.CancelAsync();
 		}
 
 		void SetVisibilityOfControls()
 		{
 			// The message panel is visible only while it has text, so ClearError also hides it.
 			WpfUtil.SetVisibility(!String.IsNullOrEmpty(lblMessage.Text), lblMessage);
-			WpfUtil.SetVisibility(Mode == ExportGoogleSheetsMode.New, this.ctlNew);
-			WpfUtil.SetVisibility(Mode == ExportGoogleSheetsMode.Existing, this.ctlExisting);
-			GetContext().RaisePropertyChangesForCodeOnly();
+			WpfUtil.SetVisibility(Mode == ExportGoogleSheetsMode.CreateNewSpreadsheet, this.ctlNew);
+			WpfUtil.SetVisibility(Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet, this.ctlExisting);
+			Container?.Resize();
 		}
 
 		async void tsMode_SelectedIndexChanged(object sender, EventArgs e)
 		{
 			// Leaving Existing mode resets that view's sheet before reconnecting, so only the
 			// newly active mode loads drive content.
-			if (Mode == ExportGoogleSheetsMode.Existing)
-				await ctlExisting.ApplySheetModeAsync();
+			if (Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet)
+				await ctlExisting.ShowSheets();
 			else
-				ctlExisting.ResetExistingSheet();
+				ctlExisting.CancelAsync();
 
 			await Connect();
 			SetVisibilityOfControls();
@@ -157,7 +152,7 @@ namespace Morph.Controls.Transformations
 
 		void ctlDataConnector_LayoutChanged(object sender, EventArgs e)
 		{
-			GetContext().RaisePropertyChangesForCodeOnly();
+			Container?.Resize();
 		}
 
 		async Task<bool> Connect()
@@ -171,10 +166,10 @@ namespace Morph.Controls.Transformations
 				if (dc == null)
 					return false;
 
-				if (Mode == ExportGoogleSheetsMode.Existing)
-					await ctlExisting.LoadDriveFileAsync(dc);
+				if (Mode == ExportGoogleSheetsMode.SelectExistingSpreadsheet)
+					await ctlExisting.SetDataConnector(dc);
 				else
-					await ctlNew.LoadFileBrowserAsync(dc);
+					await ctlNew.SetDataConnector(dc);
 
 				return true;
 			}
@@ -185,8 +180,8 @@ namespace Morph.Controls.Transformations
 				SetError(ex);
 
 				// Clear the data connectors
-				await ctlExisting.LoadDriveFileAsync(null);
-				await ctlNew.LoadFileBrowserAsync(null);
+				await ctlExisting.SetDataConnector(null);
+				await ctlNew.SetDataConnector(null);
 
 				return false;
 			}
@@ -217,12 +212,12 @@ namespace Morph.Controls.Transformations
 
 		int BatchSize
 		{
-			// Index 0, 1 and 2 map to 100, 1000 and 10000 in the same order as the combo box items
+			// Index 0, 1, 2 and 3 map to 100, 1000, 10000 and 100000 in the same order as the combo box items
 			// in the XAML.
-			get { return HelperUtil.Choose(cboBatchSize.SelectedIndex, new int[] { 100, 1000, 10000 }); }
+			get { return HelperUtil.Choose(cboBatchSize.SelectedIndex, new int[] { 100, 1000, 10000, 100000 }); }
 			set
 			{
-				// A batch size other than 100, 1000 or 10000 leaves the current selection
+				// A batch size other than 100, 1000, 10000 or 100000 leaves the current selection
 				// unchanged.
 				switch (value)
 				{
@@ -235,6 +230,9 @@ namespace Morph.Controls.Transformations
 					case 10000:
 						cboBatchSize.SelectedIndex = 2;
 						break;
+					case 100000:
+						cboBatchSize.SelectedIndex = 3;
+						break;
 				}
 			}
 		}
@@ -243,8 +241,8 @@ namespace Morph.Controls.Transformations
 		{
 			// The mode is the tab index cast to the enum, so the tab order must match the enum's
 			// numeric values.
-			get { return (Morph.CSContracts.ExportGoogleSheetsMode)tsMode.GetSelectedIndex(); }
-			set { tsMode.SetSelectedIndex((int)value); }
+			get { return (Morph.CSContracts.ExportGoogleSheetsMode)tsMode.SelectedIndex; }
+			set { tsMode.SelectedIndex = (int)value; }
 		}
 	}
 }
