@@ -140,12 +140,15 @@ namespace Morph.Purchase
                     break;
                 case 3:
                     this.btnCopyEmail = (IconLabel)target;
+                    this.btnCopyEmail.Click += btnCopyEmail_Click;
                     break;
                 case 4:
                     this.txtSubject = (ActionTextBox)target;
+                    this.txtSubject.TextChanged += txtSubject_TextChanged;
                     break;
                 case 5:
                     this.btnCopySubject = (IconLabel)target;
+                    this.btnCopySubject.Click += btnCopySubject_Click;
                     break;
                 case 6:
                     this.txtMessage = (TextBox)target;
@@ -153,6 +156,7 @@ namespace Morph.Purchase
                     break;
                 case 7:
                     this.btnCopyMessage = (IconLabel)target;
+                    this.btnCopyMessage.Click += btnCopyMessage_Click;
                     break;
                 default:
                     _contentLoaded = true;
