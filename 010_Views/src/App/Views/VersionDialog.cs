@@ -13,6 +13,7 @@ namespace App.Views
         public VersionDialog()
         {
             InitializeComponent();
+            Loaded += OnLoaded;
         }
         public System.Version GetCurrentVersion()
         {

@@ -179,12 +179,14 @@ namespace App.Controls
                     break;
                 case 2:
                     this.sortButton = (Morph.Controls.ImageButton)target;
+                    this.sortButton.Click += new RoutedEventHandler(this.OnSortButtonClick);
                     break;
                 case 3:
                     this.itemsList = (ItemsControl)target;
                     break;
                 case 4:
                     this.addButton = (IconTextControl)target;
+                    this.addButton.Click += new RoutedEventHandler(this.OnAddButtonClick);
                     break;
                 default:
                     this.contentLoaded = true;

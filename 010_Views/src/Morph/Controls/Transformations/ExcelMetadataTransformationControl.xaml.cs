@@ -12,6 +12,7 @@ namespace Morph.Controls.Transformations
         public ExcelMetadataActionControl()
         {
             InitializeComponent();
+            Loaded += control_Loaded;
         }
 
         private void control_Loaded(object sender, RoutedEventArgs e)
