@@ -11,6 +11,10 @@ namespace Views
 			InitializeComponent();
 			// Passing null excludes no value, so every FileNotFoundOption member is offered.
 			_fileNotFoundOption.SetEnumOptionsExcept<FileNotFoundOption>(null);
+			// The page gives the mode and file-exists boxes no options; they take their enums' members in order, as
+			// getMode and getFileExists cast the selected index.
+			_mode.AddItems(System.Enum.GetNames(typeof(FileCopyMoveMode)));
+			fileExistsOptionSelector.SetEnumOptionsExcept<FileExistsOptionWithRename>(null);
 		}
 
 		public new FileCommandCopyMoveFile GetCommand()
