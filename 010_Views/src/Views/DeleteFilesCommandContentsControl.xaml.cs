@@ -14,6 +14,8 @@ internal sealed partial class DeleteFilesEditor : BlobCommandEditorBase
     public DeleteFilesEditor(AzureBlobStorageCommandDeleteFiles azureBlobStorageCommandDeleteFiles) : base(azureBlobStorageCommandDeleteFiles)
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        NotFoundOptionBox.SetEnumOptionsExcept<FileNotFoundOption>(null);
     }
 
     #endregion

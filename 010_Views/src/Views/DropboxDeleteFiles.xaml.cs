@@ -10,6 +10,8 @@ namespace Views
     public DeleteFilesEditor2(DropboxCommandDeleteFiles command) : base(command)
     {
       InitializeComponent();
+      // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+      comboFileNotFoundOptions.SetEnumOptionsExcept<FileNotFoundOption>(null);
     }
 
     public DropboxCommandDeleteFiles GetDeleteCommand() => (DropboxCommandDeleteFiles)GetCommand();

@@ -24,6 +24,8 @@ namespace Views
             : base(command)
         {
             this.InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            this.FileNotFoundSelector.SetEnumOptionsExcept<FileNotFoundOption>(null);
         }
 
         /// <summary>

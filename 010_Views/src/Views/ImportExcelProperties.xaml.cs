@@ -16,6 +16,8 @@ internal sealed partial class ExcelImportOptionsDialog : ActionItemBase
     public ExcelImportOptionsDialog()
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        floatingPointCombo.SetEnumOptionsExcept<Morph.CSContracts.FloatingPointConversionErrorOption>(null);
     }
 
     public ImportExcelAction GetImportAction()

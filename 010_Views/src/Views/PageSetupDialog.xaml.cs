@@ -10,6 +10,9 @@ namespace Views {
         
         public PageSetupDialog() {
             this.InitializeComponent();
+            // The page gives these boxes no options; they take the enums' members in order, as their selected index is cast to the enum.
+            this.orientationSelector.LoadEnumItems<Morph.CSContracts.PageOrientation>();
+            this.marginSelector.LoadEnumItems<Morph.CSContracts.PageMarin>();
             this.Loaded += new System.Windows.RoutedEventHandler(this.OnLoaded);
         }
         

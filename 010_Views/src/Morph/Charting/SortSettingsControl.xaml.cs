@@ -18,6 +18,8 @@ namespace Morph.Charting
       public SortSettingsControl()
       {
          InitializeComponent();
+         // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+         this.rsSortOrder.SetEnumOptionsExcept<SortOrder>(null);
       }
 
       private bool _isShowingProperties;

@@ -25,6 +25,8 @@ partial class CatalogCommandMoveItemControl : CatalogCommandControl2
     ) : base(command)
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        rsFailureOption.SetEnumOptionsExcept<CatalogCommandOverwriteBehavior>(null);
     }
 
     #endregion

@@ -26,6 +26,9 @@ internal partial class CrossTableCorePropertiesControl : System.Windows.Controls
   public CrossTableCorePropertiesControl()
   {
     InitializeComponent();
+    // The page gives these boxes no options; they take the enum's members in order, as their selected index is cast to the enum.
+    rsRowsSortOrder.SetEnumOptionsExcept<SortOrder>(null);
+    rsColumnsSortOrder.SetEnumOptionsExcept<SortOrder>(null);
   }
 
   /// <summary>

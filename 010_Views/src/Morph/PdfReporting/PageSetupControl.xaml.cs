@@ -20,6 +20,9 @@ namespace Morph.PdfReporting
         public PageSetupControl()
         {
             InitializeComponent();
+            // The page gives these boxes no options; they take the enums' members in order, as their selected index is cast to the enum.
+            ctlOrientation.SetEnumOptionsExcept<PageOrientation>(null);
+            ctlMargin.SetEnumOptionsExcept<PageMarin>(null);
         }
 
         public WorkAreaControl WorkArea { get; set; }

@@ -36,6 +36,8 @@ namespace Morph.PdfReporting
         public ReportImagePropertiesControl(ReportImage reportImage)
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            ctlRenderMode.SetEnumOptionsExcept<ReportImageRenderMode>(null);
             _reportImage = reportImage;
             SizeChanged += control_SizeChanged;
         }

@@ -16,6 +16,8 @@ namespace Morph.Update
         public CheckUpdatesWindow(UpdateSettings checkUpdatesConfiguration, Action openDownloadPageCallback)
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            rsCheckUpdatesOption.SetEnumOptionsExcept<UpdateMode>(null);
             _checkUpdatesConfiguration = checkUpdatesConfiguration;
             _openDownloadPageCallback = openDownloadPageCallback;
             

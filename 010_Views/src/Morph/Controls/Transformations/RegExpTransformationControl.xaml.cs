@@ -20,6 +20,8 @@ namespace Morph.Controls.Transformations
 		public RegExpActionControl()
 		{
 			InitializeComponent();
+			// The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+			this.rsMode.LoadEnumItems<RegExpMode>();
 			this.ctlRegExp.SelectParameterLabel();
 		}
 
