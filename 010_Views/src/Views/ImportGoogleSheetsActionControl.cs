@@ -15,6 +15,8 @@ internal sealed partial class ImportGoogleSheetsActionControl : ActionItemBase
     public ImportGoogleSheetsActionControl()
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        this.ConversionErrorBox.SetEnumOptionsExcept<FloatingPointConversionErrorOption>(null);
     }
 
     public ImportGoogleSheetsAction GetAction()

@@ -19,6 +19,8 @@ namespace Morph.Commands
         public FileCommandCleanFolderControl(FileCommandCleanFolder command) : base(command)
         {
             this.InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            this.rsCleanSubfoldersOption.SetEnumOptionsExcept<CleanSubfoldersOption>(null);
         }
 
         public FileCommandCleanFolder CastedCommand

@@ -18,6 +18,8 @@ namespace Morph.Commands
         public FileCommandCreateFolderControl(FileCommandCreateFolder command) : base(command)
         {
             this.InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            this.rsFolderExistsOption.SetEnumOptionsExcept<FailDoNothingOption>(null);
             // The list option of the name editor is hidden, so the folder name is one value and
             // not a list.
             this.ctlFolderName.HideListOption();

@@ -18,6 +18,8 @@ namespace Morph.Commands
         public FileCommandDeleteFolderControl(FileCommandDeleteFolder command) : base(command)
         {
             this.InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            this.rsFolderNotExistsOption.SetEnumOptionsExcept<FailDoNothingOption>(null);
         }
 
         public FileCommandDeleteFolder CastedCommand

@@ -22,6 +22,10 @@ namespace Morph.Commands
             this.ctlNewName.HideListOption();
             // Passing null excludes no enum value, so the group offers every FileNotFoundOption.
             this.rsFileNotFoundOption.SetEnumOptionsExcept<FileNotFoundOption>(null);
+            // The page gives the mode and file-exists boxes no options; they take their enums' members in order, as their
+            // selected indexes are cast to the enums.
+            this.tsMode.AddItems(System.Enum.GetNames(typeof(FileRenameCloneMode)));
+            this.rsFileExistsOption.SetEnumOptionsExcept<FileExistsOptionWithRename>(null);
         }
 
         public FileCommandRenameFile CastedCommand

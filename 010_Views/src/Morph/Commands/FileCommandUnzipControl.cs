@@ -14,6 +14,8 @@ namespace Morph.Commands
         public FileCommandUnzipControl(FileCommandUnzip command) : base(command)
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            rsFileExistsOption.SetEnumOptionsExcept<FileExistsOptionWithRename>(null);
         }
 
         public FileCommandUnzip CastedCommand => (FileCommandUnzip) GetCommand();

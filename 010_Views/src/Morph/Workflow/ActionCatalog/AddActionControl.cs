@@ -30,6 +30,8 @@ internal partial class AddActionControl
     public AddActionControl()
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        rsAddActionMode.SetEnumOptionsExcept<AddActionMode>(null);
         InitializeMenu();
     }
     /// <summary>
