@@ -18,6 +18,9 @@ internal sealed partial class ConfigDialog : DialogWindowBase
     public ConfigDialog()
     {
         InitializeComponent();
+        // The page gives these boxes no options; they take the enums' members in order, as their selected indexes are cast to the enums.
+        modeSelector.AddItems(System.Enum.GetNames(typeof(InsertionPoint.InsertionTarget)));
+        positionSelector.AddItems(System.Enum.GetNames(typeof(InsertionPoint.InsertionSide)));
         UpdatePositionLabels();
     }
     #endregion

@@ -19,6 +19,8 @@ sealed partial class DataConnectorPicker {
 
     public DataConnectorPicker() {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        _typePane.AddItems(System.Enum.GetNames(typeof(ConnectorSource)));
         _dataConnectorList.HideCommands();
         // Only connectors whose exact runtime type is in the supported list match; subclasses do
         // not.

@@ -72,6 +72,8 @@ internal partial class IncomingWebhooksCommandReceiveControl
         // MaxMessages reads the selection through Convert.ToInt32, which turns a missing (null)
         // selection into 0.
         cboMaxMessages.ItemsSource = CollectionUtil.IntList(1, 10, 1);
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        rsRequestBodyType.SetEnumOptionsExcept<WebhookRequestBodyType>(null);
     }
 
 

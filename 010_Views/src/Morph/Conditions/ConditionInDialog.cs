@@ -28,6 +28,8 @@ namespace Morph.Conditions
         public ConditionInDialog()
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            tsListType.AddItems(System.Enum.GetNames(typeof(ConditionListType)));
             // The list editor offers no ItemsChanged event to hook in the page, only this method.
             ctlManual.AddItemsChangedHandler(ctlValues_ItemsChanged);
             cboParameter.NewParameterType = typeof(MultipleChoiceParameter);

@@ -29,6 +29,8 @@ internal partial class HomeScreenControl : System.Windows.Controls.UserControl
     public HomeScreenControl()
     {
         InitializeComponent();
+        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+        tsViewMode.AddItems(System.Enum.GetNames(typeof(ExplorerViewMode)));
         SetAvailabilityOfControls();
         ShowStart();
         ShowComputationsCount();

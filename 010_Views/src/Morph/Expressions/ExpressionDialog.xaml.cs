@@ -45,6 +45,8 @@ namespace Morph.Expressions
         public ExpressionDialog()
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            tsMode.AddItems(System.Enum.GetNames(typeof(ExpressionMode)));
 
             _aiClient.SetSignature(Morph.Licensing.LicenseManager.GetSignature());
             ctlAiPrompt.SetAiClient(_aiClient);

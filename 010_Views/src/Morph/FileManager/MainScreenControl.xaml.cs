@@ -96,6 +96,8 @@ namespace Morph.FileManager
         public MainScreenControl()
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            this.tsView.AddItems(System.Enum.GetNames(typeof(StorageMode)));
             ViewMode = StorageMode.Locations;
 
             InitializeMenus();

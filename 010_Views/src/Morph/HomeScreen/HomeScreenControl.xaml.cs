@@ -35,6 +35,8 @@ namespace Morph.HomeScreen
         public HomeScreenControl()
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            tsView.AddItems(System.Enum.GetNames(typeof(HomeViewMode)));
 
             SetNewsImage(false);
             // Server connection changes alter which commands are enabled and visible, because

@@ -35,6 +35,8 @@ namespace Morph.Parameters
        public ParameterValuesControl()
        {
           InitializeComponent();
+          // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+          tsMode.AddItems(System.Enum.GetNames(typeof(ParameterDisplayMode)));
        }
 
        private void control_Loaded(object sender, RoutedEventArgs e)
