@@ -142,8 +142,8 @@ namespace Editors
 			
 			if (!CollectionUtil.IsListNullOrEmpty (d_groups))
 			{
-				this.groupModeSelector.l1lilliIililI = ResourceStrings.ade (-272423117);
-				this.groupSelector.hoo (d_groups.Select (g => g.ToString ()).ToArray ());
+				this.groupModeSelector.ItemsText = ResourceStrings.ade (-272423117);
+				this.groupSelector.SetItems (d_groups.Select (g => g.ToString ()).ToArray ());
 				
 				if (this.GetSelectedGroup () != null)
 				{
@@ -169,7 +169,7 @@ namespace Editors
 				
 				if (this.GetConditionTree ().Root != null)
 				{
-					this.groupModeSelector.l1lilliIililI = ResourceStrings.ade (-272423010);
+					this.groupModeSelector.ItemsText = ResourceStrings.ade (-272423010);
 				}
 			}
 		}
@@ -265,12 +265,12 @@ namespace Editors
 			}
 		}
 		
-		private void OnGroupTypeChanged (object sender, FormatChangedEventArgs v)
+		private void OnGroupTypeChanged (object sender, ConnectorErrorEventArgs v)
 		{
 			d_NewGroupOptionsControl ();
 		}
 
-		private void OnParentGroupComboBoxSelectedItemChanged (object sender, FormatChangedEventArgs v)
+		private void OnParentGroupComboBoxSelectedItemChanged (object sender, ConnectorErrorEventArgs v)
 		{
 			d_NewGroupOptionsControl ();
 		}

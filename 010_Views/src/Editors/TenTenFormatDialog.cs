@@ -3,7 +3,7 @@ using System.CodeDom.Compiler;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 
 namespace Editors {
@@ -15,7 +15,7 @@ namespace Editors {
 
         public TenTenFormatDialog() {
             InitializeComponent();
-            formatCombo.AddGrouping("!!Format");
+            formatCombo.EnableGrouping("!!Format");
             formatCombo.SelectedValuePath = "Value";
             formatCombo.ItemsSource = TenTenDataInfo.Formats;
             // Entry 0 is the Auto choice, so the list index, not the shown text, sets the decimals
@@ -98,7 +98,7 @@ namespace Editors {
             }
         }
 
-        void formatToggle_SelectionChanged(object sender, FormatChangedEventArgs e) {
+        void formatToggle_SelectionChanged(object sender, ConnectorErrorEventArgs e) {
             setUIState();
         }
 
