@@ -59,10 +59,10 @@ namespace Morph.Actions
       LoadAllColumns = CastedAction.LoadAllColumns;
 
       SetAvailabilityOfControls();
-      // Columns are reloaded only in Create mode, and only when the file or column selection
+      // Columns are reloaded only in Columns mode, and only when the file or column selection
       // differs from what the panel showed before. On first show, InputFileDefinition is null or
-      // empty, so a reload happens if Mode is Create.
-      if (Mode == ImportApacheParquetMode.Create && (isInputFileDefChanged || isColumnsChanged))
+      // empty, so a reload happens if Mode is Columns.
+      if (Mode == ImportApacheParquetMode.Columns && (isInputFileDefChanged || isColumnsChanged))
       {
         await ShowColumns();
       }
@@ -85,8 +85,8 @@ namespace Morph.Actions
         propertyChanges.AddItem(nameof(CastedAction.Mode), CastedAction.Mode, Mode);
       }
 
-      // All properties below only apply to Create mode.
-      if (Mode == ImportApacheParquetMode.Create)
+      // All properties below only apply to Columns mode.
+      if (Mode == ImportApacheParquetMode.Columns)
       {
         if (UseTopRows != CastedAction.UseTopRows)
         {
@@ -122,9 +122,9 @@ namespace Morph.Actions
 
       CastedAction.Mode = Mode;
 
-      // Outside Create mode, the row limit, column choices and advanced options on the action are
+      // Outside Columns mode, the row limit, column choices and advanced options on the action are
       // left as they were.
-      if (Mode == ImportApacheParquetMode.Create)
+      if (Mode == ImportApacheParquetMode.Columns)
       {
         CastedAction.UseTopRows = UseTopRows;
         if (UseTopRows)
@@ -212,7 +212,7 @@ namespace Morph.Actions
         // Column information comes from the first file only. Differing file parts are covered by
         // the message in the catch block.
         var importDriver =
-          new ParquetImportDriver(ctlInputFile.GetFirstFile2(GetProject(), GetModule().Parameters, GetFirstInput()),
+          new ParquetImportDriver(ctlInputFile.GetFirstFile2(),
                                ParquetImportOptions.Default);
         List<ParquetColumnInfo> columns = await importDriver.GetColumnInfoAsync(_ctsColumns.Token);
         if (CollectionUtil.IsListNullOrEmpty(columns))
@@ -266,8 +266,8 @@ namespace Morph.Actions
 
     private InputFileDefinition InputFileDefinition
     {
-      get => ctlInputFile.GetInputFileDefinition();
-      set => ctlInputFile.SetInputFileDefinition(value);
+      get => ctlInputFile.GetDefinition();
+      set => ctlInputFile.SetDefinition(value);
     }
 
     private ImportApacheParquetMode Mode
@@ -311,7 +311,7 @@ namespace Morph.Actions
     {
       // Ignores changes made while the form is being filled from the action, so loading properties
       // does not trigger a second column load.
-      if (IsFormInitializing)
+      if (isRefreshing)
       {
         return;
       }
@@ -326,7 +326,7 @@ namespace Morph.Actions
 
     private void chkUseTopRows_CheckedUnchecked(object sender, RoutedEventArgs e)
     {
-      if (IsFormInitializing)
+      if (isRefreshing)
       {
         return;
       }
@@ -346,7 +346,7 @@ namespace Morph.Actions
 
     private void cboMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-      if (IsFormInitializing)
+      if (isRefreshing)
       {
         return;
       }
@@ -356,7 +356,7 @@ namespace Morph.Actions
 
     private async void chkLoadSelectedColumns_CheckedUnchecked(object sender, RoutedEventArgs e)
     {
-      if (IsFormInitializing)
+      if (isRefreshing)
       {
         return;
       }
@@ -366,9 +366,9 @@ namespace Morph.Actions
 
     private void SetAvailabilityOfControls()
     {
-      // The columns section only applies to Create mode. It is hidden in other modes, matching
+      // The columns section only applies to Columns mode. It is hidden in other modes, matching
       // what Apply writes.
-      WpfUtil.SetVisibility(Mode == ImportApacheParquetMode.Create, gridColumnsMode);
+      WpfUtil.SetVisibility(Mode == ImportApacheParquetMode.Columns, gridColumnsMode);
       WpfUtil.EnableControls(UseTopRows, numTopRows, tbTopRows);
 
       Container.Resize();
