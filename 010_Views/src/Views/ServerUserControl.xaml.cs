@@ -109,16 +109,16 @@ internal sealed class ServerUserEditor : UserControl
         // A text matching none of the three leaves Type unchanged.
         if (_typeCombo.SelectedOptionText == ActionUserIdStr)
         {
-            _userDefinition.Type = ServerUserDefinitionType.None;
+            _userDefinition.Type = ServerUserDefinitionType.Explicit;
         }
         else if (_typeCombo.SelectedOptionText == ActionParameterNameStr)
         {
-            _userDefinition.Type = ServerUserDefinitionType.ParameterValue;
+            _userDefinition.Type = ServerUserDefinitionType.Parameter;
         }
         else if (_typeCombo.SelectedOptionText == ActionColumnNameStr)
         {
-            // PartValue is the type used for the column option.
-            _userDefinition.Type = ServerUserDefinitionType.PartValue;
+            // FirstValue is the type used for the column option.
+            _userDefinition.Type = ServerUserDefinitionType.FirstValue;
         }
 
         UpdateInfoVisibility();
@@ -149,8 +149,8 @@ internal sealed class ServerUserEditor : UserControl
         // events.
         _typeCombo.SelectionChanged -= TypeComboSelectionChanged;
 
-        // Choose picks by the numeric Type, so the enum order must be None, ParameterValue,
-        // PartValue.
+        // Choose picks by the numeric Type, so the enum order must be Explicit, Parameter,
+        // FirstValue.
         _typeCombo.SelectedOptionText = HelperUtil.Choose((int)_userDefinition.Type, ActionUserIdStr, ActionParameterNameStr, ActionColumnNameStr);
 
         _typeCombo.SelectionChanged += TypeComboSelectionChanged;
@@ -163,18 +163,18 @@ internal sealed class ServerUserEditor : UserControl
             return;
         }
 
-        if (_userDefinition.Type == ServerUserDefinitionType.None)
+        if (_userDefinition.Type == ServerUserDefinitionType.Explicit)
         {
             WpfUtil.SetVisibility(true, _userControl);
             WpfUtil.SetVisibility(false, _parameterControl, _columnControl);
         }
-        else if (_userDefinition.Type == ServerUserDefinitionType.ParameterValue)
+        else if (_userDefinition.Type == ServerUserDefinitionType.Parameter)
         {
             WpfUtil.SetVisibility(true, _parameterControl);
             WpfUtil.SetVisibility(false, _userControl, _columnControl);
             UpdateActionParameterSelection();
         }
-        else if (_userDefinition.Type == ServerUserDefinitionType.PartValue)
+        else if (_userDefinition.Type == ServerUserDefinitionType.FirstValue)
         {
             WpfUtil.SetVisibility(true, _columnControl);
             WpfUtil.SetVisibility(false, _userControl, _parameterControl);
@@ -213,11 +213,11 @@ internal sealed class ServerUserEditor : UserControl
 
         switch (_userDefinition.Type)
         {
-            case ServerUserDefinitionType.None:
+            case ServerUserDefinitionType.Explicit:
                 return _userControl.TryExecuteAction(onFail);
-            case ServerUserDefinitionType.ParameterValue:
+            case ServerUserDefinitionType.Parameter:
                 return _parameterControl.ValidateRequired(ResourceStrings.ResolveString(548616768), onFail);
-            case ServerUserDefinitionType.PartValue:
+            case ServerUserDefinitionType.FirstValue:
                 return _columnControl.ValidateRequired(ResourceStrings.ResolveString(548617553), onFail);
             default:
                 throw new InvalidOperationException(ResourceStrings.ResolveString(548641290));
@@ -231,34 +231,34 @@ internal sealed class ServerUserEditor : UserControl
             return;
         }
 
-        if (_userDefinition.Type == ServerUserDefinitionType.None)
+        if (_userDefinition.Type == ServerUserDefinitionType.Explicit)
         {
             _userControl.Focus();
             return;
         }
 
-        if (_userDefinition.Type == ServerUserDefinitionType.ParameterValue)
+        if (_userDefinition.Type == ServerUserDefinitionType.Parameter)
         {
             _parameterControl.Focus();
             return;
         }
 
-        // Any type other than None or ParameterValue focuses the column box.
+        // Any type other than Explicit or Parameter focuses the column box.
         _columnControl.Focus();
     }
 
     public void Load(ServerUserDefinition user, MetaDataset dataset)
     {
         // The user is set before reading columns, since the stored column is passed when the type
-        // is PartValue.
+        // is FirstValue.
         User = user;
         LoadKnownColumns(dataset);
     }
 
     public void LoadKnownColumns(MetaDataset dataset)
     {
-        // The current column name is passed only for PartValue definitions.
-        _columnNames = MetaDataset.GetKnownColumnNames(dataset, _userDefinition?.Type == ServerUserDefinitionType.PartValue ? _userDefinition.ColumnName : null);
+        // The current column name is passed only for FirstValue definitions.
+        _columnNames = MetaDataset.GetKnownColumnNames(dataset, _userDefinition?.Type == ServerUserDefinitionType.FirstValue ? _userDefinition.ColumnName : null);
         UpdateActionColumnSelection();
     }
 
@@ -291,13 +291,13 @@ internal sealed class ServerUserEditor : UserControl
             UpdateInfoVisibility();
             switch (_userDefinition.Type)
             {
-                case ServerUserDefinitionType.None:
+                case ServerUserDefinitionType.Explicit:
                     _userControl.SetUser(_userDefinition.UserDisplayName, _userDefinition.UserId);
                     break;
-                case ServerUserDefinitionType.ParameterValue:
+                case ServerUserDefinitionType.Parameter:
                     _parameterControl.SelectedValue = _userDefinition.ParameterName;
                     break;
-                case ServerUserDefinitionType.PartValue:
+                case ServerUserDefinitionType.FirstValue:
                     _columnControl.SelectedValue = _userDefinition.ColumnName;
                     break;
             }
