@@ -8,7 +8,7 @@ using System.Windows.Controls;
 /// <summary>
 /// Base for HTTP-response editors; subclasses load, collect and save their own state.
 /// </summary>
-internal abstract class ActionEditorBase : UserControl
+internal abstract class HttpResponseEditorBase : UserControl
 {
 	private HttpResponseBase response;
 
@@ -16,7 +16,7 @@ internal abstract class ActionEditorBase : UserControl
 
 	private AppControlWatcher controlWatcher;
 
-	protected ActionEditorBase(HttpResponseBase response)
+	protected HttpResponseEditorBase(HttpResponseBase response)
 	{
 		// The response is set in the constructor so that Action and GetFirstInput are usable right
 		// away.

@@ -98,6 +98,12 @@ namespace Morph
         }
 
         /// <summary>
+        /// The name of the server product (the file download response editor names it in its error), as the
+        /// contracts describe the server's system: KnownSystem.TordaNixServer.
+        /// </summary>
+        public static string MorphServerProductName => LocalizedEnumUtil.GetEnumDescription(global::Morph.CSContracts.Capabilities.KnownSystem.TordaNixServer);
+
+        /// <summary>
         /// The campaign the desktop was installed from, which the licence environment carries (LicenseManager).
         /// Nothing in this tree records one (no installer setting; the command-line runner passes none), so none.
         /// </summary>

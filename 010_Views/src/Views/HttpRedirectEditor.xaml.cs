@@ -51,6 +51,13 @@ namespace Views
 			return responseCodeSelector.SelectedEnumValue<HttpResponseCode>();
 		}
 
+		private void setResponseCode(HttpResponseCode value)
+		{
+			// Only the four redirect codes the response reads are offered, as the success editor
+			// offers the success codes.
+			responseCodeSelector.InitializeInclude(value, new[] { HttpResponseCode.Found, HttpResponseCode.SeeOther, HttpResponseCode.TemporaryRedirect, HttpResponseCode.PermanentRedirect });
+		}
+
 		private TypifiedText getRedirectUrl()
 		{
 			return _redirectUrl.TypifiedText;

@@ -16,7 +16,7 @@ namespace Views {
     using System.Windows.Controls;
     
     
-    internal sealed partial class HttpResponseFileDownloadEditor : ActionEditorBase2 {
+    internal sealed partial class HttpResponseFileDownloadEditor : HttpResponseEditorBase {
         
         /// <summary>
         /// Editor panel for an HTTP response action that sends a server file for download. It edits
@@ -34,13 +34,13 @@ namespace Views {
                 // Connection to the server in order to call FileBrowserDialog.ShowDialog with server support
                 IServerConnection _morphServerClient = null;
                 try {
-                    _morphServerClient = await ServerConnector.GetConnectionProvider().GetOrOpenConnectionAsync(ServerIdentity.GetSelectedSpaceId(), CancellationToken.None);
+                    _morphServerClient = await ServerConnections.GetConnectionProvider().GetOrOpenConnectionAsync(ServerLinkManager.GetSelectedSpaceId(), CancellationToken.None);
                     Mouse.OverrideCursor = null; // Restore the mouse cursor back to the default
                 } catch(Exception ex) {
                     // The cursor is reset before the error box opens so the dialog is not shown
                     // under a wait cursor.
                     Mouse.OverrideCursor = null; // Restore the mouse cursor back to the default
-                    MessageDialogs.ShowError("The "+ Global.MorphServerProductName +" assigned to the current "+Global.ProductName+" License is down. Unable to retrieve the "+Global.MorphServerProductName+" User Profiles.\nFor more information, please see the '"+Global.OperationalLogSettings.LogPath+"' log file.\n"+ex.Message, this);
+                    MessageDialogs.ShowError("The "+ Global.MorphServerProductName +" assigned to the current "+Global.ProductName+" License is down. Unable to retrieve the "+Global.MorphServerProductName+" User Profiles.\nFor more information, please see the '"+Global.DebugLogPath+"' log file.\n"+ex.Message, this);
                     return string.Empty;
                 }
                 // A connection that opened but is no longer alive is treated like a failure and
@@ -67,10 +67,10 @@ namespace Views {
         
         /// <summary>
         /// The path and download name are cloned so edits in the editors do not change the action
-        /// until ApplyChanges runs. Visibility is refreshed last because it reads the checkbox
+        /// until SaveState runs. Visibility is refreshed last because it reads the checkbox
         /// states set just above.
         /// </summary>
-        public override void PullValuesFromAction() {
+        public override void LoadState() {
             this.SetServerFilePath(this.CurrentAction().ServerFilePath.Clone());
             this.SetUseDownloadName(this.CurrentAction().UseDownloadName);
             this.SetDownloadName(this.CurrentAction().DownloadName.Clone());
@@ -86,7 +86,7 @@ namespace Views {
         /// are compared only while their "Use" box is checked, so hidden edits are not reported as
         /// changes.
         /// </summary>
-        public override void CollectChanges(PropertyChangeList b) {
+        public override void CollectChanges(NamedItemCollection b) {
             if ((this.GetServerFilePath().Equals(this.CurrentAction().ServerFilePath) != true)) {
                 b.AddItem(this.CurrentAction(), "Server File Path", this.CurrentAction().ServerFilePath, this.GetServerFilePath());
             }
@@ -94,7 +94,7 @@ namespace Views {
                 b.AddItem(this.CurrentAction(), "Use Download Name", this.CurrentAction().UseDownloadName, this.GetUseDownloadName());
             }
             // For example, if Use Download Name is unchecked, a changed download name adds no
-            // item, even though ApplyChanges still writes it.
+            // item, even though SaveState still writes it.
             if ((this.GetUseDownloadName() && this.GetDownloadName().Equals(this.CurrentAction().DownloadName) != true)) {
                 b.AddItem(this.CurrentAction(), "Download Name", this.CurrentAction().DownloadName, this.GetDownloadName());
             }
@@ -117,7 +117,7 @@ namespace Views {
         /// <summary>
         /// Writes every field back unconditionally, including values hidden behind unchecked boxes.
         /// </summary>
-        public override void ApplyChanges() {
+        public override void SaveState() {
             this.CurrentAction().ServerFilePath = this.GetServerFilePath();
             this.CurrentAction().UseDownloadName = this.GetUseDownloadName();
             this.CurrentAction().DownloadName = this.GetDownloadName();
@@ -207,7 +207,7 @@ namespace Views {
             c.Add("Morph");
             c.Add("Storage");
             object d = b;
-            if (SelectResourceDialog.ShowPicker(c, ref d, null, "Open data storage server file download window at the local file system", Window.GetWindow(this))) {
+            if (SelectFromItemsWindow.ShowPicker(c, ref d, null, "Open data storage server file download window at the local file system", Window.GetWindow(this))) {
                 return d.ToString();
             }
             else {

@@ -8,7 +8,7 @@ namespace Views
     /// <summary>
     /// Editor for the <see cref="HttpResponseError"/> action.
     /// </summary>
-    internal sealed partial class HttpResponseErrorEditor : ActionEditorBase
+    internal sealed partial class HttpResponseErrorEditor : HttpResponseEditorBase
     {
         /// <summary>
         /// Editor for the response code, the include-error flag and the error code and message of
@@ -77,8 +77,8 @@ namespace Views
         {
             WpfUtil.SetVisibility(this.IncludeErrorMessage, ErrorCodeLabel, this.ErrorCode_, ErrorMessageLabel, this.ErrorMessage_);
             // Showing or hiding the error fields changes the content height. The ?. lets this run
-            // before the editor has a parent window.
-            GetParentWindow()?.Resize();
+            // before the editor has an action container.
+            GetActionContainer()?.Resize();
         }
 
         private void IncludeErrorMessage_Click(object sender, RoutedEventArgs e)
@@ -87,6 +87,13 @@ namespace Views
         }
 
         private HttpResponseCode ResponseCode => this.ResponseCode_.SelectedEnumValue<HttpResponseCode>();
+
+        private void SetResponseCode(HttpResponseCode value)
+        {
+            // Only the four error codes the response reads are offered, as the success editor
+            // offers the success codes.
+            this.ResponseCode_.InitializeInclude(value, new[] { HttpResponseCode.BadRequest, HttpResponseCode.Unauthorized, HttpResponseCode.Forbidden, HttpResponseCode.InternalServerError });
+        }
 
         /// <summary>
         /// IsChecked must not be null here, because Nullable.Value throws InvalidOperationException

@@ -44,12 +44,12 @@ internal sealed partial class HttpResponseSuccess
     {
         if (CmbResponseCode != GetResponse().ResponseCode)
         {
-            changes.AddItem(GetResponse(), _("Response code"), GetResponse().ResponseCode, CmbResponseCode);
+            changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.ResponseCode), GetResponse().ResponseCode, CmbResponseCode);
         }
 
         if (RxbHasBody != GetResponse().HasBody)
         {
-            changes.AddItem(GetResponse(), _("Return body"), GetResponse().HasBody, RxbHasBody);
+            changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.HasBody), GetResponse().HasBody, RxbHasBody);
         }
 
         // Body settings are only compared when a body is returned, matching SaveState, which
@@ -58,29 +58,29 @@ internal sealed partial class HttpResponseSuccess
         {
             if (CmbHttpResponseColName != GetResponse().ColumnName)
             {
-                changes.AddItem(GetResponse(), _("Variable name"), GetResponse().ColumnName, CmbHttpResponseColName);
+                changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.ColumnName), GetResponse().ColumnName, CmbHttpResponseColName);
             }
 
             if (ChkUseBodyType != GetResponse().UseBodyType)
             {
-                changes.AddItem(GetResponse(), _("Format body"), GetResponse().UseBodyType, ChkUseBodyType);
+                changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.UseBodyType), GetResponse().UseBodyType, ChkUseBodyType);
             }
 
             if (CmbBodyType != GetResponse().BodyType)
             {
-                changes.AddItem(GetResponse(), _("Body format type"), GetResponse().BodyType, CmbBodyType);
+                changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.BodyType), GetResponse().BodyType, CmbBodyType);
             }
 
             if (!CtlCharset.Equals(GetResponse().CharsetDefinition))
             {
-                changes.AddItem(GetResponse(), _("Character set encoding"), GetResponse().CharsetDefinition, CtlCharset);
+                changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.CharsetDefinition), GetResponse().CharsetDefinition, CtlCharset);
             }
         }
 
         // A null headers collection is never reported as a change, yet SaveState still assigns it.
         if (ICHeaders != null && !ICHeaders.SequenceEqual(GetResponse().Headers, new HttpHeaderComparer()))
         {
-            changes.AddItem(GetResponse(), _("Headers"), GetResponse().Headers, ICHeaders);
+            changes.AddItem(GetResponse(), nameof(Morph.CSContracts.Actions.HttpResponse.HttpResponseSuccess.Headers), GetResponse().Headers, ICHeaders);
         }
     }
 
@@ -133,8 +133,8 @@ internal sealed partial class HttpResponseSuccess
     private HttpResponseCode CmbResponseCode
     {
         get => ResponseCodeBox.SelectedEnumValue<HttpResponseCode>();
-        // Only Ok, Created and NoContent are offered as success codes.
-        set => ResponseCodeBox.InitializeInclude(value, HttpResponseCode.Ok, HttpResponseCode.Created, HttpResponseCode.NoContent);
+        // Only Ok and Created are offered as success codes (the two the built response reads and the engine sends).
+        set => ResponseCodeBox.InitializeInclude(value, new[] { HttpResponseCode.Ok, HttpResponseCode.Created });
     }
 
     private bool RxbHasBody

@@ -14,7 +14,7 @@ internal partial class ConstructHttpResponseActionControl : Views.ActionEditorBa
 {
 	#region Fields
 
-	private ActionEditorBase? _responseControl;
+	private HttpResponseEditorBase? _responseControl;
 
 	#endregion
 
@@ -57,7 +57,7 @@ internal partial class ConstructHttpResponseActionControl : Views.ActionEditorBa
 	{
 		if (ResponseType != CastedAction.ResponseType)
 		{
-			propertyChanges.AddItem(nameof(ConstructHttpResponseDataDescription.ResponseType), CastedAction.ResponseType,
+			propertyChanges.AddItem(nameof(ConstructHttpResponseAction.ResponseType), CastedAction.ResponseType,
 				ResponseType);
 		}
 
@@ -91,7 +91,7 @@ internal partial class ConstructHttpResponseActionControl : Views.ActionEditorBa
 		// the grid.
 		if (ResponseType == HttpResponseType.Success)
 		{
-			_responseControl = new SuccessResponseActionControl(CastedAction.ResponseSuccess);
+			_responseControl = new HttpResponseSuccess(CastedAction.ResponseSuccess);
 		}
 		else if (ResponseType == HttpResponseType.FileDownload)
 		{
@@ -110,7 +110,7 @@ internal partial class ConstructHttpResponseActionControl : Views.ActionEditorBa
 		// Container must be set before this runs, or the null-forgiving access throws.
 		_responseControl!.SetActionContainer(Container!);
 		_responseControl.LoadState();
-		_responseControl.SetChangedCallback(RaisePropertyChanged);
+		_responseControl.WatchControls(RaisePropertyChanged);
 		Container!.Resize();
 	}
 
@@ -122,7 +122,7 @@ internal partial class ConstructHttpResponseActionControl : Views.ActionEditorBa
 	{
 		// User selections rebuild the editor immediately; programmatic changes during loading are
 		// skipped.
-		if (!IsShowingProperties)
+		if (!isRefreshing)
 		{
 			LoadCommandControl();
 		}
