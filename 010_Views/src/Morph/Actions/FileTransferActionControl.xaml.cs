@@ -240,7 +240,12 @@ namespace Morph.Actions
             // Instantiate the control
             if (this.Protocol == FileTransferProtocol.Sftp)
             {
-                if (this.CommandType == FileTransferCommandType.Upload)
+                if (this.CommandType == FileTransferCommandType.Download)
+                {
+                    _commandControl = new FileTransferCommandSftpDownloadControl();
+                    _commandControl.SetTransferCommand(this.CastedAction.CommandSftpDownload);
+                }
+                else if (this.CommandType == FileTransferCommandType.Upload)
                 {
                     _commandControl = new FileTransferCommandSftpUploadControl();
                     _commandControl.SetTransferCommand(this.CastedAction.CommandSftpUpload);
