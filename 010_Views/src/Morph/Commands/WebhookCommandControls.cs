@@ -38,10 +38,10 @@ internal partial class IncomingWebhooksCommandConfirmControl
     {
         // Only values that differ from the command are recorded, each with its old and new value.
         if (MessageIdsColumnName != CastedCommand.MessageIdsColumnName)
-            propertyChanges.AddItem(nameof(CastedCommand.MessageIdsColumnName), CastedCommand.MessageIdsColumnName, MessageIdsColumnName);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.MessageIdsColumnName), CastedCommand.MessageIdsColumnName, MessageIdsColumnName);
 
         if (MessagesConfirmationOption != CastedCommand.MessagesConfirmationOption)
-            propertyChanges.AddItem(nameof(CastedCommand.MessagesConfirmationOption), CastedCommand.MessagesConfirmationOption, MessagesConfirmationOption);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.MessagesConfirmationOption), CastedCommand.MessagesConfirmationOption, MessagesConfirmationOption);
     }
 
     
@@ -102,22 +102,22 @@ internal partial class IncomingWebhooksCommandReceiveControl
     public override void GetPropertyChanges(NamedItemCollection propertyChanges)
     {
         if (MaxMessages != CastedCommand.MaxMessages)
-            propertyChanges.AddItem(nameof(CastedCommand.MaxMessages), CastedCommand.MaxMessages, MaxMessages);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.MaxMessages), CastedCommand.MaxMessages, MaxMessages);
 
         if (DontDeleteMessages != CastedCommand.DontDeleteMessages)
-            propertyChanges.AddItem(nameof(CastedCommand.DontDeleteMessages), CastedCommand.DontDeleteMessages, DontDeleteMessages);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.DontDeleteMessages), CastedCommand.DontDeleteMessages, DontDeleteMessages);
 
         if (RequestBody != CastedCommand.RequestBody)
-            propertyChanges.AddItem(nameof(CastedCommand.RequestBody), CastedCommand.RequestBody, RequestBody);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.RequestBody), CastedCommand.RequestBody, RequestBody);
 
         if (Headers != CastedCommand.Headers)
-            propertyChanges.AddItem(nameof(CastedCommand.Headers), CastedCommand.Headers, Headers);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.Headers), CastedCommand.Headers, Headers);
         
         if (UrlParameters != CastedCommand.UrlParameters)
-            propertyChanges.AddItem(nameof(CastedCommand.UrlParameters), CastedCommand.UrlParameters, UrlParameters);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.UrlParameters), CastedCommand.UrlParameters, UrlParameters);
         
         if (Metadata != CastedCommand.Metadata)
-            propertyChanges.AddItem(nameof(CastedCommand.Metadata), CastedCommand.Metadata, Metadata);
+            propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.Metadata), CastedCommand.Metadata, Metadata);
 
         // RequestBodyType is compared only when the request body is kept, and FolderPath only when
         // the body goes to a file. This matches Apply, so values left in hidden controls are never
@@ -125,12 +125,12 @@ internal partial class IncomingWebhooksCommandReceiveControl
         if (RequestBody)
         {
             if (RequestBodyType != CastedCommand.RequestBodyType)
-                propertyChanges.AddItem(nameof(CastedCommand.RequestBodyType), CastedCommand.RequestBodyType, RequestBodyType);
+                propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.RequestBodyType), CastedCommand.RequestBodyType, RequestBodyType);
 
             if (RequestBodyType == WebhookRequestBodyType.SaveToFile)
             {
                 if (!FolderPath.Equals(CastedCommand.FolderPath))
-                    propertyChanges.AddItem(nameof(CastedCommand.FolderPath), CastedCommand.FolderPath, FolderPath);
+                    propertyChanges.AddItem(CastedCommand, nameof(CastedCommand.FolderPath), CastedCommand.FolderPath, FolderPath);
             }
         }
     }
