@@ -417,6 +417,35 @@ namespace Views
             return result;
         }
 
+        /// <summary>
+        /// Checks that some column is mapped and that each mapped column has its database column: at the first failure
+        /// runs onInvalid, points at the box (or the row) and shows the error. Read from the older copy's check
+        /// (Views/ColumnMappingControl.xaml.cs, enableInvalidNameDecorator), with the mapping grid's texts.
+        /// </summary>
+        public bool Validate(Action onInvalid)
+        {
+            if (CollectionUtil.IsListNullOrEmpty(GetColumnMappings()))
+            {
+                onInvalid?.Invoke();
+                Focus();
+                MessageService.ShowError(Strings.MustSupplyAtLeastOneMappingError, null);
+                return false;
+            }
+
+            foreach (ColumnMappingItem item in mappingItems)
+            {
+                if (item.IsSelected && string.IsNullOrWhiteSpace(item.DbColumnName))
+                {
+                    onInvalid?.Invoke();
+                    ItemHighlighter.Highlight(mappingItemsControl, item, "DbColumnComboBox");
+                    MessageService.ShowError(Strings.MustSupplyInColumnError2, null);
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
         public Thickness PlaceholderBorderThickness
         {
             get { return placeholderBorder.BorderThickness; }

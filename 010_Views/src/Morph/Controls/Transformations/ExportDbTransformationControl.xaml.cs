@@ -10,6 +10,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts;
 using Morph.DataDrivers.Database;
+using Morph.CSContracts.Actions;
 using Views;
 
 
@@ -19,20 +20,24 @@ namespace Morph.Controls.Transformations
 	/// <summary>
 	/// Interaction logic for ExportDbTransformationControl.xaml
 	/// </summary>
-	internal partial class ExportDbTransformationControl : ActionEditorBase
+	internal partial class ExportDbActionControl : ActionEditorBase
 	{
 		private DbDataConnectorBase _dataConnector;
 
-		public ExportDbTransformationControl ()
+		public ExportDbActionControl ()
 		{
 			InitializeComponent ();
+			// The page gives these boxes no options; they take the enums' members in order, as their selected index is cast to the enum.
+			rsColumnMappingMode.LoadEnumItems<ExportDbColumnMappingMode> ();
+			rsColumnTypeMismatchOption.LoadEnumItems<ExportDbColumnTypeMismatchOption> ();
+			rsBatchFailureOption.LoadEnumItems<ExportDbBatchFailureOption> ();
 		}
 
-		public ExportDbTransformation CastedTransformation
+		public ExportDbAction CastedTransformation
 		{
 			get
 			{
-				return (ExportDbTransformation) GetAction ();
+				return (ExportDbAction) Action;
 			}
 		}
 
@@ -59,9 +64,9 @@ namespace Morph.Controls.Transformations
 
 			// The mappings control is only populated when custom mapping is already the saved
 			// mode. Otherwise it is populated lazily in rsColumnMappingMode_SelectionChanged.
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
 			{
-				ctlColumnMappings.ShowProperties (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
+				ctlColumnMappings.LoadMappings (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
 				_areColumnMappingsInitialized = true;
 			}
 			
@@ -88,52 +93,52 @@ namespace Morph.Controls.Transformations
 		{
 			if (!DataConnectorDefinition.Equals (CastedTransformation.DataConnectorDefinition))
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419661836), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
+				propertyChanges.Add (nameof (ExportDbAction.DataConnectorDefinition), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);
 			}
 			if (!TableName.Equals (CastedTransformation.TableName))
 			{
-				propertyChanges.Add (CastedTransformation, ResourceStrings.Lookup (1419650679), CastedTransformation.TableName, TableName);
+				propertyChanges.Add (CastedTransformation, nameof (ExportDbAction.TableName), CastedTransformation.TableName, TableName);
 			}
 
 			if (ColumnMappingMode != CastedTransformation.ColumnMappingMode)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642231), CastedTransformation.ColumnMappingMode, ColumnMappingMode);
+				propertyChanges.Add (nameof (ExportDbAction.ColumnMappingMode), CastedTransformation.ColumnMappingMode, ColumnMappingMode);
 			}
 
 			// Mappings are only compared in custom mode. In other modes the control may never have
 			// been populated, and Apply leaves the saved mappings untouched.
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping) 
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit) 
 			{
 				// Compared element by element in order with NamePairComparer. Reordering the same
 				// pairs therefore counts as a change.
 				if (!ctlColumnMappings.GetColumnMappings ().SequenceEqual (CastedTransformation.ColumnMappings, new NamePairComparer ()))
 				{
-					propertyChanges.Add (ResourceStrings.Lookup (1419642127), CastedTransformation.ColumnMappings, ctlColumnMappings.GetColumnMappings ());
+					propertyChanges.Add (nameof (ExportDbAction.ColumnMappings), CastedTransformation.ColumnMappings, ctlColumnMappings.GetColumnMappings ());
 				}
 			}
 
 			if (BatchSize != CastedTransformation.BatchSize)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642146), CastedTransformation.BatchSize, BatchSize);
+				propertyChanges.Add (nameof (ExportDbAction.BatchSize), CastedTransformation.BatchSize, BatchSize);
 			}
 
 			if (ColumnTypeMismatchOption != CastedTransformation.ColumnTypeMismatchOption)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642162), CastedTransformation.ColumnTypeMismatchOption, ColumnTypeMismatchOption);
+				propertyChanges.Add (nameof (ExportDbAction.ColumnTypeMismatchOption), CastedTransformation.ColumnTypeMismatchOption, ColumnTypeMismatchOption);
 			}
 
 			if (BatchFailureOption != CastedTransformation.BatchFailureOption)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642323), CastedTransformation.BatchFailureOption, BatchFailureOption);
+				propertyChanges.Add (nameof (ExportDbAction.BatchFailureOption), CastedTransformation.BatchFailureOption, BatchFailureOption);
 			}
 
 			if (UseCustomSql != CastedTransformation.UseCustomSql)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642346), CastedTransformation.UseCustomSql, UseCustomSql);
+				propertyChanges.Add (nameof (ExportDbAction.UseCustomSql), CastedTransformation.UseCustomSql, UseCustomSql);
 			}
 			if (CustomSql != CastedTransformation.CustomSql)
 			{
-				propertyChanges.Add (ResourceStrings.Lookup (1419642367), CastedTransformation.CustomSql, CustomSql);
+				propertyChanges.Add (nameof (ExportDbAction.CustomSql), CastedTransformation.CustomSql, CustomSql);
 			}
 		}
 
@@ -142,7 +147,7 @@ namespace Morph.Controls.Transformations
 			CastedTransformation.DataConnectorDefinition 	= DataConnectorDefinition;
 			CastedTransformation.TableName 					= TableName;
 			CastedTransformation.ColumnMappingMode			= ColumnMappingMode;
-			if (CastedTransformation.ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			if (CastedTransformation.ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
 			{
 				CastedTransformation.ColumnMappings 		= ctlColumnMappings.GetColumnMappings ();
 			}
@@ -166,12 +171,12 @@ namespace Morph.Controls.Transformations
 
 			// Checks run in on-screen order, and the first failure stops validation. The failing
 			// tab is selected before focus or error feedback is given.
-			if (!ctlTableName.TryInsertParameter ("Target table", SelectExportTab))
+			if (!ctlTableName.Validate ("Target table", SelectExportTab))
 			{
 				return false;
 			}
 
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping && !ctlColumnMappings.Validate (SelectExportTab))
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit && !ctlColumnMappings.Validate (SelectExportTab))
 			{
 				return false;
 			}
@@ -218,7 +223,7 @@ namespace Morph.Controls.Transformations
 		private void SetVisibilityOfErrorMessages ()
 		{
 			WpfUtil.SetVisibility (!string.IsNullOrEmpty (lblMessage.Text), lblMessage);
-			GetContext ().RaiseLayoutChanged ();
+			Container?.Resize ();
 		}
 
 		private void SetVisibilityOfInfoMessages ()
@@ -226,8 +231,8 @@ namespace Morph.Controls.Transformations
 			// The warning is shown only when failed batches are kept and the current dialect
 			// cannot roll them back. With no resolvable connector the property reports true, so
 			// the warning stays hidden.
-			WpfUtil.SetVisibility ((BatchFailureOption == ExportDbBatchFailureOption.KeepFailedBatch) && !IsKeepFailedBatchesModeCanBeRolledBack, lblMessage3);
-			GetContext ().RaiseLayoutChanged ();
+			WpfUtil.SetVisibility ((BatchFailureOption == ExportDbBatchFailureOption.FlagBatches) && !IsKeepFailedBatchesModeCanBeRolledBack, lblMessage3);
+			Container?.Resize ();
 		}
 
 		private bool _areColumnMappingsInitialized;
@@ -235,9 +240,9 @@ namespace Morph.Controls.Transformations
 		private void SetVisibilityOfControls ()
 		{
 			WpfUtil.SetVisibility (UseCustomSql, txtCustomSql, btnEditCustomSql);
-			WpfUtil.SetVisibility (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping, ctlColumnMappings);
+			WpfUtil.SetVisibility (ColumnMappingMode == ExportDbColumnMappingMode.Explicit, ctlColumnMappings);
 
-			GetContext ().RaiseLayoutChanged ();
+			Container?.Resize ();
 		}
 
 		private void ctlDataConnector_SelectionChanged (object sender, EventArgs e)
@@ -254,7 +259,7 @@ namespace Morph.Controls.Transformations
 
 		private void ctlDataConnector_LayoutChanged (object sender, System.EventArgs e)
 		{
-			GetContext ().RaiseLayoutChanged ();
+			Container?.Resize ();
 		}
 
 
@@ -269,7 +274,7 @@ namespace Morph.Controls.Transformations
 			SetVisibilityOfErrorMessages ();
 		}
 
-		private void ctlTableName_ShowTablesException (object sender, ExceptionEventArgs e)
+		private void ctlTableName_ShowTablesException (object sender, global::ExceptionEventArgs e)
 		{
 			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
@@ -281,7 +286,7 @@ namespace Morph.Controls.Transformations
 			SetVisibilityOfErrorMessages ();
 		}
 
-		private void ctlColumnMappings_ShowDbColumnsException (object sender, ExceptionEventArgs e)
+		private void ctlColumnMappings_ShowDbColumnsException (object sender, ExceptionEventArgs2 e)
 		{
 			lblMessage.ShowError (e.GetException (), null, null);
 			SetVisibilityOfErrorMessages ();
@@ -294,7 +299,7 @@ namespace Morph.Controls.Transformations
 
 		private void btnEditCustomSql_Click (object sender, RoutedEventArgs e)
 		{
-			var newText = ParameterizedTextDialog.EditText (CustomSql, GetProject ());
+			var newText = Morph.Parameters.ParameterizedTextDialog.ShowParameterizedTextDialog (CustomSql, null, null, Window.GetWindow (this));
 			if (newText != null)
 			{
 				// A cancelled dialog returns null and an unchanged text is ignored. Only a real
@@ -302,7 +307,7 @@ namespace Morph.Controls.Transformations
 				if (CustomSql != newText)
 				{
 					CustomSql = newText;
-					OnChildChanged (System.EventArgs.Empty);
+					RaisePropertyChanged (System.EventArgs.Empty);
 				}
 			}
 		}
@@ -323,14 +328,14 @@ namespace Morph.Controls.Transformations
 			// custom mapping is chosen. After that, switching modes keeps whatever the user
 			// edited. The connector and table are pushed in first, so the control can look up the
 			// database columns.
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping) 
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit) 
 			{
-				ctlColumnMappings.SetDataConnector (_dataConnector);
-				ctlColumnMappings.SetDbTable (ctlTableName.GetDbTable ());
+				ctlColumnMappings.SetConnectorAsync (_dataConnector, true);
+				ctlColumnMappings.SetTableAsync (ctlTableName.Table, true);
 
 				if (!_areColumnMappingsInitialized)
 				{
-					ctlColumnMappings.ShowProperties (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
+					ctlColumnMappings.LoadMappings (CastedTransformation.ColumnMappings, CastedTransformation.FirstInput);
 					_areColumnMappingsInitialized = true;
 				}
 			}
@@ -356,19 +361,19 @@ namespace Morph.Controls.Transformations
 			// A failure here leaves _dataConnector null and puts the error text in lblMessage. The
 			// table editor and mappings control then receive null.
 			_dataConnector		= GetDataConnector ();
-			ctlTableName.SetDataConnector (_dataConnector, null);
+			_ = ctlTableName.InitializeAsync (_dataConnector, null);
 			
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
 			{
-				ctlColumnMappings.SetDataConnector (_dataConnector);
+				ctlColumnMappings.SetConnectorAsync (_dataConnector, true);
 			}
 		}
 
 		private void SetDbTable()
 		{
-			if (ColumnMappingMode == ExportDbColumnMappingMode.CustomMapping)
+			if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
 			{
-				ctlColumnMappings.SetDbTable (ctlTableName.GetDbTable ());
+				ctlColumnMappings.SetTableAsync (ctlTableName.Table, true);
 			}
 		}
 
@@ -436,7 +441,7 @@ namespace Morph.Controls.Transformations
 					return true;
 				}
 
-				return DatabaseExportDriver.IsKeepFailedBatchesModeCanBeRolledBack (sqlDialect);
+				return DatabaseExportDriver.IsFlagFailedBatchesModeCanBeRolledBack (sqlDialect);
 			}
 		}
 
@@ -449,7 +454,7 @@ namespace Morph.Controls.Transformations
 
 			set 
 			{ 
-				ctlTableName.SetTypifiedText (value);
+				_ = ctlTableName.SetTypifiedTextAsync (value);
 			}
 		}
 
