@@ -158,9 +158,10 @@ namespace Morph.Actions
             }
             set
             {
-                // ReadEveryDataAsString is passed as a second argument to Initialize along with
-                // the current value.
-                this.cboNumericValuesTreatmentOption.Initialize<NumericValuesTreatmentOption>(value, new NumericValuesTreatmentOption[] { NumericValuesTreatmentOption.ReadEveryDataAsString });
+                // The option that reads every value as a string (ReadEveryDataAsString: the built
+                // AlwaysString, "Always string") is passed as a second argument to Initialize along
+                // with the current value.
+                this.cboNumericValuesTreatmentOption.Initialize<NumericValuesTreatmentOption>(value, new NumericValuesTreatmentOption[] { NumericValuesTreatmentOption.AlwaysString });
             }
         }
         #endregion

@@ -1,5 +1,5 @@
 using Morph.CSContracts;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Text;
 using System;
@@ -11,37 +11,38 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.ComponentModel;
 using System.Threading;
+using Morph.Actions;
+using Morph.AdvancedOptions;
+using Morph.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
-    internal partial class ImportFixedWidthTextTransformationControl : ActionEditorBase
+    internal partial class ImportFixedWidthTextActionControl : ActionEditorBase
     {
         private FixedWidthTextImportDriver _driver;
-        private FixedWidthPreviewPanel _ctlExtender = new FixedWidthPreviewPanel();
-        private ImportFixedWidthTextPanel _ctlOptions = new ImportFixedWidthTextPanel();
+        private ImportFixedWidthTextExtenderControl _ctlExtender = new ImportFixedWidthTextExtenderControl();
+        private ImportFixedWidthTextOptionsControl _ctlOptions = new ImportFixedWidthTextOptionsControl();
         private string _prevFullPath = string.Empty;
         private string _saveRemainingSymoblsColumnName = string.Empty;
 
-        public ImportFixedWidthTextTransformationControl()
+        public ImportFixedWidthTextActionControl()
         {
             InitializeComponent();
         }
 
-        public ImportFixedWidthTextTransformation CastedTransformation
+        public ImportFixedWidthTextAction CastedTransformation
         {
             get
             {
-                // The cast goes through object because GetAction's declared type does not convert
-                // directly to this transformation type.
-                return (ImportFixedWidthTextTransformation)(object)GetAction();
+                return (ImportFixedWidthTextAction)this.Action;
             }
         }
 
         public override void ShowPropertiesOverride()
         {
-            _ctlOptions.Init(GetAction());
-            _ctlOptions.LoadSettings();
+            _ctlOptions.Action = this.Action;
+            _ctlOptions.ShowProperties();
 
             // The settings are cloned, so edits in the panel do not touch the transformation until
             // Apply runs.
@@ -84,33 +85,35 @@ namespace Morph.Controls.Transformations
         {
             if (!this.InputFileDefinition.Equals(CastedTransformation.InputFileDefinition))
             {
-                propertyChanges.Add("InputFileDefinition", CastedTransformation.InputFileDefinition, this.InputFileDefinition);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.InputFileDefinition), CastedTransformation.InputFileDefinition, this.InputFileDefinition);
             }
             if (!this.Encoding.Equals(CastedTransformation.Encoding))
             {
-                propertyChanges.Add("Encoding", CastedTransformation.Encoding, this.Encoding);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.Encoding), CastedTransformation.Encoding, this.Encoding);
             }
             if (this.FirstLineContainsHeaders != CastedTransformation.FirstLineContainsHeaders)
             {
-                propertyChanges.Add("FirstLineContainsHeaders", CastedTransformation.FirstLineContainsHeaders, this.FirstLineContainsHeaders);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.FirstLineContainsHeaders), CastedTransformation.FirstLineContainsHeaders, this.FirstLineContainsHeaders);
             }
             // Columns are compared element by element with FixedWidthColumnComparer, so equal
             // copies count as unchanged.
             if (!this.Columns.SequenceEqual(CastedTransformation.Columns, new FixedWidthColumnComparer()))
             {
-                // Column changes are reported under the key "Fields", not "Columns".
-                propertyChanges.Add("Fields", CastedTransformation.Columns, this.Columns);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.Columns), CastedTransformation.Columns, this.Columns);
             }
             if (this.PutRemainingSymbolsIntoColumn != CastedTransformation.PutRemainingSymbolsIntoColumn)
             {
-                propertyChanges.Add("PutRemainingSymbolsIntoColumn", CastedTransformation.PutRemainingSymbolsIntoColumn, this.PutRemainingSymbolsIntoColumn);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.PutRemainingSymbolsIntoColumn), CastedTransformation.PutRemainingSymbolsIntoColumn, this.PutRemainingSymbolsIntoColumn);
             }
             if (this.RemainingSymbolsColumnName != CastedTransformation.RemainingSymbolsColumnName)
             {
-                propertyChanges.Add("RemainingSymbolsColumnName", CastedTransformation.RemainingSymbolsColumnName, this.RemainingSymbolsColumnName);
+                propertyChanges.Add(nameof(ImportFixedWidthTextAction.RemainingSymbolsColumnName), CastedTransformation.RemainingSymbolsColumnName, this.RemainingSymbolsColumnName);
             }
+        }
 
-            _ctlOptions.ReportChanges(propertyChanges);
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
+        {
+            _ctlOptions.GetPropertyChanges(propertyChanges);
         }
 
         public override void Apply()
@@ -122,7 +125,7 @@ namespace Morph.Controls.Transformations
             CastedTransformation.PutRemainingSymbolsIntoColumn = PutRemainingSymbolsIntoColumn;
             CastedTransformation.RemainingSymbolsColumnName = RemainingSymbolsColumnName;
 
-            _ctlOptions.SaveSettings();
+            _ctlOptions.Apply();
         }
 
         public override bool Validate()
@@ -143,7 +146,7 @@ namespace Morph.Controls.Transformations
             // the text box so that focus can be moved to it.
             if (PutRemainingSymbolsIntoColumn)
             {
-                if (!ValidationHelper.ValidateStringIsFilled(txtRemainingSymbolsColumnName, "ASpecifiedRemainingSymbolsColumnNameMustBeProvided", false, null))
+                if (!DesktopValidationUtil.ValidateRequiredTextBox(txtRemainingSymbolsColumnName, "ASpecifiedRemainingSymbolsColumnNameMustBeProvided", false, null))
                 {
                     return false;
                 }
@@ -170,13 +173,13 @@ namespace Morph.Controls.Transformations
             {
                 // Expanding places the preview panel in the extender area and builds a fresh
                 // driver before loading data.
-                GetContext().GetExtenderPanel().SetContent(_ctlExtender);
+                this.Container.GetSideBar().SetCurrentContent(_ctlExtender);
                 InitializeDriver();
                 ShowPreview();
             }
             else
             {
-                _ctlExtender.AddColumn();
+                _ctlExtender.Clear();
             }
         }
 
@@ -209,7 +212,7 @@ namespace Morph.Controls.Transformations
             TextEncodingType foundEncoding;
             // Detection reads the first file of the definition. The selected encoding changes only
             // when detection succeeds, so a failed guess keeps the current choice.
-            bool foundFromFile = Morph.DataDrivers.DataDriversUtil.TryGetEncoding(this.InputFileDefinition.SafeGetFirstFile(GetProject()), out foundEncoding);
+            bool foundFromFile = Morph.DataDrivers.Util.DataDriversUtil.TryGetEncoding(this.ctlInputFile.GetSafeFirstFile(), out foundEncoding);
             if (foundFromFile)
             {
                 ctlEncoding.SetSelectedEncodingType(foundEncoding);
@@ -266,7 +269,7 @@ namespace Morph.Controls.Transformations
                 this.ctlColumns.SetColumns(value);
                 // The preview panel receives the collection read back from the columns editor
                 // after it was set.
-                this._ctlExtender.SetColumns(Columns);
+                this._ctlExtender.Columns = Columns;
             }
         }
 
@@ -299,11 +302,11 @@ namespace Morph.Controls.Transformations
         private void columns_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             ctlColumns.UpdateEmptyState();
-            // Adding or removing columns changes the parameter layout, so the context parameters
-            // are reset before the preview is rebuilt.
-            GetContext().ResetParameters();
+            // Adding or removing columns changes the parameter layout, so the container fits its
+            // height to the editor again before the preview is rebuilt.
+            this.Container.Resize();
             ShowColumnsAndPreview();
-            OnChildChanged(EventArgs.Empty);
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         private void columns_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -314,12 +317,12 @@ namespace Morph.Controls.Transformations
             {
                 ShowColumnsAndPreview();
             }
-            OnChildChanged(EventArgs.Empty);
+            RaisePropertyChanged(EventArgs.Empty);
         }
 
         private void ctlInputFile_PropertyChanged(object sender, EventArgs e)
         {
-            string newFullPath = this.InputFileDefinition.SafeGetFirstFile(GetProject());
+            string newFullPath = this.ctlInputFile.GetSafeFirstFile();
             // The comparison ignores case. Encoding detection and the preview rerun only when the
             // first file path really changes, so a manual encoding choice survives edits that keep
             // the same file.
@@ -335,7 +338,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, EventArgs e)
         {
-            GetContext().ResetParameters();
+            this.Container.Resize();
         }
 
         private void ctlEncoding_PropertyChanged(object sender, EventArgs e)
@@ -359,7 +362,7 @@ namespace Morph.Controls.Transformations
         private void ctlColumns_ColumnRemoving(object sender, ObjectEventArgs<FixedWidthColumn> e)
         {
             // The split position is adjusted only while the preview panel is shown.
-            if (GetContext().GetExtenderPanel().GetContent() == null)
+            if (this.Container.GetSideBar().GetCurrentContent() == null)
             {
                 return;
             }
@@ -368,13 +371,13 @@ namespace Morph.Controls.Transformations
             // removing the column at index 1 moves the split to 2. Removing index 3 clears the
             // split to -1, and removing index 5 leaves it unchanged.
             int removingIndex = Columns.IndexOf(e.Object);
-            if (removingIndex == _ctlExtender.GetSplitPosition())
+            if (removingIndex == _ctlExtender.SelectedColumn)
             {
-                _ctlExtender.SetSplitPosition(-1);
+                _ctlExtender.SelectedColumn = -1;
             }
-            else if (removingIndex < _ctlExtender.GetSplitPosition())
+            else if (removingIndex < _ctlExtender.SelectedColumn)
             {
-                _ctlExtender.SetSplitPosition(_ctlExtender.GetSplitPosition() - 1);
+                _ctlExtender.SelectedColumn = _ctlExtender.SelectedColumn - 1;
             }
         }
 
@@ -393,9 +396,9 @@ namespace Morph.Controls.Transformations
             }
 
             ShowColumnsAndPreview();
-            // Switching the leftover column on or off changes the output layout, so the parameters
-            // are reset after the preview.
-            GetContext().ResetParameters();
+            // Switching the leftover column on or off changes the output layout (the name box shows
+            // or hides), so the container fits its height to the editor again after the preview.
+            this.Container.Resize();
         }
 
         private void txtRemainingSymbolsColumnName_LostFocus(object sender, RoutedEventArgs e)
@@ -428,16 +431,16 @@ namespace Morph.Controls.Transformations
 
         private void btnOptions_Click(object sender, RoutedEventArgs e)
         {
-            if (BaseTransformationOptionsControl.ShowContentDialog(_ctlOptions, null))
+            if (AdvancedOptionsDialog.ShowDialog(_ctlOptions, string.Empty, Window.GetWindow(this)))
             {
-                PropertyChangeList propertyChanges = new PropertyChangeList();
-                _ctlOptions.ReportChanges(propertyChanges);
-                if (propertyChanges.HasChanges())
+                NamedItemCollection propertyChanges = new NamedItemCollection();
+                _ctlOptions.GetPropertyChanges(propertyChanges);
+                if (propertyChanges.HasItems())
                 {
                     // The columns and preview are rebuilt only when the options dialog was
                     // confirmed and actually produced changes.
                     ShowColumnsAndPreview();
-                    OnChildChanged(EventArgs.Empty);
+                    RaisePropertyChanged(EventArgs.Empty);
                 }
             }
         }
@@ -499,7 +502,7 @@ namespace Morph.Controls.Transformations
             {
                 // Both preview loads run inside the try, so a failure in either is shown as an
                 // error and not raised.
-                _ctlExtender.LoadDataset(_driver.LoadPreview(), _driver.LoadPreviewDataset());
+                _ctlExtender.ShowPreview(_driver.LoadPreview(), _driver.LoadPreviewDataset());
             }
             catch (Exception ex)
             {
@@ -516,10 +519,10 @@ namespace Morph.Controls.Transformations
                 // a driver built for stale settings.
                 _driver = null;
 
-                string firstFullPath = InputFileDefinition.SafeGetFirstFile(GetProject());
+                string firstFullPath = this.ctlInputFile.GetSafeFirstFile();
                 if (string.IsNullOrEmpty(firstFullPath))
                 {
-                    if (InputFileDefinition.HasFiles(GetProject()))
+                    if (InputFileDefinition.HasFiles(GetProject(), GetProject().Parameters))
                     {
                         _ctlExtender.ShowError("InvalidFile");
                     }
@@ -532,13 +535,13 @@ namespace Morph.Controls.Transformations
 
                 // A missing skip-lines count is raised as an exception. The catch below turns it
                 // into an error shown in the preview panel, and the driver stays null.
-                int? skipFirstLinesNumber = _ctlOptions.GetSkipLines().GetIntValue(GetProject().Parameters);
+                int? skipFirstLinesNumber = _ctlOptions.SkipLines.GetIntValue(GetProject().Parameters);
                 if (skipFirstLinesNumber == null)
                 {
                     throw new Exception("AValidNumberOfSkippingFirstLinesIsReq");
                 }
 
-                int? previewPercent = _ctlOptions.GetMaxLines().GetIntValue(GetProject().Parameters);
+                int? previewPercent = _ctlOptions.MaxLines.GetIntValue(GetProject().Parameters);
                 // Out-of-range preview percentages fall back to the full file. For example, null,
                 // 0 or 150 becomes 100, while 40 stays 40.
                 if (previewPercent == null || previewPercent == 0 || previewPercent > 100)
@@ -548,9 +551,11 @@ namespace Morph.Controls.Transformations
 
                 FixedWidthTextImportDriverOptions driverOptions = new FixedWidthTextImportDriverOptions(
                     this.Encoding.ToEncoding(false),
-                    _ctlOptions.GetDecimalSeparator(),
+                    _ctlOptions.DecimalSeparator,
+                    _ctlOptions.ThousandSeparator,
                     skipFirstLinesNumber.Value,
                     previewPercent,
+                    _ctlOptions.NumericValuesTreatmentOption,
                     this.FirstLineContainsHeaders,
                     this.Columns,
                     this.PutRemainingSymbolsIntoColumn,
