@@ -1,4 +1,4 @@
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.DataDrivers.Text;
 using System;
 using System.Linq;
@@ -6,40 +6,43 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Collections.Specialized;
+using System.Threading;
 using Morph.CSContracts.Util;
 using Morph.CSContracts;
+using Morph.Actions;
+using Morph.Util;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
 	/// <summary>Represents a controls capable of showing the properties of a split Fixed Width transformation.</summary>
-	internal partial class SplitFixedWidthTextTransformationControl: ActionEditorBase
+	internal partial class SplitFixedWidthTextActionControl: ActionEditorBase
 	{
-		private FixedWidthSplitPreview _ctlExtender;
+		private ImportFixedWidthTextExtenderControl _ctlExtender;
 
 		/// <summary>Creates an instance of the control.</summary>
-		public SplitFixedWidthTextTransformationControl()
+		public SplitFixedWidthTextActionControl()
 		{
 			InitializeComponent();
-			_ctlExtender = new FixedWidthSplitPreview();
+			_ctlExtender = new ImportFixedWidthTextExtenderControl();
 		}
 
 		#region Abstract method and properties implementation
 
 		/// <summary>Gets the transformation cast to its type.</summary>
-		public SplitFixedWidthTextTransformation CastedTransformation => (SplitFixedWidthTextTransformation)GetAction();
+		public SplitFixedWidthTextAction CastedTransformation => (SplitFixedWidthTextAction)Action;
 
 		/// <summary>Shows the transformation properties.</summary>
 		public override void ShowPropertiesOverride()
 		{
 			// The pre-validation notice is visible only while the first input is not yet
 			// calculated, the same state in which ShowPreview declines to build a preview.
-			WpfUtil.SetVisibility(!GetAction().IsFirstInputCalculated, lblPrevalidation);
+			WpfUtil.SetVisibility(!Action.IsFirstInputCalculated, lblPrevalidation);
 			// Detach the handler while the combo is filled from the transformation, so the
 			// programmatic selection does not trigger a preview; it is reattached once the saved
 			// value is in place.
 			cboColumnName.SelectionChanged -= cboColumnName_SelectionChanged;
-			cboColumnName.Initialize(GetInputValues(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
+			cboColumnName.Initialize(GetKnownColumns(CastedTransformation.ColumnName), CastedTransformation.ColumnName);
 			cboColumnName.SelectionChanged += cboColumnName_SelectionChanged;
 
 			cboDecimalSeparator.SelectionChanged -= cboDecimalSeparator_SelectionChanged;
@@ -64,14 +67,14 @@ namespace Morph.Controls.Transformations
 		/// <param name="propertyChanges">A set of property changes whichthe method is supposed to make additions to.</param>
 		public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
 		{
-			if (ColumnName != CastedTransformation.ColumnName) propertyChanges.AddChange("ColumnName", CastedTransformation.ColumnName, ColumnName);
-			if (DecimalSeparator != CastedTransformation.DecimalSeparator) propertyChanges.AddChange("DecimalSeparator", CastedTransformation.DecimalSeparator, DecimalSeparator);
-			if (KeepOriginalColumn != CastedTransformation.KeepOriginalColumn) propertyChanges.AddChange("KeepOriginalColumn", CastedTransformation.KeepOriginalColumn, KeepOriginalColumn);
+			if (ColumnName != CastedTransformation.ColumnName) propertyChanges.Add(nameof(SplitFixedWidthTextAction.ColumnName), CastedTransformation.ColumnName, ColumnName);
+			if (DecimalSeparator != CastedTransformation.DecimalSeparator) propertyChanges.Add(nameof(SplitFixedWidthTextAction.DecimalSeparator), CastedTransformation.DecimalSeparator, DecimalSeparator);
+			if (KeepOriginalColumn != CastedTransformation.KeepOriginalColumn) propertyChanges.Add(nameof(SplitFixedWidthTextAction.KeepOriginalColumn), CastedTransformation.KeepOriginalColumn, KeepOriginalColumn);
 			// The comparison is element by element and depends on order, so reordering the same
 			// columns counts as a change.
-			if (Columns.SequenceEqual(CastedTransformation.Columns, new FixedWidthColumnComparer()) == false) propertyChanges.AddChange("Columns", CastedTransformation.Columns, Columns);
-			if (PutRemainingSymbolsIntoColumn != CastedTransformation.PutRemainingSymbolsIntoColumn) propertyChanges.AddChange("PutRemainingSymbolsIntoColumn", CastedTransformation.PutRemainingSymbolsIntoColumn, PutRemainingSymbolsIntoColumn);
-			if (RemainingSymbolsColumnName != CastedTransformation.RemainingSymbolsColumnName) propertyChanges.AddChange("RemainingSymbolsColumnName", CastedTransformation.RemainingSymbolsColumnName, RemainingSymbolsColumnName);
+			if (Columns.SequenceEqual(CastedTransformation.Columns, new FixedWidthColumnComparer()) == false) propertyChanges.Add(nameof(SplitFixedWidthTextAction.Columns), CastedTransformation.Columns, Columns);
+			if (PutRemainingSymbolsIntoColumn != CastedTransformation.PutRemainingSymbolsIntoColumn) propertyChanges.Add(nameof(SplitFixedWidthTextAction.PutRemainingSymbolsIntoColumn), CastedTransformation.PutRemainingSymbolsIntoColumn, PutRemainingSymbolsIntoColumn);
+			if (RemainingSymbolsColumnName != CastedTransformation.RemainingSymbolsColumnName) propertyChanges.Add(nameof(SplitFixedWidthTextAction.RemainingSymbolsColumnName), CastedTransformation.RemainingSymbolsColumnName, RemainingSymbolsColumnName);
 		}
 
 		/// <summary>Changes format depending on the changes in the UI.</summary>
@@ -97,7 +100,7 @@ namespace Morph.Controls.Transformations
 				MessageService.ShowError("At least one column has to be defined to check against", null);
 				return false;
 			}
-			if (PutRemainingSymbolsIntoColumn == true && ValidationHelper.ValidateEmptyTextBox(txtRemainingSymbolsColumnName, "Name of the column for the symbols remaining on the line after the last column", false, null) == false) return false;
+			if (PutRemainingSymbolsIntoColumn == true && DesktopValidationUtil.ValidateRequiredTextBox(txtRemainingSymbolsColumnName, "Name of the column for the symbols remaining on the line after the last column", false, null) == false) return false;
 			return true;
 		}
 		#endregion
@@ -115,12 +118,12 @@ namespace Morph.Controls.Transformations
 			{
 				// The preview is placed in the host before it is filled, so the first rendering
 				// lands in the visible panel.
-				GetContext().GetExtenderHost().SetContent(_ctlExtender);
+				Container.GetSideBar().SetCurrentContent(_ctlExtender);
 				ShowPreview();
 			}
 			else
 			{
-				_ctlExtender.AddColumn();
+				_ctlExtender.Clear();
 			}
 		}
 
@@ -141,9 +144,9 @@ namespace Morph.Controls.Transformations
 			// The list's empty state is refreshed before the change markers and preview, so an add
 			// or remove updates all three together.
 			ctlColumns.UpdateEmptyState();
-			GetContext().ShowPropertyChangesMarkers();
+			RaisePropertyChanged(EventArgs.Empty);
 			ShowPreview();
-			OnChildChanged(EventArgs.Empty);
+			RaisePropertyChanged(EventArgs.Empty);
 		}
 
 		private void columns_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -151,7 +154,7 @@ namespace Morph.Controls.Transformations
 			// EditAction changes only switch a row into edit mode, so they skip the preview
 			// rebuild. The parent is still told that a child changed.
 			if (e.PropertyName != "EditAction") ShowPreview();
-			OnChildChanged(EventArgs.Empty);
+			RaisePropertyChanged(EventArgs.Empty);
 		}
 		#endregion
 
@@ -174,7 +177,7 @@ namespace Morph.Controls.Transformations
 			get => ctlColumns.GetColumns();
 			// The same collection goes to both the list editor and the preview, so the two show
 			// the same definitions.
-			set { ctlColumns.SetColumns(value); _ctlExtender.SetColumns(value); }
+			set { ctlColumns.SetColumns(value); _ctlExtender.Columns = value; }
 		}
 
 		private bool PutRemainingSymbolsIntoColumn
@@ -206,7 +209,7 @@ namespace Morph.Controls.Transformations
 		{
 			// With no content in the extender host, the preview is not on screen and its split
 			// position is left untouched.
-			if (GetContext().GetExtenderHost().GetContent() == null)
+			if (Container.GetSideBar().GetCurrentContent() == null)
 			{
 				return;
 			}
@@ -215,13 +218,13 @@ namespace Morph.Controls.Transformations
 			// matches the split position. With the split at 3: deleting column 1 moves it to 2,
 			// deleting column 3 clears it to -1, and deleting column 5 leaves it at 3.
 			int indexOfDeletedColumn = Columns.IndexOf(e.Object);
-			if (indexOfDeletedColumn == _ctlExtender.GetSplitPosition())
+			if (indexOfDeletedColumn == _ctlExtender.SelectedColumn)
 			{
-				_ctlExtender.SetSplitPosition(-1);
+				_ctlExtender.SelectedColumn = -1;
 			}
-			else if (indexOfDeletedColumn < _ctlExtender.GetSplitPosition())
+			else if (indexOfDeletedColumn < _ctlExtender.SelectedColumn)
 			{
-				_ctlExtender.SetSplitPosition(_ctlExtender.GetSplitPosition() - 1);
+				_ctlExtender.SelectedColumn = _ctlExtender.SelectedColumn - 1;
 			}
 		}
 
@@ -257,7 +260,7 @@ namespace Morph.Controls.Transformations
 		private void SetAvailabilityOfControls()
 		{
 			WpfUtil.SetVisibility(PutRemainingSymbolsIntoColumn, txtRemainingSymbolsColumnName, tbRemainingSymbolsColumnName);
-			GetContext().ShowPropertyChangesMarkers();
+			RaisePropertyChanged(EventArgs.Empty);
 		}
 
 		private void ShowPreview()
@@ -272,7 +275,7 @@ namespace Morph.Controls.Transformations
 					return;
 				}
 
-				if (GetAction().IsFirstInputCalculated == false)
+				if (Action.IsFirstInputCalculated == false)
 				{
 					_ctlExtender.ShowError("The transformation is not pre-validated.");
 					return;
@@ -280,8 +283,8 @@ namespace Morph.Controls.Transformations
 
 				// Failures from the column lookup or the driver fall through to the catch below
 				// and appear as a preview message instead of escaping to the caller.
-				FixedWidthTextSplitDriver driver = new FixedWidthTextSplitDriver(ColumnName, CastedTransformation.Table.Columns.GetByKey(ColumnName).Format, DecimalSeparator, KeepOriginalColumn, Columns, PutRemainingSymbolsIntoColumn, RemainingSymbolsColumnName, CastedTransformation.FirstInput.Dataset);
-				_ctlExtender.LoadDataset(driver.LoadPreview(), driver.LoadPreviewDataset());
+				FixedWidthTextSplitDriver driver = new FixedWidthTextSplitDriver(new FixedWidthTextSplitDriverOptions(ColumnName, ContractsUtil.GetInputColumnFormat(CastedTransformation, ColumnName), DecimalSeparator, CastedTransformation.ThousandSeparator, CastedTransformation.NumericValuesTreatmentOption, KeepOriginalColumn, Columns, PutRemainingSymbolsIntoColumn, RemainingSymbolsColumnName), CastedTransformation.FirstInput.Dataset, CancellationToken.None);
+				_ctlExtender.ShowPreview(driver.LoadPreview(), driver.LoadPreviewDataset());
 			}
 			catch (Exception ex)
 			{
