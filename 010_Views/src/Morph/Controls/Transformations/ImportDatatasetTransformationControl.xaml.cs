@@ -1,30 +1,41 @@
+using System.Threading;
+using System.Windows;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.DataConnectors;
+using Morph.DataDrivers.MorphServer;
+using Morph.FileBrowser;
 using Views;
 
 namespace Morph.Controls.Transformations
 {
     /// <summary>
-    /// Interaction logic for ImportDatasetTransformationControl.xaml
+    /// Interaction logic for ImportDatasetTransformationControl.xaml: the editor of the built ImportDatasetAction
     /// </summary>
-    internal partial class ImportDatasetTransformationControl : ActionEditorBase
+    internal partial class ImportDatasetActionControl : ActionEditorBase
     {
         /// <summary>
         /// Stays null until a connection succeeds; the adornment callback checks for null and
         /// returns an empty path when no browser is available.
         /// </summary>
-        private FileBrowser3 _fileBrowser = null;
-        private readonly ConnectionHelper _connectionHelper = new ConnectionHelper();
+        private ServerFileBrowser _fileBrowser = null;
+        /// <summary>
+        /// The server connection of the selected connector, from the shared provider
+        /// (ServerConnections); null while none is open.
+        /// </summary>
+        private IServerConnection _connection;
 
-        public ImportDatasetTransformationControl()
+        public ImportDatasetActionControl()
         {
             this.InitializeComponent();
 
             this.ctlServerFilePath.SelectParameterLabel();
-            this.ctlServerFilePath.SetAdornment(AppServices.GetImageSource("ellipse"), "Click for ellipse", this.ShowFileBrowserDialog);
+            this.ctlServerFilePath.SetAdornment(Global.GetImageSource("ellipse"), "Click for ellipse", this.ShowFileBrowserDialog);
         }
 
-        public Morph.CSContracts.Transformations.ImportDatasetTransformation CastedTransformation
+        public ImportDatasetAction CastedTransformation
         {
-            get { return (Morph.CSContracts.Transformations.ImportDatasetTransformation)this.GetAction(); }
+            get { return (ImportDatasetAction)this.Action; }
         }
         
         public override void ShowPropertiesOverride()
@@ -35,8 +46,8 @@ namespace Morph.Controls.Transformations
             var anonDataDrivenDataConnector = this.CastedTransformation.DataConnectorDefinition.Clone() as Morph.CSContracts.DataConnectors.DataConnectorDefinition;
             // Passing false here sets the reset behaviour; the connector that comes out is the one
             // handed to the selector.
-            ArgumentGuard.ResetDataConnectorToFirstConnectorInList<Morph.CSContracts.DataConnectors.MorphServerDataConnector>(anonDataDrivenDataConnector, false);
-            this.ctlDataConnector.LoadFromConfigFile("Administration", this.GetProject(), anonDataDrivenDataConnector);
+            ConnectorSelection.AutoSelectConnector<Morph.CSContracts.DataConnectors.MorphServerDataConnector>(anonDataDrivenDataConnector, false);
+            this.ctlDataConnector.Initialize("Administration", this.GetProject(), anonDataDrivenDataConnector);
             this.ServerFilePath = this.CastedTransformation.ServerFilePath.Clone();
             // Mode is set last so the tab switch shows the stored mode after the other values are
             // loaded; the visibility update follows it.
@@ -50,11 +61,11 @@ namespace Morph.Controls.Transformations
             var switchExpr0 = this.Mode;
             switch (switchExpr0)
             {
-                case global::Morph.CSContracts.DatasetImportExportMode.File:
+                case global::Morph.CSContracts.DatasetImportExportMode.Local:
                     this.ctlInputFile.Focus();
                     break;
                 default:
-                    this.ctlDataConnector.SetFocus();
+                    this.ctlDataConnector.Focus();
                     break;
             }
         }
@@ -67,28 +78,28 @@ namespace Morph.Controls.Transformations
         {
             if ((this.Mode != this.CastedTransformation.Mode))
             {
-                propertyChanges.AddWhenChanging("Mode", this.CastedTransformation.Mode, this.Mode);
+                propertyChanges.Add(nameof(this.CastedTransformation.Mode), this.CastedTransformation.Mode, this.Mode);
             }
             
             var switchExpr0 = this.Mode;
             switch (switchExpr0)
             {
-                case global::Morph.CSContracts.DatasetImportExportMode.File:
+                case global::Morph.CSContracts.DatasetImportExportMode.Local:
                     if ((this.InputFileDefinition.Equals(this.CastedTransformation.InputFileDefinition) == false))
                     {
-                        propertyChanges.AddWhenChanging("Input File", this.CastedTransformation.InputFileDefinition, this.InputFileDefinition);
+                        propertyChanges.Add(nameof(this.CastedTransformation.InputFileDefinition), this.CastedTransformation.InputFileDefinition, this.InputFileDefinition);
                     }
                     
                     break;
                 default:
                     if ((this.DataConnectorDefinition.Equals(this.CastedTransformation.DataConnectorDefinition) == false))
                     {
-                        propertyChanges.AddWhenChanging("Dataconnector", this.CastedTransformation.DataConnectorDefinition, this.DataConnectorDefinition);
+                        propertyChanges.Add(nameof(this.CastedTransformation.DataConnectorDefinition), this.CastedTransformation.DataConnectorDefinition, this.DataConnectorDefinition);
                     }
                     
                     if ((this.ServerFilePath.Equals(this.CastedTransformation.ServerFilePath) == false))
                     {
-                        propertyChanges.AddWhenChanging("Server File Path", this.CastedTransformation.ServerFilePath, this.ServerFilePath);
+                        propertyChanges.Add(nameof(this.CastedTransformation.ServerFilePath), this.CastedTransformation.ServerFilePath, this.ServerFilePath);
                     }
                     
                     break;
@@ -105,7 +116,7 @@ namespace Morph.Controls.Transformations
             var switchExpr0 = this.Mode;
             switch (switchExpr0)
             {
-                case global::Morph.CSContracts.DatasetImportExportMode.File:
+                case global::Morph.CSContracts.DatasetImportExportMode.Local:
                     this.CastedTransformation.InputFileDefinition = this.InputFileDefinition;
                     break;
                 default:
@@ -124,7 +135,7 @@ namespace Morph.Controls.Transformations
             var switchExpr0 = this.Mode;
             switch (switchExpr0)
             {
-                case global::Morph.CSContracts.DatasetImportExportMode.File:
+                case global::Morph.CSContracts.DatasetImportExportMode.Local:
                     if ((this.ctlInputFile.ValidateSource() == false))
                     {
                         return false;
@@ -132,7 +143,7 @@ namespace Morph.Controls.Transformations
                     
                     break;
                 default:
-                    if ((this.ctlDataConnector.Validate(null) == false))
+                    if ((this.ctlDataConnector.ValidateRequired(null) == false))
                     {
                         return false;
                     }
@@ -156,7 +167,7 @@ namespace Morph.Controls.Transformations
             var switchExpr0 = this.Mode;
             switch (switchExpr0)
             {
-                case global::Morph.CSContracts.DatasetImportExportMode.File:
+                case global::Morph.CSContracts.DatasetImportExportMode.Local:
                     if ((this.ctlInputFile.IsRelativePathValid() == false))
                     {
                         return false;
@@ -181,9 +192,9 @@ namespace Morph.Controls.Transformations
 
         private void SetVisibilityOfControls()
         {
-            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.Mode == Morph.CSContracts.DatasetImportExportMode.File), new System.Windows.UIElement[] {
+            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.Mode == Morph.CSContracts.DatasetImportExportMode.Local), new System.Windows.UIElement[] {
                     this.ctlInputFile});
-            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.Mode == Morph.CSContracts.DatasetImportExportMode.DataConnector), new System.Windows.UIElement[] {
+            Morph.CSContracts.Util.WpfUtil.SetVisibility((this.Mode == Morph.CSContracts.DatasetImportExportMode.Server), new System.Windows.UIElement[] {
                     this.ctlDataConnector,
                     this.tbServerFilePath,
                     this.ctlServerFilePath});
@@ -192,7 +203,7 @@ namespace Morph.Controls.Transformations
             Morph.CSContracts.Util.WpfUtil.SetVisibility((string.IsNullOrEmpty(this.lblConnectorMessage.Text) == false), new System.Windows.UIElement[] {
                     this.lblConnectorMessage});
             // Visibility changes alter the panel's height, so the containing form is redrawn.
-            this.GetContext().RedrawContainingForm();
+            this.Container?.Resize();
         }
 
         private string ShowFileBrowserDialog(string path)
@@ -201,7 +212,7 @@ namespace Morph.Controls.Transformations
             {
                 // The dialog runs only against the browser built in Connect for the current
                 // session.
-                return FileBrowserDialog.ShowFileBrowser(this._fileBrowser, path, null, null, null, false, true, false, System.String.Empty, null);
+                return FileBrowserDialog.ShowDialog(this._fileBrowser, path, null, null, null, false, true, false, System.String.Empty, null);
             }
             
             return System.String.Empty;
@@ -212,7 +223,7 @@ namespace Morph.Controls.Transformations
             this.SetVisibilityOfControls();
             // Connects only on entering connector mode while disconnected and with no message
             // shown, so an earlier load or connect error is not retried on every tab switch.
-            if ((this.Mode == Morph.CSContracts.DatasetImportExportMode.DataConnector && this._connectionHelper.IsConnected() == false && string.IsNullOrEmpty(this.lblConnectorMessage.Text)))
+            if ((this.Mode == Morph.CSContracts.DatasetImportExportMode.Server && this._connection == null && string.IsNullOrEmpty(this.lblConnectorMessage.Text)))
             {
                 await this.Connect();
             }
@@ -220,7 +231,7 @@ namespace Morph.Controls.Transformations
 
         private void ctlInputFile_LayoutChanged(object sender, System.EventArgs e)
         {
-            this.GetContext().RedrawContainingForm();
+            this.Container?.Resize();
         }
 
         /// <summary>
@@ -232,17 +243,17 @@ namespace Morph.Controls.Transformations
             await this.Connect();
         }
 
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e)
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e)
         {
             // The load error stays in the message panel, which also stops the automatic connect on
             // a mode switch.
-            this.lblConnectorMessage.Text = ("Error loading data: " + e.Value);
+            this.lblConnectorMessage.Text = ("Error loading data: " + e.GetException()?.Message);
             this.SetVisibilityOfControls();
         }
 
         private void ctlDataConnector_LayoutChanged(object sender, System.EventArgs e)
         {
-            this.GetContext().RedrawContainingForm();
+            this.Container?.Resize();
         }
 
         /// <summary>
@@ -251,11 +262,11 @@ namespace Morph.Controls.Transformations
         /// </summary>
         private Morph.CSContracts.DatasetImportExportMode Mode
         {
-            get { return (Morph.CSContracts.DatasetImportExportMode)this.tsMode.GetSelectedIndex(); }
-            set { this.tsMode.SetSelectedIndex((int)value); }
+            get { return (Morph.CSContracts.DatasetImportExportMode)this.tsMode.SelectedIndex; }
+            set { this.tsMode.SelectedIndex = (int)value; }
         }
 
-        private Morph.CSContracts.Transformations.InputFileDefinition InputFileDefinition
+        private InputFileDefinition InputFileDefinition
         {
             get { return this.ctlInputFile.GetDefinition(); }
             set { this.ctlInputFile.SetDefinition(value); }
@@ -263,7 +274,7 @@ namespace Morph.Controls.Transformations
 
         public Morph.CSContracts.DataConnectors.DataConnectorDefinition DataConnectorDefinition
         {
-            get { return this.ctlDataConnector.GetSelectedDataConnectorDefinition(); }
+            get { return this.ctlDataConnector.DataConnectorDefinition; }
         }
 
         private Morph.CSContracts.TypifiedText ServerFilePath
@@ -279,35 +290,39 @@ namespace Morph.Controls.Transformations
             {
                 // GetConnector can throw when no usable connector is selected; the error is shown
                 // in the message panel and no connection is attempted.
-                dataConnector = this.ctlDataConnector.GetConnector<Morph.CSContracts.DataConnectors.MorphServerDataConnector>();
+                dataConnector = this.ctlDataConnector.GetDataConnector<Morph.CSContracts.DataConnectors.MorphServerDataConnector>();
             }
             catch (System.Exception exception)
             {
-                this.lblConnectorMessage.ShowError(exception, null);
+                this.lblConnectorMessage.ShowError(exception, null, null);
                 this.SetVisibilityOfControls();
                 return;
             }
 
             try
             {
-                await this._connectionHelper.Connect(dataConnector);
+                // The shared provider opens a connection or reuses an open one; with no connector
+                // selected there is none to open.
+                this._connection = null;
+                if (dataConnector != null)
+                    this._connection = await ServerConnections.GetConnectionFromConnectorAsync(dataConnector, CancellationToken.None);
                 // A successful connect clears any earlier error, which hides the message panel on
                 // the next visibility update.
                 this.lblConnectorMessage.Text = System.String.Empty;
             }
             catch (System.Exception ex)
             {
-                this.lblConnectorMessage.ShowError(ex, null);
+                this.lblConnectorMessage.ShowError(ex, null, null);
             }
             finally
             {
                 // Runs whether the connect succeeded or threw, so the file browser and the
                 // editable state of the path box always match the helper's connected state, even
                 // when an earlier connection is still open.
-                if ((this._connectionHelper.IsConnected() == true))
+                if ((this._connection != null && this._connection.IsAlive))
                 {
-                    this._fileBrowser = new FileBrowser3(this._connectionHelper.GetSession(), this._connectionHelper.GetOutputWindowActivitiesCollector(), this._connectionHelper.GetIterator(), true, new string[] {
-                                "Morph Files (*.morphJson, *.morph)"});
+                    this._fileBrowser = new ServerFileBrowser(this._connection, true, new string[] {
+                                ".morphJson", ".morph"});
                     this.ctlServerFilePath.SetTextBoxState(true);
                 }
                 else
@@ -320,16 +335,15 @@ namespace Morph.Controls.Transformations
             }
         }
         
-        private async System.Threading.Tasks.Task Disconnect()
+        /// <summary>
+        /// The connection belongs to the shared provider (ServerConnections), which hands it to
+        /// every server call of the program and keeps it open; the editor only lets go of it.
+        /// </summary>
+        private System.Threading.Tasks.Task Disconnect()
         {
-            try
-            {
-                await this._connectionHelper.Disconnect();
-            }
-            catch (System.Exception ex)
-            {
-                this.lblConnectorMessage.ShowError(ex, null);
-            }
+            this._connection = null;
+            this._fileBrowser = null;
+            return System.Threading.Tasks.Task.CompletedTask;
         }
     }
 }
