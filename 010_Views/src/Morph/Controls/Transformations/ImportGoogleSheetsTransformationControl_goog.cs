@@ -7,19 +7,20 @@ using System.Windows.Input;
 using System.Diagnostics.CodeAnalysis;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Storage;
-using Morph.CSContracts.Transformations;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Excel;
 using Morph.DataDrivers.GoogleApi.Drive;
 using Morph.DataDrivers.GoogleApi.Sheets;
+using Morph.AdvancedOptions;
+using Morph.DataConnectors;
 using Views;
 
 namespace Morph.Controls.Transformations {
     /// <summary>
-    /// Interaction logic for ImportGoogleSheetsTransformationControl.xaml
+    /// Interaction logic for ImportGoogleSheetsTransformationControl.xaml: the editor of the built ImportGoogleSheetsAction
     /// </summary>
-    partial class ImportGoogleSheetsTransformationControl {      
+    partial class ImportGoogleSheetsActionControl {      
         /// <summary>
         /// Reference on the driver that loads worksheet/range names and column names
         /// </summary>
@@ -38,7 +39,7 @@ namespace Morph.Controls.Transformations {
         /// <summary>
         /// For cinfiguring the import options
         /// </summary>         
-        private ImportGoogleSheetsPanel _ctlOptions = new ImportGoogleSheetsPanel();          
+        private global::Views.ImportGoogleSheetsActionControl _ctlOptions = new global::Views.ImportGoogleSheetsActionControl();          
         
         /// <summary>
         /// A cancellation token source which has..
@@ -60,11 +61,11 @@ namespace Morph.Controls.Transformations {
         /// <summary>
         /// Constructor
         /// </summary>
-        public ImportGoogleSheetsTransformationControl() {
+        public ImportGoogleSheetsActionControl() {
             InitializeComponent();
 
             ctlSpreadsheetName.SelectParameterLabel();
-            ctlSpreadsheetName.SetAdornment(AppServices.GetIcon("Excel file"), Tooltips.BrowseToGoogleSheet,
+            ctlSpreadsheetName.SetAdornment(Global.GetImageSource("Excel file"), Tooltips.BrowseToGoogleSheet,
                                               path => ShowFileBrowserDialog(path));
             ctlSpreadsheetName.SetTextBoxState(false);
 
@@ -74,7 +75,7 @@ namespace Morph.Controls.Transformations {
         /// <summary>
         /// The casted transformation
         /// </summary>
-        public ImportGoogleSheetsTransformation CastedTransformation => (ImportGoogleSheetsTransformation)GetAction();
+        public ImportGoogleSheetsAction CastedTransformation => (ImportGoogleSheetsAction)Action;
 
         /// <summary>
         /// Overriden function
@@ -88,11 +89,11 @@ namespace Morph.Controls.Transformations {
             ctlDataConnector.SelectionChanged -= selChanged;
 
             EventHandler nameChanged = ctlSpreadsheetName_ValueOrTypeChanged;
-            ctlSpreadsheetName.ValueChanged -= nameChanged;
+            ctlSpreadsheetName.ValueCommitted -= nameChanged;
             ctlSpreadsheetName.Modified -= nameChanged;
 
             EventHandler sheetChanged = ctlWorksheetName_ValueOrTypeChanged;
-            ctlSheetName.ValueChanged -= sheetChanged;
+            ctlSheetName.ValueCommitted -= sheetChanged;
             ctlSheetName.Modified -= sheetChanged;
 
             EventHandler skipChanged = numSkip_ValueOrTypeChanged;
@@ -121,14 +122,14 @@ namespace Morph.Controls.Transformations {
             // Compared as sets (order ignored). When only the column choice differs, the columns
             // are reloaded and no new connection is made.
             var columnsChanged = LoadAllColumns != CastedTransformation.LoadAllColumns ||
-                                 !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems(), null);
+                                 !CollectionUtil.AreSetsEqual<string>(CastedTransformation.ColumnNames, ctlColumns.SelectedItems, null);
 
             // Make sure connector settings match
-            ArgumentGuard.PossiblyConvertOldDataConnectorDefinition<GoogleDriveDataConnector>(CastedTransformation.DataConnectorDefinition, false);
+            ConnectorSelection.AutoSelectConnector<GoogleDriveDataConnector>(CastedTransformation.DataConnectorDefinition, false);
 
             // Clones are handed to the editors so that edits in the panel do not touch the
             // transformation until Apply.
-            ctlDataConnector.SetSettings(LocalizationStrings.WindowPropertiesGoogleSheet, GetProject(),
+            ctlDataConnector.Initialize(LocalizationStrings.WindowPropertiesGoogleSheet, GetProject(),
                 CastedTransformation.DataConnectorDefinition.Clone());
 
             SpreadsheetName = CastedTransformation.SpreadsheetName.Clone();
@@ -136,7 +137,7 @@ namespace Morph.Controls.Transformations {
             // A literal sheet name is offered as the only choice before the real list is loaded.
             // This keeps the saved value selectable while offline.
             if (CastedTransformation.SheetName.HasValue &&
-                CastedTransformation.SheetName.Type == TypifiedTextType.Literal)
+                CastedTransformation.SheetName.Type == TypifiedTextType.Text)
             {
                 ctlSheetName.SetChoices(new List<string> { CastedTransformation.SheetName.Value });
             }
@@ -145,14 +146,14 @@ namespace Morph.Controls.Transformations {
             ColumnsDontHaveHeaders = CastedTransformation.ColumnsDontHaveHeaders;
             LoadAllColumns = CastedTransformation.LoadAllColumns;
             
-            _ctlOptions.ShowProperties(GetAction());
+            _ctlOptions.Action = Action;
 
-            _ctlOptions.LoadFromTransformation();
+            _ctlOptions.ShowProperties();
 
             ctlDataConnector.SelectionChanged += selChanged;
-            ctlSpreadsheetName.ValueChanged += nameChanged;
+            ctlSpreadsheetName.ValueCommitted += nameChanged;
             ctlSpreadsheetName.Modified += nameChanged;
-            ctlSheetName.ValueChanged += sheetChanged;
+            ctlSheetName.ValueCommitted += sheetChanged;
             ctlSheetName.Modified += sheetChanged;
             numSkip.ValueChanged += skipChanged;
             numSkip.TypeChanged += skipChanged;
@@ -180,25 +181,30 @@ namespace Morph.Controls.Transformations {
         /// </summary>
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges) {
             if (!DataConnectorDefinition.Equals(CastedTransformation.DataConnectorDefinition))
-                propertyChanges.Add(LocalizationStrings.PropertySource, CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);            
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.DataConnectorDefinition), CastedTransformation.DataConnectorDefinition, DataConnectorDefinition);            
             if (!SpreadsheetName.Equals(CastedTransformation.SpreadsheetName))
-                propertyChanges.Add(LocalizationStrings.PropertyExcelName, CastedTransformation.SpreadsheetName, SpreadsheetName);
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.SpreadsheetName), CastedTransformation.SpreadsheetName, SpreadsheetName);
             if (!SheetName.Equals(CastedTransformation.SheetName))
-                propertyChanges.Add(LocalizationStrings.PropertyWorksheetOrSqlRange, CastedTransformation.SheetName, SheetName);
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.SheetName), CastedTransformation.SheetName, SheetName);
             if (!SkipLines.Equals(CastedTransformation.SkipLines))
-                propertyChanges.Add(LocalizationStrings.PropertyColumNamesInRow, CastedTransformation.SkipLines, SkipLines);
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.SkipLines), CastedTransformation.SkipLines, SkipLines);
             if (ColumnsDontHaveHeaders != CastedTransformation.ColumnsDontHaveHeaders)
-                propertyChanges.Add(LocalizationStrings.PropertyColumnsDontHaveHeaders, CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.ColumnsDontHaveHeaders), CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
             if (LoadAllColumns != CastedTransformation.LoadAllColumns)
-                propertyChanges.Add(LocalizationStrings.PropertyLoadBehavior, CastedTransformation.LoadAllColumns, LoadAllColumns);
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.LoadAllColumns), CastedTransformation.LoadAllColumns, LoadAllColumns);
 
             // Column changes are reported only when the picker marks pending edits and the set
             // really differs. A reorder alone is not a change.
-            if (ctlColumns.HasPendingChanges() && !CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.GetItems(), null))
-                propertyChanges.Add(LocalizationStrings.PropertyColumns, CastedTransformation.ColumnNames,
-                    new StringCollection(ctlColumns.GetItems()));
+            if (ctlColumns.AreItemsInitialized && !CollectionUtil.AreSetsEqual<string>(CastedTransformation.ColumnNames, ctlColumns.SelectedItems, null))
+                propertyChanges.Add(nameof(ImportGoogleSheetsAction.ColumnNames), CastedTransformation.ColumnNames,
+                    new StringCollection(ctlColumns.SelectedItems));
+        }
 
-            _ctlOptions.CollectChanges(propertyChanges);
+        /// <summary>
+        /// The options page records its changes in the named list.
+        /// </summary>
+        public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges) {
+            _ctlOptions.GetPropertyChanges(propertyChanges);
         }
 
         /// <summary>
@@ -212,9 +218,9 @@ namespace Morph.Controls.Transformations {
             CastedTransformation.ColumnsDontHaveHeaders = ColumnsDontHaveHeaders;
             CastedTransformation.LoadAllColumns = LoadAllColumns;
             // Copied into a new collection so the transformation does not share the picker's list.
-            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.GetItems());
+            CastedTransformation.ColumnNames = new StringCollection(ctlColumns.SelectedItems);
 
-            _ctlOptions.SaveToTransformation();
+            _ctlOptions.Apply();
         }
 
         /// <summary>
@@ -222,15 +228,14 @@ namespace Morph.Controls.Transformations {
         /// </summary>
         [SuppressMessage("ReSharper", "ConditionIsAlwaysTrueOrFalse")]
         public override bool Validate() {
-            if (!ctlDataConnector.Validate(null))
+            if (!ctlDataConnector.ValidateRequired(null))
                 return false;
-            if (!ctlSpreadsheetName.Validate(LocalizationStrings.PropertyExcelName, null))
+            if (!ctlSpreadsheetName.Validate(nameof(ImportGoogleSheetsAction.SpreadsheetName), null))
                 return false;
-            if (!ctlSheetName.Validate(LocalizationStrings.PropertyWorksheetOrSqlRange, null))
+            if (!ctlSheetName.Validate(nameof(ImportGoogleSheetsAction.SheetName), null))
                 return false;
-            // BindAction is used here to validate the skip-lines editor in the same way as the
-            // others.
-            if (!numSkip.BindAction(LocalizationStrings.PropertyColumNamesInRow, null))
+            // The skip-lines editor is validated in the same way as the others.
+            if (!numSkip.Validate(nameof(ImportGoogleSheetsAction.SkipLines), null))
                 return false;
 
             // The column picker is only validated in "load some" mode. In "load all" mode it is
@@ -284,7 +289,7 @@ namespace Morph.Controls.Transformations {
         private async Task<bool> Connect() {
 
             try {       
-                lblMessage.Value = string.Empty;
+                lblMessage.Text = string.Empty;
                 _dataConnector = ctlDataConnector.GetDataConnector() as GoogleDriveDataConnector;
           
                 if (_dataConnector == null) {
@@ -292,13 +297,13 @@ namespace Morph.Controls.Transformations {
                 }                                            
 
                 // Not cancellable. A slow drive call blocks this connect until it returns.
-                _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleSheetsActions(_dataConnector, CancellationToken.None);
+                _fileBrowser = await GoogleDriveFileBrowser.CreateForGoogleSheetsActions(_dataConnector, null, CancellationToken.None);
                 ctlSpreadsheetName.SetTextBoxState(true);
 
                 return true;
             }
             catch (Exception ex) {
-                lblMessage.ShowError(ex, null);
+                lblMessage.ShowError(ex, null, null);
 
                 ctlSpreadsheetName.SetTextBoxState(false);
                 _fileBrowser = null;
@@ -339,7 +344,7 @@ namespace Morph.Controls.Transformations {
         private async Task<bool> ShowSheets() {
             // If a old worksheet name is available and the data source not, then show the worksheet name so that at least the 
             // user sees what he had configured before
-            if (SheetName.HasValue && SheetName.Type == TypifiedTextType.Literal) {
+            if (SheetName.HasValue && SheetName.Type == TypifiedTextType.Text) {
                 // Keeps the saved literal name visible even when the connector is missing and the
                 // method returns early.
                 ctlSheetName.SetChoices(new List<string> { SheetName.Value });
@@ -347,7 +352,7 @@ namespace Morph.Controls.Transformations {
             // Fail if the data connector is wrong
             if (_dataConnector == null) return false;
 
-            lblMessage.Value = string.Empty;
+            lblMessage.Text = string.Empty;
             SetAvailabilityOfControls();
 
             try {                
@@ -359,7 +364,7 @@ namespace Morph.Controls.Transformations {
                 // An empty or parameter-resolved empty name loads nothing but still returns true,
                 // with the driver left as it was.
                 if (!string.IsNullOrEmpty(spreadsheetName)) {
-                    btnRefreshSheets.ShowBusy();
+                    btnRefreshSheets.StartAnimation();
                     // A fresh source for each load. The previous one was already cancelled by the
                     // caller and is not disposed.
                     _cts = new CancellationTokenSource();
@@ -375,7 +380,7 @@ namespace Morph.Controls.Transformations {
                         SetDefaultSheetName(names);
                     }
 
-                    btnRefreshSheets.ShowNotBusy();
+                    btnRefreshSheets.StopAnimation();
                 }
 
                 SetAvailabilityOfControls();
@@ -385,8 +390,8 @@ namespace Morph.Controls.Transformations {
                 return false;
             }
             catch (Exception ex) {
-                btnRefreshSheets.ShowNotBusy();
-                lblMessage.Value = LocalizationStrings.ErrorDuringLoadingWorksheets + ex.Message;
+                btnRefreshSheets.StopAnimation();
+                lblMessage.Text = LocalizationStrings.ErrorDuringLoadingWorksheets + ex.Message;
                 SetAvailabilityOfControls();
                 return false;
             }
@@ -409,10 +414,10 @@ namespace Morph.Controls.Transformations {
                 _ctsProgress?.Cancel();
                 HideColumnsProgressIndicator();
 
-                ctlColumns.SetLocalMode(true);
-                ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                ctlColumns.LimitedMode = true;
+                ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
 
-                lblNoColumns.Value = LocalizationStrings.EnterConnectionParameters;
+                lblNoColumns.Text = LocalizationStrings.EnterConnectionParameters;
                 WpfUtil.SetVisibility(true, lblNoColumns);
             }
             else {
@@ -441,7 +446,7 @@ namespace Morph.Controls.Transformations {
 
                         _importDriver.WorksheetName = worksheetOrSqlRangeName;
                         _importDriver.ColumnsDontHaveHeaders = ColumnsDontHaveHeaders;
-                        _importDriver.FloatingPointConversionErrorOption = _ctlOptions.GetErrorOption();
+                        _importDriver.FloatingPointConversionErrorOption = _ctlOptions.GetConversionErrorOption();
                         _importDriver.OffsetRange = _ctlOptions.GetOffsetRange();
                         _importDriver.SkipLines = skipLines.Value;
 
@@ -451,18 +456,18 @@ namespace Morph.Controls.Transformations {
                     // An empty result still loads the saved names in local mode, so configured
                     // columns are not lost.
                     if (CollectionUtil.IsListNullOrEmpty(names)) {
-                        lblNoColumns.Value = LocalizationStrings.TextColumnsNoneInTable;
+                        lblNoColumns.Text = LocalizationStrings.TextColumnsNoneInTable;
                         WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
 
-                        ctlColumns.SetLocalMode(true);
-                        ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                        ctlColumns.LimitedMode = true;
+                        ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                     }
                     else {
                         WpfUtil.SetVisibility(false, lblNoColumns);
                         WpfUtil.SetVisibility(true, ctlColumns);
 
-                        ctlColumns.SetLocalMode(false);
-                        ctlColumns.Load(names, CastedTransformation.ColumnNames, false);
+                        ctlColumns.LimitedMode = false;
+                        ctlColumns.Initialize(names, CastedTransformation.ColumnNames, false);
                     }
                 }
                 catch (OperationCanceledException) {
@@ -471,13 +476,13 @@ namespace Morph.Controls.Transformations {
                 catch (Exception ex) {
                     // Builds a message of the form prefix + "Error text." + suffix. A period is
                     // only added when the message does not already end with one.
-                    lblNoColumns.Value = LocalizationStrings.TextColumnsExceptionOccurred +
+                    lblNoColumns.Text = LocalizationStrings.TextColumnsExceptionOccurred +
                         StringUtil.AppendIfNotEndsWith(ex.Message, ".", false) + LocalizationStrings.TextColumnsNoneInTable;
                     
                     WpfUtil.SetVisibility(true, lblNoColumns, ctlColumns);
 
-                    ctlColumns.SetLocalMode(true);
-                    ctlColumns.Load(null, CastedTransformation.ColumnNames, false);
+                    ctlColumns.LimitedMode = true;
+                    ctlColumns.Initialize(null, CastedTransformation.ColumnNames, false);
                 }
                 finally {
                     // Cancelling before hiding stops a pending delayed show from making the
@@ -486,7 +491,7 @@ namespace Morph.Controls.Transformations {
                     HideColumnsProgressIndicator();
                 }
             }
-            GetContext().Invalidate();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -506,15 +511,15 @@ namespace Morph.Controls.Transformations {
         /// Set availability of controls
         /// </summary>
         private void SetAvailabilityOfControls() {
-            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage.Value), lblMessage);
+            WpfUtil.SetVisibility(!string.IsNullOrEmpty(lblMessage.Text), lblMessage);
             // Refresh only makes sense for a literal sheet name. A parameterised name cannot be
             // listed.
-            btnRefreshSheets.IsEnabled = SheetName.Type == TypifiedTextType.Literal;
+            btnRefreshSheets.IsEnabled = SheetName.Type == TypifiedTextType.Text;
             // Opening needs a loaded driver with a known URL, which only exists after a successful
             // sheet load.
             btnOpen.IsEnabled = _importDriver != null && !string.IsNullOrEmpty(_importDriver.SpreadsheetUrl);
 
-            GetContext().Invalidate();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -523,7 +528,7 @@ namespace Morph.Controls.Transformations {
         private string ShowFileBrowserDialog(string path) {
             try {
                 return _fileBrowser != null
-                    ? FileBrowserDialog.ShowFileBrowser(_fileBrowser, path, null, null, null, false, true, false, string.Empty, null)
+                    ? Morph.FileBrowser.FileBrowserDialog.ShowDialog(_fileBrowser, path, null, null, null, false, true, false, string.Empty, null)
                     : null;
             }
             catch (Exception ex) {
@@ -541,7 +546,7 @@ namespace Morph.Controls.Transformations {
         /// </summary>         
         private void btnOpen_Click(object sender, RoutedEventArgs e) {
             if (_importDriver != null && !string.IsNullOrEmpty(_importDriver.SpreadsheetUrl))
-                AppServices.OpenFile(_importDriver.SpreadsheetUrl);
+                ProcessLauncher.StartProcess(_importDriver.SpreadsheetUrl, null, this);
         }
 
         /// <summary>
@@ -579,20 +584,20 @@ namespace Morph.Controls.Transformations {
         private async void btnOptions_Click(object sender, RoutedEventArgs e) {
             // Columns are reloaded only when the dialog was confirmed and the options really
             // differ from the transformation.
-            if (DialogHost.ShowContentDialog(_ctlOptions, null)) {
+            if (AdvancedOptionsDialog.ShowDialog(_ctlOptions, string.Empty, Window.GetWindow(this))) {
                 // Load column names
 
-                PropertyChangeList props = new PropertyChangeList();
-                _ctlOptions.CollectChanges(props);
+                NamedItemCollection props = new NamedItemCollection();
+                _ctlOptions.GetPropertyChanges(props);
 
-                if (props.Any()) {
+                if (props.HasItems()) {
                     CancelShowColumns();
 
                     await ShowColumns();
 
                     // Tells the host that this editor's content changed, since the options live in
                     // a separate panel.
-                    OnChildChanged(EventArgs.Empty);
+                    RaisePropertyChanged(EventArgs.Empty);
                 }
             }
         }
@@ -610,8 +615,8 @@ namespace Morph.Controls.Transformations {
         /// <summary>
         /// Error occurred while getting connectors
         /// </summary>
-        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, ConnectorErrorEventArgs e) {
-            lblMessage.Value = LocalizationStrings.ErrorSharedConnectorsNotAvailable + e.Value;
+        private void ctlDataConnector_GetSharedDataConnectorsError(object sender, global::ExceptionEventArgs e) {
+            lblMessage.Text = LocalizationStrings.ErrorSharedConnectorsNotAvailable + e.GetException()?.Message;
             SetAvailabilityOfControls();
         }
 
@@ -619,7 +624,7 @@ namespace Morph.Controls.Transformations {
         /// Data connector layout changed
         /// </summary>
         private void ctlDataConnector_LayoutChanged(object sender, EventArgs e) {
-            GetContext().Invalidate();
+            Container?.Resize();
         }
 
         /// <summary>
@@ -651,7 +656,7 @@ namespace Morph.Controls.Transformations {
         /// Helpers
         /// ----------------------------------------------------------------------------------------
         /// </summary>         
-        public DataConnectorDefinition DataConnectorDefinition => ctlDataConnector.GetDataConnectorDefinition();
+        public DataConnectorDefinition DataConnectorDefinition => ctlDataConnector.DataConnectorDefinition;
 
         private TypifiedText SpreadsheetName {
             get => ctlSpreadsheetName.TypifiedText;
@@ -694,7 +699,7 @@ namespace Morph.Controls.Transformations {
                 if (!token.IsCancellationRequested) {
                     WpfUtil.SetVisibility(true, ctlProgress);
                     WpfUtil.SetVisibility(false, ctlColumns, lblNoColumns);
-                    GetContext().Invalidate();
+                    Container?.Resize();
                 }
             }
             catch (OperationCanceledException) {
