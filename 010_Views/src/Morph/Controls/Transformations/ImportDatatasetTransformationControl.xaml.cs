@@ -218,7 +218,7 @@ namespace Morph.Controls.Transformations
             return System.String.Empty;
         }
         
-        private async void ctlMode_SelectedIndexChanged(object sender, System.EventArgs e)
+        private async void ctlMode_SelectedIndexChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             this.SetVisibilityOfControls();
             // Connects only on entering connector mode while disconnected and with no message
