@@ -18,6 +18,8 @@ namespace Views
         public OneDriveDeleteFilesEditor(OneDriveCommandDeleteFiles action) : base(action)
         {
             InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
+            FileNotFoundOptionSelector.SetEnumOptionsExcept<FileNotFoundOption>(null);
         }
 
         public OneDriveCommandDeleteFiles GetDeleteCommand()
@@ -39,14 +41,14 @@ namespace Views
         {
             if (GetFileListColumnName() != GetDeleteCommand().FileListColumnName)
             {
-                pvmap.AddItem(GetDeleteCommand(), Constants.FIELD_NAME_FILELISTCOLNAME, GetDeleteCommand().FileListColumnName, GetFileListColumnName());
+                pvmap.AddItem(GetDeleteCommand(), nameof(OneDriveCommandDeleteFiles.FileListColumnName), GetDeleteCommand().FileListColumnName, GetFileListColumnName());
             }
 
             if (GetFileNotFoundOption() != GetDeleteCommand().FileNotFoundOption)
             {
                 // The old and new options are both stored so undo can restore the earlier
                 // behaviour for missing files.
-                pvmap.AddItem(GetDeleteCommand(), Constants.FIELD_NAME_FILE_NOT_FOUND_OPTION, GetDeleteCommand().FileNotFoundOption, GetFileNotFoundOption());
+                pvmap.AddItem(GetDeleteCommand(), nameof(OneDriveCommandDeleteFiles.FileNotFoundOption), GetDeleteCommand().FileNotFoundOption, GetFileNotFoundOption());
             }
         }
 

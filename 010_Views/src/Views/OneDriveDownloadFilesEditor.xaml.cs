@@ -45,13 +45,13 @@ namespace Views
             // restore them.
             if (GetFileListColumnName() != GetDownloadCommand().FileListColumnName)
             {
-                pvmap.AddItem(GetDownloadCommand(), Constants.FIELD_NAME_FILELISTCOLNAME, GetDownloadCommand().FileListColumnName, GetFileListColumnName());
+                pvmap.AddItem(GetDownloadCommand(), nameof(OneDriveCommandDownloadFiles.FileListColumnName), GetDownloadCommand().FileListColumnName, GetFileListColumnName());
             }
 
             // Equals compares the whole typified path, not just its text.
             if (!GetLocalFolderPath().Equals(GetDownloadCommand().LocalFolderPath))
             {
-                pvmap.AddItem(GetDownloadCommand(), Constants.FIELD_NAME_LOCALFOLDERPATH, GetDownloadCommand().LocalFolderPath, GetLocalFolderPath());
+                pvmap.AddItem(GetDownloadCommand(), nameof(OneDriveCommandDownloadFiles.LocalFolderPath), GetDownloadCommand().LocalFolderPath, GetLocalFolderPath());
             }
         }
 

@@ -249,6 +249,11 @@ namespace Morph.Actions
                 _commandControl = new OneDriveFolderEditor(
                     this.CastedAction.CommandListFolders);
             }
+            else if (this.CommandType == OneDriveCommandType.DownloadFiles)
+            {
+                _commandControl = new OneDriveDownloadFilesEditor(
+                    this.CastedAction.CommandDownloadFiles);
+            }
             else if (this.CommandType == OneDriveCommandType.UploadFile)
             {
                 _commandControl = new OneDriveUploadPropertiesPage(
@@ -268,6 +273,11 @@ namespace Morph.Actions
             {
                 _commandControl = new OneDriveDeleteFilePage(
                     this.CastedAction.CommandDeleteFile);
+            }
+            else if (this.CommandType == OneDriveCommandType.DeleteFiles)
+            {
+                _commandControl = new OneDriveDeleteFilesEditor(
+                    this.CastedAction.CommandDeleteFiles);
             }
             else if (this.CommandType == OneDriveCommandType.CreateFolder)
             {
