@@ -249,6 +249,11 @@ namespace Morph.Actions
                 _commandControl = new OneDriveFolderEditor(
                     this.CastedAction.CommandListFolders);
             }
+            else if (this.CommandType == OneDriveCommandType.DownloadFile)
+            {
+                _commandControl = new OneDriveDownloadFileEditor(
+                    this.CastedAction.CommandDownloadFile);
+            }
             else if (this.CommandType == OneDriveCommandType.DownloadFiles)
             {
                 _commandControl = new OneDriveDownloadFilesEditor(
