@@ -310,6 +310,11 @@ namespace Morph.Actions
                 _commandControl = new DeleteFilesEditor(
                     this.CastedAction.CommandDeleteFiles);
             }
+            else if (this.CommandType == AzureBlobStorageCommandType.CreateFolder)
+            {
+                _commandControl = new AzureCreateFolderEditor(
+                    this.CastedAction.CommandCreateFolder);
+            }
             else if (this.CommandType == AzureBlobStorageCommandType.CopyFolder)
             {
                 _commandControl = new AzureBlobCopyFolderEditor(
