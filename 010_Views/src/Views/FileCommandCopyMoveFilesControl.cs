@@ -9,6 +9,10 @@ namespace Views
         public FileCommandCopyMoveFilesControl(FileCommandCopyMoveFiles command) : base(command)
         {
             InitializeComponent();
+            // The page gives the mode and file-exists boxes no options; they take their enums' members in order, as
+            // GetMode and GetFileExistsOption cast the selected index.
+            ModeSelector.AddItems(System.Enum.GetNames(typeof(FileCopyMoveMode)));
+            FileExistsOption.SetEnumOptionsExcept<FileExistsOptionWithRename>(null);
         }
 
         public FileCommandCopyMoveFiles FileCommandCopyMoveFiles()

@@ -76,7 +76,7 @@ namespace Morph.Controls.Transformations
       CastedTransformation.CommandType = CommandType;
       // The editor applies its own fields first, and its command is then stored on the
       // transformation.
-      // A command type without an editor (CopyMoveFiles) keeps the command the type selects.
+      // A command type without an editor keeps the command the type selects.
       if (_commandControl != null)
       {
         _commandControl.Apply();
@@ -97,11 +97,14 @@ namespace Morph.Controls.Transformations
         _commandControl = null;
       }
 
-      // A command type with no branch here (CopyMoveFiles: no built editor edits it) leaves
-      // _commandControl null.
+      // A command type with no branch here leaves _commandControl null.
       if (CommandType == FileCommandType.CopyMoveFile)
       {
         _commandControl = new FileCopyMoveEditor(CastedTransformation.CommandCopyMove);
+      }
+      else if (CommandType == FileCommandType.CopyMoveFiles)
+      {
+        _commandControl = new FileCommandCopyMoveFilesControl(CastedTransformation.CommandCopyMoveFiles);
       }
       else if (CommandType == FileCommandType.RenameFile)
       {
