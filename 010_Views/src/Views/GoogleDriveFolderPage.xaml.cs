@@ -5,6 +5,7 @@ using System.Windows.Controls;
 
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 
 namespace Views
@@ -29,7 +30,17 @@ namespace Views
 			// the new path.
 			PathEditor.ShowInputPicker(Global.GetImageSource("Arrow_22558"), "Select a folder", new Func<string, string>(ShowFolderDialog));
 		}
-		public override void GetPropertyChanges(PropertyChangeList propertyChanges)
+		/// <summary>
+		/// Shows the command's path (a clone, so edits stay off the command until Apply) and columns, as the
+		/// sibling list pages do.
+		/// </summary>
+		public override void ShowProperties()
+		{
+			RemoteFolderPath = GetCommand().RemoteFolderPath.Clone();
+			Columns = GetCommand().Columns;
+			OnFileBrowserSet();
+		}
+		public override void GetPropertyChanges(NamedItemCollection propertyChanges)
 		{
 			// Only values that differ from the command are recorded, so an untouched path adds no
 			// entry.
@@ -56,6 +67,11 @@ namespace Views
 			get => PathEditor.TypifiedText;
 			// Setting the path also resolves its columns against the first input.
 			set => PathEditor.SetValueWithColumns(value, GetFirstInput());
+		}
+		private FolderColumnCollection Columns
+		{
+			get => ColumnsEditor.LoadEnumCollection<FolderColumn, FolderColumnCollection>();
+			set => ColumnsEditor.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(value, null);
 		}
 	}
 }

@@ -234,6 +234,10 @@ namespace Morph.Controls.Transformations
             {
                 _commandControl = new GoogleDriveListFilesEditor(CastedAction.CommandListFiles);
             }
+            else if (CommandType == GoogleDriveCommandType.ListFolders)
+            {
+                _commandControl = new GoogleDriveFolderPage(CastedAction.CommandListFolders);
+            }
             else if (CommandType == GoogleDriveCommandType.DownloadFile)
             {
                 _commandControl = new GoogleDriveDownloadFilePage(CastedAction.CommandDownloadFile);
