@@ -63,17 +63,17 @@ namespace Views
       {
          if (!FileServerPath.Equals(this.GetDownloadCommand().ServerFilePath))
          {
-            propertyChanges.AddItem(this.GetDownloadCommand(), Strings.PropFileServerPath, this.GetDownloadCommand().ServerFilePath, this.FileServerPath);
+            propertyChanges.AddItem(this.GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.ServerFilePath), this.GetDownloadCommand().ServerFilePath, this.FileServerPath);
          }
 
          if (!LocalFolderPath.Equals(this.GetDownloadCommand().LocalFolderPath))
          {
-            propertyChanges.AddItem(this.GetDownloadCommand(), Strings.PropLocalFolderPath, this.GetDownloadCommand().LocalFolderPath, this.LocalFolderPath);
+            propertyChanges.AddItem(this.GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.LocalFolderPath), this.GetDownloadCommand().LocalFolderPath, this.LocalFolderPath);
          }
 
          if (FileExistsOption != this.GetDownloadCommand().FileExistsOption)
          {
-            propertyChanges.AddItem(this.GetDownloadCommand(), Strings.PropFileExistsOption, this.GetDownloadCommand().FileExistsOption, this.FileExistsOption);
+            propertyChanges.AddItem(this.GetDownloadCommand(), nameof(MorphServerCommandDownloadFile.FileExistsOption), this.GetDownloadCommand().FileExistsOption, this.FileExistsOption);
          }
       }
 

@@ -49,12 +49,12 @@ namespace Views
       {
          if (this.FilesColumnName != GetUploadCommand().FileListColumnName)
          {
-            propertyChanges.AddItem(this.GetUploadCommand(), Strings.PropFileListColumnName, this.GetUploadCommand().FileListColumnName, this.FilesColumnName);
+            propertyChanges.AddItem(this.GetUploadCommand(), nameof(GoogleDriveCommandUploadFiles.FileListColumnName), this.GetUploadCommand().FileListColumnName, this.FilesColumnName);
          }
 
          if (!this.RemoteFolderPath.Equals(GetUploadCommand().RemoteFolderPath))
          {
-            propertyChanges.AddItem(this.GetUploadCommand(), Strings.PropRemoteFolderPath, this.GetUploadCommand().RemoteFolderPath, this.RemoteFolderPath);
+            propertyChanges.AddItem(this.GetUploadCommand(), nameof(GoogleDriveCommandUploadFiles.RemoteFolderPath), this.GetUploadCommand().RemoteFolderPath, this.RemoteFolderPath);
          }
       }
 

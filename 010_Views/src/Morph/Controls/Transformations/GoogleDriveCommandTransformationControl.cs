@@ -250,6 +250,10 @@ namespace Morph.Controls.Transformations
             {
                 _commandControl = new GoogleDriveUploadPropertyPage(CastedAction.CommandUploadFile);
             }
+            else if (CommandType == GoogleDriveCommandType.UploadFiles)
+            {
+                _commandControl = new GoogleDriveUploadFilesEditor(CastedAction.CommandUploadFiles);
+            }
             else if (CommandType == GoogleDriveCommandType.UploadFolder)
             {
                 _commandControl = new GoogleDriveCommandUploadFolderControl(CastedAction.CommandUploadFolder);

@@ -236,7 +236,7 @@ namespace Morph.Controls.Transformations
             }
 
             // If the command type matches none of these branches (RunTask, EnableDisableTask,
-            // ListTasks, ListConnectors, DownloadFile, UploadFile: no built editor edits them),
+            // ListTasks, ListConnectors, UploadFile: no built editor edits them),
             // no control is shown.
             if (this.CommandType == MorphServerCommandType.ListFiles)
                 this._commandControl = new ListFilesPage();
@@ -254,6 +254,8 @@ namespace Morph.Controls.Transformations
                 this._commandControl = new RenameFolderEditor();
             else if (this.CommandType == MorphServerCommandType.DeleteFolder)
                 this._commandControl = new DeleteFolderEditor();
+            else if (this.CommandType == MorphServerCommandType.DownloadFile)
+                this._commandControl = new DownloadFileEditor2();
 
             if (this._commandControl == null)
                 return;
@@ -280,6 +282,8 @@ namespace Morph.Controls.Transformations
                 this._commandControl.SetCommand(this.CastedTransformation.CommandRenameFolder);
             else if (this.CommandType == MorphServerCommandType.DeleteFolder)
                 this._commandControl.SetCommand(this.CastedTransformation.CommandDeleteFolder);
+            else if (this.CommandType == MorphServerCommandType.DownloadFile)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandDownloadFile);
 
             this._commandControl.Container = this.Container;
             // Only controls that browse the server receive the connection, and only while one is
