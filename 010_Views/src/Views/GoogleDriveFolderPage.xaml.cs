@@ -32,13 +32,12 @@ namespace Views
 		}
 		/// <summary>
 		/// Shows the command's path (a clone, so edits stay off the command until Apply) and columns, as the
-		/// sibling list pages do.
+		/// sibling list-files page does.
 		/// </summary>
 		public override void ShowProperties()
 		{
 			RemoteFolderPath = GetCommand().RemoteFolderPath.Clone();
 			Columns = GetCommand().Columns;
-			OnFileBrowserSet();
 		}
 		public override void GetPropertyChanges(NamedItemCollection propertyChanges)
 		{
