@@ -234,6 +234,10 @@ namespace Morph.Controls.Transformations
             {
                 _commandControl = new GoogleDriveListFilesEditor(CastedAction.CommandListFiles);
             }
+            else if (CommandType == GoogleDriveCommandType.ListFolders)
+            {
+                _commandControl = new GoogleDriveFolderPage(CastedAction.CommandListFolders);
+            }
             else if (CommandType == GoogleDriveCommandType.DownloadFile)
             {
                 _commandControl = new GoogleDriveDownloadFilePage(CastedAction.CommandDownloadFile);
@@ -245,6 +249,10 @@ namespace Morph.Controls.Transformations
             else if (CommandType == GoogleDriveCommandType.UploadFile)
             {
                 _commandControl = new GoogleDriveUploadPropertyPage(CastedAction.CommandUploadFile);
+            }
+            else if (CommandType == GoogleDriveCommandType.UploadFiles)
+            {
+                _commandControl = new GoogleDriveUploadFilesEditor(CastedAction.CommandUploadFiles);
             }
             else if (CommandType == GoogleDriveCommandType.UploadFolder)
             {
