@@ -533,5 +533,8 @@ namespace Morph.CSContracts.Util
         {
             return ApplicationAssembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright ?? string.Empty;
         }
+
+        /// <summary>The parameter value editor's list option text where a call passes a column (the call parameter list): the language text of its name (the name where none is known).</summary>
+        public static string UseColumnAssignText => Morph.CSContracts.Localization.Localizer.Localize(nameof(UseColumnAssignText));
     }
 }

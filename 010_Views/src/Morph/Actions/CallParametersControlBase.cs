@@ -54,7 +54,7 @@ namespace Morph.Actions
 					pns.LoadItemsFromStrings(CallParametersControlBase.GetKnownParameterNames(_parameters, parameter.ParameterName), parameter.ParameterName, false);
 
 					Views.ParameterEditor2 ctl = WpfUtil.FindItemControl<Views.ParameterEditor2>(ctlParameters, parameter, "ctlValue", true);
-					ctl.SetFilePath(Container != null ? Container.GetFilePath() : string.Empty);
+					ctl.SetFilePath(Container != null ? Container.GetProjectFilePath() : string.Empty);
 					if (_allowColumns)
 					{
 						ctl.ListOptionText = WpfUtil.UseColumnAssignText;
@@ -294,11 +294,11 @@ namespace Morph.Actions
 
 				// Only Text and Calculation values must be non-blank; other value types pass when
 				// empty. Text gets the text message and Calculation gets the calculation message.
-				if (HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.Calculation) && string.IsNullOrWhiteSpace(call.Value.Value))
+				if (HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.Expression) && string.IsNullOrWhiteSpace(call.Value.Value))
 				{
 					ControlsUtil.FocusItemControl(ctlParameters, call, "ctlValue");
 					MessageDialogs.ShowError(
-						HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.Unknown) ?
+						HelperUtil.IsOneOf(call.Value.Type, TypifiedTextType.Text, TypifiedTextType.None) ?
 							Localizer.Localize("Please provide a text value or select a value from the list") :
 							Localizer.Localize("Please enter a calculation above it"), this);
 					return false;
@@ -306,7 +306,7 @@ namespace Morph.Actions
 			}
 
 			// All call parameters should have unique parameter names
-			if (!ValidationHelper.CheckUniqueness(this.Items.Select(cp => cp.ParameterName), this.FindFirstParameterNameControl,
+			if (!ValidationHelper.ValidateUnique(this.Items.Select(cp => cp.ParameterName).ToList(), this.FindFirstParameterNameControl,
 				Localizer.Localize("There are two parameters with name {0}, please change one of them"),
 				Localizer.Localize("Duplicate call parameter name {0} found"), null))
 			{

@@ -137,11 +137,11 @@ namespace Morph.Actions
 
 			// The parameter control gets a project or module only when the definition has resolved
 			// one. An unresolved one leaves it unset, and PreValidate shows a warning instead.
-			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.VPU && this.ctlCallableUnitDefinition.Project != null)
+			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Project && this.ctlCallableUnitDefinition.Project != null)
 			{
 				this.ctlParameters.SetProject(this.ctlCallableUnitDefinition.Project);
 			}
-			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Callback && this.ctlCallableUnitDefinition.Module != null)
+			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Module && this.ctlCallableUnitDefinition.Module != null)
 			{
 				this.ctlParameters.SetModule(this.ctlCallableUnitDefinition.Module);
 			}
@@ -281,7 +281,7 @@ namespace Morph.Actions
 
 			this.lblPrevalidation2.Text = String.Empty;
 
-			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.VPU)
+			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Project)
 			{
 				// This warns when a project file is named but no project could be resolved from
 				// it. The Callback branch does the same for a module name.
@@ -290,7 +290,7 @@ namespace Morph.Actions
 					this.lblPrevalidation2.Text = this.Localize(ResourceStrings.GetString(548611279));
 				}
 			}
-			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Callback)
+			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Module)
 			{
 				if (this.ctlCallableUnitDefinition.Module == null && !String.IsNullOrEmpty(this.CallableUnitDefinition.ModuleName.Value))
 				{
@@ -312,7 +312,7 @@ namespace Morph.Actions
 			// With a resolved project, every change of the definition re-initializes the
 			// parameters and the result list. For callbacks, this happens only when the module
 			// differs from the one the parameter control already has.
-			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.VPU && this.ctlCallableUnitDefinition.Project != null)
+			if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Project && this.ctlCallableUnitDefinition.Project != null)
 			{
 				this.ctlParameters.SetProject(this.ctlCallableUnitDefinition.Project);
 				this.ctlParameters.InitializeCallParameters();
@@ -320,7 +320,7 @@ namespace Morph.Actions
 				// from the current selection.
 				CallActionControl.InitializeResultTableComboBox(this.cboResultTable, this.ctlCallableUnitDefinition, this.CastedAction.UseDefaultResultTable, this.CastedAction.ResultTableName);
 			}
-			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Callback && this.ctlCallableUnitDefinition.Module != null && this.ctlParameters.Module != this.ctlCallableUnitDefinition.Module)
+			else if (this.ctlCallableUnitDefinition.Type == CallableUnitType.Module && this.ctlCallableUnitDefinition.Module != null && this.ctlParameters.Module != this.ctlCallableUnitDefinition.Module)
 			{
 				this.ctlParameters.SetModule(this.ctlCallableUnitDefinition.Module);
 				this.ctlParameters.InitializeCallParameters();
