@@ -39,7 +39,7 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 		// The picker reads and writes the selection through this ref, so it starts as the current
 		// text and only holds an Issue after a confirmed pick.
 		object selectedIssue = currentValue;
-		if (PickerDialog.ShowPicker(
+		if (ItemPickerDialog.ShowPicker(
 			response.Item1,
 			ref selectedIssue,
 			"UI.ChooseTheItem",
@@ -142,7 +142,7 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 	public ArchiveIssueDialog(IssueCommandArchiveIssue command) : base(command) {
     	InitializeComponent();
 		BoardSelector.SetPickAction(LoadBoards);
-		IssueIdInput.SetValueWithColumns(new TypifiedText(TypifiedTextType.DynamicString), GetDataset());
+		IssueIdInput.SetValueWithColumns(new TypifiedText(TypifiedTextType.Text), GetDataset());
 		IssueIdInput.HideListOption();
 		IssueIdInput.ShowAsyncInputPicker(ResourceLoader.GetImage("/Images/select"), "UI.Select", SelectIssue);
 

@@ -150,6 +150,11 @@ namespace Morph.Actions
                 _commandControl = new IssueUpdateCommandEditor(
                     this.CastedAction.CommandUpdateIssue);
             }
+            else if (this.CommandType == IssueCommandType.ArchiveIssue)
+            {
+                _commandControl = new ArchiveIssueDialog(
+                    this.CastedAction.CommandArchiveIssue);
+            }
 
             // Null when the command type matched none of the branches.
             if (_commandControl == null)
