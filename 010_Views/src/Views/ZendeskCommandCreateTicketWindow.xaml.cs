@@ -57,7 +57,7 @@ namespace Views
     /// <summary>
     /// Called when setting properties
     /// </summary>    
-    public override void GetPropertyChanges(PropertyChangeList changes)
+    public override void GetPropertyChanges(NamedItemCollection changes)
     {
       // Each property is compared on its own, so one edit adds one entry holding the old command
       // value and the new control value.

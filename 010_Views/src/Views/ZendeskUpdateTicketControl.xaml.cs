@@ -6,7 +6,7 @@ using Morph.Wpf.Common.Utils;
 
 namespace Views
 {
-    internal sealed partial class ZendeskUpdateTicketControl : TicketPageBase
+    internal sealed partial class ZendeskUpdateTicketControl : ZendeskCommandControl
     {
         /// <summary>
         /// Edits a ticket update where every field except the ticket id has its own on/off toggle.
@@ -28,11 +28,11 @@ namespace Views
             return (ZendeskCommandUpdateTicket)base.GetCommand();
         }
 
-        public override void LoadFromCommand()
+        public override void ShowProperties()
         {
             var command = GetCommand();
             // The typified values are cloned so edits in the form do not touch the command until
-            // SaveToCommand.
+            // Apply.
             SetTicketId(command.TicketId.Clone());
             SetComment(command.Comment);
             SetUseComment(command.UseComment);
@@ -46,10 +46,10 @@ namespace Views
             SetUseAgent(command.UseAgent);
             // Must run after the toggles are set, otherwise the field controls keep their old
             // enabled state.
-            RefreshEnabledStates();
+            OnLoaded();
         }
 
-        public override void CollectChanges(PropertyChangeList changes)
+        public override void GetPropertyChanges(NamedItemCollection changes)
         {
             var command = GetCommand();
 
@@ -57,51 +57,51 @@ namespace Views
             // change entry, and an unchanged form yields an empty list.
             if (!GetTicketId().Equals(command.TicketId))
             {
-                changes.AddItem(command, "", command.TicketId, GetTicketId());
+                changes.AddItem(command, nameof(command.TicketId), command.TicketId, GetTicketId());
             }
             if (!GetComment().Equals(command.Comment))
             {
-                changes.AddItem(command, "", command.Comment, GetComment());
+                changes.AddItem(command, nameof(command.Comment), command.Comment, GetComment());
             }
             if (!GetUseComment().Equals(command.UseComment))
             {
-                changes.AddItem(command, "", command.UseComment, GetUseComment());
+                changes.AddItem(command, nameof(command.UseComment), command.UseComment, GetUseComment());
             }
             if (!GetTicketStatus().Equals(command.TicketStatus))
             {
-                changes.AddItem(command, "", command.TicketStatus, GetTicketStatus());
+                changes.AddItem(command, nameof(command.TicketStatus), command.TicketStatus, GetTicketStatus());
             }
             if (!GetUseTicketStatus().Equals(command.UseTicketStatus))
             {
-                changes.AddItem(command, "", command.UseTicketStatus, GetUseTicketStatus());
+                changes.AddItem(command, nameof(command.UseTicketStatus), command.UseTicketStatus, GetUseTicketStatus());
             }
             if (!GetTicketPriority().Equals(command.TicketPriority))
             {
-                changes.AddItem(command, "", command.TicketPriority, GetTicketPriority());
+                changes.AddItem(command, nameof(command.TicketPriority), command.TicketPriority, GetTicketPriority());
             }
             if (!GetUseTicketPriority().Equals(command.UseTicketPriority))
             {
-                changes.AddItem(command, "", command.UseTicketPriority, GetUseTicketPriority());
+                changes.AddItem(command, nameof(command.UseTicketPriority), command.UseTicketPriority, GetUseTicketPriority());
             }
             if (!GetDueDate().Equals(command.DueDate))
             {
-                changes.AddItem(command, "", command.DueDate, GetDueDate());
+                changes.AddItem(command, nameof(command.DueDate), command.DueDate, GetDueDate());
             }
             if (!GetUseDueDate().Equals(command.UseDueDate))
             {
-                changes.AddItem(command, "", command.UseDueDate, GetUseDueDate());
+                changes.AddItem(command, nameof(command.UseDueDate), command.UseDueDate, GetUseDueDate());
             }
             if (!GetAgent().Equals(command.Agent))
             {
-                changes.AddItem(command, "", command.Agent, GetAgent());
+                changes.AddItem(command, nameof(command.Agent), command.Agent, GetAgent());
             }
             if (!GetUseAgent().Equals(command.UseAgent))
             {
-                changes.AddItem(command, "", command.UseAgent, GetUseAgent());
+                changes.AddItem(command, nameof(command.UseAgent), command.UseAgent, GetUseAgent());
             }
         }
 
-        public override void SaveToCommand()
+        public override void Apply()
         {
             var command = GetCommand();
             // Values of disabled fields are still saved; only the Use flags say which of them
@@ -119,10 +119,10 @@ namespace Views
             command.UseAgent = GetUseAgent();
         }
 
-        public override void RefreshEnabledStates()
+        public override void OnLoaded()
         {
             // Base states first, then each field follows its toggle.
-            base.RefreshEnabledStates();
+            base.OnLoaded();
             WpfUtil.EnableControls(GetUseComment(), CommentTextBox);
             WpfUtil.EnableControls(GetUseTicketStatus(), TicketStatusCombo);
             WpfUtil.EnableControls(GetUseTicketPriority(), TicketPriorityCombo);
@@ -130,7 +130,7 @@ namespace Views
             WpfUtil.EnableControls(GetUseAgent(), AgentField);
         }
 
-        public override void ClearState()
+        public override void Refresh()
         {
         }
 
@@ -242,7 +242,7 @@ namespace Views
         /// </summary>
         private void OptionToggle_Click(object sender, RoutedEventArgs e)
         {
-            RefreshEnabledStates();
+            OnLoaded();
         }
     }
 }

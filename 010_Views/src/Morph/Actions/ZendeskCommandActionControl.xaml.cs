@@ -145,16 +145,13 @@ namespace Morph.Actions
                 _commandControl.StopWatching();
                 grid.Children.Remove(_commandControl);
             }
-            // The create and update pages (Views.ZendeskCreateTicketView, ZendeskUpdateTicketControl)
-            // are out of the build: those types get no page for now (the CommandType setter still
-            // points Command at the action's own command of that type).
             if (CommandType == ZendeskCommandType.CreateTicket)
             {
-                _commandControl = null;
+                _commandControl = new ZendeskCreateTicketView(CastedAction.CommandCreateTicket);
             }
             else if (CommandType == ZendeskCommandType.UpdateTicket)
             {
-                _commandControl = null;
+                _commandControl = new ZendeskUpdateTicketControl(CastedAction.CommandUpdateTicket);
             }
             else if (CommandType == ZendeskCommandType.DeleteTicket)
             {
