@@ -10,6 +10,7 @@ namespace Morph.Controls.Transformations
     using Morph.CSContracts.Actions;
     using Morph.CSContracts.Util;
     using Morph.DataConnectors;
+    using Morph.Commands;
     using Morph.DataDrivers.MorphServer;
     using Views;
 
@@ -235,8 +236,8 @@ namespace Morph.Controls.Transformations
                 this._commandControl = null;
             }
 
-            // If the command type matches none of these branches (RunTask, EnableDisableTask,
-            // ListTasks, ListConnectors, UploadFile: no built editor edits them),
+            // If the command type matches none of these branches (RunTask, EnableDisableTask:
+            // no built editor edits them; ListTasks, ListConnectors: commands without settings),
             // no control is shown.
             if (this.CommandType == MorphServerCommandType.ListFiles)
                 this._commandControl = new ListFilesPage();
@@ -256,6 +257,8 @@ namespace Morph.Controls.Transformations
                 this._commandControl = new DeleteFolderEditor();
             else if (this.CommandType == MorphServerCommandType.DownloadFile)
                 this._commandControl = new DownloadFileEditor2();
+            else if (this.CommandType == MorphServerCommandType.UploadFile)
+                this._commandControl = new MorphServerCommandUploadFileControl();
 
             if (this._commandControl == null)
                 return;
@@ -284,6 +287,8 @@ namespace Morph.Controls.Transformations
                 this._commandControl.SetCommand(this.CastedTransformation.CommandDeleteFolder);
             else if (this.CommandType == MorphServerCommandType.DownloadFile)
                 this._commandControl.SetCommand(this.CastedTransformation.CommandDownloadFile);
+            else if (this.CommandType == MorphServerCommandType.UploadFile)
+                this._commandControl.SetCommand(this.CastedTransformation.CommandUploadFile);
 
             this._commandControl.Container = this.Container;
             // Only controls that browse the server receive the connection, and only while one is
