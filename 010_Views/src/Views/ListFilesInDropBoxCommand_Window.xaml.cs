@@ -5,6 +5,7 @@ namespace Views
 
     using Morph;
     using Morph.CSContracts;
+    using Morph.CSContracts.Actions;
     using Morph.CSContracts.Commands;
     using Morph.CSContracts.DataConnectors;
 
@@ -77,6 +78,16 @@ namespace Views
         {
             // Column names come from the source dataset so the path can reference them.
             this.RemotePath.SetValueWithColumns(remoteFolderPath, this.GetSourceDataset());
+        }
+
+        private FileColumnCollection GetColumns()
+        {
+            return this.ColumnsEditor.LoadEnumCollection<FileColumn, FileColumnCollection>();
+        }
+
+        private void SetColumns(FileColumnCollection columns)
+        {
+            this.ColumnsEditor.AddUnselectedEnumValues<FileColumn, FileColumnCollection>(columns, null);
         }
     }
 }

@@ -1,5 +1,6 @@
 using Morph;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Logging;
@@ -39,13 +40,13 @@ namespace Views
         {
             // Only changed values are recorded; each entry holds the old and new value under its
             // display label.
-            if (!this.GetTextFileOfConnection().Equals(this.GetCommand().RemoteFolderPath)) { changes.AddItem(this.GetCommand(), "Remote File", this.GetCommand().RemoteFolderPath, this.GetTextFileOfConnection()); }
+            if (!this.GetTextFileOfConnection().Equals(this.GetCommand().RemoteFolderPath)) { changes.AddItem(this.GetCommand(), nameof(FileTransferCommandSftpListFolders.RemoteFolderPath), this.GetCommand().RemoteFolderPath, this.GetTextFileOfConnection()); }
 
             // Columns are compared element by element in order, so reordering the same columns
             // also counts as a change.
             if (!this.GetCommand().Columns.SequenceEqual(this.GetTextRetainAs()))
             {
-                changes.AddItem(this.GetCommand(), "Retain As", this.GetCommand().Columns, this.GetTextRetainAs());
+                changes.AddItem(this.GetCommand(), nameof(FileTransferCommandSftpListFolders.Columns), this.GetCommand().Columns, this.GetTextRetainAs());
             }
         }
 
@@ -68,6 +69,8 @@ namespace Views
 
         private TypifiedText GetTextFileOfConnection() { return this._textFileSelector.TypifiedText; }
         private void SetTextFileOfConnection(TypifiedText value) { this._textFileSelector.SetValueWithColumns(value, this.GetSourceDataset()); }
+        private FolderColumnCollection GetTextRetainAs() { return this._retainAsSelector.LoadEnumCollection<FolderColumn, FolderColumnCollection>(); }
+        private void SetTextRetainAs(FolderColumnCollection value) { this._retainAsSelector.AddUnselectedEnumValues<FolderColumn, FolderColumnCollection>(value, null); }
 
 
         #endregion

@@ -250,6 +250,11 @@ namespace Morph.Actions
                     _commandControl = new FileTransferCommandSftpUploadControl();
                     _commandControl.SetTransferCommand(this.CastedAction.CommandSftpUpload);
                 }
+                else if (this.CommandType == FileTransferCommandType.ListFiles)
+                {
+                    _commandControl = new SftpListFilesEditor();
+                    _commandControl.SetTransferCommand(this.CastedAction.CommandSftpListFiles);
+                }
                 else if (this.CommandType == FileTransferCommandType.DeleteFile)
                 {
                     _commandControl = new DeleteSftpFileEditor();
