@@ -259,6 +259,11 @@ namespace Morph.Actions
                 _commandControl = new OneDriveDownloadFilesEditor(
                     this.CastedAction.CommandDownloadFiles);
             }
+            else if (this.CommandType == OneDriveCommandType.DownloadFolder)
+            {
+                _commandControl = new OneDriveDownloadFolderDialog(
+                    this.CastedAction.CommandDownloadFolder);
+            }
             else if (this.CommandType == OneDriveCommandType.UploadFile)
             {
                 _commandControl = new OneDriveUploadPropertiesPage(
@@ -293,6 +298,11 @@ namespace Morph.Actions
             {
                 _commandControl = new OneDriveRenameFolderPage(
                     this.CastedAction.CommandRenameFolder);
+            }
+            else if (this.CommandType == OneDriveCommandType.CopyFolder)
+            {
+                _commandControl = new OneDriveCopyFolderEditor(
+                    this.CastedAction.CommandCopyFolder);
             }
             else if (this.CommandType == OneDriveCommandType.DeleteFolder)
             {
