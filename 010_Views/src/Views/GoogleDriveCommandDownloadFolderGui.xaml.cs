@@ -13,7 +13,7 @@ namespace Views
     /// <summary>
     /// Interaction logic for GoogleDriveDownloadEditor.xaml
     /// </summary>
-    internal sealed partial class GoogleDriveDownloadEditor : CommandEditorBase2
+    internal sealed partial class GoogleDriveDownloadEditor : GoogleDriveCommandEditor
     {
         #region FIELDS
         // none
@@ -37,9 +37,9 @@ namespace Views
 
         #region FUNCTIONS
 
-        public GoogleDriveCommandDownloadFolder GetCommand()
+        public new GoogleDriveCommandDownloadFolder GetCommand()
         {
-            return (GoogleDriveCommandDownloadFolder)this.GetActionCommand();
+            return (GoogleDriveCommandDownloadFolder)base.GetCommand();
         }
 
         #endregion
@@ -54,24 +54,24 @@ namespace Views
             this.SetLocalFolderPath(this.GetCommand().LocalFolderPath.Clone());
             this.SetDownloadFolderExistsOption(this.GetCommand().DownloadFolderExistsOption);
             // The refresh runs after all values are set, so it sees the loaded state.
-            this.RefreshDisplay();
+            this.OnFileBrowserSet();
         }
 
         // Collect changes.
-        public override void GetPropertyChanges(PropertyChangeList changes) // Commit CommandBase property changes
+        public override void GetPropertyChanges(NamedItemCollection changes) // Commit CommandBase property changes
         {
             // Each property is compared and recorded separately, so only the ones that changed
             // appear in the list.
             if (!this.GetRemoteFolderPath().Equals(this.GetCommand().RemoteFolderPath)) {
-                changes.AddItem(GetCommand(), ConfigurationConst.CMD_PROP_HEADING_NAME_SOURCE_FOLDER, GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandDownloadFolder.RemoteFolderPath), GetCommand().RemoteFolderPath, this.GetRemoteFolderPath());
             }
             if (!this.GetLocalFolderPath().Equals(this.GetCommand().LocalFolderPath)) {
                 // The local path is recorded under the target heading and the remote path under
                 // the source heading, since this command downloads.
-                changes.AddItem(GetCommand(), ConfigurationConst.CMD_PROP_HEADING_NAME_TARGET_FOLDER, GetCommand().LocalFolderPath, this.GetLocalFolderPath());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandDownloadFolder.LocalFolderPath), GetCommand().LocalFolderPath, this.GetLocalFolderPath());
             }
             if (this.GetDownloadFolderExistsOption() != this.GetCommand().DownloadFolderExistsOption) {
-                changes.AddItem(GetCommand(), ConfigurationConst.CMD_PROP_HEADING_NAME_BEHAVIOR_OFFOLDER_EXISTS, GetCommand().DownloadFolderExistsOption, this.GetDownloadFolderExistsOption());
+                changes.AddItem(GetCommand(), nameof(GoogleDriveCommandDownloadFolder.DownloadFolderExistsOption), GetCommand().DownloadFolderExistsOption, this.GetDownloadFolderExistsOption());
             }
         }
 

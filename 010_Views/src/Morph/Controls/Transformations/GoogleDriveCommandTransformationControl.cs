@@ -228,8 +228,7 @@ namespace Morph.Controls.Transformations
                 grid.Children.Remove((UIElement)_commandControl);
                 _commandControl = null;
             }
-            // A command type with no branch here (ListFolders, DownloadFolder, UploadFiles: no
-            // built editor edits them) leaves _commandControl null.
+            // A command type with no branch here leaves _commandControl null.
             if (CommandType == GoogleDriveCommandType.ListFiles)
             {
                 _commandControl = new GoogleDriveListFilesEditor(CastedAction.CommandListFiles);
@@ -245,6 +244,10 @@ namespace Morph.Controls.Transformations
             else if (CommandType == GoogleDriveCommandType.DownloadFiles)
             {
                 _commandControl = new GoogleDriveDownloadFilesEditor(CastedAction.CommandDownloadFiles);
+            }
+            else if (CommandType == GoogleDriveCommandType.DownloadFolder)
+            {
+                _commandControl = new GoogleDriveDownloadEditor(CastedAction.CommandDownloadFolder);
             }
             else if (CommandType == GoogleDriveCommandType.UploadFile)
             {
