@@ -441,8 +441,7 @@ namespace Morph
         {
             Exception ex = (Exception)e.ExceptionObject;
             Loggers.App.Fatal(ex, "Unhandled exception");
-            Mouse.OverrideCursor = null;
-            MessageDialogs.ShowException(ex, (Window)null);
+            Errors.UnhandledExceptionDialog.ShowUnhandledExceptionDialog(ex);
             // IsErrorShutdown is set before the shutdown so that closing windows can tell a crash (exit code 1).
             IsErrorShutdown = true;
             Application.Current.Shutdown(1);
@@ -451,10 +450,9 @@ namespace Morph
         private static void application_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             Loggers.App.Fatal(e.Exception, "Unhandled exception");
-            Mouse.OverrideCursor = null;
             // Marked handled so the dispatcher does not rethrow it before the message is shown and a clean shutdown starts.
             e.Handled = true;
-            MessageDialogs.ShowException(e.Exception, (Window)null);
+            Errors.UnhandledExceptionDialog.ShowUnhandledExceptionDialog(e.Exception);
             IsErrorShutdown = true;
             Application.Current?.Shutdown();
         }
