@@ -255,6 +255,11 @@ namespace Morph.Actions
                     _commandControl = new SftpListFilesEditor();
                     _commandControl.SetTransferCommand(this.CastedAction.CommandSftpListFiles);
                 }
+                else if (this.CommandType == FileTransferCommandType.ListFolders)
+                {
+                    _commandControl = new SftpFolderPropertiesDialog();
+                    _commandControl.SetTransferCommand(this.CastedAction.CommandSftpListFolders);
+                }
                 else if (this.CommandType == FileTransferCommandType.DeleteFile)
                 {
                     _commandControl = new DeleteSftpFileEditor();
