@@ -59,6 +59,8 @@ namespace Views
             this.InitializeComponent();
 
             cmbImageName.ItemsSource = IconLibrary.GetIcons();
+            // The page gives this box no options; it takes the enum's members in order, as its selection is read as the enum.
+            cmbResultType.Initialize<CatalogResultType>();
 
             // Restores the saved size before the window is shown; the owner and item are only set
             // after the constructor returns.

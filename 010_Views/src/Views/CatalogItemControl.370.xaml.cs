@@ -26,6 +26,17 @@ namespace Views
   internal sealed partial class CatalogResultPicker : UserControl
   {
     /// <summary>
+    /// Loads the page (the class had no constructor, so its page was never loaded). The page
+    /// gives the type box no options; it takes the enum's members in order, as its selection is
+    /// read as the enum.
+    /// </summary>
+    public CatalogResultPicker()
+    {
+      this.InitializeComponent();
+      this.cbName.Initialize<CatalogResultType>();
+    }
+
+    /// <summary>
     /// Raised when the selected result type changes.
     /// </summary>
     public event EventHandler ResultChanged;
