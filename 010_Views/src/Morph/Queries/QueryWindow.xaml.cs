@@ -79,6 +79,8 @@ namespace Morph.Queries
         public QueryWindow()
         {
             this.InitializeComponent();
+            // The page gives this box no options; it takes the enum's members in order, as its selected index is compared with the enum (0 is QueryBuilder).
+            this.tsQueryType.AddItems(System.Enum.GetNames(typeof(CSContracts.SqlQueryType)));
 
             this.Icon = Global.Icon;
 
