@@ -120,7 +120,7 @@ namespace Views
         DialogResult = true;
     }
 
-    private void ConnectorCombo_ErrorOccurred(object pSender, ErrorEventArgs pE)
+    private void ConnectorCombo_ErrorOccurred(object pSender, ExceptionEventArgs pE)
     {
       ShowConnectorError(pE.GetException());
     }

@@ -59,7 +59,7 @@ namespace Views
             // suggests a fresh name from the module.
             NewGroupName.Text = Global.WorkArea.Module.GetNewGroupName();
         }
-        private void TablesList_SelectionChanged(object sender, ObjectEventArgs e)
+        private void TablesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             RaiseChanged();
         }
