@@ -6,8 +6,6 @@ namespace Views;
 sealed partial class ReportChartLegendPanel {
     public ReportChartLegendPanel() {
         InitializeComponent();
-        // The page gives this box no options; it takes the enum's members in order, as its selected index is cast to the enum.
-        _legendLocationComboBox.SetEnumOptionsExcept<ReportChartLegendLocation>(null);
     }
     
     public ReportChartView GetChartView() {
