@@ -8,10 +8,10 @@ namespace Morph.Controls.Transformations
     internal static class LocalizationStrings
     {
         /// <summary>
-        /// Identifies the editor to its connector box (the class name argument of
-        /// DataConnectorSelector.Initialize).
+        /// The class name argument of DataConnectorSelector.Initialize: the box lists and resolves only connectors
+        /// of that class, so it is the Google Drive connector's class (the editor selects GoogleDriveDataConnector).
         /// </summary>
-        public const string WindowPropertiesGoogleSheet = "Google Sheet Properties";
+        public const string WindowPropertiesGoogleSheet = Morph.CSContracts.DataConnectors.GoogleDriveDataConnector.ClassName;
 
         public const string CouldNotBrowseToGoogleSheet = "Could not browse to the Google Sheet: ";
 
