@@ -116,9 +116,9 @@ internal sealed partial class ArchiveIssueDialog : CommandControlBase {
 	{
 		// Records only the fields that differ from the command, each with its old and new value.
 		if (!BoardSelector.TypifiedNamedValue.Equals(GetCommand().Board))
-			note.AddItem(nameof(IssueCommandArchiveIssue.Board), GetCommand().Board, BoardSelector.TypifiedNamedValue);
+			note.AddItem(GetCommand(), nameof(IssueCommandArchiveIssue.Board), GetCommand().Board, BoardSelector.TypifiedNamedValue);
 		if (!IssueIdInput.TypifiedText.Equals(GetCommand().IssueId))
-			note.AddItem(nameof(IssueCommandArchiveIssue.IssueId), GetCommand().IssueId, IssueIdInput.TypifiedText);
+			note.AddItem(GetCommand(), nameof(IssueCommandArchiveIssue.IssueId), GetCommand().IssueId, IssueIdInput.TypifiedText);
 	}
 
 	public override void ResetEditor()
