@@ -291,8 +291,9 @@ namespace Morph.CSContracts.DataConnectors
             DataConnectorBase res = GetDataConnector(shared, embedded, parameters);
             if (res != null)
             {
-                // Compares class name strings rather than CLR types, so subclasses do not match.
-                if (res.Class != className)
+                // Compares class name strings rather than CLR types, so subclasses do not match; the kind is named
+                // by the connector's class or by its type name (nameof, as the desktop's command hosts pass it).
+                if (res.Class != className && res.GetType().Name != className)
                 {
                     throw new Exception(TxtResources.data_connector_ + res.Name + TxtResources.is_not_of_the_specified_type);
                 }

@@ -196,16 +196,18 @@ internal class DataConnectorComboBox : MissableComboBox
         _restoringSelection = false;
     }
 
+    // The callers name the kind either by the connector's class (XDataConnector.ClassName) or by its type name
+    // (nameof(XDataConnector), as the command hosts do): either matches.
     private bool IsMatch(DataConnectorBase dataConnector)
     {
-        return (_className.Length == 0 || dataConnector.Class == _className) &&
+        return (_className.Length == 0 || dataConnector.Class == _className || dataConnector.GetType().Name == _className) &&
                (ExternalIsMatchCallback == null || ExternalIsMatchCallback(dataConnector));
     }
 
     private bool IsMatch(ConnectorDefinition mapping)
     {
         return !(_filterOutNonEditableCapsuleMappings && mapping.GetIsReadOnly() && !mapping.IsEditable) &&
-               (_className.Length == 0 || mapping.GetTypeName() == _className) &&
+               (_className.Length == 0 || mapping.GetTypeName() == _className || mapping.DataConnectorType?.Name == _className) &&
                (ExternalMappingIsMatchCallback == null || ExternalMappingIsMatchCallback(mapping));
     }
 

@@ -1,0 +1,22 @@
+using System;
+using Morph.CSContracts.DataConnectors;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// A connector definition resolves its connector for a kind named either by the connector's class or by its type name
+// (the desktop's command hosts pass nameof(XDataConnector)), and refuses a connector of another kind.
+public sealed class DataConnectorDefinitionTests
+{
+    [Fact]
+    public void Connector_is_resolved_for_its_class_or_type_name_and_refused_for_another_kind()
+    {
+        var ssh = new SshDataConnector { Name = "build server" };
+        var shared = new DataConnectorCollection(new DataConnectorBase[] { ssh });
+        var definition = new DataConnectorDefinition("build server", true);
+
+        Assert.Same(ssh, definition.GetDataConnector(ssh.Class, shared, new DataConnectorCollection(), null));
+        Assert.Same(ssh, definition.GetDataConnector(nameof(SshDataConnector), shared, new DataConnectorCollection(), null));
+        Assert.Throws<Exception>(() => definition.GetDataConnector(nameof(DropboxDataConnector), shared, new DataConnectorCollection(), null));
+    }
+}
