@@ -55,7 +55,7 @@ internal sealed partial class AmazonListFoldersEditor : AmazonCommandControlBase
         S3CommandControl.GetPropertyChanges(builder);
         if (!Path.Equals(GetCommand().RemoteFolderPath))
         {
-            builder.AddItem(GetCommand(), Morph.Workflow.Properties.Resources.DisplayPathProperty, GetCommand().RemoteFolderPath, Path);
+            builder.AddItem(GetCommand(), nameof(AmazonCommandListFolders.RemoteFolderPath), GetCommand().RemoteFolderPath, Path);
         }
 
         // Columns are compared in order, so a reordering alone counts as a change.

@@ -57,7 +57,7 @@ internal sealed partial class MorphServerListFoldersEditor : PropertyEditorBase
     {
         if (!Path.Equals(GetCommand9().FolderPath))
         {
-            builder.AddItem(GetCommand9(), Morph.Workflow.Properties.Resources.DisplayPathProperty, GetCommand9().FolderPath, Path);
+            builder.AddItem(GetCommand9(), nameof(MorphServerCommandListFolders.FolderPath), GetCommand9().FolderPath, Path);
         }
 
         if (!GetCommand9().Columns.SequenceEqual(GetColumns()))
