@@ -15,6 +15,9 @@ namespace Morph.Workflow
             ["AddDatasetVirtualTable"] = " (virtual table)",
             ["AddDatasetTableSelectionPageTitle"] = "Add dataset: table selection",
             ["CastedTransformationMustSpecifyAtLeastOneColumn"] = "at least one calendar column",
+            // The report PDF export fills these in (Res.Build): the file it would overwrite, the error's message.
+            ["QuestionOverwritePdf"] = "The file {0} already exists. Do you want to overwrite it?",
+            ["ErrorGeneratingPdf"] = "Generating the PDF failed: {0}",
         };
 
         public static string GetLanguageResource(string key) => Texts.TryGetValue(key, out string text) ? text : key;
