@@ -141,7 +141,8 @@ namespace Morph
         public static NewsFeedLoader NewsFeed { get; } = new NewsFeedLoader();
 
         /// <summary>
-        /// The database types map of DataTypesMaps.xml beside the program; set by InitializeDataTypesMap.
+        /// The database types map: the file the configuration names (DataTypesMapFilePath, which the launcher reads
+        /// from the same configuration), else DataTypesMaps.xml beside the program; set by InitializeDataTypesMap.
         /// </summary>
         public static DataTypesMap DataTypesMap { get; private set; }
 
@@ -152,7 +153,7 @@ namespace Morph
         public static void InitializeDataTypesMap()
         {
             var dataTypesMap = new DataTypesMap();
-            dataTypesMap.ReadFile(string.Empty, ExeFolderPath);
+            dataTypesMap.ReadFile(Configuration?.DataTypesMapFilePath, ExeFolderPath);
             DataTypesMap = dataTypesMap;
             if (!DataTypesMapStorage.IsDataTypesMapStored)
             {
