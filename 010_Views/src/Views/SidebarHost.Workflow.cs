@@ -194,9 +194,11 @@ namespace Views
 
     public WorkAreaPanelBase CurrentSideView => this.GetCurrentPanel();
 
-    public bool IsShown() => this.GetCurrentPanel() != null;
+    /// <summary>The chart view asks it before it hands a selection to the chart's properties (GetSelectedItem).</summary>
+    public bool IsShown() => this.IsChartPropertiesShown();
 
-    public bool Visible() => this.IsShown();
+    /// <summary>The cross table asks it before it hands a legend tag to the cross table's properties (GetLegendsView).</summary>
+    public bool Visible() => this.IsCrossTablePropertiesShown();
 
     public void RefreshContent() => this.RefreshPanel();
 

@@ -516,7 +516,7 @@ namespace Morph.Workflow.Workspace
             // With several actions selected, right-clicking one of them keeps the selection and
             // opens the multi-action menu. Any other right-click first selects just that action.
             // Neither menu opens while the side bar is visible.
-            if (this.SelectedActions.Count > 1 && this.SelectedActions.Contains(action) && !this.GetWorkArea().SideBar.Visible())
+            if (this.SelectedActions.Count > 1 && this.SelectedActions.Contains(action) && !this.GetWorkArea().SideBar.IsOpen)
             {
                 this.OpenMultipleActionsContextMenu();
             }
@@ -524,7 +524,7 @@ namespace Morph.Workflow.Workspace
             {
                 this.SelectAction(action);
 
-                if (this.ActiveAction != null && !this.GetWorkArea().SideBar.Visible())
+                if (this.ActiveAction != null && !this.GetWorkArea().SideBar.IsOpen)
                 {
                     this.OpenActionContextMenu();
                 }
