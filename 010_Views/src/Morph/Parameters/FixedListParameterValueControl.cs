@@ -15,6 +15,7 @@ namespace Morph.Parameters
     {
         private readonly ComboBox cboValue;
         private ParameterValueList values = new ParameterValueList();
+        private bool loading;
 
         public FixedListParameterValueControl()
         {
@@ -25,6 +26,16 @@ namespace Morph.Parameters
 
         private void CboValue_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (loading)
+            {
+                return;
+            }
+            // As the other value editors do, the choice is written into the parameter (the parameter values panel
+            // reads the parameters, not the editor).
+            if (Parameter != null)
+            {
+                Parameter.Value = Value;
+            }
             OnChanged(e);
         }
 
@@ -52,8 +63,15 @@ namespace Morph.Parameters
             get => base.Parameter;
             set
             {
+                loading = true;
                 base.Parameter = value;
                 LoadValues(value);
+                // The parameter's value is shown, as the other value editors show it.
+                if (value != null)
+                {
+                    Value = value.Value;
+                }
+                loading = false;
             }
         }
 

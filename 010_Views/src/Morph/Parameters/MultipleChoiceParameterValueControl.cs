@@ -30,6 +30,12 @@ namespace Morph.Parameters
         {
             if (!loading)
             {
+                // As the other value editors do, the choice is written into the parameter (the parameter values
+                // panel reads the parameters, not the editor).
+                if (Parameter != null)
+                {
+                    Parameter.Value = Value;
+                }
                 OnChanged(e);
             }
         }
@@ -68,6 +74,11 @@ namespace Morph.Parameters
             {
                 base.Parameter = value;
                 LoadValues(value);
+                // The parameter's value is shown, as the other value editors show it.
+                if (value != null)
+                {
+                    Value = value.Value;
+                }
             }
         }
 
