@@ -57,11 +57,12 @@ namespace Morph.CSContracts.Util
             }
         }
 
-        /// <summary>Places the element in the given cell of the grid (the first when none is given) and adds it to the grid's children.</summary>
+        /// <summary>Places the element in the given cell of the grid (the first when none is given) and adds it to the grid's children;
+        /// row -1 is the grid's last row (the callers add a row with AddGridRow, then fill it with row -1).</summary>
         public static UIElement AddToGrid(UIElement element, Grid grid, int column = 0, int row = 0, int columnSpan = 1, int rowSpan = 1)
         {
             Grid.SetColumn(element, column);
-            Grid.SetRow(element, row);
+            Grid.SetRow(element, row == -1 ? Math.Max(0, grid.RowDefinitions.Count - 1) : row);
             Grid.SetColumnSpan(element, columnSpan);
             Grid.SetRowSpan(element, rowSpan);
             grid.Children.Add(element);
