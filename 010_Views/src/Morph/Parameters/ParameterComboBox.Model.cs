@@ -16,6 +16,8 @@ namespace Morph.Parameters
 
         private int _lastSelectedIndex = -1;
 
+        private MissableListItem<string> _newParameterItem;
+
         private bool _restoringSelection;
 
         partial void GetDefaultParametersProvider(ref ParameterEditorBase provider)
@@ -28,7 +30,8 @@ namespace Morph.Parameters
 
         partial void AddNewParameterItem()
         {
-            Items.Add(new MissableListItem<string>(NewParameterText, null, null));
+            _newParameterItem = new MissableListItem<string>(NewParameterText, null, null);
+            Items.Add(_newParameterItem);
         }
 
         partial void OnNewParameterItemSelected(ref bool handled)
@@ -38,7 +41,9 @@ namespace Morph.Parameters
                 handled = true;
                 return;
             }
-            if (SelectedIndex < 0 || SelectedIndex != Items.Count - 1 || _listedParameters != null)
+            // The new-parameter item is told by itself, not by its place: while Initialize fills the list the last
+            // parameter is the last item until the new-parameter item is added.
+            if (base.SelectedItem == null || base.SelectedItem != _newParameterItem || _listedParameters != null)
             {
                 _lastSelectedIndex = SelectedIndex;
                 return;
