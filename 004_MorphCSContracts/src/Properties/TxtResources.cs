@@ -10,7 +10,11 @@ namespace Morph.Contracts.Resources
         public static string IsShared => "IsShared";
         public static string Name => "Name";
         public static string Type => "Type";
-        public static string _SendReset => " Send reset";
+        /// <summary>
+        /// Not a text: the name of the private member of the collection base that DataConnectorCollection.Update calls
+        /// with the old name (KeyedCollection.RemoveKey, its one private method that takes a key alone).
+        /// </summary>
+        public static string _SendReset => "RemoveKey";
         public static string _defined_by_ => " defined by ";
         public static string _space => " ";
         public static string but_was_expecting_types => "but was expecting types";
