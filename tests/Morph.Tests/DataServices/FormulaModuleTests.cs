@@ -52,6 +52,19 @@ public class FormulaModuleTests
         Assert.Equal(new[] { Cell.NewText("in range"), Cell.NewText("in range") }, new[] { formula.Execute(0, Rows), formula.Execute(1, Rows) });
     }
 
+    // The parser's levels, tightest first: & (15), * / (12), + - (10), as the maps of FormulaParsers
+    // come: so {rate} * 3 & 4 multiplies {rate} by the text "34".
+    [Fact]
+    public void Concatenation_binds_tighter_than_arithmetic()
+    {
+        var context = Context(("rate", FSharpOption<Cell>.Some(Cell.NewNumber(2m))));
+        var grouped = FormulaModule.handleError(FormulaModule.compile(context, "({rate} * 3) & 4"));
+        var plain = FormulaModule.handleError(FormulaModule.compile(context, "{rate} * 3 & 4"));
+
+        Assert.Equal(Cell.NewText("64"), grouped.Execute(0, Rows));
+        Assert.True(plain.Execute(0, Rows).IsError);
+    }
+
     [Fact]
     public void The_optimizer_reports_unknown_fields_and_parameters()
     {

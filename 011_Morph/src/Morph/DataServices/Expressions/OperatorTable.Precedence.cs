@@ -6,21 +6,21 @@ using Token = Morph.DataServices.Expressions.Lexing.Token;
 namespace Morph.DataServices.Expressions {
     /// <summary>
     /// The operator tokens of each binary precedence level of the parser, a higher number binding
-    /// more tightly: 15 multiplicative, 12 additive, 10 concatenation, 8 relational, 7 equality,
-    /// 5 AND, 4 OR. The tokens and operators are paired as in FormulaParsers.
+    /// more tightly: 15 concatenation, 12 multiplicative, 10 additive, 8 relational, 7 equality,
+    /// 5 AND, 4 OR. The maps, and their order, are those of FormulaParsers.
     /// </summary>
     public static partial class OperatorTable {
         private static FSharpMap<Token, Operator> MapOf(Token[] keys, Operator[] values) =>
             MapModule.OfArray(ArrayModule.Zip(keys, values));
 
         private static readonly FSharpMap<Token, Operator> Precedence15 =
-            MapOf(new[] { Token.DIV, Token.MUL }, new[] { Operator.Div, Operator.Mul });
+            MapOf(new[] { Token.AMP }, new[] { Operator.Concat });
 
         private static readonly FSharpMap<Token, Operator> Precedence12 =
-            MapOf(new[] { Token.PLUS, Token.MINUS }, new[] { Operator.Add, Operator.Subtract });
+            MapOf(new[] { Token.DIV, Token.MUL }, new[] { Operator.Div, Operator.Mul });
 
         private static readonly FSharpMap<Token, Operator> Precedence10 =
-            MapOf(new[] { Token.AMP }, new[] { Operator.Concat });
+            MapOf(new[] { Token.PLUS, Token.MINUS }, new[] { Operator.Add, Operator.Subtract });
 
         private static readonly FSharpMap<Token, Operator> Precedence8 =
             MapOf(new[] { Token.GT, Token.GTE, Token.LT, Token.LTE }, new[] { Operator.Greater, Operator.GreaterEqual, Operator.Less, Operator.LessEqual });
