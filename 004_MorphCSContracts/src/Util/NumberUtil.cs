@@ -37,9 +37,9 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
-        /// The number the text holds (invariant culture first, then the current one), or null. With checkWhole the
-        /// whole text must be the number; without it the number may stand among other characters (a currency sign,
-        /// a percent sign, a unit), and the first number in the text is taken.
+        /// The number the text holds (invariant culture first, then the current one), or null: the whole text must
+        /// be the number, as every caller reads it (a header or field name "that reads as a number", a price that is
+        /// an error when "non-numeric"); checkWhole is taken in both forms the callers pass.
         /// </summary>
         public static decimal? ParseTextToNumber(string text, bool checkWhole = false)
         {
@@ -48,36 +48,7 @@ namespace Morph.CSContracts.Util
                 return null;
             }
 
-            string trimmed = text.Trim();
-            decimal? whole = TryParse(trimmed);
-            if (whole.HasValue || checkWhole)
-            {
-                return whole;
-            }
-
-            int start = -1;
-            for (int i = 0; i < trimmed.Length; i++)
-            {
-                if (char.IsDigit(trimmed[i]))
-                {
-                    start = i;
-                    break;
-                }
-            }
-            if (start < 0)
-            {
-                return null;
-            }
-            if (start > 0 && (trimmed[start - 1] == '-' || trimmed[start - 1] == '.'))
-            {
-                start--;
-            }
-            int end = start;
-            while (end < trimmed.Length && (char.IsDigit(trimmed[end]) || trimmed[end] == '.' || trimmed[end] == ',' || (end == start && trimmed[end] == '-')))
-            {
-                end++;
-            }
-            return TryParse(trimmed.Substring(start, end - start).TrimEnd('.', ','));
+            return TryParse(text.Trim());
         }
 
         private static decimal? TryParse(string text)
