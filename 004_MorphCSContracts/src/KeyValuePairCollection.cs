@@ -76,11 +76,15 @@ namespace Morph.CSContracts
         protected override string ElementName => "KeyValuePair";
 
         /// <summary>
-        /// The attribute names the pairs of this collection are read under (see KeyValuePair).
+        /// The attribute names the pairs of this collection are read and saved under (see KeyValuePair).
         /// </summary>
         public string KeyAttributeName { get; set; } = "Key";
 
         public string ValueAttributeName { get; set; } = "Value";
+
+        // Written under this collection's attribute names, which its Read (013 KeyValuePairXmlCollection) reads back.
+        public override XElement Save(string name) => new XElement(name, this.Select(p =>
+            new XElement(ElementName, new XAttribute(KeyAttributeName, p.Key ?? string.Empty), new XAttribute(ValueAttributeName, p.Value ?? string.Empty))));
 
         public KeyValuePairCollection Clone()
         {
