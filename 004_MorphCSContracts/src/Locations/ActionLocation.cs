@@ -4,19 +4,25 @@ namespace Morph.CSContracts.Locations
 {
     /// <summary>
     /// An action: its module, its table and its position (from 1) among the table's actions. The names are taken
-    /// when the location is made, so a later rename does not change it.
+    /// when the location is made, so a later rename does not change it. It stands beside ModuleLocation, not below it:
+    /// the error views test a location for ModuleLocation first and take the table and position only from an ActionLocation.
     /// </summary>
-    public class ActionLocation : ModuleLocation
+    public class ActionLocation : NavigableLocation
     {
         public ActionLocation(ActionBase action)
-            : base(action?.Project?.FilePath, action?.Module?.Name)
+            : base(action?.Project?.FilePath)
         {
+            ModuleName = action?.Module?.Name ?? string.Empty;
             Action = action;
             TableName = action?.Table?.Name ?? string.Empty;
             ActionNumber = action?.Table != null ? action.Table.Actions.IndexOf(action) + 1 : 0;
         }
 
         public ActionBase Action { get; }
+
+        public string ModuleName { get; }
+
+        public Module FindModule(Project project) => project?.Modules?.FindModule(ModuleName);
 
         public string TableName { get; }
 
@@ -43,9 +49,9 @@ namespace Morph.CSContracts.Locations
             {
                 if (string.IsNullOrEmpty(TableName))
                 {
-                    return base.Description;
+                    return "module " + ModuleName;
                 }
-                return base.Description + ", table " + TableName + ", action " + ActionNumber;
+                return "module " + ModuleName + ", table " + TableName + ", action " + ActionNumber;
             }
         }
     }
