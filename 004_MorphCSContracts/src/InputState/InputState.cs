@@ -8,7 +8,7 @@ using Morph.FSContracts;
 namespace Morph.CSContracts.InputState
 {
     /// <summary>
-    /// What a newly started desktop instance opens first: a module, optionally a table and an action position
+    /// What a newly started desktop instance opens first: a module, optionally a table (model object) and an action position
     /// in it (-1 for none), and parameter values that override the project's own. One instance writes it to a
     /// temporary file (SaveFile), the started one reads it back (ReadFile) and deletes the file.
     /// </summary>
@@ -21,7 +21,10 @@ namespace Morph.CSContracts.InputState
 
         public string ModuleName { get; set; }
 
-        public string TableName { get; set; }
+        /// <summary>
+        /// The table to open: the error views set it as TableName, the started instance reads ModelObjectName (one store).
+        /// </summary>
+        public string TableName { get => ModelObjectName; set => ModelObjectName = value; }
 
         public string ModelObjectName { get; set; }
 
@@ -33,7 +36,6 @@ namespace Morph.CSContracts.InputState
         {
             var root = new XElement(RootElementName);
             SetAttribute(root, nameof(ModuleName), ModuleName);
-            SetAttribute(root, nameof(TableName), TableName);
             SetAttribute(root, nameof(ModelObjectName), ModelObjectName);
             root.SetAttributeValue(nameof(ActionPosition), ActionPosition.ToString(CultureInfo.InvariantCulture));
 
@@ -60,7 +62,6 @@ namespace Morph.CSContracts.InputState
         {
             XElement root = XDocument.Load(path).Root;
             ModuleName = XmlUtil.GetXAttributeValue(root, nameof(ModuleName), false);
-            TableName = XmlUtil.GetXAttributeValue(root, nameof(TableName), false);
             ModelObjectName = XmlUtil.GetXAttributeValue(root, nameof(ModelObjectName), false);
             string position = XmlUtil.GetXAttributeValue(root, nameof(ActionPosition), false);
             ActionPosition = int.TryParse(position, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : -1;
