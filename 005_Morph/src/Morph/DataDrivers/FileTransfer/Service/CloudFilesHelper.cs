@@ -61,9 +61,10 @@ namespace Morph.DataDrivers.FileTransfer.Service
                             AddText(builder, file.Url);
                             break;
                         default:
-                            // A remote listing does not carry read-only flags, modifiers or access
-                            // times; the commands reject these columns when they are validated.
-                            throw new NotSupportedException($"The column '{column.GetEnumDescription()}' is not supported for the remote file list.");
+                            // A remote listing carries no read-only flag, modifier or access time: the
+                            // cell is empty (the commands let Date last accessed through).
+                            builder.AddNothing();
+                            break;
                     }
                 }
             }
@@ -96,7 +97,9 @@ namespace Morph.DataDrivers.FileTransfer.Service
                             builder.Add(ConverterHelper.convertDateTime(folder.LastModified));
                             break;
                         default:
-                            throw new NotSupportedException($"The column '{column.GetEnumDescription()}' is not supported for the remote folder list.");
+                            // The folder commands take every column: one the listing does not carry is empty.
+                            builder.AddNothing();
+                            break;
                     }
                 }
             }
