@@ -47,7 +47,7 @@ namespace Morph.DataDrivers.GoogleApi.Gmail.Dto
 				Recipient = Header("To"),
 				OtherRecipients = Header("Cc"),
 				Received = message.InternalDate.HasValue
-					? DateTimeOffset.FromUnixTimeMilliseconds(message.InternalDate.Value).UtcDateTime
+					? DateTimeOffset.FromUnixTimeMilliseconds(message.InternalDate.Value).LocalDateTime
 					: (DateTime?)null,
 				Subject = Header("Subject"),
 				TextBody = BodyOf(parts, "text/plain"),
