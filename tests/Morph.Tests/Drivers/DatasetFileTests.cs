@@ -68,4 +68,29 @@ public class DatasetFileTests
             System.IO.File.Delete(path);
         }
     }
+    // The dataset export writes the step's custom metadata as a CustomMetadata item; the import (its metadata fields) and
+    // the append (GetCustomMetadata) read it back.
+    [Fact]
+    public void Custom_metadata_reads_back()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var field = FieldModule.Compress(true, token, new Field("A", new UncompressedColumn(new[] { Cell.NewNumber(1m) })));
+        try
+        {
+            new HIBCSerializer().WriteToFile(new Morph.DataDrivers.Hibc.File(path, new() {
+                new CustomMetadataItem(new() { new MetaKeyValuePair("Source", Cell.NewText("ledger")) }),
+                new CompressedFieldItem(field) }), token);
+
+            var file = HIBCDeserializer.CreateDefault(null, new string[0]).ReadFromFile(path, token);
+
+            Assert.Empty(file.UnrecognizedItemTypes);
+            var pair = Assert.Single(file.GetCustomMetadata());
+            Assert.Equal(("Source", Cell.NewText("ledger")), (pair.Key, pair.Value));
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }

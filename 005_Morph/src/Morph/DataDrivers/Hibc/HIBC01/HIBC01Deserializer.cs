@@ -7,7 +7,7 @@ using Morph.DataDrivers.Hibc.HIBC00;
 namespace Morph.DataDrivers.Hibc.HIBC01
 {
     /// <summary>
-    /// Reads version 01 dataset files: file, table and column metadata, then the columns, each compressed or
+    /// Reads version 01 dataset files: file, table, column and custom metadata, then the columns, each compressed or
     /// encrypted.
     /// </summary>
     public class HIBC01Deserializer : IHIBCDeserializer
@@ -40,6 +40,7 @@ namespace Morph.DataDrivers.Hibc.HIBC01
                 new FileMetadataParser(),
                 new TableMetadataParser(),
                 new ColumnsMetadataParser(),
+                new CustomMetadataParser(),
                 columnParsers[0],
                 columnParsers[1],
                 new DatasetParser(columnParsers, parseQuery),

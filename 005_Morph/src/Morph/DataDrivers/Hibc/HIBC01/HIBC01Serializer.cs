@@ -15,6 +15,7 @@ namespace Morph.DataDrivers.Hibc.HIBC01
             new FileMetadataWriter(),
             new TableMetadataWriter(),
             new ColumnsMetadataWriter(),
+            new CustomMetadataWriter(),
             new CompressedFieldWriter(),
             new EncryptedWriter(),
             new ProtoWriterSet(new WriterBase[] { new CompressedFieldWriter(), new EncryptedWriter() }),
