@@ -112,10 +112,10 @@ namespace Morph.Engine
         public FSharpOption<Dataset> Dataset => InputDatasetValue;
 
         /// <summary>Gets the module's parameters (Parameters, under the name SearchFilter reads).</summary>
-        public ParameterCollection lmTrace => ModuleValue.Parameters;
+        public ParameterCollection lmTrace => Parameters;
 
         /// <summary>Gets the module's parameters (Parameters, under the name SlidingAggregator reads).</summary>
-        public ParameterCollection tableMain => ModuleValue.Parameters;
+        public ParameterCollection tableMain => Parameters;
 
         /// <summary>Gets the count of steps (actions and iterations) run so far on this model.</summary>
         public FSharpRef<int> StepCount => StepCountValue;
