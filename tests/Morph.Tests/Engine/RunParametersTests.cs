@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Parameters;
 using Morph.Engine;
 using Morph.FSContracts;
@@ -32,5 +33,28 @@ public class RunParametersTests
         var result = SearchFilter.ApplyAction(new EvaluationContext(model, null, CancellationToken.None, null, "test"), action);
 
         Assert.Equal(new[] { Cell.NewText("Banana") }, Enumerable.Range(0, result[0].Length).Select(i => result[0][i]).ToArray());
+    }
+
+    [Fact]
+    public void Connector_list_resolves_a_connector_named_by_the_parameter_of_the_run()
+    {
+        var project = new Project();
+        var jira = new JiraDataConnector { Name = "Tickets" };
+        project.DataConnectors.Add(jira);
+        project.StartModule.Parameters.Add(new TextParameter("Conn", "Other"));
+        var runParameters = new ParameterCollection();
+        runParameters.Add(new TextParameter("Conn", "Tickets"));
+        var model = new Model(project.StartModule, runParameters);
+        Morph.Engine.Parameters.Evaluate(model);
+        var table = new Table("Issues");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportJiraAction();
+        import.DataConnectorDefinition.Name = "Conn";
+        import.DataConnectorDefinition.Type = DataConnectorDefinitionType.Parameter;
+        table.Actions.Add(import);
+
+        var dependency = Assert.Single(ModelDependencies.GetConnectorsForTable(new DataConnectorCollection(), model, table));
+
+        Assert.Same(jira, dependency.Connector);
     }
 }

@@ -9,7 +9,7 @@ namespace Morph.Engine
     public partial class Model
     {
         /// <summary>Gets the parameters of the module (Parameters).</summary>
-        public ParameterCollection parameters => ModuleValue.Parameters;
+        public ParameterCollection parameters => Parameters;
 
         /// <summary>Gets the project whose connectors and paths the module's actions read (Project).</summary>
         public Morph.CSContracts.Project dataSources => ModuleValue.Project;
@@ -18,7 +18,7 @@ namespace Morph.Engine
         public Morph.CSContracts.Project dsProvider => ModuleValue.Project;
 
         /// <summary>Gets the parameters of the module (Parameters, under the name ExcelCommand reads).</summary>
-        public ParameterCollection dsInterpreter => ModuleValue.Parameters;
+        public ParameterCollection dsInterpreter => Parameters;
 
         /// <summary>Gets the count of steps run so far on the model (StepCount).</summary>
         public FSharpRef<int> progress => StepCountValue;
