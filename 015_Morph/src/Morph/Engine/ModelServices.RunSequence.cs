@@ -10,8 +10,8 @@ namespace Morph.Engine
     {
         /// <summary>
         /// The tables of a module in the order a run computes them: the dependency walk from a table's last
-        /// action lists an action before what it reads, so each walk reversed puts a table after the tables it
-        /// reads from; each table stands once. Tables without actions follow in the module's order.
+        /// action lists what an action reads before the action, so a table comes after the tables it reads
+        /// from; each table stands once. Tables without actions follow in the module's order.
         /// </summary>
         public static Table[] RunSequence(Module module)
         {
@@ -23,7 +23,7 @@ namespace Morph.Engine
                     continue;
                 }
                 ActionNode[] chain = DependencyAnalysis.BuildActionNodes(table.Actions[table.Actions.Count - 1]);
-                foreach (ActionBase action in ListModule.Reverse(DependencyAnalysis.ActionsFromNodes.Invoke(chain)))
+                foreach (ActionBase action in DependencyAnalysis.ActionsFromNodes.Invoke(chain))
                 {
                     if (action.Table != null && !sequence.Contains(action.Table))
                     {
