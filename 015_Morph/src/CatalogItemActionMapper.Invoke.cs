@@ -53,7 +53,7 @@ internal static partial class CatalogItemActionMapper
           ? FSharpOption<string>.Some(Action.FilePath.GetAbsolutePathValue(Context.Model.Project, parameters, input))
           : FSharpOption<string>.None;
       ICatalogServiceShim catalog = env.CatalogServiceShim;
-      FSharpOption<string> space = FSharpOption<string>.None;
+      FSharpOption<string> space = FSharpOption<string>.Some(env.SpaceName);
       System.Threading.Tasks.Task<RetrievalResult> retrieval;
       switch (Action.ItemType)
       {
@@ -89,7 +89,7 @@ internal static partial class IssueCommandRunner
     {
       ServerRunEnv env = CatalogItemActionMapper.ServerEnvOf(Context, "Issue commands");
       IIssuesServiceShim issues = env.IssuesServiceShim;
-      FSharpOption<string> space = FSharpOption<string>.None;
+      FSharpOption<string> space = FSharpOption<string>.Some(env.SpaceName);
       FSharpOption<InitiatorContextDescriptor> initiator = FSharpOption<InitiatorContextDescriptor>.Some(env.InvocatorDetails.InitiatorContextDescriptor);
       ParameterCollection parameters = Context.Model.Parameters;
       System.Threading.CancellationToken token = Context.CancellationToken;

@@ -29,7 +29,7 @@ internal static partial class CatalogCommandRunner
          ParameterCollection parameters = Context.Model.Parameters;
          ModelMetaDataset input = Command.FirstInput;
          CancellationToken token = Context.CancellationToken;
-         FSharpOption<string> space = FSharpOption<string>.None;
+         FSharpOption<string> space = FSharpOption<string>.Some(env.SpaceName);
          FSharpRef<bool> retry = new FSharpRef<bool>(false);
 
          MaterializedAssetDesignator Asset(CatalogAssetDefinition definition) => definition.Materialize(parameters, input);

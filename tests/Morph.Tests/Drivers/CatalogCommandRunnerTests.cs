@@ -63,7 +63,7 @@ public class CatalogCommandRunnerTests
 
         var result = await CatalogCommandRunner.RunCatalogCommandAsync(context, action);
 
-        Assert.Equal(new[] { $"<run space>|{MaterializedAssetDesignator.NewPath("reports/q1")}|True" }, catalog.Calls);
+        Assert.Equal(new[] { $"sales|{MaterializedAssetDesignator.NewPath("reports/q1")}|True" }, catalog.Calls);
         Assert.Equal(new[] { "deleted" }, result.Warnings);
     }
 }
