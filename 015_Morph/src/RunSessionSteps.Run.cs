@@ -100,7 +100,8 @@ internal static partial class RunSessionSteps
 
     /// <summary>
     /// The result a successful run gives for the expected outcome: the table the model selected
-    /// for a table name, nothing otherwise.
+    /// (with its project, which the server's result publisher names the dataset file after) for a
+    /// table name, nothing otherwise.
     /// </summary>
     internal static RunSessionSuccessResult SuccessResult(RunSession session)
     {
@@ -108,6 +109,7 @@ internal static partial class RunSessionSteps
         {
             RunTableResult table = new RunTableResult();
             table.SourceTable = session.Model.Table.Value;
+            table.OwningProject = session.Model.Project;
             table.RunIdValue = session.ID.ToString();
             return RunSessionSuccessResult.NewTableResult(table);
         }

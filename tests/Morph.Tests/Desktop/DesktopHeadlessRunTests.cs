@@ -58,4 +58,30 @@ public class DesktopHeadlessRunTests : IDisposable
         Assert.IsNotType<RunSessionState.Failure>(state);
         Assert.Equal(new[] { "Region,Amount", "North,10", "South,5" }, File.ReadAllLines(output));
     }
+
+    // The server publishes a table result's dataset under its project's file name (DatasetIntoResultStorePublisher reads
+    // RunTableResult.Project), so a run asked for a table gives the table with its project.
+    [Fact]
+    public async Task A_run_asked_for_a_table_gives_the_table_with_its_project()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(new SandboxAction());
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        command.ExpectedOutcome = RunSessionExpectedResult.NewTableName(FSharpOption<string>.Some("Sales"));
+        var (result, _) = await RunSessionFactory.create(command);
+
+        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+
+        var success = Assert.IsType<RunSessionState.Success>(state);
+        var tableResult = Assert.IsType<RunSessionSuccessResult.TableResult>(success.Item);
+        Assert.Same(table, tableResult.Item.Table);
+        Assert.Same(project, tableResult.Item.Project);
+    }
 }
