@@ -429,7 +429,9 @@ namespace Morph.CSContracts
     public enum ODataFilterOperator
     {
         [Description("And")] And,
-        [Description("None")] None
+        [Description("None")] None,
+        // ODataFilter links a filter by "or" for any operator but And and None
+        [Description("Or")] Or
     }
     public enum ODataFilterType
     {

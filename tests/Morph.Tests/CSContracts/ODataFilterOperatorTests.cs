@@ -1,0 +1,23 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// ODataFilter links its condition with "and" for And, nothing for None and "or" for the third operator.
+public sealed class ODataFilterOperatorTests
+{
+    [Fact]
+    public void Filter_linked_by_or_reads_or()
+    {
+        var filter = new ODataFilter
+        {
+            SelectedField = "Id",
+            Condition = ODataFilterComparisonOperator.GreaterThan,
+            ComparisonValue = new TypifiedTextDate("2", TypifiedTextDateType.Text),
+            FilterOperator = ODataFilterOperator.Or,
+        };
+
+        Assert.Equal("or Id gt 2L", filter.GetQueryPart(null, ODataColumnType.Int64));
+    }
+}
