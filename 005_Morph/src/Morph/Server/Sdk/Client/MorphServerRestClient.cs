@@ -20,8 +20,8 @@ namespace Morph.Server.Sdk.Client
 {
     /// <summary>
     /// Sends JSON requests to the server's api (<c>{server}/api/v1/{url}</c>) and reads the answers.
-    /// An answer that is not a success becomes the error of the result: 401, 403 and 404 as their typed
-    /// exceptions, a body of the server's error form through <see cref="BuildCustomExceptionFromErrorResponse"/>,
+    /// An answer that is not a success becomes the error of the result: 401, 403, 404 and 409 as their typed
+    /// exceptions (404 and 409 when the body is none or names the plain NotFound or Conflict), another body of the server's error form through <see cref="BuildCustomExceptionFromErrorResponse"/>,
     /// and anything else as <see cref="MorphClientGeneralException"/>.
     /// </summary>
     public class MorphServerRestClient : IRestClient
@@ -296,20 +296,16 @@ namespace Morph.Server.Sdk.Client
                     return new MorphApiUnauthorizedException(message);
                 case HttpStatusCode.Forbidden:
                     return new MorphApiForbiddenException(message);
-                case HttpStatusCode.NotFound when errorResponse == null:
+                case HttpStatusCode.NotFound when errorResponse == null || errorResponse.error.code == "NotFound":
                     return new MorphApiNotFoundException(message);
+                case HttpStatusCode.Conflict when errorResponse == null || errorResponse.error.code == "Conflict":
+                    return new MorphApiConflictException(message);
             }
             if (errorResponse != null)
             {
                 return BuildCustomExceptionFromErrorResponse(raw, errorResponse);
             }
-            switch (response.StatusCode)
-            {
-                case HttpStatusCode.Conflict:
-                    return new MorphApiConflictException(message);
-                default:
-                    return new MorphClientGeneralException(((int)response.StatusCode).ToString(), message);
-            }
+            return new MorphClientGeneralException(((int)response.StatusCode).ToString(), message);
         }
 
         public void Dispose()

@@ -1,0 +1,44 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Morph.Server.Sdk.Client;
+using Morph.Server.Sdk.Exceptions;
+using Morph.Server.Sdk.Model;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+public class MorphServerErrorMappingTests
+{
+    /// <summary>
+    /// The server answers a missing file with 404 and its error body (code "NotFound"); the command driver's
+    /// rename (FileNotFoundOption.Skip) and the task editors catch MorphApiNotFoundException for it.
+    /// </summary>
+    [Fact]
+    public async Task Server_not_found_error_body_is_a_not_found_exception()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                context.Response.StatusCode = 404;
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"error\":{\"code\":\"NotFound\",\"message\":\"File not found\"}}"));
+                context.Response.Close();
+            }
+        });
+        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+
+        await Assert.ThrowsAsync<MorphApiNotFoundException>(() =>
+            client.SpaceRenameFileAsync(ApiSession.Anonymous("sales"), "sales", "in", "a.csv", "b.csv", CancellationToken.None));
+    }
+}
