@@ -56,4 +56,40 @@ public class CredVaultSessionRepositoryTests
         Assert.Single(vault.Sessions);
         Assert.Null(await new CredVaultSessionRepository(vault, consumer).GetCurrentPersistedSession(other, CancellationToken.None));
     }
+
+    /// <summary>
+    /// The AD seamless sign-in asked to keep the user signed in (AutoSignInMigrator, the saved-credentials
+    /// authenticator) gives a session the repository stores.
+    /// </summary>
+    [Fact]
+    public async Task A_windows_session_kept_signed_in_is_stored()
+    {
+        var socket = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((System.Net.IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new System.Net.HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                System.Net.HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                var reply = context.Request.Url!.AbsolutePath.EndsWith("auth/nonce") ? "{\"Nonce\":\"n-1\"}" : "{\"Token\":\"t-7\"}";
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(System.Text.Encoding.UTF8.GetBytes(reply));
+                context.Response.Close();
+            }
+        });
+        var vault = new MemoryVault();
+        var server = ServerIdentifier.FromHostPortCert("127.0.0.1", port, false, null);
+        using var client = new Morph.Server.Sdk.Client.MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+
+        var session = await client.OpenSessionAsync(new AdSeamlessIdP("Windows", null, true), true, CancellationToken.None);
+        await new CredVaultSessionRepository(vault, default(SessionConsumer)).PersistSessionAsync(session, server, CancellationToken.None);
+
+        Assert.Equal("t-7", (await new CredVaultSessionRepository(vault, default(SessionConsumer)).GetCurrentPersistedSession(server, CancellationToken.None))?.AuthToken);
+    }
 }

@@ -318,7 +318,8 @@ namespace Morph.Server.Sdk.Client
 
         /// <summary>
         /// Windows sign-in: the server reads the identity of the account this process runs under (the client sends
-        /// its default credentials when the server asks for them) and answers with a session token.
+        /// its default credentials when the server asks for them) and answers with a session token; kept signed in,
+        /// the session is a <see cref="PersitableApiSession"/>.
         /// </summary>
         public Task<ApiSession> OpenSessionAsync(AdSeamlessIdP identityProvider, bool keepSignedIn, CancellationToken cancellationToken)
         {
@@ -334,7 +335,9 @@ namespace Morph.Server.Sdk.Client
                     : UrlHelper.JoinUrl("auth", "external", "windows", identityProvider.IdPId);
                 var query = new System.Collections.Specialized.NameValueCollection { ["keepSignedIn"] = keepSignedIn ? "true" : "false" };
                 var loginResult = await RestClient.PostAsync<JObject, JObject>(route, new JObject { ["RequestToken"] = nonce }, query, null, t).ConfigureAwait(false);
-                return ApiSession.Create(MapOrFail(loginResult, dto => Value<string>(dto, "Token")), this);
+                var token = MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
+                // A session kept signed in is one a session repository may store (it does not sign out when disposed).
+                return keepSignedIn ? PersitableApiSession.CreatePersitable(token, null, null) : ApiSession.Create(token, this);
             }, cancellationToken, OperationType.ShortOperation);
         }
 
