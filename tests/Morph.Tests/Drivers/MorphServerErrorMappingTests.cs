@@ -42,3 +42,39 @@ public class MorphServerErrorMappingTests
             client.SpaceRenameFileAsync(ApiSession.Anonymous("sales"), "sales", "in", "a.csv", "b.csv", CancellationToken.None));
     }
 }
+
+public class MorphServerSpacePermissionTests
+{
+    /// <summary>
+    /// The server lists a space's permissions by its own names (FileUpload, CatalogAccess); the dataset export
+    /// and the computation monitor ask the space status for WriteFiles and ReadCatalogItems.
+    /// </summary>
+    [Fact]
+    public async Task Server_permission_names_are_read_as_the_callers_ask_for_them()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"SpaceName\":\"sales\",\"UserPermissions\":[\"FilesList\",\"FileUpload\",\"CatalogAccess\"]}"));
+                context.Response.Close();
+            }
+        });
+        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+
+        var status = await client.GetSpaceStatusAsync(ApiSession.Anonymous("sales"), "sales", CancellationToken.None);
+
+        Assert.Contains(UserSpacePermission.WriteFiles, status.UserPermissions);
+        Assert.Contains(UserSpacePermission.ReadCatalogItems, status.UserPermissions);
+    }
+}

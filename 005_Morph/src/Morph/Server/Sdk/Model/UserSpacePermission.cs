@@ -15,8 +15,10 @@ namespace Morph.Server.Sdk.Model
         FileUpload,
         FileDownload,
         FileDeletion,
-        WriteFiles,
-        ReadCatalogItems,
+        /// <summary>The server sends the upload and catalog permissions as FileUpload and CatalogAccess; the callers read them as WriteFiles and ReadCatalogItems.</summary>
+        WriteFiles = FileUpload,
+        CatalogAccess = FileDeletion + 1,
+        ReadCatalogItems = CatalogAccess,
         Administration
     }
 }
