@@ -78,3 +78,38 @@ public class MorphServerSpacePermissionTests
         Assert.Contains(UserSpacePermission.ReadCatalogItems, status.UserPermissions);
     }
 }
+
+public class MorphServerStatusTests
+{
+    /// <summary>
+    /// The server sends its status code as the number of its ServerStatusCode (Started 0, Stopping 1, Error 2); the
+    /// desktop's server link waits while the server starts and gives up at once when it is going down.
+    /// </summary>
+    [Fact]
+    public async Task A_stopping_server_is_read_as_stopping()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"statusCode\":1,\"statusMessage\":\"Hub is stopping.\",\"version\":\"6.1.0.3\"}"));
+                context.Response.Close();
+            }
+        });
+        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+
+        var status = await client.GetServerStatusAsync(CancellationToken.None);
+
+        Assert.Equal(ServerStatusCode.ServerIsStopping, status.StatusCode);
+    }
+}

@@ -750,7 +750,7 @@ namespace Morph.Server.Sdk.Client
                 StatusMessage = Value<string>(dto, "StatusMessage")
             };
             var code = dto?.GetValue("StatusCode", StringComparison.OrdinalIgnoreCase);
-            // The server names its states Started, Starting, Stopping and Error (as text or as their number).
+            // The server names its states Started, Stopping and Error (as text, or as their number 0, 1, 2); an older one also Starting.
             var codeText = code == null ? null : code.Type == JTokenType.Integer ? ((int)code).ToString(CultureInfo.InvariantCulture) : code.ToString();
             switch (codeText?.ToLowerInvariant())
             {
@@ -760,10 +760,12 @@ namespace Morph.Server.Sdk.Client
                     status.StatusCode = ServerStatusCode.Ready;
                     break;
                 case "starting":
-                case "stopping":
                 case "working":
-                case "1":
                     status.StatusCode = ServerStatusCode.Working;
+                    break;
+                case "stopping":
+                case "1":
+                    status.StatusCode = ServerStatusCode.ServerIsStopping;
                     break;
                 default:
                     status.StatusCode = ServerStatusCode.Error;
