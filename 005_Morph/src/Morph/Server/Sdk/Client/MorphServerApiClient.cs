@@ -318,7 +318,8 @@ namespace Morph.Server.Sdk.Client
 
         /// <summary>
         /// Windows sign-in: the server reads the identity of the account this process runs under (the client sends
-        /// its default credentials when the server asks for them) and answers with a session token.
+        /// its default credentials when the server asks for them) and answers with a session token; kept signed in,
+        /// the session is a <see cref="PersitableApiSession"/>.
         /// </summary>
         public Task<ApiSession> OpenSessionAsync(AdSeamlessIdP identityProvider, bool keepSignedIn, CancellationToken cancellationToken)
         {
@@ -334,7 +335,9 @@ namespace Morph.Server.Sdk.Client
                     : UrlHelper.JoinUrl("auth", "external", "windows", identityProvider.IdPId);
                 var query = new System.Collections.Specialized.NameValueCollection { ["keepSignedIn"] = keepSignedIn ? "true" : "false" };
                 var loginResult = await RestClient.PostAsync<JObject, JObject>(route, new JObject { ["RequestToken"] = nonce }, query, null, t).ConfigureAwait(false);
-                return ApiSession.Create(MapOrFail(loginResult, dto => Value<string>(dto, "Token")), this);
+                var token = MapOrFail(loginResult, dto => Value<string>(dto, "Token"));
+                // A session kept signed in is one a session repository may store (it does not sign out when disposed).
+                return keepSignedIn ? PersitableApiSession.CreatePersitable(token, null, null) : ApiSession.Create(token, this);
             }, cancellationToken, OperationType.ShortOperation);
         }
 
@@ -747,7 +750,7 @@ namespace Morph.Server.Sdk.Client
                 StatusMessage = Value<string>(dto, "StatusMessage")
             };
             var code = dto?.GetValue("StatusCode", StringComparison.OrdinalIgnoreCase);
-            // The server names its states Started, Starting, Stopping and Error (as text or as their number).
+            // The server names its states Started, Stopping and Error (as text, or as their number 0, 1, 2); an older one also Starting.
             var codeText = code == null ? null : code.Type == JTokenType.Integer ? ((int)code).ToString(CultureInfo.InvariantCulture) : code.ToString();
             switch (codeText?.ToLowerInvariant())
             {
@@ -757,10 +760,12 @@ namespace Morph.Server.Sdk.Client
                     status.StatusCode = ServerStatusCode.Ready;
                     break;
                 case "starting":
-                case "stopping":
                 case "working":
-                case "1":
                     status.StatusCode = ServerStatusCode.Working;
+                    break;
+                case "stopping":
+                case "1":
+                    status.StatusCode = ServerStatusCode.ServerIsStopping;
                     break;
                 default:
                     status.StatusCode = ServerStatusCode.Error;
