@@ -149,6 +149,23 @@ public class SpacesTests : IDisposable
         Assert.IsType<ResyncRequiredException>(connectors.UpdateConnector(space, stale, initiator).ErrorValue);
     }
 
+    [Fact]
+    public async Task The_web_console_changes_the_write_password_of_a_repository()
+    {
+        var manager = await LoadedManager();
+        var space = await manager.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Locked", SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("w-old", RepositoryEncryptionConfig.None),
+        }, initiator);
+
+        var wrong = connectors.ChangeWritePassword(space, new SharedConnectorChangeWritePasswordRequest(FSharpOption<string>.Some("nope"), FSharpOption<string>.Some("w-new")), initiator);
+        var changed = connectors.ChangeWritePassword(space, new SharedConnectorChangeWritePasswordRequest(FSharpOption<string>.Some("w-old"), FSharpOption<string>.Some("w-new")), initiator);
+
+        Assert.IsType<WrongWritePasswordException>(wrong.ErrorValue);
+        Assert.True(changed.IsOk, changed.IsOk ? "" : changed.ErrorValue.ToString());
+        Assert.True(connectors.CreateConnector(space, NewConnector(Guid.NewGuid(), FSharpOption<string>.Some(StringUtil.GetPasswordHash("w-new"))), initiator).IsOk);
+    }
+
     // The machine as a computing agent sees it: drives C: and D:, share Z: mapped, share Y: failed to map.
     private sealed class Drives : IDriveMappingManager
     {

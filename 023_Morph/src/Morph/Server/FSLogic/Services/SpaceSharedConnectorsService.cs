@@ -97,11 +97,14 @@ namespace Morph.Server.FSLogic.Services
             });
 
         /// <summary>
-        /// The repository file keeps its write key under the write password it was made with; no
-        /// operation of it changes that password.
+        /// The web console sends the old and new write passwords as typed (None for no password).
         /// </summary>
         public FSharpResult<Unit, Exception> ChangeWritePassword(IServerSpace serverSpace, SharedConnectorChangeWritePasswordRequest request, InitiatorContext initiator) =>
-            FSharpResult<Unit, Exception>.NewError(new NotSupportedException("The repository file does not change its write password"));
+            Try(() =>
+            {
+                GetProvider(serverSpace).ChangeWritePassword(request.OldPassword, request.NewPassword);
+                return (Unit)null;
+            });
 
         /// <summary>
         /// The repository file keeps its read key under the read password it was made with; no

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Security.Cryptography;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Util;
 using Morph.DataDrivers.RepositoryProviders;
 using Morph.DataDrivers.RepositoryProviders.Model;
 
@@ -169,6 +170,25 @@ namespace Morph.Server.FSLogic.Spaces
                 }
 
                 Repository.DeleteDirect(Repository.Select(recordId));
+                LastUpdated = DateTime.UtcNow;
+            }
+        }
+
+        /// <summary>
+        /// Puts the write key under the new write password (none when None) once the old one opens it;
+        /// both are given as typed and hashed as the repository file keeps them.
+        /// </summary>
+        public void ChangeWritePassword(FSharpOption<string> oldPassword, FSharpOption<string> newPassword)
+        {
+            lock (_sync)
+            {
+                var oldHash = string.IsNullOrEmpty(oldPassword?.Value) ? null : StringUtil.GetPasswordHash(oldPassword.Value);
+                if (!Repository.IsWritePasswordValid(oldHash))
+                {
+                    throw new WrongWritePasswordException("Wrong write password");
+                }
+
+                Repository.ChangeWritePassword(oldHash, string.IsNullOrEmpty(newPassword?.Value) ? null : StringUtil.GetPasswordHash(newPassword.Value));
                 LastUpdated = DateTime.UtcNow;
             }
         }
