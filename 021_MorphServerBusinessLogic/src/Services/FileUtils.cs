@@ -23,11 +23,14 @@ namespace Morph.Server.BusinessLogic.Services
             return TempFilePrefix + Guid.NewGuid().ToString("N") + TempFileExtension;
         }
 
+        // The result writers to the public folder (PublicFolderDatasetWriter, ResultManagerApiController) name
+        // their temporary files by a bare GUID ("N") + ".tmp": those count as temporary too.
         public bool IsTemporaryFile(string fileName)
         {
             return fileName != null
-                && fileName.StartsWith(TempFilePrefix, StringComparison.Ordinal)
-                && fileName.EndsWith(TempFileExtension, StringComparison.OrdinalIgnoreCase);
+                && fileName.EndsWith(TempFileExtension, StringComparison.OrdinalIgnoreCase)
+                && (fileName.StartsWith(TempFilePrefix, StringComparison.Ordinal)
+                    || Guid.TryParseExact(fileName.Substring(0, fileName.Length - TempFileExtension.Length), "N", out _));
         }
 
         public bool IsValidFileName(string fileName)
