@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.Linq;
-using System.Text.RegularExpressions;
 
 namespace Morph.Scheduler
 {
@@ -18,7 +17,7 @@ namespace Morph.Scheduler
             record.TimeStamp.ToString(DateTimePattern).PadRight(22) + " " + record.EventId.ToString().PadLeft(6, '0') + " " + record.RecordType.ToString().PadRight(10) + record.Message;
 
         /// <summary>
-        /// The current culture's short date, its parts joined by the culture's date separator when that is one
+        /// The current culture's short date (its day, month and year as dd, MM, yyyy), its parts joined by the culture's date separator when that is one
         /// character (else '-'), then the time with seconds: 24-hour when the culture's short time uses "H", else
         /// 12-hour with the AM/PM designator. Taken once.
         /// </summary>
@@ -29,7 +28,8 @@ namespace Morph.Scheduler
             DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
             string time = format.ShortTimePattern.Contains('H') ? "HH:mm:ss" : "hh:mm:ss tt";
             string separator = format.DateSeparator.Length == 1 ? format.DateSeparator : "-";
-            var dateParts = Regex.Matches(format.ShortDatePattern, "[A-Za-z]+").Select(m => m.Value);
+            // As the diagnostic log writer takes them: day, month and year in the order they first stand, as dd, MM, yyyy.
+            var dateParts = format.ShortDatePattern.Select(c => c == 'd' ? "dd" : c == 'M' ? "MM" : c == 'y' ? "yyyy" : null).Where(p => p != null).Distinct();
             return string.Join(separator, dateParts) + " " + time;
         }
     }
