@@ -160,7 +160,7 @@ internal static class ParameterNames
 	public const string IncludeClosed = "includeActive";
 	public const string IncludeDeleted = "includeSnoozed";
 	public const string IgnorePreviousValue = "ignorePreviousValue";
-	public const string AppendDefinition = "definition";
+	public const string AppendDefinition = "appendDatasetDto";
 
 	public const string ApiVersionHeader = "X-Api-Version";
 	public const string ApiVersionV6 = "6";

@@ -1,0 +1,48 @@
+using System.Net;
+using System.Net.Http;
+using Microsoft.AspNetCore.Http;
+using Morph.DataDrivers.ExtendedMorphSdk.Dto;
+using Morph.DataDrivers.ExtendedMorphSdk.Model;
+using Morph.Server.Sdk.Client;
+using Morph.Server.WebConsole.Helper;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+// A dataset append as the extended server client sends it (a JSON form field beside the pushed file) is read by the
+// web console's upload reader under the name the append action asks for ("appendDatasetDto").
+public class AppendDatasetUploadTests
+{
+    private sealed class CaptureHandler : HttpMessageHandler
+    {
+        public byte[] Body = null!;
+        public string ContentType = null!;
+
+        protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
+        {
+            Body = await request.Content!.ReadAsByteArrayAsync(cancellationToken);
+            ContentType = request.Content.Headers.ContentType!.ToString();
+            return new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent("{}") };
+        }
+    }
+
+    [Fact]
+    public async Task The_append_definition_reaches_the_server_under_the_name_it_reads()
+    {
+        var handler = new CaptureHandler();
+        var restClient = new MorphServerRestClient(new HttpClient(handler), new Uri("http://localhost/"), null, null, default);
+        await new ExtendedApiEndpoints(restClient).AppendDataset(null, "default", "data.dset", "part.dset", new AppendDatasetDto(),
+            (stream, ct) => stream.WriteAsync(new byte[] { 1, 2, 3 }, ct).AsTask(), new ProtectionOtpToken("none", ""), CancellationToken.None);
+
+        var context = new DefaultHttpContext();
+        context.Request.ContentType = handler.ContentType;
+        context.Request.Body = new MemoryStream(handler.Body);
+        var found = false;
+        await FileStreamingHelper.StreamSingleFile(context.Request, async (input, _, _, _, _, form) =>
+        {
+            await input.CopyToAsync(Stream.Null);
+            found = form.TryGetDto<Morph.Server.Dto.V1.DatasetOperations.AppendDatasetDto>("appendDatasetDto", out _);
+        });
+        Assert.True(found);
+    }
+}
