@@ -105,7 +105,7 @@ internal static class Routes
 	public const string UploadedFiles = "file";
 
 	// No server route yet: dataset append and device management.
-	public const string Datasets = "datasets";
+	public const string Datasets = "datasetops";
 	public const string Append = "append";
 	public const string Devices = "devices";
 
