@@ -105,7 +105,7 @@ internal static class Routes
 	public const string UploadedFiles = "file";
 
 	// No server route yet: dataset append and device management.
-	public const string Datasets = "datasets";
+	public const string Datasets = "datasetops";
 	public const string Append = "append";
 	public const string Devices = "devices";
 
@@ -160,7 +160,7 @@ internal static class ParameterNames
 	public const string IncludeClosed = "includeActive";
 	public const string IncludeDeleted = "includeSnoozed";
 	public const string IgnorePreviousValue = "ignorePreviousValue";
-	public const string AppendDefinition = "definition";
+	public const string AppendDefinition = "appendDatasetDto";
 
 	public const string ApiVersionHeader = "X-Api-Version";
 	public const string ApiVersionV6 = "6";
