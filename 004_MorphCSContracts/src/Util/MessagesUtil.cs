@@ -20,9 +20,13 @@ namespace Morph.CSContracts.Util
             return WithVerb(items, single, plural, format, "has", "have");
         }
 
+        /// <summary>
+        /// The names followed by the verb form the caller passes for one item or for several: "A" is; "A", "B" are.
+        /// </summary>
         public static string ItemNamesWithBe(IEnumerable<string> items, string single, string plural, Func<string, string> format = null)
         {
-            return WithVerb(items, single, plural, format, "is", "are");
+            List<string> names = items.Select(format ?? (x => x)).ToList();
+            return string.Join(", ", names) + " " + (names.Count == 1 ? single : plural);
         }
 
         /// <summary>
