@@ -95,7 +95,7 @@ namespace Morph.CSContracts
             string type = XmlUtil.GetXAttributeValue(data, "Type", false);
 
             // Text and error values that XML cannot hold are stored as base64 of their UTF-8 bytes.
-            if ((type == TextCellType || type == ErrorCellType) && XmlUtil.GetXAttributeBoolValue(data, "base64", false))
+            if ((type == TextCellType || type == ErrorCellType) && XmlUtil.GetXAttributeValue(data, "base64", false) == "1")
             {
                 value = Encoding.UTF8.GetString(Convert.FromBase64String(value));
             }
