@@ -71,7 +71,7 @@ namespace Morph.CSContracts.PdfReporting
         public abstract string DisplayName { get; }
 
         /// <summary>
-        /// A new element of the kind its saved element is named after (ReportTable, ReportText, ReportTitle); null
+        /// A new element of the kind its saved element is named after (ReportTable, ReportText, ReportTitle, ReportImage); null
         /// for a kind this model does not know.
         /// </summary>
         public static ReportObject Create(string kind)
@@ -84,6 +84,8 @@ namespace Morph.CSContracts.PdfReporting
                     return new ReportText();
                 case nameof(ReportTitle):
                     return new ReportTitle();
+                case nameof(Reporting.ReportImage):
+                    return new Reporting.ReportImage();
                 default:
                     return null;
             }
