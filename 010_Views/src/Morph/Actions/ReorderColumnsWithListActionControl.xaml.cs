@@ -118,7 +118,7 @@ internal partial class ReorderColumnsWithListActionControl : ActionEditorBase
             // table records just the table change.
             if (this.SecondTable != null)
             {
-                propertyChanges.AddItem(ResourceStrings.GetString(548603907), this.CastedAction.SecondTable, this.SecondTable.Name);
+                propertyChanges.AddItem(ResourceStrings.GetString(548603907), this.CastedAction.SecondTableName, this.SecondTable.Name);
             }
         }
 
