@@ -10,7 +10,7 @@ namespace Morph.CSContracts.Actions
         public const string SectionTargetColumnName = "Column";
         public const string EmptyGroupColumns = "No columns to group by are specified.";
 
-        // In the order of the RunningTotalMode values (GetModeText picks by the value's number).
+        // GetModeText picks these by the RunningTotalMode value's number, in the order of its members.
         public const string ModeRank = "rank of";
         public const string ModeSum = "running sum of";
         public const string ModeCount = "running count of";

@@ -248,13 +248,13 @@ public class RunningTotalAction : ActionBase, IActionWithInitializableColumn
 
   /// <summary>
   /// Choose picks a string by the numeric value of Mode, so these strings must stay in the order of
-  /// the RunningTotalMode values: Rank, Sum, Count, RankDescending, Percent.
+  /// the RunningTotalMode values: Rank, RankDescending, Count, CumulativeSum, CumulativePercent.
   /// </summary>
   private string GetModeText() => HelperUtil.Choose((int)Mode, 
     RunningTotalActionStrings.ModeRank, 
-    RunningTotalActionStrings.ModeSum,
+    RunningTotalActionStrings.ModeRankDescending,
     RunningTotalActionStrings.ModeCount, 
-    RunningTotalActionStrings.ModeRankDescending, 
+    RunningTotalActionStrings.ModeSum, 
     RunningTotalActionStrings.ModePercent);
 
   #endregion Private methods
