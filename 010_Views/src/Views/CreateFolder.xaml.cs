@@ -45,7 +45,7 @@ internal sealed partial class OneDriveCreateFolderDialog
         // Each changed field is reported with its old and new value; unchanged fields add nothing.
         if (!ParentFolderPath.Equals(GetCommand().ParentFolderPath))
         {
-            changes.AddItem(GetCommand(), _("Parent folder file"), GetCommand().ParentFolderPath, ParentFolderPath);
+            changes.AddItem(GetCommand(), nameof(Morph.CSContracts.Commands.OneDriveCommandCreateFolder.ParentFolderPath), GetCommand().ParentFolderPath, ParentFolderPath);
         }
 
         if (!FolderName.Equals(GetCommand().FolderName))
@@ -55,7 +55,7 @@ internal sealed partial class OneDriveCreateFolderDialog
 
         if (FolderExistsOption != GetCommand().FolderExistsOption)
         {
-            changes.AddItem(GetCommand(), _("When folder exists"), GetCommand().FolderExistsOption, FolderExistsOption);
+            changes.AddItem(GetCommand(), nameof(Morph.CSContracts.Commands.OneDriveCommandCreateFolder.FolderExistsOption), GetCommand().FolderExistsOption, FolderExistsOption);
         }
     }
 

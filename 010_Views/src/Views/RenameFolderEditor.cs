@@ -56,7 +56,7 @@ internal sealed partial class RenameFolderEditor : PropertyEditorBase, System.Wi
     {
         if (!GetTargetFolderPath().Equals(GetRenameFolderCommand().TargetFolderPath))
         {
-            pc.AddItem(GetRenameFolderCommand(), "Folder", GetRenameFolderCommand().TargetFolderPath, GetTargetFolderPath());
+            pc.AddItem(GetRenameFolderCommand(), nameof(MorphServerCommandRenameFolder.TargetFolderPath), GetRenameFolderCommand().TargetFolderPath, GetTargetFolderPath());
         }
 
         if (!GetNewName().Equals(GetRenameFolderCommand().NewName))
@@ -66,7 +66,7 @@ internal sealed partial class RenameFolderEditor : PropertyEditorBase, System.Wi
 
         if (GetFolderNotFoundOption() != GetRenameFolderCommand().FolderNotFoundOption)
         {
-            pc.AddItem(GetRenameFolderCommand(), "Folder not found", GetRenameFolderCommand().FolderNotFoundOption, GetFolderNotFoundOption());
+            pc.AddItem(GetRenameFolderCommand(), nameof(MorphServerCommandRenameFolder.FolderNotFoundOption), GetRenameFolderCommand().FolderNotFoundOption, GetFolderNotFoundOption());
         }
     }
 

@@ -33,11 +33,11 @@ internal sealed partial class ZendeskEditIssueDialog
         // collection.
         if (!ZendeskId.Equals(GetCommand().TicketId))
         {
-            target.AddItem(GetCommand(), "zendeskId", GetCommand().TicketId, ZendeskId);
+            target.AddItem(GetCommand(), nameof(ZendeskCommandDeleteTicket.TicketId), GetCommand().TicketId, ZendeskId);
         }
         if (TicketNotExistOption != GetCommand().IssueNotExistOption)
         {
-            target.AddItem(GetCommand(), "zendeskTicketNotExistOption", GetCommand().IssueNotExistOption, TicketNotExistOption);
+            target.AddItem(GetCommand(), nameof(ZendeskCommandDeleteTicket.IssueNotExistOption), GetCommand().IssueNotExistOption, TicketNotExistOption);
         }
     }
     public override void Apply()
