@@ -37,7 +37,7 @@ namespace Morph.Actions
             // Runs before the selector is initialized so that it receives any connector picked
             // automatically.
             ConnectorSelection.AutoSelectConnector<NtfyDataConnector>(CastedAction.DataConnectorDefinition, false);
-            ctlDataConnector.Initialize("Jane Doe Notify", GetProject(), CastedAction.DataConnectorDefinition.Clone());
+            ctlDataConnector.Initialize(NtfyDataConnector.ClassName, GetProject(), CastedAction.DataConnectorDefinition.Clone());
             Topic = CastedAction.Topic.Clone();
             UseTitle = CastedAction.UseTitle;
             Title = CastedAction.Title.Clone();

@@ -47,7 +47,7 @@ namespace Morph.Controls.Transformations
             // Passing false here sets the reset behaviour; the connector that comes out is the one
             // handed to the selector.
             ConnectorSelection.AutoSelectConnector<Morph.CSContracts.DataConnectors.MorphServerDataConnector>(anonDataDrivenDataConnector, false);
-            this.ctlDataConnector.Initialize("Administration", this.GetProject(), anonDataDrivenDataConnector);
+            this.ctlDataConnector.Initialize(Morph.CSContracts.DataConnectors.MorphServerDataConnector.ClassName, this.GetProject(), anonDataDrivenDataConnector);
             this.ServerFilePath = this.CastedTransformation.ServerFilePath.Clone();
             // Mode is set last so the tab switch shows the stored mode after the other values are
             // loaded; the visibility update follows it.
