@@ -109,7 +109,7 @@ namespace Morph.Controls.Transformations
             // Equals check rather than a reference check.
             if (!DataConnectorDefinition.Equals(CastedAction.DataConnectorDefinition))
             {
-                propertyChanges.AddItem(nameof(CastedAction.DataConnectorDefinition), CastedAction.DataConnectorDefinition, DataConnectorDefinition);
+                propertyChanges.AddItem(ResourceStrings.Lookup(1419661836), CastedAction.DataConnectorDefinition, DataConnectorDefinition);
             }
             if (CommandType != CastedAction.CommandType)
             {

@@ -151,20 +151,20 @@ namespace Morph.Controls.Transformations
         public override void GetPropertyChangesOverride(PropertyChangeList propertyChanges)
         {
             if (!InputFileDefinition.Equals(CastedTransformation.InputFileDefinition))
-                propertyChanges.Add(nameof(ImportExcelAction.InputFileDefinition), CastedTransformation.InputFileDefinition, InputFileDefinition);
+                propertyChanges.Add(ResourceStrings.Lookup(1419704106), CastedTransformation.InputFileDefinition, InputFileDefinition);
             if (!WorksheetName.Equals(CastedTransformation.WorksheetName))
                 propertyChanges.Add(ResourceStrings.Lookup(1419642632), CastedTransformation.WorksheetName, WorksheetName);
             if (!SkipLines.Equals(CastedTransformation.SkipLines))
-                propertyChanges.Add(nameof(ImportExcelAction.SkipLines), CastedTransformation.SkipLines, SkipLines);
+                propertyChanges.Add(ResourceStrings.Lookup(1419706283), CastedTransformation.SkipLines, SkipLines);
             if (ColumnsDontHaveHeaders != CastedTransformation.ColumnsDontHaveHeaders)
-                propertyChanges.Add(nameof(ImportExcelAction.ColumnsDontHaveHeaders), CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
+                propertyChanges.Add(ResourceStrings.Lookup(1419700720), CastedTransformation.ColumnsDontHaveHeaders, ColumnsDontHaveHeaders);
             if (LoadAllColumns != CastedTransformation.LoadAllColumns)
-                propertyChanges.Add(nameof(ImportExcelAction.LoadAllColumns), CastedTransformation.LoadAllColumns, LoadAllColumns);
+                propertyChanges.Add(ResourceStrings.Lookup(1419700627), CastedTransformation.LoadAllColumns, LoadAllColumns);
             // Columns count as changed only when the picker reports pending edits and the set
             // differs. Order is ignored, since sets are compared.
             if (ctlColumns.AreItemsInitialized)
                 if (!CollectionUtil.AreSetsEqual(CastedTransformation.ColumnNames, ctlColumns.SelectedItems))
-                    propertyChanges.Add(nameof(ImportExcelAction.ColumnNames), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
+                    propertyChanges.Add(ResourceStrings.Lookup(1419643843), CastedTransformation.ColumnNames, new StringCollection(ctlColumns.SelectedItems));
         }
 
         /// <summary>

@@ -64,7 +64,7 @@ namespace Morph.Controls.Transformations
         {
             if (QueryLocationType != CastedTransformation.QueryLocationType)
             {
-                propertyChanges.Add(nameof(CastedTransformation.QueryLocationType), CastedTransformation.QueryLocationType, QueryLocationType);
+                propertyChanges.Add(ResourceStrings.Lookup(1419698889), CastedTransformation.QueryLocationType, QueryLocationType);
             }
 
             // Only the settings of the chosen location type are compared and applied; values
@@ -73,7 +73,7 @@ namespace Morph.Controls.Transformations
             {
                 if (!_query.Equals(CastedTransformation.Query))
                 {
-                    propertyChanges.Add(nameof(CastedTransformation.Query), CastedTransformation.Query, _query);
+                    propertyChanges.Add(ResourceStrings.Lookup(1419644884), CastedTransformation.Query, _query);
                 }
             }
 
@@ -81,17 +81,17 @@ namespace Morph.Controls.Transformations
             {
                 if (!FileDataConnectorDefinition.Equals(CastedTransformation.FileDataConnectorDefinition))
                 {
-                    propertyChanges.Add(nameof(CastedTransformation.FileDataConnectorDefinition), CastedTransformation.FileDataConnectorDefinition, FileDataConnectorDefinition);
+                    propertyChanges.Add(ResourceStrings.Lookup(1419698913), CastedTransformation.FileDataConnectorDefinition, FileDataConnectorDefinition);
                 }
 
                 if (!FileName.Equals(CastedTransformation.FileName))
                 {
-                    propertyChanges.Add(nameof(CastedTransformation.FileName), CastedTransformation.FileName, FileName);
+                    propertyChanges.Add(ResourceStrings.Lookup(1419656565), CastedTransformation.FileName, FileName);
                 }
 
                 if (!FileEncoding.Equals(CastedTransformation.FileEncoding))
                 {
-                    propertyChanges.Add(nameof(CastedTransformation.FileEncoding), CastedTransformation.FileEncoding, FileEncoding);
+                    propertyChanges.Add(ResourceStrings.Lookup(1419698823), CastedTransformation.FileEncoding, FileEncoding);
                 }
             }
         }
