@@ -124,8 +124,8 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
         propertyChanges.AddItem(this.Command, nameof(AmazonS3CommandBase.DataConnectorDefinition), this.Command.DataConnectorDefinition, this.DataConnectorDefinition);
     }
 
-    if (this.ctlPartitionPicker.CustomPartitionName.Equals(this.Command.Bucket) == false) { propertyChanges.AddItem(nameof(AmazonS3CommandBase.Bucket), this.Command.Bucket, this.ctlPartitionPicker.CustomPartitionName); }
-    if (this.ctlPartitionPicker.UseDefaultPartition.Equals(this.Command.UseDefaultBucket) == false) { propertyChanges.AddItem(nameof(AmazonS3CommandBase.UseDefaultBucket), this.Command.UseDefaultBucket, this.ctlPartitionPicker.UseDefaultPartition); }
+    if (this.ctlPartitionPicker.CustomPartitionName.Equals(this.Command.Bucket) == false) { propertyChanges.AddItem(this.Command, nameof(AmazonS3CommandBase.Bucket), this.Command.Bucket, this.ctlPartitionPicker.CustomPartitionName); }
+    if (this.ctlPartitionPicker.UseDefaultPartition.Equals(this.Command.UseDefaultBucket) == false) { propertyChanges.AddItem(this.Command, nameof(AmazonS3CommandBase.UseDefaultBucket), this.Command.UseDefaultBucket, this.ctlPartitionPicker.UseDefaultPartition); }
     }
 
     /// <summary>
