@@ -51,9 +51,8 @@ internal sealed partial class AzureBlobListFilesEditor : BlobCommandEditorBase
             propertyChanges.AddItem(GetCommand(),
                                     @"Columns", GetCommand().Columns,
                                     Columns);
-        // This entry is recorded without the command object, unlike the two above.
         if (IncludeSubfolders != GetCommand().IncludeSubfolders)
-            propertyChanges.AddItem(ResourceStrings.ResolveString(548544274),
+            propertyChanges.AddItem(GetCommand(), ResourceStrings.ResolveString(548544274),
                                     GetCommand().IncludeSubfolders,
                                     IncludeSubfolders);
     }
