@@ -55,7 +55,7 @@ namespace Views
             if (!GetDropboxCommandListFiles().Columns.SequenceEqual(GetColumns()))
                 changes.AddItem(GetDropboxCommandListFiles(), nameof(CSContracts.Commands.DropboxCommandListFiles.Columns), GetDropboxCommandListFiles().Columns, GetColumns());
             if (GetIncludeSubfolders() != GetDropboxCommandListFiles().IncludeSubfolders)
-                changes.AddItem(nameof(IncludeSubfoldersCheckBox), GetDropboxCommandListFiles().IncludeSubfolders, GetIncludeSubfolders());
+                changes.AddItem(GetDropboxCommandListFiles(), nameof(CSContracts.Commands.DropboxCommandListFiles.IncludeSubfolders), GetDropboxCommandListFiles().IncludeSubfolders, GetIncludeSubfolders());
         }
 
         /// <summary>
