@@ -71,12 +71,12 @@ namespace Morph.Commands
             }
             if(UseInbox != CastedCommand.UseInbox)
             {
-                propertyChanges.AddItem(nameof(UseInbox), CastedCommand.UseInbox, UseInbox);
+                propertyChanges.AddItem(CastedCommand, nameof(UseInbox), CastedCommand.UseInbox, UseInbox);
             }
             // The folder name counts only when a folder is selected, matching Apply.
             if (!UseInbox && !FolderName.Equals(CastedCommand.FolderName))
             {
-                propertyChanges.AddItem(nameof(FolderName), CastedCommand.FolderName, FolderName);
+                propertyChanges.AddItem(CastedCommand, nameof(FolderName), CastedCommand.FolderName, FolderName);
             }
             if (FailureOption != CastedCommand.FailureOption)
             {

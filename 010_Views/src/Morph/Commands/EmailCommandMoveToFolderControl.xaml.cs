@@ -93,21 +93,21 @@ namespace Morph.Commands
             }
             if (UseInboxAsSource != CastedCommand.UseInboxAsSource)
             {
-                propertyChanges.AddItem(nameof(UseInboxAsSource), CastedCommand.UseInboxAsSource, UseInboxAsSource);
+                propertyChanges.AddItem(CastedCommand, nameof(UseInboxAsSource), CastedCommand.UseInboxAsSource, UseInboxAsSource);
             }
             // A folder name is compared only while its folder option is selected, matching what
             // Apply writes. Text left in a hidden editor is never reported.
             if (!UseInboxAsSource && !SourceFolderName.Equals(CastedCommand.SourceFolderName))
             {
-                propertyChanges.AddItem(nameof(SourceFolderName), CastedCommand.SourceFolderName, SourceFolderName);
+                propertyChanges.AddItem(CastedCommand, nameof(SourceFolderName), CastedCommand.SourceFolderName, SourceFolderName);
             }
             if (UseInboxAsDestination != CastedCommand.UseInboxAsDestination)
             {
-                propertyChanges.AddItem(nameof(UseInboxAsDestination), CastedCommand.UseInboxAsDestination, UseInboxAsDestination);
+                propertyChanges.AddItem(CastedCommand, nameof(UseInboxAsDestination), CastedCommand.UseInboxAsDestination, UseInboxAsDestination);
             }
             if (!UseInboxAsDestination && !DestinationFolderName.Equals(CastedCommand.DestinationFolderName))
             {
-                propertyChanges.AddItem(nameof(DestinationFolderName), CastedCommand.DestinationFolderName, DestinationFolderName);
+                propertyChanges.AddItem(CastedCommand, nameof(DestinationFolderName), CastedCommand.DestinationFolderName, DestinationFolderName);
             }
             if (FailureOption != CastedCommand.FailureOption)
             {
