@@ -93,7 +93,7 @@ internal partial class AmazonS3CommandControl : UserControl, IDisposable
         // The selector gets a clone, so the command's definition stays untouched until Apply, and
         // GetPropertyChanges can compare the edited copy against it.
         this.ctlDataConnector.Initialize(
-            ". is empty or not set",
+            AmazonS3CompatibleDataConnector.ClassName,
             this.Project,
             this.Command.DataConnectorDefinition.Clone());
 
