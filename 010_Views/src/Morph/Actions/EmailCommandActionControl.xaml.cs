@@ -67,7 +67,7 @@ namespace Morph.Actions
 
             // Load the data connector;
             ctlDataConnector.Initialize(
-                nameof(EmailDataConnector),
+                EmailDataConnector.ClassName,
                 this.GetProject(),
                 CastedAction.DataConnectorDefinition.Clone());
 
