@@ -58,9 +58,7 @@ namespace Morph.Actions
         {
             if (ColumnName != CastedAction.ColumnName)
             {
-                // The change is recorded under the key "ColumnNameR", not "ColumnName" like the
-                // property it tracks.
-                propertyChanges.AddItem("ColumnNameR", CastedAction.ColumnName, ColumnName);
+                propertyChanges.AddItem("ColumnName", CastedAction.ColumnName, ColumnName);
             }
 
             if (ColumnNamesMode != CastedAction.ColumnNamesMode)
