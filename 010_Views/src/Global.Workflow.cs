@@ -69,7 +69,8 @@ namespace Morph
         /// the headless run (Program.RunAsync3) takes too (data drivers, server client, SSL settings, data types map,
         /// licence from the configuration, connector repository), the catalogues of actions and connectors (ActionRegistry,
         /// DataConnectorRegistry: the add-action panel, the action editors and the connector dialogs read them; nothing
-        /// else loads them), then the main window. A project named on the command
+        /// else loads them), the action panel's search index (ActionSearchCoordinator, built in the background from the
+        /// loaded actions; its searches wait for it), then the main window. A project named on the command
         /// line is opened by the workflow editor when it loads (WorkflowAppControl.ProcessCommandLine).
         /// </summary>
         public static async Task Start()
@@ -83,6 +84,7 @@ namespace Morph
             await LicenseManager.InitializeFromConfigAsync();
             DataConnectorRepositoryManager.Connect();
             ActionRegistry.LoadActions();
+            ActionSearchCoordinator.InitializeInBackground(System.Threading.CancellationToken.None);
             DataConnectorRegistry.Initialize();
 
             MainWindow = new MainWindow();
