@@ -11,6 +11,7 @@ using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.Network;
+using Morph.DataDrivers.RepositoryProviders;
 using Morph.Engine;
 using Morph.Engine.RunSession;
 using Morph.FSContracts.LicensingTypes;
@@ -78,5 +79,29 @@ public class DesktopRunProgressTests : IDisposable
         Assert.Same(good, Assert.Single(completed.Items).ProgressValue.Action);
         Assert.Same(bad, Assert.Single(failed.Items).ProgressValue.Action);
         Assert.Equal(new[] { 1, 0 }, counts.Items.Select(c => c.RunSessionCount));
+    }
+
+    // A desktop with no connector repository file (the configuration's default, an empty path) runs its projects: the
+    // run takes the repository's mutable state provider (DataConnectorRepositoryManager.GetMutableStateProvider over the
+    // file provider of that path), which it refuses only when the repository cannot be read.
+    [Fact]
+    public async Task A_run_without_a_repository_file_takes_its_state_provider_and_runs()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        table.Actions.Add(new SandboxAction());
+        project.StartModule.Groups[0].Tables.Add(table);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+
+        var stateProvider = RepositoryProviderFactory.Create(string.Empty).GetMutableStateProvider();
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, stateProvider, SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var (result, _) = await RunSessionFactory.create(command);
+        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+
+        Assert.IsType<RunSessionState.Success>(state);
     }
 }

@@ -54,10 +54,13 @@ namespace Morph.DataDrivers.RepositoryProviders
         }
 
         /// <summary>
-        /// The mutable states kept beside the connectors in the repository file (the shared memory of local runs).
+        /// The mutable states kept beside the connectors in the repository file (the shared memory of local runs). With
+        /// no repository file open (none set, or it did not load) the provider has no repository, as the server's
+        /// provider is given before its space loads: a run goes on, and only a shared memory use fails.
         /// </summary>
-        public LocalMutableStateProvider GetLocalMutableStateProvider() =>
-            _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, _repository.CreateMutableStateEncryption());
+        public LocalMutableStateProvider GetLocalMutableStateProvider() => _repository.FileName == null
+            ? new LocalMutableStateProvider()
+            : _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, _repository.CreateMutableStateEncryption());
 
         /// <inheritdoc/>
         public override MutableStateProviderBase GetMutableStateProvider() => GetLocalMutableStateProvider();
