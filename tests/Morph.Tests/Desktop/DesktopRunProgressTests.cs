@@ -82,8 +82,8 @@ public class DesktopRunProgressTests : IDisposable
     }
 
     // A desktop with no connector repository file (the configuration's default, an empty path) runs its projects: the
-    // run takes the repository's mutable state provider (DataConnectorRepositoryManager.GetMutableStateProvider over the
-    // file provider of that path), which it refuses only when the repository cannot be read.
+    // repository of that path loads with no connectors (the run, the publish and the headless run read it first and stop
+    // on a repository that cannot be read), and the run takes its mutable state provider.
     [Fact]
     public async Task A_run_without_a_repository_file_takes_its_state_provider_and_runs()
     {
@@ -95,7 +95,9 @@ public class DesktopRunProgressTests : IDisposable
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
             .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
 
-        var stateProvider = RepositoryProviderFactory.Create(string.Empty).GetMutableStateProvider();
+        var repository = RepositoryProviderFactory.Create(string.Empty);
+        Assert.Empty(repository.GetDataConnectorCollectionDirect(null, CancellationToken.None));
+        var stateProvider = repository.GetMutableStateProvider();
         var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, stateProvider, SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);

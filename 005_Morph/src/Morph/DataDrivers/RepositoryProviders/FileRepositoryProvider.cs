@@ -72,6 +72,9 @@ namespace Morph.DataDrivers.RepositoryProviders
         protected override Task LoadDataConnetorCollectionAsync(string? readPassword, CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
+            // No repository file set (the desktop's default): no shared connectors, nothing to open.
+            if (string.IsNullOrEmpty(RepositoryFilePath))
+                return Task.CompletedTask;
             _repository.Open(RepositoryFilePath, readPassword);
             _dataConnectors = _repository.Select();
             _userEffectivePermissions = Enum.GetValues<RepositoryAccessPermission>().ToList();
