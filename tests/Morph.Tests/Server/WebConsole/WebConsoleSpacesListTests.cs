@@ -6,6 +6,9 @@ using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.ServerLink;
+using Morph.DataDrivers.MorphServer;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
 using Xunit;
@@ -34,5 +37,43 @@ public class WebConsoleSpacesListTests
         Assert.Equal(ServerStatusCode.Ok, status.StatusCode);
         var space = Assert.Single(spaces.Items, s => s.SpaceName == "Default");
         Assert.NotNull(space.SpaceAuthenticationProviderTypes);
+    }
+
+    // The connection the publish dialog takes with the server link chosen (ServerLinkSettingsControl): the server link
+    // keeps the session its sign-in opened with the user's name and password (ServerLinkControl: PersistSessionAsync),
+    // and the connection of the selected space (ServerConnections.GetConnectionAsync) is the user's personal connection
+    // over that session: the spaces the user may reach, and the space's project files. (The sign-in dialog itself asks
+    // the server for its providers first, api/v1/auth/idp-list, which no controller serves: the session is opened here
+    // with the internal provider directly.)
+    [Fact]
+    public async Task A_signed_in_user_gets_the_connection_of_the_server_link_space()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+        using var client = new System.Net.Http.HttpClient { BaseAddress = new System.Uri(address) };
+        using var admin = WebConsoleNewUserTests.AdminSocket(systemFolder);
+        var token = await WebConsoleNewUserTests.Administrator(client, admin);
+        var user = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleNewUserTests.Post(token,
+            "/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active", EnrollIntoSpaces = new[] { "Default" } }))), "UserId");
+        await client.SendAsync(WebConsoleNewUserTests.Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password",
+            new { PasswordHash = WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() }));
+        File.WriteAllText(Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "orders.morph"), "x");
+        var sessions = new InMemoryPersistentSessionRepository();
+        using var provider = new ServerConnectionProvider(sessions, new CredVaultNoninteractiveAuthenticator(null), NoAutoSignInMigrationRepository.Instance);
+        var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
+
+        using var sdk = provider.CreateStandaloneClient(space.GetServerIdentity());
+        var session = await sdk.OpenSessionAsync(new InternalIdP("Internal", null, false), "alice", "s3cret-pw", CancellationToken.None);
+        await sessions.PersistSessionAsync(session, space.GetServerIdentity(), CancellationToken.None);
+        var connection = await provider.GetOrOpenConnectionAsync(space, CancellationToken.None);
+        var browsing = await connection.ApiClient.SpaceBrowseAsync(connection.ApiSession, connection.SpaceName, "/", CancellationToken.None);
+
+        Assert.True(connection.HasAccessToSpace("Default"));
+        Assert.Contains(browsing.Files, f => f.Name == "orders.morph" && f.Extension == ".morph");
     }
 }
