@@ -15,7 +15,10 @@ public static class SharedMemoryProvider {
     /// </summary>
     public static void ConfigureSharedMemory(Morph.DataDrivers.RepositoryProviders.RepositoryProviderBase provider) {
         if (provider is Morph.DataDrivers.RepositoryProviders.FileRepositoryProvider fileProvider) {
-            SetSharedMemory(new Morph.CSContracts.MutableStates.LocalSharedMemoryService(fileProvider.GetLocalMutableStateProvider()));
+            // No repository file (loaded as no connectors): no file to keep the values in, the no-op shared memory.
+            SetSharedMemory(string.IsNullOrEmpty(fileProvider.RepositoryFilePath)
+                ? Morph.CSContracts.MutableStates.NoSharedMemory.Instance
+                : new Morph.CSContracts.MutableStates.LocalSharedMemoryService(fileProvider.GetLocalMutableStateProvider()));
             return;
         }
         if (provider is Morph.DataDrivers.RepositoryProviders.ServerRepositoryProvider) {
