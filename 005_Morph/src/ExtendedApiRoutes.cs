@@ -20,7 +20,6 @@ internal static class Routes
 	public const string WebAuthDeviceAuthRequest = "device/request";
 	public const string WebAuthDeviceAuthResultCheck = "device/result";
 	public const string WebAuthDeviceAuthCancel = "device/cancel";
-	// No server route yet: the identity provider list.
 	public const string WebIdPList = "auth/idp-list";
 
 	public const string License = "dynamicLicenses";

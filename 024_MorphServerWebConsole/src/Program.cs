@@ -223,6 +223,9 @@ public class Program
         builder.Services.AddSingleton<IIdPSignInRegistrationService, IdPSignInRegistrationService>();
         builder.Services.AddTransient<ISignInContextBuilder, SignInContextBuilder>();
         builder.Services.AddSingleton<IUserSignInService, UserSignInService>();
+        // the sign-in providers the server offers to its clients before sign-in (api/v1/auth/idp-list: the desktop's server
+        // link asks for them first), as the 021 users authentication module registers it.
+        builder.Services.AddSingleton<Morph.Server.FSLogic.Interfaces.ISigninProvidersDiscoveryService, Morph.Server.FSLogic.UserSignIn.SigninProvidersDiscoveryService>();
         builder.Services.AddSingleton<IUserSignInHandler, IntIdPPwdAuthenticationProvider>();
         builder.Services.AddSingleton<IUserSignInHandler, LegacySpacePwdAuthenticationProvider>();
         builder.Services.AddSingleton<ITordaNixAuthCookieBuilder, TordaNixAuthCookieBuilder>();

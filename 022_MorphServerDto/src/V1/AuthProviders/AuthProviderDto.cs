@@ -1,4 +1,6 @@
 using Morph.Server.Dto.V1.IdentityManagement;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 
 namespace Morph.Server.Dto.V1.AuthProviders
@@ -26,6 +28,7 @@ namespace Morph.Server.Dto.V1.AuthProviders
         /// - LDAP
         /// - ActiveDirectory
         /// </summary>
+        [JsonConverter(typeof(StringEnumConverter))]
         public IdPTypeDto IdPType { get; set; }
 
         /// <summary>

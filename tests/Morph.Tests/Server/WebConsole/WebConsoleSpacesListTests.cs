@@ -42,9 +42,9 @@ public class WebConsoleSpacesListTests
     // The connection the publish dialog takes with the server link chosen (ServerLinkSettingsControl): the server link
     // keeps the session its sign-in opened with the user's name and password (ServerLinkControl: PersistSessionAsync),
     // and the connection of the selected space (ServerConnections.GetConnectionAsync) is the user's personal connection
-    // over that session: the spaces the user may reach, and the space's project files. (The sign-in dialog itself asks
-    // the server for its providers first, api/v1/auth/idp-list, which no controller serves: the session is opened here
-    // with the internal provider directly.)
+    // over that session: the spaces the user may reach, and the space's project files. The session is opened as the
+    // sign-in dialog opens it (ServerConnectionProvider.OpenSession with the user's name and password), through the
+    // internal provider the server lists (api/v1/auth/idp-list).
     [Fact]
     public async Task A_signed_in_user_gets_the_connection_of_the_server_link_space()
     {
@@ -67,8 +67,8 @@ public class WebConsoleSpacesListTests
         using var provider = new ServerConnectionProvider(sessions, new CredVaultNoninteractiveAuthenticator(null), NoAutoSignInMigrationRepository.Instance);
         var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
 
-        using var sdk = provider.CreateStandaloneClient(space.GetServerIdentity());
-        var session = await sdk.OpenSessionAsync(new InternalIdP("Internal", null, false), "alice", "s3cret-pw", CancellationToken.None);
+        var session = await provider.OpenSession(space.GetServerIdentity(), new ServerCredentialsContainer
+            { Type = ServerCredentialsContainer.CredentialType.InternalIdP, InternalIdpUsername = "alice", InternalIdpPassword = "s3cret-pw" }, CancellationToken.None);
         await sessions.PersistSessionAsync(session, space.GetServerIdentity(), CancellationToken.None);
         var connection = await provider.GetOrOpenConnectionAsync(space, CancellationToken.None);
         var browsing = await connection.ApiClient.SpaceBrowseAsync(connection.ApiSession, connection.SpaceName, "/", CancellationToken.None);

@@ -17,6 +17,7 @@ using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UserSignIn;
 using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
+using Morph.Server.WebConsole.DtoBuilders.V1.SignIn;
 using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
@@ -89,6 +90,15 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             // Any failed sign-in ends in the same message, so the response does not reveal which
             // check failed.
             throw new UnauthorizedException("Something went wrong");
+        }
+
+        [HttpGet("idp-list")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        public IActionResult IdPList([FromServices] ISigninProvidersDiscoveryService signinProvidersDiscoveryService)
+        {
+            // The sign-in providers a client may offer before anyone signs in.
+            return Ok(AuthProvidersDtoBuilder.ToDto(signinProvidersDiscoveryService.DiscoverPublicProviders()));
         }
 
         [HttpPost("logout")]

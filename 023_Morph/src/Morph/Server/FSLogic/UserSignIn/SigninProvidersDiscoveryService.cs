@@ -10,29 +10,34 @@ namespace Morph.Server.FSLogic.UserSignIn;
 [Serializable]
 public class SigninProvidersDiscoveryService : Morph.Server.FSLogic.Interfaces.ISigninProvidersDiscoveryService
 {
-    internal Morph.Server.FSLogic.Interfaces.ISpacesService spacesService;
-
-    internal Morph.Server.FSLogic.Interfaces.IServerFeaturesService serverFeaturesService;
-
     internal Morph.Server.FSLogic.Interfaces.IdP.IIdPIntegrationProvidersManager providersManager;
 
+    public SigninProvidersDiscoveryService(Morph.Server.FSLogic.Interfaces.IdP.IIdPIntegrationProvidersManager providersManager)
+    {
+        this.providersManager = providersManager;
+    }
+
+    public DiscoveredAuthProvider[] DiscoverPublicProviders() => evaluate();
+
     /// <summary>
-    /// Builds one entry per provider per space it applies to, so a provider serving several spaces
-    /// appears once for each, with that space's settings. The enterprise flag is re-read for every
-    /// entry, so it can differ within one result if the feature changes mid-run.
+    /// Builds one entry per enabled provider that is configured (the server's identity providers stand for
+    /// all its spaces); the rescue login, which is no configurable provider, is not offered on the sign-in
+    /// screen. Each entry keeps its provider's own long session choice.
     /// </summary>
     internal DiscoveredAuthProvider[] evaluate()
     {
-        var result = spacesService.Spaces;
-        var list = ArrayModule.OfSeq(result.SelectMany(space =>
-            ArrayModule.OfSeq(
-                providersManager.Providers.Where(provider => provider.ForSpace(space.Oid))
-                    .Select(provider => serverFeaturesService.IsServerFeatureActive(FeatureGateKeys.enterprise)
-                        ? new DiscoveredAuthProvider(provider.GetSettings(space.Oid), provider.Stereotype, true)
-                        : new DiscoveredAuthProvider(provider.GetSettings(space.Oid), provider.Stereotype,
-                            false)))));
-        // Returns a fresh copy of the array; empty when there are no spaces or no matching
-        // providers.
+        var list = ArrayModule.OfSeq(
+            providersManager.EnumerateExternalAndInternal(true)
+                .OfType<Morph.Server.FSLogic.Interfaces.IdP.IConfigurableIdPIntegration>()
+                .Where(provider => provider.IsConfigured)
+                .Select(provider => new DiscoveredAuthProvider
+                {
+                    publicName = provider.IdPIdDefinition.DisplayName,
+                    idPType = provider.IdPIdDefinition.IdPType,
+                    ProviderId = provider.IdPIdDefinition.IdPId,
+                    canKeepLongSession = provider.CanKeepLongSession
+                }));
+        // Returns a fresh copy of the array; empty when there are no matching providers.
         return list.ToArray();
     }
 
