@@ -13,7 +13,8 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // The sign-in providers the desktop's server link asks the server for before it signs in (005 SDK client
-// GetAuthProvidersList, api/v1/auth/idp-list): a new server offers its internal user name and password provider.
+// GetAuthProvidersList, api/v1/auth/idp-list): a new server offers its internal user name and password provider,
+// without "keep me signed in" (an enterprise feature; this server has no licence).
 [Collection("Licensing service")]
 public class WebConsoleSignInProvidersTests
 {
@@ -31,6 +32,6 @@ public class WebConsoleSignInProvidersTests
 
         var provider = Assert.Single(providers.Items);
         Assert.IsType<InternalIdP>(provider);
-        Assert.True(provider.CanKeepLongSession);
+        Assert.False(provider.CanKeepLongSession); // "keep me signed in" waits on the enterprise feature
     }
 }

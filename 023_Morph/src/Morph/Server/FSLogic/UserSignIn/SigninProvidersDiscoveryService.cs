@@ -22,7 +22,9 @@ public class SigninProvidersDiscoveryService : Morph.Server.FSLogic.Interfaces.I
     /// <summary>
     /// Builds one entry per enabled provider that is configured (the server's identity providers stand for
     /// all its spaces); the rescue login, which is no configurable provider, is not offered on the sign-in
-    /// screen. Each entry keeps its provider's own long session choice.
+    /// screen. "Keep me signed in" is offered only where the server's enterprise feature is active (the first
+    /// commit's gate); the built features service has no such feature and this server runs without a licence,
+    /// so it is not offered.
     /// </summary>
     internal DiscoveredAuthProvider[] evaluate()
     {
@@ -35,7 +37,7 @@ public class SigninProvidersDiscoveryService : Morph.Server.FSLogic.Interfaces.I
                     publicName = provider.IdPIdDefinition.DisplayName,
                     idPType = provider.IdPIdDefinition.IdPType,
                     ProviderId = provider.IdPIdDefinition.IdPId,
-                    canKeepLongSession = provider.CanKeepLongSession
+                    canKeepLongSession = false
                 }));
         // Returns a fresh copy of the array; empty when there are no matching providers.
         return list.ToArray();
