@@ -127,11 +127,15 @@ public class WebConsoleSignInTests
         var login = await client.PostAsJsonAsync("/api/v1/auth/login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var token = Field(await Json(login), "Token");
         var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
+        var who = await client.SendAsync(Get("/api/v1/auth/who", token));
+        var whoAnonymous = await client.GetAsync("/api/v1/auth/who");
         var logout = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/auth/logout") { Headers = { { "X-TordaNix-Auth", token } } });
         var after = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
 
         Assert.Equal(200, (int)login.StatusCode);
         Assert.Equal("Alice", Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
+        Assert.Equal("Alice", await who.Content.ReadAsStringAsync()); // the name claim the host reads
+        Assert.Equal(200, (int)whoAnonymous.StatusCode);
         Assert.Equal(204, (int)logout.StatusCode);
         Assert.NotNull(after.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
     }

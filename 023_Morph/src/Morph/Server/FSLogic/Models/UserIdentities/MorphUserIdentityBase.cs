@@ -48,5 +48,12 @@ namespace Morph.Server.FSLogic.Models.UserIdentities
         public override string Name => this.UserName?.AsString() ?? string.Empty;
 
         public override string AuthenticationType => (this.AuthProviderType ?? IdPType.Unknown).ToString();
+
+        /// <summary>
+        /// The identity's claims with its name claim (the web host's callers read the user name as the
+        /// ClaimTypes.Name claim).
+        /// </summary>
+        public override System.Collections.Generic.IEnumerable<System.Security.Claims.Claim> Claims =>
+            System.Linq.Enumerable.Append(base.Claims, new System.Security.Claims.Claim(this.NameClaimType, this.Name));
     }
 }
