@@ -171,7 +171,7 @@ namespace Morph.CSContracts.Actions
         Repeat = data.GetXAttributeBoolValue(dw.alr(14746087), false);
         // RepeatAfter is stored as a child element. An attribute with that name is rejected with
         // an exception instead of being read.
-        if (data.GetXAttributeValue(dw.alr(14746100)) != null)
+        if (data.GetXAttributeValue(dw.alr(14746100), false) != null)
           throw new Exception(dw.alr(14746054));
         if (Repeat)
         {
