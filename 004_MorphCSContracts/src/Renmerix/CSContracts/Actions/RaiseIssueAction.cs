@@ -135,8 +135,7 @@ public class RaiseIssueAction : ActionBase {
 		IssueDescription = XmlUtil.GetXAttributeValue(data, "IssueDescription", returnEmptyStringIfNotFound: false);
 		AddFirstRowBelowDescription = XmlUtil.GetXAttributeBoolValue(data, nameof(AddFirstRowBelowDescription), false);
 		UseDueDate = XmlUtil.GetXAttributeBoolValue(data, nameof(UseDueDate), false);
-		// Save writes DueDate only when UseDueDate is set and DueDate has a value. This read
-		// follows the same flag.
+		// Save writes DueDate whenever UseDueDate is set; this read follows the same flag.
 		if(UseDueDate)
 			DueDate.Read(data.Element(nameof(DueDate)));
 		Attachments.Read(data.Element(nameof(Attachments)));
@@ -161,7 +160,7 @@ public class RaiseIssueAction : ActionBase {
 			XmlUtil.CreateAttribute(nameof(UseDueDate), UseDueDate)
 		);
 		res.Add(Assignee.Save("Assignee"));
-		if(UseDueDate && DueDate.HasValue)
+		if(UseDueDate)
 			res.Add(DueDate.Save(nameof(DueDate)));
 		res.Add(Attachments.Save(nameof(Attachments)));
 		res.Add(
