@@ -176,7 +176,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public override string SecondTablePropertyName
         {
-            get { return "Source module"; }
+            get { return "OtherTable"; }
         }
 
         /// <summary>
