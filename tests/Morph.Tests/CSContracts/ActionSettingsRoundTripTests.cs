@@ -60,7 +60,7 @@ public class ActionSettingsRoundTripTests
     static bool IsPlain(Type t)
     {
         var u = Nullable.GetUnderlyingType(t) ?? t;
-        return u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum
+        return u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum || u == typeof(DateTime) || u == typeof(Guid)
                || u == typeof(TypifiedText) || u == typeof(TypifiedNumber) || u == typeof(StringCollection);
     }
 
@@ -80,6 +80,8 @@ public class ActionSettingsRoundTripTests
         }
         else if (p.Name == "BatchSize") v = Convert.ChangeType(Equals(cur, 1000) ? 100 : 1000, u); // sizes the readers accept
         else if (u.IsPrimitive || u == typeof(decimal)) v = Convert.ChangeType(Convert.ToDouble(cur ?? 0) + 3, u);
+        else if (u == typeof(DateTime)) v = new DateTime(2021, 2, 3, 4, 5, 6);
+        else if (u == typeof(Guid)) v = new Guid("0f1e2d3c-4b5a-6978-8796-a5b4c3d2e1f0");
         else if (u == typeof(TypifiedText)) v = new TypifiedText("t" + p.Name, TypifiedTextType.Parameter);
         else if (u == typeof(TypifiedNumber)) v = new TypifiedNumber("n" + p.Name, TypifiedNumberType.Parameter);
         else v = new StringCollection("a" + p.Name, "b" + p.Name);
@@ -98,7 +100,7 @@ public class ActionSettingsRoundTripTests
     static ActionBase SaveAndRead(ActionBase a)
     {
         var text = a.Save(a.GetType().Name).ToString();
-        var b = (ActionBase)Activator.CreateInstance(a.GetType());
+        var b = ActionBase.Create(a.GetType().Name); // as ActionCollection.Read makes it from the element name
         b.Read(XElement.Parse(text));
         return b;
     }
