@@ -6,9 +6,9 @@ using Morph.Server.WebConsole.ApiExceptionHandlers;
 namespace Morph.Server.WebConsole.Filters;
 
 /// <summary>
-/// Turns an exception of an API action into an error response. The action's (or its controller's)
-/// <see cref="ApiErrorHandlingConfigurationAttribute"/> gives the preamble, the log policy and the
-/// handler type; without a handler type the default handler answers.
+/// Turns an exception of an API action into an error response. The action's and its controller's
+/// <see cref="ApiErrorHandlingConfigurationAttribute"/> give the preamble, the log policy and the
+/// handler type (the action's where it sets one); without a handler type the default handler answers.
 /// </summary>
 public class ApiErrorFilterAttribute : ExceptionFilterAttribute
 {
@@ -24,19 +24,22 @@ public class ApiErrorFilterAttribute : ExceptionFilterAttribute
 
     public override void OnException(ExceptionContext context)
     {
-        // The attribute nearest to the action (the last in scope order) decides.
-        var configurationAttribute = context.ActionDescriptor.FilterDescriptors
+        // Each setting comes from the attribute nearest to the action (the last in scope order) that sets it:
+        // an action names its own preamble and keeps its controller's handler type.
+        var configurationAttributes = context.ActionDescriptor.FilterDescriptors
             .Select(x => x.Filter)
             .OfType<ApiErrorHandlingConfigurationAttribute>()
-            .LastOrDefault();
+            .Reverse()
+            .ToList();
 
-        var configuration = configurationAttribute == null
+        var configuration = configurationAttributes.Count == 0
             ? ApiErrorHandlingConfig.Default
-            : new ApiErrorHandlingConfig(configurationAttribute.ErrorPreamble,
-                configurationAttribute.LogPolicy ?? ApiErrorLogPolicy.Default);
+            : new ApiErrorHandlingConfig(configurationAttributes.Select(x => x.ErrorPreamble).FirstOrDefault(x => x != null),
+                configurationAttributes.Select(x => x.LogPolicy).FirstOrDefault(x => x != null) ?? ApiErrorLogPolicy.Default);
 
-        var handler = configurationAttribute?.ExceptionHandlerType != null
-            ? context.HttpContext.RequestServices.GetService(configurationAttribute.ExceptionHandlerType) as IApiErrorExceptionHandler
+        var handlerType = configurationAttributes.Select(x => x.ExceptionHandlerType).FirstOrDefault(x => x != null);
+        var handler = handlerType != null
+            ? context.HttpContext.RequestServices.GetService(handlerType) as IApiErrorExceptionHandler
             : null;
         handler ??= _defaultHandler;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
@@ -21,12 +22,13 @@ namespace Morph.Tests.Server.WebConsole;
 // The API error filter the started server registers answers an action's exception with the error response of its kind.
 public class WebConsoleApiErrorTests
 {
-    private static ObjectResult Answer(IServiceProvider services, Exception exception)
+    private static ObjectResult Answer(IServiceProvider services, Exception exception, params ApiErrorHandlingConfigurationAttribute[] configurations)
     {
         using var scope = services.CreateScope();
         var filter = scope.ServiceProvider.GetRequiredService<ApiErrorFilterAttribute>();
         var httpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
-        var actionContext = new ActionContext(httpContext, new RouteData(), new ActionDescriptor());
+        var descriptor = new ActionDescriptor { FilterDescriptors = configurations.Select(x => new FilterDescriptor(x, FilterScope.Controller)).ToList() };
+        var actionContext = new ActionContext(httpContext, new RouteData(), descriptor);
         var context = new ExceptionContext(actionContext, new List<IFilterMetadata>()) { Exception = exception };
         filter.OnException(context);
         Assert.True(context.ExceptionHandled);
@@ -53,5 +55,12 @@ public class WebConsoleApiErrorTests
 
         Assert.Equal(401, Answer(services, new UnauthorizedException("Wrong credentials")).StatusCode);
         Assert.Equal(500, Answer(services, new InvalidOperationException("boom")).StatusCode);
+
+        // SpaceDataCatalogApiController names the handler on the controller and a preamble on an action.
+        var missing = Answer(services, new KeyNotFoundException("No such asset"),
+            new ApiErrorHandlingConfigurationAttribute { ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof(Morph.Server.WebConsole.ApiExceptionHandlers.ExtendedApiErrorExceptionHandler) },
+            new ApiErrorHandlingConfigurationAttribute { ErrorPreamble = "Evaluating asset failed." });
+        Assert.Equal(404, missing.StatusCode);
+        Assert.Equal("Evaluating asset failed. No such asset", ((ErrorResponseBuilder.ErrorResponse)missing.Value).error.message);
     }
 }
