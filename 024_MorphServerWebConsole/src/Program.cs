@@ -756,7 +756,9 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, JournalUserActionsEventHandlerHub>();
         builder.Services.AddSingleton<ISignalRConnections, SignalRConnections>();
         builder.Services.AddSingleton<ISignalRUpgradedConnections, SignalRUpgradedConnections>();
-        builder.Services.AddSignalR();
+        // The hub's payloads are the API's DTOs, named for Newtonsoft (EventSourceDto's "st", "sd", "t"), and the desktop's
+        // ComputationMonitor reads them with the Newtonsoft protocol: the hub writes them with it too.
+        builder.Services.AddSignalR().AddNewtonsoftJsonProtocol();
         // mail settings: the spaceless repository (spacelessrepo in the system folder) that keeps the connector an
         // administrator imports from a space to send the server's e-mail, and its manager.
         builder.Services.AddSingleton<ISpacelessRepository, SpacelessRepository>();

@@ -3,6 +3,8 @@ using System.Net.Http.Json;
 using System.Reflection;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.SignalR;
+using Microsoft.AspNetCore.SignalR.Protocol;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.Interfaces;
@@ -46,5 +48,21 @@ public class WebConsoleNotificationHubsTests
 
         Assert.True(login.IsSuccessStatusCode);
         Assert.Single(calls, nameof(INotificationsService.UserSessionsListChanged));
+    }
+
+    // The desktop's ComputationMonitor reads the hub's notifications with the Newtonsoft protocol, under the DTOs' JSON names.
+    [Fact]
+    public void The_hub_writes_a_notification_under_the_json_names_of_its_dto()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var protocol = factory.Services.GetRequiredService<IHubProtocolResolver>().GetProtocol("json", null);
+        var notification = new Morph.Server.Dto.SignalR.Notifications.ComputationStateChangedNotification
+        {
+            EventSource = new Morph.Server.Dto.V1.Events.EventSourceDto { SourceType = "task", SourceDetail = "42" }
+        };
+
+        var written = System.Text.Encoding.UTF8.GetString(protocol.GetMessageBytes(new InvocationMessage("computationStateChanged", new object[] { notification })).Span);
+
+        Assert.Contains("\"st\":\"task\"", written);
     }
 }
