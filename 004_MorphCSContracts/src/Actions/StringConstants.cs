@@ -32,8 +32,8 @@ namespace Morph.CSContracts.Actions
         public const string RecordId = "_Id";
         public const string RecordCreatedTimestamp = "_Created";
 
-        // File dialog filter, default extension and search pattern of Parquet files.
-        public const string ApacheParquetFilter = "*.parquet";
+        // File dialog filter ("label|pattern", as the file dialog takes it), default extension and search pattern of Parquet files.
+        public const string ApacheParquetFilter = "Parquet Files (*.parquet)|*.parquet";
         public const string ParquetDefaultExtension = ".parquet";
         public const string ParquetSearchExtensions = ".parquet";
 
