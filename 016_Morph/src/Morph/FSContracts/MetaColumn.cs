@@ -11,8 +11,9 @@ namespace Morph.FSContracts
     [CompilationMapping(SourceConstructFlags.ObjectType)]
     public class MetaColumn
     {
-        /// <summary>Width of a column whose width nobody set; the view chooses it.</summary>
-        public const int DEFAULT_WIDTH = -1;
+        /// <summary>Width of a column whose width nobody set: the grids take Width as the column's pixel width as it
+        /// is, so it is their default column width (DataGridColumn.DefaultWidth, 80).</summary>
+        public const int DEFAULT_WIDTH = 80;
 
         public MetaColumn(string originalName)
             : this(originalName, ColumnFormat.NoFormat)
