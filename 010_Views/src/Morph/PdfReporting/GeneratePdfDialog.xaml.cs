@@ -16,6 +16,10 @@ namespace Morph.PdfReporting
         public GeneratePdfDialog()
         {
             InitializeComponent();
+            // The page gives this box no options; UseExpressionForFileName reads index 0 as the plain path and 1 as
+            // the expression.
+            opUseExpressionForFileName.SetOptionsText("File name");
+            opUseExpressionForFileName.SetOptionsText("Expression");
             // Expressions may reference the module's parameter names. The reference path may be
             // null when the project has no file path.
             ctlFileExpression.SetColumnNames(Global.Module.Parameters.Names);
