@@ -1,0 +1,35 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Xunit;
+
+namespace Morph.Tests.Desktop;
+
+// An action editor's change recorded for undo (010 ActionContainer.Apply): the change list takes the action as its
+// source, the editor records each changed setting under the action's property name (HierarchyPathActionControl:
+// "PathType", "ReversePaths"), the container adds the modification state, the editor applies its values; undo
+// (NavigationCommand.Remove2) sets every binding's original value back through ReflectionUtil.SetPropertyValue, and
+// redo (Restore) the changed one.
+public class ActionEditorUndoTests
+{
+    [Fact]
+    public void An_applied_editor_change_is_undone_and_redone_on_the_action()
+    {
+        var action = new HierarchyPathAction { PathType = HierarchyPathType.Labels, ReversePaths = false };
+        var changes = new NamedItemCollection();
+        changes.SetSource(action);
+        changes.AddItem("PathType", action.PathType, HierarchyPathType.PrimaryKeys);
+        changes.AddItem("ReversePaths", action.ReversePaths, true);
+        changes.AddItem("ModificationState", ModificationState.None, ModificationState.Edited);
+        action.PathType = HierarchyPathType.PrimaryKeys;
+        action.ReversePaths = true;
+        action.ModificationState = ModificationState.Edited;
+
+        foreach (PropertyBinding binding in changes)
+            binding.ApplyOriginalValue();
+        Assert.Equal((HierarchyPathType.Labels, false, ModificationState.None), (action.PathType, action.ReversePaths, action.ModificationState));
+
+        foreach (PropertyBinding binding in changes)
+            binding.ApplyUpdatedValue();
+        Assert.Equal((HierarchyPathType.PrimaryKeys, true, ModificationState.Edited), (action.PathType, action.ReversePaths, action.ModificationState));
+    }
+}
