@@ -6,8 +6,8 @@ namespace Morph.CSContracts.Reporting
 {
     /// <summary>
     /// An image element of a worksheet tab's report: the file it was taken from, the image itself as base64
-    /// (SerializedImage, which the desktop fills from its bitmap before saving and turns back into one after
-    /// loading) and whether it is scaled or clipped to its box. Saved with the attributes fileName, renderMode
+    /// (SerializedImage, kept from ImageData, the bytes the desktop draws, and turned back into them when the module
+    /// is read) and whether it is scaled or clipped to its box. Saved with the attributes fileName, renderMode
     /// and a child image beside the position and size.
     /// </summary>
     public class ReportImage : PdfReporting.ReportObject, ReportObject
@@ -35,15 +35,35 @@ namespace Morph.CSContracts.Reporting
 
         public string SerializedImage { get; set; }
 
+        private byte[] imageData;
+
         /// <summary>
-        /// The image bytes the desktop holds; it turns them into SerializedImage before the module is copied and back
-        /// after it is pasted.
+        /// The image bytes the desktop holds and draws; SerializedImage follows them, so that the image is saved with
+        /// the element (the module and page copies also turn them into SerializedImage before they save, and back
+        /// after they read).
         /// </summary>
-        public byte[] ImageData { get; set; }
+        public byte[] ImageData
+        {
+            get { return imageData; }
+            set
+            {
+                imageData = value;
+                SerializedImage = value == null ? null : System.Convert.ToBase64String(value);
+            }
+        }
 
         public ReportImageRenderMode RenderMode { get; set; }
 
         public override string DisplayName => Path.GetFileName(FileName);
+
+        /// <summary>
+        /// The image saved with the element becomes the image the desktop draws, once the module is read.
+        /// </summary>
+        public override void ReadReferences(bool instantiateBinaryResources = true)
+        {
+            if (instantiateBinaryResources && !string.IsNullOrEmpty(SerializedImage))
+                ImageData = System.Convert.FromBase64String(SerializedImage);
+        }
 
         public override void Read(XElement data)
         {
