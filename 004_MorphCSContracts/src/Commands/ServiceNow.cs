@@ -102,9 +102,9 @@ public class ServiceNowCommandDelete : ServiceNowCommandBase
 
     public override void Read(XElement data)
     {
-        // Read and Save must use identical attribute names, including the trailing "\0"; changing
-        // one side alone makes saved files load with an empty or default value.
-        SysIdColumnName = XmlUtil.GetXAttributeValue(data, "sys-id-column-name\0", true, false);
+        // Read and Save must use identical attribute names; changing one side alone makes saved
+        // files load with an empty or default value.
+        SysIdColumnName = XmlUtil.GetXAttributeValue(data, "sys-id-column-name", true, false);
         // A missing or unparseable "error-handling" attribute falls back to Fail.
         ErrorHandlingOption = XmlUtil.GetXAttributeEnumValue<ServiceNowDeleteErrorHandlingOption>(data, "error-handling", ServiceNowDeleteErrorHandlingOption.Fail);
     }
@@ -112,7 +112,7 @@ public class ServiceNowCommandDelete : ServiceNowCommandBase
     public override XElement Save(string name)
     {
         return new XElement(name, 
-            XmlUtil.CreateAttribute("sys-id-column-name\0", SysIdColumnName), 
+            XmlUtil.CreateAttribute("sys-id-column-name", SysIdColumnName), 
             XmlUtil.CreateAttribute("error-handling", ErrorHandlingOption)
         );
     }
@@ -199,31 +199,31 @@ public class ServiceNowCommandUpdate : ServiceNowCommandBase
 
     public override void Read(XElement data)
     {
-        SysIdColumnName = XmlUtil.GetXAttributeValue(data, "sys-id-column-name\0", true, false);
+        SysIdColumnName = XmlUtil.GetXAttributeValue(data, "sys-id-column-name", true, false);
         // A missing "column-mapping" attribute loads as Automatic, so older files without mappings
         // keep matching columns by name.
-        ColumnMappingMode = XmlUtil.GetXAttributeEnumValue<ExportDbColumnMappingMode>(data, "column-mapping\0", ExportDbColumnMappingMode.Automatic);
+        ColumnMappingMode = XmlUtil.GetXAttributeEnumValue<ExportDbColumnMappingMode>(data, "column-mapping", ExportDbColumnMappingMode.Automatic);
         ResultHandlingOption = XmlUtil.GetXAttributeEnumValue<ServiceNowResultHandlingOption>(data, "result-handling", ServiceNowResultHandlingOption.Fail);
         // Mappings are read only in Explicit mode; in Automatic mode any stored "column-mappings"
         // element is ignored and FieldMappings keeps its previous contents.
         if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
         {
-            FieldMappings.Read(data.Element("column-mappings\0"));
+            FieldMappings.Read(data.Element("column-mappings"));
         }
     }
 
     public override XElement Save(string name)
     {
         var res = new XElement(name,
-            XmlUtil.CreateAttribute("sys-id-column-name\0", SysIdColumnName),
-            XmlUtil.CreateAttribute("column-mapping\0", ColumnMappingMode),
+            XmlUtil.CreateAttribute("sys-id-column-name", SysIdColumnName),
+            XmlUtil.CreateAttribute("column-mapping", ColumnMappingMode),
             XmlUtil.CreateAttribute("result-handling", ResultHandlingOption)
         );
         // Mappings are written only in Explicit mode, mirroring Read, so a round trip in Automatic
         // mode drops any mappings held in memory.
         if (ColumnMappingMode == ExportDbColumnMappingMode.Explicit)
         {
-            res.Add(FieldMappings.Save("column-mappings\0"));
+            res.Add(FieldMappings.Save("column-mappings"));
         }
 
         return res;
