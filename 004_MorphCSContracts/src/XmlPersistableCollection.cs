@@ -1,13 +1,15 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace Morph.CSContracts
 {
     /// <summary>
     /// A list of persistable items, saved as one element holding one child element per item. ElementName is the
-    /// name of each item's element; Read takes the children of that name, in order.
+    /// name of each item's element (encoded as an XML name: the VBA macro command's arguments are named "Macro
+    /// argument"); Read takes the children of that name, in order.
     /// </summary>
     public abstract class XmlPersistableCollection<T> : ObservableCollection<T>, IXmlPersistable
         where T : IXmlPersistable, new()
@@ -39,7 +41,7 @@ namespace Morph.CSContracts
             if (data == null)
                 return;
 
-            foreach (XElement element in data.Elements(ElementName))
+            foreach (XElement element in data.Elements(XmlConvert.EncodeLocalName(ElementName)))
             {
                 T item = new T();
                 item.Read(element);
@@ -52,7 +54,7 @@ namespace Morph.CSContracts
             XElement result = new XElement(name);
 
             foreach (T item in this)
-                result.Add(item.Save(ElementName));
+                result.Add(item.Save(XmlConvert.EncodeLocalName(ElementName)));
 
             return result;
         }
