@@ -155,6 +155,7 @@ public partial class GmailDataConnector: EmailDataConnector, IOAuth2DataConnecto
         BaseRead(data);
 
         LoginEmail = data.GetXAttributeValue("login-email", true);
+        Domain = data.GetXAttributeValue("domain", true);
         Password = data.GetEncryptedXElementValue("password", SecretCryptKey);
         IsAccountSender = data.GetXAttributeBoolValue("use-login-email", true);
         if (!IsAccountSender) SenderEmail = data.GetXAttributeValue("sender-email", true); // for backward compatibility

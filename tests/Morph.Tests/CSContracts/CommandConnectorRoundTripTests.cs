@@ -1,0 +1,196 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Util;
+using Xunit;
+using SysStringCollection = System.Collections.Specialized.StringCollection;
+
+namespace Morph.Tests.CSContracts;
+
+// The commands of the command actions (their Save/Read pair, as the action saves its command) and the connectors
+// (saved to the connector repository and read back from it): each public setting of a plain kind, set to a value
+// other than a fresh instance's, must read back under at least one setting of the class's switches (its bools and
+// enums, each tried at every value), since many save a setting only under one of them (an authentication type).
+public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoundTripTests.Repository>
+{
+    // Settings not saved on purpose: "classes | members | reason" (a class is the one read or the one declaring it).
+    private static readonly string[] NotSaved =
+    [
+        "DataConnectorBase | DontDetachMutableState | runtime only, set by the run",
+        "SQLiteDataConnector | FailIfMissing | runtime only, the connection's option",
+        "SQLiteDataConnector DuckDbDataConnector | DatabaseName | derived from the file name",
+        "TeradataDataConnector | DatabaseName | not used, the server URL names the database",
+        "TeradataDataConnector | AuthenticationStringEncrypted | the saved text's format, always written encrypted",
+        "AmazonS3DataConnector ChatGptDataConnector | ServiceUrl BaseUrl | fixed service address",
+        "TableauOnlineDataConnector | Host | derived from the zone",
+        "MorphServerDataConnector | AllowedIncorrectCertificateFingerprint | runtime only, from the server link",
+        "TableauDataConnector TableauOnlineDataConnector QlikCloudDataConnector SalesforceDataConnector | UseMutableState | forced on by Read",
+        "AzureBlobStorageDataConnector MicrosoftODataConnector BigQueryDataConnector SnowflakeDataConnector | IssueDate PrivateKeyDate | written in a format a hidden string names (a marker here)",
+        "GmailDataConnector OutlookDataConnector | SmtpServerAddress SmtpEncryption SmtpPort ImapServerAddress ImapEncryption ImapPort MaxAttachmentSize | the provider's fixed servers",
+    ];
+
+    private static bool IsNotSaved(Type type, PropertyInfo p) => NotSaved.Select(x => x.Split('|')).Any(x =>
+        x[1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Contains(p.Name)
+        && x[0].Split(' ', StringSplitOptions.RemoveEmptyEntries).Any(c => c == type.Name || c == p.DeclaringType!.Name));
+
+    // Stand-ins for connectors that can't be resolved or read; never saved to a repository.
+    private static readonly string[] StandIns = ["UnknownDataConnector", "NullDataConnector", "MissingConnector"];
+
+    // One repository for the class (its keys are slow to make); each connector is replaced under its Id.
+    public sealed class Repository : IDisposable
+    {
+        private readonly string _folder = Path.Combine(Path.GetTempPath(), "morph-rt-" + Guid.NewGuid().ToString("N"));
+        public readonly DataConnectorRepository Connectors = new();
+
+        public Repository()
+        {
+            Directory.CreateDirectory(_folder);
+            Connectors.Create(Path.Combine(_folder, "repo.sqlite"), "read-pw", "write-pw");
+        }
+
+        public void Dispose()
+        {
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Directory.Delete(_folder, true);
+        }
+    }
+
+    private static readonly string WriteHash = StringUtil.GetPasswordHash("write-pw");
+    private readonly DataConnectorRepository _repository;
+
+    public CommandConnectorRoundTripTests(Repository repository) => _repository = repository.Connectors;
+
+    private static IEnumerable<Type> Types => typeof(ActionBase).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract);
+
+    private static ConstructorInfo CommandConstructor(Type t) => t.GetConstructors().FirstOrDefault(c =>
+        c.GetParameters().Length == 1 && typeof(IActionWithCommands).IsAssignableFrom(c.GetParameters()[0].ParameterType));
+
+    public static TheoryData<string> Classes => new(Types
+        .Where(t => (CommandConstructor(t) != null && t.GetMethod("Save", [typeof(string)]) != null)
+                    || (typeof(DataConnectorBase).IsAssignableFrom(t) && !StandIns.Contains(t.Name)))
+        .Select(t => t.FullName).OrderBy(n => n));
+
+    [Theory]
+    [MemberData(nameof(Classes))]
+    public void Each_setting_reads_back_as_saved(string className)
+    {
+        var type = typeof(ActionBase).Assembly.GetType(className)!;
+        var isConnector = typeof(DataConnectorBase).IsAssignableFrom(type);
+        var ctor = CommandConstructor(type);
+        Func<object> make = isConnector
+            ? () => DataConnectorBase.Create(type, Guid.NewGuid())
+            : () => ctor.Invoke([Activator.CreateInstance(ctor.GetParameters()[0].ParameterType)]);
+        // A connector goes through the repository (for speed only in the first setting; the others through the
+        // same XML and read by its name, as the repository reads it); a command is read by a fresh one.
+        object RoundTrip(object o, bool throughRepository)
+        {
+            if (isConnector && throughRepository)
+            {
+                _repository.Insert((DataConnectorBase)o, WriteHash, true);
+                return _repository.Select(((DataConnectorBase)o).Id);
+            }
+            var saved = (XElement)type.GetMethod("Save", [typeof(string)])!.Invoke(o, [type.Name]);
+            var read = isConnector ? DataConnectorBase.Create(saved.Name.LocalName, Guid.Empty) : make();
+            type.GetMethod("Read", [typeof(XElement)])!.Invoke(read, [saved == null ? null : XElement.Parse(saved.ToString())]);
+            return read;
+        }
+
+        var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            .Where(p => p.SetMethod?.IsPublic == true && p.GetIndexParameters().Length == 0).ToList();
+        var switches = new List<(PropertyInfo, object)> { (null, null) };
+        foreach (var p in props)
+        {
+            var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+            if (u == typeof(bool)) switches.AddRange([(p, true), (p, false)]);
+            else if (u.IsEnum) switches.AddRange(Enum.GetValues(u).Cast<object>().Distinct().Select(v => (p, v)));
+        }
+
+        var fresh = make();
+        var tried = new Dictionary<string, string>();
+        var readBack = new HashSet<string>();
+        var errors = 0;
+        // Each switch value is tried with the other settings changed (mode 0), and with the other enums kept and
+        // the bools flipped (1) or on (2): some settings are saved only under two switches (an HTTP body under a
+        // success code and its flags).
+        foreach (var (sp, sv, mode) in switches.SelectMany(x => new[] { 0, 1, 2 }.Select(m => (x.Item1, x.Item2, m))))
+        {
+            try
+            {
+                var item = make();
+                var values = new Dictionary<PropertyInfo, object>();
+                foreach (var p in props)
+                {
+                    var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+                    var v = mode > 0 && u.IsEnum ? null : mode == 2 && u == typeof(bool) ? true : Other(p, p.GetValue(fresh));
+                    if (v != null && Try(() => p.SetValue(item, v))) values[p] = v;
+                }
+                if (sp != null && !Try(() => sp.SetValue(item, sv))) continue;
+                if (sp != null) values[sp] = sv;
+                var read = RoundTrip(item, sp == null);
+                foreach (var (p, v) in values.Where(x => !Same(x.Value, x.Key.GetValue(fresh)) && !IsNotSaved(type, x.Key)))
+                {
+                    var got = p.GetValue(read);
+                    if (Same(v, got)) readBack.Add(p.Name);
+                    else tried[p.Name] = Show(v) + " read back as " + Show(got);
+                }
+            }
+            catch (Exception ex) when (++errors < 3 * switches.Count)
+            {
+            }
+        }
+
+        Assert.Empty(tried.Where(x => !readBack.Contains(x.Key)).Select(x => x.Key + ": " + x.Value));
+    }
+
+    private static bool Try(Action a)
+    {
+        try { a(); return true; }
+        catch (TargetInvocationException) { return false; }
+    }
+
+    // A value of the setting's kind other than the fresh one; null for kinds that are not plain.
+    private static object Other(PropertyInfo p, object current)
+    {
+        var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+        if (t == typeof(string)) return "v_" + p.Name;
+        if (t == typeof(bool)) return !(current is true);
+        if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(decimal) || t == typeof(double))
+            return Convert.ChangeType(Convert.ToDecimal(current ?? 0) + 7, t);
+        if (t == typeof(DateTime)) return new DateTime(2021, 3, 4);
+        if (t == typeof(Guid)) return Guid.NewGuid();
+        if (t.IsEnum) return Enum.GetValues(t).Cast<object>().LastOrDefault(v => !v.Equals(current));
+        if (t == typeof(SysStringCollection)) return new SysStringCollection { "a_" + p.Name, "b" };
+        if (t == typeof(StringCollection)) return new StringCollection { "a_" + p.Name, "b" };
+        if (t == typeof(List<string>)) return new List<string> { "a_" + p.Name, "b" };
+        // The typified values (text, number, path, date): a value and a kind.
+        var value = t.GetProperty("Value");
+        var kind = t.GetProperty("Type");
+        if (value?.PropertyType != typeof(string) || kind?.PropertyType.IsEnum != true || !kind.CanWrite || t.GetConstructor(Type.EmptyTypes) == null
+            || t.GetProperty("ParameterName") != null) return null;
+        var typified = Activator.CreateInstance(t);
+        value.SetValue(typified, "v_" + p.Name);
+        kind.SetValue(typified, Enum.GetValues(kind.PropertyType).Cast<object>().Last(v => !v.Equals(kind.GetValue(typified))));
+        return typified;
+    }
+
+    private static bool Same(object a, object b)
+    {
+        if (a == null || b == null) return a == b;
+        if (a is IEnumerable x && b is IEnumerable y && a is not string) return x.Cast<object>().SequenceEqual(y.Cast<object>());
+        if (a.GetType().GetProperty("Value") is { } v && a.GetType().GetProperty("Type") is { } k && a.GetType() == b.GetType())
+            return Equals(v.GetValue(a), v.GetValue(b)) && Equals(k.GetValue(a), k.GetValue(b));
+        return Equals(a, b);
+    }
+
+    private static string Show(object o) => o == null ? "null"
+        : o is IEnumerable e && o is not string ? "[" + string.Join(",", e.Cast<object>()) + "]"
+        : o.GetType().GetProperty("Type") is { } k && o.GetType().GetProperty("Value") is { } v ? v.GetValue(o) + "/" + k.GetValue(o)
+        : o.ToString();
+}
