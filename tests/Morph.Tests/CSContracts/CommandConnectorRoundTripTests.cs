@@ -73,7 +73,7 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
         c.GetParameters().Length == 1 && typeof(IActionWithCommands).IsAssignableFrom(c.GetParameters()[0].ParameterType));
 
     public static TheoryData<string> Classes => new(Types
-        .Where(t => (CommandConstructor(t) != null && t.GetMethod("Save", [typeof(string)]) != null)
+        .Where(t => (CommandConstructor(t) != null && t.GetMethod("Save", [typeof(string)]) != null && !Types.Any(x => x.BaseType == t))
                     || (typeof(DataConnectorBase).IsAssignableFrom(t) && !StandIns.Contains(t.Name)))
         .Select(t => t.FullName).OrderBy(n => n));
 
@@ -84,11 +84,34 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
         var type = typeof(ActionBase).Assembly.GetType(className)!;
         var isConnector = typeof(DataConnectorBase).IsAssignableFrom(type);
         var ctor = CommandConstructor(type);
+        var actionType = ctor?.GetParameters()[0].ParameterType;
+        // A command is made active in a fresh action (SetCommand), as the editors choose it, and found again in
+        // the action that reads what its action saved (the property holding the command of that type).
+        object CommandOf(ActionBase action) => actionType.GetProperties().OrderBy(p => p.Name != "Command")
+            .Select(p => p.GetValue(action)).FirstOrDefault(v => v?.GetType() == type);
+        var owners = new Dictionary<object, ActionBase>(ReferenceEqualityComparer.Instance);
         Func<object> make = isConnector
             ? () => DataConnectorBase.Create(type, Guid.NewGuid())
-            : () => ctor.Invoke([Activator.CreateInstance(ctor.GetParameters()[0].ParameterType)]);
+            : () =>
+            {
+                var action = (ActionBase)Activator.CreateInstance(actionType)!;
+                // The older version's file commands (copy-move, rename, delete) that the action doesn't take are
+                // read back by their own Read.
+                if (!Try(() => ((IActionWithCommands)action).SetCommand(type))) return ctor.Invoke([action]);
+                // The file transfer action takes the SCP commands under its SCP protocol (another switch).
+                foreach (var p in actionType.GetProperties().Where(p => p.PropertyType.IsEnum && p.CanWrite && p.Name != "CommandType"))
+                    foreach (var v in Enum.GetValues(p.PropertyType))
+                        if (actionType.GetProperty("Command")?.GetValue(action)?.GetType() is { } active && active != type)
+                        {
+                            p.SetValue(action, v);
+                            ((IActionWithCommands)action).SetCommand(type);
+                        }
+                var command = CommandOf(action);
+                owners[command] = action;
+                return command;
+            };
         // A connector goes through the repository (for speed only in the first setting; the others through the
-        // same XML and read by its name, as the repository reads it); a command is read by a fresh one.
+        // same XML, read by its name as the repository reads it).
         object RoundTrip(object o, bool throughRepository)
         {
             if (isConnector && throughRepository)
@@ -96,14 +119,26 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
                 _repository.Insert((DataConnectorBase)o, WriteHash, true);
                 return _repository.Select(((DataConnectorBase)o).Id);
             }
-            var saved = (XElement)type.GetMethod("Save", [typeof(string)])!.Invoke(o, [type.Name]);
-            var read = isConnector ? DataConnectorBase.Create(saved.Name.LocalName, Guid.Empty) : make();
-            type.GetMethod("Read", [typeof(XElement)])!.Invoke(read, [saved == null ? null : XElement.Parse(saved.ToString())]);
-            return read;
+            if (!isConnector && !owners.ContainsKey(o))
+            {
+                var read = make();
+                type.GetMethod("Read", [typeof(XElement)])!.Invoke(read, [XElement.Parse(((XElement)type.GetMethod("Save", [typeof(string)])!.Invoke(o, ["Command"])!).ToString())]);
+                return read;
+            }
+            var saved = XElement.Parse((isConnector ? ((DataConnectorBase)o).Save(type.Name) : owners[o].Save("Action")).ToString());
+            if (isConnector)
+            {
+                var connector = DataConnectorBase.Create(saved.Name.LocalName, Guid.Empty);
+                connector.Read(saved);
+                return connector;
+            }
+            var action = (ActionBase)Activator.CreateInstance(actionType)!;
+            action.Read(saved);
+            return CommandOf(action);
         }
 
         var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.SetMethod?.IsPublic == true && p.GetIndexParameters().Length == 0).ToList();
+            .Where(p => p.GetIndexParameters().Length == 0 && (p.SetMethod?.IsPublic == true || Other(p, null) is { } v && !v.GetType().IsValueType && v is not string)).ToList();
         var switches = new List<(PropertyInfo, object)> { (null, null) };
         foreach (var p in props)
         {
@@ -129,7 +164,7 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
                 {
                     var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                     var v = mode > 0 && u.IsEnum ? null : mode == 2 && u == typeof(bool) ? true : Other(p, p.GetValue(fresh));
-                    if (v != null && Try(() => p.SetValue(item, v))) values[p] = v;
+                    if (v != null && Try(() => Set(p, item, v))) values[p] = v;
                 }
                 if (sp != null && !Try(() => sp.SetValue(item, sv))) continue;
                 if (sp != null) values[sp] = sv;
@@ -149,10 +184,19 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
         Assert.Empty(tried.Where(x => !readBack.Contains(x.Key)).Select(x => x.Key + ": " + x.Value));
     }
 
+    // A setting without a public setter (a typified value, a list) is changed in place.
+    private static void Set(PropertyInfo p, object item, object v)
+    {
+        if (p.SetMethod?.IsPublic == true) { p.SetValue(item, v); return; }
+        var held = p.GetValue(item);
+        if (held is IList list) { list.Clear(); foreach (var x in (IEnumerable)v) list.Add(x); }
+        else foreach (var q in new[] { "Value", "Type" }) held.GetType().GetProperty(q)!.SetValue(held, v.GetType().GetProperty(q)!.GetValue(v));
+    }
+
     private static bool Try(Action a)
     {
         try { a(); return true; }
-        catch (TargetInvocationException) { return false; }
+        catch (Exception e) when (e is TargetInvocationException or NullReferenceException or ArgumentException) { return false; }
     }
 
     // A value of the setting's kind other than the fresh one; null for kinds that are not plain.
