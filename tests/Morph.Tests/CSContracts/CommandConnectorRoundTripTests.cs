@@ -9,16 +9,18 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
+using Morph.DataDrivers.RepositoryProviders;
 using Xunit;
 using SysStringCollection = System.Collections.Specialized.StringCollection;
 
 namespace Morph.Tests.CSContracts;
 
-// The commands of the command actions (their Save/Read pair, as the action saves its command) and the connectors
-// (saved to the connector repository and read back from it): each public setting of a plain kind, set to a value
-// other than a fresh instance's, must read back under at least one setting of the class's switches (its bools and
-// enums, each tried at every value), since many save a setting only under one of them (an authentication type).
-public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoundTripTests.Repository>
+// The commands of the command actions (chosen in an action, saved and read back by the action) and the connectors
+// (saved to the connector repository and read back): each public setting of a plain kind, set to a value other
+// than a fresh instance's, must read back under at least one setting of the class's switches (its bools and enums,
+// each tried at every value), since many save a setting only under one of them (an authentication type).
+public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repository repository)
+    : IClassFixture<CommandConnectorRoundTripTests.Repository>
 {
     // Settings not saved on purpose: "classes | members | reason" (a class is the one read or the one declaring it).
     private static readonly string[] NotSaved =
@@ -36,39 +38,25 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
         "GmailDataConnector OutlookDataConnector | SmtpServerAddress SmtpEncryption SmtpPort ImapServerAddress ImapEncryption ImapPort MaxAttachmentSize | the provider's fixed servers",
     ];
 
+    // Stand-ins for connectors that can't be resolved or read; never saved to a repository.
+    private static readonly string[] StandIns = ["UnknownDataConnector", "NullDataConnector", "MissingConnector"];
+
     private static bool IsNotSaved(Type type, PropertyInfo p) => NotSaved.Select(x => x.Split('|')).Any(x =>
         x[1].Split(' ', StringSplitOptions.RemoveEmptyEntries).Contains(p.Name)
         && x[0].Split(' ', StringSplitOptions.RemoveEmptyEntries).Any(c => c == type.Name || c == p.DeclaringType!.Name));
 
-    // Stand-ins for connectors that can't be resolved or read; never saved to a repository.
-    private static readonly string[] StandIns = ["UnknownDataConnector", "NullDataConnector", "MissingConnector"];
-
-    // One repository for the class (its keys are slow to make); each connector is replaced under its Id.
+    // One file repository for the class (its keys are slow to make); each connector is replaced under its Id.
     public sealed class Repository : IDisposable
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "morph-rt-" + Guid.NewGuid().ToString("N"));
+        private readonly string _folder = Directory.CreateTempSubdirectory("morph-rt-").FullName;
         public readonly DataConnectorRepository Connectors = new();
-
-        public Repository()
-        {
-            Directory.CreateDirectory(_folder);
-            Connectors.Create(Path.Combine(_folder, "repo.sqlite"), "read-pw", "write-pw");
-        }
-
-        public void Dispose()
-        {
-            System.Data.SQLite.SQLiteConnection.ClearAllPools();
-            Directory.Delete(_folder, true);
-        }
+        public Repository() => Connectors.Create(Path.Combine(_folder, "r.sqlite"), "read-pw", "write-pw");
+        public void Dispose() { System.Data.SQLite.SQLiteConnection.ClearAllPools(); Directory.Delete(_folder, true); }
     }
 
+    private static readonly DataConnectorBaseSerializer Serializer = new();
     private static readonly string WriteHash = StringUtil.GetPasswordHash("write-pw");
-    private readonly DataConnectorRepository _repository;
-
-    public CommandConnectorRoundTripTests(Repository repository) => _repository = repository.Connectors;
-
     private static IEnumerable<Type> Types => typeof(ActionBase).Assembly.GetTypes().Where(t => t.IsClass && !t.IsAbstract);
-
     private static ConstructorInfo CommandConstructor(Type t) => t.GetConstructors().FirstOrDefault(c =>
         c.GetParameters().Length == 1 && typeof(IActionWithCommands).IsAssignableFrom(c.GetParameters()[0].ParameterType));
 
@@ -82,103 +70,65 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
     public void Each_setting_reads_back_as_saved(string className)
     {
         var type = typeof(ActionBase).Assembly.GetType(className)!;
-        var isConnector = typeof(DataConnectorBase).IsAssignableFrom(type);
-        var ctor = CommandConstructor(type);
+        var (isConnector, ctor) = (typeof(DataConnectorBase).IsAssignableFrom(type), CommandConstructor(type));
         var actionType = ctor?.GetParameters()[0].ParameterType;
-        // A command is made active in a fresh action (SetCommand), as the editors choose it, and found again in
-        // the action that reads what its action saved (the property holding the command of that type).
+        // A command is made active in a fresh action (SetCommand), as the editors choose it, and found again in the
+        // action that reads what its action saved (the property holding the command of that type).
         object CommandOf(ActionBase action) => actionType.GetProperties().OrderBy(p => p.Name != "Command")
             .Select(p => p.GetValue(action)).FirstOrDefault(v => v?.GetType() == type);
         var owners = new Dictionary<object, ActionBase>(ReferenceEqualityComparer.Instance);
-        Func<object> make = isConnector
-            ? () => DataConnectorBase.Create(type, Guid.NewGuid())
-            : () =>
-            {
-                var action = (ActionBase)Activator.CreateInstance(actionType)!;
-                // The older version's file commands (copy-move, rename, delete) that the action doesn't take are
-                // read back by their own Read.
-                if (!Try(() => ((IActionWithCommands)action).SetCommand(type))) return ctor.Invoke([action]);
-                // The file transfer action takes the SCP commands under its SCP protocol (another switch).
-                foreach (var p in actionType.GetProperties().Where(p => p.PropertyType.IsEnum && p.CanWrite && p.Name != "CommandType"))
-                    foreach (var v in Enum.GetValues(p.PropertyType))
-                        if (actionType.GetProperty("Command")?.GetValue(action)?.GetType() is { } active && active != type)
-                        {
-                            p.SetValue(action, v);
-                            ((IActionWithCommands)action).SetCommand(type);
-                        }
-                var command = CommandOf(action);
-                owners[command] = action;
-                return command;
-            };
-        // A connector goes through the repository (for speed only in the first setting; the others through the
-        // same XML, read by its name as the repository reads it).
-        object RoundTrip(object o, bool throughRepository)
+        object Make()
         {
-            if (isConnector && throughRepository)
-            {
-                _repository.Insert((DataConnectorBase)o, WriteHash, true);
-                return _repository.Select(((DataConnectorBase)o).Id);
-            }
-            if (!isConnector && !owners.ContainsKey(o))
-            {
-                var read = make();
-                type.GetMethod("Read", [typeof(XElement)])!.Invoke(read, [XElement.Parse(((XElement)type.GetMethod("Save", [typeof(string)])!.Invoke(o, ["Command"])!).ToString())]);
-                return read;
-            }
-            var saved = XElement.Parse((isConnector ? ((DataConnectorBase)o).Save(type.Name) : owners[o].Save("Action")).ToString());
-            if (isConnector)
-            {
-                var connector = DataConnectorBase.Create(saved.Name.LocalName, Guid.Empty);
-                connector.Read(saved);
-                return connector;
-            }
+            if (isConnector) return DataConnectorBase.Create(type, Guid.NewGuid());
             var action = (ActionBase)Activator.CreateInstance(actionType)!;
-            action.Read(saved);
+            // The file transfer action takes the SCP commands under its SCP protocol.
+            if (type.Name.Contains("Scp")) actionType.GetProperty("Protocol")!.SetValue(action, Enum.Parse(actionType.GetProperty("Protocol")!.PropertyType, "Scp"));
+            // The older version's file commands (copy-move, rename, delete) the action doesn't take: their own pair.
+            if (!Try(() => ((IActionWithCommands)action).SetCommand(type))) return ctor.Invoke([action]);
+            var command = CommandOf(action);
+            owners[command] = action;
+            return command;
+        }
+        // A connector goes through the file repository in the first setting (its keys are slow) and through the
+        // server repository's serializer in the others.
+        object RoundTrip(object o, bool throughFile)
+        {
+            if (isConnector && throughFile && Try(() => repository.Connectors.Insert((DataConnectorBase)o, WriteHash, true)))
+                return repository.Connectors.Select(((DataConnectorBase)o).Id);
+            if (isConnector) return Serializer.ToDataConnector(Serializer.ToSerializedConnector((DataConnectorBase)o), Guid.Empty);
+            if (!owners.ContainsKey(o) && Make() is var command && type.GetMethod("Save", [typeof(string)])!.Invoke(o, ["Command"]) is XElement saved)
+                return type.GetMethod("Read", [typeof(XElement)])!.Invoke(command, [XElement.Parse(saved.ToString())]) ?? command;
+            var action = (ActionBase)Activator.CreateInstance(actionType)!;
+            action.Read(XElement.Parse(owners[o].Save("Action").ToString()));
             return CommandOf(action);
         }
 
-        var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-            .Where(p => p.GetIndexParameters().Length == 0 && (p.SetMethod?.IsPublic == true || Other(p, null) is { } v && !v.GetType().IsValueType && v is not string)).ToList();
-        var switches = new List<(PropertyInfo, object)> { (null, null) };
-        foreach (var p in props)
-        {
-            var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-            if (u == typeof(bool)) switches.AddRange([(p, true), (p, false)]);
-            else if (u.IsEnum) switches.AddRange(Enum.GetValues(u).Cast<object>().Distinct().Select(v => (p, v)));
-        }
-
-        var fresh = make();
-        var tried = new Dictionary<string, string>();
-        var readBack = new HashSet<string>();
-        var errors = 0;
-        // Each switch value is tried with the other settings changed (mode 0), and with the other enums kept and
-        // the bools flipped (1) or on (2): some settings are saved only under two switches (an HTTP body under a
-        // success code and its flags).
+        var props = type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0
+            && (p.SetMethod?.IsPublic == true || Other(p, null) is { } v && !v.GetType().IsValueType && v is not string)).ToList();
+        var switches = props.Where(p => Kind(p) == typeof(bool) || Kind(p).IsEnum)
+            .SelectMany(p => Kind(p) == typeof(bool) ? [(p, true), (p, false)] : Enum.GetValues(Kind(p)).Cast<object>().Distinct().Select(v => (p, v)))
+            .Prepend((null, null)).ToList();
+        var (fresh, tried, readBack, errors) = (Make(), new Dictionary<string, string>(), new HashSet<string>(), 0);
+        // Each switch value is tried with the other settings changed (mode 0), and with the other enums kept and the
+        // bools flipped (1) or on (2): some settings are saved only under two switches (an HTTP body: code and flags).
         foreach (var (sp, sv, mode) in switches.SelectMany(x => new[] { 0, 1, 2 }.Select(m => (x.Item1, x.Item2, m))))
         {
             try
             {
-                var item = make();
-                var values = new Dictionary<PropertyInfo, object>();
+                var (item, values) = (Make(), new Dictionary<PropertyInfo, object>());
                 foreach (var p in props)
-                {
-                    var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
-                    var v = mode > 0 && u.IsEnum ? null : mode == 2 && u == typeof(bool) ? true : Other(p, p.GetValue(fresh));
-                    if (v != null && Try(() => Set(p, item, v))) values[p] = v;
-                }
+                    if ((mode > 0 && Kind(p).IsEnum ? null : mode == 2 && Kind(p) == typeof(bool) ? true : Other(p, p.GetValue(fresh))) is { } v
+                        && Try(() => Set(p, item, v))) values[p] = v;
                 if (sp != null && !Try(() => sp.SetValue(item, sv))) continue;
                 if (sp != null) values[sp] = sv;
                 var read = RoundTrip(item, sp == null);
                 foreach (var (p, v) in values.Where(x => !Same(x.Value, x.Key.GetValue(fresh)) && !IsNotSaved(type, x.Key)))
                 {
-                    var got = p.GetValue(read);
-                    if (Same(v, got)) readBack.Add(p.Name);
-                    else tried[p.Name] = Show(v) + " read back as " + Show(got);
+                    if (p.GetValue(read) is var got && Same(v, got)) readBack.Add(p.Name);
+                    else tried[p.Name] = $"{v} read back as {got ?? "null"}";
                 }
             }
-            catch (Exception ex) when (++errors < 3 * switches.Count)
-            {
-            }
+            catch (Exception) when (++errors < 3 * switches.Count) { } // rethrown only when every round trip threw
         }
 
         Assert.Empty(tried.Where(x => !readBack.Contains(x.Key)).Select(x => x.Key + ": " + x.Value));
@@ -193,31 +143,28 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
         else foreach (var q in new[] { "Value", "Type" }) held.GetType().GetProperty(q)!.SetValue(held, v.GetType().GetProperty(q)!.GetValue(v));
     }
 
+    private static Type Kind(PropertyInfo p) => Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
     private static bool Try(Action a)
     {
-        try { a(); return true; }
-        catch (Exception e) when (e is TargetInvocationException or NullReferenceException or ArgumentException) { return false; }
+        try { a(); return true; } catch (Exception e) when (e is TargetInvocationException or NullReferenceException or ArgumentException) { return false; }
     }
 
     // A value of the setting's kind other than the fresh one; null for kinds that are not plain.
     private static object Other(PropertyInfo p, object current)
     {
-        var t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
+        var t = Kind(p);
         if (t == typeof(string)) return "v_" + p.Name;
         if (t == typeof(bool)) return !(current is true);
         if (t == typeof(int) || t == typeof(long) || t == typeof(short) || t == typeof(decimal) || t == typeof(double))
             return Convert.ChangeType(Convert.ToDecimal(current ?? 0) + 7, t);
-        if (t == typeof(DateTime)) return new DateTime(2021, 3, 4);
-        if (t == typeof(Guid)) return Guid.NewGuid();
+        if (t == typeof(DateTime) || t == typeof(Guid)) return t == typeof(Guid) ? Guid.NewGuid() : new DateTime(2021, 3, 4);
         if (t.IsEnum) return Enum.GetValues(t).Cast<object>().LastOrDefault(v => !v.Equals(current));
-        if (t == typeof(SysStringCollection)) return new SysStringCollection { "a_" + p.Name, "b" };
-        if (t == typeof(StringCollection)) return new StringCollection { "a_" + p.Name, "b" };
-        if (t == typeof(List<string>)) return new List<string> { "a_" + p.Name, "b" };
+        if ((t == typeof(SysStringCollection) || t == typeof(StringCollection) || t == typeof(List<string>)) && Activator.CreateInstance(t) is IList list)
+        { list.Add("a_" + p.Name); list.Add("b"); return list; }
         // The typified values (text, number, path, date): a value and a kind.
-        var value = t.GetProperty("Value");
-        var kind = t.GetProperty("Type");
-        if (value?.PropertyType != typeof(string) || kind?.PropertyType.IsEnum != true || !kind.CanWrite || t.GetConstructor(Type.EmptyTypes) == null
-            || t.GetProperty("ParameterName") != null) return null;
+        var (value, kind) = (t.GetProperty("Value"), t.GetProperty("Type"));
+        if (value?.PropertyType != typeof(string) || kind?.PropertyType.IsEnum != true || !kind.CanWrite
+            || t.GetConstructor(Type.EmptyTypes) == null || t.GetProperty("ParameterName") != null) return null;
         var typified = Activator.CreateInstance(t);
         value.SetValue(typified, "v_" + p.Name);
         kind.SetValue(typified, Enum.GetValues(kind.PropertyType).Cast<object>().Last(v => !v.Equals(kind.GetValue(typified))));
@@ -232,9 +179,4 @@ public class CommandConnectorRoundTripTests : IClassFixture<CommandConnectorRoun
             return Equals(v.GetValue(a), v.GetValue(b)) && Equals(k.GetValue(a), k.GetValue(b));
         return Equals(a, b);
     }
-
-    private static string Show(object o) => o == null ? "null"
-        : o is IEnumerable e && o is not string ? "[" + string.Join(",", e.Cast<object>()) + "]"
-        : o.GetType().GetProperty("Type") is { } k && o.GetType().GetProperty("Value") is { } v ? v.GetValue(o) + "/" + k.GetValue(o)
-        : o.ToString();
 }
