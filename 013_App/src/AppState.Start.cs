@@ -16,8 +16,8 @@ using Morph.FSContracts.LicensingTypes;
 
 /// <summary>
 /// The start-up steps of AppState that OnMainLauncherAppAsync (AppBootstrap.cs) and its callers name: the folders of
-/// the launcher (its data folder in the local application data, as the older launcher had it: logs, tasks and the
-/// credential vault beneath it), the exception handlers, the product version and the licence configuration.
+/// the launcher (its data folder in the local application data, as the older launcher had it: logs and tasks beneath
+/// it; the credential vault is the desktop's), the exception handlers, the product version and the licence configuration.
 /// </summary>
 internal static partial class AppState
 {
@@ -26,9 +26,14 @@ internal static partial class AppState
     return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TordaNix", "Launcher");
   }
 
+  /// <summary>
+  /// The desktop's credential vault folder (Morph.Global.CredentialVault): the vault keeps the sessions per server and
+  /// per consumer so that the clients on one machine share it (IDesktopCredentialVault), and the launcher reads what
+  /// the desktop saved there (the repository read password, the server sign-in credentials).
+  /// </summary>
   public static string GetCredentialsFolder()
   {
-    return Path.Combine(GetAppDataFolder(), "Credentials");
+    return Path.Combine(Morph.Global.DesktopDataPath, "Credentials");
   }
 
   public static string GetLogsFolder()
