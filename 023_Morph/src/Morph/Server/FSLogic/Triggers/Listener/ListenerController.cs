@@ -107,6 +107,7 @@ namespace Morph.Server.FSLogic.Triggers.Listener
                 {
                     case HostedExecutorMessage.Executed executed when Equals(executed.executionId, entry.ExecutionId):
                         entry.LastExecutionUtc = FSharpOption<DateTime>.Some(DateTime.UtcNow);
+                        entry.LastErrorMessage = FSharpOption<string>.None;
                         if (executed.executionResult is TriggerExecutionResult.ExecutionFailed failed)
                             RaiseFailed(entry, failed.ex.Message);
                         else if (executed.executionResult.IsChangesDetected)

@@ -114,6 +114,7 @@ namespace Morph.Server.FSLogic.Triggers.Poller
                         entry.IsPolling = false;
                         entry.HasState = true;
                         entry.LastExecutionUtc = FSharpOption<DateTime>.Some(DateTime.UtcNow);
+                        entry.LastErrorMessage = FSharpOption<string>.None;
                         if (executed.executionResult is TriggerExecutionResult.ExecutionFailed failed)
                             RaiseFailed(entry, failed.ex.Message);
                         else if (executed.executionResult.IsChangesDetected)
