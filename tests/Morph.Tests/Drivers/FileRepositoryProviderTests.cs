@@ -62,4 +62,18 @@ public class FileRepositoryProviderTests : IDisposable
 
         Assert.Equal(Cell.NewNumber(42), await memory.Recall(FSharpOption<string>.None, "batch/last", true, CancellationToken.None));
     }
+
+    // A desktop with no repository file hands its runs the state provider of an empty path (DataConnectorRepositoryManager
+    // over RepositoryProviderFactory.Create("")): a connector offered it keeps its states detached and goes on working.
+    [Fact]
+    public async Task A_connector_offered_the_state_provider_of_no_repository_file_keeps_its_states()
+    {
+        var connector = DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
+        connector.UseMutableState = true;
+
+        await connector.MergeMutableStateAsync(RepositoryProviderFactory.Create(string.Empty).GetMutableStateProvider(), CancellationToken.None);
+        await connector.SetMutableStateAsync(new TableauServerMutableState(), CancellationToken.None);
+
+        Assert.NotNull(await connector.GetMutableStateAsync<TableauServerMutableState>(false, CancellationToken.None));
+    }
 }

@@ -62,8 +62,13 @@ namespace Morph.DataDrivers.RepositoryProviders
             ? new LocalMutableStateProvider()
             : _mutableStateProvider ??= LocalMutableStateProvider.ForSqliteRepository(_repository, _repository.CreateMutableStateEncryption());
 
-        /// <inheritdoc/>
-        public override MutableStateProviderBase GetMutableStateProvider() => GetLocalMutableStateProvider();
+        /// <summary>
+        /// With no repository file open there are no states to keep: the provider of environments without states (not
+        /// available, so a run's connectors and shared memory keep theirs detached), not one without a repository.
+        /// </summary>
+        public override MutableStateProviderBase GetMutableStateProvider() => _repository.FileName == null
+            ? EmbeddedMutableStateProvider.NoMutableStateProvider
+            : GetLocalMutableStateProvider();
 
         /// <inheritdoc/>
         public override DataConnectorCollection GetDataConnectorCollection() => new DataConnectorCollection(_dataConnectors);
