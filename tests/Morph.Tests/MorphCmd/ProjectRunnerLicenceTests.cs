@@ -45,4 +45,22 @@ public class ProjectRunnerLicenceTests : System.IDisposable
         // beside the project file.
         Assert.True(File.Exists(projectFile + ".log"));
     }
+
+    [Fact]
+    public void A_key_file_of_a_wrong_kind_is_refused_with_its_reason()
+    {
+        var projectFile = Path.Combine(_folder, "small.morph");
+        File.WriteAllText(projectFile, "<?xml version=\"1.0\" encoding=\"utf-8\"?><project />");
+        var keyFile = Path.Combine(_folder, "licence.txt");
+        File.WriteAllText(keyFile, "not a key");
+        Morph.Engine.Licensing.LicensingService.CurrentService?.Value.Dispose();
+        Morph.Engine.Licensing.LicensingService.CurrentService = null;
+        var configuration = new ProgramConfiguration { LicenseKeyFilePath = keyFile };
+        var runner = new morph_cmd.ServiceCollectionBuilder(configuration).BuildServices()
+            .GetRequiredService<IMorphProjectRunnerService>();
+
+        Assert.Equal(1, runner.Run(new RunProjectOptions(projectFile, new ProjectParameterValue[0])).GetAwaiter().GetResult());
+        // The project log tells why the key was refused, not only which key it was.
+        Assert.Contains("The licence key file has a wrong extension.", File.ReadAllText(projectFile + ".log"));
+    }
 }

@@ -132,10 +132,10 @@ namespace MorphCmd.Common.Services
                 case LicenseResultForClients.License license when !license.Item.LicenseDetails.IsFree:
                     return true;
                 case LicenseResultForClients.Error error:
-                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(error.Item, environment).ToString());
+                    Report(logger, Describe(Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(error.Item, environment)));
                     return false;
                 case LicenseResultForClients.FallbackFreeLicense fallback:
-                    Report(logger, Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(fallback.Item, environment).ToString());
+                    Report(logger, Describe(Morph.Engine.Licensing.LicensingHelpers.GetLicenseError(fallback.Item, environment)));
                     return false;
                 default:
                     Report(logger, "The application is not activated by a license key. Stopping.");
@@ -209,6 +209,12 @@ namespace MorphCmd.Common.Services
                 }
             }
         }
+
+        /// <summary>
+        /// A licence key error's text holds only its details and key file: its message, the reason, goes first.
+        /// </summary>
+        private static string Describe(Error error)
+            => error is Morph.CSContracts.Errors.LicenseKeyError ? error.Message + Environment.NewLine + error.ToString() : error.ToString();
 
         private static void Report(ILogger logger, string message)
         {
