@@ -128,6 +128,26 @@ public class WebConsoleWebAutomationTests
             Assert.Equal(403, (int)refused.StatusCode);
         }
     }
+
+    // The public URL preview of a web space slug (a web administrator, before any web space is linked) reaches the
+    // gateway sync client, here without a gateway: the answer is a field error on the slug, not an ambiguous route.
+    [Fact]
+    public async Task The_public_url_preview_answers_the_gateway_error_on_the_slug()
+    {
+        var (factory, systemFolder) = WebConsoleNewUserTests.Start();
+        using (factory)
+        using (var client = WebConsoleNewUserTests.Tcp(factory))
+        using (var adminSocket = WebConsoleNewUserTests.AdminSocket(systemFolder))
+        {
+            var admin = await WebConsoleNewUserTests.Administrator(client, adminSocket);
+
+            var preview = await client.SendAsync(WebConsoleNewUserTests.Post(admin, "/api/v1/space/Default/web-automation/web-space-routines/preview-public-url", new { Slug = "sales" }));
+
+            var body = await preview.Content.ReadAsStringAsync();
+            Assert.True(400 == (int)preview.StatusCode, body);
+            Assert.Contains("Slug", body);
+        }
+    }
 }
 
 public class WebConsoleWebAutomationResolverTests
