@@ -67,7 +67,7 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
         // trip keeps the value.
         if (this.CaseInsensitive)
         {
-            XmlUtil.AddAttribute(xel, "flags[not @CaseInsensitive]", this.CaseInsensitive);
+            XmlUtil.AddAttribute(xel, "CaseInsensitive", this.CaseInsensitive);
         }
         // A null or empty pattern writes no attribute.
         if (!string.IsNullOrEmpty(this.Pattern))
@@ -78,7 +78,7 @@ public class RegexSavedState : FacetSavedStateBase, ISingleFieldSavedState
 
     internal override void SpecificRead(XElement xel)
     {
-        this.CaseInsensitive = XmlUtil.GetXAttributeBoolValue(xel, "flags[not @CaseInsensitive]", false);
+        this.CaseInsensitive = XmlUtil.GetXAttributeBoolValue(xel, "CaseInsensitive", false);
         this.Pattern = XmlUtil.GetXAttributeValue(xel, "RegexpValue", true, true);
     }
 
