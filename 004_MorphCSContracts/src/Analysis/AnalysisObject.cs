@@ -73,15 +73,14 @@ namespace Morph.CSContracts.Analysis
         }
 
         /// <summary>
-        /// Builds the type from its name through a parameterless constructor. For example, "Chart"
-        /// requests Morph.CSContracts.Analysis.AnalysisChart from the Morph.CSContracts assembly.
-        /// An unknown name throws.
+        /// Builds the type from its name through a parameterless constructor. For example,
+        /// "AnalysisChart" (the class name an object is saved under) requests
+        /// Morph.CSContracts.Analysis.AnalysisChart from this assembly. An unknown name throws.
         /// </summary>
         public static AnalysisObject Create(string typeName)
         {
             return (AnalysisObject)Activator.CreateInstance(
-                "Morph.CSContracts",
-                "Morph.CSContracts.Analysis.Analysis" + typeName).Unwrap();
+                typeof(AnalysisObject).Assembly.GetType("Morph.CSContracts.Analysis." + typeName, true));
         }
 
         public abstract AnalysisObject Clone();
