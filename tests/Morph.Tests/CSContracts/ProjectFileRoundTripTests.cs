@@ -13,6 +13,7 @@ using Morph.CSContracts.Facets;
 using Morph.CSContracts.Filters;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.PdfReporting;
+using Rep = Morph.CSContracts.Reporting;
 using Xunit;
 
 namespace Morph.Tests.CSContracts;
@@ -49,7 +50,7 @@ public class ProjectFileRoundTripTests
     {
         var u = Nullable.GetUnderlyingType(t) ?? t;
         return u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum || u == typeof(DateTime) || u == typeof(Guid)
-               || u == typeof(TypifiedText) || u == typeof(TypifiedNumber) || u == typeof(StringCollection);
+               || u == typeof(TypifiedText) || u == typeof(TypifiedNumber) || u == typeof(StringCollection) || u == typeof(Morph.FSContracts.ColorStruct);
     }
 
     static bool IsModel(object o) => o != null && !(o is ActionBase) && !(o is DataConnectorBase) && !(o is string)
@@ -74,7 +75,7 @@ public class ProjectFileRoundTripTests
                 object v = u == typeof(string) ? "s" + p.Name + (++counter) : u == typeof(bool) ? !(cur is true)
                     : u.IsEnum ? Enum.GetValues(u).Cast<object>().Where(x => !Equals(x, cur)).OrderBy(x => Convert.ToInt64(x) != 0).LastOrDefault() ?? cur
                     : u.IsPrimitive || u == typeof(decimal) ? Convert.ChangeType(Convert.ToDouble(cur ?? 0) + 3 + (++counter), u)
-                    : u == typeof(DateTime) ? new DateTime(2021, 2, 3, 4, 5, 6) : u == typeof(Guid) ? Guid.NewGuid()
+                    : u == typeof(Morph.FSContracts.ColorStruct) ? new Morph.FSContracts.ColorStruct(128, 1, 2, (byte)++counter) : u == typeof(DateTime) ? new DateTime(2021, 2, 3, 4, 5, 6) : u == typeof(Guid) ? Guid.NewGuid()
                     : u == typeof(TypifiedText) ? new TypifiedText("t" + p.Name, TypifiedTextType.Parameter)
                     : u == typeof(TypifiedNumber) ? new TypifiedNumber("n" + p.Name, TypifiedNumberType.Parameter) : new StringCollection("a" + p.Name, "b" + p.Name);
                 try { p.SetValue(o, v); } catch { }
@@ -101,7 +102,7 @@ public class ProjectFileRoundTripTests
         {
             if (NotSaved.ContainsKey(p.Name) || NotSaved.ContainsKey(a.GetType().Name + "." + p.Name)) continue;
             object x = Get(p, a), y = Get(p, b);
-            if (a is Morph.CSContracts.PdfReporting.ReportTable rt && x is ReportViewBase && x != rt.View) continue; // only the shown view is saved
+            if (a is ReportTable rt && x is ReportViewBase && x != rt.View) continue; // only the shown view is saved
             if (IsPlain(p.PropertyType))
             { if (Show(x) != Show(y)) lost.Add($"{path}.{p.Name}: saved {Show(x)}, read {Show(y)}"); continue; }
             var nx = x?.GetType().GetProperty("Name")?.GetValue(x); var ny = y?.GetType().GetProperty("Name")?.GetValue(y);
@@ -127,12 +128,11 @@ public class ProjectFileRoundTripTests
         m1.Groups[0].Tables.Add(t1); m1.Groups[0].Tables.Add(t2);
         m2.Groups[0].Tables.Add(new Table("T3"));
         m1.ResultTable = FSharpOption<Table>.Some(t2);
-        t1.Actions.Add(new SandboxAction());
-        t1.Actions.Add(ActionBase.Create("TrimTableAction"));
+        t2.ResultColumns.Add(new ResultColumn("r1"));
+        t1.Actions.Add(new SandboxAction()); t1.Actions.Add(ActionBase.Create("TrimTableAction"));
         t1.ActiveAction = t1.Actions[1];
         project.DataConnectors.Add(new DuckDbDataConnector { Name = "D1" });
-        var chart = new AnalysisChart { Name = "C1" };
-        var crossTable = new AnalysisCrossTable { Name = "X1" };
+        AnalysisChart chart = new() { Name = "C1" }; AnalysisCrossTable crossTable = new() { Name = "X1" };
         t1.AnalysisView.AnalysisObjects.Add(chart); t1.AnalysisView.AnalysisObjects.Add(crossTable);
         t1.ActiveAnalysisObject = chart;
         chart.Core.Series.Add(new Morph.CSContracts.Charting.Series("c1"));
@@ -142,37 +142,28 @@ public class ProjectFileRoundTripTests
             t1.AnalysisView.Filters.Add(new Filter { ColumnName = "c1", FacetData = state, PresentationInfo = state is RegexSavedState ? new RegexFacetPresentationInfo() : new ListFacetPresentationInfo() });
         foreach (var type in typeof(ParameterBase).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(ParameterBase).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
         {
-            var p = ParameterBase.Create(type);
-            p.Name = "P" + type.Name;
+            var p = ParameterBase.Create(type); p.Name = "P" + type.Name;
             if (Props(p).FirstOrDefault(x => x.PropertyType == typeof(ParameterValueList))?.GetValue(p) is ParameterValueList values)
                 values.AddRange(new[] { new ParameterValueListItem("1", "one"), new ParameterValueListItem("2", "two") });
-            p.Value = "2";
-            p.ValidationRules.Add(new Rule());
-            m1.Parameters.Add(p);
+            p.Value = "2"; p.ValidationRules.Add(new Rule()); m1.Parameters.Add(p);
         }
         var page = new ReportPage("Page 1");
-        m1.Report.Pages.Add(page);
-        m1.Report.SelectedPage = page;
+        m1.Report.Pages.Add(page); m1.Report.SelectedPage = page;
         t1.AnalysisView.SelectedAnalysisObject = crossTable;
         project.FileOrigin = new Morph.CSContracts.FileOrigins.FileOrigin.Linked(1234, new DateTime(2021, 2, 3, 4, 5, 6, DateTimeKind.Utc), "/s/p.morph", "sig", "hash");
-        var pdfTable = new Morph.CSContracts.PdfReporting.ReportTable(t1);
+        var pdfTable = new ReportTable(t1);
         pdfTable.TableView.Columns.Add(new Column("c1", 40));
-        pdfTable.TableView.ColumnTotals.Add(new Morph.CSContracts.PdfReporting.ColumnTotal("c1", Aggregation.Sum));
-        page.ReportObjects.Add(pdfTable);
-        page.ReportObjects.Add(new Morph.CSContracts.PdfReporting.ReportTable(t1, chart));
-        var pdfCross = new Morph.CSContracts.PdfReporting.ReportTable(t1, crossTable);
+        pdfTable.TableView.ColumnTotals.Add(new ColumnTotal("c1", Aggregation.Sum));
+        var pdfCross = new ReportTable(t1, crossTable);
         pdfCross.CrossTableView.RowsColumns.Add(new Column("r1", 50));
-        page.ReportObjects.Add(pdfCross);
-        foreach (var item in new ReportObject[] { new ReportText(), new ReportTitle(), new Morph.CSContracts.Reporting.ReportImage("a.png") })
+        foreach (var item in new ReportObject[] { pdfTable, new ReportTable(t1, chart), pdfCross, new ReportText(), new ReportTitle(), new Rep.ReportImage("a.png") })
             page.ReportObjects.Add(item);
         Tab tab = new("Sheet 1"); Chart tabChart = new("Chart 1");
         project.Tabs.Add(tab);
         tab.ModelObjects.Add(t1); tab.ModelObjects.Add(tabChart);
-        var tabTable = new Morph.CSContracts.Reporting.ReportTable(t1);
-        tabTable.ColumnTotals.Add(new Morph.CSContracts.Reporting.ColumnTotal("c1", Aggregation.Sum));
-        tab.ReportObjects.Add(tabTable);
-        tab.ReportObjects.Add(new Morph.CSContracts.Reporting.ReportChart(tabChart));
-        tab.ReportObjects.Add(new Morph.CSContracts.Reporting.ReportImage("b.png"));
+        var tabTable = new Rep.ReportTable(t1);
+        tabTable.ColumnTotals.Add(new Rep.ColumnTotal("c1", Aggregation.Sum));
+        foreach (var item in new Rep.ReportObject[] { tabTable, new Rep.ReportChart(tabChart), new Rep.ReportImage("b.png") }) tab.ReportObjects.Add(item);
         project.SelectedTab = tab;
         return project;
     }
