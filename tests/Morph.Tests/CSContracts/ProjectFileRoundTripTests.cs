@@ -29,29 +29,23 @@ public class ProjectFileRoundTripTests
     static readonly Dictionary<string, string> NotSaved = new()
     {
         ["IsReadOnly"] = "how the file was opened (ReadFile's flag)", ["IsMissing"] = "set when a file or column is not found",
-        ["ChangedDateTime"] = "time of the last edit in this session",
-        ["ServerFilePath"] = "set by the desktop's open from a server", ["LastShadowCopyPath"] = "auto-save state",
+        ["ChangedDateTime"] = "time of the last edit in this session", ["ServerFilePath"] = "set by the desktop's open from a server",
+        ["LastShadowCopyPath"] = "auto-save state", ["FieldName"] = "a filter's facet takes the filter's column on read",
         ["OriginalVersion"] = "saving writes the running program's version", ["AppVersion"] = "the same", ["Version"] = "the same",
         ["ErrorCount"] = "run counter", ["WarningCount"] = "run counter", ["UncalculatedActionCount"] = "run counter",
         ["IsSkipped"] = "run state", ["IsReportObjectRemoved"] = "editor state", ["SelectedPage"] = "editor state: the report designer's page",
-        ["State"] = "a table saves only whether it is minimized (IsMinimized)",
         ["IsSelected"] = "value list editor state (documented: not saved)", ["Capacity"] = "list capacity",
-        ["CustomSeparator"] = "saved for a Custom separator only",
+        ["State"] = "a table saves only whether it is minimized (IsMinimized); the other states are the editor's",
+        ["CustomSeparator"] = "a hex text, saved for a Custom separator only (the action tests cover it)",
         ["FileUploadsParameter.Value"] = "rebuilt from the uploaded files, which are not saved",
-        ["SortSeriesIndex"] = "saved from SortSeries, when sorting by series only",
         ["SelectedColumnIndex"] = "chart and cross table view selection", ["SelectedMetricIndex"] = "cross table view selection",
         ["MetricColumnFormat"] = "taken from the dataset", ["Series.Id"] = "documented: each series read gets a new Id",
-        ["FieldName"] = "a filter's facet takes the filter's column on read",
         ["SelectionState.Options"] = "filter selections are saved only with values (a project saves none)", ["TextMaxLength"] = "a cap the owner sets",
         ["Chart.Width"] = "the worksheet chart saves its name only (reported)", ["Chart.Height"] = "the same",
     };
 
-    static bool IsPlain(Type t)
-    {
-        var u = Nullable.GetUnderlyingType(t) ?? t;
-        return u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum || u == typeof(DateTime) || u == typeof(Guid)
-               || u == typeof(TypifiedText) || u == typeof(TypifiedNumber) || u == typeof(StringCollection) || u == typeof(Morph.FSContracts.ColorStruct);
-    }
+    static bool IsPlain(Type t) => (Nullable.GetUnderlyingType(t) ?? t) is var u && (u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum || u == typeof(DateTime) || u == typeof(Guid)
+               || u == typeof(TypifiedText) || u == typeof(TypifiedNumber) || u == typeof(StringCollection) || u == typeof(Morph.FSContracts.ColorStruct));
 
     static bool IsModel(object o) => o != null && !(o is ActionBase) && !(o is DataConnectorBase) && !(o is string)
                                      && o.GetType().Namespace?.StartsWith("Morph.CSContracts") == true;
@@ -60,7 +54,7 @@ public class ProjectFileRoundTripTests
         .Where(p => p.GetMethod?.IsPublic == true && p.GetIndexParameters().Length == 0);
 
     static object Get(PropertyInfo p, object o) { try { return p.GetValue(o); } catch { return "throws"; } }
-    int counter;
+    int counter, pick; // which other enum member is set: 0 the last, 1 the one before ...
 
     void Fill(object o, HashSet<object> seen)
     {
@@ -73,7 +67,7 @@ public class ProjectFileRoundTripTests
                 var u = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                 object cur = Get(p, o);
                 object v = u == typeof(string) ? "s" + p.Name + (++counter) : u == typeof(bool) ? !(cur is true)
-                    : u.IsEnum ? Enum.GetValues(u).Cast<object>().Where(x => !Equals(x, cur)).OrderBy(x => Convert.ToInt64(x) != 0).LastOrDefault() ?? cur
+                    : u.IsEnum ? Enum.GetValues(u).Cast<object>().Where(x => !Equals(x, cur)).OrderBy(x => Convert.ToInt64(x) != 0).Reverse().Skip(pick).FirstOrDefault() ?? cur
                     : u.IsPrimitive || u == typeof(decimal) ? Convert.ChangeType(Convert.ToDouble(cur ?? 0) + 3 + (++counter), u)
                     : u == typeof(Morph.FSContracts.ColorStruct) ? new Morph.FSContracts.ColorStruct(128, 1, 2, (byte)++counter) : u == typeof(DateTime) ? new DateTime(2021, 2, 3, 4, 5, 6) : u == typeof(Guid) ? Guid.NewGuid()
                     : u == typeof(TypifiedText) ? new TypifiedText("t" + p.Name, TypifiedTextType.Parameter)
@@ -136,6 +130,7 @@ public class ProjectFileRoundTripTests
         t1.AnalysisView.AnalysisObjects.Add(chart); t1.AnalysisView.AnalysisObjects.Add(crossTable);
         t1.ActiveAnalysisObject = chart;
         chart.Core.Series.Add(new Morph.CSContracts.Charting.Series("c1"));
+        chart.Core.Categories[0].SortSeries = chart.Core.Series[0];
         t1.AnalysisView.Columns.Add(new AnalysisColumn("c1"));
         t1.AnalysisView.SortDescriptions.Add(new SortDescription("c1", SortOrder.Descending));
         foreach (var state in new FacetSavedStateBase[] { new BasicFilterSavedState(), new ProfilerSavedState(), new ThresholdsSavedState(), new TimePeriodsSavedState(), new TextLengthSavedState(), new RegexSavedState() })
@@ -168,16 +163,20 @@ public class ProjectFileRoundTripTests
         return project;
     }
 
+    // A setting saved only in some mode (a sort type, a view) counts as lost when no choice of the enums reads it back.
     [Fact]
     public void EachSettingOfTheProjectModelIsReadBackAsSaved()
     {
-        var project = Build();
-        Fill(project, new HashSet<object>(ReferenceEqualityComparer.Instance));
-        var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Project.STR_FileExtension);
-        var (read, lost) = (new Project(), new List<string>());
-        try { project.SaveFile(path); read.ReadFile(path); }
-        finally { File.Delete(path); }
-        Compare(project, read, "Project", new HashSet<object>(ReferenceEqualityComparer.Instance), lost);
-        Assert.Empty(lost);
+        List<string> lost = null;
+        for (pick = 0; pick < 4; pick++)
+        {
+            var (project, read, path, now) = (Build(), new Project(), Path.Combine(Path.GetTempPath(), Guid.NewGuid() + Project.STR_FileExtension), new List<string>());
+            Fill(project, new HashSet<object>(ReferenceEqualityComparer.Instance));
+            try { project.SaveFile(path); read.ReadFile(path); }
+            finally { File.Delete(path); }
+            Compare(project, read, "Project", new HashSet<object>(ReferenceEqualityComparer.Instance), now);
+            lost = lost == null ? now : lost.Where(l => now.Any(n => n.Split(':')[0] == l.Split(':')[0])).ToList();
+        }
+        Assert.True(lost.Count == 0, string.Join("\n", lost));
     }
 }
