@@ -131,6 +131,8 @@ public class ProjectFileRoundTripTests
         t1.ActiveAnalysisObject = chart;
         chart.Core.Series.Add(new Morph.CSContracts.Charting.Series("c1"));
         chart.Core.Categories[0].SortSeries = chart.Core.Series[0];
+        crossTable.Core.Rows.Add(new Morph.CSContracts.CrossTables.CrossTableRowsColumn("r1"));
+        crossTable.Core.Metrics.Add(new Morph.CSContracts.CrossTables.CrossTableMetric("m1"));
         t1.AnalysisView.Columns.Add(new AnalysisColumn("c1"));
         t1.AnalysisView.SortDescriptions.Add(new SortDescription("c1", SortOrder.Descending));
         foreach (var state in new FacetSavedStateBase[] { new BasicFilterSavedState(), new ProfilerSavedState(), new ThresholdsSavedState(), new TimePeriodsSavedState(), new TextLengthSavedState(), new RegexSavedState() })
