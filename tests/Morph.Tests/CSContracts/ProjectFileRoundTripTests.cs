@@ -123,6 +123,8 @@ public class ProjectFileRoundTripTests
         m2.Groups[0].Tables.Add(new Table("T3"));
         m1.ResultTable = FSharpOption<Table>.Some(t2);
         t2.ResultColumns.Add(new ResultColumn("r1"));
+        t2.Actions.Add(new DeriveTableAction(t1)); // the derived table's attached table
+        t2.ActiveAction = t2.Actions[0];
         t1.Actions.Add(new SandboxAction()); t1.Actions.Add(ActionBase.Create("TrimTableAction"));
         t1.ActiveAction = t1.Actions[1];
         project.DataConnectors.Add(new DuckDbDataConnector { Name = "D1" });
