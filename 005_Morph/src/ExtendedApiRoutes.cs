@@ -142,7 +142,9 @@ internal static class ParameterNames
 	public const string ParentItemId = "parentId";
 	public const string Recursive = "recursive";
 	public const string Metadata = "fetch";
-	public const string IncludeChildren = "directories";
+	// GetCatalogEntity and GetCatalogEntityByPath send their first flag in this slot (the client passes its
+	// includeCommands there); the server's entry and resolve actions read it as "commands".
+	public const string IncludeChildren = "commands";
 	public const string IncludeDatasetSchema = "related";
 	public const string IncludeItemAttributes = "modules";
 	public const string IncludeValues = "metricValues";
