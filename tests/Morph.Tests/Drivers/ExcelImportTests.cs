@@ -114,6 +114,22 @@ public sealed class ExcelImportTests : IDisposable
         Assert.Equal(new object[] { 3m, 5.5m }, Values(fields[1]));
     }
 
+    // The sheet comes from a parameter that the run assigns (ParameterCollection as the engine evaluated it: the
+    // assignment is its result, the entered text stays the project's default).
+    [Fact]
+    public void A_sheet_named_by_a_parameter_is_the_value_the_run_assigned()
+    {
+        string path = WriteXls();
+        var action = new ImportExcelAction(path) { WorksheetSource = ImportExcelWorksheetSource.Parameter, WorksheetParameterName = "sheet" };
+        var parameter = new TextParameter("sheet", "Other");
+        parameter.AssignText("Data");
+        Morph.Engine.Parameters.EvaluateParameter(parameter);
+
+        using var driver = ExcelImportDriverFactory.OpenFile(path, action, new ParameterCollection { parameter }, CancellationToken.None);
+
+        Assert.Equal(new[] { "name", "qty" }, driver.LoadDatasets(CancellationToken.None).Single().Select(f => f.Name).ToArray());
+    }
+
     // The list command as the dispatch runs it; .xlsb goes to the same compound file reader as .xls.
     // Position comes only when one kind of entry is listed.
     [Theory]

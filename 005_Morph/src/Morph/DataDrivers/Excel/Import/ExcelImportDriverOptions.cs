@@ -54,8 +54,10 @@ namespace Morph.DataDrivers.Excel.Import
             WorksheetNames = tran.WorksheetNames;
             RangeNames = tran.RangeNames;
             WorksheetPositions = tran.WorksheetPositions;
-            // The sheet name is the value of the parameter the action names; null when there is none.
-            WorksheetNameFromParameter = string.IsNullOrEmpty(tran.WorksheetParameterName) ? null : parameters.FindByName(tran.WorksheetParameterName)?.Value;
+            // The sheet name is the evaluated value of the parameter the action names (a run's assignment, a
+            // calculated parameter's result), read as TypifiedText reads a parameter; null when there is none.
+            var worksheetParameter = string.IsNullOrEmpty(tran.WorksheetParameterName) ? null : parameters.FindByName(tran.WorksheetParameterName);
+            WorksheetNameFromParameter = worksheetParameter == null ? null : worksheetParameter.IsEvaluatedText ? worksheetParameter.EvaluatedTextValue : worksheetParameter.EvaluatedValueToString();
             AddColumnWithSheetName = tran.AddColumnWithSheetName;
             SkipLines = tran.SkipLines.GetIntValue(parameters, tran.FirstInput) ?? 0;
             ColumnsDontHaveHeaders = tran.ColumnsDontHaveHeaders;
