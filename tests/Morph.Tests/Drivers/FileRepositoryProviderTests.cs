@@ -5,6 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.MutableStates;
+using Morph.CSContracts.OAuth2;
 using Morph.FSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.RepositoryProviders;
@@ -47,6 +48,27 @@ public class FileRepositoryProviderTests : IDisposable
         var read = run.GetDataConnectorCollectionDirect(null, CancellationToken.None);
         Assert.Equal("Sales db", read.Single(c => c.Id == connector.Id).Name);
         Assert.True(run.IsPasswordValidAsync("new-pw", CancellationToken.None).Result);
+    }
+
+    // The connectors of a local repository keep their mutable states (an OAuth session token the connector saved:
+    // OAuth2SessionTokenHelper) in the repository file, as the server repository's connectors keep them in the space:
+    // the next load of the repository (another run) finds the token.
+    [Fact]
+    public async Task A_session_token_a_connector_saved_is_found_by_the_next_load_of_the_repository()
+    {
+        var creator = new FileRepositoryProvider();
+        creator.CreateRepository(_folder, "states.repo", null, null);
+        creator.ValidateAndCachePassword(null, CancellationToken.None);
+        var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
+        connector.UseMutableState = true;
+        creator.AddConnector(connector, CancellationToken.None);
+
+        var first = new FileRepositoryProvider(creator.RepositoryFilePath).GetDataConnectorCollectionDirect(null, CancellationToken.None);
+        await first.Single(c => c.Id == connector.Id).SaveOAuth2SessionStateAsync(new OAuth2SessionToken { AccessToken = "a1", RefreshToken = "r1" }, CancellationToken.None);
+        var next = new FileRepositoryProvider(creator.RepositoryFilePath).GetDataConnectorCollectionDirect(null, CancellationToken.None);
+
+        var state = await next.Single(c => c.Id == connector.Id).GetMutableStateAsync<OAuth2SessionState>(false, CancellationToken.None);
+        Assert.Equal("a1", state?.SessionToken?.AccessToken);
     }
 
     // The shared memory of local runs, kept beside the connectors in the repository file (the desktop's

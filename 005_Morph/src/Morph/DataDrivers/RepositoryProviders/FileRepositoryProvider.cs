@@ -70,7 +70,7 @@ namespace Morph.DataDrivers.RepositoryProviders
         {
             cancellationToken.ThrowIfCancellationRequested();
             _repository.Open(RepositoryFilePath, readPassword);
-            _dataConnectors = _repository.Select();
+            _dataConnectors = SelectConnectors();
             _userEffectivePermissions = Enum.GetValues<RepositoryAccessPermission>().ToList();
             return Task.CompletedTask;
         }
@@ -90,7 +90,7 @@ namespace Morph.DataDrivers.RepositoryProviders
         protected override Task AddConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
         {
             _repository.Insert(dataConnector, WritePasswordHash(CachedWritePassword), false);
-            _dataConnectors = _repository.Select();
+            _dataConnectors = SelectConnectors();
             return Task.CompletedTask;
         }
 
@@ -98,7 +98,7 @@ namespace Morph.DataDrivers.RepositoryProviders
         protected override Task UpdateConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
         {
             _repository.Insert(dataConnector, WritePasswordHash(CachedWritePassword), true);
-            _dataConnectors = _repository.Select();
+            _dataConnectors = SelectConnectors();
             return Task.CompletedTask;
         }
 
@@ -106,8 +106,20 @@ namespace Morph.DataDrivers.RepositoryProviders
         protected override Task DropConnectorAsync(DataConnectorBase dataConnector, CancellationToken cancellationToken)
         {
             _repository.Delete(dataConnector, WritePasswordHash(CachedWritePassword));
-            _dataConnectors = _repository.Select();
+            _dataConnectors = SelectConnectors();
             return Task.CompletedTask;
+        }
+
+        /// <summary>
+        /// The stored connectors, each given the mutable states kept beside it in the repository file (as the server
+        /// repository gives its connectors the space's).
+        /// </summary>
+        List<DataConnectorBase> SelectConnectors()
+        {
+            var connectors = _repository.Select();
+            foreach (var connector in connectors)
+                connector.InitializeMutableStateAsync(GetLocalMutableStateProvider(), CancellationToken.None);
+            return connectors;
         }
 
         /// <summary>
