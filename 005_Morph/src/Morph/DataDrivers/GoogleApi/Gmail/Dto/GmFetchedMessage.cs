@@ -7,8 +7,8 @@ namespace Morph.DataDrivers.GoogleApi.Gmail.Dto
 {
 	/// <summary>
 	/// The fields of a fetched Gmail message that the e-mail actions read: the address headers,
-	/// subject and Message-ID, the received date (from the internal date), the size estimate and
-	/// the first text/plain and text/html bodies. A field the message lacks is null.
+	/// subject, the message's Gmail ID, the received date (from the internal date), the size
+	/// estimate and the first text/plain and text/html bodies. A field the message lacks is null.
 	/// </summary>
 	public sealed class GmFetchedMessage
 	{
@@ -52,7 +52,9 @@ namespace Morph.DataDrivers.GoogleApi.Gmail.Dto
 				Subject = Header("Subject"),
 				TextBody = BodyOf(parts, "text/plain"),
 				HtmlBody = BodyOf(parts, "text/html"),
-				MessageId = Header("Message-ID") ?? message.ID,
+				// The ID the mark, delete and move commands take back from the message ID column (the
+				// Gmail message ID, as IMAP gives its UID and Exchange its item ID), not the Message-ID header.
+				MessageId = message.ID,
 				Size = message.SizeEstimate
 			};
 		}
