@@ -140,7 +140,9 @@ internal static class ParameterNames
 	public const string Target = "to";
 	public const string OnConflict = "ifExists";
 	public const string ParentItemId = "parentId";
-	public const string Recursive = "recursive";
+	// ListCatalogEntities and SearchCatalog send their flag in this slot (the client passes the list's includeMetricValues
+	// there); the server's list and find actions read it as "metricValues".
+	public const string Recursive = "metricValues";
 	public const string Metadata = "fetch";
 	// GetCatalogEntity and GetCatalogEntityByPath send their first flag in this slot (the client passes its
 	// includeCommands there); the server's entry and resolve actions read it as "commands".

@@ -1,0 +1,65 @@
+using System.Collections.Specialized;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using Morph.DataDrivers.ExtendedMorphSdk;
+using Morph.Server.Sdk.Model;
+using Xunit;
+
+namespace Morph.Tests.Drivers;
+
+// The flags the desktop's catalog calls set, as the server's catalog actions (api/v1/space/{space}/catalog) read them.
+public class CatalogQueryFlagTests
+{
+    private static async Task<NameValueCollection> QueryOf(Func<ExtendedMorphServerApiClient, Task> call)
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var query = new TaskCompletionSource<NameValueCollection>();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                query.TrySetResult(context.Request.QueryString);
+                context.Response.StatusCode = 404;
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"error\":{\"code\":\"NotFound\",\"message\":\"No item\"}}"));
+                context.Response.Close();
+            }
+        });
+        using var client = new ExtendedMorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        await call(client);
+        return await query.Task;
+    }
+
+    /// <summary>
+    /// The catalog item dialog opens an item with every include flag set (CatalogOperations.GetItemAsync); the
+    /// server's entry action (catalog/{id}) reads the commands flag as "commands".
+    /// </summary>
+    [Fact]
+    public async Task Catalog_entry_asked_with_commands_sends_the_commands_flag_the_server_reads()
+    {
+        var query = await QueryOf(client => client.CatalogGetEntity(ApiSession.Anonymous("sales"), "sales", Guid.NewGuid(), false, false, true, false, CancellationToken.None));
+
+        Assert.Equal("True", query["commands"]);
+    }
+
+    /// <summary>
+    /// The catalog browser lists a folder with the metric values (CatalogOperations: CatalogListRecordsAsync with
+    /// includeMetricValues true); the server's list action (catalog/list/{id}) reads the flag as "metricValues".
+    /// </summary>
+    [Fact]
+    public async Task Catalog_list_asked_with_metric_values_sends_the_flag_the_server_reads()
+    {
+        var query = await QueryOf(client => client.CatalogListRecordsAsync(ApiSession.Anonymous("sales"), "sales", Guid.NewGuid(), true, 0, 100, CancellationToken.None));
+
+        Assert.Equal("True", query["metricValues"]);
+    }
+}
