@@ -134,7 +134,9 @@ internal static class ParameterNames
 	public const string Limit = "limit";
 	public const string Cursor = "cursor";
 	public const string Segments = "include";
-	public const string Needed = "needed";
+	// GetActiveComputations sends its extended-info flag here; the server's list action (computations/list/catalog/my)
+	// reads it as "extendedMode".
+	public const string Needed = "extendedMode";
 	public const string ItemId = "id";
 	public const string Path = "path";
 	public const string Target = "to";

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Morph.Tests.Drivers;
 
-// The flags the desktop's catalog calls set, as the server's catalog actions (api/v1/space/{space}/catalog) read them.
+// The flags the desktop's catalog and computation calls set, as the server's actions (api/v1/space/{space}/...) read them.
 public class CatalogQueryFlagTests
 {
     private static async Task<NameValueCollection> QueryOf(Func<ExtendedMorphServerApiClient, Task> call)
@@ -61,5 +61,18 @@ public class CatalogQueryFlagTests
         var query = await QueryOf(client => client.CatalogListRecordsAsync(ApiSession.Anonymous("sales"), "sales", Guid.NewGuid(), true, 0, 100, CancellationToken.None));
 
         Assert.Equal("True", query["metricValues"]);
+    }
+
+    /// <summary>
+    /// The computation monitor lists the user's catalog computations with their extended info when asked
+    /// (ComputationMonitor: GetMyComputationsAsync(..., loadExtendedInfo, ...)); the server's list action
+    /// (computations/list/catalog/my) reads the flag as "extendedMode".
+    /// </summary>
+    [Fact]
+    public async Task My_computations_asked_with_extended_info_send_the_flag_the_server_reads()
+    {
+        var query = await QueryOf(client => client.GetMyComputationsAsync(ApiSession.Anonymous("sales"), "sales", true, CancellationToken.None));
+
+        Assert.Equal("True", query["extendedMode"]);
     }
 }
