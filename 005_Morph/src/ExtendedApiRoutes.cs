@@ -165,7 +165,9 @@ internal static class ParameterNames
 	// and snoozed flags beside includeArchived.
 	public const string IncludeClosed = "includeActive";
 	public const string IncludeDeleted = "includeSnoozed";
-	public const string IgnorePreviousValue = "ignorePreviousValue";
+	// DeleteMutableStateKey sends its flag here (the client passes MutableStateDelete's softDelete); the server's
+	// mutable state delete action (mutable/{connector}/{key}) reads it as "softDelete".
+	public const string IgnorePreviousValue = "softDelete";
 	public const string AppendDefinition = "appendDatasetDto";
 
 	public const string ApiVersionHeader = "X-Api-Version";

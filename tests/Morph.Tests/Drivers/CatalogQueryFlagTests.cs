@@ -75,4 +75,18 @@ public class CatalogQueryFlagTests
 
         Assert.Equal("True", query["extendedMode"]);
     }
+
+    /// <summary>
+    /// The server repository's state provider deletes a connector's state for good when asked (MorphServerMutableStateProvider
+    /// .DeleteState(key, softDelete: false)); the server's delete action (mutable/{connector}/{key}) reads the flag as
+    /// "softDelete" and soft-deletes without it.
+    /// </summary>
+    [Fact]
+    public async Task A_hard_state_delete_sends_the_flag_the_server_reads()
+    {
+        var key = new Morph.CSContracts.MutableStateProvider.MutableStateCompositeKey(Guid.NewGuid(), "type", "id");
+        var query = await QueryOf(client => client.MutableStateDelete(ApiSession.Anonymous("sales"), "sales", key, false, CancellationToken.None));
+
+        Assert.Equal("False", query["softDelete"]);
+    }
 }
