@@ -141,7 +141,9 @@ internal static class ParameterNames
 	public const string Path = "path";
 	public const string Target = "to";
 	public const string OnConflict = "ifExists";
-	public const string ParentItemId = "parentId";
+	// The parent folder of a new catalog directory or item; the server's create actions (catalog/directory,
+	// catalog/item) read it as "parent".
+	public const string ParentItemId = "parent";
 	// ListCatalogEntities and SearchCatalog send their flag in this slot (the client passes the list's includeMetricValues
 	// there); the server's list and find actions read it as "metricValues".
 	public const string Recursive = "metricValues";

@@ -89,4 +89,17 @@ public class CatalogQueryFlagTests
 
         Assert.Equal("False", query["softDelete"]);
     }
+
+    /// <summary>
+    /// The catalog creates a folder inside the one selected (CatalogOperations, CatalogDriver: CatalogCreateDirectory with
+    /// the parent's id); the server's create action (catalog/directory) reads the parent as "parent".
+    /// </summary>
+    [Fact]
+    public async Task A_folder_created_in_a_folder_sends_the_parent_the_server_reads()
+    {
+        var parent = Guid.NewGuid();
+        var query = await QueryOf(client => client.CatalogCreateDirectory(ApiSession.Anonymous("sales"), "sales", "Reports", parent, CancellationToken.None));
+
+        Assert.Equal(parent.ToString(), query["parent"]);
+    }
 }
