@@ -153,7 +153,9 @@ internal static class ParameterNames
 	public const string IncludeChildren = "commands";
 	public const string IncludeDatasetSchema = "related";
 	public const string IncludeItemAttributes = "modules";
-	public const string IncludeValues = "metricValues";
+	// GetCatalogItemParametersInfo sends its flag here (the client passes CatalogGetEntityParametersAsync's
+	// includeUploadParameters); the server's parameters action (catalog/item/{id}/parameters) reads it under that name.
+	public const string IncludeValues = "includeUploadParameters";
 	public const string Search = "q";
 	public const string Tag = "require";
 	public const string Type = "type";

@@ -102,4 +102,17 @@ public class CatalogQueryFlagTests
 
         Assert.Equal(parent.ToString(), query["parent"]);
     }
+
+    /// <summary>
+    /// The computation dialog asks a catalog item's parameters with its file upload parameters
+    /// (ComputationDialog: CatalogGetEntityParametersAsync(..., true)); the server's parameters action
+    /// (catalog/item/{id}/parameters) reads the flag as "includeUploadParameters".
+    /// </summary>
+    [Fact]
+    public async Task Item_parameters_asked_with_upload_parameters_send_the_flag_the_server_reads()
+    {
+        var query = await QueryOf(client => client.CatalogGetEntityParametersAsync(ApiSession.Anonymous("sales"), "sales", Guid.NewGuid(), CancellationToken.None, true));
+
+        Assert.Equal("True", query["includeUploadParameters"]);
+    }
 }
