@@ -133,18 +133,28 @@ internal static class ParameterNames
 	public const string Limit = "limit";
 	public const string Cursor = "cursor";
 	public const string Segments = "include";
-	public const string Needed = "needed";
+	// GetActiveComputations sends its extended-info flag here; the server's list action (computations/list/catalog/my)
+	// reads it as "extendedMode".
+	public const string Needed = "extendedMode";
 	public const string ItemId = "id";
 	public const string Path = "path";
 	public const string Target = "to";
 	public const string OnConflict = "ifExists";
-	public const string ParentItemId = "parentId";
-	public const string Recursive = "recursive";
+	// The parent folder of a new catalog directory or item; the server's create actions (catalog/directory,
+	// catalog/item) read it as "parent".
+	public const string ParentItemId = "parent";
+	// ListCatalogEntities and SearchCatalog send their flag in this slot (the client passes the list's includeMetricValues
+	// there); the server's list and find actions read it as "metricValues".
+	public const string Recursive = "metricValues";
 	public const string Metadata = "fetch";
-	public const string IncludeChildren = "directories";
+	// GetCatalogEntity and GetCatalogEntityByPath send their first flag in this slot (the client passes its
+	// includeCommands there); the server's entry and resolve actions read it as "commands".
+	public const string IncludeChildren = "commands";
 	public const string IncludeDatasetSchema = "related";
 	public const string IncludeItemAttributes = "modules";
-	public const string IncludeValues = "metricValues";
+	// GetCatalogItemParametersInfo sends its flag here (the client passes CatalogGetEntityParametersAsync's
+	// includeUploadParameters); the server's parameters action (catalog/item/{id}/parameters) reads it under that name.
+	public const string IncludeValues = "includeUploadParameters";
 	public const string Search = "q";
 	public const string Tag = "require";
 	public const string Type = "type";
@@ -158,7 +168,9 @@ internal static class ParameterNames
 	// and snoozed flags beside includeArchived.
 	public const string IncludeClosed = "includeActive";
 	public const string IncludeDeleted = "includeSnoozed";
-	public const string IgnorePreviousValue = "ignorePreviousValue";
+	// DeleteMutableStateKey sends its flag here (the client passes MutableStateDelete's softDelete); the server's
+	// mutable state delete action (mutable/{connector}/{key}) reads it as "softDelete".
+	public const string IgnorePreviousValue = "softDelete";
 	public const string AppendDefinition = "appendDatasetDto";
 
 	public const string ApiVersionHeader = "X-Api-Version";
