@@ -20,7 +20,7 @@ namespace Morph.Scheduler
             _isDisabled = read._isDisabled;
             _isGetTriggerEnabled = read._isGetTriggerEnabled;
             _promptParameters = read._promptParameters;
-            _generateReport = read._generateReport;
+            reportRequested = read.reportRequested;
             _closeOnSuccess = read._closeOnSuccess;
             _showResultTable = read._showResultTable;
             _resultTableName = read._resultTableName;

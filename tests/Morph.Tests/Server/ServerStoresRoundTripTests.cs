@@ -1,0 +1,76 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using Microsoft.FSharp.Core;
+using Morph.Scheduler;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Triggers;
+using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
+using Xunit;
+
+namespace Morph.Tests.Server;
+
+/// The server's saved state, each store through its own save and read: an object with non-default values in every
+/// setting is read back with the same public values, but for a short list of members not saved on purpose.
+public class ServerStoresRoundTripTests
+{
+    // Members not saved on purpose ("Type.Member").
+    static readonly Dictionary<string, string> NotSaved = new()
+    {
+        ["ServerJob.Status"] = "run state", ["ServerJob.StatusText"] = "run state", ["ServerJob.LastRunSession"] = "run state",
+        ["ServerJob.Errors"] = "run state", ["ServerJob.OnSuccess"] = "run callbacks", ["ServerJob.OnFailure"] = "run callbacks",
+        ["ServerJob.ScheduledTime"] = "computed again from the schedule", ["ServerJob.NextRunText"] = "computed again from the schedule",
+    };
+
+    static string Show(object v, int depth = 0)
+    {
+        if (v == null) return "null";
+        var t = v.GetType();
+        if (v is string || t.IsPrimitive || t.IsEnum || v is decimal || v is Guid || v is DateTime || v is TimeSpan || v is Uri) return v.ToString();
+        if (depth > 6) return "...";
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(FSharpOption<>)) return "Some(" + Show(t.GetProperty("Value").GetValue(v), depth + 1) + ")";
+        if (v is IEnumerable e) return "[" + string.Join(", ", e.Cast<object>().Select(x => Show(x, depth + 1))) + "]";
+        var props = t.GetProperties(BindingFlags.Public | BindingFlags.Instance).Where(p => p.GetIndexParameters().Length == 0).OrderBy(p => p.Name);
+        return t.Name + "{" + string.Join("; ", props.Select(p => p.Name + "=" + Show(p.GetValue(v), depth + 1))) + "}";
+    }
+
+    static void AssertReadBack(object saved, object read)
+    {
+        var lost = saved.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+            .Where(p => p.GetIndexParameters().Length == 0 && !NotSaved.ContainsKey(saved.GetType().Name + "." + p.Name))
+            .Select(p => (p.Name, s: Show(p.GetValue(saved)), r: Show(p.GetValue(read)))).Where(x => x.s != x.r)
+            .Select(x => $"{x.Name}: saved {x.s}, read {x.r}").ToList();
+        Assert.True(lost.Count == 0, string.Join("\n", lost));
+    }
+
+    [Fact]
+    public void A_task_file_reads_back_as_saved()
+    {
+        var job = new ServerJob
+        {
+            ProjectPath = "in/orders.morph", Note = "nightly", PromptParameters = true, GenerateReport = true, CloseOnSuccess = true,
+            ShowResultTable = true, ResultTableName = "Totals", IsGetTriggerEnabled = true,
+            Schedule = new DailySchedule(5, 30, new[] { false, true, false, true, false, false, true }),
+            TaskRunTimeLimit = new TaskRunTimeFailAfter(TaskTimeSpan.NewMinutes(20)),
+            RetryOnFailure = new NTimesEqualIntervalRetry(3, TaskTimeSpan.NewSeconds(40)),
+            DiagnosticLog = DiagnosticLog.NewFlushInfoFile("/logs/orders.log"),
+            SimultaneousRuns = SimultaneousRuns.NewNoMoreThan(2), Group = JobGroupName.NewFromNullableString("Finance"),
+            Owner = FSharpOption<OwnerRef>.Some(new OwnerRef(UserId.FromString("usr_1"), UserName.FromString("ann"), "Ann")),
+        };
+        job.Parameters.Add(new JobParameter("Region", "North", "sales region"));
+        job.Disable();
+        job.triggers = new TriggerSourceConfiguration[]
+        {
+            new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)), TriggerSwitch.Disabled,
+                FSharpOption<string>.Some("hourly"), new HourlySchedule(15), DocumentVersion.NewDocumentVersion("v3")),
+        };
+
+        var read = new ServerJob();
+        read.LoadXml(XDocument.Parse(job.ToXml().ToString()));
+
+        AssertReadBack(job, read);
+    }
+}
