@@ -35,7 +35,6 @@ namespace Morph.Server.FSLogic.Models
                 root.Add(new XElement(XName.Get("SimultaneousRuns"), noMoreThan.count));
             }
             root.Add(new XElement(XName.Get("Triggers"), triggers.Select(NotificationSourceConfigurationReader.ToXml)));
-            root.Add(new XElement(XName.Get("IsGetTriggerEnabled"), IsGetTriggerEnabled));
             return doc;
         }
 
@@ -57,7 +56,6 @@ namespace Morph.Server.FSLogic.Models
                     (string)owner.Attribute("DisplayName")));
             var simultaneousRuns = root.Element(XName.Get("SimultaneousRuns"));
             SimultaneousRuns = simultaneousRuns == null ? SimultaneousRuns.Unlimited : SimultaneousRuns.NewNoMoreThan(XmlConvert.ToInt32(simultaneousRuns.Value));
-            IsGetTriggerEnabled = (bool?)root.Element(XName.Get("IsGetTriggerEnabled")) ?? false;
             var triggerOwner = TriggerOwner.NewJob(ID);
             triggers = (root.Element(XName.Get("Triggers"))?.Elements() ?? Enumerable.Empty<XElement>())
                 .Select(x => NotificationSourceConfigurationReader.Instance.ReadFromXml(x, triggerOwner))

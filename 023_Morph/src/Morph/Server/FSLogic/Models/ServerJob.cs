@@ -35,11 +35,6 @@ namespace Morph.Server.FSLogic.Models
 
         public FSharpOption<OwnerRef> Owner { get; set; } = FSharpOption<OwnerRef>.None;
 
-        /// <summary>
-        /// Whether the task can be started by a GET request with its trigger token (off: every token is refused).
-        /// </summary>
-        public bool IsGetTriggerEnabled { get; set; }
-
         internal TriggerSourceConfiguration[] triggers = Array.Empty<TriggerSourceConfiguration>();
 
         /// <summary>
