@@ -114,11 +114,12 @@ public class ActiveDirectoryConnectionSettings : ConfigurableCredentialsBase
       if (!type.Equals(IdPType.ADSeamless))
          throw new InvalidOperationException("Wrong credentials type in xml.");
 
-      // IsEnabled defaults to true and Name to empty when the attributes are absent.
+      // IsEnabled defaults to true when its attribute is absent, and Name (an element, as
+      // PopulateToXml writes it) to empty.
       return new ActiveDirectoryConnectionSettings
              {
                 IsEnabled = xElement.GetXAttributeBoolValue("IsEnabled", true),
-                Name = xElement.GetXAttributeValue("Name", String.Empty),
+                Name = xElement.GetXElementValue("Name", String.Empty),
                 Server = xElement.GetXElementValue("Server", ""),
                 UserLogin = xElement.GetXElementValue("UserLogin", ""),
                 Password = xElement.GetXElementValue("Password", ""),

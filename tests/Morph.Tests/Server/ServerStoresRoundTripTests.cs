@@ -4,8 +4,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.Scheduler;
+using Morph.Server.BusinessLogic.Authentication;
+using Morph.Server.BusinessLogic.Authentication.Entra;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services.IdP;
+using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
@@ -72,5 +78,24 @@ public class ServerStoresRoundTripTests
         read.LoadXml(XDocument.Parse(job.ToXml().ToString()));
 
         AssertReadBack(job, read);
+    }
+
+    [Fact]
+    public void Identity_provider_settings_read_back_as_saved()
+    {
+        var all = new ConfigurableCredentialsBase[]
+        {
+            new ActiveDirectoryConnectionSettings { Name = "Corporate directory", IsEnabled = false, Server = "dc1", UserLogin = "svc", Password = "pw" },
+            new IntIdPSettings { IsEnabled = false, IsAdminLockApplicable = false, AdminLockThreshold = 4, GenericUserLockThreshold = 6, PasswordHistoryCheckDepth = 2 },
+            new OpenIdCredentials(IdPId.FromString("idp_keycloak"))
+            {
+                Name = "Keycloak", ClientId = "c1", ClientSecret = "s1", RedirectHost = "host", RedirectPort = FSharpOption<int>.Some(8443), RedirectUseSSL = true,
+                AuthorityUrl = new Uri("https://id.example.org/realms/a"), GraphType = OpenIdGraphType.KeycloakAdminApi, PkceMethod = PkceMethod.Plain,
+            },
+            new EntraCredentials(IdPId.FromString("idp_entra")) { Name = "Entra", ClientId = "c2", ClientSecret = "s2", RedirectHost = "h2", TenantId = Guid.NewGuid() },
+        };
+        var factory = new IdPProvidersFactory(new ServiceCollection().BuildServiceProvider());
+        foreach (var credentials in all)
+            AssertReadBack(credentials, factory.CreateCredentials(XDocument.Parse(credentials.ToXml().ToString())));
     }
 }
