@@ -13,6 +13,7 @@ using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services.IdP;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.CustomApiServer;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Xunit;
@@ -97,5 +98,19 @@ public class ServerStoresRoundTripTests
         var factory = new IdPProvidersFactory(new ServiceCollection().BuildServiceProvider());
         foreach (var credentials in all)
             AssertReadBack(credentials, factory.CreateCredentials(XDocument.Parse(credentials.ToXml().ToString())));
+    }
+
+    [Fact]
+    public void Api_and_OData_endpoint_files_read_back_as_saved()
+    {
+        var changed = new ApiEndpointDocumentInfoEditor(new DateTime(2021, 2, 3, 4, 5, 6, DateTimeKind.Utc));
+        var api = new ApiServerEndpointConfiguration(new ApiServerEndpointDefinition(ApiEndpointId.GenerateNew(), "orders", "orders/{id}"),
+            CustomApiEndpointToggle.Disabled, new ApiEndpointHandlerConfiguration(Array.Empty<HttpActionMethodBindingConfiguration>(),
+                FSharpOption<string>.Some("api/orders.morph")), DocumentVersion.NewDocumentVersion("dv_1"), changed);
+        AssertReadBack(api, ApiServerEndpointConfiguration.FromDocument(XDocument.Parse(api.ToDocument().ToString()), "orders"));
+
+        var odata = new ODataEndpointConfiguration(new ODataEndpointDefinition(ODataEndpointId.GenerateNew(), "stock", "stock"),
+            CustomApiEndpointToggle.Disabled, "data/stock.csv", new[] { new ODataColumn("Sku", "String") }, DocumentVersion.NewDocumentVersion("dv_2"), changed);
+        AssertReadBack(odata, ODataEndpointConfiguration.FromDocument(XDocument.Parse(odata.ToDocument().ToString()), "stock"));
     }
 }

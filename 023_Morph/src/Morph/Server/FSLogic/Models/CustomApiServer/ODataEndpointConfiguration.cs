@@ -71,7 +71,7 @@ namespace Morph.Server.FSLogic.Models.CustomApiServer
             // A document without LastModified still loads, with DateTime.MinValue as its last
             // change time.
             var lastModified = lastModifiedOpt != null ? DateTimeUtil.ParseISO8601Date(lastModifiedOpt.Value) : DateTime.MinValue;
-            var documentVersionOpt = Helper.xstropt(data, "DocumentVersion");
+            var documentVersionOpt = Helper.xattropt(data, "DocumentVersion");
             // A missing DocumentVersion gets a freshly generated id, so reading the same old
             // document twice yields two different versions.
             var documentVersion =
