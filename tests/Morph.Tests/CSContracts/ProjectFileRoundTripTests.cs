@@ -42,6 +42,7 @@ public class ProjectFileRoundTripTests
         ["MetricColumnFormat"] = "taken from the dataset", ["Series.Id"] = "documented: each series read gets a new Id",
         ["SelectionState.Options"] = "filter selections are saved only with values (a project saves none)", ["TextMaxLength"] = "a cap the owner sets",
         ["Chart.Width"] = "the worksheet chart saves its name only (reported)", ["Chart.Height"] = "the same",
+        ["SerializedImage"] = "the image bytes in base64, kept from ImageData (ReportPageImageTests)",
     };
 
     static bool IsPlain(Type t) => (Nullable.GetUnderlyingType(t) ?? t) is var u && (u == typeof(string) || u.IsPrimitive || u == typeof(decimal) || u.IsEnum || u == typeof(DateTime) || u == typeof(Guid)
