@@ -65,8 +65,8 @@ internal sealed class ViewSettings
         var d = b.Element(this.GetGroupElementName());
         if (d != null)
         {
-            this.SetShowLabels(XmlUtil.GetXElementBoolValue(b, "ShowFavorites", this.GetShowLabels()));
-            this.SetLabelText(XmlUtil.GetXElementValue(b, "Filter", this.GetLabelText()));
+            this.SetShowLabels(XmlUtil.GetXElementBoolValue(d, "ShowFavorites", this.GetShowLabels()));
+            this.SetLabelText(XmlUtil.GetXElementValue(d, "Filter", this.GetLabelText()));
             // Falls back to Small instead of the current value.
             this.SetIconSize(XmlUtil.GetXElementEnumValue<FontSizeSetting>(d, "TemplateObjectViewType", FontSizeSetting.Small));
         }
