@@ -64,8 +64,7 @@ internal sealed class ViewSettings2
     #region Reading/Saving From/To Configuration
 
     /// <summary>
-    /// A missing section leaves the current values unchanged. The list is read from the parent
-    /// element, while Save writes it inside the section.
+    /// A missing section leaves the current values unchanged.
     /// </summary>
     public void Load (XElement input) {
         var element = input.Element(GetSectionName());
@@ -74,7 +73,7 @@ internal sealed class ViewSettings2
         }
 
         GetLocation().Read(element);
-        GetIntList().Read(input);
+        GetIntList().Read(element);
     }
 
     public void Save7 (XElement input) {
