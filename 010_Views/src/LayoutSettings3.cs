@@ -69,19 +69,17 @@ internal sealed class LayoutSettings3 {
 	}
 
 	/// <summary>
-	/// Nothing changes when the named child is absent, so a first run keeps the defaults. The int
-	/// list and the PictureFolder value are read from the parent, while SaveToXml writes them
-	/// inside the child element.
+	/// Nothing changes when the named child is absent, so a first run keeps the defaults.
 	/// </summary>
 	public void LoadFromXml(global::System.Xml.Linq.XElement parent) {
 		global::System.Xml.Linq.XElement xElement = parent.Element(GetElementName());
 		if (xElement != null) {
 			GetWindowSize().Read(xElement);
-			GetIntListSettings().Read(parent);
+			GetIntListSettings().Read(xElement);
 			// The docked flag is stored under the FilterBlankRows element name and defaults to
 			// false.
 			SetIsDocked(global::Morph.CSContracts.Util.XmlUtil.GetXElementBoolValue(xElement, "FilterBlankRows", false));
-			SetLayoutNote(global::Morph.CSContracts.Util.XmlUtil.GetXElementValue(parent, "PictureFolder", string.Empty));
+			SetLayoutNote(global::Morph.CSContracts.Util.XmlUtil.GetXElementValue(xElement, "PictureFolder", string.Empty));
 		}
 	}
 

@@ -29,7 +29,7 @@ public class DesktopSettingsRoundTripTests
 
     public static IEnumerable<object[]> Classes() => new[]
     {
-        "ViewSettings", "ViewSettings2", "LayoutSettings", "MainWindowSettings", "MainWindowSettings2",
+        "ViewSettings", "ViewSettings2", "LayoutSettings3", "LayoutSettings", "MainWindowSettings", "MainWindowSettings2",
         "SecondaryWindowSettings", "AutoSaveSettings", "WindowSettings3", "ListSetting", "XmlPersistedOptions", "UpdateSettings",
         "DisplayOptions", "Morph.ComputationDialogSettings", "Morph.CatalogConfiguration", "Morph.SendSaveDialogConfiguration",
         "Morph.AddDataDialogConfiguration", "Morph.ParametersDialogConfiguration", "Morph.DataConnectorsDialogConfiguration",
