@@ -1,9 +1,13 @@
+extern alias launcher;
+
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using Morph.CSContracts.CommandParameters;
+using Morph.Scheduler;
 using Xunit;
 
 namespace Morph.Tests.Desktop;
@@ -131,5 +135,43 @@ public class DesktopSettingsRoundTripTests
         var actual = new List<string>();
         Dump(read, "", new HashSet<object>(ReferenceEqualityComparer.Instance), actual);
         Assert.Equal(expected, actual);
+    }
+
+    // The launcher's jobs (013 ScheduledJob, one file each in its tasks repository): every setting of the job, of its
+    // project or Python task, its parameters, steps, linked jobs and each kind of schedule comes back from its file as it
+    // was written (RunImmediately: nothing uses, saves or reads it).
+    [Fact]
+    public void EachLauncherJobSettingIsReadBackAsSaved()
+    {
+        var schedules = new ScheduleBase[] { new NoSchedule(), new OnceSchedule(new DateTime(2031, 2, 3, 4, 5, 6)), new HourlySchedule(17),
+            new DailySchedule(6, 30, new[] { true, false, true, false, true, false, true }), new ContinuousSchedule(1, 2, 20, 30, 15),
+            new MonthlySchedule(MonthlyScheduleDatetable.NewByDaysOfMonth(new[] { 3, 17 }), new TimeComponent(5, 6)),
+            new MonthlySchedule(MonthlyScheduleDatetable.NewByDaysOfWeek(new[] { 2, 4 }, new() { DayOfWeek.Monday }), new TimeComponent(5, 6)) };
+        foreach (var kind in new[] { launcher::ScriptKind.Project, launcher::ScriptKind.PythonScript })
+        foreach (var schedule in schedules)
+        {
+            var job = new launcher::ScheduledJob { TaskType = kind, IsDisabled = true, PromptParameters = true, CloseOnSuccess = true, ShowResultTable = true, Note = "n", Schedule = schedule };
+            job.SetSpaceName("Sales");
+            job.Tags.Add("finance");
+            if (job.ProjectTaskDefinition is { } project) (project.ProjectPath, project.ResultTableName) = ("/jobs/sales.morph", "Totals");
+            if (job.PythonTaskDefinition is { } python)
+            {
+                (python.ScriptPath, python.VirtualEnvPath, python.WorkingDirectory, python.Arguments) = ("/jobs/clean.py", "/venv", "/work", "-q");
+                (python.PythonEnvironmentType, python.WorkingDirectoryMode, python.ConvertStdoutIntoStatusMessages) = (Morph.CSContracts.PythonEnvironmentType.VirtualEnv, launcher::ScriptLocation.Other, true);
+            }
+            job.Parameters.Add(kind == launcher::ScriptKind.Project // the parameters of a kind its task reads (JobParameterType)
+                ? new launcher::NameValueSetting { Name = "From", Value = "2020-01-01" }
+                : new launcher::TypedNameValueSetting(launcher::ValueKind.Date) { Name = "From", Value = "2020-01-01" });
+            var step = new launcher::NullParameterEditor { Name = "Mail", Command = "c", Project = "p" };
+            step.Parameters.Add(new CommandParameter(CommandParameterValueType.Parameter) { ParameterName = "To" });
+            job.Steps.Add(step);
+            job.LinkedJobs.Add(new launcher::JobEntry { Name = "Next", Command = "id" });
+            var saved = job.ToXml().ToString();
+            var read = new launcher::ScheduledJob();
+            read.LoadXml(new launcher::LauncherJobConvertationPipeline().Convert(XDocument.Parse(saved)));
+
+            Assert.Equal(saved, read.ToXml().ToString());
+            Assert.Equal(job.TaskDefinition.GetType(), read.TaskDefinition.GetType());
+        }
     }
 }
