@@ -103,10 +103,9 @@ internal static class Routes
 	public const string Upload = "slot";
 	public const string UploadedFiles = "file";
 
-	// No server route yet: dataset append and device management.
 	public const string Datasets = "datasetops";
 	public const string Append = "append";
-	public const string Devices = "devices";
+	public const string Devices = "device-management-configuration";
 
 	public const string UsersDirectory = "users-directory";
 	public const string UsersSearch = "search";
