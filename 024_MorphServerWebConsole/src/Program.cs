@@ -597,6 +597,7 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DatasetOperations.IDatasetOperationsUtility, Morph.Server.BusinessLogic.Services.DatasetOperations.DatasetOperationsUtility>();
         builder.Services.AddSingleton<IAgentLocalDatasetExchangeStore, AgentLocalDatasetExchangeStore>();
         builder.Services.AddSingleton<IDatasetExchangeTicketResolver, LocalDatasetExchangeTicketResolver>();
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.DatasetExchange.IInputDatasetTicketService, Morph.Server.BusinessLogic.Services.DatasetExchange.InputDatasetTicketService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.ISslManagerConfigurationAdapter, Morph.Server.BusinessLogic.Services.OutgoingSsl.SslManagerConfigurationAdapter>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.OutgoingSsl.IOutgoingSslConfigurationApplier, Morph.Server.BusinessLogic.Services.OutgoingSsl.OutgoingSslConfigurationApplier>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionManagerAdapter>();

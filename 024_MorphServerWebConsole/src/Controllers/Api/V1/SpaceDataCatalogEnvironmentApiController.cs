@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.Catalog;
 using Morph.Server.FSLogic.Authorization.Operations;
@@ -10,7 +11,9 @@ using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.WebConsole.DtoBuilders.V1;
+using Morph.Server.WebConsole.Attributes;
 using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
@@ -53,6 +56,33 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			CatalogEnvironmentDto dto = await catalogEnvironmentDtoBuilder.ToDto( _currentContext.InitiatorContext, space,
 				aggregatedState, cancellationToken );
 			return Ok( dto );
+		}
+
+		/// <summary>
+		/// Stages an uploaded dataset as the input dataset of a catalog run (the ticket its start carries), as the
+		/// catalog controller does (SpaceDataCatalogApiController, out).
+		/// </summary>
+		[HttpPost( "~/api/v1/space/{spaceid}/catalog/input-dataset" )]
+		[DisableFormValueModelBinding]
+		[DisableRequestSizeLimit]
+		public async Task<IActionResult> UploadInputDataset( [FromServices] IInputDatasetTicketService inputDatasetTicketService, CancellationToken token )
+		{
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( _currentContext.Space ), FilesOperations.FileUpload, token );
+			if( !authorizationResult.Succeeded )
+				return Challenge( _currentContext, "Uploading input dataset to this space is forbidden" );
+
+			InputDatasetTicketInfo ticketInfo = null;
+			// One file only: a second file section throws.
+			await FileStreamingHelper.StreamFiles( Request, async ( inputStream, _, fileSize, _, _, _ ) =>
+			{
+				if( ticketInfo != null )
+					throw new System.InvalidOperationException( "Multiple files are not allowed" );
+				ticketInfo = await inputDatasetTicketService.CreateFromUploadAsync( _currentContext.Space, inputStream, fileSize, token ).ConfigureAwait( false );
+			}, token );
+
+			if( ticketInfo == null )
+				return BadRequest( "No file was uploaded" );
+			return Ok( new CatalogInputDatasetTicketDto { Ticket = ticketInfo.Ticket, EstimatedSize = ticketInfo.EstimatedSize } );
 		}
 
 		/// <summary>
