@@ -7,6 +7,7 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
+using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
@@ -42,5 +43,23 @@ public class WebConsoleCatalogInputDatasetTests
 
         Assert.True(result.IsSucceed, result.Error?.ToString());
         Assert.False(string.IsNullOrEmpty(result.Data.Ticket));
+    }
+
+    // The computation dialog's input from a file of the space (010 ComputationDialog): the file is staged on the agent
+    // that runs the space's computations.
+    [Fact]
+    public async Task A_space_file_becomes_an_input_dataset_with_a_ticket()
+    {
+        var (factory, endpoints) = await Server();
+        using var _ = factory;
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        File.WriteAllBytes(Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "orders.hibc"), new byte[] { 1, 2, 3 });
+
+        var result = await endpoints.CreateInputDatasetFromSpaceFile(ApiSession.Anonymous("Default"), "Default", new ProtectionOtpToken("none", ""),
+            "orders.hibc", CancellationToken.None);
+
+        Assert.True(result.IsSucceed, result.Error?.ToString());
+        Assert.False(string.IsNullOrEmpty(result.Data.Ticket));
+        Assert.Equal(3, result.Data.EstimatedSize);
     }
 }

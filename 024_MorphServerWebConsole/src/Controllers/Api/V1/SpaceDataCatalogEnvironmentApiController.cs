@@ -9,6 +9,7 @@ using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.WebConsole.DtoBuilders.V1;
 using Morph.Server.WebConsole.Attributes;
@@ -83,6 +84,38 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			if( ticketInfo == null )
 				return BadRequest( "No file was uploaded" );
 			return Ok( new CatalogInputDatasetTicketDto { Ticket = ticketInfo.Ticket, EstimatedSize = ticketInfo.EstimatedSize } );
+		}
+
+		/// <summary>
+		/// Stages a file of the space as the input dataset of a catalog run, as the catalog controller does
+		/// (SpaceDataCatalogApiController, out).
+		/// </summary>
+		[HttpPost( "~/api/v1/space/{spaceid}/catalog/input-dataset/from-space-file" )]
+		public async Task<IActionResult> CreateInputDatasetFromSpaceFile( [FromBody] CatalogInputDatasetFromSpaceFileRequestDto request,
+			[FromServices] IInputDatasetTicketService inputDatasetTicketService, CancellationToken token )
+		{
+			var space = _currentContext.Space;
+			// The dataset is read from an existing space file: the download permission is the one checked.
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), FilesOperations.FileDownload, token );
+			if( !authorizationResult.Succeeded )
+				return Challenge( _currentContext, "Downloading from this space is forbidden" );
+
+			if( string.IsNullOrWhiteSpace( request?.Path ) )
+				return ErrorResponseBuilder.BadArguments( new FieldError( nameof( request.Path ), "Space file path is required", FieldErrorType.Required ) );
+
+			try
+			{
+				var ticketInfo = await inputDatasetTicketService.CreateFromSpaceFileAsync( space, request.Path, token ).ConfigureAwait( false );
+				return Ok( new CatalogInputDatasetTicketDto { Ticket = ticketInfo.Ticket, EstimatedSize = ticketInfo.EstimatedSize } );
+			}
+			catch( System.IO.FileNotFoundException )
+			{
+				return ErrorResponseBuilder.NotFound( "Specified file not found" );
+			}
+			catch( System.UnauthorizedAccessException )
+			{
+				return ErrorResponseBuilder.Forbidden( "Access to this file is denied." );
+			}
 		}
 
 		/// <summary>
