@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.DataCatalog;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.Catalog;
@@ -116,6 +117,33 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			{
 				return ErrorResponseBuilder.Forbidden( "Access to this file is denied." );
 			}
+		}
+
+		/// <summary>
+		/// A page of the catalog's entries (of a directory, or the top level), with the metric and state values when
+		/// asked, as the catalog controller lists them (SpaceDataCatalogApiController, out).
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/list/{id:guid?}" )]
+		public async Task<IActionResult> GetListAsync( System.Guid? id, [FromServices] ISpaceCatalogService catalogService,
+			[FromServices] ISpaceCatalogMetricService metricService, [FromServices] ISpaceCatalogStateService stateService, CancellationToken token,
+			[FromQuery( Name = "metricValues" )] bool includeMetricOrStateValues = false, [FromQuery] int offset = 0, [FromQuery] int limit = 100 )
+		{
+			var space = _currentContext.Space;
+			if( limit < 1 )
+				return ErrorResponseBuilder.BadArguments( new FieldError( "limit", "Limit should be greater than 0", FieldErrorType.BadValue ) );
+
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsList, token );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			// One entry more than the page is asked for: it tells whether a further page exists.
+			var (entities, totalCount) = await catalogService.List( space, id, limit + 1, offset, token );
+			if( includeMetricOrStateValues )
+			{
+				await metricService.FetchMetricValues( entities, space, token );
+				await stateService.FetchStateValues( entities, space, token );
+			}
+			return Ok( CatalogDtoBuilder.ToDto( entities, totalCount, limit ) );
 		}
 
 		/// <summary>
