@@ -2,12 +2,16 @@ using Microsoft.AspNetCore.Mvc;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Catalog;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.DataCatalog;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.Catalog;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;
@@ -144,6 +148,27 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 				await stateService.FetchStateValues( entities, space, token );
 			}
 			return Ok( CatalogDtoBuilder.ToDto( entities, totalCount, limit ) );
+		}
+
+		/// <summary>
+		/// A catalog entry by its path, as the catalog controller resolves it (SpaceDataCatalogApiController, out):
+		/// "fetch" adds the entry's metadata and analysis view.
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/resolve" )]
+		public async Task<IActionResult> ResolveAsync( [FromServices] ISpaceCatalogService catalogService, CancellationToken token, [FromQuery( Name = "path" )] string path,
+			[FromQuery( Name = "fetch" )] bool includeMetadataAndAnalysis, [FromQuery( Name = "commands" )] bool includeCommands )
+		{
+			var space = _currentContext.Space;
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsList, token );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			var options = new CatalogRetrievalOptions { IncludeCommands = includeCommands, IncludeAnalysisView = includeMetadataAndAnalysis, IncludeMetadata = includeMetadataAndAnalysis };
+			var entity = await catalogService.GetItem( space, path, options, token );
+			// An unresolved path answers 404.
+			return entity == null
+				? ErrorResponseBuilder.NotFound( $"Catalog entry with path `{path}` not found" )
+				: Ok( CatalogDtoBuilder.ToDto( entity ) );
 		}
 
 		/// <summary>
