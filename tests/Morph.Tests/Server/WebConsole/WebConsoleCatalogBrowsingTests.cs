@@ -46,4 +46,8 @@ public class WebConsoleCatalogBrowsingTests
     [Fact]
     public Task A_catalog_entry_by_path_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntityByPath(session, "Default", NoOtp, "/Sales", false, true, CancellationToken.None));
+
+    [Fact]
+    public Task A_catalog_entry_by_id_is_refused_by_the_licence() =>
+        RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));
 }

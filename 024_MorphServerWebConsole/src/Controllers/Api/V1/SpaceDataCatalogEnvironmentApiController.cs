@@ -172,6 +172,37 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		}
 
 		/// <summary>
+		/// A catalog entry by its id, as the catalog controller reads it (SpaceDataCatalogApiController, out): "fetch"
+		/// adds the metadata and analysis view, "related" the related entries, "modules" the modules of its project.
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/{catalogEntryId:guid}" )]
+		public async Task<IActionResult> GetEntryAsync( System.Guid catalogEntryId, [FromServices] ISpaceCatalogService catalogService,
+			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper,
+			[FromQuery( Name = "fetch" )] bool includeMetadataAndAnalysis, [FromQuery( Name = "commands" )] bool includeCommands,
+			[FromQuery( Name = "modules" )] bool includeModuleInfo, [FromQuery( Name = "related" )] bool includeRelated, CancellationToken token = default )
+		{
+			var space = _currentContext.Space;
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsList, token );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			var options = new CatalogRetrievalOptions { IncludeCommands = includeCommands, IncludeAnalysisView = includeMetadataAndAnalysis, IncludeMetadata = includeMetadataAndAnalysis };
+			CatalogEntity entity;
+			CatalogEntity[] related = System.Array.Empty<CatalogEntity>();
+			if( includeRelated )
+				(entity, related) = await catalogService.GetItemWithRelated( space, catalogEntryId, options, token );
+			else
+				entity = await catalogService.GetItem( space, catalogEntryId, options, token );
+			if( entity == null )
+				return ErrorResponseBuilder.NotFound( $"Catalog entry with id {catalogEntryId} not found" );
+
+			MorphProjectModuleInfoCollection modules = null;
+			if( includeModuleInfo && entity.HasProjectFile() )
+				modules = await computingAgentResolvingService.ResolveAgent( space ).MorphProjectServices.GetModulesAsync( entity.GetAbsoluteProjectPath( space, filePathMapper ) );
+			return Ok( CatalogDtoBuilder.ToDto( entity, related, modules ) );
+		}
+
+		/// <summary>
 		/// When the Data Catalog feature is off for the space, a denied request gets a specific
 		/// "Catalog is disabled" message in place of the generic one.
 		/// </summary>
