@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.FSharp.Core;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
@@ -9,6 +10,7 @@ using Morph.Server.BusinessLogic.Services.DataCatalog;
 using Morph.Server.BusinessLogic.Services.DatasetExchange;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.Dto.Catalog;
+using Morph.Server.Dto.V1.Projects;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces;
@@ -200,6 +202,33 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			if( includeModuleInfo && entity.HasProjectFile() )
 				modules = await computingAgentResolvingService.ResolveAgent( space ).MorphProjectServices.GetModulesAsync( entity.GetAbsoluteProjectPath( space, filePathMapper ) );
 			return Ok( CatalogDtoBuilder.ToDto( entity, related, modules ) );
+		}
+
+		/// <summary>
+		/// The parameters of a project of the space (its path relative to the space's folder) that a catalog item would
+		/// run, as the catalog controller reads them (SpaceDataCatalogApiController, out): all its parameters.
+		/// </summary>
+		[HttpPost( "~/api/v1/space/{spaceid}/catalog/project/getParameters" )]
+		public async Task<IActionResult> GetProjectInfo( [FromBody] GetCatalogProjectInfoRequestDto requestDto,
+			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper )
+		{
+			var space = _currentContext.Space;
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsRunComputed );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			var agent = computingAgentResolvingService.ResolveAgent( space );
+			try
+			{
+				var projectPath = filePathMapper.Map( space.SpaceSettings.PublicFolder, requestDto.ProjectRelativePath );
+				var projectDetails = await agent.MorphProjectServices.GetProjectDetailsAsync( projectPath, FSharpOption<string>.None, ParameterFilter.IncludeAll );
+				return Ok( DataCatalogItemParametersInfoDtoBuilder.ToDto( projectDetails.AssignableParameters, projectDetails.ProjectSignatureVerificationResult, projectDetails.ResultTable ) );
+			}
+			catch( System.Exception exc )
+			{
+				// Agent and project failures become the answer.
+				return DataCatalogItemParametersInfoDtoBuilder.MapException( exc );
+			}
 		}
 
 		/// <summary>
