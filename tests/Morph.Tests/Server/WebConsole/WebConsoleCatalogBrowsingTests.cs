@@ -58,6 +58,11 @@ public class WebConsoleCatalogBrowsingTests
     public Task A_catalog_entry_by_path_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntityByPath(session, "Default", NoOtp, "/Sales", false, true, CancellationToken.None));
 
+    // The parameters of a catalog item (the desktop's computation and catalog item dialogs).
+    [Fact]
+    public Task The_parameters_of_a_catalog_item_are_refused_by_the_licence() =>
+        RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogItemParametersInfo(session, "Default", NoOtp, Guid.NewGuid(), CancellationToken.None, false));
+
     [Fact]
     public Task A_catalog_entry_by_id_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));

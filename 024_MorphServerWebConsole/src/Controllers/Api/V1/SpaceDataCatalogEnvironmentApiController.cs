@@ -1,9 +1,11 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.FSharp.Core;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Catalog;
+using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.DataCatalog;
@@ -229,6 +231,49 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 				// Agent and project failures become the answer.
 				return DataCatalogItemParametersInfoDtoBuilder.MapException( exc );
 			}
+		}
+
+		/// <summary>
+		/// The parameters of a catalog item that can be computed, as the catalog controller reads them
+		/// (SpaceDataCatalogApiController, out): the item's named parameters of its project (upload parameters only
+		/// when asked), the parameters of its stored query, else none.
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/item/{catalogEntryId:guid}/parameters" )]
+		public async Task<IActionResult> GetParameters( System.Guid catalogEntryId, [FromServices] ISpaceCatalogService catalogService,
+			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper,
+			CancellationToken cancellationToken, bool includeUploadParameters = false )
+		{
+			var space = _currentContext.Space;
+			var catalogEntity = await catalogService.GetItem( space, catalogEntryId, CatalogRetrievalOptions.None, cancellationToken );
+			if( catalogEntity == null )
+				return ErrorResponseBuilder.NotFound( $"Catalog entry with id {catalogEntryId} not found" );
+			if( !catalogEntity.CanBeComputed() )
+				return ErrorResponseBuilder.GeneralError( "Catalog entity can't be computed" );
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsRunComputed );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			if( catalogEntity.HasProjectFile() )
+			{
+				// A project that uses no parameters answers at once.
+				if( catalogEntity.ParameterNames?.Length == 0 )
+					return Ok( new DataCatalogItemParametersInfoDto() );
+				try
+				{
+					var agent = computingAgentResolvingService.ResolveAgent( space );
+					var projectDetails = await agent.MorphProjectServices.GetProjectDetailsAsync( catalogEntity.GetAbsoluteProjectPath( space, filePathMapper ), FSharpOption<string>.None, ParameterFilter.NewSpecific( catalogEntity.ParameterNames ) );
+					var parameters = includeUploadParameters ? projectDetails.AssignableParameters : projectDetails.AssignableParameters.Where( p => p is not MorphParameterUploads ).ToArray();
+					return Ok( DataCatalogItemParametersInfoDtoBuilder.ToDto( parameters, projectDetails.ProjectSignatureVerificationResult, projectDetails.ResultTable ) );
+				}
+				catch( System.Exception exc )
+				{
+					return DataCatalogItemParametersInfoDtoBuilder.MapException( exc );
+				}
+			}
+			// A stored query's parameters are read from the query itself, without a computing agent.
+			if( catalogEntity.ResultDetail is CatalogDatabaseQueryResult resultDetail )
+				return Ok( DataCatalogItemParametersInfoDtoBuilder.ToDto( MorphParameterConverter.ExtractMorphParameters( resultDetail.AsQuery().Parameters ).ToArray(), null, null ) );
+			return Ok( new DataCatalogItemParametersInfoDto() );
 		}
 
 		/// <summary>
