@@ -63,6 +63,11 @@ public class WebConsoleCatalogBrowsingTests
     public Task The_parameters_of_a_catalog_item_are_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogItemParametersInfo(session, "Default", NoOtp, Guid.NewGuid(), CancellationToken.None, false));
 
+    // The static file of a catalog item (005 CatalogDriver's download).
+    [Fact]
+    public Task The_static_file_of_a_catalog_item_is_refused_by_the_licence() =>
+        RefusedByTheLicence((endpoints, session) => endpoints.DownloadFileByGuidWithHeaders(session, "Default", NoOtp, Guid.NewGuid(), "sales.xlsx", null, CancellationToken.None));
+
     [Fact]
     public Task A_catalog_entry_by_id_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));

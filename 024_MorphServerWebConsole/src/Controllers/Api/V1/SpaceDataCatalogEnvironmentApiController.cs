@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders;
+using Morph.Server.BusinessLogic.Exceptions;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputationServices;
 using Morph.Server.BusinessLogic.Services.DataCatalog;
@@ -274,6 +275,39 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 			if( catalogEntity.ResultDetail is CatalogDatabaseQueryResult resultDetail )
 				return Ok( DataCatalogItemParametersInfoDtoBuilder.ToDto( MorphParameterConverter.ExtractMorphParameters( resultDetail.AsQuery().Parameters ).ToArray(), null, null ) );
 			return Ok( new DataCatalogItemParametersInfoDto() );
+		}
+
+		/// <summary>
+		/// The static file of a catalog item, as the catalog controller sends it (SpaceDataCatalogApiController, out):
+		/// streamed with its length when known and its last write time.
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/staticFile/{catalogEntryId:guid}" )]
+		public async Task<IActionResult> DownloadStaticFileAsync( System.Guid catalogEntryId, [FromServices] IServerFileRetrieverService fileRetriever, CancellationToken token,
+			[FromHeader( Name = "TordaNix-Catalog-Path" )] string encodedTackingId = null, [FromHeader( Name = "TordaNix-Catalog-ItemType" )] string encodedItemType = null )
+		{
+			var space = _currentContext.Space;
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsList, token );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			try
+			{
+				var retrieval = await fileRetriever.GetCatalogItemFile( _currentContext.InitiatorContext, space, catalogEntryId, encodedTackingId, encodedItemType, token );
+				// Disposed when the response has been sent: the stream is read after the action returns.
+				Response.RegisterForDispose( retrieval );
+				if( retrieval.ContentLength.HasValue )
+					Response.ContentLength = retrieval.ContentLength.Value;
+				var stream = await retrieval.GetResultStream( token );
+				return File( stream, retrieval.ContentType, retrieval.FileName, retrieval.LastWriteTimeUtc != null ? new System.DateTimeOffset( retrieval.LastWriteTimeUtc.Value ) : null, null );
+			}
+			catch( ItemNotFoundException nfex )
+			{
+				return ErrorResponseBuilder.NotFound( nfex.Message ?? "Item not found" );
+			}
+			catch( System.IO.FileNotFoundException fex )
+			{
+				return ErrorResponseBuilder.NotFound( fex.Message ?? "File not found" );
+			}
 		}
 
 		/// <summary>
