@@ -68,6 +68,11 @@ public class WebConsoleCatalogBrowsingTests
     public Task The_static_file_of_a_catalog_item_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.DownloadFileByGuidWithHeaders(session, "Default", NoOtp, Guid.NewGuid(), "sales.xlsx", null, CancellationToken.None));
 
+    // A catalog search (the desktop's catalog search: free text and property pairs).
+    [Fact]
+    public Task A_catalog_search_is_refused_by_the_licence() =>
+        RefusedByTheLicence((endpoints, session) => endpoints.SearchCatalog(session, "Default", NoOtp, "sales", "Owner=alice", null, false, null, true, 0, 10, CancellationToken.None));
+
     [Fact]
     public Task A_catalog_entry_by_id_is_refused_by_the_licence() =>
         RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));

@@ -311,6 +311,49 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		}
 
 		/// <summary>
+		/// A page of the catalog entries that match a search, as the catalog controller finds them
+		/// (SpaceDataCatalogApiController, out): the free text, and the property pairs to include or to equal (as the
+		/// SDK client's SearchOptions.Build joins them, by '~'); everywhere, or in a directory.
+		/// </summary>
+		[HttpGet( "~/api/v1/space/{spaceid}/catalog/find" )]
+		public async Task<IActionResult> SearchAsync( [FromServices] ISpaceCatalogService catalogService, [FromServices] ISpaceCatalogMetricService metricService,
+			[FromServices] ISpaceCatalogStateService stateService, CancellationToken token, [FromQuery( Name = "q" )] string freeText = null,
+			[FromQuery( Name = "require" )] string propertyTextEquals = null, [FromQuery( Name = "includes" )] string propertyIncludesText = null,
+			[FromQuery( Name = "scope" )] CatalogSearchScope.ScopeId scope = CatalogSearchScope.ScopeId.Everywhere, [FromQuery( Name = "directoryId" )] System.Guid? directoryId = null,
+			[FromQuery( Name = "directories" )] bool includeDirectories = false, [FromQuery( Name = "metricValues" )] bool includeMetricValues = false,
+			[FromQuery] int offset = 0, [FromQuery] int limit = 100 )
+		{
+			var space = _currentContext.Space;
+			if( limit < 1 )
+				return ErrorResponseBuilder.BadArguments( new FieldError( "limit", "Limit should be greater than 0", FieldErrorType.BadValue ) );
+			var authorizationResult = await _authorizationService.AuthorizeAsync( _currentContext.InitiatorContext, new SpaceResource( space ), CatalogOperations.CatalogItemsList, token );
+			if( !authorizationResult.Succeeded )
+				return AuthorizationChallengeResponse( _currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient" );
+
+			var tokens = new System.Collections.Generic.List<CatalogSearchToken>();
+			if( !string.IsNullOrWhiteSpace( freeText ) )
+				tokens.Add( new CatalogSearchToken { TokenKind = CatalogSearchTokenKind.Freetext, Needle = freeText } );
+			void AddPairs( CatalogSearchTokenKind kind, string text )
+			{
+				if( !string.IsNullOrWhiteSpace( text ) )
+					tokens.AddRange( Morph.CSContracts.Util.StringUtil.ToKeyValuePairs( text, '~' ).Select( pair => new CatalogSearchToken { TokenKind = kind, Context = pair.Key, Needle = pair.Value } ) );
+			}
+			AddPairs( CatalogSearchTokenKind.PropertyIncludes, propertyIncludesText );
+			AddPairs( CatalogSearchTokenKind.PropertyEquals, propertyTextEquals );
+			if( !tokens.Any() )
+				return ErrorResponseBuilder.BadArguments( new FieldError( "freeText", "Invalid search request", FieldErrorType.BadValue ) );
+
+			// One result more than the page is asked for: it tells whether a further page exists.
+			var (results, totalCount) = await catalogService.SearchItems( space, tokens, CatalogSearchScope.Build( scope, directoryId ), includeDirectories, limit + 1, offset, token );
+			if( includeMetricValues )
+			{
+				await metricService.FetchMetricValues( results.Select( r => r.Entity ), space, token );
+				await stateService.FetchStateValues( results.Select( r => r.Entity ), space, token );
+			}
+			return Ok( CatalogDtoBuilder.ToDto( results, totalCount, limit ) );
+		}
+
+		/// <summary>
 		/// When the Data Catalog feature is off for the space, a denied request gets a specific
 		/// "Catalog is disabled" message in place of the generic one.
 		/// </summary>
