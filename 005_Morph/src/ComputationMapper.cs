@@ -101,27 +101,38 @@ internal static class ComputationMapper
         {
             return new UnknownComputationState();
         }
+        // The server's ComputationStateDtoBuilder names the states in lower camel case ("finished") and the success
+        // data types Dataset, Scalar and Nothing; both spellings are read.
         switch (stateDto.Type)
         {
             case "StartingState":
+            case "starting":
                 return new StartingComputationState();
             case "QuarantiningState":
+            case "quarantining":
                 return new QuarantiningComputationState();
             case "TransferringUploadsState":
+            case "transferringUploads":
                 return new TransferringUploadsComputationState();
             case "RunningState":
+            case "running":
                 return new RunningComputationState();
             case "StoppingState":
+            case "stopping":
                 return new StoppingComputationState();
             case "FinishedState":
+            case "finished":
                 return new FinishedComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), ResultObtainingToken = stateDto.Data?.ResultObtainingToken };
             case "SuccessState":
+            case "success":
                 // A success state is resolved by its data's DataType, so the concrete class
                 // depends on the payload, not just the state type.
                 return AsFreewayModel(stateDto.Data);
             case "CancelledState":
+            case "canceled":
                 return new CancelledComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), JournalEntryId = stateDto.Data?.JournalEntryId };
             case "FailedState":
+            case "failed":
                 // Errors default to an empty array, so consumers of a failed state never see null
                 // here.
                 return new FailedComputationState { FinishTimestamp = stateDto.Data?.FinishTimestamp?.AsOptionalUtc(), JournalEntryId = stateDto.Data?.JournalEntryId, Errors = stateDto.Data?.Errors?.Select(z => AsFreewayModel(z)).ToArray() ?? Array.Empty<ComputationErrorInfo>() };
@@ -139,12 +150,14 @@ internal static class ComputationMapper
         switch (dataUnionDto?.DataType)
         {
             case "EmptySuccess":
+            case "Nothing":
                 return new EmptySuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),
                     JournalEntryId = dataUnionDto.JournalEntryId
                 };
             case "DatasetSuccess":
+            case "Dataset":
                 return new DatasetSuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),
@@ -154,6 +167,7 @@ internal static class ComputationMapper
                     ColumnCount = dataUnionDto.ColumnCount.GetValueOrDefault()
                 };
             case "ScalarSuccess":
+            case "Scalar":
                 return new ScalarSuccessComputationState
                 {
                     FinishTimestamp = dataUnionDto.FinishTimestamp?.AsOptionalUtc(),

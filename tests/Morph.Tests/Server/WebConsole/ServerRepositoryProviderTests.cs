@@ -33,7 +33,7 @@ public class ServerRepositoryProviderTests
     // the file name stand in the place of its type and value) and its client id (ExtendedMorphSdkGlobalConfigurator:
     // a hidden string) are not what the server takes. The requests get the headers a current desktop sends (as
     // WebConsoleSharedConnectorsTests sends them) before the server reads them.
-    private sealed class DesktopClientHeaders : IStartupFilter
+    internal sealed class DesktopClientHeaders : IStartupFilter
     {
         public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
         {

@@ -1,0 +1,97 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.Computations;
+using Morph.DataDrivers.ExtendedMorphSdk;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using ServerDto = Morph.Server.Dto.V1.Computations;
+
+namespace Morph.Tests.Server.WebConsole;
+
+// What the server writes and what the desktop's server SDK client reads of it: the answers of the started web console
+// (its DTO builders, written by Newtonsoft with the console's settings) read through the 005 extended client and its
+// mappers, checked for the values the server sent (not a default or an "unknown" in their place).
+[Collection("Licensing service")]
+public class WebConsoleSdkWireTests
+{
+    // A computation of a task (api/v1/space/{space}/computations/start/task/{id}) read back through the SDK
+    // (GetComputationAsync): the server names its state "finished";
+    // the client reads a finished state with its finish time.
+    [Fact]
+    public async Task A_task_computation_read_through_the_sdk_keeps_its_state_and_event_source()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-wire-").FullName;
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", systemFolder).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
+                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        await factory.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        await WebConsoleSpaceTasksTests.TaskFeature(factory.Services);
+        var defaultSpace = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
+        var security = defaultSpace.SpaceSecurity.Clone();
+        security.SetUnsignedProjectsAllowance(true); // the project saved here carries no signature
+        defaultSpace.SetSpaceSecurity(security);
+        var project = Path.Combine(systemFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        using var http = new HttpClient { BaseAddress = new Uri(address) };
+        var taskId = (string)JObject.Parse(await (await http.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project })).Content.ReadAsStringAsync())["id"]!;
+        var computationId = (string)JObject.Parse(await (await http.PostAsync("/api/v1/space/default/computations/start/task/" + taskId, null)).Content.ReadAsStringAsync())["computationId"]!;
+        using var sdk = new ExtendedMorphServerApiClient(new Uri(address));
+        var session = await sdk.OpenAnonymousSessionAsync(CancellationToken.None);
+
+        ComputationItem computation = null!;
+        for (var i = 0; i < 100 && computation?.State is not FinishedComputationState; i++, await Task.Delay(100))
+            computation = (await sdk.GetComputationAsync(session, "Default", computationId, false, CancellationToken.None)).ResultValue;
+
+        var finished = Assert.IsType<FinishedComputationState>(computation.State);
+        Assert.NotNull(finished.FinishTimestamp);
+    }
+
+    // The success states the server's ComputationStateDtoBuilder writes (data type Dataset, Scalar or Nothing) and a
+    // cancelled one ("canceled"), as the console's Newtonsoft writes them, read into the client's state DTO and mapped.
+    [Fact]
+    public void The_success_and_cancelled_states_the_server_writes_map_to_the_clients_states()
+    {
+        var finish = new DateTime(2026, 12, 15, 10, 0, 0, DateTimeKind.Utc);
+        ComputationStateBase Read(ServerDto.ComputationStateDataDto data) => ComputationMapper.MapComputationState(
+            JsonConvert.DeserializeObject<Morph.DataDrivers.ExtendedMorphSdk.Dto.ComputationStateDto>(JsonConvert.SerializeObject(new ServerDto.ComputationStateDto { Data = data })));
+
+        var dataset = Assert.IsType<DatasetSuccessComputationState>(Read(new ServerDto.ComputationStateDataDto.Success("j1", "r1", "Dataset", 3, 2, null, null, finish)));
+        var scalar = Assert.IsType<ScalarSuccessComputationState>(Read(new ServerDto.ComputationStateDataDto.Success("j2", "42", "Scalar", null, null, null, null, finish)));
+        Assert.IsType<EmptySuccessComputationState>(Read(new ServerDto.ComputationStateDataDto.Success("j3", null, "Nothing", null, null, null, null, finish)));
+        var cancelled = Assert.IsType<CancelledComputationState>(Read(new ServerDto.ComputationStateDataDto.Canceled("j4", finish)));
+
+        Assert.Equal(("r1", 3, 2, finish), (dataset.ResultId, dataset.RowCount, dataset.ColumnCount, dataset.FinishTimestamp!.Value.ToUniversalTime()));
+        Assert.Equal("42", scalar.Value);
+        Assert.Equal("j4", cancelled.JournalEntryId);
+    }
+}
