@@ -45,25 +45,34 @@ internal static class ComputationMapper
     private static ComputationItemEventSource AsFreewayModel(EventSourceDto eventSourceDto)
     {
         // A null event source, or an unrecognised source type, falls through to UnknownEventSource
-        // rather than failing, keeping whatever type and detail were sent.
+        // rather than failing, keeping whatever type and detail were sent. The server names the sources without the
+        // "EventSource" ending (023 EventSourceTypeSectionSerializer: "RegularTask", "Catalog" ...); both are read.
         switch (eventSourceDto?.SourceType)
         {
             case nameof(FileEventSource):
+            case "File":
                 return new FileEventSource { FilePath = eventSourceDto.SourceDetail };
             case nameof(FolderEventSource):
+            case "Folder":
                 return new FolderEventSource { FolderPath = eventSourceDto.SourceDetail };
             case nameof(RegularTaskEventSource):
+            case "RegularTask":
                 // An empty or unparsable id becomes Guid.Empty instead of throwing.
                 return new RegularTaskEventSource { TaskId = ToGuid(eventSourceDto.SourceDetail) };
             case nameof(CatalogEventSource):
+            case "Catalog":
                 return new CatalogEventSource { CatalogItemId = ToGuid(eventSourceDto.SourceDetail), CatalogItemResultType = CatalogDtoMapper.ParseResultType(eventSourceDto.ItemType) };
             case nameof(ProjectFileEventSource):
+            case "ProjectFile":
                 return new ProjectFileEventSource { ProjectPath = eventSourceDto.SourceDetail };
             case nameof(ConnectorEventSource):
+            case "Connector":
                 return new ConnectorEventSource { ConnectorName = eventSourceDto.SourceDetail };
             case nameof(RepositoryEventSource):
+            case "Repository":
                 return new RepositoryEventSource { RepositoryPath = eventSourceDto.SourceDetail };
             case nameof(SystemEventSource):
+            case "System":
                 return new SystemEventSource();
             default:
                 return new UnknownEventSource { SourceType = eventSourceDto?.SourceType, SourceDetail = eventSourceDto?.SourceDetail };

@@ -33,8 +33,8 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleSdkWireTests
 {
     // A computation of a task (api/v1/space/{space}/computations/start/task/{id}) read back through the SDK
-    // (GetComputationAsync): the server names its state "finished";
-    // the client reads a finished state with its finish time.
+    // (GetComputationAsync): the server names its state "finished" and its event source "RegularTask"; the client
+    // reads a finished state with its finish time and the task's event source with the task's id.
     [Fact]
     public async Task A_task_computation_read_through_the_sdk_keeps_its_state_and_event_source()
     {
@@ -74,6 +74,7 @@ public class WebConsoleSdkWireTests
 
         var finished = Assert.IsType<FinishedComputationState>(computation.State);
         Assert.NotNull(finished.FinishTimestamp);
+        Assert.Equal(Guid.Parse(taskId), Assert.IsType<RegularTaskEventSource>(computation.EventSource).TaskId);
     }
 
     // The success states the server's ComputationStateDtoBuilder writes (data type Dataset, Scalar or Nothing) and a
