@@ -95,4 +95,34 @@ public class WebConsoleSdkWireTests
         Assert.Equal("42", scalar.Value);
         Assert.Equal("j4", cancelled.JournalEntryId);
     }
+
+    // The space password sign-in of the SDK (OpenSessionAsync with the space's password, as the desktop's legacy space
+    // connection opens it): the server signs a space password in at its account login (provider Unknown); the session
+    // is the space's (a legacy user) and reads the space's status.
+    [Fact]
+    public async Task A_space_password_opens_a_session_through_the_sdk()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        using var http = new HttpClient { BaseAddress = new Uri(address) };
+        var adminHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(http);
+        var admin = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await http.PostAsJsonAsync("/Account/Login",
+            new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 })), "Token");
+        await http.SendAsync(new HttpRequestMessage(HttpMethod.Put, "/api/v1/spaces/default/access-configuration")
+        {
+            Headers = { { "X-TordaNix-Auth", admin } },
+            Content = JsonContent.Create(new { AllowPwdProtectedAccess = true, PwdProtectedPassword = WebConsoleSignInTests.HexSha256("space-pw").ToLowerInvariant() })
+        });
+        using var sdk = new Morph.Server.Sdk.Client.MorphServerApiClient(new Uri(address));
+
+        var session = await sdk.OpenSessionAsync(new Morph.Server.Sdk.Model.OpenSessionRequest { SpaceName = "Default", Password = "space-pw" }, CancellationToken.None);
+        var status = await sdk.GetSpaceStatusAsync(session, "Default", CancellationToken.None);
+
+        Assert.IsType<Morph.Server.Sdk.Model.LegacyAuthenticatedUser>(await sdk.GetCurrentAuthenticatedUserAsync(session, CancellationToken.None));
+        Assert.Contains(Morph.Server.Sdk.Model.UserSpacePermission.FilesList, status.UserPermissions);
+    }
 }

@@ -271,7 +271,7 @@ namespace Morph.Server.Sdk.Client
             {
                 return ApiSession.Anonymous(openSessionRequest.SpaceName);
             }
-            var token = await SignInWithPasswordAsync(openSessionRequest.SpaceName, openSessionRequest.Password, "Space", cancellationToken).ConfigureAwait(false);
+            var token = await SignInWithPasswordAsync(openSessionRequest.SpaceName, openSessionRequest.Password, "Unknown", cancellationToken).ConfigureAwait(false);
             return ApiSession.Create(token, this);
         }
 
@@ -290,7 +290,7 @@ namespace Morph.Server.Sdk.Client
             {
                 return LegacyApiSession.AnonymousLegacy(openLegacySessionRequest.SpaceName);
             }
-            var token = await SignInWithPasswordAsync(openLegacySessionRequest.SpaceName, openLegacySessionRequest.Password, "Space", cancellationToken).ConfigureAwait(false);
+            var token = await SignInWithPasswordAsync(openLegacySessionRequest.SpaceName, openLegacySessionRequest.Password, "Unknown", cancellationToken).ConfigureAwait(false);
             return LegacyApiSession.CreateLegacy(token, openLegacySessionRequest.SpaceName, this);
         }
 
@@ -387,7 +387,10 @@ namespace Morph.Server.Sdk.Client
                 var nonce = await GetNonceAsync(userName, t).ConfigureAwait(false);
                 var clientSeed = Guid.NewGuid().ToString("N");
                 var passwordHash = HexSha256(StringUtil.GetPasswordHash(password) + nonce + clientSeed);
-                var loginResult = await RestClient.PostAsync<JObject, JObject>(UrlHelper.JoinUrl("auth", "login"), new JObject
+                // The server signs a space password in (its provider Unknown, the legacy space sign-in) only at its account
+                // login (/Account/Login, beside the api root); api/v1/auth/login takes the internal provider alone.
+                var route = provider == "Unknown" ? "../../Account/Login" : UrlHelper.JoinUrl("auth", "login");
+                var loginResult = await RestClient.PostAsync<JObject, JObject>(route, new JObject
                 {
                     ["RequestToken"] = nonce,
                     ["ClientSeed"] = clientSeed,
