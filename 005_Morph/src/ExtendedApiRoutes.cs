@@ -133,7 +133,7 @@ internal static class ParameterNames
 	public const string Limit = "limit";
 	public const string Cursor = "cursor";
 	public const string Segments = "include";
-	public const string Needed = "needed";
+	public const string Needed = "extendedMode";
 	public const string ItemId = "id";
 	public const string Path = "path";
 	public const string Target = "to";

@@ -32,16 +32,31 @@ namespace Morph.Tests.Server.WebConsole;
 [Collection("Licensing service")]
 public class WebConsoleSdkWireTests
 {
+    // The requests the started program receives (path and query), as its actions read them.
+    private sealed class Requests : Microsoft.AspNetCore.Hosting.IStartupFilter
+    {
+        public readonly System.Collections.Concurrent.ConcurrentQueue<(string Path, Microsoft.AspNetCore.Http.IQueryCollection Query)> Seen = new();
+
+        public Action<Microsoft.AspNetCore.Builder.IApplicationBuilder> Configure(Action<Microsoft.AspNetCore.Builder.IApplicationBuilder> next) => app =>
+        {
+            Microsoft.AspNetCore.Builder.UseExtensions.Use(app, (context, nextStep) => { Seen.Enqueue((context.Request.Path, context.Request.Query)); return nextStep(context); });
+            next(app);
+        };
+    }
+
     // A computation of a task (api/v1/space/{space}/computations/start/task/{id}) read back through the SDK
     // (GetComputationAsync): the server names its state "finished" and its event source "RegularTask"; the client
-    // reads a finished state with its finish time and the task's event source with the task's id.
+    // reads a finished state with its finish time and the task's event source with the task's id. The user's computations
+    // with their extended data (GetMyComputationsAsync) are asked for under the query name the server's action reads.
     [Fact]
     public async Task A_task_computation_read_through_the_sdk_keeps_its_state_and_event_source()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-wire-").FullName;
+        var requests = new Requests();
         using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0")
-            .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+            .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()
+                .AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter>(requests)));
         factory.UseKestrel();
         factory.StartServer();
         using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
@@ -75,6 +90,10 @@ public class WebConsoleSdkWireTests
         var finished = Assert.IsType<FinishedComputationState>(computation.State);
         Assert.NotNull(finished.FinishTimestamp);
         Assert.Equal(Guid.Parse(taskId), Assert.IsType<RegularTaskEventSource>(computation.EventSource).TaskId);
+        await sdk.GetMyComputationsAsync(session, "Default", true, CancellationToken.None);
+        var extended = typeof(Morph.Server.WebConsole.Controllers.Api.V1.ComputationsApiController)
+            .GetMethod(nameof(Morph.Server.WebConsole.Controllers.Api.V1.ComputationsApiController.GetMyCatalogComputationsInCurrentSpace))!.GetParameters().Single().Name!;
+        Assert.Equal("True", requests.Seen.Single(r => r.Path.EndsWith("/computations/list/catalog/my")).Query[extended].ToString());
     }
 
     // The success states the server's ComputationStateDtoBuilder writes (data type Dataset, Scalar or Nothing) and a
