@@ -141,7 +141,7 @@ public class WebConsoleSdkWireTests
         var session = await sdk.OpenSessionAsync(new Morph.Server.Sdk.Model.OpenSessionRequest { SpaceName = "Default", Password = "space-pw" }, CancellationToken.None);
         var status = await sdk.GetSpaceStatusAsync(session, "Default", CancellationToken.None);
 
-        Assert.IsType<Morph.Server.Sdk.Model.LegacyAuthenticatedUser>(await sdk.GetCurrentAuthenticatedUserAsync(session, CancellationToken.None));
+        Assert.Equal("Default", Assert.IsType<Morph.Server.Sdk.Model.LegacyAuthenticatedUser>(await sdk.GetCurrentAuthenticatedUserAsync(session, CancellationToken.None)).SpaceName);
         Assert.Contains(Morph.Server.Sdk.Model.UserSpacePermission.FilesList, status.UserPermissions);
     }
 }
