@@ -32,7 +32,7 @@ public class ServerSessionPoolTests
                 paths.Enqueue(path);
                 var reply = path.EndsWith("server/status") ? "{\"StatusCode\":\"Started\"}"
                     : path.EndsWith("auth/nonce") ? "{\"Nonce\":\"n\"}"
-                    : path.EndsWith("auth/login") ? $"{{\"Token\":\"t-{Interlocked.Increment(ref logins)}\"}}"
+                    : path.EndsWith("Account/Login") ? $"{{\"Token\":\"t-{Interlocked.Increment(ref logins)}\"}}"
                     : path.EndsWith("sales/status") ? "{\"SpaceName\":\"sales\",\"UserPermissions\":[]}" : "{}";
                 context.Response.ContentType = "application/json";
                 await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(reply));
@@ -60,7 +60,7 @@ public class ServerSessionPoolTests
         Assert.Same(first, second);
         Assert.Equal("t-1", second.Session.AuthToken);
         Assert.Equal(requests, paths.Count);
-        Assert.Single(paths, p => p.EndsWith("auth/login"));
+        Assert.Single(paths, p => p.EndsWith("Account/Login"));
     }
 
     /// <summary>A session that was closed is not handed out again: the pool signs in anew.</summary>
