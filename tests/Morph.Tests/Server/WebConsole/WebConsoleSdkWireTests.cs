@@ -27,7 +27,7 @@ using ServerDto = Morph.Server.Dto.V1.Computations;
 namespace Morph.Tests.Server.WebConsole;
 
 // What the server writes and what the desktop's server SDK client reads of it: the answers of the started web console
-// (its DTO builders, written by Newtonsoft with the console's settings) read through the 005 extended client and its
+// (its DTO builders, written by Newtonsoft with the console's settings) read through the 005 server SDK clients and their
 // mappers, checked for the values the server sent (not a default or an "unknown" in their place).
 [Collection("Licensing service")]
 public class WebConsoleSdkWireTests
