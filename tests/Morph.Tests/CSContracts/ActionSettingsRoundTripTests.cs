@@ -48,7 +48,6 @@ public class ActionSettingsRoundTripTests
         ["FilterByTypeAction"] = "obfuscated literal XML names in the first commit (not valid names)",
         ["FilterMinMaxAction"] = "obfuscated literal XML names in the first commit (not valid names)",
         ["ImportWebApiAction"] = "its URL parameter list is named 'Type of input' (not an XML name)",
-        ["ServiceNowCommandAction"] = "its commands' attribute names end in a NUL character",
         ["WebRequestAction"] = "hidden-string markers: Save and ReadOverride take names from different table indices",
     };
 
