@@ -38,44 +38,30 @@ public class WebConsoleCatalogBrowsingTests
         return (factory, new ExtendedApiEndpoints(new MorphServerRestClient(http, new Uri("http://localhost/"), null, null, default)));
     }
 
-    private static async Task RefusedByTheLicence<T>(Func<ExtendedApiEndpoints, ApiSession, Task<ApiResult<T>>> call)
+    private static void RefusedByTheLicence<T>(ApiResult<T> result)
     {
-        var (factory, endpoints) = await Server(SpaceRolePermission.CatalogReadAssets);
-        using var _ = factory;
-
-        var result = await call(endpoints, ApiSession.Anonymous("Default"));
-
         Assert.False(result.IsSucceed);
         Assert.IsType<MorphClientGeneralException>(result.Error);
         Assert.Equal("Your license doesn't allow Catalog.", result.Error.Message);
     }
 
+    // The catalog's read routes the desktop calls (browser list, entry by path and by id, search, item parameters of the
+    // computation and catalog item dialogs, static file download of 005 CatalogDriver) are served, and on a server
+    // without a catalog licence the licence refuses them.
     [Fact]
-    public Task The_catalog_list_of_a_server_without_a_catalog_licence_is_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.ListCatalogEntities(session, "Default", NoOtp, null, false, 0, 10, CancellationToken.None));
+    public async Task The_catalog_read_routes_are_served_and_refused_by_the_licence()
+    {
+        var (factory, endpoints) = await Server(SpaceRolePermission.CatalogReadAssets);
+        using var _ = factory;
+        var session = ApiSession.Anonymous("Default");
 
-    [Fact]
-    public Task A_catalog_entry_by_path_is_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntityByPath(session, "Default", NoOtp, "/Sales", false, true, CancellationToken.None));
-
-    // The parameters of a catalog item (the desktop's computation and catalog item dialogs).
-    [Fact]
-    public Task The_parameters_of_a_catalog_item_are_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogItemParametersInfo(session, "Default", NoOtp, Guid.NewGuid(), CancellationToken.None, false));
-
-    // The static file of a catalog item (005 CatalogDriver's download).
-    [Fact]
-    public Task The_static_file_of_a_catalog_item_is_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.DownloadFileByGuidWithHeaders(session, "Default", NoOtp, Guid.NewGuid(), "sales.xlsx", null, CancellationToken.None));
-
-    // A catalog search (the desktop's catalog search: free text and property pairs).
-    [Fact]
-    public Task A_catalog_search_is_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.SearchCatalog(session, "Default", NoOtp, "sales", "Owner=alice", null, false, null, true, 0, 10, CancellationToken.None));
-
-    [Fact]
-    public Task A_catalog_entry_by_id_is_refused_by_the_licence() =>
-        RefusedByTheLicence((endpoints, session) => endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.ListCatalogEntities(session, "Default", NoOtp, null, false, 0, 10, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.GetCatalogEntityByPath(session, "Default", NoOtp, "/Sales", false, true, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.GetCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), false, false, true, false, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.SearchCatalog(session, "Default", NoOtp, "sales", "Owner=alice", null, false, null, true, 0, 10, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.GetCatalogItemParametersInfo(session, "Default", NoOtp, Guid.NewGuid(), CancellationToken.None, false));
+        RefusedByTheLicence(await endpoints.DownloadFileByGuidWithHeaders(session, "Default", NoOtp, Guid.NewGuid(), "sales.xlsx", null, CancellationToken.None));
+    }
 
     // The parameters of a project of the space that a catalog item would run (the desktop's catalog item parameter
     // editor, 010 CatalogItemParameterProperties): the project's own parameters, read by the space's computing agent.
