@@ -42,7 +42,7 @@ public class WebConsoleCatalogBrowsingTests
     {
         Assert.False(result.IsSucceed);
         Assert.IsType<MorphClientGeneralException>(result.Error);
-        Assert.Equal("Your license doesn't allow Catalog.", result.Error.Message);
+        Assert.Equal("Catalog error: Your license doesn't allow Catalog.", result.Error.Message); // the catalog's error preamble
     }
 
     // The catalog's read routes the desktop calls (browser list, entry by path and by id, search, item parameters of the

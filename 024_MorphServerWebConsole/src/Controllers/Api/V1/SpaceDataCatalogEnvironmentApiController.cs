@@ -22,6 +22,7 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
 using Morph.Server.WebConsole.DtoBuilders.V1;
+using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Attributes;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
@@ -73,6 +74,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// Stages an uploaded dataset as the input dataset of a catalog run (the ticket its start carries), as the
 		/// catalog controller does (SpaceDataCatalogApiController, out).
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpPost( "~/api/v1/space/{spaceid}/catalog/input-dataset" )]
 		[DisableFormValueModelBinding]
 		[DisableRequestSizeLimit]
@@ -100,6 +102,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// Stages a file of the space as the input dataset of a catalog run, as the catalog controller does
 		/// (SpaceDataCatalogApiController, out).
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpPost( "~/api/v1/space/{spaceid}/catalog/input-dataset/from-space-file" )]
 		public async Task<IActionResult> CreateInputDatasetFromSpaceFile( [FromBody] CatalogInputDatasetFromSpaceFileRequestDto request,
 			[FromServices] IInputDatasetTicketService inputDatasetTicketService, CancellationToken token )
@@ -132,6 +135,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// A page of the catalog's entries (of a directory, or the top level), with the metric and state values when
 		/// asked, as the catalog controller lists them (SpaceDataCatalogApiController, out).
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/list/{id:guid?}" )]
 		public async Task<IActionResult> GetListAsync( System.Guid? id, [FromServices] ISpaceCatalogService catalogService,
 			[FromServices] ISpaceCatalogMetricService metricService, [FromServices] ISpaceCatalogStateService stateService, CancellationToken token,
@@ -159,6 +163,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// A catalog entry by its path, as the catalog controller resolves it (SpaceDataCatalogApiController, out):
 		/// "fetch" adds the entry's metadata and analysis view.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/resolve" )]
 		public async Task<IActionResult> ResolveAsync( [FromServices] ISpaceCatalogService catalogService, CancellationToken token, [FromQuery( Name = "path" )] string path,
 			[FromQuery( Name = "fetch" )] bool includeMetadataAndAnalysis, [FromQuery( Name = "commands" )] bool includeCommands )
@@ -180,6 +185,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// A catalog entry by its id, as the catalog controller reads it (SpaceDataCatalogApiController, out): "fetch"
 		/// adds the metadata and analysis view, "related" the related entries, "modules" the modules of its project.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/{catalogEntryId:guid}" )]
 		public async Task<IActionResult> GetEntryAsync( System.Guid catalogEntryId, [FromServices] ISpaceCatalogService catalogService,
 			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper,
@@ -211,6 +217,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// The parameters of a project of the space (its path relative to the space's folder) that a catalog item would
 		/// run, as the catalog controller reads them (SpaceDataCatalogApiController, out): all its parameters.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpPost( "~/api/v1/space/{spaceid}/catalog/project/getParameters" )]
 		public async Task<IActionResult> GetProjectInfo( [FromBody] GetCatalogProjectInfoRequestDto requestDto,
 			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper )
@@ -239,6 +246,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// (SpaceDataCatalogApiController, out): the item's named parameters of its project (upload parameters only
 		/// when asked), the parameters of its stored query, else none.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/item/{catalogEntryId:guid}/parameters" )]
 		public async Task<IActionResult> GetParameters( System.Guid catalogEntryId, [FromServices] ISpaceCatalogService catalogService,
 			[FromServices] IComputingAgentResolvingService computingAgentResolvingService, [FromServices] IFilePathMapper filePathMapper,
@@ -281,6 +289,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// The static file of a catalog item, as the catalog controller sends it (SpaceDataCatalogApiController, out):
 		/// streamed with its length when known and its last write time.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/staticFile/{catalogEntryId:guid}" )]
 		public async Task<IActionResult> DownloadStaticFileAsync( System.Guid catalogEntryId, [FromServices] IServerFileRetrieverService fileRetriever, CancellationToken token,
 			[FromHeader( Name = "TordaNix-Catalog-Path" )] string encodedTackingId = null, [FromHeader( Name = "TordaNix-Catalog-ItemType" )] string encodedItemType = null )
@@ -315,6 +324,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 		/// (SpaceDataCatalogApiController, out): the free text, and the property pairs to include or to equal (as the
 		/// SDK client's SearchOptions.Build joins them, by '~'); everywhere, or in a directory.
 		/// </summary>
+		[ApiErrorHandlingConfiguration( ErrorPreamble = "Catalog error", ExceptionHandlerType = typeof( ExtendedApiErrorExceptionHandler ) )]
 		[HttpGet( "~/api/v1/space/{spaceid}/catalog/find" )]
 		public async Task<IActionResult> SearchAsync( [FromServices] ISpaceCatalogService catalogService, [FromServices] ISpaceCatalogMetricService metricService,
 			[FromServices] ISpaceCatalogStateService stateService, CancellationToken token, [FromQuery( Name = "q" )] string freeText = null,
