@@ -42,9 +42,7 @@ internal sealed partial class SharePointUploadFileEditor :  PropertyEditorBase2
             }
             if (!GetRemoteFolderPath().Equals(GetCommand().RemoteFolderPath))
             {
-                // The change is recorded under the name "RemoteFolder", not under the property
-                // name RemoteFolderPath.
-                b.AddItem(GetCommand(), "RemoteFolder", GetCommand().RemoteFolderPath, GetRemoteFolderPath());
+                b.AddItem(GetCommand(), "RemoteFolderPath", GetCommand().RemoteFolderPath, GetRemoteFolderPath());
             }
             if (GetFileExistsOption() != GetCommand().FileExistsOption)
             {
