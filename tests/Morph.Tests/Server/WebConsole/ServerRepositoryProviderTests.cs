@@ -52,7 +52,7 @@ public class ServerRepositoryProviderTests
     // The extended client sends no session token (its header name is a hidden string, StringResolver.Lookup, whose
     // marker the server does not read): its calls are the anonymous user's, given a role in the Default space that
     // reads and edits its connectors, as the space's role assignments give it.
-    private static async Task AllowAnonymousConnectors(IServiceProvider services)
+    internal static async Task AllowAnonymousConnectors(IServiceProvider services)
     {
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {

@@ -144,4 +144,33 @@ public class WebConsoleSdkWireTests
         Assert.Equal("Default", Assert.IsType<Morph.Server.Sdk.Model.LegacyAuthenticatedUser>(await sdk.GetCurrentAuthenticatedUserAsync(session, CancellationToken.None)).SpaceName);
         Assert.Contains(Morph.Server.Sdk.Model.UserSpacePermission.FilesList, status.UserPermissions);
     }
+
+    // A shared connector created, listed and updated through the SDK as the desktop's server repository does (client
+    // 5.9.9): the list keeps the connector's id, save time and the user's permissions; the update sends back the save time
+    // the list gave (written by the SDK to the second) and is taken, not refused as out of date.
+    [Fact]
+    public async Task A_shared_connector_listed_through_the_sdk_is_updated_with_the_time_it_was_listed_with()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        await ServerRepositoryProviderTests.AllowAnonymousConnectors(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        using var sdk = new ExtendedMorphServerApiClient(new Uri(address));
+        var session = await sdk.OpenAnonymousSessionAsync(CancellationToken.None);
+        var id = Guid.NewGuid();
+        var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = 3, XmlValue = "<PostgreSqlDataConnector />" };
+        Assert.True((await sdk.SharedConnectorCreateAsync(session, "Default", new Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorCreateRequest { Id = id, ConnectorData = data }, CancellationToken.None)).IsOk);
+
+        var listed = (await sdk.SharedConnectorsGetListAsync(session, "Default", CancellationToken.None)).ResultValue;
+        var item = listed.Items.Single();
+        var updated = await sdk.SharedConnectorUpdateAsync(session, "Default", id, new Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorUpdateRequest { ConnectorData = data, LastUpdated = item.LastUpdated }, CancellationToken.None);
+
+        Assert.Equal((id, "PostgreSqlDataConnector"), (item.Id, item.ConnectorData.Class));
+        Assert.InRange(item.LastUpdated.ToUniversalTime(), DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
+        Assert.Contains("UpdateConnector", listed.UserEffectivePermissions);
+        Assert.True(updated.IsOk, updated.IsError ? updated.ErrorValue.Message : "");
+    }
 }

@@ -131,14 +131,14 @@ namespace Morph.Server.FSLogic.Spaces
 
         /// <summary>
         /// Replaces a stored connector; the caller's <paramref name="lastUpdated"/> must be the
-        /// time of the stored row, else the caller has to read the connectors again.
+        /// time of the stored row (to the second), else the caller has to read the connectors again.
         /// </summary>
         public SharedConnector UpdateConnector(SerializedConnectorData connectorData, Guid recordId, DateTime lastUpdated, FSharpOption<string> writePasswordHash)
         {
             lock (_sync)
             {
                 var stored = Find(recordId) ?? throw new RecordNotFoundException($"Connector '{recordId}' not found");
-                if (stored.LastUpdated != lastUpdated)
+                if (!SameSecond(stored.LastUpdated, lastUpdated))
                 {
                     throw new ResyncRequiredException();
                 }
@@ -159,7 +159,7 @@ namespace Morph.Server.FSLogic.Spaces
             lock (_sync)
             {
                 var stored = Find(recordId) ?? throw new RecordNotFoundException($"Connector '{recordId}' not found");
-                if (stored.LastUpdated != lastUpdated)
+                if (!SameSecond(stored.LastUpdated, lastUpdated))
                 {
                     throw new ResyncRequiredException();
                 }
@@ -192,6 +192,9 @@ namespace Morph.Server.FSLogic.Spaces
                 LastUpdated = DateTime.UtcNow;
             }
         }
+
+        // The clients send the time back as they write it ("s" format: whole seconds), not as the list gave it.
+        private static bool SameSecond(DateTime stored, DateTime sent) => stored.Ticks / TimeSpan.TicksPerSecond == sent.Ticks / TimeSpan.TicksPerSecond;
 
         private SharedConnector Find(Guid recordId) =>
             GetConnectorCollection().Where(x => x.Id == recordId).Select(x => RepositoryProviderHelper.ToSharedConnector(x, _serializer)).FirstOrDefault();
