@@ -31,7 +31,9 @@ internal static class Routes
 	public const string Items = "directory";
 	public const string ByCode = "name";
 	public const string FreeBoardCode = "code";
-	public const string Lists = "list";
+	// The paged lists of boards and of a board's issues: the server's "browse" actions (its "list" ones are the old
+	// v596 answers: boards of the older form, issues under "issues" with no cursor).
+	public const string Lists = "browse";
 	public const string List = "list";
 	// No server route yet: board attachments and raw reads.
 	public const string Attachments = "attachments";

@@ -173,4 +173,33 @@ public class WebConsoleSdkWireTests
         Assert.Contains("UpdateConnector", listed.UserEffectivePermissions);
         Assert.True(updated.IsOk, updated.IsError ? updated.ErrorValue.Message : "");
     }
+
+    // The SDK's paged lists of a space's boards and of a board's issues ask the server's current list actions (boards
+    // browse, issues browse/board/{id}: items with the next cursor), not the old v596 ones kept under "list" (issues
+    // under "issues" with no cursor, read by the client as none).
+    [Fact]
+    public async Task The_sdk_lists_boards_and_issues_at_the_servers_current_list_actions()
+    {
+        var asked = new System.Collections.Generic.List<string>();
+        using var http = new HttpClient(new Answer(request => { asked.Add(request.RequestUri!.AbsolutePath); return "{}"; }));
+        var endpoints = new ExtendedApiEndpoints(new Morph.Server.Sdk.Client.MorphServerRestClient(http, new Uri("http://localhost/"), null, null, default));
+        var session = Morph.Server.Sdk.Model.ApiSession.Anonymous("Default");
+        var token = new Morph.DataDrivers.ExtendedMorphSdk.Model.ProtectionOtpToken("none", "");
+        var board = Guid.NewGuid();
+
+        await endpoints.GetBoards(session, "Default", token, 0, 10, CancellationToken.None);
+        await endpoints.ListIssues(session, "Default", token, board, true, false, false, null, 10, CancellationToken.None);
+
+        string Template<T>(string action) => typeof(T).GetCustomAttributes(typeof(Microsoft.AspNetCore.Mvc.RouteAttribute), false).Cast<Microsoft.AspNetCore.Mvc.RouteAttribute>().Single().Template
+            .Replace("{spaceid}", "Default") + "/" + typeof(T).GetMethods().Single(m => m.Name == action)
+            .GetCustomAttributes(typeof(Microsoft.AspNetCore.Mvc.HttpGetAttribute), false).Cast<Microsoft.AspNetCore.Mvc.HttpGetAttribute>().Single().Template!.Replace("{boardId:guid}", board.ToString());
+        Assert.Equal(new[] { Template<Morph.Server.WebConsole.Controllers.Api.V1.SpaceBoardsApiController>("GetListAsync"),
+            Template<Morph.Server.WebConsole.Controllers.Api.V1.SpaceIssuesApiController>("GetIssueListAsync") }, asked.Select(p => p.TrimStart('/')));
+    }
+
+    private sealed class Answer(Func<HttpRequestMessage, string> answer) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(answer(request), System.Text.Encoding.UTF8, "application/json") });
+    }
 }
