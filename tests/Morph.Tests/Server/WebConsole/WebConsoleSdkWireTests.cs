@@ -144,4 +144,62 @@ public class WebConsoleSdkWireTests
         Assert.Equal("Default", Assert.IsType<Morph.Server.Sdk.Model.LegacyAuthenticatedUser>(await sdk.GetCurrentAuthenticatedUserAsync(session, CancellationToken.None)).SpaceName);
         Assert.Contains(Morph.Server.Sdk.Model.UserSpacePermission.FilesList, status.UserPermissions);
     }
+
+    // A shared connector created, listed and updated through the SDK as the desktop's server repository does (client
+    // 5.9.9): the list keeps the connector's id, save time and the user's permissions; the update sends back the save time
+    // the list gave (written by the SDK to the second) and is taken, not refused as out of date.
+    [Fact]
+    public async Task A_shared_connector_listed_through_the_sdk_is_updated_with_the_time_it_was_listed_with()
+    {
+        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        await ServerRepositoryProviderTests.AllowAnonymousConnectors(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        using var sdk = new ExtendedMorphServerApiClient(new Uri(address));
+        var session = await sdk.OpenAnonymousSessionAsync(CancellationToken.None);
+        var id = Guid.NewGuid();
+        var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = 3, XmlValue = "<PostgreSqlDataConnector />" };
+        Assert.True((await sdk.SharedConnectorCreateAsync(session, "Default", new Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorCreateRequest { Id = id, ConnectorData = data }, CancellationToken.None)).IsOk);
+
+        var listed = (await sdk.SharedConnectorsGetListAsync(session, "Default", CancellationToken.None)).ResultValue;
+        var item = listed.Items.Single();
+        var updated = await sdk.SharedConnectorUpdateAsync(session, "Default", id, new Morph.DataDrivers.ExtendedMorphSdk.Model.SharedConnectorUpdateRequest { ConnectorData = data, LastUpdated = item.LastUpdated }, CancellationToken.None);
+
+        Assert.Equal((id, "PostgreSqlDataConnector"), (item.Id, item.ConnectorData.Class));
+        Assert.InRange(item.LastUpdated.ToUniversalTime(), DateTime.UtcNow.AddMinutes(-5), DateTime.UtcNow);
+        Assert.Contains("UpdateConnector", listed.UserEffectivePermissions);
+        Assert.True(updated.IsOk, updated.IsError ? updated.ErrorValue.Message : "");
+    }
+
+    // The SDK's paged lists of a space's boards and of a board's issues ask the server's current list actions (boards
+    // browse, issues browse/board/{id}: items with the next cursor), not the old v596 ones kept under "list" (issues
+    // under "issues" with no cursor, read by the client as none).
+    [Fact]
+    public async Task The_sdk_lists_boards_and_issues_at_the_servers_current_list_actions()
+    {
+        var asked = new System.Collections.Generic.List<string>();
+        using var http = new HttpClient(new Answer(request => { asked.Add(request.RequestUri!.AbsolutePath); return "{}"; }));
+        var endpoints = new ExtendedApiEndpoints(new Morph.Server.Sdk.Client.MorphServerRestClient(http, new Uri("http://localhost/"), null, null, default));
+        var session = Morph.Server.Sdk.Model.ApiSession.Anonymous("Default");
+        var token = new Morph.DataDrivers.ExtendedMorphSdk.Model.ProtectionOtpToken("none", "");
+        var board = Guid.NewGuid();
+
+        await endpoints.GetBoards(session, "Default", token, 0, 10, CancellationToken.None);
+        await endpoints.ListIssues(session, "Default", token, board, true, false, false, null, 10, CancellationToken.None);
+
+        string Template<T>(string action) => typeof(T).GetCustomAttributes(typeof(Microsoft.AspNetCore.Mvc.RouteAttribute), false).Cast<Microsoft.AspNetCore.Mvc.RouteAttribute>().Single().Template
+            .Replace("{spaceid}", "Default") + "/" + typeof(T).GetMethods().Single(m => m.Name == action)
+            .GetCustomAttributes(typeof(Microsoft.AspNetCore.Mvc.HttpGetAttribute), false).Cast<Microsoft.AspNetCore.Mvc.HttpGetAttribute>().Single().Template!.Replace("{boardId:guid}", board.ToString());
+        Assert.Equal(new[] { Template<Morph.Server.WebConsole.Controllers.Api.V1.SpaceBoardsApiController>("GetListAsync"),
+            Template<Morph.Server.WebConsole.Controllers.Api.V1.SpaceIssuesApiController>("GetIssueListAsync") }, asked.Select(p => p.TrimStart('/')));
+    }
+
+    private sealed class Answer(Func<HttpRequestMessage, string> answer) : HttpMessageHandler
+    {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            Task.FromResult(new HttpResponseMessage(System.Net.HttpStatusCode.OK) { Content = new StringContent(answer(request), System.Text.Encoding.UTF8, "application/json") });
+    }
 }
