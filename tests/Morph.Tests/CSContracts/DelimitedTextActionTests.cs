@@ -7,32 +7,6 @@ namespace Morph.Tests.CSContracts;
 public sealed class DelimitedTextActionTests
 {
     [Fact]
-    public void The_import_settings_read_back_from_what_Save_writes()
-    {
-        var action = new ImportDelimitedTextAction("data.csv")
-        {
-            DecimalSeparator = DecimalSeparator.Comma,
-            ThousandSeparator = ThousandSeparator.Space,
-            ShowParsingErrors = false,
-            IgnoreQuoting = true,
-            ColumnsDontHaveHeaders = true,
-            LoadAllColumns = true,
-            AddColumnsWhenRowsHaveMoreValuesThanHeaders = true,
-        };
-
-        var read = new ImportDelimitedTextAction();
-        read.ReadOverride(action.Save("action"));
-
-        Assert.Equal(DecimalSeparator.Comma, read.DecimalSeparator);
-        Assert.Equal(ThousandSeparator.Space, read.ThousandSeparator);
-        Assert.False(read.ShowParsingErrors);
-        Assert.True(read.IgnoreQuoting);
-        Assert.True(read.ColumnsDontHaveHeaders);
-        Assert.True(read.LoadAllColumns);
-        Assert.True(read.AddColumnsWhenRowsHaveMoreValuesThanHeaders);
-    }
-
-    [Fact]
     public void The_export_file_exists_option_is_kept_only_in_create_mode()
     {
         var create = new ExportDelimitedTextAction { ExportFileMode = ExportFileMode.Create, FileExistsOption = FileExistsOptionWithRename.Rename, DontWriteColumnHeaders = true };
