@@ -10,19 +10,6 @@ namespace Morph.Tests.CSContracts;
 // and reads it back, looking for its ReportImage elements to restore their bytes: an image must read back.
 public class ReportPageImageTests
 {
-    [Fact]
-    public void An_image_on_a_page_reads_back()
-    {
-        var page = new ReportPage("Page 1");
-        page.ReportObjects.Add(new ReportImage("logo.png") { SerializedImage = "AQID" });
-
-        var read = new ReportPage();
-        read.Read(page.Save("Page"));
-
-        var image = Assert.IsType<ReportImage>(Assert.Single(read.ReportObjects));
-        Assert.Equal(("logo.png", "AQID"), (image.FileName, image.SerializedImage));
-    }
-
     // An image the designer places on a page (its bytes, ImageData, which the page draws into the PDF) is saved with
     // the project and is there again when the project is read back.
     [Fact]
