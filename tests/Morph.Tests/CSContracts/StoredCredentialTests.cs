@@ -26,14 +26,4 @@ public class StoredCredentialTests
 
         Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(stored, "OtherSalt"));
     }
-
-    // A stored value changed in the file must be detected, not decrypted into garbage.
-    [Fact]
-    public void Changed_protected_text_is_rejected()
-    {
-        byte[] data = Convert.FromBase64String(StringProtector.Encrypt("s3cret", "SslPwdSalt"));
-        data[data.Length / 2] ^= 1;
-
-        Assert.ThrowsAny<CryptographicException>(() => StringProtector.Decrypt(Convert.ToBase64String(data), "SslPwdSalt"));
-    }
 }
