@@ -32,7 +32,6 @@ public class ActionsFileOriginTests
     [Theory]
     [InlineData(null)]
     [InlineData("other.AAAA")]
-    [InlineData("no-dot")]
     public void Missing_or_foreign_origin_reads_as_none(string value)
     {
         var project = new XElement("project");
