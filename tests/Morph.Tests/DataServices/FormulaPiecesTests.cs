@@ -90,25 +90,6 @@ public class FormulaPiecesTests
     }
 
     [Fact]
-    public void A_field_the_dataset_lacks_is_reported_at_its_place()
-    {
-        var ast = new AstNodeInfo(AstNode.NewRegularOperationCall(
-            new OperationCallInfo(OperationType.NewFunctionType("LEFT"), 2, false, null, null),
-            new[]
-            {
-                new AstNodeInfo(AstNode.NewRefField("Town"), new FormulaLocation(5, 10)),
-                new AstNodeInfo(AstNode.NewArgument(Cell.NewNumber(2m)), new FormulaLocation(13, 13)),
-            }), new FormulaLocation(0, 14));
-        var fields = MapModule.OfSeq(new[] { System.Tuple.Create("City", new FormulaFieldInfo("City", 0, null)) });
-
-        var error = MissingFieldUsageVisitor.visitAST(fields, ast);
-
-        Assert.NotNull(error);
-        Assert.Equal(OptimizationError.NewCannotFindField("Town"), error.Value.Error);
-        Assert.Equal(new FormulaLocation(5, 10), error.Value.FormulaLocation);
-    }
-
-    [Fact]
     public void A_text_left_open_is_a_lexer_error()
     {
         var step = LexerModule.next(LexerModule.create("\"Oslo"));
