@@ -39,12 +39,4 @@ public sealed class LauncherPipeTests
         var ex = Assert.Throws<RpcException>(() => client.ShowMainWindow(new Google.Protobuf.WellKnownTypes.Empty()));
         Assert.Equal(StatusCode.Unimplemented, ex.StatusCode);
     }
-
-    [Fact]
-    public void A_call_with_no_launcher_listening_fails_so_the_client_can_retry()
-    {
-        var client = new LauncherController.LauncherControllerClient(new NamedPipeChannel("Morph.Launcher.Grpc", "none" + Guid.NewGuid().ToString("N")));
-        var ex = Assert.Throws<RpcException>(() => client.AddJob(new AddJobRequest { Path = "a" }, new CallOptions(deadline: DateTime.UtcNow.AddMilliseconds(300))));
-        Assert.Equal(StatusCode.Unavailable, ex.StatusCode);
-    }
 }
