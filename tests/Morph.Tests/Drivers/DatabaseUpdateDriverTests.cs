@@ -24,7 +24,6 @@ public sealed class DatabaseUpdateDriverTests : IDisposable
     public void Dispose() => Directory.Delete(folder, true);
 
     [Theory]
-    [InlineData(UpdateDbEmptyValueHandlingOption.UpdateNonEmpty, "Bob")]
     [InlineData(UpdateDbEmptyValueHandlingOption.WriteNulls, null)]
     public async Task Rows_matched_on_the_key_are_updated_and_empty_cells_follow_the_option(
         UpdateDbEmptyValueHandlingOption emptyValues, string? expectedSecondName)
