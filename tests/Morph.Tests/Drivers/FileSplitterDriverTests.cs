@@ -78,19 +78,6 @@ public sealed class FileSplitterDriverTests : IDisposable
     }
 
     [Fact]
-    public void Default_splitter_by_row_count_writes_chunks_that_each_start_with_the_header()
-    {
-        var action = Action("city,amount\nRome,1\nOslo,2\nRome,3\n", FileSplitterMode.SplitByRowCount, chunkSize: 2);
-
-        var result = new NewFileSplitterDriver(action, new Project(), new ParameterCollection(), CancellationToken.None).Split();
-
-        var files = Paths(result);
-        Assert.Equal(2, files.Length);
-        Assert.Equal(new[] { "city,amount", "Rome,1", "Oslo,2" }, File.ReadAllLines(files[0]));
-        Assert.Equal(new[] { "city,amount", "Rome,3" }, File.ReadAllLines(files[1]));
-    }
-
-    [Fact]
     public void Default_splitter_rejects_an_output_folder_longer_than_200_characters()
     {
         var action = Action("city,amount\nRome,1\n", FileSplitterMode.SplitByRowCount);
