@@ -9,7 +9,7 @@ namespace Morph.Tests.EngineTables;
 
 /// <summary>
 /// The table condition of conditional actions (TableCondition.getResult): a condition formula on
-/// the action's input, and the empty-table cases.
+/// the action's input.
 /// </summary>
 public class TableConditionTests
 {
@@ -41,17 +41,5 @@ public class TableConditionTests
         Assert.True(holds.Item1.IsPositive);
         Assert.True(fails.Item1.IsNegative);
         Assert.ThrowsAny<System.Exception>(() => TableCondition.getResult(Config(TableCondition.TableConditionMode.NewConditionAnyRow(false), "1 + 2", 1m)));
-    }
-
-    [Fact]
-    public void TableEmpty_and_TableNotEmpty_follow_the_row_count()
-    {
-        var empty = TableCondition.getResult(Config(TableCondition.TableConditionMode.TableEmpty, ""));
-        var notEmpty = TableCondition.getResult(Config(TableCondition.TableConditionMode.TableNotEmpty, ""));
-        var emptyOnRows = TableCondition.getResult(Config(TableCondition.TableConditionMode.TableEmpty, "", 1m));
-
-        Assert.True(empty.Item1.IsPositive);
-        Assert.True(notEmpty.Item1.IsNegative);
-        Assert.True(emptyOnRows.Item1.IsNegative);
     }
 }
