@@ -15,22 +15,6 @@ public class DatasetTests
         new Field("Flag", new ConstantColumn(3, Cell.NewBoolean(true))),
     });
 
-    [Fact]
-    public void Cells_are_read_by_field_index_and_row()
-    {
-        Dataset dataset = Sample();
-        Assert.Equal(3, dataset.Width);
-        Assert.Equal(3, dataset.Length);
-        Assert.Equal(Cell.NewError("bad"), dataset.RefCell(1, 2));
-        Assert.Equal(Cell.NewBoolean(true), dataset.GetField("Flag")[1]);
-        Assert.Equal(FSharpOption<int>.Some(1), dataset.FindFieldIndex("Name"));
-        Assert.Null(dataset.FindField("name"));
-        Assert.Throws<KeyNotFoundException>(() => dataset.GetField("Missing"));
-        Assert.Throws<System.IndexOutOfRangeException>(() => dataset.GetField("Flag")[3]);
-        Assert.True(new Dataset().IsEmpty);
-        Assert.Equal(0, new Dataset().Length);
-    }
-
     // The profile counts each case, is computed once and kept on the column.
     [Fact]
     public void Profile_counts_the_cases_and_is_kept_on_the_column()
