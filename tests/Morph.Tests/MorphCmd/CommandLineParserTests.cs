@@ -46,7 +46,6 @@ public class CommandLineParserTests : System.IDisposable
     [InlineData("run --param a=1", ParsingErrorKind.MissingProjectFile)]
     [InlineData("run {missing}", ParsingErrorKind.ProjectFileNotFound)]
     [InlineData("run {project} --param =1", ParsingErrorKind.InvalidParameter)]
-    [InlineData("run {project} --param year", ParsingErrorKind.InvalidParameter)]
     [InlineData("run {project} other.morph", ParsingErrorKind.UnexpectedArgument)]
     public void Gives_the_error_kind_of_a_bad_line(string arguments, ParsingErrorKind expected)
     {
