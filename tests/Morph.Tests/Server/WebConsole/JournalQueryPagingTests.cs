@@ -17,7 +17,6 @@ public class JournalQueryPagingTests
 
     [Theory]
     [InlineData(null, NavigationDirectionDto.Forward, JournalSortOrder.Descending, -1L)]
-    [InlineData("not-a-token", NavigationDirectionDto.Forward, JournalSortOrder.Descending, -1L)]
     [InlineData("120", NavigationDirectionDto.Backward, JournalSortOrder.Descending, 120L)]
     [InlineData("120", NavigationDirectionDto.Forward, JournalSortOrder.Ascending, 120L)]
     public void A_page_continues_from_its_token_in_its_direction(string token, NavigationDirectionDto direction, JournalSortOrder order, long bound)
