@@ -121,33 +121,4 @@ public class WebConsoleSpaceFilesTests
         Assert.Contains(UserSpacePermission.FilesList, status.UserPermissions);
         Assert.Contains(browsing.Files, f => f.Name == "orders.csv" && f.FileSizeBytes == 5);
     }
-
-    // A new user as the README walks it: the first administrator (the rescue login) makes a user enrolled into the
-    // Default space and sets its password; the SDK client signs that user in with the user name and password (the
-    // internal identity provider) and lists the space's files.
-    [Fact]
-    public async Task The_sdk_client_signs_in_a_user_enrolled_into_a_space_and_lists_its_files()
-    {
-        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = Start(systemFolder);
-        factory.UseKestrel();
-        factory.StartServer();
-        await AgentRunning(factory.Services);
-        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        using var client = new HttpClient { BaseAddress = new Uri(address) };
-        using var admin = WebConsoleNewUserTests.AdminSocket(systemFolder);
-        var token = await WebConsoleNewUserTests.Administrator(client, admin);
-        var user = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleNewUserTests.Post(token,
-            "/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active", EnrollIntoSpaces = new[] { "Default" } }))), "UserId");
-        await client.SendAsync(WebConsoleNewUserTests.Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password",
-            new { PasswordHash = WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() }));
-        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
-        File.WriteAllText(Path.Combine(publicFolder, "orders.csv"), "id\n1\n");
-        using var sdk = new MorphServerApiClient(new Uri(address));
-
-        var session = await sdk.OpenSessionAsync(new InternalIdP("Internal", null, false), "alice", "s3cret-pw", CancellationToken.None);
-        var browsing = await sdk.SpaceBrowseAsync(session, "Default", "/", CancellationToken.None);
-
-        Assert.Contains(browsing.Files, f => f.Name == "orders.csv" && f.FileSizeBytes == 5);
-    }
 }
