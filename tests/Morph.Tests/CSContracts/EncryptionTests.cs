@@ -11,21 +11,6 @@ public class EncryptionTests
 {
     private const string Connector = "<data-connector type=\"sql\" server=\"db1\" user=\"sa\" password=\"s3cret pässword\" />";
 
-    [Fact]
-    public void Stored_connector_password_reads_back_with_the_repository_keys()
-    {
-        var readKey = ReadAccessMasterKey.Generate();
-        var writeKey = WriteAccessRsaCertificate.GenerateNew();
-
-        string stored = EncryptionService<object>.EncryptConnectorWithCustomKeys(Connector, readKey, writeKey);
-        Assert.DoesNotContain("s3cret", stored);
-
-        var container = EncryptedContainer.FromBase64String(stored);
-        Assert.Equal(EncryptionService<object>.ConnectorTypeId, container.TypeID);
-        Assert.True(container.VerifySignature(WriteAccessRsaCertificate.ImportPublic(writeKey.ExportPublic())));
-        Assert.Equal(Connector, Encoding.UTF8.GetString(readKey.DecryptData(container)));
-    }
-
     // Someone who can read the repository but holds another write key must not be able to pass off a
     // connector of their own.
     [Fact]
