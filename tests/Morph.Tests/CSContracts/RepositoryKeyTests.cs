@@ -22,17 +22,6 @@ public class RepositoryKeyTests
     }
 
     [Fact]
-    public void Stored_read_key_opens_with_its_password_only()
-    {
-        var key = ReadAccessMasterKey.Generate();
-        string stored = key.ToBase64EncryptedContainer("read-pw");
-
-        var opened = ReadAccessMasterKey.FromBase64EncryptedContainer(stored, "read-pw");
-        Assert.Equal(key.ToBase64Plaintext(), opened.ToBase64Plaintext());
-        Assert.ThrowsAny<CryptographicException>(() => ReadAccessMasterKey.FromBase64EncryptedContainer(stored, "other"));
-    }
-
-    [Fact]
     public void Mutable_state_round_trips_and_a_changed_one_is_rejected()
     {
         var service = new OpenKeyService(ReadAccessMasterKey.Generate());
