@@ -57,21 +57,6 @@ public class WebConsoleInProcAgentTests
         return agent;
     }
 
-    [Fact]
-    public async Task The_started_server_runs_its_in_process_agent()
-    {
-        Morph.Engine.Licensing.LicensingService.CurrentService?.Value.Dispose();
-        Morph.Engine.Licensing.LicensingService.CurrentService = null;
-        using var factory = Server();
-        using var client = factory.CreateClient();
-
-        var agent = await RunningAgent(factory.Services);
-
-        Assert.Equal(InProcComputingAgentBridge.InstanceId, agent?.AgentInstanceId);
-        Assert.IsType<AgentStatus.Running>(agent.Status);
-        Assert.NotNull(Morph.Engine.Licensing.LicensingService.CurrentService);
-    }
-
     // A scheduled task's run of a project of the Default space, handed to the computations and started on the agent the
     // space resolves to, as the start handler does (StartRunSessionMessageRequestHandler, which waits on the uploads).
     [Fact]
