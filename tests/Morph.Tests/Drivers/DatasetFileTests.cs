@@ -93,4 +93,35 @@ public class DatasetFileTests
             System.IO.File.Delete(path);
         }
     }
+    // The desktop's quick export to a dataset file (DatasetExportDriver.RunQuickExport), read back by the dataset import
+    // driver (LoadDatasetFromFile, as the server's board charts and the import's file arm read one).
+    [Fact]
+    public void A_table_exported_to_a_dataset_file_imports_back_with_its_values_and_formats()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var fields = new[]
+        {
+            new Field("Note", new UncompressedColumn(new[] { Cell.NewText("a,b;\"q\"\r\nnext"), Cell.NewText("Zürich") })),
+            new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(12.75m), Cell.NewNumber(-3m) })),
+            new Field("Day", new UncompressedColumn(new[] { Cell.NewNumber(45000m), Cell.Nothing }), new MetaColumn("Day", ColumnFormat.DateYYYYMMDD_DashSeparated)),
+        };
+        try
+        {
+            DatasetExportDriver.RunQuickExport(path, fields, new AnalysisView(), token);
+
+            var result = new DatasetImportDriver(token).LoadDatasetFromFile(path, true);
+
+            Assert.Empty(result.Warnings);
+            Assert.Equal(new[] { "Note", "Amount", "Day" }, result.Fields.Select(f => f.Name).ToArray());
+            for (int i = 0; i < fields.Length; i++)
+                Assert.Equal(fields[i].Column.toSeq().ToArray(), result.Fields[i].Column.toSeq().ToArray());
+            Assert.Equal(ColumnFormat.DateYYYYMMDD_DashSeparated, result.Fields[2].MetaColumn.Format);
+            Assert.Equal(2, result.FileMetadata.TotalRows);
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }
