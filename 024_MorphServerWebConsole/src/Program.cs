@@ -900,6 +900,7 @@ public class Program
 
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
+        app.UseStopPageMiddleware(); // while the server is not started (starting, stopping), pages answer the status page
         app.UseRequestRewriteMiddleware();
         app.UseSignlRCors();
         app.UseRouting();

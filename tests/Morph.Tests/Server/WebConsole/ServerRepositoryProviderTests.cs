@@ -68,7 +68,7 @@ public class ServerRepositoryProviderTests
     [Fact]
     public async Task A_connector_saved_into_a_server_space_is_listed_back()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-repository-").FullName).UseSetting("port", "0")
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, DesktopClientHeaders>()));
         factory.UseKestrel();

@@ -39,7 +39,7 @@ public class WebConsoleApiErrorTests
     public void An_api_exception_is_answered_with_its_status_and_error_code()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         var services = factory.Services;
 

@@ -23,7 +23,7 @@ public class WebConsoleCatalogInputDatasetTests
 {
     private static async Task<(WebApplicationFactory<Morph.Server.WebConsole.Program>, ExtendedApiEndpoints)> Server()
     {
-        var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         var http = factory.CreateClient();

@@ -25,7 +25,7 @@ public class WebConsoleConfigurationsStoreTests
     private readonly string system = Directory.CreateTempSubdirectory("morph-config-").FullName;
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", system));
 
     [Fact]

@@ -17,7 +17,7 @@ public class WebConsoleCoreStartTests
     public async Task The_started_host_starts_the_server_core()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
 

@@ -28,7 +28,7 @@ public class WebConsoleCustomApiTests
     public async Task A_custom_api_call_of_the_started_server_finds_no_runnable_api_server_without_a_licence()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
         for (var wait = 0; wait < 100 && !platform.IsRunning; wait++)

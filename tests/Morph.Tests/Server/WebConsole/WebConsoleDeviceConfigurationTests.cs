@@ -23,7 +23,7 @@ public class WebConsoleDeviceConfigurationTests
     [Fact]
     public async Task The_sdk_client_reads_the_device_management_configuration_of_a_space()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         var http = factory.CreateClient();

@@ -18,7 +18,7 @@ public class WebConsoleGatewayKeystoreTests
     [Fact]
     public void An_exported_key_pair_imports_back_and_a_changed_one_is_refused()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-keys-").FullName));
         using var client = factory.CreateClient();
         var keystore = factory.Services.GetRequiredService<IWebhookGatewayKeystore>();

@@ -41,7 +41,7 @@ public class WebConsoleInProcAgentTests
     private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-inproc-").FullName;
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", _systemFolder));
 
     private static async Task<IComputingAgent> RunningAgent(IServiceProvider services)

@@ -29,7 +29,7 @@ public class WebConsoleListenerTriggersTests
     private readonly string _systemFolder = Directory.CreateTempSubdirectory("morph-listeners-").FullName;
 
     private WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", _systemFolder));
 
     private static async Task RunningAgent(IServiceProvider services)

@@ -22,7 +22,7 @@ public class WebConsoleNewUserTests
     internal static (WebApplicationFactory<Morph.Server.WebConsole.Program> Factory, string SystemFolder) Start(string systemFolder = null)
     {
         systemFolder ??= Directory.CreateTempSubdirectory("morph-new-").FullName;
-        var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();

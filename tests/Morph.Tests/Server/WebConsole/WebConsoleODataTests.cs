@@ -17,7 +17,7 @@ public class WebConsoleODataTests
     public async Task An_odata_request_reaches_the_odata_entry_point()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
         var platform = factory.Services.GetRequiredService<IApiServerPlatformService>();
         for (var wait = 0; wait < 100 && !platform.IsRunning; wait++)

@@ -28,7 +28,7 @@ public class WebConsolePublishProjectTests
     [Fact]
     public async Task A_published_project_is_uploaded_into_the_space_and_listed()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();

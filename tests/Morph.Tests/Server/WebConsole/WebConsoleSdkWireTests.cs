@@ -53,7 +53,7 @@ public class WebConsoleSdkWireTests
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-wire-").FullName;
         var requests = new Requests();
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0")
             .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()
                 .AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter>(requests)));
@@ -121,7 +121,7 @@ public class WebConsoleSdkWireTests
     [Fact]
     public async Task A_space_password_opens_a_session_through_the_sdk()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();
@@ -151,7 +151,7 @@ public class WebConsoleSdkWireTests
     [Fact]
     public async Task A_shared_connector_listed_through_the_sdk_is_updated_with_the_time_it_was_listed_with()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0")
             .ConfigureTestServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
         factory.UseKestrel();

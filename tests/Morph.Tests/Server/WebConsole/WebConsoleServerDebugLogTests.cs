@@ -24,7 +24,7 @@ public class WebConsoleServerDebugLogTests
     public async Task The_server_writes_its_serilog_lines_to_the_debug_log_file()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
         var debugLog = Path.Combine(factory.Services.GetRequiredService<ISettingsManager>().CurrentSettings.ServerDebugLogsFolder, "TordaNixServerDebug.log");
 

@@ -19,7 +19,7 @@ public class WebConsoleServerLogTests
     public async Task A_line_logged_through_a_pipe_reaches_the_server_log()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
         var serverLogger = factory.Services.GetRequiredService<IServerLogger>();

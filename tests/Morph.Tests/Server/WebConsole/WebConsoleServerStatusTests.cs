@@ -23,7 +23,7 @@ public class WebConsoleServerStatusTests
     [Fact]
     public async Task The_server_is_started_once_the_feature_cores_report_on_its_bus()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-status-").FullName));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<IGlobalServerStatusService>();
@@ -41,5 +41,19 @@ public class WebConsoleServerStatusTests
         Assert.Equal((int)ServerStatusCode.Started, (int)started["statusCode"]!);
         // Started, the status names the licence check: without a key, its refusal.
         Assert.Equal(factory.Services.GetRequiredService<ICachedLicenseManager>().CurrentLicenseStatus().Message, (string)started["statusMessage"]);
+    }
+
+    // Once the server stops (its status leaves started), a page asked answers the status page, 503.
+    [Fact]
+    public async Task A_page_asked_while_the_server_stops_answers_the_status_page()
+    {
+        using var factory = new StartedWebConsole()
+            .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-stop-").FullName));
+        using var client = factory.CreateClient();
+        Assert.Equal(200, (int)(await client.GetAsync("/Account/Login")).StatusCode);
+
+        factory.Services.GetRequiredService<IGlobalServerStatusService>().BeginShutdown();
+
+        Assert.Equal(503, (int)(await client.GetAsync("/Account/Login")).StatusCode);
     }
 }

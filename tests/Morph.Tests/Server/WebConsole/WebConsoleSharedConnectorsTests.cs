@@ -90,7 +90,7 @@ public class WebConsoleSharedConnectorsTests
     [Fact]
     public async Task A_shared_connector_saved_in_a_space_is_listed()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
         using var client = factory.CreateClient();

@@ -19,7 +19,7 @@ public class WebConsoleSharedMemoryTests
     [Fact]
     public async Task A_value_set_and_incremented_is_read_back()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-shm-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         using var client = factory.CreateClient();

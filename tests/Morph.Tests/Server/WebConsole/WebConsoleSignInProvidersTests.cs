@@ -21,7 +21,7 @@ public class WebConsoleSignInProvidersTests
     [Fact]
     public async Task The_sdk_client_lists_the_internal_provider_of_a_new_server()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();

@@ -37,7 +37,7 @@ public class WebConsoleSignInTests
 
     // The program's own start on a new system folder.
     internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName));
 
     // The user as the identity management makes one: an active account allowed the web administration, and its

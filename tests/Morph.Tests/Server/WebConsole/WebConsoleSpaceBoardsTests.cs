@@ -21,7 +21,7 @@ public class WebConsoleSpaceBoardsTests
     [Fact]
     public async Task A_board_is_created_in_the_catalog_of_the_space_which_the_licence_refuses_without_a_key()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-boards-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         using var client = factory.CreateClient();

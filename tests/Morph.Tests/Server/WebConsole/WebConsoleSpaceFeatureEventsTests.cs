@@ -23,7 +23,7 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleSpaceFeatureEventsTests
 {
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName));
 
     // Whether the space's task feature stands (true) or not (false) within five seconds.

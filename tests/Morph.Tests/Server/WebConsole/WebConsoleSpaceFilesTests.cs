@@ -33,7 +33,7 @@ public class WebConsoleSpaceFilesTests
 {
     // The program's start on a new system folder.
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start(string systemFolder = null) =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder ?? Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
 
     // The server's files go through the space's agent: the in-process agent, running once the host has started it.

@@ -17,7 +17,7 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleSpaceFoldersTests
 {
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0")
             .ConfigureServices(services => services.AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
 

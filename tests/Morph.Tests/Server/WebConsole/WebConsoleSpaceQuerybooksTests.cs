@@ -19,7 +19,7 @@ public class WebConsoleSpaceQuerybooksTests
     [Fact]
     public async Task The_querybooks_list_reaches_the_catalog_which_the_licence_refuses_without_a_key()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-qb-").FullName)
             .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
         using var client = factory.CreateClient();

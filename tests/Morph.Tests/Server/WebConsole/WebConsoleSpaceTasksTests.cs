@@ -29,7 +29,7 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleSpaceTasksTests
 {
     internal static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder) =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
 
     // A client signed in as Alice, whose role in the Default space grants the given permissions.
     internal static async Task<HttpClient> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, params SpaceRolePermission[] permissions)

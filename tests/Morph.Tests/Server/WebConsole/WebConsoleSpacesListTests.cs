@@ -24,7 +24,7 @@ public class WebConsoleSpacesListTests
     [Fact]
     public async Task The_sdk_client_lists_the_spaces_of_a_ready_server()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();
@@ -49,7 +49,7 @@ public class WebConsoleSpacesListTests
     public async Task A_signed_in_user_gets_the_connection_of_the_server_link_space()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();

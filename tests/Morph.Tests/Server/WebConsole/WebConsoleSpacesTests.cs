@@ -25,7 +25,7 @@ public class WebConsoleSpacesTests
     public async Task A_space_created_in_the_started_server_is_listed_over_http()
     {
         var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
         using var client = factory.CreateClient();
 
         var created = await factory.Services.GetRequiredService<ISpacesManager>().AddSpaceAsync(new SpaceCreateRequest

@@ -66,7 +66,7 @@ public class WebConsoleTaskTriggersTests
     }
 
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder, Action<IServiceCollection>? more = null) =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
+        new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => more?.Invoke(services)));
 
     private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services)

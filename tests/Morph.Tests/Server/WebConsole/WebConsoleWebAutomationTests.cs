@@ -29,7 +29,7 @@ namespace Morph.Tests.Server.WebConsole;
 public class WebConsoleWebAutomationTests
 {
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Start() =>
-        new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName));
 
     private static WebTaskEntity AddWebTask(IConfigurationsDbScope scope, WebSpaceId webSpace, string name) =>
@@ -157,7 +157,7 @@ public class WebConsoleWebAutomationResolverTests
     [Fact]
     public async Task A_space_without_a_running_feature_resolves_to_none_and_its_state()
     {
-        using var factory = new WebApplicationFactory<Morph.Server.WebConsole.Program>()
+        using var factory = new StartedWebConsole()
             .WithWebHostBuilder(host => host.UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-webauto-").FullName));
         using var client = factory.CreateClient();
         var status = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Services.IGlobalServerStatusService>();
