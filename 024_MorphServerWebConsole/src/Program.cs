@@ -857,8 +857,8 @@ public class Program
         // serves, the core services count as started, and the hubs of the features start theirs on the
         // ServerCoreServicesStartedEvent this raises; the multiplexer hub marks the server started
         // when all of them have. The event names the system user as its initiator: where the service
-        // users have no identities (the vault does not open on Linux, see sign-in above) it cannot be
-        // raised, the host logs the failure, and the server stays starting.
+        // users have no identities it cannot be raised, the host logs the failure, and the server stays
+        // starting (its pages then answer the status page).
         // spaces: before it, the core start loads the spaces from the spaces root of the settings (nothing else
         // loads them), which creates the Default space in the name of the system user, as the core event does (so
         // without identities both fail; the step is taken all the same, as the tasks hub reports its start).
