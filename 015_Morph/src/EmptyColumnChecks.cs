@@ -104,9 +104,10 @@ internal static class EmptyColumnChecks
     internal static bool ColumnHasValues(CancellationToken cancel, ColumnBase column, Unit unit)
     {
         CompressedColumn compressed = (CompressedColumn)column;
-        // With an exact vocabulary, more than one distinct entry means the column holds differing
-        // values, so the vector is not scanned.
-        if (compressed.IsVocabularyExact)
+        // With an exact vocabulary whose entry 0 (Nothing) is used, more than one distinct entry
+        // means the column holds differing values, so the vector is not scanned; without Nothing,
+        // entry 0 is unused and the vector is scanned.
+        if (compressed.IsVocabularyExact && compressed.HasNothing)
         {
             return compressed.Vocabulary.Length > 1;
         }

@@ -69,6 +69,26 @@ public class TableRunnerTests
     }
 
     [Fact]
+    public void Remove_empty_columns_in_constant_mode_drops_the_columns_that_repeat_one_value()
+    {
+        var action = new RemoveEmptyColumnsAction { Mode = RemoveEmptyColumnsMode.Constant };
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Same", Compressed(new[] { Cell.NewText("s"), Cell.NewText("s"), Cell.NewText("s") })),
+                new Field("Region", Compressed(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a") })),
+                new Field("Gaps", Compressed(new[] { Cell.Nothing, Cell.NewText("s"), Cell.NewText("s") })),
+                new Field("Empty", Compressed(new[] { Cell.Nothing, Cell.Nothing, Cell.Nothing })),
+            }),
+        };
+
+        var kept = EmptyColumnChecks.FilterEmptyColumns(NewContext(), action);
+
+        Assert.Equal(new[] { "Region", "Gaps" }, kept.Select(f => f.Name));
+    }
+
+    [Fact]
     public void Sanitize_replaces_tabs_trims_and_strips_tags()
     {
         var action = WithInput(new SanitizeAction());
