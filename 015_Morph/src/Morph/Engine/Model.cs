@@ -56,7 +56,8 @@ namespace Morph.Engine
             ModuleValue = module;
             LocationValue = new ModuleLocation(module);
             CallerLocationsValue = callerLocations;
-            ExpectedResultValue = null;
+            // The module's own result table, if it names one, is the table a call of it returns.
+            ExpectedResultValue = module.ResultTable;
             InputDatasetValue = null;
             StepCountValue = new FSharpRef<int>(0);
             ErrorList = new List<Error>();

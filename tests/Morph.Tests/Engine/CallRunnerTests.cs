@@ -1,0 +1,61 @@
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.Engine;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The Call runner as the dispatch calls it. The dispatch hands it the run session's module runner (ValidateModelAsync),
+// which needs a licensed session; here the module run gives each table of the called module a one-column output
+// named after the table and returns the table the call selected.
+public class CallRunnerTests
+{
+    private static Table NewTable(string name)
+    {
+        var table = new Table(name);
+        table.Actions.Add(new DeriveTableAction());
+        return table;
+    }
+
+    private static FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>> RunModule() =>
+        FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            foreach (var table in model.Tables)
+                table.Actions.Last().FirstOutput.Dataset = new Dataset(new[] { new Field(table.Name, new UncompressedColumn(new[] { Cell.NewText("x") })) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), model.ExpectedResult));
+        });
+
+    [Fact]
+    public async Task A_call_for_the_default_result_table_returns_the_called_modules_result_table()
+    {
+        var project = new Project();
+        var caller = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(caller);
+        var call = new CallAction
+        {
+            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
+            Mode = CallMode.ReturnResultTable,
+            UseDefaultResultTable = true,
+        };
+        caller.Actions.Add(call);
+        call.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+        var sub = new Module("Sub");
+        sub.Groups.Add(new Group("G"));
+        sub.Groups[0].Tables.Add(NewTable("First"));
+        sub.Groups[0].Tables.Add(NewTable("Result"));
+        sub.ResultTable = FSharpOption<Table>.Some(sub.Groups[0].Tables[1]);
+        project.Modules.Add(sub);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var result = await CallActionHelpers.RunCallAsTask(RunModule(), context, call);
+
+        Assert.Equal(new[] { "Result" }, result.Fields.Select(f => f.Name));
+    }
+}
