@@ -124,14 +124,19 @@ internal static partial class FileOperations
           }
           else if (deleteFolder.FolderNotExistsOption == FailDoNothingOption.Fail)
           {
-            FileSystemUtil.CheckFolder(folderPath, true);
+            throw new DirectoryNotFoundException($"The folder '{folderPath}' was not found.");
           }
           break;
         }
         case FileCommandCleanFolder cleanFolder:
         {
           string folderPath = cleanFolder.FolderPath.GetAbsolutePathValue(project, parameters, input);
-          FileSystemUtil.CheckFolder(folderPath, true);
+          // The folder must exist (the built CheckFolder creates a missing one).
+          FileSystemUtil.CheckFolder(folderPath, false);
+          if (!Directory.Exists(folderPath))
+          {
+            throw new DirectoryNotFoundException($"The folder '{folderPath}' was not found.");
+          }
           DirectoryInfo folder = new DirectoryInfo(folderPath);
           switch (cleanFolder.CleanSubfoldersOption)
           {
