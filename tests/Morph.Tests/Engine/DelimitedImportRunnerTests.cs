@@ -48,6 +48,24 @@ public class DelimitedImportRunnerTests : IDisposable
     }
 
     [Fact]
+    public void ExecuteDelimitedTextImport_adds_a_column_for_every_value_past_the_headers()
+    {
+        string path = Path.Combine(_folder, "wide.csv");
+        File.WriteAllLines(path, new[] { "A,B", "1,2", "3,4,5,6,7" });
+        var project = new Project();
+        var table = new Table("Wide");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction(path, TextSeparatorType.Comma) { AddColumnsWhenRowsHaveMoreValuesThanHeaders = true };
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var imported = ImportHelpers.ExecuteDelimitedTextImport(context, import);
+
+        Assert.Equal(5, imported.Fields.Length);
+        Assert.Equal(new[] { Cell.NewNumber(5m), Cell.NewNumber(6m), Cell.NewNumber(7m) }, imported.Fields.Skip(2).Select(f => f[1]));
+    }
+
+    [Fact]
     public void ExecuteDelimitedTextImport_fails_when_a_file_selection_finds_no_file()
     {
         var project = new Project();

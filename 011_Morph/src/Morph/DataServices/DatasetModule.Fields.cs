@@ -69,27 +69,36 @@ namespace Morph.DataServices
         /// <summary>
         /// The rows of the datasets one below the other, in order. Columns are matched by name: the
         /// result has every name once, in the order it first appears; a dataset without a column
-        /// gives Nothing in its rows. Each column keeps the MetaColumn of its first field.
+        /// gives Nothing in its rows. Each column keeps the MetaColumn of its first field. A name that
+        /// stands more than once in a dataset (columns a driver left unnamed) is a column per
+        /// occurrence, matched by its occurrence, so none of them is lost.
         /// </summary>
         public static Field[] appendMany(CancellationToken token, IEnumerable<Field[]> datasets)
         {
             Field[][] parts = datasets.ToArray();
+            (string, int)[][] keys = parts.Select(NameOccurrences).ToArray();
             List<Field> firstFields = new List<Field>();
-            HashSet<string> names = new HashSet<string>(StringComparer.Ordinal);
-            foreach (Field field in parts.SelectMany(part => part))
+            List<(string, int)> firstKeys = new List<(string, int)>();
+            HashSet<(string, int)> names = new HashSet<(string, int)>();
+            for (int p = 0; p < parts.Length; p++)
             {
-                if (names.Add(field.Name))
+                for (int f = 0; f < parts[p].Length; f++)
                 {
-                    firstFields.Add(field);
+                    if (names.Add(keys[p][f]))
+                    {
+                        firstFields.Add(parts[p][f]);
+                        firstKeys.Add(keys[p][f]);
+                    }
                 }
             }
-            return firstFields.Select(first =>
+            return firstFields.Select((first, k) =>
             {
                 List<Cell> cells = new List<Cell>();
-                foreach (Field[] part in parts)
+                for (int p = 0; p < parts.Length; p++)
                 {
+                    Field[] part = parts[p];
                     token.ThrowIfCancellationRequested();
-                    int index = IndexOf(first.Name, part);
+                    int index = Array.IndexOf(keys[p], firstKeys[k]);
                     int rows = length(part);
                     for (int row = 0; row < rows; row++)
                     {
@@ -97,6 +106,18 @@ namespace Morph.DataServices
                     }
                 }
                 return new Field(first, Compression.compressCells(token, cells.ToArray()));
+            }).ToArray();
+        }
+
+        /// <summary>Each field's name with how many fields of that name stand before it.</summary>
+        private static (string, int)[] NameOccurrences(Field[] fields)
+        {
+            Dictionary<string, int> counts = new Dictionary<string, int>(StringComparer.Ordinal);
+            return fields.Select(field =>
+            {
+                counts.TryGetValue(field.Name, out int count);
+                counts[field.Name] = count + 1;
+                return (field.Name, count);
             }).ToArray();
         }
     }
