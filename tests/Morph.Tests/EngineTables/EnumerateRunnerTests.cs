@@ -44,6 +44,18 @@ public class EnumerateRunnerTests
         Assert.Equal("K", fields[2].Name);
     }
 
+    // Without Repeat the action holds no RepeatAfter (it is neither set nor saved then).
+    [Fact]
+    public void Enumerate_rows_without_repeat_numbers_every_row()
+    {
+        var action = new EnumerateRowsAction();
+        action.FirstInput = Input("a", "b", "c");
+
+        var fields = ActionColumnBuilder.BuildRowFields(NewContext(), action);
+
+        Assert.Equal(Numbers(1, 2, 3), Column(fields, 0));
+    }
+
     [Fact]
     public void Enumerate_rows_in_groups_counts_within_each_key()
     {
