@@ -92,6 +92,28 @@ public class RegExpAndFileRunnerTests
         }
     }
 
+    // The file list editor offers every file column; Date last accessed is one a local file has.
+    [Fact]
+    public void File_list_gives_the_date_last_accessed()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            var file = Path.Combine(folder, "a.txt");
+            File.WriteAllText(file, "x");
+            File.SetLastAccessTime(file, new DateTime(2020, 1, 2));
+            var action = new FileListAction(folder, FileColumn.FileName, FileColumn.DateLastAccessed);
+
+            var fields = Morph.Engine.FileList.Evaluate(Place(action), action);
+
+            Assert.Equal(new[] { Cell.NewNumber((decimal)new DateTime(2020, 1, 2).ToOADate()) }, Column(fields, "Date last accessed"));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
     [Fact]
     public void File_splitter_writes_one_file_per_chunk_and_lists_their_paths()
     {

@@ -41,7 +41,9 @@ namespace Morph.Engine {
             // Column order follows the action's column collection, and each builder is named from
             // the column's enum description, which becomes the field name.
             Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>[] columns2 = SeqModule.ToArray(SeqModule.Map<Morph.CSContracts.FileColumn, Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>>((Microsoft.FSharp.Core.FSharpFunc<Morph.CSContracts.FileColumn, System.Tuple<Morph.CSContracts.FileColumn, Morph.FSContracts.ColumnBuilder>>)(FileList.MakeColumn.Instance), (System.Collections.Generic.IEnumerable<Morph.CSContracts.FileColumn>)columns));
-            Microsoft.FSharp.Core.FSharpFunc<System.IO.FileInfo,Microsoft.FSharp.Core.Unit> buildLine = new FileList.BuildLine(token, columns2);
+            // The file columns are filled by FileInfoColumns.FileColumnFiller (Action_RegExp.cs), the copy that knows
+            // every column a local file has (Date last accessed too); BuildLine below is the older copy.
+            Microsoft.FSharp.Core.FSharpFunc<System.IO.FileInfo,Microsoft.FSharp.Core.Unit> buildLine = new global::FileInfoColumns.FileColumnFiller(token, columns2);
             // All rows are filled during this call through the folder callback; fields must only
             // be built after it returns.
             DirectoryTraversal.WalkDirectoryPath(directory, scanDepth, action.IgnoreScanErrors, (Microsoft.FSharp.Core.FSharpFunc<System.IO.DirectoryInfo,Microsoft.FSharp.Core.Unit>)(new FileList.ScanFolder(buildLine)));
