@@ -218,7 +218,8 @@ namespace Morph.CSContracts.MutableStateProvider
                         string            condition  = string.Empty;
                         switch (overwriteBehavior)
                         {
-                            case OverwriteBehavior.Overwrite:
+                            // A live row (or one deleted within the retention time) stops the write: ThrowIfExists refuses it.
+                            case OverwriteBehavior.ThrowIfExists:
                                 condition = "(MarkedForDelete IS NULL OR MarkedForDelete + @RetentionTime > @Now)";
                                 parameters = new[]
                                 {
@@ -228,7 +229,7 @@ namespace Morph.CSContracts.MutableStateProvider
                                     new SQLiteParameter("@RetentionTime", (long)TimeSpan.FromHours(DeletedRecordsRetentionTimeHours).TotalMilliseconds)
                                 };
                                 break;
-                            case OverwriteBehavior.ThrowIfExists:
+                            case OverwriteBehavior.Overwrite:
                                 condition = "(MarkedForDelete IS NOT NULL)";
                                 parameters = new[]
                                 {
