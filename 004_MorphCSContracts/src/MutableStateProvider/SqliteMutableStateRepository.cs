@@ -172,8 +172,8 @@ namespace Morph.CSContracts.MutableStateProvider
             MutableStateRowVersion setRowVersion,
             CancellationToken cancellationToken)
         {
-            // Never checks for an existing row and always takes the row-versioned UPDATE path, so
-            // this overload never inserts a missing row.
+            // Never checks for an existing row and always takes the row-versioned path: an update of
+            // the row of the expected version, or an insert when the expected version is empty.
             return ReplaceMutableStateRecordData(key, value,
                 stateLastUpdated,
                 checkLastUpdated: false,
@@ -267,7 +267,14 @@ namespace Morph.CSContracts.MutableStateProvider
 
                     string command;
 
-                    if (enforceRowVersion)
+                    if (enforceRowVersion && expectedRowVersion.Value == MutableStateRowVersion.Empty.Value)
+                    {
+                        // The upsert with CAS (IMutableStateProviderWithCas.SetState) of a state not read before (the
+                        // empty row version): it is inserted; a row written in the meantime keeps it out (no row changed).
+                        command = @"INSERT OR IGNORE INTO MutableStates(ConnectorId, DynamicId, StateData, RowVersion, PrevRowVersion, MarkedForDelete, LastUpdated)
+                            VALUES (@ConnectorId, @DynamicId, @StateData, @RowVersion, @PrevRowVersion, @MarkedForDelete, @Now)";
+                    }
+                    else if (enforceRowVersion)
                     {
                         // The LastUpdated <= @Now condition means a write older than the stored
                         // timestamp changes no row, so this statement never moves LastUpdated

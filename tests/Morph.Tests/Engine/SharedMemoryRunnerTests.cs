@@ -61,4 +61,24 @@ public class SharedMemoryRunnerTests : IDisposable
         Assert.Equal(Cell.NewText("two"), Run(recall, memory)[1][0]);
         Assert.Throws<KeyAlreadyExistsException>(() => Run(Remember("three", SharedMemoryRememberKeyExistsOption.Fail), memory));
     }
+
+    [Fact]
+    public void Increment_creates_a_missing_key_and_adds_to_it_on_the_next_run()
+    {
+        var repository = new DataConnectorRepository();
+        repository.Create(Path.Combine(_folder, "repo.sqlite"), "read-pw", "write-pw");
+        var memory = new LocalSharedMemoryService(LocalMutableStateProvider.ForSqliteRepository(repository, repository.CreateMutableStateEncryption()));
+        var increment = new SharedMemoryAction { CommandType = SharedMemoryCommandType.Increment };
+        increment.CommandIncrement.Key = new TypifiedText("visits", TypifiedTextType.Text);
+        increment.CommandIncrement.Value = new TypifiedText("5", TypifiedTextType.Text);
+        increment.CommandIncrement.KeyNotExistsOption = SharedMemoryIncrementKeyNotExistsOption.Create;
+        var recall = new SharedMemoryAction { CommandType = SharedMemoryCommandType.Recall };
+        recall.CommandRecall.Key = new TypifiedText("visits", TypifiedTextType.Text);
+        recall.CommandRecall.AppendColumn = true;
+
+        Run(increment, memory);
+        Run(increment, memory);
+
+        Assert.Equal(Cell.NewNumber(10m), Run(recall, memory)[1][0]);
+    }
 }
