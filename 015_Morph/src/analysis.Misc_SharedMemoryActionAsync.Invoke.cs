@@ -59,7 +59,7 @@ internal static partial class SharedMemoryColumns
         {
           string key = remember.Key.GetTextValue(parameters, input, false);
           Cell value = remember.Value.GetValueAsCell(parameters, input, false);
-          OverwriteBehavior overwrite = remember.KeyExistsOption == SharedMemoryRememberKeyExistsOption.Fail ? OverwriteBehavior.ThrowIfExists : OverwriteBehavior.Overwrite;
+          OverwriteBehavior overwrite = remember.KeyExistsOption == SharedMemoryRememberKeyExistsOption.Fail ? OverwriteBehavior.ThrowIfExists : remember.KeyExistsOption == SharedMemoryRememberKeyExistsOption.DoNothing ? OverwriteBehavior.IgnoreIfExists : OverwriteBehavior.Overwrite;
           TaskAwaiter<Cell> awaiter = shim.Remember(space, key, value, overwrite, token).GetAwaiter();
           step = TplPrimitives.Binder<Unit>.Await<TaskAwaiter<Cell>, Cell>(ref awaiter, new CellAwaiterHolder(awaiter));
           break;
