@@ -124,7 +124,7 @@ internal static partial class FileOperations
           }
           else if (deleteFolder.FolderNotExistsOption == FailDoNothingOption.Fail)
           {
-            FileSystemUtil.CheckFolder(folderPath, true);
+            throw new DirectoryNotFoundException($"The folder '{folderPath}' was not found.");
           }
           break;
         }
