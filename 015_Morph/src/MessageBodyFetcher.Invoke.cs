@@ -59,8 +59,9 @@ internal static partial class MessageBodyFetcher
     {
         /// <summary>
         /// Builds the fetched record from the envelope: an empty To or Cc list gives None, the date is
-        /// the server's internal date in local time, the id is the UID (None when not valid), the size
-        /// None when the server gave none.
+        /// the server's internal date in local time, the id is the UID in the text the IMAP message
+        /// store reads back (MessageIdToString: validity, separator, UID; None when not valid), so an
+        /// e-mail command can take the id column, the size None when the server gave none.
         /// </summary>
         public override Ply<FSharpOption<Tuple<IMessageSummary, FetchedMessage>>> Invoke(Unit unit)
         {
@@ -71,7 +72,7 @@ internal static partial class MessageBodyFetcher
             FSharpOption<string> cc = Addresses.Count > 0 ? FSharpOption<string>.Some(Addresses.ToString()) : null;
             FSharpOption<DateTime> receivedOn = Summary.InternalDate.HasValue ? FSharpOption<DateTime>.Some(Summary.InternalDate.Value.LocalDateTime) : null;
             FSharpOption<string> subject = envelope.Subject != null ? FSharpOption<string>.Some(envelope.Subject) : null;
-            FSharpOption<string> messageId = Summary.UniqueId.IsValid ? FSharpOption<string>.Some(Summary.UniqueId.ToString()) : null;
+            FSharpOption<string> messageId = Summary.UniqueId.IsValid ? FSharpOption<string>.Some(Summary.UniqueId.Validity.ToString(System.Globalization.CultureInfo.InvariantCulture) + StringLookup.LookupString(-1667703247) + Summary.UniqueId.Id.ToString(System.Globalization.CultureInfo.InvariantCulture)) : null;
             FSharpOption<decimal> size = Summary.Size.HasValue ? FSharpOption<decimal>.Some(Convert.ToDecimal(Summary.Size.Value)) : null;
             FetchedMessage record = new FetchedMessage(from, to, cc, receivedOn, subject, Name, html, messageId, size);
             return new Ply<FSharpOption<Tuple<IMessageSummary, FetchedMessage>>>(FSharpOption<Tuple<IMessageSummary, FetchedMessage>>.Some(new Tuple<IMessageSummary, FetchedMessage>(Summary, record)));

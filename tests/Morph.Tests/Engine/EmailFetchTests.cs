@@ -91,7 +91,9 @@ public class EmailFetchTests
             Assert.Equal(Cell.ToText("carol@example.com, dan@example.com"), fields[2][1]);
             Assert.Equal(Cell.NewNumber(Convert.ToDecimal(received.LocalDateTime.ToOADate())), fields[3][1]);
             Assert.Equal(Cell.ToText("Invoices"), fields[4][1]);
-            Assert.Equal(Cell.ToText("17"), fields[5][1]);
+            // The message id in the text the IMAP message store reads back, so an e-mail command can take the column.
+            IMessagesService<MailKit.Net.Imap.ImapFolder, UniqueId> store = new ImapFolderMessageStore(new MailKit.Net.Imap.ImapClient(), null);
+            Assert.Equal(Cell.ToText(store.MessageIdToString(summary.UniqueId)), fields[5][1]);
             Assert.Equal(Cell.Nothing, fields[6][1]);
             Assert.Equal(Cell.ToText(files[1]), fields[7][1]);
             Assert.Equal(Cell.ToText("Two files attached."), fields[8][1]);
