@@ -46,7 +46,7 @@ public class SharedMemoryRunnerTests : IDisposable
     }
 
     [Fact]
-    public void Remember_updates_the_value_of_a_key_and_refuses_it_when_told_to_fail()
+    public void Remember_updates_the_value_of_a_key_refuses_it_when_told_to_fail_and_keeps_it_when_told_to_do_nothing()
     {
         var repository = new DataConnectorRepository();
         repository.Create(Path.Combine(_folder, "repo.sqlite"), "read-pw", "write-pw");
@@ -60,6 +60,8 @@ public class SharedMemoryRunnerTests : IDisposable
 
         Assert.Equal(Cell.NewText("two"), Run(recall, memory)[1][0]);
         Assert.Throws<KeyAlreadyExistsException>(() => Run(Remember("three", SharedMemoryRememberKeyExistsOption.Fail), memory));
+        Run(Remember("four", SharedMemoryRememberKeyExistsOption.DoNothing), memory);
+        Assert.Equal(Cell.NewText("two"), Run(recall, memory)[1][0]);
     }
 
     [Fact]
