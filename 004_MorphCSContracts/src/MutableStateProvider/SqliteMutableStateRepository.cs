@@ -218,8 +218,10 @@ namespace Morph.CSContracts.MutableStateProvider
                         string            condition  = string.Empty;
                         switch (overwriteBehavior)
                         {
-                            // A live row (or one deleted within the retention time) stops the write: ThrowIfExists refuses it.
+                            // A live row (or one deleted within the retention time) stops the write: ThrowIfExists refuses it,
+                            // IgnoreIfExists keeps it (the matching row is returned below).
                             case OverwriteBehavior.ThrowIfExists:
+                            case OverwriteBehavior.IgnoreIfExists:
                                 condition = "(MarkedForDelete IS NULL OR MarkedForDelete + @RetentionTime > @Now)";
                                 parameters = new[]
                                 {

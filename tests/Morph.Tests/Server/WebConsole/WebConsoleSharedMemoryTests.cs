@@ -34,4 +34,29 @@ public class WebConsoleSharedMemoryTests
         Assert.Equal(200, (int)added.StatusCode);
         Assert.Equal("{\"contents\":\"42\",\"typeCode\":\"Number\"}", await read.Content.ReadAsStringAsync());
     }
+
+    // A value set with the "ignore" behavior (OverwriteBehavior.IgnoreIfExists) is written under a new key and keeps the
+    // value of a key that exists.
+    [Fact]
+    public async Task A_value_set_with_ignore_keeps_an_existing_key()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-shm-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var token = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryConfigureBaseSettings);
+        HttpRequestMessage Set(string key, string contents) => new(HttpMethod.Put, "/api/v1/space/Default/sharedmemory/item")
+        {
+            Headers = { { "X-TordaNix-Auth", token } },
+            Content = JsonContent.Create(new { key, value = new { typeCode = "Text", contents }, overwriteBehavior = "ignore" }),
+        };
+
+        var created = await client.SendAsync(Set("region", "north"));
+        var ignored = await client.SendAsync(Set("region", "south"));
+        var read = await client.SendAsync(Get("/api/v1/space/Default/sharedmemory/item?key=region", token));
+
+        Assert.Equal(200, (int)created.StatusCode);
+        Assert.True(200 == (int)ignored.StatusCode, await ignored.Content.ReadAsStringAsync());
+        Assert.Equal("{\"contents\":\"north\",\"typeCode\":\"Text\"}", await read.Content.ReadAsStringAsync());
+    }
 }
