@@ -4,6 +4,6 @@ public enum UserAccountStateDto
 {
     Active,
     Inactive,
-    Suspended,
+    Suspended = Inactive,
     Valid
 }
