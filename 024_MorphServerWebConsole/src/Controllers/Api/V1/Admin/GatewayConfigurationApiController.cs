@@ -140,7 +140,7 @@ public class GatewayConfigurationApiController : BaseApiController
     /// Exports keypair
     /// </summary>
     [HttpPost("exportKeyPair")]
-    public async Task<IActionResult> ExportKeyPairAsync([FromServices] ICurrentContext currentContext, [FromBody] ExportWebHookGatewayKeyPairRequestDto requestDto)
+    public async Task<IActionResult> ExportKeyPairAsync([FromServices] ICurrentInitiatorContext currentContext, [FromBody] ExportWebHookGatewayKeyPairRequestDto requestDto)
     {
         var initiatorContext = currentContext.InitiatorContext;
         // Admin access at controller level is not enough here; export needs the stricter
