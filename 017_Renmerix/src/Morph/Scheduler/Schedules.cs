@@ -254,8 +254,9 @@ namespace Morph.Scheduler
     }
 
     /// <summary>
-    /// The days of a month a monthly schedule runs on: days of the month (1-31), or days of the week
-    /// in the given weeks of the month (week n is the n-th such weekday of the month).
+    /// The days of a month a monthly schedule runs on: days of the month (1-31; -1 the last day, -2 the
+    /// one before ...), or days of the week in the given weeks of the month (week n is the n-th such
+    /// weekday of the month, week -1 the last), as the web console's job validator allows them.
     /// </summary>
     [Serializable]
     public abstract class MonthlyScheduleDatetable
@@ -273,7 +274,7 @@ namespace Morph.Scheduler
         {
             internal readonly int[] days;
             internal ByDaysOfMonth(int[] days) { this.days = days ?? new int[0]; }
-            internal override bool Matches(DateTime day) => days.Contains(day.Day);
+            internal override bool Matches(DateTime day) => days.Contains(day.Day) || days.Contains(day.Day - DateTime.DaysInMonth(day.Year, day.Month) - 1);
             internal override XElement XmlSerialize()
                 => new XElement(XName.Get("DaysOfMonth"), string.Join(",", days));
         }
@@ -288,7 +289,8 @@ namespace Morph.Scheduler
                 this.weeks = weeks ?? new int[0];
                 this.daysOfWeek = daysOfWeek ?? new HashSet<DayOfWeek>();
             }
-            internal override bool Matches(DateTime day) => daysOfWeek.Contains(day.DayOfWeek) && weeks.Contains((day.Day - 1) / 7 + 1);
+            internal override bool Matches(DateTime day) => daysOfWeek.Contains(day.DayOfWeek)
+                && (weeks.Contains((day.Day - 1) / 7 + 1) || weeks.Contains(-1) && day.Day + 7 > DateTime.DaysInMonth(day.Year, day.Month));
             internal override XElement XmlSerialize()
                 => new XElement(XName.Get("DaysOfWeek"),
                     new XAttribute(XName.Get("Weeks"), string.Join(",", weeks)),
