@@ -177,7 +177,10 @@ namespace Morph.Server.FSLogic.Triggers.Scheduler
                     }
                     var nextStartTime = next.Item.ToUniversalTime().ToString("o");
                     await RefreshNextRunTime(entry.TaskId, id, nextStartTime).ConfigureAwait(false);
-                    for (var left = next.Item - DateTime.Now; left > TimeSpan.Zero; left = next.Item - DateTime.Now)
+                    // The next time is a local time (the schedules count it so); the wait is counted on the universal clock,
+                    // as across a daylight saving change the local times differ by an hour from the time that passes.
+                    var due = DateTime.SpecifyKind(next.Item, DateTimeKind.Local).ToUniversalTime();
+                    for (var left = due - DateTime.UtcNow; left > TimeSpan.Zero; left = due - DateTime.UtcNow)
                     {
                         await Task.Delay(left > MaxDelay ? MaxDelay : left, ct).ConfigureAwait(false);
                     }
