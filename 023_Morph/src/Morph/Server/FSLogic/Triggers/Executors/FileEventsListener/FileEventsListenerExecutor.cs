@@ -158,7 +158,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.FileEventsListener
                 return false;
             }
 
-            var sizeKb = (ulong)info.Length / 1024;
+            var sizeKb = info.Length / 1024.0;
             if (filter.FileSizeGreaterThanKb.IsChecked && filter.FileSizeGreaterThanKb.RawValue != null && !(sizeKb > filter.FileSizeGreaterThanKb.RawValue.Value))
             {
                 return false;
