@@ -22,4 +22,14 @@ public sealed class DelimitedTextActionTests
         Assert.Equal(ExportFileMode.AppendCreate, readAppend.ExportFileMode);
         Assert.Equal(FileExistsOptionWithRename.Overwrite, readAppend.FileExistsOption);
     }
+
+    // The file an export writes does not exist before its first run.
+    [Fact]
+    public void An_export_to_a_file_not_written_yet_is_valid()
+    {
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.Guid.NewGuid().ToString("N"), "out.csv"), false) };
+        Morph.Tests.Engine.ConnectorRunnerTests.Place(export, null, null);
+
+        Assert.Null(export.ValidateProperties());
+    }
 }
