@@ -64,7 +64,8 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
         }
-        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction)
+        // The runner joins rows only; the columns mode has none (listed at the end of the file).
+        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction && concatenateTextAction.Mode == global::Morph.CSContracts.ConcatenateTextMode.Rows)
         {
             return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
         }
@@ -588,6 +589,7 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))
+//   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))

@@ -74,4 +74,15 @@ public class DispatchedRunnerTests
         Assert.True(whenEmpty.Table.IsSkipped);
         Assert.Empty(skipped.Fields);
     }
+
+    // The rows runner reads the rows settings, which a columns-mode action keeps from an earlier choice.
+    [Fact]
+    public void Concatenate_text_in_columns_mode_is_not_run_as_a_rows_concatenation()
+    {
+        var concatenate = new ConcatenateTextAction { Mode = ConcatenateTextMode.Columns };
+        concatenate.ConcatenateRowsSettings.Columns[0].ColumnName = "Amount";
+        concatenate.ConcatenateColumnsSettings.NewColumnName = "Joined";
+
+        Assert.Throws<Exception>(() => Dispatch(concatenate, Place(concatenate, 1m, 7m)));
+    }
 }
