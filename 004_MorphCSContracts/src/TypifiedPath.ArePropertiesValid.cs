@@ -8,10 +8,10 @@ namespace Morph.CSContracts
         /// <summary>
         /// True when ValidateProperties reports nothing for the path.
         /// </summary>
-        public bool ArePropertiesValid(bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool checkExistence = false)
+        public bool ArePropertiesValid(bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool acceptPathFromMetaDataset = false)
         {
             var err = new ErrorCollection();
-            ValidateProperties(err, string.Empty, isRequired, proj, parameters, metaDataset, checkExistence);
+            ValidateProperties(err, string.Empty, isRequired, proj, parameters, metaDataset, acceptPathFromMetaDataset);
             return err.IsSuccess;
         }
     }

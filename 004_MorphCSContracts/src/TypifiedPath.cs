@@ -178,9 +178,10 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// Reports a missing required value, an unknown parameter and (once the input is calculated) a missing
-        /// column; with checkExistence, also a literal path whose file or folder does not exist.
+        /// column. The last flag is the one the first commit's callers pass as acceptPathFromMetaDataset (true for
+        /// files they write, such as export targets): no path is checked on disk here.
         /// </summary>
-        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool checkExistence = false)
+        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool acceptPathFromMetaDataset = false)
         {
             if (string.IsNullOrWhiteSpace(Value))
             {
@@ -203,15 +204,6 @@ namespace Morph.CSContracts
                 if (MetaDataset.IsCalculated(metaDataset) && metaDataset.Dataset.FindFieldIndex(Value) == null)
                 {
                     res.AddError(new MissingColumnError(Value, null));
-                }
-            }
-            else if (checkExistence)
-            {
-                string path = ToAbsolutePath(proj, Value);
-                bool exists = IsFolder ? Directory.Exists(path) : File.Exists(path);
-                if (!exists)
-                {
-                    res.AddError(new InvalidPropertyValueError(propertyName, (IsFolder ? "Folder " : "File ") + path + " does not exist."));
                 }
             }
         }

@@ -1,0 +1,36 @@
+using System.IO;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// The model check an action passes before a run (ValidateProperties, as the desktop's action container and the
+// engine call it), on an action placed in a one-table project.
+public class ActionValidationTests
+{
+    private static T Place<T>(T action) where T : ActionBase
+    {
+        var table = new Table("T");
+        new Project().StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        return action;
+    }
+
+    [Fact]
+    public void Retrieve_catalog_item_into_a_file_not_written_yet_is_complete()
+    {
+        var target = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName(), "item.csv");
+        var action = Place(new RetrieveCatalogItemAction
+        {
+            ItemType = RetrieveCatalogItemType.File,
+            ItemPath = new TypifiedText("/reports/item", TypifiedTextType.Text),
+            ResultType = RetrieveCatalogItemResultType.File,
+            FilePath = new TypifiedPath(target, TypifiedPathType.Path),
+        });
+
+        Assert.Null(action.ValidateProperties());
+    }
+}
