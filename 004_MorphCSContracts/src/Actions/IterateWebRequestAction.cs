@@ -521,7 +521,7 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 		}
 		if (ResponseMode == WebResponseMode.SaveToFile)
 		{
-			ResponseFolderPath.ValidateProperties(res, "Response folder path", false, Project, Module.Parameters, FirstInput, false);
+			ResponseFolderPath.ValidateProperties(res, "Response folder path", true, Project, Module.Parameters, FirstInput, false);
 			if (ResponseFileNameMode == IterateWebResponseFileNameMode.Column)
 			{
 				ValidationUtil.ValidateRequiredStringProperty(res, ResponseFileColumnName, "Response file name", false);

@@ -1,6 +1,7 @@
 using System.IO;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
 using Morph.FSContracts;
 using Xunit;
 
@@ -32,5 +33,16 @@ public class ActionValidationTests
         });
 
         Assert.Null(action.ValidateProperties());
+    }
+
+    [Fact]
+    public void Iterate_web_request_saving_responses_to_files_needs_the_folder()
+    {
+        var action = Place(new IterateWebRequestAction { ResponseMode = WebResponseMode.SaveToFile });
+        action.SetDataConnectorReference("web", true);
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("Response folder path", Assert.IsType<MissingPropertyValueError>(error).PropertyName);
     }
 }
