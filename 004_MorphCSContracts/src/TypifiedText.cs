@@ -141,7 +141,7 @@ namespace Morph.CSContracts
             {
                 // A blank parameter or column name is an error even for an optional setting; a blank optional
                 // literal is not.
-                if (isRequired || Type == TypifiedTextType.Parameter || Type == TypifiedTextType.FirstValue)
+                if (isRequired || Type == TypifiedTextType.Parameter || Type == TypifiedTextType.FirstValue || Type == TypifiedTextType.Column)
                 {
                     res.AddError(new MissingPropertyValueError(propertyName));
                 }
@@ -155,7 +155,7 @@ namespace Morph.CSContracts
                     res.AddError(new MissingParameterError(Value, propertyName));
                 }
             }
-            else if (Type == TypifiedTextType.FirstValue)
+            else if (Type == TypifiedTextType.FirstValue || Type == TypifiedTextType.Column)
             {
                 if (MetaDataset.IsCalculated(metaDataset) && metaDataset.Dataset.FindFieldIndex(Value) == null)
                 {
@@ -174,7 +174,7 @@ namespace Morph.CSContracts
 
         public void CollectColumnNames(List<string> names)
         {
-            if (Type == TypifiedTextType.FirstValue)
+            if (Type == TypifiedTextType.FirstValue || Type == TypifiedTextType.Column)
             {
                 names.Add(Value);
             }

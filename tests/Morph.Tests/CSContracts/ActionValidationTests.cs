@@ -45,4 +45,17 @@ public class ActionValidationTests
 
         Assert.Equal("Response folder path", Assert.IsType<MissingPropertyValueError>(error).PropertyName);
     }
+
+    [Fact]
+    public void Iterate_web_request_reading_its_path_from_a_column_needs_that_column_in_the_input()
+    {
+        var action = Place(new IterateWebRequestAction());
+        action.WebLocationDefinition.Type = WebLocationType.BaseUrl;
+        action.WebLocationDefinition.BaseUrl = new TypifiedText("http://localhost/api", TypifiedTextType.Text);
+        action.Path = new TypifiedText("Name", TypifiedTextType.Column);
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("Name", Assert.IsType<MissingColumnError>(error).ColumnName);
+    }
 }
