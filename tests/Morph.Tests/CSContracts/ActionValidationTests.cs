@@ -58,4 +58,15 @@ public class ActionValidationTests
 
         Assert.Equal("Name", Assert.IsType<MissingColumnError>(error).ColumnName);
     }
+
+    [Fact]
+    public void Sliding_aggregation_refuses_a_window_size_that_is_not_whole()
+    {
+        var action = Place(new SlidingAggregationAction { NewColumnName = "S", TargetColumnName = "N", WindowSize = new TypifiedNumber("2.5") });
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("The window size", Assert.IsType<InvalidPropertyValueError>(error).PropertyName);
+    }
 }
