@@ -178,10 +178,10 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// Reports a missing required value, an unknown parameter and (once the input is calculated) a missing
-        /// column. The callers' last flag (true for most file paths, the files an export writes included) checks no
-        /// file: a path is not refused for a file or folder that does not exist before the run.
+        /// column. The last flag is the one the first commit's callers pass as acceptPathFromMetaDataset (true for
+        /// files they write, such as export targets): no path is checked on disk here.
         /// </summary>
-        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool pathFlag = false)
+        public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool acceptPathFromMetaDataset = false)
         {
             if (string.IsNullOrWhiteSpace(Value))
             {

@@ -1,0 +1,57 @@
+using System.IO;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.Errors;
+using Morph.FSContracts;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// The model check an action passes before a run (ValidateProperties, as the desktop's action container and the
+// engine call it), on an action placed in a one-table project.
+public class ActionValidationTests
+{
+    private static T Place<T>(T action) where T : ActionBase
+    {
+        var table = new Table("T");
+        new Project().StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        return action;
+    }
+
+    [Fact]
+    public void Iterate_web_request_saving_responses_to_files_needs_the_folder()
+    {
+        var action = Place(new IterateWebRequestAction { ResponseMode = WebResponseMode.SaveToFile });
+        action.SetDataConnectorReference("web", true);
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("Response folder path", Assert.IsType<MissingPropertyValueError>(error).PropertyName);
+    }
+
+    [Fact]
+    public void Iterate_web_request_reading_its_path_from_a_column_needs_that_column_in_the_input()
+    {
+        var action = Place(new IterateWebRequestAction());
+        action.WebLocationDefinition.Type = WebLocationType.BaseUrl;
+        action.WebLocationDefinition.BaseUrl = new TypifiedText("http://localhost/api", TypifiedTextType.Text);
+        action.Path = new TypifiedText("Name", TypifiedTextType.Column);
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("Name", Assert.IsType<MissingColumnError>(error).ColumnName);
+    }
+
+    [Fact]
+    public void Sliding_aggregation_refuses_a_window_size_that_is_not_whole()
+    {
+        var action = Place(new SlidingAggregationAction { NewColumnName = "S", TargetColumnName = "N", WindowSize = new TypifiedNumber("2.5") });
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+
+        var error = Assert.Single(action.ValidateProperties().Value);
+
+        Assert.Equal("The window size", Assert.IsType<InvalidPropertyValueError>(error).PropertyName);
+    }
+}
