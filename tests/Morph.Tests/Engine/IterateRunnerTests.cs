@@ -66,6 +66,18 @@ public class IterateRunnerTests
     }
 
     [Fact]
+    public async Task Iterate_reads_a_parameter_the_call_parameters_box_gives_as_a_column()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };
+        action.CallParameters.Add(new CallParameter("P", new TypifiedText("City", TypifiedTextType.Column)));
+        var seen = new List<(Cell value, Dataset input)>();
+
+        await Iterate.RunIterateAction(Noting(seen), Place(action), action);
+
+        Assert.Equal(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, seen.Select(s => s.value));
+    }
+
+    [Fact]
     public async Task Iterate_table_gives_the_module_the_second_input_on_every_row()
     {
         var action = new IterateTableAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate };

@@ -83,7 +83,9 @@ namespace Morph.Engine
             {
                 switch (valueType)
                 {
+                    // A column of the input: the desktop's call parameters box gives it as Column.
                     case TypifiedTextType.List:
+                    case TypifiedTextType.Column:
                         {
                             ParameterBase currentAssignedParameter = oppar.Value;
                             FSharpOption<Field> parameterFieldIfAny = inputDataset.FindField(parameterValue.Value);
