@@ -220,7 +220,10 @@ namespace Morph.CSContracts
 
         public XElement Save(string name)
         {
-            return new XElement(name,
+            // The module bar copies and clones a module under its schema's URI (http://schemas.torrenia.com/Module.xsd),
+            // which is no XML name: the element is then a Module in that namespace.
+            XName elementName = Uri.IsWellFormedUriString(name, UriKind.Absolute) ? XNamespace.Get(name) + "Module" : name;
+            return new XElement(elementName,
                 new XAttribute("Name", Name),
                 new XAttribute("Note", Note),
                 new XAttribute("AutoRun", AutoRun),
