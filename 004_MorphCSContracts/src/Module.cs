@@ -220,7 +220,7 @@ namespace Morph.CSContracts
 
         public XElement Save(string name)
         {
-            // The module bar copies and clones a module under its schema's URI (http://schemas.torrenia.com/Module.xsd),
+            // The module bar copies and clones a module under its schema's URI (ModuleBarControl.CopyModule),
             // which is no XML name: the element is then a Module in that namespace.
             XName elementName = Uri.IsWellFormedUriString(name, UriKind.Absolute) ? XNamespace.Get(name) + "Module" : name;
             return new XElement(elementName,

@@ -8,7 +8,7 @@ using Xunit;
 namespace Morph.Tests.CSContracts;
 
 // The desktop's module bar copies and clones a module as XML (010 ModuleBarControl.CopyModule: the module saved under
-// its schema's URI, http://schemas.torrenia.com/Module.xsd, into an XDocument) and pastes it by reading the text into
+// its schema's URI, an absolute URI, into an XDocument) and pastes it by reading the text into
 // a new module (PasteModule), relinking each two-table action by its second table's name.
 public class ModuleCopyTests
 {
@@ -28,7 +28,7 @@ public class ModuleCopyTests
         lookup.SecondTable = a;
 
         var doc = new XDocument();
-        doc.Add(module.Save("http://schemas.torrenia.com/Module.xsd"));
+        doc.Add(module.Save("http://schemas.example/Module.xsd"));
         var copy = new Module();
         copy.Read(XDocument.Parse(doc.ToString()).Root);
         var copiedLookup = copy.Tables.FindByKey("B").Actions[1];
