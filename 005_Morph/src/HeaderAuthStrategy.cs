@@ -6,8 +6,8 @@ using System.Threading.Tasks;
 using Morph.DataDrivers.Integrators;
 
 /// <summary>
-/// Adds a Basic authorization header from the query args when the value is not blank, plus any
-/// custom headers.
+/// Adds a Bearer authorization header (IAuthBuilder.UseBearerTokenProvider) from the query args when
+/// the value is not blank, plus any custom headers.
 /// </summary>
 internal sealed class HeaderAuthStrategy : AuthStrategy
 {
@@ -35,7 +35,7 @@ internal sealed class HeaderAuthStrategy : AuthStrategy
         {
             // The value is sent exactly as returned by the delegate, with no encoding applied
             // here.
-            httpContent.Headers.Authorization = new AuthenticationHeaderValue("Basic", basicAuth);
+            httpContent.Headers.Authorization = new AuthenticationHeaderValue("Bearer", basicAuth);
         }
 
         if (content != null)
