@@ -52,4 +52,32 @@ public class OpenAiLlmDriverTests
         Assert.Equal("Yes.", reply.FirstOrDefaultResponse);
         Assert.Equal((2, 12), (reply.Usage.CompletionTokens, reply.Usage.PromptTokens));
     }
+
+    /// <summary>
+    /// The model picker of the ChatGPT connector editor (OpenAiLlmDriver.GetAvailableModels) lists the "id" of each
+    /// entry under "data" in the reply of the server's models route.
+    /// </summary>
+    [Fact]
+    public async Task Model_list_names_the_id_of_each_model()
+    {
+        var port = WebRequestDriverTests.FreePort();
+        using var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.ContentType = "application/json";
+            await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(
+                "{\"object\":\"list\",\"data\":[{\"id\":\"tiny\",\"object\":\"model\"},{\"id\":\"small\",\"object\":\"model\"}]}"));
+            context.Response.Close();
+            return context.Request.RawUrl;
+        });
+        using var driver = new OpenAiLlmDriver(new OpenAiCompatibleDataConnector { BaseUrl = $"http://127.0.0.1:{port}/v1", ApiKey = "k-1" });
+
+        var models = await driver.GetAvailableModels(CancellationToken.None);
+
+        Assert.Equal("/v1/models", await served);
+        Assert.Equal(new[] { "tiny", "small" }, models);
+    }
 }

@@ -130,7 +130,7 @@ namespace Morph.DataDrivers.OpenAi
             JObject root = await requestService.GetRequest(GetModelsUrl()).Execute<JObject>(token);
             // Each entry's "id" under the "data" array becomes one model name; an empty "data"
             // array yields an empty list.
-            return root.SelectTokens("data[].id").Select((JToken item) => item.Value<string>()).ToList();
+            return root.SelectTokens("data[*].id").Select((JToken item) => item.Value<string>()).ToList();
         }
 
         public async Task<ChatCompletionResponse> CreateCompletion(string system, string user, int? maximumLength,
