@@ -178,8 +178,8 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// Reports a missing required value, an unknown parameter and (once the input is calculated) a missing
-        /// column. The last flag is the one the first commit's callers pass as acceptPathFromMetaDataset (true for
-        /// files they write, such as export targets): no path is checked on disk here.
+        /// column. The callers pass the last flag as acceptPathFromMetaDataset (true for files they write, such as
+        /// export targets): no path is checked on disk here.
         /// </summary>
         public void ValidateProperties(ErrorCollection res, string propertyName, bool isRequired, Project proj, ParameterCollection parameters, MetaDataset metaDataset = null, bool acceptPathFromMetaDataset = false)
         {

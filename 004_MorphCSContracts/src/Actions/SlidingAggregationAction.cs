@@ -170,8 +170,7 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
         ValidationUtil.ValidateRequiredStringProperty(res, TargetColumnName, "Target column name");
         ValidationUtil.ValidateColumnName(res, NewColumnName, "The new column name");
 
-        // Whole numbers only: the first commit made the size integer-typed (the built TypifiedNumber has no type), and
-        // the run reads it as an int (2.5 reads as no size).
+        // Whole numbers only: the size is an integer, and the run reads it as an int (2.5 reads as no size).
         WindowSize.ValidateProperties(res, "The window size", true, Module.Parameters, FirstInput, minSlidingWindowSize, null, false);
 
         // Group columns are required only while InGroups is set. The list itself is left alone
