@@ -19,13 +19,14 @@ internal sealed partial class ActionRef
 internal sealed partial class ActionRef
 {
     /// <summary>
-    /// A chain that did not finish valid drops the outputs of its actions.
+    /// A chain that did not finish valid drops the outputs of its actions; their run errors stay
+    /// for the session's end state (MetaDataset.Invalidate, as ActionRunner drops a cached output).
     /// </summary>
     internal void Invalidate()
     {
         foreach (ActionBase action in Actions)
         {
-            action.InvalidateOutput();
+            action.FirstOutput.Dataset = null;
         }
     }
 }

@@ -30,10 +30,11 @@ internal sealed partial class ExecutionStep
 internal sealed partial class ExecutionStep
 {
     /// <summary>
-    /// A shared step whose run did not leave a valid output drops its action's output.
+    /// A shared step whose run did not leave a valid output drops its action's output; its run
+    /// errors stay for the session's end state.
     /// </summary>
     internal void Invalidate()
     {
-        Action.InvalidateOutput();
+        Action.FirstOutput.Dataset = null;
     }
 }

@@ -89,7 +89,10 @@ public class DesktopRunProgressTests : IDisposable
     {
         var project = new Project();
         var table = new Table("Sales");
-        table.Actions.Add(new SandboxAction());
+        File.WriteAllText(Path.Combine(_folder, "sales.csv"), "Region\nNorth\n");
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "sales.csv"));
+        table.Actions.Add(import);
         project.StartModule.Groups[0].Tables.Add(table);
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
