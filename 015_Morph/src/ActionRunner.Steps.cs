@@ -158,18 +158,25 @@ internal static partial class ActionRunner
     }
 
     /// <summary>
-    /// Runs a called or looped module with the caller chain given: a session of its own for the
-    /// model (sharing this one's configuration, listeners and stop token) runs the whole model,
-    /// and the outcome is packed by BuildModelResult.
+    /// Runs a called or looped module with the caller chain given: its parameters are evaluated
+    /// first, as a run session's are (the values the call bound win; their errors are the call's
+    /// errors, their warnings go ahead of the model's), then a session of its own for the model
+    /// (sharing this one's configuration, listeners and stop token) runs the whole model, and the
+    /// outcome is packed by BuildModelResult.
     /// </summary>
     internal sealed partial class LocationCheckStep
     {
         public override Ply.Ply<Tuple<bool, Error[], Warning[], FSharpOption<Table>>> Invoke(Unit unit)
         {
             Model.CallerLocationsValue = Locations;
+            var (parameterErrors, parameterWarnings) = Morph.Engine.Parameters.Evaluate(Model);
+            if (parameterErrors.Length > 0)
+            {
+                return Ply.TplPrimitives.ret(Tuple.Create(false, parameterErrors, parameterWarnings, (FSharpOption<Table>)null));
+            }
             RunSession2 child = RunContext.ForModel(Model);
             TaskAwaiter<bool> awaiter = child.RunModelWithToken(RunContext.StopToken).GetAwaiter();
-            return Ply.TplPrimitives.Binder<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>.Await<TaskAwaiter<bool>, bool>(ref awaiter, new ModelValidationContinuation(Model, Array.Empty<Warning>(), awaiter));
+            return Ply.TplPrimitives.Binder<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>.Await<TaskAwaiter<bool>, bool>(ref awaiter, new ModelValidationContinuation(Model, parameterWarnings, awaiter));
         }
     }
 }

@@ -19,13 +19,34 @@ namespace Morph.Tests.Engine;
 
 // A run session evaluates the module's parameters before it runs (RunSessionFactory's pre-evaluation), a value the run
 // assigned (morph-cmd's --param name=value) taking the place of the saved one, so an action that names a parameter reads
-// the run's value. Run under the desktop's free licence, as DesktopHeadlessRunTests does.
+// the run's value; a called module's parameters are evaluated as well, with the values the call bound. Run under the
+// desktop's free licence, as DesktopHeadlessRunTests does.
 [Collection("Licensing service")]
 public class RunSessionParametersTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-run-parameters").FullName;
 
     public void Dispose() => Directory.Delete(_folder, true);
+
+    private static ImportDelimitedTextAction Import(string file)
+    {
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, file);
+        return import;
+    }
+
+    private static async Task<RunSessionState> RunAsync(Module module, params AssignedParameter[] parameters)
+    {
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        command.AssignedParameters = parameters;
+        var (result, _) = await RunSessionFactory.create(command);
+        return await new RunSessionManager().RunAsync(result.ResultValue);
+    }
 
     [Fact]
     public async Task An_export_named_by_a_parameter_writes_to_the_value_the_run_assigned()
@@ -38,23 +59,45 @@ public class RunSessionParametersTests : IDisposable
         project.StartModule.Parameters.Add(new TextParameter("Out", saved));
         var table = new Table("Sales");
         project.StartModule.Groups[0].Tables.Add(table);
-        var import = new ImportDelimitedTextAction();
-        import.InputFileDefinition = new InputFileDefinition(import, input);
-        table.Actions.Add(import);
+        table.Actions.Add(Import(input));
         table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath("Out", TypifiedPathType.Parameter) });
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
-        command.AssignedParameters = new[] { new AssignedParameter("Out", assigned) };
-        var (result, _) = await RunSessionFactory.create(command);
 
-        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+        var state = await RunAsync(project.StartModule, new AssignedParameter("Out", assigned));
 
         Assert.IsType<RunSessionState.Success>(state);
         Assert.Equal(new[] { "Region", "North" }, File.ReadAllLines(assigned));
         Assert.False(File.Exists(saved));
+    }
+
+    [Fact]
+    public async Task A_called_module_exports_to_the_path_the_call_passed_as_its_parameter()
+    {
+        string input = Path.Combine(_folder, "rows.csv");
+        string passed = Path.Combine(_folder, "passed.csv");
+        File.WriteAllText(input, "X\n1\n");
+        var project = new Project();
+        var sub = new Module("Sub");
+        sub.Parameters.Add(new TextParameter("Out", Path.Combine(_folder, "saved.csv")));
+        sub.Groups.Add(new Group("G"));
+        var subTable = new Table("R");
+        sub.Groups[0].Tables.Add(subTable);
+        subTable.Actions.Add(Import(input));
+        subTable.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath("Out", TypifiedPathType.Parameter) });
+        project.Modules.Add(sub);
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(Import(input));
+        var call = new CallAction
+        {
+            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
+            Mode = CallMode.NoResultTable,
+        };
+        call.CallParameters.Add(new CallParameter("Out", new TypifiedText(passed, TypifiedTextType.Text)));
+        table.Actions.Add(call);
+
+        var state = await RunAsync(project.StartModule);
+
+        Assert.IsType<RunSessionState.Success>(state);
+        Assert.Equal(new[] { "X", "1" }, File.ReadAllLines(passed));
     }
 }
