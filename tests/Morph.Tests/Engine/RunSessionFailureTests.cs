@@ -10,6 +10,7 @@ using Morph.CSContracts.Database;
 using Morph.CSContracts.Locations;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.Network;
+using Morph.CSContracts.Parameters;
 using Morph.Engine;
 using Morph.Engine.RunSession;
 using Morph.FSContracts.LicensingTypes;
@@ -21,8 +22,12 @@ namespace Morph.Tests.Engine;
 // keep); the chain that failed drops its outputs but not its errors. Run under the desktop's free licence, as
 // DesktopHeadlessRunTests does.
 [Collection("Licensing service")]
-public class RunSessionFailureTests
+public class RunSessionFailureTests : IDisposable
 {
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-run-failure").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
     [Fact]
     public async Task A_run_whose_import_fails_ends_in_failure_with_the_import_error()
     {
@@ -30,7 +35,7 @@ public class RunSessionFailureTests
         var table = new Table("Sales");
         project.StartModule.Groups[0].Tables.Add(table);
         var import = new ImportDelimitedTextAction();
-        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv"));
+        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "missing.csv"));
         table.Actions.Add(import);
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
@@ -45,5 +50,36 @@ public class RunSessionFailureTests
         var failure = Assert.IsType<RunSessionState.Failure>(state);
         Assert.Equal(Location.Of(import).ToString(), Assert.Single(failure.Item).Location.ToString());
         Assert.Equal(ActionState.CalculatedFailure, import.State);
+    }
+
+    // A session that could not be created records its errors on the module (RunInfo); the next session clears them
+    // before it starts, so a later run of the module does not fail with them.
+    [Fact]
+    public async Task A_run_after_a_refused_parameter_value_no_longer_carries_its_error()
+    {
+        var project = new Project();
+        var choice = new FixedListParameter("Choice", "a");
+        choice.Values.Add(new ParameterValueListItem("a", "A"));
+        project.StartModule.Parameters.Add(choice);
+        File.WriteAllText(Path.Combine(_folder, "sales.csv"), "Region\nNorth\n");
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "sales.csv"));
+        table.Actions.Add(import);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        CreateRunSessionCommand Command() => CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var refused = Command();
+        refused.AssignedParameters = new[] { new AssignedParameter("Choice", "zzz") };
+        Assert.True((await RunSessionFactory.create(refused)).Item1.IsError);
+
+        var (result, _) = await RunSessionFactory.create(Command());
+        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+
+        Assert.IsType<RunSessionState.Success>(state);
     }
 }

@@ -136,10 +136,11 @@ namespace Morph.Engine
             ErrorList.Add(error);
         }
 
-        /// <summary>Clears the errors left by an earlier run.</summary>
+        /// <summary>Clears the errors left by an earlier run, those recorded on its RunInfo too.</summary>
         public void ResetErrors()
         {
             ErrorList.Clear();
+            ModuleValue.RunErrors = Array.Empty<Error>();
         }
 
         /// <summary>
