@@ -34,6 +34,11 @@ internal static partial class ActionRunner
             new BreakpointNotifier(RunContext).Invoke(breakpointAction);
             return Finish(global::ActionResults.CreateFromAction(breakpointAction));
         }
+        // A sandbox gives the dataset it holds, its columns copied into the step.
+        if (Action is global::Morph.CSContracts.Actions.SandboxAction sandboxAction)
+        {
+            return Finish(FieldsResult(global::FieldCopier.CopyFields(Context, sandboxAction)));
+        }
         // These three keep the fields they already hold unless there is something to compute
         // (RunSession2.GetFieldsOr).
         if (Action is global::Morph.CSContracts.Actions.TrimTableAction trimTableAction)

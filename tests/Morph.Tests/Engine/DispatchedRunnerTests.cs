@@ -85,4 +85,21 @@ public class DispatchedRunnerTests
 
         Assert.Throws<Exception>(() => Dispatch(concatenate, Place(concatenate, 1m, 7m)));
     }
+
+    // A sandbox (the table the desktop fills with a dataset it holds) gives that dataset as its output.
+    [Fact]
+    public void Sandbox_gives_the_dataset_it_holds()
+    {
+        var held = new Dataset(new[] { new Field("City", new UncompressedColumn(new[] { Cell.NewText("Oslo") })) });
+        var sandbox = new SandboxAction(held);
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(sandbox);
+
+        var result = Dispatch(sandbox, new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test"));
+
+        Assert.Equal(new[] { "City" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(Cell.NewText("Oslo"), result.Fields[0][0]);
+    }
 }
