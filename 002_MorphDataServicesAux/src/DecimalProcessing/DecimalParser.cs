@@ -5,8 +5,8 @@ namespace Morph.DataServices.Aux.DecimalProcessing;
 
 /// <summary>
 /// Parses a number written with the given decimal and thousand separators: an optional sign, digits with
-/// thousand separators anywhere among them, and one decimal separator; white space around the number is
-/// allowed. Nothing else makes it a number.
+/// thousand separators anywhere among those before the decimal separator, and one decimal separator; white
+/// space around the number is allowed. Nothing else makes it a number.
 /// </summary>
 public static class DecimalParser
 {
@@ -24,7 +24,7 @@ public static class DecimalParser
                 hasDecimalSeparator = true;
                 buffer[length++] = '.';
             }
-            else if (c == thousandSeparator && c != decimalSeparator && length > 0 && IsDigit(buffer[length - 1]))
+            else if (c == thousandSeparator && c != decimalSeparator && !hasDecimalSeparator && length > 0 && IsDigit(buffer[length - 1]))
             {
                 // a group separator stands only after a digit; it is dropped
             }

@@ -65,6 +65,25 @@ public class DelimitedImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewNumber(5m), Cell.NewNumber(6m), Cell.NewNumber(7m) }, imported.Fields.Skip(2).Select(f => f[1]));
     }
 
+    // With a comma decimal and a point thousands separator, "1.234,5" is a number; a point after the decimal
+    // comma makes no number (the value stays text rather than turning into 1.2345).
+    [Fact]
+    public void ExecuteDelimitedTextImport_reads_thousands_only_before_the_decimal_separator()
+    {
+        string path = Path.Combine(_folder, "amounts.csv");
+        File.WriteAllLines(path, new[] { "Amount", "1.234,5", "1,234.5" });
+        var project = new Project();
+        var table = new Table("Amounts");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction(path, TextSeparatorType.Semicolon) { DecimalSeparator = DecimalSeparator.Comma, ThousandSeparator = ThousandSeparator.Point };
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var imported = ImportHelpers.ExecuteDelimitedTextImport(context, import);
+
+        Assert.Equal(new[] { Cell.NewNumber(1234.5m), Cell.NewText("1,234.5") }, new[] { imported.Fields[0][0], imported.Fields[0][1] });
+    }
+
     [Fact]
     public void ExecuteDelimitedTextImport_fails_when_a_file_selection_finds_no_file()
     {
