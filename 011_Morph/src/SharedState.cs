@@ -4,6 +4,15 @@ internal static class SharedState
 {
     internal static readonly Regex CachedRegex;
 
+    /// <summary>
+    /// The address pattern that FunctionsText.emailRegex (ISEMAIL) reads; the default word
+    /// separators stand nowhere in the tree and stay unset.
+    /// </summary>
+    static SharedState()
+    {
+        CachedRegex = new Regex(Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsText.GetDefaultMessage());
+    }
+
     internal static readonly char[] Separators;
 
     internal static readonly Morph.FSContracts.Cell DefaultCell;
