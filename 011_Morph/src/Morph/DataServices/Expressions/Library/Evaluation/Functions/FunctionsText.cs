@@ -1039,7 +1039,8 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
         /// <summary>
         /// Parses with invariant culture and NumberStyles.Float. '.' is the decimal point, and a
         /// sign, an exponent and surrounding whitespace are allowed, but thousands separators are
-        /// not. "1.5e3" gives 1500.
+        /// not. "1.5e3" gives 1500. A text that is no number gives an error cell holding that text
+        /// (the format had two holes for the one text it is given; the first part stands nowhere).
         /// </summary>
         public static Cell funParseFloat(Cell _arg1)
         {
@@ -1048,7 +1049,7 @@ namespace Morph.DataServices.Expressions.Library.Evaluation.Functions
             {
                 return Cell.NewNumber(num);
             }
-            return Cell.NewError(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("%s%s")).Invoke(str));
+            return Cell.NewError(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("%s")).Invoke(str));
         }
 
         /// <summary>
