@@ -33,7 +33,7 @@ internal static partial class CallActionHelpers
       FSharpOption<Table> found = SeqModule.TryFind<Table>(new TableNameMatcher(name), tables);
       if (found == null)
       {
-        string em = FSharpFunc<string, string>.InvokeFast<string>(new CurriedStringFunc(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("The WALDO that is being called does not contain a table by the name of \"{0}\".{1}"))), name, model.Location.Description);
+        string em = FSharpFunc<string, string>.InvokeFast<string>(new CurriedStringFunc(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, FSharpFunc<string, string>>>(new PrintfFormat<FSharpFunc<string, FSharpFunc<string, string>>, Unit, string, string, Tuple<string, string>>("The WALDO that is being called does not contain a table by the name of \"%s\".%s"))), name, model.Location.Description);
         throw new Exception(em);
       }
       selected = found;
@@ -50,7 +50,7 @@ internal static partial class CallActionHelpers
         {
           case 0:
           {
-            string em2 = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("No table is currently associated with the call action located at \"{0}\". Please specify a table name to call.")).Invoke(model.Location.Description);
+            string em2 = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("No table is currently associated with the call action located at \"%s\". Please specify a table name to call.")).Invoke(model.Location.Description);
             throw new Exception(em2);
           }
           case 1:
@@ -59,7 +59,7 @@ internal static partial class CallActionHelpers
             break;
           default:
           {
-            string em3 = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("The WALDO that is being called (\"{0}\") contains multiple tables, and none was specified via \".With()\" syntax")).Invoke(model.Location.Description);
+            string em3 = PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("The WALDO that is being called (\"%s\") contains multiple tables, and none was specified via \".With()\" syntax")).Invoke(model.Location.Description);
             throw new Exception(em3);
           }
         }

@@ -58,4 +58,30 @@ public class CallRunnerTests
 
         Assert.Equal(new[] { "Result" }, result.Fields.Select(f => f.Name));
     }
+
+    [Fact]
+    public async Task A_call_for_a_table_the_called_module_lacks_fails_with_that_tables_name()
+    {
+        var project = new Project();
+        var caller = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(caller);
+        var call = new CallAction
+        {
+            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
+            Mode = CallMode.ReturnResultTable,
+            UseDefaultResultTable = false,
+            ResultTableName = "Missing",
+        };
+        caller.Actions.Add(call);
+        call.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+        var sub = new Module("Sub");
+        sub.Groups.Add(new Group("G"));
+        sub.Groups[0].Tables.Add(NewTable("First"));
+        project.Modules.Add(sub);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => CallActionHelpers.RunCallAsTask(RunModule(), context, call));
+
+        Assert.Contains("\"Missing\"", error.Message);
+    }
 }
