@@ -84,6 +84,24 @@ public class DelimitedImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewNumber(1234.5m), Cell.NewText("1,234.5") }, new[] { imported.Fields[0][0], imported.Fields[0][1] });
     }
 
+    // "Guess type" (listed by the import editor) keeps the values as text, as the fixed-width drivers read it.
+    [Fact]
+    public void ExecuteDelimitedTextImport_with_guess_type_keeps_the_values_as_text()
+    {
+        string path = Path.Combine(_folder, "guess.csv");
+        File.WriteAllLines(path, new[] { "Amount", "17" });
+        var project = new Project();
+        var table = new Table("Guess");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction(path, TextSeparatorType.Semicolon) { NumericValuesTreatmentOption = NumericValuesTreatmentOption.GuessType };
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var imported = ImportHelpers.ExecuteDelimitedTextImport(context, import);
+
+        Assert.Equal(Cell.NewText("17"), imported.Fields[0][0]);
+    }
+
     [Fact]
     public void ExecuteDelimitedTextImport_fails_when_a_file_selection_finds_no_file()
     {

@@ -938,6 +938,7 @@ public class SpanDatasetBuilder :
                         }
                         break;
                     case NumericValuesTreatmentOption.KeepAsText:
+                    case NumericValuesTreatmentOption.GuessType:
                         column.Add(value);
                         break;
                     default:
