@@ -42,4 +42,12 @@ public class TableConditionTests
         Assert.True(fails.Item1.IsNegative);
         Assert.ThrowsAny<System.Exception>(() => TableCondition.getResult(Config(TableCondition.TableConditionMode.NewConditionAnyRow(false), "1 + 2", 1m)));
     }
+
+    [Fact]
+    public void A_condition_that_gives_no_boolean_fails_with_its_message()
+    {
+        var error = Assert.ThrowsAny<System.Exception>(() => TableCondition.getResult(Config(TableCondition.TableConditionMode.NewConditionAllRows(false), "1 + 2", 1m)));
+
+        Assert.StartsWith("Invalid output from function:", error.Message);
+    }
 }

@@ -1294,7 +1294,7 @@ namespace Morph.Engine {
                     // later row would have matched.
                     if (calculatedCell.Tag != 2)
                     {
-                        FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from %s function: %+A"));
+                        FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from function: %s"));
                         // Row numbers in the message are 1-based, so the row at index 4 is
                         // reported as "Row: 5".
                         throw new Exception(FSharpFunc<int, string>.InvokeFast<string>(new AnyRowMessageBuilder(format), num + 1, calculatedCell.ToString()));
@@ -1336,7 +1336,7 @@ namespace Morph.Engine {
                     Cell calculatedCell = formula.Execute.Invoke(num, table);
                     if (calculatedCell.Tag != 2)
                     {
-                        FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from %s function: %+A"));
+                        FSharpFunc<int, FSharpFunc<string, string>> format = PrintfModule.PrintFormatToStringThen<FSharpFunc<int, FSharpFunc<string, string>>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<int, FSharpFunc<string, string>>, Unit, string, string, Tuple<int, string>>("Row: %d ; Invalid output from function: %s"));
                         // Reported row numbers are 1-based here as well.
                         throw new Exception(FSharpFunc<int, string>.InvokeFast<string>(new AllRowsMessageBuilder(format), num + 1, calculatedCell.ToString()));
                     }
@@ -1423,7 +1423,7 @@ namespace Morph.Engine {
                     }
                     else
                     {
-                        throw new Exception(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Invalid output from %s function: %+A"))
+                        throw new Exception(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Invalid output from function: %s"))
                         .Invoke(calculatedCell.ToString()));
                     }
                 }
@@ -1461,7 +1461,7 @@ namespace Morph.Engine {
                     }
                     else
                     {
-                        throw new Exception(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Invalid output from %s function: %+A"))
+                        throw new Exception(PrintfModule.PrintFormatToStringThen<FSharpFunc<string, string>>(new Microsoft.FSharp.Core.PrintfFormat<FSharpFunc<string, string>, Unit, string, string, string>("Invalid output from function: %s"))
                         .Invoke(calculatedCell.ToString()));
                     }
                 }
