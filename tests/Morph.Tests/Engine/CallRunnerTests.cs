@@ -32,27 +32,29 @@ public class CallRunnerTests
             return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), model.ExpectedResult));
         });
 
-    [Fact]
-    public async Task A_call_for_the_default_result_table_returns_the_called_modules_result_table()
+    /// <summary>A call of module "Sub" (tables First and Result) from table T of the start module.</summary>
+    private static (CallAction Call, Module Sub, EvaluationContext Context) Place(CallAction call)
     {
         var project = new Project();
         var caller = new Table("T");
         project.StartModule.Groups[0].Tables.Add(caller);
-        var call = new CallAction
-        {
-            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
-            Mode = CallMode.ReturnResultTable,
-            UseDefaultResultTable = true,
-        };
+        call.CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) };
+        call.Mode = CallMode.ReturnResultTable;
         caller.Actions.Add(call);
         call.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
         var sub = new Module("Sub");
         sub.Groups.Add(new Group("G"));
         sub.Groups[0].Tables.Add(NewTable("First"));
         sub.Groups[0].Tables.Add(NewTable("Result"));
-        sub.ResultTable = FSharpOption<Table>.Some(sub.Groups[0].Tables[1]);
         project.Modules.Add(sub);
-        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+        return (call, sub, new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test"));
+    }
+
+    [Fact]
+    public async Task A_call_for_the_default_result_table_returns_the_called_modules_result_table()
+    {
+        var (call, sub, context) = Place(new CallAction { UseDefaultResultTable = true });
+        sub.ResultTable = FSharpOption<Table>.Some(sub.Groups[0].Tables[1]);
 
         var result = await CallActionHelpers.RunCallAsTask(RunModule(), context, call);
 
@@ -62,23 +64,7 @@ public class CallRunnerTests
     [Fact]
     public async Task A_call_for_a_table_the_called_module_lacks_fails_with_that_tables_name()
     {
-        var project = new Project();
-        var caller = new Table("T");
-        project.StartModule.Groups[0].Tables.Add(caller);
-        var call = new CallAction
-        {
-            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
-            Mode = CallMode.ReturnResultTable,
-            UseDefaultResultTable = false,
-            ResultTableName = "Missing",
-        };
-        caller.Actions.Add(call);
-        call.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
-        var sub = new Module("Sub");
-        sub.Groups.Add(new Group("G"));
-        sub.Groups[0].Tables.Add(NewTable("First"));
-        project.Modules.Add(sub);
-        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+        var (call, _, context) = Place(new CallAction { UseDefaultResultTable = false, ResultTableName = "Missing" });
 
         var error = await Assert.ThrowsAnyAsync<Exception>(() => CallActionHelpers.RunCallAsTask(RunModule(), context, call));
 
