@@ -69,6 +69,10 @@ namespace Morph.Server.BusinessLogic.EventBusHandlers
             return Task.CompletedTask;
         }
 
+        /// <inheritdoc/>
+        public override Type[] KnownMessageTypes =>
+            new[] { typeof(ServerStartedEvent), typeof(ConnectorDeletedEvent), typeof(UserAccountDeletedEvent) };
+
         /// <summary>
         /// Startup pass: per-space connector reconcile on every loaded space.(Covers capsules orphaned while the service was off.).
         /// </summary>
