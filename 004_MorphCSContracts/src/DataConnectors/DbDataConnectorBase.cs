@@ -71,6 +71,24 @@ namespace Morph.CSContracts.DataConnectors
 
         public bool HasCustomProperties() => CustomProperties.Count > 0;
 
+        /// <summary>
+        /// The connectors' Clone methods start here: the copy also keeps the settings of this base (custom properties,
+        /// timeouts, schemas filter), which Read and Save keep too.
+        /// </summary>
+        public new T Clone<T>() where T : DbDataConnectorBase, new()
+        {
+            var c = base.Clone<T>();
+            c.DatabaseName = DatabaseName;
+            c.CustomProperties = CustomProperties.Clone();
+            c.CommandTimeout = CommandTimeout;
+            c.SelectTimeout = SelectTimeout;
+            c.ExportTimeout = ExportTimeout;
+            c.FilterSchemas = FilterSchemas;
+            c.FilterSchemasMode = FilterSchemasMode;
+            c.Schemas = Schemas.Clone();
+            return c;
+        }
+
         public abstract string GetConnectionString();
 
         public abstract DbProviderFactory GetFactory();
