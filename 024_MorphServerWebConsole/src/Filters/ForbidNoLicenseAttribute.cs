@@ -43,7 +43,7 @@ public class ForbidNoLicenseAttribute : Attribute, IResourceFilter, IOrderedFilt
         }
 
         // Browsers are redirected to the status-code error page instead of getting a bare 403.
-        context.Result = new RedirectToActionResult( "Error", "StatusCode", new { statusCode = 403 } );
+        context.Result = new RedirectToActionResult( "Error", "StatusCode", new { id = 403 } );
     }
 
     public void OnResourceExecuted( ResourceExecutedContext context )
