@@ -40,4 +40,19 @@ public class WebConsolePagesTests
             Assert.Contains("<h1>403</h1>", await page.Content.ReadAsStringAsync());
         }
     }
+
+    // A signed-in user the web administration is not granted to opens the administration page: 403, shown.
+    [Fact]
+    public async Task The_admin_page_shows_403_to_a_user_who_is_no_administrator()
+    {
+        var (factory, client, token) = await SignedIn(webAdmin: false);
+        using (factory)
+        using (client)
+        {
+            var page = await client.SendAsync(Page(HttpMethod.Get, "/Admin", token));
+
+            Assert.Equal(403, (int)page.StatusCode);
+            Assert.Contains("<h1>403</h1>", await page.Content.ReadAsStringAsync());
+        }
+    }
 }
