@@ -55,4 +55,17 @@ public class WebConsolePagesTests
             Assert.Contains("<h1>403</h1>", await page.Content.ReadAsStringAsync());
         }
     }
+
+    // The desktop sign-in's result page shows the result's title and message.
+    [Fact]
+    public async Task The_desktop_sign_in_page_shows_its_result()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+
+        var page = await (await client.GetAsync("/dev/static-pages-preview/external-auth/desktop-login/failed")).Content.ReadAsStringAsync();
+
+        Assert.Contains("<h1>Login failed</h1>", page);
+        Assert.Contains("Preview: authentication failed (sample message).", page);
+    }
 }
