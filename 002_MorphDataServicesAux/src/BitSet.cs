@@ -257,6 +257,9 @@ public class BitSet : IEquatable<BitSet>
     public unsafe bool Any()
     {
         if (_bitLength == 0) return false;
+        // Masking comes first: with an even word count the last word, the only one that can hold
+        // bits past BitCount, is read in the last 64-bit pair below.
+        MaskOffUnusedBits();
         int popcountArrLen = DataSpan.Length;
         fixed (uint* data32Ptr = &DataSpan.GetPinnableReference())
         {
@@ -275,11 +278,6 @@ public class BitSet : IEquatable<BitSet>
                 if (data64Ptr[i] != 0)
                     return true;
             }
-            // Masking happens here, before the unpaired last word is tested, so stray high bits in
-            // it do not count. Full 64-bit pairs never contain unused bits, because only the last
-            // word can.
-            MaskOffUnusedBits();
-
             // tail 32bit
             return ((popcountArrLen & 1) != 0 && data32Ptr[popcountArrLen-1] != 0);
         }
