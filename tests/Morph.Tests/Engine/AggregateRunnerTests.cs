@@ -63,4 +63,25 @@ public class AggregateRunnerTests
         Assert.Equal(Cell.NewText("x,z"), joined[Cell.NewText("a")]);
         Assert.Equal(Cell.NewText("y"), joined[Cell.NewText("b")]);
     }
+
+    // The group column of a table filtered down to no rows can be a constant column of no rows.
+    [Fact]
+    public void RunAggregate_of_no_rows_gives_as_many_group_rows_as_aggregated_rows()
+    {
+        var action = new AggregateAction(
+            new AggregateColumnCollection(new[] { new AggregateColumn("Amount", Aggregation.Sum) }),
+            new StringCollection("Region"));
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Region", new ConstantColumn(0, Cell.NewText("a"))),
+                new Field("Amount", Compression.compressCells(CancellationToken.None, new Cell[0])),
+            }),
+        };
+
+        var result = Aggregate.RunAggregate(NewContext(), action);
+
+        Assert.Equal(new[] { 0, 0 }, result.Fields.Select(f => f.Length));
+    }
 }

@@ -221,6 +221,12 @@ namespace Morph.DataServices
             Field[] fields = dataset.Fields;
             Field[] groupFields = DatasetModule.TrySelectFields(groupColumns, fields);
             int[][] groups = RowGrouping.groupColumns(DatasetModule.length(fields), token, FieldModule.selectCompressedColumns(groupFields));
+            if (groupFields.Length > 0)
+            {
+                // Each group gives the group columns a row: the one empty group that grouping by no
+                // compressed column gives (constant group columns of no rows) is no group.
+                groups = groups.Where(g => g.Length > 0).ToArray();
+            }
             if (groupsInRowOrder)
             {
                 groups = groups.OrderBy(g => g.Length == 0 ? int.MaxValue : g[0]).ToArray();
