@@ -14,12 +14,12 @@ public class CatalogSetStateValueRpcRequestDto
     /// <summary>
     /// Null members are serialized as absent or nil rather than rejected here.
     /// </summary>
-    [DataMember]
+    [DataMember(Order = 1)]
     public string? SpaceName { get; set; }
 
-    [DataMember]
+    [DataMember(Order = 2)]
     public MaterializedAssetDesignatorDto? MaterializedAssetDesignator { get; set; }
 
-    [DataMember]
+    [DataMember(Order = 3)]
     public string? Value { get; set; }
 }

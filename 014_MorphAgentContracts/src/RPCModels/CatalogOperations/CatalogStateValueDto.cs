@@ -10,12 +10,12 @@ namespace Morph.AgentContracts.RPCModels.CatalogOperations;
 [SuppressMessage("Usage", "CA1506:Avoid excessive class coupling")]
 public class CatalogStateValueDto
 {
-    [DataMember]
+    [DataMember(Order = 1)]
     public string? EntityDisplayName { get; set; }
 
-    [DataMember]
+    [DataMember(Order = 2)]
     public string? ValueText { get; set; }
 
-    [DataMember]
+    [DataMember(Order = 3)]
     public string? MeaningDisplayName { get; set; }
 }
