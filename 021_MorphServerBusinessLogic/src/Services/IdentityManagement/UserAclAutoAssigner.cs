@@ -12,7 +12,8 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement;
 /// <summary>
 /// Keeps the built-in roles of each space (its Default role, which the system user holds, and the Anonymous role
 /// while anonymous access is allowed) in step with the space: when a space appears or is created, and when its access
-/// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it).
+/// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it), then rebuilds
+/// the identities of the system users, whose permissions in the space that role gives.
 /// </summary>
 public sealed class UserAclAutoAssigner(
     IMailboxQueue<SpaceEventBase> queue,
@@ -20,7 +21,8 @@ public sealed class UserAclAutoAssigner(
     IEventBusService eventBus,
     IEventBusPipe<UserAclAutoAssigner> eventBusPipe,
     IInitiatorContextFactory initiatorContextFactory,
-    ISpacesManager spacesManager
+    ISpacesManager spacesManager,
+    IEvaluatedUserIdentitiesService evaluatedUserIdentitiesService
 ) : QueuedSingleEventHandlerBase<SpaceEventBase>(queue, directLogger, eventBus)
 {
     public override async Task HandleAsync(SpaceEventBase message)
@@ -36,6 +38,7 @@ public sealed class UserAclAutoAssigner(
 
         await eventBusPipe.AwaitEvent(new RecreateMissingSpaceRolesAwaitableCommand(initiatorContextFactory.ForSystemModule<UserAclAutoAssigner>(),
             new RecreateMissingRoles(space.Name, space.SpaceAccessConfig, previous), CancellationToken.None)).ConfigureAwait(false);
+        await evaluatedUserIdentitiesService.RebuildSystemUsersAsync().ConfigureAwait(false);
     }
 
     public override Type[] KnownMessageTypes =>

@@ -65,15 +65,47 @@ public class WebConsoleTaskTriggersTests
         Assert.True(job.ScheduledTime.IsNever);
     }
 
+    // The scheduler starts a due task in the name of the system user, whose permissions in a space its Default role gives:
+    // given as the spaces load on a first start, and when a space is created later.
+    [Fact]
+    public async Task The_scheduler_starts_a_due_task_on_a_first_start_and_in_a_space_created_later()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = factory.CreateClient();
+        var initiator = factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleTaskTriggersTests>();
+
+        var first = await DueTaskStarts(factory.Services, "Default", systemFolder);
+        await factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Interfaces.ISpacesManager>().AddSpaceAsync(
+            new Morph.Server.BusinessLogic.Model.SpaceCreateRequest { SpaceName = "Sales", PublicFolder = systemFolder, UploadsFolder = systemFolder }, initiator);
+        var later = await DueTaskStarts(factory.Services, "Sales", systemFolder);
+
+        Assert.True(first && later, $"first start: {first}, space created later: {later}");
+    }
+
+    private static async Task<bool> DueTaskStarts(IServiceProvider services, string spaceName, string systemFolder)
+    {
+        var tasks = (await DefaultSpaceTasks(services, spaceName)).ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(job.ProjectPath);
+        job.Schedule = new OnceSchedule(DateTime.Now.AddSeconds(1));
+        tasks.AddNewJob(job);
+        var computations = services.GetRequiredService<Morph.Server.BusinessLogic.Services.IComputationsCollection>();
+        for (var i = 0; i < 50; i++, await Task.Delay(100))
+            if (computations.AllActiveEntities().Any(c => c.Value.RunSessionSourceType.Equals(RunSessionSourceType.NewRegularTask(job.ID)))) return true;
+        return false;
+    }
+
     private static WebApplicationFactory<Morph.Server.WebConsole.Program> Server(string systemFolder, Action<IServiceCollection>? more = null) =>
         new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder)
             .ConfigureTestServices(services => more?.Invoke(services)));
 
-    private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services)
+    private static async Task<IComposedServerTaskFeature> DefaultSpaceTasks(IServiceProvider services, string spaceName = "Default")
     {
         var feature = FSharpOption<IComposedServerTaskFeature>.None;
         for (var i = 0; i < 100 && feature == null; i++, await Task.Delay(50))
-            feature = services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Default");
+            feature = services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature(spaceName);
         return feature!.Value;
     }
 
