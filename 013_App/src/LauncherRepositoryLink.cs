@@ -66,11 +66,13 @@ internal sealed class LauncherRepositoryLink
     }
 
     /// <summary>
-    /// Reads the link again from the desktop's configuration and asks the server for its status again.
+    /// Reads the link and the desktop's server links again from the desktop's configuration (whatever the repository,
+    /// as the older launcher's ReloadServerLinks read them) and asks the server for its status again.
     /// </summary>
     public void Reconnect()
     {
         ReloadLink();
+        AppState.GetServerConfigurationReader().LoadConfiguration();
         RefreshStatus();
     }
 
