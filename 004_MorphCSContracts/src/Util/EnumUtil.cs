@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 
 namespace Morph.CSContracts.Util;
@@ -23,10 +24,10 @@ public static class EnumUtil
         }
 
         public static string[] GetEnumDescriptions<T>() {
-            Array values = Enum.GetValues(typeof (T));
+            // A value the enum names more than once (an alias) is listed once.
+            Array values = Enum.GetValues(typeof (T)).Cast<object>().Distinct().ToArray();
             string[] descriptions = new string[values.Length];
-            // Descriptions come back in the order returned by Enum.GetValues, one per defined
-            // value, including aliases.
+            // Descriptions come back in the order returned by Enum.GetValues, one per value.
             for (int idx = 0; idx <= values.Length - 1; ++idx)
                 descriptions[idx] = EnumUtil.GetEnumDescription((Enum) values.GetValue(idx));
             return descriptions;

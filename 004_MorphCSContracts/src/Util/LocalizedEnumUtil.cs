@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Morph.CSContracts.Localization;
 
 namespace Morph.CSContracts.Util
@@ -28,7 +29,8 @@ namespace Morph.CSContracts.Util
 
         public static string[] GetEnumDescriptions<T>()
         {
-            var values = Enum.GetValues(typeof(T));
+            // A value the enum names more than once (an alias) is listed once.
+            var values = Enum.GetValues(typeof(T)).Cast<object>().Distinct().ToArray();
             var strDescriptions = new string[values.Length];
             for (int i = 0; i <= values.Length - 1; i++)
             {
