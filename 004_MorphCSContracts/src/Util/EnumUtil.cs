@@ -8,12 +8,13 @@ namespace Morph.CSContracts.Util;
 public static class EnumUtil
 {
     public static string GetEnumDescription(Enum value) {
-            // GetField returns null for a combined flags value or an undefined number, so that
-            // call fails for such values.
-            DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // No field holds a combined flags value or an undefined number, so the call fails for
+            // such values. A value named more than once (an alias) is described by its first name.
+            FieldInfo field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.GetValue(null).Equals(value));
+            DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             // Only the first DescriptionAttribute is used; without one the member name is
             // returned.
-            return CustomAttributes.Length == 0 ? value.ToString() : CustomAttributes[0].Description;
+            return CustomAttributes.Length == 0 ? field.Name : CustomAttributes[0].Description;
         }
 
         /// <summary>

@@ -13,11 +13,13 @@ namespace Morph.CSContracts.Util
     {
         public static string GetEnumDescription(Enum value)
         {
-            // Only the first DescriptionAttribute is used, and the field is found by ToString, so
-            // a combined flags value or an undefined number finds no field here.
-            DescriptionAttribute[] attributes = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // Only the first DescriptionAttribute is used, and the field is the first that holds the
+            // value (a value named more than once, an alias, is described by its first name), so a
+            // combined flags value or an undefined number finds no field here.
+            System.Reflection.FieldInfo field = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault(f => f.GetValue(null).Equals(value));
+            DescriptionAttribute[] attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (attributes.Length == 0)
-                return value.ToString();
+                return field.Name;
             else
                 return Localizer.Localize(attributes[0].Description);
         }
