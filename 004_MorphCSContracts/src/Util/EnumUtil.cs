@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.Reflection;
 
 namespace Morph.CSContracts.Util;
@@ -7,12 +8,13 @@ namespace Morph.CSContracts.Util;
 public static class EnumUtil
 {
     public static string GetEnumDescription(Enum value) {
-            // GetField returns null for a combined flags value or an undefined number, so that
-            // call fails for such values.
-            DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // No field holds a combined flags value or an undefined number, so the call fails for
+            // such values. A value named more than once (an alias) is described by its first name.
+            FieldInfo field = value.GetType().GetFields(BindingFlags.Public | BindingFlags.Static).FirstOrDefault(f => f.GetValue(null).Equals(value));
+            DescriptionAttribute[] CustomAttributes = (DescriptionAttribute[]) field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             // Only the first DescriptionAttribute is used; without one the member name is
             // returned.
-            return CustomAttributes.Length == 0 ? value.ToString() : CustomAttributes[0].Description;
+            return CustomAttributes.Length == 0 ? field.Name : CustomAttributes[0].Description;
         }
 
         /// <summary>
@@ -23,10 +25,10 @@ public static class EnumUtil
         }
 
         public static string[] GetEnumDescriptions<T>() {
-            Array values = Enum.GetValues(typeof (T));
+            // A value the enum names more than once (an alias) is listed once.
+            Array values = Enum.GetValues(typeof (T)).Cast<object>().Distinct().ToArray();
             string[] descriptions = new string[values.Length];
-            // Descriptions come back in the order returned by Enum.GetValues, one per defined
-            // value, including aliases.
+            // Descriptions come back in the order returned by Enum.GetValues, one per value.
             for (int idx = 0; idx <= values.Length - 1; ++idx)
                 descriptions[idx] = EnumUtil.GetEnumDescription((Enum) values.GetValue(idx));
             return descriptions;

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using Morph.CSContracts.Localization;
 
 namespace Morph.CSContracts.Util
@@ -12,11 +13,13 @@ namespace Morph.CSContracts.Util
     {
         public static string GetEnumDescription(Enum value)
         {
-            // Only the first DescriptionAttribute is used, and the field is found by ToString, so
-            // a combined flags value or an undefined number finds no field here.
-            DescriptionAttribute[] attributes = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
+            // Only the first DescriptionAttribute is used, and the field is the first that holds the
+            // value (a value named more than once, an alias, is described by its first name), so a
+            // combined flags value or an undefined number finds no field here.
+            System.Reflection.FieldInfo field = value.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static).FirstOrDefault(f => f.GetValue(null).Equals(value));
+            DescriptionAttribute[] attributes = (DescriptionAttribute[])field.GetCustomAttributes(typeof(DescriptionAttribute), false);
             if (attributes.Length == 0)
-                return value.ToString();
+                return field.Name;
             else
                 return Localizer.Localize(attributes[0].Description);
         }
@@ -28,7 +31,8 @@ namespace Morph.CSContracts.Util
 
         public static string[] GetEnumDescriptions<T>()
         {
-            var values = Enum.GetValues(typeof(T));
+            // A value the enum names more than once (an alias) is listed once.
+            var values = Enum.GetValues(typeof(T)).Cast<object>().Distinct().ToArray();
             var strDescriptions = new string[values.Length];
             for (int i = 0; i <= values.Length - 1; i++)
             {
