@@ -24,6 +24,11 @@ namespace Morph.WebHook.Client
 	/// </summary>
 	public abstract class SignedMessageClient
 	{
+		/// <summary>
+		/// Readers of the abstract models an answer holds (a workspace's providers and rules).
+		/// </summary>
+		private static readonly JsonConverter[] ResponseConverters = { new AccessControlModelConverter(), new AuthenticationModelConverter() };
+
 		private readonly ConnectionConfiguration connectionConfiguration;
 		private readonly ClientCredentials credentials;
 		private readonly HttpClient httpClient;
@@ -76,7 +81,7 @@ namespace Morph.WebHook.Client
 				return (TResult)(object)new NoContentResult();
 			if (string.IsNullOrWhiteSpace(responseText))
 				return default;
-			return JsonConvert.DeserializeObject<TResult>(responseText);
+			return JsonConvert.DeserializeObject<TResult>(responseText, ResponseConverters);
 		}
 
 		private Uri BuildUri(string url, object queryParams)

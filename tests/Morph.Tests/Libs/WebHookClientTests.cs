@@ -109,4 +109,19 @@ public sealed class WebHookClientTests : IDisposable
         Assert.True(received.SignatureValid);
         Assert.Equal("Workspace w-9 not found", error.Message);
     }
+
+    [Fact]
+    public async Task Reads_a_workspace_with_its_sign_in_providers_and_access_rules()
+    {
+        var client = NewClient();
+        var served = Serve(200, "{\"Id\":\"w-1\",\"AuthenticationProviders\":[{\"Type\":1},{\"Email\":\"a@b.c\",\"Type\":3}]," +
+            "\"AccessControlRules\":[{\"Emails\":[\"x@b.c\"],\"Type\":1}]}");
+
+        var workspace = await client.GetById("w-1", CancellationToken.None);
+
+        await served;
+        Assert.IsType<MicrosoftAccount>(workspace.AuthenticationProviders[0]);
+        Assert.Equal("a@b.c", Assert.IsType<PresumedUserAuthorization>(workspace.AuthenticationProviders[1]).Email);
+        Assert.Equal(new[] { "x@b.c" }, Assert.IsType<EmailBasedAccessModel>(workspace.AccessControlRules[0]).Emails);
+    }
 }
