@@ -93,4 +93,23 @@ public class SpaceTasksRepositoryTests : IDisposable
         Assert.Equal(1, repository.TaskCount);
         Assert.Equal(job.ID, repository.SpaceTasks.GetTasks().Single().ID);
     }
+
+    // A second task under an id the space holds, and an edit of a task removed meanwhile, are refused; the
+    // task files stay as they were.
+    [Fact]
+    public void A_refused_task_leaves_the_task_files_as_they_were()
+    {
+        var tasks = Open().SpaceTasks;
+        var first = NewTask(tasks, "/a.morph", null);
+        var second = tasks.BuildEmptyJob();
+        second.LoadXml(first.ToXml());
+        second.ProjectPath = "/b.morph";
+        var removed = NewTask(tasks, "/c.morph", null);
+        tasks.RemoveJob(removed);
+
+        Assert.Throws<InvalidOperationException>(() => tasks.AddNewJob(second));
+        Assert.Throws<InvalidOperationException>(() => tasks.UpdateJob(removed));
+
+        Assert.Equal("/a.morph", Open().SpaceTasks.GetTasks().Single().ProjectPath);
+    }
 }

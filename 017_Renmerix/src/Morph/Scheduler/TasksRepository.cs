@@ -50,7 +50,8 @@ namespace Morph.Scheduler
     }
 
     /// <summary>
-    /// The jobs of a repository: each change is written to the job's file ({ID}.xml) before the collection changes.
+    /// The jobs of a repository: each change the collection takes is written to the job's file ({ID}.xml); one it
+    /// refuses (a second job with an id it holds, an update of a job it does not hold) leaves the files as they are.
     /// </summary>
     public class SpaceTasks<TJob> where TJob : IXmlPersistedJob, new()
     {
@@ -88,14 +89,14 @@ namespace Morph.Scheduler
 
         public void AddNewJob(TJob job)
         {
-            SaveJob(job);
             jobs.AddNewJob(job);
+            SaveJob(job);
         }
 
         public void UpdateJob(TJob job)
         {
-            SaveJob(job);
             jobs.UpdateJob(job);
+            SaveJob(job);
         }
 
         public bool RemoveJob(TJob job)
