@@ -74,7 +74,7 @@ public static class PorterStemmer
 	private static readonly string[] Step4List =
 	[
 		"al", "ance", "ence", "er", "ic", "able", "ible", "ant", "ement",
-		"ment", "ent", "sion", "tion", "ou", "ism", "ate", "iti", "ous",
+		"ment", "ent", "ou", "ism", "ate", "iti", "ous",
 		"ive", "ize"
 	];
 

@@ -24,4 +24,17 @@ public class ActionSearchServiceTests
         Assert.Contains(bySynonym, hit => hit.Action.HelpTopicTag == "generatedocumentation");
         Assert.DoesNotContain(byWord, hit => hit.Action.HelpTopicTag == "sandbox");
     }
+
+    // A verb finds the actions whose description names its noun: "execute" and "execution" share the stem
+    // "execut" ("-ion" after "t" is dropped), so "Breakpoint" (mini help "Stop project execution. ...") is found.
+    [Fact]
+    public async Task Finds_an_action_by_the_verb_of_a_noun_in_its_description()
+    {
+        var service = new ActionSearchService();
+        await service.Initialize(null, CancellationToken.None);
+
+        var hits = service.SearchTextHits("execute", ActionSearchService.SearchOptions.Default, CancellationToken.None);
+
+        Assert.Contains(hits, hit => hit.Action.HelpTopicTag == "breakpoint");
+    }
 }
