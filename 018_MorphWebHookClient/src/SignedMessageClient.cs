@@ -168,6 +168,9 @@ namespace Morph.WebHook.Client
 					return new ConflictException(text);
 				case HttpStatusCode.PreconditionFailed when error?.ErrorType == BaseApiErrorResponse.PreconditionFailed:
 					return new PreconditionFailedException(JsonConvert.DeserializeObject<PreconditionFailedErrorResponse>(responseText));
+				case (HttpStatusCode)429 when error?.ErrorType == BaseApiErrorResponse.RateLimitError:
+					var rateLimit = JsonConvert.DeserializeObject<RateLimitErrorResponse>(responseText);
+					return new RateLimitExceededException(rateLimit.QuotaExceeded, rateLimit.RetryAfter, rateLimit.ServerTime);
 				case (HttpStatusCode)429:
 					return new RateLimitExceededException();
 				default:

@@ -124,4 +124,18 @@ public sealed class WebHookClientTests : IDisposable
         Assert.Equal("a@b.c", Assert.IsType<PresumedUserAuthorization>(workspace.AuthenticationProviders[1]).Email);
         Assert.Equal(new[] { "x@b.c" }, Assert.IsType<EmailBasedAccessModel>(workspace.AccessControlRules[0]).Emails);
     }
+
+    [Fact]
+    public async Task Reports_a_spent_quota_with_the_time_to_ask_again()
+    {
+        var client = NewClient();
+        var served = Serve(429, "{\"ErrorType\":\"RateLimitError\",\"QuotaExceeded\":1," +
+            "\"RetryAfter\":\"2026-12-15T12:00:30Z\",\"ServerTime\":\"2026-12-15T12:00:00Z\"}");
+
+        var error = await Assert.ThrowsAsync<RateLimitExceededException>(() => client.GetAllByClient(CancellationToken.None));
+
+        await served;
+        Assert.Equal(Metric.ApiCallPollPop, error.QuotaExceeded);
+        Assert.Equal(TimeSpan.FromSeconds(30), error.RetryAfterDiff);
+    }
 }
