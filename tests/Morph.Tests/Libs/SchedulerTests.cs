@@ -132,4 +132,19 @@ public sealed class SchedulerTests : IDisposable
         Assert.Equal((6, 30), (schedule.Hour, schedule.Minute));
         Assert.Equal(saved.ScheduledTime, loaded.ScheduledTime);
     }
+
+    // A session started with a value of its own keeps it: the job's parameter of that name is not given twice.
+    [Fact]
+    public async Task A_started_job_adds_only_the_parameters_its_session_lacks()
+    {
+        var job = AddJob(NewSpaceTasks(), new NoSchedule());
+        var ran = new TaskCompletionSource<RunSession>(TaskCreationOptions.RunContinuationsAsynchronously);
+        Job.ProjectRunner = (j, session, token) => ran.TrySetResult(session);
+        var started = new Morph.Scheduler.RunSession { JobParameters = new() { new JobParameter("Region", "South") } };
+
+        ((IScheduler)new Morph.Scheduler.Scheduler(logger)).StartJob(job, started);
+
+        var run = await ran.Task.WaitAsync(TimeSpan.FromSeconds(15));
+        Assert.Equal(new[] { "Region=South", "Year=2026" }, run.JobParameters.Select(p => p.StringValue));
+    }
 }

@@ -107,12 +107,13 @@ namespace Morph.Scheduler
     public static class RunSessionExtensions
     {
         /// <summary>
-        /// Adds a parameter the run gives to the project.
+        /// Adds a parameter the run gives to the project, unless the session holds one of that name already (the
+        /// value the session was started with stays).
         /// </summary>
         public static void Add(this RunSession session, JobParameter parameter)
         {
             if (session.JobParameters == null) session.JobParameters = new List<JobParameter>();
-            session.JobParameters.Add(parameter);
+            new JobDeduplication.JobParameterDeduplication.AddUniqueJobParameter(session.JobParameters).Invoke(parameter);
         }
     }
 }
