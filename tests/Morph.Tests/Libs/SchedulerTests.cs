@@ -1,5 +1,3 @@
-// Not compiled yet (rename to .cs): the scheduler's RunSession, and with it Job and Scheduler, wait for
-// Morph.CSContracts.Errors.Error and Morph.CSContracts.Table (004) to come into the build.
 using System;
 using System.IO;
 using System.IO.Abstractions;
