@@ -523,13 +523,15 @@ public class Program
         // of a server without a key (NoLicenseCachedLicenseManager: the engine refuses the runs); the capsule projection
         // the in-process repository takes is registered with the shared connectors.
         // The computations mailbox: its processing service (made at the start, below) hands the agents' run session
-        // reports to the handlers of the computation they belong to (started, status text, finished, start failed,
-        // the agent stopped) and the results the result manager took for finished computations (ProtoResultManagerEventHub).
+        // reports to the handlers of the computation they belong to (started, action completed, status text, finished,
+        // start failed, the agent stopped) and the results the result manager took for finished computations
+        // (ProtoResultManagerEventHub).
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMailboxProcessingService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.IRunSessionFinishedGenericHandler, Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSessionFinishedGenericHandler>();
         foreach (var handler in new[]
                  {
-                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession1Started), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession3StatusTextOccured),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession1Started), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession2ActionCompleted),
+                     typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession3StatusTextOccured),
                      typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession4Finished), typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.RunSessionMessagesHandlers.RunSession5StartFailed),
                      typeof(Morph.Server.BusinessLogic.Services.ComputationServices.ComputationMessageHandlers.ResultUploadedInResultManagerEventHandler),
                  })

@@ -92,6 +92,30 @@ public class WebConsoleInProcAgentTests
         var failure = Assert.IsType<ComputationResult.Failure>(await result);
         Assert.StartsWith("The licence key file does not hold a readable licence key.", Assert.Single(failure.errors).Message);
     }
+    // A run reports the warnings of an action as it completes (the agent's ActionCompleted report, which the orchestrator
+    // hands to the computations mailbox): the computation keeps them with its recent warnings.
+    [Fact]
+    public async Task The_warnings_an_action_reports_are_kept_with_the_run()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var services = factory.Services;
+        var taskId = Guid.NewGuid();
+        var initiator = services.GetRequiredService<IInitiatorContextFactory>().ForSystem(InitiatorSystemSubtype.NewScheduler(taskId));
+        var computation = new Computation("small", FSharpOption<string>.None, initiator, "warned", "Default", RunSessionSourceType.NewRegularTask(taskId),
+            FSharpOption<ProjectDetails>.None, Array.Empty<Morph.Engine.RunSession.AssignedParameter>(), EventSourceType.NewRegularTask(taskId),
+            NoItemTrack.Instance, NoRetryStrategy.Instance, DateTime.UtcNow, null, NoResultValidator.Instance, LocalProjectFileRunSessionStartStrategy.Instance,
+            FSharpOption<IComputationFinishedStrategy>.None, FSharpOption<string>.None, new MutedSignalNotificationStrategy(), UploadContextId.NotSet, CausalityId.None);
+        services.GetRequiredService<IComputationsCollection>().Add(computation);
+
+        await services.GetRequiredService<IComputationsMailboxService>().EnqueueAsync(new AgentRunSessionReportEvent(Guid.NewGuid(),
+            new RunSessionEvent.ActionCompleted(DateTime.UtcNow, "warned") { Warnings = { new Morph.CSContracts.Errors.Warning("3 rows skipped") } }));
+
+        for (var i = 0; i < 50 && computation.TotalWarningsCount == 0; i++)
+            await Task.Delay(100);
+        Assert.Equal("3 rows skipped", Assert.Single(computation.GetRecentWarnings()).Warning.Message);
+    }
+
     // The shared memory the engine's runs use in a space: kept as mutable states of the space in its connectors
     // repository; a state read waits while the space is frozen (as a repository swap freezes it).
     [Fact]
