@@ -94,4 +94,26 @@ public class DatabaseExportRunnerTests : IDisposable
         Assert.Equal("Anna", _connector.ExecuteScalar("select name from people"));
         Assert.Equal(1L, Convert.ToInt64(_connector.ExecuteScalar("select count(*) from people")));
     }
+
+    [Fact]
+    public async Task A_flagged_batch_with_a_value_of_the_wrong_type_names_the_column_type_and_the_row()
+    {
+        var action = new ExportDbAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            BatchSize = 1,
+            BatchFailureOption = ExportDbBatchFailureOption.FlagBatches,
+            ColumnTypeMismatchOption = ExportDbColumnTypeMismatchOption.FailBatch,
+        };
+        var context = Place(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("id", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("x") })),
+            new Field("name", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("Cy") })),
+        }) };
+
+        var result = await ExportDb.exportDbCSharpTask(context, action);
+
+        Assert.Contains("[id] contains badly formatted value for target column of type Number at row 1", new Dataset(result.Fields).GetField(DatasetModule.SysColErrors)[0].ToString());
+    }
 }

@@ -351,7 +351,7 @@ namespace Morph.DataDrivers.Database
 					Tuple<int, DbColumnMapping> result = CheckMismatchColumnType(batchRange, data);
 					if (result != null)
 						message = string.Format("Column {0} contains badly formatted value for target column of type {1} at row {2}",
-							StringUtil.InBrackets(result.Item2.FieldName), ContractsUtil.RowNumberFromIndex(result.Item1).ToLower(), result.Item2.DbColumnType);
+							StringUtil.InBrackets(result.Item2.FieldName), result.Item2.DbColumnType, ContractsUtil.RowNumberFromIndex(result.Item1).ToLower());
 				}
 
 				// Idea: If savepoints are supported, create a savepoint before an insert
