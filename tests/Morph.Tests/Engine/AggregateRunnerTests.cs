@@ -63,4 +63,20 @@ public class AggregateRunnerTests
         Assert.Equal(Cell.NewText("x,z"), joined[Cell.NewText("a")]);
         Assert.Equal(Cell.NewText("y"), joined[Cell.NewText("b")]);
     }
+
+    [Fact]
+    public void RunConcatenateText_leaves_out_the_empty_values_when_asked()
+    {
+        var column = new ConcatenateTextColumn("Name") { IgnoreEmptyValues = true };
+        column.Separator.SeparatorType = TextSeparatorType.Comma;
+        var action = new ConcatenateTextAction(new ConcatenateTextColumnCollection(new[] { column }));
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("x"), Cell.Nothing, Cell.NewText("z") })) }),
+        };
+
+        var result = Aggregate.RunConcatenateText(NewContext(), action);
+
+        Assert.Equal(Cell.NewText("x,z"), result.Fields[0][0]);
+    }
 }

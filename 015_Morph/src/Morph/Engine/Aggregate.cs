@@ -71,9 +71,9 @@ namespace Morph.Engine
         internal static ActionResult RunConcatenateText(EvaluationContext context, ConcatenateTextAction action)
         {
             // Text joining reuses the general aggregate path, with each column mapped straight to
-            // a Concatenate mode that carries its separator and distinct flag.
+            // a Concatenate mode that carries its separator, distinct flag and empty-values flag.
             AggregateService.AggregateColumn[] columns = action.ConcatenateRowsSettings.Columns
-                .Select(column => new AggregateService.AggregateColumn(column.ColumnName, AggregationMode.NewConcatenate(ConcatenationSeparator(column), column.IsDistinct)))
+                .Select(column => new AggregateService.AggregateColumn(column.ColumnName, AggregationMode.NewConcatenate(ConcatenationSeparator(column), column.IsDistinct, column.IgnoreEmptyValues)))
                 .ToArray();
             Dataset dataset = ((MetaDataset)action.FirstInput).Dataset;
             return new ActionResult(AggregateService.Execute(dataset, columns, action.ConcatenateRowsSettings.GroupColumns, context.CancellationToken, NewFieldFormatter(action)).Item2, new string[0], new Warning[0], null);
