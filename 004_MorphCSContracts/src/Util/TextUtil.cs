@@ -92,6 +92,10 @@ public static partial class TextUtil
             case ThousandSeparator.Space:
                 return ' ';
 
+            // No thousand separator: a character no number text holds, so digits are never grouped.
+            case ThousandSeparator.None:
+                return '\0';
+
             default:
                 throw new UnsupportedEnumValueException(thousandSeparator);
         }

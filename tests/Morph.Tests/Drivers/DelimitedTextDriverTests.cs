@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using Morph.CSContracts;
+using Morph.CSContracts.Actions;
 using Morph.DataDrivers.Text;
 using Morph.FSContracts;
 using Xunit;
@@ -76,5 +77,16 @@ public sealed class DelimitedTextDriverTests : IDisposable
         Assert.Throws<IOException>(() => new DelimitedTextExportDriver(path, options, Sample(), CancellationToken.None).Export());
         Assert.Equal("old", File.ReadAllText(path));
         Assert.Single(Directory.GetFiles(folder));
+    }
+
+    // The paste dialogs' default thousand separator is None.
+    [Fact]
+    public void Pasted_text_with_no_thousand_separator_reads_its_numbers_and_groups_no_digits()
+    {
+        var dataset = ClipboardTextImportDriver.ParseDataset("amount\n1234.5\n1,234", false,
+            new TextSeparator(TextSeparatorType.Tab), DecimalSeparator.Dot, ThousandSeparator.None);
+
+        Assert.Equal(Cell.NewNumber(1234.5m), dataset.RefCell(0, 0));
+        Assert.Equal(Cell.NewText("1,234"), dataset.RefCell(0, 1));
     }
 }
