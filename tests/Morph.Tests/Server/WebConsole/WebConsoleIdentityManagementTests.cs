@@ -5,9 +5,11 @@ using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
+using Morph.Server.BusinessLogic.Services.IdentityManagement.Exceptions;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
+using Morph.Server.FSLogic.Models.UsersManagementModels;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,7 +18,8 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // An administrator manages the identities an external provider gave (its groups, a user's logins) in identity management:
-// what it deletes over the API is gone from the identities database.
+// what it deletes over the API is gone from the identities database; an e-mail, an external identity and a group name of
+// a provider belong to one account, login or group (the unique keys the command handlers name).
 public class WebConsoleIdentityManagementTests
 {
     private static async Task<(HttpClient Client, string Token)> SignIn(Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Morph.Server.WebConsole.Program> factory)
@@ -71,5 +74,55 @@ public class WebConsoleIdentityManagementTests
 
         Assert.Equal(200, (int)page.StatusCode);
         Assert.Equal(new[] { "Zeta", "Mid", "Alpha" }, ((JArray)(await Json(page))["values"]!).Select(x => (string)x["displayName"]!));
+    }
+
+    [Fact]
+    public async Task An_email_another_account_holds_in_any_case_is_refused()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        await client.SendAsync(WebConsoleNewUserTests.Post(token, "/api/v1/identity-management/user-accounts", new { UserName = "bob", Email = "Bob@example.org", UserAccountState = "Active" }));
+
+        var again = await client.SendAsync(WebConsoleNewUserTests.Post(token, "/api/v1/identity-management/user-accounts", new { UserName = "carl", Email = "bob@EXAMPLE.org", UserAccountState = "Active" }));
+
+        Assert.Equal(400, (int)again.StatusCode);
+        Assert.Equal("Another user already has a specified email.", (string)(await Json(again))["error"]!["innererror"]!["fields"]!["Email"]!);
+    }
+
+    // A provider that defers resolving users (OpenID's default graph) stores the name given as the identity to resolve.
+    [Fact]
+    public async Task An_external_identity_linked_to_one_user_is_refused_to_another()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        var idP = Field(await Json(await client.SendAsync(WebConsoleNewUserTests.Post(token, "/api/v1/admin/idp", new { Type = 6, Name = "Company SSO" }))), "Id");
+        async Task<HttpResponseMessage> Link(string userName, string identity)
+        {
+            var user = Field(await Json(await client.SendAsync(WebConsoleNewUserTests.Post(token, "/api/v1/identity-management/user-accounts", new { UserName = userName, UserAccountState = "Active" }))), "UserId");
+            return await client.SendAsync(WebConsoleNewUserTests.Post(token, $"/api/v1/identity-management/users/{user}/user-logins", new { IdPId = idP, FullyQualifiedName = identity }));
+        }
+
+        var bob = await Link("bob", "bob@corp.example");
+        var carl = await Link("carl", "BOB@corp.example");
+
+        Assert.Equal(200, (int)bob.StatusCode);
+        Assert.Equal(400, (int)carl.StatusCode);
+        Assert.Equal("This external identity is already linked to another user.", (string)(await Json(carl))["error"]!["innererror"]!["fields"]!["FullyQualifiedName"]!);
+    }
+
+    // The group a provider resolved, bound as the bind-external route binds it (its awaitable request on the program's bus).
+    [Fact]
+    public async Task A_second_group_of_the_same_name_at_a_provider_is_refused()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var bus = factory.Services.GetRequiredService<IEventBusPipe<WebConsoleIdentityManagementTests>>();
+        var initiator = factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleIdentityManagementTests>();
+        var idP = new IdPIdDefinition(IdPId.FromString("idp_azure"), IdPType.Entra, "Company Entra");
+        Task Bind(string objectId, string name) => bus.AwaitEvent(new AddExtUserGroupAwaitableRequest(initiator,
+            new AddExtUserGroupRequest(new IdPExtGroup(idP, StrictIdPObjectId.FromString(objectId), name, name + "@corp.example"), new UserGroupContent(null)), default));
+
+        await Bind("3f2a-analysts", "Analysts");
+
+        await Assert.ThrowsAsync<UserGroupNameAlreadyUsed>(() => Bind("77c1-analysts", "ANALYSTS"));
     }
 }

@@ -4,7 +4,8 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
 {
     /// <summary>
     /// The tables of the identities store as its repositories read and write them (columns, names
-    /// and kinds from the repositories and mappers: text ids, Unix-millisecond times).
+    /// and kinds from the repositories and mappers: text ids, Unix-millisecond times; the unique keys the identity
+    /// management command handlers name in their constraint cases).
     /// </summary>
     public static class IdentitiesDbSchema
     {
@@ -14,11 +15,11 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "IdpId TEXT NOT NULL, ExtGroupObjectId TEXT NOT NULL, ExtGroupPrincipalName TEXT, State TEXT NOT NULL, " +
             "Notes TEXT, RowVersion TEXT NOT NULL, LastUpdated INTEGER NOT NULL, CreatedOn INTEGER NOT NULL, " +
             "LinkedByUserId TEXT, LinkedByUserName TEXT, SearchLookup TEXT NOT NULL, DocumentRev TEXT NOT NULL, " +
-            "Signature TEXT NOT NULL, UNIQUE (IdpId, ExtGroupObjectId))";
+            "Signature TEXT NOT NULL, UNIQUE (IdpId, ExtGroupObjectId), UNIQUE (IdpId, NameNormalized))";
 
         public const string UserAccounts =
             "CREATE TABLE IF NOT EXISTS UserAccounts (" +
-            "Id TEXT NOT NULL PRIMARY KEY, FullName TEXT, UserName TEXT NOT NULL, Email TEXT, EmailNormalized TEXT, " +
+            "Id TEXT NOT NULL PRIMARY KEY, FullName TEXT, UserName TEXT NOT NULL, Email TEXT, EmailNormalized TEXT UNIQUE, " +
             "State TEXT NOT NULL, LastSignin INTEGER, UserNameNormalized TEXT NOT NULL UNIQUE, Notes TEXT, " +
             "RowVersion TEXT NOT NULL, DocumentRev TEXT NOT NULL, LastUpdated INTEGER NOT NULL, SearchLookup TEXT NOT NULL, " +
             "Signature TEXT NOT NULL, IdentityProviders TEXT, PermissionsXml TEXT NOT NULL)";
@@ -28,7 +29,7 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             "UserLoginId TEXT NOT NULL PRIMARY KEY, UserId TEXT NOT NULL, IdpId TEXT NOT NULL, UserPrincipalName TEXT NOT NULL, " +
             "UserObjectId TEXT NOT NULL, LinkType TEXT NOT NULL, DeferredLinkObjectId TEXT, DeferredLinkObjectIdNormalized TEXT, " +
             "Notes TEXT, LastSignin INTEGER, RowVersion TEXT NOT NULL, LastUpdated INTEGER NOT NULL, LinkedByUserId TEXT, " +
-            "LinkedByUserName TEXT, Signature TEXT NOT NULL, UNIQUE (UserId, IdpId))";
+            "LinkedByUserName TEXT, Signature TEXT NOT NULL, UNIQUE (UserId, IdpId), UNIQUE (IdpId, UserObjectId), UNIQUE (IdpId, DeferredLinkObjectIdNormalized))";
 
         public const string Roles =
             "CREATE TABLE IF NOT EXISTS Roles (" +
