@@ -442,13 +442,15 @@ namespace Morph.Server.BusinessLogic.Services
 
         /// <summary>
         /// Removes the space by name from the current collection without taking the lock, and tells the listeners
-        /// (SpaceDisappearedEvent); the returned task is already complete.
+        /// (SpaceDisappearedEvent, and SpaceDeletedEvent for those that drop what they kept for the space: its
+        /// task-bound triggers, file monitors, API server data, recent sections, roles); the returned task is already complete.
         /// </summary>
         public Task DropSpaceAsync(IServerSpace space)
         {
             if (space == null) throw new ArgumentNullException(nameof(space));
             _serverSpacesCollection.DropSpace(space.Name);
             eventBusPipe.EnqueueEvent(new SpaceDisappearedEvent(space.Name));
+            eventBusPipe.EnqueueEvent(new SpaceDeletedEvent(space));
             return Task.FromResult(0);
         }
 

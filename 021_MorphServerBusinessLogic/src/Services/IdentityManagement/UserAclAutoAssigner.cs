@@ -12,7 +12,8 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement;
 /// <summary>
 /// Keeps the built-in roles of each space (its Default role, which the system user holds, and the Anonymous role
 /// while anonymous access is allowed) in step with the space: when a space appears or is created, and when its access
-/// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it).
+/// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it); when a space
+/// is deleted, DeleteEntireSpaceRoles (sent by nothing else either), so that a new space of that name starts without them.
 /// </summary>
 public sealed class UserAclAutoAssigner(
     IMailboxQueue<SpaceEventBase> queue,
@@ -25,6 +26,13 @@ public sealed class UserAclAutoAssigner(
 {
     public override async Task HandleAsync(SpaceEventBase message)
     {
+        if (message is SpaceDeletedEvent deleted)
+        {
+            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRolesAwaitableCommand(initiatorContextFactory.ForSystemModule<UserAclAutoAssigner>(),
+                new DeleteEntireSpaceRoles(deleted.SpaceName), CancellationToken.None)).ConfigureAwait(false);
+            return;
+        }
+
         var (spaceName, previous) = message switch
         {
             SpaceConfigurationChangedEvent changed => (changed.SpaceName, FSharpOption<ServerSpaceAccessConfig>.Some(changed.Old.AccessConfig)),
@@ -42,6 +50,7 @@ public sealed class UserAclAutoAssigner(
     [
         typeof(SpaceAppearedEvent),
         typeof(SpaceCreatedEvent),
-        typeof(SpaceConfigurationChangedEvent)
+        typeof(SpaceConfigurationChangedEvent),
+        typeof(SpaceDeletedEvent)
     ];
 }

@@ -13,7 +13,7 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // The space ACL API: the administrator gives a space role to a user who exists already (made without a space), and
-// that user then works in the space as the role allows.
+// that user then works in the space as the role allows; the roles of a space go with the space when it is deleted.
 public class WebConsoleSpaceAclTests
 {
     internal static async Task<string> NewUser(HttpClient client, string admin, string userName)
@@ -102,6 +102,41 @@ public class WebConsoleSpaceAclTests
             Assert.Contains((int)RolePermissionDto.CatalogReadAssetsPermission, role["permissions"]!["set"]!.Values<int>());
             Assert.Equal(role["permissions"]!.ToString(), (await Json(patched))["permissions"]!.ToString());
             Assert.Equal(200, (int)dependencies.StatusCode);
+        }
+    }
+
+    // The space's folder stays behind a deletion, so the new space of the same name takes the Default space's repository.
+    [Fact]
+    public async Task A_role_in_a_deleted_space_is_not_held_in_a_new_space_of_its_name()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var bob = await NewUser(client, admin, "bob");
+            // The Default role a new space gets (once the bus has told the roles of it), other than the one given.
+            async Task<string> NewDefaultRole(string old)
+            {
+                string role = null;
+                for (var i = 0; i < 50 && (role ?? old) == old; i++, await Task.Delay(100))
+                    role = (await Json(await client.SendAsync(Get("/api/v1/space/Sales/space-acl/roles", admin))))["values"]?
+                        .Where(x => Field(x, "Name") == "Default").Select(x => Field(x, "RoleId")).FirstOrDefault();
+                return role;
+            }
+            await client.SendAsync(Post(admin, "/api/v1/spaces/create", new { SpaceName = "Sales", RunAsAccountStringToken = Guid.Empty.ToString(), RepositorySourceType = "New" }));
+            var role = await NewDefaultRole(null);
+            await client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/v1/space/Sales/space-acl/assignments/{bob}") { Headers = { { "X-TordaNix-Auth", admin } }, Content = JsonContent.Create(new { RoleIds = new[] { role } }) });
+            var before = await client.SendAsync(Get("/api/v1/space/Sales/browse", await SignIn(client, "bob")));
+
+            await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/v1/spaces/Sales") { Headers = { { "X-TordaNix-Auth", admin } } });
+            await client.SendAsync(Post(admin, "/api/v1/spaces/create", new { SpaceName = "Sales", RunAsAccountStringToken = Guid.Empty.ToString(), RepositorySourceType = "Empty" }));
+            await NewDefaultRole(role);
+            var after = await client.SendAsync(Get("/api/v1/space/Sales/browse", await SignIn(client, "bob")));
+
+            Assert.Equal(200, (int)before.StatusCode);
+            Assert.Equal(403, (int)after.StatusCode);
         }
     }
 }
