@@ -403,9 +403,11 @@ namespace Morph.Server.BusinessLogic.Services
         {
             if (accessConfigRequest == null) throw new ArgumentNullException(nameof(accessConfigRequest));
             if (string.IsNullOrWhiteSpace(accessConfigRequest.SpaceName)) throw new ArgumentNullException(nameof(accessConfigRequest.SpaceName));
-            return await _serverSpacesCollection.UpdateSpaceAsync(accessConfigRequest.SpaceName,
+            SpaceConfigurationsData old = null;
+            var updated = await _serverSpacesCollection.UpdateSpaceAsync(accessConfigRequest.SpaceName,
                 accessConfigRequest, (space, request) =>
                 {
+                    old = ConfigurationsOf(space);
                     // The access config is rebuilt from scratch, so anonymous access is removed
                     // whenever the request does not allow it.
                     var spaceAuthentications = new List<SpaceAuthentication>();
@@ -437,6 +439,9 @@ namespace Morph.Server.BusinessLogic.Services
                     space.SetSpaceAccessConfig(spaceAccessConfig);
                     return Task.CompletedTask;
                 }).ConfigureAwait(false);
+            // The space's roles follow its access settings (the Anonymous role while anonymous access is allowed).
+            eventBusPipe.EnqueueEvent(new SpaceConfigurationChangedEvent(old, ConfigurationsOf(updated), DateTime.UtcNow, updated.Name, null));
+            return updated;
         }
 
 

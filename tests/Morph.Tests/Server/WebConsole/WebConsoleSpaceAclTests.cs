@@ -13,7 +13,9 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // The space ACL API: the administrator gives a space role to a user who exists already (made without a space), and
-// that user then works in the space as the role allows; the roles of a space go with the space when it is deleted.
+// that user then works in the space as the role allows; the roles of a space follow its access settings (the Anonymous
+// role, whose permissions the administrator then sets, while anonymous access is allowed) and go with the space when it
+// is deleted.
 public class WebConsoleSpaceAclTests
 {
     internal static async Task<string> NewUser(HttpClient client, string admin, string userName)
@@ -137,6 +139,26 @@ public class WebConsoleSpaceAclTests
 
             Assert.Equal(200, (int)before.StatusCode);
             Assert.Equal(403, (int)after.StatusCode);
+        }
+    }
+
+    [Fact]
+    public async Task Anonymous_access_switched_on_gives_the_space_its_Anonymous_role()
+    {
+        var (factory, systemFolder) = Start();
+        using (factory)
+        using (var client = Tcp(factory))
+        using (var adminSocket = AdminSocket(systemFolder))
+        {
+            var admin = await Administrator(client, adminSocket);
+            var switched = await client.SendAsync(new HttpRequestMessage(HttpMethod.Put, "/api/v1/spaces/Default/access-configuration")
+                { Headers = { { "X-TordaNix-Auth", admin } }, Content = JsonContent.Create(new { AllowAnonymousAccess = true }) });
+            JToken anonymous = null;
+            for (var i = 0; i < 50 && anonymous == null; i++, await Task.Delay(100))
+                anonymous = (await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/roles", admin))))["values"]!.SingleOrDefault(x => Field(x, "RoleKind") == "anonymous");
+
+            Assert.Equal(200, (int)switched.StatusCode);
+            Assert.Equal("Anonymous", Field(anonymous!, "Name"));
         }
     }
 }
