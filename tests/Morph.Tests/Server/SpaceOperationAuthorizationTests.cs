@@ -92,8 +92,8 @@ public class SpaceOperationAuthorizationTests
     }
 
     // The administrator access the admin pages ask for (Policy.AdminAccess), and raising a user to web administrator
-    // (the user permissions ask for it), are allowed to a sign-in that carries the web administration, and refused
-    // to one that has only space permissions.
+    // (the user permissions ask for it), are allowed to a sign-in that carries the web administration (through the
+    // rescue login, which the raising asks for), and refused to one that has only space permissions.
     [Fact]
     public async Task The_admin_access_is_allowed_to_a_web_administrator_sign_in_only()
     {
@@ -108,7 +108,7 @@ public class SpaceOperationAuthorizationTests
         }
 
         Assert.True(await Admin(new EffectivePermissions.Success(UserId.GenerateNew(), Array.Empty<SpaceEffectivePermissions>(),
-            new[] { EphemeralUserPermission.ServerWebAdmin })));
+            new[] { EphemeralUserPermission.ServerWebAdmin, EphemeralUserPermission.AdminRescueSignedId })));
         Assert.False(await Admin(Permissions(new SpaceEffectivePermissions.AdminForSpace("sales"))));
     }
 

@@ -10,7 +10,8 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // The users' server-wide permissions (api/v1/identity-management): the administrator of the rescue login makes a user a
-// web administrator (users/{id}/user-permissions); the users dashboard and a user's aggregated record show each user's
+// web administrator (users/{id}/user-permissions), which a web administrator signed in by its password may not (the
+// server monitor's rescue login is asked for); the users dashboard and a user's aggregated record show each user's
 // server-wide permissions.
 public class WebConsoleUsersDashboardTests
 {
@@ -37,5 +38,23 @@ public class WebConsoleUsersDashboardTests
             Assert.Equal("[]", users["carol"]);
             Assert.Equal("carol", Field(aggregated["account"]!, "UserName"));
         }
+    }
+
+    [Fact]
+    public async Task A_web_administrator_signed_in_by_password_does_not_make_another()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var alice = Field(await Json(await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 })), "Token");
+        var bob = Field(await Json(await client.SendAsync(Post(alice, "/api/v1/identity-management/user-accounts", new { UserName = "bob", UserAccountState = "Active" }))), "UserId");
+
+        var put = await client.SendAsync(new HttpRequestMessage(HttpMethod.Put, $"/api/v1/identity-management/users/{bob}/user-permissions")
+            { Headers = { { "X-TordaNix-Auth", alice } }, Content = JsonContent.Create(new { ServerWide = new[] { "ServerAdminViaWeb" } }) });
+        var permissions = await Json(await client.SendAsync(Get($"/api/v1/identity-management/users/{bob}/user-permissions", alice)));
+
+        Assert.Equal(403, (int)put.StatusCode);
+        Assert.Equal("[]", permissions["serverWide"]!.ToString(Formatting.None));
     }
 }

@@ -5,7 +5,9 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
 {
     /// <summary>
     /// The permissions a user holds for the current sign-in only (not stored with the account).
-    /// The handlers read them as flags under the names of the compiled fields.
+    /// The handlers read them as flags under the names of the compiled fields: the web administration (daf, fww) and
+    /// the sign-in through the administrator rescue login, the server monitor's (dae, fwv: the admin checks demand it of
+    /// an administrator where the rescue login is required, and the elevation of a user to web administrator).
     /// </summary>
     [Serializable]
     public sealed class EphemeralUserPermissions
@@ -29,7 +31,7 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
 
         internal bool fww => this.IsServerWebAdmin;
 
-        internal bool fwv => this.IsServerWebAdmin;
+        internal bool fwv => this.IsAdminRescueSignedIn;
 
         /// <summary>
         /// The flag the admin issues rule grants the issue settings by (IssueRequirementRules.2.cs: the setting of
