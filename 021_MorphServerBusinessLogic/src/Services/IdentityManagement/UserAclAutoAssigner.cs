@@ -13,7 +13,8 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement;
 /// Keeps the built-in roles of each space (its Default role, which the system user holds, and the Anonymous role
 /// while anonymous access is allowed) in step with the space: when a space appears or is created, and when its access
 /// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it); when a space
-/// is deleted, DeleteEntireSpaceRoles (sent by nothing else either), so that a new space of that name starts without them.
+/// is deleted, DeleteEntireSpaceRoleAssignments and DeleteEntireSpaceRoles (sent by nothing else either), so that a new
+/// space of that name starts without them.
 /// </summary>
 public sealed class UserAclAutoAssigner(
     IMailboxQueue<SpaceEventBase> queue,
@@ -28,7 +29,10 @@ public sealed class UserAclAutoAssigner(
     {
         if (message is SpaceDeletedEvent deleted)
         {
-            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRolesAwaitableCommand(initiatorContextFactory.ForSystemModule<UserAclAutoAssigner>(),
+            var system = initiatorContextFactory.ForSystemModule<UserAclAutoAssigner>();
+            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRoleAssignmentsAwaitableCommand(system,
+                new DeleteEntireSpaceRoleAssignments(deleted.SpaceName), CancellationToken.None)).ConfigureAwait(false);
+            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRolesAwaitableCommand(system,
                 new DeleteEntireSpaceRoles(deleted.SpaceName), CancellationToken.None)).ConfigureAwait(false);
             return;
         }

@@ -136,9 +136,11 @@ public class WebConsoleSpaceAclTests
             await client.SendAsync(Post(admin, "/api/v1/spaces/create", new { SpaceName = "Sales", RunAsAccountStringToken = Guid.Empty.ToString(), RepositorySourceType = "Empty" }));
             await NewDefaultRole(role);
             var after = await client.SendAsync(Get("/api/v1/space/Sales/browse", await SignIn(client, "bob")));
+            var list = await Json(await client.SendAsync(Get("/api/v1/space/Sales/space-acl/assignments", admin)));
 
             Assert.Equal(200, (int)before.StatusCode);
             Assert.Equal(403, (int)after.StatusCode);
+            Assert.DoesNotContain(list["values"]!, x => Field(x["identity"]!["userAccount"]!, "UserName") == "bob");
         }
     }
 
