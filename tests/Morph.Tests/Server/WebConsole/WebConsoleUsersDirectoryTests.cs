@@ -10,7 +10,8 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // The users directory (api/v1/users-directory): a web administrator signed in to the web console looks users up by
-// name; a user without the web administration is refused.
+// name, and searches them by the words of their names and e-mails (in any order, with or without accents, as the users
+// dashboard does); a user without the web administration is refused.
 public class WebConsoleUsersDirectoryTests
 {
     private static async Task<string> SignIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, HttpClient client, string name, bool webAdmin)
@@ -35,5 +36,20 @@ public class WebConsoleUsersDirectoryTests
         Assert.Equal(200, (int)found.StatusCode);
         Assert.Equal("Bob", Field(((JArray)(await Json(found)).GetValue("Values", System.StringComparison.OrdinalIgnoreCase)!).Single(), "UserName"));
         Assert.NotEqual(200, (int)refused.StatusCode);
+    }
+
+    [Fact]
+    public async Task The_search_finds_a_user_by_the_words_of_its_name_in_any_order_and_accents()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var alice = await SignIn(factory, client, "Alice", webAdmin: true);
+        await client.SendAsync(WebConsoleNewUserTests.Post(alice, "/api/v1/identity-management/user-accounts", new { UserName = "zoe", FullName = "Zoë Brontë", UserAccountState = "Active" }));
+
+        async Task<string> Search(string q) => Field(((JArray)(await Json(await client.SendAsync(Get("/api/v1/users-directory/search?q=" + System.Uri.EscapeDataString(q), alice))))
+            .GetValue("Values", System.StringComparison.OrdinalIgnoreCase)!).Single(), "UserName");
+
+        Assert.Equal("zoe", await Search("Brontë Zoë"));
+        Assert.Equal("zoe", await Search("bronte"));
     }
 }

@@ -201,14 +201,17 @@ namespace Morph.Server.FSLogic.DbAccess.IdentitiesDb
             return page(signatureKey, orderByUserName(users, SortOrder.Ascending), offset, limit);
         });
 
-        /// <summary>Users whose search text holds the query, whatever its case.</summary>
+        /// <summary>
+        /// Users whose search text holds every word of the query, the words made as the search text's (lower case, no
+        /// diacritics), as the users dashboard's query matches them.
+        /// </summary>
         public Tuple<UserAccountEntity[], bool> Lookup(FSharpOption<string> query, OrderedSkipTakePaging<UsersLookupListOrderBy> paging) => this.read(signatureKey =>
         {
             var users = this.rows().AsEnumerable();
             if (query != null)
             {
-                var text = query.Value;
-                users = users.Where(x => (x.GetColumn<string>("SearchLookup") ?? string.Empty).Contains(text, StringComparison.OrdinalIgnoreCase));
+                var tokens = Morph.Server.BusinessLogic.Services.LookupStringComposerBase.BuildSearchTokens(query.Value);
+                users = users.Where(x => tokens.All(t => (x.GetColumn<string>("SearchLookup") ?? string.Empty).Contains(t, StringComparison.OrdinalIgnoreCase)));
             }
             return page(signatureKey, orderByUserName(users, paging.SortOrder), paging.Skip, paging.Take);
         });
