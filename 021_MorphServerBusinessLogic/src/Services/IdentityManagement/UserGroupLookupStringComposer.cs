@@ -55,13 +55,14 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement
             }
             UserGroupEntity user = userGroupEntity;
             
-            // An existing group is indexed by its object id and principal name, while a new one is
-            // indexed by fully qualified and display names, so the two flows can differ for the
-            // same group.
+            // An existing group is indexed by its object id, principal name and display name (a new
+            // one by its fully qualified and display names), so a group edited is still found by
+            // its name.
             var lookupSource = new List<(string, int)>
             {
                 (userGroupEntity.ExtGroupObjectId, 5),
-                (userGroupEntity.ExtGroupPrincipalName.AsNullableString(), 5)
+                (userGroupEntity.ExtGroupPrincipalName.AsNullableString(), 5),
+                (userGroupEntity.DisplayName, 5)
             };
             if (OptionExt.IsSome(userGroupUpdatedContent))
             {

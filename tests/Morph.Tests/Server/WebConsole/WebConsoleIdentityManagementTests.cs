@@ -18,8 +18,9 @@ using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 namespace Morph.Tests.Server.WebConsole;
 
 // An administrator manages the identities an external provider gave (its groups, a user's logins) in identity management:
-// what it deletes over the API is gone from the identities database; an e-mail, an external identity and a group name of
-// a provider belong to one account, login or group (the unique keys the command handlers name).
+// what it deletes over the API is gone from the identities database; a group whose notes it edits is still found by its
+// name; an e-mail, an external identity and a group name of a provider belong to one account, login or group (the unique
+// keys the command handlers name).
 public class WebConsoleIdentityManagementTests
 {
     private static async Task<(HttpClient Client, string Token)> SignIn(Microsoft.AspNetCore.Mvc.Testing.WebApplicationFactory<Morph.Server.WebConsole.Program> factory)
@@ -124,5 +125,23 @@ public class WebConsoleIdentityManagementTests
         await Bind("3f2a-analysts", "Analysts");
 
         await Assert.ThrowsAsync<UserGroupNameAlreadyUsed>(() => Bind("77c1-analysts", "ANALYSTS"));
+    }
+
+    [Fact]
+    public async Task A_group_whose_notes_were_edited_is_still_found_by_its_name()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        var (client, token) = await SignIn(factory);
+        var group = await factory.Services.GetRequiredService<IEventBusPipe<WebConsoleIdentityManagementTests>>().AwaitEvent(new AddExtUserGroupAwaitableRequest(
+            factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleIdentityManagementTests>(),
+            new AddExtUserGroupRequest(new IdPExtGroup(new IdPIdDefinition(IdPId.FromString("idp_azure"), IdPType.Entra, "Company Entra"),
+                StrictIdPObjectId.FromString("3f2a-0001"), "Analysts", "grp-0001@corp.example"), new UserGroupContent(null)), default));
+
+        var patched = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/identity-management/group-identities/{group.Data.UserGroupId.AsString()}")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = new StringContent("[{\"op\":\"replace\",\"path\":\"/Notes\",\"value\":\"team\"}]", System.Text.Encoding.UTF8, "application/json-patch+json") });
+        var found = await client.SendAsync(Get("/api/v1/identity-management/groups-dashboard?q=analysts", token));
+
+        Assert.Equal(200, (int)patched.StatusCode);
+        Assert.Equal("Analysts", Field(((JArray)(await Json(found))["values"]!).Single(), "DisplayName"));
     }
 }
