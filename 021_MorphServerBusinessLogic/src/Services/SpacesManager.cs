@@ -403,9 +403,11 @@ namespace Morph.Server.BusinessLogic.Services
         {
             if (accessConfigRequest == null) throw new ArgumentNullException(nameof(accessConfigRequest));
             if (string.IsNullOrWhiteSpace(accessConfigRequest.SpaceName)) throw new ArgumentNullException(nameof(accessConfigRequest.SpaceName));
-            return await _serverSpacesCollection.UpdateSpaceAsync(accessConfigRequest.SpaceName,
+            SpaceConfigurationsData old = null;
+            var updated = await _serverSpacesCollection.UpdateSpaceAsync(accessConfigRequest.SpaceName,
                 accessConfigRequest, (space, request) =>
                 {
+                    old = ConfigurationsOf(space);
                     // The access config is rebuilt from scratch, so anonymous access is removed
                     // whenever the request does not allow it.
                     var spaceAuthentications = new List<SpaceAuthentication>();
@@ -437,18 +439,23 @@ namespace Morph.Server.BusinessLogic.Services
                     space.SetSpaceAccessConfig(spaceAccessConfig);
                     return Task.CompletedTask;
                 }).ConfigureAwait(false);
+            // The space's roles follow its access settings (the Anonymous role while anonymous access is allowed).
+            eventBusPipe.EnqueueEvent(new SpaceConfigurationChangedEvent(old, ConfigurationsOf(updated), DateTime.UtcNow, updated.Name, null));
+            return updated;
         }
 
 
         /// <summary>
         /// Removes the space by name from the current collection without taking the lock, and tells the listeners
-        /// (SpaceDisappearedEvent); the returned task is already complete.
+        /// (SpaceDisappearedEvent, and SpaceDeletedEvent for those that drop what they kept for the space: its
+        /// task-bound triggers, file monitors, API server data, recent sections, roles); the returned task is already complete.
         /// </summary>
         public Task DropSpaceAsync(IServerSpace space)
         {
             if (space == null) throw new ArgumentNullException(nameof(space));
             _serverSpacesCollection.DropSpace(space.Name);
             eventBusPipe.EnqueueEvent(new SpaceDisappearedEvent(space.Name));
+            eventBusPipe.EnqueueEvent(new SpaceDeletedEvent(space));
             return Task.FromResult(0);
         }
 

@@ -13,7 +13,9 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement;
 /// Keeps the built-in roles of each space (its Default role, which the system user holds, and the Anonymous role
 /// while anonymous access is allowed) in step with the space: when a space appears or is created, and when its access
 /// settings change, it sends the roles commands' RecreateMissingSpaceRoles for it (nothing else sends it), then rebuilds
-/// the identities of the system users, whose permissions in the space that role gives.
+/// the identities of the system users, whose permissions in the space that role gives; when a space is deleted,
+/// DeleteEntireSpaceRoleAssignments and DeleteEntireSpaceRoles (sent by nothing else either), so that a new space of
+/// that name starts without them.
 /// </summary>
 public sealed class UserAclAutoAssigner(
     IMailboxQueue<SpaceEventBase> queue,
@@ -27,6 +29,16 @@ public sealed class UserAclAutoAssigner(
 {
     public override async Task HandleAsync(SpaceEventBase message)
     {
+        if (message is SpaceDeletedEvent deleted)
+        {
+            var system = initiatorContextFactory.ForSystemModule<UserAclAutoAssigner>();
+            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRoleAssignmentsAwaitableCommand(system,
+                new DeleteEntireSpaceRoleAssignments(deleted.SpaceName), CancellationToken.None)).ConfigureAwait(false);
+            await eventBusPipe.AwaitEvent(new DeleteEntireSpaceRolesAwaitableCommand(system,
+                new DeleteEntireSpaceRoles(deleted.SpaceName), CancellationToken.None)).ConfigureAwait(false);
+            return;
+        }
+
         var (spaceName, previous) = message switch
         {
             SpaceConfigurationChangedEvent changed => (changed.SpaceName, FSharpOption<ServerSpaceAccessConfig>.Some(changed.Old.AccessConfig)),
@@ -45,6 +57,7 @@ public sealed class UserAclAutoAssigner(
     [
         typeof(SpaceAppearedEvent),
         typeof(SpaceCreatedEvent),
-        typeof(SpaceConfigurationChangedEvent)
+        typeof(SpaceConfigurationChangedEvent),
+        typeof(SpaceDeletedEvent)
     ];
 }
