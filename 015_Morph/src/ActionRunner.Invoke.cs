@@ -16,8 +16,11 @@ using Morph.FSContracts;
 internal static partial class ActionRunner
 {
     /// <summary>
-    /// Runs the shared steps of one output group, as many at once as the throttler allows, and
-    /// goes on when all of them have finished. The group's index only orders the groups.
+    /// Runs the shared steps of one output group, as many at once as the throttler allows, then
+    /// the action chains that read their outputs (the action refs among the steps' Children, as
+    /// the batch's own chains run before the first group), and goes on when all of them have
+    /// finished. The steps those chains lead to stand in later groups. The group's index only
+    /// orders the groups.
     /// </summary>
     internal static Ply.Ply<Unit> RunGroup(RunSession2 session, int outputIndex, ExecutionStep[] steps)
     {
@@ -26,8 +29,24 @@ internal static partial class ActionRunner
         {
             starters[i] = new RunOutputTask(session, steps[i]);
         }
-        TaskAwaiter awaiter = TaskHelper.WhenAllThrottled(session.StopToken, starters).GetAwaiter();
+        TaskAwaiter awaiter = RunStepsThenChainsAsync(session, starters, steps).GetAwaiter();
         return Ply.TplPrimitives.Binder<Unit>.Await<TaskAwaiter, Unit>(ref awaiter, new AwaitVoidStep(awaiter));
+    }
+
+    private static async Task RunStepsThenChainsAsync(RunSession2 session, FSharpFunc<Unit, Task>[] starters, ExecutionStep[] steps)
+    {
+        await TaskHelper.WhenAllThrottled(session.StopToken, starters);
+        await session.RunAllThrottledAsync(ArrayModule.Collect<ExecutionStep, ActionItem>(StepChildren.Instance, steps));
+    }
+
+    internal sealed class StepChildren : FSharpFunc<ExecutionStep, ActionItem[]>
+    {
+        internal static readonly StepChildren Instance = new StepChildren();
+
+        public override ActionItem[] Invoke(ExecutionStep step)
+        {
+            return ListModule.ToArray(step.Children);
+        }
     }
 
     internal sealed partial class AwaitUnitContinuation

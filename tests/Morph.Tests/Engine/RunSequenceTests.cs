@@ -1,15 +1,32 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.Network;
 using Morph.Engine;
+using Morph.Engine.RunSession;
+using Morph.FSContracts.LicensingTypes;
 using Xunit;
 
 namespace Morph.Tests.Engine;
 
 // ModelServices.RunSequence gives the desktop's list of tables still to compute (TableStateBuilder) and the
-// documentation's table order: a table comes after the tables it reads from, whatever the module's order.
-public class RunSequenceTests
+// documentation's table order: a table comes after the tables it reads from, whatever the module's order. A run
+// (under the desktop's free licence, as DesktopHeadlessRunTests) computes a table after the tables it reads.
+[Collection("Licensing service")]
+public class RunSequenceTests : IDisposable
 {
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-run-sequence").FullName;
+
+    public void Dispose() => Directory.Delete(_folder, true);
+
     [Fact]
     public void A_table_comes_after_the_tables_it_reads_from()
     {
@@ -26,5 +43,50 @@ public class RunSequenceTests
         summary.Actions.Add(new DeriveTableAction(monthly));
 
         Assert.Equal(new[] { "Sales", "Monthly", "Summary" }, ModelServices.RunSequence(module).Select(t => t.Name).ToArray());
+    }
+
+    [Fact]
+    public async Task A_run_computes_the_actions_after_a_join()
+    {
+        var (module, _, total) = JoinedTables();
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var (result, _) = await RunSessionFactory.create(command);
+
+        Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
+        Assert.Equal(ActionState.CalculatedSuccess, total.State);
+    }
+
+    // Sales (first in the module) joins Orders by Key and then adds a column.
+    private (Module, Table, ActionBase) JoinedTables()
+    {
+        var project = new Project();
+        Module module = project.StartModule;
+        var sales = new Table("Sales");
+        var orders = new Table("Orders");
+        module.Groups[0].Tables.Add(sales);
+        module.Groups[0].Tables.Add(orders);
+        orders.Actions.Add(Import("orders", "Key,Amount\n1,10\n"));
+        sales.Actions.Add(Import("sales", "Key\n1\n2\n"));
+        var join = new MergeAction { Columns = new StringCollection { "Amount" } };
+        sales.Actions.Add(join);
+        join.SecondTable = orders;
+        join.MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("Key", "Key") });
+        var total = new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Flag", "1") }) };
+        sales.Actions.Add(total);
+        return (module, orders, total);
+    }
+
+    private ImportDelimitedTextAction Import(string name, string text)
+    {
+        string path = Path.Combine(_folder, name + ".csv");
+        File.WriteAllText(path, text);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, path);
+        return import;
     }
 }
