@@ -46,6 +46,20 @@ public class RunSequenceTests : IDisposable
     }
 
     [Fact]
+    public void A_table_comes_after_the_table_it_joins_and_that_table_after_the_table_it_appends()
+    {
+        var (module, orders, _) = JoinedTables();
+        var returns = new Table("Returns");
+        module.Groups[0].Tables.Add(returns);
+        returns.Actions.Add(new SandboxAction());
+        var append = new AppendTableAction();
+        orders.Actions.Add(append);
+        append.AppendTable = returns;
+
+        Assert.Equal(new[] { "Returns", "Orders", "Sales" }, ModelServices.RunSequence(module).Select(t => t.Name).ToArray());
+    }
+
+    [Fact]
     public async Task A_run_computes_the_actions_after_a_join()
     {
         var (module, _, total) = JoinedTables();
