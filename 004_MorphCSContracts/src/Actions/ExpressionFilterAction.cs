@@ -105,13 +105,12 @@ public class ExpressionFilterAction : ActionBase
     }
 
     /// <summary>
-    /// Uses the same scan of the condition as parameter names, so every name the formula mentions
-    /// is reported both as a parameter and as a column.
+    /// The columns the condition reads (its field names, as TrimByConditionAction collects them).
     /// </summary>
     public override void CollectColumnNames()
     {
         // ------------
-        CollectColumnNames( FormulaModule.CollectParamNames( this.Condition ) );
+        CollectColumnNames( FormulaModule.CollectFieldNames( this.Condition ) );
         // ------------
     }
 

@@ -1,0 +1,28 @@
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.CSContracts.FindActions;
+using Morph.Engine;
+using Xunit;
+
+namespace Morph.Tests.Engine;
+
+// The desktop's find of actions (ModelServices.FindActions, as the find window asks it): the actions that use a column.
+public class FindActionsTests
+{
+    [Fact]
+    public void The_actions_that_use_a_column_include_a_filter_whose_condition_reads_it()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(new SandboxAction());
+        var filter = new ExpressionFilterAction("[Amount] > 5");
+        table.Actions.Add(filter);
+        table.Actions.Add(new ExpressionFilterAction("[Region] = \"North\""));
+
+        var found = ModelServices.FindActions(new Model(project.StartModule),
+            new ActionSearchConditionCollection { new ActionSearchConditionCreatesUsesColumn("Amount") });
+
+        Assert.Same(filter, Assert.Single(found));
+    }
+}
