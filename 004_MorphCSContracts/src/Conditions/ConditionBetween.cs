@@ -106,9 +106,9 @@ public class ConditionBetween : ConditionBase
     {
         if (Column != null)
         {
-            // An Unknown column type leaves the current value types as they are. Both bounds
+            // A column of type Other leaves the current value types as they are. Both bounds
             // always get the same column-derived type.
-            if (Column.Type != DbColumnType.Unknown)
+            if (Column.Type != DbColumnType.Other)
             {
                 this.min.DataType = GetValueDataTypeForColumn();
                 this.max.DataType = this.min.DataType;

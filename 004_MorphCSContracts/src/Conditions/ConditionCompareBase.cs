@@ -75,8 +75,8 @@ public abstract class ConditionCompareBase : ConditionBase
     {
         if (Column != null)
         {
-            // An Unknown column type leaves the value's type unchanged.
-            if (Column.Type != DbColumnType.Unknown)
+            // A column of type Other leaves the value's type unchanged.
+            if (Column.Type != DbColumnType.Other)
                 this.Value.DataType = GetValueDataTypeForColumn();
         }
     }

@@ -74,4 +74,23 @@ public class DatabaseImportRunnerTests : System.IDisposable
         Assert.Empty(result.Warnings);
         Assert.Equal(0, new Dataset(result.Fields).Length);
     }
+
+    [Fact]
+    public void A_builder_query_with_a_greater_than_condition_reads_back_from_the_project_and_keeps_the_rows_above()
+    {
+        var model = new SqlQueryModel();
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("id", DbColumnType.Number, false),
+            new ConditionGreater { Value = new ConditionValue("1", ConditionValueType.Value, ConditionValueDataType.Number) });
+        var query = new Query();
+        query.Read(new Query(model).Save());
+        var action = new ImportSqlAction(query);
+
+        var result = ImportDb.Run(Place(action), action);
+
+        var dataset = new Dataset(result.Fields);
+        Assert.Equal(new[] { Cell.NewText("Bob") }, new[] { dataset.RefCell(0, 0) });
+        Assert.Equal(1, dataset.Length);
+    }
 }
