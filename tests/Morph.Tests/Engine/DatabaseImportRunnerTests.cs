@@ -4,6 +4,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.Engine;
 using Morph.FSContracts;
@@ -92,5 +93,28 @@ public class DatabaseImportRunnerTests : System.IDisposable
         var dataset = new Dataset(result.Fields);
         Assert.Equal(new[] { Cell.NewText("Bob") }, new[] { dataset.RefCell(0, 0) });
         Assert.Equal(1, dataset.Length);
+    }
+
+    [Fact]
+    public void A_builder_query_with_an_in_condition_on_a_parameter_keeps_the_rows_of_the_values_selected_in_it()
+    {
+        var model = new SqlQueryModel();
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("id", DbColumnType.Number, false),
+            new ConditionIn { ListType = ConditionListType.Parameter, ParameterName = "ids" });
+        var action = new ImportSqlAction(new Query(model));
+        var context = Place(action);
+        var ids = new MultipleChoiceParameter("ids", "2");
+        ids.Values.Add(new ParameterValueListItem("1"));
+        ids.Values.Add(new ParameterValueListItem("2"));
+        context.Model.Parameters.Add(ids);
+        Parameters.EvaluateParameter(ids);
+
+        var result = ImportDb.Run(context, action);
+
+        var dataset = new Dataset(result.Fields);
+        Assert.Equal(1, dataset.Length);
+        Assert.Equal(Cell.NewText("Bob"), dataset.RefCell(0, 0));
     }
 }

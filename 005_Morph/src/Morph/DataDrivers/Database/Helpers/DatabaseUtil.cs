@@ -148,6 +148,8 @@ namespace Morph.DataDrivers.Database.Helpers {
                 } else if (dataReader is SQLiteDataReader) {
                     checkIfTableDefinitionChanged(dataReader, tableName, qm.SelectedColumnNames, false, token);
                 }
+                // An IN condition on a parameter takes the values selected in it for this run.
+                foreach (var t in new[] { qm.WhereConditionTree, qm.HavingConditionTree }.Where(c => c != null).SelectMany(c => c.GetAllTokens())) (t.Condition as ConditionIn)?.EvaluateList(parameters);
                 var ee = new ErrorCollection();
                 // Some dialects reject an alias equal to its column name. Every aggregated column
                 // item is refused for those dialects.
