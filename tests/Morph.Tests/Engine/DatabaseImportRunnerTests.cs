@@ -117,4 +117,17 @@ public class DatabaseImportRunnerTests : System.IDisposable
         Assert.Equal(1, dataset.Length);
         Assert.Equal(Cell.NewText("Bob"), dataset.RefCell(0, 0));
     }
+
+    [Fact]
+    public void A_builder_query_summing_a_column_gives_the_sum()
+    {
+        var model = new SqlQueryModel();
+        model.TableName = new TypifiedText("people");
+        model.SelectItems.Add(new SqlSelectItem("id", SqlSortOrder.None, SqlAggregationType.Sum));
+        var action = new ImportSqlAction(new Query(model));
+
+        var result = ImportDb.Run(Place(action), action);
+
+        Assert.Equal(Cell.NewNumber(3m), new Dataset(result.Fields).RefCell(0, 0));
+    }
 }

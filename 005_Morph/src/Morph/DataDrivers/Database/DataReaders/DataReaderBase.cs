@@ -385,7 +385,11 @@ namespace Morph.DataDrivers.Database.DataReaders
             {
                 case SqlAggregationType.Count:
                 case SqlAggregationType.CountDistinct:
+                case SqlAggregationType.Sum:
+                case SqlAggregationType.Avg:
                     return DbColumnType.Number;
+                case SqlAggregationType.Min:
+                case SqlAggregationType.Max:
                 case SqlAggregationType.Any:
                 case SqlAggregationType.GroupConcatenate:
                 case SqlAggregationType.ListDistinct:
