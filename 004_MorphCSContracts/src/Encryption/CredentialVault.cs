@@ -233,7 +233,7 @@ public abstract partial class CredentialVault : SqliteRepositoryBase
             {
                 var id = reader.GetString(0);
 
-                var kekThumbprint = reader.GetString(1);
+                var kekThumbprint = reader.IsDBNull(1) ? null : reader.GetString(1);
                 var encryptedSecret = reader.GetString(2);
                 var entropy = reader.GetString(3);
 
