@@ -296,9 +296,10 @@ public class ServerCredentialVault
 
         lock (mutex)
         {
-            // Rows are matched by the bare space name as a prefix of the stored id.
+            // Rows are matched by the space name and its separator as the prefix of the stored id, as
+            // JoinCredentialId writes it.
             all = ListRecordsStartingWith(
-                spaceName,
+                JoinCredentialId(spaceName, string.Empty),
                 CredentialType.ApiServerCredential,
                 VaultProtectionScope.MasterKey);
         }

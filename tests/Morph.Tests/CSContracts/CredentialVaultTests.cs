@@ -46,4 +46,15 @@ public class CredentialVaultTests : IDisposable
 
         Assert.Equal("s3cret", Vault().GetProviderCredentials("idp-1").XDocument.Root.Attribute("secret").Value);
     }
+
+    // A space's API server reads its own credentials only, also where another space's name begins with its name.
+    [Fact]
+    public void The_api_credentials_of_a_space_are_read_without_those_of_another_space()
+    {
+        var vault = Vault();
+        vault.SaveApiServerCredential("Sales", "c-1", new ApiServerCredentialContainer("c-1", XDocument.Parse("<key />"), null));
+        vault.SaveApiServerCredential("Sales EU", "c-2", new ApiServerCredentialContainer("c-2", XDocument.Parse("<key />"), null));
+
+        Assert.Equal("c-1", Assert.Single(Vault().ReadAllApiServerCredentials("Sales")).Id);
+    }
 }
