@@ -96,9 +96,8 @@ namespace Morph.CSContracts.OAuth2
         return false;
       }
       
-      // The expiry is compared against UtcNow, so it must be in UTC. A local time would shift the
-      // 5-minute window by the UTC offset.
-      return (AccessTokenExpiration.Value.Ticks - DateTime.UtcNow.Ticks) < 3000000000;
+      // The expiry is compared against UtcNow in UTC: Read gives it back as a local time.
+      return (AccessTokenExpiration.Value.ToUniversalTime().Ticks - DateTime.UtcNow.Ticks) < 3000000000;
     }
     
     //For secure storage
