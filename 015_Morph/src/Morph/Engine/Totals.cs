@@ -14,14 +14,14 @@ namespace Morph.Engine
     public static partial class Totals
     {
         /// <summary>
-        /// Fills in the totals of every report table in the action's module from the first output's
-        /// dataset. FirstOutput must be a MetaDataset, or the cast throws.
+        /// Fills in the totals of the report tables in the action's module that show the action's table, from the
+        /// first output's dataset. FirstOutput must be a MetaDataset, or the cast throws.
         /// </summary>
         public static void Calculate(Morph.CSContracts.Actions.ActionBase action)
         {
             Dataset dataset = ((MetaDataset)action.FirstOutput).Dataset;
             FSharpFunc<Morph.CSContracts.PdfReporting.ColumnTotal, Unit> calcTotal = new Totals.ColumnTotalResolver(dataset);
-            List<Morph.CSContracts.PdfReporting.ReportTable> reportTables = action.Module.Report.ReportTables;
+            List<Morph.CSContracts.PdfReporting.ReportTable> reportTables = action.Module.Report.ReportTables.FindAll(reportTable => reportTable.Table == action.Table);
             SeqModule.Iterate<Morph.CSContracts.PdfReporting.ReportTable>(new Totals.ReportTableTotalsApplier(calcTotal), reportTables);
         }
 
