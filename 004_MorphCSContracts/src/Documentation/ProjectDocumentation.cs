@@ -14,7 +14,8 @@ public static class ProjectDocumentation
     /// <summary>
     /// One section per module of the run sequence, in run order, naming the module (its anchor is the target of
     /// module-name links) and listing its tables; each followed by the sections its tables give, in the order
-    /// the run sequence lists them. Appendices the actions add go to the document's appendices. The document is
+    /// the run sequence lists them; then the section of the project's own data connectors and the one of the shared
+    /// connectors its actions use. Appendices the actions add go to the document's appendices. The document is
     /// titled with the project's name and carries the time it was generated as a meta tag.
     /// </summary>
     public static Document GenerateDocumentation(this Project proj, DataConnectorCollection sharedDataConnectors,
@@ -50,6 +51,12 @@ public static class ProjectDocumentation
             {
                 doc.Sections.Add(table.GenerateDocumentation(doc.Appendices, sharedDataConnectors));
             }
+        }
+
+        doc.Sections.Add(proj.DataConnectors.GenerateDocumentation(proj));
+        if (sharedDataConnectors != null)
+        {
+            doc.Sections.Add(sharedDataConnectors.GenerateDocumentation(proj));
         }
         return doc;
     }

@@ -58,6 +58,20 @@ public class DocumentationTests : IDisposable
         Assert.DoesNotContain("error-lines", html);
     }
 
+    // The project's own data connectors are documented in a section of their own (DataConnectorCollection.
+    // GenerateDocumentation), each by its name, whether an action uses it or not.
+    [Fact]
+    public void The_project_data_connectors_are_documented()
+    {
+        var (proj, module, table) = ProjectWithTable();
+        proj.DataConnectors.Add(new DuckDbDataConnector { Name = "Warehouse" });
+        proj.FilePath = Path.Combine(folder, "Sales.morph");
+
+        string html = File.ReadAllText(DocumentGenerator.GenerateHtml(proj, new DataConnectorCollection(), RunSequence(module, table)));
+
+        Assert.Contains("Warehouse", html);
+    }
+
     [Fact]
     public void An_invalid_step_is_documented_by_its_errors()
     {
