@@ -352,7 +352,7 @@ namespace Morph.CSContracts.CrossTables {
 			var r = names.Select(r => new CrossTableRowsColumn(r)).ToList();
 			// Items go in one by one with index advancing, so their order is kept. Inserting [a,b]
 			// at 1 into [x,y,z] gives [x,a,b,y,z].
-			if (index == -1 || index >= Count - 1) {
+			if (index == -1 || index >= Count) {
 				AddRange(r);
 			} else {
 				foreach (var c in r) {
