@@ -9,6 +9,9 @@ using Microsoft.FSharp.Core;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Authentication;
 using Morph.Server.BusinessLogic.Authentication.Entra;
+using Morph.Server.BusinessLogic.Boards;
+using Morph.Server.BusinessLogic.Boards.Serializer;
+using Morph.Server.BusinessLogic.Boards.Text;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services.IdP;
 using Morph.Server.FSLogic.Interfaces.IdP;
@@ -112,5 +115,17 @@ public class ServerStoresRoundTripTests
         var odata = new ODataEndpointConfiguration(new ODataEndpointDefinition(ODataEndpointId.GenerateNew(), "stock", "stock"),
             CustomApiEndpointToggle.Disabled, "data/stock.csv", new[] { new ODataColumn("Sku", "String") }, DocumentVersion.NewDocumentVersion("dv_2"), changed);
         AssertReadBack(odata, ODataEndpointConfiguration.FromDocument(XDocument.Parse(odata.ToDocument().ToString()), "stock"));
+    }
+
+    [Fact]
+    public void A_board_text_section_reads_back_as_saved()
+    {
+        // The board's sections column as the boards repository writes and reads it; a text section's height in lines
+        // is a number with a fraction (the board DTO's Height is a double).
+        var text = new TextSection { DisplayName = "Intro", HideTitle = true, Content = "Weekly sales", ContentFormat = TextSectionContentFormat.Html, Height = 2.5 };
+
+        var read = BoardEntitySerializer.DeserializeSections(BoardEntitySerializer.SerializeSections(new[] { text }).ToString()).Single();
+
+        AssertReadBack(text, read);
     }
 }

@@ -226,7 +226,7 @@ namespace Morph.Server.BusinessLogic.Boards.Serializer
         {
             // A missing Height reads back as 0, not null, so a null height does not survive a
             // round trip.
-            result.Height = XmlUtil.GetXAttributeIntValue(element, nameof(result.Height), 0);
+            result.Height = XmlUtil.GetXAttributeDoubleValue(element, nameof(result.Height));
             result.HeightUnit = XmlUtil.GetXAttributeEnumValue(element, nameof(result.HeightUnit), TextSectionHeightUnit.Lines);
             result.ContentFormat = XmlUtil.GetXAttributeEnumValue(element, nameof(result.ContentFormat), TextSectionContentFormat.PlainText);
             result.Content = XmlUtil.GetXElementValue(element, nameof(result.Content));
