@@ -646,8 +646,8 @@ namespace Morph.Server.BusinessLogic.Catalog
          CatalogEntityReadMappings[EntityColumnNames.ShortDescription] = (entity, shortDescription) => entity.ShortDescription = shortDescription;
          CatalogEntityWriteMappings[EntityColumnNames.ShortDescription] = (entity) => entity.ShortDescription;
 
-         // Tags are comma-separated with escaping; a null from the split gives an empty array.
-         CatalogEntityReadMappings[EntityColumnNames.Tags] = (entity, tagsRaw) => entity.Tags = StringUtil.SplitAndUnescape(tagsRaw, ',')?.ToArray() ?? Array.Empty<string>();
+         // Tags are comma-separated with escaping; an empty or missing value gives an empty array.
+         CatalogEntityReadMappings[EntityColumnNames.Tags] = (entity, tagsRaw) => entity.Tags = string.IsNullOrEmpty(tagsRaw) ? Array.Empty<string>() : StringUtil.SplitAndUnescape(tagsRaw, ',').ToArray();
          CatalogEntityWriteMappings[EntityColumnNames.Tags] = (entity) => StringUtil.JoinAndEscape(',', entity.Tags ?? Array.Empty<string>());
 
 
@@ -710,7 +710,7 @@ namespace Morph.Server.BusinessLogic.Catalog
          CatalogEntityReadMappings[EntityColumnNames.LastEditedBy] = (entity, lastEditedBy) => entity.LastEditedBy = lastEditedBy;
          CatalogEntityWriteMappings[EntityColumnNames.LastEditedBy] = (entity) => entity.LastEditedBy;
 
-         CatalogEntityReadMappings[EntityColumnNames.Related] = (entity, relatedRaw) => entity.RelatedEntities = StringUtil.SplitAndUnescape(relatedRaw, ',')?.Select(Guid.Parse).ToArray() ?? Array.Empty<Guid>();
+         CatalogEntityReadMappings[EntityColumnNames.Related] = (entity, relatedRaw) => entity.RelatedEntities = string.IsNullOrEmpty(relatedRaw) ? Array.Empty<Guid>() : StringUtil.SplitAndUnescape(relatedRaw, ',').Select(Guid.Parse).ToArray();
          CatalogEntityWriteMappings[EntityColumnNames.Related] = (entity) => StringUtil.JoinAndEscape(',', (entity.RelatedEntities ?? Array.Empty<Guid>()).Select(id => id.ToString()).ToArray());
 
          // Configuration is a column added by migration, not by CreateSchema; a database that has

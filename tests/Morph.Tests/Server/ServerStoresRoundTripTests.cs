@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -12,11 +13,13 @@ using Morph.Server.BusinessLogic.Authentication.Entra;
 using Morph.Server.BusinessLogic.Boards;
 using Morph.Server.BusinessLogic.Boards.Serializer;
 using Morph.Server.BusinessLogic.Boards.Text;
+using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services.IdP;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;
+using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Xunit;
@@ -127,5 +130,23 @@ public class ServerStoresRoundTripTests
         var read = BoardEntitySerializer.DeserializeSections(BoardEntitySerializer.SerializeSections(new[] { text }).ToString()).Single();
 
         AssertReadBack(text, read);
+    }
+
+    [Fact]
+    public void A_catalog_item_in_a_folder_reads_back_as_saved()
+    {
+        // The space's catalog as the catalog services open it (the step after the licence check): a folder, an item
+        // without tags or related items in it, read back.
+        var folder = Directory.CreateTempSubdirectory("morph-catalog-").FullName;
+        var catalog = new CatalogRepository(Path.Combine(folder, "catalog"), new ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder));
+        var sales = catalog.CreateDirectory("Sales", null, "ann");
+
+        var orders = catalog.CreateItem(new CatalogEntity { DisplayName = "Orders", Type = CatalogEntityType.ComputedDataset, ProjectPath = "orders.morph" }, sales.Id, "ann");
+        var read = catalog.Get(orders.Id);
+
+        Assert.Equal(@"Sales\Orders", read.FullPath);
+        Assert.Equal(sales.Id, read.ParentId);
+        Assert.Empty(read.Tags);
+        Assert.Empty(read.RelatedEntities);
     }
 }
