@@ -10,7 +10,7 @@ namespace Morph.CSContracts
         public const string NoteAttributeName = "note";
         public const string DataConnectorIdAttributeName = "id";
         public const string UseMutableStateAttributeName = "useMutableState";
-        public const string ConnectorCredentialScopeAttributeName = "credentialScope";
+        public const string ConnectorCredentialScopeAttributeName = "ConnectorCredentialScope";
         public const string DocumentationLinkTag = "DocumentationLink";
         public const string DataConnectorNamespace = "Morph.CSContracts.DataConnectors.";
 

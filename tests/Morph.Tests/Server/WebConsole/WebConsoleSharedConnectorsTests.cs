@@ -12,6 +12,8 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.DataConnectors.Capsules;
 using Morph.CSContracts.Encryption;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
@@ -116,5 +118,28 @@ public class WebConsoleSharedConnectorsTests
         Assert.Contains("\"CreateConnector\"", listedBody);
         Assert.DoesNotContain("CopyToClipboardConnector", listedBody);
         Assert.Contains(id.ToString(), older);
+    }
+
+    // A connector whose credentials are kept per user (each user's capsule) is created only by a client that splits
+    // them off (6.1 on); an older client, which would save the credentials in the shared connector, is refused. The
+    // connector is posted as the connector saves itself.
+    [Fact]
+    public async Task A_per_user_connector_from_an_older_client_is_refused()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var token = await SignIn(factory.Services, client);
+        var connector = new MySqlDataConnector { Name = "Sales db", ConnectorCredentialScope = ConnectorCredentialScope.PerUser };
+
+        var saved = await client.SendAsync(Request(HttpMethod.Post, token, "5.9.9", JsonContent.Create(new
+        {
+            connector.Id,
+            ConnectorData = new { Class = "MySqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = connector.Save("MySqlDataConnector").ToString() },
+        })));
+
+        Assert.Equal(403, (int)saved.StatusCode);
+        Assert.Contains("requires an updated client", await saved.Content.ReadAsStringAsync());
     }
 }
