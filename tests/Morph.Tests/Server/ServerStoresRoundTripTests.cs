@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
@@ -9,11 +10,16 @@ using Microsoft.FSharp.Core;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Authentication;
 using Morph.Server.BusinessLogic.Authentication.Entra;
+using Morph.Server.BusinessLogic.Boards;
+using Morph.Server.BusinessLogic.Boards.Serializer;
+using Morph.Server.BusinessLogic.Boards.Text;
+using Morph.Server.BusinessLogic.Catalog;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services.IdP;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;
+using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Xunit;
@@ -112,5 +118,35 @@ public class ServerStoresRoundTripTests
         var odata = new ODataEndpointConfiguration(new ODataEndpointDefinition(ODataEndpointId.GenerateNew(), "stock", "stock"),
             CustomApiEndpointToggle.Disabled, "data/stock.csv", new[] { new ODataColumn("Sku", "String") }, DocumentVersion.NewDocumentVersion("dv_2"), changed);
         AssertReadBack(odata, ODataEndpointConfiguration.FromDocument(XDocument.Parse(odata.ToDocument().ToString()), "stock"));
+    }
+
+    [Fact]
+    public void A_board_text_section_reads_back_as_saved()
+    {
+        // The board's sections column as the boards repository writes and reads it; a text section's height in lines
+        // is a number with a fraction (the board DTO's Height is a double).
+        var text = new TextSection { DisplayName = "Intro", HideTitle = true, Content = "Weekly sales", ContentFormat = TextSectionContentFormat.Html, Height = 2.5 };
+
+        var read = BoardEntitySerializer.DeserializeSections(BoardEntitySerializer.SerializeSections(new[] { text }).ToString()).Single();
+
+        AssertReadBack(text, read);
+    }
+
+    [Fact]
+    public void A_catalog_item_in_a_folder_reads_back_as_saved()
+    {
+        // The space's catalog as the catalog services open it (the step after the licence check): a folder, an item
+        // without tags or related items in it, read back.
+        var folder = Directory.CreateTempSubdirectory("morph-catalog-").FullName;
+        var catalog = new CatalogRepository(Path.Combine(folder, "catalog"), new ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder));
+        var sales = catalog.CreateDirectory("Sales", null, "ann");
+
+        var orders = catalog.CreateItem(new CatalogEntity { DisplayName = "Orders", Type = CatalogEntityType.ComputedDataset, ProjectPath = "orders.morph" }, sales.Id, "ann");
+        var read = catalog.Get(orders.Id);
+
+        Assert.Equal(@"Sales\Orders", read.FullPath);
+        Assert.Equal(sales.Id, read.ParentId);
+        Assert.Empty(read.Tags);
+        Assert.Empty(read.RelatedEntities);
     }
 }
