@@ -7,6 +7,7 @@ using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.ActionsJournal;
 using Morph.Server.FSLogic.Events;
+using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -16,7 +17,8 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The user actions journal of the started program: a sign-in opens a session, the session service raises its start on
 // the event bus, and the user actions hub the program registers journals it; the journal API lists it with the user
-// actions (category "events", a user as initiator); a user action in a space is journaled with its space.
+// actions (category "events", a user as initiator); a user action in a space is journaled with its space, a change of a
+// gateway endpoint with its endpoint.
 public class WebConsoleUserActionsJournalTests
 {
     [Fact]
@@ -59,5 +61,31 @@ public class WebConsoleUserActionsJournalTests
         var record = factory.Services.GetRequiredService<EventBaseWithContextSerializer>().ToJournalEventFullRecord(folderCreated);
 
         Assert.Equal("Default", record.SpaceName.Value);
+    }
+
+    // A user's change of a gateway endpoint (the web hook endpoint a task can be bound to) is journaled with the endpoint.
+    [Fact]
+    public async Task A_gateway_endpoint_change_is_journaled_with_its_endpoint()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+        var alice = new InitiatorContext(InitiatorType.NewUser(new UserInitiatorDetail(InitiatorUserSubtype.Web)), InitiatorAuthentication.NewUserPassword("Alice"),
+            ClientDetails.None(), null, null, null, null);
+
+        factory.Services.GetRequiredService<IEventBusService>().EnqueueEvent(new GatewayEndpointDeletedEvent(alice, "hook-1"));
+        JToken deleted = null;
+        for (var i = 0; i < 50 && deleted == null; i++)
+        {
+            await Task.Delay(100);
+            var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
+            deleted = userActions["values"]!.FirstOrDefault(v => Field(v, "eventName") == nameof(GatewayEndpointDeletedEvent));
+        }
+
+        Assert.NotNull(deleted);
+        Assert.Equal("hook-1", (string)deleted["eventSource"]!["sd"]);
     }
 }

@@ -18,7 +18,7 @@ namespace Morph.Server.FSLogic.Events
         internal string endpointId;
 
         public GatewayEndpointTaskBoundChangedEvent(Morph.Server.FSLogic.Models.InitiatorContext initiatorContext, string tenantId, string endpointId)
-            : base(initiatorContext)
+            : base(initiatorContext, endpointId)
         {
             this.tenantId = tenantId;
             this.endpointId = endpointId;

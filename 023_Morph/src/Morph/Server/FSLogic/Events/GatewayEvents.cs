@@ -5,16 +5,24 @@ namespace Morph.Server.FSLogic.Events
 {
     // The web hook gateway as the server's event bus carries it: messages waiting on an endpoint, the link to
     // the gateway coming back, its settings changing, and the endpoint changes a user makes. The web hook hub
-    // and the trigger host router read the tenant and endpoint ids; nothing else is told of them.
+    // and the trigger host router read the tenant and endpoint ids; the user actions journal records the endpoint changes.
 
     /// <summary>A change a user made to an endpoint of the gateway.</summary>
     [Serializable]
-    public abstract class GatewayEndpointEventBase : EventBaseWithInitiator
+    public abstract class GatewayEndpointEventBase : EventBaseWithContext
     {
-        protected GatewayEndpointEventBase(InitiatorContext initiatorContext)
-            : base(initiatorContext)
+        private readonly string sourceEndpointId;
+
+        // A user action of the journal (category "events", named by its class, as the session events are).
+        protected GatewayEndpointEventBase(InitiatorContext initiatorContext, string endpointId)
+            : base(null, "events", initiatorContext)
         {
+            this.fne = this.GetType().Name;
+            this.sourceEndpointId = endpointId;
         }
+
+        /// <summary>The endpoint the journal records the change of.</summary>
+        public override EventSourceType EventSource => EventSourceType.NewGatewayEndpoint(this.sourceEndpointId);
     }
 
     /// <summary>An endpoint was created on the gateway.</summary>
@@ -22,7 +30,7 @@ namespace Morph.Server.FSLogic.Events
     public sealed class GatewayEndpointCreatedEvent : GatewayEndpointEventBase
     {
         public GatewayEndpointCreatedEvent(InitiatorContext initiatorContext, string endpointId)
-            : base(initiatorContext)
+            : base(initiatorContext, endpointId)
         {
             this.EndpointId = endpointId;
         }
@@ -35,7 +43,7 @@ namespace Morph.Server.FSLogic.Events
     public sealed class GatewayEndpointUpdatedEvent : GatewayEndpointEventBase
     {
         public GatewayEndpointUpdatedEvent(InitiatorContext initiatorContext, string endpointId)
-            : base(initiatorContext)
+            : base(initiatorContext, endpointId)
         {
             this.EndpointId = endpointId;
         }
@@ -48,7 +56,7 @@ namespace Morph.Server.FSLogic.Events
     public sealed class GatewayEndpointDeletedEvent : GatewayEndpointEventBase
     {
         public GatewayEndpointDeletedEvent(InitiatorContext initiatorContext, string endpointId)
-            : base(initiatorContext)
+            : base(initiatorContext, endpointId)
         {
             this.EndpointId = endpointId;
         }
@@ -61,7 +69,7 @@ namespace Morph.Server.FSLogic.Events
     public sealed class GatewayEndpointQueueClearedEvent : GatewayEndpointEventBase
     {
         public GatewayEndpointQueueClearedEvent(InitiatorContext initiatorContext, string endpointId)
-            : base(initiatorContext)
+            : base(initiatorContext, endpointId)
         {
             this.EndpointId = endpointId;
         }
