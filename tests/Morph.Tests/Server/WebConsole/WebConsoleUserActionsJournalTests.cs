@@ -58,9 +58,13 @@ public class WebConsoleUserActionsJournalTests
         // The bus numbers an event as it takes it.
         var folderCreated = new FolderCreatedEvent(scheduler, space, "/reports") { _eventId = FSharpOption<long>.Some(1) };
 
+        var boardOpened = new BoardOpenedEvent(scheduler, space.Name, "Sales", Guid.NewGuid()) { _eventId = FSharpOption<long>.Some(2) };
+
         var record = factory.Services.GetRequiredService<EventBaseWithContextSerializer>().ToJournalEventFullRecord(folderCreated);
+        var boardRecord = factory.Services.GetRequiredService<EventBaseWithContextSerializer>().ToJournalEventFullRecord(boardOpened);
 
         Assert.Equal("Default", record.SpaceName.Value);
+        Assert.Equal("Default", boardRecord.SpaceName?.Value);
     }
 
     // A user's change of a gateway endpoint (the web hook endpoint a task can be bound to) is journaled with the endpoint.

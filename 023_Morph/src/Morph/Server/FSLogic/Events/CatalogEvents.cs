@@ -167,7 +167,7 @@ namespace Morph.Server.FSLogic.Events
 
     /// <summary>A board of the space, by its display name and id.</summary>
     [Serializable]
-    public abstract class BoardEventBase : EventBaseWithContext
+    public abstract class BoardEventBase : EventBaseWithContext, IHasServerSpaceNameOrSpaceId
     {
         protected BoardEventBase(string eventName, InitiatorContext initiatorContext, string spaceName, string boardName, Guid boardId)
             : base(eventName, "events", initiatorContext)
@@ -182,6 +182,8 @@ namespace Morph.Server.FSLogic.Events
         public string BoardName { get; }
 
         public Guid BoardId { get; }
+
+        string IHasServerSpaceNameOrSpaceId.SpaceId => this.SpaceName;
 
         public override EventSourceType EventSource => EventSourceType.NewBoard(this.BoardName);
     }
