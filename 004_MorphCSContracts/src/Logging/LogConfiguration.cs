@@ -17,6 +17,9 @@ namespace Morph.CSContracts.Logging
     {
         private const LogEventLevel DefaultLevel = LogEventLevel.Debug;
 
+        // Each entry carries its scope tag (LogScope, under LogProperty.Ctx), as the agent's and the server's logs write it.
+        private const string OutputTemplate = "{Timestamp:yyyy-MM-dd HH:mm:ss.fff zzz} [{Level:u3}] [{ctx}] {Message:lj}{NewLine}{Exception}";
+
         private static readonly object sync = new object();
         private static HashSet<string>? enabledScopes;
         private static Timer? overrideResetTimer;
@@ -98,7 +101,7 @@ namespace Morph.CSContracts.Logging
             configuration = options.Apply(configuration);
             if (options.MirrorToConsole)
             {
-                configuration = configuration.WriteTo.Console();
+                configuration = configuration.WriteTo.Console(outputTemplate: OutputTemplate);
             }
 
             currentLogFileName = options.CurrentFileName();
@@ -161,7 +164,7 @@ namespace Morph.CSContracts.Logging
                     => Path.Combine(Folder, Path.HasExtension(ApplicationName) ? ApplicationName : ApplicationName + "-.log");
 
                 internal override LoggerConfiguration Apply(LoggerConfiguration configuration)
-                    => configuration.WriteTo.File(BasePath, rollingInterval: RollingInterval.Day, shared: true);
+                    => configuration.WriteTo.File(BasePath, outputTemplate: OutputTemplate, rollingInterval: RollingInterval.Day, shared: true);
 
                 internal override string CurrentFileName()
                 {
