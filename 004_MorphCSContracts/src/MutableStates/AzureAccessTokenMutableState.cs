@@ -66,7 +66,7 @@ namespace Morph.CSContracts.MutableStates
             AccessToken = XmlUtil.GetXElementValue(data, "accesstoken", string.Empty);
             // A missing or unparsable stamp reads as DateTime.MinValue. Reading goes through the
             // setters, so changed values also bump LastUpdated.
-            Issued = DateTime.TryParse(XmlUtil.GetXElementValue(data, "issued", string.Empty), out DateTime x) ? x : DateTime.MinValue;
+            Issued = DateTime.TryParse(XmlUtil.GetXElementValue(data, "issued", string.Empty), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out DateTime x) ? x : DateTime.MinValue;
         }
 
         protected override MutableState CloneInternal()
