@@ -236,7 +236,7 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// A copy of the module, its parameters, groups and tables, not yet in a project; the result table of the
-        /// copy is the copy of the result table.
+        /// copy is the copy of the result table, and the copied actions use the copied tables.
         /// </summary>
         public Module Clone()
         {
@@ -252,6 +252,10 @@ namespace Morph.CSContracts
             {
                 module.Groups.Add(group.Clone());
             }
+
+            // The cloned actions carry the names of the tables they use (a derived table's source, a second table);
+            // they point at the copies once every table is in.
+            module.ReadReferences();
 
             Table resultTable = module.FindTableByName(ResultTableName);
             module.ResultTable = resultTable == null ? FSharpOption<Table>.None : FSharpOption<Table>.Some(resultTable);
