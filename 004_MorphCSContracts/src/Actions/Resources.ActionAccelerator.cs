@@ -20,7 +20,7 @@ namespace Morph.CSContracts.Actions
         // Property change descriptions (undo entries).
         public static string PropertyChangeDescriptionNames => "Names";
         public static string PropertyChangeDescriptionPositionRules => "Position rules";
-        public static string PropertyChangeDescriptionColumns => "Columns";
+        public static string PropertyChangeDescriptionColumns => "Column names";
         public static string PropertyChangeDescriptionValues => "Values";
 
         // Keep/remove conditions handled by their own actions.

@@ -32,4 +32,24 @@ public class ActionEditorUndoTests
             binding.ApplyUpdatedValue();
         Assert.Equal((HierarchyPathType.PrimaryKeys, true, ModificationState.Edited), (action.PathType, action.ReversePaths, action.ModificationState));
     }
+
+    // The table view's "remove columns" on an active Keep/Remove columns action in Remove mode (010 ActionAccelerator)
+    // appends the columns to it and records the change under Resources.PropertyChangeDescriptionColumns; undo sets
+    // the column list it had back.
+    [Fact]
+    public void Columns_added_to_an_active_remove_columns_action_are_undone()
+    {
+        var action = new KeepRemoveColumnsAction { Mode = KeepRemoveColumnsMode.Remove };
+        action.ColumnNames.Add("A");
+        var clone = action.ColumnNames.Clone();
+        action.ColumnNames.Add("B");
+        var changes = new NamedItemCollection();
+        changes.SetSource(action);
+        changes.AddItem(Resources.PropertyChangeDescriptionColumns, clone, action.ColumnNames);
+
+        foreach (PropertyBinding binding in changes)
+            binding.ApplyOriginalValue();
+
+        Assert.Equal(new[] { "A" }, action.ColumnNames);
+    }
 }
