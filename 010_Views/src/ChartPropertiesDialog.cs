@@ -39,7 +39,7 @@ internal sealed class ChartPropertiesDialog : DialogBase
         {
             // Records the old copy and the edited settings, so undo can restore the old state and
             // redo the new one.
-            log.AddItem(GetChart(), "chart", _chartCore, ChartPropertiesControl.ChartCore);
+            log.AddItem(GetChart(), nameof(AnalysisChart.Core), _chartCore, ChartPropertiesControl.ChartCore);
         }
 
         return log;

@@ -61,7 +61,7 @@ namespace Morph.Actions
         public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
             if (!DataConnectorDefinition.Equals(CastedAction.DataConnectorDefinition))
-                propertyChanges.AddItem("Connector", CastedAction.DataConnectorDefinition, DataConnectorDefinition);
+                propertyChanges.AddItem("DataConnectorDefinition", CastedAction.DataConnectorDefinition, DataConnectorDefinition);
 
             if (!Topic.Equals(CastedAction.Topic))
                 propertyChanges.AddItem("Topic", CastedAction.Topic, Topic);
@@ -83,7 +83,7 @@ namespace Morph.Actions
             // Buttons are compared item by item and in order, so a reorder alone counts as a
             // change; NtfyButtonComparer decides what makes two buttons equal.
             if (!NtfyButtons.SequenceEqual(CastedAction.NtfyButtons, new NtfyButtonComparer()))
-                propertyChanges.AddItem("Buttons", CastedAction.NtfyButtons, NtfyButtons);
+                propertyChanges.AddItem("NtfyButtons", CastedAction.NtfyButtons, NtfyButtons);
             
             if (UseConnector != CastedAction.UseConnector)
                 propertyChanges.AddItem("Use Connector", CastedAction.UseConnector, UseConnector);
@@ -91,7 +91,7 @@ namespace Morph.Actions
             // The text is only reported when parameterized text is the chosen content type; edits
             // made while first row is selected are not listed as changes.
             if (ContentType == NtfyMessageContentType.ParameterizedText && ParameterizedText != CastedAction.ParameterizedText)
-                propertyChanges.AddItem("Text", CastedAction.ParameterizedText, ParameterizedText);
+                propertyChanges.AddItem("ParameterizedText", CastedAction.ParameterizedText, ParameterizedText);
         }
 
         public override void Apply()

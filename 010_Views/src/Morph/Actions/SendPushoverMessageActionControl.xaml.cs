@@ -53,7 +53,7 @@ namespace Morph.Actions
         public override void GetPropertyChangesOverride(NamedItemCollection propertyChanges)
         {
             if (!DataConnectorDefinition.Equals(CastedAction.DataConnectorDefinition))
-                propertyChanges.AddItem("Connector", CastedAction.DataConnectorDefinition, DataConnectorDefinition);
+                propertyChanges.AddItem("DataConnectorDefinition", CastedAction.DataConnectorDefinition, DataConnectorDefinition);
 
             if (!Recipient.Equals(CastedAction.Recipient))
                 propertyChanges.AddItem("Recipient", CastedAction.Recipient, Recipient);
@@ -75,7 +75,7 @@ namespace Morph.Actions
             // The text is only reported when parameterized text is the chosen content type; edits
             // made while first row is selected are not listed as changes.
             if (ContentType == PushoverMessageContentType.ParameterizedText && ParameterizedText != CastedAction.ParameterizedText)
-                propertyChanges.AddItem("Text", CastedAction.ParameterizedText, ParameterizedText);
+                propertyChanges.AddItem("ParameterizedText", CastedAction.ParameterizedText, ParameterizedText);
         }
 
         public override void Apply()
