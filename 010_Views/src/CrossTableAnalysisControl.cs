@@ -105,7 +105,7 @@ internal sealed class CrossTableAnalysisControl : AnalysisObjectControlBase
         var arguments = new NamedItemCollection(GetAnalysisTable());
         // The old snapshot is cloned again so the recorded old value stays unchanged if
         // _previousCore is later edited.
-        arguments.AddItem("CrossTableCore", _previousCore.Clone(), core);
+        arguments.AddItem(nameof(AnalysisCrossTable.Core), _previousCore.Clone(), core);
 
         PropertiesChangedCallback?.Invoke(arguments);
 

@@ -317,7 +317,7 @@ namespace Morph.Workflow.WorkArea.Sidebar
             var propertyChanges = new NamedItemCollection(this.AnalysisCrossTable);
             if (this.ctlCoreProperties.HasPropertyChanges(_prevCrossTableCore))
             {
-                propertyChanges.AddItem(this.AnalysisCrossTable, "changing cross table core", _prevCrossTableCore, this.ctlCoreProperties.CrossTableCore);
+                propertyChanges.AddItem(this.AnalysisCrossTable, nameof(AnalysisCrossTable.Core), _prevCrossTableCore, this.ctlCoreProperties.CrossTableCore);
             }
 
             return propertyChanges;
