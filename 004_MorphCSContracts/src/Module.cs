@@ -235,13 +235,15 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// A copy of the module, its parameters, groups and tables, not yet in a project; the result table of the
-        /// copy is the copy of the result table.
+        /// A copy of the module, its parameters, groups and tables, of the module's project but not in its list of
+        /// modules (a call runs the copy: its paths and formulas read the project); the result table of the copy is
+        /// the copy of the result table, and a table an action reads is the copy of that table.
         /// </summary>
         public Module Clone()
         {
             Module module = new Module(Name)
             {
+                Project = Project,
                 Note = Note,
                 AutoRun = AutoRun,
                 CallersRequireRecalculation = CallersRequireRecalculation,
@@ -252,6 +254,8 @@ namespace Morph.CSContracts
             {
                 module.Groups.Add(group.Clone());
             }
+            // The copied actions hold the names of the tables they read: they are found among the copy's tables.
+            module.Groups.ReadReferences();
 
             Table resultTable = module.FindTableByName(ResultTableName);
             module.ResultTable = resultTable == null ? FSharpOption<Table>.None : FSharpOption<Table>.Some(resultTable);

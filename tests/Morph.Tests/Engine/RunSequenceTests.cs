@@ -63,6 +63,47 @@ public class RunSequenceTests : IDisposable
     public async Task A_run_computes_the_actions_after_a_join()
     {
         var (module, _, total) = JoinedTables();
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(module));
+        Assert.Equal(ActionState.CalculatedSuccess, total.State);
+    }
+
+    // A call runs a copy of the called module (CallActionHelpers.LoadCallableModel): its result table, derived from
+    // another of its tables and given a calculated column, comes back to the caller.
+    [Fact]
+    public async Task A_call_returns_the_called_modules_result_table_derived_from_another_of_its_tables()
+    {
+        var project = new Project();
+        var sub = new Module("Sub");
+        sub.Groups.Add(new Group("G"));
+        var source = new Table("Source");
+        var result = new Table("Result");
+        sub.Groups[0].Tables.Add(result);
+        sub.Groups[0].Tables.Add(source);
+        source.Actions.Add(Import("source", "X\n1\n"));
+        result.Actions.Add(new DeriveTableAction(source));
+        result.Actions.Add(new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("T", "3") }) });
+        sub.ResultTable = FSharpOption<Table>.Some(result);
+        project.Modules.Add(sub);
+        var caller = new Table("Caller");
+        project.StartModule.Groups[0].Tables.Add(caller);
+        caller.Actions.Add(Import("caller", "Y\n5\n"));
+        var call = new CallAction
+        {
+            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
+            Mode = CallMode.ReturnResultTable,
+            UseDefaultResultTable = true,
+        };
+        caller.Actions.Add(call);
+        string output = Path.Combine(_folder, "out.csv");
+        caller.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(project.StartModule));
+        Assert.Equal(new[] { "X,T", "1,3" }, File.ReadAllLines(output));
+    }
+
+    private static async Task<RunSessionState> RunAsync(Module module)
+    {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
             .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
@@ -70,9 +111,7 @@ public class RunSequenceTests : IDisposable
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
         var (result, _) = await RunSessionFactory.create(command);
-
-        Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
-        Assert.Equal(ActionState.CalculatedSuccess, total.State);
+        return await new RunSessionManager().RunAsync(result.ResultValue);
     }
 
     // Sales (first in the module) joins Orders by Key and then adds a column.
