@@ -174,4 +174,28 @@ public class IterateRunnerTests
         Assert.Equal(new[] { "Oslo", "Oslo", "Rome", "Rome" }, Enumerable.Range(0, 4).Select(i => fields[0][i].Content));
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Enumerable.Range(0, 4).Select(i => fields[1][i]));
     }
+
+    // A called module with several tables returns its result table (Module.ResultTable) for "default result table".
+    [Fact]
+    public async Task Iterate_and_append_results_of_a_module_with_several_tables_takes_its_result_table()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.IterateAndAppendResults, UseDefaultResultTable = true };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        Module sub = context.Model.Project.Modules.FindModule("Sub");
+        var other = new Table("Other");
+        other.Actions.Add(new TestAAction());
+        sub.Groups[0].Tables.Add(other);
+        sub.ResultTable = FSharpOption<Table>.Some(sub.Groups[0].Tables[0]);
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Table result = model.ExpectedResult.Value;
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field(result.Name, new UncompressedColumn(new[] { Cell.NewNumber(1m) })) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), model.ExpectedResult));
+        });
+
+        var fields = (await Iterate.RunIterateAction(run, context, action)).Fields;
+
+        Assert.Equal(new[] { "City", "R" }, fields.Select(f => f.Name));
+    }
 }

@@ -145,12 +145,12 @@ namespace Morph.Engine
 
         /// <summary>
         /// Reduces a called model to its tables. The module's model objects are its tables
-        /// (Module.ModelObjects), so nothing else is dropped; the result table chosen earlier is
-        /// cleared, and a caller sets it again afterwards.
+        /// (Module.ModelObjects), so nothing else is dropped; a result table chosen earlier gives
+        /// way to the module's own (as a new model starts), and a caller may choose another afterwards.
         /// </summary>
         public void KeepOnlyTables()
         {
-            ExpectedResultValue = null;
+            ExpectedResultValue = ModuleValue.ResultTable;
         }
 
         /// <summary>
