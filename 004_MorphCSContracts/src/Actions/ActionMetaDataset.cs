@@ -4,7 +4,8 @@ namespace Morph.CSContracts.Actions
 {
     /// <summary>
     /// The output dataset of one action; the action's table is the table the action stands in. Empty() gives a
-    /// holder bound to no action, for a first action that has no input.
+    /// holder bound to no action holding the empty dataset, for a first action that has no input (as
+    /// TransformationMetaDataset.Empty does).
     /// </summary>
     public class ActionMetaDataset : ModelMetaDataset
     {
@@ -28,7 +29,7 @@ namespace Morph.CSContracts.Actions
 
         public static new ActionMetaDataset Empty()
         {
-            return new ActionMetaDataset(null);
+            return new ActionMetaDataset(null) { Dataset = Morph.DataServices.DatasetModule.empty };
         }
     }
 }

@@ -42,7 +42,7 @@ public class DocumentationTests : IDisposable
     public void Writes_the_project_document_beside_the_project_file()
     {
         var rename = new RenameColumnsAction(new NamePairCollection(new[] { new NamePair("cust_no", "Customer") }));
-        var (proj, module, table) = ProjectWithTable(rename);
+        var (proj, module, table) = ProjectWithTable(new SandboxAction(), rename);
         proj.FilePath = Path.Combine(folder, "Sales.morph");
 
         string written = DocumentGenerator.GenerateHtml(proj, new DataConnectorCollection(proj), RunSequence(module, table));

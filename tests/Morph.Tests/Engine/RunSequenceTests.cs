@@ -102,6 +102,23 @@ public class RunSequenceTests : IDisposable
         Assert.Equal(new[] { "X,T", "1,3" }, File.ReadAllLines(output));
     }
 
+    // A disabled action is skipped: its input goes on unchanged, the empty table for the first action of a table.
+    [Fact]
+    public async Task A_run_skips_a_disabled_first_import_and_computes_the_actions_after_it()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = Import("sales", "Key\n1\n");
+        import.EnabledState = ActionEnabledState.Disabled;
+        table.Actions.Add(import);
+        var add = new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Flag", "1") }) };
+        table.Actions.Add(add);
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(project.StartModule));
+        Assert.Equal(new[] { "Flag" }, add.FirstOutput.Dataset.Fields.Select(f => f.Name));
+    }
+
     private static async Task<RunSessionState> RunAsync(Module module)
     {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
