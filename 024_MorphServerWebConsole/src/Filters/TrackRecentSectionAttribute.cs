@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.AspNetCore.Mvc.Infrastructure;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.Services.UsageTracker;
 using Morph.Server.WebConsole.Services;
@@ -29,8 +30,9 @@ public class TrackRecentSectionAttribute : Attribute, IAsyncActionFilter, IOrder
 
         var executedContext = await next();
 
-        // A thrown exception is recorded as 500 because the response status is not yet set then.
-        int statusCode = executedContext.Exception == null ? executedContext.HttpContext.Response.StatusCode : 500;
+        // A thrown exception is recorded as 500 because the response status is not yet set then;
+        // the result has not run yet either, so its own status (a 403 of a refusal) is read from it.
+        int statusCode = executedContext.Exception == null ? (executedContext.Result as IStatusCodeActionResult)?.StatusCode ?? executedContext.HttpContext.Response.StatusCode : 500;
         var feature = _tracked;
         var initiatorContext = currentContext.InitiatorContext;
         // Anonymous requests are not recorded.

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Models.UserPermissions;
@@ -14,17 +15,22 @@ public class WebConsoleUserHomeTests
 {
     private static JToken Recent(JObject home) => home.GetValue("RecentlyUsedFeatures", System.StringComparison.OrdinalIgnoreCase)!;
 
-    [Fact]
-    public async Task The_home_page_lists_the_tasks_of_a_space_the_user_opened()
+    // Alice signs in again from the web console (its client id), and browses from there.
+    private static async Task<HttpClient> FromWebConsole(HttpClient client)
     {
-        using var factory = WebConsoleSpaceTasksTests.Server(Directory.CreateTempSubdirectory("morph-server-").FullName);
-        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun);
-        // Alice signs in again from the web console (its client id), and browses from there.
         client.DefaultRequestHeaders.Remove("X-TordaNix-Auth");
         client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix WebUI/1.0.0.0");
         var nonce = await WebConsoleSignInTests.Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        return client;
+    }
+
+    [Fact]
+    public async Task The_home_page_lists_the_tasks_of_a_space_the_user_opened()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(Directory.CreateTempSubdirectory("morph-server-").FullName);
+        using var client = await FromWebConsole(await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun));
         var before = await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home"));
 
         Assert.Equal(200, (int)(await client.GetAsync("/api/v1/space/default/task-groups")).StatusCode);
@@ -35,5 +41,19 @@ public class WebConsoleUserHomeTests
         Assert.Empty(Recent(before));
         var feature = Assert.Single(recent);
         Assert.Equal("Default", WebConsoleSignInTests.Field(feature, "SpaceName"), ignoreCase: true);
+    }
+
+    // Only answered visits count (the tracker keeps 2xx answers): the tasks of a space the user may not see are refused
+    // (403) and stay off the home page.
+    [Fact]
+    public async Task A_section_the_user_was_refused_is_not_listed()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(Directory.CreateTempSubdirectory("morph-server-").FullName);
+        using var client = await FromWebConsole(await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.FilesDownload));
+
+        Assert.Equal(403, (int)(await client.GetAsync("/api/v1/space/default/task-groups")).StatusCode);
+        await Task.Delay(1000);
+
+        Assert.Empty(Recent(await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home"))));
     }
 }
