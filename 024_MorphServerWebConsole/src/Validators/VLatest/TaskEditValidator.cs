@@ -191,8 +191,8 @@ namespace Morph.Server.WebConsole.Validators.VLatest
             {
                 case TaskRunTimeLimitTypeDto.NoLimit:
                     break;
-                case TaskRunTimeLimitTypeDto.MaxDurationLimit:
-                case TaskRunTimeLimitTypeDto.MaxIdleTimeLimit:
+                case TaskRunTimeLimitTypeDto.CancelAfter:
+                case TaskRunTimeLimitTypeDto.FailAfter:
                     {
                         if (request.RunTimeLimit?.TaskTimeSpan.Value == null)
                         {

@@ -21,9 +21,9 @@ namespace Morph.Tests.Server.WebConsole;
 
 // The tasks of a space over the started program's API (api/v1/space/{space}/tasks): a task the space's task feature
 // holds is listed and read back by a user whose role in the space lets it see and run tasks; a task asked for a project
-// file the space has not is refused before anything is stored; a task created, changed, started (the computations
-// receive it and run it on the in-process agent, where it ends in the engine's licence refusal, read from the task's
-// journal) and deleted by a user whose role lets it edit the tasks.
+// file the space has not is refused before anything is stored; a task created, changed (a run time limit given, kept),
+// started (the computations receive it and run it on the in-process agent, where it ends in the engine's licence
+// refusal, read from the task's journal) and deleted by a user whose role lets it edit the tasks.
 // Nothing is handed in: the program's own vault, agent, trigger coordinator and catalog and issues shims of the engine.
 [Collection("Licensing service")]
 public class WebConsoleSpaceTasksTests
@@ -99,9 +99,12 @@ public class WebConsoleSpaceTasksTests
         var createdBody = await created.Content.ReadAsStringAsync();
         Assert.Equal(201, (int)created.StatusCode);
         var id = WebConsoleSignInTests.Field(JObject.Parse(createdBody), "id");
-        var changed = await client.PutAsJsonAsync("/api/v1/space/default/tasks/" + id, new { projectFile = project, note = "second" });
+        var changed = await client.PutAsJsonAsync("/api/v1/space/default/tasks/" + id, new { projectFile = project, note = "second",
+            runTimeLimit = new { limitType = "FailAfter", taskTimeSpan = new { value = 5, measurement = "Minutes" } } });
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
-        Assert.Contains("second", await (await client.GetAsync("/api/v1/space/default/tasks/" + id)).Content.ReadAsStringAsync());
+        var read = await (await client.GetAsync("/api/v1/space/default/tasks/" + id)).Content.ReadAsStringAsync();
+        Assert.Contains("second", read);
+        Assert.Contains("\"runTimeLimit\":{\"limitType\":\"FailAfter\",\"taskTimeSpan\":{\"value\":5.0,\"measurement\":\"Minutes\"}}", read);
 
         var space = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
         var security = space.SpaceSecurity.Clone();

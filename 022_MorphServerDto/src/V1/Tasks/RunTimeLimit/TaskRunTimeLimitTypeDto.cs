@@ -7,8 +7,6 @@ namespace Morph.Server.Dto.V1.Tasks.RunTimeLimit
     {
         NoLimit = 0,
         CancelAfter = 1,
-        FailAfter = 2,
-        MaxDurationLimit = 3, // the limits 024 TaskEditValidator checks the time span of
-        MaxIdleTimeLimit = 4
+        FailAfter = 2
     }
 }
