@@ -39,6 +39,11 @@ namespace Morph.CSContracts.Parameters
             return parameter;
         }
 
+        public override bool Equals(ParameterBase other, bool compareResults)
+        {
+            return base.Equals(other, compareResults) && ((TextParameter)other).MultiLine == MultiLine;
+        }
+
         public override void Read(XElement data)
         {
             base.Read(data);
