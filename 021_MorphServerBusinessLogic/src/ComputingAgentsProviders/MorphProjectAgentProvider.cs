@@ -62,8 +62,8 @@ public class MorphProjectAgentProvider : IMorphProjectAgentProvider
                 return new MorphParameterCalculated(p.Name, p.Header, p.Note, value);
             case TextParameter text:
                 return new MorphParameterText(p.Name, p.Header, p.Note, value, text.MultiLine);
-            case CheckBoxParameter:
-                return new MorphParameterCheckbox(p.Name, p.Header, p.Note, value);
+            case CheckBoxParameter checkBox:
+                return new MorphParameterCheckbox(p.Name, p.Header, p.Note, checkBox.SafeGetBooleanValue() == true);
             case DateParameter:
                 return new MorphParameterDate(p.Name, p.Header, p.Note, value);
             case FilePathParameter:
