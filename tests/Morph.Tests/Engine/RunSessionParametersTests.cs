@@ -35,7 +35,9 @@ public class RunSessionParametersTests : IDisposable
         return import;
     }
 
-    private static async Task<RunSessionState> RunAsync(Module module, params AssignedParameter[] parameters)
+    private static Task<RunSessionState> RunAsync(Module module, params AssignedParameter[] parameters) => RunAsync(module, UploadRunSessionContext.Empty, parameters);
+
+    private static async Task<RunSessionState> RunAsync(Module module, UploadRunSessionContext uploads, params AssignedParameter[] parameters)
     {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
@@ -44,6 +46,7 @@ public class RunSessionParametersTests : IDisposable
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
         command.AssignedParameters = parameters;
+        command.UploadedFiles = uploads;
         var (result, _) = await RunSessionFactory.create(command);
         return await new RunSessionManager().RunAsync(result.ResultValue);
     }
@@ -99,5 +102,28 @@ public class RunSessionParametersTests : IDisposable
 
         Assert.IsType<RunSessionState.Success>(state);
         Assert.Equal(new[] { "X", "1" }, File.ReadAllLines(passed));
+    }
+
+    // A server task run with uploaded files (the upload slots of the run, one per file-uploads parameter): the parameter
+    // of the slot holds the files, so an action that names it reads their paths.
+    [Fact]
+    public async Task A_file_uploads_parameter_holds_the_files_uploaded_for_the_run()
+    {
+        string uploaded = Path.Combine(_folder, "uploaded.csv");
+        string output = Path.Combine(_folder, "out.csv");
+        File.WriteAllText(uploaded, "Region\nNorth\n");
+        var project = new Project();
+        project.StartModule.Parameters.Add(new FileUploadsParameter("Files"));
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(Import(Path.Combine(_folder, "missing.csv")));
+        ((ImportDelimitedTextAction)table.Actions[0]).InputFileDefinition.FileName = new TypifiedPath("Files", TypifiedPathType.Parameter);
+        table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+        var slots = new UploadRunSessionContext(new[] { new UploadFilesDescriptor("Files", new[] { UploadedFileInfo.FromFileInfo(new FileInfo(uploaded)) }) });
+
+        var state = await RunAsync(project.StartModule, slots);
+
+        Assert.IsType<RunSessionState.Success>(state);
+        Assert.Equal(new[] { "Region", "North" }, File.ReadAllLines(output));
     }
 }

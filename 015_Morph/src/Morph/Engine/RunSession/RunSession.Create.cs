@@ -13,7 +13,7 @@ namespace Morph.Engine.RunSession
     /// <summary>
     /// The constructor RunSessionFactory.BuildRunSession calls: the session in state NeverStarted,
     /// the assigned parameter values set on the model's parameters, the upload slots matched to
-    /// their parameters, and the run state of the model (RunSession2) bound to the progress
+    /// their parameters (which take the uploaded files), and the run state of the model (RunSession2) bound to the progress
     /// providers, the licensed features and the session's cancellation.
     /// </summary>
     public partial class RunSession
@@ -103,7 +103,7 @@ namespace Morph.Engine.RunSession
         }
 
         /// <summary>
-        /// The file-uploads parameters the upload slots name (ParameterNameMatcher).
+        /// The file-uploads parameters the upload slots name (ParameterNameMatcher), each given its slot's files.
         /// </summary>
         static FileUploadsParameter[] MatchUploads(Model model, Morph.Engine.UploadRunSessionContext upload)
         {
@@ -119,6 +119,7 @@ namespace Morph.Engine.RunSession
                 {
                     if (matcher.Invoke(parameter) && parameter is FileUploadsParameter uploads)
                     {
+                        uploads.Files = slot.FileInfos;
                         found.Add(uploads);
                     }
                 }
