@@ -121,7 +121,6 @@ namespace Morph.CSContracts.Database.SqlDialects
                 DataType.CreateWithLength("VARCHAR", 255, 65535),
 
                 new DataType("INT"),
-                new DataType("TINYINT"),
                 new DataType("SMALLINT"),
                 new DataType("BIGINT"),
 

@@ -187,7 +187,6 @@ namespace Morph.CSContracts.Database.SqlDialects
                        DataType.CreateWithPrecisionAndScale("DECIMAL", 10, 0, 38, 38),
                        new DataType("FLOAT"),
                        new DataType("DOUBLE"),
-                       new DataType("BOOLEAN"),
 
                        new DataType("DATE"),
                        DataType.CreateWithFractionalSeconds("TIMESTAMP", 9, 9),

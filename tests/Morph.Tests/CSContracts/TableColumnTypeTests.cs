@@ -1,0 +1,24 @@
+using System;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.Database.SqlDialects;
+using Morph.DataServices;
+using Xunit;
+
+namespace Morph.Tests.CSContracts;
+
+// The type a new database table's column gets from its column kind, per dialect, as the table definition asks for it.
+public class TableColumnTypeTests
+{
+    [Theory]
+    [InlineData(typeof(AthenaDialect))]
+    [InlineData(typeof(HiveDialect))]
+    public void A_new_table_gets_the_dialects_own_types_for_text_numbers_and_dates(Type dialectType)
+    {
+        var dialect = (SqlDialectBase)Activator.CreateInstance(dialectType)!;
+
+        var definition = DbTableDefinition.Create(new DbTable("s", "t"),
+            new[] { ("name", ColumnType.Text), ("amount", ColumnType.Number), ("day", ColumnType.Date) }, dialect, null);
+
+        Assert.Equal(new[] { ("name", "VARCHAR(255)"), ("amount", "DOUBLE"), ("day", "DATE") }, definition.Columns);
+    }
+}
