@@ -1,6 +1,7 @@
 using System;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
+using Morph.CSContracts;
 using Morph.DataServices;
 using Xunit;
 
@@ -20,5 +21,17 @@ public class TableColumnTypeTests
             new[] { ("name", ColumnType.Text), ("amount", ColumnType.Number), ("day", ColumnType.Date) }, dialect, null);
 
         Assert.Equal(new[] { ("name", "VARCHAR(255)"), ("amount", "DOUBLE"), ("day", "DATE") }, definition.Columns);
+    }
+
+    // The catalogs give type names in capitals (the lookup upper-cases them anyway).
+    [Theory]
+    [InlineData(typeof(RedshiftDialect))]
+    [InlineData(typeof(SapHanaDialect))]
+    public void A_table_column_read_back_gets_the_kind_its_database_type_names(Type dialectType)
+    {
+        var dialect = (SqlDialectBase)Activator.CreateInstance(dialectType)!;
+
+        Assert.Equal(new[] { DbColumnType.Number, DbColumnType.Text, DbColumnType.Date, DbColumnType.DateTime },
+            Array.ConvertAll(new[] { "INTEGER", "VARCHAR(20)", "DATE", "TIMESTAMP" }, dialect.GetColumnType));
     }
 }

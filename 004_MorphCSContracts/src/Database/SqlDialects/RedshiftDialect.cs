@@ -14,13 +14,13 @@ namespace Morph.CSContracts.Database.SqlDialects
   {
     /// <summary>
     /// Duplicate entries such as "integer", "int2" and "text" are harmless, because the collection
-    /// initializer calls HashSet.Add, which ignores repeats. Lookups use the default case-sensitive
-    /// comparer, so each name must be listed in the exact spelling that will be looked up.
+    /// initializer calls HashSet.Add, which ignores repeats. The names are matched without regard to case, since
+    /// the lookup upper-cases the type name it is given.
     /// </summary>
     public RedshiftDialect()
     {
       // Source: https://docs.aws.amazon.com/redshift/latest/dg/c_Supported_data_types.html
-      NumberTypes = new HashSet<string>()
+      NumberTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "smallint",
         "integer",
@@ -45,11 +45,11 @@ namespace Morph.CSContracts.Database.SqlDialects
         "tinyint",
         "int8"
       };
-      DateTypes = new HashSet<string>
+      DateTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "date"
       };
-      TimestampTypes = new HashSet<string>
+      TimestampTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "timestamp",
         "timestamptz",
@@ -57,7 +57,7 @@ namespace Morph.CSContracts.Database.SqlDialects
         "timestamp with time zone",
         "timestamp without time zone"
       };
-      TextTypes = new HashSet<string>
+      TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "bpchar",
         "character varying",

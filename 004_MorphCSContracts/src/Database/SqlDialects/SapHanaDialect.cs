@@ -13,7 +13,7 @@ namespace Morph.CSContracts.Database.SqlDialects
   {
     public SapHanaDialect()
     {
-      NumberTypes = new HashSet<string>()
+      NumberTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "tinyint",
         "smallint",
@@ -24,17 +24,16 @@ namespace Morph.CSContracts.Database.SqlDialects
         "real",
         "double"
       };
-      DateTypes = new HashSet<string>
+      DateTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "date"
       };
-      TimestampTypes = new HashSet<string>
+      TimestampTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "timestamp",
         "seconddate"
       };
-      // Lookups are case-sensitive, which is why both "nvarchar" and "NVARCHAR" are listed.
-      TextTypes = new HashSet<string>
+      TextTypes = new HashSet<string>(StringComparer.OrdinalIgnoreCase)
       {
         "nvarchar",
         "shorttext",
