@@ -23,7 +23,7 @@ namespace Morph.CSContracts
                 && num.Item <= Helper.maxDate),
 
             (ODataExportType.Int64, cell =>
-                cell is Cell.Number num && !double.IsNaN((double)num.Item) && Math.Abs(num.Item) <= long.MaxValue),
+                cell is Cell.Number num && !double.IsNaN((double)num.Item) && Math.Abs(num.Item) <= long.MaxValue && num.Item == decimal.Truncate(num.Item)),
 
             (ODataExportType.Decimal, cell =>
                 cell is Cell.Number),
