@@ -79,14 +79,14 @@ public abstract class DataTypePropertyValueBase : IXmlPersistable
   }
 
   /// <summary>
-  /// typeName is relative to "Morph.CSContracts", e.g. "AdvancedDataTypes.IntegerPropertyValue".
-  /// The type is loaded from the assembly of that name.
+  /// typeName is the class name the collection saves a value under (its type's Name), e.g.
+  /// "IntegerPropertyValue"; the type is loaded from this class's namespace and assembly.
   /// </summary>
   public static DataTypePropertyValueBase Create( string typeName )
   {
     try
     {
-      return (DataTypePropertyValueBase)Activator.CreateInstance( "Morph.CSContracts", "Morph.CSContracts" + "." + typeName ).Unwrap();
+      return (DataTypePropertyValueBase)Activator.CreateInstance( typeof( DataTypePropertyValueBase ).Assembly.GetName().Name!, typeof( DataTypePropertyValueBase ).Namespace + "." + typeName ).Unwrap();
     }
     catch( TypeLoadException e )
     {

@@ -2,6 +2,7 @@ using System;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts;
+using Morph.CSContracts.AdvancedDataTypes;
 using Morph.DataServices;
 using Xunit;
 
@@ -33,5 +34,21 @@ public class TableColumnTypeTests
 
         Assert.Equal(new[] { DbColumnType.Number, DbColumnType.Text, DbColumnType.Date, DbColumnType.DateTime },
             Array.ConvertAll(new[] { "INTEGER", "VARCHAR(20)", "DATE", "TIMESTAMP" }, dialect.GetColumnType));
+    }
+
+    [Fact]
+    public void Advanced_column_definitions_saved_and_read_back_give_the_table_their_types()
+    {
+        var dialect = new MySqlDialect();
+        var columns = new AdvancedColumnCollection
+        {
+            new AdvancedColumn("amount", DataTypeDefinition.CreateWithIntParameters(dialect, "DECIMAL", 12, 3), true, false),
+            new AdvancedColumn("shape", "GEOMETRY"),
+        };
+
+        var read = new AdvancedColumnCollection();
+        read.Read(columns.Save("Columns"));
+
+        Assert.Equal(new[] { ("amount", "DECIMAL(12, 3) NOT NULL"), ("shape", "GEOMETRY") }, DbTableDefinition.Create("t", read, dialect).Columns);
     }
 }
