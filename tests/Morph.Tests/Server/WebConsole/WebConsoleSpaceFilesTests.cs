@@ -18,6 +18,9 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.FileManager;
+using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Model;
 using Xunit;
@@ -120,5 +123,28 @@ public class WebConsoleSpaceFilesTests
 
         Assert.Contains(UserSpacePermission.FilesList, status.UserPermissions);
         Assert.Contains(browsing.Files, f => f.Name == "orders.csv" && f.FileSizeBytes == 5);
+    }
+
+    // The desktop's delete of files in a server link folder (FileOperationService.DeleteFiles2 asks the file manager to
+    // pass over a file not found): a file gone from the server is passed over, not asked about, and the others are deleted.
+    [Fact]
+    public async Task The_file_manager_deletes_on_the_server_link_passing_over_a_missing_file()
+    {
+        var (factory, systemFolder) = WebConsoleNewUserTests.Start();
+        using var _ = factory;
+        var (provider, space) = await WebConsoleSpacesListTests.SignedIn(factory, systemFolder);
+        using var __ = provider;
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
+        File.WriteAllText(Path.Combine(publicFolder, "orders.csv"), "id\n1\n");
+        var address = new Uri(space.GetServerIdentity().ServerUrl);
+        var link = new Morph.CSContracts.ServerLink.ServerLink { Host = address.Host, Port = address.Port, SelectedSpaceName = "Default" };
+        var engine = new FileManagerEngine(() => new DataConnectorCollection(), NoLocationRepository.Instance, () => link, provider, null, null, new NoOpLicenseFilter());
+        var location = await engine.OpenLocation(LocationType.ServerLink, CancellationToken.None);
+
+        var result = await engine.DeleteFiles(location, new[] { "gone.csv", "orders.csv" }, OnDeletedFileNotFound.Ignore, CancellationToken.None)
+            .GetCompletionTask().WaitAsync(TimeSpan.FromSeconds(20));
+
+        Assert.Equal(FileTaskState.Completed, result.State);
+        Assert.False(File.Exists(Path.Combine(publicFolder, "orders.csv")));
     }
 }

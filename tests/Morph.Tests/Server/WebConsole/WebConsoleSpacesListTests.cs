@@ -39,6 +39,28 @@ public class WebConsoleSpacesListTests
         Assert.NotNull(space.SpaceAuthenticationProviderTypes);
     }
 
+    // A user enrolled into the Default space (alice) signed in through the connection provider as the server link's sign-in
+    // dialog does; the provider keeps her session for the space.
+    internal static async Task<(ServerConnectionProvider Provider, ServerSpaceIdentifier Space)> SignedIn(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, string systemFolder)
+    {
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
+        using var client = new System.Net.Http.HttpClient { BaseAddress = new System.Uri(address) };
+        using var admin = WebConsoleNewUserTests.AdminSocket(systemFolder);
+        var token = await WebConsoleNewUserTests.Administrator(client, admin);
+        var user = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleNewUserTests.Post(token,
+            "/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active", EnrollIntoSpaces = new[] { "Default" } }))), "UserId");
+        await client.SendAsync(WebConsoleNewUserTests.Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password",
+            new { PasswordHash = WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() }));
+        var sessions = new InMemoryPersistentSessionRepository();
+        var provider = new ServerConnectionProvider(sessions, new CredVaultNoninteractiveAuthenticator(null), NoAutoSignInMigrationRepository.Instance);
+        var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
+        var session = await provider.OpenSession(space.GetServerIdentity(), new ServerCredentialsContainer
+            { Type = ServerCredentialsContainer.CredentialType.InternalIdP, InternalIdpUsername = "alice", InternalIdpPassword = "s3cret-pw" }, CancellationToken.None);
+        await sessions.PersistSessionAsync(session, space.GetServerIdentity(), CancellationToken.None);
+        return (provider, space);
+    }
+
     // The connection the publish dialog takes with the server link chosen (ServerLinkSettingsControl): the server link
     // keeps the session its sign-in opened with the user's name and password (ServerLinkControl: PersistSessionAsync),
     // and the connection of the selected space (ServerConnections.GetConnectionAsync) is the user's personal connection
@@ -53,23 +75,9 @@ public class WebConsoleSpacesListTests
             .UseSetting("sysfolder", systemFolder).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();
-        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
-        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First();
-        using var client = new System.Net.Http.HttpClient { BaseAddress = new System.Uri(address) };
-        using var admin = WebConsoleNewUserTests.AdminSocket(systemFolder);
-        var token = await WebConsoleNewUserTests.Administrator(client, admin);
-        var user = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleNewUserTests.Post(token,
-            "/api/v1/identity-management/user-accounts", new { UserName = "alice", UserAccountState = "Active", EnrollIntoSpaces = new[] { "Default" } }))), "UserId");
-        await client.SendAsync(WebConsoleNewUserTests.Post(token, $"/api/v1/identity-management/users/{user}/internal-identity/password",
-            new { PasswordHash = WebConsoleSignInTests.HexSha256("s3cret-pw").ToLowerInvariant() }));
         File.WriteAllText(Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "orders.morph"), "x");
-        var sessions = new InMemoryPersistentSessionRepository();
-        using var provider = new ServerConnectionProvider(sessions, new CredVaultNoninteractiveAuthenticator(null), NoAutoSignInMigrationRepository.Instance);
-        var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
-
-        var session = await provider.OpenSession(space.GetServerIdentity(), new ServerCredentialsContainer
-            { Type = ServerCredentialsContainer.CredentialType.InternalIdP, InternalIdpUsername = "alice", InternalIdpPassword = "s3cret-pw" }, CancellationToken.None);
-        await sessions.PersistSessionAsync(session, space.GetServerIdentity(), CancellationToken.None);
+        var (provider, space) = await SignedIn(factory, systemFolder);
+        using var _ = provider;
         var connection = await provider.GetOrOpenConnectionAsync(space, CancellationToken.None);
         var browsing = await connection.ApiClient.SpaceBrowseAsync(connection.ApiSession, connection.SpaceName, "/", CancellationToken.None);
 

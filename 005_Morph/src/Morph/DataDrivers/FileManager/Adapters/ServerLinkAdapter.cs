@@ -99,7 +99,7 @@ public partial class ServerLinkAdapter : FileManagerAdapter
             string item = remoteFileNames[index];
             string name = await GetRemoteFilePath(item);
             NotifyDeleteFileProgress(item, index, remoteFileNames.Length);
-            var tuple = new FileTaskConflict(FileTaskConflictType.DeletedFileMissing, GetDeletedFileMissingMessage(item), FileTaskChoice.Ignore, FileTaskChoice.Abort);
+            var tuple = new FileTaskConflict(FileTaskConflictType.DeletedFileMissing, GetDeletedFileMissingMessage(item), FileTaskChoice.Ignore, FileTaskChoice.Abort).WithPredefinedResolution(onDeletedFileNotFound);
             // The check passes when the file exists; a missing file becomes a conflict whose
             // Ignore answer skips that name.
             var onDeletedFileMissingResolution = await CheckForConflictsInteractive((CancellationToken cancellationToken) => serverConnection.ApiClient.SpaceFileExistsAsync(serverConnection.ApiSession, serverConnection.SpaceName, name, cancellationToken), tuple);
