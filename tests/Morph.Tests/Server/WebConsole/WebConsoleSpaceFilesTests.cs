@@ -125,6 +125,22 @@ public class WebConsoleSpaceFilesTests
         Assert.Contains(browsing.Files, f => f.Name == "orders.csv" && f.FileSizeBytes == 5);
     }
 
+    // The SDK's check whether a space file exists (HEAD api/v1/space/{space}/files/{path}; the publish and the server link
+    // file manager ask it before they write) finds a file whose name is not plain ASCII.
+    [Fact]
+    public async Task The_sdk_finds_a_space_file_whose_name_is_not_ascii()
+    {
+        using var factory = Start();
+        factory.UseKestrel();
+        factory.StartServer();
+        await AllowAnonymousFiles(factory.Services);
+        await AgentRunning(factory.Services);
+        File.WriteAllText(Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "Umsätze.morph"), "x");
+        using var sdk = new MorphServerApiClient(new Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First()));
+
+        Assert.True(await sdk.SpaceFileExistsAsync(ApiSession.Anonymous("Default"), "Default", "/Umsätze.morph", CancellationToken.None));
+    }
+
     // The desktop's delete of files in a server link folder (FileOperationService.DeleteFiles2 asks the file manager to
     // pass over a file not found): a file gone from the server is passed over, not asked about, and the others are deleted.
     [Fact]

@@ -153,7 +153,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 				// "R" gives the RFC 1123 date format that HTTP expects for Last-Modified.
 				Response.Headers.LastModified = fileInfo.LastWriteTimeUtc.ToUniversalTime().ToString( "R" );
 				Response.Headers.ContentType = "application/octet-stream";
-				Response.Headers.ContentDisposition = string.Format( "attachment; filename={0}; filename*=UTF-8''{0}", fileInfo.Name );
+				// The name is encoded (filename* as RFC 5987 gives it): a header holds ASCII only.
+				Response.Headers.ContentDisposition = new Microsoft.Net.Http.Headers.ContentDispositionHeaderValue( "attachment" ) { FileName = fileInfo.Name, FileNameStar = fileInfo.Name }.ToString();
 				return Ok();
 			}
 			catch( UnauthorizedAccessException )
