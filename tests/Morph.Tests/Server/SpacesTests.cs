@@ -105,6 +105,21 @@ public class SpacesTests : IDisposable
         await Assert.ThrowsAnyAsync<Exception>(() => manager.AddSpaceAsync(new SpaceCreateRequest { SpaceName = "sales" }, initiator));
     }
 
+    // A space made on the repository of another (the create dialog's "Empty" source): the spaces dashboard and the space
+    // view show each the other space that shares its repository file, after a restart too.
+    [Fact]
+    public async Task Spaces_sharing_a_repository_name_each_other()
+    {
+        await (await LoadedManager()).AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Shared", SpaceRepositoryFileSource = new SpaceRepositoryFileSource.FromSpace("default", RepositoryEncryptionConfig.None),
+        }, initiator);
+
+        var reloaded = await LoadedManager();
+        Assert.Equal(new[] { "Shared" }, reloaded.GetDefaultSpace().CrossLinks.ByRepositoryPath);
+        Assert.Equal(new[] { "Default" }, reloaded.GetSpace("Shared")!.CrossLinks.ByRepositoryPath);
+    }
+
     private static SharedConnectorCreateRequest NewConnector(Guid id, FSharpOption<string> writePasswordHash)
     {
         var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), id);

@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using Microsoft.FSharp.Core;
 using Morph.Scheduler;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
 
 namespace Morph.Server.FSLogic.Spaces
 {
@@ -94,6 +95,7 @@ namespace Morph.Server.FSLogic.Spaces
                 _spaces.Clear();
                 _spaces.AddRange(loaded);
             }
+            RefreshCrossLinks();
         }
 
         /// <summary>
@@ -121,6 +123,7 @@ namespace Morph.Server.FSLogic.Spaces
 
                 await SaveAsync(space).ConfigureAwait(false);
                 lock (_sync) _spaces.Add(space);
+                RefreshCrossLinks();
             }
             finally
             {
@@ -145,6 +148,7 @@ namespace Morph.Server.FSLogic.Spaces
             {
                 await update(space, request).ConfigureAwait(false);
                 await SaveAsync(space).ConfigureAwait(false);
+                RefreshCrossLinks();
                 return space;
             }
             finally
@@ -174,6 +178,25 @@ namespace Morph.Server.FSLogic.Spaces
             }
 
             lock (_sync) _spaces.Remove(space);
+            RefreshCrossLinks();
+        }
+
+        /// <summary>
+        /// Tells each space the other spaces that share its repository file (the space and dashboard views show them).
+        /// </summary>
+        private void RefreshCrossLinks()
+        {
+            lock (_sync)
+            {
+                foreach (var space in _spaces)
+                {
+                    space.SetCrossLinks(new ServerCrossLinks
+                    {
+                        byRepositoryPath = _spaces.Where(x => x != space && !string.IsNullOrEmpty(x.SpaceSettings?.RepositoryFile) && string.Equals(x.SpaceSettings?.RepositoryFile, space.SpaceSettings?.RepositoryFile, StringComparison.Ordinal))
+                            .Select(x => x.Name).ToArray()
+                    });
+                }
+            }
         }
 
         private static async Task SaveAsync(IServerSpace space)
