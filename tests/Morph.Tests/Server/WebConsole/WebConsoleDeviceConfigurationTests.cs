@@ -18,8 +18,9 @@ public class WebConsoleDeviceConfigurationTests
 {
     // The launcher's start (013 AppState.LoadDeviceManagementConfigurationAsync) reads the outgoing SSL settings the
     // server hands its clients (api/v1/space/{space}/device-management-configuration): a new server lets wrong
-    // certificates pass. (The SDK names its session header by a hidden-string marker: the signed-in user's token goes in the
-    // HTTP client's own headers.)
+    // certificates pass and every older protocol is permitted, named as the client names them (ssl30, tls10, tls11).
+    // (The SDK names its session header by a hidden-string marker: the signed-in user's token goes in the HTTP
+    // client's own headers.)
     [Fact]
     public async Task The_sdk_client_reads_the_device_management_configuration_of_a_space()
     {
@@ -34,5 +35,6 @@ public class WebConsoleDeviceConfigurationTests
 
         Assert.True(result.IsSucceed, result.Error?.ToString());
         Assert.Equal("permitAll", result.Data.SslClientSettings.WrongCertificatesBehaviour);
+        Assert.Equal(new[] { "ssl30", "tls10", "tls11" }, result.Data.SslClientSettings.PermittedProtocols);
     }
 }
