@@ -119,7 +119,28 @@ public class RunSequenceTests : IDisposable
         Assert.Equal(new[] { "Flag" }, add.FirstOutput.Dataset.Fields.Select(f => f.Name));
     }
 
-    private static async Task<RunSessionState> RunAsync(Module module)
+    // Without the dataset cache (DatasetCacheMode.NoCache: morph-cmd's and the server's runs) a run keeps none of the
+    // outputs it computed on the way to a table's last action.
+    [Fact]
+    public async Task A_run_without_the_dataset_cache_keeps_no_output_on_the_way_and_writes_the_export()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = Import("sales", "Key\n1\n");
+        table.Actions.Add(import);
+        var add = new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("Flag", "1") }) };
+        table.Actions.Add(add);
+        string output = Path.Combine(_folder, "out.csv");
+        table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(project.StartModule, DatasetCacheMode.NoCache));
+        Assert.Equal(new[] { "Key,Flag", "1,1" }, File.ReadAllLines(output));
+        Assert.False(import.IsOutputValid);
+        Assert.False(add.IsOutputValid);
+    }
+
+    private static async Task<RunSessionState> RunAsync(Module module, DatasetCacheMode cache = null)
     {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
@@ -127,6 +148,7 @@ public class RunSequenceTests : IDisposable
         var command = CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        command.DatasetCacheMode = cache ?? command.DatasetCacheMode;
         var (result, _) = await RunSessionFactory.create(command);
         return await new RunSessionManager().RunAsync(result.ResultValue);
     }

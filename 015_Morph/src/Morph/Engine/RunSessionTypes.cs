@@ -51,13 +51,15 @@ namespace Morph.Engine
 
     /// <summary>
     /// Which datasets a run keeps after the actions that made them: none, or only the last one.
+    /// The tags are the ones ActionRunner.CheckOutputInvalidation reads: tag 0 invalidates nothing,
+    /// tag 1 keeps the last output of each table, tag 2 keeps none but the run's target table.
     /// </summary>
     [Serializable]
     public sealed class DatasetCacheMode : IEquatable<DatasetCacheMode>, IStructuralEquatable
     {
         public static class Tags
         {
-            public const int NoCache = 0;
+            public const int NoCache = 2;
             public const int OnlyLast = 1;
         }
 
