@@ -34,4 +34,25 @@ public class FormulaDateFunctionsTests
         Assert.Equal(Cell.NewBoolean(true), FunctionsDateTime.funIsTextDate(Cell.NewText("01/02/2024")));
         Assert.Equal(Cell.NewBoolean(false), FunctionsDateTime.funIsTextDate(Cell.NewText("not a date")));
     }
+
+    private static Cell Day(int year, int month, int day) => Cell.NewNumber(Convert.ToDecimal(new DateTime(year, month, day).ToOADate()));
+
+    // 1 January 2027 is a Friday: its ISO week is the 53rd of 2026. Weeks start on Sunday.
+    [Fact]
+    public void Week_numbers_and_week_bounds_of_a_date()
+    {
+        Assert.Equal(Cell.NewText("2026,53"), FunctionsDateTime.funYearWeek(Day(2027, 1, 1)));
+        Assert.Equal(Day(2026, 12, 27), FunctionsDateTime.funWeekStart(Day(2027, 1, 1)));
+        Assert.Equal(Day(2027, 1, 2), FunctionsDateTime.funWeekEnd(Day(2027, 1, 1)));
+    }
+
+    // WORKDAYS counts Monday to Friday with both ends, less the listed holidays on weekdays, plus
+    // the listed weekend days worked; reversed dates give a negative count.
+    [Fact]
+    public void Workdays_between_two_dates()
+    {
+        Assert.Equal(Cell.NewNumber(6m), FunctionsDateTime.funWorkdays(Day(2024, 1, 1), Day(2024, 1, 8), Cell.Nothing, Cell.Nothing));
+        Assert.Equal(Cell.NewNumber(-6m), FunctionsDateTime.funWorkdays(Day(2024, 1, 8), Day(2024, 1, 1), Cell.Nothing, Cell.Nothing));
+        Assert.Equal(Cell.NewNumber(6m), FunctionsDateTime.funWorkdays(Day(2024, 1, 1), Day(2024, 1, 8), Cell.NewText("20240102"), Cell.NewText("20240106")));
+    }
 }
