@@ -124,6 +124,8 @@ public sealed class SchedulerTests : IDisposable
         var loaded = Assert.Single(NewSpaceTasks().Items);
 
         Assert.Equal(saved.ID, loaded.ID);
+        // The scheduler's log names a job by its LongID: the space's name, whether the job was added or read back.
+        Assert.Equal(saved.LongID, loaded.LongID);
         Assert.Equal(saved.ProjectPath, loaded.ProjectPath);
         Assert.Equal(saved.ParameterDescription, loaded.ParameterDescription);
         var schedule = Assert.IsType<DailySchedule>(loaded.Schedule);

@@ -213,7 +213,7 @@ namespace Morph.Scheduler
       TaskLoggerBuilder loggerBuilder = _this.buildTaskLoggerBuilder(this.logsFolder);
       // The loaded XML goes through the conversion factory before it is deserialised.
       XDocument doc = convertor.Convert(XDocument.Load(path));
-      Job job = Job.XmlDeSerialize(_this.spaceRef.spaceId, loggerBuilder, doc);
+      Job job = Job.XmlDeSerialize(_this.spaceRef.spaceName, loggerBuilder, doc);
       // The job joins the collection before Reschedule and before subscription. Collection-changed
       // fires first, and property changes made during Reschedule are not forwarded.
       _this._tasks.Add(job);
