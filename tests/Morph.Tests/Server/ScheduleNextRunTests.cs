@@ -24,4 +24,19 @@ public class ScheduleNextRunTests
         Assert.Equal(new DateTime(2026, 4, 30, 9, 0, 0), Next(lastDay, now));
         Assert.Equal(new DateTime(2026, 4, 24, 9, 0, 0), Next(lastFriday, now));
     }
+
+    // A daily schedule skips to its next set weekday once today's time has passed; a continuous one runs every interval
+    // up to its end time (included), then from the next day's start time.
+    [Fact]
+    public void A_daily_and_a_continuous_schedule_come_due_on_their_next_day_and_in_their_window()
+    {
+        var wednesday = new DateTime(2026, 4, 1, 9, 30, 0);
+        var daily = new ScheduleUpdateDto { ScheduleType = "DailySchedule", DaysOfWeek = new List<string> { "Monday", "Wednesday" }, Hour = 9, Minute = 0 };
+        var continuous = new ScheduleUpdateDto { ScheduleType = "ContinuousSchedule", HourStart = 9, MinuteStart = 0, HourEnd = 17, MinuteEnd = 0, Interval = 30 };
+
+        Assert.Equal(new DateTime(2026, 4, 6, 9, 0, 0), Next(daily, wednesday));
+        Assert.Equal(new DateTime(2026, 4, 1, 10, 0, 0), Next(continuous, wednesday));
+        Assert.Equal(new DateTime(2026, 4, 1, 17, 0, 0), Next(continuous, new DateTime(2026, 4, 1, 16, 45, 0)));
+        Assert.Equal(new DateTime(2026, 4, 2, 9, 0, 0), Next(continuous, new DateTime(2026, 4, 1, 17, 0, 0)));
+    }
 }
