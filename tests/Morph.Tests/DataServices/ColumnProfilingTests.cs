@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using Morph.DataServices.Aux;
 using Morph.FSContracts;
@@ -72,6 +73,17 @@ public class ColumnProfilingTests
         Assert.Equal(new[] { Cell.NewBoolean(true) }, profile.Vocabulary);
         Assert.Equal(new[] { 4 }, profile.TotalCounts);
         Assert.False(profile.IsOriginalUnique);
+    }
+
+    // The column control of the profile panel finds the view of its column by the field's name.
+    [Fact]
+    public void The_view_of_a_column_is_found_by_its_field_name()
+    {
+        var city = CompressedField(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, new[] { 0, 1, 1 }, hasNothing: false, exact: true);
+        var view = new ProfileDatasetView(new Dataset(new[] { city }));
+        view.CreateProfileFieldView(0, CancellationToken.None);
+
+        Assert.Same(city, view.GetProfileFieldViews().Single(f => f.Field.Name == "City").Field);
     }
 
     // Values picked in a column view filter the dataset only once applied; the other column's

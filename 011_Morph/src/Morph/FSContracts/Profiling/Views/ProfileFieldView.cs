@@ -104,7 +104,7 @@ namespace Morph.FSContracts.Profiling.Views
             return result;
         }
 
-        public Field Field => field;
+        public Field Field => this.field;
 
         public int FieldIndex => fieldIndex;
 
