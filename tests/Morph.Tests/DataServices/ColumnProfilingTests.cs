@@ -111,4 +111,21 @@ public class ColumnProfilingTests
         Assert.Equal(1, sizes.GetLine(0).Count);
         Assert.Equal(2, sizes.GetLine(1).Count);
     }
+
+    // Sorting the profiled dataset by a column orders the rows left by the applied selections.
+    [Fact]
+    public async System.Threading.Tasks.Task Sorting_the_dataset_orders_the_filtered_rows_by_a_column()
+    {
+        var city = CompressedField(new[] { Cell.NewText("Oslo"), Cell.NewText("Rome") }, new[] { 0, 1, 1, 0, 1 }, hasNothing: false, exact: true);
+        var size = CompressedField(new[] { Cell.NewNumber(5m), Cell.NewNumber(2m), Cell.NewNumber(9m) }, new[] { 0, 1, 2, 2, 0 }, hasNothing: false, exact: true);
+        var view = new ProfileDatasetView(new Dataset(new[] { city, size }));
+        var cities = view.CreateProfileFieldView(0, CancellationToken.None);
+        cities.Select(SelectionMode.NewRow(1, true), CancellationToken.None);
+        view.Apply(cities, CancellationToken.None);
+
+        await view.Sort(Microsoft.FSharp.Core.FSharpOption<SortInfo>.Some(new SortInfo(1, SortOrder.Desc)), CancellationToken.None);
+
+        var rows = view.FilteredDataset;
+        Assert.Equal(new[] { 9m, 5m, 2m }, Enumerable.Range(0, rows.Length).Select(r => ((Cell.Number)rows.RefCell(1, r)).Item));
+    }
 }

@@ -47,4 +47,27 @@ public class TableProfileTests
         Assert.Equal(1, amount.NullCount);
         Assert.Equal(10m, amount.MaxNumber);
     }
+
+    // The table metadata action (015) gives one row per column of its input with the column's profile.
+    [Fact]
+    public void The_table_metadata_action_lists_each_column_with_its_profile()
+    {
+        var action = new Morph.CSContracts.Actions.MetadataAction { ColumnNames = true, DistinctCount = true, EmptyCount = true, TextCount = true, MinNumber = true, MaxNumber = true };
+        var context = Morph.Tests.Engine.ConnectorRunnerTests.Place(action, null, null);
+        action.FirstInput = new Morph.CSContracts.Actions.ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                Column("Region", Cell.NewText("North"), Cell.NewText("South"), Cell.NewText("North")),
+                Column("Amount", Cell.NewNumber(10m), Cell.NewNumber(-5m), Cell.Nothing),
+            }),
+        };
+
+        var metadata = new Dataset(Morph.Tests.Engine.DispatchedRunnerTests.Dispatch(action, context).Fields);
+
+        // No table item is chosen, so there is only a row per column.
+        Assert.Equal(2, metadata.Length);
+        Assert.Equal(new[] { "Region", "2", "0", "3", "", "" }, metadata.Fields.Select(f => f[0].Content));
+        Assert.Equal(new[] { "Amount", "2", "1", "0", "-5", "10" }, metadata.Fields.Select(f => f[1].Content));
+    }
 }
