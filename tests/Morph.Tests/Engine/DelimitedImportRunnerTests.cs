@@ -116,4 +116,28 @@ public class DelimitedImportRunnerTests : IDisposable
         var error = Assert.Throws<Exception>(() => ImportHelpers.ExecuteDelimitedTextImport(context, import));
         Assert.Equal(StringLookup.LookupString(-1667722231), error.Message);
     }
+
+    // A folder search imports every file of the extension, one after the other, with each row's file in a column.
+    [Fact]
+    public void ExecuteDelimitedTextImport_appends_the_files_a_folder_search_finds_with_their_paths()
+    {
+        File.WriteAllLines(Path.Combine(_folder, "north.csv"), new[] { "Amount", "17" });
+        File.WriteAllLines(Path.Combine(_folder, "south.csv"), new[] { "Amount", "5", "3" });
+        File.WriteAllLines(Path.Combine(_folder, "notes.txt"), new[] { "Amount", "99" });
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition.Mode = InputFileDefinitionMode.MultipleSearch;
+        import.InputFileDefinition.FolderPath = new TypifiedPath(_folder, true);
+        import.InputFileDefinition.SearchExtension = "*.csv";
+        import.InputFileDefinition.IncludeFilePaths = true;
+        table.Actions.Add(import);
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var dataset = new Dataset(ImportHelpers.ExecuteDelimitedTextImport(context, import).Fields);
+
+        var rows = Enumerable.Range(0, dataset.Length).Select(i => (Path.GetFileName(dataset.Fields[0][i].ToString()), dataset.GetField("Amount")[i]));
+        Assert.Equal(new[] { ("north.csv", Cell.NewNumber(17m)), ("south.csv", Cell.NewNumber(5m)), ("south.csv", Cell.NewNumber(3m)) }, rows.OrderBy(r => r.Item1));
+    }
 }
