@@ -41,4 +41,27 @@ public class DelimitedExportRunnerTests : IDisposable
         string[] lines = File.ReadAllLines(output + ".csv");
         Assert.Equal(new[] { "Region;Amount", "North;17", "South;5" }, lines);
     }
+
+    // "No separator" (the fixed-width export: columns laid side by side) writes the values with nothing between them.
+    [Fact]
+    public void ExportDelimitedText_with_no_separator_writes_the_values_side_by_side()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "fixed.txt");
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
+        export.Separator.SeparatorType = TextSeparatorType.NoSeparator;
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Code ", new UncompressedColumn(new[] { Cell.NewText("AB   "), Cell.NewText("C    ") })),
+            new Field("Qty", new UncompressedColumn(new[] { Cell.NewNumber(17m), Cell.NewNumber(5m) })),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        ExportActions.ExportDelimitedText(context, export);
+
+        Assert.Equal(new[] { "Code Qty", "AB   17", "C    5" }, File.ReadAllLines(output));
+    }
 }

@@ -35,7 +35,8 @@ public sealed class DelimitedTextExportDriver
         {
             throw new ArgumentNullException(nameof(dataset));
         }
-        if (string.IsNullOrEmpty(options.Separator))
+        // NoSeparator gives an empty separator: the values are written side by side.
+        if (options.Separator == null)
         {
             throw new ArgumentException("The text separator is not specified", nameof(options));
         }
@@ -174,7 +175,7 @@ public sealed class DelimitedTextExportDriver
     {
         if (!wrap && !wrapNever)
         {
-            wrap = value.Contains(options.Separator) || value.IndexOfAny(new[] { '\r', '\n', '"' }) >= 0;
+            wrap = (options.Separator.Length > 0 && value.Contains(options.Separator)) || value.IndexOfAny(new[] { '\r', '\n', '"' }) >= 0;
         }
 
         if (wrap)
