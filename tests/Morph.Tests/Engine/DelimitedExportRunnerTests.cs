@@ -64,4 +64,27 @@ public class DelimitedExportRunnerTests : IDisposable
 
         Assert.Equal(new[] { "Code Qty", "AB   17", "C    5" }, File.ReadAllLines(output));
     }
+
+    // The plain-text export (its sibling in the dispatch) writes one column, its header and its format.
+    [Fact]
+    public void ExportPlainText_writes_the_column_with_its_header_and_format()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "amounts");
+        var export = new ExportPlainTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path), ColumnName = "Amount",
+            WriteColumnHeader = true, PreserveFormatting = true, DecimalSeparator = DecimalSeparator.Comma };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Region", new UncompressedColumn(new[] { Cell.NewText("North"), Cell.NewText("South") })),
+            new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(17.5m), Cell.NewNumber(5m) }), new MetaColumn("Amount", ColumnFormat.NumberWithDecimalPoint)),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        ExportActions.ExportPlainText(context, export);
+
+        Assert.Equal(new[] { "Amount", "17,50", "5,00" }, File.ReadAllLines(output + ".txt"));
+    }
 }
