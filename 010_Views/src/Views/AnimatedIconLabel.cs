@@ -14,9 +14,9 @@ namespace Views
 		{
 		}
 
-		protected override Image CreateImage()
+		protected override Image CreateIcon()
 		{
-			// The created icon is kept so the animation calls can reach it; before CreateImage
+			// The created icon is kept so the animation calls can reach it; before CreateIcon
 			// runs it is null.
 			icon = new AssetTypeIcon();
 			return icon;
