@@ -49,9 +49,9 @@ namespace Views
             driver?.Dispose();
         }
 
-        protected override bool IsConnected
+        protected override bool CanLoadColumns()
         {
-            get { return driver != null; }
+            return driver != null;
         }
 
         protected override async Task<List<DbColumn>> GetColumnsAsync(DbTable table)
