@@ -248,4 +248,27 @@ public class UserSignInTests : IDisposable
         await Assert.ThrowsAsync<WrongUserNameValue>(() => Create("System"));
         await Assert.ThrowsAsync<WrongUserNameValue>(() => Create("fr;ank"));
     }
+
+    // The password history (three deep here): a password set again while it is in the user's history is refused, and
+    // taken again once newer passwords have pushed it out.
+    [Fact]
+    public async Task A_password_in_the_users_history_is_refused_until_newer_ones_push_it_out()
+    {
+        var bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
+        var passwords = new UserIntIdentityCommandsHandler(new UsersQueryService(db, new ServiceUsersCollection()), crypto, keys,
+            new EventBusPipe<UserIntIdentityCommandsHandler>(bus), db, new Settings());
+        var admin = new InitiatorContext(null, null, null,
+            new RealUserIdentity(UserName.FromString("admin"), UserId.GenerateNew(), null, IdPType.IntIdPPwd, WellKnownIdPId.IntIdPId, null, null), null, null, null);
+        var userId = CreateUser("Gina", "pw-0");
+        Task Set(string password) => passwords.SetUserIntIdentityAsync(admin, new SetUserIntIdentityRequest(userId, HexSha256(password)), CancellationToken.None);
+
+        await Set("pw-1");
+        await Set("pw-2");
+        await Set("pw-3");
+        await Assert.ThrowsAsync<PasswordAlreadyUsedException>(() => Set("pw-1"));
+        await Set("pw-4");
+        await Set("pw-1");
+
+        Assert.IsType<UserSignInResult.Success>(await SignIn("gina", "pw-1"));
+    }
 }
