@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.PostInstall;
@@ -156,5 +157,23 @@ public sealed class PostInstallMigrationTests : IDisposable
         Assert.Null(settings.Element("ActiveDirectory"));
         var logs = Directory.GetFiles(Path.Combine(configFolder, "Logs")).Select(File.ReadAllText);
         Assert.Contains(logs, log => log.Contains("Unable to import certificate from settings.xml into storage"));
+    }
+
+    // Version 5: the directory login goes into the server credential vault, where the server's sign-in (its IdP
+    // credentials manager) reads it; a second run replaces the same entry.
+    [Fact]
+    public void Server_migration_moves_the_directory_login_into_the_vault_the_server_reads()
+    {
+        var keys = Microsoft.AspNetCore.DataProtection.DataProtectionProvider.Create(new DirectoryInfo(Path.Combine(configFolder, "keys")));
+        Morph.CSContracts.Encryption.ServerCredentialVault Vault() => new(Path.Combine(configFolder, "servervault"), "<server-credentials-vault-password>") { KeyProtection = keys };
+        var login = new ActiveDirectoryLogin<string, string, string>("pw", "dc1", "svc");
+        new MigrateToV5Strategy().migrate(login, Vault());
+        new MigrateToV5Strategy().migrate(login, Vault());
+
+        var idp = new Morph.Server.BusinessLogic.Services.IdP.IdPCredentialsManager(Vault(),
+            new Morph.Server.BusinessLogic.Services.IdP.IdPProvidersFactory(new ServiceCollection().BuildServiceProvider()));
+        var ad = Assert.IsType<Morph.Server.BusinessLogic.Model.ActiveDirectoryConnectionSettings>(idp.GetCredentials(Morph.Server.FSLogic.Models.WellKnownIdPId.ADSeamless));
+        Assert.Equal(("dc1", "svc", "pw", true), (ad.Server, ad.UserLogin, ad.Password, ad.IsEnabled));
+        Assert.Equal(2, idp.GetAllCredentials().Length);
     }
 }

@@ -11,6 +11,7 @@ using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Authentication;
 using Morph.Server.BusinessLogic.Authentication.Entra;
 using Morph.Server.BusinessLogic.Boards;
+using Morph.Server.BusinessLogic.Boards.Issues;
 using Morph.Server.BusinessLogic.Boards.Serializer;
 using Morph.Server.BusinessLogic.Boards.Text;
 using Morph.Server.BusinessLogic.Catalog;
@@ -148,5 +149,37 @@ public class ServerStoresRoundTripTests
         Assert.Equal(sales.Id, read.ParentId);
         Assert.Empty(read.Tags);
         Assert.Empty(read.RelatedEntities);
+    }
+
+    [Fact]
+    public void A_catalog_of_an_older_version_takes_the_later_migrations_once()
+    {
+        // A space's catalog as a version of 2024-01 left it (boards and issues, none of the later columns, indexes or
+        // history rows), opened twice as the catalog services open it: the issue slugs are renumbered per board, the
+        // counters and snooze dates filled, and the second opening changes nothing.
+        var folder = Directory.CreateTempSubdirectory("morph-catalog-").FullName;
+        CatalogRepository Open() => new(Path.Combine(folder, "catalog"), new ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder));
+        var catalog = Open();
+        var ops = Guid.NewGuid();
+        catalog.GetBoardsRepository().Create(ops, new BoardEntity { DisplayName = "Ops", Code = "OPS" });
+        foreach (var n in new[] { 7, 9 })
+            catalog.GetIssuesRepository().Create(Guid.NewGuid(), new IssueEntity { BoardId = ops, Slug = "OPS-" + n, IssueType = new IssueTypeEntity { Id = "BUG" },
+                State = new IssueStateEntity { Id = "NOA" }, SystemState = new IssueSystemState.SnoozedState { RevivalDateUTC = DateTime.UtcNow.AddDays(1) } });
+        using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + catalog.DatabasePath))
+        {
+            db.Open();
+            new System.Data.SQLite.SQLiteCommand("DROP INDEX Issues_SystemStateDate_Index; ALTER TABLE Issues DROP COLUMN SystemStateDate; ALTER TABLE Issues DROP COLUMN LogicalClock;" +
+                " ALTER TABLE Boards DROP COLUMN IssueCounter; DROP INDEX Issues_Slug_BoardId_Index; DROP TABLE QuerybookQueries; DROP TABLE Querybooks;" +
+                " DELETE FROM MigrationHistory WHERE MigrationId >= '2024-06'", db).ExecuteNonQuery();
+        }
+
+        foreach (var next in new[] { 3, 4 })
+        {
+            var reopened = Open();
+            var issues = reopened.GetIssuesRepository().GetIssuesForBoard(ops, true, true, true, null, 10);
+            Assert.Equal(new[] { "A-1", "A-2" }, issues.Select(i => i.Slug).OrderBy(x => x));
+            Assert.Equal(2, reopened.GetIssuesRepository().CountIssuesForBoard(ops, false, false, true));
+            Assert.Equal(next, reopened.GetBoardsRepository().CreateNextIssueNumber(ops, default));
+        }
     }
 }
