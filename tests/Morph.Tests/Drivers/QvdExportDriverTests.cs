@@ -40,6 +40,7 @@ public sealed class QvdExportDriverTests : IDisposable
         {
             new Field("Id", new UncompressedColumn(new[] { Cell.NewNumber(1m), Cell.NewNumber(2.5m), Cell.NewNumber(1m) })),
             new Field("Name", new UncompressedColumn(new[] { Cell.NewText("Zürich"), Cell.Nothing, Cell.NewText("Bern") })),
+            new Field("Kind", new ConstantColumn(3, Cell.NewText("town"))),
         };
         QvdExportDriver.RunQuickExport(path, fields, "Towns", "project.morph", CancellationToken.None);
 
@@ -51,8 +52,8 @@ public sealed class QvdExportDriverTests : IDisposable
         Assert.Equal(3, header.NoOfRecords);
         int data = headerLength + 1;
 
-        var rows = new object[3, 2];
-        for (int f = 0; f < 2; f++)
+        var rows = new object[3, 3];
+        for (int f = 0; f < 3; f++)
         {
             QvdFieldMetadata field = header.FieldMetadata[f];
             var symbols = new Symbols { Seen = new List<object>() };
@@ -68,6 +69,6 @@ public sealed class QvdExportDriverTests : IDisposable
         }
 
         Assert.Equal(new[] { "Id", "Name" }, new[] { header.FieldMetadata[0].FieldName, header.FieldMetadata[1].FieldName });
-        Assert.Equal(new object[,] { { 1, "Zürich" }, { 2.5, null }, { 1, "Bern" } }, rows);
+        Assert.Equal(new object[,] { { 1, "Zürich", "town" }, { 2.5, null, "town" }, { 1, "Bern", "town" } }, rows);
     }
 }

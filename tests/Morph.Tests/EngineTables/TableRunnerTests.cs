@@ -163,6 +163,19 @@ public class TableRunnerTests
         Assert.Equal(Cell.Nothing, Column(result.Fields, "Amount")[3]);
     }
 
+    // Appending to the right pads the shorter table: its constant column keeps the value on its own rows, empty below.
+    [Fact]
+    public void Append_right_pads_a_constant_column_of_the_shorter_table_with_empty_rows()
+    {
+        var action = new AppendTableAction { Position = AppendPosition.Right };
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Flag", new ConstantColumn(1, Cell.NewText("yes"))) }) };
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("X", Compressed(new[] { Cell.NewText("x"), Cell.NewText("y") })) }) };
+
+        var fields = FieldPadding.AppendTable(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("yes"), Cell.Nothing }, Column(fields, "Flag"));
+    }
+
     [Fact]
     public void Unpivot_turns_the_columns_not_kept_into_label_and_value_rows()
     {

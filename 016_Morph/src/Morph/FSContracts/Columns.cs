@@ -84,7 +84,8 @@ namespace Morph.FSContracts
 
         public override bool HasNothing => constant.IsNothing;
 
-        public override Cell[] GetVocabulary() => new[] { constant };
+        /// <summary>The vocabulary in a compressed column's shape: Nothing at 0, then the constant (unless it is Nothing) at 1.</summary>
+        public override Cell[] GetVocabulary() => constant.IsNothing ? new[] { Cell.Nothing } : new[] { Cell.Nothing, constant };
 
         public override FSharpOption<ColumnProfile> Profile { get => profile; set => profile = value; }
 

@@ -127,47 +127,21 @@ public class QvdExportDriver
     }
 
     /// <summary>
-    /// The symbols of a field in index order: entry 0 of a compressed column's vocabulary is
-    /// Nothing and no symbol; a constant column's one cell is its symbol unless it is Nothing.
+    /// The symbols of a field in index order: entry 0 of a vocabulary (compressed or constant
+    /// column) is Nothing and no symbol.
     /// </summary>
     private static Cell[] Symbols(QvdFieldInfo field)
     {
         Cell[] vocabulary = field.Vocabulary();
-        if (field.IsConstant())
-        {
-            return vocabulary[0].IsNothing ? Array.Empty<Cell>() : vocabulary;
-        }
         return vocabulary.Length <= 1 ? Array.Empty<Cell>() : vocabulary[1..];
     }
 
     /// <summary>
-    /// The bytes of a field's symbols: ByteSize, which counts the vocabulary from entry 1, plus
-    /// the one symbol of a constant column.
+    /// The bytes of a field's symbols: ByteSize, which counts the vocabulary from entry 1.
     /// </summary>
     private static long SymbolTableLength(QvdFieldInfo field)
     {
-        long length = field.ByteSize();
-        if (field.IsConstant() && !field.Vocabulary()[0].IsNothing)
-        {
-            length += SymbolSize(CellToQlikViewType(field.Vocabulary()[0]));
-        }
-        return length;
-    }
-
-    private static long SymbolSize(object value)
-    {
-        switch (value)
-        {
-            case string s:
-                return 1 + Encoding.UTF8.GetByteCount(s) + 1;
-            case int _:
-            case bool _:
-                return 5;
-            case double _:
-                return 9;
-            default:
-                return 0;
-        }
+        return field.ByteSize();
     }
 
     private static void WriteSymbol(BinaryWriter writer, object value)
