@@ -163,6 +163,67 @@ public class TableRunnerTests
         Assert.Equal(Cell.Nothing, Column(result.Fields, "Amount")[3]);
     }
 
+    [Fact]
+    public void Append_at_the_bottom_matches_the_columns_by_name_and_leaves_the_missing_ones_empty()
+    {
+        var action = WithInput(new AppendTableAction { Position = AppendPosition.Bottom });
+        action.SecondInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Extra", Compressed(new[] { Cell.NewText("e") })),
+                new Field("Amount", Compressed(new[] { Cell.NewNumber(5m) })),
+            }),
+        };
+
+        var fields = FieldPadding.AppendTable(NewContext(), action);
+
+        Assert.Equal(new[] { "Region", "Name", "Amount", "Empty", "Extra" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m), Cell.NewNumber(5m) }, Column(fields, "Amount"));
+        Assert.Equal(new[] { Cell.Nothing, Cell.Nothing, Cell.Nothing, Cell.NewText("e") }, Column(fields, "Extra"));
+    }
+
+    [Fact]
+    public void Cross_merge_pairs_each_row_with_every_row_of_the_second_table()
+    {
+        var action = WithInput(new CrossMergeAction { MergeAllColumns = false });
+        action.Columns.Add("Label");
+        action.SecondInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Code", Compressed(new[] { Cell.NewText("x"), Cell.NewText("y") })),
+                new Field("Label", Compressed(new[] { Cell.NewText("X"), Cell.NewText("Y") })),
+            }),
+        };
+
+        var fields = FieldOps.CrossMergeFields(NewContext(), action);
+
+        Assert.Equal(new[] { "Region", "Name", "Amount", "Empty", "Label" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(3m), Cell.NewNumber(2m), Cell.NewNumber(2m) }, Column(fields, "Amount"));
+        Assert.Equal(new[] { Cell.NewText("X"), Cell.NewText("Y"), Cell.NewText("X"), Cell.NewText("Y"), Cell.NewText("X"), Cell.NewText("Y") }, Column(fields, "Label"));
+    }
+
+    // The key pairs line up by position: Region with Code and Amount with Value.
+    [Fact]
+    public void Keep_matching_keeps_the_rows_whose_keys_stand_together_in_a_row_of_the_second_table()
+    {
+        var action = WithInput(new KeepRemoveMatchingAction { Mode = KeepRemoveMatchingMode.Keep });
+        action.SecondInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Code", Compressed(new[] { Cell.NewText("a"), Cell.NewText("b") })),
+                new Field("Value", Compressed(new[] { Cell.NewNumber(2m), Cell.NewNumber(1m) })),
+            }),
+        };
+        action.MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("Region", "Code"), new NamePair("Amount", "Value") });
+
+        var fields = KeepRemoveMatchingFunctions.EvaluateKeepRemoveMatching(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewNumber(2m) }, Column(fields, "Amount"));
+    }
+
     // Appending to the right pads the shorter table: its constant column keeps the value on its own rows, empty below.
     [Fact]
     public void Append_right_pads_a_constant_column_of_the_shorter_table_with_empty_rows()
