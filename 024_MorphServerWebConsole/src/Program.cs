@@ -903,6 +903,8 @@ public class Program
         app.UseExceptionHandler("/Home/Error");
         app.UseStatusCodePagesWithReExecute("/StatusCode/Error/{0}");
         app.UseStopPageMiddleware(); // while the server is not started (starting, stopping), pages answer the status page
+        // and API calls (but the status call) answer 503, hubs are closed
+        app.UseWhen(context => !context.RequestServices.GetRequiredService<IGlobalServerStatusService>().IsReady(), branch => branch.UseStopPageApiMiddleware());
         app.UseRequestRewriteMiddleware();
         app.UseSignlRCors();
         app.UseRouting();

@@ -43,7 +43,7 @@ public class WebConsoleServerStatusTests
         Assert.Equal(factory.Services.GetRequiredService<ICachedLicenseManager>().CurrentLicenseStatus().Message, (string)started["statusMessage"]);
     }
 
-    // Once the server stops (its status leaves started), a page asked answers the status page, 503.
+    // Once the server stops (its status leaves started), a page asked answers the status page, 503, and an API call 503.
     [Fact]
     public async Task A_page_asked_while_the_server_stops_answers_the_status_page()
     {
@@ -55,5 +55,8 @@ public class WebConsoleServerStatusTests
         factory.Services.GetRequiredService<IGlobalServerStatusService>().BeginShutdown();
 
         Assert.Equal(503, (int)(await client.GetAsync("/Account/Login")).StatusCode);
+        // An API call answers 503 too (StopPageApiMiddleware), the status call still answers.
+        Assert.Equal(503, (int)(await client.GetAsync("/api/v1/spaces/default")).StatusCode);
+        Assert.Equal(200, (int)(await client.GetAsync("/api/v1/server/status")).StatusCode);
     }
 }
