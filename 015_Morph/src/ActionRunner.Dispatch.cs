@@ -282,6 +282,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::KeepDuplicatesRunner.ExecuteKeepDuplicates(Context, keepDuplicatesAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.DeduplicateAction deduplicateAction)
+        {
+            return Finish(FieldsResult(global::DeduplicateHandler.DeduplicateFields(Context, deduplicateAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.KeepRemoveColumnsAction keepRemoveColumnsAction)
         {
             return Finish(FieldsResult(global::ColumnFilters.FilterColumns(keepRemoveColumnsAction)));

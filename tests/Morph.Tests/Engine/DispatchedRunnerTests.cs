@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -102,4 +103,17 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { "City" }, Array.ConvertAll(result.Fields, f => f.Name));
         Assert.Equal(Cell.NewText("Oslo"), result.Fields[0][0]);
     }
+
+    // Remove duplicates (DeduplicateAction, which the desktop's column menu adds) keeps the first of each repeated row.
+    [Fact]
+    public void Remove_duplicates_keeps_the_first_of_each_repeated_row()
+    {
+        var deduplicate = new DeduplicateAction();
+
+        var result = Dispatch(deduplicate, Place(deduplicate, 3m, 1m, 3m, 2m, 1m));
+
+        Assert.Equal(new[] { Cell.NewNumber(3m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Cells(result.Fields[0]));
+    }
+
+    private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }
