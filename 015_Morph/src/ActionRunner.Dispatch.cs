@@ -166,6 +166,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::MassReplaceHelper.ApplyMassReplace(Context, massReplaceAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ReplaceAction replaceAction)
+        {
+            return Finish(FieldsResult(global::ReplaceActions.ReplaceFields(Context, replaceAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.EitherTableAction eitherTableAction)
         {
             return Finish(FieldsResult(global::PrimaryFieldSelector.ChoosePrimaryFields(eitherTableAction)));

@@ -115,5 +115,18 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(3m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Cells(result.Fields[0]));
     }
 
+    // Replace (ReplaceAction) puts each listed new value in place of its old value in the column.
+    [Fact]
+    public void Replace_puts_the_new_values_in_place_of_the_listed_old_ones()
+    {
+        var replace = new ReplaceAction("Amount");
+        replace.Values.Add(Cell.NewNumber(1m), "one");
+        replace.Calculate();
+
+        var result = Dispatch(replace, Place(replace, 1m, 2m, 1m));
+
+        Assert.Equal(new[] { Cell.NewText("one"), Cell.NewNumber(2m), Cell.NewText("one") }, Cells(result.Fields[0]));
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }
