@@ -336,7 +336,7 @@ internal static class UnpivotHelpers
          {
             ConstantColumn constantColumn = (ConstantColumn)column;
             return new Field(field.Name, 
-                  new ConstantColumn(NewWidth, constantColumn.Constant));
+                  new ConstantColumn(NewWidth, constantColumn.Constant), field.MetaColumn);
          }
          // Only constant and compressed columns can be repeated; any other column kind fails here.
          if (!(column is CompressedColumn))

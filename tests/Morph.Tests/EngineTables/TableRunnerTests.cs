@@ -176,6 +176,27 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(fields, "Value"));
     }
 
+    // A kept column of one repeated value (held as a constant column) keeps its format, as a kept column of several
+    // values does.
+    [Fact]
+    public void Unpivot_keeps_the_format_of_a_kept_column_of_one_value()
+    {
+        var action = new UnpivotAction { LabelsColumnName = "Label", DataColumnName = "Value" };
+        action.ExceptColumnNames = new StringCollection("Day");
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Day", new ConstantColumn(2, Cell.NewNumber(45000m)), new MetaColumn("Day", ColumnFormat.DateYYYYMMDD)),
+                new Field("Amount", Compressed(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) })),
+            }),
+        };
+
+        var fields = UnpivotHelpers.UnpivotFields(action);
+
+        Assert.Equal(ColumnFormat.DateYYYYMMDD, fields.Single(f => f.Name == "Day").MetaColumn.Format);
+    }
+
     [Fact]
     public void Pivot_sorted_puts_the_label_columns_in_ascending_order_after_the_kept_ones()
     {
