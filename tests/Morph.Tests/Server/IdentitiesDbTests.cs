@@ -3,6 +3,7 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
+using System.Threading;
 using System.Threading.Tasks;
 using FSharp.Data.Sql.Common;
 using Microsoft.FSharp.Core;
@@ -14,6 +15,9 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.Server.FSLogic.Services;
+using Morph.Server.BusinessLogic.Services.IdentityManagement;
+using Morph.CSContracts;
 using Xunit;
 
 namespace Morph.Tests.Server;
@@ -200,5 +204,31 @@ public class IdentitiesDbTests : IDisposable
             .GetById(space, role.RoleId).Value;
         Assert.Equal(permissions, stored.PermissionsConfiguration.Permissions);
         Assert.True(stored.State.IsSignatureValid());
+    }
+
+    // The groups dashboard pages through the native SQL of the groups query service: ordered by name without regard
+    // to case, a page of two tells whether more follow, and a search term keeps the groups whose look-up holds it.
+    [Fact]
+    public async Task The_groups_dashboard_pages_by_name_and_finds_by_search_term()
+    {
+        var db = new IdentityManagementDbContext(this.dbFile, this.keys, new FSCryptoUtil(), new SpaceRolePermissionsConfigurationReader());
+        var admin = UserAccountRef.NewUserAccountRef(UserName.FromString("admin"), UserId.GenerateNew());
+        foreach (var name in new[] { "Beta", "alpha", "Gamma", "delta" })
+        {
+            using var scope = db.CreateScope();
+            scope.UserGroupsRepository.AddExtUserGroup(new AddExtUserGroupDbRequest(UserGroupId.GenerateNew(), name, IdPId.FromString("idp_azure"),
+                StrictIdPObjectId.FromString("obj-" + name), null, admin, new UserGroupContent(null), name.ToLowerInvariant()));
+            scope.Commit();
+        }
+        var service = new UserGroupsQueryService(db, this.keys);
+        async Task<string> Page(string search, SortOrder order, int skip) =>
+            await service.QueryUsersGroupsAsync(search == null ? null : FSharpOption<string>.Some(search),
+                new OrderedSkipTakePaging<UserGroupsDashboardOrderBy>(UserGroupsDashboardOrderBy.GroupName, order, skip, 2), CancellationToken.None)
+                is var page ? string.Join(",", page.items.Select(x => x.DisplayName)) + (page.hasMore ? " +" : "") : null;
+
+        Assert.Equal("alpha,Beta +", await Page(null, SortOrder.Ascending, 0));
+        Assert.Equal("delta,Gamma", await Page(null, SortOrder.Ascending, 2));
+        Assert.Equal("Gamma,delta +", await Page(null, SortOrder.Descending, 0));
+        Assert.Equal("Gamma", await Page("gam", SortOrder.Ascending, 0));
     }
 }
