@@ -174,7 +174,7 @@ internal static class TextSanitizers
         var lineBreaksRemoved = ComposeIf(removeLineBreaks, new CharRemover(new[] { '\r', '\n' }), tabsReplaced);
         var compactLineBreaks = action.LineBreaksMode == SanitizeMode.RemoveRepeating;
         // In RemoveRepeating mode both this step and the line-feed step below are applied, this one first.
-        var newLinesCompacted = ComposeIf(compactLineBreaks, new RepeatingStringRemover(Environment.NewLine), lineBreaksRemoved);
+        var newLinesCompacted = ComposeIf(compactLineBreaks, new RepeatingStringRemover("\r\n"), lineBreaksRemoved);
         var compactLineFeeds = action.LineBreaksMode == SanitizeMode.RemoveRepeating;
         predicate = NewlineCharPredicate.Instance;
         var lineFeedsCompacted = ComposeIf(compactLineFeeds, new RepeatingCharRemover(predicate), newLinesCompacted);

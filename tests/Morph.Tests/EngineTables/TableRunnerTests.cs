@@ -100,6 +100,18 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewText("x y"), Cell.NewText("y"), Cell.NewText("z <i") }, Column(fields, "Name"));
     }
 
+    // A text from a Windows file keeps its line breaks as "\r\n"; compacting them keeps one, on any platform.
+    [Fact]
+    public void Sanitize_compacts_repeated_windows_line_breaks_to_one()
+    {
+        var action = new SanitizeAction { LineBreaksMode = SanitizeMode.RemoveRepeating };
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Note", Compressed(new[] { Cell.NewText("a\r\n\r\nb") })) }) };
+
+        var fields = TextSanitizers.SanitizeFields(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("a\r\nb") }, Column(fields, "Note"));
+    }
+
     [Fact]
     public void Add_columns_puts_a_constant_column_after_the_named_one()
     {
