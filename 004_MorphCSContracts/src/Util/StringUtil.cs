@@ -325,7 +325,7 @@ public static partial class StringUtil
     }
     public static string RemoveNewLines(this string str)
     {
-        str = str.Replace(Environment.NewLine, " ");
+        str = str.Replace("\r\n", " ");
         str = str.Replace('\n', ' ');
         return str;
     }

@@ -96,6 +96,20 @@ public class ListAndStatusRunnerTests
         Assert.Equal(new[] { "A" }, result.Fields.Select(f => f.Name));
     }
 
+    // A status text typed over lines (saved with "\r\n" by the desktop) is reported on one line, on any platform.
+    [Fact]
+    public void Status_text_over_lines_is_reported_on_one_line()
+    {
+        var action = new StatusAction { Mode = StatusMode.Text, Text = "done\r\nall", ShowNotification = true };
+        action.FirstInput = Input(new Field("A", Compressed(new[] { Cell.NewText("a") })));
+        string reported = null;
+        var report = FuncConvert.FromFunc<bool, string, Unit>((show, text) => { reported = text; return null; });
+
+        Status.status(NewContext(), report, action);
+
+        Assert.Equal("done all", reported);
+    }
+
     [Fact]
     public void Calendar_builds_the_chosen_columns_named_by_their_labels()
     {
