@@ -43,7 +43,8 @@ public class SystemFolderProvider : ISystemFolderProvider
 		}
 		
 		// Then for both apps, try getting the path from the environment variable
-		var environmentValue = Environment.GetEnvironmentVariable(EnvironmentVariableName, EnvironmentVariableTarget.Machine);
+		// A machine-wide variable exists on Windows only; elsewhere the variable is read from the process environment.
+		var environmentValue = Environment.GetEnvironmentVariable(EnvironmentVariableName, OperatingSystem.IsWindows() ? EnvironmentVariableTarget.Machine : EnvironmentVariableTarget.Process);
 		// Whitespace-only values count as unset and fall through to the error below.
 		if(!string.IsNullOrWhiteSpace(environmentValue)) // Check is not empty, in case user specifies the empty string as an environment variable: TORDANIX_SYSFOLDER=""
 		{

@@ -25,4 +25,23 @@ public class WebConsoleStartTests
         Assert.Equal(503, (int)response.StatusCode);
         Assert.Contains("<html", await response.Content.ReadAsStringAsync());
     }
+
+    // Without --sysfolder the system folder is the one the TORDANIX_SYSFOLDER variable of the server's environment names.
+    [Fact]
+    public void The_server_starts_on_the_system_folder_of_its_environment_variable()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        System.Environment.SetEnvironmentVariable("TORDANIX_SYSFOLDER", systemFolder);
+        try
+        {
+            using var factory = new StartedWebConsole();
+            using var client = factory.CreateClient();
+
+            Assert.True(File.Exists(Path.Combine(systemFolder, "config", "settings.xml")));
+        }
+        finally
+        {
+            System.Environment.SetEnvironmentVariable("TORDANIX_SYSFOLDER", null);
+        }
+    }
 }
