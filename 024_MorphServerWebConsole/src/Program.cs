@@ -71,6 +71,8 @@ public class Program
     public static WebApplication CreateApp(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        // The code page encodings, as the agent's and morph-cmd's starts register them: the in-process agent runs the engine here.
+        Morph.DataDrivers.DataDriversBootstrap.Initialize();
 
         var fileSystem = new FileSystem();
         var systemFolderProvider = new SystemFolderProvider(fileSystem, builder.Configuration["sysfolder"]);

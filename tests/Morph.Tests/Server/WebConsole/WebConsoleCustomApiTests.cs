@@ -1,10 +1,14 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Primitives;
 using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
@@ -12,6 +16,7 @@ using Morph.Server.BusinessLogic.Services.CustomApiServer.Platform;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.WebConsole.Middleware.CustomApiServer;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
@@ -43,5 +48,20 @@ public class WebConsoleCustomApiTests
         Assert.False(platform.IsHttpMethodAllowed("GET"));
         Assert.False(platform.IsHttpMethodAllowed("DELETE"));
         Assert.Equal(404, (int)response.StatusCode);
+    }
+
+    // A call of a custom API endpoint whose body is sent in a Windows code page (charset=windows-1252) is read in that
+    // code page by the started server, as the agent and morph-cmd read one: the server runs the engine in its own process.
+    [Fact]
+    public void The_started_server_reads_a_request_body_in_a_windows_code_page()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host.UseSetting("sysfolder", systemFolder));
+        using var client = factory.CreateClient();
+        var headers = new AdaptedHeaderDictionary(new Dictionary<string, StringValues> { ["Content-Type"] = "text/plain; charset=windows-1252" });
+        var request = new AdaptedHttpRequest(new DefaultHttpContext().Request, IPAddress.Loopback, headers,
+            new AdaptedQueryCollection(new Dictionary<string, StringValues>()), Stream.Null, true);
+
+        Assert.Equal("caf\u00e9", request.Encoding.GetString(new byte[] { 0x63, 0x61, 0x66, 0xE9 }));
     }
 }
