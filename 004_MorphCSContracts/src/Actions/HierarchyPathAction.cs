@@ -238,7 +238,7 @@ namespace Morph.CSContracts.Actions
 
             // The key columns go on the first line, followed by the reversal note and the path
             // content on the next line, ending with a period.
-            string description = description1 + Environment.NewLine + description2 + description3 + ".";
+            string description = description1 + "\r\n" + description2 + description3 + ".";
             step.Description.AddText(description);
         }
 

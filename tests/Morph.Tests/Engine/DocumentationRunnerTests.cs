@@ -50,4 +50,33 @@ public class DocumentationRunnerTests : IDisposable
         Assert.Same(input.Fields, fields);
         Assert.Contains("Orders", File.ReadAllText(outputPath));
     }
+
+    // A step described over two lines keeps them as two lines in the HTML document, on any platform.
+    [Fact]
+    public void A_step_described_over_two_lines_is_written_with_a_line_break()
+    {
+        var documented = new Project();
+        var orders = new Table("Orders");
+        orders.Actions.Add(new HierarchyPathAction { PrimaryKeyColumnName = "Id", ParentKeyColumnName = "Parent", LabelsColumnName = "Label" });
+        documented.StartModule.Groups[0].Tables.Add(orders);
+        string projectPath = Path.Combine(_folder, "Tree" + Project.STR_FileExtension);
+        documented.SaveFile(projectPath);
+        var project = new Project();
+        var table = new Table("Docs");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string outputPath = Path.Combine(_folder, "tree.html");
+        var action = new GenerateDocumentationAction
+        {
+            ProjectFileName = new TypifiedPath(projectPath, TypifiedPathType.Path),
+            UseDefaultOutputFileName = false,
+            OutputFileName = new TypifiedPath(outputPath, TypifiedPathType.Path),
+        };
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        var config = new RunSessionConfig(new DataConnectorCollection(), null, null, null, null, null);
+
+        DocumentationActions.GenerateDocumentation(new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test"), action);
+
+        Assert.Contains("[Parent].<br>", File.ReadAllText(outputPath));
+    }
 }
