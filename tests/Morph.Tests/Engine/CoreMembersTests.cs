@@ -40,7 +40,8 @@ public class CoreMembersTests : IDisposable
     [Fact]
     public void RunProgram_runs_the_program_once_per_argument_line_in_the_working_folder()
     {
-        var (action, context, input) = ProgramAction("-c \"echo one > a.txt\"" + Environment.NewLine + "-c \"echo two > b.txt\"");
+        // Argument lines as the desktop saves them, "\r\n" between lines.
+        var (action, context, input) = ProgramAction("-c \"echo one > a.txt\"\r\n-c \"echo two > b.txt\"");
 
         Field[] fields = ExternalProgram.execute(context, action);
 

@@ -352,9 +352,9 @@ namespace Morph.Engine {
             }
 
             // After parameters are inserted, each line is a separate run. Lines split only on
-            // Environment.NewLine, so a blank line still runs the program with empty arguments.
-            // Text "a\r\nb" gives two runs.
-            string[] lines = (parameters.InsertInText(tran.Arguments, true, null)).Split(new[] { Environment.NewLine }, StringSplitOptions.None);
+            // "\r\n" (the line break the desktop saves), so a blank line still runs the program with
+            // empty arguments. Text "a\r\nb" gives two runs.
+            string[] lines = (parameters.InsertInText(tran.Arguments, true, null)).Split(new[] { "\r\n" }, StringSplitOptions.None);
             // Choose is lazy. No program runs until the sequence is enumerated, either by
             // appendMany or by the Iterate below, and each line runs in order.
             var choosenResults = SeqModule.Choose(fncEvalRunProgramOnRow, lines);
