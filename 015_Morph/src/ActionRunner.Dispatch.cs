@@ -230,6 +230,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ExportActions.ExportQlikView(Context, exportQlikViewAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportXmlAction exportXmlAction)
+        {
+            return Finish(FieldsResult(global::ExportActions.ExportXml(Context, exportXmlAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.PlaySoundAction playSoundAction)
         {
             return AwaitResult(global::PlaySoundActions.RunPlaySound(Context, playSoundAction));
@@ -593,7 +597,6 @@ internal static partial class ActionRunner
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
-//   ExportXmlAction -> Finish(FieldsResult(ExportActions.ExportXml(Context, action)))
 //   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

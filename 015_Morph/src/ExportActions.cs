@@ -280,21 +280,6 @@ internal static partial class ExportActions
         return new ActionResult(item3, array, new Warning[0], null);
     }
 
-    internal static Field[] ExportXml(EvaluationContext v, ExportXmlAction ad)
-    {
-        Tuple<Dataset, Field[], int> properties = ad.Properties;
-        Field[] item = properties.Item2;
-        Project projectInfo = v.Model.Project;
-        string directoryPath = AppendExtensionIfMissing(ad.FileName.GetTypifiedPathValue(projectInfo,  ad.Module.Parameters, true, ad.FirstInput), ".xml");
-        XmlExportDriverOptions settings = new XmlExportDriverOptions(ad);
-        XmlExportDriver xmlExportDriver = new XmlExportDriver(directoryPath,  ad.FirstInput.Dataset, settings, v.CancellationToken);
-        // The project path is only passed on when the project has been saved to a file.
-        if (!String.IsNullOrEmpty(projectInfo.FilePath))
-            xmlExportDriver.ProjectPath = projectInfo.FilePath;
-        xmlExportDriver.Export();
-        return item;
-    }
-
     internal sealed class TableauExportThunk : FSharpFunc<Unit, Ply<ActionResult>>
     {
         public EvaluationContext Context;

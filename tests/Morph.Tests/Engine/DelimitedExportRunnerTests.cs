@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -86,5 +87,29 @@ public class DelimitedExportRunnerTests : IDisposable
         ExportActions.ExportPlainText(context, export);
 
         Assert.Equal(new[] { "Amount", "17,50", "5,00" }, File.ReadAllLines(output + ".txt"));
+    }
+
+    // The XML export as the dispatch runs it: each cell is written with its kind (f number, l boolean, t text, m missing).
+    [Fact]
+    public void ExportXml_through_the_dispatch_writes_each_cell_with_its_kind()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "sales");
+        var export = new ExportXmlAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Region", new UncompressedColumn(new[] { Cell.NewText("North"), Cell.Nothing })),
+            new Field("Amount", new UncompressedColumn(new[] { Cell.NewNumber(17.5m), Cell.NewBoolean(true) })),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        DispatchedRunnerTests.Dispatch(export, context);
+
+        var rows = System.Xml.Linq.XDocument.Load(output + ".xml").Root.Element("body").Elements("r");
+        Assert.Equal(new[] { "t:North f:17.5", "m: l:True" },
+            rows.Select(r => string.Join(" ", r.Elements("c").Select(c => c.Attribute("t").Value + ":" + c.Value))));
     }
 }

@@ -214,25 +214,21 @@ namespace Morph.DataDrivers.Xml
 			token.ThrowIfCancellationRequested();
 			switch (cell.Tag)
 			{
-				case CellTag.Float:
+				case Cell.Tags.Number:
 					writer.WriteAttributeString(@"t", @"f");
 					writer.WriteString(QuoteText(cell.Content, useFakeAsciiSpace));
 					break;
-				case CellTag.Logical:
+				case Cell.Tags.Boolean:
 					writer.WriteAttributeString(@"t", @"l");
 					writer.WriteString(QuoteText(cell.Content, useFakeAsciiSpace));
 					break;
-				case CellTag.Text:
+				case Cell.Tags.Text:
 					writer.WriteAttributeString(@"t", @"t");
-					writer.WriteString(QuoteText(cell.Content, useFakeAsciiSpace));
-					break;
-				case CellTag.Datetime:
-					writer.WriteAttributeString(@"t", @"d");
 					writer.WriteString(QuoteText(cell.Content, useFakeAsciiSpace));
 					break;
 				// Missing cells carry only the type attribute and no text, which tells them apart
 				// from empty text.
-				case CellTag.Missing:
+				case Cell.Tags.Nothing:
 					writer.WriteAttributeString(@"t", @"m");
 					break;
 			}
