@@ -186,6 +186,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::GoogleAnalyticsImport.RunImportAsync(Context, importGoogleAnalyticsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportGoogleSearchConsoleAction importGoogleSearchConsoleAction)
+        {
+            return AwaitResult(global::GoogleSearchConsoleActions.RunImportGoogleSearchConsoleAsync(Context, importGoogleSearchConsoleAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ImportDelimitedTextAction importDelimitedTextAction)
         {
             return Finish(global::ImportHelpers.ExecuteDelimitedTextImport(Context, importDelimitedTextAction));

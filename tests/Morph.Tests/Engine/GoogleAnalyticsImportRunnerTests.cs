@@ -29,4 +29,17 @@ public class GoogleAnalyticsImportRunnerTests
         // The OAuth2 sign-in of the driver's request service, which finds no session on the connector.
         Assert.Equal("Something wrong: session is null!", error.Message);
     }
+
+    // The Search Console import (ImportGoogleSearchConsoleAction) goes the same way to its driver's sign-in.
+    [Fact]
+    public void Search_console_import_runs_its_driver_which_needs_a_signed_in_connector()
+    {
+        var action = new ImportGoogleSearchConsoleAction { SiteUrl = new TypifiedText { Value = "https://example.com/" } };
+        action.FromDate.Type = action.ToDate.Type = CalendarDateType.Today;
+        var context = ConnectorRunnerTests.Place(action, action, new GoogleSearchConsoleDataConnector());
+
+        var error = Assert.Throws<Exception>(() => DispatchedRunnerTests.Dispatch(action, context));
+
+        Assert.Equal("Something wrong: session is null!", error.Message);
+    }
 }
