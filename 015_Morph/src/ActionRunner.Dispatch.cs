@@ -406,6 +406,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::NtfyActions.RunNtfyAction(Context, sendNtfyMessageAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.TeamsBotAction teamsBotAction)
+        {
+            return AwaitResult(global::TeamsBotActions.RunTeamsBotAction(Context, teamsBotAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.AskAiAction askAiAction)
         {
             return AwaitResult(global::AskAiActions.RunAskAiAsync(Context, askAiAction));

@@ -128,5 +128,17 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { Cell.NewText("one"), Cell.NewNumber(2m), Cell.NewText("one") }, Cells(result.Fields[0]));
     }
 
+    // A Teams bot message (TeamsBotAction) goes to its driver, which builds the message before it signs in and posts
+    // it to the channel: a card text that is no JSON object stops it there, before any request.
+    [Fact]
+    public void Teams_bot_hands_its_message_to_the_driver()
+    {
+        var teamsBot = new TeamsBotAction { ContentType = TeamsBotContentType.AdaptiveCard, ParameterizedText = "Load done" };
+        teamsBot.Channel.ChannelId = "19:abc@thread.tacv2";
+        var context = ConnectorRunnerTests.Place(teamsBot, teamsBot, new Morph.CSContracts.DataConnectors.TeamsBotDataConnector());
+
+        Assert.Throws<Newtonsoft.Json.JsonReaderException>(() => Dispatch(teamsBot, context));
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }
