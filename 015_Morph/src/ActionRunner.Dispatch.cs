@@ -576,6 +576,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnLabeler.LabelColumns(Context, labelColumnsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ToDoAction toDoAction)
+        {
+            return AwaitResult(global::ToDoActions.RunToDoAction(Context, toDoAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.TestAAction testAAction)
         {
             return AwaitResult(global::TestActionHandlers.RunTestA(Context, testAAction));

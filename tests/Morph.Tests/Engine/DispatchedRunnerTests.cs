@@ -140,5 +140,18 @@ public class DispatchedRunnerTests
         Assert.Throws<Newtonsoft.Json.JsonReaderException>(() => Dispatch(teamsBot, context));
     }
 
+    // A to-do (ToDoAction) passes its input through with its listed columns added, each filled with its value.
+    [Fact]
+    public void To_do_adds_its_listed_columns_to_the_input()
+    {
+        var toDo = new ToDoAction { Text = "Check the totals" };
+        toDo.Columns.Add(new NamePair("Owner", "Ann"));
+
+        var result = Dispatch(toDo, Place(toDo, 1m, 7m));
+
+        Assert.Equal(new[] { "Amount", "Owner" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("Ann"), Cell.NewText("Ann") }, Cells(result.Fields[1]));
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }
