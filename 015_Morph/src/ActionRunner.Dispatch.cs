@@ -406,6 +406,11 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::NtfyActions.RunNtfyAction(Context, sendNtfyMessageAction));
         }
+        // Test mode is the free licence's (no feature granted): it refuses an HTML message and adds its note.
+        if (Action is global::Morph.CSContracts.Actions.SendEmailAction sendEmailAction)
+        {
+            return AwaitResult(global::Morph.Engine.Email.Send.SendEmailActionAsync(Context, !Context.Features.UnlimitedTransformations, sendEmailAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.TeamsBotAction teamsBotAction)
         {
             return AwaitResult(global::TeamsBotActions.RunTeamsBotAction(Context, teamsBotAction));

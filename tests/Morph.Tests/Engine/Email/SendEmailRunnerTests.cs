@@ -10,6 +10,7 @@ using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
 using Morph.Engine;
 using Morph.Engine.Email;
+using Morph.Engine.Licensing.Types;
 using Morph.FSContracts;
 using Xunit;
 
@@ -103,6 +104,17 @@ public class SendEmailRunnerTests : IDisposable
         Assert.Contains("a.csv", data);
         Assert.Contains(Convert.ToBase64String(Encoding.ASCII.GetBytes("x,y\n1,2\n")), data);
         Assert.Equal(new[] { "Id" }, Array.ConvertAll(result.Fields, f => f.Name));
+    }
+
+    // Run by the dispatch under the free licence (no feature granted), which sends plain text only.
+    [Fact]
+    public void A_run_under_the_free_licence_refuses_an_html_message()
+    {
+        var (action, placed) = Place(25, 10);
+        action.IsMessageHtml = true;
+        var free = new LicenseFeatures(false, false, false, false, false, false, false, null);
+
+        Assert.Throws<LicenseException>(() => DispatchedRunnerTests.Dispatch(action, new EvaluationContext(placed.Model, placed.RunSessionConfig, CancellationToken.None, free, "test")));
     }
 
     [Fact]
