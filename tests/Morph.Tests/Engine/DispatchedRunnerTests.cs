@@ -128,5 +128,30 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { Cell.NewText("one"), Cell.NewNumber(2m), Cell.NewText("one") }, Cells(result.Fields[0]));
     }
 
+    // A Teams bot message (TeamsBotAction) goes to its driver, which builds the message before it signs in and posts
+    // it to the channel: a card text that is no JSON object stops it there, before any request.
+    [Fact]
+    public void Teams_bot_hands_its_message_to_the_driver()
+    {
+        var teamsBot = new TeamsBotAction { ContentType = TeamsBotContentType.AdaptiveCard, ParameterizedText = "Load done" };
+        teamsBot.Channel.ChannelId = "19:abc@thread.tacv2";
+        var context = ConnectorRunnerTests.Place(teamsBot, teamsBot, new Morph.CSContracts.DataConnectors.TeamsBotDataConnector());
+
+        Assert.Throws<Newtonsoft.Json.JsonReaderException>(() => Dispatch(teamsBot, context));
+    }
+
+    // A to-do (ToDoAction) passes its input through with its listed columns added, each filled with its value.
+    [Fact]
+    public void To_do_adds_its_listed_columns_to_the_input()
+    {
+        var toDo = new ToDoAction { Text = "Check the totals" };
+        toDo.Columns.Add(new NamePair("Owner", "Ann"));
+
+        var result = Dispatch(toDo, Place(toDo, 1m, 7m));
+
+        Assert.Equal(new[] { "Amount", "Owner" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("Ann"), Cell.NewText("Ann") }, Cells(result.Fields[1]));
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }
