@@ -55,4 +55,25 @@ public class EmailCursorServiceTests
         Assert.Empty(result.FetchedMessageIds);
         Assert.Equal(received.LocalDateTime, result.NewCursor);
     }
+
+    [Fact]
+    public async Task The_folders_of_an_Outlook_connector_are_listed_over_imap_as_for_a_mail_server()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        _ = FetchEmailRunnerTests.Serve(listener);
+        var connector = new OutlookDataConnector
+        {
+            ImapServerAddress = "127.0.0.1",
+            ImapPort = ((IPEndPoint)listener.LocalEndpoint).Port,
+            ImapEncryption = EmailEncryption.None,
+            LoginEmail = "bob@example.com",
+            Password = "secret",
+        };
+
+        var folders = await new EmailFolderNamesService(null).GetAllFolderNames(CancellationToken.None, connector.ToDefaultChoice());
+        listener.Stop();
+
+        Assert.Contains("INBOX", folders);
+    }
 }
