@@ -134,6 +134,24 @@ public class ServerStoresRoundTripTests
     }
 
     [Fact]
+    public void An_issue_custom_property_keeps_its_name_from_the_request_to_the_answer()
+    {
+        // A custom property sent with a new issue (the SDK client sends its name and text) as the issues controller
+        // maps it, saved and read by the catalog's issues repository, and mapped to the console's answer again.
+        var folder = Directory.CreateTempSubdirectory("morph-catalog-").FullName;
+        var issues = new CatalogRepository(Path.Combine(folder, "catalog"), new ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder)).GetIssuesRepository();
+        var request = Morph.Server.WebConsole.DtoBuilders.V1.IssuesDtoBuilder.ToCreateIssueRequest(new Morph.Server.Dto.Boards.CreateIssueRequestDto
+            { CustomProperties = [new() { Type = "Text", Name = "Severity", Text = "High" }] }, "ann", null);
+        var id = Guid.NewGuid();
+        issues.Create(id, new IssueEntity { BoardId = Guid.NewGuid(), Slug = "OPS-1", IssueType = new IssueTypeEntity { Id = "BUG" }, State = new IssueStateEntity { Id = "NOA" },
+            SystemState = new IssueSystemState.ActiveState(), CustomProperties = request.CustomProperties });
+
+        var answered = Morph.Server.WebConsole.DtoBuilders.V1.IssuesDtoBuilder.ToDto(issues.Get(id)!).CustomProperties.Single();
+
+        Assert.Equal(("Severity", "High"), (answered.Name, answered.Text));
+    }
+
+    [Fact]
     public void A_catalog_item_in_a_folder_reads_back_as_saved()
     {
         // The space's catalog as the catalog services open it (the step after the licence check): a folder, an item

@@ -307,6 +307,7 @@ namespace Morph.Server.BusinessLogic.Boards.Serializer
                 {
                     var contextElement = new XElement("_discard",
                         XmlUtil.CreateAttribute("Value", result.Value));
+                    contextElement.AddNullableValueAttribute("Name", result.Name);
 
                     return contextElement;
                 },
@@ -314,6 +315,7 @@ namespace Morph.Server.BusinessLogic.Boards.Serializer
                 {
                     var item = new IssueCustomPropertyEntity.Text()
                     {
+                        Name = element.GetXAttributeValue("Name", false),
                         Value = element.GetXAttributeValue("Value")
                     };
                     return item;

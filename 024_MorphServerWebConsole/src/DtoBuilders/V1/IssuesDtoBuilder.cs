@@ -170,6 +170,7 @@ public static class IssuesDtoBuilder
 				res.Add(new IssueCustomPropertyDto
 				{
 					Type = "Text",
+					Name = x.Name,
 					Text = x.Value,
 				});
 				break;
@@ -621,6 +622,7 @@ public static class IssuesDtoBuilder
 			case "Text":
 				res.Add(new IssueCustomPropertyEntity.Text
 				{
+					Name = customProperty.Name,
 					Value = customProperty.Text,
 				});
 				break;
