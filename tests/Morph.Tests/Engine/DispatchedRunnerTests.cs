@@ -153,5 +153,28 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { Cell.NewText("Ann"), Cell.NewText("Ann") }, Cells(result.Fields[1]));
     }
 
+    // A form submission (ParseFormSubmissionAction) with "keep other columns" puts the form's fields in place of its
+    // column among the other columns.
+    [Fact]
+    public void Parse_form_submission_keeps_the_other_columns_when_asked()
+    {
+        var parse = new ParseFormSubmissionAction { ColumnName = "Body", KeepOtherColumns = true };
+        var context = ConnectorRunnerTests.Place(parse, null, null);
+        parse.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Key", new UncompressedColumn(new[] { Cell.NewText("k1") })),
+                new Field("Body", new UncompressedColumn(new[] { Cell.NewText("city=Oslo") })),
+                new Field("Day", new UncompressedColumn(new[] { Cell.NewNumber(3m) })),
+            }),
+        };
+
+        var result = Dispatch(parse, context);
+
+        Assert.Equal(new[] { "Key", "city", "Day" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(Cell.NewText("Oslo"), result.Fields[1][0]);
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }

@@ -198,6 +198,14 @@ namespace Morph.Engine
                 newFields = DatasetModule.appendMany(context.CancellationToken, newFieldArray);
             }
 
+            // The parsed fields take the place of the source column among the kept columns, their
+            // names made unique against them.
+            if (action.KeepOtherColumns)
+            {
+                var otherFields = DatasetModule.RemoveField(action.ColumnName, fields);
+                newFields = DatasetModule.InsertFields(Sanitizer.sanitizeNewFieldNames(otherFields, newFields), Array.FindIndex(fields, f => f.Name == action.ColumnName), false, fields);
+            }
+
             return new Types.ActionResult(newFields, new string[] { }, new Warning[] { }, null);
         }
 
