@@ -653,7 +653,8 @@ public class Program
         builder.Services.AddTransient(typeof(ITTLConcurrentDictionary<,>), typeof(TTLConcurrentDictionary<,>));
         // The trigger host of the in-process agent, with its in-process response sender and data store client, which
         // hand the executors' messages and data to the server's trigger coordinator side: the persistence coordinator and
-        // the router (made when first asked for: see its webhook processor below).
+        // the router, also a queued hub of the bus (it starts the spaces' trigger processing once the server has started, and
+        // when a space's task feature starts later, and hands the run-as account, agent and gateway events to the coordinators).
         Morph.Server.FSLogic.EventBusHandlers.TriggersIoCConfiguration.AddTriggersAgentIoCConfiguration(builder.Services, services =>
         {
             services.AddSingleton<Morph.Server.FSLogic.Triggers.IHostedExecutorResponseSender, InProcHostedExecutorResponseSender>();
@@ -662,7 +663,9 @@ public class Program
         });
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager, Morph.Server.BusinessLogic.Services.FileMonitorService.FileMonitorService>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorService>(sp => (Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorService)sp.GetRequiredService<Morph.Server.BusinessLogic.Services.FileMonitorService.IFileMonitorServiceManager>());
-        builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
+        builder.Services.AddSingleton(sp => ActivatorUtilities.CreateInstance<TriggerHostToCoordinatorRouter>(sp));
+        builder.Services.AddSingleton<ITriggerHostToCoordinatorRouter>(sp => sp.GetRequiredService<TriggerHostToCoordinatorRouter>());
+        builder.Services.AddSingleton<IEventBusHandler>(sp => sp.GetRequiredService<TriggerHostToCoordinatorRouter>());
         // The router's webhook processor, and the handler it makes per webhook (each with a mailbox of its own): they
         // take the webhook gateway's messages service (IWebHookGatewayMessagesService), which the web automation gives.
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.ITriggerWebhookProcessor>(sp => ActivatorUtilities.CreateInstance<Morph.Server.BusinessLogic.Services.RealtimeWebhooks.TriggerWebhookProcessor>(sp));

@@ -92,8 +92,6 @@ namespace Morph.Server.BusinessLogic.Services.SpaceTasks
                 await triggerCoordinator.ConfigureMany(job, triggers,CancellationToken.None).ConfigureAwait(continueOnCapturedContext: false);
               
             }
-            // The triggers configured, the coordinator starts processing (the schedules start waiting).
-            await triggerCoordinator.StartProcessingAsync().ConfigureAwait(continueOnCapturedContext: false);
             return new ComposedServerTaskFeature(repository, 
                 triggerCoordinator,
                 triggersRuntime,dataStore);

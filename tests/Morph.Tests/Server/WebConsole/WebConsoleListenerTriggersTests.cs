@@ -13,6 +13,7 @@ using Morph.Server.BusinessLogic.Services.ComputingAgents.Models;
 using Morph.Server.BusinessLogic.Services.FileMonitorService;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
@@ -57,6 +58,35 @@ public class WebConsoleListenerTriggersTests
         File.AppendAllText(file, "b");
 
         Assert.Same(notified.Task, await Task.WhenAny(notified.Task, Task.Delay(TimeSpan.FromSeconds(15))));
+    }
+
+    // When the space's run-as account changes, the trigger router hands its file watch over to a worker of the new
+    // account (the listener leaves the old worker): with no worker of that account to lease, a change of the file is no
+    // longer reported.
+    [Fact]
+    public async Task A_file_watch_leaves_the_old_worker_when_the_space_run_as_account_changes()
+    {
+        using var factory = Server();
+        factory.CreateClient().Dispose();
+        await RunningAgent(factory.Services);
+        var file = Path.Combine(_systemFolder, "orders.csv");
+        File.WriteAllText(file, "a");
+        var notified = 0;
+        using var subscription = await factory.Services.GetRequiredService<IFileMonitorService>()
+            .SubscribeToFileChangesAsync("Default", file, _ => { Interlocked.Increment(ref notified); return Task.CompletedTask; });
+        await Task.Delay(500);
+        File.AppendAllText(file, "b");
+        for (var i = 0; i < 150 && notified == 0; i++) await Task.Delay(100);
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+
+        await spaces.UpdateSpaceAsync(new Morph.Server.BusinessLogic.Model.SpaceSaveConfigurationRequest("Default",
+            FSharpOption<RunAsAccountRef>.Some(RunAsAccountRef.FromId(Guid.NewGuid())), null, spaces.GetSpace("Default").SpaceFeatures.Clone()));
+        await Task.Delay(1000);
+        var before = notified;
+        File.AppendAllText(file, "c");
+        await Task.Delay(5000);
+
+        Assert.Equal((1, 1), (before, notified));
     }
 
     // A task's listener and poller triggers need the advanced triggers of the licence: on a server without one the task

@@ -17,6 +17,7 @@ using Morph.Server.BusinessLogic.Services.Triggers;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
+using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Morph.Server.FSLogic.Models.UserPermissions;
@@ -81,6 +82,44 @@ public class WebConsoleTaskTriggersTests
         var later = await DueTaskStarts(factory.Services, "Sales", systemFolder);
 
         Assert.True(first && later, $"first start: {first}, space created later: {later}");
+    }
+
+    // A schedule trigger fires once when it comes due: in a space created after the start, whose trigger coordinator the
+    // trigger router starts as the space's task feature starts, and again after the space's tasks are switched off and on
+    // (the trigger configured anew from the task file, its coordinator started once).
+    [Fact]
+    public async Task A_schedule_trigger_fires_once_in_a_space_created_later_and_after_its_tasks_are_switched_off_and_on()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder, services => services
+            .AddSingleton(DispatchProxy.Create<Morph.Server.BusinessLogic.Services.IComputationsManagementService, StartedTasks>()));
+        using var client = factory.CreateClient();
+        var spaces = factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Interfaces.ISpacesManager>();
+        await spaces.AddSpaceAsync(new Morph.Server.BusinessLogic.Model.SpaceCreateRequest { SpaceName = "Sales", PublicFolder = systemFolder, UploadsFolder = systemFolder },
+            factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleTaskTriggersTests>());
+        var feature = await DefaultSpaceTasks(factory.Services, "Sales");
+        var job = feature.ServerTasksRepository.SpaceTasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        feature.ServerTasksRepository.SpaceTasks.AddNewJob(job);
+        foreach (var seconds in new[] { 1, 6 })
+            await feature.TriggersCoordinator.CreateTrigger(job, new SchedulerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.NewJob(job.ID)),
+                TriggerSwitch.Enabled, FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(seconds)), DocumentVersion.NewDocumentVersion("1")), CancellationToken.None);
+        feature.ServerTasksRepository.SpaceTasks.UpdateJob(job);
+        var due = DateTime.Now.AddSeconds(6);
+        for (var i = 0; i < 30 && !StartedTasks.Jobs.Any(j => j.ID == job.ID); i++) await Task.Delay(100);
+        var firstFired = StartedTasks.Jobs.Count(j => j.ID == job.ID);
+
+        foreach (var toggle in new[] { SpaceFeatureToggle.Disabled, SpaceFeatureToggle.Enabled })
+        {
+            var features = spaces.Spaces.Single(s => s.Name == "Sales").SpaceFeatures.Clone();
+            features.SetTasks(new TasksFeatureConfiguration(toggle));
+            await spaces.UpdateSpaceAsync(new Morph.Server.BusinessLogic.Model.SpaceSaveConfigurationRequest("Sales", null, null, features));
+            for (var i = 0; i < 50 && (factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Sales") == null) == toggle.IsEnabled; i++)
+                await Task.Delay(50);
+        }
+        while (DateTime.Now < due.AddSeconds(2)) await Task.Delay(100);
+
+        Assert.Equal((1, 2), (firstFired, StartedTasks.Jobs.Count(j => j.ID == job.ID)));
     }
 
     private static async Task<bool> DueTaskStarts(IServiceProvider services, string spaceName, string systemFolder)
