@@ -186,9 +186,11 @@ public class ServerStoresRoundTripTests
         using (var db = new System.Data.SQLite.SQLiteConnection("Data Source=" + catalog.DatabasePath))
         {
             db.Open();
-            new System.Data.SQLite.SQLiteCommand("DROP INDEX Issues_SystemStateDate_Index; ALTER TABLE Issues DROP COLUMN SystemStateDate; ALTER TABLE Issues DROP COLUMN LogicalClock;" +
+            var downgrade = new System.Data.SQLite.SQLiteCommand("DROP INDEX Issues_SystemStateDate_Index; ALTER TABLE Issues DROP COLUMN SystemStateDate; ALTER TABLE Issues DROP COLUMN LogicalClock;" +
                 " ALTER TABLE Boards DROP COLUMN IssueCounter; DROP INDEX Issues_Slug_BoardId_Index; DROP TABLE QuerybookQueries; DROP TABLE Querybooks;" +
-                " DELETE FROM MigrationHistory WHERE MigrationId >= '2024-06'", db).ExecuteNonQuery();
+                " DELETE FROM MigrationHistory WHERE MigrationId >= @from", db);
+            downgrade.Parameters.AddWithValue("@from", "2024-06");
+            downgrade.ExecuteNonQuery();
         }
 
         foreach (var next in new[] { 3, 4 })
