@@ -143,6 +143,25 @@ public class WebRequestDriverTests
         await served;
         Assert.StartsWith("Web request failed with Error 404", error.Message);
     }
+    /// <summary>A step whose method is MERGE (one of the methods a web request offers) is sent with that method.</summary>
+    [Fact]
+    public async Task Driver_sends_a_merge_request_with_its_method()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            context.Response.Close();
+            return context.Request.HttpMethod;
+        });
+        using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl }, new WebRequestValidationContext());
+
+        await driver.Execute(new DriverWebRequest { HttpMethod = WebRequestMethod.Merge, Path = "items" },
+            new WebRequestValidationContext(), CancellationToken.None);
+
+        Assert.Equal("MERGE", await served);
+    }
     /// <summary>
     /// An OAuth2 web location with the client-credentials flow and no token yet: the driver first gets a token
     /// from the token URL (client id and secret as Basic credentials, the grant in the form body), keeps it in

@@ -331,6 +331,10 @@ namespace Morph.DataDrivers.WebRequests
                     return HttpMethod.Put;
                 case WebRequestMethod.Trace:
                     return new HttpMethod("TRACE");
+                case WebRequestMethod.Merge:
+                    return new HttpMethod("MERGE");
+                case WebRequestMethod.Copy:
+                    return new HttpMethod("COPY");
                 default:
                     throw new NotSupportedException();
             }
