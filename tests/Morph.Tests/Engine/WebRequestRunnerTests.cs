@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Parameters;
 using Morph.Engine;
 using Morph.FSContracts;
 using Xunit;
@@ -127,5 +128,40 @@ public class WebRequestRunnerTests
         await served;
         var body = result.Fields.Single(f => f[0].Equals(Cell.NewText("/api/a")));
         Assert.Equal(Cell.NewText("/api/b"), body[1]);
+    }
+
+    [Fact]
+    public async Task Iterate_web_request_saves_the_replies_in_the_folder_a_parameter_names()
+    {
+        var folder = Path.Combine(Path.GetTempPath(), "morph-iter-" + System.Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        try
+        {
+            var (listener, baseUrl) = Listen();
+            using var _ = listener;
+            var served = Task.Run(async () =>
+            {
+                var context = await listener.GetContextAsync();
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("saved"));
+                context.Response.Close();
+            });
+            var action = new IterateWebRequestAction { Method = WebRequestMethod.Get, ResponseMode = WebResponseMode.SaveToFile };
+            action.WebLocationDefinition.Type = WebLocationType.BaseUrl;
+            action.WebLocationDefinition.BaseUrl = new TypifiedText(baseUrl + "/api", TypifiedTextType.Text);
+            action.Path = new TypifiedText("items", TypifiedTextType.Text);
+            action.ResponseFolderPath = new TypifiedPath(true) { Value = "Target", Type = TypifiedPathType.Parameter };
+            var context = Place(action);
+            action.Project.StartModule.Parameters.Add(new TextParameter("Target", folder));
+            Parameters.Evaluate(context.Model);
+
+            await WebRequest.Execute(context, action);
+
+            await served;
+            Assert.Equal("saved", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 }

@@ -301,8 +301,9 @@ namespace Morph.DataDrivers.WebRequests
             {
                 case TypifiedPathType.Text:
                     return CachedProperty.NewText(typifiedPath.Value);
+                case TypifiedPathType.Parameter:
                 case TypifiedPathType.Path:
-                    // Path values are resolved to absolute paths using the project and parameters,
+                    // Path and parameter values are resolved to absolute paths using the project and parameters,
                     // while the Text type is passed on unchanged.
                     var tpValue = typifiedPath.GetAbsolutePathValue(project, parameters);
                     return CachedProperty.NewText(tpValue);
