@@ -3,7 +3,9 @@ using System.IO;
 using FSharp.Data.Sql.Runtime;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.DbAccess.ConfigurationsDb;
+using Morph.Server.Dto.V1.Admin.WebHookGateway;
 using Morph.Server.FSLogic.Models.WebHookGateway;
+using Morph.Server.WebConsole.DtoBuilders.V1;
 using Xunit;
 
 namespace Morph.Tests.Server;
@@ -44,5 +46,21 @@ public class WebHookEndpointBindingsTests : IDisposable
         Assert.Equal(1, await repository.DeleteBindingAsync("acme", "hook-1"));
         context.SubmitPendingChanges();
         Assert.Empty(repository.GetAllByTenant("acme"));
+    }
+
+    [Fact]
+    public void A_bind_request_with_the_action_an_endpoint_is_listed_with_binds_the_task()
+    {
+        var taskId = Guid.NewGuid();
+
+        var request = GatewayAdminDtoBuilder.ToRequest("hook-1", new WebHookEndpointBindTaskRequestDto
+        {
+            OnPushReceivedAction = OnPushReceivedActionEnum.TrigerTask,
+            SpaceName = "Sales",
+            TaskId = taskId.ToString(),
+        });
+
+        var bound = Assert.IsType<OnPushReceivedAction.TriggerTask>(request.OnPushReceivedAction).boundTask;
+        Assert.Equal(("Sales", taskId), (bound.SpaceName, bound.TaskId));
     }
 }

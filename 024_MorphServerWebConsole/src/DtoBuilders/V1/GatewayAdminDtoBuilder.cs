@@ -70,9 +70,11 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1
                 var boundTask = new BoundTask(requestDto.SpaceName, requestDto.TaskIdGuid(), "<NONE>");
                 switch (requestDto.OnPushReceivedAction)
                 {
+                    case OnPushReceivedActionEnum.TrigerTask:
                     case OnPushReceivedActionEnum.NewTriggerTask:
                         onPushReceivedAction = OnPushReceivedAction.NewTriggerTask(boundTask);
                         break;
+                    case OnPushReceivedActionEnum.DisabledBoundTask:
                     case OnPushReceivedActionEnum.NewDisabledBoundTask:
                         onPushReceivedAction = OnPushReceivedAction.NewDisabledBoundTask(boundTask);
                         break;
