@@ -263,15 +263,11 @@ namespace Google.Apis.Drive.v3
                 AddQuery("supportsAllDrives");
             }
 
-            /// <summary>Downloads the file's content (alt=media) into the stream.</summary>
+            /// <summary>Downloads the file's content into the stream (the media downloader asks with alt=media).</summary>
             public virtual Task<IDownloadProgress> DownloadAsync(Stream stream) => DownloadAsync(stream, CancellationToken.None);
 
-            public virtual Task<IDownloadProgress> DownloadAsync(Stream stream, CancellationToken cancellationToken)
-            {
-                var uri = GenerateRequestUri();
-                uri += (uri.Contains("?") ? "&" : "?") + "alt=media";
-                return new MediaDownloader(Service).DownloadAsync(uri, stream, cancellationToken);
-            }
+            public virtual Task<IDownloadProgress> DownloadAsync(Stream stream, CancellationToken cancellationToken) =>
+                new MediaDownloader(Service).DownloadAsync(GenerateRequestUri(), stream, cancellationToken);
         }
 
         public class ListRequest : DriveBaseServiceRequest<Data.FileList>
