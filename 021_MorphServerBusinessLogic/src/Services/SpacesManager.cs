@@ -447,8 +447,9 @@ namespace Morph.Server.BusinessLogic.Services
 
         /// <summary>
         /// Removes the space by name from the current collection without taking the lock, and tells the listeners
-        /// (SpaceDisappearedEvent, and SpaceDeletedEvent for those that drop what they kept for the space: its
-        /// task-bound triggers, file monitors, API server data, recent sections, roles); the returned task is already complete.
+        /// (SpaceDisappearedEvent, SpaceDeletedEvent for those that drop what they kept for the space: its
+        /// task-bound triggers, file monitors, API server data, recent sections, roles, and SpaceFinalizationEvent for
+        /// the feature hubs that drop its modules); the returned task is already complete.
         /// </summary>
         public Task DropSpaceAsync(IServerSpace space)
         {
@@ -456,6 +457,7 @@ namespace Morph.Server.BusinessLogic.Services
             _serverSpacesCollection.DropSpace(space.Name);
             eventBusPipe.EnqueueEvent(new SpaceDisappearedEvent(space.Name));
             eventBusPipe.EnqueueEvent(new SpaceDeletedEvent(space));
+            eventBusPipe.EnqueueEvent(new SpaceFinalizationEvent(space));
             return Task.FromResult(0);
         }
 

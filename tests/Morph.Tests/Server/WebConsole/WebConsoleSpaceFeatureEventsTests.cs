@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
+using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
@@ -66,5 +67,33 @@ public class WebConsoleSpaceFeatureEventsTests
         await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
 
         Assert.True(await TaskFeatureBecomes(factory.Services, "Default", false));
+    }
+
+    // A deleted space whose catalog is switched on: the spaces manager tells the feature hubs it is finalized, and the
+    // catalog hub's refresh drops the space's catalog module (its repository loaded) as it drops the module of any space
+    // that is gone.
+    [Fact]
+    public async Task A_space_deleted_loses_its_catalog_module()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+        var catalog = factory.Services.GetRequiredService<ISpaceCatalogServicesOrchestrator>();
+        await spaces.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Sales",
+            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, new InitiatorContext(null, null, null, null, null, null, null));
+        var features = spaces.Spaces.Single(s => s.Name == "Sales").SpaceFeatures.Clone();
+        features.SetDataCatalog(new DataCatalogFeatureConfiguration(SpaceFeatureToggle.Enabled));
+        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Sales", null, null, features));
+        var space = spaces.Spaces.Single(s => s.Name == "Sales");
+        for (var i = 0; i < 100 && catalog.GetForSpace(space).IsNone(); i++) await Task.Delay(50);
+        Assert.True(catalog.GetForSpace(space).IsSome());
+
+        await spaces.DropSpaceAsync(space);
+
+        for (var i = 0; i < 100 && catalog.GetForSpace(space).IsSome(); i++) await Task.Delay(50);
+        Assert.True(catalog.GetForSpace(space).IsNone());
     }
 }
