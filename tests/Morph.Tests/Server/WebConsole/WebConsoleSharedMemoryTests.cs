@@ -1,4 +1,6 @@
 using System.IO;
+using System.Security.Cryptography;
+using System.Threading;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
@@ -6,6 +8,15 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Core;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.MutableStates;
+using Morph.FSContracts;
+using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.BusinessLogic.Model;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
@@ -58,5 +69,39 @@ public class WebConsoleSharedMemoryTests
         Assert.Equal(200, (int)created.StatusCode);
         Assert.True(200 == (int)ignored.StatusCode, await ignored.Content.ReadAsStringAsync());
         Assert.Equal("{\"contents\":\"north\",\"typeCode\":\"Text\"}", await read.Content.ReadAsStringAsync());
+    }
+
+    // A repository file installed over the space's own (as the repository API's installContent does: the file swapped in
+    // place, the space pointed at it again) is read with its own key: the shared connectors service tells the bus the
+    // repository changed, and the mutable state service drops the provider it kept for the old file.
+    [Fact]
+    public async Task A_repository_installed_over_the_spaces_file_is_read_with_its_key()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-shm-").FullName));
+        factory.CreateClient().Dispose();
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+        var memory = factory.Services.GetRequiredService<ISharedMemoryShim>();
+        await spaces.AddSpaceAsync(new SpaceCreateRequest
+        {
+            SpaceName = "Sales",
+            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
+        }, new InitiatorContext(null, null, null, null, null, null, null));
+        await memory.Remember(FSharpOption<string>.Some("Sales"), "orders", Cell.NewNumber(41), OverwriteBehavior.Overwrite, CancellationToken.None);
+        await memory.Remember(FSharpOption<string>.Some("Default"), "region", Cell.NewText("north"), OverwriteBehavior.Overwrite, CancellationToken.None);
+        var space = spaces.GetSpace("Default");
+        var file = Path.GetTempFileName();
+        File.Copy(spaces.GetSpace("Sales").SpaceSettings.RepositoryFile, file, true);
+
+        await factory.Services.GetRequiredService<IRepositoryHotSwapService>().ReplaceRepositoryWithTempFile(space, file, space.SpaceSettings.RepositoryFile, CancellationToken.None);
+        await spaces.UpdateSpaceAsync(new SpaceUpdateRepositoryRequest { SpaceName = "Default", RepositoryFilePath = space.SpaceSettings.RepositoryFile });
+
+        Cell orders = null;
+        for (var i = 0; i < 50 && orders == null; i++)
+        {
+            try { orders = await memory.Recall(FSharpOption<string>.Some("Default"), "orders", true, CancellationToken.None); }
+            catch (CryptographicException) { await Task.Delay(100); }
+        }
+        Assert.Equal(Cell.NewNumber(41), orders);
     }
 }

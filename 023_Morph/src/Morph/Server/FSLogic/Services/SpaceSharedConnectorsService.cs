@@ -202,6 +202,7 @@ namespace Morph.Server.FSLogic.Services
 
             _readPasswords[request.RepositoryFilePath] = request.ReadPassword ?? FSharpOption<string>.None;
             _providers.TryRemove(serverSpace.NameNormalized, out _);
+            _eventBusPipe.EnqueueEvent(new RepositoryChangedEvent(serverSpace));
         }
 
         public void Freeze(string spaceName, object scope, DateTime till)
