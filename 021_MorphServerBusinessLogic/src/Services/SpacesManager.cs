@@ -275,6 +275,8 @@ namespace Morph.Server.BusinessLogic.Services
                     space,
                     new SharedConnectorChangeRepositoryRequest(request.RepositoryFilePath, request.RepositoryReadPassword),
                     initiatorContextFactory.ForSystemModule<SpacesManager>());
+                // the services that keep what they read from the old file (the mutable state providers) drop it
+                eventBusPipe.EnqueueEvent(new RepositoryChangedEvent(space));
 
                 var spaceSetting = new ServerSpaceSetting(generalRequest.RepositoryFilePath, space.SpaceSettings.PublicFolder,
                     space.SpaceSettings.UploadsFolder);

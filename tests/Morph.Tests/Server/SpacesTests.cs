@@ -35,7 +35,7 @@ public class SpacesTests : IDisposable
     private readonly FileSystem fileSystem = new();
     private readonly SettingsManager settings;
     private readonly EventBusService bus;
-    private readonly SpaceSharedConnectorsService connectors;
+    private readonly SpaceSharedConnectorsService connectors = new();
     private readonly InitiatorContext initiator = new(null, null, null, null, null, null, null);
 
     public class Nothing : DispatchProxy
@@ -61,7 +61,6 @@ public class SpacesTests : IDisposable
         new ServerSettings(root).ToXml().Save(file);
         bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
         settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
-        connectors = new(new EventBusPipe<SpaceSharedConnectorsService>(bus));
     }
 
     public void Dispose()

@@ -68,7 +68,7 @@ public class SpaceContextFilterTests
         var bus = new EventBusService(Array.Empty<IEventBusHandler>(), DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
         var settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
         var cryptor = new Cryptor(settings.CurrentSettings);
-        var spaces = new SpacesManager(new SystemFolderProvider(fileSystem, root), new EventBusPipe<SpacesManager>(bus), new SpaceSharedConnectorsService(new EventBusPipe<SpaceSharedConnectorsService>(bus)),
+        var spaces = new SpacesManager(new SystemFolderProvider(fileSystem, root), new EventBusPipe<SpacesManager>(bus), new SpaceSharedConnectorsService(),
             new Unlicensed(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
             new ServerSpacesCollectionFactory(cryptor, new ServerSpaceAccessConfigReader(DispatchProxy.Create<IServerLogger, Nothing>(), cryptor)));
         await spaces.LoadSpacesAsync(settings.CurrentSettings);

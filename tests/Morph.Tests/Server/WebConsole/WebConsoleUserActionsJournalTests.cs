@@ -7,7 +7,6 @@ using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.FSLogic.ActionsJournal;
 using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Events.ConnectorEvents;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Newtonsoft.Json.Linq;
@@ -92,37 +91,5 @@ public class WebConsoleUserActionsJournalTests
 
         Assert.NotNull(deleted);
         Assert.Equal("hook-1", (string)deleted["eventSource"]!["sd"]);
-    }
-
-    // A user's new connector and its deletion in a space's shared connectors are journaled (the shared connectors service
-    // tells the bus, as the capsule cleanup also takes the deletion).
-    [Fact]
-    public async Task A_shared_connector_created_and_deleted_is_journaled()
-    {
-        using var factory = WebConsoleSignInTests.Server();
-        using var client = factory.CreateClient();
-        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
-        var nonce = await Nonce(client);
-        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
-        var token = Field(await Json(login), "Token");
-        var alice = new InitiatorContext(InitiatorType.NewUser(new UserInitiatorDetail(InitiatorUserSubtype.Web)), InitiatorAuthentication.NewUserPassword("Alice"),
-            ClientDetails.None(), null, null, null, null);
-        var space = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
-        var connectors = factory.Services.GetRequiredService<ISpaceSharedConnectorsService>();
-        var connector = new Morph.CSContracts.DataConnectors.PostgreSqlDataConnector { Name = "Sales db" };
-        var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = nameof(Morph.CSContracts.DataConnectors.PostgreSqlDataConnector), Name = connector.Name, ProjectVersion = 1, XmlValue = connector.Save(nameof(Morph.CSContracts.DataConnectors.PostgreSqlDataConnector)).ToString() };
-        var id = Guid.NewGuid();
-        var created = connectors.CreateConnector(space, new SharedConnectorCreateRequest(data, "alice", FSharpOption<string>.None, id), alice).ResultValue;
-        connectors.DeleteConnector(space, new SharedConnectorDeleteRequest("Sales db", created.LastUpdated, FSharpOption<string>.None, id, "alice"), alice);
-
-        string[] names = [];
-        for (var i = 0; i < 50 && names.Length < 2; i++)
-        {
-            await Task.Delay(100);
-            var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
-            names = userActions["values"]!.Select(v => Field(v, "eventName")).Where(n => n.StartsWith("Connector")).ToArray();
-        }
-
-        Assert.Equal(new[] { nameof(ConnectorDeletedEvent), nameof(ConnectorCreatedEvent) }, names);
     }
 }

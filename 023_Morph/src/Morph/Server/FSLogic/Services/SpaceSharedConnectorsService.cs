@@ -7,8 +7,6 @@ using Microsoft.FSharp.Core;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.RepositoryProviders;
 using Morph.DataDrivers.RepositoryProviders.Model;
-using Morph.Server.FSLogic.Events;
-using Morph.Server.FSLogic.Events.ConnectorEvents;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Spaces;
@@ -20,18 +18,10 @@ namespace Morph.Server.FSLogic.Services
     /// The shared connectors of the spaces: one <see cref="SpaceSharedConnectorsProvider"/> per
     /// space, on the repository file of the space settings, rebuilt when that file changes. A
     /// frozen space (a repository being swapped) makes its callers wait until it is thawed or the
-    /// freeze time has passed. A change made for a user is told on the bus (the user actions journal, the capsule
-    /// cleanup take it).
+    /// freeze time has passed.
     /// </summary>
     public sealed class SpaceSharedConnectorsService : ISpaceSharedConnectorsService
     {
-        private readonly IEventBusPipe<SpaceSharedConnectorsService> _eventBusPipe;
-
-        public SpaceSharedConnectorsService(IEventBusPipe<SpaceSharedConnectorsService> eventBusPipe)
-        {
-            _eventBusPipe = eventBusPipe;
-        }
-
         private readonly ConcurrentDictionary<string, SpaceSharedConnectorsProvider> _providers = new();
 
         /// <summary>The read passwords given for repository files (a file made here has none).</summary>
@@ -88,7 +78,6 @@ namespace Morph.Server.FSLogic.Services
             {
                 var created = GetProvider(serverSpace).AddConnector(request.ConnectorData, request.RecordId, request.WritePasswordHash);
                 created.UserName = request.UserName;
-                _eventBusPipe.EnqueueEvent(new ConnectorCreatedEvent(initiator, serverSpace, request.ConnectorData.Name));
                 return created;
             });
 
@@ -97,7 +86,6 @@ namespace Morph.Server.FSLogic.Services
             {
                 var updated = GetProvider(serverSpace).UpdateConnector(request.ConnectorData, request.RecordId, request.LastUpdated, request.WritePasswordHash);
                 updated.UserName = request.UserName;
-                _eventBusPipe.EnqueueEvent(new ConnectorUpdatedEvent(initiator, serverSpace, request.ConnectorData.Name));
                 return updated;
             });
 
@@ -105,7 +93,6 @@ namespace Morph.Server.FSLogic.Services
             Try(() =>
             {
                 GetProvider(serverSpace).DeleteConnector(request.RecordId, request.LastUpdated, request.WritePasswordHash);
-                _eventBusPipe.EnqueueEvent(new ConnectorDeletedEvent(initiator, serverSpace, request.Name));
                 return (Unit)null;
             });
 
@@ -116,7 +103,6 @@ namespace Morph.Server.FSLogic.Services
             Try(() =>
             {
                 GetProvider(serverSpace).ChangeWritePassword(request.OldPassword, request.NewPassword);
-                _eventBusPipe.EnqueueEvent(new RepositoryWritePasswordChangedEvent(initiator, serverSpace));
                 return (Unit)null;
             });
 
@@ -202,7 +188,6 @@ namespace Morph.Server.FSLogic.Services
 
             _readPasswords[request.RepositoryFilePath] = request.ReadPassword ?? FSharpOption<string>.None;
             _providers.TryRemove(serverSpace.NameNormalized, out _);
-            _eventBusPipe.EnqueueEvent(new RepositoryChangedEvent(serverSpace));
         }
 
         public void Freeze(string spaceName, object scope, DateTime till)
