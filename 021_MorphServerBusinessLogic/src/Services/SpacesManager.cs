@@ -447,7 +447,8 @@ namespace Morph.Server.BusinessLogic.Services
 
         /// <summary>
         /// Removes the space by name from the current collection without taking the lock, and tells the listeners
-        /// (SpaceDisappearedEvent, and SpaceDeletedEvent for those that drop what they kept for the space: its
+        /// (SpaceDisappearedEvent, SpaceFinalizationEvent for the services that end with it: its API server, catalog,
+        /// web automation, and SpaceDeletedEvent for those that drop what they kept for the space: its
         /// task-bound triggers, file monitors, API server data, recent sections, roles); the returned task is already complete.
         /// </summary>
         public Task DropSpaceAsync(IServerSpace space)
@@ -455,6 +456,7 @@ namespace Morph.Server.BusinessLogic.Services
             if (space == null) throw new ArgumentNullException(nameof(space));
             _serverSpacesCollection.DropSpace(space.Name);
             eventBusPipe.EnqueueEvent(new SpaceDisappearedEvent(space.Name));
+            eventBusPipe.EnqueueEvent(new SpaceFinalizationEvent(space));
             eventBusPipe.EnqueueEvent(new SpaceDeletedEvent(space));
             return Task.FromResult(0);
         }

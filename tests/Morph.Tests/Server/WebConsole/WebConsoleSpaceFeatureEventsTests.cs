@@ -9,6 +9,7 @@ using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.CustomApiServer;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
@@ -17,8 +18,8 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // A space created or its features changed in the started program: the spaces manager tells the bus, and the feature
-// hubs set up the features of the new space as they set up the loaded ones on the core start, and switch a feature
-// whose setting changed.
+// hubs set up the features of the new space as they set up the loaded ones on the core start, switch a feature
+// whose setting changed, and end the features of a deleted space.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFeatureEventsTests
 {
@@ -66,5 +67,32 @@ public class WebConsoleSpaceFeatureEventsTests
         await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
 
         Assert.True(await TaskFeatureBecomes(factory.Services, "Default", false));
+    }
+
+    // The space's API server stands in the modules (its licence slot taken) while the space does.
+    [Fact]
+    public async Task A_deleted_space_loses_its_api_server()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+        var apiServers = factory.Services.GetRequiredService<IApiServerModulesOrchestrator>();
+        var features = spaces.Spaces.Single(s => s.Name == "Default").SpaceFeatures.Clone();
+        features.SetApiServer(new ApiServerFeatureConfiguration(SpaceFeatureToggle.Enabled));
+        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
+        for (var i = 0; i < 100 && apiServers.GetFor("Default") == null; i++)
+        {
+            await Task.Delay(50);
+        }
+        var before = apiServers.GetFor("Default") != null;
+
+        await spaces.DropSpaceAsync(spaces.Spaces.Single(s => s.Name == "Default"));
+        for (var i = 0; i < 100 && apiServers.GetFor("Default") != null; i++)
+        {
+            await Task.Delay(50);
+        }
+
+        Assert.True(before);
+        Assert.Null(apiServers.GetFor("Default"));
     }
 }
