@@ -92,4 +92,31 @@ public class WebConsoleUserActionsJournalTests
         Assert.NotNull(deleted);
         Assert.Equal("hook-1", (string)deleted["eventSource"]!["sd"]);
     }
+
+    // The administrator's change of a space repository's write password (the web console's repository settings) is
+    // journaled among the user actions.
+    [Fact]
+    public async Task A_repository_password_change_is_journaled()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix WebUI/1.0");
+        var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var token = Field(await Json(login), "Token");
+
+        var changed = await client.SendAsync(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "/api/v1/spaces/Default/repository/changeWritePassword")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { NewWritePassword = "write-pw" }) });
+        JToken entry = null;
+        for (var i = 0; i < 50 && entry == null; i++)
+        {
+            await Task.Delay(100);
+            var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
+            entry = userActions["values"]!.FirstOrDefault(v => Field(v, "eventName") == nameof(RepositoryWritePasswordChangedEvent));
+        }
+
+        Assert.Equal(200, (int)changed.StatusCode);
+        Assert.NotNull(entry);
+    }
 }

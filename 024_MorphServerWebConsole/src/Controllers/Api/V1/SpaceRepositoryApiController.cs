@@ -15,6 +15,7 @@ using Morph.Server.BusinessLogic.Services;
 using Morph.Server.Dto.V1.FileUpload;
 using Morph.Server.Dto.V1.SpaceRepository;
 using Morph.Server.Dto.V1.Spaces;
+using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Exceptions;
@@ -73,7 +74,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1;
             );
             return Task.FromResult(_spaceSharedConnectorsService.ChangeReadPassword(space, request, _currentContext.InitiatorContext)
                 .Either<Unit, Exception, IActionResult>(
-                    _ => Ok(),
+                    _ =>
+                    {
+                        _eventBusPipe.EnqueueEvent(new RepositoryReadPasswordChangedEvent(_currentContext.InitiatorContext, space));
+                        return Ok();
+                    },
                     errorResult =>
                     {
                         // Wrong-password errors map to field errors on the matching request field;
@@ -108,7 +113,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1;
             );
             return Task.FromResult(_spaceSharedConnectorsService.ChangeWritePassword(space, request, _currentContext.InitiatorContext)
                 .Either<Unit, Exception, IActionResult>(
-                    _ => Ok(),
+                    _ =>
+                    {
+                        _eventBusPipe.EnqueueEvent(new RepositoryWritePasswordChangedEvent(_currentContext.InitiatorContext, space));
+                        return Ok();
+                    },
                     errorResult =>
                     {
                         return errorResult switch
