@@ -142,4 +142,45 @@ public class WebConsoleSharedConnectorsTests
         Assert.Equal(403, (int)saved.StatusCode);
         Assert.Contains("requires an updated client", await saved.Content.ReadAsStringAsync());
     }
+
+    // A shared connector deleted by a current client (6.1 on: the delete takes the share token of the list) is told to
+    // the bus: the user actions journal lists the deletion.
+    [Fact]
+    public async Task A_deleted_shared_connector_is_journaled()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        // The desktop of 6.1, as it names itself: it signs in as a user (else an API call's session).
+        client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix Desktop/6.1");
+        var token = await SignIn(factory.Services, client);
+        var id = Guid.NewGuid();
+        await client.SendAsync(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new
+        {
+            Id = id,
+            ConnectorData = new { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = "<PostgreSqlDataConnector name=\"Sales db\" />" },
+        })));
+        // The share token is read as sent (not as a date).
+        var listed = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(await (await client.SendAsync(Request(HttpMethod.Get, token, "6.1"))).Content.ReadAsStringAsync(),
+            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })!;
+        var row = ((JArray)listed.GetValue("Values", StringComparison.OrdinalIgnoreCase)!).Single();
+        var delete = Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { SharedSaveToken = (string)row["editorPolicy"]!["sharedSaveToken"], WritePasswordHash = "" }));
+        delete.RequestUri = new Uri($"/api/v1/space/Default/connectors/delete/{id}", UriKind.Relative);
+        var deleted = await client.SendAsync(delete);
+        var adminHash = WebConsoleSignInTests.CreateUser(factory.Services, "Bob", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "bob", Password = HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var admin = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token");
+        JToken entry = null;
+        for (var i = 0; i < 50 && entry == null; i++)
+        {
+            await Task.Delay(100);
+            var userActions = await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/journal/user-actions/all/Backward", admin)));
+            entry = userActions["values"]!.FirstOrDefault(v => WebConsoleSignInTests.Field(v, "eventName") == "ConnectorDeletedEvent");
+        }
+
+        Assert.Equal(204, (int)deleted.StatusCode);
+        Assert.NotNull(entry);
+    }
 }

@@ -10,6 +10,7 @@ using Morph.Server.FSLogic.Authorization;
 using Morph.Server.FSLogic.Authorization.DiscoveryEvaluator;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Events.ConnectorEvents;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models;
@@ -418,7 +419,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 _currentContext.InitiatorContext);
 
             return deleteResult.Either<Microsoft.FSharp.Core.Unit, Exception, IActionResult>(
-                ok => NoContent(),
+                ok =>
+                {
+                    _eventBusPipe.EnqueueEvent(new ConnectorDeletedEvent(_currentContext.InitiatorContext, space, row.Original.ConnectorData.Name));
+                    return NoContent();
+                },
                 errorResult => ErrorResponseBuilder.ComposeSharedConnectorsError("Deleting data connector failed",
                     errorResult));
         }
