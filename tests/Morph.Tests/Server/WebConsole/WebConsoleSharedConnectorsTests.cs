@@ -143,10 +143,10 @@ public class WebConsoleSharedConnectorsTests
         Assert.Contains("requires an updated client", await saved.Content.ReadAsStringAsync());
     }
 
-    // A shared connector deleted by a current client (6.1 on: the delete takes the share token of the list) is told to
-    // the bus: the user actions journal lists the deletion.
+    // A shared connector created, changed and deleted by a current client (6.1 on: a change or delete takes the share
+    // token of the list) is told to the bus: the user actions journal lists each step.
     [Fact]
-    public async Task A_deleted_shared_connector_is_journaled()
+    public async Task A_shared_connectors_changes_are_journaled()
     {
         using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
@@ -156,31 +156,34 @@ public class WebConsoleSharedConnectorsTests
         client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix Desktop/6.1");
         var token = await SignIn(factory.Services, client);
         var id = Guid.NewGuid();
-        await client.SendAsync(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new
+        var data = new { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = "<PostgreSqlDataConnector name=\"Sales db\" />" };
+        // The share token of the connector, read as sent (not as a date).
+        async Task<string> ShareToken() => (string)Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(
+            await (await client.SendAsync(Request(HttpMethod.Get, token, "6.1"))).Content.ReadAsStringAsync(),
+            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })!
+            .GetValue("Values", StringComparison.OrdinalIgnoreCase)!.Single()["editorPolicy"]!["sharedSaveToken"];
+        HttpRequestMessage To(HttpRequestMessage request, string path)
         {
-            Id = id,
-            ConnectorData = new { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = "<PostgreSqlDataConnector name=\"Sales db\" />" },
-        })));
-        // The share token is read as sent (not as a date).
-        var listed = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(await (await client.SendAsync(Request(HttpMethod.Get, token, "6.1"))).Content.ReadAsStringAsync(),
-            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })!;
-        var row = ((JArray)listed.GetValue("Values", StringComparison.OrdinalIgnoreCase)!).Single();
-        var delete = Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { SharedSaveToken = (string)row["editorPolicy"]!["sharedSaveToken"], WritePasswordHash = "" }));
-        delete.RequestUri = new Uri($"/api/v1/space/Default/connectors/delete/{id}", UriKind.Relative);
-        var deleted = await client.SendAsync(delete);
+            request.RequestUri = new Uri("/api/v1/space/Default/connectors/" + path, UriKind.Relative);
+            return request;
+        }
+
+        var created = await client.SendAsync(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { Id = id, ConnectorData = data })));
+        var updated = await client.SendAsync(To(Request(HttpMethod.Put, token, "6.1", JsonContent.Create(new { ConnectorData = data, SharedSaveToken = await ShareToken(), WritePasswordHash = "" })), id.ToString()));
+        var deleted = await client.SendAsync(To(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { SharedSaveToken = await ShareToken(), WritePasswordHash = "" })), $"delete/{id}"));
         var adminHash = WebConsoleSignInTests.CreateUser(factory.Services, "Bob", "s3cret-pw");
         var nonce = await WebConsoleSignInTests.Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "bob", Password = HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var admin = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token");
-        JToken entry = null;
-        for (var i = 0; i < 50 && entry == null; i++)
+        string[] journaled = null;
+        for (var i = 0; i < 50 && journaled?.Length != 3; i++)
         {
             await Task.Delay(100);
             var userActions = await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/journal/user-actions/all/Backward", admin)));
-            entry = userActions["values"]!.FirstOrDefault(v => WebConsoleSignInTests.Field(v, "eventName") == "ConnectorDeletedEvent");
+            journaled = userActions["values"]!.Select(v => WebConsoleSignInTests.Field(v, "eventName")).Where(n => n.StartsWith("Connector")).ToArray();
         }
 
-        Assert.Equal(204, (int)deleted.StatusCode);
-        Assert.NotNull(entry);
+        Assert.Equal(new[] { 200, 200, 204 }, new[] { (int)created.StatusCode, (int)updated.StatusCode, (int)deleted.StatusCode });
+        Assert.Equal(new[] { "ConnectorCreatedEvent", "ConnectorDeletedEvent", "ConnectorUpdatedEvent" }, journaled.Order());
     }
 }

@@ -10,6 +10,7 @@ using Morph.Server.FSLogic.Authorization;
 using Morph.Server.FSLogic.Authorization.DiscoveryEvaluator;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
+using Morph.Server.FSLogic.Events;
 using Morph.Server.FSLogic.Events.ConnectorEvents;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
@@ -209,7 +210,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             var result = _spaceSharedConnectorsService.CreateConnector(space, createRequest, _currentContext.InitiatorContext);
 
             return result.Either(
-                sharedConnector => Ok(SharedConnectorsDtoBuilder.ToDto(sharedConnector)),
+                sharedConnector =>
+                {
+                    _eventBusPipe.EnqueueEvent(new ConnectorCreatedEvent(_currentContext.InitiatorContext, space, createRequest.ConnectorData.Name));
+                    return Ok(SharedConnectorsDtoBuilder.ToDto(sharedConnector));
+                },
                 errorResult => ErrorResponseBuilder.ComposeSharedConnectorsError("Create data connector failed", errorResult));
         }
 
@@ -237,6 +242,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     // The response is reread from the projection so that it matches what the list
                     // endpoint returns for the same caller. If the row is no longer visible after
                     // a successful save, the answer is 404.
+                    _eventBusPipe.EnqueueEvent(new ConnectorCreatedEvent(_currentContext.InitiatorContext, space, capsuleRequest.ConnectorData.Name));
                     var projected = _capsuleProjectionService.GetProjectedConnector(space, requestDto.Id, _currentContext.InitiatorContext);
                     if (projected == null)
                     {
@@ -326,7 +332,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 _currentContext.InitiatorContext);
 
             return result.Either(
-                sharedConnector => Ok(SharedConnectorsDtoBuilder.ToDto(sharedConnector)),
+                sharedConnector =>
+                {
+                    _eventBusPipe.EnqueueEvent(new ConnectorUpdatedEvent(_currentContext.InitiatorContext, space, updateRequest.ConnectorData.Name));
+                    return Ok(SharedConnectorsDtoBuilder.ToDto(sharedConnector));
+                },
                 errorResult => ErrorResponseBuilder.ComposeSharedConnectorsError("Update data connector failed", errorResult));
         }
 
@@ -351,6 +361,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     {
                         return NotFound();
                     }
+                    _eventBusPipe.EnqueueEvent(new ConnectorUpdatedEvent(_currentContext.InitiatorContext, _currentContext.Space, projected.Original.ConnectorData.Name));
                     return Ok(SharedConnectorsDtoBuilder.ToV6Dto(projected));
                 case CapsuleSaveOutcome.Forbidden:
                     return Challenge(_currentContext, result.ErrorMessage ?? "Not authorized");
