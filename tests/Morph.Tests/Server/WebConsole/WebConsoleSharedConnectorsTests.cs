@@ -142,4 +142,48 @@ public class WebConsoleSharedConnectorsTests
         Assert.Equal(403, (int)saved.StatusCode);
         Assert.Contains("requires an updated client", await saved.Content.ReadAsStringAsync());
     }
+
+    // A shared connector created, changed and deleted by a current client (6.1 on: a change or delete takes the share
+    // token of the list) is told to the bus: the user actions journal lists each step.
+    [Fact]
+    public async Task A_shared_connectors_changes_are_journaled()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        // The desktop of 6.1, as it names itself: it signs in as a user (else an API call's session).
+        client.DefaultRequestHeaders.Add("X-Client-Id", "TordaNix Desktop/6.1");
+        var token = await SignIn(factory.Services, client);
+        var id = Guid.NewGuid();
+        var data = new { Class = "PostgreSqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = "<PostgreSqlDataConnector name=\"Sales db\" />" };
+        // The share token of the connector, read as sent (not as a date).
+        async Task<string> ShareToken() => (string)Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(
+            await (await client.SendAsync(Request(HttpMethod.Get, token, "6.1"))).Content.ReadAsStringAsync(),
+            new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None })!
+            .GetValue("Values", StringComparison.OrdinalIgnoreCase)!.Single()["editorPolicy"]!["sharedSaveToken"];
+        HttpRequestMessage To(HttpRequestMessage request, string path)
+        {
+            request.RequestUri = new Uri("/api/v1/space/Default/connectors/" + path, UriKind.Relative);
+            return request;
+        }
+
+        var created = await client.SendAsync(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { Id = id, ConnectorData = data })));
+        var updated = await client.SendAsync(To(Request(HttpMethod.Put, token, "6.1", JsonContent.Create(new { ConnectorData = data, SharedSaveToken = await ShareToken(), WritePasswordHash = "" })), id.ToString()));
+        var deleted = await client.SendAsync(To(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new { SharedSaveToken = await ShareToken(), WritePasswordHash = "" })), $"delete/{id}"));
+        var adminHash = WebConsoleSignInTests.CreateUser(factory.Services, "Bob", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "bob", Password = HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        var admin = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token");
+        string[] journaled = null;
+        for (var i = 0; i < 50 && journaled?.Length != 3; i++)
+        {
+            await Task.Delay(100);
+            var userActions = await WebConsoleSignInTests.Json(await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/journal/user-actions/all/Backward", admin)));
+            journaled = userActions["values"]!.Select(v => WebConsoleSignInTests.Field(v, "eventName")).Where(n => n.StartsWith("Connector")).ToArray();
+        }
+
+        Assert.Equal(new[] { 200, 200, 204 }, new[] { (int)created.StatusCode, (int)updated.StatusCode, (int)deleted.StatusCode });
+        Assert.Equal(new[] { "ConnectorCreatedEvent", "ConnectorDeletedEvent", "ConnectorUpdatedEvent" }, journaled.Order());
+    }
 }

@@ -6,10 +6,10 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
-using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
 using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.CustomApiServer;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.Spaces;
@@ -18,8 +18,8 @@ using Xunit;
 namespace Morph.Tests.Server.WebConsole;
 
 // A space created or its features changed in the started program: the spaces manager tells the bus, and the feature
-// hubs set up the features of the new space as they set up the loaded ones on the core start, and switch a feature
-// whose setting changed.
+// hubs set up the features of the new space as they set up the loaded ones on the core start, switch a feature
+// whose setting changed, and end the features of a deleted space.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFeatureEventsTests
 {
@@ -69,31 +69,30 @@ public class WebConsoleSpaceFeatureEventsTests
         Assert.True(await TaskFeatureBecomes(factory.Services, "Default", false));
     }
 
-    // A deleted space whose catalog is switched on: the spaces manager tells the feature hubs it is finalized, and the
-    // catalog hub's refresh drops the space's catalog module (its repository loaded) as it drops the module of any space
-    // that is gone.
+    // The space's API server stands in the modules (its licence slot taken) while the space does.
     [Fact]
-    public async Task A_space_deleted_loses_its_catalog_module()
+    public async Task A_deleted_space_loses_its_api_server()
     {
         using var factory = Server();
         using var client = factory.CreateClient();
         var spaces = factory.Services.GetRequiredService<ISpacesManager>();
-        var catalog = factory.Services.GetRequiredService<ISpaceCatalogServicesOrchestrator>();
-        await spaces.AddSpaceAsync(new SpaceCreateRequest
+        var apiServers = factory.Services.GetRequiredService<IApiServerModulesOrchestrator>();
+        var features = spaces.Spaces.Single(s => s.Name == "Default").SpaceFeatures.Clone();
+        features.SetApiServer(new ApiServerFeatureConfiguration(SpaceFeatureToggle.Enabled));
+        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
+        for (var i = 0; i < 100 && apiServers.GetFor("Default") == null; i++)
         {
-            SpaceName = "Sales",
-            SpaceRepositoryFileSource = new SpaceRepositoryFileSource.New("", RepositoryEncryptionConfig.None),
-        }, new InitiatorContext(null, null, null, null, null, null, null));
-        var features = spaces.Spaces.Single(s => s.Name == "Sales").SpaceFeatures.Clone();
-        features.SetDataCatalog(new DataCatalogFeatureConfiguration(SpaceFeatureToggle.Enabled));
-        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Sales", null, null, features));
-        var space = spaces.Spaces.Single(s => s.Name == "Sales");
-        for (var i = 0; i < 100 && catalog.GetForSpace(space).IsNone(); i++) await Task.Delay(50);
-        Assert.True(catalog.GetForSpace(space).IsSome());
+            await Task.Delay(50);
+        }
+        var before = apiServers.GetFor("Default") != null;
 
-        await spaces.DropSpaceAsync(space);
+        await spaces.DropSpaceAsync(spaces.Spaces.Single(s => s.Name == "Default"));
+        for (var i = 0; i < 100 && apiServers.GetFor("Default") != null; i++)
+        {
+            await Task.Delay(50);
+        }
 
-        for (var i = 0; i < 100 && catalog.GetForSpace(space).IsSome(); i++) await Task.Delay(50);
-        Assert.True(catalog.GetForSpace(space).IsNone());
+        Assert.True(before);
+        Assert.Null(apiServers.GetFor("Default"));
     }
 }
