@@ -79,4 +79,35 @@ public class DocumentationRunnerTests : IDisposable
 
         Assert.Contains("[Parent].<br>", File.ReadAllText(outputPath));
     }
+    // A step whose settings do not validate is documented as an error with the validation message in place of its
+    // description (Table.GenerateDocumentation validates each action).
+    [Fact]
+    public void A_step_whose_settings_do_not_validate_is_written_with_its_validation_message()
+    {
+        var documented = new Project();
+        var orders = new Table("Orders");
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "orders.csv"));
+        orders.Actions.Add(import);
+        import.LoadAllColumns = false;
+        documented.StartModule.Groups[0].Tables.Add(orders);
+        string projectPath = Path.Combine(_folder, "Orders" + Project.STR_FileExtension);
+        documented.SaveFile(projectPath);
+        var project = new Project();
+        project.StartModule.Groups[0].Tables.Add(new Table("Docs"));
+        string outputPath = Path.Combine(_folder, "orders.html");
+        var action = new GenerateDocumentationAction
+        {
+            ProjectFileName = new TypifiedPath(projectPath, TypifiedPathType.Path),
+            UseDefaultOutputFileName = false,
+            OutputFileName = new TypifiedPath(outputPath, TypifiedPathType.Path),
+        };
+        project.StartModule.Groups[0].Tables[0].Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        var config = new RunSessionConfig(new DataConnectorCollection(), null, null, null, null, null);
+
+        DocumentationActions.GenerateDocumentation(new EvaluationContext(new Model(project.StartModule), config, CancellationToken.None, null, "test"), action);
+
+        Assert.Contains("<div>No column names are specified.</div>", File.ReadAllText(outputPath));
+    }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Core;
@@ -81,5 +82,30 @@ public class RunSessionFailureTests : IDisposable
         var state = await new RunSessionManager().RunAsync(result.ResultValue);
 
         Assert.IsType<RunSessionState.Success>(state);
+    }
+    // Two tables that each take their input from the other: the session is not created (ModelServices.VerifyModel
+    // before the run), and the cycle's action carries the cyclical-dependency error.
+    [Fact]
+    public async Task A_run_of_tables_that_take_their_input_from_each_other_is_refused_before_it_starts()
+    {
+        var project = new Project();
+        var (first, second) = (new Table("A"), new Table("B"));
+        project.StartModule.Groups[0].Tables.Add(first);
+        project.StartModule.Groups[0].Tables.Add(second);
+        var merges = new[] { new CrossMergeAction(), new CrossMergeAction() };
+        first.Actions.Add(merges[0]);
+        second.Actions.Add(merges[1]);
+        (merges[0].SecondTable, merges[1].SecondTable) = (second, first);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+
+        var (result, _) = await RunSessionFactory.create(command);
+
+        Assert.IsType<Morph.CSContracts.Errors.ModelVerificationError>(Assert.Single(result.ErrorValue));
+        Assert.Contains(merges, merge => merge.GetErrors().SingleOrDefault() is Morph.CSContracts.Errors.CyclicalDependencyError);
     }
 }
