@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Conditions;
 using Xunit;
 
 namespace Morph.Tests.CSContracts;
@@ -148,5 +149,26 @@ public class ActionSettingsRoundTripTests
             if (first != null) lost.Add(first);
         }
         Assert.Empty(lost);
+    }
+    // The condition trees of the database actions (their filters) save and read through their own Save and Read: a group
+    // with a nested group and a token of each condition kind, with every plain setting of the items, the conditions and
+    // their values set, reads back to the XML it was saved as.
+    [Fact]
+    public void A_condition_tree_reads_back_as_saved()
+    {
+        var root = new ConditionGroup(ConditionGroupType.Or) { IsNegated = true, Note = "n" };
+        root.AddGroup(new ConditionGroup());
+        foreach (var type in typeof(ConditionBase).Assembly.GetTypes().Where(t => !t.IsAbstract && typeof(ConditionBase).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null))
+        {
+            var condition = (ConditionBase)Activator.CreateInstance(type);
+            foreach (var o in type.GetProperties().Where(p => p.PropertyType == typeof(ConditionValue)).Select(p => p.GetValue(condition)).Append(condition))
+                foreach (var p in o.GetType().GetProperties().Where(p => p.SetMethod?.IsPublic == true && p.GetIndexParameters().Length == 0 && IsPlain(p.PropertyType)))
+                    SetNonDefault(p, o);
+            root.AddToken(new ConditionToken(new ConditionColumn("c", "C", "[a] + 1", DbColumnType.Number), condition) { IsNegated = true, Note = type.Name });
+        }
+        var saved = new ConditionTree { Root = root }.Save("Conditions").ToString();
+        var read = new ConditionTree();
+        read.Read(XElement.Parse(saved));
+        Assert.Equal(saved, read.Save("Conditions").ToString());
     }
 }
