@@ -66,7 +66,7 @@ namespace Morph.Server.BusinessLogic.Services.CustomApiServer.ApiTransactions
                 var b = new BucketItem();
 
                 b._count = Int64.Parse(XmlUtil.GetXAttributeValue(el, "Count"));
-                b.LastModified = XmlUtil.GetXAttributeDateTimeValue(el, "Modified");
+                b.LastModified = XmlUtil.GetXAttributeDateTimeValue(el, "Modified").ToUniversalTime();
 
                 return b;
             }
