@@ -78,7 +78,7 @@ internal static class SharedConnectorMapper
         return new SharedConnectorUpdateRequestDto
         {
             ConnectorData = ToConnectorDataDto(model.ConnectorData),
-            LastUpdated = model.LastUpdated.ToString("s"),
+            LastUpdated = model.LastUpdated.ToUniversalTime().ToString("s"),
             UserName = model.UserName,
             WritePasswordHash = model.WritePasswordHash,
         };
@@ -92,7 +92,7 @@ internal static class SharedConnectorMapper
         return new SharedConnectorDeleteRequestDto
         {
             Name = model.Name,
-            LastUpdated = model.LastUpdated.ToString("s"),
+            LastUpdated = model.LastUpdated.ToUniversalTime().ToString("s"),
             WritePasswordHash = model.WritePasswordHash,
         };
     }
