@@ -250,7 +250,7 @@ namespace Morph.CSContracts.Util
         public static DateTime? GetXAttributeNullableDateTimeValue(XElement el, string attributeName)
         {
             if (el.Attribute(attributeName) == null) return null;
-            if (DateTime.TryParse(el.Attribute(attributeName).Value, out DateTime result))
+            if (DateTime.TryParse(el.Attribute(attributeName).Value, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime result))
             {
                 return result;
             }
@@ -375,12 +375,12 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
-        /// In a custom format "/" stands for the current culture's date separator, and no time part
+        /// Written in the invariant culture (read back by GetXAttributeNullableDateTimeValue), and no time part
         /// is written.
         /// </summary>
         public static void AddDateAttribute(XElement el, string attributeName, DateTime value)
         {
-            el.Add(new XAttribute(attributeName, value.ToString("M/d/yyyy")));
+            el.Add(new XAttribute(attributeName, value.ToString("M/d/yyyy", CultureInfo.InvariantCulture)));
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -132,6 +133,22 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
         }
 
         Assert.Empty(tried.Where(x => !readBack.Contains(x.Key)).Select(x => x.Key + ": " + x.Value));
+    }
+
+    // A connector's access date saved by a German user reads back as the same day, not with day and month swapped.
+    [Fact]
+    public void An_access_date_saved_in_a_german_culture_reads_back_as_saved()
+    {
+        var saved = CultureInfo.CurrentCulture;
+        try
+        {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            var connector = (DropboxDataConnector)DataConnectorBase.Create(typeof(DropboxDataConnector), Guid.NewGuid());
+            connector.AccessDate = new DateTime(2021, 3, 4);
+            var read = (DropboxDataConnector)Serializer.ToDataConnector(Serializer.ToSerializedConnector(connector), Guid.Empty);
+            Assert.Equal(new DateTime(2021, 3, 4), read.AccessDate);
+        }
+        finally { CultureInfo.CurrentCulture = saved; }
     }
 
     // A setting without a public setter (a typified value, a list) is changed in place.
