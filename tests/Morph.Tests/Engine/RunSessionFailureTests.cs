@@ -108,4 +108,40 @@ public class RunSessionFailureTests : IDisposable
         Assert.IsType<Morph.CSContracts.Errors.ModelVerificationError>(Assert.Single(result.ErrorValue));
         Assert.Contains(merges, merge => merge.GetErrors().SingleOrDefault() is Morph.CSContracts.Errors.CyclicalDependencyError);
     }
+    // A run stopped (RunSession.Cancel) as its export starts ends Canceled, not Failure or Success, and the export
+    // writes no file. The stop comes from the action-started progress, reported in line (Progress<T> would post it).
+    [Fact]
+    public async Task A_run_cancelled_as_its_export_starts_ends_cancelled_without_the_file()
+    {
+        File.WriteAllText(Path.Combine(_folder, "sales.csv"), "Region\nNorth\n");
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "sales.csv"));
+        table.Actions.Add(import);
+        string output = Path.Combine(_folder, "copy.csv");
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
+        table.Actions.Add(export);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        RunSession session = null;
+        command.ProgressProviders.OnActionStarted = FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>.Some(
+            new InLine<RunSessionProgress<RunActionEventArgs>>(started => { if (started.ProgressValue.Action == export) session.Cancel(); }));
+        session = (await RunSessionFactory.create(command)).Item1.ResultValue;
+
+        var state = await new RunSessionManager().RunAsync(session);
+
+        Assert.True(state.IsCanceled);
+        Assert.False(File.Exists(output));
+    }
+
+    private sealed class InLine<T>(Action<T> report) : IProgress<T>
+    {
+        public void Report(T value) => report(value);
+    }
 }
