@@ -359,7 +359,7 @@ namespace Morph.DataServices.Expressions.Lexing
 
             internal Comment(string item) : base(30)
             {
-                item = item;
+                this.item = item;
             }
 
             [CompilationMapping(SourceConstructFlags.Field, 30, 0)]
