@@ -42,9 +42,10 @@ namespace Morph.CSContracts.OAuth2
 
             var mutableState = await dataConnector.GetMutableStateAsync<OAuth2SessionState>(allowCache, token);
 
+            // Read gives AuthorizedOn as a local time and a new authorization as UTC: both are compared in UTC.
             if (embeddedSessionToken != null &&
                 mutableState != null &&
-                Truncate(embeddedSessionToken.AuthorizedOn) > Truncate(mutableState.SessionToken.AuthorizedOn))
+                Truncate(embeddedSessionToken.AuthorizedOn.ToUniversalTime()) > Truncate(mutableState.SessionToken.AuthorizedOn.ToUniversalTime()))
             {
                 return embeddedSessionToken;
             }

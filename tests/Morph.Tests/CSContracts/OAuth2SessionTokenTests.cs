@@ -1,4 +1,8 @@
 using System;
+using System.IO;
+using System.Threading;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.OAuth2;
 using Xunit;
 
@@ -31,6 +35,37 @@ public class OAuth2SessionTokenTests
         {
             Environment.SetEnvironmentVariable("TZ", zone);
             TimeZoneInfo.ClearCachedData();
+        }
+    }
+
+    [Fact]
+    public void A_token_refreshed_by_another_copy_of_the_connector_is_used_away_from_utc()
+    {
+        var folder = Directory.CreateTempSubdirectory("morph-oauth2-token").FullName;
+        var zone = Environment.GetEnvironmentVariable("TZ");
+        try
+        {
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            var repository = new DataConnectorRepository();
+            repository.Create(Path.Combine(folder, "repo.sqlite"), "read-pw", "write-pw");
+            var connector = new SalesforceDataConnector();
+            connector.InitializeMutableStateAsync(LocalMutableStateProvider.ForSqliteRepository(repository, repository.CreateMutableStateEncryption()), CancellationToken.None).GetAwaiter().GetResult();
+            var authorizedOn = DateTime.UtcNow;
+            connector.SaveSessionTokenAsync(new OAuth2SessionToken { AccessToken = "a-1", RefreshToken = "r-1", AuthorizedOn = authorizedOn }, CancellationToken.None).GetAwaiter().GetResult();
+            Thread.Sleep(20);
+
+            // A refresh keeps the time of the authorization.
+            connector.Clone<SalesforceDataConnector>().SaveSessionTokenAsync(new OAuth2SessionToken { AccessToken = "a-2", RefreshToken = "r-2", AuthorizedOn = authorizedOn }, CancellationToken.None).GetAwaiter().GetResult();
+
+            Assert.Equal("a-2", connector.GetSessionToken(true, CancellationToken.None).GetAwaiter().GetResult().AccessToken);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("TZ", zone);
+            TimeZoneInfo.ClearCachedData();
+            System.Data.SQLite.SQLiteConnection.ClearAllPools();
+            Directory.Delete(folder, true);
         }
     }
 
