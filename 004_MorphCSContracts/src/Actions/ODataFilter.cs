@@ -146,12 +146,12 @@ namespace Morph.CSContracts.Actions
             var text = ComparisonValue.GetTextDateValue(action);
             var textValue = GetTextValue(ComparisonValue, action, usingODataV4, columnType);
             // Example with field Name, value abc and And: V4 gives "and contains(Name, 'abc')",
-            // otherwise "and 'abc', Name".
+            // otherwise "and substringof('abc', Name)".
             if (Condition == ODataFilterComparisonOperator.Contains)
             {
                 return usingODataV4
                     ? $"{subOp} contains({SelectedField}, {textValue})"
-                    : $"{subOp} {textValue}, {SelectedField}";
+                    : $"{subOp} substringof({textValue}, {SelectedField})";
             }
             // Example: Age, GreaterThan, an Int32 column, value 30 and Or give "or Age gt 30".
             return $"{subOp} {SelectedField} {conditionOp} {textValue}";

@@ -20,4 +20,19 @@ public sealed class ODataFilterOperatorTests
 
         Assert.Equal("or Id gt 2L", filter.GetQueryPart(null, ODataColumnType.Int64));
     }
+
+    // Before OData V4 a Contains condition is the substringof(value, field) call.
+    [Fact]
+    public void Contains_before_odata_v4_is_a_substringof_call()
+    {
+        var filter = new ODataFilter
+        {
+            SelectedField = "Name",
+            Condition = ODataFilterComparisonOperator.Contains,
+            ComparisonValue = new TypifiedTextDate("abc", TypifiedTextDateType.Text),
+            FilterOperator = ODataFilterOperator.And,
+        };
+
+        Assert.Equal("and substringof('abc', Name)", filter.GetQueryPart(null, ODataColumnType.String, false));
+    }
 }
