@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.Util;
@@ -68,7 +69,7 @@ namespace Morph.CSContracts.Actions
       Clear();
       
       if (data != null)
-        foreach (XElement itemElement in data.Elements(elementName))
+        foreach (XElement itemElement in data.Elements(XmlConvert.EncodeLocalName(elementName)))
         {
           // The pair is built with this collection's names before Read, because Read finds its
           // child elements by those names.

@@ -32,7 +32,6 @@ public class ActionSettingsRoundTripTests
         ["DeriveTableAction.SourceTableName"] = "saved from the attached SourceTable (a model table)",
         ["DeriveTableAction.IsConditional"] = "saved only beside an attached SourceTable",
         ["DeriveTableAction.IsConditionFailed"] = "run result",
-        ["IterateWebRequestAction.AddUrlParameters"] = "its parameter list is named 'url parameters' (not an XML name): left",
         ["IterateWebRequestAction.FieldName"] = "saved under three switches at once (body method, File body, upload as is)",
         ["IterateWebRequestAction.UseFileParameters"] = "saved under three switches at once (body method, File body, upload as is)",
         ["PowerBiCommandAction.Library"] = "nothing uses, saves or reads it",
@@ -170,5 +169,19 @@ public class ActionSettingsRoundTripTests
         var read = new ConditionTree();
         read.Read(XElement.Parse(saved));
         Assert.Equal(saved, read.Save("Conditions").ToString());
+    }
+
+    // An iterate web request that posts a JSON body of name/value pairs (its list named "Form property", saved under
+    // its XML-encoded name) reads back with its pairs.
+    [Fact]
+    public void An_iterate_web_request_reads_back_its_json_pairs()
+    {
+        var a = new IterateWebRequestAction { Method = WebRequestMethod.Post, BodyType = IterateWebRequestBodyType.Json };
+        a.Json.Add(new TypifiedTextPair());
+        a.Json[0].Item1.Value = "id";
+
+        var read = (IterateWebRequestAction)SaveAndRead(a);
+
+        Assert.Equal("id", Assert.Single(read.Json).Item1.Value);
     }
 }
