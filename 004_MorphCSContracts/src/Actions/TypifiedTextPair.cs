@@ -3,6 +3,7 @@ using System.Linq;
 using Morph.CSContracts.Documentation;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
+using System.Xml;
 using System.Xml.Linq;
 using Morph.CSContracts.Errors;
 
@@ -108,8 +109,8 @@ namespace Morph.CSContracts.Actions
     {
       // Looks up child elements by the current attribute names, which must therefore match those
       // used by Save before this is called.
-      Item1.Read(data.Element(AttributeName1));
-      Item2.Read(data.Element(AttributeName2));
+      Item1.Read(data.Element(XmlConvert.EncodeLocalName(AttributeName1)));
+      Item2.Read(data.Element(XmlConvert.EncodeLocalName(AttributeName2)));
     }
 
     /// <summary>
@@ -120,8 +121,8 @@ namespace Morph.CSContracts.Actions
     {
       // Despite their names, the attribute names become child element names here.
       return new XElement(name,
-        Item1.Save(AttributeName1),
-        Item2.Save(AttributeName2));
+        Item1.Save(XmlConvert.EncodeLocalName(AttributeName1)),
+        Item2.Save(XmlConvert.EncodeLocalName(AttributeName2)));
     }
 
     /// <summary>

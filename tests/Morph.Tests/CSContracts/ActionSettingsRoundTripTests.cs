@@ -184,4 +184,17 @@ public class ActionSettingsRoundTripTests
 
         Assert.Equal("id", Assert.Single(read.Json).Item1.Value);
     }
+
+    // A web API import with a URL parameter (its pairs' parts named "Display name" and "Value") is saved and read back.
+    [Fact]
+    public void A_web_api_import_reads_back_its_url_parameters()
+    {
+        var a = new ImportWebApiAction();
+        a.UrlParameters.Add(new TypifiedTextPair());
+        a.UrlParameters[0].Item1.Value = "id";
+
+        var read = (ImportWebApiAction)SaveAndRead(a);
+
+        Assert.Equal("id", Assert.Single(read.UrlParameters).Item1.Value);
+    }
 }
