@@ -55,11 +55,10 @@ namespace Morph.DataDrivers.Hibc.HIBC01
                 var dataLength = bw.BaseStream.Position - posStart;
 
                 // Seeks back over the ciphertext and the 8-byte placeholder, writes the length,
-                // then returns to the end. This needs a seekable stream, and the cast to int caps
-                // ciphertext at 2 GB.
-                bw.Seek((int)(-dataLength - sizeof(long)), SeekOrigin.Current);
+                // then returns to the end. This needs a seekable stream.
+                bw.Seek(-dataLength - sizeof(long), SeekOrigin.Current);
                 bw.Write(dataLength);
-                bw.Seek((int)dataLength, SeekOrigin.Current);
+                bw.Seek(dataLength, SeekOrigin.Current);
 
             }
         }
