@@ -39,6 +39,7 @@ namespace Morph.Queries
         public QueryExpressionsControl()
         {
             InitializeComponent();
+            lstExpressions.ItemContextMenu = (ContextMenu)lstExpressions.Resources["ItemContextMenu"];
            
         }
 
