@@ -38,6 +38,8 @@ namespace Views
     public DatasetEditorWindow()
     {
       this.InitializeComponent();
+      this.DatasetGrid.ColumnHeaderContextMenu = (ContextMenu) this.DatasetGrid.Resources["ColumnHeaderContextMenu"];
+      this.DatasetGrid.RowHeaderContextMenu = (ContextMenu) this.DatasetGrid.Resources["RowHeaderContextMenu"];
       this.RegisterShortcuts();
       this.DatasetGrid.SetOnSelectionChanged(new System.Action(this.OnGridSelectionChanged));
       this.DatasetGrid.SetOnCellChanged(new System.Action(this.OnGridCellChanged));
