@@ -65,6 +65,15 @@ public class FormulaModuleTests
         Assert.True(plain.Execute(0, Rows).IsError);
     }
 
+    // The lexer's escapes, comments and date literals (days as numbers), through the whole pipeline.
+    [Fact]
+    public void Reads_escaped_quotes_comments_and_date_literals()
+    {
+        var formula = FormulaModule.handleError(FormulaModule.compile(Context(), "'it\\'s ' & (#2020-01-03# - #2020-01-01#) /* days */ // end"));
+
+        Assert.Equal(Cell.NewText("it's 2"), formula.Execute(0, Rows));
+    }
+
     [Fact]
     public void The_optimizer_reports_unknown_fields_and_parameters()
     {
