@@ -174,8 +174,9 @@ internal static class ParameterNames
 	public const string IgnorePreviousValue = "softDelete";
 	public const string AppendDefinition = "appendDatasetDto";
 
-	public const string ApiVersionHeader = "X-Api-Version";
-	public const string ApiVersionV6 = "6";
+	// The V6 shared connector calls say so under the header the server reads (ClientSupportedFeaturesBuilder.IsSharedConnectorsV6Client).
+	public const string ApiVersionHeader = "X-SharedConnectors-V6";
+	public const string ApiVersionV6 = "true";
 	public const string LockExpiration = "X-Lock-Expiration";
 	public const string FileIdHeader = "X-File-Id";
 	public const string FileNameHeader = "X-File-Name";

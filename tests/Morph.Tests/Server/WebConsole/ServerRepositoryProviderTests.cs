@@ -93,4 +93,37 @@ public class ServerRepositoryProviderTests
         Assert.IsType<RepositoryProviderState.Success>(repository.State);
         Assert.Equal("Sales db", listed.Single(c => c.Id == connector.Id).Name);
     }
+
+    // A connector of the server space changed and then deleted through the desktop's provider (its V6 calls, which carry
+    // the connector's save token): the change is listed by a second provider, and the delete leaves none.
+    [Fact]
+    public async Task A_connector_of_a_server_space_is_changed_and_deleted_through_the_provider()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-repository-").FullName).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        await AllowAnonymousConnectors(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
+        var sessions = new InMemoryPersistentSessionRepository();
+        using var connections = new ServerConnectionProvider(sessions, NoPersistentAuthenticator.Instance, new NoAutoSignInMigrationRepository());
+        using (var client = connections.CreateStandaloneClient(space.GetServerIdentity()))
+            await sessions.PersistSessionAsync(await client.OpenAnonymousSessionAsync(CancellationToken.None), space.GetServerIdentity(), CancellationToken.None);
+        var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
+        connector.Name = "Sales db";
+        using var repository = RepositoryProviderFactory.Create(space, connections);
+        repository.AddConnector(connector, CancellationToken.None);
+        var kept = repository.GetDataConnectorCollectionDirect(null, CancellationToken.None).Single(c => c.Id == connector.Id);
+        string[] Listed() { using var other = RepositoryProviderFactory.Create(space, connections); return other.GetDataConnectorCollectionDirect(null, CancellationToken.None).Select(c => c.Name).ToArray(); }
+
+        kept.Name = "Sales db 2";
+        repository.UpdateConnector(kept, CancellationToken.None);
+        var changed = Listed();
+        repository.DropConnector(kept, CancellationToken.None);
+
+        Assert.Equal(new[] { "Sales db 2" }, changed);
+        Assert.Empty(Listed());
+    }
 }
