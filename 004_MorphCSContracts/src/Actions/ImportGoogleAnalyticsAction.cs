@@ -178,7 +178,7 @@ namespace Morph.CSContracts.Actions
         public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectors.DataConnectorCollection sharedDataConnectors)
         {
             // StartDate and EndDate are inserted through their ToString results.
-            step.Description.AddText($"This action queries data from Google Analytics using the {DataConnectorDefinition.Description} connector. Dates from {StartDate} to {EndDate} are included.", null);
+            step.Description.AddText($"This action queries data from Google Analytics using the {DataConnectorDefinition.Description} connector. Dates from {StartDate.ToString()} to {EndDate.ToString()} are included.", null);
 
             step.AddParagraph("Metrics");
             step.AddUnorderedList(Metrics);

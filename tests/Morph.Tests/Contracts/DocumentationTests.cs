@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -93,5 +94,22 @@ public class DocumentationTests : IDisposable
         Assert.Throws<DocumentationException>(() =>
             DocumentGenerator.GenerateHtml(proj, new DataConnectorCollection(proj), RunSequence(module, table),
                 Path.Combine(folder, "out.html")));
+    }
+
+    // A Google Analytics import names its date range by the dates' settings (here two parameters).
+    [Fact]
+    public void A_google_analytics_import_documents_its_date_range()
+    {
+        var action = new ImportGoogleAnalyticsAction
+        {
+            StartDate = new TypifiedDate("From", TypifiedDateType.Parameter),
+            EndDate = new TypifiedDate("To", TypifiedDateType.Parameter),
+        };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 }
