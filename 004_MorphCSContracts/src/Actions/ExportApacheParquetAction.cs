@@ -293,8 +293,8 @@ namespace Morph.CSContracts.Actions
                     "exports the dataset columns with their current names and types into Apache Parquet file ",
                     null);
 
-            // The file name is wrapped in quotes. Nothing is added when the name is missing.
-            FileName.AddToDocumentation(step.Description, "\"{0}\"", string.Empty);
+            // The file name is wrapped in quotes.
+            FileName.AddToDocumentation(step.Description, "\"", "\"");
             step.Description.AddText(
                 ".",
                 null);

@@ -112,4 +112,17 @@ public class DocumentationTests : IDisposable
 
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
+
+    // An Apache Parquet export names its file in quotes.
+    [Fact]
+    public void A_parquet_export_documents_its_file_in_quotes()
+    {
+        var action = new ExportApacheParquetAction { FileName = new TypifiedPath("out.parquet", TypifiedPathType.Path) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Apache Parquet file \"out.parquet\".", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
