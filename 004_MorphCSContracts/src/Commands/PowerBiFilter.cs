@@ -265,7 +265,7 @@ namespace Morph.CSContracts.Commands
             {
                 table.AddRow
                     (
-                        item.Value.ToString(string.Empty, "col_name"),
+                        item.Name.ToString(string.Empty, "col_name"),
                         item.ColumnType.GetEnumDescription(),
                         item.Value.ToString("value", "col_name")
                     );

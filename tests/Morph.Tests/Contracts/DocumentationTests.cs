@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Xunit;
@@ -124,5 +125,20 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Contains("Apache Parquet file \"out.parquet\".", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A Power BI report export lists its filters with the filtered column's name in the "name" column.
+    [Fact]
+    public void A_power_bi_report_export_documents_its_filter_names()
+    {
+        var action = new PowerBiCommandAction { CommandType = PowerBiCommandType.ExportToFile };
+        action.CommandExportToFile.Filters.Add(new PowerBiFilter { Name = new TypifiedText("Region"), Value = new TypifiedTextNumberDate("North") });
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var filters = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Contains("Region", string.Concat(filters.Rows[1].Items[0].Items.Select(i => i.Text)));
     }
 }
