@@ -186,7 +186,7 @@ public class DeleteDbRowsByKeysAction : ActionBase, IActionWithDataConnector<DbD
         table.AddRow(FR.Common_DatabaseTableField, FR.Common_EasyMorphField);
         foreach ( NamePair ns in MatchingColumns )
         {
-            table.AddRow(ns.Name1.ColumnName(), ns.Name2.ColumnName());
+            table.AddRow(ns.Name2.ColumnName(), ns.Name1.ColumnName());
         }
         step.Items.Add(table);
     }

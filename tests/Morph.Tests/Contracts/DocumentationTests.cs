@@ -141,4 +141,19 @@ public class DocumentationTests : IDisposable
         var filters = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Contains("Region", string.Concat(filters.Rows[1].Items[0].Items.Select(i => i.Text)));
     }
+
+    // A delete of database rows by keys lists each key pair with the database column under the database header
+    // (a pair's first name is the input column, its second the database column).
+    [Fact]
+    public void A_delete_by_keys_documents_the_database_column_under_its_header()
+    {
+        var action = new DeleteDbRowsByKeysAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("[CUSTOMER_ID]", Assert.Single(keys.Rows[1].Items[0].Items).Text);
+    }
 }
