@@ -142,12 +142,12 @@ namespace Morph.CSContracts.Actions
 				"Reads values from a database table " + TableName.ToString("database table name", "text") + ".",
 				"for reading");
 
-			// Two-column table: a header row first, then one row per key pair with Name1 on the
-			// left and Name2 on the right.
+			// Two-column table: a header row first, then one row per key pair with Name2 (the
+			// database column) on the left and Name1 (the input column) on the right.
 			Documentation.Table table = new Documentation.Table(2);
 			table.AddRow("Database", "TordaNix");
 			foreach (NamePair pair in this.MatchingColumns)
-				table.AddRow(new Paragraph(pair.Name1), new Paragraph(pair.Name2));
+				table.AddRow(new Paragraph(pair.Name2), new Paragraph(pair.Name1));
 
 			step.Items.Add(table);
 			

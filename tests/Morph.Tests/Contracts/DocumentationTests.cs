@@ -156,4 +156,18 @@ public class DocumentationTests : IDisposable
         var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Equal("[CUSTOMER_ID]", Assert.Single(keys.Rows[1].Items[0].Items).Text);
     }
+
+    // A select of database rows by keys lists the database column of each key pair under "Database".
+    [Fact]
+    public void A_select_by_keys_documents_the_database_column_under_its_header()
+    {
+        var action = new SelectDbRowsAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("CUSTOMER_ID", Assert.Single(keys.Rows[1].Items[0].Items).Text);
+    }
 }
