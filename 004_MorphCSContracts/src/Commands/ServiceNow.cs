@@ -257,7 +257,7 @@ public class ServiceNowCommandUpdate : ServiceNowCommandBase
             table.AddRow("Column", "Input");
             foreach (var mapping in FieldMappings)
             {
-                table.AddRow(new Paragraph(mapping.Name1), new Paragraph(mapping.Name2));
+                table.AddRow(new Paragraph(mapping.Name2), new Paragraph(mapping.Name1));
             }
             step.Items.Add(table);
         }

@@ -170,4 +170,21 @@ public class DocumentationTests : IDisposable
         var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Equal("CUSTOMER_ID", Assert.Single(keys.Rows[1].Items[0].Items).Text);
     }
+
+    // A ServiceNow update with explicit mapping lists each input column under "Input", beside the ServiceNow column.
+    [Fact]
+    public void A_service_now_update_documents_the_input_column_under_its_header()
+    {
+        var action = new ServiceNowCommandAction { CommandType = Morph.CSContracts.Actions.ServiceNowCommandType.Update };
+        action.CommandUpdate.ColumnMappingMode = ExportDbColumnMappingMode.Explicit;
+        action.CommandUpdate.FieldMappings.Add(new NamePair("cust_no", "u_customer"));
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var mappings = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
+        Assert.Equal("cust_no", Assert.Single(mappings.Rows[1].Items[1].Items).Text);
+    }
 }
