@@ -1,8 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Xunit;
@@ -93,5 +95,96 @@ public class DocumentationTests : IDisposable
         Assert.Throws<DocumentationException>(() =>
             DocumentGenerator.GenerateHtml(proj, new DataConnectorCollection(proj), RunSequence(module, table),
                 Path.Combine(folder, "out.html")));
+    }
+
+    // A Google Analytics import names its date range by the dates' settings (here two parameters).
+    [Fact]
+    public void A_google_analytics_import_documents_its_date_range()
+    {
+        var action = new ImportGoogleAnalyticsAction
+        {
+            StartDate = new TypifiedDate("From", TypifiedDateType.Parameter),
+            EndDate = new TypifiedDate("To", TypifiedDateType.Parameter),
+        };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // An Apache Parquet export names its file in quotes.
+    [Fact]
+    public void A_parquet_export_documents_its_file_in_quotes()
+    {
+        var action = new ExportApacheParquetAction { FileName = new TypifiedPath("out.parquet", TypifiedPathType.Path) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Apache Parquet file \"out.parquet\".", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A Power BI report export lists its filters with the filtered column's name in the "name" column.
+    [Fact]
+    public void A_power_bi_report_export_documents_its_filter_names()
+    {
+        var action = new PowerBiCommandAction { CommandType = PowerBiCommandType.ExportToFile };
+        action.CommandExportToFile.Filters.Add(new PowerBiFilter { Name = new TypifiedText("Region"), Value = new TypifiedTextNumberDate("North") });
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var filters = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Contains("Region", string.Concat(filters.Rows[1].Items[0].Items.Select(i => i.Text)));
+    }
+
+    // A delete of database rows by keys lists each key pair with the database column under the database header
+    // (a pair's first name is the input column, its second the database column).
+    [Fact]
+    public void A_delete_by_keys_documents_the_database_column_under_its_header()
+    {
+        var action = new DeleteDbRowsByKeysAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("[CUSTOMER_ID]", Assert.Single(keys.Rows[1].Items[0].Items).Text);
+    }
+
+    // A select of database rows by keys lists the database column of each key pair under "Database".
+    [Fact]
+    public void A_select_by_keys_documents_the_database_column_under_its_header()
+    {
+        var action = new SelectDbRowsAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("CUSTOMER_ID", Assert.Single(keys.Rows[1].Items[0].Items).Text);
+    }
+
+    // A ServiceNow update with explicit mapping lists each input column under "Input", beside the ServiceNow column.
+    [Fact]
+    public void A_service_now_update_documents_the_input_column_under_its_header()
+    {
+        var action = new ServiceNowCommandAction { CommandType = Morph.CSContracts.Actions.ServiceNowCommandType.Update };
+        action.CommandUpdate.ColumnMappingMode = ExportDbColumnMappingMode.Explicit;
+        action.CommandUpdate.FieldMappings.Add(new NamePair("cust_no", "u_customer"));
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var mappings = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
+        Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
+        Assert.Equal("cust_no", Assert.Single(mappings.Rows[1].Items[1].Items).Text);
     }
 }
