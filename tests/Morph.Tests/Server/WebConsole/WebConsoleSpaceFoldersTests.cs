@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Http;
@@ -7,12 +9,14 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.Interfaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
 
 // The folders of a space's file manager in the started web console: an empty folder is deleted
-// (api/v1/space/{space}/foldersops/delete), and an upload into a folder that is not there is answered 404.
+// (api/v1/space/{space}/foldersops/delete), an upload into a folder that is not there is answered 404, and the file
+// picker opens a subfolder of the public folder.
 [Collection("Licensing service")]
 public class WebConsoleSpaceFoldersTests
 {
@@ -65,5 +69,33 @@ public class WebConsoleSpaceFoldersTests
 
         Assert.Contains("\"navigationChain\":[{\"name\":\"a\"", body);
         Assert.Contains("{\"name\":\"b\"", body);
+    }
+
+    // The file picker (api/v1/filepicker/jstreelist, as the console's tree posts it) over the space's locations: a
+    // selected file in a subfolder of the public folder opens its branch, and the subfolder opens.
+    [Fact]
+    public async Task The_file_picker_opens_a_subfolder_of_the_public_folder()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        var token = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.TasksSeeAndRun);
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var sub = Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default").SpaceSettings.PublicFolder, "sub");
+        Directory.CreateDirectory(sub);
+        File.WriteAllText(Path.Combine(sub, "sales.csv"), "a\n1\n");
+        Task<HttpResponseMessage> Pick(string id, string selected) => client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/filepicker/jstreelist")
+        {
+            Headers = { { "Cookie", "X-TordaNix-Auth=" + token } },
+            Content = new FormUrlEncodedContent(new Dictionary<string, string> { ["scope"] = "spacelocation_any_file", ["spaceid"] = "Default", ["id"] = id, ["selected"] = selected }),
+        });
+
+        var tree = await (await Pick("#", Path.Combine(sub, "sales.csv"))).Content.ReadAsStringAsync();
+        var opened = await Pick(Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(sub)), "");
+        var openedBody = await opened.Content.ReadAsStringAsync();
+
+        Assert.Contains("\"text\":\"sales.csv\"", tree);
+        Assert.Contains("\"text\":\"sub\",", tree);
+        Assert.True(opened.IsSuccessStatusCode, openedBody);
+        Assert.Contains("\"text\":\"sales.csv\"", openedBody);
     }
 }

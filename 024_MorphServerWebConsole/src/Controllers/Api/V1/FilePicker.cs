@@ -361,12 +361,12 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
         /// <summary>
         /// Accepts a path if it lies under the public folder, or if its drive letter equals an
-        /// active local or network drive. Otherwise it throws. The trailing backslash on both sides
+        /// active local or network drive. Otherwise it throws. The trailing separator on both sides
         /// keeps "C:\pub" from matching "C:\public\x".
         /// </summary>
         private async Task EnsurePathInSpaceLocations(IAgentFileSystem fileSystem, string path, IServerSpace space)
         {
-            var fullPath = StringUtil.AppendIfNotEndsWith(await fileSystem.PathGetFullPathAsync(path), @"\");
+            var fullPath = StringUtil.AppendIfNotEndsWith(await fileSystem.PathGetFullPathAsync(path), Path.DirectorySeparatorChar.ToString());
             var pathRoot = await fileSystem.PathGetPathRootAsync(fullPath);
             // The first two characters of the root give the drive key, for example "C:" from
             // "C:\". UNC or relative roots give no match against drives.
@@ -381,7 +381,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     case Location.PublicFolder _:
                         {
                             var root = StringUtil.AppendIfNotEndsWith(
-                                await fileSystem.PathGetFullPathAsync(space.SpaceSettings.PublicFolder), @"\");
+                                await fileSystem.PathGetFullPathAsync(space.SpaceSettings.PublicFolder), Path.DirectorySeparatorChar.ToString());
                             if (fullPath.StartsWith(root, StringComparison.OrdinalIgnoreCase))
                                 return;
                             break;
@@ -919,10 +919,10 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                     foreach (var d in dirs.OrderBy(x => x))
                     {
                         var dNormalized = await fileSystem.PathGetFullPathAsync(d);
-                        dNormalized = StringUtil.AppendIfNotEndsWith(dNormalized, @"\");
+                        dNormalized = StringUtil.AppendIfNotEndsWith(dNormalized, Path.DirectorySeparatorChar.ToString());
                         var directoryInfo = await fileSystem.GetDirectoryInfoAsync(dNormalized);
                         // A directory is on the selected branch when the full selected path starts
-                        // with the directory plus a backslash. This comparison ignores case.
+                        // with the directory plus a separator. This comparison ignores case.
                         var fit = !string.IsNullOrWhiteSpace(selected);
                         if (fit)
                         {
