@@ -16,7 +16,6 @@ internal static class Routes
 	public const string Recall = "items";
 
 	public const string Auth = "auth";
-	// No server route yet: device sign-in segments.
 	public const string WebAuthDeviceAuthRequest = "device/request";
 	public const string WebAuthDeviceAuthResultCheck = "device/result";
 	public const string WebAuthDeviceAuthCancel = "device/cancel";

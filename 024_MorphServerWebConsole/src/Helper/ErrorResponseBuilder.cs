@@ -189,6 +189,9 @@ namespace Morph.Server.WebConsole.Helper
         public static ObjectResult DynamicLicensingError(string message, InnerError innerError)
             => Build(StatusCodes.Status400BadRequest, ReadableErrorTopCode.DynamicLicensesError, message, innerError);
 
+        public static ObjectResult DeviceAuthError(string message, string errorCode)
+            => Build(StatusCodes.Status400BadRequest, ReadableErrorTopCode.DeviceAuthError, message, new InnerError { code = errorCode });
+
         public static ObjectResult MetricsError(string message)
             => Build(StatusCodes.Status400BadRequest, ReadableErrorTopCode.MetricsError, message);
 

@@ -1,4 +1,10 @@
 using System.Linq;
+using System.Threading;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.Extensions.DependencyInjection;
+using Morph.DataDrivers.ExtendedMorphSdk;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Json;
@@ -22,20 +28,15 @@ public class WebConsoleOAuthSignInTests
     private static string Query(HttpResponseMessage redirect, string name) =>
         QueryHelpers.ParseQuery(redirect.Headers.Location!.OriginalString.Split('?')[1])[name].ToString();
 
-    [Fact]
-    public async Task An_OAuth_sign_in_is_refused_without_a_licence()
+    // An administrator adds an OpenID provider and enables it, its discovery document served on a local port.
+    private static async Task<string> OpenIdProvider(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, HttpClient client, HttpListener provider, int port)
     {
-        using var factory = WebConsoleSignInTests.Server();
-        using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
         var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
         var nonce = await Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var token = Field(await Json(login), "Token");
         var id = Field(await Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/idp")
             { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { Type = 6, Name = "Company SSO" }) })), "Id");
-        // The provider's discovery document, on a local port.
-        var port = WebRequestDriverTests.FreePort();
-        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
         provider.Start();
         _ = provider.GetContextAsync().ContinueWith(async request =>
         {
@@ -46,6 +47,17 @@ public class WebConsoleOAuthSignInTests
             .Select(p => new { op = "replace", path = "/" + p.Item1, value = p.Item2 });
         await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/admin/idp/openid/{id}/settings")
             { Headers = { { "X-TordaNix-Auth", token } }, Content = new StringContent(JsonConvert.SerializeObject(patch), Encoding.UTF8, "application/json-patch+json") });
+        return id;
+    }
+
+    [Fact]
+    public async Task An_OAuth_sign_in_is_refused_without_a_licence()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
+        var port = WebRequestDriverTests.FreePort();
+        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
+        var id = await OpenIdProvider(factory, client, provider, port);
 
         var toProvider = await client.GetAsync($"/externalAuth/oidc/{id}?requestToken=request-token");
         var state = Query(toProvider, "state");
@@ -93,5 +105,35 @@ public class WebConsoleOAuthSignInTests
         Assert.Equal("Company SSO", Field(settings, "Name"));
         Assert.Equal("Default", Field(settings, "GraphType"));
         Assert.Equal("Company Entra", Field(entraSettings, "Name"));
+    }
+    // The desktop's sign-in in the browser (the SDK's device calls, as SignInInteractive makes them): the ticket names the
+    // provider's sign-in page, its redemption is pending until the provider's redirect reaches the callback, then gives
+    // the sign-in's result (refused here, without a licence); a cancelled ticket is redeemed no more.
+    [Fact]
+    public async Task A_device_signs_in_through_the_browser_with_a_ticket()
+    {
+        using var factory = WebConsoleSignInTests.Server().WithWebHostBuilder(host => host.UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        var address = new System.Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http")));
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = address };
+        var port = WebRequestDriverTests.FreePort();
+        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
+        var id = await OpenIdProvider(factory, client, provider, port);
+        var sdk = new ExtendedApiEndpoints(new ExtendedMorphServerRestClient(new HttpClient(), address, null, default));
+
+        var ticket = (await sdk.InitiateDeviceAuth(id, false, CancellationToken.None)).Data;
+        var pending = (await sdk.RedeemDeviceAuthTicket(ticket.TicketId, CancellationToken.None)).Error;
+        var page = await client.GetAsync($"/externalAuth/callback?code=code&state={System.Uri.EscapeDataString(QueryHelpers.ParseQuery(new System.Uri(ticket.AuthUrl).Query)["state"])}");
+        var after = (await sdk.RedeemDeviceAuthTicket(ticket.TicketId, CancellationToken.None)).Error;
+        var other = (await sdk.InitiateDeviceAuth(id, false, CancellationToken.None)).Data;
+        await sdk.CancelDeviceAuthTicket(other.TicketId, CancellationToken.None);
+        var cancelled = (await sdk.RedeemDeviceAuthTicket(other.TicketId, CancellationToken.None)).Error;
+
+        Assert.StartsWith($"http://localhost:{port}/authorize", ticket.AuthUrl);
+        Assert.Equal((3, "Authentication is pending."), (ticket.PollingIntervalSec, pending.Message));
+        Assert.Equal(HttpStatusCode.OK, page.StatusCode);
+        Assert.StartsWith("Unable to sign in using this method", after.Message);
+        Assert.Equal("Authentication request has expired.", cancelled.Message);
     }
 }

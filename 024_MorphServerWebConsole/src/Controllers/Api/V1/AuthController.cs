@@ -12,14 +12,17 @@ using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model.Auth;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.Auth;
+using Morph.Server.Dto;
 using Morph.Server.Dto.V1.Auth;
 using Morph.Server.FSLogic.Interfaces;
+using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UserSignIn;
 using Morph.Server.FSLogic.Models.UserSignIn.SignInRequests;
 using Morph.Server.WebConsole.DtoBuilders.V1.SignIn;
 using Morph.Server.WebConsole.Extensions;
 using Morph.Server.WebConsole.Filters;
+using Morph.Server.WebConsole.Helper;
 using Morph.Server.WebConsole.Services;
 
 namespace Morph.Server.WebConsole.Controllers.Api.V1
@@ -90,6 +93,52 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
             // Any failed sign-in ends in the same message, so the response does not reveal which
             // check failed.
             throw new UnauthorizedException("Something went wrong");
+        }
+
+        [HttpPost("device/request")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        public async Task<IActionResult> RequestDeviceAuth([FromBody] DeviceAuthInitiationDto request, [FromServices] IOAuthService oAuthService, CancellationToken cancellationToken)
+        {
+            // The ticket keeps the device's address: only polls from that address redeem it.
+            var ticket = await oAuthService.RequestDeviceAuthAsync(
+                new DeviceAuthInitiationRequest(IdPId.FromString(request.IdPId),
+                    _signInContextBuilder.FromHttpRequestDetails(HttpContext.GetRequestDetails(), PredefinedSignInScope.GenericFeatures),
+                    request.KeepSignedIn),
+                cancellationToken);
+
+            return Ok(ExternalAuthDtoBuilder.ToDto(ticket));
+        }
+
+        [HttpPost("device/result")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        public async Task<IActionResult> RedeemDeviceAuth([FromBody] DeviceAuthTicketRedeemDto request, [FromServices] IOAuthService oAuthService, CancellationToken cancellationToken)
+        {
+            var result = await oAuthService.RedeemDeviceAuthAsync(
+                new DeviceAuthTicketRedeemRequest(request.TicketId, HttpContext.Connection.RemoteIpAddress), cancellationToken);
+
+            switch (result)
+            {
+                case DeviceAuthTicketRedemptionResult.Redeemed redeemed:
+                    return Ok(new LoginResponseDto { Token = redeemed.Item.Token });
+                case DeviceAuthTicketRedemptionResult.SignInFailed failed:
+                    return ErrorResponseBuilder.DeviceAuthError(failed.Item.UserVisibleReason, DeviceAuthErrorCode.AuthFailedError);
+                default:
+                    return result.IsPending
+                        ? ErrorResponseBuilder.DeviceAuthError("Authentication is pending.", DeviceAuthErrorCode.AuthPendingError)
+                        : ErrorResponseBuilder.DeviceAuthError("Authentication request has expired.", DeviceAuthErrorCode.AuthExpiredError);
+            }
+        }
+
+        [HttpPost("device/cancel")]
+        [AllowNoLicenceAccess]
+        [EnableCors("RunTasks")]
+        public async Task<IActionResult> CancelDeviceAuth([FromBody] DeviceAuthTicketCancelDto request, [FromServices] IOAuthService oAuthService, CancellationToken cancellationToken)
+        {
+            await oAuthService.CancelDeviceAuthAsync(request.TicketId, cancellationToken);
+
+            return NoContent();
         }
 
         [HttpGet("idp-list")]
