@@ -136,4 +136,28 @@ public class WebConsoleOAuthSignInTests
         Assert.StartsWith("Unable to sign in using this method", after.Message);
         Assert.Equal("Authentication request has expired.", cancelled.Message);
     }
+    // The desktop's browser sign-in (SignInInteractive, as ConnectToServerExternalAccountDialog calls it): it opens the ticket's
+    // page and waits while the ticket is pending, until the provider's redirect reaches the callback; the sign-in's result
+    // (refused here, without a licence) ends it.
+    [Fact]
+    public async Task The_desktop_waits_for_the_browser_sign_in()
+    {
+        using var factory = WebConsoleSignInTests.Server().WithWebHostBuilder(host => host.UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        var address = new System.Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http")));
+        using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = address };
+        var port = WebRequestDriverTests.FreePort();
+        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
+        var id = await OpenIdProvider(factory, client, provider, port);
+        using var sdk = new ExtendedMorphServerApiClient(address);
+
+        var signIn = sdk.SignInInteractive(id, false, async (url, ct) =>
+        {
+            await Task.Delay(500, ct);
+            await client.GetAsync($"/externalAuth/callback?code=code&state={System.Uri.EscapeDataString(QueryHelpers.ParseQuery(new System.Uri(url).Query)["state"])}", ct);
+        }, CancellationToken.None);
+
+        Assert.StartsWith("Unable to sign in using this method", (await Assert.ThrowsAsync<Morph.DataDrivers.ExtendedMorphSdk.Exceptions.DeviceAuthFailedException>(() => signIn)).Message);
+    }
 }

@@ -168,15 +168,19 @@ public sealed class ExtendedMorphServerRestClient(
             }
 
             case "Morph.DataDrivers.ExtendedMorphSdk.Exceptions.DeviceAuthenticationException":
+            case "DeviceAuthError":
             {
                 // Device-auth inner codes map to the pending, expired and denied states so callers
                 // can tell polling states apart by exception type.
                 switch (error?.innererror?.code) {
                     case "AuthorizationPending":
+                    case "AuthPendingError":
                         return new DeviceAuthPendingException(error.message);
                     case "ExpiredToken":
+                    case "AuthExpiredError":
                         return new DeviceAuthExpiredException(error.message);
                     case "AccessDenied":
+                    case "AuthFailedError":
                         return new DeviceAuthFailedException(error.message);
                     default:
                         return new MorphClientGeneralException(errorResponse.error.code, errorResponse.error.message);

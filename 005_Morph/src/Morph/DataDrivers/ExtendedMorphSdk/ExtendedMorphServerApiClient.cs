@@ -16,6 +16,7 @@ using Morph.CSContracts.Computations;
 using Morph.CSContracts.Errors;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.DataDrivers.ExtendedMorphSdk.Dto;
+using Morph.DataDrivers.ExtendedMorphSdk.Exceptions;
 using Morph.DataDrivers.ExtendedMorphSdk.Model;
 using Morph.FSContracts;
 using Morph.Server.Sdk.Client;
@@ -376,9 +377,13 @@ namespace Morph.DataDrivers.ExtendedMorphSdk
 
 		private async Task<string> ExchangeDeviceAuthTicketAsync(DeviceAuthTicketDto ticket, Task parentTask, CancellationToken cancellationToken)
 		{
-			// A failed exchange is thrown rather than returned, so the sign-in fails with the
-			// server's error.
-			ApiResult<string> apiResult = await restAdapter.SessionFromDeviceToken(ticket.TicketId, cancellationToken);
+			// The ticket is polled at its interval while the user signs in in the browser. A failed
+			// exchange is thrown rather than returned, so the sign-in fails with the server's error.
+			ApiResult<string> apiResult;
+			while ((apiResult = await restAdapter.SessionFromDeviceToken(ticket.TicketId, cancellationToken)).Error is DeviceAuthPendingException)
+			{
+				await Task.Delay(TimeSpan.FromSeconds(ticket.PollingIntervalSec), cancellationToken);
+			}
 			if (apiResult.IsSucceed)
 			{
 				return apiResult.Data;
