@@ -77,4 +77,40 @@ public class ParquetRunnerTests : IDisposable
         var result = ImportHelpers.ExecuteParquetImport(Context(import), import);
         Assert.Equal(new[] { Cell.NewNumber(3m), Cell.Nothing }, Column(result.Fields[1]));
     }
+
+    // All columns, their types detected: texts with separators, quotes, a line break and spaces, an empty text beside a
+    // missing cell, whole numbers at the 64-bit edges and logical values read back as written, under their names.
+    [Fact]
+    public void All_columns_exported_to_parquet_import_back_with_detected_types()
+    {
+        string output = Path.Combine(_folder, "all");
+        var export = new ExportApacheParquetAction
+        {
+            FileName = new TypifiedPath(output, TypifiedPathType.Path),
+            ColumnsMode = ExportApacheParquetColumnsMode.All,
+            FileExistsOption = FileExistsOptionWithRename.Overwrite,
+        };
+        var text = new[] { Cell.NewText("a \"b\";c,\td"), Cell.NewText("line1\nline2"), Cell.NewText("  Größe "), Cell.NewText(""), Cell.Nothing };
+        var whole = new[] { Cell.NewNumber(long.MaxValue), Cell.NewNumber(long.MinValue), Cell.NewNumber(0m), Cell.Nothing, Cell.NewNumber(-1m) };
+        var logical = new[] { Cell.NewBoolean(true), Cell.NewBoolean(false), Cell.Nothing, Cell.NewBoolean(true), Cell.NewBoolean(false) };
+        var context = Context(export);
+        export.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Full name", new UncompressedColumn(text)),
+                new Field("qty.ü", new UncompressedColumn(whole)),
+                new Field("flag", new UncompressedColumn(logical)),
+            })
+        };
+        ExportActions.ExportParquet(context, export);
+
+        var import = new ImportApacheParquetAction(output + ".parquet");
+        var result = ImportHelpers.ExecuteParquetImport(Context(import), import);
+
+        Assert.Equal(new[] { "Full name", "qty.ü", "flag" }, result.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(text, Column(result.Fields[0]));
+        Assert.Equal(whole, Column(result.Fields[1]));
+        Assert.Equal(logical, Column(result.Fields[2]));
+    }
 }
