@@ -18,7 +18,7 @@ namespace Morph.CSContracts.Actions
             {
                    return false;
             }
-            else if(x.Type == IssueAttachmentType.Local)
+            else if(x.Type == IssueAttachmentType.ServerFile)
             {
                    // A null path on x never matches, even when y's path is null too; the same
                    // holds for each kind below.
