@@ -188,7 +188,7 @@ namespace Morph.CSContracts.Commands
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action Description
-            var description = new Paragraph("Download ");
+            var description = step.AddParagraph("Download ");
             // The remote file is added as a path with the File label, and the local folder uses
             // the TypifiedPath overload with the Path label.
             this.RemoteFilePath.AddAsPathToDocumentation(description, Strings.File);

@@ -166,7 +166,7 @@ namespace Morph.CSContracts.Commands
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action description
-            var description = new Paragraph("Upload ");
+            var description = step.AddParagraph("Upload ");
             // The local side is documented with the Path label and the remote side with the Folder
             // label.
             LocalFilePath.AddToDocumentation(description, Strings.Path);

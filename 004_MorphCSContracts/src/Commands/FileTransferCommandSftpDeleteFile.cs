@@ -158,8 +158,8 @@ namespace Morph.CSContracts.Commands
         /// <param name="sharedDataConnectors">The shared data connectors.</param>
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
-            // This paragraph is built on its own instead of being written into step.Description.
-            var description = new Paragraph("Delete ");
+            // This paragraph is added to the step as an item of its own, not written into step.Description.
+            var description = step.AddParagraph("Delete ");
             RemoteFilePath.AddAsPathToDocumentation(description, Strings.File);
 
             // Connection description

@@ -185,7 +185,7 @@ namespace Morph.CSContracts.Commands
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action description
-            var description = new Paragraph("Download ");
+            var description = step.AddParagraph("Download ");
             // The remote file is added as a path with the File label. The local folder uses the
             // TypifiedPath overload.
             this.RemoteFilePath.AddAsPathToDocumentation(description, Strings.File);

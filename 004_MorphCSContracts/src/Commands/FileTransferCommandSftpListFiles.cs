@@ -205,7 +205,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
             // Action description
-            var paragraph = new Paragraph("Return list of files from ");
+            var paragraph = step.AddParagraph("Return list of files from ");
             // This overload takes two extra arguments, an empty string and false. The other
             // commands' path documentation does not pass them.
             RemoteFolderPath.AddAsPathToDocumentation(paragraph, Strings.Folder, string.Empty, false);

@@ -98,7 +98,7 @@ public class FileTransferCommandSftpListFolders : FileTransferCommandBase
 
     public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
     {
-      Paragraph paragraph = new Paragraph("List all the content at the given folder path. Always uses a recursive scan.");
+      Paragraph paragraph = step.AddParagraph("List all the content at the given folder path. Always uses a recursive scan.");
       this.RemoteFolderPath.AddAsPathToDocumentation(paragraph, "Remote Folder Path", string.Empty, false);
       // The connector text goes into the step description, with " from " before the connector.
       this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " from ", "IfFilesystem");

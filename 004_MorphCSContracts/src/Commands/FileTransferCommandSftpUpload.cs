@@ -117,7 +117,7 @@ public class FileTransferCommandSftpUpload : FileTransferCommandBase
       // Connector documentation is written to the step description before the upload paragraph is
       // built.
       this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " at destination ", "Even if not No Processing");
-      Paragraph paragraph = new Paragraph("Upload a file from the local computer. Local file info:");
+      Paragraph paragraph = step.AddParagraph("Upload a file from the local computer. Local file info:");
       this.LocalFilePath.AddToDocumentation(paragraph, "Local File Path", string.Empty);
       paragraph.AddText(" to the folder ", null);
       this.RemoteFolderPath.AddAsPathToDocumentation(paragraph, "Remote Folder Path", string.Empty, false);

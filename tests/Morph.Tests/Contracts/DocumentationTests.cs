@@ -187,4 +187,18 @@ public class DocumentationTests : IDisposable
         Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
         Assert.Equal("cust_no", Assert.Single(mappings.Rows[1].Items[1].Items).Text);
     }
+
+    // An SFTP download names the remote file it fetches (its paragraph is one of the step's items).
+    [Fact]
+    public void An_sftp_download_documents_its_remote_file()
+    {
+        var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
+        action.CommandSftpDownload.RemoteFilePath.Value = "in/orders.csv";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("in/orders.csv", string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text)));
+    }
 }
