@@ -236,10 +236,7 @@ namespace Morph.CSContracts.Commands
             step.Description.AddText("Copy ");
             FolderPath.AddAsPathToDocumentation(step.Description, "folder path", string.Empty, false);
             step.Description.AddText(" to the folder ");
-
-            // This line requires Action and its DataConnectorDefinition to be non-null. Only a
-            // null Name is replaced, by an empty string.
-            step.Description.AddFileName(Action.DataConnectorDefinition.Name ?? string.Empty);
+            DestinationPath.AddAsPathToDocumentation(step.Description, "folder path", string.Empty, false);
             step.Description.AddText(".");
 
             // The enum description is lowercased so it reads as part of the sentence.

@@ -201,4 +201,18 @@ public class DocumentationTests : IDisposable
 
         Assert.Contains("in/orders.csv", string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text)));
     }
+
+    // A SharePoint folder copy names the folder it copies to.
+    [Fact]
+    public void A_sharepoint_folder_copy_documents_its_destination()
+    {
+        var action = new SharePointCommandAction { CommandType = SharePointCommandType.CopyFolder };
+        action.CommandCopyFolder.DestinationPath.Value = "Archive";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
