@@ -455,11 +455,11 @@ namespace Morph.CSContracts.Commands
 
             step.AddParagraph(par);
 
-            // The filter goes to the step description and items rather than the paragraph above,
-            // so it follows the main sentence as a separate expression.
+            // The filter goes to items of its own after the paragraph above, so it follows the
+            // main sentence as a separate expression.
             if (this.UseFileFilter)
             {
-                step.Description.AddText(Resources.DocumentationUploadFloderFileFilterProperty);
+                step.AddParagraph(Resources.DocumentationUploadFloderFileFilterProperty);
                 step.Items.Add(new Paragraph(new ExpressionText(this.FileFilterCondition, false)));
             }
         }

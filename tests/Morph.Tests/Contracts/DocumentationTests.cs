@@ -215,4 +215,21 @@ public class DocumentationTests : IDisposable
 
         Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
+
+    // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
+    // step's title.
+    [Fact]
+    public void An_amazon_folder_upload_documents_its_file_filter_under_its_heading()
+    {
+        var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFolder };
+        action.CommandUploadFolder.UseFileFilter = true;
+        action.CommandUploadFolder.FileFilterCondition = "[size] > 10";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var heading = Assert.IsType<Morph.CSContracts.Documentation.Paragraph>(step.Items[^2]);
+        Assert.Equal("Only files that meet this condition are uploaded:", Assert.Single(heading.Items).Text);
+    }
 }
