@@ -78,7 +78,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, Project proj, DataConnectorCollection sharedDataConnectors)
         {
             step.Description.AddText("Import multiple tickets from Zendesk platform");
-            this.Action.DataConnectorDefinition!.GenerateDocumentation<JiraDataConnector>(step.Description, this.Action.Project!, sharedDataConnectors!,
+            this.Action.DataConnectorDefinition!.GenerateDocumentation<ZendeskDataConnector>(step.Description, this.Action.Project!, sharedDataConnectors!,
                 this.Action.Module!.Parameters);
             step.Description.AddText(" Import requested columns using filter ");
             // Always "None", since this command holds no filter.

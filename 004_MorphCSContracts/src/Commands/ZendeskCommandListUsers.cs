@@ -63,7 +63,7 @@ public class ZendeskCommandListUsers : ZendeskImportCommandBase
 	public override void GenerateDocumentation(Step step, Project proj, DataConnectorCollection sharedDataConnectors)
 	{
 		step.Description.AddText(Resources.ZendeskCmdListUsersDesc, null);
-		Action.DataConnectorDefinition.GenerateDocumentation<JiraDataConnector>(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters, string.Empty, string.Empty);
+		Action.DataConnectorDefinition.GenerateDocumentation<ZendeskDataConnector>(step.Description, Action.Project, sharedDataConnectors, Action.Module.Parameters, string.Empty, string.Empty);
 		step.Description.AddText(Resources.DescriptionJiraDataConnectorRolesFields, null);
 		step.Description.AddText(Resources.DescriptionJiraDataConnectorRolesFieldsOutput, null);
 		// The documentation lists twelve output fields, and the array size must equal the number

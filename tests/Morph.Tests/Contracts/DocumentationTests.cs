@@ -232,4 +232,17 @@ public class DocumentationTests : IDisposable
         var heading = Assert.IsType<Morph.CSContracts.Documentation.Paragraph>(step.Items[^2]);
         Assert.Equal("Only files that meet this condition are uploaded:", Assert.Single(heading.Items).Text);
     }
+
+    // A Zendesk ticket import names its connector as a Zendesk one.
+    [Fact]
+    public void A_zendesk_import_documents_its_connector_type()
+    {
+        var action = new ImportZendeskAction();
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
