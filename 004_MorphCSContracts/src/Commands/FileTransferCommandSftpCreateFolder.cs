@@ -192,7 +192,7 @@ namespace Morph.CSContracts.Commands
             ParentFolderPath.AddAsFolderToDocumentation(description, Strings.SubFolders);
 
             // Connection description
-            Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.On, ".");
 
             // The enum description is lower-cased so it reads as part of the sentence.

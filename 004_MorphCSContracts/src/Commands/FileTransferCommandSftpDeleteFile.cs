@@ -163,7 +163,7 @@ namespace Morph.CSContracts.Commands
             RemoteFilePath.AddAsPathToDocumentation(description, Strings.File);
 
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.On, ".");
 
             // The prefix text starts the sentence that describes the option. The null and false

@@ -166,7 +166,7 @@ namespace Morph.CSContracts.Commands
             RemoteFolderPath.AddAsFolderToDocumentation(description, Strings.Folder);
 
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.On, ".");
 
             // The enum description is lower-cased so it reads as part of the sentence.

@@ -181,7 +181,7 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action description

@@ -211,7 +211,7 @@ namespace Morph.CSContracts.Commands
             RemoteFolderPath.AddAsPathToDocumentation(paragraph, Strings.Folder, string.Empty, false);
 
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.On, ".");
 
             // The heading goes into its own paragraph. The column list follows as a separate item.

@@ -101,7 +101,7 @@ public class FileTransferCommandSftpListFolders : FileTransferCommandBase
       Paragraph paragraph = step.AddParagraph("List all the content at the given folder path. Always uses a recursive scan.");
       this.RemoteFolderPath.AddAsPathToDocumentation(paragraph, "Remote Folder Path", string.Empty, false);
       // The connector text goes into the step description, with " from " before the connector.
-      this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " from ", "IfFilesystem");
+      this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " from ", "IfFilesystem");
       step.Items.Add((SectionItemBase)new Paragraph("Columns to Return:"));
       step.Items.Add((SectionItemBase)new Documentation.List(ListType.Unordered, this.Columns.Descriptions));
     }

@@ -118,7 +118,7 @@ public class FileTransferCommandSftpRenameFile : FileTransferCommandBase
       step.Description.AddText("Rename the file ", null);
       this.OldFilePath.AddAsFileToDocumentation(step.Description, "SFTP File Path");
       step.Description.AddText($"{" to "}{this.NewName.ToString("?", "/", false, string.Empty)}", null);
-      this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
+      this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
       // The lowercased enum description is followed directly by "s.", so it has to read as a verb
       // stem inside this sentence.
       step.Description.AddText($"{", only if the file "}{EnumUtil.GetEnumDescription((Enum)this._fileNotFoundOption).ToLower()}{"s."}", null);

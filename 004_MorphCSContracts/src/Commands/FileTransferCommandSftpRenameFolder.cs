@@ -123,7 +123,7 @@ public class FileTransferCommandSftpRenameFolder : FileTransferCommandBase
       step.Description.AddText("Rename the folder ", null);
       this.RemoteFolderPath.AddAsFolderToDocumentation(step.Description, "Remote Folder Path");
       step.Description.AddText($"{" to "}{this.NewName.ToString("?", "/", false, string.Empty)}", null);
-      this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
+      this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " to ", "SFTP");
       // Both sentences splice the lowercased enum description into fixed wording, so those
       // description texts must read naturally mid-sentence.
       step.Description.AddText($"{", only if there's already a folder with that name: "}{EnumUtil.GetEnumDescription((Enum)this._folderExistsOption).ToLower()}{"."}", null);

@@ -116,7 +116,7 @@ public class FileTransferCommandSftpUpload : FileTransferCommandBase
     {
       // Connector documentation is written to the step description before the upload paragraph is
       // built.
-      this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " at destination ", "Even if not No Processing");
+      this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors, this.Module.Parameters, " at destination ", "Even if not No Processing");
       Paragraph paragraph = step.AddParagraph("Upload a file from the local computer. Local file info:");
       this.LocalFilePath.AddToDocumentation(paragraph, "Local File Path", string.Empty);
       paragraph.AddText(" to the folder ", null);

@@ -245,4 +245,18 @@ public class DocumentationTests : IDisposable
 
         Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
+
+    // An SFTP step names its connector as an SSH one (the connector the action takes).
+    [Fact]
+    public void An_sftp_step_documents_its_connector_type()
+    {
+        var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(SshDataConnector)).DataSourceType,
+            string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
