@@ -215,7 +215,7 @@ public class IncomingWebhooksAction : ActionBase, IActionWithDataConnector<Webho
 
 	public override void GenerateDocumentation(Step step, Appendices appendices, DataConnectorCollection sharedDataConnectors)
 	{
-		this.DataConnectorDefinition.GenerateDocumentation<WebLocationDataConnector>(step.Description, this.Project, sharedDataConnectors, Module.Parameters, this.CommandType.GetEnumDescription() + " webhook mode", "Webhook connection details");
+		this.DataConnectorDefinition.GenerateDocumentation<WebhookEndpointDataConnector>(step.Description, this.Project, sharedDataConnectors, Module.Parameters, this.CommandType.GetEnumDescription() + " webhook mode", "Webhook connection details");
 		this.Command.GenerateDocumentation(step);
 	}
 

@@ -259,4 +259,18 @@ public class DocumentationTests : IDisposable
         Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(SshDataConnector)).DataSourceType,
             string.Concat(step.Description.Items.Select(i => i.Text)));
     }
+
+    // An incoming webhooks step names its connector as a webhook endpoint (the connector the action takes).
+    [Fact]
+    public void An_incoming_webhooks_step_documents_its_connector_type()
+    {
+        var action = new IncomingWebhooksAction();
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(WebhookEndpointDataConnector)).DataSourceType,
+            string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
