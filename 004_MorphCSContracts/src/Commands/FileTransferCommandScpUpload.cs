@@ -162,11 +162,11 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action description
-            var description = new Paragraph("Upload ");
+            var description = step.AddParagraph("Upload ");
             // The local side is documented with the Path label and the remote side with the Folder
             // label.
             LocalFilePath.AddToDocumentation(description, Strings.Path);

@@ -181,11 +181,11 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.From, Strings.MorphIntegrationServer);
 
             // Action description
-            var description = new Paragraph("Download ");
+            var description = step.AddParagraph("Download ");
             // The remote file is added as a path with the File label. The local folder uses the
             // TypifiedPath overload.
             this.RemoteFilePath.AddAsPathToDocumentation(description, Strings.File);

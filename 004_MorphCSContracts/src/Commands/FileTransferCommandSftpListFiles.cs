@@ -205,13 +205,13 @@ namespace Morph.CSContracts.Commands
         public override void GenerateDocumentation(Step step, DataConnectorCollection sharedDataConnectors)
         {
             // Action description
-            var paragraph = new Paragraph("Return list of files from ");
+            var paragraph = step.AddParagraph("Return list of files from ");
             // This overload takes two extra arguments, an empty string and false. The other
             // commands' path documentation does not pass them.
             RemoteFolderPath.AddAsPathToDocumentation(paragraph, Strings.Folder, string.Empty, false);
 
             // Connection description
-            this.Action.DataConnectorDefinition.GenerateDocumentation<MorphServerDataConnector>(step.Description, this.Project, sharedDataConnectors,
+            this.Action.DataConnectorDefinition.GenerateDocumentation<SshDataConnector>(step.Description, this.Project, sharedDataConnectors,
                 this.Module.Parameters, Strings.On, ".");
 
             // The heading goes into its own paragraph. The column list follows as a separate item.

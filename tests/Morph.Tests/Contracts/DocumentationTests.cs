@@ -187,4 +187,90 @@ public class DocumentationTests : IDisposable
         Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
         Assert.Equal("cust_no", Assert.Single(mappings.Rows[1].Items[1].Items).Text);
     }
+
+    // An SFTP download names the remote file it fetches (its paragraph is one of the step's items).
+    [Fact]
+    public void An_sftp_download_documents_its_remote_file()
+    {
+        var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
+        action.CommandSftpDownload.RemoteFilePath.Value = "in/orders.csv";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("in/orders.csv", string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text)));
+    }
+
+    // A SharePoint folder copy names the folder it copies to.
+    [Fact]
+    public void A_sharepoint_folder_copy_documents_its_destination()
+    {
+        var action = new SharePointCommandAction { CommandType = SharePointCommandType.CopyFolder };
+        action.CommandCopyFolder.DestinationPath.Value = "Archive";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
+    // step's title.
+    [Fact]
+    public void An_amazon_folder_upload_documents_its_file_filter_under_its_heading()
+    {
+        var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFolder };
+        action.CommandUploadFolder.UseFileFilter = true;
+        action.CommandUploadFolder.FileFilterCondition = "[size] > 10";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var heading = Assert.IsType<Morph.CSContracts.Documentation.Paragraph>(step.Items[^2]);
+        Assert.Equal("Only files that meet this condition are uploaded:", Assert.Single(heading.Items).Text);
+    }
+
+    // A Zendesk ticket import names its connector as a Zendesk one.
+    [Fact]
+    public void A_zendesk_import_documents_its_connector_type()
+    {
+        var action = new ImportZendeskAction();
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // An SFTP step names its connector as an SSH one (the connector the action takes).
+    [Fact]
+    public void An_sftp_step_documents_its_connector_type()
+    {
+        var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(SshDataConnector)).DataSourceType,
+            string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // An incoming webhooks step names its connector as a webhook endpoint (the connector the action takes).
+    [Fact]
+    public void An_incoming_webhooks_step_documents_its_connector_type()
+    {
+        var action = new IncomingWebhooksAction();
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(WebhookEndpointDataConnector)).DataSourceType,
+            string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
