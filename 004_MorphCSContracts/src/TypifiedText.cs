@@ -296,13 +296,13 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// As ToString(quoted, prefix), with the literal text wrapped in wrap and suffix after the result
-        /// (Topic.ToString(string.Empty), Text.ToString(prefix, "'") as callers also write it).
+        /// As ToString(quoted, prefix), with firstValueText (as ToString(wrap, firstValueText) takes it) before the
+        /// column of a first value, and suffix after the result.
         /// </summary>
-        public string ToString(string prefix, string wrap = null, bool quoted = false, string suffix = "")
+        public string ToString(string prefix, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")
         {
-            string text = Type == TypifiedTextType.Text || Type == TypifiedTextType.List
-                ? (wrap ?? string.Empty) + ToString(quoted, prefix) + (wrap ?? string.Empty)
+            string text = Type == TypifiedTextType.FirstValue
+                ? (firstValueText ?? string.Empty) + "[" + Value + "]"
                 : ToString(quoted, prefix);
             return text + (suffix ?? string.Empty);
         }

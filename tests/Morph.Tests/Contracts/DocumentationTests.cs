@@ -187,4 +187,17 @@ public class DocumentationTests : IDisposable
         Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
         Assert.Equal("cust_no", Assert.Single(mappings.Rows[1].Items[1].Items).Text);
     }
+
+    // A Power BI export names its table as given; the words for a first-value column are not put around it.
+    [Fact]
+    public void A_power_bi_export_documents_its_table_name_as_given()
+    {
+        var action = new ExportPowerBiAction { TableName = new TypifiedText("Sales") };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Export into table Sales.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
 }
