@@ -296,14 +296,15 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// As ToString(quoted, prefix), with firstValueText (as ToString(wrap, firstValueText) takes it) before the
-        /// column of a first value, and suffix after the result.
+        /// As ToString(quoted), with emptyText in place of a value not set (as ExportPowerBiAction's NameNotSet),
+        /// firstValueText (as ToString(wrap, firstValueText) takes it) before the column of a first value, and suffix
+        /// after the result.
         /// </summary>
-        public string ToString(string prefix, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")
+        public string ToString(string emptyText, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")
         {
-            string text = Type == TypifiedTextType.FirstValue
-                ? (firstValueText ?? string.Empty) + "[" + Value + "]"
-                : ToString(quoted, prefix);
+            string text = string.IsNullOrEmpty(Value) ? emptyText ?? string.Empty
+                : Type == TypifiedTextType.FirstValue ? (firstValueText ?? string.Empty) + "[" + Value + "]"
+                : ToString(quoted);
             return text + (suffix ?? string.Empty);
         }
 

@@ -200,4 +200,17 @@ public class DocumentationTests : IDisposable
 
         Assert.Contains("Export into table Sales.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
+
+    // A Power BI export with its table name in a parameter names the parameter; the text for a name not set stays out.
+    [Fact]
+    public void A_power_bi_export_documents_its_table_parameter_alone()
+    {
+        var action = new ExportPowerBiAction { TableName = new TypifiedText("tTable", TypifiedTextType.Parameter) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Export into table {tTable}.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
 }
