@@ -22,21 +22,13 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// The text as the documentation shows it, in the form TypifiedNamedValue.ToString(wrap,
-        /// firstValueText) gives: the literal text between two wraps, the parameter name in curly
-        /// braces, or firstValueText and the column name in brackets.
+        /// The text as the documentation shows it, as ToString(emptyText, firstValueText, false, "") gives it (the
+        /// callers pass the same pairs to both): emptyText in place of a value not set ("<Unknown>"), the literal
+        /// text, the parameter name in curly braces, or firstValueText and the column name in brackets.
         /// </summary>
-        public string ToString(string wrap, string firstValueText)
+        public string ToString(string emptyText, string firstValueText)
         {
-            switch (Type)
-            {
-                case TypifiedTextType.Parameter:
-                    return "{" + Value + "}";
-                case TypifiedTextType.FirstValue:
-                    return firstValueText + "[" + Value + "]";
-                default:
-                    return (wrap ?? string.Empty) + Value + (wrap ?? string.Empty);
-            }
+            return ToString(emptyText, firstValueText, false, string.Empty);
         }
 
         private void AddAsFileSystemObjectToDocumentation(Paragraph p, string fileSystemObjectTypeName)

@@ -297,7 +297,7 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// As ToString(quoted), with emptyText in place of a value not set (as ExportPowerBiAction's NameNotSet),
-        /// firstValueText (as ToString(wrap, firstValueText) takes it) before the column of a first value, and suffix
+        /// firstValueText before the column of a first value (as ToString(emptyText, firstValueText) takes both), and suffix
         /// after the result.
         /// </summary>
         public string ToString(string emptyText, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")

@@ -47,7 +47,7 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription()
         {
-            return $"Copy directory {this.FolderPath.ToString(wrap: string.Empty, firstValueText: string.Empty)}";
+            return $"Copy directory {this.FolderPath.ToString(emptyText: string.Empty, firstValueText: string.Empty)}";
         }
        
         public override void Read(XElement data)

@@ -47,7 +47,7 @@ namespace Morph.CSContracts.Commands
 
         public override string GetDescription()
         {
-            return $"Create directory {this.FolderName.ToString(wrap: string.Empty, firstValueText: string.Empty)}";
+            return $"Create directory {this.FolderName.ToString(emptyText: string.Empty, firstValueText: string.Empty)}";
         }
        
         public override void Read(XElement data)

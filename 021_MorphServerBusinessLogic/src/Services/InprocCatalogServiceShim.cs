@@ -530,7 +530,7 @@ namespace Morph.Server.BusinessLogic.Services
 
                     if (item.ResultDetail is CatalogDatabaseQueryResult dbResult)
                         return dbResult.AsQuery()?.Model?.TableName?.ToString(
-                            wrap: "",
+                            emptyText: "",
                             firstValueText: "specified by the first value in ");
                     
                     if (item.ResultDetail is 

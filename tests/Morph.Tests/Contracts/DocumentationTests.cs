@@ -213,4 +213,18 @@ public class DocumentationTests : IDisposable
 
         Assert.Contains("Export into table {tTable}.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
+
+    // A shared memory key list names its key prefix as given, not between two copies of another argument.
+    [Fact]
+    public void A_shared_memory_key_list_documents_its_prefix_as_given()
+    {
+        var action = new SharedMemoryAction { CommandType = SharedMemoryCommandType.List };
+        action.CommandList.KeyPrefix = new TypifiedText("ord");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("Retrieve list of keys beginning with ord.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
