@@ -296,14 +296,15 @@ namespace Morph.CSContracts
         }
 
         /// <summary>
-        /// As ToString(quoted, prefix), with the literal text wrapped in wrap and suffix after the result
-        /// (Topic.ToString(string.Empty), Text.ToString(prefix, "'") as callers also write it).
+        /// As ToString(quoted), with emptyText in place of a value not set (as ExportPowerBiAction's NameNotSet),
+        /// firstValueText before the column of a first value (as ToString(emptyText, firstValueText) takes both), and suffix
+        /// after the result.
         /// </summary>
-        public string ToString(string prefix, string wrap = null, bool quoted = false, string suffix = "")
+        public string ToString(string emptyText, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")
         {
-            string text = Type == TypifiedTextType.Text || Type == TypifiedTextType.List
-                ? (wrap ?? string.Empty) + ToString(quoted, prefix) + (wrap ?? string.Empty)
-                : ToString(quoted, prefix);
+            string text = string.IsNullOrEmpty(Value) ? emptyText ?? string.Empty
+                : Type == TypifiedTextType.FirstValue ? (firstValueText ?? string.Empty) + "[" + Value + "]"
+                : ToString(quoted);
             return text + (suffix ?? string.Empty);
         }
 

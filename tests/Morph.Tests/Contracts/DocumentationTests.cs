@@ -273,4 +273,44 @@ public class DocumentationTests : IDisposable
         Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(WebhookEndpointDataConnector)).DataSourceType,
             string.Concat(step.Description.Items.Select(i => i.Text)));
     }
+
+    // A Power BI export names its table as given; the words for a first-value column are not put around it.
+    [Fact]
+    public void A_power_bi_export_documents_its_table_name_as_given()
+    {
+        var action = new ExportPowerBiAction { TableName = new TypifiedText("Sales") };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Export into table Sales.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
+    // A Power BI export with its table name in a parameter names the parameter; the text for a name not set stays out.
+    [Fact]
+    public void A_power_bi_export_documents_its_table_parameter_alone()
+    {
+        var action = new ExportPowerBiAction { TableName = new TypifiedText("tTable", TypifiedTextType.Parameter) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Export into table {tTable}.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
+    // A shared memory key list names its key prefix as given, not between two copies of another argument.
+    [Fact]
+    public void A_shared_memory_key_list_documents_its_prefix_as_given()
+    {
+        var action = new SharedMemoryAction { CommandType = SharedMemoryCommandType.List };
+        action.CommandList.KeyPrefix = new TypifiedText("ord");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("Retrieve list of keys beginning with ord.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
 }
