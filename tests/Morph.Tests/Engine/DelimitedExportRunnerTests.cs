@@ -66,6 +66,33 @@ public class DelimitedExportRunnerTests : IDisposable
         Assert.Equal(new[] { "Code Qty", "AB   17", "C    5" }, File.ReadAllLines(output));
     }
 
+    // A multi-character separator: a value ending in its first character ("a|" before "||") is quoted, so the
+    // delimited import with the same separator reads every value back.
+    [Fact]
+    public void ExportDelimitedText_with_a_multi_character_separator_is_read_back_by_the_import()
+    {
+        var project = new Project();
+        var table = new Table("Codes");
+        project.StartModule.Groups[0].Tables.Add(table);
+        string output = Path.Combine(_folder, "codes.txt");
+        var separator = new TextSeparator(TextSeparatorType.Custom, TextSeparator.StringToHexString("||"));
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path), Separator = separator };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Code", new UncompressedColumn(new[] { Cell.NewText("a|"), Cell.NewText("|") })),
+            new Field("Next", new UncompressedColumn(new[] { Cell.NewText("|b"), Cell.NewText("c") })),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+        ExportActions.ExportDelimitedText(context, export);
+
+        var import = new ImportDelimitedTextAction(output, TextSeparatorType.Custom) { Separator = separator };
+        table.Actions.Add(import);
+        var read = new Dataset(ImportHelpers.ExecuteDelimitedTextImport(context, import).Fields);
+
+        Assert.Equal(new[] { "a|", "|b", "|", "c" }, new[] { read.RefCell(0, 0), read.RefCell(1, 0), read.RefCell(0, 1), read.RefCell(1, 1) }.Select(c => c.Content));
+    }
+
     // The plain-text export (its sibling in the dispatch) writes one column, its header and its format.
     [Fact]
     public void ExportPlainText_writes_the_column_with_its_header_and_format()

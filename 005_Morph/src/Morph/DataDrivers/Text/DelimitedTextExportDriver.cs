@@ -175,7 +175,8 @@ public sealed class DelimitedTextExportDriver
     {
         if (!wrap && !wrapNever)
         {
-            wrap = (options.Separator.Length > 0 && value.Contains(options.Separator)) || value.IndexOfAny(new[] { '\r', '\n', '"' }) >= 0;
+            // A value whose end starts a multi-character separator ("a|" before "||") reads as holding it too.
+            wrap = (options.Separator.Length > 0 && (value + options.Separator).IndexOf(options.Separator, StringComparison.Ordinal) < value.Length) || value.IndexOfAny(new[] { '\r', '\n', '"' }) >= 0;
         }
 
         if (wrap)
