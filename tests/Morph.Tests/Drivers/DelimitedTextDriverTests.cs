@@ -79,6 +79,20 @@ public sealed class DelimitedTextDriverTests : IDisposable
         Assert.Single(Directory.GetFiles(folder));
     }
 
+    // A file dropped on the desktop or picked in the import editor gets its encoding from its byte order mark.
+    [Fact]
+    public void A_utf32_export_is_detected_as_utf32_for_its_import()
+    {
+        string path = Path.Combine(folder, "wide.csv");
+        var options = CommaOptions();
+        options.Encoding = new TextEncoding(TextEncodingType.UTF32).ToEncoding();
+        new DelimitedTextExportDriver(path, options, Sample(), CancellationToken.None).Export();
+
+        Assert.True(Morph.DataDrivers.Util.DataDriversUtil.TryDetectParsingOptionsForDelimitedFile(path, TextSeparatorType.Automatic,
+            DecimalSeparator.Dot, ThousandSeparator.Comma, TextSeparator.GetDefaultSingleCharSeparators(), out var detected));
+        Assert.Equal(TextEncodingType.UTF32, detected.EncodingType);
+    }
+
     // The paste dialogs' default thousand separator is None.
     [Fact]
     public void Pasted_text_with_no_thousand_separator_reads_its_numbers_and_groups_no_digits()

@@ -330,10 +330,12 @@ namespace Morph.DataDrivers.Util
         return Encoding.UTF8;
       if (buffer[0] == 0xFE && buffer[1] == 0xFF)
         return Encoding.BigEndianUnicode;
+      // The little-endian UTF-32 mark (the UTF-32 export's) starts as the Unicode mark FF FE.
+      if (buffer[0] == 0xFF && buffer[1] == 0xFE && buffer[2] == 0 && buffer[3] == 0)
+        return Encoding.UTF32;
       if (buffer[0] == 0xFF && buffer[1] == 0xFE)
         return Encoding.Unicode;
-      // The UTF-32 check compares a big-endian mark, yet Encoding.UTF32 is little-endian; a
-      // little-endian UTF-32 mark starts FF FE and matches the Unicode check above first.
+      // The UTF-32 check compares a big-endian mark, yet Encoding.UTF32 is little-endian.
       if (buffer[0] == 0 && buffer[1] == 0 && buffer[2] == 0xFE && buffer[3] == 0xFF)
         return Encoding.UTF32;
       if (buffer[0] == 0x2B && buffer[1] == 0x2F && buffer[2] == 0x76)
