@@ -67,7 +67,7 @@ namespace Morph.CSContracts.Commands
       ErrorCollection res,
       ParameterCollection parameters)
     {
-      RemoteFolderPath.ValidateProperties(res, "RemoteFilePath", false, parameters,
+      RemoteFolderPath.ValidateProperties(res, "RemoteFolderPath", false, parameters,
                                           this.FirstInput);
 
       // An empty column collection is an error, since the listing would return no file properties.

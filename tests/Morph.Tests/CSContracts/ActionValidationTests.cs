@@ -1,6 +1,8 @@
 using System.IO;
+using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.Errors;
 using Morph.FSContracts;
 using Xunit;
@@ -53,5 +55,16 @@ public class ActionValidationTests
         var error = Assert.Single(action.ValidateProperties().Value);
 
         Assert.Equal("The window size", Assert.IsType<InvalidPropertyValueError>(error).PropertyName);
+    }
+
+    [Fact]
+    public void Sharepoint_list_files_names_its_folder_setting_when_the_folder_parameter_is_missing()
+    {
+        var action = Place(new SharePointCommandAction { CommandType = SharePointCommandType.ListFiles });
+        action.CommandListFiles.RemoteFolderPath = new TypifiedText("Folder", TypifiedTextType.Parameter);
+
+        var error = Assert.Single(action.ValidateProperties().Value.OfType<MissingParameterError>());
+
+        Assert.Equal("RemoteFolderPath", error.PropertyName);
     }
 }
