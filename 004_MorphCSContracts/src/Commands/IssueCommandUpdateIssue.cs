@@ -85,7 +85,6 @@ namespace Morph.CSContracts.Commands
     /// <inheritdoc/>
     public override void ValidateProperties(ErrorCollection res, ParameterCollection parameters)
     {
-      Subject.ValidateProperties(res, "Subject", true, Action.Module.Parameters, FirstInput);
       IssueType.ValidateProperties(res, "IssueType", Action.Module.Parameters, FirstInput);
       IssueState.ValidateProperties(res, "IssueState", Action.Module.Parameters, FirstInput);
       Assignee?.ValidateProperties(res, "ServerUser", Action.Module.Parameters, FirstInput);

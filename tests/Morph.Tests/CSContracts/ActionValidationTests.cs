@@ -67,4 +67,14 @@ public class ActionValidationTests
 
         Assert.Equal("RemoteFolderPath", error.PropertyName);
     }
+
+    [Fact]
+    public void Issue_update_without_a_subject_reports_the_missing_subject_once()
+    {
+        var action = Place(new IssueCommandAction { CommandType = IssueCommandType.UpdateIssue });
+
+        var errors = action.ValidateProperties().Value;
+
+        Assert.Single(errors, e => e is MissingPropertyValueError m && m.PropertyName == "Subject");
+    }
 }
