@@ -78,7 +78,7 @@ public class AzureBlobStorageCommandUploadFolder(AzureBlobStorageCommandAction a
         LocalFolderPath = LocalFolderPath.Clone(),
         RemoteFolderPath = RemoteFolderPath.Clone(),
         UploadFolderExistsOption = UploadFolderExistsOption
-    };
+    }.AddCommonPropertiesFrom(this);
 
     public override void GenerateDocumentation(Step step, Project proj, DataConnectorCollection sharedDataConnectors)
     {

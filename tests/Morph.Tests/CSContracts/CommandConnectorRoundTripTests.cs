@@ -151,6 +151,21 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
         finally { CultureInfo.CurrentCulture = saved; }
     }
 
+    // A blob storage folder upload cloned in the workbench (Clone the selected action) uploads to the container it
+    // names, as the other blob storage commands' clones do.
+    [Fact]
+    public void A_cloned_blob_folder_upload_keeps_its_container()
+    {
+        var action = new AzureBlobStorageCommandAction { CommandType = AzureBlobStorageCommandType.UploadFolder };
+        action.Command.UseDefaultContainer = false;
+        action.Command.Container.Value = "archive";
+
+        var clone = (AzureBlobStorageCommandAction)action.Clone();
+
+        Assert.False(clone.Command.UseDefaultContainer);
+        Assert.Equal("archive", clone.Command.Container.Value);
+    }
+
     // A setting without a public setter (a typified value, a list) is changed in place.
     private static void Set(PropertyInfo p, object item, object v)
     {
