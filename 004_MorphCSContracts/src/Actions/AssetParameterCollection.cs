@@ -89,7 +89,7 @@ namespace Morph.CSContracts.Actions
         /// <summary>
         /// Clones this asset parameter collection
         /// </summary>
-        public AssetParameterCollection Clone() => new AssetParameterCollection(this.Select(i => i));
+        public AssetParameterCollection Clone() => new AssetParameterCollection(this.Select(i => i.Clone()));
 
         /// <summary>
         /// Obtains any duplicates by asset parameter name

@@ -52,4 +52,19 @@ public class ActionEditorUndoTests
 
         Assert.Equal(new[] { "A" }, action.ColumnNames);
     }
+
+    // An asset action's editor (010 AssetActionControl) shows a copy of the action's parameters so that an edit
+    // reaches the action only through Apply and is recorded as a change; an edited value leaves the action's as it was.
+    [Fact]
+    public void An_asset_parameter_edited_in_the_editor_leaves_the_action_until_applied()
+    {
+        var action = new AssetAction();
+        action.AssetParameters.Add(new AssetParameter { Name = "Region", Value = "North" });
+        var shown = action.AssetParameters.Clone();
+
+        shown[0].Value = "South";
+
+        Assert.Equal("North", action.AssetParameters[0].Value);
+        Assert.False(shown.SequenceEqual(action.AssetParameters, new AssetParameterComparer()));
+    }
 }
