@@ -438,13 +438,13 @@ namespace Morph.CSContracts.Actions
 			obj.AppendResults = AppendResults;
 			obj.ColumnsMode = ColumnsMode;
 			obj.ColumnNames = ColumnNames.Clone();
-			obj.SetVerification((GeneralVerification)(object)GeneralVerification.Clone(this));
-			obj.SetVerification((TextValuesVerification)(object)TextValuesVerification.Clone(this));
-			obj.SetVerification((NumbersVerification)(object)NumbersVerification.Clone(this));
-			obj.SetVerification((DatesVerification)(object)DatesVerification.Clone(this));
-			obj.SetVerification((ValueContentVerification)(object)ValueContentVerification.Clone(this));
-			obj.SetVerification((ColumnNamesVerification)(object)ColumnNamesVerification.Clone(this));
-			obj.SetVerification((RulesVerification)(object)RulesVerification.Clone(this));
+			obj.SetVerification((GeneralVerification)(object)GeneralVerification.Clone(obj));
+			obj.SetVerification((TextValuesVerification)(object)TextValuesVerification.Clone(obj));
+			obj.SetVerification((NumbersVerification)(object)NumbersVerification.Clone(obj));
+			obj.SetVerification((DatesVerification)(object)DatesVerification.Clone(obj));
+			obj.SetVerification((ValueContentVerification)(object)ValueContentVerification.Clone(obj));
+			obj.SetVerification((ColumnNamesVerification)(object)ColumnNamesVerification.Clone(obj));
+			obj.SetVerification((RulesVerification)(object)RulesVerification.Clone(obj));
 			// Mode is assigned after the copies are installed, so the clone's Verification points
 			// at its own copy and not at the source's.
 			obj.Mode = Mode;

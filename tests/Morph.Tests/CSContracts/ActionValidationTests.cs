@@ -54,4 +54,26 @@ public class ActionValidationTests
 
         Assert.Equal("The window size", Assert.IsType<InvalidPropertyValueError>(error).PropertyName);
     }
+
+    // A Verify action cloned in the workbench (Clone the selected action) looks the column its condition names up in
+    // its own input, not in the input of the action it was cloned from.
+    [Fact]
+    public void A_cloned_verify_action_finds_its_condition_column_in_its_own_input()
+    {
+        var (table, other, tables) = (new Table("T"), new Table("O"), new Project().StartModule.Groups[0].Tables);
+        tables.Add(other);
+        tables.Add(table);
+        var action = new VerifyAction();
+        table.Actions.Add(action);
+        action.OtherTable = other;
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        action.GeneralVerification.ValuesFromColumn.IsUsed = true;
+        action.GeneralVerification.ValuesFromColumn.ColumnName = "Name";
+        var clone = (VerifyAction)action.Clone();
+        table.Actions.Add(clone);
+        clone.OtherTable = other;
+        clone.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("a") })) }) };
+
+        Assert.Null(clone.ValidateProperties());
+    }
 }
