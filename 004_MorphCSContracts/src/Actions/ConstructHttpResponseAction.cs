@@ -175,10 +175,10 @@ namespace Morph.CSContracts.Actions
             // this instance.
             var aaToReturn = Clone<ConstructHttpResponseAction>();
 
-            aaToReturn.ResponseSuccess = (HttpResponseSuccess)ResponseSuccess.Clone(this);
-            aaToReturn.ResponseFileDownload = (HttpResponseFileDownload)ResponseFileDownload.Clone(this);
-            aaToReturn.ResponseRedirect = (HttpResponseRedirect)ResponseRedirect.Clone(this);
-            aaToReturn.ResponseError = (HttpResponseError)ResponseError.Clone(this);
+            aaToReturn.ResponseSuccess = (HttpResponseSuccess)ResponseSuccess.Clone(aaToReturn);
+            aaToReturn.ResponseFileDownload = (HttpResponseFileDownload)ResponseFileDownload.Clone(aaToReturn);
+            aaToReturn.ResponseRedirect = (HttpResponseRedirect)ResponseRedirect.Clone(aaToReturn);
+            aaToReturn.ResponseError = (HttpResponseError)ResponseError.Clone(aaToReturn);
 
             // ResponseType is assigned after the variants are replaced. The setter then points the
             // clone's Response at its own cloned variant rather than at one belonging to this

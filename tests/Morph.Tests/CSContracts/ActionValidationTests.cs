@@ -76,4 +76,18 @@ public class ActionValidationTests
 
         Assert.Null(clone.ValidateProperties());
     }
+
+    // An HTTP response action cloned in the workbench looks the column its redirect URL is taken from up in its own
+    // input, not in the input of the action it was cloned from.
+    [Fact]
+    public void A_cloned_http_response_finds_its_column_in_its_own_input()
+    {
+        var action = Place(new ConstructHttpResponseAction { ResponseType = HttpResponseType.Redirect });
+        action.ResponseRedirect.RedirectUrl.Value = "Url";
+        action.ResponseRedirect.RedirectUrl.Type = TypifiedTextType.Column;
+        var clone = Place((ConstructHttpResponseAction)action.Clone());
+        clone.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Url", new UncompressedColumn(new[] { Cell.NewText("a") })) }) };
+
+        Assert.Null(clone.ValidateProperties());
+    }
 }
