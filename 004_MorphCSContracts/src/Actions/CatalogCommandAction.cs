@@ -306,24 +306,24 @@ namespace Morph.CSContracts.Actions
         public override ActionBase Clone()
         {
             var res = base.Clone<CatalogCommandAction>();
-            res.SetCommandListItems((CatalogCommandListItems)this.CommandListItems.Clone(this));
-            res.SetCommandListDirectories((CatalogCommandListDirectories)this.CommandListDirectories.Clone(this));
-            res.SetCommandAddOrUpdateFields((CatalogCommandAddOrUpdateFields)this.CommandAddOrUpdateFields.Clone(this));
-            res.SetCommandUpdateAssetDescription((CatalogCommandUpdateAssetDescription)this.CommandUpdateAssetDescription.Clone(this));
-            res.SetCommandListFields((CatalogCommandListFields)this.CommandListFields.Clone(this));
-            res.SetCommandDeleteFields((CatalogCommandDeleteFields)this.CommandDeleteFields.Clone(this));
-            res.SetCommandDeleteItem((CatalogCommandDeleteItem)this.CommandDeleteItem.Clone(this));
-            res.SetCommandMoveItem((CatalogCommandMoveItem)this.CommandMoveItem.Clone(this));
-            res.SetCommandRenameItem((CatalogCommandRenameItem)this.CommandRenameItem.Clone(this));
-            res.SetCommandCreateDirectory((CatalogCommandCreateDirectory)this.CommandCreateDirectory.Clone(this));
-            res.SetCommandDeleteDirectory((CatalogCommandDeleteDirectory)this.CommandDeleteDirectory.Clone(this));
-            res.SetCommandMoveDirectory((CatalogCommandMoveDirectory)this.CommandMoveDirectory.Clone(this));
-            res.SetCommandRenameDirectory((CatalogCommandRenameDirectory)this.CommandRenameDirectory.Clone(this));
-            res.SetCommandSetMetricValue((CatalogCommandSetMetricValue)this.CommandSetMetricValue.Clone(this));
-            res.SetCommandGetMetricValue((CatalogCommandGetMetricValue)this.CommandGetMetricValue.Clone(this));
-            res.SetCommandIncrementMetric((CatalogCommandIncrementMetric)this.CommandIncrementMetric.Clone(this));
-            res.SetCommandSetStateValue((CatalogCommandSetStateValue)this.CommandSetStateValue.Clone(this));
-            res.SetCommandGetStateValue((CatalogCommandGetStateValue)this.CommandGetStateValue.Clone(this));
+            res.SetCommandListItems((CatalogCommandListItems)this.CommandListItems.Clone(res));
+            res.SetCommandListDirectories((CatalogCommandListDirectories)this.CommandListDirectories.Clone(res));
+            res.SetCommandAddOrUpdateFields((CatalogCommandAddOrUpdateFields)this.CommandAddOrUpdateFields.Clone(res));
+            res.SetCommandUpdateAssetDescription((CatalogCommandUpdateAssetDescription)this.CommandUpdateAssetDescription.Clone(res));
+            res.SetCommandListFields((CatalogCommandListFields)this.CommandListFields.Clone(res));
+            res.SetCommandDeleteFields((CatalogCommandDeleteFields)this.CommandDeleteFields.Clone(res));
+            res.SetCommandDeleteItem((CatalogCommandDeleteItem)this.CommandDeleteItem.Clone(res));
+            res.SetCommandMoveItem((CatalogCommandMoveItem)this.CommandMoveItem.Clone(res));
+            res.SetCommandRenameItem((CatalogCommandRenameItem)this.CommandRenameItem.Clone(res));
+            res.SetCommandCreateDirectory((CatalogCommandCreateDirectory)this.CommandCreateDirectory.Clone(res));
+            res.SetCommandDeleteDirectory((CatalogCommandDeleteDirectory)this.CommandDeleteDirectory.Clone(res));
+            res.SetCommandMoveDirectory((CatalogCommandMoveDirectory)this.CommandMoveDirectory.Clone(res));
+            res.SetCommandRenameDirectory((CatalogCommandRenameDirectory)this.CommandRenameDirectory.Clone(res));
+            res.SetCommandSetMetricValue((CatalogCommandSetMetricValue)this.CommandSetMetricValue.Clone(res));
+            res.SetCommandGetMetricValue((CatalogCommandGetMetricValue)this.CommandGetMetricValue.Clone(res));
+            res.SetCommandIncrementMetric((CatalogCommandIncrementMetric)this.CommandIncrementMetric.Clone(res));
+            res.SetCommandSetStateValue((CatalogCommandSetStateValue)this.CommandSetStateValue.Clone(res));
+            res.SetCommandGetStateValue((CatalogCommandGetStateValue)this.CommandGetStateValue.Clone(res));
             // Assigned after the setters so the copy's Command points at its own newly set
             // instance, not at the reference it held before them.
             res.CommandType = this.CommandType;

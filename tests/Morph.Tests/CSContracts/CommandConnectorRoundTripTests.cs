@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.RepositoryProviders;
@@ -164,6 +165,20 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
 
         Assert.False(clone.Command.UseDefaultContainer);
         Assert.Equal("archive", clone.Command.Container.Value);
+    }
+
+    // A command action cloned in the workbench gives the copied commands the clone as their action, as the file and
+    // storage command actions do; a command checks the columns and paths it names against its action's input.
+    [Theory]
+    [InlineData(typeof(CatalogCommandAction))]
+    public void A_cloned_command_action_owns_its_commands(Type type)
+    {
+        var clone = ((ActionBase)Activator.CreateInstance(type)!).Clone();
+        var commands = type.GetProperties().Where(p => typeof(IActionCommand).IsAssignableFrom(p.PropertyType))
+            .Select(p => (IActionCommand)p.GetValue(clone)).ToList();
+
+        Assert.NotEmpty(commands);
+        Assert.All(commands, command => Assert.Same(clone, command.Action));
     }
 
     // A setting without a public setter (a typified value, a list) is changed in place.
