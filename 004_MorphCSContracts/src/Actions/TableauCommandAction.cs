@@ -170,9 +170,9 @@ namespace Morph.CSContracts.Actions
 		{
 			var res = base.Clone<TableauCommandAction>();
 			res.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
-			res.CommandRefresh = (TableauCommandRefresh)this.CommandRefresh.Clone(this);
-			res.CommandRunFlow = (TableauCommandRunFlow)this.CommandRunFlow.Clone(this);
-			res.CommandDownloadWorkbookView = (TableauCommandDownloadWorkbookView)this.CommandDownloadWorkbookView.Clone(this);
+			res.CommandRefresh = (TableauCommandRefresh)this.CommandRefresh.Clone(res);
+			res.CommandRunFlow = (TableauCommandRunFlow)this.CommandRunFlow.Clone(res);
+			res.CommandDownloadWorkbookView = (TableauCommandDownloadWorkbookView)this.CommandDownloadWorkbookView.Clone(res);
 			// CommandType is assigned after the command clones so that its setter points
 			// res.Command at the new instances rather than at this action's.
 			res.CommandType = this.CommandType;

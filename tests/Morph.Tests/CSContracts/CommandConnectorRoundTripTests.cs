@@ -171,6 +171,7 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
     // storage command actions do; a command checks the columns and paths it names against its action's input.
     [Theory]
     [InlineData(typeof(CatalogCommandAction))]
+    [InlineData(typeof(TableauCommandAction))]
     public void A_cloned_command_action_owns_its_commands(Type type)
     {
         var clone = ((ActionBase)Activator.CreateInstance(type)!).Clone();
