@@ -177,8 +177,8 @@ namespace Morph.CSContracts.Actions
         {
             ImportZendeskAction action = base.Clone<ImportZendeskAction>();
             action.DataConnectorDefinition = this.DataConnectorDefinition.Clone();
-            action.SetCommandListTickets(this.CommandListTickets);
-            action.SetCommandListUsers(this.CommandListUsers);
+            action.SetCommandListTickets((ZendeskCommandListTickets)this.CommandListTickets.Clone(action));
+            action.SetCommandListUsers((ZendeskCommandListUsers)this.CommandListUsers.Clone(action));
             // ImportMode is assigned after the command fields so that its setter chooses Command
             // from the copy's fields.
             action.ImportMode = this.ImportMode;

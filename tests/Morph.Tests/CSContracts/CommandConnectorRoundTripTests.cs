@@ -172,6 +172,7 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
     [Theory]
     [InlineData(typeof(CatalogCommandAction))]
     [InlineData(typeof(TableauCommandAction))]
+    [InlineData(typeof(ImportZendeskAction))]
     public void A_cloned_command_action_owns_its_commands(Type type)
     {
         var clone = ((ActionBase)Activator.CreateInstance(type)!).Clone();
