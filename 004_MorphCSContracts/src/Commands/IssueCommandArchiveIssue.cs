@@ -102,7 +102,7 @@ namespace Morph.CSContracts.Commands
 
         public override IssueCommandBase Clone(IssueCommandAction action)
         {
-            return new IssueCommandArchiveIssue(action) { Board = this.Board.Clone(),   IssueId = this._issueId };
+            return new IssueCommandArchiveIssue(action) { Board = this.Board.Clone(),   IssueId = this._issueId.Clone() };
         }
 
         public override void GenerateDocumentation(Step step, Project proj)

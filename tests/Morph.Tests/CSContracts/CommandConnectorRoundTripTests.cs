@@ -167,6 +167,19 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
         Assert.Equal("archive", clone.Command.Container.Value);
     }
 
+    // An archive-issue action cloned in the workbench takes its own issue ID: an ID typed into the clone leaves the
+    // original's as it was.
+    [Fact]
+    public void A_cloned_archive_issue_action_has_its_own_issue_id()
+    {
+        var action = new IssueCommandAction();
+        action.CommandArchiveIssue.IssueId.Value = "1";
+
+        ((IssueCommandAction)action.Clone()).CommandArchiveIssue.IssueId.Value = "2";
+
+        Assert.Equal("1", action.CommandArchiveIssue.IssueId.Value);
+    }
+
     // A command action cloned in the workbench gives the copied commands the clone as their action, as the file and
     // storage command actions do; a command checks the columns and paths it names against its action's input.
     [Theory]
