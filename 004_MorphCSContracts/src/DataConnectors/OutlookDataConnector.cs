@@ -67,6 +67,7 @@ public class OutlookDataConnector : EmailDataConnector
         var clone = Clone<OutlookDataConnector>();
 
         clone.LoginEmail = LoginEmail;
+        clone.Domain = Domain;
         clone.Password = Password;
         clone.IsAccountSender = IsAccountSender;
         // SenderEmail is copied even when IsAccountSender is true, though Save drops it then.

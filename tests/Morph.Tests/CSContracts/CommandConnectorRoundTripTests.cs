@@ -196,6 +196,18 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
         Assert.All(commands, command => Assert.Same(clone, command.Action));
     }
 
+    // A mail connector copied for a run (the desktop runs a project on a clone of its connectors) logs in with the
+    // domain it names, as the mail connectors' base clone copies it.
+    [Theory]
+    [InlineData(typeof(OutlookDataConnector))]
+    public void A_mail_connector_cloned_for_a_run_keeps_its_domain(Type type)
+    {
+        var connector = (EmailDataConnector)DataConnectorBase.Create(type, Guid.NewGuid());
+        connector.Domain = "corp";
+
+        Assert.Equal("corp", ((EmailDataConnector)new DataConnectorCollection([connector]).Clone()[0]).Domain);
+    }
+
     // A setting without a public setter (a typified value, a list) is changed in place.
     private static void Set(PropertyInfo p, object item, object v)
     {
