@@ -239,6 +239,7 @@ public partial class GmailDataConnector: EmailDataConnector, IOAuth2DataConnecto
         var cloned = base.Clone<GmailDataConnector>();
         cloned.AuthenticationType = AuthenticationType;
         cloned.LoginEmail = LoginEmail;
+        cloned.Domain = Domain;
         cloned.Password = Password;
         cloned.IsAccountSender = IsAccountSender;
         cloned.SenderEmail = SenderEmail;

@@ -200,6 +200,7 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
     // domain it names, as the mail connectors' base clone copies it.
     [Theory]
     [InlineData(typeof(OutlookDataConnector))]
+    [InlineData(typeof(GmailDataConnector))]
     public void A_mail_connector_cloned_for_a_run_keeps_its_domain(Type type)
     {
         var connector = (EmailDataConnector)DataConnectorBase.Create(type, Guid.NewGuid());
