@@ -77,4 +77,40 @@ public class ActionValidationTests
 
         Assert.Single(errors, e => e is MissingPropertyValueError m && m.PropertyName == "Subject");
     }
+
+    // A Verify action cloned in the workbench (Clone the selected action) looks the column its condition names up in
+    // its own input, not in the input of the action it was cloned from.
+    [Fact]
+    public void A_cloned_verify_action_finds_its_condition_column_in_its_own_input()
+    {
+        var (table, other, tables) = (new Table("T"), new Table("O"), new Project().StartModule.Groups[0].Tables);
+        tables.Add(other);
+        tables.Add(table);
+        var action = new VerifyAction();
+        table.Actions.Add(action);
+        action.OtherTable = other;
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new Field[0]) };
+        action.GeneralVerification.ValuesFromColumn.IsUsed = true;
+        action.GeneralVerification.ValuesFromColumn.ColumnName = "Name";
+        var clone = (VerifyAction)action.Clone();
+        table.Actions.Add(clone);
+        clone.OtherTable = other;
+        clone.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("a") })) }) };
+
+        Assert.Null(clone.ValidateProperties());
+    }
+
+    // An HTTP response action cloned in the workbench looks the column its redirect URL is taken from up in its own
+    // input, not in the input of the action it was cloned from.
+    [Fact]
+    public void A_cloned_http_response_finds_its_column_in_its_own_input()
+    {
+        var action = Place(new ConstructHttpResponseAction { ResponseType = HttpResponseType.Redirect });
+        action.ResponseRedirect.RedirectUrl.Value = "Url";
+        action.ResponseRedirect.RedirectUrl.Type = TypifiedTextType.Column;
+        var clone = Place((ConstructHttpResponseAction)action.Clone());
+        clone.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Url", new UncompressedColumn(new[] { Cell.NewText("a") })) }) };
+
+        Assert.Null(clone.ValidateProperties());
+    }
 }

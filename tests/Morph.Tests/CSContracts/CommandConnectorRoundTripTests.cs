@@ -8,6 +8,7 @@ using System.Reflection;
 using System.Xml.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.RepositoryProviders;
@@ -149,6 +150,63 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
             Assert.Equal(new DateTime(2021, 3, 4), read.AccessDate);
         }
         finally { CultureInfo.CurrentCulture = saved; }
+    }
+
+    // A blob storage folder upload cloned in the workbench (Clone the selected action) uploads to the container it
+    // names, as the other blob storage commands' clones do.
+    [Fact]
+    public void A_cloned_blob_folder_upload_keeps_its_container()
+    {
+        var action = new AzureBlobStorageCommandAction { CommandType = AzureBlobStorageCommandType.UploadFolder };
+        action.Command.UseDefaultContainer = false;
+        action.Command.Container.Value = "archive";
+
+        var clone = (AzureBlobStorageCommandAction)action.Clone();
+
+        Assert.False(clone.Command.UseDefaultContainer);
+        Assert.Equal("archive", clone.Command.Container.Value);
+    }
+
+    // An archive-issue action cloned in the workbench takes its own issue ID: an ID typed into the clone leaves the
+    // original's as it was.
+    [Fact]
+    public void A_cloned_archive_issue_action_has_its_own_issue_id()
+    {
+        var action = new IssueCommandAction();
+        action.CommandArchiveIssue.IssueId.Value = "1";
+
+        ((IssueCommandAction)action.Clone()).CommandArchiveIssue.IssueId.Value = "2";
+
+        Assert.Equal("1", action.CommandArchiveIssue.IssueId.Value);
+    }
+
+    // A command action cloned in the workbench gives the copied commands the clone as their action, as the file and
+    // storage command actions do; a command checks the columns and paths it names against its action's input.
+    [Theory]
+    [InlineData(typeof(CatalogCommandAction))]
+    [InlineData(typeof(TableauCommandAction))]
+    [InlineData(typeof(ImportZendeskAction))]
+    public void A_cloned_command_action_owns_its_commands(Type type)
+    {
+        var clone = ((ActionBase)Activator.CreateInstance(type)!).Clone();
+        var commands = type.GetProperties().Where(p => typeof(IActionCommand).IsAssignableFrom(p.PropertyType))
+            .Select(p => (IActionCommand)p.GetValue(clone)).ToList();
+
+        Assert.NotEmpty(commands);
+        Assert.All(commands, command => Assert.Same(clone, command.Action));
+    }
+
+    // A mail connector copied for a run (the desktop runs a project on a clone of its connectors) logs in with the
+    // domain it names, as the mail connectors' base clone copies it.
+    [Theory]
+    [InlineData(typeof(OutlookDataConnector))]
+    [InlineData(typeof(GmailDataConnector))]
+    public void A_mail_connector_cloned_for_a_run_keeps_its_domain(Type type)
+    {
+        var connector = (EmailDataConnector)DataConnectorBase.Create(type, Guid.NewGuid());
+        connector.Domain = "corp";
+
+        Assert.Equal("corp", ((EmailDataConnector)new DataConnectorCollection([connector]).Clone()[0]).Domain);
     }
 
     // A setting without a public setter (a typified value, a list) is changed in place.
