@@ -37,7 +37,7 @@ internal abstract class ActionEditorBase2 : UserControl
 		// value from the edit.
 		if (verdict != GetCondition().Verdict)
 		{
-			changes.AddItem(GetCondition(), "VerificationConditionVerdict", GetCondition().Verdict, verdict);
+			changes.AddItem(GetCondition(), "Verdict", GetCondition().Verdict, verdict);
 		}
 	}
 
