@@ -77,7 +77,7 @@ namespace Views
             {
                 if (!this.Value.Equals(GetCondition().Value))
                 {
-                    b.AddItem(GetCondition(), "Threshold", GetCondition().Value, this.Value);
+                    b.AddItem(GetCondition(), "Value", GetCondition().Value, this.Value);
                 }
                 if (GetPeriod() != GetCondition().Period)
                 {
