@@ -60,15 +60,15 @@ namespace Views
             {
                 // Each change is recorded with its old and new value and is only listed when the
                 // value really differs.
-                propertyChanges.AddItem(GetUploadCommand(), "xt2o1rl", GetUploadCommand().LocalFilePath, LocalFilePathValue);
+                propertyChanges.AddItem(GetUploadCommand(), "LocalFilePath", GetUploadCommand().LocalFilePath, LocalFilePathValue);
             }
             if (!RemoteFolderPathValue.Equals(GetUploadCommand().RemoteFolderPath))
             {
-                propertyChanges.AddItem(GetUploadCommand(), "xh2b5t2", GetUploadCommand().RemoteFolderPath, RemoteFolderPathValue);
+                propertyChanges.AddItem(GetUploadCommand(), "RemoteFolderPath", GetUploadCommand().RemoteFolderPath, RemoteFolderPathValue);
             }
             if (FileExistsOptionValue != GetUploadCommand().FileExistsOption)
             {
-                propertyChanges.AddItem(GetUploadCommand(), "azmdp714", GetUploadCommand().FileExistsOption, FileExistsOptionValue);
+                propertyChanges.AddItem(GetUploadCommand(), "FileExistsOption", GetUploadCommand().FileExistsOption, FileExistsOptionValue);
             }
         }
 
