@@ -106,13 +106,13 @@ namespace Morph.CSContracts.Actions
         }
 
         /// <summary>
-        /// Gets name pair collection of column names (<c>DbColumnName</c> -> <c>ColumnName</c>)that the user has explicitly mapped.
+        /// Gets name pair collection of column names (<c>ColumnName</c> -> <c>DbColumnName</c>)that the user has explicitly mapped.
         /// </summary>
         public NamePairCollection ColumnMappings
         {
             // A new NamePairCollection is built on each call, so changes to it do not affect this
             // collection.
-            get { return new NamePairCollection(this.Where(d => d.ColumnNameOrValue.IsColumnName).Select(d => new NamePair(d.DbColumnName, d.ColumnNameOrValue.Value))); }
+            get { return new NamePairCollection(this.Where(d => d.ColumnNameOrValue.IsColumnName).Select(d => new NamePair(d.ColumnNameOrValue.Value, d.DbColumnName))); }
         }
 
         /// <summary>

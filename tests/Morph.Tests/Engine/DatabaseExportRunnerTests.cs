@@ -78,6 +78,28 @@ public class DatabaseExportRunnerTests : IDisposable
     }
 
     [Fact]
+    public async Task An_update_matches_a_table_column_on_an_input_column_of_another_name()
+    {
+        var action = new UpdateDbAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingDbColumnCollection(new[] { new MatchingDbColumn("id", "key") }),
+            ColumnMappings = new ColumnMappingCollection(new[] { new NamePair("name", "name") }),
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (2, 'Bob')");
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("key", Compression.compressCells(CancellationToken.None, new[] { Cell.NewNumber(2m) })),
+            new Field("name", Compression.compressCells(CancellationToken.None, new[] { Cell.NewText("Bea") })),
+        }) };
+
+        await ExportDb.updateDbCSharpTask(context, action);
+
+        Assert.Equal("Ann", _connector.ExecuteScalar("select name from people where id = 1"));
+        Assert.Equal("Bea", _connector.ExecuteScalar("select name from people where id = 2"));
+    }
+
+    [Fact]
     public async Task An_export_that_flags_batches_writes_the_good_rows_and_returns_the_error_column()
     {
         var action = new ExportDbAction
