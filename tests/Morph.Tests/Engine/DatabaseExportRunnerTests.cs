@@ -118,6 +118,17 @@ public class DatabaseExportRunnerTests : IDisposable
     }
 
     [Fact]
+    public async Task A_failed_batch_of_twenty_is_retried_row_by_row_and_names_the_failing_row()
+    {
+        var action = new ExportDbAction { TableName = new TypifiedText("people", TypifiedTextType.Text), BatchSize = 20 };
+        var context = Place(action);
+
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => ExportDb.exportDbCSharpTask(context, action));
+
+        Assert.StartsWith("Row 2: ", error.Message);
+    }
+
+    [Fact]
     public async Task A_flagged_batch_with_a_value_of_the_wrong_type_names_the_column_type_and_the_row()
     {
         var action = new ExportDbAction

@@ -312,7 +312,7 @@ namespace Morph.DataDrivers.Database
 						// failing row, for example 100, then 10, then 1. A failure at size 1
 						// throws with that row's number. The broader message below is reached only
 						// if every smaller batch succeeds.
-						ExportBatchFast(ref transaction, batchRange, batchSize / 10, data, true, cancellationToken);
+						ExportBatchFast(ref transaction, batchRange, Math.Max(1, batchSize / 10), data, true, cancellationToken);
 
 						throw new Exception(
 							"Rows " + (batchRange.Item1 + 1) + " to " + (batchRange.Item2 + 1) + ": " + exc.Message);
