@@ -100,6 +100,24 @@ public class DatabaseExportRunnerTests : IDisposable
     }
 
     [Fact]
+    public async Task A_failed_update_batch_of_twenty_is_retried_row_by_row_and_names_the_failing_row()
+    {
+        var action = new UpdateDbAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingDbColumnCollection(new[] { new MatchingDbColumn("id", "id") }),
+            ColumnMappings = new ColumnMappingCollection(new[] { new NamePair("name", "name") }),
+            EmptyValueHandlingOption = UpdateDbEmptyValueHandlingOption.WriteNulls,
+            BatchSize = 20,
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (2, 'Bob')");
+
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => ExportDb.updateDbCSharpTask(context, action));
+
+        Assert.StartsWith("Unable to update 2.", error.Message);
+    }
+
+    [Fact]
     public async Task An_export_that_flags_batches_writes_the_good_rows_and_returns_the_error_column()
     {
         var action = new ExportDbAction

@@ -210,7 +210,7 @@ namespace Morph.DataDrivers.Database
 					}
 
 					// Retry the failed batch, reducing the batch size exponentially
-					RunUpdatesInBatches(ref transaction, block, batchSize / 10, context, true);
+					RunUpdatesInBatches(ref transaction, block, Math.Max(1, batchSize / 10), context, true);
 					throw new System.Exception("Unable to update rows " + (block.Item1 + 1) + "-" + (block.Item2 + 1) + ". " + ex.Message);
 				}
 			}
