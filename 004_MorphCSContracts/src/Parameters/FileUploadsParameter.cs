@@ -206,8 +206,8 @@ namespace Morph.CSContracts.Parameters
         public override void Read(XElement data)
         {
             base.Read(data);
-            AllowedExtensions = StringUtil.SplitAndUnescape(XmlUtil.GetXElementValue(data, "AllowedExtensions", string.Empty),
-                ',').ToArray();
+            string extensions = XmlUtil.GetXElementValue(data, "AllowedExtensions", string.Empty);
+            AllowedExtensions = string.IsNullOrEmpty(extensions) ? System.Array.Empty<string>() : StringUtil.SplitAndUnescape(extensions, ',').ToArray();
 
             MinFileCount = XmlUtil.GetXAttributeIntValue(data, "MinFileCount", 0);
             MaxFileCount = XmlUtil.GetXAttributeIntValue(data, "MaxFileCount", 10);

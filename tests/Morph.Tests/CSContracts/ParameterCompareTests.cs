@@ -18,4 +18,15 @@ public class ParameterCompareTests
 
         Assert.False(edited.SequenceEqual(saved, new ParameterComparer(false)));
     }
+
+    // A file uploads parameter restricted to file types with no type listed takes any file (IsExtensionAllowed), after
+    // the project is saved and opened again too.
+    [Fact]
+    public void An_uploads_parameter_with_no_types_listed_takes_any_file_once_read_back()
+    {
+        var read = new FileUploadsParameter();
+        read.Read(new FileUploadsParameter("Files") { RestrictFileTypes = true }.Save("FileUploadsParameter"));
+
+        Assert.True(read.IsExtensionAllowed(".csv"));
+    }
 }
