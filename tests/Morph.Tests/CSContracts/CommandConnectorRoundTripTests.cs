@@ -186,6 +186,7 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
     [InlineData(typeof(CatalogCommandAction))]
     [InlineData(typeof(TableauCommandAction))]
     [InlineData(typeof(ImportZendeskAction))]
+    [InlineData(typeof(QlikSenseCommandAction))]
     public void A_cloned_command_action_owns_its_commands(Type type)
     {
         var clone = ((ActionBase)Activator.CreateInstance(type)!).Clone();

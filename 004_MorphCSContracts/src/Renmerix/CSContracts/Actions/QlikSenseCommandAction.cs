@@ -75,8 +75,8 @@ public class QlikSenseCommandAction : ActionBase, IActionWithDataConnector<QlikS
 	public override ActionBase Clone() {
 		QlikSenseCommandAction res = base.Clone<QlikSenseCommandAction>();
 		res.DataConnectorDefinition = DataConnectorDefinition.Clone();
-		res.CommandRunTask = (QlikSenseCommandRunTask)CommandRunTask.Clone(this);
-		res.CommandReloadApp = (QlikSenseCommandReloadApp)CommandReloadApp.Clone(this);
+		res.CommandRunTask = (QlikSenseCommandRunTask)CommandRunTask.Clone(res);
+		res.CommandReloadApp = (QlikSenseCommandReloadApp)CommandReloadApp.Clone(res);
 		// This runs after both commands are cloned, so the setter points res.Command at the
 		// clone's own instances rather than the source's.
 		res.CommandType = CommandType;
