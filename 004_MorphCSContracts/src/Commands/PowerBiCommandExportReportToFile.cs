@@ -177,9 +177,8 @@ namespace Morph.CSContracts.Commands {
         }
 
         /// <summary>
-        /// The workspace definition, page title and file name are given fresh copies through their
-        /// Clone methods. Filters is assigned by reference, so the clone and this instance hold the
-        /// same collection.
+        /// The workspace definition, page title, file name and filters are given fresh copies through
+        /// their Clone methods.
         /// </summary>
         public override PowerBiCommandBase Clone(PowerBiCommandAction action) {
             return new PowerBiCommandExportReportToFile(action) {
@@ -193,7 +192,7 @@ namespace Morph.CSContracts.Commands {
                 PaginatedFileType = PaginatedFileType,
                 FileName = FileName.Clone(),
                 FileExistsOption = this.FileExistsOption,
-                Filters = this.Filters
+                Filters = this.Filters.Clone()
             };
         }
 

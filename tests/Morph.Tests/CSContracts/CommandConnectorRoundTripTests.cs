@@ -180,6 +180,18 @@ public class CommandConnectorRoundTripTests(CommandConnectorRoundTripTests.Repos
         Assert.Equal("1", action.CommandArchiveIssue.IssueId.Value);
     }
 
+    // A Power BI export cloned in the workbench takes its own filters: a filter added to the clone leaves the
+    // original's as they were, as the Tableau view download's clone does.
+    [Fact]
+    public void A_cloned_power_bi_export_has_its_own_filters()
+    {
+        var action = new PowerBiCommandAction { CommandType = PowerBiCommandType.ExportToFile };
+
+        ((PowerBiCommandAction)action.Clone()).CommandExportToFile.Filters.Add(new PowerBiFilter());
+
+        Assert.Empty(action.CommandExportToFile.Filters);
+    }
+
     // A command action cloned in the workbench gives the copied commands the clone as their action, as the file and
     // storage command actions do; a command checks the columns and paths it names against its action's input.
     [Theory]
