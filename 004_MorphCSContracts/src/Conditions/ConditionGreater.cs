@@ -46,8 +46,6 @@ public class ConditionGreater
         sb.Append("GREATER THAN ");
         if (IsInclusive)
             sb.Append("OR EQUAL TO ");
-        else
-            sb.Append("THAN OR EQUAL TO ");
 
         sb.Append(Value.DisplayValue);
     }

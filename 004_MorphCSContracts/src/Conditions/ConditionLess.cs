@@ -43,8 +43,6 @@ public class ConditionLess
         sb.Append("LESS THAN ");
         if (IsInclusive)
             sb.Append("OR EQUAL TO ");
-        else
-            sb.Append("THAN OR EQUAL TO ");
  
         sb.Append(Value.DisplayValue);
     }

@@ -5,6 +5,7 @@ using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Xunit;
@@ -312,5 +313,17 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Equal("Retrieve list of keys beginning with ord.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A condition tree names a greater-than and a less-than condition (neither inclusive) by their own words.
+    [Fact]
+    public void A_condition_tree_documents_greater_and_less_than_conditions_as_built()
+    {
+        var amount = new ConditionColumn("Amount", "Amount", DbColumnType.Number, false, null);
+        var group = new ConditionGroup(ConditionGroupType.Or);
+        group.AddToken(new ConditionToken(amount, new ConditionGreater { Value = new ConditionValue("5", ConditionValueType.Value, ConditionValueDataType.Number) }));
+        group.AddToken(new ConditionToken(amount, new ConditionLess { Value = new ConditionValue("1", ConditionValueType.Value, ConditionValueDataType.Number) }));
+
+        Assert.Equal("Amount IS GREATER THAN 5 OR Amount IS LESS THAN 1", new ConditionTree { Root = group }.GenerateDocumentation());
     }
 }
