@@ -220,6 +220,7 @@ public class ConditionGroup
                     else
                         text += $"{tokens[0].ColumnDisplayName}, {tokens[1].ColumnDisplayName}, "
                             + $"{ContractsUtil.QuantityString(tokens.Count - 2, "other column")}";
+                    text += ")";
                 }
                 else if (tokens.Count == 1)
                     text += $"{tokens[0].ColumnDisplayName}, {groups.Count} groups)";

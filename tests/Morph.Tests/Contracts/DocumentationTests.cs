@@ -326,4 +326,15 @@ public class DocumentationTests : IDisposable
 
         Assert.Equal("Amount IS GREATER THAN 5 OR Amount IS LESS THAN 1", new ConditionTree { Root = group }.GenerateDocumentation());
     }
+
+    // A group of conditions on columns alone names its columns in closed parentheses.
+    [Fact]
+    public void A_condition_group_of_columns_names_them_in_parentheses()
+    {
+        var group = new ConditionGroup(ConditionGroupType.And);
+        group.AddToken(new ConditionColumn("Region", "Region", DbColumnType.Text, false, null));
+        group.AddToken(new ConditionColumn("Amount", "Amount", DbColumnType.Number, false, null));
+
+        Assert.Equal("Group of AND (Region, Amount)", group.DisplayName);
+    }
 }
