@@ -243,7 +243,7 @@ public partial class ConditionIn
         get
         {
             if (this.ListType == ConditionListType.Parameter)
-                return "IN parameter '" + ParameterName;
+                return "IN parameter '" + ParameterName + "'";
 
             return $"IN list of values ({this.Count} items)";
         }

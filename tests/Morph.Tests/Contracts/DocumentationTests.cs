@@ -337,4 +337,14 @@ public class DocumentationTests : IDisposable
 
         Assert.Equal("Group of AND (Region, Amount)", group.DisplayName);
     }
+
+    // An IN condition on a parameter names the parameter in closed quotes beside its column.
+    [Fact]
+    public void An_in_parameter_condition_names_its_parameter_in_quotes()
+    {
+        var token = new ConditionToken(new ConditionColumn("Region", "Region", DbColumnType.Text, false, null),
+            new ConditionIn { ListType = ConditionListType.Parameter, ParameterName = "Regions" });
+
+        Assert.Equal("Region IN parameter 'Regions'", token.DisplayName);
+    }
 }
