@@ -4,6 +4,7 @@ using System.Linq;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Actions.Verify;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
@@ -346,5 +347,21 @@ public class DocumentationTests : IDisposable
             new ConditionIn { ListType = ConditionListType.Parameter, ParameterName = "Regions" });
 
         Assert.Equal("Region IN parameter 'Regions'", token.DisplayName);
+    }
+
+    // A value content verification lists the content type it checks under its heading.
+    [Fact]
+    public void A_value_content_verification_documents_its_content_type()
+    {
+        var action = new VerifyAction { Mode = VerificationMode.VerifyValueContent };
+        action.ValueContentVerification.ContentType.Value = VerificationContentType.Json;
+        var (proj, _, table) = ProjectWithTable(action);
+        action.OtherTable = table;
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
+        Assert.Equal("the value is a json", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
     }
 }

@@ -65,10 +65,10 @@ namespace Morph.CSContracts.Actions.Verify
 
         public override void GenerateDocumentation(Step step)
         {
-            // This uses the step overload rather than a list. The base condition's step overload
-            // adds nothing, so any output comes from the enum condition.
             step.AddParagraph("If this condition is not met, then the entire value column is marked as incorrect:");
-            ContentType.GenerateDocumentation(step, "the value is a");
+            List list = new(ListType.Unordered);
+            step.Items.Add(list);
+            ContentType.GenerateDocumentation(list, "the value is a");
             AddAllowEmptyAndErrorValuesToDocumentation(step, AllowEmptyValues, AllowErrorValues);
         }
 
