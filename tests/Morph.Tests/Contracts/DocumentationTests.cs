@@ -364,4 +364,21 @@ public class DocumentationTests : IDisposable
         var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
         Assert.Equal("the value is a json", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
     }
+
+    // A text values verification counts the words of its word limit once ("3 words").
+    [Fact]
+    public void A_text_values_verification_documents_its_word_count()
+    {
+        var action = new VerifyAction { Mode = VerificationMode.VerifyTextValues };
+        action.TextValuesVerification.WordsMin.IsUsed = true;
+        action.TextValuesVerification.WordsMin.Value = new TypifiedNumber("3");
+        var (proj, _, table) = ProjectWithTable(action);
+        action.OtherTable = table;
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
+        Assert.Equal("the value has at least 3 words", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
+    }
 }

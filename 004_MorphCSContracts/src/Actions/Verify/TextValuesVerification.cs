@@ -204,8 +204,8 @@ namespace Morph.CSContracts.Actions.Verify
             Characters.GenerateDocumentation(list);
             // Only the first text reaches the list through the base condition implementation. The
             // unit text matters only if the number condition overrides it.
-            WordsMin.GenerateDocumentation(list, "the value has at least", "words");
-            WordsMax.GenerateDocumentation(list, "the value has at most", "words");
+            WordsMin.GenerateDocumentation(list, "the value has at least", "word");
+            WordsMax.GenerateDocumentation(list, "the value has at most", "word");
 
             // This adds a paragraph after the list only when at least one of the flags is set.
             AddAllowEmptyAndErrorValuesToDocumentation(step, AllowEmptyValues, AllowErrorValues);
