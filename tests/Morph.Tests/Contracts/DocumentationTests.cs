@@ -4,7 +4,9 @@ using System.Linq;
 using Microsoft.FSharp.Collections;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Actions.Verify;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
 using Xunit;
@@ -312,5 +314,71 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Equal("Retrieve list of keys beginning with ord.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A condition tree names a greater-than and a less-than condition (neither inclusive) by their own words.
+    [Fact]
+    public void A_condition_tree_documents_greater_and_less_than_conditions_as_built()
+    {
+        var amount = new ConditionColumn("Amount", "Amount", DbColumnType.Number, false, null);
+        var group = new ConditionGroup(ConditionGroupType.Or);
+        group.AddToken(new ConditionToken(amount, new ConditionGreater { Value = new ConditionValue("5", ConditionValueType.Value, ConditionValueDataType.Number) }));
+        group.AddToken(new ConditionToken(amount, new ConditionLess { Value = new ConditionValue("1", ConditionValueType.Value, ConditionValueDataType.Number) }));
+
+        Assert.Equal("Amount IS GREATER THAN 5 OR Amount IS LESS THAN 1", new ConditionTree { Root = group }.GenerateDocumentation());
+    }
+
+    // A group of conditions on columns alone names its columns in closed parentheses.
+    [Fact]
+    public void A_condition_group_of_columns_names_them_in_parentheses()
+    {
+        var group = new ConditionGroup(ConditionGroupType.And);
+        group.AddToken(new ConditionColumn("Region", "Region", DbColumnType.Text, false, null));
+        group.AddToken(new ConditionColumn("Amount", "Amount", DbColumnType.Number, false, null));
+
+        Assert.Equal("Group of AND (Region, Amount)", group.DisplayName);
+    }
+
+    // An IN condition on a parameter names the parameter in closed quotes beside its column.
+    [Fact]
+    public void An_in_parameter_condition_names_its_parameter_in_quotes()
+    {
+        var token = new ConditionToken(new ConditionColumn("Region", "Region", DbColumnType.Text, false, null),
+            new ConditionIn { ListType = ConditionListType.Parameter, ParameterName = "Regions" });
+
+        Assert.Equal("Region IN parameter 'Regions'", token.DisplayName);
+    }
+
+    // A value content verification lists the content type it checks under its heading.
+    [Fact]
+    public void A_value_content_verification_documents_its_content_type()
+    {
+        var action = new VerifyAction { Mode = VerificationMode.VerifyValueContent };
+        action.ValueContentVerification.ContentType.Value = VerificationContentType.Json;
+        var (proj, _, table) = ProjectWithTable(action);
+        action.OtherTable = table;
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
+        Assert.Equal("the value is a json", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
+    }
+
+    // A text values verification counts the words of its word limit once ("3 words").
+    [Fact]
+    public void A_text_values_verification_documents_its_word_count()
+    {
+        var action = new VerifyAction { Mode = VerificationMode.VerifyTextValues };
+        action.TextValuesVerification.WordsMin.IsUsed = true;
+        action.TextValuesVerification.WordsMin.Value = new TypifiedNumber("3");
+        var (proj, _, table) = ProjectWithTable(action);
+        action.OtherTable = table;
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
+        Assert.Equal("the value has at least 3 words", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
     }
 }
