@@ -133,7 +133,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public override void CollectColumnNames()
         {
-            response.CollectParameterNames(RefColumnNames);
+            response.CollectColumnNames(RefColumnNames);
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Actions.HttpResponse;
 using Morph.CSContracts.FindActions;
 using Morph.Engine;
 using Xunit;
@@ -24,5 +25,26 @@ public class FindActionsTests
             new ActionSearchConditionCollection { new ActionSearchConditionCreatesUsesColumn("Amount") });
 
         Assert.Same(filter, Assert.Single(found));
+    }
+
+    static ActionBase[] UsingColumn(ActionBase action, string column)
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        return ModelServices.FindActions(new Model(project.StartModule),
+            new ActionSearchConditionCollection { new ActionSearchConditionCreatesUsesColumn(column) });
+    }
+
+    [Fact]
+    public void An_http_response_is_found_by_the_column_its_body_comes_from()
+    {
+        var action = new ConstructHttpResponseAction();
+        var success = (HttpResponseSuccess)action.Response;
+        success.HasBody = true;
+        success.ColumnName = "Payload";
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Payload")));
     }
 }
