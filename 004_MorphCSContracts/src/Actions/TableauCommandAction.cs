@@ -130,7 +130,7 @@ namespace Morph.CSContracts.Actions
 
 		public override void CollectColumnNames()
 		{
-			this.Command.CollectParameterNames(this.RefColumnNames);
+			this.Command.CollectColumnNames(this.RefColumnNames);
 		} // method CollectColumnNames
 
 		public override void CollectParameterNames()

@@ -47,4 +47,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Payload")));
     }
+
+    [Fact]
+    public void A_tableau_view_download_is_found_by_the_column_its_file_name_comes_from()
+    {
+        var action = new TableauCommandAction { CommandType = TableauCommandType.DownloadWorkbookView };
+        action.CommandDownloadWorkbookView.FileName = new TypifiedPath("Path", TypifiedPathType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Path")));
+    }
 }
