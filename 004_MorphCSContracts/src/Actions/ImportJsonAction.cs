@@ -160,6 +160,7 @@ namespace Morph.CSContracts.Actions
         /// </summary>
         public override void CollectParameterNames()
         {
+            InputFileDefinition.CollectParameterNames(RefParameterNames);
             JsonPath.CollectParameterNames(RefParameterNames);
         }
 

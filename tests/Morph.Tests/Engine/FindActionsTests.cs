@@ -1,6 +1,7 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Actions.HttpResponse;
+using Morph.CSContracts.Commands;
 using Morph.CSContracts.FindActions;
 using Morph.Engine;
 using Xunit;
@@ -27,14 +28,19 @@ public class FindActionsTests
         Assert.Same(filter, Assert.Single(found));
     }
 
-    static ActionBase[] UsingColumn(ActionBase action, string column)
+    static ActionBase[] UsingColumn(ActionBase action, string column) =>
+        Find(action, new ActionSearchConditionCreatesUsesColumn(column));
+
+    static ActionBase[] UsingParameter(ActionBase action, string parameter) =>
+        Find(action, new ActionSearchConditionUsesParameter { ParameterName = parameter });
+
+    static ActionBase[] Find(ActionBase action, ActionSearchConditionBase condition)
     {
         var project = new Project();
         var table = new Table("Sales");
         project.StartModule.Groups[0].Tables.Add(table);
         table.Actions.Add(action);
-        return ModelServices.FindActions(new Model(project.StartModule),
-            new ActionSearchConditionCollection { new ActionSearchConditionCreatesUsesColumn(column) });
+        return ModelServices.FindActions(new Model(project.StartModule), new ActionSearchConditionCollection { condition });
     }
 
     [Fact]
@@ -55,5 +61,14 @@ public class FindActionsTests
         action.CommandDownloadWorkbookView.FileName = new TypifiedPath("Path", TypifiedPathType.FirstValue);
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Path")));
+    }
+
+    [Fact]
+    public void A_json_import_is_found_by_the_parameter_its_file_name_comes_from()
+    {
+        var action = new ImportJsonAction();
+        action.InputFileDefinition.FileName = new TypifiedPath("Source", TypifiedPathType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Source")));
     }
 }
