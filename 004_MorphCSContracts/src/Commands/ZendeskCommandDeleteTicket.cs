@@ -61,11 +61,13 @@ namespace Morph.CSContracts.Commands
 
         public override void CollectParameterNames(List<string> refParameterNames)
         {
+            TicketId.CollectParameterNames(refParameterNames);
         }
 
 
         public override void CollectColumnNames(List<string> refColumnNames)
         {
+            TicketId.CollectColumnNames(refColumnNames);
         }
 
 

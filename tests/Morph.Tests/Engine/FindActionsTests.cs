@@ -71,4 +71,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Source")));
     }
+
+    [Fact]
+    public void A_zendesk_ticket_delete_is_found_by_the_column_its_ticket_id_comes_from()
+    {
+        var action = new ZendeskCommandAction { CommandType = ZendeskCommandType.DeleteTicket };
+        action.CommandDeleteTicket.TicketId = new TypifiedText("Ticket", TypifiedTextType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Ticket")));
+    }
 }
