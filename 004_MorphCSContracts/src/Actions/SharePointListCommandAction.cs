@@ -159,11 +159,13 @@ namespace Morph.CSContracts.Actions
         public override void CollectParameterNames()
         {
             this.DataConnectorDefinition.CollectParameterNames(this.RefParameterNames);
+            this.ListTitle.CollectParameterNames(this.RefParameterNames);
             this.Command.CollectParameterNames(this.RefParameterNames);
         }
 
         public override void CollectColumnNames()
         {
+            this.ListTitle.CollectColumnNames(this.RefColumnNames);
             this.Command.CollectColumnNames(this.RefColumnNames);
         }
 

@@ -80,4 +80,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Ticket")));
     }
+
+    [Fact]
+    public void A_sharepoint_list_command_is_found_by_the_parameter_its_list_title_comes_from()
+    {
+        var action = new SharePointListCommandAction();
+        action.ListTitle = new TypifiedText("List", TypifiedTextType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "List")));
+    }
 }
