@@ -89,4 +89,14 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "List")));
     }
+
+    [Fact]
+    public void A_salesforce_import_is_found_by_the_column_its_object_count_comes_from()
+    {
+        var action = new ImportSalesforceAction();
+        action.Query.UseFirstObjects = true;
+        action.Query.FirstObjects = new TypifiedNumber("Count", TypifiedNumberType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Count")));
+    }
 }

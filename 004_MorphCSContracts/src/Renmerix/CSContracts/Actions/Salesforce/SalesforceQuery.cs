@@ -86,7 +86,7 @@ namespace Morph.CSContracts.Actions.Salesforce
 
             if (UseFirstObjects)
             {
-                FirstObjects.CollectParameterNames(refColumnNames);
+                FirstObjects.CollectColumnNames(refColumnNames);
             }
         }
 
