@@ -621,6 +621,10 @@ public class IterateWebRequestAction : ActionBase, IActionWithDataConnector<Morp
 		{
 			RefColumnNames.Add(ResponseFileColumnName);
 		}
+		if (ResponseMode == WebResponseMode.SaveToFile)
+		{
+			ResponseFolderPath.CollectColumnNames(RefColumnNames);
+		}
 	}
 
 	public override void CollectParameterNames()

@@ -99,4 +99,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Count")));
     }
+
+    [Fact]
+    public void A_web_request_iteration_is_found_by_the_column_its_response_folder_comes_from()
+    {
+        var action = new IterateWebRequestAction { ResponseMode = WebResponseMode.SaveToFile };
+        action.ResponseFolderPath = new TypifiedPath("Folder", TypifiedPathType.FirstValue, true);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Folder")));
+    }
 }
