@@ -217,6 +217,7 @@ public class SlidingAggregationAction : ActionBase, IActionWithInitializableColu
         }
 
         CollectColumnNames(list);
+        WindowSize.CollectColumnNames(RefColumnNames);
     }
 
     public override void CollectParameterNames()

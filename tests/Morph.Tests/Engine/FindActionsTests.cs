@@ -108,4 +108,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Folder")));
     }
+
+    [Fact]
+    public void A_sliding_aggregation_is_found_by_the_column_its_window_size_comes_from()
+    {
+        var action = new SlidingAggregationAction();
+        action.WindowSize = new TypifiedNumber("Window", TypifiedNumberType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Window")));
+    }
 }
