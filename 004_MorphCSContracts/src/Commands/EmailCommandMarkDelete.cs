@@ -83,6 +83,7 @@ public abstract class EmailCommandMarkDelete : EmailCommandBase
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        refColumnNames.Add(MessageIdsColumnName);
         if (!UseInbox)
             FolderName.CollectColumnNames(refColumnNames);
     }

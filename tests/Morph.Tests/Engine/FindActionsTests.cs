@@ -117,4 +117,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Window")));
     }
+
+    [Fact]
+    public void An_email_mark_as_read_is_found_by_the_column_of_its_message_ids()
+    {
+        var action = new EmailCommandAction { CommandType = EmailCommandType.MarkAsRead };
+        action.CommandMarkAsRead.MessageIdsColumnName = "Ids";
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Ids")));
+    }
 }
