@@ -91,6 +91,7 @@ public class EmailCommandMoveToFolder : EmailCommandBase
 
     public override void CollectColumnNames(List<string> refColumnNames)
     {
+        refColumnNames.Add(MessageIdsColumnName);
         if (!UseInboxAsSource)
             SourceFolderName.CollectColumnNames(refColumnNames);
 

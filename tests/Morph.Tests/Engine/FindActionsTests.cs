@@ -126,4 +126,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Ids")));
     }
+
+    [Fact]
+    public void An_email_move_to_folder_is_found_by_the_column_of_its_message_ids()
+    {
+        var action = new EmailCommandAction { CommandType = EmailCommandType.MoveToFolder };
+        action.CommandMoveToFolder.MessageIdsColumnName = "Ids";
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Ids")));
+    }
 }
