@@ -181,6 +181,11 @@ namespace Morph.CSContracts.Actions
             Command.CollectParameterNames(RefParameterNames);
         }
 
+        public override void CollectColumnNames()
+        {
+            Command.CollectColumnNames(RefColumnNames);
+        }
+
         public override void ReadOverride(XElement data)
         {
             // Protocol is read before CommandType, and Command.Read comes last. That way the

@@ -135,4 +135,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Ids")));
     }
+
+    [Fact]
+    public void A_file_transfer_is_found_by_the_column_its_remote_path_comes_from()
+    {
+        var action = new FileTransferAction();
+        action.CommandSftpDownload.RemoteFilePath = new TypifiedText("Remote", TypifiedTextType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Remote")));
+    }
 }
