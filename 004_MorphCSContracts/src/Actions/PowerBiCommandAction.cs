@@ -125,6 +125,10 @@ public class PowerBiCommandAction : ActionBase, IActionWithDataConnector<PowerBi
         Command.CollectParameterNames(RefParameterNames);
     }
 
+    public override void CollectColumnNames() {
+        Command.CollectColumnNames(RefColumnNames);
+    }
+
     public override void ReadOverride(XElement data) {
         DataConnectorDefinition.Read(data.Element(Globals.XmlNameDataConnectorDefinition));
         // CommandType must be set before Command.Read, so the element is read into the matching

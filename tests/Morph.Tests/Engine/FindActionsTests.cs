@@ -144,4 +144,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Remote")));
     }
+
+    [Fact]
+    public void A_power_bi_dataset_refresh_is_found_by_the_column_its_dataset_name_comes_from()
+    {
+        var action = new PowerBiCommandAction { CommandType = PowerBiCommandType.RefreshDataset };
+        action.CommandRefreshDataset.DatasetName = new TypifiedText("Dataset", TypifiedTextType.FirstValue);
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Dataset")));
+    }
 }
