@@ -88,6 +88,9 @@ namespace Morph.CSContracts.Commands
 		public override void CollectColumnNames( List<string> refColumnNames )
 		{
 			Item.CollectColumnNames( refColumnNames );
+			refColumnNames.Add( FieldNameColumnName );
+			if ( UseDescriptionColumn ) refColumnNames.Add( DescriptionsColumnName );
+			if ( UseIsOptionalColumn ) refColumnNames.Add( IsOptionalColumnName );
 		}
 
 		public override void CollectParameterNames( List<string> refParameterNames )

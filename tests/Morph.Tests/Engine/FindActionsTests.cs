@@ -153,4 +153,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Dataset")));
     }
+
+    [Fact]
+    public void A_catalog_field_update_is_found_by_the_column_of_its_field_names()
+    {
+        var action = new CatalogCommandAction { CommandType = CatalogCommandActionType.AddOrUpdateFields };
+        action.CommandAddOrUpdateFields.FieldNameColumnName = "Field";
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Field")));
+    }
 }
