@@ -142,6 +142,14 @@ public class ModifyColumnNamesAction : ActionBase
         CollectColumnNames(ExcludedColumnNames);
     }
 
+    public override void CollectParameterNames()
+    {
+        if (AddPrefix)
+            Prefix.CollectParameterNames(RefParameterNames);
+        if (AddSuffix)
+            Suffix.CollectParameterNames(RefParameterNames);
+    }
+
     public override void ReadOverride(XElement data)
     {
         Mode = XmlUtil.GetXAttributeEnumValue<ModifyColumnNamesMode>(data, "mode", ModifyColumnNamesMode.ModifyAll);

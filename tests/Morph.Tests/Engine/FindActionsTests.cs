@@ -162,4 +162,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingColumn(action, "Field")));
     }
+
+    [Fact]
+    public void A_column_name_change_is_found_by_the_parameter_its_prefix_comes_from()
+    {
+        var action = new ModifyColumnNamesAction { AddPrefix = true };
+        action.Prefix = new TypifiedText("Prefix", TypifiedTextType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Prefix")));
+    }
 }
