@@ -211,6 +211,7 @@ namespace Morph.CSContracts.Actions
     /// </summary>
     public override void CollectParameterNames()
     {
+      DataConnectorDefinition.CollectParameterNames(RefParameterNames);
       // Only the selected command contributes parameters. Settings left in the other five are not
       // collected.
       Command.CollectParameterNames(RefParameterNames);

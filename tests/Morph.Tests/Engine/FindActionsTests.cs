@@ -2,6 +2,7 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Actions.HttpResponse;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.FindActions;
 using Morph.Engine;
 using Xunit;
@@ -170,5 +171,14 @@ public class FindActionsTests
         action.Prefix = new TypifiedText("Prefix", TypifiedTextType.Parameter);
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Prefix")));
+    }
+
+    [Fact]
+    public void An_email_command_is_found_by_the_parameter_its_connector_comes_from()
+    {
+        var action = new EmailCommandAction();
+        action.DataConnectorDefinition = new DataConnectorDefinition("Mailbox", false, DataConnectorDefinitionType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Mailbox")));
     }
 }
