@@ -178,6 +178,7 @@ namespace Morph.CSContracts.Actions
 
         public override void CollectParameterNames()
         {
+            DataConnectorDefinition.CollectParameterNames(RefParameterNames);
             Command.CollectParameterNames(RefParameterNames);
         }
 

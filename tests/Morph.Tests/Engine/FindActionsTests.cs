@@ -181,4 +181,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Mailbox")));
     }
+
+    [Fact]
+    public void A_file_transfer_is_found_by_the_parameter_its_connector_comes_from()
+    {
+        var action = new FileTransferAction();
+        action.DataConnectorDefinition = new DataConnectorDefinition("Host", false, DataConnectorDefinitionType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Host")));
+    }
 }
