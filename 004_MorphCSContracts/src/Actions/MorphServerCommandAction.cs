@@ -196,6 +196,7 @@ public class MorphServerCommandAction : ActionBase, IActionWithDataConnector<Mor
 
     public override void CollectParameterNames()
     {
+        DataConnectorDefinition.CollectParameterNames(RefParameterNames);
         Command.CollectParameterNames(RefParameterNames);
     }
 

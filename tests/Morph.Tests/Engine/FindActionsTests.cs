@@ -190,4 +190,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Host")));
     }
+
+    [Fact]
+    public void A_server_command_is_found_by_the_parameter_its_connector_comes_from()
+    {
+        var action = new MorphServerCommandAction();
+        action.DataConnectorDefinition = new DataConnectorDefinition("Server", false, DataConnectorDefinitionType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Server")));
+    }
 }
