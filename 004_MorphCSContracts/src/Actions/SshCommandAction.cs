@@ -72,6 +72,7 @@ public partial class SshCommandAction : ActionBase, IActionWithDataConnector<Ssh
     #region Referenced Elements Collection
     public override void CollectParameterNames()
     {
+        this.DataConnectorDefinition.CollectParameterNames(this.RefParameterNames);
         this.CollectParameterNames(FormulaModule.CollectParamNames(this.Commands));
     }
 

@@ -199,4 +199,13 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Server")));
     }
+
+    [Fact]
+    public void An_ssh_command_is_found_by_the_parameter_its_connector_comes_from()
+    {
+        var action = new SshCommandAction();
+        action.DataConnectorDefinition = new DataConnectorDefinition("Shell", false, DataConnectorDefinitionType.Parameter);
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Shell")));
+    }
 }
