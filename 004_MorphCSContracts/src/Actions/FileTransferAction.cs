@@ -178,7 +178,13 @@ namespace Morph.CSContracts.Actions
 
         public override void CollectParameterNames()
         {
+            DataConnectorDefinition.CollectParameterNames(RefParameterNames);
             Command.CollectParameterNames(RefParameterNames);
+        }
+
+        public override void CollectColumnNames()
+        {
+            Command.CollectColumnNames(RefColumnNames);
         }
 
         public override void ReadOverride(XElement data)
