@@ -237,7 +237,8 @@ namespace Morph.CSContracts.Charting
                 BarCompositionType = this.BarCompositionType,
                 YAxisIncludes0 = this.YAxisIncludes0,
                 AutoScroll = this.AutoScroll,
-                MinPointDistance = this.MinPointDistance
+                MinPointDistance = this.MinPointDistance,
+                IsLegendExpanded = this.IsLegendExpanded
             };
 
             newChartCore.Series = Series.Clone(newChartCore);
