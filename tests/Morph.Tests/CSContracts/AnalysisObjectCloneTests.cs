@@ -15,4 +15,13 @@ public class AnalysisObjectCloneTests
 
         Assert.Equal(chart.Save("c").ToString(), chart.Clone().Save("c").ToString());
     }
+
+    [Fact]
+    public void A_cross_table_with_its_legend_collapsed_keeps_it_collapsed_in_a_clone()
+    {
+        var crossTable = new AnalysisCrossTable { Name = "X1" };
+        crossTable.Core.IsLegendExpanded = false;
+
+        Assert.Equal(crossTable.Save("x").ToString(), crossTable.Clone().Save("x").ToString());
+    }
 }

@@ -416,7 +416,8 @@ namespace Morph.CSContracts.CrossTables
 
                 Metrics = this.Metrics.Clone(),
                 SelectedMetricIndex = this.SelectedMetricIndex,
-                MetricColumnWidth = this.MetricColumnWidth
+                MetricColumnWidth = this.MetricColumnWidth,
+                IsLegendExpanded = this.IsLegendExpanded
             };
         }
     }
