@@ -247,14 +247,16 @@ namespace Morph.CSContracts.Charting
         /// </summary>
         public Category Clone(ChartCore chartCore)
         {
+            // The sort series' position now, as Save writes it (SortSeriesIndex is only brought up to date on save and read).
+            int sortSeriesIndex = this.SortSeries != null ? this.ChartCore!.Series.IndexOf(this.SortSeries) : this.SortSeriesIndex;
             return new Category()
             {
                 ColumnNames = this.ColumnNames.Clone(),
                 SelectedColumnIndex = this.SelectedColumnIndex,
                 SortType = this.SortType,
                 SortOrder = this.SortOrder,
-                SortSeriesIndex = this.SortSeriesIndex,
-                SortSeries = (!CollectionUtil.IsListNullOrEmpty(this.ChartCore!.Series) && NumberUtil.IsBetween(this.SortSeriesIndex, 0, ChartCore.Series.Count - 1)) ? chartCore.Series[SortSeriesIndex] : null,
+                SortSeriesIndex = sortSeriesIndex,
+                SortSeries = (!CollectionUtil.IsListNullOrEmpty(this.ChartCore!.Series) && NumberUtil.IsBetween(sortSeriesIndex, 0, ChartCore.Series.Count - 1)) ? chartCore.Series[sortSeriesIndex] : null,
                 SortColumnName = this.SortColumnName,
                 SortColumnAggregation = this.SortColumnAggregation
             };

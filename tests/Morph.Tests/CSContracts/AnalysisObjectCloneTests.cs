@@ -1,4 +1,6 @@
+using Morph.CSContracts;
 using Morph.CSContracts.Analysis;
+using Morph.CSContracts.Charting;
 using Xunit;
 
 namespace Morph.Tests.CSContracts;
@@ -23,5 +25,18 @@ public class AnalysisObjectCloneTests
         crossTable.Core.IsLegendExpanded = false;
 
         Assert.Equal(crossTable.Save("x").ToString(), crossTable.Clone().Save("x").ToString());
+    }
+
+    // The desktop's category editor sets only SortSeries; the index is brought up to date when the chart is saved.
+    [Fact]
+    public void A_chart_sorted_by_its_second_series_is_sorted_by_it_in_a_clone()
+    {
+        var chart = new AnalysisChart { Name = "C1" };
+        chart.Core.Series.Add(new Series("a"));
+        chart.Core.Series.Add(new Series("b"));
+        chart.Core.Category.SortType = CategorySortType.Series;
+        chart.Core.Category.SortSeries = chart.Core.Series[1];
+
+        Assert.Equal("b", ((AnalysisChart)chart.Clone()).Core.Category.SortSeriesName);
     }
 }
