@@ -20,6 +20,7 @@ using Morph.Server.BusinessLogic.Services.IdP;
 using Morph.Server.FSLogic.Interfaces.IdP;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.CustomApiServer;
+using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
@@ -105,6 +106,19 @@ public class ServerStoresRoundTripTests
         var factory = new IdPProvidersFactory(new ServiceCollection().BuildServiceProvider());
         foreach (var credentials in all)
             AssertReadBack(credentials, factory.CreateCredentials(XDocument.Parse(credentials.ToXml().ToString())));
+    }
+
+    [Fact]
+    public void A_drive_mapped_with_another_account_reads_back_with_it()
+    {
+        // The server settings file as the settings manager writes and reads it; the drive mapping manager maps the
+        // settings' drives again at start with the account read back.
+        var settings = new ServerSettings(Path.GetTempPath()) { ProductId = "p" };
+        settings.MappedDriveSettings.Add(new MappedDriveConfig("S:", @"\\files\sales", NetworkDriveAuthentication.NewUserCredentials(@"corp\svc", "pw")));
+
+        var read = ServerSettings.ReadFromXml(XDocument.Parse(settings.ToXml().ToString()), Path.GetTempPath()).MappedDriveSettings.Single();
+
+        Assert.Equal(NetworkDriveAuthentication.NewUserCredentials(@"corp\svc", "pw"), read.Authentication);
     }
 
     [Fact]

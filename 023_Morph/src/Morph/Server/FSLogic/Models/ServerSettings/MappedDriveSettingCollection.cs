@@ -3,6 +3,7 @@ namespace Morph.Server.FSLogic.Models.ServerSettings;
 using System;
 using System.Collections.ObjectModel;
 using System.Xml.Linq;
+using Morph.CSContracts.Util;
 
 /// <summary>
 /// A network drive the server maps: the drive letter and the UNC path of the share.
@@ -27,9 +28,8 @@ public sealed class MappedDriveConfig
     public string ResourceUnc { get; }
 
     /// <summary>
-    /// The account the drive is mapped with (the web console shows it). It is kept while the server
-    /// runs; the settings file keeps only the letter and the UNC, so a drive read back from it maps
-    /// with the default account.
+    /// The account the drive is mapped with (the web console shows it); the settings file keeps the
+    /// user and the encrypted password of other credentials than the default account.
     /// </summary>
     public NetworkDriveAuthentication Authentication { get; }
 }
@@ -40,6 +40,8 @@ public sealed class MappedDriveConfig
 [Serializable]
 public sealed class MappedDriveSettingCollection : Collection<MappedDriveConfig>
 {
+    private const string DrivePwdSalt = "DRIVE-PASSWORD-SALT-PLACEHOLDER";
+
     /// <summary>
     /// Adds the drives that <see cref="ToXml"/> wrote to the ones already held.
     /// </summary>
@@ -49,7 +51,11 @@ public sealed class MappedDriveSettingCollection : Collection<MappedDriveConfig>
 
         foreach (var driveNode in element.Elements("MappedDrive"))
         {
-            Add(new MappedDriveConfig((string)driveNode.Element("Drive") ?? string.Empty, (string)driveNode.Element("ResourceUnc") ?? string.Empty));
+            var account = (string)driveNode.Element("Account");
+            var password = (string)driveNode.Element("Password");
+            Add(new MappedDriveConfig((string)driveNode.Element("Drive") ?? string.Empty, (string)driveNode.Element("ResourceUnc") ?? string.Empty,
+                account == null ? NetworkDriveAuthentication.Default
+                    : NetworkDriveAuthentication.NewUserCredentials(account, string.IsNullOrEmpty(password) ? string.Empty : StringProtector.Decrypt(password, DrivePwdSalt))));
         }
     }
 
@@ -58,7 +64,11 @@ public sealed class MappedDriveSettingCollection : Collection<MappedDriveConfig>
         var element = new XElement(name);
         foreach (var drive in this)
         {
-            element.Add(new XElement("MappedDrive", new XElement("Drive", drive.Drive), new XElement("ResourceUnc", drive.ResourceUnc)));
+            var driveNode = new XElement("MappedDrive", new XElement("Drive", drive.Drive), new XElement("ResourceUnc", drive.ResourceUnc));
+            if (drive.Authentication is NetworkDriveAuthentication.UserCredentials credentials)
+                driveNode.Add(new XElement("Account", credentials.user),
+                    new XElement("Password", string.IsNullOrEmpty(credentials.password) ? string.Empty : StringProtector.Encrypt(credentials.password, DrivePwdSalt)));
+            element.Add(driveNode);
         }
         return element;
     }
