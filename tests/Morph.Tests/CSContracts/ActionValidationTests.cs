@@ -100,6 +100,19 @@ public class ActionValidationTests
         Assert.Null(clone.ValidateProperties());
     }
 
+    // A Verify action cloned (the workbench's Clone, the module copy a call runs) reports an empty table in the
+    // words the original reports it in (the run's VerificationDescription of the table-not-empty rule).
+    [Fact]
+    public void A_cloned_verify_action_describes_its_table_not_empty_rule_as_the_original()
+    {
+        var action = new VerifyAction();
+        action.GeneralVerification.TableNotEmpty.IsUsed = true;
+        var clone = (VerifyAction)action.Clone();
+
+        Assert.Equal(VerificationHelpers.VerificationDescription(action.GeneralVerification.TableNotEmpty, null, null).Value.Item2,
+            VerificationHelpers.VerificationDescription(clone.GeneralVerification.TableNotEmpty, null, null).Value.Item2);
+    }
+
     // An HTTP response action cloned in the workbench looks the column its redirect URL is taken from up in its own
     // input, not in the input of the action it was cloned from.
     [Fact]

@@ -191,6 +191,7 @@ namespace Morph.CSContracts.Actions.Verify
             cloned.DisplayText = DisplayText;
             cloned.IsUsedText = IsUsedText;
             cloned.IsUnusedText = IsUnusedText;
+            cloned.DefaultDescription = DefaultDescription;
 
             return cloned;
         }
