@@ -211,4 +211,31 @@ public class WebRequestDriverTests
         Assert.Equal("Bearer t-1", bearer);
         Assert.Equal("t-1", connector.OAuth2Session.AccessToken);
     }
+    /// <summary>
+    /// A web location that handles HTTP 429: a reply of 429 with Retry-After is waited out and the request sent again,
+    /// and the step gets the second reply.
+    /// </summary>
+    [Fact]
+    public async Task Driver_retries_a_request_answered_429_after_the_retry_after_delay()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var first = await listener.GetContextAsync();
+            first.Response.StatusCode = 429;
+            first.Response.Headers.Add("Retry-After", "1");
+            first.Response.Close();
+            var second = await listener.GetContextAsync();
+            second.Response.Close();
+            return second.Request.RawUrl;
+        });
+        using var driver = WebRequestDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl, HandleHttp429 = true },
+            new WebRequestValidationContext());
+
+        await driver.Execute(new DriverWebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" },
+            new WebRequestValidationContext(), CancellationToken.None);
+
+        Assert.Equal("/api/items", await served);
+    }
 }
