@@ -124,4 +124,27 @@ public class DatasetFileTests
             System.IO.File.Delete(path);
         }
     }
+
+    // The dataset export's append to an existing file (DatasetExportDriver.AppendToFile) with an encrypted column: the
+    // base rows are read back and rewritten through the encrypted writer's buffers (40 KB), the new rows after them.
+    [Fact]
+    public void Rows_appended_to_an_encrypted_dataset_file_follow_its_rows()
+    {
+        var path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dataset");
+        var token = CancellationToken.None;
+        var encryption = new DatasetEncryptionSetting("pw");
+        Field Column(int from) => new Field("Code", new UncompressedColumn(Enumerable.Range(from, 30000).Select(i => Cell.NewText("c" + i)).ToArray()));
+        try
+        {
+            new DatasetExportDriver(new Dataset(new[] { Column(0) }), encryption).ExportToFile(path, Morph.CSContracts.FileExistsOptionWithRename.Overwrite, token);
+            new DatasetExportDriver(new Dataset(new[] { Column(30000) }), encryption).AppendToFile(path, Morph.CSContracts.DatasetAppendMode.AddNewColumns, token);
+
+            var read = Assert.Single(HIBCDeserializer.CreateDefault("pw", new string[0]).ReadFromFile(path, token).ToDataFields());
+            Assert.Equal(Column(0).Column.toSeq().Concat(Column(30000).Column.toSeq()).ToArray(), read.Column.toSeq().ToArray());
+        }
+        finally
+        {
+            System.IO.File.Delete(path);
+        }
+    }
 }
