@@ -51,6 +51,19 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewText("b"), Cell.NewText("a"), Cell.NewText("a") }, Column(fields, "Region"));
     }
 
+    // Keep min/max reads its count through the module's parameters.
+    [Fact]
+    public void Keep_max_inside_groups_keeps_the_largest_value_of_each_group()
+    {
+        var action = WithInput(new FilterMinMaxAction { ColumnName = "Amount", ProcessInsideGroups = true });
+        action.GroupColumns.Add("Region");
+        var context = new EvaluationContext(new Model(new Project().StartModule), null, CancellationToken.None, null, "test");
+
+        var fields = MinMaxFilter.ApplyMinMaxFilter(context, action);
+
+        Assert.Equal(new[] { Cell.NewNumber(2m), Cell.NewNumber(3m) }, Column(fields, "Amount"));
+    }
+
     [Fact]
     public void Column_runners_move_a_column_and_drop_the_empty_one()
     {

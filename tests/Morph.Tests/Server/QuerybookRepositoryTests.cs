@@ -26,4 +26,19 @@ public class QuerybookRepositoryTests
         Assert.Throws<QuerybookConcurrencyConflictException>(() => querybooks.UpdateQueries(opened.Id, [], "ann", opened.UpdatedUTC, false));
         Assert.Empty(querybooks.UpdateQueries(opened.Id, [], "ann", opened.UpdatedUTC, true).Queries);
     }
+
+    // The list of the web console: the sort field asked for, in both directions; names sort without case.
+    [Fact]
+    public void The_list_sorts_by_the_field_asked_for_in_both_directions()
+    {
+        var folder = Directory.CreateTempSubdirectory("morph-qb-").FullName;
+        var querybooks = new CatalogRepository(Path.Combine(folder, "catalog"), new ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder)).GetQuerybookRepository();
+        foreach (var (name, count) in new[] { ("beta", 2), ("Alpha", 0), ("gamma", 1) })
+            querybooks.Create(name, "warehouse", "ann", Enumerable.Range(0, count).Select(i => new QuerybookQuery { Name = "q" + i, SqlText = "select 1" }).ToList());
+
+        string List(QuerybookSortField field, Morph.CSContracts.SortOrder order) => string.Join(",", querybooks.List(0, 10, field, order).Select(b => b.Name));
+
+        Assert.Equal("Alpha,beta,gamma", List(QuerybookSortField.Name, Morph.CSContracts.SortOrder.Ascending));
+        Assert.Equal("beta,gamma,Alpha", List(QuerybookSortField.QueryCount, Morph.CSContracts.SortOrder.Descending));
+    }
 }
