@@ -100,7 +100,7 @@ namespace Morph.CSContracts.Actions
         {
             ProgramPath.CollectColumnNames(RefColumnNames);
             WorkingDirectory.CollectColumnNames(RefColumnNames);
-            CollectColumnNames(Arguments);
+            CollectColumnNames(FormulaModule.CollectFieldNames(Arguments));
         }
 
         public override void ReadOverride(XElement data)

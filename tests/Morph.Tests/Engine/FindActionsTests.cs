@@ -208,4 +208,12 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Shell")));
     }
+
+    [Fact]
+    public void A_program_iteration_is_found_by_the_column_its_arguments_formula_reads()
+    {
+        var action = new IterateProgramAction { Arguments = "\"-f \" & [File]" };
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "File")));
+    }
 }
