@@ -322,4 +322,74 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) }, Column(result.Fields, "Amount"));
         Assert.Equal(new[] { Cell.NewText("A"), Cell.NewText("A") }, Column(result.Fields, "Label"));
     }
+
+    // The first lookup row of a key gives its value; a key the lookup table lacks is left empty.
+    [Fact]
+    public void Lookup_puts_the_first_matching_value_in_place_of_the_key()
+    {
+        var lookupTable = new Table("Labels");
+        lookupTable.Actions.Add(new SandboxAction());
+        lookupTable.LastAction.FirstOutput.Dataset = new Dataset(new[]
+        {
+            new Field("Code", Compressed(new[] { Cell.NewText("a"), Cell.NewText("a") })),
+            new Field("Label", Compressed(new[] { Cell.NewText("A1"), Cell.NewText("A2") })),
+        });
+        var action = WithInput(new LookupAction { ColumnName = "Region", LookupColumnName = "Code", ReturnColumnName = "Label", ValueNotFoundOption = NoMatchOption.MakeEmpty });
+        action.LookupTable = lookupTable;
+
+        var result = LookupColumnBuilder.ExecuteLookup(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("A1"), Cell.Nothing, Cell.NewText("A1") }, Column(result.Fields, "Region"));
+    }
+
+    [Fact]
+    public void Subtotal_inside_groups_gives_each_row_the_total_of_its_group()
+    {
+        var action = WithInput(new SubtotalAction { NewColumnName = "Top", TargetColumnName = "Amount", Mode = TotalMode.Max, SubtotalInsideGroups = true });
+        action.GroupColumns.Add("Region");
+
+        var fields = SubtotalColumns.ApplySubtotal(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewNumber(2m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(fields, "Top"));
+    }
+
+    // Each amount is added to every ancestor up the parent chain.
+    [Fact]
+    public void Roll_up_adds_each_amount_to_all_its_ancestors()
+    {
+        var action = new RollUpAction { PrimaryKeyColumnName = "Id", ParentKeyColumnName = "Parent", AmountsColumnName = "Amount", ResultType = RollUpResultType.UpdateColumn };
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Id", Compressed(new[] { Cell.NewText("A"), Cell.NewText("B"), Cell.NewText("C") })),
+                new Field("Parent", Compressed(new[] { Cell.Nothing, Cell.NewText("A"), Cell.NewText("B") })),
+                new Field("Amount", Compressed(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(4m) })),
+            }),
+        };
+
+        var result = RollUpOperations.ExecuteRollUp(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewNumber(7m), Cell.NewNumber(6m), Cell.NewNumber(4m) }, Column(result.Fields, "Amount"));
+    }
+
+    // A row is repeated as many times as its count says (none for 0), and the count column numbers the copies.
+    [Fact]
+    public void Repeat_rows_repeats_each_row_by_its_count_and_numbers_the_copies()
+    {
+        var action = new RepeatRowsAction { CountsColumnName = "Times" };
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[]
+            {
+                new Field("Name", Compressed(new[] { Cell.NewText("x"), Cell.NewText("y"), Cell.NewText("z") })),
+                new Field("Times", Compressed(new[] { Cell.NewNumber(2m), Cell.NewNumber(0m), Cell.NewNumber(1m) })),
+            }),
+        };
+
+        var fields = RepeatIndexing.RepeatRows(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewText("x"), Cell.NewText("z") }, Column(fields, "Name"));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.NewNumber(1m) }, Column(fields, "Times"));
+    }
 }
