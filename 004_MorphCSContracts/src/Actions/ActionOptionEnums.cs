@@ -162,9 +162,10 @@ namespace Morph.CSContracts
     }
     public enum HttpResponseFileDownloadWebBrowserOption
     {
-        [Description("Save")] Save,
         [Description("Use default behavior")] UseDefaultBehavior,
-        [Description("Show in web browser")] ShowInWebBrowser
+        [Description("Show in web browser")] ShowInWebBrowser,
+        // Save, the reader's default, is the browser's default behaviour: the file is sent as an attachment.
+        [Description("Use default behavior")] Save = UseDefaultBehavior
     }
     public enum HttpResponseType
     {

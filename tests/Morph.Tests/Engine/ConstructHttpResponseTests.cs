@@ -36,4 +36,21 @@ public class ConstructHttpResponseTests
         Assert.Equal("Inline; filename=\"Gre 1.csv\"; filename*=UTF-8''Gr%C3%B6%C3%9Fe%20%221%22.csv", Value("Content-Disposition"));
         Assert.Equal("out/report.csv", Value("BodyContents"));
     }
+
+    [Fact]
+    public void A_file_download_left_at_its_default_browser_option_is_sent_as_an_attachment()
+    {
+        var action = new ConstructHttpResponseAction { ResponseType = HttpResponseType.FileDownload };
+        action.ResponseFileDownload.ServerFilePath = new TypifiedText("out/report.csv", TypifiedTextType.Text);
+        var project = new Project();
+        var table = new Table("T");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("K", new UncompressedColumn(new[] { Cell.NewText("x") })) }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var fields = ConstructHttpResponse.cpb(context, action).Fields;
+
+        Assert.StartsWith("Attachment;", fields.Single(f => f.Name == "Content-Disposition")[0].Content);
+    }
 }
