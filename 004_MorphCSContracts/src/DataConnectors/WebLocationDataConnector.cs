@@ -598,9 +598,9 @@ namespace Morph.CSContracts.DataConnectors
                 summaryTable.AddRow(String.Empty, $"Up to {RequestLimit} requests per {RequestLimitInterval.QuantityString(RequestLimitIntervalType.GetEnumDescription())}");
             }
             summaryTable.AddRow("Handle HTTP 429", HandleHttp429.BoolToYesNo());
-            summaryTable.AddRow("Send User Agent", DontSendUserAgent.BoolToYesNo());
+            summaryTable.AddRow("Send User Agent", (!DontSendUserAgent).BoolToYesNo());
             summaryTable.AddRow("Use Non-Standard Authorization Header", AllowNonStandardAuthorizationHeader.BoolToYesNo());
-            summaryTable.AddRow("Send Header Expect 100 Continue", DontSendHeaderExpect100Continue.BoolToYesNo());
+            summaryTable.AddRow("Send Header Expect 100 Continue", (!DontSendHeaderExpect100Continue).BoolToYesNo());
             summaryTable.AddRow("Use Proxy", UseProxy.BoolToYesNo());
             if (UseProxy)
             {

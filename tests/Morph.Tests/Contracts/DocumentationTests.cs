@@ -381,4 +381,19 @@ public class DocumentationTests : IDisposable
         var list = step.Items.OfType<Morph.CSContracts.Documentation.List>().Single();
         Assert.Equal("the value has at least 3 words", string.Concat(Assert.Single(list.Items).Items.Select(i => i.Text)));
     }
+
+    // A web connector that sends no User-Agent and no "Expect: 100-continue" header documents both as not sent.
+    [Fact]
+    public void A_web_connector_documents_the_headers_it_does_not_send_as_not_sent()
+    {
+        var connector = new WebLocationDataConnector { Name = "Api", BaseUrl = "https://127.0.0.1/", DontSendUserAgent = true, DontSendHeaderExpect100Continue = true };
+        var subsection = new Subsection(1);
+
+        connector.GenerateDocumentation(subsection);
+
+        var rows = subsection.Items.OfType<Morph.CSContracts.Documentation.Table>().First().Rows
+            .ToDictionary(r => string.Concat(r.Items[0].Items.Select(i => i.Text)), r => string.Concat(r.Items[1].Items.Select(i => i.Text)));
+        Assert.Equal("No", rows["Send User Agent"]);
+        Assert.Equal("No", rows["Send Header Expect 100 Continue"]);
+    }
 }
