@@ -71,14 +71,14 @@ internal static class ComputationFormatter
 
     public static string FormatDuration(double seconds)
     {
-        // Example: 0.4 gives "< 1s", 42.6 gives "43s", 125 gives "2m 5s", 120 gives "2m". Values
-        // from 59.5 up to 60 round to "60s".
+        // Example: 0.4 gives "< 1s", 42.6 gives "43s", 125 gives "2m 5s", 120 and 119.6 give "2m".
+        // The seconds are rounded first, so 59.6 gives "1m", not "60s".
         if (seconds < 1d)
             return "< 1s";
+        seconds = Math.Round(seconds);
         if (seconds < 60d)
             return $"{Math.Round(seconds)}s";
         double minutes = Math.Floor(seconds / 60d);
-        // Rounding the remainder can give 60, so 119.6 seconds is shown as "1m 60s".
         double remSecs = Math.Round(seconds % 60d);
         if (remSecs != 0d)
             return $"{minutes}m {remSecs}s";
