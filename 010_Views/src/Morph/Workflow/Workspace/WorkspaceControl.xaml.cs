@@ -56,7 +56,7 @@ namespace Morph.Workflow.Workspace
         public const string PasteActionsCommandName = "PasteActions";
         public const string AddActionCommandName = "AddAction";
         public const string DiagramCommandName = "Diagram";
-        public ShortcutManager CommandManager = null;
+        public ShortcutManager CommandManager = new ShortcutManager();
 
         private bool _wasTableControlMinimizedBeforeAnalysisMode = false;
 
