@@ -11,6 +11,8 @@ namespace Morph.CSContracts.Actions
         public static string DecimalSeparatorComma => ",";
         public static string GreaterThan => ">";
         public static string LessThan => "<";
+        // The "trim rows at this value" condition: [column] = value.
+        public static new string Equals => " = ";
         public static string ExpressionOpenParentheses => "(";
         public static string ExpressionCloseParentheses => ")";
         public static string True => "True";
