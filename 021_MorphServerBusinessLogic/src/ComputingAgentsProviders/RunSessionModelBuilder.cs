@@ -127,8 +127,8 @@ namespace Morph.Server.BusinessLogic.ComputingAgentsProviders
                 // A second call with the same id fails as not found.
                 if (!_virtualProjectRepository.TryGetAndForget(virtualProject.Value, out var project))
                 {
-                    diagnosticLogger.WriteString($"load project with projectid={virtualProject} failed : record not found or expired");
-                    throw new ProjectNotFoundException($"project with projectid={virtualProject} failed : record not found or expired");
+                    diagnosticLogger.WriteString($"load project with projectid={virtualProject.Value} failed : record not found or expired");
+                    throw new ProjectNotFoundException($"project with projectid={virtualProject.Value} failed : record not found or expired");
                 }
                 return (project, null);
             }

@@ -8,6 +8,7 @@ using Morph.CSContracts;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Exceptions;
 using Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession;
+using Morph.Server.BusinessLogic.Services;
 using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Services;
 using Xunit;
@@ -51,5 +52,22 @@ public class RunSessionDiagnosticLogTests
         {
             Directory.Delete(folder, true);
         }
+    }
+
+    [Fact]
+    public void An_uploaded_project_runs_once_and_a_second_run_names_its_id()
+    {
+        using var store = new TTLConcurrentDictionary<Guid, Project>();
+        var repository = new VirtualProjectRepository(store);
+        var stream = new MemoryStream();
+        new Project().SaveStream(stream, true);
+        stream.Position = 0;
+        Guid id = repository.Upload(stream);
+        var builder = new RunSessionModelBuilder(new FileSystem(), repository);
+        var project = new ProjectReference.VirtualProjectId(id);
+
+        Assert.NotNull(builder.BuildModel(project, StartupModule.Default(), true, new DiagnosticLogger(DiagnosticLog.Disabled)).Module);
+        var error = Assert.Throws<ProjectNotFoundException>(() => builder.BuildModel(project, StartupModule.Default(), true, new DiagnosticLogger(DiagnosticLog.Disabled)));
+        Assert.Contains("projectid=" + id, error.Message);
     }
 }
