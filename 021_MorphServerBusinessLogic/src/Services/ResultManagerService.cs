@@ -493,7 +493,7 @@ namespace Morph.Server.BusinessLogic.Services
             }
             catch (Exception e)
             {
-                _serverLogger.LogWarn($"Could not delete result {resultKey}: {e.Message}");
+                _serverLogger.LogWarn($"Could not delete result {resultKey.ResultId}: {e.Message}");
                 // If the file cannot be deleted, the record is put back so a later prune retries
                 // it. No event is raised in that case.
                 _results.TryAdd(resultKey, storedRecord);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Abstractions;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -22,6 +23,12 @@ public class ResultManagerTests
     public class NoLog : DispatchProxy
     {
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
+    }
+
+    public class LogLines : DispatchProxy
+    {
+        public readonly System.Collections.Generic.List<string> Lines = new();
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) { Lines.Add(string.Join(" ", args ?? [])); return null; }
     }
 
     [Fact]
@@ -55,5 +62,27 @@ public class ResultManagerTests
         Assert.True((await results.GetResult(initiator, id, "other", CancellationToken.None)).IsNotFound);
         Assert.True(await results.DismissResult(id, "default"));
         Assert.True((await results.GetResult(initiator, id, "default", CancellationToken.None)).IsNotFound);
+    }
+
+    [Fact]
+    public async Task A_result_whose_file_cannot_be_deleted_is_named_by_its_id_in_the_warning()
+    {
+        var root = Directory.CreateTempSubdirectory("morph-results").FullName;
+        var file = Path.Combine(root, "settings.xml");
+        new ServerSettings(root).ToXml().Save(file);
+        var fileSystem = new FileSystem();
+        var logger = DispatchProxy.Create<IServerLogger, LogLines>();
+        var bus = new EventBusService(Array.Empty<IEventBusHandler>(), logger, new EventIdSequenceGenerator());
+        var settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
+        using var results = new ResultManagerService(settings, fileSystem, logger, new EventBusPipe<ResultManagerService>(bus));
+        results.Initialize();
+        var id = await results.SaveResult(new MemoryStream(new byte[] { 1, 2, 3 }), "a.csv", "Default", CancellationToken.None);
+        // A folder where the container file was makes its delete fail, as a file held open does.
+        var container = Directory.GetFiles(settings.CurrentSettings.CatalogResultsFolder).Single();
+        File.Delete(container);
+        Directory.CreateDirectory(container);
+
+        Assert.False(await results.DismissResult(id, "default"));
+        Assert.Contains(((LogLines)(object)logger).Lines, l => l.StartsWith("Could not delete result " + id));
     }
 }
