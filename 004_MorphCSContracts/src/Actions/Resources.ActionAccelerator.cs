@@ -18,7 +18,6 @@ namespace Morph.CSContracts.Actions
         public static string True => "True";
         public static string False => "False";
         public static string Empty => "Nothing";
-        public static new string Equals => " = ";
 
         // Property change descriptions (undo entries).
         public static string PropertyChangeDescriptionNames => "Names";
