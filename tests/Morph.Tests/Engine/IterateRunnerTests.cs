@@ -198,4 +198,32 @@ public class IterateRunnerTests
 
         Assert.Equal(new[] { "City", "R" }, fields.Select(f => f.Name));
     }
+
+    // Appending, each column's run gives its own number of rows; the shorter results are padded with empty cells
+    // (ColumnCombinator.addColumns of the result column and a constant column).
+    [Fact]
+    public async Task Iterate_column_and_append_results_pads_the_shorter_results_with_empty_cells()
+    {
+        var action = new IterateColumnAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.IterateAndAppendResults, ColumnName = "Value", UseDefaultResultTable = true };
+        var context = Place(action);
+        action.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("A", new UncompressedColumn(new[] { Cell.NewNumber(3m) })), new Field("B", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }),
+        };
+        // The run of a column returns as many rows as the column's value says.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Table result = model.Tables[0];
+            int rows = (int)((Cell.Number)model.InputDataset.Value.Fields[0][0]).Item;
+            Cell[] cells = Enumerable.Range(0, rows).Select(i => Cell.NewText("r" + i)).ToArray();
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("Value", Compression.compressCells(CancellationToken.None, cells)) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var fields = (await IterateColumn.Run(run, context, action)).Fields;
+
+        Assert.Equal(new[] { "A", "B" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("r0"), Cell.NewText("r1"), Cell.NewText("r2") }, Enumerable.Range(0, 3).Select(i => fields[0][i]));
+        Assert.Equal(new[] { Cell.NewText("r0"), Cell.Nothing, Cell.Nothing }, Enumerable.Range(0, 3).Select(i => fields[1][i]));
+    }
 }
