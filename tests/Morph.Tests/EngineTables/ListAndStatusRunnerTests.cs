@@ -82,6 +82,27 @@ public class ListAndStatusRunnerTests
         Assert.Equal(new[] { Cell.NewText("apple"), Cell.Nothing, Cell.NewText("pear") }, Column(result.Fields, "Name"));
     }
 
+    // Fuzzy: the closest lookup value within the edit distance (Damerau-Levenshtein: a swap of neighbours is one step),
+    // compared in lower case; a value farther off keeps its original with KeepOriginal.
+    [Fact]
+    public void Match_fuzzy_puts_the_closest_lookup_value_within_the_edit_distance()
+    {
+        var action = new MatchAction
+        {
+            ColumnName = "Name",
+            LookupColumnName = "Fruit",
+            MatchMode = MatchMode.Fuzzy,
+            EditDistance = 1,
+            NoMatchOption = NoMatchOption.KeepOriginal,
+        };
+        action.FirstInput = Input(new Field("Name", Compressed(new[] { Cell.NewText("aple"), Cell.NewText("PERA"), Cell.NewText("bnanaa") })));
+        action.SecondInput = Input(new Field("Fruit", Compressed(new[] { Cell.NewText("apple"), Cell.NewText("pear"), Cell.NewText("banana") })));
+
+        var result = MatchFunctions.ExecuteMatch(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("apple"), Cell.NewText("pear"), Cell.NewText("bnanaa") }, Column(result.Fields, "Name"));
+    }
+
     [Fact]
     public void Status_in_text_mode_reports_the_text_and_passes_the_table_through()
     {
