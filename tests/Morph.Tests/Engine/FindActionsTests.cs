@@ -208,4 +208,14 @@ public class FindActionsTests
 
         Assert.Same(action, Assert.Single(UsingParameter(action, "Shell")));
     }
+
+    // A parameter named in braces in a text template ({name}, ParameterTextTemplate), as a generated text holds it.
+    [Fact]
+    public void A_generated_text_is_found_by_a_parameter_its_template_names_in_braces()
+    {
+        var action = new GenerateTextAction { TextTemplate = "Dear {Customer},\nyour order {Order} is sent." };
+
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Order")));
+        Assert.Empty(UsingParameter(action, "Ord"));
+    }
 }
