@@ -86,4 +86,14 @@ public class FormulaModuleTests
         var notEvaluated = FormulaModule.compile(Context(("rate", null)), "{rate} * 5");
         Assert.Equal(FormulaError.NewOptimizationError(OptimizationError.NewParameterNotEvaluated("rate")), notEvaluated.ErrorValue.Error);
     }
+
+    // The parser tries the formula's forms in order (only separators, "= expression", statements and an expression)
+    // and reports the last form's error: where the expression breaks, not the first form's "end expected" at position 1.
+    [Fact]
+    public void A_syntax_error_is_reported_at_the_token_that_breaks_the_formula()
+    {
+        var error = Assert.Throws<Exception>(() => FormulaModule.handleError(FormulaModule.compile(Context(), "1 + * 2")));
+
+        Assert.Equal("Unexpected * at position 5", error.Message);
+    }
 }

@@ -693,19 +693,19 @@ namespace Morph.DataServices.Expressions.Parsing
         /// </summary>
         public static FSharpFunc<ParserContext, FSharpResult<Tuple<ParserContext, ParsedFormula>, ParseError>> formula { get; } =
             Fn((ParserContext formulaContext) => ParserRule.Or(
-                Fn((ParserContext emptyContext) => ParserRule.Map(
+                rule1: Fn((ParserContext emptyContext) => ParserRule.Map(
                     Fn((AstNodeInfo e) => new ParsedFormula(FSharpList<Statement>.Empty, e)),
                     Fn((ParserContext whitespaceContext) => whitespaceEmpty(whitespaceContext)),
                     emptyContext)),
-                Fn((ParserContext alternativeContext) => ParserRule.Or(
-                    Fn((ParserContext equalsContext) =>
+                rule2: Fn((ParserContext alternativeContext) => ParserRule.Or(
+                    rule1: Fn((ParserContext equalsContext) =>
                         helper.result.Bind(expectOneExactToken(Token.EQ, expectZeroOrMore(TokenType.Separator, equalsContext)), Fn((ParserContext afterEqContext) =>
                             helper.result.Bind(expr.Invoke(afterEqContext), Fn((Tuple<ParserContext, AstNodeInfo> t) =>
                             {
                                 var emptyStatements = new ParsedFormula(FSharpList<Statement>.Empty, t.Item2);
                                 return FSharpResult<Tuple<ParserContext, ParsedFormula>, ParseError>.NewOk(new Tuple<ParserContext, ParsedFormula>(t.Item1, emptyStatements));
                             }))))),
-                    Fn((ParserContext statementsContext) =>
+                    rule2: Fn((ParserContext statementsContext) =>
                         helper.result.Bind(statementList(statementsContext), Fn((Tuple<ParserContext, FSharpList<Statement>> t) =>
                         {
                             FSharpList<Statement> statements = t.Item2;
@@ -718,8 +718,8 @@ namespace Morph.DataServices.Expressions.Parsing
                                 return FSharpResult<Tuple<ParserContext, ParsedFormula>, ParseError>.NewOk(new Tuple<ParserContext, ParsedFormula>(exprResult.Item1, newParsedFormula));
                             }));
                         }))),
-                    alternativeContext)),
-                formulaContext));
+                    context: alternativeContext)),
+                context: formulaContext));
 
         /// <summary>
         /// The whole input must be used. Text left after a well-formed formula fails at expectEOF.
