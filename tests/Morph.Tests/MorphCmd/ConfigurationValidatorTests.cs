@@ -74,4 +74,26 @@ public class ConfigurationValidatorTests : System.IDisposable
         Assert.Equal(key, configuration.LicenseKeyFilePath);
         Assert.Empty(Validate(configuration));
     }
+
+    // morph-cmd itself (Program.Main, started as the process it is): a run with no configuration file ends with
+    // exit code 501 (245 here, where an exit code has 8 bits) and says where the file goes (under the user's local
+    // application data folder, XDG_DATA_HOME on Linux).
+    [Fact]
+    public void Morph_cmd_run_without_a_configuration_file_ends_with_501_and_names_the_file()
+    {
+        var project = Path.Combine(_folder, "p.morph");
+        File.WriteAllText(project, "<project/>");
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+        start.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "morph-cmd.dll"));
+        start.ArgumentList.Add("run");
+        start.ArgumentList.Add(project);
+        start.Environment["XDG_DATA_HOME"] = _folder;
+
+        using var process = System.Diagnostics.Process.Start(start)!;
+        string output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+
+        Assert.Equal(501 & 0xFF, process.ExitCode);
+        Assert.Contains("The configuration file was not found: " + Path.Combine(_folder, "TordaNix", "morph-cmd", "morph-cmd.config.json"), output);
+    }
 }
