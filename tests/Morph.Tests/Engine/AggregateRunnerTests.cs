@@ -49,6 +49,20 @@ public class AggregateRunnerTests
         Assert.Equal(Cell.NewNumber(2m), sums[Cell.NewText("b")]);
     }
 
+    // Count takes the cells that are neither empty nor blank, Max the number cells only (AggregateFunctions).
+    [Fact]
+    public void RunAggregate_counts_and_takes_the_max_of_each_group()
+    {
+        var action = WithInput(new AggregateAction(
+            new AggregateColumnCollection(new[] { new AggregateColumn("Name", Aggregation.Count), new AggregateColumn("Amount", Aggregation.Max) }),
+            new StringCollection("Region")));
+
+        var result = Aggregate.RunAggregate(NewContext(), action);
+
+        Assert.Equal(Cell.NewNumber(2m), ByGroup(result.Fields, "Name")[Cell.NewText("a")]);
+        Assert.Equal(Cell.NewNumber(3m), ByGroup(result.Fields, "Amount")[Cell.NewText("a")]);
+    }
+
     [Fact]
     public void RunConcatenateText_joins_each_group_with_its_separator()
     {
