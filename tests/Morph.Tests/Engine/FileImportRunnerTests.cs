@@ -69,6 +69,21 @@ public class FileImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewNumber(12m), Cell.NewNumber(34m) }, Column(result.Fields[1]));
     }
 
+    // "Always as text": the numbers of a fixed-width file import as the text they are, leading zeros kept.
+    [Fact]
+    public void Fixed_width_import_always_as_text_keeps_the_numbers_as_text()
+    {
+        var import = new ImportFixedWidthTextAction { NumericValuesTreatmentOption = NumericValuesTreatmentOption.AlwaysAsText };
+        import.InputFileDefinition = new InputFileDefinition(import, Write("codes.txt", "ab012\ncd034\n"));
+        import.FirstLineContainsHeaders = false;
+        import.Columns.Add(new FixedWidthColumn { Name = "Code", Width = 2 });
+        import.Columns.Add(new FixedWidthColumn { Name = "Qty", Width = 3 });
+
+        var result = ImportHelpers.ExecuteFixedWidthTextImport(Context(import), import);
+
+        Assert.Equal(new[] { Cell.NewText("012"), Cell.NewText("034") }, Column(result.Fields[1]));
+    }
+
     [Fact]
     public void Json_import_reads_an_array_of_objects_as_rows()
     {

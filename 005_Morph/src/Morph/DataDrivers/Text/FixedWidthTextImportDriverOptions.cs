@@ -47,9 +47,9 @@ namespace Morph.DataDrivers.Text
             // and no row limit.
             SkipLines = action.SkipLines.GetIntValue(parameters, action.FirstInput).GetValueOrDefault();
             MaxLines = action.MaxLines.GetIntValue(parameters, action.FirstInput).GetValueOrDefault();
-            // TreatNumericAsText is true for GuessType, and the driver then chooses the default
-            // processor over the text-parsing one.
-            TreatNumericAsText = action.NumericValuesTreatmentOption == NumericValuesTreatmentOption.GuessType;
+            // TreatNumericAsText is true for AlwaysAsText (and GuessType), and the driver then chooses
+            // the default processor over the text-parsing one.
+            TreatNumericAsText = action.NumericValuesTreatmentOption is NumericValuesTreatmentOption.AlwaysAsText or NumericValuesTreatmentOption.GuessType;
             FirstLineContainsHeaders = action.FirstLineContainsHeaders;
             // A null column collection becomes an empty one, so callers can read Count without a
             // null check.
@@ -76,7 +76,7 @@ namespace Morph.DataDrivers.Text
             SkipLines = skipLines;
             // A null maxLines becomes 0, which the driver reads as no limit.
             MaxLines = maxLines.GetValueOrDefault();
-            TreatNumericAsText = treatNumericAsText == NumericValuesTreatmentOption.GuessType;
+            TreatNumericAsText = treatNumericAsText is NumericValuesTreatmentOption.AlwaysAsText or NumericValuesTreatmentOption.GuessType;
             FirstLineContainsHeaders = firstLineContainsHeaders;
             Columns = columns ?? new FixedWidthColumnCollection();
             PutRemainingSymbolsIntoColumn = putRemainingSymbolsIntoColumn;
