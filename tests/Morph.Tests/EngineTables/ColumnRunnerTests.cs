@@ -43,6 +43,20 @@ public class ColumnRunnerTests
         Assert.Equal(new[] { Cell.NewText("y"), Cell.Nothing }, Column(fields, 2));
     }
 
+    // "Always as text": the fixed-width parts of a column that look like numbers stay the text they are.
+    [Fact]
+    public void Split_fixed_width_text_always_as_text_keeps_the_numbers_as_text()
+    {
+        var action = new SplitFixedWidthTextAction { ColumnName = "A", NumericValuesTreatmentOption = NumericValuesTreatmentOption.AlwaysAsText };
+        action.Columns.Add(new FixedWidthColumn { Name = "P", Width = 2 });
+        action.Columns.Add(new FixedWidthColumn { Name = "Q", Width = 3 });
+        action.FirstInput = Input(new Field("A", Compressed(new[] { Cell.NewText("ab012"), Cell.NewText("cd034") })));
+
+        var fields = SplitActionFields.GetFixedWidthSplitFields(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("012"), Cell.NewText("034") }, Column(fields, fields.ToList().FindIndex(f => f.Name == "Q")));
+    }
+
     [Fact]
     public void Anonymize_hash_gives_equal_rows_equal_hashes_and_places_the_column_leftmost()
     {

@@ -41,7 +41,7 @@ namespace Morph.DataDrivers.Text
             // the matching character for the number parser.
             CultureInfo = TextUtil.CreateCultureInfo(action.DecimalSeparator, action.ThousandSeparator);
             DecimalSeparator = TextUtil.DecimalSeparatorToChar(action.DecimalSeparator);
-            TreatNumericAsText = action.NumericValuesTreatmentOption == NumericValuesTreatmentOption.GuessType;
+            TreatNumericAsText = action.NumericValuesTreatmentOption is NumericValuesTreatmentOption.AlwaysAsText or NumericValuesTreatmentOption.GuessType;
             KeepOriginalColumn = action.KeepOriginalColumn;
             // A null column collection becomes an empty one, so the split can yield only the
             // remaining column or nothing.
@@ -65,7 +65,7 @@ namespace Morph.DataDrivers.Text
             SourceColumnFormat = columnFormat;
             CultureInfo = TextUtil.CreateCultureInfo(decimalSeparator, thousandSeparator);
             DecimalSeparator = TextUtil.DecimalSeparatorToChar(decimalSeparator);
-            TreatNumericAsText = treatNumericAsText == NumericValuesTreatmentOption.GuessType;
+            TreatNumericAsText = treatNumericAsText is NumericValuesTreatmentOption.AlwaysAsText or NumericValuesTreatmentOption.GuessType;
             KeepOriginalColumn = keepOriginalColumn;
             Columns = columns ?? new FixedWidthColumnCollection();
             PutRemainingSymbolsIntoColumn = putRemainingSymbolsIntoColumn;
