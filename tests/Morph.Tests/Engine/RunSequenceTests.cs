@@ -140,7 +140,81 @@ public class RunSequenceTests : IDisposable
         Assert.False(add.IsOutputValid);
     }
 
-    private static async Task<RunSessionState> RunAsync(Module module, DatasetCacheMode cache = null)
+    // A called module's Input action (InputAction) gives the table the caller hands in.
+    [Fact]
+    public async Task A_call_hands_its_table_to_the_called_modules_input_action()
+    {
+        var project = new Project();
+        var sub = new Module("Sub");
+        sub.Groups.Add(new Group("G"));
+        var result = new Table("Result");
+        sub.Groups[0].Tables.Add(result);
+        result.Actions.Add(new InputAction());
+        result.Actions.Add(new AddColumnsAction { Columns = new NameExpressionPairCollection(new[] { new NameExpressionPair("T", "3") }) });
+        sub.ResultTable = FSharpOption<Table>.Some(result);
+        project.Modules.Add(sub);
+        var caller = new Table("Caller");
+        project.StartModule.Groups[0].Tables.Add(caller);
+        caller.Actions.Add(Import("caller", "Y\n5\n"));
+        var call = new CallAction
+        {
+            CallableUnitDefinition = new CallableUnitDefinition { Type = CallableUnitType.Module, ModuleName = new TypifiedText("Sub", TypifiedTextType.Text) },
+            Mode = CallMode.ReturnResultTable,
+            UseDefaultResultTable = true,
+        };
+        caller.Actions.Add(call);
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(project.StartModule));
+        Assert.Equal(new[] { "Y", "T" }, call.FirstOutput.Dataset.Fields.Select(f => f.Name));
+    }
+
+    // A run up to an action (the desktop's "run to here") computes that action and not the ones after it.
+    [Fact]
+    public async Task A_run_up_to_an_action_leaves_the_actions_after_it_not_calculated()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(Import("sales", "Key\n1\n2\n"));
+        var first = new TrimTableAction { RowCount = new TypifiedNumber(1) };
+        var second = new TrimTableAction { RowCount = new TypifiedNumber(1) };
+        table.Actions.Add(first);
+        table.Actions.Add(second);
+
+        Assert.IsType<RunSessionState.Success>(await RunAsync(project.StartModule, mode: RunSessionMode.NewUpToAction(first)));
+        Assert.Equal(ActionState.CalculatedSuccess, first.State);
+        Assert.Equal(ActionState.NotCalculated, second.State);
+    }
+
+    // Editing an action (ModelServices.InvalidateDependentActions) invalidates it and what is computed from it, in its
+    // table and in the tables derived from it; another table keeps its results.
+    [Fact]
+    public async Task Invalidating_an_action_invalidates_the_actions_computed_from_it_and_no_other()
+    {
+        var project = new Project();
+        Module module = project.StartModule;
+        var sales = new Table("Sales");
+        var derived = new Table("Derived");
+        var other = new Table("Other");
+        module.Groups[0].Tables.Add(sales);
+        module.Groups[0].Tables.Add(derived);
+        module.Groups[0].Tables.Add(other);
+        sales.Actions.Add(Import("sales", "Key\n1\n"));
+        var edited = new TrimTableAction { RowCount = new TypifiedNumber(1) };
+        sales.Actions.Add(edited);
+        derived.Actions.Add(new DeriveTableAction(sales));
+        other.Actions.Add(Import("other", "Key\n2\n"));
+        other.Actions.Add(new TrimTableAction { RowCount = new TypifiedNumber(1) });
+        Assert.IsType<RunSessionState.Success>(await RunAsync(module));
+
+        ModelServices.InvalidateDependentActions(module, edited);
+
+        Assert.Equal(ActionState.NotCalculated, edited.State);
+        Assert.Equal(ActionState.NotCalculated, derived.Actions[0].State);
+        Assert.Equal(ActionState.CalculatedSuccess, other.Actions[1].State);
+    }
+
+    private static async Task<RunSessionState> RunAsync(Module module, DatasetCacheMode cache = null, RunSessionMode mode = null)
     {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
@@ -149,6 +223,7 @@ public class RunSequenceTests : IDisposable
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
         command.DatasetCacheMode = cache ?? command.DatasetCacheMode;
+        command.Mode = mode ?? command.Mode;
         var (result, _) = await RunSessionFactory.create(command);
         return await new RunSessionManager().RunAsync(result.ResultValue);
     }

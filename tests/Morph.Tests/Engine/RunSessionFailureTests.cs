@@ -140,6 +140,34 @@ public class RunSessionFailureTests : IDisposable
         Assert.False(File.Exists(output));
     }
 
+    // The server's manager fails every running session (RunSessionManager.FailAll): a session waiting in a Wait action
+    // ends Aborted at once, and the manager reports its session count back to none.
+    [Fact]
+    public async Task Failing_all_sessions_of_the_manager_aborts_a_waiting_run()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(new SequenceAction { Count = new TypifiedNumber(1) });
+        table.Actions.Add(new WaitAction { Delay = new TypifiedNumber(60) });
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var counts = new System.Collections.Concurrent.ConcurrentQueue<int>();
+        var manager = new RunSessionManager(null, new InLine<SessionCountChangedEventArgs>(changed => counts.Enqueue(changed.RunSessionCount)));
+
+        var run = manager.RunAsync((await RunSessionFactory.create(command)).Item1.ResultValue);
+        while (manager.ActiveSessionsCount == 0) await Task.Delay(10);
+        manager.FailAll();
+        var state = await run.WaitAsync(TimeSpan.FromSeconds(20));
+
+        Assert.True(state.IsAborted);
+        Assert.Equal(new[] { 1, 0 }, counts);
+    }
+
     private sealed class InLine<T>(Action<T> report) : IProgress<T>
     {
         public void Report(T value) => report(value);

@@ -322,4 +322,220 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) }, Column(result.Fields, "Amount"));
         Assert.Equal(new[] { Cell.NewText("A"), Cell.NewText("A") }, Column(result.Fields, "Label"));
     }
+
+    private static Dataset Table(params (string Name, Cell[] Cells)[] columns) =>
+        new Dataset(columns.Select(c => new Field(c.Name, Compressed(c.Cells))).ToArray());
+
+    private static T WithInput<T>(T action, Dataset input) where T : ActionBase
+    {
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = input };
+        return action;
+    }
+
+    // A table of the model whose output is the given dataset (the lookup and peek steps read a table's output).
+    private static Table OutputOf(Dataset dataset)
+    {
+        var table = new Table("L");
+        var sandbox = new SandboxAction(dataset);
+        table.Actions.Add(sandbox);
+        sandbox.FirstOutput.Dataset = dataset;
+        return table;
+    }
+
+    // A step that reads its settings through its module (parameters) stands in a table of a project.
+    private static T InProject<T>(T action) where T : ActionBase
+    {
+        var table = new Table("T");
+        new Project().StartModule.Groups[0].Tables.Add(table);
+        table.Actions.Add(action);
+        return action;
+    }
+
+    private static EvaluationContext ModelContext() => new EvaluationContext(new Model(new Project().StartModule), null, CancellationToken.None, null, "test");
+
+    private static Cell[] Numbers(params decimal[] values) => values.Select(Cell.NewNumber).ToArray();
+
+    [Fact]
+    public void Fill_down_fills_the_empty_cells_from_the_row_above_or_within_each_group()
+    {
+        var input = Table(("Region", new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a"), Cell.NewText("b") }),
+            ("Amount", new[] { Cell.NewNumber(1m), Cell.NewNumber(2m), Cell.Nothing, Cell.Nothing }));
+        var fill = WithInput(new FillGapsAction { ColumnNames = new StringCollection { "Amount" } }, input);
+        var fillInGroups = WithInput(new FillGapsAction { ColumnNames = new StringCollection { "Amount" }, GroupByColumns = true, GroupColumnNames = new StringCollection { "Region" } }, input);
+
+        Assert.Equal(Numbers(1m, 2m, 2m, 2m), Column(FillHelpers.FillGaps(NewContext(), fill), "Amount"));
+        Assert.Equal(Numbers(1m, 2m, 1m, 2m), Column(FillHelpers.FillGaps(NewContext(), fillInGroups), "Amount"));
+    }
+
+    [Fact]
+    public void Fill_right_copies_a_value_into_the_empty_cells_to_its_right_in_the_given_row()
+    {
+        var action = WithInput(new FillRightAction { RowNumber = new TypifiedNumber(1) },
+            Table(("A", new[] { Cell.NewText("x"), Cell.NewText("y") }), ("B", new[] { Cell.Nothing, Cell.Nothing }), ("C", new[] { Cell.Nothing, Cell.NewText("z") })));
+
+        var fields = FillHelpers.FillRight(ModelContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.Nothing }, Column(fields, "B"));
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewText("z") }, Column(fields, "C"));
+    }
+
+    [Fact]
+    public void Trim_table_removing_the_top_rows_keeps_the_rest()
+    {
+        var action = WithInput(new TrimTableAction { RowCount = new TypifiedNumber(1), RemoveRows = true });
+
+        Assert.Equal(Numbers(3m, 2m), Column(TrimTableActions.TrimTable(ModelContext().Model, action), "Amount"));
+    }
+
+    [Fact]
+    public void Rename_and_modify_column_names_rename_the_listed_columns_and_prefix_all_but_the_excluded()
+    {
+        var rename = WithInput(new RenameColumnsAction(new NamePairCollection(new[] { new NamePair("Amount", "Total") })));
+        var modify = WithInput(InProject(new ModifyColumnNamesAction(ModifyColumnNamesMode.ModifyAllExceptSelected) { AddPrefix = true, ExcludedColumnNames = new StringCollection { "Region" } }));
+        modify.Prefix.Value = "p_";
+
+        Assert.Equal(new[] { "Region", "Name", "Total", "Empty" }, ColumnRenamer.RenameColumns(rename).Select(f => f.Name));
+        Assert.Equal(new[] { "Region", "p_Name", "p_Amount", "p_Empty" }, ColumnRenamer.ModifyColumnNames(modify).Select(f => f.Name));
+    }
+
+    [Fact]
+    public void Keep_duplicates_keeps_the_rows_whose_compared_column_repeats()
+    {
+        var action = WithInput(new KeepDuplicatesAction(new StringCollection { "Region" }));
+
+        Assert.Equal(Numbers(1m, 2m), Column(KeepDuplicatesRunner.ExecuteKeepDuplicates(NewContext(), action), "Amount"));
+    }
+
+    [Fact]
+    public void Filter_by_type_keeps_the_rows_with_text_in_the_column_or_removes_those_with_an_empty_cell()
+    {
+        var input = Table(("Value", new[] { Cell.NewNumber(1m), Cell.NewText("x"), Cell.Nothing }));
+        var keepText = WithInput(new FilterByTypeAction { FilterText = true, FilterAllColumns = false, ColumnNames = new StringCollection { "Value" } }, input);
+        var removeEmpty = WithInput(new FilterByTypeAction { FilterEmpty = true, RemoveSelectedValues = true }, input);
+
+        Assert.Equal(new[] { Cell.NewText("x") }, Column(RowFilter.FilterRows(NewContext(), keepText), "Value"));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewText("x") }, Column(RowFilter.FilterRows(NewContext(), removeEmpty), "Value"));
+    }
+
+    [Fact]
+    public void Min_max_keeps_the_top_values_and_in_groups_removes_the_bottom_one()
+    {
+        var top = WithInput(new FilterMinMaxAction { ColumnName = "Amount", Count = new TypifiedNumber(2) });
+        var removeBottom = WithInput(new FilterMinMaxAction { ColumnName = "Amount", Count = new TypifiedNumber(1), ProcessBottomRows = true, RemoveRows = true, ProcessInsideGroups = true, GroupColumns = new StringCollection { "Region" } });
+
+        Assert.Equal(Numbers(3m, 2m), Column(MinMaxFilter.ApplyMinMaxFilter(ModelContext(), top), "Amount"));
+        Assert.Equal(Numbers(2m), Column(MinMaxFilter.ApplyMinMaxFilter(ModelContext(), removeBottom), "Amount"));
+    }
+
+    [Fact]
+    public void Clean_up_blanks_the_listed_values_of_the_column()
+    {
+        var action = WithInput(new CleanUpAction { ColumnName = "Region", RemoveParticularValues = true });
+        action.Values.Add(Cell.NewText("a"));
+
+        Assert.Equal(new[] { Cell.Nothing, Cell.NewText("b"), Cell.Nothing }, Column(CleanUpEvaluator.CleanUpFields(NewContext(), action), "Region"));
+    }
+
+    [Fact]
+    public void Subtotal_in_groups_puts_each_groups_maximum_on_its_rows()
+    {
+        var action = WithInput(new SubtotalAction { NewColumnName = "Top", TargetColumnName = "Amount", Mode = TotalMode.Max, SubtotalInsideGroups = true, GroupColumns = new StringCollection { "Region" } });
+
+        Assert.Equal(Numbers(2m, 3m, 2m), Column(SubtotalColumns.ApplySubtotal(NewContext(), action), "Top"));
+    }
+
+    [Fact]
+    public void Group_puts_the_group_value_in_place_of_the_selected_values_in_a_new_column()
+    {
+        var action = WithInput(new GroupAction { LookupColumnName = "Region" });
+        action.AddReplaceColumn.ColumnName = "Group";
+        action.GroupValue.Value = "A";
+        action.Values.Add(Cell.NewText("a"));
+
+        var result = GroupActionLowering.ApplyGroupAction(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("A"), Cell.NewText("b"), Cell.NewText("A") }, Column(result.Fields, "Group"));
+    }
+
+    [Fact]
+    public void Repeat_rows_repeats_each_row_its_count_of_times_and_numbers_the_copies()
+    {
+        var action = WithInput(new RepeatRowsAction { CountsColumnName = "Amount" });
+
+        var fields = RepeatIndexing.RepeatRows(NewContext(), action);
+
+        Assert.Equal(new[] { "a", "b", "b", "b", "a", "a" }, Column(fields, "Region").Select(c => c.ToString()));
+        Assert.Equal(Numbers(1m, 1m, 2m, 3m, 1m, 2m), Column(fields, "Amount"));
+    }
+
+    [Fact]
+    public void Mass_replace_replaces_the_matching_part_in_the_chosen_column()
+    {
+        var action = WithInput(new MassReplaceAction { SearchValue = "y", ReplaceValue = "Y", AllowPartialMatch = true, ReplaceMatchingPart = true, ReplaceInAllColumns = false, ColumnNames = new StringCollection { "Name" } });
+
+        Assert.Equal(new[] { Cell.NewText(" x\tY "), Cell.NewText("<b>Y</b>"), Cell.NewText("z <i") }, Column(MassReplaceHelper.ApplyMassReplace(NewContext(), action), "Name"));
+    }
+
+    [Fact]
+    public void Lookup_adds_the_matched_return_values_and_the_default_where_none_matches()
+    {
+        var action = WithInput(new LookupAction { ColumnName = "Region", LookupColumnName = "Code", ReturnColumnName = "Label", CreateNewColumn = true, ValueNotFoundOption = NoMatchOption.UseDefault });
+        action.DefaultValue.Value = "none";
+        action.LookupTable = OutputOf(Table(("Code", new[] { Cell.NewText("a") }), ("Label", new[] { Cell.NewText("Alpha") })));
+
+        var result = LookupColumnBuilder.ExecuteLookup(ModelContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("Alpha"), Cell.NewText("none"), Cell.NewText("Alpha") }, Column(result.Fields, "Label"));
+    }
+
+    [Fact]
+    public void Lookup_replace_replaces_the_listed_substrings_in_the_chosen_column()
+    {
+        var action = WithInput(new LookupReplaceAction { SubstringsColumnName = "Old", ReplaceColumnName = "New", ReplaceInAllColumns = false, ColumnNames = new StringCollection { "Name" } });
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = Table(("Old", new[] { Cell.NewText("<b>"), Cell.NewText("</b>") }), ("New", new[] { Cell.NewText("*"), Cell.NewText("*") })) };
+
+        var result = LookupReplaceOperations.ExecuteLookupReplace(NewContext(), action);
+
+        Assert.Equal(Cell.NewText("*y*"), Column(result.Fields, "Name")[1]);
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a") }, Column(result.Fields, "Region"));
+    }
+
+    [Fact]
+    public void Lookup_rename_renames_the_columns_listed_in_the_other_table()
+    {
+        var action = WithInput(new LookupRenameAction { OldColumnName = "From", NewColumnName = "To" });
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = Table(("From", new[] { Cell.NewText("Region") }), ("To", new[] { Cell.NewText("Area") })) };
+
+        Assert.Equal(new[] { "Area", "Name", "Amount", "Empty" }, Morph.Engine.Rename.renameColumns(action).Select(f => f.Name));
+    }
+
+    [Fact]
+    public void Select_columns_with_lookup_keeps_the_columns_named_in_the_other_table_ignoring_case()
+    {
+        var action = WithInput(new SelectColumnsWithLookupAction { LookupColumnName = "Column", IgnoreCase = true });
+        action.SecondInput = new ActionMetaDataset(null) { Dataset = Table(("Column", new[] { Cell.NewText("amount"), Cell.NewText("Name") })) };
+
+        Assert.Equal(new[] { "Name", "Amount" }, LookupFieldSelector.SelectLookupFields(NewContext(), action).Select(f => f.Name));
+    }
+
+    [Fact]
+    public void Roll_up_adds_each_amount_to_all_its_ancestors()
+    {
+        var action = WithInput(new RollUpAction { PrimaryKeyColumnName = "Id", ParentKeyColumnName = "Parent", AmountsColumnName = "Amount", ResultType = RollUpResultType.NewColumn, NewColumnName = "Total" },
+            Table(("Id", Numbers(1m, 2m, 3m, 4m)), ("Parent", new[] { Cell.Nothing, Cell.NewNumber(1m), Cell.NewNumber(1m), Cell.NewNumber(2m) }), ("Amount", Numbers(10m, 5m, 7m, 1m))));
+
+        Assert.Equal(Numbers(23m, 6m, 7m, 1m), Column(RollUpOperations.ExecuteRollUp(NewContext(), action).Fields, "Total"));
+    }
+
+    [Fact]
+    public void Sequence_and_peek_give_the_numbers_from_one_and_a_cell_of_another_table_on_every_row()
+    {
+        var sequence = WithInput(new SequenceAction { Count = new TypifiedNumber(3) });
+        var peek = WithInput(new PeekAction { ColumnName2 = "Label", RowNumber = new TypifiedNumber(2) });
+        peek.Table2 = OutputOf(Table(("Label", new[] { Cell.NewText("x"), Cell.NewText("y") })));
+
+        var numbers = Assert.Single(SequenceFields.CreateSequenceField(ModelContext(), sequence));
+        Assert.Equal(Numbers(1m, 2m, 3m), Enumerable.Range(0, numbers.Length).Select(i => numbers[i]));
+        Assert.Equal(new[] { Cell.NewText("y"), Cell.NewText("y"), Cell.NewText("y") }, Column(Morph.Engine.Peek.Apply(ModelContext(), peek), "Label"));
+    }
 }
