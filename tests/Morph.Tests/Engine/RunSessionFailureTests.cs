@@ -159,8 +159,10 @@ public class RunSessionFailureTests : IDisposable
         var counts = new System.Collections.Concurrent.ConcurrentQueue<int>();
         var manager = new RunSessionManager(null, new InLine<SessionCountChangedEventArgs>(changed => counts.Enqueue(changed.RunSessionCount)));
 
-        var run = manager.RunAsync((await RunSessionFactory.create(command)).Item1.ResultValue);
-        while (manager.ActiveSessionsCount == 0) await Task.Delay(10);
+        RunSession session = (await RunSessionFactory.create(command)).Item1.ResultValue;
+        var run = manager.RunAsync(session);
+        // A session not yet running ignores Fail, so the test waits until it runs.
+        while (!session.State.IsRunning && !run.IsCompleted) await Task.Delay(10);
         manager.FailAll();
         var state = await run.WaitAsync(TimeSpan.FromSeconds(20));
 
