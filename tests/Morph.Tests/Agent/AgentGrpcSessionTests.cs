@@ -14,6 +14,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Agent.Authentication;
+using Morph.Agent.Services;
 using Morph.Agent.Grpc.Interceptors;
 using Morph.Agent.Model;
 using Morph.Agent.ServicesProxy;
@@ -23,6 +24,11 @@ using Morph.AgentContracts.Grpc.Interceptors;
 using Morph.AgentContracts.Grpc.Streaming;
 using Morph.AgentContracts.RPCContracts;
 using Morph.AgentContracts.RPCModels;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.MutableStates;
+using Morph.FSContracts;
+using Microsoft.FSharp.Core;
 using Morph.Server.BusinessLogic.AgentSdk.RPCControllers;
 using Morph.Server.BusinessLogic.ComputingAgents.LeaseManager;
 using Morph.Server.BusinessLogic.ComputingAgents.RemoteComputingAgentProxy.ServicesProxy;
@@ -95,5 +101,38 @@ public class AgentGrpcSessionTests
         // No key is made: the engine's licensing service refuses what it cannot read.
         Assert.False(response.IsValid);
         Assert.Contains("licence key", response.Message);
+    }
+
+    // A run on an agent keeps its shared memory on the server: the agent's shim (003 AgentSharedMemoryShim) calls the
+    // dispatcher's 021 SharedMemoryRPCController on its pipe, which keeps the values in the server's store.
+    [Fact]
+    public async Task Shared_memory_remembered_and_incremented_on_an_agent_is_kept_by_the_dispatcher()
+    {
+        var parameters = new AgentStartupParameters { AgentInstanceId = Guid.NewGuid(), AgentDispatcherId = Guid.NewGuid() };
+        var folder = Directory.CreateTempSubdirectory("morph-agent-memory").FullName;
+        var repository = new DataConnectorRepository();
+        repository.Create(Path.Combine(folder, "repo.sqlite"), "read-pw", "write-pw");
+        var store = new LocalSharedMemoryService(LocalMutableStateProvider.ForSqliteRepository(repository, repository.CreateMutableStateEncryption()));
+        await using (var dispatcher = await StartAsync<SharedMemoryRPCController>($"TordaNix.Dispatcher.{parameters.AgentDispatcherId:D}.SharedMemory", s =>
+        {
+            s.AddSingleton<ISharedMemoryShim>(store);
+            s.AddCodeFirstGrpc(options => options.Interceptors.Add<GrpcFaultMappingInterceptor>());
+        }))
+        {
+            var sessions = new AgentSessionStore();
+            sessions.SetSession(Morph.AgentContracts.Authentication.SessionToken.CreateRandom());
+            using var pool = new DispatcherGrpcServicesProxyPool(Options.Create(parameters), new NamedPipeGrpcChannelFactory(), new GrpcFaultUnmappingInterceptor(), sessions);
+            var agent = new AgentSharedMemoryShim(pool);
+            var none = FSharpOption<string>.None;
+
+            await agent.Remember(none, "city", Cell.NewText("Oslo"), OverwriteBehavior.Overwrite, default);
+            await agent.Increment(none, "visits", Cell.NewNumber(2m), MissingKeyBehavior.UseDefault, default);
+            await agent.Increment(none, "visits", Cell.NewNumber(3m), MissingKeyBehavior.UseDefault, default);
+
+            Assert.Equal(Cell.NewText("Oslo"), await store.Recall(none, "city", true, default));
+            Assert.Equal(Cell.NewNumber(5m), await agent.Recall(none, "visits", true, default));
+        }
+        System.Data.SQLite.SQLiteConnection.ClearAllPools();
+        Directory.Delete(folder, true);
     }
 }

@@ -176,5 +176,43 @@ public class DispatchedRunnerTests
         Assert.Equal(Cell.NewText("Oslo"), result.Fields[1][0]);
     }
 
+    private static EvaluationContext Place(ActionBase action, params Field[] fields)
+    {
+        var context = ConnectorRunnerTests.Place(action, null, null);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(fields) };
+        return context;
+    }
+
+    private static Field Column(string name, params Cell[] cells) => new Field(name, Compression.compressCells(CancellationToken.None, cells));
+
+    // Keep top rows (FilterMinMaxAction) inside groups keeps, in each group, the rows of its largest values.
+    [Fact]
+    public void Keep_top_rows_inside_groups_keeps_the_rows_of_each_groups_largest_value()
+    {
+        var keepTop = new FilterMinMaxAction { ColumnName = "Amount", Count = new TypifiedNumber(1), ProcessInsideGroups = true };
+        keepTop.GroupColumns.Add("Shop");
+        var shop = Column("Shop", Cell.NewText("a"), Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("b"), Cell.NewText("b"));
+        var amount = Column("Amount", Cell.NewNumber(5m), Cell.NewNumber(7m), Cell.NewNumber(9m), Cell.NewNumber(3m), Cell.NewNumber(9m));
+
+        var result = Dispatch(keepTop, Place(keepTop, shop, amount));
+
+        Assert.Equal(new[] { Cell.NewNumber(7m), Cell.NewNumber(9m), Cell.NewNumber(9m) }, Cells(result.Fields[1]));
+    }
+
+    // Fill gaps (FillGapsAction) by groups fills an empty cell with the last value above it in its own group.
+    [Fact]
+    public void Fill_gaps_by_groups_fills_an_empty_cell_from_its_own_group_only()
+    {
+        var fillGaps = new FillGapsAction { GroupByColumns = true };
+        fillGaps.ColumnNames.Add("Amount");
+        fillGaps.GroupColumnNames.Add("Shop");
+        var shop = Column("Shop", Cell.NewText("a"), Cell.NewText("b"), Cell.NewText("a"), Cell.NewText("b"));
+        var amount = Column("Amount", Cell.NewNumber(5m), Cell.Nothing, Cell.Nothing, Cell.NewNumber(3m));
+
+        var result = Dispatch(fillGaps, Place(fillGaps, shop, amount));
+
+        Assert.Equal(new[] { Cell.NewNumber(5m), Cell.Nothing, Cell.NewNumber(5m), Cell.NewNumber(3m) }, Cells(result.Fields[1]));
+    }
+
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 }

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
@@ -29,5 +31,29 @@ public class FileCommandRunnerTests : IDisposable
         Assert.Throws<DirectoryNotFoundException>(() => Run(delete));
         Assert.Throws<DirectoryNotFoundException>(() => Run(clean));
         Assert.False(Directory.Exists(missing));
+    }
+
+    [Fact]
+    public void A_folder_zipped_with_itself_unzips_into_its_name_and_a_second_unzip_set_to_rename_keeps_both_copies()
+    {
+        var source = Directory.CreateDirectory(Path.Combine(_folder, "data"));
+        File.WriteAllText(Path.Combine(source.FullName, "a.txt"), "A");
+        string archive = Path.Combine(_folder, "out", "data.zip");
+        var zip = new FileCommandAction { CommandType = FileCommandType.ZipFolder };
+        zip.CommandZipFolder.FolderPath = new TypifiedPath(source.FullName, TypifiedPathType.Path);
+        zip.CommandZipFolder.ArchivePath = new TypifiedPath(archive, TypifiedPathType.Path);
+        zip.CommandZipFolder.IncludeFolderItself = true;
+        var unzip = new FileCommandAction { CommandType = FileCommandType.Unzip };
+        unzip.CommandUnzip.FilePath = new TypifiedPath(archive, TypifiedPathType.Path);
+        unzip.CommandUnzip.FolderPath = new TypifiedPath(Path.Combine(_folder, "target"), TypifiedPathType.Path);
+        unzip.CommandUnzip.FileExistsOption = FileExistsOptionWithRename.Rename;
+
+        Run(zip);
+        Run(unzip);
+        Run(unzip);
+
+        using (var entries = ZipFile.OpenRead(archive))
+            Assert.Equal(new[] { "data/", "data/a.txt" }, entries.Entries.Select(e => e.FullName).OrderBy(n => n));
+        Assert.Equal(new[] { "a (2).txt", "a.txt" }, Directory.GetFiles(Path.Combine(_folder, "target", "data")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
     }
 }
