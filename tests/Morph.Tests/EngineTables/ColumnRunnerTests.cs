@@ -73,4 +73,21 @@ public class ColumnRunnerTests
 
         Assert.Contains("Nope", error.Message);
     }
+
+    [Fact]
+    public void Extract_json_properties_puts_the_new_columns_leftmost_or_rightmost_as_asked()
+    {
+        Field[] Extract(ColumnPosition position)
+        {
+            var action = new ExtractJsonPropertiesAction { ColumnName = "J", ColumnNamesMode = ExtractJsonColumnNamesMode.Explicit, InsertPosition = new ColumnPositionRule(position, null, null) };
+            action.ColumnNames.Add("d", "D");
+            action.FirstInput = Input(
+                new Field("Id", Compressed(new[] { Cell.NewText("i") })),
+                new Field("J", Compressed(new[] { Cell.NewText("{\"d\":\"x\"}") })));
+            return Morph.Engine.TextParser.ExtractJsonProperties(NewContext(), action);
+        }
+
+        Assert.Equal(new[] { "D", "Id" }, Extract(ColumnPosition.Leftmost).Select(f => f.Name));
+        Assert.Equal(new[] { "Id", "D" }, Extract(ColumnPosition.Rightmost).Select(f => f.Name));
+    }
 }

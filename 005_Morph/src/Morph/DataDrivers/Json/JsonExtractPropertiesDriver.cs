@@ -207,11 +207,11 @@ public class JsonExtractPropertiesDriver
     switch (insertionRule.Position)
     {
       case ColumnPosition.Rightmost:
-        return DatasetModule.AppendFields(DatasetModule.RemoveField(columnName, dataset.Fields), newFields);
+        return DatasetModule.AppendFields(newFields, DatasetModule.RemoveField(columnName, dataset.Fields));
       case ColumnPosition.Leftmost:
       {
         var fieldsWithoutCurrent = DatasetModule.RemoveField(columnName, dataset.Fields);
-        return DatasetModule.AppendFields(newFields, fieldsWithoutCurrent);
+        return DatasetModule.AppendFields(fieldsWithoutCurrent, newFields);
       }
       case ColumnPosition.AfterColumn:
       {
