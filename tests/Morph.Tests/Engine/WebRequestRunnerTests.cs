@@ -82,6 +82,28 @@ public class WebRequestRunnerTests
     }
 
     [Fact]
+    public async Task Web_request_posts_its_form_body_url_encoded()
+    {
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
+        var served = Task.Run(async () =>
+        {
+            var context = await listener.GetContextAsync();
+            var seen = (context.Request.ContentType, await new StreamReader(context.Request.InputStream).ReadToEndAsync());
+            context.Response.Close();
+            return seen;
+        });
+        var action = NewAction(baseUrl);
+        action.BodyType = WebRequestBodyType.Form;
+        action.Form.Add(new TypifiedTextPair { Item1 = new TypifiedText("a b", TypifiedTextType.Text), Item2 = new TypifiedText("x&y=\u00fc", TypifiedTextType.Text) });
+        action.Form.Add(new TypifiedTextPair { Item1 = new TypifiedText("n", TypifiedTextType.Text), Item2 = new TypifiedText("2", TypifiedTextType.Text) });
+
+        await WebRequest.Execute(Place(action), action);
+
+        Assert.Equal(("application/x-www-form-urlencoded", "a%20b=x%26y%3D%C3%BC&n=2"), await served);
+    }
+
+    [Fact]
     public async Task Web_request_in_ignore_mode_fails_on_an_http_error()
     {
         var (listener, baseUrl) = Listen();

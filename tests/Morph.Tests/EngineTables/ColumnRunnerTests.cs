@@ -2,6 +2,7 @@ using System.Linq;
 using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.Commands;
 using Morph.Engine;
 using Morph.FSContracts;
 using Xunit;
@@ -9,7 +10,7 @@ using Xunit;
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// The split and anonymize/hash runners, called as the dispatch calls them.
+/// The split, anonymize/hash and JSON column runners, called as the dispatch calls them.
 /// </summary>
 public class ColumnRunnerTests
 {
@@ -89,5 +90,51 @@ public class ColumnRunnerTests
 
         Assert.Equal(new[] { "D", "Id" }, Extract(ColumnPosition.Leftmost).Select(f => f.Name));
         Assert.Equal(new[] { "Id", "D" }, Extract(ColumnPosition.Rightmost).Select(f => f.Name));
+    }
+
+    [Fact]
+    public void Modify_json_renames_the_node_under_each_array_item_to_the_name_in_another_column()
+    {
+        var action = new ModifyJsonAction { ColumnName = "J", CommandType = ModifyJsonCommandType.RenameNode };
+        action.CommandRenameNode.JsonPath = "$.a[].x";
+        action.CommandRenameNode.NewName = new TypifiedText("N", TypifiedTextType.Column);
+        action.FirstInput = Input(
+            new Field("J", Compressed(new[] { Cell.NewText("{\"a\":[{\"x\":1},{\"x\":2}]}"), Cell.NewText("{\"a\":[]}") })),
+            new Field("N", Compressed(new[] { Cell.NewText("y"), Cell.NewText("z") })));
+
+        var fields = TextParser.ModifyJson(NewContext(), action);
+
+        var json = Column(fields, 0).Select(c => c.Content.Replace(" ", "").Replace("\n", "").Replace("\r", ""));
+        Assert.Equal(new[] { "{\"a\":[{\"y\":1},{\"y\":2}]}", "{\"a\":[]}" }, json);
+    }
+
+    [Fact]
+    public void Split_json_array_gives_a_row_per_item_and_keeps_a_row_with_an_empty_array()
+    {
+        var action = new SplitJsonArrayAction { ColumnName = "J" };
+        action.FirstInput = Input(
+            new Field("Id", Compressed(new[] { Cell.NewText("i"), Cell.NewText("j") })),
+            new Field("J", Compressed(new[] { Cell.NewText("[1,\"a\"]"), Cell.NewText("[]") })));
+
+        var fields = TextParser.SplitJsonArray(NewContext(), action);
+
+        Assert.Equal(new[] { Cell.NewText("i"), Cell.NewText("i"), Cell.NewText("j") }, Column(fields, 0));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewText("a"), Cell.Nothing }, Column(fields, 1));
+    }
+
+    [Fact]
+    public void Construct_json_makes_an_array_per_column_for_each_group_leaving_out_empty_values()
+    {
+        var action = new ConstructJsonAction { Mode = ConstructJsonMode.ArrayPerColumn, GroupByColumns = true, ExcludeNullsFromArrays = true };
+        action.GroupColumns.Add("G");
+        action.FirstInput = Input(
+            new Field("G", Compressed(new[] { Cell.NewText("x"), Cell.NewText("x"), Cell.NewText("y") })),
+            new Field("N", Compressed(new[] { Cell.NewNumber(1m), Cell.Nothing, Cell.NewNumber(3m) })));
+
+        var fields = TextParser.ConstructJson(NewContext(), action);
+
+        Assert.Equal(new[] { "G", "N" }, fields.Select(f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewText("y") }, Column(fields, 0));
+        Assert.Equal(new[] { Cell.NewText("[1]"), Cell.NewText("[3]") }, Column(fields, 1));
     }
 }
