@@ -113,4 +113,34 @@ public class ParquetRunnerTests : IDisposable
         Assert.Equal(whole, Column(result.Fields[1]));
         Assert.Equal(logical, Column(result.Fields[2]));
     }
+
+    // A file written by another program: dates, timestamps and times import as day numbers, unsigned and nullable
+    // whole numbers as numbers, a missing value as an empty cell.
+    [Fact]
+    public void Date_time_and_unsigned_columns_of_a_parquet_file_import_as_numbers()
+    {
+        string path = Path.Combine(_folder, "typed.parquet");
+        var columns = new ParquetSharp.Column[]
+        {
+            new ParquetSharp.Column<ParquetSharp.Date>("day"), new ParquetSharp.Column<DateTime?>("at"),
+            new ParquetSharp.Column<TimeSpan>("time"), new ParquetSharp.Column<ulong>("big"),
+        };
+        using (var writer = new ParquetSharp.ParquetFileWriter(path, columns))
+        {
+            using var group = writer.AppendRowGroup();
+            using (var c = group.NextColumn().LogicalWriter<ParquetSharp.Date>()) c.WriteBatch(new[] { new ParquetSharp.Date(2024, 2, 29), new ParquetSharp.Date(1970, 1, 1) });
+            using (var c = group.NextColumn().LogicalWriter<DateTime?>()) c.WriteBatch(new DateTime?[] { null, new DateTime(2000, 1, 1, 6, 0, 0) });
+            using (var c = group.NextColumn().LogicalWriter<TimeSpan>()) c.WriteBatch(new[] { TimeSpan.FromHours(12), TimeSpan.FromMinutes(90) });
+            using (var c = group.NextColumn().LogicalWriter<ulong>()) c.WriteBatch(new[] { 18000000000000000000UL, 2UL });
+            writer.Close();
+        }
+
+        var import = new ImportApacheParquetAction(path);
+        var result = ImportHelpers.ExecuteParquetImport(Context(import), import);
+
+        Assert.Equal(new[] { Cell.NewNumber(45351m), Cell.NewNumber(25569m) }, Column(result.Fields[0]));
+        Assert.Equal(new[] { Cell.Nothing, Cell.NewNumber(36526.25m) }, Column(result.Fields[1]));
+        Assert.Equal(new[] { Cell.NewNumber(0.5m), Cell.NewNumber(0.0625m) }, Column(result.Fields[2]));
+        Assert.Equal(new[] { Cell.NewNumber(18000000000000000000m), Cell.NewNumber(2m) }, Column(result.Fields[3]));
+    }
 }
