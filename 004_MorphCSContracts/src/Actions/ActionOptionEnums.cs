@@ -415,7 +415,7 @@ namespace Morph.CSContracts
         [Description("Convert to numbers")] ConvertToNumbers = AlwaysAsNumbers,
         [Description("Keep as text")] KeepAsText = AlwaysAsText,
         [Description("Always string")] AlwaysString = AlwaysAsText,
-        [Description("Guess type")] GuessType = 3
+        [Description("Guess type")] GuessType = AlwaysAsText
     }
     public enum ODataFilterComparisonOperator
     {

@@ -69,6 +69,20 @@ public class FileImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewNumber(12m), Cell.NewNumber(34m) }, Column(result.Fields[1]));
     }
 
+    // "Always as text" is the treatment the fixed-width drivers read as GuessType (numbers kept as text).
+    [Fact]
+    public void Fixed_width_import_with_always_as_text_keeps_the_numbers_as_text()
+    {
+        var import = new ImportFixedWidthTextAction { NumericValuesTreatmentOption = NumericValuesTreatmentOption.AlwaysAsText };
+        import.InputFileDefinition = new InputFileDefinition(import, Write("fixedtext.txt", "12\n34\n"));
+        import.FirstLineContainsHeaders = false;
+        import.Columns.Add(new FixedWidthColumn { Name = "Qty", Width = 2 });
+
+        var result = ImportHelpers.ExecuteFixedWidthTextImport(Context(import), import);
+
+        Assert.Equal(new[] { Cell.NewText("12"), Cell.NewText("34") }, Column(result.Fields[0]));
+    }
+
     [Fact]
     public void Json_import_reads_an_array_of_objects_as_rows()
     {

@@ -42,7 +42,6 @@ internal sealed partial class FixedListParameterEditor
 
     public void SetSelectedValue(NumericValuesTreatmentOption value)
     {
-        // GuessType is the text drivers' own treatment, which a parameter has no use for.
-        ValueSelector.Initialize(value, new NumericValuesTreatmentOption[] { NumericValuesTreatmentOption.GuessType });
+        ValueSelector.Initialize(value);
     }
 }

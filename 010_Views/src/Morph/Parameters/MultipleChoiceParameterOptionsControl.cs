@@ -61,7 +61,6 @@ internal partial class MultipleChoiceParameterOptionsControl
     public NumericValuesTreatmentOption NumericValuesTreatmentOption
     {
         get => this.cboNumericValuesTreatment.SelectedEnumValue<NumericValuesTreatmentOption>();
-        // GuessType is the text drivers' own treatment, which a parameter has no use for.
-        set => this.cboNumericValuesTreatment.Initialize(value, new[] { NumericValuesTreatmentOption.GuessType });
+        set => this.cboNumericValuesTreatment.Initialize(value);
     }
 }

@@ -938,7 +938,6 @@ public class SpanDatasetBuilder :
                         }
                         break;
                     case NumericValuesTreatmentOption.KeepAsText:
-                    case NumericValuesTreatmentOption.GuessType:
                         column.Add(value);
                         break;
                     default:
