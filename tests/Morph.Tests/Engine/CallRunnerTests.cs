@@ -70,4 +70,20 @@ public class CallRunnerTests
 
         Assert.Contains("\"Missing\"", error.Message);
     }
+
+    // "Capture errors": the called module's errors become the rows of the result instead of failing the call
+    // (the two column names are hidden strings here).
+    [Fact]
+    public async Task A_call_capturing_errors_gives_the_called_modules_errors_as_rows()
+    {
+        var (call, _, context) = Place(new CallAction());
+        call.Mode = CallMode.CaptureErrors;
+        var failing = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+            Task.FromResult(Tuple.Create(false, new[] { new Error("boom") }, Array.Empty<Warning>(), (FSharpOption<Table>)null)));
+
+        var result = await CallActionHelpers.RunCallAsTask(failing, context, call);
+
+        Assert.Equal(2, result.Fields.Length);
+        Assert.Equal(Cell.NewText("boom"), Assert.Single(Enumerable.Range(0, result.Fields[0].Length).Select(i => result.Fields[0][i])));
+    }
 }

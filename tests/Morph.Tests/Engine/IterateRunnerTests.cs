@@ -226,4 +226,55 @@ public class IterateRunnerTests
         Assert.Equal(new[] { Cell.NewText("r0"), Cell.NewText("r1"), Cell.NewText("r2") }, Enumerable.Range(0, 3).Select(i => fields[0][i]));
         Assert.Equal(new[] { Cell.NewText("r0"), Cell.Nothing, Cell.Nothing }, Enumerable.Range(0, 3).Select(i => fields[1][i]));
     }
+
+    // "Continue" on failure: a row whose run fails does not stop the iteration; the input comes back with a
+    // status column beside it holding the run's error as an error cell (its name is a hidden string here).
+    [Fact]
+    public async Task Iterate_set_to_continue_runs_every_row_and_notes_the_failed_run_beside_its_row()
+    {
+        var action = new IterateAction { CallableUnitDefinition = SubModule(), IterationMode = IterationMode.Iterate, FailureOption = IterationFailureOption.Continue };
+        action.CallParameters.Add(new CallParameter("P", "City"));
+        var context = Place(action);
+        int runs = 0;
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            Error[] errors = runs++ == 0 ? new[] { new Error("bad row") } : Array.Empty<Error>();
+            return Task.FromResult(Tuple.Create(false, errors, Array.Empty<Warning>(), (FSharpOption<Table>)null));
+        });
+
+        var fields = (await Iterate.RunIterateAction(run, context, action)).Fields;
+
+        Assert.Equal(2, runs);
+        Assert.Equal(2, fields.Length);
+        Assert.Equal(new[] { Cell.NewError("bad row"), Cell.Nothing }, Enumerable.Range(0, 2).Select(i => fields[1][i]));
+    }
+
+    // "Fail after" a number of iterations: a repeat that would run once more fails naming the module.
+    [Fact]
+    public async Task Repeat_fails_naming_the_module_when_it_would_run_past_its_iteration_limit()
+    {
+        var action = new RepeatAction
+        {
+            CallableUnitDefinition = SubModule(),
+            RepeatType = RepeatType.RepeatUntil,
+            UntilRepeatMode = UntilRepeatMode.DontReturnResult,
+            UseFailAfterIterations = true,
+            FailAfterIterations = new TypifiedNumber("2", TypifiedNumberType.Number),
+        };
+        var context = Place(action);
+        int runs = 0;
+        // Every run returns a row, so the repeat never ends on its own.
+        var run = FSharpFunc<Model, Task<Tuple<bool, Error[], Warning[], FSharpOption<Table>>>>.FromConverter(model =>
+        {
+            if (runs == 5) throw new InvalidOperationException("the limit did not stop the repeat");
+            Table result = model.Tables[0];
+            result.Actions[0].FirstOutput.Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(runs++) })) });
+            return Task.FromResult(Tuple.Create(false, Array.Empty<Error>(), Array.Empty<Warning>(), FSharpOption<Table>.Some(result)));
+        });
+
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => Repeat.Run(run, context, action));
+
+        Assert.Equal(2, runs);
+        Assert.Contains("'Sub'", error.Message);
+    }
 }
