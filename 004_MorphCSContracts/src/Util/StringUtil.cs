@@ -585,7 +585,7 @@ public static partial class StringUtil
             current.Append(c);
         }
 
-        if (source.Length == 0 || source.Last() != separator)
+        if (source.Length == 0 || source.Last() != separator || current.Length > 0)
             yield return current.ToString();
 
     }

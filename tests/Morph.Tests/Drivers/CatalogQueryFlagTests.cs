@@ -115,4 +115,19 @@ public class CatalogQueryFlagTests
 
         Assert.Equal("True", query["includeUploadParameters"]);
     }
+
+    /// <summary>
+    /// The catalog search asks for items whose property equals a text (SearchOptions.ShouldEqual, joined by
+    /// FromKeyValuePairs); the server's find action (catalog/find) reads "require" back into pairs with
+    /// StringUtil.ToKeyValuePairs(text, '~'). A text ending with "=" (escaped on the way) is read back whole.
+    /// </summary>
+    [Fact]
+    public async Task Catalog_search_for_a_text_ending_with_an_equals_sign_keeps_that_filter()
+    {
+        var options = new ExtendedMorphServerApiClient.SearchOptions { ShouldEqual = [("Code", "QQ==")] };
+        var query = await QueryOf(client => client.CatalogSearchRecordsAsync(ApiSession.Anonymous("sales"), "sales", options, 0, 10, CancellationToken.None));
+
+        var pair = Assert.Single(Morph.CSContracts.Util.StringUtil.ToKeyValuePairs(query["require"], '~'));
+        Assert.Equal(("Code", "QQ=="), (pair.Key, pair.Value));
+    }
 }
