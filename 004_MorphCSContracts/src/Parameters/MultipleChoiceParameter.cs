@@ -221,9 +221,9 @@ namespace Morph.CSContracts.Parameters {
             }
             return FSharpResult<ParameterValueListItem[], Error>.NewOk([.. resultItems]);
         }
-        private FSharpResult<(Cell, Cell[]), Error> GetCell(FSharpResult<ParameterValueListItem[], Error> parameterValuesResult) {
+        private FSharpResult<(Cell, Cell[]), Error> GetCell(FSharpResult<ParameterValueListItem[], Error> parameterValuesResult, string text) {
             if (parameterValuesResult.IsError) return FSharpResult<(Cell, Cell[]), Error>.NewError(parameterValuesResult.ErrorValue);
-            FSharpOption<Error> noDuplicatesResult = VerifyNoDuplicates(parameterValuesResult.ResultValue, Value);
+            FSharpOption<Error> noDuplicatesResult = VerifyNoDuplicates(parameterValuesResult.ResultValue, text);
             // An F# None arrives as null in C#, so a non-null option means an error.
             if (noDuplicatesResult != null) return FSharpResult<(Cell, Cell[]), Error>.NewError(noDuplicatesResult.Value);
             Cell[] cells = SaveSelectedCells(parameterValuesResult.ResultValue);
@@ -231,14 +231,14 @@ namespace Morph.CSContracts.Parameters {
         }
         public override FSharpResult<Cell, Error> Evaluate() {
             // Evaluate also refreshes SelectedCells as a side effect.
-            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromTextParameter(Value));
+            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromTextParameter(Value), Value);
             if (cellResult.IsError) return FSharpResult<Cell, Error>.NewError(cellResult.ErrorValue);
             (Cell cell, Cell[] selectedCells) = cellResult.ResultValue;
             SetSelectedCells(selectedCells);
             return FSharpResult<Cell, Error>.NewOk(cell);
         }
         public override FSharpOption<Error> AssignText(string text) {
-            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromTextParameter(text));
+            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromTextParameter(text), text);
             if (cellResult.IsError) return FSharpOption<Error>.Some(cellResult.ErrorValue);
             (Cell parameterCell, Cell[] selectedCells) = cellResult.ResultValue;
             SetSelectedCells(selectedCells);
@@ -246,7 +246,7 @@ namespace Morph.CSContracts.Parameters {
             return FSharpOption<Error>.None;
         }
         public override FSharpOption<Error> AssignCell(Cell value) {
-            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromCell(value));
+            FSharpResult<(Cell, Cell[]), Error> cellResult = GetCell(GetItemFromCell(value), value.Content);
             if (cellResult.IsError) return FSharpOption<Error>.Some(cellResult.ErrorValue);
             (Cell parameterCell, Cell[] selectedCells) = cellResult.ResultValue;
             SetSelectedCells(selectedCells);
@@ -260,7 +260,7 @@ namespace Morph.CSContracts.Parameters {
         public override void Deconstruct(Cell value) {
             FSharpResult<ParameterValueListItem[], Error> getItemResult = GetItemFromCell(value);
             if (getItemResult.IsError) throw new Exception(getItemResult.ErrorValue.Message);
-            FSharpOption<Error> noDuplicatesResult = VerifyNoDuplicates(getItemResult.ResultValue, Value);
+            FSharpOption<Error> noDuplicatesResult = VerifyNoDuplicates(getItemResult.ResultValue, value.Content);
             if (noDuplicatesResult != null) throw new Exception(noDuplicatesResult.Value.Message);
             Value = GetValueFromSelectedItems(getItemResult.ResultValue.ToList(), Separator);
         }

@@ -29,4 +29,17 @@ public class ParameterCompareTests
 
         Assert.True(read.IsExtensionAllowed(".csv"));
     }
+
+    // A run given a multiple choice parameter's value (IWriteableParameter.AssignText, as a run session's assigned
+    // parameters and a [Call] set it) that names one choice twice is refused with the text given, not the value the
+    // parameter had.
+    [Fact]
+    public void A_multiple_choice_given_one_choice_twice_is_refused_with_the_text_given()
+    {
+        var parameter = new MultipleChoiceParameter("Regions", "b") { Values = { new ParameterValueListItem { Value = "a" }, new ParameterValueListItem { Value = "b" } } };
+
+        var error = parameter.AssignText("a,a");
+
+        Assert.Contains("\"a,a\"", error.Value.Message);
+    }
 }
