@@ -192,7 +192,7 @@ public class RuleAction : ActionBase
             if (Rules.Count > 2)
             {
               res += $". Then {Rules.Count - 2}";
-              if (emptyThenRulesCount == Rules.Count - nonEmptyThenRules.Count)
+              if (emptyThenRulesCount == Rules.Count - 2)
               {
                 res += " rules updates nothing.";
               }

@@ -126,4 +126,18 @@ public class ActionValidationTests
 
         Assert.Null(clone.ValidateProperties());
     }
+
+    // A Rule action of three rules that each set a value is described (the step's Description, as the workbench
+    // and the documentation show it) without telling that its third rule updates nothing.
+    [Fact]
+    public void A_rule_action_whose_rules_all_set_a_value_is_not_described_as_updating_nothing()
+    {
+        var action = Place(new RuleAction());
+        action.AddReplaceColumn.ColumnName = "C";
+        action.Rules = new RuleCollection(new[] { "1", "2", "3" }.Select(v => new Rule { If = "[N] > " + v, Then = new TypifiedExpression(TypifiedExpressionType.Constant) { Value = v } }));
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("N", new UncompressedColumn(new[] { Cell.NewNumber(1m) })) }) };
+        Assert.Null(action.ValidateProperties());
+
+        Assert.DoesNotContain("updates nothing", action.Description);
+    }
 }
