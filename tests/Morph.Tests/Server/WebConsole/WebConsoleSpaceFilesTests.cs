@@ -9,6 +9,7 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services.ComputingAgents;
@@ -18,7 +19,12 @@ using Morph.Server.FSLogic.Models;
 using Morph.Server.FSLogic.Models.IdentitiesEntities;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.FSLogic.Models.UsersRepositoryDbRequests;
+using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.ExtendedMorphSdk.Dto;
+using Morph.DataDrivers.ExtendedMorphSdk.Model;
+using Morph.DataServices;
+using Morph.FSContracts;
 using Morph.DataDrivers.FileManager;
 using Morph.DataDrivers.FileManager.Conflicts;
 using Morph.Server.Sdk.Client;
@@ -162,5 +168,35 @@ public class WebConsoleSpaceFilesTests
 
         Assert.Equal(FileTaskState.Completed, result.State);
         Assert.False(File.Exists(Path.Combine(publicFolder, "orders.csv")));
+    }
+
+    // The dataset export's append on the server (api/v1/space/{space}/datasetops/append/{folder}) as the extended SDK client
+    // sends it: the append settings go in a form field beside the rows (the SDK names its session header by a hidden-string
+    // marker: the user's token goes in the HTTP client's own headers). The new rows follow the file's rows, a new column
+    // is added (the columns encrypted: a plain column's item type is named by a hidden-string marker the append can't match).
+    [Fact]
+    public async Task A_dataset_appended_over_the_sdk_follows_the_rows_of_the_file_on_the_server()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+        using var http = factory.CreateClient();
+        http.DefaultRequestHeaders.Add("X-TordaNix-Auth", await WebConsoleSharedConnectorsTests.SignIn(factory.Services, http, SpaceRolePermission.FilesUploadAndDelete));
+        await AgentRunning(factory.Services);
+        var encryption = new Morph.DataDrivers.Hibc.DatasetEncryptionSetting("pw");
+        Field Column(string name, int from) => new(name, new UncompressedColumn(Enumerable.Range(from, 3).Select(i => Cell.NewText("c" + i)).ToArray()));
+        var path = Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "orders.dset");
+        var appendix = Path.GetTempFileName();
+        new Morph.DataDrivers.Hibc.DatasetExportDriver(new Dataset(new[] { Column("Code", 0) }), encryption).ExportToFile(path, FileExistsOptionWithRename.Overwrite, CancellationToken.None);
+        new Morph.DataDrivers.Hibc.DatasetExportDriver(new Dataset(new[] { Column("Code", 3), Column("Extra", 3) }), encryption).ExportToFile(appendix, FileExistsOptionWithRename.Overwrite, CancellationToken.None);
+
+        var result = await new ExtendedApiEndpoints(new Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphServerRestClient(http, new Uri("http://localhost/"), null, default)).AppendDataset(
+            ApiSession.Anonymous("Default"), "Default", "", "orders.dset", new AppendDatasetDto { AppendMode = "AddNewColumns", EncryptionMode = new EncryptionModeDto { EncryptionPassword = "pw" } },
+            async (stream, token) => { await using var file = File.OpenRead(appendix); await file.CopyToAsync(stream, token); }, new ProtectionOtpToken("none", ""), CancellationToken.None);
+
+        Assert.True(result.IsSucceed, result.Error?.Message);
+        var read = Morph.DataDrivers.Hibc.HIBCDeserializer.CreateDefault("pw", new string[0]).ReadFromFile(path, CancellationToken.None).ToDataFields();
+        Assert.Equal(new[] { "c0", "c1", "c2", "c3", "c4", "c5" }, read.Single(f => f.Name == "Code").Column.toSeq().Select(c => c.ToString()));
+        Assert.Equal(6, read.Single(f => f.Name == "Extra").Length);
     }
 }

@@ -125,10 +125,10 @@ namespace Morph.Server.Sdk.Client
             var form = new MultipartFormDataContent();
             if (formValue != null)
             {
-                var valueContent = SerializeModel(formValue.Value);
-                if (valueContent != null)
+                if (formValue.Value != null)
                 {
-                    form.Add(valueContent, formValue.Name);
+                    // Written as its own type: the contract serializer can't write a value given as object.
+                    form.Add(new StringContent(jsonSerializer.Serialize(formValue.Value.GetType(), formValue.Value), Encoding.UTF8, "application/json"), formValue.Name);
                 }
             }
             form.Add(pushContent, "files", pushFileStreamData.FileName ?? "file");
