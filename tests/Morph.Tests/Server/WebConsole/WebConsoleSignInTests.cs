@@ -139,4 +139,32 @@ public class WebConsoleSignInTests
         Assert.Equal(204, (int)logout.StatusCode);
         Assert.NotNull(after.GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
     }
+
+    // The administrator's list of active sessions (api/v1/admin/usersessions), whole and for a space (the spaces a
+    // session's permissions reach): a session the administrator closes is gone from it, and its token is the anonymous
+    // caller's after that. The callers come from this machine (the list shows their addresses).
+    [Fact]
+    public async Task An_administrator_lists_the_active_sessions_and_closes_one()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-signin-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var bob = await WebConsoleSharedConnectorsTests.SignIn(factory.Services, client, SpaceRolePermission.FilesDownload);
+        var adminHash = CreateUser(factory.Services, "Carol", "s3cret-pw");
+        var nonce = await Nonce(client);
+        var admin = Field(await Json(await client.PostAsJsonAsync("/Account/Login", new { UserName = "carol", Password = HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 })), "Token");
+
+        var all = (JArray)(await Json(await client.SendAsync(Get("/api/v1/admin/usersessions", admin))))["values"]!;
+        var inSpace = (JArray)(await Json(await client.SendAsync(Get("/api/v1/admin/usersessions?spaceName=Default", admin))))["values"]!;
+        var closed = await client.SendAsync(new HttpRequestMessage(HttpMethod.Delete, "/api/v1/admin/usersessions/" + Field(inSpace.Single(), "sessionId")) { Headers = { { "X-TordaNix-Auth", admin } } });
+        var after = (JArray)(await Json(await client.SendAsync(Get("/api/v1/admin/usersessions", admin))))["values"]!;
+
+        Assert.Equal(new[] { "Alice", "Carol" }, all.Select(s => Field(s, "userName")));
+        Assert.Equal("127.0.0.1", Field(all[0], "loginIP"));
+        Assert.Equal("Alice", Field(inSpace.Single(), "userName"));
+        Assert.Equal(204, (int)closed.StatusCode);
+        Assert.Equal("Carol", Field(after.Single(), "userName"));
+        Assert.NotNull((await Json(await client.SendAsync(Get("/api/v1/user/authenticated", bob)))).GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
+    }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -198,5 +199,35 @@ public class WebConsoleSpaceFilesTests
         var read = Morph.DataDrivers.Hibc.HIBCDeserializer.CreateDefault("pw", new string[0]).ReadFromFile(path, CancellationToken.None).ToDataFields();
         Assert.Equal(new[] { "c0", "c1", "c2", "c3", "c4", "c5" }, read.Single(f => f.Name == "Code").Column.toSeq().Select(c => c.ToString()));
         Assert.Equal(6, read.Single(f => f.Name == "Extra").Length);
+    }
+
+    // A user finds a file by a part of its name in the folders under the one searched (api/v1/space/{space}/files-search/quick,
+    // of the extensions asked for) and renames it (api/v1/space/{space}/filesops/rename); a rename onto a name the folder
+    // holds is a conflict.
+    [Fact]
+    public async Task A_file_found_by_the_quick_search_is_renamed()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-server-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, WebConsoleSharedConnectorsTests.LoopbackCaller>()));
+        using var http = factory.CreateClient();
+        http.DefaultRequestHeaders.Add("X-TordaNix-Auth", await WebConsoleSharedConnectorsTests.SignIn(factory.Services, http, SpaceRolePermission.FilesDownload, SpaceRolePermission.FilesUploadAndDelete));
+        await AgentRunning(factory.Services);
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder;
+        Directory.CreateDirectory(Path.Combine(publicFolder, "2026", "june"));
+        foreach (var name in new[] { "sales.csv", "2026/june/sales-eu.csv", "2026/june/sales-eu.txt", "2026/june/costs.csv" })
+            File.WriteAllText(Path.Combine(publicFolder, name), "x");
+
+        var found = await (await http.PostAsJsonAsync("/api/v1/space/Default/files-search/quick", new { LookupString = "sales", FolderPath = "2026", FileExtensions = new[] { ".csv" } })).Content.ReadAsStringAsync();
+        var renamed = await http.PostAsJsonAsync("/api/v1/space/Default/filesops/rename", new { FolderPath = "2026/june", Name = "sales-eu.csv", NewName = "sales-europe.csv" });
+        var conflict = await http.PostAsJsonAsync("/api/v1/space/Default/filesops/rename", new { FolderPath = "2026/june", Name = "costs.csv", NewName = "sales-europe.csv" });
+
+        var folder = Assert.Single(Newtonsoft.Json.Linq.JObject.Parse(found)["values"]!);
+        Assert.Equal("/2026/june", (string)folder["path"]);
+        Assert.Equal("sales-eu.csv", (string)Assert.Single(folder["files"]!)["name"]);
+        Assert.Equal(204, (int)renamed.StatusCode);
+        Assert.True(File.Exists(Path.Combine(publicFolder, "2026", "june", "sales-europe.csv")));
+        Assert.Equal(409, (int)conflict.StatusCode);
+        Assert.True(File.Exists(Path.Combine(publicFolder, "2026", "june", "costs.csv")));
     }
 }

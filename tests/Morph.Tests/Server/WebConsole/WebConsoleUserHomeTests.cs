@@ -1,5 +1,6 @@
 using System.IO;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Morph.Server.FSLogic.Models.UserPermissions;
@@ -55,5 +56,36 @@ public class WebConsoleUserHomeTests
         await Task.Delay(1000);
 
         Assert.Empty(Recent(await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home"))));
+    }
+
+    // The administrator's settings of the home page (api/v1/admin/user-homepage): the texts, colour and links saved show
+    // on every user's home page; a logo uploaded is served at the home page's logo address with its image type, and a
+    // logo removed is no longer served.
+    [Fact]
+    public async Task The_home_page_shows_the_settings_and_the_logo_the_administrator_saved()
+    {
+        using var factory = WebConsoleSignInTests.Server();
+        using var client = factory.CreateClient();
+        var passwordHash = WebConsoleSignInTests.CreateUser(factory.Services, "Alice", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = WebConsoleSignInTests.HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        client.DefaultRequestHeaders.Add("X-TordaNix-Auth", WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(login), "Token"));
+        var image = new ByteArrayContent(new byte[] { 137, 80, 78, 71 }) { Headers = { ContentType = new MediaTypeHeaderValue("image/png") } };
+
+        var saved = await client.PutAsJsonAsync("/api/v1/admin/user-homepage", new { Name = "Reports", Title = "Welcome", Description = "Daily reports", BackgroundColor = "#123456", Links = new[] { new { Text = "Help", Url = "http://localhost/help" } } });
+        var uploaded = await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/user-homepage/logo") { Headers = { { "X-Files-Size", "4" } }, Content = new MultipartFormDataContent { { image, "file", "logo.png" } } });
+        var home = await WebConsoleSignInTests.Json(await client.GetAsync("/api/v1/user-home"));
+        var logo = await client.GetAsync("/api/v1/user-home/logo");
+        await client.DeleteAsync("/api/v1/admin/user-homepage/logo");
+
+        Assert.Equal(204, (int)saved.StatusCode);
+        Assert.Equal(200, (int)uploaded.StatusCode);
+        Assert.Equal("Welcome", WebConsoleSignInTests.Field(home, "Title"));
+        Assert.Equal("#123456", WebConsoleSignInTests.Field(home, "BackgroundColor"));
+        Assert.Equal("Help", WebConsoleSignInTests.Field(home["links"]![0]!, "Text"));
+        Assert.Equal("api/v1/user-home/logo", WebConsoleSignInTests.Field(home, "LogoUrl"));
+        Assert.Equal("image/png", logo.Content.Headers.ContentType!.MediaType);
+        Assert.Equal(new byte[] { 137, 80, 78, 71 }, await logo.Content.ReadAsByteArrayAsync());
+        Assert.Equal(404, (int)(await client.GetAsync("/api/v1/user-home/logo")).StatusCode);
     }
 }
