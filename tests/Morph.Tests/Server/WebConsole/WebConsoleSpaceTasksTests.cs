@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
@@ -134,5 +135,42 @@ public class WebConsoleSpaceTasksTests
         Assert.True(deleted.IsSuccessStatusCode, await deleted.Content.ReadAsStringAsync());
         var gone = await client.GetAsync("/api/v1/space/default/tasks/" + id);
         Assert.True(404 == (int)gone.StatusCode, await gone.Content.ReadAsStringAsync());
+    }
+
+    // A failed run of a task as the web console shows it: listed among the space's failed computations until the user
+    // dismisses it (api/v1/space/{space}/failed-computations), and its result (the engine's licence refusal) read by the
+    // computation's result token until the user acknowledges it (api/v1/space/{space}/workflows-result).
+    [Fact]
+    public async Task A_failed_run_is_listed_and_its_result_read_until_dismissed_and_acknowledged()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        var project = Path.Combine(systemFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath);
+        await TaskFeature(factory.Services);
+        var space = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
+        var security = space.SpaceSecurity.Clone();
+        security.SetUnsignedProjectsAllowance(true); // the project saved here carries no signature
+        space.SetSpaceSecurity(security);
+        var id = WebConsoleSignInTests.Field(JObject.Parse(await (await client.PostAsJsonAsync("/api/v1/space/default/tasks", new { projectFile = project })).Content.ReadAsStringAsync()), "id");
+        var computationId = WebConsoleSignInTests.Field(JObject.Parse(await (await client.PostAsync("/api/v1/space/default/computations/start/task/" + id, null)).Content.ReadAsStringAsync()), "computationId");
+
+        JToken? failed = null;
+        for (var i = 0; i < 100 && failed == null; i++, await Task.Delay(100))
+            failed = JObject.Parse(await (await client.GetAsync("/api/v1/space/default/failed-computations")).Content.ReadAsStringAsync())["values"]!.FirstOrDefault();
+        var token = (string)JObject.Parse(await (await client.GetAsync("/api/v1/space/default/computations/" + computationId)).Content.ReadAsStringAsync())["state"]!["data"]!["resultObtainingToken"]!;
+        var result = await (await client.GetAsync("/api/v1/space/default/workflows-result/" + token + "/details")).Content.ReadAsStringAsync();
+        await client.PostAsync("/api/v1/space/default/workflows-result/" + token + "/ack", null);
+        await client.DeleteAsync("/api/v1/space/default/failed-computations/" + computationId);
+
+        Assert.Equal(computationId, (string)failed!["computationId"]);
+        Assert.Equal("Failure", (string)failed["result"]);
+        Assert.Contains("The licence key file does not hold a readable licence key.", result);
+        Assert.Equal(404, (int)(await client.GetAsync("/api/v1/space/default/workflows-result/" + token + "/details")).StatusCode);
+        JToken remaining = new JArray(failed);
+        for (var i = 0; i < 100 && remaining.HasValues; i++, await Task.Delay(50))
+            remaining = JObject.Parse(await (await client.GetAsync("/api/v1/space/default/failed-computations")).Content.ReadAsStringAsync())["values"]!;
+        Assert.Empty(remaining);
     }
 }
