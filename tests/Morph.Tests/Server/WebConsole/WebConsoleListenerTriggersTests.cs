@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -17,6 +20,8 @@ using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Models.Triggers;
 using Morph.Server.FSLogic.Models.Triggers.TriggerConfigurations;
 using Morph.Server.FSLogic.Models.Triggers.TriggerFilters;
+using Morph.Server.FSLogic.Models.UserPermissions;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Morph.Tests.Server.WebConsole;
@@ -113,5 +118,34 @@ public class WebConsoleListenerTriggersTests
 
         Assert.Contains("licence", listening.Metrics.LastErrorMessage.Value);
         Assert.Contains("licence", polling.Metrics.LastErrorMessage.Value);
+    }
+
+    // A file trigger of a task made over the triggers API (api/v1/space/{space}/tasks/{task}/triggers) with its size
+    // filters left unchecked and empty, as the web console sends them: they stay unchecked, and the trigger can be
+    // changed afterwards (a change is checked against the same rules as the creation).
+    [Fact]
+    public async Task A_file_trigger_with_unchecked_size_filters_is_kept_so_and_can_be_changed()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(_systemFolder);
+        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditNotProjectPath, SpaceRolePermission.TasksEditProjectPath);
+        var tasks = (await WebConsoleSpaceTasksTests.TaskFeature(factory.Services)).ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(_systemFolder, "orders.morph");
+        tasks.AddNewJob(job);
+        var unset = new { value = (int?)null, isChecked = false };
+
+        var created = await client.PostAsJsonAsync($"/api/v1/space/default/tasks/{job.ID}/triggers?triggerType=FileEventsListener", new
+        {
+            @switch = "Enabled", watchFolder = _systemFolder, fileEvent = "FileAppears",
+            filter = new { fileNameContains = new { value = "orders", isChecked = true }, fileExtensions = new { value = new[] { "csv" }, isChecked = true }, fileSizeGreaterThanKb = unset, fileSizeLessThanKb = unset },
+        });
+        var trigger = JObject.Parse(await created.Content.ReadAsStringAsync());
+        var changed = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/space/default/tasks/{job.ID}/triggers/{trigger["triggerId"]}")
+            { Content = new StringContent("[{\"op\":\"replace\",\"path\":\"/notes\",\"value\":\"daily orders\"}]", Encoding.UTF8, "application/json-patch+json") });
+
+        Assert.True(created.IsSuccessStatusCode, trigger.ToString());
+        Assert.False((bool)trigger["filter"]!["fileSizeLessThanKb"]!["isChecked"]!);
+        Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.Equal("daily orders", (string)JObject.Parse(await changed.Content.ReadAsStringAsync())["notes"]!);
     }
 }

@@ -57,10 +57,9 @@ public static class FilterFieldDataDtoMapper
 
     public static FilterOptionalUInt64Value ToModel(FilterFieldDataDto<UInt64?>? filterFieldDataDto)
     {
-        // A field that is present but has a null Value is treated like a missing one. The result
-        // is None with IsChecked true, and the sent IsChecked is ignored.
+        // A field with a null Value gives None; an absent field counts as checked.
         if (filterFieldDataDto?.Value == null)
-            return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.None, true);
+            return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.None, filterFieldDataDto?.IsChecked ?? true);
 
         return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.Some(filterFieldDataDto.Value.Value),
                                              filterFieldDataDto.IsChecked);
