@@ -120,8 +120,8 @@ public class WebConsoleListenerTriggersTests
         Assert.Contains("licence", polling.Metrics.LastErrorMessage.Value);
     }
 
-    // A file trigger of a task made over the triggers API (api/v1/space/{space}/tasks/{task}/triggers) with its size
-    // filters left unchecked and empty, as the web console sends them: they stay unchecked, and the trigger can be
+    // A file trigger of a task made over the triggers API (api/v1/space/{space}/tasks/{task}/triggers) with its size and
+    // extension filters left unchecked with no value: they stay unchecked, and the trigger can be
     // changed afterwards (a change is checked against the same rules as the creation).
     [Fact]
     public async Task A_file_trigger_with_unchecked_size_filters_is_kept_so_and_can_be_changed()
@@ -137,7 +137,7 @@ public class WebConsoleListenerTriggersTests
         var created = await client.PostAsJsonAsync($"/api/v1/space/default/tasks/{job.ID}/triggers?triggerType=FileEventsListener", new
         {
             @switch = "Enabled", watchFolder = _systemFolder, fileEvent = "FileAppears",
-            filter = new { fileNameContains = new { value = "orders", isChecked = true }, fileExtensions = new { value = new[] { "csv" }, isChecked = true }, fileSizeGreaterThanKb = unset, fileSizeLessThanKb = unset },
+            filter = new { fileNameContains = new { value = "orders", isChecked = true }, fileExtensions = new { value = (string[]?)null, isChecked = false }, fileSizeGreaterThanKb = unset, fileSizeLessThanKb = unset },
         });
         var trigger = JObject.Parse(await created.Content.ReadAsStringAsync());
         var changed = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/space/default/tasks/{job.ID}/triggers/{trigger["triggerId"]}")
@@ -145,6 +145,7 @@ public class WebConsoleListenerTriggersTests
 
         Assert.True(created.IsSuccessStatusCode, trigger.ToString());
         Assert.False((bool)trigger["filter"]!["fileSizeLessThanKb"]!["isChecked"]!);
+        Assert.False((bool)trigger["filter"]!["fileExtensions"]!["isChecked"]!);
         Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
         Assert.Equal("daily orders", (string)JObject.Parse(await changed.Content.ReadAsStringAsync())["notes"]!);
     }

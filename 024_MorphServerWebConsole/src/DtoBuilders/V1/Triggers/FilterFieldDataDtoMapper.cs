@@ -42,10 +42,9 @@ public static class FilterFieldDataDtoMapper
 
     public static FilterStringArrayValue ToModel(FilterFieldDataDto<string[]>? filterFieldDataDto)
     {
-        // A null field and a null array are handled the same way: both give an empty, checked
-        // list.
+        // A null field and a null array both give an empty list; an absent field counts as checked.
         if (filterFieldDataDto == null || filterFieldDataDto.Value == null)
-            return new FilterStringArrayValue(rawValue: [], true);
+            return new FilterStringArrayValue(rawValue: [], filterFieldDataDto?.IsChecked ?? true);
 
 
 
