@@ -41,6 +41,27 @@ public class WebConsoleSpaceFoldersTests
         Assert.False(Directory.Exists(folder));
     }
 
+    // A folder created (its name's trailing blanks dropped; a second one of that name is a conflict when asked to fail)
+    // and renamed (api/v1/space/{space}/foldersops/create and rename).
+    [Fact]
+    public async Task A_folder_of_a_space_is_created_and_renamed()
+    {
+        using var factory = Start();
+        using var client = factory.CreateClient();
+        await WebConsoleSpaceFilesTests.AllowAnonymousFiles(factory.Services);
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        var publicFolder = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default").SpaceSettings.PublicFolder;
+
+        var created = await client.PostAsJsonAsync("/api/v1/space/Default/foldersops/create", new { FolderPath = "/", FolderName = "reports " });
+        var again = await client.PostAsJsonAsync("/api/v1/space/Default/foldersops/create", new { FolderPath = "/", FolderName = "reports", FailIfExists = true });
+        var renamed = await client.PostAsJsonAsync("/api/v1/space/Default/foldersops/rename", new { FolderPath = "/", Name = "reports", NewName = "archive" });
+
+        Assert.Equal(HttpStatusCode.NoContent, created.StatusCode);
+        Assert.Equal(HttpStatusCode.Conflict, again.StatusCode);
+        Assert.Equal(HttpStatusCode.NoContent, renamed.StatusCode);
+        Assert.Equal(new[] { Path.Combine(publicFolder, "archive") }, Directory.GetDirectories(publicFolder));
+    }
+
     [Fact]
     public async Task An_upload_into_a_missing_folder_is_not_found()
     {

@@ -173,4 +173,32 @@ public class WebConsoleSpaceTasksTests
             remaining = JObject.Parse(await (await client.GetAsync("/api/v1/space/default/failed-computations")).Content.ReadAsStringAsync())["values"]!;
         Assert.Empty(remaining);
     }
+
+    // The groups of a space's tasks as the tasks page orders them (api/v1/space/{space}/task-groups): a group moved up
+    // and one renamed keep the order, and a deleted group's tasks are left in no group.
+    [Fact]
+    public async Task The_task_groups_are_moved_renamed_and_deleted()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditNotProjectPath);
+        var tasks = (await TaskFeature(factory.Services)).ServerTasksRepository.SpaceTasks;
+        foreach (var group in new[] { "Daily", "Weekly", "Monthly" })
+        {
+            var job = tasks.BuildEmptyJob();
+            job.ProjectPath = Path.Combine(systemFolder, group + ".morph");
+            job.Group = FSharpOption<JobGroupName>.Some(JobGroupName.NewFromString(group));
+            tasks.AddNewJob(job);
+        }
+        async Task<string[]> Groups() => JObject.Parse(await client.GetStringAsync("/api/v1/space/default/task-groups"))["values"]!.Select(g => (string)g["group"]!).ToArray();
+
+        await client.PostAsync("/api/v1/space/default/task-groups/move-up?group=Monthly", null);
+        await client.PostAsJsonAsync("/api/v1/space/default/task-groups/rename?group=Daily", new { newGroupName = "Nightly" });
+        var moved = await Groups();
+        await client.DeleteAsync("/api/v1/space/default/task-groups?group=Weekly");
+
+        Assert.Equal(new[] { "Nightly", "Monthly", "Weekly" }, moved);
+        Assert.Equal(new[] { "Nightly", "Monthly" }, await Groups());
+        Assert.Contains(tasks.GetTasks(), t => t.ProjectPath.EndsWith("Weekly.morph") && t.Group == null);
+    }
 }
