@@ -186,4 +186,39 @@ public class WebConsoleSharedConnectorsTests
         Assert.Equal(new[] { 200, 200, 204 }, new[] { (int)created.StatusCode, (int)updated.StatusCode, (int)deleted.StatusCode });
         Assert.Equal(new[] { "ConnectorCreatedEvent", "ConnectorDeletedEvent", "ConnectorUpdatedEvent" }, journaled.Order());
     }
+
+    // A user's own sign-in to a per-user connector given in the web console (api/v1/space/{space}/web-connectors, once
+    // the administrator has switched the space's connectors feature on): the name is shown back, not the password, and
+    // the removed sign-in leaves the connector waiting for one.
+    [Fact]
+    public async Task A_users_own_sign_in_to_a_per_user_connector_is_saved_and_removed_in_the_web_console()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-connectors-").FullName)
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, LoopbackCaller>()));
+        using var client = factory.CreateClient();
+        var token = await SignIn(factory.Services, client, SpaceRolePermission.RepositoryReadConnectors, SpaceRolePermission.RepositoryCreateEditDeleteConnectors, SpaceRolePermission.RepositoryAuthorizePerUser);
+        var adminHash = WebConsoleSignInTests.CreateUser(factory.Services, "Carol", "s3cret-pw");
+        var nonce = await WebConsoleSignInTests.Nonce(client);
+        var admin = WebConsoleSignInTests.Field(await WebConsoleSignInTests.Json(await client.PostAsJsonAsync("/Account/Login", new { UserName = "carol", Password = HexSha256(adminHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 })), "Token");
+        await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/api/v1/spaces/default") { Headers = { { "X-TordaNix-Auth", admin } },
+            Content = new StringContent("[{\"op\":\"replace\",\"path\":\"/featuresConfiguration/connectors/enabled\",\"value\":true}]", Encoding.UTF8, "application/json-patch+json") });
+        var connector = new MySqlDataConnector { Name = "Sales db", ConnectorCredentialScope = ConnectorCredentialScope.PerUser };
+        await client.SendAsync(Request(HttpMethod.Post, token, "6.1", JsonContent.Create(new
+            { connector.Id, ConnectorData = new { Class = "MySqlDataConnector", Name = "Sales db", ProjectVersion = "1", XmlValue = connector.Save("MySqlDataConnector").ToString() } })));
+        HttpRequestMessage Capsule(HttpMethod method, object? body = null) => new(method, $"/api/v1/space/default/web-connectors/{connector.Id}/capsule")
+            { Headers = { { "X-TordaNix-Auth", token } }, Content = body == null ? null : JsonContent.Create(body) };
+        async Task<JToken> Listed() => JObject.Parse(await (await client.SendAsync(WebConsoleSignInTests.Get("/api/v1/space/default/web-connectors", token))).Content.ReadAsStringAsync())["values"]!.Single();
+
+        var saved = await client.SendAsync(Capsule(HttpMethod.Post, new { uiProfileKey = "username-password", values = new Dictionary<string, string> { ["username"] = "ann", ["password"] = "db-pw" } }));
+        var withSignIn = await Listed();
+        var removed = await client.SendAsync(Capsule(HttpMethod.Delete));
+        var without = await Listed();
+
+        Assert.True(saved.IsSuccessStatusCode, await saved.Content.ReadAsStringAsync());
+        Assert.Equal("Resolved", (string)withSignIn["editorPolicy"]!["capsuleStatus"]!);
+        Assert.Equal("{\"username\":\"ann\"}", withSignIn["capsuleFormValues"]!.ToString(Newtonsoft.Json.Formatting.None));
+        Assert.True(removed.IsSuccessStatusCode, await removed.Content.ReadAsStringAsync());
+        Assert.Equal("AuthorizationRequired", (string)without["editorPolicy"]!["capsuleStatus"]!);
+    }
 }
