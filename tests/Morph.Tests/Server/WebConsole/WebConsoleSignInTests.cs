@@ -167,4 +167,29 @@ public class WebConsoleSignInTests
         Assert.Equal("Carol", Field(after.Single(), "userName"));
         Assert.NotNull((await Json(await client.SendAsync(Get("/api/v1/user/authenticated", bob)))).GetValue("Anonymous", StringComparison.OrdinalIgnoreCase));
     }
+
+    // The administrator's lock of the server's own sign-in (api/v1/admin/idp/int/{idp}/settings): with the users' lock
+    // set at two wrong passwords, a user who gave three is refused with the right one.
+    [Fact]
+    public async Task A_user_is_locked_out_after_the_wrong_passwords_the_administrator_allows()
+    {
+        using var factory = Server();
+        using var client = factory.CreateClient();
+        var adminHash = CreateUser(factory.Services, "Carol", "s3cret-pw");
+        var bobHash = CreateUser(factory.Services, "Bob", "bob-pw-123", webAdmin: false);
+        async Task<HttpResponseMessage> Login(string name, string hash, string seed, string path = "/api/v1/auth/login")
+        {
+            var nonce = await Nonce(client);
+            return await client.PostAsJsonAsync(path, new { UserName = name, Password = HexSha256(hash + nonce + seed), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
+        }
+        var admin = Field(await Json(await Login("carol", adminHash, "s1", "/Account/Login")), "Token"); // the web console's sign-in
+
+        var changed = await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, "/api/v1/admin/idp/int/idp_internal/settings") { Headers = { { "X-TordaNix-Auth", admin } },
+            Content = new StringContent("[{\"op\":\"replace\",\"path\":\"/genericUserAccountLock/threshold\",\"value\":2}]", Encoding.UTF8, "application/json-patch+json") });
+        for (var i = 0; i < 3; i++)
+            await Login("bob", bobHash, "wrong");
+
+        Assert.Equal(2, (int)(await Json(changed))["genericUserAccountLock"]!["threshold"]!);
+        Assert.Equal(401, (int)(await Login("bob", bobHash, "s1")).StatusCode);
+    }
 }
