@@ -42,10 +42,9 @@ public static class FilterFieldDataDtoMapper
 
     public static FilterStringArrayValue ToModel(FilterFieldDataDto<string[]>? filterFieldDataDto)
     {
-        // A null field and a null array are handled the same way: both give an empty, checked
-        // list.
+        // A null field and a null array both give an empty list; an absent field counts as checked.
         if (filterFieldDataDto == null || filterFieldDataDto.Value == null)
-            return new FilterStringArrayValue(rawValue: [], true);
+            return new FilterStringArrayValue(rawValue: [], filterFieldDataDto?.IsChecked ?? true);
 
 
 
@@ -57,10 +56,9 @@ public static class FilterFieldDataDtoMapper
 
     public static FilterOptionalUInt64Value ToModel(FilterFieldDataDto<UInt64?>? filterFieldDataDto)
     {
-        // A field that is present but has a null Value is treated like a missing one. The result
-        // is None with IsChecked true, and the sent IsChecked is ignored.
+        // A field with a null Value gives None; an absent field counts as checked.
         if (filterFieldDataDto?.Value == null)
-            return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.None, true);
+            return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.None, filterFieldDataDto?.IsChecked ?? true);
 
         return new FilterOptionalUInt64Value(rawValue: FSharpOption<UInt64>.Some(filterFieldDataDto.Value.Value),
                                              filterFieldDataDto.IsChecked);
