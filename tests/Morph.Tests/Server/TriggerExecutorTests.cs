@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
@@ -171,6 +172,18 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.True(Poll(key, "same").IsNoChangesDetected);
         body = "second";
         Assert.True(Poll(key, "changed").IsChangesDetected);
+    }
+
+    // The API reads a code group left out of the status code map as Fire (WebResponseChangedPollerTriggerMapper).
+    [Fact]
+    public async Task A_status_code_poller_fires_on_a_change_into_a_group_its_map_leaves_out()
+    {
+        var map = MapModule.OfSeq(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group400, TriggerAction.NotFire) });
+        var strategy = Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller.StrategyBuilder.build(WebResponseTriggerCondition.NewStatusCodeChanged(map));
+
+        var result = await strategy.EvaluateAsync(FSharpOption<string>.Some("404"), new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.OK), CancellationToken.None);
+
+        Assert.True(result.IsFireAndSave);
     }
 
     [Fact]
