@@ -84,6 +84,20 @@ public class FileImportRunnerTests : IDisposable
         Assert.Equal(new[] { Cell.NewText("012"), Cell.NewText("034") }, Column(result.Fields[1]));
     }
 
+    // "Import selected columns": only the named columns come in, in the order they are named.
+    [Fact]
+    public void Delimited_import_of_selected_columns_takes_them_in_the_order_named()
+    {
+        var import = new ImportDelimitedTextAction { Separator = new TextSeparator(TextSeparatorType.Comma), LoadAllColumns = false };
+        import.InputFileDefinition = new InputFileDefinition(import, Write("abc.csv", "a,b,c\n1,x,3\n4,y,6\n"));
+        import.ColumnNames = new StringCollection { "c", "a" };
+
+        var result = ImportHelpers.ExecuteDelimitedTextImport(Context(import), import);
+
+        Assert.Equal(new[] { "c", "a" }, result.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(new[] { Cell.NewNumber(3m), Cell.NewNumber(6m) }, Column(result.Fields[0]));
+    }
+
     [Fact]
     public void Json_import_reads_an_array_of_objects_as_rows()
     {
