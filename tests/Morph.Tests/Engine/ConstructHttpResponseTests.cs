@@ -22,14 +22,8 @@ public class ConstructHttpResponseTests
         download.UseDownloadName = true;
         download.DownloadName = new TypifiedText("Größe \"1\".csv", TypifiedTextType.Text);
         download.WebBrowserOption = HttpResponseFileDownloadWebBrowserOption.ShowInWebBrowser;
-        var project = new Project();
-        var table = new Table("T");
-        project.StartModule.Groups[0].Tables.Add(table);
-        table.Actions.Add(action);
-        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("K", new UncompressedColumn(new[] { Cell.NewText("x") })) }) };
-        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
 
-        var fields = ConstructHttpResponse.cpb(context, action).Fields;
+        var fields = Run(action);
 
         string Value(string name) => fields.Single(f => f.Name == name)[0].Content;
         Assert.Equal("text/csv", Value("Content-Type"));
@@ -42,15 +36,21 @@ public class ConstructHttpResponseTests
     {
         var action = new ConstructHttpResponseAction { ResponseType = HttpResponseType.FileDownload };
         action.ResponseFileDownload.ServerFilePath = new TypifiedText("out/report.csv", TypifiedTextType.Text);
+
+        var fields = Run(action);
+
+        Assert.StartsWith("Attachment;", fields.Single(f => f.Name == "Content-Disposition")[0].Content);
+    }
+
+    // The action in a table of a project, with one input row, run as the dispatch runs it.
+    private static Field[] Run(ConstructHttpResponseAction action)
+    {
         var project = new Project();
         var table = new Table("T");
         project.StartModule.Groups[0].Tables.Add(table);
         table.Actions.Add(action);
         action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("K", new UncompressedColumn(new[] { Cell.NewText("x") })) }) };
         var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
-
-        var fields = ConstructHttpResponse.cpb(context, action).Fields;
-
-        Assert.StartsWith("Attachment;", fields.Single(f => f.Name == "Content-Disposition")[0].Content);
+        return ConstructHttpResponse.cpb(context, action).Fields;
     }
 }
