@@ -135,4 +135,25 @@ public class WebConsoleSpaceTasksTests
         var gone = await client.GetAsync("/api/v1/space/default/tasks/" + id);
         Assert.True(404 == (int)gone.StatusCode, await gone.Content.ReadAsStringAsync());
     }
+
+    // A task switched off and on again over HTTP (tasks/{id}/changeMode): asking for the state it is already in is
+    // refused as a conflict and changes nothing.
+    [Fact]
+    public async Task A_task_is_disabled_and_enabled_and_a_repeated_change_is_a_conflict()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = await SignedIn(factory, SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditNotProjectPath);
+        var tasks = (await TaskFeature(factory.Services)).ServerTasksRepository.SpaceTasks;
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "nightly.morph");
+        tasks.AddNewJob(job);
+        Task<HttpResponseMessage> Change(bool enabled) => client.PostAsJsonAsync($"/api/v1/space/default/tasks/{job.ID}/changeMode", new { taskEnabled = enabled });
+
+        var disabled = await Change(false);
+        var again = await Change(false);
+        Assert.Contains("\"enabled\":false", await disabled.Content.ReadAsStringAsync());
+        Assert.Equal(409, (int)again.StatusCode);
+        Assert.Contains("\"enabled\":true", await (await Change(true)).Content.ReadAsStringAsync());
+    }
 }
