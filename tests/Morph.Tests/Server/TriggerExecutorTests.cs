@@ -139,38 +139,59 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.Contains("Column type has changed", failed.ex.Message);
     }
 
-    [Fact]
-    public void A_web_response_poller_fires_when_the_body_of_its_address_changes()
+    // A web address of this machine answering the body given (read at each request), and a web response poller of it
+    // registered with the condition.
+    private TriggerExecutorInstanceKey RegisterWebPoller(Func<string> body, WebResponseTriggerCondition condition, out System.Net.HttpListener listener)
     {
-        var body = "first";
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
         var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        using var listener = new System.Net.HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var served = listener = new System.Net.HttpListener();
+        served.Prefixes.Add($"http://127.0.0.1:{port}/");
+        served.Start();
         _ = Task.Run(async () =>
         {
-            while (listener.IsListening)
+            while (served.IsListening)
             {
-                var context = await listener.GetContextAsync();
-                var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                var context = await served.GetContextAsync();
+                var bytes = System.Text.Encoding.UTF8.GetBytes(body());
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();
             }
         });
         var config = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
             FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, WebRequestMethod.Get,
-            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(WebResponseTriggerCondition.BodyChanged),
-            DocumentVersion.GenerateNew());
+            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(condition), DocumentVersion.GenerateNew());
         var key = Key();
         Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
+        return key;
+    }
+
+    [Fact]
+    public void A_web_response_poller_fires_when_the_body_of_its_address_changes()
+    {
+        var body = "first";
+        var key = RegisterWebPoller(() => body, WebResponseTriggerCondition.BodyChanged, out var listener);
+        using var _ = listener;
 
         Assert.True(Poll(key, "first").IsNoChangesDetected);
         Assert.True(Poll(key, "same").IsNoChangesDetected);
         body = "second";
         Assert.True(Poll(key, "changed").IsChangesDetected);
+    }
+
+    // A JSON path poller waiting for a value to appear (ChangeType.ToSome) fires when its path, not found before, is found.
+    [Fact]
+    public void A_json_path_poller_fires_when_its_value_appears()
+    {
+        var body = "{\"state\":{}}";
+        var key = RegisterWebPoller(() => body, WebResponseTriggerCondition.NewJsonPathChanged("$.state.done", ChangeType.ToSome, MissingBehavior.Ignore), out var listener);
+        using var _ = listener;
+
+        Assert.True(Poll(key, "missing").IsNoChangesDetected);
+        body = "{\"state\":{\"done\":true}}";
+        Assert.True(Poll(key, "appeared").IsChangesDetected);
     }
 
     [Fact]

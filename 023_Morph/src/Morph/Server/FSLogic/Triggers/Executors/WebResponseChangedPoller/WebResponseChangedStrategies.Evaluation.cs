@@ -126,8 +126,8 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
     public abstract partial class WebResponseChangedBodyPartStrategy
     {
         /// <summary>
-        /// A part the path does not find counts as no value when the trigger waits for a change to none; else the
-        /// missing behavior tells (fail, or ignore this poll).
+        /// A part the path does not find counts as no value when the trigger waits for a change to none or to some
+        /// (the value disappearing or appearing); else the missing behavior tells (fail, or ignore this poll).
         /// </summary>
         public override async Task<EvaluationResult> EvaluateAsync(FSharpOption<string> lastResult, HttpResponseMessage httpResponse, CancellationToken cancellationToken)
         {
@@ -139,7 +139,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
             var none = Helpers.hashOfNone;
             await using var stream = await httpResponse.Content.ReadAsStreamAsync(cancellationToken).ConfigureAwait(false);
             var part = await this.TryExtractPartAsync(stream, cancellationToken).ConfigureAwait(false);
-            if (part == null && !this.changeType.IsToNone)
+            if (part == null && this.changeType.IsToDifferent)
             {
                 return this.missingBehavior.IsFail ? EvaluationResult.NewError("The response has no part at the path") : EvaluationResult.Ignore;
             }
