@@ -139,9 +139,9 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.Contains("Column type has changed", failed.ex.Message);
     }
 
-    // A web address of this machine answering the body given (read at each request), and a web response poller of it
-    // registered with the condition.
-    private TriggerExecutorInstanceKey RegisterWebPoller(Func<string> body, WebResponseTriggerCondition condition, out System.Net.HttpListener listener)
+    // A web address of this machine answering the body (and status code) given, read at each request, and a web response
+    // poller of it registered with the condition.
+    private TriggerExecutorInstanceKey RegisterWebPoller(Func<string> body, WebResponseTriggerCondition condition, out System.Net.HttpListener listener, Func<int> status = null)
     {
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
@@ -155,6 +155,7 @@ public sealed class TriggerExecutorTests : IDisposable
             while (served.IsListening)
             {
                 var context = await served.GetContextAsync();
+                context.Response.StatusCode = status?.Invoke() ?? 200;
                 var bytes = System.Text.Encoding.UTF8.GetBytes(body());
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();
@@ -192,6 +193,20 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.True(Poll(key, "missing").IsNoChangesDetected);
         body = "{\"state\":{\"done\":true}}";
         Assert.True(Poll(key, "appeared").IsChangesDetected);
+    }
+
+    // A status code poller fires on a change into a group its map has no action for: such a group reads as firing.
+    [Fact]
+    public void A_status_code_poller_fires_on_a_change_into_a_group_without_an_action()
+    {
+        var status = 404;
+        var map = Microsoft.FSharp.Collections.MapModule.OfSeq(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group400, TriggerAction.NotFire) });
+        var key = RegisterWebPoller(() => "", WebResponseTriggerCondition.NewStatusCodeChanged(map), out var listener, () => status);
+        using var _ = listener;
+
+        Assert.True(Poll(key, "not found").IsNoChangesDetected);
+        status = 200;
+        Assert.True(Poll(key, "found").IsChangesDetected);
     }
 
     [Fact]

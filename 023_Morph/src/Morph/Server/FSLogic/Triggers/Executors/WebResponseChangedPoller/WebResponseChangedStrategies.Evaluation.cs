@@ -61,7 +61,8 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
         }
 
         /// <summary>
-        /// The status code is kept; a code whose group action is Ignore leaves the kept one as it is.
+        /// The status code is kept; a code whose group action is Ignore leaves the kept one as it is, and a group
+        /// without an action fires (as the trigger's settings read it).
         /// </summary>
         public override Task<EvaluationResult> EvaluateAsync(FSharpOption<string> lastResult, HttpResponseMessage httpResponse, CancellationToken cancellationToken)
         {
@@ -76,7 +77,7 @@ namespace Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller
                 return Task.FromResult(EvaluationResult.Ignore);
             }
 
-            return Task.FromResult(FireWhenChanged(lastResult, ((int)httpResponse.StatusCode).ToString(), action != null && action.Value.IsFire));
+            return Task.FromResult(FireWhenChanged(lastResult, ((int)httpResponse.StatusCode).ToString(), action == null || action.Value.IsFire));
         }
     }
 
