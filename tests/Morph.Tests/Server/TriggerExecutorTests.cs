@@ -8,7 +8,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.FSharp.Collections;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
@@ -140,33 +139,42 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.Contains("Column type has changed", failed.ex.Message);
     }
 
-    [Fact]
-    public void A_web_response_poller_fires_when_the_body_of_its_address_changes()
+    // A web address of this machine answering the body (and status code) given, read at each request, and a web response
+    // poller of it registered with the condition.
+    private TriggerExecutorInstanceKey RegisterWebPoller(Func<string> body, WebResponseTriggerCondition condition, out System.Net.HttpListener listener, Func<int> status = null)
     {
-        var body = "first";
         var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
         probe.Start();
         var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        using var listener = new System.Net.HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var served = listener = new System.Net.HttpListener();
+        served.Prefixes.Add($"http://127.0.0.1:{port}/");
+        served.Start();
         _ = Task.Run(async () =>
         {
-            while (listener.IsListening)
+            while (served.IsListening)
             {
-                var context = await listener.GetContextAsync();
-                var bytes = System.Text.Encoding.UTF8.GetBytes(body);
+                var context = await served.GetContextAsync();
+                context.Response.StatusCode = status?.Invoke() ?? 200;
+                var bytes = System.Text.Encoding.UTF8.GetBytes(body());
                 await context.Response.OutputStream.WriteAsync(bytes);
                 context.Response.Close();
             }
         });
         var config = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
             FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, WebRequestMethod.Get,
-            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(WebResponseTriggerCondition.BodyChanged),
-            DocumentVersion.GenerateNew());
+            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(condition), DocumentVersion.GenerateNew());
         var key = Key();
         Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
+        return key;
+    }
+
+    [Fact]
+    public void A_web_response_poller_fires_when_the_body_of_its_address_changes()
+    {
+        var body = "first";
+        var key = RegisterWebPoller(() => body, WebResponseTriggerCondition.BodyChanged, out var listener);
+        using var _ = listener;
 
         Assert.True(Poll(key, "first").IsNoChangesDetected);
         Assert.True(Poll(key, "same").IsNoChangesDetected);
@@ -174,16 +182,31 @@ public sealed class TriggerExecutorTests : IDisposable
         Assert.True(Poll(key, "changed").IsChangesDetected);
     }
 
-    // The API reads a code group left out of the status code map as Fire (WebResponseChangedPollerTriggerMapper).
+    // A JSON path poller waiting for a value to appear (ChangeType.ToSome) fires when its path, not found before, is found.
     [Fact]
-    public async Task A_status_code_poller_fires_on_a_change_into_a_group_its_map_leaves_out()
+    public void A_json_path_poller_fires_when_its_value_appears()
     {
-        var map = MapModule.OfSeq(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group400, TriggerAction.NotFire) });
-        var strategy = Morph.Server.FSLogic.Triggers.Executors.WebResponseChangedPoller.StrategyBuilder.build(WebResponseTriggerCondition.NewStatusCodeChanged(map));
+        var body = "{\"state\":{}}";
+        var key = RegisterWebPoller(() => body, WebResponseTriggerCondition.NewJsonPathChanged("$.state.done", ChangeType.ToSome, MissingBehavior.Ignore), out var listener);
+        using var _ = listener;
 
-        var result = await strategy.EvaluateAsync(FSharpOption<string>.Some("404"), new System.Net.Http.HttpResponseMessage(System.Net.HttpStatusCode.OK), CancellationToken.None);
+        Assert.True(Poll(key, "missing").IsNoChangesDetected);
+        body = "{\"state\":{\"done\":true}}";
+        Assert.True(Poll(key, "appeared").IsChangesDetected);
+    }
 
-        Assert.True(result.IsFireAndSave);
+    // A status code poller fires on a change into a group its map has no action for: such a group reads as firing.
+    [Fact]
+    public void A_status_code_poller_fires_on_a_change_into_a_group_without_an_action()
+    {
+        var status = 404;
+        var map = Microsoft.FSharp.Collections.MapModule.OfSeq(new[] { Tuple.Create(WebResponseHttpCodeGroup.Group400, TriggerAction.NotFire) });
+        var key = RegisterWebPoller(() => "", WebResponseTriggerCondition.NewStatusCodeChanged(map), out var listener, () => status);
+        using var _ = listener;
+
+        Assert.True(Poll(key, "not found").IsNoChangesDetected);
+        status = 200;
+        Assert.True(Poll(key, "found").IsChangesDetected);
     }
 
     [Fact]
