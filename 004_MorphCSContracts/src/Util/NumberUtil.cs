@@ -53,7 +53,7 @@ namespace Morph.CSContracts.Util
 
         private static decimal? TryParse(string text)
         {
-            const NumberStyles styles = NumberStyles.Float | NumberStyles.AllowThousands;
+            const NumberStyles styles = NumberStyles.Float;
             if (decimal.TryParse(text, styles, CultureInfo.InvariantCulture, out decimal result)
                 || decimal.TryParse(text, styles, CultureInfo.CurrentCulture, out result))
             {

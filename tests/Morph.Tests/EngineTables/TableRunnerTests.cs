@@ -531,6 +531,14 @@ public class TableRunnerTests
     }
 
     [Fact]
+    public void Mass_replace_of_a_text_with_a_comma_between_digits_replaces_that_text_not_a_number()
+    {
+        var action = WithInput(new MassReplaceAction { SearchValue = "1,3", ReplaceValue = "x", ReplaceInAllColumns = true }, Table(("Code", new[] { Cell.NewText("1,3"), Cell.NewNumber(13m) })));
+
+        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewNumber(13m) }, Column(MassReplaceHelper.ApplyMassReplace(NewContext(), action), "Code"));
+    }
+
+    [Fact]
     public void Lookup_replace_replaces_the_listed_substrings_in_the_chosen_column()
     {
         var action = WithInput(new LookupReplaceAction { SubstringsColumnName = "Old", ReplaceColumnName = "New", ReplaceInAllColumns = false, ColumnNames = new StringCollection { "Name" } });
