@@ -555,7 +555,9 @@ namespace Morph.CSContracts
         [Description("Append or create")] AppendOrCreate
     }
     public enum DatasetImportExportMode { Local, Server }
-    public enum DateTimeOffsetConversionMode { ConvertToUtc, ConvertToLocalTime, DiscardTimezone, None, String }
+    public enum DateTimeOffsetConversionMode { ConvertToUtc, ConvertToLocalTime, DiscardTimezone, String,
+        // The database readers' default (DataReaderBase): the conversion AddObject takes when none is given
+        None = ConvertToUtc }
     public enum DateTimePartDisplayType { English, Local, Number }
     /// <summary>
     /// Other is value 0, so an undetected column type defaults to Other.

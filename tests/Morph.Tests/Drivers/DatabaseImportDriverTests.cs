@@ -48,6 +48,23 @@ public sealed class DatabaseImportDriverTests : IDisposable
         Assert.Equal(Cell.NewText("Ann"), dataset.RefCell(1, 0));
     }
 
+    // A reader of a server database (here PostgreSQL) buffers the rows with its own date-time offset mode, as
+    // DataReaderBase's query does; a DataTable's reader stands in for the provider's.
+    [Fact]
+    public void A_date_time_offset_value_imports_as_its_date()
+    {
+        var table = new System.Data.DataTable();
+        table.Columns.Add("at", typeof(DateTimeOffset));
+        table.Rows.Add(new DateTimeOffset(2024, 1, 2, 13, 0, 0, TimeSpan.FromHours(2)));
+        using var rows = table.CreateDataReader();
+        var reader = new PostgreSqlDataReader(new PostgreSqlDataConnector(), new PostgreSqlDialect());
+
+        using var buffer = new BufferedDbReader(rows, reader.DateTimeOffsetMode);
+        buffer.AppendRows(reader.SqlDialect, rows, CancellationToken.None);
+
+        Assert.Equal(Cell.NewNumber((decimal)new DateTime(2024, 1, 2, 11, 0, 0).ToOADate()), buffer.BuildDbDataset(CancellationToken.None).Dataset.RefCell(0, 0));
+    }
+
     [Fact]
     public async Task A_query_on_a_missing_table_fails()
     {
