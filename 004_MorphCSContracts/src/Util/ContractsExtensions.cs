@@ -247,8 +247,8 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
-        /// Adds a text whose line breaks and spacing are kept: in the step while it has at most threshold lines,
-        /// else as an appendix that the step refers to.
+        /// Adds a text whose line breaks and spacing are kept: in the step while it has at most threshold lines
+        /// (or the threshold is 0, the documentation dialog's "No appendices"), else as an appendix that the step refers to.
         /// </summary>
         public static void AddDocumentationTextBlockPreformatted(this string text, Step step, Appendices appendices, int threshold)
         {
@@ -258,7 +258,7 @@ namespace Morph.CSContracts.Util
             }
 
             int lines = text.Split('\n').Length;
-            if (lines <= threshold || appendices == null)
+            if (threshold <= 0 || lines <= threshold || appendices == null)
             {
                 step.AddParagraph(text);
                 return;

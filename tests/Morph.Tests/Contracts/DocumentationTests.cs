@@ -396,4 +396,19 @@ public class DocumentationTests : IDisposable
         Assert.Equal("No", rows["Send User Agent"]);
         Assert.Equal("No", rows["Send Header Expect 100 Continue"]);
     }
+
+    // The documentation dialog's "No appendices" stores an appendix threshold of 0: a step's long text
+    // (here a PowerShell action's commands) then stays in the step, and no appendix is made.
+    [Fact]
+    public void A_threshold_of_zero_keeps_long_texts_in_the_step()
+    {
+        var action = new PowerShellAction { Commands = "Get-Date\nGet-Location" };
+        var (proj, _, _) = ProjectWithTable(action);
+        proj.DocumentationAppendixThreshold = 0;
+        var appendices = new Appendices();
+
+        action.GenerateDocumentation(new Step(1, false, true), appendices, new DataConnectorCollection(proj));
+
+        Assert.Empty(appendices.Items);
+    }
 }
