@@ -197,6 +197,21 @@ public class WebConsoleSdkWireTests
             Template<Morph.Server.WebConsole.Controllers.Api.V1.SpaceIssuesApiController>("GetIssueListAsync") }, asked.Select(p => p.TrimStart('/')));
     }
 
+    // The SDK's own X-Client-Sdk header as the server reads it ("<name>/<version>", ClientInfoHelper): a client of this
+    // version is not taken for a pre-5.0 one, which the server answers shared connector lists in the old shape (ids 0).
+    [Fact]
+    public async Task The_server_reads_the_version_the_sdk_sends_as_a_current_client()
+    {
+        var sent = new System.Collections.Generic.Dictionary<string, Microsoft.Extensions.Primitives.StringValues>();
+        using var http = new HttpClient(new Answer(request => { sent["X-Client-Sdk"] = request.Headers.GetValues("X-Client-Sdk").Single(); return "{}"; }));
+        var endpoints = new ExtendedApiEndpoints(new Morph.Server.Sdk.Client.MorphServerRestClient(http, new Uri("http://localhost/"), null, null, default));
+
+        await endpoints.GetSharedConnectors(Morph.Server.Sdk.Model.ApiSession.Anonymous("Default"), "Default",
+            new Morph.DataDrivers.ExtendedMorphSdk.Model.ProtectionOtpToken("none", ""), CancellationToken.None);
+
+        Assert.False(Morph.Server.BusinessLogic.Services.ClientSupportedFeaturesBuilder.IsSharedConnectorsLegacyClient(sent), sent["X-Client-Sdk"]);
+    }
+
     private sealed class Answer(Func<HttpRequestMessage, string> answer) : HttpMessageHandler
     {
         protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
