@@ -31,6 +31,8 @@ namespace Morph.CSContracts.Util
                     return "point";
                 case ' ':
                     return "space";
+                case '\0':
+                    return "none";
                 default:
                     return StringUtil.InQuotes(separator.ToString());
             }

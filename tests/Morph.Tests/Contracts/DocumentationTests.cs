@@ -396,4 +396,17 @@ public class DocumentationTests : IDisposable
         Assert.Equal("No", rows["Send User Agent"]);
         Assert.Equal("No", rows["Send Header Expect 100 Continue"]);
     }
+    // A split with no thousand separator (ThousandSeparator.None) names it "none", not by the character the parser uses.
+    [Fact]
+    public void A_split_without_thousand_separator_documents_it_as_none()
+    {
+        var action = new SplitDelimitedTextAction { ThousandSeparator = ThousandSeparator.None };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        string text = string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text));
+        Assert.Contains("Thousand separator is none", text);
+    }
 }
