@@ -55,9 +55,9 @@ namespace Morph.CSContracts.Actions
         public const string DocResultWill = " The result will be returned.";
         public const string DocRepeatCondition = " Result: ";
         public const string DocEndSentence = ".";
-        public const string DocDelayUsed = "Wait between calls for the number of minutes in the first value of column ";
+        public const string DocDelayUsed = "Wait between calls for the number of seconds in the first value of column ";
         public const string DocDelay = "Wait between calls for ";
-        public const string DocMinutes = " minute(s).";
+        public const string DocMinutes = " second(s).";
         public const string DocFailAfter = "Fail after the number of iterations in the first value of column ";
         public const string DocFailAfterStatic = "Fail after iterations: ";
         public const string DocCallProgramUnit = "Call ";

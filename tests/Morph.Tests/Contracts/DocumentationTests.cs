@@ -116,6 +116,19 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
+    [Fact]
+    public void A_repeat_while_documents_its_delay_in_seconds()
+    {
+        var action = new RepeatAction { RepeatType = RepeatType.RepeatWhile, UseDelay = true, Delay = new TypifiedNumber(30) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Wait between calls for 30 second(s).", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // An Apache Parquet export names its file in quotes.
     [Fact]
     public void A_parquet_export_documents_its_file_in_quotes()
