@@ -39,7 +39,7 @@ namespace Morph.CSContracts.Actions
         public const string all_sites = "all sites";
         public const string root_directory = "the root folder";
         public const string top_folder = " to the root folder";
-        public const string top_folder_within = " to the folder above";
+        public const string top_folder_within = " to the folder ";
         public const string outside_datahub_column = " of the SharePoint connection ";
         public const string column_lower = ". ";
         public const string if_lower = "If needed, Morph will ";

@@ -231,6 +231,20 @@ public class DocumentationTests : IDisposable
         Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A SharePoint file upload names the folder it uploads into, as the folder copy names its destination.
+    [Fact]
+    public void A_sharepoint_file_upload_documents_its_remote_folder()
+    {
+        var action = new SharePointCommandAction { CommandType = SharePointCommandType.UploadFile };
+        action.CommandUploadFile.RemoteFolderPath.Value = "Reports";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(" to the folder Reports. ", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))).Single(t => t.Contains("Reports")));
+    }
+
     // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
     // step's title.
     [Fact]
