@@ -31,7 +31,7 @@ namespace Morph.CSContracts.Actions
         public const string ByApplyingTheFollowingFiltersText = "By applying the following filters:";
         public const string FilterLine = "\n";
         public const string OnlyTheTopText = "Only the top ";
-        public const string Rows = "rows";
+        public const string Rows = "row";
         public const string RowWithinTheTable = "row within the table";
 
         public const string GetAvailableEntitiesFromTheMicrosoftDataverseDataConnectorText = "Get available entities from the Microsoft Dataverse data connector";

@@ -129,6 +129,22 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Wait between calls for 30 second(s).", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
 
+    // A Dataverse entity import limited to its top rows counts them in the plural of "row".
+    [Fact]
+    public void A_dataverse_entity_import_documents_its_top_rows()
+    {
+        var action = new ImportMicrosoftDataverseAction();
+        action.ImportEntity.EntityName.Value = "accounts";
+        action.ImportEntity.ImportOnlyTopRows = true;
+        action.ImportEntity.TopRowsCount = new TypifiedNumber(10);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Only the top 10 rows.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // An Apache Parquet export names its file in quotes.
     [Fact]
     public void A_parquet_export_documents_its_file_in_quotes()
