@@ -32,7 +32,7 @@ namespace Morph.CSContracts.Actions
         public const string FilterLine = "\n";
         public const string OnlyTheTopText = "Only the top ";
         public const string Rows = "row";
-        public const string RowWithinTheTable = "row within the table";
+        public const string RowWithinTheTable = "{0} given by the first value in";
 
         public const string GetAvailableEntitiesFromTheMicrosoftDataverseDataConnectorText = "Get available entities from the Microsoft Dataverse data connector";
         public const string GetAvailableEntitiesFromTheODataDataConnectorText = "Get available entities from the OData data connector";

@@ -145,6 +145,22 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Only the top 10 rows.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
 
+    // A Dataverse entity import whose top rows come from a column names that column's first value as the count.
+    [Fact]
+    public void A_dataverse_entity_import_documents_top_rows_taken_from_a_column()
+    {
+        var action = new ImportMicrosoftDataverseAction();
+        action.ImportEntity.EntityName.Value = "accounts";
+        action.ImportEntity.ImportOnlyTopRows = true;
+        action.ImportEntity.TopRowsCount = new TypifiedNumber("Count", TypifiedNumberType.FirstValue);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Only the top  row(s) given by the first value in [Count].", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // An Apache Parquet export names its file in quotes.
     [Fact]
     public void A_parquet_export_documents_its_file_in_quotes()
