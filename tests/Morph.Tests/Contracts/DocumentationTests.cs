@@ -116,6 +116,51 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
+    [Fact]
+    public void A_repeat_while_documents_its_delay_in_seconds()
+    {
+        var action = new RepeatAction { RepeatType = RepeatType.RepeatWhile, UseDelay = true, Delay = new TypifiedNumber(30) };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Wait between calls for 30 second(s).", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
+    // A Dataverse entity import limited to its top rows counts them in the plural of "row".
+    [Fact]
+    public void A_dataverse_entity_import_documents_its_top_rows()
+    {
+        var action = new ImportMicrosoftDataverseAction();
+        action.ImportEntity.EntityName.Value = "accounts";
+        action.ImportEntity.ImportOnlyTopRows = true;
+        action.ImportEntity.TopRowsCount = new TypifiedNumber(10);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Only the top 10 rows.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
+    // A Dataverse entity import whose top rows come from a column names that column's first value as the count.
+    [Fact]
+    public void A_dataverse_entity_import_documents_top_rows_taken_from_a_column()
+    {
+        var action = new ImportMicrosoftDataverseAction();
+        action.ImportEntity.EntityName.Value = "accounts";
+        action.ImportEntity.ImportOnlyTopRows = true;
+        action.ImportEntity.TopRowsCount = new TypifiedNumber("Count", TypifiedNumberType.FirstValue);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Only the top  row(s) given by the first value in [Count].", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // An Apache Parquet export names its file in quotes.
     [Fact]
     public void A_parquet_export_documents_its_file_in_quotes()
@@ -216,6 +261,20 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A SharePoint file upload names the folder it uploads into, as the folder copy names its destination.
+    [Fact]
+    public void A_sharepoint_file_upload_documents_its_remote_folder()
+    {
+        var action = new SharePointCommandAction { CommandType = SharePointCommandType.UploadFile };
+        action.CommandUploadFile.RemoteFolderPath.Value = "Reports";
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(" to the folder Reports. ", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))).Single(t => t.Contains("Reports")));
     }
 
     // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
