@@ -71,7 +71,7 @@ public static partial class TextUtil
 
     public const string _DecimalSeparator = ". Decimal separator: ";
 
-    public const string _ThousandSeparator = ". Thousand separator: ";
+    public const string _ThousandSeparator = "; ";
 
     public const string _ValueTypesAutoText = ". Value types are detected automatically";
 

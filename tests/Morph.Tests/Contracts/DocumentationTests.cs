@@ -484,4 +484,18 @@ public class DocumentationTests : IDisposable
         string text = string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text));
         Assert.Contains("Thousand separator is none", text);
     }
+
+    // A Parse XML step names its thousand separator once: "...Decimal separator: dot; thousand separator is default (comma)."
+    [Fact]
+    public void A_parse_xml_step_names_its_thousand_separator_once()
+    {
+        var action = new ParseXmlAction { ColumnName = "Xml" };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        string text = string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text));
+        Assert.Contains("; thousand separator is default (comma).", text);
+    }
 }
