@@ -27,7 +27,7 @@ namespace Morph.CSContracts.Properties
         public static string AgentOptionalProperty => "Agent";
         public static string ZendeskCmdUpdateTicketDesc => "Update a Zendesk ticket";
         public static string ZendeskCmdUpdateTicketUpdate => "Update Zendesk ticket ";
-        public static string UsingSharedDataConnector => " using the data connector.";
+        public static string UsingSharedDataConnector => " using the data connector ";
         public static string DescriptionZendeskCommandWithCommentAndInternalNote => " Add the comment '";
         public static string DescriptionZendeskCommandWithStatus => " Set the status to '";
         public static string DescriptionZendeskCommandWithPriority => " Set the priority to '";

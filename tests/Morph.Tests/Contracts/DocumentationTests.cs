@@ -307,6 +307,22 @@ public class DocumentationTests : IDisposable
         Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A Zendesk ticket update names its connector within the sentence, closed by one dot.
+    [Fact]
+    public void A_zendesk_ticket_update_documents_its_connector_in_one_sentence()
+    {
+        var action = new ZendeskCommandAction { CommandType = ZendeskCommandType.UpdateTicket };
+        action.CommandUpdateTicket.TicketId.Value = "42";
+        action.SetDataConnectorReference("zd", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Update Zendesk ticket 42 using the data connector 'zd'.",
+            step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // An SFTP step names its connector as an SSH one (the connector the action takes).
     [Fact]
     public void An_sftp_step_documents_its_connector_type()
