@@ -39,8 +39,8 @@ namespace Morph.CSContracts.Commands
         public const string CommandDocumentation_SuppliedViaParameter = " ";
         public const string CommandDocumentation_DataConnector_Named = " data connector ";
         public const string CommandDocumentation_ParameterReference = " given by the parameter ";
-        public const string ImportServiceNow_SelectFields = " Only these fields are imported";
-        public const string ImportServiceNow_SelectTableFields = " All fields of the table are imported.";
+        public const string ImportServiceNow_SelectFields = ". Only these fields are imported";
+        public const string ImportServiceNow_SelectTableFields = ". All fields of the table are imported.";
         public const string ImportServiceNow_Filters_Header = "The rows are filtered by:";
         public const string ImportTableTop_FirstRows = "Only the first ";
         public const string Import_Table_Rows = "row";

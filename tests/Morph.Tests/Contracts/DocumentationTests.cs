@@ -307,6 +307,21 @@ public class DocumentationTests : IDisposable
         Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A ServiceNow table import closes the sentence naming its connector before the fields sentence.
+    [Fact]
+    public void A_servicenow_table_import_ends_its_connector_sentence_before_the_fields()
+    {
+        var action = new ImportServiceNowAction();
+        action.ImportTable.TableName.Value = "incident";
+        action.DataConnectorDefinition.SetReference("sn", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.EndsWith("data connector sn. All fields of the table are imported.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // A Zendesk ticket update names its connector within the sentence, closed by one dot.
     [Fact]
     public void A_zendesk_ticket_update_documents_its_connector_in_one_sentence()
