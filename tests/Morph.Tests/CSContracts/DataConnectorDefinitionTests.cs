@@ -19,4 +19,14 @@ public sealed class DataConnectorDefinitionTests
         Assert.Same(ssh, definition.GetDataConnector(nameof(SshDataConnector), shared, new DataConnectorCollection(), null));
         Assert.Throws<Exception>(() => definition.GetDataConnector(nameof(DropboxDataConnector), shared, new DataConnectorCollection(), null));
     }
+
+    [Fact]
+    public void A_shared_connector_missing_from_the_project_is_named_apart_in_the_message()
+    {
+        var definition = new DataConnectorDefinition("build server", true);
+
+        var error = Assert.Throws<Exception>(() => definition.GetDataConnector(new DataConnectorCollection(), new DataConnectorCollection(), null));
+
+        Assert.StartsWith("data connector build server is not defined", error.Message);
+    }
 }
