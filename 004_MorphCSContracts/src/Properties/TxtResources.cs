@@ -1,7 +1,7 @@
 namespace Morph.Contracts.Resources
 {
     /// <summary>
-    /// Texts of the data connector messages; each name spells its text (an underscore at either end stands for a
+    /// Texts of the data connector messages; each name but data_connectors_title (the empty end of the section title) spells its text (an underscore at either end stands for a
     /// space there; the texts put after a name begin with a space).
     /// </summary>
     public static class TxtResources
@@ -22,7 +22,7 @@ namespace Morph.Contracts.Resources
         public static string data_connector_definition_defined_by_a_parameter_must_have_an_associated_parameter_defined_ => "data connector definition defined by a parameter must have an associated parameter defined ";
         public static string data_connector_name_must_be_unique_ => "data connector name must be unique ";
         public static string data_connector_name_not_provided_ => "data connector name not provided ";
-        public static string data_connectors_title => "data connectors title";
+        public static string data_connectors_title => "";
         public static string does_not_exist_in_this_collection => " does not exist in this collection";
         public static string embedded_ => "embedded ";
         public static string embedded_data_connector_ => "embedded data connector ";

@@ -76,6 +76,17 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Warehouse", html);
     }
 
+    // The section of the project's own data connectors is titled by them alone.
+    [Fact]
+    public void The_project_data_connectors_section_is_titled_by_them()
+    {
+        var (proj, _, _) = ProjectWithTable();
+
+        var section = proj.DataConnectors.GenerateDocumentation(proj);
+
+        Assert.Equal("embedded data connectors", Assert.Single(section.Title.Items).Text.TrimEnd());
+    }
+
     [Fact]
     public void An_invalid_step_is_documented_by_its_errors()
     {
