@@ -76,6 +76,17 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Warehouse", html);
     }
 
+    // The section of the project's own data connectors is titled by them alone.
+    [Fact]
+    public void The_project_data_connectors_section_is_titled_by_them()
+    {
+        var (proj, _, _) = ProjectWithTable();
+
+        var section = proj.DataConnectors.GenerateDocumentation(proj);
+
+        Assert.Equal("embedded data connectors", Assert.Single(section.Title.Items).Text.TrimEnd());
+    }
+
     [Fact]
     public void An_invalid_step_is_documented_by_its_errors()
     {
@@ -305,6 +316,37 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A ServiceNow table import closes the sentence naming its connector before the fields sentence.
+    [Fact]
+    public void A_servicenow_table_import_ends_its_connector_sentence_before_the_fields()
+    {
+        var action = new ImportServiceNowAction();
+        action.ImportTable.TableName.Value = "incident";
+        action.DataConnectorDefinition.SetReference("sn", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.EndsWith("data connector sn. All fields of the table are imported.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A Zendesk ticket update names its connector within the sentence, closed by one dot.
+    [Fact]
+    public void A_zendesk_ticket_update_documents_its_connector_in_one_sentence()
+    {
+        var action = new ZendeskCommandAction { CommandType = ZendeskCommandType.UpdateTicket };
+        action.CommandUpdateTicket.TicketId.Value = "42";
+        action.SetDataConnectorReference("zd", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("Update Zendesk ticket 42 using the data connector 'zd'.",
+            step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
 
     // An SFTP step names its connector as an SSH one (the connector the action takes).
