@@ -1,8 +1,9 @@
 namespace Morph.Contracts.Resources
 {
     /// <summary>
-    /// Texts of the data connector messages; each name but data_connectors_title (the empty end of the section title) spells its text (an underscore at either end stands for a
-    /// space there; the texts put after a name begin with a space).
+    /// Texts of the data connector messages; each name spells its text (an underscore at either end stands for a space
+    /// there; the texts put after a name begin with a space), but data_connectors_title, the empty end of the section
+    /// title.
     /// </summary>
     public static class TxtResources
     {
