@@ -30,7 +30,7 @@ namespace Morph.CSContracts
         public const string TopRows = "top ";
         public const string BottomRows = "bottom ";
         public const string Row = "row";
-        public const string Rows = "rows";
+        public const string Rows = "{0} given by the first value in";
         public const string TrimTheTableByAction = "Trim the table: ";
         public const string RowCountOfColumn = "as many ";
         public const string ForTheFirstRowOfColumn = " rows as the first value of ";

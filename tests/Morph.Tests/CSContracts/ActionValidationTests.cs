@@ -140,4 +140,15 @@ public class ActionValidationTests
 
         Assert.DoesNotContain("updates nothing", action.Description);
     }
+
+    // A Trim table action keeping as many top rows as the first value of a column is described with that column's first value.
+    [Fact]
+    public void A_trim_by_the_first_value_of_a_column_is_described_with_that_first_value()
+    {
+        var action = Place(new TrimTableAction { RowCount = new TypifiedNumber("Count", TypifiedNumberType.FirstValue) });
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Count", new UncompressedColumn(new[] { Cell.NewNumber(2m) })) }) };
+        Assert.Null(action.ValidateProperties());
+
+        Assert.Equal("Keep top  row(s) given by the first value in [Count]", action.Description);
+    }
 }
