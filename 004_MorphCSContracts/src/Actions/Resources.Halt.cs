@@ -17,10 +17,10 @@ namespace Morph.CSContracts.Actions
 
         // HaltAction: property label, description and documentation texts.
         public const string ErrorColumn = "Error message column";
-        public const string Halt = "Halt";
-        public const string Warn = "Warn";
-        public const string WhenTableEmpty = " when the table is empty";
-        public const string WhenTableNotEmpty = " when the table is not empty";
+        public const string Halt = "Halt when ";
+        public const string Warn = "Warn when ";
+        public const string WhenTableEmpty = "the table is empty";
+        public const string WhenTableNotEmpty = "the table is not empty";
         public const string WhenAllRows = " is true for all rows";
         public const string WhenAnyRow = " is true for any row";
         public const string WarnSuffix = " (warning)";

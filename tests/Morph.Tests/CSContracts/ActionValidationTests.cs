@@ -151,4 +151,15 @@ public class ActionValidationTests
 
         Assert.Equal("Keep top  row(s) given by the first value in [Count]", action.Description);
     }
+
+    // A Halt action on a row condition is described with the condition after "Halt when".
+    [Fact]
+    public void A_halt_on_a_row_condition_is_described_with_its_condition()
+    {
+        var action = Place(new HaltAction { ErrorMessageType = HaltWarnMessageType.Expression, ErrorExpression = "\"stop\"" });
+        action.ExecutionCondition = new ExecutionCondition(ExecutionConditionType.ConditionAllRows) { Condition = "2 > 1" };
+        Assert.Null(action.ValidateProperties());
+
+        Assert.Equal("Halt when 2 > 1 is true for all rows", action.Description);
+    }
 }
