@@ -86,8 +86,8 @@ namespace Morph.CSContracts.Actions
             public const string GoogleDriveListFolderDocumentationRemoteFolderPath = "List the folders in ";
             public const string FTPListFileRootFolderDocumentation = "List the files in the root folder.";
             public const string FTPListFilesDocumentationColumns = "The result includes the following columns:";
-            public const string FTPListFilesFolderNameDocumentation = "List the files in the folder ";
-            public const string FTPListFilesFolderNameWithPathDocumentation = "List the files in the folder ";
+            public const string FTPListFilesFolderNameDocumentation = " The result includes the folder names.";
+            public const string FTPListFilesFolderNameWithPathDocumentation = " The result includes the folder names with their full paths.";
             public const string DotMarkSentence = ".";
         }
     }

@@ -277,6 +277,20 @@ public class DocumentationTests : IDisposable
         Assert.Contains(" to the folder Reports. ", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))).Single(t => t.Contains("Reports")));
     }
 
+    // A Google Drive folder listing documents the folder-name column it gives after the listed folder.
+    [Fact]
+    public void A_google_drive_folder_listing_documents_its_folder_name_column()
+    {
+        var action = new GoogleDriveCommandAction { CommandType = GoogleDriveCommandType.ListFolders };
+        action.SetDataConnectorReference("drive", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("List the folders in the root folder of the Google Drive. The result includes the folder names with their full paths.", string.Concat(Assert.Single(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>()).Items.Select(i => i.Text)));
+    }
+
     // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
     // step's title.
     [Fact]
