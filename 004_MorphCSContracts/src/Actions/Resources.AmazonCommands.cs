@@ -28,8 +28,8 @@ namespace Morph.CSContracts.Actions
         public const string QuoteStringForToDatabaseTable = "";
         public const string GenericFile = "";
         public const string GenericFolder = "";
-        public const string ConfiguredBucketDefaultNameMessage = "the default bucket";
-        public const string ConfiguredBucketMessage = "the bucket ";
+        public const string ConfiguredBucketDefaultNameMessage = ", the default bucket";
+        public const string ConfiguredBucketMessage = ", the bucket ";
         public const string ConfiguredBucketMessageEnding = "";
         public const string DocumentationAmazonConnection = "Amazon S3 connection";
         public const string DocumentationDescriptionUploadFile = "Upload the file ";

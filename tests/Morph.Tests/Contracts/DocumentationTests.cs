@@ -291,6 +291,20 @@ public class DocumentationTests : IDisposable
         Assert.Equal("List the folders in the root folder of the Google Drive. The result includes the folder names with their full paths.", string.Concat(Assert.Single(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>()).Items.Select(i => i.Text)));
     }
 
+    // An Amazon S3 file upload names its bucket apart from the connector's name.
+    [Fact]
+    public void An_amazon_file_upload_documents_its_bucket_after_the_connector()
+    {
+        var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFile };
+        action.SetDataConnectorReference("s3", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.EndsWith(" s3, the default bucket", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
     // step's title.
     [Fact]
