@@ -44,7 +44,7 @@ namespace Morph.CSContracts.Actions
         public const string IgnoreRowsIfBlankInColumns = "Rows are considered empty regardless of the values in the following columns:";
 
         // Remove empty columns.
-        public const string RemoveAllColumns = "Remove all columns that are ";
+        public const string RemoveAllColumns = "Remove all columns where ";
 
         // Regular expression.
         public const string PropertyColumnName = "Column name";

@@ -291,6 +291,19 @@ public class DocumentationTests : IDisposable
         Assert.Equal("List the folders in the root folder of the Google Drive. The result includes the folder names with their full paths.", string.Concat(Assert.Single(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>()).Items.Select(i => i.Text)));
     }
 
+    // A Remove empty columns step documents which columns it removes.
+    [Fact]
+    public void A_remove_empty_columns_step_documents_the_columns_it_removes()
+    {
+        var action = new RemoveEmptyColumnsAction { Mode = RemoveEmptyColumnsMode.Constant };
+        ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), null);
+
+        Assert.Equal("Remove all columns where all values are the same.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // An Amazon S3 file upload names its bucket apart from the connector's name.
     [Fact]
     public void An_amazon_file_upload_documents_its_bucket_after_the_connector()
