@@ -140,4 +140,26 @@ public class ActionValidationTests
 
         Assert.DoesNotContain("updates nothing", action.Description);
     }
+
+    // A Trim table action keeping as many top rows as the first value of a column is described with that column's first value.
+    [Fact]
+    public void A_trim_by_the_first_value_of_a_column_is_described_with_that_first_value()
+    {
+        var action = Place(new TrimTableAction { RowCount = new TypifiedNumber("Count", TypifiedNumberType.FirstValue) });
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Count", new UncompressedColumn(new[] { Cell.NewNumber(2m) })) }) };
+        Assert.Null(action.ValidateProperties());
+
+        Assert.Equal("Keep top  row(s) given by the first value in [Count]", action.Description);
+    }
+
+    // A Halt action on a row condition is described with the condition after "Halt when".
+    [Fact]
+    public void A_halt_on_a_row_condition_is_described_with_its_condition()
+    {
+        var action = Place(new HaltAction { ErrorMessageType = HaltWarnMessageType.Expression, ErrorExpression = "\"stop\"" });
+        action.ExecutionCondition = new ExecutionCondition(ExecutionConditionType.ConditionAllRows) { Condition = "2 > 1" };
+        Assert.Null(action.ValidateProperties());
+
+        Assert.Equal("Halt when 2 > 1 is true for all rows", action.Description);
+    }
 }

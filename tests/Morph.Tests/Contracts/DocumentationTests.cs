@@ -288,6 +288,47 @@ public class DocumentationTests : IDisposable
         Assert.Contains(" to the folder Reports. ", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))).Single(t => t.Contains("Reports")));
     }
 
+    // A Google Drive folder listing documents the folder-name column it gives after the listed folder.
+    [Fact]
+    public void A_google_drive_folder_listing_documents_its_folder_name_column()
+    {
+        var action = new GoogleDriveCommandAction { CommandType = GoogleDriveCommandType.ListFolders };
+        action.SetDataConnectorReference("drive", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("List the folders in the root folder of the Google Drive. The result includes the folder names with their full paths.", string.Concat(Assert.Single(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>()).Items.Select(i => i.Text)));
+    }
+
+    // A Remove empty columns step documents which columns it removes.
+    [Fact]
+    public void A_remove_empty_columns_step_documents_the_columns_it_removes()
+    {
+        var action = new RemoveEmptyColumnsAction { Mode = RemoveEmptyColumnsMode.Constant };
+        ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), null);
+
+        Assert.Equal("Remove all columns where all values are the same.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // An Amazon S3 file upload names its bucket apart from the connector's name.
+    [Fact]
+    public void An_amazon_file_upload_documents_its_bucket_after_the_connector()
+    {
+        var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFile };
+        action.SetDataConnectorReference("s3", true);
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.EndsWith(" s3, the default bucket", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // An Amazon S3 folder upload with a file filter gives the filter's heading right before the filter, not in the
     // step's title.
     [Fact]
