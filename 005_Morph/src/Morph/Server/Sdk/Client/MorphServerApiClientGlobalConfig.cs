@@ -7,7 +7,7 @@ namespace Morph.Server.Sdk.Client
 
         public static string ClientType { get; set; } = string.Empty;
 
-        /// <summary>"&lt;name&gt;/&lt;version&gt;", as the server reads it (ClientInfoHelper); the version is the product's (5.9.0.0).</summary>
-        public static string SDKVersion { get; } = "Morph.Server.Sdk/5.9.0.0";
+        /// <summary>"&lt;name&gt;/&lt;version&gt;", as the server reads it (ClientInfoHelper); the version is this library's own.</summary>
+        public static string SDKVersion { get; } = "Morph.Server.Sdk/" + AssemblyVersionInformation.AssemblyVersion;
     }
 }
