@@ -112,10 +112,26 @@ public sealed class TriggerExecutorTests : IDisposable
         return key;
     }
 
+    // A run asked for while the last one still ends (its Ready is reported before it lets go) is skipped without a
+    // message, and the server's next tick asks again: so does this, until the run reports Executing.
     private TriggerExecutionResult Poll(TriggerExecutorInstanceKey key, string run)
     {
-        Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, TriggerExecutionId.FromString(run))));
-        return NextExecuted().executionResult;
+        var id = TriggerExecutionId.FromString(run);
+        var started = false;
+        for (var asked = 0; asked < 10;)
+        {
+            if (!started) { Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewExecutePolling(null, id))); asked++; }
+            while (_messages.TryTake(out var message, TimeSpan.FromSeconds(started ? 20 : 2)))
+            {
+                if (message is HostedExecutorMessage.Executed executed && Equals(executed.executionId, id)) return executed.executionResult;
+                Assert.False(message.IsFailure, (message as HostedExecutorMessage.Failure)?.failureMessage);
+                started |= message is HostedExecutorMessage.Executing executing && Equals(executing.executionId, id);
+            }
+
+            if (started) break;
+        }
+
+        throw new TimeoutException("no execution reported");
     }
 
     [Fact]
