@@ -134,6 +134,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::ColumnActions.ApplyReplaceColumns(Context, replaceColumnsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.DistributeTotalAction distributeTotalAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.DistributeTotal.Run(Context, distributeTotalAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.RunningTotalAction runningTotalAction)
         {
             return Finish(FieldsResult(global::ColumnRanking.AddRunningTotalField(Context, runningTotalAction)));

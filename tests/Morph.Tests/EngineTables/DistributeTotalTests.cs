@@ -1,40 +1,71 @@
-using System.Linq;
+using System;
+using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.Network;
 using Morph.Engine;
-using Morph.FSContracts;
+using Morph.Engine.RunSession;
+using Morph.FSContracts.LicensingTypes;
 using Xunit;
 
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// Distribute total without grouping: the one total of the totals table (second input) is spread
-/// over the weights column of the first input in proportion to each weight. No dispatch line names
-/// a runner for the action, so the test goes through the engine's own two steps (read the inputs,
-/// distribute).
+/// Distribute total without grouping, in a saved project run as DesktopHeadlessRunTests runs one: the one total of
+/// the totals table (the action's second table) is spread over the weights column of this table in proportion to each
+/// weight, and comes as a new column under the totals column's name.
 /// </summary>
-public class DistributeTotalTests
+[Collection("Licensing service")]
+public class DistributeTotalTests : IDisposable
 {
-    private static ColumnBase Compressed(Cell[] cells) => Compression.compressCells(CancellationToken.None, cells);
+    private readonly string _folder = Directory.CreateTempSubdirectory("morph-distribute").FullName;
 
-    private static ActionMetaDataset Input(params Field[] fields) => new ActionMetaDataset(null) { Dataset = new Dataset(fields) };
-
-    private static Cell[] Numbers(params decimal[] values) => values.Select(Cell.NewNumber).ToArray();
+    public void Dispose() => Directory.Delete(_folder, true);
 
     [Fact]
-    public void The_total_is_spread_in_proportion_to_the_weights_and_text_weights_get_nothing()
+    public async Task The_total_is_spread_in_proportion_to_the_weights_and_text_weights_get_nothing()
     {
-        var action = new DistributeTotalAction { TotalsColumnName = "Total", WeightsColumnName = "Weight" };
-        action.FirstInput = Input(new Field("Weight", Compressed(new[] { Cell.NewNumber(1m), Cell.NewText("n/a"), Cell.NewNumber(3m) })));
-        action.SecondInput = Input(new Field("Total", Compressed(Numbers(100m))));
+        var project = new Project();
+        var sales = new Table("Sales");
+        var totals = new Table("Totals");
+        project.StartModule.Groups[0].Tables.Add(sales);
+        project.StartModule.Groups[0].Tables.Add(totals);
+        totals.Actions.Add(Import("totals", "Total\n100\n"));
+        sales.Actions.Add(Import("sales", "Weight\n1\nn/a\n3\n"));
+        var distribute = new DistributeTotalAction { TotalsColumnName = "Total", WeightsColumnName = "Weight" };
+        sales.Actions.Add(distribute);
+        distribute.SecondTable = totals;
+        string output = Path.Combine(_folder, "out.csv");
+        sales.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+        string projectFile = Path.Combine(_folder, "distribute" + Project.STR_FileExtension);
+        project.SaveFile(projectFile);
+        var read = new Project();
+        read.ReadFile(projectFile, true);
 
-        var info = DistributeTotal.GetDistributeOneInfo(action);
-        Assert.True(info.IsOk);
-        var column = DistributeTotal.DistributeOne(CancellationToken.None, info.ResultValue);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var (result, _) = await RunSessionFactory.create(command);
 
-        Assert.True(column.IsOk);
-        Assert.Equal(new[] { Cell.NewNumber(25m), Cell.Nothing, Cell.NewNumber(75m) },
-            Enumerable.Range(0, column.ResultValue.Length).Select(i => column.ResultValue.GetItem(i)).ToArray());
+        Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
+        Assert.Equal(new[] { "Weight,Total", "1,25", "n/a,", "3,75" }, File.ReadAllLines(output));
+    }
+
+    private ImportDelimitedTextAction Import(string name, string text)
+    {
+        string path = Path.Combine(_folder, name + ".csv");
+        File.WriteAllText(path, text);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, path);
+        return import;
     }
 }

@@ -962,5 +962,27 @@ namespace Morph.Engine
 
             return new DistributeGroupedInfo(totalsColumn, totalsKeys, totalsTableName, weightsColumn, weightsKeys);
         }
+
+        /// <summary>
+        /// The run of the action: the total of the totals table (one per group of matching
+        /// columns) spread over the weights of this table, added as a column under the totals
+        /// column's name. An error of the ungrouped case fails the run through MapErrors.
+        /// </summary>
+        internal static Field[] Run(EvaluationContext context, DistributeTotalAction action)
+        {
+            var token = context.CancellationToken;
+            ColumnBase column;
+            if (action.GroupingMode == DistributeTotalGroupingMode.MatchingColumns)
+            {
+                column = DistributeGrouped(token, GetDistributeGroupedInfo(action));
+            }
+            else
+            {
+                var info = GetDistributeOneInfo(action);
+                var distributed = info.IsOk ? DistributeOne(token, info.ResultValue) : FSharpResult<ColumnBase, DistributeError>.NewError(info.ErrorValue);
+                column = distributed.IsOk ? distributed.ResultValue : MapErrors<ColumnBase>(distributed.ErrorValue);
+            }
+            return DatasetModule.AppendField(action.NewField(action.TotalsColumnName, column), action.Properties.Item2);
+        }
     }
 }
