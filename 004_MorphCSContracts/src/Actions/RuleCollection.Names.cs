@@ -1,28 +1,31 @@
 using System.Collections.Generic;
 using Morph.CSContracts.Errors;
+using Morph.DataServices.Expressions;
 
 namespace Morph.CSContracts.Actions
 {
     public partial class RuleCollection
     {
         /// <summary>
-        /// The column names the rules' results refer to.
+        /// The column names the rules' conditions and results refer to.
         /// </summary>
         public void CollectColumnNames(List<string> names)
         {
             foreach (Rule rule in this)
             {
+                names.AddRange(FormulaModule.CollectFieldNames(rule.If));
                 rule.Then.CollectColumnNames(names);
             }
         }
 
         /// <summary>
-        /// The parameter names the rules' results refer to.
+        /// The parameter names the rules' conditions and results refer to.
         /// </summary>
         public void CollectParameterNames(List<string> names)
         {
             foreach (Rule rule in this)
             {
+                names.AddRange(FormulaModule.CollectParamNames(rule.If));
                 rule.Then.CollectParameterNames(names);
             }
         }

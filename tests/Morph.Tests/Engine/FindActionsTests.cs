@@ -226,4 +226,15 @@ public class FindActionsTests
         Assert.Same(action, Assert.Single(UsingParameter(action, "Order")));
         Assert.Empty(UsingParameter(action, "Ord"));
     }
+
+    // A Rule step's rule condition (its If, a formula the engine parses) reads a column and a parameter.
+    [Fact]
+    public void A_rule_action_is_found_by_the_column_and_parameter_its_rule_condition_reads()
+    {
+        var action = new RuleAction();
+        action.Rules = new RuleCollection(new[] { new Rule { If = "[Amount] > {Limit}" } });
+
+        Assert.Same(action, Assert.Single(UsingColumn(action, "Amount")));
+        Assert.Same(action, Assert.Single(UsingParameter(action, "Limit")));
+    }
 }
