@@ -306,6 +306,16 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ColumnFilters.FilterColumns(keepRemoveColumnsAction)));
         }
+        // The single-purpose column actions take the keep/remove runner's filters: select keeps the named columns,
+        // remove drops them.
+        if (Action is global::Morph.CSContracts.Actions.SelectColumnsAction selectColumnsAction)
+        {
+            return Finish(FieldsResult(new global::ColumnFilters.SelectFieldsFilter(selectColumnsAction.ColumnNames).Invoke(selectColumnsAction.FirstInput.Dataset.Fields)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.RemoveColumnsAction removeColumnsAction)
+        {
+            return Finish(FieldsResult(new global::ColumnFilters.RemoveFieldsFilter(removeColumnsAction.ColumnNames).Invoke(removeColumnsAction.FirstInput.Dataset.Fields)));
+        }
         if (Action is global::Morph.CSContracts.Actions.LinearRegressionAction linearRegressionAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.SimpleLinearRegression.Run(Context, linearRegressionAction)));

@@ -201,4 +201,21 @@ public class DispatchedRunnerTests
     }
 
     private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
+
+    // Select columns and Remove columns, the single-purpose column actions the panel lists beside keep/remove columns.
+    [Fact]
+    public void Select_columns_keeps_the_named_columns_and_remove_columns_drops_them()
+    {
+        var select = new SelectColumnsAction();
+        select.ColumnNames.Add("Amount");
+        var remove = new RemoveColumnsAction();
+        remove.ColumnNames.Add("Amount");
+        Field[] Table() => new[] { Column("Shop", Cell.NewText("a")), Column("Amount", Cell.NewNumber(5m)) };
+
+        var selected = Dispatch(select, Place(select, Table()));
+        var removed = Dispatch(remove, Place(remove, Table()));
+
+        Assert.Equal(new[] { "Amount" }, Array.ConvertAll(selected.Fields, f => f.Name));
+        Assert.Equal(new[] { "Shop" }, Array.ConvertAll(removed.Fields, f => f.Name));
+    }
 }
