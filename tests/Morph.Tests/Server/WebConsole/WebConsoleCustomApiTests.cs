@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
@@ -16,6 +18,8 @@ using Morph.Server.BusinessLogic.Services.CustomApiServer.Platform;
 using Morph.Server.FSLogic;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Models;
+using Morph.Server.FSLogic.Models.Spaces;
+using Morph.Server.FSLogic.Models.UserPermissions;
 using Morph.Server.WebConsole.Middleware.CustomApiServer;
 using Xunit;
 
@@ -63,5 +67,35 @@ public class WebConsoleCustomApiTests
             new AdaptedQueryCollection(new Dictionary<string, StringValues>()), Stream.Null, true);
 
         Assert.Equal("caf\u00e9", request.Encoding.GetString(new byte[] { 0x63, 0x61, 0x66, 0xE9 }));
+    }
+
+    // A change of a space's API server environment (api/v1/space/{space}/api-server/environment/settings) names the
+    // version it read (If-Match, the ETag the environment was read with): the change is made, and a second change that
+    // names the same, now stale, version is refused.
+    [Fact]
+    public async Task A_change_of_the_api_server_environment_names_the_version_it_read()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = WebConsoleSpaceTasksTests.Server(systemFolder);
+        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.TasksSeeAndRun);
+        var spaces = factory.Services.GetRequiredService<ISpacesManager>();
+        var features = spaces.GetSpace("Default").SpaceFeatures.Clone();
+        features.SetApiServer(new ApiServerFeatureConfiguration(SpaceFeatureToggle.Enabled));
+        await spaces.UpdateSpaceAsync(new SpaceSaveConfigurationRequest("Default", null, null, features));
+        var read = await client.GetAsync("/api/v1/space/Default/api-server/environment");
+        for (var i = 0; i < 100 && !read.IsSuccessStatusCode; i++, await Task.Delay(100))
+            read = await client.GetAsync("/api/v1/space/Default/api-server/environment");
+        HttpRequestMessage Change(string baseUrlPath) => new(HttpMethod.Patch, "/api/v1/space/Default/api-server/environment/settings")
+        {
+            Headers = { { "If-Match", read.Headers.ETag!.ToString() } },
+            Content = new StringContent($"[{{\"op\":\"replace\",\"path\":\"/baseUrlPath\",\"value\":\"{baseUrlPath}\"}}]", Encoding.UTF8, "application/json-patch+json"),
+        };
+
+        var changed = await client.SendAsync(Change("shop"));
+        var stale = await client.SendAsync(Change("store"));
+
+        Assert.True(changed.IsSuccessStatusCode, await changed.Content.ReadAsStringAsync());
+        Assert.Equal(412, (int)stale.StatusCode);
+        Assert.Contains("\"baseUrlPath\":\"shop\"", await client.GetStringAsync("/api/v1/space/Default/api-server/environment"));
     }
 }

@@ -63,8 +63,11 @@ namespace Morph.Server.FSLogic.DbAccess.CustomApiServerDb
             return entity;
         }
 
+        // The row version is the settings document's own version (the one the web console gives as the ETag a change
+        // names); a document without one gets a new version.
         private static EnvironmentEntity NewEntity(XDocument configurationXml) =>
-            new EnvironmentEntity(configurationXml, DateTime.UtcNow, DocumentVersion.GenerateNew());
+            new EnvironmentEntity(configurationXml, DateTime.UtcNow, configurationXml.Root?.Attribute("DocumentVersion") is { } version
+                ? DocumentVersion.FromString(version.Value) : DocumentVersion.GenerateNew());
 
         private void Execute(string sql, EnvironmentEntity entity)
         {
