@@ -54,6 +54,7 @@ public class ServerRepositoryProviderTests
     // reads and edits its connectors, as the space's role assignments give it.
     internal static async Task AllowAnonymousConnectors(IServiceProvider services)
     {
+        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(services);
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var space = RoleScope.ForSpace("Default");

@@ -59,6 +59,7 @@ public class WebConsoleSdkWireTests
                 .AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter>(requests)));
         factory.UseKestrel();
         factory.StartServer();
+        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(factory.Services);
         using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var space = RoleScope.ForSpace("Default");

@@ -54,10 +54,22 @@ public class WebConsoleSpaceFilesTests
             await Task.Delay(100);
     }
 
+    // The start's own rebuild of the service users' identities, when the Default space appears (UserAclAutoAssigner, which
+    // gives the system user its role there), is done: a test that writes a role and rebuilds them waits for it first, as
+    // one that read the roles before and lands after the test's rebuild would take the role's permissions away again.
+    internal static async Task StartRebuiltIdentities(IServiceProvider services)
+    {
+        var identities = services.GetRequiredService<IEvaluatedUserIdentitiesService>();
+        var defaultSpace = services.GetRequiredService<ISpacesManager>().GetDefaultSpace();
+        for (var i = 0; i < 200 && identities.TryGet(WellKnownUserId.System)?.Value.effectivePermissions.HasSpaceAccess(defaultSpace) != true; i++)
+            await Task.Delay(100);
+    }
+
     // Anonymous access to the Default space: the anonymous user given a role there with the files permissions (as the
     // space's role assignments give it), and the identities of the service users rebuilt.
     internal static async Task AllowAnonymousFiles(IServiceProvider services)
     {
+        await StartRebuiltIdentities(services);
         using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
         {
             var space = RoleScope.ForSpace("Default");
