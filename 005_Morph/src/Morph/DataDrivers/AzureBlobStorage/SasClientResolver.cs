@@ -55,7 +55,7 @@ public sealed class SasClientResolver : IBlobContainerClientResolver
         else
         {
             // container-level SAS: strip the blob segment off the URL            
-            var builder = new UriBuilder(uri.Scheme, uri.Host) { Path = scopedContainer, Query = uri.Query.TrimStart('?') };
+            var builder = new UriBuilder(uri.Scheme, uri.Host, uri.Port) { Path = scopedContainer, Query = uri.Query.TrimStart('?') };
             var containerUri = builder.Uri;
             containerClient = new BlobContainerClient(containerUri);
             blobClient = null; // not allowed in container scope
