@@ -97,6 +97,42 @@ public class WebConsoleSdkWireTests
         Assert.Equal("True", requests.Seen.Single(r => r.Path.EndsWith("/computations/list/catalog/my")).Query[extended].ToString());
     }
 
+    // The publish's task check through the SDK (ValidateTasksAsync with the space path of the project, as PublishWindow
+    // calls it): a task of the project whose parameter the project lacks comes back with its id and the missing name.
+    [Fact]
+    public async Task The_task_check_names_a_task_whose_parameter_the_project_lacks()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0"));
+        factory.UseKestrel();
+        factory.StartServer();
+        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(factory.Services);
+        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
+                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        await factory.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
+        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
+        await WebConsoleSpaceTasksTests.TaskFeature(factory.Services);
+        var project = Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
+        new Morph.CSContracts.Project().SaveFile(project);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        using var http = new HttpClient { BaseAddress = new Uri(address) };
+        var taskId = (string)JObject.Parse(await (await http.PostAsJsonAsync("/api/v1/space/default/tasks",
+            new { projectFile = project, parameters = new[] { new { name = "Region", value = "EU" } } })).Content.ReadAsStringAsync())["id"]!;
+        using var sdk = new Morph.Server.Sdk.Client.MorphServerApiClient(new Uri(address));
+
+        var validation = await sdk.ValidateTasksAsync(Morph.Server.Sdk.Model.ApiSession.Anonymous("Default"), "Default", "/" + Path.GetFileName(project), CancellationToken.None);
+
+        var failed = Assert.Single(validation.FailedTasks);
+        Assert.Equal(taskId, failed.TaskId);
+        Assert.Contains("{Region}", failed.Message);
+    }
+
     // The success states the server's ComputationStateDtoBuilder writes (data type Dataset, Scalar or Nothing) and a
     // cancelled one ("canceled"), as the console's Newtonsoft writes them, read into the client's state DTO and mapped.
     [Fact]
