@@ -59,10 +59,14 @@ public class WebConsoleListenerTriggersTests
 
         using var subscription = await factory.Services.GetRequiredService<IFileMonitorService>()
             .SubscribeToFileChangesAsync("Default", file, _ => { notified.TrySetResult(); return Task.CompletedTask; });
-        await Task.Delay(500);
-        File.AppendAllText(file, "b");
+        // The watch is set up on the agent after the subscription returns: the file is changed again until it is reported.
+        for (var i = 0; i < 20 && !notified.Task.IsCompleted; i++)
+        {
+            File.AppendAllText(file, "b");
+            await Task.WhenAny(notified.Task, Task.Delay(1000));
+        }
 
-        Assert.Same(notified.Task, await Task.WhenAny(notified.Task, Task.Delay(TimeSpan.FromSeconds(15))));
+        Assert.True(notified.Task.IsCompleted);
     }
 
     // When the space's run-as account changes, the trigger router hands its file watch over to a worker of the new
