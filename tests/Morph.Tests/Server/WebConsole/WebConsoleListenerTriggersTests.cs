@@ -83,9 +83,9 @@ public class WebConsoleListenerTriggersTests
         var notified = 0;
         using var subscription = await factory.Services.GetRequiredService<IFileMonitorService>()
             .SubscribeToFileChangesAsync("Default", file, _ => { Interlocked.Increment(ref notified); return Task.CompletedTask; });
-        await Task.Delay(500);
-        File.AppendAllText(file, "b");
-        for (var i = 0; i < 150 && notified == 0; i++) await Task.Delay(100);
+        // Changed again (after the watch's delay of 3 s has passed) until reported, as the watch is set up after the subscription returns.
+        for (var i = 0; i < 200 && notified == 0; i++, await Task.Delay(100))
+            if (i % 50 == 0) File.AppendAllText(file, "b");
         var spaces = factory.Services.GetRequiredService<ISpacesManager>();
 
         await spaces.UpdateSpaceAsync(new Morph.Server.BusinessLogic.Model.SpaceSaveConfigurationRequest("Default",
