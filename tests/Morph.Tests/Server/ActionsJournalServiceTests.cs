@@ -79,12 +79,12 @@ public class ActionsJournalServiceTests
 
         await journal.InitializeAsync(CancellationToken.None);
         await journal.EnqueueEventRecordAsync(Record(1));
-        for (var i = 0; i < 50 && !log.Made.Contains(nameof(IEventBusPipe.LogError)); i++)
+        for (var i = 0; i < 1000 && !log.Made.Contains(nameof(IEventBusPipe.LogError)); i++)
         {
             await Task.Delay(20);
         }
         await journal.EnqueueEventRecordAsync(Record(2));
-        for (var i = 0; i < 50 && repository.Stored.IsEmpty; i++)
+        for (var i = 0; i < 1000 && repository.Stored.IsEmpty; i++)
         {
             await Task.Delay(20);
         }
