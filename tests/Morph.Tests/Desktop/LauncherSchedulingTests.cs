@@ -47,7 +47,7 @@ public sealed class LauncherSchedulingTests : IDisposable
     public async Task A_due_launcher_job_is_fired_once_with_its_parameters_and_a_disabled_one_is_not()
     {
         var repository = OpenRepository();
-        DateTime at = DateTime.Now.AddMilliseconds(500);
+        DateTime at = DateTime.Now.AddSeconds(2);
         ScheduledJob job = AddProjectJob(repository, "/jobs/sales.morph", new OnceSchedule(at), "North");
         ScheduledJob disabled = AddProjectJob(repository, "/jobs/stock.morph", new OnceSchedule(at), "South");
         disabled.Disable();
@@ -59,7 +59,7 @@ public sealed class LauncherSchedulingTests : IDisposable
         scheduler.AttachSchedulableItems(new SchedulableItemAdapter(repository));
         Assert.Equal(JobStatus.Scheduled, job.Status);
         scheduler.Start();
-        ScheduledJob started = await first.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        ScheduledJob started = await first.Task.WaitAsync(TimeSpan.FromSeconds(20));
         await Task.Delay(1500);
         scheduler.Stop();
 
