@@ -48,7 +48,7 @@ public sealed class SchedulerTests : IDisposable
     public async Task Starts_a_job_at_its_scheduled_time_with_its_parameters()
     {
         var tasks = NewSpaceTasks();
-        var due = DateTime.Now.AddSeconds(1);
+        var due = DateTime.Now.AddSeconds(2);
         var job = AddJob(tasks, new OnceSchedule(due));
         var fired = new TaskCompletionSource<(DateTime At, RunSession Session)>(TaskCreationOptions.RunContinuationsAsynchronously);
         Job.ProjectRunner = (j, session, token) => fired.TrySetResult((DateTime.Now, session));
