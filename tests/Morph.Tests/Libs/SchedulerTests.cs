@@ -75,7 +75,7 @@ public sealed class SchedulerTests : IDisposable
     public async Task Does_not_start_a_disabled_job()
     {
         var tasks = NewSpaceTasks();
-        var due = DateTime.Now.AddSeconds(1);
+        var due = DateTime.Now.AddSeconds(2);
         var enabled = AddJob(tasks, new OnceSchedule(due));
         var disabled = AddJob(tasks, new OnceSchedule(due));
         disabled.Disable();
