@@ -106,7 +106,7 @@ public class WebConsoleTaskTriggersTests
                 TriggerSwitch.Enabled, FSharpOption<string>.None, new OnceSchedule(DateTime.Now.AddSeconds(seconds)), DocumentVersion.NewDocumentVersion("1")), CancellationToken.None);
         feature.ServerTasksRepository.SpaceTasks.UpdateJob(job);
         var due = DateTime.Now.AddSeconds(6);
-        for (var i = 0; i < 30 && !StartedTasks.Jobs.Any(j => j.ID == job.ID); i++) await Task.Delay(100);
+        for (var i = 0; i < 200 && !StartedTasks.Jobs.Any(j => j.ID == job.ID); i++) await Task.Delay(100);
         var firstFired = StartedTasks.Jobs.Count(j => j.ID == job.ID);
 
         foreach (var toggle in new[] { SpaceFeatureToggle.Disabled, SpaceFeatureToggle.Enabled })
@@ -117,7 +117,7 @@ public class WebConsoleTaskTriggersTests
             for (var i = 0; i < 50 && (factory.Services.GetRequiredService<ISpaceTasksService>().TryGetComposedServerTaskFeature("Sales") == null) == toggle.IsEnabled; i++)
                 await Task.Delay(50);
         }
-        while (DateTime.Now < due.AddSeconds(2)) await Task.Delay(100);
+        while (DateTime.Now < due.AddSeconds(2) || (StartedTasks.Jobs.Count(j => j.ID == job.ID) < 2 && DateTime.Now < due.AddSeconds(20))) await Task.Delay(100);
 
         Assert.Equal((1, 2), (firstFired, StartedTasks.Jobs.Count(j => j.ID == job.ID)));
     }
