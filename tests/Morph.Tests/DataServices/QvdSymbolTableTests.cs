@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
@@ -17,10 +18,10 @@ public class QvdSymbolTableTests
 
         public bool ShouldSkipDualText => SkipDualText;
         public void OnInt(int i) => Seen.Add($"int {i}");
-        public void OnDouble(double d) => Seen.Add($"double {d}");
+        public void OnDouble(double d) => Seen.Add(FormattableString.Invariant($"double {d}"));
         public void OnText(string s) => Seen.Add($"text {s}");
         public void OnDualInt(int i, string s) => Seen.Add($"dual {i} {s}");
-        public void OnDualDouble(double d, string s) => Seen.Add($"dual {d} {s}");
+        public void OnDualDouble(double d, string s) => Seen.Add(FormattableString.Invariant($"dual {d} {s}"));
         public void OnUnknown() => Seen.Add("unknown");
         public void OnOutOfBounds() => OutOfBounds++;
     }
