@@ -534,8 +534,14 @@ public class TableRunnerTests
     public void Mass_replace_of_a_text_with_a_comma_between_digits_replaces_that_text_not_a_number()
     {
         var action = WithInput(new MassReplaceAction { SearchValue = "1,3", ReplaceValue = "x", ReplaceInAllColumns = true }, Table(("Code", new[] { Cell.NewText("1,3"), Cell.NewNumber(13m) })));
-
-        Assert.Equal(new[] { Cell.NewText("x"), Cell.NewNumber(13m) }, Column(MassReplaceHelper.ApplyMassReplace(NewContext(), action), "Code"));
+        // A search value is read as a number in the user's culture too: in one whose decimal mark is the comma, "1,3" is 1.3.
+        var saved = System.Globalization.CultureInfo.CurrentCulture;
+        System.Globalization.CultureInfo.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        try
+        {
+            Assert.Equal(new[] { Cell.NewText("x"), Cell.NewNumber(13m) }, Column(MassReplaceHelper.ApplyMassReplace(NewContext(), action), "Code"));
+        }
+        finally { System.Globalization.CultureInfo.CurrentCulture = saved; }
     }
 
     [Fact]
