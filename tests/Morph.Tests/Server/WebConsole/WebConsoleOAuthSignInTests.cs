@@ -31,13 +31,13 @@ public class WebConsoleOAuthSignInTests
     // An administrator adds an OpenID provider and enables it, its discovery document served on a local port.
     private static async Task<string> OpenIdProvider(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, HttpClient client, HttpListener provider, int port)
     {
+        provider.Start(); // at once, before another test's probe may take the port found free
         var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
         var nonce = await Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
         var token = Field(await Json(login), "Token");
         var id = Field(await Json(await client.SendAsync(new HttpRequestMessage(HttpMethod.Post, "/api/v1/admin/idp")
             { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { Type = 6, Name = "Company SSO" }) })), "Id");
-        provider.Start();
         _ = provider.GetContextAsync().ContinueWith(async request =>
         {
             using var response = request.Result.Response;
