@@ -14,6 +14,12 @@ namespace Morph.Tests.Server;
 // The input dataset a catalog item is started with: the web console's store takes it under a ticket of its space
 // (encrypted on disk), and the run session opens the ticket through the ticket resolver and reads the dataset back;
 // another space does not find the ticket, and a dismissed ticket is gone.
+// Every web console store keeps its files in one folder of the temp folder and empties it as it starts (a started web
+// console's catalog input dataset starts one): this test runs alone, so that none empties it between its put and read.
+[CollectionDefinition(nameof(DatasetExchangeTests), DisableParallelization = true)]
+public sealed class DatasetExchangeCollection;
+
+[Collection(nameof(DatasetExchangeTests))]
 public class DatasetExchangeTests
 {
     [Fact]
