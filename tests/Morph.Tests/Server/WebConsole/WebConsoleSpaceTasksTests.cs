@@ -159,7 +159,10 @@ public class WebConsoleSpaceTasksTests
         JToken? failed = null;
         for (var i = 0; i < 100 && failed == null; i++, await Task.Delay(100))
             failed = JObject.Parse(await (await client.GetAsync("/api/v1/space/default/failed-computations")).Content.ReadAsStringAsync())["values"]!.FirstOrDefault();
-        var token = (string)JObject.Parse(await (await client.GetAsync("/api/v1/space/default/computations/" + computationId)).Content.ReadAsStringAsync())["state"]!["data"]!["resultObtainingToken"]!;
+        // The result reaches the computation through the result manager, apart from its listing among the failed ones.
+        string? token = null;
+        for (var i = 0; i < 100 && token == null; i++, await Task.Delay(100))
+            token = (string?)JObject.Parse(await (await client.GetAsync("/api/v1/space/default/computations/" + computationId)).Content.ReadAsStringAsync()).SelectToken("state.data.resultObtainingToken");
         var result = await (await client.GetAsync("/api/v1/space/default/workflows-result/" + token + "/details")).Content.ReadAsStringAsync();
         await client.PostAsync("/api/v1/space/default/workflows-result/" + token + "/ack", null);
         await client.DeleteAsync("/api/v1/space/default/failed-computations/" + computationId);
