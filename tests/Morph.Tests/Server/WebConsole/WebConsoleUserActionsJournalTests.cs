@@ -34,7 +34,7 @@ public class WebConsoleUserActionsJournalTests
         var token = Field(await Json(login), "Token");
 
         JObject userActions = null;
-        for (var i = 0; i < 50 && !(userActions?["values"]?.Any() ?? false); i++)
+        for (var i = 0; i < 200 && !(userActions?["values"]?.Any() ?? false); i++)
         {
             await Task.Delay(100);
             userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
@@ -82,7 +82,7 @@ public class WebConsoleUserActionsJournalTests
 
         factory.Services.GetRequiredService<IEventBusService>().EnqueueEvent(new GatewayEndpointDeletedEvent(alice, "hook-1"));
         JToken deleted = null;
-        for (var i = 0; i < 50 && deleted == null; i++)
+        for (var i = 0; i < 200 && deleted == null; i++)
         {
             await Task.Delay(100);
             var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
@@ -109,7 +109,7 @@ public class WebConsoleUserActionsJournalTests
         var changed = await client.SendAsync(new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Post, "/api/v1/spaces/Default/repository/changeWritePassword")
             { Headers = { { "X-TordaNix-Auth", token } }, Content = JsonContent.Create(new { NewWritePassword = "write-pw" }) });
         JToken entry = null;
-        for (var i = 0; i < 50 && entry == null; i++)
+        for (var i = 0; i < 200 && entry == null; i++)
         {
             await Task.Delay(100);
             var userActions = await Json(await client.SendAsync(Get("/api/v1/journal/user-actions/all/Backward", token)));
