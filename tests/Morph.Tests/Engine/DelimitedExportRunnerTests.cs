@@ -43,6 +43,27 @@ public class DelimitedExportRunnerTests : IDisposable
         Assert.Equal(new[] { "Region;Amount", "North;17", "South;5" }, lines);
     }
 
+    // A file name taken from the first value of a column: on a table with no rows the export fails saying the column
+    // has no first value (MetaDataset.GetFirstValue), rather than reading past the end of the column.
+    [Fact]
+    public void ExportDelimitedText_to_the_first_value_of_a_column_of_no_rows_fails_naming_the_column()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var export = new ExportDelimitedTextAction { FileName = new TypifiedPath("Path", TypifiedPathType.FirstValue) };
+        table.Actions.Add(export);
+        export.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[]
+        {
+            new Field("Path", Compression.compressCells(CancellationToken.None, Array.Empty<Cell>())),
+        }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        var error = Assert.ThrowsAny<Exception>(() => ExportActions.ExportDelimitedText(context, export));
+
+        Assert.Contains("has no rows, so column Path has no first value", error.Message);
+    }
+
     // "No separator" (the fixed-width export: columns laid side by side) writes the values with nothing between them.
     [Fact]
     public void ExportDelimitedText_with_no_separator_writes_the_values_side_by_side()
