@@ -3,7 +3,9 @@ using System.Linq;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
+using Morph.CSContracts.Conditions;
 using Morph.CSContracts.Errors;
+using Morph.CSContracts.Queries;
 using Morph.FSContracts;
 using Xunit;
 
@@ -150,6 +152,22 @@ public class ActionValidationTests
         Assert.Null(action.ValidateProperties());
 
         Assert.Equal("Keep top  row(s) given by the first value in [Count]", action.Description);
+    }
+
+    // A database query whose condition compares with the first value of an input column: on an input of no rows the
+    // check reports the value as invalid (ConditionValue.Validate: the value is taken from row 0), it does not throw.
+    [Fact]
+    public void A_query_condition_on_the_first_value_of_an_input_of_no_rows_is_reported_invalid()
+    {
+        var model = new SqlQueryModel { TableName = new TypifiedText("people") };
+        model.SelectItems.Add(new SqlSelectItem("name"));
+        model.WhereConditionTree = ConditionTree.CreateWithSingleCondition(ConditionColumn.CreateModel("id", DbColumnType.Number, false),
+            new ConditionEquals { Value = new ConditionValue("Id", ConditionValueType.FirstValue, ConditionValueDataType.Number) });
+        var action = Place(new ImportSqlAction(new Query(model)));
+        action.SetDataConnectorReference("conn", true);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Id", new UncompressedColumn(new Cell[0])) }) };
+
+        Assert.IsType<InvalidPropertyValueError>(Assert.Single(action.ValidateProperties().Value));
     }
 
     // A Halt action on a row condition is described with the condition after "Halt when".
