@@ -77,7 +77,7 @@ namespace Morph.CSContracts
                 throw new Exception("Column " + columnName + " does not exist in the input dataset.");
             }
 
-            if (mds.Dataset.Length == 0)
+            if (mds.Dataset.IsEmpty)
             {
                 throw new Exception("The input dataset has no rows, so column " + columnName + " has no first value.");
             }

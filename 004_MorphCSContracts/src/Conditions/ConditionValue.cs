@@ -261,7 +261,7 @@ namespace Morph.CSContracts.Conditions {
                 }
                 Morph.CSContracts.Util.ValidationUtil.ValidateColumnExistence(res, metaDataset.Dataset, Value, null);
                 // The dataset must have rows, because the value is taken from row 0.
-                if (metaDataset.Dataset.Length == 0) {
+                if (metaDataset.Dataset.IsEmpty) {
                     res.Add(new InvalidPropertyValueError($"{dw.alr(14807535)}{Value}{dw.alr(14712836)}", null));
                     return;
                 }

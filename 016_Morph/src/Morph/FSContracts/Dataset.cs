@@ -45,8 +45,8 @@ namespace Morph.FSContracts
 
         public int Length => fields.Length == 0 ? 0 : fields[0].Length;
 
-        /// <summary>True when the dataset has no field.</summary>
-        public bool IsEmpty => fields.Length == 0;
+        /// <summary>True when the dataset has no row (a dataset of no field has none).</summary>
+        public bool IsEmpty => Length == 0;
 
         public FSharpList<string> FieldNames => ListModule.OfArray(Array.ConvertAll(fields, f => f.Name));
 
