@@ -102,6 +102,26 @@ public class CoreMembersTests : IDisposable
     }
 
     [Fact]
+    public void Metadata_annotation_of_a_column_of_a_copied_action_is_an_empty_text()
+    {
+        var project = new Project();
+        var table = new Table("Sales");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var column = new UncompressedColumn(new[] { Cell.NewText("North") });
+        var source = new MetadataAction();
+        source.NewField("Region", column, null, 120);
+        var region = source.Copy().NewField("Region", column);
+        var action = new MetadataAction { Annotation = true };
+        table.Actions.Add(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { region }) };
+        var context = new EvaluationContext(new Model(project.StartModule), null, CancellationToken.None, null, "test");
+
+        Field[] fields = MetadataFieldBuilder.BuildMetadataFields(context, action);
+
+        Assert.Equal(Cell.NewText(""), fields[0][0]);
+    }
+
+    [Fact]
     public void Parameter_validation_rules_are_saved_read_back_and_copied_apart()
     {
         var parameter = new TextParameter("Region", "North");

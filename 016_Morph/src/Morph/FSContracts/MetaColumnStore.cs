@@ -121,7 +121,7 @@ namespace Morph.FSContracts
                 if (format != null) metaColumn.Format = Enum.Parse<ColumnFormat>(format);
                 string formatOrigin = (string)element.Attribute("formatOrigin");
                 if (formatOrigin != null) metaColumn.FormatOrigin = Enum.Parse<FormatOrigin>(formatOrigin);
-                metaColumn.Note = (string)element.Attribute("note");
+                metaColumn.Note = (string)element.Attribute("note") ?? string.Empty;
                 if (columns.ContainsKey(name))
                 {
                     columns[name] = metaColumn;
