@@ -329,11 +329,11 @@ namespace Morph.CSContracts.Actions
                 {
                     if (TopRows.Type == TypifiedNumberType.FirstValue)
                     {
-                        step.Description.AddText("The number of rows to read in from each file is based on the value in the " + ContractsUtil.ColumnName(TopRows.Value) + " column (typically maintained by another action).");
+                        step.Description.AddText(" The number of rows to read in from each file is based on the value in the " + ContractsUtil.ColumnName(TopRows.Value) + " column (typically maintained by another action).");
                     }
                     else
                     {
-                        step.Description.AddText("The number of rows to read in from each file is " + TopRows.ToQuantityString("{0} row{1}", "all rows") + ".");
+                        step.Description.AddText(" The number of rows to read in from each file is " + TopRows.ToQuantityString("row", "all rows") + ".");
                     }
                 }
                 if (!LoadAllColumns)

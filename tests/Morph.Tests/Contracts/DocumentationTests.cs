@@ -127,6 +127,19 @@ public class DocumentationTests : IDisposable
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A QlikView data import limited to its top rows counts them as rows, in a sentence of its own.
+    [Fact]
+    public void A_qlikview_import_documents_its_top_rows()
+    {
+        var action = new ImportQlikViewAction("sales.qvd") { UseTopRows = true };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("file(s). The number of rows to read in from each file is 100 rows.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
