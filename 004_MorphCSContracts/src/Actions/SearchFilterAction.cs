@@ -159,7 +159,7 @@ namespace Morph.CSContracts.Actions
 
 		public override void GenerateDocumentation(Step step, Appendices appendices, CSContracts.DataConnectors.DataConnectorCollection sharedDataConnectors)
 		{
-			step.Description.AddText(Description);
+			step.Description.AddText(Description + ". ");
 			if (this.SearchType != SearchType.RegularExpression)
 				step.Description.AddText(IsCaseSensitive ? "Search is case-sensitive." : "Search is not case-sensitive.");
 		}

@@ -9,6 +9,7 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
+using Morph.FSContracts;
 using Xunit;
 using Table = Morph.CSContracts.Table;
 
@@ -138,6 +139,22 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Contains("file(s). The number of rows to read in from each file is 100 rows.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A search filter documents its search and, in a sentence of its own, whether the search is case-sensitive.
+    [Fact]
+    public void A_search_filter_documents_its_case_sensitivity_in_a_sentence_of_its_own()
+    {
+        var action = new SearchFilterAction { ColumnName = "Name" };
+        action.SearchString.Value = "abc";
+        var (proj, _, _) = ProjectWithTable(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("abc") })) }) };
+        action.ValidateProperties();
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("keep rows where [Name] contains abc. Search is not case-sensitive.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
