@@ -297,15 +297,15 @@ namespace Morph.CSContracts
 
         /// <summary>
         /// As ToString(quoted), with emptyText in place of a value not set (as ExportPowerBiAction's NameNotSet),
-        /// firstValueText before the column of a first value (as ToString(emptyText, firstValueText) takes both), and suffix
-        /// after the result.
+        /// firstValueText before the column of a first value (as ToString(emptyText, firstValueText) takes both), and
+        /// parameterText, when given, for a parameter with {0} standing for its name ("the value of parameter {0}").
         /// </summary>
-        public string ToString(string emptyText, string firstValueText = FirstValueText, bool quoted = false, string suffix = "")
+        public string ToString(string emptyText, string firstValueText = FirstValueText, bool quoted = false, string parameterText = "")
         {
-            string text = string.IsNullOrEmpty(Value) ? emptyText ?? string.Empty
+            return string.IsNullOrEmpty(Value) ? emptyText ?? string.Empty
                 : Type == TypifiedTextType.FirstValue ? (firstValueText ?? string.Empty) + "[" + Value + "]"
+                : Type == TypifiedTextType.Parameter && !string.IsNullOrEmpty(parameterText) ? string.Format(parameterText, Value)
                 : ToString(quoted);
-            return text + (suffix ?? string.Empty);
         }
 
         public override string ToString()

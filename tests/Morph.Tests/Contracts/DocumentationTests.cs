@@ -157,6 +157,19 @@ public class DocumentationTests : IDisposable
         Assert.Equal("keep rows where [Name] contains abc. Search is not case-sensitive.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A JSON rename to a literal name shows the new name alone (a parameter's text stands for a parameter only).
+    [Fact]
+    public void A_json_rename_to_a_literal_name_is_described_with_that_name_alone()
+    {
+        var action = new ModifyJsonAction { ColumnName = "Json", CommandType = ModifyJsonCommandType.RenameNode };
+        action.CommandRenameNode.JsonPath = "$.a";
+        action.CommandRenameNode.NewName.Value = "b";
+        ProjectWithTable(action);
+        action.ValidateProperties();
+
+        Assert.Equal("Rename a node: \"$.a\" to \"b\"", action.Description);
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
