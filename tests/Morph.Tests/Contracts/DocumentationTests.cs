@@ -170,6 +170,19 @@ public class DocumentationTests : IDisposable
         Assert.Equal("Rename a node: \"$.a\" to \"b\"", action.Description);
     }
 
+    // A skip on a condition in another table names the data the condition is evaluated with once.
+    [Fact]
+    public void A_skip_on_a_condition_in_another_table_documents_the_data_its_condition_is_evaluated_with()
+    {
+        var action = new SkipOnConditionInAnotherTableAction { DatasetOption = SkipOnConditionDatasetOption.LastCalculatedOutput };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("The condition is evaluated with the output of the last calculated action.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
