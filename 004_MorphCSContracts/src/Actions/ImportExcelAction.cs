@@ -402,7 +402,7 @@ namespace Morph.CSContracts.Actions
     {
       // The second placeholder depends on single file or folder mode. The text from
       // InputFileDefinition is added right after it.
-      step.Description.AddText(string.Format("Import {0} from {1}", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column") + " from", (InputFileDefinition.Mode == InputFileDefinitionMode.Single) ? "File" : "spreadsheets located in the folder, whose path is given by"), null);
+      step.Description.AddText(string.Format("Import {0} from {1}", LoadAllColumns ? "all columns" : ContractsUtil.QuantityString(ColumnNames.Count, "column"), (InputFileDefinition.Mode == InputFileDefinitionMode.Single) ? "File" : "spreadsheets located in the folder, whose path is given by"), null);
       InputFileDefinition.GenerateDocumentation(step, "These are the path and name of the spreadsheet.");
       if (!LoadAllColumns)
       {

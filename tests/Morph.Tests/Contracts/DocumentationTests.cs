@@ -183,6 +183,20 @@ public class DocumentationTests : IDisposable
         Assert.Contains("The condition is evaluated with the output of the last calculated action.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
 
+    // An Excel import of chosen columns names the file they are read from after a single "from".
+    [Fact]
+    public void An_excel_import_of_chosen_columns_documents_where_they_come_from()
+    {
+        var action = new ImportExcelAction("sales.xlsx") { LoadAllColumns = false };
+        action.ColumnNames.Add("Region");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.StartsWith("Import 1 column from File", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
