@@ -9,6 +9,7 @@ using Morph.CSContracts.Commands;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.Documentation;
+using Morph.FSContracts;
 using Xunit;
 using Table = Morph.CSContracts.Table;
 
@@ -125,6 +126,75 @@ public class DocumentationTests : IDisposable
         action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
 
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A QlikView data import limited to its top rows counts them as rows, in a sentence of its own.
+    [Fact]
+    public void A_qlikview_import_documents_its_top_rows()
+    {
+        var action = new ImportQlikViewAction("sales.qvd") { UseTopRows = true };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("file(s). The number of rows to read in from each file is 100 rows.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A search filter documents its search and, in a sentence of its own, whether the search is case-sensitive.
+    [Fact]
+    public void A_search_filter_documents_its_case_sensitivity_in_a_sentence_of_its_own()
+    {
+        var action = new SearchFilterAction { ColumnName = "Name" };
+        action.SearchString.Value = "abc";
+        var (proj, _, _) = ProjectWithTable(action);
+        action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(new[] { new Field("Name", new UncompressedColumn(new[] { Cell.NewText("abc") })) }) };
+        action.ValidateProperties();
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Equal("keep rows where [Name] contains abc. Search is not case-sensitive.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
+    // A JSON rename to a literal name shows the new name alone (a parameter's text stands for a parameter only).
+    [Fact]
+    public void A_json_rename_to_a_literal_name_is_described_with_that_name_alone()
+    {
+        var action = new ModifyJsonAction { ColumnName = "Json", CommandType = ModifyJsonCommandType.RenameNode };
+        action.CommandRenameNode.JsonPath = "$.a";
+        action.CommandRenameNode.NewName.Value = "b";
+        ProjectWithTable(action);
+        action.ValidateProperties();
+
+        Assert.Equal("Rename a node: \"$.a\" to \"b\"", action.Description);
+    }
+
+    // A skip on a condition in another table names the data the condition is evaluated with once.
+    [Fact]
+    public void A_skip_on_a_condition_in_another_table_documents_the_data_its_condition_is_evaluated_with()
+    {
+        var action = new SkipOnConditionInAnotherTableAction { DatasetOption = SkipOnConditionDatasetOption.LastCalculatedOutput };
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains("The condition is evaluated with the output of the last calculated action.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
+    }
+
+    // An Excel import of chosen columns names the file they are read from after a single "from".
+    [Fact]
+    public void An_excel_import_of_chosen_columns_documents_where_they_come_from()
+    {
+        var action = new ImportExcelAction("sales.xlsx") { LoadAllColumns = false };
+        action.ColumnNames.Add("Region");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.StartsWith("Import 1 column from File", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
