@@ -172,6 +172,6 @@ public class SkipOnConditionInAnotherTableAction : SkipOnConditionAction
     {
         var skipMode = Mode == SkipOnConditionMode.SkipRest ? "will skip the processing of the table" : "will skip the next action";
         ExecutionCondition.GenerateDocumentation(step, skipMode, "if", "does not exist", OtherTableName);
-        step.AddParagraph("The condition is evaluated with " + EnumUtil.GetEnumDescription(DatasetOption).ToLower() + ".");
+        step.AddParagraph("The condition is evaluated with the " + EnumUtil.GetEnumDescription(DatasetOption).ToLower() + ".");
     }
 }

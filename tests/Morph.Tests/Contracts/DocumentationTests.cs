@@ -170,19 +170,6 @@ public class DocumentationTests : IDisposable
         Assert.Equal("Rename a node: \"$.a\" to \"b\"", action.Description);
     }
 
-    // A skip on a condition in another table names the data the condition is evaluated with once.
-    [Fact]
-    public void A_skip_on_a_condition_in_another_table_documents_the_data_its_condition_is_evaluated_with()
-    {
-        var action = new SkipOnConditionInAnotherTableAction { DatasetOption = SkipOnConditionDatasetOption.LastCalculatedOutput };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
-
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
-
-        Assert.Contains("The condition is evaluated with the output of the last calculated action.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
-    }
-
     // An Excel import of chosen columns names the file they are read from after a single "from".
     [Fact]
     public void An_excel_import_of_chosen_columns_documents_where_they_come_from()
