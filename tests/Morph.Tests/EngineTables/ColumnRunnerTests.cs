@@ -3,6 +3,7 @@ using System.Threading;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
+using Morph.DataDrivers.Json;
 using Morph.Engine;
 using Morph.FSContracts;
 using Xunit;
@@ -150,5 +151,16 @@ public class ColumnRunnerTests
         Assert.Equal(new[] { "G", "N" }, fields.Select(f => f.Name));
         Assert.Equal(new[] { Cell.NewText("x"), Cell.NewText("y") }, Column(fields, 0));
         Assert.Equal(new[] { Cell.NewText("[1]"), Cell.NewText("[3]") }, Column(fields, 1));
+    }
+
+    [Fact]
+    public void Construct_json_preview_of_a_table_of_fewer_rows_than_the_preview_takes_all_its_rows()
+    {
+        var input = new Dataset(new[] { new Field("N", Compressed(new[] { Cell.NewNumber(1m), Cell.NewNumber(2m) })) });
+        var driver = new JsonConstructDriver(input, CancellationToken.None) { Mode = ConstructJsonMode.ArrayPerColumn };
+
+        var (full, _) = driver.Preview();
+
+        Assert.Equal(Cell.NewText("[1,2]"), full.Fields[0][0]);
     }
 }

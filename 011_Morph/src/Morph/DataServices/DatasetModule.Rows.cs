@@ -45,10 +45,10 @@ namespace Morph.DataServices
         /// <summary>The fields with only the rows at rows, in that order.</summary>
         public static Field[] SelectRows(int[] rows, CancellationToken token, Field[] fields) => Build(token, rows, fields);
 
-        /// <summary>The rows from first to last, both included; none when last is below first.</summary>
+        /// <summary>The rows from first to last, both included, up to the last row there is; none when last is below first.</summary>
         public static Field[] keepRows(int first, int last, Field[] fields)
         {
-            int count = Math.Max(0, last - first + 1);
+            int count = Math.Max(0, Math.Min(last, length(fields) - 1) - first + 1);
             int[] rows = new int[count];
             for (int i = 0; i < count; i++)
             {
