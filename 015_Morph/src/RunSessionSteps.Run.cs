@@ -101,10 +101,19 @@ internal static partial class RunSessionSteps
     /// <summary>
     /// The result a successful run gives for the expected outcome: the table the model selected
     /// (with its project, which the server's result publisher names the dataset file after) for a
-    /// table name, nothing otherwise.
+    /// table name, the first value of that table for a scalar (the server's catalog URI or file
+    /// path), nothing otherwise.
     /// </summary>
     internal static RunSessionSuccessResult SuccessResult(RunSession session)
     {
+        if (session.ExpectedOutcome is RunSessionExpectedResult.ScalarResult && session.Model.Table != null)
+        {
+            Morph.FSContracts.Dataset dataset = session.Model.Table.Value.Output?.Dataset;
+            if (dataset != null && dataset.Width > 0 && dataset.Length > 0)
+            {
+                return RunSessionSuccessResult.NewScalarResult(dataset.Fields[0][0]);
+            }
+        }
         if (session.ExpectedOutcome is RunSessionExpectedResult.TableName && session.Model.Table != null)
         {
             RunTableResult table = new RunTableResult();

@@ -87,4 +87,34 @@ public class DesktopHeadlessRunTests : IDisposable
         Assert.Same(table, tableResult.Item.Table);
         Assert.Same(project, tableResult.Item.Project);
     }
+
+    // The server asks a catalog URI or file item's run for a scalar (CatalogItemStartProfileBuilderBase) and sends on the
+    // text of the run's scalar result (RunSessionAgentMapper.MapState): the first value of the selected table.
+    [Fact]
+    public async Task A_run_asked_for_a_scalar_gives_the_first_value_of_its_table()
+    {
+        string input = Path.Combine(_folder, "link.csv");
+        File.WriteAllText(input, "Url\nhttps://reports.test/q1\nhttps://reports.test/q2\n");
+        var project = new Project();
+        var table = new Table("Link");
+        project.StartModule.Groups[0].Tables.Add(table);
+        var import = new ImportDelimitedTextAction();
+        import.InputFileDefinition = new InputFileDefinition(import, input);
+        table.Actions.Add(import);
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        command.ExpectedOutcome = RunSessionExpectedResult.NewScalarResult(FSharpOption<string>.Some("Link"));
+        var (result, _) = await RunSessionFactory.create(command);
+
+        var state = await new RunSessionManager().RunAsync(result.ResultValue);
+
+        var model = Assert.IsType<Morph.Server.BusinessLogic.ComputingAgentsProviders.Model.RunSession.RunSessionStateModel.Success>(
+            Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionAgentMapper.MapState(state));
+        var scalar = Assert.IsType<Morph.Server.FSLogic.Models.ComputationResultSuccessPayload.Scalar>(model.Payload);
+        Assert.Equal("https://reports.test/q1", scalar.value);
+    }
 }
