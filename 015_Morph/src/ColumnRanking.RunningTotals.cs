@@ -16,8 +16,9 @@ static partial class ColumnRanking
     /// Builds the new column of the running-total action and appends it to the fields. The rows are
     /// taken in their order, in one run over the table or, with ResetInsideGroups, one run per
     /// group of the group columns. Rank and rank descending rank the target column's values
-    /// (every row ranks 1 on a constant column); count counts the target cells that are not empty;
-    /// cumulative sum adds its numbers; cumulative percent gives each row's share of the group total.
+    /// (every row ranks 1 on a constant column); count counts the target cells that are neither
+    /// empty nor errors; cumulative sum adds its numbers; cumulative percent gives each row's share
+    /// of the group total.
     /// </summary>
     internal static Field[] BuildRunningTotalFields(RunningTotalAction action, int rowCount, Field[] fields, CancellationToken token, Unit unit)
     {
@@ -102,7 +103,7 @@ static partial class ColumnRanking
             }
             case RunningTotalMode.Count:
                 return new RankingChoice.IntStepCase(new IntAccumulatorFactory(target,
-                    (count, cell) => cell.IsNothing ? count : (count ?? 0) + 1));
+                    (count, cell) => cell.IsNothing || cell.IsError ? count : (count ?? 0) + 1));
             case RunningTotalMode.CumulativeSum:
                 return new RankingChoice.DecimalStepCase(new DecimalAccumulatorFactory(target,
                     (sum, cell) => cell is Cell.Number number ? (sum ?? 0m) + number.Item : sum));

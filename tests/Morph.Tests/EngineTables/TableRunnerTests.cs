@@ -153,6 +153,22 @@ public class TableRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(2m) }, Column(ranks, "Rank"));
     }
 
+    // A running count counts the column's values: an empty cell and an error cell (a formula that failed) count as none,
+    // as the engine's own Counter (the RunningTotal copy) leaves tags Error and Nothing out.
+    [Fact]
+    public void A_running_count_counts_neither_empty_nor_error_cells()
+    {
+        var count = new RunningTotalAction { NewColumnName = "Count", TargetColumnName = "Value", Mode = RunningTotalMode.Count };
+        count.FirstInput = new ActionMetaDataset(null)
+        {
+            Dataset = new Dataset(new[] { new Field("Value", Compressed(new[] { Cell.NewText("a"), Cell.NewError("failed"), Cell.Nothing, Cell.NewNumber(5m) })) }),
+        };
+
+        var counts = ColumnRanking.AddRunningTotalField(NewContext(), count);
+
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(1m), Cell.NewNumber(1m), Cell.NewNumber(2m) }, Column(counts, "Count"));
+    }
+
     private static MergeAction NewMerge(MergeMode mode)
     {
         var action = WithInput(new MergeAction { MergeMode = mode });
