@@ -70,7 +70,7 @@ public class SpaceTasksRepositoryTests : IDisposable
         Assert.Equal(new[] { "Daily", "A" }, groups.Groups.Select(g => g.name));
         Assert.Equal(new[] { inB.ID }, renamed.Select(j => j.ID));
 
-        Assert.Equal("1", (string)System.Xml.Linq.XElement.Load(Path.Combine(root, "sales", "tasks", ServerJobCollection.GroupsFileName)).Attribute("version"));
+        Assert.Equal("1", (string)System.Xml.Linq.XElement.Load(Path.Combine(root, "Sales", "Tasks", ServerJobCollection.GroupsFileName)).Attribute("version"));
         var reopened = Open().SpaceTasks;
         Assert.Equal(new[] { "Daily", "A" }, reopened.SpaceTaskGroups.Groups.Select(g => g.name));
         var (removed, left, ungrouped) = reopened.DeleteGroup(JobGroupName.NewFromString("Daily"));
@@ -80,12 +80,21 @@ public class SpaceTasksRepositoryTests : IDisposable
         Assert.False(reopened.DeleteGroup(JobGroupName.NewFromString("Daily")).Item1);
     }
 
+    // The space's folder is the spaces root and the space name (ServerSpace.SpaceRootFolder); the dev-mode
+    // bootstrapper makes Spaces/Default/Tasks for the default space's tasks.
+    [Fact]
+    public void A_task_file_is_kept_in_the_Tasks_folder_of_its_space_folder()
+    {
+        var job = NewTask(Open().SpaceTasks, "/a.morph", null);
+        Assert.True(File.Exists(Path.Combine(root, "Sales", "Tasks", job.ID.ToString("D") + ".xml")));
+    }
+
     [Fact]
     public void Reloading_reports_a_task_file_that_cannot_be_read_and_keeps_the_others()
     {
         var repository = Open();
         var job = NewTask(repository.SpaceTasks, "/a.morph", null);
-        File.WriteAllText(Path.Combine(root, "sales", "tasks", Guid.NewGuid().ToString("D") + ".xml"), "<Job>");
+        File.WriteAllText(Path.Combine(root, "Sales", "Tasks", Guid.NewGuid().ToString("D") + ".xml"), "<Job>");
 
         var errors = repository.ReloadTasks();
 

@@ -6,11 +6,11 @@ namespace Morph.Server.FSLogic.Models
     public partial class ServerTasksRepository
     {
         /// <summary>
-        /// The tasks of the space are kept in the folder "tasks" of the space folder, one file per task.
+        /// The tasks of the space are kept in the folder "Tasks" of the space folder, one file per task.
         /// </summary>
         public ServerTasksRepository(string spaceName, SpaceStorageConfiguration storage)
             : base(spaceName, new ServerJobCollection(storage.FileSystem,
-                storage.FileSystem.Path.Combine(storage.RootFolder, SpaceBaseHelper.NormalizeName(spaceName), "tasks"),
+                storage.FileSystem.Path.Combine(storage.RootFolder, spaceName, "Tasks"),
                 new JobCollection<ServerJob>(), new ServerJobConvertationPipeline()))
         {
         }
