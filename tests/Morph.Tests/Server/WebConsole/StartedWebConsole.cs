@@ -7,7 +7,8 @@ using Morph.Server.BusinessLogic.Services;
 namespace Morph.Tests.Server.WebConsole;
 
 // The program as its clients meet it: they wait until the server status says started (as the SDK's warm-up polls
-// it), since until then its pages answer the status page (StopPageMiddleware).
+// it), since until then its pages answer the status page (StopPageMiddleware), and until the Default space's agent
+// runs, since until then its files and runs answer that the account is not ready.
 public class StartedWebConsole : WebApplicationFactory<Morph.Server.WebConsole.Program>
 {
     protected override IHost CreateHost(IHostBuilder builder)
@@ -19,6 +20,7 @@ public class StartedWebConsole : WebApplicationFactory<Morph.Server.WebConsole.P
             Thread.Sleep(100);
         }
 
+        WebConsoleSpaceFilesTests.AgentRunning(host.Services).GetAwaiter().GetResult();
         return host;
     }
 }
