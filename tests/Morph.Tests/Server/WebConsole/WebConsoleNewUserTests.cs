@@ -175,7 +175,6 @@ public class WebConsoleNewUserTests
                 return await client.SendAsync(Get("/api/v1/space/Default/browse", Field(await Json(login), "Token")));
             }
 
-            await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
             var enrolled = await Browse("alice", "Default");
             var notEnrolled = await Browse("bob");
 

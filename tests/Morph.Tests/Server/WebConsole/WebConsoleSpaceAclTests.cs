@@ -52,7 +52,6 @@ public class WebConsoleSpaceAclTests
             var before = await client.SendAsync(Get("/api/v1/space/Default/browse", await SignIn(client, "bob")));
             var roles = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/roles", admin)));
             var assigned = await Assign(client, admin, bob, Field(roles["values"]!.Single(x => Field(x, "Name") == "Default"), "RoleId"));
-            await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
             var after = await client.SendAsync(Get("/api/v1/space/Default/browse", await SignIn(client, "bob")));
             var list = await Json(await client.SendAsync(Get("/api/v1/space/Default/space-acl/assignments", admin)));
 
