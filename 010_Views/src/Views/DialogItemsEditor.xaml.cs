@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using Morph.CSContracts.Util;
+// The item the dialog lists is the parameter change the main windows record (ParameterChange).
+using DialogItem = ParameterChange;
 
 namespace Views {
 
-    internal sealed partial class DialogItemsEditor : ModalWindow {
+    internal sealed partial class DialogItemsEditor : DialogWindowBase {
 
         private List<DialogItem> _items;
 
