@@ -280,7 +280,7 @@ namespace Morph.CSContracts.Actions
 
             description += ". Decimal separator: " + DecimalSeparator.GetEnumDescription().ToLower();
 
-            description += ". Thousand separator: " + ThousandSeparator.ToDisplayName(DecimalSeparator, false);
+            description += ". " + ThousandSeparator.ToDisplayName(DecimalSeparator, true);
 
             // A FirstValue skip names the column. A parameter or a positive count is written as a
             // quantity. A literal 0 adds nothing.

@@ -184,6 +184,21 @@ public class DocumentationTests : IDisposable
         Assert.StartsWith("Import 1 column from File", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A fixed-width import names its thousand separator once, in a sentence of its own.
+    [Fact]
+    public void A_fixed_width_import_documents_its_thousand_separator_once()
+    {
+        var action = new ImportFixedWidthTextAction();
+        action.InputFileDefinition = new InputFileDefinition(action, "fixed.txt");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.Contains(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))),
+            text => text.Contains("Decimal separator: dot. Thousand separator is default (comma). Numeric"));
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
