@@ -199,7 +199,7 @@ namespace Morph.CSContracts.Actions
                 }
                 else if (ToDate.Type == CalendarDateType.Days)
                 {
-                    res += ToDate.Days.ToQuantityString("days", "day") + " starting from ";
+                    res += ToDate.Days.ToQuantityString("day", "days") + " starting from ";
                     if (FromDate.Type == CalendarDateType.Date)
                     {
                         res += "\"" + FromDate.Date.ToString() + "\"";
@@ -211,7 +211,7 @@ namespace Morph.CSContracts.Actions
                 }
                 else if (FromDate.Type == CalendarDateType.Days)
                 {
-                    res += FromDate.Days.ToQuantityString("days", "day") + " before ";
+                    res += FromDate.Days.ToQuantityString("day", "days") + " before ";
                     if (ToDate.Type == CalendarDateType.Date)
                     {
                         res += "\"" + ToDate.Date.ToString() + "\"";

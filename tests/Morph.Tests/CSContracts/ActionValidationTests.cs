@@ -180,4 +180,18 @@ public class ActionValidationTests
 
         Assert.Equal("Halt when 2 > 1 is true for all rows", action.Description);
     }
+
+    // A calendar of a count of days from today is described with that count of days.
+    [Fact]
+    public void A_calendar_of_days_from_today_is_described_with_its_count_of_days()
+    {
+        var action = Place(new CalendarAction());
+        action.FromDate.Type = CalendarDateType.Today;
+        action.ToDate.Type = CalendarDateType.Days;
+        action.ToDate.Days = new TypifiedNumber(2);
+        action.Columns.Add(CalendarColumn.Year);
+        Assert.Null(action.ValidateProperties());
+
+        Assert.Equal("generating calendar 2 days starting from today", action.Description);
+    }
 }
