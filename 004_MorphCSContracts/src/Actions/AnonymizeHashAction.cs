@@ -198,7 +198,7 @@ public class AnonymizeHashAction : ActionBase
         step.Description.AddText(Position.GenerateDocumentation("new column", "."));
 
         if (UseSalt) step.Description.AddText("A salt is used when generating hash.");
-        if (AnonymizeEmptyValues) step.Description.AddText("Nonempty values are also anonymized.");
+        if (AnonymizeEmptyValues) step.Description.AddText("Empty values are also anonymized.");
 
         step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
     }

@@ -199,6 +199,20 @@ public class DocumentationTests : IDisposable
             text => text.Contains("Decimal separator: dot. Thousand separator is default (comma). Numeric"));
     }
 
+    // A hash step set to anonymize empty values too says so of the empty values.
+    [Fact]
+    public void A_hash_step_that_anonymizes_empty_values_documents_it_of_the_empty_values()
+    {
+        var action = new AnonymizeHashAction { NewColumnName = "Hash", AnonymizeEmptyValues = true };
+        action.ColumnNames.Add("Name");
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.EndsWith("Empty values are also anonymized.", string.Concat(step.Description.Items.Select(i => i.Text)));
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
