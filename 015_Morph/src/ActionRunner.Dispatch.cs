@@ -557,6 +557,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.FileList.Evaluate(Context, fileListAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.FolderListAction folderListAction)
+        {
+            return Finish(FieldsResult(global::FolderTableBuilder.Run(Context, folderListAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.FileSplitterAction fileSplitterAction)
         {
             return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));

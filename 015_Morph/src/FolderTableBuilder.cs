@@ -104,6 +104,25 @@ internal static class FolderTableBuilder
             return null;
         }
     }
+
+    /// <summary>
+    /// The run of the folder list action, as FileList.Evaluate runs the file list: the walk reaches
+    /// the folder (and, when scanning, its subfolders down to the scan depth), each folder reached
+    /// adds a row per direct subfolder, and each column is named from the column's description.
+    /// </summary>
+    internal static Field[] Run(Morph.Engine.EvaluationContext context, FolderListAction action)
+    {
+        string folderPath = action.FolderPath.GetPathValue(action.Module.Parameters, action.FirstInput);
+        string directory = Morph.CSContracts.Util.ContractsUtil.GetFullPath(folderPath, context.Model.Project.FilePath);
+        int scanDepth = action.ScanSubfolders ? action.ScanDepth.GetIntValue(action.Module.Parameters, action.FirstInput).Value : 0;
+        var columns = new List<Tuple<FolderColumn, ColumnBuilder>>();
+        foreach (FolderColumn column in action.Columns)
+        {
+            columns.Add(Tuple.Create(column, new ColumnBuilder(Morph.CSContracts.Util.EnumUtil.GetEnumDescription(column))));
+        }
+        DirectoryTraversal.WalkDirectoryPath(directory, scanDepth, action.IgnoreScanErrors, new SubfolderVisitor(new FolderColumnWriter(context.CancellationToken, columns.ToArray())));
+        return columns.ConvertAll(c => { Field field = c.Item2.ToField(); return action.NewField(field.Name, field.Column); }).ToArray();
+    }
 }
 
 internal static partial class ToDoActions

@@ -2,17 +2,27 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.FSharp.Core;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
+using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.MutableStateProvider;
+using Morph.CSContracts.Network;
 using Morph.Engine;
+using Morph.Engine.RunSession;
 using Morph.FSContracts;
+using Morph.FSContracts.LicensingTypes;
 using Xunit;
 
 namespace Morph.Tests.EngineTables;
 
 /// <summary>
-/// The regular expression, file list and file splitter runners, called as the dispatch calls them.
+/// The regular expression, file list and file splitter runners, called as the dispatch calls them; the folder list
+/// in a saved project run as DesktopHeadlessRunTests runs one.
 /// </summary>
+[Collection("Licensing service")]
 public class RegExpAndFileRunnerTests
 {
     private static EvaluationContext Place(ActionBase action, params string[] texts)
@@ -134,6 +144,43 @@ public class RegExpAndFileRunnerTests
 
             var paths = Column(fields, fields.Single().Name).Select(c => c.Content).ToArray();
             Assert.Equal(new[] { "city,amount", "Rome,3" }, File.ReadAllLines(paths[1]));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public async Task Folder_list_gives_a_row_per_subfolder_of_the_folder()
+    {
+        var folder = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            Directory.CreateDirectory(Path.Combine(folder, "list", "a", "deep"));
+            Directory.CreateDirectory(Path.Combine(folder, "list", "b"));
+            var project = new Project();
+            var table = new Table("Folders");
+            project.StartModule.Groups[0].Tables.Add(table);
+            table.Actions.Add(new FolderListAction(Path.Combine(folder, "list")) { Columns = new FolderColumnCollection { FolderColumn.FolderName } });
+            string output = Path.Combine(folder, "out.csv");
+            table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
+            string projectFile = Path.Combine(folder, "folders" + Project.STR_FileExtension);
+            project.SaveFile(projectFile);
+            var read = new Project();
+            read.ReadFile(projectFile, true);
+
+            var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+            await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+                .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+            var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
+                new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+                ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+            var (result, _) = await RunSessionFactory.create(command);
+
+            Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
+            var lines = File.ReadAllLines(output);
+            Assert.Equal(new[] { "Folder name only", "a", "b" }, lines.Take(1).Concat(lines.Skip(1).OrderBy(s => s, StringComparer.Ordinal)));
         }
         finally
         {
