@@ -138,6 +138,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.DistributeTotal.Run(Context, distributeTotalAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.MakeDateTimeColumnsAction makeDateTimeColumnsAction)
+        {
+            return Finish(FieldsResult(global::DateTimeColumnFactory.Run(Context, makeDateTimeColumnsAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.RunningTotalAction runningTotalAction)
         {
             return Finish(FieldsResult(global::ColumnRanking.AddRunningTotalField(Context, runningTotalAction)));

@@ -159,7 +159,7 @@ internal static partial class DateTimeColumnFactory {
                 case Morph.CSContracts.DateTimePartDisplayType.Local:
                     result = Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.DisplayType.Local;
                     break;
-                case Morph.CSContracts.DateTimePartDisplayType.InNumber:
+                case Morph.CSContracts.DateTimePartDisplayType.Number:
                     result = Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.DisplayType.InNumber;
                     break;
                 // An enum value outside the three known cases is treated as a system failure
@@ -183,9 +183,9 @@ internal static partial class DateTimeColumnFactory {
     internal static Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.WeekStart ToWeekStart(
         Morph.CSContracts.WeekStartDay weekStartDay) {
         switch (weekStartDay) {
-            case Morph.CSContracts.WeekStartDay.Sun:
+            case Morph.CSContracts.WeekStartDay.Sunday:
                 return Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.WeekStart.Sunday;
-            case Morph.CSContracts.WeekStartDay.Mon:
+            case Morph.CSContracts.WeekStartDay.Monday:
                 return Morph.DataServices.Expressions.Library.Evaluation.Functions.FunctionsDateTime.WeekStart.Monday;
             default:
                 return Morph.FSContracts.Helper.systemfail<
@@ -423,6 +423,17 @@ internal static partial class DateTimeColumnFactory {
         }
 
         return specs;
+    }
+
+    /// <summary>
+    /// The run of the action: one new column per selected part, made from the source column of the
+    /// first input, added after the input's columns.
+    /// </summary>
+    internal static Morph.FSContracts.Field[] Run(Morph.Engine.EvaluationContext context, Morph.CSContracts.Actions.MakeDateTimeColumnsAction action) {
+        DateTimeColumnFactory.DateTimeOptions options = DateTimeColumnFactory.CreateOptions(action);
+        Morph.FSContracts.Field[] fields = ((Morph.CSContracts.MetaDataset)((Morph.CSContracts.Actions.ActionBase)action).FirstInput).Dataset.Fields;
+        return Morph.DataServices.DatasetModule.AppendFields(Microsoft.FSharp.Collections.ArrayModule.Map(new DateTimeColumnFactory.ColumnFieldFactory(action, fields, options),
+            DateTimeColumnFactory.BuildColumnSpecs<Morph.FSContracts.ColumnBase>(context.CancellationToken, options)), fields);
     }
 
     /// <summary>
@@ -775,7 +786,11 @@ internal static partial class DateTimeColumnFactory {
             // A non-matching type or null gives false rather than throwing.
             DateTimeColumnFactory.DateTimeOptions other = obj as DateTimeColumnFactory.DateTimeOptions;
             if (other != null)
-                return dss(other, comparer);
+                return Microsoft.FSharp.Core.LanguagePrimitives.HashCompare.GenericEqualityWithComparerIntrinsic<Morph.FSContracts.Field>(comparer, this.SourceField, other.SourceField)
+                    && this.IncludeYear == other.IncludeYear
+                    && this.IncludeQuarter == other.IncludeQuarter
+                    && this.IncludeYearQuarter == other.IncludeYearQuarter
+                    && DateTimeColumnFactory.EqualOptionsWithComparer(this, other, comparer, null);
             else
                 return false;
         }
