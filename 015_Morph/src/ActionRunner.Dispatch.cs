@@ -34,6 +34,11 @@ internal static partial class ActionRunner
             new BreakpointNotifier(RunContext).Invoke(breakpointAction);
             return Finish(global::ActionResults.CreateFromAction(breakpointAction));
         }
+        // A synchronize step waits until its other table (its second input) is calculated, and passes its input through.
+        if (Action is global::Morph.CSContracts.Actions.SynchronizeAction synchronizeAction)
+        {
+            return Finish(global::ActionResults.CreateFromAction(synchronizeAction));
+        }
         // A sandbox gives the dataset it holds, its columns copied into the step.
         if (Action is global::Morph.CSContracts.Actions.SandboxAction sandboxAction)
         {

@@ -87,6 +87,17 @@ public class DispatchedRunnerTests
         Assert.Throws<Exception>(() => Dispatch(concatenate, Place(concatenate, 1m, 7m)));
     }
 
+    // Synchronize (wait until another table is calculated) gives its input on.
+    [Fact]
+    public void Synchronize_passes_its_input_through()
+    {
+        var synchronize = new SynchronizeAction();
+
+        var result = Dispatch(synchronize, Place(synchronize, 1m, 7m));
+
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(7m) }, Cells(result.Fields[0]));
+    }
+
     // A sandbox (the table the desktop fills with a dataset it holds) gives that dataset as its output.
     [Fact]
     public void Sandbox_gives_the_dataset_it_holds()
