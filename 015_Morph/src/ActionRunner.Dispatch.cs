@@ -246,6 +246,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ExportActions.ExportXml(Context, exportXmlAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ExportTenTenDataAction exportTenTenDataAction)
+        {
+            return Finish(FieldsResult(global::ExportActions.ExportTenTenData(Context, exportTenTenDataAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.PlaySoundAction playSoundAction)
         {
             return AwaitResult(global::PlaySoundActions.RunPlaySound(Context, playSoundAction));

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
+using Morph.DataDrivers.TenTenData;
 using Morph.Engine;
 using Morph.FSContracts;
 using Newtonsoft.Json.Linq;
@@ -181,5 +182,29 @@ public class ConnectorRunnerTests : IDisposable
         Assert.Equal("/files/report.csv", (await served).url);
         Assert.Equal("a,b\n1,2\n", File.ReadAllText(target));
         Assert.Equal(new[] { "Id" }, result.Fields.Select(f => f.Name));
+    }
+
+    // Export to 1010data: the dispatch hands the table to the 1010data driver, which writes the table tree and the
+    // data file and runs the uploader, TenUp.exe beside the engine (here a link to a program that ends with code 0).
+    [Fact]
+    public void TenTenData_export_runs_the_uploader_and_passes_the_input_through()
+    {
+        string tenUp = TenTenDataExportDriver.GetDefaultTenUpPath();
+        File.Delete(tenUp);
+        File.CreateSymbolicLink(tenUp, "/bin/true");
+        try
+        {
+            var action = new ExportTenTenDataAction { Mode = TenTenDataExportMode.Replace };
+            action.TableDefinition.TablePath = new TypifiedText("sales.totals");
+            var context = Place(action, action, new TenTenDataConnector { Login = "user", Password = "secret" });
+
+            var result = DispatchedRunnerTests.Dispatch(action, context);
+
+            Assert.Equal(new[] { "Id" }, result.Fields.Select(f => f.Name));
+        }
+        finally
+        {
+            File.Delete(tenUp);
+        }
     }
 }
