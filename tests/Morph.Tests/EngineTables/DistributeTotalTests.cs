@@ -43,11 +43,17 @@ public class DistributeTotalTests : IDisposable
         distribute.SecondTable = totals;
         string output = Path.Combine(_folder, "out.csv");
         sales.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
-        string projectFile = Path.Combine(_folder, "distribute" + Project.STR_FileExtension);
+
+        Assert.IsType<RunSessionState.Success>(await RunSavedAsync(project, Path.Combine(_folder, "distribute" + Project.STR_FileExtension)));
+        Assert.Equal(new[] { "Weight,Total", "1,25", "n/a,", "3,75" }, File.ReadAllLines(output));
+    }
+
+    // The project saved, read back and run as the desktop's headless run runs it (the desktop's free licence).
+    internal static async Task<RunSessionState> RunSavedAsync(Project project, string projectFile)
+    {
         project.SaveFile(projectFile);
         var read = new Project();
         read.ReadFile(projectFile, true);
-
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
             .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
@@ -55,9 +61,7 @@ public class DistributeTotalTests : IDisposable
             new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
         var (result, _) = await RunSessionFactory.create(command);
-
-        Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
-        Assert.Equal(new[] { "Weight,Total", "1,25", "n/a,", "3,75" }, File.ReadAllLines(output));
+        return await new RunSessionManager().RunAsync(result.ResultValue);
     }
 
     private ImportDelimitedTextAction Import(string name, string text)

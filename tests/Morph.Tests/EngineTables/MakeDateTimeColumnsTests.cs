@@ -42,20 +42,8 @@ public class MakeDateTimeColumnsTests : IDisposable
         table.Actions.Add(new MakeDateTimeColumnsAction { ColumnName = "Date", Year = true, Quarter = true, Month = true });
         string output = Path.Combine(_folder, "out.csv");
         table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
-        string projectFile = Path.Combine(_folder, "datetime" + Project.STR_FileExtension);
-        project.SaveFile(projectFile);
-        var read = new Project();
-        read.ReadFile(projectFile, true);
 
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
-        var (result, _) = await RunSessionFactory.create(command);
-
-        Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
+        Assert.IsType<RunSessionState.Success>(await DistributeTotalTests.RunSavedAsync(project, Path.Combine(_folder, "datetime" + Project.STR_FileExtension)));
         // The header names the new columns by hidden-string markers; the rows are what the parts give.
         Assert.Equal(new[] { "15-Mar-2020,2020,Q1,Mar", "02-Nov-2021,2021,Q4,Nov" }, File.ReadAllLines(output).Skip(1));
     }

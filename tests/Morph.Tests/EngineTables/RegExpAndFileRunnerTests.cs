@@ -165,20 +165,8 @@ public class RegExpAndFileRunnerTests
             table.Actions.Add(new FolderListAction(Path.Combine(folder, "list")) { Columns = new FolderColumnCollection { FolderColumn.FolderName } });
             string output = Path.Combine(folder, "out.csv");
             table.Actions.Add(new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) });
-            string projectFile = Path.Combine(folder, "folders" + Project.STR_FileExtension);
-            project.SaveFile(projectFile);
-            var read = new Project();
-            read.ReadFile(projectFile, true);
 
-            var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-            await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-                .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-            var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
-                new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-                ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
-            var (result, _) = await RunSessionFactory.create(command);
-
-            Assert.IsType<RunSessionState.Success>(await new RunSessionManager().RunAsync(result.ResultValue));
+            Assert.IsType<RunSessionState.Success>(await DistributeTotalTests.RunSavedAsync(project, Path.Combine(folder, "folders" + Project.STR_FileExtension)));
             var lines = File.ReadAllLines(output);
             Assert.Equal(new[] { "Folder name only", "a", "b" }, lines.Take(1).Concat(lines.Skip(1).OrderBy(s => s, StringComparer.Ordinal)));
         }
