@@ -163,4 +163,17 @@ public class ColumnRunnerTests
 
         Assert.Equal(Cell.NewText("[1,2]"), full.Fields[0][0]);
     }
+
+    // Make date/time columns adds the chosen parts of each date (an OLE serial) after the input's columns.
+    [Fact]
+    public void Make_date_time_columns_adds_the_year_quarter_and_month_of_each_date_after_the_input()
+    {
+        var action = new MakeDateTimeColumnsAction { ColumnName = "Date", Year = true, Quarter = true, Month = true };
+        action.FirstInput = Input(new Field("Date", Compressed(Numbers(43905m, 44502m))));
+
+        var fields = Morph.Tests.Engine.DispatchedRunnerTests.Dispatch(action, NewContext()).Fields;
+
+        Assert.Equal(4, fields.Length);
+        Assert.Equal("2020 Q1 Mar|2021 Q4 Nov", string.Join("|", Enumerable.Range(0, 2).Select(r => string.Join(" ", fields.Skip(1).Select(f => f[r].ToString())))));
+    }
 }
