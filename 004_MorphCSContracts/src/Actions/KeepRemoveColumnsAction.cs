@@ -98,7 +98,7 @@ public class KeepRemoveColumnsAction : ActionBase
     {
         step.Description.AddText($"{Mode} {ContractsUtil.QuantityString(ColumnNames.Count, S_Column)}:");
         step.Items.Add(new List(ListType.Unordered, ColumnNames.ToColumnNames()));
-        if (Mode == KeepRemoveColumnsMode.Remove)
+        if (Mode == KeepRemoveColumnsMode.Remove && !FailIfColumnsNotFound)
             step.Items.Add(new Paragraph("It is no error if a specified column is not found."));
     }
 }

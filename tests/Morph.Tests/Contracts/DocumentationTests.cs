@@ -213,6 +213,24 @@ public class DocumentationTests : IDisposable
         Assert.EndsWith("Empty values are also anonymized.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
 
+    // A remove-columns step says a missing column is no error only when it is set not to fail on one
+    // (by default, FailIfColumnsNotFound, a missing column fails validation).
+    [Fact]
+    public void A_remove_columns_step_documents_missing_columns_as_no_error_only_when_set_not_to_fail()
+    {
+        var action = new KeepRemoveColumnsAction { Mode = KeepRemoveColumnsMode.Remove };
+        action.ColumnNames.Add("Name");
+        var (proj, _, _) = ProjectWithTable(action);
+        var failing = new Step(1, false, true);
+        action.GenerateDocumentation(failing, new Appendices(), new DataConnectorCollection(proj));
+        action.FailIfColumnsNotFound = false;
+        var lenient = new Step(1, false, true);
+        action.GenerateDocumentation(lenient, new Appendices(), new DataConnectorCollection(proj));
+
+        Assert.DoesNotContain(failing.Items.OfType<Morph.CSContracts.Documentation.Paragraph>(), p => string.Concat(p.Items.Select(i => i.Text)).Contains("no error"));
+        Assert.Contains(lenient.Items.OfType<Morph.CSContracts.Documentation.Paragraph>(), p => string.Concat(p.Items.Select(i => i.Text)) == "It is no error if a specified column is not found.");
+    }
+
     // A repeat-while documents its delay in seconds, the unit the runner waits in (1 to 99999 seconds).
     [Fact]
     public void A_repeat_while_documents_its_delay_in_seconds()
