@@ -40,6 +40,15 @@ public class DocumentationTests : IDisposable
         return (proj, module, table);
     }
 
+    // The documentation step of the action, alone in a table of a new project.
+    private static Step Documented(ActionBase action)
+    {
+        var (proj, _, _) = ProjectWithTable(action);
+        var step = new Step(1, false, true);
+        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        return step;
+    }
+
     private static FSharpList<Tuple<Module, Table[]>> RunSequence(Module module, Table table) =>
         ListModule.OfArray(new[] { Tuple.Create(module, new[] { table }) });
 
@@ -120,10 +129,8 @@ public class DocumentationTests : IDisposable
             StartDate = new TypifiedDate("From", TypifiedDateType.Parameter),
             EndDate = new TypifiedDate("To", TypifiedDateType.Parameter),
         };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Dates from {From} to {To} are included.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -133,10 +140,8 @@ public class DocumentationTests : IDisposable
     public void A_qlikview_import_documents_its_top_rows()
     {
         var action = new ImportQlikViewAction("sales.qvd") { UseTopRows = true };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("file(s). The number of rows to read in from each file is 100 rows.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -176,10 +181,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new ImportExcelAction("sales.xlsx") { LoadAllColumns = false };
         action.ColumnNames.Add("Region");
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.StartsWith("Import 1 column from File", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -190,10 +193,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new ImportFixedWidthTextAction();
         action.InputFileDefinition = new InputFileDefinition(action, "fixed.txt");
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))),
             text => text.Contains("Decimal separator: dot. Thousand separator is default (comma). Numeric"));
@@ -205,10 +206,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new AnonymizeHashAction { NewColumnName = "Hash", AnonymizeEmptyValues = true };
         action.ColumnNames.Add("Name");
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.EndsWith("Empty values are also anonymized.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -236,10 +235,8 @@ public class DocumentationTests : IDisposable
     public void A_repeat_while_documents_its_delay_in_seconds()
     {
         var action = new RepeatAction { RepeatType = RepeatType.RepeatWhile, UseDelay = true, Delay = new TypifiedNumber(30) };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Wait between calls for 30 second(s).", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
@@ -252,10 +249,8 @@ public class DocumentationTests : IDisposable
         action.ImportEntity.EntityName.Value = "accounts";
         action.ImportEntity.ImportOnlyTopRows = true;
         action.ImportEntity.TopRowsCount = new TypifiedNumber(10);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Only the top 10 rows.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
@@ -268,10 +263,8 @@ public class DocumentationTests : IDisposable
         action.ImportEntity.EntityName.Value = "accounts";
         action.ImportEntity.ImportOnlyTopRows = true;
         action.ImportEntity.TopRowsCount = new TypifiedNumber("Count", TypifiedNumberType.FirstValue);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Only the top  row(s) given by the first value in [Count].", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
@@ -281,10 +274,8 @@ public class DocumentationTests : IDisposable
     public void A_parquet_export_documents_its_file_in_quotes()
     {
         var action = new ExportApacheParquetAction { FileName = new TypifiedPath("out.parquet", TypifiedPathType.Path) };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Apache Parquet file \"out.parquet\".", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -295,10 +286,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new PowerBiCommandAction { CommandType = PowerBiCommandType.ExportToFile };
         action.CommandExportToFile.Filters.Add(new PowerBiFilter { Name = new TypifiedText("Region"), Value = new TypifiedTextNumberDate("North") });
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         var filters = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Contains("Region", string.Concat(filters.Rows[1].Items[0].Items.Select(i => i.Text)));
@@ -310,10 +299,8 @@ public class DocumentationTests : IDisposable
     public void A_delete_by_keys_documents_the_database_column_under_its_header()
     {
         var action = new DeleteDbRowsByKeysAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Equal("[CUSTOMER_ID]", Assert.Single(keys.Rows[1].Items[0].Items).Text);
@@ -324,10 +311,8 @@ public class DocumentationTests : IDisposable
     public void A_select_by_keys_documents_the_database_column_under_its_header()
     {
         var action = new SelectDbRowsAction { MatchingColumns = { new NamePair("cust_no", "CUSTOMER_ID") } };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         var keys = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Equal("CUSTOMER_ID", Assert.Single(keys.Rows[1].Items[0].Items).Text);
@@ -340,10 +325,8 @@ public class DocumentationTests : IDisposable
         var action = new ServiceNowCommandAction { CommandType = Morph.CSContracts.Actions.ServiceNowCommandType.Update };
         action.CommandUpdate.ColumnMappingMode = ExportDbColumnMappingMode.Explicit;
         action.CommandUpdate.FieldMappings.Add(new NamePair("cust_no", "u_customer"));
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         var mappings = step.Items.OfType<Morph.CSContracts.Documentation.Table>().Single();
         Assert.Equal("Input", Assert.Single(mappings.Rows[0].Items[1].Items).Text);
@@ -356,10 +339,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
         action.CommandSftpDownload.RemoteFilePath.Value = "in/orders.csv";
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("in/orders.csv", string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text)));
     }
@@ -370,10 +351,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new SharePointCommandAction { CommandType = SharePointCommandType.CopyFolder };
         action.CommandCopyFolder.DestinationPath.Value = "Archive";
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains(" to the folder Archive.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -384,10 +363,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new SharePointCommandAction { CommandType = SharePointCommandType.UploadFile };
         action.CommandUploadFile.RemoteFolderPath.Value = "Reports";
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains(" to the folder Reports. ", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))).Single(t => t.Contains("Reports")));
     }
@@ -398,10 +375,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new GoogleDriveCommandAction { CommandType = GoogleDriveCommandType.ListFolders };
         action.SetDataConnectorReference("drive", true);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Equal("List the folders in the root folder of the Google Drive. The result includes the folder names with their full paths.", string.Concat(Assert.Single(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>()).Items.Select(i => i.Text)));
     }
@@ -425,10 +400,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFile };
         action.SetDataConnectorReference("s3", true);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.EndsWith(" s3, the default bucket", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -441,10 +414,8 @@ public class DocumentationTests : IDisposable
         var action = new AmazonCommandAction { CommandType = AmazonCommandType.UploadFolder };
         action.CommandUploadFolder.UseFileFilter = true;
         action.CommandUploadFolder.FileFilterCondition = "[size] > 10";
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         var heading = Assert.IsType<Morph.CSContracts.Documentation.Paragraph>(step.Items[^2]);
         Assert.Equal("Only files that meet this condition are uploaded:", Assert.Single(heading.Items).Text);
@@ -455,10 +426,8 @@ public class DocumentationTests : IDisposable
     public void A_zendesk_import_documents_its_connector_type()
     {
         var action = new ImportZendeskAction();
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.DoesNotContain("Jira", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -470,10 +439,8 @@ public class DocumentationTests : IDisposable
         var action = new ImportServiceNowAction();
         action.ImportTable.TableName.Value = "incident";
         action.DataConnectorDefinition.SetReference("sn", true);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.EndsWith("data connector sn. All fields of the table are imported.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -485,10 +452,8 @@ public class DocumentationTests : IDisposable
         var action = new ZendeskCommandAction { CommandType = ZendeskCommandType.UpdateTicket };
         action.CommandUpdateTicket.TicketId.Value = "42";
         action.SetDataConnectorReference("zd", true);
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Update Zendesk ticket 42 using the data connector 'zd'.",
             step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
@@ -499,10 +464,8 @@ public class DocumentationTests : IDisposable
     public void An_sftp_step_documents_its_connector_type()
     {
         var action = new FileTransferAction { CommandType = FileTransferCommandType.Download };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(SshDataConnector)).DataSourceType,
             string.Concat(step.Description.Items.Select(i => i.Text)));
@@ -513,10 +476,8 @@ public class DocumentationTests : IDisposable
     public void An_incoming_webhooks_step_documents_its_connector_type()
     {
         var action = new IncomingWebhooksAction();
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains(Morph.CSContracts.Util.ContractsUtil.GetDataConnectorClass(typeof(WebhookEndpointDataConnector)).DataSourceType,
             string.Concat(step.Description.Items.Select(i => i.Text)));
@@ -527,10 +488,8 @@ public class DocumentationTests : IDisposable
     public void A_power_bi_export_documents_its_table_name_as_given()
     {
         var action = new ExportPowerBiAction { TableName = new TypifiedText("Sales") };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Export into table Sales.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
@@ -540,10 +499,8 @@ public class DocumentationTests : IDisposable
     public void A_power_bi_export_documents_its_table_parameter_alone()
     {
         var action = new ExportPowerBiAction { TableName = new TypifiedText("tTable", TypifiedTextType.Parameter) };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Contains("Export into table {tTable}.", step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().Select(p => string.Concat(p.Items.Select(i => i.Text))));
     }
@@ -554,10 +511,8 @@ public class DocumentationTests : IDisposable
     {
         var action = new SharedMemoryAction { CommandType = SharedMemoryCommandType.List };
         action.CommandList.KeyPrefix = new TypifiedText("ord");
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         Assert.Equal("Retrieve list of keys beginning with ord.", string.Concat(step.Description.Items.Select(i => i.Text)));
     }
@@ -663,10 +618,8 @@ public class DocumentationTests : IDisposable
     public void A_split_without_thousand_separator_documents_it_as_none()
     {
         var action = new SplitDelimitedTextAction { ThousandSeparator = ThousandSeparator.None };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         string text = string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text));
         Assert.Contains("Thousand separator is none", text);
@@ -677,10 +630,8 @@ public class DocumentationTests : IDisposable
     public void A_parse_xml_step_names_its_thousand_separator_once()
     {
         var action = new ParseXmlAction { ColumnName = "Xml" };
-        var (proj, _, _) = ProjectWithTable(action);
-        var step = new Step(1, false, true);
 
-        action.GenerateDocumentation(step, new Appendices(), new DataConnectorCollection(proj));
+        var step = Documented(action);
 
         string text = string.Concat(step.Items.OfType<Morph.CSContracts.Documentation.Paragraph>().SelectMany(p => p.Items).Select(i => i.Text));
         Assert.Contains("; thousand separator is default (comma).", text);

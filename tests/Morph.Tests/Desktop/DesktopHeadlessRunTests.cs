@@ -45,12 +45,7 @@ public class DesktopHeadlessRunTests : IDisposable
         var read = new Project();
         read.ReadFile(projectFile, true);
 
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await DesktopCommandAsync(read.StartModule);
         var (result, _) = await RunSessionFactory.create(command);
 
         Assert.True(result.IsOk);
@@ -71,12 +66,7 @@ public class DesktopHeadlessRunTests : IDisposable
         var import = new ImportDelimitedTextAction();
         import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "sales.csv"));
         table.Actions.Add(import);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await DesktopCommandAsync(project.StartModule);
         command.ExpectedOutcome = RunSessionExpectedResult.NewTableName(FSharpOption<string>.Some("Sales"));
         var (result, _) = await RunSessionFactory.create(command);
 
@@ -101,12 +91,7 @@ public class DesktopHeadlessRunTests : IDisposable
         var import = new ImportDelimitedTextAction();
         import.InputFileDefinition = new InputFileDefinition(import, input);
         table.Actions.Add(import);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await DesktopCommandAsync(project.StartModule);
         command.ExpectedOutcome = RunSessionExpectedResult.NewScalarResult(FSharpOption<string>.Some("Link"));
         var (result, _) = await RunSessionFactory.create(command);
 
@@ -116,5 +101,17 @@ public class DesktopHeadlessRunTests : IDisposable
             Morph.Server.BusinessLogic.ComputingAgentsProviders.RunSessionAgentMapper.MapState(state));
         var scalar = Assert.IsType<Morph.Server.FSLogic.Models.ComputationResultSuccessPayload.Scalar>(model.Payload);
         Assert.Equal("https://reports.test/q1", scalar.value);
+    }
+
+    // The run command of the desktop's headless run (CreateRunCommand) for the module, under the desktop environment's
+    // free licence.
+    internal static async Task<CreateRunSessionCommand> DesktopCommandAsync(Module module)
+    {
+        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
+        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
+            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
+        return CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
+            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
+            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
     }
 }

@@ -53,12 +53,7 @@ public class DesktopRunProgressTests : IDisposable
         missing.Actions.Add(bad);
         project.StartModule.Groups[0].Tables.Add(sales);
         project.StartModule.Groups[0].Tables.Add(missing);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(project.StartModule);
         var started = new Sink<RunSessionProgress<RunActionEventArgs>>();
         var failed = new Sink<RunSessionProgress<RunActionEventArgs>>();
         var completed = new Sink<RunSessionProgress<RunActionCompletedEventArgs>>();

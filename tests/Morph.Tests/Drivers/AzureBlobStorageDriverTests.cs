@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Morph.CSContracts;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.AzureBlobStorage;
@@ -15,13 +13,8 @@ public class AzureBlobStorageDriverTests
     [Fact]
     public async Task A_container_sas_test_reaches_the_port_of_its_url()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var _ = listener;
         var seen = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -33,7 +26,7 @@ public class AzureBlobStorageDriverTests
         var connector = new AzureBlobStorageDataConnector
         {
             AuthenticationType = AzureBlobStorageAuthenticationType.ContainerSas,
-            SasUrl = $"http://127.0.0.1:{port}/box?sv=2020-08-04&sr=c&sp=r&sig=abc",
+            SasUrl = $"{baseUrl}/box?sv=2020-08-04&sr=c&sp=r&sig=abc",
         };
         using var driver = new AzureBlobStorageDriver(connector, new InMemorySessionPool(), null);
         using var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20));

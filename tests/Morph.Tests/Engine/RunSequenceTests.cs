@@ -216,12 +216,7 @@ public class RunSequenceTests : IDisposable
 
     private static async Task<RunSessionState> RunAsync(Module module, DatasetCacheMode cache = null, RunSessionMode mode = null)
     {
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(module);
         command.DatasetCacheMode = cache ?? command.DatasetCacheMode;
         command.Mode = mode ?? command.Mode;
         var (result, _) = await RunSessionFactory.create(command);

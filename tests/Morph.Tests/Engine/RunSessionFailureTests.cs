@@ -38,12 +38,7 @@ public class RunSessionFailureTests : IDisposable
         var import = new ImportDelimitedTextAction();
         import.InputFileDefinition = new InputFileDefinition(import, Path.Combine(_folder, "missing.csv"));
         table.Actions.Add(import);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(project.StartModule);
         var (result, _) = await RunSessionFactory.create(command);
 
         var state = await new RunSessionManager().RunAsync(result.ResultValue);
@@ -96,12 +91,7 @@ public class RunSessionFailureTests : IDisposable
         first.Actions.Add(merges[0]);
         second.Actions.Add(merges[1]);
         (merges[0].SecondTable, merges[1].SecondTable) = (second, first);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(project.StartModule);
 
         var (result, _) = await RunSessionFactory.create(command);
 
@@ -123,12 +113,7 @@ public class RunSessionFailureTests : IDisposable
         string output = Path.Combine(_folder, "copy.csv");
         var export = new ExportDelimitedTextAction { FileName = new TypifiedPath(output, TypifiedPathType.Path) };
         table.Actions.Add(export);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(project.StartModule);
         RunSession session = null;
         command.ProgressProviders.OnActionStarted = FSharpOption<IProgress<RunSessionProgress<RunActionEventArgs>>>.Some(
             new InLine<RunSessionProgress<RunActionEventArgs>>(started => { if (started.ProgressValue.Action == export) session.Cancel(); }));
@@ -150,12 +135,7 @@ public class RunSessionFailureTests : IDisposable
         project.StartModule.Groups[0].Tables.Add(table);
         table.Actions.Add(new SequenceAction { Count = new TypifiedNumber(1) });
         table.Actions.Add(new WaitAction { Delay = new TypifiedNumber(60) });
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(project.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(project.StartModule);
         var counts = new System.Collections.Concurrent.ConcurrentQueue<int>();
         var manager = new RunSessionManager(null, new InLine<SessionCountChangedEventArgs>(changed => counts.Enqueue(changed.RunSessionCount)));
 

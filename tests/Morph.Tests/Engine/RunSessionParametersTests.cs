@@ -39,12 +39,7 @@ public class RunSessionParametersTests : IDisposable
 
     private static async Task<RunSessionState> RunAsync(Module module, UploadRunSessionContext uploads, params AssignedParameter[] parameters)
     {
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(module), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(module);
         command.AssignedParameters = parameters;
         command.UploadedFiles = uploads;
         var (result, _) = await RunSessionFactory.create(command);

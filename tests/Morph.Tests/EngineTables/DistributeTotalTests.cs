@@ -54,12 +54,7 @@ public class DistributeTotalTests : IDisposable
         project.SaveFile(projectFile);
         var read = new Project();
         read.ReadFile(projectFile, true);
-        var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
-        await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
-            .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
-        var command = CreateRunSessionCommandModule.createDefault(new Model(read.StartModule), new DataConnectorCollection(),
-            new DataTypesMap(), EngineClient.NewDesktop(new RunEnv(Morph.CSContracts.MutableStates.NoSharedMemory.Instance)),
-            ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
+        var command = await Morph.Tests.Desktop.DesktopHeadlessRunTests.DesktopCommandAsync(read.StartModule);
         var (result, _) = await RunSessionFactory.create(command);
         return await new RunSessionManager().RunAsync(result.ResultValue);
     }

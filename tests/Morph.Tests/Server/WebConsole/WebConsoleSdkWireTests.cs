@@ -59,18 +59,7 @@ public class WebConsoleSdkWireTests
                 .AddSingleton<Microsoft.AspNetCore.Hosting.IStartupFilter>(requests)));
         factory.UseKestrel();
         factory.StartServer();
-        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(factory.Services);
-        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-        {
-            var space = RoleScope.ForSpace("Default");
-            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
-                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath }))));
-            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
-            scope.Commit();
-        }
-        await factory.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
-        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
-        await WebConsoleSpaceTasksTests.TaskFeature(factory.Services);
+        await AnonymousTaskUser(factory.Services);
         var defaultSpace = factory.Services.GetRequiredService<ISpacesManager>().GetSpace("Default");
         var security = defaultSpace.SpaceSecurity.Clone();
         security.SetUnsignedProjectsAllowance(true); // the project saved here carries no signature
@@ -106,18 +95,7 @@ public class WebConsoleSdkWireTests
             .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-wire-").FullName).UseSetting("port", "0"));
         factory.UseKestrel();
         factory.StartServer();
-        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(factory.Services);
-        using (var scope = factory.Services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
-        {
-            var space = RoleScope.ForSpace("Default");
-            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
-                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath }))));
-            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
-            scope.Commit();
-        }
-        await factory.Services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
-        await WebConsoleSpaceFilesTests.AgentRunning(factory.Services);
-        await WebConsoleSpaceTasksTests.TaskFeature(factory.Services);
+        await AnonymousTaskUser(factory.Services);
         var project = Path.Combine(factory.Services.GetRequiredService<ISpacesManager>().GetDefaultSpace().SpaceSettings.PublicFolder, "nightly" + Morph.CSContracts.Project.STR_FileExtension);
         new Morph.CSContracts.Project().SaveFile(project);
         var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
@@ -131,6 +109,23 @@ public class WebConsoleSdkWireTests
         var failed = Assert.Single(validation.FailedTasks);
         Assert.Equal(taskId, failed.TaskId);
         Assert.Contains("{Region}", failed.Message);
+    }
+
+    // The anonymous user may see, run and edit the default space's tasks, with an agent running and the task feature on.
+    private static async Task AnonymousTaskUser(IServiceProvider services)
+    {
+        await WebConsoleSpaceFilesTests.StartRebuiltIdentities(services);
+        using (var scope = services.GetRequiredService<IIdentityManagementDbContext>().CreateScope())
+        {
+            var space = RoleScope.ForSpace("Default");
+            var role = scope.RolesRepository.AddRole(new AddRoleDbCommand(RoleId.GenerateNew(), RoleType.Regular, RoleKind.Anonymous, space,
+                new RoleContent("Anonymous", null, new SpaceRolePermissionsConfiguration(new[] { SpaceRolePermission.TasksSeeAndRun, SpaceRolePermission.TasksEditProjectPath }))));
+            scope.RoleAssignmentsRepository.Set(new SetRoleAssignmentsDbCommand(RoleIdentity.NewUser(WellKnownUserId.Anonymous), space, new[] { role.RoleId }, DateTime.UtcNow));
+            scope.Commit();
+        }
+        await services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
+        await WebConsoleSpaceFilesTests.AgentRunning(services);
+        await WebConsoleSpaceTasksTests.TaskFeature(services);
     }
 
     // The success states the server's ComputationStateDtoBuilder writes (data type Dataset, Scalar or Nothing) and a
