@@ -527,7 +527,9 @@ namespace Morph.CSContracts
         [Description("2 columns")] TwoColumns
     }
     public enum CreateTableDataTypesMode { Simple, Advanced }
-    public enum DataConnectorDefinitionType { List, Parameter }
+    public enum DataConnectorDefinitionType { List, Parameter,
+        // The names the engine's connector dependencies (015 ModelDependencies) and the Airtable export read
+        Explicit = List, ParameterContent = Parameter, SharedDataConnector = List }
     public enum DataTypeConversion
     {
         [Description("Text to Date")] TextToDate,
@@ -580,7 +582,8 @@ namespace Morph.CSContracts
     /// name, since an identifier cannot contain a space.
     /// </summary>
     public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID }
-    // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting).
+    // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting); this
+    // file's copy (Point, Comma) moved unchanged into TordaNixEnums.DecimalSeparator.cs, out.
     /// <summary>
     /// Same four spaces as Constants.SqlIndent.
     /// </summary>

@@ -148,10 +148,13 @@ internal sealed class CommandLineIdentity : IEquatable<CommandLineIdentity>, ISt
             MurMurHash3.ComputeHash(guid.ToLowerInvariant()));
     }
 
-    internal static CommandLineIdentity FromServerEnvironment(Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo info)
+    internal static CommandLineIdentity FromEnvironment(Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo info)
     {
         return FromNames(info.DomainName, info.MachineName, info.ServerGUID);
     }
+
+    // The name the licence mapper and the engine's identity key call it by.
+    internal static CommandLineIdentity FromServerEnvironment(Morph.FSContracts.LicensingTypes.ServerEnvironmentInfo info) => FromEnvironment(info);
 
     public bool Equals(CommandLineIdentity obj) { CommandLineIdentity commandLineIdentity = this;
         return commandLineIdentity.EqualsKey(obj, LanguagePrimitives.GenericEqualityComparer); }

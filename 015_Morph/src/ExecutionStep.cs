@@ -22,7 +22,7 @@ using Morph.Engine.Types;
 /// </summary>
 [Serializable]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-internal sealed partial class ExecutionStep : ActionItem
+internal sealed class ExecutionStep : ActionItem
 {
    internal ActionBase Action;
 
@@ -88,5 +88,35 @@ internal sealed partial class ExecutionStep : ActionItem
    internal void SetPriority(int value)
    {
       Priority = value;
+   }
+
+   // The constructor and the members its callers use: ActionGraphBuilder builds a step per shared node with
+   // depth 0 and raises Depth along the graph; ActionRunner groups the steps by that depth (OutputIndex).
+   internal ExecutionStep(ActionBase action, FSharpList<ActionItem> children, int priority)
+   {
+      Action = action;
+      Children = children;
+      Priority = priority;
+   }
+
+   internal FSharpList<ActionItem> Inputs => Children;
+
+   internal FSharpList<ActionItem> Dependencies => Children;
+
+   internal int Depth
+   {
+      get { return Priority; }
+      set { Priority = value; }
+   }
+
+   internal int OutputIndex => Priority;
+
+   /// <summary>
+   /// A shared step whose run did not leave a valid output drops its action's output; its run
+   /// errors stay for the session's end state.
+   /// </summary>
+   internal void Invalidate()
+   {
+      Action.FirstOutput.Dataset = null;
    }
 }

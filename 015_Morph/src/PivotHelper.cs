@@ -79,10 +79,10 @@ internal static class PivotHelper
             case PivotColumnOrder.FirstMention:
                 columnOrder = SortTypes.SortOrderEx.FirstMention;
                 break;
-            case PivotColumnOrder.Sorted:
+            case PivotColumnOrder.Ascending:
                 columnOrder = SortTypes.SortOrderEx.Ascending;
                 break;
-            // Every order other than FirstMention and Sorted falls through to Descending.
+            // Every order other than FirstMention and Ascending falls through to Descending.
             default:
                 columnOrder = SortTypes.SortOrderEx.Descending;
                 break;

@@ -466,7 +466,9 @@ namespace Morph.CSContracts
     public enum PivotColumnOrder
     {
         [Description("Sorted")] Sorted,
-        [Description("First mention")] FirstMention
+        [Description("First mention")] FirstMention,
+        // The name the pivot runner (015 PivotHelper) reads
+        Ascending = Sorted
     }
     public enum WebhookBodyType
     {

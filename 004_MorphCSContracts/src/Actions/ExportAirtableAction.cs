@@ -66,6 +66,7 @@ namespace Morph.CSContracts.Actions
             // Records either a connector name or the name of a parameter that supplies it, and
             // marks whether it refers to a shared connector.
             DataConnectorDefinition.SetReference(
+                dataConnectorDefinition: DataConnectorDefinition,
                 name: name,
                 isShared: isShared
                 );
@@ -166,7 +167,7 @@ namespace Morph.CSContracts.Actions
                 // A shared connector is shown by its own name. Otherwise the name is formatted by
                 // ContractsUtil.ParameterName as a parameter reference.
                 string outputName =
-                    DataConnectorDefinition.Type == DataConnectorDefinitionType.List ? DataConnectorDefinition.Name :
+                    DataConnectorDefinition.Type == DataConnectorDefinitionType.SharedDataConnector ? DataConnectorDefinition.Name :
                     ContractsUtil.ParameterName(DataConnectorDefinition.Name);
 
                 return new InputOutputDescription("DataService", outputName, true);

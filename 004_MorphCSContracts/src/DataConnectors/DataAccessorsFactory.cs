@@ -5,7 +5,8 @@ namespace Morph.CSContracts.DataConnectors
 {
     /// <summary>
     /// Holds the process-wide data types map; the SQL dialect and data reader factory members stand
-    /// in the other piece of this class (005 Morph/CSContracts/DataConnectors/DataAccessorsFactory.cs).
+    /// in the other piece of this class (005 Morph/CSContracts/DataConnectors/DataAccessorsFactory.cs; the
+    /// first commit's version of them, out, in DataAccessorsFactory.Accessors.cs).
     /// </summary>
     public static partial class DataAccessorsFactory
     {

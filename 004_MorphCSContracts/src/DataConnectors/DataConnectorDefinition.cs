@@ -79,6 +79,14 @@ namespace Morph.CSContracts.DataConnectors
         }
 
         /// <summary>
+        /// The same on a given definition, in the form the Airtable export calls it.
+        /// </summary>
+        public static void SetReference(DataConnectorDefinition dataConnectorDefinition, string name, bool isShared)
+        {
+            dataConnectorDefinition.SetReference(name, isShared);
+        }
+
+        /// <summary>
         /// Collect parameter names on this definition. Some DataConnectors are based on parameters.
         /// </summary>
         public void CollectParameterNames(List<string> names)

@@ -65,6 +65,15 @@ public sealed class DatabaseImportDriverTests : IDisposable
         Assert.Equal(Cell.NewNumber((decimal)new DateTime(2024, 1, 2, 11, 0, 0).ToOADate()), buffer.BuildDbDataset(CancellationToken.None).Dataset.RefCell(0, 0));
     }
 
+    // The SQL dialect the data accessors factory gives a connector (the one the drivers and editors ask for) is the
+    // dialect of its database.
+    [Fact]
+    public void The_factory_gives_a_SQLite_and_a_PostgreSQL_connector_the_dialect_of_its_database()
+    {
+        Assert.IsType<SQLiteDialect>(DataAccessorsFactory.CreateSqlDialect(new SQLiteDataConnector()));
+        Assert.IsType<PostgreSqlDialect>(DataAccessorsFactory.CreateSqlDialect(new PostgreSqlDataConnector()));
+    }
+
     [Fact]
     public async Task A_query_on_a_missing_table_fails()
     {

@@ -946,7 +946,7 @@ namespace Morph.Engine
             // carry a parameter name, and that parameter's current value names the connector.
             switch (connector.Type)
             {
-                case DataConnectorDefinitionType.List:
+                case DataConnectorDefinitionType.Explicit:
                     {
                         text = connector.Name;
                         FSharpOption<DataConnectorBase> found = FindConnectorByName(text, connector.IsShared, sharedConnectors, localConnectors);
@@ -966,7 +966,7 @@ namespace Morph.Engine
                         // None and IsExplicit is true.
                         return new ModelDependencies.ConnectorInfo(FSharpOption<string>.Some(text), null, true, result, connector.IsShared);
                     }
-                case DataConnectorDefinitionType.Parameter:
+                case DataConnectorDefinitionType.ParameterContent:
                     {
                         text = connector.Name;
                         FSharpOption<Cell> value;
@@ -1051,7 +1051,7 @@ namespace Morph.Engine
                 // because every action in the group has the same key.
                 ModelDependencies.ConnectorInfo connectorInfo = BuildConnectorInfo(sharedConnectors, localConnectors, parameterValues, dataConnectorDefinition);
                 string name;
-                if (dataConnectorDefinition.Type == DataConnectorDefinitionType.Parameter)
+                if (dataConnectorDefinition.Type == DataConnectorDefinitionType.ParameterContent)
                 {
                     // Parameter-driven names are shown in curly braces, so they can be told apart
                     // from literal connector names in the report.

@@ -168,13 +168,13 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
                     ThenBy(sb, "[item].[Id] ASC");
                     break;
                 
-                case UsersDashboardListOrderBy.LastSignin:
+                case UsersDashboardListOrderBy.LastLogin:
                     sb.Append("[item].[LastSignin]");
                     AddDirection(sb, paging);
                     ThenBy(sb, "[item].[Id] ASC");
                     break;
 
-                case UsersDashboardListOrderBy.UserAccountState:
+                case UsersDashboardListOrderBy.State:
                     sb.Append("[item].[State]");
                     AddDirection(sb, paging);
                     ThenBy(sb, "[item].[Id] ASC");
@@ -182,6 +182,7 @@ namespace Morph.Server.BusinessLogic.Services.IdentityManagement.NativeSql
 
                 // With no sort field, or an unknown one, the order is Id with no direction
                 // applied, so SortOrder is ignored.
+                case UsersDashboardListOrderBy.IfNoneProvided:
                 default:
                     sb.Append("[item].[Id]");
                     break;

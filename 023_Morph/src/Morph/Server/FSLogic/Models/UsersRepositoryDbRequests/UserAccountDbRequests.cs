@@ -119,6 +119,11 @@ namespace Morph.Server.FSLogic.Models.UsersRepositoryDbRequests
         FullName = 2,
         Email = 3,
         LastSignin = 4,
-        UserAccountState = 5
+        UserAccountState = 5,
+        // The names the users dashboard query (021 QueryUserAccountsSqlBuilder) reads: no order given (the default), and
+        // the last sign-in and state orders
+        IfNoneProvided = 0,
+        LastLogin = LastSignin,
+        State = UserAccountState
     }
 }
