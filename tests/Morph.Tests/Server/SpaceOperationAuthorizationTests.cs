@@ -91,6 +91,21 @@ public class SpaceOperationAuthorizationTests
         Assert.False(await Run(SpaceRolePermission.CatalogReadAssets));
     }
 
+    // Uploading a file to a space (the set the files controllers ask for, filled by its setup at first use) is allowed
+    // to a user who may upload and delete files there, and refused to one who may only download them.
+    [Fact]
+    public async Task A_file_upload_is_allowed_to_a_files_uploader_and_refused_to_a_downloader()
+    {
+        static async Task<bool> Upload(SpaceRolePermission permission) =>
+            (await new DefaultAuthorizationService(null, new DefaultAuthorizationHandlerContextFactory(),
+                    new IAuthorizationHandler[] { new SpaceFilesAuthorizationHandler() }, null)
+                .AuthorizeAsync(new InitiatorContext(null, null, ClientDetails.None(), null, null, Permissions(new SpaceEffectivePermissions("sales", new[] { permission })), null),
+                    new SpaceResource(DispatchProxy.Create<IServerSpace, Space>()), FilesOperations.FileUpload)).Succeeded;
+
+        Assert.True(await Upload(SpaceRolePermission.FilesUploadAndDelete));
+        Assert.False(await Upload(SpaceRolePermission.FilesDownload));
+    }
+
     // The administrator access the admin pages ask for (Policy.AdminAccess), and raising a user to web administrator
     // (the user permissions ask for it), are allowed to a sign-in that carries the web administration (through the
     // rescue login, which the raising asks for), and refused to one that has only space permissions.

@@ -8,7 +8,7 @@ namespace App.Connectors
 {
     /// <summary>
     /// Fills the dataset requirement lists of <see cref="DatasetsOperations"/> in the order of their init
-    /// levels, from the lists DatasetsOperations.2.cs builds for the same operations.
+    /// levels, one operation name each (as DatasetsOperations.2.cs, another version, builds them).
     /// </summary>
     internal static class DatasetsSetup
     {
@@ -17,15 +17,15 @@ namespace App.Connectors
 
         static DatasetsSetup()
         {
-            DatasetsOperations.SourceDsetAnalysisRequirements = DatasetsOperations.GetSourceDataset;
+            DatasetsOperations.SourceDsetAnalysisRequirements = new IAuthorizationRequirement[] { new DatasetAuthorizationRequirement(DatasetsOperationName.GetSourceDsetAnalysisView) };
             DatasetsOperations.DatasetsInitLevel = 1;
-            DatasetsOperations.SourceCatalogAnalysisRequirements = DatasetsOperations.GetSourceCatalog;
+            DatasetsOperations.SourceCatalogAnalysisRequirements = new IAuthorizationRequirement[] { new DatasetAuthorizationRequirement(DatasetsOperationName.GetSourceCatalogAnalysisView) };
             DatasetsOperations.DatasetsInitLevel = 2;
-            DatasetsOperations.ChartDatasetRequirements = DatasetsOperations.GetChartDataset;
+            DatasetsOperations.ChartDatasetRequirements = new IAuthorizationRequirement[] { new DatasetAuthorizationRequirement(DatasetsOperationName.GetChartDatasetRequest) };
             DatasetsOperations.DatasetsInitLevel = 3;
             DatasetsOperations.BoardSectionDatasetRequirements = new IAuthorizationRequirement[] { new DatasetAuthorizationRequirement(DatasetsOperationName.GetBoardSectionDataset) };
             DatasetsOperations.DatasetsInitLevel = 4;
-            DatasetsOperations.DatasetsDownloadRequirements = DatasetsOperations.DownloadDatasetInAnalysisView;
+            DatasetsOperations.DatasetsDownloadRequirements = new IAuthorizationRequirement[] { new DatasetAuthorizationRequirement(DatasetsOperationName.DownloadInAnalysisView) };
             DatasetsOperations.DatasetsInitLevel = 5;
         }
     }

@@ -1,12 +1,15 @@
 using System.Diagnostics;
+using Morph.Server.FSLogic.Authorization.OperationNames;
 using Morph.Server.FSLogic.Authorization.Operations;
+using Morph.Server.FSLogic.Authorization.Requirements;
+using Morph.Server.FSLogic.Models.AuthorizationModels;
 
 namespace App.Connectors
 {
     // The first-use setups that the operation classes of Operations.cs touch from their static
-    // constructors. Their requirement lists are built beside them (CustomApiServerOperations.cs,
-    // FilesOperations.cs, RemoteFilesOperations.cs, SpaceWebConnectorsOperations.cs), so each setup only
-    // marks its lists as set.
+    // constructors: each fills its class's requirement lists, one operation name each (as the copies
+    // CustomApiServerOperations.cs, FilesOperations.cs, RemoteFilesOperations.cs and
+    // SpaceWebConnectorsOperations.cs build them), and marks them as set.
 
     internal static class CustomApiServerSetup
     {
@@ -15,6 +18,7 @@ namespace App.Connectors
 
         static CustomApiServerSetup()
         {
+            CustomApiServerOperations.ConfigurationRequirements = new IAuthorizationRequirement[] { new CustomApiServerAuthorizationRequirement(CustomApiServerOperationName.Configuration) };
             CustomApiServerOperations.ConfigurationInitState = 1;
         }
     }
@@ -26,6 +30,16 @@ namespace App.Connectors
 
         static FilesSetup()
         {
+            FilesOperations.FilesListRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FilesList) };
+            FilesOperations.FileUploadRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FileUpload) };
+            FilesOperations.FileDownloadRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FileDownload) };
+            FilesOperations.FileRenameRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FileRename) };
+            FilesOperations.FileDeletionRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FileDeletion) };
+            FilesOperations.FolderCreateRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FolderCreate) };
+            FilesOperations.FolderRenameRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FolderRename) };
+            FilesOperations.FolderDeletionRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.FolderDeletion) };
+            FilesOperations.SeeHiddenFilesAndFoldersRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.SeeHiddenFilesAndFolders) };
+            FilesOperations.HideAndUnHideFoldersRequirements = new IAuthorizationRequirement[] { new FilesAuthorizationRequirement(FilesOperationName.HideAndUnHideFolders) };
             FilesOperations.FilesInitState = 10;
         }
     }
@@ -37,6 +51,7 @@ namespace App.Connectors
 
         static RemoteFilesSetup()
         {
+            RemoteFilesOperations.AccessRemoteLocationsRequirements = new IAuthorizationRequirement[] { new RemoteFilesAuthorizationRequirement(RemoteFilesOperationName.AccessRemoteLocations) };
             RemoteFilesOperations.RemoteFilesInitState = 1;
         }
     }
@@ -48,6 +63,7 @@ namespace App.Connectors
 
         static SpaceWebConnectorsAuthorizationRegistrar()
         {
+            SpaceWebConnectorsOperations.SpaceWebConnectorsListRequirements = new IAuthorizationRequirement[] { new SpaceWebConnectorsAuthorizationRequirement(SpaceWebConnectorsOperationName.SpaceWebConnectorsList) };
             SpaceWebConnectorsOperations.SpaceWebConnectorsInitState = 1;
         }
     }

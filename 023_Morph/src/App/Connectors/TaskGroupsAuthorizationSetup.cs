@@ -6,27 +6,30 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 
 namespace App.Connectors
 {
-    internal static class TaskGroupsAuthorizationSetup
+    internal static partial class ComparisonHelpers
     {
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static int TaskGroupsInitFlag;
-
-        static TaskGroupsAuthorizationSetup()
+        internal static class TaskGroupsAuthorizationSetup
         {
-            // The list requirements are assigned before the manage requirements, and the stage
-            // counter records how far this got.
-            TaskGroupsOperations.TaskGroupsListRequirements = new IAuthorizationRequirement[]
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal static int TaskGroupsInitFlag;
+
+            static TaskGroupsAuthorizationSetup()
             {
-                new TaskGroupsAuthorizationRequirement(TaskGroupsOperationName.TaskGroupsList)
-            };
-            // Stage 1 means only the list requirements are set.
-            TaskGroupsOperations.TaskGroupsInitStage = 1;
-            TaskGroupsOperations.TaskGroupsManageRequirements = new IAuthorizationRequirement[]
-            {
-                new TaskGroupsAuthorizationRequirement(TaskGroupsOperationName.TaskGroupsManage)
-            };
-            // Stage 2 means both requirement arrays are assigned.
-            TaskGroupsOperations.TaskGroupsInitStage = 2;
+                // The list requirements are assigned before the manage requirements, and the stage
+                // counter records how far this got.
+                TaskGroupsOperations.TaskGroupsListRequirements = new IAuthorizationRequirement[]
+                {
+                    new TaskGroupsAuthorizationRequirement(TaskGroupsOperationName.TaskGroupsList)
+                };
+                // Stage 1 means only the list requirements are set.
+                TaskGroupsOperations.TaskGroupsInitStage = 1;
+                TaskGroupsOperations.TaskGroupsManageRequirements = new IAuthorizationRequirement[]
+                {
+                    new TaskGroupsAuthorizationRequirement(TaskGroupsOperationName.TaskGroupsManage)
+                };
+                // Stage 2 means both requirement arrays are assigned.
+                TaskGroupsOperations.TaskGroupsInitStage = 2;
+            }
         }
     }
 }

@@ -6,26 +6,29 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 
 namespace App.Connectors
 {
-    internal static class TasksAuthorizationSetup
+    internal static partial class ComparisonHelpers
     {
-        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        internal static int TasksInitFlag;
-
-        static TasksAuthorizationSetup()
+        internal static class TasksAuthorizationSetup
         {
-            // The list requirements are assigned first and the run requirements second.
-            TasksOperations.TasksListRequirements = new IAuthorizationRequirement[]
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            internal static int TasksInitFlag;
+
+            static TasksAuthorizationSetup()
             {
-                new TasksAuthorizationRequirement(TaskOperationName.TasksList)
-            };
-            // Stage 1 means only the list requirements exist so far.
-            TasksOperations.TasksInitStage = 1;
-            TasksOperations.TasksRunRequirements = new IAuthorizationRequirement[]
-            {
-                new TasksAuthorizationRequirement(TaskOperationName.TasksRun)
-            };
-            // Stage 2 marks both arrays as assigned.
-            TasksOperations.TasksInitStage = 2;
+                // The list requirements are assigned first and the run requirements second.
+                TasksOperations.TasksListRequirements = new IAuthorizationRequirement[]
+                {
+                    new TasksAuthorizationRequirement(TaskOperationName.TasksList)
+                };
+                // Stage 1 means only the list requirements exist so far.
+                TasksOperations.TasksInitStage = 1;
+                TasksOperations.TasksRunRequirements = new IAuthorizationRequirement[]
+                {
+                    new TasksAuthorizationRequirement(TaskOperationName.TasksRun)
+                };
+                // Stage 2 marks both arrays as assigned.
+                TasksOperations.TasksInitStage = 2;
+            }
         }
     }
 }

@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// <summary>
 /// A single requirement set gates API server configuration.
 /// </summary>
-public partial class CustomApiServerOperations {
+public class CustomApiServerOperations {
   /// <summary>
   /// Every configuration action that checks this set needs the Configuration operation name.
   /// </summary>

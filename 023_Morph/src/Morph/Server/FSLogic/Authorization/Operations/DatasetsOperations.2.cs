@@ -7,7 +7,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// <summary>
 /// Dataset read requirements, split by the view that requests the data.
 /// </summary>
-public partial class DatasetsOperations
+public class DatasetsOperations
 {
   #region Operations
 
@@ -19,6 +19,8 @@ public partial class DatasetsOperations
   public readonly static IAuthorizationRequirement[] GetSourceCatalog = [new DatasetAuthorizationRequirement(DatasetsOperationName.GetSourceCatalogAnalysisView)];
 
   public readonly static IAuthorizationRequirement[] GetChartDataset = [new DatasetAuthorizationRequirement(DatasetsOperationName.GetChartDatasetRequest)];
+
+  public readonly static IAuthorizationRequirement[] GetBoardSectionDataset = [new DatasetAuthorizationRequirement(DatasetsOperationName.GetBoardSectionDataset)];
 
   /// <summary>
   /// Downloading is separate from viewing, so read access does not imply download.

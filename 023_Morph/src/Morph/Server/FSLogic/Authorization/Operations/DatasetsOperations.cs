@@ -16,7 +16,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable()]
     [Microsoft.FSharp.Core.AbstractClassAttribute()]
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
-    public abstract partial class DatasetsOperations
+    public abstract class DatasetsOperations
     {
         internal static Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] SourceDsetAnalysisRequirements;
 

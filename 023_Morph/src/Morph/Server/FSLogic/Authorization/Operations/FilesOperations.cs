@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// Requirement sets for file and folder actions. Each is a single FilesAuthorizationRequirement,
 /// and each action has its own operation name.
 /// </summary>
-public partial class FilesOperations
+public class FilesOperations
 {
   #region Operations
 

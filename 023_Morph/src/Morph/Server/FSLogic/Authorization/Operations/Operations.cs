@@ -5,8 +5,12 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 namespace Morph.Server.FSLogic.Authorization.Operations
 {
     [Serializable]
-    public abstract partial class CustomApiServerOperations
+    public abstract class CustomApiServerOperations
     {
+        /// <summary>
+        /// Internal and writable from outside this class, which lets the setup code fill it.
+        /// </summary>
+        internal static IAuthorizationRequirement[] ConfigurationRequirements;
         internal static int ConfigurationInitState;
 
         /// <summary>
@@ -25,8 +29,18 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract partial class FilesOperations
+    public abstract class FilesOperations
     {
+        internal static IAuthorizationRequirement[] FilesListRequirements;
+        internal static IAuthorizationRequirement[] FileUploadRequirements;
+        internal static IAuthorizationRequirement[] FileDownloadRequirements;
+        internal static IAuthorizationRequirement[] FileRenameRequirements;
+        internal static IAuthorizationRequirement[] FileDeletionRequirements;
+        internal static IAuthorizationRequirement[] FolderCreateRequirements;
+        internal static IAuthorizationRequirement[] FolderRenameRequirements;
+        internal static IAuthorizationRequirement[] FolderDeletionRequirements;
+        internal static IAuthorizationRequirement[] SeeHiddenFilesAndFoldersRequirements;
+        internal static IAuthorizationRequirement[] HideAndUnHideFoldersRequirements;
         internal static int FilesInitState;
 
         /// <summary>
@@ -59,8 +73,9 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract partial class RemoteFilesOperations
+    public abstract class RemoteFilesOperations
     {
+        internal static IAuthorizationRequirement[] AccessRemoteLocationsRequirements;
         internal static int RemoteFilesInitState;
 
         public static IAuthorizationRequirement[] AccessRemoteLocations => AccessRemoteLocationsRequirements;
@@ -74,8 +89,9 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     }
 
     [Serializable]
-    public abstract partial class SpaceWebConnectorsOperations
+    public abstract class SpaceWebConnectorsOperations
     {
+        internal static IAuthorizationRequirement[] SpaceWebConnectorsListRequirements;
         internal static int SpaceWebConnectorsInitState;
 
         public static IAuthorizationRequirement[] SpaceWebConnectorsList => SpaceWebConnectorsListRequirements;

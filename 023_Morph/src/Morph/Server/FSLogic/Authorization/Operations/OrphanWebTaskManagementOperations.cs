@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of a specific orphan web task
 /// </summary>
-public abstract partial class OrphanWebTaskManagementOperations
+public static class OrphanWebTaskManagementOperations
 {
     /// <summary>
     /// Removal is the only action on a single orphan task given here. Listing orphan tasks is

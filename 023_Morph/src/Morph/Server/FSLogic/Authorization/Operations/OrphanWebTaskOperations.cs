@@ -6,7 +6,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of the orphan tasks collection
 /// </summary>
-public abstract partial class OrphanWebTaskOperations
+public static class OrphanWebTaskOperations
 {
     /// <summary>
     /// The view of the list of the orphan tasks

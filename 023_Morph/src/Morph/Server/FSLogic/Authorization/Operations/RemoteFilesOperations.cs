@@ -8,7 +8,7 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 /// One requirement set covering all access to remote locations; there are no finer per-action names
 /// here.
 /// </summary>
-public partial class RemoteFilesOperations
+public class RemoteFilesOperations
 {
   #region Operations
 

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Space authorization requirements related to the connector service
 /// </summary>
-public partial class SpaceWebConnectorsOperations
+public class SpaceWebConnectorsOperations
 {
     /// <summary>
     /// The only set here. It carries the SpaceWebConnectorsList name to the connectors requirement,

@@ -6,6 +6,8 @@ using Morph.Server.FSLogic.Models.AuthorizationModels;
 
 namespace Morph.Server.FSLogic.Authorization.Operations
 {
+    using ComparisonHelpers = App.Connectors.ComparisonHelpers;
+
     /// <summary>
     /// Holds the task list and run sets. Unlike the web classes, it is set up through the
     /// TasksAuthorizationSetup flag.
@@ -50,8 +52,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
         /// </summary>
         static TasksOperations()
         {
-            TasksAuthorizationSetup.TasksInitFlag = 0;
-            _ = TasksAuthorizationSetup.TasksInitFlag;
+            ComparisonHelpers.TasksAuthorizationSetup.TasksInitFlag = 0;
+            _ = ComparisonHelpers.TasksAuthorizationSetup.TasksInitFlag;
         }
 
         internal static int TasksInitStage;
@@ -100,8 +102,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
         /// </summary>
         static TaskGroupsOperations()
         {
-            TaskGroupsAuthorizationSetup.TaskGroupsInitFlag = 0;
-            _ = TaskGroupsAuthorizationSetup.TaskGroupsInitFlag;
+            ComparisonHelpers.TaskGroupsAuthorizationSetup.TaskGroupsInitFlag = 0;
+            _ = ComparisonHelpers.TaskGroupsAuthorizationSetup.TaskGroupsInitFlag;
         }
 
         internal static int TaskGroupsInitStage;

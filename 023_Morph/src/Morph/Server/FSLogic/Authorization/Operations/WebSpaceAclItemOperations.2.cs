@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Web space access control list entity requirements
 /// </summary>
-public partial class WebSpaceAclItemOperations
+public static class WebSpaceAclItemOperations
 {
     /// <summary>
     /// These sets cover single access list entries, each with one operation name. The list-wide

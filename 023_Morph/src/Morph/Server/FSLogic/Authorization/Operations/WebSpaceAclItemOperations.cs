@@ -12,8 +12,16 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract partial class WebSpaceAclItemOperations
+public abstract class WebSpaceAclItemOperations
 {
+    internal static IAuthorizationRequirement[] UpdateAclItemRequirements;
+
+    internal static IAuthorizationRequirement[] DeleteAclItemRequirements;
+
+    internal static IAuthorizationRequirement[] SuspendAclItemRequirements;
+
+    internal static IAuthorizationRequirement[] ActivateAclItemRequirements;
+
     internal static int InitCount;
 
     public static IAuthorizationRequirement[] UpdateAclItem

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Web space access control list requirements
 /// </summary>
-public partial class WebSpaceAclOperations
+public static class WebSpaceAclOperations
 {
     /// <summary>
     /// All sets in this class share one requirement type and differ only in the operation name.

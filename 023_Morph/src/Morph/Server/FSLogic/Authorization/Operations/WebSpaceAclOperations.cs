@@ -13,8 +13,22 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract partial class WebSpaceAclOperations
+public abstract class WebSpaceAclOperations
 {
+    internal static IAuthorizationRequirement[] ListAclRequirements;
+
+    internal static IAuthorizationRequirement[] AddSingleUserRequirements;
+
+    internal static IAuthorizationRequirement[] UserUpdateRequirements;
+
+    internal static IAuthorizationRequirement[] BatchUpsertEmailsRequirements;
+
+    internal static IAuthorizationRequirement[] BatchDeleteRequirements;
+
+    internal static IAuthorizationRequirement[] BatchSuspendRequirements;
+
+    internal static IAuthorizationRequirement[] BatchActivationRequirements;
+
     internal static int InitCount;
 
     public static IAuthorizationRequirement[] ListAcl

@@ -8,7 +8,7 @@ using Requirements;
 /// Covers actions on one existing web space, each tied to one operation name. Creating a space is
 /// checked in WebSpaceOperations instead.
 /// </summary>
-public partial class WebSpaceManagementOperations
+public class WebSpaceManagementOperations
 {
     public static readonly IAuthorizationRequirement[] WebSpaceConfigRequirements =
        new IAuthorizationRequirement[]

@@ -23,7 +23,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract partial class WebSpaceManagementOperations
+    public abstract class WebSpaceManagementOperations
     {
         public static IAuthorizationRequirement[] RetrieveWebSpaceConfig
         {
@@ -99,6 +99,16 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
+        internal static IAuthorizationRequirement[] WebSpaceConfigRequirements;
+
+        internal static IAuthorizationRequirement[] RemoveWebSpaceRequirements;
+
+        internal static IAuthorizationRequirement[] UpdateWebSpaceRequirements;
+
+        internal static IAuthorizationRequirement[] UploadLogoRequirements;
+
+        internal static IAuthorizationRequirement[] RemoveLogoRequirements;
+
         /// <summary>
         /// Writing and reading the marker field forces the type that owns it to run its static
         /// initializer first. That step is what assigns the requirement fields and advances the
@@ -123,7 +133,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract partial class WebTaskOperations
+    public abstract class WebTaskOperations
     {
         public static IAuthorizationRequirement[] ListAll
         {
@@ -152,6 +162,10 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
+        internal static IAuthorizationRequirement[] ListAllWebTasksRequirements;
+
+        internal static IAuthorizationRequirement[] CreateWebTaskRequirements;
+
         /// <summary>
         /// This touches the same registrar marker as the web space class, so both classes depend on
         /// one initializer.
@@ -171,7 +185,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract partial class WebTaskManagementOperations
+    public abstract class WebTaskManagementOperations
     {
         public static IAuthorizationRequirement[] Retrieve
         {
@@ -227,6 +241,14 @@ namespace Morph.Server.FSLogic.Authorization.Operations
             }
         }
 
+        internal static IAuthorizationRequirement[] RetrieveWebTaskRequirements;
+
+        internal static IAuthorizationRequirement[] RemoveWebTaskRequirements;
+
+        internal static IAuthorizationRequirement[] UpdateWebTaskRequirements;
+
+        internal static IAuthorizationRequirement[] SyncWebTaskRequirements;
+
         static WebTaskManagementOperations()
         {
             ComparisonHelpers.WebFeaturePolicyRegistrar.WebFeatureRegistrationMarker = 0;
@@ -241,7 +263,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract partial class OrphanWebTaskOperations
+    public abstract class OrphanWebTaskOperations
     {
         public static IAuthorizationRequirement[] ListAll
         {
@@ -255,6 +277,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
                 return Morph.Server.FSLogic.Authorization.Operations.OrphanWebTaskOperations.ListAllOrphanWebTaskRequirements;
             }
         }
+
+        internal static IAuthorizationRequirement[] ListAllOrphanWebTaskRequirements;
 
         static OrphanWebTaskOperations()
         {
@@ -270,7 +294,7 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Serializable]
     [AbstractClass]
     [CompilationMapping(SourceConstructFlags.ObjectType)]
-    public abstract partial class OrphanWebTaskManagementOperations
+    public abstract class OrphanWebTaskManagementOperations
     {
         public static IAuthorizationRequirement[] RemoveOrphanWebTask
         {
@@ -284,6 +308,8 @@ namespace Morph.Server.FSLogic.Authorization.Operations
                 return Morph.Server.FSLogic.Authorization.Operations.OrphanWebTaskManagementOperations.RemoveOrphanWebTaskRequirements;
             }
         }
+
+        internal static IAuthorizationRequirement[] RemoveOrphanWebTaskRequirements;
 
         static OrphanWebTaskManagementOperations()
         {

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements related to the WebSpace Permitted Domains service
 /// </summary>
-public partial class WebSpacePermittedDomainsOperations
+public class WebSpacePermittedDomainsOperations
 {
     /// <summary>
     /// Each set pairs the shared permitted-domain requirement with its own operation name. That

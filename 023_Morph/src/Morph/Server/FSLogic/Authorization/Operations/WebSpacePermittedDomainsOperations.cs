@@ -13,8 +13,14 @@ using Microsoft.FSharp.Core;
 [Serializable]
 [AbstractClass]
 [CompilationMapping(SourceConstructFlags.ObjectType)]
-public abstract partial class WebSpacePermittedDomainsOperations
+public abstract class WebSpacePermittedDomainsOperations
 {
+    internal static IAuthorizationRequirement[] CurrentConfigRequirements;
+
+    internal static IAuthorizationRequirement[] AllowListRequirements;
+
+    internal static IAuthorizationRequirement[] BlockListRequirements;
+
     internal static int InitCount;
 
     public static IAuthorizationRequirement[] RetrieveCurrentConfig

@@ -7,7 +7,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of a specific task
 /// </summary>
-public abstract partial class WebTaskManagementOperations
+public static class WebTaskManagementOperations
 {
     /// <summary>
     /// Each set carries one operation name on a single task. Listing and creating tasks are checked

@@ -6,7 +6,7 @@ using Requirements;
 /// <summary>
 /// Authorization requirements in the scope of the tasks collection
 /// </summary>
-public abstract partial class WebTaskOperations
+public static class WebTaskOperations
 {
     /// <summary>
     /// The view of the list of the tasks
