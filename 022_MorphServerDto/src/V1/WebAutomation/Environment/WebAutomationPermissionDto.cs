@@ -40,6 +40,41 @@ namespace Morph.Server.Dto.V1.WebAutomation.Environment
         /// Allows user to remove orphan web tasks.
         /// </summary>
         OrphanWebTaskRemove = 6,
+
+        /// <summary>
+        /// Allows User to view the dynamic models of the Space.
+        /// </summary>
+        AllowViewSpaceDynamicModels = 7,
+
+        /// <summary>
+        /// Allows User to view a Web Task.
+        /// </summary>
+        AllowViewTask = 8,
+
+        /// <summary>
+        /// Allows User to view a public Web Task.
+        /// </summary>
+        AllowViewPublicTask = 9,
+
+        /// <summary>
+        /// Allows User to edit a Web Task.
+        /// </summary>
+        AllowEditTask = 10,
+
+        /// <summary>
+        /// Allows User to edit a public Web Task.
+        /// </summary>
+        AllowEditPublicTask = 11,
+
+        /// <summary>
+        /// Allows User to view the control of a Web Task.
+        /// </summary>
+        AllowViewCtl = 12,
+
+        /// <summary>
+        /// Allows User to view the page of a public Web Task.
+        /// </summary>
+        AllowViewPublicTaskPage = 13,
 	}
 
 }

@@ -58,4 +58,12 @@ public enum WebAutomationEvaluatedPermission
     WebTaskDelete,
     WebTasksSync,
     OrphanWebTaskRemove,
+    // The permissions the web automation environment mapper (024 WebAutomationEnvironmentDtoMapper) hands on as well
+    AllowViewSpaceDynamicModels,
+    AllowViewTask,
+    AllowViewPublicTask,
+    AllowEditTask,
+    AllowEditPublicTask,
+    AllowViewCtl,
+    AllowViewPublicTaskPage,
 }
