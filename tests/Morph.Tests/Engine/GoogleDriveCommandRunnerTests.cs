@@ -17,7 +17,7 @@ public class GoogleDriveCommandRunnerTests
     {
         var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var server = listener;
-        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "/drive/v3/";
+        Morph.DataDrivers.GoogleApi.Drive.GoogleDriveUtil.DriveBaseUri = baseUrl + "/drive/v3/";
         using var stop = new CancellationTokenSource();
         _ = GoogleSheetsImportRunnerTests.Serve(listener, url =>
         {
@@ -42,7 +42,7 @@ public class GoogleDriveCommandRunnerTests
     {
         var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var server = listener;
-        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "/drive/v3/";
+        Morph.DataDrivers.GoogleApi.Drive.GoogleDriveUtil.DriveBaseUri = baseUrl + "/drive/v3/";
         using var stop = new CancellationTokenSource();
         _ = GoogleSheetsImportRunnerTests.Serve(listener, url =>
         {

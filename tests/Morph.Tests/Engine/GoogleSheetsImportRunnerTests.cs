@@ -62,7 +62,7 @@ public class GoogleSheetsImportRunnerTests
     {
         var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var server = listener;
-        Google.Apis.Drive.v3.DriveService.DefaultBaseUri = baseUrl + "/drive/v3/";
+        Morph.DataDrivers.GoogleApi.Drive.GoogleDriveUtil.DriveBaseUri = baseUrl + "/drive/v3/";
         Google.Apis.Sheets.v4.SheetsService.DefaultBaseUri = baseUrl + "/";
         using var stop = new CancellationTokenSource();
         _ = Serve(listener, url =>

@@ -5,6 +5,9 @@ namespace Morph.DataDrivers.GoogleApi.Drive
         /// <summary>The application name the Drive service is created with (as the Sheets writer names it).</summary>
         private const string _applicationName = "Morph";
 
+        /// <summary>The Drive API address the service is created with; null takes the package's own (a test points it at a server on this machine).</summary>
+        internal static string DriveBaseUri { get; set; }
+
         /// <summary>File lists go across every drive the user can reach: My Drive and the shared drives.</summary>
         private const string _corpora = "allDrives";
 

@@ -27,7 +27,7 @@ namespace Morph.DataDrivers.GoogleApi.Drive {
         internal static DriveService CreateDriveService(UserCredential ucr) {
             if (ucr == null) throw new ArgumentNullException(nameof(ucr));
             return new DriveService(new BaseClientService.Initializer
-                 { HttpClientInitializer = ucr, ApplicationName = _applicationName });
+                 { HttpClientInitializer = ucr, ApplicationName = _applicationName, BaseUri = DriveBaseUri });
         }
         
         internal static Task<string> ResolveDriveIdAsync(DriveService service,
