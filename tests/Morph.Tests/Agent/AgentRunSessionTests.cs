@@ -168,11 +168,6 @@ public class AgentRunSessionTests : IDisposable
         public Task HandleException(AgentEvent value, Exception ex) => Task.CompletedTask;
     }
 
-    public class Nothing : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     // The repository of the space, as the dispatcher answers it: no shared connectors.
     public sealed class SpaceWithoutConnectors : IMutableStateRPCController
     {

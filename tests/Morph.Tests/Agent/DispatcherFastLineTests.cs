@@ -37,18 +37,13 @@ public class DispatcherFastLineTests : IDisposable
 
     public void Dispose() => Directory.Delete(_root, true);
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     [Fact]
     public async Task A_result_the_agent_uploads_is_kept_by_the_result_manager_under_its_ticket()
     {
         var file = Path.Combine(_root, "settings.xml");
         new ServerSettings(_root).ToXml().Save(file);
         var fileSystem = new FileSystem();
-        var logger = DispatchProxy.Create<IServerLogger, NoLog>();
+        var logger = DispatchProxy.Create<IServerLogger, Nothing>();
         var bus = new EventBusService(Array.Empty<IEventBusHandler>(), logger, new EventIdSequenceGenerator());
         var settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, _root));
         using var results = new ResultManagerService(settings, fileSystem, logger, new EventBusPipe<ResultManagerService>(bus));

@@ -33,15 +33,10 @@ public class AwaitableCommandTests
             Q((Double)message, (initiator, value, cancellation) => value == 0 ? throw new InvalidOperationException("nothing to double") : Task.FromResult(2 * value));
     }
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     [Fact]
     public async Task An_awaitable_command_gets_its_handler_result_or_its_failure()
     {
-        var log = DispatchProxy.Create<IServerLogger, NoLog>();
+        var log = DispatchProxy.Create<IServerLogger, Nothing>();
         var mailboxBus = new EventBusService(Array.Empty<IEventBusHandler>(), log, new EventIdSequenceGenerator());
         var handler = new Doubler(new MailboxServiceGeneric<EventBase>(new EventBusPipe<MailboxServiceBase<EventBase>>(mailboxBus)), log, mailboxBus);
         var bus = new EventBusService(new IEventBusHandler[] { handler }, log, new EventIdSequenceGenerator());

@@ -29,11 +29,6 @@ namespace Morph.Tests.Server;
 // token, and the computations mailbox then moves the computation waiting for it to its final state.
 public class ComputationsTests
 {
-    public class NoLog : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     sealed class Capture : IEventBusHandler
     {
         public Type[] KnownMessageTypes { get; } = { typeof(ComputationFinishedEvent) };
@@ -57,7 +52,7 @@ public class ComputationsTests
     public async Task A_finished_task_takes_its_result_from_the_result_manager()
     {
         var capture = new Capture();
-        var bus = new EventBusService(new IEventBusHandler[] { capture }, DispatchProxy.Create<IServerLogger, NoLog>(), new EventIdSequenceGenerator());
+        var bus = new EventBusService(new IEventBusHandler[] { capture }, DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
         var collection = new ComputationsCollection();
         var computation = Task(Guid.NewGuid(), ComputationIdBuilder.Build(RunSessionSourceType.NewRegularTask(Guid.NewGuid()), DateTime.UtcNow));
         collection.Add(computation);

@@ -61,7 +61,7 @@ public class DriveMappingManagerTests
     }
 
     static DriveMappingManager Manager(Machine machine, Settings settings) =>
-        new(@"C:\system", settings, machine, new FileSystem(), machine, DispatchProxy.Create<IServerLogger, EventBusServiceTests.NoLog>(), "Default");
+        new(@"C:\system", settings, machine, new FileSystem(), machine, DispatchProxy.Create<IServerLogger, Nothing>(), "Default");
 
     static NetworkDrive Drive(DriveMappingManager manager, string letter) => Assert.Single(manager.Items, d => d.Info.Drive == letter);
 

@@ -30,11 +30,6 @@ public class EventBusServiceTests
         public StoppingHandler(params Type[] types) : base(types) { }
     }
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     [Fact]
     public void Events_are_numbered_routed_by_type_and_filtered_on_shutdown()
     {
@@ -42,7 +37,7 @@ public class EventBusServiceTests
         var stopping = new StoppingHandler(typeof(Ping));
         var fallback = new Handler(typeof(UnsupportedMessageEvent));
         var bus = new EventBusService(new IEventBusHandler[] { stopping, pings, fallback },
-            DispatchProxy.Create<IServerLogger, NoLog>(), new EventIdSequenceGenerator());
+            DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
 
         var first = new Ping();
         var second = new Ping();

@@ -158,9 +158,4 @@ public class InProcAgentStartTests : IDisposable
         protected override object Invoke(MethodInfo targetMethod, object[] args) =>
             targetMethod.Name == nameof(ICachedLicenseManager.GetLicenseContent) ? new MemoryStream() : null;
     }
-
-    public class Nothing : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
 }

@@ -17,15 +17,10 @@ public class QueuedEventHubTests
 {
     sealed class Ping : EventBase { }
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     [Fact]
     public async Task Bus_event_reaches_queued_hub_through_its_mailbox()
     {
-        var log = DispatchProxy.Create<IServerLogger, NoLog>();
+        var log = DispatchProxy.Create<IServerLogger, Nothing>();
         var pipeBus = new EventBusService(Array.Empty<IEventBusHandler>(), log, new EventIdSequenceGenerator());
         var hub = new EventBusSubscription<Ping>(
             new MailboxServiceGeneric<Ping>(new EventBusPipe<MailboxServiceBase<Ping>>(pipeBus)), log, pipeBus);

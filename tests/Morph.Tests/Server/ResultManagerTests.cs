@@ -20,11 +20,6 @@ namespace Morph.Tests.Server;
 // space it decrypts to the saved bytes, its HMAC checks, and once dismissed it is gone.
 public class ResultManagerTests
 {
-    public class NoLog : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     public class LogLines : DispatchProxy
     {
         public readonly System.Collections.Generic.List<string> Lines = new();
@@ -38,7 +33,7 @@ public class ResultManagerTests
         var file = Path.Combine(root, "settings.xml");
         new ServerSettings(root).ToXml().Save(file);
         var fileSystem = new FileSystem();
-        var logger = DispatchProxy.Create<IServerLogger, NoLog>();
+        var logger = DispatchProxy.Create<IServerLogger, Nothing>();
         var bus = new EventBusService(Array.Empty<IEventBusHandler>(), logger, new EventIdSequenceGenerator());
         var settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
         using var results = new ResultManagerService(settings, fileSystem, logger, new EventBusPipe<ResultManagerService>(bus));

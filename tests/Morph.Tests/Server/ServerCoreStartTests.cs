@@ -15,11 +15,6 @@ namespace Morph.Tests.Server;
 // has reported its start: three of them, or one reported twice, leave it starting.
 public class ServerCoreStartTests
 {
-    public class Nothing : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     [Fact]
     public async Task The_server_is_started_when_every_feature_core_has_reported()
     {

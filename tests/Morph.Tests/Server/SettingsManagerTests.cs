@@ -25,11 +25,6 @@ public class SettingsManagerTests
         public T Next<T>() => Received.TryTake(out var e, TimeSpan.FromSeconds(5)) ? Assert.IsType<T>(e) : throw new TimeoutException();
     }
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     [Fact]
     public void Saved_server_settings_are_stored_and_their_changes_raised()
     {
@@ -37,7 +32,7 @@ public class SettingsManagerTests
         var file = Path.Combine(root, "settings.xml");
         new ServerSettings(root).ToXml().Save(file);
         var catcher = new Catcher();
-        var bus = new EventBusService(new IEventBusHandler[] { catcher }, DispatchProxy.Create<IServerLogger, NoLog>(), new EventIdSequenceGenerator());
+        var bus = new EventBusService(new IEventBusHandler[] { catcher }, DispatchProxy.Create<IServerLogger, Nothing>(), new EventIdSequenceGenerator());
         var fileSystem = new FileSystem();
         var manager = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
         var before = manager.CurrentSettings.IsSpacesListingEnabled;

@@ -22,7 +22,6 @@ using Morph.Server.FSLogic.Models.ServerSettings;
 using Morph.Server.FSLogic.Models.Spaces;
 using Morph.Server.FSLogic.Services;
 using Morph.Server.FSLogic.Spaces;
-using ServerFeature = Morph.Server.FSLogic.Models.ServerFeature;
 using Xunit;
 
 namespace Morph.Tests.Server;
@@ -37,23 +36,6 @@ public class SpacesTests : IDisposable
     private readonly EventBusService bus;
     private readonly SpaceSharedConnectorsService connectors = new();
     private readonly InitiatorContext initiator = new(null, null, null, null, null, null, null);
-
-    public class Nothing : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
-    // The licence is not read here: no catalog spaces are licensed.
-    private sealed class Unlicensed : IServerFeaturesService
-    {
-        public bool IsFeatureLicensed(ServerFeature serverFeature) => false;
-        public bool IsFeatureEnabled(ServerFeature serverFeature) => false;
-        public SpacesLicensingMode SpacesLicensingMode => default;
-        public int LicensedApiServersCount => 0;
-        public int LicensedCatalogSpacesCount => 0;
-        public int FeatureUnlimitedConstant => -1;
-        public ServerLicenseFeatureSet ServerLicenseFeatureSet => null!;
-    }
 
     public SpacesTests()
     {
@@ -73,7 +55,7 @@ public class SpacesTests : IDisposable
     {
         var cryptor = new Cryptor(settings.CurrentSettings);
         var manager = new SpacesManager(new SystemFolderProvider(fileSystem, root), new EventBusPipe<SpacesManager>(bus), connectors,
-            new Unlicensed(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
+            new NoLicenseServerFeaturesService(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
             new ServerSpacesCollectionFactory(cryptor, new ServerSpaceAccessConfigReader(DispatchProxy.Create<IServerLogger, Nothing>(), cryptor)));
         await manager.LoadSpacesAsync(settings.CurrentSettings);
         return manager;

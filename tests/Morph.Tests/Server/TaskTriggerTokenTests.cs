@@ -38,11 +38,6 @@ public class TaskTriggerTokenTests
             targetMethod.Name == "CalculateHmac" ? HMACSHA256.HashData(new byte[] { 7 }, Encoding.UTF8.GetBytes((string)args[0])) : null;
     }
 
-    public class Nothing : DispatchProxy
-    {
-        protected override object Invoke(MethodInfo targetMethod, object[] args) => null;
-    }
-
     [Fact]
     public void The_token_holds_for_the_password_and_the_trigger_it_was_issued_under()
     {

@@ -22,15 +22,10 @@ public class UnsupportedMessageEventHandlerTests
         public Orphan() : base(null, 1, CancellationToken.None) { }
     }
 
-    public class NoLog : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     [Fact]
     public async Task An_awaitable_command_without_a_handler_fails()
     {
-        var log = DispatchProxy.Create<IServerLogger, NoLog>();
+        var log = DispatchProxy.Create<IServerLogger, Nothing>();
         var mailboxBus = new EventBusService(Array.Empty<IEventBusHandler>(), log, new EventIdSequenceGenerator());
         var fallback = new UnsupportedMessageEventHandler(
             new MailboxServiceGeneric<UnsupportedMessageEvent>(new EventBusPipe<MailboxServiceBase<UnsupportedMessageEvent>>(mailboxBus)), log, mailboxBus);

@@ -79,11 +79,6 @@ public class UserSignInTests : IDisposable
         public bool IsAdminLockApplicable() => true;
     }
 
-    public class Nothing : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
     public UserSignInTests()
     {
         db = new IdentityManagementDbContext(Path.Combine(folder, "identities.db"), keys, crypto, new SpaceRolePermissionsConfigurationReader());

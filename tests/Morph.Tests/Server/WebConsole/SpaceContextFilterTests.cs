@@ -21,7 +21,6 @@ using Morph.Server.FSLogic.Spaces;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Services;
 using Xunit;
-using ServerFeature = Morph.Server.FSLogic.Models.ServerFeature;
 
 namespace Morph.Tests.Server.WebConsole;
 
@@ -29,22 +28,6 @@ namespace Morph.Tests.Server.WebConsole;
 // is refused as not found, the 0.1 API client that names none is given the default space.
 public class SpaceContextFilterTests
 {
-    public class Nothing : DispatchProxy
-    {
-        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => null;
-    }
-
-    private sealed class Unlicensed : IServerFeaturesService
-    {
-        public bool IsFeatureLicensed(ServerFeature serverFeature) => false;
-        public bool IsFeatureEnabled(ServerFeature serverFeature) => false;
-        public SpacesLicensingMode SpacesLicensingMode => default;
-        public int LicensedApiServersCount => 0;
-        public int LicensedCatalogSpacesCount => 0;
-        public int FeatureUnlimitedConstant => -1;
-        public ServerLicenseFeatureSet ServerLicenseFeatureSet => null!;
-    }
-
     private static CurrentContext Run(SpacesManager spaces, string? spaceId, string userAgent)
     {
         var current = new CurrentContext();
@@ -69,7 +52,7 @@ public class SpaceContextFilterTests
         var settings = new SettingsManager(fileSystem, file, bus, new SystemFolderProvider(fileSystem, root));
         var cryptor = new Cryptor(settings.CurrentSettings);
         var spaces = new SpacesManager(new SystemFolderProvider(fileSystem, root), new EventBusPipe<SpacesManager>(bus), new SpaceSharedConnectorsService(),
-            new Unlicensed(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
+            new NoLicenseServerFeaturesService(), DispatchProxy.Create<IInitiatorContextFactory, Nothing>(), new SpaceStorageConfigurationFactory(settings, fileSystem),
             new ServerSpacesCollectionFactory(cryptor, new ServerSpaceAccessConfigReader(DispatchProxy.Create<IServerLogger, Nothing>(), cryptor)));
         await spaces.LoadSpacesAsync(settings.CurrentSettings);
 
