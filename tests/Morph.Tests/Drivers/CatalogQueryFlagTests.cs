@@ -1,6 +1,5 @@
 using System.Collections.Specialized;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.DataDrivers.ExtendedMorphSdk;
 using Morph.Server.Sdk.Model;
@@ -13,13 +12,8 @@ public class CatalogQueryFlagTests
 {
     private static async Task<NameValueCollection> QueryOf(Func<ExtendedMorphServerApiClient, Task> call)
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var query = new TaskCompletionSource<NameValueCollection>();
         _ = Task.Run(async () =>
         {
@@ -34,7 +28,7 @@ public class CatalogQueryFlagTests
                 context.Response.Close();
             }
         });
-        using var client = new ExtendedMorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        using var client = new ExtendedMorphServerApiClient(new Uri(baseUrl + "/"));
         await call(client);
         return await query.Task;
     }

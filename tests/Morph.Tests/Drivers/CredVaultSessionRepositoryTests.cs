@@ -64,13 +64,8 @@ public class CredVaultSessionRepositoryTests
     [Fact]
     public async Task A_windows_session_kept_signed_in_is_stored()
     {
-        var socket = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((System.Net.IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new System.Net.HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var listening = listener;
         _ = Task.Run(async () =>
         {
             while (listener.IsListening)
@@ -84,8 +79,8 @@ public class CredVaultSessionRepositoryTests
             }
         });
         var vault = new MemoryVault();
-        var server = ServerIdentifier.FromHostPortCert("127.0.0.1", port, false, null);
-        using var client = new Morph.Server.Sdk.Client.MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        var server = ServerIdentifier.FromHostPortCert("127.0.0.1", new Uri(baseUrl).Port, false, null);
+        using var client = new Morph.Server.Sdk.Client.MorphServerApiClient(new Uri(baseUrl + "/"));
 
         var session = await client.OpenSessionAsync(new AdSeamlessIdP("Windows", null, true), true, CancellationToken.None);
         await new CredVaultSessionRepository(vault, default(SessionConsumer)).PersistSessionAsync(session, server, CancellationToken.None);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
@@ -16,14 +15,8 @@ public class DownloadFileDriverTests : IDisposable
 
     private static (HttpListener listener, string url) Listen()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"http://127.0.0.1:{port}/files/report.csv");
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        return (listener, baseUrl + "/files/report.csv");
     }
 
     /// <summary>A file downloaded from a server on 127.0.0.1 replaces the target file when overwriting.</summary>

@@ -15,10 +15,8 @@ public class JiraDriverTests
     [Fact]
     public async Task Connection_test_sends_the_personal_access_token_as_a_bearer_token()
     {
-        var port = WebRequestDriverTests.FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -30,7 +28,7 @@ public class JiraDriverTests
         });
         var connector = new JiraDataConnector
         {
-            SiteUrl = $"http://127.0.0.1:{port}/jira",
+            SiteUrl = baseUrl + "/jira",
             AuthenticationType = JiraAuthenticationType.PersonalAccessToken,
             PersonalAccessToken = "pat-1",
         };

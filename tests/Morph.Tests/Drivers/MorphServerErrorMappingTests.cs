@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Exceptions;
@@ -10,6 +9,25 @@ namespace Morph.Tests.Drivers;
 
 public class MorphServerErrorMappingTests
 {
+    // A client of a server on 127.0.0.1 that answers every request with the status and JSON body given.
+    internal static (HttpListener listener, MorphServerApiClient client) Answering(int status, string json)
+    {
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try { context = await listener.GetContextAsync(); } catch { return; }
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json";
+                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(json));
+                context.Response.Close();
+            }
+        });
+        return (listener, new MorphServerApiClient(new Uri(baseUrl + "/")));
+    }
+
     /// <summary>
     /// The server answers a missing file with 404 and its error body (code "NotFound"); the command driver's
     /// rename (FileNotFoundOption.Skip) and the task editors catch MorphApiNotFoundException for it.
@@ -17,26 +35,9 @@ public class MorphServerErrorMappingTests
     [Fact]
     public async Task Server_not_found_error_body_is_a_not_found_exception()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); } catch { return; }
-                context.Response.StatusCode = 404;
-                context.Response.ContentType = "application/json";
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"error\":{\"code\":\"NotFound\",\"message\":\"File not found\"}}"));
-                context.Response.Close();
-            }
-        });
-        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        var (listener, client) = Answering(404, "{\"error\":{\"code\":\"NotFound\",\"message\":\"File not found\"}}");
+        using var server = listener;
+        using var _ = client;
 
         await Assert.ThrowsAsync<MorphApiNotFoundException>(() =>
             client.SpaceRenameFileAsync(ApiSession.Anonymous("sales"), "sales", "in", "a.csv", "b.csv", CancellationToken.None));
@@ -52,25 +53,9 @@ public class MorphServerSpacePermissionTests
     [Fact]
     public async Task Server_permission_names_are_read_as_the_callers_ask_for_them()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); } catch { return; }
-                context.Response.ContentType = "application/json";
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"SpaceName\":\"sales\",\"UserPermissions\":[\"FilesList\",\"FileUpload\",\"CatalogAccess\"]}"));
-                context.Response.Close();
-            }
-        });
-        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        var (listener, client) = MorphServerErrorMappingTests.Answering(200, "{\"SpaceName\":\"sales\",\"UserPermissions\":[\"FilesList\",\"FileUpload\",\"CatalogAccess\"]}");
+        using var server = listener;
+        using var _ = client;
 
         var status = await client.GetSpaceStatusAsync(ApiSession.Anonymous("sales"), "sales", CancellationToken.None);
 
@@ -88,25 +73,9 @@ public class MorphServerStatusTests
     [Fact]
     public async Task A_stopping_server_is_read_as_stopping()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = await listener.GetContextAsync(); } catch { return; }
-                context.Response.ContentType = "application/json";
-                await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("{\"statusCode\":1,\"statusMessage\":\"Hub is stopping.\",\"version\":\"6.1.0.3\"}"));
-                context.Response.Close();
-            }
-        });
-        using var client = new MorphServerApiClient(new Uri($"http://127.0.0.1:{port}/"));
+        var (listener, client) = MorphServerErrorMappingTests.Answering(200, "{\"statusCode\":1,\"statusMessage\":\"Hub is stopping.\",\"version\":\"6.1.0.3\"}");
+        using var server = listener;
+        using var _ = client;
 
         var status = await client.GetServerStatusAsync(CancellationToken.None);
 

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.FSharp.Core;
 using Morph.DataDrivers.MorphServer;
@@ -52,13 +51,8 @@ public class MorphServerHelperTests
     public async Task Local_access_needs_the_connected_server_to_report_the_same_run_id()
     {
         var runId = Guid.NewGuid();
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         _ = Task.Run(async () =>
         {
             while (listener.IsListening)
@@ -71,7 +65,7 @@ public class MorphServerHelperTests
                 context.Response.Close();
             }
         });
-        using var client = MorphServerAuthenticationBroker.CreateExtendedClient($"http://127.0.0.1:{port}/");
+        using var client = MorphServerAuthenticationBroker.CreateExtendedClient(baseUrl + "/");
         var connection = new ServerConnection(client, ApiSession.Anonymous("sales"), new List<string> { "sales" }, new List<UserSpacePermission>(), "sales", false);
 
         Assert.True(await HelperFor("sales", new Resolver(), runId).CanOptimizeAndUseLocalFileAccessInsteadOfHttp("sales", connection, CancellationToken.None));

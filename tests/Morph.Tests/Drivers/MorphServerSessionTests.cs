@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.CSContracts.ServerLink;
@@ -21,13 +20,8 @@ public class MorphServerSessionTests
     [Fact]
     public async Task Space_password_session_is_opened_through_the_nonce_challenge()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var seen = new ConcurrentQueue<(string Path, JObject Body)>();
         _ = Task.Run(async () =>
         {
@@ -44,7 +38,7 @@ public class MorphServerSessionTests
                 context.Response.Close();
             }
         });
-        var connector = new MorphServerDataConnector { ServerUrl = $"http://127.0.0.1:{port}/", Space = "sales", Password = "secret" };
+        var connector = new MorphServerDataConnector { ServerUrl = baseUrl + "/", Space = "sales", Password = "secret" };
 
         var connection = await MorphServerAuthenticationBroker.OpenSessionAsync(connector, CancellationToken.None);
 

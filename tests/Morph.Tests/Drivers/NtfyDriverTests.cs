@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -20,13 +19,8 @@ public class NtfyDriverTests
     [Fact]
     public async Task Message_with_an_open_url_button_is_posted_to_the_host()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -48,7 +42,7 @@ public class NtfyDriverTests
             Label = new TypifiedText(TypifiedTextType.Text) { Value = "Open" },
             Url = new TypifiedText(TypifiedTextType.Text) { Value = "http://example.test/run/7" },
         });
-        using var driver = new NtfyDriver(new NtfyDataConnector { HostName = $"http://127.0.0.1:{port}/", Username = "u", UserPassword = "p" });
+        using var driver = new NtfyDriver(new NtfyDataConnector { HostName = baseUrl + "/", Username = "u", UserPassword = "p" });
 
         var reply = await driver.SendMessage(action, new ParameterCollection(), null, CancellationToken.None);
 

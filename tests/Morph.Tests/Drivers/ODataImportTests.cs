@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
@@ -24,14 +23,8 @@ public class ODataImportTests
 
     private static (HttpListener listener, string baseUrl) Listen()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"http://127.0.0.1:{port}/odata");
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        return (listener, baseUrl + "/odata");
     }
 
     private static async Task Reply(HttpListenerContext context, string contentType, string body)

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.OpenAi;
@@ -18,13 +17,8 @@ public class OpenAiLlmDriverTests
     [Fact]
     public async Task Completion_posts_the_prompts_and_reads_the_answer()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -37,7 +31,7 @@ public class OpenAiLlmDriverTests
             context.Response.Close();
             return seen;
         });
-        var connector = new OpenAiCompatibleDataConnector { BaseUrl = $"http://127.0.0.1:{port}/v1", ApiKey = "k-1", ModelName = "tiny" };
+        var connector = new OpenAiCompatibleDataConnector { BaseUrl = baseUrl + "/v1", ApiKey = "k-1", ModelName = "tiny" };
         using var driver = new OpenAiLlmDriver(connector);
 
         var reply = await driver.CreateCompletion("Be brief.", "Ready?", null, null, CancellationToken.None);
@@ -60,10 +54,8 @@ public class OpenAiLlmDriverTests
     [Fact]
     public async Task Model_list_names_the_id_of_each_model()
     {
-        var port = WebRequestDriverTests.FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -73,7 +65,7 @@ public class OpenAiLlmDriverTests
             context.Response.Close();
             return context.Request.RawUrl;
         });
-        using var driver = new OpenAiLlmDriver(new OpenAiCompatibleDataConnector { BaseUrl = $"http://127.0.0.1:{port}/v1", ApiKey = "k-1" });
+        using var driver = new OpenAiLlmDriver(new OpenAiCompatibleDataConnector { BaseUrl = baseUrl + "/v1", ApiKey = "k-1" });
 
         var models = await driver.GetAvailableModels(CancellationToken.None);
 

@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.MorphServer;
@@ -12,13 +11,7 @@ public class ServerSessionPoolTests
 {
     private static (HttpListener Listener, string Url, ConcurrentQueue<string> Paths) StartServer()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
         var paths = new ConcurrentQueue<string>();
         var logins = 0;
         _ = Task.Run(async () =>
@@ -39,7 +32,7 @@ public class ServerSessionPoolTests
                 context.Response.Close();
             }
         });
-        return (listener, $"http://127.0.0.1:{port}/", paths);
+        return (listener, baseUrl + "/", paths);
     }
 
     /// <summary>

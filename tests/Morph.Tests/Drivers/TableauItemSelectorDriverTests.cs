@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Tableau.ItemSelector;
@@ -15,7 +14,7 @@ public class TableauItemSelectorDriverTests
     /// A Tableau Server on 127.0.0.1: serverinfo, sign-in, two pages of projects and the workbooks; the
     /// requests seen are logged as "path?query".
     /// </summary>
-    private static (string host, List<string> log, Task served) Serve(HttpListener listener, int port, int requests)
+    private static (string host, List<string> log, Task served) Serve(HttpListener listener, string host, int requests)
     {
         var log = new List<string>();
         var served = Task.Run(async () =>
@@ -42,7 +41,7 @@ public class TableauItemSelectorDriverTests
                 context.Response.Close();
             }
         });
-        return ($"http://127.0.0.1:{port}", log, served);
+        return (host, log, served);
     }
 
     /// <summary>
@@ -53,14 +52,9 @@ public class TableauItemSelectorDriverTests
     [Fact]
     public async Task Project_tree_comes_from_all_project_pages_and_the_projects_workbooks()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        var (host, log, served) = Serve(listener, port, 5);
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
+        var (host, log, served) = Serve(listener, baseUrl, 5);
         var connector = new TableauDataConnector { Host = host, Account = "ann", Password = "pw", SiteID = "sales" };
 
         var driver = await TableauItemSelectorDriver.CreateAsync(connector, CancellationToken.None);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using Morph.CSContracts.DataConnectors;
 using Morph.DataDrivers.Tableau;
@@ -11,18 +10,6 @@ namespace Morph.Tests.Drivers;
 public class TableauVisDriverTests
 {
     private const string Ns = "http://tableau.com/api";
-
-    private static (HttpListener listener, string host) Listen()
-    {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"http://127.0.0.1:{port}");
-    }
 
     private static async Task Reply(HttpListenerContext context, int status, string body)
     {
@@ -65,7 +52,7 @@ public class TableauVisDriverTests
     [Fact]
     public async Task View_web_url_comes_from_the_signed_in_view_request()
     {
-        var (listener, host) = Listen();
+        var (listener, host) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
         using var _ = listener;
         var log = new List<string>();
         var served = Serve(listener, log, false, 3);
@@ -89,7 +76,7 @@ public class TableauVisDriverTests
     [Fact]
     public async Task Rejected_stored_token_is_replaced_by_one_new_sign_in()
     {
-        var (listener, host) = Listen();
+        var (listener, host) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
         using var _ = listener;
         var log = new List<string>();
         var connector = new TableauDataConnector { Host = host, Account = "ann", Password = "pw", SiteID = "sales" };
@@ -108,7 +95,7 @@ public class TableauVisDriverTests
     [Fact]
     public async Task Refused_sign_in_throws_the_server_error()
     {
-        var (listener, host) = Listen();
+        var (listener, host) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
         using var _ = listener;
         var served = Task.Run(async () =>
         {

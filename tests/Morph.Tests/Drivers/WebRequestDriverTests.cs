@@ -1,6 +1,5 @@
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts;
@@ -14,13 +13,11 @@ namespace Morph.Tests.Drivers;
 
 public class WebRequestDriverTests
 {
-    internal static int FreePort()
+    // A web location on a listener of ConnectorRunnerTests.Listen, named without a scheme (the driver adds it).
+    private static (HttpListener listener, string baseUrl) Listen()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        return port;
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        return (listener, baseUrl.Replace("http://", "") + "/api");
     }
 
     /// <summary>
@@ -30,10 +27,8 @@ public class WebRequestDriverTests
     [Fact]
     public async Task Get_to_a_web_location_reaches_a_local_server_with_joined_url_and_headers()
     {
-        var port = FreePort();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Listen();
+        using var _ = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -47,7 +42,7 @@ public class WebRequestDriverTests
 
         var connector = new WebLocationDataConnector
         {
-            BaseUrl = $"127.0.0.1:{port}/api",
+            BaseUrl = baseUrl,
             AuthenticationType = WebLocationAuthenticationType.ApiKey,
             ApiKeyPlacement = WebLocationApiKeyPlacement.Parameter,
             ApiKeyParameterName = "apikey",
@@ -70,14 +65,6 @@ public class WebRequestDriverTests
         Assert.Equal("one", locationHeader);
         Assert.Equal("Morph/4.0", userAgent);
         Assert.Equal("{\"ok\":1}", await response.Content.ReadAsStringAsync());
-    }
-    private static (HttpListener listener, string baseUrl) Listen()
-    {
-        var port = FreePort();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"127.0.0.1:{port}/api");
     }
 
     /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -52,13 +51,8 @@ public sealed class XmlImportTests : IDisposable
     [Fact]
     public async Task Web_api_import_reads_a_json_reply()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        using var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
+        var (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        using var server = listener;
         var served = Task.Run(async () =>
         {
             var context = await listener.GetContextAsync();
@@ -66,7 +60,7 @@ public sealed class XmlImportTests : IDisposable
             context.Response.OutputStream.Write(Encoding.UTF8.GetBytes("""[{"id":1,"name":"a"},{"id":2,"name":"b"}]"""));
             context.Response.Close();
         });
-        using var driver = ImportWebApiDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = $"127.0.0.1:{port}/api" },
+        using var driver = ImportWebApiDriverBuilder.Build(new WebLocationDataConnector { BaseUrl = baseUrl.Replace("http://", "") + "/api" },
             JsonParsingMode.Sparse, new WebRequestValidationContext());
 
         Field[] fields = await driver.Execute(new Morph.DataDrivers.WebRequests.WebRequest { HttpMethod = WebRequestMethod.Get, Path = "items" },

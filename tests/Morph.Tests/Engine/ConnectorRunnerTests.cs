@@ -25,16 +25,18 @@ public class ConnectorRunnerTests : IDisposable
 
     public void Dispose() => Directory.Delete(_folder, true);
 
-    internal static (HttpListener listener, string baseUrl) Listen()
+    // A loopback HTTP service on a free port; host names it in the prefix and the address (an OpenID provider must be
+    // "localhost" to be asked over plain HTTP).
+    internal static (HttpListener listener, string baseUrl) Listen(string host = "127.0.0.1")
     {
         var socket = new TcpListener(IPAddress.Loopback, 0);
         socket.Start();
         var port = ((IPEndPoint)socket.LocalEndpoint).Port;
         socket.Stop();
         var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Prefixes.Add($"http://{host}:{port}/");
         listener.Start();
-        return (listener, $"http://127.0.0.1:{port}");
+        return (listener, $"http://{host}:{port}");
     }
 
     private static async Task<(string url, string body)> Reply(HttpListener listener, string contentType, string body)

@@ -1,7 +1,6 @@
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -19,18 +18,6 @@ namespace Morph.Tests.Engine;
 // The web request runner as the dispatch calls it (Morph.Engine.WebRequest.Execute), against a server on 127.0.0.1.
 public class WebRequestRunnerTests
 {
-    private static (HttpListener listener, string baseUrl) Listen()
-    {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        return (listener, $"http://127.0.0.1:{port}");
-    }
-
     private static EvaluationContext Place(ActionBase action)
     {
         var project = new Project();
@@ -58,7 +45,7 @@ public class WebRequestRunnerTests
     [Fact]
     public async Task Web_request_posts_its_json_body_and_returns_the_reply_after_the_input_columns()
     {
-        var (listener, baseUrl) = Listen();
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var _ = listener;
         var served = Task.Run(async () =>
         {
@@ -84,7 +71,7 @@ public class WebRequestRunnerTests
     [Fact]
     public async Task Web_request_posts_its_form_body_url_encoded()
     {
-        var (listener, baseUrl) = Listen();
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var _ = listener;
         var served = Task.Run(async () =>
         {
@@ -106,7 +93,7 @@ public class WebRequestRunnerTests
     [Fact]
     public async Task Web_request_in_ignore_mode_fails_on_an_http_error()
     {
-        var (listener, baseUrl) = Listen();
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var _ = listener;
         var served = Task.Run(async () =>
         {
@@ -124,7 +111,7 @@ public class WebRequestRunnerTests
     [Fact]
     public async Task Iterate_web_request_sends_one_request_per_row_with_the_path_from_a_column()
     {
-        var (listener, baseUrl) = Listen();
+        var (listener, baseUrl) = ConnectorRunnerTests.Listen();
         using var _ = listener;
         var served = Task.Run(async () =>
         {
@@ -159,7 +146,7 @@ public class WebRequestRunnerTests
         Directory.CreateDirectory(folder);
         try
         {
-            var (listener, baseUrl) = Listen();
+            var (listener, baseUrl) = ConnectorRunnerTests.Listen();
             using var _ = listener;
             var served = Task.Run(async () =>
             {

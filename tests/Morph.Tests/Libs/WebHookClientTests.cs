@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -18,19 +17,14 @@ namespace Morph.Tests.Libs;
 public sealed class WebHookClientTests : IDisposable
 {
     private readonly RSA key = RSA.Create(2048);
-    private readonly HttpListener listener = new();
+    private readonly HttpListener listener;
     private readonly string baseUrl;
     private readonly HttpClient httpClient = new();
 
     public WebHookClientTests()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        baseUrl = $"http://127.0.0.1:{port}/";
-        listener.Prefixes.Add(baseUrl);
-        listener.Start();
+        (listener, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        baseUrl += "/";
     }
 
     public void Dispose()

@@ -159,13 +159,8 @@ public sealed class TriggerExecutorTests : IDisposable
     // poller of it registered with the condition.
     private TriggerExecutorInstanceKey RegisterWebPoller(Func<string> body, WebResponseTriggerCondition condition, out System.Net.HttpListener listener, Func<int> status = null)
     {
-        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        var served = listener = new System.Net.HttpListener();
-        served.Prefixes.Add($"http://127.0.0.1:{port}/");
-        served.Start();
+        var (served, baseUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen();
+        listener = served;
         _ = Task.Run(async () =>
         {
             while (served.IsListening)
@@ -179,7 +174,7 @@ public sealed class TriggerExecutorTests : IDisposable
         });
         var config = new WebResponseChangedPollerConfiguration(CompositeTriggerSourceId.GenerateNew(TriggerOwner.Service), TriggerSwitch.Enabled,
             FSharpOption<string>.None, TaskTimeSpan.NewMinutes(1), FSharpOption<ConnectorName>.None, UrlMode.FullUrl, WebRequestMethod.Get,
-            $"http://127.0.0.1:{port}/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(condition), DocumentVersion.GenerateNew());
+            baseUrl + "/page", FSharpOption<string>.None, new WebResponseChangedPollerFilter(condition), DocumentVersion.GenerateNew());
         var key = Key();
         Send(TriggerHostCommand.NewPollerCommand(key, PollerHostCommand.NewRegisterPoller(config)));
         return key;

@@ -12,7 +12,6 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.WebUtilities;
-using Morph.Tests.Drivers;
 using Newtonsoft.Json;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
@@ -29,9 +28,8 @@ public class WebConsoleOAuthSignInTests
         QueryHelpers.ParseQuery(redirect.Headers.Location!.OriginalString.Split('?')[1])[name].ToString();
 
     // An administrator adds an OpenID provider and enables it, its discovery document served on a local port.
-    private static async Task<string> OpenIdProvider(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, HttpClient client, HttpListener provider, int port)
+    private static async Task<string> OpenIdProvider(WebApplicationFactory<Morph.Server.WebConsole.Program> factory, HttpClient client, HttpListener provider, string providerUrl)
     {
-        provider.Start(); // at once, before another test's probe may take the port found free
         var passwordHash = CreateUser(factory.Services, "Alice", "s3cret-pw");
         var nonce = await Nonce(client);
         var login = await client.PostAsJsonAsync("/Account/Login", new { UserName = "alice", Password = HexSha256(passwordHash + nonce + "s1"), RequestToken = nonce, ClientSeed = "s1", Provider = 1 });
@@ -41,9 +39,9 @@ public class WebConsoleOAuthSignInTests
         _ = provider.GetContextAsync().ContinueWith(async request =>
         {
             using var response = request.Result.Response;
-            await response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes($"{{\"issuer\":\"http://localhost:{port}\",\"authorization_endpoint\":\"http://localhost:{port}/authorize\"}}"));
+            await response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes($"{{\"issuer\":\"{providerUrl}\",\"authorization_endpoint\":\"{providerUrl}/authorize\"}}"));
         });
-        var patch = new[] { ("IsEnabled", (object)true), ("AuthorityUrl", $"http://localhost:{port}"), ("ClientId", "console"), ("ClientSecret", "secret"), ("RedirectHost", "localhost") }
+        var patch = new[] { ("IsEnabled", (object)true), ("AuthorityUrl", providerUrl), ("ClientId", "console"), ("ClientSecret", "secret"), ("RedirectHost", "localhost") }
             .Select(p => new { op = "replace", path = "/" + p.Item1, value = p.Item2 });
         await client.SendAsync(new HttpRequestMessage(HttpMethod.Patch, $"/api/v1/admin/idp/openid/{id}/settings")
             { Headers = { { "X-TordaNix-Auth", token } }, Content = new StringContent(JsonConvert.SerializeObject(patch), Encoding.UTF8, "application/json-patch+json") });
@@ -55,15 +53,15 @@ public class WebConsoleOAuthSignInTests
     {
         using var factory = WebConsoleSignInTests.Server();
         using var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false });
-        var port = WebRequestDriverTests.FreePort();
-        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
-        var id = await OpenIdProvider(factory, client, provider, port);
+        var (provider, providerUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen("localhost");
+        using var _ = provider;
+        var id = await OpenIdProvider(factory, client, provider, providerUrl);
 
         var toProvider = await client.GetAsync($"/externalAuth/oidc/{id}?requestToken=request-token");
         var state = Query(toProvider, "state");
         var callback = await client.GetAsync($"/externalAuth/callback?code=code&state={System.Uri.EscapeDataString(state)}");
 
-        Assert.StartsWith($"http://localhost:{port}/authorize", toProvider.Headers.Location!.ToString());
+        Assert.StartsWith(providerUrl + "/authorize", toProvider.Headers.Location!.ToString());
         Assert.StartsWith("Unable to sign in using this method", Query(callback, "errorMessage"));
     }
 
@@ -117,9 +115,9 @@ public class WebConsoleOAuthSignInTests
         factory.StartServer();
         var address = new System.Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http")));
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = address };
-        var port = WebRequestDriverTests.FreePort();
-        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
-        var id = await OpenIdProvider(factory, client, provider, port);
+        var (provider, providerUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen("localhost");
+        using var _ = provider;
+        var id = await OpenIdProvider(factory, client, provider, providerUrl);
         var sdk = new ExtendedApiEndpoints(new ExtendedMorphServerRestClient(new HttpClient(), address, null, default));
 
         var ticket = (await sdk.InitiateDeviceAuth(id, false, CancellationToken.None)).Data;
@@ -130,7 +128,7 @@ public class WebConsoleOAuthSignInTests
         await sdk.CancelDeviceAuthTicket(other.TicketId, CancellationToken.None);
         var cancelled = (await sdk.RedeemDeviceAuthTicket(other.TicketId, CancellationToken.None)).Error;
 
-        Assert.StartsWith($"http://localhost:{port}/authorize", ticket.AuthUrl);
+        Assert.StartsWith(providerUrl + "/authorize", ticket.AuthUrl);
         Assert.Equal((3, "Authentication is pending."), (ticket.PollingIntervalSec, pending.Message));
         Assert.Equal(HttpStatusCode.OK, page.StatusCode);
         Assert.StartsWith("Unable to sign in using this method", after.Message);
@@ -147,9 +145,9 @@ public class WebConsoleOAuthSignInTests
         factory.StartServer();
         var address = new System.Uri(factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http")));
         using var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = address };
-        var port = WebRequestDriverTests.FreePort();
-        using var provider = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
-        var id = await OpenIdProvider(factory, client, provider, port);
+        var (provider, providerUrl) = Morph.Tests.Engine.ConnectorRunnerTests.Listen("localhost");
+        using var _ = provider;
+        var id = await OpenIdProvider(factory, client, provider, providerUrl);
         using var sdk = new ExtendedMorphServerApiClient(address);
 
         var signIn = sdk.SignInInteractive(id, false, async (url, ct) =>
