@@ -1,5 +1,4 @@
-// The licensing interfaces and types that stood in ImapSync.cs beside the e-mail code, moved here unchanged
-// (the e-mail code there uses types the tree does not have and stays out of the build).
+// The licensing interfaces and types that stood in ImapSync.cs beside the e-mail code, moved here unchanged.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,5 @@
 // The interface members of the licensing service (its state: src/LicensingService.State.cs), which stood
-// in ImapSync.cs beside the e-mail code, moved here unchanged (the e-mail code there stays out of the build).
+// in ImapSync.cs beside the e-mail code, moved here unchanged.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

@@ -1,5 +1,4 @@
-// The enum that stood in ImapSync.cs beside the e-mail code, moved here unchanged (src/Morph.Engine.cs reads it;
-// the rest of ImapSync.cs uses types the tree does not have and stays out of the build).
+// The enum that stood in ImapSync.cs beside the e-mail code, moved here unchanged (src/Morph.Engine.cs reads it).
 namespace Morph.Engine.Email
 {
 	[System.Serializable]
