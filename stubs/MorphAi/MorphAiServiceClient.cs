@@ -16,10 +16,10 @@ namespace Morph.Ai;
 /// </summary>
 public sealed class MorphAiServiceClient
 {
-	private string? signature;
-
-	/// <summary>The licence signature the requests would carry (the expression dialog sets it).</summary>
-	public void SetSignature(string value) => signature = value;
+	/// <summary>The licence signature the requests would carry (the expression dialog sets it); no request is sent, so it is not kept.</summary>
+	public void SetSignature(string value)
+	{
+	}
 
 	public bool IsFeedbackAvailable(string exampleName) => false;
 

@@ -47,10 +47,7 @@ namespace Rebex.Net.Servers
     /// <summary>One client connection; the stand-in never opens one, so Current is always null.</summary>
     public class ServerSession
     {
-        [ThreadStatic]
-        private static ServerSession _current;
-
-        public static ServerSession Current => _current;
+        public static ServerSession Current => null;
 
         public object Context { get; set; }
 
@@ -60,9 +57,10 @@ namespace Rebex.Net.Servers
 
         public IPAddress ServerAddress { get; set; }
 
-        public bool IsClosed { get; private set; }
-
-        public void Close() => IsClosed = true;
+        /// <summary>No connection stands behind a session here, so there is nothing to close.</summary>
+        public void Close()
+        {
+        }
     }
 
     public class AuthenticationEventArgs : EventArgs

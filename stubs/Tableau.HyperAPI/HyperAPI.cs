@@ -66,32 +66,23 @@ namespace Tableau.HyperAPI
     /// <summary>A column type of a Hyper table.</summary>
     public sealed class SqlType : IEquatable<SqlType>
     {
-        private SqlType(TypeTag tag, int precision = 0, int scale = 0)
+        private SqlType(TypeTag tag)
         {
             Tag = tag;
-            Precision = precision;
-            Scale = scale;
         }
 
         public TypeTag Tag { get; }
 
-        public int Precision { get; }
-
-        public int Scale { get; }
-
         public static SqlType Int() => new SqlType(TypeTag.Int);
-        public static SqlType BigInt() => new SqlType(TypeTag.BigInt);
         public static SqlType Double() => new SqlType(TypeTag.Double);
-        public static SqlType Numeric(int precision, int scale) => new SqlType(TypeTag.Numeric, precision, scale);
-        public static SqlType Bool() => new SqlType(TypeTag.Bool);
         public static SqlType Text() => new SqlType(TypeTag.Text);
         public static SqlType Date() => new SqlType(TypeTag.Date);
         public static SqlType Timestamp() => new SqlType(TypeTag.Timestamp);
 
-        public bool Equals(SqlType other) => other != null && Tag == other.Tag && Precision == other.Precision && Scale == other.Scale;
+        public bool Equals(SqlType other) => other != null && Tag == other.Tag;
         public override bool Equals(object obj) => Equals(obj as SqlType);
-        public override int GetHashCode() => HashCode.Combine(Tag, Precision, Scale);
-        public override string ToString() => Tag == TypeTag.Numeric ? $"NUMERIC({Precision},{Scale})" : Tag.ToString().ToUpperInvariant();
+        public override int GetHashCode() => Tag.GetHashCode();
+        public override string ToString() => Tag.ToString().ToUpperInvariant();
     }
 
     /// <summary>A date without time.</summary>
@@ -248,7 +239,6 @@ namespace Tableau.HyperAPI
     /// <summary>Adds rows to a table of a connection, value by value.</summary>
     public sealed class Inserter : IDisposable
     {
-        private readonly List<object[]> rows = new List<object[]>();
         private readonly List<object> row = new List<object>();
         private readonly TableDefinition table;
 
@@ -275,7 +265,6 @@ namespace Tableau.HyperAPI
             {
                 throw new HyperException($"A row has {row.Count} values for {table.Columns.Count} columns.");
             }
-            rows.Add(row.ToArray());
             row.Clear();
             return this;
         }

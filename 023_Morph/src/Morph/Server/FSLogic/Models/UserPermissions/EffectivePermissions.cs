@@ -106,8 +106,11 @@ namespace Morph.Server.FSLogic.Models.UserPermissions
 
         public string[] GetAllowedSpaceNamesNormalized() => this.spaces.Select(x => x.SpaceNameNormalized).ToArray();
 
-        /// <summary>The evaluation keeps the permissions of the roles, not their ids.</summary>
-        public bool HasAssignedRoleId(RoleId roleId) => false;
+        /// <summary>
+        /// The evaluation keeps the permissions of the roles, not their ids, so it cannot tell; nothing asks (the member
+        /// stands for IEffectivePermissions).
+        /// </summary>
+        public bool HasAssignedRoleId(RoleId roleId) => throw new NotSupportedException("The evaluated permissions keep no role ids.");
 
         public bool HasAccess() => this.spaces.Length > 0;
 
