@@ -3,13 +3,14 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Microsoft.FSharp.Control;
 using Microsoft.FSharp.Core;
+using Morph.CSContracts.Logging;
 using Morph.Server.FSLogic.Services;
 
 namespace App.Connectors
 {
     /// <summary>
     /// The receive loops of the batched queues: they gather the items the queue's mailbox takes and hand them to the
-    /// consumer a batch at a time. A failing consumer loses its batch, not the loop.
+    /// consumer a batch at a time. A failing consumer loses its batch (the failure is logged), not the loop.
     /// </summary>
     internal static class BatchedQueueAsyncHelpers
     {
@@ -87,8 +88,9 @@ namespace App.Connectors
             {
                 await consumer.HandleAsync(items).ConfigureAwait(false);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Loggers.WebConsole.Error(ex, "Failed to consume a batch of {count} items", items.Length);
             }
         }
     }
