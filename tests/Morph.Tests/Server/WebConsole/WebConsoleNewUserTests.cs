@@ -4,12 +4,14 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Net.Sockets;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
 using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static Morph.Tests.Server.WebConsole.WebConsoleSignInTests;
 
@@ -98,6 +100,8 @@ public class WebConsoleNewUserTests
             var rescueToken = Field(await Json(rescue), "Sr");
             var signIn = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
             var token = signIn.Headers.GetValues("Set-Cookie").Select(x => x.Split(';')[0]).Last(x => x.Length > "X-TordaNix-Auth=".Length)["X-TordaNix-Auth=".Length..];
+            // The page's script reads its model from a quoted string: the JSON in it.
+            var model = JObject.Parse((string)JToken.Parse(Regex.Match(await signIn.Content.ReadAsStringAsync(), "JSON\\.parse\\((\"(?:[^\"\\\\]|\\\\.)*\")\\)").Groups[1].Value)!);
             var user = await Json(await client.SendAsync(Get("/api/v1/user/authenticated", token)));
             var settings = await client.SendAsync(Get("/api/v1/settings", token));
             var again = await client.GetAsync($"/externalAuth/adminRescueLogin?rescueToken={rescueToken}&requestToken={nonce}");
@@ -106,6 +110,7 @@ public class WebConsoleNewUserTests
             Assert.Equal(403, (int)otherRequestSignIn.StatusCode);
             Assert.Equal(200, (int)rescue.StatusCode);
             Assert.Equal(200, (int)signIn.StatusCode);
+            Assert.Equal(token, Field(model, "token"));
             Assert.Equal(403, (int)again.StatusCode);
             Assert.Equal(Environment.MachineName + "\\" + Environment.UserName, Field(user.GetValue("RealUser", StringComparison.OrdinalIgnoreCase)!, "UserName"));
             Assert.Equal(401, (int)(await client.GetAsync("/api/v1/settings")).StatusCode);
