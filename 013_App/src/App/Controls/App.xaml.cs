@@ -62,8 +62,7 @@ namespace App.Controls
             if (contentLoaded)
                 return;
             contentLoaded = true;
-            Uri resourceLocator = new Uri(ResourceStrings.aau(-1182734486), UriKind.Relative);
-            LoadComponent(this, resourceLocator);
+            InitializeComponent();
         }
         [STAThread]
         [DebuggerNonUserCode]
