@@ -16,7 +16,7 @@ public class LicensingServiceTests
     private static (EnvironmentInfo, LicenseResultForClients) ApplyNoLicense(EnvironmentInfo environment) =>
         Apply(environment, LicenseConfiguration.NoLicense);
 
-    private static (EnvironmentInfo, LicenseResultForClients) Apply(EnvironmentInfo environment, LicenseConfiguration configuration)
+    internal static (EnvironmentInfo, LicenseResultForClients) Apply(EnvironmentInfo environment, LicenseConfiguration configuration)
     {
         // The service as the programs start it; ReInitialize replaces one another test left.
         var service = Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment);

@@ -11,8 +11,10 @@ using LicenseError = Morph.Engine.Licensing.Types.LicenseError;
 using Morph.FSContracts.LicensingTypes;
 
 namespace Morph.Licensing {
-// The global namespace LicensingHelpers (015 src/LicensingHelpers) would hide the class of that name.
+// The global namespace LicensingHelpers (015 src/LicensingHelpers) would hide the class of that name, and so would the
+// engine's internal LicensingService where the engine's internals are visible (the tests).
 using LicensingHelpers = Morph.Engine.Licensing.LicensingHelpers;
+using LicensingService = Morph.Engine.Licensing.LicensingService;
 /// <summary>
 /// Wraps one license lookup result with the environment needed to build error details; both are
 /// required and never null.

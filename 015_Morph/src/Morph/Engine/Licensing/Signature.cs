@@ -4,8 +4,7 @@ using Microsoft.FSharp.Core;
 namespace Morph.Engine.Licensing
 {
   [CompilationMapping(SourceConstructFlags.Module)]
-  public static class Signature {
-    public static string Generate(Morph.FSContracts.LicensingTypes.EnvironmentInfo envInfo) => LicenseKeys2.BuildEnvironmentKey(envInfo);
+  public static partial class Signature {
     public static FSharpResult<SignatureHashes, string> Parse(string signature) => LicenseKeys2.ParseSignatureHashes(signature);
     [CompilationArgumentCounts(new[] { 1, 1, 1 })]
     public static bool Validate(string account, string domain, string signature) => LicenseKeys2.VerifySignature(account, domain, signature);
