@@ -14,9 +14,6 @@ using Morph.FSContracts;
 using Morph.Server.Sdk.Client;
 using Morph.Server.Sdk.Events;
 using Morph.Wpf.Common.Utils;
-using Morph.Wpf.Common.Windows.Dialog;
-using Morph.Wpf.Common.Windows.Notification;
-using Morph.Wpf.Common.Windows.Wait;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -28,6 +25,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using File = System.IO.File;
 
 namespace Views;
 
@@ -106,7 +104,9 @@ internal sealed partial class ServerImportView : UserControl
     public void LoadView()
     {
         lnk_InitializeTableList();
-        serverFileSelector.Initialize(StaticResource.RecentOpened, string.Empty);
+        // The selector lists the server's dataset files, as the dataset export view's selector does
+        // (the name it was given here, StaticResource.RecentOpened, stands nowhere).
+        serverFileSelector.Initialize(Import.DatasetFileExtension, string.Empty);
         SetImportMode(ImportMode.FromLinkDataset);
         UIStateRefresh();
     }

@@ -4,11 +4,9 @@ using System.Windows;
 using Morph.CSContracts;
 using Morph.CSContracts.Analysis;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Extensions;
 using Morph.Engine;
 using Morph.FSContracts;
 using Morph.Server.Sdk;
-using Morph.Wpf.Common.Infra;
 using Morph.Wpf.Common.Utils;
 using Views;
 

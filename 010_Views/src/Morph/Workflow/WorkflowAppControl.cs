@@ -1523,6 +1523,33 @@ namespace Morph.Workflow
     {
      return;
     }
+    if (ReceiveDatasetFromServerDialog.ShowReceiveDatasetFromServerDialog(Module, out ImportMode mode, out string title, out Dataset? data, out Morph.CSContracts.Analysis.AnalysisView? analysisObject, out string existentSandbox, out DataConnectorDefinition? dataConnector, out var isLink))
+    {
+     // Update mode with no sandbox name creates a new sandbox. Otherwise the data is sent to the
+     // named sandbox.
+     if (mode == ImportMode.UpdateSandbox)
+     {
+      if (String.IsNullOrEmpty(existentSandbox))
+      {
+       WorkArea.AddSandbox(data, analysisObject, String.Empty);
+      }
+      else
+      {
+       WorkArea.SendToSandbox(existentSandbox, data);
+      }
+     }
+     else
+     {
+      // New mode imports the dataset by title. Other modes keep the link flag and the data
+      // connector.
+      ActionBase action = mode == ImportMode.New
+                          ? new ImportDatasetAction(title)
+                          : new ImportDatasetAction(isLink, dataConnector, title);
+
+      action.IsEdited = true;
+      WorkArea.AddTableToSelectedWorkspace(new List<ActionBase>() { action }, null, Path.GetFileName(title), true, false, analysisObject);
+     }
+    }
    }, true, null);
   }
 
