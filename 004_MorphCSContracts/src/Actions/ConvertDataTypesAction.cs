@@ -337,11 +337,11 @@ namespace Morph.CSContracts.Actions
                     if (Format.Type == TypifiedTextType.Text)
                     {
                         conversionDescription = TextBdOfString +
-                                                Format.ToString(textFormatPrefix, FieldTypes.DateTime, false, String.Empty) + andFormat;
+                                                Format.ToString(textFormatPrefix, TypifiedText.FirstValueText, false, String.Empty) + andFormat;
                     }
                     else
                     {
-                        conversionDescription = TextBd + Format.ToString(String.Empty, FieldTypes.DateTime, false, String.Empty) + AndConvertTo;
+                        conversionDescription = TextBd + Format.ToString(String.Empty, TypifiedText.FirstValueText, false, String.Empty) + AndConvertTo;
                     }
                     break;
                 case DataTypeConversion.TextToNumber:
@@ -349,15 +349,15 @@ namespace Morph.CSContracts.Actions
                     // becomes "point".
                     conversionDescription = ConvertTextToNumber +
                                             DecimalSeparator.ToString().ToLower() + Using +
-                                            FormatUtil.GetThousandSeparatorDescription(ThousandSeparator, DecimalSeparator, false);
+                                            DocumentationUtil.GetThousandSeparatorDescription(ThousandSeparator, DecimalSeparator, false);
                     break;
                 case DataTypeConversion.EverythingToText:
                     conversionDescription = ToTextUsingFormat + FSContracts.Formatter.GetNumberFormatString(NumberFormat) + ofNumbers;
                     break;
                 case DataTypeConversion.EmptyToTextOrNumber:
-                    // The replacement value is rendered as an integer field type whatever the
-                    // target type is.
-                    conversionDescription = ReplaceEmptyValues + Value.ToString(string.Empty, FieldTypes.Integer, false, String.Empty);
+                    // The replacement value is written as the typified text gives it (a first value
+                    // as "first value in [column]").
+                    conversionDescription = ReplaceEmptyValues + Value.ToString(string.Empty, TypifiedText.FirstValueText, false, String.Empty);
                     break;
                 default:
                     // Conversions without a dedicated text fall back to a generic sentence rather
@@ -366,7 +366,7 @@ namespace Morph.CSContracts.Actions
                     break;
             }
 
-            step.Description.AddText(conversionDescription + forColumns + ContractsUtil.QuantityString(ColumnNames, Column) + pieces);
+            step.Description.AddText(conversionDescription + forColumns + ContractsUtil.QuantityString(ColumnNames.Count, Column) + pieces);
 
             step.Items.Add(new Documentation.List(ListType.Unordered,
                                                   ColumnNames.ToColumnNames()));

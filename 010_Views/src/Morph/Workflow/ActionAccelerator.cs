@@ -962,6 +962,73 @@ static class ActionAccelerator
 	}
 
 	/// <summary>
+	/// Adds a new ConvertDataTypes action that replaces the active one, or adds a new one before.
+	/// </summary>
+	/// <param name="columnNames">Name of the columns.</param>
+	/// <param name="conversion">The conversion.</param>
+	/// <param name="columnFormat">The number format.</param>
+	public static void AddConvertDataTypesAction(List<string> columnNames, DataTypeConversion conversion,
+		ColumnFormat columnFormat = ColumnFormat.NoFormat)
+	{
+		// With no valid output, the conversion formats cannot be detected, so nothing is added.
+		if (!ActiveAction.IsOutputValid)
+		{
+			return;
+		}
+
+		// Each conversion is set up with what it reads: a date format, the decimal separator, the
+		// number format, or (to fill empty cells) a value the user enters.
+		switch (conversion)
+		{
+			case DataTypeConversion.TextToDate:
+				//toDate
+				//detect if any dates or times
+				Tuple<bool, string> formatDetection = ConvertDataTypes.detectFormats(((MetaDataset)ActiveAction.FirstOutput).Dataset,
+					columnNames, conversion);
+				// If a date or time format is detected, it is used and the action is run.
+				// Otherwise the user is told, and the action is only added so they can choose a
+				// format.
+				if (formatDetection.Item1)
+				{
+					//add and run
+					AddAndRun(new ConvertDataTypesAction(columnNames, conversion)
+					{
+						Format = new TypifiedText(formatDetection.Item2, TypifiedTextType.Text)
+					});
+				}
+				else
+				{
+					MessageDialogs.ShowInformation(Resources.Morph_ActionAccelerator_NoFormatDetected);
+					//just add so the user is prompted for format
+					Add(new ConvertDataTypesAction(columnNames, conversion));
+				}
+				
+				break;
+
+			case DataTypeConversion.TextToNumber:
+				//toNumber
+				DecimalSeparator separator = System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator == Resources.DecimalSeparatorComma
+					? DecimalSeparator.Comma
+					: DecimalSeparator.Period;
+				Add(new ConvertDataTypesAction(columnNames, conversion)
+				{
+					DecimalSeparator = separator
+				});
+				break;
+
+			case DataTypeConversion.EverythingToText:
+				//toText
+				AddAndRun(new ConvertDataTypesAction(columnNames, conversion) { NumberFormat = columnFormat });
+				break;
+			
+			// Conversions not listed in this switch add nothing.
+			case DataTypeConversion.EmptyToTextOrNumber:
+				Add(new ConvertDataTypesAction(columnNames, conversion));
+				break;
+		}
+	}
+
+	/// <summary>
 	/// Inserts a TrimTable action that replaces the active one, or adds a new one before.
 	/// </summary>
 	/// <param name="rowCount">The row count.</param>

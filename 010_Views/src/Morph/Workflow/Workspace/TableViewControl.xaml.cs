@@ -1947,6 +1947,11 @@ namespace Morph.Workflow.Workspace
             this.CommandManager.Register(ColumnAggregateMaxCommandName, this.mnuColumnAggregateMax, (KeyGesture)null);
             this.CommandManager.Register(ColumnAggregateAnyCommandName, this.mnuColumnAggregateAny, (KeyGesture)null);
             this.CommandManager.Register(ColumnAggregateConcatenateCommandName, this.mnuColumnAggregateConcatenate, (KeyGesture)null);
+            this.CommandManager.Register(ColumnConvertCommandName, this.mnuColumnConvert, (KeyGesture)null);
+            this.CommandManager.Register(ColumnConvertTextToDateCommandName, this.mnuColumnConvertTextToDate, (KeyGesture)null);
+            this.CommandManager.Register(ColumnConvertTextToNumberCommandName, this.mnuColumnConvertTextToNumber, (KeyGesture)null);
+            this.CommandManager.Register(ColumnConvertEverythingToTextCommandName, this.mnuColumnConvertEverythingToText, (KeyGesture)null);
+            this.CommandManager.Register(ColumnConvertEmptyToTextOrNumberCommandName, this.mnuColumnConvertEmptyToTextOrNumber, (KeyGesture)null);
             this.CommandManager.Register(ColumnModifyCommandName, this.mnuColumnModify, (KeyGesture)null);
             this.CommandManager.Register(ColumnModifyUppercaseCommandName, this.mnuColumnModifyUppercase, (KeyGesture)null);
             this.CommandManager.Register(ColumnModifyLowercaseCommandName, this.mnuColumnModifyLowercase, (KeyGesture)null);
@@ -2118,6 +2123,7 @@ namespace Morph.Workflow.Workspace
                 case ColumnSelectCommandName:
                 case ColumnRenameCommandName:
                 case ColumnAggregateCommandName:
+                case ColumnConvertCommandName:
                 case ColumnModifyCommandName:
                 case ColumnSortCommandName:
                 case ColumnKeepRowsCommandName:
@@ -2440,6 +2446,20 @@ namespace Morph.Workflow.Workspace
                     break;
                 case ColumnAggregateConcatenateCommandName:
                     ActionAccelerator.AddConcatenateTextAction(this.SelectedColumnNames);
+                    break;
+                case ColumnConvertTextToDateCommandName:
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToDate, ColumnFormat.NoFormat);
+                    break;
+                case ColumnConvertTextToNumberCommandName:
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.TextToNumber, ColumnFormat.NoFormat);
+                    break;
+                case ColumnConvertEverythingToTextCommandName:
+                    // Everything to text keeps the active column's format; the other conversions
+                    // use no format.
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.EverythingToText, this.ActiveColumnFormat);
+                    break;
+                case ColumnConvertEmptyToTextOrNumberCommandName:
+                    ActionAccelerator.AddConvertDataTypesAction(this.SelectedColumnNames, DataTypeConversion.EmptyToTextOrNumber, ColumnFormat.NoFormat);
                     break;
                 case ColumnModifyUppercaseCommandName:
                     ActionAccelerator.AddReplaceColumnsAction(this.SelectedColumnNames, "Uppercase");
