@@ -94,6 +94,14 @@ namespace Views
             // analysis table itself.
             tableGrid.Initialize(table.Core, GetAnalysisTable()); 
         }
+        //------------------------------------------------------------------------------------------
+        /// <summary>
+        ///   Raised when the table type has changed so the tab showing the table is refreshed.
+        /// </summary>
+        private void OnTableTypeChanged(object sender, ObjectEventArgs<int> e) {
+            GetWorkArea().Project.IsChanged=true;
+            GetWorkArea().ReportTabControl.RefreshTable(GetAnalysisTable().AnalysisView.Table,GetAnalysisTable());
+        }
 
         private void OnMouseRightButtonUp(object sender, MouseButtonEventArgs e)
         {
@@ -314,6 +322,8 @@ namespace Views
         //------------------------------------------------------------------------------------------
         private void OnColumnWidthsChanged(object sender, EventArgs e) { GetWorkArea().Project.IsChanged=true; GetSelectAction()?.Invoke();}
         //------------------------------------------------------------------------------------------
+        private void OnSortingChanged(object sender, EventArgs e) { GetWorkArea().Project.IsChanged=true; GetSelectAction()?.Invoke(); }
+        //------------------------------------------------------------------------------------------
         private void OnColumnsChanged(object sender, ObjectEventArgs<List<DataGridColumn>> e) { ReloadColumns(); }
         //------------------------------------------------------------------------------------------
         private void OnLegendTagSelected(object sender, ObjectEventArgs<ColumnBinding> e)
@@ -385,6 +395,8 @@ namespace Views
             includeRowItem = tableGrid.AddFooterMenuItem(4, ResourceStrings.ResolveString(548439153), null);
             excludeRowItem = tableGrid.AddFooterMenuItem(5, ResourceStrings.ResolveString(548439070), null);
         }
+        //------------------------------------------------------------------------------------------
+        private void OnSelectionChanged(object sender, RoutedEventArgs e) { RefreshCommands(); }
         //------------------------------------------------------------------------------------------
         public void IncludeSelectedRow() {
             // The filter uses the selected row's field name and the selected cell value. true

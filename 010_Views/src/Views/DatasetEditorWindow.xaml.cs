@@ -163,6 +163,8 @@ namespace Views
     /// </summary>
     private void EditBarSplitter_DragCompleted(object sender, System.Windows.Controls.Primitives.DragCompletedEventArgs e) => this.editBarHeight = this.SplitterRow.Height;
 
+    private void CellEditBar_ColumnRenamed(object sender, StringEventArgs e) => this.DatasetGrid.RenameColumn2(e.Value);
+
     private void OnGridSelectionChanged()
     {
       this.SelectionSummary.RefreshResults();

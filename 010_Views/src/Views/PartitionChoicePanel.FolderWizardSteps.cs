@@ -84,6 +84,16 @@ namespace Views
             this.OnSourceChanged();
         }
 
+        private void serverLinkIndicator1_ErrorOccurred(object sender, ExceptionEventArgs e)
+        {
+            this.OnMarkChanged(e.GetException());
+        }
+
+        private void serverLinkIndicator1_ErrorCleared(object sender, EventArgs e)
+        {
+            this.OnMarkChanged(null);
+        }
+
         private void comboPartitions_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
         {
             this.UpdateDescription();

@@ -106,6 +106,7 @@ namespace Morph.Workflow.ColumnBar
                         sepAfterLineage, suggestionsIndicator, sepAfterSuggestions,
                         errorIndicator, nullIndicator, textIndicator, numberIndicator, aggregationIndicator);
                     IndicateNoSuggestions();
+                    Background = (Brush)FindResource(UtilTableV2.PlainTableColumnHandleBackgroundEnableKey);
                     // Format, lineage, values and metadata stay disabled until the active action's
                     // first output has been calculated.
                     WpfUtil.EnableControls(_tblCtl.ActiveAction.FirstOutput.IsCalculated(),
@@ -123,6 +124,7 @@ namespace Morph.Workflow.ColumnBar
                 WpfUtil.SetVisibility(true, tbNoColumns);
                 WpfUtil.SetVisibility(false, tbMultiple, sepAfterMultiple, columnFinder, sepAfterColumnFinder,
                     btnAddColumn, pnlExistingColumn);
+                Background = (Brush)FindResource(UtilTableV2.PlainTableColumnHandleBackgroundDisableKey);
             }
         }
 
