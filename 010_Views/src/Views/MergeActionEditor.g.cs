@@ -211,7 +211,7 @@ namespace Views {
         
         private void SendToTable(Morph.CSContracts.Table table) {
             if (GetActionContainer()?.GetWorkArea() != null) {
-                bool? confirmed = GetActionContainer().GetWorkArea().SideBar.CommitPendingChanges(true);
+                bool? confirmed = GetActionContainer().GetWorkArea().SideBar.ConfirmPendingChanges(true);
                 if (confirmed == false) {
                     return;
                 }
@@ -223,7 +223,7 @@ namespace Views {
         
         private void AddResultSandbox() {
             if (GetActionContainer()?.GetWorkArea() != null) {
-                bool? confirmed = GetActionContainer().GetWorkArea().SideBar.CommitPendingChanges(true);
+                bool? confirmed = GetActionContainer().GetWorkArea().SideBar.ConfirmPendingChanges(true);
                 if (confirmed == false) {
                     return;
                 }
