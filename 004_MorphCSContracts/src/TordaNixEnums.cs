@@ -579,7 +579,9 @@ namespace Morph.CSContracts
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type
     /// name, since an identifier cannot contain a space.
     /// </summary>
-    public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID }
+    public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID,
+        // Kinds the key drivers probe the dialect for (IsExtendedDbColumnTypeSupported); no dialect here gives them.
+        VARBINARY, MERGE }
     // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting).
     /// <summary>
     /// Same four spaces as Constants.SqlIndent.

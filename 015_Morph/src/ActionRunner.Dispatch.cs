@@ -522,6 +522,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.ExportDb.updateDbCSharpTask(Context, updateDbAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsByKeysAction deleteDbRowsByKeysAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, deleteDbRowsByKeysAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.WebRequestAction webRequestAction)
         {
             return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, webRequestAction));
@@ -652,7 +656,6 @@ internal static partial class ActionRunner
 //   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
 //   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
 //   CreateBucketsAction -> Finish(FieldsResult(Morph.Engine.CreateBuckets.Run(Context, action)))  (Morph/Engine/CreateBuckets.cs)
-//   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)

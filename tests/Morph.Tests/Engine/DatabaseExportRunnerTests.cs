@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Morph.Tests.Engine;
 
-// The export-to-database and update runners as the dispatch calls them, on a SQLite file the test writes.
+// The database export, update and delete runners as the dispatch calls them, on a SQLite file the test writes.
 public class DatabaseExportRunnerTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-exportdb").FullName;
@@ -56,6 +56,23 @@ public class DatabaseExportRunnerTests : IDisposable
         Assert.Equal(new[] { "id", "name" }, Array.ConvertAll(result.Fields, f => f.Name));
         Assert.Equal(1L, _connector.ExecuteScalar("select count(*) from people"));
         Assert.Equal("Ann", _connector.ExecuteScalar("select name from people"));
+    }
+
+    [Fact]
+    public void A_delete_by_keys_run_through_the_dispatch_removes_the_rows_whose_key_is_in_the_input()
+    {
+        var action = new DeleteDbRowsByKeysAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("id", "id") }),
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (2, 'Bob'), (3, 'Cy')");
+
+        var result = DispatchedRunnerTests.Dispatch(action, context);
+
+        Assert.Equal(new[] { "id", "name" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(1L, _connector.ExecuteScalar("select count(*) from people"));
+        Assert.Equal("Cy", _connector.ExecuteScalar("select name from people"));
     }
 
     [Fact]

@@ -9,10 +9,8 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
 using Morph.DataDrivers.Database;
 using Morph.DataDrivers.Database.DataReaders;
-using Morph.Engine.Services;
 using Morph.Engine.Types;
 using Morph.FSContracts;
-using Morph.FSContracts.Utils;
 using MetaDataset = Morph.CSContracts.MetaDataset;
 
 namespace Morph.Engine
@@ -51,6 +49,17 @@ namespace Morph.Engine
                 this.context = context;
                 this.action = action;
             }
+
+            /// <summary>
+            /// Deletes the rows of the action's table whose keys match the first input (or, set so, do not); the input's fields pass through.
+            /// </summary>
+            public override Ply.Ply<ActionResult> Invoke(Unit unit)
+            {
+                DbDataConnectorBase connector = context.RequireConnector<DbDataConnectorBase>(action);
+                var driver = new DatabaseDeleteRowsByKeysDriver(DataAccessorsFactory.CreateReader(connector), context.CancellationToken);
+                System.Runtime.CompilerServices.TaskAwaiter awaiter = driver.RunDeleteAsync(action, context.Model.Parameters).GetAwaiter();
+                return Ply.TplPrimitives.Binder<ActionResult>.Await<System.Runtime.CompilerServices.TaskAwaiter, Unit>(ref awaiter, new onDeleteDbRowsAction(action, awaiter));
+            }
         }
 
         /// <summary>
@@ -68,6 +77,12 @@ namespace Morph.Engine
             {
                 this.action = action;
                 this.awt = awt;
+            }
+
+            public override Ply.Ply<ActionResult> Invoke(Unit unit)
+            {
+                awt.GetResult();
+                return getExportDbActionResult(((MetaDataset)((ActionBase)action).FirstInput).Dataset.Fields);
             }
         }
     }

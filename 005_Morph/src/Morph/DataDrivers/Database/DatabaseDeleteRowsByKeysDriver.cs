@@ -2,11 +2,11 @@ using System;
 using System.Data.Common;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Database;
 using Morph.CSContracts.Database.SqlDialects;
 using Morph.CSContracts.DataConnectors;
-using Morph.CSContracts.Events.ProgressChangedEvent;
 using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database.DataReaders;
@@ -124,7 +124,7 @@ namespace Morph.DataDrivers.Database
                             table, keys, offset, length, matchedKeys.DbColumns);
                     }
 
-                    DataReader.RunCommandOnTransaction(transaction, query, Connector.CommandTimeout, useIsolation: false, CancellationToken);
+                    DataReader.RunCommandOnTransaction(transaction, query, Connector.CommandTimeout, ignoreCommandExceptions: false, CancellationToken);
                 }
                 return true;
             },
@@ -139,7 +139,7 @@ namespace Morph.DataDrivers.Database
             {
                 var dbDataTypes = matchedKeys.DbColumnTypes;
                 bool isNullAllowedInMatching = SqlDialect.IsNullAllowedInMatching;
-                bool isMergeTypesSupported = SqlDialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.Merge);
+                bool isMergeTypesSupported = SqlDialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.MERGE);
                 // Null keys are allowed only where the dialect supports the Merge column type.
                 ColumnValidator2.ValidateDataset(keys, dbDataTypes, isNullAllowedInMatching, isMergeTypesSupported, cancellationToken);
             }
@@ -170,7 +170,7 @@ namespace Morph.DataDrivers.Database
             {
                 DbTransactionUtil.ExecuteInTransaction(Connector, transaction =>
                 {
-                    DataReader.RunCommandOnTransaction(transaction, cmd, timeout, useIsolation: false, cancellationToken);
+                    DataReader.RunCommandOnTransaction(transaction, cmd, timeout, ignoreCommandExceptions: false, cancellationToken);
                     // The emptiness check runs inside the transaction, so throwing here rolls the
                     // delete back when it would leave the table empty.
                     if (disableWhenNothingMatched)

@@ -93,32 +93,32 @@ namespace Morph.DataDrivers.Database.Helpers {
         public (string columnName, string columnType)[] CreateColumnsArrayForTempTable(SqlDialectBase dialect) {
 
             //. Constants
-            var extVarcharType = dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.ExtVarChar) ? DbColumnTypeExtended.ExtVarChar : DbColumnTypeExtended.ExtChar;
+            var extVarcharType = dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.NTEXT) ? DbColumnTypeExtended.NTEXT : DbColumnTypeExtended.CHAR;
             // Strings are capped at 1040 characters, or less when the dialect's national varchar
             // limit is lower.
             var maxVarcharLen = Math.Min(1040, dialect.GetNationalVarcharMaxLength());
 
-            // Booleans are stored as short text, as VarChar where the dialect supports it and Char
-            // otherwise.
+            // Booleans are stored as text, as unbounded text (NTEXT) where the dialect supports it and
+            // Char otherwise. The time and binary columns of the other version read here as Other.
             var dbColumnTypeToDbColumnTypeExtendedMapping = new Dictionary<DbColumnType, string> {
                 {
                     DbColumnType.Boolean, dialect.GetExtendedColumnType(extVarcharType, null, null, null, null, false)
                 },
                 {
-                    DbColumnType.DateTime, dialect.GetExtendedColumnType(DbColumnTypeExtended.ExtDateTime, null, null, null, null, false)
+                    DbColumnType.DateTime, dialect.GetExtendedColumnType(DbColumnTypeExtended.DATETIME, null, null, null, null, false)
                 },
                 {
-                    DbColumnType.Time, dialect.GetExtendedColumnType(DbColumnTypeExtended.ExtTime, null, null, null, null, false)
+                    DbColumnType.Other, dialect.GetExtendedColumnType(DbColumnTypeExtended.DATETIME, null, null, null, null, false)
                 },
                 {
-                    DbColumnType.String, dialect.GetExtendedColumnType(DbColumnTypeExtended.ExtNVarChar, maxVarcharLen, null, null, null, false)
+                    DbColumnType.Text, dialect.GetExtendedColumnType(DbColumnTypeExtended.NVARCHAR, maxVarcharLen, null, null, null, false)
                 }
             };
 
             // Binary keys are mapped only when the dialect supports VarBinary; otherwise they fail
             // in BuildExtendedColumnType.
-            if (dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.ExtVarBinary)) {
-                dbColumnTypeToDbColumnTypeExtendedMapping[DbColumnType.Binary] = dialect.GetExtendedColumnType(DbColumnTypeExtended.ExtVarBinary, null, null, null, null, false);
+            if (dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.VARBINARY)) {
+                dbColumnTypeToDbColumnTypeExtendedMapping[DbColumnType.Other] = dialect.GetExtendedColumnType(DbColumnTypeExtended.VARBINARY, null, null, null, null, false);
             }
 
             string BuildExtendedColumnType(DbColumn a) {
