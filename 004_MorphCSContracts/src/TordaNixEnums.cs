@@ -581,7 +581,7 @@ namespace Morph.CSContracts
     /// </summary>
     public enum DbColumnTypeExtended { INT, BIGINT, DECIMAL, REAL, DOUBLE_PRECISION, CHAR, VARCHAR, NVARCHAR, NTEXT, DATE, DATETIME, DATETIME_SECONDARY, BOOLEAN, GUID,
         // Kinds the key drivers probe the dialect for (IsExtendedDbColumnTypeSupported); no dialect here gives them.
-        VARBINARY, MERGE }
+        VARBINARY, MERGE, JSON }
     // DecimalSeparator stands in DecimalSeparator.cs (the fuller copy: Dot, Comma, AdhereTo_AUX_StandardSetting).
     /// <summary>
     /// Same four spaces as Constants.SqlIndent.

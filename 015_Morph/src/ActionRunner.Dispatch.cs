@@ -522,6 +522,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.ExportDb.updateDbCSharpTask(Context, updateDbAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SelectDbRowsAction selectDbRowsAction)
+        {
+            return AwaitResult(global::Morph.Engine.ImportDb.Run(Context, selectDbRowsAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsByKeysAction deleteDbRowsByKeysAction)
         {
             return AwaitResult(global::Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, deleteDbRowsByKeysAction));
@@ -682,7 +686,6 @@ internal static partial class ActionRunner
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
-//   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Morph.Tests.Engine;
 
-// The database export, update and delete runners as the dispatch calls them, on a SQLite file the test writes.
+// The database export, update, delete and select-by-keys runners as the dispatch calls them, on a SQLite file the test writes.
 public class DatabaseExportRunnerTests : IDisposable
 {
     private readonly string _folder = Directory.CreateTempSubdirectory("morph-exportdb").FullName;
@@ -73,6 +73,24 @@ public class DatabaseExportRunnerTests : IDisposable
         Assert.Equal(new[] { "id", "name" }, Array.ConvertAll(result.Fields, f => f.Name));
         Assert.Equal(1L, _connector.ExecuteScalar("select count(*) from people"));
         Assert.Equal("Cy", _connector.ExecuteScalar("select name from people"));
+    }
+
+    [Fact]
+    public void A_select_by_keys_run_through_the_dispatch_reads_the_rows_whose_key_is_in_the_input()
+    {
+        var action = new SelectDbRowsAction
+        {
+            TableName = new TypifiedText("people", TypifiedTextType.Text),
+            MatchingColumns = new MatchingColumnCollection(new[] { new NamePair("id", "id") }),
+            DbColumnNames = new StringCollection { "id", "name" },
+        };
+        var context = Place(action, "insert into people values (1, 'Ann'), (3, 'Cy'), (2, 'Bob')");
+
+        var dataset = new Dataset(DispatchedRunnerTests.Dispatch(action, context).Fields);
+
+        Assert.Equal(new[] { "id", "name" }, dataset.FieldNames);
+        Assert.Equal(new[] { "Ann", "Bob" }, new[] { dataset.RefCell(1, 0).ToString(), dataset.RefCell(1, 1).ToString() });
+        Assert.Equal(2, dataset.Length);
     }
 
     [Fact]

@@ -50,6 +50,19 @@ namespace Morph.Engine
                 context = a;
                 action = b;
             }
+
+            /// <summary>
+            /// Reads the rows of the action's table whose keys match the first input, as the other copy of this
+            /// runner (DbImportActions.SelectDbRowsClosure) does: through the matching-rows driver, synchronously.
+            /// </summary>
+            public override Ply<ActionResult> Invoke(Unit unit)
+            {
+                DataReaderBase dataReader = DataAccessorsFactory.CreateReader(context.RequireConnector<DbDataConnectorBase>(action));
+                MetaDataset input = (MetaDataset)action.FirstInput;
+                var driver = new DatabaseSelectMatchingRowsDriver(dataReader, new DatabaseSelectMatchingRowsOptions(action, context.Model.Parameters, input));
+                TaskAwaiter<DbDataset> awaiter = Task.FromResult(driver.RunSelect(input.Dataset, context.CancellationToken)).GetAwaiter();
+                return Binder<ActionResult>.Await<TaskAwaiter<DbDataset>, DbDataset>(ref awaiter, new SelectDbRowsContinuation(action, awaiter));
+            }
         }
         [Serializable]
         internal sealed partial class SelectDbRowsContinuation : FSharpFunc<Unit, Ply<ActionResult>>
@@ -65,6 +78,11 @@ namespace Morph.Engine
             {
                 action = a;
                 awaiter = b;
+            }
+
+            public override Ply<ActionResult> Invoke(Unit unit)
+            {
+                return CreateResult(action, awaiter.GetResult());
             }
         }
     }

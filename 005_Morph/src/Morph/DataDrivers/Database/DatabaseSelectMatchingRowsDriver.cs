@@ -14,7 +14,6 @@ using Morph.CSContracts.Util;
 using Morph.DataDrivers.Database.DataReaders;
 using Morph.DataDrivers.Database.Helpers;
 using Morph.FSContracts;
-using Morph.FSContracts.Util;
 
 namespace Morph.DataDrivers.Database {
 	/// <summary>
@@ -59,7 +58,7 @@ namespace Morph.DataDrivers.Database {
 
 			// Check data types
 			var colTypes = mapData.DbColumnTypes;
-			bool supportsJson = dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.Json);
+			bool supportsJson = dialect.IsExtendedDbColumnTypeSupported(DbColumnTypeExtended.JSON);
 			// The key values are validated against the database column types before any SQL is
 			// built. Whether null keys are accepted depends on the dialect.
 			ColumnValidator2.ValidateDataset(mapData.Keys, colTypes, dialect.IsNullAllowedInMatching, supportsJson, cancellationToken);
