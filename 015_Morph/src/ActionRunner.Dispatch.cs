@@ -526,6 +526,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.ImportDb.Run(Context, selectDbRowsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SqlCommandAction sqlCommandAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.sqlCommandTask(Context, sqlCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsByKeysAction deleteDbRowsByKeysAction)
         {
             return AwaitResult(global::Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, deleteDbRowsByKeysAction));
@@ -690,7 +694,6 @@ internal static partial class ActionRunner
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
-//   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))

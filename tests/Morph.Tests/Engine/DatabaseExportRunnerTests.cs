@@ -6,6 +6,8 @@ using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Conditions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Database;
+using Morph.CSContracts.Parameters;
 using Morph.CSContracts.Queries;
 using Morph.Engine;
 using Morph.DataServices;
@@ -91,6 +93,51 @@ public class DatabaseExportRunnerTests : IDisposable
         Assert.Equal(new[] { "id", "name" }, dataset.FieldNames);
         Assert.Equal(new[] { "Ann", "Bob" }, new[] { dataset.RefCell(1, 0).ToString(), dataset.RefCell(1, 1).ToString() });
         Assert.Equal(2, dataset.Length);
+    }
+
+    [Fact]
+    public void A_custom_sql_command_run_through_the_dispatch_runs_its_statement_with_the_parameter_inserted()
+    {
+        var action = new SqlCommandAction { CommandType = SqlCommandType.Custom };
+        action.CommandCustom.Statement = "insert into people values (7, '{who}')";
+        var context = Place(action);
+        var who = new TextParameter("who", "Dee");
+        context.Model.Parameters.Add(who);
+        Parameters.EvaluateParameter(who);
+
+        var result = DispatchedRunnerTests.Dispatch(action, context);
+
+        Assert.Equal(new[] { "id", "name" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal("Dee", _connector.ExecuteScalar("select name from people where id = 7"));
+    }
+
+    [Fact]
+    public void A_sql_command_that_creates_a_table_makes_it_with_the_input_columns()
+    {
+        var action = new SqlCommandAction { CommandType = SqlCommandType.Create };
+        action.CommandCreate.TableName = new TypifiedText("pets", TypifiedTextType.Text);
+        action.CommandCreate.SimpleColumns.Add(new ExportColumn("id", ColumnType.Number));
+        action.CommandCreate.SimpleColumns.Add(new ExportColumn("name", ColumnType.Text));
+        var context = Place(action);
+        // The programs store the data types map at their start (morph-cmd the empty one).
+        if (!DataTypesMapStorage.IsDataTypesMapStored) DataTypesMapStorage.StoreDataTypesMap(new DataTypesMap());
+
+        DispatchedRunnerTests.Dispatch(action, context);
+
+        Assert.Equal("CREATE TABLE \"pets\" (\"id\" real, \"name\" text)", _connector.ExecuteScalar("select sql from sqlite_master where name = 'pets'"));
+    }
+
+    [Fact]
+    public void A_sql_command_that_lists_table_fields_gives_a_row_per_column()
+    {
+        var action = new SqlCommandAction { CommandType = SqlCommandType.ListFields };
+        action.CommandListFields.TableName = new TypifiedText("people", TypifiedTextType.Text);
+        var context = Place(action);
+
+        var dataset = new Dataset(DispatchedRunnerTests.Dispatch(action, context).Fields);
+
+        Assert.Equal(new[] { "name", "type", "description" }, dataset.FieldNames);
+        Assert.Equal(new[] { "id", "name" }, new[] { dataset.RefCell(0, 0).ToString(), dataset.RefCell(0, 1).ToString() });
     }
 
     [Fact]

@@ -13,6 +13,9 @@ namespace Morph.DataServices
         Number = 1,
         Date = 2,
         Mixed = 3,
-        Integer = 4
+        Integer = 4,
+        // The suggestion the database command's create-table columns skip (SqlCommandAction.InitializeProperties);
+        // the type detector here never gives it.
+        Metadata = 5
     }
 }

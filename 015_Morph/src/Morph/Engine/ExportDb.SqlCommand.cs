@@ -9,10 +9,8 @@ using Morph.CSContracts.Errors;
 using Morph.CSContracts.Locations;
 using Morph.DataDrivers.Database;
 using Morph.DataDrivers.Database.DataReaders;
-using Morph.Engine.Services;
 using Morph.Engine.Types;
 using Morph.FSContracts;
-using Morph.FSContracts.Utils;
 using MetaDataset = Morph.CSContracts.MetaDataset;
 
 namespace Morph.Engine
@@ -67,6 +65,16 @@ namespace Morph.Engine
                 this.context = context;
                 this.action = action;
             }
+
+            /// <summary>
+            /// Runs the action's command on its connector (005 DatabaseCommandDriver); the fields it gives, if any, are the step's table.
+            /// </summary>
+            public override Ply.Ply<ActionResult> Invoke(Unit unit)
+            {
+                DataReaderBase dataReader = DataAccessorsFactory.CreateReader(context.RequireConnector<DbDataConnectorBase>(action));
+                System.Runtime.CompilerServices.TaskAwaiter<Field[]> awaiter = DatabaseCommandDriver.RunCommandAsync(action, dataReader, context.Model.Parameters, context.CancellationToken).GetAwaiter();
+                return Ply.TplPrimitives.Binder<ActionResult>.Await<System.Runtime.CompilerServices.TaskAwaiter<Field[]>, Field[]>(ref awaiter, new onBulkSqlCommandAction(action, awaiter));
+            }
         }
         
 
@@ -85,6 +93,11 @@ namespace Morph.Engine
             {
                 this.action = action;
                 this.awt = awt;
+            }
+
+            public override Ply.Ply<ActionResult> Invoke(Unit unit)
+            {
+                return getSqlCommandActionResult(action, awt.GetResult());
             }
         }
     }

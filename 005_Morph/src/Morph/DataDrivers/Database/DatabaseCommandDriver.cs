@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.Commands;
 using Morph.CSContracts.Parameters;
@@ -31,7 +32,7 @@ namespace Morph.DataDrivers.Database
 
             switch (type)
             {
-                case SqlCommandType.CreateTable:
+                case SqlCommandType.Create:
                 {
                     CreateTable(tran, tran.Command as SqlCommandCreate, reader, parameters);
                     break;
@@ -50,7 +51,7 @@ namespace Morph.DataDrivers.Database
                     Field[] result = await task;
                     return result;
                 }
-                case SqlCommandType.ListTableFields:
+                case SqlCommandType.ListFields:
                 {
                     if (tran.CommandText != null)
                     {
@@ -61,6 +62,23 @@ namespace Morph.DataDrivers.Database
 
                     Field[] result = await task;
                     return result;
+                }
+                // The custom statement (its parameters inserted) and the drop and truncate of the named table run
+                // on the reader's own steps and return no data.
+                case SqlCommandType.Custom:
+                {
+                    reader.RunCommand(reader.SqlDialect.InsertParameters(parameters, tran.CommandCustom.Statement), tran.Timeout, false, cancellationToken);
+                    break;
+                }
+                case SqlCommandType.Drop:
+                {
+                    reader.DropTable(tran.CommandDrop.TableName.GetTextValue(parameters, tran.FirstInput), tran.CommandDrop.NoTableAction, tran.Timeout);
+                    break;
+                }
+                case SqlCommandType.Truncate:
+                {
+                    reader.TruncateTable(tran.CommandTruncate.TableName.GetTextValue(parameters, tran.FirstInput), tran.CommandTruncate.NoTableAction, tran.Timeout);
+                    break;
                 }
                 default:
                 {
@@ -83,13 +101,13 @@ namespace Morph.DataDrivers.Database
             DbTableDefinition tableDef = null;
 
             IEnumerable<string> columnNames = null;
-            // Advanced mode reads SimpleColumns and Native mode reads AdvancedColumns; the same
+            // Simple mode reads SimpleColumns and Advanced mode reads AdvancedColumns; the same
             // pairing is repeated below, so both branches must change together.
-            if (comm.DataTypesMode == CreateTableDataTypesMode.Advanced)
+            if (comm.DataTypesMode == CreateTableDataTypesMode.Simple)
             {
                 columnNames = comm.SimpleColumns.Names;
             }
-            else if(comm.DataTypesMode == CreateTableDataTypesMode.Native)
+            else if(comm.DataTypesMode == CreateTableDataTypesMode.Advanced)
             {
                 columnNames = comm.AdvancedColumns.Names;
             }
@@ -102,14 +120,14 @@ namespace Morph.DataDrivers.Database
             // dataset fails before any table is created.
             DataDriversUtil.CheckMissingColumns(columnNames, tran.FirstInput.Dataset);
 
-            if (comm.DataTypesMode == CreateTableDataTypesMode.Advanced)
+            if (comm.DataTypesMode == CreateTableDataTypesMode.Simple)
             {
                 // The type map may be absent; a null mapping is passed through to
                 // DbTableDefinition.Create.
                 var mapping = DataTypesMapStorage.GetDataTypesMap()?.GetTypes(reader.Connector);
                 tableDef = DbTableDefinition.Create(name, comm.SimpleColumns, reader.SqlDialect, mapping);
             }
-            else if (comm.DataTypesMode == CreateTableDataTypesMode.Native)
+            else if (comm.DataTypesMode == CreateTableDataTypesMode.Advanced)
             {
                 tableDef = DbTableDefinition.Create(name, comm.AdvancedColumns, reader.SqlDialect);
             }
