@@ -660,7 +660,7 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
-//   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
+//   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
 //   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
 //   CreateBucketsAction -> Finish(FieldsResult(Morph.Engine.CreateBuckets.Run(Context, action)))  (Morph/Engine/CreateBuckets.cs)
