@@ -112,10 +112,14 @@ public static class ColumnMapper
     /// </summary>
     public static void ValidateDbColumnTypesForMatching(DbColumnMapping[] columns)
     {
+        // The other version's kinds, named beside the built ones they read as.
         var validDataTypes = new HashSet<DbColumnType>()
         {
+            DbColumnType.Number, // Integer
+            DbColumnType.Number, // Decimal
+            DbColumnType.Number, // Float
             DbColumnType.Number,
-            DbColumnType.Text
+            DbColumnType.Text // String
         };
 
         // Types outside the set, such as dates or booleans, are rejected, and the first bad column
