@@ -63,6 +63,48 @@ namespace Morph.Engine
             return new ActionResult(action.NewFields(dbDataset.Dataset.Fields), warnings.ToArray(), new Warning[0], null);
         }
 
+        internal static Ply<ActionResult> CreateResult(Morph.CSContracts.Actions.SelectDbRowsAction action, DbDataset dataset)
+        {
+            // Wraps an already computed result so it can be returned from Ply code. This path
+            // never adds warnings.
+            return new Ply<ActionResult>(new ActionResult(action.NewFields(dataset.Dataset.Fields), new string[0], new Warning[0], null));
+        }
+
+        internal static Task<ActionResult> Run(EvaluationContext context, Morph.CSContracts.Actions.SelectDbRowsAction action)
+        {
+            // Runs the closure as a Ply task, so the work stays asynchronous instead of blocking
+            // as the import action does.
+            return runAsTask<ActionResult>(new SelectDbRowsClosure(context, action));
+        }
+
+        [Serializable]
+        internal sealed partial class SelectDbRowsClosure : FSharpFunc<Unit, Ply<ActionResult>>
+        {
+            public EvaluationContext context;
+            public Morph.CSContracts.Actions.SelectDbRowsAction action;
+            [DebuggerNonUserCode]
+            internal SelectDbRowsClosure(EvaluationContext a, Morph.CSContracts.Actions.SelectDbRowsAction b)
+            {
+                context = a;
+                action = b;
+            }
+        }
+        [Serializable]
+        internal sealed partial class SelectDbRowsContinuation : FSharpFunc<Unit, Ply<ActionResult>>
+        {
+            public Morph.CSContracts.Actions.SelectDbRowsAction action;
+            /// <summary>
+            /// Hidden from the debugger display because an awaiter has no useful state to inspect.
+            /// </summary>
+            [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+            public TaskAwaiter<DbDataset> awaiter;
+            [DebuggerNonUserCode]
+            internal SelectDbRowsContinuation(Morph.CSContracts.Actions.SelectDbRowsAction a, TaskAwaiter<DbDataset> b)
+            {
+                action = a;
+                awaiter = b;
+            }
+        }
         [Serializable]
         internal sealed class IsUnsortedPredicate : FSharpFunc<Morph.CSContracts.Queries.SqlSelectItem, bool>
         {
