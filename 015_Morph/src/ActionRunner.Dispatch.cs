@@ -522,6 +522,18 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.ExportDb.updateDbCSharpTask(Context, updateDbAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.SelectDbRowsAction selectDbRowsAction)
+        {
+            return AwaitResult(global::Morph.Engine.ImportDb.Run(Context, selectDbRowsAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SqlCommandAction sqlCommandAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.sqlCommandTask(Context, sqlCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.DeleteDbRowsByKeysAction deleteDbRowsByKeysAction)
+        {
+            return AwaitResult(global::Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, deleteDbRowsByKeysAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.WebRequestAction webRequestAction)
         {
             return AwaitResult(global::Morph.Engine.WebRequest.Execute(Context, webRequestAction));
@@ -648,11 +660,10 @@ internal static partial class ActionRunner
 // Arms taken out until their runner (or, where marked, their action type) is in the build; until then
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
-//   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
+//   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
 //   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
 //   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
 //   CreateBucketsAction -> Finish(FieldsResult(Morph.Engine.CreateBuckets.Run(Context, action)))  (Morph/Engine/CreateBuckets.cs)
-//   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
@@ -679,12 +690,10 @@ internal static partial class ActionRunner
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
 //   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
-//   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
 //   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
-//   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
