@@ -187,14 +187,14 @@ public class DispatchedRunnerTests
         Assert.Equal(Cell.NewText("Oslo"), result.Fields[1][0]);
     }
 
-    private static EvaluationContext Place(ActionBase action, params Field[] fields)
+    internal static EvaluationContext Place(ActionBase action, params Field[] fields)
     {
         var context = ConnectorRunnerTests.Place(action, null, null);
         action.FirstInput = new ActionMetaDataset(null) { Dataset = new Dataset(fields) };
         return context;
     }
 
-    private static Field Column(string name, params Cell[] cells) => new Field(name, Compression.compressCells(CancellationToken.None, cells));
+    internal static Field Column(string name, params Cell[] cells) => new Field(name, Compression.compressCells(CancellationToken.None, cells));
 
     // Fill gaps (FillGapsAction) by groups fills an empty cell with the last value above it in its own group.
     [Fact]
@@ -211,7 +211,7 @@ public class DispatchedRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(5m), Cell.Nothing, Cell.NewNumber(5m), Cell.NewNumber(3m) }, Cells(result.Fields[1]));
     }
 
-    private static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
+    internal static Cell[] Cells(Field field) => Enumerable.Range(0, field.Length).Select(i => field[i]).ToArray();
 
     // Select columns and Remove columns, the single-purpose column actions the panel lists beside keep/remove columns.
     [Fact]

@@ -7,6 +7,7 @@ namespace Morph.Engine
   using System.Threading;
   using Microsoft.FSharp.Core;
   using Microsoft.FSharp.Collections;
+  using Morph.FSContracts;
 
   [CompilationMapping(SourceConstructFlags.Module)]
   public static class CreateBuckets
@@ -78,13 +79,13 @@ namespace Morph.Engine
     {
       if (bucket.IsMiddleBucket)
       {
-        return string.Format(pattern._middleBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._range, Morph.FSContracts.ColumnFormat.NumberFormat, (System.Globalization.CultureInfo)null), (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket.item2, Morph.FSContracts.ColumnFormat.NumberFormat, (System.Globalization.CultureInfo)null));
+        return string.Format(pattern._middleBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._range, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null), (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket.item2, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
       }
       if (bucket.IsTopBucket)
       {
-        return string.Format(pattern._topBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._bottomBound, Morph.FSContracts.ColumnFormat.NumberFormat, (System.Globalization.CultureInfo)null));
+        return string.Format(pattern._topBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._bottomBound, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
       }
-      return string.Format(pattern._bottomBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._topBound, Morph.FSContracts.ColumnFormat.NumberFormat, (System.Globalization.CultureInfo)null));
+      return string.Format(pattern._bottomBucket, (object)Morph.CSContracts.Util.ContractsUtil.FormatNumber(bucket._topBound, Morph.FSContracts.ColumnFormat.Number, (System.Globalization.CultureInfo)null));
     }
 
     internal static FSharpFunc<CreateBuckets.Bucket, Morph.FSContracts.Cell> LabelFormatter(CreateBuckets.BucketLabelPattern pattern) => new CreateBuckets.FormatLabelFunc(pattern);
@@ -169,13 +170,13 @@ namespace Morph.Engine
       int index;
       FSharpRef<bool> hasNothing = new FSharpRef<bool>(false);
       Morph.FSContracts.ColumnBase column = info._field.Column;
-      Morph.FSContracts.CompressedBitProtoArray builder;
+      Morph.DataServices.Aux.IntCompressor builder;
       // An empty input has no rows to classify. Every bucket slot stays null, and the pass below
       // appends one row per bucket.
       if (column.Length == 0)
       {
         index = vocabulary.Length;
-        builder = new Morph.FSContracts.CompressedBitProtoArray(index, vocabulary.Length - 1);
+        builder = new Morph.DataServices.Aux.IntCompressor(index, vocabulary.Length - 1);
       }
       else if (column is Morph.FSContracts.ConstantColumn constant)
       {
@@ -360,11 +361,11 @@ namespace Morph.Engine
     {
       switch (style)
       {
-        case Morph.CSContracts.CreateBucketsLabelStyle.OpenClosed:
+        case Morph.CSContracts.CreateBucketsLabelStyle.Signs:
           return new CreateBuckets.BucketLabelPattern(fp.cja(-1604459447), fp.cja(-1604459428), fp.cja(-1604459416));
-        case Morph.CSContracts.CreateBucketsLabelStyle.Interval:
+        case Morph.CSContracts.CreateBucketsLabelStyle.Words:
           return new CreateBuckets.BucketLabelPattern(fp.cja(-1604459393), fp.cja(-1604459509), fp.cja(-1604459496));
-        case Morph.CSContracts.CreateBucketsLabelStyle.Closed:
+        case Morph.CSContracts.CreateBucketsLabelStyle.Dots:
           return new CreateBuckets.BucketLabelPattern(fp.cja(-1604459447), fp.cja(-1604459469), fp.cja(-1604459416));
         default:
           return Morph.FSContracts.Helper.systemfail<CreateBuckets.BucketLabelPattern>(fp.cja(-1604461664));
@@ -399,10 +400,10 @@ namespace Morph.Engine
         // systemfail instead of picking a default.
         switch (action.Mode)
         {
-          case Morph.CSContracts.CreateBucketsMode.BottomInclusive:
+          case Morph.CSContracts.CreateBucketsMode.LowerInclusiveUpperExclusive:
             inclusiveMode = CreateBuckets.InclusiveMode.BottomInclusiveTopExclusive;
             break;
-          case Morph.CSContracts.CreateBucketsMode.TopInclusive:
+          case Morph.CSContracts.CreateBucketsMode.LowerExclusiveUpperInclusive:
             inclusiveMode = CreateBuckets.InclusiveMode.BottomExclusiveTopInclusive;
             break;
           default:
@@ -1874,10 +1875,10 @@ namespace Morph.Engine
 
       public Morph.FSContracts.Cell[] vocabulary;
 
-      public Morph.FSContracts.CompressedBitProtoArray builder;
+      public Morph.DataServices.Aux.IntCompressor builder;
 
       [DebuggerNonUserCode]
-      internal FillEmptyBucketFunc(CancellationToken token, CreateBuckets.CreateBucketInfo bucketInfo, int bucketsCount, Morph.FSContracts.Cell[] vocabulary, Morph.FSContracts.CompressedBitProtoArray builder)
+      internal FillEmptyBucketFunc(CancellationToken token, CreateBuckets.CreateBucketInfo bucketInfo, int bucketsCount, Morph.FSContracts.Cell[] vocabulary, Morph.DataServices.Aux.IntCompressor builder)
       {
         this.token = token;
         this.bucketInfo = bucketInfo;
@@ -2149,13 +2150,13 @@ namespace Morph.Engine
         ((Morph.CSContracts.Actions.ActionBase)this.action).InvolvedField(bucketInfo._field);
         // The name is resolved against the possibly padded fields. The bound column names below
         // are resolved against the same list.
-        string bucketColumnName = Utils.fcz(bucketInfo._bucketColumnName, fields);
+        string bucketColumnName = Utils.UniqueColumnName(bucketInfo._bucketColumnName, fields);
         Tuple<string, Morph.FSContracts.ColumnBase>[] newColumns;
         if (bucketing is CreateBuckets.BucketingResult.BucketColumnWithBounds withBounds)
         {
           CreateBuckets.BucketColumnWithBounds columns = withBounds.item;
           // New columns are added in the order label, lower bound, upper bound.
-          newColumns = new Tuple<string, Morph.FSContracts.ColumnBase>[]{new Tuple<string, Morph.FSContracts.ColumnBase>(bucketColumnName, columns._bucketColumn), new Tuple<string, Morph.FSContracts.ColumnBase>(Utils.fcz(fp.cja(-1604461796), fields), columns._bottomBound), new Tuple<string, Morph.FSContracts.ColumnBase>(Utils.fcz(fp.cja(-1604461783), fields), columns._topBound)};
+          newColumns = new Tuple<string, Morph.FSContracts.ColumnBase>[]{new Tuple<string, Morph.FSContracts.ColumnBase>(bucketColumnName, columns._bucketColumn), new Tuple<string, Morph.FSContracts.ColumnBase>(Utils.UniqueColumnName(fp.cja(-1604461796), fields), columns._bottomBound), new Tuple<string, Morph.FSContracts.ColumnBase>(Utils.UniqueColumnName(fp.cja(-1604461783), fields), columns._topBound)};
         }
         else
         {
