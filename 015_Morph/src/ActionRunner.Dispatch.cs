@@ -83,6 +83,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.StatisticalAggregationAction statisticalAggregationAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.Statistic.StatisticalAggregation.Run(Context, statisticalAggregationAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
             return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
@@ -689,7 +693,6 @@ internal static partial class ActionRunner
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
-//   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
 //   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))

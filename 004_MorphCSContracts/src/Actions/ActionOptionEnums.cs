@@ -448,7 +448,9 @@ namespace Morph.CSContracts
     }
     public enum PercentileMode
     {
-        [Description("Inclusive")] Inclusive
+        [Description("Inclusive")] Inclusive,
+        [Description("Exclusive")] Exclusive,
+        [Description("Nearest rank")] NearestRank
     }
     public enum PipedriveEntity
     {

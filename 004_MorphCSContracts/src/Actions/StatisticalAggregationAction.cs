@@ -24,7 +24,7 @@ namespace Morph.CSContracts.Actions;
 [ActionCategory("Transform", new[] { "Advanced" })]
 [ActionCapability(ActionCapability.AggregateData)]
 [ActionCapability(ActionCapability.Statistics)]
-public class StatisticalAggregationAction : ActionBase, IActionWithInitializableColumn
+public partial class StatisticalAggregationAction : ActionBase, IActionWithInitializableColumn
 {
     #region Constructor
 
@@ -142,7 +142,7 @@ public class StatisticalAggregationAction : ActionBase, IActionWithInitializable
     public override void ReadOverride(XElement data)
     {
         // An empty attribute reads as null. InitializeColumnName treats null and empty alike.
-        this.ColumnName = XmlUtil.GetXAttributeValue(data, ColumnNameAttribute, overrideEmptyStringWithNull: true);
+        this.ColumnName = XmlUtil.GetXAttributeValue(data, ColumnNameAttribute, allowEmpty: false);
         this.Median = XmlUtil.GetXAttributeBoolValue(data, MedianAttribute);
         this.Percentile = XmlUtil.GetXAttributeBoolValue(data, PercentileAttribute);
         // Threshold and mode are read only when Percentile is set; otherwise they keep their
@@ -167,7 +167,7 @@ public class StatisticalAggregationAction : ActionBase, IActionWithInitializable
     public override XElement Save(string name)
     {
         var data = base.Save(name);
-        data.AddStringAttributeIfNotEmpty(ColumnNameAttribute, this.ColumnName, ignoreInFsCompatibilityMode: false);
+        data.AddStringAttributeIfNotEmpty(ColumnNameAttribute, this.ColumnName);
         data.Add(XmlUtil.CreateAttribute(MedianAttribute, this.Median));
         data.Add(XmlUtil.CreateAttribute(PercentileAttribute, this.Percentile));
         data.Add(XmlUtil.CreateAttribute(StandardDeviationAttribute, this.StandardDeviation));

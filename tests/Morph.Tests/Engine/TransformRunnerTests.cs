@@ -29,4 +29,22 @@ public class TransformRunnerTests
         Assert.Equal(new[] { Cell.NewNumber(0m), Cell.NewNumber(5m), Cell.NewNumber(10m) }, Cells(result.Fields[2]));
         Assert.Equal(new[] { Cell.NewNumber(5m), Cell.NewNumber(10m), Cell.Nothing }, Cells(result.Fields[3]));
     }
+
+    // Statistical aggregation by groups: one row per group, its group column first, then the chosen statistics of
+    // the column in the order median ... variance.
+    [Fact]
+    public void Statistical_aggregation_gives_the_median_and_population_variance_of_each_group()
+    {
+        var statistics = new StatisticalAggregationAction { ColumnName = "Amount", Median = true, Variance = true, SamplingType = StatisticalSamplingType.Population };
+        statistics.GroupColumns.Add("Shop");
+        var shop = Column("Shop", Cell.NewText("a"), Cell.NewText("a"), Cell.NewText("b"));
+        var amount = Column("Amount", Cell.NewNumber(1m), Cell.NewNumber(3m), Cell.NewNumber(10m));
+
+        var result = Dispatch(statistics, Place(statistics, shop, amount));
+
+        Assert.Equal(3, result.Fields.Length);
+        Assert.Equal(new[] { Cell.NewText("a"), Cell.NewText("b") }, Cells(result.Fields[0]));
+        Assert.Equal(new[] { Cell.NewNumber(2m), Cell.NewNumber(10m) }, Cells(result.Fields[1]));
+        Assert.Equal(new[] { Cell.NewNumber(1m), Cell.NewNumber(0m) }, Cells(result.Fields[2]));
+    }
 }

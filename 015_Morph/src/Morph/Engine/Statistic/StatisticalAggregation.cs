@@ -1059,7 +1059,7 @@ namespace Morph.Engine.Statistic {
       }
       public Field Field {
         get {
-          return field;
+          return this.field;
         }
       }
       public bool AddMedian {
