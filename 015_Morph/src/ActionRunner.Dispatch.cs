@@ -87,6 +87,10 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::Morph.Engine.Statistic.StatisticalAggregation.Run(Context, statisticalAggregationAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.SystemInformationAction systemInformationAction)
+        {
+            return Finish(global::SystemInformationEvaluator.EvaluateSystemInformation(Context, systemInformationAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
             return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
@@ -693,6 +697,5 @@ internal static partial class ActionRunner
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
-//   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))

@@ -579,7 +579,7 @@ public class Program
         builder.Services.AddSingleton<IRunAsAccountsDashboardService, RunAsAccountsDashboardService>();
         // the computer's memory (the memory usage service over the platform's memory figures, refreshed by its hub from the
         // agents' metrics) and the admin dashboard.
-        builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.Server.BusinessLogic.ComputingAgents.MemoryInfoRetriever>();
+        builder.Services.AddSingleton<Morph.CSContracts.Util.IMemoryInfoRetriever, Morph.CSContracts.Util.PlatformMemoryInfoRetriever>();
         builder.Services.AddSingleton<IAgentsMemoryUsageService, Morph.Server.BusinessLogic.ComputingAgents.AgentsMemoryUsageService>();
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.AgentsMemoryUsageEventHub>();
         // the agents' workload: a memory rule triggered or released on an agent is handed to the rule handlers (fail the

@@ -14,6 +14,9 @@ namespace Morph.Engine
         /// </summary>
         public Model ds => ModelValue;
 
+        /// <summary>Gets the version of the engine that runs the action (its assembly's version).</summary>
+        public string EngineVersion => typeof(EvaluationContext).Assembly.GetName().Version.ToString();
+
         /// <summary>
         /// Reports the progress of the model: sets its step count to the given value (SetStepCount).
         /// </summary>

@@ -9,7 +9,7 @@ namespace Morph.Engine
    [global::System.Serializable]
    [global::Microsoft.FSharp.Core.RequireQualifiedAccessAttribute]
    [global::Microsoft.FSharp.Core.CompilationMappingAttribute(global::Microsoft.FSharp.Core.SourceConstructFlags.RecordType)]
-   public sealed class ServerRunEnv : global::System.IEquatable<Morph.Engine.ServerRunEnv>, global::System.Collections.IStructuralEquatable
+   public sealed partial class ServerRunEnv : global::System.IEquatable<Morph.Engine.ServerRunEnv>, global::System.Collections.IStructuralEquatable
    {
       [global::Microsoft.FSharp.Core.CompilationMapping(global::Microsoft.FSharp.Core.SourceConstructFlags.Field, 0)]
       public Morph.FSContracts.Catalog.ICatalogServiceShim CatalogServiceShim

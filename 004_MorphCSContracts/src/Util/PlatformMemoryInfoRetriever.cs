@@ -1,15 +1,15 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
-using Morph.CSContracts.Util;
 
-namespace Morph.Server.BusinessLogic.ComputingAgents;
+namespace Morph.CSContracts.Util;
 
 /// <summary>
-/// Reads the physical memory of the computer the server runs on, for the memory usage service: on Windows
-/// through GlobalMemoryStatusEx, elsewhere from /proc/meminfo (MemTotal and MemAvailable, in kB).
+/// Reads the physical memory of the computer the program runs on (the server's memory usage service, the engine's
+/// system information step): on Windows through GlobalMemoryStatusEx, elsewhere from /proc/meminfo (MemTotal and
+/// MemAvailable, in kB).
 /// </summary>
-public sealed class MemoryInfoRetriever : IMemoryInfoRetriever
+public sealed class PlatformMemoryInfoRetriever : IMemoryInfoRetriever
 {
     [StructLayout(LayoutKind.Sequential)]
     private struct MEMORYSTATUSEX

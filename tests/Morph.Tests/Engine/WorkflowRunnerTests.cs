@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using Morph.CSContracts;
+using Morph.CSContracts.Actions;
+using Morph.FSContracts;
+using Xunit;
+using static Morph.Tests.Engine.DispatchedRunnerTests;
+
+namespace Morph.Tests.Engine;
+
+// Workflow steps brought back into the engine's dispatch (issue 53), each run through the dispatch step.
+public class WorkflowRunnerTests
+{
+    // System information gives one row with a column per chosen item, in the runner's order; off a server the
+    // identity behind the run is the process's user.
+    [Fact]
+    public void System_information_gives_one_row_of_the_chosen_items()
+    {
+        var information = new SystemInformationAction();
+        information.Items.Add(SystemInformation.TemporaryDirectory);
+        information.Items.Add(SystemInformation.MachineName);
+        information.Items.Add(SystemInformation.WindowsIdentity);
+
+        var result = Dispatch(information, Place(information, Column("Id", Cell.NewNumber(1m))));
+
+        Assert.Equal(new[] { "current_server_address", "hostname", "temp_directory" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(new[] { Cell.NewText(Environment.UserDomainName + @"\" + Environment.UserName) }, Cells(result.Fields[0]));
+        Assert.Equal(new[] { Cell.NewText(Environment.MachineName) }, Cells(result.Fields[1]));
+        Assert.Equal(new[] { Cell.NewText(Path.GetTempPath()) }, Cells(result.Fields[2]));
+    }
+}
