@@ -91,6 +91,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::SystemInformationEvaluator.EvaluateSystemInformation(Context, systemInformationAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.CompareTablesAction compareTablesAction)
+        {
+            return Finish(FieldsResult(global::ColumnDiffs.CompareTables(Context, compareTablesAction)));
+        }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
             return Finish(FieldsResult(global::CleanUpEvaluator.CleanUpFields(Context, cleanUpAction)));
@@ -662,7 +666,6 @@ internal static partial class ActionRunner
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
 //   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
-//   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
