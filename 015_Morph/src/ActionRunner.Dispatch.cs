@@ -74,10 +74,14 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
         }
-        // The runner joins rows only; the columns mode has none (listed at the end of the file).
+        // The rows runner reads the rows settings only; the columns mode has a runner of its own.
         if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction && concatenateTextAction.Mode == global::Morph.CSContracts.ConcatenateTextMode.Rows)
         {
             return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateColumnsAction)
+        {
+            return Finish(global::Morph.Engine.Aggregate.RunConcatenateColumns(Context, concatenateColumnsAction));
         }
         if (Action is global::Morph.CSContracts.Actions.CreateBucketsAction createBucketsAction)
         {
@@ -675,7 +679,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
-//   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))

@@ -76,15 +76,27 @@ public class DispatchedRunnerTests
         Assert.Empty(skipped.Fields);
     }
 
-    // The rows runner reads the rows settings, which a columns-mode action keeps from an earlier choice.
+    // Concatenate text in columns mode joins the selected columns of each row into the new column, leaving out empty
+    // values and the joined columns; the rows settings, which a columns-mode action keeps from an earlier choice, are
+    // not read.
     [Fact]
-    public void Concatenate_text_in_columns_mode_is_not_run_as_a_rows_concatenation()
+    public void Concatenate_text_in_columns_mode_joins_the_selected_columns_of_each_row()
     {
         var concatenate = new ConcatenateTextAction { Mode = ConcatenateTextMode.Columns };
         concatenate.ConcatenateRowsSettings.Columns[0].ColumnName = "Amount";
-        concatenate.ConcatenateColumnsSettings.NewColumnName = "Joined";
+        var settings = concatenate.ConcatenateColumnsSettings;
+        settings.NewColumnName = "Joined";
+        settings.ColumnsMode = ConcatenateColumnsMode.Selected;
+        settings.Columns.Add("First");
+        settings.Columns.Add("Last");
+        settings.Separator = new TextSeparator(TextSeparatorType.Comma);
+        var first = Column("First", Cell.NewText("a"), Cell.NewText("b"));
+        var last = Column("Last", Cell.NewText("x"), Cell.NewText(""));
 
-        Assert.Throws<Exception>(() => Dispatch(concatenate, Place(concatenate, 1m, 7m)));
+        var result = Dispatch(concatenate, Place(concatenate, Column("Amount", Cell.NewNumber(1m), Cell.NewNumber(7m)), first, last));
+
+        Assert.Equal(new[] { "Amount", "Joined" }, Array.ConvertAll(result.Fields, f => f.Name));
+        Assert.Equal(new[] { Cell.NewText("a,x"), Cell.NewText("b") }, Cells(result.Fields[1]));
     }
 
     // Synchronize (wait until another table is calculated) gives its input on.

@@ -17,7 +17,7 @@ using Warning = Morph.CSContracts.Errors.Warning;
 namespace Morph.Engine
 {
     [CompilationMapping(SourceConstructFlags.Module)]
-    internal static class Aggregate
+    internal static partial class Aggregate
     {
         internal static AggregateService.AggregateColumn[] ToAggregateColumns(AggregateColumnCollection columns)
         {
