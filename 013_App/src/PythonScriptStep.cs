@@ -66,9 +66,29 @@ internal sealed class PythonScriptStep : JobNodeBase
     }
 
     /// <summary>
-    /// A Python script step runs no project.
+    /// The project that runs the script: one table named after the script, whose Call Python action runs it with the
+    /// step's environment, working folder and arguments and gives the script's output as the table (the result table
+    /// the run tab expects, ScriptResultTask).
     /// </summary>
-    public override Project GetProject() => null;
+    public override Project GetProject()
+    {
+        var project = new Project();
+        var table = new Table(ScriptName);
+        table.Actions.Add(new Morph.CSContracts.Actions.CallPythonAction
+        {
+            ScriptPath = new TypifiedPath(ScriptPath, false),
+            Mode = CallPythonMode.ReturnOutput,
+            HasSideEffects = true,
+            PythonEnvironmentType = PythonEnvironmentType,
+            VirtualEnvPath = new TypifiedPath(VirtualEnvPath, true),
+            WorkingDirectoryMode = WorkingDirectoryMode == ScriptLocation.Other ? CallPythonWorkingDirectoryMode.Other : CallPythonWorkingDirectoryMode.PythonScript,
+            WorkingDirectory = new TypifiedPath(WorkingDirectory, true),
+            Arguments = new TypifiedText(Arguments, TypifiedTextType.Text),
+            ConvertStdoutIntoStatusMessages = ConvertStdoutIntoStatusMessages,
+        });
+        project.StartModule.Groups[0].Tables.Add(table);
+        return project;
+    }
 
     /// <summary>
     /// Fields missing from the XML fall back to the defaults given here, e.g. WorkingDirectoryMode

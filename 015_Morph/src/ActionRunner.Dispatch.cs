@@ -83,6 +83,10 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.Aggregate.RunConcatenateColumns(Context, concatenateColumnsAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.CallPythonAction callPythonAction)
+        {
+            return AwaitResult(global::CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, callPythonAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.CreateBucketsAction createBucketsAction)
         {
             return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
@@ -669,7 +673,6 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))
-//   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))

@@ -22,17 +22,17 @@ internal static partial class CallPythonActions {
         outputItems = result.Item3;
         Morph.Engine.Types.ActionResult actionResult;
         switch (action.Mode) {
-        case Morph.CSContracts.CallPythonMode.KeepInput:
+        case Morph.CSContracts.CallPythonMode.DontReturnAnything:
             // KeepInput returns no new fields, so the script's Item1 and Item3 are ignored.
             actionResult = new Morph.Engine.Types.ActionResult(Array.Empty<Morph.FSContracts.Field>(), messages, Array.Empty<Morph.CSContracts.Errors.Warning>(), null);
             break;
-        case Morph.CSContracts.CallPythonMode.ReturnDataset:
+        case Morph.CSContracts.CallPythonMode.ReturnOutput:
             // New field names are sanitized against an empty existing set, so only clashes among
             // the returned fields themselves are resolved.
             fields = Morph.DataServices.Sanitizer.sanitizeNewFieldNames(Array.Empty<Morph.FSContracts.Field>(), newFields);
             actionResult = new Morph.Engine.Types.ActionResult(action.NewFields(fields), messages, Array.Empty<Morph.CSContracts.Errors.Warning>(), null);
             break;
-        case Morph.CSContracts.CallPythonMode.ReturnOutputList:
+        case Morph.CSContracts.CallPythonMode.CaptureErrorsAndContinue:
             // Two columns in a fixed order: column 0 takes each output item, column 1 repeats
             // targetPath, so both always have the same row count.
             columns = new Morph.FSContracts.ProtoColumn[]
@@ -161,7 +161,7 @@ internal static partial class CallPythonActions {
             Morph.DataDrivers.Python.CallPythonOptions targetOptions = options;
             string workingDirectory;
             switch (this.Action.WorkingDirectoryMode) {
-            case Morph.CSContracts.CallPythonWorkingDirectoryMode.ProjectFolder:
+            case Morph.CSContracts.CallPythonWorkingDirectoryMode.CurrentProject:
                 // A project that has not been saved has no ProjectPath, so projectFolder is empty;
                 // ProjectFolder mode cannot fall back to anything and fails.
                 if (string.IsNullOrEmpty(projectFolder)) {
@@ -169,7 +169,7 @@ internal static partial class CallPythonActions {
                 }
                 workingDirectory = projectFolder;
                 break;
-            case Morph.CSContracts.CallPythonWorkingDirectoryMode.ScriptFolder:
+            case Morph.CSContracts.CallPythonWorkingDirectoryMode.PythonScript:
                 Morph.DataDrivers.Python.CallPythonOptions savedOptions = targetOptions;
                 try {
                     // Path.GetDirectoryName throws on malformed paths; the failure is rethrown as
@@ -181,7 +181,7 @@ internal static partial class CallPythonActions {
                 targetOptions = savedOptions;
                 workingDirectory = path;
                 break;
-            case Morph.CSContracts.CallPythonWorkingDirectoryMode.Custom:
+            case Morph.CSContracts.CallPythonWorkingDirectoryMode.Other:
                 // A custom folder is resolved the same way as the script path, against project,
                 // parameters and the first input.
                 workingDirectory = this.Action.WorkingDirectory.GetAbsolutePathValue(project, parameters, this.Action.FirstInput);

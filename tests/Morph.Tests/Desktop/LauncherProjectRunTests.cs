@@ -48,8 +48,33 @@ public class LauncherProjectRunTests : IDisposable
         var job = new ScheduledJob { TaskType = ScriptKind.Project, ShowResultTable = true };
         job.ProjectTaskDefinition.ProjectPath = projectFile;
         job.ProjectTaskDefinition.ResultTableName = "Sales";
-        Project read = job.ProjectTaskDefinition.GetProject();
+        var dataset = await RunAsync(job.ProjectTaskDefinition.GetProject(), job.ProjectTaskDefinition.ResultTableName);
 
+        Assert.Equal(new[] { "Region", "Amount" }, dataset.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(2, dataset.Length);
+    }
+
+    // A Python job (013 PythonScriptStep) runs its script through the project it gives (a Call Python action in a
+    // table named after the script), with its arguments, and the run tab's result table is the script's output.
+    [Fact]
+    public async Task A_python_job_runs_its_script_to_the_result_table_named_after_it()
+    {
+        string script = Path.Combine(_folder, "totals.py");
+        File.WriteAllText(script, "import sys\nprint('Region,Amount')\nprint(sys.argv[1] + ',' + str(2 * int(sys.argv[2])))\n");
+        var job = new ScheduledJob { TaskType = ScriptKind.PythonScript, ShowResultTable = true };
+        job.PythonTaskDefinition.ScriptPath = script;
+        job.PythonTaskDefinition.Arguments = "North 21";
+
+        var dataset = await RunAsync(job.PythonTaskDefinition.GetProject(), job.PythonTaskDefinition.ScriptName);
+
+        Assert.Equal(new[] { "Region", "Amount" }, dataset.Fields.Select(f => f.Name).ToArray());
+        Assert.Equal(Morph.FSContracts.Cell.NewText("North"), dataset.Fields[0][0]);
+        Assert.Equal(Morph.FSContracts.Cell.NewNumber(42m), dataset.Fields[1][0]);
+    }
+
+    // The job's project run as the launcher runs it, to the output of the job's result table.
+    private static async Task<Morph.FSContracts.Dataset> RunAsync(Project read, string resultTableName)
+    {
         var environment = Morph.CSContracts.Util.LicensingUtil.GetDesktopEnvironmentInfo("1.0.0.0", string.Empty);
         await Morph.Engine.Licensing.LicensingService.ReInitialize(TimeSpan.Zero, environment)
             .ChangeConfigurationAsync(LicenseConfiguration.NoLicense, CancellationToken.None);
@@ -58,16 +83,14 @@ public class LauncherProjectRunTests : IDisposable
             ServerLinkType.None, new LocalMutableStateProvider(), SslManager.Instance, FSharpOption<IRunSessionInputContainerBuilder>.None);
         command.DatasetCacheMode = DatasetCacheMode.NoCache;
         command.AssignedParameters = Array.Empty<AssignedParameter>();
-        command.ExpectedResult = RunSessionExpectedResult.NewTableName(FSharpOption<string>.Some(job.ProjectTaskDefinition.ResultTableName));
+        command.ExpectedResult = RunSessionExpectedResult.NewTableName(FSharpOption<string>.Some(resultTableName));
         var (result, _) = await RunSessionFactory.create(command);
 
         Assert.True(result.IsOk);
         var state = await new RunSessionManager().RunAsync(result.ResultValue);
         var success = Assert.IsType<RunSessionState.Success>(state);
         var tableResult = Assert.IsType<RunSessionSuccessResult.TableResult>(success.Item);
-        Assert.Equal("Sales", tableResult.Item.Table.Name);
-        var dataset = ((MetaDataset)tableResult.Item.Table.Output).Dataset;
-        Assert.Equal(new[] { "Region", "Amount" }, dataset.Fields.Select(f => f.Name).ToArray());
-        Assert.Equal(2, dataset.Length);
+        Assert.Equal(resultTableName, tableResult.Item.Table.Name);
+        return ((MetaDataset)tableResult.Item.Table.Output).Dataset;
     }
 }

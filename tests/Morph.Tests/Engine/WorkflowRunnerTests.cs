@@ -28,4 +28,31 @@ public class WorkflowRunnerTests
         Assert.Equal(new[] { Cell.NewText(Environment.MachineName) }, Cells(result.Fields[1]));
         Assert.Equal(new[] { Cell.NewText(Path.GetTempPath()) }, Cells(result.Fields[2]));
     }
+
+    // Call Python hands the input table to the script on its standard input and takes the table the script prints
+    // as its result (the return-output mode), the script run in the chosen working folder.
+    [Fact]
+    public void Call_python_gives_the_table_the_script_makes_of_its_input()
+    {
+        string folder = Directory.CreateTempSubdirectory("morph-python").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "double.py"),
+                "import sys\nlines = sys.stdin.read().split()\nprint(lines[0] + ',Twice')\nfor line in lines[1:]:\n    print(line + ',' + str(2 * int(line)))\n");
+            var python = new CallPythonAction
+            {
+                ScriptPath = new TypifiedPath(Path.Combine(folder, "double.py"), false), Mode = CallPythonMode.ReturnOutput,
+                PassInputDatasetToScript = true, WorkingDirectoryMode = CallPythonWorkingDirectoryMode.Other, WorkingDirectory = new TypifiedPath(folder, true),
+            };
+
+            var result = Dispatch(python, Place(python, Column("Amount", Cell.NewNumber(1m), Cell.NewNumber(7m))));
+
+            Assert.Equal(new[] { "Amount", "Twice" }, Array.ConvertAll(result.Fields, f => f.Name));
+            Assert.Equal(new[] { Cell.NewNumber(2m), Cell.NewNumber(14m) }, Cells(result.Fields[1]));
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
+    }
 }
