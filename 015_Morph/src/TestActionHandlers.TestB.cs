@@ -48,7 +48,7 @@ static partial class TestActionHandlers
             // connectors and the module parameters. This happens before the dispatcher exists, so
             // a failure here leaves nothing to dispose.
             var cmProject = Context.CSharpCompatProject;
-            var ct = Context.CancellationToken;
+            var ct = Context.Ct;
             var dicol = Context.DataConnectorsLock.Member;
             var dcon = Action.DataConnectorDefinition
                          .GetDataConnector(dicol, cmProject.DataConnectors, ((ActionBase)Action).Module.Parameters);

@@ -14,6 +14,9 @@ namespace Morph.Engine
         /// </summary>
         public Model ds => ModelValue;
 
+        /// <summary>Gets the run's cancellation token (CancellationToken, under the name the test action runner reads).</summary>
+        public System.Threading.CancellationToken Ct => TokenValue;
+
         /// <summary>Gets the version of the engine that runs the action (its assembly's version).</summary>
         public string EngineVersion => typeof(EvaluationContext).Assembly.GetName().Version.ToString();
 
