@@ -74,10 +74,34 @@ internal static partial class ActionRunner
         {
             return Finish(global::Morph.Engine.Aggregate.RunAggregate(Context, aggregateAction));
         }
-        // The runner joins rows only; the columns mode has none (listed at the end of the file).
+        // The rows runner reads the rows settings only; the columns mode has a runner of its own.
         if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateTextAction && concatenateTextAction.Mode == global::Morph.CSContracts.ConcatenateTextMode.Rows)
         {
             return Finish(global::Morph.Engine.Aggregate.RunConcatenateText(Context, concatenateTextAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ConcatenateTextAction concatenateColumnsAction)
+        {
+            return Finish(global::Morph.Engine.Aggregate.RunConcatenateColumns(Context, concatenateColumnsAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.CallPythonAction callPythonAction)
+        {
+            return AwaitResult(global::CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, callPythonAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.CreateBucketsAction createBucketsAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.CreateBuckets.Run(Context, createBucketsAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.StatisticalAggregationAction statisticalAggregationAction)
+        {
+            return Finish(FieldsResult(global::Morph.Engine.Statistic.StatisticalAggregation.Run(Context, statisticalAggregationAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SystemInformationAction systemInformationAction)
+        {
+            return Finish(global::SystemInformationEvaluator.EvaluateSystemInformation(Context, systemInformationAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.CompareTablesAction compareTablesAction)
+        {
+            return Finish(FieldsResult(global::ColumnDiffs.CompareTables(Context, compareTablesAction)));
         }
         if (Action is global::Morph.CSContracts.Actions.CleanUpAction cleanUpAction)
         {
@@ -661,9 +685,6 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
-//   CallPythonAction -> AwaitResult(CallPythonActions.RunCallPythonAsync(new ProgressStatusReporter(RunContext), Context, action))  (CallPythonActions.cs)
-//   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
-//   CreateBucketsAction -> Finish(FieldsResult(Morph.Engine.CreateBuckets.Run(Context, action)))  (Morph/Engine/CreateBuckets.cs)
 //   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
@@ -672,7 +693,6 @@ internal static partial class ActionRunner
 //   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
-//   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
 //   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
@@ -695,7 +715,5 @@ internal static partial class ActionRunner
 //   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
-//   StatisticalAggregationAction -> Finish(FieldsResult(Morph.Engine.Statistic.StatisticalAggregation.Run(Context, action)))  (action type out)
-//   SystemInformationAction -> Finish(SystemInformationEvaluator.EvaluateSystemInformation(Context, action))
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
 //   TestBAction -> AwaitResult(TestActionHandlers.RunTestB(Context, action))
