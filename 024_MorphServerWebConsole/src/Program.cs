@@ -638,6 +638,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
+        // Which store holds a connector's mutable state (the space's, or the capsule of a per-user connector).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.IEffectiveMutableStateProviderResolver, Morph.Server.BusinessLogic.Capsules.EffectiveMutableStateProviderResolver>();
         builder.Services.AddSingleton<ISystemScopedConnectorsService, Morph.Server.BusinessLogic.Capsules.SystemScopedConnectorsService>();
         // The capsules' housekeeping: once the server has started, and when a connector or a user account goes, the
         // capsules left without their connector or user are deleted.

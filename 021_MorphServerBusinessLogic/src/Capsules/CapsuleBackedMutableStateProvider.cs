@@ -65,6 +65,7 @@ public sealed class CapsuleBackedMutableStateProvider : MutableStateProviderBase
     /// connector and dynamic id is never returned here.
     /// </summary>
     public override Task<TMutableState?> GetState<TMutableState>(Guid connectorId, string? dynamicId, bool allowCache, CancellationToken token)
+        where TMutableState : class
     {
         string staticTypeId = MutableStateSerializer.GetStateTypeId<TMutableState>();
         MutableState? loaded = LoadState(new MutableStateCompositeKey(connectorId, staticTypeId, dynamicId));
@@ -76,6 +77,7 @@ public sealed class CapsuleBackedMutableStateProvider : MutableStateProviderBase
         return Task.FromResult(LoadState(new MutableStateCompositeKey(connectorId, typeId, dynamicId)));
     }
     public override Task<List<Tuple<string?, TMutableState?>>> GetStates<TMutableState>(Guid connectorId, string?[] dynamicIds, bool allowCache, CancellationToken token)
+        where TMutableState : class
     {
         // Null or empty id lists give an empty result without touching the database.
         if (dynamicIds is null || dynamicIds.Length == 0)
@@ -107,7 +109,7 @@ public sealed class CapsuleBackedMutableStateProvider : MutableStateProviderBase
     /// Asks for one row more than the page size to learn whether another page exists without a
     /// separate count query.
     /// </summary>
-    protected override Task<(List<Tuple<MutableStateCompositeKey, MutableState?>> stateList, bool moreExist)>
+    protected override Task<(List<Tuple<MutableStateCompositeKey, MutableState?>>, bool hasMore)>
         GetStatesListPage(Guid connectorId, string? typeId, string dynamicIdPrefix, int startOffset, int maxCount, CancellationToken token)
     {
         List<CapsuleRepository.CapsuleMutableStateRecord> page = _repository.ListMutableStates(
@@ -126,7 +128,7 @@ public sealed class CapsuleBackedMutableStateProvider : MutableStateProviderBase
             .ToList();
         return Task.FromResult((stateList, moreExist));
     }
-    public override Task<MutableState?> SetState(MutableState? state, Guid connectorId, string? dynamicId, OverwriteBehavior overwriteBehavior, CancellationToken token, UpdateStrategy updateStrategy = UpdateStrategy.DefaultPersist)
+    public override Task<MutableState?> SetState(MutableState? state, Guid connectorId, string? dynamicId, OverwriteBehavior overwriteBehavior, CancellationToken token, UpdateStrategy updateStrategy = UpdateStrategy.OnlyIfNewer)
     {
         // A null state stores nothing and returns null.
         if (state is null)
@@ -142,20 +144,20 @@ public sealed class CapsuleBackedMutableStateProvider : MutableStateProviderBase
         {
             toPersist.LastUpdated = DateTime.UtcNow;
         }
-        // AlwaysOverwrite skips the existence probe; the other modes pay one extra read to check
+        // Overwrite skips the existence probe; the other modes pay one extra read to check
         // for a row first.
-        if (overwriteBehavior != OverwriteBehavior.AlwaysOverwrite)
+        if (overwriteBehavior != OverwriteBehavior.Overwrite)
         {
             bool found = _repository.GetMutableStateRaw(m_userAccountId, key) is not null;
             if (found)
             {
-                // DoNotOverwrite returns the stored state, which can be null if the existing row
+                // IgnoreIfExists returns the stored state, which can be null if the existing row
                 // no longer decodes.
-                if (overwriteBehavior == OverwriteBehavior.DoNotOverwrite)
+                if (overwriteBehavior == OverwriteBehavior.IgnoreIfExists)
                 {
                     return Task.FromResult(LoadState(key));
                 }
-                if (overwriteBehavior == OverwriteBehavior.OverwriteOnlyIfExists)
+                if (overwriteBehavior == OverwriteBehavior.ThrowIfExists)
                 {
                     throw new MutableStateException($"State already exists for key {key}");
                 }

@@ -53,22 +53,22 @@ public sealed class EffectiveMutableStateProviderResolver : IEffectiveMutableSta
         if (connector is null)
             return EffectiveMutableStateProviderResolution.Shared();
 
-        if (connector.ConnectorCredentialScope != ConnectorCredentialScope.UserCapsule)
+        if (connector.ConnectorCredentialScope != ConnectorCredentialScope.PerUser)
             return EffectiveMutableStateProviderResolution.Shared();
 
-        // A UserCapsule connector with no registered router is a configuration error, not a reason
+        // A PerUser connector with no registered router is a configuration error, not a reason
         // to fall back to shared.
         if (!_routerRegistry.TryGet(connector.GetType(), out var router) || router is null)
             return EffectiveMutableStateProviderResolution.Unavailable(BuildInvalidConfigurationStatus(connector));
 
         var requested = router.GetMutableStateMode(connector);
-        if (requested == CapsuleMutableStateMode.NoProvider)
+        if (requested == CapsuleMutableStateMode.None)
             return EffectiveMutableStateProviderResolution.NoProvider();
 
-        if (requested == CapsuleMutableStateMode.SharedPayload)
+        if (requested == CapsuleMutableStateMode.Repository)
             return EffectiveMutableStateProviderResolution.Shared();
 
-        // The user check comes after the mode checks, so NoProvider and SharedPayload connectors
+        // The user check comes after the mode checks, so None (no provider) and Repository (shared payload) connectors
         // resolve even when there is no signed-in user.
         if (scope.Kind != CredentialResolutionScopeKind.ForUser || string.IsNullOrEmpty(scope.UserAccountId))
             return EffectiveMutableStateProviderResolution.Unavailable(BuildSharedOnlyStatus(connector));
@@ -102,14 +102,14 @@ public sealed class EffectiveMutableStateProviderResolver : IEffectiveMutableSta
     {
         ConnectorId = connector.Id,
         ConnectorName = connector.Name,
-        Availability = RuntimeConnectorCredentialAvailability.NoAvailableCredential
+        Availability = RuntimeConnectorCredentialAvailability.UnavailableInSharedOnlyScope
     };
 
     private static RuntimeConnectorCredentialStatus BuildInvalidConfigurationStatus(Morph.CSContracts.DataConnectors.DataConnectorBase connector) => new()
     {
         ConnectorId = connector.Id,
         ConnectorName = connector.Name,
-        Availability = RuntimeConnectorCredentialAvailability.InvalidConfiguration
+        Availability = RuntimeConnectorCredentialAvailability.InvalidPerUserConfiguration
     };
 
     /// <summary>

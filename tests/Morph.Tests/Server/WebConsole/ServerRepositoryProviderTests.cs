@@ -66,6 +66,17 @@ public class ServerRepositoryProviderTests
         await services.GetRequiredService<IEvaluatedUserIdentitiesService>().RebuildSystemUsersAsync();
     }
 
+    // The desktop's connections to the server, with the session it keeps for it (an anonymous one), which a provider opens
+    // its connection with.
+    internal static async Task<ServerConnectionProvider> AnonymousConnections(ServerSpaceIdentifier space)
+    {
+        var sessions = new InMemoryPersistentSessionRepository();
+        var connections = new ServerConnectionProvider(sessions, NoPersistentAuthenticator.Instance, new NoAutoSignInMigrationRepository());
+        using (var client = connections.CreateStandaloneClient(space.GetServerIdentity()))
+            await sessions.PersistSessionAsync(await client.OpenAnonymousSessionAsync(CancellationToken.None), space.GetServerIdentity(), CancellationToken.None);
+        return connections;
+    }
+
     [Fact]
     public async Task A_connector_saved_into_a_server_space_is_listed_back()
     {
@@ -77,11 +88,7 @@ public class ServerRepositoryProviderTests
         await AllowAnonymousConnectors(factory.Services);
         var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
         var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
-        // The session the desktop keeps for the server (an anonymous one), which the provider opens its connection with.
-        var sessions = new InMemoryPersistentSessionRepository();
-        using var connections = new ServerConnectionProvider(sessions, NoPersistentAuthenticator.Instance, new NoAutoSignInMigrationRepository());
-        using (var client = connections.CreateStandaloneClient(space.GetServerIdentity()))
-            await sessions.PersistSessionAsync(await client.OpenAnonymousSessionAsync(CancellationToken.None), space.GetServerIdentity(), CancellationToken.None);
+        using var connections = await AnonymousConnections(space);
 
         var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
         connector.Name = "Sales db";
@@ -108,10 +115,7 @@ public class ServerRepositoryProviderTests
         await AllowAnonymousConnectors(factory.Services);
         var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
         var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
-        var sessions = new InMemoryPersistentSessionRepository();
-        using var connections = new ServerConnectionProvider(sessions, NoPersistentAuthenticator.Instance, new NoAutoSignInMigrationRepository());
-        using (var client = connections.CreateStandaloneClient(space.GetServerIdentity()))
-            await sessions.PersistSessionAsync(await client.OpenAnonymousSessionAsync(CancellationToken.None), space.GetServerIdentity(), CancellationToken.None);
+        using var connections = await AnonymousConnections(space);
         var connector = (TableauDataConnector)DataConnectorBase.Create(typeof(TableauDataConnector), Guid.NewGuid());
         connector.Name = "Sales db";
         using var repository = RepositoryProviderFactory.Create(space, connections);

@@ -1,16 +1,21 @@
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Net.Http;
 using System.Net.Http.Json;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.FSharp.Core;
 using Morph.CSContracts.MutableStateProvider;
 using Morph.CSContracts.MutableStates;
+using Morph.CSContracts.ServerLink;
+using Morph.DataDrivers.RepositoryProviders;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Model;
@@ -44,6 +49,35 @@ public class WebConsoleSharedMemoryTests
         Assert.Equal(200, (int)set.StatusCode);
         Assert.Equal(200, (int)added.StatusCode);
         Assert.Equal("{\"contents\":\"42\",\"typeCode\":\"Number\"}", await read.Content.ReadAsStringAsync());
+    }
+
+    // The shared memory of a server space through the engine's provider (the mutable state provider of the space's
+    // repository, MorphServerMutableStateProvider, as a connector's GetMutableStateAsync reaches it): a value set under the
+    // shared memory tag is read and listed back through the SDK's calls of the space's mutable states
+    // (api/v1/space/{space}/mutable/{connectorId}, 024 SpaceMutableStateApiController).
+    [Fact]
+    public async Task A_value_set_through_the_server_provider_is_read_and_listed()
+    {
+        using var factory = new StartedWebConsole().WithWebHostBuilder(host => host
+            .UseSetting("sysfolder", Directory.CreateTempSubdirectory("morph-shm-").FullName).UseSetting("port", "0")
+            .ConfigureTestServices(services => services.AddSingleton<IStartupFilter, ServerRepositoryProviderTests.DesktopClientHeaders>()));
+        factory.UseKestrel();
+        factory.StartServer();
+        await ServerRepositoryProviderTests.AllowAnonymousConnectors(factory.Services);
+        var address = factory.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()!.Addresses.First(a => a.StartsWith("http"));
+        var space = ServerSpaceIdentifier.PersistentOrAnonymous(address, "Default", null);
+        using var connections = await ServerRepositoryProviderTests.AnonymousConnections(space);
+        using var repository = RepositoryProviderFactory.Create(space, connections);
+        var provider = repository.GetMutableStateProvider();
+        var memory = MutableStateCompositeKey.GlobalMemoryTag;
+
+        await provider.SetState(SharedMemoryState.FromCell(Cell.NewNumber(41), "alice"), memory, "orders", OverwriteBehavior.Overwrite, CancellationToken.None);
+        var read = await provider.GetState<SharedMemoryState>(memory, "orders", false, CancellationToken.None);
+        var listed = await provider.ListStates(memory, MutableStateSerializer.GetStateTypeId<SharedMemoryState>(), "ord", 0, 0, CancellationToken.None);
+
+        Assert.Equal(Cell.NewNumber(41), read.ToCell());
+        var (key, state) = Assert.Single(listed);
+        Assert.Equal(("orders", Cell.NewNumber(41)), (key.DynamicId, ((SharedMemoryState)state).ToCell()));
     }
 
     // A value set with the "ignore" behavior (OverwriteBehavior.IgnoreIfExists) is written under a new key and keeps the

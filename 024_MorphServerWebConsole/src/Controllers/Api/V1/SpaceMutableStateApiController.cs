@@ -88,7 +88,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 var key = MutableStateCompositeKey.FromString(connectorId, prefix);
                 var resolution = ResolveForRead(connectorId);
                 // Read paths treat an unavailable credential capsule as an error, and any other
-                // kind that is not Capsule falls through to the server-managed service, Preview
+                // kind that is not Capsule falls through to the server-managed service, CapsuleNoProvider
                 // included.
                 if (resolution.Kind == EffectiveMutableStateProviderResolutionKind.Unavailable)
                 {
@@ -235,14 +235,14 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                             value, connectorId, key.DynamicId, overwriteBehavior, token, updateStrategy);
                         return Ok(MutableStateDtoBuilder.ToDto(key, capsuleResult));
 
-                    case EffectiveMutableStateProviderResolutionKind.ServerManaged:
+                    case EffectiveMutableStateProviderResolutionKind.Shared:
                         var result = await _mutableStateService.SetState(space, _currentContext.InitiatorContext, value, key,
                             lastUpdated, updateStrategy, token, overwriteBehavior);
                         return Ok(MutableStateDtoBuilder.ToDto(key, result));
 
-                    // Preview writes nothing and echoes back the parsed value, so clients can see
+                    // A capsule whose connector keeps no state (CapsuleNoProvider) writes nothing and echoes back the parsed value, so clients can see
                     // the result without storing it.
-                    case EffectiveMutableStateProviderResolutionKind.Preview:
+                    case EffectiveMutableStateProviderResolutionKind.CapsuleNoProvider:
                         return Ok(MutableStateDtoBuilder.ToDto(key, value));
 
                     case EffectiveMutableStateProviderResolutionKind.Unavailable:
@@ -307,17 +307,17 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
                     // Case order matters: the guarded cases must stay above the unguarded ones of
                     // the same kind, or the single-key delete would never be reached.
-                    case EffectiveMutableStateProviderResolutionKind.ServerManaged when !string.IsNullOrEmpty(mutableStateKey):
+                    case EffectiveMutableStateProviderResolutionKind.Shared when !string.IsNullOrEmpty(mutableStateKey):
                         var state2 = MutableStateCompositeKey.FromString(connectorId, mutableStateKey);
                         count = await _mutableStateService.DeleteState(space, state2, softDelete, token);
                         break;
 
-                    case EffectiveMutableStateProviderResolutionKind.ServerManaged:
+                    case EffectiveMutableStateProviderResolutionKind.Shared:
                         count = await _mutableStateService.DeleteAllStates(space, connectorId, token);
                         break;
 
-                    case EffectiveMutableStateProviderResolutionKind.Preview:
-                        // Preview stores nothing, so it reports zero deleted rows.
+                    case EffectiveMutableStateProviderResolutionKind.CapsuleNoProvider:
+                        // A capsule whose connector keeps no state stores nothing, so it reports zero deleted rows.
                         count = 0;
                         break;
 
@@ -377,7 +377,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 _currentContext.Space,
                 connectorId,
                 CredentialResolutionScope.FromInitiatorContext(_currentContext.InitiatorContext),
-                EffectiveMutableStateUsage.Read);
+                EffectiveMutableStateUsage.Runtime);
         }
 
         private EffectiveMutableStateProviderResolution ResolveForOwnerWrite(Guid connectorId)
@@ -386,7 +386,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 _currentContext.Space,
                 connectorId,
                 CredentialResolutionScope.FromInitiatorContext(_currentContext.InitiatorContext),
-                EffectiveMutableStateUsage.OwnerWrite);
+                EffectiveMutableStateUsage.CapsuleOwnerWrite);
         }
 
         private async Task<bool> AuthorizeAnyAsync(
