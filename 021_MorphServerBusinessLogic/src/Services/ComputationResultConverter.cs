@@ -23,7 +23,7 @@ namespace Morph.Server.BusinessLogic.Services
         private readonly string _filterBase64;
         private string _tempFileName;
 
-        public ComputationResultConverter(IResultContainer result, OutputFormat outputFormat, string filterBase64)
+        public ComputationResultConverter(IResultContainer result, OutputFormat outputFormat, string filterBase64 = null)
         {
             _result = result;
             _outputFormat = outputFormat;

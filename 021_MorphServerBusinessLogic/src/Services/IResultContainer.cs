@@ -1,11 +1,12 @@
+using System;
 using System.IO;
 
 namespace Morph.Server.BusinessLogic.Services
 {
     /// <summary>
-    /// A result file opened for reading, with what is known about it before it is read.
+    /// A result file opened for reading, with what is known about it before it is read; disposed when read.
     /// </summary>
-    public interface IResultContainer
+    public interface IResultContainer : IDisposable
     {
         Stream ResultStream { get; }
 

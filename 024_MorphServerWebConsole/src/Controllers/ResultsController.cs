@@ -9,7 +9,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Morph.Server.BusinessLogic.Interfaces;
 using Morph.Server.BusinessLogic.Services;
-using Morph.Server.BusinessLogic.Services.ComputationResultConverter;
+using static Morph.Server.BusinessLogic.Services.ComputationResultConverter;
 using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Interfaces;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
@@ -63,9 +63,9 @@ public class ResultsController : WebController
 
         try
         {
-            // A missing, blank or unrecognised format falls back to OutputFormat.Default; parsing
+            // A missing, blank or unrecognised format falls back to OutputFormat.AsIs (the result as it is); parsing
             // ignores case.
-            OutputFormat outputFormat = string.IsNullOrWhiteSpace(format) || !Enum.TryParse(format, true, out OutputFormat enumResult) ? OutputFormat.Default : enumResult;
+            OutputFormat outputFormat = string.IsNullOrWhiteSpace(format) || !Enum.TryParse(format, true, out OutputFormat enumResult) ? OutputFormat.AsIs : enumResult;
 
             var result = await _resultManagerService.GetResult(_currentContext.InitiatorContext, id, _currentContext.Space.NameNormalized, token);
             // The result and converter are registered for disposal before the not-found check, so
@@ -141,8 +141,8 @@ public class ResultsController : WebController
                 return NotFound();
 
             // FilterBase64 is passed through to the converter unchanged; a missing format falls
-            // back to OutputFormat.Default.
-            var converter = new Morph.Server.BusinessLogic.Services.ComputationResultConverter(resultContainer, request.Format ?? OutputFormat.Default, request.FilterBase64);
+            // back to OutputFormat.AsIs.
+            var converter = new Morph.Server.BusinessLogic.Services.ComputationResultConverter(resultContainer, request.Format ?? OutputFormat.AsIs, request.FilterBase64);
             Response.RegisterForDispose(converter);
 
             Stream stream = await converter.ConvertGetResultStream(token);

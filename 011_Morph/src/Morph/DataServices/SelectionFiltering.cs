@@ -144,6 +144,32 @@ namespace Morph.DataServices
             return new VocabIndexSelection(fieldIndex, vocabLength, indices);
         }
         /// <summary>
+        /// Reads the selection a result conversion takes as base64 (ComputationResultConverter's filter), written as a
+        /// binary writer writes it: the dataset width and length, whether it is sorted and then the sort's field index and
+        /// order tag (0 ascending, 1 descending), the number of field selections and each of them as
+        /// ReadVocabIndexSelection reads it.
+        /// </summary>
+        public static DatasetIndexSelection ReadSelectionFromBase64(string base64)
+        {
+            using var reader = new System.IO.BinaryReader(new System.IO.MemoryStream(Convert.FromBase64String(base64)));
+            int width = reader.ReadInt32();
+            int length = reader.ReadInt32();
+            FSharpOption<FSProfiling.Domain.SortInfo> sorting = null;
+            if (reader.ReadBoolean())
+            {
+                int sortField = reader.ReadInt32();
+                sorting = FSharpOption<FSProfiling.Domain.SortInfo>.Some(new FSProfiling.Domain.SortInfo(sortField,
+                    reader.ReadInt32() == 1 ? FSProfiling.Domain.SortOrder.Desc : FSProfiling.Domain.SortOrder.Asc));
+            }
+            var selections = new VocabIndexSelection[reader.ReadInt32()];
+            for (int i = 0; i < selections.Length; i++)
+            {
+                selections[i] = ReadVocabIndexSelection(reader, width);
+            }
+            return new DatasetIndexSelection(sorting, selections, width, length);
+        }
+
+        /// <summary>
         /// Applies the filters and the sort order of the selection to the fields of the dataset.
         /// </summary>
         /// <param name="dset">dataset provider</param>

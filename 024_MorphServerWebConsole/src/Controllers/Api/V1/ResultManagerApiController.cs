@@ -160,8 +160,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
 
             using var converter = new ComputationResultConverter(result, outputFormat, null);
             var contentStream = await converter.ConvertGetResultStream(token);
-            // A raw result stream belongs to the result container and is not disposed here
-            bool ownsContentStream = outputFormat is not ComputationResultConverter.OutputFormat.Raw;
+            // The converter hands out a stream of its own (over its temp file), which the caller disposes
+            bool ownsContentStream = converter.CallerMustDisposeStream;
 
             // Stream the payload to a temp file on the agent, then move it into place;
             // the temp file is removed if anything fails midway
@@ -202,11 +202,11 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         {
             return format switch
             {
-                ResultFileFormatDto.Xlsx => (ComputationResultConverter.OutputFormat.Xlsx, ".xlsx"),
-                ResultFileFormatDto.Csv => (ComputationResultConverter.OutputFormat.Csv, ".csv"),
-                ResultFileFormatDto.Hyper => (ComputationResultConverter.OutputFormat.Hyper, ".hyper"),
+                ResultFileFormatDto.Excel => (ComputationResultConverter.OutputFormat.Excel, ".xlsx"),
+                ResultFileFormatDto.Csv => (ComputationResultConverter.OutputFormat.CSV, ".csv"),
+                ResultFileFormatDto.Tableau => (ComputationResultConverter.OutputFormat.Tableau, ".hyper"),
                 ResultFileFormatDto.Qvd => (ComputationResultConverter.OutputFormat.Qvd, ".qvd"),
-                _ => (ComputationResultConverter.OutputFormat.Raw, ".dset")
+                _ => (ComputationResultConverter.OutputFormat.AsIs, ".dset")
             };
         }
     }
