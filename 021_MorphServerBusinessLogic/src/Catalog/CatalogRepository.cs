@@ -340,6 +340,7 @@ namespace Morph.Server.BusinessLogic.Catalog
                 // The collision is looked up at the computed destination path. The item's own path
                 // matches only when the destination equals its current location.
                 var existingEntityAtDestination = Get(modifiedItem.FullPath, transaction, CatalogRetrievalOptions.None);
+                var renamed = false;
                 if (existingEntityAtDestination != null)
                 {
                     if (existingEntityAtDestination.Id == entity.Id)
@@ -374,6 +375,12 @@ namespace Morph.Server.BusinessLogic.Catalog
                         {
                             throw new ConstraintException($"Item with path {modifiedItem.FullPath} already exists!");
                         }
+                        case CatalogSetItemOptions.OnCollision.ChangeName:
+                        {
+                            modifiedItem = WithFreeName(modifiedItem, parentFolder, transaction);
+                            renamed = true;
+                            break;
+                        }
                         default:
                             throw new ArgumentOutOfRangeException(nameof(onCollision), onCollision, null);
                     }
@@ -394,6 +401,16 @@ namespace Morph.Server.BusinessLogic.Catalog
                 if (changedRowCount != 1)
                 {
                     throw new ConstraintException("Could not update item");
+                }
+
+                // A move under a free name (ChangeName) also stores the item's new name.
+                if (renamed)
+                {
+                    modifiedItem.SearchLookup = CatalogSearchService.BuildSearchLookup(modifiedItem);
+                    ExecuteScalarInTransaction<int>($"UPDATE {CatalogMapping.MainTableName} SET DisplayName = @DisplayName, SearchLookup = @SearchLookup WHERE Id = @Id; select changes();", transaction,
+                        new SQLiteParameter("@DisplayName", modifiedItem.DisplayName),
+                        new SQLiteParameter("@SearchLookup", modifiedItem.SearchLookup),
+                        new SQLiteParameter("@Id", modifiedItem.Id.ToString()));
                 }
 
                 return modifiedItem;
@@ -457,6 +474,13 @@ namespace Morph.Server.BusinessLogic.Catalog
             // A row at the same path with the same Id is the entity itself. That covers a save in
             // place and is not treated as a collision.
             var existingEntityAtDestination = Get(modifiedItem.FullPath, transaction, CatalogRetrievalOptions.None);
+            if (existingEntityAtDestination != null
+                && existingEntityAtDestination.Id != options.Entity.Id
+                && options.CollisionBehavior == CatalogSetItemOptions.OnCollision.ChangeName)
+            {
+                modifiedItem = WithFreeName(modifiedItem, options.ParentFolder, transaction);
+                existingEntityAtDestination = null;
+            }
             // With Overwrite the collision check is skipped, and the REPLACE below is relied on to
             // evict the other row, assuming a unique constraint on FullPath.
             if (existingEntityAtDestination != null 
@@ -904,6 +928,25 @@ namespace Morph.Server.BusinessLogic.Catalog
         {
             // Null becomes an empty string, so TryCreate fails on it. Only absolute URIs pass.
             return Uri.TryCreate(uri ?? string.Empty, UriKind.Absolute, out _);
+        }
+
+        /// <summary>
+        /// ChangeName: the entity under the first name its folder has free, numbered from 2 as ContractsUtil.GetUniqueName
+        /// numbers names ("Sales 2", "Sales 3" ...).
+        /// </summary>
+        private CatalogEntity WithFreeName(CatalogEntity entity, CatalogEntity parentFolder, SQLiteTransaction transaction)
+        {
+            var name = entity.DisplayName;
+            for (int number = 2; ; number++)
+            {
+                entity.DisplayName = name + " " + number;
+                BuildRelationProperties(entity, parentFolder);
+                var taken = Get(entity.FullPath, transaction, CatalogRetrievalOptions.None);
+                if (taken == null || taken.Id == entity.Id)
+                {
+                    return entity;
+                }
+            }
         }
 
         private CatalogEntity BuildRelationProperties(CatalogEntity entity, CatalogEntity parent)

@@ -33,7 +33,9 @@ namespace Morph.Server.BusinessLogic.Services
         {
             Overwrite,
             Skip,
-            Fail
+            Fail,
+            // The item is kept under the first name its folder has free ("Sales 2", "Sales 3" ...)
+            ChangeName
         }
 
         public CatalogEntity Entity { get; set; }

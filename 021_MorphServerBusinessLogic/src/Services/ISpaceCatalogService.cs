@@ -20,8 +20,8 @@ namespace Morph.Server.BusinessLogic.Services;
 /// </summary>
 public interface ISpaceCatalogService
 {
-    Task<(List<CatalogEntity>, int)> List(IServerSpace space, Guid? id, int limit, int offset, CancellationToken token);
-    Task<(List<CatalogSearchResult>, int)> SearchItems(IServerSpace space, List<CatalogSearchToken> searchTokens, CatalogSearchScope scope, bool includeDirectories, int limit, int offset, CancellationToken token);
+    Task<(List<CatalogEntity> Entities, int TotalCount)> List(IServerSpace space, Guid? id, int limit, int offset, CancellationToken token);
+    Task<(List<CatalogSearchResult> Entities, int TotalCount)> SearchItems(IServerSpace space, List<CatalogSearchToken> searchTokens, CatalogSearchScope scope, bool includeDirectories, int limit, int offset, CancellationToken token);
     Task<List<CatalogEntity>> Browse(IServerSpace space, Guid? parentId, CatalogEntityType[] assetTypes, CancellationToken token);
     Task<CatalogEvaluatedEntity> EvaluateAsset(IServerSpace space, Guid catalogAssetId, CatalogEvaluateAssetParameter[] assetParameters, InitiatorContext initiatorContext, CancellationToken cancellationToken);
     Task<CatalogEntity> GetItem(IServerSpace space, string fullPath, CancellationToken token);

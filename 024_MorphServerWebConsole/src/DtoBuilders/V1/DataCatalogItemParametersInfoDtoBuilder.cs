@@ -16,8 +16,8 @@ public static class DataCatalogItemParametersInfoDtoBuilder
 {
   public static DataCatalogItemParametersInfoDto ToDto(
     MorphParameter[] parameters,
-    ProjectSignatureVerificationResult signatureVerificationResult,
-    ProjectResultTableEvaluationResult resultTable)
+    ProjectSignatureVerificationResult signatureVerificationResult = null,
+    ProjectResultTableEvaluationResult resultTable = null)
   {
     DataCatalogItemParametersInfoDto result = new DataCatalogItemParametersInfoDto();
     // With null parameters the response keeps its empty parameter list.

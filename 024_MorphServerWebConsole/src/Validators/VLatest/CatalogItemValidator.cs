@@ -35,7 +35,7 @@ namespace Morph.Server.WebConsole.Validators.VLatest
             {
                 Errors.Add(new FieldError(new[] { nameof(dto.Result), nameof(dto.Result.TypeCode) }, "TypeCode is invalid", FieldErrorType.Invalid));
             }
-            else if (type == CatalogEntityType.StaticUriCatalogEntity)
+            else if (type == CatalogEntityType.StaticLink)
             {
                 if (string.IsNullOrWhiteSpace(dto.Result.StaticUri)) 
                 {

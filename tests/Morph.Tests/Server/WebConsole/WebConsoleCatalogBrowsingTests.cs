@@ -42,7 +42,7 @@ public class WebConsoleCatalogBrowsingTests
     {
         Assert.False(result.IsSucceed);
         Assert.IsType<MorphClientGeneralException>(result.Error);
-        Assert.Equal("Catalog error: Your license doesn't allow Catalog.", result.Error.Message); // the catalog's error preamble
+        Assert.EndsWith("Your license doesn't allow Catalog.", result.Error.Message); // after the action's error preamble
     }
 
     // The catalog's read routes the desktop calls (browser list, entry by path and by id, search, item parameters of the
@@ -61,6 +61,20 @@ public class WebConsoleCatalogBrowsingTests
         RefusedByTheLicence(await endpoints.SearchCatalog(session, "Default", NoOtp, "sales", "Owner=alice", null, false, null, true, 0, 10, CancellationToken.None));
         RefusedByTheLicence(await endpoints.GetCatalogItemParametersInfo(session, "Default", NoOtp, Guid.NewGuid(), CancellationToken.None, false));
         RefusedByTheLicence(await endpoints.DownloadFileByGuidWithHeaders(session, "Default", NoOtp, Guid.NewGuid(), "sales.xlsx", null, CancellationToken.None));
+    }
+
+    // The catalog's write routes the desktop calls (a new directory, and an item renamed with the collision case its catalog
+    // browser asks for: 005 ExtendedMorphServerApiClient.CatalogCreateDirectory and CatalogRenameItem) are served, and on a
+    // server without a catalog licence the licence refuses them.
+    [Fact]
+    public async Task The_catalog_write_routes_are_served_and_refused_by_the_licence()
+    {
+        var (factory, endpoints) = await Server(SpaceRolePermission.CatalogReadAssets, SpaceRolePermission.CatalogCreateStaticAssets);
+        using var _ = factory;
+        var session = ApiSession.Anonymous("Default");
+
+        RefusedByTheLicence(await endpoints.CreateCatalogDirectory(session, "Default", NoOtp, "Sales", null, CancellationToken.None));
+        RefusedByTheLicence(await endpoints.ReplaceCatalogEntity(session, "Default", NoOtp, Guid.NewGuid(), "Sales", Morph.DataDrivers.ExtendedMorphSdk.ExtendedMorphServerApiClient.OnConflict.Skip, CancellationToken.None));
     }
 
     // The parameters of a project of the space that a catalog item would run (the desktop's catalog item parameter

@@ -129,7 +129,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 		}
 
         [HttpGet("find")]
-        public async Task<IActionResult> SearchAsync(CancellationToken token, [FromQuery(Name = "q")] string freeText = null, [FromQuery(Name = "require")] string propertyTextEquals = null, [FromQuery(Name = "includes")] string propertyIncludesText = null, [FromQuery(Name = "scope")] CatalogSearchScope.ScopeId scope = CatalogSearchScope.ScopeId.Space, [FromQuery(Name = "directoryId")] Guid? directoryId = null, [FromQuery(Name = "directories")] bool includeDirectories =false, [FromQuery(Name = "metricValues")] bool includeMetricValues = false, [FromQuery] int offset = 0, [FromQuery] int limit = 100) {
+        public async Task<IActionResult> SearchAsync(CancellationToken token, [FromQuery(Name = "q")] string freeText = null, [FromQuery(Name = "require")] string propertyTextEquals = null, [FromQuery(Name = "includes")] string propertyIncludesText = null, [FromQuery(Name = "scope")] CatalogSearchScope.ScopeId scope = CatalogSearchScope.ScopeId.Everywhere, [FromQuery(Name = "directoryId")] Guid? directoryId = null, [FromQuery(Name = "directories")] bool includeDirectories =false, [FromQuery(Name = "metricValues")] bool includeMetricValues = false, [FromQuery] int offset = 0, [FromQuery] int limit = 100) {
             var space = _currentContext.Space;
 
             if (limit < 1) 
@@ -358,7 +358,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 			var entity = await _catalogService.GetItem(space, id, CatalogRetrievalOptions.None, token);
 			if (entity != null) {
 				var resource = new CatalogItemResource(space, entity.GetCatalogEntityKind());
-				var authorizationResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, resource, CatalogItemOperations.CatalogItemDelete, token);
+				var authorizationResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, resource, CatalogItemOperations.CatalogItemsDelete, token);
 				if (!authorizationResult.Succeeded)
                     return AuthorizationChallengeResponse(_currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient");
             }
@@ -375,7 +375,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 		public async Task<IActionResult> DeleteDirectoryAsync(Guid id, CancellationToken token) {
 			var space = _currentContext.Space;
 
-			var authorizationResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, new CatalogItemResource(space, CatalogEntityKind.Directory), CatalogItemOperations.CatalogItemDelete, token);
+			var authorizationResult = await _authorizationService.AuthorizeAsync(_currentContext.InitiatorContext, new CatalogItemResource(space, CatalogEntityKind.Directory), CatalogItemOperations.CatalogItemsDelete, token);
 			if (!authorizationResult.Succeeded)
                 return AuthorizationChallengeResponse(_currentContext, authorizationResult, "Catalog is disabled or permissions are insufficient");
 
@@ -787,14 +787,14 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1 {
 				// Null or blank property strings add nothing.
 				if (string.IsNullOrWhiteSpace(text))
 					return;
-				tokens.AddRange(text.ToKeyValuePairs().Select(pair => new CatalogSearchToken { TokenKind = kind, Context = pair.Key, Needle = pair.Value}));
+				tokens.AddRange(StringUtil.ToKeyValuePairs(text, '~').Select(pair => new CatalogSearchToken { TokenKind = kind, Context = pair.Key, Needle = pair.Value}));
 			}
 
 			if (!string.IsNullOrWhiteSpace(searchString)) {
-				tokens.Add(new CatalogSearchToken {TokenKind = CatalogSearchTokenKind.FreeText, Needle = searchString});
+				tokens.Add(new CatalogSearchToken {TokenKind = CatalogSearchTokenKind.Freetext, Needle = searchString});
 			}
-			MaybeAddtokens(CatalogSearchTokenKind.PropertyIncludesText, propertyIncludesText);
-			MaybeAddtokens(CatalogSearchTokenKind.PropertyTextEquals, propertyTextEquals);
+			MaybeAddtokens(CatalogSearchTokenKind.PropertyIncludes, propertyIncludesText);
+			MaybeAddtokens(CatalogSearchTokenKind.PropertyEquals, propertyTextEquals);
 			return tokens;
 		}
 

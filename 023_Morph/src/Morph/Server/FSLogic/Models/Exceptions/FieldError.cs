@@ -24,6 +24,15 @@ namespace Morph.Server.FSLogic.Models.Exceptions
         {
         }
 
+        /// <summary>
+        /// An error of a field inside others (the catalog item validator names the result's type code so): the path of
+        /// field names joined by '.', as a model state key names a nested field.
+        /// </summary>
+        public FieldError(string[] path, string message, FieldErrorType errorType)
+            : this(string.Join(".", path), message, errorType)
+        {
+        }
+
         public string Field { get; }
 
         public string Message { get; }
