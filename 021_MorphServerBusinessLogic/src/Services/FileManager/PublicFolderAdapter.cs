@@ -264,6 +264,15 @@ namespace Morph.Server.BusinessLogic.Services.FileManager
                 onUploadedFileExists == OnUploadedFileExists.TreatAsError)
                 throw new IOException($"File '{sourceFileName}' already exists in the destination folder.");
 
+            // Rename (KeepBoth): an upload that meets a file is stored beside it, under the first name the folder has free.
+            if (onUploadedFileExists == OnUploadedFileExists.Rename && await agent.FileSystem.FileExistsAsync(physicalPath, Cancellation))
+            {
+                var parentPath = relativeUnderPath.Substring(0, relativeUnderPath.Length - sourceFileName.Length);
+                var freeName = await FreeFileNameAsync(sourceFileName, async name =>
+                    await agent.FileSystem.FileExistsAsync(await agent.FileSystem.MapPathAsync(_basePath, parentPath + name, Cancellation), Cancellation));
+                physicalPath = await agent.FileSystem.MapPathAsync(_basePath, parentPath + freeName, Cancellation);
+            }
+
             // The push goes through a leased agent, released when the method returns, while the
             // existence check above used the resolved agent.
             using var lease = _computingAgentResolvingService.AcquireAgentLease(_space);

@@ -77,7 +77,7 @@ public class WebConsoleSharedConnectorsTests
         return (string)JObject.Parse(await login.Content.ReadAsStringAsync()).GetValue("Token", StringComparison.OrdinalIgnoreCase)!;
     }
 
-    private static HttpRequestMessage Request(HttpMethod method, string token, string clientVersion, HttpContent? content = null) =>
+    internal static HttpRequestMessage Request(HttpMethod method, string token, string clientVersion, HttpContent? content = null) =>
         new(method, "/api/v1/space/Default/connectors")
         {
             Content = content,

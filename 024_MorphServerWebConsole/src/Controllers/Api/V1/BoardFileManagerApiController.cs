@@ -6,12 +6,9 @@ using Morph.Server.BusinessLogic.Boards.FileManager;
 using Morph.Server.Dto.V1.FileManager;
 using Morph.Server.BusinessLogic.Services;
 using Morph.Server.BusinessLogic.Services.FileManager;
-using Morph.Server.BusinessLogic.Services.Remote;
-using Morph.Server.Dto.V1.Groups;
 using Morph.Server.Dto.V1.Spaces;
 using Morph.Server.WebConsole.ApiExceptionHandlers;
 using Morph.Server.WebConsole.Attributes;
-using Morph.Server.WebConsole.Attributes.ApiParameters.Query;
 using Morph.Server.WebConsole.Controllers;
 using Morph.Server.WebConsole.Filters;
 using Morph.Server.WebConsole.Helper;
@@ -19,7 +16,6 @@ using Morph.Server.FSLogic.Authorization.Operations;
 using Morph.Server.FSLogic.Authorization.Resources;
 using Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces;
 using Morph.Server.FSLogic.Models.AuthorizationModels;
-using Morph.Server.FSLogic.Models.Boards;
 using Morph.Server.FSLogic.Models;
 using System.ComponentModel.DataAnnotations;
 
@@ -224,7 +220,7 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
                 return AuthorizationChallengeResponse(CurrentContext, authResult, "Access to board file manager is forbidden");
 
             // Remote -> also requires AccessRemoteLocations
-            if (section.Source == FileManagerSectionSource.Remote)
+            if (section.Source == FileManagerSectionSource.RemoteLocation)
             {
                 var remoteAuth = await FileAuthorizationService.AuthorizeAsync(CurrentContext.InitiatorContext, spaceResource, RemoteFilesOperations.AccessRemoteLocations, cancellationToken);
                 if (!remoteAuth.Succeeded)
@@ -245,8 +241,8 @@ namespace Morph.Server.WebConsole.Controllers.Api.V1
         {
             return section.Source switch
             {
-                FileManagerSectionSource.Local => BuildLocalSessionContext(space, tabId, sectionId),
-                FileManagerSectionSource.Remote => BuildRemoteSessionContext(space, tabId, sectionId, section),
+                FileManagerSectionSource.PublicFolder => BuildLocalSessionContext(space, tabId, sectionId),
+                FileManagerSectionSource.RemoteLocation => BuildRemoteSessionContext(space, tabId, sectionId, section),
                 _ => throw new InvalidOperationException($"Unknown file manager section source: {section.Source}")
             };
         }

@@ -655,6 +655,22 @@ public abstract class FileManagerAdapter: IDisposable, IFileManagerAdapter
     }
     
     /// <summary>
+    /// The first name a folder has free for an upload stored beside a file of its name (Rename, KeepBoth): "report (2).csv",
+    /// "report (3).csv" ..., as a zip's files are renamed on extraction (ZipArchiveUtil).
+    /// </summary>
+    protected static async Task<string> FreeFileNameAsync(string fileName, Func<string, Task<bool>> exists)
+    {
+        for (int n = 2; ; n++)
+        {
+            string candidate = Path.GetFileNameWithoutExtension(fileName) + $" ({n})" + Path.GetExtension(fileName);
+            if (!await exists(candidate))
+            {
+                return candidate;
+            }
+        }
+    }
+
+    /// <summary>
     /// Returns a localized message for uploaded file already exists.
     /// </summary>
     /// <param name="fileName">File name</param>

@@ -224,7 +224,14 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 				break;
 			case FileTaskConflictResolution.Abort:
 				return;
+			case FileTaskConflictResolution.Rename:
+			{
+				await using FileStream source = File.OpenRead(sourceFilePath);
+				await fileTransferClient.UploadFileStreamAsync(fileTransferContext, source, await FreeFileNameAsync(remoteFileName, IsTakenAsync), destinationFolder, FileExistsOption.Overwrite, false, base.Cancellation);
+				break;
 			}
+			}
+			async Task<bool> IsTakenAsync(string name) => (await fileTransferClient.FileExistsAsync(fileTransferContext, destinationFolder, name, base.Cancellation)) == true;
 			async Task<bool> IsUploadTargetMissingAsync(CancellationToken cancellation)
 			{
 				// The inner result is negated, and null (unknown) becomes true, meaning "missing".
@@ -253,8 +260,13 @@ public abstract class FileTransferServiceBasedAdapter : FileManagerAdapter
 			FileTaskConflictResolution.Fail => throw new ServerFileAlreadyExistsException(sourceFileName, fileTransferClient.PrepareRemoteFolderPath(destinationFolder)), 
 			FileTaskConflictResolution.Skip => Task.CompletedTask, 
 			FileTaskConflictResolution.Abort => Task.CompletedTask, 
+			FileTaskConflictResolution.Rename => UploadUnderFreeNameAsync(), 
 			_ => fileTransferClient.UploadFileStreamAsync(fileTransferContext, sourceFileStream, sourceFileName, destinationFolder, FileExistsOption.Overwrite, false, base.Cancellation), 
 		});
+		// Rename (KeepBoth): stored beside the file it met, under the first name the folder has free.
+		async Task UploadUnderFreeNameAsync() => await fileTransferClient.UploadFileStreamAsync(fileTransferContext, sourceFileStream,
+			await FreeFileNameAsync(sourceFileName, async name => (await fileTransferClient.FileExistsAsync(fileTransferContext, destinationFolder, name, base.Cancellation)) == true),
+			destinationFolder, FileExistsOption.Overwrite, false, base.Cancellation);
 		async Task<bool> IsUploadFileMissingAsync(CancellationToken cancellation)
 		{
 			// Same rule as the multi-file upload: an unknown existence result counts as missing,

@@ -151,6 +151,9 @@ public partial class LocalFileAdapter : FileManagerAdapter
                     return;
                 case FileTaskConflictResolution.Fail:
                     throw new IOException(string.Format("File {0} already exists on remote storage", fileName));
+                case FileTaskConflictResolution.Rename:
+                    targetPath = GetFullLocalFilePath(await FreeFileNameAsync(fileName, name => Task.FromResult(File.Exists(GetFullLocalFilePath(name)))));
+                    break;
             }
 
             //upload to destination assuming it's previously fixed at AFM

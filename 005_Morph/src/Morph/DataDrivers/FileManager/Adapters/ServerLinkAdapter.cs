@@ -151,6 +151,13 @@ public partial class ServerLinkAdapter : FileManagerAdapter
                 string name = remoteFilename;
                 throw new ServerFileAlreadyExistsException(name, $"File {sourceFileName} already exists in source path {base.SourceLocation.Path} on {serverConnection.SpaceName} Server and operation is Fail.");
             }
+            if (fileTaskConflictResolution == FileTaskConflictResolution.Rename)
+            {
+                // Stored beside the file it met, under the first name the folder has free.
+                string freeName = await FreeFileNameAsync(sourceFileName, async name => await serverConnection.ApiClient.SpaceFileExistsAsync(serverConnection.ApiSession, serverConnection.SpaceName, await GetRemoteFilePath(name), Cancellation));
+                await dataTransferUtility.SpaceUploadFileAsync(sourceFilePath, destinationFolder, freeName, Cancellation, false);
+                continue;
+            }
             // Uploads into destinationFolder, while the existence check used the path from
             // GetRemoteFilePath; the two refer to the same place only when they agree.
             await dataTransferUtility.SpaceUploadFileAsync(sourceFilePath, destinationFolder, Cancellation, compressionEnabled: true);

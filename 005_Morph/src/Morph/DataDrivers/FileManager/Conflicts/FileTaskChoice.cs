@@ -55,6 +55,11 @@ public class FileTaskChoice : IEquatable<FileTaskChoice>
 		get => new FileTaskChoice("Skip", FileTaskConflictResolution.Skip);
 	}
 
+	public static FileTaskChoice Rename
+	{
+		get => new FileTaskChoice("Keep both", FileTaskConflictResolution.Rename);
+	}
+
 	public bool Equals(FileTaskChoice other)
 	{
 		if (other is null)

@@ -91,6 +91,9 @@ public class FileTaskConflict : IFileTaskConflict
 			case OnUploadedFileExists.Fail:
 				SetPredefinedResolution(FileTaskChoice.Fail);
 				break;
+			case OnUploadedFileExists.Rename:
+				SetPredefinedResolution(FileTaskChoice.Rename);
+				break;
 			default:
 				throw new ArgumentOutOfRangeException(nameof(onUploadedFileExists), onUploadedFileExists, null);
 			case OnUploadedFileExists.Ask:

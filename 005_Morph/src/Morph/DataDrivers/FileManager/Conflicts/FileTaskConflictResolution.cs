@@ -24,5 +24,10 @@ namespace Morph.DataDrivers.FileManager.Conflicts;
         /// <summary>
         /// fail
         /// </summary>
-        Fail
+        Fail,
+
+        /// <summary>
+        /// the file goes under the first name its folder has free, beside the one it met
+        /// </summary>
+        Rename
     }

@@ -33,6 +33,17 @@ namespace Morph.DataDrivers.FileManager.Conflicts
         Ask,
 
         /// <summary>
+        /// The upload is stored beside the file it meets, under the first name the folder has free ("report (2).csv").
+        /// </summary>
+        [Description("Keep both files")]
+        Rename,
+
+        /// <summary>
+        /// The board file manager names storing under a free name by what it does: both files are kept.
+        /// </summary>
+        KeepBoth = Rename,
+
+        /// <summary>
         /// The server's public folder names failing by what it does with the existing file.
         /// </summary>
         TreatAsError = Fail
