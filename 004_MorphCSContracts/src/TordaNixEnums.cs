@@ -573,7 +573,10 @@ namespace Morph.CSContracts
         [Description("Unique identifier")] UUID,
         [Description("Unknown")] Unknown,
         // A date-with-time column that the bulk export writes in the timestamp format (BigQuery TIME columns).
-        [Description("Date with time")] DateTimeForceTimeMode
+        [Description("Date with time")] DateTimeForceTimeMode,
+        // A whole-number column, as the database rows trigger's column list (024 DbRowsAddedPollerTriggerDtoMapper) names
+        // one apart from a number that may have a fraction; the readers here give every number column as Number.
+        [Description("Integer")] Integer
     }
     /// <summary>
     /// Members are written in SQL type spelling. DOUBLE_PRECISION stands for the two-word type

@@ -388,8 +388,7 @@ public class Program
 
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
-        // token of the task start links, the task trigger mappers that stand with the services beside them (as
-        // AddTriggerMappers registers them; it stays out with the database rows poller mapper of another version). AddSpaceTask
+        // token of the task start links, the task trigger mappers with the services beside them (AddTriggerMappers). AddSpaceTask
         // also registers the task trigger coordinator, triggers runtime and schedule, listener and poller controllers each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
@@ -403,24 +402,7 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
-        foreach (var mapper in new[]
-                 {
-                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
-                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
-                 })
-        {
-            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
-        }
-        // The e-mail poller trigger mapper (its DTO mapper names the 022 enum cases it stood under another name).
-        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(EmailReceivedPollerTriggerMapper));
-        // The web response poller trigger mapper (the unions it reads are matched by their Is cases, as built without Tags).
-        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(WebResponseChangedPollerTriggerMapper));
-        builder.Services.AddSingleton<TriggerMapperFactory>();
-        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
-        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
-        builder.Services.AddSingleton<TriggerRequestDeserializer>();
-        builder.Services.AddSingleton<TriggerTypeMapper>();
-        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
+        builder.Services.AddTriggerMappers();
 
         // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal) and the task
         // groups handler, with the others.
@@ -502,6 +484,8 @@ public class Program
         builder.Services.AddSingleton<ISslManager>(_ => SslManager.Instance);
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
+        // The database rows poller's connectors, tables and columns (its trigger mapper and trigger type routes).
+        builder.Services.AddTriggerConfigurationProviders();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
         // opens it), its settings and databases, the hubs that tell it of licence changes and of finished
         // computations, the journal read side the journal controllers receive (a query builder per request, the

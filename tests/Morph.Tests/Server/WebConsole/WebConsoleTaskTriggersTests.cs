@@ -168,8 +168,7 @@ public class WebConsoleTaskTriggersTests
 
     // The connectors a trigger type offers (the triggers runtime of the space's task feature, as the trigger type
     // controllers ask it): of the space's shared connectors, the web response poller offers the web location ones, the
-    // database rows poller the database ones, and a schedule none. (The database rows poller's route waits on its
-    // mapper, which is out.)
+    // database rows poller the database ones, and a schedule none.
     [Fact]
     public async Task The_connectors_a_trigger_type_offers_are_those_its_poller_reads()
     {
@@ -199,6 +198,42 @@ public class WebConsoleTaskTriggersTests
         Assert.Equal("Orders api", Assert.Single(web).Name);
         Assert.Equal("Sales db", Assert.Single(db).Name);
         Assert.Empty(none);
+    }
+
+    // A database rows poller put on a task over HTTP as the web console's trigger editor does it: the columns of a table of
+    // a database connector of the space (api/v1/space/{space}/trigger-types/dbRowsAddedPoller, 024
+    // TriggerTypesDbRowsAddedPollerApiController), then the trigger on the rows whose value in one of them increases,
+    // stored and answered back with its table and condition.
+    [Fact]
+    public async Task A_database_rows_poller_trigger_is_created_on_a_column_of_a_table_over_http()
+    {
+        var systemFolder = Directory.CreateTempSubdirectory("morph-server-").FullName;
+        using var factory = Server(systemFolder);
+        using var client = factory.CreateClient();
+        var tasks = (await DefaultSpaceTasks(factory.Services)).ServerTasksRepository.SpaceTasks;
+        await SignIn(factory.Services, client, SpaceRolePermission.TasksEditNotProjectPath);
+        var sqlite = new Morph.CSContracts.DataConnectors.SQLiteDataConnector { Name = "Sales", FileName = Path.Combine(systemFolder, "sales.sqlite") };
+        sqlite.Create();
+        sqlite.ExecuteNonQuery("CREATE TABLE orders (id INTEGER, note TEXT)");
+        var data = new Morph.DataDrivers.RepositoryProviders.Model.SerializedConnectorData { Class = "SQLiteDataConnector", Name = "Sales", ProjectVersion = 1, XmlValue = sqlite.Save("SQLiteDataConnector").ToString() };
+        factory.Services.GetRequiredService<ISpaceSharedConnectorsService>().CreateConnector(factory.Services.GetRequiredService<Morph.Server.BusinessLogic.Interfaces.ISpacesManager>().GetSpace("Default"),
+            new SharedConnectorCreateRequest(data, "alice", FSharpOption<string>.None, Guid.NewGuid()), factory.Services.GetRequiredService<IInitiatorContextFactory>().ForSystemModule<WebConsoleTaskTriggersTests>());
+        var job = tasks.BuildEmptyJob();
+        job.ProjectPath = Path.Combine(systemFolder, "orders.morph");
+        tasks.AddNewJob(job);
+
+        var columns = await client.GetStringAsync("/api/v1/space/default/trigger-types/dbRowsAddedPoller/columns?connectorName=Sales&tableName=orders");
+        var created = await client.PostAsync($"/api/v1/space/default/tasks/{job.ID}/triggers?triggerType=DbRowsAddedPoller",
+            new System.Net.Http.StringContent("{\"switch\":\"Enabled\",\"connectorName\":\"Sales\",\"tableName\":\"orders\",\"pollingInterval\":{\"value\":5,\"measurement\":\"Minutes\"}," +
+                "\"filter\":{},\"condition\":{\"kind\":\"fieldValueIncreases\",\"fieldName\":\"id\"}}"));
+        var body = await created.Content.ReadAsStringAsync();
+
+        Assert.Contains("\"id\"", columns);
+        Assert.Contains("\"note\"", columns);
+        Assert.True(created.IsSuccessStatusCode, body);
+        Assert.Contains("\"tableName\":\"orders\"", body);
+        Assert.Contains("\"kind\":\"fieldValueIncreases\"", body);
+        Assert.Contains("\"fieldName\":\"id\"", body);
     }
 
     // A web response poller put on a task over the triggers API (its type in the query, its request as the client sends

@@ -1,5 +1,6 @@
 using Morph.CSContracts;
 using Morph.CSContracts.Database;
+using Morph.CSContracts.Exceptions;
 using Morph.FSContracts;
 using Morph.Scheduler;
 using Morph.Server.BusinessLogic.Services.Triggers.TriggerSpecific.DbRowsAddedTrigger;
@@ -68,21 +69,21 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             IDbTriggerUtilitiesService triggerUtilitiesService,
             DbRowsAddedPollerConfiguration originalConfiguration)
         {
-            // Only FIELD_VALUE_INCREASES and UNCHANGED are accepted here; any other kind,
-            // including TABLE_ROW_COUNT_INCREASES, throws, even though ToConditionDto can emit
+            // Only FieldValueIncreases and Unchanged are accepted here; any other kind,
+            // including TableRowCountIncreases, throws, even though ToConditionDto can emit
             // that kind when reading a trigger back.
             switch (conditionDto.Kind)
             {
-                case TriggerConditionKindDto.FIELD_VALUE_INCREASES:
+                case TriggerConditionKindDto.FieldValueIncreases:
                     // The field is looked up through the connector, so building the condition
                     // depends on the connector and table being reachable and the column existing
                     // under that name.
                     return DbRowsAddedTriggerCondition.NewFieldValueIncreases(
                         await triggerUtilitiesService.GetByNameFromConnector(connectorName, tableName,
                             conditionDto.FieldName));
-                // UNCHANGED keeps the stored condition, so it works only on update; on create the
+                // Unchanged keeps the stored condition, so it works only on update; on create the
                 // original configuration is null and this falls through to the exception.
-                case TriggerConditionKindDto.UNCHANGED when originalConfiguration != null:
+                case TriggerConditionKindDto.Unchanged when originalConfiguration != null:
                     return originalConfiguration.Condition;
                 default:
                     throw new ArgumentOutOfRangeException(nameof(conditionDto.Kind));
@@ -105,7 +106,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
                 return new TriggerConditionDto()
                 {
                     FieldName = fieldValueIncreases.field.Name,
-                    Kind = TriggerConditionKindDto.FIELD_VALUE_INCREASES
+                    Kind = TriggerConditionKindDto.FieldValueIncreases
                 };
             }
 
@@ -113,7 +114,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
             {
                 return new TriggerConditionDto()
                 {
-                    Kind = TriggerConditionKindDto.TABLE_ROW_COUNT_INCREASES,
+                    Kind = TriggerConditionKindDto.TableRowCountIncreases,
                     FieldName = null
                 };
             }
@@ -141,8 +142,8 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
 
             // Unlike the create path, the table name is taken as given with no blank check.
             var tableName = dto.TableName;
-            // The original configuration is passed so an UNCHANGED condition can be carried over;
-            // if it is not a DbRowsAddedPollerConfiguration the cast yields null and UNCHANGED is
+            // The original configuration is passed so an Unchanged condition can be carried over;
+            // if it is not a DbRowsAddedPollerConfiguration the cast yields null and Unchanged is
             // rejected.
             var condition =
                 await ToCondition(dto.ConnectorName, dto.TableName, dto.Condition, triggerUtilitiesService, originalConfiguration as DbRowsAddedPollerConfiguration);
@@ -191,12 +192,12 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         {
             if (arg.IsRead)
             {
-                return ReadStateDto.READ;
+                return ReadStateDto.Read;
             }
 
             if (arg.IsUnRead)
             {
-                return ReadStateDto.UNREAD;
+                return ReadStateDto.Unread;
             }
 
 
@@ -210,22 +211,22 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
         {
             if (arg.IsAny)
             {
-                return AttachmentStateDto.ANY;
+                return AttachmentStateDto.Any;
             }
 
             if (arg.IsNoneOrImages)
             {
-                return AttachmentStateDto.NONE_OR_IMAGES;
+                return AttachmentStateDto.NoneOrImages;
             }
 
             if (arg.IsNonImage)
             {
-                return AttachmentStateDto.NON_IMAGE;
+                return AttachmentStateDto.NonImage;
             }
 
             if (arg.IsWithoutAttachments)
             {
-                return AttachmentStateDto.WITHOUT_ATTACHMENTS;
+                return AttachmentStateDto.None;
             }
 
             throw new NotSupportedException(
@@ -273,7 +274,7 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
                 Description = config.Description,
                 Notes = config.Notes.AsNullableString(),
                 TriggerId = config.Id.AsString(),
-                Status = TriggerStatusDtoMapper.ToListenerStatusDto(triggerDataModel),
+                Status = TriggerStatusDtoMapper.ToListenerStatusDto(Microsoft.FSharp.Core.FSharpOption<TriggerDataModel>.Some(triggerDataModel)),
                 TableName = config.TableName,
                 Condition = ToConditionDto(config.Condition)
             };
@@ -293,13 +294,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
                 case DbColumnType.Boolean:
                     return DbColumnDataTypeDto.BOOLEAN;
 
-                case DbColumnType.DateOnly:
+                case DbColumnType.Date:
                     return DbColumnDataTypeDto.DATE_ONLY;
 
                 case DbColumnType.DateTime:
                     return DbColumnDataTypeDto.DATE_TIME;
 
-                case DbColumnType.Float:
+                case DbColumnType.Number:
                     return DbColumnDataTypeDto.FLOAT;
 
                 case DbColumnType.Integer:
@@ -327,13 +328,13 @@ namespace Morph.Server.WebConsole.DtoBuilders.V1.Triggers
                     return DbColumnType.Boolean;
 
                 case DbColumnDataTypeDto.DATE_ONLY:
-                    return DbColumnType.DateOnly;
+                    return DbColumnType.Date;
 
                 case DbColumnDataTypeDto.DATE_TIME:
                     return DbColumnType.DateTime;
 
                 case DbColumnDataTypeDto.FLOAT:
-                    return DbColumnType.Float;
+                    return DbColumnType.Number;
 
                 case DbColumnDataTypeDto.INTEGER:
                     return DbColumnType.Integer;
