@@ -441,6 +441,8 @@ public class Program
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // The analysis views saved on the catalog assets and querybook queries of a space (the analysis view API).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AnalysisViews.IAnalysisViewService, Morph.Server.BusinessLogic.Services.AnalysisViews.AnalysisViewService>();
         // space files (the session of the server SDK client): the space status answers the permissions the caller is
         // shown on the space, which the client reads once it opened its session.
         builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();

@@ -93,6 +93,11 @@ namespace Morph.Server.BusinessLogic.Catalog
                         MigrationId = "2026-07-29T12:00:00 Add QuerybookQueries.SelectedTable",
                         Apply = QuerybookRepository.Migration_AddQuerySelectedTable,
                     },
+                   new Migration
+                    {
+                        MigrationId = "Add QuerybookQueries.AnalysisView",
+                        Apply = QuerybookRepository.Migration_AddQueryAnalysisView,
+                    },
          };
 
       /// <summary>

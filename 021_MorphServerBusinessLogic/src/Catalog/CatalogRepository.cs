@@ -417,6 +417,18 @@ namespace Morph.Server.BusinessLogic.Catalog
             });
         }
 
+        /// <summary>
+        /// Keeps the analysis view a user saved on a catalog item in the item's own column; false when no item has the id.
+        /// </summary>
+        public bool SetItemAnalysisView(Guid itemId, string analysisViewXml)
+        {
+            return WrapInTransaction(transaction => ExecuteScalarInTransaction<int>(
+                $"UPDATE {CatalogMapping.MainTableName} SET {CatalogMapping.EntityColumnNames.AnalysisView_XML} = @AnalysisView WHERE Id = @Id; select changes();",
+                transaction,
+                new SQLiteParameter("@AnalysisView", analysisViewXml),
+                new SQLiteParameter("@Id", itemId.ToString())) == 1);
+        }
+
         public BoardsRepository GetBoardsRepository()
         {
             return new BoardsRepository(this);

@@ -18,6 +18,8 @@ namespace Morph.Server.BusinessLogic.Services
         Task<CatalogResultContainer> GetResult(InitiatorContext initiatorContext, string resultId, string spaceNameNormalized, CancellationToken token);
 
         ResultMetadata GetMetadata(string resultId, string spaceNameNormalized);
+
+        Task<System.IO.Stream> OpenResultHeaderAsync(string resultId, string spaceNameNormalized, int maxBytes, CancellationToken token);
     }
 }
 

@@ -442,6 +442,30 @@ namespace Morph.Server.BusinessLogic.Services
             }
         }
 
+        /// <summary>
+        /// The first bytes of a result, at most maxBytes (the dataset's header with its analysis view stands there), read
+        /// out for a reader of its header; null when the result is not there.
+        /// </summary>
+        public async Task<Stream> OpenResultHeaderAsync(string resultId, string spaceNameNormalized, int maxBytes, CancellationToken token)
+        {
+            using var result = await GetResult(null, resultId, spaceNameNormalized, token);
+            if (result.IsNotFound)
+            {
+                return null;
+            }
+
+            var header = new MemoryStream();
+            var buffer = new byte[81920];
+            int read;
+            while (header.Length < maxBytes
+                   && (read = await result.ResultStream.ReadAsync(buffer.AsMemory(0, (int)Math.Min(buffer.Length, maxBytes - header.Length)), token)) > 0)
+            {
+                header.Write(buffer, 0, read);
+            }
+            header.Position = 0;
+            return header;
+        }
+
         public ResultMetadata GetMetadata(string resultId, string spaceNameNormalized)
         {
             var resultKey = new ResultKey(resultId, spaceNameNormalized);
@@ -452,7 +476,8 @@ namespace Morph.Server.BusinessLogic.Services
 
             return new ResultMetadata
             {
-                ChildResultId = record.ChildResultId
+                ChildResultId = record.ChildResultId,
+                CatalogEntityType = record.CatalogEntityType
             };
         }
 

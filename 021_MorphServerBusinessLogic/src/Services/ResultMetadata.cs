@@ -10,6 +10,11 @@ namespace Morph.Server.BusinessLogic.Services
         /// </summary>
         public string? ChildResultId { get; set; }
 
+        /// <summary>
+        /// The type of the catalog item the result was computed for (SetResultMetadata), by its name; null when not set.
+        /// </summary>
+        public string? CatalogEntityType { get; set; }
+
         public ResultMetadata()
         { }
     }

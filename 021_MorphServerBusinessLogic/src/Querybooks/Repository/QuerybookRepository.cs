@@ -73,6 +73,7 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
             public const string Description = "Description";
             public const string Prompt = "Prompt";
             public const string SelectedTable = "SelectedTable";
+            public const string AnalysisView = "AnalysisView";
             public const string SearchLookup = "SearchLookup";
         }
 
@@ -348,6 +349,28 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
                     CreateBookParameter(new Querybook { Id = Guid.Parse(bookIdStr) }, QuerybookColumnNames.Id, "@" + QuerybookColumnNames.Id));
                 return entity;
             });
+        }
+
+        /// <summary>
+        /// The analysis view a user saved on a query (AnalysisViewService), kept in the query's row; null when none is.
+        /// </summary>
+        public string GetQueryAnalysisView(Guid queryId)
+        {
+            return bgt.WrapInTransaction(tx => bgt.ExecuteScalarInTransaction<string>(
+                $"SELECT {QuerybookQueryColumnNames.AnalysisView} FROM {QuerybookQueriesTableName} WHERE {QuerybookQueryColumnNames.QueryId}=@QueryId",
+                tx,
+                [new SQLiteParameter("@QueryId", queryId.ToString("D"))]));
+        }
+
+        /// <summary>
+        /// Keeps the analysis view saved on a query; false when no query has the id.
+        /// </summary>
+        public bool SetQueryAnalysisView(Guid queryId, string analysisViewXml)
+        {
+            return bgt.WrapInTransaction(tx => bgt.ExecuteScalarInTransaction<int>(
+                $"UPDATE {QuerybookQueriesTableName} SET {QuerybookQueryColumnNames.AnalysisView}=@AnalysisView WHERE {QuerybookQueryColumnNames.QueryId}=@QueryId; select changes();",
+                tx,
+                [new SQLiteParameter("@AnalysisView", analysisViewXml), new SQLiteParameter("@QueryId", queryId.ToString("D"))]) == 1);
         }
 
         /// <summary>
@@ -891,6 +914,18 @@ namespace Morph.Server.BusinessLogic.Querybooks.Repository
             // SelectedTable.
             using (var command = new SQLiteCommand(
                 $"ALTER TABLE {QuerybookQueriesTableName} ADD COLUMN {QuerybookQueryColumnNames.SelectedTable} NVARCHAR",
+                tx.Connection, tx))
+            {
+                command.ExecuteNonQuery();
+            }
+        }
+    
+        // Adds the per-query saved analysis view column (AnalysisViewService keeps a query's view there); existing rows get
+        // NULL, a query without a saved view.
+        internal static void Migration_AddQueryAnalysisView(SQLiteTransaction tx, CatalogRepository repository)
+        {
+            using (var command = new SQLiteCommand(
+                $"ALTER TABLE {QuerybookQueriesTableName} ADD COLUMN {QuerybookQueryColumnNames.AnalysisView} NVARCHAR",
                 tx.Connection, tx))
             {
                 command.ExecuteNonQuery();

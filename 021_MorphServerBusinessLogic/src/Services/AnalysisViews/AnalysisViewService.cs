@@ -134,7 +134,7 @@ public class AnalysisViewService : IAnalysisViewService
 
 	private AnalysisViewOwner? ResolveAssetOwner(IServerSpace space, Guid itemId, string? sourceResultId)
 	{
-		var item = _spaceCatalogServicesOrchestrator.GetRepository(space).Get(itemId, CatalogRetrievalOptions.ItemWithAnalysisView).item;
+		var item = _spaceCatalogServicesOrchestrator.GetRepository(space).Get(itemId, CatalogRetrievalOptions.ItemWithAnalysisView).entity;
 
 		if (item == null || !CanCarryAnalysisView(item.Type))
 		{
@@ -299,9 +299,9 @@ public class AnalysisViewService : IAnalysisViewService
 		return _authorizationService.EnsurePermissionAsync(
 			initiator,
 			new SpaceResource(space),
-			operations: ReadRequirements(owner),
-			errorMessageIfForbidden: "Reading analysis views in this space is forbidden",
-			token: token);
+			requirements: ReadRequirements(owner),
+			message: "Reading analysis views in this space is forbidden",
+			cancellationToken: token);
 	}
 
 	private Task EnsureCanSave(IServerSpace space, AnalysisViewOwner owner, InitiatorContext initiator, CancellationToken token)
@@ -309,9 +309,9 @@ public class AnalysisViewService : IAnalysisViewService
 		return _authorizationService.EnsurePermissionAsync(
 			initiator,
 			new SpaceResource(space),
-			operations: SaveRequirements(owner),
-			errorMessageIfForbidden: "Saving analysis views in this space is forbidden",
-			token: token);
+			requirements: SaveRequirements(owner),
+			message: "Saving analysis views in this space is forbidden",
+			cancellationToken: token);
 	}
 
 	private async Task<bool> IsAuthorizedToSave(IServerSpace space, AnalysisViewOwner owner, InitiatorContext initiator, CancellationToken token)

@@ -46,6 +46,11 @@ namespace App.Connectors
                     case 3:
                         hasPermission = permissions.Contains(SpaceRolePermission.BoardsSee);
                         break;
+                    case 5:
+                        // A view is saved on the asset it belongs to (computed datasets and database queries, or static
+                        // datasets): the permission to change assets of the space's catalog.
+                        hasPermission = permissions.Contains(SpaceRolePermission.CatalogCreateComputedAssets) || permissions.Contains(SpaceRolePermission.CatalogCreateStaticAssets);
+                        break;
                     default:
                         hasPermission = permissions.Contains(SpaceRolePermission.CatalogDownloadDatasetFiles);
                         break;

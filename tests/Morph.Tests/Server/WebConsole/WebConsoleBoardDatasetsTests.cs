@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -9,6 +10,9 @@ using Morph.CSContracts.Charting;
 using Morph.DataDrivers.Hibc;
 using Morph.FSContracts;
 using Morph.Server.BusinessLogic.Boards;
+using Morph.Server.BusinessLogic.Catalog;
+using Morph.Server.BusinessLogic.Services;
+using Morph.Server.BusinessLogic.Services.AnalysisViews;
 using Morph.Server.BusinessLogic.Services.Boards;
 using Morph.Server.FSLogic.Models.UserPermissions;
 using Xunit;
@@ -31,6 +35,75 @@ public class WebConsoleBoardDatasetsTests
         var dataset = await client.GetAsync($"/api/v1/space/default/boards/item/{Guid.NewGuid()}/section/{Guid.NewGuid()}/dataset");
 
         Assert.Contains(answer, await dataset.Content.ReadAsStringAsync());
+    }
+
+    // The analysis view of a catalog asset (api/v1/space/{space}/analysis-view, 024 SpaceAnalysisViewApiController over
+    // 021 AnalysisViewService) is read from the space's catalog, which the engine's licence refuses without a key.
+    [Fact]
+    public async Task An_assets_analysis_view_is_read_from_the_catalog()
+    {
+        using var factory = WebConsoleSpaceTasksTests.Server(Directory.CreateTempSubdirectory("morph-boards-").FullName);
+        using var client = await WebConsoleSpaceTasksTests.SignedIn(factory, SpaceRolePermission.CatalogReadAssets);
+
+        var view = await client.GetAsync($"/api/v1/space/default/analysis-view?catalogItemId={Guid.NewGuid()}");
+
+        Assert.Contains("license doesn't allow Catalog", await view.Content.ReadAsStringAsync());
+    }
+
+    public class SpaceCatalog : DispatchProxy
+    {
+        public CatalogRepository Catalog = null!;
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name == "GetRepository" ? Catalog : Catalog.GetQuerybookRepository();
+    }
+
+    public class Allowed : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) =>
+            method!.Name == "EnsurePermissionAsync" ? Task.CompletedTask : Task.FromResult(Morph.Server.FSLogic.Models.AuthorizationModels.AuthorizationResult.Success);
+    }
+
+    public class DefaultSpace : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? method, object?[]? args) => method!.Name == "get_NameNormalized" ? "DEFAULT" : null;
+    }
+
+    // A view saved on the data of a querybook query (the columns the client laid out, merged over the view in the header
+    // of the result the query's run gave) is kept with the query and read back from it, without the result. (The
+    // service behind the licence: the space's catalog is a catalog file, the space lets the user in.)
+    [Fact]
+    public async Task A_view_saved_on_a_querys_result_is_read_back_from_the_query()
+    {
+        var folder = Directory.CreateTempSubdirectory("morph-views-").FullName;
+        var settingsFile = Path.Combine(folder, "settings.xml");
+        new Morph.Server.BusinessLogic.Model.ServerSettings(folder).ToXml().Save(settingsFile);
+        var fileSystem = new System.IO.Abstractions.FileSystem();
+        var logger = DispatchProxy.Create<Morph.Server.FSLogic.Interfaces.IServerLogger, ResultManagerTests.NoLog>();
+        var bus = new Morph.Server.FSLogic.Services.EventBusService(Array.Empty<Morph.Server.FSLogic.Interfaces.IEventBusHandler>(), logger, new Morph.Server.FSLogic.Helpers.EventIdSequenceGenerator());
+        using var results = new ResultManagerService(new Morph.Server.BusinessLogic.Services.SettingsManager(fileSystem, settingsFile, bus,
+            new Morph.Server.BusinessLogic.Services.SystemFolderProvider(fileSystem, folder)), fileSystem, logger, new Morph.Server.FSLogic.Services.EventBusPipe<ResultManagerService>(bus));
+        results.Initialize();
+        var dataset = new MemoryStream();
+        var sourceView = new AnalysisView();
+        sourceView.Columns.Add(new AnalysisColumn("Amount"));
+        new DatasetExportDriver(new Dataset(new[] { new Field("Region", new UncompressedColumn(new[] { Cell.NewText("north") })) }), sourceView, DatasetEncryptionSetting.Disabled, null)
+            .ExportToStream(dataset, CancellationToken.None);
+        dataset.Position = 0;
+        var resultId = await results.SaveResult(dataset, "sales.dset", "DEFAULT", CancellationToken.None);
+        var catalog = new CatalogRepository(Path.Combine(folder, "catalog"), new Morph.Server.FSLogic.Models.Spaces.ServerSpaceSetting(Path.Combine(folder, "repository.xml"), folder, folder));
+        var query = catalog.GetQuerybookRepository().Create("Sales", "warehouse", "ann", new() { new() { Name = "Totals", SqlText = "select 1" } }).Queries[0].QueryId;
+        var spaceCatalog = DispatchProxy.Create<ISpaceCatalogServicesOrchestrator, SpaceCatalog>();
+        ((SpaceCatalog)(object)spaceCatalog).Catalog = catalog;
+        var views = new AnalysisViewService(spaceCatalog, null!, results, DispatchProxy.Create<Morph.Server.FSLogic.Interfaces.AuthorizationInterfaces.IAuthorizationService, Allowed>());
+        var space = DispatchProxy.Create<Morph.Server.FSLogic.Models.IServerSpace, DefaultSpace>();
+        var initiator = new Morph.Server.FSLogic.Models.InitiatorContext(null, null, null, null, null, null, null);
+
+        var saved = await views.Save(space, new AnalysisViewProvenance { QueryId = query, SourceResultId = resultId },
+            new AnalysisViewLayout { Columns = { new AnalysisViewColumnLayout { ColumnName = "Region", Width = 120 } } }, initiator, CancellationToken.None);
+        var read = await views.Get(space, new AnalysisViewProvenance { QueryId = query }, initiator, CancellationToken.None);
+
+        Assert.Contains("Region", saved.AnalysisViewXml);
+        Assert.Equal(saved.AnalysisViewXml, read.AnalysisViewXml);
+        Assert.True(read.CanSave);
     }
 
     // The data of a board chart (SpaceBoardsChartsService, as the in-process agent serves it): the chart named in a

@@ -216,9 +216,10 @@ namespace Morph.Server.FSLogic.Authorization.OperationNames
             public const int GetChartDatasetRequest = 2;
             public const int GetBoardSectionDataset = 3;
             public const int DownloadInAnalysisView = 4;
+            public const int SaveAnalysisView = 5;
         }
 
-        private static readonly string[] Names = { "GetSourceDsetAnalysisView", "GetSourceCatalogAnalysisView", "GetChartDatasetRequest", "GetBoardSectionDataset", "DownloadInAnalysisView" };
+        private static readonly string[] Names = { "GetSourceDsetAnalysisView", "GetSourceCatalogAnalysisView", "GetChartDatasetRequest", "GetBoardSectionDataset", "DownloadInAnalysisView", "SaveAnalysisView" };
 
         private DatasetsOperationName(int tag)
         {
@@ -232,12 +233,17 @@ namespace Morph.Server.FSLogic.Authorization.OperationNames
         public static DatasetsOperationName GetChartDatasetRequest { get; } = new DatasetsOperationName(Tags.GetChartDatasetRequest);
         public static DatasetsOperationName GetBoardSectionDataset { get; } = new DatasetsOperationName(Tags.GetBoardSectionDataset);
         public static DatasetsOperationName DownloadInAnalysisView { get; } = new DatasetsOperationName(Tags.DownloadInAnalysisView);
+        /// <summary>
+        /// Saving the analysis view of a catalog asset (021 AnalysisViewService).
+        /// </summary>
+        public static DatasetsOperationName SaveAnalysisView { get; } = new DatasetsOperationName(Tags.SaveAnalysisView);
 
         public bool IsGetSourceDsetAnalysisView => this.Tag == Tags.GetSourceDsetAnalysisView;
         public bool IsGetSourceCatalogAnalysisView => this.Tag == Tags.GetSourceCatalogAnalysisView;
         public bool IsGetChartDatasetRequest => this.Tag == Tags.GetChartDatasetRequest;
         public bool IsGetBoardSectionDataset => this.Tag == Tags.GetBoardSectionDataset;
         public bool IsDownloadInAnalysisView => this.Tag == Tags.DownloadInAnalysisView;
+        public bool IsSaveAnalysisView => this.Tag == Tags.SaveAnalysisView;
 
         public bool Equals(DatasetsOperationName other) => other is not null && other.Tag == this.Tag;
         public override bool Equals(object obj) => this.Equals(obj as DatasetsOperationName);
