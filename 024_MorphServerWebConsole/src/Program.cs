@@ -388,8 +388,7 @@ public class Program
 
         // space tasks: the tasks module (AddSpaceTask: its orchestrator keeps one composed task feature per space,
         // built for each space when the core services have started), the trigger data store each space gets, the
-        // token of the task start links, the task trigger mappers that stand with the services beside them (as
-        // AddTriggerMappers registers them; it stays out with the database rows poller mapper of another version). AddSpaceTask
+        // token of the task start links, the task trigger mappers with the services beside them (AddTriggerMappers). AddSpaceTask
         // also registers the task trigger coordinator, triggers runtime and schedule, listener and poller controllers each space's feature
         // takes, and the hub that starts a task when its trigger is raised.
         builder.Services.AddSpaceTask();
@@ -403,24 +402,7 @@ public class Program
         builder.Services.AddSingleton<IEventBusHandler, Morph.Server.BusinessLogic.EventBusHandlers.ServerStartedEventHandler>();
         builder.Services.AddTransient<ITriggersDataStore, TriggersDataStore>();
         builder.Services.AddSingleton<ITaskTriggerTokenSignatureBuilder, Morph.Server.BusinessLogic.TaskTriggerTokenSignatureBuilder>();
-        foreach (var mapper in new[]
-                 {
-                     typeof(FileEventsListenerTriggerMapper), typeof(FakePollerTriggerMapper), typeof(FakeListenerTriggerMapper), typeof(SchedulerTriggerMapper),
-                     typeof(DropboxPushTriggerMapper), typeof(SharePointPushTriggerMapper), typeof(SharePointListPushTriggerMapper),
-                 })
-        {
-            builder.Services.AddSingleton(typeof(ITriggerTypeMapper), mapper);
-        }
-        // The e-mail poller trigger mapper (its DTO mapper names the 022 enum cases it stood under another name).
-        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(EmailReceivedPollerTriggerMapper));
-        // The web response poller trigger mapper (the unions it reads are matched by their Is cases, as built without Tags).
-        builder.Services.AddSingleton(typeof(ITriggerTypeMapper), typeof(WebResponseChangedPollerTriggerMapper));
-        builder.Services.AddSingleton<TriggerMapperFactory>();
-        builder.Services.AddSingleton<ITriggerDtoMapper, TriggerDtoMapper>();
-        builder.Services.AddSingleton<TriggerUpdateRequestDtoMapper>();
-        builder.Services.AddSingleton<TriggerRequestDeserializer>();
-        builder.Services.AddSingleton<TriggerTypeMapper>();
-        builder.Services.AddSingleton<ITriggerWebhookMappingService, TriggerWebhookMappingService>();
+        builder.Services.AddTriggerMappers();
 
         // space tasks: the specific task handler (creating, changing, deleting a task, reading its journal) and the task
         // groups handler, with the others.
@@ -459,6 +441,8 @@ public class Program
         // manager, which the in-process agent start registers with them.
         builder.Services.AddSingleton<ICatalogPlatformService, CatalogPlatformService>();
         builder.Services.AddSingleton<ISpaceCatalogServicesOrchestrator, SpaceCatalogServicesOrchestrator>();
+        // The analysis views saved on the catalog assets and querybook queries of a space (the analysis view API).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Services.AnalysisViews.IAnalysisViewService, Morph.Server.BusinessLogic.Services.AnalysisViews.AnalysisViewService>();
         // space files (the session of the server SDK client): the space status answers the permissions the caller is
         // shown on the space, which the client reads once it opened its session.
         builder.Services.AddSingleton<ISpaceCapabilitiesDiscoveryEvaluator, Morph.Server.FSLogic.Authorization.DiscoveryEvaluator.SpaceCapabilitiesDiscoveryEvaluator>();
@@ -502,6 +486,8 @@ public class Program
         builder.Services.AddSingleton<ISslManager>(_ => SslManager.Instance);
         builder.Services.AddSingleton<ISslCertificateValidator>(sp => sp.GetRequiredService<ISslManager>());
         builder.Services.AddTriggerDrivers();
+        // The database rows poller's connectors, tables and columns (its trigger mapper and trigger type routes).
+        builder.Services.AddTriggerConfigurationProviders();
         // journal: the actions journal (its internal database is journal.db in the system folder; the start below
         // opens it), its settings and databases, the hubs that tell it of licence changes and of finished
         // computations, the journal read side the journal controllers receive (a query builder per request, the
@@ -638,6 +624,8 @@ public class Program
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsuleEncryptionKeyProvider, Morph.Server.BusinessLogic.Capsules.CapsuleEncryptionKeyProvider>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICapsulePayloadCodec, Morph.Server.BusinessLogic.Capsules.CapsulePayloadCodec>();
         builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.ICredentialCapsuleStore, Morph.Server.BusinessLogic.Capsules.CredentialCapsuleStore>();
+        // Which store holds a connector's mutable state (the space's, or the capsule of a per-user connector).
+        builder.Services.AddSingleton<Morph.Server.BusinessLogic.Capsules.IEffectiveMutableStateProviderResolver, Morph.Server.BusinessLogic.Capsules.EffectiveMutableStateProviderResolver>();
         builder.Services.AddSingleton<ISystemScopedConnectorsService, Morph.Server.BusinessLogic.Capsules.SystemScopedConnectorsService>();
         // The capsules' housekeeping: once the server has started, and when a connector or a user account goes, the
         // capsules left without their connector or user are deleted.
