@@ -77,7 +77,7 @@ public class WebConsoleBoardDatasetsTests
         var settingsFile = Path.Combine(folder, "settings.xml");
         new Morph.Server.BusinessLogic.Model.ServerSettings(folder).ToXml().Save(settingsFile);
         var fileSystem = new System.IO.Abstractions.FileSystem();
-        var logger = DispatchProxy.Create<Morph.Server.FSLogic.Interfaces.IServerLogger, ResultManagerTests.NoLog>();
+        var logger = DispatchProxy.Create<Morph.Server.FSLogic.Interfaces.IServerLogger, Nothing>();
         var bus = new Morph.Server.FSLogic.Services.EventBusService(Array.Empty<Morph.Server.FSLogic.Interfaces.IEventBusHandler>(), logger, new Morph.Server.FSLogic.Helpers.EventIdSequenceGenerator());
         using var results = new ResultManagerService(new Morph.Server.BusinessLogic.Services.SettingsManager(fileSystem, settingsFile, bus,
             new Morph.Server.BusinessLogic.Services.SystemFolderProvider(fileSystem, folder)), fileSystem, logger, new Morph.Server.FSLogic.Services.EventBusPipe<ResultManagerService>(bus));

@@ -18,6 +18,12 @@ namespace Morph.Server.FSLogic.Authorization.Operations
     [Microsoft.FSharp.Core.CompilationMappingAttribute(Microsoft.FSharp.Core.SourceConstructFlags.ObjectType)]
     public abstract class DatasetsOperations
     {
+        /// <summary>
+        /// Saving the analysis view of a catalog asset (021 AnalysisViewService), checked on the space.
+        /// </summary>
+        public static readonly Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] SaveAnalysisView =
+            new Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] { new Morph.Server.FSLogic.Authorization.Requirements.DatasetAuthorizationRequirement(Morph.Server.FSLogic.Authorization.OperationNames.DatasetsOperationName.SaveAnalysisView) };
+
         internal static Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] SourceDsetAnalysisRequirements;
 
         public static Morph.Server.FSLogic.Models.AuthorizationModels.IAuthorizationRequirement[] GetSourceDsetAnalysisView
