@@ -578,6 +578,14 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportJiraAction importJiraAction)
+        {
+            return AwaitResult(global::JiraActionRunner.RunJiraImportAsync(Context, importJiraAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.JiraCommandAction jiraCommandAction)
+        {
+            return AwaitResult(global::JiraActionRunner.RunJiraCommandAsync(Context, jiraCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
@@ -663,7 +671,6 @@ internal static partial class ActionRunner
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
-//   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
@@ -672,7 +679,6 @@ internal static partial class ActionRunner
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   JiraCommandAction -> AwaitResult(JiraActionRunner.RunJiraCommandAsync(Context, action))  (JiraActionRunner.cs)
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)

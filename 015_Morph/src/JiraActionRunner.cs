@@ -46,10 +46,10 @@ static partial class JiraActionRunner
     internal static Ply.Ply<ActionResult> RunJiraImport(ImportJiraAction v, Field[] ad) {
       Field[] fieldsFetched;
       switch (v.ImportMode) {
-        case JiraImportMode.Import: fieldsFetched = v.NewFields(ad); break;
-        case JiraImportMode.Subtasks: fieldsFetched = v.NewFields(ad); break;
-        case JiraImportMode.LinkedIssues: fieldsFetched = v.NewFields(ad); break;
-        case JiraImportMode.Search: fieldsFetched = v.NewFields(ad); break;
+        case JiraImportMode.ListIssues: fieldsFetched = v.NewFields(ad); break;
+        case JiraImportMode.ListProjects: fieldsFetched = v.NewFields(ad); break;
+        case JiraImportMode.ListIssueStatuses: fieldsFetched = v.NewFields(ad); break;
+        case JiraImportMode.ListIssueTypes: fieldsFetched = v.NewFields(ad); break;
         default: fieldsFetched = ad; break;
       }
 

@@ -381,6 +381,61 @@ namespace Morph.DataDrivers.Jira
             return input?.Dataset?.Fields ?? Array.Empty<Field>();
         }
         /// <summary>
+        /// Creates an issue in the project (key, summary, issue type and the plain description), then moves it
+        /// to the command's status when one is given. The input's fields are passed through as on delete.
+        /// </summary>
+        async public Task<Field[]> CreateIssueAsync(JiraCommandCreateIssue command, ParameterCollection parameters, MetaDataset input,
+                                                     CancellationToken cancellationToken)
+        {
+            var fields = new JObject
+            {
+                ["project"] = new JObject { ["key"] = command.ProjectKey.GetTextValue(parameters, input) },
+                ["summary"] = command.Summary.GetTextValue(parameters, input, false),
+                ["issuetype"] = new JObject { ["name"] = command.IssueType.GetTextValue(parameters, input) },
+            };
+            // REST API v2 takes the description as text, v3 as a document (one paragraph of the text).
+            var description = parameters.InsertInText(command.Description, true, null);
+            if (!string.IsNullOrEmpty(description))
+                fields["description"] = ServerOnly() ? description : JToken.FromObject(new { type = "doc", version = 1, content = new[] { new { type = "paragraph", content = new[] { new { type = "text", text = description } } } } });
+            var created = await service_.PostRequest($"{SiteUrl_()}{EndpointApi()}/{StringResolver.Lookup(-1523447688)}")
+                                        .WithBody(new JObject { ["fields"] = fields })
+                                        .ExecuteGetJToken(cancellationToken);
+            var status = command.Status.GetTextValue(parameters, input);
+            if (!string.IsNullOrEmpty(status))
+                await TransitionAsync((string)created["key"], t => string.Equals((string)t["to"]?["name"], status, StringComparison.OrdinalIgnoreCase), cancellationToken);
+            return input?.Dataset?.Fields ?? Array.Empty<Field>();
+        }
+        /// <summary>
+        /// Moves the issue to the status named (or, when the command says so, identified) by the command,
+        /// through the issue's transition that leads there. The input's fields are passed through.
+        /// </summary>
+        async public Task<Field[]> ChangeIssueStatusAsync(JiraCommandChangeIssueStatus command, ParameterCollection parameters, MetaDataset input,
+                                                           CancellationToken cancellationToken)
+        {
+            var key = command.IssueKeyOrId.GetTextValue(parameters, input);
+            if (command.UseStatusNameInsteadOfId)
+            {
+                var name = command.NewStatusName.GetTextValue(parameters, input);
+                await TransitionAsync(key, t => string.Equals((string)t["to"]?["name"], name, StringComparison.OrdinalIgnoreCase), cancellationToken);
+            }
+            else
+            {
+                var id = command.NewStatusId.GetTextValue(parameters, input);
+                await TransitionAsync(key, t => (string)t["to"]?["id"] == id, cancellationToken);
+            }
+            return input?.Dataset?.Fields ?? Array.Empty<Field>();
+        }
+        private async Task TransitionAsync(string issueKey, Func<JToken, bool> leadsToStatus, CancellationToken cancellationToken)
+        {
+            var url = $"{SiteUrl_()}{EndpointApi()}/{StringResolver.Lookup(-1523447688)}/{Uri.EscapeDataString(issueKey)}/transitions";
+            var transitions = await service_.GetRequest(url).ExecuteGetJToken(cancellationToken);
+            var transition = transitions["transitions"]?.FirstOrDefault(leadsToStatus)
+                             ?? throw new InvalidOperationException($"Issue {issueKey} has no transition to the requested status.");
+            await service_.PostRequest(url)
+                          .WithBody(new JObject { ["transition"] = new JObject { ["id"] = (string)transition["id"] } })
+                          .ExecuteGetJToken(cancellationToken);
+        }
+        /// <summary>
         /// Requests the signed-in user. Success proves that the URL and the credentials both work,
         /// and any failure surfaces as an exception from the request service.
         /// </summary>
