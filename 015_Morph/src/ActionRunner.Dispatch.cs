@@ -586,6 +586,10 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::JiraActionRunner.RunJiraCommandAsync(Context, jiraCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.EmailCommandAction emailCommandAction)
+        {
+            return AwaitResult(global::EmailActions.RunEmailActionAsync(Context, emailCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
@@ -661,7 +665,6 @@ internal static partial class ActionRunner
 //   CompareTablesAction -> Finish(FieldsResult(ColumnDiffs.CompareTables(Context, action)))  (ColumnDiffs.cs)
 //   CreateBucketsAction -> Finish(FieldsResult(Morph.Engine.CreateBuckets.Run(Context, action)))  (Morph/Engine/CreateBuckets.cs)
 //   DeleteDbRowsByKeysAction -> AwaitResult(Morph.Engine.ExportDb.deleteDbRowsByKeysCSharpTask(Context, action))
-//   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)

@@ -123,8 +123,8 @@ internal static partial class EmailWorkflows
     /// </summary>
     internal static Ply.Ply<Tuple<string[], Morph.FSContracts.Field, FSharpOption<Morph.FSContracts.Field>>> MoveMessagesPly<TFolder, TMessageSimpleId>(EmailFetchContext fetch, Morph.FSContracts.Field field, IMessagesService<TFolder, TMessageSimpleId> service, FSharpResult<TMessageSimpleId, Exception>[] results)
     {
-        EmailFolderRef folderRef = fetch.fqj;
-        Morph.Engine.Email.MessageFailureHandling errorHandling = fetch.fqk;
+        EmailFolderRef folderRef = fetch.Action;
+        Morph.Engine.Email.MessageFailureHandling errorHandling = fetch.FailureHandling;
         Morph.FSContracts.Field sourceField = field;
         // A null results array is rejected up front. An empty one is allowed and produces empty
         // output.

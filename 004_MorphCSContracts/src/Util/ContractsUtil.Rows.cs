@@ -22,6 +22,15 @@ namespace Morph.CSContracts.Util
         }
 
         /// <summary>
+        /// <see cref="RowNumberFromIndex"/> in lower case, as a message that names the row within its sentence
+        /// writes it.
+        /// </summary>
+        public static string RowNumberFromIndexLower(int index)
+        {
+            return RowNumberFromIndex(index).ToLower();
+        }
+
+        /// <summary>
         /// The ordinal of a number (1 for first): a word up to the tenth, then the number with its suffix (11th,
         /// 21st, 22nd, 23rd).
         /// </summary>
