@@ -14,6 +14,7 @@ internal static class FieldReaderBuilderNames
     public static FieldReader ReadPagesUsingJsonPath(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader WithColumns(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
     public static FieldReader Iterate(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
+    public static FieldReader ForEachRecord(this IFieldProvider provider, string recordsPath, Action<ColumnRegistry> configure) => provider.AddField(recordsPath, configure);
 
     public static FieldReader OnRecord(this IFieldProvider provider, FieldReader.TokenCallback callback) => provider.AddFromOptions(callback);
 
@@ -21,6 +22,7 @@ internal static class FieldReaderBuilderNames
     public static ColumnRegistry Map(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
     public static ColumnRegistry Handle(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
     public static ColumnRegistry UsingModifyRecordHandler(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
+    public static ColumnRegistry OnToken(this ColumnRegistry registry, string path, JsonMappingBuilder.TokenHandler handler) => registry.AddHandler(path, handler);
 
     public static IRuleBuilder CopyValue(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);
     public static IRuleBuilder AddColumn(this ColumnRegistry registry, string path, string columnName) => registry.MatchColumn(path, columnName);

@@ -83,6 +83,21 @@ internal sealed class FieldReader : IFieldProvider
     }
 
     /// <summary>
+    /// <see cref="GetFieldsAsync(QueryArgs, FilterArgs, CancellationToken)"/> into a scope of the given schema
+    /// (a fixed one gives its columns, in its order, whatever the records bring).
+    /// </summary>
+    public async Task<Field[]> GetFieldsBySchemaAsync(QueryArgs queryArgs, FilterArgs filterArgs, Schema schema, CancellationToken cancellation)
+    {
+        if (mapping == null)
+            throw new InvalidOperationException("No records path is mapped");
+
+        var scope = new ColumnScope(filterArgs, schema);
+        IList<JToken> pages = await executor.GetEntitiesAsync<JToken>(null, queryArgs, filterArgs, cancellation).ConfigureAwait(false);
+        await ReadPagesAsync(scope, pages, cancellation).ConfigureAwait(false);
+        return scope.GetFieldArray(false);
+    }
+
+    /// <summary>
     /// Reads as <see cref="GetFieldsAsync(QueryArgs, FilterArgs, CancellationToken)"/> does and returns each
     /// column's name with its type hint.
     /// </summary>

@@ -590,6 +590,18 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::EmailActions.RunEmailActionAsync(Context, emailCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportSalesforceAction importSalesforceAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, importSalesforceAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportSalesforceAction exportSalesforceAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, exportSalesforceAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SalesforceCommandAction salesforceCommandAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, salesforceCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
@@ -669,7 +681,6 @@ internal static partial class ActionRunner
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
@@ -677,7 +688,6 @@ internal static partial class ActionRunner
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
-//   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
 //   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
@@ -687,7 +697,6 @@ internal static partial class ActionRunner
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
-//   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))

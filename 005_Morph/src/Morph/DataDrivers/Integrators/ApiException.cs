@@ -27,5 +27,8 @@ namespace Morph.DataDrivers.Integrators
         }
 
         public int? Code { get; }
+
+        /// <summary>The headers of the error answer, when there was one (a retry strategy reads its delay hints).</summary>
+        public System.Net.Http.Headers.HttpResponseHeaders ResponseHeaders { get; set; }
     }
 }

@@ -16,7 +16,10 @@ namespace Morph.DataDrivers.Integrators
 
         public Dataset Dataset { get; }
 
-        public string[] Warnings { get; }
+        public string[] Warnings { get; private set; }
+
+        /// <summary>Adds a warning after the ones given.</summary>
+        public void AddWarning(string warning) => Warnings = Warnings.Append(warning).ToArray();
 
         /// <summary>No dataset and no warnings.</summary>
         public static CommandResult Empty => new CommandResult(new Dataset(), null);

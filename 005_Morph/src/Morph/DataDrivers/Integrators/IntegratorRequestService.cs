@@ -284,6 +284,7 @@ namespace Morph.DataDrivers.Integrators
                     ? await errorService.CreateExceptionAsync(response).ConfigureAwait(false)
                     : new ApiException((int)response.StatusCode, response.ReasonPhrase);
                 var headers = response.Headers;
+                failure.ResponseHeaders = headers;
                 response.Dispose();
                 if (!await MayRetryAsync(failure, new IntegratorRequest(method, context, command, attempt), headers, attempt, token).ConfigureAwait(false))
                 {

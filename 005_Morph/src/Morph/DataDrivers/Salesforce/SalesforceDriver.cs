@@ -11,6 +11,7 @@ using System.Threading.Tasks;
 using Morph.CSContracts;
 using Morph.CSContracts.Actions;
 using Morph.CSContracts.DataConnectors;
+using Morph.CSContracts.Exceptions;
 using Morph.DataDrivers.Common.Converters;
 using Morph.DataDrivers.Common.ProtoDataset;
 using Morph.DataDrivers.Common.Uri;
@@ -43,7 +44,7 @@ namespace Morph.DataDrivers.Salesforce
             httpIntegrator = IntegratorRequestService.ForClient(httpClient)
                                                      .ConfigureAuth(a => a.UseOAuth2(connector).WithAccessTokenResilience(3))
                                                      .WithThrottle(this.connector.Throttle!.Value)
-                                                     .UsingCustomRetryStrategy(GetBackoff, maxRetries: 3)
+                                                     .UsingCustomRetryStrategy(GetBackoff, 3)
                                                      .WithErrorService(new SalesforceErrorService());
             integrator = QueryExecutor.Create(httpIntegrator)
                                       .UsingTarget(context =>
@@ -70,7 +71,7 @@ namespace Morph.DataDrivers.Salesforce
         private async Task AddChildRecord(ColumnScope proto, JsonMappingBuilder.MappingRule rule, JToken jtoken)
         {
             string columnName = (jtoken?.Parent as JProperty)?.Name;
-            proto.SetPaddingMode(ColumnScope.PaddingMode.IncreaseNesting);
+            proto.SetPaddingMode(ColumnScope.PaddingMode.AlignToLongest);
 
             if (string.IsNullOrWhiteSpace(columnName))
                 columnName = jtoken?.Path;
@@ -222,11 +223,11 @@ namespace Morph.DataDrivers.Salesforce
             {
                 // Deletes upload only the id column, mapped by source name. The chosen failure
                 // mode is translated into a result handling option here.
-                return await ProcessRecordsAsync(objectName, OperationType.Delete, new List<Morph.FSContracts.Field> { idField.Value }, dataset, ExportDbColumnMappingMode.BySourceName, null, failureMode == SalesforceDeleteErrorHandlingOption.ReturnErrorReport ? SalesforceResultHandlingOption.ThrowErrorWithReport : SalesforceResultHandlingOption.DoNotParse, null, idFieldName: idFieldName, token: token);
+                return await ProcessRecordsAsync(objectName, OperationType.Delete, new List<Morph.FSContracts.Field> { idField.Value }, dataset, ExportDbColumnMappingMode.Automatic, null, failureMode == SalesforceDeleteErrorHandlingOption.ReturnRows ? SalesforceResultHandlingOption.ReturnRows : SalesforceResultHandlingOption.Fail, null, idFieldName: idFieldName, token: token);
             }
             catch (SalesforceException e) when (e.IsGranular)
             {
-                if (failureMode != SalesforceDeleteErrorHandlingOption.RevertDeleteAllRecordsInsteadofThrowingError)
+                if (failureMode != SalesforceDeleteErrorHandlingOption.Warn)
                     throw;
                 return CommandResult.EmptyWithWarnings(e.Message);
             }
@@ -304,7 +305,7 @@ namespace Morph.DataDrivers.Salesforce
                     // The full-report option returns after the first job, whether or not rows are
                     // left to send. Job-level errors still throw, but per-record failures only add
                     // a warning.
-                    if (resultHandlingOption == SalesforceResultHandlingOption.AlwaysReturnFullReport)
+                    if (resultHandlingOption == SalesforceResultHandlingOption.ReturnSuccessfulRows)
                     {
                         if (!string.IsNullOrWhiteSpace(result.ErrorMessage))
                             throw new SalesforceException("Bulk API has failed to process the job: " + result.ErrorMessage?.Trim(), false);
@@ -328,7 +329,7 @@ namespace Morph.DataDrivers.Salesforce
 
                         // With the report option the failed pass returns its report dataset
                         // instead of throwing. Earlier passes that completed are not reverted.
-                        if (resultHandlingOption == SalesforceResultHandlingOption.ThrowErrorWithReport)
+                        if (resultHandlingOption == SalesforceResultHandlingOption.ReturnRows)
                         {
                             var report = await jobController.GetResultsAsDataset(null, true, token);
                             return new CommandResult(report, null);
@@ -344,7 +345,7 @@ namespace Morph.DataDrivers.Salesforce
                     }
 
                     if (processed >= total)
-                        return resultHandlingOption == SalesforceResultHandlingOption.ThrowErrorWithReport ? CommandResult.OnlyHeaders(dataset) : new CommandResult(dataset, null);
+                        return resultHandlingOption == SalesforceResultHandlingOption.ReturnRows ? CommandResult.OnlyHeaders(dataset) : new CommandResult(dataset, null);
                 }
             } while (true);
         }
@@ -404,7 +405,7 @@ namespace Morph.DataDrivers.Salesforce
 
         public async Task<TokenIntrospectionResult> IntrospectOAuthToken(CancellationToken token)
         {
-            var sessionToken = await connector.GetSessionToken(cancellationToken: token);
+            var sessionToken = await connector.GetSessionToken(true, token);
             // Introspection checks the refresh token, so a session without one cannot be checked.
             if (string.IsNullOrWhiteSpace(sessionToken?.RefreshToken))
                 throw new Exception("No refresh token is available in the current OAuth session token state.");
@@ -457,7 +458,7 @@ namespace Morph.DataDrivers.Salesforce
 
         private Schema PredictSchema(SalesforceQueryBuilder query, CancellationToken token)
         {
-            var schema = Schema.Fixed(query.SourceObjectName, query.PredictResultingColumnNames().ToArray(), impossiblyLargeColumnCount: false);
+            var schema = Schema.Fixed(query.SourceObjectName, query.PredictResultingColumnNames().ToArray(), false);
             var backgroundTaskObjects = new HashSet<string> { query.SourceObjectName };
             foreach (var (sourceColumnName, targetObjectName) in query.GetResultingColumnMetadata())
             {
