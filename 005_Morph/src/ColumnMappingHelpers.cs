@@ -20,7 +20,7 @@ internal static class ColumnMappingHelpers {
 })));
 	}
 	/// <summary>
-	/// In CsvFields mode only pairs whose Name1 is a dataset field are mapped, and the override is
+	/// In Explicit mode only pairs whose Name1 is a dataset field are mapped, and the override is
 	/// looked up by the target name; otherwise every non-excluded field maps to itself unless
 	/// overridden. Keys ignore case, so a later pair for the same field replaces an earlier one.
 	/// </summary>
@@ -35,7 +35,7 @@ internal static class ColumnMappingHelpers {
 	return field.Name;
 }).Where<string>(filter.IsNotExcluded));
 		mapping =  new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-		if (mode == ExportDbColumnMappingMode.CsvFields) {
+		if (mode == ExportDbColumnMappingMode.Explicit) {
 			// A null pair collection gives an empty mapping instead of an exception.
 			foreach (NamePair pair in pairs ?? new NamePairCollection()) {
 				string sourceName;
@@ -75,10 +75,10 @@ internal static class ColumnMappingHelpers {
 			}
 				string targetName;
 			targetName = null;
-			if (mode == ExportDbColumnMappingMode.ExportDbFields) {
+			if (mode == ExportDbColumnMappingMode.Automatic) {
 					ClientOptions column;
 				// An unmatched field gives a null column, which EnsureEditable lets through and
-				// the null-conditional turns into no entry, so in ExportDbFields mode missing
+				// the null-conditional turns into no entry, so in Automatic mode missing
 				// columns are skipped silently.
 				column = FindColumn(matcher.Field.Name, columns, allColumns, sanitizedLookup);
 				EnsureEditable(column, matcher.Field.Name, tableName);

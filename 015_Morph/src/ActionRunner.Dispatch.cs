@@ -602,6 +602,18 @@ internal static partial class ActionRunner
         {
             return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, salesforceCommandAction));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportSharePointListAction importSharePointListAction)
+        {
+            return Finish(FieldsResult(global::SharePointActions.ImportSharePointListFields(Context, importSharePointListAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportSharePointListAction exportSharePointListAction)
+        {
+            return AwaitResult(global::SharePointActions.RunExportSharePointListAsync(Context, exportSharePointListAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SharePointListCommandAction sharePointListCommandAction)
+        {
+            return AwaitResult(global::SharePointActions.RunSharePointListCommandAsync(Context, sharePointListCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
@@ -681,7 +693,6 @@ internal static partial class ActionRunner
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ConcatenateTextAction in Columns mode -> none stands anywhere (Aggregate.RunConcatenateText reads the rows settings only)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
@@ -689,7 +700,6 @@ internal static partial class ActionRunner
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
-//   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
@@ -700,7 +710,6 @@ internal static partial class ActionRunner
 //   SelectDbRowsAction -> AwaitResult(Morph.Engine.ImportDb.Run(Context, action))
 //   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SqlCommandAction -> AwaitResult(Morph.Engine.ExportDb.sqlCommandTask(Context, action))  (action type out)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)

@@ -11,8 +11,8 @@ internal static partial class SharePointActions
         var r = ctx.Model.Parameters;
         // RequireConnector is called before any driver is built, so no driver or options object
         // exists unless a connector was resolved for this action.
-        var c = ctx.RequireConnector(action);
-        var opt = new global::Morph.DataDrivers.SharePoint.SharePointListImportDriverOptions(action, r);
+        var c = ctx.RequireConnector<global::Morph.CSContracts.DataConnectors.SharePointDataConnector>(action);
+        var opt = new global::Morph.DataDrivers.SharePoint.SharePointHelpers.SharePointListImportDriverOptions(action, r);
         var driver = new global::Morph.DataDrivers.SharePoint.SharePointListDriver(c);
         // The async load is wrapped so it can be run synchronously below, because this method has
         // to return fields rather than a task.

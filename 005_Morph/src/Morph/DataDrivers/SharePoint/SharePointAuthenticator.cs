@@ -8,7 +8,7 @@ namespace Morph.DataDrivers.SharePoint
     using System.Threading;
     using System.Threading.Tasks;
 
-    public class SharePointAuthenticator
+    public partial class SharePointAuthenticator
     {
         /// <summary>
         /// Validates the request, resolves scopes and tenant, runs the interactive sign-in, and
@@ -82,14 +82,6 @@ namespace Morph.DataDrivers.SharePoint
             };
 
             return authenticator;
-        }
-
-        public static async Task TestConnectionAsync(SharePointDataConnector connector, IFileSessionPool fileSessionPool, CancellationToken token)
-        {
-            // The driver is disposed after the test, whether it succeeds or throws.
-            using var driver = new SharePointCommandDriver(connector, fileSessionPool);
-
-            await driver.TestConnectionAsync(token);
         }
 
         private static string ResolveTenant(string tenant)

@@ -39,17 +39,17 @@ namespace Morph.DataDrivers.SharePoint {
       listApiUrl = NixBasedPathUtil.PreparePath(SharePointUriHelper.CreateSubSiteUrl(dataConnector.SiteUrl, dataConnector.Subsite), true, false, false);
       var azureAuth = SharePointAuthenticator.BuildFrom(dataConnector);
       // The handler carries credentials for both flows. UseDefaultCredentials is set only for
-      // Ntml, so Basic sends the given user name and password.
-      if(dataConnector.AuthFlow == SharePointAuthFlow.Ntml || dataConnector.AuthFlow == SharePointAuthFlow.Basic) {
+      // WindowsCredentials, so Basic sends the given user name and password.
+      if(dataConnector.AuthFlow == SharePointAuthFlow.WindowsCredentials || dataConnector.AuthFlow == SharePointAuthFlow.Basic) {
         var httpClientHandler = new HttpClientHandler() {
-          UseDefaultCredentials = dataConnector.AuthFlow == SharePointAuthFlow.Ntml,
+          UseDefaultCredentials = dataConnector.AuthFlow == SharePointAuthFlow.WindowsCredentials,
           Credentials = new NetworkCredential(dataConnector.UserName, dataConnector.Password),
           PreAuthenticate = true,
           AllowAutoRedirect = true
         };
         httpClient = new HttpClient(httpClientHandler);
       } else {
-        // Azure and NoAuth use a plain client, and authorization comes from the request service
+        // MFA and ApplicationSecret use a plain client, and authorization comes from the request service
         // configuration below.
         httpClient = new HttpClient();
       }
@@ -58,16 +58,16 @@ namespace Morph.DataDrivers.SharePoint {
         .WithCustomRequestHeaders(new Dictionary<string, string>() { { "User-Agent", "EasyMorph" }, { "Accept", "application/json;odata=verbose" } })
         .ConfigureAuth(authBuilder => {
           switch(dataConnector.AuthFlow) {
-            case SharePointAuthFlow.Ntml:
+            case SharePointAuthFlow.WindowsCredentials:
               authBuilder.NoAuthorization();
               break;
             case SharePointAuthFlow.Basic:
               authBuilder.UseBasicProvider(() => this.dataConnector.UserName, () => this.dataConnector.Password);
               break;
-            case SharePointAuthFlow.Azure:
+            case SharePointAuthFlow.MFA:
               authBuilder.UseAzureAuthenticator(azureAuth);
               break;
-            case SharePointAuthFlow.NoAuth:
+            case SharePointAuthFlow.ApplicationSecret:
               break;
           }
         })
@@ -87,7 +87,8 @@ namespace Morph.DataDrivers.SharePoint {
     private async Task<string> GetFormatDigestAsync(CancellationToken cancellationToken) {
       var url = SharePointUriHelper.CreateApiUrl(listApiUrl, $"ContextInfo");
       var json = await integratorRequestService.PostRequest(url).NoBody().ExecuteGetJToken(cancellationToken);
-      var digest = (string?)json.SelectToken("FormDigestValue");
+      // The answer is verbose (d.GetContextWebInformation), as the request's Accept header asks, or plain.
+      var digest = (string?)(json.SelectToken("FormDigestValue") ?? json.SelectToken("d.GetContextWebInformation.FormDigestValue"));
       // Write requests need this digest. Failing here avoids sending requests that the server
       // would reject.
       if(string.IsNullOrEmpty(digest)) {
