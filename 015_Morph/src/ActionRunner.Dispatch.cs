@@ -614,6 +614,42 @@ internal static partial class ActionRunner
         {
             return Finish(FieldsResult(global::ImportHelpers.SplitFileFields(Context, fileSplitterAction)));
         }
+        if (Action is global::Morph.CSContracts.Actions.ImportJiraAction importJiraAction)
+        {
+            return AwaitResult(global::JiraActionRunner.RunJiraImportAsync(Context, importJiraAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.JiraCommandAction jiraCommandAction)
+        {
+            return AwaitResult(global::JiraActionRunner.RunJiraCommandAsync(Context, jiraCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.EmailCommandAction emailCommandAction)
+        {
+            return AwaitResult(global::EmailActions.RunEmailActionAsync(Context, emailCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportSalesforceAction importSalesforceAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, importSalesforceAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportSalesforceAction exportSalesforceAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, exportSalesforceAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SalesforceCommandAction salesforceCommandAction)
+        {
+            return AwaitResult(global::Morph.Engine.Salesforce.runAsync(Context, salesforceCommandAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ImportSharePointListAction importSharePointListAction)
+        {
+            return Finish(FieldsResult(global::SharePointActions.ImportSharePointListFields(Context, importSharePointListAction)));
+        }
+        if (Action is global::Morph.CSContracts.Actions.ExportSharePointListAction exportSharePointListAction)
+        {
+            return AwaitResult(global::SharePointActions.RunExportSharePointListAsync(Context, exportSharePointListAction));
+        }
+        if (Action is global::Morph.CSContracts.Actions.SharePointListCommandAction sharePointListCommandAction)
+        {
+            return AwaitResult(global::SharePointActions.RunSharePointListCommandAsync(Context, sharePointListCommandAction));
+        }
         if (Action is global::Morph.CSContracts.Actions.ConstructHttpResponseAction constructHttpResponseAction)
         {
             return Finish(global::Morph.Engine.ConstructHttpResponse.cpb(Context, constructHttpResponseAction));
@@ -685,34 +721,25 @@ internal static partial class ActionRunner
 // each of these action kinds ends in ThrowUnsupported. Action type -> what the arm returned:
 //   AzureBlobStorageCommandAction -> AwaitResult(AzureBlobStorageActions.ExecuteCommandAsync(Context, action))  (analysis.Misc_AzureBlobStorageCommandAction.fs.cs)
 //   BulkExportDbAction -> AwaitResult(Morph.Engine.ExportDb.bulkExportDbCSharpTask(Context, action))  (ExportDb.BulkExport.cs: its driver's options name SqlDataConnector, out)
-//   EmailCommandAction -> AwaitResult(EmailActions.RunEmailActionAsync(Context, action))  (EmailActions.cs)
 //   ExclusiveAccessAction -> AwaitResult(ExclusiveAccessActions.RunExclusiveAccess(Context, action))
 //   ExportDatasetAction -> Finish(ExportActions.ExportDataset(Context, action))  (action type out)
 //   ExportGoogleSheetsAction -> AwaitResult(GoogleSheetsExport.ExportAsync(Context, action))  (Morph.Engine.FSharp.GoogleSheetsExport.cs)
 //   ExportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunExportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
-//   ExportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
-//   ExportSharePointListAction -> AwaitResult(SharePointActions.RunExportSharePointListAsync(Context, action))  (SharePointActions.cs)
 //   ExportTableauAction -> AwaitResult(ExportActions.ExportTableauAsync(Context, action))  (action type out)
 //   ImportDatasetAction -> Finish(ImportHelpers.ExecuteDatasetImport(Context, action))
-//   ImportJiraAction -> AwaitResult(JiraActionRunner.RunJiraImportAsync(Context, action))  (JiraActionRunner.cs)
 //   ImportPipedriveAction -> AwaitResult(PipedriveImportRunner.RunImportAsync(Context, action))
 //   ImportPowerBiAction -> AwaitResult(ActionCommandDispatcher.RunImportPowerBi(Context, action))  (ActionCommandDispatcher.cs)
 //   ImportQlikViewAction -> Finish(ImportHelpers.ExecuteQlikViewImport(Context, action))
-//   ImportSalesforceAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   ImportSasAction -> Finish(ImportHelpers.ExecuteSasImport(Context, action))
-//   ImportSharePointListAction -> Finish(FieldsResult(Morph.Engine.SharePoint.importList(Context, action)))
 //   IncomingHttpRequestAction -> AwaitResult(Morph.Engine.IncomingHTTPRequest.Run(Context, action))
 //   IncomingWebhooksAction -> AwaitResult(WebhookMessageBuilder.GetWebhookMessagesAsync(Context, action))
-//   JiraCommandAction -> AwaitResult(JiraActionRunner.RunJiraCommandAsync(Context, action))  (JiraActionRunner.cs)
 //   MorphServerCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunMorphServerCommand(Context, action)))
 //   PowerBiCommandAction -> AwaitResult(ActionCommandDispatcher.RunPowerBiCommand(Context, action))  (ActionCommandDispatcher.cs)
 //   ProjectMetadataAction -> Finish(FieldsResult(ColumnBuilding.BuildMetadataFields(Context, action)))  (action type out)
 //   QlikSenseCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunQlikSenseCommand(Context, action)))
 //   RaiseIssueAction -> AwaitResult(RaiseIssueActions.ExecuteRaiseIssueAsync(Context, action))  (RaiseIssueActions.cs)
-//   SalesforceCommandAction -> AwaitResult(Morph.Engine.Salesforce.runAsync(Context, action))
 //   SendPushoverMessageAction -> AwaitResult(Morph.Engine.Pushover.EvaluateSendPushoverMessageAction(Context, action))  (Morph/Engine/ProjectMetadata.11.cs)
 //   SharePointCommandAction -> Finish(FieldsResult(ActionCommandDispatcher.RunSharePointCommand(Context, action)))
-//   SharePointListCommandAction -> AwaitResult(SharePointActions.RunSharePointListCommandAsync(Context, action))  (SharePointActions.cs)
 //   SlackBotAction -> AwaitResult(ActionRunners2.ExecuteSlackBotAsync(Context, action))  (ActionRunners2.cs)
 //   SshCommandAction -> Finish(SshCommandRunner.RunSshCommand(Context, action))  (Morph.Engine.cs)
 //   TestAction -> Finish(FieldsResult(Morph.Engine.ImportFile.Sample(action)))
