@@ -23,6 +23,16 @@ namespace Morph.CSContracts
         ///<summary>
         /// Dash
         ///</summary>
-        Dash
+        Dash,
+
+        ///<summary>
+        /// Area: a line with the area down to the baseline filled
+        ///</summary>
+        Area,
+
+        ///<summary>
+        /// Scatter: the values as points, drawn as dots
+        ///</summary>
+        Scatter
     }
 }

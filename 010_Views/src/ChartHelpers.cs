@@ -154,10 +154,14 @@ internal static class ChartHelpers
     {
         switch (style)
         {
+            case SeriesStyle.Area:
+                return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537213));
             case SeriesStyle.Bar:
                 return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537181));
             case SeriesStyle.Line:
                 return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537278));
+            case SeriesStyle.Scatter:
+                return ResourceLoader.GetImage(ResourceStrings.ResolveString(548537116));
             default:
                 return null;
         }

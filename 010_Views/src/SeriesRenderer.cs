@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using Morph.CSContracts;
 using SeriesKind = Morph.CSContracts.SeriesStyle;
 /// <summary>
-/// Draws one data series onto a chart as bars, lines, dots or dashes, in vertical or horizontal
+/// Draws one data series onto a chart as bars, lines, areas, dots or dashes, in vertical or horizontal
 /// layout. The chart is fixed at construction, while data, kind, colour and dot size can change
 /// between draws.
 /// </summary>
@@ -72,8 +72,8 @@ internal sealed class SeriesRenderer
             Morph.CSContracts.Util.HelperUtil.Swap(ref _MinValue, ref _MaxValue);
     }
     /// <summary>
-    /// Draws rows start through end inclusive, scaling values between min and max. A kind other
-    /// than the four handled draws nothing.
+    /// Draws rows start through end inclusive, scaling values between min and max. An area is its
+    /// line with the area down to the baseline filled; a scatter is drawn as dots.
     /// </summary>
     public void Draw(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max)
     {
@@ -81,7 +81,9 @@ internal sealed class SeriesRenderer
             DrawBars(dc, start, end, min, max);
         else if (GetKind() == SeriesKind.Line)
             DrawLines(dc, start, end, min, max);
-        else if (GetKind() == SeriesKind.Dot)
+        else if (GetKind() == SeriesKind.Area)
+            DrawLines(dc, start, end, min, max, true);
+        else if (GetKind() == SeriesKind.Dot || GetKind() == SeriesKind.Scatter)
             DrawDots(dc, start, end, min, max);
         else if (GetKind() == SeriesKind.Dash)
             DrawDashes(dc, start, end, min, max);
@@ -196,14 +198,29 @@ internal sealed class SeriesRenderer
 
         return eY;
     }
-    private void DrawLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max)
+    private void DrawLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max, bool fill = false)
     {
         if (GetChart().IsVertical())
-            DrawVerticalLines(dc, start, end, min, max);
+            DrawVerticalLines(dc, start, end, min, max, fill);
         else
-            DrawHorizontalLines(dc, start, end, min, max);
+            DrawHorizontalLines(dc, start, end, min, max, fill);
     }
-    private void DrawVerticalLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max)
+    /// <summary>
+    /// The area under one segment of an area series: the quad from the two points down (or across) to the
+    /// baseline, in a fainter shade of the series colour.
+    /// </summary>
+    private void FillSegment(System.Windows.Media.DrawingContext dc, System.Windows.Point a, System.Windows.Point b, System.Windows.Point baseB, System.Windows.Point baseA)
+    {
+        var geometry = new System.Windows.Media.StreamGeometry();
+        using (var context = geometry.Open())
+        {
+            context.BeginFigure(a, true, true);
+            context.PolyLineTo(new[] { b, baseB, baseA }, false, false);
+        }
+        var color = GetColor();
+        dc.DrawGeometry(new System.Windows.Media.SolidColorBrush(System.Windows.Media.Color.FromArgb(96, color.R, color.G, color.B)), null, geometry);
+    }
+    private void DrawVerticalLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max, bool fill)
     {
         int i;
         // The line thickness is the dot size, capped at half a slot so adjacent points don't
@@ -245,7 +262,15 @@ internal sealed class SeriesRenderer
             // successor is isolated, so it gets a dot instead, otherwise it would not appear at
             // all.
             if (i > 0 && prevX != null && prevY != null)
+            {
+                if (fill)
+                {
+                    // The baseline is where value 0 falls, clamped into the plot as for bars.
+                    var baseY = Math.Min(Math.Max(ChartHelpers.InterpolateCoordinate(0m, min, max, GetChart().GetPlotArea().Bounds().Top, GetChart().GetPlotArea().Bounds().Height), GetChart().GetPlotArea().Bounds().Top), GetChart().GetPlotArea().Bounds().Bottom);
+                    FillSegment(dc, new System.Windows.Point(prevX.Value, prevY.Value), new System.Windows.Point(x, y), new System.Windows.Point(x, baseY), new System.Windows.Point(prevX.Value, baseY));
+                }
                 dc.DrawLine(pen, new System.Windows.Point(prevX.Value, prevY.Value), new System.Windows.Point(x, y));
+            }
             else if (!nextVisible)
                 dc.DrawEllipse(brush, null, new System.Windows.Point(x, y), dotRadius, dotRadius);
 
@@ -256,7 +281,7 @@ internal sealed class SeriesRenderer
     /// <summary>
     /// This is the horizontal counterpart of DrawVerticalLines. Rows map to y, and values map to x.
     /// </summary>
-    private void DrawHorizontalLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max)
+    private void DrawHorizontalLines(System.Windows.Media.DrawingContext dc, int start, int end, decimal min, decimal max, bool fill)
     {
         int i;
         var halfWidth = GetChart().GetScaleFactor() / 2;
@@ -287,7 +312,14 @@ internal sealed class SeriesRenderer
             var y = ChartHelpers.IndexToCoordinate(i, visibleStart, GetChart().GetPlotArea().Bounds().Top + GetChart().GetHalfScaleFactor(), GetChart().GetScaleFactor());
             var x = ChartHelpers.InterpolateValue(v.Value, min, max, GetChart().GetPlotArea().Bounds().Left, GetChart().GetPlotArea().Bounds().Width);
             if (i > 0 && prevPos != null && prevValue != null)
+            {
+                if (fill)
+                {
+                    var baseX = Math.Min(Math.Max(ChartHelpers.InterpolateValue(0m, min, max, GetChart().GetPlotArea().Bounds().Left, GetChart().GetPlotArea().Bounds().Width), GetChart().GetPlotArea().Bounds().Left), GetChart().GetPlotArea().Bounds().Right);
+                    FillSegment(dc, new System.Windows.Point(prevValue.Value, prevPos.Value), new System.Windows.Point(x, y), new System.Windows.Point(baseX, y), new System.Windows.Point(baseX, prevPos.Value));
+                }
                 dc.DrawLine(pen, new System.Windows.Point(prevValue.Value, prevPos.Value), new System.Windows.Point(x, y));
+            }
             else if (!nextVisible)
                 dc.DrawEllipse(brush, null, new System.Windows.Point(x, y), dotRadius, dotRadius);
 

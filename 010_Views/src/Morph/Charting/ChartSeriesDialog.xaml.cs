@@ -27,6 +27,7 @@ namespace Morph.Charting
          this.ctlStyle.AddImageButton(SeriesStyle.Bar.ToString(), ResourceLoader.GetImage("ChartColumn"), null, null, null, null, true, Orientation.Vertical, null);
          this.ctlStyle.AddImageButton(SeriesStyle.Dot.ToString(), ResourceLoader.GetImage("ChartPoint"), null, null, null, null, true, Orientation.Vertical, null);
          this.ctlStyle.AddImageButton(SeriesStyle.Dash.ToString(), null, null, null, null, null, true, Orientation.Vertical, null);
+         this.ctlStyle.AddImageButton(SeriesStyle.Area.ToString(), ResourceLoader.GetImage("ChartArea"), null, null, null, null, true, Orientation.Vertical, null);
 
          // Aggregation.
          // Item order must match SeriesAggregation numbering; the Aggregation property casts
