@@ -33,4 +33,12 @@ public enum FieldDataRole
 	/// server adds it so).
 	/// </summary>
 	Data = 5,
+	/// <summary>
+	/// A field whose values identify the rows (the desktop's field editor offers it).
+	/// </summary>
+	PrimaryKey = 6,
+	/// <summary>
+	/// A field left out of the data asset's use (the desktop's field editor offers it).
+	/// </summary>
+	Exclusion = 7,
 }

@@ -16,6 +16,11 @@ public enum FieldDataType
 	Boolean = 4,
 	UID = 5,
 	Mixed = 6,
+	// Whole numbers, a set of named values and binary content: the types the desktop's field editor offers
+	// beside Number (its decimals), Text, Date and Boolean.
+	Integer = 7,
+	Enumeration = 8,
+	BinaryResource = 9,
 	// The name another version of the catalog client reads for an unset type.
 	Unknown = Unspecified,
 }

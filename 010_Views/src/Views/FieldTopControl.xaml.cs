@@ -27,17 +27,22 @@ internal sealed partial class FieldEditor : UserControl
         InitializeComponent();
 
         // Display role selection
+        DataRoleSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548372)), LocalizedEnumUtil.GetEnumDescription(FieldDataRole.PrimaryKey), FieldDataRole.PrimaryKey);
         // Each item's tag is the enum value, so SelectedTag can be cast straight back to
         // FieldDataRole.
         DataRoleSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548403)), LocalizedEnumUtil.GetEnumDescription(FieldDataRole.Attribute), FieldDataRole.Attribute);
+        DataRoleSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548308)), LocalizedEnumUtil.GetEnumDescription(FieldDataRole.Exclusion), FieldDataRole.Exclusion);
         DataRoleSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548344)), LocalizedEnumUtil.GetEnumDescription(FieldDataRole.Metric), FieldDataRole.Metric);
 
         // DataType selection
         DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548249)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Text), FieldDataType.Text);
         // The tags are FieldDataType values, and GetDataType casts SelectedTag back to that type.
+        DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548280)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Integer), FieldDataType.Integer);
         DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548188)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Number), FieldDataType.Number);
         DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548162)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Date), FieldDataType.Date);
+        DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548200)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Enumeration), FieldDataType.Enumeration);
         DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548107)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.Boolean), FieldDataType.Boolean);
+        DataTypeSelector.AddItem(ResourceLoader.GetImage(ResourceStrings.ResolveString(548548146)), LocalizedEnumUtil.GetEnumDescription(FieldDataType.BinaryResource), FieldDataType.BinaryResource);
     }
 
     /// <summary>
