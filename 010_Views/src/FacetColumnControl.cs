@@ -196,4 +196,15 @@ internal abstract class FacetColumnControl : UserControl
     protected virtual void OnCollapsed(EventArgs e) => Collapsed?.Invoke(this, e);
     protected virtual void OnExpanded(EventArgs e) => Expanded?.Invoke(this, e);
     protected virtual void OnSaved(EventArgs e) => Saved?.Invoke(this, e);
+
+    /// <summary>
+    /// The raisers the facet editors call under the names of the older facet base. A change of the facet's own
+    /// definition (its thresholds, its pattern, its periods) is a change of the filter's properties, which the
+    /// host keeps (Collapsed); the clear-selection button of an editor's banner asks the host to reset the
+    /// filter (Refreshed).
+    /// </summary>
+    protected void OnFacetChanged(EventArgs e) => OnCollapsed(e);
+    protected void PatternChanged(EventArgs e) => OnCollapsed(e);
+    protected void OnMaxValuesChanged(EventArgs e) => OnCollapsed(e);
+    protected void OnClearSelectionButtonClick(EventArgs e) => OnRefreshed(e);
 }

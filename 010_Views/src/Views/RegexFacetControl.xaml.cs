@@ -242,6 +242,7 @@ namespace Views
             // one, so a change to the case-sensitivity switch alone is not applied here.
             if (GetFacetView().Pattern != GetPattern())
             {
+               PatternChanged(EventArgs.Empty);
                await GetFacetView().SetPattern(
                   GetPattern(), 
                   !GetCaseSensitiveChecked(), 
@@ -290,6 +291,7 @@ namespace Views
 
       private void Editor_TextChanged(object sender, EventArgs e)
       {
+         PatternChanged(e);
          SetInitializationMode();
       }
 

@@ -161,6 +161,17 @@ namespace Views
         {
             OnSelectionChanged(e);
         }
+        /// <summary>
+        /// Forward the event somewhere else
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void FacetListUserControlClearSelectedButtonClick(object sender, EventArgs e)
+        {
+            // The banner's Dismissed event is forwarded as a clear-selection click; the original
+            // event args are not passed on.
+            OnClearSelectionButtonClick(EventArgs.Empty);
+        }
         #endregion
         public override FacetPresentationInfo GetDefaultPresentationInfo()
         {

@@ -173,8 +173,10 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
         if (!currentValues.AsSpan().SequenceEqual(selection) ||
             mode != ValuesEditor.GetMode())
         {
-            // The collapse event fires before the new thresholds are stored on the view.
+            // The collapse and change events fire before the new thresholds are stored on the
+            // view.
             OnCollapsed(EventArgs.Empty);
+            OnFacetChanged(EventArgs.Empty);
             //change our thresholds
             GetThresholdsView().SetThresholds(ValuesEditor.GetMode(),
                  selection.ToList());
@@ -211,6 +213,11 @@ internal sealed partial class ThresholdsFacetPage : FacetColumnControl
     private void dje_z7L3MQRGN83GPBNALE2RZX_ejd(object sender, EventArgs e)
     {
         OnSelectionChanged(e);
+    }
+
+    private void dje_zYA4M2HSCPWSF6MNDPUNRA_ejd(object sender, EventArgs e)
+    {
+        OnFacetChanged(EventArgs.Empty);
     }
 
     public override FacetPresentationInfo GetDefaultPresentationInfo()

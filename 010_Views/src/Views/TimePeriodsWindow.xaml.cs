@@ -183,6 +183,7 @@ namespace Views
             // cannot act on members from the previous mode.
             WpfUtil.EnableControls(false, this.ViewModel,
                 this.StatusPresenter);
+            this.OnMaxValuesChanged(EventArgs.Empty);
             this.GetFacetView()?.SetMode(
                 this.ModeSelector.SelectedEnumValue<TimePeriodsMode>());
             
@@ -245,6 +246,11 @@ namespace Views
         private void OnChildSelectionCommitted(object sender, EventArgs e)
         {
             this.OnSelectionChanged(e);
+        }
+
+        private void OnChildMaxValuesChanged(object sender, EventArgs e)
+        {
+            this.OnMaxValuesChanged(EventArgs.Empty);
         }
 
         public override FacetPresentationInfo GetDefaultPresentationInfo()
