@@ -125,6 +125,14 @@ namespace Morph.Controls
             }
         }
 
+        /// <summary>
+        /// Selects the item (an enum description of the list); a null item clears the selection.
+        /// </summary>
+        public void SelectItem(object item)
+        {
+            SelectedItem = item;
+        }
+
         public T SelectedEnumValue<T>()
         {
             if (!typeof(T).IsEnum)

@@ -82,6 +82,14 @@ namespace Views {
             Morph.Wpf.Common.Utils.WpfUtil.SetVisibility(false, new UIElement[] { this.typeLabel, this.valueText, this.separatorLine, this.secondaryText });
         }
         
+        /// <summary>
+        /// The item a cell type box (an EnumComboBox of DatasetCellType) shows for the type: its description; none
+        /// for no type.
+        /// </summary>
+        public static object GetCellTypeItem(Morph.DatasetCellType? cellType) {
+            return cellType.HasValue ? Morph.CSContracts.Util.EnumUtil.GetEnumDescription(cellType.Value) : null;
+        }
+        
         public static Morph.DatasetCellType? GetCellType(Morph.FSContracts.Cell cell) {
             if (cell != null) {
                 if (cell.IsNothing) {

@@ -84,6 +84,7 @@ internal partial class CellEditBarControl : UserControl
 
         // Wrapping depends on the new cell type, so this must run after CellType is set.
         SetIsExpanded();
+        SetTextForeground();
 
         SetAvailabilityOfControls();
 
@@ -126,6 +127,8 @@ internal partial class CellEditBarControl : UserControl
             }
         }
 
+        SetTextForeground();
+
         _isShowingProperties = false;
     }
 
@@ -134,6 +137,9 @@ internal partial class CellEditBarControl : UserControl
         if (!_isShowingProperties)
         {
             ChangeCellType();
+            // Reselects the item through the same lookup SetCell uses, so the combo box shows the
+            // current type's item.
+            cboCellType.SelectItem(CellValueView.GetCellTypeItem(CellType));
             SetIsExpanded();
             SetAvailabilityOfControls();
 
@@ -288,6 +294,8 @@ internal partial class CellEditBarControl : UserControl
                 cboCellType.Initialize(value.Value);
             else
                 cboCellType.Clear();
+
+            cboCellType.SelectItem(CellValueView.GetCellTypeItem(value));
         }
     }
 
@@ -321,13 +329,29 @@ internal partial class CellEditBarControl : UserControl
             txtValue.TextWrapping = TextWrapping.Wrap;
             txtValue.AcceptsReturn = true;
             txtValue.VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
+            btnExpand.Image = MorphImages.DialogViewGreen;
+            btnExpand.ToolTip = ProductInformation.TxtDialogViewNormalText;
         }
         else
         {
             txtValue.TextWrapping = TextWrapping.NoWrap;
             txtValue.AcceptsReturn = false;
             txtValue.VerticalScrollBarVisibility = ScrollBarVisibility.Hidden;
+            btnExpand.Image = MorphImages.DialogViewMulti;
+            btnExpand.ToolTip = ProductInformation.TxtDialogViewMultiText;
         }
+    }
+
+    /// <summary>
+    /// An error value is written in the error colour the dataset grid gives error cells; any other
+    /// type takes the box's own foreground again.
+    /// </summary>
+    private void SetTextForeground()
+    {
+        if (CellType == DatasetCellType.Error)
+            txtValue.Foreground = Views.DatasetView.GetErrorBrush();
+        else
+            txtValue.ClearValue(Control.ForegroundProperty);
     }
 
     public bool ActualIsExpanded
