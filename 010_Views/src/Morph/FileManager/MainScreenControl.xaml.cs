@@ -259,6 +259,24 @@ namespace Morph.FileManager
                 });
             }
 
+            if (changedPropertyName == nameof(ILocation.IconResname))
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    LocationBar.OpenLocation(location);
+                });
+                return;
+            }
+
+            if (changedPropertyName == nameof(ILocation.IsActive))
+            {
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    LocationBar.RefreshLocation(location);
+                });
+                return;
+            }
+
             if (changedPropertyName == nameof(ILocation.Path))
             {
                 Application.Current.Dispatcher.Invoke(() =>

@@ -67,6 +67,16 @@ namespace Morph.DataDrivers.FileManager.Locations
         LocationState State { get; }
 
         /// <summary>
+        /// whether the location is connected (its state is "Connected"); it is reported changed with the state
+        /// </summary>
+        bool IsActive { get; }
+
+        /// <summary>
+        /// name of the icon resource that shows the location (its location type)
+        /// </summary>
+        string IconResname { get; }
+
+        /// <summary>
         /// reason why a location disconnected. This becomes available when location's state is "Disconnected".
         /// </summary>
         string DisconnectReason { get; }

@@ -143,8 +143,16 @@ namespace Morph.DataDrivers.FileManager.Locations
         public LocationState State
         {
             get { return state; }
-            protected set => this.SetField (ref state, value);
+            protected set
+            {
+                if (this.SetField (ref state, value))
+                    OnPropertyChanged (nameof (IsActive));
+            }
         }
+
+        public bool IsActive => State == LocationState.Connected;
+
+        public virtual string IconResname => LocationType.ToString();
 
         public string DisconnectReason
         {
