@@ -25,6 +25,8 @@ namespace Morph.CSContracts
         public const string Purchase_ReviewSubmitPaymentType = nameof(Purchase_ReviewSubmitPaymentType);
         public const string Purchase_ReviewSubmitVendorNote = nameof(Purchase_ReviewSubmitVendorNote);
         public const string SentForManualProcessing_AfterDescription = nameof(SentForManualProcessing_AfterDescription);
+        // The title of the terms and conditions the review step's terms link opens.
+        public const string Common_TermsConditions = nameof(Common_TermsConditions);
 
         // The review row label of the purchase order number (read as it is, not by name).
         public const string Purchase_ReviewSubmitPurchaseOrder = "Purchase order";

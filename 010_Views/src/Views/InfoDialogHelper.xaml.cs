@@ -95,6 +95,19 @@ namespace Views
             r.ContentViewer.Document = new FlowDocument(new System.Windows.Documents.Paragraph(new Run(text)));
             r.ShowDialog();
         }
+        /// <summary>
+        /// Shows the document at an address under a title: the address as a link, which opens it.
+        /// </summary>
+        public static void OpenDialog(string url, string title, System.Windows.Window owner)
+        {
+            var r = new InfoDialogHelper();
+            r.Title = title;
+            r.Owner = owner;
+            var document = new FlowDocument(new System.Windows.Documents.Paragraph(new Hyperlink(new Run(url)) { NavigateUri = new System.Uri(url) }));
+            r.ContentViewer.Document = document;
+            r.HookHyperlinks(document);
+            r.ShowDialog();
+        }
         public static void Show(string resourceName, string title, System.Windows.Window owner)
         {
             var r = new InfoDialogHelper();

@@ -233,6 +233,11 @@ internal partial class ReviewSubmitStepControl : WizardPage
         // CanMoveNext and refresh the Next button.
         this.OnCancelled(EventArgs.Empty);
     }
+
+    private void lnkTerms_Click(object sender, RoutedEventArgs e)
+    {
+        InfoDialogHelper.OpenDialog(AboutMorphHelper.TERMS_AND_CONDITIONS_URL, LocalizeText(nameof(Strings.Common_TermsConditions)), Window.GetWindow(this));
+    }
 }
 
 internal class SentForManualProcessingStepControl : WizardPage
