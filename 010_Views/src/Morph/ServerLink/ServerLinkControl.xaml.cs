@@ -216,6 +216,12 @@ internal partial class ServerLinkControl
 
     #region Private methods
 
+    private void btnConfigureSsl_Click(object sender, RoutedEventArgs e)
+    {
+        SslCertificateDialog.EditServerLink(
+            _serverLink, Window.GetWindow(this));
+    }
+
     /// <summary>
     /// Gets / sets the hostname control 
     /// </summary>
