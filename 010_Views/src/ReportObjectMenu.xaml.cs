@@ -22,6 +22,9 @@ internal sealed class ReportToolbox : MorphPdfReportObjectSelector
     public ReportToolbox()
     {
         var pnl = CreateDockPanel();
+        // The button on the left of the header creates a new document for the report currently
+        // selected in the report tabs.
+        AddIconButton(AddDockPanel(pnl), new RoutedEventHandler(OnCreateNew), Dock.Left, ResourceStrings.ResolveString(548533951));
         AddHeaderText(pnl, ResourceStrings.ResolveString(548533930));
 
         this.ItemListPanel = ControlFactory.CreateStackPanel(
@@ -105,6 +108,16 @@ internal sealed class ReportToolbox : MorphPdfReportObjectSelector
         // format to receive the object.
         var data = new DataObject(typeof(ReportObject), obj);
         DragDrop.DoDragDrop(button, data, DragDropEffects.Move);
+    }
+
+    private void OnCreateNew(object sender, RoutedEventArgs e)
+    {
+        ApplySelection();
+    }
+
+    protected void ApplySelection()
+    {
+        GetSideBar().CreateNewDocument(GetReportTabs().GetSelectedReport());
     }
 
     private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -91,6 +91,16 @@ internal sealed class ReportPagesView : ReorderableTabControl
         return _report;
     }
 
+    /// <summary>
+    /// The report the tabs show (one per module), as the report toolbox asks for the selected one.
+    /// </summary>
+    public Report GetSelectedReport() => GetReport();
+
+    /// <summary>
+    /// A new page at the end of the report, the step of the tabs' new-page button.
+    /// </summary>
+    public void AddNewPage() => OnNewTabRequested();
+
     private void SetReport(Report report)
     {
         _report = report;

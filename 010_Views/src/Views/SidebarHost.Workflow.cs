@@ -279,5 +279,16 @@ namespace Views
     public void alhi(object value) => this.SetSelectedObject(value);
 
     public void alht(ReportPage page) => this.ShowReportPageOverview(page);
+
+    /// <summary>
+    /// The report toolbox's new button: a new page in the report the report tabs show, added as the tabs' own
+    /// new-page step adds it (nothing happens for no report or another one).
+    /// </summary>
+    public void CreateNewDocument(Report report)
+    {
+      ReportPagesView tabs = this.GetWorkArea()?.ReportTabControl;
+      if (report != null && tabs != null && tabs.GetReport() == report)
+        tabs.AddNewPage();
+    }
   }
 }
