@@ -80,6 +80,7 @@ internal sealed class TextParameterEditor : ParameterEditorBase2
     FilePathTextBox textBox = new FilePathTextBox()
     {
       Height = 24,
+      PlaceholderText = Localize(Loc.O_VALUE_NAME),
     };
     // The text is a free value rather than a file, so the box does not check that a file exists.
     textBox.SetCheckExists(false);

@@ -117,7 +117,20 @@ internal sealed class FilePathTextBox:TextBox
 	{browseButton.MouseLeftButtonUp+=BrowseButton_MouseLeftButtonUp;browseButton.ToolTip=ResourceStrings.ResolveString(548575904);}
 	clearButton=(Border)GetTemplateChild(ResourceStrings.ResolveString(548575811));if(clearButton!=null)
 	{clearButton.MouseLeftButtonUp+=ClearButton_MouseLeftButtonUp;clearButton.ToolTip=ResourceStrings.ResolveString(548575850);}
-	UpdatePathIcon();base.OnApplyTemplate();}
+	UpdatePathIcon();UpdatePlaceholder();base.OnApplyTemplate();}
+
+	/// <summary>
+	/// The hint the box shows while it holds no text, in the template's placeholder part over the text.
+	/// </summary>
+	public string PlaceholderText
+	{get{return placeholderText;}set{placeholderText=value??string.Empty;UpdatePlaceholder();}}
+
+	private string placeholderText=string.Empty;
+
+	private void UpdatePlaceholder()
+	{if(GetTemplateChild("PART_Placeholder") is TextBlock hint)
+	{hint.Text=placeholderText;hint.Visibility=string.IsNullOrEmpty(Text)&&placeholderText.Length>0?Visibility.Visible:Visibility.Collapsed;}
+	}
 
 	/// <summary>
 	/// F4 opens the browse dialog. Enter raises PathChanged without altering the text.
@@ -135,7 +148,7 @@ internal sealed class FilePathTextBox:TextBox
 	/// deferred load.
 	/// </summary>
 	protected override void OnTextChanged(TextChangedEventArgs e)
-	{UpdatePathIcon();if(!suppressTextChanged)
+	{UpdatePathIcon();UpdatePlaceholder();if(!suppressTextChanged)
 	{base.OnTextChanged(e);}
 	}
 

@@ -129,6 +129,44 @@ namespace Views
          }
       }
 
+      /// <summary>
+      /// The hint shown while the box is empty, given as a page attribute: it is the box's placeholder.
+      /// </summary>
+      public string WatermarkText
+      {
+         get => this.watermarkText;
+         set
+         {
+            this.watermarkText = value;
+            this.SetPlaceholder(value);
+         }
+      }
+
+      private string watermarkText;
+
+      /// <summary>
+      /// The style of the hint (a TextBlock style, often a theme resource, so a dependency property): it goes
+      /// to the template's placeholder label where the template has one.
+      /// </summary>
+      public Style WatermarkStyle
+      {
+         get => (Style)this.GetValue(WatermarkStyleProperty);
+         set => this.SetValue(WatermarkStyleProperty, value);
+      }
+
+      public static readonly DependencyProperty WatermarkStyleProperty = DependencyProperty.Register(
+         nameof(WatermarkStyle), typeof(Style), typeof(ValidatedTextBox),
+         new PropertyMetadata(null, (d, e) => ((ValidatedTextBox)d).ApplyWatermarkStyle()));
+
+      private void ApplyWatermarkStyle()
+      {
+         this.ApplyTemplate();
+         if (this.GetTemplateChild("offlineTextBlock") is TextBlock label)
+         {
+            label.Style = this.WatermarkStyle;
+         }
+      }
+
       private void ClearChar_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
       {
          this.Clear();
