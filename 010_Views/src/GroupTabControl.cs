@@ -369,6 +369,11 @@ internal sealed class GroupTabControl : ReorderableTabControl
 		_WorkAreaControl.SwitchFromAnalysisMode();
 		_WorkAreaControl.AppControl.SwitchFromExtensionsMode();
 
+		// deselect tool window table
+		_WorkAreaControl.AppControl.ToolWindowManager.DeselectToolWindowTable();
+
+	    _WorkAreaControl.AppControl.ToolWindowManager.DeselectColumnLists();
+
 		// recalculate refs
 		GetModule().Report.ReadReferences(true);
 
@@ -496,8 +501,11 @@ internal sealed class GroupTabControl : ReorderableTabControl
 		_WorkAreaControl.SwitchFromAnalysisMode();
 		_WorkAreaControl.AppControl.SwitchFromExtensionsMode();
 
-		// update pad
+		// update pad and tool windows
 		_WorkAreaControl.AppControl.ShowStatus(true);
+		_WorkAreaControl.AppControl.ToolWindowManager.DeselectToolWindowTable();
+
+	    _WorkAreaControl.AppControl.ToolWindowManager.DeselectColumnLists();
 
 		// recalculate refs
 		GetModule().Report.ReadReferences(true);

@@ -296,6 +296,36 @@ internal sealed class WorkflowWindowManager {
   /// <summary>After the work area added, removed or changed a table: the filter column window, the one tool window that shows the columns of the selected table, is refreshed.</summary>
   public void UpdateTableMetadata() => RefreshFilterColumn();
 
+  /// <summary>
+  /// After the work area added or removed a group: the search window lets its table go (the table's group may be
+  /// closed, and the window cannot stand without a table, so it closes, as when analysis mode ends).
+  /// </summary>
+  public void DeselectToolWindowTable() => CloseSearchDatasetWindow();
+
+  /// <summary>
+  /// After the work area added or removed a group: the filter column window's column list leaves the table it
+  /// listed and takes the work area's selection (none: its message says so).
+  /// </summary>
+  public void DeselectColumnLists() => RefreshFilterColumn();
+
+  /// <summary>
+  /// The action's properties are edited in the side bar in this version: its panel follows the selection (the
+  /// action editor of a selected step, refreshed in place when the step is the same).
+  /// </summary>
+  public void UpdateActionProperties() => WorkArea().SideBar.UpdateForSelection();
+
+  /// <summary>The side bar's panel shows the step's warnings and errors anew.</summary>
+  public void UpdateActionWarnings() => WorkArea().SideBar.RefreshPanel();
+
+  /// <summary>
+  /// A column's information (the cross table's Column info command): the filter column window on its metadata
+  /// tab, showing the named column of the selected table.
+  /// </summary>
+  public void ShowColumnInfo(string columnName) {
+    ShowFilterColumn(Morph.Workflow.FilterProfileColumn.FilterProfileColumnWindow.TabIndexMetadata);
+    FilterColumnWindow()?.SelectColumn(columnName);
+  }
+
   private void OnDialogOpening(object sender, System.EventArgs e) {
     DisableWindows();
   }

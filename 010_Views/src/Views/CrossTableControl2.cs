@@ -230,6 +230,7 @@ namespace Views
             else if (name == ResourceStrings.ResolveString(548658757)) GetWorkArea().MoveSelectedTableToGroup();
             else if (name == ResourceStrings.ResolveString(548442075)) GetWorkArea().MoveSelectedTableToNewGroup(false);
             else if (name == ResourceStrings.ResolveString(548612714)) GetWorkArea().RemoveSelectedTable();
+            else if (name == ResourceStrings.ResolveString(548439350)) ShowSelectedColumnInfo();
             else if (name == ResourceStrings.ResolveString(548439330)) tableGrid.ClearSelection();
             else if (name == ResourceStrings.ResolveString(548439248)) tableGrid.ResetGridSelection();
             else if (name == ResourceStrings.ResolveString(548439289)) IncludeSelectedColumn();
@@ -373,6 +374,12 @@ namespace Views
         }
         //------------------------------------------------------------------------------------------
         private bool HasSelectedColumnName() => !string.IsNullOrEmpty(GetSelectedColumnName());
+        //------------------------------------------------------------------------------------------
+        private void ShowSelectedColumnInfo()
+        {
+            if (HasSelectedColumnName())
+                GetWorkArea().AppControl.ToolWindowManager.ShowColumnInfo(GetSelectedColumnName());
+        }
         //------------------------------------------------------------------------------------------
         public ColumnBinding GetSelectedColumn() => tableGrid.GetSelectedTag();
         //------------------------------------------------------------------------------------------

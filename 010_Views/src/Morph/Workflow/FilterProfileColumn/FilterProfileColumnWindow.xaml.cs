@@ -247,6 +247,15 @@ namespace Morph.Workflow.FilterProfileColumn
             SetActiveControl();
         }
 
+        /// <summary>
+        /// Shows the named column, as picking it in the column list does; a name the list has not changes nothing.
+        /// </summary>
+        public void SelectColumn(string columnName)
+        {
+            if (cboColumnName.ContainsItemText(columnName))
+                cboColumnName.SelectedValue = columnName;
+        }
+
         private void cboColumnName_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             // The combo index is used as the grid column index, so the combo items must keep the

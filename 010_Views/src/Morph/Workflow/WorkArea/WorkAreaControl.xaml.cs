@@ -269,7 +269,7 @@ namespace Morph.Workflow.WorkArea
         OnSelectionChanged();
       }
 
-      SideBar.UpdateForSelection();
+      AppControl.ToolWindowManager.UpdateActionProperties();
 
       UpdateSelectionBar();
     }
@@ -283,6 +283,7 @@ namespace Morph.Workflow.WorkArea
     {
       UpdateSelectionBar();
       UpdateAnalysisView();
+      AppControl.ToolWindowManager.UpdateActionProperties();
       OnSelectionChanged();
     }
 
@@ -451,7 +452,8 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              SideBar.RefreshPanel();
+              AppControl.ToolWindowManager.UpdateActionProperties();
+              AppControl.ToolWindowManager.UpdateActionWarnings();
               UpdateSelectionBar(tblCtl);
               tblCtl.UpdateCommands();
             }
@@ -461,7 +463,7 @@ namespace Morph.Workflow.WorkArea
             tblCtl.Refresh();
             if (tblCtl == SelectedTableControl)
             {
-              SideBar.RefreshPanel();
+              AppControl.ToolWindowManager.UpdateActionWarnings();
               UpdateSelectionBar(tblCtl);
             }
           }
