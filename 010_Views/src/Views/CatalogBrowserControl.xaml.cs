@@ -392,6 +392,49 @@ namespace Views
             RefreshCommands();
         }
 
+        /// <summary>
+        /// Shows the items a catalog search found in place of the directory's contents: a tile each, as the directory
+        /// listing gives its items (the item's type, name, path and directory as the search reports them, so that a
+        /// click adds its asset step and a drag carries it), and no directories.
+        /// </summary>
+        public void ShowSearchResults(List<CatalogSearchResult> results)
+        {
+            CancelLoading();
+            _allDirectories = new List<CatalogDirectory>();
+            _allItems = results.Select(r => new CatalogItem(r.ResultType ?? CatalogResultType.ComputedDataset)
+            {
+                Id = r.EntityId,
+                Name = r.CatalogItemName,
+                ParentId = r.DirectoryId,
+                // A full path holds the directory and the item's own name, parted by a backslash.
+                FullPath = string.IsNullOrEmpty(r.DirectoryPath) ? r.CatalogItemName : r.DirectoryPath + "\\" + r.CatalogItemName,
+            }).ToList();
+            if (GetResultTypeFilter().Length != 0)
+            {
+                _allItems = _allItems.Where(IsResultTypeInFilter).ToList();
+            }
+
+            ItemsPanel.Children.Clear();
+            foreach (var catalogItem in _allItems)
+            {
+                var tile = new InfoTile
+                {
+                    Image = IconLibrary.FindIcon(catalogItem.IconName)?.Image,
+                    Title = catalogItem.Name,
+                    Margin = new Thickness(0, 5, 10, 5),
+                    Padding = new Thickness(5),
+                    Tag = catalogItem
+                };
+                // A search result brings no description.
+                tile.ApplyDescriptionVisibility(false);
+                tile.Click += ActionCatalogItem_click;
+                tile.AddDragMoved(Item_MouseMove);
+                _ = ItemsPanel.Children.Add(tile);
+            }
+
+            RefreshCommands();
+        }
+
         #endregion
 
         #region Private Methods

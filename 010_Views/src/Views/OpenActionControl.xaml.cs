@@ -265,6 +265,10 @@ namespace Views
                         visibleResults.Add(searchResult);
                     }
                 }
+
+                // hasResults and UpdateVisibility are left untouched here, so which panel is
+                // visible does not change.
+                FirstCatalogBrowser.ShowSearchResults(visibleResults);
             }
             catch (OperationCanceledException)
             {
